@@ -1,0 +1,12 @@
+namespace AuditTaskRunner
+{
+    /// <summary>
+    /// Pairs an event with its category and the name shown for it.
+    /// </summary>
+    public class SelectedCategories
+    {
+        public string Event { get; set; }
+        public string Category { get; set; }
+        public string EventDisplayName { get; set; }
+    }
+}

@@ -1,0 +1,802 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Data;
+using System.Data.OleDb;
+using System.Data.SQLite;
+using System.Data.SqlClient;
+using System.Globalization;
+using System.Management.Automation;
+using System.Management.Automation.Runspaces;
+using System.Net.Http;
+using System.Text;
+using System.Web;
+using System.Windows;
+using MailSuite.Support;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Pelvera.Office.Application.Logging;
+
+namespace MailboxPermission {
+    public partial class UserPickerWindow : Window, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector {
+        #region Add Admin Role Members
+        // Fetches the admin role members
+        private void EnumerateUserID(Dictionary<string, string> devMails) {
+            try {
+                List<string> configurationList = new List<string>();
+                JObject UserRows = null;
+                foreach (string UserID in devMails.Keys) {
+                   
+                        try {                            
+                            // A token and client are created for each role id, so every request
+                            // carries the token returned for that role.
+                            string GraphToken = Common.GetAuthResult();
+                            var httpClient = new HttpClient();
+                            httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + GraphToken);
+                            string gp = string.Format("https://graph.microsoft.com/beta/privilegedroles/{0}/assignments", UserID);
+                           
+                            GraphProperties.RootObject dBRooter = new GraphProperties.RootObject();
+                            do {
+                                if (!string.IsNullOrEmpty(dBRooter.nextPage)) {
+                                    gp = dBRooter.nextPage;
+                                }
+                                HttpResponseMessage response = httpClient.GetAsync(gp, HttpCompletionOption.ResponseContentRead).Result;
+                                // The body is HTML-decoded before parsing, so entity-encoded
+                                // characters in names reach the JSON parser as plain characters.
+                                var result = HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
+                                try {
+                                    // A failed status is only logged. The error body is still
+                                    // parsed below, and the missing "value" array then throws into
+                                    // the per-role catch.
+                                    if (!response.IsSuccessStatusCode) {
+                                        ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "EnumerateAdminRole", response.ReasonPhrase);
+                                        ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "EnumerateAdminRole", result);
+                                    }
+                                }
+                                catch {};
+                                // Backslashes are stripped before parsing, so escape sequences in
+                                // the payload are removed rather than interpreted. The string is
+                                // deserialized, turned back into text, and then parsed as a
+                                // JObject.
+                                UserRows = JObject.Parse(JsonConvert.DeserializeObject(result.Replace("\\", "")).ToString());
+                                // The role names are copied only while the list is shorter than
+                                // devMails, so they are added once and not again for each later
+                                // role or page.
+                                if (devMails.Values.Count > configurationList.Count) {
+                                    foreach (string role in devMails.Values) {
+                                        configurationList.Add(role);
+                                    }
+                                }
+                                foreach (JToken rowData in UserRows["value"]) {
+                                    try {
+                                        string UserName = rowData["userId"].ToString();
+                                        string RoleID = rowData["roleId"].ToString();
+                                        // A user is kept once, with the first role id seen for
+                                        // that user. Later assignments for the same user are
+                                        // skipped.
+                                        if (!uc.ContainsKey(UserName)) {
+                                            uc.Add(UserName, RoleID);
+                                        }
+                                    }
+                                    catch (Exception ex) {
+                                        ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetSpecificIdValue()", ex.Message);
+                                    }
+                                }
+                            } while (!string.IsNullOrEmpty(dBRooter.nextPage));
+                           
+                        }
+                        catch (Exception ex) {
+                            ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetSpecificIdValue()", ex.Message);
+                        }
+                    
+                }
+                // Runs even when every role failed. In that case uc may be empty and no rows are
+                // written.
+                GenerateAdminRoleData(uc, configurationList);
+            }
+            catch (Exception ex) {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateAdminRoleData()", ex.Message);
+            }
+        }
+        /// <summary>
+        /// Looks up each collected user, builds one row per user, caches the rows in
+        /// Cache_Admin1_RoleMembers on whichever backend tr is, then shows the run time in MYQIOZ.
+        /// </summary>
+        private void GenerateAdminRoleData(Dictionary<string, string> DictObjs, List<string> configurationList) {
+            try {
+                // One timestamp is taken for the whole run, so every row written in this call
+                // shares the same Current Date.
+                DateTime QDate = DateTime.Now;
+                owp0eZ = "Cache_Admin1_RoleMembers";
+                JObject UserRows = null;
+                // These values are declared outside the user loop. If a user's JSON lacks
+                // displayName or userPrincipalName, that row keeps the value left by the previous
+                // user.
+                string Displayname = string.Empty, Email = string.Empty, RoleName = string.Empty;
+                DataTable dtData = new DataTable();
+                dtData.Columns.Add("Display Name");
+                dtData.Columns.Add("E-mail Address");
+                dtData.Columns.Add("Distinguished Name");
+                dtData.Columns.Add("Role Name");
+                dtData.Columns.Add("Role Member Type");
+                dtData.Columns.Add("Session Index");
+                dtData.Columns.Add("Current Date");
+                try {
+                    // User details are fetched only when UseMFA is off. With MFA on, the table
+                    // stays empty, nothing is written, and only the date label is updated.
+                    if (!Valuestore.UseMFA) {
+                        foreach (string UserID in DictObjs.Keys) {
+                            try {                               
+                                string GraphToken = Common.GetAuthResult();
+                                var httpClient = new HttpClient();
+                                httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + GraphToken);
+                                string gp = string.Format("https://graph.microsoft.com/v1.0/users/{0}", UserID);
+                               
+                                GraphProperties.RootObject dBRooter = new GraphProperties.RootObject();
+                                do {
+                                    if (!string.IsNullOrEmpty(dBRooter.nextPage)) {
+                                        gp = dBRooter.nextPage;
+                                    }
+                                    HttpResponseMessage response = httpClient.GetAsync(gp, HttpCompletionOption.ResponseContentRead).Result;
+                                    var result = HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
+                                    try {
+                                        if (!response.IsSuccessStatusCode) {
+                                            ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "EnumerateAdminRole", response.ReasonPhrase);
+                                            ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "EnumerateAdminRole", result);
+                                        }
+                                    }
+                                    catch {};
+                                    UserRows = JObject.Parse(JsonConvert.DeserializeObject(result.Replace("\\", "")).ToString());
+                                    // The loop breaks on its first pass, so every row gets the
+                                    // first name in configurationList whatever the user's role id
+                                    // is. An empty list leaves RoleName as it was.
+                                    foreach (string RoleID in configurationList) {
+                                        try {
+                                            RoleName = RoleID;
+                                            break;
+                                        }
+                                        catch (Exception ex) {
+                                            ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateAdminRoleData()", ex.Message);
+                                        }
+                                    }
+                                    foreach (KeyValuePair<string, JToken> row in UserRows) {
+                                        try {
+                                            if (row.Key == "displayName") {
+                                                Displayname = row.Value.ToString();
+                                            }
+                                            if (row.Key == "userPrincipalName") {
+                                                Email = row.Value.ToString();
+                                            }
+                                        }
+                                        catch (Exception ex) {
+                                            ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateAdminRoleData()", ex.Message);
+                                        }
+                                    }
+                                    DataRow dr = dtData.NewRow();
+                                    dr["Display Name"] = Displayname;
+                                    dr["E-mail Address"] = Email;
+                                    dr["Role Name"] = RoleName;
+                                    // Rows are stamped with the next session number (MHpLPZ + 1)
+                                    // rather than the current one.
+                                    dr["Session Index"] = MHpLPZ + 1;
+                                    // The date is formatted with the invariant culture as
+                                    // month/day/year and 24-hour time, so the text given to
+                                    // AddDataBasedOnType does not depend on the machine's locale.
+                                    dr["Current Date"] = AddDataBasedOnType(QDate.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+                                    dtData.Rows.Add(dr);
+                                    // Each row is committed right after it is added, so every row
+                                    // in the table is in the Unchanged state.
+                                    dtData.AcceptChanges();
+                                } while (!string.IsNullOrEmpty(dBRooter.nextPage));
+                               
+                            }
+                            catch (Exception ex) {
+                                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateAdminRoleData()", ex.Message);
+                            }
+                        }
+                    }
+                }
+                catch (Exception ex) {
+                    ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetAdminRoleMembers", ex.Message);
+                }
+                // Nothing is written when no rows were built. The date label is still set in the
+                // else branch.
+                if (dtData.Rows.Count > 0) {
+                    
+                   
+                    // The backend is chosen from the connection's type name, as returned by
+                    // ToString. Any type that is neither SqlConnection nor OleDbConnection falls
+                    // to the SQLite branch, and the cast throws into the outer catch if it is not
+                    // SQLite either.
+                    if (tr.ToString().ToLower().Contains("sqlconnection")) {
+                        SqlConnection conn = (SqlConnection)tr;
+                        try {
+                            // The connection is shared across calls, so Open may throw because it
+                            // is already open. That error is swallowed and the open connection is
+                            // used.
+                            conn.Open();
+                        }
+                        catch { };
+                        // Bulk copy maps columns by position unless mappings are given, so the
+                        // destination table's column order must match the column order added
+                        // above.
+                        using (SqlBulkCopy sqlBulkCopy = new SqlBulkCopy(conn)) {
+                            sqlBulkCopy.BatchSize = 100;
+                            // A timeout of 0 means the copy has no time limit. BatchSize 100 sends
+                            // the rows to the server in groups of 100.
+                            sqlBulkCopy.BulkCopyTimeout = 0;
+                            sqlBulkCopy.DestinationTableName = owp0eZ;
+                            sqlBulkCopy.WriteToServer(dtData);
+                        }
+                        // The cached table is read back into ts after the insert, so ts reflects
+                        // the stored rows.
+                        ts = dtCon(string.Format("[dbo].[{0}]", owp0eZ), conn, "") as DataTable;
+                    }
+                    else if (tr.ToString().ToLower().Contains("oledbconnection")) {
+                        OleDbConnection conn = (OleDbConnection)tr;
+                        try {
+                            conn.Open();
+                        }
+                        catch { };
+                        foreach (DataRow dr1 in dtData.Rows) {
+                            try {
+                                var stringBuilder = new StringBuilder();
+                                stringBuilder.Append(string.Format("INSERT INTO [{0}] ", owp0eZ));
+                                stringBuilder.Append("(");
+
+                                foreach (DataColumn dc in dtData.Columns) {
+                                    try {
+                                        stringBuilder.Append(string.Format("[{0}], ", dc.ColumnName));
+                                    }
+                                    catch (Exception ex) {
+                                        ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetAdminRoleMembers", ex.Message);
+                                    }
+                                }
+
+                                // Removes the comma from the trailing ", " and leaves the space.
+                                // For example, "[A], [B], " becomes "[A], [B] " before ")" is
+                                // appended.
+                                stringBuilder.Remove(stringBuilder.Length - 2, 1);
+                                stringBuilder.Append(")");
+                                stringBuilder.Append(" VALUES (");
+
+                                List<object> values = new List<object>();
+                                foreach (DataColumn dc in dtData.Columns) {
+                                    string strData = dr1[dc.ColumnName].ToString();
+                                    // An empty cell is stored as NULL instead of an empty string.
+                                    if (strData == "") {
+                                        strData = null;
+                                    }
+                                    stringBuilder.Append("?, ");
+                                    values.Add((object)strData ?? DBNull.Value);
+
+                                }
+
+                                stringBuilder.Remove(stringBuilder.Length - 2, 1);
+                                string SQL = stringBuilder.Append(")").ToString();
+                                // Collapses doubled brackets, so a column name that already
+                                // carries brackets is not wrapped twice.
+                                if (SQL.ToLower().Contains("[[")) {
+                                    SQL = SQL.Replace("[[", "[");
+                                }
+                                if (SQL.ToLower().Contains("]]")) {
+                                    SQL = SQL.Replace("]]", "]");
+                                }
+                                // Each row is inserted on its own. A row that fails is logged and
+                                // skipped, and the remaining rows are still inserted.
+                                ExecuteInsert(new OleDbCommand(SQL, conn), values);
+                            }
+                            catch (Exception ex) {
+                                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetAdminRoleMembers", ex.Message);
+                            }
+                        }
+
+                        ts = dtConn(owp0eZ, conn, "") as DataTable;
+                    }
+                    else {
+                        SQLiteConnection conn = (SQLiteConnection)tr;
+                        try {
+                            conn.Open();
+                        }
+                        catch { };
+                        foreach (DataRow dr1 in dtData.Rows) {
+                            try {
+                                var stringBuilder = new StringBuilder();
+                                stringBuilder.Append(string.Format("INSERT INTO [{0}] ", owp0eZ));
+                                stringBuilder.Append("(");
+
+                                foreach (DataColumn dc in dtData.Columns) {
+                                    try {
+                                        stringBuilder.Append(string.Format("[{0}], ", dc.ColumnName));
+                                    }
+                                    catch (Exception ex) {
+                                        ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetAdminRoleMembers", ex.Message);
+                                    }
+                                }
+
+                                stringBuilder.Remove(stringBuilder.Length - 2, 1);
+                                stringBuilder.Append(")");
+                                stringBuilder.Append(" VALUES (");
+
+                                List<object> values = new List<object>();
+                                foreach (DataColumn dc in dtData.Columns) {
+                                    string strData = dr1[dc.ColumnName].ToString();
+                                    if (strData == "") {
+                                        strData = null;
+                                    }
+                                    // The placeholder index equals the count of values added so
+                                    // far, so @p0 pairs with the first value, which is the same
+                                    // naming ExecuteInsert uses.
+                                    stringBuilder.Append(string.Format("@p{0}, ", values.Count));
+                                    values.Add((object)strData ?? DBNull.Value);
+
+                                }
+
+                                stringBuilder.Remove(stringBuilder.Length - 2, 1);
+                              
+                                {
+                                  
+                                    string SQL = stringBuilder.Append(")").ToString();
+                                    if (SQL.ToLower().Contains("[[")) {
+                                        SQL = SQL.Replace("[[", "[");
+                                    }
+                                    if (SQL.ToLower().Contains("]]")) {
+                                        SQL = SQL.Replace("]]", "]");
+                                    }
+                                    ExecuteInsert(new SQLiteCommand(SQL, conn), values);
+                                }
+                            }
+                            catch (Exception ex) {
+                                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetAdminRoleMembers", ex.Message);
+                            }
+                        }
+                        ts = dtConnSQLite(owp0eZ, conn, "") as DataTable;
+                    }
+                    // kqIef gets this run's timestamp. The label is set through the Dispatcher
+                    // because this code may run off the UI thread, and Invoke waits until the
+                    // label is set.
+                    kqIef = QDate;
+                    this.Dispatcher.Invoke(new Action(() => {
+                        MYQIOZ.Content = kqIef.ToString();
+                    }));
+                }
+                else {
+                    kqIef = QDate;
+                    this.Dispatcher.Invoke(new Action(() => {
+                        MYQIOZ.Content = kqIef.ToString();
+                    }));
+                }
+            }
+            catch (Exception ex) {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetAdminRoleMembers", ex.Message);
+            }
+        }
+
+        #endregion
+        #region Add Distribution List  
+        /// <summary>
+        /// Lists every distribution group through the given runspace, fetches each group's members
+        /// as it goes, then writes the group rows to Cache_Groups. The caller receives the group
+        /// table through dtData.
+        /// </summary>
+        private void SyncGroups(string who, string scope, string wss, WSManConnectionInfo connectionInfo, ref DataTable dtData, Runspace myRun) {
+            try {
+                DateTime dmw = DateTime.Now;
+                PowerShell @in = null;
+                // Shows the indeterminate progress bar on the UI thread while the shell calls run.
+                this.Dispatcher.Invoke(new Action(() => {
+                    uo.Visibility = Visibility.Visible;
+                    uo.IsIndeterminate = true;
+                }));
+                dtData = new DataTable();
+                dtData.Columns.Add("Display Name");
+                dtData.Columns.Add("E-mail Address");
+                dtData.Columns.Add("Distinguished Name");
+                dtData.Columns.Add("Alias");
+                dtData.Columns.Add("Identity");
+                dtData.Columns.Add("ObjectType");
+                dtData.Columns.Add("Recipient Type");
+                dtData.Columns.Add("Created Date");
+                dtData.Columns.Add("Modified Date");
+                dtData.Columns.Add("Session Index");
+                dtData.Columns.Add("Current Date");
+                dtData.Columns.Add("Context Login");
+                try {
+                    try {
+                        @in = PowerShell.Create().AddCommand("Get-DistributionGroup");
+                        // ResultSize "unlimited" returns all groups instead of the cmdlet's
+                        // default limit.
+                        @in.AddParameter("-ResultSize", "unlimited");
+                        @in.Runspace = myRun;
+                        Collection<PSObject> result1 = @in.Invoke();
+                        if (result1 != null && result1.Count > 0) {
+                            foreach (var rrw in result1) {
+                                DataRow dr = dtData.NewRow();
+                                dr["Display Name"] = rrw.Properties["DisplayName"].Value.ToString();
+                                dr["E-mail Address"] = rrw.Properties["primarysmtpaddress"].Value.ToString();
+                                dr["Distinguished Name"] = rrw.Properties["DistinguishedName"].Value.ToString();
+                                dr["Alias"] = rrw.Properties["Alias"].Value.ToString();
+                                dr["Identity"] = rrw.Properties["Identity"].Value.ToString();
+                                // Group rows are marked "group" in ObjectType. Member rows store
+                                // their parent group's Identity in this column instead.
+                                dr["ObjectType"] = "group";
+                                dr["Recipient Type"] = rrw.Properties["RecipientType"].Value.ToString();
+                                dr["Created Date"] = rrw.Properties["WhenCreated"].Value;
+                                dr["Modified Date"] = rrw.Properties["WhenChanged"].Value;
+                                dr["Session Index"] = MHpLPZ + 1;
+                                dr["Current Date"] = AddDataBasedOnType(dmw.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+                                // Records the Windows account that ran the collection.
+                                dr["Context Login"] = Environment.UserDomainName + "\\" + Environment.UserName;
+                                dtData.Rows.Add(dr);
+                                dtData.AcceptChanges();
+                                // Members are fetched while the loop is still running, before the
+                                // finally block disposes the runspace. Moving this call after the
+                                // loop would run it against a disposed runspace when MFA is off.
+                                executeMailMsg(rrw.Properties["Identity"].Value.ToString(), wss, connectionInfo, myRun);
+                            }
+                        }
+                    }
+                    catch (Exception ex) {
+                        ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetGroups", ex.Message);
+                    }
+                    finally {
+                        // Without MFA the runspace is closed here and cannot be reused. With MFA
+                        // it is left open for the caller.
+                        if (!Valuestore.UseMFA) {
+                            myRun.Dispose();
+                            myRun.Close();
+                            myRun = null;
+                        }
+                        @in.Dispose();
+                        @in = null;
+                    }
+                    if (dtData.Rows.Count > 0) {
+                        // The table name is set only after all groups are enumerated. The member
+                        // writes made earlier in executeMailMsg go to whichever table owp0eZ named
+                        // at that time.
+                        owp0eZ = "Cache_Groups";
+                        if (tr.ToString().ToLower().Contains("sqlconnection")) {
+                            SqlConnection conn = (SqlConnection)tr;
+                            try {
+                                conn.Open();
+                            }
+                            catch { };
+                            using (SqlBulkCopy sqlBulkCopy = new SqlBulkCopy(conn)) {
+                                sqlBulkCopy.BatchSize = 100;
+                                sqlBulkCopy.BulkCopyTimeout = 0;
+                                sqlBulkCopy.DestinationTableName = owp0eZ;
+                                sqlBulkCopy.WriteToServer(dtData);
+                            }
+                        }
+                        else if (tr.ToString().ToLower().Contains("oledbconnection")) {
+                            OleDbConnection conn = (OleDbConnection)tr;
+                            try {
+                                conn.Open();
+                            }
+                            catch { };
+                            foreach (DataRow dr1 in dtData.Rows) {
+                                try {
+                                    var stringBuilder = new StringBuilder();
+                                    stringBuilder.Append(string.Format("INSERT INTO [{0}] ", owp0eZ));
+                                    stringBuilder.Append("(");
+
+                                    foreach (DataColumn dc in dtData.Columns) {
+                                        try {
+                                            stringBuilder.Append(string.Format("[{0}], ", dc.ColumnName));
+                                        }
+                                        catch (Exception ex) {
+                                            ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetGroups", ex.Message);
+                                        }
+                                    }
+
+                                    stringBuilder.Remove(stringBuilder.Length - 2, 1);
+                                    stringBuilder.Append(")");
+                                    stringBuilder.Append(" VALUES (");
+
+                                    List<object> values = new List<object>();
+                                    foreach (DataColumn dc in dtData.Columns) {
+                                        string strData = dr1[dc.ColumnName].ToString();
+                                        if (strData == "") {
+                                            strData = null;
+                                        }
+                                        stringBuilder.Append("?, ");
+                                        values.Add((object)strData ?? DBNull.Value);
+
+                                    }
+
+                                    stringBuilder.Remove(stringBuilder.Length - 2, 1);
+                                    string SQL = stringBuilder.Append(")").ToString();
+                                    if (SQL.ToLower().Contains("[[")) {
+                                        SQL = SQL.Replace("[[", "[");
+                                    }
+                                    if (SQL.ToLower().Contains("]]")) {
+                                        SQL = SQL.Replace("]]", "]");
+                                    }
+                                    ExecuteInsert(new OleDbCommand(SQL, conn), values);
+                                }
+                                catch (Exception ex) {
+                                    ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetGroups", ex.Message);
+                                }
+                            }
+                        }
+                        else {
+                            SQLiteConnection conn = (SQLiteConnection)tr;
+                            try {
+                                conn.Open();
+                            }
+                            catch { };
+                            foreach (DataRow dr1 in dtData.Rows) {
+                                try {
+                                    var stringBuilder = new StringBuilder();
+                                    stringBuilder.Append(string.Format("INSERT INTO [{0}] ", owp0eZ));
+                                    stringBuilder.Append("(");
+
+                                    foreach (DataColumn dc in dtData.Columns) {
+                                        try {
+                                            stringBuilder.Append(string.Format("[{0}], ", dc.ColumnName));
+                                        }
+                                        catch (Exception ex) {
+                                            ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetGroups", ex.Message);
+                                        }
+                                    }
+
+                                    stringBuilder.Remove(stringBuilder.Length - 2, 1);
+                                    stringBuilder.Append(")");
+                                    stringBuilder.Append(" VALUES (");
+
+                                    List<object> values = new List<object>();
+                                    foreach (DataColumn dc in dtData.Columns) {
+                                        string strData = dr1[dc.ColumnName].ToString();
+                                        if (strData == "") {
+                                            strData = null;
+                                        }
+                                        stringBuilder.Append(string.Format("@p{0}, ", values.Count));
+                                        values.Add((object)strData ?? DBNull.Value);
+
+                                    }
+
+                                    stringBuilder.Remove(stringBuilder.Length - 2, 1);
+                                    {
+                                        string SQL = stringBuilder.Append(")").ToString();
+                                        if (SQL.ToLower().Contains("[[")) {
+                                            SQL = SQL.Replace("[[", "[");
+                                        }
+                                        if (SQL.ToLower().Contains("]]")) {
+                                            SQL = SQL.Replace("]]", "]");
+                                        }
+                                        ExecuteInsert(new SQLiteCommand(SQL, conn), values);
+                                    }
+                                }
+                                catch (Exception ex) {
+                                    ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetGroups", ex.Message);
+                                }
+                            }
+                        }
+                        // Unlike the other writers, this path does not reload ts after inserting.
+                        kqIef = dmw;
+
+                    }
+                }
+                catch (Exception ex) {
+                    ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetGroups", ex.Message);
+                }
+            }
+            catch (Exception ex) {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetGroups", ex.Message);
+            }
+        }
+        private static void ExecuteInsert(IDbCommand command, List<object> values) {
+            foreach (object value in values) {
+                IDbDataParameter parameter = command.CreateParameter();
+                parameter.ParameterName = "@p" + command.Parameters.Count;
+                parameter.Value = value;
+                command.Parameters.Add(parameter);
+            }
+            // Runs one statement per call with no transaction, so rows inserted before a failing
+            // row stay in the table.
+            command.ExecuteNonQuery();
+        }
+        /// <summary>
+        /// Fetches the members of one group and caches them in the table named by owp0eZ, stamped
+        /// with the same session number as the group rows.
+        /// </summary>
+        private void executeMailMsg(string Identity, string wss, WSManConnectionInfo connectionInfo, Runspace myRun) {
+            try {
+                // Saves the session number before PrepareSession runs and restores it afterwards,
+                // so whatever PrepareSession does to MHpLPZ is undone and members share the
+                // group's Session Index.
+                int indexes1 = MHpLPZ;
+                PrepareSession();
+                MHpLPZ = indexes1;
+                DateTime dmw;
+
+                dmw = DateTime.Now;
+                DataTable dtData = new DataTable();
+                dtData.Columns.Add("Display Name");
+                dtData.Columns.Add("E-mail Address");
+                dtData.Columns.Add("Distinguished Name");
+                dtData.Columns.Add("Alias");
+                dtData.Columns.Add("Identity");
+                dtData.Columns.Add("ObjectType");
+                dtData.Columns.Add("Recipient Type");
+                dtData.Columns.Add("Created Date");
+                dtData.Columns.Add("Modified Date");
+                dtData.Columns.Add("Session Index");
+                dtData.Columns.Add("Current Date");
+                dtData.Columns.Add("Context Login");
+                try {
+                    PowerShell run = PowerShell.Create().AddCommand("Get-DistributionGroupMember");
+                    run.AddParameter("-Identity", Identity);
+                    run.AddParameter("-ResultSize", "unlimited");
+                    run.Runspace = myRun;
+                    Collection<PSObject> result1 = run.Invoke();
+                    if (result1 != null && result1.Count > 0) {
+                        foreach (PSObject rrw in result1) {
+                            DataRow dr = dtData.NewRow();
+                            dr["Display Name"] = rrw.Properties["DisplayName"].Value.ToString();
+                            string email = rrw.Properties["primarysmtpaddress"].Value.ToString();
+                            // A member with no primary SMTP address falls back to its
+                            // WindowsLiveId.
+                            if (!string.IsNullOrEmpty(email)) {
+                                dr["E-mail Address"] = email;
+                            }
+                            else {
+                                dr["E-mail Address"] = rrw.Properties["WindowsLiveId"].Value.ToString();
+                            }
+                            dr["Distinguished Name"] = rrw.Properties["DistinguishedName"].Value.ToString();
+                            dr["Alias"] = rrw.Properties["Alias"].Value.ToString();
+                            dr["Identity"] = rrw.Properties["Identity"].Value.ToString();
+                            // ObjectType holds the parent group's Identity, which links each
+                            // member row to its group.
+                            dr["ObjectType"] = Identity;
+                            // Saved as NULL, because empty cells are converted to NULL when the
+                            // rows are inserted.
+                            dr["Recipient Type"] = "";
+                            // Converts using the current culture, whereas Current Date is
+                            // formatted with the invariant culture.
+                            dr["Created Date"] = Convert.ToDateTime(rrw.Properties["WhenCreated"].Value, CultureInfo.CurrentCulture);
+                            dr["Modified Date"] = Convert.ToDateTime(rrw.Properties["WhenChanged"].Value, CultureInfo.CurrentCulture);
+                            dr["Session Index"] = MHpLPZ + 1;
+                            dr["Current Date"] = AddDataBasedOnType(dmw.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+                            dr["Context Login"] = Environment.UserDomainName + "\\" + Environment.UserName;
+                            dtData.Rows.Add(dr);
+                            dtData.AcceptChanges();
+                        }
+                    }
+                }
+                catch (Exception ex) {
+                    ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "WriteGroupUserstoDB", ex.Message);
+                }
+                if (dtData.Rows.Count > 0) {
+                    if (tr.ToString().ToLower().Contains("sqlconnection")) {
+                        SqlConnection conn = (SqlConnection)tr;
+                        try {
+                            conn.Open();
+                        }
+                        catch { };
+                        using (SqlBulkCopy sqlBulkCopy = new SqlBulkCopy(conn)) {
+                            sqlBulkCopy.BatchSize = 100;
+                            sqlBulkCopy.BulkCopyTimeout = 0;
+                            sqlBulkCopy.DestinationTableName = owp0eZ;
+                            sqlBulkCopy.WriteToServer(dtData);
+                        }
+                        ts = dtCon(string.Format("[dbo].[{0}]", owp0eZ), conn, "") as DataTable;
+                    }
+                    else if (tr.ToString().ToLower().Contains("oledbconnection")) {
+                        OleDbConnection conn = (OleDbConnection)tr;
+                        try {
+                            conn.Open();
+                        }
+                        catch { };
+                        foreach (DataRow dr1 in dtData.Rows) {
+                            try {
+                                var stringBuilder = new StringBuilder();
+                                stringBuilder.Append(string.Format("INSERT INTO [{0}] ", owp0eZ));
+                                stringBuilder.Append("(");
+
+                                foreach (DataColumn dc in dtData.Columns) {
+                                    try {
+                                        stringBuilder.Append(string.Format("[{0}], ", dc.ColumnName));
+                                    }
+                                    catch (Exception ex) {
+                                        ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "WriteGroupUserstoDB", ex.Message);
+                                    }
+                                }
+
+                                stringBuilder.Remove(stringBuilder.Length - 2, 1);
+                                stringBuilder.Append(")");
+                                stringBuilder.Append(" VALUES (");
+
+                                List<object> values = new List<object>();
+                                foreach (DataColumn dc in dtData.Columns) {
+                                    string strData = dr1[dc.ColumnName].ToString();
+                                    if (strData == "") {
+                                        strData = null;
+                                    }
+                                    stringBuilder.Append("?, ");
+                                    values.Add((object)strData ?? DBNull.Value);
+
+                                }
+
+                                stringBuilder.Remove(stringBuilder.Length - 2, 1);
+                                string SQL = stringBuilder.Append(")").ToString();
+                                if (SQL.ToLower().Contains("[[")) {
+                                    SQL = SQL.Replace("[[", "[");
+                                }
+                                if (SQL.ToLower().Contains("]]")) {
+                                    SQL = SQL.Replace("]]", "]");
+                                }
+                                ExecuteInsert(new OleDbCommand(SQL, conn), values);
+                            }
+                            catch (Exception ex) {
+                                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "WriteGroupUserstoDB", ex.Message);
+                            }
+                        }
+                        ts = dtConn(owp0eZ, conn, "") as DataTable;
+                    }
+                    else {
+                        SQLiteConnection conn = (SQLiteConnection)tr;
+                        try {
+                            conn.Open();
+                        }
+                        catch { };
+                        foreach (DataRow dr1 in dtData.Rows) {
+                            try {
+                                var stringBuilder = new StringBuilder();
+                                stringBuilder.Append(string.Format("INSERT INTO [{0}] ", owp0eZ));
+                                stringBuilder.Append("(");
+
+                                foreach (DataColumn dc in dtData.Columns) {
+                                    try {
+                                        stringBuilder.Append(string.Format("[{0}], ", dc.ColumnName));
+                                    }
+                                    catch (Exception ex) {
+                                        ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "WriteGroupUserstoDB", ex.Message);
+                                    }
+                                }
+
+                                stringBuilder.Remove(stringBuilder.Length - 2, 1);
+                                stringBuilder.Append(")");
+                                stringBuilder.Append(" VALUES (");
+
+                                List<object> values = new List<object>();
+                                foreach (DataColumn dc in dtData.Columns) {
+                                    string strData = dr1[dc.ColumnName].ToString();
+                                    if (strData == "") {
+                                        strData = null;
+                                    }
+                                    stringBuilder.Append(string.Format("@p{0}, ", values.Count));
+                                    values.Add((object)strData ?? DBNull.Value);
+
+                                }
+
+                                stringBuilder.Remove(stringBuilder.Length - 2, 1);
+                                {
+                                    string SQL = stringBuilder.Append(")").ToString();
+                                    if (SQL.ToLower().Contains("[[")) {
+                                        SQL = SQL.Replace("[[", "[");
+                                    }
+                                    if (SQL.ToLower().Contains("]]")) {
+                                        SQL = SQL.Replace("]]", "]");
+                                    }
+                                    ExecuteInsert(new SQLiteCommand(SQL, conn), values);
+                                }
+                            }
+                            catch (Exception ex) {
+                                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "WriteGroupUserstoDB", ex.Message);
+                            }
+                        }
+                        ts = dtConnSQLite(owp0eZ, conn, "") as DataTable;
+                    }
+                    // kqIef moves to this call's timestamp, so after SyncGroups it reflects the
+                    // last group processed.
+                    kqIef = dmw;
+                }
+            }
+            catch (Exception ex) {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "WriteGroupUserstoDB", ex.Message);
+            }
+        }
+        #endregion
+    }
+}

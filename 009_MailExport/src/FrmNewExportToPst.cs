@@ -1,0 +1,857 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using System.Net;
+using System.Net.Security;
+using System.Security.Cryptography.X509Certificates;
+using ExchangeMailExtractor;
+using Microsoft.Exchange.WebServices.Data;
+using System.IO;
+using Pelvera.Office.Application.Logging;
+using System.Runtime.ExceptionServices;
+
+namespace MailExport
+{
+    public partial class FrmNewExportToPst : Form
+    {
+        private void LoadEditFolderItemConditions()
+        {
+            try
+            {
+                if (isEditMode)
+                {
+                    string outputPath = string.Empty;
+                    string fileOperationSettingsPath = string.Empty;
+                    string folderDetailsPath = string.Empty;
+                    string itemConditionsPath = string.Empty;
+                    string selectedFoldersPath = string.Empty;
+                    string scheduledetailsPath = string.Empty;
+
+                    try
+                    {
+                        // The config folder under the machine-wide application data path is
+                        // created when absent, so the settings.xml check below runs against an
+                        // existing directory.
+                        string appDataTaskPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Examplesoft",
+                                           "Examplesoft Office 365 Management Suite", "6x", "Config");
+                        if (!Directory.Exists(appDataTaskPath))
+                        {
+                            Directory.CreateDirectory(appDataTaskPath);
+                        }
+                        string appDataPath = string.Format("{0}\\settings.xml", appDataTaskPath);
+                        // Without settings.xml, the task files are looked up under the common
+                        // documents folder in a subfolder named by ahc. Otherwise the root
+                        // location comes from settings.xml.
+                        if (!File.Exists(appDataPath))
+                        {
+                            outputPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments),
+                                           "Examplesoft Office 365 Management Suite", "Task Settings", "Mail Export", ahc);
+
+                            fileOperationSettingsPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}\\{5}.xml", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments),
+                                           "Examplesoft Office 365 Management Suite", "Task Settings", "Mail Export", ahc, ahc);
+
+                            scheduledetailsPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}\\{5}.xml", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments),
+                                           "Examplesoft Office 365 Management Suite", "Task Settings", "Mail Export", ahc, "ScheduleDetails");
+
+                            folderDetailsPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}\\{5}.xml", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments),
+                                           "Examplesoft Office 365 Management Suite", "Task Settings", "Mail Export", ahc, "FolderConditions");
+
+                            itemConditionsPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}\\{5}.xml", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments),
+                                           "Examplesoft Office 365 Management Suite", "Task Settings", "Mail Export", ahc, "ItemConditions");
+
+                            selectedFoldersPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}\\{5}.xml", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments),
+                                           "Examplesoft Office 365 Management Suite", "Task Settings", "Mail Export", ahc, "SelectedFolders");
+                        }
+                        else
+                        {
+                            XDocument loadAppdata = XDocument.Load(appDataPath);
+                            IEnumerable<XElement> query = loadAppdata.Descendants("AppdataFolder");
+
+                            // Each AppdataFolder entry overwrites every path, so the last entry
+                            // with a readable Location wins. An entry without a Location element
+                            // throws, is logged, and leaves the earlier paths in place.
+                            foreach (XElement appdataFolderEntry in query)
+                            {
+                                try
+                                {
+                                    outputPath = string.Format("{0}\\{1}\\{2}\\{3}", appdataFolderEntry.Element("Location").Value,
+                                           "Task Settings", "Mail Export", ahc);
+
+                                    fileOperationSettingsPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}.xml", appdataFolderEntry.Element("Location").Value,
+                                           "Task Settings", "Mail Export", ahc, ahc);
+
+                                    scheduledetailsPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}.xml", appdataFolderEntry.Element("Location").Value,
+                                           "Task Settings", "Mail Export", ahc, "ScheduleDetails");
+
+                                    folderDetailsPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}.xml", appdataFolderEntry.Element("Location").Value,
+                                           "Task Settings", "Mail Export", ahc, "FolderConditions");
+
+                                    itemConditionsPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}.xml", appdataFolderEntry.Element("Location").Value,
+                                           "Task Settings", "Mail Export", ahc, "ItemConditions");
+
+                                    selectedFoldersPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}.xml", appdataFolderEntry.Element("Location").Value,
+                                           "Task Settings", "Mail Export", ahc, "SelectedFolders");
+                                }
+                                catch (Exception ex)
+                                {
+                                    ErrorLog.ActiveErrorLogWriter.WriteToLog("ExchangeConnector", "AppDataFolderRead", ex.Message);
+                                }
+                            }
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        ErrorLog.ActiveErrorLogWriter.WriteToLog("ExchangeConnector", "LoadEditFolderItemCOnditions", ex.Message);
+                    }
+
+                    // If building the paths threw, they are still empty strings. File.Exists
+                    // returns false for an empty string, so loading the saved folders and
+                    // conditions is skipped.
+                    if (File.Exists(selectedFoldersPath))
+                    {
+                        XDocument groupsSelectedFolders = XDocument.Load(selectedFoldersPath);
+                        IEnumerable<XElement> foldersQuery = groupsSelectedFolders.Descendants("FolderIds");
+                        List<ExchangeFolderMapping> oFolderMap = new List<ExchangeFolderMapping>();
+                        #region Mark checkboxes
+
+                        // The folder type boxes are cleared first, so only the ids found in the
+                        // saved file end up checked.
+                        B9Tv8Z.Checked = false;
+                        ajh.Checked = false;
+                        ajb.Checked = false;
+                        ajc.Checked = false;
+                        enUpqZ.Checked = false;
+                        ajd.Checked = false;
+                        aje.Checked = false;
+                        NmbxF.Checked = false;
+                        akr.Checked = false;
+                        ROIMa.Checked = false;
+                        XtVWH.Checked = false;
+                        akn.Checked = false;
+                        ajf.Checked = false;
+                        #endregion
+
+                        // Each FolderIds entry has its own try, so an entry without a FolderId
+                        // element is logged and the rest still load. Ids that match no branch are
+                        // ignored.
+                        foreach (XElement folderEntry in foldersQuery)
+                        {
+                            try
+                            {
+                                string folderId = folderEntry.Element("FolderId").Value;
+                                if (folderId == "publicfolders")
+                                {
+                                    B9Tv8Z.Checked = true;
+                                }
+                                else if (folderId == "publicfoldersrecursive")
+                                {
+                                    ajh.Checked = true;
+                                }
+                                else if (folderId == "messagefoldersrecursive")
+                                {
+                                    ajb.Checked = true;
+                                }
+                                else if (folderId == "inbox")
+                                {
+                                    ajc.Checked = true;
+                                }
+                                else if (folderId == "drafts")
+                                {
+                                    enUpqZ.Checked = true;
+                                }
+                                else if (folderId == "contacts")
+                                {
+                                    akr.Checked = true;
+                                }
+                                else if (folderId == "tasks")
+                                {
+                                    ROIMa.Checked = true;
+                                }
+                                else if (folderId == "calendar")
+                                {
+                                    XtVWH.Checked = true;
+                                }
+                                else if (folderId == "sentitems")
+                                {
+                                    ajd.Checked = true;
+                                }
+                                else if (folderId == "deleteditems")
+                                {
+                                    aje.Checked = true;
+                                }
+                                else if (folderId == "dumpster")
+                                {
+                                    akq.Checked = true;
+                                }
+                                else if (folderId == "onlinearchive")
+                                {
+                                    akn.Checked = true;
+                                }
+                                else if (folderId == "custom")
+                                {
+                                    ajf.Checked = true;
+                                }
+                            }
+                            catch (Exception ex)
+                            {
+                                ErrorLog.ActiveErrorLogWriter.WriteToLog("ExchangeConnector", "Loadeditfolderitemconditions()", ex.Message);
+                            }
+                        }
+                    }
+                    if (File.Exists(itemConditionsPath))
+                    {
+                        // Every Join entry becomes either a grid row or an incremental checkbox
+                        // state. Entries whose property matches no case are dropped.
+                        XDocument foldercondition_join = XDocument.Load(itemConditionsPath);
+                        IEnumerable<XElement> foldercondition_joinQuery = foldercondition_join.Descendants("Join");
+                        foreach (XElement _joinConditionQuery in foldercondition_joinQuery)
+                        {
+                            try
+                            {
+                                IEnumerable<System.Windows.Forms.DataGridViewRow> drcheckRecbeforeItem;
+                                IEnumerable<System.Windows.Forms.DataGridViewRow> drcheckBodyItem;
+                                IEnumerable<System.Windows.Forms.DataGridViewRow> drcheckSndritem;
+                                IEnumerable<System.Windows.Forms.DataGridViewRow> drcheckCategoriesItem;
+                                string propertyName = _joinConditionQuery.Element("property").Value;
+                                string conditionName = _joinConditionQuery.Element("condition").Value;
+                                string value = _joinConditionQuery.Element("value").Value;
+                                // bool.Parse accepts only "True" or "False", ignoring case. Any
+                                // other value throws, and that whole join entry is logged and
+                                // skipped.
+                                bool isExclude = bool.Parse(_joinConditionQuery.Element("exclude").Value);
+                                // The key joins property, condition and value with no separator.
+                                // For example, "subject", "contains" and "report" give
+                                // "subjectcontainsreport". It is stored as the row Tag and used to
+                                // avoid adding the same condition twice.
+                                string key = string.Format("{0}{1}{2}", propertyName, conditionName, value);
+                                // Incremental conditions do not add rows. They only set the
+                                // created or modified incremental checkboxes.
+                                if (conditionName.ToLower() != "incremental")
+                                {
+                                    switch (propertyName.ToLower())
+                                    {
+                                        case "received":
+                                        case "sent":
+                                        case "created":
+                                        case "modified":
+                                            // Date properties go to the Nemgf grid. The other
+                                            // cases route subject and body to ajo, sender and
+                                            // recipient fields to gnfz9, and the remaining flags
+                                            // to ZKyqZZ.
+                                            drcheckRecbeforeItem = Nemgf.Rows.Cast<System.Windows.Forms.DataGridViewRow>().Where(x => x.Tag == key);
+                                            if (drcheckRecbeforeItem.ToList().Count == 0)
+                                            {
+                                                // The cells are added in column order: property,
+                                                // condition, value, exclude flag, then the image at
+                                                // index 1 of aki.
+                                                int newRowIdx_P1 = Nemgf.Rows.Add(propertyName, conditionName, value, isExclude, aki.Images[1]);
+                                                Nemgf.Rows[newRowIdx_P1].Tag = key;
+                                            }
+                                            break;
+                                        case "subject":
+                                        case "body":
+                                            drcheckSndritem = ajo.Rows.Cast<System.Windows.Forms.DataGridViewRow>().Where(x => x.Tag == key);
+                                            if (drcheckSndritem.ToList().Count == 0)
+                                            {
+                                                int newRowIdx_P2 = ajo.Rows.Add(propertyName, conditionName, value, isExclude, aki.Images[1]);
+                                                ajo.Rows[newRowIdx_P2].Tag = key;
+                                            }
+                                            break;
+                                        case "from":
+                                        case "to":
+                                        case "cc":
+                                            drcheckBodyItem = gnfz9.Rows.Cast<System.Windows.Forms.DataGridViewRow>().Where(x => x.Tag == key);
+                                            if (drcheckBodyItem.ToList().Count == 0)
+                                            {
+                                                int newRowIdx_P3 = gnfz9.Rows.Add(propertyName, conditionName, value, isExclude, aki.Images[1]);
+                                                gnfz9.Rows[newRowIdx_P3].Tag = key;
+                                            }
+                                            break;
+                                        case "categories":
+                                        case "read or unread":
+                                        case "hasattachments":
+                                        case "importance":
+                                        case "size":
+                                            drcheckCategoriesItem = ZKyqZZ.Rows.Cast<System.Windows.Forms.DataGridViewRow>().Where(x => x.Tag == key);
+                                            if (drcheckCategoriesItem.ToList().Count == 0)
+                                            {
+                                                int newRowIdx_P4 = ZKyqZZ.Rows.Add(propertyName, conditionName, value, isExclude, aki.Images[1]);
+                                                ZKyqZZ.Rows[newRowIdx_P4].Tag = key;
+                                            }
+                                            break;
+                                        default: break;
+                                    }
+                                }
+                                else
+                                {
+                                    // Both boxes are reset for every incremental entry, so with
+                                    // several such entries only the last one read decides which
+                                    // box stays checked.
+                                    ajs.Checked = false;
+                                    ajt.Checked = false;
+                                    switch (propertyName.ToLower())
+                                    {
+                                        case "created":
+                                            ajs.Checked = true;
+                                            break;
+                                        case "modified":
+                                            ajt.Checked = true;
+                                            break;
+                                    }
+                                }
+
+                            }
+                            catch (Exception ex)
+                            {
+                                ErrorLog.ActiveErrorLogWriter.WriteToLog("ExchangeCOnnector", "LoadEditFolderItemCOnditions_itemconditionspath()", ex.Message);
+                            }
+                        }
+                    }
+                }
+
+            }
+            catch (Exception exx)
+            {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog("ExchangeCOnnector", "LoadEditFolderItemCOnditions_itemconditionspath()", exx.Message);
+            }
+        }
+
+        #region Custom Operations
+
+        /// <summary>
+        /// Returns false after showing a warning when nothing is selected. As a side effect it
+        /// rebuilds folderTypesSelected from the checked boxes' Tag values, or checkedNodes from
+        /// the tree, depending on which radio button is on.
+        /// </summary>
+        private bool ValidateFolderSelection()
+        {
+            bool returnVal = true;
+            if (SMQS3.Checked)
+            {
+                int folderCount = 0;
+                // Replaced on every call, so a failed validation leaves only the current selection
+                // and nothing from earlier calls.
+                folderTypesSelected = new List<string>();
+                if (B9Tv8Z.Checked)
+                {
+                    folderCount = folderCount + 1;
+                    folderTypesSelected.Add(B9Tv8Z.Tag.ToString());
+                }
+                if (ajh.Checked)
+                {
+                    folderCount = folderCount + 1;
+                    folderTypesSelected.Add(ajh.Tag.ToString());
+                }
+                if (akq.Checked)
+                {
+                    folderCount = folderCount + 1;
+                    folderTypesSelected.Add(akq.Tag.ToString());
+                }
+                if (ajb.Checked)
+                {
+                    folderTypesSelected.Add(ajb.Tag.ToString());
+                }
+                if (ajc.Checked)
+                {
+                    folderCount = folderCount + 1;
+                    folderTypesSelected.Add(ajc.Tag.ToString());
+                }
+                if (akr.Checked)
+                {
+                    folderCount = folderCount + 1;
+                    folderTypesSelected.Add(akr.Tag.ToString());
+                }
+                if (ROIMa.Checked)
+                {
+                    folderCount = folderCount + 1;
+                    folderTypesSelected.Add(ROIMa.Tag.ToString());
+                }
+                if (XtVWH.Checked)
+                {
+                    folderCount = folderCount + 1;
+                    folderTypesSelected.Add(XtVWH.Tag.ToString());
+                }
+                if (enUpqZ.Checked)
+                {
+                    folderCount = folderCount + 1;
+                    folderTypesSelected.Add(enUpqZ.Tag.ToString());
+                }
+                if (ajd.Checked)
+                {
+                    folderCount = folderCount + 1;
+                    folderTypesSelected.Add(ajd.Tag.ToString());
+                }
+                if (aje.Checked)
+                {
+                    folderCount = folderCount + 1;
+                    folderTypesSelected.Add(aje.Tag.ToString());
+                }
+                if (ajf.Checked)
+                {
+                    folderCount = folderCount + 1;
+                    folderTypesSelected.Add(ajf.Tag.ToString());
+                }
+                if (akn.Checked)
+                {
+                    folderCount = folderCount + 1;
+                    folderTypesSelected.Add(akn.Tag.ToString());
+                }
+                if (folderCount == 0)
+                {
+                    MessageBox.Show("Select atleast one folder type to proceed", "Folder Type", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    returnVal = false;
+                }
+
+                // NmbxF is checked only when exactly ten folder types were counted, and is cleared
+                // for any other count.
+                if (folderCount == 10)
+                {
+                    NmbxF.Checked = true;
+                }
+                else
+                {
+                    NmbxF.Checked = false;
+                }
+            }
+            else if (NKbSK.Checked)
+            {
+                // The walk starts at the second level. Root nodes themselves are never collected,
+                // only their descendants.
+                checkedNodes = new List<string>();
+                foreach (TreeNode rootnode in oq8ueZ.Nodes)
+                {
+                    try
+                    {
+                        foreach (TreeNode _folderNode in rootnode.Nodes)
+                        {
+                            try
+                            {
+                                // A checked node without a Tag is skipped here. Its children are
+                                // still walked below.
+                                if (_folderNode.Checked && _folderNode.Tag != null)
+                                {
+                                    checkedNodes.Add(_folderNode.Tag.ToString());
+                                }
+                                if (_folderNode.Nodes.Count > 0)
+                                {
+                                    GetSubNodesTag(_folderNode, ref checkedNodes);
+                                }
+                            }
+                            catch (Exception ex)
+                            {
+                                ErrorLog.ActiveErrorLogWriter.WriteToLog("Exchangeconnector", "fldsvalidation_listItem.Nodes", ex.Message);
+                            }
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        ErrorLog.ActiveErrorLogWriter.WriteToLog("Exchangeconnector", "fldsvalidation_tvExchangeStructure.Nodes", ex.Message);
+                    }
+                }
+                if (checkedNodes.Count == 0)
+                {
+                    returnVal = false;
+                    MessageBox.Show("Select atleast one folder to continue", "Available Folders", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                }
+            }
+            return returnVal;
+        }
+
+        /// <summary>
+        /// Depth-first walk adding the Tag of every checked descendant. Each node has its own try,
+        /// so a checked node with a null Tag throws before its children are visited. That subtree
+        /// is logged and skipped while its siblings continue.
+        /// </summary>
+        private void GetSubNodesTag(TreeNode parentNode, ref List<string> NodesTag)
+        {
+            foreach (TreeNode treeNode in parentNode.Nodes)
+            {
+                try
+                {
+                    if (treeNode.Checked)
+                    {
+                        NodesTag.Add(treeNode.Tag.ToString());
+                    }
+                    if (treeNode.Nodes.Count > 0)
+                    {
+                        GetSubNodesTag(treeNode, ref NodesTag);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    ErrorLog.ActiveErrorLogWriter.WriteToLog("Exchangeconnector", "GetSubNodesTag", ex.Message);
+                }
+            }
+        }
+
+        #endregion
+
+        private void btnRecRemove_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                ListView.SelectedIndexCollection indexes = akk.SelectedIndices;
+                foreach (var selectedIndex in indexes)
+                {
+                    try
+                    {
+                        ListViewItem newItem = akk.Items[int.Parse(selectedIndex.ToString())];
+                        akk.Items.Remove(newItem);
+
+                        //To select an item if selected is removed from group
+                        if (int.Parse(selectedIndex.ToString()) != 0)
+                        {
+                            akk.Items[int.Parse(selectedIndex.ToString()) - 1].Selected = true;
+                            akk.Select();
+                        }
+                        else if (akk.Items.Count > 0)
+                        {
+                            akk.Items[0].Selected = true;
+                            akk.Select();
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        ErrorLog.ActiveErrorLogWriter.WriteToLog("ExchangeConnector", "btnRecRemove_Click_lvSelectedItems", ex.Message);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog("ExchangeConnector", "btnRecRemove_Click", ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Keeps the aja tab in step with the chosen radio button: index 0 for folder types.
+        /// </summary>
+        private void rbSelectfromEXCH_Click(object sender, EventArgs e)
+        {
+            if (SMQS3.Checked)
+            {
+                aja.SelectedIndex = 0;
+            }
+        }
+
+        /// <summary>
+        /// Index 1 shows the available folders tree.
+        /// </summary>
+        private void rbAvailableFoldersf_Click(object sender, EventArgs e)
+        {
+            if (NKbSK.Checked)
+            {
+                aja.SelectedIndex = 1;
+            }
+        }
+
+        /// <summary>
+        /// The first click only sets the flag, which the folder loop checks between folders.
+        /// Further clicks before GetFolderByTypes resets it show a wait message.
+        /// </summary>
+        private void btnStop_Click(object sender, EventArgs e)
+        {
+            if (isCancelled == true)
+            {
+                MessageBox.Show("Cancellation is in progress. Please wait...", "Load Mailboxes", MessageBoxButtons.OK, MessageBoxIcon.Information);
+            }
+            isCancelled = true;
+        }
+
+        /// <summary>
+        /// Runs on the worker thread, so every control access goes through Invoke when required.
+        /// </summary>
+        private void backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
+        {
+            try
+            {
+                // If cancellation is already pending, nothing is shown or loaded.
+                if (!aho.CancellationPending)
+                {
+                    if (ajk.InvokeRequired)
+                    {
+                        oq8ueZ.Invoke((MethodInvoker)delegate
+                        {
+                            ajk.Visible = true;
+                        });
+                    }
+                    else
+                    {
+                        ajk.Visible = true;
+                    }
+                    GetFolderByTypes();
+                }
+            }
+            catch (Exception ex)
+            {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog("ExchangeConnector", "backgroundWorker1_DoWork", ex.Message);
+            }
+
+        }
+
+        private void GetFolderByTypes()
+        {
+            try
+            {
+                // The stop flag is cleared at the start of each load, so a stop from an earlier
+                // run does not cut this one short.
+                isCancelled = false;
+                // The callback is set on ServicePointManager and so applies to every HTTPS
+                // connection in the process. It accepts a certificate only when there are no SSL
+                // policy errors.
+                ServicePointManager.ServerCertificateValidationCallback = myRemoteCertificateValidationCallback;
+                string exchVersion = string.Empty;
+                string username = string.Empty;
+                string password = string.Empty;
+                string domain = string.Empty;
+                username = onlineUsername;
+                password = onlinePassword;
+
+                ExchangeMail _isolatedPstMail = new ExchangeMail();
+                ServicePointManager.ServerCertificateValidationCallback = myRemoteCertificateValidationCallback;
+
+                vv4AJZ.Credentials = new WebCredentials(username, password);
+                vv4AJZ.WebProxy = setProxy();
+                vv4AJZ.TraceEnabled = true;
+                // Autodiscover SCP lookup is turned off because the service URL is set directly on
+                // the next line.
+                vv4AJZ.EnableScpLookup = false;
+                vv4AJZ.Url = new Uri("https://outlook.office365.com/EWS/Exchange.asmx");
+                // Version, domain and server name are passed as empty strings. Only the username
+                // and password carry values.
+                _isolatedPstMail.Exchangeversion = exchVersion;
+                _isolatedPstMail.Username = username;
+                _isolatedPstMail.Domainname = domain;
+                _isolatedPstMail.password = password;
+                _isolatedPstMail.Servername = string.Empty;
+                _isolatedPstMail.GetInput();
+
+                _isolatedPstMail.Connect(vv4AJZ);
+
+                if (H6gwsZ.InvokeRequired)
+                {
+                    H6gwsZ.Invoke((MethodInvoker)delegate
+                    {
+                        H6gwsZ.Text = "Loading folders...";
+                    });
+                }
+                else
+                {
+                    H6gwsZ.Text = "Loading folders...";
+                }
+
+                // exchgConnType picks the public folder tree. Any other value loads the standard
+                // mailbox folders.
+                if (exchgConnType == "publicfolders")
+                {
+                    GetPublicFoldersStructure(_isolatedPstMail);
+                }
+                else
+                {
+                    GetStandardFoldersStructure(_isolatedPstMail);
+                }
+
+                if (oq8ueZ.InvokeRequired)
+                {
+                    oq8ueZ.Invoke((MethodInvoker)delegate
+                    {
+                        // This expects the tree to already hold a root node at index 0. Otherwise
+                        // the exception is caught and logged below.
+                        oq8ueZ.Nodes[0].Expand();
+                    });
+                }
+                else
+                {
+                    oq8ueZ.Nodes[0].Expand();
+                }
+            }
+            catch (Exception ex)
+            {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog("ExchangeConnector", "getfolderbytypes()", ex.Message);
+            }
+
+        }
+        /// <summary>
+        /// Returns true only when the SSL policy errors value is None.
+        /// </summary>
+        private static bool myRemoteCertificateValidationCallback(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
+        {
+            bool isOk = sslPolicyErrors == SslPolicyErrors.None;
+            return isOk;
+        }
+        /// <summary>
+        /// Uses the system default proxy. When it has an address, the proxy is given the logged-on
+        /// user's default network credentials, and a copy also becomes WebRequest.DefaultWebProxy.
+        /// The returned proxy has credentials only in that case.
+        /// </summary>
+        private static WebProxy setProxy()
+        {
+            var myProxy = WebProxy.GetDefaultProxy();
+            try
+            {
+                if (myProxy.Address != null)
+                {
+                    myProxy.Credentials = CredentialCache.DefaultNetworkCredentials;
+
+                    WebRequest.DefaultWebProxy = new WebProxy(myProxy.Address, myProxy.BypassProxyOnLocal,
+                                                              myProxy.BypassList, myProxy.Credentials);
+                }
+            }
+            catch (Exception ex)
+            {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog("ExchangeCOnnector", "setProxy()", ex.Message);
+            }
+            return myProxy;
+        }
+        private void GetPublicFoldersStructure(ExchangeMail _exchangeMail)
+        {
+            try
+            {
+                List<WellKnownFolderName> folderNameList = new List<WellKnownFolderName>();
+                // Only the public folders root is requested. The collection read afterwards holds
+                // everything found beneath it.
+                folderNameList.Add(WellKnownFolderName.PublicFoldersRoot);
+
+                _exchangeMail.GetAllFolders(folderNameList, vv4AJZ);
+
+                List<folderCollection> folderCOll = _exchangeMail.FolderCollection;
+
+                if (oq8ueZ.InvokeRequired)
+                {
+                    oq8ueZ.Invoke((MethodInvoker)delegate
+                    {
+                        // Earlier children are cleared so reloading does not duplicate folders.
+                        oq8ueZ.Nodes[0].Nodes.Clear();
+                    });
+                }
+                else
+                {
+                    oq8ueZ.Nodes[0].Nodes.Clear();
+                }
+
+                // The root node is read on the UI thread. The new TreeNode is only a placeholder
+                // until then.
+                TreeNode parentNode = new TreeNode();
+                if (oq8ueZ.InvokeRequired)
+                {
+                    oq8ueZ.Invoke((MethodInvoker)delegate
+                    {
+                        parentNode = oq8ueZ.Nodes[0];
+                    });
+                }
+                else
+                {
+                    parentNode = oq8ueZ.Nodes[0];
+                }
+                TreeNode topNode = new TreeNode();
+                if (oq8ueZ.InvokeRequired)
+                {
+                    oq8ueZ.Invoke((MethodInvoker)delegate
+                    {
+                        topNode = oq8ueZ.Nodes[0];
+                    });
+                }
+                else
+                {
+                    topNode = oq8ueZ.Nodes[0];
+                }
+                int currentCOunt = 0;
+                foreach (folderCollection folderName in folderCOll)
+                {
+                    try
+                    {
+                        // After a stop, the loop keeps iterating but adds nothing more, so the
+                        // tree keeps whatever was loaded up to that point.
+                        if (!isCancelled)
+                        {
+                            currentCOunt = currentCOunt + 1;
+                            // FolderPath is expected to start with a backslash, so index 1 is the
+                            // first level. For example "\Sales\Team" splits into "", "Sales",
+                            // "Team". "Sales" becomes a node under the root, and "Team" goes to
+                            // addchildnode. A path without a backslash throws on index 1, and that
+                            // folder is logged and skipped.
+                            string[] folderPath = folderName.FolderPath.Split('\\');
+                            TreeNode folderNode = new TreeNode();
+                            // Nodes are looked up by name, so the first folder seen with a given
+                            // top-level name supplies that node's Tag. Later folders with the same
+                            // name reuse it.
+                            if (topNode.Nodes[folderPath[1]] == null)
+                            {
+                                if (oq8ueZ.InvokeRequired)
+                                {
+                                    H6gwsZ.Invoke((MethodInvoker)delegate
+                                    {
+                                        H6gwsZ.Text = string.Format("Loading Public Folders {0} of {1}", currentCOunt, folderCOll.Count);
+                                    });
+                                    oq8ueZ.Invoke((MethodInvoker)delegate
+                                    {
+                                        folderNode = topNode.Nodes.Add(folderPath[1], folderPath[1]);
+                                        folderNode.Tag = folderName.Id;
+                                    });
+                                }
+                                else
+                                {
+                                    H6gwsZ.Text = string.Format("Loading Public Folders {0} of {1}", currentCOunt, folderCOll.Count);
+                                    folderNode = topNode.Nodes.Add(folderPath[1], folderPath[1]);
+                                    folderNode.Tag = folderName.Id;
+                                }
+                            }
+                            else
+                            {
+                                if (H6gwsZ.InvokeRequired)
+                                {
+                                    H6gwsZ.Invoke((MethodInvoker)delegate
+                                    {
+                                        H6gwsZ.Text = string.Format("Loading Public Folders {0} of {1}", currentCOunt, folderCOll.Count);
+                                    });
+                                }
+                                else
+                                {
+                                    H6gwsZ.Text = string.Format("Loading Public Folders {0} of {1}", currentCOunt, folderCOll.Count);
+                                }
+                                folderNode = topNode.Nodes[folderPath[1]];
+                            }
+
+                            // Only paths with more than one level below the root need child nodes.
+                            if (folderPath.Length > 2)
+                            {
+                                addchildnode(folderNode, folderPath, folderName, "");
+                            }
+                        }
+
+                    }
+                    catch (Exception ex)
+                    {
+                        ErrorLog.ActiveErrorLogWriter.WriteToLog("ExchangeConnector", "getpublicfolders_foldercoll", ex.Message);
+                    }
+                }
+                // The status text is reset once the loop ends, whether or not it was stopped.
+                if (H6gwsZ.InvokeRequired)
+                {
+                    H6gwsZ.Invoke((MethodInvoker)delegate
+                    {
+                        H6gwsZ.Text = "Loading folders...";
+                    });
+                }
+                else
+                {
+                    H6gwsZ.Text = "Loading folders...";
+                }
+                // Errors that ExchangeMail gathered in strError during the folder fetch are logged
+                // here.
+                if (_exchangeMail.strError != string.Empty && _exchangeMail.strError != null)
+                {
+                    ErrorLog.ActiveErrorLogWriter.WriteToLog("ExchangeConnector", "getpublicfolders()", _exchangeMail.strError);
+                }
+
+            }
+            catch (Exception ex)
+            {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog("ExchangeConnector", "getpublicfolders", ex.Message);
+            }
+
+        }
+    }
+}

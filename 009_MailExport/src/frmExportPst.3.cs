@@ -1,0 +1,1028 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using MailArchiver;
+using System.IO;
+using System.Net;
+using System.Net.Security;
+using System.Security.Cryptography.X509Certificates;
+using PelveraTaskScheduler;
+using ExchangeMailExtractor;
+using Microsoft.Exchange.WebServices.Data;
+using Microsoft.VisualBasic;
+using Pelvera.Office.Application.UI;
+using Pelvera.Office.Application.Logging;
+
+namespace MailExport
+{
+    public partial class frmExportPst : Form
+    {
+        private void LoadEditTaskProperties(string taskName)
+        {
+            try
+            {
+                // Task files live under a common application-data config folder, which is created
+                // here if missing so that later checks for settings.xml have a folder to look in.
+                string configFolder = string.Format("{0}\\{1}\\{2}\\{3}\\{4}",
+                                                    Environment.GetFolderPath(
+                                                        Environment.SpecialFolder.CommonApplicationData), "Pelvera",
+                                                    "Pelvera Office 365 Management Suite", "6x", "Config");
+                if (!Directory.Exists(configFolder))
+                {
+                    Directory.CreateDirectory(configFolder);
+                }
+                // The verbatim-free string "\\\\" yields two backslashes, so the path holds a
+                // doubled separator before settings.xml; Windows path handling collapses it.
+                string configSettingsFile = string.Format("{0}\\\\settings.xml", configFolder);
+                string settingsFile = string.Empty;
+                string scheduleDetailsxFile = string.Empty;
+                string recipientsFile = string.Empty;
+                ScheduleTaskSettings stSettings = new ScheduleTaskSettings();
+                // The task name is shown at once; LoadScheduleProperties later replaces it with
+                // the name stored in the schedule settings when a schedule file exists.
+                kn.Text = taskName;
+
+                #region SETTINGS
+
+                // This recomputes the same config folder and settings.xml path as above, so both
+                // checks always agree.
+                configFolder = string.Format("{0}\\{1}\\{2}\\{3}\\{4}",
+                                             Environment.GetFolderPath(
+                                                 Environment.SpecialFolder.CommonApplicationData), "Pelvera",
+                                             "Pelvera Office 365 Management Suite", "6x", "Config");
+                if (!Directory.Exists(configFolder))
+                {
+                    Directory.CreateDirectory(configFolder);
+                }
+                configSettingsFile = string.Format("{0}\\\\settings.xml", configFolder);
+
+                // Without settings.xml, task files are looked for under common documents, e.g.
+                // "<CommonDocuments>\...\Task Settings\Mail Export\Backup\Backup.xml" for task
+                // "Backup". With it, the Location of each AppdataFolder element is the base
+                // instead.
+                if (!File.Exists(configSettingsFile))
+                {
+                    settingsFile = string.Format("{0}\\{1}\\{2}\\{3}\\{4}\\{5}{6}",
+                                                 Environment.GetFolderPath(
+                                                     Environment.SpecialFolder.CommonDocuments),
+                                                 "Pelvera Office 365 Management Suite",
+                                                 "Task Settings", "Mail Export", taskName, taskName, ".xml");
+                    scheduleDetailsxFile = string.Format("{0}\\{1}\\{2}\\{3}\\{4}\\{5}.xml",
+                                                 Environment.GetFolderPath(
+                                                     Environment.SpecialFolder.CommonDocuments),
+                                                 "Pelvera Office 365 Management Suite",
+                                                 "Task Settings", "Mail Export", taskName, "ScheduleDetails");
+                    recipientsFile = string.Format("{0}\\{1}\\{2}\\{3}\\{4}\\{5}{6}",
+                                                Environment.GetFolderPath(
+                                                    Environment.SpecialFolder.CommonDocuments),
+                                                "Pelvera Office 365 Management Suite",
+                                                "Task Settings", "Mail Export", taskName, "Recipients", ".xml");
+                }
+                else
+                {
+                    XDocument configDoc = XDocument.Load(configSettingsFile);
+                    IEnumerable<XElement> appdataFolders = configDoc.Descendants("AppdataFolder");
+                    // Each AppdataFolder overwrites the three paths, so when several are listed
+                    // the last readable one wins.
+                    foreach (XElement appdataFolder in appdataFolders)
+                    {
+                        // An AppdataFolder with no Location element throws on .Value. That entry
+                        // is logged and skipped, and the paths keep the values from earlier
+                        // entries.
+                        try
+                        {
+                            settingsFile = string.Format("{0}\\{1}\\{2}\\{3}\\{4}{5}",
+                                                         appdataFolder.Element("Location").Value,
+                                                         "Task Settings", "Mail Export", taskName, taskName, ".xml");
+                            scheduleDetailsxFile = string.Format("{0}\\{1}\\{2}\\{3}\\{4}.xml",
+                                                         appdataFolder.Element("Location").Value,
+                                                         "Task Settings", "Mail Export", taskName, "ScheduleDetails");
+                            recipientsFile = string.Format("{0}\\{1}\\{2}\\{3}\\{4}{5}",
+                                                        appdataFolder.Element("Location").Value,
+                                                        "Task Settings", "Mail Export", taskName, "Recipients", ".xml");
+                        }
+                        catch (Exception ex)
+                        {
+                            ErrorLog.ActiveErrorLogWriter.WriteToLog("scheduletaskrunner", "AppDataFolderRead", ex.Message);
+                        }
+                    }
+                }
+
+                #endregion
+
+                // If no path was set, for example because settings.xml had no usable
+                // AppdataFolder, Load throws. The outer catch logs it and the form stays only
+                // partly filled.
+                XDocument xDoc = XDocument.Load(settingsFile);
+                IEnumerable<XElement> taskSettings = xDoc.Descendants("TaskProperties");
+                foreach (XElement taskProperties in taskSettings)
+                {
+                    try
+                    {
+                        // A missing required element throws here. That TaskProperties entry is
+                        // logged and any fields already read keep their values.
+                        it.OnlineUserName = taskProperties.Element("OnlineUserName").Value;
+                        it.ExportLocation = taskProperties.Element("ExportLocation").Value;
+                        it.FileOverwriteCondition = taskProperties.Element("FileOverwriteCondition").Value;
+                        it.TaskType = taskProperties.Element("TaskType").Value;
+                        it.MailBoxType = taskProperties.Element("MailBoxType").Value;
+                        it.RunAs = taskProperties.Element("RunAs").Value;
+
+                        // Defaults are set before the inner try, so settings files without
+                        // SaveFromCsv or CsvPath still load as a manual recipient list. bool.Parse
+                        // accepts "True" or "false" in any case, but nothing else.
+                        it.SaveFromCsv = false;
+                        it.CsvPath = "";
+                        try
+                        {
+                            it.SaveFromCsv = bool.Parse(taskProperties.Element("SaveFromCsv").Value);
+                            it.CsvPath = taskProperties.Element("CsvPath").Value;
+                        }
+                        catch(Exception ex)
+                        {
+                            // The log path is set before every write in this method, so these
+                            // entries go to the Log folder under logFolder.
+                            ErrorLog.ActiveErrorLogWriter.ErrorLogPath = logFolder + "\\Log";
+                            ErrorLog.ActiveErrorLogWriter.WriteToLog("scheduletaskrunner", "scheduletaskrunner()", ex.Message);
+                        }
+                    }
+                    catch(Exception ex)
+                    {
+                        ErrorLog.ActiveErrorLogWriter.ErrorLogPath = logFolder + "\\Log";
+                        ErrorLog.ActiveErrorLogWriter.WriteToLog("scheduletaskrunner", "scheduletaskrunner()", ex.Message);
+                    }
+                }
+
+                try
+                {
+                    // The radio choice between CSV source and manual list follows SaveFromCsv. The
+                    // CSV path box is emptied for manual tasks so no stale path remains.
+                    if (it.SaveFromCsv)
+                    {
+                        mb.Checked = true;
+                        CFa7X.Text = it.CsvPath;
+                    }
+                    else
+                    {
+                        W0b5R.Checked = true;
+                        CFa7X.Text = "";
+                    }
+                }
+                catch (Exception ex)
+                {
+                    ErrorLog.ActiveErrorLogWriter.ErrorLogPath = logFolder + "\\Log";
+                    ErrorLog.ActiveErrorLogWriter.WriteToLog("scheduletaskrunner", "scheduletaskrunner()", ex.Message);
+                }
+
+                // RunAs is shown only for CSV-based tasks; for manual tasks kq keeps whatever it
+                // held.
+                if(it.SaveFromCsv)
+                    kq.Text = it.RunAs;
+
+                // Only the exact value "all" selects jh. Any other value, including empty, selects
+                // jg, which decides below whether saved recipients are listed.
+                if (it.MailBoxType == "all")
+                {
+                    jh.Checked = true;
+                }
+                else
+                {
+                    jg.Checked = true;
+                }
+
+                lg.Text = it.ExportLocation;
+
+                // The values "skip" and "rename" match case-sensitively; anything else selects
+                // cC01Q.
+                if (it.FileOverwriteCondition == "skip")
+                {
+                    ld.Checked = true;
+                }
+                else if (it.FileOverwriteCondition == "rename")
+                {
+                    le.Checked = true;
+                }
+                else
+                {
+                    cC01Q.Checked = true;
+                }
+                // A missing recipients file is not an error; the list simply stays as it was.
+                if (File.Exists(recipientsFile))
+                {
+                    XDocument recipientsDoc = XDocument.Load(recipientsFile);
+                    IEnumerable<XElement> users = recipientsDoc.Descendants("User");
+
+                    foreach (XElement user in users)
+                    {
+                        // A User element without displayName or smtpAddress is logged and skipped,
+                        // so one bad entry does not stop the rest.
+                        try
+                        {
+                            RecipientDetails recipient = new RecipientDetails();
+                            recipient.displayName = user.Element("displayName").Value;
+                            recipient.smtpAddress = user.Element("smtpAddress").Value;
+                            cFyHcZ.Add(recipient);
+                        }
+                        catch (Exception ex)
+                        {
+                            ErrorLog.ActiveErrorLogWriter.ErrorLogPath = logFolder + "\\Log";
+                            ErrorLog.ActiveErrorLogWriter.WriteToLog("scheduletaskrunner", "scheduletaskrunner()", ex.Message);
+                        }
+                    }
+                }
+
+                // Recipients reach the list view only when jg was checked by the MailBoxType step
+                // above, so that step must run first.
+                if (jg.Checked)
+                {
+                    if (cFyHcZ.Count > 0)
+                    {
+                        foreach (RecipientDetails r in cFyHcZ)
+                        {
+                            try
+                            {
+                                string key = string.Format("{0}{1}", r.displayName, r.smtpAddress);
+                                if (!jk.Items.ContainsKey(key))
+                                {
+                                    ListViewItem itm = new ListViewItem(r.displayName);
+                                    // An address holding '|' is split and its first and third
+                                    // parts become the sub-items, e.g. "a|b|c" shows "a" and "c".
+                                    // An address without '|' is shown whole.
+                                    if (r.smtpAddress.Contains('|'))
+                                    {
+                                        string[] email = r.smtpAddress.Split('|');
+                                        itm.SubItems.Add(email[0]);
+                                        itm.SubItems.Add(email[2]);
+                                    }
+                                    else
+                                    {
+                                        itm.SubItems.Add(r.smtpAddress);
+                                    }
+                                    itm.ImageIndex = 0;
+                                    itm.Name = string.Format("{0}{1}", r.displayName, r.smtpAddress);
+                                    jk.Items.Add(itm);
+                                }
+                            }
+                            catch (Exception ex)
+                            {
+                                ErrorLog.ActiveErrorLogWriter.WriteToLog(iq,
+                                                                  "Edittaskloadproperties_loadrecipientslstView",
+                                                                  ex.Message);
+                            }
+                        }
+                    }
+                }
+                // Only the file's existence is checked here; LoadScheduleSettings is given the
+                // task name, not this path. Without a file, NkoNRZ is checked instead.
+                if (File.Exists(scheduleDetailsxFile))
+                {
+                    ScheduleTaskSettings ss = new ScheduleTaskSettings();
+                    stSettings = ss.LoadScheduleSettings(taskName);
+                    LoadScheduleProperties(stSettings);
+                }
+                else
+                {
+                    NkoNRZ.Checked = true;
+                }
+            }
+            catch (Exception ex)
+            {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog("frmexporttopst", "edittaskloadproperties", ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// This loads the first trigger into the schedule panels. Any failure is logged and leaves
+        /// the controls as far as they got.
+        /// </summary>
+        private void LoadScheduleProperties(ScheduleTaskSettings settings)
+        {
+            try
+            {
+                // Only the first trigger is used. An empty Triggers list throws and is logged, and
+                // no panel is changed.
+                ScheduleTrigger trigger = settings.Triggers[0];
+                var scheduleType = GetScheduleTypeInString(trigger.ScheduleRunType);
+                // IndexOf returns -1 when the text is not a combo item, and SelectedIndex -1
+                // clears the selection. Monthlyoccur maps to an empty string, so it always gives
+                // -1 here.
+                var index = km.Items.IndexOf(scheduleType);
+                km.SelectedIndex = index;
+
+                // All schedule panels are hidden first so that the switch shows at most one,
+                // docked to fill and brought to front.
+                ki.Visible = false;
+                ju.Visible = false;
+                kb.Visible = false;
+                js.Visible = false;
+                AiZokZ.Visible = false;
+                kn.Text = settings.ScheduleTaskName;
+                jo.Checked = true;
+                jp.Enabled = true;
+                // The start time is set for every run type; Once also copies it into its own
+                // picker below.
+                T0rKR.Value = trigger.StartDateTime;
+                switch (trigger.ScheduleRunType)
+                {
+                    case ScheduleTaskRunType.Daily:
+                        ki.Visible = true;
+                        ki.Dock = DockStyle.Fill;
+                        ki.BringToFront();
+                        kj.Value = trigger.DaysInterval;
+                        break;
+                    case ScheduleTaskRunType.Monthly:
+                        kb.Visible = true;
+                        kb.Dock = DockStyle.Fill;
+                        kb.BringToFront();
+                        // DaysOfMonth is stored as text and parsed as a decimal. A non-numeric
+                        // value throws, and the outer catch logs it after the monthly panel is
+                        // already shown.
+                        kj.Value = decimal.Parse(trigger.DaysOfMonth);
+                        break;
+                    case ScheduleTaskRunType.Monthlyoccur:
+                        kb.Visible = true;
+                        kb.Dock = DockStyle.Fill;
+                        kb.BringToFront();
+                        kd.Checked = true;
+                        ke.Text = trigger.SelectedWeekParts;
+                        kh.Text = trigger.SelectedWeekDays;
+                        SelectMonths selectiveMonths = new SelectMonths(trigger.SelectedMonths);
+                        break;
+                    case ScheduleTaskRunType.Weekly:
+                        // All seven day boxes are cleared first so that only days named in the
+                        // saved string end up checked.
+                        jy.Checked = false;
+                        ArHZx.Checked = false;
+                        jw.Checked = false;
+                        yXepuZ.Checked = false;
+                        jx.Checked = false;
+                        vWG0nZ.Checked = false;
+                        UlUCKZ.Checked = false;
+                        string[] days = null;
+                        // The days are split on " | " with a binary, case-sensitive compare and no
+                        // count limit. For example, "MONDAY | FRIDAY" gives two entries, and names
+                        // not in exact upper case match no case below.
+                        days = Strings.Split(trigger.SelectedWeekDays, " | ", -1, CompareMethod.Binary);
+
+                        int i = 0;
+                        // UBound returns the last index, so the loop covers every entry; an empty
+                        // input gives one empty entry that matches nothing.
+                        for (i = 0; i <= Information.UBound(days, 1); i++)
+                        {
+                            switch (days[i].ToString())
+                            {
+                                case "MONDAY":
+                                    jy.Checked = true;
+                                    break;
+                                case "TUESDAY":
+                                    ArHZx.Checked = true;
+                                    break;
+                                case "WEDNESDAY":
+                                    jw.Checked = true;
+                                    break;
+                                case "THURSDAY":
+                                    yXepuZ.Checked = true;
+                                    break;
+                                case "FRIDAY":
+                                    jx.Checked = true;
+                                    break;
+                                case "SATURDAY":
+                                    vWG0nZ.Checked = true;
+                                    break;
+                                case "SUNDAY":
+                                    UlUCKZ.Checked = true;
+                                    break;
+                            }
+                        }
+                        ju.Visible = true;
+                        ju.Dock = DockStyle.Fill;
+                        ju.BringToFront();
+                        jv.Value = trigger.WeeksInterval;
+                        break;
+                    case ScheduleTaskRunType.Once:
+                        js.Visible = true;
+                        js.Dock = DockStyle.Fill;
+                        js.BringToFront();
+                        flb9MZ.Value = trigger.StartDateTime;
+                        break;
+                    case ScheduleTaskRunType.Onidle:
+                        AiZokZ.Visible = true;
+                        AiZokZ.Dock = DockStyle.Fill;
+                        AiZokZ.BringToFront();
+                        break;
+                    // Startup and logon runs have no options panel, so every panel stays hidden.
+                    case ScheduleTaskRunType.AtSystemStartup:
+                        break;
+                    case ScheduleTaskRunType.AtLogon:
+                        break;
+                    // Any other run type falls back to the daily panel and interval.
+                    default:
+                        ki.Visible = true;
+                        ki.Dock = DockStyle.Fill;
+                        ki.BringToFront();
+                        kj.Value = trigger.DaysInterval;
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, "loadscheduleproperties", ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// This gives the combo-box text for a run type. Types not listed, such as Monthlyoccur,
+        /// give an empty string.
+        /// </summary>
+        private string GetScheduleTypeInString(ScheduleTaskRunType scheduleRunType)
+        {
+            string choice = string.Empty;
+            try
+            {
+                switch (scheduleRunType)
+                {
+                    case ScheduleTaskRunType.Daily:
+                        choice = "Daily";
+                        break;
+                    case ScheduleTaskRunType.Weekly:
+                        choice = "Weekly";
+                        break;
+                    case ScheduleTaskRunType.Monthly:
+                        choice = "Monthly";
+                        break;
+                    case ScheduleTaskRunType.Once:
+                        choice = "Once";
+                        break;
+                    case ScheduleTaskRunType.AtSystemStartup:
+                        choice = "At System startup";
+                        break;
+                    case ScheduleTaskRunType.AtLogon:
+                        choice = "At Logon";
+                        break;
+                    case ScheduleTaskRunType.Onidle:
+                        choice = "When idle";
+                        break;
+
+                }
+            }
+            catch (Exception ex)
+            {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, "GetScheduleTypeInString", ex.Message);
+            }
+            return choice;
+        }
+
+        #region EVENTS & DELEGATES
+
+        /// <summary>
+        /// This is an empty handler for events that need no action.
+        /// </summary>
+        private void OnNoOpEvent(object sender, EventArgs e)
+        {
+        }
+
+        private void btnCancel_Click(object sender, EventArgs e)
+        {
+            if (MessageBox.Show("Are you sure you want close this wizard?", "Task Scheduler", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
+            {
+                this.Close();
+            }
+        }
+
+        private void linkLabel_graphdeprecation_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+        {
+            System.Diagnostics.Process.Start("https://support.microsoft.com/en-us/kb/829918");
+        }
+
+        /// <summary>
+        /// This returns true only when the default proxy has a non-empty address. A null address
+        /// throws, which is caught and treated as no proxy.
+        /// </summary>
+        private bool UseProxy()
+        {
+            bool retval = false;
+            try
+            {
+                WebProxy webProxy = WebProxy.GetDefaultProxy();
+                if(webProxy.Address.AbsoluteUri != string.Empty)
+                {
+                    retval = true; 
+                }
+                
+            }
+            catch (Exception)
+            {
+                retval = false;
+            }
+            return retval;
+        }
+
+        private void backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
+        {
+            try
+            {
+                LoadADusers();
+                PopulateADusers(adusers);
+            }
+            catch(Exception ex)
+            {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, "backgroundWorker1_DoWork", ex.Message);
+            }
+        }
+
+        private void backgroundWorker1_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+
+        }
+
+        /// <summary>
+        /// For "LoadOutlookUsers" this shows a cancellable marquee progress bar, posts a status
+        /// message, then loads and shows the users.
+        /// </summary>
+        private void ProcessStatus_ProcessStart(object sender, ProcessStartEventArgs e)
+        {
+            try
+            {
+                iRhO3.ShowProgressBar = true;
+                iRhO3.CanCancel = true;
+                iRhO3.MarqueeStyle = true;
+                switch (e.ProcessName)
+                {
+                    case "LoadOutlookUsers":
+                        // Both branches run the load on the UI thread. Invoke from the UI thread
+                        // runs the callback synchronously, so the status update comes before
+                        // LoadADusers.
+                        if (this.InvokeRequired)
+                        {
+                            this.Invoke(new MethodInvoker(() =>
+                            {
+                                ProcssUpdater = new UpdateCallback(Function);
+                                this.Invoke(ProcssUpdater);
+                                LoadADusers();
+                                PopulateADusers(adusers);
+                            }));
+                        }
+                        else
+                        {
+                            ProcssUpdater = new UpdateCallback(Function);
+                            this.Invoke(ProcssUpdater);
+                            LoadADusers();
+                            PopulateADusers(adusers);
+                        }
+                        break;
+                }
+            }
+            catch(Exception ex)
+            {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, "ProcessStatus_ProcessStart", ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// This is the status text shown before the user load starts.
+        /// </summary>
+        private void Function()
+        {
+            iRhO3.OnProcessStatusUpdate("Checking for required permissions...");
+        }
+
+        private void cbEnableFolderFilter_CheckedChanged(object sender, EventArgs e)
+        {
+            ToggleFoldersSelectionPanel();
+        }
+
+        /// <summary>
+        /// Both folder tabs are removed and then re-added according to their check boxes, so each
+        /// appears at most once. Insert(0) puts tpqzDZ ahead of XY8eA when both are checked.
+        /// </summary>
+        private void ToggleFoldersSelectionPanel()
+        {
+            try
+            {
+                TabPage tbMailbox1 = XY8eA;
+                TabPage tbMailbox2 = tpqzDZ;
+                // When called off the UI thread, every tab change is marshalled through Invoke and
+                // runs in the same order as the direct branch.
+                if (ln.InvokeRequired)
+                {
+                    ln.Invoke(new MethodInvoker(() =>
+                    {
+                        ln.TabPages.Remove(XY8eA);
+                    }));
+                    ln.Invoke(new MethodInvoker(() =>
+                    {
+                        ln.TabPages.Remove(tpqzDZ);
+                    }));
+                    if (ll.Checked)
+                    {
+                        ln.Invoke(new MethodInvoker(() =>
+                        {
+                            ln.TabPages.Insert(0, tbMailbox1);
+                        }));
+                    }
+
+                    if (lj.Checked)
+                    {
+                        ln.Invoke(new MethodInvoker(() =>
+                        {
+                            ln.TabPages.Insert(0, tbMailbox2);
+                        }));
+                    }
+                }
+                else
+                {
+                    ln.TabPages.Remove(XY8eA);
+                    ln.TabPages.Remove(tpqzDZ);
+                    if (ll.Checked)
+                    {
+                        ln.TabPages.Insert(0, tbMailbox1);
+                    }
+
+                    if (lj.Checked)
+                    {
+                        ln.TabPages.Insert(0, tbMailbox2);
+                    }
+                }
+
+                // lw and ly follow whether either tab is shown. lm is set visible only here and
+                // only while Pu0LO is checked.
+                if (!ll.Checked && !lj.Checked)
+                {
+                    lw.Visible = false;
+                    ly.Visible = false;
+                    lm.Visible = false;
+                }
+
+                if (ll.Checked || lj.Checked)
+                {
+                    lw.Visible = true;
+                    ly.Visible = true;
+                    if (Pu0LO.Checked)
+                    {
+                        lm.Visible = true;
+                    }
+                }
+
+                if (!ll.Checked && !lj.Checked)
+                {
+                    lw.Visible = false;
+                    ly.Visible = false;
+                    lm.Visible = false;
+                }
+
+                if (ll.Checked || lj.Checked)
+                {
+                    lw.Visible = true;
+                    ly.Visible = true;
+                    if (Pu0LO.Checked)
+                    {
+                        lm.Visible = true;
+                    }
+                }
+            }
+            catch(Exception ex)
+            {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, "ToggleFoldersSelectionPanel", ex.Message);
+            }
+        }
+
+        #endregion
+
+        /// <summary>
+        /// This accepts a server certificate only when there are no SSL policy errors.
+        /// </summary>
+        private bool MyRemoteCertificateValidationCallback(object sender, X509Certificate certificate,
+                                                           X509Chain chain, SslPolicyErrors sslPolicyErrors)
+        {
+            return sslPolicyErrors == SslPolicyErrors.None;
+        }
+
+        /// <summary>
+        /// This builds the mailbox map, connects to Exchange Online with the stored credentials,
+        /// then fills the public and mailbox folder trees and expands their roots.
+        /// </summary>
+        private void GetFolderByTypes()
+        {
+            try
+            {
+                XnNi4Z = new Dictionary<string, string>();
+                // For a manual list, the map is keyed by the address sub-item with the display
+                // name as value. When an address repeats, the first entry is kept.
+                if (W0b5R.Checked)
+                {
+                    foreach (ListViewItem userletem in jk.Items)
+                    {
+                        if (XnNi4Z.ContainsKey(userletem.SubItems[1].Text) == false)
+                        {
+                            XnNi4Z.Add(userletem.SubItems[1].Text, userletem.SubItems[0].Text);
+                        }
+                    }
+                }
+                else
+                {
+                    // For the grid source, a row with an empty cell throws on Value.ToString() and
+                    // is logged and skipped.
+                    for (int i = 0; i <= RQNoR.Rows.Count - 1; i++)
+                    {
+                        try
+                        {
+                            var colFirstName = RQNoR.Rows[i].Cells[0] as DataGridViewTextBoxCell;
+                            var colLastName = RQNoR.Rows[i].Cells[1] as DataGridViewTextBoxCell;
+
+                            if (XnNi4Z.ContainsKey(colLastName.Value.ToString()) == false)
+                            {
+                                XnNi4Z.Add(colFirstName.Value.ToString(), colLastName.Value.ToString());
+                            }
+
+                        }
+                        catch (Exception ex)
+                        {
+                            ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, "getfolderbytypes", ex.Message);
+                        }
+                    }
+                }
+
+                // ir is cleared so that the public-folder loop adds nodes; while it is true, that
+                // loop skips every folder.
+                ir = false;
+
+
+                // The callback is assigned to the process-wide ServicePointManager, so it applies
+                // to every HTTPS request in the process, not just EWS.
+                ServicePointManager.ServerCertificateValidationCallback = MyRemoteCertificateValidationCallback;
+                string exchversion = string.Empty;
+
+
+                string username = string.Empty;
+                string password = string.Empty;
+                string servername = string.Empty;
+
+                #region EXCHANGE SETTINGS
+
+                username = onlineUsername; 
+                password = onlinePassword; 
+
+                #endregion
+
+                ExchangeMail ews = new ExchangeMail();
+                ServicePointManager.ServerCertificateValidationCallback = MyRemoteCertificateValidationCallback;
+                // The service object uses a fixed Office 365 EWS endpoint. SCP lookup is off
+                // because the URL is set directly rather than discovered.
+                vv4AJZ.Credentials = new WebCredentials(username, password);
+                // SetProxy also replaces WebRequest.DefaultWebProxy for the whole process when a
+                // default proxy address exists.
+                vv4AJZ.WebProxy = SetProxy();
+                vv4AJZ.TraceEnabled = false;
+                vv4AJZ.EnableScpLookup = false;
+                vv4AJZ.Url = new Uri("https://outlook.office365.com/EWS/Exchange.asmx");
+                ews.Exchangeversion = exchversion;
+                ews.Username = username;
+                ews.Domainname = string.Empty;
+                ews.password = password;
+                ews.Servername = string.Empty;
+                ews.GetInput();
+                ews.Connect(vv4AJZ);
+
+                if (lt.InvokeRequired)
+                {
+                    lt.Invoke(new MethodInvoker(() =>
+                    {
+                        lt.Text = "Loading public folders...";
+                    }));
+                }
+                else
+                {
+                     lt.Text = "Loading public folders...";
+                }
+
+                GetPublicFolders(ews);
+
+                GetMailboxFolders(ews);
+                // Both trees are expected to have a root node at index 0 after the two loads;
+                // GetPublicFolders always adds one to lp.
+                if (lo.InvokeRequired)
+                {
+                    lo.Invoke(new MethodInvoker(() =>
+                    {
+                        lo.Nodes[0].Expand();
+                    }));
+                }
+                else
+                {
+                    lo.Nodes[0].Expand();
+                }
+
+                if(lp.InvokeRequired)
+                {
+                    lp.Invoke(new MethodInvoker(() =>
+                    {
+                        lp.Nodes[0].Expand();
+                    }));
+                }
+                else
+                {
+                    lp.Nodes[0].Expand();
+                }
+            }
+            catch (Exception e)
+            {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, "getfolderbytypes()", e.Message);
+            }
+        }
+
+        /// <summary>
+        /// This copies the system default proxy with default network credentials into
+        /// WebRequest.DefaultWebProxy and returns the proxy it read. Errors are logged and the
+        /// proxy is still returned.
+        /// </summary>
+        private static WebProxy SetProxy()
+        {
+            WebProxy m = WebProxy.GetDefaultProxy();
+            try
+            {   
+                if (m.Address != null)
+                {
+                    m.Credentials = System.Net.CredentialCache.DefaultNetworkCredentials;
+                    WebRequest.DefaultWebProxy = new WebProxy(m.Address, m.BypassProxyOnLocal, m.BypassList,
+                                                              m.Credentials);
+                }
+            }
+            catch(Exception ex)
+            {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog("MailExport_frmExportPst", "setProxy()", ex.Message);
+            }
+            return m;
+        }
+
+        private void GetPublicFolders(ExchangeMail ews)
+        {
+            try
+            {
+                List<WellKnownFolderName> primaries = new List<WellKnownFolderName>();
+                primaries.Add(WellKnownFolderName.PublicFoldersRoot);
+                ews.GetAllFolders(primaries, vv4AJZ);
+                var secondaryFolders = ews.FolderCollection;
+
+                // The tree is cleared and given a single root, "All Public Folders", so repeated
+                // loads never stack roots.
+                if (lp.InvokeRequired)
+                {
+                    lp.Invoke(new MethodInvoker(() =>
+                    {
+                        lp.Nodes.Clear();
+                    }));
+                    lp.Invoke(new MethodInvoker(() =>
+                    {
+                        lp.Nodes.Add("All Public Folders");
+                    }));
+                    lp.Invoke(new MethodInvoker(() =>
+                    {
+                        lp.Nodes[0].Nodes.Clear();
+                    }));
+                   
+                }
+                else
+                {
+                    lp.Nodes.Clear();
+                    lp.Nodes.Add("All Public Folders");
+                    lp.Nodes[0].Nodes.Clear();
+                }
+
+                TreeNode rootFolder = new TreeNode();
+
+
+                // Invoke blocks until the delegate has run, so rootFolder and topNode hold the
+                // real root once these calls return.
+                if (lp.InvokeRequired)
+                {
+                    lp.Invoke(new MethodInvoker(() =>
+                    {
+                        rootFolder = lp.Nodes[0];
+                    }));
+
+                }
+                else
+                {
+                    rootFolder = lp.Nodes[0];
+                }
+
+
+                TreeNode topNode = new TreeNode();
+                if (lp.InvokeRequired)
+                {
+                    lp.Invoke(new MethodInvoker(() =>
+                    {
+                        topNode = lp.Nodes[0];
+                    }));
+                }
+                else
+                {
+                    topNode = lp.Nodes[0];
+                }
+
+
+                int currentCOunt = 0;
+                // Each folder path hangs under the root by its top-level name. A failing folder is
+                // logged and the loop moves on to the next.
+                foreach (folderCollection folderName in secondaryFolders)
+                {
+                    try
+                    {
+                        if (!ir)
+                        {
+                            // The count is raised before the status update, so the label reads
+                            // 1-based, e.g. "Loading Public Folders 1 of 40".
+                            currentCOunt = currentCOunt + 1;
+                            // Paths are split on '\', and index 1 is taken as the top-level name.
+                            // For example, "\Sales\EU" gives ["", "Sales", "EU"], so "Sales" is
+                            // the first-level node.
+                            string[] folderPath = folderName.FolderPath.Split('\\');
+                            var folderNode = new TreeNode();
+                            // Nodes are keyed by their name, so later folders with the same top
+                            // level reuse the existing node instead of adding a duplicate.
+                            if (topNode.Nodes[folderPath[1]] == null)
+                            {
+                                if (lp.InvokeRequired)
+                                {
+                                    this.lt.Invoke(new MethodInvoker(() =>
+                                                                                 this.lt.Text =
+                                                                                 string.Format(
+                                                                                     "Loading Public Folders {0} of {1}",
+                                                                                     currentCOunt,
+                                                                                     secondaryFolders.Count)));
+
+                                    lp.Invoke(new MethodInvoker(() =>
+                                    {
+                                        folderNode = topNode.Nodes.Add(folderPath[1], folderPath[1]);
+                                    }));
+                                    lp.Invoke(new MethodInvoker(() =>
+                                    {
+                                        folderNode.Tag = folderName.Id;
+                                    }));
+                                }
+                                else
+                                {
+                                    lt.Text = string.Format("Loading Public Folders {0} of {1}", currentCOunt, secondaryFolders.Count);
+                                    folderNode = topNode.Nodes.Add(folderPath[1], folderPath[1]);
+                                    folderNode.Tag = folderName.Id;
+                                }
+                            }
+                            else
+                            {
+                                if(this.lt.InvokeRequired)
+                                {
+                                    this.lt.Invoke(new MethodInvoker(() =>
+                                        {
+                                            this.lt.Text = string.Format("Loading Public Folders {0} of {1}", currentCOunt, secondaryFolders.Count);
+                                        }));
+                                }
+                                else
+                                {
+                                    this.lt.Text = string.Format("Loading Public Folders {0} of {1}", currentCOunt, secondaryFolders.Count);
+                                }
+
+                                folderNode = topNode.Nodes[folderPath[1]];
+                            }
+
+                            // Only paths deeper than one level, such as "\Sales\EU", go on to
+                            // BuildFolderTree below the first-level node.
+                            if (folderPath.Length > 2)
+                            {
+                                BuildFolderTree(folderNode, folderPath, folderName, "", lp);
+                            }
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, "getpublicfolders_foldercoll", e.Message);
+                    }
+                }
+
+                if (this.lt.InvokeRequired)
+                {
+                    this.lt.Invoke(new MethodInvoker(() =>
+                    {
+                        this.lt.Text = "Loading public folders...";
+                    }));
+                }
+                else
+                {
+                    lt.Text = "Loading public folders...";
+                }
+                // Any error text the mail component collected is logged once after all folders are
+                // processed; both null and empty mean none.
+                if (ews.strError != string.Empty && ews.strError != null)
+                {
+                    ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, "getpublicfolders()", ews.strError);
+                }
+            }
+            catch (Exception e)
+            {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, "getpublicfolders", e.Message);
+            }
+        }
+    }
+}

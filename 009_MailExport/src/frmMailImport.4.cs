@@ -1,0 +1,150 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using System.Data;
+using MailArchiver;
+using Microsoft.VisualBasic;
+using Microsoft.Exchange.WebServices.Data;
+using ExchangeMailExtractor;
+using Pelvera.Office.Application.Logging;
+using PelveraSchedulerNamespace;
+using Pelvera.Office.Application.UI;
+using System.ComponentModel;
+
+namespace MailExport
+{
+    public partial class frmMailImport : Form
+    {
+        public delegate void UpdateCallback();
+
+        #region Events
+        #region backgroundWorker3_DoWork
+        private void backgroundWorker3_DoWork(object sender, DoWorkEventArgs e)
+        {
+            OaM5BZ();
+        }
+        #endregion
+
+        #region backgroundWorker3_RunWorkerCompleted
+        private void backgroundWorker3_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            try
+            {
+                // Runs on the UI thread once the background load ends, so list and control updates
+                // here need no invoke.
+                agj();
+                adt.Visible = false;
+                if (isEditMode)
+                {
+                    // Matches rows whose third column equals the saved export location; a list
+                    // with fewer than three columns would throw here and only be logged.
+                    var result = adp.Items.Cast<ListViewItem>().Where(lvItem => lvItem.SubItems[2].Text == zk.ExportLocation);
+                    if (result.ToList().Count > 0)
+                    {
+                        // Only the first match is selected, so duplicate locations still give a
+                        // single selection.
+                        result.ToList()[0].Selected = true;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "backgroundWorker3_RunWorkerCompleted", ex.Message);
+            }
+        }
+        #endregion
+        #endregion
+
+        #region CancelOperation
+        private void UserDetails_Add_OnCancelRequest(object sender,EventArgs e)
+        {
+            // Only sets a flag; the running task must poll it, so cancelling is not immediate.
+            isCancelled = true;
+        }
+        #endregion
+
+        #region ProcessStatus_ProcessStart
+        private void ProcessStatus_ProcessStart(object sender,Pelvera.Office.Application.UI.ProcessStartEventArgs e)
+        {
+            try
+            {
+                // Marquee style is set because the number of users is not known in advance.
+                iRhO3.ShowProgressBar = true;
+                iRhO3.CanCancel = true;
+                iRhO3.MarqueeStyle = true;
+                switch (e.ProcessName)
+                {
+                    case "UserDetailsList":
+                        try
+                        {
+                            // The updater is assigned before the task starts, so the task sees
+                            // this status routine from its first step.
+                            ProcssUpdater = RunListUserDetails;
+                            sECc6();                            
+                        }
+                        catch (Exception ex)
+                        {
+                            Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "ProcessStatus_ProcessStart", ex.Message);
+                        }
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "ProcessStatus_ProcessStart", ex.Message);
+            }
+        }
+        #endregion
+
+        #region RunListUserDetails
+        private void RunListUserDetails()
+        {
+            iRhO3.OnProcessStatusUpdate("Collecting list of users...");
+        }
+        #endregion
+
+        #region tvExchangeStructure_AfterCheck
+        private void tvExchangeStructure_AfterCheck(object sender, TreeViewEventArgs e)
+        {
+            try
+            {
+                // Unknown means the check came from code, including the cascade below; skipping it
+                // stops each child's check from recursing again.
+                if (e.Action != TreeViewAction.Unknown)
+                {
+                    // A leaf has nothing to pass its state on to.
+                    if (e.Node.Nodes.Count > 0)
+                    {
+                        aez(e.Node, e.Node.Checked);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog("ExchangeConnector", "tvexchangestructure_aftercheck", ex.Message);
+            }
+        }
+        #endregion
+
+        #region link_LinkClicked
+        private void link_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+        {
+            try
+            {
+                System.Diagnostics.Process.Start("http://portal.help.example/resource-files/online-help/office-365-suite/scr/references/application-impersonation.htm");
+            }
+            catch { }
+        }
+        #endregion
+
+        protected override void Dispose(bool disposing)
+        {
+            // Components are released only on an explicit dispose, not from the finalizer path.
+            if (disposing && (yvjqFZ != null))
+            {
+                yvjqFZ.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+    }
+}

@@ -1,0 +1,468 @@
+namespace SPOnlineReporter
+{
+    using Microsoft.SharePoint.Client;
+    using MailSuite.Support;
+    using Newtonsoft.Json;
+    using System;
+    using System.Collections.Concurrent;
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Net;
+    using System.Threading.Tasks;
+    using System.Windows.Forms;
+    using Pelvera.Office.Application.Logging;
+
+    public partial class TaskScheduler : Form
+    {
+        /// <summary>
+        /// Validates the wizard step at tabIndex and returns whether the wizard may move on. The
+        /// result is kept in yj, which starts true and is cleared by any failed check;
+        /// ady(tabIndex) runs only when every check for the step has passed. Any exception is
+        /// logged and the current yj is returned, so a throw before a check has cleared it still
+        /// reports success.
+        /// </summary>
+        private async Task<bool> ValidateFieldsAsync(int tabIndex)
+        {
+            // Reset before checking because yj is a field and would otherwise carry a failure over
+            // from an earlier step.
+            this.yj = true;
+            try
+            {
+                if ((tabIndex == 0))
+                {
+                    // Audit report nodes, tagged "audit folder" or "audit site", never get the
+                    // extra tab at index 1, so the else branch below strips the tab pages back
+                    // down.
+                    if (((this.KPSm7Z.SelectedNode.Tag.ToString() != "audit folder") && (this.KPSm7Z.SelectedNode.Tag.ToString() != "audit site")))
+                    {
+                        // These named reports pick their users or sites through their own dialogs
+                        // and use no scope tab, so the page at index 1 is only kept for other
+                        // reports.
+                        if (((((((this.KPSm7Z.SelectedNode.Name != "SPOD1") && (this.KPSm7Z.SelectedNode.Name != "MODF1")) && (this.KPSm7Z.SelectedNode.Name != "SPSAP1")) && (this.KPSm7Z.SelectedNode.Name != "SPODAP1")) && (this.KPSm7Z.SelectedNode.Name != "SPOD2")) && (this.KPSm7Z.SelectedNode.Name != "SPOD3")) && (this.KPSm7Z.SelectedNode.Name != "SPOD4"))
+                        {
+                            if ((this.aao.TabPages.Count != 3))
+                            {
+                                // The page yg always goes in at index 1, which keeps the step
+                                // order the same as the tabIndex values checked in this method.
+                                this.aao.TabPages.Insert(1, yg);
+                                try
+                                {
+                                    // A failed insert of the second page is ignored so that the
+                                    // first insert still stands.
+                                    this.aao.TabPages.Insert(2, AHB0PZ);
+                                }
+                                catch
+                                {
+                                }
+                            }
+                        }
+                        else if ((this.aao.TabPages.Count == 3))
+                        {
+                            this.aao.TabPages.RemoveAt(1);
+                        }
+                        if ((this.KPSm7Z.SelectedNode.Level == 1))
+                        {
+                            string nodeName = this.KPSm7Z.SelectedNode.Name;
+                            // Rebuilt from nothing on each pass so that going back and forward
+                            // does not repeat the field names.
+                            this.cPr7iZ = "";
+                            if (((nodeName != "SPOD1") && (nodeName != "MODF1")))
+                            {
+                                // An empty field list is not an error and leaves cPr7iZ empty.
+                                // Only a populated list with nothing checked stops the wizard.
+                                if ((this.adg.Items.Count > 0))
+                                {
+                                    if ((this.adg.CheckedItems.Count == 0))
+                                    {
+                                        this.KPSm7Z.Select();
+                                        MessageBox.Show("Select at least one field to proceed.", "Column Selection", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                                        this.yj = false;
+                                    }
+                                    else
+                                    {
+                                        foreach (ListViewItem itemn in this.adg.CheckedItems)
+                                        {
+                                            // Builds a comma-separated list in checked order. For
+                                            // example, checked "Title" and "Created" give
+                                            // "Title,Created", with no comma before the first
+                                            // name.
+                                            if ((cPr7iZ != ""))
+                                            {
+                                                this.cPr7iZ = (cPr7iZ + ",");
+                                            }
+                                            this.cPr7iZ = (this.cPr7iZ + itemn.Text);
+                                        }
+                                    }
+                                }
+                            }
+                            else
+                            {
+                                // SPOD1 and MODF1 take no field selection, so this step always
+                                // passes for them.
+                                this.yj = true;
+                            }
+                        }
+                    }
+                    else
+                    {
+                        // The two checks in a row can remove up to two pages, leaving only page 0.
+                        // If the first check drops the count from 3 to 2, the second check then
+                        // removes the next page as well.
+                        if ((this.aao.TabPages.Count == 3))
+                        {
+                            this.aao.TabPages.RemoveAt(1);
+                        }
+                        if ((this.aao.TabPages.Count == 2))
+                        {
+                            this.aao.TabPages.RemoveAt(1);
+                        }
+                    }
+                }
+                if ((tabIndex == 1))
+                {
+                    this.ada.Visible = true;
+                    this.H4rnmZ.Visible = true;
+                    // The list picker is shown only when the scope string in feQeDZ is not one of
+                    // the site-level scopes.
+                    if ((((this.feQeDZ != "siteonly") && (this.feQeDZ != "site collection")) && (this.feQeDZ != "site")))
+                    {
+                        this.acz.Visible = true;
+                        this.jeMoJ.Visible = true;
+                    }
+                    if ((this.tltru.Text.Trim() == ""))
+                    {
+                        MessageBox.Show("Enter a valid site URL", "Task Wizard", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                        this.yj = false;
+                    }
+                    else if (((this.yy.SelectedIndex != 1) && (this.iQYILZ.Text.Trim() == "")))
+                    {
+                        MessageBox.Show("Enter a valid user name", "Task Wizard", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                        this.yj = false;
+                    }
+                    else if ((this.abu.SelectedIndex <= 0))
+                    {
+                        MessageBox.Show("Select a valid tenant name", "Task Wizard", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                        this.yj = false;
+                    }
+                    else
+                    {
+                        // The connection is made only after the three input checks pass. The
+                        // context is kept in yk for use by later steps.
+                        var context = await Common.GetClientContext(this.yy.SelectedIndex, this.tltru.Text.Trim(), this.iQYILZ.Text.Trim(), this.zb.Text.Trim(), 1);
+                        this.yk = context;
+                        this.acz.Items.Clear();
+                        // Hidden lists are left out of the picker. An error on one list is logged
+                        // and skipped, so the other lists still load.
+                        foreach (List list in this.yk.Web.Lists)
+                        {
+                            try
+                            {
+                                if (!list.Hidden)
+                                {
+                                    this.acz.Items.Add(list.Title);
+                                }
+                            }
+                            catch (Exception ex)
+                            {
+                                ErrorLog.ActiveErrorLogWriter.WriteToLog("mainwindow", "getclientcontext_loadlists", ex.Message);
+                            }
+                        }
+                        // This assumes at least one visible list was added, because setting index
+                        // 0 on an empty combo box throws.
+                        this.acz.SelectedIndex = 0;
+                        this.Cursor = Cursors.Default;
+                    }
+                    // This runs even when a check above has failed, so the selected report's
+                    // caption is refreshed in every case.
+                    this.VPNid.Text = this.KPSm7Z.SelectedNode.Text;
+                    // RefreshSelectedNode is async void and is not awaited, so the code below does
+                    // not wait for S1k4sZ to finish.
+                    this.RefreshSelectedNode();
+                    if ((this.KPSm7Z.SelectedNode != null))
+                    {
+                        this.VPNid.Text = this.KPSm7Z.SelectedNode.Text;
+                        // Permission and ExtS reports take their scope and list from
+                        // ReportViewer's static values, so the scope and list controls are hidden.
+                        if ((((this.KPSm7Z.SelectedNode.Name == "usereffectiveperm") || (this.KPSm7Z.SelectedNode.Name == "userbasicperm")) || this.KPSm7Z.SelectedNode.Name.Contains("ExtS")))
+                        {
+                            this.aes();
+                            this.ada.Visible = false;
+                            this.acz.Visible = false;
+                            this.H4rnmZ.Visible = false;
+                            this.jeMoJ.Visible = false;
+                            this.ada.Text = SPOnlineReporter.UserControls.ReportViewer.reportScopeName;
+                            this.acz.Text = SPOnlineReporter.UserControls.ReportViewer.reportList;
+                        }
+                        else if ((((((this.KPSm7Z.SelectedNode.Name == "SPOD1") || (this.KPSm7Z.SelectedNode.Name == "MODF1")) || (this.KPSm7Z.SelectedNode.Name == "SPSAP1")) || (this.KPSm7Z.SelectedNode.Name == "SPODAP1")) || (this.KPSm7Z.SelectedNode.Name == "SPOD3")))
+                        {
+                            bool showUserPermissions = false;
+                            // Only SPOD1 and MODF1 ask the user dialog to show user permissions.
+                            if (((this.KPSm7Z.SelectedNode.Name == "SPOD1") || (this.KPSm7Z.SelectedNode.Name == "MODF1")))
+                            {
+                                showUserPermissions = true;
+                            }
+                            OneDriveUserSelection onedrive = new OneDriveUserSelection(this.isEditMode, showUserPermissions);
+                            onedrive.Reports = 5;
+                            Application.EnableVisualStyles();
+                            onedrive.UserName = Valuestore.UserName;
+                            onedrive.Password = Valuestore.Password;
+                            onedrive.SelectedUsercoll = TaskScheduler.OneDriveUserColl;
+                            onedrive.IncludeOneDriveFiles = TaskScheduler.IncludeODFiles;
+                            // The static OneDriveUserSelection.selectedUsers is read after the
+                            // modal dialog closes. If it is empty, the step fails.
+                            onedrive.ShowDialog();
+                            if ((OneDriveUserSelection.selectedUsers.Count > 0))
+                            {
+                                // The collection is replaced rather than merged, so a user dropped
+                                // in the dialog is also dropped here. Entries that are not users
+                                // are skipped, and a repeated email is ignored because Add throws
+                                // for a duplicate key.
+                                TaskScheduler.OneDriveUserColl = new Dictionary<string, string[]>();
+                                foreach (OneDriveUserSelection.SelectedUsers user in OneDriveUserSelection.selectedUsers)
+                                {
+                                    if ((user.type.ToLower() == "user"))
+                                    {
+                                        try
+                                        {
+                                            TaskScheduler.OneDriveUserColl.Add(user.email, new string[] { user.name, user.distinguishedName, user.alias, user.identity });
+                                        }
+                                        catch
+                                        {
+                                        }
+                                    }
+                                }
+                                TaskScheduler.IncludeODFiles = OneDriveUserSelection.IncludeODFiles;
+                            }
+                            else
+                            {
+                                this.yj = false;
+                            }
+                        }
+                        else if (this.KPSm7Z.SelectedNode.Name.Contains("ExternalSharing3"))
+                        {
+                            SiteListDialogPicker picker = new SiteListDialogPicker("Sites", tltru.Text.Trim(), this.dicSiteSelection);
+                            picker.Owner = System.Windows.Application.Current.MainWindow;
+                            var result = picker.ShowDialog();
+                            // ShowDialog on the WPF picker returns a bool?, and only an explicit
+                            // true counts as accepted. A cancel or close puts the picker back to
+                            // the last accepted selection and fails the step.
+                            if (result == true)
+                            {
+                                // Copied into a new dictionary so that later edits in the picker
+                                // do not change the accepted selection.
+                                this.dicSiteSelection = new Dictionary<string, string>(picker.dicUserSelection);
+                            }
+                            else
+                            {
+                                picker.dicUserSelection.Clear();
+                                picker.dicUserSelection = new Dictionary<string, string>(this.dicSiteSelection);
+                                this.yj = false;
+                            }
+                        }
+                        else if (this.KPSm7Z.SelectedNode.Name.Contains("ExternalSharing4"))
+                        {
+                            SiteListDialogPicker picker = new SiteListDialogPicker("Lists", tltru.Text.Trim(), this.dicSiteSelection);
+                            picker.Owner = System.Windows.Application.Current.MainWindow;
+                            var result = picker.ShowDialog();
+                            if (result == true)
+                            {
+                                this.dicSiteSelection = new Dictionary<string, string>(picker.dicUserSelection);
+                            }
+                            else
+                            {
+                                picker.dicUserSelection.Clear();
+                                picker.dicUserSelection = new Dictionary<string, string>(this.dicSiteSelection);
+                                this.yj = false;
+                            }
+                        }
+                        else if (this.KPSm7Z.SelectedNode.Name.Contains("ExternalSharing5"))
+                        {
+                            UserSitePicker picker = new UserSitePicker(this.dicSiteSelection, this.strCheckSelection);
+                            picker.Owner = System.Windows.Application.Current.MainWindow;
+                            var result = picker.ShowDialog();
+                            if (result == true)
+                            {
+                                this.dicSiteSelection = new Dictionary<string, string>(picker.dicUserChoices);
+                                this.strCheckSelection = picker.strOption;
+                            }
+                            else
+                            {
+                                picker.dicUserChoices.Clear();
+                                picker.dicUserChoices = new Dictionary<string, string>(this.dicSiteSelection);
+                                this.yj = false;
+                            }
+                        }
+                    }
+                    // The tab layout is applied again after the dialogs above, using the same
+                    // rules as step 0, so page 1 matches the selected report.
+                    if (((this.KPSm7Z.SelectedNode.Tag.ToString() != "audit folder") && (this.KPSm7Z.SelectedNode.Tag.ToString() != "audit site")))
+                    {
+                        if (((((((this.KPSm7Z.SelectedNode.Name != "SPOD1") && (this.KPSm7Z.SelectedNode.Name != "MODF1")) && (this.KPSm7Z.SelectedNode.Name != "SPSAP1")) && (this.KPSm7Z.SelectedNode.Name != "SPODAP1")) && (this.KPSm7Z.SelectedNode.Name != "SPOD2")) && (this.KPSm7Z.SelectedNode.Name != "SPOD3")) && (this.KPSm7Z.SelectedNode.Name != "SPOD4"))
+                        {
+                            if ((this.aao.TabPages.Count != 3))
+                            {
+                                this.aao.TabPages.Insert(1, yg);
+                            }
+                        }
+                        else if ((this.aao.TabPages.Count == 3))
+                        {
+                            this.aao.TabPages.RemoveAt(1);
+                        }
+                    }
+                    else if ((this.aao.TabPages.Count == 3))
+                    {
+                        this.aao.TabPages.RemoveAt(1);
+                    }
+                }
+                if ((tabIndex == 2))
+                {
+                    if (((this.KPSm7Z.SelectedNode.Tag.ToString() != "audit folder") && (this.KPSm7Z.SelectedNode.Tag.ToString() != "audit site")))
+                    {
+                        // Scope and list are checked only for reports that use the scope page.
+                        // Both checks can fail and show two messages in a row.
+                        if (((((((((this.KPSm7Z.SelectedNode.Name != "SPOD1") && (this.KPSm7Z.SelectedNode.Name != "MODF1")) && (this.KPSm7Z.SelectedNode.Name != "SPSAP1")) && (this.KPSm7Z.SelectedNode.Name != "SPODAP1")) && (this.KPSm7Z.SelectedNode.Name != "SPOD2")) && (this.KPSm7Z.SelectedNode.Name != "SPOD3")) && (this.KPSm7Z.SelectedNode.Name != "SPOD4")) && (this.KPSm7Z.SelectedNode.Name.Contains("ExtS") == false)) && (this.KPSm7Z.SelectedNode.Name.Contains("SPOD") == false))
+                        {
+                            if ((this.ada.SelectedIndex < 0))
+                            {
+                                this.yj = false;
+                                MessageBox.Show("Select a valid report scope to proceed", "Report Scope", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                            }
+                            // The list is required only while its picker is visible, and it is
+                            // visible only for non-site scopes.
+                            if (((this.acz.Visible && (this.acz.SelectedIndex < 0))))
+                            {
+                                this.yj = false;
+                                MessageBox.Show("Select a valid list to proceed", "Select List", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                            }
+                            if ((this.aao.TabPages.Count != 3))
+                            {
+                                this.aao.TabPages.Insert(1, yg);
+                            }
+                        }
+                        else if ((this.aao.TabPages.Count == 3))
+                        {
+                            this.aao.TabPages.RemoveAt(1);
+                        }
+                    }
+                    else if ((this.aao.TabPages.Count == 3))
+                    {
+                        this.aao.TabPages.RemoveAt(1);
+                    }
+                }
+                if (((tabIndex == 3) && (this.ace.Checked == true)))
+                {
+                    try
+                    {
+                        // In edit mode the saved recipients are added back to the shared
+                        // Valuestore collection. A duplicate smtpAddress throws, and the catch
+                        // below stops adding any further entries.
+                        if (((isEditMode == true) && (editReceientDetails.Count > 0)))
+                        {
+                            foreach (RecipientDetails item in editReceientDetails)
+                            {
+                                Valuestore.RecipientCollection.Add(item.smtpAddress, new string[] { item.displayName, item.distinguishedname, item.alias, item.identity });
+                            }
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        ErrorLog.ActiveErrorLogWriter.WriteToLog("sponlinereporter.taskscheduler", "fldsvalidation", ex.Message);
+                    }
+                    // AuditsiteAdministration4 and AuditsiteAdministration6 do not need selected
+                    // users. Every other report on this step needs at least one.
+                    if ((((this.KPSm7Z.SelectedNode.Name != "AuditsiteAdministration4") && (this.KPSm7Z.SelectedNode.Name != "AuditsiteAdministration6")) && (((MailSuite.Support.Valuestore.RecipientCollection == null) || (MailSuite.Support.Valuestore.RecipientCollection.Count == 0)))))
+                    {
+                        MessageBox.Show("Select users to to view the events performed by them", "Scheduler", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                        this.yj = false;
+                    }
+                }
+                if ((tabIndex == 4))
+                {
+                    if ((this.ashJBZ.Checked == true))
+                    {
+                        try
+                        {
+                            if (((isEditMode == true) && (editReceientDetails.Count > 0)))
+                            {
+                                foreach (RecipientDetails item in editReceientDetails)
+                                {
+                                    Valuestore.RecipientCollection.Add(item.smtpAddress, new string[] { item.displayName, item.distinguishedname, item.alias, item.identity });
+                                }
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            ErrorLog.ActiveErrorLogWriter.WriteToLog("sponlinereporter.taskscheduler", "fldsvalidation", ex.Message);
+                        }
+                        // A missing user selection is reported before a missing event selection,
+                        // so only one message appears per attempt.
+                        if (((MailSuite.Support.Valuestore.RecipientCollection == null) || (MailSuite.Support.Valuestore.RecipientCollection.Count == 0)))
+                        {
+                            MessageBox.Show("Select users to to view the events performed by them", "Scheduler", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                            this.yj = false;
+                        }
+                        else if ((this.acn.CheckedItems.Count <= 0))
+                        {
+                            MessageBox.Show("Select atleast one event to proceed", "Scheduler", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                            this.yj = false;
+                        }
+                    }
+                    else if ((this.acn.CheckedItems.Count <= 0))
+                    {
+                        MessageBox.Show("Select atleast one event to proceed", "Scheduler", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                        this.yj = false;
+                    }
+                }
+                if (((tabIndex == 5) && (this.acw.CheckedItems.Count <= 0)))
+                {
+                    MessageBox.Show("Select atleast one event to proceed", "Scheduler", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                    this.yj = false;
+                }
+                if ((tabIndex == 6))
+                {
+                    // adz() replaces yj, so its result alone decides whether step 6 passes.
+                    this.yj = this.adz();
+                }
+                if (this.yj)
+                {
+                    this.ady(tabIndex);
+                }
+            }
+            catch (Exception ex)
+            {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog("sponlinereporter.taskscheduler", "fldsvalidation", ex.Message);
+            }
+            return this.yj;
+        }
+
+        /// <summary>
+        /// Puts a saved set of cookies on each client-object-model web request and sets the proxy
+        /// to use the default network credentials. coll must be set before the first request,
+        /// because the loop over a null collection throws.
+        /// </summary>
+        private sealed class CookieRequestHandler
+        {
+            public CookieCollection coll;
+            public CookieRequestHandler()
+            {
+            }
+
+            internal void OnExecutingWebRequest(object sender, WebRequestEventArgs e)
+            {
+                // A new container is created for each request, so the request carries only the
+                // cookies in coll.
+                e.WebRequestExecutor.WebRequest.CookieContainer = new CookieContainer();
+                e.WebRequestExecutor.WebRequest.Proxy.Credentials = CredentialCache.DefaultNetworkCredentials;
+                foreach (Cookie cookie in coll)
+                {
+                    e.WebRequestExecutor.WebRequest.CookieContainer.Add(cookie);
+                }
+            }
+        }
+
+        private async void RefreshSelectedNode()
+        {
+            await this.S1k4sZ();
+        }
+    }
+}

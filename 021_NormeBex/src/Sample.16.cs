@@ -1,0 +1,203 @@
+using Microsoft.Exchange.WebServices.Data;
+using Microsoft.SharePoint.Client;
+using Microsoft.SharePoint.Client.UserProfiles;
+using Microsoft.Win32;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.OleDb;
+using System.Data.SQLite;
+using System.Data.SqlClient;
+using System.Globalization;
+using System.Management.Automation.Runspaces;
+using System.Net.Http;
+using System.Web;
+using System.Windows.Forms;
+using System.Xml.Serialization;
+using Pelvera.Office.Application.Logging.ErrorLog;
+using Microsoft.Online.SharePoint.TenantAdministration;
+using System.Dynamic;
+using Microsoft.Graph;
+using MailSuite.Support;
+using MailSuite.Support.GraphProperties;
+using SPOnlineReporter;
+using ExchangeMailExtractor;
+
+namespace NormeBex
+{
+    public partial class Sample
+    {
+        /// <summary>
+        /// Pulls the channels of every team in Valuestore.SelectedTeamsList into resultTable2, one
+        /// row per channel, and saves them when done. DBType 1 writes to the server connection, 0
+        /// to the desktop file through oledbconn, and any other value to sqliteConn.
+        /// </summary>
+        public void GetTeamsChannelsInfo(string UserName, string Password, string TableName, Runspace runspace, SqlConnection Connection, OleDbConnection oledbconn, SQLiteConnection sqliteConn, short DBType, string Timestamp, Dictionary<short, string[]> dicProxy)
+        {
+            try
+            {
+                taskStatus = string.Empty;
+                taskStatusAdditional = string.Empty;
+
+                resultTable2 = new DataTable();
+
+                AddReportColumns(resultTable2, 35);
+
+                object dtToday = null;
+
+                try
+                {
+                    // If the conversion throws, dtToday stays null and every row gets a null
+                    // CurrentDate.
+                    dtToday = ConvertValueToDbType(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+                }
+                catch
+                {
+                }
+                try
+                {
+                    var auth_result = MailSuite.Support.Common.GetAuthResult();
+                    HttpClient client = new HttpClient();
+                    client.DefaultRequestHeaders.Add("Authorization", "Bearer " + auth_result);
+
+                    DataRow dr;
+                    foreach (var team_collection_object in Valuestore.SelectedTeamsList)
+                    {
+                        string visit_URL = "https://graph.microsoft.com/beta/teams/" + team_collection_object.Tag + "/channels";
+                        // A fresh root object for each team ensures one team's paging link is
+                        // never reused for the next team.
+                        ChannelRootObject team = new ChannelRootObject();
+                        List<ChannelPropertyBag> objectList = new List<ChannelPropertyBag>();
+
+                        taskStatus = string.Empty;
+
+                        do
+                        {
+                            // team starts with no nextPage, so the first request goes to the
+                            // team's own channels address. Later requests follow the link from the
+                            // previous page until none is returned.
+                            if (!string.IsNullOrEmpty(team.nextPage))
+                            {
+                                visit_URL = team.nextPage;
+                            }
+
+
+                            // The call blocks on .Result, so pages are fetched one after another
+                            // on the calling thread.
+                            HttpResponseMessage response = client.GetAsync(visit_URL, HttpCompletionOption.ResponseContentRead).Result;
+                            string jsonText = HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
+                            try
+                            {
+                                if (!response.IsSuccessStatusCode)
+                                {
+                                    ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetTeamsChannelsInfo", response.ReasonPhrase);
+                                    ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetTeamsChannelsInfo", jsonText);
+                                }
+                            }
+                            catch
+                            {
+                            }
+                            // Every backslash is removed before parsing, including those inside
+                            // escaped quotes. If that breaks the JSON, the catch below parses the
+                            // untouched text instead.
+                            string stringVal = jsonText.Replace("\\", "");
+                            try
+                            {
+                                team = JsonConvert.DeserializeObject<ChannelRootObject>(stringVal);
+                            }
+                            catch (Exception ex)
+                            {
+                                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetTeamsChannelsInfo-jsonText", ex.Message);
+                                // No error handling wraps this fallback, so if it throws, the loop
+                                // over the remaining teams ends and control goes to the outer
+                                // catch.
+                                team = JsonConvert.DeserializeObject<ChannelRootObject>(jsonText);
+                            }
+
+                            // A failed request still reaches this point. If the error body has no
+                            // value list, the enumeration throws and the outer catch ends the run.
+                            foreach (var team_object in team.value)
+                            {
+                                try
+                                {
+                                    objectList.Add(team_object);
+
+                                    // Progress text for the caller. It is overwritten for each
+                                    // channel.
+                                    taskStatusAdditional = string.Format("Getting channel information of '{0}' in team '{1}'...", team_object.displayName, team_collection_object.lstName);
+
+                                    dr = resultTable2.NewRow();
+                                    dr["Teams Name"] = team_collection_object.lstName;
+                                    dr["Address of Teams"] = team_collection_object.lstEmailAddress;
+                                    dr["Channel Name"] = team_object.displayName;
+                                    dr["Mail Address"] = team_object.email;
+                                    dr["Membership Type"] = team_object.membershipType;
+                                    dr["SessionIndex"] = sessionIndex;
+                                    dr["CurrentDate"] = dtToday;
+                                    // This counts the channels on the current page only. For a
+                                    // team whose channels come back over two pages of 20 and 5,
+                                    // its rows hold 20 and 5, not 25.
+                                    dr["Number of Channels"] = team.value.Count.ToString();
+                                    resultTable2.Rows.Add(dr);
+
+                                }
+                                catch (Exception ex)
+                                {
+                                    ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetTeamsChannelsInfo", ex.Message);
+                                }
+                            }
+                        } while (!string.IsNullOrEmpty(team.nextPage));
+                    }
+                }
+                catch (Exception ex)
+                {
+                    ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetTeamsChannelsInfo", ex.Message);
+                }
+                return;
+            }
+            catch (Exception ex)
+            {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetTeamsChannelsInfo", ex.Message);
+                return;
+            }
+            finally
+            {
+                // This runs even after a failure or the early return, so rows gathered before an
+                // error are still saved. With DBType 1, an empty table skips the bulk copy.
+                try
+                {
+                    if (DBType == 1)
+                    {
+                        if (resultTable2.Rows.Count > 0)
+                        {
+                            BulkCopyToSql(TableName, resultTable2, Connection);
+                        }
+                    }
+                    else if (DBType == 0)
+                    {
+                        InsertIntoMdb(oledbconn, TableName);
+                    }
+                    else
+                    {
+                        InsertIntoSqlite(sqliteConn, TableName);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetTeamsChannelsInfo", "SqlCopy-Method " + ex.Message);
+                }
+                try
+                {
+                    // resultTable2 is cleared and set to null only after the insert has been
+                    // called, so the rows must be read before this point.
+                    resultTable2.Rows.Clear();
+                    resultTable2 = null;
+                }
+                catch (Exception)
+                {
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,778 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.OleDb;
+using System.Data.SQLite;
+using System.Data.SqlClient;
+using System.DirectoryServices;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Management.Automation;
+using System.Management.Automation.Runspaces;
+using System.Net.Http;
+using System.Runtime.CompilerServices;
+using System.Security;
+using System.Security.Principal;
+using System.Text;
+using System.Windows;
+using System.Windows.Controls;
+using Microsoft.Graph;
+using MailSuite.Support;
+using MailSuite.Support.GraphProperties;
+using Newtonsoft.Json;
+using SPOnlineReporter;
+using ErrorLog = Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.WindowsManagement;
+using Group = Microsoft.Graph.Group;
+using User = Microsoft.Graph.User;
+using System.ComponentModel;
+using System.Collections.ObjectModel;
+using System.Windows.Documents;
+using System.Windows.Markup;
+namespace IxneVio
+{
+	/// <summary>
+	/// Interaction logic for UserPickerMain.xaml
+	/// </summary>
+	public partial class UserPickerMain : Window, IComponentConnector, IStyleConnector
+	{
+		private void GenerateData()
+		{
+			
+		
+			try
+			{
+				// The tenant is queried only when the cached table is empty. Otherwise the rows
+				// already read from the database are shown.
+				if (recordsTable.Rows.Count == 0)
+				{
+					Dispatcher.Invoke(delegate
+					{
+						Userprogrssbar.Visibility = Visibility.Visible;
+						Userprogrssbar.IsIndeterminate = true;
+						lblLoadingText.Visibility = Visibility.Visible;
+						lblLoadingText.Content = string.Format("Loading users...");
+					});
+					RootObject rootObject = new RootObject();
+					DataTable dataTable = new DataTable();
+					PSCredential pSCredential = null;
+					Runspace rsExchangeSession = null;
+					DateTime dateTime = DateTime.Now;
+					List<Group> list = new List<Group>();
+					string text = string.Empty;
+					List<PropertyBag> list2 = new List<PropertyBag>();
+					// Without MFA, a new runspace is opened from the stored user name and password
+					// on every call, and the finally block closes it. With MFA, one runspace is
+					// kept in Valuestore and reused, so it is never closed here.
+					if (!Valuestore.UseMFA)
+					{
+						SecureString secureString = new SecureString();
+						string password = Password;
+						foreach (char value in password)
+						{
+							secureString.AppendChar(value);
+						}
+						pSCredential = new PSCredential(UserName, secureString);
+						WSManConnectionInfo connectionInfo = new WSManConnectionInfo(new Uri("https://outlook.office365.com/powershell-liveid/"), "http://schemas.microsoft.com/powershell/Microsoft.Exchange", (PSCredential)pSCredential);
+						string uri = "https://outlook.office365.com/powershell-liveid/";
+						Common.OpenRunspace(UserName, Password, uri, out rsExchangeSession, connectionInfo);
+					}
+					else
+					{
+						string authErrorMessage = string.Empty;
+						if (Valuestore.RegularRunspace == null)
+						{
+							Common.ConnectToMFA(ref authErrorMessage, out rsExchangeSession);
+							Valuestore.RegularRunspace = rsExchangeSession;
+						}
+						else
+						{
+							rsExchangeSession = Valuestore.RegularRunspace;
+							// A disconnected shared runspace is reopened. If that fails, the error
+							// is swallowed and the later Invoke reports it through the outer
+							// catch.
+							if (rsExchangeSession.RunspaceStateInfo.State == RunspaceState.Disconnected)
+							{
+								try
+								{
+									rsExchangeSession.Open();
+								}
+								catch
+								{
+								}
+							}
+						}
+					}
+					PowerShell powerShell = null;
+					try
+					{
+						// Reports picks the source. 0 is mailboxes, 1 mail users, 3 contacts and 4
+						// public folders, all through PowerShell. 2 is groups and 5 is users, both
+						// through Graph. powerShell stays null for 2 and 5.
+						if (Reports == 0)
+						{
+							powerShell = PowerShell.Create().AddCommand("Get-Mailbox");
+							powerShell.AddParameter("-ResultSize", "unlimited");
+							powerShell.Runspace = rsExchangeSession;
+						}
+						else if (Reports == 1)
+						{
+							powerShell = PowerShell.Create().AddCommand("Get-MailUser");
+							powerShell.AddParameter("-ResultSize", "unlimited");
+							powerShell.Runspace = rsExchangeSession;
+						}
+						else if (Reports == 2)
+						{
+							IGraphServiceGroupsCollectionPage graphServiceGroupsCollectionPage = Common.GetActiveDirectoryClientAsApplication(Valuestore.TenantId, Valuestore.ApplicationId).Groups.Request().GetAsync().Result;
+							bool flag2 = false;
+							// Graph returns groups one page at a time. The loop follows
+							// NextPageRequest until it is null, so every page ends up in list.
+							do
+							{
+								flag2 = false;
+								foreach (Group item in graphServiceGroupsCollectionPage.CurrentPage.ToList())
+								{
+									list.Add(item);
+								}
+								if (graphServiceGroupsCollectionPage.NextPageRequest != null)
+								{
+									graphServiceGroupsCollectionPage = graphServiceGroupsCollectionPage.NextPageRequest.GetAsync().Result;
+									flag2 = true;
+								}
+							}
+							while (flag2);
+						}
+						else if (Reports == 3)
+						{
+							powerShell = PowerShell.Create().AddCommand("Get-MailContact");
+							powerShell.AddParameter("-ResultSize", "unlimited");
+							powerShell.Runspace = rsExchangeSession;
+						}
+						else if (Reports == 4)
+						{
+							powerShell = PowerShell.Create().AddCommand("Get-MailPublicFolder");
+							powerShell.AddParameter("-ResultSize", "unlimited");
+							powerShell.Runspace = rsExchangeSession;
+						}
+						else if (Reports == 5)
+						{
+							string authResult = Common.GetAuthResult();
+							HttpClient httpClient = new HttpClient();
+							httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + authResult);
+							string requestUri = "https://graph.microsoft.com/beta/users";
+							// The beta users endpoint is paged the same way. nextPage from each
+							// response becomes the next request URI, and the loop stops when a
+							// response carries none.
+							do
+							{
+								if (!string.IsNullOrEmpty(rootObject.nextPage))
+								{
+									requestUri = rootObject.nextPage;
+								}
+								HttpResponseMessage httpResponseMessage = httpClient.GetAsync(requestUri, HttpCompletionOption.ResponseContentRead).Result;
+								string value = System.Web.HttpUtility.HtmlDecode(httpResponseMessage.Content.ReadAsStringAsync().Result);
+								try
+								{
+									// A failed response is only logged. Its body is still
+									// deserialized below, so an error body gives a rootObject with
+									// no usable values.
+									if (!httpResponseMessage.IsSuccessStatusCode)
+									{
+										ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "enemerategetuser", httpResponseMessage.ReasonPhrase);
+										ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "enemerategetuser", value);
+									}
+								}
+								catch
+								{
+								}
+								// Every backslash is removed from the body before it is parsed as
+								// JSON.
+								rootObject = JsonConvert.DeserializeObject<RootObject>(value.Replace("\\", ""));
+								foreach (PropertyBag value2 in rootObject.value)
+								{
+									try
+									{
+										list2.Add(value2);
+									}
+									catch (Exception ex3)
+									{
+										ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "enumerategetuser", ex3.Message);
+									}
+								}
+							}
+							while (!string.IsNullOrEmpty(rootObject.nextPage));
+						}
+						// Column order is load-bearing. The list view reads rows by position: 0
+						// name, 1 address, 2 distinguished name, 3 alias, 4 identity, 5 object
+						// type.
+						dataTable.Columns.Add("Display Name");
+						dataTable.Columns.Add("E-mail Address");
+						dataTable.Columns.Add("Distinguished Name");
+						dataTable.Columns.Add("Alias");
+						dataTable.Columns.Add("Identity");
+						dataTable.Columns.Add("ObjectType");
+						dataTable.Columns.Add("Recipient Type");
+						dataTable.Columns.Add("Session Index");
+						dataTable.Columns.Add("Current Date");
+						dataTable.Columns.Add("Context Login");
+						if (Reports == 0 || Reports == 3 || Reports == 4 || Reports == 1)
+						{
+							Collection<PSObject> collection = powerShell.Invoke();
+							foreach (PSObject item2 in collection)
+							{
+								// The Discovery Search Mailbox is left out of the picker.
+								if (((PSMemberInfo)item2.Properties["DisplayName"]).Value.ToString() != "Discovery Search Mailbox")
+								{
+									DataRow row = dataTable.NewRow();
+									row["Display Name"] = ((PSMemberInfo)item2.Properties["DisplayName"]).Value.ToString();
+
+									row["E-mail Address"] = ((PSMemberInfo)item2.Properties["primarysmtpaddress"]).Value.ToString();
+									row["Distinguished Name"] = ((PSMemberInfo)item2.Properties["DistinguishedName"]).Value.ToString();
+									row["Alias"] = ((PSMemberInfo)item2.Properties["Alias"]).Value.ToString();
+									row["Identity"] = ((PSMemberInfo)item2.Properties["Identity"]).Value.ToString();
+									row["ObjectType"] = "user";
+									row["Recipient Type"] = "";
+									// Every row in this run is stamped with sessionIndex + 1, so
+									// all rows from one collection share one index.
+									row["Session Index"] = sessionIndex + 1;
+									// The timestamp is formatted with the invariant culture before
+									// conversion, so the stored value does not depend on the local
+									// date format.
+									row["Current Date"] = ConvertValueToDbtype(dateTime.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+									row["Context Login"] = Environment.UserDomainName + "\\" + Environment.UserName;
+									dataTable.Rows.Add(row);
+									dataTable.AcceptChanges();
+								}
+							}
+						}
+						else if (Reports == 5)
+						{
+							foreach (PropertyBag item3 in list2)
+							{
+								try
+								{
+									DataRow dataRow = dataTable.NewRow();
+									dataRow["Display Name"] = item3.displayName;
+									dataRow["E-mail Address"] = item3.userPrincipalName;
+									// For Graph users, the given name goes into the Distinguished
+									// Name column. Alias and ObjectType stay empty.
+									dataRow["Distinguished Name"] = item3.givenName;
+									dataRow["Identity"] = item3.id;
+									dataRow["Session Index"] = sessionIndex + 1;
+									dataRow["Current Date"] = ConvertValueToDbtype(dateTime.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+									dataRow["Context Login"] = Environment.UserDomainName + "\\" + Environment.UserName;
+									dataTable.Rows.Add(dataRow);
+									dataTable.AcceptChanges();
+								}
+								catch (Exception ex4)
+								{
+									ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", ex4.Message);
+								}
+							}
+						}
+						else
+						{
+							foreach (Group item4 in list)
+							{
+								// Only an empty Mail string is skipped. A null Mail is not equal
+								// to string.Empty, so that group is still listed.
+								if (item4.Mail != string.Empty)
+								{
+									string text2 = item4.Id;
+									string text3 = item4.DisplayName;
+									string text4 = item4.Mail;
+									text = string.Empty;
+									// Unified is checked first, so a Microsoft 365 group is never
+									// labelled a security group even when SecurityEnabled is true.
+									if (item4.GroupTypes.ToList().Count > 0 && item4.GroupTypes.Contains("Unified"))
+									{
+										text = "office365groups";
+									}
+									else if (item4.SecurityEnabled == true)
+									{
+										text = "securitygroup";
+									}
+									else
+									{
+										text = "distributiongroups";
+									}
+									bool? mailEnabled = item4.MailEnabled;
+									bool? securityEnabled = item4.SecurityEnabled;
+									DateTime createdDateTime = item4.CreatedDateTime.Value.UtcDateTime.ToLocalTime();
+									DateTime renewedDateTime = item4.RenewedDateTime.Value.UtcDateTime.ToLocalTime();
+									string visibility = item4.Visibility;
+									DataRow dataRow2 = dataTable.NewRow();
+									dataRow2["Display Name"] = text3;
+									dataRow2["E-mail Address"] = text4;
+									dataRow2["ObjectType"] = text;
+									dataRow2["Session Index"] = sessionIndex + 1;
+									dataRow2["Current Date"] = ConvertValueToDbtype(dateTime.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+									dataTable.Rows.Add(dataRow2);
+									dataTable.AcceptChanges();
+								}
+							}
+						}
+						// This is set before the save, so the prompt further down is skipped once
+						// fresh data has been fetched.
+						RefreshAllUsers = true;
+						if (dataTable.Rows.Count > 0)
+						{
+							string text5;
+							// The store type is found from the connection object's ToString text:
+							// SQL Server, then OLE DB, then SQLite as the fallback.
+							if (Connection.ToString().ToLower().Contains("sqlconnection"))
+							{
+								SqlConnection sqlConnection = (SqlConnection)Connection;
+								try
+								{
+									// Open errors are ignored so that a connection that is already
+									// open can still be used.
+									sqlConnection.Open();
+								}
+								catch
+								{
+								}
+								using (SqlBulkCopy sqlBulkCopy = new SqlBulkCopy(sqlConnection))
+								{
+									// The server copy goes in batches of 100 rows. A timeout of 0
+									// means the copy never times out.
+									sqlBulkCopy.BatchSize = 100;
+									sqlBulkCopy.BulkCopyTimeout = 0;
+									if (Reports != 5)
+									{
+										sqlBulkCopy.DestinationTableName = tableName;
+									}
+									else
+									{
+										// For report 5, tableName is switched to
+										// Cache_User_Mailbox. The field keeps that value
+										// afterwards, including for the read-back below.
+										tableName = "Cache_User_Mailbox";
+										sqlBulkCopy.DestinationTableName = tableName;
+									}
+									sqlBulkCopy.WriteToServer(dataTable);
+								}
+								recordsTable = getRecordsFromSql($"[dbo].[{tableName}]", sqlConnection);
+							}
+							else if (Connection.ToString().ToLower().Contains("oledbconnection"))
+							{
+								OleDbConnection oleDbConnection = (OleDbConnection)Connection;
+								try
+								{
+									oleDbConnection.Open();
+								}
+								catch
+								{
+								}
+								foreach (DataRow row2 in dataTable.Rows)
+								{
+									try
+									{
+										StringBuilder stringBuilder = new StringBuilder();
+										OleDbCommand oleDbCommand = new OleDbCommand();
+										if (Reports == 5)
+										{
+											tableName = "Cache_User_Mailbox";
+										}
+										// A text INSERT is built and run once for each row. A
+										// failed row is logged and skipped, and the rest still go
+										// in.
+										stringBuilder.Append($"INSERT INTO [{tableName}] ");
+										stringBuilder.Append("(");
+										foreach (DataColumn column in dataTable.Columns)
+										{
+											try
+											{
+												stringBuilder.Append($"[{column.ColumnName}], ");
+											}
+											catch (Exception ex7)
+											{
+												ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", ex7.Message);
+											}
+										}
+										// This removes the comma from the trailing ", " and leaves
+										// the space, so "[Alias], " becomes "[Alias] ".
+										stringBuilder.Remove(stringBuilder.Length - 2, 1);
+										stringBuilder.Append(")");
+										stringBuilder.Append(" VALUES (");
+										foreach (DataColumn column2 in dataTable.Columns)
+										{
+											string text6 = row2[column2.ColumnName].ToString();
+											// Empty strings are stored as DBNull rather than as
+											// empty text.
+											if (text6 == "")
+											{
+												text6 = null;
+											}
+											// OLE DB binds "?" markers by position. The @p names
+											// do not matter, but the parameters must be added in
+											// column order.
+											stringBuilder.Append("?, ");
+											oleDbCommand.Parameters.AddWithValue($"@p{oleDbCommand.Parameters.Count}", (object)text6 ?? DBNull.Value);
+										}
+										stringBuilder.Remove(stringBuilder.Length - 2, 1);
+										text5 = stringBuilder.Append(")").ToString();
+										// If tableName already carries brackets, wrapping it again
+										// gives "[[x]]". These replacements bring it back to
+										// "[x]".
+										if (text5.ToLower().Contains("[["))
+										{
+											text5 = text5.Replace("[[", "[");
+										}
+										if (text5.ToLower().Contains("]]"))
+										{
+											text5 = text5.Replace("]]", "]");
+										}
+										oleDbCommand.CommandText = text5;
+										oleDbCommand.Connection = oleDbConnection;
+										oleDbCommand.ExecuteNonQuery();
+									}
+									catch (Exception ex8)
+									{
+										ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", ex8.Message);
+									}
+								}
+								recordsTable = getRecordsFromMdb(tableName, oleDbConnection);
+							}
+							else
+							{
+								SQLiteConnection obj3 = (SQLiteConnection)Connection;
+								try
+								{
+									obj3.Open();
+								}
+								catch
+								{
+								}
+								// One transaction covers every SQLite insert. A row that fails is
+								// logged and skipped, and the rest are still committed.
+								SQLiteTransaction sQLiteTransaction = obj3.BeginTransaction();
+								SQLiteCommand sQLiteCommand = obj3.CreateCommand();
+								foreach (DataRow row3 in dataTable.Rows)
+								{
+									try
+									{
+										StringBuilder stringBuilder2 = new StringBuilder();
+										// The same command object is reused for each row, so its
+										// parameters are cleared before the row's values are
+										// bound.
+										sQLiteCommand.Parameters.Clear();
+										if (Reports == 5)
+										{
+											tableName = "Cache_User_Mailbox";
+										}
+										stringBuilder2.Append($"INSERT INTO [{tableName}] ");
+										stringBuilder2.Append("(");
+										foreach (DataColumn column3 in dataTable.Columns)
+										{
+											try
+											{
+												stringBuilder2.Append($"[{column3.ColumnName}], ");
+											}
+											catch (Exception ex10)
+											{
+												ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", ex10.Message);
+											}
+										}
+										stringBuilder2.Remove(stringBuilder2.Length - 2, 1);
+										stringBuilder2.Append(")");
+										stringBuilder2.Append(" VALUES (");
+										foreach (DataColumn column4 in dataTable.Columns)
+										{
+											string text7 = row3[column4.ColumnName].ToString();
+											if (text7 == "")
+											{
+												text7 = null;
+											}
+											string parameterName = $"@p{sQLiteCommand.Parameters.Count}";
+											stringBuilder2.Append($"{parameterName}, ");
+											sQLiteCommand.Parameters.AddWithValue(parameterName, (object)text7 ?? DBNull.Value);
+										}
+										stringBuilder2.Remove(stringBuilder2.Length - 2, 1);
+										text5 = stringBuilder2.Append(")").ToString();
+										if (text5.ToLower().Contains("[["))
+										{
+											text5 = text5.Replace("[[", "[");
+										}
+										if (text5.ToLower().Contains("]]"))
+										{
+											text5 = text5.Replace("]]", "]");
+										}
+										sQLiteCommand.CommandText = text5;
+										sQLiteCommand.ExecuteNonQuery();
+									}
+									catch (Exception ex11)
+									{
+										ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", ex11.Message);
+									}
+								}
+								sQLiteTransaction.Commit();
+								sQLiteCommand.Dispose();
+								recordsTable = getRecordsFromSqlite(tableName, obj3);
+							}
+							// The collection time is shown even when nothing was fetched, so the
+							// label still updates after an empty result.
+							dateCollectionTime = dateTime;
+							Dispatcher.Invoke(delegate
+							{
+								lblDataCollectionTime.Content = dateCollectionTime.ToString();
+							});
+						}
+						else
+						{
+							dateCollectionTime = dateTime;
+							Dispatcher.Invoke(delegate
+							{
+								lblDataCollectionTime.Content = dateCollectionTime.ToString();
+							});
+						}
+					}
+					catch (Exception ex12)
+					{
+						ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", ex12.Message);
+					}
+					finally
+					{
+						try
+						{
+							dateCollectionTime = dateTime;
+							powerShell?.Dispose();
+							powerShell = null;
+							pSCredential = null;
+							// Only the per-call runspace is closed. The MFA runspace stays open in
+							// Valuestore for later calls.
+							if (!Valuestore.UseMFA)
+							{
+								rsExchangeSession.Close();
+								rsExchangeSession.Dispose();
+								rsExchangeSession = null;
+							}
+						}
+						catch (Exception ex13)
+						{
+							ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", ex13.Message);
+						}
+					}
+				}
+				int num = 1;
+				List<ListviewCol> Listviewcollection = new List<ListviewCol>();
+				List<string> list3 = new List<string>();
+				Dispatcher.Invoke(delegate
+				{
+					lvwSelectedUsers.ItemsSource = null;
+				});
+				// RefreshAllUsers is false when the rows came from the cache. Answering No clears
+				// them, and the recursive call then fetches from the tenant again.
+				if (!RefreshAllUsers)
+				{
+					if (MessageBox.Show("Do you want to load users from local database?", "All Users", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No)
+					{
+						recordsTable.Clear();
+						GenerateData();
+					}
+					else
+					{
+						RefreshAllUsers = true;
+					}
+				}
+				if (recordsTable.Rows.Count > 0)
+				{
+					foreach (DataRow row4 in recordsTable.Rows)
+					{
+						try
+						{
+							bool lstItem = false;
+							string lstName = row4[0].ToString();
+							string lstEmailAddr = row4[1].ToString();
+							string lstDistName = row4[2].ToString();
+							string lstAlias = row4[3].ToString();
+							string lstIdentity = row4[4].ToString();
+							string lstAccountType = row4[5].ToString();
+							string lstColor = "No";
+							// Rows are de-duplicated by e-mail address. The first row with a given
+							// address wins, and later ones are dropped.
+							if (!list3.Contains(lstEmailAddr))
+							{
+								list3.Add(lstEmailAddr);
+								// The item is built and added on the UI thread through
+								// Dispatcher.Invoke.
+								Dispatcher.Invoke(delegate
+								{
+									ListviewCol item5 = new ListviewCol
+									{
+										Tag = lstEmailAddr,
+										MBItem = lstItem,
+										MBName = lstName,
+										MBEmailAddress = lstEmailAddr,
+										MBDistingName = lstDistName,
+										MBAlias = lstAlias,
+										MBIdentity = lstIdentity,
+										MBType = lstAccountType,
+										MBColor = lstColor
+									};
+									Listviewcollection.Add(item5);
+								});
+								num++;
+							}
+						}
+						catch (Exception ex14)
+						{
+							ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", ex14.Message);
+						}
+					}
+					Dispatcher.Invoke(delegate
+					{
+						// The list is shown sorted by display name. OrderBy is deferred, so the
+						// view enumerates the sorted sequence when it binds.
+						lvwSelectedUsers.ItemsSource = Listviewcollection.OrderBy((ListviewCol User) => User.MBName);
+					});
+					Dispatcher.Invoke(delegate
+					{
+						btnOk.IsEnabled = true;
+						ChkSelectAll.IsEnabled = true;
+						lblstatus.Visibility = Visibility.Visible;
+						lblProgress.Visibility = Visibility.Visible;
+						Userprogrssbar.Visibility = Visibility.Hidden;
+						// This count comes from UserCollection, the current selection, not from
+						// the rows loaded here.
+						lblProgress.Content = $"{UserCollection.Count} user(s) selected.";
+						lblstatus.Content = lvwSelectedUsers.Items.Count + " user(s) found.";
+					});
+				}
+				else
+				{
+					Dispatcher.Invoke(delegate
+					{
+						lblNoobject.Visibility = Visibility.Visible;
+					});
+				}
+			}
+			catch (Exception ex15)
+			{
+				ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", ex15.Message);
+			}
+		}
+
+		/// <summary>
+		/// Returns WhenCreated from Get-User. DateTime.Now is returned when there is no result or
+		/// the call fails, and when several objects come back the last one wins.
+		/// </summary>
+		private DateTime GetUserCreationDate(object userName, Runspace runspace)
+		{
+			DateTime result = DateTime.Now;
+			try
+			{
+				Command command = new Command("Get-User");
+				command.Parameters.Add("Identity", userName);
+				command.Parameters.Add("-ResultSize", "unlimited");
+				Pipeline pipeline = runspace.CreatePipeline();
+				pipeline.Commands.Add(command);
+				Collection<PSObject> collection = pipeline.Invoke();
+				foreach (PSObject item in collection)
+				{
+					// The value is converted with the current culture.
+					result = Convert.ToDateTime(((PSMemberInfo)item.Properties["WhenCreated"]).Value, CultureInfo.CurrentCulture);
+				}
+				return result;
+			}
+			catch (Exception ex1)
+			{
+				ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetUserCreationDate", ex1.Message);
+				return result;
+			}
+		}
+
+		/// <summary>
+		/// Returns LastLogOnTime from Get-MailboxStatistics, with DateTime.Now on no result or
+		/// failure. A null LastLogOnTime converts to DateTime.MinValue.
+		/// </summary>
+		private DateTime GetUserLastLogonDate(object userName, Runspace runspace)
+		{
+			DateTime result = DateTime.Now;
+			try
+			{
+				Command command = new Command("Get-MailboxStatistics");
+				command.Parameters.Add("Identity", userName);
+				Pipeline pipeline = runspace.CreatePipeline();
+				pipeline.Commands.Add(command);
+				Collection<PSObject> collection = pipeline.Invoke();
+				foreach (PSObject item in collection)
+				{
+					result = Convert.ToDateTime(((PSMemberInfo)item.Properties["LastLogOnTime"]).Value, CultureInfo.CurrentCulture);
+				}
+				return result;
+			}
+			catch (Exception ex1)
+			{
+				ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetUserCreationDate", ex1.Message);
+				return result;
+			}
+		}
+
+		private void backgroundworkerAdmin_DoWork(object sender, DoWorkEventArgs e)
+		{
+			GenerateAdminRoleData();
+		}
+
+		private void backgroundworkerAdmin_ProcessChanged(object sender, ProgressChangedEventArgs e)
+		{
+		}
+
+		private void backgroundworkerAdmin_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+		{
+			HideProgressEx();
+		}
+
+	
+		/// <summary>
+		/// Loads the cached rows into recordsTable. If no connection is set, it is first built from
+		/// the tenant's settings XML, and the table is created before it is read.
+		/// </summary>
+		private void EnumerateUsersfromDB()
+		{
+			try
+			{
+				if (Connection == null)
+				{
+					DatabaseSettings databaseSettings = new DatabaseSettings();
+					string logFOlder = getLogFOlder();
+					// The settings file is read from the ServerSettings.xml file in the suite
+					// settings folder under the log folder.
+					string sETTINGS_FILEPATH = $"{logFOlder}\\{"Pelvera Office 365 Management Suite Settings"}\\{"ServerSettings"}.xml";
+					string iPaddress = string.Empty;
+					string databaseName = string.Empty;
+					string username = string.Empty;
+					short authentication = 0;
+					short dataBaseType = 0;
+					Connection = databaseSettings.GetSqlServerSettingsFromXML(sETTINGS_FILEPATH, ref dataBaseType, ref iPaddress, ref databaseName, ref username, ref authentication, Valuestore.TenantName);
+				}
+				TableCreate(tableName);
+
+				if (Connection.ToString().ToLower().Contains("sqlconnection"))
+				{
+					SqlConnection sqlConnection = (SqlConnection)Connection;
+					// SQL Server reads get the schema-qualified name. OLE DB and SQLite get only
+					// the bracketed table name.
+					recordsTable = getRecordsFromSql($"[dbo].[{tableName}]", sqlConnection);
+				}
+				else if (Connection.ToString().ToLower().Contains("oledbconnection"))
+				{
+					OleDbConnection oleDbConnection = (OleDbConnection)Connection;
+					recordsTable = getRecordsFromMdb($"[{tableName}]", oleDbConnection);
+				}
+				else
+				{
+					SQLiteConnection sQLiteConnection = (SQLiteConnection)Connection;
+					recordsTable = getRecordsFromSqlite($"[{tableName}]", sQLiteConnection);
+				}
+			}
+			catch (Exception ex9)
+			{
+				ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "EnumerateRecipients", ex9.Message);
+			}
+		}
+
+
+	}
+}
