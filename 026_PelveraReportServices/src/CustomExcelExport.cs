@@ -370,7 +370,7 @@ namespace Pelvera.ReportServices
                     // columns.
                     oxa.Add(new OpenXmlAttribute("max", null, (mGlob.ExcelColumnCount).ToString()));
                     oxa.Add(new OpenXmlAttribute("width", null, "25"));
-                    oxa.Add(new OpenXmlAttribute("bestfit", null, "1"));
+                    oxa.Add(new OpenXmlAttribute("bestFit", null, "1"));
                     // Column is empty, so it is closed at once. The second WriteEndElement closes
                     // Columns before SheetData opens.
                     ExcelReportwriter.WriteStartElement(new Column(), oxa);
