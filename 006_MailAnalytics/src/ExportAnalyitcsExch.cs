@@ -20,7 +20,7 @@ using Pelvera.Office.Application.Logging;
 using OutlookAnalytics;
 using GraphAnalytics;
 using Chart = System.Windows.Controls.DataVisualization.Charting.Chart;
-using Title = System.Windows.Controls.DataVisualization.Charting.Title;
+using Title = System.Windows.Controls.DataVisualization.Title;
 
 namespace Mail_Analytics
 {

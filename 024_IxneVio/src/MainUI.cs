@@ -30,7 +30,6 @@ using System.Data.SQLite;
 using Pelvera.Office.Application.WindowsManagement;
 using IxneVio.Migration_Planning.UserControls;
 using System.Windows.Threading;
-using System.Windows.Controls.DataVisualization.Toolkit;
 
 using Pelvera.WPF.Controls;
 using Pelvera.Office.Application.UI.Controls;
