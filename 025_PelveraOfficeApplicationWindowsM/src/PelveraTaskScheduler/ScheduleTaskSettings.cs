@@ -65,7 +65,7 @@ namespace PelveraTaskScheduler
         {
             try
             {
-                using (TaskService service = new TaskService())
+                using (TaskService service = Connect())
                 {
                     TaskDefinition definition = service.NewTask();
                     definition.RegistrationInfo.Description = ScheduleTaskName;
@@ -114,7 +114,7 @@ namespace PelveraTaskScheduler
         {
             try
             {
-                using (TaskService service = new TaskService())
+                using (TaskService service = Connect())
                 {
                     if (service.GetTask(taskName) == null)
                     {
@@ -128,6 +128,19 @@ namespace PelveraTaskScheduler
             {
                 return false;
             }
+        }
+
+        /// <summary>
+        /// The local Windows Task Scheduler. Elsewhere the package can't reach one and a TaskService
+        /// made there fails again in its finalizer, which ends the process, so none is made.
+        /// </summary>
+        private static TaskService Connect()
+        {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                throw new PlatformNotSupportedException("The Windows Task Scheduler can't be reached on this system.");
+            }
+            return new TaskService();
         }
 
         /// <summary>
