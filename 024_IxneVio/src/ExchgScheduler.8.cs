@@ -176,7 +176,7 @@ namespace IxneVio
                     {
                         try
                         {
-                            strCurrentUserPath = string.Format("{0}\\{1}\\2", element.Element("Location").Value, "Task Settings", "ExchgOnlineReporter");
+                            strCurrentUserPath = string.Format("{0}\\{1}\\{2}", element.Element("Location").Value, "Task Settings", "ExchgOnlineReporter");
                         }
                         catch (Exception exp)
                         {
