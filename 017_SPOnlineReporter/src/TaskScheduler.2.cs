@@ -429,7 +429,7 @@ namespace SPOnlineReporter
                 // Only the first trigger and the first action are shown. An empty list throws
                 // here, leaving every control unchanged apart from the logged error.
                 ScheduleTrigger trigger = currentItem.Triggers[0];
-                ScheduleAction action = currentItem.Actions[0];
+                ScheduleTaskAction action = currentItem.Actions[0];
 
 
                 string scheduleTypeString = GetScheduleTypeInString(trigger.ScheduleRunType);
