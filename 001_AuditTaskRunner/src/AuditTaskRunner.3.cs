@@ -17,7 +17,7 @@ using System.Windows.Forms;
 using MailSuite.Support;
 using Newtonsoft.Json;
 using AuditTaskRunner;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using IxneVio.Audit;
 using System.Globalization;
 

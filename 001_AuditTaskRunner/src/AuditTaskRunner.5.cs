@@ -14,7 +14,7 @@ using System.Windows.Forms;
 using Microsoft.VisualBasic;
 
 using MailSuite.Support;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 
 namespace AuditTaskRunner
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Windows.Forms;
 using System.Web;
-using ActiveErrorLogWriter = Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using Newtonsoft.Json.Linq;
 
 namespace LicenseManager

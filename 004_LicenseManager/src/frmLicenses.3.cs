@@ -18,7 +18,7 @@ using System.Net;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using MailSuite.Support;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using MailSuite.Support.GraphProperties;
 using Microsoft.Azure.ActiveDirectory.GraphClient;
 using System.Xml.Linq;

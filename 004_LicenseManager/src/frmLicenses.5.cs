@@ -8,7 +8,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Windows.Forms;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using Graph = Microsoft.Azure.ActiveDirectory.GraphClient;
 
 namespace LicenseManager

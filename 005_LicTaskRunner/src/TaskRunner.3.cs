@@ -20,7 +20,7 @@ using System.Windows.Forms;
 using System.Security.Cryptography.X509Certificates;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using SPOnlineReporter;
 using System.Dynamic;
 using System.Security.Principal;

@@ -17,7 +17,7 @@ using Pelvera.Common.Licensing;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Pelvera.Common.Logging.DebugLog;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using MailSuite.Support;
 using Microsoft.Azure.ActiveDirectory.GraphClient;
 using System.Collections.Generic;

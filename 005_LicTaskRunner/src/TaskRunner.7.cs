@@ -13,7 +13,7 @@ using System.Management.Automation.Runspaces;
 using System.Resources;
 using System.Text;
 using System.Web;
-using ActiveErrorLogWriter = Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using LicenseManager;
 using MailSuite.Support;
 using System.Net.Http;

@@ -9,7 +9,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Management.Automation.Runspaces;
 using System.Management.Automation;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using System.Collections.ObjectModel;
 using Pelvera.Office.Application.Telemetry;
 using System.Windows.Interop;

@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Mail_Analytics.User_Control;
 using Microsoft.VisualBasic;
-using ActiveErrorLogWriter = Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 
 namespace Mail_Analytics
 {

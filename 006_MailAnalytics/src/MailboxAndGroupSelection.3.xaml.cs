@@ -21,7 +21,7 @@ using System.Web;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 
 namespace Mail_Analytics
 {

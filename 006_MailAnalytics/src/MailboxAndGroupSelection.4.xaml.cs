@@ -20,7 +20,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Xml.Linq;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 
 namespace Mail_Analytics
 {

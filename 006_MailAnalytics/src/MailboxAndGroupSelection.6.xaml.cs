@@ -14,7 +14,7 @@ using Mail_Analytics.Help;
 using SPOnlineReporter.RecipientPickers.Help;
 using SPOnlineReporter.RecipientPickers.ExchangeGroupPicker;
 using Microsoft.Win32.TaskScheduler;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using Newtonsoft.Json.Linq;
 using Microsoft.Graph;
 using Newtonsoft.Json;

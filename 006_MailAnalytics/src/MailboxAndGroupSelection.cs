@@ -20,7 +20,7 @@ using System.Data.SqlClient;
 using System.Data.OleDb;
 using System.Management.Automation.Runspaces;
 using System.Management.Automation;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using System.Net.Http;
 using System.Net;
 using System.Web;

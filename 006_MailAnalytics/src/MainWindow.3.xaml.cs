@@ -13,7 +13,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Forms;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using Mail_Analytics;
 using System.Net;
 using System.Net.Http;

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using System.Data.OleDb;
 using System.Linq;
 using System.Text;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using System.Net.Http;
 using Newtonsoft.Json;
 using MailSuite.Support.GraphProperties;

@@ -5,7 +5,7 @@ using System.Globalization;
 using System.Linq;
 using System.Windows;
 using Microsoft.Win32;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using System.Windows.Controls;
 using SPOnlineReporter;
 using System.Data.SqlClient;

@@ -16,7 +16,7 @@ using System.Windows.Input;
 using Microsoft.Exchange.WebServices.Data;
 using MailSuite.Support;
 using SPOnlineReporter;
-using ActiveErrorLogWriter = Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 
 namespace MailboxPermission
 {

@@ -13,7 +13,7 @@ using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 using System.Windows.Media.Animation;
 using MailSuite.Support;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 
 namespace MailboxPermission
 {

@@ -11,7 +11,7 @@ using System.Windows;
 using System.Windows.Input;
 
 using MailSuite.Support;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 
 namespace MailboxPermission
 {

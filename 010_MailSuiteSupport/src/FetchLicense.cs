@@ -15,7 +15,7 @@ using System.Runtime.CompilerServices;
 using System.Security;
 using System.Web;
 using System.Windows.Forms;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using Pelvera.Office.Application.WindowsManagement.Forms;
 
 namespace MailSuite.Support

@@ -5,7 +5,7 @@ using System.Management.Automation.Runspaces;
 using System.Net.Http;
 using System.Web;
 using System.Windows.Forms;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using System.Net.Mail;

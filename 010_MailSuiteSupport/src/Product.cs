@@ -3,7 +3,7 @@ using System.IO;
 using Pelvera.Office.Application.Text;
 using System.Xml.Serialization;
 using Pelvera.Office.Application.WindowsManagement;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 namespace MailSuite.Support
 {
     #region ProductInformation

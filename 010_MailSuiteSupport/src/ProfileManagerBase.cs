@@ -4,7 +4,7 @@ using System.Security;
 using System.Collections.Generic;
 
 using Pelvera.Office.Application.WindowsManagement;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using Pelvera.Office.Application.Text;
 
 namespace MailSuite.Support

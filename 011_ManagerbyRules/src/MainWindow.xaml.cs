@@ -14,7 +14,7 @@ using LicenseManager;
 using SPOnlineReporter;
 using MailSuite.Support;
 using System.Management.Automation;
-using ActiveErrorLogWriter = Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using System.Xml;
 using System.Xml.Linq;
 using System.Xml.Serialization;

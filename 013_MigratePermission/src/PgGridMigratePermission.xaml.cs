@@ -9,7 +9,7 @@ using System.Windows.Input;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 using System.Security;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using System.Collections.ObjectModel;
 using System.Windows.Threading;
 using System.Text.RegularExpressions;

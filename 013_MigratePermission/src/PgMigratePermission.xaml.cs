@@ -5,7 +5,7 @@ using System.Windows.Documents;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 using System.Security;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using System.Windows.Threading;
 using System.Data.SQLite;
 using SPOnlineReporter;

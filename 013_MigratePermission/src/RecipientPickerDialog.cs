@@ -8,7 +8,7 @@ namespace MigratePermission
     using System.Management.Automation.Runspaces;
     using System.Security;
     using System.Windows.Forms;
-    using Pelvera.Office.Application.Logging.ErrorLog;
+    using Pelvera.Office.Application.Logging;
 
     public class RecipientPickerDialog : Form
     {

@@ -19,7 +19,7 @@ namespace PSTTaskRunner
     using System.Xml.Serialization;
 
     using MailExport;
-    using Pelvera.Office.Application.Logging.ErrorLog;
+    using static Pelvera.Office.Application.Logging.ErrorLog;
 
     public partial class PSTRunner : Form
     {

@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Forms;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 
 namespace SPOnlineReporter
 {

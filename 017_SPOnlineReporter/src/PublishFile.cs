@@ -9,7 +9,7 @@ using Microsoft.SharePoint.Client;
 using MailSuite.Support;
 using Pelvera.ReportServices;
 using Pelvera.Office.Application.Logging;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using Pelvera.Office.Application.WindowsManagement;
 
 namespace SPOnlineReporter

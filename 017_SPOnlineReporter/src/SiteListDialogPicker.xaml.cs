@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Microsoft.SharePoint.Client;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using System.Threading.Tasks;
 using System.Net;
 using Pelvera.Office.Application.Xml;

@@ -8,7 +8,7 @@ using System.Security.Cryptography;
 using System.Web;
 using System.Windows;
 using System.Windows.Forms;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using Pelvera.TaskScheduler;
 
 namespace SPOnlineReporter

@@ -27,7 +27,7 @@ using Pelvera.Office.Cloud.Azure;
 using System.Threading.Tasks;
 using Pelvera.Office.Setup;
 using PelveraTaskScheduler;
-using ActiveErrorLogWriter = Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 
 
 

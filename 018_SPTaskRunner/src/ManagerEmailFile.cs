@@ -7,7 +7,7 @@ using System.Net;
 using System.Net.Mail;
 using System.Security.Authentication;
 using System.Windows.Forms;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using SPOnlineReporter;
 using System.Resources;
 using System.Data;

@@ -21,7 +21,7 @@ using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Client.UserProfiles;
 using MailSuite.Support;
 using Microsoft.VisualBasic;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using Newtonsoft.Json;
 using NormeBex;
 

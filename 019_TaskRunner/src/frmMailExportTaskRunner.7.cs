@@ -1,6 +1,6 @@
 using SPOnlineReporter;
 using SPOnlineReporter.Backup;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -15,7 +15,7 @@ using System.Net.Http;
 using System.Web;
 using System.Windows.Forms;
 using System.Xml.Serialization;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using Microsoft.Online.SharePoint.TenantAdministration;
 using System.Dynamic;
 using Microsoft.Graph;

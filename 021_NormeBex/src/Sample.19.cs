@@ -8,7 +8,7 @@ using System.Management.Automation.Runspaces;
 using System.Security.Cryptography;
 using System.Data.OleDb;
 using System.Collections.Generic;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using Microsoft.Graph;
 using MailSuite.Support;
 using MailSuiteSupportPlugin;

@@ -9,7 +9,7 @@ using System;
 using System.Data;
 using System.Net.Http;
 using System.Data.SqlClient;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 
 using MailSuite;
 using MailSuite.Support;

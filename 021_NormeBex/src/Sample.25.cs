@@ -9,7 +9,7 @@ using System.Management.Automation.Runspaces;
 using System.Globalization;
 using System.Data.OleDb;
 using System.Collections.ObjectModel;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using System.Data.SQLite;
 
 

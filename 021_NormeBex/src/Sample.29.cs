@@ -16,7 +16,7 @@ using System.Windows.Forms;
 using System.Text.RegularExpressions;
 
 using Pelvera.Office.Application.FileSystemDataConnector;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using Pelvera.Office.Application.Exchange.ExchangeOnline;
 using Pelvera.Office.Application.Exchange.ExchangeOnline.Exceptions;
 using Pelvera.Office.Application.Exchange.ExchangeOnline.EntityTypes;

@@ -14,7 +14,7 @@ using System.Data.SqlClient;
 using System.Data.OleDb;
 using System.Data.SQLite;
 using MailSuite.Support.GraphProperties;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using Microsoft.Exchange.WebServices.Data;
 using System.Management.Automation.Runspaces;
 using MailSuite.Support;

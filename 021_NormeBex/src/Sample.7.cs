@@ -12,7 +12,7 @@ using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 using System.Data.SqlClient;
 using Pelvera.Office.Application.OnlineUpdates;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using Microsoft.Win32;
 using Microsoft.SharePoint.Client;
 

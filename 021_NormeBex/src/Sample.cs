@@ -13,7 +13,7 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using Microsoft.SharePoint.Client;
 using System.Windows.Forms;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using MailSuite.Support;
 using Newtonsoft.Json;
 

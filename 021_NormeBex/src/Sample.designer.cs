@@ -14,7 +14,7 @@ namespace NormeBex
     using System.Collections.Generic;
     using System.Net;
     using System.Web;
-    using Pelvera.Office.Application.Logging.ErrorLog;
+    using Pelvera.Office.Application.Logging;
     using System.Security.Cryptography.X509Certificates;
     using System.Data.SqlTypes;
     using System.Data.Common;

@@ -15,7 +15,7 @@ using System.Management.Automation.Runspaces;
 using System.Net;
 using System.Security;
 using System.Text;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 
 namespace NormeBex
 {

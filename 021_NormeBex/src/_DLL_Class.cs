@@ -16,7 +16,7 @@ using System.Net.Http;
 using System.Security.Cryptography.X509Certificates;
 using System.Web;
 using System.Windows.Forms;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using Microsoft.SharePoint.Client.UserProfiles;
 using System.Net;
 using System.Globalization;

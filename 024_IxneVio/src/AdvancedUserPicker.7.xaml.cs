@@ -10,7 +10,7 @@ using System.Windows.Input;
 using Microsoft.Exchange.WebServices.Data;
 using Pelvera.Office.Application.Calendar;
 using Pelvera.Office.Application.GlobalVariable;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using Pelvera.Office.Application.SharePoint;
 using Pelvera.Office.Application.UI;
 using MailSuite.Support;

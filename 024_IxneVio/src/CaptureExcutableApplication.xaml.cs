@@ -20,7 +20,7 @@ using Microsoft.Graph;
 using MailSuite.Support;
 using MailSuite.Support.GraphProperties;
 using Newtonsoft.Json;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using static SPOnlineReporter.GlobalDeclaration;
 
 namespace IxneVio

@@ -12,7 +12,7 @@ using System.Security;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using Pelvera.Windows.Application.Logging;
+using Pelvera.Office.Application.Logging;
 using SPOnlineReporter;
 using MailSuite.Support;
 

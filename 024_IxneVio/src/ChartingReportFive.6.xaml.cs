@@ -19,8 +19,8 @@ using System.Windows.Data;
 using System.Windows.Threading;
 using MailSuite.Support;
 using SPOnlineReporter;
-using Pelvera.Windows.Application.Logging;
-using Pelvera.Windows.Application.UI;
+using Pelvera.Office.Application.Logging;
+using Pelvera.Office.Application.UI;
 namespace IxneVio
 {
     public partial class ChartingReportFive : UserControl

@@ -61,7 +61,7 @@ namespace IxneVio
             }
             catch (Exception ex)
             {
-                Pelvera.Windows.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "ConvertToDataTable", ex.Message);
+                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "ConvertToDataTable", ex.Message);
             }
             return table;
         }
@@ -155,7 +155,7 @@ namespace IxneVio
             }
             catch (Exception ex)
             {
-                Pelvera.Windows.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "btnExport_Click", ex.Message);
+                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "btnExport_Click", ex.Message);
             }
         }
         //end of export button
@@ -235,7 +235,7 @@ namespace IxneVio
             }
             catch (Exception ex)
             {
-                Pelvera.Windows.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "btnEmail_Click", ex.Message);
+                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "btnEmail_Click", ex.Message);
             }
         }
         //end of e_mail button
@@ -318,7 +318,7 @@ namespace IxneVio
             }
             catch (Exception ex)
             {
-                Pelvera.Windows.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog("ChartingReportFive", "DoesTableExistsInDatabase()", ex.Message);
+                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog("ChartingReportFive", "DoesTableExistsInDatabase()", ex.Message);
             }
             return result;
         }
@@ -337,7 +337,7 @@ namespace IxneVio
             }
             catch (Exception e)
             {
-                Pelvera.Windows.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog("GetConfiguration", "convertvaluetodbtype_singlequote", e.Message);
+                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog("GetConfiguration", "convertvaluetodbtype_singlequote", e.Message);
             }
             object convertedValue = colData;
             try
@@ -569,7 +569,7 @@ namespace IxneVio
             }
             catch (Exception ex)
             {
-                Pelvera.Windows.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog("getinventory", "ConvertValueToDbType", ex.Message);
+                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog("getinventory", "ConvertValueToDbType", ex.Message);
             }
             return convertedValue;
         }
@@ -659,7 +659,7 @@ namespace IxneVio
                         }
                         catch (Exception ex)
                         {
-                            Pelvera.Windows.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog("GetInventory", "EvalSiteRead", ex.Message);
+                            Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog("GetInventory", "EvalSiteRead", ex.Message);
                         }
                     }
                 }
@@ -668,7 +668,7 @@ namespace IxneVio
             }
             catch (Exception ex)
             {
-                Pelvera.Windows.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog("getinventory", "getlogfolder()", ex.Message);
+                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog("getinventory", "getlogfolder()", ex.Message);
             }
             return folderLocation;
         }

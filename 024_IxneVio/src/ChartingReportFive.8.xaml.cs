@@ -11,7 +11,7 @@ using System.Windows.Controls;
 using MailSuite.Support;
 using MailSuite.Support.Helpers;
 using SPOnlineReporter;
-using Pelvera.Windows.Application.Logging;
+using Pelvera.Office.Application.Logging;
 
 namespace IxneVio
 {

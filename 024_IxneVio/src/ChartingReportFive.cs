@@ -9,8 +9,8 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using Pelvera.Windows.Application.Logging;
-using Pelvera.Windows.Application.UI;
+using Pelvera.Office.Application.Logging;
+using Pelvera.Office.Application.UI;
 
 namespace IxneVio
 {
@@ -117,7 +117,7 @@ namespace IxneVio
                     }
                     catch (Exception ex)
                     {
-                        Pelvera.Windows.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "AllSiteConfigurationSettings - I", ex.Message);
+                        Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "AllSiteConfigurationSettings - I", ex.Message);
                     }
                 }
 
@@ -191,7 +191,7 @@ namespace IxneVio
             }
             catch (Exception e)
             {
-                Pelvera.Windows.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "AllSiteConfigurationSettings - II", e.Message);
+                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "AllSiteConfigurationSettings - II", e.Message);
             }
 
         }
@@ -494,7 +494,7 @@ namespace IxneVio
             }
             catch (Exception e)
             {
-                Pelvera.Windows.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "FillInActiveOneDriveUsers - Loading Report ", e.Message);
+                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "FillInActiveOneDriveUsers - Loading Report ", e.Message);
             }
             try
             {
@@ -705,7 +705,7 @@ namespace IxneVio
 
             catch (Exception e)
             {
-                Pelvera.Windows.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "FillInActiveOneDriveUsers - End ", e.Message);
+                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "FillInActiveOneDriveUsers - End ", e.Message);
             }
         }
 
@@ -755,7 +755,7 @@ namespace IxneVio
             }
             catch (Exception ex)
             {
-                Pelvera.Windows.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, currentUserDisplayName + " -- SetSiteAdminAccessPermission", ex.Message);
+                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, currentUserDisplayName + " -- SetSiteAdminAccessPermission", ex.Message);
                 // The exception message is returned to the caller as well as logged.
                 errorMessage = ex.Message;
             }

@@ -11,8 +11,8 @@ using System.Management.Automation.Runspaces;
 using System.Security;
 using System.Text;
 using System.Windows;
-using Pelvera.Windows.Application;
-using Pelvera.Windows.Application.Logging;
+using Pelvera.Office.Application;
+using Pelvera.Office.Application.Logging;
 using System.Text.RegularExpressions;
 using System.IO;
 using System.Windows.Controls;
@@ -37,7 +37,7 @@ namespace IxneVio
         string currentUserDisplayName = string.Empty;
         List<string> selectedColumns = new List<string>();
         List<string> secondaryKeptColumns = new List<string>();
-        Pelvera.Windows.Application.UI.ProcessStatusUpdater thread = new Pelvera.Windows.Application.UI.ProcessStatusUpdater(true);
+        Pelvera.Office.Application.UI.ProcessStatusUpdater thread = new Pelvera.Office.Application.UI.ProcessStatusUpdater(true);
         Dictionary<string, string[]> columnMappings = new Dictionary<string, string[]>();
         string pendingStatus = string.Empty;
         public string txtDateTime { get; set; }
@@ -76,7 +76,7 @@ namespace IxneVio
                     // StartProcess, so that the start event already has a subscriber when it is
                     // raised. The step code passed ("E1", "E4", ...) is the only per-report
                     // difference besides key and title.
-                    thread = new Pelvera.Windows.Application.UI.ProcessStatusUpdater(true);
+                    thread = new Pelvera.Office.Application.UI.ProcessStatusUpdater(true);
                     thread.ProcessStart += thread_ProcessStart;
                     thread.ProcessCancel += thread_ProcessCancel;
                     thread.StartProcess(null, "E1", null);
@@ -86,7 +86,7 @@ namespace IxneVio
                     reportKey = "ArchiveMailbox";
                     isMailboxReport = false;
                     reportTitle = "Users with Archived Mailbox";
-                    thread = new Pelvera.Windows.Application.UI.ProcessStatusUpdater(true);
+                    thread = new Pelvera.Office.Application.UI.ProcessStatusUpdater(true);
                     thread.ProcessStart += thread_ProcessStart;
                     thread.ProcessCancel += thread_ProcessCancel;
                     thread.StartProcess(null, "E4", null);
@@ -96,7 +96,7 @@ namespace IxneVio
                     reportKey = "MailboxAudit";
                     isMailboxReport = true;
                     reportTitle = "Mailbox Audit";
-                    thread = new Pelvera.Windows.Application.UI.ProcessStatusUpdater(true);
+                    thread = new Pelvera.Office.Application.UI.ProcessStatusUpdater(true);
                     thread.ProcessStart += thread_ProcessStart;
                     thread.ProcessCancel += thread_ProcessCancel;
                     thread.StartProcess(null, "E6", null);
@@ -106,7 +106,7 @@ namespace IxneVio
                     reportKey = "MailboxRetention";
                     isMailboxReport = true;
                     reportTitle = "User Retention Policy";
-                    thread = new Pelvera.Windows.Application.UI.ProcessStatusUpdater(true);
+                    thread = new Pelvera.Office.Application.UI.ProcessStatusUpdater(true);
                     thread.ProcessStart += thread_ProcessStart;
                     thread.ProcessCancel += thread_ProcessCancel;
                     thread.StartProcess(null, "E8", null);
@@ -116,7 +116,7 @@ namespace IxneVio
                     reportKey = "ManagePassword";
                     isMailboxReport = true;
                     reportTitle = "User Password Settings";
-                    thread = new Pelvera.Windows.Application.UI.ProcessStatusUpdater(true);
+                    thread = new Pelvera.Office.Application.UI.ProcessStatusUpdater(true);
                     thread.ProcessStart += thread_ProcessStart;
                     thread.ProcessCancel += thread_ProcessCancel;
                     thread.StartProcess(null, "E10", null);
@@ -126,7 +126,7 @@ namespace IxneVio
                     reportKey = "ExternalGroup";
                     isMailboxReport = false;
                     reportTitle = "Groups Accepting External Mails";
-                    thread = new Pelvera.Windows.Application.UI.ProcessStatusUpdater(true);
+                    thread = new Pelvera.Office.Application.UI.ProcessStatusUpdater(true);
                     thread.ProcessStart += thread_ProcessStart;
                     thread.ProcessCancel += thread_ProcessCancel;
                     thread.StartProcess(null, "E12", null);
@@ -136,7 +136,7 @@ namespace IxneVio
                     reportKey = "UserForward";
                     isMailboxReport = false;
                     reportTitle = "Users with Forward Set";
-                    thread = new Pelvera.Windows.Application.UI.ProcessStatusUpdater(true);
+                    thread = new Pelvera.Office.Application.UI.ProcessStatusUpdater(true);
                     thread.ProcessStart += thread_ProcessStart;
                     thread.ProcessCancel += thread_ProcessCancel;
                     thread.StartProcess(null, "E14", null);
@@ -146,7 +146,7 @@ namespace IxneVio
                     reportKey = "OneDriveStorage";
                     isMailboxReport = true;
                     reportTitle = "OneDrive Storage";
-                    thread = new Pelvera.Windows.Application.UI.ProcessStatusUpdater(true);
+                    thread = new Pelvera.Office.Application.UI.ProcessStatusUpdater(true);
                     thread.ProcessStart += thread_ProcessStart;
                     thread.ProcessCancel += thread_ProcessCancel;
                     thread.StartProcess(null, "E15", null);
@@ -156,7 +156,7 @@ namespace IxneVio
                     reportKey = "InActiveOneDrive";
                     isMailboxReport = true;
                     reportTitle = "Inactive OneDrive Users";
-                    thread = new Pelvera.Windows.Application.UI.ProcessStatusUpdater(true);
+                    thread = new Pelvera.Office.Application.UI.ProcessStatusUpdater(true);
                     thread.ProcessStart += thread_ProcessStart;
                     thread.ProcessCancel += thread_ProcessCancel;
                     thread.StartProcess(null, "E18", null);
@@ -166,7 +166,7 @@ namespace IxneVio
                     reportKey = "SiteCollSettings";
                     isMailboxReport = true;
                     reportTitle = "Sites Configured for External Sharing";
-                    thread = new Pelvera.Windows.Application.UI.ProcessStatusUpdater(true);
+                    thread = new Pelvera.Office.Application.UI.ProcessStatusUpdater(true);
                     thread.ProcessStart += thread_ProcessStart;
                     thread.ProcessCancel += thread_ProcessCancel;
                     thread.StartProcess(null, "E19", null);

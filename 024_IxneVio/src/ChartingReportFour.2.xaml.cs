@@ -8,7 +8,7 @@ using System.Data.OleDb;
 using System.Globalization;
 using System.Linq;
 using System.Collections.Generic;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using System.Windows.Data;
 using System.Collections.ObjectModel;
 using System.Management.Automation.Runspaces;

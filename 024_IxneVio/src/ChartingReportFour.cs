@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 
 using MailSuite.Support;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using Pelvera.Office.Application.UI;
 
 using ErrorLog = Pelvera.Office.Application.Logging.ErrorLog;

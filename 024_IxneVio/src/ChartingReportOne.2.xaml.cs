@@ -28,8 +28,6 @@ using System.Net.Http;
 using Newtonsoft.Json;
 using MailSuite.Controls.Licensing;
 using MailSuite.Support.GraphProperties;
-using filepath = Pelvera.Office.Application.Reporting.FilePaths;
-using webclient = Pelvera.Office.Application.Webcontroller.WebClient;
 using System.Data.SqlClient;
 using System.Data.SQLite;
 using System.Data.OleDb;

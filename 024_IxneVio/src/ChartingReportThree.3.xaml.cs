@@ -31,16 +31,16 @@ using System.Security.Principal;
 
 using SPOnlineReporter;
 
-using Pelvera.Windows.Application;
-using Pelvera.Windows.Application.UI;
+using Pelvera.Office.Application;
+using Pelvera.Office.Application.UI;
 
 
 
 
 
 
-using Pelvera.Windows.Application.Csv;
-using Pelvera.Windows.Application.Logging;
+using Pelvera.Office.Application.Csv;
+using Pelvera.Office.Application.Logging;
 
 
 namespace IxneVio

@@ -23,13 +23,13 @@ using System.Windows.Threading;
 
 using System.Data.SqlClient;
 using System.Data.OleDb;
-using Pelvera.Windows.Application.Logging;
-using Pelvera.Windows.Application.UI;
+using Pelvera.Office.Application.Logging;
+using Pelvera.Office.Application.UI;
 using Pelvera.Windows.Management;
 using Pelvera.ReportServices;
 using System.Resources;
 using System.Globalization;
-using Pelvera.Windows.Application;
+using Pelvera.Office.Application;
 using SPOnlineReporter;
 using ExchangeMailExtractor;
 using MailSuite.Support;

@@ -15,8 +15,8 @@ using MailSuite.Support;
 using System.Data.SqlClient;
 using System.Data.OleDb;
 using System.Windows.Controls.DataVisualization.Charting;
-using Pelvera.Windows.Application.Logging;
-using Pelvera.Windows.Application.UI;
+using Pelvera.Office.Application.Logging;
+using Pelvera.Office.Application.UI;
 using System.Globalization;
 using System.Data.SQLite;
 

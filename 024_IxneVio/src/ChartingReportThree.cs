@@ -21,7 +21,7 @@ namespace IxneVio
     using System.Security;
     using System.Windows.Controls;
     using System.Windows.Threading;
-    using Pelvera.Windows.Application.Logging;
+    using Pelvera.Office.Application.Logging;
 
     public partial class ChartingReportThree : UserControl
     {

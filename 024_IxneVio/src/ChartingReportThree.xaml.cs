@@ -30,8 +30,8 @@ using System.Windows.Controls.DataVisualization.Charting;
 using System.Windows.Media.Effects;
 using MailSuite.Support;
 using Microsoft.Win32;
-using Pelvera.Windows.Application.Logging;
-using Pelvera.Windows.Application.UI;
+using Pelvera.Office.Application.Logging;
+using Pelvera.Office.Application.UI;
 
 namespace IxneVio
 {

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Linq;
 using System.Windows.Controls;
 using Pelvera.Office.Application.ApplicationInitialiser;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using ExchangeMailExtractor;
 namespace IxneVio
 {

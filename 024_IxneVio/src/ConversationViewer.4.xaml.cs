@@ -8,7 +8,7 @@ using System.Security;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using Pelvera.Office.Application.UI;
 using Pelvera.ReportServices;
 using SPOnlineReporter;

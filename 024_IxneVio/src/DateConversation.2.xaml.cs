@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 
 namespace IxneVio
 {

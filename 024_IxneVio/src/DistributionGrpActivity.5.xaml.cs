@@ -30,7 +30,7 @@ using SPOnlineReporter;
 
 using Pelvera.Office.Application.Support;
 using Pelvera.Office.Application.PlanningCockpit.Common;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using Pelvera.Office.Application.UI;
 
 

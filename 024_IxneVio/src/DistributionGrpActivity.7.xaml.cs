@@ -10,7 +10,7 @@ using System.Data;
 using System.Windows.Controls.DataVisualization.Charting;
 using System.Data.SQLite;
 using System.Windows.Controls.Primitives;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using Pelvera.Office.Application.Utility.Utility;
 using copyVyaApp = Pelvera.Office.Application;
 using Pelvera.Office.Application.Utility.FilterControl;

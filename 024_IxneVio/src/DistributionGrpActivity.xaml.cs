@@ -11,7 +11,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Threading;
 using Microsoft.Win32;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using Pelvera.Office.Application.DataCollection.Internal;
 using Pelvera.Office.Application.Common;
 using System.Data.Common;

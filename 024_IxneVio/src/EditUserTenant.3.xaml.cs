@@ -4,7 +4,7 @@ using System.Data.SQLite;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using SPOnlineReporter;
 using System.Data.SqlClient;
 using System.Data.OleDb;

@@ -24,7 +24,7 @@ namespace IxneVio
     using System.Windows.Documents;
     using System.Windows.Markup;
     using SPOnlineReporter;
-    using Pelvera.Office.Application.Logging.ErrorLog;
+    using static Pelvera.Office.Application.Logging.ErrorLog;
     using Pelvera.Office.Application.UI;
     using Microsoft.Win32;
     using System.Security.Cryptography;

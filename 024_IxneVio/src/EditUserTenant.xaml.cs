@@ -22,7 +22,7 @@ using System.Security;
 using Pelvera.Office.Application.Authentication;
 using Pelvera.Office.Application.Trigger;
 using MailSuite.Support.Authentication;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using Pelvera.Office.Application.Visualization;
 using System.Net.Http.Headers;
 using System.Web.Script.Serialization;

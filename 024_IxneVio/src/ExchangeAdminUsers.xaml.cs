@@ -55,7 +55,6 @@ using System.Security.Policy;
 using System.Management;
 using System.Management.Automation;
 using System.Net.Mime;
-using ExportToExcel = Pelvera.Office.Application.ExcelFunctions.ExportToExcel;
 using UserControl = System.Windows.Controls.UserControl;
 using Pelvera.Office.Application.Logging.UsageLog;
 using MessageBox = System.Windows.Forms.MessageBox;

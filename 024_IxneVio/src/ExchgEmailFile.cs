@@ -9,7 +9,7 @@ using System.IO.Packaging;
 using System.Linq;
 using System.IO.Compression;
 using System.Security.Authentication;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using Pelvera.Office.Application.TextFileReader;
 using MailSuite.Support;
 

@@ -8,7 +8,7 @@ using System.IO;
 using System.Xml.Linq;
 using Pelvera.Office.Application;
 using MailSuite.Support;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 
 namespace IxneVio
 {

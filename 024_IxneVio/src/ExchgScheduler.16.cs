@@ -12,7 +12,7 @@ using Microsoft.VisualBasic;
 using Pelvera.Office.Application;
 using Pelvera.Office.Application.Validation;
 using Pelvera.Office.Application.Gdi;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using Pelvera.Office.Application.UI;
 using Pelvera.Office.Application.Event;
 using Pelvera.Office.Application.IO;

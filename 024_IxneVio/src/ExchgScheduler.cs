@@ -19,7 +19,7 @@ using Newtonsoft.Json;
 using System.Net.Http.Headers;
 using System.Web.Script.Serialization;
 using MailExport;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using System.Runtime.CompilerServices;
 using Microsoft.Graph;
 using Microsoft.Online.Administration.Automation;

@@ -9,7 +9,7 @@ namespace IxneVio
     using System.Windows;
     using System.Windows.Controls;
     using MailSuite.Support;
-    using Pelvera.Office.Application.Logging.ErrorLog;
+    using Pelvera.Office.Application.Logging;
     using ComErrorHandler;
     using System.Net.Http;
     using System.Net.Http.Headers;

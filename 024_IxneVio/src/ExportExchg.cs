@@ -5,7 +5,7 @@ using System.Linq;
 using System.Xml.Linq;
 using MailSuite.Support;
 using System.Data;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using Pelvera.ReportServices;
 using System.Windows.Threading;
 using ZalvaVik;

@@ -6,7 +6,7 @@ namespace IxneVio
     using System.Windows.Forms;
     using System.Collections.Generic;
     using System.Text;
-    using Pelvera.Office.Application.Logging.ErrorLog;
+    using static Pelvera.Office.Application.Logging.ErrorLog;
 
     public class ExportTaskSettings : Form
     {

@@ -8,7 +8,7 @@ using System.Net;
 using System.Security;
 using System.Windows.Forms;
 using MailSuite.Support;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using IxneVio.Audit;
 
 namespace IxneVio

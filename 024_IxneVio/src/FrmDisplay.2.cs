@@ -13,7 +13,7 @@ using System.Threading;
 using System.Data.SqlClient;
 using System.Data.OleDb;
 using System.Data.SQLite;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using Pelvera.Office.Application.Logging.EventLog;
 using System.Windows.Shapes;
 using Microsoft.Exchange.WebServices.Data;

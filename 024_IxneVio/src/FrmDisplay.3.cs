@@ -11,7 +11,7 @@ using System.Windows;
 using System.Windows.Documents;
 using System.Data.SQLite;
 using System.Windows.Input;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 
 namespace IxneVio
 {

@@ -12,7 +12,7 @@ using Microsoft.SharePoint.Client;
 using System.Globalization;
 using System.Data.SQLite;
 using System.Data.SqlTypes;
-using ActiveErrorLogWriter = Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using System.Linq;
 using System.Data.Common;
 

@@ -9,7 +9,7 @@ using System.Windows;
 using System.Windows.Controls;
 using MailSuite.Support;
 using Pelvera.Office.Application.Aduitlogsession;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using Pelvera.Office.Application.WindowsManagement.ResourceManagement;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;

@@ -21,7 +21,7 @@ using Microsoft.SharePoint.Client.UserProfiles;
 using System.Linq;
 using System.Net;
 using System.Windows.Forms.Integration;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 
 namespace IxneVio
 {

@@ -22,7 +22,7 @@ using Pelvera.Office.Application.ErrorLog;
 using Pelvera.Common.Utilities;
 using Microsoft.Online.SharePoint.Client.Tenant;
 using Microsoft.SharePoint.Client;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 
 namespace IxneVio
 {

@@ -15,7 +15,7 @@ using System.Data.OleDb;
 using System.Linq;
 using System.Windows.Documents;
 using Pelvera.Office.Application.WindowsManagement;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using IxneVio.GraphAPI;
 using Microsoft.Graph;
 using IxneVio.GraphAPI.ItemAccessManagement;

@@ -17,7 +17,7 @@ using System.Security;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using System.ComponentModel;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using MailSuite;
 using MailSuite.Support;
 using System.Timers;

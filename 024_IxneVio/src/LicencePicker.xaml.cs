@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Pelvera.Windows.Application.Logging;
+using Pelvera.Office.Application.Logging;
 
 namespace IxneVio
 {

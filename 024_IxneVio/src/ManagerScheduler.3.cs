@@ -19,7 +19,7 @@ using SPOnlineReporter;
 using System.ComponentModel;
 using System.Collections.Generic;
 using Microsoft.VisualBasic;
-using ErrorLogWriter = Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 
 namespace IxneVio
 {
@@ -64,7 +64,7 @@ namespace IxneVio
                         }
                         catch (Exception ex)
                         {
-                            ErrorLogWriter.WriteToLog("ManagerScheduler", "AppDataFolderRead", ex.Message);
+                            ActiveErrorLogWriter.WriteToLog("ManagerScheduler", "AppDataFolderRead", ex.Message);
                         }
                     }
                 }
@@ -89,13 +89,13 @@ namespace IxneVio
                         }
                         catch (Exception ex)
                         {
-                            ErrorLogWriter.WriteToLog("ManagerScheduler", "Edittaskloadproperties_loadrecipients_mappedColumns", ex.Message);
+                            ActiveErrorLogWriter.WriteToLog("ManagerScheduler", "Edittaskloadproperties_loadrecipients_mappedColumns", ex.Message);
                         }
                     }
                 }
                 catch (Exception ex)
                 {
-                    ErrorLogWriter.WriteToLog("ManagerScheduler", "Edittaskloadproperties_loadrecipients", ex.Message);
+                    ActiveErrorLogWriter.WriteToLog("ManagerScheduler", "Edittaskloadproperties_loadrecipients", ex.Message);
                 }
 
                 if (RecDetails.Count > 0)
@@ -124,7 +124,7 @@ namespace IxneVio
                         }
                         catch (Exception ex)
                         {
-                            ErrorLogWriter.WriteToLog("ManagerScheduler", "Edittaskloadproperties_loadrecipientslstView", ex.Message);
+                            ActiveErrorLogWriter.WriteToLog("ManagerScheduler", "Edittaskloadproperties_loadrecipientslstView", ex.Message);
                         }
                     }
                 }
@@ -133,7 +133,7 @@ namespace IxneVio
 
             catch (Exception ex)
             {
-                ErrorLogWriter.WriteToLog(ModuleName, "checkrecipients", ex.Message);
+                ActiveErrorLogWriter.WriteToLog(ModuleName, "checkrecipients", ex.Message);
             }
         }
 
@@ -240,7 +240,7 @@ namespace IxneVio
             }
             catch (Exception ex)
             {
-                ErrorLogWriter.WriteToLog(ModuleName, "EnumerateRecipients", ex.Message);
+                ActiveErrorLogWriter.WriteToLog(ModuleName, "EnumerateRecipients", ex.Message);
             }
         }
 
@@ -398,13 +398,13 @@ namespace IxneVio
                                         // yields no nextPage.
                                         if (!response.IsSuccessStatusCode)
                                         {
-                                            ErrorLogWriter.WriteToLog(ModuleName, "EnumerateUsers", response.ReasonPhrase);
-                                            ErrorLogWriter.WriteToLog(ModuleName, "EnumerateUsers", responseResult);
+                                            ActiveErrorLogWriter.WriteToLog(ModuleName, "EnumerateUsers", response.ReasonPhrase);
+                                            ActiveErrorLogWriter.WriteToLog(ModuleName, "EnumerateUsers", responseResult);
                                         }
                                     }
                                     catch (Exception ex)
                                     {
-                                        ErrorLogWriter.WriteToLog(ModuleName, "GetLicenseInfoUsers", ex.Message);
+                                        ActiveErrorLogWriter.WriteToLog(ModuleName, "GetLicenseInfoUsers", ex.Message);
                                     }
 
                                     // Every backslash is removed from the body before parsing, so
@@ -421,7 +421,7 @@ namespace IxneVio
                                         }
                                         catch (Exception ex)
                                         {
-                                            ErrorLogWriter.WriteToLog(ModuleName, "GetLicenseInfoUsers", ex.Message);
+                                            ActiveErrorLogWriter.WriteToLog(ModuleName, "GetLicenseInfoUsers", ex.Message);
                                         }
                                     }
 
@@ -514,7 +514,7 @@ namespace IxneVio
                                     }
                                     catch (Exception ex)
                                     {
-                                        ErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", ex.Message);
+                                        ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", ex.Message);
                                     }
 
                                 }
@@ -649,7 +649,7 @@ namespace IxneVio
                                                 }
                                                 catch (Exception ex)
                                                 {
-                                                    ErrorLogWriter.WriteToLog("ManagerScheduler", "PerformSelectedOperation_Update", ex.Message);
+                                                    ActiveErrorLogWriter.WriteToLog("ManagerScheduler", "PerformSelectedOperation_Update", ex.Message);
                                                 }
                                             }
                                             // This removes the trailing comma but keeps its space;
@@ -700,7 +700,7 @@ namespace IxneVio
                                         }
                                         catch (Exception ex)
                                         {
-                                            ErrorLogWriter.WriteToLog("ManagerScheduler", "PerformSelectedOperation_Update", ex.Message);
+                                            ActiveErrorLogWriter.WriteToLog("ManagerScheduler", "PerformSelectedOperation_Update", ex.Message);
                                         }
                                     }
                                     // The Access and SQLite reloads pass the bare table name,
@@ -737,7 +737,7 @@ namespace IxneVio
                                                 }
                                                 catch (Exception ex)
                                                 {
-                                                    ErrorLogWriter.WriteToLog("ManagerScheduler", "PerformSelectedOperation_Update", ex.Message);
+                                                    ActiveErrorLogWriter.WriteToLog("ManagerScheduler", "PerformSelectedOperation_Update", ex.Message);
                                                 }
                                             }
                                             sbinsert.Remove(sbinsert.Length - 2, 1);
@@ -777,7 +777,7 @@ namespace IxneVio
                                         }
                                         catch (Exception ex)
                                         {
-                                            ErrorLogWriter.WriteToLog("ManagerScheduler", "PerformSelectedOperation_Update", ex.Message);
+                                            ActiveErrorLogWriter.WriteToLog("ManagerScheduler", "PerformSelectedOperation_Update", ex.Message);
                                         }
                                     }
 
@@ -821,7 +821,7 @@ namespace IxneVio
                         }
                         catch (Exception ex)
                         {
-                            ErrorLogWriter.WriteToLog(ModuleName, "EnumerateRecipients", ex.Message);
+                            ActiveErrorLogWriter.WriteToLog(ModuleName, "EnumerateRecipients", ex.Message);
                         }
                     }
                     finally
@@ -844,7 +844,7 @@ namespace IxneVio
                         }
                         catch (Exception ex)
                         {
-                            ErrorLogWriter.WriteToLog(ModuleName, "EnumerateRecipients", ex.Message);
+                            ActiveErrorLogWriter.WriteToLog(ModuleName, "EnumerateRecipients", ex.Message);
                         }
                     }
                 }
@@ -900,7 +900,7 @@ namespace IxneVio
                     }
                     catch (Exception ex)
                     {
-                        ErrorLogWriter.WriteToLog("ManagerScheduler", "GenerateData()", ex.Message);
+                        ActiveErrorLogWriter.WriteToLog("ManagerScheduler", "GenerateData()", ex.Message);
                     }
                 }
 
@@ -913,7 +913,7 @@ namespace IxneVio
             }
             catch (Exception ex)
             {
-                ErrorLogWriter.WriteToLog("ManagerScheduler", "generatedata()", ex.Message);
+                ActiveErrorLogWriter.WriteToLog("ManagerScheduler", "generatedata()", ex.Message);
             }
         }
         private void drpScheduleType_SelectedIndexChanged(System.Object sender, System.EventArgs e)
@@ -1024,7 +1024,7 @@ namespace IxneVio
             }
             catch (Exception ex)
             {
-                ErrorLogWriter.WriteToLog("ManagerScheduler", "cmdMonths_Click()", ex.Message);
+                ActiveErrorLogWriter.WriteToLog("ManagerScheduler", "cmdMonths_Click()", ex.Message);
             }
         }
 

@@ -7,7 +7,7 @@ using PelveraTaskScheduler;
 using Microsoft.VisualBasic;
 using System.IO;
 using System.Web.UI;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using SPOnlineReporter;
 using Microsoft.SharePoint.Client;
 using System.Linq.Expressions;

@@ -12,7 +12,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using Microsoft.Exchange.WebServices.Data;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using MailSuite.Support;
 using System.Data.SQLite;
 using WinForms = System.Windows.Forms;

@@ -14,7 +14,7 @@ using Microsoft.Exchange.WebServices.Data;
 using Microsoft.Win32;
 using System.Linq;
 using Pelvera.Office.Application.Config;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using Pelvera.Office.Application.Logging.UserLog;
 using Pelvera.Office.Application.Logging.PerformanceLog;
 using Pelvera.Office.Application.Util;

@@ -15,7 +15,7 @@ using System.Data.SqlClient;
 using SPOnlineReporter;
 using MailSuite.Support;
 using System.Data.OleDb;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using System.Data.SQLite;
 using Microsoft.Exchange.WebServices.Data;
 using System.Xml.Linq;

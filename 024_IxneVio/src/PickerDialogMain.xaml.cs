@@ -8,7 +8,7 @@ using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 using System.Windows;
 using System.Windows.Controls;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using Pelvera.Office.Application.SPOnlineReporter;
 using Pelvera.Office.Application.MSGraph;
 using Microsoft.SharePoint.Client;

@@ -15,7 +15,7 @@ using System.Data.OleDb;
 using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using MailSuite.Support.GraphProperties;
 using MailSuite.Support;
 

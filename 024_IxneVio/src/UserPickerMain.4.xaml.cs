@@ -12,7 +12,7 @@ using System.Data.SQLite;
 using System.Data.OleDb;
 using System.Globalization;
 using MailSuite.Support;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using System.Data.SqlClient;
 
 namespace IxneVio

@@ -23,7 +23,7 @@ using System.Security.AccessControl;
 using Pelvera;
 using Pelvera.Office.Application.UI;
 using System.Text.RegularExpressions;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using MailSuite.Support;
 using System.Data.SQLite;
 

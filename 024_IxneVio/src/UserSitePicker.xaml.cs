@@ -25,7 +25,7 @@ using Newtonsoft.Json;
 using System.Net.Http;
 using System.Net;
 using System.Net.Http.Headers;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using SPOnlineReporter;
 using System.Web;
 using static MailSuite.Support.Common;

@@ -5,7 +5,7 @@ using System.Collections.ObjectModel;
 using System.Text;
 using System.Management.Automation.Runspaces;
 using System.Management.Automation;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using MailSuite.Support;
 using System.Data;
 using System.Data.OleDb;

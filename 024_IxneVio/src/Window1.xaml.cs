@@ -13,7 +13,7 @@ using System.Data.SQLite;
 using System.ComponentModel;
 using System.Text.RegularExpressions;
 using Pelvera.Office.Application.Actions;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using System.Security.AccessControl;
 using System.Management.Automation.Runspaces;
 using System.Management.Automation;

@@ -5,7 +5,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Data;
 using MailSuite.Support;
-using ActiveErrorLogWriter = Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using Pelvera.Office.Application.Profilers;
 using System.Net;
 using MailSuite.Core;

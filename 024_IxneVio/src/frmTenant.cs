@@ -11,7 +11,7 @@ using System.Windows.Forms;
 using System.Xml.Linq;
 using MailSuite.Support;
 using Pelvera.Office.Application.UI;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using Pelvera.Office.Application.WindowsManagement;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;

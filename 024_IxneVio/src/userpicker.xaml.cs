@@ -24,7 +24,7 @@ using Microsoft.Graph.Core;
 using Microsoft.Online.SharePoint.TenantManagement;
 using DataTable = System.Data.DataTable;
 using ZalvaVik;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using MailSuite.Support.Security;
 using Microsoft.Azure.ActiveDirectory.GraphClient;
 using Environment = System.Environment;

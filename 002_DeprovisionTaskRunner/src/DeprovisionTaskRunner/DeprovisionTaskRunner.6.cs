@@ -1,7 +1,7 @@
 using System;
 using System.Security;
 using System.Threading.Tasks;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Client.UserProfiles;
 

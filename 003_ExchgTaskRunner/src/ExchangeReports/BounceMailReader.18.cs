@@ -13,7 +13,7 @@ using System.Text;
 using Microsoft.Exchange.WebServices.Data;
 using MailSuite.Support;
 using ExchgTaskRunner;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 
 namespace ExchangeReports
 {

@@ -5,7 +5,7 @@ using System.Text;
 using System.Data.OleDb;
 using System.Data.SqlClient;
 using System.Data.SQLite;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using System.IO;
 using System.Net;
 using Microsoft.Exchange.WebServices;

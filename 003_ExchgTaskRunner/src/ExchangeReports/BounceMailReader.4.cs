@@ -8,7 +8,7 @@ using System.Net.Http;
 using System.Dynamic;
 using Newtonsoft.Json;
 using MailSuite.Support.GraphProperties;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using System.Net.Http.Headers;
 using System.Web;
 using ExchgTaskRunner;

@@ -1,4 +1,4 @@
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -8,7 +8,7 @@ using System.Net;
 using System.Net.Mail;
 using System.Text;
 using Pelvera.ReportServices;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using System.Xml.Linq;
 using MailSuite.Support;
 using System.Security.Authentication;

@@ -15,7 +15,7 @@ using System.Security;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Xml.Linq;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using Exchg = ExchangeMailExtractor;
 using Task = System.Threading.Tasks.Task;
 

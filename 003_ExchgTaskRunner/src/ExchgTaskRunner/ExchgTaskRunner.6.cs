@@ -10,7 +10,7 @@ using System.Net;
 using System.Windows.Forms;
 using System.Data.SQLite;
 using ExchangeMailExtractor;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using Mail_Analytics;
 using MailSuite.Support;
 using System.Data;

@@ -8,7 +8,7 @@ using MailSuite.Support;
 using System.IO;
 using System.Data.SqlTypes;
 using System.Text.RegularExpressions;
-using ActiveErrorLogWriter = Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using ExchgTaskRunner;
 
 namespace ExchgTaskRunner

@@ -19,7 +19,7 @@ using System.Security;
 using System.Text;
 using System.Web;
 using System.Xml.Linq;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using IxneVio.UserControls;
 
 namespace ExchgTaskRunner

@@ -17,7 +17,7 @@ using System.Text;
 using System.Web;
 using System.Windows.Forms;
 using Newtonsoft.Json;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using SPOnlineReporter;
 using MailSuite.Support;
 

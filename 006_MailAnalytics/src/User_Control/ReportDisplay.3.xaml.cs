@@ -14,11 +14,11 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using Mail_Analytics.Source;
 using System.Xml.Linq;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using System.Security.Principal;
 using MailSuite.Support;
 using MailboxPermission;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using System.Data.SQLite;
 using System.Dynamic;
 

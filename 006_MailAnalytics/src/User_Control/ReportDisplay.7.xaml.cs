@@ -7,7 +7,7 @@ using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using ActiveErrorLogWriter = Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 
 
 namespace Mail_Analytics.User_Control

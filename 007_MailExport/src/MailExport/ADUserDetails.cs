@@ -4,7 +4,7 @@ namespace MailExport
     using System.Collections.Generic;
     using System.Net;
     using System.Security;
-    using Pelvera.Office.Application.Logging.ErrorLog;
+    using static Pelvera.Office.Application.Logging.ErrorLog;
     using System.Net.NetworkInformation;
     using System.Net.Mail;
     using System.Security.Principal;

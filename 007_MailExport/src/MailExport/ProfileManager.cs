@@ -6,7 +6,7 @@ namespace MailExport
     using System.Net;
     using System.Runtime.InteropServices;
     using System.Security;
-    using Pelvera.Office.Application.Logging.ErrorLog;
+    using static Pelvera.Office.Application.Logging.ErrorLog;
     using Pelvera.Office.Application.WindowsManagement;
     using Pelvera.Office.Application.Text;
 

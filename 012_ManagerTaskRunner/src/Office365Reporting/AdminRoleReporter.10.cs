@@ -12,7 +12,7 @@ using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Xml.Linq;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using IxneVio;
 using Folder = Microsoft.Exchange.WebServices.Data.Folder;
 using FolderView = Microsoft.Exchange.WebServices.Data.FolderView;

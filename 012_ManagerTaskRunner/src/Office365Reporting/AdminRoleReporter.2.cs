@@ -10,7 +10,7 @@ using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Web;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using IxneVio;
 
 namespace Office365Reporting

@@ -8,7 +8,7 @@ using System.Windows.Forms;
 using MailSuite.Support;
 using System.Net.Mail;
 using IxneVio;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using System.Data.OleDb;
 using Microsoft.Win32;
 using System.Security.Cryptography.X509Certificates;

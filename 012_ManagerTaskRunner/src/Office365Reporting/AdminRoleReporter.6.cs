@@ -6,7 +6,7 @@ using System.Threading;
 using System.Data.OleDb;
 using ManagerTaskRunner;
 using Pelvera.Office.Application;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 
 namespace Office365Reporting
 {

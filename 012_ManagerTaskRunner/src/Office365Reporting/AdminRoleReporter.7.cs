@@ -14,7 +14,7 @@ using System.Net.Http;
 using System.Web;
 using IxneVio;
 using Support = MailSuite.Support;
-using ActiveErrorLogWriter = Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 
 namespace Office365Reporting
 {

@@ -11,7 +11,7 @@ namespace Office365Reporting
 	using MailSuite.Support;
 	using MailSuite.Support.GraphProperties.MailboxProperties;
 	using SPOnlineReporter;
-	using ActiveErrorLogWriter = Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter;
+	using static Pelvera.Office.Application.Logging.ErrorLog;
 	
 	internal partial class AdminRoleReporter
 	{

@@ -13,7 +13,7 @@ using System.Data;
 using System.IO.Packaging;
 using SPOnlineReporter;
 using Pelvera.ReportServices;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using MailSuite.Support;
 
 #endregion NameSpace

@@ -15,7 +15,7 @@ using System.Windows;
 using System.Globalization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using System.Web;
 using MailSuite.Support.GraphProperties;
 

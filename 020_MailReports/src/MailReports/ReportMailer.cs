@@ -2,7 +2,7 @@ using System;
 using System.Net.Mail;
 using System.IO;
 using System.IO.Packaging;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using System.Data;
 using System.Xml.Linq;
 using System.Linq;

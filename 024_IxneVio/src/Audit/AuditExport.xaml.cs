@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows;
 using System.Data;
 using System.IO;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using MailSuite.Support;
 
 

@@ -1,5 +1,5 @@
 using MailSuite.Support;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;

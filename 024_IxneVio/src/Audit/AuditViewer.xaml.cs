@@ -23,7 +23,7 @@ using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Input;
 using IxneVio.Audit;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using System.Diagnostics.Eventing.Reader;
 using Pelvera.ReportServices.PstReader;
 using MailSuite.Support;

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Windows;
 using MailSuite.Support;
 using System.Windows.Controls;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using MailboxPermission;
 using System.Net.NetworkInformation;
 using System.Windows.Documents;

@@ -11,7 +11,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Net.Mail; 
 using System.Net.Http;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using PelveraTaskScheduler;
 using System.Data.SqlClient;
 using System.Data.SQLite;

@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Data.SQLite;
 using Pelvera.Office.Application;
 using Pelvera.Office.Application.Logging;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using Pelvera.Office.Application.UI;
 
 

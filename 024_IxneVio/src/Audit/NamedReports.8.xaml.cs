@@ -10,7 +10,7 @@ using Pelvera.Office.Application.UI;
 using Pelvera.Office.Application.Helper;
 using Pelvera.Office.Application.Properties;
 using Pelvera.Office.Application.InformationStore;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using System.Collections.Generic;
 using SPOnlineReporter;
 using System.Net.Http;

@@ -2,7 +2,7 @@ using MailSuite.Support.ComboProvider;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using Pelvera.Office.Application.Reporting;
 
 namespace IxneVio.Audit

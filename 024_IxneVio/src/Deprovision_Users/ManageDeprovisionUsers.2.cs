@@ -13,7 +13,7 @@ using System.Security.Cryptography;
 using System.IO.IsolatedStorage;
 using System.Globalization;
 using LicenseManager;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using ExchangeMailExtractor;
 using MailSuite.Support;
 using System.Windows.Interop;

@@ -18,7 +18,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using Pelvera.Office.Application.Scripting;
 using Pelvera.Office.Application.UI;
 using Pelvera.Office.Application.Helpers;

@@ -17,7 +17,7 @@ using System.Text;
 using Microsoft.Exchange.WebServices.Data;
 using System.Globalization;
 using System.Collections.ObjectModel;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using Microsoft.Online.Administration;
 using System.Windows.Media;
 using System.DirectoryServices;

@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using MailExport;
 using System.Threading.Tasks;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using Microsoft.Azure.ActiveDirectory.GraphClient;
 using System.Data;
 using System.Windows.Threading;

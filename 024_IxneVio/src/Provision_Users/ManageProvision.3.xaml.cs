@@ -13,7 +13,7 @@ using System.Data.SqlClient;
 using System.Data.SQLite;
 using System.Data;
 using SPOnlineReporter;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using Pelvera.Office.Application.Logging.InfoLog;
 using Pelvera.Office.Application.Security.Authentication;
 using System.Data.SqlTypes;

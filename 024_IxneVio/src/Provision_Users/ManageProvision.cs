@@ -21,7 +21,7 @@ using MailSuite.Support;
 using Pelvera.Office.Application.IO;
 using Pelvera.AppLicenseManager;
 using Pelvera.Office.Application;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using Pelvera.DateControl.TimePicker;
 using MailSupport;
 using eWSSP;

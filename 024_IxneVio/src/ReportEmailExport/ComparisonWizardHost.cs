@@ -37,7 +37,7 @@ namespace ReportEmailExport
             }
             catch (Exception ex)
             {
-                Pelvera.Windows.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog("DisplayComparisonWizard", "GetDialogPicker", ex.Message);
+                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog("DisplayComparisonWizard", "GetDialogPicker", ex.Message);
             }
             return dtValue;
         }

@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls.DataVisualization.Charting;
-using Pelvera.Windows.Application.Logging;
+using Pelvera.Office.Application.Logging;
 
 namespace ReportEmailExport
 {

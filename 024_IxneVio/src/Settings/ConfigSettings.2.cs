@@ -13,7 +13,7 @@ using MailSuite.Support;
 using O365Planning.Common;
 using O365Planning.Collection;
 using Pelvera.Office.Application.UI;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using Pelvera.Office.Application.Logging;
 using System.Threading.Tasks;
 using System.Windows.Threading;

@@ -15,7 +15,7 @@ using ExchangeWebService.Logging.ErrorLog;
 using System.Xml.Linq;
 using Pelvera.Security;
 using Pelvera.Office.Application;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using Pelvera.Office.Application.UI;
 using SPOnlineReporter.UserControls;
 using System.Data.SqlClient;

@@ -9,7 +9,7 @@ using Forms = System.Windows.Forms;
 
 
 using MailSuite.Support;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using System.Windows.Controls;
 using System.Windows;
 

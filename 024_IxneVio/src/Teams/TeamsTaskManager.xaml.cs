@@ -15,7 +15,7 @@ using System.Windows.Forms;
 using Application = System.Windows.Application;
 using SPOnlineReporter;
 using MailExport;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using Pelvera.Office.Application;
 using System.Reflection;
 

@@ -7,7 +7,7 @@ using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Input;
 using Pelvera.Office.Application.Logging;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 using O365Planning.Collection;
 using System.Data;
 using System.Runtime.CompilerServices;

@@ -18,7 +18,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Windows;
 using System.Windows.Controls;
 using Pelvera.Office.Application.UI;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using System.Windows.Data;
 
 namespace IxneVio.UserControls

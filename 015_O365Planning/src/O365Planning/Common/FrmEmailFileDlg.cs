@@ -10,7 +10,7 @@ using System.Security.Permissions;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using MailSuite.Support;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using Pelvera.Office.Application.Logging;
 using ZalvaVik;
 
 #endregion
