@@ -10,7 +10,6 @@ using Microsoft.Exchange.WebServices.Data;
 using MailSuite.Support;
 using System.Globalization;
 using System.Linq;
-using Pelvera.Office.Application.String;
 using System.Net.Http;
 using Newtonsoft.Json;
 namespace Mail_Analytics

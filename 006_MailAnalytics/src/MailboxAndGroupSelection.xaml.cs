@@ -16,7 +16,6 @@ using System.Windows.Input;
 using Pelvera.Office.Application.UI;
 using System.Collections.ObjectModel;
 using MailboxPermission;
-using Pelvera.Office.Application.Valuestore;
 using System.Security.Policy;
 using System.Linq;
 using Pelvera.Office.Application.ExportToFile;

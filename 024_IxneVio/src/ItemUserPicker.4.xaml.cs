@@ -16,7 +16,6 @@ using Microsoft.Online.SharePoint.TenantAdministration;
 using System.Windows.Media.Animation;
 using System.Diagnostics.Eventing.Reader;
 using System.ComponentModel;
-using Pelvera.Office.Application.ErrorLog;
 #endregion
 
 using Pelvera.Common.Utilities;

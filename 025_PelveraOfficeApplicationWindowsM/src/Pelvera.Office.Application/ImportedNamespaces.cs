@@ -33,7 +33,6 @@ namespace Pelvera.Office.Application.Email { }
 namespace Pelvera.Office.Application.EncryptDecrypt { }
 namespace Pelvera.Office.Application.Encryption { }
 namespace Pelvera.Office.Application.EntityHandler { }
-namespace Pelvera.Office.Application.ErrorLog { }
 namespace Pelvera.Office.Application.ErrorManager { }
 namespace Pelvera.Office.Application.Event { }
 namespace Pelvera.Office.Application.ExcelFunctions { }
@@ -105,7 +104,6 @@ namespace Pelvera.Office.Application.SharePoint { }
 namespace Pelvera.Office.Application.SharepointOnline.SharepointOnline { }
 namespace Pelvera.Office.Application.ShellManagement { }
 namespace Pelvera.Office.Application.Status { }
-namespace Pelvera.Office.Application.String { }
 namespace Pelvera.Office.Application.Support { }
 namespace Pelvera.Office.Application.SystemInfo { }
 namespace Pelvera.Office.Application.Tables { }
@@ -129,7 +127,6 @@ namespace Pelvera.Office.Application.Utility.FilterControl { }
 namespace Pelvera.Office.Application.Utility.Utility { }
 namespace Pelvera.Office.Application.Validation { }
 namespace Pelvera.Office.Application.Validations { }
-namespace Pelvera.Office.Application.Valuestore { }
 namespace Pelvera.Office.Application.Visualization { }
 namespace Pelvera.Office.Application.VmmsImagecontext { }
 namespace Pelvera.Office.Application.Webcontrols { }
