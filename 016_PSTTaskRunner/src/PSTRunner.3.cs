@@ -32,7 +32,7 @@ namespace PSTTaskRunner
         /// Exceptions are logged and never rethrown, so callers cannot tell from the returned task
         /// whether anything failed.
         /// </summary>
-        public async Task RunExchangetoSP(ExchangeService Service, MailArchiver.XmlDetails xmlDetails, List<ExchangeFolderMapping> folderConditions, List<RecipientDetails> recipientDetails, List<string> selectedFoldersId, List<ExchangeItemMapping> itemConditions, string exportFolderRoot)
+        public async System.Threading.Tasks.Task RunExchangetoSP(ExchangeService Service, MailArchiver.XmlDetails xmlDetails, List<ExchangeFolderMapping> folderConditions, List<RecipientDetails> recipientDetails, List<string> selectedFoldersId, List<ExchangeItemMapping> itemConditions, string exportFolderRoot)
         {
             try
             {

@@ -27,7 +27,7 @@ namespace NormeBex
         /// per recipient outside the signed-in user's domain, then writes that table to the SQLite
         /// table TableName.
         /// </summary>
-        public async Task GetExternalSentItems(string UserName, string Password, string TableName, string EMailAddress, string ObjectPath)
+        public async System.Threading.Tasks.Task GetExternalSentItems(string UserName, string Password, string TableName, string EMailAddress, string ObjectPath)
         {
             List<SearchFilter> searches = new List<SearchFilter>();
             List<SearchFilter> searchFilters = new List<SearchFilter>();

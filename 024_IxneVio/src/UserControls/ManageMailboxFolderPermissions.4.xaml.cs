@@ -501,7 +501,7 @@ namespace IxneVio.UserControls
                         // The EWS calls run off the UI thread. The placeholder is removed after
                         // loading, so the new children are already there when the progress row
                         // goes away.
-                        await Task.Run(() => GetSelectedMailboxFolders(treeviewitemnode, selectednode, strtreenodetag, folderidcollection));
+                        await System.Threading.Tasks.Task.Run(() => GetSelectedMailboxFolders(treeviewitemnode, selectednode, strtreenodetag, folderidcollection));
                         treeviewitemnode.Items.RemoveAt(0);
                     }
                 }

@@ -1,0 +1,301 @@
+// Stand-in for the EWS Managed API (Microsoft.Exchange.WebServices): property definitions, property sets,
+// search filters, views (paging and order) and find results, evaluated on the tenant folder's items
+// (stubs/README.md). Written from the project's callers, with only what they use.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+
+namespace Microsoft.Exchange.WebServices.Data
+{
+    public abstract class PropertyDefinitionBase
+    {
+        public abstract string Name { get; }
+        public override string ToString() { return Name; }
+    }
+
+    public class PropertyDefinition : PropertyDefinitionBase
+    {
+        private readonly string name;
+        internal PropertyDefinition(string name) { this.name = name; }
+        public override string Name { get { return name; } }
+    }
+
+    public enum MapiPropertyType { Boolean, Integer, Long, String, StringArray, SystemTime, Binary }
+
+    public class ExtendedPropertyDefinition : PropertyDefinitionBase
+    {
+        public ExtendedPropertyDefinition(int tag, MapiPropertyType mapiType) { Tag = tag; MapiType = mapiType; }
+        public int Tag { get; private set; }
+        public MapiPropertyType MapiType { get; private set; }
+        public override string Name { get { return "0x" + Tag.ToString("X4"); } }
+        public override bool Equals(object obj) { var o = obj as ExtendedPropertyDefinition; return o != null && o.Tag == Tag; }
+        public override int GetHashCode() { return Tag; }
+    }
+
+    public static class ItemSchema
+    {
+        public static readonly PropertyDefinition Id = new PropertyDefinition("Id");
+        public static readonly PropertyDefinition Subject = new PropertyDefinition("Subject");
+        public static readonly PropertyDefinition Body = new PropertyDefinition("Body");
+        public static readonly PropertyDefinition TextBody = new PropertyDefinition("TextBody");
+        public static readonly PropertyDefinition Attachments = new PropertyDefinition("Attachments");
+        public static readonly PropertyDefinition HasAttachments = new PropertyDefinition("HasAttachments");
+        public static readonly PropertyDefinition Categories = new PropertyDefinition("Categories");
+        public static readonly PropertyDefinition ConversationId = new PropertyDefinition("ConversationId");
+        public static readonly PropertyDefinition DateTimeCreated = new PropertyDefinition("DateTimeCreated");
+        public static readonly PropertyDefinition DateTimeReceived = new PropertyDefinition("DateTimeReceived");
+        public static readonly PropertyDefinition DateTimeSent = new PropertyDefinition("DateTimeSent");
+        public static readonly PropertyDefinition DisplayCc = new PropertyDefinition("DisplayCc");
+        public static readonly PropertyDefinition DisplayTo = new PropertyDefinition("DisplayTo");
+        public static readonly PropertyDefinition Importance = new PropertyDefinition("Importance");
+        public static readonly PropertyDefinition InReplyTo = new PropertyDefinition("InReplyTo");
+        public static readonly PropertyDefinition IsFromMe = new PropertyDefinition("IsFromMe");
+        public static readonly PropertyDefinition LastModifiedTime = new PropertyDefinition("LastModifiedTime");
+        public static readonly PropertyDefinition MimeContent = new PropertyDefinition("MimeContent");
+        public static readonly PropertyDefinition Size = new PropertyDefinition("Size");
+    }
+
+    public static class EmailMessageSchema
+    {
+        public static readonly PropertyDefinition From = new PropertyDefinition("From");
+        public static readonly PropertyDefinition Sender = new PropertyDefinition("Sender");
+        public static readonly PropertyDefinition ToRecipients = new PropertyDefinition("ToRecipients");
+        public static readonly PropertyDefinition CcRecipients = new PropertyDefinition("CcRecipients");
+        public static readonly PropertyDefinition BccRecipients = new PropertyDefinition("BccRecipients");
+        public static readonly PropertyDefinition DateTimeReceived = ItemSchema.DateTimeReceived;
+        public static readonly PropertyDefinition Importance = ItemSchema.Importance;
+        public static readonly PropertyDefinition InternetMessageId = new PropertyDefinition("InternetMessageId");
+        public static readonly PropertyDefinition IsRead = new PropertyDefinition("IsRead");
+    }
+
+    public static class FolderSchema
+    {
+        public static readonly PropertyDefinition DisplayName = new PropertyDefinition("DisplayName");
+    }
+
+    public static class AppointmentSchema
+    {
+        public static readonly PropertyDefinition Start = new PropertyDefinition("Start");
+        public static readonly PropertyDefinition End = new PropertyDefinition("End");
+    }
+
+    public enum BasePropertySet { IdOnly, FirstClassProperties }
+
+    public class PropertySet : IEnumerable<PropertyDefinitionBase>
+    {
+        private readonly List<PropertyDefinitionBase> list = new List<PropertyDefinitionBase>();
+        public PropertySet() { }
+        public PropertySet(BasePropertySet basePropertySet) { BasePropertySet = basePropertySet; }
+        public PropertySet(params PropertyDefinitionBase[] additionalProperties) { list.AddRange(additionalProperties); }
+        public PropertySet(IEnumerable<PropertyDefinitionBase> additionalProperties) { list.AddRange(additionalProperties); }
+        public PropertySet(BasePropertySet basePropertySet, params PropertyDefinitionBase[] additionalProperties) { BasePropertySet = basePropertySet; list.AddRange(additionalProperties); }
+        public PropertySet(BasePropertySet basePropertySet, IEnumerable<PropertyDefinitionBase> additionalProperties) { BasePropertySet = basePropertySet; list.AddRange(additionalProperties); }
+        public static readonly PropertySet FirstClassProperties = new PropertySet(BasePropertySet.FirstClassProperties);
+        public static readonly PropertySet IdOnly = new PropertySet(BasePropertySet.IdOnly);
+        public BasePropertySet BasePropertySet { get; set; }
+        public BodyType? RequestedBodyType { get; set; }
+        public void Add(PropertyDefinitionBase property) { list.Add(property); }
+        public int Count { get { return list.Count; } }
+        public IEnumerator<PropertyDefinitionBase> GetEnumerator() { return list.GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+
+    public enum LogicalOperator { And, Or }
+    public enum ContainmentMode { FullString, Prefixed, Substring, PrefixOnWords, ExactPhrase }
+    public enum ComparisonMode { Exact, IgnoreCase, IgnoreNonSpacingCharacters, IgnoreCaseAndNonSpacingCharacters }
+
+    /// <summary>A restriction, evaluated on each folder or item that a find reads.</summary>
+    public abstract class SearchFilter
+    {
+        internal abstract bool Matches(ServiceObject o);
+
+        /// <summary>Compares a property's value with a filter value: numbers, dates and booleans as such, the rest as text.</summary>
+        internal static int Compare(object value, object with)
+        {
+            if (value == null) return with == null ? 0 : -1;
+            if (with is DateTime || value is DateTime) return Convert.ToDateTime(value, CultureInfo.InvariantCulture).CompareTo(Convert.ToDateTime(with, CultureInfo.InvariantCulture));
+            if (value is bool) return ((bool)value).CompareTo(Convert.ToBoolean(with, CultureInfo.InvariantCulture));
+            if (value is int || value is long || value is double || value is Enum && !(with is string))
+                return Convert.ToDouble(value, CultureInfo.InvariantCulture).CompareTo(Convert.ToDouble(with, CultureInfo.InvariantCulture));
+            return string.Compare(Text(value), Text(with), StringComparison.OrdinalIgnoreCase);
+        }
+
+        internal static string Text(object v) { return v == null ? "" : Convert.ToString(v, CultureInfo.InvariantCulture); }
+
+        public abstract class PropertyBasedFilter : SearchFilter
+        {
+            internal PropertyDefinitionBase Property;
+            internal object Value;
+        }
+
+        public sealed class IsEqualTo : PropertyBasedFilter
+        {
+            public IsEqualTo(PropertyDefinitionBase propertyDefinition, object value) { Property = propertyDefinition; Value = value; }
+            internal override bool Matches(ServiceObject o) { return Compare(o.GetValue(Property), Value) == 0; }
+        }
+
+        public sealed class IsNotEqualTo : PropertyBasedFilter
+        {
+            public IsNotEqualTo(PropertyDefinitionBase propertyDefinition, object value) { Property = propertyDefinition; Value = value; }
+            internal override bool Matches(ServiceObject o) { return Compare(o.GetValue(Property), Value) != 0; }
+        }
+
+        public sealed class IsGreaterThan : PropertyBasedFilter
+        {
+            public IsGreaterThan(PropertyDefinitionBase propertyDefinition, object value) { Property = propertyDefinition; Value = value; }
+            internal override bool Matches(ServiceObject o) { return o.GetValue(Property) != null && Compare(o.GetValue(Property), Value) > 0; }
+        }
+
+        public sealed class IsGreaterThanOrEqualTo : PropertyBasedFilter
+        {
+            public IsGreaterThanOrEqualTo(PropertyDefinitionBase propertyDefinition, object value) { Property = propertyDefinition; Value = value; }
+            internal override bool Matches(ServiceObject o) { return o.GetValue(Property) != null && Compare(o.GetValue(Property), Value) >= 0; }
+        }
+
+        public sealed class IsLessThan : PropertyBasedFilter
+        {
+            public IsLessThan(PropertyDefinitionBase propertyDefinition, object value) { Property = propertyDefinition; Value = value; }
+            internal override bool Matches(ServiceObject o) { return o.GetValue(Property) != null && Compare(o.GetValue(Property), Value) < 0; }
+        }
+
+        public sealed class IsLessThanOrEqualTo : PropertyBasedFilter
+        {
+            public IsLessThanOrEqualTo(PropertyDefinitionBase propertyDefinition, object value) { Property = propertyDefinition; Value = value; }
+            internal override bool Matches(ServiceObject o) { return o.GetValue(Property) != null && Compare(o.GetValue(Property), Value) <= 0; }
+        }
+
+        public sealed class ContainsSubstring : PropertyBasedFilter
+        {
+            private readonly ContainmentMode mode;
+            private readonly ComparisonMode comparison;
+            public ContainsSubstring(PropertyDefinitionBase propertyDefinition, string value) : this(propertyDefinition, value, ContainmentMode.Substring, ComparisonMode.IgnoreCase) { }
+            public ContainsSubstring(PropertyDefinitionBase propertyDefinition, string value, ContainmentMode containmentMode, ComparisonMode comparisonMode)
+            { Property = propertyDefinition; Value = value; mode = containmentMode; comparison = comparisonMode; }
+            internal override bool Matches(ServiceObject o)
+            {
+                string v = Text(o.GetValue(Property)), s = Text(Value);
+                var c = comparison == ComparisonMode.Exact ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
+                switch (mode)
+                {
+                    case ContainmentMode.FullString: return string.Equals(v, s, c);
+                    case ContainmentMode.Prefixed: return v.StartsWith(s, c);
+                    default: return v.IndexOf(s, c) >= 0;
+                }
+            }
+        }
+
+        public sealed class Not : SearchFilter
+        {
+            private readonly SearchFilter filter;
+            public Not(SearchFilter searchFilter) { filter = searchFilter; }
+            internal override bool Matches(ServiceObject o) { return !filter.Matches(o); }
+        }
+
+        public sealed class SearchFilterCollection : SearchFilter, IEnumerable<SearchFilter>
+        {
+            private readonly List<SearchFilter> filters = new List<SearchFilter>();
+            public SearchFilterCollection() { LogicalOperator = LogicalOperator.And; }
+            public SearchFilterCollection(LogicalOperator logicalOperator) { LogicalOperator = logicalOperator; }
+            public SearchFilterCollection(LogicalOperator logicalOperator, params SearchFilter[] searchFilters) { LogicalOperator = logicalOperator; filters.AddRange(searchFilters); }
+            public SearchFilterCollection(LogicalOperator logicalOperator, IEnumerable<SearchFilter> searchFilters) { LogicalOperator = logicalOperator; filters.AddRange(searchFilters); }
+            public LogicalOperator LogicalOperator { get; set; }
+            public int Count { get { return filters.Count; } }
+            public void Add(SearchFilter searchFilter) { filters.Add(searchFilter); }
+            public void AddRange(IEnumerable<SearchFilter> searchFilters) { filters.AddRange(searchFilters); }
+            internal override bool Matches(ServiceObject o)
+            {
+                return LogicalOperator == LogicalOperator.And ? filters.All(f => f.Matches(o)) : filters.Count == 0 || filters.Any(f => f.Matches(o));
+            }
+            public IEnumerator<SearchFilter> GetEnumerator() { return filters.GetEnumerator(); }
+            IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+        }
+    }
+
+    public enum FolderTraversal { Shallow, Deep, SoftDeleted }
+    public enum ItemTraversal { Shallow, SoftDeleted, Associated }
+    public enum OffsetBasePoint { Beginning, End }
+    public enum SortDirection { Ascending, Descending }
+
+    public class OrderByCollection
+    {
+        internal readonly List<KeyValuePair<PropertyDefinitionBase, SortDirection>> List = new List<KeyValuePair<PropertyDefinitionBase, SortDirection>>();
+        public void Add(PropertyDefinitionBase propertyDefinition, SortDirection sortDirection) { List.Add(new KeyValuePair<PropertyDefinitionBase, SortDirection>(propertyDefinition, sortDirection)); }
+        public void Clear() { List.Clear(); }
+    }
+
+    /// <summary>A page of a find: page size, offset from the beginning or the end, the properties to load.</summary>
+    public abstract class PagedView
+    {
+        protected PagedView(int pageSize, int offset, OffsetBasePoint offsetBasePoint) { PageSize = pageSize; Offset = offset; OffsetBasePoint = offsetBasePoint; }
+        public int PageSize { get; set; }
+        public int Offset { get; set; }
+        public OffsetBasePoint OffsetBasePoint { get; set; }
+        public PropertySet PropertySet { get; set; }
+
+        internal List<T> Page<T>(List<T> all) where T : ServiceObject
+        {
+            int start = OffsetBasePoint == OffsetBasePoint.Beginning ? Offset : Math.Max(0, all.Count - Offset - PageSize);
+            var page = all.Skip(start).Take(PageSize).ToList();
+            foreach (T o in page) o.Loaded = PropertySet ?? PropertySet.FirstClassProperties;
+            return page;
+        }
+    }
+
+    public class ItemView : PagedView
+    {
+        public ItemView(int pageSize) : this(pageSize, 0, OffsetBasePoint.Beginning) { }
+        public ItemView(int pageSize, int offset) : this(pageSize, offset, OffsetBasePoint.Beginning) { }
+        public ItemView(int pageSize, int offset, OffsetBasePoint offsetBasePoint) : base(pageSize, offset, offsetBasePoint) { }
+        public ItemTraversal Traversal { get; set; }
+        public OrderByCollection OrderBy { get; } = new OrderByCollection();
+
+        /// <summary>The items in the view's order; with none, newest received first, as Exchange returns them.</summary>
+        internal List<Item> Sort(List<Item> items)
+        {
+            if (OrderBy.List.Count == 0) return items.OrderByDescending(i => i.DateTimeReceived).ToList();
+            IOrderedEnumerable<Item> o = null;
+            foreach (var k in OrderBy.List)
+            {
+                var key = k.Key;
+                Comparer<object> cmp = Comparer<object>.Create((a, b) => SearchFilter.Compare(a, b));
+                if (o == null) o = k.Value == SortDirection.Ascending ? items.OrderBy(i => i.GetValue(key), cmp) : items.OrderByDescending(i => i.GetValue(key), cmp);
+                else o = k.Value == SortDirection.Ascending ? o.ThenBy(i => i.GetValue(key), cmp) : o.ThenByDescending(i => i.GetValue(key), cmp);
+            }
+            return o.ToList();
+        }
+    }
+
+    public class FolderView : PagedView
+    {
+        public FolderView(int pageSize) : this(pageSize, 0, OffsetBasePoint.Beginning) { }
+        public FolderView(int pageSize, int offset) : this(pageSize, offset, OffsetBasePoint.Beginning) { }
+        public FolderView(int pageSize, int offset, OffsetBasePoint offsetBasePoint) : base(pageSize, offset, offsetBasePoint) { }
+        public FolderTraversal Traversal { get; set; }
+    }
+
+    public class FindItemsResults<TItem> : IEnumerable<TItem> where TItem : Item
+    {
+        internal FindItemsResults(List<TItem> items, int totalCount, int? nextPageOffset)
+        { Items = new System.Collections.ObjectModel.Collection<TItem>(items); TotalCount = totalCount; NextPageOffset = nextPageOffset; }
+        public System.Collections.ObjectModel.Collection<TItem> Items { get; private set; }
+        public int TotalCount { get; private set; }
+        public int? NextPageOffset { get; private set; }
+        public bool MoreAvailable { get { return NextPageOffset.HasValue; } }
+        public IEnumerator<TItem> GetEnumerator() { return Items.GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+
+    public class FindFoldersResults : IEnumerable<Folder>
+    {
+        internal FindFoldersResults(List<Folder> folders, int totalCount, int? nextPageOffset)
+        { Folders = new System.Collections.ObjectModel.Collection<Folder>(folders); TotalCount = totalCount; NextPageOffset = nextPageOffset; }
+        public System.Collections.ObjectModel.Collection<Folder> Folders { get; private set; }
+        public int TotalCount { get; private set; }
+        public int? NextPageOffset { get; private set; }
+        public bool MoreAvailable { get { return NextPageOffset.HasValue; } }
+        public IEnumerator<Folder> GetEnumerator() { return Folders.GetEnumerator(); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+}
