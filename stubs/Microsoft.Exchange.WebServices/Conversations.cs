@@ -11,17 +11,16 @@ using TenantStandIn;
 
 namespace Microsoft.Exchange.WebServices.Data
 {
-    public enum ConversationSortOrder { TreeOrderAscending, TreeOrderDescending, DateOrderAscending, DateOrderDescending }
+    public enum ConversationSortOrder { TreeOrderAscending, TreeOrderDescending }
 
-    public enum MailboxType { Unknown, OneOff, Mailbox, PublicFolder, PublicGroup, ContactGroup, Contact }
+    public enum MailboxType { OneOff, Mailbox, PublicGroup, ContactGroup }
 
     public class ConversationIndexedItemView
     {
         public ConversationIndexedItemView(int pageSize) : this(pageSize, 0, OffsetBasePoint.Beginning) { }
-        public ConversationIndexedItemView(int pageSize, int offset, OffsetBasePoint offsetBasePoint) { PageSize = pageSize; Offset = offset; OffsetBasePoint = offsetBasePoint; }
-        public int PageSize { get; set; }
-        public int Offset { get; set; }
-        public OffsetBasePoint OffsetBasePoint { get; set; }
+        public ConversationIndexedItemView(int pageSize, int offset, OffsetBasePoint offsetBasePoint) { PageSize = pageSize; Offset = offset; }
+        internal int PageSize { get; private set; }
+        internal int Offset { get; private set; }
     }
 
     public class Conversation
@@ -52,10 +51,7 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public class ConversationRequest
     {
-        public ConversationRequest() { }
-        public ConversationRequest(ConversationId conversationId, string syncState) { ConversationId = conversationId; SyncState = syncState; }
         public ConversationId ConversationId { get; set; }
-        public string SyncState { get; set; }
     }
 
     public class ConversationNode
@@ -80,33 +76,21 @@ namespace Microsoft.Exchange.WebServices.Data
     public class ServiceResponseCollection<TResponse> : IEnumerable<TResponse>
     {
         internal readonly List<TResponse> List = new List<TResponse>();
-        public int Count { get { return List.Count; } }
-        public TResponse this[int index] { get { return List[index]; } }
         public IEnumerator<TResponse> GetEnumerator() { return List.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
-    public class NameResolution
+    /// <summary>The names a resolve found (a tenant name resolves to one).</summary>
+    public class NameResolutionCollection
     {
-        internal NameResolution(EmailAddress mailbox) { Mailbox = mailbox; }
-        public EmailAddress Mailbox { get; private set; }
+        internal NameResolutionCollection(int count) { Count = count; }
+        public int Count { get; private set; }
     }
 
-    public class NameResolutionCollection : IEnumerable<NameResolution>
-    {
-        internal readonly List<NameResolution> List = new List<NameResolution>();
-        public int Count { get { return List.Count; } }
-        public NameResolution this[int index] { get { return List[index]; } }
-        public IEnumerator<NameResolution> GetEnumerator() { return List.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
-    }
-
-    public class ExpandGroupResults : IEnumerable<EmailAddress>
+    public class ExpandGroupResults
     {
         internal ExpandGroupResults(List<EmailAddress> members) { Members = members.AsReadOnly(); }
         public System.Collections.ObjectModel.ReadOnlyCollection<EmailAddress> Members { get; private set; }
-        public IEnumerator<EmailAddress> GetEnumerator() { return Members.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     public partial class ExchangeService
@@ -115,7 +99,7 @@ namespace Microsoft.Exchange.WebServices.Data
         private List<Item> MailboxItems(string mailboxDir, IEnumerable<FolderId> foldersToIgnore)
         {
             var ignore = new HashSet<string>((foldersToIgnore ?? Enumerable.Empty<FolderId>())
-                .Select(f => Path.GetFullPath(Store.FolderPath(this, f.UniqueId != null || f.Mailbox != null ? f : new FolderId(f.FolderName.Value, new Mailbox(Store.IdOf(mailboxDir).Split('/')[1]))))));
+                .Select(f => Path.GetFullPath(Store.FolderPath(this, f.UniqueId != null || f.Mailbox != null ? f : new FolderId(f.FolderName.Value, Store.IdOf(mailboxDir).Split('/')[1])))));
             var dirs = new List<string> { mailboxDir };
             Store.Walk(mailboxDir, true, dirs.Add);
             return dirs.Where(d => !ignore.Contains(Path.GetFullPath(d)))
@@ -136,14 +120,13 @@ namespace Microsoft.Exchange.WebServices.Data
             var found = Directory.GetFiles(dir, "*.eml").Select(f => Item.Open(this, f)).GroupBy(i => i.ConversationId.UniqueId)
                 .Select(g => new Conversation(g.Key, g.ToList(), all[g.Key].ToList()))
                 .OrderByDescending(c => c.LastDeliveryTime).ToList();
-            int start = view.OffsetBasePoint == OffsetBasePoint.Beginning ? view.Offset : Math.Max(0, found.Count - view.Offset - view.PageSize);
-            return found.Skip(start).Take(view.PageSize).ToList();
+            return found.Skip(view.Offset).Take(view.PageSize).ToList();
         }
 
         private ConversationResponse Conversation(string mailboxDir, ConversationId id, PropertySet propertySet, IEnumerable<FolderId> foldersToIgnore, ConversationSortOrder? sortOrder)
         {
             var items = MailboxItems(mailboxDir, foldersToIgnore).Where(i => i.ConversationId.UniqueId == id.UniqueId).OrderBy(i => i.DateTimeReceived).ToList();
-            if (sortOrder == ConversationSortOrder.TreeOrderDescending || sortOrder == ConversationSortOrder.DateOrderDescending) items.Reverse();
+            if (sortOrder == ConversationSortOrder.TreeOrderDescending) items.Reverse();
             foreach (Item i in items) i.Loaded = propertySet;
             return new ConversationResponse(id, items.Select(i => new ConversationNode(i)).ToList());
         }
@@ -165,18 +148,10 @@ namespace Microsoft.Exchange.WebServices.Data
         /// <summary>Names that the tenant knows: a user's, a mailbox's or a group's address, name or alias.</summary>
         public NameResolutionCollection ResolveName(string nameToResolve)
         {
-            var r = new NameResolutionCollection();
             string key = (nameToResolve ?? "").Replace("SMTP:", "").Replace("smtp:", "").Trim();
-            foreach (string kind in new[] { "mailboxes", "users", "groups" })
-            {
-                var o = TenantFolder.Find(TenantFolder.Load(kind), key, "PrimarySmtpAddress", "UserPrincipalName", "WindowsEmailAddress", "DisplayName", "Alias", "Name");
-                if (o != null)
-                {
-                    r.List.Add(new NameResolution(new EmailAddress((string)o["DisplayName"] ?? key, (string)o["PrimarySmtpAddress"] ?? (string)o["UserPrincipalName"] ?? key)));
-                    break;
-                }
-            }
-            return r;
+            bool found = new[] { "mailboxes", "users", "groups" }.Any(kind =>
+                TenantFolder.Find(TenantFolder.Load(kind), key, "PrimarySmtpAddress", "UserPrincipalName", "WindowsEmailAddress", "DisplayName", "Alias", "Name") != null);
+            return new NameResolutionCollection(found ? 1 : 0);
         }
 
         /// <summary>The members of a contact group of a mailbox.</summary>

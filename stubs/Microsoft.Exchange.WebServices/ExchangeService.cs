@@ -10,18 +10,16 @@ using TenantStandIn;
 
 namespace Microsoft.Exchange.WebServices.Data
 {
-    public enum ExchangeVersion { Exchange2007_SP1, Exchange2010, Exchange2010_SP1, Exchange2010_SP2, Exchange2013, Exchange2013_SP1 }
-    public enum ConnectingIdType { PrincipalName, SID, SmtpAddress }
+    public enum ExchangeVersion { Exchange2007_SP1 }
+    public enum ConnectingIdType { SmtpAddress }
     [Flags] public enum TraceFlags : long { None = 0, All = 0x7FFFFFFFFFFFFFFF }
 
     public abstract class ExchangeCredentials { }
 
     public class WebCredentials : ExchangeCredentials
     {
-        public WebCredentials() { }
         public WebCredentials(string username, string password) { User = username; }
         public WebCredentials(string username, string password, string domain) { User = username; }
-        public WebCredentials(ICredentials credentials) { var n = credentials as NetworkCredential; if (n != null) User = n.UserName; }
         internal string User;
     }
 
@@ -32,29 +30,23 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public class ImpersonatedUserId
     {
-        public ImpersonatedUserId() { }
-        public ImpersonatedUserId(ConnectingIdType idType, string id) { IdType = idType; Id = id; }
-        public ConnectingIdType IdType { get; set; }
+        public ImpersonatedUserId(ConnectingIdType idType, string id) { Id = id; }
         public string Id { get; set; }
     }
 
-    public enum ServiceError { NoError, ErrorNonExistentMailbox, ErrorItemNotFound, ErrorFolderNotFound, ErrorFolderExists, ErrorInvalidOperation }
-
+    /// <summary>What Exchange answers when a mailbox, folder or item isn't there.</summary>
     public class ServiceResponseException : Exception
     {
-        public ServiceResponseException(ServiceError code, string message) : base(message) { ErrorCode = code; }
-        public ServiceError ErrorCode { get; private set; }
+        internal ServiceResponseException(string message) : base(message) { }
     }
 
     public partial class ExchangeService
     {
         public ExchangeService() { }
-        public ExchangeService(ExchangeVersion version) { RequestedServerVersion = version; }
+        public ExchangeService(ExchangeVersion version) { }
 
-        public ExchangeVersion RequestedServerVersion { get; private set; }
         public Uri Url { get; set; }
         public ExchangeCredentials Credentials { get; set; }
-        public bool UseDefaultCredentials { get; set; }
         public ImpersonatedUserId ImpersonatedUserId { get; set; }
         public IWebProxy WebProxy { get; set; }
         public bool TraceEnabled { get; set; }
@@ -62,18 +54,6 @@ namespace Microsoft.Exchange.WebServices.Data
         public bool EnableScpLookup { get; set; }
         public int Timeout { get; set; } = 100000;
         public IDictionary<string, string> HttpHeaders { get; } = new Dictionary<string, string>();
-
-        public void AutodiscoverUrl(string emailAddress)
-        {
-            AutodiscoverUrl(emailAddress, null);
-        }
-
-        /// <summary>Finds the service of a mailbox: fails as the real one does when the tenant has no such mailbox.</summary>
-        public void AutodiscoverUrl(string emailAddress, Func<string, bool> validateRedirectionUrlCallback)
-        {
-            Store.MailboxRoot(emailAddress);
-            Url = new Uri("https://outlook.office365.com/EWS/Exchange.asmx");
-        }
 
         /// <summary>The mailbox that a call without one names: the impersonated user, else the signed-in user.</summary>
         internal string DefaultMailbox
@@ -83,7 +63,7 @@ namespace Microsoft.Exchange.WebServices.Data
                 if (ImpersonatedUserId != null && !string.IsNullOrEmpty(ImpersonatedUserId.Id)) return ImpersonatedUserId.Id;
                 var w = Credentials as WebCredentials;
                 if (w != null && !string.IsNullOrEmpty(w.User)) return w.User;
-                throw new ServiceResponseException(ServiceError.ErrorNonExistentMailbox, "The mailbox to use is not known: no impersonated user and no credentials.");
+                throw new ServiceResponseException("The mailbox to use is not known: no impersonated user and no credentials.");
             }
         }
 
@@ -127,28 +107,11 @@ namespace Microsoft.Exchange.WebServices.Data
             return FindItems(new FolderId(parentFolderName), searchFilter, view);
         }
 
-        public FindItemsResults<Item> FindItems(WellKnownFolderName parentFolderName, string queryString, ItemView view)
-        {
-            return FindItems(new FolderId(parentFolderName), queryString, view);
-        }
-
-        /// <summary>A query string: every word must stand in the subject, the body or an address.</summary>
-        public FindItemsResults<Item> FindItems(FolderId parentFolderId, string queryString, ItemView view)
-        {
-            string[] words = (queryString ?? "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-            return Find(parentFolderId, i => words.All(w => i.SearchText.IndexOf(w.Trim('"'), StringComparison.OrdinalIgnoreCase) >= 0), view);
-        }
-
         public FindItemsResults<Item> FindItems(FolderId parentFolderId, SearchFilter searchFilter, ItemView view)
-        {
-            return Find(parentFolderId, i => searchFilter == null || searchFilter.Matches(i), view);
-        }
-
-        private FindItemsResults<Item> Find(FolderId parentFolderId, Func<Item, bool> match, ItemView view)
         {
             string dir = Store.FolderPath(this, parentFolderId);
             var found = Directory.GetFiles(dir, "*.eml").OrderBy(f => f, StringComparer.Ordinal)
-                .Select(f => Item.Open(this, f)).Where(match).ToList();
+                .Select(f => Item.Open(this, f)).Where(i => searchFilter == null || searchFilter.Matches(i)).ToList();
             found = view.Sort(found);
             var page = view.Page(found);
             return new FindItemsResults<Item>(page, found.Count, view.Offset + page.Count < found.Count ? view.Offset + page.Count : (int?)null);
@@ -183,7 +146,7 @@ namespace Microsoft.Exchange.WebServices.Data
         {
             string dir = TenantFolder.MailboxPath(smtp ?? "");
             if (string.IsNullOrEmpty(smtp) || !Directory.Exists(dir))
-                throw new ServiceResponseException(ServiceError.ErrorNonExistentMailbox, "The SMTP address has no mailbox associated with it.");
+                throw new ServiceResponseException("The SMTP address has no mailbox associated with it.");
             return dir;
         }
 
@@ -196,13 +159,13 @@ namespace Microsoft.Exchange.WebServices.Data
                 dir = Path.Combine(TenantFolder.Root, "publicfolders");
             else
             {
-                dir = MailboxRoot(id.Mailbox != null ? id.Mailbox.Address : service.DefaultMailbox);
+                dir = MailboxRoot(id.Mailbox ?? service.DefaultMailbox);
                 string n = WellKnownName(id.FolderName.Value);
                 if (n.Length > 0) dir = Path.Combine(dir, n.Replace('/', Path.DirectorySeparatorChar));
                 if (!Directory.Exists(dir)) Directory.CreateDirectory(dir);
             }
             if (!Directory.Exists(dir))
-                throw new ServiceResponseException(ServiceError.ErrorFolderNotFound, "The specified folder could not be found in the store.");
+                throw new ServiceResponseException("The specified folder could not be found in the store.");
             return dir;
         }
 

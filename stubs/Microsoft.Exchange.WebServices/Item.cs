@@ -15,17 +15,24 @@ namespace Microsoft.Exchange.WebServices.Data
     {
         internal string File;
         internal MimePart Msg = new MimePart();
+        private byte[] raw;
         private string body;
         private bool html;
         private AttachmentCollection attachments;
-        private EmailAddressCollection to, cc, bcc;
 
         public Item(ExchangeService service) { Service = service; }
 
         /// <summary>An item of a file, as the class its item class names.</summary>
         internal static Item Open(ExchangeService service, string file)
         {
-            MimePart m = Mime.Parse(System.IO.File.ReadAllBytes(file));
+            Item i = FromBytes(service, System.IO.File.ReadAllBytes(file));
+            i.File = file;
+            return i;
+        }
+
+        private static Item FromBytes(ExchangeService service, byte[] raw)
+        {
+            MimePart m = Mime.Parse(raw);
             string cls = m.Header("X-Item-Class") ?? "IPM.Note";
             Item i;
             if (cls.StartsWith("IPM.Appointment")) i = new Appointment(service);
@@ -35,7 +42,7 @@ namespace Microsoft.Exchange.WebServices.Data
             else if (cls.StartsWith("IPM.Schedule.Meeting.Resp")) i = new MeetingResponse(service);
             else if (cls.StartsWith("IPM.Post")) i = new PostItem(service);
             else i = new EmailMessage(service);
-            i.File = file;
+            i.raw = raw;
             i.Read(m);
             return i;
         }
@@ -51,8 +58,16 @@ namespace Microsoft.Exchange.WebServices.Data
             textBody = t != null ? t.Text : null;
             attachments = new AttachmentCollection(this);
             foreach (MimePart a in leaves.Where(l => l.IsAttachment))
-                attachments.List.Add(new FileAttachment(this, a.FileName ?? "attachment", a.Content ?? Encoding.UTF8.GetBytes(a.Text ?? "")) { ContentType = a.ContentType });
-            to = cc = bcc = null;
+            {
+                byte[] content = a.Content ?? Encoding.UTF8.GetBytes(a.Text ?? "");
+                if (a.ContentType == "message/rfc822")
+                {
+                    Item inner = FromBytes(Service, content);
+                    attachments.List.Add(new ItemAttachment { Owner = this, Item = inner, Name = a.FileName ?? inner.Subject, ContentType = a.ContentType, Size = content.Length });
+                }
+                else
+                    attachments.List.Add(new FileAttachment(this, a.FileName ?? "attachment", content) { ContentType = a.ContentType });
+            }
         }
 
         internal override void Reload()
@@ -66,7 +81,7 @@ namespace Microsoft.Exchange.WebServices.Data
         {
             string f = Store.PathOf(id.UniqueId);
             if (!System.IO.File.Exists(f))
-                throw new ServiceResponseException(ServiceError.ErrorItemNotFound, "The specified object was not found in the store.");
+                throw new ServiceResponseException("The specified object was not found in the store.");
             Item i = Open(service, f);
             i.Loaded = propertySet;
             return i;
@@ -124,8 +139,8 @@ namespace Microsoft.Exchange.WebServices.Data
         /// <summary>The file itself; set, the item takes the given message's headers, body and attachments.</summary>
         public MimeContent MimeContent
         {
-            get { return new MimeContent("UTF-8", File == null ? new byte[0] : System.IO.File.ReadAllBytes(File)); }
-            set { Read(Mime.Parse(value.Content)); }
+            get { return new MimeContent("UTF-8", File != null ? System.IO.File.ReadAllBytes(File) : raw ?? new byte[0]); }
+            set { raw = value.Content; Read(Mime.Parse(value.Content)); }
         }
         public string LastModifiedName { get { return H("X-Last-Modified-Name") ?? (Address("From") ?? new EmailAddress()).Name; } }
 
@@ -138,7 +153,7 @@ namespace Microsoft.Exchange.WebServices.Data
                     return new ConversationId(Convert.ToBase64String(sha.ComputeHash(Encoding.UTF8.GetBytes(ConversationKey))));
             }
         }
-        public string ConversationTopic { get { return H("Thread-Topic") ?? Topic(Subject); } }
+        internal string ConversationTopic { get { return H("Thread-Topic") ?? Topic(Subject); } }
         internal string ConversationKey
         {
             get
@@ -157,13 +172,10 @@ namespace Microsoft.Exchange.WebServices.Data
             }
         }
 
-        internal EmailAddressCollection To { get { return to ?? (to = new EmailAddressCollection(Mime.Addresses(H("To")))); } }
-        internal EmailAddressCollection Cc { get { return cc ?? (cc = new EmailAddressCollection(Mime.Addresses(H("Cc")))); } }
-        internal EmailAddressCollection Bcc { get { return bcc ?? (bcc = new EmailAddressCollection(Mime.Addresses(H("Bcc")))); } }
+        internal EmailAddressCollection To { get { return new EmailAddressCollection(Mime.Addresses(H("To"))); } }
+        internal EmailAddressCollection Cc { get { return new EmailAddressCollection(Mime.Addresses(H("Cc"))); } }
+        internal EmailAddressCollection Bcc { get { return new EmailAddressCollection(Mime.Addresses(H("Bcc"))); } }
         internal bool IsRead { get { return string.Equals(H("X-Is-Read"), "true", StringComparison.OrdinalIgnoreCase); } set { H("X-Is-Read", value ? "true" : "false"); } }
-
-        /// <summary>What a query string is matched against.</summary>
-        internal string SearchText { get { return Subject + "\n" + body + "\n" + H("From") + "\n" + H("To") + "\n" + H("Cc"); } }
 
         internal override object Get(string name)
         {
@@ -220,9 +232,6 @@ namespace Microsoft.Exchange.WebServices.Data
 
         private byte[] Serialize()
         {
-            if (to != null) H("To", to.Count == 0 ? null : Mime.FormatAddresses(to));
-            if (cc != null) H("Cc", cc.Count == 0 ? null : Mime.FormatAddresses(cc));
-            if (bcc != null) H("Bcc", bcc.Count == 0 ? null : Mime.FormatAddresses(bcc));
             if (H("Date") == null) D("Date", DateTime.Now);
             if (H("Message-ID") == null) H("Message-ID", "<" + Guid.NewGuid().ToString("N") + "@tenant.local>");
             if (recurrence != null) X("Recurrence", recurrence.Format());
@@ -239,47 +248,11 @@ namespace Microsoft.Exchange.WebServices.Data
             System.IO.File.WriteAllBytes(File, data);
         }
 
-        public void Save(WellKnownFolderName parentFolderName) { Save(new FolderId(parentFolderName)); }
-        public void Save() { Save(new FolderId(DefaultFolder)); }
-        internal virtual WellKnownFolderName DefaultFolder { get { return WellKnownFolderName.Drafts; } }
-
-        public void Update(ConflictResolutionMode conflictResolutionMode)
-        {
-            System.IO.File.WriteAllBytes(File, Serialize());
-        }
-
-        public void Delete(DeleteMode deleteMode)
-        {
-            if (deleteMode == DeleteMode.HardDelete) System.IO.File.Delete(File);
-            else Move(new FolderId(WellKnownFolderName.DeletedItems, new Mailbox(Store.IdOf(File).Split('/')[1])));
-        }
-
-        public Item Copy(FolderId destinationFolderId)
-        {
-            string to = Store.NewFile(Store.FolderPath(Service, destinationFolderId));
-            System.IO.File.Copy(File, to);
-            return Open(Service, to);
-        }
-
-        public Item Copy(WellKnownFolderName destinationFolderName) { return Copy(new FolderId(destinationFolderName)); }
-
-        public Item Move(FolderId destinationFolderId)
-        {
-            string to = Path.Combine(Store.FolderPath(Service, destinationFolderId), Path.GetFileName(File));
-            System.IO.File.Move(File, to);
-            File = to;
-            return this;
-        }
-
-        public Item Move(WellKnownFolderName destinationFolderName) { return Move(new FolderId(destinationFolderName)); }
-
         internal EmailAddress Address(string header)
         {
             return Mime.Addresses(H(header)).FirstOrDefault();
         }
     }
-
-    public enum ConflictResolutionMode { NeverOverwrite, AutoResolve, AlwaysOverwrite }
 
     public class TextBody : MessageBody
     {
@@ -297,9 +270,8 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public class MimeContent
     {
-        public MimeContent(string characterSet, byte[] content) { CharacterSet = characterSet; Content = content; }
-        public string CharacterSet { get; set; }
-        public byte[] Content { get; set; }
+        public MimeContent(string characterSet, byte[] content) { Content = content; }
+        public byte[] Content { get; private set; }
         public override string ToString() { return Encoding.UTF8.GetString(Content); }
     }
 
@@ -333,7 +305,7 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public class PostItem : Item
     {
-        public PostItem(ExchangeService service) : base(service) { }
+        internal PostItem(ExchangeService service) : base(service) { }
         internal override string DefaultClass { get { return "IPM.Post"; } }
         public static new PostItem Bind(ExchangeService service, ItemId id) { return Bind<PostItem>(service, id, PropertySet.FirstClassProperties); }
         public static new PostItem Bind(ExchangeService service, ItemId id, PropertySet propertySet) { return Bind<PostItem>(service, id, propertySet); }
@@ -348,7 +320,6 @@ namespace Microsoft.Exchange.WebServices.Data
         internal InternetMessageHeader(string name, string value) { Name = name; Value = value; }
         public string Name { get; private set; }
         public string Value { get; private set; }
-        public override string ToString() { return Name + "=" + Value; }
     }
 
     public class InternetMessageHeaderCollection : List<InternetMessageHeader> { }
@@ -359,7 +330,6 @@ namespace Microsoft.Exchange.WebServices.Data
         public string Name { get; set; }
         public string ContentType { get; set; }
         public int Size { get; internal set; }
-        public bool IsInline { get; set; }
         public string ContentLocation { get; set; }
         public DateTime LastModifiedTime { get { return Owner.LastModifiedTime; } }
         public string Id { get { return Owner.Id + "#" + Name; } }
@@ -370,15 +340,16 @@ namespace Microsoft.Exchange.WebServices.Data
     {
         internal FileAttachment(Item owner, string name, byte[] content) { Owner = owner; Name = name; Content = content; Size = content.Length; }
         public byte[] Content { get; private set; }
-        public string FileName { get; set; }
         public bool IsContactPhoto { get { return Name == "ContactPicture.jpg"; } }
         public void Load(string fileName) { System.IO.File.WriteAllBytes(fileName, Content); }
         public void Load(Stream stream) { stream.Write(Content, 0, Content.Length); }
     }
 
+    /// <summary>A message attached to a message (a message/rfc822 part).</summary>
     public class ItemAttachment : Attachment
     {
         public Item Item { get; internal set; }
+        public void Load(IEnumerable<PropertyDefinitionBase> additionalProperties) { }
     }
 
     public class AttachmentCollection : IEnumerable<Attachment>
@@ -387,10 +358,6 @@ namespace Microsoft.Exchange.WebServices.Data
         internal readonly List<Attachment> List = new List<Attachment>();
         internal AttachmentCollection(Item owner) { this.owner = owner; }
         public int Count { get { return List.Count; } }
-        public Attachment this[int index] { get { return List[index]; } }
-        public FileAttachment AddFileAttachment(string fileName) { return AddFileAttachment(Path.GetFileName(fileName), System.IO.File.ReadAllBytes(fileName)); }
-        public FileAttachment AddFileAttachment(string name, byte[] content) { var a = new FileAttachment(owner, name, content); List.Add(a); return a; }
-        public FileAttachment AddFileAttachment(string name, Stream contentStream) { var m = new MemoryStream(); contentStream.CopyTo(m); return AddFileAttachment(name, m.ToArray()); }
         public IEnumerator<Attachment> GetEnumerator() { return List.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }

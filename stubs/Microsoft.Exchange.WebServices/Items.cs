@@ -20,7 +20,6 @@ namespace Microsoft.Exchange.WebServices.Data
         RecoverableItemsDeletions, RecoverableItemsPurges
     }
 
-    public enum DeleteMode { HardDelete, SoftDelete, MoveToDeletedItems }
     public enum BodyType { HTML, Text }
     public enum Importance { Low, Normal, High }
     public enum Sensitivity { Normal, Personal, Private, Confidential }
@@ -35,10 +34,9 @@ namespace Microsoft.Exchange.WebServices.Data
     {
         public FolderId(string uniqueId) { UniqueId = uniqueId; }
         public FolderId(WellKnownFolderName folderName) { FolderName = folderName; }
-        public FolderId(WellKnownFolderName folderName, Mailbox mailbox) { FolderName = folderName; Mailbox = mailbox; }
-        public FolderId(WellKnownFolderName folderName, string smtpAddress) : this(folderName, new Mailbox(smtpAddress)) { }
-        public WellKnownFolderName? FolderName { get; private set; }
-        public Mailbox Mailbox { get; private set; }
+        internal FolderId(WellKnownFolderName folderName, string mailbox) { FolderName = folderName; Mailbox = mailbox; }
+        internal WellKnownFolderName? FolderName { get; private set; }
+        internal string Mailbox { get; private set; }
         public static implicit operator FolderId(WellKnownFolderName folderName) { return new FolderId(folderName); }
         public static implicit operator FolderId(string uniqueId) { return new FolderId(uniqueId); }
         public override string ToString() { return UniqueId ?? FolderName.ToString(); }
@@ -48,13 +46,6 @@ namespace Microsoft.Exchange.WebServices.Data
     {
         public ItemId(string uniqueId) { UniqueId = uniqueId; }
         public static implicit operator ItemId(string uniqueId) { return new ItemId(uniqueId); }
-    }
-
-    public class Mailbox
-    {
-        public Mailbox() { }
-        public Mailbox(string smtpAddress) { Address = smtpAddress; }
-        public string Address { get; set; }
     }
 
     public partial class EmailAddress
@@ -71,14 +62,9 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public class EmailAddressCollection : IEnumerable<EmailAddress>
     {
-        internal readonly List<EmailAddress> List = new List<EmailAddress>();
+        private readonly List<EmailAddress> List = new List<EmailAddress>();
         internal EmailAddressCollection(IEnumerable<EmailAddress> items) { List.AddRange(items); }
         public int Count { get { return List.Count; } }
-        public EmailAddress this[int index] { get { return List[index]; } }
-        public void Add(EmailAddress address) { List.Add(address); }
-        public EmailAddress Add(string smtpAddress) { var a = new EmailAddress(smtpAddress); List.Add(a); return a; }
-        public void AddRange(IEnumerable<string> smtpAddresses) { foreach (string s in smtpAddresses) Add(s); }
-        public void Clear() { List.Clear(); }
         public IEnumerator<EmailAddress> GetEnumerator() { return List.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
         public override string ToString() { return string.Join("; ", List.Select(a => a.Address)); }
@@ -87,8 +73,7 @@ namespace Microsoft.Exchange.WebServices.Data
     public class MessageBody
     {
         public MessageBody() { }
-        public MessageBody(string text) { Text = text; BodyType = BodyType.HTML; }
-        public MessageBody(BodyType bodyType, string text) { BodyType = bodyType; Text = text; }
+        internal MessageBody(BodyType bodyType, string text) { BodyType = bodyType; Text = text; }
         public BodyType BodyType { get; set; }
         public string Text { get; set; }
         public override string ToString() { return Text; }
@@ -99,12 +84,8 @@ namespace Microsoft.Exchange.WebServices.Data
     public class StringList : IEnumerable<string>
     {
         private readonly List<string> list = new List<string>();
-        public StringList() { }
-        public StringList(IEnumerable<string> strings) { list.AddRange(strings); }
+        internal StringList(IEnumerable<string> strings) { list.AddRange(strings); }
         public int Count { get { return list.Count; } }
-        public string this[int index] { get { return list[index]; } }
-        public void Add(string s) { list.Add(s); }
-        public void Clear() { list.Clear(); }
         public IEnumerator<string> GetEnumerator() { return list.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
         public override string ToString() { return string.Join(",", list); }
@@ -112,9 +93,8 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public class ExtendedProperty
     {
-        internal ExtendedProperty(ExtendedPropertyDefinition definition, object value) { PropertyDefinition = definition; Value = value; }
-        public ExtendedPropertyDefinition PropertyDefinition { get; private set; }
-        public object Value { get; set; }
+        internal ExtendedProperty(object value) { Value = value; }
+        public object Value { get; private set; }
     }
 
     public class ExtendedPropertyCollection : List<ExtendedProperty> { }
@@ -144,7 +124,7 @@ namespace Microsoft.Exchange.WebServices.Data
                     foreach (var e in Loaded.OfType<ExtendedPropertyDefinition>())
                     {
                         object v = GetExtended(e);
-                        if (v != null) c.Add(new ExtendedProperty(e, v));
+                        if (v != null) c.Add(new ExtendedProperty(v));
                     }
                 return c;
             }
@@ -182,7 +162,7 @@ namespace Microsoft.Exchange.WebServices.Data
 
         internal override void Reload() { meta = null; }
 
-        /// <summary>The folder's own small file .folder.json (class, permissions); empty when missing.</summary>
+        /// <summary>The folder's own small file .folder.json (its class); empty when missing.</summary>
         internal JObject Meta
         {
             get
@@ -275,96 +255,18 @@ namespace Microsoft.Exchange.WebServices.Data
         {
             string dir = Path.Combine(parent, displayName);
             if (Directory.Exists(dir))
-                throw new ServiceResponseException(ServiceError.ErrorFolderExists, "A folder with the specified name already exists.");
+                throw new ServiceResponseException("A folder with the specified name already exists.");
             Directory.CreateDirectory(dir);
             Dir = dir; displayName = null;
             WriteMeta();
         }
 
-        /// <summary>Writes a changed name, class and permissions.</summary>
-        public void Update()
-        {
-            if (displayName != null && displayName != Path.GetFileName(Dir))
-            {
-                string to = Path.Combine(Path.GetDirectoryName(Dir), displayName);
-                Directory.Move(Dir, to); Dir = to;
-            }
-            displayName = null;
-            WriteMeta();
-        }
-
+        /// <summary>The folder's class, in .folder.json.</summary>
         private void WriteMeta()
         {
-            if (folderClass != null) Meta["FolderClass"] = folderClass;
-            if (permissions != null)
-                Meta["Permissions"] = new JArray(permissions.Select(p => new JObject
-                {
-                    ["UserId"] = p.UserId == null ? null : p.UserId.PrimarySmtpAddress ?? p.UserId.StandardUser.ToString(),
-                    ["PermissionLevel"] = p.PermissionLevel.ToString()
-                }));
-            if (Meta.Count > 0) File.WriteAllText(Path.Combine(Dir, ".folder.json"), Meta.ToString());
-        }
-
-        public void Delete(DeleteMode deleteMode)
-        {
-            if (deleteMode == DeleteMode.HardDelete) { Directory.Delete(Dir, true); return; }
-            string bin = Store.FolderPath(Service, new FolderId(WellKnownFolderName.DeletedItems, new Mailbox(MailboxAddress)));
-            Directory.Move(Dir, Path.Combine(bin, Path.GetFileName(Dir)));
-        }
-
-        internal string MailboxAddress { get { return Store.IdOf(Dir).Split('/')[1]; } }
-
-        private FolderPermissionCollection permissions;
-        public FolderPermissionCollection Permissions
-        {
-            get
-            {
-                if (permissions == null)
-                {
-                    permissions = new FolderPermissionCollection();
-                    var arr = Meta["Permissions"] as JArray;
-                    if (arr == null)
-                    {
-                        permissions.Add(new FolderPermission(StandardUser.Default, FolderPermissionLevel.None));
-                        permissions.Add(new FolderPermission(StandardUser.Anonymous, FolderPermissionLevel.None));
-                    }
-                    else
-                        foreach (JObject p in arr)
-                        {
-                            string u = (string)p["UserId"];
-                            StandardUser su;
-                            var level = (FolderPermissionLevel)Enum.Parse(typeof(FolderPermissionLevel), (string)p["PermissionLevel"]);
-                            permissions.Add(Enum.TryParse(u, out su) ? new FolderPermission(su, level) : new FolderPermission(u, level));
-                        }
-                }
-                return permissions;
-            }
+            if (folderClass == null) return;
+            Meta["FolderClass"] = folderClass;
+            File.WriteAllText(Path.Combine(Dir, ".folder.json"), Meta.ToString());
         }
     }
-
-    public enum StandardUser { Default, Anonymous }
-
-    public class UserId
-    {
-        public UserId() { }
-        public UserId(string primarySmtpAddress) { PrimarySmtpAddress = primarySmtpAddress; }
-        public UserId(StandardUser standardUser) { StandardUser = standardUser; }
-        public string PrimarySmtpAddress { get; set; }
-        public StandardUser? StandardUser { get; set; }
-        public string DisplayName { get { return PrimarySmtpAddress ?? StandardUser.ToString(); } }
-    }
-
-    public enum FolderPermissionLevel { None, Owner, PublishingEditor, Editor, PublishingAuthor, Author, NoneditingAuthor, Reviewer, Contributor, FreeBusyTimeOnly, FreeBusyTimeAndSubjectAndLocation, Custom }
-
-    public class FolderPermission
-    {
-        public FolderPermission() { }
-        public FolderPermission(string primarySmtpAddress, FolderPermissionLevel permissionLevel) { UserId = new UserId(primarySmtpAddress); PermissionLevel = permissionLevel; }
-        public FolderPermission(StandardUser standardUser, FolderPermissionLevel permissionLevel) { UserId = new UserId(standardUser); PermissionLevel = permissionLevel; }
-        public FolderPermission(UserId userId, FolderPermissionLevel permissionLevel) { UserId = userId; PermissionLevel = permissionLevel; }
-        public UserId UserId { get; set; }
-        public FolderPermissionLevel PermissionLevel { get; set; }
-    }
-
-    public class FolderPermissionCollection : List<FolderPermission> { }
 }

@@ -10,16 +10,16 @@ using System.Linq;
 
 namespace Microsoft.Exchange.WebServices.Data
 {
-    public enum LegacyFreeBusyStatus { Free, Tentative, Busy, OOF, WorkingElsewhere, NoData }
+    public enum LegacyFreeBusyStatus { Free, Tentative, Busy, OOF }
     public enum AppointmentType { Single, Occurrence, Exception, RecurringMaster }
     public enum TaskStatus { NotStarted, InProgress, Completed, WaitingOnOthers, Deferred }
     public enum DayOfTheWeek { Sunday, Monday, Tuesday, Wednesday, Thursday, Friday, Saturday, Day, Weekday, WeekendDay }
     public enum DayOfTheWeekIndex { First, Second, Third, Fourth, Last }
     public enum Month { January = 1, February, March, April, May, June, July, August, September, October, November, December }
-    public enum PhoneNumberKey { AssistantPhone, BusinessFax, BusinessPhone, BusinessPhone2, Callback, CarPhone, CompanyMainPhone, HomeFax, HomePhone, HomePhone2, Isdn, MobilePhone, OtherFax, OtherTelephone, Pager, PrimaryPhone, RadioPhone, Telex, TtyTddPhone }
-    public enum PhysicalAddressKey { Business, Home, Other }
+    public enum PhoneNumberKey { AssistantPhone, BusinessFax, BusinessPhone, CarPhone, HomeFax, HomePhone, HomePhone2, MobilePhone, OtherTelephone, PrimaryPhone }
+    public enum PhysicalAddressKey { Business, Home }
     public enum EmailAddressKey { EmailAddress1, EmailAddress2, EmailAddress3 }
-    public enum ImAddressKey { ImAddress1, ImAddress2, ImAddress3 }
+    public enum ImAddressKey { ImAddress1, ImAddress2 }
     public enum FileAsMapping { None, SurnameCommaGivenName, GivenNameSpaceSurname, Company, SurnameCommaGivenNameCompany, CompanySurnameGivenName }
 
     /// <summary>The typed X-&lt;Property&gt; headers that hold the fields of the item kinds.</summary>
@@ -52,7 +52,6 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public class Attendee : EmailAddress
     {
-        public Attendee(string smtpAddress) : base(smtpAddress) { }
         internal Attendee(EmailAddress a) : base(a.Name, a.Address) { }
     }
 
@@ -62,8 +61,6 @@ namespace Microsoft.Exchange.WebServices.Data
         internal AttendeeCollection(Item owner, string header) { this.owner = owner; this.header = header; }
         private List<Attendee> List { get { return Mime.Addresses(owner.X(header)).Select(a => new Attendee(a)).ToList(); } }
         public int Count { get { return List.Count; } }
-        public Attendee this[int index] { get { return List[index]; } }
-        public Attendee Add(string smtpAddress) { var l = List; var a = new Attendee(smtpAddress); l.Add(a); owner.X(header, Mime.FormatAddresses(l)); return a; }
         public IEnumerator<Attendee> GetEnumerator() { return List.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
@@ -165,7 +162,7 @@ namespace Microsoft.Exchange.WebServices.Data
         private readonly List<DayOfTheWeek> list = new List<DayOfTheWeek>();
         public int Count { get { return list.Count; } }
         public DayOfTheWeek this[int index] { get { return list[index]; } }
-        public void Add(DayOfTheWeek day) { list.Add(day); }
+        internal void Add(DayOfTheWeek day) { list.Add(day); }
         public IEnumerator<DayOfTheWeek> GetEnumerator() { return list.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
@@ -174,7 +171,6 @@ namespace Microsoft.Exchange.WebServices.Data
     {
         public Appointment(ExchangeService service) : base(service) { }
         internal override string DefaultClass { get { return "IPM.Appointment"; } }
-        internal override WellKnownFolderName DefaultFolder { get { return WellKnownFolderName.Calendar; } }
         public static new Appointment Bind(ExchangeService service, ItemId id) { return Bind<Appointment>(service, id, PropertySet.FirstClassProperties); }
         public static new Appointment Bind(ExchangeService service, ItemId id, PropertySet propertySet) { return Bind<Appointment>(service, id, propertySet); }
 
@@ -207,7 +203,7 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public class MeetingRequest : EmailMessage
     {
-        public MeetingRequest(ExchangeService service) : base(service) { }
+        internal MeetingRequest(ExchangeService service) : base(service) { }
         internal override string DefaultClass { get { return "IPM.Schedule.Meeting.Request"; } }
         public static new MeetingRequest Bind(ExchangeService service, ItemId id) { return Bind<MeetingRequest>(service, id, PropertySet.FirstClassProperties); }
         public static new MeetingRequest Bind(ExchangeService service, ItemId id, PropertySet propertySet) { return Bind<MeetingRequest>(service, id, propertySet); }
@@ -233,7 +229,7 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public class MeetingResponse : EmailMessage
     {
-        public MeetingResponse(ExchangeService service) : base(service) { }
+        internal MeetingResponse(ExchangeService service) : base(service) { }
         internal override string DefaultClass { get { return "IPM.Schedule.Meeting.Resp.Pos"; } }
         public static new MeetingResponse Bind(ExchangeService service, ItemId id) { return Bind<MeetingResponse>(service, id, PropertySet.FirstClassProperties); }
         public static new MeetingResponse Bind(ExchangeService service, ItemId id, PropertySet propertySet) { return Bind<MeetingResponse>(service, id, propertySet); }
@@ -272,19 +268,12 @@ namespace Microsoft.Exchange.WebServices.Data
             set { owner.X(field + "-" + key, value == null ? null : write(value)); }
         }
         public bool Contains(TKey key) { return owner.X(field + "-" + key) != null; }
-        public bool TryGetValue(TKey key, out TValue value)
-        {
-            string v = owner.X(field + "-" + key);
-            value = v == null ? default(TValue) : read(v);
-            return v != null;
-        }
     }
 
     public class Contact : Item
     {
         public Contact(ExchangeService service) : base(service) { }
         internal override string DefaultClass { get { return "IPM.Contact"; } }
-        internal override WellKnownFolderName DefaultFolder { get { return WellKnownFolderName.Contacts; } }
         public static new Contact Bind(ExchangeService service, ItemId id) { return Bind<Contact>(service, id, PropertySet.FirstClassProperties); }
         public static new Contact Bind(ExchangeService service, ItemId id, PropertySet propertySet) { return Bind<Contact>(service, id, propertySet); }
 
@@ -334,8 +323,8 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public class GroupMember
     {
-        public GroupMember(EmailAddress addressInformation) { AddressInformation = addressInformation; }
-        public EmailAddress AddressInformation { get; private set; }
+        internal GroupMember(EmailAddress addressInformation) { AddressInformation = addressInformation; }
+        internal EmailAddress AddressInformation { get; private set; }
     }
 
     public class GroupMemberCollection : IEnumerable<GroupMember>
@@ -343,7 +332,6 @@ namespace Microsoft.Exchange.WebServices.Data
         private readonly Item owner;
         internal GroupMemberCollection(Item owner) { this.owner = owner; }
         private List<GroupMember> List { get { return Mime.Addresses(owner.X("Members")).Select(a => new GroupMember(a)).ToList(); } }
-        public int Count { get { return List.Count; } }
         public void Add(GroupMember member)
         {
             var l = List.Select(m => m.AddressInformation).ToList();
@@ -359,7 +347,6 @@ namespace Microsoft.Exchange.WebServices.Data
     {
         public ContactGroup(ExchangeService service) : base(service) { }
         internal override string DefaultClass { get { return "IPM.DistList"; } }
-        internal override WellKnownFolderName DefaultFolder { get { return WellKnownFolderName.Contacts; } }
         public static new ContactGroup Bind(ExchangeService service, ItemId id) { return Bind<ContactGroup>(service, id, PropertySet.FirstClassProperties); }
         public string DisplayName { get { return X("DisplayName") ?? Subject; } set { X("DisplayName", value); } }
         public GroupMemberCollection Members { get { return new GroupMemberCollection(this); } }
@@ -369,7 +356,6 @@ namespace Microsoft.Exchange.WebServices.Data
     {
         public Task(ExchangeService service) : base(service) { }
         internal override string DefaultClass { get { return "IPM.Task"; } }
-        internal override WellKnownFolderName DefaultFolder { get { return WellKnownFolderName.Tasks; } }
         public static new Task Bind(ExchangeService service, ItemId id) { return Bind<Task>(service, id, PropertySet.FirstClassProperties); }
         public static new Task Bind(ExchangeService service, ItemId id, PropertySet propertySet) { return Bind<Task>(service, id, propertySet); }
 

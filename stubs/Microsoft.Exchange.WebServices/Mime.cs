@@ -49,7 +49,7 @@ namespace Microsoft.Exchange.WebServices.Data
             get
             {
                 string d = Header("Content-Disposition");
-                return Parts.Count == 0 && ((d != null && d.TrimStart().StartsWith("attachment", StringComparison.OrdinalIgnoreCase)) || FileName != null);
+                return Parts.Count == 0 && ((d != null && d.TrimStart().StartsWith("attachment", StringComparison.OrdinalIgnoreCase)) || FileName != null || ContentType == "message/rfc822");
             }
         }
 

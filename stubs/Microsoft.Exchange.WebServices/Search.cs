@@ -22,13 +22,12 @@ namespace Microsoft.Exchange.WebServices.Data
         public override string Name { get { return name; } }
     }
 
-    public enum MapiPropertyType { Boolean, Integer, Long, String, StringArray, SystemTime, Binary }
+    public enum MapiPropertyType { Boolean, Integer, Long, String, StringArray }
 
     public class ExtendedPropertyDefinition : PropertyDefinitionBase
     {
-        public ExtendedPropertyDefinition(int tag, MapiPropertyType mapiType) { Tag = tag; MapiType = mapiType; }
-        public int Tag { get; private set; }
-        public MapiPropertyType MapiType { get; private set; }
+        public ExtendedPropertyDefinition(int tag, MapiPropertyType mapiType) { Tag = tag; }
+        internal int Tag { get; private set; }
         public override string Name { get { return "0x" + Tag.ToString("X4"); } }
         public override bool Equals(object obj) { var o = obj as ExtendedPropertyDefinition; return o != null && o.Tag == Tag; }
         public override int GetHashCode() { return Tag; }
@@ -87,24 +86,20 @@ namespace Microsoft.Exchange.WebServices.Data
     {
         private readonly List<PropertyDefinitionBase> list = new List<PropertyDefinitionBase>();
         public PropertySet() { }
-        public PropertySet(BasePropertySet basePropertySet) { BasePropertySet = basePropertySet; }
+        public PropertySet(BasePropertySet basePropertySet) { }
         public PropertySet(params PropertyDefinitionBase[] additionalProperties) { list.AddRange(additionalProperties); }
         public PropertySet(IEnumerable<PropertyDefinitionBase> additionalProperties) { list.AddRange(additionalProperties); }
-        public PropertySet(BasePropertySet basePropertySet, params PropertyDefinitionBase[] additionalProperties) { BasePropertySet = basePropertySet; list.AddRange(additionalProperties); }
-        public PropertySet(BasePropertySet basePropertySet, IEnumerable<PropertyDefinitionBase> additionalProperties) { BasePropertySet = basePropertySet; list.AddRange(additionalProperties); }
+        public PropertySet(BasePropertySet basePropertySet, params PropertyDefinitionBase[] additionalProperties) { list.AddRange(additionalProperties); }
         public static readonly PropertySet FirstClassProperties = new PropertySet(BasePropertySet.FirstClassProperties);
-        public static readonly PropertySet IdOnly = new PropertySet(BasePropertySet.IdOnly);
-        public BasePropertySet BasePropertySet { get; set; }
         public BodyType? RequestedBodyType { get; set; }
         public void Add(PropertyDefinitionBase property) { list.Add(property); }
-        public int Count { get { return list.Count; } }
         public IEnumerator<PropertyDefinitionBase> GetEnumerator() { return list.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     public enum LogicalOperator { And, Or }
-    public enum ContainmentMode { FullString, Prefixed, Substring, PrefixOnWords, ExactPhrase }
-    public enum ComparisonMode { Exact, IgnoreCase, IgnoreNonSpacingCharacters, IgnoreCaseAndNonSpacingCharacters }
+    public enum ContainmentMode { Substring, ExactPhrase }
+    public enum ComparisonMode { IgnoreCase }
 
     /// <summary>A restriction, evaluated on each folder or item that a find reads.</summary>
     public abstract class SearchFilter
@@ -166,24 +161,12 @@ namespace Microsoft.Exchange.WebServices.Data
             internal override bool Matches(ServiceObject o) { return o.GetValue(Property) != null && Compare(o.GetValue(Property), Value) <= 0; }
         }
 
+        /// <summary>The text (a substring or a phrase) stands in the property's value, in any case.</summary>
         public sealed class ContainsSubstring : PropertyBasedFilter
         {
-            private readonly ContainmentMode mode;
-            private readonly ComparisonMode comparison;
-            public ContainsSubstring(PropertyDefinitionBase propertyDefinition, string value) : this(propertyDefinition, value, ContainmentMode.Substring, ComparisonMode.IgnoreCase) { }
-            public ContainsSubstring(PropertyDefinitionBase propertyDefinition, string value, ContainmentMode containmentMode, ComparisonMode comparisonMode)
-            { Property = propertyDefinition; Value = value; mode = containmentMode; comparison = comparisonMode; }
-            internal override bool Matches(ServiceObject o)
-            {
-                string v = Text(o.GetValue(Property)), s = Text(Value);
-                var c = comparison == ComparisonMode.Exact ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
-                switch (mode)
-                {
-                    case ContainmentMode.FullString: return string.Equals(v, s, c);
-                    case ContainmentMode.Prefixed: return v.StartsWith(s, c);
-                    default: return v.IndexOf(s, c) >= 0;
-                }
-            }
+            public ContainsSubstring(PropertyDefinitionBase propertyDefinition, string value) { Property = propertyDefinition; Value = value; }
+            public ContainsSubstring(PropertyDefinitionBase propertyDefinition, string value, ContainmentMode containmentMode, ComparisonMode comparisonMode) : this(propertyDefinition, value) { }
+            internal override bool Matches(ServiceObject o) { return Text(o.GetValue(Property)).IndexOf(Text(Value), StringComparison.OrdinalIgnoreCase) >= 0; }
         }
 
         public sealed class Not : SearchFilter
@@ -196,48 +179,40 @@ namespace Microsoft.Exchange.WebServices.Data
         public sealed class SearchFilterCollection : SearchFilter, IEnumerable<SearchFilter>
         {
             private readonly List<SearchFilter> filters = new List<SearchFilter>();
-            public SearchFilterCollection() { LogicalOperator = LogicalOperator.And; }
-            public SearchFilterCollection(LogicalOperator logicalOperator) { LogicalOperator = logicalOperator; }
-            public SearchFilterCollection(LogicalOperator logicalOperator, params SearchFilter[] searchFilters) { LogicalOperator = logicalOperator; filters.AddRange(searchFilters); }
-            public SearchFilterCollection(LogicalOperator logicalOperator, IEnumerable<SearchFilter> searchFilters) { LogicalOperator = logicalOperator; filters.AddRange(searchFilters); }
-            public LogicalOperator LogicalOperator { get; set; }
-            public int Count { get { return filters.Count; } }
+            private readonly LogicalOperator logicalOperator;
+            public SearchFilterCollection(LogicalOperator logicalOperator, params SearchFilter[] searchFilters) : this(logicalOperator, (IEnumerable<SearchFilter>)searchFilters) { }
+            public SearchFilterCollection(LogicalOperator logicalOperator, IEnumerable<SearchFilter> searchFilters) { this.logicalOperator = logicalOperator; filters.AddRange(searchFilters); }
             public void Add(SearchFilter searchFilter) { filters.Add(searchFilter); }
-            public void AddRange(IEnumerable<SearchFilter> searchFilters) { filters.AddRange(searchFilters); }
             internal override bool Matches(ServiceObject o)
             {
-                return LogicalOperator == LogicalOperator.And ? filters.All(f => f.Matches(o)) : filters.Count == 0 || filters.Any(f => f.Matches(o));
+                return logicalOperator == LogicalOperator.And ? filters.All(f => f.Matches(o)) : filters.Count == 0 || filters.Any(f => f.Matches(o));
             }
             public IEnumerator<SearchFilter> GetEnumerator() { return filters.GetEnumerator(); }
             IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
         }
     }
 
-    public enum FolderTraversal { Shallow, Deep, SoftDeleted }
-    public enum ItemTraversal { Shallow, SoftDeleted, Associated }
-    public enum OffsetBasePoint { Beginning, End }
+    public enum FolderTraversal { Shallow, Deep }
+    public enum OffsetBasePoint { Beginning }
     public enum SortDirection { Ascending, Descending }
 
     public class OrderByCollection
     {
         internal readonly List<KeyValuePair<PropertyDefinitionBase, SortDirection>> List = new List<KeyValuePair<PropertyDefinitionBase, SortDirection>>();
         public void Add(PropertyDefinitionBase propertyDefinition, SortDirection sortDirection) { List.Add(new KeyValuePair<PropertyDefinitionBase, SortDirection>(propertyDefinition, sortDirection)); }
-        public void Clear() { List.Clear(); }
     }
 
-    /// <summary>A page of a find: page size, offset from the beginning or the end, the properties to load.</summary>
+    /// <summary>A page of a find: page size, offset from the beginning, the properties to load.</summary>
     public abstract class PagedView
     {
-        protected PagedView(int pageSize, int offset, OffsetBasePoint offsetBasePoint) { PageSize = pageSize; Offset = offset; OffsetBasePoint = offsetBasePoint; }
-        public int PageSize { get; set; }
+        internal PagedView(int pageSize, int offset) { PageSize = pageSize; Offset = offset; }
+        internal int PageSize { get; private set; }
         public int Offset { get; set; }
-        public OffsetBasePoint OffsetBasePoint { get; set; }
         public PropertySet PropertySet { get; set; }
 
         internal List<T> Page<T>(List<T> all) where T : ServiceObject
         {
-            int start = OffsetBasePoint == OffsetBasePoint.Beginning ? Offset : Math.Max(0, all.Count - Offset - PageSize);
-            var page = all.Skip(start).Take(PageSize).ToList();
+            var page = all.Skip(Offset).Take(PageSize).ToList();
             foreach (T o in page) o.Loaded = PropertySet ?? PropertySet.FirstClassProperties;
             return page;
         }
@@ -245,10 +220,8 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public class ItemView : PagedView
     {
-        public ItemView(int pageSize) : this(pageSize, 0, OffsetBasePoint.Beginning) { }
-        public ItemView(int pageSize, int offset) : this(pageSize, offset, OffsetBasePoint.Beginning) { }
-        public ItemView(int pageSize, int offset, OffsetBasePoint offsetBasePoint) : base(pageSize, offset, offsetBasePoint) { }
-        public ItemTraversal Traversal { get; set; }
+        public ItemView(int pageSize) : base(pageSize, 0) { }
+        public ItemView(int pageSize, int offset) : base(pageSize, offset) { }
         public OrderByCollection OrderBy { get; } = new OrderByCollection();
 
         /// <summary>The items in the view's order; with none, newest received first, as Exchange returns them.</summary>
@@ -269,9 +242,8 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public class FolderView : PagedView
     {
-        public FolderView(int pageSize) : this(pageSize, 0, OffsetBasePoint.Beginning) { }
-        public FolderView(int pageSize, int offset) : this(pageSize, offset, OffsetBasePoint.Beginning) { }
-        public FolderView(int pageSize, int offset, OffsetBasePoint offsetBasePoint) : base(pageSize, offset, offsetBasePoint) { }
+        public FolderView(int pageSize) : base(pageSize, 0) { }
+        public FolderView(int pageSize, int offset) : base(pageSize, offset) { }
         public FolderTraversal Traversal { get; set; }
     }
 
@@ -281,7 +253,7 @@ namespace Microsoft.Exchange.WebServices.Data
         { Items = new System.Collections.ObjectModel.Collection<TItem>(items); TotalCount = totalCount; NextPageOffset = nextPageOffset; }
         public System.Collections.ObjectModel.Collection<TItem> Items { get; private set; }
         public int TotalCount { get; private set; }
-        public int? NextPageOffset { get; private set; }
+        internal int? NextPageOffset { get; private set; }
         public bool MoreAvailable { get { return NextPageOffset.HasValue; } }
         public IEnumerator<TItem> GetEnumerator() { return Items.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
@@ -293,7 +265,7 @@ namespace Microsoft.Exchange.WebServices.Data
         { Folders = new System.Collections.ObjectModel.Collection<Folder>(folders); TotalCount = totalCount; NextPageOffset = nextPageOffset; }
         public System.Collections.ObjectModel.Collection<Folder> Folders { get; private set; }
         public int TotalCount { get; private set; }
-        public int? NextPageOffset { get; private set; }
+        internal int? NextPageOffset { get; private set; }
         public bool MoreAvailable { get { return NextPageOffset.HasValue; } }
         public IEnumerator<Folder> GetEnumerator() { return Folders.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
