@@ -149,8 +149,12 @@ namespace System.Management.Automation
         {
             foreach (var p in c.Parameters.Where(p => !Steering.Contains(p.Key) && !handled.Contains(p.Key, StringComparer.OrdinalIgnoreCase)).ToList())
             {
+                // A parameter that no object has as a property (a switch such as -Shared) doesn't filter.
                 var wanted = Values(p.Value).ToList();
-                items = items.Where(o => o[p.Key] == null || Texts(o[p.Key]).Any(v => wanted.Contains(v, StringComparer.OrdinalIgnoreCase))).ToList();
+                var list = items.ToList();
+                if (list.Any(o => o[p.Key] != null))
+                    list = list.Where(o => o[p.Key] != null && Texts(o[p.Key]).Any(v => wanted.Contains(v, StringComparer.OrdinalIgnoreCase))).ToList();
+                items = list;
             }
             return items;
         }
