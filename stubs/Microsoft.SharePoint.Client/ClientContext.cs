@@ -93,7 +93,24 @@ namespace Microsoft.SharePoint.Client
 
         public Web Web
         {
-            get { return web ?? (web = new Web(this, () => SiteStore.WebOf(Sites, Url))); }
+            get { return web ?? (web = WebAt(Url)); }
+        }
+
+        /// <summary>The web that holds the URL, with the web above it as the parent it inherits role assignments from.</summary>
+        private Web WebAt(string url)
+        {
+            return new Web(this, () => SiteStore.WebOf(Sites, url), () =>
+            {
+                JObject site = SiteStore.SiteOf(Sites, url), parent = null;
+                for (JObject w = site; w != null; )
+                {
+                    JObject sub = SiteStore.Children(w, "Webs").FirstOrDefault(x => SiteStore.Under(url, (string)x["Url"]));
+                    if (sub == null) break;
+                    parent = w;
+                    w = sub;
+                }
+                return parent == null ? null : WebAt((string)parent["Url"]);
+            });
         }
 
         public Site Site

@@ -109,13 +109,16 @@ namespace Microsoft.SharePoint.Client
     /// <summary>An object that can carry its own role assignments or take its parent's ("HasUniqueRoleAssignments").</summary>
     public abstract class SecurableObject : ClientObject
     {
-        internal SecurableObject(ClientRuntimeContext context, Func<JObject> locate, SecurableObject parent)
+        private readonly Func<SecurableObject> parent;
+
+        internal SecurableObject(ClientRuntimeContext context, Func<JObject> locate, Func<SecurableObject> parent)
             : base(context, locate)
         {
-            Parent = parent;
+            this.parent = parent ?? (() => null);
         }
 
-        internal SecurableObject Parent { get; private set; }
+        /// <summary>The web, list or (for an item) list whose role assignments this one takes when it has none of its own; null for a site collection.</summary>
+        internal SecurableObject Parent { get { return parent(); } }
 
         /// <summary>The site collection whose users and groups the role assignments name.</summary>
         internal JObject SiteNode { get { return SiteStore.SiteOf(Ctx.Sites, Ctx.Url); } }
@@ -140,7 +143,6 @@ namespace Microsoft.SharePoint.Client
 
         public void BreakRoleInheritance(bool copyRoleAssignments, bool clearSubscopes)
         {
-            Func<JObject> locate = () => Node;
             SecurableObject self = this;
             Context.Queue(sites =>
             {
@@ -205,7 +207,7 @@ namespace Microsoft.SharePoint.Client
 
     public class Web : SecurableObject
     {
-        internal Web(ClientRuntimeContext context, Func<JObject> locate, SecurableObject parent = null) : base(context, locate, parent) { }
+        internal Web(ClientRuntimeContext context, Func<JObject> locate, Func<SecurableObject> parent = null) : base(context, locate, parent) { }
 
         public Guid Id { get { return GuidOf("Id"); } }
         public string Title { get { return Str("Title"); } set { Set("Title", value); } }
@@ -262,7 +264,7 @@ namespace Microsoft.SharePoint.Client
                         JObject w = SiteStore.Children(Node, "Webs").FirstOrDefault(x => SiteStore.Norm((string)x["Url"]) == SiteStore.Norm(u));
                         if (w == null) throw Missing("The web " + u + " does not exist.");
                         return w;
-                    }, this)).ToList());
+                    }, () => this)).ToList());
             }
         }
 
@@ -426,7 +428,7 @@ namespace Microsoft.SharePoint.Client
     {
         private readonly Func<JObject> locate;
 
-        internal List(Web web, Func<JObject> locate) : base(web.Context, locate, web)
+        internal List(Web web, Func<JObject> locate) : base(web.Context, locate, () => web)
         {
             ParentWeb = web;
             this.locate = locate;
@@ -535,7 +537,7 @@ namespace Microsoft.SharePoint.Client
     {
         private readonly Dictionary<string, object> sets = new Dictionary<string, object>();
 
-        internal ListItem(List list, Func<JObject> locate) : base(list.Context, locate, list)
+        internal ListItem(List list, Func<JObject> locate) : base(list.Context, locate, () => list)
         {
             ParentList = list;
         }
