@@ -32,7 +32,6 @@ using System.Data.SQLite;
 using Microsoft.Exchange.WebServices.Data;
 using System.Net;
 using Microsoft.SharePoint.Client;
-using Microsoft.Graph.ExternalConnectors;
 using System.Runtime.Remoting;
 using System.Net.Http;
 using System.Net.Http.Headers;

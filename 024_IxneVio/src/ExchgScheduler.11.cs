@@ -27,7 +27,6 @@ using Pelvera.Office.Application.Support;
 using Pelvera.Office.Messaging.TaskScheduler;
 using Pelvera.Office.Application.Utilities;
 using static IxneVio.Utility;
-using Calendar = Microsoft.Graph.Calendar;
 using Task = System.Threading.Tasks.Task;
 
 namespace IxneVio

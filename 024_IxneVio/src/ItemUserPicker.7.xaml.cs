@@ -33,7 +33,6 @@ using System.Management;
 using System.DirectoryServices;
 using Microsoft.IdentityModel.Clients.ActiveDirectory;
 using Microsoft.Graph;
-using Microsoft.Graph.Auth;
 using ManagerbyRules;
 using VOMS_GroupMembershipMgmt;
 using VOMS_SPRoleMgmt;

@@ -19,7 +19,6 @@ using Newtonsoft.Json.Linq;
 using System.Net.Http;
 using Newtonsoft.Json;
 using Microsoft.Graph;
-using Microsoft.Graph.Core;
 
 using Microsoft.Online.SharePoint.TenantManagement;
 using DataTable = System.Data.DataTable;

@@ -212,7 +212,7 @@ namespace DeprovisionTaskRunner
                 // so that security-enabled groups are not the only ones returned. Result blocks
                 // until the call completes. Only groups that appear in both this list and the
                 // supplied Groups list are processed.
-                IDirectoryObjectsGetMemberGroupsCollectionPage userGroups = graphclient.Users[PrincipalName].GetMemberGroups(false).Request().PostAsync().Result;
+                IDirectoryObjectGetMemberGroupsCollectionPage userGroups = graphclient.Users[PrincipalName].GetMemberGroups(false).Request().PostAsync().Result;
                 foreach (string objectId in userGroups)
                 {
                     IEnumerable<IGroup> Query = Groups.Cast<IGroup>().Where(groupName => groupName.ObjectId == objectId);

@@ -1,0 +1,131 @@
+// Stand-in for the Microsoft Graph SDK (v4 style): maps the tenant folder's users.json, groups.json and
+// roles.json (keys named as the Exchange Online / MSOnline cmdlets name them, stubs/README.md) to the
+// Graph objects and back.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using Newtonsoft.Json.Linq;
+using TenantStandIn;
+
+namespace Microsoft.Graph
+{
+    internal static class TenantDirectory
+    {
+        /// <summary>Graph user property → users.json key, for the plain text properties.</summary>
+        static readonly Dictionary<string, string> UserKeys = new Dictionary<string, string>
+        {
+            { "DisplayName", "DisplayName" }, { "GivenName", "FirstName" }, { "Surname", "LastName" },
+            { "UserPrincipalName", "UserPrincipalName" }, { "MailNickname", "Alias" }, { "JobTitle", "Title" },
+            { "Department", "Department" }, { "OfficeLocation", "Office" }, { "City", "City" },
+            { "State", "StateOrProvince" }, { "Country", "CountryOrRegion" }, { "MobilePhone", "MobilePhone" },
+            { "UsageLocation", "UsageLocation" }, { "UserType", "UserType" },
+            { "StreetAddress", "StreetAddress" }, { "PostalCode", "PostalCode" },
+        };
+
+        internal static ServiceException NotFound(string id)
+        {
+            return new ServiceException(new Error { Code = "Request_ResourceNotFound", Message = "Resource '" + id + "' does not exist or one of its queried reference-property objects are not present." }) { StatusCode = HttpStatusCode.NotFound };
+        }
+
+        internal static ServiceException BadRequest(string message)
+        {
+            return new ServiceException(new Error { Code = "Request_BadRequest", Message = message }) { StatusCode = HttpStatusCode.BadRequest };
+        }
+
+        static DateTimeOffset? Date(JToken value)
+        {
+            return value == null || value.Type == JTokenType.Null ? (DateTimeOffset?)null : DateTimeOffset.Parse((string)value, System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        internal static User ToUser(JObject item)
+        {
+            var user = new User
+            {
+                Id = DirectoryData.UserId(item),
+                Mail = (string)item["WindowsEmailAddress"] ?? (string)item["PrimarySmtpAddress"],
+                AccountEnabled = !((bool?)item["AccountDisabled"] ?? false),
+                CreatedDateTime = Date(item["WhenCreated"]),
+                BusinessPhones = item["Phone"] != null ? new List<string> { (string)item["Phone"] } : new List<string>(),
+                AssignedLicenses = DirectoryData.Licenses(item).Select(l => new AssignedLicense { SkuId = l.Key, DisabledPlans = l.Value }).ToList(),
+            };
+            foreach (var pair in UserKeys)
+                typeof(User).GetProperty(pair.Key).SetValue(user, (string)item[pair.Value]);
+            return user;
+        }
+
+        /// <summary>Writes the properties a caller set on a user (the ones not null) into its users.json entry.</summary>
+        internal static void Patch(JObject item, User user)
+        {
+            foreach (var pair in UserKeys)
+            {
+                object value = typeof(User).GetProperty(pair.Key).GetValue(user);
+                if (value != null) item[pair.Value] = (string)value;
+            }
+            if (user.Mail != null) item["WindowsEmailAddress"] = user.Mail;
+            if (user.AccountEnabled != null) item["AccountDisabled"] = !user.AccountEnabled.Value;
+            if (user.BusinessPhones != null) item["Phone"] = user.BusinessPhones.FirstOrDefault();
+            if (user.PasswordProfile != null && user.PasswordProfile.Password != null)
+                item["LastPasswordChangeTimestamp"] = DateTime.UtcNow.ToString("o");
+        }
+
+        internal static Group ToGroup(JObject item)
+        {
+            var addresses = (item["EmailAddresses"] as JArray) ?? new JArray();
+            return new Group
+            {
+                Id = DirectoryData.GroupId(item),
+                DisplayName = (string)item["DisplayName"] ?? (string)item["Name"],
+                Description = (string)item["Description"],
+                Mail = (string)item["PrimarySmtpAddress"],
+                MailNickname = (string)item["Alias"],
+                MailEnabled = DirectoryData.IsMailEnabled(item),
+                SecurityEnabled = DirectoryData.IsSecurityEnabled(item),
+                GroupTypes = DirectoryData.IsUnified(item) ? new List<string> { "Unified" } : new List<string>(),
+                ProxyAddresses = addresses.Select(a => (string)a).ToList(),
+                Visibility = (string)item["AccessType"],
+                CreatedDateTime = Date(item["WhenCreated"]),
+                // A group never renewed carries its creation time, as in the service.
+                RenewedDateTime = Date(item["RenewedDateTime"] ?? item["WhenCreated"]),
+            };
+        }
+
+        internal static DirectoryRole ToRole(JObject item)
+        {
+            return new DirectoryRole
+            {
+                Id = DirectoryData.RoleId(item),
+                DisplayName = (string)item["Name"],
+                Description = (string)item["Description"],
+                RoleTemplateId = (string)item["RoleTemplateId"],
+            };
+        }
+
+        /// <summary>A member (user or group) as the Graph object of its kind.</summary>
+        internal static DirectoryObject ToDirectoryObject(JObject item, JArray users)
+        {
+            return DirectoryData.IsUser(item, users) ? (DirectoryObject)ToUser(item) : ToGroup(item);
+        }
+
+        internal static JObject FindUser(JArray users, string id)
+        {
+            JObject item = TenantFolder.Find(users, id, DirectoryData.UserKeys);
+            if (item == null) throw NotFound(id);
+            return item;
+        }
+
+        internal static JObject FindGroup(JArray groups, string id)
+        {
+            JObject item = TenantFolder.Find(groups, id, DirectoryData.GroupKeys);
+            if (item == null) throw NotFound(id);
+            return item;
+        }
+
+        internal static JObject FindRole(JArray roles, string id)
+        {
+            JObject item = TenantFolder.Find(roles, id, DirectoryData.RoleKeys);
+            if (item == null) throw NotFound(id);
+            return item;
+        }
+    }
+}
