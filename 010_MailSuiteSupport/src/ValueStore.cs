@@ -259,7 +259,65 @@ namespace MailSuite.Support
             VssEvalTypeFull = 2,
             VssEvalTypeFullFeature= 3,
             VssEvalTypeCorporate = 4,
-            VssEvalTypeConsulting = 5
+            VssEvalTypeConsulting = 5,
+            // The names the callers compare with, one kind each (checked by the order of the
+            // CheckEval cases: expired, eval, full, full feature, corporate, consulting).
+            CE_EvaPeriod = VSSEvalTypeExpired, e_NonRegistered = VSSEvalTypeExpired, eEVAL_EXPIRED = VSSEvalTypeExpired, Error = VSSEvalTypeExpired,
+            EvalExpired = VSSEvalTypeExpired, EvaluationExpired = VSSEvalTypeExpired, Expired = VSSEvalTypeExpired, EXPIRED = VSSEvalTypeExpired,
+            ModuleExpired = VSSEvalTypeExpired, NotRegistered = VSSEvalTypeExpired, ProductVersionError = VSSEvalTypeExpired, smtpsExpired = VSSEvalTypeExpired,
+            TrialExpired = VSSEvalTypeExpired, VSE_EXPIRED = VSSEvalTypeExpired, VSS_ET_ALLOVER = VSSEvalTypeExpired, VSS_EVAL_EXPIRED = VSSEvalTypeExpired,
+            VSS_EVAL_TYPE_EXPIRED = VSSEvalTypeExpired, VSS_EVALEXPIRED = VSSEvalTypeExpired, VSS_EVALUATION_PEROID_ENDED = VSSEvalTypeExpired, VSSEVAL_TYPE_TRIAL_EXPIRED = VSSEvalTypeExpired,
+            VSSEvalExpired = VSSEvalTypeExpired, vssEvalNotEvaluation = VSSEvalTypeExpired,
+            CE_EvaLimit = VssEvalTypeEval, e_Evaluation = VssEvalTypeEval, eEVAL_IN_PROGRESS = VssEvalTypeEval, Enterprise = VssEvalTypeEval,
+            Eval = VssEvalTypeEval, EVAL = VssEvalTypeEval, Evaluation = VssEvalTypeEval, EVALUATION = VssEvalTypeEval,
+            EvaluationVersion = VssEvalTypeEval, FreeEvaluation = VssEvalTypeEval, FREETYPE = VssEvalTypeEval, NDays = VssEvalTypeEval,
+            Trial = VssEvalTypeEval, TRIAL = VssEvalTypeEval, TrialProd = VssEvalTypeEval, VSE_TRIAL_SHOW_REG_WIN = VssEvalTypeEval,
+            VSS_ET_EVALEXPRIED = VssEvalTypeEval, VSS_EVAL_PEROID_STARTED = VssEvalTypeEval, VSS_EVAL_TYPE_BUSINESS = VssEvalTypeEval, VSS_EVAL_TYPE_EVAL = VssEvalTypeEval,
+            VSS_EVALTRIAL = VssEvalTypeEval, VSSEVAL_TYPE_TRIAL = VssEvalTypeEval, vssEvalCalendarTimeLimitMessageApp = VssEvalTypeEval, VSSEvalTrial = VssEvalTypeEval,
+            Watermarked = VssEvalTypeEval,
+            CE_NFR1 = VssEvalTypeFull, Commercial = VssEvalTypeFull, e_SuperCorporate = VssEvalTypeFull, EducationalUser = VssEvalTypeFull,
+            eLIC_INDIVIDUAL_USER = VssEvalTypeFull, FullVersionRenewed = VssEvalTypeFull, Individual = VssEvalTypeFull, INDIVIDUAL = VssEvalTypeFull,
+            License = VssEvalTypeFull, MemberLicense = VssEvalTypeFull, NoLimits = VssEvalTypeFull, ProdEvalutionOEM = VssEvalTypeFull,
+            Registered = VssEvalTypeFull, RENEWAL = VssEvalTypeFull, UPGRADE = VssEvalTypeFull, VSE_NOT_EXPIRED = VssEvalTypeFull,
+            VSS_ET_DISTRIBUTION = VssEvalTypeFull, VSS_ET_ENTERPRISE = VssEvalTypeFull, VSS_EVAL_TYPE_FULLVERSION = VssEvalTypeFull, VSS_EVALUATION_VALID_KEY = VssEvalTypeFull,
+            VSS_FULLVERSION = VssEvalTypeFull, VSSEVAL_TYPE_TRIALSTD = VssEvalTypeFull,
+            ACADEMIC = VssEvalTypeFullFeature, CE_FullPeroid = VssEvalTypeFullFeature, Corp = VssEvalTypeFullFeature, CORPTYPENOTACTIVATED = VssEvalTypeFullFeature,
+            e_Trial = VssEvalTypeFullFeature, eLIC_SITE_USER = VssEvalTypeFullFeature, EXTENDED = VssEvalTypeFullFeature, FullLicense = VssEvalTypeFullFeature,
+            FullVersionExpired = VssEvalTypeFullFeature, Fully_NDays = VssEvalTypeFullFeature, GeneralUser = VssEvalTypeFullFeature, NFRPeriod = VssEvalTypeFullFeature,
+            ProdEvaluationCommercial = VssEvalTypeFullFeature, Serial = VssEvalTypeFullFeature, TimeLimited = VssEvalTypeFullFeature, TrialUsage = VssEvalTypeFullFeature,
+            VSE_COMPLETED = VssEvalTypeFullFeature, VSS_ET_TIMELIMITED = VssEvalTypeFullFeature, VSS_EVAL_TYPE_LICENSE_EVAL = VssEvalTypeFullFeature, VSS_EVALDEMO = VssEvalTypeFullFeature,
+            VSS_LICENSE_EVAL_EXP = VssEvalTypeFullFeature, VSSEVAL_TYPE_TRIALPRO = VssEvalTypeFullFeature, vssEvalCalendarTimeLimitMessageOnly = VssEvalTypeFullFeature,
+            CE_Corporate = VssEvalTypeCorporate, Corporate = VssEvalTypeCorporate, CORPORATE = VssEvalTypeCorporate, CorporateUser = VssEvalTypeCorporate,
+            CORPTYPE = VssEvalTypeCorporate, e_Corporate = VssEvalTypeCorporate, eLIC_CORPORATE_USER = VssEvalTypeCorporate, Forever = VssEvalTypeCorporate,
+            Full_Version = VssEvalTypeCorporate, ProdCorp = VssEvalTypeCorporate, RentalLicense = VssEvalTypeCorporate, SERVER = VssEvalTypeCorporate,
+            VSS_CORPLICENSE = VssEvalTypeCorporate, VSS_Corporate = VssEvalTypeCorporate, VSS_ET_CORPORATE = VssEvalTypeCorporate, VSS_EVAL_TYPE_CORPORATE = VssEvalTypeCorporate,
+            VSS_EVALUATION_INVALID_KEY = VssEvalTypeCorporate, VSSEVAL_TYPE_TRIALCORP = VssEvalTypeCorporate, VSSEvalFullVersion = VssEvalTypeCorporate, vssIsCorporate = VssEvalTypeCorporate,
+            CE_FullMode = VssEvalTypeConsulting, Demo = VssEvalTypeConsulting, e_FullUnlimited = VssEvalTypeConsulting, eNOLIC_REGISTERED = VssEvalTypeConsulting,
+            Full = VssEvalTypeConsulting, FullVersion = VssEvalTypeConsulting, FULLVERSION = VssEvalTypeConsulting, FullVersionActivated = VssEvalTypeConsulting,
+            Government = VssEvalTypeConsulting, MultiProductLicense = VssEvalTypeConsulting, PERSONAL = VssEvalTypeConsulting, ProdReg = VssEvalTypeConsulting,
+            Standard = VssEvalTypeConsulting, Unregistered = VssEvalTypeConsulting, VSS_ET_FULLVERSION = VssEvalTypeConsulting, VSS_EVAL_TYPE_FULL = VssEvalTypeConsulting,
+            VSS_FULL_V = VssEvalTypeConsulting, VSS_LICENSE_VALID_LICENSE = VssEvalTypeConsulting, VSS_LICENSED = VssEvalTypeConsulting, VSSEVAL_TYPE_FULL = VssEvalTypeConsulting,
+            VSSEvalFullEdition = VssEvalTypeConsulting, vssIsFullVersion = VssEvalTypeConsulting,
+        }
+        /// <summary>
+        /// The licence kinds under the names the Fennodex evaluator's callers use; the numbers are
+        /// those of VSSEvalType, so a RegisterProduct result casts to either.
+        /// </summary>
+        public enum FENNODEXEvalType : int
+        {
+            FennodexEvalTypeExpired = 0,
+            FennodexEvalTypeEval = 1,
+            FennodexEvalTypeFull = 2,
+            FennodexEvalTypeFullFeature = 3,
+            FennodexEvalTypeCorporate = 4,
+            FennodexEvalTypeConsulting = 5,
+            EvalOver = FennodexEvalTypeExpired, Fennodex_InValidkey = FennodexEvalTypeExpired, FENNODEX_Unregistered = FennodexEvalTypeExpired, LAB_USE = FennodexEvalTypeExpired,
+            Eval = FennodexEvalTypeEval, eval = FennodexEvalTypeEval, EVAL_VERSION = FennodexEvalTypeEval, Evaluation = FennodexEvalTypeEval,
+            Fennodex_Eval = FennodexEvalTypeEval, FENNODEX_EvalShortTermMT = FennodexEvalTypeEval, Trial = FennodexEvalTypeEval, vaEvalVersion = FennodexEvalTypeEval,
+            FENNODEX_EvalLongTermFixed = FennodexEvalTypeFull, FreeDowngrade = FennodexEvalTypeFull,
+            EVAL_INHOUSE = FennodexEvalTypeFullFeature, Expiry = FennodexEvalTypeFullFeature, FENNODEX_EvalShortTermNT = FennodexEvalTypeFullFeature, Fennodex_PostEval = FennodexEvalTypeFullFeature,
+            Corporate = FennodexEvalTypeCorporate, Fennodex_Corporate = FennodexEvalTypeCorporate, FENNODEX_CorporateVersion = FennodexEvalTypeCorporate, NFR_COPY = FennodexEvalTypeCorporate,
+            Fennodex_FullVersion = FennodexEvalTypeConsulting, FENNODEX_FullVersion = FennodexEvalTypeConsulting, Full = FennodexEvalTypeConsulting, FULL_VERSION = FennodexEvalTypeConsulting,
         }
         /// <summary>
         /// Explicit numbers keep the mapping with VSSEvalType; keep both enums in step when adding
@@ -280,6 +338,7 @@ namespace MailSuite.Support
         /// sets it.
         /// </summary>
         public static VSSEvalType gVssEvalType = 0;
+        public static FENNODEXEvalType gFennodexEvalType;
 
         /// <summary>
         /// Starts false, so the application behaves as an evaluation copy until set.

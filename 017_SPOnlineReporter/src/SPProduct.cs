@@ -93,7 +93,40 @@ namespace SPOnlineReporter
             VssEvalTypeFull,
             VssEvalTypeFullFeature,
             VssEvalTypeCorporate,
-            VssEvalTypeConsulting
+            VssEvalTypeConsulting,
+            // The names the callers compare with, one kind each (checked by the order of the
+            // CheckEval cases: expired, eval, full, full feature, corporate, consulting).
+            Demo = VSSEvalTypeExpired, EvalExpired = VSSEvalTypeExpired, EvalTimeExpired = VSSEvalTypeExpired, TimeBombExpired = VSSEvalTypeExpired,
+            VSS_EXPIRED = VSSEvalTypeExpired, VSS_TIMEEVAL = VSSEvalTypeExpired, VSSEvalExpired = VSSEvalTypeExpired, vssEvalTampered = VSSEvalTypeExpired,
+            vssEvaluation = VSSEvalTypeExpired, vssNotEntered = VSSEvalTypeExpired,
+            Eval = VssEvalTypeEval, EVAL = VssEvalTypeEval, EvalTimeNotExpired = VssEvalTypeEval, EVALUATION = VssEvalTypeEval,
+            Evaluation = VssEvalTypeEval, TimeBomb = VssEvalTypeEval, VSS_EVALUATION = VssEvalTypeEval, VSS_NTHTIMEEVAL = VssEvalTypeEval,
+            VSSEvalNormal = VssEvalTypeEval, vssGenuineEval = VssEvalTypeEval, vssNfr = VssEvalTypeEval, VSSTrial = VssEvalTypeEval,
+            EnhancedNFR = VssEvalTypeFull, FreedomFull = VssEvalTypeFull, InternalBuild = VssEvalTypeFull, Registered = VssEvalTypeFull,
+            VSS_FULL = VssEvalTypeFull, VSS_LICENSED = VssEvalTypeFull, VSSFullVersion = VssEvalTypeFull, vssGenuineLicensed = VssEvalTypeFull,
+            vssRestrictedUsage = VssEvalTypeFull, ZALVAVIK_APP = VssEvalTypeFull,
+            EnhancedEval = VssEvalTypeFullFeature, EvalUserNotExpired = VssEvalTypeFullFeature, NFRPeriod = VssEvalTypeFullFeature, Rental = VssEvalTypeFullFeature,
+            VSS_FULL_OEM = VssEvalTypeFullFeature, VSS_NTHTIMELICEVAL = VssEvalTypeFullFeature, vssCorporateEval = VssEvalTypeFullFeature, vssGenuineEvalExpired = VssEvalTypeFullFeature,
+            VSSTrialTrend = VssEvalTypeFullFeature,
+            Corporate = VssEvalTypeCorporate, CorporateLicense = VssEvalTypeCorporate, NFRLicense = VssEvalTypeCorporate, VSS_CORPORATE = VssEvalTypeCorporate,
+            vssCorporate = VssEvalTypeCorporate, vssGenuineCorp = VssEvalTypeCorporate,
+            Full = VssEvalTypeConsulting, FullVersion = VssEvalTypeConsulting, PaidUserLicense = VssEvalTypeConsulting, VSS_FULLVERSION = VssEvalTypeConsulting,
+            VSS_TRIAL = VssEvalTypeConsulting, vssFull = VssEvalTypeConsulting, VSSFullVersionNumericKey = VssEvalTypeConsulting, vssGenuineFull = VssEvalTypeConsulting,
+        }
+        public enum FENNODEXEvalType
+        {
+            FennodexEvalTypeExpired,
+            FennodexEvalTypeEval,
+            FennodexEvalTypeFull,
+            FennodexEvalTypeFullFeature,
+            FennodexEvalTypeCorporate,
+            FennodexEvalTypeConsulting,
+            ETLevelInvalid = FennodexEvalTypeExpired, FENNODEX_EVAL_EXPIRED = FennodexEvalTypeExpired, FENNODEX_Expired = FennodexEvalTypeExpired,
+            ETLevelZERO = FennodexEvalTypeEval, FENNODEX_EVAL = FennodexEvalTypeEval, FENNODEX_EvalAvailable = FennodexEvalTypeEval,
+            ETLevelTHREE = FennodexEvalTypeFull, FENNODEX_Standard_GovtUs = FennodexEvalTypeFull, FENNODEX_TRIAL_NFR = FennodexEvalTypeFull,
+            ETLevelTWO = FennodexEvalTypeFullFeature, FENNODEX_Standard = FennodexEvalTypeFullFeature, FENNODEX_TRIAL_TECHSUPPORT = FennodexEvalTypeFullFeature,
+            ETLevelFOUR = FennodexEvalTypeCorporate, FENNODEX_CORP_LIC = FennodexEvalTypeCorporate, FENNODEX_Corporate = FennodexEvalTypeCorporate,
+            ETLevelFIVE = FennodexEvalTypeConsulting, FENNODEX_NotEvalVersion = FennodexEvalTypeConsulting, ZALVAVIK = FennodexEvalTypeConsulting,
         }
         public enum DialogButtonStyleEnum
         {
@@ -101,6 +134,7 @@ namespace SPOnlineReporter
             DialogButtonStart
         }
         public static VSSEvalType gVssEvalType;
+        public static FENNODEXEvalType gFennodexEvalType;
         public static bool GB_FullVersion;    //TRUE: Full Version, FALSE:Evaluation Version
         public static string gStr_EvalMesg;
         public static string CopyRightString = "Copyright © 2015-2019 Pelvera Software Systems Private Limited. All rights reserved.";
