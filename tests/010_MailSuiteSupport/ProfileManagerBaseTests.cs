@@ -11,7 +11,9 @@ using Xunit;
 namespace Tests.MailSuiteSupport
 {
     // Sign-in profiles are kept in the user's credential store, their passwords encrypted; a profile
-    // that can't be read is logged and the default credentials are returned.
+    // that can't be read is logged and the default credentials are returned. The credential store's
+    // folder and the active error log are process-wide: tests that set them share this collection.
+    [Collection("ErrorLog")]
     public class ProfileManagerBaseTests : IDisposable
     {
         readonly string folder = Path.Combine(Path.GetTempPath(), "profiles-" + Guid.NewGuid().ToString("N"));
