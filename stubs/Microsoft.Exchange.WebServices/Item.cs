@@ -236,7 +236,8 @@ namespace Microsoft.Exchange.WebServices.Data
             if (H("Message-ID") == null) H("Message-ID", "<" + Guid.NewGuid().ToString("N") + "@tenant.local>");
             if (recurrence != null) X("Recurrence", recurrence.Format());
             if (H("X-Item-Class") == null && DefaultClass != "IPM.Note") H("X-Item-Class", DefaultClass);
-            return Mime.Write(Msg, html, body, Attachments.OfType<FileAttachment>().Select(a => new KeyValuePair<string, byte[]>(a.Name, a.Content)).ToList());
+            return Mime.Write(Msg, html, body, Attachments.Select(a => Tuple.Create(a.Name, a.ContentType,
+                a is FileAttachment ? ((FileAttachment)a).Content : ((ItemAttachment)a).Item.MimeContent.Content)).ToList());
         }
 
         /// <summary>Saves a new item in a folder as a new .eml.</summary>

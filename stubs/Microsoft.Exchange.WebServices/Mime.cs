@@ -83,12 +83,12 @@ namespace Microsoft.Exchange.WebServices.Data
             foreach (string line in head.Replace("\r\n", "\n").Split('\n'))
             {
                 if (line.Length > 0 && (line[0] == ' ' || line[0] == '\t') && name != null) { value.Append(' ').Append(line.Trim()); continue; }
-                if (name != null) part.Headers.Add(new KeyValuePair<string, string>(name, DecodeWords(value.ToString())));
+                if (name != null) part.Headers.Add(new KeyValuePair<string, string>(name, DecodeWords(Utf8(value.ToString()))));
                 int colon = line.IndexOf(':');
                 if (colon <= 0) { name = null; continue; }
                 name = line.Substring(0, colon).Trim(); value.Clear().Append(line.Substring(colon + 1).Trim());
             }
-            if (name != null) part.Headers.Add(new KeyValuePair<string, string>(name, DecodeWords(value.ToString())));
+            if (name != null) part.Headers.Add(new KeyValuePair<string, string>(name, DecodeWords(Utf8(value.ToString()))));
 
             string boundary = part.ContentType.StartsWith("multipart/") ? part.Param("Content-Type", "boundary") : null;
             if (boundary != null)
@@ -111,6 +111,12 @@ namespace Microsoft.Exchange.WebServices.Data
             if (part.ContentType.StartsWith("text/") && !part.IsAttachment) part.Text = Charset(part.Param("Content-Type", "charset")).GetString(bytes);
             else part.Content = bytes;
             return part;
+        }
+
+        /// <summary>8-bit header text, read as Latin-1, is UTF-8.</summary>
+        private static string Utf8(string s)
+        {
+            return s.Any(c => c > 127) ? Encoding.UTF8.GetString(Encoding.GetEncoding(28591).GetBytes(s)) : s;
         }
 
         private static Encoding Charset(string name)
@@ -190,8 +196,9 @@ namespace Microsoft.Exchange.WebServices.Data
             return v.Any(c => c > 126 || c < 32) ? "=?utf-8?B?" + Convert.ToBase64String(Encoding.UTF8.GetBytes(v)) + "?=" : v;
         }
 
-        /// <summary>Writes a message: its headers, a text or HTML body, and the attachments as base64 parts.</summary>
-        public static byte[] Write(MimePart msg, bool html, string body, IList<KeyValuePair<string, byte[]>> attachments)
+        /// <summary>Writes a message: its headers, a text or HTML body, and the attachments (name, content type,
+        /// bytes) as base64 parts, an attached message as it is.</summary>
+        public static byte[] Write(MimePart msg, bool html, string body, IList<Tuple<string, string, byte[]>> attachments)
         {
             var sb = new StringBuilder();
             foreach (var h in msg.Headers)
@@ -208,11 +215,14 @@ namespace Microsoft.Exchange.WebServices.Data
                 sb.Append("Content-Type: multipart/mixed; boundary=\"" + b + "\"\r\n\r\n");
                 sb.Append("--" + b + "\r\n" + textPart);
                 foreach (var a in attachments)
-                    sb.Append("--" + b + "\r\nContent-Type: application/octet-stream; name=\"" + Encode(a.Key) + "\"\r\nContent-Disposition: attachment; filename=\"" + Encode(a.Key)
-                        + "\"\r\nContent-Transfer-Encoding: base64\r\n\r\n" + Wrap(Convert.ToBase64String(a.Value ?? new byte[0])) + "\r\n");
+                {
+                    sb.Append("--" + b + "\r\nContent-Type: " + (a.Item2 ?? "application/octet-stream") + "; name=\"" + Encode(a.Item1) + "\"\r\nContent-Disposition: attachment; filename=\"" + Encode(a.Item1) + "\"\r\n");
+                    if (a.Item2 == "message/rfc822") sb.Append("\r\n" + Encoding.GetEncoding(28591).GetString(a.Item3) + "\r\n");
+                    else sb.Append("Content-Transfer-Encoding: base64\r\n\r\n" + Wrap(Convert.ToBase64String(a.Item3 ?? new byte[0])) + "\r\n");
+                }
                 sb.Append("--" + b + "--\r\n");
             }
-            return Encoding.ASCII.GetBytes(sb.ToString());
+            return Encoding.GetEncoding(28591).GetBytes(sb.ToString());
         }
 
         private static string Wrap(string s)
