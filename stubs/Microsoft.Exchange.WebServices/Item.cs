@@ -195,7 +195,7 @@ namespace Microsoft.Exchange.WebServices.Data
                 case "Attachments": return Attachments;
                 case "Importance": return Importance;
                 case "Sensitivity": return Sensitivity;
-                case "Categories": return Categories.ToString();
+                case "Categories": return Categories;
                 case "DisplayTo": return DisplayTo;
                 case "DisplayCc": return DisplayCc;
                 case "InReplyTo": return InReplyTo;

@@ -119,6 +119,13 @@ namespace Microsoft.Exchange.WebServices.Data
 
         internal static string Text(object v) { return v == null ? "" : Convert.ToString(v, CultureInfo.InvariantCulture); }
 
+        /// <summary>Equal to the value, or for a list (categories) to one of its entries.</summary>
+        internal static bool Equal(object value, object with)
+        {
+            var list = value as StringList;
+            return list != null ? list.Any(v => Compare(v, with) == 0) : Compare(value, with) == 0;
+        }
+
         public abstract class PropertyBasedFilter : SearchFilter
         {
             internal PropertyDefinitionBase Property;
@@ -128,13 +135,13 @@ namespace Microsoft.Exchange.WebServices.Data
         public sealed class IsEqualTo : PropertyBasedFilter
         {
             public IsEqualTo(PropertyDefinitionBase propertyDefinition, object value) { Property = propertyDefinition; Value = value; }
-            internal override bool Matches(ServiceObject o) { return Compare(o.GetValue(Property), Value) == 0; }
+            internal override bool Matches(ServiceObject o) { return Equal(o.GetValue(Property), Value); }
         }
 
         public sealed class IsNotEqualTo : PropertyBasedFilter
         {
             public IsNotEqualTo(PropertyDefinitionBase propertyDefinition, object value) { Property = propertyDefinition; Value = value; }
-            internal override bool Matches(ServiceObject o) { return Compare(o.GetValue(Property), Value) != 0; }
+            internal override bool Matches(ServiceObject o) { return !Equal(o.GetValue(Property), Value); }
         }
 
         public sealed class IsGreaterThan : PropertyBasedFilter
