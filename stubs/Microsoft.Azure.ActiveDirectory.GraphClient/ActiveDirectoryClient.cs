@@ -2,8 +2,8 @@
 // user and group sets, and the directory objects the project reads and changes. They work on the local
 // tenant folder's users.json, groups.json and tenant.json (licence SKUs), keys named as the Exchange
 // Online / MSOnline cmdlets name them (TenantStandIn, stubs/README.md): queries read the files, adds,
-// updates and licence assignments write them. The token getter is kept but not asked: the folder stands
-// for the signed-in service.
+// updates and licence assignments write them. The token getter is not asked: the folder stands for the
+// signed-in service.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,12 +18,7 @@ namespace Microsoft.Azure.ActiveDirectory.GraphClient
     {
         public ActiveDirectoryClient(Uri serviceRoot, Func<Task<string>> accessTokenGetter)
         {
-            ServiceRoot = serviceRoot;
-            AccessTokenGetter = accessTokenGetter;
         }
-
-        public Uri ServiceRoot { get; private set; }
-        internal Func<Task<string>> AccessTokenGetter { get; private set; }
 
         public IUserCollection Users { get { return new UserCollection(); } }
         public IGroupCollection Groups { get { return new GroupCollection(); } }
@@ -63,7 +58,8 @@ namespace Microsoft.Azure.ActiveDirectory.GraphClient
         {
             return Task.Run(() =>
             {
-                if (string.IsNullOrEmpty(user.UserPrincipalName) || string.IsNullOrEmpty(user.DisplayName) || string.IsNullOrEmpty(user.MailNickname)
+                var added = (User)user;
+                if (string.IsNullOrEmpty(user.UserPrincipalName) || string.IsNullOrEmpty(user.DisplayName) || string.IsNullOrEmpty(added.MailNickname)
                     || user.AccountEnabled == null || user.PasswordProfile == null || string.IsNullOrEmpty(user.PasswordProfile.Password))
                     throw new InvalidOperationException("Request_BadRequest: A value is required for userPrincipalName, displayName, mailNickname, accountEnabled and passwordProfile.");
                 JArray users = TenantFolder.Load("users");
@@ -72,14 +68,14 @@ namespace Microsoft.Azure.ActiveDirectory.GraphClient
                 var item = new JObject
                 {
                     ["ExternalDirectoryObjectId"] = Guid.NewGuid().ToString(),
-                    ["Name"] = user.MailNickname,
+                    ["Name"] = added.MailNickname,
                     ["RecipientTypeDetails"] = "User",
                     ["WhenCreated"] = DateTime.UtcNow.ToString("o"),
                 };
-                ((User)user).WriteTo(item);
+                added.WriteTo(item);
                 users.Add(item);
                 TenantFolder.Save("users", users);
-                ((User)user).ObjectId = (string)item["ExternalDirectoryObjectId"];
+                added.ObjectId = (string)item["ExternalDirectoryObjectId"];
             });
         }
     }
@@ -135,13 +131,11 @@ namespace Microsoft.Azure.ActiveDirectory.GraphClient
     public interface IDirectoryObject
     {
         string ObjectId { get; }
-        string ObjectType { get; }
     }
 
     public class DirectoryObject : IDirectoryObject
     {
         public string ObjectId { get; set; }
-        public string ObjectType { get; set; }
     }
 
     public class AssignedLicense
@@ -172,15 +166,9 @@ namespace Microsoft.Azure.ActiveDirectory.GraphClient
         string GivenName { get; set; }
         string JobTitle { get; set; }
         string Mail { get; set; }
-        string MailNickname { get; set; }
-        string Mobile { get; set; }
         PasswordProfile PasswordProfile { get; set; }
-        string PhysicalDeliveryOfficeName { get; set; }
-        string PostalCode { get; set; }
         string State { get; set; }
-        string StreetAddress { get; set; }
         string Surname { get; set; }
-        string TelephoneNumber { get; set; }
         string UsageLocation { get; set; }
         string UserPrincipalName { get; set; }
         string UserType { get; set; }
@@ -203,7 +191,6 @@ namespace Microsoft.Azure.ActiveDirectory.GraphClient
 
         public User()
         {
-            ObjectType = "User";
             AssignedLicenses = new List<AssignedLicense>();
         }
 
@@ -314,39 +301,22 @@ namespace Microsoft.Azure.ActiveDirectory.GraphClient
 
     public interface IGroup : IDirectoryObject
     {
-        string Description { get; set; }
         string DisplayName { get; set; }
         string Mail { get; set; }
-        bool? MailEnabled { get; set; }
-        string MailNickname { get; set; }
-        bool? SecurityEnabled { get; set; }
     }
 
     public class Group : DirectoryObject, IGroup
     {
-        public Group()
-        {
-            ObjectType = "Group";
-        }
-
-        public string Description { get; set; }
         public string DisplayName { get; set; }
         public string Mail { get; set; }
-        public bool? MailEnabled { get; set; }
-        public string MailNickname { get; set; }
-        public bool? SecurityEnabled { get; set; }
 
         internal static Group From(JObject item)
         {
             return new Group
             {
                 ObjectId = DirectoryData.GroupId(item),
-                Description = (string)item["Description"],
                 DisplayName = (string)item["DisplayName"] ?? (string)item["Name"],
                 Mail = (string)item["PrimarySmtpAddress"],
-                MailEnabled = DirectoryData.IsMailEnabled(item),
-                MailNickname = (string)item["Alias"],
-                SecurityEnabled = DirectoryData.IsSecurityEnabled(item),
             };
         }
     }

@@ -21,12 +21,7 @@ namespace Microsoft.Graph
 
         public GraphServiceClient(string baseUrl, IAuthenticationProvider authenticationProvider)
         {
-            BaseUrl = baseUrl;
-            AuthenticationProvider = authenticationProvider;
         }
-
-        public string BaseUrl { get; set; }
-        public IAuthenticationProvider AuthenticationProvider { get; set; }
 
         public GraphServiceUsersCollectionRequestBuilder Users { get { return new GraphServiceUsersCollectionRequestBuilder(); } }
         public GraphServiceGroupsCollectionRequestBuilder Groups { get { return new GraphServiceGroupsCollectionRequestBuilder(); } }
@@ -38,13 +33,11 @@ namespace Microsoft.Graph
     public interface ICollectionPage<T> : IList<T>
     {
         IList<T> CurrentPage { get; }
-        IDictionary<string, object> AdditionalData { get; set; }
     }
 
     public class CollectionPage<T> : List<T>, ICollectionPage<T>
     {
         public IList<T> CurrentPage { get { return this; } }
-        public IDictionary<string, object> AdditionalData { get; set; }
     }
 
     /// <summary>A collection read page by page: each request holds the source and the place of its page.</summary>

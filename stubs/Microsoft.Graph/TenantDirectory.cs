@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
 using Newtonsoft.Json.Linq;
 using TenantStandIn;
 
@@ -16,21 +15,20 @@ namespace Microsoft.Graph
         static readonly Dictionary<string, string> UserKeys = new Dictionary<string, string>
         {
             { "DisplayName", "DisplayName" }, { "GivenName", "FirstName" }, { "Surname", "LastName" },
-            { "UserPrincipalName", "UserPrincipalName" }, { "MailNickname", "Alias" }, { "JobTitle", "Title" },
+            { "UserPrincipalName", "UserPrincipalName" }, { "JobTitle", "Title" },
             { "Department", "Department" }, { "OfficeLocation", "Office" }, { "City", "City" },
             { "State", "StateOrProvince" }, { "Country", "CountryOrRegion" }, { "MobilePhone", "MobilePhone" },
-            { "UsageLocation", "UsageLocation" }, { "UserType", "UserType" },
-            { "StreetAddress", "StreetAddress" }, { "PostalCode", "PostalCode" },
+            { "UsageLocation", "UsageLocation" }, { "StreetAddress", "StreetAddress" }, { "PostalCode", "PostalCode" },
         };
 
         internal static ServiceException NotFound(string id)
         {
-            return new ServiceException(new Error { Code = "Request_ResourceNotFound", Message = "Resource '" + id + "' does not exist or one of its queried reference-property objects are not present." }) { StatusCode = HttpStatusCode.NotFound };
+            return new ServiceException(new Error { Code = "Request_ResourceNotFound", Message = "Resource '" + id + "' does not exist or one of its queried reference-property objects are not present." });
         }
 
         internal static ServiceException BadRequest(string message)
         {
-            return new ServiceException(new Error { Code = "Request_BadRequest", Message = message }) { StatusCode = HttpStatusCode.BadRequest };
+            return new ServiceException(new Error { Code = "Request_BadRequest", Message = message });
         }
 
         static DateTimeOffset? Date(JToken value)
@@ -45,9 +43,7 @@ namespace Microsoft.Graph
                 Id = DirectoryData.UserId(item),
                 Mail = (string)item["WindowsEmailAddress"] ?? (string)item["PrimarySmtpAddress"],
                 AccountEnabled = !((bool?)item["AccountDisabled"] ?? false),
-                CreatedDateTime = Date(item["WhenCreated"]),
-                BusinessPhones = item["Phone"] != null ? new List<string> { (string)item["Phone"] } : new List<string>(),
-                AssignedLicenses = DirectoryData.Licenses(item).Select(l => new AssignedLicense { SkuId = l.Key, DisabledPlans = l.Value }).ToList(),
+                AssignedLicenses = DirectoryData.Licenses(item).Select(l => new AssignedLicense { SkuId = l.Key }).ToList(),
             };
             foreach (var pair in UserKeys)
                 typeof(User).GetProperty(pair.Key).SetValue(user, (string)item[pair.Value]);
@@ -64,25 +60,19 @@ namespace Microsoft.Graph
             }
             if (user.Mail != null) item["WindowsEmailAddress"] = user.Mail;
             if (user.AccountEnabled != null) item["AccountDisabled"] = !user.AccountEnabled.Value;
-            if (user.BusinessPhones != null) item["Phone"] = user.BusinessPhones.FirstOrDefault();
-            if (user.PasswordProfile != null && user.PasswordProfile.Password != null)
-                item["LastPasswordChangeTimestamp"] = DateTime.UtcNow.ToString("o");
         }
 
         internal static Group ToGroup(JObject item)
         {
-            var addresses = (item["EmailAddresses"] as JArray) ?? new JArray();
             return new Group
             {
                 Id = DirectoryData.GroupId(item),
                 DisplayName = (string)item["DisplayName"] ?? (string)item["Name"],
-                Description = (string)item["Description"],
                 Mail = (string)item["PrimarySmtpAddress"],
                 MailNickname = (string)item["Alias"],
                 MailEnabled = DirectoryData.IsMailEnabled(item),
                 SecurityEnabled = DirectoryData.IsSecurityEnabled(item),
                 GroupTypes = DirectoryData.IsUnified(item) ? new List<string> { "Unified" } : new List<string>(),
-                ProxyAddresses = addresses.Select(a => (string)a).ToList(),
                 Visibility = (string)item["AccessType"],
                 CreatedDateTime = Date(item["WhenCreated"]),
                 // A group never renewed carries its creation time, as in the service.
@@ -96,8 +86,6 @@ namespace Microsoft.Graph
             {
                 Id = DirectoryData.RoleId(item),
                 DisplayName = (string)item["Name"],
-                Description = (string)item["Description"],
-                RoleTemplateId = (string)item["RoleTemplateId"],
             };
         }
 
