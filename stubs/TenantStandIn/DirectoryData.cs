@@ -2,9 +2,7 @@
 // share: object ids, members of groups and roles, and licences as SKU ids (stubs/README.md).
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace TenantStandIn
