@@ -253,6 +253,7 @@ namespace System.Management.Automation
             mailbox["WhenCreated"] = DateTime.Now;
             items.Add(mailbox);
             TenantFolder.Save("mailboxes", items);
+            Directory.CreateDirectory(TenantFolder.MailboxPath((string)mailbox["PrimarySmtpAddress"]));
             return new[] { PSObject.FromJson(mailbox) };
         }
 
@@ -351,6 +352,14 @@ namespace System.Management.Automation
             var items = TenantFolder.Load(kind);
             var owner = Target(c, items);
             if (owner == null) return new PSObject[0];
+            if (!add && c.Switch("ResetDefault"))
+            {
+                // Back to the default security descriptor: the inherited entries and SELF's stay.
+                foreach (var e in (owner[key] as JArray ?? new JArray()).OfType<JObject>()
+                    .Where(e => (bool?)e["IsInherited"] != true && (string)e[principal] != "NT AUTHORITY\\SELF").ToList()) e.Remove();
+                TenantFolder.Save(kind, items);
+                return new PSObject[0];
+            }
             c.Required(principal);
             string who = c.Str(principal);
             string reference = Reference(c, who);

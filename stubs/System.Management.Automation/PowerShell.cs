@@ -172,6 +172,8 @@ namespace System.Management.Automation
     public class RuntimeException : Exception
     {
         private ErrorRecord errorRecord;
+        /// <summary>Raised by -ErrorAction Stop: ends a whole script, not only its statement.</summary>
+        internal bool StopsScript;
         public RuntimeException(string message) : base(message) { }
         public RuntimeException(string message, Exception innerException) : base(message, innerException) { }
 

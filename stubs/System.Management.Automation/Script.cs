@@ -39,7 +39,18 @@ namespace System.Management.Automation
                 }
                 var statement = new List<Token>();
                 while (i < tokens.Count && tokens[i].Kind != Kind.End) statement.Add(tokens[i++]);
-                var result = RunPipeline(statement, errors, current);
+                List<PSObject> result;
+                try
+                {
+                    result = RunPipeline(statement, errors, current);
+                }
+                catch (RuntimeException ex) when (!ex.StopsScript)
+                {
+                    // A statement-terminating error (unknown command, bad parameter) goes to the error
+                    // stream and the script goes on with its next statement.
+                    errors.Add(ex.ErrorRecord);
+                    continue;
+                }
                 if (assignTo != null)
                     Variables[assignTo] = result.Count == 1 ? (object)result[0] : result.ToArray();
                 else

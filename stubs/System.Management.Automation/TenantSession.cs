@@ -113,7 +113,11 @@ namespace System.Management.Automation
             {
                 var record = new ErrorRecord(new InvalidOperationException(message), Name, category, target, Name);
                 if ("Stop".Equals(Str("ErrorAction"), StringComparison.OrdinalIgnoreCase))
-                    throw Session.Terminating(record);
+                {
+                    var ex = Session.Terminating(record);
+                    ex.StopsScript = true;
+                    throw ex;
+                }
                 Errors.Add(record);
             }
 
