@@ -116,7 +116,7 @@ namespace System.Management.Automation
             ["New-MsolUser"] = c => Msol(c, () => NewMsolUser(c)),
             ["New-MsolLicenseOptions"] = c => Msol(c, () => new[] { Note(("AccountSkuId", c.Str("AccountSkuId")), ("DisabledServicePlans", new PSObject(new ArrayList(c.List("DisabledPlans"))))) }),
             ["Get-MsolRole"] = c => Msol(c, () => Get(c, "roles", null, "RoleName", "ObjectId")),
-            ["Get-MsolRoleMember"] = c => Msol(c, () => Members(c, "Members", "roles", "RoleObjectId")),
+            ["Get-MsolRoleMember"] = c => Msol(c, () => MsolRoleMembers(c)),
 
             // Group Policy
             ["Get-GPO"] = c => Get(c, "gpos", null, "Name", "Guid"),
@@ -150,7 +150,7 @@ namespace System.Management.Automation
             foreach (var p in c.Parameters.Where(p => !Steering.Contains(p.Key) && !handled.Contains(p.Key, StringComparer.OrdinalIgnoreCase)).ToList())
             {
                 // A parameter that no object has as a property (a switch such as -Shared) doesn't filter.
-                var wanted = Values(p.Value).ToList();
+                var wanted = Values(p.Value, true).ToList();
                 var list = items.ToList();
                 if (list.Any(o => o[p.Key] != null))
                     list = list.Where(o => o[p.Key] != null && Texts(o[p.Key]).Any(v => wanted.Contains(v, StringComparer.OrdinalIgnoreCase))).ToList();
@@ -214,6 +214,8 @@ namespace System.Management.Automation
         {
             var items = TenantFolder.Load(kind);
             var ids = identityParameters.Length == 0 ? new[] { "Identity" } : identityParameters;
+            if (ids.Count(c.Has) > 1)
+                throw c.Session.Terminating(new ErrorRecord(new ParameterBindingException("Parameter set cannot be resolved using the specified named parameters."), "AmbiguousParameterSet," + c.Name, ErrorCategory.InvalidArgument, null, c.Name));
             var target = Target(c, items, ids.FirstOrDefault(c.Has) ?? ids[0]);
             if (target == null) return new PSObject[0];
             foreach (var p in c.Parameters.Where(p => !Steering.Contains(p.Key) && !ids.Contains(p.Key, StringComparer.OrdinalIgnoreCase)))
@@ -365,7 +367,7 @@ namespace System.Management.Automation
             string reference = Reference(c, who);
             if (reference == null) return new PSObject[0];
             var list = owner[key] as JArray ?? new JArray();
-            var rights = c.List("AccessRights");
+            var rights = c.List("AccessRights", true);
             var entry = list.OfType<JObject>().FirstOrDefault(e => Same((string)e[principal], reference, Resolve(reference)));
             if (add)
             {
@@ -448,7 +450,7 @@ namespace System.Management.Automation
                     entry = new JObject { ["UserId"] = (string)reference["PrimarySmtpAddress"] ?? (string)reference["UserPrincipalName"] ?? who };
                     entries.Add(entry);
                 }
-                entry["PermissionLevel"] = c.List("AccessRights").FirstOrDefault() ?? "None";
+                entry["PermissionLevel"] = c.List("AccessRights", true).FirstOrDefault() ?? "None";
             }
             settings["Permissions"] = entries;
             File.WriteAllText(file, settings.ToString());
@@ -614,6 +616,29 @@ namespace System.Management.Automation
             }
             user.Members.Add(new PSNoteProperty("Licenses", licenses));
             return user;
+        }
+
+        /// <summary>A role's Members (roles.json): users and groups by their entries; an entry that is neither is a service principal.</summary>
+        private static IEnumerable<PSObject> MsolRoleMembers(Call c)
+        {
+            var role = Target(c, TenantFolder.Load("roles"), "RoleObjectId");
+            if (role == null) return new PSObject[0];
+            var users = TenantFolder.Load("users").OfType<JObject>().ToList();
+            var groups = TenantFolder.Load("groups").OfType<JObject>().ToList();
+            return Limit(c, (role["Members"] as JArray ?? new JArray()).Select(m => (string)m).Select(m =>
+            {
+                var user = FindIn(users, m);
+                var group = user == null ? FindIn(groups, m) : null;
+                var o = user ?? group;
+                return new JObject
+                {
+                    ["ObjectId"] = o?["ObjectId"] ?? o?["ExternalDirectoryObjectId"],
+                    ["DisplayName"] = (string)o?["DisplayName"] ?? m,
+                    ["EmailAddress"] = (string)o?["UserPrincipalName"] ?? (string)o?["PrimarySmtpAddress"],
+                    ["IsLicensed"] = o?["IsLicensed"],
+                    ["RoleMemberType"] = user != null ? "User" : group != null ? "Group" : "ServicePrincipal"
+                };
+            })).Select(PSObject.FromJson).ToList();
         }
 
         // ---- Group Policy ----

@@ -94,10 +94,10 @@ namespace System.Management.Automation
                 return v is PSObject ps && !(ps.BaseObject is IEnumerable) ? ps.ToString() : ValueText(v);
             }
 
-            internal List<string> List(string name)
+            internal List<string> List(string name, bool flags = false)
             {
                 if (!Parameters.TryGetValue(name, out object v) || v == null) return new List<string>();
-                return Values(v).ToList();
+                return Values(v, flags).ToList();
             }
 
             internal bool Switch(string name) => Parameters.TryGetValue(name, out object v) && !(v is bool b && !b) && !"false".Equals(v?.ToString(), StringComparison.OrdinalIgnoreCase);
@@ -140,11 +140,13 @@ namespace System.Management.Automation
             return Convert.ToString(v, CultureInfo.InvariantCulture);
         }
 
-        internal static IEnumerable<string> Values(object v)
+        /// <summary>The values of a parameter: a list's items; a string is one value, or, for a flags
+        /// parameter (AccessRights, RecipientTypeDetails, …), its comma-separated names.</summary>
+        internal static IEnumerable<string> Values(object v, bool flags = false)
         {
             if (v is PSObject ps) v = ps.BaseObject;
-            if (v is string s) return s.Split(',').Select(x => x.Trim()).Where(x => x.Length > 0);
-            if (v is IEnumerable e && !(v is IDictionary)) return e.Cast<object>().SelectMany(Values);
+            if (v is string s) return flags ? s.Split(',').Select(x => x.Trim()).Where(x => x.Length > 0) : new[] { s };
+            if (v is IEnumerable e && !(v is IDictionary)) return e.Cast<object>().SelectMany(x => Values(x, flags));
             return new[] { ValueText(v) };
         }
 
