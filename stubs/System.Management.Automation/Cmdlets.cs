@@ -28,6 +28,14 @@ namespace System.Management.Automation
 
         private static readonly string[] RecipientKinds = { "mailboxes", "mailusers", "mailcontacts", "groups", "publicfolders" };
 
+        /// <summary>Cmdlets of every session; the others are an Exchange session's, but for the modules' ones.</summary>
+        private static readonly HashSet<string> Everywhere = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "Select-Object", "ForEach-Object", "Import-Csv", "Export-Csv", "Get-PSSession" };
+
+        private static readonly HashSet<string> Modules = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+        {
+            "Connect-MsolService", "Get-MsolUser", "Set-MsolUser", "New-MsolUser", "New-MsolLicenseOptions", "Get-MsolRole", "Get-MsolRoleMember", "Get-GPO", "Get-GPPermission"
+        };
+
         private Dictionary<string, Func<Call, IEnumerable<PSObject>>> table;
 
         private Dictionary<string, Func<Call, IEnumerable<PSObject>>> Cmdlets => table ?? (table = new Dictionary<string, Func<Call, IEnumerable<PSObject>>>(StringComparer.OrdinalIgnoreCase)

@@ -79,7 +79,8 @@ namespace System.Management.Automation.Runspaces
         {
             ConnectionInfo = connectionInfo;
             InitialSessionState = state;
-            Session = new TenantSession(connectionInfo != null);
+            Session = new TenantSession(connectionInfo != null,
+                ((connectionInfo as WSManConnectionInfo)?.ShellUri ?? string.Empty).EndsWith("Microsoft.Exchange", StringComparison.OrdinalIgnoreCase));
             RunspaceStateInfo = new RunspaceStateInfo(RunspaceState.BeforeOpen, null);
         }
 
@@ -101,6 +102,16 @@ namespace System.Management.Automation.Runspaces
                     var failure = new PSRemotingTransportException("Connecting to remote server " + uri?.Host + " failed with the following error message : " + ex.Message);
                     RunspaceStateInfo = new RunspaceStateInfo(RunspaceState.Broken, failure);
                     throw failure;
+                }
+                // tenant.json Admins, where it is there, lists the accounts that may open a session.
+                var admins = TenantStandIn.TenantFolder.Tenant()["Admins"] as Newtonsoft.Json.Linq.JArray;
+                string user = ConnectionInfo.Credential?.UserName;
+                if (admins != null && !admins.Any(a => string.Equals((string)a, user, StringComparison.OrdinalIgnoreCase)))
+                {
+                    var uri = (ConnectionInfo as WSManConnectionInfo)?.ConnectionUri;
+                    var denied = new PSRemotingTransportException("Connecting to remote server " + uri?.Host + " failed with the following error message : Access is denied.") { ErrorCode = 5 };
+                    RunspaceStateInfo = new RunspaceStateInfo(RunspaceState.Broken, denied);
+                    throw denied;
                 }
             }
             foreach (string module in InitialSessionState?.Modules ?? new List<string>())

@@ -19,14 +19,18 @@ namespace System.Management.Automation
 {
     internal sealed partial class TenantSession
     {
-        private readonly bool remote;
+        private readonly bool remote, exchange;
         private bool msolConnected;
         internal readonly Dictionary<string, object> Variables = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         private readonly HashSet<string> modules = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
-        internal TenantSession(bool remote)
+        /// <param name="remote">a session on a server (WSMan), else a local one</param>
+        /// <param name="exchange">an Exchange session (shell Microsoft.Exchange): it serves the Exchange cmdlets,
+        /// and a local or Windows PowerShell session the modules' ones (MSOnline, GroupPolicy)</param>
+        internal TenantSession(bool remote, bool exchange)
         {
             this.remote = remote;
+            this.exchange = exchange;
             Variables["true"] = true;
             Variables["false"] = false;
             Variables["null"] = null;
@@ -55,7 +59,7 @@ namespace System.Management.Automation
         private List<PSObject> Invoke(string name, Dictionary<string, object> parameters, List<PSObject> input, List<ErrorRecord> errors)
         {
             var call = new Call(this, name, parameters, input ?? new List<PSObject>(), errors);
-            if (!Cmdlets.TryGetValue(name, out var cmdlet))
+            if (!Cmdlets.TryGetValue(name, out var cmdlet) || (!Everywhere.Contains(name) && exchange != !Modules.Contains(name)))
             {
                 string message = "The term '" + name + "' is not recognized as the name of a cmdlet, function, script file, or operable program. Check the spelling of the name, or if a path was included, verify that the path is correct and try again.";
                 var record = new ErrorRecord(new CommandNotFoundException(message), "CommandNotFoundException", ErrorCategory.ObjectNotFound, name);
