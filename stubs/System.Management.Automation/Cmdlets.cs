@@ -23,7 +23,7 @@ namespace System.Management.Automation
         {
             "Identity", "ResultSize", "ErrorAction", "WarningAction", "Confirm", "Credential", "Force", "All", "Domain",
             "DomainController", "MaxResults", "ReadFromDomainController", "IncludeInactiveMailbox", "InactiveMailboxOnly",
-            "StartDate", "EndDate", "PageSize", "Page", "Mailbox", "LinkType", "Archive", "IncludeSoftDeletedRecipients"
+            "StartDate", "EndDate", "PageSize", "Page", "Mailbox", "LinkType", "Archive", "IncludeSoftDeletedRecipients", "Recurse", "Owner", "ResetDefault"
         };
 
         private static readonly string[] RecipientKinds = { "mailboxes", "mailusers", "mailcontacts", "groups", "publicfolders" };
@@ -79,7 +79,7 @@ namespace System.Management.Automation
             ["Get-PublicFolderStatistics"] = c => Part(c, "publicfolders", "Statistics"),
             ["Get-MailboxJunkEmailConfiguration"] = c => Part(c, "mailboxes", "JunkEmailConfiguration"),
             ["Get-MailboxFolderStatistics"] = MailboxFolderStatistics,
-            ["Get-MailboxPermission"] = c => Entries(c, "mailboxes", "MailboxPermissions", "User"),
+            ["Get-MailboxPermission"] = c => c.Switch("Owner") ? MailboxOwner(c) : Entries(c, "mailboxes", "MailboxPermissions", "User"),
             ["Add-MailboxPermission"] = c => Grant(c, "mailboxes", "MailboxPermissions", "User", true),
             ["Remove-MailboxPermission"] = c => Grant(c, "mailboxes", "MailboxPermissions", "User", false),
             ["Get-RecipientPermission"] = c => Entries(c, "mailboxes", "RecipientPermissions", "Trustee"),
@@ -350,6 +350,13 @@ namespace System.Management.Automation
             }))
             .Where(e => who == null || Same((string)e[principal], who, reference)))
             .Select(PSObject.FromJson).ToList();
+        }
+
+        /// <summary>Get-MailboxPermission -Owner: the mailbox's Owner key.</summary>
+        private static IEnumerable<PSObject> MailboxOwner(Call c)
+        {
+            var mailbox = Target(c, TenantFolder.Load("mailboxes"));
+            return mailbox == null ? new PSObject[0] : new[] { Note(("Identity", (string)mailbox["Identity"] ?? (string)mailbox["Name"]), ("Owner", (string)mailbox["Owner"])) };
         }
 
         private static bool Same(string value, string identity, JObject resolved) =>

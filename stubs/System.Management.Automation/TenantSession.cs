@@ -149,6 +149,7 @@ namespace System.Management.Automation
         internal static IEnumerable<string> Values(object v, bool flags = false)
         {
             if (v is PSObject ps) v = ps.BaseObject;
+            if (v == null) return new string[0];
             if (v is string s) return flags ? s.Split(',').Select(x => x.Trim()).Where(x => x.Length > 0) : new[] { s };
             if (v is IEnumerable e && !(v is IDictionary)) return e.Cast<object>().SelectMany(x => Values(x, flags));
             return new[] { ValueText(v) };
