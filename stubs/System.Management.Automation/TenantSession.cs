@@ -19,14 +19,18 @@ namespace System.Management.Automation
 {
     internal sealed partial class TenantSession
     {
-        private readonly bool remote;
+        private readonly bool remote, exchange;
         private bool msolConnected;
         internal readonly Dictionary<string, object> Variables = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         private readonly HashSet<string> modules = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
-        internal TenantSession(bool remote)
+        /// <param name="remote">a session on a server (WSMan), else a local one</param>
+        /// <param name="exchange">an Exchange session (shell Microsoft.Exchange): it serves the Exchange cmdlets,
+        /// and a local or Windows PowerShell session the modules' ones (MSOnline, GroupPolicy)</param>
+        internal TenantSession(bool remote, bool exchange)
         {
             this.remote = remote;
+            this.exchange = exchange;
             Variables["true"] = true;
             Variables["false"] = false;
             Variables["null"] = null;
@@ -55,7 +59,7 @@ namespace System.Management.Automation
         private List<PSObject> Invoke(string name, Dictionary<string, object> parameters, List<PSObject> input, List<ErrorRecord> errors)
         {
             var call = new Call(this, name, parameters, input ?? new List<PSObject>(), errors);
-            if (!Cmdlets.TryGetValue(name, out var cmdlet))
+            if (!Cmdlets.TryGetValue(name, out var cmdlet) || (!Everywhere.Contains(name) && exchange != !Modules.Contains(name)))
             {
                 string message = "The term '" + name + "' is not recognized as the name of a cmdlet, function, script file, or operable program. Check the spelling of the name, or if a path was included, verify that the path is correct and try again.";
                 var record = new ErrorRecord(new CommandNotFoundException(message), "CommandNotFoundException", ErrorCategory.ObjectNotFound, name);
@@ -94,10 +98,10 @@ namespace System.Management.Automation
                 return v is PSObject ps && !(ps.BaseObject is IEnumerable) ? ps.ToString() : ValueText(v);
             }
 
-            internal List<string> List(string name)
+            internal List<string> List(string name, bool flags = false)
             {
                 if (!Parameters.TryGetValue(name, out object v) || v == null) return new List<string>();
-                return Values(v).ToList();
+                return Values(v, flags).ToList();
             }
 
             internal bool Switch(string name) => Parameters.TryGetValue(name, out object v) && !(v is bool b && !b) && !"false".Equals(v?.ToString(), StringComparison.OrdinalIgnoreCase);
@@ -113,7 +117,11 @@ namespace System.Management.Automation
             {
                 var record = new ErrorRecord(new InvalidOperationException(message), Name, category, target, Name);
                 if ("Stop".Equals(Str("ErrorAction"), StringComparison.OrdinalIgnoreCase))
-                    throw Session.Terminating(record);
+                {
+                    var ex = Session.Terminating(record);
+                    ex.StopsScript = true;
+                    throw ex;
+                }
                 Errors.Add(record);
             }
 
@@ -136,11 +144,14 @@ namespace System.Management.Automation
             return Convert.ToString(v, CultureInfo.InvariantCulture);
         }
 
-        internal static IEnumerable<string> Values(object v)
+        /// <summary>The values of a parameter: a list's items; a string is one value, or, for a flags
+        /// parameter (AccessRights, RecipientTypeDetails, …), its comma-separated names.</summary>
+        internal static IEnumerable<string> Values(object v, bool flags = false)
         {
             if (v is PSObject ps) v = ps.BaseObject;
-            if (v is string s) return s.Split(',').Select(x => x.Trim()).Where(x => x.Length > 0);
-            if (v is IEnumerable e && !(v is IDictionary)) return e.Cast<object>().SelectMany(Values);
+            if (v == null) return new string[0];
+            if (v is string s) return flags ? s.Split(',').Select(x => x.Trim()).Where(x => x.Length > 0) : new[] { s };
+            if (v is IEnumerable e && !(v is IDictionary)) return e.Cast<object>().SelectMany(x => Values(x, flags));
             return new[] { ValueText(v) };
         }
 
