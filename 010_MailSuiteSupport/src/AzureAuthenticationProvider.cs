@@ -3,6 +3,7 @@ using Microsoft.IdentityModel.Clients.ActiveDirectory;
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;
+using AppAuthentication = MsalAuthentication.MsalAuthHelper;
 using static Pelvera.Office.Application.Logging.ErrorLog;
 
 namespace MailSuite.Support

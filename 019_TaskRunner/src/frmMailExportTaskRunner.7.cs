@@ -1,3 +1,4 @@
+using MailSuite.Support;
 using SPOnlineReporter;
 using SPOnlineReporter.Backup;
 using Pelvera.Office.Application.Logging;

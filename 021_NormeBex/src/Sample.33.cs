@@ -109,9 +109,9 @@ namespace NormeBex
             }
             else
             {
-                // Named ranges come from Common.GetRequiredDate. The key is the start and Value[0]
+                // Named ranges come from AnalyticsDataCollection.GetRequiredDate. The key is the start and Value[0]
                 // the end, both parsed with the current culture, not the invariant one.
-                required_date = Common.GetRequiredDate(Valuestore.MailItemDateOption);
+                required_date = Mail_Analytics.AnalyticsDataCollection.GetRequiredDate(Valuestore.MailItemDateOption);
                 DateTime datetimefrom = System.DateTime.Now;
                 DateTime datetimeto = System.DateTime.Now;
                 if (required_date.Count > 0)
