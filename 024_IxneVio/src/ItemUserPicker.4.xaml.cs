@@ -16,13 +16,12 @@ using Microsoft.Online.SharePoint.TenantAdministration;
 using System.Windows.Media.Animation;
 using System.Diagnostics.Eventing.Reader;
 using System.ComponentModel;
-using Pelvera.Office.Application.ErrorLog;
 #endregion
 
 using Pelvera.Common.Utilities;
 using Microsoft.Online.SharePoint.Client.Tenant;
 using Microsoft.SharePoint.Client;
-using Pelvera.Office.Application.Logging.ErrorLog;
+using static Pelvera.Office.Application.Logging.ErrorLog;
 
 namespace IxneVio
 {
