@@ -53,7 +53,7 @@ namespace MailboxPermission
                     // attribute filter below works on an empty list and the user table is written
                     // with no rows.
                     List<UsersInformation> objUsersList = new List<UsersInformation>();
-                    var GraphClientCred = new ClientSecretCredential(MailSuite.Support.Valuestore.AppTenantId, MailSuite.Support.Valuestore.AppClientId, MailSuite.Support.Valuestore.AppClientSecret);
+                    var GraphClientCred = new ClientSecretCredential(MailSuite.Support.Valuestore.TenantId, MailSuite.Support.Valuestore.ApplicationId, MailSuite.Support.Valuestore.AppClientSecret);
                     GraphServiceClient GraphClient = new GraphServiceClient(GraphClientCred,Util.GraphConnectionStrings.Scopes);
 
                     // Each mapping narrows the previous result, so several mappings combine as

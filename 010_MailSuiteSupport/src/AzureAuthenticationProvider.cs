@@ -82,14 +82,14 @@ namespace MailSuite.Support
                     string[] externalscope= new string[] { "https://manage.office.com/ActivityFeed.Read" };
                     string CacheFilePath = string.Empty;
                     // With no usable cache folder the path stays empty and it is passed to
-                    // AppAuthentication.Create as it is.
+                    // MsalAuthHelper.Create as it is.
                     if (Common.CheckTokenCachepath())
                     {
                         // One cache file per tenant, for example "Contoso.cache" in the cache
                         // folder.
                         CacheFilePath = Valuestore.TokenCachePath + "\\" + Valuestore.TenantName + ".cache";
                     }                    
-                    var AuthToken = await AppAuthentication.Create(Valuestore.ApplicationId, CacheFilePath).AuthenticateAsync(scopes, externalscope);
+                    var AuthToken = await MsalAuthentication.MsalAuthHelper.Create(Valuestore.ApplicationId, CacheFilePath).AuthenticateAsync(scopes, externalscope);
                     AceessToken = AuthToken.AccessToken;
                 }               
                  request.Headers.Add("Authorization", "Bearer " + AceessToken);

@@ -106,7 +106,7 @@ namespace MailSuite.Support
                     // non-MFA path below depends on both.
                     if (ProfileManagerBase.IsProfileExist(Valuestore.UserName))
                     {
-                        loginfo = ProfileManagerBase.GetNetworkCredentials(Valuestore.UserName);
+                        loginfo = (NetworkCredential)ProfileManagerBase.GetNetworkCredentials(Valuestore.UserName);
 
                         System.Security.SecureString sPassword = new System.Security.SecureString();
                         string strPassword = loginfo.Password;
@@ -372,7 +372,7 @@ namespace MailSuite.Support
 
                     if (ProfileManagerBase.IsProfileExist(Valuestore.UserName))
                     {
-                        loginfo = ProfileManagerBase.GetNetworkCredentials(Valuestore.UserName);
+                        loginfo = (NetworkCredential)ProfileManagerBase.GetNetworkCredentials(Valuestore.UserName);
 
                         System.Security.SecureString sPassword = new System.Security.SecureString();
                         string strPassword = loginfo.Password;

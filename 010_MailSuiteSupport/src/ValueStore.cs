@@ -32,7 +32,7 @@ namespace MailSuite.Support
         /// Numeric database selector kept separately from SqlAuthentication; the two are read
         /// together to pick a connection.
         /// </summary>
-        public static short DBType; // 0=SQLServer,1 = Access, 2= SQLite
+        public static short DBType; // 0 = Access, 1 = SQLServer, 2 = SQLite
         public static string accessdblocation; // contains the AccessDb location
         public static string SqliteDbLocation; 
         public static string SPAccessdbLocation; 
@@ -97,6 +97,10 @@ namespace MailSuite.Support
         public static int MigrationPlanningRecordsLimit = 0;
         public static int MigrationRecordsLimit = 0;
         public static int TeamsRecordsLimit = 0;
+        public static int SPODEvalLimit = 0;
+        public static int SMSRecordsLimit = 0;
+        public static int MgrSharedMailboxLimit = 0;
+        public static int MgrActiveUserAccountLimit = 0;
         /// <summary>
         /// Null means no runspace has been opened yet; callers use a null check to decide whether
         /// to open one.
@@ -104,8 +108,10 @@ namespace MailSuite.Support
         public static Runspace RegularRunspace = null; // Used to identify that the runspace is initialized during GetAllMsolDomain and ConnectMailboxex.
         public static Runspace MsolRunspace = null;
         public static bool UseMFA = false;  //Newly added for MFA
-        public static string CopyRightString = "Copyright © 2015-2019 Contoso Labs. All rights reserved.";
+        public static string WindowId = string.Empty; // passed to OpenRunspace/ConnectToMFA with the runspace requests of a window
+        public static string CopyrightString = "Copyright © 2015-2019 Contoso Labs. All rights reserved.";
         public static string strAnalyticsDateRange = string.Empty;
+        public static string strAnalyticsDateCriteria = "Mailbox Name"; // the column of the analytics rows that names the mailbox
         public static string strAnalyticsDateValue = string.Empty;
         public static string strAnalyticsTimeValue = string.Empty;
         public static string strAnalyticsSize = string.Empty;
@@ -120,6 +126,7 @@ namespace MailSuite.Support
         //For Azure AD
         public static string TenantId = string.Empty;
         public static string ApplicationId = string.Empty;
+        public static string AppClientSecret = string.Empty; // app-only (client secret) Graph access; the tenant and app are TenantId and ApplicationId
         public static string RedirectUrl = string.Empty;
         public static string AzureAccessToken = string.Empty;
         /// <summary>
@@ -245,7 +252,10 @@ namespace MailSuite.Support
         public enum DialogButtonStyleEnum
         {
             DialogButtonClose = 0,
-            DialogButtonStart = 1
+            DialogButtonStart = 1,
+            OK = 2,
+            OKButton = OK,
+            OK_CANCEL = 3
         }
 
         /// <summary>
@@ -355,6 +365,19 @@ namespace MailSuite.Support
         public static string gstrModuleName;
         public static string gstrModuleversion;
 
+        // Product and module names for the licence evaluator, as Product names them
+        public static string VendorName = "Fabrikam";
+        public static string VendorProductName = Product.appDataFolderName;
+        public static string ProductLongName = Product.ProductLongName;
+        public static string ProductShortVersion = Product.logFileVersion;
+        public static string Version = Product.MainProductVersion;
+        public const string KSP_ODTRADE = "SharePoint and OneDrive Reports";
+        public const string KSMS_VTRADE = "Shared Mailbox Reports";
+        // keys of LicenseLimit
+        public const string EKRecords = "records";
+        public const string EKSharedMailboxes = "shared mailboxes";
+        public const string EKActiveUsers = "active user accounts";
+
 
         public static string GStr_EvalExpMesg;
 
@@ -374,6 +397,7 @@ namespace MailSuite.Support
         public static bool UseSameContacts = false;
         public static bool UseSameUsers = false;
         public static bool DontShowDialog = false;
+        public static bool IsCancelClicked = false;
         public static int MailItemReportSessionIndex = 0;
 
         /// <summary>
@@ -386,6 +410,12 @@ namespace MailSuite.Support
         // UnifiedLog
         public static List<string> TaskAutomatedMailsItems = new List<string>();
         public static List<string> AutomatedMailsItems = new List<string>();
+
+        // PST export
+        public static string TaskName; // the running task: counts of public folder exports are kept under it
+        public static string IndividualUserFeederTask;
+        public static List<MailExport.ExchangeItemMapping> includeConditions = new List<MailExport.ExchangeItemMapping>();
+        public static List<MailExport.ExchangeItemMapping> excludeConditions = new List<MailExport.ExchangeItemMapping>();
 
         #region ResponseTimeSummary
         public static string resMbFromDate = string.Empty;

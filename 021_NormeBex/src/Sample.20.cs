@@ -218,7 +218,7 @@ namespace NormeBex
                 // a failure inside the save is only logged.
                 try
                 {
-                    if (DBType == (short)MailSuite.Support.Valuestore.enumDBType.SQLServer)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         // Only the SQL Server path skips an empty table; the Access and SQLite
                         // inserts are always called.
@@ -227,7 +227,7 @@ namespace NormeBex
                             BulkCopyToSql(TableName, resultTable2, Connection);
                         }
                     }
-                    else if (DBType == (short)MailSuite.Support.Valuestore.enumDBType.Access)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         InsertIntoMdb(oledbconn, TableName);
                     }

@@ -1,7 +1,5 @@
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
-using Pelvera.Common.Settings;
-using Pelvera.Common.Logger;
 using MailExport;
 namespace MailExport
 {

@@ -41,6 +41,12 @@ namespace MailSuite.Support.GraphProperties
         [JsonProperty("@odata.nextLink")]
         public string nextPage { get; set; }
     }
+    public class ChannelPropertyBag
+    {
+        public string displayName { get; set; }
+        public string email { get; set; }
+        public string membershipType { get; set; }
+    }
     public class ChannelRootObject
     {
         public List<ChannelPropertyBag> value { get; set; }
@@ -93,6 +99,36 @@ namespace MailSuite.Support.GraphProperties
         public string nextPage { get; set; }
     }
 
+    /// <summary>
+    /// Graph user fields kept as text, as the other bags keep theirs; the licence and plan arrays
+    /// are untyped objects, so callers cast each element.
+    /// </summary>
+    public class PropertyBag
+    {
+        public string id { get; set; }
+        public string accountEnabled { get; set; }
+        public List<Object> assignedLicenses { get; set; }
+        public List<Object> assignedPlans { get; set; }
+        public string city { get; set; }
+        public string country { get; set; }
+        public string createdDateTime { get; set; }
+        public string deletedDateTime { get; set; }
+        public string department { get; set; }
+        public string displayName { get; set; }
+        public string givenName { get; set; }
+        public string jobTitle { get; set; }
+        public string mail { get; set; }
+        public string mobilePhone { get; set; }
+        public string officeLocation { get; set; }
+        public string postalCode { get; set; }
+        public string state { get; set; }
+        public string streetAddress { get; set; }
+        public string surname { get; set; }
+        public string usageLocation { get; set; }
+        public string userPrincipalName { get; set; }
+        public string userType { get; set; }
+    }
+
     public class RolePropertyBag
     {
         public string id { get; set; }
@@ -106,6 +142,14 @@ namespace MailSuite.Support.GraphProperties
 
         [JsonProperty("@odata.nextLink")]
         public string nextPage { get; set; }
+    }
+
+    /// <summary>
+    /// One assignment of a privileged role; the user is named by id only.
+    /// </summary>
+    public class RoleMemberPropertyBag
+    {
+        public string userId { get; set; }
     }
 
     public class RoleMemberRootObject
