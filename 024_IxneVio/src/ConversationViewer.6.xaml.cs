@@ -48,8 +48,8 @@ namespace IxneVio
             {
                 // The first assignment is always replaced, so exports rename instead of
                 // overwriting an existing file.
-                MailSuite.Support.Export.OverwriteCondition objcondition = MailSuite.Support.Export.OverwriteCondition.overwrite;
-                objcondition = MailSuite.Support.Export.OverwriteCondition.rename;
+                OverwriteCondition objcondition = OverwriteCondition.overwrite;
+                objcondition = OverwriteCondition.rename;
                 bool isEval = false;
                 // A nonzero Exchange evaluation limit, set in CheckEval for the "Exchange Reports"
                 // module, marks this export as an evaluation export. Zero means the limit was
@@ -94,8 +94,8 @@ namespace IxneVio
             {
                 ExportExchg objExportExchg = new ExportExchg();
                 // Rename is the condition that takes effect, the same as in btnExport_Click.
-                MailSuite.Support.Export.OverwriteCondition objcondition = MailSuite.Support.Export.OverwriteCondition.overwrite;
-                objcondition = MailSuite.Support.Export.OverwriteCondition.rename;
+                OverwriteCondition objcondition = OverwriteCondition.overwrite;
+                objcondition = OverwriteCondition.rename;
                 bool isEval = false;
                 if (Valuestore.ExchgEvalLimit != 0)
                 {
