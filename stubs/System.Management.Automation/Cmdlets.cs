@@ -23,10 +23,18 @@ namespace System.Management.Automation
         {
             "Identity", "ResultSize", "ErrorAction", "WarningAction", "Confirm", "Credential", "Force", "All", "Domain",
             "DomainController", "MaxResults", "ReadFromDomainController", "IncludeInactiveMailbox", "InactiveMailboxOnly",
-            "StartDate", "EndDate", "PageSize", "Page", "Mailbox", "LinkType", "Archive", "IncludeSoftDeletedRecipients"
+            "StartDate", "EndDate", "PageSize", "Page", "Mailbox", "LinkType", "Archive", "IncludeSoftDeletedRecipients", "Recurse", "Owner", "ResetDefault"
         };
 
         private static readonly string[] RecipientKinds = { "mailboxes", "mailusers", "mailcontacts", "groups", "publicfolders" };
+
+        /// <summary>Cmdlets of every session; the others are an Exchange session's, but for the modules' ones.</summary>
+        private static readonly HashSet<string> Everywhere = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "Select-Object", "ForEach-Object", "Import-Csv", "Export-Csv", "Get-PSSession" };
+
+        private static readonly HashSet<string> Modules = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+        {
+            "Connect-MsolService", "Get-MsolUser", "Set-MsolUser", "New-MsolUser", "New-MsolLicenseOptions", "Get-MsolRole", "Get-MsolRoleMember", "Get-GPO", "Get-GPPermission"
+        };
 
         private Dictionary<string, Func<Call, IEnumerable<PSObject>>> table;
 
@@ -71,7 +79,7 @@ namespace System.Management.Automation
             ["Get-PublicFolderStatistics"] = c => Part(c, "publicfolders", "Statistics"),
             ["Get-MailboxJunkEmailConfiguration"] = c => Part(c, "mailboxes", "JunkEmailConfiguration"),
             ["Get-MailboxFolderStatistics"] = MailboxFolderStatistics,
-            ["Get-MailboxPermission"] = c => Entries(c, "mailboxes", "MailboxPermissions", "User"),
+            ["Get-MailboxPermission"] = c => c.Switch("Owner") ? MailboxOwner(c) : Entries(c, "mailboxes", "MailboxPermissions", "User"),
             ["Add-MailboxPermission"] = c => Grant(c, "mailboxes", "MailboxPermissions", "User", true),
             ["Remove-MailboxPermission"] = c => Grant(c, "mailboxes", "MailboxPermissions", "User", false),
             ["Get-RecipientPermission"] = c => Entries(c, "mailboxes", "RecipientPermissions", "Trustee"),
@@ -116,7 +124,7 @@ namespace System.Management.Automation
             ["New-MsolUser"] = c => Msol(c, () => NewMsolUser(c)),
             ["New-MsolLicenseOptions"] = c => Msol(c, () => new[] { Note(("AccountSkuId", c.Str("AccountSkuId")), ("DisabledServicePlans", new PSObject(new ArrayList(c.List("DisabledPlans"))))) }),
             ["Get-MsolRole"] = c => Msol(c, () => Get(c, "roles", null, "RoleName", "ObjectId")),
-            ["Get-MsolRoleMember"] = c => Msol(c, () => Members(c, "Members", "roles", "RoleObjectId")),
+            ["Get-MsolRoleMember"] = c => Msol(c, () => MsolRoleMembers(c)),
 
             // Group Policy
             ["Get-GPO"] = c => Get(c, "gpos", null, "Name", "Guid"),
@@ -150,7 +158,7 @@ namespace System.Management.Automation
             foreach (var p in c.Parameters.Where(p => !Steering.Contains(p.Key) && !handled.Contains(p.Key, StringComparer.OrdinalIgnoreCase)).ToList())
             {
                 // A parameter that no object has as a property (a switch such as -Shared) doesn't filter.
-                var wanted = Values(p.Value).ToList();
+                var wanted = Values(p.Value, true).ToList();
                 var list = items.ToList();
                 if (list.Any(o => o[p.Key] != null))
                     list = list.Where(o => o[p.Key] != null && Texts(o[p.Key]).Any(v => wanted.Contains(v, StringComparer.OrdinalIgnoreCase))).ToList();
@@ -214,6 +222,8 @@ namespace System.Management.Automation
         {
             var items = TenantFolder.Load(kind);
             var ids = identityParameters.Length == 0 ? new[] { "Identity" } : identityParameters;
+            if (ids.Count(c.Has) > 1)
+                throw c.Session.Terminating(new ErrorRecord(new ParameterBindingException("Parameter set cannot be resolved using the specified named parameters."), "AmbiguousParameterSet," + c.Name, ErrorCategory.InvalidArgument, null, c.Name));
             var target = Target(c, items, ids.FirstOrDefault(c.Has) ?? ids[0]);
             if (target == null) return new PSObject[0];
             foreach (var p in c.Parameters.Where(p => !Steering.Contains(p.Key) && !ids.Contains(p.Key, StringComparer.OrdinalIgnoreCase)))
@@ -253,6 +263,7 @@ namespace System.Management.Automation
             mailbox["WhenCreated"] = DateTime.Now;
             items.Add(mailbox);
             TenantFolder.Save("mailboxes", items);
+            Directory.CreateDirectory(TenantFolder.MailboxPath((string)mailbox["PrimarySmtpAddress"]));
             return new[] { PSObject.FromJson(mailbox) };
         }
 
@@ -341,6 +352,13 @@ namespace System.Management.Automation
             .Select(PSObject.FromJson).ToList();
         }
 
+        /// <summary>Get-MailboxPermission -Owner: the mailbox's Owner key.</summary>
+        private static IEnumerable<PSObject> MailboxOwner(Call c)
+        {
+            var mailbox = Target(c, TenantFolder.Load("mailboxes"));
+            return mailbox == null ? new PSObject[0] : new[] { Note(("Identity", (string)mailbox["Identity"] ?? (string)mailbox["Name"]), ("Owner", (string)mailbox["Owner"])) };
+        }
+
         private static bool Same(string value, string identity, JObject resolved) =>
             string.Equals(value, identity, StringComparison.OrdinalIgnoreCase)
             || (resolved != null && IdKeys.Any(k => string.Equals((string)resolved[k], value, StringComparison.OrdinalIgnoreCase)));
@@ -351,12 +369,20 @@ namespace System.Management.Automation
             var items = TenantFolder.Load(kind);
             var owner = Target(c, items);
             if (owner == null) return new PSObject[0];
+            if (!add && c.Switch("ResetDefault"))
+            {
+                // Back to the default security descriptor: the inherited entries and SELF's stay.
+                foreach (var e in (owner[key] as JArray ?? new JArray()).OfType<JObject>()
+                    .Where(e => (bool?)e["IsInherited"] != true && (string)e[principal] != "NT AUTHORITY\\SELF").ToList()) e.Remove();
+                TenantFolder.Save(kind, items);
+                return new PSObject[0];
+            }
             c.Required(principal);
             string who = c.Str(principal);
             string reference = Reference(c, who);
             if (reference == null) return new PSObject[0];
             var list = owner[key] as JArray ?? new JArray();
-            var rights = c.List("AccessRights");
+            var rights = c.List("AccessRights", true);
             var entry = list.OfType<JObject>().FirstOrDefault(e => Same((string)e[principal], reference, Resolve(reference)));
             if (add)
             {
@@ -439,7 +465,7 @@ namespace System.Management.Automation
                     entry = new JObject { ["UserId"] = (string)reference["PrimarySmtpAddress"] ?? (string)reference["UserPrincipalName"] ?? who };
                     entries.Add(entry);
                 }
-                entry["PermissionLevel"] = c.List("AccessRights").FirstOrDefault() ?? "None";
+                entry["PermissionLevel"] = c.List("AccessRights", true).FirstOrDefault() ?? "None";
             }
             settings["Permissions"] = entries;
             File.WriteAllText(file, settings.ToString());
@@ -605,6 +631,29 @@ namespace System.Management.Automation
             }
             user.Members.Add(new PSNoteProperty("Licenses", licenses));
             return user;
+        }
+
+        /// <summary>A role's Members (roles.json): users and groups by their entries; an entry that is neither is a service principal.</summary>
+        private static IEnumerable<PSObject> MsolRoleMembers(Call c)
+        {
+            var role = Target(c, TenantFolder.Load("roles"), "RoleObjectId");
+            if (role == null) return new PSObject[0];
+            var users = TenantFolder.Load("users").OfType<JObject>().ToList();
+            var groups = TenantFolder.Load("groups").OfType<JObject>().ToList();
+            return Limit(c, (role["Members"] as JArray ?? new JArray()).Select(m => (string)m).Select(m =>
+            {
+                var user = FindIn(users, m);
+                var group = user == null ? FindIn(groups, m) : null;
+                var o = user ?? group;
+                return new JObject
+                {
+                    ["ObjectId"] = o?["ObjectId"] ?? o?["ExternalDirectoryObjectId"],
+                    ["DisplayName"] = (string)o?["DisplayName"] ?? m,
+                    ["EmailAddress"] = (string)o?["UserPrincipalName"] ?? (string)o?["PrimarySmtpAddress"],
+                    ["IsLicensed"] = o?["IsLicensed"],
+                    ["RoleMemberType"] = user != null ? "User" : group != null ? "Group" : "ServicePrincipal"
+                };
+            })).Select(PSObject.FromJson).ToList();
         }
 
         // ---- Group Policy ----
