@@ -6,11 +6,9 @@ using System.Windows.Documents;
 using System.Windows.Media.Animation;
 
 using System.Xml.Serialization;
-using Pelvera.Common.ModernUI.Controls;
 using System.ServiceModel;
 using Microsoft.SharePoint.Client;
 using Microsoft.Online.SharePoint.TenantAdministration;
-using TaskScheduler;
 using PelveraTaskScheduler;
 using System.Data.SQLite;
 using System.Windows.Threading;

@@ -7,6 +7,7 @@ using System.Xml.Linq;
 using System.Runtime.InteropServices;
 using Microsoft.SharePoint.Client;
 using MailSuite.Support;
+using OverwriteCondition = IxneVio.OverwriteCondition;
 using Pelvera.ReportServices;
 using Pelvera.Office.Application.Logging;
 using static Pelvera.Office.Application.Logging.ErrorLog;
@@ -532,7 +533,7 @@ namespace SPOnlineReporter
 
                 // Existing items are deleted one at a time, each with its own round trip, before
                 // the new file is added.
-                if (existingItems.Count != 0 && overwriteCond == OverwriteCondition.replace)
+                if (existingItems.Count != 0 && overwriteCond == OverwriteCondition.overwrite)
                 {
                     foreach (ListItem item in existingItems)
                     {

@@ -9,7 +9,6 @@ using System.Web;
 using System.Windows;
 using System.Windows.Forms;
 using Pelvera.Office.Application.Logging;
-using Pelvera.TaskScheduler;
 
 namespace SPOnlineReporter
 {

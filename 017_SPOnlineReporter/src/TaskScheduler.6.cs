@@ -9,7 +9,6 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 
 using Microsoft.SharePoint.Client;
-using AdminReportMaker;
 using MailArchiver;
 using MailSuite.Support;
 using Pelvera.ReportServices;

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using Pelvera.Office.Application.Logging;
-using Pelvera.Office.Component.AuthenticationHelper;
 
 namespace SPOnlineReporter
 {
