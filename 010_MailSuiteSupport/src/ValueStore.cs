@@ -126,7 +126,6 @@ namespace MailSuite.Support
         //For Azure AD
         public static string TenantId = string.Empty;
         public static string ApplicationId = string.Empty;
-        public static string AppClientSecret = string.Empty; // app-only (client secret) Graph access; the tenant and app are TenantId and ApplicationId
         public static string RedirectUrl = string.Empty;
         public static string AzureAccessToken = string.Empty;
         /// <summary>
