@@ -1,3 +1,4 @@
+using ProfileManager = LicenseManager.ProfileManager;
 namespace SPOnlineReporter
 {
     using System;
@@ -158,7 +159,7 @@ namespace SPOnlineReporter
                         {
                             ProfileManager pfmg = new ProfileManager();
 
-                            var cr = pfmg.GetNetworkCredential(MailSuite.Support.Valuestore.EmailUserName);
+                            var cr = (System.Net.NetworkCredential)pfmg.GetNetworkCredential(MailSuite.Support.Valuestore.EmailUserName);
 
                             System.Net.NetworkCredential sentCredential = new System.Net.NetworkCredential(cr.UserName, cr.Password);
                             SmtpMail.Credentials = new System.Net.NetworkCredential(sentCredential.UserName, sentCredential.Password);
@@ -1008,7 +1009,7 @@ namespace SPOnlineReporter
                         {
                             ProfileManager pfmg = new ProfileManager();
 
-                            var cr = pfmg.GetNetworkCredential(MailSuite.Support.Valuestore.EmailUserName);
+                            var cr = (System.Net.NetworkCredential)pfmg.GetNetworkCredential(MailSuite.Support.Valuestore.EmailUserName);
 
                             System.Net.NetworkCredential sentCredential = new System.Net.NetworkCredential(cr.UserName, cr.Password);
                             SmtpMail.Credentials = new System.Net.NetworkCredential(sentCredential.UserName, sentCredential.Password);

@@ -1,4 +1,5 @@
-using EnterpriseDesktopCore;
+using ProfileManager = LicenseManager.ProfileManager;
+using IActions = IxneVio.IActions;
 using MailSuite.Support;
 using Microsoft.Graph;
 using Microsoft.SharePoint.Client;

@@ -1,3 +1,4 @@
+using ProfileManager = LicenseManager.ProfileManager;
 using System;
 using System.Windows.Forms;
 using Pelvera.Office.Application.Logging;

@@ -1,3 +1,4 @@
+using ProfileManager = LicenseManager.ProfileManager;
 using System;
 using System.Collections.Generic;
 using System.Collections.Concurrent;

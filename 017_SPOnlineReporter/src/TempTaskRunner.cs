@@ -1,3 +1,4 @@
+using ProfileManager = LicenseManager.ProfileManager;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -411,7 +412,7 @@ namespace SPOnlineReporter
             GetSecurity security = new GetSecurity();
             MainWindow.ReportScope rScope = GetReportScope();
             ProfileManager pm = new ProfileManager();
-            NetworkCredential cred = pm.GetNetworkCredential(spusername);
+            NetworkCredential cred = (NetworkCredential)pm.GetNetworkCredential(spusername);
             // Category matching ignores case. Report names go through Enum.Parse, which throws for
             // a name with no matching member. BackgroundWorker then passes the exception to
             // RunWorkerCompleted, which still closes the dialog.

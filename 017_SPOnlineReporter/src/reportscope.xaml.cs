@@ -1,3 +1,4 @@
+using ProfileManager = LicenseManager.ProfileManager;
 using Microsoft.SharePoint.Client;
 using SPOnlineReporter.UserControls;
 using System;
