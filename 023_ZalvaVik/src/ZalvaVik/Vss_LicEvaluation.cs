@@ -4,7 +4,9 @@
 // Only the members the project's callers use are here.
 using System;
 using System.Collections.Generic;
+using System.Windows.Forms;
 using App.CheckNames;
+using ZalvaVik.Dialogs;
 
 namespace ZalvaVik
 {
@@ -136,6 +138,68 @@ namespace ZalvaVik
         public short GetNthDay()
         {
             return 0;
+        }
+
+        public bool IsModuleBased()
+        {
+            return this.ModuleDetails.Count > 0;
+        }
+
+        public string GetModuleVersion(string moduleName)
+        {
+            string version;
+            return this.ModuleDetails.TryGetValue(moduleName ?? "", out version) ? version : "";
+        }
+
+        /// <summary>Would refresh the stored licence from the server: nothing is stored.</summary>
+        public void UpdateLicenseInfo(short option, string source, string configFileName, string productName, string productVersion, ref string value1, ref string value2, ref string value3, ref string value4, ref short days, ref string value5)
+        {
+        }
+
+        public string GetSubscriptionExpiryDate(string moduleName)
+        {
+            return "";
+        }
+
+        public bool IsSubscriptionExpired(string moduleName)
+        {
+            return true;
+        }
+
+        public string GetMaintenanceStartDate(string moduleName)
+        {
+            return "";
+        }
+
+        public string GetMaintenanceExpiryDate(string moduleName)
+        {
+            return "";
+        }
+
+        public bool IsMaintenanceExpired(string moduleName)
+        {
+            return true;
+        }
+
+        public int GetRemainingMaintenanceOrSubscriptionPeriod(string expiryDate)
+        {
+            return 0;
+        }
+
+        /// <summary>Shows the About dialog with the modules in ModuleDetails.</summary>
+        public void ShowAboutDialog(IWin32Window owner, bool loadAtStartup, object productLogo, string programFilesPath, string appDataPath, string userDataPath, string appDataFolderName, bool showAppDataFolderChangeTooltip, AppDataFolderChangeCallback handler, LicenseActivatedCallback licenseActivationHandler, UpgradeCallback productUpgradeHandler)
+        {
+            ActivationInfo.lstModules = new List<string>(this.ModuleDetails.Keys);
+            Fennodex_LicEvaluation evaluation = this as Fennodex_LicEvaluation ?? new Fennodex_LicEvaluation();
+            foreach (KeyValuePair<string, string> module in this.ModuleDetails)
+            {
+                evaluation.ModuleDetails[module.Key] = module.Value;
+            }
+
+            using (AboutDialog dialog = new AboutDialog(evaluation, loadAtStartup, productLogo, programFilesPath, appDataPath, userDataPath, appDataFolderName, showAppDataFolderChangeTooltip, handler, licenseActivationHandler, productUpgradeHandler))
+            {
+                dialog.ShowDialog(owner);
+            }
         }
     }
 

@@ -845,6 +845,56 @@ namespace App.CheckNames
 {
     partial class RecipientPropertiesDialog
     {
+        /// <summary>
+        /// On the first activation, fills the fields from the directory entry whose mail address
+        /// is EMail.
+        /// </summary>
+        private void RecipientPropertiesDialog_Activated(object sender, System.EventArgs e)
+        {
+            if (_loaded)
+            {
+                return;
+            }
+
+            _loaded = true;
+            txtDisplayName.Text = _displayName;
+            txtEmail.Text = _eMail;
+            try
+            {
+                DirectoryEntry objRootEntry = null;
+                DirectorySearcher objSearcher = null;
+                string strFilter = "(mail=" + (_eMail ?? "").Replace("\\", "\\5c").Replace("*", "\\2a").Replace("(", "\\28").Replace(")", "\\29") + ")";
+                if (ActivationInfo.OpenDirectoryEntryObject(ActivationInfo.GetDefalutNamingContext(""), string.Empty, string.Empty, AuthenticationTypes.Secure, ref objRootEntry)
+                    && ActivationInfo.OpenDirectorySearcher(objRootEntry, SearchScope.Subtree, new string[] { "givenName", "initials", "sn", "displayName", "mailNickname", "title", "department", "company", "telephoneNumber", "wWWHomePage" }, strFilter, ref objSearcher))
+                {
+                    SearchResult objResult = objSearcher.FindOne();
+                    if (objResult != null)
+                    {
+                        txtFirstName.Text = DirectoryValue(objResult, "givenName");
+                        txtInitials.Text = DirectoryValue(objResult, "initials");
+                        txtLastNAme.Text = DirectoryValue(objResult, "sn");
+                        txtDisplayName.Text = DirectoryValue(objResult, "displayName");
+                        txtAlias.Text = DirectoryValue(objResult, "mailNickname");
+                        txtTitle.Text = DirectoryValue(objResult, "title");
+                        txtDepartment.Text = DirectoryValue(objResult, "department");
+                        txtCompany.Text = DirectoryValue(objResult, "company");
+                        txtTelephone.Text = DirectoryValue(objResult, "telephoneNumber");
+                        txtWebpage.Text = DirectoryValue(objResult, "wWWHomePage");
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                ActivationInfo.WriteToLogFile(ActivationInfo.gstrProductLogFilePath, 0, ex.Message, "RecipientPropertiesDialog", "RecipientPropertiesDialog_Activated");
+                MessageBox.Show(ex.Message, ActivationInfo.gstrProductLongName + " - RPD", MessageBoxButtons.OK, MessageBoxIcon.Information);
+            }
+        }
+
+        private static string DirectoryValue(SearchResult objResult, string strProperty)
+        {
+            return objResult.Properties[strProperty].Count > 0 ? Convert.ToString(objResult.Properties[strProperty][0]) : string.Empty;
+        }
+
         private void OK_Button_Click(object sender, System.EventArgs e)
         {
             // OK_Button has no DialogResult of its own. This handler is what makes a click, or

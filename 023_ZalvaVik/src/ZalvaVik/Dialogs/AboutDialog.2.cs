@@ -9,7 +9,6 @@ namespace ZalvaVik.Dialogs
 
     using App.CheckNames;
 
-    [DesignerGenerated()]
     public partial class AboutDialog : System.Windows.Forms.Form
     {
         /// <summary>
@@ -538,7 +537,7 @@ namespace ZalvaVik.Dialogs
                     // discarded.
                     ActivationInfo.GetORPutLicenseInfo("USE_CONFIG_FILE", "GET", ActivationInfo.gstrConfigFileName, ActivationInfo.gstrProductShortName, ActivationInfo.gstrProductVersion, ref strTemp7, ref strTemp6, ref this.moduleLicenseStatus, ref this.licenseFileInfo, ref this.licenseOwner, ref this.licenseKey, ref this.licenseType, ref this.productName, ref this.description, ref this.evalDays, ref strTemp5, ref this.licensedTo, ref strTemp4, ref strTemp3, ref strTemp2, ref this.validToDate, ref strTemp1, ref this.activationDate, ref this.licenseStartDate, ref this.licenseEndDate, ref this.moduleNames, ref this.moduleVersions, ref this.licenseEdition);
 
-                    this.ShowLicenseInfo(strproductcompany);
+                    this.LoadLicenseInfo(strproductcompany);
                 }
             }
             catch (Exception ex)

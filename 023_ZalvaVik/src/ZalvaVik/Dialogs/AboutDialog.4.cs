@@ -661,7 +661,7 @@ namespace ZalvaVik.Dialogs
             return result;
         }
 
-        private void OpenLicenseViewer(object sender, LinkLabelLinkClickedEventArgs e)
+        private void OpenLicenseViewer(object sender, EventArgs e)
         {
             // A new viewer is created on every click and shown modally, owned by this dialog.
             var viewer = new LicenseViewerDialog();
