@@ -92,6 +92,12 @@ namespace App.CheckNames
             return searcher != null;
         }
 
+        /// <summary>The LDAP filter for the directory objects of one class, e.g. "(&(objectClass=user))".</summary>
+        public static string GetLDAPFilterString(string objectClassName)
+        {
+            return "(&(objectClass=" + objectClassName + "))";
+        }
+
         /// <summary>A stored date in the current culture's short date format; "" when it is no date.</summary>
         public static string GetDateinCurrentCultureFormat(string storedDate)
         {

@@ -744,11 +744,11 @@ namespace App.CheckNames
                     // Returns before any control is disabled, so the dialog stays usable when no
                     // class name is set.
                     if (string.IsNullOrEmpty(_RecipientObjectClassName)) {
-                        MessageBox.Show("ReceipientObjectClassName can not be Empty", ProductInfo.gstrProductLongName + " - ER", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                        MessageBox.Show("ReceipientObjectClassName can not be Empty", ActivationInfo.gstrProductLongName + " - ER", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                         return;
                     }
 
-                    strFilter = ProductInfo.GetLDAPFilterString(_RecipientObjectClassName);
+                    strFilter = ActivationInfo.GetLDAPFilterString(_RecipientObjectClassName);
                     if (!string.IsNullOrEmpty(strFilterExpression)) {
                         // Inserts the extra clause just before the last character. This assumes
                         // the class filter ends with its closing parenthesis, so the prefix clause
@@ -760,7 +760,7 @@ namespace App.CheckNames
                     if (!string.IsNullOrEmpty(strFilter)) {
                         strADPath = "LDAP://" + _ServerNameWithPortNo + "/rootDSE";
 
-                        if (ProductInfo.OpenDirectoryEntryObject(strADPath, _UserName, _Password, System.DirectoryServices.AuthenticationTypes.Secure, ref objDEntry)) {
+                        if (ActivationInfo.OpenDirectoryEntryObject(strADPath, _UserName, _Password, System.DirectoryServices.AuthenticationTypes.Secure, ref objDEntry)) {
                             // The rootDSE entry is read only to find the default naming context,
                             // which then becomes the root of the actual search.
                             strDefaultNamingContext = objDEntry.Properties["defaultNamingContext"][0].ToString();
@@ -812,8 +812,8 @@ namespace App.CheckNames
                     }
                 } catch (Exception ex) {
                     Microsoft.VisualBasic.CompilerServices.ProjectData.SetProjectError(ex);
-                    ProductInfo.WriteToLogFile(ProductInfo.gstrProductLogFilePath, Microsoft.VisualBasic.Information.Err().Number, ex.Message, "RecipientPickerDialog", "EnumerateRecipients");
-                    MessageBox.Show(ex.Message, ProductInfo.gstrProductLongName + " - ER", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                    ActivationInfo.WriteToLogFile(ActivationInfo.gstrProductLogFilePath, Microsoft.VisualBasic.Information.Err().Number, ex.Message, "RecipientPickerDialog", "EnumerateRecipients");
+                    MessageBox.Show(ex.Message, ActivationInfo.gstrProductLongName + " - ER", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                     Microsoft.VisualBasic.CompilerServices.ProjectData.ClearProjectError();
                 } finally {
                 }
