@@ -650,7 +650,7 @@ namespace Mail_Analytics
                             MailSuite.Support.Valuestore.gStr_EvalMesg = "This is a " + MailSuite.Support.Valuestore.giMaxEvalDays + "-day evaluation version of Fabrikam Office 365 Management Suite.";
                             MailSuite.Support.Valuestore.GStr_EvalExpMesg = MailSuite.Support.Valuestore.gStr_EvalMesg + " ";
                             break;
-                        case MailSuite.Support.Valuestore.VSSEvalType.TimeLimited:
+                        case MailSuite.Support.Valuestore.VSSEvalType.VssEvalTypeFullFeature:
                             MailSuite.Support.Valuestore.giMaxEvalDays = oZalvaVikEvaluation.GetTotalPeriod();
                             if (MailSuite.Support.Valuestore.gblnEvalExpired == false)
                             { MailSuite.Support.Valuestore.giNthEvalDay = oZalvaVikEvaluation.GetNthDay(); }
@@ -668,7 +668,7 @@ namespace Mail_Analytics
                     // Any value not in this list, including Watermarked and NotRegistered, clears
                     // GB_FullVersion here. That also undoes the true set by the FullVersion case
                     // above.
-                    if (MailSuite.Support.Valuestore.gVssEvalType == MailSuite.Support.Valuestore.VSSEvalType.Corporate || MailSuite.Support.Valuestore.gVssEvalType == MailSuite.Support.Valuestore.VSSEvalType.Individual || MailSuite.Support.Valuestore.gVssEvalType == MailSuite.Support.Valuestore.VSSEvalType.TimeLimited || MailSuite.Support.Valuestore.gVssEvalType == MailSuite.Support.Valuestore.VSSEvalType.FullVersion)
+                    if (MailSuite.Support.Valuestore.gVssEvalType == MailSuite.Support.Valuestore.VSSEvalType.Corporate || MailSuite.Support.Valuestore.gVssEvalType == MailSuite.Support.Valuestore.VSSEvalType.Individual || MailSuite.Support.Valuestore.gVssEvalType == MailSuite.Support.Valuestore.VSSEvalType.VssEvalTypeFullFeature || MailSuite.Support.Valuestore.gVssEvalType == MailSuite.Support.Valuestore.VSSEvalType.FullVersion)
                     {
                         MailSuite.Support.Valuestore.GB_FullVersion = true;
                     }

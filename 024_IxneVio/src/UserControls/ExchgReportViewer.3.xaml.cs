@@ -276,12 +276,12 @@ namespace IxneVio.UserControls
                     {
                         result = false;
                     }
-                    // The evaluation type decides which day counters are read; the Eval case
+                    // The evaluation type decides which day counters are read; the expired case
                     // always marks the evaluation as expired and makes this method return false,
                     // whatever the expiry flag read above said.
                     switch (MailSuite.Support.Valuestore.gVssEvalType)
                     {
-                        case MailSuite.Support.Valuestore.VSSEvalType.Eval:
+                        case MailSuite.Support.Valuestore.VSSEvalType.VSSEvalTypeExpired:
                             MailSuite.Support.Valuestore.giMaxEvalDays = vss_LicEvaluation.GetTotalPeriod();
                             MailSuite.Support.Valuestore.gblnEvalExpired = true;
                             result = false;
@@ -297,7 +297,7 @@ namespace IxneVio.UserControls
                             MailSuite.Support.Valuestore.gStr_EvalMesg = "This is a " + MailSuite.Support.Valuestore.giMaxEvalDays + "-day evaluation version of Pelvera Office 365 Management Suite.";
                             MailSuite.Support.Valuestore.GStr_EvalExpMesg = MailSuite.Support.Valuestore.gStr_EvalMesg + " ";
                             break;
-                        case MailSuite.Support.Valuestore.VSSEvalType.Demo:
+                        case MailSuite.Support.Valuestore.VSSEvalType.VssEvalTypeFullFeature:
                             MailSuite.Support.Valuestore.giMaxEvalDays = vss_LicEvaluation.GetTotalPeriod();
                             if (!MailSuite.Support.Valuestore.gblnEvalExpired)
                             {
@@ -313,10 +313,10 @@ namespace IxneVio.UserControls
                     }
                     vss_LicEvaluation = null;
                     // Full-version status is decided only after the switch, so it overrides the
-                    // value the Unregistered case set above; Corporate, Commercial, Demo and
-                    // Unregistered count as full, and every other evaluation type, Trial and Eval
-                    // included, clears it.
-                    if (MailSuite.Support.Valuestore.gVssEvalType == MailSuite.Support.Valuestore.VSSEvalType.Corporate || MailSuite.Support.Valuestore.gVssEvalType == MailSuite.Support.Valuestore.VSSEvalType.Commercial || MailSuite.Support.Valuestore.gVssEvalType == MailSuite.Support.Valuestore.VSSEvalType.Demo || MailSuite.Support.Valuestore.gVssEvalType == MailSuite.Support.Valuestore.VSSEvalType.Unregistered)
+                    // value the Unregistered case set above; Corporate, Commercial, full feature
+                    // and Unregistered count as full, and every other evaluation type, Trial and
+                    // expired included, clears it.
+                    if (MailSuite.Support.Valuestore.gVssEvalType == MailSuite.Support.Valuestore.VSSEvalType.Corporate || MailSuite.Support.Valuestore.gVssEvalType == MailSuite.Support.Valuestore.VSSEvalType.Commercial || MailSuite.Support.Valuestore.gVssEvalType == MailSuite.Support.Valuestore.VSSEvalType.VssEvalTypeFullFeature || MailSuite.Support.Valuestore.gVssEvalType == MailSuite.Support.Valuestore.VSSEvalType.Unregistered)
                     {
                         MailSuite.Support.Valuestore.GB_FullVersion = true;
                     }
