@@ -203,6 +203,12 @@ namespace ZalvaVik
         }
     }
 
+    /// <summary>The kind of check Evaluation is asked for (its last argument).</summary>
+    public enum EvaluationStatus : short
+    {
+        EVALUATION = 1
+    }
+
     /// <summary>The same evaluator under the Fennodex name.</summary>
     public class Fennodex_LicEvaluation : Vss_LicEvaluation
     {
