@@ -190,10 +190,14 @@ namespace ZalvaVik
         public void ShowAboutDialog(IWin32Window owner, bool loadAtStartup, object productLogo, string programFilesPath, string appDataPath, string userDataPath, string appDataFolderName, bool showAppDataFolderChangeTooltip, AppDataFolderChangeCallback handler, LicenseActivatedCallback licenseActivationHandler, UpgradeCallback productUpgradeHandler)
         {
             ActivationInfo.lstModules = new List<string>(this.ModuleDetails.Keys);
-            Fennodex_LicEvaluation evaluation = this as Fennodex_LicEvaluation ?? new Fennodex_LicEvaluation();
-            foreach (KeyValuePair<string, string> module in this.ModuleDetails)
+            Fennodex_LicEvaluation evaluation = this as Fennodex_LicEvaluation;
+            if (evaluation == null)
             {
-                evaluation.ModuleDetails[module.Key] = module.Value;
+                evaluation = new Fennodex_LicEvaluation();
+                foreach (KeyValuePair<string, string> module in this.ModuleDetails)
+                {
+                    evaluation.ModuleDetails.Add(module.Key, module.Value);
+                }
             }
 
             using (AboutDialog dialog = new AboutDialog(evaluation, loadAtStartup, productLogo, programFilesPath, appDataPath, userDataPath, appDataFolderName, showAppDataFolderChangeTooltip, handler, licenseActivationHandler, productUpgradeHandler))
