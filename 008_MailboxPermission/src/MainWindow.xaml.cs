@@ -1067,8 +1067,8 @@ namespace MailboxPermission
                     objEval.ModuleName = strModuleName;
                     objEval.ModuleVersion = strModuleVersion;
                     objEval.SetCopyrightString(Valuestore.CopyrightString);
-                    bool bblnProductShortName;
-                    objEval.SetProductTitle(Valuestore.VendorProductName, out bblnProductShortName);
+                    bool bblnProductShortName = false;
+                    objEval.SetProductTitle(Valuestore.VendorProductName, ref bblnProductShortName);
                     if (blnRegisterProduct)
                     {
                         licStatus = (short)objEval.RegisterProduct();

@@ -478,25 +478,25 @@ namespace SPOnlineReporter
           switch (MailSuite.Support.Valuestore.gFennodexEvalType)
           {
             case MailSuite.Support.Valuestore.FENNODEXEvalType.EvalOver:
-              MailSuite.Support.Valuestore.giMaxEvalDays = (int)Eval.GetTotalPeriod();
+              MailSuite.Support.Valuestore.giMaxEvalDays = Eval.GetTotalPeriod();
               MailSuite.Support.Valuestore.gblnEvalExpired = true;
               blnEvalValid = false;
               break;
             case MailSuite.Support.Valuestore.FENNODEXEvalType.Evaluation:
-              MailSuite.Support.Valuestore.giMaxEvalDays = (int)Eval.GetTotalPeriod();
+              MailSuite.Support.Valuestore.giMaxEvalDays = Eval.GetTotalPeriod();
               //If License is not expired
               if (!MailSuite.Support.Valuestore.gblnEvalExpired)
-                MailSuite.Support.Valuestore.giNthEvalDay = (int)Eval.GetNthDay();
+                MailSuite.Support.Valuestore.giNthEvalDay = Eval.GetNthDay();
 
               MailSuite.Support.Valuestore.gStr_EvalMesg = "This is a " + MailSuite.Support.Valuestore.giMaxEvalDays + "-day evaluation version of Pelvera Office 365 Management Suite.";
 
               MailSuite.Support.Valuestore.GStr_EvalExpMesg = MailSuite.Support.Valuestore.gStr_EvalMesg + " ";
               break;
             case MailSuite.Support.Valuestore.FENNODEXEvalType.Expiry:
-              MailSuite.Support.Valuestore.giMaxEvalDays = (int)Eval.GetTotalPeriod();
+              MailSuite.Support.Valuestore.giMaxEvalDays = Eval.GetTotalPeriod();
               //If License is not expired
               if (!MailSuite.Support.Valuestore.gblnEvalExpired)
-                MailSuite.Support.Valuestore.giNthEvalDay = (int)Eval.GetNthDay();
+                MailSuite.Support.Valuestore.giNthEvalDay = Eval.GetNthDay();
 
               break;
             case MailSuite.Support.Valuestore.FENNODEXEvalType.Corporate:

@@ -277,7 +277,7 @@ namespace SPOnlineReporter
                                     // value it held before.
                                     if (!SPProduct.gblnEvalExpired)
                                     {
-                                        SPProduct.giNthEvalDay = (int)objVssEval.GetNthDay();
+                                        SPProduct.giNthEvalDay = objVssEval.GetNthDay();
                                     }
                                     // With a total period of 30 this reads "This is a 30-day
                                     // evaluation version of Pelvera Office 365 Management Suite."
@@ -290,7 +290,7 @@ namespace SPOnlineReporter
                                     SPProduct.giMaxEvalDays = objVssEval.GetTotalPeriod();
                                     if (!SPProduct.gblnEvalExpired)
                                     {
-                                        SPProduct.giNthEvalDay = (int)objVssEval.GetNthDay();
+                                        SPProduct.giNthEvalDay = objVssEval.GetNthDay();
                                     }
                                     break;
                                 }

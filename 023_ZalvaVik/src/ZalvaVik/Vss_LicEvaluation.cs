@@ -124,7 +124,7 @@ namespace ZalvaVik
         }
 
         /// <summary>The evaluation has expired, whatever product, version or kind is asked.</summary>
-        public EvalResult Evaluation(string productName, string productVersion, short evalType)
+        public EvalResult Evaluation(string productName, string productVersion, int evalType)
         {
             // 0 is VSSEvalTypeExpired.
             return new EvalResult(0);
@@ -135,7 +135,7 @@ namespace ZalvaVik
             return 0;
         }
 
-        public short GetNthDay()
+        public short GetNthDay(int dontShowSplash = 0)
         {
             return 0;
         }
