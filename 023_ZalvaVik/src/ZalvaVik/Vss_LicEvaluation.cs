@@ -124,7 +124,7 @@ namespace ZalvaVik
         }
 
         /// <summary>The evaluation has expired, whatever product, version or kind is asked.</summary>
-        public EvalResult Evaluation(string productName, string productVersion, short evalType)
+        public EvalResult Evaluation(string productName, string productVersion, int evalType)
         {
             // 0 is VSSEvalTypeExpired.
             return new EvalResult(0);
@@ -135,7 +135,7 @@ namespace ZalvaVik
             return 0;
         }
 
-        public short GetNthDay()
+        public short GetNthDay(int dontShowSplash = 0)
         {
             return 0;
         }
@@ -190,10 +190,14 @@ namespace ZalvaVik
         public void ShowAboutDialog(IWin32Window owner, bool loadAtStartup, object productLogo, string programFilesPath, string appDataPath, string userDataPath, string appDataFolderName, bool showAppDataFolderChangeTooltip, AppDataFolderChangeCallback handler, LicenseActivatedCallback licenseActivationHandler, UpgradeCallback productUpgradeHandler)
         {
             ActivationInfo.lstModules = new List<string>(this.ModuleDetails.Keys);
-            Fennodex_LicEvaluation evaluation = this as Fennodex_LicEvaluation ?? new Fennodex_LicEvaluation();
-            foreach (KeyValuePair<string, string> module in this.ModuleDetails)
+            Fennodex_LicEvaluation evaluation = this as Fennodex_LicEvaluation;
+            if (evaluation == null)
             {
-                evaluation.ModuleDetails[module.Key] = module.Value;
+                evaluation = new Fennodex_LicEvaluation();
+                foreach (KeyValuePair<string, string> module in this.ModuleDetails)
+                {
+                    evaluation.ModuleDetails.Add(module.Key, module.Value);
+                }
             }
 
             using (AboutDialog dialog = new AboutDialog(evaluation, loadAtStartup, productLogo, programFilesPath, appDataPath, userDataPath, appDataFolderName, showAppDataFolderChangeTooltip, handler, licenseActivationHandler, productUpgradeHandler))
