@@ -12,6 +12,7 @@ using System.Collections.ObjectModel;
 using Pelvera.Office.Application.Exchange.ExchangeHelper;
 using Pelvera.Office.Application.Logging;
 using System.Windows.Threading;
+using ListviewCol = IxneVio.ListviewCol;
 
 
 namespace Mail_Analytics

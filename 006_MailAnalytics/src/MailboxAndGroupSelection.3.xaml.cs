@@ -22,6 +22,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
 using static Pelvera.Office.Application.Logging.ErrorLog;
+using ListviewCol = IxneVio.ListviewCol;
 
 namespace Mail_Analytics
 {

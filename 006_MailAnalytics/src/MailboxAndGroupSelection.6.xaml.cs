@@ -25,6 +25,7 @@ using Pelvera.Common.Logger;
 using GraphUser;
 using System.Windows.Forms;
 using GraphGroups;
+using ListviewCol = IxneVio.ListviewCol;
 
 namespace Mail_Analytics
 {

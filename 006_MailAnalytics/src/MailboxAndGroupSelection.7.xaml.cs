@@ -16,6 +16,7 @@ using System.Net.Http;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Valuestore = MailSuite.Support.Valuestore;
+using ListviewCol = IxneVio.ListviewCol;
 
 namespace Mail_Analytics
 {

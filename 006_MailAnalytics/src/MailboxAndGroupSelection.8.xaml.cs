@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Pelvera.Office.Application.Logging;
 using System.Runtime.CompilerServices;
+using ListviewCol = IxneVio.ListviewCol;
 
 namespace Mail_Analytics
 {

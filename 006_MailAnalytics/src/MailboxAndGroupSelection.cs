@@ -27,6 +27,7 @@ using System.Web;
 using System.Globalization;
 using System.Net.Http.Headers;
 using SPOnlineReporter;
+using ListviewCol = IxneVio.ListviewCol;
 
 namespace Mail_Analytics
 {

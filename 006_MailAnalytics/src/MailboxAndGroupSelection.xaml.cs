@@ -27,6 +27,7 @@ using System.IO.Compression;
 using System.Data.SQLite;
 using Newtonsoft.Json;
 using Microsoft.Exchange.WebServices.Data;
+using ListviewCol = IxneVio.ListviewCol;
 
 namespace Mail_Analytics
 {

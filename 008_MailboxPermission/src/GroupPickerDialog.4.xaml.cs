@@ -13,6 +13,7 @@ using System.Security;
 using System.Text.RegularExpressions;
 using System.Net.Mail;
 using MailSuite.Support;
+using ListviewCol = IxneVio.ListviewCol;
 
 namespace MailboxPermission
 {

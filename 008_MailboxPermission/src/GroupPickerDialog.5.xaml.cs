@@ -18,6 +18,7 @@ using MailboxPermission.Group.Authentication;
 using MailboxPermission.Group.GroupMgmtCollection;
 using SchemaDefHandler;
 using System.Xml.Linq;
+using ListviewCol = IxneVio.ListviewCol;
 
 namespace MailboxPermission
 {

@@ -17,6 +17,7 @@ using System.Net.Http.Headers;
 using OleDb = System.Data.OleDb;
 using SQLite = System.Data.SQLite;
 using Support = MailSuite.Support;
+using ListviewCol = IxneVio.ListviewCol;
 namespace MailboxPermission
 {
     public partial class GroupPickerDialog : Window

@@ -22,6 +22,7 @@ using System.Data.SqlClient;
 using Pelvera.Office.Application.Logging;
 using SPOnlineReporter;
 using ExchangeMailExtractor;
+using ListviewCol = IxneVio.ListviewCol;
 namespace MailboxPermission
 {
     public partial class GroupPickerDialog : Window

@@ -17,6 +17,7 @@ using Microsoft.Exchange.WebServices.Data;
 using MailSuite.Support;
 using SPOnlineReporter;
 using static Pelvera.Office.Application.Logging.ErrorLog;
+using ListviewCol = IxneVio.ListviewCol;
 
 namespace MailboxPermission
 {

@@ -12,6 +12,7 @@ using System.Management.Automation.Runspaces;
 using System.Windows;
 using System.Windows.Controls;
 using Pelvera.Office.Application.Logging;
+using ListviewCol = IxneVio.ListviewCol;
 
 namespace MailboxPermission
 {

@@ -17,6 +17,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Globalization;
 using SPOnlineReporter;
+using ListviewCol = IxneVio.ListviewCol;
 
 namespace MailboxPermission
 {

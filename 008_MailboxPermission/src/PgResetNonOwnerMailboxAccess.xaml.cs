@@ -22,6 +22,7 @@ using static Pelvera.Office.Application.Logging.ErrorLog;
 using Pelvera.Office.Application.UI;
 using MailSuite.Support;
 using ZalvaVik;
+using ListviewCol = IxneVio.ListviewCol;
 
 namespace MailboxPermission
 {

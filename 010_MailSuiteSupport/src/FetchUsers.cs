@@ -490,79 +490,6 @@ namespace MailSuite.Support
             }
         }
 
-        /// <summary>
-        /// Most fields are dynamic because they are copied straight from deserialized Graph objects
-        /// without conversion.
-        /// </summary>
-        public class UsersInformation
-        {
-            public dynamic DisplayName { get; set; }
-            public dynamic ObjectId { get; set; }
-            public dynamic FirstName { get; set; }
-            public dynamic LastName { get; set; }
-            public dynamic EmailAddress { get; set; }
-            public dynamic MobilePhone { get; set; }
-            public dynamic Fax { get; set; }
-            public dynamic Office { get; set; }
-            public dynamic Department { get; set; }
-            public dynamic StreetAddress { get; set; }
-            public dynamic PostalCode { get; set; }
-            public dynamic City { get; set; }
-            public dynamic State { get; set; }
-            public dynamic Country { get; set; }
-            public dynamic Title { get; set; }
-            public dynamic BlackberryUser { get; set; }
-            public dynamic AccountSKUId { get; set; }
-            public dynamic Licensed { get; set; }
-            public DateTime CreatedDate { get; set; }
-            public DateTime LastPasswordChange { get; set; }
-            public List<ServiceDetails> ServiceInformation { get; set; }
-            public dynamic UsageLocation { get; set; }
-        }
-
-        /// <summary>
-        /// This holds one row per mailbox, with the fifteen custom attribute slots as returned by
-        /// Get-Mailbox.
-        /// </summary>
-        public class CustomAttributeInformation
-        {
-            public dynamic SmtpAddress { get; set; }
-            public dynamic Alias { get; set; }
-            public dynamic DisplayName { get; set; }
-            public dynamic CustomAttributes1 { get; set; }
-            public dynamic CustomAttributes2 { get; set; }
-            public dynamic CustomAttributes3 { get; set; }
-            public dynamic CustomAttributes4 { get; set; }
-            public dynamic CustomAttributes5 { get; set; }
-            public dynamic CustomAttributes6 { get; set; }
-            public dynamic CustomAttributes7 { get; set; }
-            public dynamic CustomAttributes8 { get; set; }
-            public dynamic CustomAttributes9 { get; set; }
-            public dynamic CustomAttributes10 { get; set; }
-            public dynamic CustomAttributes11 { get; set; }
-            public dynamic CustomAttributes12 { get; set; }
-            public dynamic CustomAttributes13 { get; set; }
-            public dynamic CustomAttributes14 { get; set; }
-            public dynamic CustomAttributes15 { get; set; }
-        }
-
-        public class ServiceDetails
-        {
-            public string ServiceName { get; set; }
-            public string ServiceType { get; set; }
-            public string ServiceStatus { get; set; }
-            public string TargetClass { get; set; }
-            public string AccountSKUId { get; set; }
-
-            public string servicePlanId { get; set; }
-
-            public string servicePlanName { get; set; }
-
-            public string provisioningStatus { get; set; }
-
-            public string appliesServiceTo { get; set; }
-        }
-
         public List<UsersInformation> GetLicenseInfoUsers()
         {
             
@@ -894,5 +821,78 @@ namespace MailSuite.Support
         }
 
         #endregion
+    }
+
+    /// <summary>
+    /// Most fields are dynamic because they are copied straight from deserialized Graph objects
+    /// without conversion.
+    /// </summary>
+    public class UsersInformation
+    {
+        public dynamic DisplayName { get; set; }
+        public dynamic ObjectId { get; set; }
+        public dynamic FirstName { get; set; }
+        public dynamic LastName { get; set; }
+        public dynamic EmailAddress { get; set; }
+        public dynamic MobilePhone { get; set; }
+        public dynamic Fax { get; set; }
+        public dynamic Office { get; set; }
+        public dynamic Department { get; set; }
+        public dynamic StreetAddress { get; set; }
+        public dynamic PostalCode { get; set; }
+        public dynamic City { get; set; }
+        public dynamic State { get; set; }
+        public dynamic Country { get; set; }
+        public dynamic Title { get; set; }
+        public dynamic BlackberryUser { get; set; }
+        public dynamic AccountSKUId { get; set; }
+        public dynamic Licensed { get; set; }
+        public DateTime CreatedDate { get; set; }
+        public DateTime LastPasswordChange { get; set; }
+        public List<ServiceDetails> ServiceInformation { get; set; }
+        public dynamic UsageLocation { get; set; }
+    }
+
+    /// <summary>
+    /// This holds one row per mailbox, with the fifteen custom attribute slots as returned by
+    /// Get-Mailbox.
+    /// </summary>
+    public class CustomAttributeInformation
+    {
+        public dynamic SmtpAddress { get; set; }
+        public dynamic Alias { get; set; }
+        public dynamic DisplayName { get; set; }
+        public dynamic CustomAttributes1 { get; set; }
+        public dynamic CustomAttributes2 { get; set; }
+        public dynamic CustomAttributes3 { get; set; }
+        public dynamic CustomAttributes4 { get; set; }
+        public dynamic CustomAttributes5 { get; set; }
+        public dynamic CustomAttributes6 { get; set; }
+        public dynamic CustomAttributes7 { get; set; }
+        public dynamic CustomAttributes8 { get; set; }
+        public dynamic CustomAttributes9 { get; set; }
+        public dynamic CustomAttributes10 { get; set; }
+        public dynamic CustomAttributes11 { get; set; }
+        public dynamic CustomAttributes12 { get; set; }
+        public dynamic CustomAttributes13 { get; set; }
+        public dynamic CustomAttributes14 { get; set; }
+        public dynamic CustomAttributes15 { get; set; }
+    }
+
+    public class ServiceDetails
+    {
+        public string ServiceName { get; set; }
+        public string ServiceType { get; set; }
+        public string ServiceStatus { get; set; }
+        public string TargetClass { get; set; }
+        public string AccountSKUId { get; set; }
+
+        public string servicePlanId { get; set; }
+
+        public string servicePlanName { get; set; }
+
+        public string provisioningStatus { get; set; }
+
+        public string appliesServiceTo { get; set; }
     }
 }

@@ -1264,7 +1264,7 @@ namespace ManagerbyRules
                 switch (attributeNameCombo.Text)
                 {
                     case "Display Name":
-                        foreach (MailSuite.Support.FetchUsers.UsersInformation userInfo in MailSuite.Support.FetchUsers.userInfoColl)
+                        foreach (MailSuite.Support.UsersInformation userInfo in MailSuite.Support.FetchUsers.userInfoColl)
                         {
                             try
                             {
@@ -1282,7 +1282,7 @@ namespace ManagerbyRules
                         }
                         break;
                     case "First Name":
-                        foreach (MailSuite.Support.FetchUsers.UsersInformation userInfo in MailSuite.Support.FetchUsers.userInfoColl)
+                        foreach (MailSuite.Support.UsersInformation userInfo in MailSuite.Support.FetchUsers.userInfoColl)
                         {
                             try
                             {
@@ -1298,7 +1298,7 @@ namespace ManagerbyRules
                         }
                         break;
                     case "Last Name":
-                        foreach (MailSuite.Support.FetchUsers.UsersInformation userInfo in MailSuite.Support.FetchUsers.userInfoColl)
+                        foreach (MailSuite.Support.UsersInformation userInfo in MailSuite.Support.FetchUsers.userInfoColl)
                         {
                             try
                             {
@@ -1314,7 +1314,7 @@ namespace ManagerbyRules
                         }
                         break;
                     case "E-mail Address":
-                        foreach (MailSuite.Support.FetchUsers.UsersInformation userInfo in MailSuite.Support.FetchUsers.userInfoColl)
+                        foreach (MailSuite.Support.UsersInformation userInfo in MailSuite.Support.FetchUsers.userInfoColl)
                         {
                             try
                             {
@@ -1330,7 +1330,7 @@ namespace ManagerbyRules
                         }
                         break;
                     case "Department":
-                        foreach (MailSuite.Support.FetchUsers.UsersInformation userInfo in MailSuite.Support.FetchUsers.userInfoColl)
+                        foreach (MailSuite.Support.UsersInformation userInfo in MailSuite.Support.FetchUsers.userInfoColl)
                         {
                             try
                             {
@@ -1346,7 +1346,7 @@ namespace ManagerbyRules
                         }
                         break;
                     case "Title":
-                        foreach (MailSuite.Support.FetchUsers.UsersInformation userInfo in MailSuite.Support.FetchUsers.userInfoColl)
+                        foreach (MailSuite.Support.UsersInformation userInfo in MailSuite.Support.FetchUsers.userInfoColl)
                         {
                             try
                             {
@@ -1363,7 +1363,7 @@ namespace ManagerbyRules
                         }
                         break;
                     case "Usage Location":
-                        foreach (MailSuite.Support.FetchUsers.UsersInformation userInfo in MailSuite.Support.FetchUsers.userInfoColl)
+                        foreach (MailSuite.Support.UsersInformation userInfo in MailSuite.Support.FetchUsers.userInfoColl)
                         {
                             try
                             {
@@ -1379,7 +1379,7 @@ namespace ManagerbyRules
                         }
                         break;
                     case "Country":
-                        foreach (MailSuite.Support.FetchUsers.UsersInformation userInfo in MailSuite.Support.FetchUsers.userInfoColl)
+                        foreach (MailSuite.Support.UsersInformation userInfo in MailSuite.Support.FetchUsers.userInfoColl)
                         {
                             try
                             {
@@ -1395,7 +1395,7 @@ namespace ManagerbyRules
                         }
                         break;
                     case "State":
-                        foreach (MailSuite.Support.FetchUsers.UsersInformation userInfo in MailSuite.Support.FetchUsers.userInfoColl)
+                        foreach (MailSuite.Support.UsersInformation userInfo in MailSuite.Support.FetchUsers.userInfoColl)
                         {
                             try
                             {
@@ -1412,7 +1412,7 @@ namespace ManagerbyRules
                         }
                         break;
                     case "City":
-                        foreach (MailSuite.Support.FetchUsers.UsersInformation userInfo in MailSuite.Support.FetchUsers.userInfoColl)
+                        foreach (MailSuite.Support.UsersInformation userInfo in MailSuite.Support.FetchUsers.userInfoColl)
                         {
                             try
                             {
@@ -1450,7 +1450,7 @@ namespace ManagerbyRules
                     case "Custom Attribute 1":
                         // Custom attribute values come from customAttColl, not from the user
                         // records used above.
-                        foreach (MailSuite.Support.FetchUsers.CustomAttributeInformation userInfo in MailSuite.Support.FetchUsers.customAttColl)
+                        foreach (MailSuite.Support.CustomAttributeInformation userInfo in MailSuite.Support.FetchUsers.customAttColl)
                         {
                             try
                             {
@@ -1466,7 +1466,7 @@ namespace ManagerbyRules
                         }
                         break;
                     case "Custom Attribute 2":
-                        foreach (MailSuite.Support.FetchUsers.CustomAttributeInformation userInfo in MailSuite.Support.FetchUsers.customAttColl)
+                        foreach (MailSuite.Support.CustomAttributeInformation userInfo in MailSuite.Support.FetchUsers.customAttColl)
                         {
                             try
                             {
@@ -1483,7 +1483,7 @@ namespace ManagerbyRules
                         }
                         break;
                     case "Custom Attribute 3":
-                        foreach (MailSuite.Support.FetchUsers.CustomAttributeInformation userInfo in MailSuite.Support.FetchUsers.customAttColl)
+                        foreach (MailSuite.Support.CustomAttributeInformation userInfo in MailSuite.Support.FetchUsers.customAttColl)
                         {
                             try
                             {
@@ -1500,7 +1500,7 @@ namespace ManagerbyRules
                         }
                         break;
                     case "Custom Attribute 4":
-                        foreach (MailSuite.Support.FetchUsers.CustomAttributeInformation userInfo in MailSuite.Support.FetchUsers.customAttColl)
+                        foreach (MailSuite.Support.CustomAttributeInformation userInfo in MailSuite.Support.FetchUsers.customAttColl)
                         {
                             try
                             {
@@ -1517,7 +1517,7 @@ namespace ManagerbyRules
                         }
                         break;
                     case "Custom Attribute 5":
-                        foreach (MailSuite.Support.FetchUsers.CustomAttributeInformation userInfo in MailSuite.Support.FetchUsers.customAttColl)
+                        foreach (MailSuite.Support.CustomAttributeInformation userInfo in MailSuite.Support.FetchUsers.customAttColl)
                         {
                             try
                             {
@@ -1533,7 +1533,7 @@ namespace ManagerbyRules
                         }
                         break;
                     case "Custom Attribute 6":
-                        foreach (MailSuite.Support.FetchUsers.CustomAttributeInformation userInfo in MailSuite.Support.FetchUsers.customAttColl)
+                        foreach (MailSuite.Support.CustomAttributeInformation userInfo in MailSuite.Support.FetchUsers.customAttColl)
                         {
                             try
                             {
@@ -1550,7 +1550,7 @@ namespace ManagerbyRules
                         }
                         break;
                     case "Custom Attribute 7":
-                        foreach (MailSuite.Support.FetchUsers.CustomAttributeInformation userInfo in MailSuite.Support.FetchUsers.customAttColl)
+                        foreach (MailSuite.Support.CustomAttributeInformation userInfo in MailSuite.Support.FetchUsers.customAttColl)
                         {
                             try
                             {
@@ -1567,7 +1567,7 @@ namespace ManagerbyRules
                         }
                         break;
                     case "Custom Attribute 8":
-                        foreach (MailSuite.Support.FetchUsers.CustomAttributeInformation userInfo in MailSuite.Support.FetchUsers.customAttColl)
+                        foreach (MailSuite.Support.CustomAttributeInformation userInfo in MailSuite.Support.FetchUsers.customAttColl)
                         {
                             try
                             {
@@ -1584,7 +1584,7 @@ namespace ManagerbyRules
                         }
                         break;
                     case "Custom Attribute 9":
-                        foreach (MailSuite.Support.FetchUsers.CustomAttributeInformation userInfo in MailSuite.Support.FetchUsers.customAttColl)
+                        foreach (MailSuite.Support.CustomAttributeInformation userInfo in MailSuite.Support.FetchUsers.customAttColl)
                         {
                             try
                             {
@@ -1601,7 +1601,7 @@ namespace ManagerbyRules
                         }
                         break;
                     case "Custom Attribute 10":
-                        foreach (MailSuite.Support.FetchUsers.CustomAttributeInformation userInfo in MailSuite.Support.FetchUsers.customAttColl)
+                        foreach (MailSuite.Support.CustomAttributeInformation userInfo in MailSuite.Support.FetchUsers.customAttColl)
                         {
                             try
                             {
@@ -1618,7 +1618,7 @@ namespace ManagerbyRules
                         }
                         break;
                     case "Custom Attribute 11":
-                        foreach (MailSuite.Support.FetchUsers.CustomAttributeInformation userInfo in MailSuite.Support.FetchUsers.customAttColl)
+                        foreach (MailSuite.Support.CustomAttributeInformation userInfo in MailSuite.Support.FetchUsers.customAttColl)
                         {
                             try
                             {
@@ -1635,7 +1635,7 @@ namespace ManagerbyRules
                         }
                         break;
                     case "Custom Attribute 12":
-                        foreach (MailSuite.Support.FetchUsers.CustomAttributeInformation userInfo in MailSuite.Support.FetchUsers.customAttColl)
+                        foreach (MailSuite.Support.CustomAttributeInformation userInfo in MailSuite.Support.FetchUsers.customAttColl)
                         {
                             try
                             {
@@ -1652,7 +1652,7 @@ namespace ManagerbyRules
                         }
                         break;
                     case "Custom Attribute 13":
-                        foreach (MailSuite.Support.FetchUsers.CustomAttributeInformation userInfo in MailSuite.Support.FetchUsers.customAttColl)
+                        foreach (MailSuite.Support.CustomAttributeInformation userInfo in MailSuite.Support.FetchUsers.customAttColl)
                         {
                             try
                             {
@@ -1669,7 +1669,7 @@ namespace ManagerbyRules
                         }
                         break;
                     case "Custom Attribute 14":
-                        foreach (MailSuite.Support.FetchUsers.CustomAttributeInformation userInfo in MailSuite.Support.FetchUsers.customAttColl)
+                        foreach (MailSuite.Support.CustomAttributeInformation userInfo in MailSuite.Support.FetchUsers.customAttColl)
                         {
                             try
                             {
@@ -1686,7 +1686,7 @@ namespace ManagerbyRules
                         }
                         break;
                     case "Custom Attribute 15":
-                        foreach (MailSuite.Support.FetchUsers.CustomAttributeInformation userInfo in MailSuite.Support.FetchUsers.customAttColl)
+                        foreach (MailSuite.Support.CustomAttributeInformation userInfo in MailSuite.Support.FetchUsers.customAttColl)
                         {
                             try
                             {

@@ -1502,7 +1502,7 @@ namespace ManagerbyRules
                 {
                     case "Display Name":
                         {
-                            foreach (FetchUsers.UsersInformation UserInfo in FetchUsers.userInfoColl)
+                            foreach (UsersInformation UserInfo in FetchUsers.userInfoColl)
                             {
                                 try
                                 {
@@ -1523,7 +1523,7 @@ namespace ManagerbyRules
                         break;
                     case "First Name":
                         {
-                            foreach (FetchUsers.UsersInformation UserInfo in FetchUsers.userInfoColl)
+                            foreach (UsersInformation UserInfo in FetchUsers.userInfoColl)
                             {
                                 try
                                 {
@@ -1542,7 +1542,7 @@ namespace ManagerbyRules
                         break;
                     case "Last Name":
                         {
-                            foreach (FetchUsers.UsersInformation UserInfo in FetchUsers.userInfoColl)
+                            foreach (UsersInformation UserInfo in FetchUsers.userInfoColl)
                             {
                                 try
                                 {
@@ -1561,7 +1561,7 @@ namespace ManagerbyRules
                         break;
                     case "E-mail Address":
                         {
-                            foreach (FetchUsers.UsersInformation UserInfo in FetchUsers.userInfoColl)
+                            foreach (UsersInformation UserInfo in FetchUsers.userInfoColl)
                             {
                                 try
                                 {
@@ -1580,7 +1580,7 @@ namespace ManagerbyRules
                         break;
                     case "Department":
                         {
-                            foreach (FetchUsers.UsersInformation UserInfo in FetchUsers.userInfoColl)
+                            foreach (UsersInformation UserInfo in FetchUsers.userInfoColl)
                             {
                                 try
                                 {
@@ -1599,7 +1599,7 @@ namespace ManagerbyRules
                         break;
                     case "Title":
                         {
-                            foreach (FetchUsers.UsersInformation UserInfo in FetchUsers.userInfoColl)
+                            foreach (UsersInformation UserInfo in FetchUsers.userInfoColl)
                             {
                                 try
                                 {
@@ -1618,7 +1618,7 @@ namespace ManagerbyRules
                         break;
                     case "Usage Location":
                         {
-                            foreach (FetchUsers.UsersInformation UserInfo in FetchUsers.userInfoColl)
+                            foreach (UsersInformation UserInfo in FetchUsers.userInfoColl)
                             {
                                 try
                                 {
@@ -1637,7 +1637,7 @@ namespace ManagerbyRules
                         break;
                     case "Country":
                         {
-                            foreach (FetchUsers.UsersInformation UserInfo in FetchUsers.userInfoColl)
+                            foreach (UsersInformation UserInfo in FetchUsers.userInfoColl)
                             {
                                 try
                                 {
@@ -1656,7 +1656,7 @@ namespace ManagerbyRules
                         break;
                     case "State":
                         {
-                            foreach (FetchUsers.UsersInformation UserInfo in FetchUsers.userInfoColl)
+                            foreach (UsersInformation UserInfo in FetchUsers.userInfoColl)
                             {
                                 try
                                 {
@@ -1675,7 +1675,7 @@ namespace ManagerbyRules
                         break;
                     case "City":
                         {
-                            foreach (FetchUsers.UsersInformation UserInfo in FetchUsers.userInfoColl)
+                            foreach (UsersInformation UserInfo in FetchUsers.userInfoColl)
                             {
                                 try
                                 {
@@ -1713,7 +1713,7 @@ namespace ManagerbyRules
                         break;
                     case "Custom Attribute 1":
                         {
-                            foreach (FetchUsers.CustomAttributeInformation UserInfo in FetchUsers.customAttColl)
+                            foreach (CustomAttributeInformation UserInfo in FetchUsers.customAttColl)
                             {
                                 try
                                 {
@@ -1732,7 +1732,7 @@ namespace ManagerbyRules
                         break;
                     case "Custom Attribute 2":
                         {
-                            foreach (FetchUsers.CustomAttributeInformation UserInfo in FetchUsers.customAttColl)
+                            foreach (CustomAttributeInformation UserInfo in FetchUsers.customAttColl)
                             {
                                 try
                                 {
@@ -1751,7 +1751,7 @@ namespace ManagerbyRules
                         break;
                     case "Custom Attribute 3":
                         {
-                            foreach (FetchUsers.CustomAttributeInformation UserInfo in FetchUsers.customAttColl)
+                            foreach (CustomAttributeInformation UserInfo in FetchUsers.customAttColl)
                             {
                                 try
                                 {
@@ -1770,7 +1770,7 @@ namespace ManagerbyRules
                         break;
                     case "Custom Attribute 4":
                         {
-                            foreach (FetchUsers.CustomAttributeInformation UserInfo in FetchUsers.customAttColl)
+                            foreach (CustomAttributeInformation UserInfo in FetchUsers.customAttColl)
                             {
                                 try
                                 {
@@ -1789,7 +1789,7 @@ namespace ManagerbyRules
                         break;
                     case "Custom Attribute 5":
                         {
-                            foreach (FetchUsers.CustomAttributeInformation UserInfo in FetchUsers.customAttColl)
+                            foreach (CustomAttributeInformation UserInfo in FetchUsers.customAttColl)
                             {
                                 try
                                 {
@@ -1808,7 +1808,7 @@ namespace ManagerbyRules
                         break;
                     case "Custom Attribute 6":
                         {
-                            foreach (FetchUsers.CustomAttributeInformation UserInfo in FetchUsers.customAttColl)
+                            foreach (CustomAttributeInformation UserInfo in FetchUsers.customAttColl)
                             {
                                 try
                                 {
@@ -1827,7 +1827,7 @@ namespace ManagerbyRules
                         break;
                     case "Custom Attribute 7":
                         {
-                            foreach (FetchUsers.CustomAttributeInformation UserInfo in FetchUsers.customAttColl)
+                            foreach (CustomAttributeInformation UserInfo in FetchUsers.customAttColl)
                             {
                                 try
                                 {
@@ -1846,7 +1846,7 @@ namespace ManagerbyRules
                         break;
                     case "Custom Attribute 8":
                         {
-                            foreach (FetchUsers.CustomAttributeInformation UserInfo in FetchUsers.customAttColl)
+                            foreach (CustomAttributeInformation UserInfo in FetchUsers.customAttColl)
                             {
                                 try
                                 {
@@ -1865,7 +1865,7 @@ namespace ManagerbyRules
                         break;
                     case "Custom Attribute 9":
                         {
-                            foreach (FetchUsers.CustomAttributeInformation UserInfo in FetchUsers.customAttColl)
+                            foreach (CustomAttributeInformation UserInfo in FetchUsers.customAttColl)
                             {
                                 try
                                 {
@@ -1884,7 +1884,7 @@ namespace ManagerbyRules
                         break;
                     case "Custom Attribute 10":
                         {
-                            foreach (FetchUsers.CustomAttributeInformation UserInfo in FetchUsers.customAttColl)
+                            foreach (CustomAttributeInformation UserInfo in FetchUsers.customAttColl)
                             {
                                 try
                                 {
@@ -1903,7 +1903,7 @@ namespace ManagerbyRules
                         break;
                     case "Custom Attribute 11":
                         {
-                            foreach (FetchUsers.CustomAttributeInformation UserInfo in FetchUsers.customAttColl)
+                            foreach (CustomAttributeInformation UserInfo in FetchUsers.customAttColl)
                             {
                                 try
                                 {
@@ -1922,7 +1922,7 @@ namespace ManagerbyRules
                         break;
                     case "Custom Attribute 12":
                         {
-                            foreach (FetchUsers.CustomAttributeInformation UserInfo in FetchUsers.customAttColl)
+                            foreach (CustomAttributeInformation UserInfo in FetchUsers.customAttColl)
                             {
                                 try
                                 {
@@ -1941,7 +1941,7 @@ namespace ManagerbyRules
                         break;
                     case "Custom Attribute 13":
                         {
-                            foreach (FetchUsers.CustomAttributeInformation UserInfo in FetchUsers.customAttColl)
+                            foreach (CustomAttributeInformation UserInfo in FetchUsers.customAttColl)
                             {
                                 try
                                 {
@@ -1960,7 +1960,7 @@ namespace ManagerbyRules
                         break;
                     case "Custom Attribute 14":
                         {
-                            foreach (FetchUsers.CustomAttributeInformation UserInfo in FetchUsers.customAttColl)
+                            foreach (CustomAttributeInformation UserInfo in FetchUsers.customAttColl)
                             {
                                 try
                                 {
@@ -1979,7 +1979,7 @@ namespace ManagerbyRules
                         break;
                     case "Custom Attribute 15":
                         {
-                            foreach (FetchUsers.CustomAttributeInformation UserInfo in FetchUsers.customAttColl)
+                            foreach (CustomAttributeInformation UserInfo in FetchUsers.customAttColl)
                             {
                                 try
                                 {

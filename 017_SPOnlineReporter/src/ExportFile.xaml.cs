@@ -15,6 +15,7 @@ using Mouse = System.Windows.Input.Mouse;
 using Cursors = System.Windows.Input.Cursors;
 using ZalvaVik;
 using Pelvera.Office.Application.Logging;
+using OverwriteCondition = IxneVio.OverwriteCondition;
 namespace SPOnlineReporter
 {
   /// <summary>

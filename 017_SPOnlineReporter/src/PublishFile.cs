@@ -11,6 +11,7 @@ using Pelvera.ReportServices;
 using Pelvera.Office.Application.Logging;
 using static Pelvera.Office.Application.Logging.ErrorLog;
 using Pelvera.Office.Application.WindowsManagement;
+using OverwriteCondition = IxneVio.OverwriteCondition;
 
 namespace SPOnlineReporter
 {

@@ -7,6 +7,7 @@ using App.Strings;
 using Pelvera.Office.Application.Logging;
 using Pelvera.ReportServices;
 using System.Xml.Linq;
+using OverwriteCondition = IxneVio.OverwriteCondition;
 
 namespace SPTaskRunner
 {

@@ -1,3 +1,4 @@
+using OverwriteCondition = IxneVio.OverwriteCondition;
 namespace SPTaskRunner
 {
 	using System;

@@ -15,6 +15,7 @@ using System.Windows.Input;
 using Microsoft.Graph;
 using System.Windows.Threading;
 using System.Globalization;
+using ListviewCol = IxneVio.ListviewCol;
 
 namespace Mail_Analytics.Group_Traffic_Reports
 {

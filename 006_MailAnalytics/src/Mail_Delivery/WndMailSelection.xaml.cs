@@ -1,3 +1,4 @@
+using ListviewCol = IxneVio.ListviewCol;
 namespace Mail_Analytics.Mail_Delivery
 {
     using ExchangeMailExtractor;

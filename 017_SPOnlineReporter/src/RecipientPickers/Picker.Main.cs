@@ -18,6 +18,7 @@ using Newtonsoft.Json.Linq;
 using Pelvera.Office.Application.Logging;
 using System.Web;
 using MailSuite.Support.GraphProperties;
+using ListviewCol = IxneVio.ListviewCol;
 
 namespace SPOnlineReporter.RecipientPickers
 {

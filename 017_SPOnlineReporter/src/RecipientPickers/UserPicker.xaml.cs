@@ -26,6 +26,7 @@ using Group = Microsoft.Graph.Group;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using Newtonsoft.Json;
+using ListviewCol = IxneVio.ListviewCol;
 
 namespace SPOnlineReporter.RecipientPickers
 {

@@ -13,6 +13,7 @@ using System.Net.Http;
 using Newtonsoft.Json;
 using SPOReportBuilderO365;
 using System.Net.Http.Headers;
+using ListviewCol = IxneVio.ListviewCol;
 
 
 namespace SPOnlineReporter.RecipientPickers

@@ -14,6 +14,7 @@ using Pelvera.Office.Application.UI;
 using System.ComponentModel;
 using System.Net;
 using System.Data.SQLite;
+using ListviewCol = IxneVio.ListviewCol;
 
 namespace SPOnlineReporter.RecipientPickers
 {

@@ -11,6 +11,7 @@ using System.Windows.Markup;
 using System.Windows.Media;
 using Pelvera.Office.Application.Logging;
 using ZalvaVik;
+using ListviewCol = IxneVio.ListviewCol;
 
 namespace SPOnlineReporter.RecipientPickers
 {

@@ -15,6 +15,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Pelvera.Office.Application.Logging;
 using Pelvera.Office.Application.WindowsManagement;
+using ListviewCol = IxneVio.ListviewCol;
 namespace SPOnlineReporter.RecipientPickers
 {
     public partial class UserPickerMain : Window

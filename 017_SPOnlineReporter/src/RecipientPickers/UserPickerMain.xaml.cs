@@ -15,6 +15,7 @@ using System.Xml.Linq;
 using System.Data.OleDb;
 using System.Data.SQLite;
 using System.Data.SqlClient;
+using ListviewCol = IxneVio.ListviewCol;
 
 namespace SPOnlineReporter.RecipientPickers
 {

@@ -6,6 +6,7 @@ using Pelvera.ReportServices;
 using System.IO;
 using Pelvera.Office.Application.Logging;
 using MailSuite.Support;
+using OverwriteCondition = IxneVio.OverwriteCondition;
 
 namespace MailReports
 {

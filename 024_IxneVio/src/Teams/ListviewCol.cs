@@ -1,4 +1,4 @@
-namespace IxneVio.Teams
+namespace IxneVio
 {
     /// <summary>
     /// One row of a checkbox list of mailboxes; every property is a plain auto-property with no
@@ -29,7 +29,10 @@ namespace IxneVio.Teams
         public bool MBItem { get; set; }
         public string MBName { get; set; }
         public string MBEmailAddress { get; set; }
+        public string MBDistingName { get; set; }
+        public string MBAlias { get; set; }
         public string MBIdentity { get; set; }
+        public string MBType { get; set; }
         public string MBColor { get; set; }
     }
 }
