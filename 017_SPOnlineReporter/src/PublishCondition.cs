@@ -1,8 +1,8 @@
 namespace SPOnlineReporter
 {
     /// <summary>
-    /// What PublishFile.ExporttoLocal does with the report file: copy it to the local path (export) or
-    /// upload it to the document library (publish).
+    /// What PublishFile does with a report: write it to a local file, or upload it to a document
+    /// library.
     /// </summary>
     public enum PublishCondition
     {

@@ -7,11 +7,11 @@ using System.Xml.Linq;
 using System.Runtime.InteropServices;
 using Microsoft.SharePoint.Client;
 using MailSuite.Support;
-using OverwriteCondition = IxneVio.OverwriteCondition;
 using Pelvera.ReportServices;
 using Pelvera.Office.Application.Logging;
 using static Pelvera.Office.Application.Logging.ErrorLog;
 using Pelvera.Office.Application.WindowsManagement;
+using OverwriteCondition = IxneVio.OverwriteCondition;
 
 namespace SPOnlineReporter
 {
