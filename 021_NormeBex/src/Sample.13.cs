@@ -1,4 +1,5 @@
 using System;
+using GraphProperties = MailSuite.Support.GraphProperties;
 using System.Data;
 using System.Management.Automation.Runspaces;
 using MailSuite.Support;

@@ -24,7 +24,6 @@ using Microsoft.Exchange.WebServices.Data;
 using System.Net;
 
 using System.Diagnostics.Eventing.Reader;
-using static MailSuite.Support.Logger;
 using System.Globalization;
 using Microsoft.SharePoint.Client.UserProfiles;
 using SPOnlineReporter;

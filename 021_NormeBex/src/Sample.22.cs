@@ -14,7 +14,6 @@ using System.Security;
 using System.Linq;
 using System.Globalization;
 using System.Text.RegularExpressions;
-using VmmsCommonFunctions.Partial;
 using System.Threading.Tasks;
 using Microsoft.Exchange.WebServices.Data;
 using static MailSuite.Support.Valuestore;

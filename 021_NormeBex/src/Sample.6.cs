@@ -1,4 +1,5 @@
 using System;
+using GraphProperties = MailSuite.Support.GraphProperties;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -641,7 +641,7 @@ namespace NormeBex
                 {
                     if (ProfileManagerBase.IsProfileExist(Valuestore.UserName))
                     {
-                        NetworkCredential networkCredential = ProfileManagerBase.GetNetworkCredentials(Valuestore.UserName);
+                        NetworkCredential networkCredential = (NetworkCredential)ProfileManagerBase.GetNetworkCredentials(Valuestore.UserName);
                         PSCredential creds = null;
                         // Without MFA a new credential-based runspace is built from the stored
                         // profile. With MFA a single cached runspace is reused across calls.
@@ -1055,7 +1055,7 @@ namespace NormeBex
             {
                 if (ProfileManagerBase.IsProfileExist(Valuestore.UserName))
                 {
-                    NetworkCredential networkCredential = ProfileManagerBase.GetNetworkCredentials(Valuestore.UserName);
+                    NetworkCredential networkCredential = (NetworkCredential)ProfileManagerBase.GetNetworkCredentials(Valuestore.UserName);
                     PSCredential creds = null;
                     if (!Valuestore.UseMFA)
                     {

@@ -1,0 +1,156 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data.OleDb;
+using System.Data.SQLite;
+using System.Data.SqlClient;
+using System.Drawing;
+using System.Management.Automation.Runspaces;
+using System.Windows.Forms;
+using MailSuite.Support;
+using Pelvera.Office.Application.Logging;
+
+namespace NormeBex
+{
+    /// <summary>
+    /// Status window of MailboxCategory.GetParameters: while it is shown, a background worker runs
+    /// the job that the MailboxCategory statics describe (report id and category, recipients, the
+    /// permission choices) through Sample, into the report database, and the window closes when
+    /// the job ends. Cancel sets MailboxCategory.blnCancel and closes it.
+    /// </summary>
+    public class FrmStatus : Form
+    {
+        private const string ModuleName = "FrmStatus";
+
+        private Label lblStatus;
+        private ProgressBar progressBar;
+        private Button btnCancel;
+        private BackgroundWorker worker;
+
+        public FrmStatus()
+        {
+            lblStatus = new Label { Location = new Point(12, 12), Size = new Size(360, 20), Text = "Processing..." };
+            progressBar = new ProgressBar { Location = new Point(12, 40), Size = new Size(360, 20), Style = ProgressBarStyle.Marquee };
+            btnCancel = new Button { Location = new Point(297, 70), Size = new Size(75, 23), Text = "Cancel" };
+            btnCancel.Click += btnCancel_Click;
+            worker = new BackgroundWorker { WorkerSupportsCancellation = true };
+            worker.DoWork += (s, e) => RunJob();
+            worker.RunWorkerCompleted += (s, e) => Close();
+            Text = "Status";
+            ClientSize = new Size(384, 105);
+            FormBorderStyle = FormBorderStyle.FixedDialog;
+            StartPosition = FormStartPosition.CenterScreen;
+            MaximizeBox = false;
+            MinimizeBox = false;
+            Controls.AddRange(new Control[] { lblStatus, progressBar, btnCancel });
+            Load += (s, e) => worker.RunWorkerAsync();
+        }
+
+        private void btnCancel_Click(object sender, EventArgs e)
+        {
+            MailboxCategory.blnCancel = true;
+            worker.CancelAsync();
+            Close();
+        }
+
+        private void SetStatus(string text)
+        {
+            if (InvokeRequired)
+                BeginInvoke(new MethodInvoker(delegate () { lblStatus.Text = text; }));
+            else
+                lblStatus.Text = text;
+        }
+
+        /// <summary>
+        /// Opens the report database and the session the report needs, then runs the job of
+        /// MailboxCategory.ReportId once, or once per recipient for the per-mailbox and per-group
+        /// jobs. Errors are logged.
+        /// </summary>
+        public void RunJob()
+        {
+            SqlConnection connection = null;
+            OleDbConnection oledbconn = null;
+            SQLiteConnection sqliteConn = null;
+            Runspace runspace = null;
+            try
+            {
+                MailboxCategory.blnCancel = false;
+                string database = Common.GetReportDataBaseName(MailboxCategory.TenantName, "");
+                if (!Common.OpenSQLConnection(MailboxCategory.SqlServerName, MailboxCategory.SqlUserName, MailboxCategory.SqlPassword, MailboxCategory.SqlAuthentication,
+                    database, out connection, out oledbconn, out sqliteConn, MailboxCategory.DBType, "", MailboxCategory.accessdblocation))
+                    return;
+                Sample sample = new Sample();
+                if (!sample.OpenRunspace(MailboxCategory.UserName, MailboxCategory.Password, MailboxCategory.Url, out runspace, null, MailboxCategory.dicProxy, MailboxCategory.ReportId))
+                    return;
+                string user = MailboxCategory.UserName, pwd = MailboxCategory.Password;
+                short dbType = MailboxCategory.DBType;
+                Dictionary<string, string[]> recipients = MailboxCategory.RecipientCollection ?? new Dictionary<string, string[]>();
+                switch (MailboxCategory.ReportId)
+                {
+                    case "BU1":
+                        sample.CreateBulkUsers(user, pwd, "BulkUsers", runspace, connection, oledbconn, sqliteConn, dbType, MailboxCategory.Timestamp, MailboxCategory.ImportedCsvFileName,
+                            MailboxCategory.ExportedCsvFileName, MailboxCategory.LicensePlanName, MailboxCategory.CurrentLocation, MailboxCategory.lstLicensePlans, MailboxCategory.dicLicenseplans, MailboxCategory.dicProxy);
+                        break;
+                    case "SM1":
+                        sample.CreateSharedMailboxes(user, pwd, "SharedMailbox", runspace, connection, oledbconn, sqliteConn, dbType, MailboxCategory.Timestamp, MailboxCategory.ImportedCsvFileName,
+                            MailboxCategory.ExportedCsvFileName, MailboxCategory.LicensePlanName, MailboxCategory.CurrentLocation, MailboxCategory.lstLicensePlans, MailboxCategory.dicLicenseplans, MailboxCategory.dicProxy);
+                        break;
+                    default:
+                        foreach (KeyValuePair<string, string[]> recipient in recipients)
+                        {
+                            if (MailboxCategory.blnCancel)
+                                break;
+                            SetStatus("Processing " + recipient.Key);
+                            string name = recipient.Value != null && recipient.Value.Length > 0 ? recipient.Value[0] : recipient.Key;
+                            switch (MailboxCategory.ReportId)
+                            {
+                                case "MP1":
+                                    sample.SetMailboxPermissions(user, pwd, "SetMailboxPermission", recipient.Key, name, runspace, connection, oledbconn, sqliteConn, dbType, MailboxCategory.dicProxy,
+                                        MailboxCategory.SendAsPermission, MailboxCategory.FullAccessPermission, MailboxCategory.SendonbehalfofPermission, MailboxCategory.lstMailboxes,
+                                        MailboxCategory.GrantPermission, MailboxCategory.RemovePermission, true);
+                                    break;
+                                case "MF1":
+                                    sample.SetMailboxFolderPermissions(user, pwd, "SetMailboxFolderPermission", recipient.Key, name, runspace, connection, oledbconn, sqliteConn, dbType, MailboxCategory.dicProxy,
+                                        MailboxCategory.FolderPermission, MailboxCategory.FolderSelection, MailboxCategory.GrantPermission, MailboxCategory.RemovePermission, MailboxCategory.CustomFoldPerms);
+                                    break;
+                                case "MGU1":
+                                    sample.ManageGroupMembers(user, pwd, "ManageGroupMembers", recipient.Key, name, runspace, connection, oledbconn, sqliteConn, dbType, MailboxCategory.lstMailboxes,
+                                        recipient, MailboxCategory.GrantPermission, MailboxCategory.RemovePermission);
+                                    break;
+                                case "MAR1":
+                                    sample.ManageAdminRoleMembers(user, pwd, "ManageAdminRoleMembers", recipient.Key, name, runspace, connection, oledbconn, sqliteConn, dbType, MailboxCategory.lstMailboxes,
+                                        recipient, MailboxCategory.GrantPermission, MailboxCategory.RemovePermission);
+                                    break;
+                                case "MRN1":
+                                    sample.ResetNonOwnerMailboxAccessPermissions(user, pwd, "ResetNonOwnerMailboxAccess", recipient.Key, name, runspace, connection, oledbconn, sqliteConn, dbType, MailboxCategory.dicProxy);
+                                    break;
+                            }
+                        }
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "RunJob", ex.Message);
+            }
+            finally
+            {
+                try
+                {
+                    if (runspace != null)
+                        runspace.Dispose();
+                    if (connection != null)
+                        connection.Close();
+                    if (oledbconn != null)
+                        oledbconn.Close();
+                    if (sqliteConn != null)
+                        sqliteConn.Close();
+                }
+                catch (Exception ex)
+                {
+                    ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "RunJob-close", ex.Message);
+                }
+            }
+        }
+    }
+}
