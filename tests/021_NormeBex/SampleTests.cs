@@ -1,0 +1,215 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.OleDb;
+using System.Data.SQLite;
+using System.Data.SqlClient;
+using System.IO;
+using System.Linq;
+using System.Management.Automation.Runspaces;
+using MailSuite.Support;
+using NormeBex;
+using Pelvera.Office.Application.Logging;
+using Xunit;
+
+namespace Tests.NormeBex
+{
+    // Sample's collectors read the tenant over an Exchange Online PowerShell session and EWS and write
+    // their rows into the report database, as the Exchange task runner joins them: recipients first,
+    // then the session index of the table, then one call per recipient. The tenant folder, the
+    // active error log and Sample's session index are process-wide: these tests share the collection.
+    [Collection("ErrorLog")]
+    public class SampleTests : IDisposable
+    {
+        const string Url = "https://outlook.office365.com/powershell-liveid/";
+        const string Admin = "admin@contoso.example";
+        const string Stamp = "12/14/2026 10:05:00";
+
+        // The tables as the task runner creates them in a SQLite report database.
+        const string MailboxGeneralTable = "create table MailboxGeneral([Object Path] nvarchar(3096),[Object Name] nvarchar,"
+            + "[Display Name] nvarchar,[Alias] nvarchar,[Initials] nvarchar,[First Name] nvarchar,"
+            + "[Last Name] nvarchar,[Office] nvarchar,[Manager] nvarchar,[Assistant Name] nvarchar,"
+            + "[Department] nvarchar,[Company] nvarchar,[E-mail] nvarchar(255),[Notes] nvarchar,"
+            + "[Web Page] nvarchar,[Phone] nvarchar,[Home Phone] nvarchar,[Mobile Phone] nvarchar,"
+            + "[Fax] nvarchar,[Pager] nvarchar,[Other Mobile Phone] nvarchar,[Other Home Phone] nvarchar,"
+            + "[Other Telephone] nvarchar,[Other Fax] nvarchar,[Street Address] nvarchar,[State or Province] nvarchar,"
+            + "[Postal Code] nvarchar,[Post Office Box] nvarchar,[City] nvarchar,[Country or Region] nvarchar,[Created] nvarchar,[Modified] nvarchar,"
+            + "[Timestamp] nvarchar(255), [SessionIndex] int, [CurrentDate] datetime)";
+        const string AttachmentTable = "create table MailboxFolderAttachment([Object Name] nvarchar,[Folder Name] nvarchar,[Folder Path] nvarchar,"
+            + "[Attachment Name] nvarchar,[Attachment Extension] nvarchar,[Content Location] nvarchar,[Size] nvarchar,[Last Modified] nvarchar,"
+            + "[Timestamp] nvarchar(255), [SessionIndex] int, [CurrentDate] datetime)";
+
+        readonly string tenant = Path.Combine(Path.GetTempPath(), "tenant-" + Guid.NewGuid().ToString("N"));
+        readonly ErrorLogWriter log;
+        SqlConnection sql;
+        OleDbConnection ole;
+        SQLiteConnection lite;
+
+        public SampleTests()
+        {
+            Directory.CreateDirectory(tenant);
+            File.WriteAllText(Path.Combine(tenant, "tenant.json"), "{}");
+            File.WriteAllText(Path.Combine(tenant, "mailboxes.json"), "["
+                + Mailbox("alexw", "Alex Wilber") + "," + Mailbox("meganb", "Megan Bowen") + "]");
+            File.WriteAllText(Path.Combine(tenant, "users.json"), "["
+                + User("alexw", "Alex", "Wilber", "Sales") + "," + User("meganb", "Megan", "Bowen", "Marketing") + "]");
+            string inbox = Path.Combine(tenant, "mail", "alexw@contoso.example", "Inbox");
+            Directory.CreateDirectory(inbox);
+            Directory.CreateDirectory(Path.Combine(tenant, "mail", "meganb@contoso.example", "Inbox"));
+            File.WriteAllText(Path.Combine(inbox, "budget.eml"),
+                "From: Megan Bowen <meganb@contoso.example>\r\nTo: alexw@contoso.example\r\nSubject: Budget\r\n"
+                + "Date: Mon, 02 Mar 2026 10:00:00 +0000\r\nMIME-Version: 1.0\r\nContent-Type: multipart/mixed; boundary=\"b1\"\r\n\r\n"
+                + "--b1\r\nContent-Type: text/plain\r\n\r\nThe figures.\r\n"
+                + "--b1\r\nContent-Type: application/pdf; name=\"budget.2026.pdf\"\r\nContent-Disposition: attachment; filename=\"budget.2026.pdf\"\r\n"
+                + "Content-Transfer-Encoding: base64\r\n\r\nJVBERi0xLjQK\r\n--b1--\r\n");
+            File.WriteAllText(Path.Combine(inbox, "hello.eml"),
+                "From: Megan Bowen <meganb@contoso.example>\r\nTo: alexw@contoso.example\r\nSubject: Hello\r\n"
+                + "Date: Mon, 02 Mar 2026 11:00:00 +0000\r\n\r\nNo attachment.\r\n");
+            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", tenant);
+            Valuestore.UseMFA = false;
+
+            log = ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
+            log.ProductName = "Pelvera Office 365 Management Suite ";
+            log.ErrorLogPath = Path.Combine(tenant, "Log");
+
+            Assert.True(Common.OpenSQLConnection("", "", "", 0, "", out sql, out ole, out lite, 2, "Test", Path.Combine(tenant, "DB", "report.sqlite")));
+            Assert.True(Common.ExecuteQuery(MailboxGeneralTable, sql, ole, lite, 2, "Test"));
+            Assert.True(Common.ExecuteQuery(AttachmentTable, sql, ole, lite, 2, "Test"));
+        }
+
+        public void Dispose()
+        {
+            lite.Dispose();
+            SQLiteConnection.ClearAllPools();
+            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
+            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
+            Directory.Delete(tenant, true);
+        }
+
+        static string Mailbox(string alias, string name)
+        {
+            return "{\"Identity\":\"" + name + "\",\"Name\":\"" + alias + "\",\"Alias\":\"" + alias + "\",\"DisplayName\":\"" + name + "\","
+                + "\"PrimarySmtpAddress\":\"" + alias + "@contoso.example\",\"WindowsEmailAddress\":\"" + alias + "@contoso.example\","
+                + "\"UserPrincipalName\":\"" + alias + "@contoso.example\",\"DistinguishedName\":\"CN=" + alias + ",OU=contoso.example\","
+                + "\"RecipientTypeDetails\":\"UserMailbox\"}";
+        }
+
+        static string User(string alias, string first, string last, string department)
+        {
+            return "{\"Identity\":\"" + first + " " + last + "\",\"Name\":\"" + alias + "\",\"DisplayName\":\"" + first + " " + last + "\","
+                + "\"UserPrincipalName\":\"" + alias + "@contoso.example\",\"WindowsEmailAddress\":\"" + alias + "@contoso.example\","
+                + "\"Initials\":\"" + first[0] + last[0] + "\",\"FirstName\":\"" + first + "\",\"LastName\":\"" + last + "\",\"Office\":\"12/1\","
+                + "\"Manager\":\"\",\"AssistantName\":\"\",\"Department\":\"" + department + "\",\"Company\":\"Contoso\",\"Notes\":\"\","
+                + "\"WebPage\":\"\",\"Phone\":\"+1 555 0100\",\"HomePhone\":\"\",\"MobilePhone\":\"\",\"Fax\":\"\",\"Pager\":\"\","
+                + "\"StreetAddress\":\"1 Main St\",\"StateOrProvince\":\"WA\",\"PostalCode\":\"98052\",\"City\":\"Redmond\",\"CountryOrRegion\":\"US\","
+                + "\"WhenCreated\":\"2025-01-10T09:00:00\",\"WhenChanged\":\"2026-02-01T09:00:00\"}";
+        }
+
+        Runspace Open(Sample sample)
+        {
+            Runspace runspace;
+            Assert.True(sample.OpenRunspace(Admin, "pw", Url, out runspace, null, null));
+            return runspace;
+        }
+
+        // The inventory of mailboxes, as the task runner runs it for "mailbox1": every mailbox, then
+        // its general properties into MailboxGeneral.
+        void RunInventory(Sample sample, Runspace runspace, Dictionary<string, string[]> recipients)
+        {
+            Sample.GetSessionIndex("MailboxGeneral", sql, ole, lite, 2);
+            foreach (KeyValuePair<string, string[]> recipient in recipients)
+                sample.GetMailboxGeneral(Admin, "pw", "MailboxGeneral", recipient.Value[1], recipient.Key, runspace, true, sql, ole, lite, 2, Stamp, null);
+        }
+
+        DataTable Read(string query)
+        {
+            DataTable table = new DataTable();
+            using (SQLiteDataAdapter adapter = new SQLiteDataAdapter(query, lite))
+                adapter.Fill(table);
+            return table;
+        }
+
+        string LogText()
+        {
+            return File.Exists(log.ErrorLogFile) ? File.ReadAllText(log.ErrorLogFile) : string.Empty;
+        }
+
+        [Fact]
+        public void MailboxInventoryOfATwoMailboxTenantIsWrittenToTheReportDatabase()
+        {
+            Sample sample = new Sample();
+            Runspace runspace = Open(sample);
+            Dictionary<string, string[]> recipients;
+            sample.EnumerateRecipients(Admin, "pw", runspace, out recipients, "mailbox1", null);
+            Assert.Equal(new[] { "alexw@contoso.example", "meganb@contoso.example" }, recipients.Keys.OrderBy(k => k));
+            Assert.Equal("Alex Wilber", recipients["alexw@contoso.example"][0]);
+
+            RunInventory(sample, runspace, recipients);
+
+            DataTable rows = Read("SELECT * FROM MailboxGeneral ORDER BY [E-mail]");
+            Assert.Equal(2, rows.Rows.Count);
+            DataRow alex = rows.Rows[0];
+            Assert.Equal("alexw@contoso.example", alex["Object Path"]);
+            Assert.Equal("Alex Wilber", alex["Object Name"]);
+            Assert.Equal("Alex Wilber", alex["Display Name"]);
+            Assert.Equal("AW", alex["Initials"]);
+            Assert.Equal("Sales", alex["Department"]);
+            Assert.Equal("Redmond", alex["City"]);
+            Assert.Equal(DBNull.Value, alex["Alias"]);
+            Assert.Equal(Stamp, alex["Timestamp"]);
+            Assert.Equal(1, Convert.ToInt32(alex["SessionIndex"]));
+            Assert.NotEqual(DBNull.Value, alex["CurrentDate"]);
+            Assert.Equal("Marketing", rows.Rows[1]["Department"]);
+
+            // A second run is the next session: its rows are told apart by SessionIndex.
+            RunInventory(sample, runspace, recipients);
+            Assert.Equal(2, Read("SELECT * FROM MailboxGeneral WHERE [SessionIndex] = 2").Rows.Count);
+            Assert.Equal(2, Valuestore.MailItemReportSessionIndex);
+            runspace.Dispose();
+        }
+
+        [Fact]
+        public void AttachmentsOfAMailboxAreListedOverEws()
+        {
+            Sample sample = new Sample();
+            Sample.GetSessionIndex("MailboxFolderAttachment", sql, ole, lite, 2);
+
+            sample.GetMailboxFolderAttachments(Admin, "pw", "MailboxFolderAttachment", "CN=alexw", "alexw@contoso.example", "Alex Wilber", null, sql, ole, lite, 2, Stamp).Wait();
+
+            DataTable rows = Read("SELECT * FROM MailboxFolderAttachment");
+            DataRow row = Assert.Single(rows.Rows.Cast<DataRow>());
+            Assert.Equal("Alex Wilber", row["Object Name"]);
+            Assert.Equal("Inbox", row["Folder Name"]);
+            Assert.Equal("budget.2026.pdf", row["Attachment Name"]);
+            Assert.Equal("pdf", row["Attachment Extension"]);
+        }
+
+        [Fact]
+        public void AMailboxThatIsNotThereAddsNoRowAndIsLogged()
+        {
+            Sample sample = new Sample();
+            Runspace runspace = Open(sample);
+            var recipients = new Dictionary<string, string[]> { { "nobody@contoso.example", new[] { "Nobody", "CN=nobody", "nobody", "Nobody" } } };
+
+            RunInventory(sample, runspace, recipients);
+            sample.GetMailboxFolderAttachments(Admin, "pw", "MailboxFolderAttachment", "CN=nobody", "nobody@contoso.example", "Nobody", null, sql, ole, lite, 2, Stamp).Wait();
+
+            Assert.Empty(Read("SELECT * FROM MailboxGeneral").Rows);
+            Assert.Empty(Read("SELECT * FROM MailboxFolderAttachment").Rows);
+            // EWS names the mailbox it could not reach.
+            Assert.Contains("ConnectExchService\tnobody@contoso.example::", LogText());
+            runspace.Dispose();
+        }
+
+        [Fact]
+        public void NoSessionOpensWithoutTheTenant()
+        {
+            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", Path.Combine(tenant, "missing"));
+            Runspace runspace;
+
+            Assert.False(new Sample().OpenRunspace(Admin, "pw", Url, out runspace, null, null));
+
+            Assert.Contains("OpenRunspace-PSRemotingTransportException", LogText());
+        }
+    }
+}
