@@ -12,7 +12,7 @@ namespace Tests.PelveraOfficeApplication
     // The export wizards and runners list a mailbox's folders through ExchangeMail (paths below the
     // root asked for, with the ids they later bind) and download items as MIME. The tenant folder is
     // process-wide: tests that set it share this collection.
-    [Collection("TenantFolder")]
+    [Collection("ErrorLog")]
     public class ExchangeMailTests : IDisposable
     {
         readonly string tenant = Path.Combine(Path.GetTempPath(), "tenant-" + Guid.NewGuid().ToString("N"));
