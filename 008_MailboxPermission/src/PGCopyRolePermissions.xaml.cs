@@ -11,7 +11,6 @@ using System.Windows.Controls;
 using Pelvera.Office.Application.Logging;
 using System.Windows.Forms;
 using System.Windows.Threading;
-using Azure.Identity;
 using Microsoft.Graph;
 
 namespace MailboxPermission

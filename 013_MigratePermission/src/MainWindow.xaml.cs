@@ -110,8 +110,8 @@ namespace MigratePermission
 
             objPgExchServer.LoadProfilesCmbox();
             // This moves the version selection one entry past the one chosen by LoadProfilesCmbox.
-            objPgExchServer.tbxExchangeVersion.SelectedIndex = objPgExchServer.tbxExchangeVersion.SelectedIndex + 1;
-            objPgExchServer.tbxExchangeVersion.SelectedItem = objPgExchServer.tbxExchangeVersion.SelectedIndex;
+            objPgExchServer.cmbExchVersion.SelectedIndex = objPgExchServer.cmbExchVersion.SelectedIndex + 1;
+            objPgExchServer.cmbExchVersion.SelectedItem = objPgExchServer.cmbExchVersion.SelectedIndex;
             btnBack.IsEnabled = false;
             frmPromoteWindow.Navigate(objPgExchServer);
             
@@ -130,7 +130,7 @@ namespace MigratePermission
 
                 // The password box is refilled because a PasswordBox does not keep its value
                 // across navigation.
-                objPgExchServer.txtExchPassword.Password = ExchPassword;
+                objPgExchServer.pwdPassword.Password = ExchPassword;
                 frmPromoteWindow.Navigate(objPgExchServer);
             }
 
@@ -157,9 +157,9 @@ namespace MigratePermission
 
             if (index == 0)
             {
-                objPgExchServer.errorControl.Visibility = Visibility.Hidden;
-                objPgExchServer.Exchangecontrol.Visibility = Visibility.Hidden;
-                objPgExchServer.errorImage.Visibility = Visibility.Hidden;
+                objPgExchServer.imgFailed.Visibility = Visibility.Hidden;
+                objPgExchServer.imgSuccess.Visibility = Visibility.Hidden;
+                objPgExchServer.imgFailed.Visibility = Visibility.Hidden;
 
                 // If any connection field differs from the values used in the last successful
                 // connect, the cached status is dropped, which forces the credentials to be
@@ -170,11 +170,11 @@ namespace MigratePermission
 
                     if (ExchServerName != Tenandiniatname[0])
                         objPgExchServer.serverInfo.ConnectStatus = false;
-                    else if (ExchUserName != objPgExchServer.txtExchUsernName.Text)
+                    else if (ExchUserName != objPgExchServer.cmbUserName.Text)
                         objPgExchServer.serverInfo.ConnectStatus = false;
-                    else if (ExchPassword != objPgExchServer.txtExchPassword.Password)
+                    else if (ExchPassword != objPgExchServer.pwdPassword.Password)
                         objPgExchServer.serverInfo.ConnectStatus = false;
-                    else if (ExchVersion != objPgExchServer.tbxExchangeVersion.Text)
+                    else if (ExchVersion != objPgExchServer.cmbExchVersion.Text)
                         objPgExchServer.serverInfo.ConnectStatus = false;
 
                 }));
@@ -191,9 +191,9 @@ namespace MigratePermission
                 {
                     if (bIsValid)
                     {
-                        objPgExchServer.lblConnectedStatus.Content = "Connected";
-                        objPgExchServer.Exchangecontrol.Visibility = Visibility.Visible;
-                        objPgExchServer.errorControl.Visibility = Visibility.Hidden;
+                        objPgExchServer.lblConnectStatus.Content = "Connected";
+                        objPgExchServer.imgSuccess.Visibility = Visibility.Visible;
+                        objPgExchServer.imgFailed.Visibility = Visibility.Hidden;
                     }
                 }));
                 
@@ -229,15 +229,15 @@ namespace MigratePermission
                 btnBack.IsEnabled = true;
                 string[] TenandiniatName = objPgExchServer.txtExchServerName.Text.Trim().Split('.');
 
-                migratePermissions.ExchUserName = objPgExchServer.txtExchUsernName.Text.Trim();
-                ExchUserName = objPgExchServer.txtExchUsernName.Text.Trim();
-                migratePermissions.ExchPassword = objPgExchServer.txtExchPassword.Password.Trim();
-                ExchPassword = objPgExchServer.txtExchPassword.Password.Trim();
+                migratePermissions.ExchUserName = objPgExchServer.cmbUserName.Text.Trim();
+                ExchUserName = objPgExchServer.cmbUserName.Text.Trim();
+                migratePermissions.ExchPassword = objPgExchServer.pwdPassword.Password.Trim();
+                ExchPassword = objPgExchServer.pwdPassword.Password.Trim();
                 migratePermissions.ExchServerName = TenandiniatName[0];
                 ExchServerName = TenandiniatName[0];
                
-                migratePermissions.ExchVersion = objPgExchServer.tbxExchangeVersion.Text;
-                ExchVersion = objPgExchServer.tbxExchangeVersion.Text;
+                migratePermissions.ExchVersion = objPgExchServer.cmbExchVersion.Text;
+                ExchVersion = objPgExchServer.cmbExchVersion.Text;
                 
                 frmPromoteWindow.Navigate(migratePermissions);
                 btnNext.Content = "_Apply";
@@ -250,7 +250,7 @@ namespace MigratePermission
             else 
             {
 
-                if (migratePermissions.lstMailboxes.Items.Count == 0)
+                if (migratePermissions.dgMailboxPermissions.Items.Count == 0)
                 {
                     // This decrements only the parameter copy, so the field index stays advanced
                     // even after the empty-list warning.
@@ -258,7 +258,7 @@ namespace MigratePermission
                     System.Windows.MessageBox.Show("Add atleast one mailbox to migrate.", "Migrate Permission", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return;
                 }
-                if (migratePermissions.lstMailboxes.Items.Count > 0)
+                if (migratePermissions.dgMailboxPermissions.Items.Count > 0)
                 {
                     // The grid's table is captured here and passed on as the permission source for
                     // GetData.
@@ -297,11 +297,11 @@ namespace MigratePermission
 
                 if (ExchServerName != Tenandiniatname[0])
                     objPgExchServer.serverInfo.ConnectStatus = false;
-                else if (ExchUserName != objPgExchServer.txtExchUsernName.Text)
+                else if (ExchUserName != objPgExchServer.cmbUserName.Text)
                     objPgExchServer.serverInfo.ConnectStatus = false;
-                else if (ExchPassword != objPgExchServer.txtExchPassword.Password)
+                else if (ExchPassword != objPgExchServer.pwdPassword.Password)
                     objPgExchServer.serverInfo.ConnectStatus = false;
-                else if (ExchVersion != objPgExchServer.tbxExchangeVersion.Text)
+                else if (ExchVersion != objPgExchServer.cmbExchVersion.Text)
                     objPgExchServer.serverInfo.ConnectStatus = false;
 
             }));
@@ -309,10 +309,10 @@ namespace MigratePermission
             {
                 this.Dispatcher.Invoke((Action)(() =>
                 {
-                    objPgExchServer.GetExchangeVersion = objPgExchServer.tbxExchangeVersion.Text;
+                    objPgExchServer.GetExchangeVersion = objPgExchServer.cmbExchVersion.Text;
                     objPgExchServer.GetExchangeServerName = objPgExchServer.txtExchServerName.Text;
-                    objPgExchServer.GetExchangeUserName = objPgExchServer.txtExchUsernName.Text;
-                    objPgExchServer.GetExchangePassword = objPgExchServer.txtExchPassword.Password;
+                    objPgExchServer.GetExchangeUserName = objPgExchServer.cmbUserName.Text;
+                    objPgExchServer.GetExchangePassword = objPgExchServer.pwdPassword.Password;
                 }));
 
                 if (objPgExchServer.ValidateControls(objPgExchServer.GetExchangeVersion, objPgExchServer.GetExchangeServerName, objPgExchServer.GetExchangeUserName, objPgExchServer.GetExchangePassword))
@@ -322,10 +322,10 @@ namespace MigratePermission
 
                         this.Dispatcher.Invoke((Action)(() =>
                         {
-                            objPgExchServer.errorControl.Visibility = Visibility.Hidden;
-                            objPgExchServer.Exchangecontrol.Visibility = Visibility.Hidden;
-                            objPgExchServer.lblConnectedStatus.Content = "Connecting...";
-                            objPgExchServer.lblConnectedStatus.Foreground = System.Windows.Media.Brushes.Black;
+                            objPgExchServer.imgFailed.Visibility = Visibility.Hidden;
+                            objPgExchServer.imgSuccess.Visibility = Visibility.Hidden;
+                            objPgExchServer.lblConnectStatus.Content = "Connecting...";
+                            objPgExchServer.lblConnectStatus.Foreground = System.Windows.Media.Brushes.Black;
                             objPgExchServer.loadingControl.Visibility = System.Windows.Visibility.Visible;
                             
                         }));
@@ -388,21 +388,21 @@ namespace MigratePermission
                     // index is set directly because btnNext_Click did not advance it while
                     // validation was still pending.
                     index = 1;
-                    objPgExchServer.errorControl.Visibility = Visibility.Hidden;
+                    objPgExchServer.imgFailed.Visibility = Visibility.Hidden;
                     objPgExchServer.loadingControl.Visibility = Visibility.Hidden;
-                    objPgExchServer.Exchangecontrol.Visibility = Visibility.Visible;
-                    objPgExchServer.lblConnectedStatus.Content = "Connected";
+                    objPgExchServer.imgSuccess.Visibility = Visibility.Visible;
+                    objPgExchServer.lblConnectStatus.Content = "Connected";
                     string[] TenandiniatName = objPgExchServer.txtExchServerName.Text.Trim().Split('.');
 
-                    migratePermissions.ExchUserName = objPgExchServer.txtExchUsernName.Text.Trim();
-                    ExchUserName = objPgExchServer.txtExchUsernName.Text.Trim();
-                    migratePermissions.ExchPassword = objPgExchServer.txtExchPassword.Password.Trim();
-                    ExchPassword = objPgExchServer.txtExchPassword.Password.Trim();
+                    migratePermissions.ExchUserName = objPgExchServer.cmbUserName.Text.Trim();
+                    ExchUserName = objPgExchServer.cmbUserName.Text.Trim();
+                    migratePermissions.ExchPassword = objPgExchServer.pwdPassword.Password.Trim();
+                    ExchPassword = objPgExchServer.pwdPassword.Password.Trim();
                     migratePermissions.ExchServerName = TenandiniatName[0];
                     ExchServerName = TenandiniatName[0];
 
-                    migratePermissions.ExchVersion = objPgExchServer.tbxExchangeVersion.Text;
-                    ExchVersion = objPgExchServer.tbxExchangeVersion.Text;
+                    migratePermissions.ExchVersion = objPgExchServer.cmbExchVersion.Text;
+                    ExchVersion = objPgExchServer.cmbExchVersion.Text;
 
                     frmPromoteWindow.Navigate(migratePermissions);
                     btnNext.Content = "_Apply";
@@ -413,10 +413,10 @@ namespace MigratePermission
                 else
                 {
                     objPgExchServer.serverInfo.ConnectStatus = false;
-                    objPgExchServer.Exchangecontrol.Visibility = System.Windows.Visibility.Hidden;
-                    objPgExchServer.errorControl.Visibility = System.Windows.Visibility.Visible;
+                    objPgExchServer.imgSuccess.Visibility = System.Windows.Visibility.Hidden;
+                    objPgExchServer.imgFailed.Visibility = System.Windows.Visibility.Visible;
                     objPgExchServer.loadingControl.Visibility = System.Windows.Visibility.Hidden;
-                    objPgExchServer.lblConnectedStatus.Content = "Not Connected";
+                    objPgExchServer.lblConnectStatus.Content = "Not Connected";
                 }
             }));
 

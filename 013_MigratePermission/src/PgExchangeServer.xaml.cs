@@ -382,8 +382,7 @@ namespace MigratePermission
                             // name.
                             if (StoredCredential.Exists(UserName, StoredCredentialType.Windows))
                             {
-                                bool blnCredDeleted;
-                                blnCredDeleted = StoredCredential.Delete(UserName, StoredCredentialType.Windows);
+                                StoredCredential.Delete(UserName, StoredCredentialType.Windows);
                             }
                             // The profile is saved from the trimmed ExchUserName and ExchPassword
                             // properties set in InitServerConnInfoStructExchange, not from the
@@ -799,7 +798,7 @@ namespace MigratePermission
         private void cmbUserName_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             
-            ProfileManager pm = new ProfileManager();
+            MailExport.ProfileManager pm = new MailExport.ProfileManager();
             // SelectedValue is null when a name is typed rather than picked, and in that case the
             // password box is left as it is.
             if (cmbUserName.SelectedValue != null && pm.IsProfileExists(cmbUserName.SelectedValue.ToString()))
