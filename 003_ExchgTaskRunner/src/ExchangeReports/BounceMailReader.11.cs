@@ -19,7 +19,6 @@ using System.Threading.Tasks;
 using System.Web;
 using Microsoft.SharePoint.Client.UserProfiles;
 using Pelvera.Office.Application;
-using Pelvera.Office.Application.Common.Ini;
 using Logging = Pelvera.Office.Application.Logging;
 using ErrorLog = Pelvera.Office.Application.Logging.ErrorLog;
 using static MailSuite.Support.Common;

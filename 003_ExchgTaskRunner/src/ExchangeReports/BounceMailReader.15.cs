@@ -12,8 +12,6 @@ using ExchgTaskRunner;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Globalization;
-using Pelvera.Office.Application.LicenseManager;
-using Pelvera.Software.Strong.AccessManager.Extensions;
 
 namespace ExchangeReports
 {

@@ -20,7 +20,6 @@ using System.Security.Policy;
 using System.Web;
 using Newtonsoft.Json;
 using Label = System.Windows.Forms.Label;
-using Pelvera.Office.Application.Logging.OperationLog;
 
 namespace ExchangeReports {
     internal partial class BounceMailReader {

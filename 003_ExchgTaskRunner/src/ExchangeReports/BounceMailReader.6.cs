@@ -12,7 +12,6 @@ using System.Windows.Forms;
 using Microsoft.Exchange.WebServices.Data;
 using Microsoft.SharePoint.Client;
 using SPOnlineReporter;
-using SPOnlineReporter.Functions;
 using System.Net;
 using Pelvera.Office.Application.Logging;
 using Newtonsoft.Json;

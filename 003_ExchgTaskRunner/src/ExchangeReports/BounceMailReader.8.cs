@@ -51,7 +51,7 @@ namespace ExchangeReports
                 // The two connections not used for this kind are only passed so the existence
                 // check has an argument for each kind. The last argument selects which one it
                 // tests.
-                if (!this.DoesTableExistInDatabase(text, sqlConnection, oleDbConnection, sqliteConnection, 0))
+                if (!DoesTableExistInDatabase(text, sqlConnection, oleDbConnection, sqliteConnection, 0))
                 {
                     // The column order here must match the thirteen positional values in the
                     // insert below, because that insert names no columns.
@@ -75,7 +75,7 @@ namespace ExchangeReports
                 global::System.Data.SqlClient.SqlConnection sqlConnection2 = (global::System.Data.SqlClient.SqlConnection)obj2;
                 global::System.Data.OleDb.OleDbConnection oleDbConnection2 = new global::System.Data.OleDb.OleDbConnection();
                 global::System.Data.SQLite.SQLiteConnection sqliteConnection2 = new global::System.Data.SQLite.SQLiteConnection();
-                if (!this.DoesTableExistInDatabase(text, sqlConnection2, oleDbConnection2, sqliteConnection2, 1))
+                if (!DoesTableExistInDatabase(text, sqlConnection2, oleDbConnection2, sqliteConnection2, 1))
                 {
                     using (global::System.Data.SqlClient.SqlCommand sqlCommand = new global::System.Data.SqlClient.SqlCommand("CREATE TABLE " + text + " ([User Name] [nvarchar](max) NULL, [Display Name][nvarchar](max) NULL, [Identity][nvarchar](max) NULL, [Alias] [nvarchar](max)  NULL, [Location] [nvarchar](max) NULL, [Mail Address] [nvarchar](max) NULL, [Account Disabled] [nvarchar](max) NULL, [Created Date] [datetime] NULL, [Mailbox When Created] [datetime] NULL, [Modified Date] [datetime] NULL, [IsShared] [nvarchar](max) NULL, [MSession IndexID] [int] NULL, [Refreshed On] [datetime] NULL)", sqlConnection2))
                     {
@@ -95,7 +95,7 @@ namespace ExchangeReports
                 global::System.Data.SqlClient.SqlConnection sqlConnection3 = new global::System.Data.SqlClient.SqlConnection();
                 global::System.Data.OleDb.OleDbConnection oleDbConnection3 = new global::System.Data.OleDb.OleDbConnection();
                 global::System.Data.SQLite.SQLiteConnection connectionObj = (global::System.Data.SQLite.SQLiteConnection)obj2;
-                if (!this.DoesTableExistInDatabase(text, sqlConnection3, oleDbConnection3, connectionObj, num3))
+                if (!DoesTableExistInDatabase(text, sqlConnection3, oleDbConnection3, connectionObj, num3))
                 {
                     using (global::System.Data.SQLite.SQLiteCommand sQLiteCommand = new global::System.Data.SQLite.SQLiteCommand("CREATE TABLE " + text + " ([User Name] [nvarchar] NULL, [Display Name][nvarchar] NULL, [Identity][nvarchar] NULL, [Alias] [nvarchar]  NULL, [Location] [nvarchar] NULL, [Mail Address] [nvarchar] NULL, [Account Disabled] [nvarchar] NULL, [Created Date] [datetime] NULL, [Mailbox When Created] [datetime] NULL, [Modified Date] [datetime] NULL, [IsShared] [nvarchar] NULL, [MSession IndexID] [int] NULL, [Refreshed On] [datetime] NULL)", connectionObj))
                     {
@@ -305,17 +305,6 @@ namespace ExchangeReports
             }
         }
 
-        private static void AddInsertParameters(global::System.Data.Common.DbCommand command, object[] values)
-        {
-            for (int i = 0; i < values.Length; i++)
-            {
-                global::System.Data.Common.DbParameter parameter = command.CreateParameter();
-                parameter.ParameterName = "@p" + i;
-                parameter.Value = values[i] ?? global::System.DBNull.Value;
-                command.Parameters.Add(parameter);
-            }
-        }
-
         /// <summary>
         /// Reads the highest stored session number, makes sure the table exists, runs the
         /// enumeration, and then exports the shared mailboxes of SessionID sorted by user name.
@@ -386,7 +375,7 @@ namespace ExchangeReports
                     global::System.Data.SqlClient.SqlConnection sqlConnection2 = (global::System.Data.SqlClient.SqlConnection)obj;
                     global::System.Data.OleDb.OleDbConnection myaccessConnection = new global::System.Data.OleDb.OleDbConnection();
                     global::System.Data.SQLite.SQLiteConnection connectionObj = new global::System.Data.SQLite.SQLiteConnection();
-                    if (!this.DoesTableExistInDatabase(text, sqlConnection2, myaccessConnection, connectionObj, 1))
+                    if (!DoesTableExistInDatabase(text, sqlConnection2, myaccessConnection, connectionObj, 1))
                     {
                         using (global::System.Data.SqlClient.SqlCommand sqlCommand2 = new global::System.Data.SqlClient.SqlCommand("CREATE TABLE " + text + " ([User Name] [nvarchar](max) NULL, [Display Name][nvarchar](max) NULL, [Identity][nvarchar](max) NULL, [Alias] [nvarchar](max)  NULL, [Location] [nvarchar](max) NULL, [Mail Address] [nvarchar](max) NULL, [Account Disabled] [nvarchar](max) NULL, [Created Date] [datetime] NULL, [Mailbox When Created] [datetime] NULL, [Modified Date] [datetime] NULL, [IsShared] [nvarchar](max) NULL, [MSession IndexID] [int] NULL, [Refreshed On] [datetime] NULL)", sqlConnection2))
                         {
@@ -399,7 +388,7 @@ namespace ExchangeReports
                     global::System.Data.SqlClient.SqlConnection myConnection = new global::System.Data.SqlClient.SqlConnection();
                     global::System.Data.OleDb.OleDbConnection myaccessConnection2 = new global::System.Data.OleDb.OleDbConnection();
                     global::System.Data.SQLite.SQLiteConnection connectionObj2 = (global::System.Data.SQLite.SQLiteConnection)obj;
-                    if (!this.DoesTableExistInDatabase(text, myConnection, myaccessConnection2, connectionObj2, num2))
+                    if (!DoesTableExistInDatabase(text, myConnection, myaccessConnection2, connectionObj2, num2))
                     {
                         using (global::System.Data.SQLite.SQLiteCommand sQLiteCommand2 = new global::System.Data.SQLite.SQLiteCommand("CREATE TABLE " + text + " ([User Name] [nvarchar] NULL, [Display Name][nvarchar] NULL, [Identity][nvarchar] NULL, [Alias] [nvarchar]  NULL, [Location] [nvarchar] NULL, [Mail Address] [nvarchar] NULL, [Account Disabled] [nvarchar] NULL, [Created Date] [datetime] NULL, [Mailbox When Created] [datetime] NULL, [Modified Date] [datetime] NULL, [IsShared] [nvarchar] NULL, [MSession IndexID] [int] NULL, [Refreshed On] [datetime] NULL)", connectionObj2))
                         {

@@ -94,11 +94,11 @@ namespace ExchgTaskRunner
                         break;
                     case "ConvRep":
 
-                        // Only these four response-time reports run through RunReportAsync. Every
+                        // Only these four response-time reports run through MailAnalyticsReports. Every
                         // other ConvRep report name falls through to LoadSettings.
                         if (reportDetails.ReportName == "Resp_Time_Summary" || reportDetails.ReportName == "ResponseTimeSummaryDistributionGroup" || reportDetails.ReportName == "Response_Time_Shared_Mailbox_Summary" || reportDetails.ReportName == "ResponseTimeformailsfromExternalusers")
                         {
-                            await RunReportAsync();
+                            await MailAnalyticsReports();
                         }
                         else
                         {
@@ -106,50 +106,50 @@ namespace ExchgTaskRunner
                         }
                         break;
                     case "mailbox1":
-                        await RunTaskAsync();
+                        await tabsbgworker_DoWork(sender, e);
                         break;
                     case "mailitem1":
                         // MI12 and MI13 need their extra mail item inputs gathered before
-                        // RunSettingsAsync runs, so this call must stay ahead of it.
+                        // MailItemReport runs, so this call must stay ahead of it.
                         if (ExchgTaskRunner.ReportId == "MI12" || ExchgTaskRunner.ReportId == "MI13")
                         {
                             GetMailItemInputDetails2();
                         }
-                        await RunSettingsAsync();
+                        await MailItemReport();
                         break;
                     case "groups1":
-                        await LoadReportAsync();
+                        await DistributionGroupReport();
                         break;
                     case "publicfolders1":
-                        await MailReportAsync();
+                        await PublicFolderReport();
                         break;
                     case "contacts1":
-                        await ExportReportAsync();
+                        await MailContactReport();
                         break;
                     case "users1":
-                        await SaveSettingsAsync();
+                        await MailUserReport();
                         break;
                     // Both licence categories share one handler, which is told which report to
                     // produce by the report name.
                     case "license1":
                     case "license2":
-                        await ProcessReportAsync(reportDetails.ReportName);
+                        await LicenseReport(reportDetails.ReportName);
                         break;
                     case "mailboxstats1":
-                        await CollectDataAsync();
+                        await OtherReport();
                         break;
                     case "SecurityImpactReport":
-                        await RunReportAsync3();
+                        await MailboxConnectionCheck();
                         break;
                     // These mail volume, size, attachment, growth and resource mailbox categories
-                    // share RunReportAsync with the ConvRep response-time reports.
+                    // share MailAnalyticsReports with the ConvRep response-time reports.
                     case "lstMailVolumeReport":
                     case "lstMailSizeReport":
                     case "lstMailAttachmentReports":
                     case "lstMailGrowthReport":
                     case "ResMBReports":
 
-                        await RunReportAsync();
+                        await MailAnalyticsReports();
                         break;
                     case "OneDrive":
                         await ExecuteTaskAsync();
@@ -179,7 +179,7 @@ namespace ExchgTaskRunner
         }
         /// <summary>
         /// Copies the credentials, report identity and database settings into both this form and
-        /// the shared Valuestore, then calls NotifyAsync. It is scoped to all mailboxes with no
+        /// the shared Valuestore, then calls GetInfoForTabs. It is scoped to all mailboxes with no
         /// recipient list.
         /// </summary>
         public async Task MailboxConnectionCheck()
@@ -199,7 +199,7 @@ namespace ExchgTaskRunner
                 ReportId = reportIdKey;
                 ReportCategory = reportCategory;
                 ReportName = reportHeader;
-                // The Valuestore copies must be set before NotifyAsync, since later calls read the
+                // The Valuestore copies must be set before GetInfoForTabs, since later calls read the
                 // account and report identity from there.
                 MailSuite.Support.Valuestore.ReportId = ReportId;
                 MailSuite.Support.Valuestore.ReportCategory = ReportCategory;
@@ -214,7 +214,7 @@ namespace ExchgTaskRunner
                 SqlUserName = MailSuite.Support.Valuestore.SqlUserName;
                 SqlPassword = MailSuite.Support.Valuestore.SqlPassword;
                 DBType = MailSuite.Support.Valuestore.DBType;
-                await NotifyAsync();
+                await GetInfoForTabs();
             }
             catch (Exception ex)
             {

@@ -5,6 +5,7 @@ using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Threading.Tasks;
 using MailSuite.Support;
 using NormeBex;
 using Pelvera.Office.Application.Logging;
@@ -17,11 +18,10 @@ namespace ExchgTaskRunner
         /// <summary>
         /// Runs the whole collection pass for one scheduled report: opens the report database and a
         /// PowerShell session, lists recipients when AllMailboxes is set, fills each report table,
-        /// and keeps the status label and progress bar current. As an async void method it returns
-        /// to its caller at the first awaited mail item call, so callers cannot wait for it or
-        /// catch its exceptions; every failure is written to the error log instead.
+        /// and keeps the status label and progress bar current. Every failure is written to the
+        /// error log.
         /// </summary>
-        private async void DisplayProgressMessages()
+        private async Task DisplayProgressMessages()
         {
             string key = string.Empty;
             string container = string.Empty;

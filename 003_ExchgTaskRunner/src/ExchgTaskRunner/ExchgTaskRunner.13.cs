@@ -10,6 +10,7 @@ using System.Windows.Forms;
 using Pelvera.Office.Application;
 using Pelvera.ReportServices;
 using Pelvera.Office.Application.Logging;
+using DataBaseType = MailSuite.Support.DBType;
 
 namespace ExchgTaskRunner
 {

@@ -70,7 +70,7 @@ namespace ExchgTaskRunner
                 short num2 = 0;
                 // The result is a SqlConnection, an OleDbConnection or a SQLiteConnection. Later
                 // branches tell them apart by the text of ToString().
-                object settings = databaseSettings.GetSqlServerSettingsFromXML(str1, out num1, out str2, out str3, out str4, out num2, tenantName);
+                object settings = databaseSettings.GetSqlServerSettingsFromXML(str1, ref num1, ref str2, ref str3, ref str4, ref num2, tenantName);
 
                 NetworkCredential NetCredos;
                 SecureString serstradmin;

@@ -9,7 +9,6 @@ using Microsoft.Online.SharePoint.TenantAdministration;
 using Microsoft.Online.SharePoint.TenantManagement;
 using Microsoft.SharePoint.Client;
 using Newtonsoft.Json;
-using VSS;
 using Pelvera.Office.Application;
 
 
