@@ -94,7 +94,7 @@ namespace Mail_Analytics
                         System.Management.Automation.Runspaces.WSManConnectionInfo connectionInfo = null;
                         if (!Valuestore.UseMFA)
                         {
-                            Common.OpenRunspace(Valuestore.UserName, Valuestore.Password, Valuestore.Url, out runspace, connectionInfo);
+                            Common.OpenRunspace(Valuestore.UserName, Valuestore.Password, Valuestore.Url, out runspace, connectionInfo, "");
                             if (runspace.RunspaceStateInfo.State == System.Management.Automation.Runspaces.RunspaceState.Closed)
                                 runspace.Open();
                         }
@@ -106,7 +106,7 @@ namespace Mail_Analytics
                             // once.
                             if (Valuestore.RegularRunspace == null)
                             {
-                                Common.ConnectToMFA(ref exchangeAdminEmail, out runspace);
+                                Common.ConnectToMFA(ref exchangeAdminEmail, out runspace, "");
                                 Valuestore.RegularRunspace = runspace;
                             }
                             else

@@ -8,7 +8,6 @@ using System.Data.SQLite;
 using System.Linq;
 using System.Text;
 using System.Windows;
-using MailSuite.Auditing;
 using MailSuite.Support;
 using Pelvera.Office.Application.Logging;
 using System.Data.SqlTypes;

@@ -12,7 +12,6 @@ using Pelvera.Office.Application.Logging;
 using Microsoft.Exchange.WebServices.Data;
 using MailSuite.Support;
 using System.Text.RegularExpressions;
-using ExchangeMailExtractor;
 using System.Collections.Concurrent;
 #endregion
 
@@ -473,10 +472,10 @@ namespace Mail_Analytics
                     longestText = string.Empty;
                     // The same day, hour and minute counters are passed to all three calls and are
                     // reset only once per responder, before the first call.
-                    mwA0iZ(ref durationDays, ref durationHours, ref durationMinutes, longest, ref longestText);
+                    ConverttoDay(ref durationDays, ref durationHours, ref durationMinutes, longest, ref longestText);
                     shortestText = string.Empty;
-                    mwA0iZ(ref durationDays, ref durationHours, ref durationMinutes, shortest, ref shortestText);
-                    mwA0iZ(ref durationDays, ref durationHours, ref durationMinutes, distintusr.average, ref averageText);
+                    ConverttoDay(ref durationDays, ref durationHours, ref durationMinutes, shortest, ref shortestText);
+                    ConverttoDay(ref durationDays, ref durationHours, ref durationMinutes, distintusr.average, ref averageText);
                     DataRow averageRow = averageTable.NewRow();
                     averageRow["Mailbox Address"] = groupAddress;
                     averageRow["Mailbox Name"] = groupName;
@@ -527,7 +526,7 @@ namespace Mail_Analytics
             durationHours = 0;
             durationMinutes = 0;
             string summaryAverage = string.Empty;
-            mwA0iZ(ref durationDays, ref durationHours, ref durationMinutes, overallAverage, ref summaryAverage);
+            ConverttoDay(ref durationDays, ref durationHours, ref durationMinutes, overallAverage, ref summaryAverage);
             // Exactly one summary row is written per call, even when the group had no mails, in
             // which case every count is zero.
             DataRow summaryRow = nc.NewRow();

@@ -1,5 +1,3 @@
-using DIReports.InboxConversation_AnalyticsReport;
-using DIReports.Support;
 using MailSuite.Support;
 using Microsoft.Exchange.WebServices.Data;
 using Microsoft.Graph;

@@ -12,7 +12,6 @@ using Pelvera.Office.Application.Logging;
 
 using MailArchiver;
 using Microsoft.Exchange.WebServices.Data;
-using Pelvera.Office.ManageMailbox;
 using System.Globalization;
 using MailSuite.Support;
 

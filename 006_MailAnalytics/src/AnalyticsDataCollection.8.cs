@@ -33,15 +33,15 @@ namespace Mail_Analytics
                 // The hour column headers in these statements have to match the names
                 // UpdateColoumInDatatable builds for H1 to H24, because the DataTable row is
                 // written against this table.
-                if (Valuestore.DBType == DBType.Access)
+                if (Valuestore.DBType == (short)DBType.Access)
                 {
                     tableQuery = "create table tblMailFoldersTimeHoursVolumeCount([Mailbox Name] LONGTEXT, [Email Address] LONGTEXT, [Folder Path] LONGTEXT, [Folder Name] LONGTEXT, [Date] LONGTEXT, [00:00 to 00:59] double, [01:00 to 01:59] double, [02:00 to 02:59] double, [03:00 to 03:59] double, [04:00 to 04:59] double, [05:00 to 05:59] double, [06:00 to 06:59] double, [07:00 to 07:59] double, [08:00 to 08:59] double, [09:00 to 09:59] double, [10:00 to 10:59] double, [11:00 to 11:59] double, [12:00 to 12:59] double, [13:00 to 13:59] double, [14:00 to 14:59] double, [15:00 to 15:59] double, [16:00 to 16:59] double, [17:00 to 17:59] double, [18:00 to 18:59] double, [19:00 to 19:59] double, [20:00 to 20:59] double, [21:00 to 21:59] double, [22:00 to 22:59] double, [23:00 to 23:59] double, [Total Mail Count] integer, [SessionIndex] integer, [CurrentDate] datetime)";
                 }
-                else if (Valuestore.DBType == DBType.MSSQLServer)
+                else if (Valuestore.DBType == (short)DBType.MSSQLServer)
                 {
                     tableQuery = "create table tblMailFoldersTimeHoursVolumeCount([Mailbox Name] nvarchar(max), [Email Address] nvarchar(max), [Folder Path] nvarchar(max), [Folder Name] nvarchar(max), [Date] nvarchar(max), [00:00 to 00:59] float, [01:00 to 01:59] float, [02:00 to 02:59] float, [03:00 to 03:59] float, [04:00 to 04:59] float, [05:00 to 05:59] float, [06:00 to 06:59] float, [07:00 to 07:59] float, [08:00 to 08:59] float, [09:00 to 09:59] float, [10:00 to 10:59] float, [11:00 to 11:59] float, [12:00 to 12:59] float, [13:00 to 13:59] float, [14:00 to 14:59] float, [15:00 to 15:59] float, [16:00 to 16:59] float, [17:00 to 17:59] float, [18:00 to 18:59] float, [19:00 to 19:59] float, [20:00 to 20:59] float, [21:00 to 21:59] float, [22:00 to 22:59] float, [23:00 to 23:59] float, [Total Mail Count] int, [SessionIndex] int, [CurrentDate] datetime)";
                 }
-                else if (Valuestore.DBType == DBType.SQLite)
+                else if (Valuestore.DBType == (short)DBType.SQLite)
                 {
                     tableQuery = "create table tblMailFoldersTimeHoursVolumeCount([Mailbox Name] nvarchar, [Email Address] nvarchar, [Folder Path] nvarchar, [Folder Name] nvarchar, [Date] nvarchar, [00:00 to 00:59] float, [01:00 to 01:59] float, [02:00 to 02:59] float, [03:00 to 03:59] float, [04:00 to 04:59] float, [05:00 to 05:59] float, [06:00 to 06:59] float, [07:00 to 07:59] float, [08:00 to 08:59] float, [09:00 to 09:59] float, [10:00 to 10:59] float, [11:00 to 11:59] float, [12:00 to 12:59] float, [13:00 to 13:59] float, [14:00 to 14:59] float, [15:00 to 15:59] float, [16:00 to 16:59] float, [17:00 to 17:59] float, [18:00 to 18:59] float, [19:00 to 19:59] float, [20:00 to 20:59] float, [21:00 to 21:59] float, [22:00 to 22:59] float, [23:00 to 23:59] float, [Total Mail Count] int, [SessionIndex] int, [CurrentDate] datetime)";
                 }
@@ -245,15 +245,15 @@ namespace Mail_Analytics
                 {
                     xaWpf = "tblMailFoldersTimeDailyVolumeCount";
                     string tableQuery = string.Empty;
-                    if (Valuestore.DBType == DBType.Access)
+                    if (Valuestore.DBType == (short)DBType.Access)
                     {
                         tableQuery = "create table tblMailFoldersTimeDailyVolumeCount([Mailbox Name] LONGTEXT, [Email Address] LONGTEXT, [Folder Path] LONGTEXT, [Folder Name] LONGTEXT, [Date] LONGTEXT, [Total Mail Count] integer, [SessionIndex] integer, [CurrentDate] datetime)";
                     }
-                    else if (Valuestore.DBType == DBType.MSSQLServer)
+                    else if (Valuestore.DBType == (short)DBType.MSSQLServer)
                     {
                         tableQuery = "create table tblMailFoldersTimeDailyVolumeCount([Mailbox Name] nvarchar(max), [Email Address] nvarchar(max), [Folder Path] nvarchar(max), [Folder Name] nvarchar(max), [Date] nvarchar(max), [Total Mail Count] int, [SessionIndex] int, [CurrentDate] datetime)";
                     }
-                    else if (Valuestore.DBType == DBType.SQLite)
+                    else if (Valuestore.DBType == (short)DBType.SQLite)
                     {
                         tableQuery = "create table tblMailFoldersTimeDailyVolumeCount([Mailbox Name] nvarchar, [Email Address] nvarchar, [Folder Path] nvarchar, [Folder Name] nvarchar, [Date] nvarchar, [Total Mail Count] int, [SessionIndex] int, [CurrentDate] datetime)";
                     }
@@ -264,15 +264,15 @@ namespace Mail_Analytics
                 {
                     xaWpf = "tblMailFoldersTimeWeeklyVolumeCount";
                     string tableQuery = string.Empty;
-                    if (Valuestore.DBType == DBType.Access)
+                    if (Valuestore.DBType == (short)DBType.Access)
                     {
                         tableQuery = "create table tblMailFoldersTimeWeeklyVolumeCount([Mailbox Name] LONGTEXT, [Email Address] LONGTEXT, [Folder Path] LONGTEXT, [Folder Name] LONGTEXT, [Date] LONGTEXT, [Total Mail Count] integer, [SessionIndex] integer, [CurrentDate] datetime)";
                     }
-                    else if (Valuestore.DBType == DBType.MSSQLServer)
+                    else if (Valuestore.DBType == (short)DBType.MSSQLServer)
                     {
                         tableQuery = "create table tblMailFoldersTimeWeeklyVolumeCount([Mailbox Name] nvarchar(max), [Email Address] nvarchar(max), [Folder Path] nvarchar(max), [Folder Name] nvarchar(max), [Date] nvarchar(max), [Total Mail Count] int, [SessionIndex] int, [CurrentDate] datetime)";
                     }
-                    else if (Valuestore.DBType == DBType.SQLite)
+                    else if (Valuestore.DBType == (short)DBType.SQLite)
                     {
                         tableQuery = "create table tblMailFoldersTimeWeeklyVolumeCount([Mailbox Name] nvarchar, [Email Address] nvarchar, [Folder Path] nvarchar, [Folder Name] nvarchar, [Date] nvarchar, [Total Mail Count] int, [SessionIndex] int, [CurrentDate] datetime)";
                     }
@@ -486,15 +486,15 @@ namespace Mail_Analytics
 
 
                 string tableQuery = string.Empty;
-                if (Valuestore.DBType == DBType.Access)
+                if (Valuestore.DBType == (short)DBType.Access)
                 {
                     tableQuery = "create table tblMailFoldersTimeDayOfWeekVolumeCount([Mailbox Name] LONGTEXT, [Email Address] LONGTEXT, [Folder Path] LONGTEXT, [Folder Name] LONGTEXT, [Date] LONGTEXT, [Average on Sunday] double, [Average on Monday] double, [Average on Tuesday] double, [Average on Wednesday] double, [Average on Thursday] double, [Average on Friday] double, [Average on Saturday] double, [SessionIndex] integer, [CurrentDate] datetime)";
                 }
-                else if (Valuestore.DBType == DBType.MSSQLServer)
+                else if (Valuestore.DBType == (short)DBType.MSSQLServer)
                 {
                     tableQuery = "create table tblMailFoldersTimeDayOfWeekVolumeCount([Mailbox Name] nvarchar(max), [Email Address] nvarchar(max), [Folder Path] nvarchar(max), [Folder Name] nvarchar(max), [Date] nvarchar(max), [Average on Sunday] float, [Average on Monday] float, [Average on Tuesday] float, [Average on Wednesday] float, [Average on Thursday] float, [Average on Friday] float, [Average on Saturday] float, [SessionIndex] int, [CurrentDate] datetime)";
                 }
-                else if (Valuestore.DBType == DBType.SQLite)
+                else if (Valuestore.DBType == (short)DBType.SQLite)
                 {
                     tableQuery = "create table tblMailFoldersTimeDayOfWeekVolumeCount([Mailbox Name] nvarchar, [Email Address] nvarchar, [Folder Path] nvarchar, [Folder Name] nvarchar, [Date] nvarchar, [Average on Sunday] float, [Average on Monday] float, [Average on Tuesday] float, [Average on Wednesday] float, [Average on Thursday] float, [Average on Friday] float, [Average on Saturday] float, [SessionIndex] int, [CurrentDate] datetime)";
                 }

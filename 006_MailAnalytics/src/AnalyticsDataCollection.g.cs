@@ -76,7 +76,7 @@ namespace Mail_Analytics
                                         }
                                         if (folderlist1.FindFolders(folderView).TotalCount > 0)
                                         {
-                                            GetAllSubfolder(folderlist1, ref folderlist);
+                                            GetSubFOlders(folderlist1, ref folderlist);
                                         }
                                     }
                                     catch (Exception ex)
@@ -102,7 +102,7 @@ namespace Mail_Analytics
                                         }
                                         if (folderlist2.FindFolders(folderView).TotalCount > 0 && MailSuite.Support.Valuestore.IsSubfoldersIncluded)
                                         {
-                                            GetAllSubfolder(folderlist2, ref folderlist);
+                                            GetSubFOlders(folderlist2, ref folderlist);
                                         }
                                     }
                                     catch (Exception ex)

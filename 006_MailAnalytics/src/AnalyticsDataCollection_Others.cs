@@ -45,15 +45,15 @@ namespace Mail_Analytics
                 String strSQL = String.Empty;
                 // The column types differ per backend, for example LONGTEXT for Access and
                 // nvarchar(max) for SQL Server. Any other DBType leaves strSQL empty.
-                if (Valuestore.DBType == DBType.MsAccess)
+                if (Valuestore.DBType == (short)DBType.MSAccess)
                 {
                     strSQL = "create table tblRoomEvents_1([Mailbox Name] LONGTEXT, [Email Address] LONGTEXT, [Subject] LONGTEXT, [Organizer] LONGTEXT, [Created Date] DateTime, [Start Date] DateTime, [End Date] DateTime, [Duration (in Hours)] LONGTEXT, [Location] LONGTEXT, [Required Attendees] LONGTEXT, [Optional Attendees] LONGTEXT, [Is Reminder Set] LONGTEXT, [Reminder Date] DateTime, [Is Recurring] LONGTEXT, [SessionIndex] integer, [CurrentDate] datetime)";
                 }
-                else if (Valuestore.DBType == DBType.SQLServer)
+                else if (Valuestore.DBType == (short)DBType.SQLServer)
                 {
                     strSQL = "create table tblRoomEvents_1([Mailbox Name] nvarchar(max), [Email Address] nvarchar(max), [Subject] nvarchar(max), [Organizer] nvarchar(max), [Created Date] datetime, [Start Date] datetime, [End Date] datetime, [Duration (in Hours)] nvarchar(max), [Location] nvarchar(max), [Required Attendees] nvarchar(max), [Optional Attendees] nvarchar(max), [Is Reminder Set] nvarchar(max), [Reminder Date] datetime, [Is Recurring] nvarchar(max), [SessionIndex] int, [CurrentDate] datetime)";
                 }
-                else if (Valuestore.DBType == DBType.MySQLite)
+                else if (Valuestore.DBType == (short)DBType.SQLite)
                 {
                     strSQL = "create table tblRoomEvents_1([Mailbox Name] nvarchar, [Email Address] nvarchar, [Subject] nvarchar, [Organizer] nvarchar, [Created Date] datetime, [Start Date] datetime, [End Date] datetime, [Duration (in Hours)] nvarchar, [Location] nvarchar, [Required Attendees] nvarchar, [Optional Attendees] nvarchar, [Is Reminder Set] nvarchar, [Reminder Date] datetime, [Is Recurring] nvarchar, [SessionIndex] int, [CurrentDate] datetime)";
                 }
@@ -174,15 +174,15 @@ namespace Mail_Analytics
                 xaWpf = "tblTopUsersONResourceMailBox";
                 String strSQL = String.Empty;
 
-                if (Valuestore.DBType == DBType.MsAccess)
+                if (Valuestore.DBType == (short)DBType.MSAccess)
                 {
                     strSQL = "create table tblTopUsersONResourceMailBox([Email Address] LONGTEXT,[Session Index] integer,[Current Date] DateTime,[Total count] integer,[DisplayName] LONGTEXT)";
                 }
-                else if (Valuestore.DBType == DBType.SQLServer)
+                else if (Valuestore.DBType == (short)DBType.SQLServer)
                 {
                     strSQL = "create table tblTopUsersONResourceMailBox([Email Address] nvarchar(Max),[Session Index] int,[Current Date] DateTime,[Total count] int,[DisplayName] nvarchar(Max))";
                 }
-                else if (Valuestore.DBType == DBType.MySQLite)
+                else if (Valuestore.DBType == (short)DBType.SQLite)
                 {
                     strSQL = "create table tblTopUsersONResourceMailBox([Email Address] nvarchar,[Session Index] int,[Current Date] DateTime,[Total count] int,[DisplayName] nvarchar)";
                 }
@@ -224,10 +224,10 @@ namespace Mail_Analytics
                                 emailaddress = emailaddress,
                                 DisplayName = DisplayName
                             };
-                            // nd is a field and is never cleared here, so attendees gathered by an
+                            // listEmailandDispName is a field and is never cleared here, so attendees gathered by an
                             // earlier call on this instance are counted again together with this
                             // mailbox's attendees.
-                            nd.Add(items);
+                            listEmailandDispName.Add(items);
                         }
                     }
                     catch (Exception ex)
@@ -238,11 +238,11 @@ namespace Mail_Analytics
                 }
                 //LINQ to query the above List of objects to find out the attendee.
 
-                if (nd.Count != 0)
+                if (listEmailandDispName.Count != 0)
                 {
                     // Grouping by both address and display name means one address seen with two
                     // different names yields two rows, each with its own count.
-                    var list = nd.GroupBy(g => new { g.emailaddress, g.DisplayName }).Select(g => new
+                    var list = listEmailandDispName.GroupBy(g => new { g.emailaddress, g.DisplayName }).Select(g => new
                     {
                         emailaddress = g.Key.emailaddress,
                         DisplayName = g.Key.DisplayName,

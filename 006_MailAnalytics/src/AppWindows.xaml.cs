@@ -16,7 +16,6 @@ using System.Web;
 using Microsoft.Exchange.WebServices.Data;
 using System.Security.Cryptography;
 using System.Windows.Documents;
-using SOPCommon;
 using NRProperty = System.Collections.Generic.KeyValuePair<string, System.Collections.Generic.Dictionary<string, string>>;
 using NRProperty_old = System.Collections.Generic.KeyValuePair<string, System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, string>>>;
 

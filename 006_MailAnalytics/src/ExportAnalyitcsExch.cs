@@ -17,8 +17,6 @@ using Pelvera.Office.Application;
 using Pelvera.ReportServices;
 using System.Windows.Controls.DataVisualization.Charting;
 using Pelvera.Office.Application.Logging;
-using OutlookAnalytics;
-using GraphAnalytics;
 using Chart = System.Windows.Controls.DataVisualization.Charting.Chart;
 using Title = System.Windows.Controls.DataVisualization.Title;
 

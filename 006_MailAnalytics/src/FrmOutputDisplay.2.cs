@@ -11,7 +11,6 @@ using System.Windows.Data;
 using System.Text;
 using Pelvera.Office.Application.Logging;
 using System.Threading;
-using Pelvera.Office.Common;
 using static Mail_Analytics.FrmOutputDisplay;
 using Microsoft.Exchange.WebServices.Data;
 using System.Linq;

@@ -21,9 +21,6 @@ using System.Net.Http.Headers;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using Graph = Microsoft.Graph;
-using Pelvera.Services;
-using AnalyticsOnSharePoint;
-using EnterpriseDNS;
 
 namespace Mail_Analytics
 {

@@ -1,5 +1,4 @@
 using MailboxPermission;
-using MailSuite.Helpers;
 using Microsoft.Exchange.WebServices.Data;
 using Microsoft.Win32;
 using System;
@@ -11,8 +10,6 @@ using System.Windows;
 using System.Windows.Controls;
 using SPOnlineReporter.RecipientPickers;
 using Mail_Analytics.Help;
-using SPOnlineReporter.RecipientPickers.Help;
-using SPOnlineReporter.RecipientPickers.ExchangeGroupPicker;
 using Microsoft.Win32.TaskScheduler;
 using static Pelvera.Office.Application.Logging.ErrorLog;
 using Newtonsoft.Json.Linq;
@@ -21,10 +18,7 @@ using Newtonsoft.Json;
 using System.Globalization;
 using System.Management.Automation;
 using PelveraTaskScheduler;
-using Pelvera.Common.Logger;
-using GraphUser;
 using System.Windows.Forms;
-using GraphGroups;
 
 namespace Mail_Analytics
 {

@@ -1,10 +1,5 @@
 using Mail_Analytics;
 using MailboxPermission;
-using MailPermission;
-using MailPermission.Support.Telemetry;
-using MailSuite.Support.Utility.AudioRecording;
-using MailSuite.Support.Utility.CustomProperties;
-using MailSuite.Support.Utility.Regularexprssions;
 using MailSuite.Support.Utility.WPF_UserControl.DateControl;
 using MailSuite.Support.Utility.WPF_UserControl.UserPicker;
 using Microsoft;

@@ -1,8 +1,6 @@
 using Microsoft.Exchange.WebServices.Data;
-using MsExchange;
 using MsO365;
 using Newtonsoft.Json;
-using PST;
 using System;
 using System.Collections.Generic;
 using System.Data;

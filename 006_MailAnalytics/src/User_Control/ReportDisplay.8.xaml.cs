@@ -6,7 +6,6 @@ using System.Windows.Media;         //do not comment,need for showing tooltip on
 using System.Windows.Threading;
 using Mail_Analytics.UI;
 using Microsoft.Win32;
-using MSEL;
 
 namespace Mail_Analytics.User_Control
 {

@@ -18,7 +18,6 @@ using Microsoft.Exchange.WebServices.Data;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Security;
 using System.Net.Http;
-using Pelvera.CloudAuthCore;
 using DataTable = System.Data.DataTable;
 using DataColumn = System.Data.DataColumn;
 using System.Dynamic;

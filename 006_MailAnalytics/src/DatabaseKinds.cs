@@ -1,0 +1,44 @@
+using MailSuite.Support;
+
+namespace Mail_Analytics
+{
+    // The report database's kind (Valuestore.DBType) under the names the analytics pieces use;
+    // each value is MailSuite.Support.DBType's.
+
+    public static class Database_Type
+    {
+        public const short Microsoft_Access = (short)DBType.Access;
+        public const short Microsoft_SQL = (short)DBType.SQLServer;
+        public const short SQLite = (short)DBType.SQLite;
+    }
+
+    public enum DBFormat : short
+    {
+        Access = DBType.Access,
+        MSSQL = DBType.SQLServer,
+        Sqlite = DBType.SQLite
+    }
+
+    public static class DataBaseType
+    {
+        public const short MSAccess = (short)DBType.Access;
+        public const short SqlServer = (short)DBType.SQLServer;
+        public const short SQLite = (short)DBType.SQLite;
+    }
+
+    public enum ConnectionAccessType : short
+    {
+        AccessConnection = DBType.Access,
+        MSSQLConnection = DBType.SQLServer
+    }
+
+    public static class Converters
+    {
+        public static class DBConnection
+        {
+            public const short MSHighEnd = (short)DBType.Access;
+            public const short SqlServer = (short)DBType.SQLServer;
+            public const short SQLite = (short)DBType.SQLite;
+        }
+    }
+}
