@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using PelveraTaskScheduler;
+using SPOnlineReporter;
+using Xunit;
+
+namespace Tests.SPOnlineReporter
+{
+    // The SharePoint task manager copies a task (CopyTask): the task's settings and user selections
+    // go to a folder of the new name, and the new task is scheduled like the old one, run as the
+    // account given, its runner started with the new name. The data folder is the one settings.xml
+    // names, which is process-wide.
+    [Collection("TenantFolder")]
+    public class CopyTaskTests : IDisposable
+    {
+        readonly string dir = Path.Combine(Path.GetTempPath(), "spocopy-" + Guid.NewGuid().ToString("N"));
+        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
+        readonly string saved;
+        readonly string tasks;
+
+        static readonly string[] Properties = { "DestinationUrl", "DestSpAuthenticationType", "DestWndUserName", "FedAuthUrl", "WndCredType", "ReportName", "ReportCategory", "ReportScope", "ScopeList", "IncludeODFilesChecked", "ExportChecked", "ExportPath", "PublishChecked", "PublishSameSite", "PublishDifferentSite", "PublishUrl", "PublishSpAuthenticationType", "PublishWndUserName", "PublishFedAuthUrl", "PublishWndCredType", "PublishLibraryName", "PublishFileName", "PublishFileFormat", "OverwriteConditions", "EmailChecked", "SmtpServer", "EmailFrom", "EmailTo", "EmailSubject", "EmailAttachmentFormat", "EmailCompressChecked", "EmailBodyText", "Description", "TenantName", "ExportOverwrite" };
+
+        public CopyTaskTests()
+        {
+            saved = File.Exists(config) ? File.ReadAllText(config) : null;
+            Directory.CreateDirectory(Path.GetDirectoryName(config));
+            new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", dir)))).Save(config);
+            tasks = Path.Combine(dir, "Task Settings", "SPOnlineReporter");
+            Directory.CreateDirectory(Path.Combine(tasks, "Weekly Sites"));
+        }
+
+        public void Dispose()
+        {
+            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void CopyKeepsTheSettingsAndSelectionsAndSchedulesTheNewTaskTheSameWay()
+        {
+            // The task as the wizard left it: its settings, a user selection and its schedule.
+            var settings = new DataTable("TaskProperties");
+            foreach (string p in Properties)
+                settings.Columns.Add(p);
+            DataRow row = settings.NewRow();
+            foreach (string p in Properties)
+                row[p] = p.EndsWith("Checked") || p.StartsWith("Publish") && (p.EndsWith("Site")) ? "False" : p.EndsWith("AuthenticationType") ? "0" : "";
+            row["DestinationUrl"] = "https://contoso.sharepoint.com/sites/hr";
+            row["ReportName"] = "siteinventory";
+            row["ReportCategory"] = "Inventory Reports";
+            row["ExportChecked"] = "True";
+            row["ExportPath"] = "/srv/reports/sites.csv";
+            row["TenantName"] = "contoso";
+            settings.Rows.Add(row);
+            settings.WriteXml(Path.Combine(tasks, "Weekly Sites", "Weekly Sites.xml"));
+            File.WriteAllText(Path.Combine(tasks, "Weekly Sites", "SelectedUsers.xml"), "<Users><User>adele@contoso.com</User></Users>");
+            var start = new DateTime(2026, 12, 21, 6, 30, 0);
+            var schedule = new ScheduleTaskSettings { ScheduleTaskName = "Weekly Sites", UserName = "CONTOSO\\old", EnableSchedule = true };
+            schedule.Actions = new List<ScheduleTaskAction> { new ScheduleTaskAction { ScheduleTaskRunnerAbsolutePath = "/opt/suite/SPTaskRunner.exe", ScheduleTaskRunnerArguments = "\"Weekly Sites\"" } };
+            schedule.Triggers = new List<ScheduleTrigger> { new ScheduleTrigger { ScheduleRunType = ScheduleTaskRunType.Weekly_Scheduler, StartDateTime = start, WeeksInterval = 2, SelectedWeekDays = "monday | friday", EnableSchedule = true } };
+            schedule.SaveTaskSettingsToXMLFile(Path.Combine(tasks, "Weekly Sites", "ScheduleDetails.xml"));
+
+            using (var copy = new CopyTask("Weekly Sites"))
+            {
+                Field(copy, "txtCopySaveAsValue").Text = "Weekly Sites Copy";
+                Field(copy, "txtCopyRunAs").Text = "CONTOSO\\svc-reports";
+                Field(copy, "txtCOpyPass").Text = "Secret-123";
+                typeof(CopyTask).GetMethod("btnOk_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(copy, new object[] { null, EventArgs.Empty });
+            }
+
+            string copied = Path.Combine(tasks, "Weekly Sites Copy");
+            XElement props = XDocument.Load(Path.Combine(copied, "Weekly Sites Copy.xml")).Root.Element("TaskProperties");
+            Assert.Equal("siteinventory", props.Element("ReportName").Value);
+            Assert.Equal("https://contoso.sharepoint.com/sites/hr", props.Element("DestinationUrl").Value);
+            Assert.Equal("/srv/reports/sites.csv", props.Element("ExportPath").Value);
+            Assert.Equal("<Users><User>adele@contoso.com</User></Users>", File.ReadAllText(Path.Combine(copied, "SelectedUsers.xml")));
+
+            ScheduleTaskSettings loaded = new ScheduleTaskSettings().LoadScheduleSettings("Weekly Sites Copy");
+            Assert.Equal("CONTOSO\\svc-reports", loaded.UserName);
+            Assert.Equal("\"Weekly Sites Copy\"", loaded.Actions[0].ScheduleTaskRunnerArguments);
+            Assert.EndsWith("SPTaskRunner.exe", loaded.Actions[0].ScheduleTaskRunnerAbsolutePath);
+            Assert.Equal(ScheduleTaskRunType.WEEKLY, loaded.Triggers[0].ScheduleRunType);
+            Assert.Equal(start, loaded.Triggers[0].StartDateTime);
+            Assert.Equal(2, loaded.Triggers[0].WeeksInterval);
+            Assert.Equal("MONDAY | FRIDAY", loaded.Triggers[0].SelectedWeekDays);
+        }
+
+        static TextBox Field(CopyTask form, string name)
+        {
+            return (TextBox)typeof(CopyTask).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        }
+    }
+}
