@@ -95,4 +95,70 @@ namespace Tests.SPOnlineReporter
             return (TextBox)typeof(CopyTask).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
         }
     }
+
+    // The SharePoint audit tasks are copied by CopyAuditTask: the files of the task folder, and the new
+    // task scheduled like the old one for the audit runner. The dialog also points the error log at
+    // the data folder, so it shares the error log's collection.
+    [Collection("ErrorLog")]
+    public class CopyAuditTaskTests : IDisposable
+    {
+        readonly string dir = Path.Combine(Path.GetTempPath(), "spoaudit-" + Guid.NewGuid().ToString("N"));
+        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
+        readonly string saved;
+        readonly string logPath = Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.ErrorLogPath;
+
+        public CopyAuditTaskTests()
+        {
+            saved = File.Exists(config) ? File.ReadAllText(config) : null;
+            Directory.CreateDirectory(Path.GetDirectoryName(config));
+            new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", dir)))).Save(config);
+        }
+
+        public void Dispose()
+        {
+            Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.ErrorLogPath = logPath;
+            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void CopyTakesTheWholeTaskFolderAndSchedulesTheAuditRunnerUnderTheNewName()
+        {
+            string tasks = Path.Combine(dir, "Task Settings", "SPOnlineReporter");
+            Directory.CreateDirectory(Path.Combine(tasks, "Site Audit"));
+            File.WriteAllText(Path.Combine(tasks, "Site Audit", "Site Audit.xml"), "<Audit><Event>FileDeleted</Event></Audit>");
+            File.WriteAllText(Path.Combine(tasks, "Site Audit", "Sites.xml"), "<Site>https://contoso.sharepoint.com/sites/hr</Site>");
+            var start = new DateTime(2026, 12, 22, 7, 0, 0);
+            var schedule = new ScheduleTaskSettings { ScheduleTaskName = "Site Audit", UserName = "CONTOSO\\old", EnableSchedule = true };
+            schedule.Actions = new List<ScheduleTaskAction> { new ScheduleTaskAction { ScheduleTaskRunnerAbsolutePath = "/opt/suite/AuditTaskRunner.exe", ScheduleTaskRunnerArguments = "\"Site Audit\"" } };
+            schedule.Triggers = new List<ScheduleTrigger> { new ScheduleTrigger { ScheduleRunType = ScheduleTaskRunType.Weekly, StartDateTime = start, WeeksInterval = 1, SelectedWeekDays = "tuesday", EnableSchedule = true } };
+            schedule.SaveTaskSettingsToXMLFile(Path.Combine(tasks, "Site Audit", "ScheduleDetails.xml"));
+
+            using (var copy = new CopyAuditTask("Site Audit", "mailexport", "auditsp"))
+            {
+                Field(copy, "txtCopySaveAsValue").Text = "Site Audit 2";
+                Field(copy, "txtCopyRunAs").Text = "CONTOSO\\svc-audit";
+                Field(copy, "txtCOpyPass").Text = "Secret-123";
+                typeof(CopyAuditTask).GetMethod("btnOk_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(copy, new object[] { null, EventArgs.Empty });
+            }
+
+            string copied = Path.Combine(tasks, "Site Audit 2");
+            // The settings file named after the task takes the new name; the others keep theirs.
+            Assert.Equal("<Audit><Event>FileDeleted</Event></Audit>", File.ReadAllText(Path.Combine(copied, "Site Audit 2.xml")));
+            Assert.Equal("<Site>https://contoso.sharepoint.com/sites/hr</Site>", File.ReadAllText(Path.Combine(copied, "Sites.xml")));
+
+            ScheduleTaskSettings loaded = new ScheduleTaskSettings().LoadScheduleSettings("Site Audit 2");
+            Assert.Equal("CONTOSO\\svc-audit", loaded.UserName);
+            Assert.Equal("\"Site Audit 2\"", loaded.Actions[0].ScheduleTaskRunnerArguments);
+            Assert.EndsWith("AuditTaskRunner.exe", loaded.Actions[0].ScheduleTaskRunnerAbsolutePath);
+            Assert.Equal(ScheduleTaskRunType.Weekly, loaded.Triggers[0].ScheduleRunType);
+            Assert.Equal(start, loaded.Triggers[0].StartDateTime);
+            Assert.Equal("TUESDAY", loaded.Triggers[0].SelectedWeekDays);
+        }
+
+        static TextBox Field(CopyAuditTask form, string name)
+        {
+            return (TextBox)typeof(CopyAuditTask).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        }
+    }
 }
