@@ -308,7 +308,7 @@ namespace ExchangeReports
                         ConversationIndexedItemView view1_1 = new ConversationIndexedItemView(1000, 0, OffsetBasePoint.Beginning);
                         foreach (Microsoft.Exchange.WebServices.Data.Folder folder in collection)
                         {
-                            foreach (Microsoft.Exchange.WebServices.Data.Conversation conversation in ((IEnumerable<Microsoft.Exchange.WebServices.Data.Conversation>)_instance.FindConversation((ViewBase)view1_1, (FolderId)((ServiceId)folder.Id).UniqueId)).AsEnumerable<Microsoft.Exchange.WebServices.Data.Conversation>().Where<Microsoft.Exchange.WebServices.Data.Conversation>(new Func<Microsoft.Exchange.WebServices.Data.Conversation, bool>(DelegateCache.Instance.HasNdrItemClass)))
+                            foreach (Microsoft.Exchange.WebServices.Data.Conversation conversation in ((IEnumerable<Microsoft.Exchange.WebServices.Data.Conversation>)_instance.FindConversation(view1_1, (FolderId)((ServiceId)folder.Id).UniqueId)).AsEnumerable<Microsoft.Exchange.WebServices.Data.Conversation>().Where<Microsoft.Exchange.WebServices.Data.Conversation>(new Func<Microsoft.Exchange.WebServices.Data.Conversation, bool>(DelegateCache.Instance.HasNdrItemClass)))
                             {
                                 try
                                 {

@@ -51,10 +51,10 @@ namespace ExchangeReports {
                 string instanceName = string.Empty;
                 string catalogName = string.Empty;
 
-                Int16 trustedConn;
+                Int16 trustedConn = 0;
                 Int16 useAccessDB = 0;
 
-                object connection = ds.GetSqlServerSettingsFromXML(settingsPath, out trustedConn, out serverName, out instanceName, out catalogName, out useAccessDB, MailSuite.Support.Valuestore.TenantName);
+                object connection = ds.GetSqlServerSettingsFromXML(settingsPath, ref trustedConn, ref serverName, ref instanceName, ref catalogName, ref useAccessDB, MailSuite.Support.Valuestore.TenantName);
 
                 DateTime currentDateFromDb = System.DateTime.Now;
 
@@ -319,10 +319,10 @@ namespace ExchangeReports {
                 string instanceName = string.Empty;
                 string catalogName = string.Empty;
 
-                Int16 trustedConn;
+                Int16 trustedConn = 0;
                 Int16 useAccessDB = 0;
 
-                object connection = ds.GetSqlServerSettingsFromXML(settingsPath, out trustedConn, out serverName, out instanceName, out catalogName, out useAccessDB, MailSuite.Support.Valuestore.TenantName);
+                object connection = ds.GetSqlServerSettingsFromXML(settingsPath, ref trustedConn, ref serverName, ref instanceName, ref catalogName, ref useAccessDB, MailSuite.Support.Valuestore.TenantName);
 
                 object CalculateSessionIndex = "";
 
@@ -497,10 +497,10 @@ namespace ExchangeReports {
                 string instanceName = string.Empty;
                 string catalogName = string.Empty;
 
-                Int16 trustedConn;
+                Int16 trustedConn = 0;
                 Int16 useAccessDB = 0;
 
-                object connection = ds.GetSqlServerSettingsFromXML(settingsPath, out trustedConn, out serverName, out instanceName, out catalogName, out useAccessDB, MailSuite.Support.Valuestore.TenantName);
+                object connection = ds.GetSqlServerSettingsFromXML(settingsPath, ref trustedConn, ref serverName, ref instanceName, ref catalogName, ref useAccessDB, MailSuite.Support.Valuestore.TenantName);
 
                 DateTime currentDateFromDb = System.DateTime.Now;
 

@@ -130,12 +130,6 @@ namespace ZalvaVik
             return new EvalResult(0);
         }
 
-        /// <summary>The same, for callers that hold the kind unsigned.</summary>
-        public EvalResult Evaluation(string productName, string productVersion, ushort evalType)
-        {
-            return Evaluation(productName, productVersion, (short)evalType);
-        }
-
         public short GetTotalPeriod()
         {
             return 0;
