@@ -1,3 +1,4 @@
+using ProfileManager = LicenseManager.ProfileManager;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -15,6 +16,7 @@ using Mouse = System.Windows.Input.Mouse;
 using Cursors = System.Windows.Input.Cursors;
 using ZalvaVik;
 using Pelvera.Office.Application.Logging;
+using OverwriteCondition = IxneVio.OverwriteCondition;
 namespace SPOnlineReporter
 {
   /// <summary>

@@ -1,3 +1,4 @@
+using ProfileManager = LicenseManager.ProfileManager;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -9,23 +10,14 @@ using Microsoft.Win32;
 using System.Security.Cryptography.X509Certificates;
 using System.Data.SQLite;
 using Pelvera.Office.Application.Utility;
-using Pelvera.Office.Common.Utility;
 using System.Xml.Serialization;
 using System.Net;
-using Pelvera.Office.Data.Validation;
 using SPOnlineReporter.RecipientPickers;
 using System.Text.RegularExpressions;
 using System.Globalization;
 using System.IO;
-using Pelvera.Office.Data.IO;
 using System.Xml.Linq;
-using Pelvera.Office.Cloud.Graph;
-using Pelvera.Office.Security.Cryptography;
-using Pelvera.Office.Cloud.SharePoint;
-using SPOnlineReporter.PublishReports;
-using Pelvera.Office.Cloud.Azure;
 using System.Threading.Tasks;
-using Pelvera.Office.Setup;
 using PelveraTaskScheduler;
 using static Pelvera.Office.Application.Logging.ErrorLog;
 

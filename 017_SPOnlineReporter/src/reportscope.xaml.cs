@@ -1,3 +1,4 @@
+using ProfileManager = LicenseManager.ProfileManager;
 using Microsoft.SharePoint.Client;
 using SPOnlineReporter.UserControls;
 using System;
@@ -8,7 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using Pelvera.Office.Application.Logging;
-using Pelvera.Office.Component.AuthenticationHelper;
 
 namespace SPOnlineReporter
 {
