@@ -68,6 +68,12 @@ namespace ExchgTaskRunner
         string startTime = string.Empty;
         string endTime = string.Empty;
         bool taskCancelled = false;
+        public static bool blnCancel = false;
+        public static Dictionary<string, string[]> RecipientCollectionCancel;
+        /// <summary>
+        /// The report run started by Load.
+        /// </summary>
+        System.Threading.Tasks.Task runnerForm;
         Stopwatch elapsedStopwatch = new Stopwatch();
 
         List<string> lstSelectedColumns1 = new List<string>();
@@ -91,6 +97,7 @@ namespace ExchgTaskRunner
         OleDbConnection oledbconn = null;
         SQLiteConnection sqliteConn = null;
         Runspace powerShellRunspace = null;
+        WSManConnectionInfo connectionSettings = null;
         ExchangeService exchangeService = null;
         ExchangeMail mailExtractor = new ExchangeMail();
         ExchangeReports.BounceMailReader reportHandler = new ExchangeReports.BounceMailReader();
@@ -141,7 +148,8 @@ namespace ExchgTaskRunner
                 startTime = DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                 elapsedStopwatch.Start();
                 elapsedTimer.Start();
-                await System.Threading.Tasks.Task.Run(() => bgworker_DoWork(sender, e));
+                runnerForm = System.Threading.Tasks.Task.Run(() => bgworker_DoWork(sender, e));
+                await runnerForm;
             }
             catch (Exception ex)
             {
