@@ -236,7 +236,7 @@ namespace O365Planning.Collection
 
         private string GetDBFile(string DBName)
         {
-            return ApplicationDBPath + "\\" + DBName + ".sqlite";
+            return Path.Combine(ApplicationDBPath, DBName + ".sqlite");
         }
 
         private DataTable GetDatabaseSettings()
