@@ -1,3 +1,4 @@
+using ProfileManager = LicenseManager.ProfileManager;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -277,7 +278,7 @@ namespace SPOnlineReporter
                                     // value it held before.
                                     if (!SPProduct.gblnEvalExpired)
                                     {
-                                        SPProduct.giNthEvalDay = (int)objVssEval.GetNthDay();
+                                        SPProduct.giNthEvalDay = objVssEval.GetNthDay();
                                     }
                                     // With a total period of 30 this reads "This is a 30-day
                                     // evaluation version of Pelvera Office 365 Management Suite."
@@ -290,7 +291,7 @@ namespace SPOnlineReporter
                                     SPProduct.giMaxEvalDays = objVssEval.GetTotalPeriod();
                                     if (!SPProduct.gblnEvalExpired)
                                     {
-                                        SPProduct.giNthEvalDay = (int)objVssEval.GetNthDay();
+                                        SPProduct.giNthEvalDay = objVssEval.GetNthDay();
                                     }
                                     break;
                                 }
@@ -411,7 +412,7 @@ namespace SPOnlineReporter
             GetSecurity security = new GetSecurity();
             MainWindow.ReportScope rScope = GetReportScope();
             ProfileManager pm = new ProfileManager();
-            NetworkCredential cred = pm.GetNetworkCredential(spusername);
+            NetworkCredential cred = (NetworkCredential)pm.GetNetworkCredential(spusername);
             // Category matching ignores case. Report names go through Enum.Parse, which throws for
             // a name with no matching member. BackgroundWorker then passes the exception to
             // RunWorkerCompleted, which still closes the dialog.

@@ -24,7 +24,6 @@ using Microsoft.Exchange.WebServices.Data;
 using System.Net;
 
 using System.Diagnostics.Eventing.Reader;
-using static MailSuite.Support.Logger;
 using System.Globalization;
 using Microsoft.SharePoint.Client.UserProfiles;
 using SPOnlineReporter;
@@ -218,7 +217,7 @@ namespace NormeBex
                 // a failure inside the save is only logged.
                 try
                 {
-                    if (DBType == (short)MailSuite.Support.Valuestore.enumDBType.SQLServer)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         // Only the SQL Server path skips an empty table; the Access and SQLite
                         // inserts are always called.
@@ -227,7 +226,7 @@ namespace NormeBex
                             BulkCopyToSql(TableName, resultTable2, Connection);
                         }
                     }
-                    else if (DBType == (short)MailSuite.Support.Valuestore.enumDBType.Access)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         InsertIntoMdb(oledbconn, TableName);
                     }
