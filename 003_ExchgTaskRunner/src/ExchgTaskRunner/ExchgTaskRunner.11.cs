@@ -308,7 +308,6 @@ namespace ExchgTaskRunner
                     Password = ((System.Net.NetworkCredential)(Crdl)).Password;
                     Valuestore.UserName = UserName;
                     Valuestore.Password = Password;
-                    hi = ik();
                     LicenseMatrix lic = new LicenseMatrix();
                     DataTable dt = lic.LicenseMatrixTableCreate(reportDetails.TenantName, reportDetails.UserName);
                     if (reportDetails.ExportChecked)
