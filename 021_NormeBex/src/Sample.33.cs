@@ -17,10 +17,9 @@ namespace NormeBex
         /// Writes report rows for one mailbox. ReportId picks the item filter and the root folders:
         /// MI1/MI2 filter by read state, MI4/MI5 by high or low importance; MI3, DMI3 and MI6 also
         /// scan their own fixed roots before the deep folder walk. DBType 1 writes to SQL Server, 0
-        /// to OleDb, any other value to SQLite. Being async void, exceptions after the first await
-        /// are not seen by the caller.
+        /// to OleDb, any other value to SQLite.
         /// </summary>
-        private async void GetMailItems(string ObjectPath, string Name, string Timestamp, string EMailAddress, string UserName, string Password, string Mode, string ReportId, string LastNDays, Dictionary<string, string> dicProxy, int DBType, SqlConnection Connection, OleDbConnection oledbconn, SQLiteConnection sqliteConn)
+        public async System.Threading.Tasks.Task GetMailItems(string UserName, string Password, string TableName, string Name, string ObjectPath, string EMailAddress, string ReportId, SqlConnection Connection, Dictionary<short, string[]> dicProxy, SearchFilter.SearchFilterCollection ItemSearchFilterCollection, OleDbConnection oledbconn, SQLiteConnection sqliteConn, short DBType, string Timestamp)
         {
             // Only ever read in the folder error log message, so that message always shows it as
             // null here.
@@ -28,7 +27,7 @@ namespace NormeBex
             Collection<Folder> collFolders = new Collection<Folder>();
             Folder collFolder;
             int TotalCount = 0;
-            string strTimeStamp = null;
+            object strTimeStamp = null;
             // Any failure building the run timestamp is swallowed and strTimeStamp stays null, so
             // rows are still written with a null last column.
             try

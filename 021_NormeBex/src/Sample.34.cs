@@ -30,7 +30,7 @@ namespace NormeBex
 {
     public partial class Sample
     {
-        public async System.Threading.Tasks.Task AllMailItemDetailsAsync()
+        public async System.Threading.Tasks.Task GetMailItemDetails(string UserName, string Password, string TableName, string Name, string ObjectPath, string EMailAddress, string ReportId, SqlConnection Connection, Dictionary<short, string[]> dicProxy, SearchFilter.SearchFilterCollection ItemSearchFilterCollection, OleDbConnection oledbconn, SQLiteConnection sqliteConn, short DBType, string Timestamp)
         {
             SearchFilter sDefaultSearchFilter = null;
             int TotItemsCount = 0;
@@ -112,7 +112,7 @@ namespace NormeBex
                 // Relative date options are resolved by GetRequiredDate into from/to pairs. Unlike
                 // the other options, these filter on DateTimeSent rather than DateTimeReceived,
                 // and they parse with the current culture instead of the invariant one.
-                dtDictionary = GetRequiredDate(Valuestore.MailItemDateOption);
+                dtDictionary = Mail_Analytics.AnalyticsDataCollection.GetRequiredDate(Valuestore.MailItemDateOption);
                 DateTime dtFrom = DateTime.Now;
                 DateTime dtTo = DateTime.Now;
                 if (dtDictionary.Count > 0)
@@ -373,8 +373,8 @@ namespace NormeBex
                                                                 currItem.Subject, fCurrenmailItemSize, currItem.HasAttachments.ToString(), itemAttachment.Name, fAttachmentSize, currEMailMsg.IsRead.ToString(),
                                                                 currItem.DateTimeCreated.ToString("MM/dd/yyyy HH:mm:ss"), currItem.DateTimeReceived.ToString("MM/dd/yyyy HH:mm:ss"), currItem.DateTimeSent.ToString("MM/dd/yyyy HH:mm:ss"),
                                                                 currItem.LastModifiedName, lastModifiedTime, Timestamp, sessionIndex, objRes };
-                                                            query = BuildInsertQuery(values.Length);
-                                                            ExecuteInsertQuery(query, values);
+                                                            query = BuildInsertQuery(TableName, values.Length);
+                                                            ExecuteInsertQuery(DBType, Connection, sqliteConn, query, values);
                                                         }
                                                         catch (Exception ex)
                                                         {
@@ -395,8 +395,8 @@ namespace NormeBex
                                                             currItem.Subject, fCurrenmailItemSize, currItem.HasAttachments.ToString(), string.Empty, 0, currEMailMsg.IsRead.ToString(),
                                                             currItem.DateTimeCreated.ToString("MM/dd/yyyy HH:mm:ss"), currItem.DateTimeReceived.ToString("MM/dd/yyyy HH:mm:ss"), currItem.DateTimeSent.ToString("MM/dd/yyyy HH:mm:ss"),
                                                             currItem.LastModifiedName, lastModifiedTime, Timestamp, sessionIndex, objRes };
-                                                        query = BuildInsertQuery(values.Length);
-                                                        ExecuteInsertQuery(query, values);
+                                                        query = BuildInsertQuery(TableName, values.Length);
+                                                        ExecuteInsertQuery(DBType, Connection, sqliteConn, query, values);
                                                     }
                                                     catch (Exception ex)
                                                     {
@@ -453,8 +453,8 @@ namespace NormeBex
                                                                 currItem.Subject, fCurrenmailItemSize, currItem.HasAttachments.ToString(), itemAttachment.Name, fAttachmentSize, currEMailMsg.IsRead.ToString(),
                                                                 currItem.DateTimeCreated.ToString("MM/dd/yyyy HH:mm:ss"), currItem.DateTimeReceived.ToString("MM/dd/yyyy HH:mm:ss"), currItem.DateTimeSent.ToString("MM/dd/yyyy HH:mm:ss"),
                                                                 currItem.LastModifiedName, lastModifiedTime, Timestamp, sessionIndex, objRes };
-                                                            query = BuildInsertQuery(values.Length);
-                                                            ExecuteInsertQuery(query, values);
+                                                            query = BuildInsertQuery(TableName, values.Length);
+                                                            ExecuteInsertQuery(DBType, Connection, sqliteConn, query, values);
                                                         }
                                                     }
                                                     catch (Exception ex)
@@ -491,7 +491,7 @@ namespace NormeBex
 
         }
 
-        private string BuildInsertQuery(int valueCount)
+        private string BuildInsertQuery(string TableName, int valueCount)
         {
             StringBuilder sbQuery = new StringBuilder("INSERT INTO " + TableName + " VALUES(");
             for (int i = 0; i < valueCount; i++)
@@ -502,7 +502,7 @@ namespace NormeBex
             return sbQuery.ToString();
         }
 
-        private void ExecuteInsertQuery(string query, object[] values)
+        private void ExecuteInsertQuery(short DBType, SqlConnection Connection, SQLiteConnection sqliteConn, string query, object[] values)
         {
             // DBType 1 writes through the SQL Server connection. Any other value writes through
             // the SQLite connection.

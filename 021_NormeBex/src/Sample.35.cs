@@ -299,5 +299,15 @@ namespace NormeBex
                 return string.Equals(license.servicePlanId, planId, StringComparison.OrdinalIgnoreCase);
             }
         }
+        /// <summary>
+        /// The folder numbers of ConnectExchService, by name.
+        /// </summary>
+        private static class ENUM_FOLDER_TYPE
+        {
+            public const short Inbox = 0;
+            public const short Root_Folders = 1;
+            public const short DeletedItems = 2;
+            public const short SentItems = 4;
+        }
     }
 }
