@@ -58,7 +58,7 @@ namespace NormeBex
                     ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetExternalSentItems", "EWS");
                 }
             }
-            service.WebProxy = CreateWebProxy();
+            service.WebProxy = CreateWebProxy(null);
             service.TraceEnabled = true;
             service.TraceFlags = TraceFlags.All;
             // SCP lookup is turned off and the URL below is fixed, so no endpoint discovery takes

@@ -59,7 +59,7 @@ namespace NormeBex
                 }
             }
 
-            service.WebProxy = CreateWebProxy();
+            service.WebProxy = CreateWebProxy(null);
 
             service.TraceEnabled = true;
             service.TraceFlags = TraceFlags.All;
@@ -320,9 +320,9 @@ namespace NormeBex
             if (f.ChildFolderCount != 0)
             {
                 // Subfolder rows are added to the same table, so everything is saved in one call.
-                GetExternalInboxItemsForCFolders(f, service, TableName, ObjectPath, RecvSearchFilter, ref dataTable);
+                CollectSubFolderItems(f, service, TableName, ObjectPath, RecvSearchFilter, ref dataTable);
             }
-            SaveMailExtRcds(dataTable, TableName);
+            SaveDatatableInSQLite(dataTable, TableName);
         }
         /// <summary>
         /// Scans every subfolder under the inbox, at any depth, and adds one row per To recipient

@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.SQLite;
+using System.Net.Security;
+using System.Security.Cryptography.X509Certificates;
+using MailSuite.Support;
 
 namespace NormeBex
 {
@@ -308,6 +312,40 @@ namespace NormeBex
             public const short Root_Folders = 1;
             public const short DeletedItems = 2;
             public const short SentItems = 4;
+        }
+        /// <summary>
+        /// Writes the rows of the table into the table TableName of the SQLite report database
+        /// (Valuestore.accessdblocation); each row's failure is logged.
+        /// </summary>
+        private void SaveDatatableInSQLite(DataTable table, string TableName)
+        {
+            System.Data.SqlClient.SqlConnection connection;
+            System.Data.OleDb.OleDbConnection oledbconn;
+            SQLiteConnection sqliteConn;
+            if (!Common.OpenSQLConnection("", "", "", 0, "", out connection, out oledbconn, out sqliteConn, 2, "SaveDatatableInSQLite", Valuestore.accessdblocation))
+                return;
+            using (sqliteConn)
+            {
+                resultTable2 = table;
+                InsertIntoSqlite(sqliteConn, TableName);
+                resultTable2 = null;
+            }
+        }
+
+        /// <summary>
+        /// The chosen date range of the mail item reports as "from & to".
+        /// </summary>
+        private string GetDates()
+        {
+            return string.Format("{0} & {1}", Valuestore.MailItemFromDate, Valuestore.MailItemToDate);
+        }
+
+        /// <summary>
+        /// Certificate check of the EWS connections: the server's certificate must be valid.
+        /// </summary>
+        private static bool ValidateServerCertificateEWS(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
+        {
+            return sslPolicyErrors == SslPolicyErrors.None;
         }
     }
 }
