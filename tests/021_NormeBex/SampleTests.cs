@@ -39,6 +39,11 @@ namespace Tests.NormeBex
             + "[Attachment Name] nvarchar,[Attachment Extension] nvarchar,[Content Location] nvarchar,[Size] nvarchar,[Last Modified] nvarchar,"
             + "[Timestamp] nvarchar(255), [SessionIndex] int, [CurrentDate] datetime)";
 
+        const string ExternalInboxTable = "create table ExternalInboxItem([Object Path] nvarchar,[From] nvarchar,[To] nvarchar,[Subject] nvarchar,"
+            + "[Folder Name] nvarchar,[Folder Path] nvarchar,[Item Size (KB)] int,[Has Attachments] nvarchar,[Item Created Date] nvarchar,"
+            + "[Item Received Date] nvarchar,[Item Sent Date] nvarchar,[Item Last Modified Name] nvarchar,[Item Last Modified Time] nvarchar,"
+            + "[SessionIndex] int, [CurrentDate] datetime)";
+
         readonly string tenant = Path.Combine(Path.GetTempPath(), "tenant-" + Guid.NewGuid().ToString("N"));
         readonly ErrorLogWriter log;
         SqlConnection sql;
@@ -65,16 +70,25 @@ namespace Tests.NormeBex
             File.WriteAllText(Path.Combine(inbox, "hello.eml"),
                 "From: Megan Bowen <meganb@contoso.example>\r\nTo: alexw@contoso.example\r\nSubject: Hello\r\n"
                 + "Date: Mon, 02 Mar 2026 11:00:00 +0000\r\n\r\nNo attachment.\r\n");
+            File.WriteAllText(Path.Combine(inbox, "offer.eml"),
+                "From: Pat Partner <pat@fabrikam.example>\r\nTo: alexw@contoso.example\r\nSubject: Offer\r\n"
+                + "Date: Tue, 03 Mar 2026 09:00:00 +0000\r\n\r\nOur offer.\r\n");
+            File.WriteAllText(Path.Combine(inbox, "old-offer.eml"),
+                "From: Pat Partner <pat@fabrikam.example>\r\nTo: alexw@contoso.example\r\nSubject: Old offer\r\n"
+                + "Date: Sun, 01 Feb 2026 09:00:00 +0000\r\n\r\nAn older offer.\r\n");
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", tenant);
             Valuestore.UseMFA = false;
+            Valuestore.UserName = Admin;
+            Valuestore.accessdblocation = Path.Combine(tenant, "DB", "report.sqlite");
 
             log = ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
             log.ProductName = "Pelvera Office 365 Management Suite ";
             log.ErrorLogPath = Path.Combine(tenant, "Log");
 
-            Assert.True(Common.OpenSQLConnection("", "", "", 0, "", out sql, out ole, out lite, 2, "Test", Path.Combine(tenant, "DB", "report.sqlite")));
+            Assert.True(Common.OpenSQLConnection("", "", "", 0, "", out sql, out ole, out lite, 2, "Test", Valuestore.accessdblocation));
             Assert.True(Common.ExecuteQuery(MailboxGeneralTable, sql, ole, lite, 2, "Test"));
             Assert.True(Common.ExecuteQuery(AttachmentTable, sql, ole, lite, 2, "Test"));
+            Assert.True(Common.ExecuteQuery(ExternalInboxTable, sql, ole, lite, 2, "Test"));
         }
 
         public void Dispose()
@@ -82,6 +96,10 @@ namespace Tests.NormeBex
             lite.Dispose();
             SQLiteConnection.ClearAllPools();
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
+            Valuestore.UserName = null;
+            Valuestore.accessdblocation = null;
+            Valuestore.MailItemDateOption = string.Empty;
+            Valuestore.MailItemDateValue = string.Empty;
             ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
             Directory.Delete(tenant, true);
         }
@@ -182,6 +200,23 @@ namespace Tests.NormeBex
             Assert.Equal("Inbox", row["Folder Name"]);
             Assert.Equal("budget.2026.pdf", row["Attachment Name"]);
             Assert.Equal("pdf", row["Attachment Extension"]);
+        }
+
+        [Fact]
+        public void ExternalInboxItemsInTheChosenDatesAreWrittenToTheReportDatabase()
+        {
+            Valuestore.MailItemDateOption = "on or after";
+            Valuestore.MailItemDateValue = "03/01/2026";
+
+            new Sample().GetExternalInboxItems(Admin, "pw", "ExternalInboxItem", "alexw@contoso.example", "CN=alexw").Wait();
+
+            // Mail from the tenant's own domain and mail before the date are left out.
+            DataRow row = Assert.Single(Read("SELECT * FROM ExternalInboxItem").Rows.Cast<DataRow>());
+            Assert.Equal("pat@fabrikam.example", row["From"]);
+            Assert.Equal("alexw@contoso.example", row["To"]);
+            Assert.Equal("Offer", row["Subject"]);
+            Assert.Equal("CN=alexw", row["Object Path"]);
+            Assert.Equal("Inbox", row["Folder Name"]);
         }
 
         [Fact]
