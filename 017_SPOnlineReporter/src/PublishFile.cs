@@ -11,6 +11,7 @@ using Pelvera.ReportServices;
 using Pelvera.Office.Application.Logging;
 using static Pelvera.Office.Application.Logging.ErrorLog;
 using Pelvera.Office.Application.WindowsManagement;
+using OverwriteCondition = IxneVio.OverwriteCondition;
 
 namespace SPOnlineReporter
 {
@@ -532,7 +533,7 @@ namespace SPOnlineReporter
 
                 // Existing items are deleted one at a time, each with its own round trip, before
                 // the new file is added.
-                if (existingItems.Count != 0 && overwriteCond == OverwriteCondition.replace)
+                if (existingItems.Count != 0 && overwriteCond == OverwriteCondition.overwrite)
                 {
                     foreach (ListItem item in existingItems)
                     {

@@ -1,3 +1,4 @@
+using ProfileManager = LicenseManager.ProfileManager;
 using System;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
@@ -9,7 +10,6 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 
 using Microsoft.SharePoint.Client;
-using AdminReportMaker;
 using MailArchiver;
 using MailSuite.Support;
 using Pelvera.ReportServices;
