@@ -120,7 +120,7 @@ namespace Tests.NormeBex
                 + "\"Manager\":\"\",\"AssistantName\":\"\",\"Department\":\"" + department + "\",\"Company\":\"Contoso\",\"Notes\":\"\","
                 + "\"WebPage\":\"\",\"Phone\":\"+1 555 0100\",\"HomePhone\":\"\",\"MobilePhone\":\"\",\"Fax\":\"\",\"Pager\":\"\","
                 + "\"StreetAddress\":\"1 Main St\",\"StateOrProvince\":\"WA\",\"PostalCode\":\"98052\",\"City\":\"Redmond\",\"CountryOrRegion\":\"US\","
-                + "\"WhenCreated\":\"2025-01-10T09:00:00\",\"WhenChanged\":\"2026-02-01T09:00:00\"}";
+                + "\"RecipientType\":\"UserMailbox\",\"WhenCreated\":\"2025-01-10T09:00:00\",\"WhenChanged\":\"2026-02-01T09:00:00\"}";
         }
 
         Runspace Open(Sample sample)
@@ -217,6 +217,25 @@ namespace Tests.NormeBex
             Assert.Equal("Offer", row["Subject"]);
             Assert.Equal("CN=alexw", row["Object Path"]);
             Assert.Equal("Inbox", row["Folder Name"]);
+        }
+
+        [Fact]
+        public void MailboxPermissionJobOfTheStatusWindowGrantsFullAccess()
+        {
+            // As the mailbox permission wizard hands its job over (FunctionsOfMA.GetData): the
+            // status window runs it and closes.
+            var mailboxes = new Dictionary<string, string[]> { { "alexw@contoso.example", new[] { "Alex Wilber", "CN=alexw", "alexw", "Alex Wilber" } } };
+            var users = new Dictionary<string, string[]> { { "meganb@contoso.example", new[] { "Users" } } };
+
+            MailboxCategory.GetParameters("contoso", Url, Admin, "pw", "", "", "", 0, 2, Valuestore.accessdblocation, "MP1", "Mailbox Permissions", "Mailbox Permissions",
+                false, true, mailboxes, null, null, "", DateTime.Now, DateTime.Now, Stamp, "", "", "", "", null, null,
+                false, true, false, users, "", null, true, false, null, "", null);
+
+            Assert.False(MailboxCategory.blnCancel);
+            var alex = Newtonsoft.Json.Linq.JArray.Parse(File.ReadAllText(Path.Combine(tenant, "mailboxes.json"))).First(m => (string)m["Alias"] == "alexw");
+            var entry = Assert.Single(alex["MailboxPermissions"]);
+            Assert.Equal("meganb@contoso.example", (string)entry["User"]);
+            Assert.Contains("FullAccess", entry["AccessRights"].Select(r => (string)r));
         }
 
         [Fact]
