@@ -35,8 +35,9 @@ namespace NormeBex
                         "Issue warning at (KB)", "Prohibit send at (KB)",
                         "Prohibit send and receive at (KB)", "Deleted Item Retention Settings",
                         "Keep Deleted Item For (days)", "Forwarding Address To",
-                        "Give Send On Behalf Of Permission To", "Do Not Permanently Delete Items",
-                        "Deliver Messages To Both Forwarding Address And Mailbox", "Recipient Limits",
+                        "Give Send On Behalf Of Permission To",
+                        "Deliver Messages To Both Forwarding Address And Mailbox",
+                        "Do Not Permanently Delete Items", "Recipient Limits",
                         "Mailboxes hidden from Address Book", "Use Default DB Quota",
                         "Account is disabled", "Timestamp", "SessionIndex", "CurrentDate" };
                     break;
@@ -98,8 +99,9 @@ namespace NormeBex
                         "Created", "Modified", "Timestamp", "SessionIndex", "CurrentDate" };
                     break;
                 case 10: // Sample.6.cs
-                    names = new string[] { "Object Path", "Member Name", "E-mail", "Number of members", "Timestamp",
-                        "SessionIndex", "CurrentDate" };
+                    names = new string[] { "Object Path", "Object Name", "Member Name", "Alias", "First Name", "Last Name",
+                        "E-mail", "Company", "Number of members", "Timestamp", "SessionIndex",
+                        "CurrentDate" };
                     break;
                 case 11: // Sample.7.cs
                     names = new string[] { "Object Path", "Object Name", "Display Name", "Alias", "E-mail",
@@ -172,8 +174,8 @@ namespace NormeBex
                     break;
                 case 22: // Sample.31.cs, Sample.9.cs
                     names = new string[] { "Display name", "First name", "Last name", "E-mail address", "Mobile phone",
-                        "Department", "Licensed", "Usage location", "Sku Part Number", "Sku id",
-                        "Service Plan Name", "Provisioning Status", "Timestamp", "SessionIndex",
+                        "Department", "Licensed", "Sku Part Number", "Sku id", "Service Plan Name",
+                        "Provisioning Status", "Usage location", "Timestamp", "SessionIndex",
                         "CurrentDate" };
                     break;
                 case 23: // Sample.31.cs
@@ -197,26 +199,26 @@ namespace NormeBex
                     break;
                 case 32: // Sample.12.cs
                     names = new string[] { "Display name", "Mail Id", "Description", "Created Date", "Visibility",
-                        "SessionIndex", "CurrentDate", "Number of Channels", "Number of Members" };
+                        "Number of Channels", "Number of Members", "SessionIndex", "CurrentDate" };
                     break;
                 case 33: // Sample.13.cs
-                    names = new string[] { "Teams Name", "Address of Teams", "Member Name", "Mail Id", "SessionIndex",
-                        "CurrentDate", "Number of Members" };
+                    names = new string[] { "Teams Name", "Address of Teams", "Member Name", "Number of Members", "Mail Id",
+                        "SessionIndex", "CurrentDate" };
                     break;
                 case 34: // _DLL_Class.cs
                     names = new string[] { "User Name", "Mail Address", "Name of the Teams", "Address of the Teams",
                         "SessionIndex", "CurrentDate" };
                     break;
                 case 35: // Sample.16.cs
-                    names = new string[] { "Teams Name", "Address of Teams", "Channel Name", "Mail Address",
-                        "Membership Type", "SessionIndex", "CurrentDate", "Number of Channels" };
+                    names = new string[] { "Teams Name", "Address of Teams", "Number of Channels", "Channel Name",
+                        "Mail Address", "Membership Type", "SessionIndex", "CurrentDate" };
                     break;
                 case 36: // _DLL_Class.cs
                     names = new string[] { "User Name", "Mail Address", "SessionIndex", "CurrentDate" };
                     break;
                 case 37: // Sample.14.cs
-                    names = new string[] { "Teams Name", "Address of Teams", "Owner Name", "Mail Address", "SessionIndex",
-                        "CurrentDate", "Number of Owners" };
+                    names = new string[] { "Teams Name", "Address of Teams", "Number of Owners", "Owner Name",
+                        "Mail Address", "SessionIndex", "CurrentDate" };
                     break;
                 case 38: // _DLL_Class.cs
                     names = new string[] { "Display Name", "Mail Address", "Description", "Created Date", "Deleted Date",
@@ -240,12 +242,12 @@ namespace NormeBex
                     names = new string[] { "Teams Name", "Application Name", "Version", "SessionIndex", "CurrentDate" };
                     break;
                 case 43: // Sample.20.cs
-                    names = new string[] { "Teams Name", "Channel Name", "Tab Name", "Web Url", "Tab Type",
-                        "Distribution Method", "Content Url", "SessionIndex", "CurrentDate" };
+                    names = new string[] { "Teams Name", "Channel Name", "Tab Name", "Tab Type", "Web Url", "Content Url",
+                        "Distribution Method", "SessionIndex", "CurrentDate" };
                     break;
                 case 44: // Sample.15.cs
-                    names = new string[] { "Teams Name", "Address of Teams", "SessionIndex", "CurrentDate", "Owner Name",
-                        "Mail Address" };
+                    names = new string[] { "Teams Name", "Address of Teams", "Owner Name", "Mail Address", "SessionIndex",
+                        "CurrentDate" };
                     break;
                 case 45: // Sample.21.cs
                     names = new string[] { "Teams Name", "Address of Teams", "Total Number of Meetings",
