@@ -84,7 +84,13 @@ namespace NormeBex
                     return;
                 string user = MailboxCategory.UserName, pwd = MailboxCategory.Password;
                 short dbType = MailboxCategory.DBType;
+                // For all mailboxes the recipients are enumerated first, and the callers read them
+                // back from MailboxCategory.RecipientCollection; the ones reached so far are kept in
+                // RecipientCollectionCancel for a cancelled run.
+                if (MailboxCategory.AllMailboxes)
+                    sample.EnumerateRecipients(user, pwd, runspace, out MailboxCategory.RecipientCollection, MailboxCategory.ReportCategory, MailboxCategory.dicProxy);
                 Dictionary<string, string[]> recipients = MailboxCategory.RecipientCollection ?? new Dictionary<string, string[]>();
+                MailboxCategory.RecipientCollectionCancel = new Dictionary<string, string[]>();
                 switch (MailboxCategory.ReportId)
                 {
                     case "BU1":
@@ -101,6 +107,7 @@ namespace NormeBex
                             if (MailboxCategory.blnCancel)
                                 break;
                             SetStatus("Processing " + recipient.Key);
+                            MailboxCategory.RecipientCollectionCancel[recipient.Key] = recipient.Value;
                             string name = recipient.Value != null && recipient.Value.Length > 0 ? recipient.Value[0] : recipient.Key;
                             switch (MailboxCategory.ReportId)
                             {
