@@ -44,6 +44,11 @@ namespace Tests.NormeBex
             + "[Item Received Date] nvarchar,[Item Sent Date] nvarchar,[Item Last Modified Name] nvarchar,[Item Last Modified Time] nvarchar,"
             + "[SessionIndex] int, [CurrentDate] datetime)";
 
+        const string MailItemTable = "create table MailItem([Object Path] nvarchar,[E-mail] nvarchar,[Folder Name] nvarchar,[Folder Path] nvarchar,"
+            + "[Total Items] nvarchar,[Conversation Topic] nvarchar,[To] nvarchar,[Subject] nvarchar,[Size] nvarchar,[Has Attachments] nvarchar,"
+            + "[Created] nvarchar,[Received] nvarchar,[Sent] nvarchar,[Last Modified Name] nvarchar,[Last Modified] nvarchar,"
+            + "[Timestamp] nvarchar(255), [SessionIndex] int, [CurrentDate] datetime)";
+
         readonly string tenant = Path.Combine(Path.GetTempPath(), "tenant-" + Guid.NewGuid().ToString("N"));
         readonly ErrorLogWriter log;
         SqlConnection sql;
@@ -62,19 +67,19 @@ namespace Tests.NormeBex
             Directory.CreateDirectory(inbox);
             Directory.CreateDirectory(Path.Combine(tenant, "mail", "meganb@contoso.example", "Inbox"));
             File.WriteAllText(Path.Combine(inbox, "budget.eml"),
-                "From: Megan Bowen <meganb@contoso.example>\r\nTo: alexw@contoso.example\r\nSubject: Budget\r\n"
+                "From: Megan Bowen <meganb@contoso.example>\r\nTo: alexw@contoso.example\r\nSubject: Budget\r\nX-Is-Read: true\r\n"
                 + "Date: Mon, 02 Mar 2026 10:00:00 +0000\r\nMIME-Version: 1.0\r\nContent-Type: multipart/mixed; boundary=\"b1\"\r\n\r\n"
                 + "--b1\r\nContent-Type: text/plain\r\n\r\nThe figures.\r\n"
                 + "--b1\r\nContent-Type: application/pdf; name=\"budget.2026.pdf\"\r\nContent-Disposition: attachment; filename=\"budget.2026.pdf\"\r\n"
                 + "Content-Transfer-Encoding: base64\r\n\r\nJVBERi0xLjQK\r\n--b1--\r\n");
             File.WriteAllText(Path.Combine(inbox, "hello.eml"),
-                "From: Megan Bowen <meganb@contoso.example>\r\nTo: alexw@contoso.example\r\nSubject: Hello\r\n"
+                "From: Megan Bowen <meganb@contoso.example>\r\nTo: alexw@contoso.example\r\nSubject: Hello\r\nX-Is-Read: true\r\n"
                 + "Date: Mon, 02 Mar 2026 11:00:00 +0000\r\n\r\nNo attachment.\r\n");
             File.WriteAllText(Path.Combine(inbox, "offer.eml"),
-                "From: Pat Partner <pat@fabrikam.example>\r\nTo: alexw@contoso.example\r\nSubject: Offer\r\n"
+                "From: Pat Partner <pat@fabrikam.example>\r\nTo: alexw@contoso.example\r\nSubject: Offer\r\nX-Is-Read: false\r\n"
                 + "Date: Tue, 03 Mar 2026 09:00:00 +0000\r\n\r\nOur offer.\r\n");
             File.WriteAllText(Path.Combine(inbox, "old-offer.eml"),
-                "From: Pat Partner <pat@fabrikam.example>\r\nTo: alexw@contoso.example\r\nSubject: Old offer\r\n"
+                "From: Pat Partner <pat@fabrikam.example>\r\nTo: alexw@contoso.example\r\nSubject: Old offer\r\nX-Is-Read: false\r\n"
                 + "Date: Sun, 01 Feb 2026 09:00:00 +0000\r\n\r\nAn older offer.\r\n");
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", tenant);
             Valuestore.UseMFA = false;
@@ -89,6 +94,7 @@ namespace Tests.NormeBex
             Assert.True(Common.ExecuteQuery(MailboxGeneralTable, sql, ole, lite, 2, "Test"));
             Assert.True(Common.ExecuteQuery(AttachmentTable, sql, ole, lite, 2, "Test"));
             Assert.True(Common.ExecuteQuery(ExternalInboxTable, sql, ole, lite, 2, "Test"));
+            Assert.True(Common.ExecuteQuery(MailItemTable, sql, ole, lite, 2, "Test"));
         }
 
         public void Dispose()
@@ -217,6 +223,25 @@ namespace Tests.NormeBex
             Assert.Equal("Offer", row["Subject"]);
             Assert.Equal("CN=alexw", row["Object Path"]);
             Assert.Equal("Inbox", row["Folder Name"]);
+        }
+
+        [Fact]
+        public void UnreadMailItemsOfAMailboxAreWrittenToTheReportDatabase()
+        {
+            Valuestore.MailItemDateOption = "Anytime";
+
+            new Sample().GetMailItems(Admin, "pw", "MailItem", "Alex Wilber", "CN=alexw", "alexw@contoso.example", "MI2", sql, null, null, ole, lite, 2, Stamp).Wait();
+
+            DataTable rows = Read("SELECT * FROM MailItem WHERE [Folder Name] = 'Inbox' ORDER BY [Subject]");
+            Assert.Equal(new[] { "Offer", "Old offer" }, rows.Rows.Cast<DataRow>().Select(r => (string)r["Subject"]));
+            Assert.Equal("alexw@contoso.example", rows.Rows[0]["E-mail"]);
+            Assert.Equal("2", rows.Rows[0]["Total Items"]);
+            Assert.Equal(Stamp, rows.Rows[0]["Timestamp"]);
+            // A folder without such items is listed once, with a count of 0.
+            DataRow junk = Assert.Single(Read("SELECT * FROM MailItem WHERE [Folder Name] <> 'Inbox'").Rows.Cast<DataRow>());
+            Assert.Equal("Junk Email", junk["Folder Name"]);
+            Assert.Equal("0", junk["Total Items"]);
+            Assert.Equal("", junk["Subject"]);
         }
 
         [Fact]
