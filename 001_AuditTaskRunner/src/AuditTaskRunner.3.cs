@@ -15,6 +15,7 @@ using System.Threading.Tasks;
 using System.Web;
 using System.Windows.Forms;
 using MailSuite.Support;
+using GraphProperties = MailSuite.Support.GraphProperties;
 using Newtonsoft.Json;
 using AuditTaskRunner;
 using static Pelvera.Office.Application.Logging.ErrorLog;

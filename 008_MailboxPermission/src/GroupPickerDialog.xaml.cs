@@ -16,6 +16,7 @@ using System.Windows.Documents;
 using System.Windows.Media.Animation;
 using System.Security;
 using MailSuite.Support;
+using GraphProperties = MailSuite.Support.GraphProperties;
 using System.Data.SQLite;
 using System.Data.OleDb;
 using System.Data.SqlClient;

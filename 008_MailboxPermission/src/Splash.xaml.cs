@@ -13,6 +13,7 @@ using System.Text;
 using System.Web;
 using System.Windows;
 using MailSuite.Support;
+using GraphProperties = MailSuite.Support.GraphProperties;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Pelvera.Office.Application.Logging;

@@ -14,6 +14,7 @@ using System.Net.Http;
 using System.Web;
 using Microsoft.Exchange.WebServices.Data;
 using MailSuite.Support;
+using GraphProperties = MailSuite.Support.GraphProperties;
 using Newtonsoft.Json;
 using Pelvera.Office.Application.Logging;
 using System.Net;

@@ -33,6 +33,7 @@ using IxneVio.Properties;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
 using MailSuite.Support;
+using GraphProperties = MailSuite.Support.GraphProperties;
 using System.Net.Http.Headers;
 
 namespace IxneVio

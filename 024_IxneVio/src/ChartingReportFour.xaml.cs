@@ -20,6 +20,7 @@ using SPOnlineReporter;
 using System.Windows.Threading;
 using LicenseManager;
 using MailSuite.Support;
+using GraphProperties = MailSuite.Support.GraphProperties;
 using Microsoft.Graph;
 using System.Data.SQLite;
 using System.Data.OleDb;

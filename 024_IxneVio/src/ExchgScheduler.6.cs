@@ -21,6 +21,7 @@ using Pelvera.Office.Application.UIControls;
 using Pelvera.Office.Application.WindowsManagement;
 using Microsoft.Graph;
 using MailSuite.Support;
+using GraphProperties = MailSuite.Support.GraphProperties;
 using Pelvera.Office.Application;
 namespace IxneVio
 {

@@ -15,6 +15,7 @@ using System.Collections.Generic;
 using SPOnlineReporter;
 using System.Net.Http;
 using MailSuite.Support;
+using GraphProperties = MailSuite.Support.GraphProperties;
 using Newtonsoft.Json;
 
 namespace IxneVio.Audit
