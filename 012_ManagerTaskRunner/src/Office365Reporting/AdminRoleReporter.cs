@@ -9,7 +9,7 @@ namespace Office365Reporting
 	using System.Text;
 	using Microsoft.Exchange.WebServices.Data;
 	using MailSuite.Support;
-	using MailSuite.Support.GraphProperties.MailboxProperties;
+	using static MailSuite.Support.GraphProperties.MailboxProperties;
 	using SPOnlineReporter;
 	using static Pelvera.Office.Application.Logging.ErrorLog;
 	
