@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Management.Automation.Runspaces;
 using MailSuite.Support;
-using GraphProperties = MailSuite.Support.GraphProperties;
 using System.Net.Http.Headers;
 using System.Collections.Generic;
 using System.Data.SqlClient;

@@ -14,7 +14,6 @@ using System.Net.Http;
 using System.Web;
 using Microsoft.Exchange.WebServices.Data;
 using MailSuite.Support;
-using GraphProperties = MailSuite.Support.GraphProperties;
 using Newtonsoft.Json;
 using Pelvera.Office.Application.Logging;
 using System.Net;
