@@ -34,7 +34,7 @@ namespace Mail_Analytics
                 DataTable NonExceedTimeTable = new DataTable();
                 DataTable AverageResponseTime_SharedMB = new DataTable();
 
-                Creatingtable(ProcessedSharedMailboxRecordsTable, ProcessedSharedMailboxRecordsTable_Update, AutoreplyTable, ExceedTimeTable, NonExceedTimeTable, ProcessedSharedMailboxRecordsTable_Insert, AverageResponseTime_SharedMB);
+                CreateDataTableColumnsSharedMailbox(ProcessedSharedMailboxRecordsTable, ProcessedSharedMailboxRecordsTable_Update, AutoreplyTable, ExceedTimeTable, NonExceedTimeTable, ProcessedSharedMailboxRecordsTable_Insert, AverageResponseTime_SharedMB);
 
                 bool AlreadyExists = false;
 
@@ -120,7 +120,7 @@ namespace Mail_Analytics
                             // unmatched automatic reply, so that such a mail is counted as
                             // automatic and not also as having no reply.
                             FoundAResponse = true;
-                            Gethyperlinklinkreceived(username, emailrow, email, autoreplyrow, fullName, folder, Session_Index);
+                            FullConversationInboxRecords(username, emailrow, email, autoreplyrow, fullName, folder, Session_Index);
                             try
                             {
                                 // A sent mail counts as a response when it was sent after this
@@ -133,10 +133,10 @@ namespace Mail_Analytics
                                                                                  && t.Field<string>("To Address").Split(';').Contains(fromAdrress)
                                                                                  select t;
 
-                                // checkduplicates decides whether a response was found. The
+                                // GetResponseorNot decides whether a response was found. The
                                 // counters are passed by value, so it cannot change the totals
                                 // kept here.
-                                AlreadyExists = checkduplicates(sqllitecon, sqlcon, acclsconn, ProcessedSharedMailboxRecordsTable, AlreadyExists, emailrow, Notfoundquery, TotalRecievedwithReply, TotalNoReply, autoreplyrow, AutoreplyTable, AutoresponseChecker);
+                                AlreadyExists = GetResponseorNot(sqllitecon, sqlcon, acclsconn, ProcessedSharedMailboxRecordsTable, AlreadyExists, emailrow, Notfoundquery, TotalRecievedwithReply, TotalNoReply, autoreplyrow, AutoreplyTable, AutoresponseChecker);
                                
                                 int actualCount = 0;
                                 bool firstitem = true;
@@ -165,12 +165,12 @@ namespace Mail_Analytics
                                         }
 
                                         // The first match reuses the row filled above. Every later
-                                        // match gets a fresh row from Gethyperlinklinkreceived, so
+                                        // match gets a fresh row from FullConversationInboxRecords, so
                                         // that one DataRow is never updated twice.
                                         if (actualCount > 0)
                                         {
                                             emailrow = ProcessedSharedMailboxRecordsTable.NewRow();
-                                            Gethyperlinklinkreceived(username, emailrow, email, autoreplyrow, fullName, folder, Session_Index);
+                                            FullConversationInboxRecords(username, emailrow, email, autoreplyrow, fullName, folder, Session_Index);
                                             emailrow["Has Responses"] = "Yes";//Display as "Yes" when Responded to recieved mail
                                         }
 
@@ -217,7 +217,7 @@ namespace Mail_Analytics
                                         // The history update runs for every match before the
                                         // format check. A format not listed below still gets
                                         // history, but no limit counter or timing row.
-                                        ACCLSQLHistoryUpdate(sqllitecon, sqlcon, acclsconn, ProcessedSharedMailboxRecordsTable, emailrow, dt);
+                                        FullConversationSecondRecords(sqllitecon, sqlcon, acclsconn, ProcessedSharedMailboxRecordsTable, emailrow, dt);
 
                                         DataRow row_Insert = NonExceedTimeTable.NewRow();
                                         DataRow row_Update = ExceedTimeTable.NewRow();
@@ -366,9 +366,9 @@ namespace Mail_Analytics
 
                     decimal averageResponse = default(decimal);
 
-                    // UnionTables fills unionTables from the two timing tables for this mailbox.
+                    // GetMailsFromDB fills unionTables from the two timing tables for this mailbox.
                     // Both the overall average and the per-responder groups below read from it.
-                    UnionTables(lstdt, unionTables, distinctData, fullName);
+                    GetMailsFromDB(lstdt, unionTables, distinctData, fullName);
                     Responsetimerecorder(username, sqllitecon, sqlcon, acclsconn, fullName, ProcessedSharedMailboxRecordsTable_Update, InboxMails, TotalRecievedwithReply, TotalNoReply, TotalAutomaticReplies, TotalWithinLimit, TotalExceedLimit, unionTables, ref averageDays, ref averageHours, ref averageMinutes, ref Avgrs, ref averageResponse);
                     // Rows are grouped by mailbox and by the address the received mail came from.
                     // That sender address is what is written as "Responded From". The average is

@@ -37,7 +37,7 @@ namespace Mail_Analytics
             DataTable noResponseTable = new DataTable();
             DataTable conversationTable = new DataTable();
             DataTable averageTable = new DataTable();
-            zlPIHZ(sourceTables, inboxMails, responseMails, groupName);
+            GetMailsFromDB(sourceTables, inboxMails, responseMails, groupName);
             try
             {
                 Dictionary<string, string> settingsMap = new Dictionary<string, string>();
@@ -50,7 +50,7 @@ namespace Mail_Analytics
                 // The five setting strings stay empty unless loadSettings is true.
                 if (loadSettings == true)
                 {
-                    rqaJ0Z(nf, ng, ne, settingsMap, ref firstSetting, ref secondSetting, ref thirdSetting, ref fourthSetting, ref fifthSetting);
+                    CreateTablesInboxConversationSummary(nf, ng, ne, settingsMap, ref firstSetting, ref secondSetting, ref thirdSetting, ref fourthSetting, ref fifthSetting);
                 }
                 #region Create response datatable
                 averageTable = new DataTable();
@@ -360,7 +360,7 @@ namespace Mail_Analytics
                                 {
                                     if (businessDuration.TotalMinutes < timeLimit)
                                     {
-                                        ok(withinTable, ref withinLimitCount, currentGroupName, currentGroupAddress, receivedTime, receivedFrom, receivedTo, receivedCc, receivedSubject, sentTime, sentFrom, sentTo, sentCc, sentSubject, ref totalDuration, ref businessDuration, actualSender);
+                                        AddItemToRow_DistributionGroup(withinTable, ref withinLimitCount, currentGroupName, currentGroupAddress, receivedTime, receivedFrom, receivedTo, receivedCc, receivedSubject, sentTime, sentFrom, sentTo, sentCc, sentSubject, ref totalDuration, ref businessDuration, actualSender);
                                     }
                                     else
                                     {
@@ -371,7 +371,7 @@ namespace Mail_Analytics
                                 {
                                     if (businessDuration.TotalHours < timeLimit)
                                     {
-                                        ok(withinTable, ref withinLimitCount, currentGroupName, currentGroupAddress, receivedTime, receivedFrom, receivedTo, receivedCc, receivedSubject, sentTime, sentFrom, sentTo, sentCc, sentSubject, ref totalDuration, ref businessDuration, actualSender);
+                                        AddItemToRow_DistributionGroup(withinTable, ref withinLimitCount, currentGroupName, currentGroupAddress, receivedTime, receivedFrom, receivedTo, receivedCc, receivedSubject, sentTime, sentFrom, sentTo, sentCc, sentSubject, ref totalDuration, ref businessDuration, actualSender);
                                     }
                                     else
                                     {
@@ -382,7 +382,7 @@ namespace Mail_Analytics
                                 {
                                     if (businessDuration.TotalDays < timeLimit)
                                     {
-                                        ok(withinTable, ref withinLimitCount, currentGroupName, currentGroupAddress, receivedTime, receivedFrom, receivedTo, receivedCc, receivedSubject, sentTime, sentFrom, sentTo, sentCc, sentSubject, ref totalDuration, ref businessDuration, actualSender);
+                                        AddItemToRow_DistributionGroup(withinTable, ref withinLimitCount, currentGroupName, currentGroupAddress, receivedTime, receivedFrom, receivedTo, receivedCc, receivedSubject, sentTime, sentFrom, sentTo, sentCc, sentSubject, ref totalDuration, ref businessDuration, actualSender);
                                     }
                                     else
                                     {
@@ -396,7 +396,7 @@ namespace Mail_Analytics
                                     double weeks = businessDuration.TotalDays / 7;
                                     if (weeks < timeLimit && weeks != 0)
                                     {
-                                        ok(withinTable, ref withinLimitCount, currentGroupName, currentGroupAddress, receivedTime, receivedFrom, receivedTo, receivedCc, receivedSubject, sentTime, sentFrom, sentTo, sentCc, sentSubject, ref totalDuration, ref businessDuration, actualSender);
+                                        AddItemToRow_DistributionGroup(withinTable, ref withinLimitCount, currentGroupName, currentGroupAddress, receivedTime, receivedFrom, receivedTo, receivedCc, receivedSubject, sentTime, sentFrom, sentTo, sentCc, sentSubject, ref totalDuration, ref businessDuration, actualSender);
                                     }
                                     else
                                     {
@@ -438,7 +438,7 @@ namespace Mail_Analytics
             DataTable exceedLimitMails = new DataTable();
             DataTable withinLimitMails = new DataTable();
             decimal overallAverage = 0;
-            zlPIHZ(limitTables, withinLimitMails, exceedLimitMails, groupAddress);
+            GetMailsFromDB(limitTables, withinLimitMails, exceedLimitMails, groupAddress);
             // Groups are keyed by responder and mailbox, and each group averages its stored
             // minutes.
             var userAverages = (from mailrow in withinLimitMails.AsEnumerable()

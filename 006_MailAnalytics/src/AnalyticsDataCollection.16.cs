@@ -145,9 +145,9 @@ namespace Mail_Analytics
             dt.Rows.Add(dr);
             if (dt.Rows.Count != 0)
             {
-                // The tableName field is set to the target table just before the row is written.
-                tableName = string.Empty;
-                tableName = "TBL_DistributionMails_WithInExceedTimeLimit_6";
+                // xaWpf is set to the target table just before the row is written.
+                xaWpf = string.Empty;
+                xaWpf = "TBL_DistributionMails_WithInExceedTimeLimit_6";
                 WritetoDatabase(dr, ne, ng, nf, dt);
             }
             return dr;
@@ -169,7 +169,7 @@ namespace Mail_Analytics
             dr["CurrentDate"] = ConvertValueToDbtype(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
             dr["SessionIndex"] = sessionIndex;
             dt.Rows.Add(dr);
-            tableName = "TBL_DistributionFullCoversation_5";
+            xaWpf = "TBL_DistributionFullCoversation_5";
             WritetoDatabase(dr, ne, ng, nf, dt);
         }
 

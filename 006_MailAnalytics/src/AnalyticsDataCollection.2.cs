@@ -61,9 +61,9 @@ public partial class AnalyticsDataCollection
                     string startDateEMS = string.Empty;
                     string endDateEMS = string.Empty;
 
-                    // The report date range is filled in through the ref strings. They are not
-                    // used later in this method.
-                    GetReportDateRange(Sqlitecon, Accessconnection, Sqlconnection, Dates, ref startDate, ref endDate, ref startAndendDate, ref startDateEMS, ref endDateEMS);
+                    // Creates the report's tables; the ref strings take their create statements
+                    // and are not used later in this method.
+                    CreateTablesInboxConversationSummary(Sqlitecon, Accessconnection, Sqlconnection, Dates, ref startDate, ref endDate, ref startAndendDate, ref startDateEMS, ref endDateEMS);
 
                     dataTable_FullCoversation = new DataTable();
                     dataTable_FullCoversation.Columns.Add("Mailbox Name");
@@ -173,7 +173,7 @@ public partial class AnalyticsDataCollection
 
                     // This builds the sent-mail table that is loaded just below. Both must use the
                     // same table name.
-                    CreateInboxAnalyticsTable(userids, Useremailaddress, service, Sqlitecon, Accessconnection, Sqlconnection,mailboxsent, searchFilter, runspace);
+                    GetMailboxResponseTimeSentItems(userids, Useremailaddress, service, Sqlitecon, Accessconnection, Sqlconnection,mailboxsent, searchFilter, runspace);
 
                 }
 
@@ -191,7 +191,7 @@ public partial class AnalyticsDataCollection
                 DataTable dataTablemailboxsent = new DataTable();
                 // All sent mail is loaded once per mailbox, and every received item is matched
                 // against it in memory.
-                ImportMailboxSentMailData(dataTablemailboxsent, Sqlitecon, Sqlconnection, Accessconnection, "Table_MailboxSentUserNames_2");
+                GetsentMailRecords(dataTablemailboxsent, Sqlitecon, Sqlconnection, Accessconnection, "Table_MailboxSentUserNames_2");
 
 
 
@@ -344,21 +344,21 @@ public partial class AnalyticsDataCollection
 
 
                                 // The first matching reply fills the row already prepared before
-                                // FindResponseMails. Each later reply to the same message gets a
+                                // ResponseTimeMailboxHasResponseOrNot. Each later reply to the same message gets a
                                 // fresh row, so every reply produces its own full-conversation
                                 // record.
                                 bool method_Done = false;
 
                                 try
                                 {
-                                    Responsestart_looping_newMethodWithFSCP_v_6_2(Useremailaddress, message, dr, folder, Subject, userids);
+                                    FillMailRow(Useremailaddress, message, dr, folder, Subject, userids);
 
                                     // Replies are matched by the "In Reply To" column equalling
                                     // this message's InternetMessageId. The query is lazy and is
                                     // evaluated again at each use below.
                                     var SearchResult1 = dataTablemailboxsent.AsEnumerable().Where(s => s.Field<string>("In Reply To") == internetmsgid);
 
-                                    FindResponseMails(Sqlitecon, Accessconnection, Sqlconnection, dataTable_FullCoversation, ref keepcount, ref groupcount, ref isResponsemail, dr, SearchResult1, message, dataTable, Useremailaddress, userids, ref more);
+                                    ResponseTimeMailboxHasResponseOrNot(Sqlitecon, Accessconnection, Sqlconnection, dataTable_FullCoversation, ref keepcount, ref groupcount, ref isResponsemail, dr, SearchResult1, message, dataTable, Useremailaddress, userids, ref more);
 
                                     #region with response
 
@@ -420,7 +420,7 @@ public partial class AnalyticsDataCollection
                                                 dr = dataTable_FullCoversation.NewRow();
                                                 dr["Has Responses"] = "Yes";
 
-                                                Responsestart_looping_newMethodWithFSCP_v_6_2(Useremailaddress, message, dr, folder, Subject, userids);
+                                                FillMailRow(Useremailaddress, message, dr, folder, Subject, userids);
 
                                             }
 
@@ -511,7 +511,7 @@ public partial class AnalyticsDataCollection
 
                                             // The word "exceed" is reversed in these names.
                                             // Replies under the limit increment exceedcount and go
-                                            // through exceed_DWM_NonExceedTime, while replies at
+                                            // through WriteNonExceedTimeConversation, while replies at
                                             // or over it increment Exceed. The summary row maps
                                             // exceedcount to "within" and Exceed to "exceeding",
                                             // so renaming one side requires renaming the other. A
@@ -521,33 +521,33 @@ public partial class AnalyticsDataCollection
                                             {
                                                 if (actualresponsetime1.TotalMinutes < time)
                                                 {
-                                                    exceedcount = exceedcount + 1; exceed_DWM_NonExceedTime(userids, Useremailaddress, Sqlitecon, Accessconnection, Sqlconnection, exceedanalytics, message, ReceivedmailTime, from, to, cc, msubject1, totalresponsetime1, actualresponsetime1, Sentimetime, msubjectfull);
+                                                    exceedcount = exceedcount + 1; WriteNonExceedTimeConversation(userids, Useremailaddress, Sqlitecon, Accessconnection, Sqlconnection, exceedanalytics, message, ReceivedmailTime, from, to, cc, msubject1, totalresponsetime1, actualresponsetime1, Sentimetime, msubjectfull);
                                                 }
                                                 else
                                                 {
-                                                    Exceed = Exceed + 1; analytics_DWM_ExceedTime(userids, Useremailaddress, Sqlitecon, Accessconnection, Sqlconnection, ANAlytics, message, ReceivedmailTime, from, to, cc, msubject1, totalresponsetime1, actualresponsetime1, Sentimetime, msubjectfull);
+                                                    Exceed = Exceed + 1; WriteExceedTimeConversation(userids, Useremailaddress, Sqlitecon, Accessconnection, Sqlconnection, ANAlytics, message, ReceivedmailTime, from, to, cc, msubject1, totalresponsetime1, actualresponsetime1, Sentimetime, msubjectfull);
                                                 }
                                             }
                                             else if (timeCategory == "hours" || timeCategory == "hrs")
                                             {
                                                 if (actualresponsetime1.TotalHours < time)
                                                 {
-                                                    exceedcount = exceedcount + 1; exceed_DWM_NonExceedTime(userids, Useremailaddress, Sqlitecon, Accessconnection, Sqlconnection, exceedanalytics, message, ReceivedmailTime, from, to, cc, msubject1, totalresponsetime1, actualresponsetime1, Sentimetime, msubjectfull);
+                                                    exceedcount = exceedcount + 1; WriteNonExceedTimeConversation(userids, Useremailaddress, Sqlitecon, Accessconnection, Sqlconnection, exceedanalytics, message, ReceivedmailTime, from, to, cc, msubject1, totalresponsetime1, actualresponsetime1, Sentimetime, msubjectfull);
                                                 }
                                                 else
                                                 {
-                                                    Exceed = Exceed + 1; analytics_DWM_ExceedTime(userids, Useremailaddress, Sqlitecon, Accessconnection, Sqlconnection, ANAlytics, message, ReceivedmailTime, from, to, cc, msubject1, totalresponsetime1, actualresponsetime1, Sentimetime, msubjectfull);
+                                                    Exceed = Exceed + 1; WriteExceedTimeConversation(userids, Useremailaddress, Sqlitecon, Accessconnection, Sqlconnection, ANAlytics, message, ReceivedmailTime, from, to, cc, msubject1, totalresponsetime1, actualresponsetime1, Sentimetime, msubjectfull);
                                                 }
                                             }
                                             else if (timeCategory == "days")
                                             {
                                                 if (actualresponsetime1.TotalDays < time)
                                                 {
-                                                    exceedcount = exceedcount + 1; exceed_DWM_NonExceedTime(userids, Useremailaddress, Sqlitecon, Accessconnection, Sqlconnection, exceedanalytics, message, ReceivedmailTime, from, to, cc, msubject1, totalresponsetime1, actualresponsetime1, Sentimetime, msubjectfull);
+                                                    exceedcount = exceedcount + 1; WriteNonExceedTimeConversation(userids, Useremailaddress, Sqlitecon, Accessconnection, Sqlconnection, exceedanalytics, message, ReceivedmailTime, from, to, cc, msubject1, totalresponsetime1, actualresponsetime1, Sentimetime, msubjectfull);
                                                 }
                                                 else
                                                 {
-                                                    Exceed = Exceed + 1; analytics_DWM_ExceedTime(userids, Useremailaddress, Sqlitecon, Accessconnection, Sqlconnection, ANAlytics, message, ReceivedmailTime, from, to, cc, msubject1, totalresponsetime1, actualresponsetime1, Sentimetime, msubjectfull);
+                                                    Exceed = Exceed + 1; WriteExceedTimeConversation(userids, Useremailaddress, Sqlitecon, Accessconnection, Sqlconnection, ANAlytics, message, ReceivedmailTime, from, to, cc, msubject1, totalresponsetime1, actualresponsetime1, Sentimetime, msubjectfull);
                                                 }
                                             }
                                             else if (timeCategory == "weeks" || timeCategory == "Weeks")
@@ -559,11 +559,11 @@ public partial class AnalyticsDataCollection
                                                 double timeweek = actualresponsetime1.TotalDays / 7;
                                                 if (timeweek < time && timeweek != 0)
                                                 {
-                                                    exceedcount = exceedcount + 1; exceed_DWM_NonExceedTime(userids, Useremailaddress, Sqlitecon, Accessconnection, Sqlconnection, exceedanalytics, message, ReceivedmailTime, from, to, cc, msubject1, totalresponsetime1, actualresponsetime1, Sentimetime, msubjectfull);
+                                                    exceedcount = exceedcount + 1; WriteNonExceedTimeConversation(userids, Useremailaddress, Sqlitecon, Accessconnection, Sqlconnection, exceedanalytics, message, ReceivedmailTime, from, to, cc, msubject1, totalresponsetime1, actualresponsetime1, Sentimetime, msubjectfull);
                                                 }
                                                 else
                                                 {
-                                                    Exceed = Exceed + 1; analytics_DWM_ExceedTime(userids, Useremailaddress, Sqlitecon, Accessconnection, Sqlconnection, ANAlytics, message, ReceivedmailTime, from, to, cc, msubject1, totalresponsetime1, actualresponsetime1, Sentimetime, msubjectfull);
+                                                    Exceed = Exceed + 1; WriteExceedTimeConversation(userids, Useremailaddress, Sqlitecon, Accessconnection, Sqlconnection, ANAlytics, message, ReceivedmailTime, from, to, cc, msubject1, totalresponsetime1, actualresponsetime1, Sentimetime, msubjectfull);
                                                 }
                                             }
 
@@ -616,7 +616,7 @@ public partial class AnalyticsDataCollection
                     DataTable mails = new DataTable();
                     DataTable Analyticsmail = new DataTable();
 
-                    ReadFrom_AccessConnnectionString_tole(tablelist, Analyticsmail, mails, userids);
+                    GetMailsFromDB(tablelist, Analyticsmail, mails, userids);
 
 
 
@@ -649,12 +649,12 @@ public partial class AnalyticsDataCollection
                             // The days, hours and minutes variables are shared by these three
                             // conversions and passed by ref, so each call starts from whatever the
                             // previous call left in them.
-                            getwithingtime(ref days, ref hours, ref minutes, maxDate, ref maxrespondtime);
+                            ConverttoDay(ref days, ref hours, ref minutes, maxDate, ref maxrespondtime);
 
                             string minresponddtime = string.Empty;
-                            getwithingtime(ref days, ref hours, ref minutes, minDate, ref minresponddtime);
+                            ConverttoDay(ref days, ref hours, ref minutes, minDate, ref minresponddtime);
 
-                            getwithingtime(ref days, ref hours, ref minutes, distintusr.average, ref averagetime);
+                            ConverttoDay(ref days, ref hours, ref minutes, distintusr.average, ref averagetime);
 
                             // The table is rebuilt for each group, so every write sends a single
                             // row.
@@ -738,7 +738,7 @@ public partial class AnalyticsDataCollection
                                 int hours = 0;
                                 int minutes = 0;
 
-                                getwithingtime(ref days, ref hours, ref minutes, distintusr.average, ref averagetimenew);
+                                ConverttoDay(ref days, ref hours, ref minutes, distintusr.average, ref averagetimenew);
 
                             }
 

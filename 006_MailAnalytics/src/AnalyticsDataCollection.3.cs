@@ -158,7 +158,7 @@ namespace Mail_Analytics
 
 
         /// <summary>
-        /// Same row layout as the exceed-time writer, but formats durations through GetTimeDuration
+        /// Same row layout as the exceed-time writer, but formats durations through convertiontoDaysHours
         /// and writes to the non-exceed table.
         /// </summary>
         private void WriteNonExceedTimeConversation(string mailaddress, string mailboxname, SQLiteConnection oSQLiteConnection, OleDbConnection oOleDbConnection, SqlConnection oSqlConnection, DataTable oSentReceivedResultDataTable, EmailMessage latestReceivedMailitem, DateTime currentTimeTemp, string actualsenderfromaddress, string actualsenderToaddress, string actualsenderCcaddress, string actualsenderSubject, TimeSpan reasonabletime, TimeSpan actualtime, DateTime actualsendtime, string actualSenderAddress)
@@ -179,8 +179,8 @@ namespace Mail_Analytics
             var ActualTimeHours = actualtime.Hours;
 
             // The first argument is the empty string declared above; the result replaces it.
-            ReasonableTimeDuration = GetTimeDuration(ReasonableTimeDuration, ReasonableTimeDays, ReasonableTimeMinutes, ReasonableTimeHours);
-            ActualTimeDuration = GetTimeDuration(ActualTimeDuration, ActualTimeDays, ActualTimeMinutes, ActualTimeHours);
+            ReasonableTimeDuration = convertiontoDaysHours(ReasonableTimeDuration, ReasonableTimeDays, ReasonableTimeMinutes, ReasonableTimeHours);
+            ActualTimeDuration = convertiontoDaysHours(ActualTimeDuration, ActualTimeDays, ActualTimeMinutes, ActualTimeHours);
 
             newrow["Total Response Mail Time Duration"] = ReasonableTimeDuration;
             newrow["TotalResponseTimeMinutes"] = reasonabletime.TotalMinutes;
@@ -474,9 +474,9 @@ namespace Mail_Analytics
         {
             try
             {
-                GetMailBoxName(oSQLiteConnection, oOleDbConnection, oSqlConnection, mailspath);
+                ResponseTimeMailboxUserSentMailsTableCreation(oSQLiteConnection, oOleDbConnection, oSqlConnection, mailspath);
                 Dictionary<string, string> objG = new Dictionary<string, string>();
-                objG = GetAvailablePrimaryAndArchiveMailBoxes(id, password, service_o365, objG, myRunSpace);
+                objG = CheckPermissionsForUserMailbox(id, password, service_o365, objG, myRunSpace);
                 foreach (var singleMailboxiteration in objG)
                 {
                     // A fresh table per mailbox keeps rows from one mailbox out of the next.
@@ -543,7 +543,7 @@ namespace Mail_Analytics
                                     }
                                     if (folderlist.FindFolders(subfoldersviews).TotalCount > 0)
                                     {
-                                        GetSentFoldersCollect(folderlist, ref folderscollect);
+                                        GetSubFOlders(folderlist, ref folderscollect);
                                     }
 
                                 }
@@ -578,7 +578,7 @@ namespace Mail_Analytics
                                     // included as well.
                                     if (folderlist.FindFolders(folderview).TotalCount > 0 && MailSuite.Support.Valuestore.IsSubfoldersIncluded == true)
                                     {
-                                        GetSentFoldersCollect(folderlist, ref folderscollect);
+                                        GetSubFOlders(folderlist, ref folderscollect);
                                     }
 
                                 }
@@ -605,12 +605,12 @@ namespace Mail_Analytics
                                     };
                                     findSentResults = fP.FindItems(sentFilter, viewSent);
                                     // The list is reused across pages and cleared, so
-                                    // ProcessSentItems sees only the current page.
+                                    // StoreSendItemsRecords sees only the current page.
                                     itemCollection.Clear();
                                     itemCollection.AddRange(findSentResults.Items);
                                     if (itemCollection.Count > 0)
                                     {
-                                        ProcessSentItems(itemCollection, sentReceivedConversationTable, service_o365, singleMailboxiteration.Key, password, mailspath, oSQLiteConnection, oSqlConnection, oOleDbConnection, fP, id);
+                                        StoreSendItemsRecords(itemCollection, sentReceivedConversationTable, service_o365, singleMailboxiteration.Key, password, mailspath, oSQLiteConnection, oSqlConnection, oOleDbConnection, fP, id);
                                     }
                                     if (!findSentResults.MoreAvailable)
                                     {

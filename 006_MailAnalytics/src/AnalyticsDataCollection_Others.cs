@@ -417,16 +417,16 @@ namespace Mail_Analytics
             FrmAnalyticsStatus.GetResponseTimeInputs(ref sftemp, ref toSendfilter, ref toForwardfilter, ref strViaType, ref strMaxTopAdditional);
             // Messages of the send-as members are gathered before the response-time table is
             // prepared and the folder is processed.
-            GetSendAsMembersMessages(service, toForwardfilter, sendasMailPermissionDict, p, sqliteconn, sqlconn, oledbconn);
+            GetdisGroupSendAsUserSentMails(service, toForwardfilter, sendasMailPermissionDict, p, sqliteconn, sqlconn, oledbconn);
 
             DataTable table = new DataTable();
-            PrepareResponseTimeTable(table, sqliteconn, sqlconn, oledbconn, p);
+            GetsentMailRecords(table, sqliteconn, sqlconn, oledbconn, p);
 
-            CreateOutBoundTables(MailSuite.Support.Valuestore.DBType, sqliteconn, sqlconn, oledbconn, isTenantCall);
+            CreateTableSharedMailboxResponseTime(MailSuite.Support.Valuestore.DBType, sqliteconn, sqlconn, oledbconn, isTenantCall);
 
             // The counters are passed by ref so the caller's running totals are updated across
             // folders.
-            ProcessFolderandMessages(service, itemColl, table, folderDisplayName, sqliteconn, sqlconn, oledbconn, strMaxTopAdditional, strViaType, folderPath, toForwardfilter
+            InboxSharedmailboxconversationsummary(service, itemColl, table, folderDisplayName, sqliteconn, sqlconn, oledbconn, strMaxTopAdditional, strViaType, folderPath, toForwardfilter
             , ref ctrVar1, ref ctrVar2, ref ctrVar3, ref ctrVar4, ref ctrVar5
             , ref ctrVar6, ref ctrVar7, ref ctrVar8, ref ctrVar9, inFolder, types);
         }
