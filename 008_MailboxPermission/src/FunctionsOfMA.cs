@@ -92,7 +92,7 @@ namespace MailboxPermission
                     {
                         if (!string.IsNullOrEmpty(TableName))
                         {
-                            if (Common.DoesTableExistInDatabase(TableName, connection, oledbconn, liteConn, (short)Enumerators.DBTypes.SQLServer))
+                            if (Common.DoesTableExistInDatabase(TableName, connection, oledbconn, liteConn, (short)Enumerators.DBTypes.SQLiteDB))
                             {
                                 SQLiteCommand deleteCmd = new SQLiteCommand("DELETE FROM [" + TableName + "]", liteConn);
                                 deleteCmd.CommandTimeout = 0;
