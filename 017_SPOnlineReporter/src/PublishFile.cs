@@ -533,7 +533,7 @@ namespace SPOnlineReporter
 
                 // Existing items are deleted one at a time, each with its own round trip, before
                 // the new file is added.
-                if (existingItems.Count != 0 && overwriteCond == OverwriteCondition.replace)
+                if (existingItems.Count != 0 && overwriteCond == OverwriteCondition.overwrite)
                 {
                     foreach (ListItem item in existingItems)
                     {
