@@ -12,7 +12,6 @@ using Microsoft.Online.Administration.Automation.PSModule;
 using Microsoft.SharePoint.Client;
 using System.Security;
 using Pelvera.Office.Application;
-using O365_Security_and_Compliance_Reporter.Classes;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using Microsoft.Graph;

@@ -27,13 +27,9 @@ using static Pelvera.Office.Application.Logging.ErrorLog;
 using System.Diagnostics.Eventing.Reader;
 using Pelvera.ReportServices.PstReader;
 using MailSuite.Support;
-using IxneVio.Reports;
-using SPOnlineReporter.COM;
 using SPOnlineReporter;
 using System.Windows.Controls.Primitives;
-using VMMSDataCollectionManager;
 using System.Runtime.Remoting.Contexts;
-using IxneVio.Audit.WindowManagement;
 
 namespace IxneVio.Audit
 {

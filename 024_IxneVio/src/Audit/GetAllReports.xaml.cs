@@ -21,7 +21,7 @@ using System.IO;
 using System.Globalization;
 using System.Xml.Serialization;
 using System.Xml.Linq;
-using static MailboxPermission;
+using MailboxPermission;
 using MailExport;
 
 namespace IxneVio.Audit

@@ -2,9 +2,6 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using Pelvera.Office.SharePointOnlineReporter.FileHandler;
-using Pelvera.Office.SQLiteHandler;
-using Pelvera.Office.SharePointOnlineReporter.IO;
 
 namespace IxneVio.Audit
 {

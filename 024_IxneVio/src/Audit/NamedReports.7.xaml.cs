@@ -1,5 +1,3 @@
-using OnlineReports.DataSource;
-using SPEnumeration;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -17,10 +15,6 @@ using Pelvera.Office.Application;
 using Pelvera.Office.Application.Logging;
 using Pelvera.Office.Application.UI;
 using Pelvera.Office.Application.Windows;
-using Pelvera.Office.SPO.Tenant.Process;
-using Pelvera.Office.SPO.Tenant.Schema;
-using Pelvera.Office.SPO.User.Process;
-using Pelvera.Office.SPO.User.Schema;
 using System.Collections;
 using System.ComponentModel.Design;
 using System.Windows.Controls.DataVisualization.Charting;
@@ -35,7 +29,7 @@ namespace IxneVio.Audit
     /// Interaction logic for NamedReports.xaml
     /// </summary>
 
-    public partial class NamedReports : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    public partial class NamedReports : System.Windows.Controls.UserControl
     {
         /// <summary>
         /// Method to Validate the TextBox numbers

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Pelvera.Office.Application.Logging;
-using static IxneVio.ClearLogs;
 
 namespace IxneVio.Audit
 {

@@ -17,7 +17,6 @@ using static Pelvera.Office.Application.Logging.ErrorLog;
 using Pelvera.Office.Application.Logging;
 using System.Threading.Tasks;
 using System.Windows.Threading;
-using O365Planning.Analytics;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using Pelvera.Office.Application.WindowsManagement;

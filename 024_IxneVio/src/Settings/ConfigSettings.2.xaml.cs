@@ -10,10 +10,7 @@ using System.ComponentModel;
 using System.Security;
 using Microsoft.Win32;
 
-using ExchangeWebService.ExchangeManager;
-using ExchangeWebService.Logging.ErrorLog;
 using System.Xml.Linq;
-using Pelvera.Security;
 using Pelvera.Office.Application;
 using Pelvera.Office.Application.Logging;
 using Pelvera.Office.Application.UI;
@@ -26,17 +23,10 @@ using System.Net;
 using System.ServiceProcess;
 using System.Xml.Serialization;
 using System.Data.SQLite;
-using Exchange.Export;
-using Exchange.ManageAccounts;
-using Exchange.MailArchiver;
 using Pelvera.Office.Application.Security;
 using System.Management.Automation;
-using Pelvera.Office.Azure.Authentication;
 using System.Data.OleDb;
 using System.Linq.Expressions;
-using MailSuite.Mail.Settings;
-using MailSuite.SharePoint.Settings;
-using MailSuite.Azure.Authentication;
 using Microsoft.Identity.Client;
 
 namespace IxneVio.Settings

@@ -1,9 +1,5 @@
 using MailSuite.Support;
 using Microsoft.Win32;
-using O365Planning.BLL;
-using O365Planning.BusinessObjects;
-using O365Planning.Provider;
-using SPOnlineReporter.BLL;
 using SPOnlineReporter.UserControls;
 using System;
 using System.Collections.Generic;

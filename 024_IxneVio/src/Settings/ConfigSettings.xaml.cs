@@ -1,7 +1,6 @@
 #region Namespaces
 using Microsoft.Online.SharePoint.TenantAdministration;
 using Microsoft.SharePoint.Client;
-using MigrationPlanning.Collection;
 using Microsoft.Exchange.WebServices.Data;
 using System;
 using System.Collections.Generic;
@@ -15,11 +14,9 @@ using Pelvera.Office.Application;
 using Pelvera.Office.Application.UI;
 using Pelvera.Office.Application.Logging;
 using Pelvera.Office.Application.WindowsManagement;
-using O365Planning.UserDetails;
 using MailSuite.Support;
 using SPOnlineReporter;
 using Microsoft.IdentityModel.Clients.ActiveDirectory;
-using MigrationPlanning.Common;
 using System.Data.SqlClient;
 using System.Runtime.InteropServices.WindowsRuntime;
 using System.Web;

@@ -19,7 +19,6 @@ using System.Windows.Input;
 using NormeBex;
 using MailSuite.Support;
 using O365Planning.Collection;
-using SDS_NetInfo;
 
 namespace IxneVio.Settings
 {

@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Windows.Forms;
 using static Pelvera.Office.Application.Logging.ErrorLog;
-using IxneVio.RESOURCECLASS;
 
 namespace IxneVio.Teams
 {

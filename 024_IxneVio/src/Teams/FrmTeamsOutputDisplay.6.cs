@@ -12,9 +12,6 @@ namespace IxneVio.Teams
 {
     public partial class FrmTeamsOutputDisplay : Form
     {
-        private const string ModuleName = "FrmTeamsOutputDisplay";
-        public DataTable recordsTable = new DataTable();
-        string Reporttype;
         void getRecordsFromSqlite(string tableName, SQLiteConnection sqliteConnection, string filterquery, ref DataTable recordsTable)
         {
             string filterqry = string.Empty;

@@ -24,7 +24,6 @@ namespace IxneVio.Teams
 {
     public partial class FrmTeamsOutputDisplay : Form
     {
-        private string ReportName = string.Empty;
         /// <summary>
         /// Returns the highest SessionIndex in TableName, using whichever of the three connections
         /// dbType selects; the other two are not touched. TableName is placed inside brackets in

@@ -26,7 +26,6 @@ using Microsoft.Exchange.WebServices.Data;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Security;
 using System.Threading;
-using MailSuite.Ondemand;
 using MailSuite.Support;
 using Mail_Analytics;
 using ExchangeMailExtractor;
@@ -39,13 +38,8 @@ namespace IxneVio.Teams
     public partial class FrmTeamsOutputDisplay : System.Windows.Forms.Form
     {
         private bool _isFirstTimeLoad;
-        public System.Windows.Controls.DataGrid dgvExchangeReports;
         public DataTable recordsTable = new DataTable();
         internal static bool IsFiltered;
-        private const string ModuleName = nameof(FrmTeamsOutputDisplay);
-        public SqlConnection connection; // Here SqlConnection is in System.Data.SqlClient namespace
-        public OleDbConnection oledbconn;
-        public SQLiteConnection sqliteconn;
         public string FilterQuery = string.Empty;
         private string ReportName = string.Empty;
         private StringBuilder strAttachmentQuery = new StringBuilder("");
@@ -64,15 +58,6 @@ namespace IxneVio.Teams
         string Reporttype = string.Empty;
         public List<MailboxReceipentCollection> usercon = new List<MailboxReceipentCollection>();
         private int responsetimeusercount;
-        private System.ComponentModel.IContainer components;
-        public System.Windows.Forms.Label label3;
-        public System.Windows.Forms.ProgressBar progressBar1;
-        public System.Windows.Forms.Button button1;
-        public System.Windows.Forms.Label label2;
-        public System.Windows.Forms.Label label1;
-        private System.Windows.Forms.Label label4;
-        private System.ComponentModel.BackgroundWorker backgroundWorker1;
-        private System.ComponentModel.BackgroundWorker backgroundWorker2;
 
         public FrmTeamsOutputDisplay()
         {

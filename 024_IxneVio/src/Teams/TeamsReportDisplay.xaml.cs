@@ -13,7 +13,6 @@ using System.Windows.Threading;
 using Mail_Analytics;
 using Pelvera.Office.Application.Logging;
 using Pelvera.Office.Application.UI;
-using Pelvera.Office.Excel;
 using static Mail_Analytics.AnalyticsDataCollection;
 using DataColumn = System.Data.DataColumn;
 using ListBox = System.Windows.Controls.ListBox;

@@ -11,7 +11,6 @@ using static Pelvera.Office.Application.Logging.ErrorLog;
 using O365Planning.Collection;
 using System.Data;
 using System.Runtime.CompilerServices;
-using O365Planning.DataCollection;
 using O365Planning.Common;
 using System.Collections.ObjectModel;
 using O365Planning.Collection.BreakFairness;

@@ -8,8 +8,6 @@ using System.Windows.Input;
 using SPOnlineReporter;
 using DataTable = System.Data.DataTable;
 using NormeBex;
-using IxneVio.Mail;
-using IxneVio.Data;
 using IxneVio.Teams;
 using System.Data.SqlClient;
 using System.Data.SQLite;
@@ -17,7 +15,6 @@ using System.Data.OleDb;
 using CheckBox = System.Windows.Controls.CheckBox;
 using Application = System.Windows.Application;
 using Window = System.Windows.Window;
-using IxneVio.Dialogs;
 using Pelvera.Office.Application.Logging;
 
 namespace IxneVio.UserControls

@@ -30,7 +30,6 @@ using Group = Microsoft.Graph.Group;
 using User = Microsoft.Graph.User;
 using O365Planning.Collection;
 using O365Planning.Common;
-using IxneVio.Library;
 
 namespace IxneVio.UserControls
 {

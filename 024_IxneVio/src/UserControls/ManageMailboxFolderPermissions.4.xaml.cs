@@ -1,5 +1,4 @@
 using ExchangeMailExtractor;
-using IxneVio.Modules.IndividualFiles;
 using Microsoft.Exchange.WebServices.Data;
 using Microsoft.Win32;
 using MigratePermission;
@@ -22,7 +21,6 @@ using System.Windows.Controls;
 using static Pelvera.Office.Application.Logging.ErrorLog;
 using Pelvera.Office.Application.Status;
 using System.Security.AccessControl;
-using ReportModules;
 
 namespace IxneVio.UserControls
 {

@@ -3,16 +3,8 @@ using MigratePermission;
 using Newtonsoft.Json;
 using System.Windows;
 using System.Windows.Controls;
-using Pelvera.Exchange;
-using Pelvera.Exchange.ActiveDirectory;
-using Pelvera.Exchange.Azure;
-using Pelvera.Exchange.Management;
 using Pelvera.Office.Application;
-using IxneVio.Images;
-using IxneVio.Reports;
 using IxneVio.UserControls;
-using IxneVio.Utilities;
-using IxneVio.Views;
 
 namespace IxneVio.UserControls
 {

@@ -6,7 +6,6 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using OfficeReport.Set_Permissions;
 using System.Data;
 using System.Data.OleDb;
 using System.Data.SqlClient;
