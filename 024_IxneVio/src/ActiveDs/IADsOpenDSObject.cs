@@ -15,6 +15,6 @@ namespace ActiveDs {
         [DispId(1)]
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType=MethodCodeType.Runtime)]
         [return: MarshalAs(UnmanagedType.IDispatch)]
-        object OpenDSObject([MarshalAs(UnmanagedType.BStr), In] string lpszDNName, [MarshalAs(UnmanagedType.BStr), In] string lpszUserName, [MarshalAs(UnmanagedType.BStr), In] string lpszPassword, [In] int lnReserved);
+        dynamic OpenDSObject([MarshalAs(UnmanagedType.BStr), In] string lpszDNName, [MarshalAs(UnmanagedType.BStr), In] string lpszUserName, [MarshalAs(UnmanagedType.BStr), In] string lpszPassword, [In] int lnReserved);
     }
 }

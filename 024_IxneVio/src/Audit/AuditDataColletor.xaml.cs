@@ -12,8 +12,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using MailSuite.Support;
-using NormeBex;
-using O365Planning.Collection;
 using Pelvera.Office.Application.RegAndLic;
 using Pelvera.Office.Application.ControlAndValidation;
 using Pelvera.Office.Application.Logging;

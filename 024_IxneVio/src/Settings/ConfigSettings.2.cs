@@ -11,7 +11,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using MailSuite.Support;
 using O365Planning.Common;
-using O365Planning.Collection;
 using Pelvera.Office.Application.UI;
 using static Pelvera.Office.Application.Logging.ErrorLog;
 using Pelvera.Office.Application.Logging;

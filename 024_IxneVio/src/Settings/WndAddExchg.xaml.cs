@@ -16,9 +16,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using NormeBex;
 using MailSuite.Support;
-using O365Planning.Collection;
 
 namespace IxneVio.Settings
 {

@@ -19,7 +19,6 @@ using Microsoft.Graph;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Management.Automation.Host;
-using NormeBex;
 using System.Security;
 
 namespace IxneVio.Teams
