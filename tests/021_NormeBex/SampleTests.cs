@@ -39,6 +39,16 @@ namespace Tests.NormeBex
             + "[Attachment Name] nvarchar,[Attachment Extension] nvarchar,[Content Location] nvarchar,[Size] nvarchar,[Last Modified] nvarchar,"
             + "[Timestamp] nvarchar(255), [SessionIndex] int, [CurrentDate] datetime)";
 
+        const string ExternalInboxTable = "create table ExternalInboxItem([Object Path] nvarchar,[From] nvarchar,[To] nvarchar,[Subject] nvarchar,"
+            + "[Folder Name] nvarchar,[Folder Path] nvarchar,[Item Size (KB)] int,[Has Attachments] nvarchar,[Item Created Date] nvarchar,"
+            + "[Item Received Date] nvarchar,[Item Sent Date] nvarchar,[Item Last Modified Name] nvarchar,[Item Last Modified Time] nvarchar,"
+            + "[SessionIndex] int, [CurrentDate] datetime)";
+
+        const string MailItemTable = "create table MailItem([Object Path] nvarchar,[E-mail] nvarchar,[Folder Name] nvarchar,[Folder Path] nvarchar,"
+            + "[Total Items] nvarchar,[Conversation Topic] nvarchar,[To] nvarchar,[Subject] nvarchar,[Size] nvarchar,[Has Attachments] nvarchar,"
+            + "[Created] nvarchar,[Received] nvarchar,[Sent] nvarchar,[Last Modified Name] nvarchar,[Last Modified] nvarchar,"
+            + "[Timestamp] nvarchar(255), [SessionIndex] int, [CurrentDate] datetime)";
+
         readonly string tenant = Path.Combine(Path.GetTempPath(), "tenant-" + Guid.NewGuid().ToString("N"));
         readonly ErrorLogWriter log;
         SqlConnection sql;
@@ -57,24 +67,34 @@ namespace Tests.NormeBex
             Directory.CreateDirectory(inbox);
             Directory.CreateDirectory(Path.Combine(tenant, "mail", "meganb@contoso.example", "Inbox"));
             File.WriteAllText(Path.Combine(inbox, "budget.eml"),
-                "From: Megan Bowen <meganb@contoso.example>\r\nTo: alexw@contoso.example\r\nSubject: Budget\r\n"
+                "From: Megan Bowen <meganb@contoso.example>\r\nTo: alexw@contoso.example\r\nSubject: Budget\r\nX-Is-Read: true\r\n"
                 + "Date: Mon, 02 Mar 2026 10:00:00 +0000\r\nMIME-Version: 1.0\r\nContent-Type: multipart/mixed; boundary=\"b1\"\r\n\r\n"
                 + "--b1\r\nContent-Type: text/plain\r\n\r\nThe figures.\r\n"
                 + "--b1\r\nContent-Type: application/pdf; name=\"budget.2026.pdf\"\r\nContent-Disposition: attachment; filename=\"budget.2026.pdf\"\r\n"
                 + "Content-Transfer-Encoding: base64\r\n\r\nJVBERi0xLjQK\r\n--b1--\r\n");
             File.WriteAllText(Path.Combine(inbox, "hello.eml"),
-                "From: Megan Bowen <meganb@contoso.example>\r\nTo: alexw@contoso.example\r\nSubject: Hello\r\n"
+                "From: Megan Bowen <meganb@contoso.example>\r\nTo: alexw@contoso.example\r\nSubject: Hello\r\nX-Is-Read: true\r\n"
                 + "Date: Mon, 02 Mar 2026 11:00:00 +0000\r\n\r\nNo attachment.\r\n");
+            File.WriteAllText(Path.Combine(inbox, "offer.eml"),
+                "From: Pat Partner <pat@fabrikam.example>\r\nTo: alexw@contoso.example\r\nSubject: Offer\r\nX-Is-Read: false\r\n"
+                + "Date: Tue, 03 Mar 2026 09:00:00 +0000\r\n\r\nOur offer.\r\n");
+            File.WriteAllText(Path.Combine(inbox, "old-offer.eml"),
+                "From: Pat Partner <pat@fabrikam.example>\r\nTo: alexw@contoso.example\r\nSubject: Old offer\r\nX-Is-Read: false\r\n"
+                + "Date: Sun, 01 Feb 2026 09:00:00 +0000\r\n\r\nAn older offer.\r\n");
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", tenant);
             Valuestore.UseMFA = false;
+            Valuestore.UserName = Admin;
+            Valuestore.accessdblocation = Path.Combine(tenant, "DB", "report.sqlite");
 
             log = ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
             log.ProductName = "Pelvera Office 365 Management Suite ";
             log.ErrorLogPath = Path.Combine(tenant, "Log");
 
-            Assert.True(Common.OpenSQLConnection("", "", "", 0, "", out sql, out ole, out lite, 2, "Test", Path.Combine(tenant, "DB", "report.sqlite")));
+            Assert.True(Common.OpenSQLConnection("", "", "", 0, "", out sql, out ole, out lite, 2, "Test", Valuestore.accessdblocation));
             Assert.True(Common.ExecuteQuery(MailboxGeneralTable, sql, ole, lite, 2, "Test"));
             Assert.True(Common.ExecuteQuery(AttachmentTable, sql, ole, lite, 2, "Test"));
+            Assert.True(Common.ExecuteQuery(ExternalInboxTable, sql, ole, lite, 2, "Test"));
+            Assert.True(Common.ExecuteQuery(MailItemTable, sql, ole, lite, 2, "Test"));
         }
 
         public void Dispose()
@@ -82,6 +102,10 @@ namespace Tests.NormeBex
             lite.Dispose();
             SQLiteConnection.ClearAllPools();
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
+            Valuestore.UserName = null;
+            Valuestore.accessdblocation = null;
+            Valuestore.MailItemDateOption = string.Empty;
+            Valuestore.MailItemDateValue = string.Empty;
             ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
             Directory.Delete(tenant, true);
         }
@@ -102,7 +126,7 @@ namespace Tests.NormeBex
                 + "\"Manager\":\"\",\"AssistantName\":\"\",\"Department\":\"" + department + "\",\"Company\":\"Contoso\",\"Notes\":\"\","
                 + "\"WebPage\":\"\",\"Phone\":\"+1 555 0100\",\"HomePhone\":\"\",\"MobilePhone\":\"\",\"Fax\":\"\",\"Pager\":\"\","
                 + "\"StreetAddress\":\"1 Main St\",\"StateOrProvince\":\"WA\",\"PostalCode\":\"98052\",\"City\":\"Redmond\",\"CountryOrRegion\":\"US\","
-                + "\"WhenCreated\":\"2025-01-10T09:00:00\",\"WhenChanged\":\"2026-02-01T09:00:00\"}";
+                + "\"RecipientType\":\"UserMailbox\",\"WhenCreated\":\"2025-01-10T09:00:00\",\"WhenChanged\":\"2026-02-01T09:00:00\"}";
         }
 
         Runspace Open(Sample sample)
@@ -182,6 +206,61 @@ namespace Tests.NormeBex
             Assert.Equal("Inbox", row["Folder Name"]);
             Assert.Equal("budget.2026.pdf", row["Attachment Name"]);
             Assert.Equal("pdf", row["Attachment Extension"]);
+        }
+
+        [Fact]
+        public void ExternalInboxItemsInTheChosenDatesAreWrittenToTheReportDatabase()
+        {
+            Valuestore.MailItemDateOption = "on or after";
+            Valuestore.MailItemDateValue = "03/01/2026";
+
+            new Sample().GetExternalInboxItems(Admin, "pw", "ExternalInboxItem", "alexw@contoso.example", "CN=alexw").Wait();
+
+            // Mail from the tenant's own domain and mail before the date are left out.
+            DataRow row = Assert.Single(Read("SELECT * FROM ExternalInboxItem").Rows.Cast<DataRow>());
+            Assert.Equal("pat@fabrikam.example", row["From"]);
+            Assert.Equal("alexw@contoso.example", row["To"]);
+            Assert.Equal("Offer", row["Subject"]);
+            Assert.Equal("CN=alexw", row["Object Path"]);
+            Assert.Equal("Inbox", row["Folder Name"]);
+        }
+
+        [Fact]
+        public void UnreadMailItemsOfAMailboxAreWrittenToTheReportDatabase()
+        {
+            Valuestore.MailItemDateOption = "Anytime";
+
+            new Sample().GetMailItems(Admin, "pw", "MailItem", "Alex Wilber", "CN=alexw", "alexw@contoso.example", "MI2", sql, null, null, ole, lite, 2, Stamp).Wait();
+
+            DataTable rows = Read("SELECT * FROM MailItem WHERE [Folder Name] = 'Inbox' ORDER BY [Subject]");
+            Assert.Equal(new[] { "Offer", "Old offer" }, rows.Rows.Cast<DataRow>().Select(r => (string)r["Subject"]));
+            Assert.Equal("alexw@contoso.example", rows.Rows[0]["E-mail"]);
+            Assert.Equal("2", rows.Rows[0]["Total Items"]);
+            Assert.Equal(Stamp, rows.Rows[0]["Timestamp"]);
+            // A folder without such items is listed once, with a count of 0.
+            DataRow junk = Assert.Single(Read("SELECT * FROM MailItem WHERE [Folder Name] <> 'Inbox'").Rows.Cast<DataRow>());
+            Assert.Equal("Junk Email", junk["Folder Name"]);
+            Assert.Equal("0", junk["Total Items"]);
+            Assert.Equal("", junk["Subject"]);
+        }
+
+        [Fact]
+        public void MailboxPermissionJobOfTheStatusWindowGrantsFullAccess()
+        {
+            // As the mailbox permission wizard hands its job over (FunctionsOfMA.GetData): the
+            // status window runs it and closes.
+            var mailboxes = new Dictionary<string, string[]> { { "alexw@contoso.example", new[] { "Alex Wilber", "CN=alexw", "alexw", "Alex Wilber" } } };
+            var users = new Dictionary<string, string[]> { { "meganb@contoso.example", new[] { "Users" } } };
+
+            MailboxCategory.GetParameters("contoso", Url, Admin, "pw", "", "", "", 0, 2, Valuestore.accessdblocation, "MP1", "Mailbox Permissions", "Mailbox Permissions",
+                false, true, mailboxes, null, null, "", DateTime.Now, DateTime.Now, Stamp, "", "", "", "", null, null,
+                false, true, false, users, "", null, true, false, null, "", null);
+
+            Assert.False(MailboxCategory.blnCancel);
+            var alex = Newtonsoft.Json.Linq.JArray.Parse(File.ReadAllText(Path.Combine(tenant, "mailboxes.json"))).First(m => (string)m["Alias"] == "alexw");
+            var entry = Assert.Single(alex["MailboxPermissions"]);
+            Assert.Equal("meganb@contoso.example", (string)entry["User"]);
+            Assert.Contains("FullAccess", entry["AccessRights"].Select(r => (string)r));
         }
 
         [Fact]
