@@ -15,7 +15,7 @@ namespace Tests.SPOnlineReporter
     // go to a folder of the new name, and the new task is scheduled like the old one, run as the
     // account given, its runner started with the new name. The data folder is the one settings.xml
     // names, which is process-wide.
-    [Collection("TenantFolder")]
+    [Collection("ErrorLog")]
     public class CopyTaskTests : IDisposable
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "spocopy-" + Guid.NewGuid().ToString("N"));

@@ -10,7 +10,7 @@ namespace Tests.PelveraOfficeApplicationWindowsM
     // The wizards of 009, 011, 017 and 024 save a task's schedule: they register it with the Windows
     // Task Scheduler (SaveSettings), then write ScheduleDetails.xml into the task's folder, which the
     // task managers and the edit and copy dialogs read back by task name (LoadScheduleSettings).
-    [Collection("TenantFolder")]
+    [Collection("ErrorLog")]
     public class ScheduleTaskSettingsTests
     {
         // The wizards' task: the runner started with the quoted task name, run as an account.
