@@ -38,7 +38,7 @@ namespace MailSuite.Support
         /// authentication; the caller's connection info is used when it gives one. On failure the
         /// runspace is left closed (or null) and the error is logged.
         /// </summary>
-        public static void OpenRunspace(string UserName, string Password, string Url, out Runspace runspace, WSManConnectionInfo connectionInfo, string Option)
+        public static void OpenRunspace(string UserName, string Password, string Url, out Runspace runspace, WSManConnectionInfo connectionInfo, string Option = "")
         {
             runspace = null;
             try
@@ -63,7 +63,7 @@ namespace MailSuite.Support
         /// in which Connect-ExchangeOnline signs the user in. On failure the message is returned in
         /// Message and false.
         /// </summary>
-        public static bool ConnectToMFA(ref string Message, out Runspace runspace, string Option)
+        public static bool ConnectToMFA(ref string Message, out Runspace runspace, string Option = "")
         {
             runspace = null;
             try
