@@ -3,7 +3,6 @@ using MailExport;
 using MailSuite.Support;
 using Microsoft.Exchange.WebServices.Data;
 using Microsoft.VisualBasic;
-using SPOnlineReporter.GUI;
 using System;
 using System.Data;
 using System.Xml.Linq;

@@ -7,25 +7,11 @@ using System.Linq;
 using System.Net.Mail;
 using System.Windows.Forms;
 using MailArchiver;
-using MailSuite.Support.Manager;
-using MailSuite.Support.Controller;
 using System.Management.Automation;
-using MailSuite.Support.Components;
-using MailSuite.Support.Methods;
 using Microsoft.Exchange.WebServices.Data;
-using MailSuite.Support.TasksHandler;
 using System.Reflection;
-using MailSuite.Support.Local;
 using Pelvera.Office.Application;
 using Pelvera.Office.Application.Logging;
-using Pelvera.Office.Application.ConfigurationHandler;
-using Pelvera.Office.Application.UserAuthentication;
-using Pelvera.Office.Application.ExportInformation;
-using Pelvera.Office.Application.TaskHandler;
-using Pelvera.Office.Application.UploadOneDriveDocument;
-using Pelvera.Office.Application.ServiceHandler;
-using Pelvera.Office.Application.OneDriveProcessor;
-using Pelvera.Office.Application.AppSettingConfigurationHandler;
 
 namespace TaskRunner
 {

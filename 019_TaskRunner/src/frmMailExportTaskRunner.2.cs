@@ -5,10 +5,8 @@ using System.IO;
 using System.Data.OleDb;
 using System.Resources;
 using Pelvera.Office.Application.Logging;
-using Pelvera.Office.Application.Common;
 using Microsoft.Exchange.WebServices.Data;
 using MailSuite.Support;
-using TaskRunner.Resources;
 using System.Net.NetworkInformation;
 using Microsoft.Win32;
 

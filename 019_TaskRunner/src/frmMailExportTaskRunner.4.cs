@@ -1452,7 +1452,7 @@ namespace TaskRunner
                         System.IO.FileInfo exportFileInfo = new System.IO.FileInfo(exportFile);
                         System.IO.DirectoryInfo exportDirectory = exportFileInfo.Directory;
                         IxneVio.ExportExchg exporter = new IxneVio.ExportExchg();
-                        exporter.ExporttoLocal(metadataTable, string.Format("{0}\\{1}_{2}_Metadata.xlsx", exportDirectory.FullName, mailboxName, folder.DisplayName), IxneVio.OverwriteCondition.Overwrite, "", false, null, "");
+                        exporter.ExporttoLocal(metadataTable, string.Format("{0}\\{1}_{2}_Metadata.xlsx", exportDirectory.FullName, mailboxName, folder.DisplayName), IxneVio.OverwriteCondition.overwrite, "", false, null, "");
                     }
                 }
                 catch (Exception ex) { ErrorLog.ActiveErrorLogWriter.ErrorLogPath = logFolder + "\\Log"; ErrorLog.ActiveErrorLogWriter.WriteToLog("scheduletaskrunner", "RunExchangetosp_ItemCollStart", ex.Message); }

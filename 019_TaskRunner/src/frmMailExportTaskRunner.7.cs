@@ -1,6 +1,5 @@
 using MailSuite.Support;
 using SPOnlineReporter;
-using SPOnlineReporter.Backup;
 using Pelvera.Office.Application.Logging;
 using System;
 using System.Collections.Generic;
@@ -18,7 +17,6 @@ using Microsoft.Online.SharePoint.TenantAdministration;
 using Microsoft.Online.SharePoint.TenantManagement;
 using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Client.UserProfiles;
-using Pelvera.Infra.ExceptionHandling;
 using System.Threading.Tasks;
 
 
@@ -624,30 +622,6 @@ namespace TaskRunner
 		}
 
 		/// <summary>
-		/// Description:		This method is used to Export Library(Document) content with Metadata from Site Drive location
-		/// </summary>
-		private async Task ExportOneDriveAsync(ClientContext context, Microsoft.SharePoint.Client.Web siteweb, string UserDisplayName, string FolderPathLocation)
-		{
-			string UserProgressdetail = $"Processing {UserDisplayName} SPO Document";
-			// Any selection in the document list is cleared before the export starts.
-			if (this.lstDocuments.SelectedItems != null && this.lstDocuments.SelectedItems.Count > 0)
-			{
-				lstDocuments.SelectedItems.Clear();
-			}
-
-
-			string SiteWebUrl = siteweb.Url;
-
-			// Only the web's default document library is exported.
-			var lstName = context.Web.DefaultDocumentLibrary();
-			context.Load(lstName);
-			await context.ExecuteQueryWithIncrementalRetryAsync(5, 500,"SPO Report");
-
-			CamlQuery query = CamlQuery.CreateAllFoldersQuery();
-			await ExportListItemsAsync(lstName, context, siteweb, UserDisplayName, FolderPathLocation, UserProgressdetail, lstFolderCollection);
-		}
-
-		/// <summary>
 		/// Description:		This method is used to Export Library(Document) content with Metadata from OneDrive location
 		/// </summary>
 		private async Task ExportListItemsAsync(List lstName, ClientContext context, Microsoft.SharePoint.Client.Web iWeb, string Username, string FolderPath,
@@ -862,8 +836,22 @@ namespace TaskRunner
 			}
 		}
 
+		/// <summary>
+		/// The run ends at the licence check when it refuses; else the task's export starts on the worker.
+		/// </summary>
 		private void OnFormLoad(object sender, EventArgs e)
 		{
+			if (!CheckEval(false, "Office 365 Export", "6.0"))
+			{
+				Close();
+				return;
+			}
+			TaskValueTextBox.Text = _TaskName;
+			runStart = DateTime.Now;
+			startTime = runStart.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+			DateTimeLabel.Text = "Start Time : " + runStart.ToLongDateString() + " " + runStart.ToLongTimeString();
+			ElapsedTimer.Start();
+			ExportWorker.RunWorkerAsync();
 		}
 
 		protected override void Dispose(bool disposing)

@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using System.Data.SqlClient;
 using System.Data.OleDb;
-using EWSEditor.Common;
 using System.Collections.Generic;  
 using System.Windows.Forms;
 using System.Globalization;
@@ -14,16 +13,11 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
-using ExchangeMailDetails;
 using ExchangeMailExtractor;
-using Microsoft.Office365;
 using Microsoft.SharePoint.Client;
 using System.Security;
-using ExportMailBox;
 using MailExport;
 using SPOnlineReporter;
-using SharePointServices;
-using OneDrive;
 using Microsoft.VisualBasic;
 namespace TaskRunner
 {

@@ -490,6 +490,11 @@ namespace Microsoft.SharePoint.Client
             return ItemById(id);
         }
 
+        public ListItem GetItemById(string id)
+        {
+            return ItemById(int.Parse(id));
+        }
+
         internal ListItem ItemById(int id)
         {
             return new ListItem(this, () =>
