@@ -1,5 +1,4 @@
 using MailArchiver;
-using MailExport.App_Code;
 using Microsoft.Exchange.WebServices.Autodiscover;
 using Microsoft.Exchange.WebServices.Data;
 using Microsoft.SharePoint.Client.Portability;
@@ -11,7 +10,6 @@ using System.Security.Cryptography;
 using System.Security.Principal;
 using System.Timers;
 using System.Web;
-using System.Web.Services;
 using System.Windows.Forms;
 using ZalvaVik;
 using PelveraTaskScheduler;
