@@ -847,6 +847,7 @@ namespace TaskRunner
 				return;
 			}
 			TaskValueTextBox.Text = _TaskName;
+			LoadTask();
 			runStart = DateTime.Now;
 			startTime = runStart.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 			DateTimeLabel.Text = "Start Time : " + runStart.ToLongDateString() + " " + runStart.ToLongTimeString();

@@ -2,6 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
+using System.IO;
+using File = System.IO.File;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
 using System.Net;
 using System.Windows.Forms;
 using MailArchiver;
@@ -88,6 +93,47 @@ namespace TaskRunner
 		{
 			InitializeComponent();
 			fObjpgrsbar = pgrsbar = new ItemProgress(this);
+		}
+
+		/// <summary>
+		/// Reads the task's files as the export wizards write them, from its folder under Task Settings\Mail Export
+		/// (below settings.xml's AppdataFolder Location, else the public documents): the properties of
+		/// &lt;task&gt;.xml, the folder and item conditions, the selected folders and the recipients. The run's log
+		/// goes to Task History\&lt;run&gt;\Log, the query times of incremental runs beside the task files.
+		/// </summary>
+		private void LoadTask()
+		{
+			string taskFolder = string.Format("{0}\\{1}\\{2}\\{3}\\{4}", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "Pelvera Office 365 Management Suite", "Task Settings", "Mail Export", _TaskName);
+			string settings = string.Format("{0}\\{1}\\{2}\\{3}\\{4}\\settings.xml", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config");
+			if (File.Exists(settings))
+			{
+				foreach (XElement location in XDocument.Load(settings).Descendants("AppdataFolder").Select(a => a.Element("Location")).Where(l => l != null))
+					taskFolder = string.Format("{0}\\{1}\\{2}\\{3}", location.Value, "Task Settings", "Mail Export", _TaskName);
+			}
+			exportFolderPath = taskFolder;
+			historyCollectionPath = taskFolder + "\\Task History";
+			logFolder = historyCollectionPath + "\\" + historySubfolder;
+			Directory.CreateDirectory(logFolder);
+			Pelvera.Office.Application.Logging.ErrorLog.CreateErrorLogWriter(Pelvera.Office.Application.Logging.LogFileType.TextFile);
+			Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.ErrorLogPath = logFolder + "\\Log";
+
+			foreach (XElement property in XDocument.Load(taskFolder + "\\" + _TaskName + ".xml").Descendants("TaskProperties").Elements())
+			{
+				PropertyInfo target = typeof(XmlDetails).GetProperty(property.Name.LocalName);
+				if (target != null && target.PropertyType == typeof(string))
+					target.SetValue(exportDetails, property.Value);
+				else if (target != null && target.PropertyType == typeof(bool))
+					target.SetValue(exportDetails, bool.Parse(property.Value));
+			}
+			ExportType = exportDetails.SelectedTaskType;
+			if (File.Exists(taskFolder + "\\FolderConditions.xml"))
+				MailSelection = XDocument.Load(taskFolder + "\\FolderConditions.xml").Descendants("Join").Select(j => new ExchangeFolderMapping { property = (string)j.Element("property"), condition = (string)j.Element("condition"), value = (string)j.Element("value"), logical = (string)j.Element("logical") }).ToList();
+			if (File.Exists(taskFolder + "\\ItemConditions.xml"))
+				ExcludeDeletedItems = XDocument.Load(taskFolder + "\\ItemConditions.xml").Descendants("Join").Select(j => new ExchangeItemMapping { property = (string)j.Element("property"), condition = (string)j.Element("condition"), value = (string)j.Element("value"), exclude = (bool)j.Element("exclude") }).ToList();
+			if (File.Exists(taskFolder + "\\SelectedFolders.xml"))
+				CopyQueryTime = XDocument.Load(taskFolder + "\\SelectedFolders.xml").Descendants("FolderIds").Select(f => (string)f.Element("FolderId")).ToList();
+			if (File.Exists(taskFolder + "\\Recipients.xml"))
+				SelectedFolderCollection = XDocument.Load(taskFolder + "\\Recipients.xml").Descendants("User").Select(u => new RecipientDetails { displayName = (string)u.Element("displayName"), smtpAddress = (string)u.Element("smtpAddress") }).ToList();
 		}
 
 		private void OnElapsedTimerTick(object sender, EventArgs e)
