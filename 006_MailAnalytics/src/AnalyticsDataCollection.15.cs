@@ -443,7 +443,7 @@ namespace Mail_Analytics
             // minutes.
             var userAverages = (from mailrow in withinLimitMails.AsEnumerable()
                                 group mailrow by new { Sender = mailrow.Field<string>("Actual Sender Address"), Mailbox = mailrow.Field<string>("User Email Address") } into userGroup
-                                select new { Senderaddress = userGroup.Key.Sender, matches = userGroup.Key.Mailbox, count = userGroup.Count(), average = userGroup.Average(m => m.Field<decimal>("Total Response Time In Minutes")) });
+                                select new { Senderaddress = userGroup.Key.Sender, matches = userGroup.Key.Mailbox, count = userGroup.Count(), average = userGroup.Average(m => m.Field<decimal>("TotalResponseTimeMinutes")) });
 
             string averageText = string.Empty;
             int durationDays = 0;
@@ -463,11 +463,11 @@ namespace Mail_Analytics
                     // that responder answered.
                     object longest = withinLimitMails.AsEnumerable()
                                                      .Where(row => row.Field<string>("Actual Sender Address") == distintusr.Senderaddress)
-                                                     .Max(row => row["Total Response Time In Minutes"]);
+                                                     .Max(row => row["TotalResponseTimeMinutes"]);
 
                     object shortest = withinLimitMails.AsEnumerable()
                                                       .Where(row => row.Field<string>("Actual Sender Address") == distintusr.Senderaddress)
-                                                      .Min(row => row["Total Response Time In Minutes"]);
+                                                      .Min(row => row["TotalResponseTimeMinutes"]);
 
                     longestText = string.Empty;
                     // The same day, hour and minute counters are passed to all three calls and are
@@ -511,7 +511,7 @@ namespace Mail_Analytics
                 {
                     // Zero-minute replies are left out of the overall average. If no rows remain,
                     // Average throws and the catch leaves the value at 0.
-                    overallAverage = Convert.ToDecimal((from mailRow in withinLimitMails.Select() where (mailRow.Field<decimal>("Total Response Time In Minutes") > 0) select mailRow.Field<decimal>("Total Response Time In Minutes")).Average());
+                    overallAverage = Convert.ToDecimal((from mailRow in withinLimitMails.Select() where (mailRow.Field<decimal>("TotalResponseTimeMinutes") > 0) select mailRow.Field<decimal>("TotalResponseTimeMinutes")).Average());
                 }
                 catch (Exception)
                 {
