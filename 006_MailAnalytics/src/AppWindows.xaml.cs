@@ -381,7 +381,7 @@ namespace Mail_Analytics
                         {
                             if (SqlAdminConnection.State == System.Data.ConnectionState.Open)
                             {
-                                string[] arrTableNames = Common.GetAllTableNamesinDB(SqlAdminConnection, oleDbConnection, sqliteConnection, Convert.ToInt16(DatabaseType_.MSSQLDatabase));
+                                List<string> arrTableNames = Common.GetAllTableNamesinDB(SqlAdminConnection, oleDbConnection, sqliteConnection, Convert.ToInt16(DatabaseType_.MSSQLDatabase));
 
                                 foreach (string tblname in arrTableNames)
                                 {

@@ -32,6 +32,13 @@ namespace Mail_Analytics
         MSSQLConnection = DBType.SQLServer
     }
 
+    public enum DatabaseType_ : short
+    {
+        MSAccessDatabase = DBType.Access,
+        MSSQLDatabase = DBType.SQLServer,
+        SQLiteDatabase = DBType.SQLite
+    }
+
     public static class Converters
     {
         public static class DBConnection
