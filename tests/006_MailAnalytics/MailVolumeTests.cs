@@ -83,5 +83,42 @@ namespace Tests.MailAnalytics
                 Assert.Equal(new[] { 1, 2 }, rows.Select(r => Convert.ToInt32(r[5])));
             }
         }
+
+        [Fact]
+        public void AttachmentsAreListedByFileNameWithTheirSize()
+        {
+            File.WriteAllText(Path.Combine(folder, "mail", "a@contoso.com", "Inbox", "quote.eml"),
+                "From: b@contoso.com\r\nTo: a@contoso.com\r\nSubject: Quote\r\nDate: Tue, 1 Dec 2026 09:00:00 +0000\r\n" +
+                "MIME-Version: 1.0\r\nContent-Type: multipart/mixed; boundary=\"b1\"\r\n\r\n" +
+                "--b1\r\nContent-Type: text/plain\r\n\r\nsee attached\r\n" +
+                "--b1\r\nContent-Type: application/pdf\r\nContent-Disposition: attachment; filename=\"quote.pdf\"\r\nContent-Transfer-Encoding: base64\r\n\r\n" +
+                Convert.ToBase64String(new byte[2048]) + "\r\n--b1--\r\n");
+            var service = new ExchangeService(ExchangeVersion.Exchange2007_SP1)
+            {
+                Credentials = new WebCredentials("a@contoso.com", "x"),
+                ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, "a@contoso.com")
+            };
+            SqlConnection sql;
+            OleDbConnection ole;
+            SQLiteConnection lite;
+            Assert.True(Common.OpenSQLConnection("", "", "", 0, "", out sql, out ole, out lite, 2, "Test", Path.Combine(folder, "report.sqlite")));
+            using (lite)
+            {
+                new AnalyticsDataCollection().GetMailAttachmentsByFileName(Inbox(), service, "A", "a@contoso.com", "\\Inbox", "Inbox", sql, ole, lite);
+
+                if (lite.State != System.Data.ConnectionState.Open) lite.Open();
+                using (var cmd = new SQLiteCommand("SELECT [Type], [Message Subject], [Attachment File Name], [Total Attachment Count], [Total Attachment Size (KB)] FROM tblMailAttachmentsbyFileName", lite))
+                using (var reader = cmd.ExecuteReader())
+                {
+                    Assert.True(reader.Read());
+                    Assert.Equal("Inbound", reader.GetValue(0));
+                    Assert.Equal("Quote", reader.GetValue(1));
+                    Assert.Equal("quote.pdf", reader.GetValue(2));
+                    Assert.Equal(1, Convert.ToInt32(reader.GetValue(3)));
+                    Assert.Equal(2.0, Convert.ToDouble(reader.GetValue(4)));
+                    Assert.False(reader.Read());
+                }
+            }
+        }
     }
 }
