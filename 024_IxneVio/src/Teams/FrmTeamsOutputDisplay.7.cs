@@ -6,23 +6,19 @@ using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Forms;
 using Pelvera.Office.Application.Logging;
-using IxneVio.MailboxPermission;
 using System.Data.SqlClient;
 using System.Globalization;
 using Pelvera.Office.Application;
 using MailSuite.Support;
 using System.Windows;
 using Pelvera.Office.Application.WindowsManagement;
-using IxneVio.Teams.TeamsPermission;
 using O365Planning.Collection.TeamsReports;
-using TeamsPowerShellManager;
 using System.Management.Automation.Runspaces;
 using System.Management.Automation;
 using Microsoft.Graph;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Management.Automation.Host;
-using NormeBex;
 using System.Security;
 
 namespace IxneVio.Teams
