@@ -119,7 +119,7 @@ namespace Mail_Analytics
                         smtp.UseDefaultCredentials = false;
                         if (string.IsNullOrEmpty(Valuestore.EmailUserName) == false)
                         {
-                            SPOnlineReporter.ProfileManager pm = new SPOnlineReporter.ProfileManager();
+                            LicenseManager.ProfileManager pm = new LicenseManager.ProfileManager();
                             System.Net.NetworkCredential nwdCredential = (System.Net.NetworkCredential)pm.GetNetworkCredential(Valuestore.EmailUserName);
                             smtp.Credentials = new System.Net.NetworkCredential(nwdCredential.UserName, nwdCredential.Password);
                             smtp.DeliveryMethod = SmtpDeliveryMethod.Network;
