@@ -19,6 +19,7 @@ using MailboxPermission.Group.GroupMgmtCollection;
 using SchemaDefHandler;
 using System.Xml.Linq;
 using ListviewCol = IxneVio.ListviewCol;
+using GroupsInformation = IxneVio.GroupsInformation;
 
 namespace MailboxPermission
 {

@@ -23,6 +23,7 @@ using Pelvera.Office.Application.Logging;
 using SPOnlineReporter;
 using ExchangeMailExtractor;
 using ListviewCol = IxneVio.ListviewCol;
+using GroupsInformation = IxneVio.GroupsInformation;
 namespace MailboxPermission
 {
     public partial class GroupPickerDialog : Window

@@ -695,7 +695,7 @@ namespace IxneVio
                             // Department is matched by display name, and the first match wins.
                             // Users who share a display name can therefore show another user's
                             // department.
-                            var users = from userInfoDept in FetchUsers.userInfoColl.Cast<UsersInformation>()
+                            var users = from userInfoDept in FetchUsers.userInfoColl.Cast<MailSuite.Support.UsersInformation>()
                                         where userInfoDept.DisplayName.ToString() == drRow[0].ToString()
                                         select (object)userInfoDept.Department;
 

@@ -1,3 +1,4 @@
+using MailboxReceipentCollection = MailSuite.Support.TeamsReceipentCollection;
 namespace Mail_Analytics.Conversation_UserControl
 {
     #region Using namespaces.

@@ -1,4 +1,5 @@
 using ListviewCol = IxneVio.ListviewCol;
+using MailboxReceipentCollection = MailSuite.Support.TeamsReceipentCollection;
 namespace Mail_Analytics.Mail_Delivery
 {
     using ExchangeMailExtractor;

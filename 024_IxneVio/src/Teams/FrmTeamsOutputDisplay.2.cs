@@ -8,6 +8,7 @@ using Mail_Analytics;
 using ExchangeMailExtractor;
 using MailSuite.Support;
 using Microsoft.Exchange.WebServices.Data;
+using MailboxReceipentCollection = MailSuite.Support.TeamsReceipentCollection;
 
 namespace IxneVio.Teams
 {

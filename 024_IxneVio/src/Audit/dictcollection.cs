@@ -1,0 +1,10 @@
+namespace IxneVio.Audit
+{
+    /// <summary>
+    /// The element type of two collections that NamedReports declares; nothing reads a member of
+    /// it.
+    /// </summary>
+    public class dictcollection
+    {
+    }
+}
