@@ -20,6 +20,8 @@ using System.Management.Automation;
 using PelveraTaskScheduler;
 using System.Windows.Forms;
 using ListviewCol = IxneVio.ListviewCol;
+using UsersInformation = IxneVio.UsersInformation;
+using ServiceDetails = IxneVio.ServiceDetails;
 
 namespace Mail_Analytics
 {

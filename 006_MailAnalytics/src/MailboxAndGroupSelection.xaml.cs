@@ -28,6 +28,7 @@ using System.Data.SQLite;
 using Newtonsoft.Json;
 using Microsoft.Exchange.WebServices.Data;
 using ListviewCol = IxneVio.ListviewCol;
+using UsersInformation = IxneVio.UsersInformation;
 
 namespace Mail_Analytics
 {

@@ -17,6 +17,7 @@ using System.Windows.Media.Animation;
 using System.Xml.Linq;
 using MailboxPermission;
 using System.Net.Mail;
+using UsersInformation = IxneVio.UsersInformation;
 
 namespace Mail_Analytics
 {

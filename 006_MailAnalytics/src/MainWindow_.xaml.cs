@@ -29,6 +29,8 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Threading;
 using static Pelvera.Office.Application.Logging.ErrorLog;
+using UsersInformation = IxneVio.UsersInformation;
+using ServiceDetails = IxneVio.ServiceDetails;
 
 namespace Mail_Analytics
 {

@@ -18,6 +18,7 @@ using System.Windows.Automation;
 using System.Xml.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Http;
+using static IxneVio.UserAttributeMain;
 namespace IxneVio
 {
     /// <summary>

@@ -19,6 +19,7 @@ using static Pelvera.Office.Application.Logging.ErrorLog;
 using System.Data.SQLite;
 using Microsoft.Exchange.WebServices.Data;
 using System.Xml.Linq;
+using static IxneVio.UserAttributeMain;
 
 namespace IxneVio
 {

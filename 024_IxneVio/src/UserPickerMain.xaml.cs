@@ -26,6 +26,7 @@ using System.Text.RegularExpressions;
 using static Pelvera.Office.Application.Logging.ErrorLog;
 using MailSuite.Support;
 using System.Data.SQLite;
+using static IxneVio.UserAttributeMain;
 
 namespace IxneVio
 {

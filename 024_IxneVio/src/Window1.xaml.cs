@@ -20,9 +20,8 @@ using System.Management.Automation;
 using Pelvera.Office.Application.UI;
 using O365Planning.Common;
 using MailExport;
-using O365Planning.Common.Extraction;
-using Controls;
 using System.Windows.Interop;
+using static IxneVio.UserAttributeMain;
 
 namespace IxneVio
 {

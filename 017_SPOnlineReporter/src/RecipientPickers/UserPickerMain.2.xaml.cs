@@ -14,6 +14,9 @@ using Newtonsoft.Json;
 using SPOReportBuilderO365;
 using System.Net.Http.Headers;
 using ListviewCol = IxneVio.ListviewCol;
+using UsersInformation = IxneVio.UsersInformation;
+using ServiceDetails = IxneVio.ServiceDetails;
+using UserAttributeMain = IxneVio.UserAttributeMain;
 
 
 namespace SPOnlineReporter.RecipientPickers

@@ -15,6 +15,7 @@ using System.ComponentModel;
 using System.Net;
 using System.Data.SQLite;
 using ListviewCol = IxneVio.ListviewCol;
+using UserAttributeMain = IxneVio.UserAttributeMain;
 
 namespace SPOnlineReporter.RecipientPickers
 {

@@ -16,6 +16,9 @@ using System.Data.OleDb;
 using System.Data.SQLite;
 using System.Data.SqlClient;
 using ListviewCol = IxneVio.ListviewCol;
+using UsersInformation = IxneVio.UsersInformation;
+using UserAttributeMain = IxneVio.UserAttributeMain;
+using static IxneVio.UserAttributeMain;
 
 namespace SPOnlineReporter.RecipientPickers
 {
