@@ -180,6 +180,22 @@ namespace MailSuite.Support.GraphProperties
         public string provisioningStatus { get; set; }
         public string serviceappliesTo { get; set; }
     }
+    /// <summary>
+    /// One subscribed licence pack (subscribedSkus of Graph), without its service plans; the
+    /// plans are listed as LicensePropertyBag entries.
+    /// </summary>
+    public class SubscribedSkus
+    {
+        public string capabilityStatus { get; set; }
+        public string consumedUnits { get; set; }
+        public string id { get; set; }
+        public string skuId { get; set; }
+        public string skuPartNumber { get; set; }
+        public string appliesTo { get; set; }
+        public string PrepaidUnitsEnabled { get; set; }
+        public string PrepaidUnitsSuspended { get; set; }
+        public string PrepaidUnitsWarning { get; set; }
+    }
     public class MailboxProperties
     {
         public class MailboxUsagePropertyBag
