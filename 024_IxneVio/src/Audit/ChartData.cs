@@ -1,7 +1,7 @@
 namespace IxneVio.Audit
 {
     /// <summary>
-    /// One point of an audit chart: the label (a user, day, week, month or hour) and its count.
+    /// One point of a named-report chart: the period or name shown on the axis and its count.
     /// </summary>
     public class ChartData
     {
