@@ -2,7 +2,10 @@ using System;
 
 namespace Mail_Analytics
 {
-    /// <summary>One mailbox's mail count in the traffic-log summary grid (by mail type for the total report).</summary>
+    /// <summary>
+    /// One row of the traffic-log summary grid: a mailbox and how many mails it sent or received;
+    /// MailType (inbound or outbound) is set for the Total report only.
+    /// </summary>
     public class SummaryProperties
     {
         public string MailboxName { get; set; }
@@ -11,19 +14,21 @@ namespace Mail_Analytics
         public string MailType { get; set; }
     }
 
-    /// <summary>One message of a mailbox's traffic log (a TrafficData_1 row) in the detail grid.</summary>
+    /// <summary>
+    /// One message of the traffic-log detail grid, for the mailbox it was found for.
+    /// </summary>
     public class DetailedProperties
     {
         public string MailboxName { get; set; }
         public string MailboxAddress { get; set; }
-        public DateTime ReceivedDate { get; set; }
-        public string SenderAddress { get; set; }
-        public string RecipientAddress { get; set; }
-        public string Subject { get; set; }
-        public string Status { get; set; }
-        public string ToIP { get; set; }
         public string FromIP { get; set; }
+        public string ToIP { get; set; }
+        public DateTime ReceivedDate { get; set; }
+        public string RecipientAddress { get; set; }
+        public string SenderAddress { get; set; }
         public string Size { get; set; }
+        public string Status { get; set; }
+        public string Subject { get; set; }
         public string MailType { get; set; }
     }
 }
