@@ -421,6 +421,8 @@ namespace Microsoft.Graph
 
         public DirectoryObjectWithReferenceRequestBuilder this[string id] { get { return new DirectoryObjectWithReferenceRequestBuilder(members, id); } }
 
+        public GroupMembersCollectionReferencesRequestBuilder References { get { return new GroupMembersCollectionReferencesRequestBuilder(members); } }
+
         public DirectoryRoleMembersCollectionWithReferencesRequest Request()
         {
             return new DirectoryRoleMembersCollectionWithReferencesRequest { Source = members.Read };

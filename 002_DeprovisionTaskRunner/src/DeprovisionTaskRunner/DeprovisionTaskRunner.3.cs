@@ -1,11 +1,6 @@
 using IxneVio;
 using IxneVio.Deprovision_Users;
 using Pelvera.Office.Application.Logging;
-using IxneVio.Common.helper;
-using IxneVio.Common.helper.new_helper;
-using IxneVio.Deprovision_Users.logger;
-using IxneVio.Common.Authencitation;
-using IxneVio.Common;
 
 using Microsoft.Graph;
 using Microsoft.Azure.ActiveDirectory.GraphClient;
@@ -25,17 +20,13 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 
 using SP = Microsoft.SharePoint.Client;
-using Office365Manager;
-using SPOnlineSettingsReporter.Helper;
 using System.Xml.Linq;
 using DirectoryModels;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 using Microsoft.Online.SharePoint.TenantAdministration;
 using Microsoft.SharePoint.Client.UserProfiles;
-using MigrationWizard.Helper;
 using ZalvaVik;
-using MailSuite.Support.Settings.Helper;
 
 namespace DeprovisionTaskRunner
 {

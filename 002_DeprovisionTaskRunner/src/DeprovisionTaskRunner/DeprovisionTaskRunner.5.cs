@@ -11,6 +11,7 @@ using System.ComponentModel;
 using System.Data;
 using System.Linq;
 using System.Management.Automation;
+using System.Net;
 using System.Management.Automation.Runspaces;
 using System.Security;
 using System.Threading.Tasks;
@@ -55,7 +56,7 @@ namespace DeprovisionTaskRunner
                 // whatever adminCredential already holds is used.
                 if (ProfileManagerBase.IsProfileExist(taskDetails.OnlineUserName))
                 {
-                    adminCredential = ProfileManagerBase.GetNetworkCredentials(taskDetails.OnlineUserName);
+                    adminCredential = (NetworkCredential)ProfileManagerBase.GetNetworkCredentials(taskDetails.OnlineUserName);
                 }
 
                 LogonUsername = adminCredential.UserName;

@@ -8,14 +8,11 @@ using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 using Pelvera.Office.Application.Logging;
 using System.Security;
-using static MailSuite.Constants;
 using MailSuite;
 using System.Xml.Linq;
 using System.Diagnostics;
 using System.Threading;
 using System.Globalization;
-using Pelvera.Office.Application.Monetize;
-using Pelvera.Office.Application.Metering;
 using IxneVio.Deprovision_Users;
 using DeprovisionTaskRunner;
 

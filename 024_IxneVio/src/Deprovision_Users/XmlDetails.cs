@@ -81,6 +81,11 @@ namespace IxneVio.Deprovision_Users
         public string ArchiveUserRunAsAccountName { get; set; }
         public string ArchiveUserExportLocation { get; set; }
         public string ArchiveUserOverwriteCondition { get; set; }
+        public string AzurePwd { get; set; }
+        public string ExportUriLink { get; set; }
+        /// <summary>The task's settings document, and the node under which exports are recorded.</summary>
+        public System.Xml.XmlDocument DeprovisionDoc { get; set; }
+        public System.Xml.XmlNode DeleteNode { get; set; }
 
         public bool GrantAccessToUserOneDriveChecked { get; set; }
         public string GrantOneDriveAccess { get; set; }
