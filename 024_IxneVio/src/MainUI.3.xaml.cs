@@ -12,14 +12,10 @@ using System.Xml.Linq;
 using MailSuite.Support;
 using Microsoft.Win32;
 using MigratePermission;
-using MigrationPlanning;
 using Pelvera.Office.Application.DynamicImport;
 using Pelvera.Office.Application.Logging;
 using Pelvera.Office.Application.Serialization;
-using IxneVio.CommonClass_s;
 using IxneVio.Settings;
-using IxneVio.Views;
-using Pelvera_SPOnlineReporter.Views.Report_views;
 
 namespace IxneVio
 {

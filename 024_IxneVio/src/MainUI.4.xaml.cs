@@ -15,23 +15,15 @@ using Pelvera.Office.Application.Logging;
 using IxneVio.UserControls;
 using System.IO;
 using System.Xml.Linq;
-using ManagerbyRule.ManagerbyRules;
 using MigratePermission;
 using NormeBex;
 using MailboxPermission;
 using ExchangeMailExtractor;
-using MailAnalytics;
-using AzureADUsersSize;
-using SharePointAnalytics;
 using System.Management.Automation.Runspaces;
 using System.Management.Automation;
 using System.Collections.Concurrent;
 using MailArchiver;
-using IxneVio.SharedMailbox;
 using Microsoft.Online.Administration;
-using MailExport.Properties;
-using MailExport.ExportMail;
-using WindowsManagement.UsersandGroups;
 using Pelvera.Office.Application;
 
 namespace IxneVio

@@ -26,9 +26,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Security.AccessControl;
 
 
-using IxneVio.Reports;
 using System.Data.SQLite;
-using Pelvera.Office.Interfaces;
 using Pelvera.Office.Application.WindowsMangement;
 using System.Management.Automation.Host;
 using System.Management.Automation.Language;
@@ -40,10 +38,8 @@ using Pelvera.Office.Application;
 using MigratePermission;
 
 using Pelvera.Office;
-using IxneVio.MigrationPlanning;
 using Microsoft.Online.SharePoint.TenantManagement;
 using PowerShellErrors = System.Management.Automation.PowerShell;
-using ImageShadow;
 using Newtonsoft.Json;
 
 using CommonHelper = MailSuite.Support.Helper;

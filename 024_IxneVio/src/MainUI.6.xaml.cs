@@ -15,8 +15,6 @@ using System.Windows.Input;
 using System.Windows.Controls.DataVisualization.Charting;
 using Pelvera.Office.Application;
 using Pelvera.Office.Application.Logging;
-using Pelvera.Office.WindowsManagement;
-using WindowsInstaller;
 
 namespace IxneVio
 {

@@ -21,7 +21,6 @@ using Mail_Analytics;
 using Mail_Analytics.User_Control;
 using LicenseManager;
 using SPOnlineReporter;
-using ExchangeExtractor;
 using MailboxPermission;
 using ManagerbyRules;
 using MigratePermission;
@@ -32,7 +31,6 @@ using IxneVio.Teams;
 using Pelvera.Office.Application;
 using Pelvera.Office.Application.WindowsManagement;
 using IxneVio.Audit;
-using Console1;
 
 
 
