@@ -534,8 +534,8 @@ namespace IxneVio
                     ImgList s = new ImgList();
                     System.Drawing.Image img = s.showImgList();
                     littObject.ShowAboutDialog(null, false, img, System.Windows.Forms.Application.StartupPath, Valuestore.appDataPath,
-                                    logFolder, AppUtil.AttributeHelper.ProductLongName, false, AppDataFolderChangeHandler,
-                                    LicenseActivatedHandler, OnProductUpgrade
+                                    logFolder, AppUtil.AttributeHelper.ProductLongName, false, OnAppDataFolderChange,
+                                    OnLicenseActivated, OnProductUpgrade
                     );
                     // The Exchange module's evaluation state is refreshed after the dialog closes,
                     // because activation may have happened inside it.
