@@ -20,8 +20,10 @@ namespace MailSuite.Support
     {
         Access = 0,
         MSAccess = Access,
+        MDB = Access,
         SQLServer = 1,
         MSSQLServer = SQLServer,
+        MSSQL = SQLServer,
         SQLite = 2,
         SQLITE = SQLite
     }

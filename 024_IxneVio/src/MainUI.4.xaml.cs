@@ -43,9 +43,9 @@ namespace IxneVio
                 // Only SQL Server needs a server name, because the Access and SQLite stores are
                 // local files. If the server name is set but the type matches none of the branches
                 // below, the method returns false and shows no message.
-                if (!string.IsNullOrEmpty(Valuestore.SqlServerName) || Valuestore.DBType == (short)Enums.DatabaseType.MSAccess || Valuestore.DBType == (short)Enums.DatabaseType.Sqlite)
+                if (!string.IsNullOrEmpty(Valuestore.SqlServerName) || Valuestore.DBType == (short)DBType.MSAccess || Valuestore.DBType == (short)DBType.SQLite)
                 {
-                    if (Valuestore.DBType == (short)Enums.DatabaseType.MSAccess)
+                    if (Valuestore.DBType == (short)DBType.MSAccess)
                     {
                         //check if MSAccess database exists
 
@@ -59,7 +59,7 @@ namespace IxneVio
                             Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "CheckCredValues()", "MDB-Database does not exist");
                         }
                     }
-                    else if (Valuestore.DBType == (short)Enums.DatabaseType.Sqlite)
+                    else if (Valuestore.DBType == (short)DBType.SQLite)
                     {
                         if (Common.DoesMDBExist(Valuestore.SqliteDbLocation))
                         {
@@ -71,7 +71,7 @@ namespace IxneVio
                             Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "CheckCredValues()", "SQLite database does not exist");
                         }
                     }
-                    else if (Valuestore.DBType == (short)Enums.DatabaseType.SqlServer)
+                    else if (Valuestore.DBType == (short)DBType.SQLServer)
                     {
                         string errormsg = string.Empty;
                         // The database name comes from the tenant name. errormsg is filled through

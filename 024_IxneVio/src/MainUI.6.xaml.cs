@@ -683,7 +683,7 @@ namespace IxneVio
                 RunConversationReport();
                 // ReportSelected is read after RunConversationReport. That method sets it to true
                 // whenever it skips running because the flag or the credentials check failed.
-                if (this.ReportSelected)
+                if (ReportSelected)
                 {
                     // The sender's current selection is recorded again in lstItemCollection
                     // without duplicates, and then the selection is cleared.
@@ -714,7 +714,7 @@ namespace IxneVio
             {
                 // When either condition fails, nothing is shown, and ReportSelected is set to true
                 // so that the next selection is allowed to run.
-                if (this.ReportSelected && CheckCredValues())
+                if (ReportSelected && CheckCredValues())
                 {
                     MainTabControl.Visibility = Visibility.Visible;
                     ExportTabControl.Visibility = Visibility.Collapsed;
@@ -797,7 +797,7 @@ namespace IxneVio
                 }
                 else
                 {
-                    this.ReportSelected = true;
+                    ReportSelected = true;
                 }
             }
             catch (Exception ex)

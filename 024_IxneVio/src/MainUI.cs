@@ -34,6 +34,7 @@ using System.IO;
 using System.Data.Common;
 using System.Xml.Linq;
 using TabControl = System.Windows.Controls.TabControl;
+using DBName = MailSuite.Support.DBType;
 using MouseEventArgs = System.Windows.Input.MouseEventArgs;
 
 namespace IxneVio
