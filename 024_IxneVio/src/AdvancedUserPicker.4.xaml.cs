@@ -29,7 +29,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Data.SQLite;
 using System.Text;
-using IxneVio.Properties;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
 using MailSuite.Support;

@@ -15,13 +15,9 @@ using System.ComponentModel;
 using Newtonsoft.Json;
 using Microsoft.SqlServer.Server;
 using Newtonsoft.Json.Linq;
-using IxneVio.Controls;
 using System.Management.Automation;
 using System.Data.SQLite;
-using SmtpLogAnalyzer;
-using ExchangeServer_Reports;
 using System.Net.Http;
-using NativeDatabase;
 
 namespace IxneVio
 {

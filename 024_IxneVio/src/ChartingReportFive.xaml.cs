@@ -16,7 +16,6 @@ using Pelvera.Office.Application.Logging;
 using System.Text.RegularExpressions;
 using System.IO;
 using System.Windows.Controls;
-using Pelvera.Windows.Management.Cmdlets.Exchange;
 using MailSuite.Support;
 using System.Globalization;
 using SPOnlineReporter;

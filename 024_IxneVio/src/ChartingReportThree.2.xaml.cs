@@ -14,7 +14,6 @@ using Pelvera.Office.Application.UI;
 using System.Data.SqlClient;
 using System.Data.SQLite;
 using MailSuite.Support;
-using MailSuite.Views;
 using SPOnlineReporter;
 using Pelvera.Office.Application.Logging;
 using Pelvera.Office.Application;

@@ -25,7 +25,6 @@ using System.Data.SqlClient;
 using System.Data.OleDb;
 using Pelvera.Office.Application.Logging;
 using Pelvera.Office.Application.UI;
-using Pelvera.Windows.Management;
 using Pelvera.ReportServices;
 using System.Resources;
 using System.Globalization;

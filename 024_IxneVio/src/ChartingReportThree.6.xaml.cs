@@ -18,7 +18,6 @@ using Microsoft.Exchange.WebServices.Data;
 using System.Data.SqlClient;
 using Microsoft.Win32;
 using Microsoft.Online.Administration.Automation;
-using ReportConfiguration;
 using System.Windows.Controls.DataVisualization;
 
 namespace IxneVio

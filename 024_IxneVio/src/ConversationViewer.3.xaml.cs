@@ -15,15 +15,10 @@ namespace IxneVio
     using Pelvera.Office.Application.UI;
     using System.Management.Automation;
     using System.Security;
-    using IxneVio.ExchangeServices.GraphServices;
-    using IxneVio.PermissionChecker;
-    using IxneVio.ExchangeServices.EWSDataManager;
-    using Pelvera.Security.Licensing;
     using Microsoft.Exchange.WebServices.Data;
     using System.Data.OleDb;
     using System.Data.Common;
     using System.Data.SqlClient;
-    using EWSServiceManager;
 
     public partial class ConversationViewer : UserControl
     {

@@ -31,7 +31,6 @@ using Microsoft.Online.SharePoint.Portal;
 using System.Data.OleDb;
 using System.Data.SqlClient;
 using System.Management.Automation.Remoting;
-using EmailArchiveApp;
 using System.Data.SQLite;
 using Pelvera.Office.Application;
 using System.Net;

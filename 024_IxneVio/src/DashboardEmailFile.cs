@@ -11,7 +11,6 @@ using System.Security.Authentication;
 using System.Threading;
 using System.IO.Packaging;
 using System.Windows;
-using ArchiverSupport;
 using MailSuite.Support;
 using Pelvera.ReportServices;
 using Pelvera.Office.Application.Logging;

@@ -11,7 +11,6 @@ using System.Data.OleDb;
 using System.Data.SqlClient;
 using System.Data.SQLite;
 using MailSuite.Support;
-using Mail_Merge;
 using Microsoft.Exchange.WebServices.Data;
 using Microsoft.Graph;
 using System.IO;

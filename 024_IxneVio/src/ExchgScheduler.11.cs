@@ -24,7 +24,6 @@ using Pelvera.Office.Application.Integration.Identity.OAuth2;
 using Pelvera.Office.Application.Integration.Notifications;
 using Pelvera.Office.Application.Logging;
 using Pelvera.Office.Application.Support;
-using Pelvera.Office.Messaging.TaskScheduler;
 using Pelvera.Office.Application.Utilities;
 using static IxneVio.Utility;
 using Task = System.Threading.Tasks.Task;

@@ -16,7 +16,6 @@ using static Pelvera.Office.Application.Logging.ErrorLog;
 using Pelvera.Office.Application.UI;
 using Pelvera.Office.Application.Event;
 using Pelvera.Office.Application.IO;
-using Pelvera.Office.ExcelPackage;
 
 using System.Net.Mail;
 using MailSuite.Support;
@@ -32,7 +31,6 @@ using System.Windows.Controls;
 using System.Windows.Automation;
 using System.Windows.Media.Animation;
 using Microsoft.Exchange.WebServices.Data;
-using ComErrorHandler;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using ToolTip = System.Windows.Controls.ToolTip;
@@ -40,8 +38,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using Microsoft.SharePoint.Client;
 using SP = Microsoft.SharePoint.Client;
-using Microsoft.WindowsAPICodePack;
-using Microsoft.WindowsAPICodePack.Dialogs;
 #endregion
 namespace IxneVio
 {

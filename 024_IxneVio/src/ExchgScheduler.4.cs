@@ -15,10 +15,8 @@ using Microsoft.Exchange.WebServices.Data;
 using Microsoft.Win32;
 using Microsoft.Win32.TaskScheduler;
 using System.Text.RegularExpressions;
-using OutlookStorage;
 using ExchangeMailExtractor;
 using IxneVio;
-using GraphSuite;
 namespace IxneVio
 {
     public partial class ExchgScheduler : Form

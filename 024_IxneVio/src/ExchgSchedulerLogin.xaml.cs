@@ -10,7 +10,6 @@ namespace IxneVio
     using System.Windows.Controls;
     using MailSuite.Support;
     using Pelvera.Office.Application.Logging;
-    using ComErrorHandler;
     using System.Net.Http;
     using System.Net.Http.Headers;
     using Newtonsoft.Json;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using UserPicker;
 using System.Windows.Forms;
 using ExchangeMailExtractor;
 using Pelvera.Office.Application.Logging;

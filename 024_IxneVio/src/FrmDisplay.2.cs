@@ -17,7 +17,6 @@ using static Pelvera.Office.Application.Logging.ErrorLog;
 using Pelvera.Office.Application.Logging.EventLog;
 using System.Windows.Shapes;
 using Microsoft.Exchange.WebServices.Data;
-using Office365User;
 using System.Windows.Documents;
 using System.Security.Principal;
 

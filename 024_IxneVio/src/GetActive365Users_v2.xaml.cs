@@ -30,7 +30,6 @@ using System.Management.Automation.Runspaces;
 using Microsoft.Exchange.WebServices.Data;
 using Microsoft.Online.Administration;
 using Pelvera.Office.Application;
-using Pelvera.Windows.Management;
 using LicenseManager;
 using Mail_Analytics;
 using System.Runtime.InteropServices;
@@ -42,9 +41,7 @@ using System.Windows.Controls.DataVisualization;
 using System.Windows.Controls.DataVisualization.Charting;
 using System.Management.Automation;
 using Pelvera.ReportServices;
-using PelveraCharting;
 using System.Windows.Media.Animation;
-using ProgressBar;
 
 
 

@@ -8,7 +8,6 @@ using Pelvera.Office.Application.Logging;
 using System.Data;
 using System.ComponentModel;
 using System.Net;
-using final_read_xmlfile;
 using MailSuite.Support;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -20,7 +19,6 @@ using System.Data.OleDb;
 using System.Data.SQLite;
 using System.IO;
 using IoUpath = System.IO.Path;
-using TransactionMessageFrame;
 using Pelvera.Office.Application.Controls.Common;
 
 namespace IxneVio

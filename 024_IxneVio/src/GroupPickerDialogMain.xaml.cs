@@ -19,19 +19,13 @@ using Microsoft.Exchange.WebServices.Data;
 using Microsoft.Online.SharePoint.TenantAdministration;
 using Microsoft.SharePoint.Client;
 using System.Windows.Media;
-using Pelvera.O365.Groupwise;
 using MailSuite.Support;
 using Microsoft.Graph;
 using Newtonsoft.Json;
-using Pelvera.O365.Mail.Report;
-using Pelvera.O365.OneDrive.Report;
 using MailArchiver;
 using NormeBex;
 
-using Pelvera.O365.Groupwise.MFASupport;
-using Pelvera.Mail.MFASupport;
 
-using Pelvera.O365.Mail.Report.MFASupport;
 
 
 namespace IxneVio

@@ -11,7 +11,6 @@ using MailSuite.Support;
 using Microsoft.Online.SharePoint.TenantAdministration;
 using System.Management.Automation.Runspaces;
 using System.Management.Automation;
-using ExchangeMailExporter;
 using System.Text;
 using System.Globalization;
 using System.Net.Http;

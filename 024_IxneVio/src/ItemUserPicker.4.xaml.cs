@@ -18,7 +18,6 @@ using System.Diagnostics.Eventing.Reader;
 using System.ComponentModel;
 #endregion
 
-using Pelvera.Common.Utilities;
 using Microsoft.Online.SharePoint.Client.Tenant;
 using Microsoft.SharePoint.Client;
 using static Pelvera.Office.Application.Logging.ErrorLog;

@@ -4,7 +4,6 @@ using System.Data;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using SPODataQuery;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -25,20 +24,13 @@ using System.Management.Automation;
 using SPOnlineReporter;
 using Microsoft.Online.Administration.Automation;
 using Microsoft.SharePoint.Client.Publishing;
-using SPODataQuery;
 using Microsoft.SharePoint.Client.Search.Portable;
-using Microsoft.GroupPolicy;
 using System.ServiceProcess;
 using System.Management;
 using System.DirectoryServices;
 using Microsoft.IdentityModel.Clients.ActiveDirectory;
 using Microsoft.Graph;
 using ManagerbyRules;
-using VOMS_GroupMembershipMgmt;
-using VOMS_SPRoleMgmt;
-using AccessRightspermission;
-using MobileDevice_Mgmt;
-using PelveraMigratePermission;
 
 namespace IxneVio
 {

@@ -9,7 +9,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using ErrorLog = Pelvera.Office.Application.Logging.ErrorLog;
-using IxneVio.Utilities.UserPicker;
 using System.ComponentModel;
 using Pelvera.Office.Application.Modal;
 using Pelvera.Office;

@@ -15,7 +15,6 @@ using System.Windows.Markup;
 using System.Windows.Documents;
 using System.Windows.Controls.Primitives;
 using System.Net;
-using LicenseProvider;
 using System.Windows.Media.Animation;
 using Microsoft.Exchange.WebServices.Data;
 using System.Security.Cryptography.X509Certificates;

@@ -13,7 +13,6 @@ using Pelvera.Office.Application.SPOnlineReporter;
 using Pelvera.Office.Application.MSGraph;
 using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Client.UserProfiles;
-using PickerDialogs;
 using System.Data.SQLite;
 using Pelvera.Office.Application;
 using static IxneVio.UserAttributeMain;

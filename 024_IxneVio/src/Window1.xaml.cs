@@ -20,8 +20,6 @@ using System.Management.Automation;
 using Pelvera.Office.Application.UI;
 using O365Planning.Common;
 using MailExport;
-using O365Planning.Common.Extraction;
-using Controls;
 using System.Windows.Interop;
 
 namespace IxneVio

@@ -8,7 +8,6 @@ using MailSuite.Support;
 using static Pelvera.Office.Application.Logging.ErrorLog;
 using Pelvera.Office.Application.Profilers;
 using System.Net;
-using MailSuite.Core;
 using System.Management.Automation;
 using Microsoft.Graph;
 
