@@ -21,6 +21,7 @@ using Pelvera.Office.Application.UI;
 using O365Planning.Common;
 using MailExport;
 using System.Windows.Interop;
+using static IxneVio.UserAttributeMain;
 
 namespace IxneVio
 {
