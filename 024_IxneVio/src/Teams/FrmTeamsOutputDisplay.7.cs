@@ -12,7 +12,6 @@ using Pelvera.Office.Application;
 using MailSuite.Support;
 using System.Windows;
 using Pelvera.Office.Application.WindowsManagement;
-using O365Planning.Collection.TeamsReports;
 using System.Management.Automation.Runspaces;
 using System.Management.Automation;
 using Microsoft.Graph;

@@ -29,7 +29,6 @@ using SaveFileDialog = System.Windows.Forms.SaveFileDialog;
 using Application = System.Windows.Application;
 using DialogResult = System.Windows.Forms.DialogResult;
 using TextBox = System.Windows.Controls.TextBox;
-using Attachment = netoutlookdll.ExchangeEWS.Attachment;
 
 
 namespace IxneVio.Teams
