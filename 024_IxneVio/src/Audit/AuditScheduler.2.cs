@@ -9,6 +9,7 @@ using System.ComponentModel;
 using MailSuite.Support;
 using System.Collections.Generic;
 using Microsoft.VisualBasic;
+using Strings = Microsoft.VisualBasic.Strings;
 using PelveraTaskScheduler;
 using Pelvera.Office.Application.CustomControls;
 using Pelvera.Office.Application.Logging;

@@ -13,8 +13,6 @@ using System.Data;
 using System.Runtime.CompilerServices;
 using O365Planning.Common;
 using System.Collections.ObjectModel;
-using O365Planning.Collection.BreakFairness;
-using O365Planning.Collection.HybridManagement;
 using System.ComponentModel;
 using IxneVio.Migration_Planning_Utlities;
 using System.DirectoryServices;

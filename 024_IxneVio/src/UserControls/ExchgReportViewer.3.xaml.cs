@@ -1,7 +1,7 @@
 namespace IxneVio.UserControls
 {
     /// <summary>This class for display the Selected Reports based on the Report Types</summary>
-    public partial class ExchgReportViewer : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector
+    public partial class ExchgReportViewer : System.Windows.Controls.UserControl
     {
         /// <summary>
         /// Method to export the reports

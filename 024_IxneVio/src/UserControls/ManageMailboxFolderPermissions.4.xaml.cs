@@ -3,7 +3,6 @@ using Microsoft.Exchange.WebServices.Data;
 using Microsoft.Win32;
 using MigratePermission;
 using O365Planning.Collection;
-using O365Planning.Collection.Permission.Mailbox;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
