@@ -21,7 +21,7 @@ using System.Net;
 
 namespace IxneVio.UserControls
 {
-    public partial class ExchgReportViewer : UserControl, IComponentConnector
+    public partial class ExchgReportViewer : UserControl
     {
         /// <summary>
         /// Records the chosen collaboration-team report in this control and in Valuestore, copies

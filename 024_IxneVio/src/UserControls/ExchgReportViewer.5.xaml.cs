@@ -23,7 +23,7 @@ using Pelvera.Office.Application;
 
 namespace IxneVio.UserControls
 {
-    public partial class ExchgReportViewer : UserControl, IComponentConnector
+    public partial class ExchgReportViewer : UserControl
     {
         public static List<string> GetAllTableNamesinDB(SqlConnection connection, OleDbConnection oledbcon, SQLiteConnection sqliteConn, Int16 DBType)
         {
