@@ -1,7 +1,8 @@
 namespace IxneVio.Audit
 {
     /// <summary>
-    /// A value collected per key by the named reports (held in their tempValuesColl and sortedCol).
+    /// The element type of two collections that NamedReports declares; nothing reads a member of
+    /// it.
     /// </summary>
     public class dictcollection
     {
