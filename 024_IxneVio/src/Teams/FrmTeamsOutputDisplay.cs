@@ -32,6 +32,7 @@ using ExchangeMailExtractor;
 using NormeBex;
 using DataTable = System.Data.DataTable;
 using ErrorLog = Pelvera.Office.Application.Logging.ErrorLog;
+using MailboxReceipentCollection = MailSuite.Support.TeamsReceipentCollection;
 
 namespace IxneVio.Teams
 {
