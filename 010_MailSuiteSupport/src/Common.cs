@@ -20,6 +20,7 @@ namespace MailSuite.Support
     {
         Access = 0,
         MSAccess = Access,
+        OLEDB = Access,
         SQLServer = 1,
         MSSQLServer = SQLServer,
         SQLite = 2,

@@ -13,6 +13,7 @@ using System.Threading;
 using Pelvera.Office.Application.Logging;
 
 using MailSuite.Support;
+using Support = MailSuite.Support;
 using MailSuite.Support.Logging;
 using Mail_Analytics;
 using System.Data.SqlClient;
