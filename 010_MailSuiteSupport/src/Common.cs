@@ -21,6 +21,7 @@ namespace MailSuite.Support
         Access = 0,
         MSAccess = Access,
         MDB = Access,
+        OLEDB = Access,
         SQLServer = 1,
         MSSQLServer = SQLServer,
         MSSQL = SQLServer,
