@@ -28,7 +28,10 @@ namespace O365Planning.Common
 		{
 			ShowProgressBarWithPercentage,
 			ShowNormalWithPercantage,
-			ShowMarqueeOnly
+			ShowMarqueeOnly,
+			DynamicProgressBarAndActivity,
+			Office365PlanningStatus,
+			ProcessCompletionStatus
 		}
 
 		private static string ERRSRC = "O365Planning.Common_Common";
