@@ -380,7 +380,7 @@ namespace AuditTaskRunner
                 // CancelAsync only raises a cancellation request. The worker stops only where its
                 // DoWork code checks CancellationPending.
                 reportWorker.CancelAsync();
-                RmefE = true;
+                RunOnce = true;
 
                 // Uses the invariant culture and a fixed pattern so the history file reads the
                 // same on every regional setting. It must be set before WriteTaskHistory, which

@@ -16,10 +16,8 @@ using System.Web;
 using System.Windows.Forms;
 using MailSuite.Support;
 using Newtonsoft.Json;
-using Pelvera.Office.Application.Framework;
 using Pelvera.Office.Application.UI;
 using IxneVio.Audit;
-using IxneVio.Automation;
 
 namespace AuditTaskRunner
 {
@@ -102,6 +100,9 @@ namespace AuditTaskRunner
         private bool autoRefresh = true;
         private List<MailSuite.Support.GraphProperties.PropertyBag> propertyBags = new List<MailSuite.Support.GraphProperties.PropertyBag>();
         SecureString securePassword = new SecureString();
+        /// <summary>Set when the run is cancelled; the collection loops then skip the hours still queued.</summary>
+        bool RunOnce;
+        Dictionary<string, ReportInfo> lastActivityByUser = new Dictionary<string, ReportInfo>();
 		BufferBlock<IxneVio.Audit.RequiredProperties> resourceBuffer;
         ActionBlock<IxneVio.Audit.RequiredProperties> resourceProcessor;
         private IContainer components;
@@ -166,10 +167,10 @@ namespace AuditTaskRunner
             {
                 BoundedCapacity = Environment.ProcessorCount * 2
             });
-            // Each resource is handed to ProcessResourceAsync, up to one call per processor at a
+            // Each resource is handed to MoveForward, up to one call per processor at a
             // time. Because the capacity equals the degree of parallelism, the block accepts no
             // more items than it can run at once, so any surplus waits in the buffer.
-            resourceProcessor = new ActionBlock<IxneVio.Audit.RequiredProperties>(info => ProcessResourceAsync(info), new ExecutionDataflowBlockOptions
+            resourceProcessor = new ActionBlock<IxneVio.Audit.RequiredProperties>(info => MoveForward(info), new ExecutionDataflowBlockOptions
             {
                 BoundedCapacity = Environment.ProcessorCount,
                 MaxDegreeOfParallelism = Environment.ProcessorCount
