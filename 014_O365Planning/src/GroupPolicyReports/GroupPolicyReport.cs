@@ -231,9 +231,9 @@ namespace GroupPolicyReports
                 SelectedDirectoryUserName = dt.Rows[0]["Directory Username"].ToString();
             }
 
-            System.Net.NetworkCredential getserver = O365Planning.Common.ProfileManagerBase.GetNetworkCredentials(SelectedExchangeUserName) as System.Net.NetworkCredential;
+            System.Net.NetworkCredential getserver = MailSuite.Support.ProfileManagerBase.GetNetworkCredentials(SelectedExchangeUserName) as System.Net.NetworkCredential;
             ServerPassword = getserver.Password;
-            System.Net.NetworkCredential getdirectory = O365Planning.Common.ProfileManagerBase.GetNetworkCredentials(SelectedDirectoryUserName) as System.Net.NetworkCredential;
+            System.Net.NetworkCredential getdirectory = MailSuite.Support.ProfileManagerBase.GetNetworkCredentials(SelectedDirectoryUserName) as System.Net.NetworkCredential;
             Directorypassword = getdirectory.Password;
            
         }

@@ -208,9 +208,9 @@ namespace IxneVio.Migration_Planning_Utlities
             }
             // Callers pass these same fields by ref, so the user names assigned above are the ones
             // the credential lookup uses here.
-            var decryptCredentials = O365Planning.Common.ProfileManagerBase.GetNetworkCredentials(SelectedExchangeUserName);
+            var decryptCredentials = ((System.Net.NetworkCredential)MailSuite.Support.ProfileManagerBase.GetNetworkCredentials(SelectedExchangeUserName));
             ServerPassword = decryptCredentials.Password;
-            var DirectoryCredentials = O365Planning.Common.ProfileManagerBase.GetNetworkCredentials(SelectedDirectoryUserName);
+            var DirectoryCredentials = ((System.Net.NetworkCredential)MailSuite.Support.ProfileManagerBase.GetNetworkCredentials(SelectedDirectoryUserName));
             Directorypassword = DirectoryCredentials.Password;
         }
 
@@ -603,7 +603,7 @@ namespace IxneVio.Migration_Planning_Utlities
 
                     string SelectedDirectoryServer2 = SelectedDirectoryServer1.Split('.')[0];
 
-                    var DirectoryCredentials = O365Planning.Common.ProfileManagerBase.GetNetworkCredentials(SelectedDirectoryServerusername);
+                    var DirectoryCredentials = ((System.Net.NetworkCredential)MailSuite.Support.ProfileManagerBase.GetNetworkCredentials(SelectedDirectoryServerusername));
                     Directorypassword = DirectoryCredentials.Password;
                     // Reads the empty table only to obtain its columns for the rows added below.
                     DbTables.GetResultedTable(DBName, "Select * from " + tablename, ref dt);
@@ -995,7 +995,7 @@ namespace IxneVio.Migration_Planning_Utlities
 
                     string SelectedDirectoryServer2 = SelectedDirectoryServer1.Split('.')[0];
 
-                    var DirectoryCredentials = O365Planning.Common.ProfileManagerBase.GetNetworkCredentials(SelectedDirectoryServerusername);
+                    var DirectoryCredentials = ((System.Net.NetworkCredential)MailSuite.Support.ProfileManagerBase.GetNetworkCredentials(SelectedDirectoryServerusername));
                     Directorypassword = DirectoryCredentials.Password;
 
                     DbTables.GetResultedTable(DBName, "Select * from " + tablename, ref dt);

@@ -329,7 +329,7 @@ namespace IxneVio.Settings
 				}
 				else
 				{
-					string storedPassword = O365Planning.Common.ProfileManagerBase.GetNetworkCredentials(UserName).Password;
+					string storedPassword = ((System.Net.NetworkCredential)MailSuite.Support.ProfileManagerBase.GetNetworkCredentials(UserName)).Password;
 					connectionBuilder.UserID = UserName;
 					// The password typed in the window is used for the test, not the stored one.
 					connectionBuilder.Password = Password;

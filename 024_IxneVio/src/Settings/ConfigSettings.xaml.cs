@@ -528,9 +528,9 @@ namespace IxneVio.Settings
                     // otherwise the existing password is kept.
                     if (strKey != null)
                     {
-                        if (O365Planning.Common.ProfileManagerBase.IsProfileExist(strKey))
+                        if (MailSuite.Support.ProfileManagerBase.IsProfileExist(strKey))
                         {
-                            System.Net.NetworkCredential credential = (System.Net.NetworkCredential)O365Planning.Common.ProfileManagerBase.GetNetworkCredentials(strKey);
+                            System.Net.NetworkCredential credential = (System.Net.NetworkCredential)MailSuite.Support.ProfileManagerBase.GetNetworkCredentials(strKey);
                             txtSQLPassword.Password = credential.Password;
                         }
                     }
@@ -659,9 +659,9 @@ namespace IxneVio.Settings
                                 // The existence check uses the combo box text, while the
                                 // credential is fetched using the user name from the XML row. Both
                                 // need to name the same profile for the password to load.
-                                if (O365Planning.Common.ProfileManagerBase.IsProfileExist(cmdSQLUserName.Text))
+                                if (MailSuite.Support.ProfileManagerBase.IsProfileExist(cmdSQLUserName.Text))
                                 {
-                                    System.Net.NetworkCredential credential = (System.Net.NetworkCredential)O365Planning.Common.ProfileManagerBase.GetNetworkCredentials(dtDatabaseSettings.Rows[0]["User Name"].ToString());
+                                    System.Net.NetworkCredential credential = (System.Net.NetworkCredential)MailSuite.Support.ProfileManagerBase.GetNetworkCredentials(dtDatabaseSettings.Rows[0]["User Name"].ToString());
                                     txtSQLPassword.Password = credential.Password;
                                 }
                             }
