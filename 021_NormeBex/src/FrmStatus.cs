@@ -95,6 +95,21 @@ namespace NormeBex
                         sample.CreateSharedMailboxes(user, pwd, "SharedMailbox", runspace, connection, oledbconn, sqliteConn, dbType, MailboxCategory.Timestamp, MailboxCategory.ImportedCsvFileName,
                             MailboxCategory.ExportedCsvFileName, MailboxCategory.LicensePlanName, MailboxCategory.CurrentLocation, MailboxCategory.lstLicensePlans, MailboxCategory.dicLicenseplans, MailboxCategory.dicProxy);
                         break;
+                    case "MGP1":
+                        // The migrated permissions: one row per mailbox, user and right, as the
+                        // Migrate Permissions wizard's grid holds them.
+                        if (MailboxCategory.dtpermission != null)
+                        {
+                            foreach (System.Data.DataRow row in MailboxCategory.dtpermission.Rows)
+                            {
+                                if (MailboxCategory.blnCancel)
+                                    break;
+                                SetStatus("Processing " + row[0]);
+                                sample.SetMigratePermission(user, pwd, "SetMigratePermission", connection, runspace, oledbconn, sqliteConn, dbType, MailboxCategory.Timestamp, MailboxCategory.dicProxy,
+                                    row[0].ToString(), row[1].ToString(), row[2].ToString(), row[3].ToString(), row[4].ToString(), row[5].ToString(), row[6].ToString());
+                            }
+                        }
+                        break;
                     default:
                         foreach (KeyValuePair<string, string[]> recipient in recipients)
                         {

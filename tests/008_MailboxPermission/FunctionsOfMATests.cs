@@ -5,7 +5,9 @@ using System.Data.OleDb;
 using System.Data.SQLite;
 using System.Data.SqlClient;
 using System.IO;
+using System.Threading;
 using System.Linq;
+using System.Windows.Forms;
 using MailSuite.Support;
 using MailboxPermission;
 using Newtonsoft.Json.Linq;
@@ -68,6 +70,18 @@ namespace Tests.MailboxPermission
                 .Single(m => (string)m["Alias"] == alias);
         }
 
+        // The forms' background workers report back on a pool thread of their own, not through the
+        // test runner's threads (which the waiting test holds) nor a forms context of another test's thread.
+        class PoolContext : SynchronizationContext { }
+
+        static void OnFormsThread(Action job)
+        {
+            SynchronizationContext context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new PoolContext());
+            try { job(); }
+            finally { SynchronizationContext.SetSynchronizationContext(context); }
+        }
+
         [Fact]
         public void GrantingFullAccessAndSendAsOnASharedMailboxReachesTheTenant()
         {
@@ -83,9 +97,9 @@ namespace Tests.MailboxPermission
             var mailboxes = new Dictionary<string, string[]> { { "Sales", new[] { "sales@contoso.example", "CN=Sales", "sales", "Sales" } } };
             var users = new Dictionary<string, string[]> { { "Alex Wilber", new[] { "Users" } } };
             Valuestore.accessdblocation = database;
-            fn.GetData("contoso", Url, Admin, "pw", "", "", "", 0, (short)Enumerators.DBTypes.SQLiteDB, "MP1", "Mailbox Permissions", "Set Mailbox Permissions",
+            OnFormsThread(() => fn.GetData("contoso", Url, Admin, "pw", "", "", "", 0, (short)Enumerators.DBTypes.SQLiteDB, "MP1", "Mailbox Permissions", "Set Mailbox Permissions",
                 false, true, mailboxes, null, null, "", DateTime.Now, DateTime.Now, DateTime.Now.ToString(), "", "", "", "", null, null,
-                true, true, false, users, null, null, true, false, null, "Users", null);
+                true, true, false, users, null, null, true, false, null, "Users", null));
 
             JObject sales = StoredMailbox(tenant, "sales");
             Assert.Contains(sales["MailboxPermissions"], p => (string)p["User"] == "alexw@contoso.example" && p["AccessRights"].Any(r => (string)r == "FullAccess"));

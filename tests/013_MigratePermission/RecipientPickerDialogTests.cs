@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using System.Reflection;
 using System.Windows.Forms;
 using MigratePermission;
@@ -34,6 +35,10 @@ namespace Tests.MigratePermission
             Directory.Delete(folder, true);
         }
 
+        // The worker reports back on a pool thread of its own, not through the test runner's threads
+        // (which the waiting test holds) nor a forms context of another test's thread.
+        class PoolContext : SynchronizationContext { }
+
         static T Field<T>(object form, string name)
         {
             return (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(form);
@@ -43,10 +48,19 @@ namespace Tests.MigratePermission
         static RecipientPickerDialog ShowPicker(string userName)
         {
             var dialog = new RecipientPickerDialog { ServerName = "exch01.contoso.example", UserName = userName, Password = "Pa55word", Reports = 0 };
-            dialog.Show();
-            var worker = Field<System.ComponentModel.BackgroundWorker>(dialog, "ListObjectbackgroundWorker");
-            var clock = Stopwatch.StartNew();
-            do { Application.DoEvents(); } while ((worker.IsBusy || Field<ToolStripProgressBar>(dialog, "ProgressBar").Visible) && clock.Elapsed.TotalSeconds < 30);
+            bool completed = false;
+            // Added after the dialog's own handler, so it runs once the dialog has taken the result.
+            Field<System.ComponentModel.BackgroundWorker>(dialog, "ListObjectbackgroundWorker").RunWorkerCompleted += (s, e) => completed = true;
+            SynchronizationContext context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new PoolContext());
+            try
+            {
+                dialog.Show();
+                var clock = Stopwatch.StartNew();
+                do { Application.DoEvents(); } while (!completed && clock.Elapsed.TotalSeconds < 60);
+            }
+            finally { SynchronizationContext.SetSynchronizationContext(context); }
+            Assert.True(completed);
             return dialog;
         }
 

@@ -14,7 +14,7 @@ namespace Tests.SPOnlineReporter
     // PublishFile.ExporttoLocal: to a file on disk (export) or into a document library (publish),
     // keeping or replacing a file of the same name, by way of a work file in the data folder that
     // settings.xml names. The tenant folder and settings.xml are process-wide.
-    [Collection("TenantFolder")]
+    [Collection("ErrorLog")]
     public class PublishFileTests : IDisposable
     {
         const string SiteUrl = "https://contoso.sharepoint.com/sites/hr";
