@@ -47,6 +47,12 @@ namespace Tests.DeprovisionTaskRunner
             Directory.Delete(tenant, true);
         }
 
+        // As the form's background worker runs it: on a pool thread, away from the form's thread.
+        static void RunWorker(Runner form)
+        {
+            System.Threading.Tasks.Task.Run(() => form.bgWorker_DoWork(null, null)).Wait();
+        }
+
         [Fact]
         public void StartEndsAtTheRefusedLicenceCheck()
         {
@@ -81,11 +87,29 @@ namespace Tests.DeprovisionTaskRunner
             typeof(Runner).GetField("taskDetails", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, details);
             form.lstUserDeprovsion.Add("alexw@contoso.example");
 
-            form.bgWorker_DoWork(null, null);
+            RunWorker(form);
 
             JObject mailbox = (JObject)JArray.Parse(File.ReadAllText(Path.Combine(tenant, "mailboxes.json")))[0];
             Assert.Contains(mailbox["MailboxPermissions"], p => (string)p["User"] == Admin && p["AccessRights"].Any(r => (string)r == "FullAccess"));
             Assert.True(string.IsNullOrEmpty((string)mailbox["ForwardingSmtpAddress"]));
+        }
+
+        [Fact]
+        public void IncomingMailIsForwardedToTheTargetListedForThatUser()
+        {
+            Assert.True(ProfileManagerBase.AddProfile(Admin, "S3cret!"));
+            Runner form = new Runner();
+            XmlDetails details = new XmlDetails { OnlineUserName = Admin, ForwardEmailAddressChecked = true };
+            typeof(Runner).GetField("taskDetails", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, details);
+            form.lstUserDeprovsion.Add("alexw@contoso.example");
+            // Targets are keyed by the de-provisioned address: another user's target is not used.
+            form.ForwardColl.Add("other@contoso.example", new[] { "wrong@contoso.example" });
+            form.ForwardColl.Add("alexw@contoso.example", new[] { "manager@contoso.example" });
+
+            RunWorker(form);
+
+            JObject mailbox = (JObject)JArray.Parse(File.ReadAllText(Path.Combine(tenant, "mailboxes.json")))[0];
+            Assert.Equal("manager@contoso.example", (string)mailbox["ForwardingSmtpAddress"]);
         }
     }
 }
