@@ -395,7 +395,7 @@ namespace TeamsTaskRunner
                                     {
                                         if (ProfileManagerBase.IsProfileExist(Valuestore.UserName))
                                         {
-                                            NetworkCredential credential = ProfileManagerBase.GetNetworkCredentials(Valuestore.UserName);
+                                            NetworkCredential credential = (NetworkCredential)ProfileManagerBase.GetNetworkCredentials(Valuestore.UserName);
                                             Valuestore.Password = credential.Password;
                                             // Clears the password on the returned credential
                                             // object once it has been copied into Valuestore.
