@@ -505,7 +505,12 @@ namespace IxneVio.Audit
             check.Checked += chkSubItems;
             check.Unchecked += uncheckSubItems;
 
-            var content = new StackPanel { Orientation = Orientation.Horizontal };
+            // A grid, as the other pieces read a row: label in the first column, check box in the
+            // second.
+            var content = new Grid();
+            content.ColumnDefinitions.Add(new ColumnDefinition());
+            content.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+            Grid.SetColumn(check, 1);
             content.Children.Add(label);
             content.Children.Add(check);
 

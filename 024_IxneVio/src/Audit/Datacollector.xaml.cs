@@ -1,6 +1,7 @@
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using SPOnlineReporter;
+using ProfileManager = MailExport.ProfileManager;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
