@@ -20,9 +20,11 @@ namespace MailSuite.Support
     {
         Access = 0,
         MSAccess = Access,
+        MDB = Access,
         OLEDB = Access,
         SQLServer = 1,
         MSSQLServer = SQLServer,
+        MSSQL = SQLServer,
         SQLite = 2,
         SQLITE = SQLite
     }

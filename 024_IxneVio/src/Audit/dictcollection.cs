@@ -1,8 +1,7 @@
 namespace IxneVio.Audit
 {
     /// <summary>
-    /// The element type of two collections that NamedReports declares; nothing reads a member of
-    /// it.
+    /// A value collected per key by the named reports (held in their tempValuesColl and sortedCol).
     /// </summary>
     public class dictcollection
     {
