@@ -20,7 +20,6 @@ using System.Windows.Interop;
 using Microsoft.Online.SharePoint.TenantAdministration;
 using Microsoft.Online.SharePoint.TenantManagement;
 using MailboxPermission;
-using SPOnlineReporter.SharePointReporter;
 namespace IxneVio.Deprovision_Users
 {
     /// <summary>

@@ -10,9 +10,6 @@ using Pelvera.Office.Application.Logging;
 using Pelvera.Office.Application.UI;
 using Pelvera.Office.Application.Xml;
 using Pelvera.Office.Application.WindowsManagement;
-using Pelvera.CloudApps.Microsoft;
-using Pelvera.CloudApps.Microsoft.Exchange;
-using Pelvera.O365Suite.VBA;
 using System.Management.Automation.Host;
 using System.Management.Automation;
 using System.Threading.Tasks.Dataflow;
@@ -21,7 +18,6 @@ using Microsoft.Graph;
 using Microsoft.Online.SharePoint.TenantAdministration;
 using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Client.Taxonomy;
-using Pelvera.O365Suite.Runspaces;
 
 
 namespace IxneVio.Deprovision_Users

@@ -1,4 +1,3 @@
-using MailportalHybrid;
 using MailSuite.Support;
 using Newtonsoft.Json;
 using System.Collections;
@@ -22,8 +21,6 @@ using Pelvera.Office.Application.Logging;
 using Pelvera.Office.Application.Scripting;
 using Pelvera.Office.Application.UI;
 using Pelvera.Office.Application.Helpers;
-using Pelvera.Office.Controls;
-using Pelvera.Office.DataModel;
 using System.Security.Cryptography;
 using SPOnlineReporter;
 using System.Windows.Threading;

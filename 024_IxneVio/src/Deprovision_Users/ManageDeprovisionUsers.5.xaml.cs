@@ -48,7 +48,6 @@ using LogFactory = Pelvera.Office.Application.Logging.ErrorLog;
 using System.Data.SQLite;
 using Newtonsoft.Json;
 using System.Management;
-using Pelvera.Commercial.Toolkit.Logging;
 using SPOnlineReporter;
 using MailExport;
 using System.Security.Permissions;
@@ -57,7 +56,7 @@ using static Pelvera.Office.Application.UI.ProcessStatusDialog;
 using PowerShell = System.Management.Automation.PowerShell;
 namespace IxneVio.Deprovision_Users
 {
-    public partial class ManageDeprovisionUsers : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    public partial class ManageDeprovisionUsers : System.Windows.Controls.UserControl
     {
         #region Outlook Processing
         /// <summary>

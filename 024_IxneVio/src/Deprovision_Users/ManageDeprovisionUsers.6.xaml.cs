@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using IxneVio.Office_365_Users;
 using System.Management.Automation;
 using Pelvera.Office.Application;
 using Pelvera.Office.Application.WindowsManagement;

@@ -27,7 +27,7 @@ namespace IxneVio.Deprovision_Users
     /// <summary>
     /// Interaction logic for ManageDeprovisionUsers.xaml
     /// </summary>
-    public partial class ManageDeprovisionUsers : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    public partial class ManageDeprovisionUsers : System.Windows.Controls.UserControl
     {
         #region Variables
 
@@ -118,14 +118,6 @@ namespace IxneVio.Deprovision_Users
          public string personalurl = string.Empty;
         #endregion
 
-        #region Constructor
-
-        public ManageDeprovisionUsers()
-        {
-            InitializeComponent();
-        }
-
-        #endregion
 
         #region Events
 

@@ -33,7 +33,7 @@ namespace IxneVio.Provision_Users
     /// <summary>
     /// Interaction logic for Provision_User.xaml
     /// </summary>
-    public partial class ManageProvision : UserControl, IComponentConnector, IStyleConnector
+    public partial class ManageProvision : UserControl
     {
         /// <summary>
         /// Fills the general and copy-from options from the "MainSettings" elements of the template

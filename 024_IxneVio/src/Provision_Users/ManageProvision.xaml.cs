@@ -10,14 +10,10 @@ using MailSuite.Support;
 using Pelvera.Office.Application.Logging;
 using System.Data;
 using System.IO;
-using MailSuite.ActiveDirectory;
 using System.Xml.Serialization;
 using Pelvera.Office.Application.WindowsManagement;
 using SPOnlineReporter;
-using MailSuite.ActiveDirectory.Management;
 using MailArchiver;
-using PowerShellFunctions;
-using MailboxManagerByRules;
 
 namespace IxneVio.Provision_Users
 {
