@@ -267,7 +267,7 @@ namespace O365Planning.Collection
                                     {
                                         contacttrueornot = "No";
                                     }
-                                    dtMailFlow.Rows[i]["BlockedSendersAndDomains"] = contacttrueornot;
+                                    dtMailFlow.Rows[i]["ContactsTrusted"] = contacttrueornot;
                                     string trustlistorontalyl = output.Properties["TrustedListsOnly"].Value.ToString();
                                     if (trustlistorontalyl == "True")
                                     {
