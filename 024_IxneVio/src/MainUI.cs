@@ -1,4 +1,3 @@
-using Entities;
 using MailSuite.Support;
 using System;
 using System.Collections.Generic;
@@ -13,7 +12,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using Pelvera.Ficlibrary;
 using IxneVio.UserControls;
 using System.Management;
 using Microsoft.Online.SharePoint.TenantAdministration;
@@ -24,22 +22,19 @@ using IxneVio.Settings;
 using Microsoft.Online.SharePoint.TenantManagement;
 using Pelvera.Office.Application.Logging;
 using Pelvera.Office.Application.SettingsStorage.Persistence;
-using Pelvera.Office.SettingsStorage;
 using Microsoft.Exchange.WebServices.Data;
 using System.Data.SQLite;
 using Pelvera.Office.Application.WindowsManagement;
-using IxneVio.Migration_Planning.UserControls;
 using System.Windows.Threading;
 
-using Pelvera.WPF.Controls;
 using Pelvera.Office.Application.UI.Controls;
-using Pelvera.Web.Office;
 using System.Windows.Forms;
 using ZalvaVik;
 using System.IO;
 using System.Data.Common;
 using System.Xml.Linq;
 using TabControl = System.Windows.Controls.TabControl;
+using DBName = MailSuite.Support.DBType;
 using MouseEventArgs = System.Windows.Input.MouseEventArgs;
 
 namespace IxneVio
@@ -540,8 +535,8 @@ namespace IxneVio
                     ImgList s = new ImgList();
                     System.Drawing.Image img = s.showImgList();
                     littObject.ShowAboutDialog(null, false, img, System.Windows.Forms.Application.StartupPath, Valuestore.appDataPath,
-                                    logFolder, AppUtil.AttributeHelper.ProductLongName, false, AppDataFolderChangeHandler,
-                                    LicenseActivatedHandler, OnProductUpgrade
+                                    logFolder, AppUtil.AttributeHelper.ProductLongName, false, OnAppDataFolderChange,
+                                    OnLicenseActivated, OnProductUpgrade
                     );
                     // The Exchange module's evaluation state is refreshed after the dialog closes,
                     // because activation may have happened inside it.
