@@ -535,84 +535,54 @@ namespace MailSuite.Support
 
         public static SqlDataReader OpenDataReaderWithQuery(string Query, SqlConnection connection, string ProcedureName = "")
         {
-            try
-            {
-                return new SqlCommand(Query, connection).ExecuteReader();
-            }
-            catch (Exception ex)
-            {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(ERRSRC, "OpenDataReaderWithQuery-" + ProcedureName, ex.Message);
-                return null;
-            }
+            return Logged(() => new SqlCommand(Query, connection).ExecuteReader(), "OpenDataReaderWithQuery-" + ProcedureName);
         }
 
         public static OleDbDataReader OpenOleDataReaderWithQuery(string Query, OleDbConnection connection, bool ReadOnly = false, string ProcedureName = "")
         {
-            try
-            {
-                return new OleDbCommand(Query, connection).ExecuteReader();
-            }
-            catch (Exception ex)
-            {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(ERRSRC, "OpenOleDataReaderWithQuery-" + ProcedureName, ex.Message);
-                return null;
-            }
+            return Logged(() => new OleDbCommand(Query, connection).ExecuteReader(), "OpenOleDataReaderWithQuery-" + ProcedureName);
         }
 
         public static SQLiteDataReader OpenLiteDataReaderWithQuery(string Query, SQLiteConnection connection, string ProcedureName = "")
         {
-            try
-            {
-                return new SQLiteCommand(Query, connection).ExecuteReader();
-            }
-            catch (Exception ex)
-            {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(ERRSRC, "OpenLiteDataReaderWithQuery-" + ProcedureName, ex.Message);
-                return null;
-            }
+            return Logged(() => new SQLiteCommand(Query, connection).ExecuteReader(), "OpenLiteDataReaderWithQuery-" + ProcedureName);
         }
 
         /// <summary>The rows a query returns; an empty table when it fails.</summary>
         public static DataTable OpenDataTableWithQuery(string Query, SqlConnection connection, string ProcedureName = "")
         {
-            DataTable table = new DataTable();
-            try
-            {
-                new SqlDataAdapter(Query, connection).Fill(table);
-            }
-            catch (Exception ex)
-            {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(ERRSRC, "OpenDataTableWithQuery-" + ProcedureName, ex.Message);
-            }
-            return table;
+            return Logged(() => Filled(new SqlDataAdapter(Query, connection)), "OpenDataTableWithQuery-" + ProcedureName) ?? new DataTable();
         }
 
         public static DataTable OpenoleDataTableWithQuery(string Query, OleDbConnection connection, string ProcedureName = "")
         {
-            DataTable table = new DataTable();
-            try
-            {
-                new OleDbDataAdapter(Query, connection).Fill(table);
-            }
-            catch (Exception ex)
-            {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(ERRSRC, "OpenoleDataTableWithQuery-" + ProcedureName, ex.Message);
-            }
-            return table;
+            return Logged(() => Filled(new OleDbDataAdapter(Query, connection)), "OpenoleDataTableWithQuery-" + ProcedureName) ?? new DataTable();
         }
 
         public static DataTable OpenLiteDataTableWithQuery(string Query, SQLiteConnection connection, string ProcedureName = "")
         {
+            return Logged(() => Filled(new SQLiteDataAdapter(Query, connection)), "OpenLiteDataTableWithQuery-" + ProcedureName) ?? new DataTable();
+        }
+
+        private static DataTable Filled(System.Data.Common.DbDataAdapter adapter)
+        {
             DataTable table = new DataTable();
+            adapter.Fill(table);
+            return table;
+        }
+
+        /// <summary>The result of a database call; null, with the error logged, when it fails.</summary>
+        private static T Logged<T>(Func<T> call, string ProcedureName) where T : class
+        {
             try
             {
-                new SQLiteDataAdapter(Query, connection).Fill(table);
+                return call();
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(ERRSRC, "OpenLiteDataTableWithQuery-" + ProcedureName, ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(ERRSRC, ProcedureName, ex.Message);
+                return null;
             }
-            return table;
         }
 
         #endregion
