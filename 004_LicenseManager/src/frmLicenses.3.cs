@@ -182,6 +182,7 @@ namespace LicenseManager
                             objusers.Department = u.department;
                             objusers.DisplayName = u.displayName;
                             objusers.EmailAddress = u.userPrincipalName;
+                            objusers.UserPrincipalName = u.userPrincipalName;
                             objusers.FirstName = u.givenName;
                             objusers.LastName = u.surname;
                             // Licensed depends only on assignedLicenses having entries. It does

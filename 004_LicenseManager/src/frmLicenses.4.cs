@@ -71,13 +71,13 @@ namespace LicenseManager
                 {
                     groupData.Add("<---NoGroups--->", "No groups found");
                 }
-                PAksc.DataSource = new BindingSource(groupData, null);
-                PAksc.DisplayMember = "Value";
-                PAksc.ValueMember = "Key";
-                PAksc.DrawMode = DrawMode.OwnerDrawVariable;
-                if (PAksc.Items.Count > 0)
+                domainComboBox.DataSource = new BindingSource(groupData, null);
+                domainComboBox.DisplayMember = "Value";
+                domainComboBox.ValueMember = "Key";
+                domainComboBox.DrawMode = DrawMode.OwnerDrawVariable;
+                if (domainComboBox.Items.Count > 0)
                 {
-                    PAksc.SelectedIndex = 0;
+                    domainComboBox.SelectedIndex = 0;
                 }
             }
             catch (Exception ex)
@@ -319,7 +319,7 @@ namespace LicenseManager
                 {
                     foreach (var objUser in lstproperties)
                     {
-                        availableUsersList.Items.Add(objUser.displayName, objUser.id).SubItems.Add(objUser.usageLocation);
+                        availableUsersList.Items.Add(objUser.displayName, objUser.userPrincipalName).SubItems.Add(objUser.usageLocation);
                     }
                 }
             }
@@ -501,7 +501,7 @@ namespace LicenseManager
                         {
                             this.Invoke(new MethodInvoker(delegate
                             {
-                                string strGroupId = ((KeyValuePair<string, string>)PAksc.SelectedItem).Key;
+                                string strGroupId = ((KeyValuePair<string, string>)domainComboBox.SelectedItem).Key;
                                 ProcssUpdater = new UpdateCallback(ReportLoadingGroupUsers);
                                 this.Invoke(ProcssUpdater);
                                 LoadUsersInGroup(strGroupId.Trim());
@@ -583,13 +583,13 @@ namespace LicenseManager
                 this.Cursor = Cursors.WaitCursor;
                 availableUsersList.Items.Clear();
 
-                if (PAksc.SelectedIndex == 0)
+                if (domainComboBox.SelectedIndex == 0)
                 {
                     statusUpdater = new ProcessStatusUpdater(false);
                     statusUpdater.ProcessStart += new ProcessStatusDialog.ProcessStartEventHandler(OnProcessStart);
                     statusUpdater.StartProcess(null, "LoadAvailableUsers", null);
                 }
-                else if (PAksc.SelectedValue.ToString() != "splitter" && PAksc.SelectedValue.ToString() != "<---Groups--->" && PAksc.SelectedValue.ToString() != "<---NoGroups--->")
+                else if (domainComboBox.SelectedValue.ToString() != "splitter" && domainComboBox.SelectedValue.ToString() != "<---Groups--->" && domainComboBox.SelectedValue.ToString() != "<---NoGroups--->")
                 {
                     statusUpdater = new ProcessStatusUpdater(false);
                     statusUpdater.ProcessStart += new ProcessStatusDialog.ProcessStartEventHandler(OnProcessStart);
@@ -597,9 +597,9 @@ namespace LicenseManager
                 }
                 else
                 {
-                    PAksc.SelectedIndexChanged -= new EventHandler(OnGroupSelectionChanged);
-                    PAksc.SelectedIndex = 0;
-                    PAksc.SelectedIndexChanged += new EventHandler(OnGroupSelectionChanged);
+                    domainComboBox.SelectedIndexChanged -= new EventHandler(OnGroupSelectionChanged);
+                    domainComboBox.SelectedIndex = 0;
+                    domainComboBox.SelectedIndexChanged += new EventHandler(OnGroupSelectionChanged);
                 }
 
                 availableUsersList.Select();

@@ -109,7 +109,7 @@ namespace LicenseManager
                                             // Distinct below collapses those repeats.
                                             foreach (var sv in result.ToList()[0].ServiceInformation)
                                             {
-                                                IEnumerable<OrganizationInformation> currskuinfo = from p in organizations.Cast<OrganizationInformation>().Where(p => p.AccountSKUIdPartNumber == sv.LicensePlan) select p;
+                                                IEnumerable<OrganizationInformation> currskuinfo = from p in organizations.Cast<OrganizationInformation>().Where(p => p.PartNumber == sv.AccountSKUId) select p;
                                                 if (currskuinfo.ToList().Count > 0)
                                                 {
                                                     // AccountName holds the SKU GUID as text. A value
@@ -134,7 +134,7 @@ namespace LicenseManager
                                 foreach (BulkSelectedLicenses userServicePlan in bulkuserinfo.ServiceInformation)
                                 {
                                     Graph.AssignedLicense addLicense = new Graph.AssignedLicense();
-                                    IEnumerable<OrganizationInformation> currentSku = from p in organizations.Cast<OrganizationInformation>().Where(p => p.AccountSKUIdPartNumber == userServicePlan.LicensePlan) select p;
+                                    IEnumerable<OrganizationInformation> currentSku = from p in organizations.Cast<OrganizationInformation>().Where(p => p.PartNumber == userServicePlan.LicensePlan) select p;
                                     if (currentSku.ToList().Count > 0)
                                     {
                                         addLicense.SkuId = new Guid(currentSku.ToList()[0].AccountName);
@@ -156,7 +156,7 @@ namespace LicenseManager
                                         if (selectedUser.ToList().Count > 0)
                                         {
                                             // Looks at the user's current plans on this same SKU.
-                                            IEnumerable<ServiceDetails> SkuUnAssignedPlan = from p in selectedUser.ToList()[0].ServiceInformation.Cast<ServiceDetails>().Where(p => p.LicensePlan == currentSku.ToList()[0].AccountSKUIdPartNumber) select p;
+                                            IEnumerable<ServiceDetails> SkuUnAssignedPlan = from p in selectedUser.ToList()[0].ServiceInformation.Cast<ServiceDetails>().Where(p => p.AccountSKUId == currentSku.ToList()[0].PartNumber) select p;
                                             if (SkuUnAssignedPlan.ToList().Count > 0)
                                             {
                                                 foreach (var currentSkuDetail in SkuUnAssignedPlan.ToList())
@@ -205,7 +205,7 @@ namespace LicenseManager
                                     // remove branch.
                                     if (userServicePlan.ModifiedLicenseDetails.Count > 0)
                                     { 
-                                    IEnumerable<OrganizationInformation> currentSku = from p in organizations.Cast<OrganizationInformation>().Where(p => p.AccountSKUIdPartNumber == userServicePlan.LicensePlan) select p;
+                                    IEnumerable<OrganizationInformation> currentSku = from p in organizations.Cast<OrganizationInformation>().Where(p => p.PartNumber == userServicePlan.LicensePlan) select p;
                                     IEnumerable<ServiceDetails> SkuAssignedPlan;
 
 
@@ -235,7 +235,7 @@ namespace LicenseManager
                                             IEnumerable<UsersInformation> selectedUser = from p in allUsers.Cast<UsersInformation>().Where(p => p.UserPrincipalName == bulkuserinfo.UserPrincipalName) select p;
                                             if (selectedUser.ToList().Count > 0)
                                             {
-                                                IEnumerable<ServiceDetails> SkuUnAssignedPlan = from p in selectedUser.ToList()[0].ServiceInformation.Cast<ServiceDetails>().Where(p => p.LicensePlan == currentSku.ToList()[0].AccountSKUIdPartNumber) select p;
+                                                IEnumerable<ServiceDetails> SkuUnAssignedPlan = from p in selectedUser.ToList()[0].ServiceInformation.Cast<ServiceDetails>().Where(p => p.AccountSKUId == currentSku.ToList()[0].PartNumber) select p;
                                                 if (SkuUnAssignedPlan.ToList().Count > 0)
                                                 {
                                                     foreach (var currentSkuDetail in SkuUnAssignedPlan.ToList())

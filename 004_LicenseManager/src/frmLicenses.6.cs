@@ -311,7 +311,7 @@ namespace LicenseManager
                 
                 // Returns the open connection for whichever database type is configured, and fills
                 // in the server details and the type selector through the out parameters.
-                object connection = settings.GetSqlServerSettingsFromXML(filePath, out sqlServer_portNumber, out sqlServer_ipAddress, out sqlServer_userName, out sqlServer_Password, out databaseTypeSelectedint, Valuestore.TenantName, reportdBName);
+                object connection = settings.GetSqlServerSettingsFromXML(filePath, ref sqlServer_portNumber, ref sqlServer_ipAddress, ref sqlServer_userName, ref sqlServer_Password, ref databaseTypeSelectedint, Valuestore.TenantName, reportdBName);
                 object converted;
 
 
@@ -335,7 +335,7 @@ namespace LicenseManager
                 {
                     // Looks up the display name by user principal name. When no user matches, the
                     // name stays empty. When several match, the first one is used.
-                    var userName = from UsersInformation user in allUsers.Cast<UsersInformation>().Where(user => user.UserprincipalName == usersInfo.UserprincipalName) select user.DisplayName;
+                    var userName = from UsersInformation user in allUsers.Cast<UsersInformation>().Where(user => user.UserPrincipalName == usersInfo.UserPrincipalName) select user.DisplayName;
                     string username = string.Empty;
                     if(userName.ToList().Count>0)
                     username = userName.ToList()[0].ToString();

@@ -74,6 +74,8 @@ namespace LicenseManager
         {
             public object DisplayName { get; set; }
 
+            public string UserPrincipalName { get; set; }
+
             public object ObjectId { get; set; }
 
             public object FirstName { get; set; }
@@ -258,8 +260,6 @@ namespace LicenseManager
 
             public string Action { get; set; }
         }
-
-        private static List<BulkUsersInformation> bulkUsers = new List<BulkUsersInformation>();
 
         public delegate void UpdateCallback();
 

@@ -142,12 +142,6 @@ namespace LicenseManager
 
         private System.Windows.Forms.Button refreshAccountsButton;
 
-        private static System.Collections.Generic.List<frmLicenses.OrganizationInformation> organizations;
-
-        private static System.Collections.Generic.List<frmLicenses.UsersInformation> allUsers;
-
-        private static System.Collections.Generic.Dictionary<string, string> stringLookup;
-
         private string logSource = "frmLicenses";
 
         private static string LocationSet { get; set; }
@@ -326,9 +320,10 @@ namespace LicenseManager
                         // same name.
                         if (System.Linq.Enumerable.ToList<System.Windows.Forms.ListViewItem>(System.Linq.Enumerable.Where<System.Windows.Forms.ListViewItem>(System.Linq.Enumerable.Cast<System.Windows.Forms.ListViewItem>(availableUsersList.Items), new System.Func<System.Windows.Forms.ListViewItem, bool>(userFilter.MatchesUserName))).Count == 0)
                         {
-                            // Null fields show as empty text. The ObjectId is used as the item key
-                            // and the usage location goes into the second column.
-                            string text = (userFilter.userInfo.ObjectId == null) ? string.Empty : userFilter.userInfo.ObjectId.ToString();
+                            // Null fields show as empty text. The user principal name is the item
+                            // key (the licence assignment finds the user by it) and the usage
+                            // location goes into the second column.
+                            string text = (userFilter.userInfo.UserPrincipalName == null) ? string.Empty : userFilter.userInfo.UserPrincipalName;
                             string text2 = (userFilter.userInfo.DisplayName == null) ? string.Empty : userFilter.userInfo.DisplayName.ToString();
                             string text3 = (userFilter.userInfo.UsageLocation == null) ? string.Empty : userFilter.userInfo.UsageLocation.ToString();
                             availableUsersList.Items.Add(text2, text).SubItems.Add(text3);
@@ -411,9 +406,9 @@ namespace LicenseManager
                             {
                                 licenseGrid.Rows.Add();
                                 assignedUsersList.Items.Add(rowFilter.userInfo.DisplayName.ToString(), 1);
-                                // Throws if ObjectId is null; the user-level catch then skips this
-                                // user, but the row already added above stays in the grid.
-                                string text = rowFilter.userInfo.ObjectId.ToString();
+                                // Throws if UserPrincipalName is null; the user-level catch then
+                                // skips this user, but the row already added above stays in the grid.
+                                string text = rowFilter.userInfo.UserPrincipalName.ToString();
                                 licenseGrid.Rows[num].Cells[0].Value = rowFilter.userInfo.DisplayName;
                                 licenseGrid.Rows[num].DefaultCellStyle.BackColor = System.Drawing.Color.Gainsboro;
                                 using (System.Collections.Generic.List<frmLicenses.OrganizationInformation>.Enumerator enumerator3 = orgList.GetEnumerator())
@@ -433,8 +428,8 @@ namespace LicenseManager
                                             {
                                                 licenseGrid.Rows.Add();
                                                 licenseGrid.Rows[num].DefaultCellStyle.BackColor = System.Drawing.Color.Gainsboro;
-                                                // Tags have the form "parent|objectId|accountId" or
-                                                // "child|objectId|accountId"; code that reads the
+                                                // Tags have the form "parent|upn|accountId" or
+                                                // "child|upn|accountId"; code that reads the
                                                 // grid back depends on this three-part,
                                                 // pipe-separated layout.
                                                 licenseGrid.Rows[num].Tag = "parent|" + text + "|" + orgEntry.orgInfo.AccountId;

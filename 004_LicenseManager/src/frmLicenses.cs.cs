@@ -8,17 +8,6 @@ namespace LicenseManager
 {
     public partial class frmLicenses : Form
     {
-        private Button FinishButton;
-        private RadioButton UserListRadio;
-        private DataGridView licenseGrid;
-        private TreeView LicenseTree;
-        private RadioButton RemoveRadio;
-        private RadioButton AddRadio;
-        private System.ComponentModel.BackgroundWorker ApplyWorker;
-        private ListView selectedUsersList;
-        private ComboBox LocationBox;
-        private string logSource;
-        private static string LocationSet { get; set; }
         /// <summary>
         /// This list is static, so every instance of the form shares it. Each run clears it first,
         /// so only the current selection is sent to the worker.

@@ -387,6 +387,38 @@ namespace MailSuite.Support
         }
 
         /// <summary>
+        /// Creates the tables that every tenant's report database shares when they are missing: the
+        /// licence changes audit (LicenseManagerAudit_1) that the licence manager and the licence
+        /// task runner write. SQL Server takes the database and server; Access and SQLite the file.
+        /// </summary>
+        public static bool CreateCommonTables(string DatabaseName, string ServerName, string UserName, string Password, short Authentication, short DBType, string DBLocation)
+        {
+            SqlConnection connection;
+            OleDbConnection oledb;
+            SQLiteConnection lite;
+            if (!OpenSQLConnection(ServerName, UserName, Password, Authentication, DatabaseName, out connection, out oledb, out lite, DBType, "CreateCommonTables", DBLocation))
+            {
+                return false;
+            }
+            try
+            {
+                if (DoesTableExistInDatabase("LicenseManagerAudit_1", connection, oledb, lite, DBType))
+                {
+                    return true;
+                }
+                string text = DBType == (short)MailSuite.Support.DBType.Access ? "LONGTEXT" : DBType == (short)MailSuite.Support.DBType.SQLite ? "nvarchar" : "nvarchar(max)";
+                string create = string.Format("CREATE TABLE [LicenseManagerAudit_1] ([User Name] {0}, [License Plan] {0}, [Service Name] {0}, [Action] {0}, [Used Login] {0}, [Machine name and login used] {0}, [Performed DateTime] datetime, [Action Feature] {0})", text);
+                return ExecuteQuery(create, connection, oledb, lite, DBType, "CreateCommonTables");
+            }
+            finally
+            {
+                if (connection != null) connection.Dispose();
+                if (oledb != null) oledb.Dispose();
+                if (lite != null) lite.Dispose();
+            }
+        }
+
+        /// <summary>
         /// A value in the form the chosen database stores for the given .NET type name: dates as
         /// yyyy-MM-dd HH:mm:ss (SQLite, SQL Server) or MM/dd/yyyy HH:mm:ss (Access), booleans as
         /// true/false (yes/no and 1/0 are read as such), numbers without thousands separators.

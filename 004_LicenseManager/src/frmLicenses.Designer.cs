@@ -1,0 +1,325 @@
+namespace LicenseManager
+{
+    // The wizard's view, in its plainest working form: the controls the code names and the handlers
+    // it has. Pages of mainWizard: users (0), licence changes (1), progress (2); subWizard shows the
+    // licence tree (same changes for every user) or the per-user grid.
+    partial class frmLicenses
+    {
+        private void InitializeComponent()
+        {
+            this.components = new System.ComponentModel.Container();
+            this.wizardHeaderPanel = new System.Windows.Forms.Panel();
+            this.logoPicture = new System.Windows.Forms.PictureBox();
+            this.descriptionLabel2 = new System.Windows.Forms.Label();
+            this.descriptionLabel = new System.Windows.Forms.Label();
+            this.wizardFooterPanel = new System.Windows.Forms.Panel();
+            this.helpButton = new System.Windows.Forms.Button();
+            this.FinishButton = new System.Windows.Forms.Button();
+            this.nextButton = new System.Windows.Forms.Button();
+            this.cancelButton = new System.Windows.Forms.Button();
+            this.footerLabel = new System.Windows.Forms.Label();
+            this.statusLabel = new System.Windows.Forms.Label();
+            this.mainWizard = new System.Windows.Forms.WizardPages();
+            this.introPage = new System.Windows.Forms.TabPage();
+            this.domainPanel = new System.Windows.Forms.Panel();
+            this.domainLabel = new System.Windows.Forms.Label();
+            this.domainComboBox = new System.Windows.Forms.ComboBox();
+            this.refreshAccountsButton = new System.Windows.Forms.Button();
+            this.introPanel = new System.Windows.Forms.Panel();
+            this.availableUsersList = new System.Windows.Forms.ListView();
+            this.availableUserHeader = new System.Windows.Forms.ColumnHeader();
+            this.typeHeader = new System.Windows.Forms.ColumnHeader();
+            this.introButtonPanel = new System.Windows.Forms.Panel();
+            this.actionButton = new System.Windows.Forms.Button();
+            this.selectedUsersList = new System.Windows.Forms.ListView();
+            this.selectedUserHeader = new System.Windows.Forms.ColumnHeader();
+            this.licenseHeader = new System.Windows.Forms.ColumnHeader();
+            this.selectAllCheck = new System.Windows.Forms.CheckBox();
+            this.LocationBox = new System.Windows.Forms.ComboBox();
+            this.hintLabel = new System.Windows.Forms.Label();
+            this.licensePage = new System.Windows.Forms.TabPage();
+            this.selectionPanel = new System.Windows.Forms.Panel();
+            this.selectionHeaderPanel = new System.Windows.Forms.Panel();
+            this.selectionLabel = new System.Windows.Forms.Label();
+            this.radioPanel = new System.Windows.Forms.Panel();
+            this.UserListRadio = new System.Windows.Forms.RadioButton();
+            this.assignSelectedOption = new System.Windows.Forms.RadioButton();
+            this.subWizard = new System.Windows.Forms.WizardPages();
+            this.licensesTab = new System.Windows.Forms.TabPage();
+            this.actionPanel = new System.Windows.Forms.Panel();
+            this.AddRadio = new System.Windows.Forms.RadioButton();
+            this.RemoveRadio = new System.Windows.Forms.RadioButton();
+            this.filterSelectedOption = new System.Windows.Forms.RadioButton();
+            this.treePanel = new System.Windows.Forms.Panel();
+            this.LicenseTree = new System.Windows.Forms.TreeView();
+            this.usersPage = new System.Windows.Forms.TabPage();
+            this.usersHeaderPanel = new System.Windows.Forms.Panel();
+            this.usersLabel = new System.Windows.Forms.Label();
+            this.usersPanel = new System.Windows.Forms.Panel();
+            this.gridPanel = new System.Windows.Forms.Panel();
+            this.licenseGrid = new System.Windows.Forms.DataGridView();
+            this.checkColumn = new System.Windows.Forms.DataGridViewCheckBoxColumn();
+            this.serviceColumn = new System.Windows.Forms.DataGridViewCheckBoxColumn();
+            this.summaryPanel = new System.Windows.Forms.Panel();
+            this.summaryLabel = new System.Windows.Forms.Label();
+            this.confirmPage = new System.Windows.Forms.TabPage();
+            this.confirmHeaderPanel = new System.Windows.Forms.Panel();
+            this.progressLabel = new System.Windows.Forms.Label();
+            this.progressBar = new System.Windows.Forms.ProgressBar();
+            this.confirmPanel = new System.Windows.Forms.Panel();
+            this.assignedUsersList = new System.Windows.Forms.ListView();
+            this.assignedUserHeader = new System.Windows.Forms.ColumnHeader();
+            this.exportButton = new System.Windows.Forms.Button();
+            this.imageList = new System.Windows.Forms.ImageList(this.components);
+            this.ApplyWorker = new System.ComponentModel.BackgroundWorker();
+            System.Windows.Forms.Button addButton = new System.Windows.Forms.Button();
+            System.Windows.Forms.Button addAllButton = new System.Windows.Forms.Button();
+            System.Windows.Forms.Button removeButton = new System.Windows.Forms.Button();
+            System.Windows.Forms.Button removeAllButton = new System.Windows.Forms.Button();
+
+            // Header and footer.
+            this.logoPicture.Dock = System.Windows.Forms.DockStyle.Right;
+            this.logoPicture.Width = 60;
+            this.descriptionLabel2.Dock = System.Windows.Forms.DockStyle.Top;
+            this.descriptionLabel2.Font = new System.Drawing.Font(System.Drawing.SystemFonts.DefaultFont, System.Drawing.FontStyle.Bold);
+            this.descriptionLabel2.Text = "User Selection";
+            this.descriptionLabel.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.descriptionLabel.Text = "Select users from the list of available users to modify user licenses";
+            this.wizardHeaderPanel.Dock = System.Windows.Forms.DockStyle.Top;
+            this.wizardHeaderPanel.Height = 56;
+            this.wizardHeaderPanel.BackColor = System.Drawing.Color.White;
+            this.wizardHeaderPanel.Controls.Add(this.descriptionLabel);
+            this.wizardHeaderPanel.Controls.Add(this.descriptionLabel2);
+            this.wizardHeaderPanel.Controls.Add(this.logoPicture);
+
+            this.helpButton.Text = "Help";
+            this.helpButton.Location = new System.Drawing.Point(8, 10);
+            this.helpButton.Visible = false;
+            this.FinishButton.Text = "< Back";
+            this.FinishButton.Location = new System.Drawing.Point(470, 10);
+            this.FinishButton.Click += new System.EventHandler(this.OnBackClick);
+            this.nextButton.Text = "Next";
+            this.nextButton.Location = new System.Drawing.Point(555, 10);
+            this.nextButton.Click += new System.EventHandler(this.OnNextClick);
+            this.cancelButton.Text = "Cancel";
+            this.cancelButton.Location = new System.Drawing.Point(650, 10);
+            this.cancelButton.Click += new System.EventHandler(this.OnCancelClick);
+            this.footerLabel.Location = new System.Drawing.Point(90, 14);
+            this.footerLabel.AutoSize = true;
+            this.statusLabel.Location = new System.Drawing.Point(250, 14);
+            this.statusLabel.AutoSize = true;
+            this.wizardFooterPanel.Dock = System.Windows.Forms.DockStyle.Bottom;
+            this.wizardFooterPanel.Height = 44;
+            this.wizardFooterPanel.Controls.Add(this.helpButton);
+            this.wizardFooterPanel.Controls.Add(this.footerLabel);
+            this.wizardFooterPanel.Controls.Add(this.statusLabel);
+            this.wizardFooterPanel.Controls.Add(this.FinishButton);
+            this.wizardFooterPanel.Controls.Add(this.nextButton);
+            this.wizardFooterPanel.Controls.Add(this.cancelButton);
+
+            // Page 0: the users whose licences change, listed for the whole tenant or one group.
+            this.domainLabel.Text = "Show users of:";
+            this.domainLabel.Location = new System.Drawing.Point(8, 10);
+            this.domainLabel.AutoSize = true;
+            this.domainComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            this.domainComboBox.Location = new System.Drawing.Point(110, 6);
+            this.domainComboBox.Width = 400;
+            this.domainComboBox.DrawItem += new System.Windows.Forms.DrawItemEventHandler(this.DrawGroupItem);
+            this.domainComboBox.SelectedIndexChanged += new System.EventHandler(this.OnGroupSelectionChanged);
+            this.refreshAccountsButton.Visible = false;
+            this.domainPanel.Dock = System.Windows.Forms.DockStyle.Top;
+            this.domainPanel.Height = 34;
+            this.domainPanel.Controls.Add(this.domainLabel);
+            this.domainPanel.Controls.Add(this.domainComboBox);
+            this.domainPanel.Controls.Add(this.refreshAccountsButton);
+
+            this.availableUserHeader.Text = "Available users";
+            this.availableUserHeader.Width = 200;
+            this.typeHeader.Text = "Usage location";
+            this.typeHeader.Width = 90;
+            this.availableUsersList.View = System.Windows.Forms.View.Details;
+            this.availableUsersList.FullRowSelect = true;
+            this.availableUsersList.HideSelection = false;
+            this.availableUsersList.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] { this.availableUserHeader, this.typeHeader });
+            this.availableUsersList.Dock = System.Windows.Forms.DockStyle.Left;
+            this.availableUsersList.Width = 310;
+            this.availableUsersList.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(this.OnTreeUserDoubleClick);
+
+            addButton.Text = "Add >";
+            addButton.SetBounds(10, 40, 90, 25);
+            addButton.Click += new System.EventHandler(this.OnAddButtonClick);
+            addAllButton.Text = "Add all >>";
+            addAllButton.SetBounds(10, 75, 90, 25);
+            addAllButton.Click += new System.EventHandler(this.OnAddAllClick);
+            removeButton.Text = "< Remove";
+            removeButton.SetBounds(10, 125, 90, 25);
+            removeButton.Click += new System.EventHandler(this.OnRemoveButtonClick);
+            removeAllButton.Text = "<< Remove all";
+            removeAllButton.SetBounds(10, 160, 90, 25);
+            removeAllButton.Click += new System.EventHandler(this.OnRemoveAllClick);
+            this.actionButton.Visible = false;
+            this.introButtonPanel.Dock = System.Windows.Forms.DockStyle.Left;
+            this.introButtonPanel.Width = 110;
+            this.introButtonPanel.Controls.Add(addButton);
+            this.introButtonPanel.Controls.Add(addAllButton);
+            this.introButtonPanel.Controls.Add(removeButton);
+            this.introButtonPanel.Controls.Add(removeAllButton);
+            this.introButtonPanel.Controls.Add(this.actionButton);
+
+            this.selectedUserHeader.Text = "Selected users";
+            this.selectedUserHeader.Width = 200;
+            this.licenseHeader.Text = "Usage location";
+            this.licenseHeader.Width = 90;
+            this.selectedUsersList.View = System.Windows.Forms.View.Details;
+            this.selectedUsersList.FullRowSelect = true;
+            this.selectedUsersList.HideSelection = false;
+            this.selectedUsersList.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] { this.selectedUserHeader, this.licenseHeader });
+            this.selectedUsersList.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.selectedUsersList.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(this.OnMouseActivated);
+            this.introPanel.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.introPanel.Controls.Add(this.selectedUsersList);
+            this.introPanel.Controls.Add(this.introButtonPanel);
+            this.introPanel.Controls.Add(this.availableUsersList);
+
+            this.selectAllCheck.Text = "Set this usage location for users that have none:";
+            this.selectAllCheck.AutoSize = true;
+            this.selectAllCheck.Location = new System.Drawing.Point(8, 8);
+            this.LocationBox.Location = new System.Drawing.Point(310, 5);
+            this.LocationBox.Width = 220;
+            this.hintLabel.Dock = System.Windows.Forms.DockStyle.Bottom;
+            this.hintLabel.Height = 36;
+            System.Windows.Forms.Panel locationPanel = new System.Windows.Forms.Panel();
+            locationPanel.Dock = System.Windows.Forms.DockStyle.Bottom;
+            locationPanel.Height = 34;
+            locationPanel.Controls.Add(this.selectAllCheck);
+            locationPanel.Controls.Add(this.LocationBox);
+            this.introPage.Text = "Users";
+            this.introPage.Controls.Add(this.introPanel);
+            this.introPage.Controls.Add(this.domainPanel);
+            this.introPage.Controls.Add(locationPanel);
+            this.introPage.Controls.Add(this.hintLabel);
+
+            // Page 1: the licence changes, the same for every user or user by user.
+            this.selectionLabel.Text = "How do you want to change the licenses of the selected users?";
+            this.selectionLabel.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.selectionHeaderPanel.Dock = System.Windows.Forms.DockStyle.Top;
+            this.selectionHeaderPanel.Height = 24;
+            this.selectionHeaderPanel.Controls.Add(this.selectionLabel);
+            this.UserListRadio.Text = "Apply the same license changes to all selected users";
+            this.UserListRadio.AutoSize = true;
+            this.UserListRadio.Checked = true;
+            this.UserListRadio.Location = new System.Drawing.Point(8, 4);
+            this.UserListRadio.CheckedChanged += new System.EventHandler(this.OnSelectionModeChanged);
+            this.assignSelectedOption.Text = "Change the licenses of each user";
+            this.assignSelectedOption.AutoSize = true;
+            this.assignSelectedOption.Location = new System.Drawing.Point(8, 26);
+            this.assignSelectedOption.CheckedChanged += new System.EventHandler(this.OnSelectionModeChanged);
+            this.radioPanel.Dock = System.Windows.Forms.DockStyle.Top;
+            this.radioPanel.Height = 50;
+            this.radioPanel.Controls.Add(this.UserListRadio);
+            this.radioPanel.Controls.Add(this.assignSelectedOption);
+            this.selectionPanel.Dock = System.Windows.Forms.DockStyle.Top;
+            this.selectionPanel.Height = 74;
+            this.selectionPanel.Controls.Add(this.radioPanel);
+            this.selectionPanel.Controls.Add(this.selectionHeaderPanel);
+
+            this.AddRadio.Text = "Add the checked licenses";
+            this.AddRadio.AutoSize = true;
+            this.AddRadio.Checked = true;
+            this.AddRadio.Location = new System.Drawing.Point(8, 6);
+            this.RemoveRadio.Text = "Remove the checked licenses";
+            this.RemoveRadio.AutoSize = true;
+            this.RemoveRadio.Location = new System.Drawing.Point(220, 6);
+            this.filterSelectedOption.Text = "Replace the users' licenses with the checked ones";
+            this.filterSelectedOption.AutoSize = true;
+            this.filterSelectedOption.Location = new System.Drawing.Point(440, 6);
+            this.actionPanel.Dock = System.Windows.Forms.DockStyle.Top;
+            this.actionPanel.Height = 30;
+            this.actionPanel.Controls.Add(this.AddRadio);
+            this.actionPanel.Controls.Add(this.RemoveRadio);
+            this.actionPanel.Controls.Add(this.filterSelectedOption);
+            this.LicenseTree.CheckBoxes = true;
+            this.LicenseTree.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.LicenseTree.AfterCheck += new System.Windows.Forms.TreeViewEventHandler(this.HandleTreeAfterCheck);
+            this.treePanel.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.treePanel.Controls.Add(this.LicenseTree);
+            this.licensesTab.Controls.Add(this.treePanel);
+            this.licensesTab.Controls.Add(this.actionPanel);
+
+            this.usersLabel.Text = "Check or uncheck the plans of each user.";
+            this.usersLabel.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.usersHeaderPanel.Dock = System.Windows.Forms.DockStyle.Top;
+            this.usersHeaderPanel.Height = 24;
+            this.usersHeaderPanel.Controls.Add(this.usersLabel);
+            this.licenseGrid.AllowUserToAddRows = false;
+            this.licenseGrid.AllowUserToDeleteRows = false;
+            this.licenseGrid.RowHeadersVisible = false;
+            this.licenseGrid.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.licenseGrid.CellContentClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.OnLicenseCellClick);
+            this.gridPanel.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.gridPanel.Controls.Add(this.licenseGrid);
+            this.summaryLabel.Text = "Green: license to add.  Coral: license to remove.";
+            this.summaryLabel.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.summaryPanel.Dock = System.Windows.Forms.DockStyle.Bottom;
+            this.summaryPanel.Height = 24;
+            this.summaryPanel.Controls.Add(this.summaryLabel);
+            this.usersPanel.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.usersPanel.Controls.Add(this.gridPanel);
+            this.usersPanel.Controls.Add(this.summaryPanel);
+            this.usersPage.Controls.Add(this.usersPanel);
+            this.usersPage.Controls.Add(this.usersHeaderPanel);
+
+            this.subWizard.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.subWizard.TabPages.Add(this.licensesTab);
+            this.subWizard.TabPages.Add(this.usersPage);
+            this.licensePage.Text = "Licenses";
+            this.licensePage.Controls.Add(this.subWizard);
+            this.licensePage.Controls.Add(this.selectionPanel);
+
+            // Page 2: the progress of the changes, one line per user.
+            this.progressLabel.Dock = System.Windows.Forms.DockStyle.Top;
+            this.progressLabel.Height = 24;
+            this.progressBar.Dock = System.Windows.Forms.DockStyle.Top;
+            this.progressBar.Style = System.Windows.Forms.ProgressBarStyle.Marquee;
+            this.confirmHeaderPanel.Dock = System.Windows.Forms.DockStyle.Top;
+            this.confirmHeaderPanel.Height = 50;
+            this.confirmHeaderPanel.Controls.Add(this.progressBar);
+            this.confirmHeaderPanel.Controls.Add(this.progressLabel);
+            this.imageList.ImageSize = new System.Drawing.Size(16, 16);
+            this.imageList.Images.Add(new System.Drawing.Bitmap(16, 16));
+            this.imageList.Images.Add(new System.Drawing.Bitmap(16, 16));
+            this.assignedUserHeader.Text = "Users";
+            this.assignedUserHeader.Width = 400;
+            this.assignedUsersList.View = System.Windows.Forms.View.Details;
+            this.assignedUsersList.SmallImageList = this.imageList;
+            this.assignedUsersList.Columns.Add(this.assignedUserHeader);
+            this.assignedUsersList.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.exportButton.Visible = false;
+            this.confirmPanel.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.confirmPanel.Controls.Add(this.assignedUsersList);
+            this.confirmPanel.Controls.Add(this.exportButton);
+            this.confirmPage.Text = "Progress";
+            this.confirmPage.Controls.Add(this.confirmPanel);
+            this.confirmPage.Controls.Add(this.confirmHeaderPanel);
+
+            this.mainWizard.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.mainWizard.TabPages.Add(this.introPage);
+            this.mainWizard.TabPages.Add(this.licensePage);
+            this.mainWizard.TabPages.Add(this.confirmPage);
+
+            this.ApplyWorker.WorkerSupportsCancellation = true;
+            this.ApplyWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(this.AssignLicensesInBackground);
+            this.ApplyWorker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.OnWorkerCompleted);
+
+            this.Text = "Manage Licenses";
+            this.ClientSize = new System.Drawing.Size(760, 520);
+            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
+            this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
+            this.MaximizeBox = false;
+            this.Controls.Add(this.mainWizard);
+            this.Controls.Add(this.wizardHeaderPanel);
+            this.Controls.Add(this.wizardFooterPanel);
+            this.Load += new System.EventHandler(this.OnFormLoad);
+        }
+    }
+}
