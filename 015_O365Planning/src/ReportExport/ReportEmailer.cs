@@ -1,3 +1,4 @@
+using ProfileManager = LicenseManager.ProfileManager;
 #region NameSpace
 
 using System;
