@@ -140,13 +140,14 @@ namespace MailSuite.Support
             return Value == null ? string.Empty : Value.Replace("'", "''");
         }
 
+        /// <summary>Whether a file of that name already stands in the folder (the OneDrive export then skips it).</summary>
         public static bool ValidateFilePath(string FolderPath, string FileName)
         {
-            if (string.IsNullOrEmpty(FolderPath) || string.IsNullOrEmpty(FileName) || !Directory.Exists(FolderPath))
+            if (string.IsNullOrEmpty(FolderPath) || string.IsNullOrEmpty(FileName) || FileName.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
             {
                 return false;
             }
-            return FileName.IndexOfAny(Path.GetInvalidFileNameChars()) < 0;
+            return File.Exists(Path.Combine(FolderPath, FileName));
         }
 
         #endregion

@@ -491,6 +491,8 @@ namespace TaskRunner
 
 
                     await RunAsyncTask();
+                    // then the chosen documents of the task's users (or its one OneDrive) to the export location
+                    await ExportArchiveOneDriveContentAsync();
                 }
 
                 else

@@ -65,11 +65,11 @@ namespace TaskRunner
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "ExportArchiveOneDriveContentAsync Admin Url - ", adminUrl);
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "ExportArchiveOneDriveContentAsync : TaskDetails Username - ", exportDetails.OnlineUserName);
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "ExportArchiveOneDriveContentAsync : Credential Username - ", onlineCredential.UserName);
-                if (selectedRecipients.Count > 0)
+                if (SelectedFolderCollection.Count > 0)
                 {
                     int selectedCount = 0;
                     MailSuite.Support.Valuestore.RecipientCollection = new Dictionary<string, string[]>();
-                    foreach (RecipientDetails recipient2 in selectedRecipients)
+                    foreach (RecipientDetails recipient2 in SelectedFolderCollection)
                     {
                         ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "ExportArchiveOneDriveContentAsync : Recipient Selected User - ", new object[] { recipient2.smtpAddress.ToString(), recipient2.displayName.ToString() });
                         // A limit of zero means unlimited: the counter stays at 0 and "0 <= 0"
@@ -267,7 +267,7 @@ namespace TaskRunner
                     // Only lists that are not hidden are passed on; the same list and folder
                     // filters apply to the parent site and to every subsite.
                     var visibleLists = context.Web.Lists.Where(list => list.Hidden == false);
-                 await ExportOneDriveCollectionsAsync(visibleLists, context, siteweb, UserDisplayName, userFolderPath, filteredNames, filteredFolders);
+                 await ProcessOneDriveListCollection(visibleLists, context, siteweb, UserDisplayName, userFolderPath, filteredNames, filteredFolders);
                     
                     ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetTopLevelSiteCollectionAsync - Parent Site Export - ", "Parent site exported");
                     //Subsites - My documents
@@ -291,7 +291,7 @@ namespace TaskRunner
                                 var subsiteFolderPath = string.Format("{0}{1}\\", userFolderPath, currentSubsite.Title.ToString());
                                 CreateExportDirectory(subsiteFolderPath);
                                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetTopLevelSiteCollectionAsync - Subsite Folder Created - ", subsiteFolderPath);
-                            await ExportOneDriveCollectionsAsync(subsiteVisibleLists, context, currentSubsite, UserDisplayName, subsiteFolderPath, filteredNames, filteredFolders);
+                            await ProcessOneDriveListCollection(subsiteVisibleLists, context, currentSubsite, UserDisplayName, subsiteFolderPath, filteredNames, filteredFolders);
                                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetTopLevelSiteCollectionAsync - Subsite content - ", "Exported");
                             }
                             catch (Exception subsiteException)

@@ -88,6 +88,10 @@ namespace TaskRunner
 		private ItemProgress fObjpgrsbar;
 		private ItemProgress pgrsbar;
 		private DateTime runStart;
+		// the chosen OneDrive documents (.9, .10): "name|library|folder" lines of SelectedDocuments.xml
+		private List<string> selectedOneDriveDocuments = new List<string>();
+		private NetworkCredential onlineCredential;
+		private int authenticationType { get { return MailSuite.Support.Valuestore.UseMFA ? 1 : 0; } }
 
 		public frmMailExportTaskRunner()
 		{
@@ -134,6 +138,8 @@ namespace TaskRunner
 				CopyQueryTime = XDocument.Load(taskFolder + "\\SelectedFolders.xml").Descendants("FolderIds").Select(f => (string)f.Element("FolderId")).ToList();
 			if (File.Exists(taskFolder + "\\Recipients.xml"))
 				SelectedFolderCollection = XDocument.Load(taskFolder + "\\Recipients.xml").Descendants("User").Select(u => new RecipientDetails { displayName = (string)u.Element("displayName"), smtpAddress = (string)u.Element("smtpAddress") }).ToList();
+			if (File.Exists(taskFolder + "\\SelectedDocuments.xml"))
+				selectedOneDriveDocuments = XDocument.Load(taskFolder + "\\SelectedDocuments.xml").Descendants("DocumentName").Select(d => d.Value).ToList();
 		}
 
 		private void OnElapsedTimerTick(object sender, EventArgs e)
@@ -158,6 +164,14 @@ namespace TaskRunner
 			NetworkCredential credential = (NetworkCredential)new ProfileManager().GetNetworkCredential(exportDetails.OnlineUserName);
 			string tenant = credential.UserName.Substring(credential.UserName.IndexOf('@') + 1).Split('.')[0];
 			return MailSuite.Support.Common.GetClientContext(0, string.Format("https://{0}-admin.sharepoint.com", tenant), credential.UserName, credential.Password).Result;
+		}
+
+		/// <summary>The web with its title, its lists and its sub sites, read for the OneDrive export (.9).</summary>
+		private ClientContext LoadWebContext(ClientContext context, Web web)
+		{
+			context.Load(web, w => w.Title, w => w.Url, w => w.Lists, w => w.Webs);
+			context.ExecuteQuery();
+			return context;
 		}
 
 		/// <summary>Whether the folder of that server-relative path exists on the site.</summary>
