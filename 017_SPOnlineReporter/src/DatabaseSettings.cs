@@ -1,4 +1,3 @@
-using ProfileManager = LicenseManager.ProfileManager;
 namespace SPOnlineReporter
 {
     using MailSuite.Support;
@@ -83,7 +82,7 @@ namespace SPOnlineReporter
                             // otherwise it keeps the caller's value.
                             if (profMang.IsProfileExists(UserName))
                             {
-                                System.Net.NetworkCredential networkCredential = (System.Net.NetworkCredential)profMang.GetNetworkCredential(UserName);
+                                System.Net.NetworkCredential networkCredential = profMang.GetNetworkCredential(UserName);
                                 Password = networkCredential.Password;
                                 networkCredential = null;
                             }

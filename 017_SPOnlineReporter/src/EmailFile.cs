@@ -1,4 +1,3 @@
-using ProfileManager = LicenseManager.ProfileManager;
 namespace SPOnlineReporter
 {
     using System;
@@ -159,7 +158,7 @@ namespace SPOnlineReporter
                         {
                             ProfileManager pfmg = new ProfileManager();
 
-                            var cr = (System.Net.NetworkCredential)pfmg.GetNetworkCredential(MailSuite.Support.Valuestore.EmailUserName);
+                            var cr = pfmg.GetNetworkCredential(MailSuite.Support.Valuestore.EmailUserName);
 
                             System.Net.NetworkCredential sentCredential = new System.Net.NetworkCredential(cr.UserName, cr.Password);
                             SmtpMail.Credentials = new System.Net.NetworkCredential(sentCredential.UserName, sentCredential.Password);
@@ -1009,7 +1008,7 @@ namespace SPOnlineReporter
                         {
                             ProfileManager pfmg = new ProfileManager();
 
-                            var cr = (System.Net.NetworkCredential)pfmg.GetNetworkCredential(MailSuite.Support.Valuestore.EmailUserName);
+                            var cr = pfmg.GetNetworkCredential(MailSuite.Support.Valuestore.EmailUserName);
 
                             System.Net.NetworkCredential sentCredential = new System.Net.NetworkCredential(cr.UserName, cr.Password);
                             SmtpMail.Credentials = new System.Net.NetworkCredential(sentCredential.UserName, sentCredential.Password);

@@ -1,4 +1,3 @@
-using ProfileManager = LicenseManager.ProfileManager;
 using IActions = IxneVio.IActions;
 using MailSuite.Support;
 using Microsoft.Graph;

@@ -1,4 +1,3 @@
-using ProfileManager = LicenseManager.ProfileManager;
 using System;
 using System.Linq;
 using System.Windows.Forms;

@@ -1,4 +1,3 @@
-using ProfileManager = LicenseManager.ProfileManager;
 using System;
 using System.Windows.Forms;
 using Pelvera.Office.Application.Logging;

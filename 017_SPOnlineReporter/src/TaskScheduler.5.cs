@@ -1,4 +1,3 @@
-using ProfileManager = LicenseManager.ProfileManager;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,4 +1,3 @@
-using ProfileManager = LicenseManager.ProfileManager;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -412,7 +411,7 @@ namespace SPOnlineReporter
             GetSecurity security = new GetSecurity();
             MainWindow.ReportScope rScope = GetReportScope();
             ProfileManager pm = new ProfileManager();
-            NetworkCredential cred = (NetworkCredential)pm.GetNetworkCredential(spusername);
+            NetworkCredential cred = pm.GetNetworkCredential(spusername);
             // Category matching ignores case. Report names go through Enum.Parse, which throws for
             // a name with no matching member. BackgroundWorker then passes the exception to
             // RunWorkerCompleted, which still closes the dialog.

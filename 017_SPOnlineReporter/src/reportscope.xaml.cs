@@ -1,4 +1,3 @@
-using ProfileManager = LicenseManager.ProfileManager;
 using Microsoft.SharePoint.Client;
 using SPOnlineReporter.UserControls;
 using System;
