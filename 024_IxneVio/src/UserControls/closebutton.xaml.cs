@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using SPOnlineReporter;
 
 namespace IxneVio.UserControls
 {
