@@ -202,7 +202,7 @@ namespace AuditTaskRunner
                 string scope = Common.GetAuthResult();
                 HttpClient httpClient = new HttpClient();
                 httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + scope);
-                var BaseUri = "https://graph.microsoft.com/beta/users";
+                var BaseUri = Valuestore.AzureResourceUrl + "/beta/users";
                 var activitiesList = new GraphProperties.RootObject();
                 var extractedProperties = new List<GraphProperties.PropertyBag>();
                 do
@@ -270,7 +270,7 @@ namespace AuditTaskRunner
                     try
                     {
 
-                        client.BaseAddress = new Uri("https://manage.office.com");
+                        client.BaseAddress = new Uri(Valuestore.ManagementResourceUrl);
                         client.Timeout = new TimeSpan(0, 2, 0);
 
                         var action = string.Format("/api/v1.0/" + Valuestore.TenantId + "/activity/feed/subscriptions/start?contentType=" + contentType + "" + "");

@@ -28,7 +28,7 @@ namespace AuditTaskRunner
 			ConcurrentBag<RowData> rowDatas = new ConcurrentBag<RowData>();
 			try
 			{
-				var redirectUri = "https://manage.office.com";
+				var redirectUri = Valuestore.ManagementResourceUrl;
 				AuthenticationContext _authContext = new AuthenticationContext("https://login.microsoftonline.com/" + Valuestore.TenantId);
 				AuthenticationResult result = null;
 
@@ -79,7 +79,7 @@ namespace AuditTaskRunner
 				#region get restapi
 				// The query values are appended unencoded, so the dates must already be in a form
 				// the service accepts in a URL.
-				HttpWebRequest requestImg = (WebRequest.Create("https://manage.office.com/api/v1.0/" + Valuestore.TenantId + "/activity/feed/subscriptions/content?contentType=" + operation + "&startTime=" + fromDate + "&endTime=" + endDate) as HttpWebRequest);
+				HttpWebRequest requestImg = (WebRequest.Create(Valuestore.ManagementResourceUrl + "/api/v1.0/" + Valuestore.TenantId + "/activity/feed/subscriptions/content?contentType=" + operation + "&startTime=" + fromDate + "&endTime=" + endDate) as HttpWebRequest);
 				requestImg.Headers.Add("Authorization", "Bearer " + result.AccessToken);
 				requestImg.ContentType = "application/json";
 				requestImg.Method = "GET";

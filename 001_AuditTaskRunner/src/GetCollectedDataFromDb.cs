@@ -1797,7 +1797,7 @@ namespace AuditTaskRunner
                 string authResult = Common.GetAuthResult();
                 var httpClient = new HttpClient();
                 httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + authResult);
-                string apiUrl = "https://graph.microsoft.com/beta/users";
+                string apiUrl = Valuestore.AzureResourceUrl + "/beta/users";
                 do
                 {
                     if (!string.IsNullOrEmpty(dataObject.nextPage))

@@ -30,7 +30,7 @@ namespace LicenseManager
                 HttpClient httpClient = new HttpClient();
                 httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + accessToken);
 
-                string checkURI = "https://graph.microsoft.com/v1.0/subscribedskus";
+                string checkURI = MailSuite.Support.Valuestore.AzureResourceUrl + "/v1.0/subscribedskus";
 
                 // Blocking on Result waits here until the full response body has been read.
                 var hc = httpClient.GetAsync(checkURI, HttpCompletionOption.ResponseContentRead).Result;

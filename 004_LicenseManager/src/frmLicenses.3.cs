@@ -55,7 +55,7 @@ namespace LicenseManager
                     var client = new HttpClient();
                     client.DefaultRequestHeaders.Add("Authorization", "Bearer " + Token);
 
-                    string Url = "https://graph.microsoft.com/v1.0/subscribedskus";
+                    string Url = Valuestore.AzureResourceUrl + "/v1.0/subscribedskus";
                     // .Result blocks the calling thread until the whole response body is read; on
                     // the UI thread the form stops responding for the length of the request.
                     var result1 = client.GetAsync(Url, HttpCompletionOption.ResponseContentRead).Result;
@@ -123,7 +123,7 @@ namespace LicenseManager
 
                     // The user list is read from the beta endpoint, not v1.0. Its assignedLicenses
                     // and assignedPlans arrays are read further down.
-                    string url = "https://graph.microsoft.com/beta/users";
+                    string url = Valuestore.AzureResourceUrl + "/beta/users";
                     RootObject rootObject = new RootObject();
                     List<PropertyBag> lstUsers = new List<PropertyBag>();
 

@@ -277,7 +277,7 @@ namespace LicenseManager
                 var result = Common.GetAuthResult();
                 HttpClient client = new HttpClient();
                 client.DefaultRequestHeaders.Add("Authorization", "Bearer " + result);
-                string strQuery = string.Format("https://graph.microsoft.com/beta/groups/{0}/members", strGroupId);
+                string strQuery = string.Format(Valuestore.AzureResourceUrl + "/beta/groups/{0}/members", strGroupId);
                 do
                 {
                     if (!string.IsNullOrEmpty(JsonOrganizations.nextPage))

@@ -252,7 +252,7 @@ namespace LicTaskRunner
                 // The auth result is concatenated as the bearer token, so it is expected to be the
                 // access token string.
                 httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + authResult);
-                var li1 = "https://graph.microsoft.com/v1.0/subscribedskus";
+                var li1 = Valuestore.AzureResourceUrl + "/v1.0/subscribedskus";
                 // This blocks on .Result. On a UI thread with a synchronization context this can
                 // deadlock if the call chain resumes on that context.
                 var response = httpClient.GetAsync(li1, HttpCompletionOption.ResponseContentRead).Result;

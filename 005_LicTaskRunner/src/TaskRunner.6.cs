@@ -50,7 +50,7 @@ namespace LicTaskRunner
 
                     // Subscriptions are read once, before any users, because each user's assigned
                     // plans are matched against the plans listed here.
-                    var nextPageLink = "https://graph.microsoft.com/v1.0/subscribedskus";
+                    var nextPageLink = Valuestore.AzureResourceUrl + "/v1.0/subscribedskus";
                     var response = httpClient.GetAsync(nextPageLink, HttpCompletionOption.ResponseContentRead).Result;
                     // The body is read and HTML-decoded before the status is checked, so a failed
                     // request still reaches the parser below and fails there, landing in the outer
@@ -116,7 +116,7 @@ namespace LicTaskRunner
                         }
                     }
 
-                    var nextPageLink1 = "https://graph.microsoft.com/beta/users";
+                    var nextPageLink1 = Valuestore.AzureResourceUrl + "/beta/users";
                     RootObject obj = new RootObject();
                     List<PropertyBag> bag = new List<PropertyBag>();
                     // Pages are followed until a response has no nextPage. The first pass uses the

@@ -63,7 +63,7 @@ namespace Mail_Analytics
                         HttpClient client = new HttpClient();
                         client.DefaultRequestHeaders.Add("Authorization", "Bearer " + auth_result);
 
-                        string URL = "https://graph.microsoft.com/beta/privilegedroles";
+                        string URL = Valuestore.AzureResourceUrl + "/beta/privilegedroles";
                         do
                         {
                             if (!string.IsNullOrEmpty(AdminRootObject.nextPage))
@@ -218,7 +218,7 @@ namespace Mail_Analytics
                         HttpClient client = new HttpClient();
                         client.DefaultRequestHeaders.Add("Authorization", "Bearer " + auth_result);
 
-                        string URL = string.Format("https://graph.microsoft.com/beta/privilegedroles/{0}/assignments", key);
+                        string URL = string.Format(Valuestore.AzureResourceUrl + "/beta/privilegedroles/{0}/assignments", key);
                         RootObject Rootobject = new RootObject();
                         do
                         {
@@ -325,7 +325,7 @@ namespace Mail_Analytics
                                     HttpClient client = new HttpClient();
                                     client.DefaultRequestHeaders.Add("Authorization", "Bearer " + auth_result);
 
-                                    string URL = string.Format("https://graph.microsoft.com/v1.0/users/{0}", userid);
+                                    string URL = string.Format(Valuestore.AzureResourceUrl + "/v1.0/users/{0}", userid);
                                     RootObject Rootobject = new RootObject();
                                     do
                                     {

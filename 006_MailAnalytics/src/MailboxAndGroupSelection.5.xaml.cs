@@ -84,7 +84,7 @@ namespace Mail_Analytics
                     string AccessToken = MailSuite.Support.Common.GetAuthResult();
                     var clLicenseusers = new HttpClient();
                     clLicenseusers.DefaultRequestHeaders.Add("Authorization", "Bearer " + AccessToken);
-                    string reqLicenseUserOne = $"https://graph.microsoft.com/v1.0/subscribedskus";
+                    string reqLicenseUserOne = $"{MailSuite.Support.Valuestore.AzureResourceUrl}/v1.0/subscribedskus";
                     // .Result blocks the calling thread until the response body has been read.
                     var respLicenseUserOne = clLicenseusers.GetAsync(reqLicenseUserOne, HttpCompletionOption.ResponseContentRead).Result;
 
@@ -143,7 +143,7 @@ namespace Mail_Analytics
                         }
 
                     }
-                    string req = $"https://graph.microsoft.com/beta/users";
+                    string req = $"{MailSuite.Support.Valuestore.AzureResourceUrl}/beta/users";
                         List<MailSuite.Support.GraphProperties.PropertyBag> lstusers = new List<MailSuite.Support.GraphProperties.PropertyBag>();
                         // The first pass requests the users endpoint because nextPage starts
                         // empty. Each later pass follows the nextPage link of the previous page,

@@ -223,7 +223,7 @@ namespace Mail_Analytics
                             string result = MailSuite.Support.Common.GetAuthResult();
                             var httpClient = new HttpClient();
                             httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + result);
-                            var reqUri = "https://graph.microsoft.com/beta/users";
+                            var reqUri = Valuestore.AzureResourceUrl + "/beta/users";
                             
                             do
                             {

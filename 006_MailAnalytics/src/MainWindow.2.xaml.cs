@@ -370,7 +370,7 @@ namespace Mail_Analytics
                             string token = Common.GetAuthResult();
                             HttpClient httpClient = new HttpClient();
                             httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + token);
-                            string strUrl = "https://graph.microsoft.com/beta/users";
+                            string strUrl = Valuestore.AzureResourceUrl + "/beta/users";
                             // The loop follows the nextPage link returned in each response until
                             // it is empty. The first request uses the base users URL.
                             do

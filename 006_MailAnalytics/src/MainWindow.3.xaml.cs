@@ -119,7 +119,7 @@ namespace Mail_Analytics
 
                         HttpClient client = new HttpClient();
                         client.DefaultRequestHeaders.Add("Authorization", "Bearer " + mod_acccessToken);
-                        string URl = "https://graph.microsoft.com/beta/privilegedroles";
+                        string URl = MailSuite.Support.Valuestore.AzureResourceUrl + "/beta/privilegedroles";
                         do
                         {
                             if (!string.IsNullOrEmpty(_root.nextPage))
@@ -270,7 +270,7 @@ namespace Mail_Analytics
 
                         HttpClient client = new HttpClient();
                         client.DefaultRequestHeaders.Add("Authorization", "Bearer " + mod_acccessToken);
-                        string URl = string.Format("https://graph.microsoft.com/beta/privilegedroles/{0}/assignments", item);
+                        string URl = string.Format(MailSuite.Support.Valuestore.AzureResourceUrl + "/beta/privilegedroles/{0}/assignments", item);
                         MailSuite.Support.GraphProperties.RootObject _root = new MailSuite.Support.GraphProperties.RootObject();
                         do
                         {
@@ -378,7 +378,7 @@ namespace Mail_Analytics
                                 client.DefaultRequestHeaders.Add("Authorization", "Bearer " + mod_acccessToken);
                                 // Each user is requested by id from the v1.0 endpoint. The
                                 // response is a single object, not a "value" list.
-                                string URl = string.Format("https://graph.microsoft.com/v1.0/users/{0}", item);
+                                string URl = string.Format(MailSuite.Support.Valuestore.AzureResourceUrl + "/v1.0/users/{0}", item);
                                 MailSuite.Support.GraphProperties.RootObject _root = new MailSuite.Support.GraphProperties.RootObject();
                                 do
                                 {

@@ -83,7 +83,7 @@ namespace Mail_Analytics
                     string accessToken = MailSuite.Support.Common.GetAuthResult();
                     var client = new HttpClient();
                     client.DefaultRequestHeaders.Add("Authorization", "Bearer " + accessToken);
-                    string requestString = "https://graph.microsoft.com/v1.0/subscribedskus";
+                    string requestString = MailSuite.Support.Valuestore.AzureResourceUrl + "/v1.0/subscribedskus";
 
                     // The blocking .Result waits for the whole response. Because of the check
                     // above, this runs off the UI thread, and UI updates go through
@@ -136,7 +136,7 @@ namespace Mail_Analytics
                         }
                         catch (Exception err) { ActiveErrorLogWriter.WriteToLog(ModuleName, "GetLicenseInfoUsers", err.Message); }
                     }
-                    string url = "https://graph.microsoft.com/beta/users";
+                    string url = MailSuite.Support.Valuestore.AzureResourceUrl + "/beta/users";
                     var finaloutput = new RootObject();
                     var lstpropertyBag = new List<PropertyBag>();
                     do

@@ -91,7 +91,7 @@ namespace MailboxPermission
 
                     // Gets client tenant license information and adds to LicensePropertyBag list.
 
-                    string requestUrl = "https://graph.microsoft.com/v1.0/subscribedskus";
+                    string requestUrl = Valuestore.AzureResourceUrl + "/v1.0/subscribedskus";
                     HttpResponseMessage responseMessage = baseClient_.GetAsync(requestUrl, HttpCompletionOption.ResponseContentRead).Result;
                     string data = HttpUtility.HtmlDecode(responseMessage.Content.ReadAsStringAsync().Result);
                     try
@@ -153,7 +153,7 @@ namespace MailboxPermission
                     }
                     // Gets all users in client tenant site.
 
-                    string requestUrl1 = "https://graph.microsoft.com/beta/users";
+                    string requestUrl1 = Valuestore.AzureResourceUrl + "/beta/users";
                     RootObject re = new RootObject();
                     List<PropertyBag> pblist = new List<PropertyBag>();
 

@@ -622,7 +622,7 @@ namespace MailboxPermission
                 {
                     // $expand=members returns each group with its members inline, so one request
                     // per page is enough to get both.
-                    string query = string.Format("https://graph.microsoft.com/v1.0/groups/?$expand=members", new object[0]);
+                    string query = string.Format(Valuestore.AzureResourceUrl + "/v1.0/groups/?$expand=members", new object[0]);
                     GraphProperties.RootObject template = new GraphProperties.RootObject();
                     do
                     {

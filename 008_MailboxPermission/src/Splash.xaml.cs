@@ -34,7 +34,7 @@ namespace MailboxPermission {
                             string GraphToken = Common.GetAuthResult();
                             var httpClient = new HttpClient();
                             httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + GraphToken);
-                            string gp = string.Format("https://graph.microsoft.com/beta/privilegedroles/{0}/assignments", UserID);
+                            string gp = string.Format(Valuestore.AzureResourceUrl + "/beta/privilegedroles/{0}/assignments", UserID);
                            
                             GraphProperties.RootObject dBRooter = new GraphProperties.RootObject();
                             do {
@@ -131,7 +131,7 @@ namespace MailboxPermission {
                                 string GraphToken = Common.GetAuthResult();
                                 var httpClient = new HttpClient();
                                 httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + GraphToken);
-                                string gp = string.Format("https://graph.microsoft.com/v1.0/users/{0}", UserID);
+                                string gp = string.Format(Valuestore.AzureResourceUrl + "/v1.0/users/{0}", UserID);
                                
                                 GraphProperties.RootObject dBRooter = new GraphProperties.RootObject();
                                 do {

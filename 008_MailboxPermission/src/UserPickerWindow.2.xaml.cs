@@ -161,7 +161,7 @@ namespace MailboxPermission
 
                             client.DefaultRequestHeaders.Add("Authorization", "Bearer " + token);
                             // Build the URL and optional request headers. 
-                            string requestURL = "https://graph.microsoft.com/beta/users";
+                            string requestURL = Valuestore.AzureResourceUrl + "/beta/users";
 
                             do
                             {
@@ -867,7 +867,7 @@ namespace MailboxPermission
 
                         client.DefaultRequestHeaders.Add("Authorization", "Bearer " + token);
                         // Build the URL and optional request headers. 
-                        string requestURL = "https://graph.microsoft.com/beta/privilegedroles";
+                        string requestURL = Valuestore.AzureResourceUrl + "/beta/privilegedroles";
 
                         // licenseInfo is never updated inside this loop, so nextPage stays empty
                         // and only the first page of roles is read.

@@ -104,7 +104,7 @@ namespace MailboxPermission
                     using (var Http = new HttpClient())
                     {
                         Http.DefaultRequestHeaders.Add("Authorization", "Bearer " + AuthResult);
-                        string url1 = "https://graph.microsoft.com/v1.0/subscribedskus";
+                        string url1 = MailSuite.Support.Valuestore.AzureResourceUrl + "/v1.0/subscribedskus";
                         // .Result blocks the calling thread until the response body is read; this
                         // is acceptable only because the caller is not the UI thread.
                         var apiCaller1 = Http.GetAsync(url1, HttpCompletionOption.ResponseContentRead).Result;
@@ -192,7 +192,7 @@ namespace MailboxPermission
 
                         // The first page comes from this URL; later pages come from the nextPage
                         // value of the previous response.
-                        string url = "https://graph.microsoft.com/beta/users";
+                        string url = MailSuite.Support.Valuestore.AzureResourceUrl + "/beta/users";
 
                         var Root1 = new MailSuite.Support.GraphProperties.RootObject();
 

@@ -80,7 +80,7 @@ namespace MailSuite.Support
                     // Graph scopes are requested together with the Office management scope, which
                     // is passed separately as an extra scope.
                     string[] scopes = new string[] { "mail.send","Calendars.Read","Calendars.ReadWrite", "mail.read" };
-                    string[] externalscope= new string[] { "https://manage.office.com/ActivityFeed.Read" };
+                    string[] externalscope= new string[] { Valuestore.ManagementResourceUrl + "/ActivityFeed.Read" };
                     string CacheFilePath = string.Empty;
                     // With no usable cache folder the path stays empty and it is passed to
                     // MsalAuthHelper.Create as it is.

@@ -157,7 +157,7 @@ namespace MailSuite.Support
 
                 HttpClient httpClient = new HttpClient();
                  httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + AccessToken);
-                 string graphApiUrl = "https://graph.microsoft.com/v1.0/subscribedskus";
+                 string graphApiUrl = Valuestore.AzureResourceUrl + "/v1.0/subscribedskus";
                 // Blocking on .Result ties up the background worker thread for the whole request;
                 // it must never run on the UI thread, where it could deadlock.
                 HttpResponseMessage response = httpClient.GetAsync(graphApiUrl, HttpCompletionOption.ResponseContentRead).Result;

@@ -285,7 +285,7 @@ namespace MailSuite.Support
                 // the static orgInfoColl.
                 GetSubscribedLicenses();
 
-                string requestURL = "https://graph.microsoft.com/beta/groups";
+                string requestURL = Valuestore.AzureResourceUrl + "/beta/groups";
 
                 string access_Token = Common.GetAuthResult();
 
@@ -436,7 +436,7 @@ namespace MailSuite.Support
         {
             dynamic json = null;
 
-            string requestURL = string.Format("https://graph.microsoft.com/v1.0/subscribedskus");
+            string requestURL = string.Format(Valuestore.AzureResourceUrl + "/v1.0/subscribedskus");
 
             string access_Token = Common.GetAuthResult();
 
@@ -510,7 +510,7 @@ namespace MailSuite.Support
                     // Add a bearer token to the Authorization header. 
                     http.DefaultRequestHeaders.Add("Authorization", "Bearer" + " " + access_token);
 
-                    string requestURL = "https://graph.microsoft.com/v1.0/subscribedskus";
+                    string requestURL = Valuestore.AzureResourceUrl + "/v1.0/subscribedskus";
 
 
                     HttpResponseMessage hrm = http.GetAsync(requestURL, HttpCompletionOption.ResponseContentRead).Result;
@@ -581,7 +581,7 @@ namespace MailSuite.Support
 
                     }
 
-                    string usersURL = "https://graph.microsoft.com/beta/users";
+                    string usersURL = Valuestore.AzureResourceUrl + "/beta/users";
 
                     GraphProperties.RootObject RootObj = new GraphProperties.RootObject();
 

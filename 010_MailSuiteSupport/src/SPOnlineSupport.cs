@@ -88,7 +88,7 @@ namespace MailSuite.Support
             List<GroupPropertyBag> groups = new List<GroupPropertyBag>();
             HttpClient client = new HttpClient();
             client.DefaultRequestHeaders.Add("Authorization", "Bearer " + Common.GetAuthResult());
-            string url = "https://graph.microsoft.com/v1.0/groups";
+            string url = Valuestore.AzureResourceUrl + "/v1.0/groups";
             GroupRootObject page;
             do
             {

@@ -135,9 +135,15 @@ namespace MailSuite.Support
         public static DateTimeOffset AccessTokenExpiresOn = DateTimeOffset.Now;
         /// <summary>
         /// Resource identifier used when requesting the Graph token; it must match the resource the
-        /// token is meant for.
+        /// token is meant for. It is also the root of every Graph address the code calls; the program's
+        /// config file can set it (appSettings "AzureResourceUrl").
         /// </summary>
-        public static string AzureResourceUrl = "https://graph.microsoft.com";
+        public static string AzureResourceUrl = System.Configuration.ConfigurationManager.AppSettings["AzureResourceUrl"] ?? "https://graph.microsoft.com";
+        /// <summary>
+        /// Root (and token resource) of the Office 365 Management Activity API; the program's config file
+        /// can set it (appSettings "ManagementResourceUrl").
+        /// </summary>
+        public static string ManagementResourceUrl = System.Configuration.ConfigurationManager.AppSettings["ManagementResourceUrl"] ?? "https://manage.office.com";
 
         /// <summary>
         /// A separate resource from AzureResourceUrl; tokens for one are not accepted by the other,

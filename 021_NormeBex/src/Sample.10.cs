@@ -66,7 +66,7 @@ namespace NormeBex
                     // One client and one token serve every request in this run, so a very long run
                     // can outlive the token.
                     httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + accessToken);
-                    string groupInfo = "https://graph.microsoft.com/v1.0/subscribedskus";
+                    string groupInfo = Valuestore.AzureResourceUrl + "/v1.0/subscribedskus";
                     HttpResponseMessage licenseInfo = httpClient.GetAsync(groupInfo, HttpCompletionOption.ResponseContentRead).Result;
                     string resultlicenseInfo = HttpUtility.HtmlDecode(licenseInfo.Content.ReadAsStringAsync().Result);
                     try
@@ -138,7 +138,7 @@ namespace NormeBex
                             ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetLicenseInfoUsers", ex.Message);
                         }
                     }
-                    string groupListUrl = "https://graph.microsoft.com/beta/groups";
+                    string groupListUrl = Valuestore.AzureResourceUrl + "/beta/groups";
                     RootObject groupgetValues = new RootObject();
                     List<PropertyBag> Groups = new List<PropertyBag>();
                     do
@@ -200,7 +200,7 @@ namespace NormeBex
                     {
                         try
                         { 
-                            string groupMembersUrl = "https://graph.microsoft.com/beta/groups/" + (obj.id).ToString() + "/assignedLicenses";
+                            string groupMembersUrl = Valuestore.AzureResourceUrl + "/beta/groups/" + (obj.id).ToString() + "/assignedLicenses";
                             HttpResponseMessage groupInfo3 = httpClient.GetAsync(groupMembersUrl, HttpCompletionOption.ResponseContentRead).Result;
                             string result_3 = HttpUtility.HtmlDecode(groupInfo3.Content.ReadAsStringAsync().Result);
                             string json_3 = result_3.Replace("\\", "");

@@ -78,7 +78,7 @@ namespace NormeBex
 
                     // The beta endpoint is used because the filter on resourceProvisioningOptions
                     // selects only groups provisioned as Teams.
-                    var baseUrl = "https://graph.microsoft.com/beta/groups?$filter=resourceProvisioningOptions/Any(x:x eq 'Team')";
+                    var baseUrl = Valuestore.AzureResourceUrl + "/beta/groups?$filter=resourceProvisioningOptions/Any(x:x eq 'Team')";
 
                     var request = string.Empty;
                     var client = new HttpClient();
@@ -169,7 +169,7 @@ namespace NormeBex
                                 row["SessionIndex"] = sessionIndex;
                                 row["CurrentDate"] = currentDT;
 
-                                string channelaseUrl = "https://graph.microsoft.com/v1.0/teams/" + value.id + "/channels";
+                                string channelaseUrl = Valuestore.AzureResourceUrl + "/v1.0/teams/" + value.id + "/channels";
 
 
                                 GroupRootObject groupRootObject = new GroupRootObject();
@@ -244,7 +244,7 @@ namespace NormeBex
 
                                 // Members are read from the groups endpoint, because a team shares
                                 // its id with its underlying Office 365 group.
-                                string membersUrl = "https://graph.microsoft.com/v1.0/groups/" + value.id + "/members";
+                                string membersUrl = Valuestore.AzureResourceUrl + "/v1.0/groups/" + value.id + "/members";
 
 
                                 GroupRootObject groupRootObjectMem = new GroupRootObject();

@@ -62,7 +62,7 @@ namespace NormeBex
                     foreach (var group in Valuestore.SelectedTeamsList)
                     {
                         // group.Tag holds the team's id used in the members URL.
-                        string url = "https://graph.microsoft.com/v1.0/groups/" + group.Tag + "/members";
+                        string url = Valuestore.AzureResourceUrl + "/v1.0/groups/" + group.Tag + "/members";
                         taskStatus = string.Format("Processing team: '{0}'...", group.lstName);
                         GraphProperties.RootObject root = new GraphProperties.RootObject();
                         List<GraphProperties.PropertyBag> membersDatas = new List<GraphProperties.PropertyBag>();
@@ -212,7 +212,7 @@ namespace NormeBex
                     HttpClient _client = new HttpClient();
                     _client.DefaultRequestHeaders.Add("Authorization", "Bearer " + token);
                     //filtered the teams information
-                    string url = "https://graph.microsoft.com/beta/groups?$filter=resourceProvisioningOptions/Any(x:x eq 'Team')";
+                    string url = Valuestore.AzureResourceUrl + "/beta/groups?$filter=resourceProvisioningOptions/Any(x:x eq 'Team')";
                     //Calling of GraphMethod
                     HttpResponseMessage response = _client.GetAsync(url, HttpCompletionOption.ResponseContentRead).Result;
                     string jsonText = HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
@@ -268,7 +268,7 @@ namespace NormeBex
                         // team, so one bad team does not stop the rest.
                         try
                         {
-                            string url1 = "https://graph.microsoft.com/v1.0/groups/" + group.id + "/members";
+                            string url1 = Valuestore.AzureResourceUrl + "/v1.0/groups/" + group.id + "/members";
                             taskStatusAdditional = string.Format("Getting external members information of team '{0}' ", group.displayName);
                             GraphProperties.RootObject root = new GraphProperties.RootObject();
                             List<GraphProperties.PropertyBag> membersDatas = new List<GraphProperties.PropertyBag>();

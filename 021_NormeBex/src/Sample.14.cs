@@ -48,7 +48,7 @@ namespace NormeBex
                     client.DefaultRequestHeaders.Add("Authorization", "Bearer " + AppToken);
                     // Only the first page of teams is read; this listing has no nextPage loop, so
                     // teams beyond that page are not reported.
-                    string uri = "https://graph.microsoft.com/beta/groups?$filter=resourceProvisioningOptions/Any(x:x eq 'Team')";
+                    string uri = Valuestore.AzureResourceUrl + "/beta/groups?$filter=resourceProvisioningOptions/Any(x:x eq 'Team')";
                     // Blocking on Result keeps the calls in order on this thread; one client and
                     // token serve every request in the run.
                     HttpResponseMessage response = client.GetAsync(uri, HttpCompletionOption.ResponseContentRead).Result;
@@ -117,7 +117,7 @@ namespace NormeBex
                         {
                             // Owners are read from v1.0 while the team list above comes from beta,
                             // because only beta is queried with the Team filter used here.
-                            string uri2 = "https://graph.microsoft.com/v1.0/groups/" + itm.id + "/owners";
+                            string uri2 = Valuestore.AzureResourceUrl + "/v1.0/groups/" + itm.id + "/owners";
 
                             MailSuite.Support.GraphProperties.RootObject PropertyList = new MailSuite.Support.GraphProperties.RootObject();
                             List<MailSuite.Support.GraphProperties.PropertyBag> showingTheDetails = new List<MailSuite.Support.GraphProperties.PropertyBag>();
@@ -289,7 +289,7 @@ namespace NormeBex
                     // owners URI and lstName the name shown in the status text.
                     foreach (TeamsReceipentCollection Eachteam in Valuestore.SelectedTeamsList)
                     {
-                        string uri = "https://graph.microsoft.com/v1.0/groups/" + Eachteam.Tag + "/owners";
+                        string uri = Valuestore.AzureResourceUrl + "/v1.0/groups/" + Eachteam.Tag + "/owners";
 
                         MailSuite.Support.GraphProperties.RootObject PropertyList = new MailSuite.Support.GraphProperties.RootObject();
                         List<MailSuite.Support.GraphProperties.PropertyBag> showingTheDetails = new List<MailSuite.Support.GraphProperties.PropertyBag>();

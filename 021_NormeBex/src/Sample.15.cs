@@ -52,7 +52,7 @@ namespace NormeBex
                         httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + accessToken);
                         // The team list comes from the beta endpoint, filtered to groups
                         // provisioned as teams. The owner and member lists below use v1.0.
-                        string requestUri = "https://graph.microsoft.com/beta/groups?$filter=resourceProvisioningOptions/Any(x:x eq 'Team')";
+                        string requestUri = MailSuite.Support.Valuestore.AzureResourceUrl + "/beta/groups?$filter=resourceProvisioningOptions/Any(x:x eq 'Team')";
                         string nextPage = string.Empty;
                         // Pages through the team list. Each response's @odata.nextLink becomes the
                         // next request, and the loop ends when a page has no link.
@@ -111,7 +111,7 @@ namespace NormeBex
                                     List<GroupPropertyBag> GroupLists = new List<GroupPropertyBag>();
                                     List<GroupPropertyBag> GroupOwners = new List<GroupPropertyBag>();
 
-                                    string portalUri = "https://graph.microsoft.com/v1.0/groups/" + member.id + "/owners";
+                                    string portalUri = MailSuite.Support.Valuestore.AzureResourceUrl + "/v1.0/groups/" + member.id + "/owners";
                                     GroupRootObject groupownerRootObj = new GroupRootObject();
                                     List<GroupPropertyBag> groupOwners = new List<GroupPropertyBag>();
                                     // Pages through the owners of one team. The root object starts
@@ -168,7 +168,7 @@ namespace NormeBex
                                         }
                                     } while (!string.IsNullOrEmpty(groupownerRootObj.nextPage));
 
-                                    string portalUriForMembers = "https://graph.microsoft.com/v1.0/groups/" + member.id + "/members";
+                                    string portalUriForMembers = MailSuite.Support.Valuestore.AzureResourceUrl + "/v1.0/groups/" + member.id + "/members";
                                     GroupRootObject groupmemberRootObj = new GroupRootObject();
                                     List<GroupPropertyBag> groupMembers = new List<GroupPropertyBag>();
                                     // Every member page must be collected before comparing, or an

@@ -64,7 +64,7 @@ namespace NormeBex
                     DataRow dr;
                     foreach (var team_collection_object in Valuestore.SelectedTeamsList)
                     {
-                        string visit_URL = "https://graph.microsoft.com/beta/teams/" + team_collection_object.Tag + "/channels";
+                        string visit_URL = Valuestore.AzureResourceUrl + "/beta/teams/" + team_collection_object.Tag + "/channels";
                         // A fresh root object for each team ensures one team's paging link is
                         // never reused for the next team.
                         ChannelRootObject team = new ChannelRootObject();

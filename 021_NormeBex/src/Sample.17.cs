@@ -68,7 +68,7 @@ namespace NormeBex
                                 try
                                 {
                                     // The group's Tag is used as the group id in the events URL.
-                                    string apiUrl = "https://graph.microsoft.com/v1.0/groups/" + collList.Tag + "/events";
+                                    string apiUrl = Valuestore.AzureResourceUrl + "/v1.0/groups/" + collList.Tag + "/events";
                                     string nextLink = string.Empty;
 
                                     do

@@ -66,7 +66,7 @@ namespace NormeBex
                     {
                         try
                         {
-                            string url = string.Format("https://graph.microsoft.com/beta/teams/{0}/channels?$select=id,displayName", tmplCollection.Tag);
+                            string url = string.Format(MailSuite.Support.Valuestore.AzureResourceUrl + "/beta/teams/{0}/channels?$select=id,displayName", tmplCollection.Tag);
                             string urlkeypair = string.Empty;
                             do
                             {
@@ -114,7 +114,7 @@ namespace NormeBex
                                         // Channel and reply listings use the beta endpoint, while
                                         // event lookups use v1.0 under groups. This relies on the
                                         // team id in Tag also being the group id.
-                                        string urlchannel = "https://graph.microsoft.com/beta/teams/" + tmplCollection.Tag + "/channels/" + channel.id + "/messages";
+                                        string urlchannel = MailSuite.Support.Valuestore.AzureResourceUrl + "/beta/teams/" + tmplCollection.Tag + "/channels/" + channel.id + "/messages";
                                         string urlchannelbase = urlchannel;
                                         string urlmessages = string.Empty;
                                         do
@@ -163,7 +163,7 @@ namespace NormeBex
                                                     // than four quoted pieces, throws here, and the
                                                     // outer catch skips that message with code -5.
                                                     string[] idAttachments = Convert.ToString(mmsg.attachments[0].content.ToString()).Split('"');
-                                                    var urleventMsg = "https://graph.microsoft.com/v1.0/groups/" + tmplCollection.Tag + "/events/" + idAttachments[3];
+                                                    var urleventMsg = MailSuite.Support.Valuestore.AzureResourceUrl + "/v1.0/groups/" + tmplCollection.Tag + "/events/" + idAttachments[3];
                                                     HttpResponseMessage resultantEventMsg = client.GetAsync(urleventMsg, HttpCompletionOption.ResponseContentRead).Result;
                                                     var resulteventMsg = HttpUtility.HtmlDecode(resultantEventMsg.Content.ReadAsStringAsync().Result);
                                                     try

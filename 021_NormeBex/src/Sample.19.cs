@@ -68,7 +68,7 @@ namespace NormeBex
                         {
                             // $expand returns each app's teamsAppDefinition inline, so the name
                             // and version need no second request per app.
-                            var reqUrl = "https://graph.microsoft.com/v1.0/teams/" + team.Tag + "/installedApps" + "?$expand=teamsAppDefinition";
+                            var reqUrl = Valuestore.AzureResourceUrl + "/v1.0/teams/" + team.Tag + "/installedApps" + "?$expand=teamsAppDefinition";
 
                             string nextLink = string.Empty;
 

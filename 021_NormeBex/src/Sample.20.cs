@@ -72,7 +72,7 @@ namespace NormeBex
                         // other selected teams.
                         try
                         {                            
-                            var requestURI = "https://graph.microsoft.com/v1.0/teams/" + teams.Tag + "/channels";
+                            var requestURI = Valuestore.AzureResourceUrl + "/v1.0/teams/" + teams.Tag + "/channels";
                             var nextlink = "";
                             do
                             {
@@ -119,7 +119,7 @@ namespace NormeBex
                                         // $expand=teamsApp makes each tab carry its app object,
                                         // which supplies the Tab Type and Distribution Method
                                         // columns without a second request.
-                                        string requestTabURI = "https://graph.microsoft.com/v1.0/teams/" + teams.Tag + "/channels/" + channelValue.id + "/tabs?$expand=teamsApp";
+                                        string requestTabURI = Valuestore.AzureResourceUrl + "/v1.0/teams/" + teams.Tag + "/channels/" + channelValue.id + "/tabs?$expand=teamsApp";
                                         var nextTablink = "";
                                         do
                                         {

@@ -55,7 +55,7 @@ namespace NormeBex
                     {
                         try
                         {
-                            var url = "https://graph.microsoft.com/v1.0/groups/" + teams.Tag + "/events";
+                            var url = MailSuite.Support.Valuestore.AzureResourceUrl + "/v1.0/groups/" + teams.Tag + "/events";
 
                             string  Result1 = string.Empty;
                             // Paging loop: the first request uses the group events URL, and each

@@ -27,7 +27,7 @@ namespace NormeBex
             users = new List<UsersInformation>();
             try
             {
-                string graphEndPoints = "https://graph.microsoft.com/v1.0/subscribedskus";
+                string graphEndPoints = Valuestore.AzureResourceUrl + "/v1.0/subscribedskus";
 
                 string token = Common.GetAuthResult();
 
@@ -101,7 +101,7 @@ namespace NormeBex
 
                 // Users come from the beta endpoint because the later steps read assignedPlans
                 // alongside assignedLicenses.
-                string graphEndPoints1 = "https://graph.microsoft.com/beta/users";
+                string graphEndPoints1 = Valuestore.AzureResourceUrl + "/beta/users";
 
                 RootObject userslist = new RootObject();
                 List<PropertyBag> usersinfo = new List<PropertyBag>();

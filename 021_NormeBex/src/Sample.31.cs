@@ -51,7 +51,7 @@ namespace NormeBex
                 string authtoken = Common.GetAuthResult();
                 HttpClient hc = new HttpClient();
                 hc.DefaultRequestHeaders.Add("Authorization", "Bearer " + authtoken);
-                string apirequest = "https://graph.microsoft.com/v1.0/subscribedskus";
+                string apirequest = Valuestore.AzureResourceUrl + "/v1.0/subscribedskus";
                 // send request to get subscribed sku
                 HttpResponseMessage response = hc.GetAsync(apirequest, HttpCompletionOption.ResponseContentRead).Result;
                 // The body is HTML-decoded before parsing, so entity-encoded characters in names
@@ -112,7 +112,7 @@ namespace NormeBex
                     }                   
                 }
                 // get users in azure ad
-                string requestUrl = "https://graph.microsoft.com/beta/users";
+                string requestUrl = Valuestore.AzureResourceUrl + "/beta/users";
                 RootObject RO = new RootObject();
                 List<PropertyBag> userlist = new List<PropertyBag>();
                 // Follows the paging link until the response carries none. The first pass uses the

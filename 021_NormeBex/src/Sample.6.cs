@@ -653,7 +653,7 @@ namespace NormeBex
                                 {
                                     // The members list is read from the beta endpoint and followed
                                     // page by page.
-                                    String url = String.Format("https://graph.microsoft.com/beta/groups/{0}/members", sAD.Id);
+                                    String url = String.Format(Valuestore.AzureResourceUrl + "/beta/groups/{0}/members", sAD.Id);
 
                                     do
                                     {

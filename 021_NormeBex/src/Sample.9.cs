@@ -48,7 +48,7 @@ namespace NormeBex
                     // The same client and bearer token are reused for the SKU call and for every
                     // users page. A token that expires partway through paging is not refreshed.
                     httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + AccessToken);
-                    string requestUrl = "https://graph.microsoft.com/v1.0/subscribedskus";
+                    string requestUrl = Valuestore.AzureResourceUrl + "/v1.0/subscribedskus";
                     HttpResponseMessage response = httpClient.GetAsync(requestUrl, HttpCompletionOption.ResponseContentRead).Result;
                     // The response body is HTML-decoded before the status is checked, so the error
                     // text that gets logged is the decoded form.
@@ -106,7 +106,7 @@ namespace NormeBex
                             ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetLicenseInfoUsers", ex.Message);
                         }
                     }
-                    string requestUrlUsers = "https://graph.microsoft.com/beta/users";
+                    string requestUrlUsers = Valuestore.AzureResourceUrl + "/beta/users";
                     RootObject tempObjUsers = new RootObject();
                     List<PropertyBag> PropertyBags = new List<PropertyBag>();
                     // Follows the nextPage link until it is empty. The first request goes to the

@@ -42,7 +42,7 @@ namespace NormeBex
                     System.Net.Http.HttpClient httpClient = new System.Net.Http.HttpClient();
                     httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + token);
 
-                    string endpoint = "https://graph.microsoft.com/v1.0/subscribedskus";
+                    string endpoint = MailSuite.Support.Valuestore.AzureResourceUrl + "/v1.0/subscribedskus";
                     System.Net.Http.HttpResponseMessage response = httpClient.GetAsync(endpoint, System.Net.Http.HttpCompletionOption.ResponseContentRead).Result;
                     var responseString = System.Web.HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
 

@@ -55,7 +55,7 @@ namespace NormeBex
                     var client = new HttpClient();
                     client.DefaultRequestHeaders.Add("Authorization", "Bearer " + result);
                     var emailTarr = Valuestore.SelectedTeamsList;
-                    string url = "https://graph.microsoft.com/v1.0/directory/deletedItems/microsoft.graph.group";
+                    string url = Valuestore.AzureResourceUrl + "/v1.0/directory/deletedItems/microsoft.graph.group";
                     taskStatus = string.Format("Processing deleted teams...");
 
                     MailSuite.Support.GraphProperties.GroupRootObject rootObject1 = new MailSuite.Support.GraphProperties.GroupRootObject();
@@ -200,7 +200,7 @@ namespace NormeBex
                     string result = Common.GetAuthResult();
                     var client = new HttpClient();
                     client.DefaultRequestHeaders.Add("Authorization", "Bearer " + result);
-                    string url = "https://graph.microsoft.com/beta/users";
+                    string url = Valuestore.AzureResourceUrl + "/beta/users";
 
                     MailSuite.Support.GraphProperties.RootObject rootObject = new MailSuite.Support.GraphProperties.RootObject();
                     List<MailSuite.Support.GraphProperties.PropertyBag> listPBag = new List<MailSuite.Support.GraphProperties.PropertyBag>();
@@ -369,7 +369,7 @@ namespace NormeBex
                         {
                             // Tag is inserted directly into the path as the user identifier for
                             // the memberOf request.
-                            string url = "https://graph.microsoft.com/v1.0/users/" + emailT.Tag + "/memberOf";
+                            string url = Valuestore.AzureResourceUrl + "/v1.0/users/" + emailT.Tag + "/memberOf";
 
                             taskStatus = String.Format("Processing user: '{0}'...", emailT.lstName);
 

@@ -193,7 +193,7 @@ namespace IxneVio
                             string Result = Common.GetAuthResult();
                             HttpClient client = new HttpClient();
                             client.DefaultRequestHeaders.Add("Authorization", "Bearer " + Result);
-                            string usersUrl = "https://graph.microsoft.com/beta/users";
+                            string usersUrl = Valuestore.AzureResourceUrl + "/beta/users";
 
                             // result starts empty, so the first pass uses the base users URL. Each
                             // later pass uses the nextPage link from the previous response, and

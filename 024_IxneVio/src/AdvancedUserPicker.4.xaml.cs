@@ -77,7 +77,7 @@ namespace IxneVio
                         System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
                         client.DefaultRequestHeaders.Add("Authorization", "Bearer " + authenticationResult);
 
-                        string getUrl = "https://graph.microsoft.com/beta/privilegedroles";
+                        string getUrl = Valuestore.AzureResourceUrl + "/beta/privilegedroles";
                         do
                         {
                             if (!string.IsNullOrEmpty(pagingstatus.nextPage))
@@ -258,7 +258,7 @@ namespace IxneVio
                         string authenticationResult = Common.GetAuthResult();
                         System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
                         client.DefaultRequestHeaders.Add("Authorization", "Bearer " + authenticationResult);
-                        string getUrl = string.Format("https://graph.microsoft.com/beta/privilegedroles/{0}/assignments", key);
+                        string getUrl = string.Format(Valuestore.AzureResourceUrl + "/beta/privilegedroles/{0}/assignments", key);
                         GraphProperties.RootObject pagingstatus = new GraphProperties.RootObject();
                         do
                         {
@@ -374,7 +374,7 @@ namespace IxneVio
                                 string authenticationResult = Common.GetAuthResult();
                                 System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
                                 client.DefaultRequestHeaders.Add("Authorization", "Bearer " + authenticationResult);
-                                string getUrl = string.Format("https://graph.microsoft.com/v1.0/users/{0}", userid);
+                                string getUrl = string.Format(Valuestore.AzureResourceUrl + "/v1.0/users/{0}", userid);
                                 GraphProperties.RootObject pagingstatus = new GraphProperties.RootObject();
                                 do
                                 {

@@ -81,7 +81,7 @@ namespace IxneVio
                     var authToken = Common.GetAuthResult();
                     HttpClient nexGenClient = new HttpClient();
                     nexGenClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + authToken);
-                    string stringUrlLicene = "https://graph.microsoft.com/v1.0/subscribedskus";
+                    string stringUrlLicene = Valuestore.AzureResourceUrl + "/v1.0/subscribedskus";
                     // .Result blocks until the response is read in full. The body is read even on
                     // failure, so it can be logged.
                     HttpResponseMessage resultLicense = nexGenClient.GetAsync(stringUrlLicene, HttpCompletionOption.ResponseContentRead).Result;
@@ -147,7 +147,7 @@ namespace IxneVio
                     }
 
                     #region User
-                    string stringUrlUser = ("https://graph.microsoft.com/beta/users");
+                    string stringUrlUser = (Valuestore.AzureResourceUrl + "/beta/users");
                     RootObject rootusers = new RootObject();
                     List<PropertyBag> allMicrosoftOffice365GroupCollection = new List<PropertyBag>();
                     // rootusers starts with no nextPage, so the first request goes to the base

@@ -186,7 +186,7 @@ namespace IxneVio
                             string accessToken = Common.GetAuthResult();
                             HttpClient httpClient = new HttpClient();
                             httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + accessToken);
-                            string uri = "https://graph.microsoft.com/beta/users";
+                            string uri = Valuestore.AzureResourceUrl + "/beta/users";
                             do
                             {
                                 // The first request uses the base users URI, and each later

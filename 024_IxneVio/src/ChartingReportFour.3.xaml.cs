@@ -146,7 +146,7 @@ namespace IxneVio
                     var httpClient1 = new HttpClient();
                     httpClient1.DefaultRequestHeaders.Add("Authorization", "Bearer " + dtGraphClient);
 
-                    string apiUrl = "https://graph.microsoft.com/beta/privilegedRoles";
+                    string apiUrl = MailSuite.Support.Valuestore.AzureResourceUrl + "/beta/privilegedRoles";
                     // Follows the paging link until a page comes back without one. The first
                     // request uses the base URL, and each later one uses the nextPage value from
                     // the previous response.
@@ -196,7 +196,7 @@ namespace IxneVio
                                 // One paged request is made per role for its assignments, and then
                                 // one user lookup per assignment. The number of calls grows with
                                 // the total number of role members.
-                                string apiUrl1 = string.Format("https://graph.microsoft.com/beta/privilegedRoles/{0}/assignments", AADGroup.id);
+                                string apiUrl1 = string.Format(MailSuite.Support.Valuestore.AzureResourceUrl + "/beta/privilegedRoles/{0}/assignments", AADGroup.id);
                                 do
                                 {
                                     if (!string.IsNullOrEmpty(adminRoleMemberList.nextPage))
@@ -225,7 +225,7 @@ namespace IxneVio
                                         // rest of the role is still collected.
                                         try
                                         {
-                                            string apiUrl2 = string.Format("https://graph.microsoft.com/v1.0/users/{0}", grpMember.userId);
+                                            string apiUrl2 = string.Format(MailSuite.Support.Valuestore.AzureResourceUrl + "/v1.0/users/{0}", grpMember.userId);
                                             HttpResponseMessage responseMsg3 = httpClient1.GetAsync(apiUrl2, HttpCompletionOption.ResponseContentRead).Result;
                                             string content3 = HttpUtility.HtmlDecode(responseMsg3.Content.ReadAsStringAsync().Result);
                                             try

@@ -128,7 +128,7 @@ namespace IxneVio
                     string authResult = MailSuite.Support.Common.GetAuthResult();
                     System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
                     client.DefaultRequestHeaders.Add("Authorization", "Bearer " + authResult);
-                    string uri1 = "https://graph.microsoft.com/beta/users";
+                    string uri1 = Valuestore.AzureResourceUrl + "/beta/users";
                     do
                     {
                         // On the first pass root is a fresh object with no nextPage, so the base

@@ -366,7 +366,7 @@ namespace IxneVio
                     client.DefaultRequestHeaders.Add("Authorization", "Bearer " + accessToken);
 
                     //default url                    
-                    string Url = "https://graph.microsoft.com/beta/users";
+                    string Url = Valuestore.AzureResourceUrl + "/beta/users";
 
                     // The first request uses the default users URL. Each later request uses the
                     // nextPage link from the previous response. The loop ends on the first page
@@ -649,7 +649,7 @@ namespace IxneVio
                     client.DefaultRequestHeaders.Add("Authorization", "Bearer " + accessToken);
 
                     //default url                    
-                    string Url = "https://graph.microsoft.com/beta/users";
+                    string Url = Valuestore.AzureResourceUrl + "/beta/users";
 
                     do
                     {

@@ -527,7 +527,7 @@ namespace IxneVio
                                 var tocken = MailSuite.Support.Common.GetAuthResult();
                                 var client = new HttpClient();
                                 client.DefaultRequestHeaders.Add("Authorization", "Bearer " + tocken);
-                                string nodes = string.Format("https://graph.microsoft.com/beta/groups/{0}/members", propertyBag.Id);
+                                string nodes = string.Format(Valuestore.AzureResourceUrl + "/beta/groups/{0}/members", propertyBag.Id);
                                 // Follows the members paging links until no next page is returned.
                                 // properties is shared across groups, and its last page has no
                                 // next link, so each group starts from its own members URL.

@@ -30,7 +30,7 @@ namespace IxneVio
                 System.Net.Http.HttpClient clsHttpClient = new System.Net.Http.HttpClient();
                 System.Net.Http.HttpResponseMessage graphResponse;
                 clsHttpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + authResultToken);
-                string Query = "https://graph.microsoft.com/v1.0/users/{0}/manager";
+                string Query = MailSuite.Support.Valuestore.AzureResourceUrl + "/v1.0/users/{0}/manager";
                 Query = string.Format(Query, mailId);
                 // .Result blocks the calling thread until the whole response body has been read.
                 // If this runs on the UI thread, the dialog freezes for the length of the request.

@@ -56,7 +56,7 @@ namespace IxneVio
                 {
                     // $expand=members returns each group's members in the same response, so no
                     // separate request per group is made.
-                    var url = string.Format("https://graph.microsoft.com/v1.0/groups/?$expand=members");
+                    var url = string.Format(Valuestore.AzureResourceUrl + "/v1.0/groups/?$expand=members");
 
                     MailSuite.Support.GraphProperties.RootObject grpRoot = new MailSuite.Support.GraphProperties.RootObject();
                     do

@@ -157,7 +157,7 @@ namespace IxneVio
                                 var authenticationProvider = Common.GetAuthResult();
                                 HttpClient httpclient = new HttpClient();
                                 httpclient.DefaultRequestHeaders.Add("Authorization", "Bearer " + authenticationProvider);
-                                string newMethod = "https://graph.microsoft.com/beta/users";
+                                string newMethod = Valuestore.AzureResourceUrl + "/beta/users";
                                 // Pages are followed through nextPage until it is empty. The first
                                 // request uses the base users URL because parserotj starts with no
                                 // nextPage.

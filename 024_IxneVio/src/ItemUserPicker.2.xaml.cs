@@ -73,7 +73,7 @@ namespace IxneVio
                         System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
                         client.DefaultRequestHeaders.Add("Authorization", "Bearer " + access_token);
                         // Create the HttpClient              
-                        string apiUrlGroup = "https://graph.microsoft.com/beta/privilegedroles";
+                        string apiUrlGroup = Valuestore.AzureResourceUrl + "/beta/privilegedroles";
                         do
                         {
                             if (!string.IsNullOrEmpty(privilegedusers.nextPage))
@@ -265,7 +265,7 @@ namespace IxneVio
                         System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
                         client.DefaultRequestHeaders.Add("Authorization", "Bearer " + access_token);
                         // Create the HttpClient              
-                        string apiUrlGroup = $"https://graph.microsoft.com/beta/privilegedroles/{roleId}/assignments";
+                        string apiUrlGroup = $"{Valuestore.AzureResourceUrl}/beta/privilegedroles/{roleId}/assignments";
                         MailSuite.Support.GraphProperties.RootObject privilegedusers = new MailSuite.Support.GraphProperties.RootObject();
                         do
                         {
@@ -666,7 +666,7 @@ namespace IxneVio
                                 System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
                                 client.DefaultRequestHeaders.Add("Authorization", "Bearer " + access_token);
                                 // Create the HttpClient              
-                                string apiUrlGroup = $"https://graph.microsoft.com/v1.0/users/{userid}";
+                                string apiUrlGroup = $"{Valuestore.AzureResourceUrl}/v1.0/users/{userid}";
                                 MailSuite.Support.GraphProperties.RootObject privilegedusers = new MailSuite.Support.GraphProperties.RootObject();
                                 do
                                 {

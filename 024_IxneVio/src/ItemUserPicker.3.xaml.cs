@@ -105,7 +105,7 @@ namespace IxneVio
 
                     client.DefaultRequestHeaders.Add("Authorization", "Bearer " + AccesToken);
                     //GetLicense Info
-                    string tenantName = "https://graph.microsoft.com/v1.0/subscribedskus";
+                    string tenantName = Valuestore.AzureResourceUrl + "/v1.0/subscribedskus";
                     // .Result blocks synchronously; this must not run on the UI thread or the
                     // Dispatcher.Invoke calls would have nothing to run on.
                     HttpResponseMessage response = client.GetAsync(tenantName, HttpCompletionOption.ResponseContentRead).Result;
@@ -173,7 +173,7 @@ namespace IxneVio
                     }
 
 
-                    string url = "https://graph.microsoft.com/beta/users";
+                    string url = Valuestore.AzureResourceUrl + "/beta/users";
                     RootObject rootobjt = new RootObject();
 
                     List<PropertyBag> AzureProperty = new List<PropertyBag>();

@@ -375,7 +375,7 @@ namespace IxneVio
 
                                 HttpClient client = new HttpClient();
                                 client.DefaultRequestHeaders.Add("Authorization", "Bearer " + AuthResult);
-                                string getUrl = "https://graph.microsoft.com/beta/users";
+                                string getUrl = Valuestore.AzureResourceUrl + "/beta/users";
                                 do
                                 {
                                     // On the first pass nextPage is empty, so the base users URL

@@ -80,7 +80,7 @@ namespace IxneVio
                             string access_Token1 = Common.GetAuthResult();
                             HttpClient httpClient1 = new HttpClient();
                             httpClient1.DefaultRequestHeaders.Add("Authorization", "Bearer " + access_Token1);
-                            string url1 = "https://graph.microsoft.com/beta/privilegedroles";
+                            string url1 = Valuestore.AzureResourceUrl + "/beta/privilegedroles";
                             do
                             {
                                 if (!string.IsNullOrEmpty(rootObject.nextPage))
@@ -243,7 +243,7 @@ namespace IxneVio
                         string access_Token2 = Common.GetAuthResult();
                         HttpClient httpClient2 = new HttpClient();
                         httpClient2.DefaultRequestHeaders.Add("Authorization", "Bearer " + access_Token2);
-                        string url2 = string.Format("https://graph.microsoft.com/beta/privilegedroles/{0}/assignments",idkey);
+                        string url2 = string.Format(Valuestore.AzureResourceUrl + "/beta/privilegedroles/{0}/assignments",idkey);
                         MailSuite.Support.GraphProperties.RootObject rootObject = new MailSuite.Support.GraphProperties.RootObject();
                         do
                         {
@@ -361,7 +361,7 @@ namespace IxneVio
                                 string access_Token3 = Common.GetAuthResult();
                                 HttpClient httpClient3 = new HttpClient();
                                 httpClient3.DefaultRequestHeaders.Add("Authorization", "Bearer " + access_Token3);
-                                string url3 = string.Format("https://graph.microsoft.com/v1.0/users/{0}",id);
+                                string url3 = string.Format(Valuestore.AzureResourceUrl + "/v1.0/users/{0}",id);
                                 MailSuite.Support.GraphProperties.RootObject rootObject = new MailSuite.Support.GraphProperties.RootObject();
 
                                 do

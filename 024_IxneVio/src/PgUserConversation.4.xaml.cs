@@ -108,7 +108,7 @@ namespace IxneVio
 
                     client.DefaultRequestHeaders.Add("Authorization", "Bearer " + accesstoken);
                  
-                    string url = "https://graph.microsoft.com/v1.0/subscribedskus";
+                    string url = MailSuite.Support.Valuestore.AzureResourceUrl + "/v1.0/subscribedskus";
                     var response = client.GetAsync(url, HttpCompletionOption.ResponseContentRead).Result;
                     // The body is read and logged even on failure, so the service's error text
                     // reaches the log.
@@ -175,7 +175,7 @@ namespace IxneVio
                         
                     }
 
-                    string uri = "https://graph.microsoft.com/beta/users";
+                    string uri = MailSuite.Support.Valuestore.AzureResourceUrl + "/beta/users";
                     var prop = new MailSuite.Support.GraphProperties.RootObject();
                     var PropertyList = new List<MailSuite.Support.GraphProperties.PropertyBag>();
                     

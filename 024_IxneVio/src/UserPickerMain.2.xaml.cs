@@ -160,7 +160,7 @@ namespace IxneVio
 							string authResult = Common.GetAuthResult();
 							HttpClient httpClient = new HttpClient();
 							httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + authResult);
-							string requestUri = "https://graph.microsoft.com/beta/users";
+							string requestUri = Valuestore.AzureResourceUrl + "/beta/users";
 							// The beta users endpoint is paged the same way. nextPage from each
 							// response becomes the next request URI, and the loop stops when a
 							// response carries none.

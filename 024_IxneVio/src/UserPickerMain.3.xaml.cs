@@ -92,7 +92,7 @@ namespace IxneVio
                     
                     var http = new System.Net.Http.HttpClient();
                     http.DefaultRequestHeaders.Add("Authorization", "Bearer " + authResult);
-                    var url = $"https://graph.microsoft.com/v1.0/subscribedskus";
+                    var url = $"{Valuestore.AzureResourceUrl}/v1.0/subscribedskus";
 
                     // .Result blocks the calling thread until the whole response body has been
                     // read.
@@ -177,7 +177,7 @@ namespace IxneVio
 
                     // The user list comes from the beta endpoint, while the SKUs above come from
                     // v1.0.
-                    var url1 = $"https://graph.microsoft.com/beta/users";
+                    var url1 = $"{Valuestore.AzureResourceUrl}/beta/users";
 
                     var rootObject1 = new RootObject();
 

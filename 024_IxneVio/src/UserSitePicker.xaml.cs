@@ -410,7 +410,7 @@ namespace IxneVio {
                 // The bearer token comes from the shared Common helper. The same client is reused
                 // for every page of the user list.
                 client.DefaultRequestHeaders.Add("Authorization", "Bearer " + authResult);
-                string requestURL = "https://graph.microsoft.com/beta/users";
+                string requestURL = Valuestore.AzureResourceUrl + "/beta/users";
 
                 do {
                     // Paging continues from the link returned with the previous page until no next

@@ -61,7 +61,7 @@ namespace IxneVio
                     var httpClient = new HttpClient();
                     httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + authResult);
 
-                    var url = "https://graph.microsoft.com/beta/privilegedroles";
+                    var url = MailSuite.Support.Valuestore.AzureResourceUrl + "/beta/privilegedroles";
 
                     // The loop repeats only while collectionPage.nextPage is non-empty, and the
                     // loop body never assigns collectionPage. Each pass overwrites response, so
@@ -243,7 +243,7 @@ namespace IxneVio
                         string authResult = MailSuite.Support.Common.GetAuthResult();
                         var httpClient = new HttpClient();
                         httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + authResult);
-                        var url = $"https://graph.microsoft.com/beta/privilegedroles/{roleId}/assignments";
+                        var url = $"{MailSuite.Support.Valuestore.AzureResourceUrl}/beta/privilegedroles/{roleId}/assignments";
                         MailSuite.Support.GraphProperties.RootObject collectionPage = new MailSuite.Support.GraphProperties.RootObject();
 
                         do
@@ -358,7 +358,7 @@ namespace IxneVio
                             httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + authResult);
                             // The dictionary keys are user ids, so each request returns a single
                             // user object. The paging loop runs once because nextPage stays empty.
-                            var url = $@"https://graph.microsoft.com/v1.0/users/{roleid}";
+                            var url = $@"{MailSuite.Support.Valuestore.AzureResourceUrl}/v1.0/users/{roleid}";
                             MailSuite.Support.GraphProperties.RootObject collectionPage = new MailSuite.Support.GraphProperties.RootObject();
 
                             do

@@ -124,7 +124,7 @@ namespace ExchangeReports
                 string token = MailSuite.Support.Common.GetAuthResult();
                 HttpClient httpClient = new HttpClient();
                 httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + token);
-                string url = "https://graph.microsoft.com/beta/users";
+                string url = MailSuite.Support.Valuestore.AzureResourceUrl + "/beta/users";
                 // Follows nextPage until Graph returns none. Every page is appended to
                 // userCollection before any site is touched.
                 do

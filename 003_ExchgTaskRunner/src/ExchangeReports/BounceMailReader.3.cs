@@ -515,7 +515,7 @@ namespace ExchangeReports
                     HttpClient client = new HttpClient();
 
                     client.DefaultRequestHeaders.Add("Authorization", "Bearer " + authResult);
-                    string url = "https://graph.microsoft.com/beta/users";
+                    string url = MailSuite.Support.Valuestore.AzureResourceUrl + "/beta/users";
                     // Follows the nextPage link from each response until a page comes back without
                     // one. Every page's users are gathered into results before any row is built.
                     do

@@ -137,7 +137,7 @@ namespace ExchangeReports
                     var client = new HttpClient();
                     client.DefaultRequestHeaders.Add("Authorization","Bearer " + authResult);
 
-                    string url = "https://graph.microsoft.com/beta/users";
+                    string url = MailSuite.Support.Valuestore.AzureResourceUrl + "/beta/users";
 
                         do
                         {
@@ -392,7 +392,7 @@ namespace ExchangeReports
                         var client = new HttpClient();
                         client.DefaultRequestHeaders.Add("Authorization", "Bearer " + authResult);
 
-                        string url = "https://graph.microsoft.com/beta/users";
+                        string url = MailSuite.Support.Valuestore.AzureResourceUrl + "/beta/users";
 
                         do
                         {

@@ -146,7 +146,7 @@ namespace ExchangeReports {
                     var authresult = MailSuite.Support.Common.GetAuthResult();
                     HttpClient client = new HttpClient();
                     client.DefaultRequestHeaders.Add("Authorization", "Bearer " + authresult);
-                    var UsersList = "https://graph.microsoft.com/beta/users";
+                    var UsersList = MailSuite.Support.Valuestore.AzureResourceUrl + "/beta/users";
 
                     do
                     {
@@ -649,7 +649,7 @@ namespace ExchangeReports {
                                 if (gs.Id != null)
                                 {
 
-                                    var urltouse = string.Format("https://graph.microsoft.com/beta/groups/{0}/members", gs.Id);
+                                    var urltouse = string.Format(MailSuite.Support.Valuestore.AzureResourceUrl + "/beta/groups/{0}/members", gs.Id);
                                     var authresult = MailSuite.Support.Common.GetAuthResult();
                                     HttpClient clientRes = new HttpClient();
                                     clientRes.DefaultRequestHeaders.Add("Authorization", "Bearer " + authresult);

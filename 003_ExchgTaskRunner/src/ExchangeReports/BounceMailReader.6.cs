@@ -468,7 +468,7 @@ namespace ExchangeReports
                                 // request is made.
                                 if (graphGroups.Id != null)
                                 {
-                                    graphUrl = $"https://graph.microsoft.com/beta/groups/{graphGroups.Id}/members";
+                                    graphUrl = $"{Valuestore.AzureResourceUrl}/beta/groups/{graphGroups.Id}/members";
                                     #region Calling to get Microsoft Graph token
                                     // A new token and HttpClient are taken for each group. The
                                     // bearer header is set once and reused for every member page

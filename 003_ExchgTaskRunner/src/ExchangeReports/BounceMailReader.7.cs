@@ -165,7 +165,7 @@ namespace ExchangeReports
                     // The bearer token is set once on the client and is sent with every page
                     // request.
                     httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + psCredentials);
-                    var graphUrl = "https://graph.microsoft.com/beta/users";
+                    var graphUrl = MailSuite.Support.Valuestore.AzureResourceUrl + "/beta/users";
 
                     // The first request goes to the base users address, and each later one goes to
                     // the next-page link of the previous response. The loop ends when a response

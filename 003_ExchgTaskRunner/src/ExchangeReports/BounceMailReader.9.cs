@@ -241,7 +241,7 @@ namespace ExchangeReports
 
                     // This beta endpoint lists the role definitions. Its assignments are queried
                     // one role at a time further down.
-                    string baseurl = "https://graph.microsoft.com/beta/privilegedRoles";
+                    string baseurl = Valuestore.AzureResourceUrl + "/beta/privilegedRoles";
 
                     do
                     {
@@ -298,7 +298,7 @@ namespace ExchangeReports
                             {
                                 // Each role's assignments are paged separately. A failure on one
                                 // role is logged and the next role is still processed.
-                                string baseurl1 = string.Format("https://graph.microsoft.com/beta/privilegedRoles/{0}/assignments", roles.id);
+                                string baseurl1 = string.Format(Valuestore.AzureResourceUrl + "/beta/privilegedRoles/{0}/assignments", roles.id);
                                 do
                                 {
                                     if (!string.IsNullOrEmpty(rootObj1.nextPage))
@@ -329,7 +329,7 @@ namespace ExchangeReports
                                         {
                                             // One extra request per assignment resolves the user
                                             // id to a UPN.
-                                            string baseurl2 = string.Format("https://graph.microsoft.com/v1.0/users/{0}", mem.userId);
+                                            string baseurl2 = string.Format(Valuestore.AzureResourceUrl + "/v1.0/users/{0}", mem.userId);
                                             HttpResponseMessage response2 = http.GetAsync(baseurl2, HttpCompletionOption.ResponseContentRead).Result;
                                             var json2 = HttpUtility.HtmlDecode(response2.Content.ReadAsStringAsync().Result);
                                             try
@@ -448,7 +448,7 @@ namespace ExchangeReports
                                     // the group has no owners and is not written.
                                     if (g.Id != null)
                                     {
-                                        string baseurl2 = string.Format("https://graph.microsoft.com/v1.0/groups/{0}/owners", g.Id);
+                                        string baseurl2 = string.Format(Valuestore.AzureResourceUrl + "/v1.0/groups/{0}/owners", g.Id);
                                         do
                                         {
                                             if (!string.IsNullOrEmpty(rootObj.nextPage))

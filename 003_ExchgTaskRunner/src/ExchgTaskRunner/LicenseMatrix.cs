@@ -96,7 +96,7 @@ namespace ExchgTaskRunner
                 {
                     httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + ReturnToken);
 
-                    string skusURL = "https://graph.microsoft.com/v1.0/subscribedskus";
+                    string skusURL = Valuestore.AzureResourceUrl + "/v1.0/subscribedskus";
                     // Requests are made synchronously by blocking on .Result. A failed status is
                     // only logged, and the body is still parsed below.
                     HttpResponseMessage myhttpJson = httpClient.GetAsync(skusURL).Result;
@@ -169,7 +169,7 @@ namespace ExchgTaskRunner
                     #endregion
 
                     #region licenseuserread
-                    string sURL = "https://graph.microsoft.com/beta/users";
+                    string sURL = Valuestore.AzureResourceUrl + "/beta/users";
 
                     // With an empty nextPage the first request uses the initial users URL. Each
                     // response then supplies the link to the next page.

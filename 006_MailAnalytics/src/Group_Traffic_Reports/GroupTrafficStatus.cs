@@ -672,7 +672,7 @@ namespace Mail_Analytics.Group_Traffic_Reports
                 string access_token = Common.GetAuthResult();
                 var client = new HttpClient();
                 client.DefaultRequestHeaders.Add("Authorization", "Bearer " + access_token);
-                var uri = string.Format("https://graph.microsoft.com/beta/groups/{0}/members", GroupID);
+                var uri = string.Format(Valuestore.AzureResourceUrl + "/beta/groups/{0}/members", GroupID);
                 // Graph returns members in pages. The loop follows nextPage until a response has
                 // none. On the first pass, members is an empty object, so the base uri is used.
                 do

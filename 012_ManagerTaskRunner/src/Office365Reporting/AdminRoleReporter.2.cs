@@ -130,7 +130,7 @@ namespace Office365Reporting
                     // The token is fetched once before paging starts, so every page request reuses
                     // it.
                     hhh.DefaultRequestHeaders.Add("Authorization", "Bearer " + accessToken);
-                    var ss = "https://graph.microsoft.com/beta/users";
+                    var ss = MailSuite.Support.Valuestore.AzureResourceUrl + "/beta/users";
                     // Graph returns users in pages. The first pass uses the base URL, and each
                     // later pass follows the next-page link from the previous response until none
                     // is returned.

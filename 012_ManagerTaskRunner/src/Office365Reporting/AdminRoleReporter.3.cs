@@ -187,7 +187,7 @@ namespace Office365Reporting
                                     string authResult = Common.GetAuthResult();
                                     HttpClient httpClient = new HttpClient();
                                     httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + authResult);
-                                    string UrlNextLink = string.Format("https://graph.microsoft.com/beta/groups/{0}/members", group.Id);
+                                    string UrlNextLink = string.Format(Valuestore.AzureResourceUrl + "/beta/groups/{0}/members", group.Id);
                                     do
                                     {
                                         // The first request goes to the group's own members URL.
@@ -389,7 +389,7 @@ namespace Office365Reporting
                                 // empty.
                                 if (group.Id != null)
                                 {
-                                    string UrlNextLink = string.Format("https://graph.microsoft.com/beta/groups/{0}/members", group.Id);
+                                    string UrlNextLink = string.Format(Valuestore.AzureResourceUrl + "/beta/groups/{0}/members", group.Id);
                                     string authResult = Common.GetAuthResult();
                                     HttpClient httpClient = new HttpClient();
                                     httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + authResult);

@@ -120,7 +120,7 @@ namespace Office365Reporting
                     httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + AuthResult);
                     // The beta endpoint is used. Later pages come from rtobject.nextPage, not from
                     // this base address.
-                    string baseuri = "https://graph.microsoft.com/beta/users";
+                    string baseuri = Valuestore.AzureResourceUrl + "/beta/users";
                     
                     do
                     {

@@ -329,7 +329,7 @@ namespace Office365Reporting
                     string token = MailSuite.Support.Common.GetAuthResult();
                     System.Net.Http.HttpClient httpClient = new System.Net.Http.HttpClient();
                     httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + token);
-                    string roleUrl = "https://graph.microsoft.com/beta/privilegedRoles";
+                    string roleUrl = MailSuite.Support.Valuestore.AzureResourceUrl + "/beta/privilegedRoles";
                     // This loop follows the roles paging link. The first request uses the fixed
                     // URL, and each later pass uses the nextPage value from the page just parsed.
                     // The loop ends when a page carries no nextPage.
@@ -383,7 +383,7 @@ namespace Office365Reporting
                                 // holds a nextPage from an earlier role, that link is followed
                                 // instead of this URL. The do loop then pages until nextPage is
                                 // empty.
-                                string roleMemberUrl = string.Format("https://graph.microsoft.com/beta/privilegedRoles/{0}/assignments", bagObj.id);
+                                string roleMemberUrl = string.Format(MailSuite.Support.Valuestore.AzureResourceUrl + "/beta/privilegedRoles/{0}/assignments", bagObj.id);
                                 do
                                 {
                                     if (!String.IsNullOrEmpty(roleMemberObj.nextPage))
@@ -411,7 +411,7 @@ namespace Office365Reporting
                                         try
                                         {
                                             //Get Member details
-                                            string userMemberUrl = string.Format("https://graph.microsoft.com/v1.0/users/{0}", memberBagObj.userId);
+                                            string userMemberUrl = string.Format(MailSuite.Support.Valuestore.AzureResourceUrl + "/v1.0/users/{0}", memberBagObj.userId);
                                             System.Net.Http.HttpResponseMessage userMemberResponse = httpClient.GetAsync(userMemberUrl, System.Net.Http.HttpCompletionOption.ResponseContentRead).Result;
                                             string userJson = System.Web.HttpUtility.HtmlDecode(userMemberResponse.Content.ReadAsStringAsync().Result);
                                             try

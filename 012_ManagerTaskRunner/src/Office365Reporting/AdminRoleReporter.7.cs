@@ -87,7 +87,7 @@ namespace Office365Reporting
             string empty = Common.GetAuthResult();
             HttpClient httpClient = new HttpClient();
             httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + empty);
-            string str2 = "https://graph.microsoft.com/beta/privilegedRoles";
+            string str2 = Valuestore.AzureResourceUrl + "/beta/privilegedRoles";
             do
             {
                 // Paging starts at the fixed URL. While the previous response carried a next-page
@@ -131,7 +131,7 @@ namespace Office365Reporting
               {
                 try
                 {
-                  string str3 = string.Format("https://graph.microsoft.com/beta/privilegedRoles/{0}/assignments", (object) rolePropertyBag1.id);
+                  string str3 = string.Format(Valuestore.AzureResourceUrl + "/beta/privilegedRoles/{0}/assignments", (object) rolePropertyBag1.id);
                   do
                   {
                     if (!string.IsNullOrEmpty(roleMemberRootObject1.nextPage))
@@ -156,7 +156,7 @@ namespace Office365Reporting
                       {
                         // Assignments carry only a user id, so each member is looked up
                         // individually to get the principal name used for comparison.
-                        string str4 = string.Format("https://graph.microsoft.com/v1.0/users/{0}", (object) roleMemberPropertyBag.userId);
+                        string str4 = string.Format(Valuestore.AzureResourceUrl + "/v1.0/users/{0}", (object) roleMemberPropertyBag.userId);
                         HttpResponseMessage result3 = httpClient.GetAsync(str4, HttpCompletionOption.ResponseContentRead).Result;
                         string userXml = HttpUtility.HtmlDecode(result3.Content.ReadAsStringAsync().Result);
                         try
@@ -256,7 +256,7 @@ namespace Office365Reporting
                     {
                       // Owners come from the v1.0 endpoint, and each owner's principal name is
                       // collected as it is returned.
-                      string ownersUrl = string.Format("https://graph.microsoft.com/v1.0/groups/{0}/owners", (object) group1.Id);
+                      string ownersUrl = string.Format(Valuestore.AzureResourceUrl + "/v1.0/groups/{0}/owners", (object) group1.Id);
                       do
                       {
                         if (!string.IsNullOrEmpty(roleRootObject1.nextPage))

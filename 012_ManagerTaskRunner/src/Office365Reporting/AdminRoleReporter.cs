@@ -100,7 +100,7 @@ namespace Office365Reporting
 					client.DefaultRequestHeaders.Add("Authorization", "Bearer " + token);
 					
 					// GET      https://graph.microsoft.com/v1.0/reports/getMailboxUsageDetail(period='D180')
-					string requestUrl = "https://graph.microsoft.com/v1.0/reports/getMailboxUsageDetail(period='D180')";
+					string requestUrl = Valuestore.AzureResourceUrl + "/v1.0/reports/getMailboxUsageDetail(period='D180')";
 					
 					HttpResponseMessage response = client.GetAsync(requestUrl, HttpCompletionOption.ResponseContentRead).Result;
 					strResponse = System.Web.HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
@@ -507,7 +507,7 @@ namespace Office365Reporting
 					client.DefaultRequestHeaders.Add("Authorization", "Bearer " + token);
 					
 					// GET      https://graph.microsoft.com/v1.0/reports/getMailboxUsageDetail(period='D180')
-					string requestUrl = "https://graph.microsoft.com/v1.0/reports/getMailboxUsageDetail(period='D180')";
+					string requestUrl = Valuestore.AzureResourceUrl + "/v1.0/reports/getMailboxUsageDetail(period='D180')";
 					
 					HttpResponseMessage response = client.GetAsync(requestUrl, HttpCompletionOption.ResponseContentRead).Result;
 					strResponse = System.Web.HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);

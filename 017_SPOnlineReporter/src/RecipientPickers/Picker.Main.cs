@@ -63,7 +63,7 @@ namespace SPOnlineReporter.RecipientPickers
                     HttpClient httpClient = new HttpClient();
                     httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + tt);
 
-                    string next = "https://graph.microsoft.com/beta/privilegedroles";
+                    string next = MailSuite.Support.Valuestore.AzureResourceUrl + "/beta/privilegedroles";
                     do
                     {
                         // The paging loop follows _Json.nextPage when it is set. Otherwise it
@@ -241,7 +241,7 @@ namespace SPOnlineReporter.RecipientPickers
                     httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + tt);
 
 
-                    string next = string.Format("https://graph.microsoft.com/beta/privilegedroles/{0}/assignments", id);
+                    string next = string.Format(MailSuite.Support.Valuestore.AzureResourceUrl + "/beta/privilegedroles/{0}/assignments", id);
 
                     RootObject _Json = new RootObject();
                     do
@@ -363,7 +363,7 @@ namespace SPOnlineReporter.RecipientPickers
                                 httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + tt);
 
 
-                                string next = string.Format("https://graph.microsoft.com/v1.0/users/{0}", keys);
+                                string next = string.Format(MailSuite.Support.Valuestore.AzureResourceUrl + "/v1.0/users/{0}", keys);
 
                                 RootObject self_Json = new RootObject();
                                 do

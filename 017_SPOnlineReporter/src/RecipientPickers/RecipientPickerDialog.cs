@@ -425,7 +425,7 @@ namespace SPOnlineReporter.RecipientPickers
                             var accessToken = Common.GetAuthResult();
                             var httpClient = new HttpClient();
                             httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + accessToken);
-                            var requestUrl = "https://graph.microsoft.com/v1.0/users";
+                            var requestUrl = Valuestore.AzureResourceUrl + "/v1.0/users";
 
                             // root starts empty, so the first request uses the base URL. Each
                             // later request uses the nextPage link from the previous response, and

@@ -168,7 +168,7 @@ namespace SPOnlineReporter.RecipientPickers
                             HttpClient client = new HttpClient();
                             client.DefaultRequestHeaders.Add("Authorization", "Bearer " + authResult);
 
-                            var nextQuery = "https://graph.microsoft.com/beta/users";
+                            var nextQuery = Valuestore.AzureResourceUrl + "/beta/users";
 
                             do
                             {

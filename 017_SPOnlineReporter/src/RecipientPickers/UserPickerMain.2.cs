@@ -74,7 +74,7 @@ namespace SPOnlineReporter.RecipientPickers {
                     string accessToken = MailSuite.Support.Common.GetAuthResult();
                     HttpClient graphClient = new HttpClient();
                     graphClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + accessToken);
-                    string skuUrl = "https://graph.microsoft.com/v1.0/subscribedskus";
+                    string skuUrl = MailSuite.Support.Valuestore.AzureResourceUrl + "/v1.0/subscribedskus";
                     // Blocks on .Result, so this call must not run on the UI thread or the
                     // dispatcher calls below could deadlock.
                     HttpResponseMessage skuResponse = graphClient.GetAsync(skuUrl, HttpCompletionOption.ResponseContentRead).Result;
@@ -132,7 +132,7 @@ namespace SPOnlineReporter.RecipientPickers {
                         }
                     }
                     // Users come from the beta endpoint, while SKUs come from v1.0.
-                    string usersUrl = ("https://graph.microsoft.com/beta/users");
+                    string usersUrl = (MailSuite.Support.Valuestore.AzureResourceUrl + "/beta/users");
                     var usersPage = new MailSuite.Support.GraphProperties.RootObject();
                     List<MailSuite.Support.GraphProperties.PropertyBag> users = new List<MailSuite.Support.GraphProperties.PropertyBag>();
                     // Follows nextPage links until a page has none. The first pass uses the

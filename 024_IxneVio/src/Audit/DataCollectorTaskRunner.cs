@@ -672,11 +672,11 @@ namespace IxneVio.Audit
                 {
                     try
                     {
-                        _httpClient.BaseAddress = new Uri("https://manage.office.com");
+                        _httpClient.BaseAddress = new Uri(Valuestore.ManagementResourceUrl);
                         _httpClient.Timeout = new TimeSpan(0, 2, 0);
                         var path = "/api/v1.0/" + Valuestore.TenantId + "/activity/feed/subscriptions/start?contentType=" + operations + "";
 
-                        var contentPost = new HttpRequestMessage() { RequestUri = new Uri("https://manage.office.com" + path), Method = HttpMethod.Post };
+                        var contentPost = new HttpRequestMessage() { RequestUri = new Uri(Valuestore.ManagementResourceUrl + path), Method = HttpMethod.Post };
 
                         // Because of .Result, a failed send arrives wrapped in AggregateException,
                         // which neither catch here handles. Only the HttpRequestException from
@@ -740,11 +740,11 @@ namespace IxneVio.Audit
             {
                 using (var _httpClient = new HttpClient(new OAuthMessageHandler(Valuestore.TenantId, Valuestore.ApplicationId, Valuestore.RedirectUrl, Valuestore.UserName, securePassword, tokenlimit, new HttpClientHandler())))
                 {
-                    _httpClient.BaseAddress = new Uri("https://manage.office.com");
+                    _httpClient.BaseAddress = new Uri(Valuestore.ManagementResourceUrl);
                     _httpClient.Timeout = new TimeSpan(0, 2, 0);
                     var path = "/api/v1.0/" + Valuestore.TenantId + "/activity/feed/subscriptions/stop?contentType=" + operation + "";
 
-                    var contentPost = new HttpRequestMessage() { RequestUri = new Uri("https://manage.office.com" + path), Method = HttpMethod.Post };
+                    var contentPost = new HttpRequestMessage() { RequestUri = new Uri(Valuestore.ManagementResourceUrl + path), Method = HttpMethod.Post };
 
                     var response = _httpClient.SendAsync(contentPost, HttpCompletionOption.ResponseHeadersRead).Result;
                     response.EnsureSuccessStatusCode();
@@ -798,7 +798,7 @@ namespace IxneVio.Audit
                 string tenantId = string.Format("https://login.microsoftonline.com/{0}/oauth2/token", Valuestore.TenantId);
                 var context = new AuthenticationContext(tenantId, false);
 
-                string resource = "https://manage.office.com";
+                string resource = Valuestore.ManagementResourceUrl;
 
                 AuthenticationContext authenticationContext = new AuthenticationContext("https://login.microsoftonline.com/" + Valuestore.TenantId);
 
@@ -861,7 +861,7 @@ namespace IxneVio.Audit
                     authResult = DCAuthResult;
                 }
 
-                var url = "https://manage.office.com/api/v1.0/" + Valuestore.TenantId + "/activity/feed/subscriptions/content?contentType=" + operation + "" +
+                var url = Valuestore.ManagementResourceUrl + "/api/v1.0/" + Valuestore.TenantId + "/activity/feed/subscriptions/content?contentType=" + operation + "" +
                      "&startTime=" + fromDate + "&endTime=" + endDate + "";
 
                 HttpWebRequest request = WebRequest.Create(url) as HttpWebRequest;

@@ -652,7 +652,7 @@ namespace IxneVio.Audit
 
                     HttpClient httpClient = new HttpClient();
                     httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + token);
-                    string uri = @"https://graph.microsoft.com/beta/users";
+                    string uri = Valuestore.AzureResourceUrl + @"/beta/users";
 
                     GraphProperties.RootObject deser = new GraphProperties.RootObject();
                     List<GraphProperties.PropertyBag> aggregatedServices = new List<GraphProperties.PropertyBag>();

@@ -16,7 +16,7 @@ namespace IxneVio.Audit
     /// </summary>
     public class OAuthMessageHandler : DelegatingHandler
     {
-        private const string Resource = "https://manage.office.com";
+        private static readonly string Resource = MailSuite.Support.Valuestore.ManagementResourceUrl;
         private static AuthenticationResult cachedResult;
         private static readonly object sync = new object();
 
