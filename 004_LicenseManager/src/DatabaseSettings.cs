@@ -75,17 +75,16 @@ namespace LicenseManager
                                 }
                             }
 
-                            System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection();
-                            System.Data.OleDb.OleDbConnection oconn = new System.Data.OleDb.OleDbConnection();
-                            System.Data.SQLite.SQLiteConnection SQlitedb = new System.Data.SQLite.SQLiteConnection();
+                            System.Data.SqlClient.SqlConnection conn;
+                            System.Data.OleDb.OleDbConnection oconn;
+                            System.Data.SQLite.SQLiteConnection SQlitedb;
 
                             string Location = LicenseManager.frmLicenses.getLogFOlder();
                             // For example, tenant "acme" gives "<log folder>\DB\acme.mdb"; the
                             // SQLite branch swaps the extension.
                             string accesedblocation = string.Format("{0}\\{1}\\{2}.mdb", Location, "DB", tenantText);
 
-                            // The out connections passed here replace the three created just
-                            // above.
+                            // Only the connection of the chosen type is opened and returned.
                             SqlDBConnection = OpenSQLConnection(ServerName, UserName, Password, Authenticationmode, sqlDBName, out conn, out oconn, out SQlitedb, DBType, "DatabaseSettings", accesedblocation);
                             profilemanager = null;
 

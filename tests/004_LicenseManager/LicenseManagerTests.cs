@@ -1,0 +1,244 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data.SQLite;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using LicenseManager;
+using MailSuite.Support;
+using Newtonsoft.Json.Linq;
+using Pelvera.Office.Application.Logging;
+using Xunit;
+
+namespace Tests.Licenses
+{
+    // The licence manager wizard (frmLicenses): the users picked on its first page get the licences
+    // checked on the next one (added, removed or replacing theirs); the worker makes each change
+    // through the Azure AD Graph client (here the stand-in over a small tenant folder), then records
+    // it in the report database's audit table and a CSV file in the data folder. Behind the licence
+    // check (the form's Load): the wizard's steps are called as its buttons call them. The
+    // subscriptions and users it lists are read over Graph REST, which has no stand-in yet: they are
+    // given as those reads build them. Process-wide state: the "ErrorLog" collection.
+    [Collection("ErrorLog")]
+    public class LicenseManagerTests : IDisposable
+    {
+        const string E3 = "6fd2c87f-b296-42f0-b197-1e91e994b900", Exchange = "efb87545-963c-4e0d-99df-69c6916d9eb0", SharePoint = "5dbe027f-2339-4123-9542-606e4d348a72";
+        const string Ems = "efccb6f7-5641-4e0e-bd10-b4976e1bf68e", Intune = "c1ec4a95-1f05-45b3-a911-aa3fa01094f5";
+
+        readonly string dir = Path.Combine(Path.GetTempPath(), "licmgr-" + Guid.NewGuid().ToString("N"));
+        readonly string tenant, data;
+        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
+        readonly string saved;
+
+        public LicenseManagerTests()
+        {
+            tenant = Path.Combine(dir, "tenant");
+            data = Path.Combine(dir, "data");
+            Directory.CreateDirectory(tenant);
+            File.WriteAllText(Path.Combine(tenant, "tenant.json"), @"{ ""Name"": ""contoso"", ""AccountSkus"": [
+ { ""AccountSkuId"": ""contoso:ENTERPRISEPACK"", ""SkuPartNumber"": ""ENTERPRISEPACK"", ""SkuId"": """ + E3 + @""", ""ActiveUnits"": 5, ""ServiceStatus"": [
+   { ""ServicePlan"": { ""ServiceName"": ""EXCHANGE_S_ENTERPRISE"", ""ServicePlanId"": """ + Exchange + @""" } },
+   { ""ServicePlan"": { ""ServiceName"": ""SHAREPOINTENTERPRISE"", ""ServicePlanId"": """ + SharePoint + @""" } } ] },
+ { ""AccountSkuId"": ""contoso:EMS"", ""SkuPartNumber"": ""EMS"", ""SkuId"": """ + Ems + @""", ""ActiveUnits"": 5, ""ServiceStatus"": [
+   { ""ServicePlan"": { ""ServiceName"": ""INTUNE_A"", ""ServicePlanId"": """ + Intune + @""" } } ] } ] }");
+            string e3 = @"[{ ""AccountSkuId"": ""contoso:ENTERPRISEPACK"", ""ServiceStatus"": [
+   { ""ServicePlan"": { ""ServiceName"": ""EXCHANGE_S_ENTERPRISE"" }, ""ProvisioningStatus"": ""Success"" },
+   { ""ServicePlan"": { ""ServiceName"": ""SHAREPOINTENTERPRISE"" }, ""ProvisioningStatus"": ""Success"" } ] }]";
+            File.WriteAllText(Path.Combine(tenant, "users.json"), "[" + User("alexw", "Alex Wilber", "11111111-1111-1111-1111-111111111111", e3) + ","
+                + User("diegos", "Diego Siciliani", "22222222-2222-2222-2222-222222222222", e3) + ","
+                + User("meganb", "Megan Bowen", "33333333-3333-3333-3333-333333333333", "[]") + "]");
+            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", tenant);
+            ErrorLogWriter log = ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
+            log.ErrorLogPath = Path.Combine(dir, "Log");
+
+            // The data folder (settings.xml) and its report database choice (SQLite).
+            saved = File.Exists(config) ? File.ReadAllText(config) : null;
+            Directory.CreateDirectory(Path.GetDirectoryName(config));
+            new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", data)))).Save(config);
+            Directory.CreateDirectory(Path.Combine(data, "Pelvera Office 365 Management Suite Settings"));
+            Directory.CreateDirectory(Path.Combine(data, "DB"));
+            new XDocument(new XElement("NewDataSet", new XElement("tblSQLServerSettings", new XElement("DBType", "2"), new XElement("SqlServerName", ""),
+                new XElement("AuthenticationMode", "0"), new XElement("UserName", "")))).Save(Path.Combine(data, "Pelvera Office 365 Management Suite Settings", "ServerSettings.xml"));
+            Valuestore.TenantName = "contoso";
+            Valuestore.UserName = "admin@contoso.example";
+            Valuestore.MgrUserAccountLimit = 0;
+        }
+
+        public void Dispose()
+        {
+            Valuestore.MgrUserAccountLimit = 0;
+            SQLiteConnection.ClearAllPools();
+            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
+            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
+            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+            Directory.Delete(dir, true);
+        }
+
+        static string User(string alias, string name, string id, string licenses)
+        {
+            return "{\"ExternalDirectoryObjectId\":\"" + id + "\",\"UserPrincipalName\":\"" + alias + "@contoso.example\",\"DisplayName\":\"" + name + "\","
+                + "\"UsageLocation\":" + (licenses == "[]" ? "null" : "\"US\"") + ",\"Licenses\":" + licenses + "}";
+        }
+
+        static JObject StoredUser(string tenant, string alias)
+        {
+            return JArray.Parse(File.ReadAllText(Path.Combine(tenant, "users.json"))).Cast<JObject>().Single(u => (string)u["UserPrincipalName"] == alias + "@contoso.example");
+        }
+
+        static string Status(JObject user, string sku, string plan)
+        {
+            JToken license = user["Licenses"].FirstOrDefault(l => (string)l["AccountSkuId"] == "contoso:" + sku);
+            return license == null ? null : (string)license["ServiceStatus"].Single(s => (string)s["ServicePlan"]["ServiceName"] == plan)["ProvisioningStatus"];
+        }
+
+        static frmLicenses.ServiceDetails Plan(string name, string id)
+        {
+            return new frmLicenses.ServiceDetails { ServiceName = name, AccountSKUId = id, ServiceType = "", ServiceStatus = "Success", TargetClass = "User" };
+        }
+
+        // The subscriptions and users as GetLicenseInfoOrganization and GetLicenseInfoUsers read them.
+        static void GiveTenant()
+        {
+            var organizations = new List<frmLicenses.OrganizationInformation>
+            {
+                new frmLicenses.OrganizationInformation { AccountName = E3, AccountId = "ENTERPRISEPACK", PartNumber = "ENTERPRISEPACK",
+                    ServiceInformation = new List<frmLicenses.ServiceDetails> { Plan("EXCHANGE_S_ENTERPRISE", Exchange), Plan("SHAREPOINTENTERPRISE", SharePoint) } },
+                new frmLicenses.OrganizationInformation { AccountName = Ems, AccountId = "EMS", PartNumber = "EMS",
+                    ServiceInformation = new List<frmLicenses.ServiceDetails> { Plan("INTUNE_A", Intune) } },
+            };
+            Func<string, string, bool, frmLicenses.UsersInformation> user = (alias, name, licensed) => new frmLicenses.UsersInformation
+            {
+                DisplayName = name, UserPrincipalName = alias + "@contoso.example", ObjectId = Guid.NewGuid().ToString(), Licensed = licensed ? "Yes" : "No",
+                UsageLocation = licensed ? "US" : null,
+                ServiceInformation = licensed
+                    ? new List<frmLicenses.ServiceDetails> { Plan("EXCHANGE_S_ENTERPRISE", "ENTERPRISEPACK"), Plan("SHAREPOINTENTERPRISE", "ENTERPRISEPACK") }
+                    : new List<frmLicenses.ServiceDetails> { new frmLicenses.ServiceDetails { ServiceName = "", ServiceStatus = "", TargetClass = "", AccountSKUId = "" } },
+            };
+            typeof(frmLicenses).GetField("organizations", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, organizations);
+            typeof(frmLicenses).GetField("allUsers", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new List<frmLicenses.UsersInformation>
+                { user("alexw", "Alex Wilber", true), user("diegos", "Diego Siciliani", true), user("meganb", "Megan Bowen", false) });
+        }
+
+        static T Field<T>(object form, string name)
+        {
+            return (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+        }
+
+        static object Call(object form, string name, params object[] args)
+        {
+            return form.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, args);
+        }
+
+        class PoolContext : SynchronizationContext { }
+
+        // The users page with the given users picked, then Next: the licence page lists each
+        // subscription with its plans.
+        static frmLicenses Wizard(params string[] aliasAndName)
+        {
+            GiveTenant();
+            var form = new frmLicenses();
+            var picked = Field<ListView>(form, "selectedUsersList");
+            for (int i = 0; i < aliasAndName.Length; i += 2)
+                picked.Items.Add(aliasAndName[i + 1], aliasAndName[i] + "@contoso.example").SubItems.Add("");
+            Call(form, "OnNextClick", null, EventArgs.Empty);
+            return form;
+        }
+
+        static void Check(frmLicenses form, string sku, params string[] plans)
+        {
+            TreeNode node = Field<TreeView>(form, "LicenseTree").Nodes.Cast<TreeNode>().Single(n => n.Text == sku);
+            foreach (TreeNode plan in node.Nodes)
+                plan.Checked = plans.Contains(plan.Text);
+        }
+
+        // The confirmed Finish: the changes are gathered and the worker runs them.
+        static void Finish(frmLicenses form)
+        {
+            bool completed = false;
+            Field<BackgroundWorker>(form, "ApplyWorker").RunWorkerCompleted += (s, e) => completed = true;
+            SynchronizationContext context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new PoolContext());
+            try
+            {
+                Call(form, "PerformActions");
+                var clock = Stopwatch.StartNew();
+                while (!completed && clock.Elapsed.TotalSeconds < 60) Thread.Sleep(50);
+            }
+            finally { SynchronizationContext.SetSynchronizationContext(context); }
+            Assert.True(completed);
+        }
+
+        List<string[]> AuditRows()
+        {
+            var rows = new List<string[]>();
+            using (var connection = new SQLiteConnection("Data Source=" + data + @"\DB\contoso.sqlite"))
+            {
+                connection.Open();
+                using (var reader = new SQLiteCommand("SELECT [User Name], [License Plan], [Service Name], [Action] FROM LicenseManagerAudit_1 ORDER BY 1, 2, 3", connection).ExecuteReader())
+                    while (reader.Read())
+                        rows.Add(new[] { reader.GetString(0), reader.GetString(1), reader.IsDBNull(2) ? "" : reader.GetString(2), reader.GetString(3) });
+            }
+            return rows;
+        }
+
+        [Fact]
+        public void CheckedLicencesAreAddedToThePickedUsersAndAudited()
+        {
+            frmLicenses form = Wizard("meganb", "Megan Bowen", "alexw", "Alex Wilber");
+            try
+            {
+                Assert.Equal(new[] { "ENTERPRISEPACK", "EMS" }, Field<TreeView>(form, "LicenseTree").Nodes.Cast<TreeNode>().Select(n => n.Text));
+                Check(form, "ENTERPRISEPACK", "EXCHANGE_S_ENTERPRISE");
+                Check(form, "EMS", "INTUNE_A");
+                Field<CheckBox>(form, "selectAllCheck").Checked = true;
+                Field<ComboBox>(form, "LocationBox").Text = "Germany";
+                Finish(form);
+            }
+            finally { form.Dispose(); }
+
+            // Megan gets both subscriptions, SharePoint (unchecked) turned off; Alex keeps the plans
+            // he had and gets the new subscription.
+            JObject megan = StoredUser(tenant, "meganb"), alex = StoredUser(tenant, "alexw");
+            Assert.Equal("Success", Status(megan, "ENTERPRISEPACK", "EXCHANGE_S_ENTERPRISE"));
+            Assert.Equal("Disabled", Status(megan, "ENTERPRISEPACK", "SHAREPOINTENTERPRISE"));
+            Assert.Equal("Success", Status(megan, "EMS", "INTUNE_A"));
+            Assert.Equal("Success", Status(alex, "ENTERPRISEPACK", "SHAREPOINTENTERPRISE"));
+            Assert.Equal("Success", Status(alex, "EMS", "INTUNE_A"));
+            Assert.Null(Status(StoredUser(tenant, "diegos"), "EMS", "INTUNE_A"));
+            // Only a user without a usage location gets the one chosen.
+            Assert.Equal("DE", (string)megan["UsageLocation"]);
+            Assert.Equal("US", (string)alex["UsageLocation"]);
+
+            Assert.Equal(new[] { "Alex Wilber|EMS|INTUNE_A|add", "Alex Wilber|ENTERPRISEPACK|EXCHANGE_S_ENTERPRISE|add", "Megan Bowen|EMS|INTUNE_A|add", "Megan Bowen|ENTERPRISEPACK|EXCHANGE_S_ENTERPRISE|add" },
+                AuditRows().Select(r => string.Join("|", r)));
+            string csv = File.ReadAllText(Path.Combine(data, "LicenseChanges_contoso.csv"));
+            Assert.Contains("meganb@contoso.example", csv);
+            Assert.Contains("INTUNE_A", csv);
+        }
+
+        [Fact]
+        public void RemovingASubscriptionStopsAtTheLicencesUserAccountLimit()
+        {
+            // The licence allows changing one user account: only the first picked user loses it.
+            Valuestore.MgrUserAccountLimit = 1;
+            frmLicenses form = Wizard("alexw", "Alex Wilber", "diegos", "Diego Siciliani");
+            try
+            {
+                Field<RadioButton>(form, "AddRadio").Checked = false;
+                Field<RadioButton>(form, "RemoveRadio").Checked = true;
+                Check(form, "ENTERPRISEPACK", "EXCHANGE_S_ENTERPRISE", "SHAREPOINTENTERPRISE");
+                Finish(form);
+            }
+            finally { form.Dispose(); }
+
+            Assert.Empty(StoredUser(tenant, "alexw")["Licenses"]);
+            Assert.False((bool)StoredUser(tenant, "alexw")["IsLicensed"]);
+            Assert.Equal("Success", Status(StoredUser(tenant, "diegos"), "ENTERPRISEPACK", "EXCHANGE_S_ENTERPRISE"));
+        }
+    }
+}
