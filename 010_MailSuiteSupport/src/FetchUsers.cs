@@ -680,7 +680,7 @@ namespace MailSuite.Support
                                     foreach (dynamic res in ob.assignedLicenses)
                                     {
                                         dynamic servicePlans = JObject.Parse(res.ToString());
-                                        parentLicenseId.Add(servicePlans.Value.skuId);
+                                        parentLicenseId.Add(servicePlans.skuId.Value);
                                     }
                                 }
                                 catch(Exception ex)

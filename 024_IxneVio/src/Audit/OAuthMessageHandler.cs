@@ -16,7 +16,7 @@ namespace IxneVio.Audit
     /// </summary>
     public class OAuthMessageHandler : DelegatingHandler
     {
-        private static readonly string Resource = MailSuite.Support.Valuestore.ManagementResourceUrl;
+        private static string Resource { get { return MailSuite.Support.Valuestore.ManagementResourceUrl; } }
         private static AuthenticationResult cachedResult;
         private static readonly object sync = new object();
 
