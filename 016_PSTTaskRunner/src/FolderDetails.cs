@@ -10,6 +10,12 @@ namespace PSTTaskRunner
     {
         public string FolderId { get; set; }
         public string MailBox { get; set; }
+        // an exported folder (StatsFolderDetails.xml)
+        public string FolderName { get; set; }
+        public string MailboxName { get; set; }
+        public string FolderPath { get; set; }
+        public int NumberOfItems { get; set; }
+        public int NumberOfItemsinFolder { get; set; }
     }
 
     public class PermissionsAdded

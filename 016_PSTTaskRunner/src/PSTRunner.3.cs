@@ -284,7 +284,7 @@ namespace PSTTaskRunner
                                                 // An empty mailbox string and false mark a
                                                 // public-folder export. The mailbox paths pass the
                                                 // SMTP address and true.
-                                                await ExportItemsAsync("", Service, folder, xmlDetails, itemConditions, exportFolderRoot, false);
+                                                await ExportPST(xmlDetails, folder, Service, "", itemConditions, exportFolderRoot, false);
                                             }
                                             catch (Exception exc)
                                             {
@@ -465,7 +465,7 @@ namespace PSTTaskRunner
                                                                 // reached before its items are exported.
                                                                 Folder pelveraPublicmailFolder = Folder.Bind(Service, folder.Id);
 
-                                                                await ExportItemsAsync(recipient.smtpAddress, Service, folder, xmlDetails, itemConditions, exportFolderRoot,true);
+                                                                await ExportPST(xmlDetails, folder, Service, recipient.smtpAddress, itemConditions, exportFolderRoot, true);
                                                             }
                                                             catch (Exception exc)
                                                             {
@@ -699,7 +699,7 @@ namespace PSTTaskRunner
 
                                                                                 Folder pelveraPublicmailFolder = Folder.Bind(Service, folder.Id);
 
-                                                                                await ExportItemsAsync(smtpAddress, Service, folder, xmlDetails, itemConditions, exportFolderRoot,true);
+                                                                                await ExportPST(xmlDetails, folder, Service, smtpAddress, itemConditions, exportFolderRoot, true);
                                                                             }
                                                                             catch (Exception exc)
                                                                             {
@@ -919,14 +919,14 @@ namespace PSTTaskRunner
                                                 // All other mailboxes' ids are bound and skipped.
                                                 if (recipientSmtp.Trim() == firstMailbox)
                                                 {
-                                                    await ExportItemsAsync(recipientSmtp, Service, exchangeFolder, xmlDetails, itemConditions, exportFolderRoot,true);
+                                                    await ExportPST(xmlDetails, exchangeFolder, Service, recipientSmtp, itemConditions, exportFolderRoot, true);
                                                 }
                                             }
                                         }
                                         else
                                         {
 
-                                            await ExportItemsAsync(recipientSmtp, Service, exchangeFolder, xmlDetails, itemConditions, exportFolderRoot,true);
+                                            await ExportPST(xmlDetails, exchangeFolder, Service, recipientSmtp, itemConditions, exportFolderRoot, true);
                                         }
 
                                         

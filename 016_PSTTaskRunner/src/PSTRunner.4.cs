@@ -15,6 +15,7 @@ using Microsoft.Exchange.WebServices.Data;
 using MailSuite.Support;
 using Pelvera.Office.Application.Logging;
 using CommonUtils;
+using Pelvera.PSTWriter;
 
 namespace PSTTaskRunner
 {

@@ -15,8 +15,6 @@ using MailArchiver;
 using ExchangeMailExtractor;
 using Pelvera.PSTWriter;
 using Microsoft.Exchange.WebServices.Data;
-using Pelvera.PSTWriter.DataComponents.PSTStore;
-using Pelvera.PSTWriter.Common;
 using System.Runtime.CompilerServices;
 using System.Linq;
 using Pelvera.Office.Application.Logging;

@@ -13,6 +13,7 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Pelvera.Office.Application.Logging;
+using Pelvera.PSTWriter;
 using outlook = Microsoft.Office.Interop.Outlook;
 namespace PSTTaskRunner
 {

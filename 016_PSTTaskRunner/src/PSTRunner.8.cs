@@ -1,6 +1,7 @@
 /// Module: Schedule task runner - Running PST task.
 /// Description: Here we are exporting the contets from Exchange to PST.
 
+using MailArchiver;
 using MailExport;
 using Microsoft.Exchange.WebServices.Data;
 using System;
@@ -15,6 +16,7 @@ using System.Threading.Tasks.Dataflow;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using Pelvera.Office.Application.Logging;
+using Pelvera.PSTWriter;
 using Outlook = Microsoft.Office.Interop.Outlook;
 namespace PSTTaskRunner
 {
@@ -25,10 +27,9 @@ namespace PSTTaskRunner
         /// Exports one mailbox folder into a PST. It builds an EWS search filter from the item
         /// rules, fetches the matching items, and skips any item ID already listed in the
         /// exported-files CSV. It queues the rest to the item dataflow and records folder, item and
-        /// query-time statistics. Being async void, a caller cannot await it or see its exceptions,
-        /// so every failure past the directory setup is caught and logged here.
+        /// query-time statistics. Every failure past the directory setup is caught and logged here.
         /// </summary>
-        private async void ExportPST(XmlDetails xmlDetails, Folder folderName, ExchangeService Service, string recipientSmtp, List<ExchangeItemMapping> itemConditions, string exportFolderRoot, bool IsImpersonated)
+        private async System.Threading.Tasks.Task ExportPST(XmlDetails xmlDetails, Folder folderName, ExchangeService Service, string recipientSmtp, List<ExchangeItemMapping> itemConditions, string exportFolderRoot, bool IsImpersonated)
         {
             // Folders whose display name is IPM_SUBTREE or Top of Information Store, in any letter
             // case, are skipped before any directory is created or any counter is reset.
@@ -842,9 +843,9 @@ namespace PSTTaskRunner
                 }
                 catch(Exception ex) { Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog("scheduletaskrunner", "enumerateitems", ex.Message); }
 
-                // Starts or attaches to the COM server with this class ID, cast to
-                // Outlook.Application. Each folder export creates its own reference.
-                Outlook.Application outlookApp = (Outlook.Application)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("0006F03A-0000-0000-C000-000000000046")));
+                // Starts or attaches to Outlook's COM server (class 0006F03A-0000-0000-C000-000000000046).
+                // Each folder export creates its own reference.
+                Outlook.Application outlookApp = new Outlook.Application();
                 string tempFilePath = BuildPstPath(xmlDetails, recipientSmtp, exportFolderRoot);
                 Outlook.Folder outlookTargetFolder = null;
                 Outlook.Folder outlookFolder = null;

@@ -514,9 +514,9 @@ namespace PSTTaskRunner
                     foreach (var item in itemRecords.GroupBy(c => c.SmtpAddress).Select(d => new
                     {
                         Key = d.Key,
-                        Attachments = d.Sum(a => a.ItemswithAttach),
-                        Items = d.Sum(a => a.ItemsExported),
-                        Folders = d.Sum(a => a.FoldersExported)
+                        Attachments = d.Sum(a => a.TotalItemsWithAttachments),
+                        Items = d.Sum(a => a.TotalItems),
+                        Folders = d.Sum(a => a.TotalFolders)
                     }))
                     {
                         listTaskstats.Add(

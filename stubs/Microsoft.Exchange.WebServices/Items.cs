@@ -186,6 +186,8 @@ namespace Microsoft.Exchange.WebServices.Data
         private bool IsMailboxRoot { get { return Path.GetFileName(Path.GetDirectoryName(Dir)) == "mail"; } }
 
         public FolderId Id { get { return Dir == null ? null : new FolderId(Store.IdOf(Dir)); } }
+        /// <summary>The host of the service that holds the folder (the PST runner names its public folders' paths by it).</summary>
+        public string Server { get { return Service.Url == null ? string.Empty : Service.Url.Host; } }
         public FolderId ParentFolderId { get { return IsMailboxRoot ? Id : new FolderId(Store.IdOf(Path.GetDirectoryName(Dir))); } }
 
         private string folderClass;

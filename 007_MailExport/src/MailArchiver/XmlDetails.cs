@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace MailArchiver
 {
     /// <summary>
@@ -304,5 +306,19 @@ namespace MailArchiver
         /// The OD specific URL.
         /// </value>
         public string ODSpecificURL { get; set; }
+
+        // The PST runner's (016) state of a run: the page size of its item queries, the mailbox counts
+        // and root folders, the public folders' export paths and the run's filters and options.
+        public int pageSize { get; set; } = 100;
+        public Dictionary<string, int> userWiseCount { get; set; } = new Dictionary<string, int>();
+        public Dictionary<string, int> userWiseprocessedCount { get; set; } = new Dictionary<string, int>();
+        public Dictionary<string, Microsoft.Exchange.WebServices.Data.FolderId> userMailBoxRootfolderList { get; set; } = new Dictionary<string, Microsoft.Exchange.WebServices.Data.FolderId>();
+        public string PublicaddFolderName { get; set; }
+        public Dictionary<string, string> PublicFolders { get; set; } = new Dictionary<string, string>();
+        public List<Microsoft.Exchange.WebServices.Data.SearchFilter> filterExchangeArray { get; set; } = new List<Microsoft.Exchange.WebServices.Data.SearchFilter>();
+        public List<Microsoft.Exchange.WebServices.Data.SearchFilter> filterAnyKeywordArray { get; set; } = new List<Microsoft.Exchange.WebServices.Data.SearchFilter>();
+        public bool UseImpersonation { get; set; }
+        public string parentproMode { get; set; }
+        public string DoNotDedup { get; set; }
     }
 }

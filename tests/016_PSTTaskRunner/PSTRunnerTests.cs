@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using MailArchiver;
+using MailExport;
+using MailSuite.Support;
+using Microsoft.Exchange.WebServices.Data;
+using Pelvera.Office.Application.Logging;
+using PSTTaskRunner;
+using Xunit;
+
+namespace Tests.PSTTaskRunner
+{
+    // PSTTaskRunner.exe is started with the task name; its load asks the licence evaluator first, which
+    // refuses, so the run ends there. Behind the check, the task's mailboxes (EWS) are exported folder by
+    // folder into <export location>\<task>\<mailbox>.pst (the PST writer's stand-in keeps a PST as a
+    // folder of .eml files), and the written items are listed in the task's ExportedFiles.csv.
+    [Collection("ErrorLog")]
+    public class PSTRunnerTests : IDisposable
+    {
+        const string TaskName = "Weekly PST";
+        readonly string dir = Path.Combine(Path.GetTempPath(), "pst-" + Guid.NewGuid().ToString("N"));
+        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
+        readonly string saved;
+        string TaskFolder { get { return Path.Combine(dir, "data", "Task Settings", "Mail Export", TaskName); } }
+        string Output { get { return Path.Combine(dir, "export"); } }
+
+        public PSTRunnerTests()
+        {
+            foreach (string user in new[] { "alexw", "meganb" })
+            {
+                string inbox = Path.Combine(dir, "tenant", "mail", user + "@contoso.example", "Inbox");
+                Directory.CreateDirectory(inbox);
+                File.WriteAllText(Path.Combine(inbox, "budget.eml"), "From: Megan Bowen <meganb@contoso.example>\r\nTo: " + user
+                    + "@contoso.example\r\nSubject: Budget for " + user + "\r\nDate: Mon, 02 Mar 2026 10:00:00 +0000\r\n\r\nThe figures.\r\n");
+            }
+            Directory.CreateDirectory(TaskFolder);
+            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", Path.Combine(dir, "tenant"));
+            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile).ErrorLogPath = Path.Combine(dir, "Log");
+            saved = File.Exists(config) ? File.ReadAllText(config) : null;
+            Directory.CreateDirectory(Path.GetDirectoryName(config));
+            new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", Path.Combine(dir, "data"))))).Save(config);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
+            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
+            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+            Directory.Delete(dir, true);
+        }
+
+        static void Set(object form, string field, object value)
+        {
+            typeof(PSTRunner).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, value);
+        }
+
+        // As the load runs it after reading the task: the form's thread answers the progress calls.
+        void Export(int mailboxLimit)
+        {
+            Valuestore.ExportMailBoxLimit = mailboxLimit;
+            XmlDetails task = new XmlDetails { TaskType = "msgtopst", SelectedFolderOption = "foldertypes", ExportLocation = Output, OnlineUserName = "admin@contoso.example" };
+            ExchangeService service = new ExchangeService { Credentials = new WebCredentials("admin@contoso.example", "pw"), Url = new Uri("https://outlook.office365.com/EWS/Exchange.asmx") };
+            using (PSTRunner form = new PSTRunner())
+            {
+                IntPtr handle = form.Handle;
+                form._TaskName = TaskName;
+                form.logFolder = Path.Combine(TaskFolder, "Task History", "run");
+                Set(form, "exportSettings", task);
+                Set(form, "queryTimeFolder", TaskFolder);
+                List<RecipientDetails> mailboxes = new[] { "alexw", "meganb" }.Select(m => new RecipientDetails { smtpAddress = m + "@contoso.example||user", displayName = m }).ToList();
+                System.Threading.Tasks.Task run = System.Threading.Tasks.Task.Run(() => form.RunExchangetoSP(service, task, new List<ExchangeFolderMapping>(), mailboxes, new List<string> { "inbox" }, new List<ExchangeItemMapping>(), Output));
+                while (!run.Wait(20))
+                    Application.DoEvents();
+            }
+        }
+
+        string[] Messages(string mailbox)
+        {
+            string pst = Path.Combine(Output, TaskName, mailbox + "@contoso.example", "Inbox");
+            return Directory.Exists(pst) ? Directory.GetFiles(pst, "*.eml") : new string[0];
+        }
+
+        [Fact]
+        public void EachMailboxIsWrittenToItsPstOnceAcrossRuns()
+        {
+            Export(0);
+
+            foreach (string user in new[] { "alexw", "meganb" })
+                Assert.Contains("Subject: Budget for " + user, File.ReadAllText(Messages(user).Single()));
+            Assert.Equal(3, File.ReadAllLines(Path.Combine(TaskFolder, "ExportedFiles.csv")).Length);
+            Assert.True(File.Exists(Path.Combine(TaskFolder, "QueryTime.xml")));
+
+            // The next run finds both items in ExportedFiles.csv: nothing is written twice.
+            Export(0);
+            Assert.Single(Messages("alexw"));
+            Assert.Single(Messages("meganb"));
+        }
+
+        [Fact]
+        public void MailboxesPastTheLicenceLimitAreSkipped()
+        {
+            Export(1);
+
+            Assert.Single(Messages("alexw"));
+            Assert.Empty(Messages("meganb"));
+        }
+
+        [Fact]
+        public void StartEndsAtTheRefusedLicenceCheck()
+        {
+            Valuestore.ExportMailBoxLimit = 5;
+
+            typeof(PSTRunner).Assembly.EntryPoint.Invoke(null, null);
+
+            Assert.True(global::SPOnlineReporter.SPProduct.gblnEvalExpired);
+            Assert.Equal(0, Valuestore.ExportMailBoxLimit);
+            Assert.False(Directory.Exists(Output));
+        }
+    }
+}
