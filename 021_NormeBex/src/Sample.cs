@@ -33,6 +33,11 @@ namespace NormeBex
 
         public static DateTime oneDriveModDate;
 
+        /// <summary>
+        /// Set when the user cancels a Teams collection (024 FrmTeamsOutputDisplay).
+        /// </summary>
+        public static bool blnCancel;
+
         #endregion VariableDeclarations
 
         #region MAILBOX-GENERAL

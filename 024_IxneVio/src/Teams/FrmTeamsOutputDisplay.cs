@@ -630,6 +630,20 @@ namespace IxneVio.Teams
                         }
                     }
                 }
+                // The team's events: the items of its group mailbox's calendar, within the date
+                // filters above, 100 at a time.
+                Service.ImpersonatedUserId = objDataColl.CheckImpersonation(Service, MailboxName.lstEmailAddress) ? new ImpersonatedUserId(ConnectingIdType.SmtpAddress, MailboxName.lstEmailAddress) : null;
+                List<SearchFilter> scope = new List<SearchFilter>(objSerchfsrch);
+                if (searchCondition != null)
+                    scope.Add(searchCondition);
+                Folder calendar = Folder.Bind(Service, WellKnownFolderName.Calendar);
+                for (int offset = 0; ; offset += 100)
+                {
+                    FindItemsResults<Item> page = scope.Count > 0 ? calendar.FindItems(new SearchFilter.SearchFilterCollection(LogicalOperator.And, scope), new ItemView(100, offset)) : calendar.FindItems(new ItemView(100, offset));
+                    allItems.AddRange(page.Items);
+                    if (!page.MoreAvailable)
+                        break;
+                }
                 double TotalSize = 0.0;
                 TotalSizePercentage = 0.0;
                 TotalCountPercentage = 0.0;

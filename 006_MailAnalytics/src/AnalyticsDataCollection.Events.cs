@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.OleDb;
+using System.Data.SQLite;
+using System.Data.SqlClient;
+using System.Globalization;
+using System.Linq;
+using MailSuite.Support;
+using Microsoft.Exchange.WebServices.Data;
+
+namespace Mail_Analytics
+{
+    public partial class AnalyticsDataCollection
+    {
+        /// <summary>
+        /// Writes one row for a team of the Teams event analytics (024 FrmTeamsOutputDisplay):
+        /// the number of events found in its calendar and their hours, stamped with the session
+        /// index and the collection time, into tblEventAnalyticsVolume.
+        /// </summary>
+        public void GetEventAnalyticsVolume(List<Item> itemCollection, string TeamsName, string TeamsEmail, string TeamsId,
+            SqlConnection SqlConnection, OleDbConnection OleDbConnection, SQLiteConnection SqliteConnection)
+        {
+            try
+            {
+                xaWpf = "tblEventAnalyticsVolume";
+                string createQuery = string.Empty;
+                if (Valuestore.DBType == 0)
+                {
+                    createQuery = "create table tblEventAnalyticsVolume([Teams Name] LONGTEXT, [Address of Teams] LONGTEXT, [Total Number of Meetings] integer, [Total Meeting Hours] double, [SessionIndex] integer, [CurrentDate] datetime)";
+                }
+                else if (Valuestore.DBType == 1)
+                {
+                    createQuery = "create table tblEventAnalyticsVolume([Teams Name] nvarchar(max), [Address of Teams] nvarchar(max), [Total Number of Meetings] int, [Total Meeting Hours] float, [SessionIndex] int, [CurrentDate] datetime)";
+                }
+                else if (Valuestore.DBType == 2)
+                {
+                    createQuery = "create table tblEventAnalyticsVolume([Teams Name] nvarchar, [Address of Teams] nvarchar, [Total Number of Meetings] int, [Total Meeting Hours] float, [SessionIndex] int, [CurrentDate] datetime)";
+                }
+                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, createQuery, xaWpf, Valuestore.DBType);
+
+                nc = new DataTable();
+                nc.Columns.Add("Teams Name", typeof(string));
+                nc.Columns.Add("Address of Teams", typeof(string));
+                nc.Columns.Add("Total Number of Meetings", typeof(int));
+                nc.Columns.Add("Total Meeting Hours", typeof(double));
+                nc.Columns.Add("SessionIndex");
+                nc.Columns.Add("CurrentDate");
+
+                DataRow dr = nc.NewRow();
+                dr["Teams Name"] = TeamsName;
+                dr["Address of Teams"] = TeamsEmail;
+                dr["Total Number of Meetings"] = itemCollection.Count;
+                dr["Total Meeting Hours"] = Math.Round(itemCollection.OfType<Appointment>().Sum(a => (a.End - a.Start).TotalHours), 2);
+                dr["SessionIndex"] = sessionIndex;
+                dr["CurrentDate"] = ConvertValueToDbtype(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+                nc.Rows.Add(dr);
+                WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, nc);
+            }
+            catch (Exception ex)
+            {
+                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetEventAnalyticsVolume", ex.Message);
+            }
+        }
+    }
+}
