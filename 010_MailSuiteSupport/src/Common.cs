@@ -50,6 +50,12 @@ namespace MailSuite.Support
 
         public static Dictionary<string, string> dicTenantdetails = new Dictionary<string, string>();
 
+        /// <summary>The site the task wizard leaves out of the tenant's site tree (none unless set).</summary>
+        public static string removesite = string.Empty;
+
+        /// <summary>Set once the task wizard has loaded the tenant's sites, teams and groups.</summary>
+        public static bool loadframe = false;
+
         #region Paths and text
 
         /// <summary>

@@ -87,11 +87,11 @@ namespace SPOnlineReporter
                                 networkCredential = null;
                             }
                         }
-                        // These instances are replaced by the out parameters of OpenConnection,
-                        // which sets them all to null first.
-                        SqlConnection cn = new SqlConnection();
-                        OleDbConnection oleDbConnection = new OleDbConnection();
-                        SQLiteConnection sqliteConnection = new SQLiteConnection();
+                        // Filled by the out parameters of OpenConnection, which sets them all to
+                        // null first.
+                        SqlConnection cn;
+                        OleDbConnection oleDbConnection;
+                        SQLiteConnection sqliteConnection;
                         string inventoryPath = GetInventory.getLogFOlder();
                         // The Access file is named after the tenant, e.g. folder "C:\Logs" and
                         // tenant "abc" give "C:\Logs\DB\abc.mdb".

@@ -124,7 +124,7 @@ namespace SPOnlineReporter
         /// <summary>
         /// The connected web, and with subsites every web below it.
         /// </summary>
-        private List<Web> WebsInScope(ClientContext context, bool withSubsites)
+        internal static List<Web> WebsInScope(ClientContext context, bool withSubsites)
         {
             List<Web> webs = new List<Web>();
             Queue<Web> pending = new Queue<Web>();
@@ -146,7 +146,7 @@ namespace SPOnlineReporter
         /// <summary>
         /// The named list of the connected web, or all its visible lists, or those of its subsites too.
         /// </summary>
-        private List<List> ListsInScope(ClientContext context, MainWindow.ReportScope reportScope, string listName)
+        internal static List<List> ListsInScope(ClientContext context, MainWindow.ReportScope reportScope, string listName)
         {
             List<List> lists = new List<List>();
             bool oneList = reportScope == MainWindow.ReportScope.Connectedlistonly;
@@ -197,7 +197,7 @@ namespace SPOnlineReporter
             return new DataTable();
         }
 
-        private static string Text(ListItem item, string field)
+        internal static string Text(ListItem item, string field)
         {
             return item.FieldValues.ContainsKey(field) ? Convert.ToString(item[field], CultureInfo.InvariantCulture) ?? "" : "";
         }

@@ -18,6 +18,7 @@ namespace SPOnlineReporter
     public enum SecurityEnum
     {
         userperm,
+        siteeffectiveperm = userperm,
         listeffectiveperm,
         listitemeffectiveperm,
         foldereffectiveperm,
@@ -30,5 +31,22 @@ namespace SPOnlineReporter
         usereffectiveperm,
         userbasicperm,
         consolidatedperm
+    }
+
+    /// <summary>
+    /// The configuration reports, by the internal report names that TempTaskRunner parses and the
+    /// task files carry (their display names are in TaskManager, PublishFile and EmailFile).
+    /// </summary>
+    public enum ConfigurationEnum
+    {
+        lstgeneralsettings,
+        lsttemplates,
+        siteworkflowtemp,
+        sitecolumns,
+        sitecontenttypes,
+        sitesettings,
+        sitetemplates,
+        siteworkflows,
+        webparts
     }
 }

@@ -1,3 +1,4 @@
+using CircularProgressBar = MigratePermission.CircularProgressBar;
 using System;
 
 using System.Collections.Generic;

@@ -911,7 +911,7 @@ namespace SPOnlineReporter
                 if (settings != null)
                 {
                     ScheduleDetails.Add(new TaskSettings.ScheduleDetailsView() { Property = "Schedule Type", Value = trigger.ScheduleRunType.ToString() });
-                    ScheduleDetails.Add(new TaskSettings.ScheduleDetailsView() { Property = "Start Date", Value = settings.StartDateTime });
+                    ScheduleDetails.Add(new TaskSettings.ScheduleDetailsView() { Property = "Start Date", Value = settings.StartDateTime.ToString() });
                 }
 
             }

@@ -692,7 +692,7 @@ namespace SPOnlineReporter
 
                 // Failures are logged and the empty TaskXmlDetails created above is returned, so
                 // callers never receive null.
-                xmlDetails = GetXMLDetails(ApppDataPath, SettingspFilePath);
+                xmlDetails = GetXMLDetails(ApppDataPath, SettingspFilePath, editName);
             }
             catch (Exception ex)
             {

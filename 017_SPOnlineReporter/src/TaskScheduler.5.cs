@@ -788,7 +788,7 @@ namespace SPOnlineReporter
             Dictionary<string, string> dicTenantdetails = tenantProperties.dicTenantdetails;
             if (tenantProperties.DialogResult == System.Windows.Forms.DialogResult.OK)
             {
-                drpCredentialType_SelectedIndexChanged("");
+                GetTenantDetailsFromXml("");
             }
             tenantProperties.Dispose();
         }

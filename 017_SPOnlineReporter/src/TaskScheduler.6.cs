@@ -86,8 +86,8 @@ namespace SPOnlineReporter
 		private async void TaskScheduler_Load(object sender, EventArgs e)
 		{
 			txtTaskname.Enabled = true;
-			initializeTabPages();
-			getSPListData(tabCtrl.SelectedIndex);
+			GetTenantDetailsFromXml("");
+			SetInfoHeading(tabCtrl.SelectedIndex);
 			cboAuthenticationtype.SelectedIndex = 0;
 			cboPublishFileFormat.SelectedIndex = 0;
 			cboRun.SelectedIndex = 0;
@@ -101,7 +101,7 @@ namespace SPOnlineReporter
             {
                 tvRepDet.SelectedNode = tvRepDet.Nodes[0].Nodes[0];
             }
-            reportNameSelected("");
+            await S1k4sZ();
 
 			// Finish is enabled only on the last tab, and column selection is disabled only on the
 			// first tab.
@@ -156,7 +156,7 @@ namespace SPOnlineReporter
 				}
 				else
 				{
-					loadEditPropertiesfromLocal();
+					loadEditedTaskProperties();
 				}
 			}
 
@@ -168,7 +168,7 @@ namespace SPOnlineReporter
 			#region <<< To Render task edit properties from xml >>>
 			try
 			{
-				xmlDetails = loadxmlFile();
+				xmlDetails = LoadFromXml();
 				loadFilePath(xmlDetails);
 				grbSrcSP.Visible = true;
 				tvScopeList.Visible = true;
@@ -215,7 +215,7 @@ namespace SPOnlineReporter
 
 				// The saved report is found by node Name within its category; if nothing matches,
 				// the selection made earlier stays as it is.
-				int _intCategoryIndex = GetCategoryIndex(xmlDetails.ReportCategory);
+				int _intCategoryIndex = GetReportMappingNode(xmlDetails.ReportCategory);
 
 				var _categoryNodes = tvRepDet.Nodes[_intCategoryIndex].Nodes;
 				foreach (TreeNode _currNode in _categoryNodes)
@@ -335,7 +335,7 @@ namespace SPOnlineReporter
 						cboSelectAll.CheckedChanged -= this.cboSelectAll_CheckedChanged; cboSelectAll.Checked = false; cboSelectAll.CheckedChanged += this.cboSelectAll_CheckedChanged;
 					}
 				}
-				cboSelectAppType_misc();
+				LoadFromXmlNew();
 			}
 			catch (Exception exe)
 			{
@@ -350,7 +350,7 @@ namespace SPOnlineReporter
 			// the new tab; focus returns to the report tree either way.
 			if (await getClientcontext(tabCtrl.SelectedIndex))
 			{
-				getSPListData(tabCtrl.SelectedIndex);
+				SetInfoHeading(tabCtrl.SelectedIndex);
 				if (tabCtrl.SelectedIndex == tabCtrl.TabCount - 1)
 				{
 					btnActivewindow.Enabled = false;

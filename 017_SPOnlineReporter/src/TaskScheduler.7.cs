@@ -185,7 +185,7 @@ namespace SPOnlineReporter
                         // ReportViewer's static values, so the scope and list controls are hidden.
                         if ((((this.KPSm7Z.SelectedNode.Name == "usereffectiveperm") || (this.KPSm7Z.SelectedNode.Name == "userbasicperm")) || this.KPSm7Z.SelectedNode.Name.Contains("ExtS")))
                         {
-                            this.aes();
+                            this.btnSelectUsers_Click();
                             this.ada.Visible = false;
                             this.acz.Visible = false;
                             this.H4rnmZ.Visible = false;
@@ -421,11 +421,11 @@ namespace SPOnlineReporter
                 if ((tabIndex == 6))
                 {
                     // adz() replaces yj, so its result alone decides whether step 6 passes.
-                    this.yj = this.adz();
+                    this.yj = this.CheckSaveSettings();
                 }
                 if (this.yj)
                 {
-                    this.ady(tabIndex);
+                    this.NavigateForward(tabIndex);
                 }
             }
             catch (Exception ex)

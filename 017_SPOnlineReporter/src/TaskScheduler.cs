@@ -441,7 +441,7 @@ namespace SPOnlineReporter
                 // FillDetails never returns null: on failure it returns a TaskXmlDetails with
                 // default values, so the steps below still run on blank data.
                 xmlDetails = FillDetails(editName);
-                LoadCategoriesForEditTask(xmlDetails);
+                SelectReport(xmlDetails);
 
                 if (xmlDetails.ExportChecked == true)
                 {
@@ -541,7 +541,7 @@ namespace SPOnlineReporter
                 }
                 // ScheduleTypes runs only after every field above has loaded. An exception earlier
                 // in this method skips it.
-                ScheduleTypes();
+                LoadFromXmlNew();
             }
             catch (Exception ex)
             {
@@ -597,7 +597,7 @@ namespace SPOnlineReporter
                 // ReadXmlDetails runs whether or not settings.xml exists. It receives the folder,
                 // the settings path and the task name, and it decides how to handle a missing
                 // file.
-                details = ReadXmlDetails(pathfolder, tasksetpath, selectedNodeText);
+                details = GetXMLDetails(pathfolder, tasksetpath, selectedNodeText);
             }
             catch (Exception ex)
             {

@@ -396,6 +396,28 @@ namespace Microsoft.SharePoint.Client
         {
             get { return new ContentTypeCollection(Context, () => Node, () => SiteStore.Children(Node, "ContentTypes").Select((f, i) => new ContentType(Context, Node, i)).ToList()); }
         }
+
+        /// <summary>The web's template ("WebTemplate", e.g. "STS#0"; a site collection's own web falls back to its "Template").</summary>
+        public string WebTemplate { get { return Str("WebTemplate") ?? Str("Template"); } }
+
+        /// <summary>A gallery of the web: its list of that template (113 web parts, 111 site templates, …).</summary>
+        public List GetCatalog(int typeCatalog)
+        {
+            Web self = this;
+            return new List(this, () =>
+            {
+                JObject l = SiteStore.Children(self.Node, "Lists").FirstOrDefault(x => ((int?)x["BaseTemplate"] ?? 0) == typeCatalog);
+                if (l == null) throw Missing("The catalog " + typeCatalog + " does not exist at site with URL '" + self.Url + "'.");
+                return l;
+            });
+        }
+
+        public Workflow.WorkflowAssociationCollection WorkflowAssociations { get { return Workflow.WorkflowAssociationCollection.Of(Context, () => Node); } }
+
+        public Workflow.WorkflowTemplateCollection WorkflowTemplates
+        {
+            get { return new Workflow.WorkflowTemplateCollection(Context, () => Node, () => SiteStore.Children(Node, "WorkflowTemplates").Select((t, i) => new Workflow.WorkflowTemplate(Context, Node, i)).ToList()); }
+        }
     }
 
     public class UsageInfo
@@ -506,6 +528,8 @@ namespace Microsoft.SharePoint.Client
         }
 
         public void Update() { }
+
+        public Workflow.WorkflowAssociationCollection WorkflowAssociations { get { return Workflow.WorkflowAssociationCollection.Of(Context, () => Node); } }
     }
 
     public class ListItemCollectionPosition
@@ -1004,5 +1028,48 @@ namespace Microsoft.SharePoint.Client
     public class ContentTypeCollection : ClientObjectCollection<ContentType>
     {
         internal ContentTypeCollection(ClientRuntimeContext c, Func<JObject> l, Func<IEnumerable<ContentType>> s) : base(c, l, s) { }
+    }
+}
+
+namespace Microsoft.SharePoint.Client.Workflow
+{
+    /// <summary>A workflow added to a web or list ("WorkflowAssociations": Name, Enabled, Created, Modified, TaskListTitle, HistoryListTitle).</summary>
+    public class WorkflowAssociation : ClientObject
+    {
+        internal WorkflowAssociation(ClientRuntimeContext context, JObject owner, int index)
+            : base(context, () => (JObject)((JArray)owner["WorkflowAssociations"])[index]) { }
+
+        public string Name { get { return Str("Name"); } }
+        public bool Enabled { get { return Bool("Enabled"); } }
+        public DateTime Created { get { return Date("Created"); } }
+        public DateTime Modified { get { return Date("Modified"); } }
+        public string TaskListTitle { get { return Str("TaskListTitle") ?? ""; } }
+        public string HistoryListTitle { get { return Str("HistoryListTitle") ?? ""; } }
+    }
+
+    public class WorkflowAssociationCollection : ClientObjectCollection<WorkflowAssociation>
+    {
+        internal WorkflowAssociationCollection(ClientRuntimeContext c, Func<JObject> l, Func<IEnumerable<WorkflowAssociation>> s) : base(c, l, s) { }
+
+        internal static WorkflowAssociationCollection Of(ClientRuntimeContext context, Func<JObject> owner)
+        {
+            return new WorkflowAssociationCollection(context, owner, () => { JObject o = owner(); return SiteStore.Children(o, "WorkflowAssociations").Select((a, i) => new WorkflowAssociation(context, o, i)).ToList(); });
+        }
+    }
+
+    /// <summary>A workflow that can be added to the web's lists ("WorkflowTemplates": Name, Description, IsDeclarative).</summary>
+    public class WorkflowTemplate : ClientObject
+    {
+        internal WorkflowTemplate(ClientRuntimeContext context, JObject web, int index)
+            : base(context, () => (JObject)((JArray)web["WorkflowTemplates"])[index]) { }
+
+        public string Name { get { return Str("Name"); } }
+        public string Description { get { return Str("Description") ?? ""; } }
+        public bool IsDeclarative { get { return Bool("IsDeclarative"); } }
+    }
+
+    public class WorkflowTemplateCollection : ClientObjectCollection<WorkflowTemplate>
+    {
+        internal WorkflowTemplateCollection(ClientRuntimeContext c, Func<JObject> l, Func<IEnumerable<WorkflowTemplate>> s) : base(c, l, s) { }
     }
 }

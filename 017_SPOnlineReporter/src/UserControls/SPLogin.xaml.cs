@@ -1,3 +1,4 @@
+using frmTenant = IxneVio.frmTenant;
 using System;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
