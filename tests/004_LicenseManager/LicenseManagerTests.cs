@@ -21,9 +21,9 @@ namespace Tests.Licenses
     // checked on the next one (added, removed or replacing theirs); the worker makes each change
     // through the Azure AD Graph client (here the stand-in over a small tenant folder), then records
     // it in the report database's audit table and a CSV file in the data folder. Behind the licence
-    // check (the form's Load): the wizard's steps are called as its buttons call them. The
-    // subscriptions and users it lists are read over Graph REST, which has no stand-in yet: they are
-    // given as those reads build them. Process-wide state: the "ErrorLog" collection.
+    // check (the form's Load): the wizard's steps are called as its buttons call them; the
+    // subscriptions and users it lists come over Graph REST from the web endpoints stand-in.
+    // Process-wide state: the "ErrorLog" collection.
     [Collection("ErrorLog")]
     public class LicenseManagerTests : IDisposable
     {
@@ -34,6 +34,7 @@ namespace Tests.Licenses
         readonly string tenant, data;
         readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
         readonly string saved;
+        readonly WebEndpointsServer server;
 
         public LicenseManagerTests()
         {
@@ -67,10 +68,12 @@ namespace Tests.Licenses
             Valuestore.TenantName = "contoso";
             Valuestore.UserName = "admin@contoso.example";
             Valuestore.MgrUserAccountLimit = 0;
+            server = new WebEndpointsServer();
         }
 
         public void Dispose()
         {
+            server.Dispose();
             Valuestore.MgrUserAccountLimit = 0;
             SQLiteConnection.ClearAllPools();
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
@@ -96,34 +99,6 @@ namespace Tests.Licenses
             return license == null ? null : (string)license["ServiceStatus"].Single(s => (string)s["ServicePlan"]["ServiceName"] == plan)["ProvisioningStatus"];
         }
 
-        static frmLicenses.ServiceDetails Plan(string name, string id)
-        {
-            return new frmLicenses.ServiceDetails { ServiceName = name, AccountSKUId = id, ServiceType = "", ServiceStatus = "Success", TargetClass = "User" };
-        }
-
-        // The subscriptions and users as GetLicenseInfoOrganization and GetLicenseInfoUsers read them.
-        static void GiveTenant()
-        {
-            var organizations = new List<frmLicenses.OrganizationInformation>
-            {
-                new frmLicenses.OrganizationInformation { AccountName = E3, AccountId = "ENTERPRISEPACK", PartNumber = "ENTERPRISEPACK",
-                    ServiceInformation = new List<frmLicenses.ServiceDetails> { Plan("EXCHANGE_S_ENTERPRISE", Exchange), Plan("SHAREPOINTENTERPRISE", SharePoint) } },
-                new frmLicenses.OrganizationInformation { AccountName = Ems, AccountId = "EMS", PartNumber = "EMS",
-                    ServiceInformation = new List<frmLicenses.ServiceDetails> { Plan("INTUNE_A", Intune) } },
-            };
-            Func<string, string, bool, frmLicenses.UsersInformation> user = (alias, name, licensed) => new frmLicenses.UsersInformation
-            {
-                DisplayName = name, UserPrincipalName = alias + "@contoso.example", ObjectId = Guid.NewGuid().ToString(), Licensed = licensed ? "Yes" : "No",
-                UsageLocation = licensed ? "US" : null,
-                ServiceInformation = licensed
-                    ? new List<frmLicenses.ServiceDetails> { Plan("EXCHANGE_S_ENTERPRISE", "ENTERPRISEPACK"), Plan("SHAREPOINTENTERPRISE", "ENTERPRISEPACK") }
-                    : new List<frmLicenses.ServiceDetails> { new frmLicenses.ServiceDetails { ServiceName = "", ServiceStatus = "", TargetClass = "", AccountSKUId = "" } },
-            };
-            typeof(frmLicenses).GetField("organizations", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, organizations);
-            typeof(frmLicenses).GetField("allUsers", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new List<frmLicenses.UsersInformation>
-                { user("alexw", "Alex Wilber", true), user("diegos", "Diego Siciliani", true), user("meganb", "Megan Bowen", false) });
-        }
-
         static T Field<T>(object form, string name)
         {
             return (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
@@ -136,17 +111,23 @@ namespace Tests.Licenses
 
         class PoolContext : SynchronizationContext { }
 
-        // The users page with the given users picked, then Next: the licence page lists each
-        // subscription with its plans.
-        static frmLicenses Wizard(params string[] aliasAndName)
+        // The users page as it loads (the subscriptions and users read over Graph, then listed),
+        // every user added to the picked ones, then Next: the licence page lists each subscription
+        // with its plans.
+        static frmLicenses Wizard()
         {
-            GiveTenant();
             var form = new frmLicenses();
-            var picked = Field<ListView>(form, "selectedUsersList");
-            for (int i = 0; i < aliasAndName.Length; i += 2)
-                picked.Items.Add(aliasAndName[i + 1], aliasAndName[i] + "@contoso.example").SubItems.Add("");
+            form.GetLicenseInfoOrganization();
+            form.GetLicenseInfoUsers();
+            Call(form, "LoadAvailableUsers", Static("organizations"), Static("allUsers"));
+            Call(form, "OnAddAllClick", null, EventArgs.Empty);
             Call(form, "OnNextClick", null, EventArgs.Empty);
             return form;
+        }
+
+        static object Static(string name)
+        {
+            return typeof(frmLicenses).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         }
 
         static void Check(frmLicenses form, string sku, params string[] plans)
@@ -189,7 +170,7 @@ namespace Tests.Licenses
         [Fact]
         public void CheckedLicencesAreAddedToThePickedUsersAndAudited()
         {
-            frmLicenses form = Wizard("meganb", "Megan Bowen", "alexw", "Alex Wilber");
+            frmLicenses form = Wizard();
             try
             {
                 Assert.Equal(new[] { "ENTERPRISEPACK", "EMS" }, Field<TreeView>(form, "LicenseTree").Nodes.Cast<TreeNode>().Select(n => n.Text));
@@ -201,20 +182,21 @@ namespace Tests.Licenses
             }
             finally { form.Dispose(); }
 
-            // Megan gets both subscriptions, SharePoint (unchecked) turned off; Alex keeps the plans
-            // he had and gets the new subscription.
+            // Megan gets both subscriptions, SharePoint (unchecked) turned off; Alex and Diego keep
+            // the plans they had and get the new subscription.
             JObject megan = StoredUser(tenant, "meganb"), alex = StoredUser(tenant, "alexw");
             Assert.Equal("Success", Status(megan, "ENTERPRISEPACK", "EXCHANGE_S_ENTERPRISE"));
             Assert.Equal("Disabled", Status(megan, "ENTERPRISEPACK", "SHAREPOINTENTERPRISE"));
             Assert.Equal("Success", Status(megan, "EMS", "INTUNE_A"));
             Assert.Equal("Success", Status(alex, "ENTERPRISEPACK", "SHAREPOINTENTERPRISE"));
             Assert.Equal("Success", Status(alex, "EMS", "INTUNE_A"));
-            Assert.Null(Status(StoredUser(tenant, "diegos"), "EMS", "INTUNE_A"));
+            Assert.Equal("Success", Status(StoredUser(tenant, "diegos"), "EMS", "INTUNE_A"));
             // Only a user without a usage location gets the one chosen.
             Assert.Equal("DE", (string)megan["UsageLocation"]);
             Assert.Equal("US", (string)alex["UsageLocation"]);
 
-            Assert.Equal(new[] { "Alex Wilber|EMS|INTUNE_A|add", "Alex Wilber|ENTERPRISEPACK|EXCHANGE_S_ENTERPRISE|add", "Megan Bowen|EMS|INTUNE_A|add", "Megan Bowen|ENTERPRISEPACK|EXCHANGE_S_ENTERPRISE|add" },
+            Assert.Equal(new[] { "Alex Wilber|EMS|INTUNE_A|add", "Alex Wilber|ENTERPRISEPACK|EXCHANGE_S_ENTERPRISE|add", "Diego Siciliani|EMS|INTUNE_A|add",
+                "Diego Siciliani|ENTERPRISEPACK|EXCHANGE_S_ENTERPRISE|add", "Megan Bowen|EMS|INTUNE_A|add", "Megan Bowen|ENTERPRISEPACK|EXCHANGE_S_ENTERPRISE|add" },
                 AuditRows().Select(r => string.Join("|", r)));
             string csv = File.ReadAllText(Path.Combine(data, "LicenseChanges_contoso.csv"));
             Assert.Contains("meganb@contoso.example", csv);
@@ -224,9 +206,10 @@ namespace Tests.Licenses
         [Fact]
         public void RemovingASubscriptionStopsAtTheLicencesUserAccountLimit()
         {
-            // The licence allows changing one user account: only the first picked user loses it.
+            // The licence allows changing one user account: of the users picked (Alex, Diego, Megan)
+            // only the first loses the subscription.
             Valuestore.MgrUserAccountLimit = 1;
-            frmLicenses form = Wizard("alexw", "Alex Wilber", "diegos", "Diego Siciliani");
+            frmLicenses form = Wizard();
             try
             {
                 Field<RadioButton>(form, "AddRadio").Checked = false;
