@@ -73,6 +73,14 @@ namespace ManagerbyRules
         }
 
         /// <summary>
+        /// A new task, basic or advanced, as the main window opens the wizard.
+        /// </summary>
+        public MainWindow(bool isAdvanced, bool isEditModeNew)
+            : this(isAdvanced, isEditModeNew, null, null, null, string.Empty, string.Empty)
+        {
+        }
+
+        /// <summary>
         /// Page instances are created once per window and reused by Back and Next, so their entries
         /// survive moving between pages.
         /// </summary>
@@ -527,8 +535,7 @@ namespace ManagerbyRules
 
         /// <summary>
         /// Deletes the edited task's schedule file and its scheduler entry. The settings folder
-        /// resolves the same way as in SaveXmlSettings, but ends in "License by Rules", whereas
-        /// saving writes under "License Manager".
+        /// resolves the same way as in SaveXmlSettings.
         /// </summary>
         private void RemoveAffectedSchedule()
         {
@@ -547,7 +554,7 @@ namespace ManagerbyRules
                 // AppdataFolder Location in that file replaces it.
                 if (!System.IO.File.Exists(settingsXml))
                 {
-                    settingspath=(System.IO.Path.Combine(Environment.GetFolderPath(System.Environment.SpecialFolder.CommonDocuments), "Pelvera Office 365 Management Suite", "Task Settings", "License by Rules"));
+                    settingspath=(System.IO.Path.Combine(Environment.GetFolderPath(System.Environment.SpecialFolder.CommonDocuments), "Pelvera Office 365 Management Suite", "Task Settings", "License Manager"));
                 }
                 else
                 {
@@ -565,7 +572,7 @@ namespace ManagerbyRules
                     {                        
                         try
                         {
-                            settingspath = System.IO.Path.Combine(item.Element("Location").Value, "Task Settings", "License by Rules");
+                            settingspath = System.IO.Path.Combine(item.Element("Location").Value, "Task Settings", "License Manager");
                         }
                         catch (Exception ex)
                         {
