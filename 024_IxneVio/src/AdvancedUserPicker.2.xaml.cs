@@ -1,5 +1,3 @@
-using MailSuite.Support.Common;
-using MailSuite.Support.Common.Controls;
 using Microsoft.Exchange.WebServices.Data;
 using Microsoft.IdentityModel.Clients.ActiveDirectory;
 using Newtonsoft.Json.Linq;

@@ -18,6 +18,7 @@ using Newtonsoft.Json.Linq;
 using System.Management.Automation;
 using System.Data.SQLite;
 using System.Net.Http;
+using UserGroupMain = MailboxPermission.GroupSelectionDialog;
 
 namespace IxneVio
 {

@@ -11,6 +11,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using ErrorLog = Pelvera.Office.Application.Logging.ErrorLog;
 using Valuestore = MailSuite.Support.Valuestore;
+using RecipientPickerDialog = SPOnlineReporter.RecipientPickers.RecipientPickerDialog;
 
 namespace IxneVio
 {

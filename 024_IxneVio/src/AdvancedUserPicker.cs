@@ -425,7 +425,7 @@ namespace IxneVio
                 }
                 if (this.recordsTable.Rows.Count > 0)
                 {
-                    List<AdvancedUserPicker.ListviewCol> Listviewcollection = new List<AdvancedUserPicker.ListviewCol>();
+                    List<ListviewCol> Listviewcollection = new List<ListviewCol>();
                     List<String> adddedEmails = new List<String>();
                     foreach (DataRow dr in this.recordsTable.Rows)
                     {
@@ -449,7 +449,7 @@ namespace IxneVio
                                 // round-trip per row.
                                 this.Dispatcher.Invoke((Action)(() =>
                                 {
-                                    AdvancedUserPicker.ListviewCol listItem = new AdvancedUserPicker.ListviewCol
+                                    ListviewCol listItem = new ListviewCol
                                     {
                                         Tag = lstEmailAddr,
                                         MBItem = lstItem,

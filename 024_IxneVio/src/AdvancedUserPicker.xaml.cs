@@ -19,6 +19,7 @@ using System.Xml.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Http;
 using static IxneVio.UserAttributeMain;
+using UserGroupMain = MailboxPermission.GroupSelectionDialog;
 namespace IxneVio
 {
     /// <summary>

@@ -544,5 +544,100 @@ namespace IxneVio
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateUserAttributeData()", ex.Message);
             }
         }
+
+        /// <summary>
+        /// The user attribute collection's progress: loading, then the collection time with or
+        /// without data.
+        /// </summary>
+        private void ShowGeneratingMessage()
+        {
+            Userprogrssbar.Visibility = Visibility.Visible;
+            Userprogrssbar.IsIndeterminate = true;
+            lblLoadingText.Visibility = Visibility.Visible;
+            lblLoadingText.Content = "Loading user attributes...";
+        }
+
+        private void ShowGeneratedMessage()
+        {
+            lblDataCollectionTime.Content = dateCollectionTime.ToString();
+        }
+
+        private void ShowNoRecordsMessage()
+        {
+            lblDataCollectionTime.Content = dateCollectionTime.ToString();
+        }
+
+        /// <summary>
+        /// Reads the attribute cache's rows as users and lists those that the attribute conditions
+        /// (UserAttributeMain.itemmappingList) select: each condition picks from all users, and the
+        /// picks are intersected (ANDCondition) or joined.
+        /// </summary>
+        private void GetUsersForAttributes(DataTable recordsTable)
+        {
+            try
+            {
+                userInfoColl.Clear();
+                foreach (DataRow row in recordsTable.Rows)
+                {
+                    Func<string, string> text = column => recordsTable.Columns.Contains(column) ? row[column].ToString() : string.Empty;
+                    Func<string, DateTime> date = column => recordsTable.Columns.Contains(column) && row[column] != DBNull.Value ? Convert.ToDateTime(row[column]) : DateTime.MinValue;
+                    userInfoColl.Add(new UsersInformation
+                    {
+                        DisplayName = text("Display Name"), EmailAddress = text("E-mail Address"), DistingName = text("Distinguished Name"), ObjectId = text("Identity"),
+                        FirstName = text("First Name"), LastName = text("Last Name"), Department = text("Department"), Title = text("Title"), City = text("City"),
+                        State = text("State"), Country = text("Country"), UsageLocation = text("Usage Location"), Licensed = text("Is Licensed"), AccountSKUId = text("Licenses"),
+                        ServiceName = text("Service Name"), ServiceType = text("Service Type"), ServiceStatus = text("Service Status"),
+                        CreatedDate = date("Created Date"), LastPasswordChange = date("Last Password Change"), LastLogonTime = date("Last Logon")
+                    });
+                }
+                List<UsersInformation> selected = null;
+                foreach (UserAttributeMain.SearchAttributeMapping condition in UserAttributeMain.itemmappingList.mappingDetails)
+                {
+                    List<UsersInformation> matching = userInfoColl.Where(user => MatchesAttribute(user, condition)).ToList();
+                    selected = selected == null ? matching : ANDCondition ? selected.Intersect(matching).ToList() : selected.Union(matching).ToList();
+                }
+                if (selected != null)
+                {
+                    AddFilteredUserstoListview(selected);
+                }
+            }
+            catch (Exception ex)
+            {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetUsersForAttributes", ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Text properties are compared without case ("equals" or else "not equals"; a usage
+        /// location by its country code); a licence name with '-' is a SKU and service plan that
+        /// must be active; dates fall in the day or range of GetDateRange ("is", on or after, on or
+        /// before).
+        /// </summary>
+        private bool MatchesAttribute(UsersInformation user, UserAttributeMain.SearchAttributeMapping condition)
+        {
+            string value = condition.value.ToLower();
+            switch (condition.property)
+            {
+                case "Is Licensed":
+                    return (user.Licensed ?? string.Empty).ToLower() == (value == "yes" ? "true" : "false");
+                case "Assigned License Name":
+                    return value.Contains('-') ? (user.AccountSKUId + "-" + user.ServiceName).ToLower() == value && (user.ServiceStatus ?? string.Empty).ToLower() == "success" : (user.AccountSKUId ?? string.Empty).ToLower() == value;
+                case "Created Date":
+                case "Last Password Change":
+                case "Last Logon":
+                    DateTime when = condition.property == "Created Date" ? user.CreatedDate : condition.property == "Last Logon" ? user.LastLogonTime : user.LastPasswordChange;
+                    string[] range = GetDateRange(condition.value).Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
+                    DateTime start = DateTime.Parse(range[0], CultureInfo.CurrentCulture);
+                    DateTime end = DateTime.Parse(range[range.Length - 1], CultureInfo.CurrentCulture).AddDays(1).AddSeconds(-1);
+                    string dateCondition = condition.condition.ToLower();
+                    return dateCondition == "on or after" ? when >= start : dateCondition == "on or before" ? when <= end : when >= start && when <= end;
+                default:
+                    Dictionary<string, string> properties = new Dictionary<string, string> { { "Display Name", user.DisplayName }, { "First Name", user.FirstName }, { "Last Name", user.LastName }, { "E-mail Address", user.EmailAddress }, { "Department", user.Department }, { "Title", user.Title }, { "Usage Location", user.UsageLocation }, { "Country", user.Country }, { "State", user.State } };
+                    string actual;
+                    properties.TryGetValue(condition.property, out actual);
+                    string expected = condition.property == "Usage Location" ? GetCountryCode(condition.value).ToLower() : value;
+                    return condition.condition == "equals" ? (actual ?? string.Empty).ToLower() == expected : (actual ?? string.Empty).ToLower() != expected;
+            }
+        }
     }
 }

@@ -8,6 +8,7 @@ using System.ComponentModel;
 using System.Windows.Input;
 using Pelvera.Office.Application.Logging;
 using System.Windows.Threading;
+using RecipientPickerDialog = SPOnlineReporter.RecipientPickers.RecipientPickerDialog;
 
 namespace IxneVio
 {

@@ -643,6 +643,14 @@ namespace IxneVio
             }
         }
         /// <summary>
+        /// A value read from the service, in its cache column's type (the same conversion as the
+        /// other pickers').
+        /// </summary>
+        private object ConvertValueToDbtype(string fieldValue, string dbfldType)
+        {
+            return new Deprovision_Users.CommonClass().ConvertValueToDbtype(fieldValue, dbfldType);
+        }
+        /// <summary>
         /// This resets the shared view state before each category loads: exclusion radios off,
         /// attribute button disabled, selection cleared.
         /// </summary>

@@ -24,6 +24,7 @@ using Microsoft.Graph;
 using Newtonsoft.Json;
 using MailArchiver;
 using NormeBex;
+using UserGroupMain = MailboxPermission.GroupSelectionDialog;
 
 
 

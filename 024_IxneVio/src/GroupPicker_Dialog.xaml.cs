@@ -182,5 +182,48 @@ namespace IxneVio
 
         }
 
+        /// <summary>
+        /// Caches the tenant's users with their attributes in Cache_UserAttributeMailbox, one row
+        /// per user and licence service plan (a user without licence stands once), from the users
+        /// and licences that FetchUsers read, and reads the new session back into recordsTable.
+        /// </summary>
+        private void GenerateUserAttributeData()
+        {
+            try
+            {
+                tableName = "Cache_UserAttributeMailbox";
+                TableCreate(tableName);
+                DateTime collected = DateTime.Now;
+                DataTable dbTable = new DataTable();
+                foreach (string column in new[] { "Display Name", "E-mail Address", "Distinguished Name", "Alias", "Identity", "ObjectType", "Recipient Type", "First Name", "Last Name", "Department", "Title", "Is Licensed", "Licenses", "Service Name", "Service Type", "Service Status", "City", "State", "Country", "Usage Location" })
+                {
+                    dbTable.Columns.Add(column);
+                }
+                dbTable.Columns.Add("Created Date", typeof(DateTime));
+                dbTable.Columns.Add("Last Password Change", typeof(DateTime));
+                dbTable.Columns.Add("Last Logon", typeof(DateTime));
+                dbTable.Columns.Add("Session Index", typeof(int));
+                dbTable.Columns.Add("Current Date", typeof(DateTime));
+                dbTable.Columns.Add("Context Login");
+                foreach (MailSuite.Support.UsersInformation user in MailSuite.Support.FetchUsers.userInfoColl)
+                {
+                    List<MailSuite.Support.ServiceDetails> plans = user.ServiceInformation != null && user.ServiceInformation.Count > 0 ? user.ServiceInformation : new List<MailSuite.Support.ServiceDetails> { null };
+                    foreach (MailSuite.Support.ServiceDetails plan in plans)
+                    {
+                        dbTable.Rows.Add(user.DisplayName, user.EmailAddress, null, null, user.ObjectId, "User", "User", user.FirstName, user.LastName, user.Department, user.Title,
+                            user.Licensed, user.AccountSKUId, plan == null ? null : plan.ServiceName, plan == null ? null : plan.ServiceType, plan == null ? null : plan.ServiceStatus,
+                            user.City, user.State, user.Country, user.UsageLocation, user.CreatedDate, user.LastPasswordChange, DBNull.Value, sessionIndex + 1, collected,
+                            Environment.UserDomainName + "\\" + Environment.UserName);
+                    }
+                }
+                WriteGroupstoDB(string.Empty, dbTable, collected);
+                EnumerateUsersfromDB();
+            }
+            catch (Exception ex)
+            {
+                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(GroupPickerDialogMain.ModuleName, "GenerateUserAttributeData", ex.Message);
+            }
+        }
+
     }
 }

@@ -14,7 +14,6 @@ using System.Data.OleDb;
 using System.Data.SqlClient;
 using System.Data.SQLite;
 using System.Text;
-using static SPOnlineReporter.SPOnlineReporter;
 using SPOnlineReporter;
 using System.Windows.Threading;
 using ErrorLog = Pelvera.Office.Application.Logging.ErrorLog;

@@ -580,5 +580,27 @@ namespace IxneVio
 
             }
         }
+
+        /// <summary>
+        /// The user attribute collection's progress: loading, then the collection time with or
+        /// without data.
+        /// </summary>
+        private void ShowUserAttributeProgress()
+        {
+            Userprogrssbar.Visibility = Visibility.Visible;
+            Userprogrssbar.IsIndeterminate = true;
+            lblLoadingText.Visibility = Visibility.Visible;
+            lblLoadingText.Content = "Loading user attributes...";
+        }
+
+        private void CompleteUserAttributeProgress()
+        {
+            lblDataCollectionTime.Content = dateCollectionTime.ToString();
+        }
+
+        private void CompleteUserAttributeProgressWithoutData()
+        {
+            lblDataCollectionTime.Content = dateCollectionTime.ToString();
+        }
     }
 }

@@ -49,7 +49,7 @@ namespace IxneVio
                         userInfo = new UsersInformation();
                         userInfo.DisplayName = dr[0].ToString();
                         userInfo.EmailAddress = dr[1].ToString();
-                        userInfo.DistinGuishedName = dr[2].ToString();
+                        userInfo.DistingName = dr[2].ToString();
                         userInfo.ObjectId = dr[4].ToString();
                         userInfo.FirstName = dr[7].ToString();
                         userInfo.LastName = dr[8].ToString();

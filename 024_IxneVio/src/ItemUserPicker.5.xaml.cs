@@ -17,6 +17,7 @@ using static Pelvera.Office.Application.Logging.ErrorLog;
 using Microsoft.Graph;
 using System.Text;
 using System.Globalization;
+using UserGroupMain = MailboxPermission.GroupSelectionDialog;
 
 namespace IxneVio
 {
@@ -45,7 +46,7 @@ namespace IxneVio
                             bool lstItem = false;
                             string DisplayName = UserCollectionItems.DisplayName.ToString();
                             string EmailAddr = UserCollectionItems.EmailAddress.ToString();
-                            string lstDistName = UserCollectionItems.DistinGuishedName.ToString();
+                            string lstDistName = UserCollectionItems.DistingName.ToString();
                             string lstAlias = "";
                             string lstIdentity = "";
                             string lstAccountType = "";

@@ -31,6 +31,7 @@ using System.DirectoryServices;
 using Microsoft.IdentityModel.Clients.ActiveDirectory;
 using Microsoft.Graph;
 using ManagerbyRules;
+using RecipientPickerDialog = SPOnlineReporter.RecipientPickers.RecipientPickerDialog;
 
 namespace IxneVio
 {

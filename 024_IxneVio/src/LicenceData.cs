@@ -39,7 +39,7 @@ namespace IxneVio
     {
         public string DisplayName { get; set; }
         public string ObjectId { get; set; }
-        public string DistinGuishedName { get; set; }
+        public string DistingName { get; set; }
         public string FirstName { get; set; }
         public string LastName { get; set; }
         public string EmailAddress { get; set; }

@@ -64,7 +64,7 @@ namespace IxneVio
             string strServerSettingsPath = string.Format("{0}\\{1}\\{2}.xml", strLogPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string strDbServer = string.Empty, strDbDatabase = string.Empty, strDbUserName = string.Empty;
             short iAuthenticn = 0, iDbType = 0;
-            object conn = DbSettings.GetSqlServerSettingsFromXML(strServerSettingsPath, out iAuthenticn, out strDbServer, out strDbDatabase, out strDbUserName, out iDbType,Valuestore.TenantName);
+            object conn = DbSettings.GetSqlServerSettingsFromXML(strServerSettingsPath, ref iAuthenticn, ref strDbServer, ref strDbDatabase, ref strDbUserName, ref iDbType,Valuestore.TenantName);
             // The database type chosen by the settings file picks the provider: 0 is OLE DB, 1 is
             // SQL Server, 2 is SQLite. Any other value leaves grdUserTable empty.
             if (iDbType == 0)
@@ -227,7 +227,7 @@ namespace IxneVio
             string strServerSettingsPath = string.Format("{0}\\{1}\\{2}.xml", strLogPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string strDbServer = string.Empty, strDbDatabase = string.Empty, strDbUserName = string.Empty;
             short iAuthenticn = 0, iDbType = 0;
-            object conn = DbSettings.GetSqlServerSettingsFromXML(strServerSettingsPath, out iAuthenticn, out strDbServer, out strDbDatabase, out strDbUserName, out iDbType,Valuestore.TenantName);
+            object conn = DbSettings.GetSqlServerSettingsFromXML(strServerSettingsPath, ref iAuthenticn, ref strDbServer, ref strDbDatabase, ref strDbUserName, ref iDbType,Valuestore.TenantName);
            
             // The NOT IN filter is only added when there is at least one address to exclude.
             if (strSelect != "")
@@ -322,7 +322,7 @@ namespace IxneVio
             string strServerSettingsPath = string.Format("{0}\\{1}\\{2}.xml", strLogPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string strDbServer = string.Empty, strDbDatabase = string.Empty, strDbUserName = string.Empty;
             short iAuthenticn = 0, iDbType = 0;
-            object conn = DbSettings.GetSqlServerSettingsFromXML(strServerSettingsPath, out iAuthenticn, out strDbServer, out strDbDatabase, out strDbUserName, out iDbType,Valuestore.TenantName);
+            object conn = DbSettings.GetSqlServerSettingsFromXML(strServerSettingsPath, ref iAuthenticn, ref strDbServer, ref strDbDatabase, ref strDbUserName, ref iDbType,Valuestore.TenantName);
           
             if (iDbType == 0)
             {
@@ -530,7 +530,7 @@ namespace IxneVio
                 string strServerSettingsPath = string.Format("{0}\\{1}\\{2}.xml", strLogPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string strDbServer = string.Empty, strDbDatabase = string.Empty, strDbUserName = string.Empty;
                 short iAuthenticn = 0, iDbType = 0;
-                object conn = DbSettings.GetSqlServerSettingsFromXML(strServerSettingsPath, out iAuthenticn, out strDbServer, out strDbDatabase, out strDbUserName, out iDbType,Valuestore.TenantName);
+                object conn = DbSettings.GetSqlServerSettingsFromXML(strServerSettingsPath, ref iAuthenticn, ref strDbServer, ref strDbDatabase, ref strDbUserName, ref iDbType,Valuestore.TenantName);
 
                 // The text goes inside LIKE '%...%' with single quotes doubled; % and _ typed by
                 // the user still act as wildcards.

@@ -34,6 +34,11 @@ namespace IxneVio
 
         public bool IncludeAllUsers { get; set; }
         public bool IncludeGroups { get; set; }
+        /// <summary>
+        /// Set by the group picker's exclusion: the conditions (on the user properties) pick the
+        /// users whose groups are left out of its list.
+        /// </summary>
+        public bool ExcludeGroups { get; set; }
 
         private static readonly string[] UserProperties = { "Display Name", "First Name", "Last Name", "E-mail Address", "Department", "Title", "State", "Country", "Usage Location", "Is Licensed", "Assigned License Name", "Created Date", "Last Password Change", "Last Logon" };
         private static readonly string[] GroupProperties = { "Display Name", "E-mail Address", "Alias", "Identity", "Created Date", "Modified Date" };

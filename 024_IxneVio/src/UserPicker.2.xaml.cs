@@ -12,6 +12,7 @@ using System.Data;
 using System.Windows.Input;
 using Pelvera.Office.Application.EncryptDecrypt;
 using Pelvera.Office.Application.UI;
+using RecipientPickerDialog = SPOnlineReporter.RecipientPickers.RecipientPickerDialog;
 
 namespace IxneVio
 {

@@ -4,7 +4,6 @@ using System.Windows;
 using Pelvera.Office.Application.Utility;
 using System.Collections.Generic;
 using System.Linq;
-using VM = MailboxManager.ViewModel;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Globalization;

@@ -14,6 +14,7 @@ using System.Globalization;
 using MailSuite.Support;
 using Pelvera.Office.Application.Logging;
 using System.Data.SqlClient;
+using UserGroupMain = MailboxPermission.GroupSelectionDialog;
 
 namespace IxneVio
 {
@@ -618,7 +619,7 @@ namespace IxneVio
             ChkExternalUsersOnly.IsChecked = false;
             ChkExternalUsersOnly.Unchecked += new RoutedEventHandler(ChkExternalUsersOnly_Unchecked);
         }
-        private DataTable getRecordsFromSql(string tableName, SqlConnection sqlConnection, string filterText)
+        private DataTable getRecordsFromSql(string tableName, SqlConnection sqlConnection, string filterText = "")
         {
             DataTable sqlDatacollection = new DataTable();
             string modeString = string.Empty;
@@ -652,7 +653,7 @@ namespace IxneVio
             return sqlDatacollection; 
         }
 
-        private DataTable getRecordsFromSqlite(string tableName, SQLiteConnection sqlConnection, string filterText)
+        private DataTable getRecordsFromSqlite(string tableName, SQLiteConnection sqlConnection, string filterText = "")
         {
             DataTable sqlDatacollection = new DataTable();
             string modeString = string.Empty;
@@ -681,7 +682,7 @@ namespace IxneVio
             return sqlDatacollection;
         }
 
-        private DataTable getRecordsFromMdb(string tableName, OleDbConnection sqlConnection, string filterText)
+        private DataTable getRecordsFromMdb(string tableName, OleDbConnection sqlConnection, string filterText = "")
         {
             DataTable sqlDatacollection = new DataTable();
             string modeString = string.Empty;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel;
 using System.Data;
 using System.Data.OleDb;
@@ -27,6 +28,7 @@ using static Pelvera.Office.Application.Logging.ErrorLog;
 using MailSuite.Support;
 using System.Data.SQLite;
 using static IxneVio.UserAttributeMain;
+using UserGroupMain = MailboxPermission.GroupSelectionDialog;
 
 namespace IxneVio
 {
@@ -35,6 +37,11 @@ namespace IxneVio
     /// </summary>
     public partial class UserPickerMain : Window
     {
+
+        public static string ModuleName = "UserPickerMain";
+        string tableName = string.Empty;
+        bool SecurityImpactfromUI;
+        List<ListBoxItem> lstItemUserCollection = new List<ListBoxItem>();
 
         private string totalCount = string.Empty;
 
@@ -277,7 +284,7 @@ namespace IxneVio
             short encrpt = 0;
             // Connection is kept for the life of the window, and TableCreate and
             // EnumerateRecipients share it without closing it.
-            Connection = settings.GetSqlServerSettingsFromXML(DBFile, out connType, out SQLDataBase, out Certificatepath, out URL, out encrpt, Valuestore.TenantName);
+            Connection = settings.GetSqlServerSettingsFromXML(DBFile, ref connType, ref SQLDataBase, ref Certificatepath, ref URL, ref encrpt, Valuestore.TenantName);
 
             // Each report value maps to one cache table: 0 mailbox, 1 mail users, 2 groups, 3 mail
             // contacts, 4 public folders, 5 user mailbox. Any other value leaves tableName and the
@@ -325,7 +332,7 @@ namespace IxneVio
                     string URL = string.Empty;
                     short connType = 0;
                     short encrpt = 0;
-                    Connection = settings.GetSqlServerSettingsFromXML(DBFile, out connType, out SQLDataBase, out Certificatepath, out URL, out encrpt, Valuestore.TenantName);
+                    Connection = settings.GetSqlServerSettingsFromXML(DBFile, ref connType, ref SQLDataBase, ref Certificatepath, ref URL, ref encrpt, Valuestore.TenantName);
                 }
 
                 // Running TableCreate first makes sure the table exists before the select, and it
@@ -803,8 +810,115 @@ namespace IxneVio
 
         #endregion        
 
+        /// <summary>
+        /// The user attribute collection's progress (GenerateUserAttributeData): loading, then
+        /// displaying, then the collection time with or without data.
+        /// </summary>
+        private void bat()
+        {
+            Userprogrssbar.Visibility = Visibility.Visible;
+            Userprogrssbar.IsIndeterminate = true;
+            lblLoadingText.Visibility = Visibility.Visible;
+            lblLoadingText.Content = "Loading user attributes...";
+        }
 
-       
+        private void bau()
+        {
+            lblLoadingText.Content = "Displaying users...";
+        }
+
+        private void bav()
+        {
+            lblDataCollectionTime.Content = dateCollectionTime.ToString();
+        }
+
+        private void baw()
+        {
+            lblDataCollectionTime.Content = dateCollectionTime.ToString();
+        }
+
+        /// <summary>
+        /// External users only: keeps the listed users whose name or address holds the guest
+        /// marker "#ext#"; unticked, the full list is read again.
+        /// </summary>
+        private void ChkExternalUsersOnly_Checked(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                List<ListviewCol> external = lvwSelectedUsers.Items.Cast<ListviewCol>().Where(user => (user.MBName ?? string.Empty).ToLower().Contains("#ext#") || (user.MBEmailAddress ?? string.Empty).ToLower().Contains("#ext#")).ToList();
+                lvwSelectedUsers.ItemsSource = external.OrderBy(user => user.MBName);
+                lblstatus.Content = string.Format("{0} user(s) found.", lvwSelectedUsers.Items.Count);
+            }
+            catch (Exception ex)
+            {
+                ActiveErrorLogWriter.WriteToLog(ModuleName, "ChkExternalUsersOnly_Checked", ex.Message);
+            }
+        }
+
+        private void ChkExternalUsersOnly_Unchecked(object sender, RoutedEventArgs e)
+        {
+            AllUsers_MouseUp(sender, null);
+        }
+
+        /// <summary>
+        /// The first element of type childItem named name below obj, depth first, or null.
+        /// </summary>
+        public childItem FindVisualChild<childItem>(DependencyObject obj, string name) where childItem : DependencyObject
+        {
+            for (int i = 0; i < System.Windows.Media.VisualTreeHelper.GetChildrenCount(obj); i++)
+            {
+                DependencyObject child = System.Windows.Media.VisualTreeHelper.GetChild(obj, i);
+                if (child is childItem && child is FrameworkElement && ((FrameworkElement)child).Name == name)
+                    return (childItem)child;
+                childItem childOfChild = FindVisualChild<childItem>(child, name);
+                if (childOfChild != null)
+                    return childOfChild;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Reads the licence of a module into Valuestore: its type and, for the manager module,
+        /// its mailbox, admin role, group, record and user account limits (0 where unreadable).
+        /// False when the evaluation has expired or the licence can't be read.
+        /// </summary>
+        public bool CheckEval(bool blnRegisterProduct = false, string strModuleName = "", string strModuleVersion = "")
+        {
+            try
+            {
+                ZalvaVik.Vss_LicEvaluation evaluation = new ZalvaVik.Vss_LicEvaluation();
+                evaluation.SetAppPath(String.Format(@"{0}\{1}\{2}\{3}", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Pelvera", @"Pelvera Office 365 Management Suite", @"6x"));
+                evaluation.ProductLongName = "Pelvera Office 365 Management Suite";
+                evaluation.ProductShortName = "Office 365 Suite";
+                evaluation.ProductVersion = "6.3";
+                evaluation.ModuleName = strModuleName;
+                evaluation.ModuleVersion = strModuleVersion;
+                Valuestore.gVssEvalType = blnRegisterProduct ? (Valuestore.VSSEvalType)evaluation.RegisterProduct() : (Valuestore.VSSEvalType)evaluation.Evaluation("Office 365 Suite", "6.3", 1);
+                if (strModuleName == "Office 365 Manager")
+                {
+                    try
+                    {
+                        Valuestore.MgrMailboxLimit = int.Parse(evaluation.LicenseLimit["mailboxes"]);
+                        Valuestore.MgrAdminRolesLimit = int.Parse(evaluation.LicenseLimit["admin roles"]);
+                        Valuestore.MgrGroupLimit = int.Parse(evaluation.LicenseLimit["groups"]);
+                        Valuestore.MgrRecordsLimit = int.Parse(evaluation.LicenseLimit["records"]);
+                        Valuestore.MgrUserAccountLimit = int.Parse(evaluation.LicenseLimit["user accounts"]);
+                    }
+                    catch
+                    {
+                        Valuestore.MgrMailboxLimit = Valuestore.MgrAdminRolesLimit = Valuestore.MgrGroupLimit = Valuestore.MgrRecordsLimit = Valuestore.MgrUserAccountLimit = 0;
+                    }
+                }
+                Valuestore.gblnEvalExpired = evaluation.IsEvalPeriodExpired;
+                return !Valuestore.gblnEvalExpired && Valuestore.gVssEvalType != Valuestore.VSSEvalType.VSSEVAL_TYPE_TRIAL_EXPIRED;
+            }
+            catch (Exception ex)
+            {
+                ActiveErrorLogWriter.WriteToLog(ModuleName, "CheckEval", ex.Message);
+                return false;
+            }
+        }
+
         #endregion
     }
 

@@ -159,7 +159,7 @@ namespace IxneVio {
                 ChkSelectAll.IsEnabled = false;
                 ChkSelectAll.Checked -= ChkSelectAll_Checked;
                 ObservableCollection<ListViewProperties> lstFillValues = new ObservableCollection<ListViewProperties>();
-                foreach (MailSuite.Support.ListViewProperties i in lvwUserDisplay.ItemsSource) {
+                foreach (ListViewProperties i in lvwUserDisplay.ItemsSource) {
                     // Only rows not yet ticked are added, so an address already in the selection
                     // is not added a second time.
                     if (i.isNotify == false) {
@@ -187,7 +187,7 @@ namespace IxneVio {
                 ChkSelectAll.IsEnabled = false;
                 ChkSelectAll.Unchecked -= ChkSelectAll_Unchecked;
                 ObservableCollection<ListViewProperties> lstFillValues = new ObservableCollection<ListViewProperties>();
-                foreach (MailSuite.Support.ListViewProperties i in lvwUserDisplay.ItemsSource) {
+                foreach (ListViewProperties i in lvwUserDisplay.ItemsSource) {
                     // This mirrors the select-all pass and removes every ticked row from the
                     // selection. It does not enforce the one-user minimum that single untick
                     // applies.
@@ -229,7 +229,7 @@ namespace IxneVio {
                 short IsConfigured = 0; short strType = 0;
 
                 //Connect to DB
-                var connection = oDBsetting.GetSqlServerSettingsFromXML(strPelveraAppFolder, out IsConfigured, out userName, out SStime, out strDataLocation, out strType, MailSuite.Support.Valuestore.TenantName);
+                var connection = oDBsetting.GetSqlServerSettingsFromXML(strPelveraAppFolder, ref IsConfigured, ref userName, ref SStime, ref strDataLocation, ref strType, MailSuite.Support.Valuestore.TenantName);
                 // strSearch stays null when the box is blank. In that case no parameter is bound
                 // and every user of the newest session is returned.
                 string strSearch = null;
@@ -318,7 +318,7 @@ namespace IxneVio {
                         // The comparison trims the stored address so it matches keys added from
                         // trimmed checkbox tags.
                         bool isNotify = ((System.Collections.Generic.IEnumerable<System.Collections.Generic.KeyValuePair<string, string>>)dicUserChoices).Any<System.Collections.Generic.KeyValuePair<string, string>>((System.Func<System.Collections.Generic.KeyValuePair<string, string>, bool>)(x => x.Key == dRow["MailAddress"].ToString().Trim()));
-                        MailSuite.Support.ListViewProperties lstList = new MailSuite.Support.ListViewProperties()
+                        ListViewProperties lstList = new ListViewProperties()
                         {
                             isNotify = isNotify,
                             EmailAddress = dRow["MailAddress"].ToString(),
@@ -370,7 +370,7 @@ namespace IxneVio {
             string userName = string.Empty, SStime = string.Empty, strDataLocation = string.Empty;
             short IsConfigured = 0; short strType = 0;
             // Connection Establish
-            var conn = oDBsetting.GetSqlServerSettingsFromXML(strPelveraAppFolder, out IsConfigured, out userName, out SStime, out strDataLocation, out strType, MailSuite.Support.Valuestore.TenantName);
+            var conn = oDBsetting.GetSqlServerSettingsFromXML(strPelveraAppFolder, ref IsConfigured, ref userName, ref SStime, ref strDataLocation, ref strType, MailSuite.Support.Valuestore.TenantName);
 
             if (strType == 0) {
                 OleDbConnection connNew = (OleDbConnection)conn;
@@ -524,7 +524,7 @@ namespace IxneVio {
                 short IsConfigured = 0; short strType = 0;
 
                 //Connect to DB
-                var connection = oDBsetting.GetSqlServerSettingsFromXML(strPelveraAppFolder, out IsConfigured, out userName, out SStime, out strDataLocation, out strType, MailSuite.Support.Valuestore.TenantName);
+                var connection = oDBsetting.GetSqlServerSettingsFromXML(strPelveraAppFolder, ref IsConfigured, ref userName, ref SStime, ref strDataLocation, ref strType, MailSuite.Support.Valuestore.TenantName);
                 // This short pause happens before the table check. All later UI work is marshalled
                 // through the Dispatcher.
                 Thread.Sleep(1000);

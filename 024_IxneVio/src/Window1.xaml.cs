@@ -22,6 +22,7 @@ using O365Planning.Common;
 using MailExport;
 using System.Windows.Interop;
 using static IxneVio.UserAttributeMain;
+using UserGroupMain = MailboxPermission.GroupSelectionDialog;
 
 namespace IxneVio
 {

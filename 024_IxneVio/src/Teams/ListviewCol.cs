@@ -34,5 +34,6 @@ namespace IxneVio
         public string MBIdentity { get; set; }
         public string MBType { get; set; }
         public string MBColor { get; set; }
+        public string GroupType { get; set; }
     }
 }
