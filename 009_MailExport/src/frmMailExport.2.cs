@@ -36,7 +36,7 @@ namespace MailExport
 
                     // The config folder is fixed under CommonApplicationData. Its settings.xml,
                     // when present, moves the task and template roots to a user-chosen location.
-                    string strScheduleTaskPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Contoso", "Contoso Office 365 Management Suite", "6x", "Config");
+                    string strScheduleTaskPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config");
 
                     if (!Directory.Exists(strScheduleTaskPath))
                     {
@@ -50,10 +50,10 @@ namespace MailExport
                     {
                         strAnchorpath = string.Format(@"{0}\{1}\{2}\{3}",
                             Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments),
-                            "Contoso Office 365 Management Suite", "Task Settings", "Mail Export");
+                            "Pelvera Office 365 Management Suite", "Task Settings", "Mail Export");
 
 
-                        strFilterTemplatepath = string.Format(@"{0}\{1}\{2}", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "Contoso Office 365 Management Suite", "Filter Templates");
+                        strFilterTemplatepath = string.Format(@"{0}\{1}\{2}", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "Pelvera Office 365 Management Suite", "Filter Templates");
 
                     }
 
@@ -718,7 +718,7 @@ namespace MailExport
             {
                 string strTaskPath = string.Empty;
 
-                 string strScheduleTaskPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Contoso", "Contoso Office 365 Management Suite", "6x", "Config");
+                 string strScheduleTaskPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config");
 
                     if (!Directory.Exists(strScheduleTaskPath))
                     {
@@ -731,7 +731,7 @@ namespace MailExport
                     {
                         strTaskPath = string.Format(@"{0}\{1}\{2}\{3}",
                             Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments),
-                            "Contoso Office 365 Management Suite", "Task Settings", "Mail Export");                      
+                            "Pelvera Office 365 Management Suite", "Task Settings", "Mail Export");                      
 
                     }
 

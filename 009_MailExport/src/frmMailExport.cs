@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using System.Drawing.Design;
 using System.IO;
 using Pelvera.Office.Application.Logging;
-using MailArchiver.MailUtilities;
 using ExchangeMailExtractor;
 using System.Xml.Linq;
 using System.Net.Security;
@@ -17,6 +16,7 @@ using Microsoft.Exchange.WebServices.Data;
 using Microsoft.VisualBasic;
 using System.Security;
 using PelveraTaskScheduler;
+using SPOnlineReporter;
 
 namespace MailExport
 {
@@ -82,7 +82,7 @@ namespace MailExport
                         string displayName = recipient.Value;
 
                         //If Impersonation is prefered Impersonate the user and anchor the mailbox.
-                        bool PreferConnectingAsImpersonatedUser = A5C75Z(vv4AJZ, user);
+                        bool PreferConnectingAsImpersonatedUser = IsImpersonationRequired(vv4AJZ, user);
 
                         // The same service object vv4AJZ is reused for every mailbox, so the
                         // impersonation id must be set or cleared on each pass. Otherwise the
@@ -798,14 +798,14 @@ namespace MailExport
         #region Scheduler creation
         /// <summary>
         /// Either registers a scheduled task with user-supplied credentials, or validates the
-        /// settings and starts TaskRunner.exe at once. Both paths go through f5Hsj, and an invalid
+        /// settings and starts TaskRunner.exe at once. Both paths go through TaskScheduler (which writes the task files), and an invalid
         /// result leaves the form open.
         /// </summary>
         private void TaskCreation()
         {
             try
             {
-                // Cleared before WAwkL so that only that call can set it. When it is still false
+                // Cleared before CreateSchedule so that only that call can set it. When it is still false
                 // after the call, or when editing, the form closes. Otherwise a duplicate-name
                 // warning is shown and the form stays open.
                 ejuBOZ = false;
@@ -823,10 +823,10 @@ namespace MailExport
 
                     if (objCred.DialogResult == DialogResult.OK)
                     {
-                        bool isValid = f5Hsj();
+                        bool isValid = TaskScheduler();
                         if (isValid)
                         {
-                            WAwkL(pv.Text.Trim(), objCred.taskUser, objCred.taskPass);
+                            CreateSchedule(pv.Text.Trim(), objCred.taskUser, objCred.taskPass);
 
                             if (!ejuBOZ || isEditMode)
                             {
@@ -845,7 +845,7 @@ namespace MailExport
                 }
                 else
                 {
-                    bool isValid = f5Hsj();
+                    bool isValid = TaskScheduler();
                     if (isValid)
                     {
                         // When editing, the old schedule details and task are removed before the
