@@ -665,6 +665,14 @@ namespace Mail_Analytics
                                 FinalValue = Convert.ToDateTime(FinalValue, CultureInfo.CurrentCulture).ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
                             }
                             var value = Common.ConvertValueToDbtype(FinalValue, dc.DataType.FullName, 1);
+                            if (dc.DataType.FullName == "System.DateTime")
+                            {
+                                // A date is a text literal: it goes in as a parameter, as the strings do.
+                                string dateParameter = "@p" + insertParameters.Count;
+                                insertParameters.Add(new SqlParameter(dateParameter, value));
+                                insertString.Append(string.Format("{0}, ", dateParameter));
+                                continue;
+                            }
                             insertString.Append(string.Format("{0}, ", value));
                         }
                         // Same trim as the column list: removes the comma left after the last
@@ -740,6 +748,14 @@ namespace Mail_Analytics
                                 FinalValue = Convert.ToDateTime(FinalValue, CultureInfo.CurrentCulture).ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
                             }
                             var value = Common.ConvertValueToDbtype(FinalValue, dc.DataType.FullName, 2);
+                            if (dc.DataType.FullName == "System.DateTime")
+                            {
+                                // A date is a text literal: it goes in as a parameter, as the strings do.
+                                string dateParameter = "@p" + insertParameters.Count;
+                                insertParameters.Add(new SQLiteParameter(dateParameter, value));
+                                insertString.Append(string.Format("{0}, ", dateParameter));
+                                continue;
+                            }
                             insertString.Append(string.Format("{0}, ", value));
                         }
                         insertString.Remove(insertString.Length - 2, 1);

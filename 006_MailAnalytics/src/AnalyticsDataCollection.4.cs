@@ -19,7 +19,7 @@ namespace Mail_Analytics
 {
     public partial class AnalyticsDataCollection
     {
-        private void GetSubFOlders(Folder objFolder, ref Collection<Folder> FolderListing)
+        internal void GetSubFOlders(Folder objFolder, ref Collection<Folder> FolderListing)
         {
             try
             {

@@ -26,9 +26,11 @@ namespace Mail_Analytics
         public const short SQLite = (short)DBType.SQLite;
     }
 
+    // AccessConnection is the local report database, which its callers read and create
+    // through the SQLite connection with SQLite's column types.
     public enum ConnectionAccessType : short
     {
-        AccessConnection = DBType.Access,
+        AccessConnection = DBType.SQLite,
         MSSQLConnection = DBType.SQLServer
     }
 
@@ -37,6 +39,13 @@ namespace Mail_Analytics
         MSAccessDatabase = DBType.Access,
         MSSQLDatabase = DBType.SQLServer,
         SQLiteDatabase = DBType.SQLite
+    }
+
+    public enum DatabaseTypeEnum : short
+    {
+        StandAlone = DBType.Access,
+        SqlServer = DBType.SQLServer,
+        SQLite = DBType.SQLite
     }
 
     public static class Converters

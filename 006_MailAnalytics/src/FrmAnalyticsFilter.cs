@@ -25,7 +25,7 @@ namespace Mail_Analytics
         List<string> selectedColumnsList = new List<string>();
         public string strAttchSizeLimits = string.Empty;
         public List<MainWindow.RecipientsName> lstRecipientsCollDetails = new List<MainWindow.RecipientsName>();
-        public List<MainWindow.AttachmentFileName> lstAttachmentfileDetails = new List<MainWindow.AttachmentFileName>();
+        public List<MailSuite.Support.AttachmentFileName> lstAttachmentfileDetails = new List<MailSuite.Support.AttachmentFileName>();
         public List<string> lstAttchFileExtension = new List<string>();
         public string strVolumeSizeRangeDistribution = string.Empty;
         public string strMailVolumeTimeRange = string.Empty;

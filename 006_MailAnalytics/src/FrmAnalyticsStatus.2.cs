@@ -27,7 +27,7 @@ namespace Mail_Analytics
         #region Export
 
         /// <summary>
-        /// Walks every selected entry whose ObjectType equals uc, collects the messages addressed
+        /// Walks every selected entry whose ObjectType equals ReportObjectType, collects the messages addressed
         /// to it in each chosen folder, and hands them to the report builder named by
         /// Valuestore.ReportName. Failures are logged per folder, so one bad folder or mailbox does
         /// not stop the rest.
@@ -103,7 +103,7 @@ namespace Mail_Analytics
 
                 // Counted once before the loop; noofmailboxprocessing counts the same entries as
                 // they are reached.
-                TotalNumberofSelectedUsers = Valuestore.Userinboxconversationsummary.Where(userslist => userslist.ObjectType.ToString() == uc).Count();
+                TotalNumberofSelectedUsers = Valuestore.Userinboxconversationsummary.Where(userslist => userslist.ObjectType.ToString() == ReportObjectType).Count();
 
                 foreach (Valuestore.UserSelectionInputs userlist in Valuestore.Userinboxconversationsummary)
                 {
@@ -121,7 +121,7 @@ namespace Mail_Analytics
                     }
 
                     string type = userlist.ObjectType;
-                    if (uc == type)
+                    if (ReportObjectType == type)
                     {
                         noofmailboxprocessing++;
                         #region Impersonation
@@ -131,7 +131,7 @@ namespace Mail_Analytics
                         if (Valuestore.ReportName != "ResponseTimeSummaryDistributionGroup" && Valuestore.ReportName != "Response Time Summary for Distribution Group")
                         {
                             ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "Getitemcollections-1", userlist.EmailAddress);
-                            if (ub.CheckImpersonation(Service, userlist.EmailAddress))
+                            if (dataCollection.CheckImpersonation(Service, userlist.EmailAddress))
                             {
                                 // ImpersonatedUserId stays on the shared service after this
                                 // mailbox. Each later entry sets it again or clears it, and
@@ -201,7 +201,7 @@ namespace Mail_Analytics
                                     // children. This costs one request per folder.
                                     if (folderlist.FindFolders(folderView).TotalCount > 0)
                                     {
-                                        subfolders(folderlist, ref AllFolders);
+                                        dataCollection.GetSubFOlders(folderlist, ref AllFolders);
                                     }
                                 }
                                 catch (Exception ex)
@@ -242,7 +242,7 @@ namespace Mail_Analytics
                                     }
                                     if (folderlist.FindFolders(folderView).TotalCount > 0 && Valuestore.IsSubfoldersIncluded)
                                     {
-                                        subfolders(folderlist, ref AllFolders);
+                                        dataCollection.GetSubFOlders(folderlist, ref AllFolders);
                                     }
                                 }
                                 catch (Exception ex)
@@ -294,7 +294,7 @@ namespace Mail_Analytics
                             // bytes; rewriting them to 5C-00 turns each separator into a backslash
                             // before the hex is decoded again. If the folder has no value for the
                             // property, GetBytes throws and the outer catch skips this folder.
-                            string conv = Encoding.Unicode.GetString(convincustom(BitConverter.ToString(Encoding.Unicode.GetBytes((string)additionalPropValue)).Replace("FE-FF", "5C-00").Replace("-", "")));
+                            string conv = Encoding.Unicode.GetString(ConvertHexToBytes(BitConverter.ToString(Encoding.Unicode.GetBytes((string)additionalPropValue)).Replace("FE-FF", "5C-00").Replace("-", "")));
                             string exf = string.Empty;
 
                             try
@@ -406,7 +406,7 @@ namespace Mail_Analytics
 
                                 if (Valuestore.ReportName == "Resp_Time_Summary" || Valuestore.ReportName == "Response Time Summary for Mailbox" || Valuestore.ReportName == "ResponseTimeformailsfromExternalusers" || Valuestore.ReportName == "Response Time for mails from External users")
                                 {
-                                    ub.CreatingICSfiles(Service, Mailsitemcollection, exceedtimetype, Exceedtimevalue, EmailAddress, UserName, uh, ug, uf, Filter, folderlist, ref IsifromExchangeserver, ref totalservercount, ref totalexternalservercount, ref totalFollowupCount, ref Totalexceedwithservertime, ref Totalexceed, ref Totalinternalexceed, ref TotalvalueCount, ref TotalvalueCount1, ref noofmailscount, ref noOfFolders, runspace, exf);
+                                    dataCollection.CollectInboxConversationSummary(Service, Mailsitemcollection, exceedtimetype, Exceedtimevalue, EmailAddress, UserName, sqliteconn, oledbconn, connection, Filter, folderlist, ref IsifromExchangeserver, ref totalservercount, ref totalexternalservercount, ref totalFollowupCount, ref Totalexceedwithservertime, ref Totalexceed, ref Totalinternalexceed, ref TotalvalueCount, ref TotalvalueCount1, ref noofmailscount, ref noOfFolders, runspace, exf);
                                 }
                                 else if (Valuestore.ReportName == "Response_Time_Shared_Mailbox_Summary" || Valuestore.ReportName == "Response Time Summary for Shared Mailbox")
                                 {
@@ -414,9 +414,9 @@ namespace Mail_Analytics
 
                                     // The shared-mailbox sent-items table is deleted and created
                                     // again before each folder is processed.
-                                    deleteandcreatetablesqlite(fromtablename, uf, uh);
+                                    CreateSentitems(fromtablename, connection, sqliteconn);
 
-                                    ub.CreatingICSfilesforsharedmailbox(Service, Mailsitemcollection, exceedtimetype, Exceedtimevalue, EmailAddress, UserName, uh, ug, uf, Valuestore.UserinboxinputDetails, fromtablename, GetUserinboxRecords, Service, ref sharedservercount, ref sharedexternalservercount, ref sharedFollowupCount, ref sharedexceedwithservertime, ref sharedexceed, ref sharedinternalexceed, ref sharedvalueCount, ref noofmailscount, ref noOfFolders, folderlist, exf);
+                                    dataCollection.GetResponseTimeSummaryForSharedMailbox(Service, Mailsitemcollection, exceedtimetype, Exceedtimevalue, EmailAddress, UserName, sqliteconn, oledbconn, connection, Valuestore.UserinboxinputDetails, fromtablename, GetUserinboxRecords, Service, ref sharedservercount, ref sharedexternalservercount, ref sharedFollowupCount, ref sharedexceedwithservertime, ref sharedexceed, ref sharedinternalexceed, ref sharedvalueCount, ref noofmailscount, ref noOfFolders, folderlist, exf);
                                     // The shared-mailbox builder is told to load the inbox input
                                     // records only on its first call in this run; later folders
                                     // and mailboxes reuse what was loaded.
@@ -533,8 +533,8 @@ namespace Mail_Analytics
 
                 // GetUserinboxRecords is true only on the first call of a run, so record setup
                 // happens once.
-                ub.InitializeDistributionGroupRecords(GetUserinboxRecords);
-                _totalmembers = GetDistributionGroupObjects(_totalmembers, EmailAddress, UserName, "GetMembers", runspace, ref permissionDetails);
+                dataCollection.GetCollectionMemberinbox_DistributionGroup(GetUserinboxRecords);
+                _totalmembers = CheckPermissionsForDistributionGroup(_totalmembers, EmailAddress, UserName, "GetMembers", runspace, ref permissionDetails);
 
                 #endregion Get Distribution Group Members
 
@@ -546,11 +546,11 @@ namespace Mail_Analytics
                 // empty group skips straight to the analysis.
                 if (_totalmembers.Count != 0)
                 {
-                    ProcessDistributionGroupMembers(EmailAddress, UserName, Filter, Service, vmttintq, _totalmembers, permissionDetails, GetUserinboxRecords, foldername);
+                    DistributionGroupInboxOperations(EmailAddress, UserName, Filter, Service, vmttintq, _totalmembers, permissionDetails, GetUserinboxRecords, foldername);
                     // permissionDetails is passed by ref, so the Send As lookup can add to the
                     // details gathered during the member lookup.
-                    sendasmembers = GetDistributionGroupObjects(sendasmembers, EmailAddress, UserName, "GetSendasUsers", runspace, ref permissionDetails);
-                    ProcessSendAsMembers(EmailAddress, UserName, Filter, Service, vmttintq, sendasmembers, permissionDetails, GetUserinboxRecords);
+                    sendasmembers = CheckPermissionsForDistributionGroup(sendasmembers, EmailAddress, UserName, "GetSendasUsers", runspace, ref permissionDetails);
+                    GetSubFoldersofDistributionGroup(EmailAddress, UserName, Filter, Service, vmttintq, sendasmembers, permissionDetails, GetUserinboxRecords);
                 }
 
                 #endregion Send As Distribution Group Members
@@ -565,7 +565,7 @@ namespace Mail_Analytics
                 }
 
                 // inactivegroup is true only on the first call of a run.
-                ub.AnalyzeDistributionGroupResponses(exceedtimetype, Exceedtimevalue, inactivegroup, UserName, EmailAddress, GetUserinboxRecords, Service);
+                dataCollection.P8nl1Z(exceedtimetype, Exceedtimevalue, inactivegroup, UserName, EmailAddress, GetUserinboxRecords, Service);
             }
             catch (Exception ex)
             {

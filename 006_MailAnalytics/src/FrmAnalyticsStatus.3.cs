@@ -73,8 +73,8 @@ namespace Mail_Analytics
                     }
                     else
                     {
-                        SearchFilter dateasstartdate = new SearchFilter.IsGreaterThanOrEqualTo(GetExtendedPropertyDefinition(Valuestore.RoomEventSelectedDate), receivedtime);
-                        SearchFilter dateasenddate = new SearchFilter.IsLessThanOrEqualTo(GetExtendedPropertyDefinition(Valuestore.RoomEventSelectedDate), receivedendtime);
+                        SearchFilter dateasstartdate = new SearchFilter.IsGreaterThanOrEqualTo(GetPR_CONVERSATION_TOPIC(Valuestore.RoomEventSelectedDate), receivedtime);
+                        SearchFilter dateasenddate = new SearchFilter.IsLessThanOrEqualTo(GetPR_CONVERSATION_TOPIC(Valuestore.RoomEventSelectedDate), receivedendtime);
                         searchFilterCollecionForDates.Add(dateasstartdate);
                         searchFilterCollecionForDates.Add(dateasenddate);
 
@@ -96,7 +96,7 @@ namespace Mail_Analytics
                     }
                     else
                     {
-                        filter = new SearchFilter.IsGreaterThanOrEqualTo(GetExtendedPropertyDefinition(Valuestore.RoomEventSelectedDate), DateTime.Parse((Valuestore.strAnalyticsDateValue), CultureInfo.InvariantCulture));
+                        filter = new SearchFilter.IsGreaterThanOrEqualTo(GetPR_CONVERSATION_TOPIC(Valuestore.RoomEventSelectedDate), DateTime.Parse((Valuestore.strAnalyticsDateValue), CultureInfo.InvariantCulture));
                         // In the resource branch of "on or after" and "on or before", the single
                         // bound goes into the general AND collection rather than the date
                         // collection.
@@ -115,7 +115,7 @@ namespace Mail_Analytics
                     }
                     else
                     {
-                        filter = new SearchFilter.IsLessThanOrEqualTo(GetExtendedPropertyDefinition(Valuestore.RoomEventSelectedDate), DateTime.Parse((Valuestore.strAnalyticsDateValue), CultureInfo.InvariantCulture));
+                        filter = new SearchFilter.IsLessThanOrEqualTo(GetPR_CONVERSATION_TOPIC(Valuestore.RoomEventSelectedDate), DateTime.Parse((Valuestore.strAnalyticsDateValue), CultureInfo.InvariantCulture));
                         searchFilterCollection.Add(filter);
                     }
                 }
@@ -145,8 +145,8 @@ namespace Mail_Analytics
                     }
                     else
                     {
-                        SearchFilter dateasstartdate = new SearchFilter.IsGreaterThanOrEqualTo(GetExtendedPropertyDefinition(Valuestore.RoomEventSelectedDate), firstDateTime);
-                        SearchFilter dateasenddate = new SearchFilter.IsLessThanOrEqualTo(GetExtendedPropertyDefinition(Valuestore.RoomEventSelectedDate), SecondDateTime);
+                        SearchFilter dateasstartdate = new SearchFilter.IsGreaterThanOrEqualTo(GetPR_CONVERSATION_TOPIC(Valuestore.RoomEventSelectedDate), firstDateTime);
+                        SearchFilter dateasenddate = new SearchFilter.IsLessThanOrEqualTo(GetPR_CONVERSATION_TOPIC(Valuestore.RoomEventSelectedDate), SecondDateTime);
                         searchFilterCollecionForDates.Add(dateasstartdate);
                         searchFilterCollecionForDates.Add(dateasenddate);
 
@@ -197,8 +197,8 @@ namespace Mail_Analytics
                                     lastexchangeDate = lastexchangeDate.AddMinutes(59);
                                     enddate = lastexchangeDate.AddSeconds(59);
                                 }
-                                SearchFilter dateasstartdate = new SearchFilter.IsGreaterThanOrEqualTo(GetExtendedPropertyDefinition(Valuestore.RoomEventSelectedDate), startdate);
-                                SearchFilter dateasenddate = new SearchFilter.IsLessThanOrEqualTo(GetExtendedPropertyDefinition(Valuestore.RoomEventSelectedDate), enddate);
+                                SearchFilter dateasstartdate = new SearchFilter.IsGreaterThanOrEqualTo(GetPR_CONVERSATION_TOPIC(Valuestore.RoomEventSelectedDate), startdate);
+                                SearchFilter dateasenddate = new SearchFilter.IsLessThanOrEqualTo(GetPR_CONVERSATION_TOPIC(Valuestore.RoomEventSelectedDate), enddate);
                                 searchFilterCollecionForDates.Add(dateasstartdate);
                                 searchFilterCollecionForDates.Add(dateasenddate);
                                 SearchFilter fm = new SearchFilter.SearchFilterCollection(LogicalOperator.And, searchFilterCollecionForDates);
@@ -604,7 +604,7 @@ namespace Mail_Analytics
                                 itemCollection.Clear();
                                 itemCollection.AddRange(uam.Items);
                                 Valuestore.Itemcollectioncount = itemCollection.Count();
-                                dataCollection.MailsOnNonWorkingHoursTable(itemCollection, a.Value[0], a.Key, v, e.DisplayName, currentMailboxName, currentMailboxAddress, currentFolderType, b);
+                                dataCollection.MailsOnNonWorkingHoursTable(itemCollection, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn, b);
                             }
                             else
                             {
@@ -645,7 +645,7 @@ namespace Mail_Analytics
                                 itemCollection.Clear();
                                 itemCollection.AddRange(uam.Items);
                                 Valuestore.Itemcollectioncount = itemCollection.Count();
-                                dataCollection.MailsOnNonWorkingHoursTable(itemCollection, a.Value[0], a.Key, v, e.DisplayName, currentMailboxName, currentMailboxAddress, currentFolderType, b);
+                                dataCollection.MailsOnNonWorkingHoursTable(itemCollection, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn, b);
                             }
                             else
                             {
@@ -699,13 +699,13 @@ namespace Mail_Analytics
                 {
                     if (Valuestore.ReportId == "mailinbound" || Valuestore.ReportId == "mailoutbound" || Valuestore.ReportId == "mailinoutbound")
                     {
-                        dataCollection.GetInboundandOutboundVolume(itemCollection, a.Value[0], a.Key, v, e.DisplayName, currentMailboxName, currentMailboxAddress, currentFolderType);
+                        dataCollection.GetInboundandOutboundVolume(itemCollection, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn);
                     }
                     else if (Valuestore.ReportId == "MA1" || Valuestore.ReportId == "MA2" || Valuestore.ReportId == "MA3")
                     {
                         if (Valuestore.ReportId == "MA1")
                         {
-                            dataCollection.GetMailCountBySubject(itemCollection, a.Value[0], a.Key, v, e.DisplayName, currentMailboxName, currentMailboxAddress, currentFolderType);
+                            dataCollection.GetMailCountBySubject(itemCollection, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn);
                         }
                         else if (Valuestore.ReportId == "MA2")
                         {
@@ -713,13 +713,13 @@ namespace Mail_Analytics
                             // table. Any other text uses the custom ranges parsed from
                             // strAnalyticsSize.
                             if (Valuestore.strAnalyticsVolumeDistSize.ToLower() == "show item count with distribution sub-range size")
-                                dataCollection.GetMailCountByDistributionSizeRange(itemCollection, b, a.Value[0], a.Key, v, e.DisplayName, currentMailboxName, currentMailboxAddress, currentFolderType, TotalCountPercentage, TotalSizePercentage);
+                                dataCollection.GetMailCountByDistributionSizeRange(itemCollection, b, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn, TotalCountPercentage, TotalSizePercentage);
                             else
-                                dataCollection.GetMailCountByCustomSizeRange(itemCollection, a.Value[0], a.Key, v, e.DisplayName, currentMailboxName, currentMailboxAddress, currentFolderType, Valuestore.strAnalyticsSize, TotalCountPercentage, TotalSizePercentage);
+                                dataCollection.GetMailCountByCustomSizeRange(itemCollection, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn, Valuestore.strAnalyticsSize, TotalCountPercentage, TotalSizePercentage);
                         }
                         else if (Valuestore.ReportId == "MA3")
                         {
-                            dataCollection.GetMailCountByKeywords(itemCollection, a.Value[0], a.Key, v, e.DisplayName, currentMailboxName, currentMailboxAddress, currentFolderType, Valuestore.lstAnalyticsBodykeyword);
+                            dataCollection.GetMailCountByKeywords(itemCollection, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn, Valuestore.lstAnalyticsBodykeyword);
                         }
                     }
                     else if (Valuestore.ReportId == "MA4" || Valuestore.ReportId == "MA5" || Valuestore.ReportId == "MA6" || Valuestore.ReportId == "MA7")
@@ -734,26 +734,26 @@ namespace Mail_Analytics
                                 {
                                     if (Valuestore.strAnalyticsTimeValue.ToLower() == "hour of day")
                                     {
-                                        dataCollection.GetMailboxFoldersTimeHoursVolumeCount(itemCollection, a.Value[0], a.Key, v, e.DisplayName, currentMailboxName, currentMailboxAddress, currentFolderType, Valuestore.strAnalyticsDateRange, Valuestore.strAnalyticsDateValue);
+                                        dataCollection.GetMailboxFoldersTimeHoursVolumeCount(itemCollection, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn, Valuestore.strAnalyticsDateRange, Valuestore.strAnalyticsDateValue);
                                     }
                                     else if (Valuestore.strAnalyticsTimeValue.ToLower() == "day" || Valuestore.strAnalyticsTimeValue.ToLower() == "week")
                                     {
-                                        dataCollection.GetMailboxFoldersTimeDailyVolumeCount(itemCollection, a.Value[0], a.Key, v, e.DisplayName, currentMailboxName, currentMailboxAddress, currentFolderType, Valuestore.strAnalyticsDateRange, Valuestore.strAnalyticsDateValue, Valuestore.strAnalyticsTimeValue);
+                                        dataCollection.GetMailboxFoldersTimeDailyVolumeCount(itemCollection, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn, Valuestore.strAnalyticsDateRange, Valuestore.strAnalyticsDateValue, Valuestore.strAnalyticsTimeValue);
                                     }
                                     else if (Valuestore.strAnalyticsTimeValue.ToLower() == "day of week")
                                     {
-                                        dataCollection.GetMailboxFoldersTimeDayOfWeekVolumeCount(itemCollection, a.Value[0], a.Key, v, e.DisplayName, currentMailboxName, currentMailboxAddress, currentFolderType, Valuestore.strAnalyticsDateRange, Valuestore.strAnalyticsDateValue, Valuestore.strAnalyticsTimeValue);
+                                        dataCollection.GetMailboxFoldersTimeDayOfWeekVolumeCount(itemCollection, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn, Valuestore.strAnalyticsDateRange, Valuestore.strAnalyticsDateValue, Valuestore.strAnalyticsTimeValue);
                                     }
                                 }
                                 else
-                                    dataCollection.GetMailboxFoldersVolumeCount(itemCollection, a.Value[0], a.Key, v, e.DisplayName, currentMailboxName, currentMailboxAddress, currentFolderType, Valuestore.strAnalyticsDateRange, Valuestore.strAnalyticsDateValue);
+                                    dataCollection.GetMailboxFoldersVolumeCount(itemCollection, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn, Valuestore.strAnalyticsDateRange, Valuestore.strAnalyticsDateValue);
                             }
                             else
-                                dataCollection.GetMailboxFoldersRecipientsCount(itemCollection, a.Value[0], a.Key, v, e.DisplayName, currentMailboxName, currentMailboxAddress, currentFolderType);
+                                dataCollection.GetMailboxFoldersRecipientsCount(itemCollection, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn);
                         }
                         else if (Valuestore.ReportId == "MA5" || Valuestore.ReportId == "MA6")
                         {
-                            dataCollection.GetMailboxReadUnreadImportanceCount(itemCollection, b, a.Value[0], a.Key, v, e.DisplayName, currentMailboxName, currentMailboxAddress, currentFolderType);
+                            dataCollection.GetMailboxReadUnreadImportanceCount(itemCollection, b, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn);
                         }
                     }
                 }
@@ -764,7 +764,7 @@ namespace Mail_Analytics
                 {
                     if (Valuestore.ReportId == "MAS1")
                     {
-                        dataCollection.GetMailSizeBySubject(itemCollection, a.Value[0], a.Key, v, e.DisplayName, currentMailboxName, currentMailboxAddress, currentFolderType);
+                        dataCollection.GetMailSizeBySubject(itemCollection, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn);
                     }
                 }
                 #endregion
@@ -776,19 +776,19 @@ namespace Mail_Analytics
                     {
                         if (Valuestore.ReportId == "MAA1")
                         {
-                            dataCollection.GetMailCountByAttachments(itemCollection, a.Value[0], a.Key, v, e.DisplayName, currentMailboxName, currentMailboxAddress, currentFolderType, null);
+                            dataCollection.GetMailCountByAttachments(itemCollection, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn, null);
                         }
                         else if (Valuestore.ReportId == "MAA2")
                         {
-                            dataCollection.GetMailAttachmentsBySubject(itemCollection, b, a.Value[0], a.Key, v, e.DisplayName, currentMailboxName, currentMailboxAddress, currentFolderType);
+                            dataCollection.GetMailAttachmentsBySubject(itemCollection, b, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn);
                         }
                         else if (Valuestore.ReportId == "MAA3")
                         {
-                            dataCollection.GetMailAttachmentsByFileName(itemCollection, b, a.Value[0], a.Key, v, e.DisplayName, currentMailboxName, currentMailboxAddress, currentFolderType);
+                            dataCollection.GetMailAttachmentsByFileName(itemCollection, b, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn);
                         }
                         else if (Valuestore.ReportId == "MAA4" || Valuestore.ReportId == "MAA5")
                         {
-                            dataCollection.GetMailAttachmentsByKeywords(itemCollection, b, a.Value[0], a.Key, v, e.DisplayName, currentMailboxName, currentMailboxAddress, currentFolderType);
+                            dataCollection.GetMailAttachmentsByKeywords(itemCollection, b, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn);
                         }
                     }
                 }
@@ -799,11 +799,11 @@ namespace Mail_Analytics
                 {
                     if (Valuestore.ReportId == "lbiRoomUsage")
                     {
-                        dataCollection.GetRoomEvents(itemCollection, b, a.Value[0], a.Key, v, e.DisplayName, currentMailboxName, currentMailboxAddress, currentFolderType);
+                        dataCollection.GetRoomEvents(itemCollection, b, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn);
                     }
                     else if (Valuestore.ReportId == "lbiRoomTopUsers")
                     {
-                        dataCollection.GetListofTopUsersOnRessourceMB(itemCollection, b, a.Value[0], a.Key, v, e.DisplayName, currentMailboxName, currentMailboxAddress, currentFolderType);
+                        dataCollection.GetListofTopUsersOnRessourceMB(itemCollection, b, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn);
                     }
                 }
                 #endregion

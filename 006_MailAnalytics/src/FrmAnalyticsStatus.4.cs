@@ -69,8 +69,8 @@ namespace Mail_Analytics
 					   }
 					   else
 					   {
-						   SearchFilter ORSD = new SearchFilter.IsGreaterThanOrEqualTo(GetEventDateProperty(MailSuite.Support.Valuestore.RoomEventSelectedDate), dt);
-						   SearchFilter ORED = new SearchFilter.IsLessThanOrEqualTo(GetEventDateProperty(MailSuite.Support.Valuestore.RoomEventSelectedDate), endDate);
+						   SearchFilter ORSD = new SearchFilter.IsGreaterThanOrEqualTo(GetPR_CONVERSATION_TOPIC(MailSuite.Support.Valuestore.RoomEventSelectedDate), dt);
+						   SearchFilter ORED = new SearchFilter.IsLessThanOrEqualTo(GetPR_CONVERSATION_TOPIC(MailSuite.Support.Valuestore.RoomEventSelectedDate), endDate);
 						   listBody.Add(ORSD);
 						   listBody.Add(ORED);
 						   SearchFilter ORDT = new SearchFilter.SearchFilterCollection(LogicalOperator.And, listBody);
@@ -88,7 +88,7 @@ namespace Mail_Analytics
 					   }
 					   else
 					   {
-						   searchFilter = new SearchFilter.IsGreaterThanOrEqualTo(GetEventDateProperty(MailSuite.Support.Valuestore.RoomEventSelectedDate), DateTime.Parse(MailSuite.Support.Valuestore.strAnalyticsDateValue, System.Globalization.CultureInfo.InvariantCulture));
+						   searchFilter = new SearchFilter.IsGreaterThanOrEqualTo(GetPR_CONVERSATION_TOPIC(MailSuite.Support.Valuestore.RoomEventSelectedDate), DateTime.Parse(MailSuite.Support.Valuestore.strAnalyticsDateValue, System.Globalization.CultureInfo.InvariantCulture));
 						   list.Add(searchFilter);
 					   }
 
@@ -102,12 +102,12 @@ namespace Mail_Analytics
 					   }				
 					  else 	if ((MailSuite.Support.Valuestore.ReportCategory == "ResMBReports" || MailSuite.Support.Valuestore.ReportId == "Top10UsersResMB"))
 					  {
-						   searchFilter = new SearchFilter.IsLessThanOrEqualTo(GetEventDateProperty(MailSuite.Support.Valuestore.RoomEventSelectedDate), DateTime.Parse(MailSuite.Support.Valuestore.strAnalyticsDateValue, System.Globalization.CultureInfo.InvariantCulture));
+						   searchFilter = new SearchFilter.IsLessThanOrEqualTo(GetPR_CONVERSATION_TOPIC(MailSuite.Support.Valuestore.RoomEventSelectedDate), DateTime.Parse(MailSuite.Support.Valuestore.strAnalyticsDateValue, System.Globalization.CultureInfo.InvariantCulture));
 						   list.Add(searchFilter);
 					   }
 					  else 
 					  {
-						   searchFilter = new SearchFilter.IsLessThanOrEqualTo(GetEventDateProperty(MailSuite.Support.Valuestore.RoomEventSelectedDate), DateTime.Parse(MailSuite.Support.Valuestore.strAnalyticsDateValue, System.Globalization.CultureInfo.InvariantCulture));
+						   searchFilter = new SearchFilter.IsLessThanOrEqualTo(GetPR_CONVERSATION_TOPIC(MailSuite.Support.Valuestore.RoomEventSelectedDate), DateTime.Parse(MailSuite.Support.Valuestore.strAnalyticsDateValue, System.Globalization.CultureInfo.InvariantCulture));
 						   list.Add(searchFilter);
 					   }
 				 }
@@ -139,8 +139,8 @@ namespace Mail_Analytics
 							}
 							else
 							{
-								SearchFilter ORSD = new SearchFilter.IsGreaterThanOrEqualTo(GetEventDateProperty(MailSuite.Support.Valuestore.RoomEventSelectedDate), BetweenDateFrom);
-								SearchFilter ORED = new SearchFilter.IsLessThanOrEqualTo(GetEventDateProperty(MailSuite.Support.Valuestore.RoomEventSelectedDate), BetweenDateTo);
+								SearchFilter ORSD = new SearchFilter.IsGreaterThanOrEqualTo(GetPR_CONVERSATION_TOPIC(MailSuite.Support.Valuestore.RoomEventSelectedDate), BetweenDateFrom);
+								SearchFilter ORED = new SearchFilter.IsLessThanOrEqualTo(GetPR_CONVERSATION_TOPIC(MailSuite.Support.Valuestore.RoomEventSelectedDate), BetweenDateTo);
 								listBody.Add(ORSD);
 								listBody.Add(ORED);
 								SearchFilter ORDT = new SearchFilter.SearchFilterCollection(LogicalOperator.And, listBody);
@@ -192,8 +192,8 @@ namespace Mail_Analytics
 							}
 							else
 							{
-								SearchFilter ORSD = new SearchFilter.IsGreaterThanOrEqualTo(GetEventDateProperty(MailSuite.Support.Valuestore.RoomEventSelectedDate), dtStDate);
-								SearchFilter ORED = new SearchFilter.IsLessThanOrEqualTo(GetEventDateProperty(MailSuite.Support.Valuestore.RoomEventSelectedDate), dtEdDate);
+								SearchFilter ORSD = new SearchFilter.IsGreaterThanOrEqualTo(GetPR_CONVERSATION_TOPIC(MailSuite.Support.Valuestore.RoomEventSelectedDate), dtStDate);
+								SearchFilter ORED = new SearchFilter.IsLessThanOrEqualTo(GetPR_CONVERSATION_TOPIC(MailSuite.Support.Valuestore.RoomEventSelectedDate), dtEdDate);
 								listBody.Add(ORSD);
 								listBody.Add(ORED);
 								SearchFilter ORDT = new SearchFilter.SearchFilterCollection(LogicalOperator.And, listBody);
@@ -497,10 +497,10 @@ namespace Mail_Analytics
             // Every filter in list is combined with the operator chosen for "AND", so "all of
             // these words", exact phrases, "none of these words", single-sided dates, size,
             // attachment and recipient filters must all hold at once.
-            searchfilterdate = new SearchFilter.SearchFilterCollection(searchOperators.selectedFilterSettings(strSubjectOps), list);
+            searchfilterdate = new SearchFilter.SearchFilterCollection(dataCollection.selectedFilterSettings(strSubjectOps), list);
             // listDate holds the two-sided date ranges and the "between" size range, each already
             // wrapped as its own And collection.
-            searchfiltercontains = new SearchFilter.SearchFilterCollection(searchOperators.selectedFilterSettings(strSubjectOps), listDate);
+            searchfiltercontains = new SearchFilter.SearchFilterCollection(dataCollection.selectedFilterSettings(strSubjectOps), listDate);
             // Each group is added only when it has members, because an empty
             // SearchFilterCollection sent to the server is not a valid restriction.
             if (listSubject.Count > 0)
@@ -522,7 +522,7 @@ namespace Mail_Analytics
 
                 // The three groups are joined with the same operator, so an item must satisfy the
                 // keyword OR group, the AND group and the date group together.
-                SearchFilter searchFil = new SearchFilter.SearchFilterCollection(searchOperators.selectedFilterSettings(strSubjectOps), listEmailAddress);
+                SearchFilter searchFil = new SearchFilter.SearchFilterCollection(dataCollection.selectedFilterSettings(strSubjectOps), listEmailAddress);
                 try
                 {
                     // Pages of 100 items are requested until the server reports no more; offset
@@ -586,7 +586,7 @@ namespace Mail_Analytics
                         AfterMigrate = AfterMigrate + (double.Parse(item.Size.ToString()) / 1024);
                     }
                 }
-                GetResourcemailboxTopUsers(Items, Service, Mailbox.Value[0], Mailbox.Key, srcFolderPath, folderName.DisplayName, res, mc, cb, DtRmTopUsers, Attendee_checkList);
+                GetResourcemailboxTopUsers(Items, Service, Mailbox.Value[0], Mailbox.Key, srcFolderPath, folderName.DisplayName, connection, oledbconn, sqliteconn, DtRmTopUsers, Attendee_checkList);
             }
         }
     }

@@ -63,7 +63,7 @@ public partial class FrmAnalyticsStatus : Form
                         // The row is added to the local table before it is written, so the table
                         // holds every row written so far in this call.
                         dbtable.Rows.Add(Newrow);
-                        uunCHZ.WritetoDatabase(Newrow, connection, oledbconn, sqliteconn, dbtable);
+                        dataCollection.WritetoDatabase(Newrow, connection, oledbconn, sqliteconn, dbtable);
                     }
                     catch (System.Exception ex) { ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, str, ex.Message); }
                 }
@@ -123,7 +123,7 @@ public partial class FrmAnalyticsStatus : Form
                                 "[Display Name] nvarchar)";
 
             }
-            uunCHZ.CheckAndCreateDatabaseTables(connection, oledbconn, sqliteconn, sQLQuery, Valuestore.CurrentTable, Valuestore.DBType);
+            dataCollection.CheckAndCreateDatabaseTables(connection, oledbconn, sqliteconn, sQLQuery, Valuestore.CurrentTable, Valuestore.DBType);
 
             foreach (Microsoft.Exchange.WebServices.Data.Item item in itemColl)
             {
@@ -200,7 +200,7 @@ public partial class FrmAnalyticsStatus : Form
 	{
 		try
 		{
-			new RendatixDataCollection.Sample();
+			new NormeBex.Sample();
 			// This can run off the UI thread, so control updates are marshalled through Invoke
 			// when required.
 			if (this.InvokeRequired)
@@ -279,7 +279,7 @@ public partial class FrmAnalyticsStatus : Form
 			// Cancellation is signalled two ways, through the worker and through the static
 			// blnCancel flag. The form closes at once without waiting for the work to stop.
 			up.CancelAsync();
-			RendatixDataCollection.MailboxCategory.blnCancel = true;
+			NormeBex.MailboxCategory.blnCancel = true;
 			Close();
 		}
 		catch (System.Exception ex)
@@ -461,5 +461,17 @@ public partial class FrmAnalyticsStatus : Form
 		this.ResumeLayout(false);
 		this.PerformLayout();
 	}
+
+	private System.ComponentModel.IContainer yvjqFZ;
+	private System.Windows.Forms.ProgressBar uk;
+	private System.Windows.Forms.Button ul;
+	private System.Windows.Forms.Label um;
+	private System.Windows.Forms.Label un;
+	private System.Windows.Forms.Timer uo;
+	private System.ComponentModel.BackgroundWorker up;
+	private System.Windows.Forms.Label H4rnmZ;
+	private System.Windows.Forms.Label H4ILlZ;
+	private System.Windows.Forms.Label H5dqoZ;
+	private System.Windows.Forms.Label H65UrZ;
 }
 }

@@ -73,7 +73,7 @@ namespace Mail_Analytics
                     // not carry into this bind. X-AnchorMailbox is removed before it is added
                     // again because the header collection rejects a duplicate key; any failure
                     // there is ignored.
-                    if (ub.CheckImpersonation(vv4AJZ, email))
+                    if (dataCollection.CheckImpersonation(vv4AJZ, email))
                     {
                         vv4AJZ.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, email);
                         try
@@ -120,7 +120,7 @@ namespace Mail_Analytics
 
                                     if (folderlist.FindFolders(folderView).TotalCount > 0)
                                     {
-                                        RecursiveSubfolder(folderlist, ref allfolders);
+                                        dataCollection.GetSubFOlders(folderlist, ref allfolders);
                                     }
                                 }
                                 catch (Exception ex)
@@ -150,7 +150,7 @@ namespace Mail_Analytics
 
                                     if (folderlist.FindFolders(folderView).TotalCount > 0 && Valuestore.IsSubfoldersIncluded == true)
                                     {
-                                        RecursiveSubfolder(folderlist, ref allfolders);
+                                        dataCollection.GetSubFOlders(folderlist, ref allfolders);
                                     }
                                 }
                                 catch (Exception ex)
@@ -169,12 +169,12 @@ namespace Mail_Analytics
                             // left in them.
                             moreItems = true;
                             ItemsInFolder.Clear();
-                            GetAllItems(SearchFilter, f, ItemsInFolder, ref findResults, ref offset, pageSize, ref moreItems);
+                            findsetups(SearchFilter, f, ItemsInFolder, ref findResults, ref offset, pageSize, ref moreItems);
 
                             // If Items are available - Write the items
                             if (ItemsInFolder.Count != 0)
                             {
-                                ub.InsertSentitemsData(ItemsInFolder, grpMailbox, selectedOption, email, service, flag, Internal, f);
+                                dataCollection.GetDisGroupSendAsUserSentMails(ItemsInFolder, grpMailbox, selectedOption, email, service, flag, Internal, f);
                                 // flag is true only for the first batch that is written across the
                                 // whole run, not once per member.
                                 flag = false;
@@ -237,7 +237,7 @@ namespace Mail_Analytics
 
                     // For making the sending and Inbox uniformed end
 
-                    if (ub.CheckImpersonation(vv4AJZ, email))
+                    if (dataCollection.CheckImpersonation(vv4AJZ, email))
                     {
                         vv4AJZ.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, email);
                         try
@@ -278,7 +278,7 @@ namespace Mail_Analytics
 
                                     if ( folderlist.FindFolders(folderView).TotalCount > 0)
                                     {
-                                        RecursiveSubfolder(folderlist, ref allinboxfolders);
+                                        dataCollection.GetSubFOlders(folderlist, ref allinboxfolders);
                                     }
                                 }
                                 catch (Exception ex)
@@ -304,7 +304,7 @@ namespace Mail_Analytics
 
                                     if (folderlist.FindFolders(folderView).TotalCount > 0 && Valuestore.IsSubfoldersIncluded == true)
                                     {
-                                        RecursiveSubfolder(folderlist, ref allinboxfolders);
+                                        dataCollection.GetSubFOlders(folderlist, ref allinboxfolders);
                                     }
                                 }
                                 catch (Exception ex)
@@ -384,12 +384,12 @@ namespace Mail_Analytics
 
                                     SearchFilter inboxsearchfilter = new SearchFilter.SearchFilterCollection(LogicalOperator.And, searchFilterCollection);
 
-                                    GetAllItems(inboxsearchfilter, folderplist, ItemsInFolder, ref findResults, ref offset, pageSize, ref moreItems);
+                                    findsetups(inboxsearchfilter, folderplist, ItemsInFolder, ref findResults, ref offset, pageSize, ref moreItems);
                                 }
                                 // If Items are available - Write the items
                                 if (ItemsInFolder.Count != 0)
                                 {
-                                    ub.InsertInboxData(ItemsInFolder, memberName, email, service, grpMailbox, selectedOption, flag, Internal, folderplist, msgId);
+                                    dataCollection.CollectDistributionGroupMembersInboxMails(ItemsInFolder, memberName, email, service, grpMailbox, selectedOption, flag, Internal, folderplist, msgId);
                                 }
                             }
                             catch (Exception ex)
@@ -593,7 +593,7 @@ namespace Mail_Analytics
             string s = "";
             if (Valuestore.DBType == 1)
             {
-                if (!Common.DoesTableExistInDatabase(TableName, cn, ug, SQLitecn, Valuestore.DBType))
+                if (!Common.DoesTableExistInDatabase(TableName, cn, oledbconn, SQLitecn, Valuestore.DBType))
                 {
                     SqlCommand dc = new SqlCommand(string.Format("Create Table {0}([Shared Mailbox Name] nvarchar(Max),[Mail Type] nvarchar(Max),[From Address] nvarchar(Max),[To Address] nvarchar(Max),[CC] nvarchar(Max),[Sent Time] Datetime,[Subject] nvarchar(Max),[In Reply To] nvarchar(Max))", TableName), cn);
                     dc.ExecuteNonQuery();
@@ -610,7 +610,7 @@ namespace Mail_Analytics
             }
             else if (Valuestore.DBType == 2)
             {
-                if (!Common.DoesTableExistInDatabase(TableName, cn, ug, SQLitecn, Valuestore.DBType))
+                if (!Common.DoesTableExistInDatabase(TableName, cn, oledbconn, SQLitecn, Valuestore.DBType))
                 {
                     SQLiteCommand defCommand = new SQLiteCommand(string.Format("Create Table {0}([Shared Mailbox Name] nvarchar,[Mail Type] nvarchar,[From Address] nvarchar,[To Address] nvarchar,[CC] nvarchar,[Sent Time] Datetime,[Subject] nvarchar,[In Reply To] nvarchar)", TableName), SQLitecn);
                     defCommand.ExecuteNonQuery();

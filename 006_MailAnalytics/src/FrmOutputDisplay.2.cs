@@ -178,7 +178,7 @@ namespace Mail_Analytics
                 recordsTable = new DataTable();
                 foreach (string tableName in Tablenames)
                 {
-                    FillResponseReport(tableName, SessionIndex);
+                    GetDataFromDB(tableName, SessionIndex);
                 }
             }
         }
@@ -208,7 +208,7 @@ namespace Mail_Analytics
 
                 // Tablenames is assigned by this out parameter. Anything listed before the last
                 // entry does not take part in the query.
-                GetReportTablewithColumn(Valuestore.ReportId, Valuestore.ReportCategory, Valuestore.ReportName, out Tablenames);
+                ShowGridData(Valuestore.ReportId, Valuestore.ReportCategory, Valuestore.ReportName, out Tablenames);
 
                 UnmappedColumns = Tablenames.ToArray();
 
@@ -218,7 +218,7 @@ namespace Mail_Analytics
                 // table; any earlier entries are ignored. An empty list makes the index -1 and the
                 // lookup throws, which the outer catch logs.
                 string TableName = UnmappedColumns[i];
-                mappedcolumns = MappedColumn(UnmappedColumns[i], Valuestore.ReportId, Valuestore.ReportCategory);
+                mappedcolumns = GetFieldsForRecipientTableName(UnmappedColumns[i], Valuestore.ReportId, Valuestore.ReportCategory);
 
                 // This joins the mapped column names with commas. For example, A, B and C become
                 // "A,B,C". The emptiness check keeps a leading comma out of the result.
@@ -242,7 +242,7 @@ namespace Mail_Analytics
                     strQuery = "SELECT DISTINCT " + bindColumns.ToString() + " FROM " + TableName;
                     // The filter text is spliced into the WHERE clause as is. An empty filter
                     // selects the unfiltered form of each query.
-                    FilterQuery = GetTopSendReceiveQueryFilter(Valuestore.ReportId);
+                    FilterQuery = GetFilterQuery(Valuestore.ReportId);
                     if (string.IsNullOrEmpty(FilterQuery))
                         vy = false;
                     else
@@ -347,7 +347,7 @@ namespace Mail_Analytics
                     }
                     // The single-argument overload is used here. The grid and connections are not
                     // passed on for these reports.
-                    AnalyticsdataTable(strQuery);
+                    LoadExistingDataintoDataGrid(strQuery);
 
                 }
                 else if (Valuestore.ReportId == "mailinbound" || Valuestore.ReportId == "mailoutbound" || Valuestore.ReportId == "mailinoutbound" || Valuestore.ReportId == "Mails_ON_Nw_Hours" || Valuestore.ReportId == "Conversation_Reports")
@@ -361,7 +361,7 @@ namespace Mail_Analytics
                     // Mail growth reads recordsTable as already filled and produces chart data
                     // instead of a grid query. Conversation_Reports is excluded here but has
                     // already been taken by the branch above.
-                    GrowthChartTable = GetGrowthChartDataTable(recordsTable, TableName);
+                    GrowthChartTable = GetGrowthofAnalyticsfromDatatable(recordsTable, TableName);
                 }
                 else if (Valuestore.ReportId == "lbiRoomUsage")
                 {
@@ -369,7 +369,7 @@ namespace Mail_Analytics
                 }
                 else if (Valuestore.ReportId == "lbiRoomTopUsers")
                 {
-                    FillRoomTopUsersGrid(strQuery, Grid, connection, oledbconn, sqliteconn, Valuestore.DBType, TableName, bindColumns.ToString());
+                    FillTopUsersOnResourceMailbox(strQuery, Grid, connection, oledbconn, sqliteconn, Valuestore.DBType, TableName, bindColumns.ToString());
                 }
                 else
                 {
@@ -377,7 +377,7 @@ namespace Mail_Analytics
                     // with the filter wrapped in parentheses only when it is present.
                     strQuery = "SELECT DISTINCT " + bindColumns.ToString() + " FROM " + TableName;
 
-                    FilterQuery = GetTopSendReceiveQueryFilter(Valuestore.ReportId);
+                    FilterQuery = GetFilterQuery(Valuestore.ReportId);
                     if (string.IsNullOrEmpty(FilterQuery))
                         vy = false;
                     else
@@ -388,7 +388,7 @@ namespace Mail_Analytics
                         strQuery = string.Format("{0} WHERE ({1})", strQuery, FilterQuery);
                     }
 
-                    AnalyticsdataTable(strQuery, Grid, connection, oledbconn, sqliteconn, Valuestore.DBType, TableName, bindColumns.ToString());
+                    FillAnalyticsGrid(strQuery, Grid, connection, oledbconn, sqliteconn, Valuestore.DBType, TableName, bindColumns.ToString());
                 }
             }
             catch (Exception ex)
@@ -434,7 +434,7 @@ namespace Mail_Analytics
                 // grid.
                 if (Valuestore.DBType == 0)
                 {
-                    FilterQuery = GetTopSendReceiveQueryFilter(Valuestore.ReportId);
+                    FilterQuery = GetFilterQuery(Valuestore.ReportId);
                     if (string.IsNullOrEmpty(FilterQuery))
                         vy = false;
                     else
@@ -442,9 +442,9 @@ namespace Mail_Analytics
 
                     // recordsTable is passed by ref and may be replaced. The filtered copy below
                     // is what gets shown.
-                    GetRecordsFromStoredProc(TableName, oledbconn, FilterQuery, ref recordsTable);
+                    getRecordsFromMdb(TableName, oledbconn, FilterQuery, ref recordsTable);
 
-                    dtable = FilterRecordsTable(recordsTable);
+                    dtable = GetGroupedTableForResourceMailbox(recordsTable);
 
                     if (dtable != null)
                     {
@@ -489,15 +489,15 @@ namespace Mail_Analytics
                 }
                 else if (Valuestore.DBType == 1)
                 {
-                    FilterQuery = GetTopSendReceiveQueryFilter(Valuestore.ReportId);
+                    FilterQuery = GetFilterQuery(Valuestore.ReportId);
                     if (string.IsNullOrEmpty(FilterQuery))
                         vy = false;
                     else
                         vy = true;
 
-                    GetRecordsFromStoredProcSQL(TableName, connection, FilterQuery, ref recordsTable);
+                    getRecordsFromSql(TableName, connection, FilterQuery, ref recordsTable);
 
-                    dtable = FilterRecordsTable(recordsTable);
+                    dtable = GetGroupedTableForResourceMailbox(recordsTable);
 
                     if (dtable != null)
                     {
@@ -538,15 +538,15 @@ namespace Mail_Analytics
                 }
                 else if (Valuestore.DBType == 2)
                 {
-                    FilterQuery = GetTopSendReceiveQueryFilter(Valuestore.ReportId);
+                    FilterQuery = GetFilterQuery(Valuestore.ReportId);
                     if (string.IsNullOrEmpty(FilterQuery))
                         vy = false;
                     else
                         vy = true;
 
-                    GetRecordsFromStoredProcSQLite(TableName, sqliteconn, FilterQuery, ref recordsTable);
+                    getRecordsFromSqlite(TableName, sqliteconn, FilterQuery, ref recordsTable);
 
-                    dtable = FilterRecordsTable(recordsTable);
+                    dtable = GetGroupedTableForResourceMailbox(recordsTable);
 
                     if (dtable != null)
                     {

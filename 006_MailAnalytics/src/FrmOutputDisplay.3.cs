@@ -26,9 +26,9 @@ namespace Mail_Analytics
 				// is one row per mailbox, address and folder type combination.
 				var MailboxObject = dt.AsEnumerable().Select(row => new
 				{
-					MailboxName = row.Field<string>("MailboxName"),
-					EmailAddr = row.Field<string>("EmailAddr"),
-					FType = row.Field<string>("FType")
+					MailboxName = row.Field<string>("Mailbox Name"),
+					EmailAddr = row.Field<string>("Email Address"),
+					FType = row.Field<string>("Type")
 				}).Distinct();
 
 				//Adding Header
@@ -68,9 +68,9 @@ namespace Mail_Analytics
 								{
 									int temp = 0;
 									temp = (from DataRow row in dt.Rows
-											where (row["MailboxName"].ToString() == Mail.MailboxName &&
-											row["EmailAddr"].ToString() == Mail.EmailAddr &&
-											row["FType"].ToString() == Mail.FType && isTrueForTime(i, row)
+											where (row["Mailbox Name"].ToString() == Mail.MailboxName &&
+											row["Email Address"].ToString() == Mail.EmailAddr &&
+											row["Type"].ToString() == Mail.FType && isTrueForTime(i, row)
 											)
 											select row).Count<DataRow>();
 
@@ -116,9 +116,9 @@ namespace Mail_Analytics
 								{
 									int temp = 0;
 									temp = (from DataRow row in dt.Rows
-											where (row["MailboxName"].ToString() == Mail.MailboxName &&
-											row["EmailAddr"].ToString() == Mail.EmailAddr &&
-											row["FType"].ToString() == Mail.FType && isTrueForDay(day, row)
+											where (row["Mailbox Name"].ToString() == Mail.MailboxName &&
+											row["Email Address"].ToString() == Mail.EmailAddr &&
+											row["Type"].ToString() == Mail.FType && isTrueForDay(day, row)
 											)
 											select row).Count<DataRow>();
 									drow[day] = temp;
@@ -144,16 +144,16 @@ namespace Mail_Analytics
 							if (Valuestore.RecipientCollection.ContainsKey(Mail.EmailAddr.ToString()))
 							{
 								var datedetail = (from dr in dt.AsEnumerable()
-												 where (dr.Field<string>("MailboxName") == Mail.MailboxName &&
-												 dr.Field<string>("EmailAddr") == Mail.EmailAddr &&
-												 dr.Field<string>("FType") == Mail.FType)
+												 where (dr.Field<string>("Mailbox Name") == Mail.MailboxName &&
+												 dr.Field<string>("Email Address") == Mail.EmailAddr &&
+												 dr.Field<string>("Type") == Mail.FType)
 												 select new
 												 {
 													 // Keeps only the first 10 characters as the day key,
 													 // so any time part is dropped. A ReceivedDate
 													 // shorter than 10 characters throws, and the catch
 													 // below returns the rows built so far.
-													 ReceivedDate = dr.Field<string>("ReceivedDate").Substring(0, 10)
+													 ReceivedDate = dr.Field<string>("Received Date").Substring(0, 10)
 												 }).AsEnumerable();
 
 								// Without this, a day with several mails would get one output row
@@ -166,10 +166,10 @@ namespace Mail_Analytics
 										int totalmailcount = 0;
 
 										totalmailcount = (from DataRow row in dt.Rows
-														  where (row["MailboxName"].ToString() == Mail.MailboxName &&
-														  row["EmailAddr"].ToString() == Mail.EmailAddr &&
-														  row["FType"].ToString() == Mail.FType &&
-														  row["ReceivedDate"].ToString().Substring(0, 10) == Date.ReceivedDate.ToString()
+														  where (row["Mailbox Name"].ToString() == Mail.MailboxName &&
+														  row["Email Address"].ToString() == Mail.EmailAddr &&
+														  row["Type"].ToString() == Mail.FType &&
+														  row["Received Date"].ToString().Substring(0, 10) == Date.ReceivedDate.ToString()
 														  )
 														  select row).Count<DataRow>();
 
@@ -243,11 +243,11 @@ namespace Mail_Analytics
 										int totalmailcount = 0;
 
 										totalmailcount = (from DataRow row in dt.Rows
-														  where (row["MailboxName"].ToString() == Mail.MailboxName &&
-														  row["EmailAddr"].ToString() == Mail.EmailAddr &&
-														  row["FType"].ToString() == Mail.FType &&
-														  (DateTime.Parse(row["ReceivedDate"].ToString()) >= dtWeekStart &&
-														  DateTime.Parse(row["ReceivedDate"].ToString()) <= dtEndDate))
+														  where (row["Mailbox Name"].ToString() == Mail.MailboxName &&
+														  row["Email Address"].ToString() == Mail.EmailAddr &&
+														  row["Type"].ToString() == Mail.FType &&
+														  (DateTime.Parse(row["Received Date"].ToString()) >= dtWeekStart &&
+														  DateTime.Parse(row["Received Date"].ToString()) <= dtEndDate))
 														  select row).Count<DataRow>();
 
 										//insert it into dataTable
@@ -286,9 +286,9 @@ namespace Mail_Analytics
 							{
 								int totalmailcount = 0;
 								totalmailcount = (from DataRow row in dt.Rows
-												  where (row["MailboxName"].ToString() == fold.MailboxName &&
-												  row["EmailAddr"].ToString() == fold.EmailAddr &&
-												  row["FType"].ToString() == fold.FType
+												  where (row["Mailbox Name"].ToString() == fold.MailboxName &&
+												  row["Email Address"].ToString() == fold.EmailAddr &&
+												  row["Type"].ToString() == fold.FType
 												  )
 												  select row).Count<DataRow>();
 

@@ -10,25 +10,19 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-using Mail_Analytics.HelpData.XML;
 using Mail_Analytics.User_Control;
 using Microsoft.Win32;
 using PelveraTaskScheduler;
 using MailArchiver;
 using MailSuite.Support;
 using ExchangeMailExtractor;
-using Mail_Analytics.HelpData.Model;
 using System.Windows.Media.Animation;
-using static MailArchiver.ExchangeMailbox;
 using Pelvera.Office.Application.Logging;
 using System.Web.UI.WebControls;
-using static Vmms_SDK.VmmsCore_Script;
 using System.Web.Security.AntiXss;
 using System.Security.Principal;
-using Mail_Analytics.MailAnalyticsReport;
 using System.Globalization;
 using System.Security.Cryptography;
-using Vmms_SDK;
 
 
 namespace Mail_Analytics
@@ -91,15 +85,15 @@ namespace Mail_Analytics
             {
                 // The retrieve call replaces dtsource by ref, so the table passed in only survives
                 // when DBType is not 0, 1 or 2.
-                this.OleDbdatatableretrieve(StrReportId, oledbconn, FilterQuery, ref dtsource);
+                getRecordsFromMdb(StrReportId, oledbconn, FilterQuery, ref dtsource);
             }
             else if (Valuestore.DBType == 1)
             {
-                this.Sqldatatableretrieve(StrReportId, connection, FilterQuery, ref dtsource);
+                getRecordsFromSql(StrReportId, connection, FilterQuery, ref dtsource);
             }
             else if (Valuestore.DBType == 2)
             {
-                this.Sqlitedatatableretrieve(StrReportId, sqliteconn, FilterQuery, ref dtsource);
+                getRecordsFromSqlite(StrReportId, sqliteconn, FilterQuery, ref dtsource);
             }
             #endregion
             #region SessionIndex

@@ -93,7 +93,7 @@ namespace Mail_Analytics
                             // time.
                             if (!string.IsNullOrEmpty(EmailAddress))
                             {
-                                vx = GetTimeQueryForGroup();
+                                vx = GetAttachmentQuery();
 
                                 RoomReportQuery = string.Empty;
                                 // A query that already has a WHERE clause gets the email filter

@@ -591,7 +591,7 @@ namespace Mail_Analytics
                 {
                     // COLLATE NOCASE ends the statement, so it applies only to the last comparison
                     // in the WHERE clause, not to the whole query.
-                    selectQuery = string.Format("SELECT * FROM {0} where [Type] = '{1}' {2} COLLATE NOCASE", tablename, (lX4tNZ ?? string.Empty).Replace("'", "''"), filterCond);
+                    selectQuery = string.Format("SELECT * FROM {0} where [Type] = '{1}' {2} COLLATE NOCASE", tablename, (StrReportType ?? string.Empty).Replace("'", "''"), filterCond);
                 }
                   else if (Valuestore.ReportCategory == "lstResourceMailbox" && Valuestore.ReportId == "lbiRoomTopUsers")
                 {
@@ -651,7 +651,7 @@ namespace Mail_Analytics
 
                 if (Valuestore.ReportCategory == "lstMailGrowthReport" && Valuestore.ReportId != "Conversation_Reports")
                 {
-                    selectQuery = string.Format("SELECT * FROM {0} where [Type] = '{1}' {2}", tablename, (lX4tNZ ?? string.Empty).Replace("'", "''"), filterCond);
+                    selectQuery = string.Format("SELECT * FROM {0} where [Type] = '{1}' {2}", tablename, (StrReportType ?? string.Empty).Replace("'", "''"), filterCond);
                 }
                 else if (Valuestore.ReportCategory == "lstResourceMailbox" && Valuestore.ReportId == "lbiRoomTopUsers")
                 {
@@ -704,7 +704,7 @@ namespace Mail_Analytics
 
                 if (Valuestore.ReportCategory == "lstMailGrowthReport" && Valuestore.ReportId != "Conversation_Reports")
                 {
-                    selectQuery = string.Format("SELECT * FROM {0} where [Type] = '{1}' {2}", tablename, (lX4tNZ ?? string.Empty).Replace("'", "''"), filterCond);
+                    selectQuery = string.Format("SELECT * FROM {0} where [Type] = '{1}' {2}", tablename, (StrReportType ?? string.Empty).Replace("'", "''"), filterCond);
                 }
                   else if (Valuestore.ReportCategory == "lstResourceMailbox" && Valuestore.ReportId == "lbiRoomTopUsers")
                 {

@@ -13,7 +13,6 @@ using DataGridTextColumn = System.Windows.Controls.DataGridTextColumn;
 using DataGrid = System.Windows.Controls.DataGrid;
 using UserControl = System.Windows.Controls.UserControl;
 using ProgressBar = System.Windows.Controls.ProgressBar;
-using ProgressBarStyle = System.Windows.Controls.ProgressBarStyle;
 
 
 namespace Mail_Analytics
@@ -43,7 +42,7 @@ namespace Mail_Analytics
 
                             vx.Append(" AND (");
 
-                            foreach (MainWindow.AttachmentFileName obj in ReportDisplay.lstAttachmentfileDetails)
+                            foreach (MailSuite.Support.AttachmentFileName obj in ReportDisplay.lstAttachmentfileDetails)
                             {
                                 string queryStr = string.Empty;
                                 // AtchCondition is used with ToLower() and no null check, so a
@@ -541,10 +540,10 @@ namespace Mail_Analytics
 
         protected override void Dispose(bool disposing)
         {
-            // Only yvjqFZ is disposed here, before the base Form disposes its controls.
-            if (disposing && (yvjqFZ != null))
+            // Only components is disposed here, before the base Form disposes its controls.
+            if (disposing && (components != null))
             {
-                yvjqFZ.Dispose();
+                components.Dispose();
             }
             base.Dispose(disposing);
         }
@@ -561,7 +560,7 @@ namespace Mail_Analytics
             this.label2 = new System.Windows.Forms.Label();
             this.label1 = new System.Windows.Forms.Label();
             this.wb = new System.ComponentModel.BackgroundWorker();
-            this.H65UrZ = new System.Windows.Forms.Label();
+            this.label4 = new System.Windows.Forms.Label();
             this.SuspendLayout();
             // 
             // label3
@@ -608,17 +607,17 @@ namespace Mail_Analytics
             // 
             this.wb.WorkerReportsProgress = true;
             this.wb.WorkerSupportsCancellation = true;
-            this.wb.DoWork += new System.ComponentModel.DoWorkEventHandler(this.wd);
-            this.wb.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.tD9poZ);
+            this.wb.DoWork += new System.ComponentModel.DoWorkEventHandler(this.wb_DoWork);
+            this.wb.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.wb_RunWorkerCompleted);
             // 
             // label4
             // 
-            this.H65UrZ.AutoSize = true;
-            this.H65UrZ.Location = new System.Drawing.Point(14, 8);
-            this.H65UrZ.Name = "label4";
-            this.H65UrZ.Size = new System.Drawing.Size(175, 13);
-            this.H65UrZ.TabIndex = 16;
-            this.H65UrZ.Text = "Checking report data from last run...";
+            this.label4.AutoSize = true;
+            this.label4.Location = new System.Drawing.Point(14, 8);
+            this.label4.Name = "label4";
+            this.label4.Size = new System.Drawing.Size(175, 13);
+            this.label4.TabIndex = 16;
+            this.label4.Text = "Checking report data from last run...";
             // 
             // FrmOutputDisplay
             // 
@@ -631,7 +630,7 @@ namespace Mail_Analytics
             this.Controls.Add(this.button1);
             this.Controls.Add(this.label2);
             this.Controls.Add(this.label1);
-            this.Controls.Add(this.H65UrZ);
+            this.Controls.Add(this.label4);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
             this.MaximizeBox = false;
             this.MinimizeBox = false;
@@ -639,7 +638,7 @@ namespace Mail_Analytics
             this.ShowInTaskbar = false;
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
             this.Text = "FrmOutputDisplay";
-            this.Load += new System.EventHandler(this.wc);
+            this.Load += new System.EventHandler(this.FrmOutputDisplay_Load);
             this.ResumeLayout(false);
             this.PerformLayout();
         }

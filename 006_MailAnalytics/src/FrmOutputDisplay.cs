@@ -112,7 +112,7 @@ namespace Mail_Analytics
 
             }
 
-            PopulateDataGrid(this.dgvExchangeReports);
+            BuildAnalyticsQuery(this.dgvExchangeReports);
 
         }
         void wb_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
@@ -181,7 +181,7 @@ namespace Mail_Analytics
                             // columns from an earlier binding do not stay next to the new ones.
                             DataGridConversationsummary.Columns.Clear();
                             DataGridConversationsummary.ItemsSource = null;
-                            AddColumnHeader(DataGridConversationsummary, recordsTable);
+                            AddcolumnstoDataGrid(DataGridConversationsummary, recordsTable);
                             DataGridConversationsummary.ItemsSource = recordsTable.DefaultView;
 
                         }));
@@ -191,7 +191,7 @@ namespace Mail_Analytics
                 {
                     DataGridConversationsummary.Columns.Clear();
                     DataGridConversationsummary.ItemsSource = null;
-                    AddColumnHeader(DataGridConversationsummary, recordsTable);
+                    AddcolumnstoDataGrid(DataGridConversationsummary, recordsTable);
                     DataGridConversationsummary.ItemsSource = recordsTable.DefaultView;
 
                 }

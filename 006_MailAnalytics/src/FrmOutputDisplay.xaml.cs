@@ -62,8 +62,8 @@ namespace Mail_Analytics
                         vy = true;
                     // recordsTable is a shared field filled by reference; ConvertDataTable then
                     // builds the table the grid binds to.
-                    ExecuteReader(Organization_Name, _oleDBConnection, FilterQuery, ref recordsTable);
-                    dtTable = ConvertDataTable(recordsTable);
+                    getRecordsFromMdb(Organization_Name, _oleDBConnection, FilterQuery, ref recordsTable);
+                    dtTable = GetGroupedTableForTopUsersUsage(recordsTable);
                     // When conversion returns null no columns are built, but the bind below still
                     // reads dtTable.DefaultView, and the exception that follows is caught and
                     // logged.
@@ -148,8 +148,8 @@ namespace Mail_Analytics
                         vy = false;
                     else
                         vy = true;
-                    ExecuteReader(Organization_Name, _sqlconnection, FilterQuery, ref recordsTable);
-                    dtTable = ConvertDataTable(recordsTable);
+                    getRecordsFromSql(Organization_Name, _sqlconnection, FilterQuery, ref recordsTable);
+                    dtTable = GetGroupedTableForTopUsersUsage(recordsTable);
                     if (dtTable != null)
                     {
                         if (this.InvokeRequired)
@@ -218,8 +218,8 @@ namespace Mail_Analytics
                         vy = false;
                     else
                         vy = true;
-                    ExecuteReader(Organization_Name, _sqliteConnection, FilterQuery, ref recordsTable);
-                    dtTable = ConvertDataTable(recordsTable);
+                    getRecordsFromSqlite(Organization_Name, _sqliteConnection, FilterQuery, ref recordsTable);
+                    dtTable = GetGroupedTableForTopUsersUsage(recordsTable);
                     if (dtTable != null)
                     {
                         if (this.InvokeRequired)
@@ -309,7 +309,7 @@ namespace Mail_Analytics
         /// The dgvExchangeReports parameter shadows the form's field, so every step here works on
         /// the grid the caller passes in.
         /// </summary>
-        void FillAnalyticsGrid(string serverName, System.Windows.Controls.DataGrid dgvExchangeReports, SqlConnection _sqlconnection, OleDbConnection _oleDBConnection, SQLiteConnection _sqliteConnection, short serverType, string Organization_Name, string Email_Address)
+        void FillExchangeReportGrid(string serverName, System.Windows.Controls.DataGrid dgvExchangeReports, SqlConnection _sqlconnection, OleDbConnection _oleDBConnection, SQLiteConnection _sqliteConnection, short serverType, string Organization_Name, string Email_Address)
         {
             if (this.InvokeRequired)
             {
@@ -347,10 +347,10 @@ namespace Mail_Analytics
                         vy = false;
                     else
                         vy = true;
-                    ExecuteReader(Organization_Name, _oleDBConnection, FilterQuery, ref recordsTable);
+                    getRecordsFromMdb(Organization_Name, _oleDBConnection, FilterQuery, ref recordsTable);
                     // The OleDb branch converts the rows through OLEFillConvertDataTable rather
                     // than ConvertDataTable.
-                    dtTable = OLEFillConvertDataTable(recordsTable);
+                    dtTable = oLEFC(recordsTable);
                     if (dtTable != null)
                     {
                         if (this.InvokeRequired)
@@ -444,7 +444,7 @@ namespace Mail_Analytics
                     else
                         vy = true;
 
-                    ExecuteReader(Organization_Name, _sqlconnection, FilterQuery, ref recordsTable);
+                    getRecordsFromSql(Organization_Name, _sqlconnection, FilterQuery, ref recordsTable);
                     // Only the three traffic reports can take the grouped Summary path; every
                     // other report, and these three in any other TrafficView, fall through to the
                     // flat conversion below.
@@ -457,7 +457,7 @@ namespace Mail_Analytics
                                 // ConvertGroupedDataTable produces the summary shape of
                                 // recordsTable; its columns replace the flat report columns for
                                 // this view.
-                                dtTable = ConvertGroupedDataTable(recordsTable);
+                                dtTable = GetSummarizedGridViewDatasFromDataTable(recordsTable);
                                 if (this.InvokeRequired)
                                 {
                                     this.Invoke(new MethodInvoker(
@@ -570,7 +570,7 @@ namespace Mail_Analytics
                     }
                     // This line is reached for non-traffic reports and for traffic reports outside
                     // the Summary view.
-                    dtTable = OLEFillConvertDataTable(recordsTable);
+                    dtTable = oLEFC(recordsTable);
                     if (dtTable != null)
                     {
                         if (this.InvokeRequired)
@@ -677,14 +677,14 @@ namespace Mail_Analytics
 
                     // The SQLite branch mirrors the SQL Server branch step for step and differs
                     // only in the connection passed to ExecuteReader.
-                    ExecuteReader(Organization_Name, _sqliteConnection, FilterQuery, ref recordsTable);
+                    getRecordsFromSqlite(Organization_Name, _sqliteConnection, FilterQuery, ref recordsTable);
                     if (Valuestore.ReportId == "mailinbound" || Valuestore.ReportId == "mailoutbound" || Valuestore.ReportId == "mailinoutbound")
                     {
                         if (TrafficView == "Summary")
                         {
                             try
                             {
-                                dtTable = ConvertGroupedDataTable(recordsTable);
+                                dtTable = GetSummarizedGridViewDatasFromDataTable(recordsTable);
                                 if (this.InvokeRequired)
                                 {
                                     this.Invoke(new MethodInvoker(
@@ -782,7 +782,7 @@ namespace Mail_Analytics
                             }
                         }
                     }
-                    dtTable = OLEFillConvertDataTable(recordsTable);
+                    dtTable = oLEFC(recordsTable);
                     if (dtTable != null)
                     {
                         if (this.InvokeRequired)

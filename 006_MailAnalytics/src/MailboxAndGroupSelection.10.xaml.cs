@@ -352,7 +352,7 @@ namespace Mail_Analytics
 				{
 					if (!string.IsNullOrEmpty(Filename))
 					{
-						MainWindow.AttachmentFileName itemAttachmentFileName = new MainWindow.AttachmentFileName
+						MailSuite.Support.AttachmentFileName itemAttachmentFileName = new MailSuite.Support.AttachmentFileName
 						{
 							Tag = FinalValue,
 							AtchCondition = Condn,
@@ -491,7 +491,7 @@ namespace Mail_Analytics
 				Image img = sender as Image;
 				FindtxtScroll_Value = img.Tag.ToString();
 
-				var iItemSelectedCollection = (from MainWindow.AttachmentFileName iItem in User_Control.ReportDisplay.lstAttachmentfileDetails
+				var iItemSelectedCollection = (from MailSuite.Support.AttachmentFileName iItem in User_Control.ReportDisplay.lstAttachmentfileDetails
 											   where iItem.Tag.Contains(FindtxtScroll_Value)
 											   select iItem);
 

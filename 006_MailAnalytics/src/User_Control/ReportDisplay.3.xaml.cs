@@ -343,7 +343,7 @@ namespace Mail_Analytics.User_Control
                         wpLwLZ.Visibility = Visibility.Collapsed;
                         // When there are no rows but export is visible, kesz7Z is disabled here,
                         // while the generic branch below leaves it enabled.
-                        if (FrmOutputDisplay.ExportButtonVisible)
+                        if (FrmOutputDisplay.vy)
                         {
                             pYXsvZ.Visibility = Visibility.Visible;
                             kesz7Z.IsEnabled = false;
@@ -385,7 +385,7 @@ namespace Mail_Analytics.User_Control
                         awy.Visibility = Visibility.Visible;
                         wpLwLZ.Visibility = Visibility.Collapsed;
                         axt.Visibility = Visibility.Visible;
-                        if (FrmOutputDisplay.ExportButtonVisible)
+                        if (FrmOutputDisplay.vy)
                         {
                             pYXsvZ.Visibility = Visibility.Visible;
                             kesz7Z.IsEnabled = true;
@@ -404,7 +404,7 @@ namespace Mail_Analytics.User_Control
                     {
                         axf.Visibility = Visibility.Visible;
                         axt.Visibility = Visibility.Visible;
-                        if (FrmOutputDisplay.ExportButtonVisible)
+                        if (FrmOutputDisplay.vy)
                         {
                             pYXsvZ.Visibility = Visibility.Visible;
                         }

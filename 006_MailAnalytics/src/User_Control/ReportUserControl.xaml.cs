@@ -6,10 +6,8 @@ using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using Mail_Analytics.Classes;
 using Microsoft.Win32;
 using System.Windows.Forms;
-using Exporting=MailSuite.Exporting;
 using MailArchiver;
 using System.Net.Mail;
 using System.Net.Mime;
@@ -23,8 +21,6 @@ using DataColumn = System.Data.DataColumn;
 using System.Dynamic;
 using Mail_Analytics.User_Control;
 using System.Security.Policy;
-using Mail_Analytics.Mail_To_Html;
-using Mail_Analytics.Utilities;
 namespace Mail_Analytics.User_Control
 {
     /// <summary>
@@ -46,11 +42,11 @@ namespace Mail_Analytics.User_Control
         /// instances until cleared explicitly.
         /// </summary>
         public static List<MainWindow.RecipientsName> lstRecipientsCollDetails = new List<MainWindow.RecipientsName>();
-        public static List<MainWindow.AttachmentFileName> lstAttachmentfileDetails = new List<MainWindow.AttachmentFileName>();
+        public static List<MailSuite.Support.AttachmentFileName> lstAttachmentfileDetails = new List<MailSuite.Support.AttachmentFileName>();
         /// <summary>
         /// Kept separate from lstAttachmentfileDetails so attachments from mails outside working
         /// hours can be listed on their own.
         /// </summary>
-        public static List<MainWindow.AttachmentFileName> lstAttachmentfileDetailsForMailsOnNonWorkingHours = new List<MainWindow.AttachmentFileName>();
+        public static List<MailSuite.Support.AttachmentFileName> lstAttachmentfileDetailsForMailsOnNonWorkingHours = new List<MailSuite.Support.AttachmentFileName>();
     }
 }
