@@ -1,4 +1,4 @@
-using MigratePermission;
+using SPOnlineReporter.RecipientPickers;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -4,6 +4,7 @@ using System.Xml.Linq;
 using System.Data;
 using System.Linq;
 using SPOnlineReporter;
+using SPOnlineReporter.RecipientPickers;
 using System.Windows.Forms;
 using System.ComponentModel;
 using MailSuite.Support;

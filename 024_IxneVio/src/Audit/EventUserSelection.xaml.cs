@@ -419,7 +419,7 @@ namespace IxneVio.Audit
             string MethodName = "btnAddSite_Click";
             try
             {
-                SiteListPicker Ospl = new SiteListPicker("Sites");
+                SPOnlineReporter.SiteListDialogPicker Ospl = new SPOnlineReporter.SiteListDialogPicker("Sites", string.Empty, null);
                 Ospl.Owner = System.Windows.Application.Current.MainWindow; ;
                 Ospl.ShowDialog();
             }

@@ -1,5 +1,6 @@
 using MailSuite.Support;
 using SPOnlineReporter;
+using SPOnlineReporter.RecipientPickers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,6 +24,7 @@ using System.Xml.Serialization;
 using System.Xml.Linq;
 using MailboxPermission;
 using MailExport;
+using ProfileManager = MailExport.ProfileManager;
 
 namespace IxneVio.Audit
 {

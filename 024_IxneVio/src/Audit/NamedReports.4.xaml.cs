@@ -1,6 +1,7 @@
 namespace IxneVio.Audit
 {
     using MailSuite.Support;
+    using BarSeriesAxis = Mail_Analytics.User_Control.BarSeriesAxis;
     using System.Windows.Controls.DataVisualization.Charting;
     using System.Data.SQLite;
     using System.Collections.Generic;

@@ -18,6 +18,7 @@ using Pelvera.Office.Application.Windows;
 using System.Collections;
 using System.ComponentModel.Design;
 using System.Windows.Controls.DataVisualization.Charting;
+using BarSeriesAxis = Mail_Analytics.User_Control.BarSeriesAxis;
 using System.Data.SqlTypes;
 using System.Windows.Markup;
 using System.Windows.Threading;

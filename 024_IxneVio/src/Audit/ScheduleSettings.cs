@@ -14,7 +14,7 @@ namespace IxneVio.Audit
         /// Defaults to all twelve months, joined by " | ", and is handed to SelectMonths as the
         /// starting selection.
         /// </summary>
-        private string _selectedMonths = "JANUARY | FEBRUARY | MARCH | APRIL | MAY | JUNE | JULY | AUGUST | SEPTEMBER | OCTOBER | NOVEMBER | DECEMBER";
+        internal string _selectedMonths = "JANUARY | FEBRUARY | MARCH | APRIL | MAY | JUNE | JULY | AUGUST | SEPTEMBER | OCTOBER | NOVEMBER | DECEMBER";
 
 
         public ScheduleSettings()

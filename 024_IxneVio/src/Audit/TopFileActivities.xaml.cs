@@ -315,7 +315,7 @@ namespace IxneVio.Audit
             try
             {
                 // Opened modally and owned by the main window. Its result is not read here.
-                SiteListPicker sitelist = new SiteListPicker("Sites");
+                SPOnlineReporter.SiteListDialogPicker sitelist = new SPOnlineReporter.SiteListDialogPicker("Sites", string.Empty, null);
                 sitelist.Owner = Application.Current.MainWindow;
                 sitelist.ShowDialog();
             }

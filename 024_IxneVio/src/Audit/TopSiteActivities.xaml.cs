@@ -259,7 +259,7 @@ namespace IxneVio.Audit
             {
                 // The picker is owned by the main window, not this dialog, so it centres on and
                 // stays above that window.
-                SiteListPicker lstPickerWindow = new SiteListPicker("Sites");
+                SPOnlineReporter.SiteListDialogPicker lstPickerWindow = new SPOnlineReporter.SiteListDialogPicker("Sites", string.Empty, null);
                 lstPickerWindow.Owner = Application.Current.MainWindow;
                 lstPickerWindow.ShowDialog();
             }

@@ -252,7 +252,7 @@ namespace IxneVio.Audit
             string strFunctionName = "btnAddSite_Click";
             try
             {
-                SiteListPicker siteListPicker = new SiteListPicker("Sites");
+                SPOnlineReporter.SiteListDialogPicker siteListPicker = new SPOnlineReporter.SiteListDialogPicker("Sites", string.Empty, null);
                 
                 siteListPicker.Owner =  System.Windows.Application.Current.MainWindow;
                 siteListPicker.ShowDialog();

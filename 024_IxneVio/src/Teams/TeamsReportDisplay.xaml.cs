@@ -11,6 +11,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using Mail_Analytics;
+using BarSeriesAxis = Mail_Analytics.User_Control.BarSeriesAxis;
 using Pelvera.Office.Application.Logging;
 using Pelvera.Office.Application.UI;
 using static Mail_Analytics.AnalyticsDataCollection;
@@ -2308,9 +2309,9 @@ namespace IxneVio.Teams
             try
             {
                 ExportAnalyitcsExch export = new ExportAnalyitcsExch();
-                OverwriteCondition options = OverwriteCondition.Overwrite;
+                Mail_Analytics.OverwriteCondition options = Mail_Analytics.OverwriteCondition.overwrite;
 
-                options = OverwriteCondition.Overwrite;
+                options = Mail_Analytics.OverwriteCondition.overwrite;
 
                 bool activate = false;
 

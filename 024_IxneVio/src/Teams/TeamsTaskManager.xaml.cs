@@ -15,6 +15,7 @@ using System.Windows.Forms;
 using Application = System.Windows.Application;
 using SPOnlineReporter;
 using MailExport;
+using CopyTask = MailExport.CopyTask;
 using Pelvera.Office.Application.Logging;
 using Pelvera.Office.Application;
 using System.Reflection;
