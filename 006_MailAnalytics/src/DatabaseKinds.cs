@@ -48,6 +48,23 @@ namespace Mail_Analytics
         SQLite = DBType.SQLite
     }
 
+    public enum DBTypes : short
+    {
+        MSACCESS = DBType.Access,
+        SQLSERVER = DBType.SQLServer,
+        SQLITE = DBType.SQLite
+    }
+
+    // The kind of a report column, as the filter dialog reads it from the database
+    // (GetDataTypeForFieldName): text, number, date or yes/no.
+    public enum FilterDataTypes : short
+    {
+        TEXT = 0,
+        NUMERIC = 1,
+        DATETIME = 2,
+        BOOLEAN = 3
+    }
+
     public static class Converters
     {
         public static class DBConnection

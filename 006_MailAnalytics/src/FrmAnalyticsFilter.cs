@@ -24,7 +24,7 @@ namespace Mail_Analytics
 		string MysquleryHrFilter = string.Empty;
         List<string> selectedColumnsList = new List<string>();
         public string strAttchSizeLimits = string.Empty;
-        public List<MainWindow.RecipientsName> lstRecipientsCollDetails = new List<MainWindow.RecipientsName>();
+        public List<RecipientsName> lstRecipientsCollDetails = new List<RecipientsName>();
         public List<MailSuite.Support.AttachmentFileName> lstAttachmentfileDetails = new List<MailSuite.Support.AttachmentFileName>();
         public List<string> lstAttchFileExtension = new List<string>();
         public string strVolumeSizeRangeDistribution = string.Empty;

@@ -438,7 +438,7 @@ namespace Mail_Analytics
                     // skipped.
                     if (User_Control.ReportDisplay.lstRecipientsCollDetails.Count > 0)
                     {
-                        foreach (MainWindow.RecipientsName recipsName in User_Control.ReportDisplay.lstRecipientsCollDetails)
+                        foreach (RecipientsName recipsName in User_Control.ReportDisplay.lstRecipientsCollDetails)
                         {
                             string recipientType = recipsName.RecipientType;
                             string condition = recipsName.Condition;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 
-using static Mail_Analytics.MainWindow;
 using Microsoft.Exchange.WebServices.Data;
 using ExchangeMailExtractor;
 

@@ -421,7 +421,7 @@ namespace Mail_Analytics
 						{
 							string dgRowCollection = $"{item.itemFieldValue}{item.itemoperatorValue}{item.advValue}";
 							string AtchDelImage = @"..\Images\Delete.png";
-							MainWindow.RecipientsName itemRecipientsName = new MainWindow.RecipientsName
+							RecipientsName itemRecipientsName = new RecipientsName
 							{
 								Tag = dgRowCollection,
 								RecipientType = item.itemFieldValue,
@@ -459,7 +459,7 @@ namespace Mail_Analytics
 
 				// Matching uses Contains rather than equality, so a click also removes every entry
 				// whose key contains the clicked key as a substring.
-				var iItemSelectedCollection1 = (from MainWindow.RecipientsName iItem in User_Control.ReportDisplay.lstRecipientsCollDetails
+				var iItemSelectedCollection1 = (from RecipientsName iItem in User_Control.ReportDisplay.lstRecipientsCollDetails
 												where iItem.Tag.Contains(FindtxtScroll_Value)
 												select iItem);
 

@@ -379,7 +379,7 @@ namespace Mail_Analytics.Conversation_UserControl
                 // This must run before rq: with isExportBool true, WaitToLoad rebuilds the detail
                 // table and assigns it to recordscollection, which is what gets exported.
                 WaitToLoad();
-                exchexport.rq(recordscollection, filename, overwritecondition, ReportType, isvssEval, "",selecteditemname,PeriodlblContentControl.Content, Timelblcontent.Content );
+                exchexport.ResponseTimeExporttoLocal(recordscollection, filename, overwritecondition, ReportType, isvssEval, "",selecteditemname,PeriodlblContentControl.Content, Timelblcontent.Content );
 
             }
             catch (Exception ex)

@@ -1,5 +1,4 @@
 using Microsoft.Exchange.WebServices.Data;
-using MsO365;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -386,7 +385,7 @@ namespace Mail_Analytics.User_Control
 
                 // ToTable copies the DataView, so any row filter and sort currently applied to the
                 // view carry into the email.
-                DataTable dt = (this.vjIBwZ.ItemsSource as System.Data.DataView).ToTable();
+                DataTable dt = (this.dgvExchangeReports.ItemsSource as System.Data.DataView).ToTable();
                 // Columns are removed from a copy while the loop walks the original's column
                 // collection. Removing from the collection being enumerated would throw.
                 DataTable dtCopy = dt.Copy();
@@ -444,31 +443,31 @@ namespace Mail_Analytics.User_Control
                 if (result == System.Windows.Forms.DialogResult.OK && (filterCount > 0 || sFilter == true))
                 {
                     FrmOutputDisplay discreteDataView = new FrmOutputDisplay();
-                    discreteDataView.TrafficView = ISKG0;
+                    discreteDataView.TrafficView = reportType;
                     // ItemsSource is cleared before the control is handed over, so the display
                     // form fills it in and the old rows are not shown meanwhile.
-                    vjIBwZ.ItemsSource = null;
-                    discreteDataView.dgvExchangeReports = vjIBwZ;
+                    dgvExchangeReports.ItemsSource = null;
+                    discreteDataView.dgvExchangeReports = dgvExchangeReports;
                     discreteDataView.ShowDialog();
 
                     string FilterQuery = discreteDataView.FilterQuery;
                     discreteDataView.Dispose();
 
-                    System.Data.DataView dataView = vjIBwZ.ItemsSource as System.Data.DataView;
+                    System.Data.DataView dataView = dgvExchangeReports.ItemsSource as System.Data.DataView;
                     // The chart table is taken from DefaultView, so it holds only the rows the
                     // current view filter lets through.
                     dtChartTable = dataView.Table.DefaultView.ToTable();
                     // The handler is detached while the index is reset, so the chart is not
                     // redrawn with the old chart type. Chartview below does the single redraw.
-                    ynpODZ.SelectionChanged -= cmbChartType_SelectionChanged;
-                    ynpODZ.SelectedIndex = 0;
-                    ynpODZ.SelectionChanged += cmbChartType_SelectionChanged;
+                    ChartTypeDisplay.SelectionChanged -= ChartTypeDisplay_SelectionChanged;
+                    ChartTypeDisplay.SelectedIndex = 0;
+                    ChartTypeDisplay.SelectionChanged += ChartTypeDisplay_SelectionChanged;
                     wpLwLZ.Visibility = Visibility.Collapsed;
                     // Raising the click events runs those buttons' handlers as if the user had
                     // pressed them. Both run before Chartview.
-                    awv.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
-                    nrDKk.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
-                    Chartview();
+                    BtnOverview.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
+                    OverView.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
+                    LoadAnalyticsChartData();
                     // The indicator is visible only when the display form returned a non-empty
                     // filter query.
                     if (!string.IsNullOrEmpty(FilterQuery))
@@ -528,9 +527,9 @@ namespace Mail_Analytics.User_Control
                     // window without a selection leaves the current report as it is.
                     if (mainwindow.Recipientcollection != null && mainwindow.Recipientcollection.Count > 0)
                     {
-                        awq = false;
+                        blnIsLoaded = false;
                         MailSuite.Support.Valuestore.RecipientCollection = mainwindow.Recipientcollection;
-                        LoadContent();
+                        MailAnalyticsInputdetails();
                     }
                 }
                 else if (strReportCategory == "lstResourceMailbox" || strReportId == "Conversation_Reports" || strReportCategory == "group_traffic_logs")
@@ -539,13 +538,13 @@ namespace Mail_Analytics.User_Control
                 }
                 else
                 {
-                    LoadContent();
+                    MailAnalyticsInputdetails();
                 }
-                // awq is reset on every path, including when the selection window was dismissed.
-                awq = false;
+                // blnIsLoaded is reset on every path, including when the selection window was dismissed.
+                blnIsLoaded = false;
                 // The displayed timestamp comes from the last data collection, so after a
                 // cancelled refresh it still shows the earlier run.
-                Zx2yPZ.Text = AnalyticsDataCollection.dateCollectionTime.ToString();
+                date.Text = AnalyticsDataCollection.dateCollectionTime.ToString();
             }
             catch(Exception ex)
             {

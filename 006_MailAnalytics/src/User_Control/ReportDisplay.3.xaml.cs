@@ -12,7 +12,6 @@ using System.Windows.Controls.DataVisualization.Charting;
 using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Media;
-using Mail_Analytics.Source;
 using System.Xml.Linq;
 using static Pelvera.Office.Application.Logging.ErrorLog;
 using System.Security.Principal;
@@ -380,7 +379,7 @@ namespace Mail_Analytics.User_Control
                 }
                 else
                 {
-                    if (vjIBwZ.Items.Count == 0)
+                    if (dgvExchangeReports.Items.Count == 0)
                     {
                         awy.Visibility = Visibility.Visible;
                         wpLwLZ.Visibility = Visibility.Collapsed;
@@ -495,11 +494,11 @@ namespace Mail_Analytics.User_Control
             {
                 // Columns are cleared first and rebuilt only from the checked items, in picker
                 // order. Unchecked columns therefore disappear from the grid.
-                vjIBwZ.Columns.Clear();
+                dgvExchangeReports.Columns.Clear();
                 GetSelectedItems();
                 // The copy is not used further. The grid keeps its existing ItemsSource, and the
                 // columns rebound below read from it.
-                DataTable dt = (DataTable)((DataView)vjIBwZ.ItemsSource).Table.Copy();
+                DataTable dt = (DataTable)((DataView)dgvExchangeReports.ItemsSource).Table.Copy();
                 
                 foreach (string colName in selectedColumns)
                 {
@@ -536,7 +535,7 @@ namespace Mail_Analytics.User_Control
                             // The binding uses the raw column name, and only the header replaces
                             // underscores with spaces.
                             dtcol.Header = colName.Replace('_', ' ');
-                            vjIBwZ.Columns.Add(dtcol);
+                            dgvExchangeReports.Columns.Add(dtcol);
                         }
                     }
                     catch (Exception err)
@@ -765,57 +764,57 @@ namespace Mail_Analytics.User_Control
                 selectedFolders.Clear();
                 selectedFolders.Add(aya.Text);
 
-                // axj starts collapsed and is shown only by the cases that need it. An unknown
+                // ChartSelectionPanel starts collapsed and is shown only by the cases that need it. An unknown
                 // report ID leaves it collapsed and draws nothing.
-                axj.Visibility = Visibility.Collapsed;
-                awv.Visibility = Visibility.Visible;
+                ChartSelectionPanel.Visibility = Visibility.Collapsed;
+                BtnOverview.Visibility = Visibility.Visible;
                 switch (strReportId)
                 {
                     case "mailinbound":
                     case "mailoutbound":
                     case "mailinoutbound":
                         wpLwLZ.Visibility = Visibility.Visible;
-                        axj.Visibility = Visibility.Visible;
-                        // ISKG0 equal to "Summary" picks the summary chart. Any other value,
+                        ChartSelectionPanel.Visibility = Visibility.Visible;
+                        // reportType equal to "Summary" picks the summary chart. Any other value,
                         // including null, gives the distribution chart.
-                        if (ISKG0 == "Summary")
+                        if (reportType == "Summary")
                         {
-                            InboundSummaryMailReport();
+                            SummarizedTimeDataGridSummaryView();
                         }
 
                         else
                         {
-                            MapDistributionMailReport();
+                            SummarizedTimeDataGrid();
                         }
                         break;
 
                     case "Mails_ON_Nw_Hours":
                         wpLwLZ.Visibility = Visibility.Visible;
-                        axj.Visibility = Visibility.Visible;
-                        MailsonNonWorkingHoursChart();
+                        ChartSelectionPanel.Visibility = Visibility.Visible;
+                        SummarizedTimeDataGrid();
                         break;
 
                     case "MA2":
                         wpLwLZ.Visibility = Visibility.Visible;
-                        MailSizeMetricsbyMailFolderChart();
+                        GetMailVolumeSizeRangeChart();
                         break;
 
                     case "MA5":
                         wpLwLZ.Visibility = Visibility.Visible;
-                        PrincipalFloodsGraphChart();
+                        GetFolderNameChart();
                         break;
 
                     case "MA6":
                         wpLwLZ.Visibility = Visibility.Visible;
-                        FloodRisksPerWeekChart();
+                        GetFolderNameChart();
                         break;
 
                     case "MA7":
                         wpLwLZ.Visibility = Visibility.Visible;
-                        axj.Visibility = Visibility.Visible;
+                        ChartSelectionPanel.Visibility = Visibility.Visible;
                         // Both charts are drawn one after the other on the same chart control.
-                        YearwiseDetailReport();
-                        MapDistributionMailReport();
+                        getAnalyticsby();
+                        SummarizedTimeDataGrid();
                         break;
 
 
@@ -825,12 +824,12 @@ namespace Mail_Analytics.User_Control
                     case "MA10":
                     case "MA11":
                     case "MAS2":
-                        // These reports hide axn, Z8j6d and aya, so no folder choice is offered.
-                        axn.Visibility = Visibility.Collapsed;
+                        // These reports hide ChartHeader, Z8j6d and aya, so no folder choice is offered.
+                        ChartHeader.Visibility = Visibility.Collapsed;
                         wpLwLZ.Visibility = Visibility.Visible;
                         Z8j6d.Visibility = Visibility.Collapsed;
                         aya.Visibility = Visibility.Collapsed;
-                        BigBlankPieLineChart();
+                        GetTopMailVolumeCountChart();
                         break;
                     case "usergrowth":
                     case "groupgrowth":
@@ -839,23 +838,23 @@ namespace Mail_Analytics.User_Control
                     case "mailboxgrowth":
                     case "sharedmailboxgrowth":
                     case "publicfoldergrowth":
-                        // Raising Click on awv runs that button's handlers as if it had been
+                        // Raising Click on BtnOverview runs that button's handlers as if it had been
                         // clicked, before kesz7Z is hidden and the map is shown.
-                        awv.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+                        BtnOverview.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
                         kesz7Z.Visibility = Visibility.Collapsed;
-                        ShowMapPerReport();
+                        SummarizedAnalyticsGrowth();
                         break;
 
                     case "lbiRoomUsage":
                         wpLwLZ.Visibility = Visibility.Visible;
-                        axj.Visibility = Visibility.Visible;
-                        RoomUsageMailReport();
+                        ChartSelectionPanel.Visibility = Visibility.Visible;
+                        GetResourceMailboxChart();
                         break;
 
                     case "lbiRoomTopUsers":
                         wpLwLZ.Visibility = Visibility.Visible;
-                        axj.Visibility = Visibility.Collapsed;
-                        RoomTopUsersMailReport();
+                        ChartSelectionPanel.Visibility = Visibility.Collapsed;
+                        GetTop10ResourceMailboxChart();
                         break;
                 }
 

@@ -1,4 +1,3 @@
-using Mail_Analytics.Helper_Classes;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -33,7 +32,7 @@ namespace Mail_Analytics.User_Control
     {
         /// <summary>
         /// Builds one series per distinct mailbox in dtChartTable, summed over the time grouping
-        /// named in axl, and draws it in the chart style picked in ynpODZ.
+        /// named in ChartSelectionCombo, and draws it in the chart style picked in ChartTypeDisplay.
         /// </summary>
         private void GetResourceMailboxChart()
         {
@@ -44,15 +43,15 @@ namespace Mail_Analytics.User_Control
                 bool IsBarSeries = false;
                 // Both stacked containers are emptied first so that series from an earlier render
                 // are not stacked again on top of the new ones.
-                aws.SeriesDefinitions.Clear();
-                aAMJb.SeriesDefinitions.Clear();
-                StrTimeRangeValues = axl.Text;
+                inst1.SeriesDefinitions.Clear();
+                inst2.SeriesDefinitions.Clear();
+                StrTimeRangeValues = ChartSelectionCombo.Text;
                 // Distinct on an anonymous type compares by member value, so each mailbox address
                 // appears once however many rows it has.
                 var Grouped = dtChartTable.AsEnumerable().Select(m => new { EmailAddress = m["MailboxEmail"] }).Distinct().ToList();
 
-                ComboBoxItem selectedComboItem = ynpODZ.SelectedItem as ComboBoxItem;
-                // If nothing is selected in ynpODZ, this throws and the outer catch logs it, so no
+                ComboBoxItem selectedComboItem = ChartTypeDisplay.SelectedItem as ComboBoxItem;
+                // If nothing is selected in ChartTypeDisplay, this throws and the outer catch logs it, so no
                 // chart is drawn.
                 ChartType = selectedComboItem.Content.ToString();
                 string StrDisplayType = string.Empty;
@@ -89,7 +88,7 @@ namespace Mail_Analytics.User_Control
                                         {
                                             counter += 1;
                                             string ColumnName = string.Format("H{0}", i.ToString());
-                                            string ColumnFormat = GetColumnFormat(ColumnName);
+                                            string ColumnFormat = GetDateTimeFormat(ColumnName);
                                             Count = null;
                                             foreach (DataRow row in GroupResult)
                                             {
@@ -313,13 +312,13 @@ namespace Mail_Analytics.User_Control
                     if (StrTimeRangeValues.ToLower() == "none" || StrTimeRangeValues.ToLower() == null)
                     {
                         // With no time grouping, both counts are the number of mailboxes.
-                        SetTotalCount(Grouped.Count, Grouped.Count);
+                        ChangeChartSize(Grouped.Count, Grouped.Count);
                     }
                     else
                     {
-                        SetTotalCount(Grouped.Count, intMinCount);
+                        ChangeChartSize(Grouped.Count, intMinCount);
                     }
-                    SetDisplayOption("Total Event Count", StrDisplayType, IsBarSeries);
+                    AddChartAxes("Total Event Count", StrDisplayType, IsBarSeries);
                 }
                 catch (Exception ex)
                 {
@@ -341,8 +340,8 @@ namespace Mail_Analytics.User_Control
             try
             {
                 List<KeyValuePair<string, object>> Result = new List<KeyValuePair<string, object>>();
-                aws.SeriesDefinitions.Clear();
-                aAMJb.SeriesDefinitions.Clear();
+                inst1.SeriesDefinitions.Clear();
+                inst2.SeriesDefinitions.Clear();
                 List<string> MBEmailAddress = new List<string>();
                 // The anonymous type's ToString gives text of the form "{ EmailAddress = ... }".
                 // This list is only used for its count.
@@ -351,7 +350,7 @@ namespace Mail_Analytics.User_Control
                 {
                     MBEmailAddress.Add(element.ToString());
                 }
-                ComboBoxItem selectedComboItem = ynpODZ.SelectedItem as ComboBoxItem;
+                ComboBoxItem selectedComboItem = ChartTypeDisplay.SelectedItem as ComboBoxItem;
                 ChartType = selectedComboItem.Content.ToString();
 
                 if (MBEmailAddress.Count > 0)
@@ -416,8 +415,8 @@ namespace Mail_Analytics.User_Control
                     }
                     // The total uses the mailbox count for both values, whatever the number of
                     // series drawn.
-                    SetTotalCount(Grouped.Count, Grouped.Count);
-                    SetDisplayOption("Total Count", "Email Address", true);
+                    ChangeChartSize(Grouped.Count, Grouped.Count);
+                    AddChartAxes("Total Count", "Email Address", true);
                 }
             }
             catch (Exception ex)
@@ -427,7 +426,7 @@ namespace Mail_Analytics.User_Control
             }
         }
         /// <summary>
-        /// Adds one stacked bar definition per call. aws must be cleared by the caller before the
+        /// Adds one stacked bar definition per call. inst1 must be cleared by the caller before the
         /// first call of a render, or older definitions stay in the stack.
         /// </summary>
         private void CreateStackedBarSeries(string strEmailAddress, List<KeyValuePair<string, object>> Result)
@@ -443,9 +442,9 @@ namespace Mail_Analytics.User_Control
                 sd.IndependentValueBinding = new System.Windows.Data.Binding("Key");
                 sd.DependentValueBinding = new System.Windows.Data.Binding("Value");
                 sd.ItemsSource = Result;
-                aws.SeriesDefinitions.Add(sd);
+                inst1.SeriesDefinitions.Add(sd);
                 // The shared container is added to the chart on each call, not only once.
-                fUj6x.Series.Add(aws);
+                fUj6x.Series.Add(inst1);
             }
             catch (Exception ex)
             {
@@ -453,7 +452,7 @@ namespace Mail_Analytics.User_Control
             }
         }
         /// <summary>
-        /// Same as the stacked bar method, but it fills aAMJb, which the callers also clear before
+        /// Same as the stacked bar method, but it fills inst2, which the callers also clear before
         /// each render.
         /// </summary>
         private void CreateStackedColumnSeries(string strEmailAddress, List<KeyValuePair<string, object>> Result)
@@ -469,8 +468,8 @@ namespace Mail_Analytics.User_Control
                 sd.IndependentValueBinding = new System.Windows.Data.Binding("Key");
                 sd.DependentValueBinding = new System.Windows.Data.Binding("Value");
                 sd.ItemsSource = Result;
-                aAMJb.SeriesDefinitions.Add(sd);
-                fUj6x.Series.Add(aAMJb);
+                inst2.SeriesDefinitions.Add(sd);
+                fUj6x.Series.Add(inst2);
             }
             catch (Exception ex)
             {
@@ -575,8 +574,8 @@ namespace Mail_Analytics.User_Control
             try
             {
                 bool IsBarSeries = false;
-                aws.SeriesDefinitions.Clear();
-                aAMJb.SeriesDefinitions.Clear();
+                inst1.SeriesDefinitions.Clear();
+                inst2.SeriesDefinitions.Clear();
                 List<string> Recname = new List<string>();
                 // Distinct here runs on the boxed cell values. A DBNull folder name becomes an
                 // empty string in Recname, and the cast in the filter below then throws, so that
@@ -588,7 +587,7 @@ namespace Mail_Analytics.User_Control
                 }
 
                 List<KeyValuePair<string, object>> Result = new List<KeyValuePair<string, object>>();
-                ComboBoxItem selectedComboItem = ynpODZ.SelectedItem as ComboBoxItem;
+                ComboBoxItem selectedComboItem = ChartTypeDisplay.SelectedItem as ComboBoxItem;
                 ChartType = selectedComboItem.Content.ToString();
 
                 foreach (var element in Recname)
@@ -636,10 +635,10 @@ namespace Mail_Analytics.User_Control
 
                 // Result holds the last folder's list at this point, so the second count is the
                 // number of points of the last folder drawn, not a total across folders.
-                SetTotalCount(Recname.Count, Result.Count);
+                ChangeChartSize(Recname.Count, Result.Count);
                 // IsBarSeries is never set in this method, so the display option always gets
                 // false.
-                SetDisplayOption("Total Mail Count", "Message Subject", IsBarSeries);
+                AddChartAxes("Total Mail Count", "Message Subject", IsBarSeries);
             }
             catch (Exception ex)
             {
@@ -654,13 +653,13 @@ namespace Mail_Analytics.User_Control
             try
             {
                 bool IsBarSeries = false;
-                aws.SeriesDefinitions.Clear();
-                aAMJb.SeriesDefinitions.Clear();
+                inst1.SeriesDefinitions.Clear();
+                inst2.SeriesDefinitions.Clear();
 
                 // Distinct over address and Type, so a mailbox with two types is drawn as two
                 // series, titled "address (type)".
                 var Grouped = dtChartTable.AsEnumerable().Select(m => new { EmailAddress = m["MailboxEmail"], FType = m["Type"] }).Distinct().ToList();
-                ComboBoxItem selectedComboItem = ynpODZ.SelectedItem as ComboBoxItem;
+                ComboBoxItem selectedComboItem = ChartTypeDisplay.SelectedItem as ComboBoxItem;
                 ChartType = selectedComboItem.Content.ToString();
                 if (Grouped.Count > 0)
                 {
@@ -763,8 +762,8 @@ namespace Mail_Analytics.User_Control
                     }
                     // Result is the last series' list, so its count is 5 in the distribution mode
                     // and 1 in the other two modes.
-                    SetTotalCount(Grouped.Count, Result.Count);
-                    SetDisplayOption("Total Mail Count", "Mail Volume Size", IsBarSeries);
+                    ChangeChartSize(Grouped.Count, Result.Count);
+                    AddChartAxes("Total Mail Count", "Mail Volume Size", IsBarSeries);
                 }
             }
             catch (Exception ex)

@@ -26,14 +26,14 @@ namespace Mail_Analytics.User_Control
             try
             {
                 bool Visible = false;
-                aws.SeriesDefinitions.Clear();
-                aAMJb.SeriesDefinitions.Clear();
+                inst1.SeriesDefinitions.Clear();
+                inst2.SeriesDefinitions.Clear();
 
                 // Distinct on the anonymous type compares both properties by value. One address
                 // with two flow types therefore gives two entries, and each becomes its own
                 // series.
                 var lst = dtChartTable.AsEnumerable().Select(r => new { EmailAddress = r.Field<string>("Email Address"), FType = r.Field<object>("Flow_Type") }).Distinct().ToList();
-                var v = ynpODZ.SelectedItem as ComboBoxItem;
+                var v = ChartTypeDisplay.SelectedItem as ComboBoxItem;
                 ChartType = v.Content.ToString();
 
                 string strsumTotalC = string.Empty;
@@ -66,7 +66,7 @@ namespace Mail_Analytics.User_Control
 
                                 // The range text is read again for every recipient and compared in
                                 // lower case. Empty text falls back to the overall time total.
-                                StrTimeRangeValues = axl.Text;
+                                StrTimeRangeValues = ChartSelectionCombo.Text;
                                 if (!string.IsNullOrEmpty(StrTimeRangeValues))
                                 {
                                     if (StrTimeRangeValues.ToLower() == "hour of day")
@@ -233,20 +233,20 @@ namespace Mail_Analytics.User_Control
                             switch (ChartType)
                             {
                                 case "Bar Chart":
-                                    BindBarSeries(fwName, lstvalues);
+                                    CreateBarSeries(fwName, lstvalues);
                                     break;
                                 case "Column Chart":
-                                    BindColumnSeries(fwName, lstvalues);
+                                    CreateColumnSeries(fwName, lstvalues);
                                     break;
                                 case "Pie Chart":
-                                    BindPieSeries(fwName, lstvalues);
+                                    CreatePieSeries(fwName, lstvalues);
                                     break;
 
                                 case "Stacked Bar Chart":
-                                    BindStackedBarSeries(fwName, lstvalues);
+                                    CreateStackedBarSeries(fwName, lstvalues);
                                     break;
                                 case "Stacked Column Chart":
-                                    BindStackedColmnSeries(fwName, lstvalues);
+                                    CreateStackedColumnSeries(fwName, lstvalues);
                                     break;
                             }
 
@@ -263,8 +263,8 @@ namespace Mail_Analytics.User_Control
 
                     // This runs after the loop, so the summary text and Visible come from the last
                     // recipient processed.
-                    GetNumberofGridTables(lst.Count, intcolcount);
-                    GetTotalIMMChartCount("Total Mail Count", strsumTotalC, Visible);
+                    ChangeChartSize(lst.Count, intcolcount);
+                    AddChartAxes("Total Mail Count", strsumTotalC, Visible);
 
                 }
 
@@ -287,13 +287,13 @@ namespace Mail_Analytics.User_Control
             try
             {
                 bool Visible = false;
-                aws.SeriesDefinitions.Clear();
-                aAMJb.SeriesDefinitions.Clear();
+                inst1.SeriesDefinitions.Clear();
+                inst2.SeriesDefinitions.Clear();
 
                 // Pairs are still split by Flow_Type here, but the filter on the next lines
                 // ignores it.
                 var lst = dtChartTable.AsEnumerable().Select(r => new { EmailAddress = r.Field<string>("DeliveredTo"), FType = r.Field<object>("Flow_Type") }).Distinct().ToList();
-                var v = ynpODZ.SelectedItem as ComboBoxItem;
+                var v = ChartTypeDisplay.SelectedItem as ComboBoxItem;
                 ChartType = v.Content.ToString();
 
                 string strsumTotalC = string.Empty;
@@ -316,7 +316,7 @@ namespace Mail_Analytics.User_Control
                                 string strtemp = string.Empty;
                                 object TotalValue = null;
 
-                                StrTimeRangeValues = axl.Text;
+                                StrTimeRangeValues = ChartSelectionCombo.Text;
                                 if (!string.IsNullOrEmpty(StrTimeRangeValues))
                                 {
                                     if (StrTimeRangeValues.ToLower() == "hour of day")
@@ -468,20 +468,20 @@ namespace Mail_Analytics.User_Control
                             switch (ChartType)
                             {
                                 case "Bar Chart":
-                                    BindBarSeries(fwName, lstvalues);
+                                    CreateBarSeries(fwName, lstvalues);
                                     break;
                                 case "Column Chart":
-                                    BindColumnSeries(fwName, lstvalues);
+                                    CreateColumnSeries(fwName, lstvalues);
                                     break;
                                 case "Pie Chart":
-                                    BindPieSeries(fwName, lstvalues);
+                                    CreatePieSeries(fwName, lstvalues);
                                     break;
 
                                 case "Stacked Bar Chart":
-                                    BindStackedBarSeries(fwName, lstvalues);
+                                    CreateStackedBarSeries(fwName, lstvalues);
                                     break;
                                 case "Stacked Column Chart":
-                                    BindStackedColmnSeries(fwName, lstvalues);
+                                    CreateStackedColumnSeries(fwName, lstvalues);
                                     break;
                             }
                         }
@@ -494,8 +494,8 @@ namespace Mail_Analytics.User_Control
 
                     }
 
-                    GetNumberofGridTables(lst.Count, intcolcount);
-                    GetTotalIMMChartCount("Total Mail Count", strsumTotalC, Visible);
+                    ChangeChartSize(lst.Count, intcolcount);
+                    AddChartAxes("Total Mail Count", strsumTotalC, Visible);
 
                 }
 
@@ -519,9 +519,9 @@ namespace Mail_Analytics.User_Control
             try
             {
                 bool Visible = false;
-                aws.SeriesDefinitions.Clear();
-                aAMJb.SeriesDefinitions.Clear();
-                var v = ynpODZ.SelectedItem as ComboBoxItem;
+                inst1.SeriesDefinitions.Clear();
+                inst2.SeriesDefinitions.Clear();
+                var v = ChartTypeDisplay.SelectedItem as ComboBoxItem;
                 ChartType = v.Content.ToString();
                 string strsumTotalC = string.Empty;
 
@@ -546,28 +546,28 @@ namespace Mail_Analytics.User_Control
                     switch (ChartType)
                     {
                         case "Bar Chart":
-                            BindBarSeries(string.Empty, lstvalues);
+                            CreateBarSeries(string.Empty, lstvalues);
                             break;
                         case "Column Chart":
-                            BindColumnSeries(string.Empty, lstvalues);
+                            CreateColumnSeries(string.Empty, lstvalues);
                             break;
                         case "Pie Chart":
-                            BindPieSeries(string.Empty, lstvalues);
+                            CreatePieSeries(string.Empty, lstvalues);
                             break;
 
                         case "Stacked Bar Chart":
-                            BindStackedBarSeries(string.Empty, lstvalues);
+                            CreateStackedBarSeries(string.Empty, lstvalues);
                             break;
                         case "Stacked Column Chart":
-                            BindStackedColmnSeries(string.Empty, lstvalues);
+                            CreateStackedColumnSeries(string.Empty, lstvalues);
                             break;
                     }
 
 
                     // Here the column count and row count are passed, where the time reports pass
                     // the series count and the point count.
-                    GetNumberofGridTables(dtChartTable.Columns.Count, dtChartTable.Rows.Count);
-                    GetTotalIMMChartCount("Total Mail Count", strsumTotalC, Visible);
+                    ChangeChartSize(dtChartTable.Columns.Count, dtChartTable.Rows.Count);
+                    AddChartAxes("Total Mail Count", strsumTotalC, Visible);
                 }
             }
             catch (Exception ex)
@@ -588,8 +588,8 @@ namespace Mail_Analytics.User_Control
         {
             try
             {
-                aws.SeriesDefinitions.Clear();
-                aAMJb.SeriesDefinitions.Clear();
+                inst1.SeriesDefinitions.Clear();
+                inst2.SeriesDefinitions.Clear();
 
                 List<string> objList = new List<string>();
                 // Field<object> returns null for a DBNull address. item.ToString() then throws
@@ -600,7 +600,7 @@ namespace Mail_Analytics.User_Control
                 }
 
 
-                var v = ynpODZ.SelectedItem as ComboBoxItem;
+                var v = ChartTypeDisplay.SelectedItem as ComboBoxItem;
                 ChartType = v.Content.ToString();
 
                 if (objList.Count > 0)
@@ -635,20 +635,20 @@ namespace Mail_Analytics.User_Control
                     switch (ChartType)
                     {
                         case "Bar Chart":
-                            BindBarSeries(string.Empty, lstvalues);
+                            CreateBarSeries(string.Empty, lstvalues);
                             break;
                         case "Column Chart":
-                            BindColumnSeries(string.Empty, lstvalues);
+                            CreateColumnSeries(string.Empty, lstvalues);
                             break;
                         case "Pie Chart":
-                            BindPieSeries(string.Empty, lstvalues);
+                            CreatePieSeries(string.Empty, lstvalues);
                             break;
 
                         case "Stacked Bar Chart":
-                            BindStackedBarSeries(string.Empty, lstvalues);
+                            CreateStackedBarSeries(string.Empty, lstvalues);
                             break;
                         case "Stacked Column Chart":
-                            BindStackedColmnSeries(string.Empty, lstvalues);
+                            CreateStackedColumnSeries(string.Empty, lstvalues);
                             break;
                     }
 
@@ -662,7 +662,7 @@ namespace Mail_Analytics.User_Control
 
 
                     // Visible is always true here, and the caption is fixed to "User Name".
-                    GetTotalIMMChartCount(strtotal, "User Name", true);
+                    AddChartAxes(strtotal, "User Name", true);
 
 
                 }

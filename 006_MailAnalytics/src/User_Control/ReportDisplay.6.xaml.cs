@@ -10,8 +10,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Forms;
 using Pelvera.Office.Application.Logging;
-using Mail_Analytics.Class;
-using Mail_Analytics.Pages;
 using MailSuite.Support;
 using System.IO;
 using MailExport;
@@ -30,7 +28,7 @@ namespace Mail_Analytics.User_Control
             try
             {
                 fUj6x.Title = strReportName;
-                fUj6x.TitleStyle = (System.Windows.Style)C7MKr.Resources["TitleStyle"];
+                fUj6x.TitleStyle = (System.Windows.Style)MailAnalyticsReport.Resources["TitleStyle"];
                 // Bar charts are horizontal, so the value axis sits at the bottom and the
                 // categories sit on the left. That is why Yaxis titles the X axis here.
                 if (ChartType == "Bar Chart" || ChartType == "Stacked Bar Chart")
@@ -40,7 +38,7 @@ namespace Mail_Analytics.User_Control
                         Orientation = AxisOrientation.X,
                         Location = AxisLocation.Bottom,
                         Title = System.Environment.NewLine + Yaxis,
-                        TitleStyle = (System.Windows.Style)C7MKr.Resources["LinearAxisXStyle"],
+                        TitleStyle = (System.Windows.Style)MailAnalyticsReport.Resources["LinearAxisXStyle"],
                         ShowGridLines = true
                     });
 
@@ -50,7 +48,7 @@ namespace Mail_Analytics.User_Control
                         Orientation = AxisOrientation.Y,
                         Location = AxisLocation.Left,
                         Title = Xaxis + "      \n",
-                        TitleStyle = (System.Windows.Style)C7MKr.Resources["LinearAxisXStyle"],
+                        TitleStyle = (System.Windows.Style)MailAnalyticsReport.Resources["LinearAxisXStyle"],
                     });
                 }
                 else if (istype)
@@ -60,8 +58,8 @@ namespace Mail_Analytics.User_Control
                         Orientation = AxisOrientation.X,
                         Location = AxisLocation.Bottom,
                         Title = System.Environment.NewLine + Xaxis,
-                        AxisLabelStyle = (System.Windows.Style)C7MKr.Resources["LinearAxisLabelStyle"],
-                        TitleStyle = (System.Windows.Style)C7MKr.Resources["LinearAxisXStyle"]
+                        AxisLabelStyle = (System.Windows.Style)MailAnalyticsReport.Resources["LinearAxisLabelStyle"],
+                        TitleStyle = (System.Windows.Style)MailAnalyticsReport.Resources["LinearAxisXStyle"]
 
                     });
 
@@ -70,7 +68,7 @@ namespace Mail_Analytics.User_Control
                         Orientation = AxisOrientation.Y,
                         Location = AxisLocation.Left,
                         Title = Yaxis + "  \n",
-                        TitleStyle = (System.Windows.Style)C7MKr.Resources["LinearAxisXStyle"],
+                        TitleStyle = (System.Windows.Style)MailAnalyticsReport.Resources["LinearAxisXStyle"],
                         ShowGridLines = true
                     });
                 }
@@ -81,7 +79,7 @@ namespace Mail_Analytics.User_Control
                         Orientation = AxisOrientation.X,
                         Location = AxisLocation.Bottom,
                         Title = System.Environment.NewLine + Xaxis,
-                        TitleStyle = (System.Windows.Style)C7MKr.Resources["LinearAxisXStyle"]
+                        TitleStyle = (System.Windows.Style)MailAnalyticsReport.Resources["LinearAxisXStyle"]
                     });
 
                     fUj6x.Axes.Add(new LinearAxis()
@@ -89,7 +87,7 @@ namespace Mail_Analytics.User_Control
                         Orientation = AxisOrientation.Y,
                         Location = AxisLocation.Left,
                         Title = Yaxis + "  \n",
-                        TitleStyle = (System.Windows.Style)C7MKr.Resources["LinearAxisXStyle"],
+                        TitleStyle = (System.Windows.Style)MailAnalyticsReport.Resources["LinearAxisXStyle"],
                         ShowGridLines = true
                     });
                 }
@@ -103,13 +101,13 @@ namespace Mail_Analytics.User_Control
         {
             try
             {
-                axl.Items.Clear();
+                ChartSelectionCombo.Items.Clear();
                 // The date range decides which summary options are offered. Anytime hides the
                 // selector, and an unrecognised value adds no items.
                 switch (StrDateRangeFormat.ToLower())
                 {
                     case "anytime":
-                        axj.Visibility = System.Windows.Visibility.Collapsed;
+                        ChartSelectionPanel.Visibility = System.Windows.Visibility.Collapsed;
                         break;
                     case "today":
                     case "yesterday":
@@ -143,29 +141,29 @@ namespace Mail_Analytics.User_Control
         {
             if (a == 1)
             {
-                axl.Items.Add("None");
-                axl.Items.Add("Hour of day");
+                ChartSelectionCombo.Items.Add("None");
+                ChartSelectionCombo.Items.Add("Hour of day");
             }
             else if (a == 2)
             {
-                axl.Items.Add("None");
-                axl.Items.Add("Hour of day");
-                axl.Items.Add("Day of week");
-                axl.Items.Add("Day");
+                ChartSelectionCombo.Items.Add("None");
+                ChartSelectionCombo.Items.Add("Hour of day");
+                ChartSelectionCombo.Items.Add("Day of week");
+                ChartSelectionCombo.Items.Add("Day");
             }
             else if (a == 3)
             {
-                axl.Items.Add("None");
-                axl.Items.Add("Hour of day");
-                axl.Items.Add("Day of week");
-                axl.Items.Add("Day");
+                ChartSelectionCombo.Items.Add("None");
+                ChartSelectionCombo.Items.Add("Hour of day");
+                ChartSelectionCombo.Items.Add("Day of week");
+                ChartSelectionCombo.Items.Add("Day");
                 if (strReportCategory != "group_traffic_logs" && strReportCategory != "lstResourceMailbox")
                 {
-                    axl.Items.Add("Week");
+                    ChartSelectionCombo.Items.Add("Week");
                 }
                 else if (strReportCategory == "lstResourceMailbox")
                 {
-                    axl.Items.Add("Month");
+                    ChartSelectionCombo.Items.Add("Month");
                 }
             }
         }
@@ -180,29 +178,29 @@ namespace Mail_Analytics.User_Control
                 {
                     if (item.ToLower() == "hour of day")
                     {
-                        axl.SelectedIndex = 1;
+                        ChartSelectionCombo.SelectedIndex = 1;
                     }
                     else if (item.ToLower() == "day of week")
                     {
-                        axl.SelectedIndex = 2;
+                        ChartSelectionCombo.SelectedIndex = 2;
                     }
                     else if (item.ToLower() == "day")
                     {
-                        axl.SelectedIndex = 3;
+                        ChartSelectionCombo.SelectedIndex = 3;
                     }
                     else if (item.ToLower() == "week")
                     {
                         // Index 4 exists only when getItemsPerAnalytics added a fifth item.
-                        axl.SelectedIndex = 4;
+                        ChartSelectionCombo.SelectedIndex = 4;
                     }
                     else
                     {
-                        axl.SelectedIndex = 0;
+                        ChartSelectionCombo.SelectedIndex = 0;
                     }
                 }
                 else
                 {
-                    axl.SelectedIndex = 0;
+                    ChartSelectionCombo.SelectedIndex = 0;
                 }
             }
             catch (Exception) { }
@@ -358,8 +356,8 @@ namespace Mail_Analytics.User_Control
             awu.Visibility = System.Windows.Visibility.Visible;
             // Hidden, not Collapsed, keeps the element's layout space reserved.
             aww.Visibility = System.Windows.Visibility.Hidden;
-            awv.FontWeight = System.Windows.FontWeights.Normal;
-            nrDKk.FontWeight = System.Windows.FontWeights.Bold;
+            BtnOverview.FontWeight = System.Windows.FontWeights.Normal;
+            OverView.FontWeight = System.Windows.FontWeights.Bold;
         }
 
         private void rdbChart_Checked(object sender, RoutedEventArgs e)
@@ -368,8 +366,8 @@ namespace Mail_Analytics.User_Control
             axx.Visibility = System.Windows.Visibility.Visible;
             awu.Visibility = System.Windows.Visibility.Hidden;
             aww.Visibility = System.Windows.Visibility.Visible;
-            awv.FontWeight = System.Windows.FontWeights.Bold;
-            nrDKk.FontWeight = System.Windows.FontWeights.Normal;
+            BtnOverview.FontWeight = System.Windows.FontWeights.Bold;
+            OverView.FontWeight = System.Windows.FontWeights.Normal;
         }
 
         private void btnSummarizebyTime_Click(object sender, RoutedEventArgs e)
@@ -382,7 +380,7 @@ namespace Mail_Analytics.User_Control
                 // These values are copied into Valuestore before the dialog opens because
                 // FrmOutputDisplay is handed only the grid and view.
                 Valuestore.RecipientCollection = RecipientCollection;
-                this.StrTimeRangeValues = axl.Text;
+                this.StrTimeRangeValues = ChartSelectionCombo.Text;
                 Valuestore.strAnalyticsTimeValue = this.StrTimeRangeValues;
                 // Group traffic is summarised through the progress dialog, keyed by the selected
                 // summary text. Other categories are rebuilt at once through FrmOutputDisplay,
@@ -390,25 +388,25 @@ namespace Mail_Analytics.User_Control
                 if (strReportCategory != "group_traffic_logs")
                 {
                     FrmOutputDisplay ds = new FrmOutputDisplay();
-                    ds.dgvExchangeReports = this.vjIBwZ;
-                    ds.TrafficView = this.ISKG0;
+                    ds.dgvExchangeReports = this.dgvExchangeReports;
+                    ds.TrafficView = this.reportType;
                     ds.ShowDialog();
 
                     // This assumes FrmOutputDisplay left a DataView as ItemsSource. Any other
                     // source makes dv null and ends in the catch.
-                    DataView dv = (vjIBwZ.ItemsSource as DataView);
-                    AddDataGridColumns(dv.Table);
+                    DataView dv = (dgvExchangeReports.ItemsSource as DataView);
+                    loadcolumnsincombo(dv.Table);
                     // The chart works from a detached copy of the current view, so later grid
                     // changes do not affect it.
                     dtChartTable = dv.Table.DefaultView.ToTable();
-                    axn.Visibility = Visibility.Visible;
+                    ChartHeader.Visibility = Visibility.Visible;
                     if (this.StrDateRangeFormat.ToLower() == "anytime")
                     {
-                        axp.Content = string.Format("{0}", this.StrDateRangeFormat);
+                        strSelectionDate.Content = string.Format("{0}", this.StrDateRangeFormat);
                     }
                     else
                     {
-                        axp.Content = string.Format("{0} ({1})", this.StrDateRangeFormat, this.StrDateRangeValue);
+                        strSelectionDate.Content = string.Format("{0} ({1})", this.StrDateRangeFormat, this.StrDateRangeValue);
                     }
 
                     if (strReportCategory == "lstResourceMailbox")
@@ -418,44 +416,44 @@ namespace Mail_Analytics.User_Control
                             // Start and End relabel the date caption. Anything else falls back to
                             // the created date, which matches GetDateTimeFormat.
                             case "Start":
-                                axo.Content = "Event Start Date:";
+                                roomEventSelectionLabel.Content = "Event Start Date:";
                                 break;
                             case "End":
-                                axo.Content = "Event End Date:";
+                                roomEventSelectionLabel.Content = "Event End Date:";
                                 break;
                             default:
-                                axo.Content = "Event Created Date:";
+                                roomEventSelectionLabel.Content = "Event Created Date:";
                                 break;
                         }
                     }
                     else
                     {
-                        axo.Content = "Selected Date:";
+                        roomEventSelectionLabel.Content = "Selected Date:";
                     }
 
                     // The handler is detached while the index is reset, so resetting to page 0
                     // does not fire a page change.
-                    ynpODZ.SelectionChanged -= cmbPageNumber_SelectionChanged;
-                    ynpODZ.SelectedIndex = 0;
-                    ynpODZ.SelectionChanged += cmbPageNumber_SelectionChanged;
+                    ChartTypeDisplay.SelectionChanged -= cmbPageNumber_SelectionChanged;
+                    ChartTypeDisplay.SelectedIndex = 0;
+                    ChartTypeDisplay.SelectionChanged += cmbPageNumber_SelectionChanged;
 
                     wpLwLZ.Visibility = System.Windows.Visibility.Collapsed;
                     // Raising Click on the two buttons replays their handlers, which puts the view
                     // toggles back into the default state.
-                    awv.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
-                    nrDKk.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
-                    BindFilteredInformation();
-                    C7MKr.Visibility = System.Windows.Visibility.Visible;
+                    BtnOverview.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
+                    OverView.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
+                    LoadAnalyticsChartData();
+                    MailAnalyticsReport.Visibility = System.Windows.Visibility.Visible;
                     LoadEmptyPanel();
                     ds.Dispose();
                 }
                 else
                 {
-                    // A new updater is created on each click. ProcessStart receives axl.Text as
+                    // A new updater is created on each click. ProcessStart receives ChartSelectionCombo.Text as
                     // its process name.
-                    iRhO3 = new Pelvera.Office.Application.UI.ProcessStatusUpdater(false);
-                    iRhO3.ProcessStart += new Pelvera.Office.Application.UI.ProcessStatusDialog.ProcessStartEventHandler(ProcessStatus_ProcessStart);
-                    iRhO3.StartProcess(null, axl.Text, null);
+                    MyStatusDialog = new Pelvera.Office.Application.UI.ProcessStatusUpdater(false);
+                    MyStatusDialog.ProcessStart += new Pelvera.Office.Application.UI.ProcessStatusDialog.ProcessStartEventHandler(ProcessStatus_ProcessStart);
+                    MyStatusDialog.StartProcess(null, ChartSelectionCombo.Text, null);
                 }
             }
             catch (System.Exception ex)
@@ -552,35 +550,35 @@ namespace Mail_Analytics.User_Control
                 // passed to FrmOutputDisplay.
                 if (P1GPF.IsChecked == true)
                 {
-                    ISKG0 = "Summary";
+                    reportType = "Summary";
                 }
                 else
                 {
-                    ISKG0 = "Details";
+                    reportType = "Details";
                 }
                 // Columns are cleared before the dialog repopulates the grid so that the old
                 // layout does not remain.
-                vjIBwZ.Columns.Clear();
+                dgvExchangeReports.Columns.Clear();
                 FrmOutputDisplay ds = new FrmOutputDisplay();
-                ds.dgvExchangeReports = this.vjIBwZ;
-                ds.TrafficView = this.ISKG0;
+                ds.dgvExchangeReports = this.dgvExchangeReports;
+                ds.TrafficView = this.reportType;
                 ds.ShowDialog();
 
-                DataView dv = (vjIBwZ.ItemsSource as DataView);
-                AddDataGridColumns(dv.Table);
+                DataView dv = (dgvExchangeReports.ItemsSource as DataView);
+                loadcolumnsincombo(dv.Table);
                 // The summary options are rebuilt here because the grid content and date range may
                 // have changed.
                 getAnalyticsby();
                 dtChartTable = dv.Table.DefaultView.ToTable();
-                axn.Visibility = Visibility.Visible;
+                ChartHeader.Visibility = Visibility.Visible;
                 if (this.StrDateRangeFormat.ToLower() == "anytime")
                 {
-                    axp.Content = string.Format("{0}", this.StrDateRangeFormat);
-                    axj.Visibility = Visibility.Collapsed;
+                    strSelectionDate.Content = string.Format("{0}", this.StrDateRangeFormat);
+                    ChartSelectionPanel.Visibility = Visibility.Collapsed;
                 }
                 else
                 {
-                    axp.Content = string.Format("{0} ({1})", this.StrDateRangeFormat, this.StrDateRangeValue);
+                    strSelectionDate.Content = string.Format("{0} ({1})", this.StrDateRangeFormat, this.StrDateRangeValue);
                 }
 
                 if (strReportCategory == "lstResourceMailbox")
@@ -588,30 +586,30 @@ namespace Mail_Analytics.User_Control
                     switch (Valuestore.RoomEventSelectedDate)
                     {
                         case "Start":
-                            axo.Content = "Event Start Date:";
+                            roomEventSelectionLabel.Content = "Event Start Date:";
                             break;
                         case "End":
-                            axo.Content = "Event End Date:";
+                            roomEventSelectionLabel.Content = "Event End Date:";
                             break;
                         default:
-                            axo.Content = "Event Created Date:";
+                            roomEventSelectionLabel.Content = "Event Created Date:";
                             break;
                     }
                 }
                 else
                 {
-                    axo.Content = "Selected Date:";
+                    roomEventSelectionLabel.Content = "Selected Date:";
                 }
 
-                ynpODZ.SelectionChanged -= cmbPageNumber_SelectionChanged;
-                ynpODZ.SelectedIndex = 0;
-                ynpODZ.SelectionChanged += cmbPageNumber_SelectionChanged;
+                ChartTypeDisplay.SelectionChanged -= cmbPageNumber_SelectionChanged;
+                ChartTypeDisplay.SelectedIndex = 0;
+                ChartTypeDisplay.SelectionChanged += cmbPageNumber_SelectionChanged;
 
                 wpLwLZ.Visibility = System.Windows.Visibility.Collapsed;
-                BindFilteredInformation();
-                awv.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
-                nrDKk.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
-                C7MKr.Visibility = System.Windows.Visibility.Visible;
+                LoadAnalyticsChartData();
+                BtnOverview.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
+                OverView.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
+                MailAnalyticsReport.Visibility = System.Windows.Visibility.Visible;
                 LoadEmptyPanel();
                 ds.Dispose();
             }
@@ -625,9 +623,9 @@ namespace Mail_Analytics.User_Control
         {
             try
             {
-                iRhO3.ShowProgressBar = true;
-                iRhO3.CanCancel = true;
-                iRhO3.MarqueeStyle = true;
+                MyStatusDialog.ShowProgressBar = true;
+                MyStatusDialog.CanCancel = true;
+                MyStatusDialog.MarqueeStyle = true;
                 try
                 {
                     // The names match the summary items. Week and Month have no case here and do
@@ -640,19 +638,19 @@ namespace Mail_Analytics.User_Control
                             // grid columns and toggle controls directly.
                             this.Dispatcher.BeginInvoke(new System.Action(() =>
                             {
-                                WeekView_data();
+                                GetSummaryView();
                             }), null);
                             break;
                         case "Hour of day":
                             this.Dispatcher.BeginInvoke(new System.Action(() =>
                             {
-                                HourView_data();
+                                GetHourOfDayView();
                             }), null);
                             break;
                         case "Day of week":
                             this.Dispatcher.BeginInvoke(new System.Action(() =>
                             {
-                                DayofWeekView_data();
+                                GetDayOfWeekView();
                             }), null);
                             break;
                         case "Day":
@@ -708,9 +706,9 @@ namespace Mail_Analytics.User_Control
                     System.Data.SQLite.SQLiteConnection sqlite = (System.Data.SQLite.SQLiteConnection)cstr;
                     // A CommandTimeout of 0 lets the query run with no time limit.
                     System.Data.SQLite.SQLiteCommand sqliteCommand = new System.Data.SQLite.SQLiteCommand("SELECT [GroupName], [MailboxName], [Received Date], [SenderAddress], [RecipientAddress], [Subject], [MessageType] FROM [GroupTrafficData] where [CurrentDate] = @CurrentDate", sqlite) { CommandTimeout = 0 };
-                    // awp is formatted to the same text layout used when matching the CurrentDate
+                    // lastupdatedate is formatted to the same text layout used when matching the CurrentDate
                     // column.
-                    sqliteCommand.Parameters.AddWithValue("@CurrentDate", awp.ToString("yyyy-MM-dd HH:mm:ss"));
+                    sqliteCommand.Parameters.AddWithValue("@CurrentDate", lastupdatedate.ToString("yyyy-MM-dd HH:mm:ss"));
                     var sda1 = new System.Data.SQLite.SQLiteDataAdapter(sqliteCommand);
                     sda1.Fill(setname);
                     if (setname.Rows.Count > 0)
@@ -738,7 +736,7 @@ namespace Mail_Analytics.User_Control
                 {
                     System.Data.SqlClient.SqlConnection sqlconnection = (System.Data.SqlClient.SqlConnection)cstr;
                     System.Data.SqlClient.SqlCommand sqlCommand = new System.Data.SqlClient.SqlCommand("SELECT [GroupName], [MailboxName], [Received Date], [SenderAddress], [RecipientAddress], [Subject], [MessageType] FROM [GroupTrafficData] where [CurrentDate] = @CurrentDate", sqlconnection) { CommandTimeout = 0 };
-                    sqlCommand.Parameters.AddWithValue("@CurrentDate", awp.ToString("yyyy-MM-dd HH:mm:ss"));
+                    sqlCommand.Parameters.AddWithValue("@CurrentDate", lastupdatedate.ToString("yyyy-MM-dd HH:mm:ss"));
                     System.Data.SqlClient.SqlDataAdapter sda1 = new System.Data.SqlClient.SqlDataAdapter(sqlCommand);
                     sda1.Fill(setname);
                     if (setname.Rows.Count > 0)
@@ -765,7 +763,7 @@ namespace Mail_Analytics.User_Control
 
                 // The day range comes from getMinMaxDates_DayView. The Now values are only initial
                 // placeholders for the ref arguments.
-                getMinMaxDates_DayView(ref daystartTime, ref dayenddTime);
+                GetSelectedDateTime(ref daystartTime, ref dayenddTime);
 
                 DataTable outPut = new DataTable();
 
@@ -820,13 +818,13 @@ namespace Mail_Analytics.User_Control
                     }
                 }
 
-                vjIBwZ.Visibility = System.Windows.Visibility.Visible;
+                dgvExchangeReports.Visibility = System.Windows.Visibility.Visible;
                 awy.Visibility = System.Windows.Visibility.Collapsed;
 
                 axh.IsEnabled = true;
                 KDisd.IsEnabled = true;
 
-                vjIBwZ.Columns.Clear();
+                dgvExchangeReports.Columns.Clear();
                 foreach (DataColumn dc in outPut.Columns)
                 {
                     try
@@ -853,7 +851,7 @@ namespace Mail_Analytics.User_Control
 
                         string headerText = dc.ColumnName;
                         dgColumn.Header = headerText;
-                        vjIBwZ.Columns.Add(dgColumn);
+                        dgvExchangeReports.Columns.Add(dgColumn);
                     }
                     catch (Exception ex)
                     {
@@ -862,7 +860,7 @@ namespace Mail_Analytics.User_Control
                 }
                 // ItemsSource is set after the columns are built, so the grid shows only the
                 // columns defined here.
-                vjIBwZ.ItemsSource = outPut.DefaultView;
+                dgvExchangeReports.ItemsSource = outPut.DefaultView;
             }
             catch (Exception ex)
             {

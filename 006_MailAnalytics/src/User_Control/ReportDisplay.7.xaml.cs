@@ -159,9 +159,9 @@ namespace Mail_Analytics.User_Control
                         SqlComObj.CommandTimeout = 0;
                         // Rows are matched by exact equality on CurrentDate. The format
                         // "yyyy-MM-dd HH:mm:ss" must agree with how the value was stored, or
-                        // nothing is returned. awp supplies the value, and it is used as it
+                        // nothing is returned. lastupdatedate supplies the value, and it is used as it
                         // stands.
-                        SqlComObj.Parameters.AddWithValue("@CurrentDate", awp.ToString("yyyy-MM-dd HH:mm:ss"));
+                        SqlComObj.Parameters.AddWithValue("@CurrentDate", lastupdatedate.ToString("yyyy-MM-dd HH:mm:ss"));
                         using (SQLiteDataAdapter DBAdptr = new SQLiteDataAdapter(SqlComObj))
                         {
                             DBAdptr.Fill(dtRangeData);
@@ -204,7 +204,7 @@ namespace Mail_Analytics.User_Control
                         // A CommandTimeout of 0 lets the query wait without limit on SQL Server,
                         // so a slow server blocks this call until it answers.
                         SqlComObj.CommandTimeout = 0;
-                        SqlComObj.Parameters.AddWithValue("@CurrentDate", awp.ToString("yyyy-MM-dd HH:mm:ss"));
+                        SqlComObj.Parameters.AddWithValue("@CurrentDate", lastupdatedate.ToString("yyyy-MM-dd HH:mm:ss"));
                         using (SqlDataAdapter DBAdptr = new SqlDataAdapter(SqlComObj))
                         {
                             DBAdptr.Fill(dtRangeData);
@@ -300,12 +300,12 @@ namespace Mail_Analytics.User_Control
                 }
 
                 #region Get the Data to Display
-                vjIBwZ.Visibility = Visibility.Visible;
+                dgvExchangeReports.Visibility = Visibility.Visible;
                 awy.Visibility = Visibility.Collapsed;
                 axh.IsEnabled = KDisd.IsEnabled = true;
                 // Columns are cleared first because each view replaces the grid's columns. Without
                 // this, columns from an earlier view would remain alongside the new ones.
-                vjIBwZ.Columns.Clear();
+                dgvExchangeReports.Columns.Clear();
 
                 foreach (DataColumn dc in dtSrc.Columns)
                 {
@@ -335,7 +335,7 @@ namespace Mail_Analytics.User_Control
                         string strHeaderName = dc.ColumnName as string;
 
                         dcSRCol.Header = strHeaderName;
-                        vjIBwZ.Columns.Add(dcSRCol);
+                        dgvExchangeReports.Columns.Add(dcSRCol);
                     }
                     catch (Exception ex)
                     {
@@ -344,7 +344,7 @@ namespace Mail_Analytics.User_Control
                 }
                 // Setting ItemsSource last means the grid already has its columns when rows
                 // arrive.
-                vjIBwZ.ItemsSource = dtSrc.DefaultView;
+                dgvExchangeReports.ItemsSource = dtSrc.DefaultView;
                 #endregion
 
                 #endregion
@@ -405,7 +405,7 @@ namespace Mail_Analytics.User_Control
                     using (SQLiteCommand SqlComObj = new SQLiteCommand(QueryStr, DBObj))
                     {
                         SqlComObj.CommandTimeout = 0;
-                        SqlComObj.Parameters.AddWithValue("@CurrentDate", awp.ToString("yyyy-MM-dd HH:mm:ss"));
+                        SqlComObj.Parameters.AddWithValue("@CurrentDate", lastupdatedate.ToString("yyyy-MM-dd HH:mm:ss"));
                         using (SQLiteDataAdapter DBAdptr = new SQLiteDataAdapter(SqlComObj))
                         {
                             DBAdptr.Fill(dtRangeData);
@@ -437,7 +437,7 @@ namespace Mail_Analytics.User_Control
                     using (SqlCommand SqlComObj = new SqlCommand(QueryStr, DBObj))
                     {
                         SqlComObj.CommandTimeout = 0;
-                        SqlComObj.Parameters.AddWithValue("@CurrentDate", awp.ToString("yyyy-MM-dd HH:mm:ss"));
+                        SqlComObj.Parameters.AddWithValue("@CurrentDate", lastupdatedate.ToString("yyyy-MM-dd HH:mm:ss"));
                         using (SqlDataAdapter DBAdptr = new SqlDataAdapter(SqlComObj))
                         {
                             DBAdptr.Fill(dtRangeData);
@@ -520,12 +520,12 @@ namespace Mail_Analytics.User_Control
                 }
 
                 #region Get the Data to Display
-                vjIBwZ.Visibility = Visibility.Visible;
+                dgvExchangeReports.Visibility = Visibility.Visible;
                 awy.Visibility = Visibility.Collapsed;
                 axh.IsEnabled = KDisd.IsEnabled = true;
                 // Old columns are cleared so the 24 hour columns are not added next to an earlier
                 // view's columns.
-                vjIBwZ.Columns.Clear();
+                dgvExchangeReports.Columns.Clear();
 
                 foreach (DataColumn dc in dtSrc.Columns)
                 {
@@ -549,14 +549,14 @@ namespace Mail_Analytics.User_Control
                         string strHeaderName = dc.ColumnName as string;
 
                         dcSRCol.Header = strHeaderName;
-                        vjIBwZ.Columns.Add(dcSRCol);
+                        dgvExchangeReports.Columns.Add(dcSRCol);
                     }
                     catch (Exception ex)
                     {
                         ActiveErrorLogWriter.WriteToLog(ModuleName, "GetHourOfDayView", ex.Message);
                     }
                 }
-                vjIBwZ.ItemsSource = dtSrc.DefaultView;
+                dgvExchangeReports.ItemsSource = dtSrc.DefaultView;
                 #endregion
 
                 #endregion
@@ -619,7 +619,7 @@ namespace Mail_Analytics.User_Control
                     using (SQLiteCommand SqlComObj = new SQLiteCommand(QueryStr, DBObj))
                     {
                         SqlComObj.CommandTimeout = 0;
-                        SqlComObj.Parameters.AddWithValue("@CurrentDate", awp.ToString("yyyy-MM-dd HH:mm:ss"));
+                        SqlComObj.Parameters.AddWithValue("@CurrentDate", lastupdatedate.ToString("yyyy-MM-dd HH:mm:ss"));
                         using (SQLiteDataAdapter DBAdptr = new SQLiteDataAdapter(SqlComObj))
                         {
                             DBAdptr.Fill(dtRangeData);
@@ -651,7 +651,7 @@ namespace Mail_Analytics.User_Control
                     using (SqlCommand SqlComObj = new SqlCommand(QueryStr, DBObj))
                     {
                         SqlComObj.CommandTimeout = 0;
-                        SqlComObj.Parameters.AddWithValue("@CurrentDate", awp.ToString("yyyy-MM-dd HH:mm:ss"));
+                        SqlComObj.Parameters.AddWithValue("@CurrentDate", lastupdatedate.ToString("yyyy-MM-dd HH:mm:ss"));
                         using (SqlDataAdapter DBAdptr = new SqlDataAdapter(SqlComObj))
                         {
                             DBAdptr.Fill(dtRangeData);
@@ -715,11 +715,11 @@ namespace Mail_Analytics.User_Control
                 }
 
                 #region Get the Data to Display
-                vjIBwZ.Visibility = Visibility.Visible;
+                dgvExchangeReports.Visibility = Visibility.Visible;
                 awy.Visibility = Visibility.Collapsed;
                 axh.IsEnabled = KDisd.IsEnabled = true;
                 // Old columns are cleared because the summary has only four columns.
-                vjIBwZ.Columns.Clear();
+                dgvExchangeReports.Columns.Clear();
 
                 foreach (DataColumn dc in dtSrc.Columns)
                 {
@@ -743,14 +743,14 @@ namespace Mail_Analytics.User_Control
                         string strHeaderName = dc.ColumnName as string;
 
                         dcSRCol.Header = strHeaderName;
-                        vjIBwZ.Columns.Add(dcSRCol);
+                        dgvExchangeReports.Columns.Add(dcSRCol);
                     }
                     catch (Exception ex)
                     {
                         ActiveErrorLogWriter.WriteToLog(ModuleName, "GetSummaryView", ex.Message);
                     }
                 }
-                vjIBwZ.ItemsSource = dtSrc.DefaultView;
+                dgvExchangeReports.ItemsSource = dtSrc.DefaultView;
                 #endregion
 
                 #endregion

@@ -9,7 +9,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Mail_Analytics.Exchange_Analytics_Report;
 using Microsoft.Win32;
 using MailSuite.Support;
 using MailboxPermission;
@@ -132,7 +131,7 @@ namespace Mail_Analytics.User_Control
                     mailanalytics.Reports = 0;
                     mailanalytics.MailboxReport = true;
                     mailanalytics.UseUsers = true;
-                    mailanalytics.Owner = App.Current.MainWindow;
+                    mailanalytics.Owner = System.Windows.Application.Current.MainWindow;
                     mailanalytics.UserSelectionColl = RecipientCollection;
                     mailanalytics.UserName = Valuestore.UserName;
                     mailanalytics.Password = Valuestore.Password;
@@ -198,7 +197,7 @@ namespace Mail_Analytics.User_Control
                     ChartHeader.Visibility = Visibility.Visible;
                     // The chart and date label are set up even when the group dialog is cancelled;
                     // only the data collection and the summary below depend on dialogResult.
-                    BindChart();
+                    LoadAnalyticsChartData();
                     ChartSelectionCombo.SelectedIndex = 0;
                     strSelectionDate.Content = string.Format("{0} ({1})", Valuestore.strAnalyticsDateRange, Valuestore.strAnalyticsDateValue);
                     if (groupWindow.dialogResult == true)
@@ -210,7 +209,7 @@ namespace Mail_Analytics.User_Control
                         lastupdatedate = TrafficStatus.collectionStartTime;
                         //Report Display
                         MyStatusDialog = new ProcessStatusUpdater(false);
-                        MyStatusDialog.ProcessStart += new ProcessStatusDialog.ProcessStartEventHandler(processStart);
+                        MyStatusDialog.ProcessStart += new ProcessStatusDialog.ProcessStartEventHandler(ProcessStatus_ProcessStart);
                         MyStatusDialog.StartProcess(null, "Summary", null);
                     }
 
@@ -253,7 +252,7 @@ namespace Mail_Analytics.User_Control
                 else if (Valuestore.ReportName == "Response Time Summary")
                 {
                     ConversationDialogWindow mailsummarybody = new ConversationDialogWindow("Response Time Summary");
-                        mailsummarybody.Owner = App.Current.MainWindow;
+                        mailsummarybody.Owner = System.Windows.Application.Current.MainWindow;
                         PgConversationSearch conversationselection = new PgConversationSearch();
                 
                         mailsummarybody.ShowDialog();
@@ -281,7 +280,7 @@ namespace Mail_Analytics.User_Control
                     ChartTypeDisplay.Items.Add(StackedColumnchart);
                     MailAnalyticsInputdetails();
                 }
-                awq = false;
+                blnIsLoaded = false;
                 // Bind last date collection
                 date.Text =  AnalyticsDataCollection.dateCollectionTime.ToString();
             }
@@ -361,7 +360,7 @@ namespace Mail_Analytics.User_Control
                 if (Common.OpenSQLConnection(SqlServerName, SqlUserName, SqlPassword, SqlAthentication, strReportDb, out Sqlconnection, out oledbconn, out Sqliteconn, DBType, "", Valuestore.accessdblocation))
                 {
                     Valuestore.Timestamp = System.DateTime.Now.ToString();
-                    Mail_Analytics.Exchange_Analytics_Report.FrmAnalyticsStatus AnalyticsStatus = new Mail_Analytics.Exchange_Analytics_Report.FrmAnalyticsStatus();
+                    FrmAnalyticsStatus AnalyticsStatus = new FrmAnalyticsStatus();
                     AnalyticsStatus.ShowDialog();
 
                     dgvExchangeReports.Columns.Clear();
@@ -371,8 +370,8 @@ namespace Mail_Analytics.User_Control
                     d.ShowDialog();
                     // converting grid data to datatable 
                     DataView grdView = (DataView)dgvExchangeReports.ItemsSource;
-                    BindComboBox(grdView.Table);
-                    BindChart();
+                    loadcolumnsincombo(grdView.Table);
+                    LoadAnalyticsChartData();
                     // A detached copy of the current view is taken so later grid sorting or
                     // filtering does not alter the chart data.
                     dtChartTable = grdView.Table.DefaultView.ToTable();
@@ -604,11 +603,11 @@ namespace Mail_Analytics.User_Control
                     // detail files next to it and shows its own success message.
                     if (strReportName != "Response Time Summary")
                     {
-                        LoadData(dtb, fileName);
+                        ExportFile(dtb, fileName);
                     }
                     else if (strReportName == "Response Time Summary")
                     {
-                        LoadData(dtb, fileName);
+                        ExportFile(dtb, fileName);
                         DuplicatesDetailed(strReportName, fileName);
                         System.Windows.MessageBox.Show("Exported successfully", "Report Export", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
                     }
@@ -685,17 +684,17 @@ namespace Mail_Analytics.User_Control
                     // and 2 SQLite; any other value writes an empty table.
                     if (DBType == 0)
                     {
-                        ConversationAccessReportTemplates(temp, oledbconn, ref responsetimereport, lastIndex);
+                        GetSqlDataSource(temp, oledbconn, ref responsetimereport, lastIndex);
                     }
                     else if (DBType == 1)
                     {
-                        ConversationSQLReportTemplates(temp, Sqlconnection, ref responsetimereport, lastIndex);
+                        GetSqlDataSource(temp, Sqlconnection, ref responsetimereport, lastIndex);
                     }
                     else if (DBType == 2)
                     {
-                        ConversationSQliteReportTemplates(temp, Sqliteconn, ref responsetimereport, lastIndex);
+                        GetSqlDataSource(temp, Sqliteconn, ref responsetimereport, lastIndex);
                     }
-                    LoadData(responsetimereport, filepath);
+                    ExportFile(responsetimereport, filepath);
                 }
             }
 

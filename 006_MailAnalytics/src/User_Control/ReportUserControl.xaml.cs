@@ -41,7 +41,7 @@ namespace Mail_Analytics.User_Control
         /// These lists are static and are created once, so contents persist across control
         /// instances until cleared explicitly.
         /// </summary>
-        public static List<MainWindow.RecipientsName> lstRecipientsCollDetails = new List<MainWindow.RecipientsName>();
+        public static List<RecipientsName> lstRecipientsCollDetails = new List<RecipientsName>();
         public static List<MailSuite.Support.AttachmentFileName> lstAttachmentfileDetails = new List<MailSuite.Support.AttachmentFileName>();
         /// <summary>
         /// Kept separate from lstAttachmentfileDetails so attachments from mails outside working
