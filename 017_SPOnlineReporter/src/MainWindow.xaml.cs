@@ -47,7 +47,8 @@ namespace SPOnlineReporter
             Alllistsintheconnectedsite,
             Alllistsintheconnectedsiteanditssubsite,
             Connectedsiteonly,
-            Connectedsiteanditssubsite
+            Connectedsiteanditssubsite,
+            AllLocations = Alllistsintheconnectedsiteanditssubsite
         }
         public static string SPReportName = string.Empty;
         public static string SPReportHeader = string.Empty;
