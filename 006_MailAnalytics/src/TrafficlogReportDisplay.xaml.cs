@@ -383,7 +383,7 @@ namespace Mail_Analytics
                 {
                     blnLicExpired = false;
                 }
-                exportReport.ExporttoLocal(resultsTable, headerSummary, exportPath, conflictCondition, ReportName, blnLicExpired, "");
+                exportReport.ExporttoLocal(resultsTable, null, exportPath, conflictCondition, ReportName, blnLicExpired, "");
 
                 if (File.Exists(exportPath))
                 {

@@ -320,7 +320,7 @@ namespace Mail_Analytics.Group_Traffic_Reports
                 {
                     if (ProfileManagerBase.IsProfileExist(Valuestore.UserName))
                     {
-                        NetworkCredential networkCredential = ProfileManagerBase.GetNetworkCredentials(Valuestore.UserName);
+                        NetworkCredential networkCredential = (NetworkCredential)ProfileManagerBase.GetNetworkCredentials(Valuestore.UserName);
                         PSCredential credential = null;
                         if (!Valuestore.UseMFA)
                         {
@@ -1225,7 +1225,7 @@ namespace Mail_Analytics.Group_Traffic_Reports
             {
                 if (ProfileManagerBase.IsProfileExist(Valuestore.UserName))
                 {
-                    NetworkCredential networkCredential = ProfileManagerBase.GetNetworkCredentials(Valuestore.UserName);
+                    NetworkCredential networkCredential = (NetworkCredential)ProfileManagerBase.GetNetworkCredentials(Valuestore.UserName);
                     PSCredential credential = null;
                     if (!Valuestore.UseMFA)
                     {

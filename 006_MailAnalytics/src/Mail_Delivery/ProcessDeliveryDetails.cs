@@ -15,6 +15,7 @@ using ExchangeMailExtractor;
 using MailExport;
 using MailSuite.Support;
 using SPOnlineReporter;
+using ProfileManager = SPOnlineReporter.ProfileManager;
 using ErrorLog = Pelvera.Office.Application.Logging.ErrorLog;
 using Task = System.Threading.Tasks.Task;
 

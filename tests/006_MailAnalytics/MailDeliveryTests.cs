@@ -1,0 +1,94 @@
+using System;
+using System.Data;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Mail_Analytics.Mail_Delivery;
+using MailSuite.Support;
+using Xunit;
+
+namespace Tests.MailAnalytics
+{
+    // Mail delivery status: the status window's worker (ProcessDeliveryDetails, after the report
+    // window's licence check) looks for a sent mail in every recipient's mailbox through the EWS
+    // stand-in and writes one row a recipient to the report database that the data folder's
+    // ServerSettings.xml names (SQLite). The data folder, the credential store and the tenant folder
+    // are process-wide.
+    [Collection("ErrorLog")]
+    public class MailDeliveryTests : IDisposable
+    {
+        readonly string dir = Path.Combine(Path.GetTempPath(), "delivery-" + Guid.NewGuid().ToString("N"));
+        readonly string tenant, data;
+        readonly string[] configs = new[] { "1x", "6x" }.Select(v => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", v, "Config", "settings.xml")).ToArray();
+        readonly string[] saved;
+        readonly string user = Valuestore.UserName, tenantName = Valuestore.TenantName;
+
+        public MailDeliveryTests()
+        {
+            tenant = Path.Combine(dir, "tenant");
+            data = Path.Combine(dir, "data");
+            Directory.CreateDirectory(tenant);
+            File.WriteAllText(Path.Combine(tenant, "tenant.json"), "{}");
+            File.WriteAllText(Path.Combine(tenant, "mailboxes.json"), "[" + string.Join(",", new[] { "a", "b", "c", "d" }.Select(m =>
+                "{\"Name\":\"" + m + "\",\"DisplayName\":\"User " + m + "\",\"PrimarySmtpAddress\":\"" + m + "@contoso.com\",\"RecipientTypeDetails\":\"UserMailbox\"}")) + "]");
+            Directory.CreateDirectory(Path.Combine(tenant, "mail", "d@contoso.com", "Inbox"));
+            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", tenant);
+            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", Path.Combine(dir, "credentials"));
+            Directory.CreateDirectory(Path.Combine(dir, "credentials"));
+            saved = configs.Select(c => File.Exists(c) ? File.ReadAllText(c) : null).ToArray();
+            foreach (string config in configs)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(config));
+                new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", data)))).Save(config);
+            }
+            Directory.CreateDirectory(Path.Combine(data, "DB"));
+            Directory.CreateDirectory(Path.Combine(data, "Pelvera Office 365 Management Suite Settings"));
+            new XDocument(new XElement("NewDataSet", new XElement("tblSQLServerSettings", new XElement("DBType", "2"), new XElement("SqlServerName", ""),
+                new XElement("AuthenticationMode", "0"), new XElement("UserName", "")))).Save(Path.Combine(data, "Pelvera Office 365 Management Suite Settings", "ServerSettings.xml"));
+            Valuestore.TenantName = "contoso";
+            Valuestore.UserName = "admin@contoso.com";
+            Valuestore.UseMFA = false;
+            Assert.True(new global::SPOnlineReporter.ProfileManager().AddProfile("admin@contoso.com", "S3cret!"));
+        }
+
+        public void Dispose()
+        {
+            Valuestore.UserName = user;
+            Valuestore.TenantName = tenantName;
+            SQLiteConnection.ClearAllPools();
+            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
+            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
+            for (int i = 0; i < configs.Length; i++)
+                if (saved[i] == null) File.Delete(configs[i]); else File.WriteAllText(configs[i], saved[i]);
+            Directory.Delete(dir, true);
+        }
+
+        void Mail(string mailbox, string folder, string headers)
+        {
+            string path = Path.Combine(tenant, "mail", mailbox, folder);
+            Directory.CreateDirectory(path);
+            File.WriteAllText(Path.Combine(path, "offer.eml"), "From: User a <a@contoso.com>\r\nTo: b@contoso.com, c@contoso.com\r\nCc: d@contoso.com\r\n"
+                + "Subject: Offer\r\nMessage-ID: <offer@contoso.com>\r\nDate: Tue, 1 Dec 2026 09:00:00 +0000\r\n" + headers + "\r\nbody\r\n");
+        }
+
+        [Fact]
+        public void EachRecipientIsReportedAsReadUnreadDeletedOrNotReceived()
+        {
+            Mail("a@contoso.com", "Sent Items", "");
+            Mail("b@contoso.com", "Inbox", "X-Is-Read: true\r\n");
+            Mail("c@contoso.com", "Deleted Items", "X-Is-Read: false\r\n");
+
+            new ProcessDeliveryDetails().InitiateDataCollection("on", "12/01/2026", "a@contoso.com", "mail/a@contoso.com/Sent Items/offer.eml", "").Wait();
+
+            var rows = new DataTable();
+            using (var lite = new SQLiteConnection("Data Source=" + Path.Combine(data, "DB", "contoso.sqlite")))
+            using (var adapter = new SQLiteDataAdapter("SELECT [Recipient Address], [Is Received], [Is Read], [Is Deleted], [Subject] FROM MailRecipientStatus ORDER BY [Recipient Address]", lite))
+                adapter.Fill(rows);
+            Assert.Equal(new[] { "b@contoso.com", "c@contoso.com", "d@contoso.com" }, rows.Rows.Cast<DataRow>().Select(r => (string)r[0]));
+            Assert.Equal(new object[] { "Yes", "Yes", "No", "Offer" }, rows.Rows[0].ItemArray.Skip(1));
+            Assert.Equal(new object[] { "Yes", "No", "Yes", "Offer" }, rows.Rows[1].ItemArray.Skip(1));
+            Assert.Equal("Mail deleted permanently or not received", rows.Rows[2][1]);
+        }
+    }
+}
