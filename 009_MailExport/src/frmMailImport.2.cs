@@ -14,10 +14,8 @@ using PelveraTaskScheduler;
 
 using Microsoft.Exchange.WebServices.Data;
 
-using MailSuite.Providers.VCard;
 using MailSuite.Support;
 
-using MailSuite.Outlook;
 using System.Net.Mail;
 
 namespace MailExport
@@ -44,11 +42,11 @@ namespace MailExport
                 string filterTemplatesFolder = string.Empty;
 
                 // Fixed machine-wide config path under CommonApplicationData, for example
-                // C:\ProgramData\Fabrikam\Fabrikam Management Suite\6x\Config; it is created so
+                // C:\ProgramData\Pelvera\Pelvera Office 365 Management Suite\6x\Config; it is created so
                 // the settings.xml lookup below has a place to live.
                 string configFolder = string.Format("{0}\\{1}\\{2}\\{3}\\{4}"
                     , System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData)
-                    , "Fabrikam", "Fabrikam Management Suite", "6x", "Config");
+                    , "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config");
 
                 if (!Directory.Exists(configFolder))
                 {
@@ -64,11 +62,11 @@ namespace MailExport
                 {
                     taskSettingsFolder = string.Format("{0}\\{1}\\{2}\\{3}"
                         , System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonDocuments)
-                        , "Fabrikam Management Suite", "Task Settings", "Mail Export");
+                        , "Pelvera Office 365 Management Suite", "Task Settings", "Mail Export");
 
                     filterTemplatesFolder = string.Format("{0}\\{1}\\{2}"
                         , System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonDocuments)
-                        , "Fabrikam Management Suite", "Filter Templates");
+                        , "Pelvera Office 365 Management Suite", "Filter Templates");
                 }
                 else
                 {
@@ -696,7 +694,7 @@ namespace MailExport
                 String taskSettingsFolder = String.Empty;
                 string configFolder = string.Format("{0}\\{1}\\{2}\\{3}\\{4}"
                     , System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData)
-                    , "Fabrikam", "Fabrikam Management Suite", "6x", "Config");
+                    , "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config");
 
                 if (!Directory.Exists(configFolder))
                 {
@@ -706,7 +704,7 @@ namespace MailExport
                 string settingsFile = string.Format("{0}\\settings.xml", configFolder);
                 if (!File.Exists(settingsFile))
                 {
-                    taskSettingsFolder = string.Format("{0}\\{1}\\{2}\\{3}", System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonDocuments), "Fabrikam Management Suite", "Task Settings", "Mail Export");
+                    taskSettingsFolder = string.Format("{0}\\{1}\\{2}\\{3}", System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonDocuments), "Pelvera Office 365 Management Suite", "Task Settings", "Mail Export");
                 }
                 else
                 {

@@ -7,7 +7,6 @@ using Microsoft.VisualBasic;
 using Microsoft.Exchange.WebServices.Data;
 using ExchangeMailExtractor;
 using Pelvera.Office.Application.Logging;
-using PelveraSchedulerNamespace;
 using Pelvera.Office.Application.UI;
 using System.ComponentModel;
 
@@ -15,8 +14,6 @@ namespace MailExport
 {
     public partial class frmMailImport : Form
     {
-        public delegate void UpdateCallback();
-
         #region Events
         #region backgroundWorker3_DoWork
         private void backgroundWorker3_DoWork(object sender, DoWorkEventArgs e)
@@ -38,7 +35,7 @@ namespace MailExport
                 {
                     // Matches rows whose third column equals the saved export location; a list
                     // with fewer than three columns would throw here and only be logged.
-                    var result = adp.Items.Cast<ListViewItem>().Where(lvItem => lvItem.SubItems[2].Text == zk.ExportLocation);
+                    var result = adp.Items.Cast<ListViewItem>().Where(lvItem => lvItem.SubItems[1].Text == zk.ExportLocation);
                     if (result.ToList().Count > 0)
                     {
                         // Only the first match is selected, so duplicate locations still give a
@@ -100,29 +97,6 @@ namespace MailExport
         private void RunListUserDetails()
         {
             iRhO3.OnProcessStatusUpdate("Collecting list of users...");
-        }
-        #endregion
-
-        #region tvExchangeStructure_AfterCheck
-        private void tvExchangeStructure_AfterCheck(object sender, TreeViewEventArgs e)
-        {
-            try
-            {
-                // Unknown means the check came from code, including the cascade below; skipping it
-                // stops each child's check from recursing again.
-                if (e.Action != TreeViewAction.Unknown)
-                {
-                    // A leaf has nothing to pass its state on to.
-                    if (e.Node.Nodes.Count > 0)
-                    {
-                        aez(e.Node, e.Node.Checked);
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog("ExchangeConnector", "tvexchangestructure_aftercheck", ex.Message);
-            }
         }
         #endregion
 

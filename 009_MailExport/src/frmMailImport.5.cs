@@ -6,12 +6,9 @@ using System.Data.SQLite;
 using System.DirectoryServices.ActiveDirectory;
 using System.Runtime;
 using System.Windows.Forms;
-using UpgradeHelpers;
 using System.Security.Cryptography;
-using SearchAssist;
 using MailArchiver;
 using System.Management;
-using MailArchivewin;
 using SPOnlineReporter;
 #endregion
 namespace MailExport

@@ -10,6 +10,7 @@ using System.Diagnostics;
 using System.IO;
 using Pelvera.Office.Application.Logging;
 using PelveraTaskScheduler;
+using SPOnlineReporter;
 using System.Xml.Linq;
 using System.Reflection;
 
@@ -684,7 +685,7 @@ namespace MailExport
         {
             try
             {
-                // ejuBOZ is reset before CreateUserTask, which may set it. A stale value would
+                // ejuBOZ is reset before CreateSchedule, which may set it. A stale value would
                 // otherwise keep the form open with the duplicate-name warning.
                 ejuBOZ = false;
                 // With no query name, the selected filter template name is used.
@@ -701,10 +702,10 @@ namespace MailExport
                     // cancelling leaves nothing saved.
                     if (creTaskScheduler.DialogResult == DialogResult.OK)
                     {
-                        bool saveTaskConfigStatus = CreateSaveTaskCfg();
+                        bool saveTaskConfigStatus = SaveTaskSettings();
                         if (saveTaskConfigStatus)
                         {
-                            CreateUserTask(abd.Text.Trim(), creTaskScheduler.taskUser, creTaskScheduler.taskPass);
+                            CreateSchedule(abd.Text.Trim(), creTaskScheduler.taskUser, creTaskScheduler.taskPass);
                             // When editing, the form closes even if the name is reported as
                             // already in use. For a new task, the form stays open so a different
                             // name can be entered.
@@ -721,7 +722,7 @@ namespace MailExport
                 }
                 else
                 {
-                    bool saveTaskConfigstatus = CreateSaveTaskCfg();
+                    bool saveTaskConfigstatus = SaveTaskSettings();
                     if (saveTaskConfigstatus)
                     {
                         if (isEditMode)

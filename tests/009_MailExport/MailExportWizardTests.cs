@@ -15,10 +15,11 @@ using Xunit;
 
 namespace Tests.MailExport
 {
-    // The mail export wizard (frmMailExport, as the export task manager opens it) saves a task under
-    // Task Settings\Mail Export of the data folder that settings.xml names; TaskRunner reads that task as
-    // it reads it at its start and, behind its licence check, exports the chosen folder types of the
-    // task's mailboxes (EWS stand-in over the tenant folder) to disk, each mail as its .eml file.
+    // The mail export and import wizards (frmMailExport, frmMailImport, as the export task manager opens
+    // them) save a task under Task Settings\Mail Export of the data folder that settings.xml names;
+    // TaskRunner reads that task as it reads it at its start and, behind its licence check, exports the
+    // chosen folder types of the task's mailboxes (EWS stand-in over the tenant folder) to disk, each
+    // mail as its .eml file, or copies them into a folder of the target mailbox.
     [Collection("ErrorLog")]
     public class MailExportWizardTests : IDisposable
     {
@@ -27,6 +28,7 @@ namespace Tests.MailExport
         readonly string saved;
         readonly string tenant;
         readonly string output;
+        readonly string logPath;
 
         public MailExportWizardTests()
         {
@@ -40,8 +42,10 @@ namespace Tests.MailExport
             Mail(Path.Combine(alex, "Inbox", "plan.eml"), "Plan");
             Mail(Path.Combine(alex, "Sent Items", "reply.eml"), "RE: Budget");
             Mail(Path.Combine(alex, "Drafts", "draft.eml"), "Not chosen");
+            Directory.CreateDirectory(Path.Combine(tenant, "mail", "meganb@contoso.example", "Inbox"));
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", tenant);
             ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
+            logPath = ErrorLog.ActiveErrorLogWriter.ErrorLogPath;
             Valuestore.UserName = "admin@contoso.example";
             Valuestore.Password = "secret";
             Valuestore.ExportMailBoxLimit = 0;
@@ -50,9 +54,12 @@ namespace Tests.MailExport
         public void Dispose()
         {
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
+            // The runner logs into the task's history: the log goes back where it was.
+            ErrorLog.ActiveErrorLogWriter.ErrorLogPath = logPath;
             Valuestore.UserName = null;
             Valuestore.Password = null;
             frmMailExport.checkedNodes.Clear();
+            frmMailImport.checkedNodes.Clear();
             if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
             Directory.Delete(dir, true);
         }
@@ -66,6 +73,35 @@ namespace Tests.MailExport
         static T Field<T>(object form, string name)
         {
             return (T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).GetValue(form);
+        }
+
+        /// <summary>The task as TaskRunner loads it at its start, then its run (the import's target reached as the runner reaches it).</summary>
+        static void Run(string taskName, string target)
+        {
+            using (frmMailExportTaskRunner runner = new frmMailExportTaskRunner())
+            {
+                typeof(frmMailExportTaskRunner).GetField("_TaskName", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, taskName);
+                typeof(frmMailExportTaskRunner).GetMethod("LoadTask", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(runner, null);
+                XmlDetails details = Field<XmlDetails>(runner, "exportDetails");
+                IntPtr handle = runner.Handle;
+                ExchangeService service = new ExchangeService { Credentials = new WebCredentials("admin@contoso.example", "secret"), Url = new Uri("https://outlook.office365.com/EWS/Exchange.asmx") };
+                if (target != null)
+                {
+                    Assert.Equal("msgtospimport", details.TaskType);
+                    Assert.Equal(target, details.ExportLocation);
+                    ExchangeService destination = Field<ExchangeService>(runner, "destinationService");
+                    destination.Credentials = service.Credentials;
+                    destination.Url = service.Url;
+                    destination.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, target);
+                }
+                else
+                {
+                    Assert.Equal("msgtosp", details.TaskType);
+                }
+                runner.RunExchangetoSP(service, details, Field<List<ExchangeFolderMapping>>(runner, "MailSelection"),
+                    Field<List<RecipientDetails>>(runner, "SelectedFolderCollection"), Field<List<string>>(runner, "CopyQueryTime"),
+                    Field<List<ExchangeItemMapping>>(runner, "ExcludeDeletedItems"), details.ExportLocation);
+            }
         }
 
         [Fact]
@@ -87,23 +123,38 @@ namespace Tests.MailExport
             string task = Path.Combine(dir, "data", "Task Settings", "Mail Export", "Alex mail");
             Assert.True(File.Exists(Path.Combine(task, "Alex mail.xml")));
 
-            using (frmMailExportTaskRunner runner = new frmMailExportTaskRunner())
-            {
-                typeof(frmMailExportTaskRunner).GetField("_TaskName", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "Alex mail");
-                typeof(frmMailExportTaskRunner).GetMethod("LoadTask", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(runner, null);
-                XmlDetails details = Field<XmlDetails>(runner, "exportDetails");
-                Assert.Equal("msgtosp", details.TaskType);
-                Assert.Equal(output, details.ExportLocation);
-                IntPtr handle = runner.Handle;
-                ExchangeService service = new ExchangeService { Credentials = new WebCredentials("admin@contoso.example", "secret"), Url = new Uri("https://outlook.office365.com/EWS/Exchange.asmx") };
-                runner.RunExchangetoSP(service, details, Field<List<ExchangeFolderMapping>>(runner, "MailSelection"),
-                    Field<List<RecipientDetails>>(runner, "SelectedFolderCollection"), Field<List<string>>(runner, "CopyQueryTime"),
-                    Field<List<ExchangeItemMapping>>(runner, "ExcludeDeletedItems"), details.ExportLocation);
-            }
+            Run("Alex mail", null);
 
             string[] files = Directory.GetFiles(Path.Combine(output, "Alex mail"), "*.eml", SearchOption.AllDirectories);
             Assert.Equal(new[] { "Budget", "Plan", "RE: Budget" }, files.Select(f => File.ReadAllLines(f).First(l => l.StartsWith("Subject: ")).Substring(9)).OrderBy(s => s).ToArray());
             Assert.Contains(files, f => f.Contains(Path.DirectorySeparatorChar + "Sent Items" + Path.DirectorySeparatorChar));
+        }
+
+        [Fact]
+        public void TheSavedImportCopiesTheChosenFoldersIntoTheTargetMailbox()
+        {
+            using (frmMailImport wizard = new frmMailImport("", "importmsgfolders"))
+            {
+                Field<TextBox>(wizard, "abd").Text = "Alex to Megan";
+                Field<RadioButton>(wizard, "abm").Checked = true;
+                Field<ListView>(wizard, "acy").Items.Add(new ListViewItem(new[] { "Alex Wilber", "alexw@contoso.example", "USER" }));
+                CheckedListBox types = Field<CheckedListBox>(wizard, "folderTypes");
+                types.SetItemChecked(types.Items.IndexOf("inbox"), true);
+                types.SetItemChecked(types.Items.IndexOf("sentitems"), true);
+                ListView targets = Field<ListView>(wizard, "adp");
+                IntPtr handle = targets.Handle;
+                targets.Items.Add(new ListViewItem(new[] { "Megan Bowen", "meganb@contoso.example" })).Selected = true;
+                Field<TextBox>(wizard, "adl").Text = "<Source Mailbox Address>_<Folder Name>";
+                typeof(frmMailImport).GetMethod("finish_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(wizard, new object[] { null, EventArgs.Empty });
+            }
+
+            Run("Alex to Megan", "meganb@contoso.example");
+
+            string[] copied = Directory.GetFiles(Path.Combine(tenant, "mail", "meganb@contoso.example"), "*.eml", SearchOption.AllDirectories);
+            Assert.Equal(new[] { "Budget", "Plan", "RE: Budget" }, copied.Select(f => File.ReadAllLines(f).First(l => l.StartsWith("Subject: ")).Substring(9)).OrderBy(x => x).ToArray());
+            // Each source folder lands in a folder named by the task's mask.
+            Assert.Equal(2, copied.Count(f => f.Contains(Path.DirectorySeparatorChar + "alexw@contoso.example_Inbox" + Path.DirectorySeparatorChar)));
+            Assert.Single(copied, f => f.Contains(Path.DirectorySeparatorChar + "alexw@contoso.example_Sent Items" + Path.DirectorySeparatorChar));
         }
     }
 }

@@ -1,0 +1,21 @@
+using System.Windows.Forms;
+
+namespace MailExport
+{
+    /// <summary>
+    /// The connector's window that the mail wizards open from their "connector settings" link; the
+    /// program's log still names the export task manager so. Its view is not in the first commit and
+    /// no code names a control of it: the plainest dialog.
+    /// </summary>
+    public class ConnectorParent : Form
+    {
+        public ConnectorParent()
+        {
+            Text = "Connector Settings";
+            FormBorderStyle = FormBorderStyle.FixedDialog;
+            MaximizeBox = false;
+            MinimizeBox = false;
+            ShowInTaskbar = false;
+        }
+    }
+}
