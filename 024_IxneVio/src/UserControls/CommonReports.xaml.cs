@@ -20,6 +20,7 @@ using System.Text.RegularExpressions;
 
 namespace IxneVio.UserControls
 {
+    using ExportExchg = O365Planning.Common.ExportExchg;
     /// <summary>
     /// Interaction logic for CommonReports.xaml
     /// </summary>

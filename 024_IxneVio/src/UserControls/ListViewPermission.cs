@@ -8,6 +8,10 @@ namespace IxneVio.UserControls
         public string Tag { get; set; }
         public string MBName { get; set; }
         public string MBPermissionLevel { get; set; }
+        /// <summary>
+        /// The rights chosen one by one for a None or Custom level ("ReadItems", "CreateItems", ...).
+        /// </summary>
+        public System.Collections.Generic.List<string> SelectedPermissions { get; set; }
     }
 
     /// <summary>

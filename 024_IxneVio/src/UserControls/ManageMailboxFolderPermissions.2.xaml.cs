@@ -558,7 +558,7 @@ namespace IxneVio.UserControls
                     PnlLoading.Visibility = Visibility.Visible;
                     btnRefreshMailbox.IsEnabled = false;
                     GrdPermissions.Visibility = Visibility.Collapsed;
-                    UserControls.MailboxPermission.UserControlLoading uloader = new MailboxPermission.UserControlLoading();
+                    MailboxPermission.UserControlLoading uloader = new MailboxPermission.UserControlLoading();
                     PnlLoading.Children.Clear();
 
                     PnlLoading.Children.Insert(0, uloader);

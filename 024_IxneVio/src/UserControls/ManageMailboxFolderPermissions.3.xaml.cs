@@ -17,6 +17,7 @@ using System.Data.SQLite;
 using Pelvera.Office.Application.Webcontrols;
 using System.Xml.Linq;
 using Newtonsoft.Json.Linq;
+using MigratePermission;
 
 namespace IxneVio.UserControls
 {

@@ -18,6 +18,7 @@ using Pelvera.Office.Application.Logging;
 using System.Security;
 using System.IO;
 using System.Collections.Concurrent;
+using MigratePermission;
 
 
 
