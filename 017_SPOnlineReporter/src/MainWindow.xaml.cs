@@ -47,7 +47,9 @@ namespace SPOnlineReporter
             Alllistsintheconnectedsite,
             Alllistsintheconnectedsiteanditssubsite,
             Connectedsiteonly,
-            Connectedsiteanditssubsite
+            Connectedsiteanditssubsite,
+            // The name the manager runner's OneDrive permission reports pass: all lists of the site and its sub sites.
+            AllLocations = Alllistsintheconnectedsiteanditssubsite
         }
         public static string SPReportName = string.Empty;
         public static string SPReportHeader = string.Empty;

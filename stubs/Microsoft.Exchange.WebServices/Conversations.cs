@@ -62,9 +62,15 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public class ConversationResponse
     {
-        internal ConversationResponse(ConversationId id, List<ConversationNode> nodes) { ConversationId = id; ConversationNodes = nodes; }
+        internal ConversationResponse(ConversationId id, List<ConversationNode> nodes) { ConversationId = id; ConversationNodes = new ConversationNodeCollection(nodes); }
         public ConversationId ConversationId { get; private set; }
-        public List<ConversationNode> ConversationNodes { get; private set; }
+        public ConversationNodeCollection ConversationNodes { get; private set; }
+    }
+
+    /// <summary>The nodes of a conversation, enumerable only, as the real collection is.</summary>
+    public class ConversationNodeCollection : System.Collections.ObjectModel.ReadOnlyCollection<ConversationNode>
+    {
+        internal ConversationNodeCollection(List<ConversationNode> nodes) : base(nodes) { }
     }
 
     public class GetConversationItemsResponse

@@ -19,6 +19,30 @@ namespace ExchangeReports
     partial class BounceMailReader
     {
         /// <summary>
+        /// The admin-role collector is the manager runner's (Office365Reporting.AdminRoleReporter):
+        /// it stores the role holders of this session in GetAdminRole_tbl_1 for FillAdminRole.
+        /// </summary>
+        private void EnumerateAdminRole(string UserName, string Password, XmlDetails xmlData)
+        {
+            new Office365Reporting.AdminRoleReporter().EnumerateAdminRole(UserName, Password, ToManagerXmlDetails(xmlData));
+        }
+
+        /// <summary>
+        /// The mobile-device collector is the manager runner's as well; it stores the devices and
+        /// exports and mails the "List of Mobile Devices" report as the task says.
+        /// </summary>
+        public void EnumerateMobileDevice(string UserName, string Password, XmlDetails xmlData)
+        {
+            new Office365Reporting.AdminRoleReporter().EnumerateMobileDevice(UserName, Password, ToManagerXmlDetails(xmlData));
+        }
+
+        /// <summary>The task's settings under the names that the manager runner's reports read.</summary>
+        private static ManagerXmlDetails ToManagerXmlDetails(XmlDetails xmlData)
+        {
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<ManagerXmlDetails>(Newtonsoft.Json.JsonConvert.SerializeObject(xmlData));
+        }
+
+        /// <summary>
         /// Grants (true) or removes (false) site collection admin rights of the given login on a
         /// personal site, through the tenant admin context. Sites off the "-my" host are refused.
         /// </summary>

@@ -17,7 +17,7 @@ namespace ManagerTaskRunner
     public partial class ManagerTaskRunner : System.Windows.Forms.Form
     {
         /// <summary>
-        /// Runs the task chosen by taskConfig.ReportCategory and then closes the runner window. An
+        /// Runs the task chosen by XML.ReportCategory and then closes the runner window. An
         /// unmatched category does no work but still closes the form. Any exception is only logged,
         /// and in that case the form is not closed here.
         /// </summary>
@@ -27,7 +27,7 @@ namespace ManagerTaskRunner
             {
                 // The category values are compared case-sensitively, so "License1" would match no
                 // case.
-                switch (taskConfig.ReportCategory)
+                switch (XML.ReportCategory)
                 {
                     case "Dashboard":
                         ProcessDashboardJsonData();
@@ -36,10 +36,10 @@ namespace ManagerTaskRunner
                     // reports apart by ReportName.
                     case "license1":
                     case "license2":
-                        await EagerLicenseTable(taskConfig.ReportName);
+                        await EagerLicenseTable(XML.ReportName);
                         break;
                     case "SecurityImpactReport":
-                        await GetAllReports();
+                        await GetTabInfo();
                         break;
                 }
                 // The form may be closed from a thread that does not own it, so Close is
@@ -64,11 +64,11 @@ namespace ManagerTaskRunner
         {
             try
             {
-                UserName = taskConfig.UserName;
-                TenantName = taskConfig.TenantName;
+                UserName = XML.UserName;
+                TenantName = XML.TenantName;
                 ProfileManager objProfManager = new ProfileManager();
                 // The password is read from the stored profile for UserName and is never taken
-                // from taskConfig.
+                // from XML.
                 Password = objProfManager.GetNetworkCredential(UserName).Password;
                 Valuestore.UserName = UserName;
                 Valuestore.Password = Password;
@@ -84,14 +84,14 @@ namespace ManagerTaskRunner
                 // reports keep the tenant user set above.
                 if (ReportId == "MOD1" || ReportId == "MODF1" || ReportId == "MSAP1" || ReportId == "MODAP1")
                 {
-                    Valuestore.PersonalURL = taskConfig.DestinationUrl;
-                    Valuestore.UserName = taskConfig.DestWndUserName;
+                    Valuestore.PersonalURL = XML.DestinationUrl;
+                    Valuestore.UserName = XML.DestWndUserName;
                     // The password is still looked up with the tenant UserName, while the user
                     // name has been replaced with DestWndUserName.
                     Valuestore.Password = new ProfileManager().GetNetworkCredential(UserName).Password;
-                    Valuestore.TenantName = taskConfig.TenantName;
+                    Valuestore.TenantName = XML.TenantName;
 
-                    if (taskConfig.ODFilesChecked == true)
+                    if (XML.ODFilesChecked == true)
                         Valuestore.Onedrivefiles = true;
                     else
                         Valuestore.Onedrivefiles = false;
@@ -129,8 +129,8 @@ namespace ManagerTaskRunner
         {
             try
             {
-                UserName = taskConfig.UserName;
-                TenantName = taskConfig.TenantName;
+                UserName = XML.UserName;
+                TenantName = XML.TenantName;
                 ProfileManager objProfManager = new ProfileManager();
                 Password = objProfManager.GetNetworkCredential(UserName).Password;
                 Valuestore.UserName = UserName;
@@ -207,32 +207,32 @@ namespace ManagerTaskRunner
                 {
                     // The matrix table is built once and the same DataTable is used for both
                     // export and mail.
-                    DataTable LicenseMatrix = new LicenseMatrix().LicenseMatrixTableCreate(taskConfig.TenantName, taskConfig.UserName);
+                    DataTable LicenseMatrix = new LicenseMatrix().LicenseMatrixTableCreate(XML.TenantName, XML.UserName);
                     // Export runs before mail when both are checked. Each step updates the label
                     // on the UI thread first.
-                    if (taskConfig.ExportChecked)
+                    if (XML.ExportChecked)
                     {
                         if (this.InvokeRequired)
                         {
-                            this.Invoke(new MethodInvoker(delegate { lbloading.Text = "Exporting report data..."; pbRetrieving.Style = ProgressBarStyle.Marquee; }));
+                            this.Invoke(new MethodInvoker(delegate { lblHeader.Text = "Exporting report data..."; pbarExport.Style = ProgressBarStyle.Marquee; }));
                         }
                         else
                         {
-                            lbloading.Text = "Exporting report data...";
-                            pbRetrieving.Style = ProgressBarStyle.Marquee;
+                            lblHeader.Text = "Exporting report data...";
+                            pbarExport.Style = ProgressBarStyle.Marquee;
                         }
                         ExportinLicenseMatrix(LicenseMatrix);
                     }
-                    if (taskConfig.EmailChecked)
+                    if (XML.EmailChecked)
                     {
                         if (this.InvokeRequired)
                         {
-                            this.Invoke(new MethodInvoker(delegate { lbloading.Text = "Mailing report data..."; pbRetrieving.Style = ProgressBarStyle.Marquee; }));
+                            this.Invoke(new MethodInvoker(delegate { lblHeader.Text = "Mailing report data..."; pbarExport.Style = ProgressBarStyle.Marquee; }));
                         }
                         else
                         {
-                            lbloading.Text = "Mailing report data...";
-                            pbRetrieving.Style = ProgressBarStyle.Marquee;
+                            lblHeader.Text = "Mailing report data...";
+                            pbarExport.Style = ProgressBarStyle.Marquee;
                         }
                         EmailLicenseMatrix(LicenseMatrix);
                     }

@@ -19,7 +19,6 @@ using System.Security.Principal;
 using System.Security.Cryptography;
 using System.Management;
 using System.Runtime;
-using Pelvera.Office.Application.Licensing;
 using System.Text.RegularExpressions;
 using Microsoft.Graph;
 using System.Security.Cryptography.X509Certificates;
@@ -28,10 +27,8 @@ using Microsoft.SharePoint.Client;
 using SPOnlineReporter;
 using ExchangeMailExtractor;
 using Microsoft.Exchange.WebServices.Data;
-using VXRegHelper;
 using Microsoft.SharePoint.Client.UserProfiles;
 using System.Threading.Tasks;
-using Pelvera.Office.Application.ErrorManager;
 using Microsoft.Online.SharePoint.TenantAdministration;
 using ErrorLog = Pelvera.Office.Application.Logging.ErrorLog;
 using STask = System.Threading.Tasks.Task;
@@ -71,7 +68,7 @@ namespace ManagerTaskRunner
                 isFinished = AllMailboxes;
                 hasMailbox = AllMailboxes;
                 hasArchive = AllMailboxes;
-                ManagerTaskRunner.UserName = configurationCtrl.UserName;
+                ManagerTaskRunner.UserName = XML.UserName;
                 System.Net.NetworkCredential myCredential = new SPOnlineReporter.ProfileManager().GetNetworkCredential(ManagerTaskRunner.UserName);
                 ManagerTaskRunner.Password = myCredential.Password;
                 MailSuite.Support.Valuestore.UserName = ManagerTaskRunner.UserName;
@@ -237,7 +234,7 @@ namespace ManagerTaskRunner
                             {
                                 // Cancellation does not leave the loop. Every remaining recipient
                                 // is skipped before any label, table or database work is done.
-                                if (cts.IsCanceled)
+                                if (Task_Instance.IsCanceled)
                                 {
                                     continue;
                                 }
@@ -1618,7 +1615,7 @@ namespace ManagerTaskRunner
                         {
                             // Cancellation skips the remaining usage tables but still walks the
                             // table list.
-                            if (cts.IsCanceled)
+                            if (Task_Instance.IsCanceled)
                             {
                                 continue;
                             }
@@ -1627,12 +1624,12 @@ namespace ManagerTaskRunner
                                 case "OtherMailboxActivity":
                                     // The activity reports take the statistics type from the
                                     // configuration control at the moment the case runs.
-                                    ManagerTaskRunner.ReportTypeValue = configurationCtrl.StatisticsType;
+                                    ManagerTaskRunner.ReportTypeValue = XML.StatisticsType;
                                     hlpInst.GetMailboxActivityReport(ManagerTaskRunner.UserName, ManagerTaskRunner.Password, tableName, "", "", ManagerTaskRunner.ReportTypeValue, ManagerTaskRunner.StartDate, ManagerTaskRunner.EndDate, runspaceOffice365, connection, oledbconn, sqliteConn, ManagerTaskRunner.DBType, ManagerTaskRunner.Timestamp, dicProxy);
                                     break;
 
                                 case "OtherGroupActivity":
-                                    ManagerTaskRunner.ReportTypeValue = configurationCtrl.StatisticsType;
+                                    ManagerTaskRunner.ReportTypeValue = XML.StatisticsType;
                                     hlpInst.GetGroupActivityReport(ManagerTaskRunner.UserName, ManagerTaskRunner.Password, tableName, "", "", ManagerTaskRunner.ReportTypeValue, ManagerTaskRunner.StartDate, ManagerTaskRunner.EndDate, runspaceOffice365, connection, oledbconn, sqliteConn, ManagerTaskRunner.DBType, ManagerTaskRunner.Timestamp, dicProxy);
                                     break;
 

@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Windows.Forms;
 using MailSuite.Support;
-using MailSuite.Data;
 using Microsoft.Exchange.WebServices.Data;
 using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Client.UserProfiles;
@@ -26,7 +25,6 @@ using Microsoft.Online.SharePoint.TenantAdministration;
 using System.Xml.XPath;
 using System.Security.Principal;
 using System.Web.UI.WebControls;
-using Pelvera.Office.Application.Tables;
 
 namespace ManagerTaskRunner
 {
@@ -59,7 +57,7 @@ namespace ManagerTaskRunner
 		{
 			try
 			{
-				bool compressEmail = this.cf.EmailOwnerCompressChecked;
+				bool compressEmail = this.XML.EmailOwnerCompressChecked;
 				bool evalEnabled = false;
 				// evalEnabled is true only when the evaluation check leaves the type as
 				// smtpsExpired. It is passed on to the export as its evaluation flag.
@@ -74,25 +72,25 @@ namespace ManagerTaskRunner
 				}
 				if (this.InvokeRequired)
 				{
-					this.Invoke(new System.Windows.Forms.MethodInvoker(this.em));
+					this.Invoke(new System.Windows.Forms.MethodInvoker(() => { this.lblHeader.Text = "Sending E-mail to owner..."; this.pbarExport.Style = System.Windows.Forms.ProgressBarStyle.Marquee; }));
 				}
 				else
 				{
-					this.cv.Text = "Sending E-mail to owner...";
-					this.ct.Style = System.Windows.Forms.ProgressBarStyle.Marquee;
+					this.lblHeader.Text = "Sending E-mail to owner...";
+					this.pbarExport.Style = System.Windows.Forms.ProgressBarStyle.Marquee;
 				}
 				// With authentication type 0, credentials come from the stored profile and are
 				// written into Valuestore. The per-owner lookup later reads them from there.
-				if (this.cf.DestSpAuthenticationType == 0)
+				if (this.XML.DestSpAuthenticationType == 0)
 				{
-					System.Net.NetworkCredential credential = new SPOnlineReporter.ProfileManager().GetNetworkCredential(this.cf.DestWndUserName);
-					this.cf.EmailFrom = this.cf.DestWndUserName;
+					System.Net.NetworkCredential credential = new SPOnlineReporter.ProfileManager().GetNetworkCredential(this.XML.DestWndUserName);
+					this.XML.EmailFrom = this.XML.DestWndUserName;
 					MailSuite.Support.Valuestore.UserName = credential.UserName;
 					MailSuite.Support.Valuestore.Password = credential.Password;
 				}
 				else
 				{
-					this.cf.EmailFrom = MailSuite.Support.Valuestore.UserName;
+					this.XML.EmailFrom = MailSuite.Support.Valuestore.UserName;
 				}
 				// Value[0] is read as the display name, so every entry needs at least one element.
 				// An exception on any recipient is caught below, and the remaining recipients are
@@ -103,10 +101,10 @@ namespace ManagerTaskRunner
 					string displayName = recipient.Value[0];
 					this.Invoke(new System.Windows.Forms.MethodInvoker(() =>
 					{
-						this.cv.Text = "Sending '" + UserEmailAddr + "' report to owner...";
+						this.lblHeader.Text = "Sending '" + UserEmailAddr + "' report to owner...";
 					}));
-					this.cf.EmailSubject = string.Format("{0} for {1}", this.cf.ReportHeader, displayName);
-					if (this.cf.ReportName == "MOD1" || this.cf.ReportName == "MODF1")
+					this.XML.EmailSubject = string.Format("{0} for {1}", this.XML.ReportHeader, displayName);
+					if (this.XML.ReportName == "MOD1" || this.XML.ReportName == "MODF1")
 					{
 						// Single quotes are doubled so that names like O'Brien stay inside the
 						// DataView filter literal. These reports key rows on "Display Name
@@ -122,18 +120,18 @@ namespace ManagerTaskRunner
 					// ToTable copies only the filtered rows, so each owner's attachment holds just
 					// their own rows.
 					System.Data.DataTable ownerTable = datatable.DefaultView.ToTable();
-					await this.dq(ownerTable, UserEmailAddr, compressEmail, evalEnabled);
+					await this.GetOneDriveUserOwnerInformation(UserEmailAddr, ownerTable, compressEmail, evalEnabled);
 				}
 			}
 			catch (System.Exception ex)
 			{
-				ErrorLog.ActiveErrorLogWriter.WriteToLog(this.ci, "SendMailtoOwner", ex.Message);
+				ErrorLog.ActiveErrorLogWriter.WriteToLog(this._scriptname, "SendMailtoOwner", ex.Message);
 			}
 		}
 
 		private async System.Threading.Tasks.Task GetOneDriveUserOwnerInformation(string EmailAddress, System.Data.DataTable datatable, bool ZipNeeded, bool evalVersion)
 		{
-			string destinationUrl = this.cf.DestinationUrl;
+			string destinationUrl = this.XML.DestinationUrl;
 			Microsoft.SharePoint.Client.ClientContext context = new Microsoft.SharePoint.Client.ClientContext(destinationUrl);
 			System.Security.SecureString securePassword = new System.Security.SecureString();
 			string password = MailSuite.Support.Valuestore.Password;
@@ -160,7 +158,7 @@ namespace ManagerTaskRunner
 				}
 				catch (System.Exception ex)
 				{
-					ErrorLog.ActiveErrorLogWriter.WriteToLog(this.ci, "getonedriveuserownerinformation - not found", ex.Message);
+					ErrorLog.ActiveErrorLogWriter.WriteToLog(this._scriptname, "getonedriveuserownerinformation - not found", ex.Message);
 				}
 				try
 				{
@@ -169,12 +167,12 @@ namespace ManagerTaskRunner
 					if (string.IsNullOrEmpty(loginName))
 					{
 						loginName = string.Format("i:0#.f|membership|{0}", EmailAddress);
-						ErrorLog.ActiveErrorLogWriter.WriteToLog(this.ci, "getonedriveuserownerinformation - login framed", loginName);
+						ErrorLog.ActiveErrorLogWriter.WriteToLog(this._scriptname, "getonedriveuserownerinformation - login framed", loginName);
 					}
 				}
 				catch (System.Exception ex2)
 				{
-					ErrorLog.ActiveErrorLogWriter.WriteToLog(this.ci, "getonedriveuserownerinformation - login framed", ex2.Message);
+					ErrorLog.ActiveErrorLogWriter.WriteToLog(this._scriptname, "getonedriveuserownerinformation - login framed", ex2.Message);
 				}
 				Microsoft.SharePoint.Client.UserProfiles.PersonProperties properties = new Microsoft.SharePoint.Client.UserProfiles.PeopleManager(context).GetPropertiesFor(loginName);
 				context.Load<Microsoft.SharePoint.Client.UserProfiles.PersonProperties>(properties, new System.Linq.Expressions.Expression<System.Func<Microsoft.SharePoint.Client.UserProfiles.PersonProperties, object>>[]
@@ -188,10 +186,10 @@ namespace ManagerTaskRunner
 				// report.
 				string personalUrl = properties.PersonalUrl;
 				Microsoft.SharePoint.Client.ClientContext personalContext = null;
-				personalContext = await MailSuite.Support.Common.GetClientContext(this.cf.DestSpAuthenticationType, personalUrl, MailSuite.Support.Valuestore.UserName, MailSuite.Support.Valuestore.Password, 1);
+				personalContext = await MailSuite.Support.Common.GetClientContext(this.XML.DestSpAuthenticationType, personalUrl, MailSuite.Support.Valuestore.UserName, MailSuite.Support.Valuestore.Password, 1);
 				if (this.InvokeRequired)
 				{
-					this.Invoke(new System.Windows.Forms.MethodInvoker(this.en));
+					this.Invoke(new System.Windows.Forms.MethodInvoker(() => this.Cursor = System.Windows.Forms.Cursors.Default));
 				}
 				else
 				{
@@ -223,14 +221,14 @@ namespace ManagerTaskRunner
 				try
 				{
 					string reportType = string.Empty;
-					if (this.cf.ReportName == "MUR1" || this.cf.ReportName == "MOD1" || this.cf.ReportName == "MODF1")
+					if (this.XML.ReportName == "MUR1" || this.XML.ReportName == "MOD1" || this.XML.ReportName == "MODF1")
 					{
 						reportType = "User Report";
 					}
 					new ManagerEmailFile
 					{
 						
-					}.ExportOwnertoLocal(datatable, this.cf.EmailOwnerAttachmentFormat, this.cf.EmailFrom, owners, this.cf.EmailSubject, this.cf.EmailBodyText, this.cf.EmailOwnerAttachmentFormat, "smtp.office365.com", ZipNeeded, this.cf.ReportHeader, evalVersion, reportType);
+					}.ExportOwnertoLocal(datatable, this.XML.EmailOwnerAttachmentFormat, this.XML.EmailFrom, owners, this.XML.EmailSubject, this.XML.EmailBodyText, this.XML.EmailOwnerAttachmentFormat, "smtp.office365.com", ZipNeeded, this.XML.ReportHeader, evalVersion, reportType);
 				}
 				catch (System.Exception ex3)
 				{

@@ -98,9 +98,9 @@ namespace ManagerTaskRunner
         internal System.Windows.Forms.Label label4;
         internal System.Windows.Forms.Label label5;
         private System.Windows.Forms.Button button1;
-        private System.Windows.Forms.ProgressBar progressBar1;
+        private System.Windows.Forms.ProgressBar pbarExport;
         private System.Windows.Forms.Label label6;
-        private System.Windows.Forms.Label label7;
+        private System.Windows.Forms.Label lblHeader;
         private System.Windows.Forms.Label label8;
         private System.Windows.Forms.Label lblTaskName;
         private System.Windows.Forms.Label label9;
@@ -123,7 +123,7 @@ namespace ManagerTaskRunner
 
         Stopwatch stopWatch = new Stopwatch();
 
-        private List<RecipientDetails> recipientsList = new List<RecipientDetails> { };
+        private List<MailExport.RecipientDetails> recipientsList = new List<MailExport.RecipientDetails> { };
 
         private ManagerXmlDetails XML = new ManagerXmlDetails();
         string strTasktype = string.Empty;
@@ -463,7 +463,7 @@ namespace ManagerTaskRunner
                     // exceptions after that await do not surface through Task_Instance.
                     Task_Instance = Task.Factory.StartNew(new Action(async () =>
                         {
-                            await ExchangeReports();
+                            await bgWorker_DoWork(this, null);
                         }));
                 }
             }
@@ -548,7 +548,7 @@ namespace ManagerTaskRunner
                         gFENNODEXEval.ProductVersion = "6.3";
                         gFENNODEXEval.ModuleName = strModuleName;
                         gFENNODEXEval.ModuleVersion = strModuleVersion;
-                        string LogPath = getLogFOlder();
+                        string LogPath = MailSuite.Support.Common.getLogFOlder();
                         gFENNODEXEval.ProductLogFilePath = string.Format(@"{0}\Log\Pelvera Office 365 Management Suite ErrorLog.txt", LogPath);
                         gFENNODEXEval.SetCopyrightString("Copyright © 2015-2021 Pelvera Software Systems Private Limited. All Rights Reserved.");
                         bool retVal = false;

@@ -234,7 +234,7 @@ namespace Office365Reporting
                     // the same, so the next run reuses this index.
                     if (jjdrwj.Rows.Count > 0)
                     {
-                        FillUserGetDataBase(userObj, jjdrwj, getUserTableName);
+                        InsertRowsIntoTable(userObj, jjdrwj, getUserTableName);
                     }
                 }
                 catch (Exception qqwwa)
@@ -350,7 +350,7 @@ namespace Office365Reporting
                 }
                 // The enumeration must run after the table exists, or its save fails and is only
                 // logged.
-                EnumerateGetUser(MailSuite.Support.Valuestore.UserName, MailSuite.Support.Valuestore.Password, details);
+                EnumerateRecentUser(MailSuite.Support.Valuestore.UserName, MailSuite.Support.Valuestore.Password, details);
                 if (usDataBaseType == 1)
                 {
                     SqlConnection conn = (SqlConnection)userObj;

@@ -267,7 +267,7 @@ namespace Office365Reporting
                     // snapshot then stays the newest one.
                     if (dt.Rows.Count > 0)
                     {
-                        InsertConfigurationValuesInTable(connectionString, dt, TableName);
+                        InsertRowsIntoTable(connectionString, dt, TableName);
                     }
                 }
                 catch (Exception exe)
@@ -453,7 +453,7 @@ namespace Office365Reporting
                     // Nothing is inserted when no row was built.
                     if (dt.Rows.Count > 0)
                     {
-                        InsertConfigurationValuesInTable(connectionString, dt, TableName);
+                        InsertRowsIntoTable(connectionString, dt, TableName);
                     }
                 }
                 catch (Exception exe)

@@ -232,7 +232,7 @@ namespace Office365Reporting
                     // session number.
                     if (enumeratedata.Rows.Count > 0)
                     {
-                        BulkInsertToDatabase(connection, enumeratedata, TableName);
+                        InsertRowsIntoTable(connection, enumeratedata, TableName);
                     }
                 }
                 catch (Exception exp)

@@ -3,7 +3,6 @@ using System.IO;
 using System.Web;
 using System.Linq;
 using Newtonsoft.Json;
-using Pelvera.Office.D365MailSuite;
 using System.Windows.Forms;
 using MailSuite.Support;
 using System.Net.Mail;
@@ -24,9 +23,7 @@ using System.Linq.Expressions;
 using TenantAdministration = Microsoft.Online.SharePoint.TenantAdministration;
 using System.Threading.Tasks;
 using Microsoft.Exchange.WebServices.Data;
-using Pelvera.Office.D365MailExtract;
 using Microsoft.Graph;
-using Pelvera.Office.Mail.StatusUpdate;
 using System.Globalization;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
@@ -41,7 +38,6 @@ using Pelvera.Office.Application;
 using System.Data.SQLite;
 using System.Data.SqlClient;
 using Office365Reporting;
-using Pelvera.Reports;
 
 namespace Office365Reporting
 {

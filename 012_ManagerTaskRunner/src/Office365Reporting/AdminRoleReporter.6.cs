@@ -460,7 +460,7 @@ namespace Office365Reporting
                     {
                         // The rows are handed over with the same connection object and table name
                         // that were used to find the session index.
-                        this.z8mzm(conn, rolemgDataTable, tableName);
+                        this.InsertRowsIntoTable(conn, rolemgDataTable, tableName);
                     }
                 }
                 catch (Exception ex)

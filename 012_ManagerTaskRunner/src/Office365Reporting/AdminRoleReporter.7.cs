@@ -397,7 +397,7 @@ namespace Office365Reporting
           SQLiteConnection connection2 = new SQLiteConnection();
           // Only the connection matching code 1 is real. The other two are empty placeholders
           // required by the method's signature.
-          if (!this.DoesTableExistInDatabase(tableName, connection1, oleDbConnection, connection2, (short) 1))
+          if (!DoesTableExistInDatabase(tableName, connection1, oleDbConnection, connection2, (short) 1))
           {
             using (SqlCommand sqlCommand = new SqlCommand(string.Format("create table [{0}] ([Id] nvarchar(max), [Deleted DateTime] datetime, [Classification] nvarchar(max), [Managed By] nvarchar(max), [Created Date] datetime, [Description] nvarchar(max), [Display Name] nvarchar(max), [Group Type] nvarchar(max), [Mail Address] nvarchar(max), [Mail Enabled] nvarchar(max), [Security Enabled] nvarchar(max), [Visibility] nvarchar(max), [Session Index] int, [Current Date] datetime)", (object) tableName), connection1))
               sqlCommand.ExecuteNonQuery();
@@ -409,7 +409,7 @@ namespace Office365Reporting
           OleDbConnection oleDbConnection = new OleDbConnection();
           SQLiteConnection connection2 = (SQLiteConnection) sqlServerSettingsFromXml;
           // num2 is 2 here, so the SQLite connection is the one checked.
-          if (!this.DoesTableExistInDatabase(tableName, connection1, oleDbConnection, connection2, num2))
+          if (!DoesTableExistInDatabase(tableName, connection1, oleDbConnection, connection2, num2))
           {
             using (SQLiteCommand sqliteCommand = new SQLiteCommand(string.Format("create table [{0}] ([Id] nvarchar, [Deleted DateTime] datetime, [Classification] nvarchar, [Managed By] nvarchar, [Created Date] datetime, [Description] nvarchar, [Display Name] nvarchar, [Group Type] nvarchar, [Mail Address] nvarchar, [Mail Enabled] nvarchar, [Security Enabled] nvarchar, [Visibility] nvarchar, [Session Index] int, [Current Date] datetime)", (object) tableName), connection2))
               sqliteCommand.ExecuteNonQuery();

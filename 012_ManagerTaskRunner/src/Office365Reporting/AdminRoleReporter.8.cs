@@ -106,7 +106,7 @@ namespace Office365Reporting
                 SqlConnection sqlConnection3 = new SqlConnection();
                 OleDbConnection oleDbConnection3 = new OleDbConnection();
                 SQLiteConnection sqLiteConnection3 = (SQLiteConnection)oo;
-                if (!DoesTableExistInDatabase(wbn, sqlConnection3, oleDbConnection3, sqLiteConnection3, (int)num2))
+                if (!DoesTableExistInDatabase(wbn, sqlConnection3, oleDbConnection3, sqLiteConnection3, num2))
                 {
                     using (SQLiteCommand sQLiteCommand = new SQLiteCommand("CREATE TABLE " + wbn + " ([Group Name] [nvarchar] NULL, [Identity] [nvarchar] NULL, [Display Name] [nvarchar] NULL, [Recipient Type] [nvarchar] NULL, [Group Type] [nvarchar] NULL, [Created Date] [datetime] NULL, [Last Accessed Date] [datetime] NULL,  [Sender Address] [nvarchar] NULL, [MSession IndexID] [int] NULL, [Refreshed On] [datetime] NULL) ", sqLiteConnection3))
                     {
