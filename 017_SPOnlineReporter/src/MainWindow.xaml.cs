@@ -48,7 +48,6 @@ namespace SPOnlineReporter
             Alllistsintheconnectedsiteanditssubsite,
             Connectedsiteonly,
             Connectedsiteanditssubsite,
-            // The name the manager runner's OneDrive permission reports pass: all lists of the site and its sub sites.
             AllLocations = Alllistsintheconnectedsiteanditssubsite
         }
         public static string SPReportName = string.Empty;
