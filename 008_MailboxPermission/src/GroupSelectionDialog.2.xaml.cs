@@ -17,7 +17,9 @@ using Microsoft.Exchange.WebServices.Data;
 using MailSuite.Support;
 using SPOnlineReporter;
 using static Pelvera.Office.Application.Logging.ErrorLog;
-using ListviewCol = IxneVio.ListviewCol;
+using UserAttributesDialog = IxneVio.UserAttributeMain;
+using UsersInformation = MailboxPermission.UserPickerWindow.UsersInformation;
+using ServiceDetails = MailboxPermission.UserPickerWindow.ServiceDetails;
 
 namespace MailboxPermission
 {

@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Forms;
 using Pelvera.Office.Application.Logging;
 using MSDATA = System.Data.SQLite;
+using UserAttributesDialog = IxneVio.UserAttributeMain;
 #endregion
 
 namespace MailboxPermission
@@ -110,7 +111,7 @@ namespace MailboxPermission
                 {
                     // The wait cursor covers only the synchronous bind.
                     System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
-                    BindData(jf);
+                    GetuserForAttributes(jf);
                     System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
                 }
             }
@@ -124,7 +125,7 @@ namespace MailboxPermission
             GetUsersAttributeList();
             if (jf.Rows.Count > 0)
             {
-                BindData(jf);
+                GetuserForAttributes(jf);
             }
         }
         private void bwGetUserAttributes_ProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
@@ -137,7 +138,7 @@ namespace MailboxPermission
         /// </summary>
         private void bwGetUserAttributes_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
-            SelectedMappingList();
+            ValidateViewRecipientsResults();
         }
         #endregion
     }

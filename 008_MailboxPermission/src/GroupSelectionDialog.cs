@@ -12,7 +12,9 @@ using System.Management.Automation.Runspaces;
 using System.Windows;
 using System.Windows.Controls;
 using Pelvera.Office.Application.Logging;
-using ListviewCol = IxneVio.ListviewCol;
+using UserAttributesDialog = IxneVio.UserAttributeMain;
+using UsersInformation = MailboxPermission.UserPickerWindow.UsersInformation;
+using ServiceDetails = MailboxPermission.UserPickerWindow.ServiceDetails;
 
 namespace MailboxPermission
 {
@@ -100,7 +102,7 @@ namespace MailboxPermission
                 var finalList = new List<UsersInformation>();
                 string lccode = string.Empty;
                 int andcount = 0;
-                foreach (var item in RecipientPickers.UserAttributeMain.itemmappingList.mappingDetails)
+                foreach (var item in UserAttributesDialog.itemmappingList.mappingDetails)
                 {
                     var searchAtt = item;
                     try
@@ -143,7 +145,7 @@ namespace MailboxPermission
                                     }
                                     else
                                     {
-                                        finalList = lstfilteredUsers.Cast<UsersInformation>().Where(x => x.ServicePlan.ToLower() == searchAtt.value.ToString().ToLower()).ToList();
+                                        finalList = lstfilteredUsers.Cast<UsersInformation>().Where(x => x.ServiceName.ToLower() == searchAtt.value.ToString().ToLower()).ToList();
                                     }
                                 }
                                 else
@@ -226,7 +228,7 @@ namespace MailboxPermission
                                 // Usage Location is stored as a code, so the entered name is
                                 // mapped through GetCountryCode first. The comparison is
                                 // case-sensitive against that code.
-                                lccode = GetCountryCode(searchAtt.value.ToString());
+                                lccode = UserPickerWindow.GetCountryCode(searchAtt.value.ToString());
                                 if (searchAtt.condition == "equals")
                                 {
                                     finalList = lstfilteredUsers.Cast<UsersInformation>().Where(x => x.UsageLocation == lccode).ToList();
@@ -262,7 +264,7 @@ namespace MailboxPermission
                                 // whole last day is included. For example, "01/02/2020 to
                                 // 05/02/2020" becomes 01/02/2020 00:00:00 through 05/02/2020
                                 // 23:59:59.
-                                var createdDate = GetDateRange(searchAtt.value.ToString());
+                                var createdDate = UserPickerWindow.GetDateRange(searchAtt.value.ToString());
                                 if (createdDate.ToLower().Contains("to"))
                                 {
                                     // The split is on the literal "to", so any other "to" in the
@@ -296,7 +298,7 @@ namespace MailboxPermission
                                 }
                                 break;
                             case "Last Password Change":
-                                var lastpasswordchange = GetDateRange(searchAtt.value.ToString());
+                                var lastpasswordchange = UserPickerWindow.GetDateRange(searchAtt.value.ToString());
                                 if (lastpasswordchange.ToLower().Contains("to"))
                                 {
                                     var lastpasswordchangeArray = lastpasswordchange.Split(new[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
@@ -326,7 +328,7 @@ namespace MailboxPermission
                                 }
                                 break;
                             case "Last Logon":
-                                var lastlogon = GetDateRange(searchAtt.value.ToString());
+                                var lastlogon = UserPickerWindow.GetDateRange(searchAtt.value.ToString());
                                 if (lastlogon.ToLower().Contains("to"))
                                 {
                                     var lastlogonArray = lastlogon.Split(new[] { "to" }, StringSplitOptions.RemoveEmptyEntries);

@@ -17,7 +17,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Globalization;
 using SPOnlineReporter;
-using ListviewCol = IxneVio.ListviewCol;
+using UserAttributesDialog = IxneVio.UserAttributeMain;
+using UsersInformation = MailboxPermission.UserPickerWindow.UsersInformation;
+using ServiceDetails = MailboxPermission.UserPickerWindow.ServiceDetails;
 
 namespace MailboxPermission
 {
@@ -75,22 +77,6 @@ namespace MailboxPermission
 
         private BackgroundWorker worker3 = new BackgroundWorker();
 
-        internal Label lblTitle;
-        internal Label lblLastSyncCaption;
-        internal Label lblsync;
-        internal Button Fetch_btn;
-        internal ListView lstGrps;
-        internal GridView grdvGroups;
-        internal StackPanel stpnlActionOptions;
-        internal CheckBox IncludeGrpAttr;
-        internal CheckBox ExcludeGrpAttr;
-        internal CheckBox ANDCond;
-        internal Button Refresh_btn;
-        internal ProgressBar pg1;
-        internal Label pglabel1;
-        internal Label users;
-        internal Button Select_btn;
-        internal Button Cancel_btn;
 
         public GroupSelectionDialog()
         {
@@ -170,7 +156,7 @@ namespace MailboxPermission
         {
             owp0eZ = "Cache_GroupUsers";
 
-            ObjDbConnection("Cache_GroupUsers");
+            InitializeTable("Cache_GroupUsers");
         }
 
         private void BuildAllgroupstoListview()
@@ -314,7 +300,7 @@ namespace MailboxPermission
 
                 // owp0eZ must already name the cache table before this point. FetchData sets it to
                 // "Cache_AllGroups" before starting the worker.
-                ObjDbConnection(owp0eZ);
+                InitializeTable(owp0eZ);
 
                 string Sql = "";
 
@@ -329,19 +315,19 @@ namespace MailboxPermission
                     // If the query fails, the exception is logged below and dtAllUsers keeps its
                     // earlier contents. On the first run that is an empty table, which sends
                     // FetchDatafromLocal to the remote fetch.
-                    dtAllUsers = FetchDataQueryDB(Sql, con, "");
+                    dtAllUsers = GetRecordsFromSql(Sql, con, "");
                 }
                 else if (_objConn.ToString().ToLower().Contains("oledbconnection"))
                 {
                     OleDbConnection con = (OleDbConnection)_objConn;
                     Sql = "[" + owp0eZ + "]";
-                    dtAllUsers = FetchDataQueryDBO(Sql, con, "");
+                    dtAllUsers = GetRecordsFromMdb(Sql, con, "");
                 }
                 else
                 {
                     SQLiteConnection con = (SQLiteConnection)_objConn;
                     Sql = "[" + owp0eZ + "]";
-                    dtAllUsers = FetchDataQuerySQLite(Sql, con, "");
+                    dtAllUsers = GetRecordsFromSLQ(Sql, con, "");
                 }
 
             }
@@ -408,10 +394,10 @@ namespace MailboxPermission
                             // SessionIndex value.
                             dr["Session Index"] = SessionIndex + 1;
                             // The timestamp is formatted with the invariant culture, so
-                            // ConvertToDbType always sees the month first, whatever the user's
+                            // convertvaluetodbtype_singlequote always sees the month first, whatever the user's
                             // locale. All rows of one fetch share a single timestamp taken when
                             // the fetch started.
-                            dr["Current Date"] = ConvertToDbType(currentDate.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+                            dr["Current Date"] = convertvaluetodbtype_singlequote(currentDate.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                             dr["Context Login"] = System.Environment.UserDomainName + "\\" + System.Environment.UserName;
 
                             dtGrp.Rows.Add(dr);
@@ -479,7 +465,7 @@ namespace MailboxPermission
                             bulkCopy.DestinationTableName = owp0eZ;
                             bulkCopy.WriteToServer(dtGrp);
                         }
-                        dtAllUsers = FetchDataQueryDB("[dbo].[" + owp0eZ + "]", conn, "");
+                        dtAllUsers = GetRecordsFromSql("[dbo].[" + owp0eZ + "]", conn, "");
                     }
 
                     else if (_objConn.ToString().ToLower().Contains("oledbconnection"))
@@ -559,7 +545,7 @@ namespace MailboxPermission
                                 Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetGroups", ex.Message);
                             }
                         }
-                        dtAllUsers = FetchDataQueryDBO(owp0eZ, conn, "");
+                        dtAllUsers = GetRecordsFromMdb(owp0eZ, conn, "");
                     }
 
                     else
@@ -631,7 +617,7 @@ namespace MailboxPermission
                                 Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetGroups", ex.Message);
                             }
                         }
-                        dtAllUsers = FetchDataQuerySQLite(owp0eZ, conn, "");
+                        dtAllUsers = GetRecordsFromSLQ(owp0eZ, conn, "");
                     }
 
                     // The displayed sync time becomes the start time of this fetch, and only when
@@ -724,7 +710,7 @@ namespace MailboxPermission
                             dr["Created Date"] = Convert.ToDateTime(PSItem.Properties["WhenCreated"].Value, CultureInfo.CurrentCulture);
                             dr["Modified Date"] = Convert.ToDateTime(PSItem.Properties["WhenChanged"].Value, CultureInfo.CurrentCulture);
                             dr["Session Index"] = SessionIndex + 1;
-                            dr["Current Date"] = ConvertToDbType(currentDate.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+                            dr["Current Date"] = convertvaluetodbtype_singlequote(currentDate.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                             dr["Context Login"] = System.Environment.UserDomainName + "\\" + System.Environment.UserName;
 
                             table.Rows.Add(dr);

@@ -182,8 +182,8 @@ namespace MailboxPermission {
                                     dr["Session Index"] = MHpLPZ + 1;
                                     // The date is formatted with the invariant culture as
                                     // month/day/year and 24-hour time, so the text given to
-                                    // AddDataBasedOnType does not depend on the machine's locale.
-                                    dr["Current Date"] = AddDataBasedOnType(QDate.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+                                    // convertvaluetodbtype does not depend on the machine's locale.
+                                    dr["Current Date"] = convertvaluetodbtype(QDate.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                                     dtData.Rows.Add(dr);
                                     // Each row is committed right after it is added, so every row
                                     // in the table is in the Unchanged state.
@@ -231,7 +231,7 @@ namespace MailboxPermission {
                         }
                         // The cached table is read back into ts after the insert, so ts reflects
                         // the stored rows.
-                        ts = dtCon(string.Format("[dbo].[{0}]", owp0eZ), conn, "") as DataTable;
+                        ts = getRecordsFromSql(string.Format("[dbo].[{0}]", owp0eZ), conn, "") as DataTable;
                     }
                     else if (tr.ToString().ToLower().Contains("oledbconnection")) {
                         OleDbConnection conn = (OleDbConnection)tr;
@@ -292,7 +292,7 @@ namespace MailboxPermission {
                             }
                         }
 
-                        ts = dtConn(owp0eZ, conn, "") as DataTable;
+                        ts = getRecordsFromMdb(owp0eZ, conn, "") as DataTable;
                     }
                     else {
                         SQLiteConnection conn = (SQLiteConnection)tr;
@@ -351,7 +351,7 @@ namespace MailboxPermission {
                                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetAdminRoleMembers", ex.Message);
                             }
                         }
-                        ts = dtConnSQLite(owp0eZ, conn, "") as DataTable;
+                        ts = getRecordsFromSqlite(owp0eZ, conn, "") as DataTable;
                     }
                     // kqIef gets this run's timestamp. The label is set through the Dispatcher
                     // because this code may run off the UI thread, and Invoke waits until the
@@ -425,7 +425,7 @@ namespace MailboxPermission {
                                 dr["Created Date"] = rrw.Properties["WhenCreated"].Value;
                                 dr["Modified Date"] = rrw.Properties["WhenChanged"].Value;
                                 dr["Session Index"] = MHpLPZ + 1;
-                                dr["Current Date"] = AddDataBasedOnType(dmw.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+                                dr["Current Date"] = convertvaluetodbtype(dmw.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                                 // Records the Windows account that ran the collection.
                                 dr["Context Login"] = Environment.UserDomainName + "\\" + Environment.UserName;
                                 dtData.Rows.Add(dr);
@@ -658,7 +658,7 @@ namespace MailboxPermission {
                             dr["Created Date"] = Convert.ToDateTime(rrw.Properties["WhenCreated"].Value, CultureInfo.CurrentCulture);
                             dr["Modified Date"] = Convert.ToDateTime(rrw.Properties["WhenChanged"].Value, CultureInfo.CurrentCulture);
                             dr["Session Index"] = MHpLPZ + 1;
-                            dr["Current Date"] = AddDataBasedOnType(dmw.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+                            dr["Current Date"] = convertvaluetodbtype(dmw.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                             dr["Context Login"] = Environment.UserDomainName + "\\" + Environment.UserName;
                             dtData.Rows.Add(dr);
                             dtData.AcceptChanges();
@@ -681,7 +681,7 @@ namespace MailboxPermission {
                             sqlBulkCopy.DestinationTableName = owp0eZ;
                             sqlBulkCopy.WriteToServer(dtData);
                         }
-                        ts = dtCon(string.Format("[dbo].[{0}]", owp0eZ), conn, "") as DataTable;
+                        ts = getRecordsFromSql(string.Format("[dbo].[{0}]", owp0eZ), conn, "") as DataTable;
                     }
                     else if (tr.ToString().ToLower().Contains("oledbconnection")) {
                         OleDbConnection conn = (OleDbConnection)tr;
@@ -733,7 +733,7 @@ namespace MailboxPermission {
                                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "WriteGroupUserstoDB", ex.Message);
                             }
                         }
-                        ts = dtConn(owp0eZ, conn, "") as DataTable;
+                        ts = getRecordsFromMdb(owp0eZ, conn, "") as DataTable;
                     }
                     else {
                         SQLiteConnection conn = (SQLiteConnection)tr;
@@ -787,7 +787,7 @@ namespace MailboxPermission {
                                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "WriteGroupUserstoDB", ex.Message);
                             }
                         }
-                        ts = dtConnSQLite(owp0eZ, conn, "") as DataTable;
+                        ts = getRecordsFromSqlite(owp0eZ, conn, "") as DataTable;
                     }
                     // kqIef moves to this call's timestamp, so after SyncGroups it reflects the
                     // last group processed.

@@ -28,7 +28,7 @@ namespace MailboxPermission
         {
             try
             {
-                PrepareDataLoad();
+                needDataBaseSettings();
                 
                 // Exchange and Graph are only queried when the cached table is empty; otherwise
                 // the list is built straight from ts.
@@ -257,7 +257,7 @@ namespace MailboxPermission
                                             // One timestamp taken before the load is stamped on
                                             // every row, so all rows of a load share the same
                                             // Current Date.
-                                            newRowProductRow["Current Date"] = DBNullChecker(datetokeep.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+                                            newRowProductRow["Current Date"] = convertvaluetodbtype(datetokeep.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                                             newRowProductRow["Context Login"] = Environment.UserDomainName + "\\" + Environment.UserName;
                                             dtextract.Rows.Add(newRowProductRow);
                                             // AcceptChanges after each add marks the row as
@@ -286,7 +286,7 @@ namespace MailboxPermission
                                     newRowProductRow["Distinguished Name"] = userInfoItem.givenName;
                                     newRowProductRow["Identity"] = userInfoItem.id;
                                     newRowProductRow["Session Index"] = MHpLPZ + 1;
-                                    newRowProductRow["Current Date"] = DBNullChecker(datetokeep.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+                                    newRowProductRow["Current Date"] = convertvaluetodbtype(datetokeep.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                                     newRowProductRow["Context Login"] = Environment.UserDomainName + "\\" + Environment.UserName;
                                     dtextract.Rows.Add(newRowProductRow);
                                     dtextract.AcceptChanges();
@@ -344,7 +344,7 @@ namespace MailboxPermission
                                     newRowProductRow["E-mail Address"] = userEmail;
                                     newRowProductRow["ObjectType"] = recipienttype;
                                     newRowProductRow["Session Index"] = MHpLPZ + 1;
-                                    newRowProductRow["Current Date"] = DBNullChecker(datetokeep.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+                                    newRowProductRow["Current Date"] = convertvaluetodbtype(datetokeep.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                                     dtextract.Rows.Add(newRowProductRow);
                                     dtextract.AcceptChanges();
                                 }
@@ -399,7 +399,7 @@ namespace MailboxPermission
                                 // The cache is read back from the database rather than taken from
                                 // dtextract, so the list shown is whatever the table holds,
                                 // including rows written by earlier loads.
-                                ts = GetSQLDataTable(string.Format("[dbo].[{0}]", owp0eZ), sourceConnection, "");
+                                ts = getRecordsFromSql(string.Format("[dbo].[{0}]", owp0eZ), sourceConnection, "");
                             }
                             else if (tr.ToString().ToLower().Contains("oledbconnection"))
                             {
@@ -489,7 +489,7 @@ namespace MailboxPermission
                                 }
                                 // Unlike the SQL Server path and needDataBaseSettings, the table
                                 // name is passed here without brackets.
-                                ts = GetSQLDataTable(owp0eZ, sourceConnection, "");
+                                ts = getRecordsFromMdb(owp0eZ, sourceConnection, "");
                             }
                             else
                             {
@@ -574,7 +574,7 @@ namespace MailboxPermission
                                 // failure is caught and logged inside the loop.
                                 sqlite_transactionTemp.Commit();
                                 command.Dispose();
-                                ts = GetSQLiteDataTable(owp0eZ, sourceConnection, "");
+                                ts = getRecordsFromSqlite(owp0eZ, sourceConnection, "");
                             }
                             // The load time is recorded and shown on the same path whether or not
                             // any rows came back, so the label reflects the last attempt, not the
@@ -785,7 +785,7 @@ namespace MailboxPermission
         // This event handler deals with the results of the background  operation.
         private void worker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
-            LoadCompleted();
+            Finishworking();
 
 
         }
@@ -811,24 +811,24 @@ namespace MailboxPermission
                     short authtype = 0;
                     tr = db.GetSqlServerSettingsFromXML(filePath, ref serversettings, ref sqlusername, ref sqlpassword, ref sqlserverlocation, ref authtype, Valuestore.TenantName);
                 }
-                UsersBD(owp0eZ);
+                enumarateReportTables(owp0eZ);
 
                 // The provider is picked by type name just as in GenerateData; the name is
                 // bracketed here, with dbo only for SQL Server.
                 if (tr.ToString().ToLower().Contains("sqlconnection"))
                 {
                     SqlConnection sourceConnection = (SqlConnection)tr;
-                    ts = GetSQLDataTable(string.Format("[dbo].[{0}]", owp0eZ), sourceConnection, "");
+                    ts = getRecordsFromSql(string.Format("[dbo].[{0}]", owp0eZ), sourceConnection, "");
                 }
                 else if (tr.ToString().ToLower().Contains("oledbconnection"))
                 {
                     OleDbConnection sourceConnection = (OleDbConnection)tr;
-                    ts = GetSQLDataTable(string.Format("[{0}]", owp0eZ), sourceConnection, "");
+                    ts = getRecordsFromMdb(string.Format("[{0}]", owp0eZ), sourceConnection, "");
                 }
                 else
                 {
                     SQLiteConnection sourceConnection = (SQLiteConnection)tr;
-                    ts = GetSQLiteDataTable(string.Format("[{0}]", owp0eZ), sourceConnection, "");
+                    ts = getRecordsFromSqlite(string.Format("[{0}]", owp0eZ), sourceConnection, "");
                 }
             }
             catch (Exception g)
@@ -922,7 +922,7 @@ namespace MailboxPermission
 
                         // Member lookup for the collected roles is handed off here, and this
                         // method does not wait for its result.
-                        asyncCallactiveUsers(userValuePair);
+                        EnumerateUserID(userValuePair);
 
                     }
                     RefreshAdminRoleUsers = true;

@@ -46,17 +46,17 @@ namespace MailboxPermission
                 if (conn.ToString().ToLower().Contains("sqlconnection"))
                 {
                     var sqlconn = (System.Data.SqlClient.SqlConnection)conn;
-                    dt = GetDataTable("[dbo].[Cache_GroupUsers]", sqlconn, SyctoolBoxTaskId);
+                    dt = getRecordsFromSql("[dbo].[Cache_GroupUsers]", sqlconn, SyctoolBoxTaskId);
                 }
                 else if (conn.ToString().ToLower().Contains("oledbconnection"))
                 {
                     var oleconn = (System.Data.OleDb.OleDbConnection)conn;
-                    dt = GetDataTableOle("[Cache_GroupUsers]", oleconn, SyctoolBoxTaskId);
+                    dt = getRecordsFromMdb("[Cache_GroupUsers]", oleconn, SyctoolBoxTaskId);
                 }
                 else
                 {
                     var sqliteconn = (System.Data.SQLite.SQLiteConnection)conn;
-                    dt = GetDataTableSqlite("[Cache_GroupUsers]", sqliteconn, SyctoolBoxTaskId);
+                    dt = getRecordsFromSqlite("[Cache_GroupUsers]", sqliteconn, SyctoolBoxTaskId);
                 }
             }
             catch (Exception ex)
@@ -74,7 +74,7 @@ namespace MailboxPermission
         }
         private void workerMobileDevices_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            PopulateWithMobileDevieUser();
+            Finishworking();
         }
         /// <summary>
         /// This runs on the BackgroundWorker thread, so every control access goes through
@@ -219,7 +219,7 @@ namespace MailboxPermission
                     myWsUri.AuthenticationMechanism = AuthenticationMechanism.Basic;
 
                     // The IE proxy configuration is used only when GetProxySettings returns true.
-                    if (GetProxySettings())
+                    if (CheckProxy())
                         myWsUri.ProxyAccessType = System.Management.Automation.Remoting.ProxyAccessType.IEConfig;
                     myWsUri.SkipRevocationCheck = true;
                     myWsUri.MaximumConnectionRedirectionCount = 4;
@@ -276,7 +276,7 @@ namespace MailboxPermission
                                         // from strCurDate when this method starts. The date is
                                         // formatted with the invariant culture, so MM/dd/yyyy does
                                         // not depend on the user's regional settings.
-                                        dr["Current Date"] = ConvertType(strCurDate.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+                                        dr["Current Date"] = convertvaluetodbtype(strCurDate.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                                         dr["Context Login"] = Environment.UserDomainName + "\\" + Environment.UserName;
                                         dt1.Rows.Add(dr);
                                         dt1.AcceptChanges();
@@ -343,7 +343,7 @@ namespace MailboxPermission
                             }
                             // After the write, the table is read back in full from the cache. An
                             // empty task id is passed, so the read does not filter by task.
-                            ts = GetDataTable(string.Format("[dbo].[{0}]", owp0eZ), sqlconn, "");
+                            ts = getRecordsFromSql(string.Format("[dbo].[{0}]", owp0eZ), sqlconn, "");
                         }
                         else if (tr.ToString().ToLower().Contains("oledbconnection"))
                         {
@@ -429,7 +429,7 @@ namespace MailboxPermission
                                     ActiveErrorLogWriter.WriteToLog(ModuleName, "GetMobileDevicesUsers", ex.Message);
                                 }
                             }
-                            ts = GetDataTableOle(owp0eZ, oleconn, "");
+                            ts = getRecordsFromMdb(owp0eZ, oleconn, "");
                         }
                         else
                         {
@@ -501,7 +501,7 @@ namespace MailboxPermission
                                     ActiveErrorLogWriter.WriteToLog(ModuleName, "GetMobileDevicesUsers", ex.Message);
                                 }
                             }
-                            ts = GetDataTableSqlite(owp0eZ, sqliteconn, "");
+                            ts = getRecordsFromSqlite(owp0eZ, sqliteconn, "");
                         }
 
                         kqIef = strCurDate;
@@ -628,7 +628,7 @@ namespace MailboxPermission
         /// </summary>
         private void workerBuildNamespaceTree_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            PopulateWithMobileDevieUser();
+            Finishworking();
         }
     }
 }

@@ -16,7 +16,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using Microsoft.Win32;
-using static MailboxPermission.MainWindow;
 
 #endregion
 
@@ -74,7 +73,7 @@ namespace MailboxPermission
                 {
                     // The invariant format keeps the text independent of the machine culture
                     // before it is converted to a DateTime value.
-                    sysdate = AddValuesBasedOnDataType(
+                    sysdate = convertvaluetodbtype(
                         DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture),
                         "System.DateTime");
                 }
@@ -437,7 +436,7 @@ namespace MailboxPermission
                             bulkCopy.WriteToServer(dtLicense);
                         }
 
-                        uattribute = GetExportData(
+                        uattribute = getRecordsFromSql(
                             string.Format("[dbo].[{0}]", userattributetable),
                             sqlConnection, "");
                     }
@@ -530,7 +529,7 @@ namespace MailboxPermission
                             }
                         }
 
-                        uattribute = GetExportData(userattributetable, sqlConnection, "");
+                        uattribute = getRecordsFromMdb(userattributetable, sqlConnection, "");
                     }
                     else
                     {
@@ -620,7 +619,7 @@ namespace MailboxPermission
                         // an exception before this point leaves both to the outer catch.
                         myTrans.Commit();
                         sqLiteCommand.Dispose();
-                        uattribute = GetExportData(userattributetable, sqLiteConnection, "");
+                        uattribute = getRecordsFromSqlite(userattributetable, sqLiteConnection, "");
                     }
 
                     // Records the refresh time whether or not every row inserted.

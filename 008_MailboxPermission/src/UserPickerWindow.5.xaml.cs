@@ -15,6 +15,7 @@ namespace MailboxPermission {
     using System.Windows.Controls;
     using System.Windows.Input;
     using System.Windows.Media.Animation;
+    using UserAttributesDialog = IxneVio.UserAttributeMain;
 
     public partial class UserPickerWindow : Window {
 
@@ -26,7 +27,7 @@ namespace MailboxPermission {
         /// </summary>
         /// <param name="value">date range value</param>
         /// <returns>Returns Date string</returns>
-        public string GetDateRange(string value)
+        public static string GetDateRange(string value)
         {
             // Named periods are matched case-insensitively. Any other text is returned unchanged
             // by the default branch, so a range typed by the operator passes through as is.
@@ -215,8 +216,8 @@ namespace MailboxPermission {
                 this.InitializeProcessStatus();
                 //Run the process to get the user collection from the class parameter
                 tw = new System.ComponentModel.BackgroundWorker();
-                tw.DoWork += LoadAdminrolesWorker_DoWork;
-                tw.RunWorkerCompleted += Loadworker_RunWorkerCompleted;
+                tw.DoWork += worker_DoWork;
+                tw.RunWorkerCompleted += worker_RunWorkerCompleted;
                 tw.RunWorkerAsync();
             }
             catch (Exception ex)
@@ -398,8 +399,8 @@ namespace MailboxPermission {
                 RefreshMobileDeviceUsers = true;
                 SelectedListBoxItem = "Mobile Devices";
                 tx = new System.ComponentModel.BackgroundWorker();
-                tx.DoWork += LoadMobileDeviceUsersworker_DoWork;
-                tx.RunWorkerCompleted += LoadMobileDeviceUsersworker_RunWorkerCompleted;
+                tx.DoWork += workerUserPicker_DoWork;
+                tx.RunWorkerCompleted += workerMobileDevices_RunWorkerCompleted;
                 tx.RunWorkerAsync();
             }
             catch (Exception ex)
@@ -520,7 +521,7 @@ namespace MailboxPermission {
                     if (!fetchusers && this.ts.Rows.Count > 0)
                     {
                         System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
-                        this.GetUsersFromSource(this.ts);
+                        this.GetUsersForAttributes(this.ts);
                         System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
                         // Finishworking is called directly only on this synchronous path. The
                         // background path handles it in its completion handler.

@@ -1,4 +1,5 @@
 using System.Linq;
+using UserAttributesDialog = IxneVio.UserAttributeMain;
 
 namespace MailboxPermission
 {
@@ -361,7 +362,7 @@ namespace MailboxPermission
                 Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "AddFilteredUserstoListview", ex.Message);
             }
         }
-        private string GetCountryCode(string countryName)
+        internal static string GetCountryCode(string countryName)
         {
             string countryCode = string.Empty;
             try

@@ -14,6 +14,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Xml.Linq;
+using UserAttributesDialog = IxneVio.UserAttributeMain;
+using SearchAttributeMapping = IxneVio.UserAttributeMain.SearchAttributeMapping;
 namespace MailboxPermission
 {
     public partial class UserPickerWindow : Window
@@ -48,36 +50,6 @@ namespace MailboxPermission
         public bool RefreshAdminRoleUsers;
         public bool RefreshGroupUsers;
         public bool RefreshMobileDeviceUsers;
-        internal Label lbHeader;
-        internal Label lbCachedTime;
-        internal Button btnRefresh;
-        internal TextBox txtSearch;
-        internal Button btnSearch;
-        internal Label lbRecipientType;
-        internal StackPanel panelRecipientTypes;
-        internal ListBox lstRecipientTypes;
-        internal ListBoxItem lstItem1;
-        internal AccessText txtItem1;
-        internal ListBoxItem lstItem2;
-        internal AccessText txtItem2;
-        internal ListBoxItem lstItem3;
-        internal AccessText txtItem3;
-        internal ListBoxItem lstItem4;
-        internal AccessText txtItem4;
-        internal ListBoxItem lstItem5;
-        internal AccessText txtItem5;
-        internal StackPanel panelOwners;
-        internal ListView lvOwners;
-        internal GridView gvOwners;
-        internal CheckBox chkbxAESelectAll;
-        internal CheckBox chkbxSelected;
-        internal Label lbSelectionInfo;
-        internal Button btnExportExcel;
-        internal Button btnOK;
-        internal Label lbStatus;
-        internal ProgressBar pbMessage;
-        internal Label lbMessage;
-        internal Label lbCountInfo;
         UserAttributesDialog searchUserAttributes = new UserAttributesDialog();
         Dictionary<string, string> OwnerSelection = new Dictionary<string, string>();
         public Dictionary<string, string[]> GroupsCollection = new Dictionary<string, string[]>();
@@ -91,17 +63,17 @@ namespace MailboxPermission
         private void btnApply_Click(object sender, RoutedEventArgs e)
         {
             resetAllVariable();
-            lbCountInfo.Content = string.Format("{0} user(s) found.", lvOwners.Items.Count);
+            k3hrq.Content = string.Format("{0} user(s) found.", FptNH.Items.Count);
         }
         private void resetAllVariable()
         {
-            btnExportExcel.IsEnabled = false;
-            chkbxAESelectAll.IsEnabled = false;
-            btnSearch.IsEnabled = false;
-            lbCountInfo.Visibility = Visibility.Collapsed;
+            ff2ZC.IsEnabled = false;
+            NmbxF.IsEnabled = false;
+            uf.IsEnabled = false;
+            k3hrq.Visibility = Visibility.Collapsed;
             lbStatus.Visibility = Visibility.Collapsed;
-            pbMessage.Visibility = Visibility.Collapsed;
-            lbMessage.Visibility = Visibility.Collapsed;
+            uo.Visibility = Visibility.Collapsed;
+            up.Visibility = Visibility.Collapsed;
             GroupSelectionDialog.SelectedGroupColl = null;
             UserAttributesDialog.itemmappingList = null;
             RefreshAllUsers = false;
@@ -181,7 +153,7 @@ namespace MailboxPermission
         {
             try
             {
-                foreach (ListBoxItem item in lstItemUserCollection)
+                foreach (ListBoxItem item in vywucZ.Items)
                 {
                     item.IsSelected = false;
                 }
@@ -205,7 +177,7 @@ namespace MailboxPermission
             string filePath = string.Format("{0}\\{1}\\{2}.xml", LogFolder, "Northwind Office 365 Management Suite Settings", "ServerSettings");
             string server = string.Empty; string database = string.Empty; string instance = string.Empty;
             short Authentication = 0; short securityType = 0;
-            connection = reportDb.GetSqlServerSettingsFromXML(filePath, out Authentication, out server, out database, out instance, out securityType, Valuestore.TenantName);
+            connection = reportDb.GetSqlServerSettingsFromXML(filePath, ref Authentication, ref server, ref database, ref instance, ref securityType, Valuestore.TenantName);
 
             if (Reports == 0)
             {
@@ -251,7 +223,7 @@ namespace MailboxPermission
                     string filePath = string.Format("{0}\\{1}\\{2}.xml", LogFolder, "Northwind Office 365 Management Suite Settings", "ServerSettings");
                     string server = string.Empty; string database = string.Empty; string instance = string.Empty;
                     short Authentication = 0; short securityType = 0;
-                    connection = reportDb.GetSqlServerSettingsFromXML(filePath, out Authentication, out server, out database, out instance, out securityType, Valuestore.TenantName);
+                    connection = reportDb.GetSqlServerSettingsFromXML(filePath, ref Authentication, ref server, ref database, ref instance, ref securityType, Valuestore.TenantName);
 
                 }
                 // Making sure the table exists before the SELECT lets the query return an empty
@@ -263,17 +235,17 @@ namespace MailboxPermission
                 if (connection.ToString().ToLower().Contains("sqlconnection"))
                 {
                     SqlConnection conn = (SqlConnection)connection;
-                    dsEntries = executeSqlQuery(string.Format("[dbo].[{0}]", owp0eZ), conn, string.Empty);
+                    dsEntries = getRecordsFromSql(string.Format("[dbo].[{0}]", owp0eZ), conn, string.Empty);
                 }
                 else if (connection.ToString().ToLower().Contains("oledbconnection"))
                 {
                     OleDbConnection conn = (OleDbConnection)connection;
-                    dsEntries = executeOleDbQuery(string.Format("[{0}]", owp0eZ), conn, string.Empty);
+                    dsEntries = getRecordsFromMdb(string.Format("[{0}]", owp0eZ), conn, string.Empty);
                 }
                 else
                 {
                     SQLiteConnection conn = (SQLiteConnection)connection;
-                    dsEntries = executeSQLiteQuery(string.Format("[{0}]", owp0eZ), conn, string.Empty);
+                    dsEntries = getRecordsFromSqlite(string.Format("[{0}]", owp0eZ), conn, string.Empty);
                 }
             }
             catch (Exception ex)
@@ -649,7 +621,7 @@ namespace MailboxPermission
                 // Dispatcher.Invoke lets this method be called from a background worker; the label
                 // shows whatever CurrentDateTime ended up as, including the window-creation time
                 // when no date could be read.
-                this.Dispatcher.Invoke(new Action(() => lbCachedTime.Content = CurrentDateTime.ToString()));
+                this.Dispatcher.Invoke(new Action(() => MYQIOZ.Content = CurrentDateTime.ToString()));
             }
             catch (Exception ex)
             {

@@ -1,0 +1,143 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data;
+using System.Data.OleDb;
+using System.Data.SQLite;
+using System.Data.SqlClient;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using MailSuite.Support;
+using Pelvera.Office.Application.Logging;
+using UsersInformation = MailboxPermission.UserPickerWindow.UsersInformation;
+
+namespace MailboxPermission
+{
+    /// <summary>
+    /// The group selection dialog's shared state and the steps its pieces call: the groups of the
+    /// report database's group cache are listed (by kind where one is chosen); the groups ticked are
+    /// handed back in SelectedGroupColl (e-mail address → name) on OK.
+    /// </summary>
+    public partial class GroupSelectionDialog
+    {
+        public static string ModuleName = "GroupSelectionDialog";
+        /// <summary>The cache table being read or written.</summary>
+        string owp0eZ = string.Empty;
+        DateTime kqIef = DateTime.Now;
+        int MHpLPZ;
+        /// <summary>The attribute cache's users, and the users read from it.</summary>
+        DataTable jf = new DataTable();
+        List<UsersInformation> jj = new List<UsersInformation>();
+        BackgroundWorker ji;
+        FetchLicense jk = new FetchLicense();
+
+        /// <summary>The report database connection, the group list, its count label, OK and the attributes box under the names the pieces use.</summary>
+        object je { get { return _objConn; } set { _objConn = value; } }
+        BackgroundWorker jg { get { return worker; } }
+        ListView jo { get { return lstGrps; } }
+        Label dO3UpZ { get { return users; } }
+        Button ff2ZC { get { return Select_btn; } }
+        CheckBox TT9v8Z { get { return ExcludeGrpAttr; } }
+        Label MYQIOZ { get { return lblsync; } }
+
+        /// <summary>One group of the list; the other names are the same values.</summary>
+        public class ListviewCol
+        {
+            public bool lstItem { get; set; }
+            public string Names { get; set; }
+            public string EmailAddress { get; set; }
+            public string AccessRight { get; set; }
+            public string IsInherited { get; set; }
+            public string lstName { get { return Names; } set { Names = value; } }
+            public string MBName { get { return Names; } set { Names = value; } }
+            public string lstEmailAddr { get { return EmailAddress; } set { EmailAddress = value; } }
+            public string primarySMTPAddress { get { return EmailAddress; } set { EmailAddress = value; } }
+            public string MBEmailAddress { get { return EmailAddress; } set { EmailAddress = value; } }
+            public string lstAccount { get { return EmailAddress; } set { EmailAddress = value; } }
+        }
+
+        /// <summary>Lists the cached groups of one kind (RecipientTypeDetails), all of them for none.</summary>
+        private void fGrpMgmt(string recipientType)
+        {
+            try
+            {
+                List<ListviewCol> groups = new List<ListviewCol>();
+                foreach (DataRow row in dtALLGroupsadditional.Rows)
+                {
+                    if (string.IsNullOrEmpty(recipientType) || string.Equals(row["Recipient Type"].ToString(), recipientType, StringComparison.OrdinalIgnoreCase))
+                    {
+                        groups.Add(new ListviewCol { Names = row["Display Name"].ToString(), EmailAddress = row["E-mail Address"].ToString(), AccessRight = "", IsInherited = "NO", lstItem = UserCollection.ContainsKey(row["E-mail Address"].ToString()) });
+                    }
+                }
+                lstGrps.ItemsSource = groups.OrderBy(g => g.Names).ToList();
+                users.Content = lstGrps.Items.Count + " group(s) found";
+            }
+            catch (Exception ex)
+            {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "fGrpMgmt", ex.Message);
+            }
+        }
+
+        /// <summary>The latest cached members of one group.</summary>
+        private DataTable SelectDataTable(string tableName, SqlConnection connection, string group)
+        {
+            return GetRecordsFromSql(tableName, connection, GroupFilter(group));
+        }
+
+        private DataTable SelectDataTable(string tableName, OleDbConnection connection, string group)
+        {
+            return GetRecordsFromMdb(tableName, connection, GroupFilter(group));
+        }
+
+        private DataTable SelectDataTable(string tableName, SQLiteConnection connection, string group)
+        {
+            return GetRecordsFromSLQ(tableName, connection, GroupFilter(group));
+        }
+
+        private static string GroupFilter(string group)
+        {
+            return string.Format("[ObjectType] = '{0}'", (group ?? string.Empty).Replace("'", "''"));
+        }
+
+        /// <summary>The report database connection and the attribute cache table.</summary>
+        private void CreateDataTable()
+        {
+            if (_objConn == null)
+            {
+                string settingsfile = string.Format("{0}\\{1}\\{2}.xml", getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                short mode = 0, dbType = 0;
+                string server = string.Empty, user = string.Empty, password = string.Empty;
+                _objConn = new SPOnlineReporter.DatabaseSettings().GetSqlServerSettingsFromXML(settingsfile, ref mode, ref server, ref user, ref password, ref dbType, Valuestore.TenantName);
+            }
+            InitializeTable(owp0eZ);
+            GetUsersAttributeList();
+        }
+
+        private void GenerateDataTable()
+        {
+            pg1.Visibility = Visibility.Visible;
+            pg1.IsIndeterminate = true;
+            pglabel1.Content = "Loading user attributes...";
+            pglabel1.Visibility = Visibility.Visible;
+        }
+
+        /// <summary>The users of the attribute cache (its latest session), as the user picker keeps them.</summary>
+        private void GetUsersAttributeList()
+        {
+            try
+            {
+                if (_objConn is SqlConnection)
+                    jf = GetRecordsFromSql(string.Format("[dbo].[{0}]", owp0eZ), (SqlConnection)_objConn, "");
+                else if (_objConn is OleDbConnection)
+                    jf = GetRecordsFromMdb(string.Format("[{0}]", owp0eZ), (OleDbConnection)_objConn, "");
+                else if (_objConn is SQLiteConnection)
+                    jf = GetRecordsFromSLQ(string.Format("[{0}]", owp0eZ), (SQLiteConnection)_objConn, "");
+            }
+            catch (Exception ex)
+            {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetUsersAttributeList", ex.Message);
+            }
+        }
+    }
+}
