@@ -268,6 +268,9 @@ namespace MailSuite.Support
                         OleDbConnection.Open();
                         return true;
                     case (short)MailSuite.Support.DBType.SQLite:
+                        // Callers pass the tenant's Access file; its SQLite store is the .sqlite file
+                        // beside it, as DatabaseSettings opens it.
+                        DBLocation = DBLocation.Replace(".mdb", ".sqlite");
                         string folder = Path.GetDirectoryName(DBLocation);
                         if (!string.IsNullOrEmpty(folder) && !Directory.Exists(folder))
                         {

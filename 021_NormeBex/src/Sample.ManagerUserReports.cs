@@ -67,11 +67,11 @@ namespace NormeBex
             {
                 foreach (PSObject group in InvokeCommand(runspace, "Get-DistributionGroup", "Identity", null))
                 {
-                    Collection<PSObject> members = InvokeCommand(runspace, "Get-DistributionGroupMember", "Identity", group.Properties["Identity"].Value.ToString());
+                    Collection<PSObject> members = InvokeCommand(runspace, "Get-DistributionGroupMember", "Identity", Property(group, "Identity"));
                     foreach (PSObject member in members)
                     {
-                        AddManagerUserReportRow(member.Properties["DisplayName"].Value, group.Properties["DisplayName"].Value, members.Count,
-                            member.Properties["DisplayName"].Value, member.Properties["Alias"].Value, member.Properties["PrimarySmtpAddress"].Value);
+                        AddManagerUserReportRow(Property(member, "DisplayName"), Property(group, "DisplayName"), members.Count,
+                            Property(member, "DisplayName"), Property(member, "Alias"), Property(member, "PrimarySmtpAddress") ?? Property(member, "UserPrincipalName"));
                     }
                 }
             }
@@ -125,13 +125,13 @@ namespace NormeBex
             {
                 foreach (PSObject mailbox in InvokeCommand(runspace, "Get-Mailbox", "RecipientTypeDetails", "UserMailbox"))
                 {
-                    string identity = mailbox.Properties["Identity"].Value.ToString();
+                    string identity = Property(mailbox, "Identity");
                     foreach (string[] entry in new[] { new[] { "Get-MailboxPermission", "User" }, new[] { "Get-RecipientPermission", "Trustee" } })
                     {
                         foreach (PSObject permission in InvokeCommand(runspace, entry[0], "Identity", identity))
                         {
-                            string trustee = Convert.ToString(permission.Properties[entry[1]].Value);
-                            if (string.Equals(Convert.ToString(permission.Properties["IsInherited"].Value), "True", StringComparison.InvariantCultureIgnoreCase)
+                            string trustee = Property(permission, entry[1]);
+                            if (string.Equals(Property(permission, "IsInherited"), "True", StringComparison.InvariantCultureIgnoreCase)
                                 || string.Equals(trustee, "NT AUTHORITY\\SELF", StringComparison.InvariantCultureIgnoreCase))
                             {
                                 continue;
@@ -139,8 +139,8 @@ namespace NormeBex
                             KeyValuePair<string, string[]> user = lstUserPropertiesDetails.FirstOrDefault(u => u.Key.Equals(trustee, StringComparison.InvariantCultureIgnoreCase));
                             if (user.Key != null)
                             {
-                                AddManagerUserReportRow(user.Value[0], mailbox.Properties["DisplayName"].Value, mailbox.Properties["UserPrincipalName"].Value,
-                                    identity, trustee, Convert.ToString(permission.Properties["AccessRights"].Value));
+                                AddManagerUserReportRow(user.Value[0], Property(mailbox, "DisplayName"), Property(mailbox, "UserPrincipalName"),
+                                    identity, trustee, Property(permission, "AccessRights"));
                             }
                         }
                     }
@@ -225,6 +225,13 @@ namespace NormeBex
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, procedure, "SqlCopy-Method " + ex.Message);
             }
             resultTable2 = null;
+        }
+
+        /// <summary>A property's value as text, or null where the object lacks it.</summary>
+        static string Property(PSObject item, string name)
+        {
+            PSPropertyInfo property = item.Properties[name];
+            return property == null || property.Value == null ? null : property.Value.ToString();
         }
 
         static Collection<PSObject> InvokeCommand(Runspace runspace, string cmdlet, string parameter, string value)

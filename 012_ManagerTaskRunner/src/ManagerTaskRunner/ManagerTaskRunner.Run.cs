@@ -161,8 +161,12 @@ namespace ManagerTaskRunner
                     {
                         functions.CheckAndCreateTable(tableName, connection, oledbconn, sqliteConn, DBType, "");
                     }
-                    functions.GetData(Valuestore.TenantName, Valuestore.Url, UserName, Password, SqlServerName, SqlUserName, SqlPassword, SqlAthentication, DBType, ReportId, ReportCategory, ReportName, AllMailbox, SpecificMailbox, RecipientCollection, ItemSearchFilterCollection, Valuestore.dicProxy, ReportTypeValue, StartDate, EndDate, Valuestore.Timestamp, ImportedCsvFileName, ExportedCsvFileName, LicensePlanName, CurrentLocation, lstLicensePlans, dicLicenseplans, SendAsPermission, FullAccessPermission);
+                    // The collection reads the run's settings from the statics that GetParameters
+                    // fills; GetData then hands them over again with the recipients it enumerated,
+                    // which the report's display reads from Valuestore.
+                    GetParameters(Valuestore.TenantName, Valuestore.Url, UserName, Password, SqlServerName, SqlUserName, SqlPassword, SqlAthentication, DBType, Valuestore.accessdblocation, ReportId, ReportCategory, ReportName, AllMailbox, SpecificMailbox, RecipientCollection, ItemSearchFilterCollection, Valuestore.dicProxy, ReportTypeValue, StartDate, EndDate, Valuestore.Timestamp, ImportedCsvFileName, ExportedCsvFileName, LicensePlanName, CurrentLocation, lstLicensePlans, dicLicenseplans, SendAsPermission, FullAccessPermission);
                     await ManagerReportsMainAsync();
+                    functions.GetData(Valuestore.TenantName, Valuestore.Url, UserName, Password, SqlServerName, SqlUserName, SqlPassword, SqlAthentication, DBType, ReportId, ReportCategory, ReportName, AllMailboxes, SpecificMailboxes, RecipientCollection, ItemSearchFilterCollection, Valuestore.dicProxy, ReportTypeValue, StartDate, EndDate, Valuestore.Timestamp, ImportedCsvFileName, ExportedCsvFileName, LicensePlanName, CurrentLocation, lstLicensePlans, dicLicenseplans, SendAsPermission, FullAccessPermission);
 
                     DataTable table = new ManagerDisplayTable().LoadGrid();
                     DataTable result = table.Copy();
