@@ -270,7 +270,7 @@ namespace IxneVio
             {
                 // Returns an already-opened connection typed as object. The caller must cast it by
                 // DBType and dispose it. Unknown DBType values, and any exception, return null.
-                if (DBType == (int)ReportDBType.MSAccess)
+                if (DBType == (int)MailSuite.Support.DBType.MSAccess)
                 {
                     OleDbConnection dbConnection = new OleDbConnection();
                     // Only accessdblocation is used for Access. An empty path makes Open throw,
@@ -279,7 +279,7 @@ namespace IxneVio
                     dbConnection.Open();
                     return dbConnection;
                 }
-                else if (DBType == (int)ReportDBType.SQLServer)
+                else if (DBType == (int)MailSuite.Support.DBType.SQLServer)
                 {
                     SqlConnectionStringBuilder sqlBuilder = new SqlConnectionStringBuilder();
                     sqlBuilder.DataSource = ServerName;
@@ -292,7 +292,7 @@ namespace IxneVio
                     connection.Open();
                     return connection;
                 }
-                else if(DBType == (int)ReportDBType.SQLite)
+                else if(DBType == (int)MailSuite.Support.DBType.SQLite)
                 {
                     SQLiteConnectionStringBuilder sqliteBuilder = new SQLiteConnectionStringBuilder();
                     // For SQLite, ServerName carries the database file path, and the credential

@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Configuration;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using IxneVio;
+using Tests.O365Planning;
+using Xunit;
+
+namespace Tests.IxneVio
+{
+    // An Exchange report is e-mailed from its e-mail dialog (FrmE_Mail, Send, as the report windows
+    // open it with their table): behind the licence check (it refuses: the export is not marked as
+    // an evaluation), ExchgEmailFile writes the table in the chosen format under the data folder's
+    // Export folder, sends it over SMTP to the listener this test starts on this machine, and
+    // deletes the export once sent.
+    [Collection("ErrorLog")]
+    public class ExchangeReportEmailTests : IDisposable
+    {
+        readonly string dir = Path.Combine(Path.GetTempPath(), "exchgmail-" + Guid.NewGuid().ToString("N"));
+        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
+        readonly string saved;
+        readonly RemoteCertificateValidationCallback validation = ServicePointManager.ServerCertificateValidationCallback;
+
+        public ExchangeReportEmailTests()
+        {
+            saved = File.Exists(config) ? File.ReadAllText(config) : null;
+            Directory.CreateDirectory(Path.GetDirectoryName(config));
+            new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", dir)))).Save(config);
+            MailSuite.Support.Valuestore.EmailUserName = "";
+        }
+
+        public void Dispose()
+        {
+            ServicePointManager.ServerCertificateValidationCallback = validation;
+            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void TheReportIsSentAsCsvAndItsExportDeleted()
+        {
+            DataTable report = new DataTable("Mailboxes");
+            report.Columns.Add("Display Name");
+            report.Columns.Add("Item Count");
+            report.Rows.Add("Alex Wilber", "12");
+            report.Rows.Add("Megan Bowen", "7");
+
+            int port = ((SmtpSection)ConfigurationManager.GetSection("system.net/mailSettings/smtp")).Network.Port;
+            TcpListener listener = new TcpListener(IPAddress.Loopback, port);
+            listener.Start();
+            List<string> commands = new List<string>();
+            StringBuilder message = new StringBuilder();
+            Thread server = new Thread(() => ReportEmailTests.Serve(listener, commands, message));
+            server.Start();
+            ServicePointManager.ServerCertificateValidationCallback = (s, c, ch, e) => true;
+
+            System.Windows.Forms.Timer guard = new System.Windows.Forms.Timer { Interval = 30000 };
+            guard.Tick += (s, e) => { foreach (Form open in new List<Form>(Application.OpenForms.Cast<Form>())) open.Close(); };
+            guard.Start();
+            using (FrmE_Mail dialog = new FrmE_Mail(report, "Mailbox Statistics"))
+            {
+                Field<TextBox>(dialog, "txtSMTPServerName").Text = "localhost";
+                Field<TextBox>(dialog, "txtFromAddress").Text = "reports@contoso.example";
+                Field<RichTextBox>(dialog, "txtToAddress").Text = "alexw@contoso.example;meganb@contoso.example";
+                Field<ComboBox>(dialog, "cboExportFormat").SelectedItem = ".csv";
+                Field<CheckBox>(dialog, "chkZip").Checked = false;
+                typeof(FrmE_Mail).GetMethod("cmdSend_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dialog, new object[] { null, EventArgs.Empty });
+            }
+            guard.Dispose();
+            listener.Stop();
+            Assert.True(server.Join(30000));
+
+            Assert.Contains("RCPT TO:<alexw@contoso.example>", commands);
+            Assert.Contains("RCPT TO:<meganb@contoso.example>", commands);
+            string mail = message.ToString();
+            Assert.Contains("Subject: Mailbox Statistics", mail);
+            int name = mail.IndexOf("name=\"Mailbox Statistics_", StringComparison.Ordinal);
+            Assert.True(name > 0, mail);
+            string part = mail.Substring(mail.IndexOf("\r\n\r\n", name, StringComparison.Ordinal) + 4);
+            part = part.Substring(0, part.IndexOf("--", StringComparison.Ordinal));
+            string csv = Encoding.UTF8.GetString(Convert.FromBase64String(part.Replace("\r\n", "")));
+            Assert.Contains("Alex Wilber", csv);
+            Assert.Contains("Megan Bowen", csv);
+            Assert.Empty(Directory.GetFiles(Path.Combine(dir, "Export")));
+        }
+
+        static T Field<T>(object form, string name)
+        {
+            return (T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        }
+    }
+}
