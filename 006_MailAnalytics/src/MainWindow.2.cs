@@ -452,8 +452,8 @@ namespace Mail_Analytics
                 // A fresh dictionary on each pass means that pressing Finish again after a failed
                 // check does not add duplicate keys.
                 Recipientcollection = new Dictionary<string, string[]>();
-                GetSelectedDateRangeRadioSelection();
-                MailSuite.Support.Valuestore.strAnalyticsDateRange = aov.Text.Trim();
+                GetSelectedFoldersforAnalytics();
+                MailSuite.Support.Valuestore.strAnalyticsDateRange = cmbDateRange.Text.Trim();
                 // This runs before GetSelectedDateValueRange, which reads the non-working-hours
                 // collections in its final check.
                 checkboxMailsOnNonWorkingHours();
@@ -463,14 +463,14 @@ namespace Mail_Analytics
                 if (returnresult)
                 {
                     GetSelectedTimeRangeValues();
-                    CopyAnalyticsCriteriaSqlString();
-                    GenerateSearchConditionString();
-                    returnresult = GenerateMailboxItemQuery();
+                    GetSelectedSubjectValues();
+                    GetSelectedBodyKeywordValues();
+                    returnresult = GetMailItemSelectedSizeRangeandValues();
                     if (returnresult)
                     {
                         // Each step runs only if the previous one returned true, so the first
                         // failure stops the chain and nothing is saved.
-                        returnresult = CheckExchange2013Flag();
+                        returnresult = GetAttachmentFileSizeRangeandValues();
 
                     }
                     if (returnresult)
@@ -480,7 +480,7 @@ namespace Mail_Analytics
                         MailSuite.Support.Valuestore.lstAnalyticsFileExtension = new List<string>();
                         if (strReportId == "MAA4")
                         {
-                            returnresult = GetSelectedFileTypeStringServiceMAA();
+                            returnresult = GetSelectedFileFormatforAnalytics();
                         }
                     }
                     if (returnresult)
@@ -551,7 +551,7 @@ namespace Mail_Analytics
                 // The attachment size is cleared on every pass, so an earlier value is not carried
                 // into this report.
                 MailSuite.Support.Valuestore.strAnalyticsAttachmentSize = string.Empty;
-                var strSelRange = aov.Text.Trim();
+                var strSelRange = cmbDateRange.Text.Trim();
                 if (strSelRange.ToLower() == "yesterday")
                 {
                     DateTime strFormat = DateTime.Now;
@@ -686,7 +686,7 @@ namespace Mail_Analytics
                 rangeselection = false;
                 // The exact-case text chooses the message. Single-day ranges ask only for a time
                 // range; other ranges ask for any holiday or time condition.
-                if (aov.Text == "Today" || aov.Text == "Yesterday" || aov.Text == "On")
+                if (cmbDateRange.Text == "Today" || cmbDateRange.Text == "Yesterday" || cmbDateRange.Text == "On")
                 {
                     MessageBox.Show("Please select the time range for Non-Working Hours ", "Time Selection", MessageBoxButton.OK, MessageBoxImage.Warning);
                 }

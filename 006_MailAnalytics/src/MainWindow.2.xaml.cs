@@ -108,46 +108,46 @@ namespace Mail_Analytics
             {
 
                 // A null SelectedDateRange throws here, and the empty catch leaves every date and
-                // time control unchanged. Text that matches no case leaves aov at its current
+                // time control unchanged. Text that matches no case leaves cmbDateRange at its current
                 // index.
                 switch (SelectedDateRange.ToLower())
                 {
                     case "last 7 days":
                     case "in the last 7 days":
-                        aov.SelectedIndex = 0;
+                        cmbDateRange.SelectedIndex = 0;
                         break;
                     case "today":
-                        aov.SelectedIndex = 1;
+                        cmbDateRange.SelectedIndex = 1;
                         break;
                     case "yesterday":
-                        aov.SelectedIndex = 2;
+                        cmbDateRange.SelectedIndex = 2;
                         break;
                     case "last week":
-                        aov.SelectedIndex = 3;
+                        cmbDateRange.SelectedIndex = 3;
                         break;
                     case "this week":
-                        aov.SelectedIndex = 4;
+                        cmbDateRange.SelectedIndex = 4;
                         break;
                     case "last month":
-                        aov.SelectedIndex = 5;
+                        cmbDateRange.SelectedIndex = 5;
                         break;
                     case "this month":
-                        aov.SelectedIndex = 6;
+                        cmbDateRange.SelectedIndex = 6;
                         break;
                     case "on":
-                        aov.SelectedIndex = 7;
+                        cmbDateRange.SelectedIndex = 7;
                         aph.SelectedDate = DateTime.Parse(SelectedDateValue);
                         break;
                     case "on or after":
-                        aov.SelectedIndex = 8;
+                        cmbDateRange.SelectedIndex = 8;
                         aph.SelectedDate = DateTime.Parse(SelectedDateValue);
                         break;
                     case "on or before":
-                        aov.SelectedIndex = 9;
+                        cmbDateRange.SelectedIndex = 9;
                         aph.SelectedDate = DateTime.Parse(SelectedDateValue);
                         break;
                     case "between":
-                        aov.SelectedIndex = 10;
+                        cmbDateRange.SelectedIndex = 10;
                         // The range text is split on the word "to", and empty pieces are dropped.
                         // For example, "01/02/2020 to 01/05/2020" yields "01/02/2020 " and "
                         // 01/05/2020", and DateTime.Parse accepts the surrounding spaces. A value
@@ -499,7 +499,7 @@ namespace Mail_Analytics
                                     newrw["Distinguished Name"] = user.givenName;
                                     newrw["Identity"] = user.id;
                                     newrw["Session Index"] = MHpLPZ + 1;
-                                    newrw["Current Date"] = ass(oDate.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), "System.DateTime");
+                                    newrw["Current Date"] = convertvaluetodbtype(oDate.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), "System.DateTime");
                                     newrw["Context Login"] = Environment.UserDomainName + "\\" + Environment.UserName;
                                     dtmbx.Rows.Add(newrw); dtmbx.AcceptChanges();
                                 }
@@ -571,7 +571,7 @@ namespace Mail_Analytics
                                 }
                                 // The cache is reloaded from the database after the write, so the
                                 // listing below reads the stored rows rather than dtmbx.
-                                amw = ata(string.Format("[dbo].[{0}]", owp0eZ), soconn, "");
+                                amw = GetRecordsFromSQL(string.Format("[dbo].[{0}]", owp0eZ), soconn, "");
 
                             }
                             else if (amv.ToString().ToLower().Contains("oledbconnection"))
@@ -641,7 +641,7 @@ namespace Mail_Analytics
                                     }
                                 }
 
-                                amw = fgXnGZ(owp0eZ, sdoconn, "");
+                                amw = GetRecordsFromMDB(owp0eZ, sdoconn, "");
                             }
                             else
                             {
@@ -713,7 +713,7 @@ namespace Mail_Analytics
                                 transac.Commit();
                                 cmd.Dispose();
 
-                                amw = atb(owp0eZ, sqconn, "");
+                                amw = GetRecordsFromSQLite(owp0eZ, sqconn, "");
                             }
                             // kqIef is set to the fetch start time on every path, including the
                             // finally block. The label therefore shows when the fetch began, not
@@ -899,7 +899,7 @@ namespace Mail_Analytics
         #endregion
         void Worker_DoWork(object sender, DoWorkEventArgs e)
         {
-            ase();
+            GenerateData();
         }
         void Worker_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {

@@ -96,7 +96,7 @@ namespace Mail_Analytics
                         spDateSelection.Visibility = Visibility.Visible;
                         dtpFrom.IsEnabled = false;
                         dtpTo.IsEnabled = false;
-                        LoadTimeIntervalOptions(2);
+                        AddSummarizedbyValue(2);
                         lstSelectedDates.Items.Clear();
                         calSpecificDate.IsEnabled = true;
                         calSpecificDate.SelectedDate = null;
@@ -110,7 +110,7 @@ namespace Mail_Analytics
                         spDateSelection.Visibility = Visibility.Visible;
                         dtpFrom.IsEnabled = false;
                         dtpTo.IsEnabled = false;
-                        LoadTimeIntervalOptions(1);
+                        AddSummarizedbyValue(1);
                         lstSelectedDates.Items.Clear();
                         // Yesterday is a single day, so picking a specific date is turned off.
                         calSpecificDate.IsEnabled = false;
@@ -121,7 +121,7 @@ namespace Mail_Analytics
                         spDateSelection.Visibility = Visibility.Visible;
                         dtpFrom.IsEnabled = false;
                         dtpTo.IsEnabled = false;
-                        LoadTimeIntervalOptions(1);
+                        AddSummarizedbyValue(1);
                         lstSelectedDates.Items.Clear();
                         calSpecificDate.IsEnabled = false;
                         calSpecificDate.SelectedDate = null;
@@ -134,7 +134,7 @@ namespace Mail_Analytics
                         spDateSelection.Visibility = Visibility.Visible;
                         dtpFrom.IsEnabled = false;
                         dtpTo.IsEnabled = false;
-                        LoadTimeIntervalOptions(2);
+                        AddSummarizedbyValue(2);
                         lstSelectedDates.Items.Clear();
                         calSpecificDate.IsEnabled = true;
                         calSpecificDate.SelectedDate = null;
@@ -146,7 +146,7 @@ namespace Mail_Analytics
                         spDateSelection.Visibility = Visibility.Visible;
                         dtpFrom.IsEnabled = false;
                         dtpTo.IsEnabled = false;
-                        LoadTimeIntervalOptions(2);
+                        AddSummarizedbyValue(2);
                         lstSelectedDates.Items.Clear();
                         calSpecificDate.IsEnabled = true;
                         calSpecificDate.SelectedDate = null;
@@ -158,7 +158,7 @@ namespace Mail_Analytics
                         spDateSelection.Visibility = Visibility.Visible;
                         dtpFrom.IsEnabled = false;
                         dtpTo.IsEnabled = false;
-                        LoadTimeIntervalOptions(3);
+                        AddSummarizedbyValue(3);
                         lstSelectedDates.Items.Clear();
                         calSpecificDate.SelectedDate = null;
 						calSpecificDate.IsEnabled = true;
@@ -170,7 +170,7 @@ namespace Mail_Analytics
                         spDateSelection.Visibility = Visibility.Visible;
                         dtpFrom.IsEnabled = false;
                         dtpTo.IsEnabled = false;
-                        LoadTimeIntervalOptions(3);
+                        AddSummarizedbyValue(3);
                         lstSelectedDates.Items.Clear();
                         calSpecificDate.SelectedDate = null;
 						calSpecificDate.IsEnabled = true;
@@ -187,7 +187,7 @@ namespace Mail_Analytics
                         dtpTo.IsEnabled = false;
                         dtpTo.Visibility = Visibility.Hidden;
                         lblTo.Visibility = Visibility.Hidden;
-                        LoadTimeIntervalOptions(1);
+                        AddSummarizedbyValue(1);
                         lstSelectedDates.Items.Clear();
                         calSpecificDate.SelectedDate = null;
 						calSpecificDate.IsEnabled = false;
@@ -201,7 +201,7 @@ namespace Mail_Analytics
 						dtpTo.IsEnabled = false;
 						dtpTo.Visibility = Visibility.Hidden;
 						lblTo.Visibility = Visibility.Hidden;
-						LoadTimeIntervalOptions(3);
+						AddSummarizedbyValue(3);
 						lstSelectedDates.Items.Clear();
 						calSpecificDate.SelectedDate = null;
                         calSpecificDate.IsEnabled = true;
@@ -214,7 +214,7 @@ namespace Mail_Analytics
                         dtpTo.IsEnabled = false;
                         dtpTo.Visibility = Visibility.Hidden;
                         lblTo.Visibility = Visibility.Hidden;
-                        LoadTimeIntervalOptions(3);
+                        AddSummarizedbyValue(3);
                         lstSelectedDates.Items.Clear();
                         calSpecificDate.SelectedDate = null;
 						calSpecificDate.IsEnabled = true;
@@ -226,7 +226,7 @@ namespace Mail_Analytics
                         spDateSelection.Visibility = Visibility.Visible;
                         dtpFrom.IsEnabled = true;
                         dtpTo.IsEnabled = true;
-                        LoadTimeIntervalOptions(3);
+                        AddSummarizedbyValue(3);
                         calSpecificDate.IsEnabled = true;
                         calSpecificDate.SelectedDate = null;
 						lstSelectedDates.Items.Clear();

@@ -63,19 +63,19 @@ namespace Mail_Analytics
 
                     // SQL Server names are schema-qualified with dbo. The OLE DB and SQLite
                     // branches pass only the bracketed table name.
-                    dt_GetAdminRoleMem = GetData(string.Format("[dbo].[{0}]", StrCacheTable), SQLDBconnObj, "");
+                    dt_GetAdminRoleMem = GetRecordsFromSQL(string.Format("[dbo].[{0}]", StrCacheTable), SQLDBconnObj, "");
                 }
                 else if (ConnObj.ToString().ToLower().Contains("oledbconnection"))
                 {
                     OleDbConnection OLEDBconnObj = (OleDbConnection)ConnObj;
 
-                    dt_GetAdminRoleMem = GetDataOLE(string.Format("[{0}]", StrCacheTable), OLEDBconnObj, "");
+                    dt_GetAdminRoleMem = GetRecordsFromMDB(string.Format("[{0}]", StrCacheTable), OLEDBconnObj, "");
                 }
                 else
                 {
                     SQLiteConnection OLEDBconnObj = (SQLiteConnection)ConnObj;
 
-                    dt_GetAdminRoleMem = GetDataSQLite(string.Format("[{0}]", StrCacheTable), OLEDBconnObj, "");
+                    dt_GetAdminRoleMem = GetRecordsFromSQLite(string.Format("[{0}]", StrCacheTable), OLEDBconnObj, "");
 
                 }
             }
@@ -489,7 +489,7 @@ namespace Mail_Analytics
                         }
                         // The table is reloaded from the cache, so the display includes rows from
                         // earlier sessions as well as this one.
-                        dt_GetAdminRoleMem = GetData(string.Format("[dbo].[{0}]", StrCacheTable), conn, "");
+                        dt_GetAdminRoleMem = GetRecordsFromSQL(string.Format("[dbo].[{0}]", StrCacheTable), conn, "");
                     }
                     else if (ConnObj.ToString().ToLower().Contains("oledbconnection"))
                     {
@@ -567,7 +567,7 @@ namespace Mail_Analytics
                                 ActiveErrorLogWriter.WriteToLog(ModuleName, "GetAdminRoleMembers", ex.Message);
                             }
                         }
-                        dt_GetAdminRoleMem = GetDataOLE(StrCacheTable, conn, "");
+                        dt_GetAdminRoleMem = GetRecordsFromMDB(StrCacheTable, conn, "");
                     }
                     else
                     {
@@ -639,7 +639,7 @@ namespace Mail_Analytics
                                 ActiveErrorLogWriter.WriteToLog(ModuleName, "GetAdminRoleMembers", ex.Message);
                             }
                         }
-                        dt_GetAdminRoleMem = GetDataSQLite(StrCacheTable, conn, "");
+                        dt_GetAdminRoleMem = GetRecordsFromSQLite(StrCacheTable, conn, "");
                     }
                     // The collection time is recorded in both branches, so the label shows when
                     // the load ran even when no row was stored.
@@ -740,7 +740,7 @@ namespace Mail_Analytics
                             // Members are read inside the loop while the runspace is still open.
                             // Moving this after the finally block would find the runspace
                             // disposed.
-                            GetGroupMembers(psObject.Properties["Identity"].Value.ToString(), SearchFilter, connectionInfo, runspace);
+                            WriteGroupUserstoDB(psObject.Properties["Identity"].Value.ToString(), SearchFilter, connectionInfo, runspace);
                         }
                     }
                 }

@@ -29,18 +29,6 @@ namespace Mail_Analytics
     /// </summary>
     public partial class MainWindow : Window
     {
-        public class ListviewCol
-        {
-            public CheckBox NLstItem { get; set; }
-            public string NLstName { get; set; }
-            public string NLstEmailAddr { get; set; }
-            public string NLstDistName { get; set; }
-            public string NLstAlias { get; set; }
-            public string NLstIdentity { get; set; }
-            public string NLstAccountType { get; set; }
-            public string NLstColor { get; set; }
-        }
-
 
         //Cache functions
         private void WriteGroupUserstoDB(string DistributionGroup, string O365Username, WSManConnectionInfo WSManConnInfo, Runspace Runspace)
@@ -117,7 +105,7 @@ namespace Mail_Analytics
                             sqlcopy.DestinationTableName = DestinationTableName;
                             sqlcopy.WriteToServer(NToUpdate);                            
                         }
-                        MDevices = GetCacheData(string.Format("[dbo].[{0}]", DestinationTableName), sqlCon, "");
+                        MDevices = GetRecordsFromSQL(string.Format("[dbo].[{0}]", DestinationTableName), sqlCon, "");
                     }
                     else if (ConnectionCn.ToString().ToLower().Contains("oledbconnection"))
                     {
@@ -179,7 +167,7 @@ namespace Mail_Analytics
                                 Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "WriteGroupUserstoDB", ex.Message);
                             }
                         }
-                        MDevices = GetCacheDataOLEDB(DestinationTableName, oleDbCon, "");
+                        MDevices = GetRecordsFromMDB(DestinationTableName, oleDbCon, "");
                     }
                     else
                     {
@@ -241,7 +229,7 @@ namespace Mail_Analytics
                                 Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "WriteGroupUserstoDB", ex.Message);
                             }
                         }
-                        MDevices = GetCacheData(DestinationTableName, sqlCon, "");
+                        MDevices = GetRecordsFromSQLite(DestinationTableName, sqlCon, "");
                     }
                     ServerTime = InvokedTime;
                     this.Dispatcher.Invoke(new Action(() =>
@@ -273,17 +261,17 @@ namespace Mail_Analytics
                 if (ActiveDatabaseConnection.ToString().ToLower().Contains("sqlconnection"))
                 {
                     SqlConnection sqlCon = (SqlConnection)ActiveDatabaseConnection;
-                    UserTable = GetCacheData("[dbo].[Cache_GroupUsers]", sqlCon, GroupName);
+                    UserTable = GetRecordsFromSQL("[dbo].[Cache_GroupUsers]", sqlCon, GroupName);
                 }
                 else if (ActiveDatabaseConnection.ToString().ToLower().Contains("oledbconnection"))
                 {
                     OleDbConnection oleDbCon = (OleDbConnection)ActiveDatabaseConnection;
-                    UserTable = GetCacheDataOLEDB("[Cache_GroupUsers]", oleDbCon, GroupName);
+                    UserTable = GetRecordsFromMDB("[Cache_GroupUsers]", oleDbCon, GroupName);
                 }
                 else
                 {
                     SQLiteConnection sqlCon = (SQLiteConnection)ActiveDatabaseConnection;
-                    UserTable = GetCacheData("[Cache_GroupUsers]", sqlCon, GroupName);
+                    UserTable = GetRecordsFromSQLite("[Cache_GroupUsers]", sqlCon, GroupName);
                 }
             }
             catch (Exception ex)
@@ -522,7 +510,7 @@ namespace Mail_Analytics
                                 sqlcopy.DestinationTableName = DestinationTableName;
                                 sqlcopy.WriteToServer(NToUpdate);
                             }
-                            MDevices = GetCacheData(string.Format("[dbo].[{0}]", DestinationTableName), sqlCon, "");
+                            MDevices = GetRecordsFromSQL(string.Format("[dbo].[{0}]", DestinationTableName), sqlCon, "");
                         }
                         else if (ConnectionCn.ToString().ToLower().Contains("oledbconnection"))
                         {
@@ -583,7 +571,7 @@ namespace Mail_Analytics
                                     Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetMobileDevicesUsers", ex.Message);
                                 }
                             }
-                            MDevices = GetCacheDataOLEDB(DestinationTableName, oleDbCon, "");
+                            MDevices = GetRecordsFromMDB(DestinationTableName, oleDbCon, "");
                         }
                         else
                         {
@@ -644,7 +632,7 @@ namespace Mail_Analytics
                                     Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetMobileDevicesUsers", ex.Message);
                                 }
                             }
-                            MDevices = GetCacheData(DestinationTableName, sqlCon, "");
+                            MDevices = GetRecordsFromSQLite(DestinationTableName, sqlCon, "");
                         }
                         ServerTime = InvokedTime;
                         this.Dispatcher.Invoke(new Action(() =>
@@ -674,7 +662,7 @@ namespace Mail_Analytics
         // Extracta Data Section
         private void ExtractDataSection(object sender, DoWorkEventArgs e)
         {
-            FetchAnalyticsDataCollection();
+            DB_Connect();
             if (MDevices.Rows.Count > 0)
             {
                 FetchMobileDevices(MDevices);

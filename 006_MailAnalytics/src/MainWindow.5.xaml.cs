@@ -271,9 +271,9 @@ namespace Mail_Analytics
                 // A new worker is created on every click, and its completion handler updates the
                 // list once GetAllUsers finishes.
                 amy = new BackgroundWorker();
-                amy.DoWork += GetAllUsers;
+                amy.DoWork += Worker_DoWork;
                 amy.RunWorkerCompleted +=
-                     worker_GetUsersRunWorkerCompleted;
+                     Worker_RunWorkerCompleted;
                 amy.RunWorkerAsync();
                 #endregion
 
@@ -293,13 +293,13 @@ namespace Mail_Analytics
                 loadingInitial();
                 Reports = Convert.ToInt16(5);
                 owp0eZ = "Cache_Admin1_RoleMembers";
-                getRecordsFromDB();
+                EnumerateRecipients();
                 RefreshAdminRoleUsers = true;
                 SelectedListBoxItem = "Admin Role Users";
                 ana = new BackgroundWorker();
-                ana.DoWork += GetAdminRoleUsers;
+                ana.DoWork += ExtractDataSection;
                 ana.RunWorkerCompleted +=
-                    listloadingworker_RunWorkerCompleted;
+                    ExtractDataSectionWorkerCompleted;
                 ana.RunWorkerAsync();
 
                 #endregion
@@ -320,7 +320,7 @@ namespace Mail_Analytics
                 loadingInitial();
                 Reports = Convert.ToInt16(5);
                 owp0eZ = "Cache_AllGroups";
-                getRecordsFromDB();
+                EnumerateRecipients();
 
                 vywucZ.IsEnabled = false;
                 RefreshGroupUsers = true;
@@ -375,7 +375,7 @@ namespace Mail_Analytics
                                 string.Format(" OR [ObjectType] = '{0}'",
                                 objectType);
                     }
-                    GetRecordsDatatabase(condition,
+                    GetUsersFromGroups(condition,
                         ref amw);
                 }
 
@@ -472,13 +472,13 @@ namespace Mail_Analytics
                 loadingInitial();
                 Reports = Convert.ToInt16(5);
                 owp0eZ = "Cache_MobileDevices";
-                getRecordsFromDB();
+                EnumerateRecipients();
                 RefreshMobileDeviceUsers = true;
                 SelectedListBoxItem = "Mobile Devices";
                 anb = new BackgroundWorker();
-                anb.DoWork += GetMbDevicesUsers;
+                anb.DoWork += UpdateStatusSection;
                 anb.RunWorkerCompleted +=
-                    mobileworker_RunWorkerCompleted;
+                    UpdateStatusSectionWorkerCompleted;
                 anb.RunWorkerAsync();
 
                 #endregion
@@ -501,7 +501,7 @@ namespace Mail_Analytics
                 SelectedListBoxItem = "User Attributes";
 
                 vywucZ.IsEnabled = false;
-                anh = new UserAttributesDialog();
+                anh = new UserAttributeMain();
 
                 // License data must exist before the attribute dialog can fill its license combo,
                 // so the fetch dialog is shown first when none is loaded.
@@ -533,12 +533,12 @@ namespace Mail_Analytics
                 ann.IsEnabled = true;
                 // The dialog's AND/OR choice is copied into this window; if neither is set the
                 // previous values are kept.
-                if (UserAttributesDialog.ANDCondition)
+                if (UserAttributeMain.ANDCondition)
                 {
                     ANDCondition = true;
                     ORCondition = false;
                 }
-                else if (UserAttributesDialog.ORCondition)
+                else if (UserAttributeMain.ORCondition)
                 {
                     ANDCondition = false;
                     ORCondition = true;
@@ -549,15 +549,15 @@ namespace Mail_Analytics
                             FptNH.ItemsSource = null;
                         }));
 
-                if (UserAttributesDialog.itemmappingList != null &&
-                    UserAttributesDialog.itemmappingList.mappingDetails.Count > 0)
+                if (UserAttributeMain.itemmappingList != null &&
+                    UserAttributeMain.itemmappingList.mappingDetails.Count > 0)
                 {
                     bool await = false;
                     anx.Visibility =
                         Visibility.Collapsed;
                     Reports = Convert.ToInt16(5);
                     owp0eZ = "Cache_UserAttributeMailbox";
-                    getRecordsFromDB();
+                    EnumerateRecipients();
 
                     // Cached rows are offered only when this session has not already refreshed
                     // attribute users; answering No clears them so the branch below fetches fresh
@@ -600,7 +600,7 @@ namespace Mail_Analytics
                         System.Windows.Forms.Cursor.Current =
                             System.Windows.Forms.Cursors.WaitCursor;
 
-                        ShowResultsGrid(amw);
+                        GetuserForAttributes(amw);
 
                         System.Windows.Forms.Cursor.Current =
                             System.Windows.Forms.Cursors.Default;
@@ -705,9 +705,9 @@ namespace Mail_Analytics
 
                 RefreshAllUsers = true;
                 amy = new BackgroundWorker();
-                amy.DoWork += GetAllUsers;
+                amy.DoWork += Worker_DoWork;
                 amy.RunWorkerCompleted +=
-                     worker_GetUsersRunWorkerCompleted;
+                     Worker_RunWorkerCompleted;
                 amy.RunWorkerAsync();
             }
             catch (Exception ex)
@@ -731,9 +731,9 @@ namespace Mail_Analytics
                 loadingCompleted();
 
                 amy = new BackgroundWorker();
-                amy.DoWork += GetAllUsers;
+                amy.DoWork += Worker_DoWork;
                 amy.RunWorkerCompleted +=
-                     worker_GetUsersRunWorkerCompleted;
+                     Worker_RunWorkerCompleted;
                 amy.RunWorkerAsync();
             }
             catch (Exception ex)

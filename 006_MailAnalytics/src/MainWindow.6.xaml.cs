@@ -457,8 +457,8 @@ namespace Mail_Analytics
                 // A new worker is made on each refresh, so a click during a running load starts a
                 // second load.
                 amy = new BackgroundWorker();
-                amy.DoWork += backgroundWorker_DoWork;
-                amy.RunWorkerCompleted += backgroundWorker_RunWorkerCompleted;
+                amy.DoWork += Worker_DoWork;
+                amy.RunWorkerCompleted += Worker_RunWorkerCompleted;
                 amy.RunWorkerAsync();
             }
             catch (Exception ex)
@@ -731,17 +731,12 @@ namespace Mail_Analytics
 
                 // This runs even when the visibility reset above failed, since that failure is
                 // only logged.
-                ClearWizardBox();
+                ClearSelection();
             }
             catch (Exception ex)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "btnBack_Click", ex.Message);
             }
-
-        }
-
-        private void btnNext_Click(object sender, RoutedEventArgs e)
-        {
 
         }
 

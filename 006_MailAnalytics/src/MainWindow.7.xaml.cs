@@ -130,8 +130,8 @@ namespace Mail_Analytics
                 #region time validation
              
                 // Only TimeOfDay is compared below, so the date parts of the pickers never matter.
-                DateTime dtFrom = ams.startpicker.Value;
-                DateTime dtEnd = ams.endpicker.Value;
+                DateTime dtFrom = dtptr.startpicker.Value;
+                DateTime dtEnd = dtptr.endpicker.Value;
 
                 // The start must be strictly earlier than the end within one day. A range crossing
                 // midnight, such as 22:00 To 06:00, or an empty one, such as 09:00 To 09:00, is
@@ -525,11 +525,6 @@ namespace Mail_Analytics
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, strMethodName, ex.Message);
             }
-        }
-
-        private void cmbDateRange_SelectionChanged(object sender, SelectionChangedEventArgs e)
-        {
-
         }
 
         /// <summary>

@@ -66,7 +66,7 @@ namespace Mail_Analytics
                     // The timestamp is formatted with the invariant culture so GetDBValue sees a
                     // fixed month/day order. If the conversion throws, dt stays null and the
                     // "Current Date" and StartDate values are null.
-                    dt = GetDBValue(datetime.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+                    dt = convertvaluetodbtype(datetime.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                 }
                 catch { }
                 if (dtGetAttribute.Rows.Count == 0)
@@ -328,7 +328,7 @@ namespace Mail_Analytics
                         }
                         // Reloading the cache table into dtGetAttribute makes it non-empty, so a
                         // later call skips the Graph fetch.
-                        dtGetAttribute = GetAuditData(String.Format("[dbo].[{0}]", TblAdName), con, "");
+                        dtGetAttribute = GetRecordsFromSQL(String.Format("[dbo].[{0}]", TblAdName), con, "");
                     }
                     else if (dbConnection.ToString().ToLower().Contains("oledbconnection"))
                     {
@@ -405,7 +405,7 @@ namespace Mail_Analytics
                             }
                             catch (Exception ex) { ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", ex.Message); }
                         }
-                        dtGetAttribute = GetAuditData(TblAdName, con, "");
+                        dtGetAttribute = GetRecordsFromMDB(TblAdName, con, "");
                     }
                     else
                     {
@@ -477,7 +477,7 @@ namespace Mail_Analytics
                         // disposed here.
                         transaction.Commit();
                         cmd.Dispose();
-                        dtGetAttribute = GetAuditData(TblAdName, con, "");
+                        dtGetAttribute = GetRecordsFromSQLite(TblAdName, con, "");
                     }
                     // Both branches record the run time, so the label shows the processing date
                     // even when no rows were written.

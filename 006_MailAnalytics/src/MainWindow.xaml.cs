@@ -79,9 +79,9 @@ namespace Mail_Analytics
         private bool ISINTR = false;
         private List<UsersInformation> UsersCollection = new List<UsersInformation>();
         public List<MailExport.ADUserDetails> ADUserColl = new List<MailExport.ADUserDetails>();
-        List<SearchAttributeMapping> lstsearchatt = new List<SearchAttributeMapping>();
+        List<UserAttributeMain.SearchAttributeMapping> lstsearchatt = new List<UserAttributeMain.SearchAttributeMapping>();
         Dictionary<string, string> DictAd = new Dictionary<string, string>();
-        UserAttributesDialog attachsearch = new UserAttributesDialog();
+        UserAttributeMain attachsearch = new UserAttributeMain();
         public Dictionary<string, string[]> GroupsCollection = new Dictionary<string, string[]>();
 
         public string strSelectedDateRange = string.Empty;
@@ -200,7 +200,7 @@ namespace Mail_Analytics
             chkOneDriveFiles.Visibility = Visibility.Collapsed;
 
             MailboxPermission.GroupSelectionDialog.SelectedGroupColl = null;
-            UserAttributesDialog.itemmappingList = null;
+            UserAttributeMain.itemmappingList = null;
             RefreshAllUsers = false;
             RefreshAdminRoleUsers = false;
             RefreshGroupUsers = false;
@@ -380,17 +380,17 @@ namespace Mail_Analytics
                 if (_connectionstring.ToString().ToLower().Contains("sqlconnection"))
                 {
                     SqlConnection connect = (SqlConnection)_connectionstring;
-                    DT = SQLSelectCmd(string.Format("[dbo].[{0}]", owp0eZ), connect, "");
+                    DT = GetRecordsFromSQL(string.Format("[dbo].[{0}]", owp0eZ), connect, "");
                 }
                 else if (_connectionstring.ToString().ToLower().Contains("oledbconnection"))
                 {
                     OleDbConnection connect = (OleDbConnection)_connectionstring;
-                    DT = SelectCmd(string.Format("[{0}]", owp0eZ), connect, "");
+                    DT = GetRecordsFromMDB(string.Format("[{0}]", owp0eZ), connect, "");
                 }
                 else
                 {
                     SQLiteConnection connect = (SQLiteConnection)_connectionstring;
-                    DT = SQLiteSelect(string.Format("[{0}]", owp0eZ), connect, "");
+                    DT = GetRecordsFromSQLite(string.Format("[{0}]", owp0eZ), connect, "");
                 }
             }
             catch (Exception ex)
@@ -667,7 +667,7 @@ namespace Mail_Analytics
         {
             try
             {
-                LoadGenerateData();
+                GenerateReport();
             }
             catch (Exception ex)
             {
@@ -688,7 +688,7 @@ namespace Mail_Analytics
         {
             if (UserSelectionColl != null && UserSelectionColl.Count > 0)
             {
-                AttachUserAssign();
+                LoadExistingRecipients();
             }
             userpickerchk();
         }
