@@ -24,6 +24,7 @@ namespace MailExport
         private RadioButton uo;
         private RadioButton un;
         private ListView we;
+        private Button addRecipients;
         // folders: the folder types, or the mailboxes' own folders (loaded on demand)
         private RadioButton SMQS3;
         private RadioButton NKbSK;
@@ -167,6 +168,21 @@ namespace MailExport
             }
         }
 
+        /// <summary>The recipients picked from the tenant join the list of specific mailboxes.</summary>
+        private void addRecipients_Click(object sender, EventArgs e)
+        {
+            using (RecipientPicker picker = new RecipientPicker(false, Valuestore.UserName, Valuestore.Password, true))
+            {
+                if (picker.ShowDialog() != DialogResult.OK)
+                    return;
+                foreach (RecipientPicker.SelectedUsers user in RecipientPicker.selectedUsers)
+                {
+                    if (!we.Items.Cast<ListViewItem>().Any(i => i.SubItems[1].Text == user.email))
+                        we.Items.Add(new ListViewItem(new[] { user.name, user.email, user.type }));
+                }
+            }
+        }
+
         /// <summary>The folders of the chosen mailboxes (all of the tenant's, or the specific ones).</summary>
         private void loadFolders_Click(object sender, EventArgs e)
         {
@@ -250,6 +266,8 @@ namespace MailExport
             we.Columns.Add("Name", 160);
             we.Columns.Add("E-mail address", 220);
             we.Columns.Add("Type", 100);
+            addRecipients = new Button { Text = "Add...", AutoSize = true };
+            addRecipients.Click += addRecipients_Click;
             SMQS3 = new RadioButton { Text = "Folder types", Checked = true, AutoSize = true };
             NKbSK = new RadioButton { Text = "Available folders", AutoSize = true };
             folderTypes = new CheckedListBox { Width = 300, Height = 120, CheckOnClick = true };
@@ -356,7 +374,7 @@ namespace MailExport
             cancel = new Button { Text = "Cancel", AutoSize = true, DialogResult = DialogResult.Cancel };
             page.Controls.AddRange(new Control[] {
                 Row(new Label { Text = "Task name:", AutoSize = true }, pv),
-                Row(uo, un), we,
+                Row(uo, un), we, addRecipients,
                 Row(SMQS3, NKbSK), folderTypes, loadFolders, vc, oq8ueZ,
                 Row(vo, DetJL), Row(vm, vn), HUnUx, Row(TYRoJZ, anyCondition),
                 Row(new Label { Text = "Export location:", AutoSize = true }, opC3AZ, browse), vl, wi,

@@ -69,7 +69,7 @@ namespace NormeBex
 
                     SPOnlineReporter.DatabaseSettings objSet = new SPOnlineReporter.DatabaseSettings();
                     string strMailSuiteDirectoryPath = Common.getLogFOlder();
-                    string filePath = string.Format("{0}\\{1}\\{2}.xml", strMailSuiteDirectoryPath, "Contoso Office 365 Management Suite Settings", "ServerSettings");
+                    string filePath = string.Format("{0}\\{1}\\{2}.xml", strMailSuiteDirectoryPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                     string strServerName = string.Empty; string strUsername = string.Empty; string strPassword = string.Empty;
                     short shortSqlAuthentication = 0; short shortDBType = 0;
                     // Database settings are read per tenant, and the SQL Server ones are kept in
@@ -104,7 +104,7 @@ namespace NormeBex
             try
             {
                 string strMailsuitefolder = Common.getLogFOlder();
-                string RetryfilePath = string.Format("{0}\\{1}\\{2}.xml", strMailsuitefolder, "Contoso Office 365 Management Suite Settings", "TrafficRetrySettings");
+                string RetryfilePath = string.Format("{0}\\{1}\\{2}.xml", strMailsuitefolder, "Pelvera Office 365 Management Suite Settings", "TrafficRetrySettings");
                 //createting file first time
                 if (!System.IO.File.Exists(RetryfilePath))
                 {

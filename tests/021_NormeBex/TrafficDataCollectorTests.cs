@@ -1,0 +1,105 @@
+using System;
+using System.Data;
+using System.Data.OleDb;
+using System.Data.SQLite;
+using System.Data.SqlClient;
+using System.IO;
+using System.Xml.Linq;
+using MailSuite.Support;
+using Newtonsoft.Json.Linq;
+using NormeBex;
+using Pelvera.Office.Application.Logging;
+using Xunit;
+
+namespace Tests.NormeBex
+{
+    // The traffic collector pages the tenant's message trace (Exchange Online PowerShell, as the signed-in
+    // profile) into the tenant's traffic database, DB\TrafficLogs\TrafficData_1_<tenant> under the data
+    // folder, in the store that the tenant's database settings choose (SQLite here); a record already
+    // there is skipped, so a second run adds only what is new.
+    [Collection("ErrorLog")]
+    public class TrafficDataCollectorTests : IDisposable
+    {
+        const string Admin = "admin@contoso.example";
+        readonly string dir = Path.Combine(Path.GetTempPath(), "traffic-" + Guid.NewGuid().ToString("N"));
+        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "1x", "Config", "settings.xml");
+        readonly string saved;
+
+        public TrafficDataCollectorTests()
+        {
+            Directory.CreateDirectory(Path.Combine(dir, "tenant"));
+            Directory.CreateDirectory(Path.Combine(dir, "credentials"));
+            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", Path.Combine(dir, "tenant"));
+            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", Path.Combine(dir, "credentials"));
+            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
+            saved = File.Exists(config) ? File.ReadAllText(config) : null;
+            Directory.CreateDirectory(Path.GetDirectoryName(config));
+            new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", Path.Combine(dir, "data"))))).Save(config);
+            // The tenant's database settings: SQLite.
+            Directory.CreateDirectory(Path.Combine(dir, "data", "Pelvera Office 365 Management Suite Settings"));
+            new XDocument(new XElement("Settings", new XElement("tblSQLServerSettings", new XElement("DBType", "2"), new XElement("SqlServerName", ""),
+                new XElement("AuthenticationMode", "0"), new XElement("UserName", "")))).Save(Path.Combine(dir, "data", "Pelvera Office 365 Management Suite Settings", "ServerSettings.xml"));
+            ProfileManagerBase.AddProfile(Admin, "secret");
+            Valuestore.UserName = Admin;
+            Valuestore.TenantName = "contoso";
+            Valuestore.UseMFA = false;
+            TrafficDataCollector.processCancelled = false;
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
+            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
+            Valuestore.UserName = null;
+            Valuestore.TenantName = null;
+            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+            Directory.Delete(dir, true);
+        }
+
+        static JObject Trace(string id, string sender, DateTime received)
+        {
+            return new JObject { ["Organization"] = "contoso.example", ["MessageId"] = "<" + id + "@contoso.example>", ["MessageTraceId"] = id,
+                ["Received"] = received, ["SenderAddress"] = sender, ["RecipientAddress"] = "alexw@contoso.example", ["Subject"] = "Budget",
+                ["Status"] = "Delivered", ["Size"] = 2048, ["FromIP"] = "", ["ToIP"] = "", ["Index"] = 0,
+                ["StartDate"] = received.Date, ["EndDate"] = received.Date.AddDays(1) };
+        }
+
+        void Traces(params JObject[] traces)
+        {
+            File.WriteAllText(Path.Combine(dir, "tenant", "messagetrace.json"), new JArray(traces).ToString());
+        }
+
+        DataTable Collected()
+        {
+            SqlConnection sql; OleDbConnection oleDb; SQLiteConnection sqlite;
+            string file = string.Format("{0}\\{1}\\{2}\\{3}_{4}.sqlite", Common.getLogFOlder(), "DB", "TrafficLogs", "TrafficData_1", "contoso");
+            Assert.True(Common.OpenSQLConnection("", "", "", 0, "", out sql, out oleDb, out sqlite, 2, "TrafficDataCollectorTests", file));
+            using (sqlite)
+            {
+                DataTable rows = new DataTable();
+                new SQLiteDataAdapter("select [MessageTraceId], [SenderAddress], [Size], [TenantName] from TrafficData_1 order by [MessageTraceId]", sqlite).Fill(rows);
+                return rows;
+            }
+        }
+
+        [Fact]
+        public void TheMessageTraceIsCollectedOnceIntoTheTenantsTrafficDatabase()
+        {
+            DateTime today = DateTime.Now.Date.AddHours(9);
+            Traces(Trace("t1", "meganb@contoso.example", today), Trace("t2", "partner@fabrikam.example", today.AddDays(-1).AddHours(5)));
+            new TrafficDataCollector().InitiateDataCollection("last 3 days", DateTime.Now, DateTime.Now, false);
+
+            DataTable rows = Collected();
+            Assert.Equal(new[] { "t1", "t2" }, new[] { (string)rows.Rows[0][0], (string)rows.Rows[1][0] });
+            Assert.Equal("partner@fabrikam.example", rows.Rows[1][1]);
+            Assert.Equal(2048L, Convert.ToInt64(rows.Rows[0][2]));
+            Assert.Equal("contoso", rows.Rows[0][3]);
+
+            // The next run finds both again and one new: only the new one is added.
+            Traces(Trace("t1", "meganb@contoso.example", today), Trace("t2", "partner@fabrikam.example", today.AddDays(-1).AddHours(5)),
+                Trace("t3", "meganb@contoso.example", today.AddHours(1)));
+            new TrafficDataCollector().InitiateDataCollection("last 3 days", DateTime.Now, DateTime.Now, false);
+            Assert.Equal(3, Collected().Rows.Count);
+        }
+    }
+}
