@@ -1,4 +1,3 @@
-using MailExport.Properties;
 using MailArchiver;
 using Microsoft.Exchange.WebServices.Data;
 using System.Collections.Generic;
@@ -29,15 +28,6 @@ namespace MailExport
             public string name { get; set; }
             public string email { get; set; }
         }
-        #endregion
-
-        #region Methods
-
-        /// <summary>
-        /// Parameterless delegate type, usable with Control.Invoke to marshal updates onto the UI
-        /// thread.
-        /// </summary>
-        public delegate void UpdateCallback();
         #endregion
     }
 }

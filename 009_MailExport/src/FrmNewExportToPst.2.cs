@@ -14,6 +14,7 @@ using System.Xml;
 using System.Xml.Linq;
 using Pelvera.Office.Application.Logging;
 using PelveraTaskScheduler;
+using SPOnlineReporter;
 
 namespace MailExport
 {
@@ -699,10 +700,10 @@ namespace MailExport
                     scheduleTaskCredential.ShowDialog();
                     if (scheduleTaskCredential.DialogResult == DialogResult.OK)
                     {
-                        bool validateEmptyControls = this.ValidateEmptyControls();
+                        bool validateEmptyControls = this.CreateScheduledTask();
                         if (validateEmptyControls)
                         {
-                            this.TaskCreation(txtSTaskName.Text.Trim(), scheduleTaskCredential.taskUser, scheduleTaskCredential.taskPass);
+                            this.CreateSchedule(txtSTaskName.Text.Trim(), scheduleTaskCredential.taskUser, scheduleTaskCredential.taskPass);
                             // TaskCreation sets isCredentialFolder when the name is already taken.
                             // It was reset to false above, so a stale flag from an earlier attempt
                             // cannot block closing.
@@ -723,7 +724,7 @@ namespace MailExport
                 }
                 else
                 {
-                    bool flag = this.ValidateEmptyControls();
+                    bool flag = this.CreateScheduledTask();
                     if (flag)
                     {
                         if (isEditMode)

@@ -8,6 +8,7 @@ using Pelvera.Office.Application.Common;
 using Pelvera.Office.Application.Logging;
 using Pelvera.Office.Application.UI;
 using PelveraTaskScheduler;
+using SPOnlineReporter;
 using System.Xml.Linq;
 using System.IO;
 using System.Linq;
@@ -427,7 +428,7 @@ namespace MailExport
                 ahr.Checked = true;
                 ahs.Enabled = true;
 
-                T0rKR.Value = DateTime.Parse(sd.StartDateTime);
+                T0rKR.Value = sd.StartDateTime;
                 switch (st.ScheduleRunType)
                 {
                     case ScheduleTaskRunType.Daily:
@@ -525,7 +526,7 @@ namespace MailExport
                         ahv.Dock = DockStyle.Fill;
                         ahv.BringToFront();
 
-                        flb9MZ.Value = DateTime.Parse(sd.StartDateTime);
+                        flb9MZ.Value = sd.StartDateTime;
 
                         break;
                     case ScheduleTaskRunType.OnIdle:
@@ -825,6 +826,7 @@ namespace MailExport
                             {
                                 ListViewItem lvitem = new ListViewItem(user.name);
                                 lvitem.SubItems.Add(user.email);
+                                lvitem.SubItems.Add(user.type);
                                 lvitem.ImageIndex = 0;
                                 lvitem.Name = string.Format("{0}{1}", user.name, user.email);
                                 akk.Items.Add(lvitem);

@@ -35,8 +35,8 @@ namespace MailExport
                         // The config folder under the machine-wide application data path is
                         // created when absent, so the settings.xml check below runs against an
                         // existing directory.
-                        string appDataTaskPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Examplesoft",
-                                           "Examplesoft Office 365 Management Suite", "6x", "Config");
+                        string appDataTaskPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera",
+                                           "Pelvera Office 365 Management Suite", "6x", "Config");
                         if (!Directory.Exists(appDataTaskPath))
                         {
                             Directory.CreateDirectory(appDataTaskPath);
@@ -48,22 +48,22 @@ namespace MailExport
                         if (!File.Exists(appDataPath))
                         {
                             outputPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments),
-                                           "Examplesoft Office 365 Management Suite", "Task Settings", "Mail Export", ahc);
+                                           "Pelvera Office 365 Management Suite", "Task Settings", "Mail Export", ahc);
 
                             fileOperationSettingsPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}\\{5}.xml", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments),
-                                           "Examplesoft Office 365 Management Suite", "Task Settings", "Mail Export", ahc, ahc);
+                                           "Pelvera Office 365 Management Suite", "Task Settings", "Mail Export", ahc, ahc);
 
                             scheduledetailsPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}\\{5}.xml", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments),
-                                           "Examplesoft Office 365 Management Suite", "Task Settings", "Mail Export", ahc, "ScheduleDetails");
+                                           "Pelvera Office 365 Management Suite", "Task Settings", "Mail Export", ahc, "ScheduleDetails");
 
                             folderDetailsPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}\\{5}.xml", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments),
-                                           "Examplesoft Office 365 Management Suite", "Task Settings", "Mail Export", ahc, "FolderConditions");
+                                           "Pelvera Office 365 Management Suite", "Task Settings", "Mail Export", ahc, "FolderConditions");
 
                             itemConditionsPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}\\{5}.xml", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments),
-                                           "Examplesoft Office 365 Management Suite", "Task Settings", "Mail Export", ahc, "ItemConditions");
+                                           "Pelvera Office 365 Management Suite", "Task Settings", "Mail Export", ahc, "ItemConditions");
 
                             selectedFoldersPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}\\{5}.xml", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments),
-                                           "Examplesoft Office 365 Management Suite", "Task Settings", "Mail Export", ahc, "SelectedFolders");
+                                           "Pelvera Office 365 Management Suite", "Task Settings", "Mail Export", ahc, "SelectedFolders");
                         }
                         else
                         {
@@ -489,42 +489,6 @@ namespace MailExport
 
         #endregion
 
-        private void btnRecRemove_Click(object sender, EventArgs e)
-        {
-            try
-            {
-                ListView.SelectedIndexCollection indexes = akk.SelectedIndices;
-                foreach (var selectedIndex in indexes)
-                {
-                    try
-                    {
-                        ListViewItem newItem = akk.Items[int.Parse(selectedIndex.ToString())];
-                        akk.Items.Remove(newItem);
-
-                        //To select an item if selected is removed from group
-                        if (int.Parse(selectedIndex.ToString()) != 0)
-                        {
-                            akk.Items[int.Parse(selectedIndex.ToString()) - 1].Selected = true;
-                            akk.Select();
-                        }
-                        else if (akk.Items.Count > 0)
-                        {
-                            akk.Items[0].Selected = true;
-                            akk.Select();
-                        }
-                    }
-                    catch (Exception ex)
-                    {
-                        ErrorLog.ActiveErrorLogWriter.WriteToLog("ExchangeConnector", "btnRecRemove_Click_lvSelectedItems", ex.Message);
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog("ExchangeConnector", "btnRecRemove_Click", ex.Message);
-            }
-        }
-
         /// <summary>
         /// Keeps the aja tab in step with the chosen radio button: index 0 for folder types.
         /// </summary>
@@ -650,7 +614,7 @@ namespace MailExport
                 }
                 else
                 {
-                    GetStandardFoldersStructure(_isolatedPstMail);
+                    SearchFolderRecursive(_isolatedPstMail);
                 }
 
                 if (oq8ueZ.InvokeRequired)
@@ -817,7 +781,7 @@ namespace MailExport
                             // Only paths with more than one level below the root need child nodes.
                             if (folderPath.Length > 2)
                             {
-                                addchildnode(folderNode, folderPath, folderName, "");
+                                AddSubNode(folderNode, folderPath, folderName, "");
                             }
                         }
 

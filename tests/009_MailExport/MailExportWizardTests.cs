@@ -10,16 +10,18 @@ using MailExport;
 using MailSuite.Support;
 using Microsoft.Exchange.WebServices.Data;
 using Pelvera.Office.Application.Logging;
+using PSTTaskRunner;
 using TaskRunner;
 using Xunit;
 
 namespace Tests.MailExport
 {
-    // The mail export and import wizards (frmMailExport, frmMailImport, as the export task manager opens
-    // them) save a task under Task Settings\Mail Export of the data folder that settings.xml names;
-    // TaskRunner reads that task as it reads it at its start and, behind its licence check, exports the
-    // chosen folder types of the task's mailboxes (EWS stand-in over the tenant folder) to disk, each
-    // mail as its .eml file, or copies them into a folder of the target mailbox.
+    // The mail export, import and PST wizards (frmMailExport, frmMailImport, FrmNewExportToPst, as the
+    // export task manager opens them) save a task under Task Settings\Mail Export of the data folder that
+    // settings.xml names; TaskRunner (PSTTaskRunner for the PST task) reads that task as it reads it at
+    // its start and, behind its licence check, exports the chosen folder types of the task's mailboxes
+    // (EWS stand-in over the tenant folder) to disk, each mail as its .eml file, copies them into a
+    // folder of the target mailbox, or writes them into each mailbox's PST.
     [Collection("ErrorLog")]
     public class MailExportWizardTests : IDisposable
     {
@@ -75,14 +77,20 @@ namespace Tests.MailExport
             return (T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).GetValue(form);
         }
 
+        /// <summary>The task's properties as TaskRunner loads them at its start.</summary>
+        static XmlDetails Load(string taskName, frmMailExportTaskRunner runner)
+        {
+            typeof(frmMailExportTaskRunner).GetField("_TaskName", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, taskName);
+            typeof(frmMailExportTaskRunner).GetMethod("LoadTask", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(runner, null);
+            return Field<XmlDetails>(runner, "exportDetails");
+        }
+
         /// <summary>The task as TaskRunner loads it at its start, then its run (the import's target reached as the runner reaches it).</summary>
         static void Run(string taskName, string target)
         {
             using (frmMailExportTaskRunner runner = new frmMailExportTaskRunner())
             {
-                typeof(frmMailExportTaskRunner).GetField("_TaskName", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, taskName);
-                typeof(frmMailExportTaskRunner).GetMethod("LoadTask", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(runner, null);
-                XmlDetails details = Field<XmlDetails>(runner, "exportDetails");
+                XmlDetails details = Load(taskName, runner);
                 IntPtr handle = runner.Handle;
                 ExchangeService service = new ExchangeService { Credentials = new WebCredentials("admin@contoso.example", "secret"), Url = new Uri("https://outlook.office365.com/EWS/Exchange.asmx") };
                 if (target != null)
@@ -155,6 +163,51 @@ namespace Tests.MailExport
             // Each source folder lands in a folder named by the task's mask.
             Assert.Equal(2, copied.Count(f => f.Contains(Path.DirectorySeparatorChar + "alexw@contoso.example_Inbox" + Path.DirectorySeparatorChar)));
             Assert.Single(copied, f => f.Contains(Path.DirectorySeparatorChar + "alexw@contoso.example_Sent Items" + Path.DirectorySeparatorChar));
+        }
+
+        [Fact]
+        public void TheSavedPstTaskIsWrittenIntoEachMailboxsPstByThePstRunner()
+        {
+            using (FrmNewExportToPst wizard = new FrmNewExportToPst("", "messagefolders"))
+            {
+                Field<TextBox>(wizard, "txtTaskName").Text = "Alex PST";
+                Field<RadioButton>(wizard, "aiy").Checked = true;
+                Field<ListView>(wizard, "akk").Items.Add(new ListViewItem(new[] { "Alex Wilber", "alexw@contoso.example", "USER" }));
+                Field<CheckBox>(wizard, "ajc").Checked = true;
+                Field<CheckBox>(wizard, "ajd").Checked = true;
+                Field<TextBox>(wizard, "opC3AZ").Text = output;
+                typeof(FrmNewExportToPst).GetMethod("finish_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(wizard, new object[] { null, EventArgs.Empty });
+            }
+
+            string task = Path.Combine(dir, "data", "Task Settings", "Mail Export", "Alex PST");
+            // Every property that PSTTaskRunner's start reads is there.
+            XElement properties = XDocument.Load(Path.Combine(task, "Alex PST.xml")).Descendants("TaskProperties").Single();
+            foreach (string name in new[] { "ItemFilterSettings", "SelectedFolderOption", "AttachmentName", "AttachmentOverwriteCondition", "ExportFileName", "ExportFolderName",
+                "ExportLocation", "FileOverwriteCondition", "FolderTimeStamp", "OnlineUserName", "SaveAttachments", "TemplateName", "ExportContactName", "ExportTaskName",
+                "ExportEventName", "ContactOverwriteCondition", "TaskOverwriteCondition", "EventOverwriteCondition", "TaskType", "MailBoxType", "PublicFolderOption",
+                "IncludeSubPublicFolders", "SaveMetadata", "CreateTimeStampFolder" })
+                Assert.NotNull(properties.Element(name));
+            Assert.Equal("msgtopst", (string)properties.Element("TaskType"));
+
+            using (frmMailExportTaskRunner reader = new frmMailExportTaskRunner())
+            using (PSTRunner runner = new PSTRunner())
+            {
+                XmlDetails details = Load("Alex PST", reader);
+                IntPtr handle = runner.Handle;
+                runner._TaskName = "Alex PST";
+                runner.logFolder = Path.Combine(task, "Task History", "run");
+                typeof(PSTRunner).GetField("exportSettings", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(runner, details);
+                typeof(PSTRunner).GetField("queryTimeFolder", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(runner, task);
+                ExchangeService service = new ExchangeService { Credentials = new WebCredentials("admin@contoso.example", "secret"), Url = new Uri("https://outlook.office365.com/EWS/Exchange.asmx") };
+                System.Threading.Tasks.Task run = System.Threading.Tasks.Task.Run(() => runner.RunExchangetoSP(service, details, Field<List<ExchangeFolderMapping>>(reader, "MailSelection"),
+                    Field<List<RecipientDetails>>(reader, "SelectedFolderCollection"), Field<List<string>>(reader, "CopyQueryTime"), Field<List<ExchangeItemMapping>>(reader, "ExcludeDeletedItems"), details.ExportLocation));
+                while (!run.Wait(20))
+                    Application.DoEvents();
+            }
+
+            // The PST writer's stand-in keeps a PST as a folder of .eml files.
+            string[] written = Directory.GetFiles(Path.Combine(output, "Alex PST"), "*.eml", SearchOption.AllDirectories);
+            Assert.Equal(new[] { "Budget", "Plan", "RE: Budget" }, written.Select(f => File.ReadAllLines(f).First(l => l.StartsWith("Subject: ")).Substring(9)).OrderBy(x => x).ToArray());
         }
     }
 }
