@@ -872,7 +872,11 @@ namespace IxneVio.Audit
                 request.ContentType = "application/json";
                 request.Method = "GET";
 
-                JArray systems = JArray.Parse(new StreamReader(((HttpWebResponse)request.GetResponse()).GetResponseStream()).ReadToEnd().ToString());
+                // Each response is closed once read, so its connection goes back to the pool for
+                // the other hours.
+                JArray systems;
+                using (HttpWebResponse listing = (HttpWebResponse)request.GetResponse())
+                    systems = JArray.Parse(new StreamReader(listing.GetResponseStream()).ReadToEnd().ToString());
 
                 DateTime currentTime = DateTime.Now;//This is from current time
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "feedInfo", systems.Count);
@@ -893,7 +897,9 @@ namespace IxneVio.Audit
                         _request.ContentType = "application/json";
                         _request.Method = "GET";
 
-                        JArray contents = JArray.Parse(new StreamReader(((HttpWebResponse)_request.GetResponse()).GetResponseStream()).ReadToEnd().ToString());
+                        JArray contents;
+                        using (HttpWebResponse blob = (HttpWebResponse)_request.GetResponse())
+                            contents = JArray.Parse(new StreamReader(blob.GetResponseStream()).ReadToEnd().ToString());
 
                         DateTime getTimenow = DateTime.Now;
                         specficContentCount = "Total Audit Log Events: " + contents.Count;

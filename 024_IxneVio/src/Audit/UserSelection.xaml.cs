@@ -102,7 +102,7 @@ namespace IxneVio.Audit
             string strFunctionName = "btnAdd_Click";
             try
             {
-                int Reports = 5;
+                short Reports = 5;
                 bool blnExternal = true;
                 UserPickerMain MailBoxPicker = new UserPickerMain(false);
                 MailBoxPicker.Reports = Reports;

@@ -1,0 +1,109 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using IxneVio.Audit;
+using MailSuite.Support;
+using Pelvera.Office.Application.Logging;
+using PelveraTaskScheduler;
+using Xunit;
+
+namespace Tests.IxneVio
+{
+    // Scheduling a named audit report (AuditScheduler, the wizard the audit task manager opens): the
+    // report, its search page (here the top-users page, whose events the report fills in), the export
+    // and the schedule are written to Task Settings\AuditReports\<task> of the data folder that
+    // settings.xml names, as AuditTaskRunner and the task manager read them; the task starts
+    // AuditTaskRunner with its name. This machine has no Task Scheduler: its refusal is logged and the
+    // files are still written. Process-wide state (settings.xml, Valuestore): the "ErrorLog" collection.
+    [Collection("ErrorLog")]
+    public class AuditSchedulerTests : IDisposable
+    {
+        readonly string dir = Path.Combine(Path.GetTempPath(), "audittask-" + Guid.NewGuid().ToString("N"));
+        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
+        readonly string saved;
+
+        public AuditSchedulerTests()
+        {
+            Directory.CreateDirectory(Path.Combine(dir, "exports"));
+            ErrorLogWriter log = ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
+            log.ErrorLogPath = Path.Combine(dir, "Log");
+            saved = File.Exists(config) ? File.ReadAllText(config) : null;
+            Directory.CreateDirectory(Path.GetDirectoryName(config));
+            new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", Path.Combine(dir, "data"))))).Save(config);
+            Valuestore.TenantName = "contoso";
+            Valuestore.UserName = "admin@contoso.example";
+        }
+
+        public void Dispose()
+        {
+            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
+            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+            Directory.Delete(dir, true);
+        }
+
+        static T Field<T>(object form, string name)
+        {
+            return (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+        }
+
+        [Fact]
+        public void ATopUsersReportIsScheduledForTheRunnerAndReadBackForEditing()
+        {
+            using (var wizard = new AuditScheduler())
+            {
+                wizard.Show();
+                TreeView reports = Field<TreeView>(wizard, "treeScheduleReports");
+                reports.SelectedNode = reports.Nodes.Find("AuditFolder9", true).Single();
+                Field<Button>(wizard, "btnNext").PerformClick();
+                Assert.Equal(3, Field<TabControl>(wizard, "tabScheduleWizard").SelectedIndex);
+                CheckedListBox events = Field<CheckedListBox>(wizard, "chkSelectEventsTopReports");
+                Assert.Equal(events.Items.Count, events.CheckedItems.Count);
+                events.SetItemChecked(0, false);
+                Field<NumericUpDown>(wizard, "numericTopReports").Value = 5;
+                Field<ComboBox>(wizard, "cmbDateRangeTopReports").SelectedItem = "Last week";
+                Field<Button>(wizard, "btnNext").PerformClick();
+                Field<TextBox>(wizard, "txtExportPath").Text = Path.Combine(dir, "exports", "top.csv");
+                Field<Button>(wizard, "btnNext").PerformClick();
+                Assert.Equal(6, Field<TabControl>(wizard, "tabScheduleWizard").SelectedIndex);
+                Field<TextBox>(wizard, "txtTaskName").Text = "Top file users";
+                Field<ComboBox>(wizard, "drpScheduleType").SelectedItem = "Daily";
+                Field<NumericUpDown>(wizard, "UdDay").Value = 3;
+                wizard.SaveTask("svc@contoso.example", "Pa55word");
+            }
+
+            string folder = Path.Combine(dir, "data", "Task Settings", "AuditReports", "Top file users");
+            XElement task = XDocument.Load(Path.Combine(folder, "Top file users.xml")).Descendants("TaskProperties").Single();
+            Assert.Equal("AuditFolder9", (string)task.Element("ReportName"));
+            Assert.Equal("compliance folder", (string)task.Element("ReportCategory"));
+            Assert.Equal("top", (string)task.Element("ScheduleReportType"));
+            Assert.Equal("5", (string)task.Element("TopReportsTopUsers"));
+            Assert.Equal("Last week", (string)task.Element("TopReportsDateRangeOption"));
+            Assert.Equal(Path.Combine(dir, "exports", "top.csv"), (string)task.Element("ExportPath"));
+            string[] saved = XDocument.Load(Path.Combine(folder, "Events.xml")).Descendants("Mappings").Elements("Event").Select(e => (string)e.Element("Event")).ToArray();
+            Assert.Equal(8, saved.Length);
+            Assert.DoesNotContain("FileCheckedIn", saved);
+            ScheduleTaskSettings schedule = new ScheduleTaskSettings().LoadScheduleSettings("Top file users");
+            Assert.EndsWith("AuditTaskRunner.exe", schedule.Actions[0].ScheduleTaskRunnerAbsolutePath);
+            Assert.Equal("\"Top file users\"", schedule.Actions[0].ScheduleTaskRunnerArguments);
+            Assert.Equal(ScheduleTaskRunType.Daily, schedule.Triggers[0].ScheduleRunType);
+            Assert.Equal(3, schedule.Triggers[0].DaysInterval);
+
+            // Editing it: the report, its top count and its events are shown as saved.
+            var details = new XmlDetails { ReportName = "AuditFolder9", ScheduleReportType = "top", TopReportsTopUsers = 5, TopReportsDateRangeOption = "Last week",
+                TopReportsStartDate = DateTime.Today, TopReportsEndDate = DateTime.Today, ExportChecked = true, ExportPath = (string)task.Element("ExportPath"), OverwriteConditions = "overwrite", Description = "" };
+            using (var edit = new AuditScheduler { isEditMode = true, xmlDetails = details, EditTaskName = "Top file users",
+                editSelectedEvents = saved.Select(e => new SelectedCategories { Event = e }).ToList() })
+            {
+                edit.Show();
+                Assert.Equal("AuditFolder9", Field<TreeView>(edit, "treeScheduleReports").SelectedNode.Name);
+                Assert.Equal(5, Field<NumericUpDown>(edit, "numericTopReports").Value);
+                Assert.Equal(8, Field<CheckedListBox>(edit, "chkSelectEventsTopReports").CheckedItems.Count);
+                Assert.Equal(3, Field<NumericUpDown>(edit, "UdDay").Value);
+                Assert.False(Field<TextBox>(edit, "txtTaskName").Enabled);
+            }
+        }
+    }
+}
