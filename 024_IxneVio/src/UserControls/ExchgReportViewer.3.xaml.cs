@@ -1,3 +1,7 @@
+using MailboxPermission;
+using O365Planning.Common;
+using RecipientPickerDialog = SPOnlineReporter.RecipientPickers.RecipientPickerDialog;
+
 namespace IxneVio.UserControls
 {
     /// <summary>This class for display the Selected Reports based on the Report Types</summary>
@@ -35,7 +39,7 @@ namespace IxneVio.UserControls
                 // handed to the export dialog.
                 path = MailSuite.Support.Product.CurrentPath(ref path);
                 str3 = MailSuite.Support.Product.CurrentPath(ref str3);
-                UserControls.ExportFileDlg exportFileDlg = new UserControls.ExportFileDlg(this.UIReportHeader, str3);
+                ExportFileDlg exportFileDlg = new ExportFileDlg(this.UIReportHeader, str3);
                 if (exportFileDlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
                     // The export is built from the grid's current view, so sorting and filtering
@@ -86,7 +90,7 @@ namespace IxneVio.UserControls
         {
             try
             {
-                UserControls.ExportExchg exportExchg = new UserControls.ExportExchg();
+                ExportExchg exportExchg = new ExportExchg();
                 OverwriteCondition overwriteCondition = OverwriteCondition.overwrite;
                 overwriteCondition = OverwriteCondition.rename;
                 bool flag = false;
@@ -618,9 +622,9 @@ namespace IxneVio.UserControls
                 MailSuite.Support.Valuestore.ReportName = ReportName;
                 // This report takes its mailbox selection from the recipient picker dialog rather
                 // than from the shared value store.
-                AllMailbox = UserControls.RecipientPickerDialog.AllMailBox;
-                SpecificMailbox = UserControls.RecipientPickerDialog.SpecificMailbox;
-                RecipientCollection = UserControls.RecipientPickerDialog.Recipientcollection;
+                AllMailbox = RecipientPickerDialog.AllMailBox;
+                SpecificMailbox = RecipientPickerDialog.SpecificMailbox;
+                RecipientCollection = RecipientPickerDialog.Recipientcollection;
                 SqlAthentication = MailSuite.Support.Valuestore.SqlAuthentication;
                 SqlServerName = MailSuite.Support.Valuestore.SqlServerName;
                 SqlUserName = MailSuite.Support.Valuestore.SqlUserName;
@@ -676,9 +680,9 @@ namespace IxneVio.UserControls
                 MailSuite.Support.Valuestore.ReportName = ReportName;
                 // Like the mail user report, the mailbox selection is read from the recipient
                 // picker dialog.
-                AllMailbox = UserControls.RecipientPickerDialog.AllMailBox;
-                SpecificMailbox = UserControls.RecipientPickerDialog.SpecificMailbox;
-                RecipientCollection = UserControls.RecipientPickerDialog.Recipientcollection;
+                AllMailbox = RecipientPickerDialog.AllMailBox;
+                SpecificMailbox = RecipientPickerDialog.SpecificMailbox;
+                RecipientCollection = RecipientPickerDialog.Recipientcollection;
                 SqlAthentication = MailSuite.Support.Valuestore.SqlAuthentication;
                 SqlServerName = MailSuite.Support.Valuestore.SqlServerName;
                 SqlUserName = MailSuite.Support.Valuestore.SqlUserName;
@@ -706,9 +710,9 @@ namespace IxneVio.UserControls
                 ReportName = UIReportHeader;
                 // The public folder report reads its mailbox selection from the recipient picker
                 // dialog.
-                AllMailbox = UserControls.RecipientPickerDialog.AllMailBox;
-                SpecificMailbox = UserControls.RecipientPickerDialog.SpecificMailbox;
-                RecipientCollection = UserControls.RecipientPickerDialog.Recipientcollection;
+                AllMailbox = RecipientPickerDialog.AllMailBox;
+                SpecificMailbox = RecipientPickerDialog.SpecificMailbox;
+                RecipientCollection = RecipientPickerDialog.Recipientcollection;
                 MailSuite.Support.Valuestore.ReportId = ReportId;
                 MailSuite.Support.Valuestore.ReportCategory = ReportCategory;
                 MailSuite.Support.Valuestore.ReportName = ReportName;
@@ -738,9 +742,9 @@ namespace IxneVio.UserControls
                 ReportId = UIReportName;
                 ReportCategory = UIReportType;
                 ReportName = UIReportHeader;
-                AllMailbox = UserControls.RecipientPickerDialog.AllMailBox;
-                SpecificMailbox = UserControls.RecipientPickerDialog.SpecificMailbox;
-                RecipientCollection = UserControls.RecipientPickerDialog.Recipientcollection;
+                AllMailbox = RecipientPickerDialog.AllMailBox;
+                SpecificMailbox = RecipientPickerDialog.SpecificMailbox;
+                RecipientCollection = RecipientPickerDialog.Recipientcollection;
                 MailSuite.Support.Valuestore.ReportId = ReportId;
                 MailSuite.Support.Valuestore.ReportCategory = ReportCategory;
                 MailSuite.Support.Valuestore.ReportName = ReportName;

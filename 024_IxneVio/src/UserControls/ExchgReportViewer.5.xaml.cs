@@ -733,5 +733,71 @@ namespace IxneVio.UserControls
             }
             return convertedValue;
         }
+            /// <summary>
+        /// The licence matrix report: the tenant's subscribed licences with their service plans
+        /// and its users (Graph, every page) give one row per user and licence with a column per
+        /// plan. LicenseType_Users_Matrix_3 is made anew with those columns, filled, and shown
+        /// with all of them selected.
+        /// </summary>
+        private void LicenseMatrixTableCreate()
+        {
+            try
+            {
+                string settingsFile = string.Format(@"{0}\{1}\{2}.xml", getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string serverName = string.Empty, userName = string.Empty, password = string.Empty;
+                short authentication = 0, dbType = 0;
+                object connection = new SPOnlineReporter.DatabaseSettings().GetSqlServerSettingsFromXML(settingsFile, ref authentication, ref serverName, ref userName, ref password, ref dbType, Valuestore.TenantName);
+                List<SubscribedSkus> skus = new List<SubscribedSkus>();
+                List<LicensePropertyBag> plans = new List<LicensePropertyBag>();
+                List<PropertyBag> users = new List<PropertyBag>();
+                using (System.Net.Http.HttpClient httpClient = new System.Net.Http.HttpClient())
+                {
+                    httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + Common.GetAuthResult());
+                    dynamic subscriptions = JObject.Parse(System.Web.HttpUtility.HtmlDecode(httpClient.GetAsync(Valuestore.AzureResourceUrl + "/v1.0/subscribedskus").Result.Content.ReadAsStringAsync().Result).Replace("\\", ""));
+                    foreach (dynamic sku in subscriptions["value"])
+                    {
+                        skus.Add(new SubscribedSkus { appliesTo = sku.appliesTo, capabilityStatus = sku.capabilityStatus, consumedUnits = sku.consumedUnits, id = sku.id, skuId = sku.skuId, skuPartNumber = sku.skuPartNumber });
+                        foreach (dynamic plan in sku["servicePlans"])
+                        {
+                            plans.Add(new LicensePropertyBag { appliesTo = sku.appliesTo, capabilityStatus = sku.capabilityStatus, consumedUnits = sku.consumedUnits, id = sku.id, skuId = sku.skuId, skuPartNumber = sku.skuPartNumber,
+                                provisioningStatus = plan.provisioningStatus, serviceappliesTo = plan.appliesTo, servicePlanId = plan.servicePlanId, servicePlanName = plan.servicePlanName });
+                        }
+                    }
+                    RootObject page = new RootObject();
+                    string url = Valuestore.AzureResourceUrl + "/beta/users";
+                    do
+                    {
+                        if (!string.IsNullOrEmpty(page.nextPage))
+                            url = page.nextPage;
+                        page = Newtonsoft.Json.JsonConvert.DeserializeObject<RootObject>(System.Web.HttpUtility.HtmlDecode(httpClient.GetAsync(url).Result.Content.ReadAsStringAsync().Result).Replace("\\", ""));
+                        users.AddRange(page.value);
+                    }
+                    while (!string.IsNullOrEmpty(page.nextPage));
+                }
+                List<string> columns = existingFields.ToList();
+                columns.AddRange(plans.Select(plan => (string)plan.servicePlanName).Where(name => !columns.Contains(name)).Distinct().ToList());
+                string type = connection is SqlConnection ? "nvarchar(max)" : connection is OleDbConnection ? "LONGTEXT" : "nvarchar";
+                string create = string.Format("CREATE TABLE [LicenseType_Users_Matrix_3] ({0})", string.Join(", ", columns.Select(column => string.Format("[{0}] {1}", column, type))));
+                List<string> tables = GetAllTableNamesinDB(connection as SqlConnection, connection as OleDbConnection, connection as SQLiteConnection, dbType);
+                foreach (string statement in tables.Contains("LicenseType_Users_Matrix_3") ? new[] { "DROP TABLE [LicenseType_Users_Matrix_3]", create } : new[] { create })
+                {
+                    using (System.Data.Common.DbCommand command = connection is SqlConnection ? (System.Data.Common.DbCommand)new SqlCommand(statement, (SqlConnection)connection)
+                        : connection is OleDbConnection ? new OleDbCommand(statement, (OleDbConnection)connection) : (System.Data.Common.DbCommand)new SQLiteCommand(statement, (SQLiteConnection)connection))
+                    {
+                        if (command.Connection.State != ConnectionState.Open)
+                            command.Connection.Open();
+                        command.ExecuteNonQuery();
+                    }
+                }
+                DataTable matrix = LicenseMatrixDataCollection(existingFields, columns, plans, users, skus);
+                WriteToDb(matrix, connection);
+                selectedColumns = columns.Select(column => column.Replace("||", "-")).ToList();
+                LoadFilteredTableToGrid(matrix);
+            }
+            catch (Exception ex)
+            {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "LicenseMatrixTableCreate", ex.Message);
+            }
+        }
     }
 }

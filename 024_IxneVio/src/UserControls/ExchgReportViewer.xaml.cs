@@ -30,6 +30,7 @@ using Group = Microsoft.Graph.Group;
 using User = Microsoft.Graph.User;
 using O365Planning.Collection;
 using O365Planning.Common;
+using RecipientPickerDialog = SPOnlineReporter.RecipientPickers.RecipientPickerDialog;
 
 namespace IxneVio.UserControls
 {

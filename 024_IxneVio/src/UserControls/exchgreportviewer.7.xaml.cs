@@ -435,6 +435,7 @@ namespace IxneVio.UserControls
     public class AssignedPlans
     {
         public string skuId { get; set; }
+        public string planId { get; set; }
         public string assignedDateTime { get; set; }
         public string capabilityStatus { get; set; }
         public string service { get; set; }
