@@ -725,27 +725,6 @@ namespace MailExport
             }
         }
 
-        private void tvwSpecificdocuments_AfterCheck(object sender, TreeViewEventArgs e)
-        {
-            try
-            {
-                // Unknown marks check changes made in code, including those made by
-                // CheckAllChildNodes. Skipping them prevents each programmatic child check from
-                // cascading again.
-                if (e.Action != TreeViewAction.Unknown)
-                {
-                    if (e.Node.Nodes.Count > 0)
-                    {
-                        CheckAllChildNodes(e.Node, e.Node.Checked);
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "tvwSpecificdocuments_AfterSelect", ex.Message);
-            }
-        }
-
         /// <summary>
         /// Collects the Tags of every checked node, walking the tree recursively. A checked root
         /// whose placeholder has not been expanded contributes its own Tag, which stands for the

@@ -19,7 +19,7 @@ namespace MailExport
         /// Reads the saved recipients file for the task folder named by ant and checks the matching
         /// rows in aol. Every failure is logged and never raised.
         /// </summary>
-        private void LoadRecipients()
+        private void LoadTaskRecipients()
         {
             try
             {

@@ -10,8 +10,6 @@ using MailExport;
 using PelveraTaskScheduler;
 using System.Data.SQLite;
 using Microsoft.SharePoint.Client;
-using Pelvera.LicenseValidation;
-using Pelvera.EncDec;
 using System.Threading.Tasks;
 using MailSuite.Support;
 
