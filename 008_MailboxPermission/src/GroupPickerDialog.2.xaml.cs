@@ -13,7 +13,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using ListviewCol = IxneVio.ListviewCol;
+using UserAttributesDialog = IxneVio.UserAttributeMain;
+using GroupAttributes = IxneVio.GroupAttributesDialog;
+using UsersInformation = MailboxPermission.UserPickerWindow.UsersInformation;
+using ServiceDetails = MailboxPermission.UserPickerWindow.ServiceDetails;
 
 namespace MailboxPermission
 {
@@ -95,9 +98,9 @@ namespace MailboxPermission
                         }
                     }
 
-                    GetCHInventoryData();
+                    GetInventoryData();
                 }
-                // This is checked again rather than using else, because GetCHInventoryData above
+                // This is checked again rather than using else, because GetInventoryData above
                 // may have filled fp.
                 if (fp.Rows.Count > 0)
                 {
@@ -172,17 +175,17 @@ namespace MailboxPermission
                     SqlConnection sqlConnection = (SqlConnection)connection;
                     // SQL Server names the table with its dbo schema, while the Access and SQLite
                     // branches use the bare bracketed name.
-                    recordsTable = ExecuteSqlDataTable("[dbo].[Cache_AllGroups]", sqlConnection, strCond);
+                    recordsTable = getRecordsFromSql("[dbo].[Cache_AllGroups]", sqlConnection, strCond);
                 }
                 else if (connection.ToString().ToLower().Contains("oledbconnection"))
                 {
                     OleDbConnection oleDbConnection = (OleDbConnection)connection;
-                    recordsTable = ExecuteOleDbDataTable("[Cache_AllGroups]", oleDbConnection, strCond);
+                    recordsTable = getRecordsFromMdb("[Cache_AllGroups]", oleDbConnection, strCond);
                 }
                 else
                 {
                     SQLiteConnection sqliteConnection = (SQLiteConnection)connection;
-                    recordsTable = ExecuteSQLiteDataTable("[Cache_AllGroups]", sqliteConnection, strCond);
+                    recordsTable = getRecordsFromSql("[Cache_AllGroups]", sqliteConnection, strCond);
                 }
 
                 // The list and the bound collection are cleared before loading so a new group type
@@ -243,9 +246,9 @@ namespace MailboxPermission
             GroupCollection.Clear();
             // The handler is detached while the box is unchecked in code, so a reset does not run
             // ChkSelectAll_Unchecked as if the user had cleared it.
-            NmbxF.Unchecked -= ChkSelectAll_Unchecked;
+            NmbxF.Unchecked -= ChkGroups_Unchecked;
             NmbxF.IsChecked = false;
-            NmbxF.Unchecked += ChkSelectAll_Unchecked;
+            NmbxF.Unchecked += ChkGroups_Unchecked;
             gk.IsChecked = false;
             gl.IsChecked = false;
             eTChq.IsChecked = false;
@@ -351,12 +354,12 @@ namespace MailboxPermission
                     // branch below from also running.
                     if (fp.Rows.Count == 0)
                     {
-                        entryLoader();
+                        GroupsLoading();
                         k3hrq.Visibility = Visibility.Collapsed;
                         loaddata = true;
                         fq = new BackgroundWorker();
-                        fq.DoWork += BackgroundWorker_DoWork;
-                        fq.RunWorkerCompleted += BackgroundWorker_RunWorkerCompleted1;
+                        fq.DoWork += BackgroundWorker_DoWork1;
+                        fq.RunWorkerCompleted += BackgroundWorker_RunWorkerCompleted;
                         fq.RunWorkerAsync();
                     }
                     if (loaddata == false)
@@ -366,7 +369,7 @@ namespace MailboxPermission
                             // The wait cursor is set only around the synchronous copy. It is not
                             // restored if the copy throws.
                             System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
-                            CopyCacheDatatoInventory(fp);
+                            GetGroupsForAttributes(fp);
                             System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
                         }
                     }
@@ -419,7 +422,7 @@ namespace MailboxPermission
             // result does not overwrite the cache.
             if (fp.Rows.Count > 0)
             {
-                CopyGroupsToCache(fp);
+                GetGroupsForAttributes(fp);
             }
         }
 
@@ -430,7 +433,7 @@ namespace MailboxPermission
         }
         private void BackgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            entryNormal();
+            GroupsLoaded();
         }
         #endregion
     }

@@ -7,6 +7,10 @@ using System.Net.Http;
 using System.Text;
 using System.Web;
 using EWS = Microsoft.Exchange.WebServices.Data;
+using UserAttributesDialog = IxneVio.UserAttributeMain;
+using GroupAttributes = IxneVio.GroupAttributesDialog;
+using UsersInformation = MailboxPermission.UserPickerWindow.UsersInformation;
+using ServiceDetails = MailboxPermission.UserPickerWindow.ServiceDetails;
 using MailSuite.Support;
 using MailSuite.Support.GraphProperties;
 
@@ -357,7 +361,7 @@ namespace MailboxPermission
                         }
                         // After writing, ds is reloaded from the store, so the dialog shows what
                         // the table holds rather than dt itself.
-                        ds = ToSqlDataTable(string.Format("[dbo].[{0}]", strTableName), conn, "");
+                        ds = getRecordsFromSql(string.Format("[dbo].[{0}]", strTableName), conn, "");
                     }
                     else if (cn.ToString().ToLower().Contains("oledbconnection"))
                     {
@@ -429,7 +433,7 @@ namespace MailboxPermission
                                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateUserAttributeData()", ex.Message);
                             }
                         }
-                        ds = ToOleDbDataTable(strTableName, conn, "");
+                        ds = getRecordsFromMdb(strTableName, conn, "");
                     }
                     else
                     {
@@ -502,7 +506,7 @@ namespace MailboxPermission
                         }
                         sqlTran.Commit();
                         sqlComm.Dispose();
-                        ds = ToSQLiteDataTable(strTableName, conn, "");
+                        ds = getRecordsFromSql(strTableName, conn, "");
                     }
                     // The label shows the collection time of this call. If the conversion above
                     // failed, curDT is null and this ToString call throws, which lands in the

@@ -13,7 +13,10 @@ using System.Security;
 using System.Text.RegularExpressions;
 using System.Net.Mail;
 using MailSuite.Support;
-using ListviewCol = IxneVio.ListviewCol;
+using UserAttributesDialog = IxneVio.UserAttributeMain;
+using GroupAttributes = IxneVio.GroupAttributesDialog;
+using UsersInformation = MailboxPermission.UserPickerWindow.UsersInformation;
+using ServiceDetails = MailboxPermission.UserPickerWindow.ServiceDetails;
 
 namespace MailboxPermission
 {
@@ -220,7 +223,7 @@ namespace MailboxPermission
                             case "Usage Location":
                                 // Usage Location is stored as a country code, so the chosen name
                                 // is converted first and compared with the code.
-                                countryCode = GetCountryCodefromName(searchAtt.value.ToString());
+                                countryCode = GetCountryCode(searchAtt.value.ToString());
                                 if (searchAtt.condition == "equals")
                                 {
                                     userdetailsList1 = UserInfo.Cast<UsersInformation>().Where(a => a.UsageLocation == countryCode).ToList();
@@ -623,13 +626,13 @@ namespace MailboxPermission
                 {
                     SqlConnection conn1 = (SqlConnection)connectionDetails;
 
-                    dt = GetDataTableforSqlServer("[dbo].[Cache_GroupUsers]", conn1, condition);
+                    dt = getRecordsFromSql("[dbo].[Cache_GroupUsers]", conn1, condition);
                 }
                 else if (connectionDetails.ToString().ToLower().Contains("oledbconnection"))
                 {
                     System.Data.OleDb.OleDbConnection conn2 = (System.Data.OleDb.OleDbConnection)connectionDetails;
 
-                    dt = GetDataTableforMSAccess("[Cache_GroupUsers]", conn2, condition);
+                    dt = getRecordsFromMdb("[Cache_GroupUsers]", conn2, condition);
                 }
                 else
                 {
@@ -637,7 +640,7 @@ namespace MailboxPermission
                     // type makes the cast throw, which is logged below.
                     System.Data.SQLite.SQLiteConnection conn3 = (System.Data.SQLite.SQLiteConnection)connectionDetails;
 
-                    dt = GetDataTableforSQLite("[Cache_GroupUsers]", conn3, condition);
+                    dt = getRecordsFromSql("[Cache_GroupUsers]", conn3, condition);
                 }
             }
             catch (Exception ex)

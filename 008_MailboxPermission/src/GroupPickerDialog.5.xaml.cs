@@ -8,17 +8,14 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
-using MailboxPermission.Core;
 using Pelvera.Office.Application.Logging;
 using System.Linq;
 using MailSuite.Support;
-using MailboxPermission.PowershellHandler;
-using MailboxPermission.Group.GroupDetails;
-using MailboxPermission.Group.Authentication;
-using MailboxPermission.Group.GroupMgmtCollection;
-using SchemaDefHandler;
 using System.Xml.Linq;
-using ListviewCol = IxneVio.ListviewCol;
+using UserAttributesDialog = IxneVio.UserAttributeMain;
+using GroupAttributes = IxneVio.GroupAttributesDialog;
+using UsersInformation = MailboxPermission.UserPickerWindow.UsersInformation;
+using ServiceDetails = MailboxPermission.UserPickerWindow.ServiceDetails;
 using GroupsInformation = IxneVio.GroupsInformation;
 
 namespace MailboxPermission
@@ -441,12 +438,12 @@ namespace MailboxPermission
                 BqNJQ.ItemsSource = null;
                 GroupCollection.Clear();
                 // The handler is detached while the box is unchecked, so clearing it here does not
-                // fire cbIncludeInactiveUser_Checked.
-                NmbxF.Unchecked -= new RoutedEventHandler(cbIncludeInactiveUser_Checked);
+                // fire ChkGroups_Checked.
+                NmbxF.Unchecked -= new RoutedEventHandler(ChkGroups_Checked);
                 NmbxF.IsChecked = false;
                 // The handler is attached to Checked after being removed from Unchecked. The two
                 // lines do not touch the same event.
-                NmbxF.Checked += new RoutedEventHandler(cbIncludeInactiveUser_Checked);
+                NmbxF.Checked += new RoutedEventHandler(ChkGroups_Checked);
                 gn.IsEnabled = false;
                 GetAllActiveUsers("distributiongroups");
             }
@@ -462,9 +459,9 @@ namespace MailboxPermission
                 gj.IsEnabled = true;
                 BqNJQ.ItemsSource = null;
                 GroupCollection.Clear();
-                NmbxF.Unchecked -= new RoutedEventHandler(cbIncludeInactiveUser_Checked);
+                NmbxF.Unchecked -= new RoutedEventHandler(ChkGroups_Checked);
                 NmbxF.IsChecked = false;
-                NmbxF.Checked += new RoutedEventHandler(cbIncludeInactiveUser_Checked);
+                NmbxF.Checked += new RoutedEventHandler(ChkGroups_Checked);
                 gn.IsEnabled = false;
                 GetAllActiveUsers("securitygroup");
             }
@@ -481,9 +478,9 @@ namespace MailboxPermission
                 gj.IsEnabled = true;
                 BqNJQ.ItemsSource = null;
                 GroupCollection.Clear();
-                NmbxF.Unchecked -= new RoutedEventHandler(cbIncludeInactiveUser_Checked);
+                NmbxF.Unchecked -= new RoutedEventHandler(ChkGroups_Checked);
                 NmbxF.IsChecked = false;
-                NmbxF.Checked += new RoutedEventHandler(cbIncludeInactiveUser_Checked);
+                NmbxF.Checked += new RoutedEventHandler(ChkGroups_Checked);
                 // gn follows eTChq only for the attribute option. The other group options always
                 // disable it.
                 if (eTChq.IsChecked == true)
@@ -538,7 +535,7 @@ namespace MailboxPermission
                     bool isLoading = false;
                     go.Visibility = Visibility.Collapsed;
                     owp0eZ = "Cache_UserAttributeMailbox";
-                    FetchAttributeCollection();
+                    GetCacheData();
                     // An empty cache starts a background load. Filtering then runs only when
                     // cached rows already exist, so the two branches never run together.
                     if (fp.Rows.Count == 0)
@@ -560,7 +557,7 @@ namespace MailboxPermission
                         // The WinForms wait cursor is shown only around the synchronous filtering
                         // step.
                         System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
-                        GetUsersForAttributes(fp);
+                        GetUserForAttributes(fp);
                         System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
                     }
                 }
@@ -583,7 +580,7 @@ namespace MailboxPermission
         private void FetchSelection()
         {
             owp0eZ = "Cache_GroupUsers";
-            FetchUserCollection("Cache_GroupUsers");
+            GetCacheData();
         }       
        
 

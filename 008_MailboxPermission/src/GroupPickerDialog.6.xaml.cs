@@ -17,7 +17,10 @@ using System.Net.Http.Headers;
 using OleDb = System.Data.OleDb;
 using SQLite = System.Data.SQLite;
 using Support = MailSuite.Support;
-using ListviewCol = IxneVio.ListviewCol;
+using UserAttributesDialog = IxneVio.UserAttributeMain;
+using GroupAttributes = IxneVio.GroupAttributesDialog;
+using UsersInformation = MailboxPermission.UserPickerWindow.UsersInformation;
+using ServiceDetails = MailboxPermission.UserPickerWindow.ServiceDetails;
 namespace MailboxPermission
 {
     public partial class GroupPickerDialog : Window
@@ -354,7 +357,7 @@ namespace MailboxPermission
         /// <summary>
         /// Rebuilds the list from GroupSelectionColl, sorted by key, with every row ticked. Each
         /// value array is read by position: 0 name, 1 e-mail, 2 distinguished name, 3 alias, 4
-        /// identity, 5 type. At least six entries are required.
+        /// identity, 5 type; entries a value lacks read as empty.
         /// </summary>
         private void LoadExistingGroups()
         {
@@ -386,16 +389,20 @@ namespace MailboxPermission
                         "")
                             continue;
 
+                        // The pages hand back what OK gave them (four entries); missing ones
+                        // read as empty.
+                        string[] values = GroupSelectionColl[type];
+                        Func<int, string> at = i => values != null && values.Length > i ? values[i] : string.Empty;
                         ListviewCol col1 = new ListviewCol()
                         {
-                            Tag = GroupSelectionColl[type][1],
+                            Tag = at(1),
                             MBItem = true,
-                            MBName = GroupSelectionColl[type][0],
-                            MBEmailAddress = GroupSelectionColl[type][1],
-                            MBDistingName = GroupSelectionColl[type][2],
-                            MBAlias = GroupSelectionColl[type][3],
-                            MBIdentity = GroupSelectionColl[type][4],
-                            MBType = GroupSelectionColl[type][5],
+                            MBName = at(0),
+                            MBEmailAddress = at(1),
+                            MBDistingName = at(2),
+                            MBAlias = at(3),
+                            MBIdentity = at(4),
+                            MBType = at(5),
                             MBColor = "None"
                         };
                         cols1.Add(col1);
@@ -760,7 +767,7 @@ namespace MailboxPermission
             // The list is shortened to 265 to make room for the refresh status panel.
             BqNJQ.Height = 265;
             IP8TdZ.Visibility = Visibility.Visible;
-            pBar_Status();
+            GroupsLoading();
             k3hrq.Visibility = Visibility.Visible;
             lblRefreshStatusValue("");
         }

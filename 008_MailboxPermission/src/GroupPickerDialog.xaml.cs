@@ -23,7 +23,10 @@ using System.Data.SqlClient;
 using Pelvera.Office.Application.Logging;
 using SPOnlineReporter;
 using ExchangeMailExtractor;
-using ListviewCol = IxneVio.ListviewCol;
+using UserAttributesDialog = IxneVio.UserAttributeMain;
+using GroupAttributes = IxneVio.GroupAttributesDialog;
+using UsersInformation = MailboxPermission.UserPickerWindow.UsersInformation;
+using ServiceDetails = MailboxPermission.UserPickerWindow.ServiceDetails;
 using GroupsInformation = IxneVio.GroupsInformation;
 namespace MailboxPermission
 {
@@ -143,7 +146,7 @@ namespace MailboxPermission
         #region GetAllGroups From AD
         void bgworker_DoWork(object sender, DoWorkEventArgs e)
         {
-            getallgroupsusingGraph();
+            GetAllGroupsfromAD();
         }
 
         private void bgworker_ProgressChanged(object sender, ProgressChangedEventArgs e)
@@ -160,7 +163,7 @@ namespace MailboxPermission
         {
             if (GroupSelectionColl != null)
             {
-                LoadGroupSelection();
+                LoadExistingGroups();
             }
             LoadLGCollection();
         }
@@ -192,7 +195,7 @@ namespace MailboxPermission
                 }
                 // The table schema is checked before reading, so the read below sees the expected
                 // columns.
-                verifyTableSchema(cachetable);
+                StoreQueryResult(cachetable);
                 // The provider is detected from the connection object's type name: ToString of a
                 // connection gives its full type name, for example
                 // "System.Data.SqlClient.SqlConnection". "sqliteconnection" does not contain
@@ -200,17 +203,17 @@ namespace MailboxPermission
                 if (DBConnectionString.ToString().ToLower().Contains("sqlconnection"))
                 {
                     SqlConnection oConn = (SqlConnection)DBConnectionString;
-                    DBResult = getTable(String.Format("[dbo].[{0}]", cachetable), oConn, "");
+                    DBResult = getRecordsFromSql(String.Format("[dbo].[{0}]", cachetable), oConn, "");
                 }
                 else if (DBConnectionString.ToString().ToLower().Contains("oledbconnection"))
                 {
                     OleDbConnection oConn = (OleDbConnection)DBConnectionString;
-                    DBResult = getOleTable(String.Format("[{0}]", cachetable), oConn, "");
+                    DBResult = getRecordsFromMdb(String.Format("[{0}]", cachetable), oConn, "");
                 }
                 else
                 {
                     SQLiteConnection oConn = (SQLiteConnection)DBConnectionString;
-                    DBResult = getSQLiteTable(String.Format("[{0}]", cachetable), oConn, "");
+                    DBResult = getRecordsFromSql(String.Format("[{0}]", cachetable), oConn, "");
                 }
 
             }
@@ -319,14 +322,14 @@ namespace MailboxPermission
                         // Dates are formatted with the invariant culture as "MM/dd/yyyy HH:mm:ss",
                         // so 3 July 2024 14:05 always becomes "07/03/2024 14:05:00" whatever the
                         // user's regional settings are.
-                        row["Created Date"] = parseVSValue(CreatedDate.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
-                        row["Modified Date"] = parseVSValue(ModifiedDate.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+                        row["Created Date"] = UserPickerWindow.convertvaluetodbtype(CreatedDate.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+                        row["Modified Date"] = UserPickerWindow.convertvaluetodbtype(ModifiedDate.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                         // Every row from one load shares the same index, one more than LoadCount.
                         // If LoadCount is 4, all rows get 5.
                         row["Session Index"] = LoadCount + 1;
                         // One timestamp, taken once at the start of the method, marks every row of
                         // this load, so the rows from one run can be grouped together.
-                        row["Current Date"] = parseVSValue(CurrentDatetime.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+                        row["Current Date"] = UserPickerWindow.convertvaluetodbtype(CurrentDatetime.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                         groupCol.Rows.Add(row);
                         groupCol.AcceptChanges();
                         }
@@ -425,7 +428,7 @@ namespace MailboxPermission
                         }
                         // Reads the whole cache table back, so DBResult also holds rows from
                         // earlier loads and the member rows written by GetGroupMembers.
-                        DBResult = getTable(String.Format("[dbo].[{0}]", cachetable), oConn, "");
+                        DBResult = getRecordsFromSql(String.Format("[dbo].[{0}]", cachetable), oConn, "");
                         isEnumerate = true;
                     }
                     else if (DBConnectionString.ToString().ToLower().Contains("oledbconnection"))
@@ -498,7 +501,7 @@ namespace MailboxPermission
                         }
                         // Unlike the SQL Server branch, the table name is passed here without
                         // brackets.
-                        DBResult = getOleTable(cachetable, oConn, "");
+                        DBResult = getRecordsFromMdb(cachetable, oConn, "");
                         isEnumerate = true;
                     }
                     else
@@ -576,7 +579,7 @@ namespace MailboxPermission
                         }
                         dbTrans.Commit();
                         cmd.Dispose();
-                        DBResult = getSQLiteTable(cachetable, oConn, "");
+                        DBResult = getRecordsFromSql(cachetable, oConn, "");
                         isEnumerate = true;
                     }
                     datetime = CurrentDatetime;
@@ -670,10 +673,10 @@ namespace MailboxPermission
                                         // empty, which means it is stored as null.
                                         row["ObjectType"] = ObjectType;
                                         row["Alias"] = Alias;
-                                        row["Created Date"] = parseVSValue(createddate.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
-                                        row["Modified Date"] = parseVSValue(modifieddate.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+                                        row["Created Date"] = UserPickerWindow.convertvaluetodbtype(createddate.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+                                        row["Modified Date"] = UserPickerWindow.convertvaluetodbtype(modifieddate.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                                         row["Session Index"] = LoadCount + 1;
-                                        row["Current Date"] = parseVSValue(CurrentDatetime.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+                                        row["Current Date"] = UserPickerWindow.convertvaluetodbtype(CurrentDatetime.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                                         row["Context Login"] = Environment.UserDomainName + "\\" + Environment.UserName;
                                         dtUsers.Rows.Add(row);
                                         dtUsers.AcceptChanges();

@@ -144,10 +144,9 @@ namespace MailboxPermission
                 lblHeaderName.Content = "Step 1 of 2 : " + AddManageFolderPermissionHeader;
                 lblHeaderDescription.Text = AddManageFolderPermissionDescription;
                 objPageNavigator2.rdRetrieveAllMB.IsChecked = true;
-                objPageNavFolder1.rdPermissionEntry.IsChecked = true;
+                objPageNavFolder1.rdoGrantPermissions.IsChecked = true;
                 PgMBFoldUserMailbox.MailboxUsers.Clear();
-                objPageNavFolder2.btnMailboxSelection.IsEnabled = false;
-                objPageNavFolder2.chkMailboxSelection.IsEnabled = false;
+                objPageNavFolder2.btnGetFolderProperties.IsEnabled = false;
                 Title = "Manage Mailbox Folder Permissions";
                 contentFrame.Navigate(objPageNavFolder2);
             }
@@ -158,7 +157,7 @@ namespace MailboxPermission
                 lblHeaderDescription.Text = AddManageGroupMemberDescription;
                 Title = "Manage Group Members";
                 btnNext.Content = "_OK";
-                objPageManageGroupMembers.rdSelectedGroup.IsChecked = true;
+                objPageManageGroupMembers.rbtnAssignUserstoGrp.IsChecked = true;
                 PgManageGroupMembers.GroupCollection.Clear();
                 contentFrame.Navigate(objPageManageGroupMembers);
             }
@@ -170,7 +169,7 @@ namespace MailboxPermission
                 lblHeaderDescription.Text = AddManageAdminRoleMemberDescription;
                 Title = "Manage Admin Role Members";
                 btnNext.Content = "_OK";
-                objPageManageAdminRoleMembers.rdSelectedRole.IsChecked = true;
+                objPageManageAdminRoleMembers.rdbtn_Add.IsChecked = true;
                 contentFrame.Navigate(objPageManageAdminRoleMembers);
             }
 
@@ -191,7 +190,7 @@ namespace MailboxPermission
             {
                 // This keeps a reference to the page's text box so validation and the copy step
                 // can read the source user from it.
-                txtCopyRolePermissions = objCopyRolePermission.txtCopyRolePermissions;
+                txtCopyRolePermissions = objCopyRolePermission.tbxMailbox;
                 btnBack.Visibility = System.Windows.Visibility.Hidden;
                 lblHeaderName.Content = strUserHeader;
                 lblHeaderDescription.Text = strUserDescription;
@@ -226,10 +225,10 @@ namespace MailboxPermission
                 }
                 else if (ReportHeader == "Mailbox Folder Permissions")
                 {
-                    if (objPageNavFolder1.lbPermissions.SelectedItem == null)
+                    if (objPageNavFolder1.cbPermissions.SelectedItem == null)
                     {
-                        objPageNavFolder1.lbPermissions.SelectedIndex = objPageNavFolder1.lbPermissions.SelectedIndex + 1;
-                        objPageNavFolder1.lbPermissions.SelectedItem = objPageNavFolder1.lbPermissions.SelectedIndex;
+                        // With no level picked yet, the first one ("None") is selected.
+                        objPageNavFolder1.cbPermissions.SelectedIndex = 0;
                     }
                     contentFrame.Navigate(objPageNavFolder1);
                     btnNext.Content = "_Finish";
@@ -309,19 +308,19 @@ namespace MailboxPermission
             {
                 if (ReportHeader == "Mailbox Permissions")
                 {
-                    if (objPageMBUserMailbox.lbMailboxUsers.Items.Count == 0)
+                    if (objPageMBUserMailbox.ListView_UserSelected.Items.Count == 0)
                     {
                         System.Windows.MessageBox.Show("Add atleast one User/Group to proceed.", "Mailbox Permissions", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                         p_blnIsValid = false;
                     }
                     
-                    else if (objPageMBUserMailbox.lbViewAddedUsers.Items.Count == 0)
+                    else if (objPageMBUserMailbox.ListView_MailboxSelected.Items.Count == 0)
                     {
                         System.Windows.MessageBox.Show("Add atleast one Mailbox to proceed.", "Mailbox Permissions", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                         p_blnIsValid = false;
                     }
-                    else if (objPageMBUserMailbox.lbViewAddedUsers.Items.Count > 0
-                        && objPageMBUserMailbox.lbMailboxUsers.Items.Count > 0)
+                    else if (objPageMBUserMailbox.ListView_MailboxSelected.Items.Count > 0
+                        && objPageMBUserMailbox.ListView_UserSelected.Items.Count > 0)
                         p_blnIsValid = true;
                     // Page 0 is always left with "_Next", which resets a "_Finish" caption left
                     // over after going back.
@@ -329,13 +328,13 @@ namespace MailboxPermission
                 }
                 else if (ReportHeader == "Mailbox Folder Permissions")
                 {
-                    if (objPageNavFolder2.lbMailboxUsers.Items.Count == 0)
+                    if (objPageNavFolder2.lstMailboxes.Items.Count == 0)
                     {
                         System.Windows.MessageBox.Show("Add atleast one user to proceed.", "Mailbox Folder Permissions", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                         p_blnIsValid = false;
                     }
                     
-                    else if (objPageNavFolder2.lbViewAddedUsers.Items.Count == 0)
+                    else if (objPageNavFolder2.trvReport.Items.Count == 0)
                     {
                         System.Windows.MessageBox.Show("Add atleast one Mailbox to proceed.", "Mailbox Folder Permissions", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                         p_blnIsValid = false;
@@ -352,13 +351,13 @@ namespace MailboxPermission
 
                 else if (ReportHeader == "Manage Group Members")
                 {
-                    if (objPageManageGroupMembers.lbGroup.Items.Count == 0)
+                    if (objPageManageGroupMembers.lvGroup.Items.Count == 0)
                     {
                         System.Windows.MessageBox.Show("Select atleast one group to proceed.", "Manage Group Members", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                         p_blnIsValid = false;
                     }
                     
-                    else if (objPageManageGroupMembers.lbViewAddedUsers.Items.Count == 0)
+                    else if (objPageManageGroupMembers.lvUser.Items.Count == 0)
                     {
                         System.Windows.MessageBox.Show("Select atleast one user to proceed.", "Manage Group Members", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                         p_blnIsValid = false;
@@ -368,13 +367,13 @@ namespace MailboxPermission
                 }
                 else if (ReportHeader == "Manage Admin Role Members")
                 {
-                    if (objPageManageAdminRoleMembers.lbRoles.Items.Count == 0)
+                    if (objPageManageAdminRoleMembers.LB_SelectedAdminRoles.Items.Count == 0)
                     {
                         System.Windows.MessageBox.Show("Select atleast one role to proceed.", "Manage Admin Role Members", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                         p_blnIsValid = false;
                     }
 
-                    else if (objPageManageAdminRoleMembers.lbViewAddedUsers.Items.Count == 0)
+                    else if (objPageManageAdminRoleMembers.LB_SelectedMailBoxCollection.Items.Count == 0)
                     {
                         System.Windows.MessageBox.Show("Select atleast one user to proceed.", "Manage Admin Role Members", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                         p_blnIsValid = false;
@@ -763,25 +762,27 @@ namespace MailboxPermission
                 // passed through FolderPermission, and the list stays empty.
                 if (objPageNavFolder1.FolderPermission == "None")
                 {
-                    if (objPageNavFolder1.chkReadItems.IsChecked == true)
+                    // The page's control names differ from their captions (see PgMBFolderPermission):
+                    // each right below is read from the control captioned with it.
+                    if (objPageNavFolder1.rdoReadItems.IsChecked == true)
                         MBCustomFoldPerm.Add("ReadItems");
-                    if (objPageNavFolder1.chkCreateitems.IsChecked == true)
+                    if (objPageNavFolder1.chkReadItems.IsChecked == true)
                         MBCustomFoldPerm.Add("CreateItems");
-                    if (objPageNavFolder1.chkCreateSubfolders.IsChecked == true)
+                    if (objPageNavFolder1.chkCreateItems.IsChecked == true)
                         MBCustomFoldPerm.Add("CreateSubfolders");
-                    if (objPageNavFolder1.chkEditOwnedItems.IsChecked == true)
+                    if (objPageNavFolder1.chkEditOwned.IsChecked == true)
                         MBCustomFoldPerm.Add("EditOwnedItems");
-                    if (objPageNavFolder1.chkEditAllItems.IsChecked == true)
+                    if (objPageNavFolder1.chkDeleteOwned.IsChecked == true)
                         MBCustomFoldPerm.Add("EditAllItems");
-                    if (objPageNavFolder1.chkDeleteOwnedItems.IsChecked == true)
+                    if (objPageNavFolder1.rdoReadItemsOnly.IsChecked == true)
                         MBCustomFoldPerm.Add("DeleteOwnedItems");
-                    if (objPageNavFolder1.chkDeleteAllitems.IsChecked == true)
+                    if (objPageNavFolder1.rdoItemsOnlyCreateAllSubFolders.IsChecked == true)
                         MBCustomFoldPerm.Add("DeleteAllItems");
-                    if (objPageNavFolder1.chkFolderOwner.IsChecked == true)
+                    if (objPageNavFolder1.chkDeleteAll.IsChecked == true)
                         MBCustomFoldPerm.Add("FolderOwner");
-                    if (objPageNavFolder1.chkFolderContact.IsChecked == true)
+                    if (objPageNavFolder1.chkEditAll.IsChecked == true)
                         MBCustomFoldPerm.Add("FolderContact");
-                    if (objPageNavFolder1.chkFolderVisible.IsChecked == true)
+                    if (objPageNavFolder1.chkCreateSubFolder.IsChecked == true)
                         MBCustomFoldPerm.Add("FolderVisible");
                 }
 

@@ -875,7 +875,7 @@ namespace MailboxPermission
                     }
 
                     newClass.GetAllFolders(wkf, exchgService);
-                    Collection<folderCollection> folderCol = newClass.FolderCollection;
+                    List<folderCollection> folderCol = newClass.FolderCollection;
                     // A mailbox root is keyed by the bare mailbox name, with no ":\" suffix.
                     if (MailboxFolderIDCollection.ContainsKey(recipient))
                     {

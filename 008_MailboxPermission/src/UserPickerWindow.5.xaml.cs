@@ -667,7 +667,7 @@ namespace MailboxPermission {
         /// <param name="value">value</param>
         /// <param name="dbDataType">datatype in the database</param>
         /// <returns>returns converted object</returns>
-        private object convertvaluetodbtype(string value, string dbDataType)
+        internal static object convertvaluetodbtype(string value, string dbDataType)
         {
             // The result is the escaped string unless a branch below replaces it. If parsing
             // throws, the escaped string is returned.

@@ -96,9 +96,9 @@ namespace MailboxPermission
             public string ServiceName { get; set; }
             public string ServiceType { get; set; }
             public string ServiceStatus { get; set; }
-            public DateTime CreatedDate { get; set; }
-            public DateTime LastPasswordChange { get; set; }
-            public DateTime LastLogonTime { get; set; }
+            public DateTime? CreatedDate { get; set; }
+            public DateTime? LastPasswordChange { get; set; }
+            public DateTime? LastLogonTime { get; set; }
             public List<ServiceDetails> ServiceInformation { get; set; }
             public string GroupName { get; set; }
             public string GroupEmailAddress { get; set; }

@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using MailSuite.Support;
+using MailboxPermission;
+using Pelvera.Office.Application.Logging;
+using Xunit;
+
+namespace Tests.MailboxPermission
+{
+    // The wizards' recipient picker lists one kind of Exchange Online recipient (the PowerShell
+    // stand-in over a small tenant folder), ticks those picked before and hands the ticked ones back
+    // keyed by name. The tenant folder is named process-wide: the "ErrorLog" collection.
+    [Collection("ErrorLog")]
+    public class RecipientPickerTests : IDisposable
+    {
+        readonly string tenant = Path.Combine(Path.GetTempPath(), "mbpicker-" + Guid.NewGuid().ToString("N"));
+
+        public RecipientPickerTests()
+        {
+            Directory.CreateDirectory(tenant);
+            File.WriteAllText(Path.Combine(tenant, "tenant.json"), "{\"Admins\":[\"admin@contoso.example\"]}");
+            File.WriteAllText(Path.Combine(tenant, "groups.json"), "["
+                + Group("Sales Team", "salesteam", "MailUniversalDistributionGroup") + ","
+                + Group("All Staff", "allstaff", "MailUniversalDistributionGroup") + ","
+                + Group("Helpdesk Administrator", "helpdesk", "RoleGroup") + "]");
+            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", tenant);
+            ErrorLogWriter log = ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
+            log.ErrorLogPath = Path.Combine(tenant, "Log");
+            Valuestore.UseMFA = false;
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
+            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
+            Directory.Delete(tenant, true);
+        }
+
+        static string Group(string name, string alias, string type)
+        {
+            return "{\"Identity\":\"" + name + "\",\"Name\":\"" + name + "\",\"DisplayName\":\"" + name + "\",\"Alias\":\"" + alias + "\","
+                + "\"PrimarySmtpAddress\":\"" + alias + "@contoso.example\",\"DistinguishedName\":\"CN=" + name + "\",\"RecipientTypeDetails\":\"" + type + "\"}";
+        }
+
+        class PoolContext : SynchronizationContext { }
+
+        static T Field<T>(object form, string name)
+        {
+            return (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+        }
+
+        // Shows the picker (its Load starts the listing) and waits for the listing to end; the
+        // worker reports back on a pool thread of its own.
+        static RecipientPicker Show(string userName, short reports, Dictionary<string, string[]> picked)
+        {
+            var picker = new RecipientPicker { Reports = reports, UserName = userName, Password = "pw", Reciptcoll = picked, Type = " group(s)" };
+            bool completed = false;
+            Field<BackgroundWorker>(picker, "worker").RunWorkerCompleted += (s, e) => completed = true;
+            SynchronizationContext context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new PoolContext());
+            try
+            {
+                picker.Show();
+                var clock = Stopwatch.StartNew();
+                do { Application.DoEvents(); } while (!completed && clock.Elapsed.TotalSeconds < 60);
+            }
+            finally { SynchronizationContext.SetSynchronizationContext(context); }
+            Assert.True(completed);
+            return picker;
+        }
+
+        [Fact]
+        public void GroupsAreListedThePickedOnesTickedAndTheTickedHandedBack()
+        {
+            var before = new Dictionary<string, string[]> { { "Sales Team", new[] { "salesteam@contoso.example" } } };
+            RecipientPicker picker = Show("admin@contoso.example", 1, before);
+            try
+            {
+                ListView list = Field<ListView>(picker, "lvwRecipients");
+                // Distribution groups only, by name; the role group is not one of them.
+                Assert.Equal(new[] { "All Staff", "Sales Team" }, list.Items.Cast<ListViewItem>().Select(i => i.Text));
+                Assert.Equal(new[] { false, true }, list.Items.Cast<ListViewItem>().Select(i => i.Checked));
+                Assert.Equal("2 group(s) found.", Field<Label>(picker, "lblStatus").Text);
+
+                list.Items[0].Checked = true;
+                Field<Button>(picker, "btnOK").PerformClick();
+
+                Assert.Equal(new[] { "All Staff", "Sales Team" }, picker.Recipientcollection.Keys.OrderBy(k => k));
+                Assert.Equal(new[] { "allstaff@contoso.example", "CN=All Staff", "allstaff", "All Staff" }, picker.Recipientcollection["All Staff"]);
+            }
+            finally { picker.Dispose(); }
+        }
+
+        [Fact]
+        public void AnAccountExchangeRefusesListsNothingAndCannotConfirm()
+        {
+            RecipientPicker picker = Show("someone@contoso.example", 2, null);
+            try
+            {
+                Assert.Empty(Field<ListView>(picker, "lvwRecipients").Items);
+                Assert.False(Field<Button>(picker, "btnOK").Enabled);
+                Assert.Equal("Could not connect to Exchange Online with the account given.", Field<Label>(picker, "lblStatus").Text);
+                Assert.Null(picker.Recipientcollection);
+            }
+            finally { picker.Dispose(); }
+        }
+    }
+}
