@@ -13,7 +13,7 @@ using System.Windows.Forms;
 using Pelvera.Office.Application.Logging;
 using System.Data.SQLite;
 using System.Text;
-using FunctionsOfMA = MailboxPermission.FunctionsOfMA;
+using FunctionsOfMA = ManagerTaskRunner.ManagerFunctions;
 
 namespace ExchgTaskRunner
 {

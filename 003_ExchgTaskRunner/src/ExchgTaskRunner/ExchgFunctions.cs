@@ -5,10 +5,11 @@ using Microsoft.Exchange.WebServices.Data;
 namespace ExchgTaskRunner
 {
     /// <summary>
-    /// The report table names and tables of the mailbox reports (MailboxPermission.FunctionsOfMA),
-    /// and the hand-over of one run's settings to the runner's data collection.
+    /// The report table names and tables of the Exchange reports (the manager runner's
+    /// ManagerFunctions, which knows every report category), and the hand-over of one run's
+    /// settings to this runner's data collection.
     /// </summary>
-    public class ExchgFunctions : MailboxPermission.FunctionsOfMA
+    public class ExchgFunctions : ManagerTaskRunner.ManagerFunctions
     {
         public void GetData(string TenantName, string Url, string UserName, string Password, string SqlServerName, string SqlUserName,
                             string SqlPassword, short SqlAuthentication, short DBType, string ReportId, string ReportCategory,

@@ -108,7 +108,7 @@ namespace ExchgTaskRunner
         MailAnalytics analytics = new MailAnalytics();
         AnalyticsDataCollection analyticsData = new AnalyticsDataCollection();
         FrmAnalyticsStatus statusForm = new FrmAnalyticsStatus();
-        List<ListEmailandDispName> analyReport = new List<ListEmailandDispName>();
+        List<FrmAnalyticsStatus.ListEmailandDispName> analyReport = new List<FrmAnalyticsStatus.ListEmailandDispName>();
         List<AnalyticsChartReport> chartReports = new List<AnalyticsChartReport>();
         List<ResourceMailbox> resMBreportsinputs = new List<ResourceMailbox>();
         string fromDate = string.Empty;

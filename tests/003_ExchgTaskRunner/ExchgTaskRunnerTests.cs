@@ -1,0 +1,141 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Xml.Linq;
+using MailSuite.Support;
+using Pelvera.Office.Application.Logging;
+using Xunit;
+using Runner = ExchgTaskRunner.ExchgTaskRunner;
+using XmlDetails = ExchgTaskRunner.XmlDetails;
+
+namespace Tests.ExchgTaskRunner
+{
+    // ExchgTaskRunner.exe is started by the main program or the task scheduler with the task's name;
+    // its load checks the licence first and closes when it is refused (the evaluator always
+    // refuses). Behind the check, the run takes the task the Exchange scheduler wrote and exports
+    // its report: here the licence matrix (Graph over the web endpoints stand-in). The tenant
+    // folder, settings.xml, the credential store and the licence globals are process-wide.
+    [Collection("ErrorLog")]
+    public class ExchgTaskRunnerTests : IDisposable
+    {
+        const string Admin = "admin@contoso.example";
+        readonly string dir = Path.Combine(Path.GetTempPath(), "exchange-" + Guid.NewGuid().ToString("N"));
+        readonly string[] configs = { "6x", "1x" };
+        readonly string[] saved = new string[2];
+        readonly WebEndpointsServer server;
+
+        static string Config(string version)
+        {
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", version, "Config", "settings.xml");
+        }
+
+        public ExchgTaskRunnerTests()
+        {
+            string tenant = Path.Combine(dir, "tenant");
+            Directory.CreateDirectory(tenant);
+            // Two users with a licence pack of two service plans.
+            File.WriteAllText(Path.Combine(tenant, "tenant.json"), "{\"AccountSkus\":[{\"AccountSkuId\":\"contoso:ENTERPRISEPACK\",\"SkuPartNumber\":\"ENTERPRISEPACK\","
+                + "\"SkuId\":\"6fd2c87f-b296-42f0-b197-1e91e994b900\",\"ActiveUnits\":5,\"ServiceStatus\":["
+                + "{\"ServicePlan\":{\"ServiceName\":\"TEAMS1\",\"ServicePlanId\":\"57ff2da0-773e-42df-b2af-ffb7a2317929\",\"ServiceType\":\"TeamspaceAPI\",\"TargetClass\":\"User\"}},"
+                + "{\"ServicePlan\":{\"ServiceName\":\"EXCHANGE_S_ENTERPRISE\",\"ServicePlanId\":\"efb87545-963c-4e0d-99df-69c6916d9eb0\",\"ServiceType\":\"Exchange\",\"TargetClass\":\"User\"}}]}]}");
+            File.WriteAllText(Path.Combine(tenant, "users.json"), "["
+                + "{\"Name\":\"Alex Wilber\",\"DisplayName\":\"Alex Wilber\",\"FirstName\":\"Alex\",\"LastName\":\"Wilber\",\"UserPrincipalName\":\"alexw@contoso.example\",\"UsageLocation\":\"US\",\"Identity\":\"Alex Wilber\",\"WhenCreated\":\"2024-01-02T10:00:00\",\"WhenChanged\":\"2024-01-03T10:00:00\","
+                + "\"Licenses\":[{\"AccountSkuId\":\"contoso:ENTERPRISEPACK\",\"ServiceStatus\":[{\"ServicePlan\":{\"ServiceName\":\"EXCHANGE_S_ENTERPRISE\"},\"ProvisioningStatus\":\"Disabled\"}]}]},"
+                + "{\"Name\":\"Megan Bowen\",\"DisplayName\":\"Megan Bowen\",\"FirstName\":\"Megan\",\"LastName\":\"Bowen\",\"UserPrincipalName\":\"meganb@contoso.example\",\"UsageLocation\":\"DE\",\"Identity\":\"Megan Bowen\",\"WhenCreated\":\"2024-01-02T10:00:00\",\"WhenChanged\":\"2024-01-03T10:00:00\","
+                + "\"Licenses\":[{\"AccountSkuId\":\"contoso:ENTERPRISEPACK\"}]}]");
+            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", tenant);
+            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", Path.Combine(dir, "credentials"));
+            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile).ErrorLogPath = Path.Combine(dir, "Log");
+            // The account is stored as the schedulers store it.
+            new global::SPOnlineReporter.ProfileManager().AddProfile(Admin, "S3cret!");
+
+            // The data folder that settings.xml names holds the server settings: the report
+            // database is the tenant's SQLite file.
+            string data = Path.Combine(dir, "data");
+            for (int i = 0; i < configs.Length; i++)
+            {
+                string config = Config(configs[i]);
+                saved[i] = File.Exists(config) ? File.ReadAllText(config) : null;
+                Directory.CreateDirectory(Path.GetDirectoryName(config));
+                new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", data)))).Save(config);
+            }
+            Directory.CreateDirectory(Path.Combine(data, "DB"));
+            Directory.CreateDirectory(Path.Combine(data, "Pelvera Office 365 Management Suite Settings"));
+            new XDocument(new XElement("NewDataSet", new XElement("tblSQLServerSettings", new XElement("DBType", "2"), new XElement("SqlServerName", ""),
+                new XElement("AuthenticationMode", "0"), new XElement("UserName", "")))).Save(Path.Combine(data, "Pelvera Office 365 Management Suite Settings", "ServerSettings.xml"));
+            Valuestore.TenantName = "contoso";
+            Valuestore.UseMFA = false;
+            Valuestore.RecipientCollection = null;
+            server = new WebEndpointsServer();
+        }
+
+        public void Dispose()
+        {
+            server.Dispose();
+            for (int i = 0; i < configs.Length; i++)
+            {
+                if (saved[i] == null) File.Delete(Config(configs[i])); else File.WriteAllText(Config(configs[i]), saved[i]);
+            }
+            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
+            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
+            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
+            Directory.Delete(dir, true);
+        }
+
+        // The task as LoadTaskSettings reads it from the scheduler's files (its settings, the chosen
+        // recipients), run as the form's load starts it: on a pool thread, the form's window there.
+        void Run(string category, string report, string header, string exportPath)
+        {
+            XmlDetails task = new XmlDetails
+            {
+                ReportCategory = category, ReportName = report, ReportHeader = header, UserName = Admin, TenantName = "contoso",
+                ExportChecked = true, ExportPath = exportPath, OverwriteConditions = "overwrite",
+            };
+            Runner form = new Runner();
+            foreach (var field in new[] { new object[] { "reportDetails", task }, new object[] { "reportCategory", category }, new object[] { "reportIdKey", report }, new object[] { "reportHeader", header } })
+                typeof(Runner).GetField((string)field[0], BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, field[1]);
+            Valuestore.UserName = Admin;
+            Valuestore.Password = "S3cret!";
+            // The run that the collection checks for a cancel, as Load keeps it.
+            typeof(Runner).GetField("runnerForm", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, new System.Threading.Tasks.TaskCompletionSource<bool>().Task);
+            MethodInfo run = typeof(Runner).GetMethod("bgworker_DoWork", BindingFlags.Instance | BindingFlags.NonPublic);
+            IntPtr handle = form.Handle;
+            System.Threading.Tasks.Task worker = System.Threading.Tasks.Task.Run(() => (System.Threading.Tasks.Task)run.Invoke(form, new object[] { form, EventArgs.Empty }));
+            while (!worker.Wait(20))
+                System.Windows.Forms.Application.DoEvents();
+        }
+
+        [Fact]
+        public void StartEndsAtTheRefusedLicenceCheck()
+        {
+            Valuestore.ExchgEvalLimit = 5;
+
+            typeof(Runner).Assembly.EntryPoint.Invoke(null, new object[] { new[] { "Weekly mailboxes" } });
+
+            // Main returned: the form closed at the check, before the task's files were read.
+            Assert.Equal("Weekly mailboxes", Runner._TaskName);
+            Assert.True(global::SPOnlineReporter.SPProduct.gblnEvalExpired);
+            Assert.Equal(0, Valuestore.ExchgEvalLimit);
+        }
+
+        [Fact]
+        public void LicenceMatrixTaskExportsEveryUsersServicePlans()
+        {
+            string export = Path.Combine(dir, "matrix.csv");
+            Run("license1", "LI10", "License type by Users (Matrix Format)", export);
+
+            string[] lines = File.ReadAllLines(export);
+            Assert.Contains(lines, l => l.StartsWith("\"Alex Wilber\",") && l.Contains("\"alexw@contoso.example\"") && l.Contains("\"ENTERPRISEPACK\""));
+            Assert.Contains(lines, l => l.StartsWith("\"Megan Bowen\",") && l.Contains("\"meganb@contoso.example\""));
+        }
+
+        [Fact]
+        public void ATaskOfACategoryTheRunnerDoesNotTakeRunsNothing()
+        {
+            string export = Path.Combine(dir, "matrix.csv");
+            Run("License", "LI10", "License type by Users (Matrix Format)", export);
+
+            Assert.False(File.Exists(export));
+        }
+    }
+}

@@ -1,0 +1,180 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Reflection;
+using System.Xml.Linq;
+using IxneVio;
+using MailSuite.Support;
+using Pelvera.Office.Application.Logging;
+using Xunit;
+using Runner = ManagerTaskRunner.ManagerTaskRunner;
+
+namespace Tests.ManagerTaskRunner
+{
+    // ManagerTaskRunner.exe is started by the task scheduler with the task's name; its load checks
+    // the licence first and closes when it is refused (the evaluator always refuses). Behind the
+    // check, the run takes the task the manager scheduler wrote and exports its report: here the
+    // licence matrix (Graph over the web endpoints stand-in) and the security impact report of the
+    // users (Graph and Exchange Online stand-ins, into the tenant's SQLite report database). The
+    // tenant folder, settings.xml, the credential store and the licence globals are process-wide.
+    [Collection("ErrorLog")]
+    public class ManagerTaskRunnerTests : IDisposable
+    {
+        const string Admin = "admin@contoso.example";
+        readonly string dir = Path.Combine(Path.GetTempPath(), "manager-" + Guid.NewGuid().ToString("N"));
+        readonly string[] configs = { "6x", "1x" };
+        readonly string[] saved = new string[2];
+        readonly WebEndpointsServer server;
+
+        static string Config(string version)
+        {
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", version, "Config", "settings.xml");
+        }
+
+        public ManagerTaskRunnerTests()
+        {
+            string tenant = Path.Combine(dir, "tenant");
+            Directory.CreateDirectory(tenant);
+            // Two licensed users with mailboxes; Megan has full access to Alex's mailbox, both are in
+            // a security group and a distribution group, Alex holds an admin role.
+            File.WriteAllText(Path.Combine(tenant, "tenant.json"), "{\"AccountSkus\":[{\"AccountSkuId\":\"contoso:ENTERPRISEPACK\",\"SkuPartNumber\":\"ENTERPRISEPACK\","
+                + "\"SkuId\":\"6fd2c87f-b296-42f0-b197-1e91e994b900\",\"ActiveUnits\":5,\"ServiceStatus\":["
+                + "{\"ServicePlan\":{\"ServiceName\":\"TEAMS1\",\"ServicePlanId\":\"57ff2da0-773e-42df-b2af-ffb7a2317929\",\"ServiceType\":\"TeamspaceAPI\",\"TargetClass\":\"User\"}},"
+                + "{\"ServicePlan\":{\"ServiceName\":\"EXCHANGE_S_ENTERPRISE\",\"ServicePlanId\":\"efb87545-963c-4e0d-99df-69c6916d9eb0\",\"ServiceType\":\"Exchange\",\"TargetClass\":\"User\"}}]}]}");
+            File.WriteAllText(Path.Combine(tenant, "users.json"), "["
+                + "{\"Name\":\"Alex Wilber\",\"DisplayName\":\"Alex Wilber\",\"FirstName\":\"Alex\",\"LastName\":\"Wilber\",\"UserPrincipalName\":\"alexw@contoso.example\",\"UsageLocation\":\"US\",\"Identity\":\"Alex Wilber\",\"WhenCreated\":\"2024-01-02T10:00:00\",\"WhenChanged\":\"2024-01-03T10:00:00\","
+                + "\"Licenses\":[{\"AccountSkuId\":\"contoso:ENTERPRISEPACK\",\"ServiceStatus\":[{\"ServicePlan\":{\"ServiceName\":\"EXCHANGE_S_ENTERPRISE\"},\"ProvisioningStatus\":\"Disabled\"}]}]},"
+                + "{\"Name\":\"Megan Bowen\",\"DisplayName\":\"Megan Bowen\",\"FirstName\":\"Megan\",\"LastName\":\"Bowen\",\"UserPrincipalName\":\"meganb@contoso.example\",\"UsageLocation\":\"DE\",\"Identity\":\"Megan Bowen\",\"WhenCreated\":\"2024-01-02T10:00:00\",\"WhenChanged\":\"2024-01-03T10:00:00\","
+                + "\"Licenses\":[{\"AccountSkuId\":\"contoso:ENTERPRISEPACK\"}]}]");
+            File.WriteAllText(Path.Combine(tenant, "mailboxes.json"), "["
+                + "{\"Identity\":\"Alex Wilber\",\"Name\":\"alexw\",\"DisplayName\":\"Alex Wilber\",\"Alias\":\"alexw\",\"DistinguishedName\":\"CN=alexw\",\"PrimarySmtpAddress\":\"alexw@contoso.example\",\"UserPrincipalName\":\"alexw@contoso.example\",\"RecipientTypeDetails\":\"UserMailbox\","
+                + "\"MailboxPermissions\":[{\"User\":\"meganb@contoso.example\",\"AccessRights\":[\"FullAccess\"],\"IsInherited\":false},{\"User\":\"NT AUTHORITY\\\\SELF\",\"AccessRights\":[\"FullAccess\"],\"IsInherited\":false}]},"
+                + "{\"Identity\":\"Megan Bowen\",\"Name\":\"meganb\",\"DisplayName\":\"Megan Bowen\",\"Alias\":\"meganb\",\"DistinguishedName\":\"CN=meganb\",\"PrimarySmtpAddress\":\"meganb@contoso.example\",\"UserPrincipalName\":\"meganb@contoso.example\",\"RecipientTypeDetails\":\"UserMailbox\"}]");
+            File.WriteAllText(Path.Combine(tenant, "groups.json"), "["
+                + "{\"Name\":\"Project X\",\"DisplayName\":\"Project X\",\"Identity\":\"Project X\",\"PrimarySmtpAddress\":\"projectx@contoso.example\",\"RecipientTypeDetails\":\"MailUniversalSecurityGroup\",\"Members\":[\"alexw@contoso.example\",\"meganb@contoso.example\"]},"
+                + "{\"Name\":\"Sales Team\",\"DisplayName\":\"Sales Team\",\"Alias\":\"sales\",\"Identity\":\"Sales Team\",\"PrimarySmtpAddress\":\"sales@contoso.example\",\"WindowsEmailAddress\":\"sales@contoso.example\",\"RecipientTypeDetails\":\"MailUniversalDistributionGroup\",\"Members\":[\"meganb@contoso.example\"]}]");
+            File.WriteAllText(Path.Combine(tenant, "roles.json"), "[{\"ObjectId\":\"62e90394-69f5-4237-9190-012177145e10\",\"Name\":\"Company Administrator\",\"Members\":[\"alexw@contoso.example\"]}]");
+            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", tenant);
+            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", Path.Combine(dir, "credentials"));
+            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile).ErrorLogPath = Path.Combine(dir, "Log");
+            // The account is stored as the manager scheduler stores it.
+            new global::SPOnlineReporter.ProfileManager().AddProfile(Admin, "S3cret!");
+
+            // The data folder that settings.xml names holds the server settings: the report
+            // database is the tenant's SQLite file.
+            string data = Path.Combine(dir, "data");
+            for (int i = 0; i < configs.Length; i++)
+            {
+                string config = Config(configs[i]);
+                saved[i] = File.Exists(config) ? File.ReadAllText(config) : null;
+                Directory.CreateDirectory(Path.GetDirectoryName(config));
+                new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", data)))).Save(config);
+            }
+            Directory.CreateDirectory(Path.Combine(data, "DB"));
+            Directory.CreateDirectory(Path.Combine(data, "Pelvera Office 365 Management Suite Settings"));
+            new XDocument(new XElement("NewDataSet", new XElement("tblSQLServerSettings", new XElement("DBType", "2"), new XElement("SqlServerName", ""),
+                new XElement("AuthenticationMode", "0"), new XElement("UserName", "")))).Save(Path.Combine(data, "Pelvera Office 365 Management Suite Settings", "ServerSettings.xml"));
+            Valuestore.TenantName = "contoso";
+            Valuestore.UseMFA = false;
+            Valuestore.RecipientCollection = null;
+            server = new WebEndpointsServer();
+        }
+
+        public void Dispose()
+        {
+            server.Dispose();
+            for (int i = 0; i < configs.Length; i++)
+            {
+                if (saved[i] == null) File.Delete(Config(configs[i])); else File.WriteAllText(Config(configs[i]), saved[i]);
+            }
+            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
+            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
+            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
+            Directory.Delete(dir, true);
+        }
+
+        // The task as the manager scheduler saves it (Task Settings\Office365Manager\<task>\<task>.xml
+        // under the data folder), read and run as the form's load does: the run on a pool thread,
+        // away from the form's thread.
+        void Run(string category, string report, string header, string exportPath)
+        {
+            DataTable task = new DataTable("TaskProperties");
+            foreach (string column in new[] { "ReportName", "ReportHeader", "ReportCategory", "ReportCategoryHeader", "DestinationUrl", "DestSpAuthenticationType",
+                "DestWndUserName", "InactiveDays", "ODFilesChecked", "ExportChecked", "ExportPath", "OverwriteConditions", "UserName", "EmailChecked",
+                "EmailtoOwnerChecked", "EmailOwnerAttachmentFormat", "EmailOwnerCompressChecked", "EmailtoManualChecked", "SmtpServer", "EmailFrom", "EmailTo",
+                "EmailSubject", "EmailAttachmentFormat", "EmailCompressChecked", "EmailBodyText", "strCustomFields1", "strCustomFields2", "Description", "TenantName" })
+                task.Columns.Add(column);
+            task.Rows.Add(report, header, category, category, "", "0", "", "90", "False", "True", exportPath, "overwrite", Admin, "False",
+                "False", "", "False", "True", "", "", "", "", "", "False", "", "", "", "", "contoso");
+            string folder = Path.Combine(dir, "data", "Task Settings", "Office365Manager", "Weekly report");
+            Directory.CreateDirectory(folder);
+            task.WriteXml(Path.Combine(folder, "Weekly report.xml"));
+
+            Runner form = new Runner();
+            typeof(Runner).GetField("XCmds", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, "Weekly report");
+            object details = typeof(Runner).GetMethod("ReadManagerXmlDetails", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { Path.GetDirectoryName(Config("6x")), Config("6x") });
+            typeof(Runner).GetField("XML", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, details);
+            MethodInfo run = typeof(Runner).GetMethod("bgWorker_DoWork", BindingFlags.Instance | BindingFlags.NonPublic);
+            // The window exists while its run reports progress to it from the pool thread.
+            IntPtr handle = form.Handle;
+            System.Threading.Tasks.Task worker = System.Threading.Tasks.Task.Run(() => (System.Threading.Tasks.Task)run.Invoke(form, new object[] { form, null }));
+            while (!worker.Wait(20))
+                System.Windows.Forms.Application.DoEvents();
+        }
+
+        [Fact]
+        public void StartEndsAtTheRefusedLicenceCheck()
+        {
+            Valuestore.MgrRecordsLimit = 5;
+
+            typeof(Runner).Assembly.EntryPoint.Invoke(null, null);
+
+            // Main returned: the form closed at the check, before any task was read.
+            Assert.True(global::SPOnlineReporter.SPProduct.gblnEvalExpired);
+            Assert.Equal(0, Valuestore.MgrRecordsLimit);
+        }
+
+        [Fact]
+        public void LicenceMatrixTaskExportsEveryUsersServicePlans()
+        {
+            string export = Path.Combine(dir, "matrix.csv");
+            Run("license1", "LI9", "License type by Users (Matrix Format)", export);
+
+            string[] lines = File.ReadAllLines(export);
+            Assert.Contains("\"Display Name\",\"First Name\",\"Last Name\",\"User Principal Name\",\"Licensed\",\"Usage Location\",\"Assigned License\",\"TEAMS1\",\"EXCHANGE_S_ENTERPRISE\"", lines);
+            Assert.Contains("\"Alex Wilber\",\"Alex\",\"Wilber\",\"alexw@contoso.example\",\"Yes\",\"US\",\"ENTERPRISEPACK\",\"Enabled\",\"Enabled\"", lines);
+            Assert.Contains("\"Megan Bowen\",\"Megan\",\"Bowen\",\"meganb@contoso.example\",\"Yes\",\"DE\",\"ENTERPRISEPACK\",\"Enabled\",\"Enabled\"", lines);
+        }
+
+        [Fact]
+        public void SecurityImpactReportShowsEachUsersGroupsRolesMailboxAccessAndLicences()
+        {
+            string export = Path.Combine(dir, "security.csv");
+            Run("SecurityImpactReport", "MUR1", "Security Impact Report for Users", export);
+
+            string[] lines = File.ReadAllLines(export);
+            Func<string, string, string[], bool> row = (user, section, cells) =>
+                Array.Exists(lines, l => l.StartsWith("\"" + user + "\",\"" + section + "\",") && Array.TrueForAll(cells, c => l.Contains("\"" + c + "\"")));
+            const string Alex = "Alex Wilber (alexw@contoso.example)", Megan = "Megan Bowen (meganb@contoso.example)";
+            Assert.True(row(Alex, "Group Membership", new[] { "Project X", "Security" }));
+            Assert.True(row(Megan, "Distribution Group Membership", new[] { "Sales Team" }));
+            Assert.True(row(Alex, "Administration Roles", new[] { "Company Administrator" }));
+            Assert.True(row(Megan, "Administration Roles", new[] { "--NA--" }));
+            // Megan's full access to Alex's mailbox; the mailbox's own SELF entry is not a grant.
+            Assert.True(row(Megan, "Other User Mailbox Access", new[] { "alexw@contoso.example", "meganb@contoso.example", "FullAccess" }));
+            Assert.True(row(Alex, "Other User Mailbox Access", new[] { "--NA--" }));
+            Assert.True(row(Alex, "License Granted for the User", new[] { "EXCHANGE_S_ENTERPRISE", "Disabled" }));
+            Assert.True(row(Megan, "License Granted for the User", new[] { "EXCHANGE_S_ENTERPRISE", "Success" }));
+        }
+
+        [Fact]
+        public void ATaskOfACategoryTheRunnerDoesNotTakeRunsNothing()
+        {
+            // The scheduler's licence categories are license1 and license2; any other is not run.
+            string export = Path.Combine(dir, "matrix.csv");
+            Run("License", "LI9", "License type by Users (Matrix Format)", export);
+
+            Assert.False(File.Exists(export));
+        }
+    }
+}
