@@ -116,6 +116,21 @@ namespace NormeBex
                             }
                         }
                         break;
+                    case "CRP1":
+                        // Copy Role Permissions: the role groups and their members are read once,
+                        // then each picked user (keyed by name, address first) is added to the
+                        // role groups the copy takes.
+                        sample.CopyRolePermissionsforUserstoDatatable(runspace);
+                        foreach (KeyValuePair<string, string[]> recipient in recipients)
+                        {
+                            if (MailboxCategory.blnCancel)
+                                break;
+                            SetStatus("Processing " + recipient.Key);
+                            MailboxCategory.RecipientCollectionCancel[recipient.Key] = recipient.Value;
+                            string member = recipient.Value != null && recipient.Value.Length > 0 ? recipient.Value[0] : recipient.Key;
+                            sample.CopyRolePermissionsforUsers(user, pwd, "CopyRolePermissions", recipient.Key, member, runspace, connection, oledbconn, sqliteConn, dbType, MailboxCategory.dicProxy);
+                        }
+                        break;
                     default:
                         foreach (KeyValuePair<string, string[]> recipient in recipients)
                         {

@@ -43,7 +43,9 @@ namespace Tests.MailboxPermission
                 + "{\"Identity\":\"Sales Team\",\"Name\":\"Sales Team\",\"DisplayName\":\"Sales Team\",\"Alias\":\"salesteam\",\"PrimarySmtpAddress\":\"salesteam@contoso.example\","
                 + "\"RecipientTypeDetails\":\"MailUniversalDistributionGroup\",\"Members\":[]},"
                 + "{\"Identity\":\"Helpdesk Administrator\",\"Name\":\"Helpdesk Administrator\",\"DisplayName\":\"Helpdesk Administrator\","
-                + "\"RecipientTypeDetails\":\"RoleGroup\",\"Members\":[]}]");
+                + "\"RecipientTypeDetails\":\"RoleGroup\",\"Members\":[]},"
+                + "{\"Identity\":\"Mail Recipients\",\"Name\":\"Mail Recipients\",\"DisplayName\":\"Mail Recipients\","
+                + "\"RecipientTypeDetails\":\"RoleGroup\",\"Members\":[\"alexw@contoso.example\"]}]");
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", tenant);
             ErrorLogWriter log = ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
             log.ErrorLogPath = Path.Combine(tenant, "Log");
@@ -159,6 +161,16 @@ namespace Tests.MailboxPermission
             Assert.Equal(new[] { "NT AUTHORITY\\SELF" }, sales["MailboxPermissions"].Select(p => (string)p["User"]));
             Assert.Empty(sales["RecipientPermissions"]);
             Assert.Equal(new[] { "Sales", "sales@contoso.example" }, Assert.Single(Rows("ResetNonOwnerMailboxAccess")));
+        }
+
+        [Fact]
+        public void CopyingRolePermissionsAddsThePickedUserToTheRoleGroupTheCopyTakes()
+        {
+            // As the Copy Role Permissions page hands the picked users on: by name, address first.
+            Run("CRP1", "Copy Role Permissions", "Copy Role Permissions",
+                new Dictionary<string, string[]> { { "Sales", new[] { "sales@contoso.example", "CN=Sales", "sales", "Sales" } } }, null, false, false);
+
+            Assert.Equal(new[] { "alexw@contoso.example", "sales@contoso.example" }, Stored("groups", "Mail Recipients")["Members"].Select(m => (string)m));
         }
 
         [Fact]
