@@ -1,3 +1,4 @@
+using ListviewCol = IxneVio.ListviewCol;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -21,14 +22,14 @@ namespace Mail_Analytics
             string tagval = ((CheckBox)sender).Tag.ToString();
             // Rows are matched by Tag. Rebuilt rows carry the email address as Tag, so normally
             // one row matches; every match is added or removed.
-            IEnumerable<ListviewCol> filteredUserlist = from p in FptNH.Items.Cast<ListviewCol>() where p.Tag == tagval select p;
-            if (ani)
+            IEnumerable<ListviewCol> filteredUserlist = from p in lvwSelectedUsers.Items.Cast<ListviewCol>() where p.Tag == tagval select p;
+            if (IsEval)
             {
                 if (filteredUserlist.ToList().Count > 0)
                 {
                     foreach (ListviewCol mailboxitem in filteredUserlist.ToList())
                     {
-                        // The licence cap applies only when ani is set. Otherwise, in the branch
+                        // The licence cap applies only when IsEval is set. Otherwise, in the branch
                         // below, any number of mailboxes can be added.
                         if (UserCollection.Count < ExchMailboxLimit)
                         {
@@ -41,7 +42,7 @@ namespace Mail_Analytics
                             // earlier picks keep their ticks.
                             var defaltrow = new List<ListviewCol>();
 
-                            foreach (var item in FptNH.Items.Cast<ListviewCol>().ToList().Select(p => new ListviewCol() { Tag = p.Tag, MBItem = p.MBItem, MBName = p.MBName, MBEmailAddress = p.MBEmailAddress, MBDistingName = p.MBDistingName, MBAlias = p.MBAlias, MBIdentity = p.MBIdentity, MBType = p.MBType, MBColor = "No" }))
+                            foreach (var item in lvwSelectedUsers.Items.Cast<ListviewCol>().ToList().Select(p => new ListviewCol() { Tag = p.Tag, MBItem = p.MBItem, MBName = p.MBName, MBEmailAddress = p.MBEmailAddress, MBDistingName = p.MBDistingName, MBAlias = p.MBAlias, MBIdentity = p.MBIdentity, MBType = p.MBType, MBColor = "No" }))
                             {
                                 if (UserCollection.Keys.Contains(item.MBEmailAddress))
                                 {
@@ -54,7 +55,7 @@ namespace Mail_Analytics
                                     defaltrow.Add(addnewrow);
                                 }
                             }
-                            FptNH.ItemsSource = defaltrow.OrderBy(p => p.MBName);
+                            lvwSelectedUsers.ItemsSource = defaltrow.OrderBy(p => p.MBName);
                             MessageBox.Show(string.Format("The {0} allows you to generate report for {1} mailboxes only.", Valuestore.gstrLicenseType, ExchMailboxLimit), "Pelvera Office 365 Management Suite",
                                 MessageBoxButton.OK, MessageBoxImage.Information);
                             // Returning here leaves the selected-count label and the select-all
@@ -85,24 +86,24 @@ namespace Mail_Analytics
 
                 }
             }
-            if (FptNH.Items.Count == UserCollection.ToList().Count)
+            if (lvwSelectedUsers.Items.Count == UserCollection.ToList().Count)
             {
                 // The Checked handler is detached because setting IsChecked raises Checked, and
                 // ChkSelectAll_Checked would clear and rebuild UserCollection from scratch.
-                NmbxF.Checked -= ChkSelectAll_Checked;
-                NmbxF.IsChecked = true;
-                NmbxF.Checked += ChkSelectAll_Checked;
+                ChkSelectAll.Checked -= ChkSelectAll_Checked;
+                ChkSelectAll.IsChecked = true;
+                ChkSelectAll.Checked += ChkSelectAll_Checked;
             }
-            ZGlIo.Visibility = Visibility.Visible;
+            lblRowCount.Visibility = Visibility.Visible;
             // The count label is refreshed after every tick, so it matches UserCollection.
-            ZGlIo.Content = string.Format("{0} selected of {1}.", UserCollection.Count, FptNH.Items.Count);
+            lblRowCount.Content = string.Format("{0} selected of {1}.", UserCollection.Count, lvwSelectedUsers.Items.Count);
 
         }
         private void ListviewUserCheckBoxUnchecked(object sender, RoutedEventArgs e)
         {
             {
                 var tagval = ((CheckBox)sender).Tag.ToString();
-                IEnumerable<ListviewCol> filteredUserlist = from p in FptNH.Items.Cast<ListviewCol>() where p.Tag == tagval select p;
+                IEnumerable<ListviewCol> filteredUserlist = from p in lvwSelectedUsers.Items.Cast<ListviewCol>() where p.Tag == tagval select p;
                 if (filteredUserlist.ToList().Count > 0)
                 {
                     foreach (ListviewCol mailboxitem in filteredUserlist.ToList())
@@ -110,17 +111,17 @@ namespace Mail_Analytics
                         UserCollection.Remove(mailboxitem.MBEmailAddress);
                     }
                 }
-                if (FptNH.Items.Count != UserCollection.ToList().Count)
+                if (lvwSelectedUsers.Items.Count != UserCollection.ToList().Count)
                 {
                     // The Unchecked handler is detached because ChkSelectAll_Unchecked would clear
                     // every selection, not only the one just removed.
-                    NmbxF.Unchecked -= ChkSelectAll_Unchecked;
-                    NmbxF.IsChecked = false;
-                    NmbxF.Unchecked += ChkSelectAll_Unchecked;
+                    ChkSelectAll.Unchecked -= ChkSelectAll_Unchecked;
+                    ChkSelectAll.IsChecked = false;
+                    ChkSelectAll.Unchecked += ChkSelectAll_Unchecked;
                 }
 
-                ZGlIo.Visibility = Visibility.Visible;
-                ZGlIo.Content = string.Format("{0} selected of {1}.", UserCollection.Count, FptNH.Items.Count);
+                lblRowCount.Visibility = Visibility.Visible;
+                lblRowCount.Content = string.Format("{0} selected of {1}.", UserCollection.Count, lvwSelectedUsers.Items.Count);
 
             }
         }
@@ -129,7 +130,7 @@ namespace Mail_Analytics
         {
             try
             {
-                if (NmbxF.IsChecked == true)
+                if (ChkSelectAll.IsChecked == true)
                 {
                     // The selection is rebuilt from empty so that the cap counts only the
                     // mailboxes added in this pass.
@@ -137,8 +138,8 @@ namespace Mail_Analytics
                     var defaltrow = new List<ListviewCol>();
                     // The rows are copied first, because ItemsSource is replaced below and the old
                     // items must not be changed in place.
-                    var users = FptNH.Items.Cast<ListviewCol>().ToList().Select(p => new ListviewCol() { Tag = p.Tag, MBItem = p.MBItem, MBName = p.MBName, MBEmailAddress = p.MBEmailAddress, MBDistingName = p.MBDistingName, MBAlias = p.MBAlias, MBIdentity = p.MBIdentity, MBType = p.MBType, MBColor = "No" });
-                    if (ani)
+                    var users = lvwSelectedUsers.Items.Cast<ListviewCol>().ToList().Select(p => new ListviewCol() { Tag = p.Tag, MBItem = p.MBItem, MBName = p.MBName, MBEmailAddress = p.MBEmailAddress, MBDistingName = p.MBDistingName, MBAlias = p.MBAlias, MBIdentity = p.MBIdentity, MBType = p.MBType, MBColor = "No" });
+                    if (IsEval)
                     {
                         foreach (var mailbox in users.ToList())
                         {
@@ -158,9 +159,9 @@ namespace Mail_Analytics
                                 defaltrow.Add(addnewrow);
                             }
                         }
-                        FptNH.ItemsSource = defaltrow.OrderBy(p => p.MBName);
-                        ZGlIo.Visibility = Visibility.Visible;
-                        ZGlIo.Content = string.Format("{0} selected of {1}.", UserCollection.Count, FptNH.Items.Count);
+                        lvwSelectedUsers.ItemsSource = defaltrow.OrderBy(p => p.MBName);
+                        lblRowCount.Visibility = Visibility.Visible;
+                        lblRowCount.Content = string.Format("{0} selected of {1}.", UserCollection.Count, lvwSelectedUsers.Items.Count);
                         // This count is of all rows in the list, not of the limit, so with more
                         // than five rows the header box is set back to unchecked and the licence
                         // message is shown, while the first ExchMailboxLimit mailboxes stay
@@ -170,9 +171,9 @@ namespace Mail_Analytics
                             // The Unchecked handler is detached while the box is cleared, because
                             // it would empty UserCollection and undo the partial selection made
                             // above.
-                            NmbxF.Unchecked -= ChkSelectAll_Unchecked;
-                            NmbxF.IsChecked = false;
-                            NmbxF.Unchecked += ChkSelectAll_Unchecked;
+                            ChkSelectAll.Unchecked -= ChkSelectAll_Unchecked;
+                            ChkSelectAll.IsChecked = false;
+                            ChkSelectAll.Unchecked += ChkSelectAll_Unchecked;
                             MessageBox.Show(string.Format("The {0} allows you to generate report for {1} mailboxes only.",Valuestore.gstrLicenseType, ExchMailboxLimit), "Pelvera Office 365 Management Suite",
                             MessageBoxButton.OK, MessageBoxImage.Information);
                             return;
@@ -189,9 +190,9 @@ namespace Mail_Analytics
                             defaltrow.Add(addnewrow);
                             UserCollection.Add(mailbox.MBEmailAddress, new[] { mailbox.MBName, mailbox.MBDistingName, mailbox.MBAlias, mailbox.MBIdentity });
                         }
-                        FptNH.ItemsSource = defaltrow.OrderBy(p => p.MBName);
-                        ZGlIo.Visibility = Visibility.Visible;
-                        ZGlIo.Content = string.Format("{0} selected of {1}.", UserCollection.Count, FptNH.Items.Count);
+                        lvwSelectedUsers.ItemsSource = defaltrow.OrderBy(p => p.MBName);
+                        lblRowCount.Visibility = Visibility.Visible;
+                        lblRowCount.Content = string.Format("{0} selected of {1}.", UserCollection.Count, lvwSelectedUsers.Items.Count);
 
                     }
 
@@ -209,7 +210,7 @@ namespace Mail_Analytics
             try
             {
                 // This guard ignores the event unless the box really is unchecked.
-                if (NmbxF.IsChecked == false)
+                if (ChkSelectAll.IsChecked == false)
                 {
                     // Unchecking the header box clears every selection and redraws every row
                     // unticked.
@@ -217,15 +218,15 @@ namespace Mail_Analytics
 
 
                     var defaltrow = new List<ListviewCol>();
-                    var users = FptNH.Items.Cast<ListviewCol>().ToList().Select(p => new ListviewCol() { Tag = p.Tag, MBItem = p.MBItem, MBName = p.MBName, MBEmailAddress = p.MBEmailAddress, MBDistingName = p.MBDistingName, MBAlias = p.MBAlias, MBIdentity = p.MBIdentity, MBType = p.MBType, MBColor = "No" });
+                    var users = lvwSelectedUsers.Items.Cast<ListviewCol>().ToList().Select(p => new ListviewCol() { Tag = p.Tag, MBItem = p.MBItem, MBName = p.MBName, MBEmailAddress = p.MBEmailAddress, MBDistingName = p.MBDistingName, MBAlias = p.MBAlias, MBIdentity = p.MBIdentity, MBType = p.MBType, MBColor = "No" });
                     foreach (var mailbox in users.ToList())
                     {
                         var addnewrow = new ListviewCol() { Tag = mailbox.MBEmailAddress, MBItem = false, MBName = mailbox.MBName, MBEmailAddress = mailbox.MBEmailAddress, MBDistingName = mailbox.MBDistingName, MBAlias = mailbox.MBAlias, MBIdentity = mailbox.MBIdentity, MBType = mailbox.MBType, MBColor = "No" };
                         defaltrow.Add(addnewrow);
                     }
-                    FptNH.ItemsSource = defaltrow.OrderBy(p => p.MBName);
-                    ZGlIo.Visibility = Visibility.Visible;
-                    ZGlIo.Content = string.Format("{0} selected of {1}.", UserCollection.Count, FptNH.Items.Count);
+                    lvwSelectedUsers.ItemsSource = defaltrow.OrderBy(p => p.MBName);
+                    lblRowCount.Visibility = Visibility.Visible;
+                    lblRowCount.Content = string.Format("{0} selected of {1}.", UserCollection.Count, lvwSelectedUsers.Items.Count);
                 }
             }
             catch (Exception ex)
@@ -241,7 +242,7 @@ namespace Mail_Analytics
                 var foundrecord = false;
                 var defaltrow = new List<ListviewCol>();
                 var find = H39LjZ.Text.Trim();
-                foreach (var user in FptNH.Items)
+                foreach (var user in lvwSelectedUsers.Items)
                 {
                     try
                     {
@@ -299,7 +300,7 @@ namespace Mail_Analytics
                     }
                 }
                 // The list is always rebuilt and sorted by name, including when nothing matched.
-                FptNH.ItemsSource = defaltrow.OrderBy(p => p.MBName);
+                lvwSelectedUsers.ItemsSource = defaltrow.OrderBy(p => p.MBName);
                 if (!foundrecord)
                 {
                     MessageBox.Show("No object found", "Find", MessageBoxButton.OK, MessageBoxImage.Information);
@@ -323,7 +324,7 @@ namespace Mail_Analytics
 
                     // The comparison is between nullable dates. If either date is unset, the
                     // result is false, and the invalid-range message is shown.
-                    if (aph.SelectedDate <= apj.SelectedDate)
+                    if (dtpFrom.SelectedDate <= dtpTo.SelectedDate)
                     {
                         Fromvariable = true;
                     }
@@ -333,7 +334,7 @@ namespace Mail_Analytics
                         // For this report the criteria page is checked only after the date order
                         // test passes. Otherwise IsInitialized stays false and the page does not
                         // advance.
-                        IsInitialized = IsPanelInitialized(VzurA);
+                        IsInitialized = IsPanelInitialized(iCurrentIndex);
                     }
                     else
                     {
@@ -343,21 +344,21 @@ namespace Mail_Analytics
                 }
                 else
                 {
-                    IsInitialized = IsPanelInitialized(VzurA);
+                    IsInitialized = IsPanelInitialized(iCurrentIndex);
                 }
 
 
-                // VzurA is the wizard page index. It moves forward only when the current page
+                // iCurrentIndex is the wizard page index. It moves forward only when the current page
                 // passes its checks: 0 is mailboxes, 1 is criteria, and 2 closes the dialog.
                 if (IsInitialized)
                 {
-                    VzurA++;
-                    AbDta.IsEnabled = false;
+                    iCurrentIndex++;
+                    backbutton.IsEnabled = false;
                 }
 
-                if (VzurA == 1)
+                if (iCurrentIndex == 1)
                 {
-                    ZGlIo.Visibility = Visibility.Collapsed;
+                    lblRowCount.Visibility = Visibility.Collapsed;
                     ank.Visibility = Visibility.Collapsed;
                     any.Visibility = Visibility.Collapsed;
 
@@ -368,8 +369,8 @@ namespace Mail_Analytics
 
 
                     any.Visibility = Visibility.Visible;
-                    AbDta.IsEnabled = true;
-                    ff2ZC.IsEnabled = true;
+                    backbutton.IsEnabled = true;
+                    generatebutton.IsEnabled = true;
 
                     SqCfzZ.Visibility = Visibility.Visible;
                     apa.Visibility = Visibility.Visible;
@@ -385,14 +386,14 @@ namespace Mail_Analytics
                     // layout is logged instead of stopping the page change.
                     try
                     {
-                        ((AccessText)((StackPanel)ff2ZC.Content).Children[0]).Text = "_Finish";
+                        ((AccessText)((StackPanel)generatebutton.Content).Children[0]).Text = "_Finish";
                     }
                     catch (Exception ex)
                     {
                         ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "btnOk_Click", ex.Message);
                     }
                 }
-                else if (VzurA == 2)
+                else if (iCurrentIndex == 2)
                 {
                     // Setting DialogResult ends a window shown with ShowDialog. If this throws,
                     // the exception is logged by the outer catch.
@@ -420,12 +421,12 @@ namespace Mail_Analytics
 
         private void ShowItems()
         {
-            if (VzurA == 0)
+            if (iCurrentIndex == 0)
             {
                 tTEI9Z.Content = "Recipient Mailboxes";
                 anj.Content = "Select the recipient mailboxes to fetch mail items";
             }
-            else if (VzurA == 1)
+            else if (iCurrentIndex == 1)
             {
                 tTEI9Z.Content = "Report Criteria";
                 anj.Content = "Select report criteria for which you want to view mail items";
@@ -527,7 +528,7 @@ namespace Mail_Analytics
                 {
                     // When amr is false, ticked rows not already matched are added to the shared
                     // recipient set.
-                    foreach (var itemchecked in FptNH.Items.Cast<ListviewCol>().ToList().Where(p => p.MBItem))
+                    foreach (var itemchecked in lvwSelectedUsers.Items.Cast<ListviewCol>().ToList().Where(p => p.MBItem))
                     {
                         if ((Recipientcollection.Cast<KeyValuePair<string, string[]>>().Where(item => item.Key == itemchecked.MBName)).ToList().Count == 0)
                         {
@@ -636,9 +637,9 @@ namespace Mail_Analytics
                 }
                 else if (strSelRange.ToLower() == "on" || strSelRange.ToLower() == "on or before" || strSelRange.Trim().ToLower() == "on or after")
                 {
-                    if (aph.SelectedDate != null)
+                    if (dtpFrom.SelectedDate != null)
                     {
-                        var strFormat = aph.SelectedDate.Value;
+                        var strFormat = dtpFrom.SelectedDate.Value;
                         MailSuite.Support.Valuestore.strAnalyticsDateValue = strFormat.ToString("MM/dd/yyyy");
                     }
                     else
@@ -651,13 +652,13 @@ namespace Mail_Analytics
                 {
                     // Both pickers must be set for a between range. Their order is checked in
                     // btnOk_Click only for the non-working-hours report.
-                    if (aph.SelectedDate != null)
+                    if (dtpFrom.SelectedDate != null)
                     {
-                        if (apj.SelectedDate != null)
+                        if (dtpTo.SelectedDate != null)
                         {
-                            var strFormat = aph.SelectedDate.Value;
+                            var strFormat = dtpFrom.SelectedDate.Value;
                             var from = strFormat.ToString("MM/dd/yyyy");
-                            strFormat = apj.SelectedDate.Value;
+                            strFormat = dtpTo.SelectedDate.Value;
                             MailSuite.Support.Valuestore.strAnalyticsDateValue = string.Format("{0} to {1}", from, strFormat.ToString("MM/dd/yyyy"));
                         }
                         else

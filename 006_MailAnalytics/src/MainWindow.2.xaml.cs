@@ -1,3 +1,4 @@
+using ListviewCol = IxneVio.ListviewCol;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -34,7 +35,7 @@ namespace Mail_Analytics
                 UserCollection = new Dictionary<string, string[]>();
                 if (UserSelectionColl != null)
                 {
-                    foreach (var itemchecked in (from i in FptNH.Items.Cast<ListviewCol>() select i).ToList<ListviewCol>())
+                    foreach (var itemchecked in (from i in lvwSelectedUsers.Items.Cast<ListviewCol>() select i).ToList<ListviewCol>())
                     {
                         // Each row is copied into a new ListviewCol, so the rebuilt list does not
                         // share objects with the current items. The colour is always reset to
@@ -56,7 +57,7 @@ namespace Mail_Analytics
 
                     // This is a deferred LINQ query over coll, so the list re-sorts by display
                     // name whenever WPF enumerates it.
-                    FptNH.ItemsSource = from item in coll orderby item.MBName select item;
+                    lvwSelectedUsers.ItemsSource = from item in coll orderby item.MBName select item;
                 }
 
                 if (Valuestore.UseSameMailbox == true)
@@ -75,8 +76,8 @@ namespace Mail_Analytics
                 int count = 0;
                 count = credChecked.ToList<ListviewCol>().Count;
 
-                ZGlIo.Visibility = System.Windows.Visibility.Visible;
-                ZGlIo.Content = string.Format("{0} selected of {1}.", count, FptNH.Items.Count);
+                lblRowCount.Visibility = System.Windows.Visibility.Visible;
+                lblRowCount.Content = string.Format("{0} selected of {1}.", count, lvwSelectedUsers.Items.Count);
 
                 // Restored mailbox choices are matched against the Tag text of each check box, so
                 // the stored strings must equal those tags exactly.
@@ -136,15 +137,15 @@ namespace Mail_Analytics
                         break;
                     case "on":
                         cmbDateRange.SelectedIndex = 7;
-                        aph.SelectedDate = DateTime.Parse(SelectedDateValue);
+                        dtpFrom.SelectedDate = DateTime.Parse(SelectedDateValue);
                         break;
                     case "on or after":
                         cmbDateRange.SelectedIndex = 8;
-                        aph.SelectedDate = DateTime.Parse(SelectedDateValue);
+                        dtpFrom.SelectedDate = DateTime.Parse(SelectedDateValue);
                         break;
                     case "on or before":
                         cmbDateRange.SelectedIndex = 9;
-                        aph.SelectedDate = DateTime.Parse(SelectedDateValue);
+                        dtpFrom.SelectedDate = DateTime.Parse(SelectedDateValue);
                         break;
                     case "between":
                         cmbDateRange.SelectedIndex = 10;
@@ -154,8 +155,8 @@ namespace Mail_Analytics
                         // with fewer than two pieces makes arr[1] throw, which the empty catch
                         // below swallows after the first date is already set.
                         string[] arr = SelectedDateValue.Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-                        aph.SelectedDate = DateTime.Parse(arr[0]);
-                        apj.SelectedDate = DateTime.Parse(arr[1]);
+                        dtpFrom.SelectedDate = DateTime.Parse(arr[0]);
+                        dtpTo.SelectedDate = DateTime.Parse(arr[1]);
                         break;
                 }
 
@@ -242,27 +243,27 @@ namespace Mail_Analytics
         {
             try
             {
-                // The service is queried only when the cached table amw has no rows. Otherwise the
+                // The service is queried only when the cached table DT has no rows. Otherwise the
                 // list below is rebuilt from the cache alone, and no runspace or Graph call is
                 // made.
-                if (amw.Rows.Count == 0)
+                if (DT.Rows.Count == 0)
                 {
                     this.Dispatcher.Invoke(new Action(() =>
                     {
-                        ari.Visibility = System.Windows.Visibility.Visible;
-                        ari.IsIndeterminate = true;
-                        arj.Visibility = System.Windows.Visibility.Visible;
+                        pbStatus.Visibility = System.Windows.Visibility.Visible;
+                        pbStatus.IsIndeterminate = true;
+                        lblStatus.Visibility = System.Windows.Visibility.Visible;
                         if (Reports == 0)
                         {
-                            arj.Content = string.Format("Loading mailboxes...", "");
+                            lblStatus.Content = string.Format("Loading mailboxes...", "");
                         }
                         else if (Reports == 2)
                         {
-                            arj.Content = string.Format("Loading groups...", "");
+                            lblStatus.Content = string.Format("Loading groups...", "");
                         }
                         else if (Reports == 4)
                         {
-                            arj.Content = string.Format("Loading public folders...", "");
+                            lblStatus.Content = string.Format("Loading public folders...", "");
                         }
                     }));
 
@@ -436,7 +437,7 @@ namespace Mail_Analytics
                                     string strDispName = ((System.Management.Automation.PSMemberInfo)vmObject.Properties["DisplayName"]).Value.ToString();
                                     // Once cancellation is requested, the remaining results are
                                     // still enumerated but no rows are added.
-                                    if (amy.CancellationPending == false)
+                                    if (backgroundworker_getusers.CancellationPending == false)
                                     {
                                         // The mailbox with this display name is always left out of
                                         // the list.
@@ -468,7 +469,7 @@ namespace Mail_Analytics
                                             // Every row from one fetch carries the same session
                                             // index and the same timestamp oDate, so a whole fetch
                                             // can be identified as one batch.
-                                            newrw["Session Index"] = MHpLPZ + 1;
+                                            newrw["Session Index"] = icount + 1;
                                             // The date is formatted with the invariant culture, so
                                             // the stored value does not depend on the user's
                                             // regional settings.
@@ -498,7 +499,7 @@ namespace Mail_Analytics
                                     // given name, and Alias and ObjectType stay empty.
                                     newrw["Distinguished Name"] = user.givenName;
                                     newrw["Identity"] = user.id;
-                                    newrw["Session Index"] = MHpLPZ + 1;
+                                    newrw["Session Index"] = icount + 1;
                                     newrw["Current Date"] = convertvaluetodbtype(oDate.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), "System.DateTime");
                                     newrw["Context Login"] = Environment.UserDomainName + "\\" + Environment.UserName;
                                     dtmbx.Rows.Add(newrw); dtmbx.AcceptChanges();
@@ -541,7 +542,7 @@ namespace Mail_Analytics
                                     newrw["Display Name"] = strDispName;
                                     newrw["E-mail Address"] = strMailNick;
                                     newrw["ObjectType"] = strAppID;
-                                    newrw["Session Index"] = MHpLPZ + 1;
+                                    newrw["Session Index"] = icount + 1;
                                     newrw["Current Date"] = AnalyticsDataCollection.ConvertValueToDbtype(oDate.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), "System.DateTime");
                                     dtmbx.Rows.Add(newrw); dtmbx.AcceptChanges();
                                 }
@@ -552,9 +553,9 @@ namespace Mail_Analytics
                         RefreshAllUsers = true;
                         if (dtmbx.Rows.Count > 0)
                         {
-                            if (amv.ToString().ToLower().Contains("sqlconnection"))
+                            if (_connectionstring.ToString().ToLower().Contains("sqlconnection"))
                             {
-                                SqlConnection soconn = (SqlConnection)amv;
+                                SqlConnection soconn = (SqlConnection)_connectionstring;
                                 try
                                 {
                                     soconn.Open();
@@ -571,12 +572,12 @@ namespace Mail_Analytics
                                 }
                                 // The cache is reloaded from the database after the write, so the
                                 // listing below reads the stored rows rather than dtmbx.
-                                amw = GetRecordsFromSQL(string.Format("[dbo].[{0}]", owp0eZ), soconn, "");
+                                DT = GetRecordsFromSQL(string.Format("[dbo].[{0}]", owp0eZ), soconn, "");
 
                             }
-                            else if (amv.ToString().ToLower().Contains("oledbconnection"))
+                            else if (_connectionstring.ToString().ToLower().Contains("oledbconnection"))
                             {
-                                OleDbConnection sdoconn = (OleDbConnection)amv;
+                                OleDbConnection sdoconn = (OleDbConnection)_connectionstring;
                                 try
                                 {
                                     sdoconn.Open();
@@ -641,11 +642,11 @@ namespace Mail_Analytics
                                     }
                                 }
 
-                                amw = GetRecordsFromMDB(owp0eZ, sdoconn, "");
+                                DT = GetRecordsFromMDB(owp0eZ, sdoconn, "");
                             }
                             else
                             {
-                                SQLiteConnection sqconn = (SQLiteConnection)amv;
+                                SQLiteConnection sqconn = (SQLiteConnection)_connectionstring;
                                 try
                                 {
                                     sqconn.Open();
@@ -713,7 +714,7 @@ namespace Mail_Analytics
                                 transac.Commit();
                                 cmd.Dispose();
 
-                                amw = GetRecordsFromSQLite(owp0eZ, sqconn, "");
+                                DT = GetRecordsFromSQLite(owp0eZ, sqconn, "");
                             }
                             // kqIef is set to the fetch start time on every path, including the
                             // finally block. The label therefore shows when the fetch began, not
@@ -721,7 +722,7 @@ namespace Mail_Analytics
                             kqIef = oDate;
                             this.Dispatcher.Invoke(new Action(() =>
                             {
-                                MYQIOZ.Content = kqIef.ToString();
+                                lblLastUpdatedTime.Content = kqIef.ToString();
                             }));
                         }
                         else
@@ -729,7 +730,7 @@ namespace Mail_Analytics
                             kqIef = oDate;
                             this.Dispatcher.Invoke(new Action(() =>
                             {
-                                MYQIOZ.Content = kqIef.ToString();
+                                lblLastUpdatedTime.Content = kqIef.ToString();
                             }));
                         }
                     }
@@ -775,11 +776,11 @@ namespace Mail_Analytics
                 {
                     // The list is cleared before rebuilding so that the old items are not shown
                     // alongside the new ones.
-                    FptNH.ItemsSource = null;
+                    lvwSelectedUsers.ItemsSource = null;
                 }));
-                if (amw.Rows.Count > 0)
+                if (DT.Rows.Count > 0)
                 {
-                    foreach (DataRow row in amw.Rows)
+                    foreach (DataRow row in DT.Rows)
                     {
                         try
                         {
@@ -870,14 +871,14 @@ namespace Mail_Analytics
 
                     this.Dispatcher.Invoke(new Action(() =>
                     {
-                        FptNH.ItemsSource = Listviewcollection;
+                        lvwSelectedUsers.ItemsSource = Listviewcollection;
                     }));
                     this.Dispatcher.Invoke(new Action(() =>
                     {
-                        ff2ZC.IsEnabled = true;
-                        NmbxF.IsEnabled = true;
-                        ZGlIo.Visibility = System.Windows.Visibility.Visible;
-                        ari.Visibility = System.Windows.Visibility.Hidden;
+                        generatebutton.IsEnabled = true;
+                        ChkSelectAll.IsEnabled = true;
+                        lblRowCount.Visibility = System.Windows.Visibility.Visible;
+                        pbStatus.Visibility = System.Windows.Visibility.Hidden;
                     }));
                 }
                 else
@@ -886,7 +887,7 @@ namespace Mail_Analytics
                     // The progress bar is left visible in that case.
                     this.Dispatcher.Invoke(new Action(() =>
                     {
-                        anx.Visibility = System.Windows.Visibility.Visible;
+                        lblNoDataFound.Visibility = System.Windows.Visibility.Visible;
                     }));
 
                 }
@@ -906,7 +907,7 @@ namespace Mail_Analytics
         }
         void Worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            leh2j();
+            ResetListBoxItems();
         }
     }
 }

@@ -1,3 +1,4 @@
+using ListviewCol = IxneVio.ListviewCol;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -55,7 +56,7 @@ namespace Mail_Analytics
                 }
                 // The cache table schema is checked before reading, so the reads below run against
                 // a table with the expected columns.
-                CheckCacheTableSchema(StrCacheTable);
+                CreateACCMailboxDT(StrCacheTable);
                 // Get the table contents from corresponding cache storage
                 if (ConnObj.ToString().ToLower().Contains("sqlconnection"))
                 {
@@ -102,11 +103,11 @@ namespace Mail_Analytics
                     // thread.
                     Dispatcher.Invoke(new Action(() =>
                     {
-                        this.lbl_Error.Visibility = System.Windows.Visibility.Collapsed;
+                        this.lblRowCount.Visibility = System.Windows.Visibility.Collapsed;
                         pbStatus.Visibility = System.Windows.Visibility.Visible;
                         pbStatus.IsIndeterminate = true;
-                        lbl_details.Visibility = System.Windows.Visibility.Visible;
-                        lbl_details.Content = "Loading admin role users...";
+                        lblStatus.Visibility = System.Windows.Visibility.Visible;
+                        lblStatus.Content = "Loading admin role users...";
                     }));
                     Dictionary<string, string> RoleIds = new Dictionary<string, string>();
                     // With MFA on, nothing is fetched here and the table stays empty, so the "no
@@ -188,33 +189,22 @@ namespace Mail_Analytics
                 }
                 if (dt_GetAdminRoleMem.Rows.Count > 0)
                 {
-                    Dispose_class DP_cls = new Dispose_class();
-                    DP_cls.win = this;
-                    DP_cls.Listviewcollection = new List<ListviewCol>();
+                    List<ListviewCol> Listviewcollection = new List<ListviewCol>();
                     List<string> entries = new List<string>();
                     foreach (DataRow row in dt_GetAdminRoleMem.Rows)
                     {
                         try
                         {
-                            disposeclass disp_class = new disposeclass();
-                            disp_class.disps = DP_cls;
-                            disp_class.lstItem = false;
                             // Columns 0 to 2 are read by position as Display Name, E-mail Address
                             // and Distinguished Name. The cache table must keep that column order.
-                            disp_class.lstName = row[0].ToString();
-                            disp_class.lstEmailAddr = row[1].ToString();
-                            disp_class.lstDistName = row[2].ToString();
-                            disp_class.lstAlias = "";
-                            disp_class.lstIdentity = "";
-                            disp_class.lstAccountType = "";
-                            disp_class.lstColor = "No";
+                            ListviewCol disp_class = new ListviewCol() { Tag = row[1].ToString(), MBItem = false, MBName = row[0].ToString(), MBEmailAddress = row[1].ToString(), MBDistingName = row[2].ToString(), MBAlias = "", MBIdentity = "", MBType = "", MBColor = "No" };
                             // Rows are de-duplicated by e-mail address and the first row wins. A
                             // user cached in several sessions or roles appears once.
-                            if (!entries.Contains(disp_class.lstEmailAddr))
+                            if (!entries.Contains(disp_class.MBEmailAddress))
                             {
-                                entries.Add(disp_class.lstEmailAddr);
+                                entries.Add(disp_class.MBEmailAddress);
                                 // Each entry is added on the UI thread as it is read.
-                                Dispatcher.Invoke(new Action(disp_class.fnUnshead));
+                                Dispatcher.Invoke(new Action(() => Listviewcollection.Add(disp_class)));
                             }
                         }
                         catch (Exception ex)
@@ -224,23 +214,23 @@ namespace Mail_Analytics
                     }
                     // The collected list is handed over to the window only after every row has
                     // been queued.
-                    Dispatcher.Invoke(new Action(DP_cls.dse));
+                    Dispatcher.Invoke(new Action(() => { lvwSelectedUsers.ItemsSource = Listviewcollection; }));
                     Dispatcher.Invoke(new Action(() =>
                     {
-                        btnConnect.IsEnabled = true;
-                        chkAdminRole.IsEnabled = true;
-                        this.lbl_Error.Visibility = System.Windows.Visibility.Visible;
+                        generatebutton.IsEnabled = true;
+                        ChkSelectAll.IsEnabled = true;
+                        this.lblRowCount.Visibility = System.Windows.Visibility.Visible;
                         pbStatus.Visibility = System.Windows.Visibility.Hidden;
                         // Shows the selected count against the listed count, for example "0
                         // selected of 12.".
-                        this.lbl_Error.Content = string.Format("{0} selected of {1}.", UserCollection.Count, lstUsers.Items.Count);
+                        this.lblRowCount.Content = string.Format("{0} selected of {1}.", UserCollection.Count, lvwSelectedUsers.Items.Count);
                     }));
                 }
                 else
                 {
                     Dispatcher.Invoke(new Action(() =>
                     {
-                        this.lbl_NoRecords.Visibility = System.Windows.Visibility.Visible;
+                        this.lblNoDataFound.Visibility = System.Windows.Visibility.Visible;
                     }));
                 }
             }
@@ -250,7 +240,7 @@ namespace Mail_Analytics
             }
         }
         /// <summary>
-        /// Collects the assignments for every role into AdminRoleIdValues, mapping a user id to a
+        /// Collects the assignments for every role into DictAd, mapping a user id to a
         /// role id, then loads those users.
         /// </summary>
         private void GenerateAdminRoleMemberIds(Dictionary<string, string> AdminRoleId)
@@ -307,9 +297,9 @@ namespace Mail_Analytics
                                     string RoleId = UPN["roleId"].ToString();
                                     // A user assigned to several roles is stored once, with the
                                     // role id of the first assignment read.
-                                    if (!AdminRoleIdValues.ContainsKey(UserId))
+                                    if (!DictAd.ContainsKey(UserId))
                                     {
-                                        AdminRoleIdValues.Add(UserId, RoleId);
+                                        DictAd.Add(UserId, RoleId);
                                     }
                                 }
                                 catch (Exception ex)
@@ -325,9 +315,9 @@ namespace Mail_Analytics
                         ActiveErrorLogWriter.WriteToLog(ModuleName, "GetSpecificIdValue()", ex.Message);
                     }
                 }
-                // AdminRoleIdValues is a field, so users from an earlier call stay in it and are
+                // DictAd is a field, so users from an earlier call stay in it and are
                 // loaded again along with new ones.
-                GetAdminRoleMembers(AdminRoleIdValues, RoleUnique);
+                GetAdminRoleMembers(DictAd, RoleUnique);
             }
             catch (Exception ex)
             {
@@ -646,7 +636,7 @@ namespace Mail_Analytics
                     dt_time = Session_ts;
                     Dispatcher.Invoke(new Action(() =>
                     {
-                        lb_Datecollection.Content = dt_time.ToString();
+                        lblLastUpdatedTime.Content = dt_time.ToString();
                     }));
                 }
                 else
@@ -654,7 +644,7 @@ namespace Mail_Analytics
                     dt_time = Session_ts;
                     Dispatcher.Invoke(new Action(() =>
                     {
-                        lb_Datecollection.Content = dt_time.ToString();
+                        lblLastUpdatedTime.Content = dt_time.ToString();
                     }));
                 }
                 #endregion Database Storage to Cache
@@ -925,7 +915,7 @@ namespace Mail_Analytics
                     // Deploy UI controls and information for summary
                     Dispatcher.Invoke(new Action(() =>
                     {
-                        lb_Datecollection.Content = dt_time.ToString();
+                        lblLastUpdatedTime.Content = dt_time.ToString();
                     }));
                 }
                 #endregion Database Storage to Cache

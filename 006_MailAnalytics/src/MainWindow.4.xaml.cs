@@ -1,3 +1,4 @@
+using ListviewCol = IxneVio.ListviewCol;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -88,9 +89,9 @@ namespace Mail_Analytics
                 catch (Exception ex) { Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "WriteGroupUserstoDB", ex.Message); }
                 if (NToUpdate.Rows.Count > 0)
                 {
-                    if (ConnectionCn.ToString().ToLower().Contains("sqlconnection"))
+                    if (_connectionstring.ToString().ToLower().Contains("sqlconnection"))
                     {
-                        SqlConnection sqlCon = (SqlConnection)ConnectionCn;
+                        SqlConnection sqlCon = (SqlConnection)_connectionstring;
 
                         try
                         {
@@ -107,9 +108,9 @@ namespace Mail_Analytics
                         }
                         MDevices = GetRecordsFromSQL(string.Format("[dbo].[{0}]", DestinationTableName), sqlCon, "");
                     }
-                    else if (ConnectionCn.ToString().ToLower().Contains("oledbconnection"))
+                    else if (_connectionstring.ToString().ToLower().Contains("oledbconnection"))
                     {
-                        OleDbConnection oleDbCon = (OleDbConnection)ConnectionCn;
+                        OleDbConnection oleDbCon = (OleDbConnection)_connectionstring;
                         try
                         {
                             oleDbCon.Open();
@@ -171,7 +172,7 @@ namespace Mail_Analytics
                     }
                     else
                     {
-                        SQLiteConnection sqlCon = (SQLiteConnection)ConnectionCn;
+                        SQLiteConnection sqlCon = (SQLiteConnection)_connectionstring;
                         try
                         {
                             sqlCon.Open();
@@ -234,7 +235,7 @@ namespace Mail_Analytics
                     ServerTime = InvokedTime;
                     this.Dispatcher.Invoke(new Action(() =>
                     {
-                        lblTimerIB.Content = ServerTime.ToString();
+                        lblLastUpdatedTime.Content = ServerTime.ToString();
                     }));
                 }
             }
@@ -353,8 +354,8 @@ namespace Mail_Analytics
                                 NistboxEmail.Add(lstEmailAddr);
                                 this.Dispatcher.Invoke(new Action(() =>
                                 {
-                                    Listviewcollection.Add(new ListviewCol() { NLstItem = new CheckBox() { IsChecked = lstItem }, NLstName = lstName, NLstEmailAddr = lstEmailAddr, NLstDistName = lstDistName, NLstAlias = lstAlias, NLstIdentity = lstIdentity, NLstAccountType = lstAccountType, NLstColor = lstColor });
-                                    LstUsers.ItemsSource = Listviewcollection;
+                                    Listviewcollection.Add(new ListviewCol() { Tag = lstEmailAddr, MBItem = lstItem, MBName = lstName, MBEmailAddress = lstEmailAddr, MBDistingName = lstDistName, MBAlias = lstAlias, MBIdentity = lstIdentity, MBType = lstAccountType, MBColor = lstColor });
+                                    lvwSelectedUsers.ItemsSource = Listviewcollection;
                                 }));                               
 
                             }                        
@@ -367,15 +368,15 @@ namespace Mail_Analytics
 
                     this.Dispatcher.Invoke(new Action(() =>
                     {
-                        LstUsers.ItemsSource = Listviewcollection;
+                        lvwSelectedUsers.ItemsSource = Listviewcollection;
                     }));
                     this.Dispatcher.Invoke(new Action(() =>
                     {
-                        BtnExtract.IsEnabled = true;
-                        CkCheckAll.IsEnabled = true;
+                        generatebutton.IsEnabled = true;
+                        ChkSelectAll.IsEnabled = true;
                         lblRowCount.Visibility = Visibility.Visible;
                         pbStatus.Visibility = Visibility.Hidden;
-                        lblRowCount.Content =string.Format("{0} selected of {1}.", UserCollection.Count, LstUsers.Items.Count);
+                        lblRowCount.Content =string.Format("{0} selected of {1}.", UserCollection.Count, lvwSelectedUsers.Items.Count);
                     }));
                 }
                 else
@@ -493,9 +494,9 @@ namespace Mail_Analytics
 
                     if (NToUpdate.Rows.Count > 0)
                     {
-                        if (ConnectionCn.ToString().ToLower().Contains("sqlconnection"))
+                        if (_connectionstring.ToString().ToLower().Contains("sqlconnection"))
                         {
-                            SqlConnection sqlCon = (SqlConnection)ConnectionCn;
+                            SqlConnection sqlCon = (SqlConnection)_connectionstring;
 
                             try
                             {
@@ -512,9 +513,9 @@ namespace Mail_Analytics
                             }
                             MDevices = GetRecordsFromSQL(string.Format("[dbo].[{0}]", DestinationTableName), sqlCon, "");
                         }
-                        else if (ConnectionCn.ToString().ToLower().Contains("oledbconnection"))
+                        else if (_connectionstring.ToString().ToLower().Contains("oledbconnection"))
                         {
-                            OleDbConnection oleDbCon = (OleDbConnection)ConnectionCn;
+                            OleDbConnection oleDbCon = (OleDbConnection)_connectionstring;
                             try
                             {
                                 oleDbCon.Open();
@@ -575,7 +576,7 @@ namespace Mail_Analytics
                         }
                         else
                         {
-                            SQLiteConnection sqlCon = (SQLiteConnection)ConnectionCn;
+                            SQLiteConnection sqlCon = (SQLiteConnection)_connectionstring;
                             try
                             {
                                 sqlCon.Open();
@@ -637,7 +638,7 @@ namespace Mail_Analytics
                         ServerTime = InvokedTime;
                         this.Dispatcher.Invoke(new Action(() =>
                         {
-                            lblTimerIB.Content = ServerTime.ToString();
+                            lblLastUpdatedTime.Content = ServerTime.ToString();
                         }));
                         
                     }
@@ -646,7 +647,7 @@ namespace Mail_Analytics
                         ServerTime = InvokedTime;
                         this.Dispatcher.Invoke(new Action(() =>
                         {
-                            lblTimerIB.Content = ServerTime.ToString();
+                            lblLastUpdatedTime.Content = ServerTime.ToString();
                         }));
                         
                     }

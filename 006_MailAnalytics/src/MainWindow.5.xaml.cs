@@ -1,3 +1,6 @@
+using GroupSelectionDialog = MailboxPermission.GroupSelectionDialog;
+using UserAttributeMain = IxneVio.UserAttributeMain;
+using ListviewCol = IxneVio.ListviewCol;
 using Microsoft.Win32;
 using MailboxPermission;
 using MailArchiver;
@@ -173,35 +176,35 @@ namespace Mail_Analytics
         {
             #region Setting Visibility
 
-            ari.Visibility = Visibility.Hidden;
-            arj.Visibility = Visibility.Collapsed;
+            pbStatus.Visibility = Visibility.Hidden;
+            lblStatus.Visibility = Visibility.Collapsed;
             vywucZ.IsEnabled = true;
 
             // Drops the reference held in amu when this reset runs.
             if (amu != null)
                 amu = null;
 
-            if (FptNH.Items.Count == 0)
+            if (lvwSelectedUsers.Items.Count == 0)
             {
-                anx.Visibility = Visibility.Visible;
-                anx.BringIntoView();
-                ZGlIo.Content = string.Empty;
-                NmbxF.IsEnabled = false;
+                lblNoDataFound.Visibility = Visibility.Visible;
+                lblNoDataFound.BringIntoView();
+                lblRowCount.Content = string.Empty;
+                ChkSelectAll.IsEnabled = false;
                 AmSZo.IsEnabled = false;
             }
             else
             {
-                anx.Visibility = Visibility.Collapsed;
-                ff2ZC.IsEnabled = true;
-                NmbxF.IsEnabled = true;
+                lblNoDataFound.Visibility = Visibility.Collapsed;
+                generatebutton.IsEnabled = true;
+                ChkSelectAll.IsEnabled = true;
                 AmSZo.IsEnabled = true;
             }
 
             anl.Visibility = Visibility.Visible;
-            MYQIOZ.Visibility = Visibility.Visible;
+            lblLastUpdatedTime.Visibility = Visibility.Visible;
             ann.IsEnabled = true;
-            ari.IsIndeterminate = false;
-            ZGlIo.Visibility = Visibility.Visible;
+            pbStatus.IsIndeterminate = false;
+            lblRowCount.Visibility = Visibility.Visible;
 
             #endregion
 
@@ -210,35 +213,35 @@ namespace Mail_Analytics
             // Only report codes 0, 2 and 4 produce a "found" message; code 5 leaves whatever text
             // the label had, which is the empty string when the list has no items.
             if (Reports == 0)
-                ZGlIo.Content = string.Format("{0} mailbox(es) found.",
-                    FptNH.Items.Count);
+                lblRowCount.Content = string.Format("{0} mailbox(es) found.",
+                    lvwSelectedUsers.Items.Count);
             else if (Reports == Convert.ToInt16(2))
-                ZGlIo.Content = string.Format("{0} group(s) found.",
-                    FptNH.Items.Count);
+                lblRowCount.Content = string.Format("{0} group(s) found.",
+                    lvwSelectedUsers.Items.Count);
             else if (Reports == Convert.ToInt16(4))
-                ZGlIo.Content = string.Format("{0} public folder(s) found.",
-                    FptNH.Items.Count);
+                lblRowCount.Content = string.Format("{0} public folder(s) found.",
+                    lvwSelectedUsers.Items.Count);
 
             #endregion
         }
 
         void loadingInitial()
         {
-            ZGlIo.Visibility = Visibility.Collapsed;
-            anx.Visibility = Visibility.Collapsed;
+            lblRowCount.Visibility = Visibility.Collapsed;
+            lblNoDataFound.Visibility = Visibility.Collapsed;
             anl.Visibility = Visibility.Visible;
-            MYQIOZ.Visibility = Visibility.Visible;
+            lblLastUpdatedTime.Visibility = Visibility.Visible;
             vywucZ.IsEnabled = true;
-            FptNH.ItemsSource = null;
+            lvwSelectedUsers.ItemsSource = null;
             UserCollection.Clear();
             ann.IsEnabled = false;
             anw.IsChecked = false;
             anw.Visibility = Visibility.Visible;
             // The handler is detached while the select-all box is unchecked in code, so resetting
             // does not trigger the unselect-all logic; it is reattached right after.
-            NmbxF.Unchecked -= selectAll_Unchecked;
-            NmbxF.IsChecked = false;
-            NmbxF.Unchecked += selectAll_Unchecked;
+            ChkSelectAll.Unchecked -= ChkSelectAll_Unchecked;
+            ChkSelectAll.IsChecked = false;
+            ChkSelectAll.Unchecked += ChkSelectAll_Unchecked;
         }
 
         #endregion
@@ -265,16 +268,16 @@ namespace Mail_Analytics
                     Reports = Convert.ToInt16(5);
                     owp0eZ = "Cache_User_Mailbox";
                 }
-                loadingCompleted();
+                GenerateReport();
                 RefreshAllUsers = true;
                 SelectedListBoxItem = "All Mailboxes";
                 // A new worker is created on every click, and its completion handler updates the
                 // list once GetAllUsers finishes.
-                amy = new BackgroundWorker();
-                amy.DoWork += Worker_DoWork;
-                amy.RunWorkerCompleted +=
+                backgroundworker_getusers = new BackgroundWorker();
+                backgroundworker_getusers.DoWork += Worker_DoWork;
+                backgroundworker_getusers.RunWorkerCompleted +=
                      Worker_RunWorkerCompleted;
-                amy.RunWorkerAsync();
+                backgroundworker_getusers.RunWorkerAsync();
                 #endregion
 
             }
@@ -338,7 +341,7 @@ namespace Mail_Analytics
                 ann.IsEnabled = true;
                 // A fresh table is created so that when no groups were chosen the row count below
                 // is zero and the empty-state panel is shown.
-                amw = new DataTable();
+                DT = new DataTable();
                 if (GroupSelectionDialog.SelectedGroupColl != null &&
                     GroupSelectionDialog.SelectedGroupColl.Count > 0)
                 {
@@ -376,23 +379,23 @@ namespace Mail_Analytics
                                 objectType);
                     }
                     GetUsersFromGroups(condition,
-                        ref amw);
+                        ref DT);
                 }
 
                 Dispatcher.Invoke(new Action(() =>
                         {
-                            FptNH.ItemsSource = null;
+                            lvwSelectedUsers.ItemsSource = null;
                         }));
 
-                if (amw.Rows.Count > 0)
+                if (DT.Rows.Count > 0)
                 {
-                    anx.Visibility = Visibility.Collapsed;
+                    lblNoDataFound.Visibility = Visibility.Collapsed;
                     List<ListviewCol> Listviewcollection = new List<ListviewCol>();
                     List<string> unqueMailbox = new List<string>();
                     // The rows are read by position: name, e-mail, distinguished name, alias,
                     // identity and account type must stay in columns 0 to 5. A bad row is logged
                     // and skipped without stopping the loop.
-                    foreach (DataRow row in amw.Rows)
+                    foreach (DataRow row in DT.Rows)
                     {
                         try
                         {
@@ -413,14 +416,15 @@ namespace Mail_Analytics
                                 {
                                     Listviewcollection.Add(new ListviewCol()
                                     {
-                                        lstItem = lstItem,
-                                        lstName = lstName,
-                                        lstEmailAddr = lstEmailAddr,
-                                        lstDistName = lstDistName,
-                                        lstAlias = lstAlias,
-                                        lstIdentity = lstIdentity,
-                                        lstAccountType = lstAccountType,
-                                        lstColor = lstColor
+                                        Tag = lstEmailAddr,
+                                        MBItem = lstItem,
+                                        MBName = lstName,
+                                        MBEmailAddress = lstEmailAddr,
+                                        MBDistingName = lstDistName,
+                                        MBAlias = lstAlias,
+                                        MBIdentity = lstIdentity,
+                                        MBType = lstAccountType,
+                                        MBColor = lstColor
                                     });
                                 }));
                             }
@@ -433,26 +437,26 @@ namespace Mail_Analytics
                     }
                     this.Dispatcher.Invoke(new Action(() =>
                     {
-                        FptNH.ItemsSource = Listviewcollection;
+                        lvwSelectedUsers.ItemsSource = Listviewcollection;
                     }));
                     Dispatcher.Invoke(new Action(() =>
                     {
-                        MYQIOZ.Content = kqIef.ToString();
-                        ff2ZC.IsEnabled = true;
-                        NmbxF.IsEnabled = true;
+                        lblLastUpdatedTime.Content = kqIef.ToString();
+                        generatebutton.IsEnabled = true;
+                        ChkSelectAll.IsEnabled = true;
                         AmSZo.IsEnabled = true;
-                        ZGlIo.Visibility = Visibility.Visible;
-                        ari.Visibility = Visibility.Hidden;
+                        lblRowCount.Visibility = Visibility.Visible;
+                        pbStatus.Visibility = Visibility.Hidden;
                         // The count shown uses UserCollection, which was cleared in
                         // loadingInitial, so right after loading it reads "0 selected of N."
-                        ZGlIo.Content = string.Format("{0} selected of {1}.",
-                                UserCollection.Count, FptNH.Items.Count);
+                        lblRowCount.Content = string.Format("{0} selected of {1}.",
+                                UserCollection.Count, lvwSelectedUsers.Items.Count);
                     }));
                 }
                 else
                 {
-                    anx.Visibility = Visibility.Visible;
-                    anx.BringIntoView();
+                    lblNoDataFound.Visibility = Visibility.Visible;
+                    lblNoDataFound.BringIntoView();
                 }
                 #endregion
             }
@@ -501,17 +505,17 @@ namespace Mail_Analytics
                 SelectedListBoxItem = "User Attributes";
 
                 vywucZ.IsEnabled = false;
-                anh = new UserAttributeMain();
+                attachsearch = new UserAttributeMain();
 
                 // License data must exist before the attribute dialog can fill its license combo,
                 // so the fetch dialog is shown first when none is loaded.
                 if (FetchLicense.orgInfoColl.Count == 0)
                 {
-                    amx.featurename = "Fetch License";
-                    amx.ShowDialog();
+                    fetchLicense.featurename = "Fetch License";
+                    fetchLicense.ShowDialog();
                 }
 
-                anh.LoadOrgLicenseInCombo(FetchLicense.orgInfoColl);
+                attachsearch.LoadOrgLicenseInCombo(FetchLicense.orgInfoColl);
                 try
                 {
                     FetchUsers userReports = new FetchUsers();
@@ -526,9 +530,9 @@ namespace Mail_Analytics
 
 
                 System.Windows.Forms.Application.EnableVisualStyles();
-                anh.Owner = System.Windows.Application.Current.MainWindow;
-                anh.IncludeAllUsers = true;
-                anh.ShowDialog();
+                attachsearch.Owner = System.Windows.Application.Current.MainWindow;
+                attachsearch.IncludeAllUsers = true;
+                attachsearch.ShowDialog();
 
                 ann.IsEnabled = true;
                 // The dialog's AND/OR choice is copied into this window; if neither is set the
@@ -546,14 +550,14 @@ namespace Mail_Analytics
 
                 Dispatcher.Invoke(new Action(() =>
                         {
-                            FptNH.ItemsSource = null;
+                            lvwSelectedUsers.ItemsSource = null;
                         }));
 
                 if (UserAttributeMain.itemmappingList != null &&
                     UserAttributeMain.itemmappingList.mappingDetails.Count > 0)
                 {
                     bool await = false;
-                    anx.Visibility =
+                    lblNoDataFound.Visibility =
                         Visibility.Collapsed;
                     Reports = Convert.ToInt16(5);
                     owp0eZ = "Cache_UserAttributeMailbox";
@@ -562,7 +566,7 @@ namespace Mail_Analytics
                     // Cached rows are offered only when this session has not already refreshed
                     // attribute users; answering No clears them so the branch below fetches fresh
                     // data in the background.
-                    if (amw.Rows.Count > 0 &&
+                    if (DT.Rows.Count > 0 &&
                         !Valuestore.RefreshUserAttributes)
                     {
                         if (System.Windows.MessageBox.Show(
@@ -570,7 +574,7 @@ namespace Mail_Analytics
                             "Users", MessageBoxButton.YesNo, MessageBoxImage.Question)
                             == MessageBoxResult.No)
                         {
-                            amw.Clear();
+                            DT.Clear();
                         }
                         else
                         {
@@ -581,7 +585,7 @@ namespace Mail_Analytics
                     // With no rows, the load moves to a background worker and the completion
                     // handler takes over updating the list; the await flag stops the synchronous
                     // display path from also running.
-                    if (amw.Rows.Count == 0)
+                    if (DT.Rows.Count == 0)
                     {
                         await = true;
                         Valuestore.RefreshUserAttributes = true;
@@ -595,12 +599,12 @@ namespace Mail_Analytics
                     // Only the locally cached rows are shown synchronously; the wait cursor covers
                     // the time spent filling the grid.
                     if (!await &&
-                        amw.Rows.Count > 0)
+                        DT.Rows.Count > 0)
                     {
                         System.Windows.Forms.Cursor.Current =
                             System.Windows.Forms.Cursors.WaitCursor;
 
-                        GetuserForAttributes(amw);
+                        GetuserForAttributes(DT);
 
                         System.Windows.Forms.Cursor.Current =
                             System.Windows.Forms.Cursors.Default;
@@ -613,9 +617,9 @@ namespace Mail_Analytics
                     this.Dispatcher.Invoke(new Action(() =>
                         {
                             ResetListBoxItems();
-                            anx.Visibility =
+                            lblNoDataFound.Visibility =
                                 Visibility.Visible;
-                            anx.BringIntoView();
+                            lblNoDataFound.BringIntoView();
                         }));
                 }
                 #endregion
@@ -701,14 +705,14 @@ namespace Mail_Analytics
                 Reports = 2;
                 SelectedListBoxItem = "Distribution Groups";
                 owp0eZ = "Cache_Analytics_Groups";
-                loadingCompleted();
+                GenerateReport();
 
                 RefreshAllUsers = true;
-                amy = new BackgroundWorker();
-                amy.DoWork += Worker_DoWork;
-                amy.RunWorkerCompleted +=
+                backgroundworker_getusers = new BackgroundWorker();
+                backgroundworker_getusers.DoWork += Worker_DoWork;
+                backgroundworker_getusers.RunWorkerCompleted +=
                      Worker_RunWorkerCompleted;
-                amy.RunWorkerAsync();
+                backgroundworker_getusers.RunWorkerAsync();
             }
             catch (Exception ex)
             {
@@ -728,13 +732,13 @@ namespace Mail_Analytics
                 // Public folders hide and uncheck the anw option before loading.
                 anw.IsChecked = false;
                 anw.Visibility = Visibility.Collapsed;
-                loadingCompleted();
+                GenerateReport();
 
-                amy = new BackgroundWorker();
-                amy.DoWork += Worker_DoWork;
-                amy.RunWorkerCompleted +=
+                backgroundworker_getusers = new BackgroundWorker();
+                backgroundworker_getusers.DoWork += Worker_DoWork;
+                backgroundworker_getusers.RunWorkerCompleted +=
                      Worker_RunWorkerCompleted;
-                amy.RunWorkerAsync();
+                backgroundworker_getusers.RunWorkerAsync();
             }
             catch (Exception ex)
             {
@@ -767,7 +771,7 @@ namespace Mail_Analytics
                 // not consumed in this method.
                 object connectionObj =
                     dataBaseSettings.GetSqlServerSettingsFromXML(
-                    xmlPath, out authentication, out server, out user, out password, out mailCachingDays, Valuestore.TenantName);
+                    xmlPath, ref authentication, ref server, ref user, ref password, ref mailCachingDays, Valuestore.TenantName);
 
                 #endregion
 
@@ -834,7 +838,7 @@ namespace Mail_Analytics
                 // result leaves no stale items from the previous view.
                 this.Dispatcher.Invoke(new Action(() =>
                 {
-                    this.FptNH.ItemsSource = null;
+                    this.lvwSelectedUsers.ItemsSource = null;
                     UserCollection.Clear();
                 }));
 
@@ -862,13 +866,14 @@ namespace Mail_Analytics
                             lstSelectedMailbox.Add(emailAddress);
                             Listviewcollection.Add(new ListviewCol()
                             {
-                                lstItem = false,
-                                lstName = row[0].ToString(),
-                                lstEmailAddr = emailAddress,
-                                lstColor = "No"
+                                Tag = emailAddress,
+                                MBItem = false,
+                                MBName = row[0].ToString(),
+                                MBEmailAddress = emailAddress,
+                                MBColor = "No"
                             });
                         }
-                        FptNH.ItemsSource = Listviewcollection;
+                        lvwSelectedUsers.ItemsSource = Listviewcollection;
                     }));
                 }
 
@@ -880,41 +885,41 @@ namespace Mail_Analytics
                 {
                     #region Showing Message Without Alert mails
 
-                    ZGlIo.Visibility = Visibility.Collapsed;
-                    anx.Visibility = Visibility.Collapsed;
+                    lblRowCount.Visibility = Visibility.Collapsed;
+                    lblNoDataFound.Visibility = Visibility.Collapsed;
                     ann.IsEnabled = true;
                     vywucZ.IsEnabled = true;
                     AmSZo.IsEnabled = true;
-                    ZGlIo.Visibility = Visibility.Visible;
+                    lblRowCount.Visibility = Visibility.Visible;
 
                     // Items.Count is read after ItemsSource was replaced above, so it reflects the
                     // new list; with zero items the empty-state panel is shown and selection
                     // controls are disabled.
-                    if (FptNH.Items.Count == 0)
+                    if (lvwSelectedUsers.Items.Count == 0)
                     {
-                        anx.Visibility = Visibility.Visible;
-                        anx.BringIntoView();
-                        ZGlIo.Content = string.Empty;
-                        NmbxF.IsEnabled = false;
+                        lblNoDataFound.Visibility = Visibility.Visible;
+                        lblNoDataFound.BringIntoView();
+                        lblRowCount.Content = string.Empty;
+                        ChkSelectAll.IsEnabled = false;
                         AmSZo.IsEnabled = false;
                     }
                     else
                     {
-                        anx.Visibility = Visibility.Collapsed;
-                        ff2ZC.IsEnabled = true;
-                        NmbxF.IsEnabled = true;
+                        lblNoDataFound.Visibility = Visibility.Collapsed;
+                        generatebutton.IsEnabled = true;
+                        ChkSelectAll.IsEnabled = true;
                         AmSZo.IsEnabled = true;
                     }
 
                     if (Reports == 0)
-                        ZGlIo.Content = string.Format("{0} mailbox(es) found.",
-                            FptNH.Items.Count);
+                        lblRowCount.Content = string.Format("{0} mailbox(es) found.",
+                            lvwSelectedUsers.Items.Count);
                     else if (Reports == 2)
-                        ZGlIo.Content = string.Format("{0} group(s) found.",
-                            FptNH.Items.Count);
+                        lblRowCount.Content = string.Format("{0} group(s) found.",
+                            lvwSelectedUsers.Items.Count);
                     else if (Reports == 4)
-                        ZGlIo.Content = string.Format("{0} public folder(s) found.",
-                            FptNH.Items.Count);
+                        lblRowCount.Content = string.Format("{0} public folder(s) found.",
+                            lvwSelectedUsers.Items.Count);
 
                     #endregion
                 }));

@@ -370,8 +370,8 @@ namespace Mail_Analytics
                 {
                     // This assumes a row is selected. With no selection the container is null and
                     // the lookup fails, and the exception is only logged.
-                    int intCurrentItem = FptNH.SelectedIndex;
-                    var item = (ListViewItem)FptNH.ItemContainerGenerator.ContainerFromIndex(intCurrentItem);
+                    int intCurrentItem = lvwSelectedUsers.SelectedIndex;
+                    var item = (ListViewItem)lvwSelectedUsers.ItemContainerGenerator.ContainerFromIndex(intCurrentItem);
                     // The check box is found by its template name "chkGridBox", so renaming it in
                     // the row template breaks the Space toggle.
                     var chkBox = this.FindVisualChild<CheckBox>(item, "chkGridBox");
@@ -426,12 +426,12 @@ namespace Mail_Analytics
             {
                 // The list is cleared and the action buttons disabled before the reload. They stay
                 // off until the background worker finishes.
-                ShowMailboxUser_Click();
+                loadingInitial();
 
-                amw.Rows.Clear();
+                DT.Rows.Clear();
 
                 vywucZ.IsEnabled = false;
-                ff2ZC.IsEnabled = false;
+                generatebutton.IsEnabled = false;
                 ann.IsEnabled = false;
 
                 // Reports and the cache name are picked from the list type, and that cache is
@@ -456,10 +456,10 @@ namespace Mail_Analytics
 
                 // A new worker is made on each refresh, so a click during a running load starts a
                 // second load.
-                amy = new BackgroundWorker();
-                amy.DoWork += Worker_DoWork;
-                amy.RunWorkerCompleted += Worker_RunWorkerCompleted;
-                amy.RunWorkerAsync();
+                backgroundworker_getusers = new BackgroundWorker();
+                backgroundworker_getusers.DoWork += Worker_DoWork;
+                backgroundworker_getusers.RunWorkerCompleted += Worker_RunWorkerCompleted;
+                backgroundworker_getusers.RunWorkerAsync();
             }
             catch (Exception ex)
             {
@@ -702,7 +702,7 @@ namespace Mail_Analytics
             {
                 // The step counter goes down before the panels are reset, so ClearWizardBox sees
                 // the earlier step.
-                VzurA = VzurA - 1;
+                iCurrentIndex = iCurrentIndex - 1;
 
                 try
                 {
@@ -712,12 +712,12 @@ namespace Mail_Analytics
                     ank.Visibility = Visibility.Visible;
                     arh.Visibility = Visibility.Visible;
                     XaqKdZ.Visibility = Visibility.Collapsed;
-                    AbDta.IsEnabled = false;
-                    ZGlIo.Visibility = Visibility.Visible;
+                    backbutton.IsEnabled = false;
+                    lblRowCount.Visibility = Visibility.Visible;
 
                     try
                     {
-                        ((ff2ZC.Content as StackPanel).Children[0] as AccessText).Text = "_Next";
+                        ((generatebutton.Content as StackPanel).Children[0] as AccessText).Text = "_Next";
                     }
                     catch (Exception ex)
                     {

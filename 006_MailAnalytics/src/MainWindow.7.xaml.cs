@@ -234,15 +234,15 @@ namespace Mail_Analytics
                 #region Have to convert time to DateTime format.
 
 
-                var fromdate = dtpFromDate.SelectedDate;
+                var fromdate = dtpFrom.SelectedDate;
                 // SelectedDate is nullable. With no date selected, the parse fails and only the
                 // outer catch logs it, so nothing below runs.
                 DateTime tfromdate = DateTime.Parse(fromdate.ToString());
-                var todate = dtpToDate.SelectedDate;
+                var todate = dtpTo.SelectedDate;
                 DateTime ttodate = DateTime.Parse(todate.ToString());
                 // Each add has its own try so that one failure does not stop the remaining dates
                 // from being added.
-                foreach (var item in tHolidayDates.ToList())
+                foreach (var item in dtrange.ToList())
                 {
                     try
                     {
@@ -472,13 +472,13 @@ namespace Mail_Analytics
                     // The start is cleared before being set again, so that no earlier limit is
                     // left in place.
                     dtSelectOtherHolidays.DisplayDateStart = null;
-                    var dtFromDate = dtpFromDate.SelectedDate;
+                    var dtFromDate = dtpFrom.SelectedDate;
                     DateTime dtFrom = DateTime.Parse(dtFromDate.ToString());
                     dtSelectOtherHolidays.DisplayDateStart = new DateTime(dtFrom.Year, dtFrom.Month, dtFrom.Day);
                 }
                 if (cmbDateRange.SelectedIndex == 9)
                 {
-                    var dtF = dtpFromDate.SelectedDate;
+                    var dtF = dtpFrom.SelectedDate;
                     DateTime dtTo = DateTime.Parse(dtF.ToString());
                     // For index 9, the From date becomes the latest selectable holiday and there
                     // is no lower limit.
@@ -487,7 +487,7 @@ namespace Mail_Analytics
                 }
                 if(cmbDateRange.SelectedIndex == 8)
                 {
-                    var dtFD = dtpFromDate.SelectedDate;
+                    var dtFD = dtpFrom.SelectedDate;
                     DateTime dtF = DateTime.Parse(dtFD.ToString());
                     // For index 8, the From date becomes the earliest selectable holiday and there
                     // is no upper limit.
@@ -513,7 +513,7 @@ namespace Mail_Analytics
                 if (cmbDateRange.SelectedIndex == 10)
                 {
                     dtSelectOtherHolidays.DisplayDateEnd = null;
-                    var dtToDate = dtpToDate.SelectedDate;
+                    var dtToDate = dtpTo.SelectedDate;
                     DateTime dtTo = DateTime.Parse(dtToDate.ToString());
                     dtSelectOtherHolidays.DisplayDateEnd = new DateTime(dtTo.Year, dtTo.Month, dtTo.Day);
                 }

@@ -24,7 +24,7 @@ namespace Mail_Analytics
     {
         /// <summary>
         /// Builds the license-per-user table and writes it to the cache table in whichever database
-        /// dbConnection points at. Each user gets one row per assigned service plan, or one
+        /// _connectionstring points at. Each user gets one row per assigned service plan, or one
         /// unlicensed row if they have no plans. The fetch from Graph runs only while
         /// dtGetAttribute is empty. Otherwise no rows are built, and only StartDate and the
         /// processing-date label are refreshed.
@@ -73,8 +73,8 @@ namespace Mail_Analytics
                 {
                     Dispatcher.Invoke(new Action(() =>
                     {
-                        pbx.Visibility = Visibility.Visible; pbx.IsIndeterminate = true; pbxStatusbarSource.Visibility = Visibility.Visible;
-                        pbxStatusbarSource.Content = "Loading user attributes...";
+                        pbStatus.Visibility = Visibility.Visible; pbStatus.IsIndeterminate = true; lblStatus.Visibility = Visibility.Visible;
+                        lblStatus.Content = "Loading user attributes...";
                     }));
 
                     // The destination table is set here only on the fetch path. The storage
@@ -256,7 +256,7 @@ namespace Mail_Analytics
                                                     data["Last Logon"] = DateTime.Now;
                                                     // Rows are tagged with the session number after the
                                                     // current one.
-                                                    data["Session Index"] = sessionIndex + 1;
+                                                    data["Session Index"] = SessionIndex + 1;
                                                     data["Current Date"] = dt;
                                                     data["Context Login"] = "";
                                                     dtLicenseUsers.Rows.Add(data);
@@ -282,7 +282,7 @@ namespace Mail_Analytics
                                 data["Service Type"] = "";
                                 data["Service Name"] = "";
                                 data["Service Status"] = "";
-                                data["Session Index"] = sessionIndex + 1;
+                                data["Session Index"] = SessionIndex + 1;
                                 data["Current Date"] = dt;
                                 dtLicenseUsers.Rows.Add(data);
 
@@ -296,9 +296,9 @@ namespace Mail_Analytics
                     // The provider is chosen from the connection's type name as returned by
                     // ToString. Anything that is neither SQL Server nor OleDb is treated as
                     // SQLite.
-                    if (dbConnection.ToString().ToLower().Contains("sqlconnection"))
+                    if (_connectionstring.ToString().ToLower().Contains("sqlconnection"))
                     {
-                        SqlConnection con = (SqlConnection)dbConnection;
+                        SqlConnection con = (SqlConnection)_connectionstring;
                         try
                         {
                             // Open throws if the connection is already open. That exception is
@@ -330,9 +330,9 @@ namespace Mail_Analytics
                         // later call skips the Graph fetch.
                         dtGetAttribute = GetRecordsFromSQL(String.Format("[dbo].[{0}]", TblAdName), con, "");
                     }
-                    else if (dbConnection.ToString().ToLower().Contains("oledbconnection"))
+                    else if (_connectionstring.ToString().ToLower().Contains("oledbconnection"))
                     {
-                        OleDbConnection con = (OleDbConnection)dbConnection;
+                        OleDbConnection con = (OleDbConnection)_connectionstring;
                         try
                         {
                             con.Open();
@@ -409,7 +409,7 @@ namespace Mail_Analytics
                     }
                     else
                     {
-                        SQLiteConnection con = (SQLiteConnection)dbConnection;
+                        SQLiteConnection con = (SQLiteConnection)_connectionstring;
                         try
                         {
                             con.Open();
@@ -482,12 +482,12 @@ namespace Mail_Analytics
                     // Both branches record the run time, so the label shows the processing date
                     // even when no rows were written.
                     StartDate = dt;
-                    Dispatcher.Invoke(new Action(() => { lblProcessingDate.Content = StartDate.ToString(); }));
+                    Dispatcher.Invoke(new Action(() => { lblLastUpdatedTime.Content = StartDate.ToString(); }));
                 }
                 else
                 {
                     StartDate = dt;
-                    Dispatcher.Invoke(new Action(() => { lblProcessingDate.Content = StartDate.ToString(); }));
+                    Dispatcher.Invoke(new Action(() => { lblLastUpdatedTime.Content = StartDate.ToString(); }));
                 }
             }
             catch (Exception err) { ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateUserAttributeData()", err.Message); }

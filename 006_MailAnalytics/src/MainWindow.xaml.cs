@@ -1,3 +1,5 @@
+using UserAttributeMain = IxneVio.UserAttributeMain;
+using ListviewCol = IxneVio.ListviewCol;
 using Microsoft.SqlServer.Server;
 using System;
 using System.Collections.Generic;

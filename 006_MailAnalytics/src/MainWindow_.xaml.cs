@@ -1,3 +1,5 @@
+using UserAttributeMain = IxneVio.UserAttributeMain;
+using ListviewCol = IxneVio.ListviewCol;
 using Mail_Analytics;
 using MailboxPermission;
 using MailSuite.Support.Utility.WPF_UserControl.DateControl;
@@ -47,7 +49,7 @@ namespace Mail_Analytics
                 userInfo.ServiceInformation = new List<ServiceDetails>();
                 // The shared list is emptied first, so that rows from an earlier search do not
                 // join this one.
-                ane.Clear();
+                UsersCollection.Clear();
 
                 foreach (DataRow Item in dtUser.Rows)
                 {
@@ -82,7 +84,7 @@ namespace Mail_Analytics
                         userInfo.CreatedDate = Convert.ToDateTime(Item[20]);
                         userInfo.LastPasswordChange = Convert.ToDateTime(Item[21]);
                         userInfo.LastLogonTime = Convert.ToDateTime(Item[22]);
-                        ane.Add(userInfo);
+                        UsersCollection.Add(userInfo);
                     }
                     catch (Exception ex)
                     {
@@ -91,11 +93,11 @@ namespace Mail_Analytics
                 }
 
                 // check if user found or not
-                if (ane.Count > 0)
+                if (UsersCollection.Count > 0)
                 {
                     // When no row could be read, the filter is not run and the list view is not
                     // touched.
-                    GetAdvancedUserAttributes(ane);
+                    GetAdvancedUserAttributes(UsersCollection);
                 }
             }
             catch (Exception ex)
@@ -123,9 +125,8 @@ namespace Mail_Analytics
                         // counts as a position, and the next condition is combined rather than
                         // used as the seed.
                         mappingcount++;
-                        // This instance only carries the date bounds for the current condition. It
-                        // is never added to any list.
-                        UsersInformation user = new UsersInformation();
+                        // The date bounds of the current condition.
+                        DateTime startDate = DateTime.MinValue, endDate = DateTime.MinValue, startDatePassword = DateTime.MinValue, endDatePassword = DateTime.MinValue, LastlogonstartDate = DateTime.MinValue, LastlogonendDate = DateTime.MinValue;
                         // A property name with no matching case leaves userInformationAttributes
                         // holding the previous condition's matches, or an empty list for the first
                         // condition.
@@ -306,40 +307,40 @@ namespace Mail_Analytics
 
                                     // Range ends are parsed with the invariant culture, while a
                                     // single date below uses the current culture.
-                                    user.startDate = DateTime.Parse(values[0], CultureInfo.InvariantCulture);
+                                    startDate = DateTime.Parse(values[0], CultureInfo.InvariantCulture);
                                     // The end is moved to 23:59:59 so that the whole end day is
                                     // included. For example, an end at 00:00:00 becomes 23:59:59
                                     // of the same day.
-                                    user.endDate = DateTime.Parse(values[1], CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
+                                    endDate = DateTime.Parse(values[1], CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
                                 }
                                 else
                                 {
-                                    user.startDate = Convert.ToDateTime(formateddate, CultureInfo.CurrentCulture);
-                                    user.endDate = Convert.ToDateTime(formateddate, CultureInfo.CurrentCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
+                                    startDate = Convert.ToDateTime(formateddate, CultureInfo.CurrentCulture);
+                                    endDate = Convert.ToDateTime(formateddate, CultureInfo.CurrentCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
                                 }
 
                                 // Conditions are matched by exact, case-sensitive text against the
                                 // picker's wording.
                                 if (searchAtt.condition == "is")
                                 {
-                                    userInformationAttributes = userInformation.Cast<UsersInformation>().Where(s => s.CreatedDate >= user.startDate && s.CreatedDate <= user.endDate).ToList();
+                                    userInformationAttributes = userInformation.Cast<UsersInformation>().Where(s => s.CreatedDate >= startDate && s.CreatedDate <= endDate).ToList();
                                 }
                                 else if (searchAtt.condition == "On or after")
                                 {
-                                    userInformationAttributes = userInformation.Cast<UsersInformation>().Where(s => s.CreatedDate >= user.startDate).ToList();
+                                    userInformationAttributes = userInformation.Cast<UsersInformation>().Where(s => s.CreatedDate >= startDate).ToList();
                                 }
                                 else if (searchAtt.condition == "On or before")
                                 {
                                     // "On or before" compares with the end of day, so the whole
                                     // chosen day is included.
-                                    userInformationAttributes = userInformation.Cast<UsersInformation>().Where(s => s.CreatedDate <= user.endDate).ToList();
+                                    userInformationAttributes = userInformation.Cast<UsersInformation>().Where(s => s.CreatedDate <= endDate).ToList();
                                 }
                                 else
                                 {
                                     // Any other condition compares with the start of the day, so
                                     // it keeps users created before that day or exactly at
                                     // midnight.
-                                    userInformationAttributes = userInformation.Cast<UsersInformation>().Where(s => s.CreatedDate <= user.startDate).ToList();
+                                    userInformationAttributes = userInformation.Cast<UsersInformation>().Where(s => s.CreatedDate <= startDate).ToList();
                                 }
 
                                 break;
@@ -353,34 +354,34 @@ namespace Mail_Analytics
                                 {
                                     string[] values = formatedpassworddate.Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
 
-                                    user.startDatePassword = DateTime.Parse(values[0], CultureInfo.InvariantCulture);
-                                    user.endDatePassword = DateTime.Parse(values[1], CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
+                                    startDatePassword = DateTime.Parse(values[0], CultureInfo.InvariantCulture);
+                                    endDatePassword = DateTime.Parse(values[1], CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
                                 }
                                 else
                                 {
-                                    user.startDatePassword = Convert.ToDateTime(formatedpassworddate, CultureInfo.CurrentCulture);
-                                    user.endDatePassword = Convert.ToDateTime(formatedpassworddate, CultureInfo.CurrentCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
+                                    startDatePassword = Convert.ToDateTime(formatedpassworddate, CultureInfo.CurrentCulture);
+                                    endDatePassword = Convert.ToDateTime(formatedpassworddate, CultureInfo.CurrentCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
                                 }
 
                                 // The condition strings here are lowercase, and an exact
                                 // comparison is made.
                                 if (searchAtt.condition == "is")
                                 {
-                                    userInformationAttributes = userInformation.Cast<UsersInformation>().Where(s => s.LastPasswordChange >= user.startDatePassword && s.LastPasswordChange <= user.endDatePassword).ToList();
+                                    userInformationAttributes = userInformation.Cast<UsersInformation>().Where(s => s.LastPasswordChange >= startDatePassword && s.LastPasswordChange <= endDatePassword).ToList();
                                 }
                                 else if (searchAtt.condition == "on or after")
                                 {
-                                    userInformationAttributes = userInformation.Cast<UsersInformation>().Where(s => s.LastPasswordChange >= user.startDatePassword).ToList();
+                                    userInformationAttributes = userInformation.Cast<UsersInformation>().Where(s => s.LastPasswordChange >= startDatePassword).ToList();
                                 }
                                 else if (searchAtt.condition == "on or before")
                                 {
-                                    userInformationAttributes = userInformation.Cast<UsersInformation>().Where(s => s.LastPasswordChange <= user.endDatePassword).ToList();
+                                    userInformationAttributes = userInformation.Cast<UsersInformation>().Where(s => s.LastPasswordChange <= endDatePassword).ToList();
                                 }
                                 else
                                 {
                                     // The fallback compares with the start of the day, as for
                                     // Created Date.
-                                    userInformationAttributes = userInformation.Cast<UsersInformation>().Where(s => s.LastPasswordChange <= user.startDatePassword).ToList();
+                                    userInformationAttributes = userInformation.Cast<UsersInformation>().Where(s => s.LastPasswordChange <= startDatePassword).ToList();
                                 }
 
                                 break;
@@ -394,32 +395,32 @@ namespace Mail_Analytics
                                 {
                                     string[] values = formatedlastlogondate.Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
 
-                                    user.LastlogonstartDate = DateTime.Parse(values[0], CultureInfo.InvariantCulture);
-                                    user.LastlogonendDate = DateTime.Parse(values[1], CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
+                                    LastlogonstartDate = DateTime.Parse(values[0], CultureInfo.InvariantCulture);
+                                    LastlogonendDate = DateTime.Parse(values[1], CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
                                 }
                                 else
                                 {
-                                    user.LastlogonstartDate = Convert.ToDateTime(formatedlastlogondate, CultureInfo.CurrentCulture);
-                                    user.LastlogonendDate = Convert.ToDateTime(formatedlastlogondate, CultureInfo.CurrentCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
+                                    LastlogonstartDate = Convert.ToDateTime(formatedlastlogondate, CultureInfo.CurrentCulture);
+                                    LastlogonendDate = Convert.ToDateTime(formatedlastlogondate, CultureInfo.CurrentCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
                                 }
 
                                 if (searchAtt.condition == "is")
                                 {
-                                    userInformationAttributes = userInformation.Cast<UsersInformation>().Where(s => s.LastLogonTime >= user.LastlogonstartDate && s.LastLogonTime <= user.LastlogonendDate).ToList();
+                                    userInformationAttributes = userInformation.Cast<UsersInformation>().Where(s => s.LastLogonTime >= LastlogonstartDate && s.LastLogonTime <= LastlogonendDate).ToList();
                                 }
                                 else if (searchAtt.condition == "on or after")
                                 {
-                                    userInformationAttributes = userInformation.Cast<UsersInformation>().Where(s => s.LastLogonTime >= user.LastlogonstartDate).ToList();
+                                    userInformationAttributes = userInformation.Cast<UsersInformation>().Where(s => s.LastLogonTime >= LastlogonstartDate).ToList();
                                 }
                                 else if (searchAtt.condition == "on or before")
                                 {
-                                    userInformationAttributes = userInformation.Cast<UsersInformation>().Where(s => s.LastLogonTime <= user.LastlogonendDate).ToList();
+                                    userInformationAttributes = userInformation.Cast<UsersInformation>().Where(s => s.LastLogonTime <= LastlogonendDate).ToList();
                                 }
                                 else
                                 {
                                     // The fallback compares with the start of the day, as for
                                     // Created Date.
-                                    userInformationAttributes = userInformation.Cast<UsersInformation>().Where(s => s.LastLogonTime <= user.LastlogonstartDate).ToList();
+                                    userInformationAttributes = userInformation.Cast<UsersInformation>().Where(s => s.LastLogonTime <= LastlogonstartDate).ToList();
                                 }
 
                                 break;
@@ -478,7 +479,7 @@ namespace Mail_Analytics
         {
             try
             {
-                // An empty result shows the anx element instead of filling the list.
+                // An empty result shows the lblNoDataFound element instead of filling the list.
                 if (userInfo.Count > 0)
                 {
                     List<ListviewCol> Listviewcollection = new List<ListviewCol>();
@@ -491,20 +492,21 @@ namespace Mail_Analytics
                             // e-mail and distinguished name are shown.
                             ListviewCol lstviewInfo = new ListviewCol
                             {
-                                lstItem = false,
-                                DisplayName = dataRow.DisplayName.ToString(),
-                                EmailAddr = dataRow.EmailAddress.ToString(),
-                                lstDistName = dataRow.DistingName.ToString(),
-                                lstAlias = "",
-                                lstIdentity = "",
-                                lstAccountType = "",
-                                lstColor = "No"
+                                Tag = dataRow.EmailAddress.ToString(),
+                                MBItem = false,
+                                MBName = dataRow.DisplayName.ToString(),
+                                MBEmailAddress = dataRow.EmailAddress.ToString(),
+                                MBDistingName = dataRow.DistingName.ToString(),
+                                MBAlias = "",
+                                MBIdentity = "",
+                                MBType = "",
+                                MBColor = "No"
                             };
 
                             // Check for duplicate users
-                            if (!users.Contains(lstviewInfo.EmailAddr))
+                            if (!users.Contains(lstviewInfo.MBEmailAddress))
                             {
-                                users.Add(lstviewInfo.EmailAddr);
+                                users.Add(lstviewInfo.MBEmailAddress);
                                 // The add runs through the dispatcher, so it is performed on the
                                 // UI thread.
                                 Dispatcher.Invoke(() =>
@@ -525,7 +527,7 @@ namespace Mail_Analytics
                     {
                         // Gets the total count of user
                         clntcnt = Listviewcollection.Count;
-                        ChkBox.IsChecked = false;
+                        ChkSelectAll.IsChecked = false;
                     });
                 }
                 else
@@ -533,7 +535,7 @@ namespace Mail_Analytics
                     // Visibility is a UI property, so it is set through the dispatcher.
                     this.Dispatcher.Invoke(() =>
                     {
-                        anx.Visibility = Visibility.Visible;
+                        lblNoDataFound.Visibility = Visibility.Visible;
                     });
                 }
             }
