@@ -48,7 +48,7 @@ namespace IxneVio.Deprovision_Users
         public string ForwardingType;
         public bool blnRemoveUserfromRecyclebin = false;
 
-        public bool ScheduleChecked = false;
+        public static bool ScheduleChecked = false;
         public string ScheduleType;
         public string ScheduleStartDate;
         public string ScheduleStartTime;

@@ -491,7 +491,7 @@ namespace IxneVio.Deprovision_Users
 
                 // For a scheduled task, the task is stored only when the credentials dialog
                 // returns OK. Cancel stores nothing, and no runner is started on either path.
-                if (FrmDeprovisionSchedule.ScheduleChecked == true)
+                if (FrmDeprovisionInputSettings.ScheduleChecked == true)
                 {
                     ScheduleTaskCredentials taskCredentials = new ScheduleTaskCredentials();
                     taskCredentials.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
