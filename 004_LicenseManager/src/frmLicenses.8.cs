@@ -259,6 +259,9 @@ namespace LicenseManager
             public string PlanName { get; set; }
 
             public string Action { get; set; }
+
+            // the plan of the licence that the rule changed (LicTaskRunner's licence audit)
+            public string ServiceName { get; set; }
         }
 
         public delegate void UpdateCallback();

@@ -1,3 +1,4 @@
+using MailSuite.Support;
 using ManagerbyRules;
 using Microsoft.Azure.ActiveDirectory.GraphClient;
 using System;

@@ -61,11 +61,11 @@ namespace LicTaskRunner
                             // other IsLicensed value falls into neither branch.
                             if (searchAtt.value.ToString() == "Yes")
                             {
-                                filteredUsers = filteredUsers.Where(O => O.IsLicensed == 1).ToList();
+                                filteredUsers = filteredUsers.Where(O => O.Licensed == "Yes").ToList();
                             }
                             else
                             {
-                                filteredUsers = filteredUsers.Where(O => O.IsLicensed == 0).ToList();
+                                filteredUsers = filteredUsers.Where(O => O.Licensed == "No").ToList();
                             }
                             break;
                         case "Assigned License Name":
@@ -84,9 +84,9 @@ namespace LicTaskRunner
                                     // appears twice here, and PerformActions receives both
                                     // entries.
                                     filteredUsers = (from O in usercol
-                                                     where O.ServicePlanColl.Any(X => splitLicense.Contains(X.LicenseItem))
-                                                     from servicePlan in O.ServicePlanColl
-                                                     where splitLicense.Contains(servicePlan.LicenseItem)
+                                                     where O.ServiceInformation.Any(X => splitLicense.Contains(X.AccountSKUId))
+                                                     from servicePlan in O.ServiceInformation
+                                                     where splitLicense.Contains(servicePlan.AccountSKUId)
                                                      select O).ToList();
                                 }
                                 else
@@ -94,7 +94,7 @@ namespace LicTaskRunner
                                     // This compares the single-valued LicenseItem with an exact,
                                     // case-sensitive string comparison. It works from usercol
                                     // directly, the same list filteredUsers started from.
-                                    filteredUsers = usercol.Where(O =>O.LicenseItem == searchAtt.value.ToString()).ToList();
+                                    filteredUsers = usercol.Where(O => O.ServiceInformation.Any(s => s.AccountSKUId == searchAtt.value.ToString())).ToList();
                                 }
                             }
                             else
@@ -109,16 +109,16 @@ namespace LicTaskRunner
                                     // and B yields nothing. A user with none of the listed items
                                     // is never selected.
                                     filteredUsers = (from O in usercol
-                                                     where O.ServicePlanColl.Any(X => splitLicense.Contains(X.LicenseItem))
-                                                     from servicePlan in O.ServicePlanColl
-                                                     where !splitLicense.Contains(servicePlan.LicenseItem)
+                                                     where O.ServiceInformation.Any(X => splitLicense.Contains(X.AccountSKUId))
+                                                     from servicePlan in O.ServiceInformation
+                                                     where !splitLicense.Contains(servicePlan.AccountSKUId)
                                                      select O).ToList();
                                 }
                                 else
                                 {
                                     // Users whose LicenseItem is null also differ from the value,
                                     // so they are selected here.
-                                    filteredUsers = usercol.Where(O =>O.LicenseItem != searchAtt.value.ToString()).ToList();
+                                    filteredUsers = usercol.Where(O => !O.ServiceInformation.Any(s => s.AccountSKUId == searchAtt.value.ToString())).ToList();
                                 }
                             }
                             break;
@@ -161,11 +161,11 @@ namespace LicTaskRunner
                         case "E-mail Address":
                             if (searchAtt.condition == "is equal to")
                             {
-                                filteredUsers = filteredUsers.Where(O => O.UserPrincipleName == searchAtt.value.ToString()).ToList();
+                                filteredUsers = filteredUsers.Where(O => O.EmailAddress == searchAtt.value.ToString()).ToList();
                             }
                             else
                             {
-                                filteredUsers = filteredUsers.Where(O => O.UserPrincipleName != searchAtt.value.ToString()).ToList();
+                                filteredUsers = filteredUsers.Where(O => O.EmailAddress != searchAtt.value.ToString()).ToList();
                             }
                             break;
                         case "Department":
@@ -181,11 +181,11 @@ namespace LicTaskRunner
                         case "Title":
                             if (searchAtt.condition == "is equal to")
                             {
-                                filteredUsers = filteredUsers.Where(O => O.JobTitle == searchAtt.value.ToString()).ToList();
+                                filteredUsers = filteredUsers.Where(O => O.Title == searchAtt.value.ToString()).ToList();
                             }
                             else
                             {
-                                filteredUsers = filteredUsers.Where(O => O.JobTitle != searchAtt.value.ToString()).ToList();
+                                filteredUsers = filteredUsers.Where(O => O.Title != searchAtt.value.ToString()).ToList();
                             }
                             break;
                         case "Usage Location":
@@ -305,20 +305,20 @@ namespace LicTaskRunner
                                 // 23:59:59.
                                 startLastPassChanged = Convert.ToDateTime(lastPasswordChange, System.Globalization.CultureInfo.CurrentCulture);
                                 endLastPassChanged = Convert.ToDateTime(lastPasswordChange, System.Globalization.CultureInfo.CurrentCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
-                                filteredUsers = filteredUsers.Where(O => Convert.ToDateTime(O.LastPasswordChangedDate, System.Globalization.CultureInfo.CurrentCulture) >= startLastPassChanged && Convert.ToDateTime(O.LastPasswordChangedDate, System.Globalization.CultureInfo.CurrentCulture) <= endLastPassChanged).ToList();
+                                filteredUsers = filteredUsers.Where(O => Convert.ToDateTime(O.LastPasswordChange, System.Globalization.CultureInfo.CurrentCulture) >= startLastPassChanged && Convert.ToDateTime(O.LastPasswordChange, System.Globalization.CultureInfo.CurrentCulture) <= endLastPassChanged).ToList();
                             }
                             else if (searchAtt.condition.ToString().ToLower() == "is on or after")
                             {
                                 lastPasswordChange = GetDateRange(searchAtt.value.ToString());
                                 startLastPassChanged = Convert.ToDateTime(lastPasswordChange, System.Globalization.CultureInfo.CurrentCulture);
-                                filteredUsers = filteredUsers.Where(O => Convert.ToDateTime(O.LastPasswordChangedDate, System.Globalization.CultureInfo.CurrentCulture) >= startLastPassChanged).ToList();
+                                filteredUsers = filteredUsers.Where(O => Convert.ToDateTime(O.LastPasswordChange, System.Globalization.CultureInfo.CurrentCulture) >= startLastPassChanged).ToList();
 
                             }
                             else if (searchAtt.condition.ToString().ToLower() == "is on or before")
                             {
                                 lastPasswordChange = GetDateRange(searchAtt.value.ToString());
                                 startLastPassChanged = Convert.ToDateTime(lastPasswordChange, System.Globalization.CultureInfo.CurrentCulture);
-                                filteredUsers = filteredUsers.Where(O => Convert.ToDateTime(O.LastPasswordChangedDate, System.Globalization.CultureInfo.CurrentCulture) <= startLastPassChanged).ToList();
+                                filteredUsers = filteredUsers.Where(O => Convert.ToDateTime(O.LastPasswordChange, System.Globalization.CultureInfo.CurrentCulture) <= startLastPassChanged).ToList();
                             }
                             else
                             {
@@ -337,7 +337,7 @@ namespace LicTaskRunner
                                     startLastPassChanged = Convert.ToDateTime(createdDateRange, System.Globalization.CultureInfo.CurrentCulture);
                                     endLastPassChanged = Convert.ToDateTime(createdDateRange, System.Globalization.CultureInfo.CurrentCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
                                 }
-                                filteredUsers = filteredUsers.Where(O => Convert.ToDateTime(O.LastPasswordChangedDate, System.Globalization.CultureInfo.CurrentCulture) >= startLastPassChanged && Convert.ToDateTime(O.LastPasswordChangedDate, System.Globalization.CultureInfo.CurrentCulture) <= endLastPassChanged).ToList();
+                                filteredUsers = filteredUsers.Where(O => Convert.ToDateTime(O.LastPasswordChange, System.Globalization.CultureInfo.CurrentCulture) >= startLastPassChanged && Convert.ToDateTime(O.LastPasswordChange, System.Globalization.CultureInfo.CurrentCulture) <= endLastPassChanged).ToList();
 
                             }
                             break;
@@ -386,7 +386,7 @@ namespace LicTaskRunner
                                 // This matches by exact, case-sensitive UserPrincipleName. Every
                                 // user with that name is appended, so duplicate names give
                                 // duplicate entries.
-                                var customColl = usercol.Where(O => O.UserPrincipleName == customInfo.UserPrincipleName).ToArray();
+                                var customColl = usercol.Where(O => O.EmailAddress == customInfo.SmtpAddress).ToArray();
                                 filteredUsers.AddRange(customColl);
                             }
                             break;
@@ -401,7 +401,7 @@ namespace LicTaskRunner
                             }
                             foreach (var customInfo in selectedCustomAttColl.ToList())
                             {
-                                var customColl = usercol.Where(O => O.UserPrincipleName == customInfo.UserPrincipleName).ToArray();
+                                var customColl = usercol.Where(O => O.EmailAddress == customInfo.SmtpAddress).ToArray();
                                 filteredUsers.AddRange(customColl);
                             }
                             break;
@@ -416,7 +416,7 @@ namespace LicTaskRunner
                             }
                             foreach (var customInfo in selectedCustomAttColl.ToList())
                             {
-                                var customColl = usercol.Where(O => O.UserPrincipleName == customInfo.UserPrincipleName).ToArray();
+                                var customColl = usercol.Where(O => O.EmailAddress == customInfo.SmtpAddress).ToArray();
                                 filteredUsers.AddRange(customColl);
                             }
                             break;
@@ -431,7 +431,7 @@ namespace LicTaskRunner
                             }
                             foreach (var customInfo in selectedCustomAttColl.ToList())
                             {
-                                var customColl = usercol.Where(O => O.UserPrincipleName == customInfo.UserPrincipleName).ToArray();
+                                var customColl = usercol.Where(O => O.EmailAddress == customInfo.SmtpAddress).ToArray();
                                 filteredUsers.AddRange(customColl);
                             }
                             break;
@@ -446,7 +446,7 @@ namespace LicTaskRunner
                             }
                             foreach (var customInfo in selectedCustomAttColl.ToList())
                             {
-                                var customColl = usercol.Where(O => O.UserPrincipleName == customInfo.UserPrincipleName).ToArray();
+                                var customColl = usercol.Where(O => O.EmailAddress == customInfo.SmtpAddress).ToArray();
                                 filteredUsers.AddRange(customColl);
                             }
                             break;
@@ -461,7 +461,7 @@ namespace LicTaskRunner
                             }
                             foreach (var customInfo in selectedCustomAttColl.ToList())
                             {
-                                var customColl = usercol.Where(O => O.UserPrincipleName == customInfo.UserPrincipleName).ToArray();
+                                var customColl = usercol.Where(O => O.EmailAddress == customInfo.SmtpAddress).ToArray();
                                 filteredUsers.AddRange(customColl);
                             }
                             break;
@@ -476,7 +476,7 @@ namespace LicTaskRunner
                             }
                             foreach (var customInfo in selectedCustomAttColl.ToList())
                             {
-                                var customColl = usercol.Where(O => O.UserPrincipleName == customInfo.UserPrincipleName).ToArray();
+                                var customColl = usercol.Where(O => O.EmailAddress == customInfo.SmtpAddress).ToArray();
                                 filteredUsers.AddRange(customColl);
                             }
                             break;
@@ -491,7 +491,7 @@ namespace LicTaskRunner
                             }
                             foreach (var customInfo in selectedCustomAttColl.ToList())
                             {
-                                var customColl = usercol.Where(O => O.UserPrincipleName == customInfo.UserPrincipleName).ToArray();
+                                var customColl = usercol.Where(O => O.EmailAddress == customInfo.SmtpAddress).ToArray();
                                 filteredUsers.AddRange(customColl);
                             }
                             break;
@@ -506,7 +506,7 @@ namespace LicTaskRunner
                             }
                             foreach (var customInfo in selectedCustomAttColl.ToList())
                             {
-                                var customColl = usercol.Where(O => O.UserPrincipleName == customInfo.UserPrincipleName).ToArray();
+                                var customColl = usercol.Where(O => O.EmailAddress == customInfo.SmtpAddress).ToArray();
                                 filteredUsers.AddRange(customColl);
                             }
                             break;
@@ -521,7 +521,7 @@ namespace LicTaskRunner
                             }
                             foreach (var customInfo in selectedCustomAttColl.ToList())
                             {
-                                var customColl = usercol.Where(O => O.UserPrincipleName == customInfo.UserPrincipleName).ToArray();
+                                var customColl = usercol.Where(O => O.EmailAddress == customInfo.SmtpAddress).ToArray();
                                 filteredUsers.AddRange(customColl);
                             }
                             break;
@@ -536,7 +536,7 @@ namespace LicTaskRunner
                             }
                             foreach (var customInfo in selectedCustomAttColl.ToList())
                             {
-                                var customColl = usercol.Where(O => O.UserPrincipleName == customInfo.UserPrincipleName).ToArray();
+                                var customColl = usercol.Where(O => O.EmailAddress == customInfo.SmtpAddress).ToArray();
                                 filteredUsers.AddRange(customColl);
                             }
                             break;
@@ -551,7 +551,7 @@ namespace LicTaskRunner
                             }
                             foreach (var customInfo in selectedCustomAttColl.ToList())
                             {
-                                var customColl = usercol.Where(O => O.UserPrincipleName == customInfo.UserPrincipleName).ToArray();
+                                var customColl = usercol.Where(O => O.EmailAddress == customInfo.SmtpAddress).ToArray();
                                 filteredUsers.AddRange(customColl);
                             }
                             break;
@@ -566,7 +566,7 @@ namespace LicTaskRunner
                             }
                             foreach (var customInfo in selectedCustomAttColl.ToList())
                             {
-                                var customColl = usercol.Where(O => O.UserPrincipleName == customInfo.UserPrincipleName).ToArray();
+                                var customColl = usercol.Where(O => O.EmailAddress == customInfo.SmtpAddress).ToArray();
                                 filteredUsers.AddRange(customColl);
                             }
                             break;
@@ -581,7 +581,7 @@ namespace LicTaskRunner
                             }
                             foreach (var customInfo in selectedCustomAttColl.ToList())
                             {
-                                var customColl = usercol.Where(O => O.UserPrincipleName == customInfo.UserPrincipleName).ToArray();
+                                var customColl = usercol.Where(O => O.EmailAddress == customInfo.SmtpAddress).ToArray();
                                 filteredUsers.AddRange(customColl);
                             }
                             break;
@@ -596,7 +596,7 @@ namespace LicTaskRunner
                             }
                             foreach (var customInfo in selectedCustomAttColl.ToList())
                             {
-                                var customColl = usercol.Where(O => O.UserPrincipleName == customInfo.UserPrincipleName).ToArray();
+                                var customColl = usercol.Where(O => O.EmailAddress == customInfo.SmtpAddress).ToArray();
                                 filteredUsers.AddRange(customColl);
                             }
                             break;

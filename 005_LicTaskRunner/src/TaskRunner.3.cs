@@ -80,11 +80,11 @@ namespace LicTaskRunner
                             case "Is Licensed":
                                 if (searchAtt.value.ToString() == "Yes")
                                 {
-                                    dataCol = listUsers.Cast<UsersInformation>().Where(t => t.IsLicensed).ToList();
+                                    dataCol = listUsers.Cast<UsersInformation>().Where(t => t.Licensed == "Yes").ToList();
                                 }
                                 else
                                 {
-                                    dataCol = listUsers.Cast<UsersInformation>().Where(t => !t.IsLicensed).ToList();
+                                    dataCol = listUsers.Cast<UsersInformation>().Where(t => t.Licensed != "Yes").ToList();
                                 }
                                 break;
                             case "Assigned License Name":
@@ -107,11 +107,11 @@ namespace LicTaskRunner
                                         // are never selected by a hyphenated value. A user is
                                         // emitted once for each licence that matches, so one user
                                         // can appear several times in dataCol.
-                                        dataCol = listUsers.Cast<UsersInformation>().Where(a => a.multilicenses.Any(l => l.ServiceInfo.Contains('-'))).SelectMany(a => a.multilicenses, (dtcol, lname) => new
+                                        dataCol = listUsers.Cast<UsersInformation>().Where(a => a.ServiceInformation.Any(l => l.AccountSKUId.Contains('-'))).SelectMany(a => a.ServiceInformation, (dtcol, lname) => new
                                         {
                                             dtcol,
                                             lname
-                                        }).Where(t => t.lname.ServiceInfo.ToString().ToLower().Contains('-') && t.lname.ServiceInfo.Split(new[]
+                                        }).Where(t => t.lname.AccountSKUId.ToString().ToLower().Contains('-') && t.lname.AccountSKUId.Split(new[]
                                         {
                                         '-'
                                     }, StringSplitOptions.RemoveEmptyEntries).SequenceEqual(splitLicense, StringComparer.InvariantCultureIgnoreCase)).Select(t => t.dtcol).ToList();
@@ -121,7 +121,7 @@ namespace LicTaskRunner
                                         // A value without a hyphen is compared whole and
                                         // case-insensitively against each licence. A user is
                                         // selected once if any licence matches.
-                                        dataCol = listUsers.Cast<UsersInformation>().Where(t => t.multilicenses.Any(l => string.Equals(l.ServiceInfo, searchAtt.value, StringComparison.InvariantCultureIgnoreCase))).ToList();
+                                        dataCol = listUsers.Cast<UsersInformation>().Where(t => t.ServiceInformation.Any(l => string.Equals(l.AccountSKUId, searchAtt.value, StringComparison.InvariantCultureIgnoreCase))).ToList();
                                     }
                                 }
                                 else
@@ -136,11 +136,11 @@ namespace LicTaskRunner
                                         {
                                         '-'
                                     }, StringSplitOptions.RemoveEmptyEntries);
-                                        dataCol = listUsers.Cast<UsersInformation>().Where(a => a.multilicenses.Any(l => l.ServiceInfo.Contains('-'))).SelectMany(a => a.multilicenses, (dtcol, lname) => new
+                                        dataCol = listUsers.Cast<UsersInformation>().Where(a => a.ServiceInformation.Any(l => l.AccountSKUId.Contains('-'))).SelectMany(a => a.ServiceInformation, (dtcol, lname) => new
                                         {
                                             dtcol,
                                             lname
-                                        }).Where(t => t.lname.ServiceInfo.ToString().ToLower().Contains('-') && !t.lname.ServiceInfo.Split(new[]
+                                        }).Where(t => t.lname.AccountSKUId.ToString().ToLower().Contains('-') && !t.lname.AccountSKUId.Split(new[]
                                         {
                                         '-'
                                     }, StringSplitOptions.RemoveEmptyEntries).SequenceEqual(splitLicense, StringComparer.InvariantCultureIgnoreCase)).Select(t => t.dtcol).ToList();
@@ -149,7 +149,7 @@ namespace LicTaskRunner
                                     {
                                         // Selects users with no licence equal to the value,
                                         // including users with no licences at all.
-                                        dataCol = listUsers.Cast<UsersInformation>().Where(t => !t.multilicenses.Any(l => string.Equals(l.ServiceInfo, searchAtt.value, StringComparison.InvariantCultureIgnoreCase))).ToList();
+                                        dataCol = listUsers.Cast<UsersInformation>().Where(t => !t.ServiceInformation.Any(l => string.Equals(l.AccountSKUId, searchAtt.value, StringComparison.InvariantCultureIgnoreCase))).ToList();
                                     }
                                 }
                                 break;
@@ -190,11 +190,11 @@ namespace LicTaskRunner
                             case "E-mail Address":
                                 if (searchAtt.condition == "is equal to")
                                 {
-                                    dataCol = listUsers.Cast<UsersInformation>().Where(t => string.Equals(t.Email, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                                    dataCol = listUsers.Cast<UsersInformation>().Where(t => string.Equals(t.EmailAddress, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
                                 }
                                 else
                                 {
-                                    dataCol = listUsers.Cast<UsersInformation>().Where(t => !string.Equals(t.Email, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                                    dataCol = listUsers.Cast<UsersInformation>().Where(t => !string.Equals(t.EmailAddress, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
                                 }
                                 break;
                             case "Department":
@@ -388,11 +388,11 @@ namespace LicTaskRunner
                             case "Custom Attribute 1":
                                 if (searchAtt.condition == "is equal to")
                                 {
-                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => string.Equals(c.CustomAttribute1, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => string.Equals(c.CustomAttributes1, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
                                 }
                                 else
                                 {
-                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => !string.Equals(c.CustomAttribute1, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => !string.Equals(c.CustomAttributes1, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
                                 }
 
                                 // One lookup per matching record. If several records share an
@@ -400,228 +400,228 @@ namespace LicTaskRunner
                                 // times. Records whose e-mail matches no user add nothing.
                                 foreach (var customInfo in customData.ToList())
                                 {
-                                    var dataset = listUsers.Cast<UsersInformation>().Where(t => string.Equals(t.Email, customInfo.Email, StringComparison.InvariantCultureIgnoreCase));
+                                    var dataset = listUsers.Cast<UsersInformation>().Where(t => string.Equals(t.EmailAddress, customInfo.SmtpAddress, StringComparison.InvariantCultureIgnoreCase));
                                     dataCol.AddRange(dataset.ToArray());
                                 }
                                 break;
                             case "Custom Attribute 2":
                                 if (searchAtt.condition == "is equal to")
                                 {
-                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => string.Equals(c.CustomAttribute2, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => string.Equals(c.CustomAttributes2, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
                                 }
                                 else
                                 {
-                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => !string.Equals(c.CustomAttribute2, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => !string.Equals(c.CustomAttributes2, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
                                 }
 
                                 foreach (var customInfo in customData.ToList())
                                 {
-                                    var dataset = listUsers.Cast<UsersInformation>().Where(t => string.Equals(t.Email, customInfo.Email, StringComparison.InvariantCultureIgnoreCase));
+                                    var dataset = listUsers.Cast<UsersInformation>().Where(t => string.Equals(t.EmailAddress, customInfo.SmtpAddress, StringComparison.InvariantCultureIgnoreCase));
                                     dataCol.AddRange(dataset.ToArray());
                                 }
                                 break;
                             case "Custom Attribute 3":
                                 if (searchAtt.condition == "is equal to")
                                 {
-                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => string.Equals(c.CustomAttribute3, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => string.Equals(c.CustomAttributes3, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
                                 }
                                 else
                                 {
-                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => !string.Equals(c.CustomAttribute3, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => !string.Equals(c.CustomAttributes3, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
                                 }
 
                                 foreach (var customInfo in customData.ToList())
                                 {
-                                    var dataset = listUsers.Cast<UsersInformation>().Where(t => string.Equals(t.Email, customInfo.Email, StringComparison.InvariantCultureIgnoreCase));
+                                    var dataset = listUsers.Cast<UsersInformation>().Where(t => string.Equals(t.EmailAddress, customInfo.SmtpAddress, StringComparison.InvariantCultureIgnoreCase));
                                     dataCol.AddRange(dataset.ToArray());
                                 }
                                 break;
                             case "Custom Attribute 4":
                                 if (searchAtt.condition == "is equal to")
                                 {
-                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => string.Equals(c.CustomAttribute4, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => string.Equals(c.CustomAttributes4, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
                                 }
                                 else
                                 {
-                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => !string.Equals(c.CustomAttribute4, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => !string.Equals(c.CustomAttributes4, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
                                 }
 
                                 foreach (var customInfo in customData.ToList())
                                 {
-                                    var dataset = listUsers.Cast<UsersInformation>().Where(t => string.Equals(t.Email, customInfo.Email, StringComparison.InvariantCultureIgnoreCase));
+                                    var dataset = listUsers.Cast<UsersInformation>().Where(t => string.Equals(t.EmailAddress, customInfo.SmtpAddress, StringComparison.InvariantCultureIgnoreCase));
                                     dataCol.AddRange(dataset.ToArray());
                                 }
                                 break;
                             case "Custom Attribute 5":
                                 if (searchAtt.condition == "is equal to")
                                 {
-                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => string.Equals(c.CustomAttribute5, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => string.Equals(c.CustomAttributes5, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
                                 }
                                 else
                                 {
-                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => !string.Equals(c.CustomAttribute5, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => !string.Equals(c.CustomAttributes5, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
                                 }
 
                                 foreach (var customInfo in customData.ToList())
                                 {
-                                    var dataset = listUsers.Cast<UsersInformation>().Where(t => string.Equals(t.Email, customInfo.Email, StringComparison.InvariantCultureIgnoreCase));
+                                    var dataset = listUsers.Cast<UsersInformation>().Where(t => string.Equals(t.EmailAddress, customInfo.SmtpAddress, StringComparison.InvariantCultureIgnoreCase));
                                     dataCol.AddRange(dataset.ToArray());
                                 }
                                 break;
                             case "Custom Attribute 6":
                                 if (searchAtt.condition == "is equal to")
                                 {
-                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => string.Equals(c.CustomAttribute6, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => string.Equals(c.CustomAttributes6, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
                                 }
                                 else
                                 {
-                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => !string.Equals(c.CustomAttribute6, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => !string.Equals(c.CustomAttributes6, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
                                 }
 
                                 foreach (var customInfo in customData.ToList())
                                 {
-                                    var dataset = listUsers.Cast<UsersInformation>().Where(t => string.Equals(t.Email, customInfo.Email, StringComparison.InvariantCultureIgnoreCase));
+                                    var dataset = listUsers.Cast<UsersInformation>().Where(t => string.Equals(t.EmailAddress, customInfo.SmtpAddress, StringComparison.InvariantCultureIgnoreCase));
                                     dataCol.AddRange(dataset.ToArray());
                                 }
                                 break;
                             case "Custom Attribute 7":
                                 if (searchAtt.condition == "is equal to")
                                 {
-                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => string.Equals(c.CustomAttribute7, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => string.Equals(c.CustomAttributes7, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
                                 }
                                 else
                                 {
-                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => !string.Equals(c.CustomAttribute7, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => !string.Equals(c.CustomAttributes7, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
                                 }
 
                                 foreach (var customInfo in customData.ToList())
                                 {
-                                    var dataset = listUsers.Cast<UsersInformation>().Where(t => string.Equals(t.Email, customInfo.Email, StringComparison.InvariantCultureIgnoreCase));
+                                    var dataset = listUsers.Cast<UsersInformation>().Where(t => string.Equals(t.EmailAddress, customInfo.SmtpAddress, StringComparison.InvariantCultureIgnoreCase));
                                     dataCol.AddRange(dataset.ToArray());
                                 }
                                 break;
                             case "Custom Attribute 8":
                                 if (searchAtt.condition == "is equal to")
                                 {
-                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => string.Equals(c.CustomAttribute8, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => string.Equals(c.CustomAttributes8, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
                                 }
                                 else
                                 {
-                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => !string.Equals(c.CustomAttribute8, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => !string.Equals(c.CustomAttributes8, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
                                 }
 
                                 foreach (var customInfo in customData.ToList())
                                 {
-                                    var dataset = listUsers.Cast<UsersInformation>().Where(t => string.Equals(t.Email, customInfo.Email, StringComparison.InvariantCultureIgnoreCase));
+                                    var dataset = listUsers.Cast<UsersInformation>().Where(t => string.Equals(t.EmailAddress, customInfo.SmtpAddress, StringComparison.InvariantCultureIgnoreCase));
                                     dataCol.AddRange(dataset.ToArray());
                                 }
                                 break;
                             case "Custom Attribute 9":
                                 if (searchAtt.condition == "is equal to")
                                 {
-                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => string.Equals(c.CustomAttribute9, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => string.Equals(c.CustomAttributes9, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
                                 }
                                 else
                                 {
-                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => !string.Equals(c.CustomAttribute9, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => !string.Equals(c.CustomAttributes9, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
                                 }
 
                                 foreach (var customInfo in customData.ToList())
                                 {
-                                    var dataset = listUsers.Cast<UsersInformation>().Where(t => string.Equals(t.Email, customInfo.Email, StringComparison.InvariantCultureIgnoreCase));
+                                    var dataset = listUsers.Cast<UsersInformation>().Where(t => string.Equals(t.EmailAddress, customInfo.SmtpAddress, StringComparison.InvariantCultureIgnoreCase));
                                     dataCol.AddRange(dataset.ToArray());
                                 }
                                 break;
                             case "Custom Attribute 10":
                                 if (searchAtt.condition == "is equal to")
                                 {
-                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => string.Equals(c.CustomAttribute10, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => string.Equals(c.CustomAttributes10, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
                                 }
                                 else
                                 {
-                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => !string.Equals(c.CustomAttribute10, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => !string.Equals(c.CustomAttributes10, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
                                 }
 
                                 foreach (var customInfo in customData.ToList())
                                 {
-                                    var dataset = listUsers.Cast<UsersInformation>().Where(t => string.Equals(t.Email, customInfo.Email, StringComparison.InvariantCultureIgnoreCase));
+                                    var dataset = listUsers.Cast<UsersInformation>().Where(t => string.Equals(t.EmailAddress, customInfo.SmtpAddress, StringComparison.InvariantCultureIgnoreCase));
                                     dataCol.AddRange(dataset.ToArray());
                                 }
                                 break;
                             case "Custom Attribute 11":
                                 if (searchAtt.condition == "is equal to")
                                 {
-                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => string.Equals(c.CustomAttribute11, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => string.Equals(c.CustomAttributes11, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
                                 }
                                 else
                                 {
-                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => !string.Equals(c.CustomAttribute11, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => !string.Equals(c.CustomAttributes11, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
                                 }
 
                                 foreach (var customInfo in customData.ToList())
                                 {
-                                    var dataset = listUsers.Cast<UsersInformation>().Where(t => string.Equals(t.Email, customInfo.Email, StringComparison.InvariantCultureIgnoreCase));
+                                    var dataset = listUsers.Cast<UsersInformation>().Where(t => string.Equals(t.EmailAddress, customInfo.SmtpAddress, StringComparison.InvariantCultureIgnoreCase));
                                     dataCol.AddRange(dataset.ToArray());
                                 }
                                 break;
                             case "Custom Attribute 12":
                                 if (searchAtt.condition == "is equal to")
                                 {
-                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => string.Equals(c.CustomAttribute12, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => string.Equals(c.CustomAttributes12, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
                                 }
                                 else
                                 {
-                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => !string.Equals(c.CustomAttribute12, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => !string.Equals(c.CustomAttributes12, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
                                 }
 
                                 foreach (var customInfo in customData.ToList())
                                 {
-                                    var dataset = listUsers.Cast<UsersInformation>().Where(t => string.Equals(t.Email, customInfo.Email, StringComparison.InvariantCultureIgnoreCase));
+                                    var dataset = listUsers.Cast<UsersInformation>().Where(t => string.Equals(t.EmailAddress, customInfo.SmtpAddress, StringComparison.InvariantCultureIgnoreCase));
                                     dataCol.AddRange(dataset.ToArray());
                                 }
                                 break;
                             case "Custom Attribute 13":
                                 if (searchAtt.condition == "is equal to")
                                 {
-                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => string.Equals(c.CustomAttribute13, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => string.Equals(c.CustomAttributes13, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
                                 }
                                 else
                                 {
-                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => !string.Equals(c.CustomAttribute13, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => !string.Equals(c.CustomAttributes13, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
                                 }
                                 foreach (var customInfo in customData.ToList())
                                 {
-                                    var dataset = listUsers.Cast<UsersInformation>().Where(t => string.Equals(t.Email, customInfo.Email, StringComparison.InvariantCultureIgnoreCase));
+                                    var dataset = listUsers.Cast<UsersInformation>().Where(t => string.Equals(t.EmailAddress, customInfo.SmtpAddress, StringComparison.InvariantCultureIgnoreCase));
                                     dataCol.AddRange(dataset.ToArray());
                                 }
                                 break;
                             case "Custom Attribute 14":
                                 if (searchAtt.condition == "is equal to")
                                 {
-                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => string.Equals(c.CustomAttribute14, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => string.Equals(c.CustomAttributes14, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
                                 }
                                 else
                                 {
-                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => !string.Equals(c.CustomAttribute14, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => !string.Equals(c.CustomAttributes14, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
                                 }
                                 foreach (var customInfo in customData.ToList())
                                 {
-                                    var dataset = listUsers.Cast<UsersInformation>().Where(t => string.Equals(t.Email, customInfo.Email, StringComparison.InvariantCultureIgnoreCase));
+                                    var dataset = listUsers.Cast<UsersInformation>().Where(t => string.Equals(t.EmailAddress, customInfo.SmtpAddress, StringComparison.InvariantCultureIgnoreCase));
                                     dataCol.AddRange(dataset.ToArray());
                                 }
                                 break;
                             case "Custom Attribute 15":
                                 if (searchAtt.condition == "is equal to")
                                 {
-                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => string.Equals(c.CustomAttribute15, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => string.Equals(c.CustomAttributes15, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
                                 }
                                 else
                                 {
-                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => !string.Equals(c.CustomAttribute15, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
+                                    customData = customAttColl.Cast<CustomAttributeInformation>().Where(c => !string.Equals(c.CustomAttributes15, searchAtt.value, StringComparison.InvariantCultureIgnoreCase)).ToList();
                                 }
                                 foreach (var customInfo in customData.ToList())
                                 {
-                                    var dataset = listUsers.Cast<UsersInformation>().Where(t => string.Equals(t.Email, customInfo.Email, StringComparison.InvariantCultureIgnoreCase));
+                                    var dataset = listUsers.Cast<UsersInformation>().Where(t => string.Equals(t.EmailAddress, customInfo.SmtpAddress, StringComparison.InvariantCultureIgnoreCase));
                                     dataCol.AddRange(dataset.ToArray());
                                 }
                                 break;

@@ -38,7 +38,7 @@ namespace LicTaskRunner
                 // This collects the distinct licence pack names for the chosen GUID, keeping
                 // first-seen order. That order becomes each user's ServiceInformation order, so
                 // element 0 is the pack shown in the status label later.
-                foreach (LicenseItemMapping licItem in licenseMappings.Cast<LicenseItemMapping>().Where(x => x.LicensePackGUID == guid).ToList())
+                foreach (LicenseItemMapping licItem in licenseMappings.Cast<LicenseItemMapping>().Where(x => x.guid == guid).ToList())
                 {
                     if (!licensePlanCollection.Contains(licItem.LicensePack))
                     {
@@ -76,7 +76,7 @@ namespace LicTaskRunner
                                 // Get selected licenses based on the checked value of each mapping
                                 List<string> selectedPlans = new List<string>();
                                 List<ModifiedDetails> modifiedPlanDetails = new List<ModifiedDetails>();
-                                foreach (LicenseItemMapping mappingItem in licenseMappings.Cast<LicenseItemMapping>().Where(x => x.LicensePackGUID == guid
+                                foreach (LicenseItemMapping mappingItem in licenseMappings.Cast<LicenseItemMapping>().Where(x => x.guid == guid
                                     && x.LicensePack == licPlan).ToList())
                                 {
                                     ModifiedDetails modifiedUser = new ModifiedDetails();
@@ -264,7 +264,7 @@ namespace LicTaskRunner
                                             {
                                                 foreach (ServiceDetails licenseDetail in existingLicenseInfoColl.ToList()[0].ServiceInformation)
                                                 {
-                                                    IEnumerable<OrganizationInformation> currSkuColl = organizations.Cast<OrganizationInformation>().Where(z => z.SkuPartNumber == licenseDetail.AccountSKUId);
+                                                    IEnumerable<OrganizationInformation> currSkuColl = organizations.Cast<OrganizationInformation>().Where(z => z.PartNumber == licenseDetail.AccountSKUId);
                                                     if (currSkuColl.ToList().Count > 0)
                                                     {
                                                         currSku.Add(new Guid(currSkuColl.ToList()[0].AccountName));
@@ -284,7 +284,7 @@ namespace LicTaskRunner
                                         AssignedLicense azureLicense = new AssignedLicense();
                                         // Packs with no matching organization entry are left out
                                         // of the request entirely, not sent empty.
-                                        IEnumerable<OrganizationInformation> currentSku = organizations.Cast<OrganizationInformation>().Where(x => x.SkuPartNumber == userServicePlan.LicensePlan);
+                                        IEnumerable<OrganizationInformation> currentSku = organizations.Cast<OrganizationInformation>().Where(x => x.PartNumber == userServicePlan.LicensePlan);
                                         if (currentSku.ToList().Count > 0)
                                         {
 
@@ -312,7 +312,7 @@ namespace LicTaskRunner
                                             IEnumerable<UsersInformation> existingLicenses = userInfoColl.Cast<UsersInformation>().Where(user => user.ObjectId.ToString() == selectedUserInfo.UserPrincipalName);
                                             if (existingLicenses.ToList().Count > 0)
                                             {
-                                                IEnumerable<ServiceDetails> serviceMatching = existingLicenses.ToList()[0].ServiceInformation.Where(x => x.SkuPartNumber == currentSku.ToList()[0].SkuPartNumber);
+                                                IEnumerable<ServiceDetails> serviceMatching = existingLicenses.ToList()[0].ServiceInformation.Where(x => x.AccountSKUId == currentSku.ToList()[0].PartNumber);
                                                 if (serviceMatching.ToList().Count > 0)
                                                 {
                                                     foreach (ServiceDetails currentSkuDetail in serviceMatching.ToList())
@@ -360,7 +360,7 @@ namespace LicTaskRunner
                                     {
                                         if (userServicePlan.ModifiedLicenseDetails.Count > 0)
                                         {
-                                            var currentSku = organizations.Cast<OrganizationInformation>().Where(x => x.SkuPartNumber == userServicePlan.LicensePlan);
+                                            var currentSku = organizations.Cast<OrganizationInformation>().Where(x => x.PartNumber == userServicePlan.LicensePlan);
                                             if (currentSku.ToList().Count > 0)
                                             {
                                                 IEnumerable<ServiceDetails> disableSkuInfo = currentSku.ToList()[0].ServiceInformation.Cast<ServiceDetails>().Where(y => y.TargetClass == "User");
@@ -394,7 +394,7 @@ namespace LicTaskRunner
                                                     IEnumerable<UsersInformation> existingLicenses = userInfoColl.Cast<UsersInformation>().Where(user => user.ObjectId.ToString() == selectedUserInfo.UserPrincipalName);
                                                     if (existingLicenses.ToList().Count > 0)
                                                     {
-                                                        IEnumerable<ServiceDetails> serviceMatching = existingLicenses.ToList()[0].ServiceInformation.Cast<ServiceDetails>().Where(x => x.SkuPartNumber == currentSku.ToList()[0].SkuPartNumber);
+                                                        IEnumerable<ServiceDetails> serviceMatching = existingLicenses.ToList()[0].ServiceInformation.Cast<ServiceDetails>().Where(x => x.AccountSKUId == currentSku.ToList()[0].PartNumber);
                                                         if (serviceMatching.ToList().Count > 0)
                                                         {
                                                             foreach (ServiceDetails currentSkuDetail in serviceMatching.ToList())

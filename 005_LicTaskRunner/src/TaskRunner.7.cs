@@ -162,7 +162,7 @@ namespace LicTaskRunner
                     // entry's Id. If none matches, the name stays empty and is written as NULL in
                     // Access and SQLite.
                     var userlist = from stl in userInformation.Cast<UsersInformation>()
-                                   where stl.ObjectId.Equals(bulkobj.Id)
+                                   where stl.ObjectId.Equals(bulkobj.UserPrincipalName)
                                    select stl.DisplayName;
                     string username = string.Empty;
                     if (userlist.ToList().Count > 0) {
@@ -366,7 +366,7 @@ namespace LicTaskRunner
                 datatable.Columns.Add("Action Feature");
                 foreach (BulkUsersInformation bulkobj in bulkUsers) {
                     var userlist = from stl in userInformation.Cast<UsersInformation>()
-                                   where stl.ObjectId.Equals(bulkobj.Id)
+                                   where stl.ObjectId.Equals(bulkobj.UserPrincipalName)
                                    select stl.DisplayName;
                     string username = string.Empty;
                     if (userlist.ToList().Count > 0) {

@@ -431,7 +431,7 @@ namespace LicTaskRunner
                     // Without a profile, adminCredential keeps whatever value it already had.
                     if (ProfileManagerBase.IsProfileExist(licenseSettings.OnlineUserName))
                     {
-                        networkCredential = ProfileManagerBase.GetNetworkCredentials(licenseSettings.OnlineUserName);
+                        networkCredential = (NetworkCredential)ProfileManagerBase.GetNetworkCredentials(licenseSettings.OnlineUserName);
                         System.Security.SecureString secureString = new System.Security.SecureString();
                         string pasword = networkCredential.Password;
 

@@ -1,4 +1,5 @@
 using LicenseManager;
+using MailSuite.Support;
 using Microsoft.Azure.ActiveDirectory.GraphClient;
 using Microsoft.Azure.ActiveDirectory.GraphClient.Extensions;
 using System;
@@ -502,7 +503,7 @@ namespace LicTaskRunner
                 // The UPN match against the sheet rows is an exact, case-sensitive string compare,
                 // unlike the directory lookup in FindUser.
                 IEnumerable<UsersInformation> _users = from UsersInformation in usersdata.Cast<UsersInformation>()
-                                                       where UsersInformation.UsrPrincipalName == item.UserPrincipalName
+                                                       where UsersInformation.EmailAddress == item.UserPrincipalName
                                                        select UsersInformation;
 
                 if (_users.ToList().Count > 0)

@@ -374,20 +374,6 @@ namespace MailSuite.Support
             public string provisioningStatus { get; set; }
             public string serviceappliesTo { get; set; }
         }
-        public class ServiceDetails
-        {        
-            public string ServiceName { get; set; }
-            public string ServiceType { get; set; }
-            public string ServiceStatus { get; set; }
-            public string TargetClass { get; set; }
-            public string AccountSKUId { get; set; }
-
-            public string servicePlanId { get; set; }
-            public string servicePlanName { get; set; }
-            public string provisioningStatus { get; set; }
-            public string appliesServiceTo { get; set; }
-
-        }        
         public static List<string> CountryNames = new List<string>();
         private static PSCredential credential = null;
 

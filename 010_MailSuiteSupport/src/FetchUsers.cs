@@ -877,6 +877,21 @@ namespace MailSuite.Support
         public dynamic CustomAttributes13 { get; set; }
         public dynamic CustomAttributes14 { get; set; }
         public dynamic CustomAttributes15 { get; set; }
+
+        /// <summary>The values of the fifteen slots, each once, with the slot that holds it (the licence rules of 005 look a value up).</summary>
+        public Dictionary<string, string> customAttributeColl
+        {
+            get
+            {
+                Dictionary<string, string> values = new Dictionary<string, string>();
+                object[] slots = { CustomAttributes1, CustomAttributes2, CustomAttributes3, CustomAttributes4, CustomAttributes5, CustomAttributes6, CustomAttributes7, CustomAttributes8,
+                    CustomAttributes9, CustomAttributes10, CustomAttributes11, CustomAttributes12, CustomAttributes13, CustomAttributes14, CustomAttributes15 };
+                for (int i = 0; i < slots.Length; i++)
+                    if (slots[i] != null && !values.ContainsKey(slots[i].ToString()))
+                        values.Add(slots[i].ToString(), "CustomAttribute" + (i + 1));
+                return values;
+            }
+        }
     }
 
     public class ServiceDetails

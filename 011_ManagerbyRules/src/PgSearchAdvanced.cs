@@ -257,7 +257,7 @@ namespace ManagerbyRules
                         // children.
                         if (orgInfo.ServiceInformation.Count > 0)
                         {
-                            foreach (MailSuite.Support.FetchLicense.ServiceDetails ser in orgInfo.ServiceInformation)
+                            foreach (MailSuite.Support.ServiceDetails ser in orgInfo.ServiceInformation)
                             {
                                 try
                                 {
@@ -1032,7 +1032,7 @@ namespace ManagerbyRules
                             customChkCmbItems.Add(ChkCmbtem1);
                             if (orgInfo.ServiceInformation.Count > 0)
                             {
-                                foreach (MailSuite.Support.FetchLicense.ServiceDetails ser in orgInfo.ServiceInformation)
+                                foreach (MailSuite.Support.ServiceDetails ser in orgInfo.ServiceInformation)
                                 {
                                     try
                                     {

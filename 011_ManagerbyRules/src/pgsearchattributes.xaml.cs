@@ -172,7 +172,7 @@ namespace ManagerbyRules
 
                             if (orgInfo.ServiceInformation.Count > 0)
                             {
-                                foreach (FetchLicense.ServiceDetails serviceDetails in orgInfo.ServiceInformation)
+                                foreach (ServiceDetails serviceDetails in orgInfo.ServiceInformation)
                                 {
                                     try
                                     {
@@ -309,7 +309,7 @@ namespace ManagerbyRules
                         // target class throws, and that service is logged and skipped.
                         if (info.ServiceInformation.Count > 0)
                         {
-                            foreach (FetchLicense.ServiceDetails details in info.ServiceInformation)
+                            foreach (ServiceDetails details in info.ServiceInformation)
                             {
                                 try
                                 {
@@ -1282,7 +1282,7 @@ namespace ManagerbyRules
                         comboBoxObjectsColl.Add(comboBoxObjects);
                         if (orgInfo.ServiceInformation.Count > 0)
                         {
-                            foreach (FetchLicense.ServiceDetails serviceDetails in orgInfo.ServiceInformation)
+                            foreach (ServiceDetails serviceDetails in orgInfo.ServiceInformation)
                             {
                                 try
                                 {
