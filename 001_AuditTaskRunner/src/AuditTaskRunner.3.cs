@@ -359,7 +359,7 @@ namespace AuditTaskRunner
                                         var workload = operation.Substring(6, operation.Length - 6);
                                         string serverResponse = null;
                                         int totalcount = 0;
-                                        resultas =await Common.Subscription(serverResponse, fromDate, endDate, totalcount, workload, true, "list", UserName, Passwd);
+                                        resultas = (await GetFromRestAPI(UserName, Passwd, operation, fromDate, endDate)).ToList();
                                         resultsa.AddRange(resultas);
                                         await Task.Delay(0);
                                         return resultas.ToList();
@@ -834,9 +834,10 @@ namespace AuditTaskRunner
                                         {
                                             tempValue = value.ToString();
                                         }
+                                        // SQLite keeps dates as text: sortable, as the reports compare them
                                         if (PropertyItem.PropertyType.FullName == "System.DateTime")
                                         {
-                                            tempValue = Convert.ToDateTime(tempValue, CultureInfo.CurrentCulture).ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+                                            tempValue = Convert.ToDateTime(tempValue, CultureInfo.CurrentCulture).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
                                         }
 
                                         sb.Append(string.Format("@p{0}, ", values.Count));

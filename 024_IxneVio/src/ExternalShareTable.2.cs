@@ -8,6 +8,9 @@ namespace IxneVio {
         overwrite = 0,
         
         rename = 1,
+
+        // the name the audit runner (001) gives every choice but overwrite
+        none = rename,
     }
     
     public delegate void ExternalShareRowChangedDlgt(ExternalShareTable sender, ExternalShareRowChangedEventArgs args);

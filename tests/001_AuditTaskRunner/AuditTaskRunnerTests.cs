@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using AuditTaskRunner;
+using IxneVio.Audit;
+using MailSuite.Support;
+using Newtonsoft.Json.Linq;
+using Pelvera.Office.Application.Logging;
+using Xunit;
+using Runner = AuditTaskRunner.AuditTaskRunner;
+
+namespace Tests.AuditTaskRunner
+{
+    // AuditTaskRunner.exe is started with the task name; its load asks the licence evaluator first, which
+    // refuses, so the run ends there. Behind the check, the audit records that the Management Activity API
+    // hands over are written into the audit database (one table per workload, SQLite here), and a named
+    // report reads the task's events of its date range from there and exports them. settings.xml (the data
+    // folder) and the licence globals are process-wide.
+    [Collection("ErrorLog")]
+    public class AuditTaskRunnerTests : IDisposable
+    {
+        readonly string dir = Path.Combine(Path.GetTempPath(), "audit-" + Guid.NewGuid().ToString("N"));
+        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
+        // The audit database's folder is read through Common.getLogFOlder, from the "1x" settings.xml.
+        readonly string config1x = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "1x", "Config", "settings.xml");
+        readonly string saved, saved1x;
+
+        public AuditTaskRunnerTests()
+        {
+            Directory.CreateDirectory(dir);
+            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile).ErrorLogPath = Path.Combine(dir, "Log");
+            saved = File.Exists(config) ? File.ReadAllText(config) : null;
+            Directory.CreateDirectory(Path.GetDirectoryName(config));
+            saved1x = File.Exists(config1x) ? File.ReadAllText(config1x) : null;
+            Directory.CreateDirectory(Path.GetDirectoryName(config1x));
+            foreach (string file in new[] { config, config1x })
+                new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", Path.Combine(dir, "data"))))).Save(file);
+            Valuestore.RecipientCollection = null;
+        }
+
+        public void Dispose()
+        {
+            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
+            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+            if (saved1x == null) File.Delete(config1x); else File.WriteAllText(config1x, saved1x);
+            Directory.Delete(dir, true);
+        }
+
+        static object Call(Runner form, string method, params object[] args)
+        {
+            return typeof(Runner).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, args);
+        }
+
+        static void Set(Runner form, string field, object value)
+        {
+            typeof(Runner).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).SetValue(form, value);
+        }
+
+        static JObject Record(string id, string user, string operation, string time)
+        {
+            return JObject.Parse("{\"Id\":\"" + id + "\",\"UserId\":\"" + user + "\",\"Operation\":\"" + operation + "\",\"Workload\":\"Exchange\",\"RecordType\":1,\"CreationTime\":\"" + time + "\"}");
+        }
+
+        [Fact]
+        public void CollectedRecordsAreStoredAndTheNamedReportExportsTheTasksEvents()
+        {
+            string export = Path.Combine(dir, "inbox-rules.csv");
+            using (Runner form = new Runner())
+            {
+                IntPtr handle = form.Handle;
+                Set(form, "taskDetails", new global::AuditTaskRunner.XmlDetails { TenantName = "contoso", ReportName = "AuditExchange3", ReportCategoryHeader = "Inbox rules", ExportChecked = true, ExportPath = export, OverwriteConditions = "overwrite" });
+                Set(form, "fromDate", (DateTime?)new DateTime(2026, 3, 1));
+                Set(form, "endDate", (DateTime?)new DateTime(2026, 3, 3));
+                Set(form, "eventNames", new List<string> { "New-InboxRule" });
+
+                // The records of one hour's content blob, as the collection stores them.
+                ConcurrentBag<RowData> rows = new ConcurrentBag<RowData>();
+                AuditAllColumns columns = new AuditAllColumns();
+                columns.Fetch(Record("a1", "alexw@contoso.example", "New-InboxRule", "2026-03-02T10:00:00"), ref rows, 0, "03/02/2026 10:00:00", "03/02/2026 10:59:59");
+                columns.Fetch(Record("a2", "meganb@contoso.example", "New-InboxRule", "2026-03-02T10:20:00"), ref rows, 1, "03/02/2026 10:00:00", "03/02/2026 10:59:59");
+                columns.Fetch(Record("a3", "adelev@contoso.example", "MailItemsAccessed", "2026-03-02T10:30:00"), ref rows, 2, "03/02/2026 10:00:00", "03/02/2026 10:59:59");
+                columns.Fetch(Record("a4", "alexw@contoso.example", "New-InboxRule", "2026-02-20T10:00:00"), ref rows, 3, "02/20/2026 10:00:00", "02/20/2026 10:59:59");
+                Call(form, "CreateReportTables", 2, new List<ColumnsToCreate>(), "Exchangetbl");
+                // The runner names it with Windows separators (one file name under Mono's SQLite).
+                string database = Path.Combine(dir, "data") + "\\DB\\AuditDB\\GetAllValues2_contoso.sqlite";
+                using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + database))
+                {
+                    connection.Open();
+                    Call(form, "WriteRowsToSqlite", rows, connection);
+                    using (SQLiteCommand count = new SQLiteCommand("select count(*) from Exchangetbl", connection))
+                        Assert.Equal(4L, (long)count.ExecuteScalar());
+                }
+
+                // As the form's report worker runs it, the form's thread answering its progress calls.
+                System.Threading.Tasks.Task run = System.Threading.Tasks.Task.Run(() => Call(form, "BackgroundWorkerDoWork", null, null));
+                while (!run.Wait(20))
+                    Application.DoEvents();
+            }
+
+            string report = File.ReadAllText(export);
+            Assert.Contains("meganb@contoso.example", report);
+            // Other operations, and the same operation outside the date range, stay out.
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(report, "alexw@contoso.example"));
+            Assert.DoesNotContain("adelev@contoso.example", report);
+        }
+
+        [Fact]
+        public void StartEndsAtTheRefusedLicenceCheck()
+        {
+            Valuestore.AuditEvalLimit = 5;
+
+            typeof(Runner).Assembly.EntryPoint.Invoke(null, null);
+
+            Assert.True(global::SPOnlineReporter.SPProduct.gblnEvalExpired);
+            Assert.Equal(0, Valuestore.AuditEvalLimit);
+        }
+    }
+}
