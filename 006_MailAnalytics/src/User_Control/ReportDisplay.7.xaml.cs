@@ -134,7 +134,7 @@ namespace Mail_Analytics.User_Control
                 // The settings file path is built under the folder from Common.getLogFOlder. The
                 // tenant name picks which stored settings are used.
                 string settingsFilePath = string.Format("{0}\\{1}\\{2}.xml", Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
-                object o = objSettings.GetSqlServerSettingsFromXML(settingsFilePath, out databaseType, out sqlServerIP, out sqlServerUsername, out sqlServerPassword, out encryptType,TenantName);
+                object o = objSettings.GetSqlServerSettingsFromXML(settingsFilePath, ref databaseType, ref sqlServerIP, ref sqlServerUsername, ref sqlServerPassword, ref encryptType,TenantName);
                 #endregion
 
                 #region Constuct DataTable
@@ -388,7 +388,7 @@ namespace Mail_Analytics.User_Control
                 short encryptType = 0;
                 string TenantName = Valuestore.TenantName;
                 string settingsFilePath = string.Format("{0}\\{1}\\{2}.xml", Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
-                object o = objSettings.GetSqlServerSettingsFromXML(settingsFilePath, out databaseType, out sqlServerIP, out sqlServerUsername, out sqlServerPassword, out encryptType,TenantName);
+                object o = objSettings.GetSqlServerSettingsFromXML(settingsFilePath, ref databaseType, ref sqlServerIP, ref sqlServerUsername, ref sqlServerPassword, ref encryptType,TenantName);
                 #endregion
 
                 #region Constuct DataTable
@@ -602,7 +602,7 @@ namespace Mail_Analytics.User_Control
                 short encryptType = 0;
                 string TenantName = Valuestore.TenantName;
                 string settingsFilePath = string.Format("{0}\\{1}\\{2}.xml", Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
-                object o = objSettings.GetSqlServerSettingsFromXML(settingsFilePath, out databaseType, out sqlServerIP, out sqlServerUsername, out sqlServerPassword, out encryptType,TenantName);
+                object o = objSettings.GetSqlServerSettingsFromXML(settingsFilePath, ref databaseType, ref sqlServerIP, ref sqlServerUsername, ref sqlServerPassword, ref encryptType,TenantName);
                 #endregion
 
                 #region Construct DataTable
