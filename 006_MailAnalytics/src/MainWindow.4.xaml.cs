@@ -1,3 +1,4 @@
+using ListviewCol = IxneVio.ListviewCol;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -29,18 +30,6 @@ namespace Mail_Analytics
     /// </summary>
     public partial class MainWindow : Window
     {
-        public class ListviewCol
-        {
-            public CheckBox NLstItem { get; set; }
-            public string NLstName { get; set; }
-            public string NLstEmailAddr { get; set; }
-            public string NLstDistName { get; set; }
-            public string NLstAlias { get; set; }
-            public string NLstIdentity { get; set; }
-            public string NLstAccountType { get; set; }
-            public string NLstColor { get; set; }
-        }
-
 
         //Cache functions
         private void WriteGroupUserstoDB(string DistributionGroup, string O365Username, WSManConnectionInfo WSManConnInfo, Runspace Runspace)
@@ -100,9 +89,9 @@ namespace Mail_Analytics
                 catch (Exception ex) { Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "WriteGroupUserstoDB", ex.Message); }
                 if (NToUpdate.Rows.Count > 0)
                 {
-                    if (ConnectionCn.ToString().ToLower().Contains("sqlconnection"))
+                    if (_connectionstring.ToString().ToLower().Contains("sqlconnection"))
                     {
-                        SqlConnection sqlCon = (SqlConnection)ConnectionCn;
+                        SqlConnection sqlCon = (SqlConnection)_connectionstring;
 
                         try
                         {
@@ -117,11 +106,11 @@ namespace Mail_Analytics
                             sqlcopy.DestinationTableName = DestinationTableName;
                             sqlcopy.WriteToServer(NToUpdate);                            
                         }
-                        MDevices = GetCacheData(string.Format("[dbo].[{0}]", DestinationTableName), sqlCon, "");
+                        MDevices = GetRecordsFromSQL(string.Format("[dbo].[{0}]", DestinationTableName), sqlCon, "");
                     }
-                    else if (ConnectionCn.ToString().ToLower().Contains("oledbconnection"))
+                    else if (_connectionstring.ToString().ToLower().Contains("oledbconnection"))
                     {
-                        OleDbConnection oleDbCon = (OleDbConnection)ConnectionCn;
+                        OleDbConnection oleDbCon = (OleDbConnection)_connectionstring;
                         try
                         {
                             oleDbCon.Open();
@@ -179,11 +168,11 @@ namespace Mail_Analytics
                                 Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "WriteGroupUserstoDB", ex.Message);
                             }
                         }
-                        MDevices = GetCacheDataOLEDB(DestinationTableName, oleDbCon, "");
+                        MDevices = GetRecordsFromMDB(DestinationTableName, oleDbCon, "");
                     }
                     else
                     {
-                        SQLiteConnection sqlCon = (SQLiteConnection)ConnectionCn;
+                        SQLiteConnection sqlCon = (SQLiteConnection)_connectionstring;
                         try
                         {
                             sqlCon.Open();
@@ -241,12 +230,12 @@ namespace Mail_Analytics
                                 Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "WriteGroupUserstoDB", ex.Message);
                             }
                         }
-                        MDevices = GetCacheData(DestinationTableName, sqlCon, "");
+                        MDevices = GetRecordsFromSQLite(DestinationTableName, sqlCon, "");
                     }
                     ServerTime = InvokedTime;
                     this.Dispatcher.Invoke(new Action(() =>
                     {
-                        lblTimerIB.Content = ServerTime.ToString();
+                        lblLastUpdatedTime.Content = ServerTime.ToString();
                     }));
                 }
             }
@@ -273,17 +262,17 @@ namespace Mail_Analytics
                 if (ActiveDatabaseConnection.ToString().ToLower().Contains("sqlconnection"))
                 {
                     SqlConnection sqlCon = (SqlConnection)ActiveDatabaseConnection;
-                    UserTable = GetCacheData("[dbo].[Cache_GroupUsers]", sqlCon, GroupName);
+                    UserTable = GetRecordsFromSQL("[dbo].[Cache_GroupUsers]", sqlCon, GroupName);
                 }
                 else if (ActiveDatabaseConnection.ToString().ToLower().Contains("oledbconnection"))
                 {
                     OleDbConnection oleDbCon = (OleDbConnection)ActiveDatabaseConnection;
-                    UserTable = GetCacheDataOLEDB("[Cache_GroupUsers]", oleDbCon, GroupName);
+                    UserTable = GetRecordsFromMDB("[Cache_GroupUsers]", oleDbCon, GroupName);
                 }
                 else
                 {
                     SQLiteConnection sqlCon = (SQLiteConnection)ActiveDatabaseConnection;
-                    UserTable = GetCacheData("[Cache_GroupUsers]", sqlCon, GroupName);
+                    UserTable = GetRecordsFromSQLite("[Cache_GroupUsers]", sqlCon, GroupName);
                 }
             }
             catch (Exception ex)
@@ -365,8 +354,8 @@ namespace Mail_Analytics
                                 NistboxEmail.Add(lstEmailAddr);
                                 this.Dispatcher.Invoke(new Action(() =>
                                 {
-                                    Listviewcollection.Add(new ListviewCol() { NLstItem = new CheckBox() { IsChecked = lstItem }, NLstName = lstName, NLstEmailAddr = lstEmailAddr, NLstDistName = lstDistName, NLstAlias = lstAlias, NLstIdentity = lstIdentity, NLstAccountType = lstAccountType, NLstColor = lstColor });
-                                    LstUsers.ItemsSource = Listviewcollection;
+                                    Listviewcollection.Add(new ListviewCol() { Tag = lstEmailAddr, MBItem = lstItem, MBName = lstName, MBEmailAddress = lstEmailAddr, MBDistingName = lstDistName, MBAlias = lstAlias, MBIdentity = lstIdentity, MBType = lstAccountType, MBColor = lstColor });
+                                    lvwSelectedUsers.ItemsSource = Listviewcollection;
                                 }));                               
 
                             }                        
@@ -379,15 +368,15 @@ namespace Mail_Analytics
 
                     this.Dispatcher.Invoke(new Action(() =>
                     {
-                        LstUsers.ItemsSource = Listviewcollection;
+                        lvwSelectedUsers.ItemsSource = Listviewcollection;
                     }));
                     this.Dispatcher.Invoke(new Action(() =>
                     {
-                        BtnExtract.IsEnabled = true;
-                        CkCheckAll.IsEnabled = true;
+                        generatebutton.IsEnabled = true;
+                        ChkSelectAll.IsEnabled = true;
                         lblRowCount.Visibility = Visibility.Visible;
                         pbStatus.Visibility = Visibility.Hidden;
-                        lblRowCount.Content =string.Format("{0} selected of {1}.", UserCollection.Count, LstUsers.Items.Count);
+                        lblRowCount.Content =string.Format("{0} selected of {1}.", UserCollection.Count, lvwSelectedUsers.Items.Count);
                     }));
                 }
                 else
@@ -505,9 +494,9 @@ namespace Mail_Analytics
 
                     if (NToUpdate.Rows.Count > 0)
                     {
-                        if (ConnectionCn.ToString().ToLower().Contains("sqlconnection"))
+                        if (_connectionstring.ToString().ToLower().Contains("sqlconnection"))
                         {
-                            SqlConnection sqlCon = (SqlConnection)ConnectionCn;
+                            SqlConnection sqlCon = (SqlConnection)_connectionstring;
 
                             try
                             {
@@ -522,11 +511,11 @@ namespace Mail_Analytics
                                 sqlcopy.DestinationTableName = DestinationTableName;
                                 sqlcopy.WriteToServer(NToUpdate);
                             }
-                            MDevices = GetCacheData(string.Format("[dbo].[{0}]", DestinationTableName), sqlCon, "");
+                            MDevices = GetRecordsFromSQL(string.Format("[dbo].[{0}]", DestinationTableName), sqlCon, "");
                         }
-                        else if (ConnectionCn.ToString().ToLower().Contains("oledbconnection"))
+                        else if (_connectionstring.ToString().ToLower().Contains("oledbconnection"))
                         {
-                            OleDbConnection oleDbCon = (OleDbConnection)ConnectionCn;
+                            OleDbConnection oleDbCon = (OleDbConnection)_connectionstring;
                             try
                             {
                                 oleDbCon.Open();
@@ -583,11 +572,11 @@ namespace Mail_Analytics
                                     Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetMobileDevicesUsers", ex.Message);
                                 }
                             }
-                            MDevices = GetCacheDataOLEDB(DestinationTableName, oleDbCon, "");
+                            MDevices = GetRecordsFromMDB(DestinationTableName, oleDbCon, "");
                         }
                         else
                         {
-                            SQLiteConnection sqlCon = (SQLiteConnection)ConnectionCn;
+                            SQLiteConnection sqlCon = (SQLiteConnection)_connectionstring;
                             try
                             {
                                 sqlCon.Open();
@@ -644,12 +633,12 @@ namespace Mail_Analytics
                                     Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetMobileDevicesUsers", ex.Message);
                                 }
                             }
-                            MDevices = GetCacheData(DestinationTableName, sqlCon, "");
+                            MDevices = GetRecordsFromSQLite(DestinationTableName, sqlCon, "");
                         }
                         ServerTime = InvokedTime;
                         this.Dispatcher.Invoke(new Action(() =>
                         {
-                            lblTimerIB.Content = ServerTime.ToString();
+                            lblLastUpdatedTime.Content = ServerTime.ToString();
                         }));
                         
                     }
@@ -658,7 +647,7 @@ namespace Mail_Analytics
                         ServerTime = InvokedTime;
                         this.Dispatcher.Invoke(new Action(() =>
                         {
-                            lblTimerIB.Content = ServerTime.ToString();
+                            lblLastUpdatedTime.Content = ServerTime.ToString();
                         }));
                         
                     }
@@ -674,7 +663,7 @@ namespace Mail_Analytics
         // Extracta Data Section
         private void ExtractDataSection(object sender, DoWorkEventArgs e)
         {
-            FetchAnalyticsDataCollection();
+            DB_Connect();
             if (MDevices.Rows.Count > 0)
             {
                 FetchMobileDevices(MDevices);
