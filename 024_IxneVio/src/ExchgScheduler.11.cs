@@ -25,7 +25,6 @@ using Pelvera.Office.Application.Integration.Notifications;
 using Pelvera.Office.Application.Logging;
 using Pelvera.Office.Application.Support;
 using Pelvera.Office.Application.Utilities;
-using static IxneVio.Utility;
 using Task = System.Threading.Tasks.Task;
 
 namespace IxneVio

@@ -751,7 +751,7 @@ namespace IxneVio
                 }
                 cboDateRangeselection.SelectedItem = cboDateRangeselection.SelectedIndex;
                 string strDateRange = cboDateRangeselection.SelectedItem.ToString();
-                Dictionary<string, string[]> dicPreliminary = GetRequiredDate(strDateRange);
+                Dictionary<string, string[]> dicPreliminary = Mail_Analytics.AnalyticsDataCollection.GetRequiredDate(strDateRange);
                 DateTime minValue = DateTime.Now;
                 DateTime maxValue = DateTime.Now;
                 // If several entries are returned, the last one sets the picker bounds. With none,

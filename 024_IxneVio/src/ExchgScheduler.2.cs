@@ -268,7 +268,7 @@ namespace IxneVio
                         cboday.Text = trigger.SelectedWeekDays;
                         // The created object is not kept, so no month selection is applied to this
                         // form.
-                        new MailExport.SelectMonths(trigger.SelectedMonths);
+                        new SPOnlineReporter.SelectMonths(trigger.SelectedMonths);
                         break;
                     case ScheduleTaskRunType.WEEKLY:
                         chkMonday.Checked = false;

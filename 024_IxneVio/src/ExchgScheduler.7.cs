@@ -241,7 +241,7 @@ namespace IxneVio
         /// </summary>
         private void btnSaveAs_Click(object sender, EventArgs e)
         {
-            SaveFileDialog savFile = new SaveFileDialog();
+            System.Windows.Forms.SaveFileDialog savFile = new System.Windows.Forms.SaveFileDialog();
             // No overwrite prompt is shown. Whether an existing export is replaced or renamed is
             // stored with the task as OverwriteConditions.
             savFile.OverwritePrompt = false;

@@ -8,6 +8,7 @@ using System.Text;
 using System.Windows.Forms;
 using Pelvera.Office.Application.Logging;
 using sqlite = System.Data.SQLite;
+using FunctionsOfMA = MailboxPermission.FunctionsOfMA;
 
 namespace IxneVio
 {
