@@ -394,8 +394,8 @@ namespace IxneVio
         }
 
         /// <summary>
-        /// A recipient condition (From or To, equals or contains, a name), one row each; the tag joins
-        /// the three as the saved task's rows do (LoadSelectedAnalyticsRecipients).
+        /// The recipient conditions (field, condition, recipient) picked in the recipient filter, one
+        /// row each; the tag joins the three as the saved task's rows do (LoadSelectedAnalyticsRecipients).
         /// </summary>
         private void btnAddRecipt_Click(object sender, EventArgs e)
         {
@@ -403,15 +403,18 @@ namespace IxneVio
             {
                 if (adusers.Count == 0)
                     UserDetailsList();
-                string entry = Interaction.InputBox("Recipient condition, as \"From|To  equals|contains  name\":", "Recipients", "From contains " + (adusers.Count > 0 ? adusers[0].Email : string.Empty));
-                string[] parts = entry.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
-                if (parts.Length < 3)
-                    return;
-                string key = string.Format("{0}{1}{2}", parts[0], parts[1], parts[2]);
-                if (RecipientsGrid.Rows.Cast<DataGridViewRow>().All(row => row.Tag.ToString() != key))
+                MailExport.RecipientFilter recipientFilter = new MailExport.RecipientFilter(adusers);
+                if (recipientFilter.ShowDialog() == DialogResult.OK)
                 {
-                    int rowId = RecipientsGrid.Rows.Add(parts[0], parts[1], parts[2], imageList1.Images[11]);
-                    RecipientsGrid.Rows[rowId].Tag = key;
+                    foreach (MailExport.RecipientFilter.RowMapping row in MailExport.RecipientFilter.dgRowCollection)
+                    {
+                        string key = string.Format("{0}{1}{2}", row.itemFieldValue, row.itemoperatorValue, row.advValue);
+                        if (RecipientsGrid.Rows.Cast<DataGridViewRow>().All(gridRow => gridRow.Tag.ToString() != key))
+                        {
+                            int rowId = RecipientsGrid.Rows.Add(row.itemFieldValue, row.itemoperatorValue, row.advValue, imageList1.Images[11]);
+                            RecipientsGrid.Rows[rowId].Tag = key;
+                        }
+                    }
                 }
             }
             catch (Exception ex)

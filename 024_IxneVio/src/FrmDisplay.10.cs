@@ -80,7 +80,7 @@ namespace IxneVio
                 PSCredential credentials = null;
                 if (ProfileManagerBase.IsProfileExist(Valuestore.UserName))
                 {
-                    NetworkCredential credential = ProfileManagerBase.GetNetworkCredentials(Valuestore.UserName);
+                    NetworkCredential credential = (NetworkCredential)ProfileManagerBase.GetNetworkCredentials(Valuestore.UserName);
                     SecureString password = new SecureString();
                     string passwordString = credential.Password;
                     // The password is copied character by character into a SecureString because
@@ -187,7 +187,7 @@ namespace IxneVio
                             // part of the total, so the total can exceed the sum of the shown
                             // columns.
                             var displayName = (from category in selectedEventsFromUI.Cast<SelectedCategories>()
-                                               where category.EventName.ToLower() == topCount.OperationName
+                                               where category.Event.ToLower() == topCount.OperationName
                                                select category.EventDisplayName);
 
                             if (displayName.ToList().Count > 0)
@@ -272,7 +272,7 @@ namespace IxneVio
                         {
 
                             var displayName = (from category in selectedEventsFromUI.Cast<SelectedCategories>()
-                                               where category.EventName.ToLower() == topCount.OperationName
+                                               where category.Event.ToLower() == topCount.OperationName
                                                select category.EventDisplayName);
 
                             if (displayName.ToList().Count > 0)
@@ -350,7 +350,7 @@ namespace IxneVio
                         {
 
                             var displayName = (from category in selectedEventsFromUI.Cast<SelectedCategories>()
-                                               where category.EventName.ToLower() == topCount.OperationName
+                                               where category.Event.ToLower() == topCount.OperationName
                                                select category.EventDisplayName);
 
                             if (displayName.ToList().Count > 0)
@@ -428,7 +428,7 @@ namespace IxneVio
                         {
 
                             var displayName = (from category in selectedEventsFromUI.Cast<SelectedCategories>()
-                                               where category.EventName.ToLower() == topCount.OperationName
+                                               where category.Event.ToLower() == topCount.OperationName
                                                select category.EventDisplayName);
 
                             if (displayName.ToList().Count > 0)

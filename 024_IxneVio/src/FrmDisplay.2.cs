@@ -19,6 +19,7 @@ using System.Windows.Shapes;
 using Microsoft.Exchange.WebServices.Data;
 using System.Windows.Documents;
 using System.Security.Principal;
+using FunctionsOfMA = MailboxPermission.FunctionsOfMA;
 
 namespace IxneVio
 {
@@ -279,7 +280,7 @@ namespace IxneVio
                     {
                         // SQL Server and SQLite get the recipient limit whether or not a filter
                         // exists. Access gets it only when a filter exists.
-                        if (Valuestore.DBType == (int)Constants.DataType.MSSQLType || Valuestore.DBType == (int)Constants.DataType.LitedBType)
+                        if (Valuestore.DBType == (int)DBType.SQLServer || Valuestore.DBType == (int)DBType.SQLite)
                         {
                             if (string.IsNullOrEmpty(FilterQuery))
                             {
@@ -558,19 +559,19 @@ namespace IxneVio
                         SQLiteDataReader sqlliteReportTable = null;
                         // Exactly one reader is opened, chosen by DBType. If DBType matches none
                         // of the three, nothing is displayed.
-                        if (Valuestore.DBType == (int)Constants.DataType.MSSQLType)
+                        if (Valuestore.DBType == (int)DBType.SQLServer)
                         {
                             getReportTable = Common.OpenDataReaderWithQuery(getReportQuery, connection, "");
                         }
-                        else if (Valuestore.DBType == (int)Constants.DataType.MSAccessType)
+                        else if (Valuestore.DBType == (int)DBType.Access)
                         {
                             oledbReportTable = Common.OpenOleDataReaderWithQuery(getReportQuery, oledbconn, true, "");
                         }
-                        else if (Valuestore.DBType == (int)Constants.DataType.LitedBType)
+                        else if (Valuestore.DBType == (int)DBType.SQLite)
                         {
                             sqlliteReportTable = Common.OpenLiteDataReaderWithQuery(getReportQuery, sqliteConn, "");
                         }
-                        if (Valuestore.DBType == (int)Constants.DataType.MSSQLType)
+                        if (Valuestore.DBType == (int)DBType.SQLServer)
                         {
                             if (getReportTable != null)
                             {
@@ -766,7 +767,7 @@ namespace IxneVio
                                 }
                             }
                         }
-                        else if (Valuestore.DBType == (int)Constants.DataType.LitedBType)
+                        else if (Valuestore.DBType == (int)DBType.SQLite)
                         {
                             if (sqlliteReportTable != null)
                             {
@@ -927,7 +928,7 @@ namespace IxneVio
                                 }
                             }
                         }
-                        else if (Valuestore.DBType == (int)Constants.DataType.MSAccessType)
+                        else if (Valuestore.DBType == (int)DBType.Access)
                         {
                             if (oledbReportTable != null)
                             {

@@ -39,7 +39,7 @@ namespace IxneVio
                 ProjectData.SetProjectError(ex);
                 Exception e = ex;
                 ErrorLogWriter activeErrorLogWriter = Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter;
-                string moduleName = this.ModuleName;
+                string moduleName = ModuleName;
                 Exception exception = e;
                 string caption = "btnSearchNow_Click";
                 string message = exception.Message;
@@ -53,7 +53,7 @@ namespace IxneVio
         {
           ProjectData.SetProjectError(ex);
           Exception e = ex;
-          Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(this.ModuleName, nameof (BuildAuditReportQuery), e.Message);
+          Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, nameof (BuildAuditReportQuery), e.Message);
           ProjectData.ClearProjectError();
         }
         if (Valuestore.DBType == (short) 0)
@@ -95,7 +95,7 @@ namespace IxneVio
                     catch (Exception ex)
                     {
                       ProjectData.SetProjectError(ex);
-                      Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(this.ModuleName, "buildauditreportquery", ex.Message);
+                      Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "buildauditreportquery", ex.Message);
                       ProjectData.ClearProjectError();
                     }
                   }
@@ -112,15 +112,15 @@ namespace IxneVio
                       if (stringList.Count == 0)
                       {
                         query = string.Format("select * from [{0}] where ({1}) and [Creation Date] >= #{2}# and [Creation Date] <= #{3}#", lstBoxName, operationsFilter, startDate, endDate);
-                        if (this.AuditFilterQuery != string.Empty)
-                          query = string.Format("select * from [{0}] where ({1}) and [Creation Date] >= #{2}# and [Creation Date] <= #{3}# and {4}", lstBoxName, operationsFilter, startDate, endDate, this.AuditFilterQuery);
+                        if (AuditFilterQuery != string.Empty)
+                          query = string.Format("select * from [{0}] where ({1}) and [Creation Date] >= #{2}# and [Creation Date] <= #{3}# and {4}", lstBoxName, operationsFilter, startDate, endDate, AuditFilterQuery);
                       }
                       else
                       {
                         string userFilter = this.GetUserIdString(stringList, Valuestore.DBType);
                         query = string.Format("select * from [{0}] where ({1}) and [Creation Date] >= #{2}# and [Creation Date] <= #{3}# and ({4})", lstBoxName, operationsFilter, startDate, endDate, userFilter);
-                        if (this.AuditFilterQuery != string.Empty)
-                          query = string.Format("select * from [{0}] where ({1}) and [Creation Date] >= #{2}# and [Creation Date] <= #{3}# and {4} and ({5})", lstBoxName, operationsFilter, startDate, endDate, this.AuditFilterQuery, userFilter);
+                        if (AuditFilterQuery != string.Empty)
+                          query = string.Format("select * from [{0}] where ({1}) and [Creation Date] >= #{2}# and [Creation Date] <= #{3}# and {4} and ({5})", lstBoxName, operationsFilter, startDate, endDate, AuditFilterQuery, userFilter);
                       }
                       OleDbDataReader reader = Common.OpenOleDataReaderWithQuery(query, auditOleDbConnection, false, nameof (BuildAuditReportQuery));
                       this.AddAuditColumns(reader);
@@ -131,7 +131,7 @@ namespace IxneVio
                   catch (Exception ex)
                   {
                     ProjectData.SetProjectError(ex);
-                    Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(this.ModuleName, "buildauditreportquery", ex.Message);
+                    Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "buildauditreportquery", ex.Message);
                     ProjectData.ClearProjectError();
                   }
                 }
@@ -161,8 +161,8 @@ namespace IxneVio
                   query = string.Format("select * from [{0}] where  [Creation Date] >= #{2}# and [Creation Date] <= #{3}#", "getallreportstbl", this.GetOperationsString(noOperations, Valuestore.DBType), this.AuditStartDate.Value.ToString("yyyy-MM-dd HH:mm:ss"), this.AuditEndDate.Value.ToString("yyyy-MM-dd HH:mm:ss"));
                 else
                   query = string.Format("select * from [{0}] where [Creation Date] >= #{1}# and [Creation Date] <= #{2}# and ({3})", "getallreportstbl", this.AuditStartDate.Value.ToString("yyyy-MM-dd HH:mm:ss"), this.AuditEndDate.Value.ToString("yyyy-MM-dd HH:mm:ss"), this.GetUserIdString(stringList, Valuestore.DBType));
-                if (this.AuditFilterQuery != string.Empty)
-                  query = string.Format("select * from [{0}] where [Creation Date] >= #{2}# and [Creation Date] <= #{3}# and {4}", "getallreportstbl", this.GetOperationsString(noOperations, Valuestore.DBType), this.AuditStartDate.Value.ToString("yyyy-MM-dd HH:mm:ss"), this.AuditEndDate.Value.ToString("yyyy-MM-dd HH:mm:ss"), this.AuditFilterQuery);
+                if (AuditFilterQuery != string.Empty)
+                  query = string.Format("select * from [{0}] where [Creation Date] >= #{2}# and [Creation Date] <= #{3}# and {4}", "getallreportstbl", this.GetOperationsString(noOperations, Valuestore.DBType), this.AuditStartDate.Value.ToString("yyyy-MM-dd HH:mm:ss"), this.AuditEndDate.Value.ToString("yyyy-MM-dd HH:mm:ss"), AuditFilterQuery);
                 OleDbDataReader reader = Common.OpenOleDataReaderWithQuery(query, auditOleDbConnection, false, nameof (BuildAuditReportQuery));
                 this.AddAuditColumns(reader);
                 this.recordsTable.Load(reader);
@@ -204,7 +204,7 @@ namespace IxneVio
                   catch (Exception ex)
                   {
                     ProjectData.SetProjectError(ex);
-                    Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(this.ModuleName, "buildauditreportquery", ex.Message);
+                    Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "buildauditreportquery", ex.Message);
                     ProjectData.ClearProjectError();
                   }
                 }
@@ -221,15 +221,15 @@ namespace IxneVio
                     if (stringList.Count == 0)
                     {
                       query = string.Format("select * from [{0}] where {1} and [Creation Date] >= '{2}' and [Creation Date] <= '{3}'", lstBoxName, operationsFilter, startDate, endDate);
-                      if (this.AuditFilterQuery != string.Empty)
-                        query = string.Format("select * from [{0}] where {1} and [Creation Date] >= '{2}' and [Creation Date] <= '{3}' and {4}", lstBoxName, operationsFilter, startDate, endDate, this.AuditFilterQuery);
+                      if (AuditFilterQuery != string.Empty)
+                        query = string.Format("select * from [{0}] where {1} and [Creation Date] >= '{2}' and [Creation Date] <= '{3}' and {4}", lstBoxName, operationsFilter, startDate, endDate, AuditFilterQuery);
                     }
                     else
                     {
                       string userFilter = this.GetUserIdString(stringList, Valuestore.DBType);
                       query = string.Format("select * from [{0}] where ({1}) and [Creation Date] >= '{2}' and [Creation Date] <= '{3}' and ({4})", lstBoxName, operationsFilter, startDate, endDate, userFilter);
-                      if (this.AuditFilterQuery != string.Empty)
-                        query = string.Format("select * from [{0}] where ({1}) and [Creation Date] >= '{2}' and [Creation Date] <= '{3}' and {4} and ({5})", lstBoxName, operationsFilter, startDate, endDate, this.AuditFilterQuery, userFilter);
+                      if (AuditFilterQuery != string.Empty)
+                        query = string.Format("select * from [{0}] where ({1}) and [Creation Date] >= '{2}' and [Creation Date] <= '{3}' and {4} and ({5})", lstBoxName, operationsFilter, startDate, endDate, AuditFilterQuery, userFilter);
                     }
                     SqlDataReader reader = Common.OpenDataReaderWithQuery(query, this.connection, nameof (BuildAuditReportQuery));
                     this.AddAuditColumns(reader);
@@ -240,7 +240,7 @@ namespace IxneVio
                 catch (Exception ex)
                 {
                   ProjectData.SetProjectError(ex);
-                  Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(this.ModuleName, "buildauditreportquery", ex.Message);
+                  Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "buildauditreportquery", ex.Message);
                   ProjectData.ClearProjectError();
                 }
               }
@@ -269,8 +269,8 @@ namespace IxneVio
                   query = string.Format("select * from [{0}] where  [Creation Date] >= '{2}' and [Creation Date] <= '{3}'", "getallreportstbl", this.GetOperationsString(noOperations, Valuestore.DBType), this.AuditStartDate.Value.ToString("yyyy-MM-dd HH:mm:ss"), this.AuditEndDate.Value.ToString("yyyy-MM-dd HH:mm:ss"));
                 else
                   query = string.Format("select * from [{0}] where  [Creation Date] >= '{1}' and [Creation Date] <= '{2}' and ({3})", "getallreportstbl", this.AuditStartDate.Value.ToString("yyyy-MM-dd HH:mm:ss"), this.AuditEndDate.Value.ToString("yyyy-MM-dd HH:mm:ss"), this.GetUserIdString(stringList, Valuestore.DBType));
-                if (this.AuditFilterQuery != string.Empty)
-                  query = string.Format("select * from [{0}] where [Creation Date] >= '{2}' and [Creation Date] <= '{3}' and {4}", "getallreportstbl", this.GetOperationsString(noOperations, Valuestore.DBType), this.AuditStartDate.Value.ToString("yyyy-MM-dd HH:mm:ss"), this.AuditEndDate.Value.ToString("yyyy-MM-dd HH:mm:ss"), this.AuditFilterQuery);
+                if (AuditFilterQuery != string.Empty)
+                  query = string.Format("select * from [{0}] where [Creation Date] >= '{2}' and [Creation Date] <= '{3}' and {4}", "getallreportstbl", this.GetOperationsString(noOperations, Valuestore.DBType), this.AuditStartDate.Value.ToString("yyyy-MM-dd HH:mm:ss"), this.AuditEndDate.Value.ToString("yyyy-MM-dd HH:mm:ss"), AuditFilterQuery);
                 SqlDataReader reader = Common.OpenDataReaderWithQuery(query, this.connection, nameof (BuildAuditReportQuery));
                 this.AddAuditColumns(reader);
                 this.recordsTable.Load(reader);
@@ -317,7 +317,7 @@ namespace IxneVio
                 catch (Exception ex)
                 {
                   ProjectData.SetProjectError(ex);
-                  Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(this.ModuleName, "buildauditreportquery", ex.Message);
+                  Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "buildauditreportquery", ex.Message);
                   ProjectData.ClearProjectError();
                 }
               }
@@ -334,15 +334,15 @@ namespace IxneVio
                   if (stringList.Count == 0)
                   {
                     query = string.Format("select * from [{0}] where {1} and [Creation Date] >= '{2}' and [Creation Date] <= '{3}' COLLATE NOCASE", lstBoxName, operationsFilter, startDate, endDate);
-                    if (this.AuditFilterQuery != string.Empty)
-                      query = string.Format("select * from [{0}] where {1} and [Creation Date] >= '{2}' and [Creation Date] <= '{3}' and {4} COLLATE NOCASE", lstBoxName, operationsFilter, startDate, endDate, this.AuditFilterQuery);
+                    if (AuditFilterQuery != string.Empty)
+                      query = string.Format("select * from [{0}] where {1} and [Creation Date] >= '{2}' and [Creation Date] <= '{3}' and {4} COLLATE NOCASE", lstBoxName, operationsFilter, startDate, endDate, AuditFilterQuery);
                   }
                   else
                   {
                     string userFilter = this.GetUserIdString(stringList, Valuestore.DBType);
                     query = string.Format("select * from [{0}] where {1} and [Creation Date] >= '{2}' and [Creation Date] <= '{3}' and ({4}) COLLATE NOCASE", lstBoxName, operationsFilter, startDate, endDate, userFilter);
-                    if (this.AuditFilterQuery != string.Empty)
-                      query = string.Format("select * from [{0}] where {1} and [Creation Date] >= '{2}' and [Creation Date] <= '{3}' and {4} and ({5}) COLLATE NOCASE", lstBoxName, operationsFilter, startDate, endDate, this.AuditFilterQuery, userFilter);
+                    if (AuditFilterQuery != string.Empty)
+                      query = string.Format("select * from [{0}] where {1} and [Creation Date] >= '{2}' and [Creation Date] <= '{3}' and {4} and ({5}) COLLATE NOCASE", lstBoxName, operationsFilter, startDate, endDate, AuditFilterQuery, userFilter);
                   }
                   SQLiteDataReader reader = Common.OpenLiteDataReaderWithQuery(query, liteConnection, nameof (BuildAuditReportQuery));
                   this.AddAuditColumns(reader);
@@ -353,7 +353,7 @@ namespace IxneVio
               catch (Exception ex)
               {
                 ProjectData.SetProjectError(ex);
-                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(this.ModuleName, "buildauditreportquery", ex.Message);
+                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "buildauditreportquery", ex.Message);
                 ProjectData.ClearProjectError();
               }
             }
@@ -382,8 +382,8 @@ namespace IxneVio
                 query = string.Format("select * from [{0}] where  [Creation Date] >= '{2}' and [Creation Date] <= '{3}' COLLATE NOCASE", lstBoxName, this.GetOperationsString(noOperations, Valuestore.DBType), this.AuditStartDate.Value.ToString("yyyy-MM-dd HH:mm:ss"), this.AuditEndDate.Value.ToString("yyyy-MM-dd HH:mm:ss"));
               else
                 query = string.Format("select * from [{0}] where  [Creation Date] >= '{1}' and [Creation Date] <= '{2}' and ({3}) COLLATE NOCASE", "getallreportstbl", this.AuditStartDate.Value.ToString("yyyy-MM-dd HH:mm:ss"), this.AuditEndDate.Value.ToString("yyyy-MM-dd HH:mm:ss"), this.GetUserIdString(stringList, Valuestore.DBType));
-              if (this.AuditFilterQuery != string.Empty)
-                query = string.Format("select * from [{0}] where {1} and [Creation Date] >= '{2}' and [Creation Date] <= '{3}' and {4} COLLATE NOCASE", lstBoxName, this.GetOperationsString(noOperations, Valuestore.DBType), this.AuditStartDate.Value.ToString("yyyy-MM-dd HH:mm:ss"), this.AuditEndDate.Value.ToString("yyyy-MM-dd HH:mm:ss"), this.AuditFilterQuery);
+              if (AuditFilterQuery != string.Empty)
+                query = string.Format("select * from [{0}] where {1} and [Creation Date] >= '{2}' and [Creation Date] <= '{3}' and {4} COLLATE NOCASE", lstBoxName, this.GetOperationsString(noOperations, Valuestore.DBType), this.AuditStartDate.Value.ToString("yyyy-MM-dd HH:mm:ss"), this.AuditEndDate.Value.ToString("yyyy-MM-dd HH:mm:ss"), AuditFilterQuery);
               string logFolder = Common.getLogFOlder();
               string databasePath = string.Format("{0}\\{1}\\{2}\\{3}_{4}.sqlite", logFolder, "DB", "AuditDB", lstBoxName, Valuestore.TenantName);
               Common.OpenSQLConnection("", "", "", 0, "", out liteSqlConnection, out liteOleDbConnection, out liteConnection, 2, nameof (BuildAuditReportQuery), databasePath);
@@ -399,7 +399,7 @@ namespace IxneVio
       {
         ProjectData.SetProjectError(ex);
         Exception e = ex;
-        Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(this.ModuleName, nameof (BuildAuditReportQuery), e.Message);
+        Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, nameof (BuildAuditReportQuery), e.Message);
         ProjectData.ClearProjectError();
       }
     }
@@ -423,7 +423,7 @@ namespace IxneVio
         catch (Exception ex)
         {
           ProjectData.SetProjectError(ex);
-          Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(this.ModuleName, "buildauditreportquery", ex.Message);
+          Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "buildauditreportquery", ex.Message);
           ProjectData.ClearProjectError();
         }
       }
@@ -490,7 +490,7 @@ namespace IxneVio
       catch (Exception ex)
       {
         ProjectData.SetProjectError(ex);
-        Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(this.ModuleName, "buildauditreportquery", ex.Message);
+        Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "buildauditreportquery", ex.Message);
         ProjectData.ClearProjectError();
       }
       this.CopyAuditRows(source);
@@ -510,7 +510,7 @@ namespace IxneVio
         catch (Exception ex)
         {
           ProjectData.SetProjectError(ex);
-          Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(this.ModuleName, "buildauditreportquery", ex.Message);
+          Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "buildauditreportquery", ex.Message);
           ProjectData.ClearProjectError();
         }
       }

@@ -10,6 +10,7 @@ using IxneVio.Audit;
 using System.Linq;
 using System.Threading;
 using MailSuite.Support;
+using FunctionsOfMA = MailboxPermission.FunctionsOfMA;
 
 namespace IxneVio
 {

@@ -20,6 +20,7 @@ using Task = System.Threading.Tasks.Task;
 using ComboBox = System.Windows.Controls.ComboBox;
 using ToolTip = System.Windows.Controls.ToolTip;
 using Pelvera.Office.Application;
+using FunctionsOfMA = MailboxPermission.FunctionsOfMA;
 
 namespace IxneVio
 {
@@ -169,7 +170,7 @@ namespace IxneVio
                 sFileNameWithPath = Product.CurrentPath(ref sFileNameWithPath);
                 strErrorLogName = Product.CurrentPath(ref strErrorLogName);
 
-                ExportFileDlg obExportFileDlg = new ExportFileDlg(UIReportHeader, strErrorLogName);
+                O365Planning.Common.ExportFileDlg obExportFileDlg = new O365Planning.Common.ExportFileDlg(UIReportHeader, strErrorLogName);
                 if (obExportFileDlg.ShowDialog() == WinForms.DialogResult.OK)
                 {
                     // The export takes the rows the grid's view currently shows, with any active
@@ -227,7 +228,7 @@ namespace IxneVio
                 {
                     Exportwatermarkvalue = false;
                 }
-                ExportLog.ExporttoLocal(dbTable, exportPath, oCondition, UIReportHeader, Exportwatermarkvalue);
+                ExportLog.ExporttoLocal(dbTable, exportPath, oCondition, UIReportHeader, Exportwatermarkvalue, null);
                 // Success is judged only by the file existing at the chosen path afterwards. If
                 // nothing is there, no message is shown.
                 if (File.Exists(exportPath))
