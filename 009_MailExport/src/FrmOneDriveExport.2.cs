@@ -113,7 +113,7 @@ namespace MailExport
                 AbDta.Enabled = true;
                 aod.Enabled = true;
             }
-            CheckTabweb(aog.SelectedIndex);
+            SetBannerText(aog.SelectedIndex);
         }
 
         /// <summary>
@@ -144,7 +144,7 @@ namespace MailExport
                         AbDta.Enabled = true;
                         kGm06.Enabled = false;
                     }
-                    CheckTabweb(aog.SelectedIndex);
+                    SetBannerText(aog.SelectedIndex);
                 }
             }
             catch (Exception ex)
@@ -290,7 +290,7 @@ namespace MailExport
                         bool isSaved = TempTaskCreation();
                         if (isSaved)
                         {
-                            CreateScheduledTask(aoo.Text.Trim(), credentialsForm.taskUser, credentialsForm.taskPass);
+                            CreateSchedule(aoo.Text.Trim(), credentialsForm.taskUser, credentialsForm.taskPass);
                             // In edit mode the form closes even when the name already exists,
                             // because the existing scheduler entry belongs to the task being
                             // edited.
@@ -842,7 +842,7 @@ namespace MailExport
         private void bgWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             LoadCacheSettings();
-            LoadAvailableUsers();
+            LoadRecipients();
         }
 
         private void LoadCacheSettings()
@@ -860,7 +860,7 @@ namespace MailExport
             // directory.
             anu = databaseSettings.GetSqlServerSettingsFromXML(settingsFile, ref authenticationType, ref serverName, ref userName, ref password, ref databaseType, Valuestore.TenantName);
             owp0eZ = "Cache_User_Mailbox";
-            LoadCacheData(owp0eZ);
+            CreateRecipientTable(owp0eZ);
         }
     }
 

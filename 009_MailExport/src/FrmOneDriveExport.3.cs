@@ -1001,7 +1001,7 @@ namespace MailExport
         {
             if (isEditMode)
             {
-                SelectFromEditData3();
+                LoadTaskRecipients();
             }
             ButtonControl3();
         }

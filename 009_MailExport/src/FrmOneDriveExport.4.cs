@@ -10,6 +10,7 @@ using System.Windows.Forms;
 using Pelvera.Office.Application;
 using Pelvera.Office.Application.Logging;
 using PelveraTaskScheduler;
+using SPOnlineReporter;
 
 namespace MailExport
 {
@@ -782,13 +783,13 @@ namespace MailExport
             {
                 if (rbspecify.Checked)
                 {
-                    if (selectedusername.Equals(SPOnlineReporter.GetSharePointUserWithDomainFromSam(txtspecify.Text)))
+                    if (selectedusername.Equals(GetSharePointUserWithDomainFromSam(txtspecify.Text)))
                     {
                         context = await GetContext(SiteUrl);
                     }
                     else
                     {
-                        context = await GetImpersonationUserContextAsync(selectedusername, SiteUrl);
+                        context = await GetSelectedUsersPersonalSiteUrl(selectedusername, SiteUrl);
                     }
                 }
             }
@@ -912,7 +913,7 @@ namespace MailExport
 
                     if (e.Node.Nodes.Count > 0)
                     {
-                        setChildNodeCheckboxes(e.Node, e.Node.Checked);
+                        CheckAllChildNodes(e.Node, e.Node.Checked);
                     }
                 }
             }

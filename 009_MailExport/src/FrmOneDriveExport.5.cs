@@ -52,7 +52,7 @@ namespace MailExport
 
                 string selectedmonth;
 
-                switch (GetScheduleRunType())
+                switch (GetScheduleTaskType())
                 {
                     case ScheduleTaskRunType.Days:
                         newTrigger.ScheduleRunType = ScheduleTaskRunType.Days;
@@ -156,7 +156,7 @@ namespace MailExport
                     newTaskSettings.SaveSettings(ref errorMessage);
                     // The schedule is also written to the text store only after SaveSettings
                     // returns without throwing.
-                    ScheduleTxtSave(newTaskSettings);
+                    SaveScheduleSettingsXML(newTaskSettings);
                 }
                 catch (Exception er)
                 {
@@ -191,7 +191,7 @@ namespace MailExport
                     aol.Items.Clear();
                     apt.Style = ProgressBarStyle.Marquee;
                     aod.Enabled = false;
-                    LoadSites();
+                    LoadSites(true);
                     apw.RunWorkerAsync();
                 }
             }
@@ -209,7 +209,7 @@ namespace MailExport
         private void docRefreshWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             // This runs on a worker thread, off the UI thread.
-            LoadOneDriveUsers();
+            EnumerateRecipients();
         }
 
         /// <summary>
@@ -221,7 +221,7 @@ namespace MailExport
         {
             // RunWorkerCompleted is raised on the UI thread, so the tree can be filled here once
             // the users are loaded.
-            LoadDocumentsinTreeView();
+            ButtonControl3();
         }
 
         /// <summary>
@@ -321,12 +321,12 @@ namespace MailExport
                             {
                                 iRhO3.OnProcessStatusUpdate("Loading OneDrive contents...");
                             };
-                            LoadUserNodes(string.Empty);
+                            AddSelectedUserstoTreeview(string.Empty);
                             // Saved selections are reapplied only after the user nodes exist;
                             // otherwise there would be nothing to tick.
                             if (isEditMode)
                             {
-                                EditFile();
+                                GetEditCheckedDocument();
                             }
                         }
                         catch (Exception er)
@@ -380,7 +380,7 @@ namespace MailExport
         /// <param name="e">DoWorkEventArgs</param>
         private void docBack_DoWork(object sender, DoWorkEventArgs e)
         {
-            LoadUserNodes(string.Empty);
+            AddSelectedUserstoTreeview(string.Empty);
         }
 
         /// <summary>
@@ -397,7 +397,7 @@ namespace MailExport
             // EditFile runs on the UI thread after the nodes are loaded, so it can tick them.
             if (isEditMode)
             {
-                EditFile();
+                GetEditCheckedDocument();
             }
         }
 

@@ -31,7 +31,7 @@ namespace MailExport
 
         #region Form events
 
-        private async void btnNext_Click(object sender, EventArgs e)
+        private async void btnNextPage_Click(object sender, EventArgs e)
         {
             try
             {
@@ -62,7 +62,7 @@ namespace MailExport
                     btnPrev.Enabled = true;
                 }
 
-                TabButtonText(tbcOneDriveExport.SelectedIndex);
+                SetBannerText(tbcOneDriveExport.SelectedIndex);
             }
             catch (Exception ex)
             {
@@ -109,7 +109,7 @@ namespace MailExport
                             context.Load(user);
                             Common.ExecuteQueryWithIncrementalRetry(context, 5, 500, "MailExport-GetSelectedUsersPersonalSiteFromEnteredUrl");
                             Web web = context.Web;
-                            context = GetPersonalSiteContext(web);
+                            context = GetSubSiteContext(web);
                             user = null;
                             web = null;
                         }
@@ -156,7 +156,7 @@ namespace MailExport
                             tvRootFolders.Nodes.Clear();
                             lblLoaded.Visible = false;
                             lblNofolder.Visible = false;
-                            GetAllMailboxCollection("");
+                            AddSelectedUserstoTreeview("");
                         }
                         #endregion
                     }
@@ -201,7 +201,7 @@ namespace MailExport
                                 tvRootFolders.Nodes.Clear();
                                 // The personal site title is passed as the mailbox filter, while
                                 // the users branch passes an empty string.
-                                GetAllMailboxCollection(personalContext.Web.Title);
+                                AddSelectedUserstoTreeview(personalContext.Web.Title);
                             }
 
                             // The cursor is reset here only on this path; if GetClientContext
@@ -226,9 +226,9 @@ namespace MailExport
 					// The folder check decides isNext; in edit mode the scheduled folder path is
 					// then applied as well. An exception is logged only and leaves isNext as it
 					// was.
-					isNext = CreateFolderPath();
+					isNext = validatedocument();
 					if(isEditMode)
-						ScheduledFolderPath();
+						Edittaskloadproperties_GetSelectedDocuments();
                 }
                 catch (Exception ex)
                 {

@@ -46,7 +46,7 @@ namespace MailExport
 
                                 childnode.ImageIndex = 1;
                                 childnode.SelectedImageIndex = 1;
-                                AddTreenodeOneDriveList(childnode, Folder.Title);
+                                SetDefaultCheckState(childnode, Folder.Title);
 
                                 // The placeholder child makes the node show an expand marker
                                 // before its real children exist.
@@ -56,7 +56,7 @@ namespace MailExport
                                 // The cancel flag is checked once per library, so a library whose
                                 // items are already loading finishes before the flag takes effect.
                                 if (!blnCancel)
-                                    await GetAllItemsOneDrive(Folder, context, childnode, lstNametag, false, null);
+                                    await gettreeview(Folder, context, childnode, lstNametag, false, null);
                                 childnode = null;
                             }
                         }
@@ -96,11 +96,11 @@ namespace MailExport
 
                             User spUser = context.Web.EnsureUser(onlineUsername);
                             context.Load(spUser);
-                            Common.ExecuteQueryWithIncrementalRetry(context, retryCount: 5, delay: 500, requestType: "MailExport-GetSelectedUsersPersonalSiteUrl");
+                            Common.ExecuteQueryWithIncrementalRetry(context, 5, 500, "MailExport-GetSelectedUsersPersonalSiteUrl");
                             Web userWeb = context.Web;
                             // The context field is replaced here by the context
                             // PostSharePointReporting returns.
-                            context = PostSharePointReporting(userWeb);
+                            context = GetSubSiteContext(userWeb);
 
                             spUser = null;
                             userWeb = null;

@@ -17,6 +17,7 @@ using Pelvera.Office.Application.Logging;
 using Pelvera.Office.Application.UI;
 using ZalvaVik;
 using PelveraTaskScheduler;
+using SPOnlineReporter;
 
 namespace MailExport
 {
@@ -436,7 +437,7 @@ namespace MailExport
 
             // Users are loaded before the OneDrive option is restored so that the specific-user
             // combo can show the saved URL.
-            this.GetOnlineUsers();
+            this.LoadSites(true);
             this.txt_brwseFolder.Text = settings.ExportLocation;
             if (settings.ODSpecificUser == true)
             {
@@ -678,7 +679,7 @@ namespace MailExport
                         licEvaluation.ModuleName = strModuleName;
                         // logFolder is set here as a side effect; form load relies on it when
                         // building the export location.
-                        this.logFolder = this.getLogFOlder();
+                        this.logFolder = getLogFOlder();
                         licEvaluation.ModuleVersion = strModuleVersion;
 
                         licEvaluation.ProductLogFilePath = string.Format("{0}\\Log\\Pelvera Office 365 Management Suite ErrorLog.txt", this.logFolder);

@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using MailArchiver;
+using MailExport;
+using MailSuite.Support;
+using Pelvera.Office.Application.Logging;
+using TaskRunner;
+using Xunit;
+
+namespace Tests.MailExport
+{
+    // The OneDrive export wizard (FrmOneDriveExport, as the export task manager opens it) saves a task
+    // of the users and OneDrive folders chosen; TaskRunner reads it as at its start and, behind its
+    // licence check, copies each chosen user's OneDrive (CSOM stand-in over the tenant folder) to the
+    // export location.
+    [Collection("ErrorLog")]
+    public class OneDriveExportWizardTests : IDisposable
+    {
+        const string Admin = "admin@contoso.example";
+        readonly string dir = Path.Combine(Path.GetTempPath(), "onedrivewizard-" + Guid.NewGuid().ToString("N"));
+        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
+        readonly string saved;
+        string Tenant { get { return Path.Combine(dir, "tenant"); } }
+        string Output { get { return Path.Combine(dir, "export"); } }
+
+        public OneDriveExportWizardTests()
+        {
+            Directory.CreateDirectory(Tenant);
+            string sites = "";
+            foreach (string user in new[] { "alexw", "meganb" })
+            {
+                string path = "/personal/" + user + "_contoso_example";
+                sites += "{\"Url\":\"https://contoso-my.sharepoint.com" + path + "\",\"Title\":\"" + user + "\",\"Template\":\"SPSPERS#10\",\"Owner\":\"" + user
+                    + "@contoso.example\",\"Lists\":[{\"Id\":\"6f1d3a52-0000-4000-8000-000000000001\",\"Title\":\"Documents\",\"BaseTemplate\":101,\"RootFolder\":\"" + path
+                    + "/Documents\",\"Items\":[{\"Id\":1,\"FileSystemObjectType\":\"File\",\"FileRef\":\"" + path + "/Documents/plan.docx\",\"FileLeafRef\":\"plan.docx\"}]}]},";
+                string content = Path.Combine(Tenant, "sites", "contoso-my.sharepoint.com", "personal", user + "_contoso_example", "Documents", "plan.docx");
+                Directory.CreateDirectory(Path.GetDirectoryName(content));
+                File.WriteAllText(content, user + "'s plan");
+            }
+            File.WriteAllText(Path.Combine(Tenant, "users.json"), "[{\"UserPrincipalName\":\"alexw@contoso.example\"},{\"UserPrincipalName\":\"meganb@contoso.example\"},{\"UserPrincipalName\":\"" + Admin + "\"}]");
+            File.WriteAllText(Path.Combine(Tenant, "sites.json"), "[" + sites.TrimEnd(',') + "]");
+            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", Tenant);
+            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", Tenant);
+            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile).ErrorLogPath = Path.Combine(dir, "Log");
+            saved = File.Exists(config) ? File.ReadAllText(config) : null;
+            Directory.CreateDirectory(Path.GetDirectoryName(config));
+            new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", Path.Combine(dir, "data"))))).Save(config);
+            Valuestore.UseMFA = false;
+            Valuestore.UserName = Admin;
+            Valuestore.ExportMailBoxLimit = 0;
+            ProfileManagerBase.AddProfile(Admin, "S3cret!");
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
+            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
+            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
+            Valuestore.UserName = null;
+            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+            Directory.Delete(dir, true);
+        }
+
+        static T Field<T>(object form, string name)
+        {
+            return (T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).GetValue(form);
+        }
+
+        [Fact]
+        public void TheSavedTaskCopiesTheChosenUsersOneDriveToTheExportLocation()
+        {
+            using (FrmOneDriveExport wizard = new FrmOneDriveExport("", "exportonedrive"))
+            {
+                wizard.onlineUsername = Admin;
+                ListView users = Field<ListView>(wizard, "lvw_users");
+                IntPtr handle = users.Handle;
+                users.Items.Add(new ListViewItem(new[] { "Alex Wilber", "alexw@contoso.example" })).Checked = true;
+                users.Items.Add(new ListViewItem(new[] { "Megan Bowen", "meganb@contoso.example" }));
+                // Next from the users' page: the chosen users' drives, whole, in the folders' tree.
+                typeof(FrmOneDriveExport).GetMethod("AddSelectedUserstoTreeview", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(wizard, new object[] { "" });
+                Assert.True((bool)typeof(FrmOneDriveExport).GetMethod("validatedocument", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(wizard, null));
+                Field<TextBox>(wizard, "txt_taskName").Text = "Alex OneDrive";
+                Field<TextBox>(wizard, "txt_brwseFolder").Text = Output;
+                typeof(FrmOneDriveExport).GetMethod("btnFinish_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(wizard, new object[] { null, EventArgs.Empty });
+            }
+
+            using (frmMailExportTaskRunner runner = new frmMailExportTaskRunner())
+            {
+                typeof(frmMailExportTaskRunner).GetField("_TaskName", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, "Alex OneDrive");
+                typeof(frmMailExportTaskRunner).GetMethod("LoadTask", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(runner, null);
+                Assert.Equal("OneDrive Export", Field<XmlDetails>(runner, "exportDetails").SelectedTaskType);
+                IntPtr handle = runner.Handle;
+                Task run = Task.Run(() => (Task)typeof(frmMailExportTaskRunner).GetMethod("ExportArchiveOneDriveContentAsync", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(runner, null));
+                while (!run.Wait(20))
+                    Application.DoEvents();
+            }
+
+            Assert.Equal("alexw's plan", File.ReadAllText(Path.Combine(Output, "alexw@contoso.example", "Documents", "plan.docx")));
+            Assert.False(Directory.Exists(Path.Combine(Output, "meganb@contoso.example")));
+        }
+    }
+}
