@@ -33,7 +33,7 @@ namespace System.Management.Automation
 
         private static readonly HashSet<string> Modules = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         {
-            "Connect-MsolService", "Get-MsolUser", "Set-MsolUser", "New-MsolUser", "New-MsolLicenseOptions", "Get-MsolRole", "Get-MsolRoleMember", "Get-GPO", "Get-GPPermission"
+            "Connect-MsolService", "Get-MsolUser", "Set-MsolUser", "New-MsolUser", "New-MsolLicenseOptions", "Get-MsolRole", "Get-MsolRoleMember", "Add-MsolRoleMember", "Get-MsolDomain", "Get-GPO", "Get-GPPermission"
         };
 
         private Dictionary<string, Func<Call, IEnumerable<PSObject>>> table;
@@ -60,6 +60,7 @@ namespace System.Management.Automation
             ["Get-PublicFolder"] = c => Get(c, "publicfolders"),
             ["Set-Mailbox"] = c => Set(c, "mailboxes"),
             ["Set-DistributionGroup"] = c => Set(c, "groups"),
+            ["Set-CASMailbox"] = c => Set(c, "mailboxes"),
             ["New-Mailbox"] = NewMailbox,
 
             // members of groups
@@ -125,6 +126,8 @@ namespace System.Management.Automation
             ["New-MsolLicenseOptions"] = c => Msol(c, () => new[] { Note(("AccountSkuId", c.Str("AccountSkuId")), ("DisabledServicePlans", new PSObject(new ArrayList(c.List("DisabledPlans"))))) }),
             ["Get-MsolRole"] = c => Msol(c, () => Get(c, "roles", null, "RoleName", "ObjectId")),
             ["Get-MsolRoleMember"] = c => Msol(c, () => MsolRoleMembers(c)),
+            ["Add-MsolRoleMember"] = c => Msol(c, () => AddMsolRoleMember(c)),
+            ["Get-MsolDomain"] = c => Msol(c, () => (TenantFolder.Tenant()["Domains"] as JArray ?? new JArray()).Select((d, i) => Note(("Name", (string)d), ("Status", "Verified"), ("IsDefault", i == 0))).ToList()),
 
             // Group Policy
             ["Get-GPO"] = c => Get(c, "gpos", null, "Name", "Guid"),
@@ -654,6 +657,24 @@ namespace System.Management.Automation
                     ["RoleMemberType"] = user != null ? "User" : group != null ? "Group" : "ServicePrincipal"
                 };
             })).Select(PSObject.FromJson).ToList();
+        }
+
+        /// <summary>Adds a user (RoleMemberEmailAddress) to the Members of the role that RoleName names (roles.json).</summary>
+        private static IEnumerable<PSObject> AddMsolRoleMember(Call c)
+        {
+            c.Required("RoleMemberEmailAddress");
+            var roles = TenantFolder.Load("roles");
+            var role = Target(c, roles, "RoleName");
+            string member = c.Str("RoleMemberEmailAddress");
+            if (role == null) return new PSObject[0];
+            if (FindIn(TenantFolder.Load("users").OfType<JObject>(), member) == null) { c.NotFound(member); return new PSObject[0]; }
+            var members = role["Members"] as JArray ?? new JArray();
+            if (Texts(members).Contains(member, StringComparer.OrdinalIgnoreCase))
+                c.Fail("The role member you are trying to add is already a member of this role.", ErrorCategory.ResourceExists, member);
+            else members.Add(member);
+            role["Members"] = members;
+            TenantFolder.Save("roles", roles);
+            return new PSObject[0];
         }
 
         // ---- Group Policy ----

@@ -337,8 +337,8 @@ namespace IxneVio.Provision_Users
             {
                 try
                 {
-                    // Copies the licences of the first "Old" licence selection, treated as a UPN.
-                    // Note that they are reassigned to that same user, not to strUserMailAddr.
+                    // Copies the licences of the first "Old" licence selection, treated as a UPN,
+                    // to the new user (strUserMailAddr).
                     var assignedLicense = FindUser(lstOldLics.FirstOrDefault(), activeDirectoryClient);
                     if (assignedLicense != null)
                     {
@@ -367,7 +367,7 @@ namespace IxneVio.Provision_Users
                             }
                             try
                             {
-                                assignedLicense.AssignLicenseAsync(lstAssignedLics, removeLicense).Wait();
+                                FindUser(strUserMailAddr, activeDirectoryClient).AssignLicenseAsync(lstAssignedLics, removeLicense).Wait();
                             }
                             catch (Exception ex)
                             {

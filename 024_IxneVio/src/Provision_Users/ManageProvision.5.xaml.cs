@@ -26,6 +26,7 @@ using System.Globalization;
 using Pelvera.Office.Application.DBConnection.Provision;
 using Pelvera.Office.Application.DBConnection.PowershellCmdlets;
 using System.Windows.Markup;
+using RecipientPickerDialog = SPOnlineReporter.RecipientPickers.RecipientPickerDialog;
 using System.Net.Http;
 
 namespace IxneVio.Provision_Users
@@ -320,9 +321,9 @@ namespace IxneVio.Provision_Users
             {
                 IEnumerable<XElement> MailboxPermissionsEle = XDocument.Load(mailboxPermPath).Descendants("Selection");
 
-                List<UserPickerMain.ListviewCol> lstSendAs = new List<UserPickerMain.ListviewCol>();
-                List<UserPickerMain.ListviewCol> lstSendOn = new List<UserPickerMain.ListviewCol>();
-                List<UserPickerMain.ListviewCol> lstFull = new List<UserPickerMain.ListviewCol>();
+                List<ListviewCol> lstSendAs = new List<ListviewCol>();
+                List<ListviewCol> lstSendOn = new List<ListviewCol>();
+                List<ListviewCol> lstFull = new List<ListviewCol>();
                 // Makes the permission option get ticked only once, on the first row that reads
                 // without error.
                 bool isFirst = true;
@@ -343,7 +344,7 @@ namespace IxneVio.Provision_Users
                             chkPermission.IsChecked = true;
                             isFirst = false;
                         }
-                        UserPickerMain.ListviewCol listviewItem = new UserPickerMain.ListviewCol() { Tag = colPermissions.MailAddress, MBItem = true, MBName = colPermissions.UserName, MBEmailAddress = colPermissions.MailAddress, MBDistingName = string.Empty, MBAlias = string.Empty, MBIdentity = string.Empty };
+                        ListviewCol listviewItem = new ListviewCol() { Tag = colPermissions.MailAddress, MBItem = true, MBName = colPermissions.UserName, MBEmailAddress = colPermissions.MailAddress, MBDistingName = string.Empty, MBAlias = string.Empty, MBIdentity = string.Empty };
                         // PermissionName holds the name of the add button the row came from. A row
                         // with any other value is kept in MBpermissionsFromTemplate but shown in
                         // no list.
@@ -574,7 +575,7 @@ namespace IxneVio.Provision_Users
             {
                 IEnumerable<XElement> GroupMembershipEle = XDocument.Load(grupMembershipPath).Descendants("Selection");
 
-                List<UserPickerMain.ListviewCol> lstGrpMembership = new List<UserPickerMain.ListviewCol>();
+                List<ListviewCol> lstGrpMembership = new List<ListviewCol>();
                 List<string> UsersFromUI = new List<string>();
                 foreach (XElement item in GroupMembershipEle)
                 {
@@ -595,7 +596,7 @@ namespace IxneVio.Provision_Users
                 // here, so groups from any earlier load are shown as well.
                 foreach (MailExport.ProvisionGroupMembership objMembershipDetails in GbMembershipFromTemplate)
                 {
-                    UserPickerMain.ListviewCol listviewItem = new UserPickerMain.ListviewCol() { Tag = objMembershipDetails.GroupAddress, MBItem = true, MBName = objMembershipDetails.GroupName, MBEmailAddress = objMembershipDetails.GroupAddress, MBDistingName = string.Empty, MBAlias = string.Empty, MBIdentity = string.Empty };
+                    ListviewCol listviewItem = new ListviewCol() { Tag = objMembershipDetails.GroupAddress, MBItem = true, MBName = objMembershipDetails.GroupName, MBEmailAddress = objMembershipDetails.GroupAddress, MBDistingName = string.Empty, MBAlias = string.Empty, MBIdentity = string.Empty };
                     lstGrpMembership.Add(listviewItem);
                     UsersFromUI.Add(objMembershipDetails.GroupName);
                 }
@@ -692,11 +693,11 @@ namespace IxneVio.Provision_Users
                 rdNewerPermission.IsChecked = true;
                 lvwSendAs.ItemsSource = null;
                 // Setting null first and then a new empty list makes the view drop its old items.
-                lvwSendAs.ItemsSource = (new List<UserPickerMain.ListviewCol>());
+                lvwSendAs.ItemsSource = (new List<ListviewCol>());
                 lvwSendOn.ItemsSource = null;
-                lvwSendOn.ItemsSource = (new List<UserPickerMain.ListviewCol>());
+                lvwSendOn.ItemsSource = (new List<ListviewCol>());
                 lvwFull.ItemsSource = null;
-                lvwFull.ItemsSource = (new List<UserPickerMain.ListviewCol>());
+                lvwFull.ItemsSource = (new List<ListviewCol>());
                 #endregion
 
                 #region Group Attr
@@ -705,7 +706,7 @@ namespace IxneVio.Provision_Users
                 chkGroupMembership.IsChecked = false;
                 rdNewerGroup.IsChecked = true;
                 lvwAddNewerGroup.ItemsSource = null;
-                lvwAddNewerGroup.ItemsSource = (new List<UserPickerMain.ListviewCol>());
+                lvwAddNewerGroup.ItemsSource = (new List<ListviewCol>());
                 #endregion
 
                 #region Admin Roles Attr

@@ -23,6 +23,7 @@ using Pelvera.Office.Application;
 using static Pelvera.Office.Application.Logging.ErrorLog;
 using Newtonsoft.Json;
 using SPOnlineReporter;
+using RecipientPickerDialog = SPOnlineReporter.RecipientPickers.RecipientPickerDialog;
 using MailArchiver;
 using MailExport;
 using IxneVio.Provision_Users;
@@ -255,11 +256,11 @@ namespace IxneVio.Provision_Users
                 // view drops its rows and binds to a fresh list. The pickers then start from that
                 // empty list.
                 lvwSendAs.ItemsSource = null;
-                lvwSendAs.ItemsSource = new List<UserPickerMain.ListviewCol>();
+                lvwSendAs.ItemsSource = new List<ListviewCol>();
                 lvwSendOn.ItemsSource = null;
-                lvwSendOn.ItemsSource = new List<UserPickerMain.ListviewCol>();
+                lvwSendOn.ItemsSource = new List<ListviewCol>();
                 lvwFull.ItemsSource = null;
-                lvwFull.ItemsSource = new List<UserPickerMain.ListviewCol>();
+                lvwFull.ItemsSource = new List<ListviewCol>();
 
                 #endregion permission
 
@@ -271,7 +272,7 @@ namespace IxneVio.Provision_Users
                 this.rdNewerGroup.IsChecked = true;
 
                 lvwAddNewerGroup.ItemsSource = null;
-                lvwAddNewerGroup.ItemsSource = new List<UserPickerMain.ListviewCol>();
+                lvwAddNewerGroup.ItemsSource = new List<ListviewCol>();
 
                 #endregion group
 
@@ -367,7 +368,7 @@ namespace IxneVio.Provision_Users
 
                 if (name.Contains("btnSendAs"))
                 {
-                    List<UserPickerMain.ListviewCol> checkuser = this.lvwSendAs.ItemsSource as List<UserPickerMain.ListviewCol>;
+                    List<ListviewCol> checkuser = this.lvwSendAs.ItemsSource as List<ListviewCol>;
 
                     if (checkuser != null)
                     {
@@ -376,7 +377,7 @@ namespace IxneVio.Provision_Users
                 }
                 else if (name.Contains("btnSendOn"))
                 {
-                    List<UserPickerMain.ListviewCol> checkuser = this.lvwSendOn.ItemsSource as List<UserPickerMain.ListviewCol>;
+                    List<ListviewCol> checkuser = this.lvwSendOn.ItemsSource as List<ListviewCol>;
 
                     if (checkuser != null)
                     {
@@ -385,7 +386,7 @@ namespace IxneVio.Provision_Users
                 }
                 else if (name.Contains("btnFull"))
                 {
-                    List<UserPickerMain.ListviewCol> checkuser = this.lvwFull.ItemsSource as List<UserPickerMain.ListviewCol>;
+                    List<ListviewCol> checkuser = this.lvwFull.ItemsSource as List<ListviewCol>;
 
                     if (checkuser != null)
                     {
@@ -401,13 +402,13 @@ namespace IxneVio.Provision_Users
 
                 if (result == true && wdmain.Recipientcollection.Count > 0)
                 {
-                    List<UserPickerMain.ListviewCol> lstUsers = new List<UserPickerMain.ListviewCol>();
+                    List<ListviewCol> lstUsers = new List<ListviewCol>();
 
                     // Each recipient's key is its email address, and Value[0] is its display name.
                     // The address also serves as the row Tag.
                     foreach (var unlist in wdmain.Recipientcollection)
                     {
-                        UserPickerMain.ListviewCol userData = new UserPickerMain.ListviewCol()
+                        ListviewCol userData = new ListviewCol()
                         {
                             Tag = unlist.Key,
                             MBItem = true,
@@ -474,9 +475,9 @@ namespace IxneVio.Provision_Users
                 if (name.Contains("btnSendAs"))
                 {
 
-                    List<UserPickerMain.ListviewCol> lstComplexUsers = this.lvwSendAs.ItemsSource as List<UserPickerMain.ListviewCol>;
+                    List<ListviewCol> lstComplexUsers = this.lvwSendAs.ItemsSource as List<ListviewCol>;
 
-                    foreach (UserPickerMain.ListviewCol lv in this.lvwSendAs.SelectedItems)
+                    foreach (ListviewCol lv in this.lvwSendAs.SelectedItems)
                     {
                         lstComplexUsers.Remove(lv);
 
@@ -511,9 +512,9 @@ namespace IxneVio.Provision_Users
                 }
                 else if (name.Contains("btnSendOn"))
                 {
-                    List<UserPickerMain.ListviewCol> lstComplexUsers = this.lvwSendOn.ItemsSource as List<UserPickerMain.ListviewCol>;
+                    List<ListviewCol> lstComplexUsers = this.lvwSendOn.ItemsSource as List<ListviewCol>;
 
-                    foreach (UserPickerMain.ListviewCol lv in this.lvwSendOn.SelectedItems)
+                    foreach (ListviewCol lv in this.lvwSendOn.SelectedItems)
                     {
                         lstComplexUsers.Remove(lv);
 
@@ -537,9 +538,9 @@ namespace IxneVio.Provision_Users
                 }
                 else if (name.Contains("btnFull"))
                 {
-                    List<UserPickerMain.ListviewCol> lstComplexUsers = this.lvwFull.ItemsSource as List<UserPickerMain.ListviewCol>;
+                    List<ListviewCol> lstComplexUsers = this.lvwFull.ItemsSource as List<ListviewCol>;
 
-                    foreach (UserPickerMain.ListviewCol lv in this.lvwFull.SelectedItems)
+                    foreach (ListviewCol lv in this.lvwFull.SelectedItems)
                     {
                         lstComplexUsers.Remove(lv);
 
@@ -790,11 +791,11 @@ namespace IxneVio.Provision_Users
                 if (result == true && wdmain.GroupSelectionCollection.Count > 0)
                 {
                     List<string> lstkeys = new List<string>();
-                    List<UserPickerMain.ListviewCol> lstUsers = new List<UserPickerMain.ListviewCol>();
+                    List<ListviewCol> lstUsers = new List<ListviewCol>();
 
                     foreach (var selectedGroup in wdmain.GroupSelectionCollection)
                     {
-                        UserPickerMain.ListviewCol userData = new UserPickerMain.ListviewCol()
+                        ListviewCol userData = new ListviewCol()
                         {
                             Tag = selectedGroup.Key,
                             MBItem = true,
@@ -838,9 +839,9 @@ namespace IxneVio.Provision_Users
         {
             try
             {
-                List<UserPickerMain.ListviewCol> lstComplexUsers = this.lvwAddNewerGroup.ItemsSource as List<UserPickerMain.ListviewCol>;
+                List<ListviewCol> lstComplexUsers = this.lvwAddNewerGroup.ItemsSource as List<ListviewCol>;
 
-                foreach (UserPickerMain.ListviewCol lv in this.lvwAddNewerGroup.SelectedItems)
+                foreach (ListviewCol lv in this.lvwAddNewerGroup.SelectedItems)
                 {
                     lstComplexUsers.Remove(lv);
 
