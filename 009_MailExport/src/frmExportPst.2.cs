@@ -8,6 +8,7 @@ using System.IO;
 using System.Xml.Linq;
 using System.Globalization;
 using PelveraTaskScheduler;
+using SPOnlineReporter;
 using MailSuite.Support;
 using Pelvera.Office.Application.Logging;
 using System.Security;
@@ -940,7 +941,7 @@ namespace MailExport
             {
                 isEditMode = true;
                 txtScheduleName.Enabled = false;
-                loadSchTask(editTaskName);
+                LoadEditTaskProperties(editTaskName);
 
             }
 

@@ -10,6 +10,7 @@ using System.Net;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using PelveraTaskScheduler;
+using SPOnlineReporter;
 using ExchangeMailExtractor;
 using Microsoft.Exchange.WebServices.Data;
 using Microsoft.VisualBasic;
@@ -524,8 +525,8 @@ namespace MailExport
         {
             try
             {
-                LoadADusers();
-                PopulateADusers(adusers);
+                getProfileDetails();
+                LoadOutlookUsers(adusers);
             }
             catch(Exception ex)
             {
@@ -561,16 +562,16 @@ namespace MailExport
                             {
                                 ProcssUpdater = new UpdateCallback(Function);
                                 this.Invoke(ProcssUpdater);
-                                LoadADusers();
-                                PopulateADusers(adusers);
+                                getProfileDetails();
+                                LoadOutlookUsers(adusers);
                             }));
                         }
                         else
                         {
                             ProcssUpdater = new UpdateCallback(Function);
                             this.Invoke(ProcssUpdater);
-                            LoadADusers();
-                            PopulateADusers(adusers);
+                            getProfileDetails();
+                            LoadOutlookUsers(adusers);
                         }
                         break;
                 }
@@ -800,7 +801,7 @@ namespace MailExport
 
                 GetPublicFolders(ews);
 
-                GetMailboxFolders(ews);
+                lodfolders_fordesktopapp(ews);
                 // Both trees are expected to have a root node at index 0 after the two loads;
                 // GetPublicFolders always adds one to lp.
                 if (lo.InvokeRequired)
@@ -991,7 +992,7 @@ namespace MailExport
                             // BuildFolderTree below the first-level node.
                             if (folderPath.Length > 2)
                             {
-                                BuildFolderTree(folderNode, folderPath, folderName, "", lp);
+                                SubNodeAdd(folderNode, folderPath, folderName, "", lp);
                             }
                         }
                     }

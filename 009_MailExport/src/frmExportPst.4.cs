@@ -316,7 +316,7 @@ namespace MailExport
 
         void bgWorker_DoWork(object sender, DoWorkEventArgs e)
         {
-            Tfms7Z();
+            GetFolderByTypes();
         }
 
         private void DisableControls() // added for progress
@@ -329,7 +329,7 @@ namespace MailExport
         {
             lt.Visible = false;
             lu.Visible = false;
-            nb();
+            EnableControls();
             foreach (TreeNode tn in lo.Nodes)
             {
                 try
@@ -423,7 +423,7 @@ namespace MailExport
             {
                 if (lh.Checked)
                 {
-                    me(adusers);
+                    LoadOutlookUsers(adusers);
                     kq.Visible = true;
                     cuFhqZ.Visible = false;
                 }

@@ -33,6 +33,7 @@ namespace MailExport
     using Pelvera.Office.Application;
     using Pelvera.Office.Application.UI;
     using Pelvera.Office.Application.Logging;
+    using SPOnlineReporter;
     #endregion
 
     /// <summary>
@@ -506,7 +507,7 @@ namespace MailExport
                                 {
                                     lblMailFoldersList.Visible = true;
                                     prbList.Visible = true;
-                                    PublicFolder();
+                                    ToggleFoldersSelectionPanel();
                                 }
 
                                 // The hierarchy worker may still be running from an earlier Next.
@@ -543,7 +544,7 @@ namespace MailExport
 
                             string tmpLogFolder = Common.getLogFOlder();
 
-                            string[] Names = GetData(txtCSVFileToImport.Text.Trim(), tmpLogFolder);
+                            string[] Names = ConvertCSVToDataTable(txtCSVFileToImport.Text.Trim(), tmpLogFolder);
 
                             // create DataGridView columns
                             DataGridViewTextBoxColumn _dataGridViewNames = new DataGridViewTextBoxColumn();
@@ -646,7 +647,7 @@ namespace MailExport
                             // Outlook profile loading runs through the status updater's
                             // ProcessStart callback, not directly on this call.
                             updater = new ProcessStatusUpdater(false);
-                            updater.ProcessStart += new ProcessStatusDialog.ProcessStartEventHandler(TaskComingSoon);
+                            updater.ProcessStart += new ProcessStatusDialog.ProcessStartEventHandler(ProcessStatus_ProcessStart);
                             updater.StartProcess(null, "LoadOutlookUsers", null);
 
                             rtrnvalue = true;

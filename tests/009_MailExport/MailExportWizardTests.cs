@@ -209,5 +209,34 @@ namespace Tests.MailExport
             string[] written = Directory.GetFiles(Path.Combine(output, "Alex PST"), "*.eml", SearchOption.AllDirectories);
             Assert.Equal(new[] { "Budget", "Plan", "RE: Budget" }, written.Select(f => File.ReadAllLines(f).First(l => l.StartsWith("Subject: ")).Substring(9)).OrderBy(x => x).ToArray());
         }
+
+        [Fact]
+        public void TheOutlookProfilePstWizardSavesATaskWithWhatThePstRunnerReads()
+        {
+            using (frmExportPst wizard = new frmExportPst(""))
+            {
+                Field<TextBox>(wizard, "txtTaskName").Text = "Alex via Outlook";
+                Field<TextBox>(wizard, "txtLogFolderPath").Text = output;
+                Field<ComboBox>(wizard, "cmbOutProfile").Text = "Outlook";
+                Field<RadioButton>(wizard, "rdoRecipients").Checked = true;
+                Field<ListView>(wizard, "lvRecipients").Items.Add(new ListViewItem(new[] { "Alex Wilber", "alexw@contoso.example", "USER" }));
+                // Finish saves the task, then starts PSTTaskRunner.exe beside the program: not beside the test program, so that start throws.
+                TargetInvocationException start = Assert.Throws<TargetInvocationException>(() => typeof(frmExportPst).GetMethod("btnFinish_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(wizard, new object[] { null, EventArgs.Empty }));
+                Assert.IsType<System.ComponentModel.Win32Exception>(start.InnerException);
+            }
+
+            string task = Path.Combine(dir, "data", "Task Settings", "Mail Export", "Alex via Outlook");
+            XElement properties = XDocument.Load(Path.Combine(task, "Alex via Outlook.xml")).Descendants("TaskProperties").Single();
+            foreach (string name in new[] { "ItemFilterSettings", "SelectedFolderOption", "AttachmentName", "AttachmentOverwriteCondition", "ExportFileName", "ExportFolderName",
+                "ExportLocation", "FileOverwriteCondition", "FolderTimeStamp", "OnlineUserName", "SaveAttachments", "TemplateName", "ExportContactName", "ExportTaskName",
+                "ExportEventName", "ContactOverwriteCondition", "TaskOverwriteCondition", "EventOverwriteCondition", "TaskType", "MailBoxType", "PublicFolderOption",
+                "IncludeSubPublicFolders", "SaveMetadata", "CreateTimeStampFolder" })
+                Assert.NotNull(properties.Element(name));
+            Assert.Equal("psttosp", (string)properties.Element("TaskType"));
+            Assert.Equal("Outlook", (string)properties.Element("RunAs"));
+            Assert.Equal("specific", (string)properties.Element("MailBoxType"));
+            Assert.Equal(output, (string)properties.Element("ExportLocation"));
+            Assert.Contains("alexw@contoso.example", XDocument.Load(Path.Combine(task, "Recipients.xml")).Descendants("smtpAddress").Single().Value);
+        }
     }
 }

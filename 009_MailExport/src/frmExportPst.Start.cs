@@ -1,0 +1,307 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.Reflection;
+using System.Windows.Forms;
+using Microsoft.Exchange.WebServices.Data;
+using Pelvera.Office.Application.UI;
+
+namespace MailExport
+{
+    /// <summary>
+    /// The rest of the export-to-PST wizard (the older one, through an Outlook profile): its view (the
+    /// designer code is not in the first commit: the controls frmExportPst.cs declares, in plainest
+    /// form, a page a tab), the controls its pieces use that it doesn't declare, and the other names
+    /// those pieces from other builds give its controls.
+    /// </summary>
+    public partial class frmExportPst : Form
+    {
+        // controls the pieces use that frmExportPst.cs doesn't declare
+        private CheckBox chkMailbox, chkArchive, chkPublicFolder, chkCreateTimeStampFolder, lh;
+        private RadioButton ld, le, cC01Q, rbtnSkip;
+        private TextBox txtStartAfter;
+        private Button btnOAuthSignIn, logOffCurrentSesion;
+
+        // the other names of the controls
+        private TextBox kn { get { return txtTaskName; } }
+        private TextBox txtScheduleName { get { return txtTaskName; } }
+        private TextBox lg { get { return txtLogFolderPath; } }
+        private TextBox txtLocation { get { return txtLogFolderPath; } }
+        private TextBox CFa7X { get { return txtCSVFileToImport; } }
+        private TextBox txtSavecsv { get { return txtCSVFileToImport; } }
+        private RadioButton mb { get { return rdoImportCsv; } }
+        private RadioButton rbtnSave { get { return rdoImportCsv; } }
+        private RadioButton W0b5R { get { return radOnlineSelected; } }
+        private RadioButton jh { get { return rdoAllmailboxes; } }
+        private RadioButton jg { get { return rdoRecipients; } }
+        private ComboBox kq { get { return cmbOutProfile; } }
+        private ComboBox cmbRunAs { get { return cmbOutProfile; } }
+        private ComboBox cuFhqZ { get { return cmbExchProfile; } }
+        private ListView jk { get { return lvRecipients; } }
+        private ListView lstRecipientUsers { get { return lvRecipients; } }
+        private RadioButton rbtnRename { get { return le; } }
+        private RadioButton rbtnOverWrite { get { return cC01Q; } }
+        private RadioButton NkoNRZ { get { return rdoRunNow; } }
+        private RadioButton jo { get { return rdoSchedule; } }
+        private RadioButton rbtnThis { get { return rdoSchedule; } }
+        private GroupBox jp { get { return panelSchedular; } }
+        private ComboBox km { get { return cmbScheduleType; } }
+        private ComboBox cmbFrequency { get { return cmbScheduleType; } }
+        private GroupBox ki { get { return panelDays; } }
+        private GroupBox ju { get { return panelWeek; } }
+        private GroupBox kb { get { return panelMonth; } }
+        private GroupBox js { get { return panelChoose; } }
+        private GroupBox AiZokZ { get { return panelCustom; } }
+        private DateTimePicker T0rKR { get { return dtpWhenToRun_Copy; } }
+        private DateTimePicker dtpTime { get { return dtpWhenToRun_Copy; } }
+        private DateTimePicker flb9MZ { get { return dtpWhenToRun; } }
+        private DateTimePicker dtpStartDt { get { return dtpWhenToRun; } }
+        private NumericUpDown kj { get { return nudNumberOfHours; } }
+        private NumericUpDown numDays { get { return nudNumberOfHours; } }
+        private NumericUpDown numMonthly { get { return nudNumberOfMins; } }
+        private NumericUpDown jv { get { return nudMins; } }
+        private NumericUpDown numweekly { get { return nudMins; } }
+        private RadioButton rbtnDayMonth { get { return radMinutes; } }
+        private RadioButton rbtnEnableSoftDelMailbox { get { return rdoAllmailboxes; } }
+        private RadioButton kd { get { return radDays; } }
+        private ComboBox ke { get { return cmbDays; } }
+        private ComboBox kh { get { return cmbDays_Spction; } }
+        private CheckBox UlUCKZ { get { return chkSunday; } }
+        private CheckBox jy { get { return chkMonday; } }
+        private CheckBox ArHZx { get { return chkTuesday; } }
+        private CheckBox jw { get { return chkWednesday; } }
+        private CheckBox yXepuZ { get { return chkThursday; } }
+        private CheckBox jx { get { return chkFriday; } }
+        private CheckBox vWG0nZ { get { return chkSaturday; } }
+        private CheckBox chkBoxSunday { get { return chkSunday; } }
+        private CheckBox chkBoxMon { get { return chkMonday; } }
+        private CheckBox chkBoxTue { get { return chkTuesday; } }
+        private CheckBox chkBoxWed { get { return chkWednesday; } }
+        private CheckBox chkBoxThu { get { return chkThursday; } }
+        private CheckBox chkBoxFri { get { return chkFriday; } }
+        private CheckBox chkBoxSat { get { return chkSaturday; } }
+        private CheckBox ll { get { return chkMailbox; } }
+        private CheckBox lj { get { return chkPublicFolder; } }
+        private TabControl ln { get { return tabFolders; } }
+        private TabPage XY8eA { get { return tabMailboxFolders; } }
+        private TabPage tpqzDZ { get { return tabPublicFolders; } }
+        private TreeView lo { get { return tvMailboxFolders; } }
+        private TreeView tvOnlineMailboxes { get { return tvMailboxFolders; } }
+        private TreeView lp { get { return tvPublicFolders; } }
+        private TreeView tvOnlinePublicFolders { get { return tvPublicFolders; } }
+        private RadioButton Pu0LO { get { return rdoSelectedFolders; } }
+        private RadioButton rbtnSelected { get { return rdoSelectedFolders; } }
+        private RadioButton rbtnFetch { get { return rdoAllFolders; } }
+        private Label lw { get { return lblFolderSelection; } }
+        private Panel ly { get { return pnlFolderOptions; } }
+        private Panel lm { get { return pnlFolderTabs; } }
+        private Label lt { get { return lblMailFoldersList; } }
+        private ProgressBar lu { get { return prbList; } }
+        private Button iv { get { return btnNext; } }
+        private DataGridView RQNoR { get { return dgvNamesEmails; } }
+        private DataGridView dgvUsers { get { return dgvNamesEmails; } }
+        private OpenFileDialog nY1ZQ { get { return ofdCsvFile; } }
+        private Panel Ux3Xs { get { return pnlRecipientButtons; } }
+        private Button jn { get { return btnRecAdd; } }
+        private Button jm { get { return btnRecRemove; } }
+        private Button vqz6hZ { get { return btnBrowseCsv; } }
+        private MailArchiver.XmlDetails it { get { return xmlDetails; } set { xmlDetails = value; } }
+        private List<RecipientDetails> cFyHcZ { get { return lstRecipientDetails; } }
+        private ExchangeService vv4AJZ { get { return _service; } }
+        private ProcessStatusUpdater iRhO3 { get { return updater; } }
+        private IContainer yvjqFZ { get { return components; } }
+        private string method { get { return _selectedMonths; } }
+
+        // the state the pieces share
+        private Dictionary<string, string> XnNi4Z = new Dictionary<string, string>();
+        // the folders' loading was stopped
+        private bool ir;
+        private bool isTaskCreationError;
+        // the log source: this window
+        private string iq { get { return Name; } }
+        private string filename { get { return Name; } }
+
+        private void InitializeComponent()
+        {
+            components = new Container();
+            // Every control and component the window declares, under its own name.
+            foreach (FieldInfo field in typeof(frmExportPst).GetFields(BindingFlags.NonPublic | BindingFlags.Instance))
+            {
+                if ((typeof(Control).IsAssignableFrom(field.FieldType) || typeof(Component).IsAssignableFrom(field.FieldType)) && !field.FieldType.IsAbstract
+                    && field.FieldType.GetConstructor(Type.EmptyTypes) != null && field.GetValue(this) == null)
+                {
+                    object created = Activator.CreateInstance(field.FieldType);
+                    if (created is Control)
+                        ((Control)created).Name = field.Name;
+                    field.SetValue(this, created);
+                }
+            }
+            lblFolderSelection.Text = "Folders:";
+            chkMailbox.Text = "Mailbox";
+            chkMailbox.Checked = true;
+            chkArchive.Text = "Online archive";
+            chkPublicFolder.Text = "Public folders";
+            chkCreateTimeStampFolder.Text = "A new folder for each run";
+            lh.Text = "All users";
+            ld.Text = "Skip existing";
+            le.Text = "Rename";
+            le.Checked = true;
+            cC01Q.Text = "Overwrite";
+            radOffice365.Text = "Office 365";
+            radOffice365.Checked = true;
+            radExchange.Text = "Exchange";
+            radOnlineSelected.Text = "Mailboxes listed here";
+            radOnlineSelected.Checked = true;
+            rdoImportCsv.Text = "Mailboxes of a CSV file";
+            rdoAllmailboxes.Text = "All mailboxes";
+            rdoAllmailboxes.Checked = true;
+            rdoRecipients.Text = "Specific mailboxes";
+            rdoAllFolders.Text = "All folders";
+            rdoAllFolders.Checked = true;
+            rdoSelectedFolders.Text = "Selected folders";
+            rdoExcludeFolders.Text = "All but the selected folders";
+            rdoRunNow.Text = "Run now";
+            rdoRunNow.Checked = true;
+            rdoSchedule.Text = "Schedule";
+            radMinutes.Text = "Day";
+            radMinutes.Checked = true;
+            radDays.Text = "The";
+            foreach (RadioButton radio in new[] { radOffice365, radExchange, rdoOnPremise, rdoOnline, radOnlineSelected, rdoImportCsv, rdoAllmailboxes, rdoRecipients,
+                rdoAllFolders, rdoSelectedFolders, rdoExcludeFolders, rdoRunNow, rdoSchedule, radMinutes, radDays, ld, le, cC01Q })
+                radio.AutoSize = true;
+            lvRecipients.View = View.Details;
+            lvRecipients.FullRowSelect = true;
+            lvRecipients.Size = new Size(500, 150);
+            colName = lvRecipients.Columns.Add("Name", 160);
+            colEmail = lvRecipients.Columns.Add("E-mail address", 220);
+            colType = lvRecipients.Columns.Add("Type", 100);
+            dgvNamesEmails.Size = new Size(500, 200);
+            dgvNamesEmails.Columns.Add("name", "Display name");
+            dgvNamesEmails.Columns.Add("email", "E-mail address");
+            tvMailboxFolders.CheckBoxes = true;
+            tvMailboxFolders.Size = new Size(480, 200);
+            tvPublicFolders.CheckBoxes = true;
+            tvPublicFolders.Size = new Size(480, 200);
+            cmbScheduleType.DropDownStyle = ComboBoxStyle.DropDownList;
+            cmbScheduleType.Items.AddRange(new object[] { "Daily", "Weekly", "Monthly", "Once", "At System startup", "At Logon", "When idle" });
+            cmbDays.Items.AddRange(new object[] { "FIRST", "SECOND", "THIRD", "FOURTH", "LAST" });
+            cmbDays_Spction.Items.AddRange(new object[] { "SUNDAY", "MONDAY", "TUESDAY", "WEDNESDAY", "THURSDAY", "FRIDAY", "SATURDAY" });
+            dtpWhenToRun_Copy.Format = DateTimePickerFormat.Time;
+            dtpWhenToRun_Copy.ShowUpDown = true;
+            nudNumberOfHours.Minimum = nudNumberOfMins.Minimum = nudMins.Minimum = 1;
+            txtTaskName.Width = txtLogFolderPath.Width = txtCSVFileToImport.Width = 300;
+            btnNext.Text = "&Next >";
+            btnClose.Text = "< &Back";
+            btnFinish.Text = "&Finish";
+            btnCancel.Text = "Cancel";
+            btnRecAdd.Text = "Add...";
+            btnRecRemove.Text = "Remove";
+            btnLogFolderPath.Text = "Browse...";
+            btnBrowseCsv.Text = "Browse...";
+            cmdMonths.Text = "Months...";
+
+            tabMailboxFolders.Text = "Mailbox folders";
+            tabMailboxFolders.Controls.Add(tvMailboxFolders);
+            tabPublicFolders.Text = "Public folders";
+            tabPublicFolders.Controls.Add(tvPublicFolders);
+            tabFolders.Size = new Size(500, 240);
+            tabFolders.TabPages.AddRange(new[] { tabMailboxFolders, tabPublicFolders });
+            pnlFolderTabs.Controls.Add(tabFolders);
+            pnlFolderTabs.Size = tabFolders.Size;
+            pnlFolderOptions.Controls.Add(Row(rdoAllFolders, rdoSelectedFolders, rdoExcludeFolders));
+            pnlFolderOptions.AutoSize = true;
+            pnlRecipientButtons.Controls.Add(Row(btnRecAdd, btnRecRemove));
+            pnlRecipientButtons.AutoSize = true;
+            Fill(panelDays, "Daily", nudNumberOfHours);
+            Fill(panelWeek, "Weekly", nudMins, chkSunday, chkMonday, chkTuesday, chkWednesday, chkThursday, chkFriday, chkSaturday);
+            Fill(panelMonth, "Monthly", radMinutes, nudNumberOfMins, radDays, cmbDays, cmbDays_Spction, cmdMonths);
+            Fill(panelChoose, "Once", dtpWhenToRun);
+            Fill(panelCustom, "When idle", txtStartAfter);
+            Fill(panelSchedular, "Schedule", cmbScheduleType, dtpWhenToRun_Copy, panelDays, panelWeek, panelMonth, panelChoose, panelCustom);
+            foreach (Control panel in new Control[] { panelWeek, panelMonth, panelChoose, panelCustom })
+                panel.Visible = false;
+            Page(tabGettingStarted, "Getting started", lblIntro1, Row(radOffice365, radExchange), Row(rdoOnPremise, rdoOnline));
+            Page(tabMailboxSelection, "Mailboxes", Row(radOnlineSelected, rdoImportCsv), Row(rdoAllmailboxes, rdoRecipients), lvRecipients, pnlRecipientButtons,
+                Row(lblOutProfile, cmbOutProfile, cmbExchProfile, lh), Row(txtCSVFileToImport, btnBrowseCsv));
+            Page(tabMailboxList, "Mailbox list", dgvNamesEmails);
+            Page(tabExportSettings, "Export settings", Row(chkMailbox, chkArchive, chkPublicFolder), lblFolderSelection, pnlFolderOptions, lblMailFoldersList, prbList, pnlFolderTabs,
+                Row(chkIncludeSubfolders, chkCheckMail, chkCheckCalendar, chkCheckContacts, chkCreateSeparatePst), Row(ld, le, cC01Q));
+            Page(tabTaskSettings, "Task settings", Row(lblTaskName, txtTaskName), Row(lblLogFolder, txtLogFolderPath, btnLogFolderPath), chkCreateTimeStampFolder,
+                Row(rdoRunNow, rdoSchedule), panelSchedular);
+            TabControlWizard1.Dock = DockStyle.Fill;
+            TabControlWizard1.TabPages.AddRange(new[] { tabGettingStarted, tabMailboxSelection, tabMailboxList, tabExportSettings, tabTaskSettings });
+            pnlBody.Dock = DockStyle.Fill;
+            pnlBody.Controls.Add(TabControlWizard1);
+            pnlHeader.Dock = DockStyle.Top;
+            pnlHeader.Height = 48;
+            pnlHeader.Controls.Add(Row(lblTiTle, lblSubTitle));
+            pnlFooter.Dock = DockStyle.Bottom;
+            pnlFooter.Height = 36;
+            pnlFooter.Controls.Add(Row(btnClose, btnNext, btnFinish, btnCancel));
+
+            btnNext.Click += btnNext_Click;
+            btnClose.Click += btnBack_Click;
+            btnFinish.Click += btnFinish_Click;
+            btnCancel.Click += btnCancel_Click;
+            btnRecAdd.Click += BtnRecAdd_Click;
+            btnRecRemove.Click += btnRecRemove_Click;
+            btnLogFolderPath.Click += btnLogFolderPath_Click;
+            btnBrowseCsv.Click += btnBrowseImport_Click;
+            cmdMonths.Click += cmdMonths_Click;
+            cmbScheduleType.SelectedIndexChanged += cmdScheduledType_SelectedIndexChanged;
+            nudNumberOfHours.KeyPress += nudNumberOfHours_KeyPress;
+            nudNumberOfMins.KeyPress += nudNumberOfMins_KeyPress;
+            txtStartAfter.KeyPress += cmbIdleCheckDuration_KeyPress;
+            nudCPUDuration.KeyPress += nudCPUDuration_KeyPress;
+            radMinutes.CheckedChanged += radMinutes_CheckedChanged;
+            radDays.CheckedChanged += radDays_CheckedChanged;
+            rdoAllmailboxes.CheckedChanged += rdoAllmailboxes_CheckedChanged;
+            rdoRecipients.CheckedChanged += rdoRecipients_CheckedChanged;
+            rdoImportCsv.CheckedChanged += rdbImportMailboxes_CheckedChanged;
+            rdoSelectedFolders.CheckedChanged += rbAllFolders_CheckedChanged;
+            chkMailbox.CheckedChanged += cbEnableFolderFilter_CheckedChanged;
+            chkPublicFolder.CheckedChanged += cbEnableFolderFilter_CheckedChanged;
+            lh.CheckedChanged += chkAll_CheckedChanged;
+            tvMailboxFolders.AfterCheck += tvExchangeStructure_AfterCheck;
+            tvPublicFolders.AfterCheck += tvExchangeStructure_AfterCheck;
+            bgwLoad.DoWork += backgroundWorker1_DoWork;
+            bgwLoad.RunWorkerCompleted += backgroundWorker1_RunWorkerCompleted;
+            bgwHierarchy.DoWork += bgWorker_DoWork;
+            bgwHierarchy.RunWorkerCompleted += bgWorker_RunWorkerCompleted;
+            lnkHelp.LinkClicked += linkLabel5_LinkClicked;
+
+            Controls.Add(pnlBody);
+            Controls.Add(pnlFooter);
+            Controls.Add(pnlHeader);
+            ClientSize = new Size(600, 600);
+            Name = "frmExportPst";
+            Text = "Export to PST";
+            StartPosition = FormStartPosition.CenterScreen;
+            Load += frmMailExport_Load;
+        }
+
+        private static void Page(TabPage page, string text, params Control[] controls)
+        {
+            page.Text = text;
+            FlowLayoutPanel flow = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoScroll = true };
+            flow.Controls.AddRange(controls);
+            page.Controls.Add(flow);
+        }
+
+        private static void Fill(GroupBox group, string text, params Control[] controls)
+        {
+            group.Text = text;
+            group.AutoSize = true;
+            group.Controls.Add(Row(controls));
+        }
+
+        /// <summary>One line of controls; radio buttons on it form one group.</summary>
+        private static FlowLayoutPanel Row(params Control[] controls)
+        {
+            FlowLayoutPanel row = new FlowLayoutPanel { AutoSize = true, WrapContents = false, Dock = DockStyle.Fill };
+            row.Controls.AddRange(controls);
+            return row;
+        }
+    }
+}
