@@ -113,7 +113,7 @@ namespace MailExport
                 AbDta.Enabled = true;
                 aod.Enabled = true;
             }
-            CheckTabweb(aog.SelectedIndex);
+            SetBannerText(aog.SelectedIndex);
         }
 
         /// <summary>
@@ -144,7 +144,7 @@ namespace MailExport
                         AbDta.Enabled = true;
                         kGm06.Enabled = false;
                     }
-                    CheckTabweb(aog.SelectedIndex);
+                    SetBannerText(aog.SelectedIndex);
                 }
             }
             catch (Exception ex)
@@ -290,7 +290,7 @@ namespace MailExport
                         bool isSaved = TempTaskCreation();
                         if (isSaved)
                         {
-                            CreateScheduledTask(aoo.Text.Trim(), credentialsForm.taskUser, credentialsForm.taskPass);
+                            CreateSchedule(aoo.Text.Trim(), credentialsForm.taskUser, credentialsForm.taskPass);
                             // In edit mode the form closes even when the name already exists,
                             // because the existing scheduler entry belongs to the task being
                             // edited.
@@ -725,27 +725,6 @@ namespace MailExport
             }
         }
 
-        private void tvwSpecificdocuments_AfterCheck(object sender, TreeViewEventArgs e)
-        {
-            try
-            {
-                // Unknown marks check changes made in code, including those made by
-                // CheckAllChildNodes. Skipping them prevents each programmatic child check from
-                // cascading again.
-                if (e.Action != TreeViewAction.Unknown)
-                {
-                    if (e.Node.Nodes.Count > 0)
-                    {
-                        CheckAllChildNodes(e.Node, e.Node.Checked);
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "tvwSpecificdocuments_AfterSelect", ex.Message);
-            }
-        }
-
         /// <summary>
         /// Collects the Tags of every checked node, walking the tree recursively. A checked root
         /// whose placeholder has not been expanded contributes its own Tag, which stands for the
@@ -863,7 +842,7 @@ namespace MailExport
         private void bgWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             LoadCacheSettings();
-            LoadAvailableUsers();
+            LoadRecipients();
         }
 
         private void LoadCacheSettings()
@@ -881,7 +860,7 @@ namespace MailExport
             // directory.
             anu = databaseSettings.GetSqlServerSettingsFromXML(settingsFile, ref authenticationType, ref serverName, ref userName, ref password, ref databaseType, Valuestore.TenantName);
             owp0eZ = "Cache_User_Mailbox";
-            LoadCacheData(owp0eZ);
+            CreateRecipientTable(owp0eZ);
         }
     }
 
