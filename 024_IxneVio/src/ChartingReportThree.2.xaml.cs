@@ -42,17 +42,17 @@ namespace IxneVio
                     {
                         if (doStart)
                         {
-                            NmMINZ.OnProcessStatusUpdate("Checking report data from last run...");
+                            statusUpdate.OnProcessStatusUpdate("Checking report data from last run...");
                         }
                         else
                         {
                             if (cancelRequested)
                             {
-                                NmMINZ.OnProcessStatusUpdate("Cancellation in process...");
+                                statusUpdate.OnProcessStatusUpdate("Cancellation in process...");
                             }
                             else
                             {
-                                NmMINZ.OnProcessStatusUpdate("Loading report data...");
+                                statusUpdate.OnProcessStatusUpdate("Loading report data...");
                             }
                         }
                     }));
@@ -239,8 +239,8 @@ namespace IxneVio
                                    CheckBox MyCheckBox = new CheckBox();
                                    // Both handlers are attached before IsChecked is set to true,
                                    // so chkbox3 also runs for each new box as it is created.
-                                   MyCheckBox.Checked += new RoutedEventHandler(chkbox3);
-                                   MyCheckBox.Unchecked += new RoutedEventHandler(chkbox4);
+                                   MyCheckBox.Checked += new RoutedEventHandler(ColumnCheckBox_Checked);
+                                   MyCheckBox.Unchecked += new RoutedEventHandler(ColumnCheckBox_Unchecked);
                                    MyCheckBox.Content = item;
                                    MyCheckBox.IsChecked = true;
                                    cmbitem.Content = MyCheckBox;
@@ -364,7 +364,7 @@ namespace IxneVio
                     {
                         // The newest session exists but has no rows, so the file location grid is
                         // shown instead of the report.
-                        OpenFileLocationGrid();
+                        NodataPanel();
                     }
                 }
                 else

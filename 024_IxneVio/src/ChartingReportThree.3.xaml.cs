@@ -80,7 +80,7 @@ namespace IxneVio
                 Dispatcher.BeginInvoke(DispatcherPriority.Normal,
                            new Action(() =>
                            {
-                               NmMINZ.OnProcessStatusUpdate("Collecting report data...");
+                               statusUpdate.OnProcessStatusUpdate("Collecting report data...");
                            }));
             }
             catch (Exception ex)
@@ -119,7 +119,7 @@ namespace IxneVio
             // sqlsettings picks the store: 0 is Access through OLE DB, 1 is SQL Server, 2 is
             // SQLite. val holds the connection of that type, and every later cast depends on this
             // pairing.
-            object val = DBSettings.GetSqlServerSettingsFromXML(ServerPath, ref dbsettings, out sqlservername, out sqluserid, out sqlpassword, out sqlsettings,MailSuite.Support.Valuestore.TenantName);
+            object val = DBSettings.GetSqlServerSettingsFromXML(ServerPath, ref dbsettings, ref sqlservername, ref sqluserid, ref sqlpassword, ref sqlsettings,MailSuite.Support.Valuestore.TenantName);
 
             if (sqlsettings == 0)
             {
@@ -250,9 +250,9 @@ namespace IxneVio
 
                                 // Cancellation is checked once per mailbox. A mailbox whose paging
                                 // has already started is finished before the request takes effect.
-                                if (NmMINZ.IsCancelRequested)
+                                if (statusUpdate.IsCancelRequested)
                                 {
-                                    NmMINZ.CancelProcess();
+                                    statusUpdate.CancelProcess();
                                 }
 
                                 if (!cancelRequested)
@@ -381,14 +381,14 @@ namespace IxneVio
                         }
                         else
                         {
-                            LoadNoSenderAtt();
+                            NodataPanel();
                         }
 
                     }
                     else
                     {
                         // No mailboxes were returned, so the empty report is shown.
-                        LoadNoSenderAtt();
+                        NodataPanel();
                     }
 
 
@@ -522,7 +522,7 @@ namespace IxneVio
                 sqlsettings = 0;
                 #endregion
 
-                object val = DBSettings.GetSqlServerSettingsFromXML(ServerPath, ref dbsettings, out sqlservername, out sqluserid, out sqlpassword, out sqlsettings, MailSuite.Support.Valuestore.TenantName);
+                object val = DBSettings.GetSqlServerSettingsFromXML(ServerPath, ref dbsettings, ref sqlservername, ref sqluserid, ref sqlpassword, ref sqlsettings, MailSuite.Support.Valuestore.TenantName);
 
                 if (sqlsettings == 0)
                 {
@@ -531,7 +531,7 @@ namespace IxneVio
                     SQLiteConnection sqliteconn = new SQLiteConnection();
                     // The table must exist before MAX is queried, and before
                     // EnumerateSenderAttachments reads it.
-                    if (DoesTableExistInDatabase(tablename, sqlconn, accessconn, sqliteconn, (int)(sqlsettings)) == false)
+                    if (DoesTableExistInDatabase(tablename, sqlconn, accessconn, sqliteconn, sqlsettings) == false)
                     {
                         // Each store gets its own DDL dialect, but the column names and their
                         // order are the same in all three.
@@ -555,7 +555,7 @@ namespace IxneVio
                     OleDbConnection accessconn = new OleDbConnection();
                     SQLiteConnection sqliteconn = new SQLiteConnection();
 
-                    if (DoesTableExistInDatabase(tablename, sqlconn, accessconn, sqliteconn, (int)(sqlsettings)) == false)
+                    if (DoesTableExistInDatabase(tablename, sqlconn, accessconn, sqliteconn, sqlsettings) == false)
                     {
                         string sCreateQuery = "CREATE TABLE " + tablename + " ([User Name] [nvarchar](max) NULL,[Attachment Size(MB)] [float] NULL,[MSession IndexID] [int] NULL,[Refreshed On] [datetime] NULL)";
 
@@ -578,7 +578,7 @@ namespace IxneVio
                     SqlConnection sqlconn = new SqlConnection();
                     OleDbConnection accessconn = new OleDbConnection();
                     SQLiteConnection sqliteconn = (SQLiteConnection)val;
-                    if (DoesTableExistInDatabase(tablename, sqlconn, accessconn, sqliteconn, (int)(sqlsettings)) == false)
+                    if (DoesTableExistInDatabase(tablename, sqlconn, accessconn, sqliteconn, sqlsettings) == false)
                     {
                         string sCreateQuery = "CREATE TABLE " + tablename + " ([User Name] [nvarchar] NULL,[Attachment Size(MB)] [float] NULL,[MSession IndexID] [int] NULL,[Refreshed On] [datetime] NULL)";
 
@@ -693,7 +693,7 @@ namespace IxneVio
                     else
                     {
                         // The session exists but has no rows, so the empty report is shown.
-                        LoadNoSenderAtt();
+                        NodataPanel();
 
                     }
                 }

@@ -52,15 +52,15 @@ namespace IxneVio
                 {
                     if (doStart)
                     {
-                        oProcessStatusUpdater.OnProcessStatusUpdate("Checking report data from last run...");
+                        statusUpdate.OnProcessStatusUpdate("Checking report data from last run...");
                     }
                     else if (cancelRequested)
                     {
-                        oProcessStatusUpdater.OnProcessStatusUpdate("Cancellation in process...");
+                        statusUpdate.OnProcessStatusUpdate("Cancellation in process...");
                     }
                     else
                     {
-                        oProcessStatusUpdater.OnProcessStatusUpdate("Loading report data...");
+                        statusUpdate.OnProcessStatusUpdate("Loading report data...");
                     }
                 }));
             }
@@ -309,7 +309,7 @@ namespace IxneVio
                     else
                     {
                         // The table has a session index but no rows for it.
-                        ShowMessage();               
+                        NodataPanel();               
                     }
                 }
                 else
@@ -344,7 +344,7 @@ namespace IxneVio
             {
                 this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                 {
-                    oProcessStatusUpdater.OnProcessStatusUpdate("Collecting report data...");
+                    statusUpdate.OnProcessStatusUpdate("Collecting report data...");
                 }));
 
             }
@@ -478,9 +478,9 @@ namespace IxneVio
                                 // A pending cancel request is forwarded before each group. Once
                                 // cancelRequested is set, the remaining groups are skipped without
                                 // being written.
-                                if (oProcessStatusUpdater.IsCancelRequested)
+                                if (statusUpdate.IsCancelRequested)
                                 {
-                                    oProcessStatusUpdater.CancelProcess();
+                                    statusUpdate.CancelProcess();
                                 }
                                 if (!cancelRequested)
                                 {
@@ -581,7 +581,7 @@ namespace IxneVio
                     else
                     {
                         // The remote call returned no distribution groups at all.
-                        ShowMessage();
+                        NodataPanel();
                     }
                 }
                 catch (PSRemotingTransportException Ex)

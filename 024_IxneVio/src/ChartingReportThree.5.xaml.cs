@@ -50,8 +50,8 @@ namespace IxneVio
             exportButton = new Button();
             exportButton.Click += new RoutedEventHandler(OnExportClick);
 
-            KDisd = new Button();
-            KDisd.Click += new RoutedEventHandler(OnEmailClick);
+            emailButton = new Button();
+            emailButton.Click += new RoutedEventHandler(OnEmailClick);
 
             exportButton2 = new Button();
             exportButton2.Click += new RoutedEventHandler(OnRunButtonClick);
@@ -84,7 +84,7 @@ namespace IxneVio
             buttonPanel = new StackPanel();
             ReceiverDataGrid = new DataGrid();
 
-            UIElement[] headerItems = { exportButton, KDisd, exportButton2, headerText, RefreshedLabel, PeriodLabel, FilterComboBox };
+            UIElement[] headerItems = { exportButton, emailButton, exportButton2, headerText, RefreshedLabel, PeriodLabel, FilterComboBox };
             for (int index = 0; index < headerItems.Length; index++)
             {
                 contentGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
@@ -746,7 +746,7 @@ namespace IxneVio
         /// </summary>
         private void ShowCollectingStatus()
         {
-            NmMINZ.OnProcessStatusUpdate("Collecting report data...");
+            statusUpdate.OnProcessStatusUpdate("Collecting report data...");
         }
 
         /// <summary>
@@ -787,10 +787,10 @@ namespace IxneVio
 
             // A fresh updater is made on each run, and its start and cancel events are wired
             // before StartProcess.
-            NmMINZ = new ProcessStatusUpdater(true);
-            NmMINZ.ProcessStart += new ProcessStatusDialog.ProcessStartEventHandler(this.OnProcessStart);
-            NmMINZ.ProcessCancel += new ProcessStatusDialog.ProcessCancelEventHandler(this.OnProcessCancel);
-            NmMINZ.StartProcess(null, processCode, null);
+            statusUpdate = new ProcessStatusUpdater(true);
+            statusUpdate.ProcessStart += new ProcessStatusDialog.ProcessStartEventHandler(this.OnProcessStart);
+            statusUpdate.ProcessCancel += new ProcessStatusDialog.ProcessCancelEventHandler(this.OnProcessCancel);
+            statusUpdate.StartProcess(null, processCode, null);
         }
 
         /// <summary>

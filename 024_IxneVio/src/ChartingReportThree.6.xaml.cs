@@ -120,13 +120,13 @@ namespace IxneVio
             public void ReportLoadStatus()
             {
                 if (doStart)
-                    Report.processStatusHandler.OnProcessStatusUpdate("Checking report data from last run...");
+                    Report.statusUpdate.OnProcessStatusUpdate("Checking report data from last run...");
                 else
                 {
                     if (Report.cancelRequested)
-                        Report.processStatusHandler.OnProcessStatusUpdate("Cancellation in process...");
+                        Report.statusUpdate.OnProcessStatusUpdate("Cancellation in process...");
                     else
-                        Report.processStatusHandler.OnProcessStatusUpdate("Loading report data...");
+                        Report.statusUpdate.OnProcessStatusUpdate("Loading report data...");
                 }
             }
         }
@@ -244,7 +244,7 @@ namespace IxneVio
 
             public void ReportCollectingStatus()
             {
-                Report.processStatusHandler.OnProcessStatusUpdate("Collecting report data for  " + strUName);
+                Report.statusUpdate.OnProcessStatusUpdate("Collecting report data for  " + strUName);
             }
         }
 
@@ -256,13 +256,13 @@ namespace IxneVio
             public void ReportLoadStatus()
             {
                 if (doStart)
-                    Report.processStatusHandler.OnProcessStatusUpdate("Checking report data from last run...");
+                    Report.statusUpdate.OnProcessStatusUpdate("Checking report data from last run...");
                 else
                 {
                     if (Report.cancelRequested)
-                        Report.processStatusHandler.OnProcessStatusUpdate("Cancellation in process...");
+                        Report.statusUpdate.OnProcessStatusUpdate("Cancellation in process...");
                     else
-                        Report.processStatusHandler.OnProcessStatusUpdate("Loading report data...");
+                        Report.statusUpdate.OnProcessStatusUpdate("Loading report data...");
                 }
             }
         }

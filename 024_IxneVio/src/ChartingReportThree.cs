@@ -43,7 +43,7 @@ namespace IxneVio
                 // posting itself is guarded here.
                 this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(delegate
                 {
-                    this.NmMINZ.OnProcessStatusUpdate("Collecting report data...");
+                    this.statusUpdate.OnProcessStatusUpdate("Collecting report data...");
                 }));
             }
             catch (Exception exception)
@@ -58,7 +58,7 @@ namespace IxneVio
             object collectedTime = this.ConvertValueToDbType(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
             string tableName = "GetReceiverAttachment_tbl";
             DatabaseSettings databaseSettings = new DatabaseSettings();
-            string logFolder = this.getLogFOlder();
+            string logFolder = getLogFOlder();
             string settingsPath = $@"{logFolder}\{"Pelvera Office 365 Management Suite Settings"}\{"ServerSettings"}.xml";
             string serverName = string.Empty;
             string databaseName = string.Empty;
@@ -153,20 +153,20 @@ namespace IxneVio
                     if (source.Count > 0)
                     {
                         this.exchangeService = new ExchangeService();
-                        ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(this.ValidateServerCertificate);
+                        ServicePointManager.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(ValidateServerCertificate);
                         this.exchangeService.Credentials = new WebCredentials(userName, password);
-                        this.exchangeService.WebProxy = this.ConfigureDefaultProxy();
+                        this.exchangeService.WebProxy = ConfigureDefaultProxy();
                         this.exchangeService.Url = new Uri("https://outlook.office365.com/EWS/Exchange.asmx");
                         List<Tuple<string, double>> attachmentSizes = new List<Tuple<string, double>>();
                         foreach (PSObject mailbox in source)
                         {
                             try
                             {
-                                // A cancel flagged on NmMINZ is passed on here; the loop keeps
+                                // A cancel flagged on statusUpdate is passed on here; the loop keeps
                                 // iterating but skips any mailbox once cancelRequested is set.
-                                if (this.NmMINZ.IsCancelRequested)
+                                if (this.statusUpdate.IsCancelRequested)
                                 {
-                                    this.NmMINZ.CancelProcess();
+                                    this.statusUpdate.CancelProcess();
                                 }
                                 if (!this.cancelRequested)
                                 {
@@ -273,12 +273,12 @@ namespace IxneVio
                         }
                         else
                         {
-                            this.aR8kaZ();
+                            this.NodataPanel();
                         }
                     }
                     else
                     {
-                        this.aR8kaZ();
+                        this.NodataPanel();
                     }
                 }
                 catch (PSRemotingTransportException exception3)

@@ -72,7 +72,7 @@ namespace IxneVio
                         object oValues_LastUpdated = ConvertValueToDbType((System.DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture)), "System.DateTime");
                         RefreshedLabel.Text = oValues_LastUpdated.ToString();
                         exportButton.IsEnabled = false;
-                        KDisd.IsEnabled = false;
+                        emailButton.IsEnabled = false;
                         ChartLayoutGrid.Children.Remove(PeriodLabel);
                         ChartLayoutGrid.Children.Remove(FilterComboBox);
                         ChartLayoutGrid.Children.Remove(reportChart);
@@ -135,10 +135,10 @@ namespace IxneVio
                         reportChart.Visibility = Visibility.Visible;
                         buttonPanel.Visibility = Visibility.Visible;
                         filterPanel.Visibility = Visibility.Visible;
-                        // Export and KDisd stay disabled while controls are re-parented. They are
+                        // Export and emailButton stay disabled while controls are re-parented. They are
                         // enabled again only after detailGrid is back in the layout.
                         exportButton.IsEnabled = false;
-                        KDisd.IsEnabled = false;
+                        emailButton.IsEnabled = false;
                         ChartLayoutGrid.Children.Add(PeriodLabel);
                         ChartLayoutGrid.Children.Add(FilterComboBox);
                         ChartLayoutGrid.Children.Add(reportChart);
@@ -150,7 +150,7 @@ namespace IxneVio
                         detailGrid.Children.Add(filterPanel);
                         ChartLayoutGrid.Children.Add(detailGrid);
                         exportButton.IsEnabled = true;
-                        KDisd.IsEnabled = true;
+                        emailButton.IsEnabled = true;
                     
                 }));
             }
@@ -262,8 +262,8 @@ namespace IxneVio
         {
             try
             {
-                NmMINZ.CanCancel = true;
-                NmMINZ.MarqueeStyle = true;
+                statusUpdate.CanCancel = true;
+                statusUpdate.MarqueeStyle = true;
                 cancelRequested = false;
                 insertedCount = 0;
                 // E1, E2, E3, E7 and E9 fill charts from stored data. E4, E5, E6, E8 and E10
@@ -332,7 +332,7 @@ namespace IxneVio
                 {
                         try
                         {
-                            NmMINZ.OnProcessStatusUpdate("Cancellation in process...");
+                            statusUpdate.OnProcessStatusUpdate("Cancellation in process...");
                         }
                         catch (Exception ex)
                         {
