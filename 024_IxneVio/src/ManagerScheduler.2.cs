@@ -20,7 +20,6 @@ namespace IxneVio
     {
         #region InitializeComponents
 
-        private static string tableName;
 
         /// <summary>
         /// Validates the current wizard tab and, for tabs 0 to 2, also moves the wizard forward,
@@ -360,7 +359,7 @@ namespace IxneVio
             this.drpUserName.Items.Clear();
             var mg = new ProfileManager();
             List<string> profilesArray;
-            profilesArray = mg.GetProfiles();
+            profilesArray = new List<string>(mg.GetProfiles());
             foreach (var l in profilesArray)
             {
                 drpUserName.Items.Add(l);

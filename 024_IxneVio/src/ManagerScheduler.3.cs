@@ -285,7 +285,7 @@ namespace IxneVio
                     connectionInfo.AuthenticationMechanism = System.Management.Automation.Runspaces.AuthenticationMechanism.Basic;
                     // The Internet Explorer proxy settings are used only when getproxy reports
                     // that a proxy is configured.
-                    if (getproxy())
+                    if (Mail_Analytics.AnalyticsDataCollection.getproxy())
                     {
                         connectionInfo.ProxyAccessType = System.Management.Automation.Remoting.ProxyAccessType.IEConfig;
                     }
@@ -477,7 +477,7 @@ namespace IxneVio
                                             // machine locale; for example, "03/07/2024 14:05:09".
                                             // Every row shares the single time dt captured before
                                             // the queries.
-                                            values["Current Date"] = ConvertValueToDbtype(dt.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), "System.DateTime");
+                                            values["Current Date"] = Mail_Analytics.AnalyticsDataCollection.ConvertValueToDbtype(dt.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), "System.DateTime");
                                             values["Context Login"] = Environment.UserDomainName + "\\" + Environment.UserName;
 
                                             dummyTable.Rows.Add(values);
@@ -506,7 +506,7 @@ namespace IxneVio
 
                                         values["Recipient Type"] = user.userType;
                                         values["Session Index"] = Convert.ToString(sessionIndex + 1);
-                                        values["Current Date"] = ConvertValueToDbtype(dt.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), "System.DateTime");
+                                        values["Current Date"] = Mail_Analytics.AnalyticsDataCollection.ConvertValueToDbtype(dt.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), "System.DateTime");
                                         values["Context Login"] = Environment.UserDomainName + "\\" + Environment.UserName;
 
                                         dummyTable.Rows.Add(values);
@@ -568,7 +568,7 @@ namespace IxneVio
                                             values["ObjectType"] = type;
 
                                             values["Session Index"] = Convert.ToString(sessionIndex + 1);
-                                            values["Current Date"] = ConvertValueToDbtype(dt.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), "System.DateTime");
+                                            values["Current Date"] = Mail_Analytics.AnalyticsDataCollection.ConvertValueToDbtype(dt.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), "System.DateTime");
 
                                             dummyTable.Rows.Add(values);
                                             dummyTable.AcceptChanges();

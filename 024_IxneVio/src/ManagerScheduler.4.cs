@@ -551,9 +551,6 @@ namespace IxneVio
         }
 
 
-        private static string tableName;
-
-        private static bool isEditMode;
 
         private void btnRefresh_Click_1(object sender, EventArgs e)
         {

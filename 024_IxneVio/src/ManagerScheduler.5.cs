@@ -11,6 +11,7 @@ using Pelvera.Office.Application.Logging;
 using Pelvera.Office.Application.WindowsManagement;
 using System.Management;
 using System.DirectoryServices.ActiveDirectory;
+using FunctionsOfMA = MailboxPermission.FunctionsOfMA;
 
 #endregion
 

@@ -53,7 +53,6 @@ namespace IxneVio
         string _selectedMonths = "JANUARY | FEBRUARY | MARCH | APRIL | MAY | JUNE | JULY | AUGUST | SEPTEMBER | OCTOBER | NOVEMBER | DECEMBER";
         ManagerXmlDetails xmlDetails = new ManagerXmlDetails();
         string taskName = string.Empty;
-        private static bool isEditMode;
         bool valid = true;
         int sessionIndex = 0;
         ListViewItem lstitem;
@@ -599,7 +598,7 @@ namespace IxneVio
                         cboWeek.Text = settings.SelectedWeekParts;
                         cboday.Text = settings.SelectedWeekDays;
 
-                        MailExport.SelectMonths months = new MailExport.SelectMonths(settings.SelectedMonths);
+                        SPOnlineReporter.SelectMonths months = new SPOnlineReporter.SelectMonths(settings.SelectedMonths);
                         break;
                     case PelveraTaskScheduler.ScheduleTaskRunType.Weekly:
                         // Every weekday box is cleared first, so that only the saved days end up

@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using IxneVio;
+using MailSuite.Support;
+using Pelvera.Office.Application.Logging;
+using PelveraTaskScheduler;
+using Xunit;
+
+namespace Tests.IxneVio
+{
+    // Scheduling a manager report (ManagerScheduler, MainUI's "manager schedule" New Task): Finish asks
+    // for the account the task runs as, then writes the task's file, Task Settings\Office365Manager\<task>\
+    // <task>.xml of the data folder that settings.xml names, with the elements that ManagerTaskRunner
+    // reads (ReadManagerXmlDetails), and its schedule, which starts ManagerTaskRunner with the task's name.
+    // This machine has no Task Scheduler: the files are still written.
+    // Process-wide state (settings.xml, the credential store, Valuestore): the "ErrorLog" collection.
+    [Collection("ErrorLog")]
+    public class ManagerSchedulerTests : IDisposable
+    {
+        readonly string dir = Path.Combine(Path.GetTempPath(), "mgrtask-" + Guid.NewGuid().ToString("N"));
+        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
+        readonly string saved;
+
+        public ManagerSchedulerTests()
+        {
+            Directory.CreateDirectory(dir);
+            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", dir);
+            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile).ErrorLogPath = Path.Combine(dir, "Log");
+            saved = File.Exists(config) ? File.ReadAllText(config) : null;
+            Directory.CreateDirectory(Path.GetDirectoryName(config));
+            new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", Path.Combine(dir, "data"))))).Save(config);
+            Valuestore.TenantName = "contoso";
+            Valuestore.UserName = "admin@contoso.example";
+            Valuestore.Password = "S3cret!";
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
+            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
+            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+            Directory.Delete(dir, true);
+        }
+
+        static T Field<T>(object form, string name)
+        {
+            return (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+        }
+
+        static void Call(object form, string method)
+        {
+            form.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { null, EventArgs.Empty });
+        }
+
+        [Fact]
+        public void AScheduledManagerReportIsWrittenAsItsRunnerReadsIt()
+        {
+            // The account the task runs as: the credentials dialog that Finish opens is filled and confirmed.
+            var answer = new Timer { Interval = 200 };
+            answer.Tick += (s, e) =>
+            {
+                foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f is global::SPOnlineReporter.ScheduleTaskCredentials).ToList())
+                {
+                    Field<TextBox>(open, "txtTaskUsername").Text = "svc@contoso.example";
+                    Field<TextBox>(open, "txtTaskPass").Text = "Pa55word";
+                    Field<TextBox>(open, "txtConfirmPass").Text = "Pa55word";
+                    Call(open, "btnOk_Click");
+                }
+            };
+            answer.Start();
+            string export = Path.Combine(dir, "matrix.csv");
+            using (var scheduler = new ManagerScheduler(false, null, "", "", "", "", 0))
+            {
+                scheduler.Show();
+                TreeView reports = Field<TreeView>(scheduler, "treeScheduleReports");
+                reports.SelectedNode = reports.Nodes.Cast<TreeNode>().Single(n => n.Name == "license1").Nodes["LI9"];
+                Call(scheduler, "btnNext_Click");
+                Assert.Equal("License type by Users (Matrix Format)", Field<TextBox>(scheduler, "txtSubject").Text);
+                Field<CheckBox>(scheduler, "chkExport").Checked = true;
+                Field<TextBox>(scheduler, "txtExportPath").Text = export;
+                Field<TextBox>(scheduler, "txtTaskName").Text = "Licence matrix";
+                Field<ComboBox>(scheduler, "drpScheduleType").SelectedItem = "Daily";
+                Field<NumericUpDown>(scheduler, "UdDay").Value = 3;
+                Call(scheduler, "btnFinish_Click");
+            }
+            answer.Dispose();
+
+            string folder = Path.Combine(dir, "data", "Task Settings", "Office365Manager", "Licence matrix");
+            XElement task = XDocument.Load(Path.Combine(folder, "Licence matrix.xml")).Descendants("TaskProperties").Single();
+            Assert.Equal("LI9", (string)task.Element("ReportName"));
+            Assert.Equal("license1", (string)task.Element("ReportCategory"));
+            Assert.Equal("License type by Users (Matrix Format)", (string)task.Element("ReportHeader"));
+            Assert.Equal("contoso", (string)task.Element("TenantName"));
+            Assert.Equal("admin@contoso.example", (string)task.Element("UserName"));
+            Assert.True(bool.Parse((string)task.Element("ExportChecked")));
+            Assert.Equal(export, (string)task.Element("ExportPath"));
+            Assert.Equal("overwrite", (string)task.Element("OverwriteConditions"));
+            Assert.False(bool.Parse((string)task.Element("EmailChecked")));
+            Assert.Equal(90, int.Parse((string)task.Element("InactiveDays")));
+            // The runner reads the tenant account's password from the credential store.
+            Assert.Equal("S3cret!", new global::SPOnlineReporter.ProfileManager().GetNetworkCredential("admin@contoso.example").Password);
+            ScheduleTaskSettings schedule = new ScheduleTaskSettings().LoadScheduleSettings("Licence matrix");
+            Assert.Equal("svc@contoso.example", schedule.UserName);
+            Assert.EndsWith("ManagerTaskRunner.exe", schedule.Actions[0].ScheduleTaskRunnerAbsolutePath);
+            Assert.Equal("\"Licence matrix\"", schedule.Actions[0].ScheduleTaskRunnerArguments);
+            Assert.Equal(ScheduleTaskRunType.Daily, schedule.Triggers[0].ScheduleRunType);
+            Assert.Equal(3, schedule.Triggers[0].DaysInterval);
+        }
+    }
+}
