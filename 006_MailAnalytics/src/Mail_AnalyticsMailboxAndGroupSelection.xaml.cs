@@ -20,13 +20,13 @@ namespace Mail_Analytics
             try
             {
                 // Both dates go through a string round trip. If either cannot be parsed, the outer
-                // catch logs it and no dates are added, not even those from tYEZb.
-                DateTime fromdate = DateTime.Parse(aai.SelectedDate.ToString());
-                DateTime todate = DateTime.Parse(aak.SelectedDate.ToString());
+                // catch logs it and no dates are added, not even those from _packagerfrequenlylydate.
+                DateTime fromdate = DateTime.Parse(dpFromDate.SelectedDate.ToString());
+                DateTime todate = DateTime.Parse(dpToDate.SelectedDate.ToString());
                 // These dates are added before the range check, so they are stored even when the
                 // from date is later than the to date. Nothing here skips dates already in the
                 // collection.
-                foreach (DateTime selectedDate in tYEZb.ToList()) // Loop over the List
+                foreach (DateTime selectedDate in _packagerfrequenlylydate.ToList()) // Loop over the List
                 {
                     try
                     {
@@ -187,28 +187,28 @@ namespace Mail_Analytics
             String methodname = "dtFromPicker_SelectedDateChanged";
             try
             {
-                // The bounds of BhBj4Z depend on the zw index. At 10 the from date becomes its
+                // The bounds of BhBj4Z depend on the cmbDateRange index. At 10 the from date becomes its
                 // earliest date, at 9 its latest date, and at 8 its earliest date with no upper
                 // limit.
-                if (zw.SelectedIndex == 10)
+                if (cmbDateRange.SelectedIndex == 10)
                 {
                     BhBj4Z.DisplayDateStart = null;
-                    DateTime _Fromdate = DateTime.Parse(aai.SelectedDate.ToString());
+                    DateTime _Fromdate = DateTime.Parse(dpFromDate.SelectedDate.ToString());
                     // Rebuilding from Year, Month and Day strips the time so the bound falls on a
                     // whole day.
                     BhBj4Z.DisplayDateStart = new DateTime(_Fromdate.Year, _Fromdate.Month, _Fromdate.Day);
                 }
-                if (zw.SelectedIndex == 9)
+                if (cmbDateRange.SelectedIndex == 9)
                 {
-                    DateTime _Fromdate = DateTime.Parse(aai.SelectedDate.ToString());
+                    DateTime _Fromdate = DateTime.Parse(dpFromDate.SelectedDate.ToString());
                     BhBj4Z.DisplayDateEnd = new DateTime(_Fromdate.Year, _Fromdate.Month, _Fromdate.Day);
                     // At this index only an upper bound applies, so any earlier lower bound is
                     // removed.
                     BhBj4Z.DisplayDateStart = null;
                 }
-                if (zw.SelectedIndex == 8)
+                if (cmbDateRange.SelectedIndex == 8)
                 {
-                    DateTime _Fromdate = DateTime.Parse(aai.SelectedDate.ToString());
+                    DateTime _Fromdate = DateTime.Parse(dpFromDate.SelectedDate.ToString());
                     BhBj4Z.DisplayDateStart = new DateTime(_Fromdate.Year, _Fromdate.Month, _Fromdate.Day);
                     BhBj4Z.DisplayDateEnd = null;
                 }
@@ -226,10 +226,10 @@ namespace Mail_Analytics
             {
                 // Only index 10 lets the to date limit BhBj4Z. Other indexes leave the upper bound
                 // as the from picker set it.
-                if (zw.SelectedIndex == 10)
+                if (cmbDateRange.SelectedIndex == 10)
                 {
                     BhBj4Z.DisplayDateEnd = null;
-                    DateTime _Todate = DateTime.Parse(aak.SelectedDate.ToString());
+                    DateTime _Todate = DateTime.Parse(dpToDate.SelectedDate.ToString());
                     BhBj4Z.DisplayDateEnd = new DateTime(_Todate.Year, _Todate.Month, _Todate.Day);
                 }
             }

@@ -15,7 +15,7 @@ namespace Mail_Analytics
 		
 		/// <summary>
 		/// Collapses every optional filter panel first, then shows only the panels the report key
-		/// in nqShBZ needs. The key comparisons are case-sensitive, so an unmatched key falls
+		/// in reoprId needs. The key comparisons are case-sensitive, so an unmatched key falls
 		/// through to the last else branch.
 		/// </summary>
 		public void LoadReportUIContent()
@@ -40,66 +40,66 @@ namespace Mail_Analytics
 
 				// Inbound and outbound mail reports show only the mailbox type panel, and aaw
 				// stays disabled until the schedule check box turns it on.
-				if (nqShBZ == "mailinbound" || nqShBZ== "mailoutbound" || nqShBZ == "mailinoutbound")
+				if (reoprId == "mailinbound" || reoprId== "mailoutbound" || reoprId == "mailinoutbound")
 				{
 					zt.Visibility= Visibility.Visible;
 					aaw.IsEnabled = false;
 				}
-				else if (nqShBZ == "Mails_ON_Nw_Hours")
+				else if (reoprId == "Mails_ON_Nw_Hours")
 				{
 					zt.Visibility = Visibility.Visible;
 					za.Visibility = Visibility.Visible;
-					yx.Visibility= Visibility.Collapsed;
+					chkAdditionalFolder.Visibility= Visibility.Collapsed;
 					aaw.IsEnabled = false;
                 }
-				else if (nqShBZ == "MA1" || nqShBZ == "MAS1" || nqShBZ == "MAA2")
+				else if (reoprId == "MA1" || reoprId == "MAS1" || reoprId == "MAA2")
 				{
 					zl.Visibility = Visibility.Visible;
 					zt.Visibility = Visibility.Visible;
 					OxbOgZ.Visibility = Visibility.Visible;
 					
 				}
-				else if (nqShBZ == "MA3")
+				else if (reoprId == "MA3")
 				{
 					zl.Visibility = Visibility.Visible;
 					zt.Visibility = Visibility.Visible;
 					aay.Visibility= Visibility.Visible;
 				}
-				else if (nqShBZ == "MA2")
+				else if (reoprId == "MA2")
 				{
 					zl.Visibility = Visibility.Visible;
 					zt.Visibility = Visibility.Visible;
 					abc.Visibility= Visibility.Visible;
 				}
-				else if (nqShBZ == "MA7")
+				else if (reoprId == "MA7")
 				{
 					zl.Visibility = Visibility.Visible;
 					zt.Visibility = Visibility.Visible;
 					aaw.IsEnabled = false;
 				}
-				else if (nqShBZ == "MA4")
+				else if (reoprId == "MA4")
 				{
 					zl.Visibility = Visibility.Visible;
 					zt.Visibility = Visibility.Visible;
 					acc.Visibility = Visibility.Visible;
 				}
-				else if (nqShBZ == "MA5" || nqShBZ == "MA6")
+				else if (reoprId == "MA5" || reoprId == "MA6")
 				{
 					zl.Visibility = Visibility.Visible;
 					zt.Visibility = Visibility.Visible;
 				}
-				else if (nqShBZ == "MA15")
+				else if (reoprId == "MA15")
 				{
 					zl.Visibility = Visibility.Visible;
 					zt.Visibility= Visibility.Visible;
 					abl.Visibility = Visibility.Visible;
 				}
-				else if (nqShBZ == "MAA1")
+				else if (reoprId == "MAA1")
 				{
 					zl.Visibility = Visibility.Visible;
 					zt.Visibility = Visibility.Visible;
 				}
-				else if (nqShBZ == "MAA3")
+				else if (reoprId == "MAA3")
 				{
 					zl.Visibility = Visibility.Visible;
 					zt.Visibility = Visibility.Visible;
@@ -108,7 +108,7 @@ namespace Mail_Analytics
 					abt.Visibility = Visibility.Collapsed;
 					aby.Visibility = Visibility.Visible;
 				}
-				else if (nqShBZ == "MAA4")
+				else if (reoprId == "MAA4")
 				{
 					zl.Visibility = Visibility.Visible;
 					zt.Visibility = Visibility.Visible;
@@ -117,7 +117,7 @@ namespace Mail_Analytics
 					abt.Visibility = Visibility.Visible;
 					aby.Visibility = Visibility.Collapsed;
 				}
-				else if (nqShBZ == "MAA5")
+				else if (reoprId == "MAA5")
 				{
 					zl.Visibility = Visibility.Visible;
 					zt.Visibility = Visibility.Visible;
@@ -270,47 +270,47 @@ namespace Mail_Analytics
 		{
 			try
 			{
-				gaT76.IsChecked = true;
-				abv.IsChecked = true;
-				JCnQl.IsChecked = true;
-				abw.IsChecked = true;
-				abx.IsChecked = true;
+				chkFileType1.IsChecked = true;
+				chkFileType2.IsChecked = true;
+				chkFileType3.IsChecked = true;
+				chkFileType4.IsChecked = true;
+				chkFileType5.IsChecked = true;
 			}
 			catch
 			{ }
 		}
 
 		/// <summary>
-		/// Clears all five child check boxes when the "all" box WA725 is unchecked.
+		/// Clears all five child check boxes when the "all" box chkAllFileTypes is unchecked.
 		/// </summary>
 		private void AllCheckBoxes_UnCheckedAll(object sender, RoutedEventArgs e)
 		{
 			try
 			{
-				gaT76.IsChecked = false;
-				abv.IsChecked = false;
-				JCnQl.IsChecked = false;
-				abw.IsChecked = false;
-				abx.IsChecked = false;
+				chkFileType1.IsChecked = false;
+				chkFileType2.IsChecked = false;
+				chkFileType3.IsChecked = false;
+				chkFileType4.IsChecked = false;
+				chkFileType5.IsChecked = false;
 			}
 			catch
 			{}
 		}
 
 		/// <summary>
-		/// Ticks WA725 once every child box is checked, so it follows the children.
+		/// Ticks chkAllFileTypes once every child box is checked, so it follows the children.
 		/// </summary>
 		private void AllCheckboxes_UnChecked(object sender, RoutedEventArgs e)
 		{
 			try
 			{
-				if (gaT76.IsChecked == true
-					&& abv.IsChecked == true
-					&& JCnQl.IsChecked == true
-					&& abw.IsChecked == true
-					&& abx.IsChecked == true)
+				if (chkFileType1.IsChecked == true
+					&& chkFileType2.IsChecked == true
+					&& chkFileType3.IsChecked == true
+					&& chkFileType4.IsChecked == true
+					&& chkFileType5.IsChecked == true)
 				{
-					WA725.IsChecked = true;
+					chkAllFileTypes.IsChecked = true;
 				}
 
 			}
@@ -319,7 +319,7 @@ namespace Mail_Analytics
 		}
 
 		/// <summary>
-		/// The Unchecked handler is detached while WA725 is cleared. Without this, clearing it
+		/// The Unchecked handler is detached while chkAllFileTypes is cleared. Without this, clearing it
 		/// would run AllCheckBoxes_UnCheckedAll and uncheck every child, including the one that
 		/// raised this event.
 		/// </summary>
@@ -327,9 +327,9 @@ namespace Mail_Analytics
 		{
 			try
 			{
-				WA725.Unchecked -= AllCheckBoxes_UnCheckedAll;
-				WA725.IsChecked = false;
-				WA725.Unchecked += AllCheckBoxes_UnCheckedAll;
+				chkAllFileTypes.Unchecked -= AllCheckBoxes_UnCheckedAll;
+				chkAllFileTypes.IsChecked = false;
+				chkAllFileTypes.Unchecked += AllCheckBoxes_UnCheckedAll;
 			}
 			catch
 			{ }
@@ -363,7 +363,7 @@ namespace Mail_Analytics
 						// that happens to equal a recipient key is treated as a duplicate.
 						if (!lstSelectedAttchFiles.Contains(FinalValue))
 						{
-							u9Wk8Z.Items.Add(itemAttachmentFileName);
+							lstAttachmentFiles.Items.Add(itemAttachmentFileName);
 							User_Control.ReportDisplay.lstAttachmentfileDetails.Add(itemAttachmentFileName);
 							lstSelectedAttchFiles.Add(FinalValue); 
 						}
@@ -432,7 +432,7 @@ namespace Mail_Analytics
 							
 							if (!lstSelectedAttchFiles.Contains(dgRowCollection))
 							{
-								acf.Items.Add(itemRecipientsName);
+								lstRecipients.Items.Add(itemRecipientsName);
 								User_Control.ReportDisplay.lstRecipientsCollDetails.Add(itemRecipientsName);
 								lstSelectedAttchFiles.Add(dgRowCollection);
 							}
@@ -470,7 +470,7 @@ namespace Mail_Analytics
 					// match removed.
 					foreach (var item in iItemSelectedCollection1)
 					{
-						this.acf.Items.Remove(item);
+						this.lstRecipients.Items.Remove(item);
 						User_Control.ReportDisplay.lstRecipientsCollDetails.Remove(item);
 						lstSelectedAttchFiles.Remove(item.Tag);
 					}
@@ -501,7 +501,7 @@ namespace Mail_Analytics
 					// the first match is removed before the swallowed exception ends the loop.
 					foreach (var item in iItemSelectedCollection)
 					{
-						this.u9Wk8Z.Items.Remove(item);
+						this.lstAttachmentFiles.Items.Remove(item);
 						User_Control.ReportDisplay.lstAttachmentfileDetails.Remove(item);
 						lstSelectedAttchFiles.Remove(item.Tag);
 					}
@@ -608,8 +608,8 @@ namespace Mail_Analytics
             string strProcedure = "BtnAddTime_click";
             try
             {
-                DateTime FromTime = xx.startpicker.Value;
-                DateTime ToTime = xx.endpicker.Value;
+                DateTime FromTime = dateandtime.startpicker.Value;
+                DateTime ToTime = dateandtime.endpicker.Value;
                 // Times are compared by time of day only; equal times are rejected and a range
                 // that crosses midnight cannot be entered.
                 if (FromTime.TimeOfDay < ToTime.TimeOfDay)

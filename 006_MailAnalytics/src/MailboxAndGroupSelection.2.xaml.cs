@@ -37,7 +37,7 @@ namespace Mail_Analytics
                 if (UserSelectionColl != null)
                 {
                     // Snapshot the items with ToList because ItemsSource is replaced further down.
-                    foreach (var item in FptNH.Items.Cast<ListviewCol>().ToList())
+                    foreach (var item in lvwSelectedUsers.Items.Cast<ListviewCol>().ToList())
                     {
                         var itemchecked = (ListviewCol)item;
                         var MBoxObj = new ListviewCol
@@ -60,7 +60,7 @@ namespace Mail_Analytics
                             {
                                 EmailAddress = itemchecked.MBEmailAddress,
                                 Username = itemchecked.MBName,
-                                ObjectType = wc933
+                                ObjectType = UserObjectType
                             };
                             TrafficUserCollection.Add(MAnalytics);
                             MBoxObj.MBItem = true;
@@ -70,7 +70,7 @@ namespace Mail_Analytics
                     }
                     // Sorted by name, so the displayed order may differ from the order of the
                     // items read above.
-                    FptNH.ItemsSource = LVC.OrderBy(xx => xx.MBName);
+                    lvwSelectedUsers.ItemsSource = LVC.OrderBy(dateandtime => dateandtime.MBName);
                 }
 
                 peLjMZ.IsChecked = MailSuite.Support.Valuestore.UseSameMailbox;
@@ -80,26 +80,26 @@ namespace Mail_Analytics
                 var K = LVC.Cast<ListviewCol>().Where(x => x.MBItem == true);
                 int mailboxCount = 0;
                 mailboxCount = K.ToList().Count;
-                ZGlIo.Visibility = Visibility.Visible;
+                lblSelectionCount.Visibility = Visibility.Visible;
                 // For example, 3 ticked out of 12 items reads "3 selected of 12.".
-                ZGlIo.Content = string.Format("{0} selected of {1}.", mailboxCount, FptNH.Items.Count);
+                lblSelectionCount.Content = string.Format("{0} selected of {1}.", mailboxCount, lvwSelectedUsers.Items.Count);
 
                 // The two group boxes are ticked only when their Tag text appears in
                 // lstSelectedMailbox; they are never unticked here.
                 if (lstSelectedMailbox.Count > 0)
                 {
-                    if (lstSelectedMailbox.Contains(yx.Tag.ToString()))
+                    if (lstSelectedMailbox.Contains(chkAdditionalFolder.Tag.ToString()))
                     {
-                        yx.IsChecked = true;
+                        chkAdditionalFolder.IsChecked = true;
                     }
-                    if (lstSelectedMailbox.Contains(OasiH.Tag.ToString()))
+                    if (lstSelectedMailbox.Contains(chkArchiveFolder.Tag.ToString()))
                     {
-                        OasiH.IsChecked = true;
+                        chkArchiveFolder.IsChecked = true;
                     }
                 }
                 LoadSelectedFilterCriteria(strSelectedDateRange, strSelectedDateValue, strSelectedTimeValue);
-                LoadSelectedSearchFilterCriteria(lstSelectedSubject, OCReJZ, nrgqw);
-                LoadSelectedSearchFilterCriteria(lstSelectedBody, MaRut, abb);
+                LoadSelectedSearchFilterCriteria(lstSelectedSubject, cmbSubject, txtSubject);
+                LoadSelectedSearchFilterCriteria(lstSelectedBody, cmbBodyKeyword, txtBodyKeyword);
             }
             catch (Exception ex)
             {
@@ -109,7 +109,7 @@ namespace Mail_Analytics
 
         /// <summary>
         /// Indexes assume the fixed order of items in the date range and time grouping combo boxes.
-        /// An unknown range leaves zw unchanged. Parse failures, including fewer than two parts for
+        /// An unknown range leaves cmbDateRange unchanged. Parse failures, including fewer than two parts for
         /// "between", are swallowed silently, keeping whatever was set before the failure.
         /// </summary>
         private void LoadSelectedFilterCriteria(string strRange, string strValue, string strTime)
@@ -122,47 +122,47 @@ namespace Mail_Analytics
                         break;
                     case ("last 7 days"):
                     case ("in the last 7 days"):
-                        zw.SelectedIndex = 0;
+                        cmbDateRange.SelectedIndex = 0;
                         break;
                     case ("today"):
-                        zw.SelectedIndex = 1;
+                        cmbDateRange.SelectedIndex = 1;
                         break;
                     case ("yesterday"):
-                        zw.SelectedIndex = 2;
+                        cmbDateRange.SelectedIndex = 2;
                         break;
                     case ("last week"):
-                        zw.SelectedIndex = 3;
+                        cmbDateRange.SelectedIndex = 3;
                         break;
                     case ("this week"):
-                        zw.SelectedIndex = 4;
+                        cmbDateRange.SelectedIndex = 4;
                         break;
                     case ("last month"):
-                        zw.SelectedIndex = 5;
+                        cmbDateRange.SelectedIndex = 5;
                         break;
                     case ("this month"):
-                        zw.SelectedIndex = 6;
+                        cmbDateRange.SelectedIndex = 6;
                         break;
                     case ("on"):
-                        zw.SelectedIndex = 7;
-                        aai.SelectedDate = DateTime.Parse(strValue);
+                        cmbDateRange.SelectedIndex = 7;
+                        dpFromDate.SelectedDate = DateTime.Parse(strValue);
                         break;
                     case ("on or after"):
-                        zw.SelectedIndex = 8;
-                        aai.SelectedDate = DateTime.Parse(strValue);
+                        cmbDateRange.SelectedIndex = 8;
+                        dpFromDate.SelectedDate = DateTime.Parse(strValue);
                         break;
                     case ("on or before"):
-                        zw.SelectedIndex = 9;
-                        aai.SelectedDate = DateTime.Parse(strValue);
+                        cmbDateRange.SelectedIndex = 9;
+                        dpFromDate.SelectedDate = DateTime.Parse(strValue);
                         break;
                     case ("between"):
-                        zw.SelectedIndex = 10;
+                        cmbDateRange.SelectedIndex = 10;
 
                         // Splitting on "to" removes those letters wherever they occur, and an
                         // empty piece is dropped. "1/1/2020 to 2/1/2020" gives two dates, but a
                         // value whose date text itself contains "to" splits in the wrong place.
                         string[] splitDate = strValue.Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-                        aai.SelectedDate = DateTime.Parse(splitDate[0]);
-                        aak.SelectedDate = DateTime.Parse(splitDate[1]);
+                        dpFromDate.SelectedDate = DateTime.Parse(splitDate[0]);
+                        dpToDate.SelectedDate = DateTime.Parse(splitDate[1]);
                         break;
                 }
 
@@ -171,12 +171,12 @@ namespace Mail_Analytics
                 // to 0.
                 if (!string.IsNullOrEmpty(strTime))
                 {
-                    aav.IsChecked = true;
+                    chkSummarize.IsChecked = true;
                     aaw.IsEnabled = true;
                     switch (strTime.ToLower())
                     {
                         default:
-                            aav.IsChecked = false;
+                            chkSummarize.IsChecked = false;
                             aaw.IsEnabled = false;
                             aaw.SelectedIndex = 0;
                             break;

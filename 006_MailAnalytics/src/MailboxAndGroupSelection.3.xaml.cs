@@ -26,7 +26,7 @@ using ListviewCol = IxneVio.ListviewCol;
 
 namespace Mail_Analytics
 {
-    public partial class MailboxAndGroupSelection : System.Windows.Window, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector {
+    public partial class MailboxAndGroupSelection : System.Windows.Window {
 
         #region Get Admin Role Members
         
@@ -36,7 +36,7 @@ namespace Mail_Analytics
             {
                 // The service is queried only when the table is empty. Otherwise the cached rows
                 // are offered first.
-                if (yb.Rows.Count == 0)
+                if (dtgetcache.Rows.Count == 0)
                 {
                     MailSuite.Support.GraphProperties.RootObject AdminRootObject = new MailSuite.Support.GraphProperties.RootObject();
 
@@ -47,11 +47,11 @@ namespace Mail_Analytics
                     // thread.
                     this.Dispatcher.Invoke(() =>
                     {
-                        ZGlIo.Visibility = Visibility.Collapsed;
-                        acj.Visibility = Visibility.Visible;
-                        acj.IsIndeterminate = true;
-                        ack.Visibility = Visibility.Visible;
-                        ack.Content = "Loading admin role users...";
+                        lblSelectionCount.Visibility = Visibility.Collapsed;
+                        progressBar.Visibility = Visibility.Visible;
+                        progressBar.IsIndeterminate = true;
+                        status.Visibility = Visibility.Visible;
+                        status.Content = "Loading admin role users...";
                     });
                     Dictionary<string, string> adminroledata = new Dictionary<string, string>();
 
@@ -125,7 +125,7 @@ namespace Mail_Analytics
                 {
                     if (MessageBox.Show("Do you want to load users from local database?", "Admin Role Users", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No)
                     {
-                        yb.Clear();
+                        dtgetcache.Clear();
                         GetAdminRoleMembers();
                     }
                     else
@@ -134,33 +134,31 @@ namespace Mail_Analytics
                     }
                 }
 
-                if (yb.Rows.Count > 0)
+                if (dtgetcache.Rows.Count > 0)
                 {
-                    MailboxAndGroupSelection.AttributesClass attributes = new AttributesClass();
-                    attributes.outer = this;
-                    attributes.Listviewcollection = new List<ListviewCol>();
+                    List<ListviewCol> attributes = new List<ListviewCol>();
 
                     List<string> adupns = new List<string>();
-                    foreach (DataRow eachrow in yb.Rows)
+                    foreach (DataRow eachrow in dtgetcache.Rows)
                     {
                         try
                         {
-                            MailboxAndGroupSelection.Lstattributes lstatt = new Lstattributes();
-                            lstatt.inner = attributes;
-                            lstatt.lstItem = false;
-                            lstatt.lstName = eachrow[0].ToString();
-                            lstatt.lstEmailAddr = eachrow[1].ToString();
-                            lstatt.lstDistName = eachrow[2].ToString();
-                            lstatt.lstAlias = "";
-                            lstatt.lstIdentity = "";
-                            lstatt.lstAccountType = "";
-                            lstatt.lstColor = "No";
+                            ListviewCol lstatt = new ListviewCol();
+                            lstatt.MBItem = false;
+                            lstatt.MBName = eachrow[0].ToString();
+                            lstatt.MBEmailAddress = eachrow[1].ToString();
+                            lstatt.Tag = lstatt.MBEmailAddress;
+                            lstatt.MBDistingName = eachrow[2].ToString();
+                            lstatt.MBAlias = "";
+                            lstatt.MBIdentity = "";
+                            lstatt.MBType = "";
+                            lstatt.MBColor = "No";
                             // Rows are de-duplicated by e-mail address, and the first row for an
                             // address wins.
-                            if (!adupns.Contains(lstatt.lstEmailAddr))
+                            if (!adupns.Contains(lstatt.MBEmailAddress))
                             {
-                                adupns.Add(lstatt.lstEmailAddr);
-                                this.Dispatcher.Invoke(lstatt.Lstclick);
+                                adupns.Add(lstatt.MBEmailAddress);
+                                this.Dispatcher.Invoke(() => attributes.Add(lstatt));
                             }
                         }
                         catch (Exception ex)
@@ -168,16 +166,16 @@ namespace Mail_Analytics
                             Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateAdminRoleData()", ex.Message);
                         }
                     }
-                    this.Dispatcher.Invoke(attributes.Listclick);
+                    this.Dispatcher.Invoke(() => { lvwSelectedUsers.ItemsSource = attributes; });
                     this.Dispatcher.Invoke(() =>
                     {
-                        ff2ZC.IsEnabled = true;
-                        NmbxF.IsEnabled = true;
-                        ZGlIo.Visibility = Visibility.Visible;
-                        acj.Visibility = Visibility.Hidden;
+                        btnNext.IsEnabled = true;
+                        chkSelectAll.IsEnabled = true;
+                        lblSelectionCount.Visibility = Visibility.Visible;
+                        progressBar.Visibility = Visibility.Hidden;
                         // This produces text such as "3 selected of 10.", comparing the selected
                         // users with the items now in the list.
-                        ZGlIo.Content = string.Format("{0} selected of {1}.", TrafficUserCollection.Count.ToString(), FptNH.Items.Count.ToString());
+                        lblSelectionCount.Content = string.Format("{0} selected of {1}.", TrafficUserCollection.Count.ToString(), lvwSelectedUsers.Items.Count.ToString());
                     });
 
                 }
@@ -185,7 +183,7 @@ namespace Mail_Analytics
                 {
                     this.Dispatcher.Invoke(() =>
                     {
-                        yy.Visibility = System.Windows.Visibility.Visible;
+                        lblNoDataFound.Visibility = System.Windows.Visibility.Visible;
                     });
                 }
             }
@@ -263,8 +261,8 @@ namespace Mail_Analytics
 
                                     // Each principal keeps only the first role id seen. Later
                                     // assignments of the same user to other roles are ignored.
-                                    if (!yl.ContainsKey(principalid))
-                                        yl.Add(principalid, roleid);
+                                    if (!dctAttribute.ContainsKey(principalid))
+                                        dctAttribute.Add(principalid, roleid);
                                 }
                                 catch (Exception exp)
                                 {
@@ -280,7 +278,7 @@ namespace Mail_Analytics
                     }
                 }
 
-                GetUserData(yl, valuelist);
+                GetUserData(dctAttribute, valuelist);
             }
             catch (Exception ex)
             {
@@ -394,8 +392,8 @@ namespace Mail_Analytics
                                         eachrow["E-mail Address"] = uprinci;
                                         eachrow["Role Name"] = roleassignment;
                                         // The session index stored is always one above the current
-                                        // MHpLPZ value.
-                                        eachrow["Session Index"] = MHpLPZ + 1;
+                                        // sessionIndex value.
+                                        eachrow["Session Index"] = sessionIndex + 1;
                                         // The date is formatted with the invariant culture as
                                         // MM/dd/yyyy HH:mm:ss, so the text handed to the converter
                                         // does not depend on the machine's locale. All rows of one
@@ -421,12 +419,12 @@ namespace Mail_Analytics
 
                 if (fetchalldata.Rows.Count > 0)
                 {
-                    if (ya.ToString().ToLower().Contains("sqlconnection"))
+                    if (cacheConnection.ToString().ToLower().Contains("sqlconnection"))
                     {
                         // The cast succeeds only because the type name found in ToString()
                         // matched. The same test picks the OleDb and SQLite branches below, with
                         // SQLite as the fallback for anything else.
-                        SqlConnection sqlconn = (SqlConnection)ya;
+                        SqlConnection sqlconn = (SqlConnection)cacheConnection;
 
                         try
                         {
@@ -447,11 +445,11 @@ namespace Mail_Analytics
 
                         // The table is read back from the cache after writing, so the list shows
                         // what the database holds rather than the in-memory rows.
-                        yb = FetchData(string.Format("[dbo].[{0}]", owp0eZ), (SqlConnection)sqlconn, "");
+                        dtgetcache = GetRecordsFromSql(string.Format("[dbo].[{0}]", owp0eZ), (SqlConnection)sqlconn, "");
                     }
-                    else if (ya.ToString().ToLower().Contains("oledbconnection"))
+                    else if (cacheConnection.ToString().ToLower().Contains("oledbconnection"))
                     {
-                        System.Data.OleDb.OleDbConnection oleconn = (System.Data.OleDb.OleDbConnection)ya;
+                        System.Data.OleDb.OleDbConnection oleconn = (System.Data.OleDb.OleDbConnection)cacheConnection;
                         try
                         {
                             oleconn.Open();
@@ -529,11 +527,11 @@ namespace Mail_Analytics
                                 Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetAdminRoleMembers", ex.Message);
                             }
                         }
-                        yb = FetchData(owp0eZ, oleconn, "");
+                        dtgetcache = GetRecordsFromMdb(owp0eZ, oleconn, "");
                     }
                     else
                     {
-                        System.Data.SQLite.SQLiteConnection sqliteconn = (System.Data.SQLite.SQLiteConnection)ya;
+                        System.Data.SQLite.SQLiteConnection sqliteconn = (System.Data.SQLite.SQLiteConnection)cacheConnection;
                         try
                         {
                             sqliteconn.Open();
@@ -608,22 +606,22 @@ namespace Mail_Analytics
                         TRANSACTION.Commit();
                         COMMAND.Dispose();
 
-                        yb = FetchData(owp0eZ, sqliteconn, "");
+                        dtgetcache = GetRecordsFromSQLite(owp0eZ, sqliteconn, "");
                     }
                     // The timestamp label is updated even when no rows were written, so it
                     // reflects the time of the attempt.
-                    kqIef = datepart;
+                    currentdate = datepart;
                     this.Dispatcher.Invoke(() =>
                     {
-                        MYQIOZ.Content = kqIef.ToString();
+                        lblExchangeMailboxCache.Content = currentdate.ToString();
                     });
                 }
                 else
                 {
-                    kqIef = datepart;
+                    currentdate = datepart;
                     this.Dispatcher.Invoke(() =>
                     {
-                        MYQIOZ.Content = kqIef.ToString();
+                        lblExchangeMailboxCache.Content = currentdate.ToString();
                     });
                 }
             }
@@ -659,17 +657,17 @@ namespace Mail_Analytics
                 if (o.ToString().ToLower().Contains("sqlconnection"))
                 {
                     System.Data.SqlClient.SqlConnection sqlconn = (System.Data.SqlClient.SqlConnection)o;
-                    usersTable = FetchData("[dbo].[Cache_GroupUsers]", (System.Data.SqlClient.SqlConnection)sqlconn, condition);
+                    usersTable = GetRecordsFromSql("[dbo].[Cache_GroupUsers]", (System.Data.SqlClient.SqlConnection)sqlconn, condition);
                 }
                 else if (o.ToString().ToLower().Contains("oledbconnection"))
                 {
                     System.Data.OleDb.OleDbConnection sqlconn = (System.Data.OleDb.OleDbConnection)o;
-                    usersTable = FetchData("[Cache_GroupUsers]", sqlconn, condition);
+                    usersTable = GetRecordsFromMdb("[Cache_GroupUsers]", sqlconn, condition);
                 }
                 else
                 {
                     System.Data.SQLite.SQLiteConnection sqlconn = (System.Data.SQLite.SQLiteConnection)o;
-                    usersTable = FetchData("[Cache_GroupUsers]", sqlconn, condition);
+                    usersTable = GetRecordsFromSQLite("[Cache_GroupUsers]", sqlconn, condition);
                 }
             }
             catch (Exception ex)
@@ -692,7 +690,7 @@ namespace Mail_Analytics
 
         private void GenerateUsersForMobileDevices(object sender, RunWorkerCompletedEventArgs e)
         {
-            Listcontrol();
+            ShowRecipientsLoaded();
         }
 
         /// <summary>
@@ -703,15 +701,15 @@ namespace Mail_Analytics
         {
             try
             {
-                if (yb.Rows.Count == 0)
+                if (dtgetcache.Rows.Count == 0)
                 {
                     this.Dispatcher.Invoke(() =>
                     {
-                        ZGlIo.Visibility = Visibility.Collapsed;
-                        acj.Visibility = Visibility.Visible;
-                        acj.IsIndeterminate = true;
-                        ack.Visibility = Visibility.Visible;
-                        ack.Content = "Loading mobile device access...";
+                        lblSelectionCount.Visibility = Visibility.Collapsed;
+                        progressBar.Visibility = Visibility.Visible;
+                        progressBar.IsIndeterminate = true;
+                        status.Visibility = Visibility.Visible;
+                        status.Content = "Loading mobile device access...";
                     });
 
                     var password = new SecureString();
@@ -728,7 +726,7 @@ namespace Mail_Analytics
                     DateTime todaydatetime = DateTime.Now;
                     string url = "https://outlook.office365.com/powershell-liveid/";
 
-                    FillDevices(UserName, Password, url, connectionInfo);
+                    GetMobileDevicesUsers(UserName, Password, url, connectionInfo);
                     RefreshMobileDeviceUsers = true;
                 }
 
@@ -736,7 +734,7 @@ namespace Mail_Analytics
                 {
                     if (MessageBox.Show("Do you want to load users from local database?", "Mobile Device Access", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No)
                     {
-                        yb.Clear();
+                        dtgetcache.Clear();
                         GenerateMDList();
                     }
                     else
@@ -745,33 +743,31 @@ namespace Mail_Analytics
                     }
                 }
 
-                if (yb.Rows.Count > 0)
+                if (dtgetcache.Rows.Count > 0)
                 {
-                    MailboxAndGroupSelection.AttributesClass attributes = new AttributesClass();
-                    attributes.outer = this;
-                    attributes.Listviewcollection = new List<ListviewCol>();
+                    List<ListviewCol> attributes = new List<ListviewCol>();
 
                     List<string> adupns = new List<string>();
-                    foreach (DataRow eachrow in yb.Rows)
+                    foreach (DataRow eachrow in dtgetcache.Rows)
                     {
                         try
                         {
-                            MailboxAndGroupSelection.Lstattributes lstatt = new Lstattributes();
-                            lstatt.inner = attributes;
-                            lstatt.lstItem = false;
-                            lstatt.lstName = eachrow[0].ToString();
-                            lstatt.lstEmailAddr = eachrow[1].ToString();
+                            ListviewCol lstatt = new ListviewCol();
+                            lstatt.MBItem = false;
+                            lstatt.MBName = eachrow[0].ToString();
+                            lstatt.MBEmailAddress = eachrow[1].ToString();
+                            lstatt.Tag = lstatt.MBEmailAddress;
                             // Mobile device rows carry only a name and an address, so the other
                             // fields stay empty.
-                            lstatt.lstDistName = "";
-                            lstatt.lstAlias = "";
-                            lstatt.lstIdentity = "";
-                            lstatt.lstAccountType = "";
-                            lstatt.lstColor = "No";
-                            if (!adupns.Contains(lstatt.lstEmailAddr))
+                            lstatt.MBDistingName = "";
+                            lstatt.MBAlias = "";
+                            lstatt.MBIdentity = "";
+                            lstatt.MBType = "";
+                            lstatt.MBColor = "No";
+                            if (!adupns.Contains(lstatt.MBEmailAddress))
                             {
-                                adupns.Add(lstatt.lstEmailAddr);
-                                this.Dispatcher.Invoke(lstatt.Lstclick);
+                                adupns.Add(lstatt.MBEmailAddress);
+                                this.Dispatcher.Invoke(() => attributes.Add(lstatt));
                             }
                         }
                         catch (Exception ex)
@@ -779,14 +775,14 @@ namespace Mail_Analytics
                             Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateUsersForMobileDevices()", ex.Message);
                         }
                     }
-                    this.Dispatcher.Invoke(attributes.Listclick);
+                    this.Dispatcher.Invoke(() => { lvwSelectedUsers.ItemsSource = attributes; });
                     this.Dispatcher.Invoke(() =>
                     {
-                        ff2ZC.IsEnabled = true;
-                        NmbxF.IsEnabled = true;
-                        ZGlIo.Visibility = Visibility.Visible;
-                        acj.Visibility = Visibility.Hidden;
-                        ZGlIo.Content = string.Format("{0} selected of {1}.", TrafficUserCollection.Count.ToString(), FptNH.Items.Count.ToString());
+                        btnNext.IsEnabled = true;
+                        chkSelectAll.IsEnabled = true;
+                        lblSelectionCount.Visibility = Visibility.Visible;
+                        progressBar.Visibility = Visibility.Hidden;
+                        lblSelectionCount.Content = string.Format("{0} selected of {1}.", TrafficUserCollection.Count.ToString(), lvwSelectedUsers.Items.Count.ToString());
                     });
 
                 }
@@ -794,7 +790,7 @@ namespace Mail_Analytics
                 {
                     this.Dispatcher.Invoke(() =>
                     {
-                        yy.Visibility = System.Windows.Visibility.Visible;
+                        lblNoDataFound.Visibility = System.Windows.Visibility.Visible;
                     });
                 }
             }

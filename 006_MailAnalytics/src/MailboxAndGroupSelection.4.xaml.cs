@@ -126,9 +126,9 @@ namespace Mail_Analytics
                                         drw["Alias"] = "";
                                         drw["Identity"] = o1.Properties["Identity"].Value.ToString();
                                         drw["ObjectType"] = "";
-                                        // Every row is tagged with the next session index, MHpLPZ
-                                        // + 1. This code does not advance MHpLPZ.
-                                        drw["Session Index"] = MHpLPZ + 1;
+                                        // Every row is tagged with the next session index, sessionIndex
+                                        // + 1. This code does not advance sessionIndex.
+                                        drw["Session Index"] = sessionIndex + 1;
                                         // The date is formatted with the invariant culture so that
                                         // the later conversion does not depend on the machine's
                                         // regional settings.
@@ -174,9 +174,9 @@ namespace Mail_Analytics
                     {
                         // The provider is chosen from the connection object's type name. Anything
                         // that is neither SQL Server nor OLE DB is cast to SQLite.
-                        if (ya.ToString().ToLower().Contains("sqlconnection"))
+                        if (cacheConnection.ToString().ToLower().Contains("sqlconnection"))
                         {
-                            SqlConnection conn = (SqlConnection)ya;
+                            SqlConnection conn = (SqlConnection)cacheConnection;
                             try
                             {
 
@@ -196,13 +196,13 @@ namespace Mail_Analytics
                                 bulkCopy.DestinationTableName = owp0eZ;
                                 bulkCopy.WriteToServer(subdt);
                             }
-                            // The cached table is reloaded into yb so that bgWorker4 can process
+                            // The cached table is reloaded into dtgetcache so that bgWorker4 can process
                             // it.
-                            yb = getdatatable(string.Format("[dbo].[{0}]", owp0eZ), conn, "");
+                            dtgetcache = GetRecordsFromSql(string.Format("[dbo].[{0}]", owp0eZ), conn, "");
                         }
-                        else if (ya.ToString().ToLower().Contains("oledbconnection"))
+                        else if (cacheConnection.ToString().ToLower().Contains("oledbconnection"))
                         {
-                            OleDbConnection conn = (OleDbConnection)ya;
+                            OleDbConnection conn = (OleDbConnection)cacheConnection;
                             try
                             {
                                 conn.Open();
@@ -269,11 +269,11 @@ namespace Mail_Analytics
                                     ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetMobileDevicesUsers", exc3.Message);
                                 }
                             }
-                            yb = getdatatable(owp0eZ, conn, "");
+                            dtgetcache = GetRecordsFromMdb(owp0eZ, conn, "");
                         }
                         else
                         {
-                            SQLiteConnection conn = (SQLiteConnection)ya;
+                            SQLiteConnection conn = (SQLiteConnection)cacheConnection;
                             try
                             {
 
@@ -334,22 +334,22 @@ namespace Mail_Analytics
                                     ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetMobileDevicesUsers", exc1.Message);
                                 }
                             }
-                            yb = getdatatable(owp0eZ, conn, "");
+                            dtgetcache = GetRecordsFromSQLite(owp0eZ, conn, "");
                         }
-                        kqIef = current;
+                        currentdate = current;
                         this.Dispatcher.Invoke(() =>
                         {
                             // The label belongs to the UI thread, and this method runs off it, so
                             // the update is marshalled through the Dispatcher.
-                            MYQIOZ.Content = kqIef.ToString();
+                            lblExchangeMailboxCache.Content = currentdate.ToString();
                         });
                     }
                     else
                     {
-                        kqIef = current;
+                        currentdate = current;
                         this.Dispatcher.Invoke(() =>
                         {
-                            MYQIOZ.Content = kqIef.ToString();
+                            lblExchangeMailboxCache.Content = currentdate.ToString();
                         });
                     }
 
@@ -372,12 +372,12 @@ namespace Mail_Analytics
         /// <param name="e"></param>
         private void bgWorker4_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
-            // yb has to be filled before it is read. If yb is still null when this line is
+            // dtgetcache has to be filled before it is read. If dtgetcache is still null when this line is
             // reached, reading it throws.
-            IStoreGroup();
-            if (yb.Rows.Count > 0)
+            EnumerateRecipients();
+            if (dtgetcache.Rows.Count > 0)
             {
-                Statistics_addingData(yb);
+                Statistics_addingData(dtgetcache);
             }
         }
 
@@ -389,7 +389,7 @@ namespace Mail_Analytics
         private void bgWorker4_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e)
         {
             // This runs after the background work finishes, whether the work succeeded or failed.
-            RemoveDoubleBrackets();
+            ShowRecipientsLoaded();
         }
         #endregion
 

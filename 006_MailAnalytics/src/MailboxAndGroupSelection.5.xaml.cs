@@ -61,7 +61,7 @@ namespace Mail_Analytics
 					DateTime now = DateTime.Now;
 					// The invariant format fixes the month/day order regardless of the machine's
 					// culture. For example, 3 April 2024 14:05 becomes "04/03/2024 14:05:00".
-					obj = ConvertFieldValue(now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+					obj = convertvaluetodbtype(now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
 				}
 				catch
 				{
@@ -260,7 +260,7 @@ namespace Mail_Analytics
                                                     dr["Last Logon"] = DateTime.Now;
                                                     // Every row of this run carries the same session
                                                     // number, one above LoggingIndex.
-                                                    dr["Session Index"] = LoggingIndex + 1;
+                                                    dr["Session Index"] = sessionIndex + 1;
                                                     dr["Current Date"] = obj;
                                                     dr["Context Login"] = "";
                                                     UserAttributeMailboxReport.Rows.Add(dr);
@@ -294,7 +294,7 @@ namespace Mail_Analytics
                                 dr["Service Type"] = "";
                                 dr["Service Name"] = "";
                                 dr["Service Status"] = "";
-                                dr["Session Index"] = LoggingIndex + 1;
+                                dr["Session Index"] = sessionIndex + 1;
                                 dr["Current Date"] = obj;
                                 UserAttributeMailboxReport.Rows.Add(dr);
                             }
@@ -310,9 +310,9 @@ namespace Mail_Analytics
 					// The provider is chosen from the connection's type name. Anything that is
 					// neither SqlConnection nor OleDbConnection is cast to SQLiteConnection, and a
 					// failing cast ends in the outer catch.
-					if (DatabaseConnection.ToString().ToLower().Contains("sqlconnection"))
+					if (cacheConnection.ToString().ToLower().Contains("sqlconnection"))
 					{
-						SqlConnection sqlConnection = (SqlConnection)DatabaseConnection;
+						SqlConnection sqlConnection = (SqlConnection)cacheConnection;
 						try
 						{
 							// Open throws if the connection is already open. That case is ignored,
@@ -346,12 +346,12 @@ namespace Mail_Analytics
 						}
                         // The report data is reloaded from the cache table just written rather
                         // than taken from the in-memory table.
-                        GlobalDataSource = MultipleReportGeneration(string.Format("[dbo].[{0}]", tableName), sqlConnection, "");
+                        GlobalDataSource = GetRecordsFromSql(string.Format("[dbo].[{0}]", tableName), sqlConnection, "");
 
 					}
-					else if (DatabaseConnection.ToString().ToLower().Contains("oledbconnection"))
+					else if (cacheConnection.ToString().ToLower().Contains("oledbconnection"))
 					{
-						OleDbConnection oleDbConnection = (OleDbConnection)DatabaseConnection;
+						OleDbConnection oleDbConnection = (OleDbConnection)cacheConnection;
 						try
 						{
 							oleDbConnection.Open();
@@ -425,11 +425,11 @@ namespace Mail_Analytics
 								Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", ex.Message);
 							}
 						}
-						GlobalDataSource = MultipleReportGeneration(tableName, oleDbConnection, "");
+						GlobalDataSource = GetRecordsFromMdb(tableName, oleDbConnection, "");
 					}
 					else
 					{
-						SQLiteConnection sqliteConnection = (SQLiteConnection)DatabaseConnection;
+						SQLiteConnection sqliteConnection = (SQLiteConnection)cacheConnection;
 						try
 						{
 							sqliteConnection.Open();
@@ -504,23 +504,23 @@ namespace Mail_Analytics
 						}
 						sqliteTransaction.Commit();
 						sqliteCommand.Dispose();
-						GlobalDataSource = MultipleReportGeneration(tableName, sqliteConnection, "");
+						GlobalDataSource = GetRecordsFromSQLite(tableName, sqliteConnection, "");
 
 					}
 					// The label shows the session's timestamp whether or not any rows were
 					// written.
-					time = obj;
+					currentdate = obj;
 					Dispatcher.Invoke(new Action(() =>
 					{
-						reportnextrun.Content = time.ToString();
+						lblExchangeMailboxCache.Content = currentdate.ToString();
 					}));
 				}
 				else
 				{
-					time = obj;
+					currentdate = obj;
 					Dispatcher.Invoke(new Action(() =>
 					{
-						reportnextrun.Content = time.ToString();
+						lblExchangeMailboxCache.Content = currentdate.ToString();
 					}));
 				}
 			}

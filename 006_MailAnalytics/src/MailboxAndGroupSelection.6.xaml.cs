@@ -9,7 +9,6 @@ using System.Management.Automation.Runspaces;
 using System.Windows;
 using System.Windows.Controls;
 using SPOnlineReporter.RecipientPickers;
-using Mail_Analytics.Help;
 using Microsoft.Win32.TaskScheduler;
 using static Pelvera.Office.Application.Logging.ErrorLog;
 using Newtonsoft.Json.Linq;
@@ -20,6 +19,7 @@ using System.Management.Automation;
 using PelveraTaskScheduler;
 using System.Windows.Forms;
 using ListviewCol = IxneVio.ListviewCol;
+using UserAttributeMain = IxneVio.UserAttributeMain;
 using UsersInformation = IxneVio.UsersInformation;
 using ServiceDetails = IxneVio.ServiceDetails;
 
@@ -41,7 +41,7 @@ namespace Mail_Analytics
             {
                 UsersInformation userslist = new UsersInformation();
                 userslist.ServiceInformation = new List<ServiceDetails>();
-                yi.Clear();
+                lstuserinformation.Clear();
                 // A row that cannot be read is logged and skipped without stopping the rest. A bad
                 // or DBNull date in columns 20 to 22 makes Convert.ToDateTime throw, which drops
                 // the whole row.
@@ -70,7 +70,7 @@ namespace Mail_Analytics
                         userslist.CreatedDate = Convert.ToDateTime(dr[20]);
                         userslist.LastPasswordChange = Convert.ToDateTime(dr[21]);
                         userslist.LastLogonTime = Convert.ToDateTime(dr[22]);
-                        yi.Add(userslist);
+                        lstuserinformation.Add(userslist);
                     }
                     catch (Exception ex)
                     {
@@ -79,9 +79,9 @@ namespace Mail_Analytics
                 }
                 // Filtering runs only when at least one row was read. An empty table neither
                 // updates nor clears the list view.
-                if (yi.Count > 0)
+                if (lstuserinformation.Count > 0)
                 {
-                    GetFilteredUsers(yi);
+                    GetFilteredUsers(lstuserinformation);
                 }
             }
             catch (Exception ex)
@@ -477,14 +477,15 @@ namespace Mail_Analytics
                                 {
                                     Listviewcollection.Add(new ListviewCol()
                                     {
-                                        lstItem = false,
-                                        DisplayName = DisplayName.ToString(),
-                                        EmailAddr = EmailAddr.ToString(),
-                                        lstDistName = lstDistName.ToString(),
-                                        lstAlias = "",
-                                        lstIdentity = "",
-                                        lstAccountType = "",
-                                        lstColor = "No",
+                                        Tag = EmailAddr.ToString(),
+                                        MBItem = false,
+                                        MBName = DisplayName.ToString(),
+                                        MBEmailAddress = EmailAddr.ToString(),
+                                        MBDistingName = lstDistName.ToString(),
+                                        MBAlias = "",
+                                        MBIdentity = "",
+                                        MBType = "",
+                                        MBColor = "No",
                                     });
                                 });
                             }
@@ -507,7 +508,7 @@ namespace Mail_Analytics
                 {
                     this.Dispatcher.Invoke(() =>
                     {
-                        yy.Visibility = Visibility.Visible;
+                        lblNoDataFound.Visibility = Visibility.Visible;
                     });
                 }
             }

@@ -369,8 +369,8 @@ namespace Mail_Analytics
         /// </summary>
         private void ShowRecipientsLoaded()
         {
-            acj.Visibility = System.Windows.Visibility.Hidden;
-            ack.Visibility = System.Windows.Visibility.Collapsed;
+            progressBar.Visibility = System.Windows.Visibility.Hidden;
+            status.Visibility = System.Windows.Visibility.Collapsed;
             vywucZ.IsEnabled = true;
 
             if (xz != null)
@@ -380,40 +380,40 @@ namespace Mail_Analytics
 
             // With no rows, the select-all checkbox and AmSZo are disabled so nothing can be
             // selected from an empty list.
-            if (FptNH.Items.Count == 0)
+            if (lvwSelectedUsers.Items.Count == 0)
             {
-                yy.Visibility = System.Windows.Visibility.Visible;
-                yy.BringIntoView();
-                ZGlIo.Content = string.Empty;
-                NmbxF.IsEnabled = false;
+                lblNoDataFound.Visibility = System.Windows.Visibility.Visible;
+                lblNoDataFound.BringIntoView();
+                lblSelectionCount.Content = string.Empty;
+                chkSelectAll.IsEnabled = false;
                 AmSZo.IsEnabled = false;
             }
             else
             {
-                yy.Visibility = System.Windows.Visibility.Collapsed;
-                ff2ZC.IsEnabled = true;
-                NmbxF.IsEnabled = true;
+                lblNoDataFound.Visibility = System.Windows.Visibility.Collapsed;
+                btnNext.IsEnabled = true;
+                chkSelectAll.IsEnabled = true;
                 AmSZo.IsEnabled = true;
             }
 
             yp.Visibility = System.Windows.Visibility.Visible;
-            MYQIOZ.Visibility = System.Windows.Visibility.Visible;
-            yr.IsEnabled = true;
+            lblExchangeMailboxCache.Visibility = System.Windows.Visibility.Visible;
+            lbUsersAndGroups.IsEnabled = true;
 
-            acj.IsIndeterminate = false;
+            progressBar.IsIndeterminate = false;
 
-            ZGlIo.Visibility = System.Windows.Visibility.Visible;
+            lblSelectionCount.Visibility = System.Windows.Visibility.Visible;
             if (Reports == 0)
             {
-                ZGlIo.Content = string.Format("{0}", FptNH.Items.Count) + " mailbox(es) found.";
+                lblSelectionCount.Content = string.Format("{0}", lvwSelectedUsers.Items.Count) + " mailbox(es) found.";
             }
             else if (Reports == 2)
             {
-                ZGlIo.Content = string.Format("{0}", FptNH.Items.Count) + " group(s) found.";
+                lblSelectionCount.Content = string.Format("{0}", lvwSelectedUsers.Items.Count) + " group(s) found.";
             }
             else if (Reports == 4)
             {
-                ZGlIo.Content = string.Format("{0}", FptNH.Items.Count) + " public folder(s) found.";
+                lblSelectionCount.Content = string.Format("{0}", lvwSelectedUsers.Items.Count) + " public folder(s) found.";
             }
         }
         /// <summary>
@@ -422,24 +422,24 @@ namespace Mail_Analytics
         /// </summary>
         private void ResetRecipientView()
         {
-            ZGlIo.Visibility = System.Windows.Visibility.Collapsed;
-            yy.Visibility = System.Windows.Visibility.Collapsed;
+            lblSelectionCount.Visibility = System.Windows.Visibility.Collapsed;
+            lblNoDataFound.Visibility = System.Windows.Visibility.Collapsed;
             yp.Visibility = System.Windows.Visibility.Visible;
-            MYQIOZ.Visibility = System.Windows.Visibility.Visible;
+            lblExchangeMailboxCache.Visibility = System.Windows.Visibility.Visible;
             vywucZ.IsEnabled = true;
 
-            FptNH.ItemsSource = null;
+            lvwSelectedUsers.ItemsSource = null;
             TrafficUserCollection.Clear();
 
-            yr.IsEnabled = false;
-            yx.IsChecked = false;
-            yx.Visibility = System.Windows.Visibility.Visible;
+            lbUsersAndGroups.IsEnabled = false;
+            chkAdditionalFolder.IsChecked = false;
+            chkAdditionalFolder.Visibility = System.Windows.Visibility.Visible;
 
             // The handler is detached while clearing the header checkbox so the programmatic
             // uncheck does not run the deselect-all logic.
-            NmbxF.Unchecked -= NmbxF_Unchecked;
-            NmbxF.IsChecked = false;
-            NmbxF.Unchecked += NmbxF_Unchecked;
+            chkSelectAll.Unchecked -= ChkSelectAll_Unchecked;
+            chkSelectAll.IsChecked = false;
+            chkSelectAll.Unchecked += ChkSelectAll_Unchecked;
         }
 
         private void lstAllMailboxes_MouseUp(object sender, MouseButtonEventArgs e)
@@ -482,11 +482,11 @@ namespace Mail_Analytics
                 owp0eZ = "Cache_Analytics_Groups";
                 // Groups load on a BackgroundWorker rather than inline like mailboxes, so the UI
                 // stays responsive during this load.
-                BeginRecipientLoad();
+                EnumerateRecipients();
                 RefreshAllUsers = true;
                 yd = new BackgroundWorker();
-                yd.DoWork += bgWorker_DoWork;
-                yd.RunWorkerCompleted += bgWorker_RunWorkerCompleted;
+                yd.DoWork += backgroundWorker_DoWork;
+                yd.RunWorkerCompleted += backgroundWorker_RunWorkerCompleted;
                 yd.RunWorkerAsync();
             }
             catch (Exception ex)
@@ -506,7 +506,7 @@ namespace Mail_Analytics
             try
             {
                 string logPath = GetInventory.getLogFOlder();
-                string serverSettingFilePath = string.Format(@"{0}\{1}\{2}.xml", logPath, "Fabrikam Office 365 Management Suite Settings", "ServerSettings");
+                string serverSettingFilePath = string.Format(@"{0}\{1}\{2}.xml", logPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string sqlServerName = string.Empty;
                 DatabaseSettings databaseSettings = new DatabaseSettings();
                 string userName = string.Empty;
@@ -568,7 +568,7 @@ namespace Mail_Analytics
 
                 this.Dispatcher.Invoke((Action)(() =>
                 {
-                    FptNH.ItemsSource = null;
+                    lvwSelectedUsers.ItemsSource = null;
                     TrafficUserCollection.Clear();
                 }));
 
@@ -596,48 +596,48 @@ namespace Mail_Analytics
 
                         // The source is a sorted, lazily evaluated sequence, so the list shows
                         // rows in display-name order.
-                        FptNH.ItemsSource = Listviewcollection.OrderBy(item => item.MBName);
+                        lvwSelectedUsers.ItemsSource = Listviewcollection.OrderBy(item => item.MBName);
 
-                        FptNH.SelectedItem = null;
+                        lvwSelectedUsers.SelectedItem = null;
                     }));
                 }
 
                 this.Dispatcher.Invoke((Action)(() =>
                 {
-                    ZGlIo.Visibility = System.Windows.Visibility.Collapsed;
-                    yy.Visibility = System.Windows.Visibility.Collapsed;
-                    yr.IsEnabled = true;
+                    lblSelectionCount.Visibility = System.Windows.Visibility.Collapsed;
+                    lblNoDataFound.Visibility = System.Windows.Visibility.Collapsed;
+                    lbUsersAndGroups.IsEnabled = true;
                     vywucZ.IsEnabled = true;
                     AmSZo.IsEnabled = true;
 
-                    ZGlIo.Visibility = System.Windows.Visibility.Visible;
-                    if (FptNH.Items.Count == 0)
+                    lblSelectionCount.Visibility = System.Windows.Visibility.Visible;
+                    if (lvwSelectedUsers.Items.Count == 0)
                     {
-                        yy.Visibility = System.Windows.Visibility.Visible;
-                        yy.BringIntoView();
-                        ZGlIo.Content = string.Empty;
-                        NmbxF.IsEnabled = false;
+                        lblNoDataFound.Visibility = System.Windows.Visibility.Visible;
+                        lblNoDataFound.BringIntoView();
+                        lblSelectionCount.Content = string.Empty;
+                        chkSelectAll.IsEnabled = false;
                         AmSZo.IsEnabled = false;
                     }
                     else
                     {
-                        yy.Visibility = System.Windows.Visibility.Collapsed;
-                        ff2ZC.IsEnabled = true;
-                        NmbxF.IsEnabled = true;
+                        lblNoDataFound.Visibility = System.Windows.Visibility.Collapsed;
+                        btnNext.IsEnabled = true;
+                        chkSelectAll.IsEnabled = true;
                         AmSZo.IsEnabled = true;
                     }
 
                     if (Reports == 0)
                     {
-                        ZGlIo.Content = string.Format("{0}", FptNH.Items.Count) + " mailbox(es) found.";
+                        lblSelectionCount.Content = string.Format("{0}", lvwSelectedUsers.Items.Count) + " mailbox(es) found.";
                     }
                     else if (Reports == 2)
                     {
-                        ZGlIo.Content = string.Format("{0}", FptNH.Items.Count) + " group(s) found.";
+                        lblSelectionCount.Content = string.Format("{0}", lvwSelectedUsers.Items.Count) + " group(s) found.";
                     }
                     else if (Reports == 4)
                     {
-                        ZGlIo.Content = string.Format("{0}", FptNH.Items.Count) + " public folder(s) found.";
+                        lblSelectionCount.Content = string.Format("{0}", lvwSelectedUsers.Items.Count) + " public folder(s) found.";
                     }
                 }));
             }
@@ -762,12 +762,10 @@ namespace Mail_Analytics
         {
             var MB_checkBox = sender as CheckBox;
             string Tagval = MB_checkBox.Tag.ToString();
-            // Rows are matched by whether their ToString() contains the checkbox Tag, so one tick
-            // can match several rows if one tag is a substring of another row's text; every match
-            // is added.
-            IEnumerable<ListviewCol> checkedItems = FptNH.Items.Cast<ListviewCol>()
-                                                    .Where(listItem => listItem.ToString().Contains(Tagval));
-            if (ym == true)
+            // Rows are matched by their Tag (the address), which the checkbox carries.
+            IEnumerable<ListviewCol> checkedItems = lvwSelectedUsers.Items.Cast<ListviewCol>()
+                                                    .Where(listItem => listItem.Tag == Tagval);
+            if (_isTrial == true)
             {
                 if (checkedItems.ToList().Count > 0)
                 {
@@ -785,7 +783,7 @@ namespace Mail_Analytics
                                 ,
                                 Username = checkedItem.MBName
                                 ,
-                                ObjectType = wc933
+                                ObjectType = UserObjectType
                             };
                             TrafficUserCollection.Add(tluuSelecedUser);
                         }
@@ -797,7 +795,7 @@ namespace Mail_Analytics
                             // ItemsSource carries MBItem values matching TrafficUserCollection;
                             // Tag is set to the email address, which is what later Checked and
                             // Unchecked handlers look up.
-                            foreach (ListviewCol item in FptNH.Items.Cast<ListviewCol>().Select(listItem => listItem).ToList())
+                            foreach (ListviewCol item in lvwSelectedUsers.Items.Cast<ListviewCol>().Select(listItem => listItem).ToList())
                             {
                                 if (TrafficUserCollection.Any(TrafficUser => TrafficUser.EmailAddress == item.Tag.ToString()))
                                 {
@@ -834,7 +832,7 @@ namespace Mail_Analytics
                                 }
                             }
 
-                            FptNH.ItemsSource = lstUnselectedlist.OrderBy(listItem => listItem.MBName);
+                            lvwSelectedUsers.ItemsSource = lstUnselectedlist.OrderBy(listItem => listItem.MBName);
 
                             System.Windows.MessageBox.Show(string.Format("The {0} allows you to generate report for {1} mailboxes only.", Valuestore.gstrLicenseType, ExchMailboxLimit), "Fabrikam Office 365 Management Suite", MessageBoxButton.OK, MessageBoxImage.Information);
                             // Returning here skips the select-all and count updates below, so the
@@ -858,7 +856,7 @@ namespace Mail_Analytics
                             ,
                             Username = checkedItem.MBName
                             ,
-                            ObjectType = wc933
+                            ObjectType = UserObjectType
                         };
                         TrafficUserCollection.Add(tluuSelecedUser);
                     }
@@ -867,16 +865,16 @@ namespace Mail_Analytics
             // The header checkbox is ticked only when the selection count equals the row count;
             // its Checked handler is detached around the change so that select-all logic does not
             // run again.
-            if (FptNH.Items.Count == TrafficUserCollection.ToList().Count)
+            if (lvwSelectedUsers.Items.Count == TrafficUserCollection.ToList().Count)
             {
-                NmbxF.Checked -= NmbxF_Checked;
-                NmbxF.IsChecked = true;
-                NmbxF.Checked += NmbxF_Checked;
+                chkSelectAll.Checked -= ChkSelectAll_Checked;
+                chkSelectAll.IsChecked = true;
+                chkSelectAll.Checked += ChkSelectAll_Checked;
             }
-            ZGlIo.Visibility = System.Windows.Visibility.Visible;
+            lblSelectionCount.Visibility = System.Windows.Visibility.Visible;
             // The status reads for example "3 selected of 20." with the current selection count
             // and the number of listed rows.
-            ZGlIo.Content = string.Format("{0}", TrafficUserCollection.Count) + " selected of " + FptNH.Items.Count + ".";
+            lblSelectionCount.Content = string.Format("{0}", TrafficUserCollection.Count) + " selected of " + lvwSelectedUsers.Items.Count + ".";
         }
         /// <summary>
         /// Removes the unticked row from the selection, clears the header checkbox if not all rows
@@ -886,24 +884,24 @@ namespace Mail_Analytics
         {
             var MB_checkBox = sender as CheckBox;
             string Tagval = MB_checkBox.Tag.ToString();
-            // Selected entries are also matched by ToString() containing the Tag, but only the
-            // first match is removed per uncheck.
+            // Selected entries are matched by their address, the checkbox's Tag; only the first
+            // match is removed per uncheck.
             IEnumerable<Valuestore.TrafficLogUserSelection> uncheckedUsers = TrafficUserCollection.Cast<Valuestore.TrafficLogUserSelection>()
-                                                                             .Where(selectedUser => selectedUser.ToString().Contains(Tagval));
+                                                                             .Where(selectedUser => selectedUser.EmailAddress == Tagval);
             if (uncheckedUsers.ToList().Count > 0)
             {
                 TrafficUserCollection.Remove(uncheckedUsers.ToList()[0]);
             }
-            // The header checkbox is cleared without firing NmbxF_Unchecked, so clearing it here
+            // The header checkbox is cleared without firing ChkSelectAll_Unchecked, so clearing it here
             // does not deselect every row.
-            if (FptNH.Items.Count != TrafficUserCollection.ToList().Count)
+            if (lvwSelectedUsers.Items.Count != TrafficUserCollection.ToList().Count)
             {
-                NmbxF.Unchecked -= NmbxF_Unchecked;
-                NmbxF.IsChecked = false;
-                NmbxF.Unchecked += NmbxF_Unchecked;
+                chkSelectAll.Unchecked -= ChkSelectAll_Unchecked;
+                chkSelectAll.IsChecked = false;
+                chkSelectAll.Unchecked += ChkSelectAll_Unchecked;
             }
-            ZGlIo.Visibility = System.Windows.Visibility.Visible;
-            ZGlIo.Content = string.Format("{0}", TrafficUserCollection.Count) + " selected of " + FptNH.Items.Count + ".";
+            lblSelectionCount.Visibility = System.Windows.Visibility.Visible;
+            lblSelectionCount.Content = string.Format("{0}", TrafficUserCollection.Count) + " selected of " + lvwSelectedUsers.Items.Count + ".";
         }
     }
 }

@@ -34,11 +34,11 @@ namespace Mail_Analytics
                     // The rows are read from the list as it stands now. The limit below is
                     // therefore applied in the current display order, before the list is
                     // re-sorted.
-                    IEnumerable<ListviewCol> ListItems = lvMailboxes.Items.Cast<ListviewCol>().Select((ListviewCol Item) => Item);
+                    IEnumerable<ListviewCol> ListItems = lvwSelectedUsers.Items.Cast<ListviewCol>().Select((ListviewCol Item) => Item);
                     // With a licence limit, only the first ExchMailboxLimit rows are marked and
                     // collected, and the rest are kept unmarked. For example, with a limit of 5
                     // and 8 rows, 5 are selected and the label reads "5 selected of 8."
-                    if (IsMailboxLimitApplied)
+                    if (_isTrial)
                     {
                         foreach (ListviewCol item in ListItems.ToList<ListviewCol>())
                         {
@@ -89,13 +89,13 @@ namespace Mail_Analytics
                         }
                         // Every rebuild sorts by MBAlias. All handlers that replace ItemsSource
                         // use this same order, so the rows do not jump around between actions.
-                        lvMailboxes.ItemsSource = (from k in SourceItems
+                        lvwSelectedUsers.ItemsSource = (from k in SourceItems
                                              orderby k.MBAlias
                                              select k);
                         lblSelectionCount.Visibility = Visibility.Visible;
                         // This is read after ItemsSource is replaced, so Items.Count is the size
                         // of the rebuilt list.
-                        lblSelectionCount.Content = string.Format("{0} selected of {1}.", TrafficUserCollection.Count, lvMailboxes.Items.Count);
+                        lblSelectionCount.Content = string.Format("{0} selected of {1}.", TrafficUserCollection.Count, lvwSelectedUsers.Items.Count);
                         // The box is unticked with the Unchecked handler detached. Otherwise
                         // ChkSelectAll_Unchecked would run, clear TrafficUserCollection and unmark
                         // the rows that were just selected up to the limit.
@@ -133,11 +133,11 @@ namespace Mail_Analytics
                             };
                             TrafficUserCollection.Add(mailboxData_Value2);
                         }
-                        lvMailboxes.ItemsSource = (from k in SourceItems
+                        lvwSelectedUsers.ItemsSource = (from k in SourceItems
                                              orderby k.MBAlias
                                              select k);
                         lblSelectionCount.Visibility = Visibility.Visible;
-                        lblSelectionCount.Content = string.Format("{0} selected of {1}.", TrafficUserCollection.Count, lvMailboxes.Items.Count);
+                        lblSelectionCount.Content = string.Format("{0} selected of {1}.", TrafficUserCollection.Count, lvwSelectedUsers.Items.Count);
                     }
                 }
             }
@@ -163,7 +163,7 @@ namespace Mail_Analytics
                 {
                     TrafficUserCollection.Clear();
                     List<ListviewCol> SourceItems = new List<ListviewCol>();
-                    foreach (ListviewCol item in lvMailboxes.Items.Cast<ListviewCol>().Select(ListviewCol=> ListviewCol).ToList<ListviewCol>())
+                    foreach (ListviewCol item in lvwSelectedUsers.Items.Cast<ListviewCol>().Select(ListviewCol=> ListviewCol).ToList<ListviewCol>())
                     {
                         ListviewCol SourceItem = new ListviewCol
                         {
@@ -179,11 +179,11 @@ namespace Mail_Analytics
                         };
                         SourceItems.Add(SourceItem);
                     }
-                    lvMailboxes.ItemsSource = (from k in SourceItems
+                    lvwSelectedUsers.ItemsSource = (from k in SourceItems
                                          orderby k.MBAlias
                                          select k);
                     lblSelectionCount.Visibility = Visibility.Visible;
-                    lblSelectionCount.Content = string.Format("{0} selected of {1}.", TrafficUserCollection.Count, lvMailboxes.Items.Count);
+                    lblSelectionCount.Content = string.Format("{0} selected of {1}.", TrafficUserCollection.Count, lvwSelectedUsers.Items.Count);
                 }
             }
             catch (Exception exception)
@@ -208,7 +208,7 @@ namespace Mail_Analytics
                 // Each row has its own try block. A row that throws, for example one with a null
                 // MBName or MBEmailAddress, is logged and left out of the rebuilt list, while the
                 // other rows are still processed.
-                foreach (ListviewCol SourceObject in lvMailboxes.Items)
+                foreach (ListviewCol SourceObject in lvwSelectedUsers.Items)
                 {
                     try
                     {
@@ -289,7 +289,7 @@ namespace Mail_Analytics
                         ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "btnSearchUser_Click", exception.Message);
                     }
                 }
-                lvMailboxes.ItemsSource = (from k in SourceItems
+                lvwSelectedUsers.ItemsSource = (from k in SourceItems
                                      orderby k.MBAlias
                                      select k);
                 // This message appears when no row matched, and also when the search text was
@@ -364,7 +364,7 @@ namespace Mail_Analytics
                     lblSummarize.Visibility = Visibility.Visible;
                     pnlSummarize.Visibility = Visibility.Visible;
                     // The non-working-hours report has no summarize option on this page.
-                    if (SelectedReportId == "Mails_ON_Nw_Hours")
+                    if (reoprId == "Mails_ON_Nw_Hours")
                     { 
                     lblSummarize.Visibility = Visibility.Hidden;
                     pnlSummarize.Visibility = Visibility.Hidden;
@@ -383,7 +383,7 @@ namespace Mail_Analytics
                     // The cast throws if IsChecked is null. In that case the outer catch logs the
                     // error and DialogResult is not set.
                     SummarizeChecked = (bool)chkSummarize.IsChecked;
-                    SummarizeOption = cmbSummarizeOption.Text;
+                    SummarizeOption = cmbSummarizedBy.Text;
                     DialogResult = new bool?(true);
                 }
                 // The title and description are refreshed after CurrentPage changes, so they
@@ -486,19 +486,19 @@ namespace Mail_Analytics
                 if (CanVal)
                 {
                     GetSelectedTimeRangeValues();
-                    GetSelectedAttachmentSizeRange();
-                    GetSelectedAttachmentFileType();
-                    CanVal = CheckSelectedExtensionOption();
+                    GetSelectedSubjectValues();
+                    GetSelectedBodyKeywordValues();
+                    CanVal = GetMailItemSelectedSizeRangeandValues();
                     if (CanVal)
                     {
-                        CanVal = CheckProtectedFiles();
+                        CanVal = GetAttachmentFileSizeRangeandValues();
                     }
                     if (CanVal)
                     {
                         // The extension list is reset for every report, so a report other than
                         // MAA4 never gets a list left over from an earlier MAA4 run.
                         MailSuite.Support.Valuestore.lstAnalyticsFileExtension = new List<string>();
-                        if (SelectedReportId == "MAA4")
+                        if (reoprId == "MAA4")
                         {
                             CanVal = GetSelectedFileExtension();
                         }
@@ -551,7 +551,7 @@ namespace Mail_Analytics
                 // reading the values has to handle both shapes.
                 if (!IsSelectedMailboxesOnly)
                 {
-                    foreach (ListviewCol o in lvMailboxes.Items.Cast<ListviewCol>().Where(ListviewCol => ListviewCol != null).ToList<ListviewCol>())
+                    foreach (ListviewCol o in lvwSelectedUsers.Items.Cast<ListviewCol>().Where(ListviewCol => ListviewCol != null).ToList<ListviewCol>())
                     {
                         ListviewCol itemchecked = o;
                         if(Recipientcollection.Cast<KeyValuePair<string, string[]>>().Where(Recipient => Recipient.Key == itemchecked.MBEmailAddress).ToList<KeyValuePair<string, string[]>>().Count == 0)
@@ -586,7 +586,7 @@ namespace Mail_Analytics
             bool Retvalue = true;
             try
             {
-                // This clears the attachment size value. GetSelectedAttachmentSizeRange runs after
+                // This clears the attachment size value. GetSelectedSubjectValues runs after
                 // this method in PageNav.
                 MailSuite.Support.Valuestore.strAnalyticsAttachmentSize = string.Empty;
                 string SelectedRange = cmbDateRange.Text.Trim();
@@ -712,7 +712,7 @@ namespace Mail_Analytics
             // This check runs outside the try block, so it applies even if the date handling
             // threw. Both non-working-hours collections must be filled by
             // checkboxMailsOnNonWorkingHours, which PageNav calls just before this method.
-            if (SelectedReportId == "Mails_ON_Nw_Hours" && MailSuite.Support.Valuestore.ListofMailsOnNonWorkingHourscollection.Count == 0 && MailSuite.Support.Valuestore.DateListMailsOnNonWorkingHours.Count == 0)
+            if (reoprId == "Mails_ON_Nw_Hours" && MailSuite.Support.Valuestore.ListofMailsOnNonWorkingHourscollection.Count == 0 && MailSuite.Support.Valuestore.DateListMailsOnNonWorkingHours.Count == 0)
             {
                 Retvalue = false;
                 // The text is compared with exact case here, while the earlier branches compare in
@@ -738,7 +738,7 @@ namespace Mail_Analytics
             {
                 if (chkSummarize.IsChecked == true)
                 {
-                    MailSuite.Support.Valuestore.strAnalyticsTimeValue = cmbSummarizeOption.Text.Trim();
+                    MailSuite.Support.Valuestore.strAnalyticsTimeValue = cmbSummarizedBy.Text.Trim();
                 }
                 else
                 {
@@ -818,15 +818,15 @@ namespace Mail_Analytics
             }
             else
             {
-                if (SelectedReportId == "mailinbound"  || SelectedReportId == "MA5")
+                if (reoprId == "mailinbound"  || reoprId == "MA5")
                 {
                     MailSuite.Support.Valuestore.lstAnalyticsMailboxFolder.Add("inbox");
                 }
-                else if (SelectedReportId == "mailoutbound")
+                else if (reoprId == "mailoutbound")
                 {
                     MailSuite.Support.Valuestore.lstAnalyticsMailboxFolder.Add("sentitems");
                 }
-                else if (SelectedReportId == "Mails_ON_Nw_Hours")
+                else if (reoprId == "Mails_ON_Nw_Hours")
                 {
                     // For the non-working-hours report, if neither radio button is checked, no
                     // standard folder is added.

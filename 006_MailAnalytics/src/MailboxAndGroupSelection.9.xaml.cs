@@ -24,7 +24,7 @@ namespace Mail_Analytics
     /// <summary>
     /// Interaction logic for MailboxAndGroupSelection.xaml
     /// </summary>
-    public partial class MailboxAndGroupSelection: Window, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    public partial class MailboxAndGroupSelection : Window
     {
         #region EventHandlers
 
@@ -153,7 +153,7 @@ namespace Mail_Analytics
 
                             // Tab index 1 is selected so that the field just given focus is
                             // visible to the user.
-                            RestrictionsTabDetails.SelectedIndex = 1;
+                            cmbAttachmentFileType.SelectedIndex = 1;
                         }
                     }
                     else
@@ -228,7 +228,7 @@ namespace Mail_Analytics
                     }
                     if (!success)
                     {
-                        RestrictionsTabDetails.SelectedIndex = 1;
+                        cmbAttachmentFileType.SelectedIndex = 1;
                     }
                 }
                 else
@@ -322,17 +322,17 @@ namespace Mail_Analytics
         {
             try
             {
-                UserManager();
+                ResetRecipientView();
 
                 // Rows are cleared before the background load starts so that the list refills from
                 // scratch.
-                dtUserList.Rows.Clear();
+                dtgetcache.Rows.Clear();
 
                 // The action buttons and the type list are disabled while the worker runs, to
                 // prevent a second search or a type change mid-load.
-                btnSearch.IsEnabled = false;
+                vywucZ.IsEnabled = false;
 
-                btnContinue.IsEnabled = false;
+                btnNext.IsEnabled = false;
 
                 lbUsersAndGroups.IsEnabled = false;
 
@@ -342,29 +342,29 @@ namespace Mail_Analytics
                 {
                     Reports = 2;
 
-                    strCacheName = "Cache_Analytics_Groups";
+                    owp0eZ = "Cache_Analytics_Groups";
                 }
                 else if (SelectedListBoxItem == "Public Folders")
                 {
                     Reports = 4;
 
-                    strCacheName = "Cache_Analytics_PublicFolders";
+                    owp0eZ = "Cache_Analytics_PublicFolders";
                 }
                 else
                 {
                     Reports = 0;
 
-                    strCacheName = "Cache_Analytics_Mailbox";
+                    owp0eZ = "Cache_Analytics_Mailbox";
                 }
                 // The cache name must be set before the worker starts, since it is passed to
-                // CreateXMLString first.
-                CreateXMLString(strCacheName);
+                // ClearTemporaryCache first.
+                ClearTemporaryCache(owp0eZ);
 
                 // A new worker is created on every refresh, each with its own handlers.
-                worker = new BackgroundWorker();
-                worker.DoWork += new DoWorkEventHandler(worker_DoWork);
-                worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker_RunWorkerCompleted);
-                worker.RunWorkerAsync();
+                yd = new BackgroundWorker();
+                yd.DoWork += new DoWorkEventHandler(backgroundWorker_DoWork);
+                yd.RunWorkerCompleted += new RunWorkerCompletedEventHandler(backgroundWorker_RunWorkerCompleted);
+                yd.RunWorkerAsync();
 
             }
             catch (Exception err)
@@ -625,21 +625,21 @@ namespace Mail_Analytics
             try
             {
                 // The page counter is decremented before the layout changes, so it already names
-                // the first page by the time AbleToDateCriteria runs.
-                intCurrentPage--;
+                // the first page by the time ClearSelection runs.
+                CurrentPage--;
                 try
                 {
-                    btnBack.Visibility = System.Windows.Visibility.Collapsed;
-                    RestrictionsTabDetails.Visibility = System.Windows.Visibility.Collapsed;
-                    spSearchCriteria.Visibility = System.Windows.Visibility.Visible;
-                    spDateRange.Visibility = System.Windows.Visibility.Visible;
-                    seperator1.Visibility = System.Windows.Visibility.Visible;
-                    AddRemoveMenu.Visibility = System.Windows.Visibility.Collapsed;
-                    btnNext.IsEnabled = false;
-                    lblSelectedPFsMBx.Visibility = System.Windows.Visibility.Visible;
+                    grdReportCriteria.Visibility = System.Windows.Visibility.Collapsed;
+                    cmbAttachmentFileType.Visibility = System.Windows.Visibility.Collapsed;
+                    lblAttachmentSize.Visibility = System.Windows.Visibility.Visible;
+                    grdMailboxSelection.Visibility = System.Windows.Visibility.Visible;
+                    cmbAttachmentSize.Visibility = System.Windows.Visibility.Visible;
+                    pnlSearch.Visibility = System.Windows.Visibility.Collapsed;
+                    btnBack.IsEnabled = false;
+                    lblSelectionCount.Visibility = System.Windows.Visibility.Visible;
                     try
                     {
-                        (((btnContinue.Content as StackPanel).Children[0]) as AccessText).Text = "_Next";
+                        (((btnNext.Content as StackPanel).Children[0]) as AccessText).Text = "_Next";
                     }
                     catch (Exception err)
                     {
@@ -652,7 +652,7 @@ namespace Mail_Analytics
                 }
                 // This runs even if the visibility changes above failed, because those have their
                 // own catch.
-                AbleToDateCriteria();
+                ClearSelection();
             }
             catch (Exception err)
             {
@@ -732,14 +732,14 @@ namespace Mail_Analytics
                 cmbSummarizedBy.Items.Clear();
                 lblDate.Visibility = System.Windows.Visibility.Visible;
                 lblValue.Visibility = System.Windows.Visibility.Visible;
-                dtFromDate.Visibility = System.Windows.Visibility.Visible;
-                dtToDate.Visibility = System.Windows.Visibility.Visible;
+                dpFromDate.Visibility = System.Windows.Visibility.Visible;
+                dpToDate.Visibility = System.Windows.Visibility.Visible;
                 lblDate.Text = "From:";
                 // Formatting to a short date and parsing it back drops the time part, so the
                 // pickers hold midnight values. It relies on the current culture reading its own
                 // short date format back.
-                dtFromDate.SelectedDate = DateTime.Parse(fromDate.ToShortDateString());
-                dtToDate.SelectedDate = DateTime.Parse(toDate.ToShortDateString());
+                dpFromDate.SelectedDate = DateTime.Parse(fromDate.ToShortDateString());
+                dpToDate.SelectedDate = DateTime.Parse(toDate.ToShortDateString());
                 // The combo text is stored for later use, before the case-specific layout is
                 // applied.
                 MailSuite.Support.Valuestore.SelectedComboBoxTimeRange = cmbDateRange.Text;
@@ -753,8 +753,8 @@ namespace Mail_Analytics
                 {
                     case 0:
                         gridDates.Visibility = System.Windows.Visibility.Visible;
-                        dtFromDate.IsEnabled = false;
-                        dtToDate.IsEnabled = false;
+                        dpFromDate.IsEnabled = false;
+                        dpToDate.IsEnabled = false;
                         AddSummarizedbyValue(2);
                         dtPickerFromDate.Items.Clear();
                         dtForDate.IsEnabled = true;
@@ -763,22 +763,22 @@ namespace Mail_Analytics
                         // dropped.
                         dtForDate.DisplayDateStart = new DateTime(fromDate.Year, fromDate.Month, fromDate.Day);
                         dtForDate.DisplayDateEnd = new DateTime(toDate.Year, toDate.Month, toDate.Day);
-                        BindFormDates(2);
+                        LoadDropdownvalues(2);
                         break;
                     case 1:
                         gridDates.Visibility = System.Windows.Visibility.Visible;
-                        dtFromDate.IsEnabled = false;
-                        dtToDate.IsEnabled = false;
+                        dpFromDate.IsEnabled = false;
+                        dpToDate.IsEnabled = false;
                         AddSummarizedbyValue(1);
                         dtPickerFromDate.Items.Clear();
                         dtForDate.IsEnabled = false;
                         HolidaysCheckBoxDisable();
-                        BindFormDates(1);
+                        LoadDropdownvalues(1);
                         break;
                     case 2:
                         gridDates.Visibility = System.Windows.Visibility.Visible;
-                        dtFromDate.IsEnabled = false;
-                        dtToDate.IsEnabled = false;
+                        dpFromDate.IsEnabled = false;
+                        dpToDate.IsEnabled = false;
                         AddSummarizedbyValue(1);
                         dtPickerFromDate.Items.Clear();
                         dtForDate.IsEnabled = false;
@@ -786,53 +786,53 @@ namespace Mail_Analytics
                         dtForDate.DisplayDateStart = new DateTime(fromDate.Year, fromDate.Month, fromDate.Day);
                         dtForDate.DisplayDateEnd = new DateTime(toDate.Year, toDate.Month, toDate.Day);
                         HolidaysCheckBoxDisable();
-                        BindFormDates(1);
+                        LoadDropdownvalues(1);
                         break;
                     case 3:
                         gridDates.Visibility = System.Windows.Visibility.Visible;
 
-                        dtFromDate.IsEnabled = false;
-                        dtToDate.IsEnabled = false;
+                        dpFromDate.IsEnabled = false;
+                        dpToDate.IsEnabled = false;
                         AddSummarizedbyValue(2);
                         dtPickerFromDate.Items.Clear();
                         dtForDate.IsEnabled = true;
                         dtForDate.SelectedDate = null;
                         dtForDate.DisplayDateStart = new DateTime(fromDate.Year, fromDate.Month, fromDate.Day);
                         dtForDate.DisplayDateEnd = new DateTime(toDate.Year, toDate.Month, toDate.Day);
-                        BindFormDates(2);
+                        LoadDropdownvalues(2);
 
                         break;
                     case 4:
                         gridDates.Visibility = System.Windows.Visibility.Visible;
 
-                        dtFromDate.IsEnabled = false;
-                        dtToDate.IsEnabled = false;
+                        dpFromDate.IsEnabled = false;
+                        dpToDate.IsEnabled = false;
                         AddSummarizedbyValue(2);
                         dtPickerFromDate.Items.Clear();
                         dtForDate.IsEnabled = true;
                         dtForDate.SelectedDate = null;
                         dtForDate.DisplayDateStart = new DateTime(fromDate.Year, fromDate.Month, fromDate.Day);
                         dtForDate.DisplayDateEnd = new DateTime(toDate.Year, toDate.Month, toDate.Day);
-                        BindFormDates(2);
+                        LoadDropdownvalues(2);
                         break;
                     case 5:
                         gridDates.Visibility = System.Windows.Visibility.Visible;
 
-                        dtFromDate.IsEnabled = false;
-                        dtToDate.IsEnabled = false;
+                        dpFromDate.IsEnabled = false;
+                        dpToDate.IsEnabled = false;
                         AddSummarizedbyValue(3);
                         dtPickerFromDate.Items.Clear();
                         dtForDate.SelectedDate = null;
                         dtForDate.IsEnabled = true;
                         dtForDate.DisplayDateStart = new DateTime(fromDate.Year, fromDate.Month, fromDate.Day);
                         dtForDate.DisplayDateEnd = new DateTime(toDate.Year, toDate.Month, toDate.Day);
-                        BindFormDates(3);
+                        LoadDropdownvalues(3);
                         break;
                     case 6:
                         gridDates.Visibility = System.Windows.Visibility.Visible;
 
-                        dtFromDate.IsEnabled = false;
-                        dtToDate.IsEnabled = false;
+                        dpFromDate.IsEnabled = false;
+                        dpToDate.IsEnabled = false;
                         AddSummarizedbyValue(3);
                         dtPickerFromDate.Items.Clear();
                         dtForDate.SelectedDate = null;
@@ -841,57 +841,57 @@ namespace Mail_Analytics
                         // Unlike the other cases, the range ends at the last day of the current
                         // month rather than at the resolved to-date.
                         dtForDate.DisplayDateEnd = new DateTime(end.Year, end.Month, end.Day);
-                        BindFormDates(3);
+                        LoadDropdownvalues(3);
                         break;
                     case 7:
                         gridDates.Visibility = System.Windows.Visibility.Visible;
                         lblDate.Text = "Value:";
-                        dtFromDate.IsEnabled = true;
-                        dtToDate.IsEnabled = false;
-                        dtToDate.Visibility = System.Windows.Visibility.Collapsed;
+                        dpFromDate.IsEnabled = true;
+                        dpToDate.IsEnabled = false;
+                        dpToDate.Visibility = System.Windows.Visibility.Collapsed;
                         lblValue.Visibility = System.Windows.Visibility.Collapsed;
                         AddSummarizedbyValue(1);
                         dtPickerFromDate.Items.Clear();
                         dtForDate.SelectedDate = null;
                         dtForDate.IsEnabled = false;
                         HolidaysCheckBoxDisable();
-                        BindFormDates(1);
+                        LoadDropdownvalues(1);
                         break;
                     case 8:
                         gridDates.Visibility = System.Windows.Visibility.Visible;
                         lblDate.Text = "Value:";
-                        dtFromDate.IsEnabled = true;
-                        dtToDate.IsEnabled = false;
-                        dtToDate.Visibility = System.Windows.Visibility.Collapsed;
+                        dpFromDate.IsEnabled = true;
+                        dpToDate.IsEnabled = false;
+                        dpToDate.Visibility = System.Windows.Visibility.Collapsed;
                         lblValue.Visibility = System.Windows.Visibility.Collapsed;
                         AddSummarizedbyValue(3);
                         dtPickerFromDate.Items.Clear();
                         dtForDate.SelectedDate = null;
                         dtForDate.IsEnabled = true;
-                        BindFormDates(2);
+                        LoadDropdownvalues(2);
                         break;
                     case 9:
                         gridDates.Visibility = System.Windows.Visibility.Visible;
                         lblDate.Text = "Value:";
-                        dtFromDate.IsEnabled = true;
-                        dtToDate.IsEnabled = false;
-                        dtToDate.Visibility = System.Windows.Visibility.Collapsed;
+                        dpFromDate.IsEnabled = true;
+                        dpToDate.IsEnabled = false;
+                        dpToDate.Visibility = System.Windows.Visibility.Collapsed;
                         lblValue.Visibility = System.Windows.Visibility.Collapsed;
                         AddSummarizedbyValue(3);
                         dtPickerFromDate.Items.Clear();
                         dtForDate.SelectedDate = null;
                         dtForDate.IsEnabled = true;
-                        BindFormDates(2);
+                        LoadDropdownvalues(2);
                         break;
                     case 10:
                         gridDates.Visibility = System.Windows.Visibility.Visible;
-                        dtFromDate.IsEnabled = true;
-                        dtToDate.IsEnabled = true;
+                        dpFromDate.IsEnabled = true;
+                        dpToDate.IsEnabled = true;
                         AddSummarizedbyValue(3);
                         dtForDate.IsEnabled = true;
                         dtForDate.SelectedDate = null;
                         dtPickerFromDate.Items.Clear();
-                        BindFormDates(3);
+                        LoadDropdownvalues(3);
                         break;
                 }
             }

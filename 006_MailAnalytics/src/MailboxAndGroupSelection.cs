@@ -34,14 +34,14 @@ namespace Mail_Analytics
     /// <summary>
     /// Interaction logic for MailboxAndGroupSelection.xaml
     /// </summary>
-    public partial class MailboxAndGroupSelection : System.Windows.Window, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    public partial class MailboxAndGroupSelection : System.Windows.Window
     {
         #region Generate data
         /// <summary>
-        /// Fills the recipient list for the current Reports kind. When the cached table yb is
+        /// Fills the recipient list for the current Reports kind. When the cached table dtgetcache is
         /// empty, the method first loads from the service: PowerShell for kinds 0, 1, 3 and 4,
-        /// Graph for 2 and 5. It then writes the rows to the connection in ya and re-reads them
-        /// into yb. Either way it finishes by rebuilding the list view from yb. The method runs off
+        /// Graph for 2 and 5. It then writes the rows to the connection in cacheConnection and re-reads them
+        /// into dtgetcache. Either way it finishes by rebuilding the list view from dtgetcache. The method runs off
         /// the UI thread, so every control access goes through Dispatcher.Invoke.
         /// </summary>
         private void GenerateData()
@@ -49,31 +49,31 @@ namespace Mail_Analytics
             try
             {
 
-                // The service is queried only when nothing is cached. A non-empty yb skips
-                // straight to the list-building step, so stale rows stay until yb is cleared
+                // The service is queried only when nothing is cached. A non-empty dtgetcache skips
+                // straight to the list-building step, so stale rows stay until dtgetcache is cleared
                 // elsewhere.
-                if (yb.Rows.Count == 0)
+                if (dtgetcache.Rows.Count == 0)
                 {
                     this.Dispatcher.Invoke(new Action(() =>
                     {
 
-                        acj.Visibility = System.Windows.Visibility.Visible;
-                        acj.IsIndeterminate = true;
-                        ack.Visibility = System.Windows.Visibility.Visible;
+                        progressBar.Visibility = System.Windows.Visibility.Visible;
+                        progressBar.IsIndeterminate = true;
+                        status.Visibility = System.Windows.Visibility.Visible;
 
                         // Only kinds 0, 2 and 4 set a status text. For kinds 1, 3 and 5 the label
                         // shows whatever it held before.
                         if (Reports == 0)
                         {
-                            ack.Content = string.Format("Loading mailboxes...");
+                            status.Content = string.Format("Loading mailboxes...");
                         }
                         else if (Reports == 2)
                         {
-                            ack.Content = string.Format("Loading groups...");
+                            status.Content = string.Format("Loading groups...");
                         }
                         else if (Reports == 4)
                         {
-                            ack.Content = string.Format("Loading public folders...");
+                            status.Content = string.Format("Loading public folders...");
 
                         }
                     }));
@@ -276,7 +276,7 @@ namespace Mail_Analytics
                         }
 
                         // These ten columns and their order must match the table created by
-                        // CreateModuleTable. The list view below reads them back by position 0 to
+                        // MergeIfColumnDoesNotExists. The list view below reads them back by position 0 to
                         // 6: 0 is display name, 1 is email address, 2 is distinguished name, 3 is
                         // alias, 4 is identity, 5 is ObjectType and 6 is recipient type.
                         dtmbx.Columns.Add("Display Name");
@@ -338,8 +338,8 @@ namespace Mail_Analytics
                                         }
 
                                         // Every row of one load is stamped with the next session
-                                        // index after MHpLPZ.
-                                        dr["Session Index"] = MHpLPZ + 1;
+                                        // index after sessionIndex.
+                                        dr["Session Index"] = sessionIndex + 1;
                                         // The time is formatted with the invariant culture as
                                         // MM/dd/yyyy HH:mm:ss, so the stored value does not depend
                                         // on the machine's regional settings.
@@ -374,8 +374,8 @@ namespace Mail_Analytics
                                     // distinguished name.
                                     drMailboxRow["Distinguished Name"] = Obj.givenName;
                                     drMailboxRow["Identity"] = Obj.id;
-                                    drMailboxRow["Session Index"] = MHpLPZ + 1;
-                                    drMailboxRow["Current Date"] = ConvertValueToDbtype(CollectionTime.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), typeof(System.DateTime).FullName);
+                                    drMailboxRow["Session Index"] = sessionIndex + 1;
+                                    drMailboxRow["Current Date"] = convertvaluetodbtype(CollectionTime.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), typeof(System.DateTime).FullName);
                                     drMailboxRow["Context Login"] = Environment.UserDomainName + "\\" + Environment.UserName;
                                     dtmbx.Rows.Add(drMailboxRow);
                                     dtmbx.AcceptChanges();
@@ -429,7 +429,7 @@ namespace Mail_Analytics
                                         drMailboxRow["Display Name"] = displayName;
                                         drMailboxRow["E-mail Address"] = Primary_Email;
                                         drMailboxRow["ObjectType"] = objectType;
-                                        drMailboxRow["Session Index"] = MHpLPZ + 1;
+                                        drMailboxRow["Session Index"] = sessionIndex + 1;
                                         drMailboxRow["Current Date"] = AnalyticsDataCollection.ConvertValueToDbtype(CollectionTime.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), typeof(System.DateTime).FullName);
                                         dtmbx.Rows.Add(drMailboxRow);
                                         dtmbx.AcceptChanges();
@@ -446,9 +446,9 @@ namespace Mail_Analytics
                             // The provider is chosen by the connection's type name. SQL Server is
                             // written with bulk copy, OLE DB with one INSERT per row, and SQLite
                             // with one INSERT per row inside a single transaction.
-                            if (ya.ToString().ToLower().Contains("sqlconnection"))
+                            if (cacheConnection.ToString().ToLower().Contains("sqlconnection"))
                             {
-                                SqlConnection cnn = (SqlConnection)ya;
+                                SqlConnection cnn = (SqlConnection)cacheConnection;
                                 try
                                 {
                                     // The connection may already be open from an earlier call.
@@ -469,11 +469,11 @@ namespace Mail_Analytics
                                 }
                                 // SQL Server is read back with the dbo schema. OLE DB and SQLite
                                 // below use the bare table name.
-                                yb = ReturnMailbox(string.Format("[dbo].[{0}]", owp0eZ), cnn);
+                                dtgetcache = GetRecordsFromSql(string.Format("[dbo].[{0}]", owp0eZ), cnn, "");
                             }
-                            else if (ya.ToString().ToLower().Contains("oledbconnection"))
+                            else if (cacheConnection.ToString().ToLower().Contains("oledbconnection"))
                             {
-                                OleDbConnection cnn = (OleDbConnection)ya;
+                                OleDbConnection cnn = (OleDbConnection)cacheConnection;
                                 try
                                 {
                                     cnn.Open();
@@ -545,11 +545,11 @@ namespace Mail_Analytics
                                         ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", ex.Message);
                                     }
                                 }
-                                yb = ReturnMailbox(owp0eZ, cnn);
+                                dtgetcache = GetRecordsFromMdb(owp0eZ, cnn, "");
                             }
                             else
                             {
-                                SQLiteConnection cnn = (SQLiteConnection)ya;
+                                SQLiteConnection cnn = (SQLiteConnection)cacheConnection;
                                 try
                                 {
                                     cnn.Open();
@@ -624,24 +624,24 @@ namespace Mail_Analytics
 
                                 mytransaction.Commit();
                                 mycommand.Dispose();
-                                yb = ReturnMailbox(owp0eZ, cnn);
+                                dtgetcache = GetRecordsFromSQLite(owp0eZ, cnn, "");
                             }
 
-                            // The last collection time is shown in MYQIOZ whether or not any rows
+                            // The last collection time is shown in lblExchangeMailboxCache whether or not any rows
                             // were found.
-                            kqIef = CollectionTime;
+                            currentdate = CollectionTime;
 
                             this.Dispatcher.Invoke(new Action(() =>
                             {
-                                MYQIOZ.Content = kqIef.ToString();
+                                lblExchangeMailboxCache.Content = currentdate.ToString();
                             }));
                         }
                         else
                         {
-                            kqIef = CollectionTime;
+                            currentdate = CollectionTime;
                             this.Dispatcher.Invoke(new Action(() =>
                             {
-                                MYQIOZ.Content = kqIef.ToString();
+                                lblExchangeMailboxCache.Content = currentdate.ToString();
                             }));
                         }
 
@@ -654,7 +654,7 @@ namespace Mail_Analytics
                     {
                         try
                         {
-                            kqIef = CollectionTime;
+                            currentdate = CollectionTime;
                             // Only the runspace created for this call is closed. The MFA runspace
                             // is shared through Valuestore and must stay open for later calls.
                             if (!MailSuite.Support.Valuestore.UseMFA)
@@ -688,13 +688,13 @@ namespace Mail_Analytics
                 {
                     // The ItemsSource binding is cleared before items are added directly to Items.
                     // A WPF control rejects direct Items changes while ItemsSource is set.
-                    FptNH.ItemsSource = null;
+                    lvwSelectedUsers.ItemsSource = null;
                 }));
 
-                if (yb.Rows.Count > 0)
+                if (dtgetcache.Rows.Count > 0)
                 {
    
-                    foreach (DataRow drRow in yb.Rows)
+                    foreach (DataRow drRow in dtgetcache.Rows)
                     {
                         try
                         {
@@ -715,7 +715,7 @@ namespace Mail_Analytics
                                 // TrafficUserCollection, so earlier selections survive a reload.
                                 if (TrafficUserCollection.Count > 0)
                                 {
-                                    if (TrafficUserCollection.Cast<MailSuite.Support.Valuestore.TrafficLogUserSelection>().Where(o => o.TrafficEmailAddress == drRow[1].ToString()).ToList().Count > 0)
+                                    if (TrafficUserCollection.Cast<MailSuite.Support.Valuestore.TrafficLogUserSelection>().Where(o => o.EmailAddress == drRow[1].ToString()).ToList().Count > 0)
                                     {
                                         lstItem = true;
                                     }
@@ -753,7 +753,7 @@ namespace Mail_Analytics
                                         EmailAddressList.Add(lstEmailAddr);
                                         this.Dispatcher.Invoke(() =>
                                         {
-                                            FptNH.Items.Add(new ListviewCol() { IsItemChoose = lstItem, MBXDisplayName = drRow[0].ToString(), MBXEmailAddress = lstEmailAddr, MBXDistinguishedname = lstDistName, MBXAlias = lstAlias, MBXIdentity = lstIdentity, cellcolor = lstColor });
+                                            lvwSelectedUsers.Items.Add(new ListviewCol() { Tag = lstEmailAddr, MBItem = lstItem, MBName = drRow[0].ToString(), MBEmailAddress = lstEmailAddr, MBDistingName = lstDistName, MBAlias = lstAlias, MBIdentity = lstIdentity, MBType = lstAccountType, MBColor = lstColor });
 
                                         });
                                         incrc++;
@@ -774,7 +774,7 @@ namespace Mail_Analytics
                                             EmailAddressList.Add(lstEmailAddr);
                                             this.Dispatcher.Invoke(() =>
                                             {
-                                                FptNH.Items.Add(new ListviewCol() { IsItemChoose = lstItem, MBXDisplayName = drRow[0].ToString(), MBXEmailAddress = lstEmailAddr, MBXDistinguishedname = lstDistName, MBXAlias = lstAlias, MBXIdentity = lstIdentity, cellcolor = lstColor });
+                                                lvwSelectedUsers.Items.Add(new ListviewCol() { Tag = lstEmailAddr, MBItem = lstItem, MBName = drRow[0].ToString(), MBEmailAddress = lstEmailAddr, MBDistingName = lstDistName, MBAlias = lstAlias, MBIdentity = lstIdentity, MBType = lstAccountType, MBColor = lstColor });
 
                                             });
                                             incrc++;
@@ -793,7 +793,7 @@ namespace Mail_Analytics
                                         EmailAddressList.Add(lstEmailAddr);
                                         this.Dispatcher.Invoke(() =>
                                         {
-                                            FptNH.Items.Add(new ListviewCol() { IsItemChoose = lstItem, MBXDisplayName = drRow[0].ToString(), MBXEmailAddress = lstEmailAddr, MBXDistinguishedname = lstDistName, MBXAlias = lstAlias, MBXIdentity = lstIdentity, cellcolor = lstColor });
+                                            lvwSelectedUsers.Items.Add(new ListviewCol() { Tag = lstEmailAddr, MBItem = lstItem, MBName = drRow[0].ToString(), MBEmailAddress = lstEmailAddr, MBDistingName = lstDistName, MBAlias = lstAlias, MBIdentity = lstIdentity, MBType = lstAccountType, MBColor = lstColor });
 
                                         });
                                         incrc++;
@@ -807,7 +807,7 @@ namespace Mail_Analytics
                                     EmailAddressList.Add(lstEmailAddr);
                                     this.Dispatcher.Invoke(() =>
                                     {
-                                        FptNH.Items.Add(new ListviewCol() { IsItemChoose = lstItem, MBXDisplayName = drRow[0].ToString(), MBXEmailAddress = lstEmailAddr, MBXDistinguishedname = lstDistName, MBXAlias = lstAlias, MBXIdentity = lstIdentity, cellcolor = lstColor });
+                                        lvwSelectedUsers.Items.Add(new ListviewCol() { Tag = lstEmailAddr, MBItem = lstItem, MBName = drRow[0].ToString(), MBEmailAddress = lstEmailAddr, MBDistingName = lstDistName, MBAlias = lstAlias, MBIdentity = lstIdentity, MBType = lstAccountType, MBColor = lstColor });
 
                                     });
                                     incrc++;
@@ -823,24 +823,24 @@ namespace Mail_Analytics
 
                     this.Dispatcher.Invoke((Action)delegate ()
                     {
-                        FptNH.DataContext = this;
+                        lvwSelectedUsers.DataContext = this;
                     });
 
                     this.Dispatcher.Invoke(new Action(() =>
                     {
-                        ff2ZC.IsEnabled = true;
-                        NmbxF.IsEnabled = true;
-                        ZGlIo.Visibility = System.Windows.Visibility.Visible;
-                        acj.Visibility = System.Windows.Visibility.Hidden;
+                        btnNext.IsEnabled = true;
+                        chkSelectAll.IsEnabled = true;
+                        lblSelectionCount.Visibility = System.Windows.Visibility.Visible;
+                        progressBar.Visibility = System.Windows.Visibility.Hidden;
                     }));
 
                 }
                 else
                 {
-                    // Nothing could be loaded or read back, so yy is shown in place of the list.
+                    // Nothing could be loaded or read back, so lblNoDataFound is shown in place of the list.
                     this.Dispatcher.Invoke(new Action(() =>
                     {
-                        yy.Visibility = System.Windows.Visibility.Visible;
+                        lblNoDataFound.Visibility = System.Windows.Visibility.Visible;
                     }));
                 }
 
@@ -863,7 +863,7 @@ namespace Mail_Analytics
         private void backgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             
-            this.LoadData();
+            GenerateData();
 
         }
 
@@ -875,20 +875,20 @@ namespace Mail_Analytics
         private void backgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
 
-            CreateMsgQueue();
+            ShowRecipientsLoaded();
            
         }
 
         /// <summary>
         /// Makes sure a connection exists and the module table is present, then loads any rows
-        /// already cached into yb. When ya is still null, the connection comes from the server
+        /// already cached into dtgetcache. When cacheConnection is still null, the connection comes from the server
         /// settings XML file under the log folder, for the current tenant.
         /// </summary>
         private void EnumerateRecipients()
         {
             try
             {
-                if (ya == null)
+                if (cacheConnection == null)
                 {
                     SPOnlineReporter.DatabaseSettings DBSettings = new SPOnlineReporter.DatabaseSettings();
 
@@ -899,29 +899,29 @@ namespace Mail_Analytics
                     string _sPassword = string.Empty;
                     short _isqlNetLM = 0;
                     short _iSQLAuthn = 0;
-                    ya = DBSettings.GetSqlServerSettingsFromXML(_reportsettingsfilepath, ref _isqlNetLM, ref _sDatabasename, ref _sUserName, ref _sPassword, ref _iSQLAuthn, MailSuite.Support.Valuestore.TenantName);
+                    cacheConnection = DBSettings.GetSqlServerSettingsFromXML(_reportsettingsfilepath, ref _isqlNetLM, ref _sDatabasename, ref _sUserName, ref _sPassword, ref _iSQLAuthn, MailSuite.Support.Valuestore.TenantName);
 
                 }
 
                 //// To create ModuleName in Sql Server
-                CreateModuleTable(owp0eZ);
+                MergeIfColumnDoesNotExists(owp0eZ);
 
-                if (ya.ToString().ToLower().Contains("sqlconnection"))
+                if (cacheConnection.ToString().ToLower().Contains("sqlconnection"))
                 {
-                    SqlConnection cnn = (SqlConnection)ya;
+                    SqlConnection cnn = (SqlConnection)cacheConnection;
                     // This read decides whether GenerateData queries the service. An empty result
                     // here leads to a fresh load.
-                    yb = ReturnMailbox(string.Format("[dbo].[{0}]", owp0eZ), cnn);
+                    dtgetcache = GetRecordsFromSql(string.Format("[dbo].[{0}]", owp0eZ), cnn, "");
                 }
-                else if (ya.ToString().ToLower().Contains("oledbconnection"))
+                else if (cacheConnection.ToString().ToLower().Contains("oledbconnection"))
                 {
-                    OleDbConnection cnn = (OleDbConnection)ya;
-                    yb = ReturnMailbox(string.Format("[{0}]", owp0eZ), cnn);
+                    OleDbConnection cnn = (OleDbConnection)cacheConnection;
+                    dtgetcache = GetRecordsFromMdb(string.Format("[{0}]", owp0eZ), cnn, "");
                 }
                 else
                 {
-                    SQLiteConnection cnn = (SQLiteConnection)ya;
-                    yb = ReturnMailbox(string.Format("[{0}]", owp0eZ), cnn);
+                    SQLiteConnection cnn = (SQLiteConnection)cacheConnection;
+                    dtgetcache = GetRecordsFromSQLite(string.Format("[{0}]", owp0eZ), cnn, "");
 
                 }
 

@@ -28,6 +28,7 @@ using System.Data.SQLite;
 using Newtonsoft.Json;
 using Microsoft.Exchange.WebServices.Data;
 using ListviewCol = IxneVio.ListviewCol;
+using UserAttributeMain = IxneVio.UserAttributeMain;
 using UsersInformation = IxneVio.UsersInformation;
 
 namespace Mail_Analytics
@@ -85,13 +86,13 @@ namespace Mail_Analytics
 
         private List<UsersInformation> lstuserinformation = new List<UsersInformation>();
         public List<MailExport.ADUserDetails> ADUserColl = new List<MailExport.ADUserDetails>();
-        private List<SearchAttributeMapping> lstsearchattribute = new List<SearchAttributeMapping>();
+        private List<UserAttributeMain.SearchAttributeMapping> lstsearchattribute = new List<UserAttributeMain.SearchAttributeMapping>();
 
         public bool blnRootFolders;
         public bool blnShowWithoutSizeRange;
         public bool blnShowWithSizeRange;
         public bool blnShowDistributionSizeRange;
-        UserAttributesDialog uad = new UserAttributesDialog();
+        UserAttributeMain uad = new UserAttributeMain();
         Dictionary<string, string> dctAttribute = new Dictionary<string, string>();
         public Dictionary<string, string[]> GroupsCollection = new Dictionary<string, string[]>();
         public string strSelectedDateRange = string.Empty;
@@ -110,10 +111,11 @@ namespace Mail_Analytics
         public MailboxAndGroupSelection(string reportname, string reportid, string reportcategory, System.Collections.ObjectModel.Collection<MailSuite.Support.Valuestore.TrafficLogUserSelection> TrafficUserCollectionFromUI, string strAnalyticsDateRange, string stranalyticsDateValue)
         {
             InitializeComponent();
+            dtpcontainer.Child = dateandtime.panel1;
             reportName = reportname;
             reoprId = reportid;
             reportCategory = reportcategory;
-            btnRefreshSummarize.IsEnabled = false;
+            btnBack.IsEnabled = false;
             if (TrafficUserCollectionFromUI != null)
             {
                 TrafficUserCollection = TrafficUserCollectionFromUI;
@@ -122,7 +124,7 @@ namespace Mail_Analytics
             if (strAnalyticsDateRange != null)
             {
                 selectedComboboxItem = strAnalyticsDateRange;
-                this.cboDateRange.Text = selectedComboboxItem;
+                this.cmbDateRange.Text = selectedComboboxItem;
             }
             if (stranalyticsDateValue != null)
             {
@@ -134,15 +136,15 @@ namespace Mail_Analytics
                     // left unset.
                     if (strAnalyticsDateRange.ToLower() == "on")
                     {
-                        dtStartDate.SelectedDate = Convert.ToDateTime(stranalyticsDateValue, CultureInfo.InvariantCulture);
+                        dpFromDate.SelectedDate = Convert.ToDateTime(stranalyticsDateValue, CultureInfo.InvariantCulture);
                     }
                     else if (strAnalyticsDateRange.ToLower() == "on or after")
                     {
-                        dtStartDate.SelectedDate = Convert.ToDateTime(stranalyticsDateValue, CultureInfo.InvariantCulture);
+                        dpFromDate.SelectedDate = Convert.ToDateTime(stranalyticsDateValue, CultureInfo.InvariantCulture);
                     }
                     else if (strAnalyticsDateRange.ToLower() == "on or after")
                     {
-                        dtStartDate.SelectedDate = Convert.ToDateTime(stranalyticsDateValue, CultureInfo.InvariantCulture);
+                        dpFromDate.SelectedDate = Convert.ToDateTime(stranalyticsDateValue, CultureInfo.InvariantCulture);
                     }
                 }
                 catch { }
@@ -182,7 +184,7 @@ namespace Mail_Analytics
             // selectedComboboxItem starts as an empty string and is only assigned non-null values,
             // so this always selects the first date range entry.
             if (selectedComboboxItem != null)
-                cboDateRange.SelectedIndex = 0;
+                cmbDateRange.SelectedIndex = 0;
 
             cboMessageSizeSelection.SelectedIndex = 0;
             cboMessageSizeUnit.SelectedIndex = 0;
@@ -201,8 +203,8 @@ namespace Mail_Analytics
             spBasicSelection.Visibility = System.Windows.Visibility.Collapsed;
             try
             {
-                btnRefreshSummarize.Visibility = System.Windows.Visibility.Visible;
-                (((btnCreateReport.Content as StackPanel).Children[0]) as AccessText).Text = "_Next";
+                btnBack.Visibility = System.Windows.Visibility.Visible;
+                (((btnNext.Content as StackPanel).Children[0]) as AccessText).Text = "_Next";
             }
             catch (Exception ex)
             {
@@ -213,14 +215,14 @@ namespace Mail_Analytics
                 chkIncludeUsers.Visibility = System.Windows.Visibility.Collapsed;
 
             }
-            getusers();
+            BindUserPickersLst();
             lstLocationType.SelectedIndex = 0;
             SelectedListBoxItem = "All Mailboxes";
             // owp0eZ names the cache table that the cache methods work on. EnumerateUsersFolders
             // switches it to Cache_GroupUsers.
             owp0eZ = "Cache_Analytics_Mailbox";
 
-            ValidateExchangeVersion();
+            LoadSavedObjects();
 
             // The worker is started only after the UI defaults and the table name are set, since
             // the background work relies on them. RunWorkerCompleted is raised on the UI thread
@@ -242,7 +244,7 @@ namespace Mail_Analytics
             // These static selections and refresh flags are reset so choices from an earlier
             // dialog do not carry into this one.
             GroupSelectionDialog.SelectedGroupColl = null;
-            UserAttributesDialog.itemmappingList = null;
+            UserAttributeMain.itemmappingList = null;
             RefreshAllUsers = false;
             RefreshAdminRoleUsers = false;
             RefreshGroupUsers = false;
@@ -354,17 +356,17 @@ namespace Mail_Analytics
                 if (cacheConnection.ToString().ToLower().Contains("sqlconnection"))
                 {
                     SqlConnection sqlite = (SqlConnection)cacheConnection;
-                    dtgetcache = LoadData(string.Format("[dbo].[{0}]", owp0eZ), sqlite, "");
+                    dtgetcache = GetRecordsFromSql(string.Format("[dbo].[{0}]", owp0eZ), sqlite, "");
                 }
                 else if (cacheConnection.ToString().ToLower().Contains("oledbconnection"))
                 {
                     OleDbConnection sqlite = (OleDbConnection)cacheConnection;
-                    dtgetcache = LoadDataForOledb(string.Format("[{0}]", owp0eZ), sqlite, "");
+                    dtgetcache = GetRecordsFromMdb(string.Format("[{0}]", owp0eZ), sqlite, "");
                 }
                 else
                 {
                     SQLiteConnection sqlite = (SQLiteConnection)cacheConnection;
-                    dtgetcache = LoadDataSqlite(string.Format("[{0}]", owp0eZ), sqlite, "");
+                    dtgetcache = GetRecordsFromSQLite(string.Format("[{0}]", owp0eZ), sqlite, "");
                 }
 
             }
@@ -553,9 +555,9 @@ namespace Mail_Analytics
             // after enumeration finishes so the items exist to be selected.
             if (UserSelectionColl != null && UserSelectionColl.Count > 0)
             {
-                LoadSelectedUsers();
+                LoadExistingRecipients();
             }
-            UsersEnumeratedstatus();
+            userpickerchk();
         }
 
         #region "Left and Right Buttons"

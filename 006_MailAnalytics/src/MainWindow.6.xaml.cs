@@ -86,43 +86,43 @@ namespace Mail_Analytics
             int intChkState = 0;
             MailSuite.Support.Valuestore.lstAnalyticsFileExtension = new List<string>();
 
-            if (WA725.IsChecked == true)
+            if (chkBadgeAll.IsChecked == true)
             {
                 intChkState++;
                 // extract the extension of xls format alone
-                MailSuite.Support.Valuestore.lstAnalyticsFileExtension.Add(WA725.Tag.ToString());
+                MailSuite.Support.Valuestore.lstAnalyticsFileExtension.Add(chkBadgeAll.Tag.ToString());
             }
 
-            // Each of the remaining types is added only when WA725 is unchecked. With WA725
+            // Each of the remaining types is added only when chkBadgeAll is unchecked. With chkBadgeAll
             // checked, the list always holds just its one Tag.
-            if (gaT76.IsChecked == true && (WA725.IsChecked == false))
+            if (chkBadge1.IsChecked == true && (chkBadgeAll.IsChecked == false))
             {
                 intChkState++;
-                MailSuite.Support.Valuestore.lstAnalyticsFileExtension.Add(gaT76.Tag.ToString());
+                MailSuite.Support.Valuestore.lstAnalyticsFileExtension.Add(chkBadge1.Tag.ToString());
             }
 
-            if (aqu.IsChecked == true && (WA725.IsChecked == false))
+            if (chkBadge2.IsChecked == true && (chkBadgeAll.IsChecked == false))
             {
                 intChkState++;
-                MailSuite.Support.Valuestore.lstAnalyticsFileExtension.Add(aqu.Tag.ToString());
+                MailSuite.Support.Valuestore.lstAnalyticsFileExtension.Add(chkBadge2.Tag.ToString());
             }
 
-            if (JCnQl.IsChecked == true && (WA725.IsChecked == false))
+            if (chkBadge3.IsChecked == true && (chkBadgeAll.IsChecked == false))
             {
                 intChkState++;
-                MailSuite.Support.Valuestore.lstAnalyticsFileExtension.Add(JCnQl.Tag.ToString());
+                MailSuite.Support.Valuestore.lstAnalyticsFileExtension.Add(chkBadge3.Tag.ToString());
             }
 
-            if (aqv.IsChecked == true && (WA725.IsChecked == false))
+            if (chkBadge4.IsChecked == true && (chkBadgeAll.IsChecked == false))
             {
                 intChkState++;
-                MailSuite.Support.Valuestore.lstAnalyticsFileExtension.Add(aqv.Tag.ToString());
+                MailSuite.Support.Valuestore.lstAnalyticsFileExtension.Add(chkBadge4.Tag.ToString());
             }
 
-            if (aqw.IsChecked == true && (WA725.IsChecked == false))
+            if (chkBadge5.IsChecked == true && (chkBadgeAll.IsChecked == false))
             {
                 intChkState++;
-                MailSuite.Support.Valuestore.lstAnalyticsFileExtension.Add(aqw.Tag.ToString());
+                MailSuite.Support.Valuestore.lstAnalyticsFileExtension.Add(chkBadge5.Tag.ToString());
             }
 
             // intChkState counts only the types actually added, so zero means the list is empty.
