@@ -48,7 +48,29 @@ namespace MailSuite.Support
         /// <summary>Delay in milliseconds before the first retry of a throttled SharePoint query.</summary>
         public static int gintRetryDelay = 500;
 
-        public static Dictionary<string, string> dicTenantdetails = new Dictionary<string, string>();
+        /// <summary>The tenant that getAppDetails' dialog saved: its name, with its user name, URL and password.</summary>
+        public static Dictionary<string, string[]> dicTenantdetails = new Dictionary<string, string[]>();
+
+        /// <summary>Whether getAppDetails' dialog ended with a saved tenant.</summary>
+        public static bool DialogResultValue;
+
+        /// <summary>
+        /// Asks for a new tenant in the tenant dialog: its name, the Exchange Online account and the
+        /// application registration (application id, tenant id, redirect URL) its connections use.
+        /// The dialog connects and saves the tenant to ServerSettings.xml; its result and the tenant
+        /// are left in DialogResultValue and dicTenantdetails.
+        /// </summary>
+        public static System.Threading.Tasks.Task getAppDetails()
+        {
+            using (IxneVio.frmTenant tenant = new IxneVio.frmTenant())
+            {
+                tenant.WMode = 0;
+                tenant.ShowDialog();
+                DialogResultValue = tenant.DialogResultValue;
+                dicTenantdetails = tenant.dicTenantdetails;
+            }
+            return System.Threading.Tasks.Task.CompletedTask;
+        }
 
         /// <summary>The site the task wizard leaves out of the tenant's site tree (none unless set).</summary>
         public static string removesite = string.Empty;
@@ -118,11 +140,15 @@ namespace MailSuite.Support
             return Path.Combine(getErrorLogPath(), ProgramName + ".log");
         }
 
-        /// <summary>A file in the suite's settings folder.</summary>
+        /// <summary>
+        /// A file in the suite's settings folder under the data folder, where the main window and the
+        /// task runners read ServerSettings.xml. The folder is created when missing.
+        /// </summary>
         public static string ApplicationPath(string FileName)
         {
-            string folder = "Pelvera Office 365 Management Suite Settings";
-            return Product.CurrentPath(ref folder) + "\\" + FileName;
+            string folder = getLogFOlder() + "\\Pelvera Office 365 Management Suite Settings";
+            Directory.CreateDirectory(folder);
+            return folder + "\\" + FileName;
         }
 
         public static string DoubleQuoted(string Value)

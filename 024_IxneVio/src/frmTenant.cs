@@ -16,6 +16,7 @@ using Pelvera.Office.Application.WindowsManagement;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 using System.Data.SqlClient;
+using SPOnlineReporter;
 
 namespace IxneVio
 {

@@ -1,0 +1,140 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using IxneVio;
+using MailSuite.Support;
+using Xunit;
+
+namespace Tests.IxneVio
+{
+    // The tenant dialog (frmTenant, which the settings window opens through Common.getAppDetails) connects
+    // to Exchange Online with the account typed in, stores its password in the credential store and
+    // writes the tenant to ServerSettings.xml of the data folder, where the settings window lists it and
+    // the task runners read it. settings.xml, the credential store and Valuestore are process-wide.
+    [Collection("ErrorLog")]
+    public class TenantSettingsTests : IDisposable
+    {
+        const string Admin = "admin@contoso.example";
+        readonly string dir = Path.Combine(Path.GetTempPath(), "tenants-" + Guid.NewGuid().ToString("N"));
+        readonly string[] configs = new[] { "1x", "6x" }.Select(v => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", v, "Config", "settings.xml")).ToArray();
+        readonly string[] saved;
+        readonly string user = Valuestore.UserName, password = Valuestore.Password, tenantName = Valuestore.TenantName, tenantId = Valuestore.TenantId, applicationId = Valuestore.ApplicationId;
+        readonly short dbType = Valuestore.DBType;
+
+        public TenantSettingsTests()
+        {
+            string tenant = Path.Combine(dir, "tenant");
+            Directory.CreateDirectory(tenant);
+            File.WriteAllText(Path.Combine(tenant, "tenant.json"), "{\"Admins\":[\"" + Admin + "\"]}");
+            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", tenant);
+            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", Path.Combine(dir, "credentials"));
+            Directory.CreateDirectory(Path.Combine(dir, "credentials"));
+            saved = configs.Select(c => File.Exists(c) ? File.ReadAllText(c) : null).ToArray();
+            foreach (string config in configs)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(config));
+                new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", Path.Combine(dir, "data"))))).Save(config);
+            }
+        }
+
+        public void Dispose()
+        {
+            Valuestore.UserName = user;
+            Valuestore.Password = password;
+            Valuestore.TenantName = tenantName;
+            Valuestore.TenantId = tenantId;
+            Valuestore.ApplicationId = applicationId;
+            Valuestore.DBType = dbType;
+            Valuestore.UseMFA = false;
+            frmTenant.EditModeTenantName = string.Empty;
+            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
+            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
+            for (int i = 0; i < configs.Length; i++)
+                if (saved[i] == null) File.Delete(configs[i]); else File.WriteAllText(configs[i], saved[i]);
+            Directory.Delete(dir, true);
+        }
+
+        static T Field<T>(frmTenant form, string name)
+        {
+            return (T)typeof(frmTenant).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        }
+
+        // The dialog as the settings window shows it: its fields filled in, then Finish.
+        static frmTenant Finish(short mode, Action<frmTenant> fill)
+        {
+            frmTenant form = new frmTenant { WMode = mode };
+            form.Show();
+            fill(form);
+            typeof(frmTenant).GetMethod("btnfinish_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+            return form;
+        }
+
+        static DataRow[] Tenants()
+        {
+            DataTable tenants = global::O365Planning.Common.Common.GetTenantSettingsFromXML("Tenant Settings", "");
+            return tenants == null ? new DataRow[0] : tenants.Rows.Cast<DataRow>().ToArray();
+        }
+
+        [Fact]
+        public void AnAddedTenantIsListedStoredAndReadByTheTaskRunner()
+        {
+            frmTenant form = Finish(0, f =>
+            {
+                Field<TextBox>(f, "txtTenantName").Text = "contoso";
+                Field<TextBox>(f, "txtUserName").Text = Admin;
+                Field<TextBox>(f, "txtPassword").Text = "S3cret!";
+                Field<TextBox>(f, "txtDescription").Text = "Production";
+                Field<TextBox>(f, "txtApplicationId").Text = "app-1";
+                Field<TextBox>(f, "txtTenantId").Text = "tenant-1";
+                Field<TextBox>(f, "txtRedirectUrl").Text = "https://localhost/";
+            });
+            Assert.True(form.DialogResultValue);
+            Assert.Equal(new[] { Admin, "https://outlook.office365.com/powershell-liveid/", "S3cret!" }, form.dicTenantdetails["contoso"]);
+
+            // The settings window's tenant list.
+            DataRow row = Assert.Single(Tenants());
+            Assert.Equal(new[] { "contoso", Admin, "Production", "Single Factor Authentication", "tenant-1", "app-1" },
+                new[] { "TenantName", "UserName", "Description", "Authentication", "TenantId", "ApplicationId" }.Select(c => row[c].ToString()).ToArray());
+            Assert.Equal("S3cret!", ((NetworkCredential)ProfileManagerBase.GetNetworkCredentials(Admin)).Password);
+
+            // A task runner's start reads the tenant of its task back (LicTaskRunner, report database SQLite).
+            Valuestore.DBType = 2;
+            var runner = new global::LicTaskRunner.TaskRunner();
+            typeof(global::LicTaskRunner.TaskRunner).GetField("licenseSettings", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(runner, new global::LicenseManager.XmlDetails { TenantName = "contoso" });
+            Assert.True((bool)typeof(global::LicTaskRunner.TaskRunner).GetMethod("LoadTenantCredentials", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(runner, null));
+            Assert.Equal(new[] { "contoso", Admin, "S3cret!", "tenant-1", "app-1" }, new[] { Valuestore.TenantName, Valuestore.UserName, Valuestore.Password, Valuestore.TenantId, Valuestore.ApplicationId });
+        }
+
+        [Fact]
+        public void AnEditedTenantReplacesItsRowAndKeepsItsName()
+        {
+            Finish(0, f =>
+            {
+                Field<TextBox>(f, "txtTenantName").Text = "contoso";
+                Field<TextBox>(f, "txtUserName").Text = Admin;
+                Field<TextBox>(f, "txtPassword").Text = "S3cret!";
+                Field<TextBox>(f, "txtApplicationId").Text = "app-1";
+                Field<TextBox>(f, "txtTenantId").Text = "tenant-1";
+                Field<TextBox>(f, "txtRedirectUrl").Text = "https://localhost/";
+            });
+
+            // Edit mode loads the stored tenant, its account and password; the name and account stay locked.
+            frmTenant.EditModeTenantName = "contoso";
+            frmTenant form = Finish(1, f =>
+            {
+                Assert.Equal(new[] { "contoso", Admin, "S3cret!", "app-1" }, new[] { "txtTenantName", "txtUserName", "txtPassword", "txtApplicationId" }.Select(n => Field<TextBox>(f, n).Text).ToArray());
+                Assert.False(Field<TextBox>(f, "txtTenantName").Enabled);
+                Field<TextBox>(f, "txtDescription").Text = "Moved";
+                Field<TextBox>(f, "txtApplicationId").Text = "app-2";
+            });
+            Assert.True(form.DialogResultValue);
+            DataRow row = Assert.Single(Tenants());
+            Assert.Equal(new[] { "contoso", "Moved", "app-2" }, new[] { "TenantName", "Description", "ApplicationId" }.Select(c => row[c].ToString()).ToArray());
+        }
+    }
+}
