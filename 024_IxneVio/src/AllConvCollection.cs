@@ -168,7 +168,7 @@ namespace IxneVio
                                    SubConID = s.Field<string>("SubConID")
                                }
                                into g
-                               select new k<string>(g.Key.SubConID);
+                               select new { ConSubID = g.Key.SubConID };
                 // The first '%' segment of the selection is split on "[VSS]": part 0 is the
                 // mailbox type and part 1 is the selected user. For example,
                 // "Shared[VSS]user@x%..." gives "Shared" and "user@x". Without "[VSS]" the second

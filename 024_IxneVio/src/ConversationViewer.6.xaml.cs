@@ -15,6 +15,7 @@ using System.Windows.Threading;
 using System.Windows.Interop;
 using Microsoft.Win32;
 using System.Collections.Generic;
+using ExportFileDlg = O365Planning.Common.ExportFileDlg;
 
 namespace IxneVio
 {
