@@ -156,6 +156,26 @@ namespace MailSuite.Support
             return "\"" + Value + "\"";
         }
 
+        /// <summary>The text of a string resource of the program (its .resources tables); the name itself where none holds it.</summary>
+        public static string GetResourceValue(string Name)
+        {
+            System.Reflection.Assembly program = System.Reflection.Assembly.GetEntryAssembly() ?? System.Reflection.Assembly.GetCallingAssembly();
+            foreach (string table in program.GetManifestResourceNames())
+            {
+                try
+                {
+                    string value = table.EndsWith(".resources") ? new System.Resources.ResourceManager(table.Substring(0, table.Length - 10), program).GetString(Name) : null;
+                    if (value != null)
+                        return value;
+                }
+                catch (Exception ex)
+                {
+                    ErrorLog.ActiveErrorLogWriter.WriteToLog(ERRSRC, "GetResourceValue", ex.Message);
+                }
+            }
+            return Name;
+        }
+
         /// <summary>Wraps a value in single quotes for SQL or a DataTable filter, doubling embedded quotes.</summary>
         public static string Quotes(string varData)
         {

@@ -21,7 +21,6 @@ using MailSuite.Support;
 using MailSuite.Support.GraphProperties;
 using Newtonsoft.Json;
 using static Pelvera.Office.Application.Logging.ErrorLog;
-using static SPOnlineReporter.GlobalDeclaration;
 
 namespace IxneVio
 {

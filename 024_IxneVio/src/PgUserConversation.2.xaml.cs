@@ -36,6 +36,7 @@ using System.Web;
 using System.Net;
 using MailArchiver;
 using O365Planning.Common;
+using Common = MailSuite.Support.Common;
 
 using System.IO;
 #endregion

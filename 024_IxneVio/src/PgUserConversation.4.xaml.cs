@@ -18,6 +18,7 @@ using static Pelvera.Office.Application.Logging.ErrorLog;
 using Pelvera.Office.Application.Logging.UserLog;
 using Pelvera.Office.Application.Logging.PerformanceLog;
 using Pelvera.Office.Application.Util;
+using Common = MailSuite.Support.Common;
 
 
 namespace IxneVio

@@ -10,6 +10,7 @@ using System.Data;
 using MailSuite.Support;
 using System.ComponentModel;
 using System.Globalization;
+using UserGroupMain = MailboxPermission.GroupSelectionDialog;
 
 namespace IxneVio
 {

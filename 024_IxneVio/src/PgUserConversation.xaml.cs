@@ -20,6 +20,7 @@ using System.Data.SQLite;
 using Microsoft.Exchange.WebServices.Data;
 using System.Xml.Linq;
 using static IxneVio.UserAttributeMain;
+using UserGroupMain = MailboxPermission.GroupSelectionDialog;
 
 namespace IxneVio
 {
