@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using IxneVio;
+using MailSuite.Support;
+using Pelvera.Office.Application.Logging;
+using PelveraTaskScheduler;
+using Xunit;
+
+namespace Tests.IxneVio
+{
+    // The Exchange report scheduler (ExchgScheduler, as the task manager opens it for a new task): a
+    // report chosen, the tenant's mailboxes collected into the report database (SQLite here, as
+    // ServerSettings.xml chooses) and listed for picking, the task scheduled under the account it runs
+    // as. Its files go to Task Settings\ExchgOnlineReporter\<task> of the data folder, where
+    // ExchgTaskRunner reads them: its recipients and its schedule, which starts ExchgTaskRunner.exe with
+    // the quoted task name (the Windows Task Scheduler itself isn't here).
+    [Collection("ErrorLog")]
+    public class ExchangeSchedulerTests : IDisposable
+    {
+        readonly string dir = Path.Combine(Path.GetTempPath(), "exchgsched-" + Guid.NewGuid().ToString("N"));
+        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
+        readonly string saved;
+
+        public ExchangeSchedulerTests()
+        {
+            string tenant = Path.Combine(dir, "tenant");
+            Directory.CreateDirectory(tenant);
+            File.WriteAllText(Path.Combine(tenant, "mailboxes.json"), "[" + string.Join(",", new[] { "Alex Wilber|alexw", "Megan Bowen|meganb" }.Select(m => m.Split('|')).Select(m =>
+                "{\"Identity\":\"" + m[0] + "\",\"Alias\":\"" + m[1] + "\",\"Name\":\"" + m[1] + "\",\"DisplayName\":\"" + m[0] + "\",\"PrimarySmtpAddress\":\"" + m[1]
+                + "@contoso.example\",\"DistinguishedName\":\"CN=" + m[1] + "\",\"RecipientTypeDetails\":\"UserMailbox\"}")) + "]");
+            File.WriteAllText(Path.Combine(tenant, "users.json"), "[{\"UserPrincipalName\":\"alexw@contoso.example\",\"DisplayName\":\"Alex Wilber\",\"Department\":\"Sales\",\"Manager\":\"meganb@contoso.example\"},"
+                + "{\"UserPrincipalName\":\"meganb@contoso.example\",\"DisplayName\":\"Megan Bowen\",\"Department\":\"Marketing\"}]");
+            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", tenant);
+            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
+            saved = File.Exists(config) ? File.ReadAllText(config) : null;
+            Directory.CreateDirectory(Path.GetDirectoryName(config));
+            new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", Path.Combine(dir, "data"))))).Save(config);
+            Directory.CreateDirectory(Path.Combine(dir, "data", "Pelvera Office 365 Management Suite Settings"));
+            Directory.CreateDirectory(Path.Combine(dir, "data", "DB"));
+            new XDocument(new XElement("Settings", new XElement("tblSQLServerSettings", new XElement("DBType", "2"), new XElement("SqlServerName", ""),
+                new XElement("AuthenticationMode", "0"), new XElement("UserName", "")))).Save(Path.Combine(dir, "data", "Pelvera Office 365 Management Suite Settings", "ServerSettings.xml"));
+            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", Path.Combine(dir, "credentials"));
+            Directory.CreateDirectory(Path.Combine(dir, "credentials"));
+            Valuestore.UserName = "admin@contoso.example";
+            Valuestore.Password = "secret";
+            Valuestore.TenantName = "contoso";
+            Valuestore.UseMFA = false;
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
+            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
+            Valuestore.UserName = null;
+            Valuestore.Password = null;
+            Valuestore.TenantName = null;
+            SQLiteConnection.ClearAllPools();
+            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+            Directory.Delete(dir, true);
+        }
+
+        static T Field<T>(object form, string name)
+        {
+            return (T)typeof(ExchgScheduler).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        }
+
+        static void Call(object form, string method, params object[] args)
+        {
+            typeof(ExchgScheduler).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, args);
+        }
+
+        [Fact]
+        public void AScheduledReportsFilesAreWrittenWhereTheRunnerReadsThem()
+        {
+            using (new WebEndpointsServer())
+            using (ExchgScheduler wizard = new ExchgScheduler(false, null, ""))
+            {
+                IntPtr handle = wizard.Handle;
+                Call(wizard, "ExchgScheduler_Load", null, EventArgs.Empty);
+                TreeView reports = Field<TreeView>(wizard, "treeScheduleReports");
+                reports.SelectedNode = reports.Nodes["mailbox1"].Nodes["MB1"];
+
+                // The recipients page: the tenant's mailboxes, collected into the report database and listed
+                // with their managers (Graph).
+                Call(wizard, "LoadListView");
+                Call(wizard, "LoadExistingData");
+                Call(wizard, "GenerateData");
+                ListView recipients = Field<ListView>(wizard, "RecipientsListview");
+                Assert.Equal(new[] { "alexw@contoso.example|Megan Bowen", "meganb@contoso.example|" }, recipients.Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text + "|" + i.SubItems[2].Text).OrderBy(a => a));
+                recipients.CheckBoxes = true;
+                recipients.Items.Cast<ListViewItem>().Single(i => i.SubItems[1].Text == "meganb@contoso.example").Checked = true;
+
+                Field<CheckBox>(wizard, "chkExport").Checked = true;
+                Field<TextBox>(wizard, "txtExportPath").Text = Path.Combine(dir, "Mailboxes.csv");
+                Field<ComboBox>(wizard, "drpScheduleType").SelectedItem = "Weekly";
+                Field<CheckBox>(wizard, "chkMonday").Checked = true;
+                Field<TextBox>(wizard, "txtTaskName").Text = "Weekly mailboxes";
+
+                // Finish's save (ScheduleTaskCreation) also reads the conversation settings window (WPF) and
+                // can't run under Mono: the test takes its schedule step, which writes the schedule and recipients.
+                Call(wizard, "CreateSchedule", "Weekly mailboxes", "CONTOSO\\reports", "runas");
+            }
+
+            string task = Path.Combine(dir, "data", "Task Settings", "ExchgOnlineReporter", "Weekly mailboxes");
+            Assert.Equal(new[] { "meganb@contoso.example" }, XDocument.Load(Path.Combine(task, "Recipients.xml")).Descendants("smtpAddress").Select(a => a.Value));
+
+            ScheduleTaskSettings schedule = new ScheduleTaskSettings().LoadScheduleSettings("Weekly mailboxes");
+            Assert.Equal("Weekly mailboxes", schedule.ScheduleTaskName);
+            Assert.Equal("CONTOSO\\reports", schedule.UserName);
+            Assert.EndsWith("ExchgTaskRunner.exe", schedule.Actions.Single().ScheduleTaskRunnerAbsolutePath);
+            Assert.Equal("\"Weekly mailboxes\"", schedule.Actions.Single().ScheduleTaskRunnerArguments);
+            Assert.Equal(ScheduleTaskRunType.Weekly, schedule.Triggers.Single().ScheduleRunType);
+            Assert.Equal("MONDAY", schedule.Triggers.Single().SelectedWeekDays);
+        }
+    }
+}
