@@ -28,9 +28,6 @@ namespace IxneVio
     /// </summary>
     public partial class DistributionGrpActivity : UserControl
     {
-        DataTable grdTable;
-        string ModuleName = "DGMemberDetailsActivity - Report";
-        ProcessStatusUpdater objStatusUpdater;
         private List<NonOwnerPermissionsCollection> GetNonOwnerPermissions(string ObjectName, string EMailAddress, string UserName, string Password)
         {
             Runspace runspace = null;

@@ -33,7 +33,7 @@ namespace IxneVio
                 grdTable = new DataTable();
                 string[] columnNames = new string[0]; ;
                 short dbType = 0; object SessionID = "";
-                var dbConnect = GetDBConnection(out dbType);
+                var dbConnect = GetDBConnection(ref dbType);
                 if (dbType == 0)
                 {
 

@@ -125,7 +125,7 @@ namespace IxneVio
 
                     // DoesTableExistInDatabase takes all three connection kinds. The two that do
                     // not match ShortDBType are passed as fresh, unopened placeholders.
-                    if (!this.DoesTableExistInDatabase(Tablename, oleDBConn, Conn, oleSqlLiteConn, ShortDBType))
+                    if (!DoesTableExistInDatabase(Tablename, oleDBConn, Conn, oleSqlLiteConn, ShortDBType))
                     {
                         using (OleDbCommand cmd = new OleDbCommand("CREATE TABLE [" + Tablename + "] ([ConvID] LONGTEXT, [Mailbox Name] LONGTEXT, [Folder Name] LONGTEXT, [Folder Path] LONGTEXT, [Subject] LONGTEXT, [Sender Address] LONGTEXT, [To Adddress] LONGTEXT, [Cc Recipients] LONGTEXT, [Bcc Recipients] LONGTEXT, [Created Date] datetime, [Sent Date] datetime, [Received Date] datetime, [Bounced Address] LONGTEXT, [Bounced Date] datetime, [Modified Date] datetime, [HasAttachment] LONGTEXT, [SessionID] integer, [Refreshed On] datetime)", Conn))
                         {
@@ -148,7 +148,7 @@ namespace IxneVio
 
                     OleDbConnection oleDBConn = new OleDbConnection();
                     SQLiteConnection oleSqlLiteConn = new SQLiteConnection();
-                    if (!this.DoesTableExistInDatabase(Tablename, sqlConn, oleDBConn, oleSqlLiteConn, ShortDBType))
+                    if (!DoesTableExistInDatabase(Tablename, sqlConn, oleDBConn, oleSqlLiteConn, ShortDBType))
                     {
                         using (SqlCommand cmd = new SqlCommand("CREATE TABLE " + Tablename + " ([ConvID] [nvarchar] (max) NULL, [Mailbox Name] [nvarchar](max) NULL, [Folder Name] [nvarchar](max) NULL, [Folder Path] [nvarchar](max) NULL, [Subject] [nvarchar](max) NULL, [Sender Address] [nvarchar](max) NULL, [To Address] [nvarchar](max) NULL, [Cc Recipients] [nvarchar](max) NULL, [Bcc Recipients] [nvarchar](max)  NULL, [Created Date] [datetime] NULL, [Sent Date] [datetime] NULL, [Received Date] [datetime] NULL, [Bounced Address] [nvarchar](max) NULL, [Bounced Date] [datetime] NULL, [Modified Date] [datetime] NULL, [HasAttachment] [nvarchar](max) NULL,[SessionID] [int] NULL, [Refreshed On] [datetime] NULL)", sqlConn))
                         {
@@ -171,7 +171,7 @@ namespace IxneVio
                     OleDbConnection oleDBConn = new OleDbConnection();
                     SQLiteConnection oleSqlLiteConn = (SQLiteConnection)objConn;
 
-                    if (!this.DoesTableExistInDatabase(Tablename, sqlConn, oleDBConn, oleSqlLiteConn, ShortDBType))
+                    if (!DoesTableExistInDatabase(Tablename, sqlConn, oleDBConn, oleSqlLiteConn, ShortDBType))
                     {
                         using (SQLiteCommand cmd = new SQLiteCommand("CREATE TABLE " + Tablename + " ([ConvID] [nvarchar] NuLL, [Mailbox Name] [nvarchar] NULL, [Folder Name] [nvarchar] NULL, [Folder Path] [nvarchar] NULL, [Subject] [nvarchar] NULL, [Sender Address] [nvarchar] NULL, [To Address] [nvarchar] NULL, [Cc Recipients][nvarchar] NULL, [Bcc Recipients][nvarchar] NULL, [Created Date] [datetime] NULL, [Sent Date] [datetime] NULL, [Received Date] [datetime] NULL, [Bounced Address] [nvarchar] NULL, [Bounced Date] [datetime] NULL, [Modified Date] [datetime] NULL, [HasAttachment] [nvarchar] NULL, [SessionID] [int] NULL, [Refreshed On] [datetime] NULL)", oleSqlLiteConn))
                         {

@@ -24,6 +24,7 @@ using ExchangeMailExtractor;
 using System.Net;
 
 using TextBox = System.Windows.Controls.TextBox;
+using ExportFileDlg = O365Planning.Common.ExportFileDlg;
 
 namespace IxneVio
 {
