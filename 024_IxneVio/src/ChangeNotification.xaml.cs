@@ -145,9 +145,9 @@ namespace IxneVio
 
                            SQLiteConnection con = (SQLiteConnection)obj;
 
-                            if (DoesTableExistInDatabase(tn, con1, con2, con , 1))
+                            if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
                             {
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] >= '" + startDate + "' order by [CurrentDate] ASC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] >= '" + startDate + "' order by [CurrentDate] ASC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -165,7 +165,7 @@ namespace IxneVio
                                     }
                                 };
 
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] <= '" + endDate + "' order by [CurrentDate] DESC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] <= '" + endDate + "' order by [CurrentDate] DESC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -294,9 +294,9 @@ namespace IxneVio
 
                            SQLiteConnection con = (SQLiteConnection)obj;
 
-                            if (DoesTableExistInDatabase(tn, con1, con2, con, 1))
+                            if (DoesTableExistInDatabase(tn, con1, con2, con, 2))
                             {
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] >= '" + startDate + "' order by [CurrentDate] ASC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] >= '" + startDate + "' order by [CurrentDate] ASC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -314,7 +314,7 @@ namespace IxneVio
                                     }
                                 };
 
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] <= '" + endDate + "' order by [CurrentDate] DESC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] <= '" + endDate + "' order by [CurrentDate] DESC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -452,9 +452,9 @@ namespace IxneVio
 
                            SQLiteConnection con = (SQLiteConnection)obj;
 
-                            if (DoesTableExistInDatabase(tn, con1, con2, con , 1))
+                            if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
                             {
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] >= '" + startDate + "' order by [CurrentDate] ASC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] >= '" + startDate + "' order by [CurrentDate] ASC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -472,7 +472,7 @@ namespace IxneVio
                                     }
                                 };
 
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] <= '" + endDate + "' order by [CurrentDate] DESC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] <= '" + endDate + "' order by [CurrentDate] DESC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -609,9 +609,9 @@ namespace IxneVio
 
                            SQLiteConnection con = (SQLiteConnection)obj;
 
-                            if (DoesTableExistInDatabase(tn, con1, con2, con , 1))
+                            if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
                             {
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] >= '" + startDate + "' order by [CurrentDate] ASC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] >= '" + startDate + "' order by [CurrentDate] ASC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -629,7 +629,7 @@ namespace IxneVio
                                     }
                                 };
 
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] <= '" + endDate + "' order by [CurrentDate] DESC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] <= '" + endDate + "' order by [CurrentDate] DESC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -765,9 +765,9 @@ namespace IxneVio
 
                          SQLiteConnection con = (SQLiteConnection)obj;
 
-                            if (DoesTableExistInDatabase(tn, con1, con2, con , 1))
+                            if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
                             {
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] >= '" + startDate + "' order by [CurrentDate] ASC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] >= '" + startDate + "' order by [CurrentDate] ASC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -785,7 +785,7 @@ namespace IxneVio
                                     }
                                 };
 
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] <= '" + endDate + "' order by [CurrentDate] DESC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] <= '" + endDate + "' order by [CurrentDate] DESC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -920,9 +920,9 @@ namespace IxneVio
 
                            SQLiteConnection con = (SQLiteConnection)obj;
 
-                            if (DoesTableExistInDatabase(tn, con1, con2, con , 1))
+                            if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
                             {
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] >= '" + startDate + "' order by [CurrentDate] ASC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] >= '" + startDate + "' order by [CurrentDate] ASC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -940,7 +940,7 @@ namespace IxneVio
                                     }
                                 };
 
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] <= '" + endDate + "' order by [CurrentDate] DESC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] <= '" + endDate + "' order by [CurrentDate] DESC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -1075,9 +1075,9 @@ namespace IxneVio
 
                           SQLiteConnection con = (SQLiteConnection)obj;
 
-                            if (DoesTableExistInDatabase(tn, con1, con2, con , 1))
+                            if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
                             {
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] >= '" + startDate + "' order by [CurrentDate] ASC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] >= '" + startDate + "' order by [CurrentDate] ASC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -1095,7 +1095,7 @@ namespace IxneVio
                                     }
                                 };
 
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] <= '" + endDate + "' order by [CurrentDate] DESC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] <= '" + endDate + "' order by [CurrentDate] DESC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -1229,9 +1229,9 @@ namespace IxneVio
 
                             SQLiteConnection con = (SQLiteConnection)obj;
 
-                            if (DoesTableExistInDatabase(tn, con1, con2, con , 1))
+                            if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
                             {
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] >= '" + startDate + "' order by [CurrentDate] ASC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] >= '" + startDate + "' order by [CurrentDate] ASC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -1249,7 +1249,7 @@ namespace IxneVio
                                     }
                                 };
 
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] <= '" + endDate + "' order by [CurrentDate] DESC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] <= '" + endDate + "' order by [CurrentDate] DESC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -1378,9 +1378,9 @@ namespace IxneVio
 
                              SQLiteConnection con = (SQLiteConnection)obj;
 
-                            if (DoesTableExistInDatabase(tn, con1, con2, con , 1))
+                            if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
                             {
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] >= '" + startDate + "' order by [CurrentDate] ASC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] >= '" + startDate + "' order by [CurrentDate] ASC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -1398,7 +1398,7 @@ namespace IxneVio
                                     }
                                 };
 
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] <= '" + endDate + "' order by [CurrentDate] DESC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] <= '" + endDate + "' order by [CurrentDate] DESC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -1534,9 +1534,9 @@ namespace IxneVio
 
                            SQLiteConnection con = (SQLiteConnection)obj;
 
-                            if (DoesTableExistInDatabase(tn, con1, con2, con , 1))
+                            if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
                             {
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] >= '" + startDate + "' order by [CurrentDate] ASC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] >= '" + startDate + "' order by [CurrentDate] ASC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -1554,7 +1554,7 @@ namespace IxneVio
                                     }
                                 };
 
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] <= '" + endDate + "' order by [CurrentDate] DESC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] <= '" + endDate + "' order by [CurrentDate] DESC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -1683,9 +1683,9 @@ namespace IxneVio
 
                            SQLiteConnection con = (SQLiteConnection)obj;
 
-                            if (DoesTableExistInDatabase(tn, con1, con2, con , 1))
+                            if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
                             {
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] >= '" + startDate + "' order by [CurrentDate] ASC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] >= '" + startDate + "' order by [CurrentDate] ASC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -1703,7 +1703,7 @@ namespace IxneVio
                                     }
                                 };
 
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] <= '" + endDate + "' order by [CurrentDate] DESC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] <= '" + endDate + "' order by [CurrentDate] DESC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -1838,9 +1838,9 @@ namespace IxneVio
 
                             SQLiteConnection con = (SQLiteConnection)obj;
 
-                            if (DoesTableExistInDatabase(tn, con1, con2, con , 1))
+                            if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
                             {
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] >= '" + startDate + "' order by [CurrentDate] ASC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] >= '" + startDate + "' order by [CurrentDate] ASC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -1858,7 +1858,7 @@ namespace IxneVio
                                     }
                                 };
 
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] <= '" + endDate + "' order by [CurrentDate] DESC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] <= '" + endDate + "' order by [CurrentDate] DESC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -1986,9 +1986,9 @@ namespace IxneVio
 
                             SQLiteConnection con = (SQLiteConnection)obj;
 
-                            if (DoesTableExistInDatabase(tn, con1, con2, con , 1))
+                            if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
                             {
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] >= '" + startDate + "' order by [CurrentDate] ASC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] >= '" + startDate + "' order by [CurrentDate] ASC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -2006,7 +2006,7 @@ namespace IxneVio
                                     }
                                 };
 
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] <= '" + endDate + "' order by [CurrentDate] DESC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] <= '" + endDate + "' order by [CurrentDate] DESC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -2136,9 +2136,9 @@ namespace IxneVio
 
                            SQLiteConnection con = (SQLiteConnection)obj;
 
-                            if (DoesTableExistInDatabase(tn, con1, con2, con , 1))
+                            if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
                             {
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] >= '" + startDate + "' order by [CurrentDate] ASC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] >= '" + startDate + "' order by [CurrentDate] ASC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -2156,7 +2156,7 @@ namespace IxneVio
                                     }
                                 };
 
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] <= '" + endDate + "' order by [CurrentDate] DESC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] <= '" + endDate + "' order by [CurrentDate] DESC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -2291,9 +2291,9 @@ namespace IxneVio
 
                            SQLiteConnection con = (SQLiteConnection)obj;
 
-                            if (DoesTableExistInDatabase(tn, con1, con2, con , 1))
+                            if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
                             {
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] >= '" + startDate + "' order by [CurrentDate] ASC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] >= '" + startDate + "' order by [CurrentDate] ASC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -2311,7 +2311,7 @@ namespace IxneVio
                                     }
                                 };
 
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] <= '" + endDate + "' order by [CurrentDate] DESC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] <= '" + endDate + "' order by [CurrentDate] DESC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -2442,9 +2442,9 @@ namespace IxneVio
                             SQLiteConnection con = (SQLiteConnection)obj;
 
 
-                            if (DoesTableExistInDatabase(tn, con1, con2, con , 1))
+                            if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
                             {
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [MSession IndexID], [Refreshed On] from " + tn + " Where [Refreshed On] >= '" + startDate + "' order by [Refreshed On] ASC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [MSession IndexID], [Refreshed On] from " + tn + " Where [Refreshed On] >= '" + startDate + "' order by [Refreshed On] ASC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -2462,7 +2462,7 @@ namespace IxneVio
                                     }
                                 };
 
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [MSession IndexID], [Refreshed On] from " + tn + " Where [Refreshed On] <= '" + endDate + "' order by [Refreshed On] DESC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [MSession IndexID], [Refreshed On] from " + tn + " Where [Refreshed On] <= '" + endDate + "' order by [Refreshed On] DESC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -2509,7 +2509,7 @@ namespace IxneVio
 
                                 string lastsession = dt.Rows[0]["SessionIndex"].ToString();
 
-                                using (SqlCommand cmd1 = new SqlCommand(string.Format ("select distinct T0.[Sku Part Number], T0.[Sku id], T0.[License Id], T0.[License Applies To], T0.[Capability Status], T0.[Active Units], T0.[Consumed Units], T0.[Suspended units], T0.[Warning units], T0.[Service Plan Name], T0.[Service Plan Id], T0.[Provisioning Status], T0.[Service Applies To] from T0 WHERE T0.[SessionIndex] = {0}", lastsession), con))
+                                using (SqlCommand cmd1 = new SqlCommand(string.Format ("select distinct T0.[Sku Part Number], T0.[Sku id], T0.[License Id], T0.[License Applies To], T0.[Capability Status], T0.[Active Units], T0.[Consumed Units], T0.[Suspended units], T0.[Warning units], T0.[Service Plan Name], T0.[Service Plan Id], T0.[Provisioning Status], T0.[Service Applies To] from {1} T0 WHERE T0.[SessionIndex] = {0}", lastsession, tn), con))
                                 {
                                     using (SqlDataAdapter daCopyDatatable = new SqlDataAdapter(cmd1))
                                     {
@@ -2527,7 +2527,7 @@ namespace IxneVio
 
                                 string endsession = dt2.Rows[0]["SessionIndex"].ToString();
 
-                                using (SqlCommand cmd1 = new SqlCommand(string.Format("select distinct T0.[Sku Part Number], T0.[Sku id], T0.[License Id], T0.[License Applies To], T0.[Capability Status], T0.[Active Units], T0.[Consumed Units], T0.[Suspended units], T0.[Warning units], T0.[Service Plan Name], T0.[Service Plan Id], T0.[Provisioning Status], T0.[Service Applies To] from T0 WHERE T0.[SessionIndex] = {0}", endsession), con))
+                                using (SqlCommand cmd1 = new SqlCommand(string.Format("select distinct T0.[Sku Part Number], T0.[Sku id], T0.[License Id], T0.[License Applies To], T0.[Capability Status], T0.[Active Units], T0.[Consumed Units], T0.[Suspended units], T0.[Warning units], T0.[Service Plan Name], T0.[Service Plan Id], T0.[Provisioning Status], T0.[Service Applies To] from {1} T0 WHERE T0.[SessionIndex] = {0}", endsession, tn), con))
                                 {
                                     using (SqlDataAdapter daCopyDatatable = new SqlDataAdapter(cmd1))
                                     {
@@ -2544,9 +2544,9 @@ namespace IxneVio
 
                             SQLiteConnection con = (SQLiteConnection)obj;
 
-                            if (DoesTableExistInDatabase(tn, con1, con2, con , 1))
+                            if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
                             {
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] >= '" + startDate + "' order by [CurrentDate] ASC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] >= '" + startDate + "' order by [CurrentDate] ASC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -2556,7 +2556,7 @@ namespace IxneVio
 
                                 string lastsession = dt.Rows[0]["SessionIndex"].ToString();
 
-                                using (SQLiteCommand cmd1 = new SQLiteCommand(string.Format("select distinct T0.[Sku Part Number], T0.[Sku id], T0.[License Id], T0.[License Applies To], T0.[Capability Status], T0.[Active Units], T0.[Consumed Units], T0.[Suspended units], T0.[Warning units], T0.[Service Plan Name], T0.[Service Plan Id], T0.[Provisioning Status], T0.[Service Applies To] from T0 WHERE T0.[SessionIndex] = {0}", lastsession), con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand(string.Format("select distinct T0.[Sku Part Number], T0.[Sku id], T0.[License Id], T0.[License Applies To], T0.[Capability Status], T0.[Active Units], T0.[Consumed Units], T0.[Suspended units], T0.[Warning units], T0.[Service Plan Name], T0.[Service Plan Id], T0.[Provisioning Status], T0.[Service Applies To] from {1} T0 WHERE T0.[SessionIndex] = {0}", lastsession, tn), con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -2564,7 +2564,7 @@ namespace IxneVio
                                     }
                                 };
 
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] <= '" + endDate + "' order by [CurrentDate] DESC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] <= '" + endDate + "' order by [CurrentDate] DESC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -2574,7 +2574,7 @@ namespace IxneVio
 
                                 string endsession = dt2.Rows[0]["SessionIndex"].ToString();
 
-                                using (SQLiteCommand cmd1 = new SQLiteCommand(string.Format("select distinct T0.[Sku Part Number], T0.[Sku id], T0.[License Id], T0.[License Applies To], T0.[Capability Status], T0.[Active Units], T0.[Consumed Units], T0.[Suspended units], T0.[Warning units], T0.[Service Plan Name], T0.[Service Plan Id], T0.[Provisioning Status], T0.[Service Applies To] from T0 WHERE T0.[SessionIndex] = {0}", endsession), con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand(string.Format("select distinct T0.[Sku Part Number], T0.[Sku id], T0.[License Id], T0.[License Applies To], T0.[Capability Status], T0.[Active Units], T0.[Consumed Units], T0.[Suspended units], T0.[Warning units], T0.[Service Plan Name], T0.[Service Plan Id], T0.[Provisioning Status], T0.[Service Applies To] from {1} T0 WHERE T0.[SessionIndex] = {0}", endsession, tn), con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -2691,9 +2691,9 @@ namespace IxneVio
 
                             SQLiteConnection con = (SQLiteConnection)obj;
 
-                            if (DoesTableExistInDatabase(tn, con1, con2, con , 1))
+                            if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
                             {
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] >= '" + startDate + "' order by [CurrentDate] ASC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] >= '" + startDate + "' order by [CurrentDate] ASC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -2711,7 +2711,7 @@ namespace IxneVio
                                     }
                                 };
 
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] <= '" + endDate + "' order by [CurrentDate] DESC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [SessionIndex], [CurrentDate] from " + tn + " Where [CurrentDate] <= '" + endDate + "' order by [CurrentDate] DESC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -2839,9 +2839,9 @@ namespace IxneVio
 
                             SQLiteConnection con = (SQLiteConnection)obj;
 
-                            if (DoesTableExistInDatabase(tn, con1, con2, con , 1))
+                            if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
                             {
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [MSession IndexID], [Refreshed On] from " + tn + " Where [Refreshed On] >= '" + startDate + "' order by [Refreshed On] ASC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [MSession IndexID], [Refreshed On] from " + tn + " Where [Refreshed On] >= '" + startDate + "' order by [Refreshed On] ASC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -2859,7 +2859,7 @@ namespace IxneVio
                                     }
                                 };
 
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct Top 1 [MSession IndexID], [Refreshed On] from " + tn + " Where [Refreshed On] <= '" + endDate + "' order by [Refreshed On] DESC ", con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("select Distinct [MSession IndexID], [Refreshed On] from " + tn + " Where [Refreshed On] <= '" + endDate + "' order by [Refreshed On] DESC LIMIT 1", con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
