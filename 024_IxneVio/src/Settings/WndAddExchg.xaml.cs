@@ -17,6 +17,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using MailSuite.Support;
+using Common = O365Planning.Common.Common;
 
 namespace IxneVio.Settings
 {
