@@ -600,7 +600,7 @@ namespace IxneVio
                     // into it, so a first run on an empty database still works.
                     foreach (var tabnames in tableNames)
                     {
-                        objBusinessLayer.CheckAndCreateTable(tabnames, connection, oledbconn, sqliteCOnn, DBType);
+                        objBusinessLayer.CheckAndCreateTable(tabnames, connection, oledbconn, sqliteCOnn, DBType, "GetInfoForTabs");
                     }
 
                     objBusinessLayer.GetData(Valuestore.TenantName, Valuestore.Url, Valuestore.UserName, Valuestore.Password, Valuestore.SqlServerName, SqlUserName, SqlPassword, SqlAthentication, Valuestore.DBType,
