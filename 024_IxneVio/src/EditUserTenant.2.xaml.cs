@@ -17,7 +17,7 @@ using DataRow = System.Data.DataRow;
 
 namespace IxneVio
 {
-    public partial class EditUserTenant : System.Windows.Controls.UserControl, IComponentConnector, IStyleConnector
+    public partial class EditUserTenant : System.Windows.Controls.UserControl
     {
 		/// <summary>
 		/// Loads the newest stored session of tenant users for the selected addresses and builds
@@ -152,7 +152,7 @@ namespace IxneVio
                 // DBNull, whose ToString is also empty. In every one of these cases the else
                 // branch re-enumerates the tenant. An enumeration already flagged on
                 // UserPickerMain also skips the stored data.
-                if (!string.IsNullOrEmpty(MaxSessionId.ToString()) && UserPickerMain.isUsrEnumerate == false)
+                if (!string.IsNullOrEmpty(MaxSessionId.ToString()) && AdvancedUserPicker.isUsrEnumerate == false)
                 {
                     if (serverType == 0)
                     {

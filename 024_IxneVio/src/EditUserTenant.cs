@@ -33,7 +33,7 @@ namespace IxneVio
     /// <summary>
     /// Interaction logic for EditUserTenant.xaml
     /// </summary>
-    public partial class EditUserTenant : UserControl, IComponentConnector, IStyleConnector
+    public partial class EditUserTenant : UserControl
     {
         #region Update Distribution Group
 
@@ -47,7 +47,7 @@ namespace IxneVio
 
             // The timestamp is formatted with the invariant culture so the text is the same
             // regardless of the user's regional settings.
-            string strTimeStamp = ConvertValueToDbtype(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+            string strTimeStamp = Convert.ToString(ConvertValueToDbtype(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime"));
 
             DatabaseSettings hdc = new DatabaseSettings();
 
@@ -482,7 +482,7 @@ namespace IxneVio
         /// The usage location is set only when the local user entry has none and the location
         /// option is checked. An existing location is never overwritten.
         /// </summary>
-        private void CheckforLocationSet(ActiveDirectoryClient graphClient, LicenseManager.frmLicenses.BulkUsersInformation bulkuserinfo, string UserName, string Password)
+        private void CheckforLocationSet(ActiveDirectoryClient graphClient, global::LicenseManager.frmLicenses.BulkUsersInformation bulkuserinfo, string UserName, string Password)
         {
             try
             {

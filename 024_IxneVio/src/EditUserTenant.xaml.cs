@@ -124,7 +124,7 @@ namespace IxneVio
         {
             if (doCheck == true)
             { LoadingPanelStart(); }
-            UserPickerMain.isUsrEnumerate = false;
+            AdvancedUserPicker.isUsrEnumerate = false;
             object MaxSessionInfoID = "";
             // The per-user table name and the edit-record table name are fixed, so every run of
             // this screen appends to the same two tables.
