@@ -19,6 +19,8 @@ using System.Xml.Linq;
 using System.Threading.Tasks;
 using PelveraTaskScheduler;
 using static Pelvera.Office.Application.Logging.ErrorLog;
+using frmTenant = IxneVio.frmTenant;
+using UserPickerMain = IxneVio.UserPickerMain;
 
 
 
@@ -785,7 +787,7 @@ namespace SPOnlineReporter
             // the dialog ends with OK.
             tenantProperties.WMode = 0;
             tenantProperties.ShowDialog();
-            Dictionary<string, string> dicTenantdetails = tenantProperties.dicTenantdetails;
+            Dictionary<string, string[]> dicTenantdetails = tenantProperties.dicTenantdetails;
             if (tenantProperties.DialogResult == System.Windows.Forms.DialogResult.OK)
             {
                 GetTenantDetailsFromXml("");

@@ -11,6 +11,7 @@ namespace SPOnlineReporter
     using System.Threading.Tasks;
     using System.Windows.Forms;
     using Pelvera.Office.Application.Logging;
+    using UserSitePicker = IxneVio.UserSitePicker;
 
     public partial class TaskScheduler : Form
     {

@@ -49,10 +49,16 @@ namespace SPOnlineReporter
             { "currentscope", new[] { "Specific list only", "All lists in the specified site" } }
         };
 
-        /// <summary>Next: on to the page the selected report goes to.</summary>
-        private void btnNext_Click(object sender, EventArgs e)
+        /// <summary>Next: the page's choices checked, then on to the page the selected report goes to.</summary>
+        private async void btnNext_Click(object sender, EventArgs e)
         {
-            NavigateForward(yt.SelectedIndex);
+            await ValidateFieldsAsync(yt.SelectedIndex);
+        }
+
+        /// <summary>Finish: the task saved and scheduled.</summary>
+        private void btnFinish_Click(object sender, EventArgs e)
+        {
+            CreateSchedule();
         }
 
         private void btnCancel_Click(object sender, EventArgs e)

@@ -205,6 +205,7 @@ namespace SPOnlineReporter
             this.kGm06 = this.btnFinish = this.zk = new Button();
             this.kGm06.Text = "Finish";
             this.kGm06.Enabled = false;
+            this.kGm06.Click += this.btnFinish_Click;
             bottom.Controls.Add(this.kGm06);
             this.btnCancel = new Button();
             this.btnCancel.Text = "Cancel";
@@ -236,6 +237,7 @@ namespace SPOnlineReporter
             this.btnTenantConfig = new Button();
             this.btnTenantConfig.Text = "Add tenant...";
             this.btnTenantConfig.AutoSize = true;
+            this.btnTenantConfig.Click += this.btnTenantConfig_Click;
             page[1].Controls.Add(this.btnTenantConfig);
             this.txtTenantName = new TextBox();
             this.txtTenantName.Width = 260;
@@ -309,15 +311,18 @@ namespace SPOnlineReporter
             this.acf.Text = "All users";
             this.acf.AutoSize = true;
             this.acf.Checked = true;
+            this.acf.CheckedChanged += this.rdbAllUsersOtherReports_CheckedChanged;
             page[3].Controls.Add(this.acf);
             this.ace = this.rdbSpecifiedUsersOtherReports = this.radGroupUsers = new RadioButton();
             this.ace.Text = "Specified users";
             this.ace.AutoSize = true;
+            this.ace.CheckedChanged += this.rdbAllUsersOtherReports_CheckedChanged;
             page[3].Controls.Add(this.ace);
             this.acd = this.selectUsersOtherReports = new Button();
             this.acd.Text = "Select users...";
             this.acd.AutoSize = true;
             this.acd.Visible = false;
+            this.acd.Click += this.btnSelectUsersOtherReports_Click;
             page[3].Controls.Add(this.acd);
             this.cmbTRecentDays = new ComboBox();
             this.cmbTRecentDays.Width = 120;
@@ -327,6 +332,7 @@ namespace SPOnlineReporter
             this.cmbDateRangeSpecificReports.Width = 200;
             this.cmbDateRangeSpecificReports.DropDownStyle = ComboBoxStyle.DropDownList;
             this.cmbDateRangeSpecificReports.Items.AddRange(new object[] { "Today", "Yesterday", "Last 7 days", "Last 15 days", "Last 30 days", "Last 60 days", "Last 90 days", "From a date", "Between dates" });
+            this.cmbDateRangeSpecificReports.SelectedIndexChanged += this.cmbDateRangeSpecificReports_SelectedIndexChanged;
             page[3].Controls.Add(this.cmbDateRangeSpecificReports);
             this.dtpDateRangeSpecificReports = this.dtpSchedStartDate = new DateTimePicker();
             this.dtpDateRangeSpecificReports.Enabled = false;
@@ -352,10 +358,12 @@ namespace SPOnlineReporter
             this.rdbAllUsersSpecificReports.Text = "All users";
             this.rdbAllUsersSpecificReports.AutoSize = true;
             this.rdbAllUsersSpecificReports.Checked = true;
+            this.rdbAllUsersSpecificReports.CheckedChanged += this.rdbAllUsersSpecificReports_CheckedChanged;
             page[4].Controls.Add(this.rdbAllUsersSpecificReports);
             this.ashJBZ = this.rdbSpecifiedUsersSpecificReports = this.radSchedGroupSites = new RadioButton();
             this.ashJBZ.Text = "Specified users";
             this.ashJBZ.AutoSize = true;
+            this.ashJBZ.CheckedChanged += this.rdbAllUsersSpecificReports_CheckedChanged;
             page[4].Controls.Add(this.ashJBZ);
             this.selectSpecificReports = new Button();
             this.selectSpecificReports.Text = "Select users...";
@@ -423,6 +431,7 @@ namespace SPOnlineReporter
             this.hWd2P.Width = 200;
             this.hWd2P.DropDownStyle = ComboBoxStyle.DropDownList;
             this.hWd2P.Items.AddRange(new object[] { "Office 365", "Federated Authentication" });
+            this.hWd2P.SelectedIndexChanged += this.drpPublishAuthType_SelectedIndexChanged;
             delivery[1].Controls.Add(this.hWd2P);
             this.publishUsername = new Label();
             this.publishUsername.Text = "User name";
@@ -430,6 +439,7 @@ namespace SPOnlineReporter
             delivery[1].Controls.Add(this.publishUsername);
             this.aat = this.drpPublishUsername = new ComboBox();
             this.aat.Width = 200;
+            this.aat.SelectedIndexChanged += this.drpPublishUsername_SelectedIndexChanged;
             delivery[1].Controls.Add(this.aat);
             this.drpPublishCredentialType = new ComboBox();
             this.drpPublishCredentialType.Width = 200;

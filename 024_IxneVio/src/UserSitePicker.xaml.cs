@@ -45,6 +45,12 @@ namespace IxneVio {
             InitializeComponent();
         }
 
+        /// <summary>The SharePoint task wizard's pick (017 TaskScheduler): the users chosen before stay chosen.</summary>
+        public UserSitePicker(Dictionary<string, string> dicPreviousChoices, string strPreviousOption) : this() {
+            if (dicPreviousChoices != null)
+                dicUserChoices = new Dictionary<string, string>(dicPreviousChoices);
+        }
+
         private void Window_Loaded(object sender, RoutedEventArgs e) {
             lstOption.Add("Sites");
             lstOption.Add("Lists");

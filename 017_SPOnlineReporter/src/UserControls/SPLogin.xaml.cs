@@ -514,7 +514,7 @@ namespace SPOnlineReporter.UserControls
             frmTenant newTenant = new frmTenant();
             newTenant.WMode = 0; // Adding New Tenant
             newTenant.ShowDialog();
-            Dictionary<string, string> tenantdetails = newTenant.dicTenantdetails;
+            Dictionary<string, string[]> tenantdetails = newTenant.dicTenantdetails;
 
             // The tenant list is reloaded only when a tenant was added. Reloading resets the
             // selection to the placeholder.

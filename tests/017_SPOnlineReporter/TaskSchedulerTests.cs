@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using MailSuite.Support;
+using PelveraTaskScheduler;
+using Pelvera.Office.Application.Logging;
+using SPOnlineReporter;
+using Xunit;
+
+namespace Tests.SPOnlineReporter
+{
+    // The SharePoint task wizard (TaskScheduler) schedules a OneDrive report: the users picked in
+    // OneDriveUserSelection (the tenant's users, from Graph), then Finish's schedule and user list,
+    // written where the task manager and the runner read them. Finish itself (CreateSchedule) also
+    // reads ReportViewer's WPF statics, so it fails as a whole under Mono: its two steps run here.
+    // The data folder (settings.xml), the tenant folder and the error log are process-wide.
+    [Collection("ErrorLog")]
+    public class TaskSchedulerTests : IDisposable
+    {
+        readonly string dir = Path.Combine(Path.GetTempPath(), "spotask-" + Guid.NewGuid().ToString("N"));
+        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
+        readonly string saved;
+        readonly string tasks;
+
+        public TaskSchedulerTests()
+        {
+            saved = File.Exists(config) ? File.ReadAllText(config) : null;
+            Directory.CreateDirectory(Path.GetDirectoryName(config));
+            new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", dir)))).Save(config);
+            tasks = Path.Combine(dir, "Task Settings", "SPOnlineReporter");
+            Directory.CreateDirectory(Path.Combine(dir, "tenant"));
+            File.WriteAllText(Path.Combine(dir, "tenant", "users.json"), "[{\"UserPrincipalName\":\"alexw@contoso.example\",\"DisplayName\":\"Alex Wilber\"},"
+                + "{\"UserPrincipalName\":\"meganb@contoso.example\",\"DisplayName\":\"Megan Bowen\"}]");
+            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", Path.Combine(dir, "tenant"));
+            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile).ErrorLogPath = Path.Combine(dir, "Log");
+        }
+
+        public void Dispose()
+        {
+            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
+            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
+            FetchUsers.userInfoColl.Clear();
+            TaskScheduler.OneDriveUserColl.Clear();
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void OneDriveUserPickListsTheTenantsUsersWithTheEarlierChoiceTicked()
+        {
+            using (new WebEndpointsServer())
+            using (var pick = new OneDriveUserSelection(false, true))
+            {
+                pick.SelectedUsercoll = new Dictionary<string, string[]> { { "meganb@contoso.example", new[] { "Megan Bowen", "", "", "" } } };
+                pick.IncludeOneDriveFiles = true;
+                pick.Show();
+                ListView users = Get<ListView>(pick, "lvUsers");
+                Assert.Equal(new[] { "Alex Wilber", "Megan Bowen" }, users.Items.Cast<ListViewItem>().Select(i => i.Text));
+                Assert.Equal(new[] { "meganb@contoso.example" }, users.CheckedItems.Cast<ListViewItem>().Select(i => i.SubItems[1].Text));
+
+                users.Items[0].Checked = true;
+                Get<CheckBox>(pick, "chkIncludeODFiles").Checked = false;
+                typeof(OneDriveUserSelection).GetMethod("btnOk_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(pick, new object[] { null, EventArgs.Empty });
+            }
+            Assert.Equal(new[] { "alexw@contoso.example", "meganb@contoso.example" }, OneDriveUserSelection.selectedUsers.Select(u => u.email));
+            Assert.All(OneDriveUserSelection.selectedUsers, u => Assert.Equal("user", u.type));
+            Assert.False(OneDriveUserSelection.IncludeODFiles);
+        }
+
+        [Fact]
+        public void ScheduledOneDriveReportStartsTheSharePointRunnerWithItsUsers()
+        {
+            TaskScheduler.OneDriveUserColl = new Dictionary<string, string[]>
+            {
+                { "alexw@contoso.example", new[] { "Alex Wilber", "", "", "1" } },
+                { "meganb@contoso.example", new[] { "Megan Bowen", "", "", "2" } },
+            };
+            var start = new DateTime(2026, 12, 21, 6, 30, 0);
+            using (var wizard = new TaskScheduler("https://contoso.sharepoint.com", "admin@contoso.example", "pw", 0, false, "", "SP"))
+            {
+                TreeView reports = Get<TreeView>(wizard, "trwReports");
+                reports.SelectedNode = reports.Nodes.Cast<TreeNode>().SelectMany(c => c.Nodes.Cast<TreeNode>()).Single(n => n.Name == "SPOD3");
+                Get<TextBox>(wizard, "txtTaskName").Text = "OneDrive Storage";
+                Get<ComboBox>(wizard, "cmdScheduleType").SelectedItem = "Weekly";
+                Get<NumericUpDown>(wizard, "weeklyScheduleWeekSelection").Value = 2;
+                Get<CheckBox>(wizard, "chkMonday").Checked = true;
+                Get<CheckBox>(wizard, "chkThursday").Checked = true;
+                Get<DateTimePicker>(wizard, "startTimePicker").Value = start;
+                Invoke(wizard, "CreateScheduleEntry", "OneDrive Storage", "CONTOSO\\svc-reports", "Secret-123");
+                Invoke(wizard, "TaskScheduleRecipientSave", tasks);
+            }
+
+            ScheduleTaskSettings loaded = new ScheduleTaskSettings().LoadScheduleSettings("OneDrive Storage");
+            Assert.Equal("CONTOSO\\svc-reports", loaded.UserName);
+            Assert.EndsWith("SPTaskRunner.exe", loaded.Actions[0].ScheduleTaskRunnerAbsolutePath);
+            Assert.Equal("\"OneDrive Storage\"", loaded.Actions[0].ScheduleTaskRunnerArguments);
+            Assert.Equal(ScheduleTaskRunType.WEEKLY, loaded.Triggers[0].ScheduleRunType);
+            Assert.Equal(start, loaded.Triggers[0].StartDateTime);
+            Assert.Equal(2, loaded.Triggers[0].WeeksInterval);
+            Assert.Equal("MONDAY | THURSDAY", loaded.Triggers[0].SelectedWeekDays);
+            string folder = Path.Combine(tasks, "OneDrive Storage");
+            Assert.True(File.Exists(Path.Combine(folder, "ScheduleDetails.xml")));
+            // The users as the wizard's edit and the runner read them back.
+            Assert.Equal(new[] { "alexw@contoso.example:Alex Wilber", "meganb@contoso.example:Megan Bowen" },
+                XDocument.Load(Path.Combine(folder, "Recipients.xml")).Descendants("User").Select(u => u.Element("smtpAddress").Value + ":" + u.Element("displayName").Value));
+        }
+
+        static T Get<T>(Form form, string name)
+        {
+            return (T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        }
+
+        static void Invoke(Form form, string method, params object[] args)
+        {
+            form.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, args);
+        }
+    }
+}
