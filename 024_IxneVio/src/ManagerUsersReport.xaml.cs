@@ -20,6 +20,8 @@ using Microsoft.Exchange.WebServices.Data;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Security;
 using System.Data.SQLite;
+using FunctionsOfMA = MailboxPermission.FunctionsOfMA;
+using ExportFileDlg = O365Planning.Common.ExportFileDlg;
 
 
 namespace IxneVio
@@ -450,13 +452,13 @@ namespace IxneVio
                     {
                         // Tables are checked and created before GetData runs, because collection
                         // inserts into them.
-                        objFom.CheckAndCreateTable(tableName, connection, oledbconn, sqliteConn, DBType);
+                        objFom.CheckAndCreateTable(tableName, connection, oledbconn, sqliteConn, DBType, "GetInfoForTabs");
                     }
 
 
 
                     //Execute the respective method to get the data based on the report and insert into the report tables
-                    objFom.GetData(MailSuite.Support.Valuestore.TenantName, MailSuite.Support.Valuestore.Url, UserName, Password, SqlServerName, SqlUserName, SqlPassword, SqlAthentication, DBType, ReportId, ReportCategory, ReportName, AllMailbox, SpecificMailbox, RecipientCollection, ItemSearchFilterCollection, MailSuite.Support.Valuestore.dicProxy, ReportTypeValue, StartDate, EndDate, MailSuite.Support.Valuestore.Timestamp, ImportedCsvFileName, ExportedCsvFileName, LicensePlanName, CurrentLocation, lstLicensePlans, dicLicenseplans, SendAsPermission, FullAccessPermission);
+                    objFom.GetData(MailSuite.Support.Valuestore.TenantName, MailSuite.Support.Valuestore.Url, UserName, Password, SqlServerName, SqlUserName, SqlPassword, SqlAthentication, DBType, ReportId, ReportCategory, ReportName, AllMailbox, SpecificMailbox, RecipientCollection, ItemSearchFilterCollection, MailSuite.Support.Valuestore.dicProxy, ReportTypeValue, StartDate, EndDate, MailSuite.Support.Valuestore.Timestamp, ImportedCsvFileName, ExportedCsvFileName, LicensePlanName, CurrentLocation, lstLicensePlans, dicLicenseplans, SendAsPermission, FullAccessPermission, false, null, "", null, false, false, null, "", null);
 
 
                     // FrmDisplay reads the collected rows as a dialog and fills MainTable, which
