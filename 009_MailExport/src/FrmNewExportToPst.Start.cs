@@ -127,9 +127,9 @@ namespace MailExport
         private string strMailBoxHashKeyName { get { return ahc; } }
         private bool isEditMode;
         private string exchgConnType = string.Empty;
-        private string onlineUsername = string.Empty;
-        private string onlinePassword = string.Empty;
-        private string logFolder = string.Empty;
+        public string onlineUsername = string.Empty;
+        public string onlinePassword = string.Empty;
+        public string logFolder = string.Empty;
         private string Nyma6 = string.Empty;
         private string SearchQueryName = string.Empty;
         private static string SelectedFilterTemplate = string.Empty;

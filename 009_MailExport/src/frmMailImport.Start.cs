@@ -94,8 +94,9 @@ namespace MailExport
         private XmlDetails zk = new XmlDetails();
         private bool isEditMode;
         private string exchgConnType = string.Empty;
-        private string onlineUsername = string.Empty;
-        private string onlinePassword = string.Empty;
+        public string onlineUsername = string.Empty;
+        public string onlinePassword = string.Empty;
+        public string logFolder = string.Empty;
         private string SearchQueryName = string.Empty;
         private string SelectedFilterTemplate = string.Empty;
         private string PublicFolderOption = string.Empty;

@@ -10,7 +10,8 @@ namespace SPOnlineReporter
     /// <summary>
     /// The runs of a scheduled task, newest first: each run's TaskHistory.xml that the task's runner
     /// wrote under "Task History\&lt;module&gt;\&lt;task&gt;\&lt;run&gt;" of the data folder. The module comes
-    /// from the caller's kind of task.
+    /// from the caller's kind of task; a mail export's runs are in its task folder,
+    /// "Task Settings\Mail Export\&lt;task&gt;\Task History\&lt;run&gt;".
     /// </summary>
     public class TaskHistory : Form
     {
@@ -29,7 +30,7 @@ namespace SPOnlineReporter
         {
             DataTable runs = new DataTable("TaskHistory");
             string module = taskType == "license" ? "License Manager" : taskType == "exchg" ? "ExchgOnlineReporter" : taskType == "teams" ? "TeamsReports" : taskType == "audit" ? "AuditReports" : "SPOnlineReporter";
-            string folder = Path.Combine(GetInventory.getLogFOlder(), "Task History", module, taskName);
+            string folder = taskType == "export" ? Path.Combine(GetInventory.getLogFOlder(), "Task Settings", "Mail Export", taskName, "Task History") : Path.Combine(GetInventory.getLogFOlder(), "Task History", module, taskName);
             if (!Directory.Exists(folder))
                 return runs;
             foreach (string run in Directory.GetDirectories(folder).OrderByDescending(d => d, StringComparer.Ordinal))

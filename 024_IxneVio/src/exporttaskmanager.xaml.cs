@@ -71,10 +71,7 @@ namespace IxneVio
                     {
                         try
                         {
-                            // readValue here is already the "Task Settings\Mail Export" folder,
-                            // but line 149 appends the same two segments again. Tasks are then
-                            // looked for under "...\Mail Export\Task Settings\Mail Export".
-                            readValue = string.Format(@"{0}\{1}\{2}", elements.Element("Location").Value, @"Task Settings", @"Mail Export");
+                            readValue = elements.Element("Location").Value;
                         }
                         catch (Exception ex)
                         {
@@ -88,9 +85,7 @@ namespace IxneVio
                     Directory.CreateDirectory(readValue);
                 }
                 // Only the "Task Settings\Mail Export" subfolder of the settings root is listed;
-                // each subdirectory is one task, and its folder name is the task name. When
-                // settings.xml is missing, the root is the shared documents folder itself, not its
-                // Mail Export subfolder, so the task list comes from that path.
+                // each subdirectory is one task, and its folder name is the task name.
                 if (Directory.Exists(readValue + @"\Task Settings\Mail Export"))
                 {
                     List<string> root = Directory.GetDirectories(string.Format(@"{0}\Task Settings\Mail Export", readValue)).ToList();
@@ -1080,7 +1075,7 @@ namespace IxneVio
                     // PST tasks, identified by grid label, use a separate history window.
                     if (taskType!= "Export Message Folders and Online Archive to PST" && taskType != "Export Public Folders to PST")
                     {
-                        new ExportTaskHistory(taskName, "export")
+                        new SPOnlineReporter.TaskHistory(taskName, "export")
                         {
                             StartPosition = System.Windows.Forms.FormStartPosition.CenterParent
                         }.ShowDialog();
