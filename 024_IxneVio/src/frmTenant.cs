@@ -30,6 +30,13 @@ namespace IxneVio
         /// </summary>
         public static string EditModeTenantName = string.Empty; //Stores tenant name in Edit mode
 
+        /// <summary>The dialog's modes, as WMode takes them.</summary>
+        public enum WorkMode : short
+        {
+            Add = 0,
+            Edit = 1
+        }
+
         #endregion
         #region "Member Variables"
         string ModuleName = "frmTenant";

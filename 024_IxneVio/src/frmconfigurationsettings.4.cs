@@ -596,11 +596,11 @@ namespace IxneVio
         {
             try
             {
-                if (!char.IsNumber(e.KeyChar) & !(Strings.Asc(e.KeyChar) == 8))
+                if (!char.IsNumber(e.KeyChar) & !(Microsoft.VisualBasic.Strings.Asc(e.KeyChar) == 8))
                 {
                     e.Handled = true;
                 }
-                else if ((Strings.Len(UDMin.Text) == 3) & char.IsNumber(e.KeyChar))
+                else if ((Microsoft.VisualBasic.Strings.Len(UDMin.Text) == 3) & char.IsNumber(e.KeyChar))
                 {
                     e.Handled = true;
                 }

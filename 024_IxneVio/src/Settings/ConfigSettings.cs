@@ -556,7 +556,7 @@ namespace IxneVio.Settings
 			{
 				try
 				{
-					string password = ProfileManagerBase.GetNetworkCredentials(cmboExchangeOnlineUserName.Text.Trim()).Password;
+					string password = ((System.Net.NetworkCredential)ProfileManagerBase.GetNetworkCredentials(cmboExchangeOnlineUserName.Text.Trim())).Password;
 					// The stored credential is replaced only when the password field is non-empty
 					// and differs from the stored password; a blank field keeps the stored
 					// credential.
@@ -586,7 +586,7 @@ namespace IxneVio.Settings
 				{
 					// The SharePoint credential gets the same treatment in its own try block, so a
 					// failure on the Exchange credential does not stop this step.
-					string password2 = ProfileManagerBase.GetNetworkCredentials(cmboSPOnlineUserName.Text.Trim()).Password;
+					string password2 = ((System.Net.NetworkCredential)ProfileManagerBase.GetNetworkCredentials(cmboSPOnlineUserName.Text.Trim())).Password;
 					if (password2 != TxtPasswordSPOnlineSettings.Password.Trim() && TxtPasswordSPOnlineSettings.Password != "")
 					{
 						if (Pelvera.Office.Application.WindowsManagement.StoredCredential.Exists(cmboSPOnlineUserName.Text.Trim(), Pelvera.Office.Application.WindowsManagement.StoredCredentialType.Generic))
