@@ -20,6 +20,7 @@ using System.Windows.Forms;
 using ExchgTaskRunner;
 using System.Runtime.CompilerServices;
 using Pelvera.Office.Application;
+using IxneVio;
 
 namespace ExchangeReports
 {

@@ -24,6 +24,7 @@ using ErrorLog = Pelvera.Office.Application.Logging.ErrorLog;
 using static MailSuite.Support.Common;
 using static MailSuite.Support.Valuestore;
 using static IxneVio.ManagerUsersReport;
+using IxneVio;
 
 namespace ExchangeReports
 {

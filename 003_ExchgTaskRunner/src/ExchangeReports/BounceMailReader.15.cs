@@ -12,6 +12,7 @@ using ExchgTaskRunner;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Globalization;
+using IxneVio;
 
 namespace ExchangeReports
 {

@@ -14,6 +14,7 @@ using Microsoft.Exchange.WebServices.Data;
 using MailSuite.Support;
 using ExchgTaskRunner;
 using static Pelvera.Office.Application.Logging.ErrorLog;
+using IxneVio;
 
 namespace ExchangeReports
 {

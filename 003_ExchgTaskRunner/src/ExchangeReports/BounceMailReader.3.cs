@@ -13,6 +13,7 @@ using ExchgTaskRunner;
 using System.Net.Http;
 using System.Web;
 using Newtonsoft.Json;
+using IxneVio;
 
 namespace ExchangeReports
 {

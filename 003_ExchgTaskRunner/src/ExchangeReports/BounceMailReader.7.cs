@@ -10,6 +10,7 @@ using System.Net.Http;
 using System.Web;
 using ExchgTaskRunner;
 using Newtonsoft.Json;
+using IxneVio;
 
 namespace ExchangeReports
 {

@@ -7,6 +7,7 @@ using System.Data.OleDb;
 using ManagerTaskRunner;
 using Pelvera.Office.Application;
 using static Pelvera.Office.Application.Logging.ErrorLog;
+using IxneVio;
 
 namespace Office365Reporting
 {
