@@ -72,7 +72,7 @@ namespace IxneVio
                 short DBType = 0;
                 // DBType selects the store. 0 is an OleDb connection, 1 a SqlConnection and 2 a
                 // SQLiteConnection. The casts below depend on this match.
-                var Connection = DBClass.GetSqlServerSettingsFromXML(DBSettingFile, out portNumber, out authentication, out username, out passwordEncri, out DBType, MailSuite.Support.Valuestore.TenantName);
+                var Connection = DBClass.GetSqlServerSettingsFromXML(DBSettingFile, ref portNumber, ref authentication, ref username, ref passwordEncri, ref DBType, MailSuite.Support.Valuestore.TenantName);
 
 
                 var format = MailSuite.Support.Common.ConvertValueToDbtype( DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture),"System.DateTime", DBType);
@@ -496,7 +496,7 @@ namespace IxneVio
                 string passwordEncri = string.Empty;
                 short portNumber = 0;
                 short DBType = 0;
-                var Connection = DBClass.GetSqlServerSettingsFromXML(DBSettingFile, out portNumber, out authentication, out username, out passwordEncri, out DBType, MailSuite.Support.Valuestore.TenantName);
+                var Connection = DBClass.GetSqlServerSettingsFromXML(DBSettingFile, ref portNumber, ref authentication, ref username, ref passwordEncri, ref DBType, MailSuite.Support.Valuestore.TenantName);
 
                 object lastRun = "";
                 try

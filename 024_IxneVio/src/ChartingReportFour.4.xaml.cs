@@ -74,7 +74,7 @@ namespace IxneVio
                         // SqlClient, 2 means SQLite. If the object's runtime type does not match,
                         // the cast throws. Any other dbtype leaves dtmapping with no columns and
                         // no rows, which leads to the no-records path.
-                        object objconnection = dbSettings.GetSqlServerSettingsFromXML(strFilePath, out intWindowsauth, out strIPAddress, out strUserName, out strPwd, out dbtype, MailSuite.Support.Valuestore.TenantName);
+                        object objconnection = dbSettings.GetSqlServerSettingsFromXML(strFilePath, ref intWindowsauth, ref strIPAddress, ref strUserName, ref strPwd, ref dbtype, MailSuite.Support.Valuestore.TenantName);
                         if (dbtype == 0)
                         {
                             
@@ -227,7 +227,7 @@ namespace IxneVio
                         String strPwd = String.Empty;
                         Int16 intWindowsauth = 0;
                         Int16 dbtype = 0;
-                        object objconnection = dbSettings.GetSqlServerSettingsFromXML(strFilePath, out intWindowsauth, out strIPAddress, out strUserName, out strPwd, out dbtype, MailSuite.Support.Valuestore.TenantName);
+                        object objconnection = dbSettings.GetSqlServerSettingsFromXML(strFilePath, ref intWindowsauth, ref strIPAddress, ref strUserName, ref strPwd, ref dbtype, MailSuite.Support.Valuestore.TenantName);
                         if (dbtype == 0)
                         {
 
@@ -357,7 +357,7 @@ namespace IxneVio
                         String strPwd = String.Empty;
                         Int16 intWindowsauth = 0;
                         Int16 dbtype = 0;
-                        object objconnection = dbSettings.GetSqlServerSettingsFromXML(strFilePath, out intWindowsauth, out strIPAddress, out strUserName, out strPwd, out dbtype, MailSuite.Support.Valuestore.TenantName);
+                        object objconnection = dbSettings.GetSqlServerSettingsFromXML(strFilePath, ref intWindowsauth, ref strIPAddress, ref strUserName, ref strPwd, ref dbtype, MailSuite.Support.Valuestore.TenantName);
                         if (dbtype == 0)
                         {
 
@@ -509,7 +509,7 @@ namespace IxneVio
                         String strPwd = String.Empty;
                         Int16 intWindowsauth = 0;
                         Int16 dbtype = 0;
-                        object objconnection = dbSettings.GetSqlServerSettingsFromXML(strFilePath, out intWindowsauth, out strIPAddress, out strUserName, out strPwd, out dbtype, MailSuite.Support.Valuestore.TenantName);
+                        object objconnection = dbSettings.GetSqlServerSettingsFromXML(strFilePath, ref intWindowsauth, ref strIPAddress, ref strUserName, ref strPwd, ref dbtype, MailSuite.Support.Valuestore.TenantName);
                         if (dbtype == 0)
                         {
 
@@ -639,7 +639,7 @@ namespace IxneVio
                         String strPwd = String.Empty;
                         Int16 intWindowsauth = 0;
                         Int16 dbtype = 0;
-                        object objconnection = dbSettings.GetSqlServerSettingsFromXML(strFilePath, out intWindowsauth, out strIPAddress, out strUserName, out strPwd, out dbtype, MailSuite.Support.Valuestore.TenantName);
+                        object objconnection = dbSettings.GetSqlServerSettingsFromXML(strFilePath, ref intWindowsauth, ref strIPAddress, ref strUserName, ref strPwd, ref dbtype, MailSuite.Support.Valuestore.TenantName);
                         // Only SqlClient and SQLite are handled for groups. With dbtype 0,
                         // dtmapping stays empty, so the query below yields nothing and the
                         // no-records label is shown.

@@ -29,6 +29,7 @@ using Newtonsoft.Json;
 using MailSuite.Support.GraphProperties;
 using Pelvera.Office.Application.Actions;
 using Pelvera.Office.Application.UI.OutputView;
+using DatabaseSettings = SPOnlineReporter.DatabaseSettings;
 
 namespace IxneVio
 {

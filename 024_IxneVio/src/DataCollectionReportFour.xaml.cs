@@ -17,7 +17,7 @@ namespace IxneVio
     /// <summary>
     /// Interaction logic for ChartingReportFour.xaml
     /// </summary>
-    public partial class ChartingReportFour : UserControl, IComponentConnector
+    public partial class ChartingReportFour : UserControl
     {
         /// <summary>
         /// Shared across every instance of this control, so all report panels see the same cookie
@@ -143,10 +143,8 @@ namespace IxneVio
 
                         break;
 
-                    // These two reports call CollectOneDriveValues directly, with no status dialog
-                    // and no picker. The key passed for the inactive report is "InactiveOneDrive",
-                    // which is cased differently from the refrshText label.
-                    case "InActiveOneDrive":
+                    // These two reports call CollectOneDriveValues directly, with no picker.
+                    case "InactiveOneDrive":
                         CollectOneDriveValues("InactiveOneDrive");
                         break;
                     case "SiteCollSettings":

@@ -1,0 +1,205 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
+using System.Data.OleDb;
+using System.Data.SqlClient;
+using System.Data.SQLite;
+using System.Globalization;
+using System.Linq;
+using System.Threading.Tasks;
+using MailSuite.Support;
+using Microsoft.Graph;
+using Microsoft.SharePoint.Client;
+using Microsoft.SharePoint.Client.UserProfiles;
+
+namespace IxneVio
+{
+    /// <summary>
+    /// The collections of the fourth dashboard (ChartingReportFour) that need no view: each reads the
+    /// tenant and writes one new session ([Session Index], [Current Date]) of the report table that the
+    /// dashboard's grids read, in the report database that ServerSettings.xml names. Written from the
+    /// dashboard's callers and the tables its grids and day filters read.
+    /// </summary>
+    public static class DashboardCollector
+    {
+        public const string UserTable = "GetUser_tbl_1";
+        public const string ExternalUserTable = "GetExternalUser_tbl_1";
+        public const string GroupTable = "GetDistributionGroup_tbl_3";
+        public const string OneDriveStorageTable = "GetOneDriveStorage_tbl_1";
+        public const string InactiveOneDriveTable = "GetInActiveOneDriveUsers_tbl_1";
+
+        /// <summary>The columns of the user tables (users, mailboxes, recent and external users), as the dashboard creates them.</summary>
+        public const string UserColumns = "[Display Name] nvarchar, [Mail Address] nvarchar, [Mail] nvarchar, [First Name] nvarchar, [Last Name] nvarchar, [User Enabled] nvarchar, [User Type] nvarchar, [Office] nvarchar, [Department] nvarchar, [Designation] nvarchar, [Is Licensed] nvarchar, [Mobile] nvarchar, [City] nvarchar, [Country] nvarchar, [Usage Location] nvarchar, [Created Date] datetime, [Deleted Date] datetime, [Session Index] int, [Current Date] datetime";
+        public const string GroupColumns = "[Id] nvarchar, [Deleted DateTime] nvarchar, [Classification] nvarchar, [Created Date] datetime, [Description] nvarchar, [Display Name] nvarchar, [Group Type] nvarchar, [Mail Address] nvarchar, [Mail Enabled] nvarchar, [Mail NickName] nvarchar, [Security Enabled] nvarchar, [Visibility] nvarchar, [Member Count] int, [Session Index] int, [Current Date] datetime";
+        public const string OneDriveStorageColumns = "[User Name] nvarchar, [Mail Address] nvarchar, [URL] nvarchar, [Allocated(MB)] float, [Used(MB)] float, [Usage %] float, [Session Index] int, [Current Date] datetime";
+        public const string InactiveOneDriveColumns = "[User Name] nvarchar, [Mail Address] nvarchar, [OneDrive Creation Date] datetime, [Number Of Items] int, [Last Accessed Date] datetime, [Session Index] int, [Current Date] datetime";
+
+        /// <summary>The report database that ServerSettings.xml names, and its kind (0 Access, 1 SQL Server, 2 SQLite).</summary>
+        public static object OpenReportDatabase(out short dbType)
+        {
+            string server = string.Empty, user = string.Empty, password = string.Empty;
+            short authentication = 0;
+            dbType = 0;
+            string settings = string.Format("{0}\\{1}\\{2}.xml", Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            return new SPOnlineReporter.DatabaseSettings().GetSqlServerSettingsFromXML(settings, ref authentication, ref server, ref user, ref password, ref dbType, Valuestore.TenantName);
+        }
+
+        /// <summary>
+        /// The newest session of the table (created with its columns where missing), or -1 where there is
+        /// none, and when it was collected.
+        /// </summary>
+        public static int LatestSession(object connection, short dbType, string table, string columns, out DateTime collected)
+        {
+            collected = DateTime.MinValue;
+            if (!Common.DoesTableExistInDatabase(table, connection as SqlConnection, connection as OleDbConnection, connection as SQLiteConnection, dbType))
+                Execute(connection, "create table [" + table + "] (" + columns.Replace("nvarchar", dbType == 1 ? "nvarchar(max)" : dbType == 0 ? "LONGTEXT" : "nvarchar") + ")");
+            object last = Scalar(connection, "select MAX([Session Index]) from [" + table + "]");
+            if (string.IsNullOrEmpty(Convert.ToString(last)))
+                return -1;
+            collected = Convert.ToDateTime(Scalar(connection, "select MAX([Current Date]) from [" + table + "]"), CultureInfo.CurrentCulture);
+            return Convert.ToInt32(last);
+        }
+
+        /// <summary>The rows of one query.</summary>
+        public static DataTable Read(object connection, string query)
+        {
+            DataTable rows = new DataTable();
+            using (DbCommand command = ((DbConnection)connection).CreateCommand())
+            {
+                command.CommandText = query;
+                using (DbDataReader reader = command.ExecuteReader())
+                    rows.Load(reader);
+            }
+            return rows;
+        }
+
+        /// <summary>Every group of the tenant (Graph) with its type and member count, as a new session of GetDistributionGroup_tbl_3.</summary>
+        public static int CollectGroups(object connection, short dbType, DateTime collected)
+        {
+            DateTime last;
+            int session = Math.Max(LatestSession(connection, dbType, GroupTable, GroupColumns, out last), 0) + 1;
+            GraphServiceClient graph = Common.GetActiveDirectoryClientAsApplication(Valuestore.TenantId, Valuestore.ApplicationId);
+            for (IGraphServiceGroupsCollectionPage page = graph.Groups.Request().GetAsync().Result; page != null; page = page.NextPageRequest == null ? null : page.NextPageRequest.GetAsync().Result)
+            {
+                foreach (Microsoft.Graph.Group group in page)
+                {
+                    int members = 0;
+                    for (IGroupMembersCollectionWithReferencesPage memberPage = graph.Groups[group.Id].Members.Request().GetAsync().Result; memberPage != null; memberPage = memberPage.NextPageRequest == null ? null : memberPage.NextPageRequest.GetAsync().Result)
+                        members += memberPage.Count;
+                    string type = group.GroupTypes != null && group.GroupTypes.Contains("Unified") ? "office365groups" : group.SecurityEnabled == true ? "securitygroup" : "distributiongroups";
+                    Insert(connection, GroupTable, new[] { "Display Name", "Mail Address", "Group Type", "Created Date", "Member Count", "Session Index", "Current Date" },
+                        group.DisplayName, group.Mail, type, group.CreatedDateTime.HasValue ? (object)group.CreatedDateTime.Value.LocalDateTime : null, members, session, collected);
+                }
+            }
+            return session;
+        }
+
+        /// <summary>
+        /// The storage of the OneDrives of the users picked (Valuestore.RecipientCollection; all where none
+        /// is picked), as a new session of GetOneDriveStorage_tbl_1.
+        /// </summary>
+        public static async Task<int> CollectOneDriveStorage(object connection, short dbType, string userName, string password, DateTime collected)
+        {
+            DateTime last;
+            int session = Math.Max(LatestSession(connection, dbType, OneDriveStorageTable, OneDriveStorageColumns, out last), 0) + 1;
+            Dictionary<string, string[]> picked = Valuestore.RecipientCollection;
+            foreach (Tuple<string, string, string> oneDrive in await OneDrives(userName, password))
+            {
+                if (picked != null && picked.Count > 0 && !picked.Keys.Any(k => string.Equals(k, oneDrive.Item2, StringComparison.OrdinalIgnoreCase)))
+                    continue;
+                using (ClientContext siteContext = await Common.GetClientContext(Valuestore.UseMFA ? 1 : 0, oneDrive.Item3, userName, password))
+                {
+                    siteContext.Load(siteContext.Site);
+                    siteContext.ExecuteQuery();
+                    UsageInfo usage = siteContext.Site.Usage;
+                    double used = Math.Round(usage.Storage / 1048576d, 2);
+                    Insert(connection, OneDriveStorageTable, new[] { "User Name", "Mail Address", "URL", "Allocated(MB)", "Used(MB)", "Usage %", "Session Index", "Current Date" },
+                        oneDrive.Item1, oneDrive.Item2, oneDrive.Item3, usage.StoragePercentageUsed > 0 ? Math.Round(used / usage.StoragePercentageUsed, 2) : 0d, used, Math.Round(usage.StoragePercentageUsed * 100, 2), session, collected);
+                }
+            }
+            return session;
+        }
+
+        /// <summary>
+        /// Every OneDrive of the tenant with its creation date, the items of its lists and its last change,
+        /// as a new session of GetInActiveOneDriveUsers_tbl_1 (the dashboard's day filter keeps those not
+        /// changed since).
+        /// </summary>
+        public static async Task<int> CollectInactiveOneDriveUsers(object connection, short dbType, string userName, string password, DateTime collected)
+        {
+            DateTime last;
+            int session = Math.Max(LatestSession(connection, dbType, InactiveOneDriveTable, InactiveOneDriveColumns, out last), 0) + 1;
+            foreach (Tuple<string, string, string> oneDrive in await OneDrives(userName, password))
+            {
+                using (ClientContext siteContext = await Common.GetClientContext(Valuestore.UseMFA ? 1 : 0, oneDrive.Item3, userName, password))
+                {
+                    siteContext.Load(siteContext.Web);
+                    siteContext.Load(siteContext.Web.Lists);
+                    siteContext.ExecuteQuery();
+                    Insert(connection, InactiveOneDriveTable, new[] { "User Name", "Mail Address", "OneDrive Creation Date", "Number Of Items", "Last Accessed Date", "Session Index", "Current Date" },
+                        oneDrive.Item1, oneDrive.Item2, siteContext.Web.Created, siteContext.Web.Lists.Cast<List>().Sum(l => l.ItemCount), siteContext.Web.LastItemModifiedDate, session, collected);
+                }
+            }
+            return session;
+        }
+
+        /// <summary>The tenant's admin site, as the OneDrive settings name it (PersonalURL; MainUI opens these reports only when it is set).</summary>
+        public static Task<ClientContext> AdminContext(string userName, string password)
+        {
+            return Common.GetClientContext(Valuestore.UseMFA ? 1 : 0, Valuestore.PersonalURL, userName, password);
+        }
+
+        /// <summary>The display name, user principal name and OneDrive address of every user of the tenant (Graph) that has one, from the user profiles of the admin site.</summary>
+        private static async Task<List<Tuple<string, string, string>>> OneDrives(string userName, string password)
+        {
+            ClientContext adminContext = await AdminContext(userName, password);
+            PeopleManager people = new PeopleManager(adminContext);
+            GraphServiceClient graph = Common.GetActiveDirectoryClientAsApplication(Valuestore.TenantId, Valuestore.ApplicationId);
+            List<Tuple<string, string, string>> oneDrives = new List<Tuple<string, string, string>>();
+            for (IGraphServiceUsersCollectionPage page = graph.Users.Request().GetAsync().Result; page != null; page = page.NextPageRequest == null ? null : page.NextPageRequest.GetAsync().Result)
+            {
+                foreach (Microsoft.Graph.User user in page)
+                {
+                    PersonProperties profile = people.GetPropertiesFor("i:0#.f|membership|" + user.UserPrincipalName);
+                    adminContext.Load(profile);
+                    adminContext.ExecuteQuery();
+                    if (!string.IsNullOrEmpty(profile.PersonalUrl) && !profile.PersonalUrl.ToLower().Contains("person.aspx"))
+                        oneDrives.Add(Tuple.Create(user.DisplayName, user.UserPrincipalName, profile.PersonalUrl));
+                }
+            }
+            return oneDrives;
+        }
+
+        private static void Insert(object connection, string table, string[] columns, params object[] values)
+        {
+            bool positional = connection is OleDbConnection;
+            Execute(connection, string.Format("insert into [{0}] ([{1}]) values ({2})", table, string.Join("], [", columns), string.Join(", ", columns.Select((c, i) => positional ? "?" : "@p" + i))), values);
+        }
+
+        private static void Execute(object connection, string text, params object[] values)
+        {
+            using (DbCommand command = ((DbConnection)connection).CreateCommand())
+            {
+                command.CommandText = text;
+                for (int i = 0; i < values.Length; i++)
+                {
+                    DbParameter parameter = command.CreateParameter();
+                    parameter.ParameterName = "@p" + i;
+                    parameter.Value = values[i] ?? DBNull.Value;
+                    command.Parameters.Add(parameter);
+                }
+                command.ExecuteNonQuery();
+            }
+        }
+
+        private static object Scalar(object connection, string query)
+        {
+            using (DbCommand command = ((DbConnection)connection).CreateCommand())
+            {
+                command.CommandText = query;
+                return command.ExecuteScalar();
+            }
+        }
+    }
+}
