@@ -357,7 +357,7 @@ namespace IxneVio
                 short dbType;
                 object connection = DashboardCollector.OpenReportDatabase(out dbType);
                 DateTime collected = DateTime.Now;
-                int session = await DashboardCollector.CollectOneDriveStorage(connection, dbType, UserName, Password, collected);
+                int session = await DashboardCollector.CollectOneDriveStorage(connection, dbType, UserName, Password, collected, Valuestore.RecipientCollection);
                 await FillOneDriveStorage(false, session, collected);
             }
             catch (Exception ex)

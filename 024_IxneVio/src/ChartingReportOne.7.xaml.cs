@@ -11,7 +11,6 @@ using System.Windows;
 using System.Windows.Controls.DataVisualization.Charting;
 using System.Windows.Data;
 using MailSuite.Support;
-using Microsoft.Online.SharePoint.TenantAdministration;
 using Microsoft.SharePoint.Client;
 using Pelvera.Office.Application.UI;
 using SPOnlineReporter;
@@ -28,7 +27,7 @@ namespace IxneVio
     public partial class ChartingReportOne : System.Windows.Controls.UserControl
     {
         private string ModuleName = "ChartingReportOne";
-        private const string OneDriveTable = "GetOneDriveStorage_tbl_1";
+        private const string OneDriveTable = DashboardCollector.OneDriveStorageTable;
 
         /// <summary>The open dashboard, for MainUI's loading panel (LoadingPanelStart1).</summary>
         private static ChartingReportOne chartOne;
@@ -204,18 +203,9 @@ namespace IxneVio
             return new DatabaseSettings().GetSqlServerSettingsFromXML(settings, ref authentication, ref server, ref user, ref password, ref dbType, Valuestore.TenantName);
         }
 
-        private static object Scalar(object connection, string query)
-        {
-            using (DbCommand command = ((DbConnection)connection).CreateCommand())
-            {
-                command.CommandText = query;
-                return command.ExecuteScalar();
-            }
-        }
-
         /// <summary>
-        /// The storage of every OneDrive (the tenant's personal sites, through the admin site) as a
-        /// new session of GetOneDriveStorage_tbl_1, then the chart of that session.
+        /// The storage of every OneDrive of the tenant as a new session of GetOneDriveStorage_tbl_1 (as the
+        /// fourth dashboard collects it, DashboardCollector), then the chart of that session.
         /// </summary>
         private async Task EnumerateTopOneDriveUsers(string UserName, string Password, bool doCheck)
         {
@@ -225,33 +215,8 @@ namespace IxneVio
                     LoadingPanelStart();
                 short dbType;
                 object connection = OpenReportDatabase(out dbType);
-                if (!DoesTableExistInDatabase(OneDriveTable, connection as System.Data.SqlClient.SqlConnection, connection as OleDbConnection, connection as System.Data.SQLite.SQLiteConnection, dbType))
-                {
-                    string text = dbType == 0 ? "LONGTEXT" : "nvarchar(255)";
-                    using (DbCommand create = ((DbConnection)connection).CreateCommand())
-                    {
-                        create.CommandText = "CREATE TABLE [" + OneDriveTable + "] ([User Name] " + text + ", [URL] " + text + ", [Allocated(MB)] float, [Used(MB)] float, [Usage %] float, [MSession IndexID] integer, [Refreshed On] datetime)";
-                        create.ExecuteNonQuery();
-                    }
-                }
-                object last = Scalar(connection, "select MAX([MSession IndexID]) from [" + OneDriveTable + "]");
-                int session = string.IsNullOrEmpty(Convert.ToString(last)) ? 1 : Convert.ToInt32(last) + 1;
                 DateTime refreshed = DateTime.Now;
-
-                ClientContext adminContext = await Common.GetClientContext(Valuestore.UseMFA ? 1 : 0, string.Format("https://{0}-admin.sharepoint.com", Valuestore.TenantName), UserName, Password);
-                Tenant tenant = new Tenant(adminContext);
-                SPOSitePropertiesEnumerable sites = tenant.GetSiteProperties(0, true);
-                adminContext.Load(sites);
-                adminContext.ExecuteQuery();
-                string[] columns = { "User Name", "URL", "Allocated(MB)", "Used(MB)", "Usage %", "MSession IndexID", "Refreshed On" };
-                foreach (SiteProperties site in sites)
-                {
-                    if (!site.Template.StartsWith("SPSPERS", StringComparison.OrdinalIgnoreCase))
-                        continue;
-                    double allocated = site.StorageMaximumLevel;
-                    double used = site.StorageUsage;
-                    InsertRow(connection, OneDriveTable, columns, new object[] { site.Owner, site.Url, allocated, used, allocated > 0 ? Math.Round(used * 100 / allocated, 2) : 0d, session, refreshed });
-                }
+                int session = await DashboardCollector.CollectOneDriveStorage(connection, dbType, UserName, Password, refreshed, null);
                 FillTopOneDriveUsers(false, session, refreshed);
             }
             catch (Exception ex)
@@ -277,17 +242,8 @@ namespace IxneVio
                 object connection = OpenReportDatabase(out dbType);
                 if (doStart)
                 {
-                    object last = DoesTableExistInDatabase(OneDriveTable, connection as System.Data.SqlClient.SqlConnection, connection as OleDbConnection, connection as System.Data.SQLite.SQLiteConnection, dbType)
-                        ? Scalar(connection, "select MAX([MSession IndexID]) from [" + OneDriveTable + "]") : null;
-                    if (string.IsNullOrEmpty(Convert.ToString(last)))
-                    {
-                        IsRunning = true;
-                        EnumerateTopOneDriveUsers(Valuestore.UserName, Valuestore.Password, false).Wait();
-                        return;
-                    }
-                    sessionIndex = Convert.ToInt32(last);
-                    currentDate = Convert.ToDateTime(Scalar(connection, "select MAX([Refreshed On]) from [" + OneDriveTable + "]"), CultureInfo.InvariantCulture);
-                    if ((DateTime.Now - currentDate).TotalDays >= Valuestore.DataRetentionSettings)
+                    sessionIndex = DashboardCollector.LatestSession(connection, dbType, OneDriveTable, DashboardCollector.OneDriveStorageColumns, out currentDate);
+                    if (sessionIndex < 0 || (DateTime.Now - currentDate).TotalDays >= Valuestore.DataRetentionSettings)
                     {
                         IsRunning = true;
                         EnumerateTopOneDriveUsers(Valuestore.UserName, Valuestore.Password, false).Wait();
@@ -297,7 +253,7 @@ namespace IxneVio
                 DataTable top = new DataTable();
                 using (DbCommand query = ((DbConnection)connection).CreateCommand())
                 {
-                    query.CommandText = "select [User Name], [URL], [Allocated(MB)], [Used(MB)], [Usage %] from [" + OneDriveTable + "] where [MSession IndexID] = " + sessionIndex + " order by [Used(MB)] desc";
+                    query.CommandText = "select [User Name], [URL], [Allocated(MB)], [Used(MB)], [Usage %] from [" + OneDriveTable + "] where [Session Index] = " + sessionIndex + " order by [Used(MB)] desc";
                     using (DbDataReader reader = query.ExecuteReader())
                         top.Load(reader);
                 }

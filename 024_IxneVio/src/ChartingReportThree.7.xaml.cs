@@ -262,7 +262,7 @@ namespace IxneVio
         }
 
         /// <summary>
-        /// Every OneDrive of the tenant (its personal sites, through the admin site): the items of its
+        /// Every OneDrive of the tenant (its users' personal sites, DashboardCollector.OneDrives): the items of its
         /// lists and the storage it uses, as a new session of GetTopOneDriveUsers_tbl, then the chart.
         /// </summary>
         private async Task EnumerateTopOneDriveUsers(string userName, string password, bool showProgress)
@@ -279,27 +279,26 @@ namespace IxneVio
                     session = 1;
                 object refreshed = ConvertValueToDbType(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                 int authentication = Valuestore.UseMFA ? 1 : 0;
-                ClientContext adminContext = await Common.GetClientContext(authentication, string.Format("https://{0}-admin.sharepoint.com", Valuestore.TenantName), userName, password);
-                SPOSitePropertiesEnumerable sites = new Tenant(adminContext).GetSiteProperties(0, true);
-                adminContext.Load(sites);
-                adminContext.ExecuteQuery();
                 insertedCount = 0;
-                foreach (SiteProperties site in sites.Where(s => s.Template.StartsWith("SPSPERS", StringComparison.OrdinalIgnoreCase)))
+                foreach (Tuple<string, string, string> oneDrive in await DashboardCollector.OneDrives(userName, password))
                 {
                     if (cancelRequested)
                         break;
-                    UserCollectionStatusReporter collecting = new UserCollectionStatusReporter { Report = this, strUName = site.Owner };
+                    UserCollectionStatusReporter collecting = new UserCollectionStatusReporter { Report = this, strUName = oneDrive.Item2 };
                     await Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(collecting.ReportCollectingStatus));
                     int items = 0;
-                    using (ClientContext siteContext = await Common.GetClientContext(authentication, site.Url, userName, password))
+                    double used;
+                    using (ClientContext siteContext = await Common.GetClientContext(authentication, oneDrive.Item3, userName, password))
                     {
                         ListCollection lists = siteContext.Web.Lists;
                         siteContext.Load(lists);
+                        siteContext.Load(siteContext.Site);
                         siteContext.ExecuteQuery();
                         items = lists.Cast<List>().Sum(l => l.ItemCount);
+                        used = Math.Round(siteContext.Site.Usage.Storage / 1048576d, 2);
                     }
                     Execute(connection, "INSERT INTO [" + OneDriveTable + "] ([User Name], [URL], [Number Of Items], [Used(MB)], [MSession IndexID], [Refreshed On]) VALUES (" + (dbType == 0 ? "?, ?, ?, ?, ?, ?" : "@p0, @p1, @p2, @p3, @p4, @p5") + ")",
-                        site.Owner, site.Url, items, (double)site.StorageUsage, session, refreshed);
+                        oneDrive.Item2, oneDrive.Item3, items, used, session, refreshed);
                     insertedCount++;
                 }
                 if (insertedCount != 0)

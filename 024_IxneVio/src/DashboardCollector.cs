@@ -96,14 +96,13 @@ namespace IxneVio
         }
 
         /// <summary>
-        /// The storage of the OneDrives of the users picked (Valuestore.RecipientCollection; all where none
-        /// is picked), as a new session of GetOneDriveStorage_tbl_1.
+        /// The storage of the OneDrives of the users picked (their addresses the keys; all where none is
+        /// picked), as a new session of GetOneDriveStorage_tbl_1.
         /// </summary>
-        public static async Task<int> CollectOneDriveStorage(object connection, short dbType, string userName, string password, DateTime collected)
+        public static async Task<int> CollectOneDriveStorage(object connection, short dbType, string userName, string password, DateTime collected, Dictionary<string, string[]> picked)
         {
             DateTime last;
             int session = Math.Max(LatestSession(connection, dbType, OneDriveStorageTable, OneDriveStorageColumns, out last), 0) + 1;
-            Dictionary<string, string[]> picked = Valuestore.RecipientCollection;
             foreach (Tuple<string, string, string> oneDrive in await OneDrives(userName, password))
             {
                 if (picked != null && picked.Count > 0 && !picked.Keys.Any(k => string.Equals(k, oneDrive.Item2, StringComparison.OrdinalIgnoreCase)))
@@ -151,7 +150,7 @@ namespace IxneVio
         }
 
         /// <summary>The display name, user principal name and OneDrive address of every user of the tenant (Graph) that has one, from the user profiles of the admin site.</summary>
-        private static async Task<List<Tuple<string, string, string>>> OneDrives(string userName, string password)
+        public static async Task<List<Tuple<string, string, string>>> OneDrives(string userName, string password)
         {
             ClientContext adminContext = await AdminContext(userName, password);
             PeopleManager people = new PeopleManager(adminContext);

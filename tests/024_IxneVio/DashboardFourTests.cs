@@ -63,7 +63,6 @@ namespace Tests.IxneVio
             ((IDisposable)connection).Dispose();
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
             Valuestore.UserName = Valuestore.Password = Valuestore.TenantName = Valuestore.PersonalURL = null;
-            Valuestore.RecipientCollection = null;
             SQLiteConnection.ClearAllPools();
             for (int i = 0; i < configs.Length; i++)
                 if (saved[i] == null) File.Delete(configs[i]); else File.WriteAllText(configs[i], saved[i]);
@@ -87,8 +86,8 @@ namespace Tests.IxneVio
         [Fact]
         public void TheOneDriveStorageOfThePickedUsersIsCollected()
         {
-            Valuestore.RecipientCollection = new Dictionary<string, string[]> { { "meganb@contoso.example", new[] { "Megan Bowen" } } };
-            int session = DashboardCollector.CollectOneDriveStorage(connection, dbType, Valuestore.UserName, Valuestore.Password, DateTime.Now).Result;
+            Dictionary<string, string[]> picked = new Dictionary<string, string[]> { { "meganb@contoso.example", new[] { "Megan Bowen" } } };
+            int session = DashboardCollector.CollectOneDriveStorage(connection, dbType, Valuestore.UserName, Valuestore.Password, DateTime.Now, picked).Result;
             Assert.Equal(new[] { "Megan Bowen|meganb@contoso.example|512|50" },
                 Rows("select [User Name], [Mail Address], [Used(MB)], [Usage %] from [GetOneDriveStorage_tbl_1] where [Session Index] = " + session));
         }
