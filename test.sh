@@ -7,7 +7,7 @@ packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages:
 runner="$packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
 export MONO_IOMAP=all
 rc=0
-xvfb-run -a mono "$runner" out/Tests.dll -noshadow -parallel none -xml out/test-results.xml || rc=$?
+timeout -k 10 1800 xvfb-run -a mono "$runner" out/Tests.dll -noshadow -parallel none -xml out/test-results.xml || rc=$?
 python3 - <<'PY'
 import re
 t = open("out/test-results.xml").read()
