@@ -737,7 +737,7 @@ namespace IxneVio
                         // picker returns true. If the picker is cancelled, the tab is still added,
                         // with an empty view.
                         bool? reportConfirmation = userPicker.ShowDialog();
-                        Conversation_UserControl.ConversationReportDisplay conversationview = new Conversation_UserControl.ConversationReportDisplay();
+                        Mail_Analytics.Conversation_UserControl.ConversationReportDisplay conversationview = new Mail_Analytics.Conversation_UserControl.ConversationReportDisplay();
                         if (reportConfirmation == true)
                         {
                             conversationview.userconve = userPicker.SelecteduserList;
@@ -756,7 +756,7 @@ namespace IxneVio
                         ConversationUserPicker userPicker = new ConversationUserPicker(Valuestore.ReportName);
                         userPicker.Owner = Window.GetWindow(this);
                         bool? reportConfirmation = userPicker.ShowDialog();
-                        Conversation_UserControl.ConversationReportDisplay conversationview = new Conversation_UserControl.ConversationReportDisplay();
+                        Mail_Analytics.Conversation_UserControl.ConversationReportDisplay conversationview = new Mail_Analytics.Conversation_UserControl.ConversationReportDisplay();
                         if (reportConfirmation == true)
                         {
                             conversationview.userconve = userPicker.SelecteduserList;
@@ -773,7 +773,7 @@ namespace IxneVio
                         ConversationUserPicker userPicker = new ConversationUserPicker(Valuestore.ReportName);
                         userPicker.Owner = Window.GetWindow(this);
                         bool? reportConfirmation = userPicker.ShowDialog();
-                        Conversation_UserControl.ConversationReportDisplay conversationview = new Conversation_UserControl.ConversationReportDisplay();
+                        Mail_Analytics.Conversation_UserControl.ConversationReportDisplay conversationview = new Mail_Analytics.Conversation_UserControl.ConversationReportDisplay();
                         if (reportConfirmation == true)
                         {
                             conversationview.userconve = userPicker.SelecteduserList;

@@ -1,0 +1,96 @@
+using System;
+using System.Data;
+using System.Data.OleDb;
+using System.Data.SQLite;
+using System.Data.SqlClient;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using Mail_Analytics.Traffic_Logs;
+using MailSuite.Support;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Tests.MailAnalytics
+{
+    // MainUI's Configure Data Collector: the collector form passes the period chosen (here from and to
+    // dates) to the traffic collector, which pages the tenant's message trace of that period into the
+    // tenant's traffic database. settings.xml, the credential store and Valuestore are process-wide.
+    [Collection("ErrorLog")]
+    public class TrafficDataCollectorFormTests : IDisposable
+    {
+        const string Admin = "admin@contoso.example";
+        readonly string dir = Path.Combine(Path.GetTempPath(), "collectorform-" + Guid.NewGuid().ToString("N"));
+        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "1x", "Config", "settings.xml");
+        readonly string saved;
+
+        public TrafficDataCollectorFormTests()
+        {
+            Directory.CreateDirectory(Path.Combine(dir, "tenant"));
+            Directory.CreateDirectory(Path.Combine(dir, "credentials"));
+            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", Path.Combine(dir, "tenant"));
+            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", Path.Combine(dir, "credentials"));
+            saved = File.Exists(config) ? File.ReadAllText(config) : null;
+            Directory.CreateDirectory(Path.GetDirectoryName(config));
+            new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", Path.Combine(dir, "data"))))).Save(config);
+            Directory.CreateDirectory(Path.Combine(dir, "data", "Pelvera Office 365 Management Suite Settings"));
+            new XDocument(new XElement("Settings", new XElement("tblSQLServerSettings", new XElement("DBType", "2"), new XElement("SqlServerName", ""),
+                new XElement("AuthenticationMode", "0"), new XElement("UserName", "")))).Save(Path.Combine(dir, "data", "Pelvera Office 365 Management Suite Settings", "ServerSettings.xml"));
+            ProfileManagerBase.AddProfile(Admin, "secret");
+            Valuestore.UserName = Admin;
+            Valuestore.TenantName = "contoso";
+            Valuestore.UseMFA = false;
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
+            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
+            Valuestore.UserName = null;
+            Valuestore.TenantName = null;
+            SQLiteConnection.ClearAllPools();
+            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+            Directory.Delete(dir, true);
+        }
+
+        static JObject Trace(string id, DateTime received)
+        {
+            return new JObject { ["Organization"] = "contoso.example", ["MessageId"] = "<" + id + "@contoso.example>", ["MessageTraceId"] = id,
+                ["Received"] = received, ["SenderAddress"] = "meganb@contoso.example", ["RecipientAddress"] = "alexw@contoso.example", ["Subject"] = "Budget",
+                ["Status"] = "Delivered", ["Size"] = 2048, ["FromIP"] = "", ["ToIP"] = "", ["Index"] = 0, ["StartDate"] = received.Date, ["EndDate"] = received.Date.AddDays(1) };
+        }
+
+        static T Field<T>(Form form, string name)
+        {
+            return (T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        }
+
+        [Fact]
+        public void TheMessagesOfTheDatesChosenAreCollected()
+        {
+            DateTime today = DateTime.Now.Date.AddHours(9);
+            File.WriteAllText(Path.Combine(dir, "tenant", "messagetrace.json"), new JArray(Trace("t1", today), Trace("t2", today.AddDays(-5))).ToString());
+            using (FrmDataCollector form = new FrmDataCollector())
+            {
+                form.Show();
+                Field<ComboBox>(form, "cmbPeriod").Text = "custom";
+                Field<DateTimePicker>(form, "dtpFrom").Value = today.AddDays(-6);
+                Field<DateTimePicker>(form, "dtpTo").Value = today.AddDays(-4);
+                Field<CheckBox>(form, "chkIncremental").Checked = false;
+                typeof(FrmDataCollector).GetMethod("btnCollect_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+            }
+
+            SqlConnection sql; OleDbConnection oleDb; SQLiteConnection sqlite;
+            string file = string.Format("{0}\\{1}\\{2}\\{3}_{4}.sqlite", Common.getLogFOlder(), "DB", "TrafficLogs", "TrafficData_1", "contoso");
+            Assert.True(Common.OpenSQLConnection("", "", "", 0, "", out sql, out oleDb, out sqlite, 2, "TrafficDataCollectorFormTests", file));
+            using (sqlite)
+            {
+                DataTable rows = new DataTable();
+                new SQLiteDataAdapter("select [MessageTraceId] from TrafficData_1", sqlite).Fill(rows);
+                Assert.Equal("t2", (string)Assert.Single(rows.Rows.Cast<DataRow>())[0]);
+            }
+        }
+    }
+}
