@@ -216,13 +216,13 @@ namespace TaskRunner
 		}
 
 		/// <summary>
-		/// The task name is the first argument, as the main program and the task scheduler pass it.
+		/// The task name is the command line: quoted by some callers, unquoted (split at its spaces) by others.
 		/// </summary>
 		[STAThread]
 		static void Main(string[] args)
 		{
 			if (args.Length > 0)
-				_TaskName = args[0];
+				_TaskName = string.Join(" ", args);
 			Application.Run(new frmMailExportTaskRunner());
 		}
 
