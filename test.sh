@@ -7,6 +7,8 @@ packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages:
 runner="$packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
 export MONO_IOMAP=all
 rc=0
+# The tests write the machine-wide settings (CommonApplicationData): one run at a time on a machine.
+exec 8>/tmp/enterprise-applications-tests.lock; flock 8
 timeout -k 10 1800 xvfb-run -a mono "$runner" out/Tests.dll -noshadow -parallel none -xml out/test-results.xml || rc=$?
 python3 - <<'PY'
 import re
