@@ -21,7 +21,7 @@ namespace IxneVio
     public partial class EditUserTenant : UserControl
     {
         /// <summary>The English names of the countries (the Country column's values).</summary>
-        private List<string> CountryNames = new List<string>();
+        public static List<string> CountryNames = new List<string>();
 
         /// <summary>The tenant's users as the licence location check reads them.</summary>
         private List<UsersInformation> userInfoColl = new List<UsersInformation>();
