@@ -42,19 +42,19 @@ namespace IxneVio
                 {
                     if (doStart)
                     {
-                        NmMINZ.OnProcessStatusUpdate("Checking report data from last run...");
+                        thread.OnProcessStatusUpdate("Checking report data from last run...");
 
                     }
                     else
                     {
                         if (cancelRequested)
                         {
-                            NmMINZ.OnProcessStatusUpdate("Cancellation in process...");
+                            thread.OnProcessStatusUpdate("Cancellation in process...");
 
                         }
                         else
                         {
-                            NmMINZ.OnProcessStatusUpdate("Loading report data...");
+                            thread.OnProcessStatusUpdate("Loading report data...");
 
                         }
                     }
@@ -80,7 +80,7 @@ namespace IxneVio
                     var port = string.Empty;
                     short result = 0;
                     short dbFlag = 0;
-                    Object strFromXml = connectionSettings.GetSqlServerSettingsFromXML(logFilePath, out result, out host, out port, out database, out dbFlag, Valuestore.TenantName);
+                    Object strFromXml = connectionSettings.GetSqlServerSettingsFromXML(logFilePath, ref result, ref host, ref port, ref database, ref dbFlag, Valuestore.TenantName);
                     // dbFlag selects the store: 0 is Access over OLE DB, 1 is SQL Server, and 2 is
                     // SQLite. The returned object is cast to the matching connection type. The
                     // unused connections only fill the parameters of DoesTableExistInDatabase.
@@ -178,7 +178,7 @@ namespace IxneVio
 
                             if (NeedsInitialization == true)
                             {
-                                chkRefreshStatus();
+                                ControlRearrange();
                                 NeedsInitialization = false;
                             }
                             // These hidden columns are the same six that are removed from
@@ -215,12 +215,12 @@ namespace IxneVio
                                         {
                                             ComboBoxItem cmbBoxItem = new ComboBoxItem();
                                             CheckBox chkBoxItem = new CheckBox();
-                                            chkBoxItem.Checked += new RoutedEventHandler(chkBoxItem_Checked);
-                                            chkBoxItem.Unchecked += new RoutedEventHandler(chkBoxItem_Unchecked);
+                                            chkBoxItem.Checked += new RoutedEventHandler(ColumnCheckBox_Checked);
+                                            chkBoxItem.Unchecked += new RoutedEventHandler(ColumnCheckBox_Unchecked);
 
                                             chkBoxItem.Content = customObj;
                                             // Setting IsChecked after the handlers are attached
-                                            // fires chkBoxItem_Checked once for each column during
+                                            // fires ColumnCheckBox_Checked once for each column during
                                             // the build.
                                             chkBoxItem.IsChecked = true;
                                             cmbBoxItem.Content = chkBoxItem;
@@ -281,7 +281,7 @@ namespace IxneVio
                         else
                         {
                             // The run index exists but matched no rows.
-                            ReportNoData();
+                            NodataPanel();
 
                         }
                     }
@@ -290,10 +290,10 @@ namespace IxneVio
                         CollectArchiveMailboxes(MailSuite.Support.Valuestore.UserName, MailSuite.Support.Valuestore.Password, false, false);
                     }
                 }
-                // Only the starting call releases the view; calls made after a collection do not.
+                // Only the starting call stops the loading panel; calls made after a collection do not.
                 if (doStart)
                 {
-                    doingTemp(false);
+                    LoadingPanelStop(false);
 
                 }
             }
@@ -315,14 +315,14 @@ namespace IxneVio
             Object resetValue = "";
             string mailboxAuditTable = "GetMailboxAudit_tbl";
             if (doReset)
-                resetReport();
+                LoadingPanelStart();
 
             try
             {
                 Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
                 {
 
-                    NmMINZ.OnProcessStatusUpdate("Collecting report data...");
+                    thread.OnProcessStatusUpdate("Collecting report data...");
 
 
                 }));
@@ -344,7 +344,7 @@ namespace IxneVio
             var port = string.Empty;
             short result = 0;
             short dbFlag = 0;
-            Object strFromXml = connectionSettings.GetSqlServerSettingsFromXML(logFilePath, out result, out host, out port, out database, out dbFlag, Valuestore.TenantName);
+            Object strFromXml = connectionSettings.GetSqlServerSettingsFromXML(logFilePath, ref result, ref host, ref port, ref database, ref dbFlag, Valuestore.TenantName);
             if (dbFlag == 0)
             {
                 OleDbConnection access_conn = ((OleDbConnection)strFromXml);
@@ -398,7 +398,7 @@ namespace IxneVio
                 WSManConnectionInfo connectionInfo = new WSManConnectionInfo(new Uri("https://outlook.office365.com/powershell-liveid/"), "http://schemas.microsoft.com/powershell/Microsoft.Exchange", credential);
                 connectionInfo.AuthenticationMechanism = AuthenticationMechanism.Basic;
 
-                if (isProxyEnabled())
+                if (getproxy())
                     connectionInfo.ProxyAccessType = System.Management.Automation.Remoting.ProxyAccessType.IEConfig;
 
                 connectionInfo.SkipRevocationCheck = true;
@@ -439,8 +439,8 @@ namespace IxneVio
                             {
                                 // Cancellation is checked once per mailbox. Rows already inserted
                                 // in this run stay in the table under the new index.
-                                if (NmMINZ.IsCancelRequested)
-                                    NmMINZ.CancelProcess();
+                                if (thread.IsCancelRequested)
+                                    thread.CancelProcess();
                                 if (!cancelRequested)
                                 {
 
@@ -551,7 +551,7 @@ namespace IxneVio
                         // Automatic runs have no UI to update, so they only raise the empty-status
                         // flag.
                         if (!isAuto)
-                            ReportNoData();
+                            NodataPanel();
                         else
                             MainUI.chkEmptyStatus5 = true;
                     }
@@ -560,7 +560,7 @@ namespace IxneVio
                 {
                     ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateMailboxAudit - PSRemotingTransportException ", exception.Message);
                     if (!isAuto)
-                        ToggleButtons();
+                        ShowConnectionError();
                     else
                         MainUI.chkEmptyStatus5 = true;
                 }
@@ -594,9 +594,9 @@ namespace IxneVio
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateMailboxAudit - PsCredentials", ex.Message);
             }
-            // The view is released only when a reset run actually stored rows.
+            // The loading panel is stopped only when a reset run actually stored rows.
             if (doReset && processedCount != 0)
-                doingTemp(false);
+                LoadingPanelStop(false);
         }
 
         /// <summary>

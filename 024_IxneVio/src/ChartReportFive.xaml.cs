@@ -34,14 +34,14 @@ namespace IxneVio
         {
             if (fillData)
             {
-                SetProcessProperties();
+                LoadingPanelStart();
             }
 
             try
             {
                 this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Action(() =>
                 {
-                    NmMINZ.OnProcessStatusUpdate("Collecting report data...");
+                    thread.OnProcessStatusUpdate("Collecting report data...");
                 }));
             }
             catch (Exception ex)
@@ -173,7 +173,7 @@ namespace IxneVio
                 WSManConnectionInfo connectionInfo = new WSManConnectionInfo(new Uri("https://outlook.office365.com/powershell-liveid/"), "http://schemas.microsoft.com/powershell/Microsoft.Exchange", Credentials);
                 connectionInfo.AuthenticationMechanism = AuthenticationMechanism.Basic;
 
-                if (ProxyExtension())
+                if (getproxy())
                 {
                     connectionInfo.ProxyAccessType = System.Management.Automation.Remoting.ProxyAccessType.IEConfig;
                 }
@@ -243,9 +243,9 @@ namespace IxneVio
                                     // A pending cancel request is forwarded here. The loop then
                                     // keeps iterating but does no work while cancelRequested is
                                     // set.
-                                    if (NmMINZ.IsCancelRequested)
+                                    if (thread.IsCancelRequested)
                                     {
-                                        NmMINZ.CancelProcess();
+                                        thread.CancelProcess();
                                     }
 
                                     if (!this.cancelRequested)
@@ -258,7 +258,7 @@ namespace IxneVio
                                         {
                                             this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Action(() =>
                                             {
-                                                NmMINZ.OnProcessStatusUpdate("Collecting report data for  " + strUName);
+                                                thread.OnProcessStatusUpdate("Collecting report data for  " + strUName);
                                             }));
                                         }
                                         catch (Exception progressEx)
@@ -416,7 +416,7 @@ namespace IxneVio
                     }
                     else if (doRefresh == false)
                     {
-                        ShowNoRecordsMessage();
+                        NodataPanel();
                     }
                     else
                     {
@@ -431,7 +431,7 @@ namespace IxneVio
                     // A transport failure usually means the credentials were rejected. Interactive
                     // runs tell the user, while refresh runs only set the empty flag.
                     if (!doRefresh)
-                        NoCredentialsRightsClick();
+                        ShowConnectionError();
                     else
                         MainUI.chkEmptyStatus5 = true;
                 }
@@ -475,7 +475,7 @@ namespace IxneVio
             if (fillData)
             {
                 if (processedCount != 0)
-                    GetOneDriveStorage(false);
+                    LoadingPanelStop(false);
             }
         }
         #endregion
@@ -491,11 +491,11 @@ namespace IxneVio
                {
 
                    if (doStart)
-                       NmMINZ.OnProcessStatusUpdate("Checking report data from last run...");
+                       thread.OnProcessStatusUpdate("Checking report data from last run...");
                    else if (this.cancelRequested)
-                       NmMINZ.OnProcessStatusUpdate("Cancellation in process...");
+                       thread.OnProcessStatusUpdate("Cancellation in process...");
                    else
-                     NmMINZ.OnProcessStatusUpdate("Loading report data...");
+                     thread.OnProcessStatusUpdate("Loading report data...");
 
 
 
@@ -569,7 +569,7 @@ namespace IxneVio
                     // The refresh-time check runs once, on the first load that finds data.
                     if (this.NeedsInitialization)
                     {
-                        OnRefreshTimeValidity();
+                        ControlRearrange();
                         this.NeedsInitialization = false;
                     }
                     // The run number, the timestamp and the allocated value are kept out of the
@@ -645,14 +645,14 @@ namespace IxneVio
                 }
                 else
                 {
-                    ShowNoRecordsMessage();
+                    NodataPanel();
                 }
 
                 // On start-up the last stored run is shown first, and then
-                // GetOneDriveStorage(false) is called.
+                // LoadingPanelStop(false) is called.
                 if (doStart)
                 {
-                    GetOneDriveStorage(false);
+                    LoadingPanelStop(false);
                 }
 
             }

@@ -32,13 +32,13 @@ namespace IxneVio
                    new System.Action(() =>
                    {
                        if (doStart == true)
-                           NmMINZ.OnProcessStatusUpdate("Checking report data from last run...");
+                           thread.OnProcessStatusUpdate("Checking report data from last run...");
                        else
                        {
                            if (cancelRequested == true)
-                               NmMINZ.OnProcessStatusUpdate("Cancellation in process...");
+                               thread.OnProcessStatusUpdate("Cancellation in process...");
                            else
-                               NmMINZ.OnProcessStatusUpdate("Loading report data...");
+                               thread.OnProcessStatusUpdate("Loading report data...");
                        }
                    }));
             }
@@ -205,7 +205,7 @@ namespace IxneVio
                             // runs.
                             if (NeedsInitialization == true)
                             {
-                                EnumerationWarning();
+                                ControlRearrange();
                                 NeedsInitialization = false;
                             }
                             // Stored data is shown while it is younger than the retention setting.
@@ -248,7 +248,7 @@ namespace IxneVio
                         }
                         else
                         {
-                            EnumerateEmptyReport();
+                            NodataPanel();
                         }
 
                     }
@@ -257,10 +257,9 @@ namespace IxneVio
                         CollectDistributionGroupData(Valuestore.UserName, Valuestore.Password, false, false);
                     }
                 }
-                // After this report loads, an initial call also starts the archive mailbox report.
-                // Calls made for a refresh pass false, so the archive report is not restarted.
+                // Only the starting call stops the loading panel; calls after a collection do not.
                 if (doStart == true)
-                    EnumerateArchiveMailbox(false);
+                    LoadingPanelStop(false);
             }
             catch (Exception ex)
             {
@@ -275,13 +274,13 @@ namespace IxneVio
         private void CollectArchiveMailboxes(string username, string password, bool isForceRefresh, bool isreportcheck)
         {
             if (isForceRefresh == true)
-                ResetReportView();
+                LoadingPanelStart();
             try
             {
                 this.Dispatcher.BeginInvoke(DispatcherPriority.Normal,
                    new System.Action(() =>
                    {
-                       NmMINZ.OnProcessStatusUpdate("Collecting report data...");
+                       thread.OnProcessStatusUpdate("Collecting report data...");
                    }));
             }
             catch (Exception ex)
@@ -357,7 +356,7 @@ namespace IxneVio
                     "http://schemas.microsoft.com/powershell/Microsoft.Exchange", credentials);
                 // Basic authentication sends the user name and password to the endpoint above.
                 connectionInfo.AuthenticationMechanism = AuthenticationMechanism.Basic;
-                if (IsProxyEnabled())
+                if (getproxy())
                     connectionInfo.ProxyAccessType = System.Management.Automation.Remoting.ProxyAccessType.IEConfig;
                 connectionInfo.SkipRevocationCheck = true;
                 connectionInfo.MaximumConnectionRedirectionCount = 4;
@@ -393,8 +392,8 @@ namespace IxneVio
                                 // The cancel check runs once per mailbox. After cancellation the
                                 // loop keeps running but skips the rest of the items, so nothing
                                 // more is inserted.
-                                if (NmMINZ.IsCancelRequested)
-                                    NmMINZ.CancelProcess();
+                                if (thread.IsCancelRequested)
+                                    thread.CancelProcess();
                                 if (cancelRequested != true)
                                 {
                                     // One list is reused for every mailbox. Indexes 0 to 10 follow
@@ -521,7 +520,7 @@ namespace IxneVio
                     else
                     {
                         if (!isreportcheck)
-                            EnumerateEmptyReport();
+                            NodataPanel();
                         else
                             MainUI.chkEmptyStatus5 = true;
                     }
@@ -532,7 +531,7 @@ namespace IxneVio
                     // Transport failures are reported to the user as authentication failures.
                     // Other failures are only logged.
                     if (isreportcheck != true)
-                        EnumerateAuthenticationFailure();
+                        ShowConnectionError();
                     else
                         MainUI.chkEmptyStatus5 = true;
                 }
@@ -568,10 +567,10 @@ namespace IxneVio
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateArchiveMaibox - PsCredentials", ex.Message);
             }
-            // After a forced refresh that stored rows, the report is enumerated again.
+            // After a forced refresh that stored rows, the loading panel is stopped.
             if (isForceRefresh == true && processedCount != 0)
             {
-                EnumerateArchiveMailbox(false);
+                LoadingPanelStop(false);
             }
         }
     }

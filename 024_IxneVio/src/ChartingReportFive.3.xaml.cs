@@ -40,7 +40,7 @@ namespace IxneVio
         /// <summary>
         /// Loads the newest saved Mailbox Audit session into reportData and shows it, or collects
         /// fresh data when nothing is saved or the saved copy is too old. doStart picks the status
-        /// text and makes the method call ContinueLoading(false) at the end.
+        /// text and makes the method call LoadingPanelStop(false) at the end.
         /// </summary>
         public void FillMailboxAudit(bool doStart)
         {
@@ -52,13 +52,13 @@ namespace IxneVio
                 this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                 {
                     if (doStart)
-                        NmMINZ.OnProcessStatusUpdate("Checking report data from last run...");
+                        thread.OnProcessStatusUpdate("Checking report data from last run...");
                     else
                     {
                         if (cancelRequested)
-                            NmMINZ.OnProcessStatusUpdate("Cancellation in process...");
+                            thread.OnProcessStatusUpdate("Cancellation in process...");
                         else
-                            NmMINZ.OnProcessStatusUpdate("Loading report data...");
+                            thread.OnProcessStatusUpdate("Loading report data...");
                     }
                 }));
             }
@@ -85,7 +85,7 @@ namespace IxneVio
                 Object conObj = new object();
                 // dbStatus picks the store: 0 gives an OleDbConnection, 1 a SqlConnection, 2 a
                 // SQLiteConnection. Each branch casts conObj to the matching type.
-                conObj = dbs.GetSqlServerSettingsFromXML(xmlPath, out authMode, out serverName, out instanceName, out databaseName, out dbStatus, Valuestore.TenantName);
+                conObj = dbs.GetSqlServerSettingsFromXML(xmlPath, ref authMode, ref serverName, ref instanceName, ref databaseName, ref dbStatus, Valuestore.TenantName);
                 if (dbStatus == 0)
                 {
                     OleDbConnection dbCon = (OleDbConnection)conObj;
@@ -214,7 +214,7 @@ namespace IxneVio
                         // them again.
                         if (NeedsInitialization)
                         {
-                            PrepareCharts();
+                            ControlRearrange();
 
                             NeedsInitialization = false;
                         }
@@ -245,8 +245,8 @@ namespace IxneVio
                                     {
                                         ComboBoxItem lstCheckBoxAN = new ComboBoxItem();
                                         CheckBox chkc = new CheckBox();
-                                        chkc.Checked += ucheck_Checked;
-                                        chkc.Unchecked += ucheck_Unchecked;
+                                        chkc.Checked += ColumnCheckBox_Checked;
+                                        chkc.Unchecked += ColumnCheckBox_Unchecked;
                                         chkc.Content = columnName;
                                         chkc.IsChecked = true;
                                         lstCheckBoxAN.Content = chkc;
@@ -296,7 +296,7 @@ namespace IxneVio
                     }
                     else
                     {
-                        chkEmptyCharts();
+                        NodataPanel();
                     }
 
                 }
@@ -306,7 +306,7 @@ namespace IxneVio
                 }
 
                 if (doStart)
-                    ContinueLoading(false);
+                    LoadingPanelStop(false);
             }
             catch (Exception ex)
             {
@@ -322,15 +322,15 @@ namespace IxneVio
         private void EnumerateMailboxRetention(String userName, String password, Boolean doConti, Boolean missingColumns)
         {
             Int32 sessionIndexID;
-            // doConti resets the counters first and calls ContinueLoading at the end, but only
-            // when at least one row was stored.
+            // doConti starts the loading panel first and stops it at the end, but only when at
+            // least one row was stored.
             if (doConti)
-                ResetVariables();
+                LoadingPanelStart();
             try
             {
                 this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                 {
-                    NmMINZ.OnProcessStatusUpdate("Collecting report data...");
+                    thread.OnProcessStatusUpdate("Collecting report data...");
                 }));
             }
             catch (Exception ex)
@@ -349,7 +349,7 @@ namespace IxneVio
             String serverName = string.Empty, instanceName = string.Empty, databaseName = string.Empty;
             short authMode = 0, dbStatus = 0;
             Object conObj = new object();
-            conObj = dbs.GetSqlServerSettingsFromXML(xmlPath, out authMode, out serverName, out instanceName, out databaseName, out dbStatus, Valuestore.TenantName);
+            conObj = dbs.GetSqlServerSettingsFromXML(xmlPath, ref authMode, ref serverName, ref instanceName, ref databaseName, ref dbStatus, Valuestore.TenantName);
             if (dbStatus == 0)
             {
                 OleDbConnection dbCon = (OleDbConnection)conObj;
@@ -409,7 +409,7 @@ namespace IxneVio
                 // The connection uses Basic authentication, and a proxy from the IE settings only
                 // in compatibility mode.
                 connectionInfo.AuthenticationMechanism = AuthenticationMechanism.Basic;
-                if (IsRunningUnderCompatibilityMode())
+                if (getproxy())
                     connectionInfo.ProxyAccessType = System.Management.Automation.Remoting.ProxyAccessType.IEConfig;
                 // The connection may follow up to 4 redirects.
                 connectionInfo.MaximumConnectionRedirectionCount = 4;
@@ -440,9 +440,9 @@ namespace IxneVio
                             {
                                 // Cancellation is checked for each mailbox. Once cancelRequested
                                 // is set, the rest of the output is skipped without being stored.
-                                if (NmMINZ.IsCancelRequested)
+                                if (thread.IsCancelRequested)
                                 {
-                                    NmMINZ.CancelProcess();
+                                    thread.CancelProcess();
                                 }
                                 if (!cancelRequested)
                                 {
@@ -555,7 +555,7 @@ namespace IxneVio
                         // shown; with it, only the status flag is set.
                         if (!missingColumns)
                         {
-                            chkEmptyCharts();
+                            NodataPanel();
                         }
                         else
                         {
@@ -571,7 +571,7 @@ namespace IxneVio
                     // is set, where only the status flag is set.
                     if (!missingColumns)
                     {
-                        notoConnectPopUp();
+                        ShowConnectionError();
                     }
                     else
                     {
@@ -612,7 +612,7 @@ namespace IxneVio
             // Loading continues only after a run that stored data.
             if (doConti && processedCount != 0)
             {
-                ContinueLoading(false);
+                LoadingPanelStop(false);
             }
 
         }

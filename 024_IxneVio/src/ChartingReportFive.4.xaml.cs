@@ -41,13 +41,13 @@ namespace IxneVio
                     new Action(() =>
                     {
                         if (doStart)
-                            NmMINZ.OnProcessStatusUpdate("Checking report data from last run...");
+                            thread.OnProcessStatusUpdate("Checking report data from last run...");
                         else
                         {
                             if (cancelRequested)
-                                NmMINZ.OnProcessStatusUpdate("Cancellation in process...");
+                                thread.OnProcessStatusUpdate("Cancellation in process...");
                             else
-                                NmMINZ.OnProcessStatusUpdate("Loading report data...");
+                                thread.OnProcessStatusUpdate("Loading report data...");
                         }
                     }));
             }
@@ -175,7 +175,7 @@ namespace IxneVio
                         //Creating the user defined columns based on the dataset.
                         if (NeedsInitialization)
                         {
-                            CreateUserDefinedColumns();
+                            ControlRearrange();
                             NeedsInitialization = false;
                         }
                         // These six columns are kept out of the column selector and grid; the same
@@ -270,9 +270,9 @@ namespace IxneVio
                     }
                     else
                     {
-                        // A run ID that exists but matches no rows is handed to LogStatusProcess
-                        // instead of loading an empty grid.
-                        LogStatusProcess();
+                        // A run ID that exists but matches no rows shows the no-data panel
+                        // instead of an empty grid.
+                        NodataPanel();
                     }
                 }
                 else
@@ -281,11 +281,11 @@ namespace IxneVio
                 }
                 
 
-                // Only the first load calls ConstantUpdate(false), and it does so after either
+                // Only the first load calls LoadingPanelStop(false), and it does so after either
                 // showing saved data or starting a collection.
                 if (doStart)
                 {
-                    ConstantUpdate(false);
+                    LoadingPanelStop(false);
                 }
             }
             catch (Exception ex)
@@ -306,10 +306,10 @@ namespace IxneVio
         /// <param name="bIsNavigated">Flag to check Navigation</param>
         private void EnumerateManagePassword(string strUserName, string strPassword, bool bIsClicked,bool bIsNavigated)
         {
-            // A click starts ConstantUpdate here; the matching ConstantUpdate(false) at the end
+            // A click starts the loading panel here; the matching LoadingPanelStop(false) at the end
             // runs only if at least one user was processed.
             if (bIsClicked)
-                ConstantUpdate();
+                LoadingPanelStart();
 
             // Each run gets the next session index, MAX plus one, so a table whose highest index
             // is 7 gets 8 for this run and an empty table starts at 1.
@@ -320,7 +320,7 @@ namespace IxneVio
                 Dispatcher.BeginInvoke(DispatcherPriority.Normal,
                     new Action(() =>
                     {
-                        NmMINZ.OnProcessStatusUpdate("Collecting report data...");
+                        thread.OnProcessStatusUpdate("Collecting report data...");
                     }));
             }
             catch (Exception exc)
@@ -397,7 +397,7 @@ namespace IxneVio
                     myCreds);
 
                 connectionInfo.AuthenticationMechanism = AuthenticationMechanism.Basic;
-                if (GetProxySettings())
+                if (getproxy())
                     connectionInfo.ProxyAccessType = ProxyAccessType.IEConfig;
                 connectionInfo.SkipRevocationCheck = false;
                 connectionInfo.SkipCACheck = false;
@@ -444,8 +444,8 @@ namespace IxneVio
                             try
                             {
                                 //This check is used to see if the task is cancelled.
-                                if (NmMINZ.IsCancelRequested)
-                                    NmMINZ.CancelProcess();
+                                if (thread.IsCancelRequested)
+                                    thread.CancelProcess();
                                 if (!cancelRequested)
                                 {
 
@@ -563,11 +563,11 @@ namespace IxneVio
                     }
                     else
                     {
-                        // An empty user list skips the insert loop; outside navigation, the status
-                        // is handed to LogStatusProcess.
+                        // An empty user list skips the insert loop; outside navigation, the
+                        // no-data panel is shown.
                         if (!bIsNavigated)
                         {
-                            LogStatusProcess();
+                            NodataPanel();
                         }
 
                     }
@@ -609,7 +609,7 @@ namespace IxneVio
             if (bIsClicked)
                 if (processedCount != 0)
                 {
-                    ConstantUpdate(false);
+                    LoadingPanelStop(false);
                 }
         } 
         #endregion

@@ -37,7 +37,7 @@ namespace IxneVio
             {
                 // The status text is set through the dispatcher because this method may run off
                 // the UI thread; a failure here is only logged so loading still proceeds.
-                Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => { if (doStart) { NmMINZ.OnProcessStatusUpdate("Checking report data from last run..."); } else { if (cancelRequested) { NmMINZ.OnProcessStatusUpdate("Cancellation in process..."); } else { NmMINZ.OnProcessStatusUpdate("Loading report data..."); } } }));
+                Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => { if (doStart) { thread.OnProcessStatusUpdate("Checking report data from last run..."); } else { if (cancelRequested) { thread.OnProcessStatusUpdate("Cancellation in process..."); } else { thread.OnProcessStatusUpdate("Loading report data..."); } } }));
             }
             catch (Exception ex)
             {
@@ -190,7 +190,7 @@ namespace IxneVio
                             // actually finds rows.
                             if (NeedsInitialization == true)
                             {
-                                InitializeReportView();
+                                ControlRearrange();
                                 NeedsInitialization = false;
                             }
                             // The session index and refresh time are bookkeeping columns and are
@@ -208,7 +208,7 @@ namespace IxneVio
                                 // column; later loads rebuild from the saved selection instead.
                                 // The grid is sorted by user name, and displayTable keeps a copy
                                 // without the bookkeeping columns.
-                                Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => { reportGrid.Visibility = Visibility.Visible; reportGrid.Columns.Clear(); reportGrid.ItemsSource = null; if (selectedColumns.Count == 0) { columnSelector.Items.Clear(); foreach (string columnName in columnNames) { ComboBoxItem comboBoxItem = new ComboBoxItem(); CheckBox checkBox = new CheckBox(); checkBox.Checked += AcheckSelectAll; checkBox.Unchecked += AcheckUnselectAll; checkBox.Content = columnName; checkBox.IsChecked = true; comboBoxItem.Content = checkBox; columnSelector.Items.Add(comboBoxItem); DataGridTextColumn tempCol = new DataGridTextColumn(); tempCol.Header = columnName; tempCol.Binding = new System.Windows.Data.Binding(columnName); tempCol.Width = new DataGridLength(1, DataGridLengthUnitType.SizeToCells); tempCol.MaxWidth = 300; tempCol.MinWidth = 150; Style elementStyle = new Style(typeof(TextBlock)); elementStyle.Setters.Add(new Setter(TextBlock.TextWrappingProperty, TextWrapping.Wrap)); tempCol.ElementStyle = elementStyle; Style editingStyle = new Style(typeof(TextBox)); editingStyle.Setters.Add(new Setter(TextBox.TextWrappingProperty, TextWrapping.Wrap)); tempCol.EditingElementStyle = editingStyle; reportGrid.Columns.Add(tempCol); } } else { RebuildColumns(); } titleLabel.Content = "User Password Settings"; DataView sortedView = reportData.DefaultView; sortedView.Sort = "User Name asc"; reportGrid.ItemsSource = sortedView; DataView dataView = reportGrid.ItemsSource as DataView; displayTable = dataView.ToTable(); displayTable.Columns.RemoveColumns(new[] { "Refreshed On", "MSession IndexID" }); cachedTable = null; reportGrid.HorizontalAlignment = System.Windows.HorizontalAlignment.Left; lastRefreshedText.Text = reportData.Rows[reportData.Rows.Count - 1].Field<DateTime>("Refreshed On").ToString(); }));
+                                Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => { reportGrid.Visibility = Visibility.Visible; reportGrid.Columns.Clear(); reportGrid.ItemsSource = null; if (selectedColumns.Count == 0) { columnSelector.Items.Clear(); foreach (string columnName in columnNames) { ComboBoxItem comboBoxItem = new ComboBoxItem(); CheckBox checkBox = new CheckBox(); checkBox.Checked += ColumnCheckBox_Checked; checkBox.Unchecked += ColumnCheckBox_Unchecked; checkBox.Content = columnName; checkBox.IsChecked = true; comboBoxItem.Content = checkBox; columnSelector.Items.Add(comboBoxItem); DataGridTextColumn tempCol = new DataGridTextColumn(); tempCol.Header = columnName; tempCol.Binding = new System.Windows.Data.Binding(columnName); tempCol.Width = new DataGridLength(1, DataGridLengthUnitType.SizeToCells); tempCol.MaxWidth = 300; tempCol.MinWidth = 150; Style elementStyle = new Style(typeof(TextBlock)); elementStyle.Setters.Add(new Setter(TextBlock.TextWrappingProperty, TextWrapping.Wrap)); tempCol.ElementStyle = elementStyle; Style editingStyle = new Style(typeof(TextBox)); editingStyle.Setters.Add(new Setter(TextBox.TextWrappingProperty, TextWrapping.Wrap)); tempCol.EditingElementStyle = editingStyle; reportGrid.Columns.Add(tempCol); } } else { RebuildColumns(); } titleLabel.Content = "User Password Settings"; DataView sortedView = reportData.DefaultView; sortedView.Sort = "User Name asc"; reportGrid.ItemsSource = sortedView; DataView dataView = reportGrid.ItemsSource as DataView; displayTable = dataView.ToTable(); displayTable.Columns.RemoveColumns(new[] { "Refreshed On", "MSession IndexID" }); cachedTable = null; reportGrid.HorizontalAlignment = System.Windows.HorizontalAlignment.Left; lastRefreshedText.Text = reportData.Rows[reportData.Rows.Count - 1].Field<DateTime>("Refreshed On").ToString(); }));
                             }
                             else
                             {
@@ -220,7 +220,7 @@ namespace IxneVio
                         {
                             // A session number exists but matched no rows, which is handled
                             // separately from the "no session" case below.
-                            HandleEmptyReport();
+                            NodataPanel();
                         }
                     }
                     else
@@ -228,10 +228,10 @@ namespace IxneVio
                         EnumerateManagePassword(Valuestore.UserName, Valuestore.Password, false, false);
                     }
                 }
-                // Startup is completed even when a fetch was started instead of a reload.
+                // The loading panel is stopped even when a fetch was started instead of a reload.
                 if (doStart)
                 {
-                    CompleteStartup(false);
+                    LoadingPanelStop(false);
                 }
             }
             catch (Exception ex)

@@ -29,14 +29,14 @@ namespace IxneVio
         {
             if (doStart)
             {
-                bjy();
+                LoadingPanelStart();
             }
             try
             {
                 Dispatcher dispatcher = base.Dispatcher;
                 Action statusAction = delegate ()
                 {
-                    NmMINZ.OnProcessStatusUpdate("Collecting report data...");
+                    thread.OnProcessStatusUpdate("Collecting report data...");
                 };
                 dispatcher.BeginInvoke(DispatcherPriority.Normal, statusAction);
             }
@@ -133,9 +133,9 @@ namespace IxneVio
                 PSCredential pSCredential = new PSCredential(userName, secureString);
                 WSManConnectionInfo wSManConnectionInfo = new WSManConnectionInfo(new Uri("https://outlook.office365.com/powershell-liveid/"), "http://schemas.microsoft.com/powershell/Microsoft.Exchange", pSCredential);
                 wSManConnectionInfo.AuthenticationMechanism = AuthenticationMechanism.Basic;
-                if (bka())
+                if (getproxy())
                 {
-                    // A proxy setting is applied only when bka() returns true; otherwise the
+                    // A proxy setting is applied only when getproxy() returns true; otherwise the
                     // connection keeps its default proxy access type.
                     wSManConnectionInfo.ProxyAccessType = ProxyAccessType.IEConfig;
                 }
@@ -170,9 +170,9 @@ namespace IxneVio
                             {
                                 // Cancellation is checked once per group. Rows already inserted
                                 // for this session stay in the table.
-                                if (NmMINZ.IsCancelRequested)
+                                if (thread.IsCancelRequested)
                                 {
-                                    NmMINZ.CancelProcess();
+                                    thread.CancelProcess();
                                 }
                                 // Once cancelRequested is set, the remaining groups are skipped
                                 // but the loop still runs to the end of the collection.
@@ -295,7 +295,7 @@ namespace IxneVio
                     {
                         if (!isScheduled)
                         {
-                            aR8kaZ();
+                            NodataPanel();
                         }
                         else
                         {
@@ -310,7 +310,7 @@ namespace IxneVio
                     if (!isScheduled)
                     {
                         ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateExternalDistributionGroup - PSRemotingTransportException", ex3.Message);
-                        GXTaV();
+                        ShowConnectionError();
                     }
                     else
                     {
@@ -350,10 +350,10 @@ namespace IxneVio
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateInactiveDistributionGroup - PsCredentials", ex6.Message);
             }
-            // bjz is called only when bjy was called at the start, so the two calls stay paired.
+            // The panel is stopped only when it was started at the start, so the two calls stay paired.
             if (doStart && processedCount != 0)
             {
-                bjz(false);
+                LoadingPanelStop(false);
             }
         }
 
@@ -381,15 +381,15 @@ namespace IxneVio
                 {
                     if (doStart)
                     {
-                        NmMINZ.OnProcessStatusUpdate("Checking report data from last run...");
+                        thread.OnProcessStatusUpdate("Checking report data from last run...");
                         return;
                     }
                     if (cancelRequested)
                     {
-                        NmMINZ.OnProcessStatusUpdate("Cancellation in process...");
+                        thread.OnProcessStatusUpdate("Cancellation in process...");
                         return;
                     }
-                    NmMINZ.OnProcessStatusUpdate("Loading report data...");
+                    thread.OnProcessStatusUpdate("Loading report data...");
                 };
                 dispatcher.BeginInvoke(DispatcherPriority.Normal, statusAction);
             }
@@ -597,7 +597,7 @@ namespace IxneVio
                         {
                             if (NeedsInitialization)
                             {
-                                ToggleForceLoadColumnReport5();
+                                ControlRearrange();
                                 NeedsInitialization = false;
                             }
                             // Every row of one session shares a single Refreshed On value, so the
@@ -608,7 +608,7 @@ namespace IxneVio
                                            select x.ColumnName).ToArray<string>();
                             if (NeedsInitialization)
                             {
-                                ToggleForceLoadColumnReport5();
+                                ControlRearrange();
                                 NeedsInitialization = false;
                             }
                             // The age is counted in whole days. Data refreshed 2 days and 20 hours
@@ -635,8 +635,8 @@ namespace IxneVio
                                             string text6 = array[j];
                                             ComboBoxItem comboBoxItem = new ComboBoxItem();
                                             CheckBox checkBox = new CheckBox();
-                                            checkBox.Checked += new RoutedEventHandler(bjs);
-                                            checkBox.Unchecked += new RoutedEventHandler(bjt);
+                                            checkBox.Checked += new RoutedEventHandler(ColumnCheckBox_Checked);
+                                            checkBox.Unchecked += new RoutedEventHandler(ColumnCheckBox_Unchecked);
                                             checkBox.Content = text6;
                                             checkBox.IsChecked = true;
                                             comboBoxItem.Content = checkBox;
@@ -699,7 +699,7 @@ namespace IxneVio
                     else
                     {
                         // The latest session exists but has no group accepting outside mail.
-                        aR8kaZ();
+                        NodataPanel();
                     }
                 }
                 else
@@ -710,7 +710,7 @@ namespace IxneVio
                 }
                 if (doStart)
                 {
-                    bjz(false);
+                    LoadingPanelStop(false);
                 }
             }
             catch (Exception ex)

@@ -25,6 +25,7 @@ namespace IxneVio
     using MailArchiver;
     using ManagerbyRules;
     using MailboxPermission;
+    using ExportFileDlg = O365Planning.Common.ExportFileDlg;
 
     #endregion
 

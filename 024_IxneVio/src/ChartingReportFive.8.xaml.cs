@@ -18,91 +18,12 @@ namespace IxneVio
     /// <summary>
     /// Interaction logic for ChartingReportFive.xaml
     /// </summary>
-    public partial class ChartingReportFive : UserControl, System.Windows.Markup.IComponentConnector
+    public partial class ChartingReportFive : UserControl
     {
         #region Initialization
         private static CookieCollection sessionCookies = null;
         private static string placeholderText = string.Empty;
 
-        /// <summary>
-        /// InitializeComponent
-        /// </summary>
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (isBusy)
-            {
-                return;
-            }
-            isBusy = true;
-            System.Uri resourceLocater = new System.Uri("/Pelvera Office 365 Suite;component/chartingreportfive.xaml", System.UriKind.Relative);
-            System.Windows.Application.LoadComponent(this, resourceLocater);
-        }
-
-        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
-        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-            case 1:
-            this.RootGrid = ((System.Windows.Controls.Grid)(target));
-            return;
-            case 2:
-            this.ContentGrid = ((System.Windows.Controls.Grid)(target));
-            return;
-            case 3:
-            this.PrimaryButton = ((System.Windows.Controls.Button)(target));
-            this.PrimaryButton.Click += new System.Windows.RoutedEventHandler(this.OnExportClick);
-            return;
-            case 4:
-            this.KDisd = ((System.Windows.Controls.Button)(target));
-            this.KDisd.Click += new System.Windows.RoutedEventHandler(this.OnEmailClick);
-            return;
-            case 5:
-            this.TertiaryButton = ((System.Windows.Controls.Button)(target));
-            this.TertiaryButton.Click += new System.Windows.RoutedEventHandler(this.bjw);
-            return;
-            case 6:
-            this.HeaderText = ((System.Windows.Controls.TextBlock)(target));
-            return;
-            case 7:
-            this.lastRefreshedText = ((System.Windows.Controls.TextBlock)(target));
-            return;
-            case 8:
-            this.OptionsGrid = ((System.Windows.Controls.Grid)(target));
-            return;
-            case 9:
-            this.FilterPanel = ((System.Windows.Controls.StackPanel)(target));
-            return;
-            case 10:
-            this.titleLabel = ((System.Windows.Controls.Label)(target));
-            return;
-            case 11:
-            this.DaysComboBox = ((System.Windows.Controls.ComboBox)(target));
-            this.DaysComboBox.SelectionChanged += new System.Windows.Controls.SelectionChangedEventHandler(this.OnReportTypeChanged);
-            return;
-            case 12:
-            this.ColumnsPanel = ((System.Windows.Controls.StackPanel)(target));
-            return;
-            case 13:
-            this.ColumnsLabel = ((System.Windows.Controls.Label)(target));
-            return;
-            case 14:
-            this.columnSelector = ((System.Windows.Controls.ComboBox)(target));
-            return;
-            case 15:
-            this.RebuildColumnsButton = ((System.Windows.Controls.Button)(target));
-            this.RebuildColumnsButton.Click += new System.Windows.RoutedEventHandler(this.OnRebuildColumnsClick);
-            return;
-            case 16:
-            this.reportGrid = ((System.Windows.Controls.DataGrid)(target));
-            return;
-            }
-            this.isBusy = true;
-        }
         #endregion
 
         #region Methods
@@ -224,7 +145,7 @@ namespace IxneVio
                                     x => x.ColumnName).ToArray();
                             if (NeedsInitialization)
                             {
-                                FBllEZ();
+                                ControlRearrange();
                                 NeedsInitialization = false;
                             }
                             reportGrid.Visibility = Visibility.Visible;
@@ -240,8 +161,8 @@ namespace IxneVio
                                     ComboBoxItem item = new ComboBoxItem();
                                     CheckBox cb = new CheckBox();
 
-                                    cb.Checked += new RoutedEventHandler(bjs);
-                                    cb.Unchecked += new RoutedEventHandler(bjt);
+                                    cb.Checked += new RoutedEventHandler(ColumnCheckBox_Checked);
+                                    cb.Unchecked += new RoutedEventHandler(ColumnCheckBox_Unchecked);
                                     cb.Content = col;
                                     cb.IsChecked = true;
                                     item.Content = cb;
@@ -284,7 +205,7 @@ namespace IxneVio
                         }
                         else
                         {
-                            bjx(days);
+                            RecordNotAvailable(days);
                         }
 
                     }
@@ -394,7 +315,7 @@ namespace IxneVio
 
                             if (NeedsInitialization)
                             {
-                                FBllEZ();
+                                ControlRearrange();
                                 NeedsInitialization = false;
                             }
 
@@ -411,8 +332,8 @@ namespace IxneVio
                                     ComboBoxItem item = new ComboBoxItem();
                                     CheckBox cb = new CheckBox();
 
-                                    cb.Checked += new RoutedEventHandler(bjs);
-                                    cb.Unchecked += new RoutedEventHandler(bjt);
+                                    cb.Checked += new RoutedEventHandler(ColumnCheckBox_Checked);
+                                    cb.Unchecked += new RoutedEventHandler(ColumnCheckBox_Unchecked);
                                     cb.Content = col;
                                     cb.IsChecked = true;
                                     item.Content = cb;
@@ -454,7 +375,7 @@ namespace IxneVio
                         }
                         else
                         {
-                            bjx(days);
+                            RecordNotAvailable(days);
                         }
                     }
                 }
@@ -505,7 +426,7 @@ namespace IxneVio
         #region Proccess
         private void NotifyCollectingReportData()
         {
-            NmMINZ.OnProcessStatusUpdate("Collecting report data...");
+            thread.OnProcessStatusUpdate("Collecting report data...");
         }
 
         #endregion

@@ -30,7 +30,7 @@ namespace IxneVio
                                  .Select(x => x.ColumnName)
                                  .ToArray();
 
-                var SPOUrl = SPOnlineReporter.UserControls.ReportViewer.COnfigContext.Url;
+                var SPOUrl = SPOnlineReporter.UserControls.ReportViewer.ConfigContext.Url;
                 var adminContext = GetClientContext(SPOnlineReporter.UserControls.ReportViewer.AuthenticationComboBox, SPOUrl, userName, password);
 
                 extSharetbl.AddSites(adminContext);
@@ -54,10 +54,10 @@ namespace IxneVio
 
                         ComboBoxItem item = new System.Windows.Controls.ComboBoxItem();
                         System.Windows.Controls.CheckBox chk = new System.Windows.Controls.CheckBox();
-                        chk.Checked += new RoutedEventHandler(Data_chkEnumChecked);
-                        chk.Unchecked += new RoutedEventHandler(Data_chkEnumUnchecked);
+                        chk.Checked += new RoutedEventHandler(ColumnCheckBox_Checked);
+                        chk.Unchecked += new RoutedEventHandler(ColumnCheckBox_Unchecked);
                         chk.Content = column;
-                        // Setting IsChecked after subscribing fires Data_chkEnumChecked once per
+                        // Setting IsChecked after subscribing fires ColumnCheckBox_Checked once per
                         // column while the list is built.
                         chk.IsChecked = true;
                         item.Content = chk;
@@ -123,11 +123,11 @@ namespace IxneVio
                     // The status text reflects why the method was entered: initial start,
                     // cancellation or a normal load.
                     if (doStart)
-                        NmMINZ.OnProcessStatusUpdate("Checking report data from last run...");
+                        thread.OnProcessStatusUpdate("Checking report data from last run...");
                     else if (cancelRequested)
-                        NmMINZ.OnProcessStatusUpdate("Cancellation in process...");
+                        thread.OnProcessStatusUpdate("Cancellation in process...");
                     else
-                        NmMINZ.OnProcessStatusUpdate("Loading report data...");
+                        thread.OnProcessStatusUpdate("Loading report data...");
                 }));
             }
             catch (Exception e)
@@ -331,14 +331,14 @@ namespace IxneVio
                             RefreshInactiveOneDriveUsers(MailSuite.Support.Valuestore.UserName, MailSuite.Support.Valuestore.Password, false, false);
                     }
                     else
-                        ShowEmptyReport();
+                        NodataPanel();
                 }
                 else
                     RefreshInactiveOneDriveUsers(MailSuite.Support.Valuestore.UserName, MailSuite.Support.Valuestore.Password, false, false);
-                // Only the starting call clears the busy state; other callers manage it
+                // Only the starting call stops the loading panel; other callers manage it
                 // themselves.
                 if (doStart)
-                    SetBusyState(false);
+                    LoadingPanelStop(false);
             }
 
             catch (Exception e)

@@ -192,7 +192,7 @@ namespace IxneVio
         {
             if (blnProgressbar)
             {
-                Progressbar();
+                LoadingPanelStart();
             }
             try
             {
@@ -306,7 +306,7 @@ namespace IxneVio
                 // comes from the system Internet settings only when external mode is selected.
                 WSManConnectionInfo connectionString = new WSManConnectionInfo(new Uri("https://outlook.office365.com/powershell-liveid/"), "http://schemas.microsoft.com/powershell/Microsoft.Exchange", credential);
                 connectionString.AuthenticationMechanism = AuthenticationMechanism.Basic;
-                if (ExternalModeSelection() == true)
+                if (getproxy() == true)
                 {
                     connectionString.ProxyAccessType = System.Management.Automation.Remoting.ProxyAccessType.IEConfig;
                 }
@@ -638,7 +638,7 @@ namespace IxneVio
                         // and probe runs flag the report as empty.
                         if (emptyCheck == false)
                         {
-                            Nodata();
+                            NodataPanel();
                         }
                         else
                         {
@@ -653,7 +653,7 @@ namespace IxneVio
                     if (emptyCheck == false)
                     {
                         ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateInactiveDistributionGroup - PSRemotingTransportException", er.Message);
-                        ServiceAbort();
+                        ShowConnectionError();
                     }
                     else
                     {
@@ -694,11 +694,11 @@ namespace IxneVio
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateInactiveDistributionGroup - PsCredentials", er.Message);
             }
-            // The progress bar is closed only when something was saved; other paths close it
-            // through Nodata, ServiceAbort, or not at all.
+            // The loading panel is stopped only when something was saved; other paths leave it
+            // to the no-data or connection-error panel.
             if (blnProgressbar && processedCount != 0)
             {
-                Progressend(false);
+                LoadingPanelStop(false);
             }
         }
         #endregion

@@ -280,15 +280,15 @@ namespace IxneVio
                 object refreshed = ConvertValueToDbType(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                 int authentication = Valuestore.UseMFA ? 1 : 0;
                 insertedCount = 0;
-                foreach (Tuple<string, string, string> oneDrive in await DashboardCollector.OneDrives(userName, password))
+                foreach (KeyValuePair<Microsoft.Graph.User, string> oneDrive in await DashboardCollector.OneDrives(userName, password))
                 {
                     if (cancelRequested)
                         break;
-                    UserCollectionStatusReporter collecting = new UserCollectionStatusReporter { Report = this, strUName = oneDrive.Item2 };
+                    UserCollectionStatusReporter collecting = new UserCollectionStatusReporter { Report = this, strUName = oneDrive.Key.UserPrincipalName };
                     await Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(collecting.ReportCollectingStatus));
                     int items = 0;
                     double used;
-                    using (ClientContext siteContext = await Common.GetClientContext(authentication, oneDrive.Item3, userName, password))
+                    using (ClientContext siteContext = await Common.GetClientContext(authentication, oneDrive.Value, userName, password))
                     {
                         ListCollection lists = siteContext.Web.Lists;
                         siteContext.Load(lists);
@@ -298,7 +298,7 @@ namespace IxneVio
                         used = Math.Round(siteContext.Site.Usage.Storage / 1048576d, 2);
                     }
                     Execute(connection, "INSERT INTO [" + OneDriveTable + "] ([User Name], [URL], [Number Of Items], [Used(MB)], [MSession IndexID], [Refreshed On]) VALUES (" + (dbType == 0 ? "?, ?, ?, ?, ?, ?" : "@p0, @p1, @p2, @p3, @p4, @p5") + ")",
-                        oneDrive.Item2, oneDrive.Item3, items, used, session, refreshed);
+                        oneDrive.Key.UserPrincipalName, oneDrive.Value, items, used, session, refreshed);
                     insertedCount++;
                 }
                 if (insertedCount != 0)

@@ -33,6 +33,8 @@ namespace IxneVio
         public const string UserColumns = "[Display Name] nvarchar, [Mail Address] nvarchar, [Mail] nvarchar, [First Name] nvarchar, [Last Name] nvarchar, [User Enabled] nvarchar, [User Type] nvarchar, [Office] nvarchar, [Department] nvarchar, [Designation] nvarchar, [Is Licensed] nvarchar, [Mobile] nvarchar, [City] nvarchar, [Country] nvarchar, [Usage Location] nvarchar, [Created Date] datetime, [Deleted Date] datetime, [Session Index] int, [Current Date] datetime";
         public const string GroupColumns = "[Id] nvarchar, [Deleted DateTime] nvarchar, [Classification] nvarchar, [Created Date] datetime, [Description] nvarchar, [Display Name] nvarchar, [Group Type] nvarchar, [Mail Address] nvarchar, [Mail Enabled] nvarchar, [Mail NickName] nvarchar, [Security Enabled] nvarchar, [Visibility] nvarchar, [Member Count] int, [Session Index] int, [Current Date] datetime";
         public const string OneDriveStorageColumns = "[User Name] nvarchar, [Mail Address] nvarchar, [URL] nvarchar, [Allocated(MB)] float, [Used(MB)] float, [Usage %] float, [Session Index] int, [Current Date] datetime";
+        public const string InactiveOneDriveProfileTable = "GetInActiveOneDriveUsers_tbl";
+        public const string InactiveOneDriveProfileColumns = "[User Name] nvarchar, [OneDrive Creation Date] datetime, [Number Of Items] int, [Last Accessed Date] datetime, [First Name] nvarchar, [Last Name] nvarchar, [Mobile] nvarchar, [Title] nvarchar, [Department] nvarchar, [Office] nvarchar, [City] nvarchar, [Location] nvarchar, [Address] nvarchar, [MSession IndexID] int, [Refreshed On] datetime";
         public const string InactiveOneDriveColumns = "[User Name] nvarchar, [Mail Address] nvarchar, [OneDrive Creation Date] datetime, [Number Of Items] int, [Last Accessed Date] datetime, [Session Index] int, [Current Date] datetime";
 
         /// <summary>The report database that ServerSettings.xml names, and its kind (0 Access, 1 SQL Server, 2 SQLite).</summary>
@@ -49,15 +51,15 @@ namespace IxneVio
         /// The newest session of the table (created with its columns where missing), or -1 where there is
         /// none, and when it was collected.
         /// </summary>
-        public static int LatestSession(object connection, short dbType, string table, string columns, out DateTime collected)
+        public static int LatestSession(object connection, short dbType, string table, string columns, out DateTime collected, string sessionColumn = "Session Index", string dateColumn = "Current Date")
         {
             collected = DateTime.MinValue;
             if (!Common.DoesTableExistInDatabase(table, connection as SqlConnection, connection as OleDbConnection, connection as SQLiteConnection, dbType))
                 Execute(connection, "create table [" + table + "] (" + columns.Replace("nvarchar", dbType == 1 ? "nvarchar(max)" : dbType == 0 ? "LONGTEXT" : "nvarchar") + ")");
-            object last = Scalar(connection, "select MAX([Session Index]) from [" + table + "]");
+            object last = Scalar(connection, "select MAX([" + sessionColumn + "]) from [" + table + "]");
             if (string.IsNullOrEmpty(Convert.ToString(last)))
                 return -1;
-            collected = Convert.ToDateTime(Scalar(connection, "select MAX([Current Date]) from [" + table + "]"), CultureInfo.CurrentCulture);
+            collected = Convert.ToDateTime(Scalar(connection, "select MAX([" + dateColumn + "]) from [" + table + "]"), CultureInfo.CurrentCulture);
             return Convert.ToInt32(last);
         }
 
@@ -103,18 +105,18 @@ namespace IxneVio
         {
             DateTime last;
             int session = Math.Max(LatestSession(connection, dbType, OneDriveStorageTable, OneDriveStorageColumns, out last), 0) + 1;
-            foreach (Tuple<string, string, string> oneDrive in await OneDrives(userName, password))
+            foreach (KeyValuePair<Microsoft.Graph.User, string> oneDrive in await OneDrives(userName, password))
             {
-                if (picked != null && picked.Count > 0 && !picked.Keys.Any(k => string.Equals(k, oneDrive.Item2, StringComparison.OrdinalIgnoreCase)))
+                if (picked != null && picked.Count > 0 && !picked.Keys.Any(k => string.Equals(k, oneDrive.Key.UserPrincipalName, StringComparison.OrdinalIgnoreCase)))
                     continue;
-                using (ClientContext siteContext = await Common.GetClientContext(Valuestore.UseMFA ? 1 : 0, oneDrive.Item3, userName, password))
+                using (ClientContext siteContext = await Common.GetClientContext(Valuestore.UseMFA ? 1 : 0, oneDrive.Value, userName, password))
                 {
                     siteContext.Load(siteContext.Site);
                     siteContext.ExecuteQuery();
                     UsageInfo usage = siteContext.Site.Usage;
                     double used = Math.Round(usage.Storage / 1048576d, 2);
                     Insert(connection, OneDriveStorageTable, new[] { "User Name", "Mail Address", "URL", "Allocated(MB)", "Used(MB)", "Usage %", "Session Index", "Current Date" },
-                        oneDrive.Item1, oneDrive.Item2, oneDrive.Item3, usage.StoragePercentageUsed > 0 ? Math.Round(used / usage.StoragePercentageUsed, 2) : 0d, used, Math.Round(usage.StoragePercentageUsed * 100, 2), session, collected);
+                        oneDrive.Key.DisplayName, oneDrive.Key.UserPrincipalName, oneDrive.Value, usage.StoragePercentageUsed > 0 ? Math.Round(used / usage.StoragePercentageUsed, 2) : 0d, used, Math.Round(usage.StoragePercentageUsed * 100, 2), session, collected);
                 }
             }
             return session;
@@ -129,18 +131,41 @@ namespace IxneVio
         {
             DateTime last;
             int session = Math.Max(LatestSession(connection, dbType, InactiveOneDriveTable, InactiveOneDriveColumns, out last), 0) + 1;
-            foreach (Tuple<string, string, string> oneDrive in await OneDrives(userName, password))
+            foreach (KeyValuePair<Microsoft.Graph.User, string> oneDrive in await OneDrives(userName, password))
             {
-                using (ClientContext siteContext = await Common.GetClientContext(Valuestore.UseMFA ? 1 : 0, oneDrive.Item3, userName, password))
-                {
-                    siteContext.Load(siteContext.Web);
-                    siteContext.Load(siteContext.Web.Lists);
-                    siteContext.ExecuteQuery();
-                    Insert(connection, InactiveOneDriveTable, new[] { "User Name", "Mail Address", "OneDrive Creation Date", "Number Of Items", "Last Accessed Date", "Session Index", "Current Date" },
-                        oneDrive.Item1, oneDrive.Item2, siteContext.Web.Created, siteContext.Web.Lists.Cast<List>().Sum(l => l.ItemCount), siteContext.Web.LastItemModifiedDate, session, collected);
-                }
+                Web web = await OneDriveWeb(oneDrive.Value, userName, password);
+                Insert(connection, InactiveOneDriveTable, new[] { "User Name", "Mail Address", "OneDrive Creation Date", "Number Of Items", "Last Accessed Date", "Session Index", "Current Date" },
+                    oneDrive.Key.DisplayName, oneDrive.Key.UserPrincipalName, web.Created, web.Lists.Cast<List>().Sum(l => l.ItemCount), web.LastItemModifiedDate, session, collected);
             }
             return session;
+        }
+
+        /// <summary>
+        /// The same for the fifth dashboard and the runners' table (GetInActiveOneDriveUsers_tbl, by
+        /// [MSession IndexID] and [Refreshed On]), with each user's profile beside the OneDrive.
+        /// </summary>
+        public static async Task<int> CollectInactiveOneDriveProfiles(object connection, short dbType, string userName, string password, DateTime collected)
+        {
+            DateTime last;
+            int session = Math.Max(LatestSession(connection, dbType, InactiveOneDriveProfileTable, InactiveOneDriveProfileColumns, out last, "MSession IndexID", "Refreshed On"), 0) + 1;
+            foreach (KeyValuePair<Microsoft.Graph.User, string> oneDrive in await OneDrives(userName, password))
+            {
+                Microsoft.Graph.User user = oneDrive.Key;
+                Web web = await OneDriveWeb(oneDrive.Value, userName, password);
+                Insert(connection, InactiveOneDriveProfileTable, new[] { "User Name", "OneDrive Creation Date", "Number Of Items", "Last Accessed Date", "First Name", "Last Name", "Mobile", "Title", "Department", "Office", "City", "Location", "Address", "MSession IndexID", "Refreshed On" },
+                    user.UserPrincipalName, web.Created, web.Lists.Cast<List>().Sum(l => l.ItemCount), web.LastItemModifiedDate, user.GivenName, user.Surname, user.MobilePhone, user.JobTitle, user.Department, user.OfficeLocation, user.City, user.UsageLocation, user.StreetAddress, session, collected);
+            }
+            return session;
+        }
+
+        /// <summary>The root web of a OneDrive with its lists loaded.</summary>
+        private static async Task<Web> OneDriveWeb(string url, string userName, string password)
+        {
+            ClientContext siteContext = await Common.GetClientContext(Valuestore.UseMFA ? 1 : 0, url, userName, password);
+            siteContext.Load(siteContext.Web);
+            siteContext.Load(siteContext.Web.Lists);
+            siteContext.ExecuteQuery();
+            return siteContext.Web;
         }
 
         /// <summary>The tenant's admin site, as the OneDrive settings name it (PersonalURL; MainUI opens these reports only when it is set).</summary>
@@ -149,13 +174,13 @@ namespace IxneVio
             return Common.GetClientContext(Valuestore.UseMFA ? 1 : 0, Valuestore.PersonalURL, userName, password);
         }
 
-        /// <summary>The display name, user principal name and OneDrive address of every user of the tenant (Graph) that has one, from the user profiles of the admin site.</summary>
-        public static async Task<List<Tuple<string, string, string>>> OneDrives(string userName, string password)
+        /// <summary>Every user of the tenant (Graph) that has a OneDrive, with its address, from the user profiles of the admin site.</summary>
+        public static async Task<List<KeyValuePair<Microsoft.Graph.User, string>>> OneDrives(string userName, string password)
         {
             ClientContext adminContext = await AdminContext(userName, password);
             PeopleManager people = new PeopleManager(adminContext);
             GraphServiceClient graph = Common.GetActiveDirectoryClientAsApplication(Valuestore.TenantId, Valuestore.ApplicationId);
-            List<Tuple<string, string, string>> oneDrives = new List<Tuple<string, string, string>>();
+            List<KeyValuePair<Microsoft.Graph.User, string>> oneDrives = new List<KeyValuePair<Microsoft.Graph.User, string>>();
             for (IGraphServiceUsersCollectionPage page = graph.Users.Request().GetAsync().Result; page != null; page = page.NextPageRequest == null ? null : page.NextPageRequest.GetAsync().Result)
             {
                 foreach (Microsoft.Graph.User user in page)
@@ -164,7 +189,7 @@ namespace IxneVio
                     adminContext.Load(profile);
                     adminContext.ExecuteQuery();
                     if (!string.IsNullOrEmpty(profile.PersonalUrl) && !profile.PersonalUrl.ToLower().Contains("person.aspx"))
-                        oneDrives.Add(Tuple.Create(user.DisplayName, user.UserPrincipalName, profile.PersonalUrl));
+                        oneDrives.Add(new KeyValuePair<Microsoft.Graph.User, string>(user, profile.PersonalUrl));
                 }
             }
             return oneDrives;

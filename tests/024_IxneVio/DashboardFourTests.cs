@@ -30,7 +30,7 @@ namespace Tests.IxneVio
         {
             string tenant = Path.Combine(dir, "tenant");
             Directory.CreateDirectory(tenant);
-            File.WriteAllText(Path.Combine(tenant, "users.json"), "[{\"UserPrincipalName\":\"alexw@contoso.example\",\"DisplayName\":\"Alex Wilber\"},{\"UserPrincipalName\":\"meganb@contoso.example\",\"DisplayName\":\"Megan Bowen\"}]");
+            File.WriteAllText(Path.Combine(tenant, "users.json"), "[{\"UserPrincipalName\":\"alexw@contoso.example\",\"DisplayName\":\"Alex Wilber\",\"Department\":\"Sales\"},{\"UserPrincipalName\":\"meganb@contoso.example\",\"DisplayName\":\"Megan Bowen\"}]");
             File.WriteAllText(Path.Combine(tenant, "groups.json"), "[{\"Name\":\"Sales\",\"DisplayName\":\"Sales\",\"PrimarySmtpAddress\":\"sales@contoso.example\",\"RecipientTypeDetails\":\"MailUniversalDistributionGroup\",\"WhenCreated\":\"2024-03-01T10:00:00\",\"Members\":[\"alexw@contoso.example\",\"meganb@contoso.example\"]},"
                 + "{\"Name\":\"Team\",\"DisplayName\":\"Team\",\"PrimarySmtpAddress\":\"team@contoso.example\",\"RecipientTypeDetails\":\"GroupMailbox\",\"WhenCreated\":\"2024-04-01T10:00:00\",\"Members\":[\"meganb@contoso.example\"]}]");
             File.WriteAllText(Path.Combine(tenant, "sites.json"), "["
@@ -100,6 +100,14 @@ namespace Tests.IxneVio
             Assert.Equal(new[] { "Alex Wilber|2", "Megan Bowen|0" }, rows.Rows.Cast<DataRow>().Select(r => r["User Name"] + "|" + r["Number Of Items"]));
             // The dashboard's day filter keeps the OneDrives not changed within the days chosen.
             Assert.Equal(new[] { "Alex Wilber" }, rows.Rows.Cast<DataRow>().Where(r => r.Field<DateTime>("Last Accessed Date") <= DateTime.Today.AddDays(-15)).Select(r => r["User Name"]));
+        }
+
+        [Fact]
+        public void TheFifthDashboardsInactiveOneDrivesCarryTheirUsersProfile()
+        {
+            int session = DashboardCollector.CollectInactiveOneDriveProfiles(connection, dbType, Valuestore.UserName, Valuestore.Password, DateTime.Now).Result;
+            Assert.Equal(new[] { "alexw@contoso.example|2|Sales", "meganb@contoso.example|0|" },
+                Rows("select [User Name], [Number Of Items], [Department] from [GetInActiveOneDriveUsers_tbl] where [MSession IndexID] = " + session + " order by [User Name]"));
         }
 
         [Fact]
