@@ -11,9 +11,7 @@ using System.Net.NetworkInformation;
 
 namespace IxneVio
 {
-    // MainUI's shared state comes in ahead of its other pieces, which the report windows that read it wait
-    // for; IActions (CloseTab, in MainUI.cs) is declared again when MainUI.cs joins.
-    public partial class MainUI : Window
+    public partial class MainUI : Window, IActions
     {
         public static int InactiveDays ;
         public static bool ReportSelected = true;
