@@ -84,6 +84,9 @@ namespace IxneVio
                     case "AdminRole":
                         FillAdminRole(true);
                         break;
+                    case "NonAdminUsers":
+                        FillNonAdminUser(true, -1, DateTime.Now);
+                        break;
                     case "Users":
                     case "E12":
                         EnumerateGetUser(userName, password, true, false);
@@ -108,6 +111,9 @@ namespace IxneVio
                         break;
                     case "E17":
                         EnumerateAdminRole(userName, password, true, false);
+                        break;
+                    case "E31":
+                        EnumerateNonAdminUser(userName, password, true);
                         break;
                     case "OneDriveStorage":
                     case "InactiveOneDrive":
@@ -251,6 +257,12 @@ namespace IxneVio
                 () => EnumerateGroup(Valuestore.UserName, Valuestore.Password, false));
         }
 
+        public void FillNonAdminUser(bool doStart, int sessionIndex, DateTime currentDate)
+        {
+            FillReport(doStart, sessionIndex, currentDate, DashboardCollector.NonAdminGroupTable, DashboardCollector.NonAdminGroupColumns, "[Display Name], [Mail Address], [Group Type], [Managed By], [Created Date]", "", "Groups managed by non-Admin Users", null,
+                () => EnumerateNonAdminUser(Valuestore.UserName, Valuestore.Password, false));
+        }
+
         /// <summary>
         /// One stored session of a report table: with doStart the newest one, collected anew where there is
         /// none or it is older than the retention days. Its rows fill the grid, or for a recent report the
@@ -343,6 +355,27 @@ namespace IxneVio
             catch (Exception ex)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "EnumerateGroup", ex.Message);
+                ConnectionNotAvailable("Unable to connect with your Office365 tenant. Please check your network connection and try again");
+            }
+            if (doCheck && !isProcessEnded)
+                LoadingPanelStop(true);
+        }
+
+        /// <summary>The groups that users without an admin role manage, as a new session, then their grid.</summary>
+        private void EnumerateNonAdminUser(string UserName, string Password, bool doCheck)
+        {
+            try
+            {
+                if (doCheck)
+                    LoadingPanelStart();
+                short dbType;
+                object connection = DashboardCollector.OpenReportDatabase(out dbType);
+                DateTime collected = DateTime.Now;
+                FillNonAdminUser(false, DashboardCollector.CollectGroupsManagedByNonAdmins(connection, dbType, collected), collected);
+            }
+            catch (Exception ex)
+            {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "EnumerateNonAdminUser", ex.Message);
                 ConnectionNotAvailable("Unable to connect with your Office365 tenant. Please check your network connection and try again");
             }
             if (doCheck && !isProcessEnded)

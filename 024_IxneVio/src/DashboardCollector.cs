@@ -7,11 +7,13 @@ using System.Data.SqlClient;
 using System.Data.SQLite;
 using System.Globalization;
 using System.Linq;
+using System.Net.Http;
 using System.Threading.Tasks;
 using MailSuite.Support;
 using Microsoft.Graph;
 using Microsoft.SharePoint.Client;
 using Microsoft.SharePoint.Client.UserProfiles;
+using Newtonsoft.Json.Linq;
 
 namespace IxneVio
 {
@@ -33,6 +35,8 @@ namespace IxneVio
         public const string UserColumns = "[Display Name] nvarchar, [Mail Address] nvarchar, [Mail] nvarchar, [First Name] nvarchar, [Last Name] nvarchar, [User Enabled] nvarchar, [User Type] nvarchar, [Office] nvarchar, [Department] nvarchar, [Designation] nvarchar, [Is Licensed] nvarchar, [Mobile] nvarchar, [City] nvarchar, [Country] nvarchar, [Usage Location] nvarchar, [Created Date] datetime, [Deleted Date] datetime, [Session Index] int, [Current Date] datetime";
         public const string GroupColumns = "[Id] nvarchar, [Deleted DateTime] nvarchar, [Classification] nvarchar, [Created Date] datetime, [Description] nvarchar, [Display Name] nvarchar, [Group Type] nvarchar, [Mail Address] nvarchar, [Mail Enabled] nvarchar, [Mail NickName] nvarchar, [Security Enabled] nvarchar, [Visibility] nvarchar, [Member Count] int, [Session Index] int, [Current Date] datetime";
         public const string OneDriveStorageColumns = "[User Name] nvarchar, [Mail Address] nvarchar, [URL] nvarchar, [Allocated(MB)] float, [Used(MB)] float, [Usage %] float, [Session Index] int, [Current Date] datetime";
+        public const string NonAdminGroupTable = "GrpMgdByNonAdminUser_tbl_1";
+        public const string NonAdminGroupColumns = "[Id] nvarchar, [Deleted DateTime] datetime, [Classification] nvarchar, [Managed By] nvarchar, [Created Date] datetime, [Description] nvarchar, [Display Name] nvarchar, [Group Type] nvarchar, [Mail Address] nvarchar, [Mail Enabled] nvarchar, [Security Enabled] nvarchar, [Visibility] nvarchar, [Session Index] int, [Current Date] datetime";
         public const string InactiveOneDriveProfileTable = "GetInActiveOneDriveUsers_tbl";
         public const string InactiveOneDriveProfileColumns = "[User Name] nvarchar, [OneDrive Creation Date] datetime, [Number Of Items] int, [Last Accessed Date] datetime, [First Name] nvarchar, [Last Name] nvarchar, [Mobile] nvarchar, [Title] nvarchar, [Department] nvarchar, [Office] nvarchar, [City] nvarchar, [Location] nvarchar, [Address] nvarchar, [MSession IndexID] int, [Refreshed On] datetime";
         public const string InactiveOneDriveColumns = "[User Name] nvarchar, [Mail Address] nvarchar, [OneDrive Creation Date] datetime, [Number Of Items] int, [Last Accessed Date] datetime, [Session Index] int, [Current Date] datetime";
@@ -95,6 +99,45 @@ namespace IxneVio
                 }
             }
             return session;
+        }
+
+        /// <summary>
+        /// The groups that someone without an admin role owns (their owners and the users that the
+        /// privileged roles assign, through Graph), with all their owners, as a new session of
+        /// GrpMgdByNonAdminUser_tbl_1.
+        /// </summary>
+        public static int CollectGroupsManagedByNonAdmins(object connection, short dbType, DateTime collected)
+        {
+            DateTime last;
+            int session = Math.Max(LatestSession(connection, dbType, NonAdminGroupTable, NonAdminGroupColumns, out last), 0) + 1;
+            HttpClient http = new HttpClient();
+            http.DefaultRequestHeaders.Add("Authorization", "Bearer " + Common.GetAuthResult());
+            string graph = Valuestore.AzureResourceUrl;
+            HashSet<string> admins = new HashSet<string>(GraphValues(http, graph + "/beta/privilegedRoles")
+                .SelectMany(role => GraphValues(http, graph + "/beta/privilegedRoles/" + role["id"] + "/assignments"))
+                .Select(assignment => (string)JObject.Parse(http.GetStringAsync(graph + "/v1.0/users/" + assignment["userId"]).Result)["userPrincipalName"]), StringComparer.OrdinalIgnoreCase);
+            foreach (JObject group in GraphValues(http, graph + "/v1.0/groups"))
+            {
+                string[] owners = GraphValues(http, graph + "/v1.0/groups/" + group["id"] + "/owners").Select(owner => (string)owner["userPrincipalName"] ?? "").ToArray();
+                if (owners.All(admins.Contains))
+                    continue;
+                string type = group["groupTypes"] != null && group["groupTypes"].Any(t => (string)t == "Unified") ? "Office 365 Group" : (bool?)group["securityEnabled"] == true ? "Security Group" : "Distribution List";
+                Insert(connection, NonAdminGroupTable, new[] { "Display Name", "Mail Address", "Group Type", "Managed By", "Created Date", "Session Index", "Current Date" },
+                    (string)group["displayName"], (string)group["mail"], type, string.Join(",", owners), (DateTime?)group["createdDateTime"], session, collected);
+            }
+            return session;
+        }
+
+        /// <summary>Every item of a Graph collection, page by page.</summary>
+        private static List<JObject> GraphValues(HttpClient http, string url)
+        {
+            List<JObject> values = new List<JObject>();
+            for (JObject page; !string.IsNullOrEmpty(url); url = (string)page["@odata.nextLink"])
+            {
+                page = JObject.Parse(http.GetStringAsync(url).Result);
+                values.AddRange(page["value"].OfType<JObject>());
+            }
+            return values;
         }
 
         /// <summary>

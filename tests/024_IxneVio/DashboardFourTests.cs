@@ -31,8 +31,9 @@ namespace Tests.IxneVio
             string tenant = Path.Combine(dir, "tenant");
             Directory.CreateDirectory(tenant);
             File.WriteAllText(Path.Combine(tenant, "users.json"), "[{\"UserPrincipalName\":\"alexw@contoso.example\",\"DisplayName\":\"Alex Wilber\",\"Department\":\"Sales\"},{\"UserPrincipalName\":\"meganb@contoso.example\",\"DisplayName\":\"Megan Bowen\"}]");
-            File.WriteAllText(Path.Combine(tenant, "groups.json"), "[{\"Name\":\"Sales\",\"DisplayName\":\"Sales\",\"PrimarySmtpAddress\":\"sales@contoso.example\",\"RecipientTypeDetails\":\"MailUniversalDistributionGroup\",\"WhenCreated\":\"2024-03-01T10:00:00\",\"Members\":[\"alexw@contoso.example\",\"meganb@contoso.example\"]},"
-                + "{\"Name\":\"Team\",\"DisplayName\":\"Team\",\"PrimarySmtpAddress\":\"team@contoso.example\",\"RecipientTypeDetails\":\"GroupMailbox\",\"WhenCreated\":\"2024-04-01T10:00:00\",\"Members\":[\"meganb@contoso.example\"]}]");
+            File.WriteAllText(Path.Combine(tenant, "groups.json"), "[{\"Name\":\"Sales\",\"DisplayName\":\"Sales\",\"PrimarySmtpAddress\":\"sales@contoso.example\",\"RecipientTypeDetails\":\"MailUniversalDistributionGroup\",\"WhenCreated\":\"2024-03-01T10:00:00\",\"Members\":[\"alexw@contoso.example\",\"meganb@contoso.example\"],\"Owners\":[\"alexw@contoso.example\"]},"
+                + "{\"Name\":\"Team\",\"DisplayName\":\"Team\",\"PrimarySmtpAddress\":\"team@contoso.example\",\"RecipientTypeDetails\":\"GroupMailbox\",\"WhenCreated\":\"2024-04-01T10:00:00\",\"Members\":[\"meganb@contoso.example\"],\"Owners\":[\"meganb@contoso.example\"]}]");
+            File.WriteAllText(Path.Combine(tenant, "roles.json"), "[{\"ObjectId\":\"r1\",\"Name\":\"Company Administrator\",\"Members\":[\"alexw@contoso.example\"]}]");
             File.WriteAllText(Path.Combine(tenant, "sites.json"), "["
                 + "{\"Url\":\"https://contoso-my.sharepoint.com/personal/alexw\",\"Title\":\"Alex Wilber\",\"Owner\":\"alexw@contoso.example\",\"Template\":\"SPSPERS#10\",\"StorageUsageCurrent\":256,\"StorageQuota\":1024,\"LastItemModifiedDate\":\"2024-01-05T00:00:00\",\"Created\":\"2023-01-01T00:00:00\",\"SharingCapability\":\"ExternalUserSharingOnly\",\"Lists\":[{\"Title\":\"Documents\",\"BaseTemplate\":101,\"Items\":[{\"Id\":1},{\"Id\":2}]}]},"
                 + "{\"Url\":\"https://contoso-my.sharepoint.com/personal/meganb\",\"Title\":\"Megan Bowen\",\"Owner\":\"meganb@contoso.example\",\"Template\":\"SPSPERS#10\",\"StorageUsageCurrent\":512,\"StorageQuota\":1024,\"LastItemModifiedDate\":\"" + DateTime.Today.AddDays(-2).ToString("s") + "\",\"Created\":\"2023-02-01T00:00:00\",\"Lists\":[]},"
@@ -81,6 +82,17 @@ namespace Tests.IxneVio
             Assert.Equal(2, DashboardCollector.CollectGroups(connection, dbType, DateTime.Now));
             Assert.Equal(new[] { "Sales|sales@contoso.example|distributiongroups|2", "Team|team@contoso.example|office365groups|1" },
                 Rows("select [Display Name], [Mail Address], [Group Type], [Member Count] from [GetDistributionGroup_tbl_3] where [Session Index] = 2 order by [Display Name]"));
+        }
+
+        [Fact]
+        public void OnlyTheGroupsThatAUserWithoutAnAdminRoleOwnsAreCollected()
+        {
+            using (new WebEndpointsServer())
+            {
+                int session = DashboardCollector.CollectGroupsManagedByNonAdmins(connection, dbType, DateTime.Now);
+                Assert.Equal(new[] { "Team|Office 365 Group|meganb@contoso.example" },
+                    Rows("select [Display Name], [Group Type], [Managed By] from [GrpMgdByNonAdminUser_tbl_1] where [Session Index] = " + session));
+            }
         }
 
         [Fact]
