@@ -23,6 +23,7 @@ namespace Tests.ExchgTaskRunner
         readonly string[] configs = { "6x", "1x" };
         readonly string[] saved = new string[2];
         readonly WebEndpointsServer server;
+        readonly StaticState settings = new StaticState(typeof(Valuestore), typeof(global::SPOnlineReporter.SPProduct));
 
         static string Config(string version)
         {
@@ -72,6 +73,7 @@ namespace Tests.ExchgTaskRunner
         public void Dispose()
         {
             server.Dispose();
+            settings.Dispose();
             for (int i = 0; i < configs.Length; i++)
             {
                 if (saved[i] == null) File.Delete(Config(configs[i])); else File.WriteAllText(Config(configs[i]), saved[i]);

@@ -25,6 +25,7 @@ namespace Tests.ManagerTaskRunner
         readonly string[] configs = { "6x", "1x" };
         readonly string[] saved = new string[2];
         readonly WebEndpointsServer server;
+        readonly StaticState settings = new StaticState(typeof(Valuestore), typeof(global::SPOnlineReporter.SPProduct));
 
         static string Config(string version)
         {
@@ -83,6 +84,7 @@ namespace Tests.ManagerTaskRunner
         public void Dispose()
         {
             server.Dispose();
+            settings.Dispose();
             for (int i = 0; i < configs.Length; i++)
             {
                 if (saved[i] == null) File.Delete(Config(configs[i])); else File.WriteAllText(Config(configs[i]), saved[i]);
