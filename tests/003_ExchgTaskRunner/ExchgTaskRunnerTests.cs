@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
 using MailSuite.Support;
@@ -13,8 +14,10 @@ namespace Tests.ExchgTaskRunner
     // ExchgTaskRunner.exe is started by the main program or the task scheduler with the task's name;
     // its load checks the licence first and closes when it is refused (the evaluator always
     // refuses). Behind the check, the run takes the task the Exchange scheduler wrote and exports
-    // its report: here the licence matrix (Graph over the web endpoints stand-in). The tenant
-    // folder, settings.xml, the credential store and the licence globals are process-wide.
+    // its report: here the licence matrix (Graph over the web endpoints stand-in) and the members of
+    // the chosen distribution groups (Exchange Online stand-in, into the tenant's SQLite report
+    // database). The tenant folder, settings.xml, the credential store and the licence globals are
+    // process-wide.
     [Collection("ErrorLog")]
     public class ExchgTaskRunnerTests : IDisposable
     {
@@ -44,6 +47,10 @@ namespace Tests.ExchgTaskRunner
                 + "\"Licenses\":[{\"AccountSkuId\":\"contoso:ENTERPRISEPACK\",\"ServiceStatus\":[{\"ServicePlan\":{\"ServiceName\":\"EXCHANGE_S_ENTERPRISE\"},\"ProvisioningStatus\":\"Disabled\"}]}]},"
                 + "{\"Name\":\"Megan Bowen\",\"DisplayName\":\"Megan Bowen\",\"FirstName\":\"Megan\",\"LastName\":\"Bowen\",\"UserPrincipalName\":\"meganb@contoso.example\",\"UsageLocation\":\"DE\",\"Identity\":\"Megan Bowen\",\"WhenCreated\":\"2024-01-02T10:00:00\",\"WhenChanged\":\"2024-01-03T10:00:00\","
                 + "\"Licenses\":[{\"AccountSkuId\":\"contoso:ENTERPRISEPACK\"}]}]");
+            // Two distribution groups: both users in Project X, Megan alone in Sales Team.
+            File.WriteAllText(Path.Combine(tenant, "groups.json"), "["
+                + "{\"Name\":\"Project X\",\"DisplayName\":\"Project X\",\"Identity\":\"Project X\",\"Alias\":\"projectx\",\"PrimarySmtpAddress\":\"projectx@contoso.example\",\"GroupType\":\"Universal\",\"RecipientType\":\"MailUniversalDistributionGroup\",\"RecipientTypeDetails\":\"MailUniversalDistributionGroup\",\"HiddenFromAddressListsEnabled\":false,\"RequireSenderAuthenticationEnabled\":true,\"MaxReceiveSize\":\"Unlimited\",\"MaxSendSize\":\"Unlimited\",\"MemberJoinRestriction\":\"Closed\",\"MemberDepartRestriction\":\"Closed\",\"ManagedBy\":[\"alexw\"],\"AcceptMessagesOnlyFrom\":[],\"RejectMessagesFrom\":[],\"GrantSendOnBehalfTo\":[],\"WhenCreated\":\"2024-01-02T10:00:00\",\"WhenChanged\":\"2024-01-03T10:00:00\",\"Members\":[\"alexw@contoso.example\",\"meganb@contoso.example\"]},"
+                + "{\"Name\":\"Sales Team\",\"DisplayName\":\"Sales Team\",\"Identity\":\"Sales Team\",\"Alias\":\"sales\",\"PrimarySmtpAddress\":\"sales@contoso.example\",\"GroupType\":\"Universal\",\"RecipientType\":\"MailUniversalDistributionGroup\",\"RecipientTypeDetails\":\"MailUniversalDistributionGroup\",\"HiddenFromAddressListsEnabled\":false,\"RequireSenderAuthenticationEnabled\":true,\"MaxReceiveSize\":\"Unlimited\",\"MaxSendSize\":\"Unlimited\",\"MemberJoinRestriction\":\"Closed\",\"MemberDepartRestriction\":\"Closed\",\"ManagedBy\":[\"alexw\"],\"AcceptMessagesOnlyFrom\":[],\"RejectMessagesFrom\":[],\"GrantSendOnBehalfTo\":[],\"WhenCreated\":\"2024-01-02T10:00:00\",\"WhenChanged\":\"2024-01-03T10:00:00\",\"Members\":[\"meganb@contoso.example\"]}]");
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", tenant);
             Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", Path.Combine(dir, "credentials"));
             ErrorLog.CreateErrorLogWriter(LogFileType.TextFile).ErrorLogPath = Path.Combine(dir, "Log");
@@ -129,6 +136,31 @@ namespace Tests.ExchgTaskRunner
             string[] lines = File.ReadAllLines(export);
             Assert.Contains(lines, l => l.StartsWith("\"Alex Wilber\",") && l.Contains("\"alexw@contoso.example\"") && l.Contains("\"ENTERPRISEPACK\""));
             Assert.Contains(lines, l => l.StartsWith("\"Megan Bowen\",") && l.Contains("\"meganb@contoso.example\""));
+        }
+
+        [Fact]
+        public void DistributionGroupMembersTaskCollectsTheChosenGroupsIntoTheReportDatabase()
+        {
+            // The groups chosen in the scheduler (Recipients.xml), keyed by address, as the load reads them.
+            Valuestore.RecipientCollection = new System.Collections.Generic.Dictionary<string, string[]>
+            {
+                { "sales@contoso.example", new[] { "Sales Team", "sales@contoso.example", "CN=sales", "sales", "Sales Team" } },
+                { "projectx@contoso.example", new[] { "Project X", "projectx@contoso.example", "CN=projectx", "projectx", "Project X" } },
+            };
+            Run("groups1", "DG8", "Members of distribution groups", Path.Combine(dir, "groups.csv"));
+
+            // Under Mono the export stops at DataTableExtensions.AsDataView (README); the report's rows are in the store.
+            using (var db = new System.Data.SQLite.SQLiteConnection("Data Source=" + Path.Combine(dir, "data", "DB", "contoso.sqlite")))
+            {
+                db.Open();
+                var general = new System.Data.DataTable();
+                new System.Data.SQLite.SQLiteDataAdapter("select * from DistributionGroupGeneral", db).Fill(general);
+                var members = new System.Data.DataTable();
+                new System.Data.SQLite.SQLiteDataAdapter("select * from DistributionGroupMember", db).Fill(members);
+                Assert.Equal(new[] { "Project X", "Sales Team" }, general.Rows.Cast<System.Data.DataRow>().Select(r => (string)r["Display Name"]).OrderBy(n => n));
+                Assert.Equal(new[] { "projectx@contoso.example alexw@contoso.example 2", "projectx@contoso.example meganb@contoso.example 2", "sales@contoso.example meganb@contoso.example 1" },
+                    members.Rows.Cast<System.Data.DataRow>().Select(r => r["Object Path"] + " " + r["E-mail"] + " " + r["Number of members"]).OrderBy(m => m));
+            }
         }
 
         [Fact]
