@@ -1821,7 +1821,7 @@ namespace IxneVio
                             {
                                 if (!string.IsNullOrEmpty(ManagerUsersReport.SiteUrlTextBox))
                                 {
-                                    ChartingReportFour oCharting = new ChartingReportFour("InActiveOneDrive");
+                                    ChartingReportFour oCharting = new ChartingReportFour("InactiveOneDrive");
                                     tbitem.Content = oCharting;
                                     tbitem.VerticalAlignment = System.Windows.VerticalAlignment.Stretch;
                                     tbitem.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
