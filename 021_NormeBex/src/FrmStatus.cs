@@ -131,7 +131,7 @@ namespace NormeBex
                             sample.CopyRolePermissionsforUsers(user, pwd, "CopyRolePermissions", recipient.Key, member, runspace, connection, oledbconn, sqliteConn, dbType, MailboxCategory.dicProxy);
                         }
                         break;
-                    default:
+                    case "MP1": case "MF1": case "MGU1": case "MAR1": case "MRN1":
                         foreach (KeyValuePair<string, string[]> recipient in recipients)
                         {
                             if (MailboxCategory.blnCancel)
@@ -164,6 +164,9 @@ namespace NormeBex
                             }
                         }
                         break;
+                    default:
+                        CollectReport(sample, runspace, connection, oledbconn, sqliteConn, recipients);
+                        break;
                 }
             }
             catch (Exception ex)
@@ -186,6 +189,108 @@ namespace NormeBex
                 catch (Exception ex)
                 {
                     ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "RunJob-close", ex.Message);
+                }
+            }
+        }
+
+        /// <summary>
+        /// A report of the report viewers: in a new session (taken from the report's first table),
+        /// each table that FunctionsOfMA names for it is filled by its collector, for each recipient
+        /// (for all mailboxes the e-mail and quota tables once, as their collector then reads every
+        /// recipient), or once for the tenant when the report has no recipients (statistics,
+        /// licences). The recipient's container is at index 3 of a mailbox, 1 of a mail item or
+        /// public folder and 4 of another recipient, as the pickers list them.
+        /// </summary>
+        private void CollectReport(Sample sample, Runspace runspace, SqlConnection connection, OleDbConnection oledbconn, SQLiteConnection sqliteConn, Dictionary<string, string[]> recipients)
+        {
+            List<string> tables;
+            IxneVio.FunctionsOfMA.GetTableNames(MailboxCategory.ReportId, MailboxCategory.ReportCategory, MailboxCategory.ReportName, out tables);
+            if (tables.Count == 0)
+                return;
+            string user = MailboxCategory.UserName, pwd = MailboxCategory.Password, id = MailboxCategory.ReportId, category = MailboxCategory.ReportCategory, stamp = MailboxCategory.Timestamp;
+            short db = MailboxCategory.DBType;
+            bool all = MailboxCategory.AllMailboxes;
+            Dictionary<short, string[]> proxy = MailboxCategory.dicProxy;
+            var filter = MailboxCategory.ItemSearchFilterCollection;
+            DateTime start = MailboxCategory.StartDate, end = MailboxCategory.EndDate;
+            Sample.GetSessionIndex(tables[0], connection, oledbconn, sqliteConn, db);
+            if (recipients.Count == 0)
+            {
+                foreach (string table in tables)
+                {
+                    SetStatus("Collecting " + table);
+                    switch (table)
+                    {
+                        case "OtherMailboxActivity": sample.GetMailboxActivityReport(user, pwd, table, "", "", MailboxCategory.ReportTypeValue, start, end, runspace, connection, oledbconn, sqliteConn, db, stamp, proxy); break;
+                        case "OtherGroupActivity": sample.GetGroupActivityReport(user, pwd, table, "", "", MailboxCategory.ReportTypeValue, start, end, runspace, connection, oledbconn, sqliteConn, db, stamp, proxy); break;
+                        case "OtherMailboxUsage": sample.GetMailboxUsageReport(user, pwd, table, "", "", start, end, runspace, connection, oledbconn, sqliteConn, db, stamp, proxy); break;
+                        case "OtherMailboxDetailUsage": sample.GetMailboxUsageDetailReport(user, pwd, table, "", "", start, end, runspace, connection, oledbconn, sqliteConn, db, stamp, proxy); break;
+                        case "LicenseinfoOrganization_1": sample.GetLicenseInfoOrganization(user, pwd, table, runspace, connection, oledbconn, sqliteConn, db, stamp, proxy); break;
+                        case "LicenseinfoUsers_2": case "LicenseinfoUsersByLicense_1": sample.GetLicenseInfoUsers(user, pwd, table, runspace, connection, oledbconn, sqliteConn, db, stamp, proxy); break;
+                        case "LicenseCountbyGroups": sample.GetLicenseCountbyGroups(user, pwd, table, runspace, connection, oledbconn, sqliteConn, db, stamp, proxy); break;
+                        case "LicenseCountbyLicenseType_1": sample.GetLicensebyCount(user, pwd, table, runspace, connection, oledbconn, sqliteConn, db, stamp, proxy); break;
+                    }
+                }
+                return;
+            }
+            HashSet<string> filledForAll = new HashSet<string>();
+            foreach (KeyValuePair<string, string[]> recipient in recipients)
+            {
+                if (MailboxCategory.blnCancel)
+                    break;
+                SetStatus("Processing " + recipient.Key);
+                MailboxCategory.RecipientCollectionCancel[recipient.Key] = recipient.Value;
+                string[] value = recipient.Value;
+                string key = recipient.Key, name = value[0];
+                foreach (string table in tables)
+                {
+                    try
+                    {
+                        string container = category == "mailbox1" ? value[3] : category == "mailitem1" || category == "publicfolders1" ? value[1] : value[4];
+                        MailSuite.Support.Valuestore.Type_of_Group[value[1]] = new string[] { value[3], value[2] };
+                        switch (table)
+                        {
+                            case "MailboxGeneral": case "MailUserGeneral": sample.GetMailboxGeneral(user, pwd, table, container, key, runspace, all, connection, oledbconn, sqliteConn, db, stamp, proxy); break;
+                            case "DistributionGroupGeneral": sample.GetDistributionGroupGeneral(user, pwd, table, container, key, "", runspace, all, connection, oledbconn, sqliteConn, db, stamp, proxy); break;
+                            case "MailContactGeneral": sample.GetMailContactGeneral(user, pwd, table, container, key, runspace, all, connection, oledbconn, sqliteConn, db, stamp, proxy); break;
+                            case "MailboxEmail": case "MailboxQuota": case "MailUserEmail": case "MailUserExSettings": case "DistributionGroupEmail": case "MailContactEmail":
+                                if (all && !filledForAll.Add(table))
+                                    break;
+                                if (table == "MailboxEmail") sample.GetMailboxEmail(user, pwd, table, container, key, runspace, all, connection, oledbconn, sqliteConn, db, stamp, proxy);
+                                else if (table == "MailboxQuota") sample.GetMailboxQuota(user, pwd, table, container, key, runspace, all, connection, oledbconn, sqliteConn, db, stamp, proxy);
+                                else if (table == "MailUserEmail") sample.GetMailUserEmail(user, pwd, table, container, key, runspace, all, connection, oledbconn, sqliteConn, db, stamp, proxy);
+                                else if (table == "MailUserExSettings") sample.GetMailUserExSettings(user, pwd, table, container, key, runspace, all, connection, oledbconn, sqliteConn, db, stamp, proxy);
+                                else if (table == "DistributionGroupEmail") sample.GetDistributionGroupEmail(user, pwd, table, container, key, "", runspace, all, connection, oledbconn, sqliteConn, db, stamp, proxy);
+                                else sample.GetMailContactEmail(user, pwd, table, container, key, runspace, all, connection, oledbconn, sqliteConn, db, stamp, proxy);
+                                break;
+                            case "MailboxPermission": sample.GetMailboxPermission(user, pwd, table, container, key, runspace, connection, oledbconn, sqliteConn, db, stamp, proxy); break;
+                            case "MailboxSize":
+                                if (id == "MB19") sample.GetMailboxSizeExceedingLimits(user, pwd, table, container, key, runspace, connection, oledbconn, sqliteConn, db, stamp, proxy);
+                                else sample.GetMailboxSize(user, pwd, table, container, key, runspace, connection, oledbconn, sqliteConn, db, stamp, proxy);
+                                break;
+                            case "MailboxLastLogon": sample.GetMailboxLastLogon(user, pwd, table, container, key, runspace, connection, oledbconn, sqliteConn, db, stamp, proxy); break;
+                            case "InactiveMailboxes": sample.GetInactiveMailboxes(user, pwd, table, container, key, runspace, connection, oledbconn, sqliteConn, db, stamp, proxy); break;
+                            case "MailboxFolderSecurity": sample.GetMailboxFolderSecurity(user, pwd, table, container, key, runspace, connection, oledbconn, sqliteConn, db, stamp, proxy); break;
+                            case "MailboxFolderProperties": sample.GetMailboxFolderProperties(user, pwd, table, container, key, runspace, connection, oledbconn, sqliteConn, db, stamp, proxy); break;
+                            case "MailboxFolderAttachment": sample.GetMailboxFolderAttachments(user, pwd, table, container, key, name, proxy, connection, oledbconn, sqliteConn, db, stamp).Wait(); break;
+                            case "DistributionGroupMember": sample.GetDistributionGroupMember(user, pwd, table, container, key, "", runspace, connection, oledbconn, sqliteConn, db, stamp, proxy); break;
+                            case "PublicFolderGeneral": sample.GetPublicFolderGeneral(user, pwd, table, container, key, runspace, connection, oledbconn, sqliteConn, db, stamp, proxy); break;
+                            case "PublicFolderEmail": sample.GetPublicFolderEmail(user, pwd, table, container, key, runspace, connection, oledbconn, sqliteConn, db, stamp, proxy); break;
+                            case "PublicFolderQuota": sample.GetPublicFolderQuota(user, pwd, table, container, key, runspace, connection, oledbconn, sqliteConn, db, stamp, proxy); break;
+                            case "ReadMailItem": case "UnreadMailItem": case "DeletedMailItem": case "HighMailItem": case "LowMailItem": case "JunkMailItem": case "RecoverDeletedMailItem": case "MailItem":
+                                sample.GetMailItems(user, pwd, table, name, container, key, id, connection, proxy, filter, oledbconn, sqliteConn, db, stamp).Wait(); break;
+                            case "MailItemDetails_2": sample.GetMailItemDetails(user, pwd, table, name, container, key, id, connection, proxy, filter, oledbconn, sqliteConn, db, stamp).Wait(); break;
+                            case "MailSendAs": sample.GetSendAsMailItems(user, pwd, table, name, container, key, id, connection, proxy, filter, oledbconn, sqliteConn, db, stamp).Wait(); break;
+                            case "MailItemSummary": sample.GetMailItemsCountSummary(user, pwd, table, name, container, key, id, connection, sqliteConn, proxy, filter, oledbconn, db, stamp).Wait(); break;
+                            case "ExternalInboxItem1": sample.GetExternalInboxItems(user, pwd, table, name, container).Wait(); break;
+                            case "ExternalSentItem1": sample.GetExternalSentItems(user, pwd, table, name, container).Wait(); break;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        // One failing table of a recipient is logged; the others are still collected.
+                        ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "CollectReport-" + table, ex.Message);
+                    }
                 }
             }
         }

@@ -8,7 +8,6 @@ using System.Text;
 using System.Windows.Forms;
 using Pelvera.Office.Application.Logging;
 using sqlite = System.Data.SQLite;
-using FunctionsOfMA = MailboxPermission.FunctionsOfMA;
 
 namespace IxneVio
 {

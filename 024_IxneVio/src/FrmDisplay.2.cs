@@ -19,7 +19,6 @@ using System.Windows.Shapes;
 using Microsoft.Exchange.WebServices.Data;
 using System.Windows.Documents;
 using System.Security.Principal;
-using FunctionsOfMA = MailboxPermission.FunctionsOfMA;
 
 namespace IxneVio
 {

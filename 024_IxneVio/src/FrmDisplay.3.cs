@@ -12,7 +12,6 @@ using System.Windows.Documents;
 using System.Data.SQLite;
 using System.Windows.Input;
 using Pelvera.Office.Application.Logging;
-using FunctionsOfMA = MailboxPermission.FunctionsOfMA;
 
 namespace IxneVio
 {

@@ -15,7 +15,6 @@ using System.Data.SqlTypes;
 using static Pelvera.Office.Application.Logging.ErrorLog;
 using System.Linq;
 using System.Data.Common;
-using FunctionsOfMA = MailboxPermission.FunctionsOfMA;
 
 namespace IxneVio
 {

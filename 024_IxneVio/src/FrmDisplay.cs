@@ -10,7 +10,6 @@ using IxneVio.Audit;
 using System.Linq;
 using System.Threading;
 using MailSuite.Support;
-using FunctionsOfMA = MailboxPermission.FunctionsOfMA;
 
 namespace IxneVio
 {

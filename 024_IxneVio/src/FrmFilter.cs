@@ -10,7 +10,6 @@ using System.Data.SQLite;
 using System.Globalization;
 using System.Linq;
 using MailSuite.Support;
-using FunctionsOfMA = MailboxPermission.FunctionsOfMA;
 using Pelvera.Office.Application.Logging;
 
 namespace IxneVio

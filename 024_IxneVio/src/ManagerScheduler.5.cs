@@ -11,7 +11,6 @@ using Pelvera.Office.Application.Logging;
 using Pelvera.Office.Application.WindowsManagement;
 using System.Management;
 using System.DirectoryServices.ActiveDirectory;
-using FunctionsOfMA = MailboxPermission.FunctionsOfMA;
 
 #endregion
 

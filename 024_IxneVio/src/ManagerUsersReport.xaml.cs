@@ -20,7 +20,6 @@ using Microsoft.Exchange.WebServices.Data;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Security;
 using System.Data.SQLite;
-using FunctionsOfMA = MailboxPermission.FunctionsOfMA;
 using ExportFileDlg = O365Planning.Common.ExportFileDlg;
 
 

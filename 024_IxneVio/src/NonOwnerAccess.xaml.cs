@@ -20,7 +20,6 @@ using Task = System.Threading.Tasks.Task;
 using ComboBox = System.Windows.Controls.ComboBox;
 using ToolTip = System.Windows.Controls.ToolTip;
 using Pelvera.Office.Application;
-using FunctionsOfMA = MailboxPermission.FunctionsOfMA;
 
 namespace IxneVio
 {

@@ -63,7 +63,7 @@ namespace ManagerTaskRunner
                         // filters.
                         email = keyValue.Value[0];
                         List<string> strTable;
-                        ManagerFunctions.GetTableNames(Valuestore.ReportId, Valuestore.ReportCategory, Valuestore.ReportName, out strTable);
+                        IxneVio.FunctionsOfMA.GetTableNames(Valuestore.ReportId, Valuestore.ReportCategory, Valuestore.ReportName, out strTable);
                         //To get the group membership information from the Consolidate Table.
                         strTable.Add("CommonGridForSecurityReport");
                         string[] arTable = strTable.ToArray();
@@ -159,7 +159,7 @@ namespace ManagerTaskRunner
 
                 if (Valuestore.ReportCategory == "Mailbox" || Valuestore.ReportCategory == "mailbox1" || Valuestore.ReportCategory == "MailUser" || Valuestore.ReportCategory == "users1" || Valuestore.ReportCategory == "MailItem" || Valuestore.ReportCategory == "mailitem1" || Valuestore.ReportCategory == "DistributionGroup" || Valuestore.ReportCategory == "groups1" || Valuestore.ReportCategory == "MailContact" || Valuestore.ReportCategory == "contacts1" || Valuestore.ReportCategory == "PublicFolder" || Valuestore.ReportCategory == "publicfolders1" || Valuestore.ReportCategory == "SecurityImpactReport" || Valuestore.ReportCategory == "SharepointOneDriveReport")
                 {
-                    ManagerFunctions.GetTableNames(Valuestore.ReportId, Valuestore.ReportCategory, Valuestore.ReportName, out strTable);
+                    IxneVio.FunctionsOfMA.GetTableNames(Valuestore.ReportId, Valuestore.ReportCategory, Valuestore.ReportName, out strTable);
                     arTable = strTable.ToArray();
                     for (i = 0; i <= arTable.Length - 1; i++)
                     {
@@ -318,7 +318,7 @@ namespace ManagerTaskRunner
                 }
                 else if (Valuestore.ReportCategory == "Other" || Valuestore.ReportCategory == "mailboxstats1" || Valuestore.ReportCategory == "License" || Valuestore.ReportCategory == "license1" || Valuestore.ReportCategory == "license2")
                 {
-                    ManagerFunctions.GetTableNames(Valuestore.ReportId, Valuestore.ReportCategory, Valuestore.ReportName, out strTable);
+                    IxneVio.FunctionsOfMA.GetTableNames(Valuestore.ReportId, Valuestore.ReportCategory, Valuestore.ReportName, out strTable);
                     arTable = strTable.ToArray();
                     for (i = 0; i <= arTable.Length - 1; i++)
                     {

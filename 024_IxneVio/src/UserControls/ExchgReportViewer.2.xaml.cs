@@ -16,7 +16,6 @@ using CheckBox = System.Windows.Controls.CheckBox;
 using Application = System.Windows.Application;
 using Window = System.Windows.Window;
 using Pelvera.Office.Application.Logging;
-using MailboxPermission;
 using O365Planning.Common;
 using RecipientPickerDialog = SPOnlineReporter.RecipientPickers.RecipientPickerDialog;
 using MailboxPicker = SPOnlineReporter.RecipientPickers.RecipientPickerDialog;

@@ -1,4 +1,3 @@
-using MailboxPermission;
 using O365Planning.Common;
 using RecipientPickerDialog = SPOnlineReporter.RecipientPickers.RecipientPickerDialog;
 

@@ -20,7 +20,6 @@ using System.Windows.Controls;
 using Pelvera.Office.Application.UI;
 using Pelvera.Office.Application.Logging;
 using System.Windows.Data;
-using MailboxPermission;
 
 namespace IxneVio.UserControls
 {
