@@ -106,7 +106,7 @@ namespace IxneVio.UserControls
                     // Reports in the "lstteamsSecurity" category are grouped apart from the
                     // ordinary "lstteams" listings.
                     ReportCategory = "lstteamsSecurity";
-                    ReportName = "List of Teams with external users as Members";
+                    ReportName = "List of Teams with external users as Owners";
                     Valuestore.ReportId = ReportId;
                     Valuestore.ReportCategory = ReportCategory;
                     Valuestore.ReportName = ReportName;
@@ -115,7 +115,7 @@ namespace IxneVio.UserControls
                 {
                     ReportId = "TeamExternalMembersLstBoxItem";
                     ReportCategory = "lstteamsSecurity";
-                    ReportName = "List of Teams with external users as Owners";
+                    ReportName = "List of Teams with external users as Members";
                     Valuestore.ReportId = ReportId;
                     Valuestore.ReportCategory = ReportCategory;
                     Valuestore.ReportName = ReportName;
