@@ -160,7 +160,7 @@ namespace MailReports {
                 if (Valuestore.ReportCategory == "Mailbox" || Valuestore.ReportCategory == "mailbox1" || Valuestore.ReportCategory == "MailUser" || Valuestore.ReportCategory == "users1" || Valuestore.ReportCategory == "MailItem" || Valuestore.ReportCategory == "mailitem1" || Valuestore.ReportCategory == "DistributionGroup" || Valuestore.ReportCategory == "groups1" || Valuestore.ReportCategory == "MailContact" || Valuestore.ReportCategory == "contacts1" || Valuestore.ReportCategory == "PublicFolder" || Valuestore.ReportCategory == "publicfolders1" || Valuestore.ReportCategory == "SecurityImpactReport")
                 {
                    
-                    MailboxPermission.FunctionsOfMA.GetTableNames(Valuestore.ReportId, Valuestore.ReportCategory, Valuestore.ReportName, out tablenames);
+                    ReportTableManager.GetTableNames(Valuestore.ReportId, Valuestore.ReportCategory, Valuestore.ReportName, out tablenames);
                     strTypeTable = tablenames.ToArray();
                     for (int k = 0; k <= strTypeTable.Length - 1; k++)
                     {
@@ -302,9 +302,9 @@ namespace MailReports {
                     Valuestore.ExportQuery = "Select Distinct [Object Name],* From " + ConsolidateTable;
                      FillGrid(TableName, connection, oledbconn,sqlLiteCOnn,Valuestore.DBType);
                 }
-                else if (Valuestore.ReportCategory == "Other" || Valuestore.ReportCategory == "mailboxstats1" || Valuestore.ReportCategory == "License" || Valuestore.ReportCategory == "license1" || Valuestore.ReportCategory == "license2" || Valuestore.ReportCategory == "TeamsGeneralInformation" || Valuestore.ReportCategory == "TeamsSecurityReports")
+                else if (Valuestore.ReportCategory == "Other" || Valuestore.ReportCategory == "mailboxstats1" || Valuestore.ReportCategory == "License" || Valuestore.ReportCategory == "license1" || Valuestore.ReportCategory == "license2" || Valuestore.ReportCategory == "lstteams" || Valuestore.ReportCategory == "lstteamsSecurity" || Valuestore.ReportCategory == "TeamsGeneralInformation" || Valuestore.ReportCategory == "TeamsSecurityReports")
                 {
-                    MailboxPermission.FunctionsOfMA.GetTableNames(Valuestore.ReportId, Valuestore.ReportCategory, Valuestore.ReportName, out tablenames);
+                    ReportTableManager.GetTableNames(Valuestore.ReportId, Valuestore.ReportCategory, Valuestore.ReportName, out tablenames);
                     strTypeTable = tablenames.ToArray();
                     for (int k = 0; k <= strTypeTable.Length - 1; k++)
                     {
