@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.Common;
 using System.Data.OleDb;
 using System.Globalization;
 using System.Linq;
@@ -164,43 +163,15 @@ namespace IxneVio
             string[] columns = { "Display Name", "User Principal Name", "Mailbox Created Date", "Last Activity Date", "Item Count", "Storage Used(MB)", "Session Index", "Current Date" };
             foreach (MailboxUsage mailbox in mailboxes)
             {
-                InsertRow(connection, tableName, columns, new[] { mailbox.DisplayName, mailbox.UserPrincipalName, mailbox.CreatedDate, mailbox.LastActivityDate, mailbox.ItemCount, mailbox.StorageUsed, mailbox.SessionIndex, mailbox.CurrentDate });
-            }
-        }
-
-        private void InsertRow(object connection, string tableName, string[] columns, object[] values)
-        {
-            try
-            {
-                using (DbCommand command = ((DbConnection)connection).CreateCommand())
+                try
                 {
-                    bool positional = connection is OleDbConnection;
-                    command.CommandText = string.Format("INSERT INTO [{0}] ([{1}]) VALUES ({2})", tableName, string.Join("], [", columns),
-                        string.Join(", ", columns.Select((c, i) => positional ? "?" : "@p" + i)));
-                    for (int i = 0; i < values.Length; i++)
-                    {
-                        DbParameter parameter = command.CreateParameter();
-                        parameter.ParameterName = "@p" + i;
-                        parameter.Value = values[i] ?? DBNull.Value;
-                        command.Parameters.Add(parameter);
-                    }
-                    command.ExecuteNonQuery();
+                    DashboardCollector.Insert(connection, tableName, columns, mailbox.DisplayName, mailbox.UserPrincipalName, mailbox.CreatedDate, mailbox.LastActivityDate, mailbox.ItemCount, mailbox.StorageUsed, mailbox.SessionIndex, mailbox.CurrentDate);
+                }
+                catch (Exception ex)
+                {
+                    ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "WritetoDatabaseFromCollection", ex.Message);
                 }
             }
-            catch (Exception ex)
-            {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "WritetoDatabaseFromCollection", ex.Message);
-            }
-        }
-
-        /// <summary>The report database that ServerSettings.xml names, and its kind (0 Access, 1 SQL Server, 2 SQLite).</summary>
-        private static object OpenReportDatabase(out short dbType)
-        {
-            string server = string.Empty, user = string.Empty, password = string.Empty;
-            short authentication = 0;
-            dbType = 0;
-            string settings = Common.getLogFOlder() + "\\Pelvera Office 365 Management Suite Settings\\ServerSettings.xml";
-            return new DatabaseSettings().GetSqlServerSettingsFromXML(settings, ref authentication, ref server, ref user, ref password, ref dbType, Valuestore.TenantName);
         }
 
         /// <summary>
@@ -214,7 +185,7 @@ namespace IxneVio
                 if (doCheck)
                     LoadingPanelStart();
                 short dbType;
-                object connection = OpenReportDatabase(out dbType);
+                object connection = DashboardCollector.OpenReportDatabase(out dbType);
                 DateTime refreshed = DateTime.Now;
                 int session = await DashboardCollector.CollectOneDriveStorage(connection, dbType, UserName, Password, refreshed, null);
                 FillTopOneDriveUsers(false, session, refreshed);
@@ -239,7 +210,7 @@ namespace IxneVio
             try
             {
                 short dbType;
-                object connection = OpenReportDatabase(out dbType);
+                object connection = DashboardCollector.OpenReportDatabase(out dbType);
                 if (doStart)
                 {
                     sessionIndex = DashboardCollector.LatestSession(connection, dbType, OneDriveTable, DashboardCollector.OneDriveStorageColumns, out currentDate);
@@ -250,13 +221,7 @@ namespace IxneVio
                         return;
                     }
                 }
-                DataTable top = new DataTable();
-                using (DbCommand query = ((DbConnection)connection).CreateCommand())
-                {
-                    query.CommandText = "select [User Name], [URL], [Allocated(MB)], [Used(MB)], [Usage %] from [" + OneDriveTable + "] where [Session Index] = " + sessionIndex + " order by [Used(MB)] desc";
-                    using (DbDataReader reader = query.ExecuteReader())
-                        top.Load(reader);
-                }
+                DataTable top = DashboardCollector.Read(connection, "select [User Name], [URL], [Allocated(MB)], [Used(MB)], [Usage %] from [" + OneDriveTable + "] where [Session Index] = " + sessionIndex + " order by [Used(MB)] desc");
                 while (top.Rows.Count > 10)
                     top.Rows.RemoveAt(10);
                 Dispatcher.BeginInvoke(new Action(() =>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.Common;
 using System.Data.OleDb;
 using System.Data.SqlClient;
 using System.Data.SQLite;
@@ -121,40 +120,6 @@ namespace IxneVio
                 excludedColumns.Add(column);
         }
 
-        private static object OpenReportDatabase(out short dbType)
-        {
-            string server = string.Empty, user = string.Empty, password = string.Empty;
-            short authentication = 0;
-            dbType = 0;
-            string settings = string.Format("{0}\\{1}\\{2}.xml", getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
-            return new DatabaseSettings().GetSqlServerSettingsFromXML(settings, ref authentication, ref server, ref user, ref password, ref dbType, Valuestore.TenantName);
-        }
-
-        private static void Execute(object connection, string text, params object[] values)
-        {
-            using (DbCommand command = ((DbConnection)connection).CreateCommand())
-            {
-                command.CommandText = text;
-                for (int i = 0; i < values.Length; i++)
-                {
-                    DbParameter parameter = command.CreateParameter();
-                    parameter.ParameterName = "@p" + i;
-                    parameter.Value = values[i] ?? DBNull.Value;
-                    command.Parameters.Add(parameter);
-                }
-                command.ExecuteNonQuery();
-            }
-        }
-
-        private static object Scalar(object connection, string text)
-        {
-            using (DbCommand command = ((DbConnection)connection).CreateCommand())
-            {
-                command.CommandText = text;
-                return command.ExecuteScalar();
-            }
-        }
-
         /// <summary>
         /// The report table's newest session (created where missing): its index, or -1 where there is
         /// none, and whether it is older than the retention days.
@@ -164,13 +129,13 @@ namespace IxneVio
             outdated = false;
             if (!DoesTableExistInDatabase(table, connection as SqlConnection, connection as OleDbConnection, connection as SQLiteConnection, dbType))
             {
-                Execute(connection, "CREATE TABLE [" + table + "] (" + columns.Replace("TEXT", dbType == 0 ? "LONGTEXT" : "nvarchar(255)") + ")");
+                DashboardCollector.Execute(connection, "CREATE TABLE [" + table + "] (" + columns.Replace("TEXT", dbType == 0 ? "LONGTEXT" : "nvarchar(255)") + ")");
                 return -1;
             }
-            object last = Scalar(connection, "select MAX([MSession IndexID]) from [" + table + "]");
+            object last = DashboardCollector.Scalar(connection, "select MAX([MSession IndexID]) from [" + table + "]");
             if (string.IsNullOrEmpty(Convert.ToString(last)))
                 return -1;
-            object refreshed = Scalar(connection, "select MAX([Refreshed On]) from [" + table + "]");
+            object refreshed = DashboardCollector.Scalar(connection, "select MAX([Refreshed On]) from [" + table + "]");
             outdated = (DateTime.Now - Convert.ToDateTime(refreshed, CultureInfo.InvariantCulture)).TotalDays >= Valuestore.DataRetentionSettings;
             return Convert.ToInt32(last);
         }
@@ -178,13 +143,7 @@ namespace IxneVio
         /// <summary>The ten rows of the session with the largest value of orderColumn.</summary>
         private DataTable TopTen(object connection, string table, int session, string orderColumn)
         {
-            DataTable rows = new DataTable();
-            using (DbCommand query = ((DbConnection)connection).CreateCommand())
-            {
-                query.CommandText = "select * from [" + table + "] where [MSession IndexID] = " + session + " order by [" + orderColumn + "] desc";
-                using (DbDataReader reader = query.ExecuteReader())
-                    rows.Load(reader);
-            }
+            DataTable rows = DashboardCollector.Read(connection, "select * from [" + table + "] where [MSession IndexID] = " + session + " order by [" + orderColumn + "] desc");
             while (rows.Rows.Count > 10)
                 rows.Rows.RemoveAt(10);
             return rows;
@@ -202,7 +161,7 @@ namespace IxneVio
             {
                 Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(status.ReportLoadStatus));
                 short dbType;
-                object connection = OpenReportDatabase(out dbType);
+                object connection = DashboardCollector.OpenReportDatabase(out dbType);
                 bool outdated;
                 int session = LatestSession(connection, dbType, GroupTable, "[Group Name] TEXT, [IsGroup Empty] TEXT, [Member Count] integer, [Identity] TEXT, [Display Name] TEXT, [Recipient Type] TEXT, [Recipient Type Details] TEXT, [Group Type] TEXT, [Created Date] datetime, [Modified Date] datetime, [MSession IndexID] integer, [Refreshed On] datetime", out outdated);
                 if (session < 0 || (doStart && outdated))
@@ -237,7 +196,7 @@ namespace IxneVio
             {
                 Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(status.ReportLoadStatus));
                 short dbType;
-                object connection = OpenReportDatabase(out dbType);
+                object connection = DashboardCollector.OpenReportDatabase(out dbType);
                 bool outdated;
                 int session = LatestSession(connection, dbType, OneDriveTable, "[User Name] TEXT, [URL] TEXT, [Number Of Items] integer, [Used(MB)] float, [MSession IndexID] integer, [Refreshed On] datetime", out outdated);
                 if (session < 0 || (doStart && outdated))
@@ -272,7 +231,7 @@ namespace IxneVio
             try
             {
                 short dbType;
-                object connection = OpenReportDatabase(out dbType);
+                object connection = DashboardCollector.OpenReportDatabase(out dbType);
                 bool outdated;
                 int session = LatestSession(connection, dbType, OneDriveTable, "[User Name] TEXT, [URL] TEXT, [Number Of Items] integer, [Used(MB)] float, [MSession IndexID] integer, [Refreshed On] datetime", out outdated) + 1;
                 if (session < 1)
@@ -297,7 +256,7 @@ namespace IxneVio
                         items = lists.Cast<List>().Sum(l => l.ItemCount);
                         used = Math.Round(siteContext.Site.Usage.Storage / 1048576d, 2);
                     }
-                    Execute(connection, "INSERT INTO [" + OneDriveTable + "] ([User Name], [URL], [Number Of Items], [Used(MB)], [MSession IndexID], [Refreshed On]) VALUES (" + (dbType == 0 ? "?, ?, ?, ?, ?, ?" : "@p0, @p1, @p2, @p3, @p4, @p5") + ")",
+                    DashboardCollector.Insert(connection, OneDriveTable, new[] { "User Name", "URL", "Number Of Items", "Used(MB)", "MSession IndexID", "Refreshed On" },
                         oneDrive.Key.UserPrincipalName, oneDrive.Value, items, used, session, refreshed);
                     insertedCount++;
                 }

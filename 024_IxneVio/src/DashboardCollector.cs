@@ -238,13 +238,13 @@ namespace IxneVio
             return oneDrives;
         }
 
-        private static void Insert(object connection, string table, string[] columns, params object[] values)
+        public static void Insert(object connection, string table, string[] columns, params object[] values)
         {
             bool positional = connection is OleDbConnection;
             Execute(connection, string.Format("insert into [{0}] ([{1}]) values ({2})", table, string.Join("], [", columns), string.Join(", ", columns.Select((c, i) => positional ? "?" : "@p" + i))), values);
         }
 
-        private static void Execute(object connection, string text, params object[] values)
+        public static void Execute(object connection, string text, params object[] values)
         {
             using (DbCommand command = ((DbConnection)connection).CreateCommand())
             {
@@ -260,7 +260,7 @@ namespace IxneVio
             }
         }
 
-        private static object Scalar(object connection, string query)
+        public static object Scalar(object connection, string query)
         {
             using (DbCommand command = ((DbConnection)connection).CreateCommand())
             {
