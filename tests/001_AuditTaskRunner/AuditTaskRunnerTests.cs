@@ -98,8 +98,7 @@ namespace Tests.AuditTaskRunner
 
                 // As the form's report worker runs it, the form's thread answering its progress calls.
                 System.Threading.Tasks.Task run = System.Threading.Tasks.Task.Run(() => Call(form, "BackgroundWorkerDoWork", null, null));
-                while (!run.Wait(20))
-                    Application.DoEvents();
+                Workers.Pump(run);
             }
 
             string report = File.ReadAllText(export);

@@ -110,8 +110,7 @@ namespace Tests.ExchgTaskRunner
             MethodInfo run = typeof(Runner).GetMethod("bgworker_DoWork", BindingFlags.Instance | BindingFlags.NonPublic);
             IntPtr handle = form.Handle;
             System.Threading.Tasks.Task worker = System.Threading.Tasks.Task.Run(() => (System.Threading.Tasks.Task)run.Invoke(form, new object[] { form, EventArgs.Empty }));
-            while (!worker.Wait(20))
-                System.Windows.Forms.Application.DoEvents();
+            Workers.Pump(worker);
         }
 
         [Fact]

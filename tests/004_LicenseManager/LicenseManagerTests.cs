@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data.SQLite;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using LicenseManager;
@@ -109,8 +107,6 @@ namespace Tests.Licenses
             return form.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, args);
         }
 
-        class PoolContext : SynchronizationContext { }
-
         // The users page as it loads (the subscriptions and users read over Graph, then listed),
         // every user added to the picked ones, then Next: the licence page lists each subscription
         // with its plans.
@@ -140,18 +136,7 @@ namespace Tests.Licenses
         // The confirmed Finish: the changes are gathered and the worker runs them.
         static void Finish(frmLicenses form)
         {
-            bool completed = false;
-            Field<BackgroundWorker>(form, "ApplyWorker").RunWorkerCompleted += (s, e) => completed = true;
-            SynchronizationContext context = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(new PoolContext());
-            try
-            {
-                Call(form, "PerformActions");
-                var clock = Stopwatch.StartNew();
-                while (!completed && clock.Elapsed.TotalSeconds < 60) Thread.Sleep(50);
-            }
-            finally { SynchronizationContext.SetSynchronizationContext(context); }
-            Assert.True(completed);
+            Workers.RunToCompletion(Field<BackgroundWorker>(form, "ApplyWorker"), () => Call(form, "PerformActions"));
         }
 
         List<string[]> AuditRows()

@@ -5,7 +5,6 @@ using System.Data.OleDb;
 using System.Data.SQLite;
 using System.Data.SqlClient;
 using System.IO;
-using System.Threading;
 using System.Linq;
 using System.Windows.Forms;
 using MailSuite.Support;
@@ -70,18 +69,6 @@ namespace Tests.MailboxPermission
                 .Single(m => (string)m["Alias"] == alias);
         }
 
-        // The forms' background workers report back on a pool thread of their own, not through the
-        // test runner's threads (which the waiting test holds) nor a forms context of another test's thread.
-        class PoolContext : SynchronizationContext { }
-
-        static void OnFormsThread(Action job)
-        {
-            SynchronizationContext context = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(new PoolContext());
-            try { job(); }
-            finally { SynchronizationContext.SetSynchronizationContext(context); }
-        }
-
         [Fact]
         public void GrantingFullAccessAndSendAsOnASharedMailboxReachesTheTenant()
         {
@@ -97,7 +84,7 @@ namespace Tests.MailboxPermission
             var mailboxes = new Dictionary<string, string[]> { { "Sales", new[] { "sales@contoso.example", "CN=Sales", "sales", "Sales" } } };
             var users = new Dictionary<string, string[]> { { "Alex Wilber", new[] { "Users" } } };
             Valuestore.accessdblocation = database;
-            OnFormsThread(() => fn.GetData("contoso", Url, Admin, "pw", "", "", "", 0, (short)Enumerators.DBTypes.SQLiteDB, "MP1", "Mailbox Permissions", "Set Mailbox Permissions",
+            Workers.OnPoolContext(() => fn.GetData("contoso", Url, Admin, "pw", "", "", "", 0, (short)Enumerators.DBTypes.SQLiteDB, "MP1", "Mailbox Permissions", "Set Mailbox Permissions",
                 false, true, mailboxes, null, null, "", DateTime.Now, DateTime.Now, DateTime.Now.ToString(), "", "", "", "", null, null,
                 true, true, false, users, null, null, true, false, null, "Users", null));
 

@@ -5,7 +5,6 @@ using System.Data.SQLite;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using MailSuite.Support;
 using MailboxPermission;
 using Newtonsoft.Json.Linq;
@@ -86,10 +85,6 @@ namespace Tests.MailboxPermission
             return rows;
         }
 
-        // The status window's worker reports back on a pool thread of its own, not through the test
-        // runner's threads (which the waiting test holds) nor a forms context of another test's thread.
-        class PoolContext : SynchronizationContext { }
-
         // One wizard's run, as MainWindow.SetInfoForUsers makes it from the Valuestore values the
         // wizard's step set.
         void Run(string id, string category, string name, Dictionary<string, string[]> recipients, Dictionary<string, string[]> users,
@@ -101,15 +96,9 @@ namespace Tests.MailboxPermission
             FunctionsOfMA.GetTableNames(id, category, name, out tables);
             foreach (string table in tables)
                 fn.CheckAndCreateTable(table, sql, ole, lite, SQLite, "");
-            SynchronizationContext context = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(new PoolContext());
-            try
-            {
-                fn.GetData("contoso", Url, Admin, "pw", "", "", "", 0, SQLite, id, category, name,
-                    false, true, recipients, null, null, "", DateTime.Now, DateTime.Now, DateTime.Now.ToString(), "", "", "", "", null, null,
-                    false, false, false, users, folderPermission, folderUsers, grant, remove, null, "", customRights ?? new List<string>());
-            }
-            finally { SynchronizationContext.SetSynchronizationContext(context); }
+            Workers.OnPoolContext(() => fn.GetData("contoso", Url, Admin, "pw", "", "", "", 0, SQLite, id, category, name,
+                false, true, recipients, null, null, "", DateTime.Now, DateTime.Now, DateTime.Now.ToString(), "", "", "", "", null, null,
+                false, false, false, users, folderPermission, folderUsers, grant, remove, null, "", customRights ?? new List<string>()));
         }
 
         [Fact]

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using MailSuite.Support;
 using MailboxPermission;
@@ -49,30 +47,16 @@ namespace Tests.MailboxPermission
                 + "\"PrimarySmtpAddress\":\"" + alias + "@contoso.example\",\"DistinguishedName\":\"CN=" + name + "\",\"RecipientTypeDetails\":\"" + type + "\"}";
         }
 
-        class PoolContext : SynchronizationContext { }
-
         static T Field<T>(object form, string name)
         {
             return (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
         }
 
-        // Shows the picker (its Load starts the listing) and waits for the listing to end; the
-        // worker reports back on a pool thread of its own.
+        // Shows the picker (its Load starts the listing) and waits for the listing to end.
         static RecipientPicker Show(string userName, short reports, Dictionary<string, string[]> picked)
         {
             var picker = new RecipientPicker { Reports = reports, UserName = userName, Password = "pw", Reciptcoll = picked, Type = " group(s)" };
-            bool completed = false;
-            Field<BackgroundWorker>(picker, "worker").RunWorkerCompleted += (s, e) => completed = true;
-            SynchronizationContext context = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(new PoolContext());
-            try
-            {
-                picker.Show();
-                var clock = Stopwatch.StartNew();
-                do { Application.DoEvents(); } while (!completed && clock.Elapsed.TotalSeconds < 60);
-            }
-            finally { SynchronizationContext.SetSynchronizationContext(context); }
-            Assert.True(completed);
+            Workers.RunToCompletion(Field<BackgroundWorker>(picker, "worker"), picker.Show);
             return picker;
         }
 

@@ -201,8 +201,7 @@ namespace Tests.MailExport
                 ExchangeService service = new ExchangeService { Credentials = new WebCredentials("admin@contoso.example", "secret"), Url = new Uri("https://outlook.office365.com/EWS/Exchange.asmx") };
                 System.Threading.Tasks.Task run = System.Threading.Tasks.Task.Run(() => runner.RunExchangetoSP(service, details, Field<List<ExchangeFolderMapping>>(reader, "MailSelection"),
                     Field<List<RecipientDetails>>(reader, "SelectedFolderCollection"), Field<List<string>>(reader, "CopyQueryTime"), Field<List<ExchangeItemMapping>>(reader, "ExcludeDeletedItems"), details.ExportLocation));
-                while (!run.Wait(20))
-                    Application.DoEvents();
+                Workers.Pump(run);
             }
 
             // The PST writer's stand-in keeps a PST as a folder of .eml files.

@@ -96,8 +96,7 @@ namespace Tests.MailExport
                 Assert.Equal("OneDrive Export", Field<XmlDetails>(runner, "exportDetails").SelectedTaskType);
                 IntPtr handle = runner.Handle;
                 Task run = Task.Run(() => (Task)typeof(frmMailExportTaskRunner).GetMethod("ExportArchiveOneDriveContentAsync", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(runner, null));
-                while (!run.Wait(20))
-                    Application.DoEvents();
+                Workers.Pump(run);
             }
 
             Assert.Equal("alexw's plan", File.ReadAllText(Path.Combine(Output, "alexw@contoso.example", "Documents", "plan.docx")));

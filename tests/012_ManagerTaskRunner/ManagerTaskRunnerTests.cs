@@ -120,8 +120,7 @@ namespace Tests.ManagerTaskRunner
             // The window exists while its run reports progress to it from the pool thread.
             IntPtr handle = form.Handle;
             System.Threading.Tasks.Task worker = System.Threading.Tasks.Task.Run(() => (System.Threading.Tasks.Task)run.Invoke(form, new object[] { form, null }));
-            while (!worker.Wait(20))
-                System.Windows.Forms.Application.DoEvents();
+            Workers.Pump(worker);
         }
 
         [Fact]

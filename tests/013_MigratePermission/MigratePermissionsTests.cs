@@ -5,7 +5,6 @@ using System.Data.OleDb;
 using System.Data.SQLite;
 using System.Data.SqlClient;
 using System.IO;
-using System.Threading;
 using System.Linq;
 using System.Windows.Forms;
 using MailSuite.Support;
@@ -61,18 +60,6 @@ namespace Tests.MigratePermission
                 + "\"RecipientTypeDetails\":\"UserMailbox\",\"GrantSendOnBehalfTo\":[],\"MailboxPermissions\":[],\"RecipientPermissions\":[]}";
         }
 
-        // The forms' background workers report back on a pool thread of their own, not through the
-        // test runner's threads (which the waiting test holds) nor a forms context of another test's thread.
-        class PoolContext : SynchronizationContext { }
-
-        static void OnFormsThread(Action job)
-        {
-            SynchronizationContext context = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(new PoolContext());
-            try { job(); }
-            finally { SynchronizationContext.SetSynchronizationContext(context); }
-        }
-
         [Fact]
         public void TheOnPremisesPermissionsAreSetInExchangeOnline()
         {
@@ -91,7 +78,7 @@ namespace Tests.MigratePermission
                 fn.CheckAndCreateTable(table, sql, ole, lite, SQLite, "");
             Valuestore.accessdblocation = database;
             var recipients = new Dictionary<string, string[]> { { "sales@contoso.example", new[] { "Sales", "CN=Sales", "sales", "Sales" } } };
-            OnFormsThread(() => fn.GetData("contoso", Url, "admin@contoso.example", "pw", "", "", "", 0, SQLite, "MGP1", "Migrate Permissions", "Set Migrate Permissions",
+            Workers.OnPoolContext(() => fn.GetData("contoso", Url, "admin@contoso.example", "pw", "", "", "", 0, SQLite, "MGP1", "Migrate Permissions", "Set Migrate Permissions",
                 false, true, recipients, null, null, "", DateTime.Now, DateTime.Now, "", "", "", "", "", null, null,
                 false, false, false, null, "", null, false, false, grid, "", null));
 

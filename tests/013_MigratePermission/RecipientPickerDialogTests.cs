@@ -1,7 +1,5 @@
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using System.Reflection;
 using System.Windows.Forms;
 using MigratePermission;
@@ -35,10 +33,6 @@ namespace Tests.MigratePermission
             Directory.Delete(folder, true);
         }
 
-        // The worker reports back on a pool thread of its own, not through the test runner's threads
-        // (which the waiting test holds) nor a forms context of another test's thread.
-        class PoolContext : SynchronizationContext { }
-
         static T Field<T>(object form, string name)
         {
             return (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(form);
@@ -48,19 +42,7 @@ namespace Tests.MigratePermission
         static RecipientPickerDialog ShowPicker(string userName)
         {
             var dialog = new RecipientPickerDialog { ServerName = "exch01.contoso.example", UserName = userName, Password = "Pa55word", Reports = 0 };
-            bool completed = false;
-            // Added after the dialog's own handler, so it runs once the dialog has taken the result.
-            Field<System.ComponentModel.BackgroundWorker>(dialog, "ListObjectbackgroundWorker").RunWorkerCompleted += (s, e) => completed = true;
-            SynchronizationContext context = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(new PoolContext());
-            try
-            {
-                dialog.Show();
-                var clock = Stopwatch.StartNew();
-                do { Application.DoEvents(); } while (!completed && clock.Elapsed.TotalSeconds < 60);
-            }
-            finally { SynchronizationContext.SetSynchronizationContext(context); }
-            Assert.True(completed);
+            Workers.RunToCompletion(Field<System.ComponentModel.BackgroundWorker>(dialog, "ListObjectbackgroundWorker"), dialog.Show);
             return dialog;
         }
 

@@ -74,8 +74,7 @@ namespace Tests.PSTTaskRunner
                 Set(form, "queryTimeFolder", TaskFolder);
                 List<RecipientDetails> mailboxes = new[] { "alexw", "meganb" }.Select(m => new RecipientDetails { smtpAddress = m + "@contoso.example||user", displayName = m }).ToList();
                 System.Threading.Tasks.Task run = System.Threading.Tasks.Task.Run(() => form.RunExchangetoSP(service, task, new List<ExchangeFolderMapping>(), mailboxes, new List<string> { "inbox" }, new List<ExchangeItemMapping>(), Output));
-                while (!run.Wait(20))
-                    Application.DoEvents();
+                Workers.Pump(run);
             }
         }
 

@@ -85,8 +85,7 @@ namespace Tests.TaskRunner
                 Set(form, "selectedOneDriveDocuments", new List<string> { "alexw@contoso.example|Documents|emptynode", "meganb@contoso.example|Documents|emptynode" });
                 // As the form's background worker runs it, the form's thread answering its progress calls.
                 Task run = Task.Run(() => (Task)typeof(frmMailExportTaskRunner).GetMethod("ExportArchiveOneDriveContentAsync", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null));
-                while (!run.Wait(20))
-                    Application.DoEvents();
+                Workers.Pump(run);
             }
 
             foreach (string user in new[] { "alexw", "meganb" })

@@ -118,8 +118,7 @@ namespace Tests.MailReports
                     System.Threading.Tasks.Task run = new System.Threading.Tasks.Task(() => typeof(Runner).GetMethod("InitilizeTask", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null));
                     typeof(Runner).GetField("reportTask", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, run);
                     run.Start();
-                    while (!run.Wait(20))
-                        Application.DoEvents();
+                    Workers.Pump(run);
                 }
             }
 

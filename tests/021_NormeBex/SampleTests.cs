@@ -254,15 +254,9 @@ namespace Tests.NormeBex
 
             // The window's worker reports its end on a pool thread, not to the test runner's threads,
             // which this waiting test may hold (as the 008 and 013 status window tests do).
-            var context = System.Threading.SynchronizationContext.Current;
-            System.Threading.SynchronizationContext.SetSynchronizationContext(new System.Threading.SynchronizationContext());
-            try
-            {
-                MailboxCategory.GetParameters("contoso", Url, Admin, "pw", "", "", "", 0, 2, Valuestore.accessdblocation, "MP1", "Mailbox Permissions", "Mailbox Permissions",
-                    false, true, mailboxes, null, null, "", DateTime.Now, DateTime.Now, Stamp, "", "", "", "", null, null,
-                    false, true, false, users, "", null, true, false, null, "", null);
-            }
-            finally { System.Threading.SynchronizationContext.SetSynchronizationContext(context); }
+            Workers.OnPoolContext(() => MailboxCategory.GetParameters("contoso", Url, Admin, "pw", "", "", "", 0, 2, Valuestore.accessdblocation, "MP1", "Mailbox Permissions", "Mailbox Permissions",
+                false, true, mailboxes, null, null, "", DateTime.Now, DateTime.Now, Stamp, "", "", "", "", null, null,
+                false, true, false, users, "", null, true, false, null, "", null));
 
             Assert.False(MailboxCategory.blnCancel);
             var alex = Newtonsoft.Json.Linq.JArray.Parse(File.ReadAllText(Path.Combine(tenant, "mailboxes.json"))).First(m => (string)m["Alias"] == "alexw");

@@ -6,7 +6,6 @@ using System.Data.SQLite;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using MailSuite.Support;
 using Pelvera.Office.Application.Logging;
 using Xunit;
@@ -69,10 +68,6 @@ namespace Tests.IxneVio
                 + "\"City\":\"Redmond\",\"CountryOrRegion\":\"US\",\"WhenCreated\":\"2025-01-10T09:00:00\",\"WhenChanged\":\"2026-02-01T09:00:00\"}";
         }
 
-        // The status window's worker reports its end on a pool thread, not through the test runner's
-        // threads (which the waiting test holds).
-        class PoolContext : SynchronizationContext { }
-
         [Fact]
         public void AMailboxReportOfAllMailboxesLandsInItsTables()
         {
@@ -83,14 +78,8 @@ namespace Tests.IxneVio
             foreach (string table in tables)
                 functions.CheckAndCreateTable(table, sql, ole, lite, SQLite, "");
 
-            SynchronizationContext context = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(new PoolContext());
-            try
-            {
-                functions.GetData("contoso", Url, Admin, "pw", "", "", "", 0, SQLite, "MB1", "mailbox1", "Mailbox General Properties", true, false, null, null, null, "",
-                    DateTime.Now, DateTime.Now, "", "", "", "", "", null, null, false, false, false, null, "", null, false, false, null, "", null);
-            }
-            finally { SynchronizationContext.SetSynchronizationContext(context); }
+            Workers.OnPoolContext(() => functions.GetData("contoso", Url, Admin, "pw", "", "", "", 0, SQLite, "MB1", "mailbox1", "Mailbox General Properties", true, false, null, null, null, "",
+                DateTime.Now, DateTime.Now, "", "", "", "", "", null, null, false, false, false, null, "", null, false, false, null, "", null));
 
             DataTable rows = new DataTable();
             using (SQLiteDataAdapter adapter = new SQLiteDataAdapter("SELECT [E-mail], [Display Name], [Department], [SessionIndex] FROM MailboxGeneral ORDER BY [E-mail]", lite))
