@@ -1,20 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.Data;
 using System.IO;
-using System.Linq;
-using System.Net;
-using System.Net.Configuration;
-using System.Net.Security;
-using System.Net.Sockets;
 using System.Reflection;
-using System.Text;
-using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using IxneVio;
-using Tests.O365Planning;
 using Xunit;
 
 namespace Tests.IxneVio
@@ -30,7 +21,6 @@ namespace Tests.IxneVio
         readonly string dir = Path.Combine(Path.GetTempPath(), "exchgmail-" + Guid.NewGuid().ToString("N"));
         readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
         readonly string saved;
-        readonly RemoteCertificateValidationCallback validation = ServicePointManager.ServerCertificateValidationCallback;
 
         public ExchangeReportEmailTests()
         {
@@ -42,7 +32,6 @@ namespace Tests.IxneVio
 
         public void Dispose()
         {
-            ServicePointManager.ServerCertificateValidationCallback = validation;
             if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
             Directory.Delete(dir, true);
         }
@@ -56,40 +45,24 @@ namespace Tests.IxneVio
             report.Rows.Add("Alex Wilber", "12");
             report.Rows.Add("Megan Bowen", "7");
 
-            int port = ((SmtpSection)ConfigurationManager.GetSection("system.net/mailSettings/smtp")).Network.Port;
-            TcpListener listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Start();
-            List<string> commands = new List<string>();
-            StringBuilder message = new StringBuilder();
-            Thread server = new Thread(() => ReportEmailTests.Serve(listener, commands, message));
-            server.Start();
-            ServicePointManager.ServerCertificateValidationCallback = (s, c, ch, e) => true;
-
-            System.Windows.Forms.Timer guard = new System.Windows.Forms.Timer { Interval = 30000 };
-            guard.Tick += (s, e) => { foreach (Form open in new List<Form>(Application.OpenForms.Cast<Form>())) open.Close(); };
-            guard.Start();
-            using (FrmE_Mail dialog = new FrmE_Mail(report, "Mailbox Statistics"))
+            SmtpListener smtp = new SmtpListener();
+            smtp.Receive(() =>
             {
-                Field<TextBox>(dialog, "txtSMTPServerName").Text = "localhost";
-                Field<TextBox>(dialog, "txtFromAddress").Text = "reports@contoso.example";
-                Field<RichTextBox>(dialog, "txtToAddress").Text = "alexw@contoso.example;meganb@contoso.example";
-                Field<ComboBox>(dialog, "cboExportFormat").SelectedItem = ".csv";
-                Field<CheckBox>(dialog, "chkZip").Checked = false;
-                typeof(FrmE_Mail).GetMethod("cmdSend_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dialog, new object[] { null, EventArgs.Empty });
-            }
-            guard.Dispose();
-            listener.Stop();
-            Assert.True(server.Join(30000));
+                using (FrmE_Mail dialog = new FrmE_Mail(report, "Mailbox Statistics"))
+                {
+                    Field<TextBox>(dialog, "txtSMTPServerName").Text = "localhost";
+                    Field<TextBox>(dialog, "txtFromAddress").Text = "reports@contoso.example";
+                    Field<RichTextBox>(dialog, "txtToAddress").Text = "alexw@contoso.example;meganb@contoso.example";
+                    Field<ComboBox>(dialog, "cboExportFormat").SelectedItem = ".csv";
+                    Field<CheckBox>(dialog, "chkZip").Checked = false;
+                    typeof(FrmE_Mail).GetMethod("cmdSend_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dialog, new object[] { null, EventArgs.Empty });
+                }
+            });
 
-            Assert.Contains("RCPT TO:<alexw@contoso.example>", commands);
-            Assert.Contains("RCPT TO:<meganb@contoso.example>", commands);
-            string mail = message.ToString();
-            Assert.Contains("Subject: Mailbox Statistics", mail);
-            int name = mail.IndexOf("name=\"Mailbox Statistics_", StringComparison.Ordinal);
-            Assert.True(name > 0, mail);
-            string part = mail.Substring(mail.IndexOf("\r\n\r\n", name, StringComparison.Ordinal) + 4);
-            part = part.Substring(0, part.IndexOf("--", StringComparison.Ordinal));
-            string csv = Encoding.UTF8.GetString(Convert.FromBase64String(part.Replace("\r\n", "")));
+            Assert.Contains("RCPT TO:<alexw@contoso.example>", smtp.Commands);
+            Assert.Contains("RCPT TO:<meganb@contoso.example>", smtp.Commands);
+            Assert.Contains("Subject: Mailbox Statistics", smtp.Message);
+            string csv = smtp.Attachment("Mailbox Statistics_");
             Assert.Contains("Alex Wilber", csv);
             Assert.Contains("Megan Bowen", csv);
             Assert.Empty(Directory.GetFiles(Path.Combine(dir, "Export")));
