@@ -105,10 +105,8 @@ namespace MailboxPermission
         {
             if (_objConn == null)
             {
-                string settingsfile = string.Format("{0}\\{1}\\{2}.xml", getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
-                short mode = 0, dbType = 0;
-                string server = string.Empty, user = string.Empty, password = string.Empty;
-                _objConn = new SPOnlineReporter.DatabaseSettings().GetSqlServerSettingsFromXML(settingsfile, ref mode, ref server, ref user, ref password, ref dbType, Valuestore.TenantName);
+                short dbType;
+                _objConn = IxneVio.DashboardCollector.OpenReportDatabase(out dbType);
             }
             InitializeTable(owp0eZ);
             GetUsersAttributeList();

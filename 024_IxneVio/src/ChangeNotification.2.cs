@@ -8,7 +8,6 @@ using System.Linq;
 using System.Windows;
 using MailSuite.Support;
 using Pelvera.Office.Application.Logging;
-using SPOnlineReporter;
 
 namespace IxneVio
 {
@@ -82,21 +81,9 @@ namespace IxneVio
             {
                 string table = GetTableName(pgComp.ReportNameSelection);
                 string dateColumn = table == "GetDistributionGroup_tbl" || table == "GetUser_tbl" ? "Refreshed On" : "CurrentDate";
-                short port = 0, dbType = 0;
-                string server = string.Empty, file = string.Empty, database = string.Empty;
-                string settings = string.Format("{0}\\{1}\\{2}.xml", getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
-                IDbConnection connection = (IDbConnection)new DatabaseSettings().GetSqlServerSettingsFromXML(settings, ref port, ref server, ref file, ref database, ref dbType, Valuestore.TenantName);
-                if (connection.State != ConnectionState.Open)
-                    connection.Open();
-                using (IDbCommand command = connection.CreateCommand())
-                {
-                    command.CommandText = string.Format("select distinct [{0}] from [{1}] order by [{0}]", dateColumn, table);
-                    using (IDataReader reader = command.ExecuteReader())
-                    {
-                        while (reader.Read())
-                            lstAvailableDate.Add(Convert.ToString(reader[0]));
-                    }
-                }
+                short dbType;
+                foreach (DataRow row in DashboardCollector.Read(DashboardCollector.OpenReportDatabase(out dbType), string.Format("select distinct [{0}] from [{1}] order by [{0}]", dateColumn, table)).Rows)
+                    lstAvailableDate.Add(Convert.ToString(row[0]));
             }
             catch (Exception ex)
             {

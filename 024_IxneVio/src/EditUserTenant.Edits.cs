@@ -246,10 +246,8 @@ namespace IxneVio
                     }
                 }
 
-                short authentication = 0, dbType = 0;
-                string server = string.Empty, sqlUser = string.Empty, sqlPassword = string.Empty;
-                string settings = string.Format("{0}\\{1}\\{2}.xml", getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
-                IDbConnection connection = new SPOnlineReporter.DatabaseSettings().GetSqlServerSettingsFromXML(settings, ref authentication, ref server, ref sqlUser, ref sqlPassword, ref dbType, Valuestore.TenantName) as IDbConnection;
+                short dbType;
+                IDbConnection connection = DashboardCollector.OpenReportDatabase(out dbType) as IDbConnection;
 
                 foreach (IGrouping<string, DataRow> user in dtDisplayTable.AsEnumerable().GroupBy(r => r.Field<string>("Guid")))
                 {

@@ -4,9 +4,7 @@ using System.Data;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using MailSuite.Support;
 using Pelvera.Office.Application.Logging;
-using SPOnlineReporter;
 
 namespace IxneVio
 {
@@ -73,22 +71,12 @@ namespace IxneVio
                 return;
             try
             {
-                short dbType = 0, flag = 0;
-                string source = string.Empty, catalog = string.Empty, password = string.Empty;
-                string settings = string.Format("{0}\\Pelvera Office 365 Management Suite Settings\\ServerSettings.xml", Common.getLogFOlder());
-                IDbConnection connection = (IDbConnection)new DatabaseSettings().GetSqlServerSettingsFromXML(settings, ref flag, ref source, ref catalog, ref password, ref dbType, Valuestore.TenantName);
-                if (connection.State != ConnectionState.Open)
-                    connection.Open();
-                using (IDbCommand command = connection.CreateCommand())
-                {
-                    command.CommandText = "select [ObjectType], [Current Date] from [Cache_GroupUsers] where [Session Index] IN (select MAX([Session Index]) from [Cache_GroupUsers])";
-                    DataTable groups = new DataTable();
-                    groups.Load(command.ExecuteReader());
-                    foreach (string group in groups.AsEnumerable().Select(r => Convert.ToString(r[0])).Where(g => g.Length > 0).Distinct())
-                        lvwSelectedGroups.Items.Add(group);
-                    if (groups.Rows.Count > 0)
-                        lblCollected.Content = Convert.ToString(groups.Rows[0][1]);
-                }
+                short dbType;
+                DataTable groups = DashboardCollector.Read(DashboardCollector.OpenReportDatabase(out dbType), "select [ObjectType], [Current Date] from [Cache_GroupUsers] where [Session Index] IN (select MAX([Session Index]) from [Cache_GroupUsers])");
+                foreach (string group in groups.AsEnumerable().Select(r => Convert.ToString(r[0])).Where(g => g.Length > 0).Distinct())
+                    lvwSelectedGroups.Items.Add(group);
+                if (groups.Rows.Count > 0)
+                    lblCollected.Content = Convert.ToString(groups.Rows[0][1]);
                 lblUserCount.Content = string.Format("{0} group(s)", lvwSelectedGroups.Items.Count);
             }
             catch (Exception ex)
