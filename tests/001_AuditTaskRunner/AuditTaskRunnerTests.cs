@@ -5,7 +5,6 @@ using System.Data.SQLite;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
-using System.Xml.Linq;
 using AuditTaskRunner;
 using IxneVio.Audit;
 using MailSuite.Support;
@@ -25,29 +24,21 @@ namespace Tests.AuditTaskRunner
     public class AuditTaskRunnerTests : IDisposable
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "audit-" + Guid.NewGuid().ToString("N"));
-        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
         // The audit database's folder is read through Common.getLogFOlder, from the "1x" settings.xml.
-        readonly string config1x = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "1x", "Config", "settings.xml");
-        readonly string saved, saved1x;
+        readonly SettingsXml settingsXml;
 
         public AuditTaskRunnerTests()
         {
             Directory.CreateDirectory(dir);
             ErrorLog.CreateErrorLogWriter(LogFileType.TextFile).ErrorLogPath = Path.Combine(dir, "Log");
-            saved = File.Exists(config) ? File.ReadAllText(config) : null;
-            Directory.CreateDirectory(Path.GetDirectoryName(config));
-            saved1x = File.Exists(config1x) ? File.ReadAllText(config1x) : null;
-            Directory.CreateDirectory(Path.GetDirectoryName(config1x));
-            foreach (string file in new[] { config, config1x })
-                new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", Path.Combine(dir, "data"))))).Save(file);
+            settingsXml = new SettingsXml(Path.Combine(dir, "data"), "6x", "1x");
             Valuestore.RecipientCollection = null;
         }
 
         public void Dispose()
         {
             ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
-            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
-            if (saved1x == null) File.Delete(config1x); else File.WriteAllText(config1x, saved1x);
+            settingsXml.Dispose();
             Directory.Delete(dir, true);
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Xml.Linq;
 using MailSuite.Support;
 using Pelvera.Office.Application.Logging;
 using Xunit;
@@ -23,15 +22,9 @@ namespace Tests.ExchgTaskRunner
     {
         const string Admin = "admin@contoso.example";
         readonly string dir = Path.Combine(Path.GetTempPath(), "exchange-" + Guid.NewGuid().ToString("N"));
-        readonly string[] configs = { "6x", "1x" };
-        readonly string[] saved = new string[2];
+        readonly SettingsXml settingsXml;
         readonly WebEndpointsServer server;
         readonly StaticState settings = new StaticState(typeof(Valuestore), typeof(global::SPOnlineReporter.SPProduct));
-
-        static string Config(string version)
-        {
-            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", version, "Config", "settings.xml");
-        }
 
         public ExchgTaskRunnerTests()
         {
@@ -60,17 +53,9 @@ namespace Tests.ExchgTaskRunner
             // The data folder that settings.xml names holds the server settings: the report
             // database is the tenant's SQLite file.
             string data = Path.Combine(dir, "data");
-            for (int i = 0; i < configs.Length; i++)
-            {
-                string config = Config(configs[i]);
-                saved[i] = File.Exists(config) ? File.ReadAllText(config) : null;
-                Directory.CreateDirectory(Path.GetDirectoryName(config));
-                new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", data)))).Save(config);
-            }
+            settingsXml = new SettingsXml(data, "6x", "1x");
             Directory.CreateDirectory(Path.Combine(data, "DB"));
-            Directory.CreateDirectory(Path.Combine(data, "Pelvera Office 365 Management Suite Settings"));
-            new XDocument(new XElement("NewDataSet", new XElement("tblSQLServerSettings", new XElement("DBType", "2"), new XElement("SqlServerName", ""),
-                new XElement("AuthenticationMode", "0"), new XElement("UserName", "")))).Save(Path.Combine(data, "Pelvera Office 365 Management Suite Settings", "ServerSettings.xml"));
+            SettingsXml.ChooseSQLite(data);
             Valuestore.TenantName = "contoso";
             Valuestore.UseMFA = false;
             Valuestore.RecipientCollection = null;
@@ -81,10 +66,7 @@ namespace Tests.ExchgTaskRunner
         {
             server.Dispose();
             settings.Dispose();
-            for (int i = 0; i < configs.Length; i++)
-            {
-                if (saved[i] == null) File.Delete(Config(configs[i])); else File.WriteAllText(Config(configs[i]), saved[i]);
-            }
+            settingsXml.Dispose();
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
             Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
             ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);

@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using System.Xml.Linq;
 using LicenseManager;
 using MailSuite.Support;
 using Newtonsoft.Json.Linq;
@@ -30,8 +29,7 @@ namespace Tests.Licenses
 
         readonly string dir = Path.Combine(Path.GetTempPath(), "licmgr-" + Guid.NewGuid().ToString("N"));
         readonly string tenant, data;
-        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
-        readonly string saved;
+        readonly SettingsXml settingsXml;
         readonly WebEndpointsServer server;
 
         public LicenseManagerTests()
@@ -56,13 +54,9 @@ namespace Tests.Licenses
             log.ErrorLogPath = Path.Combine(dir, "Log");
 
             // The data folder (settings.xml) and its report database choice (SQLite).
-            saved = File.Exists(config) ? File.ReadAllText(config) : null;
-            Directory.CreateDirectory(Path.GetDirectoryName(config));
-            new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", data)))).Save(config);
-            Directory.CreateDirectory(Path.Combine(data, "Pelvera Office 365 Management Suite Settings"));
+            settingsXml = new SettingsXml(data);
             Directory.CreateDirectory(Path.Combine(data, "DB"));
-            new XDocument(new XElement("NewDataSet", new XElement("tblSQLServerSettings", new XElement("DBType", "2"), new XElement("SqlServerName", ""),
-                new XElement("AuthenticationMode", "0"), new XElement("UserName", "")))).Save(Path.Combine(data, "Pelvera Office 365 Management Suite Settings", "ServerSettings.xml"));
+            SettingsXml.ChooseSQLite(data);
             Valuestore.TenantName = "contoso";
             Valuestore.UserName = "admin@contoso.example";
             Valuestore.MgrUserAccountLimit = 0;
@@ -76,7 +70,7 @@ namespace Tests.Licenses
             SQLiteConnection.ClearAllPools();
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
             ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
-            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+            settingsXml.Dispose();
             Directory.Delete(dir, true);
         }
 

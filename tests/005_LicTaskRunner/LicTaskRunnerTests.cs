@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Xml.Linq;
 using LicenseManager;
 using MailSuite.Support;
 using ManagerbyRules;
@@ -24,8 +23,7 @@ namespace Tests.LicTaskRunner
     {
         const string Admin = "admin@contoso.example", Pack = "6fd2c87f-b296-42f0-b197-1e91e994b900", Teams = "57ff2da0-773e-42df-b2af-ffb7a2317929";
         readonly string dir = Path.Combine(Path.GetTempPath(), "lic-" + Guid.NewGuid().ToString("N"));
-        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
-        readonly string saved;
+        readonly SettingsXml settingsXml;
         readonly WebEndpointsServer server;
         string Tenant { get { return Path.Combine(dir, "tenant"); } }
 
@@ -40,13 +38,9 @@ namespace Tests.LicTaskRunner
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", Tenant);
             Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", Tenant);
             ErrorLog.CreateErrorLogWriter(LogFileType.TextFile).ErrorLogPath = Path.Combine(dir, "Log");
-            saved = File.Exists(config) ? File.ReadAllText(config) : null;
-            Directory.CreateDirectory(Path.GetDirectoryName(config));
-            new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", Path.Combine(dir, "data"))))).Save(config);
+            settingsXml = new SettingsXml(Path.Combine(dir, "data"));
             // The report database is SQLite (DBType 2), as ServerSettings.xml of the data folder chooses.
-            string settings = Path.Combine(dir, "data", "Pelvera Office 365 Management Suite Settings");
-            Directory.CreateDirectory(settings);
-            File.WriteAllText(Path.Combine(settings, "ServerSettings.xml"), "<NewDataSet><tblSQLServerSettings><DBType>2</DBType><SqlServerName /><AuthenticationMode>0</AuthenticationMode><UserName /></tblSQLServerSettings></NewDataSet>");
+            SettingsXml.ChooseSQLite(Path.Combine(dir, "data"));
             Valuestore.UseMFA = false;
             server = new WebEndpointsServer();
         }
@@ -63,7 +57,7 @@ namespace Tests.LicTaskRunner
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
             Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
             ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
-            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+            settingsXml.Dispose();
             Directory.Delete(dir, true);
         }
 

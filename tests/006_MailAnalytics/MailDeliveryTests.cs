@@ -3,7 +3,6 @@ using System.Data;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
-using System.Xml.Linq;
 using Mail_Analytics.Mail_Delivery;
 using MailSuite.Support;
 using Xunit;
@@ -20,8 +19,7 @@ namespace Tests.MailAnalytics
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "delivery-" + Guid.NewGuid().ToString("N"));
         readonly string tenant, data;
-        readonly string[] configs = new[] { "1x", "6x" }.Select(v => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", v, "Config", "settings.xml")).ToArray();
-        readonly string[] saved;
+        readonly SettingsXml settingsXml;
         readonly string user = Valuestore.UserName, tenantName = Valuestore.TenantName;
 
         public MailDeliveryTests()
@@ -36,16 +34,9 @@ namespace Tests.MailAnalytics
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", tenant);
             Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", Path.Combine(dir, "credentials"));
             Directory.CreateDirectory(Path.Combine(dir, "credentials"));
-            saved = configs.Select(c => File.Exists(c) ? File.ReadAllText(c) : null).ToArray();
-            foreach (string config in configs)
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(config));
-                new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", data)))).Save(config);
-            }
+            settingsXml = new SettingsXml(data, "1x", "6x");
             Directory.CreateDirectory(Path.Combine(data, "DB"));
-            Directory.CreateDirectory(Path.Combine(data, "Pelvera Office 365 Management Suite Settings"));
-            new XDocument(new XElement("NewDataSet", new XElement("tblSQLServerSettings", new XElement("DBType", "2"), new XElement("SqlServerName", ""),
-                new XElement("AuthenticationMode", "0"), new XElement("UserName", "")))).Save(Path.Combine(data, "Pelvera Office 365 Management Suite Settings", "ServerSettings.xml"));
+            SettingsXml.ChooseSQLite(data);
             Valuestore.TenantName = "contoso";
             Valuestore.UserName = "admin@contoso.com";
             Valuestore.UseMFA = false;
@@ -59,8 +50,7 @@ namespace Tests.MailAnalytics
             SQLiteConnection.ClearAllPools();
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
             Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
-            for (int i = 0; i < configs.Length; i++)
-                if (saved[i] == null) File.Delete(configs[i]); else File.WriteAllText(configs[i], saved[i]);
+            settingsXml.Dispose();
             Directory.Delete(dir, true);
         }
 

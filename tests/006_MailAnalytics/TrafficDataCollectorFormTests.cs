@@ -7,7 +7,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using System.Xml.Linq;
 using Mail_Analytics.Traffic_Logs;
 using MailSuite.Support;
 using Newtonsoft.Json.Linq;
@@ -23,8 +22,7 @@ namespace Tests.MailAnalytics
     {
         const string Admin = "admin@contoso.example";
         readonly string dir = Path.Combine(Path.GetTempPath(), "collectorform-" + Guid.NewGuid().ToString("N"));
-        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "1x", "Config", "settings.xml");
-        readonly string saved;
+        readonly SettingsXml settingsXml;
 
         public TrafficDataCollectorFormTests()
         {
@@ -32,12 +30,8 @@ namespace Tests.MailAnalytics
             Directory.CreateDirectory(Path.Combine(dir, "credentials"));
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", Path.Combine(dir, "tenant"));
             Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", Path.Combine(dir, "credentials"));
-            saved = File.Exists(config) ? File.ReadAllText(config) : null;
-            Directory.CreateDirectory(Path.GetDirectoryName(config));
-            new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", Path.Combine(dir, "data"))))).Save(config);
-            Directory.CreateDirectory(Path.Combine(dir, "data", "Pelvera Office 365 Management Suite Settings"));
-            new XDocument(new XElement("Settings", new XElement("tblSQLServerSettings", new XElement("DBType", "2"), new XElement("SqlServerName", ""),
-                new XElement("AuthenticationMode", "0"), new XElement("UserName", "")))).Save(Path.Combine(dir, "data", "Pelvera Office 365 Management Suite Settings", "ServerSettings.xml"));
+            settingsXml = new SettingsXml(Path.Combine(dir, "data"), "1x");
+            SettingsXml.ChooseSQLite(Path.Combine(dir, "data"));
             ProfileManagerBase.AddProfile(Admin, "secret");
             Valuestore.UserName = Admin;
             Valuestore.TenantName = "contoso";
@@ -51,7 +45,7 @@ namespace Tests.MailAnalytics
             Valuestore.UserName = null;
             Valuestore.TenantName = null;
             SQLiteConnection.ClearAllPools();
-            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+            settingsXml.Dispose();
             Directory.Delete(dir, true);
         }
 

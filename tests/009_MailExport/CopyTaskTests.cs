@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
-using System.Xml.Linq;
 using MailExport;
 using PelveraTaskScheduler;
 using Xunit;
@@ -18,23 +17,20 @@ namespace Tests.MailExport
     public class CopyTaskTests : IDisposable
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "mailcopy-" + Guid.NewGuid().ToString("N"));
-        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
-        readonly string saved;
+        readonly SettingsXml settingsXml;
         readonly string logPath = Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.ErrorLogPath;
         readonly string tasks;
 
         public CopyTaskTests()
         {
-            saved = File.Exists(config) ? File.ReadAllText(config) : null;
-            Directory.CreateDirectory(Path.GetDirectoryName(config));
-            new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", dir)))).Save(config);
+            settingsXml = new SettingsXml(dir);
             tasks = Path.Combine(dir, "Task Settings", "Mail Export");
         }
 
         public void Dispose()
         {
             Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.ErrorLogPath = logPath;
-            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+            settingsXml.Dispose();
             Directory.Delete(dir, true);
         }
 

@@ -26,8 +26,7 @@ namespace Tests.MailExport
     public class MailExportWizardTests : IDisposable
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "mailwizard-" + Guid.NewGuid().ToString("N"));
-        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
-        readonly string saved;
+        readonly SettingsXml settingsXml;
         readonly string tenant;
         readonly string output;
         readonly string logPath;
@@ -36,9 +35,7 @@ namespace Tests.MailExport
         {
             tenant = Path.Combine(dir, "tenant");
             output = Path.Combine(dir, "export");
-            saved = File.Exists(config) ? File.ReadAllText(config) : null;
-            Directory.CreateDirectory(Path.GetDirectoryName(config));
-            new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", Path.Combine(dir, "data"))))).Save(config);
+            settingsXml = new SettingsXml(Path.Combine(dir, "data"));
             string alex = Path.Combine(tenant, "mail", "alexw@contoso.example");
             Mail(Path.Combine(alex, "Inbox", "budget.eml"), "Budget");
             Mail(Path.Combine(alex, "Inbox", "plan.eml"), "Plan");
@@ -62,7 +59,7 @@ namespace Tests.MailExport
             Valuestore.Password = null;
             frmMailExport.checkedNodes.Clear();
             frmMailImport.checkedNodes.Clear();
-            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+            settingsXml.Dispose();
             Directory.Delete(dir, true);
         }
 

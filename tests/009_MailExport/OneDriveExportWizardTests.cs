@@ -4,7 +4,6 @@ using System.IO;
 using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using System.Xml.Linq;
 using MailArchiver;
 using MailExport;
 using MailSuite.Support;
@@ -23,8 +22,7 @@ namespace Tests.MailExport
     {
         const string Admin = "admin@contoso.example";
         readonly string dir = Path.Combine(Path.GetTempPath(), "onedrivewizard-" + Guid.NewGuid().ToString("N"));
-        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
-        readonly string saved;
+        readonly SettingsXml settingsXml;
         string Tenant { get { return Path.Combine(dir, "tenant"); } }
         string Output { get { return Path.Combine(dir, "export"); } }
 
@@ -47,9 +45,7 @@ namespace Tests.MailExport
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", Tenant);
             Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", Tenant);
             ErrorLog.CreateErrorLogWriter(LogFileType.TextFile).ErrorLogPath = Path.Combine(dir, "Log");
-            saved = File.Exists(config) ? File.ReadAllText(config) : null;
-            Directory.CreateDirectory(Path.GetDirectoryName(config));
-            new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", Path.Combine(dir, "data"))))).Save(config);
+            settingsXml = new SettingsXml(Path.Combine(dir, "data"));
             Valuestore.UseMFA = false;
             Valuestore.UserName = Admin;
             Valuestore.ExportMailBoxLimit = 0;
@@ -62,7 +58,7 @@ namespace Tests.MailExport
             Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
             ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
             Valuestore.UserName = null;
-            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+            settingsXml.Dispose();
             Directory.Delete(dir, true);
         }
 

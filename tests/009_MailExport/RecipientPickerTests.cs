@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using System.Xml.Linq;
 using MailExport;
 using MailSuite.Support;
 using Pelvera.Office.Application.Logging;
@@ -19,8 +18,7 @@ namespace Tests.MailExport
     {
         const string Admin = "admin@contoso.example";
         readonly string dir = Path.Combine(Path.GetTempPath(), "picker-" + Guid.NewGuid().ToString("N"));
-        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
-        readonly string saved;
+        readonly SettingsXml settingsXml;
 
         public RecipientPickerTests()
         {
@@ -28,13 +26,9 @@ namespace Tests.MailExport
             Mailboxes("Alex Wilber|alexw", "Megan Bowen|meganb");
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", Path.Combine(dir, "tenant"));
             ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
-            saved = File.Exists(config) ? File.ReadAllText(config) : null;
-            Directory.CreateDirectory(Path.GetDirectoryName(config));
-            new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", Path.Combine(dir, "data"))))).Save(config);
-            Directory.CreateDirectory(Path.Combine(dir, "data", "Pelvera Office 365 Management Suite Settings"));
+            settingsXml = new SettingsXml(Path.Combine(dir, "data"));
             Directory.CreateDirectory(Path.Combine(dir, "data", "DB"));
-            new XDocument(new XElement("Settings", new XElement("tblSQLServerSettings", new XElement("DBType", "2"), new XElement("SqlServerName", ""),
-                new XElement("AuthenticationMode", "0"), new XElement("UserName", "")))).Save(Path.Combine(dir, "data", "Pelvera Office 365 Management Suite Settings", "ServerSettings.xml"));
+            SettingsXml.ChooseSQLite(Path.Combine(dir, "data"));
             RecipientPicker.TenantName = "contoso";
             Valuestore.UseMFA = false;
         }
@@ -43,7 +37,7 @@ namespace Tests.MailExport
         {
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
             RecipientPicker.TenantName = string.Empty;
-            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+            settingsXml.Dispose();
             Directory.Delete(dir, true);
         }
 

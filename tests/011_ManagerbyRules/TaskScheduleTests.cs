@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
-using System.Xml.Linq;
 using LicenseManager;
 using Pelvera.Office.Application.Logging;
 using PelveraTaskScheduler;
@@ -20,23 +19,20 @@ namespace Tests.ManagerbyRules
     public class TaskScheduleTests : IDisposable
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "licrules-" + Guid.NewGuid().ToString("N"));
-        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
-        readonly string saved;
+        readonly SettingsXml settingsXml;
 
         public TaskScheduleTests()
         {
             Directory.CreateDirectory(dir);
             ErrorLogWriter log = ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
             log.ErrorLogPath = Path.Combine(dir, "Log");
-            saved = File.Exists(config) ? File.ReadAllText(config) : null;
-            Directory.CreateDirectory(Path.GetDirectoryName(config));
-            new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", Path.Combine(dir, "data"))))).Save(config);
+            settingsXml = new SettingsXml(Path.Combine(dir, "data"));
         }
 
         public void Dispose()
         {
             ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
-            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+            settingsXml.Dispose();
             Directory.Delete(dir, true);
         }
 

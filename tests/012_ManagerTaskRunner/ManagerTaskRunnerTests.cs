@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.IO;
 using System.Reflection;
-using System.Xml.Linq;
 using IxneVio;
 using MailSuite.Support;
 using Pelvera.Office.Application.Logging;
@@ -22,15 +21,9 @@ namespace Tests.ManagerTaskRunner
     {
         const string Admin = "admin@contoso.example";
         readonly string dir = Path.Combine(Path.GetTempPath(), "manager-" + Guid.NewGuid().ToString("N"));
-        readonly string[] configs = { "6x", "1x" };
-        readonly string[] saved = new string[2];
+        readonly SettingsXml settingsXml;
         readonly WebEndpointsServer server;
         readonly StaticState settings = new StaticState(typeof(Valuestore), typeof(global::SPOnlineReporter.SPProduct));
-
-        static string Config(string version)
-        {
-            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", version, "Config", "settings.xml");
-        }
 
         public ManagerTaskRunnerTests()
         {
@@ -64,17 +57,9 @@ namespace Tests.ManagerTaskRunner
             // The data folder that settings.xml names holds the server settings: the report
             // database is the tenant's SQLite file.
             string data = Path.Combine(dir, "data");
-            for (int i = 0; i < configs.Length; i++)
-            {
-                string config = Config(configs[i]);
-                saved[i] = File.Exists(config) ? File.ReadAllText(config) : null;
-                Directory.CreateDirectory(Path.GetDirectoryName(config));
-                new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", data)))).Save(config);
-            }
+            settingsXml = new SettingsXml(data, "6x", "1x");
             Directory.CreateDirectory(Path.Combine(data, "DB"));
-            Directory.CreateDirectory(Path.Combine(data, "Pelvera Office 365 Management Suite Settings"));
-            new XDocument(new XElement("NewDataSet", new XElement("tblSQLServerSettings", new XElement("DBType", "2"), new XElement("SqlServerName", ""),
-                new XElement("AuthenticationMode", "0"), new XElement("UserName", "")))).Save(Path.Combine(data, "Pelvera Office 365 Management Suite Settings", "ServerSettings.xml"));
+            SettingsXml.ChooseSQLite(data);
             Valuestore.TenantName = "contoso";
             Valuestore.UseMFA = false;
             Valuestore.RecipientCollection = null;
@@ -85,10 +70,7 @@ namespace Tests.ManagerTaskRunner
         {
             server.Dispose();
             settings.Dispose();
-            for (int i = 0; i < configs.Length; i++)
-            {
-                if (saved[i] == null) File.Delete(Config(configs[i])); else File.WriteAllText(Config(configs[i]), saved[i]);
-            }
+            settingsXml.Dispose();
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
             Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
             ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
@@ -114,7 +96,7 @@ namespace Tests.ManagerTaskRunner
 
             Runner form = new Runner();
             typeof(Runner).GetField("XCmds", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, "Weekly report");
-            object details = typeof(Runner).GetMethod("ReadManagerXmlDetails", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { Path.GetDirectoryName(Config("6x")), Config("6x") });
+            object details = typeof(Runner).GetMethod("ReadManagerXmlDetails", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { Path.GetDirectoryName(SettingsXml.PathOf("6x")), SettingsXml.PathOf("6x") });
             typeof(Runner).GetField("XML", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, details);
             MethodInfo run = typeof(Runner).GetMethod("bgWorker_DoWork", BindingFlags.Instance | BindingFlags.NonPublic);
             // The window exists while its run reports progress to it from the pool thread.

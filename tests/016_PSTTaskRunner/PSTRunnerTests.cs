@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using System.Xml.Linq;
 using MailArchiver;
 using MailExport;
 using MailSuite.Support;
@@ -24,8 +23,7 @@ namespace Tests.PSTTaskRunner
     {
         const string TaskName = "Weekly PST";
         readonly string dir = Path.Combine(Path.GetTempPath(), "pst-" + Guid.NewGuid().ToString("N"));
-        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
-        readonly string saved;
+        readonly SettingsXml settingsXml;
         string TaskFolder { get { return Path.Combine(dir, "data", "Task Settings", "Mail Export", TaskName); } }
         string Output { get { return Path.Combine(dir, "export"); } }
 
@@ -41,16 +39,14 @@ namespace Tests.PSTTaskRunner
             Directory.CreateDirectory(TaskFolder);
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", Path.Combine(dir, "tenant"));
             ErrorLog.CreateErrorLogWriter(LogFileType.TextFile).ErrorLogPath = Path.Combine(dir, "Log");
-            saved = File.Exists(config) ? File.ReadAllText(config) : null;
-            Directory.CreateDirectory(Path.GetDirectoryName(config));
-            new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", Path.Combine(dir, "data"))))).Save(config);
+            settingsXml = new SettingsXml(Path.Combine(dir, "data"));
         }
 
         public void Dispose()
         {
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
             ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
-            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+            settingsXml.Dispose();
             Directory.Delete(dir, true);
         }
 

@@ -19,24 +19,21 @@ namespace Tests.SPOnlineReporter
     public class CopyTaskTests : IDisposable
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "spocopy-" + Guid.NewGuid().ToString("N"));
-        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
-        readonly string saved;
+        readonly SettingsXml settingsXml;
         readonly string tasks;
 
         static readonly string[] Properties = { "DestinationUrl", "DestSpAuthenticationType", "DestWndUserName", "FedAuthUrl", "WndCredType", "ReportName", "ReportCategory", "ReportScope", "ScopeList", "IncludeODFilesChecked", "ExportChecked", "ExportPath", "PublishChecked", "PublishSameSite", "PublishDifferentSite", "PublishUrl", "PublishSpAuthenticationType", "PublishWndUserName", "PublishFedAuthUrl", "PublishWndCredType", "PublishLibraryName", "PublishFileName", "PublishFileFormat", "OverwriteConditions", "EmailChecked", "SmtpServer", "EmailFrom", "EmailTo", "EmailSubject", "EmailAttachmentFormat", "EmailCompressChecked", "EmailBodyText", "Description", "TenantName", "ExportOverwrite" };
 
         public CopyTaskTests()
         {
-            saved = File.Exists(config) ? File.ReadAllText(config) : null;
-            Directory.CreateDirectory(Path.GetDirectoryName(config));
-            new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", dir)))).Save(config);
+            settingsXml = new SettingsXml(dir);
             tasks = Path.Combine(dir, "Task Settings", "SPOnlineReporter");
             Directory.CreateDirectory(Path.Combine(tasks, "Weekly Sites"));
         }
 
         public void Dispose()
         {
-            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+            settingsXml.Dispose();
             Directory.Delete(dir, true);
         }
 
@@ -103,21 +100,18 @@ namespace Tests.SPOnlineReporter
     public class CopyAuditTaskTests : IDisposable
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "spoaudit-" + Guid.NewGuid().ToString("N"));
-        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
-        readonly string saved;
+        readonly SettingsXml settingsXml;
         readonly string logPath = Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.ErrorLogPath;
 
         public CopyAuditTaskTests()
         {
-            saved = File.Exists(config) ? File.ReadAllText(config) : null;
-            Directory.CreateDirectory(Path.GetDirectoryName(config));
-            new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", dir)))).Save(config);
+            settingsXml = new SettingsXml(dir);
         }
 
         public void Dispose()
         {
             Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.ErrorLogPath = logPath;
-            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+            settingsXml.Dispose();
             Directory.Delete(dir, true);
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Xml.Linq;
 using Microsoft.SharePoint.Client;
 using SPOnlineReporter;
 using Xunit;
@@ -20,8 +19,7 @@ namespace Tests.SPOnlineReporter
         const string SiteUrl = "https://contoso.sharepoint.com/sites/hr";
         readonly string dir = Path.Combine(Path.GetTempPath(), "spo-" + Guid.NewGuid().ToString("N"));
         readonly string tenant;
-        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
-        readonly string saved;
+        readonly SettingsXml settingsXml;
 
         public PublishFileTests()
         {
@@ -36,15 +34,13 @@ namespace Tests.SPOnlineReporter
             Directory.CreateDirectory(Path.GetDirectoryName(old));
             System.IO.File.WriteAllText(old, "old report");
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", tenant);
-            saved = System.IO.File.Exists(config) ? System.IO.File.ReadAllText(config) : null;
-            Directory.CreateDirectory(Path.GetDirectoryName(config));
-            new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", Path.Combine(dir, "data"))))).Save(config);
+            settingsXml = new SettingsXml(Path.Combine(dir, "data"));
         }
 
         public void Dispose()
         {
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
-            if (saved == null) System.IO.File.Delete(config); else System.IO.File.WriteAllText(config, saved);
+            settingsXml.Dispose();
             Directory.Delete(dir, true);
         }
 

@@ -19,16 +19,13 @@ namespace Tests.SPOnlineReporter
     public class ReportCollectorsTests : IDisposable
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "spocollect-" + Guid.NewGuid().ToString("N"));
-        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
-        readonly string saved;
+        readonly SettingsXml settingsXml;
         readonly string data;
 
         public ReportCollectorsTests()
         {
-            saved = File.Exists(config) ? File.ReadAllText(config) : null;
-            Directory.CreateDirectory(Path.GetDirectoryName(config));
             data = Path.Combine(dir, "data");
-            new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", data)))).Save(config);
+            settingsXml = new SettingsXml(data);
             Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", Path.Combine(dir, "credentials"));
             Directory.CreateDirectory(Path.Combine(dir, "credentials"));
         }
@@ -36,7 +33,7 @@ namespace Tests.SPOnlineReporter
         public void Dispose()
         {
             Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
-            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+            settingsXml.Dispose();
             Directory.Delete(dir, true);
         }
 

@@ -22,15 +22,12 @@ namespace Tests.SPOnlineReporter
     public class TaskSchedulerTests : IDisposable
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "spotask-" + Guid.NewGuid().ToString("N"));
-        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
-        readonly string saved;
+        readonly SettingsXml settingsXml;
         readonly string tasks;
 
         public TaskSchedulerTests()
         {
-            saved = File.Exists(config) ? File.ReadAllText(config) : null;
-            Directory.CreateDirectory(Path.GetDirectoryName(config));
-            new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", dir)))).Save(config);
+            settingsXml = new SettingsXml(dir);
             tasks = Path.Combine(dir, "Task Settings", "SPOnlineReporter");
             Directory.CreateDirectory(Path.Combine(dir, "tenant"));
             File.WriteAllText(Path.Combine(dir, "tenant", "users.json"), "[{\"UserPrincipalName\":\"alexw@contoso.example\",\"DisplayName\":\"Alex Wilber\"},"
@@ -41,7 +38,7 @@ namespace Tests.SPOnlineReporter
 
         public void Dispose()
         {
-            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+            settingsXml.Dispose();
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
             ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
             FetchUsers.userInfoColl.Clear();

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using System.Xml.Linq;
 using IxneVio.Teams;
 using MailSuite.Support;
 using Pelvera.Office.Application.Logging;
@@ -24,14 +23,8 @@ namespace Tests.MailReports
     {
         const string Admin = "admin@contoso.example";
         readonly string dir = Path.Combine(Path.GetTempPath(), "teamsrunner-" + Guid.NewGuid().ToString("N"));
-        readonly string[] configs = { "6x", "1x" };
-        readonly string[] saved = new string[2];
+        readonly SettingsXml settingsXml;
         readonly StaticState settings = new StaticState(typeof(Valuestore), typeof(global::SPOnlineReporter.SPProduct), typeof(Runner));
-
-        static string Config(string version)
-        {
-            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", version, "Config", "settings.xml");
-        }
 
         public TeamsTaskRunnerTests()
         {
@@ -52,15 +45,8 @@ namespace Tests.MailReports
 
             // The data folder that settings.xml names: the report database is the tenant's SQLite file.
             string data = Path.Combine(dir, "data");
-            for (int i = 0; i < configs.Length; i++)
-            {
-                saved[i] = File.Exists(Config(configs[i])) ? File.ReadAllText(Config(configs[i])) : null;
-                Directory.CreateDirectory(Path.GetDirectoryName(Config(configs[i])));
-                new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", data)))).Save(Config(configs[i]));
-            }
-            Directory.CreateDirectory(Path.Combine(data, "Pelvera Office 365 Management Suite Settings"));
-            new XDocument(new XElement("NewDataSet", new XElement("tblSQLServerSettings", new XElement("DBType", "2"), new XElement("SqlServerName", ""),
-                new XElement("AuthenticationMode", "0"), new XElement("UserName", "")))).Save(Path.Combine(data, "Pelvera Office 365 Management Suite Settings", "ServerSettings.xml"));
+            settingsXml = new SettingsXml(data, "6x", "1x");
+            SettingsXml.ChooseSQLite(data);
             Valuestore.TenantName = "contoso";
             Valuestore.UserName = Admin;
             Valuestore.UseMFA = false;
@@ -70,10 +56,7 @@ namespace Tests.MailReports
         {
             settings.Dispose();
             Valuestore.SelectedTeamsList.Clear();
-            for (int i = 0; i < configs.Length; i++)
-            {
-                if (saved[i] == null) File.Delete(Config(configs[i])); else File.WriteAllText(Config(configs[i]), saved[i]);
-            }
+            settingsXml.Dispose();
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
             Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
             ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);

@@ -4,7 +4,6 @@ using System.Data.OleDb;
 using System.Data.SQLite;
 using System.Data.SqlClient;
 using System.IO;
-using System.Xml.Linq;
 using MailSuite.Support;
 using Newtonsoft.Json.Linq;
 using NormeBex;
@@ -22,8 +21,7 @@ namespace Tests.NormeBex
     {
         const string Admin = "admin@contoso.example";
         readonly string dir = Path.Combine(Path.GetTempPath(), "traffic-" + Guid.NewGuid().ToString("N"));
-        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "1x", "Config", "settings.xml");
-        readonly string saved;
+        readonly SettingsXml settingsXml;
 
         public TrafficDataCollectorTests()
         {
@@ -32,13 +30,9 @@ namespace Tests.NormeBex
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", Path.Combine(dir, "tenant"));
             Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", Path.Combine(dir, "credentials"));
             ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
-            saved = File.Exists(config) ? File.ReadAllText(config) : null;
-            Directory.CreateDirectory(Path.GetDirectoryName(config));
-            new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", Path.Combine(dir, "data"))))).Save(config);
+            settingsXml = new SettingsXml(Path.Combine(dir, "data"), "1x");
             // The tenant's database settings: SQLite.
-            Directory.CreateDirectory(Path.Combine(dir, "data", "Pelvera Office 365 Management Suite Settings"));
-            new XDocument(new XElement("Settings", new XElement("tblSQLServerSettings", new XElement("DBType", "2"), new XElement("SqlServerName", ""),
-                new XElement("AuthenticationMode", "0"), new XElement("UserName", "")))).Save(Path.Combine(dir, "data", "Pelvera Office 365 Management Suite Settings", "ServerSettings.xml"));
+            SettingsXml.ChooseSQLite(Path.Combine(dir, "data"));
             ProfileManagerBase.AddProfile(Admin, "secret");
             Valuestore.UserName = Admin;
             Valuestore.TenantName = "contoso";
@@ -52,7 +46,7 @@ namespace Tests.NormeBex
             Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
             Valuestore.UserName = null;
             Valuestore.TenantName = null;
-            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+            settingsXml.Dispose();
             Directory.Delete(dir, true);
         }
 

@@ -26,8 +26,7 @@ namespace Tests.IxneVio
         readonly string dir = Path.Combine(Path.GetTempPath(), "auditcollect-" + Guid.NewGuid().ToString("N"));
         // The data folder as both settings files name it: the collection's (1x) and the report
         // database settings' (6x).
-        readonly string[] configs = new[] { "1x", "6x" }.Select(v => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", v, "Config", "settings.xml")).ToArray();
-        readonly string[] saved;
+        readonly SettingsXml settingsXml;
         readonly string data;
         readonly DateTime day = DateTime.Today.AddDays(-1);
         readonly WebEndpointsServer server;
@@ -51,13 +50,8 @@ namespace Tests.IxneVio
             log.ErrorLogPath = Path.Combine(dir, "Log");
 
             // The data folder and its settings as the settings window writes them: SQLite (2).
-            saved = configs.Select(c => File.Exists(c) ? File.ReadAllText(c) : null).ToArray();
             data = Path.Combine(dir, "data");
-            foreach (string config in configs)
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(config));
-                new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", data)))).Save(config);
-            }
+            settingsXml = new SettingsXml(data, "1x", "6x");
             string settings = Path.Combine(data, "Pelvera Office 365 Management Suite Settings", "ServerSettings.xml");
             Directory.CreateDirectory(Path.GetDirectoryName(settings));
             Directory.CreateDirectory(Path.Combine(data, "DB", "AuditDB"));
@@ -91,10 +85,7 @@ namespace Tests.IxneVio
             Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
             SQLiteConnection.ClearAllPools();
             ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
-            for (int i = 0; i < configs.Length; i++)
-            {
-                if (saved[i] == null) File.Delete(configs[i]); else File.WriteAllText(configs[i], saved[i]);
-            }
+            settingsXml.Dispose();
             Directory.Delete(dir, true);
         }
 

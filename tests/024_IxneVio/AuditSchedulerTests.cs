@@ -22,17 +22,14 @@ namespace Tests.IxneVio
     public class AuditSchedulerTests : IDisposable
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "audittask-" + Guid.NewGuid().ToString("N"));
-        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
-        readonly string saved;
+        readonly SettingsXml settingsXml;
 
         public AuditSchedulerTests()
         {
             Directory.CreateDirectory(Path.Combine(dir, "exports"));
             ErrorLogWriter log = ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
             log.ErrorLogPath = Path.Combine(dir, "Log");
-            saved = File.Exists(config) ? File.ReadAllText(config) : null;
-            Directory.CreateDirectory(Path.GetDirectoryName(config));
-            new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", Path.Combine(dir, "data"))))).Save(config);
+            settingsXml = new SettingsXml(Path.Combine(dir, "data"));
             Valuestore.TenantName = "contoso";
             Valuestore.UserName = "admin@contoso.example";
         }
@@ -40,7 +37,7 @@ namespace Tests.IxneVio
         public void Dispose()
         {
             ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
-            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+            settingsXml.Dispose();
             Directory.Delete(dir, true);
         }
 

@@ -19,28 +19,21 @@ namespace Tests.IxneVio
     public class ConfigurationSettingsTests : IDisposable
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "configsettings-" + Guid.NewGuid().ToString("N"));
-        readonly string[] configs = new[] { "1x", "6x" }.Select(v => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", v, "Config", "settings.xml")).ToArray();
-        readonly string[] saved;
+        readonly SettingsXml settingsXml;
         readonly bool showAll = Valuestore.ShowAllModules;
 
         public ConfigurationSettingsTests()
         {
             Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", Path.Combine(dir, "credentials"));
             Directory.CreateDirectory(Path.Combine(dir, "credentials"));
-            saved = configs.Select(c => File.Exists(c) ? File.ReadAllText(c) : null).ToArray();
-            foreach (string config in configs)
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(config));
-                new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", Path.Combine(dir, "data"))))).Save(config);
-            }
+            settingsXml = new SettingsXml(Path.Combine(dir, "data"), "1x", "6x");
         }
 
         public void Dispose()
         {
             Valuestore.ShowAllModules = showAll;
             Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
-            for (int i = 0; i < configs.Length; i++)
-                if (saved[i] == null) File.Delete(configs[i]); else File.WriteAllText(configs[i], saved[i]);
+            settingsXml.Dispose();
             Directory.Delete(dir, true);
         }
 

@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
-using System.Xml.Linq;
 using IxneVio;
 using MailSuite.Support;
 using Pelvera.Office.Application.Logging;
@@ -21,8 +20,7 @@ namespace Tests.IxneVio
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "dashfour-" + Guid.NewGuid().ToString("N"));
         // The report database's folder, as the dashboard (1x) and the SharePoint reporter's settings (6x) read it.
-        readonly string[] configs = new[] { "6x", "1x" }.Select(v => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", v, "Config", "settings.xml")).ToArray();
-        readonly string[] saved;
+        readonly SettingsXml settingsXml;
         readonly object connection;
         readonly short dbType;
 
@@ -41,16 +39,9 @@ namespace Tests.IxneVio
                 + "{\"Url\":\"https://contoso.sharepoint.com/sites/hr\",\"Title\":\"HR\",\"Owner\":\"alexw@contoso.example\",\"Template\":\"STS#0\"}]");
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", tenant);
             ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
-            saved = configs.Select(c => File.Exists(c) ? File.ReadAllText(c) : null).ToArray();
-            foreach (string config in configs)
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(config));
-                new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", Path.Combine(dir, "data"))))).Save(config);
-            }
-            Directory.CreateDirectory(Path.Combine(dir, "data", "Pelvera Office 365 Management Suite Settings"));
+            settingsXml = new SettingsXml(Path.Combine(dir, "data"), "6x", "1x");
             Directory.CreateDirectory(Path.Combine(dir, "data", "DB"));
-            new XDocument(new XElement("Settings", new XElement("tblSQLServerSettings", new XElement("DBType", "2"), new XElement("SqlServerName", ""),
-                new XElement("AuthenticationMode", "0"), new XElement("UserName", "")))).Save(Path.Combine(dir, "data", "Pelvera Office 365 Management Suite Settings", "ServerSettings.xml"));
+            SettingsXml.ChooseSQLite(Path.Combine(dir, "data"));
             Valuestore.UserName = "admin@contoso.example";
             Valuestore.Password = "secret";
             Valuestore.TenantName = "contoso";
@@ -65,8 +56,7 @@ namespace Tests.IxneVio
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
             Valuestore.UserName = Valuestore.Password = Valuestore.TenantName = Valuestore.PersonalURL = null;
             SQLiteConnection.ClearAllPools();
-            for (int i = 0; i < configs.Length; i++)
-                if (saved[i] == null) File.Delete(configs[i]); else File.WriteAllText(configs[i], saved[i]);
+            settingsXml.Dispose();
             Directory.Delete(dir, true);
         }
 

@@ -4,7 +4,6 @@ using System.Data;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
-using System.Xml.Linq;
 using IxneVio;
 using Xunit;
 
@@ -19,20 +18,17 @@ namespace Tests.IxneVio
     public class ExchangeReportEmailTests : IDisposable
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "exchgmail-" + Guid.NewGuid().ToString("N"));
-        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
-        readonly string saved;
+        readonly SettingsXml settingsXml;
 
         public ExchangeReportEmailTests()
         {
-            saved = File.Exists(config) ? File.ReadAllText(config) : null;
-            Directory.CreateDirectory(Path.GetDirectoryName(config));
-            new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", dir)))).Save(config);
+            settingsXml = new SettingsXml(dir);
             MailSuite.Support.Valuestore.EmailUserName = "";
         }
 
         public void Dispose()
         {
-            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+            settingsXml.Dispose();
             Directory.Delete(dir, true);
         }
 

@@ -24,8 +24,7 @@ namespace Tests.IxneVio
     public class ExchangeSchedulerTests : IDisposable
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "exchgsched-" + Guid.NewGuid().ToString("N"));
-        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
-        readonly string saved;
+        readonly SettingsXml settingsXml;
 
         public ExchangeSchedulerTests()
         {
@@ -38,13 +37,9 @@ namespace Tests.IxneVio
                 + "{\"UserPrincipalName\":\"meganb@contoso.example\",\"DisplayName\":\"Megan Bowen\",\"Department\":\"Marketing\"}]");
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", tenant);
             ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
-            saved = File.Exists(config) ? File.ReadAllText(config) : null;
-            Directory.CreateDirectory(Path.GetDirectoryName(config));
-            new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", Path.Combine(dir, "data"))))).Save(config);
-            Directory.CreateDirectory(Path.Combine(dir, "data", "Pelvera Office 365 Management Suite Settings"));
+            settingsXml = new SettingsXml(Path.Combine(dir, "data"));
             Directory.CreateDirectory(Path.Combine(dir, "data", "DB"));
-            new XDocument(new XElement("Settings", new XElement("tblSQLServerSettings", new XElement("DBType", "2"), new XElement("SqlServerName", ""),
-                new XElement("AuthenticationMode", "0"), new XElement("UserName", "")))).Save(Path.Combine(dir, "data", "Pelvera Office 365 Management Suite Settings", "ServerSettings.xml"));
+            SettingsXml.ChooseSQLite(Path.Combine(dir, "data"));
             Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", Path.Combine(dir, "credentials"));
             Directory.CreateDirectory(Path.Combine(dir, "credentials"));
             Valuestore.UserName = "admin@contoso.example";
@@ -61,7 +56,7 @@ namespace Tests.IxneVio
             Valuestore.Password = null;
             Valuestore.TenantName = null;
             SQLiteConnection.ClearAllPools();
-            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+            settingsXml.Dispose();
             Directory.Delete(dir, true);
         }
 

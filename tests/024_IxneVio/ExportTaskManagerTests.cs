@@ -18,15 +18,12 @@ namespace Tests.IxneVio
     public class ExportTaskManagerTests : IDisposable
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "exporttasks-" + Guid.NewGuid().ToString("N"));
-        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
-        readonly string saved;
+        readonly SettingsXml settingsXml;
         readonly string logPath;
 
         public ExportTaskManagerTests()
         {
-            saved = File.Exists(config) ? File.ReadAllText(config) : null;
-            Directory.CreateDirectory(Path.GetDirectoryName(config));
-            new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", Path.Combine(dir, "data"))))).Save(config);
+            settingsXml = new SettingsXml(Path.Combine(dir, "data"));
             string task = Path.Combine(dir, "data", "Task Settings", "Mail Export", "Weekly export");
             Directory.CreateDirectory(task);
             new XDocument(new XElement("Task", new XElement("TaskProperties", new XElement("TaskType", "msgtosp"), new XElement("ExportLocation", Path.Combine(dir, "export"))))).Save(Path.Combine(task, "Weekly export.xml"));
@@ -37,7 +34,7 @@ namespace Tests.IxneVio
         public void Dispose()
         {
             ErrorLog.ActiveErrorLogWriter.ErrorLogPath = logPath;
-            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+            settingsXml.Dispose();
             Directory.Delete(dir, true);
         }
 

@@ -20,21 +20,18 @@ namespace Tests.IxneVio
     public class LicenseTaskCopyTests : IDisposable
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "liccopy-" + Guid.NewGuid().ToString("N"));
-        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
-        readonly string saved;
+        readonly SettingsXml settingsXml;
         readonly string logPath = Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.ErrorLogPath;
 
         public LicenseTaskCopyTests()
         {
-            saved = File.Exists(config) ? File.ReadAllText(config) : null;
-            Directory.CreateDirectory(Path.GetDirectoryName(config));
-            new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", dir)))).Save(config);
+            settingsXml = new SettingsXml(dir);
         }
 
         public void Dispose()
         {
             Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.ErrorLogPath = logPath;
-            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+            settingsXml.Dispose();
             Directory.Delete(dir, true);
         }
 

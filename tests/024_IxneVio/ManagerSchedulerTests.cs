@@ -23,17 +23,14 @@ namespace Tests.IxneVio
     public class ManagerSchedulerTests : IDisposable
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "mgrtask-" + Guid.NewGuid().ToString("N"));
-        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
-        readonly string saved;
+        readonly SettingsXml settingsXml;
 
         public ManagerSchedulerTests()
         {
             Directory.CreateDirectory(dir);
             Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", dir);
             ErrorLog.CreateErrorLogWriter(LogFileType.TextFile).ErrorLogPath = Path.Combine(dir, "Log");
-            saved = File.Exists(config) ? File.ReadAllText(config) : null;
-            Directory.CreateDirectory(Path.GetDirectoryName(config));
-            new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", Path.Combine(dir, "data"))))).Save(config);
+            settingsXml = new SettingsXml(Path.Combine(dir, "data"));
             Valuestore.TenantName = "contoso";
             Valuestore.UserName = "admin@contoso.example";
             Valuestore.Password = "S3cret!";
@@ -43,7 +40,7 @@ namespace Tests.IxneVio
         {
             Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
             ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
-            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+            settingsXml.Dispose();
             Directory.Delete(dir, true);
         }
 

@@ -7,7 +7,6 @@ using System.IO;
 using System.Linq;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
-using System.Xml.Linq;
 using IxneVio;
 using MailSuite.Support;
 using Newtonsoft.Json.Linq;
@@ -26,8 +25,7 @@ namespace Tests.IxneVio
         const string Url = "https://outlook.office365.com/powershell-liveid/";
         readonly string dir = Path.Combine(Path.GetTempPath(), "pickers-" + Guid.NewGuid().ToString("N"));
         readonly string tenant;
-        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
-        readonly string saved;
+        readonly SettingsXml settingsXml;
 
         public PickerTests()
         {
@@ -44,9 +42,7 @@ namespace Tests.IxneVio
             Valuestore.UseMFA = false;
             Valuestore.UserName = "admin@contoso.example";
             Valuestore.Password = "secret";
-            saved = File.Exists(config) ? File.ReadAllText(config) : null;
-            Directory.CreateDirectory(Path.GetDirectoryName(config));
-            new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", Path.Combine(dir, "data"))))).Save(config);
+            settingsXml = new SettingsXml(Path.Combine(dir, "data"));
         }
 
         public void Dispose()
@@ -54,7 +50,7 @@ namespace Tests.IxneVio
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
             Valuestore.UserName = null;
             Valuestore.Password = null;
-            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+            settingsXml.Dispose();
             Directory.Delete(dir, true);
         }
 

@@ -21,8 +21,7 @@ namespace Tests.IxneVio
     public class TeamsSchedulerTests : IDisposable
     {
         readonly string dir = Path.Combine(Path.GetTempPath(), "teamstask-" + Guid.NewGuid().ToString("N"));
-        readonly string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
-        readonly string saved;
+        readonly SettingsXml settingsXml;
         readonly WebEndpointsServer server;
 
         public TeamsSchedulerTests()
@@ -36,9 +35,7 @@ namespace Tests.IxneVio
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", tenant);
             ErrorLogWriter log = ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
             log.ErrorLogPath = Path.Combine(dir, "Log");
-            saved = File.Exists(config) ? File.ReadAllText(config) : null;
-            Directory.CreateDirectory(Path.GetDirectoryName(config));
-            new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", Path.Combine(dir, "data"))))).Save(config);
+            settingsXml = new SettingsXml(Path.Combine(dir, "data"));
             Valuestore.TenantName = "contoso";
             Valuestore.UserName = "admin@contoso.example";
             server = new WebEndpointsServer();
@@ -49,7 +46,7 @@ namespace Tests.IxneVio
             server.Dispose();
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
             ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
-            if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+            settingsXml.Dispose();
             Directory.Delete(dir, true);
         }
 

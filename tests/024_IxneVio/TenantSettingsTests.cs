@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Windows.Forms;
-using System.Xml.Linq;
 using IxneVio;
 using MailSuite.Support;
 using Xunit;
@@ -21,8 +20,7 @@ namespace Tests.IxneVio
     {
         const string Admin = "admin@contoso.example";
         readonly string dir = Path.Combine(Path.GetTempPath(), "tenants-" + Guid.NewGuid().ToString("N"));
-        readonly string[] configs = new[] { "1x", "6x" }.Select(v => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", v, "Config", "settings.xml")).ToArray();
-        readonly string[] saved;
+        readonly SettingsXml settingsXml;
         readonly string user = Valuestore.UserName, password = Valuestore.Password, tenantName = Valuestore.TenantName, tenantId = Valuestore.TenantId, applicationId = Valuestore.ApplicationId;
         readonly short dbType = Valuestore.DBType;
 
@@ -34,12 +32,7 @@ namespace Tests.IxneVio
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", tenant);
             Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", Path.Combine(dir, "credentials"));
             Directory.CreateDirectory(Path.Combine(dir, "credentials"));
-            saved = configs.Select(c => File.Exists(c) ? File.ReadAllText(c) : null).ToArray();
-            foreach (string config in configs)
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(config));
-                new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", Path.Combine(dir, "data"))))).Save(config);
-            }
+            settingsXml = new SettingsXml(Path.Combine(dir, "data"), "1x", "6x");
         }
 
         public void Dispose()
@@ -54,8 +47,7 @@ namespace Tests.IxneVio
             frmTenant.EditModeTenantName = string.Empty;
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
             Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
-            for (int i = 0; i < configs.Length; i++)
-                if (saved[i] == null) File.Delete(configs[i]); else File.WriteAllText(configs[i], saved[i]);
+            settingsXml.Dispose();
             Directory.Delete(dir, true);
         }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Xml.Linq;
 using PelveraTaskScheduler;
 using Xunit;
 
@@ -31,14 +30,10 @@ namespace Tests.PelveraOfficeApplicationWindowsM
         public void SavedTaskLoadsBackByNameWithItsTriggersAndAction()
         {
             // The data folder is the one settings.xml names (AppdataFolder/Location), as the wizards find it.
-            string config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config", "settings.xml");
-            string saved = File.Exists(config) ? File.ReadAllText(config) : null;
             string root = Path.Combine(Path.GetTempPath(), "sched-" + Guid.NewGuid().ToString("N"));
+            SettingsXml settingsXml = new SettingsXml(root);
             try
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(config));
-                new XDocument(new XElement("Settings", new XElement("AppdataFolder", new XElement("Location", root)))).Save(config);
-
                 // 017's wizard names the weekly kind Weekly_Scheduler, 024's the by-weekday kind Monthlyon_day.
                 var task = WizardTask("Weekly Sites");
                 var start = new DateTime(2026, 12, 21, 6, 30, 0);
@@ -71,7 +66,7 @@ namespace Tests.PelveraOfficeApplicationWindowsM
             }
             finally
             {
-                if (saved == null) File.Delete(config); else File.WriteAllText(config, saved);
+                settingsXml.Dispose();
                 if (Directory.Exists(root)) Directory.Delete(root, true);
             }
         }
