@@ -338,7 +338,7 @@ namespace IxneVio
             }           
         }
 
-        private static byte[] HexStringToByteArray(String HexString)
+        internal static byte[] HexStringToByteArray(String HexString)
         {
             // Two hex characters make one byte. For example, "0A1F" gives { 0x0A, 0x1F }. An odd
             // length makes the final Substring(i, 2) throw ArgumentOutOfRangeException, and
@@ -415,7 +415,7 @@ namespace IxneVio
             return true;
         }
 
-        private static WebProxy setProxy()
+        internal static WebProxy setProxy()
         {
             WebProxy px = WebProxy.GetDefaultProxy();
             try

@@ -18,26 +18,10 @@ namespace IxneVio.UserControls
 {
     public partial class ManageMailboxFolderPermissions
     {
-        /// <summary>
-        /// The system's default proxy, with the default network credentials also set on
-        /// WebRequest.DefaultWebProxy when a proxy address is configured.
-        /// </summary>
+        /// <summary>The system's default proxy (ChartingReportOne's, which also sets it as the process's default).</summary>
         private WebProxy setProxy()
         {
-            WebProxy currentProxy = WebProxy.GetDefaultProxy();
-            try
-            {
-                if (currentProxy.Address != null)
-                {
-                    currentProxy.Credentials = CredentialCache.DefaultNetworkCredentials;
-                    WebRequest.DefaultWebProxy = new WebProxy(currentProxy.Address, currentProxy.BypassProxyOnLocal, currentProxy.BypassList, currentProxy.Credentials);
-                }
-            }
-            catch (Exception ex)
-            {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "setProxy()", ex.Message);
-            }
-            return currentProxy;
+            return ChartingReportOne.setProxy();
         }
 
         /// <summary>
@@ -65,15 +49,10 @@ namespace IxneVio.UserControls
             }
         }
 
-        /// <summary>
-        /// "5C00..." gives its bytes.
-        /// </summary>
+        /// <summary>"5C00..." gives its bytes (ChartingReportOne's).</summary>
         private static byte[] HexStringToByteArray(string HexString)
         {
-            byte[] bytes = new byte[HexString.Length / 2];
-            for (int i = 0; i < HexString.Length; i += 2)
-                bytes[i / 2] = Convert.ToByte(HexString.Substring(i, 2), 16);
-            return bytes;
+            return ChartingReportOne.HexStringToByteArray(HexString);
         }
 
         /// <summary>
