@@ -31,6 +31,12 @@ namespace Tests.MailExport
         readonly string output;
         readonly string logPath;
 
+        // The task properties that PSTTaskRunner's start reads.
+        static readonly string[] PstRunnerReads = { "ItemFilterSettings", "SelectedFolderOption", "AttachmentName", "AttachmentOverwriteCondition", "ExportFileName",
+            "ExportFolderName", "ExportLocation", "FileOverwriteCondition", "FolderTimeStamp", "OnlineUserName", "SaveAttachments", "TemplateName", "ExportContactName",
+            "ExportTaskName", "ExportEventName", "ContactOverwriteCondition", "TaskOverwriteCondition", "EventOverwriteCondition", "TaskType", "MailBoxType",
+            "PublicFolderOption", "IncludeSubPublicFolders", "SaveMetadata", "CreateTimeStampFolder" };
+
         public MailExportWizardTests()
         {
             tenant = Path.Combine(dir, "tenant");
@@ -179,10 +185,7 @@ namespace Tests.MailExport
             string task = Path.Combine(dir, "data", "Task Settings", "Mail Export", "Alex PST");
             // Every property that PSTTaskRunner's start reads is there.
             XElement properties = XDocument.Load(Path.Combine(task, "Alex PST.xml")).Descendants("TaskProperties").Single();
-            foreach (string name in new[] { "ItemFilterSettings", "SelectedFolderOption", "AttachmentName", "AttachmentOverwriteCondition", "ExportFileName", "ExportFolderName",
-                "ExportLocation", "FileOverwriteCondition", "FolderTimeStamp", "OnlineUserName", "SaveAttachments", "TemplateName", "ExportContactName", "ExportTaskName",
-                "ExportEventName", "ContactOverwriteCondition", "TaskOverwriteCondition", "EventOverwriteCondition", "TaskType", "MailBoxType", "PublicFolderOption",
-                "IncludeSubPublicFolders", "SaveMetadata", "CreateTimeStampFolder" })
+            foreach (string name in PstRunnerReads)
                 Assert.NotNull(properties.Element(name));
             Assert.Equal("msgtopst", (string)properties.Element("TaskType"));
 
@@ -223,10 +226,7 @@ namespace Tests.MailExport
 
             string task = Path.Combine(dir, "data", "Task Settings", "Mail Export", "Alex via Outlook");
             XElement properties = XDocument.Load(Path.Combine(task, "Alex via Outlook.xml")).Descendants("TaskProperties").Single();
-            foreach (string name in new[] { "ItemFilterSettings", "SelectedFolderOption", "AttachmentName", "AttachmentOverwriteCondition", "ExportFileName", "ExportFolderName",
-                "ExportLocation", "FileOverwriteCondition", "FolderTimeStamp", "OnlineUserName", "SaveAttachments", "TemplateName", "ExportContactName", "ExportTaskName",
-                "ExportEventName", "ContactOverwriteCondition", "TaskOverwriteCondition", "EventOverwriteCondition", "TaskType", "MailBoxType", "PublicFolderOption",
-                "IncludeSubPublicFolders", "SaveMetadata", "CreateTimeStampFolder" })
+            foreach (string name in PstRunnerReads)
                 Assert.NotNull(properties.Element(name));
             Assert.Equal("psttosp", (string)properties.Element("TaskType"));
             Assert.Equal("Outlook", (string)properties.Element("RunAs"));
