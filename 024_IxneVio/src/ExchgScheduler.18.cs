@@ -210,8 +210,8 @@ namespace IxneVio
             this.ResumeLayout(false);
         }
 
-        /// <summary>Places a control of the view: its parent (when given), bounds and text.</summary>
-        private static void Place(Control parent, Control control, int x, int y, int width, int height, string text)
+        /// <summary>Places a control of the view: its parent (when given), bounds and text (ManagerScheduler's view too).</summary>
+        internal static void Place(Control parent, Control control, int x, int y, int width, int height, string text)
         {
             control.Location = new Point(x, y);
             control.Size = new Size(width, height);
@@ -221,7 +221,7 @@ namespace IxneVio
                 parent.Controls.Add(control);
         }
 
-        private static void Spin(NumericUpDown box, int minimum, int maximum)
+        internal static void Spin(NumericUpDown box, int minimum, int maximum)
         {
             box.Minimum = minimum;
             box.Maximum = maximum;

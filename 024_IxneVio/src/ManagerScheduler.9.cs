@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
+using static IxneVio.ExchgScheduler;
 
 namespace IxneVio
 {
@@ -424,23 +425,6 @@ namespace IxneVio
             this.StartPosition = FormStartPosition.CenterScreen;
             this.Text = "Manage Task";
             this.Load += new EventHandler(this.ManagerScheduler_Load);
-        }
-
-        private static void Place(Control parent, Control control, int x, int y, int width, int height, string text)
-        {
-            control.Location = new Point(x, y);
-            control.Size = new Size(width, height);
-            if (text != null)
-                control.Text = text;
-            if (parent != null)
-                parent.Controls.Add(control);
-        }
-
-        private static void Spin(NumericUpDown box, int minimum, int maximum)
-        {
-            box.Minimum = minimum;
-            box.Maximum = maximum;
-            box.Value = minimum;
         }
 
         private static TreeNode Category(string name, string text, params TreeNode[] reports)
