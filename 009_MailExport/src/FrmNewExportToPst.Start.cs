@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
+using static MailExport.frmMailExport;
 using MailSuite.Support;
 using Microsoft.Exchange.WebServices.Data;
 using Pelvera.Office.Application.Logging;
@@ -454,14 +455,6 @@ namespace MailExport
             grid.Columns.Add(new DataGridViewCheckBoxColumn { Name = "exclude", HeaderText = "Exclude" });
             grid.Columns.Add(new DataGridViewImageColumn { Name = "remove", HeaderText = "" });
             return grid;
-        }
-
-        /// <summary>One line of controls; radio buttons on it form one group.</summary>
-        private static FlowLayoutPanel Row(params Control[] controls)
-        {
-            FlowLayoutPanel row = new FlowLayoutPanel { AutoSize = true, WrapContents = false };
-            row.Controls.AddRange(controls);
-            return row;
         }
     }
 }

@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using static MailExport.frmMailExport;
 using MailSuite.Support;
 using Microsoft.SharePoint.Client;
 using Pelvera.Office.Application.UI;
@@ -315,14 +316,6 @@ namespace MailExport
             FlowLayoutPanel page = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoScroll = true, AutoSize = true };
             page.Controls.AddRange(controls);
             return page;
-        }
-
-        /// <summary>One line of controls; radio buttons on it form one group.</summary>
-        private static Panel Row(params Control[] controls)
-        {
-            FlowLayoutPanel row = new FlowLayoutPanel { AutoSize = true, WrapContents = false };
-            row.Controls.AddRange(controls);
-            return row;
         }
 
         private static GroupBox Group(string text, Control content)

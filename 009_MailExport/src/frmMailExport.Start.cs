@@ -396,7 +396,7 @@ namespace MailExport
             Load += frmMailExport_Load;
         }
 
-        private static DataGridView NewConditionGrid()
+        internal static DataGridView NewConditionGrid()
         {
             DataGridView grid = new DataGridView { Width = 480, Height = 90 };
             grid.Columns.Add("property", "Property");
@@ -414,8 +414,8 @@ namespace MailExport
             return new RadioButton { Text = "Skip existing", AutoSize = true };
         }
 
-        /// <summary>One line of controls; radio buttons on it form one group.</summary>
-        private static FlowLayoutPanel Row(params Control[] controls)
+        /// <summary>One line of controls; radio buttons on it form one group (the other wizards' views too).</summary>
+        internal static FlowLayoutPanel Row(params Control[] controls)
         {
             FlowLayoutPanel row = new FlowLayoutPanel { AutoSize = true, WrapContents = false };
             row.Controls.AddRange(controls);

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Data;
 using System.Linq;
 using System.Windows.Forms;
+using static MailExport.frmMailExport;
 using System.Xml.Linq;
 using MailArchiver;
 using MailSuite.Support;
@@ -403,24 +404,6 @@ namespace MailExport
             list.Columns.Add("E-mail address", 220);
             list.Columns.Add("Type", 100);
             return list;
-        }
-
-        private static DataGridView NewConditionGrid()
-        {
-            DataGridView grid = new DataGridView { Width = 480, Height = 90, AllowUserToAddRows = false };
-            grid.Columns.Add("property", "Property");
-            grid.Columns.Add("condition", "Condition");
-            grid.Columns.Add("value", "Value");
-            grid.Columns.Add(new DataGridViewCheckBoxColumn { Name = "exclude", HeaderText = "Exclude" });
-            return grid;
-        }
-
-        /// <summary>One line of controls; radio buttons on it form one group.</summary>
-        private static FlowLayoutPanel Row(params Control[] controls)
-        {
-            FlowLayoutPanel row = new FlowLayoutPanel { AutoSize = true, WrapContents = false };
-            row.Controls.AddRange(controls);
-            return row;
         }
     }
 }
