@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using MailSuite.Support;
-using Pelvera.Office.Application.Logging;
 using Xunit;
 using Runner = ExchgTaskRunner.ExchgTaskRunner;
 using XmlDetails = ExchgTaskRunner.XmlDetails;
@@ -21,15 +20,14 @@ namespace Tests.ExchgTaskRunner
     public class ExchgTaskRunnerTests : IDisposable
     {
         const string Admin = "admin@contoso.example";
-        readonly string dir = Path.Combine(Path.GetTempPath(), "exchange-" + Guid.NewGuid().ToString("N"));
+        readonly TestTenant testTenant = new TestTenant("exchange");
         readonly SettingsXml settingsXml;
         readonly WebEndpointsServer server;
         readonly StaticState settings = new StaticState(typeof(Valuestore), typeof(global::SPOnlineReporter.SPProduct));
 
         public ExchgTaskRunnerTests()
         {
-            string tenant = Path.Combine(dir, "tenant");
-            Directory.CreateDirectory(tenant);
+            string tenant = testTenant.Tenant;
             // Two users with a licence pack of two service plans.
             File.WriteAllText(Path.Combine(tenant, "tenant.json"), "{\"AccountSkus\":[{\"AccountSkuId\":\"contoso:ENTERPRISEPACK\",\"SkuPartNumber\":\"ENTERPRISEPACK\","
                 + "\"SkuId\":\"6fd2c87f-b296-42f0-b197-1e91e994b900\",\"ActiveUnits\":5,\"ServiceStatus\":["
@@ -44,15 +42,12 @@ namespace Tests.ExchgTaskRunner
             File.WriteAllText(Path.Combine(tenant, "groups.json"), "["
                 + "{\"Name\":\"Project X\",\"DisplayName\":\"Project X\",\"Identity\":\"Project X\",\"Alias\":\"projectx\",\"PrimarySmtpAddress\":\"projectx@contoso.example\",\"GroupType\":\"Universal\",\"RecipientType\":\"MailUniversalDistributionGroup\",\"RecipientTypeDetails\":\"MailUniversalDistributionGroup\",\"HiddenFromAddressListsEnabled\":false,\"RequireSenderAuthenticationEnabled\":true,\"MaxReceiveSize\":\"Unlimited\",\"MaxSendSize\":\"Unlimited\",\"MemberJoinRestriction\":\"Closed\",\"MemberDepartRestriction\":\"Closed\",\"ManagedBy\":[\"alexw\"],\"AcceptMessagesOnlyFrom\":[],\"RejectMessagesFrom\":[],\"GrantSendOnBehalfTo\":[],\"WhenCreated\":\"2024-01-02T10:00:00\",\"WhenChanged\":\"2024-01-03T10:00:00\",\"Members\":[\"alexw@contoso.example\",\"meganb@contoso.example\"]},"
                 + "{\"Name\":\"Sales Team\",\"DisplayName\":\"Sales Team\",\"Identity\":\"Sales Team\",\"Alias\":\"sales\",\"PrimarySmtpAddress\":\"sales@contoso.example\",\"GroupType\":\"Universal\",\"RecipientType\":\"MailUniversalDistributionGroup\",\"RecipientTypeDetails\":\"MailUniversalDistributionGroup\",\"HiddenFromAddressListsEnabled\":false,\"RequireSenderAuthenticationEnabled\":true,\"MaxReceiveSize\":\"Unlimited\",\"MaxSendSize\":\"Unlimited\",\"MemberJoinRestriction\":\"Closed\",\"MemberDepartRestriction\":\"Closed\",\"ManagedBy\":[\"alexw\"],\"AcceptMessagesOnlyFrom\":[],\"RejectMessagesFrom\":[],\"GrantSendOnBehalfTo\":[],\"WhenCreated\":\"2024-01-02T10:00:00\",\"WhenChanged\":\"2024-01-03T10:00:00\",\"Members\":[\"meganb@contoso.example\"]}]");
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", tenant);
-            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", Path.Combine(dir, "credentials"));
-            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile).ErrorLogPath = Path.Combine(dir, "Log");
             // The account is stored as the schedulers store it.
             new global::SPOnlineReporter.ProfileManager().AddProfile(Admin, "S3cret!");
 
             // The data folder that settings.xml names holds the server settings: the report
             // database is the tenant's SQLite file.
-            string data = Path.Combine(dir, "data");
+            string data = Path.Combine(testTenant.Dir, "data");
             settingsXml = new SettingsXml(data, "6x", "1x");
             Directory.CreateDirectory(Path.Combine(data, "DB"));
             SettingsXml.ChooseSQLite(data);
@@ -67,10 +62,7 @@ namespace Tests.ExchgTaskRunner
             server.Dispose();
             settings.Dispose();
             settingsXml.Dispose();
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
-            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
-            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
-            Directory.Delete(dir, true);
+            testTenant.Dispose();
         }
 
         // The task as LoadTaskSettings reads it from the scheduler's files (its settings, the chosen
@@ -111,7 +103,7 @@ namespace Tests.ExchgTaskRunner
         [Fact]
         public void LicenceMatrixTaskExportsEveryUsersServicePlans()
         {
-            string export = Path.Combine(dir, "matrix.csv");
+            string export = Path.Combine(testTenant.Dir, "matrix.csv");
             Run("license1", "LI10", "License type by Users (Matrix Format)", export);
 
             string[] lines = File.ReadAllLines(export);
@@ -128,10 +120,10 @@ namespace Tests.ExchgTaskRunner
                 { "sales@contoso.example", new[] { "Sales Team", "sales@contoso.example", "CN=sales", "sales", "Sales Team" } },
                 { "projectx@contoso.example", new[] { "Project X", "projectx@contoso.example", "CN=projectx", "projectx", "Project X" } },
             };
-            Run("groups1", "DG8", "Members of distribution groups", Path.Combine(dir, "groups.csv"));
+            Run("groups1", "DG8", "Members of distribution groups", Path.Combine(testTenant.Dir, "groups.csv"));
 
             // Under Mono the export stops at DataTableExtensions.AsDataView (README); the report's rows are in the store.
-            using (var db = new System.Data.SQLite.SQLiteConnection("Data Source=" + Path.Combine(dir, "data", "DB", "contoso.sqlite")))
+            using (var db = new System.Data.SQLite.SQLiteConnection("Data Source=" + Path.Combine(testTenant.Dir, "data", "DB", "contoso.sqlite")))
             {
                 db.Open();
                 var general = new System.Data.DataTable();
@@ -147,7 +139,7 @@ namespace Tests.ExchgTaskRunner
         [Fact]
         public void ATaskOfACategoryTheRunnerDoesNotTakeRunsNothing()
         {
-            string export = Path.Combine(dir, "matrix.csv");
+            string export = Path.Combine(testTenant.Dir, "matrix.csv");
             Run("License", "LI10", "License type by Users (Matrix Format)", export);
 
             Assert.False(File.Exists(export));

@@ -9,7 +9,6 @@ using System.Windows.Forms;
 using LicenseManager;
 using MailSuite.Support;
 using Newtonsoft.Json.Linq;
-using Pelvera.Office.Application.Logging;
 using Xunit;
 
 namespace Tests.Licenses
@@ -27,16 +26,15 @@ namespace Tests.Licenses
         const string E3 = "6fd2c87f-b296-42f0-b197-1e91e994b900", Exchange = "efb87545-963c-4e0d-99df-69c6916d9eb0", SharePoint = "5dbe027f-2339-4123-9542-606e4d348a72";
         const string Ems = "efccb6f7-5641-4e0e-bd10-b4976e1bf68e", Intune = "c1ec4a95-1f05-45b3-a911-aa3fa01094f5";
 
-        readonly string dir = Path.Combine(Path.GetTempPath(), "licmgr-" + Guid.NewGuid().ToString("N"));
+        readonly TestTenant testTenant = new TestTenant("licmgr");
         readonly string tenant, data;
         readonly SettingsXml settingsXml;
         readonly WebEndpointsServer server;
 
         public LicenseManagerTests()
         {
-            tenant = Path.Combine(dir, "tenant");
-            data = Path.Combine(dir, "data");
-            Directory.CreateDirectory(tenant);
+            tenant = testTenant.Tenant;
+            data = Path.Combine(testTenant.Dir, "data");
             File.WriteAllText(Path.Combine(tenant, "tenant.json"), @"{ ""Name"": ""contoso"", ""AccountSkus"": [
  { ""AccountSkuId"": ""contoso:ENTERPRISEPACK"", ""SkuPartNumber"": ""ENTERPRISEPACK"", ""SkuId"": """ + E3 + @""", ""ActiveUnits"": 5, ""ServiceStatus"": [
    { ""ServicePlan"": { ""ServiceName"": ""EXCHANGE_S_ENTERPRISE"", ""ServicePlanId"": """ + Exchange + @""" } },
@@ -49,9 +47,6 @@ namespace Tests.Licenses
             File.WriteAllText(Path.Combine(tenant, "users.json"), "[" + User("alexw", "Alex Wilber", "11111111-1111-1111-1111-111111111111", e3) + ","
                 + User("diegos", "Diego Siciliani", "22222222-2222-2222-2222-222222222222", e3) + ","
                 + User("meganb", "Megan Bowen", "33333333-3333-3333-3333-333333333333", "[]") + "]");
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", tenant);
-            ErrorLogWriter log = ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
-            log.ErrorLogPath = Path.Combine(dir, "Log");
 
             // The data folder (settings.xml) and its report database choice (SQLite).
             settingsXml = new SettingsXml(data);
@@ -67,11 +62,8 @@ namespace Tests.Licenses
         {
             server.Dispose();
             Valuestore.MgrUserAccountLimit = 0;
-            SQLiteConnection.ClearAllPools();
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
-            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
             settingsXml.Dispose();
-            Directory.Delete(dir, true);
+            testTenant.Dispose();
         }
 
         static string User(string alias, string name, string id, string licenses)

@@ -7,7 +7,6 @@ using LicenseManager;
 using MailSuite.Support;
 using ManagerbyRules;
 using Newtonsoft.Json.Linq;
-using Pelvera.Office.Application.Logging;
 using Xunit;
 using Runner = LicTaskRunner.TaskRunner;
 
@@ -22,25 +21,21 @@ namespace Tests.LicTaskRunner
     public class LicTaskRunnerTests : IDisposable
     {
         const string Admin = "admin@contoso.example", Pack = "6fd2c87f-b296-42f0-b197-1e91e994b900", Teams = "57ff2da0-773e-42df-b2af-ffb7a2317929";
-        readonly string dir = Path.Combine(Path.GetTempPath(), "lic-" + Guid.NewGuid().ToString("N"));
+        readonly TestTenant testTenant = new TestTenant("lic");
         readonly SettingsXml settingsXml;
         readonly WebEndpointsServer server;
-        string Tenant { get { return Path.Combine(dir, "tenant"); } }
+        string Tenant { get { return testTenant.Tenant; } }
 
         public LicTaskRunnerTests()
         {
-            Directory.CreateDirectory(Tenant);
             File.WriteAllText(Path.Combine(Tenant, "tenant.json"), "{\"AccountSkus\":[{\"AccountSkuId\":\"contoso:ENTERPRISEPACK\",\"SkuPartNumber\":\"ENTERPRISEPACK\",\"SkuId\":\"" + Pack
                 + "\",\"ActiveUnits\":25,\"ServiceStatus\":[{\"ServicePlan\":{\"ServiceName\":\"TEAMS1\",\"ServicePlanId\":\"" + Teams + "\",\"ServiceType\":\"TeamspaceAPI\",\"TargetClass\":\"User\"}},"
                 + "{\"ServicePlan\":{\"ServiceName\":\"EXCHANGE_S_ENTERPRISE\",\"ServicePlanId\":\"efb87545-963c-4e0d-99df-69c6916d9eb0\",\"ServiceType\":\"Exchange\",\"TargetClass\":\"User\"}}]}]}");
             File.WriteAllText(Path.Combine(Tenant, "users.json"), "[" + User("1", "alexw", "Alex Wilber", "Sales") + "," + User("2", "meganb", "Megan Bowen", "Sales") + ","
                 + User("3", "adelev", "Adele Vance", "HR") + ",{\"UserPrincipalName\":\"" + Admin + "\"}]");
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", Tenant);
-            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", Tenant);
-            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile).ErrorLogPath = Path.Combine(dir, "Log");
-            settingsXml = new SettingsXml(Path.Combine(dir, "data"));
+            settingsXml = new SettingsXml(Path.Combine(testTenant.Dir, "data"));
             // The report database is SQLite (DBType 2), as ServerSettings.xml of the data folder chooses.
-            SettingsXml.ChooseSQLite(Path.Combine(dir, "data"));
+            SettingsXml.ChooseSQLite(Path.Combine(testTenant.Dir, "data"));
             Valuestore.UseMFA = false;
             server = new WebEndpointsServer();
         }
@@ -54,11 +49,8 @@ namespace Tests.LicTaskRunner
         public void Dispose()
         {
             server.Dispose();
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
-            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
-            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
             settingsXml.Dispose();
-            Directory.Delete(dir, true);
+            testTenant.Dispose();
         }
 
         static void Set(object form, string field, object value)
@@ -93,7 +85,7 @@ namespace Tests.LicTaskRunner
             JObject alex = (JObject)JArray.Parse(File.ReadAllText(Path.Combine(Tenant, "users.json")))[0];
             Assert.Equal("contoso:ENTERPRISEPACK", (string)alex["Licenses"][0]["AccountSkuId"]);
             Assert.Contains(alex["Licenses"][0]["ServiceStatus"], s => (string)s["ServicePlan"]["ServiceName"] == "TEAMS1" && (string)s["ProvisioningStatus"] == "Disabled");
-            string csv = File.ReadAllText(Path.Combine(dir, "data", "LicenseChanges_contoso.csv"));
+            string csv = File.ReadAllText(Path.Combine(testTenant.Dir, "data", "LicenseChanges_contoso.csv"));
             Assert.Contains("Alex Wilber", csv);
             Assert.Contains("Megan Bowen", csv);
             Assert.DoesNotContain("Adele Vance", csv);

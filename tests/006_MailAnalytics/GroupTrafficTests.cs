@@ -17,7 +17,7 @@ namespace Tests.MailAnalytics
     [Collection("ErrorLog")]
     public class GroupTrafficTests : IDisposable
     {
-        readonly string dir = Path.Combine(Path.GetTempPath(), "grouptraffic-" + Guid.NewGuid().ToString("N"));
+        readonly TestTenant testTenant = new TestTenant("grouptraffic");
         readonly string tenant, data;
         readonly SettingsXml settingsXml;
         readonly string user = Valuestore.UserName, tenantName = Valuestore.TenantName, reportId = Valuestore.ReportId, range = Valuestore.strAnalyticsDateRange, value = Valuestore.strAnalyticsDateValue;
@@ -27,18 +27,14 @@ namespace Tests.MailAnalytics
 
         public GroupTrafficTests()
         {
-            tenant = Path.Combine(dir, "tenant");
-            data = Path.Combine(dir, "data");
-            Directory.CreateDirectory(tenant);
+            tenant = testTenant.Tenant;
+            data = Path.Combine(testTenant.Dir, "data");
             File.WriteAllText(Path.Combine(tenant, "tenant.json"), "{}");
             File.WriteAllText(Path.Combine(tenant, "users.json"), "[{\"UserPrincipalName\":\"a@contoso.com\",\"DisplayName\":\"Alex\"},{\"UserPrincipalName\":\"b@contoso.com\",\"DisplayName\":\"Bea\"}]");
             File.WriteAllText(Path.Combine(tenant, "groups.json"), "[{\"ExternalDirectoryObjectId\":\"11111111-2222-3333-4444-555555555555\",\"DisplayName\":\"Sales\",\"PrimarySmtpAddress\":\"sales@contoso.com\",\"Members\":[\"a@contoso.com\",\"b@contoso.com\"]}]");
             File.WriteAllText(Path.Combine(tenant, "messagetrace.json"), "[" + Trace("x@fabrikam.com", "a@contoso.com", "2026-12-01T10:00:00", "Quote") + ","
                 + Trace("y@fabrikam.com", "b@contoso.com", "2026-12-01T15:00:00", "Order") + "," + Trace("z@fabrikam.com", "b@contoso.com", "2026-12-05T09:00:00", "Later") + ","
                 + Trace("a@contoso.com", "x@fabrikam.com", "2026-12-01T11:00:00", "Reply") + "]");
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", tenant);
-            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", Path.Combine(dir, "credentials"));
-            Directory.CreateDirectory(Path.Combine(dir, "credentials"));
             settingsXml = new SettingsXml(data, "1x", "6x");
             Directory.CreateDirectory(Path.Combine(data, "DB"));
             SettingsXml.ChooseSQLite(data);
@@ -60,11 +56,8 @@ namespace Tests.MailAnalytics
             Valuestore.RecipientCollection = recipients;
             Valuestore.UserName = user;
             Valuestore.TenantName = tenantName;
-            SQLiteConnection.ClearAllPools();
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
-            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
             settingsXml.Dispose();
-            Directory.Delete(dir, true);
+            testTenant.Dispose();
         }
 
         static string Trace(string sender, string recipient, string received, string subject)

@@ -17,23 +17,19 @@ namespace Tests.MailAnalytics
     [Collection("ErrorLog")]
     public class MailDeliveryTests : IDisposable
     {
-        readonly string dir = Path.Combine(Path.GetTempPath(), "delivery-" + Guid.NewGuid().ToString("N"));
+        readonly TestTenant testTenant = new TestTenant("delivery");
         readonly string tenant, data;
         readonly SettingsXml settingsXml;
         readonly string user = Valuestore.UserName, tenantName = Valuestore.TenantName;
 
         public MailDeliveryTests()
         {
-            tenant = Path.Combine(dir, "tenant");
-            data = Path.Combine(dir, "data");
-            Directory.CreateDirectory(tenant);
+            tenant = testTenant.Tenant;
+            data = Path.Combine(testTenant.Dir, "data");
             File.WriteAllText(Path.Combine(tenant, "tenant.json"), "{}");
             File.WriteAllText(Path.Combine(tenant, "mailboxes.json"), "[" + string.Join(",", new[] { "a", "b", "c", "d" }.Select(m =>
                 "{\"Name\":\"" + m + "\",\"DisplayName\":\"User " + m + "\",\"PrimarySmtpAddress\":\"" + m + "@contoso.com\",\"RecipientTypeDetails\":\"UserMailbox\"}")) + "]");
             Directory.CreateDirectory(Path.Combine(tenant, "mail", "d@contoso.com", "Inbox"));
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", tenant);
-            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", Path.Combine(dir, "credentials"));
-            Directory.CreateDirectory(Path.Combine(dir, "credentials"));
             settingsXml = new SettingsXml(data, "1x", "6x");
             Directory.CreateDirectory(Path.Combine(data, "DB"));
             SettingsXml.ChooseSQLite(data);
@@ -47,11 +43,8 @@ namespace Tests.MailAnalytics
         {
             Valuestore.UserName = user;
             Valuestore.TenantName = tenantName;
-            SQLiteConnection.ClearAllPools();
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
-            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
             settingsXml.Dispose();
-            Directory.Delete(dir, true);
+            testTenant.Dispose();
         }
 
         void Mail(string mailbox, string folder, string headers)

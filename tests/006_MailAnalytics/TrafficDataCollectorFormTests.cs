@@ -21,17 +21,13 @@ namespace Tests.MailAnalytics
     public class TrafficDataCollectorFormTests : IDisposable
     {
         const string Admin = "admin@contoso.example";
-        readonly string dir = Path.Combine(Path.GetTempPath(), "collectorform-" + Guid.NewGuid().ToString("N"));
+        readonly TestTenant testTenant = new TestTenant("collectorform");
         readonly SettingsXml settingsXml;
 
         public TrafficDataCollectorFormTests()
         {
-            Directory.CreateDirectory(Path.Combine(dir, "tenant"));
-            Directory.CreateDirectory(Path.Combine(dir, "credentials"));
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", Path.Combine(dir, "tenant"));
-            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", Path.Combine(dir, "credentials"));
-            settingsXml = new SettingsXml(Path.Combine(dir, "data"), "1x");
-            SettingsXml.ChooseSQLite(Path.Combine(dir, "data"));
+            settingsXml = new SettingsXml(Path.Combine(testTenant.Dir, "data"), "1x");
+            SettingsXml.ChooseSQLite(Path.Combine(testTenant.Dir, "data"));
             ProfileManagerBase.AddProfile(Admin, "secret");
             Valuestore.UserName = Admin;
             Valuestore.TenantName = "contoso";
@@ -40,13 +36,10 @@ namespace Tests.MailAnalytics
 
         public void Dispose()
         {
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
-            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
             Valuestore.UserName = null;
             Valuestore.TenantName = null;
-            SQLiteConnection.ClearAllPools();
             settingsXml.Dispose();
-            Directory.Delete(dir, true);
+            testTenant.Dispose();
         }
 
         static JObject Trace(string id, DateTime received)
@@ -65,7 +58,7 @@ namespace Tests.MailAnalytics
         public void TheMessagesOfTheDatesChosenAreCollected()
         {
             DateTime today = DateTime.Now.Date.AddHours(9);
-            File.WriteAllText(Path.Combine(dir, "tenant", "messagetrace.json"), new JArray(Trace("t1", today), Trace("t2", today.AddDays(-5))).ToString());
+            File.WriteAllText(Path.Combine(testTenant.Dir, "tenant", "messagetrace.json"), new JArray(Trace("t1", today), Trace("t2", today.AddDays(-5))).ToString());
             using (FrmDataCollector form = new FrmDataCollector())
             {
                 form.Show();

@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using MailArchiver;
 using MailExport;
 using MailSuite.Support;
-using Pelvera.Office.Application.Logging;
 using TaskRunner;
 using Xunit;
 
@@ -21,14 +20,13 @@ namespace Tests.MailExport
     public class OneDriveExportWizardTests : IDisposable
     {
         const string Admin = "admin@contoso.example";
-        readonly string dir = Path.Combine(Path.GetTempPath(), "onedrivewizard-" + Guid.NewGuid().ToString("N"));
+        readonly TestTenant testTenant = new TestTenant("onedrivewizard");
         readonly SettingsXml settingsXml;
-        string Tenant { get { return Path.Combine(dir, "tenant"); } }
-        string Output { get { return Path.Combine(dir, "export"); } }
+        string Tenant { get { return testTenant.Tenant; } }
+        string Output { get { return Path.Combine(testTenant.Dir, "export"); } }
 
         public OneDriveExportWizardTests()
         {
-            Directory.CreateDirectory(Tenant);
             string sites = "";
             foreach (string user in new[] { "alexw", "meganb" })
             {
@@ -42,10 +40,7 @@ namespace Tests.MailExport
             }
             File.WriteAllText(Path.Combine(Tenant, "users.json"), "[{\"UserPrincipalName\":\"alexw@contoso.example\"},{\"UserPrincipalName\":\"meganb@contoso.example\"},{\"UserPrincipalName\":\"" + Admin + "\"}]");
             File.WriteAllText(Path.Combine(Tenant, "sites.json"), "[" + sites.TrimEnd(',') + "]");
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", Tenant);
-            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", Tenant);
-            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile).ErrorLogPath = Path.Combine(dir, "Log");
-            settingsXml = new SettingsXml(Path.Combine(dir, "data"));
+            settingsXml = new SettingsXml(Path.Combine(testTenant.Dir, "data"));
             Valuestore.UseMFA = false;
             Valuestore.UserName = Admin;
             Valuestore.ExportMailBoxLimit = 0;
@@ -54,12 +49,9 @@ namespace Tests.MailExport
 
         public void Dispose()
         {
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
-            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
-            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
             Valuestore.UserName = null;
             settingsXml.Dispose();
-            Directory.Delete(dir, true);
+            testTenant.Dispose();
         }
 
         static T Field<T>(object form, string name)

@@ -4,7 +4,6 @@ using System.IO;
 using System.Reflection;
 using IxneVio;
 using MailSuite.Support;
-using Pelvera.Office.Application.Logging;
 using Xunit;
 using Runner = ManagerTaskRunner.ManagerTaskRunner;
 
@@ -20,15 +19,14 @@ namespace Tests.ManagerTaskRunner
     public class ManagerTaskRunnerTests : IDisposable
     {
         const string Admin = "admin@contoso.example";
-        readonly string dir = Path.Combine(Path.GetTempPath(), "manager-" + Guid.NewGuid().ToString("N"));
+        readonly TestTenant testTenant = new TestTenant("manager");
         readonly SettingsXml settingsXml;
         readonly WebEndpointsServer server;
         readonly StaticState settings = new StaticState(typeof(Valuestore), typeof(global::SPOnlineReporter.SPProduct));
 
         public ManagerTaskRunnerTests()
         {
-            string tenant = Path.Combine(dir, "tenant");
-            Directory.CreateDirectory(tenant);
+            string tenant = testTenant.Tenant;
             // Two licensed users with mailboxes; Megan has full access to Alex's mailbox, both are in
             // a security group and a distribution group, Alex holds an admin role.
             File.WriteAllText(Path.Combine(tenant, "tenant.json"), "{\"AccountSkus\":[{\"AccountSkuId\":\"contoso:ENTERPRISEPACK\",\"SkuPartNumber\":\"ENTERPRISEPACK\","
@@ -48,15 +46,12 @@ namespace Tests.ManagerTaskRunner
                 + "{\"Name\":\"Project X\",\"DisplayName\":\"Project X\",\"Identity\":\"Project X\",\"PrimarySmtpAddress\":\"projectx@contoso.example\",\"RecipientTypeDetails\":\"MailUniversalSecurityGroup\",\"Members\":[\"alexw@contoso.example\",\"meganb@contoso.example\"]},"
                 + "{\"Name\":\"Sales Team\",\"DisplayName\":\"Sales Team\",\"Alias\":\"sales\",\"Identity\":\"Sales Team\",\"PrimarySmtpAddress\":\"sales@contoso.example\",\"WindowsEmailAddress\":\"sales@contoso.example\",\"RecipientTypeDetails\":\"MailUniversalDistributionGroup\",\"Members\":[\"meganb@contoso.example\"]}]");
             File.WriteAllText(Path.Combine(tenant, "roles.json"), "[{\"ObjectId\":\"62e90394-69f5-4237-9190-012177145e10\",\"Name\":\"Company Administrator\",\"Members\":[\"alexw@contoso.example\"]}]");
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", tenant);
-            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", Path.Combine(dir, "credentials"));
-            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile).ErrorLogPath = Path.Combine(dir, "Log");
             // The account is stored as the manager scheduler stores it.
             new global::SPOnlineReporter.ProfileManager().AddProfile(Admin, "S3cret!");
 
             // The data folder that settings.xml names holds the server settings: the report
             // database is the tenant's SQLite file.
-            string data = Path.Combine(dir, "data");
+            string data = Path.Combine(testTenant.Dir, "data");
             settingsXml = new SettingsXml(data, "6x", "1x");
             Directory.CreateDirectory(Path.Combine(data, "DB"));
             SettingsXml.ChooseSQLite(data);
@@ -71,10 +66,7 @@ namespace Tests.ManagerTaskRunner
             server.Dispose();
             settings.Dispose();
             settingsXml.Dispose();
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
-            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
-            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
-            Directory.Delete(dir, true);
+            testTenant.Dispose();
         }
 
         // The task as the manager scheduler saves it (Task Settings\Office365Manager\<task>\<task>.xml
@@ -90,7 +82,7 @@ namespace Tests.ManagerTaskRunner
                 task.Columns.Add(column);
             task.Rows.Add(report, header, category, category, "", "0", "", "90", "False", "True", exportPath, "overwrite", Admin, "False",
                 "False", "", "False", "True", "", "", "", "", "", "False", "", "", "", "", "contoso");
-            string folder = Path.Combine(dir, "data", "Task Settings", "Office365Manager", "Weekly report");
+            string folder = Path.Combine(testTenant.Dir, "data", "Task Settings", "Office365Manager", "Weekly report");
             Directory.CreateDirectory(folder);
             task.WriteXml(Path.Combine(folder, "Weekly report.xml"));
 
@@ -120,7 +112,7 @@ namespace Tests.ManagerTaskRunner
         [Fact]
         public void LicenceMatrixTaskExportsEveryUsersServicePlans()
         {
-            string export = Path.Combine(dir, "matrix.csv");
+            string export = Path.Combine(testTenant.Dir, "matrix.csv");
             Run("license1", "LI9", "License type by Users (Matrix Format)", export);
 
             string[] lines = File.ReadAllLines(export);
@@ -132,7 +124,7 @@ namespace Tests.ManagerTaskRunner
         [Fact]
         public void SecurityImpactReportShowsEachUsersGroupsRolesMailboxAccessAndLicences()
         {
-            string export = Path.Combine(dir, "security.csv");
+            string export = Path.Combine(testTenant.Dir, "security.csv");
             Run("SecurityImpactReport", "MUR1", "Security Impact Report for Users", export);
 
             string[] lines = File.ReadAllLines(export);
@@ -154,7 +146,7 @@ namespace Tests.ManagerTaskRunner
         public void ATaskOfACategoryTheRunnerDoesNotTakeRunsNothing()
         {
             // The scheduler's licence categories are license1 and license2; any other is not run.
-            string export = Path.Combine(dir, "matrix.csv");
+            string export = Path.Combine(testTenant.Dir, "matrix.csv");
             Run("License", "LI9", "License type by Users (Matrix Format)", export);
 
             Assert.False(File.Exists(export));

@@ -16,25 +16,21 @@ namespace Tests.O365Planning
     public class DelegateReportCollectionTests : IDisposable
     {
         const string DBName = "exch01contosoexample";
-        readonly string dir = Path.Combine(Path.GetTempPath(), "delegate-" + Guid.NewGuid().ToString("N"));
+        readonly TestTenant testTenant = new TestTenant("delegate");
         readonly string savedDocuments = Product.DocumentPathFolder;
         readonly string savedAppData = Product.appDataFolderName;
 
         public DelegateReportCollectionTests()
         {
-            string tenant = Path.Combine(dir, "tenant");
-            Directory.CreateDirectory(tenant);
+            string tenant = testTenant.Tenant;
             File.WriteAllText(Path.Combine(tenant, "mailboxes.json"), @"[
  { ""Name"": ""ann"", ""DisplayName"": ""Ann"", ""PrimarySmtpAddress"": ""ann@contoso.example"", ""RecipientTypeDetails"": ""UserMailbox"",
    ""Statistics"": { ""DisplayName"": ""Ann"", ""ItemCount"": 120, ""TotalItemSize"": 2097152, ""TotalDeletedItemSize"": 1024, ""LastLogonTime"": """ + DateTime.Now.AddDays(-2).ToString("s") + @""", ""MailboxType"": ""User"" } },
  { ""Name"": ""bob"", ""DisplayName"": ""Bob"", ""PrimarySmtpAddress"": ""bob@contoso.example"", ""RecipientTypeDetails"": ""UserMailbox"",
    ""Statistics"": { ""DisplayName"": ""Bob"", ""ItemCount"": 7, ""TotalItemSize"": 10240, ""TotalDeletedItemSize"": 0, ""LastLogonTime"": """ + DateTime.Now.AddDays(-200).ToString("s") + @""", ""MailboxType"": ""User"" } } ]");
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", tenant);
-            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", Path.Combine(dir, "credentials"));
-            Directory.CreateDirectory(Path.Combine(dir, "credentials"));
             ProfileManagerBase.AddProfile("admin@contoso.example", "S3cret!");
 
-            Product.appDataFolderName = Path.Combine(dir, "data");
+            Product.appDataFolderName = Path.Combine(testTenant.Dir, "data");
             string settingsFile = MailSuite.Support.Common.ApplicationPath("MigrationPlanningServerSettings.XML").Replace('\\', '/');
             Directory.CreateDirectory(Path.GetDirectoryName(settingsFile));
             DataSet settings = new DataSet("Settings");
@@ -43,16 +39,14 @@ namespace Tests.O365Planning
                 servers.Columns.Add(column);
             servers.Rows.Add("exch01", "exch01.contoso.example", "admin@contoso.example", "Exchange2016", "dc01", "admin@contoso.example");
             settings.WriteXml(settingsFile);
-            Product.DocumentPathFolder = Path.Combine(dir, "documents");
+            Product.DocumentPathFolder = Path.Combine(testTenant.Dir, "documents");
         }
 
         public void Dispose()
         {
             Product.DocumentPathFolder = savedDocuments;
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
-            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
             Product.appDataFolderName = savedAppData;
-            Directory.Delete(dir, true);
+            testTenant.Dispose();
         }
 
         static DataTable Report(string reportName, int days = 0)

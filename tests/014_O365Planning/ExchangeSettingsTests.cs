@@ -14,14 +14,13 @@ namespace Tests.O365Planning
     [Collection("ErrorLog")]
     public class ExchangeSettingsTests : IDisposable
     {
-        readonly string dir = Path.Combine(Path.GetTempPath(), "planning-" + Guid.NewGuid().ToString("N"));
+        readonly TestTenant testTenant = new TestTenant("planning");
         readonly string savedDocuments = Product.DocumentPathFolder;
         readonly string savedAppData = Product.appDataFolderName;
 
         public ExchangeSettingsTests()
         {
-            string tenant = Path.Combine(dir, "tenant");
-            Directory.CreateDirectory(tenant);
+            string tenant = testTenant.Tenant;
             File.WriteAllText(Path.Combine(tenant, "mailboxes.json"), @"[
  { ""Name"": ""ann"", ""DisplayName"": ""Ann"", ""PrimarySmtpAddress"": ""ann@contoso.example"",
    ""JunkEmailConfiguration"": { ""Enabled"": true, ""BlockedSendersAndDomains"": ""spam.example"", ""ContactsTrusted"": false,
@@ -29,14 +28,11 @@ namespace Tests.O365Planning
  { ""Name"": ""bob"", ""DisplayName"": ""Bob"", ""PrimarySmtpAddress"": ""bob@contoso.example"",
    ""JunkEmailConfiguration"": { ""Enabled"": false, ""BlockedSendersAndDomains"": """", ""ContactsTrusted"": true,
      ""TrustedListsOnly"": false, ""TrustedSendersAndDomains"": """", ""TrustedRecipientsAndDomains"": ""contoso.example"" } } ]");
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", tenant);
-            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", Path.Combine(dir, "credentials"));
-            Directory.CreateDirectory(Path.Combine(dir, "credentials"));
             ProfileManagerBase.AddProfile("admin@contoso.example", "S3cret!");
 
             // Under Mono the common documents folder is empty: the settings folder is rooted in the
             // test's folder (an absolute path, as on Windows).
-            Product.appDataFolderName = Path.Combine(dir, "data");
+            Product.appDataFolderName = Path.Combine(testTenant.Dir, "data");
             string settingsFile = MailSuite.Support.Common.ApplicationPath("MigrationPlanningServerSettings.XML").Replace('\\', '/');
             Directory.CreateDirectory(Path.GetDirectoryName(settingsFile));
             DataSet settings = new DataSet("Settings");
@@ -45,16 +41,14 @@ namespace Tests.O365Planning
                 servers.Columns.Add(column);
             servers.Rows.Add("exch01", "exch01.contoso.example", "admin@contoso.example", "Exchange2016", "dc01", "admin@contoso.example");
             settings.WriteXml(settingsFile);
-            Product.DocumentPathFolder = Path.Combine(dir, "documents");
+            Product.DocumentPathFolder = Path.Combine(testTenant.Dir, "documents");
         }
 
         public void Dispose()
         {
             Product.DocumentPathFolder = savedDocuments;
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
-            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
             Product.appDataFolderName = savedAppData;
-            Directory.Delete(dir, true);
+            testTenant.Dispose();
         }
 
         [Fact]

@@ -8,7 +8,6 @@ using MailArchiver;
 using MailExport;
 using MailSuite.Support;
 using Microsoft.Exchange.WebServices.Data;
-using Pelvera.Office.Application.Logging;
 using PSTTaskRunner;
 using Xunit;
 
@@ -22,32 +21,28 @@ namespace Tests.PSTTaskRunner
     public class PSTRunnerTests : IDisposable
     {
         const string TaskName = "Weekly PST";
-        readonly string dir = Path.Combine(Path.GetTempPath(), "pst-" + Guid.NewGuid().ToString("N"));
+        readonly TestTenant testTenant = new TestTenant("pst");
         readonly SettingsXml settingsXml;
-        string TaskFolder { get { return Path.Combine(dir, "data", "Task Settings", "Mail Export", TaskName); } }
-        string Output { get { return Path.Combine(dir, "export"); } }
+        string TaskFolder { get { return Path.Combine(testTenant.Dir, "data", "Task Settings", "Mail Export", TaskName); } }
+        string Output { get { return Path.Combine(testTenant.Dir, "export"); } }
 
         public PSTRunnerTests()
         {
             foreach (string user in new[] { "alexw", "meganb" })
             {
-                string inbox = Path.Combine(dir, "tenant", "mail", user + "@contoso.example", "Inbox");
+                string inbox = Path.Combine(testTenant.Dir, "tenant", "mail", user + "@contoso.example", "Inbox");
                 Directory.CreateDirectory(inbox);
                 File.WriteAllText(Path.Combine(inbox, "budget.eml"), "From: Megan Bowen <meganb@contoso.example>\r\nTo: " + user
                     + "@contoso.example\r\nSubject: Budget for " + user + "\r\nDate: Mon, 02 Mar 2026 10:00:00 +0000\r\n\r\nThe figures.\r\n");
             }
             Directory.CreateDirectory(TaskFolder);
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", Path.Combine(dir, "tenant"));
-            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile).ErrorLogPath = Path.Combine(dir, "Log");
-            settingsXml = new SettingsXml(Path.Combine(dir, "data"));
+            settingsXml = new SettingsXml(Path.Combine(testTenant.Dir, "data"));
         }
 
         public void Dispose()
         {
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
-            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
             settingsXml.Dispose();
-            Directory.Delete(dir, true);
+            testTenant.Dispose();
         }
 
         static void Set(object form, string field, object value)

@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using System.Xml.Linq;
 using MailSuite.Support;
 using PelveraTaskScheduler;
-using Pelvera.Office.Application.Logging;
 using SPOnlineReporter;
 using Xunit;
 
@@ -21,29 +20,24 @@ namespace Tests.SPOnlineReporter
     [Collection("ErrorLog")]
     public class TaskSchedulerTests : IDisposable
     {
-        readonly string dir = Path.Combine(Path.GetTempPath(), "spotask-" + Guid.NewGuid().ToString("N"));
+        readonly TestTenant testTenant = new TestTenant("spotask");
         readonly SettingsXml settingsXml;
         readonly string tasks;
 
         public TaskSchedulerTests()
         {
-            settingsXml = new SettingsXml(dir);
-            tasks = Path.Combine(dir, "Task Settings", "SPOnlineReporter");
-            Directory.CreateDirectory(Path.Combine(dir, "tenant"));
-            File.WriteAllText(Path.Combine(dir, "tenant", "users.json"), "[{\"UserPrincipalName\":\"alexw@contoso.example\",\"DisplayName\":\"Alex Wilber\"},"
+            settingsXml = new SettingsXml(testTenant.Dir);
+            tasks = Path.Combine(testTenant.Dir, "Task Settings", "SPOnlineReporter");
+            File.WriteAllText(Path.Combine(testTenant.Dir, "tenant", "users.json"), "[{\"UserPrincipalName\":\"alexw@contoso.example\",\"DisplayName\":\"Alex Wilber\"},"
                 + "{\"UserPrincipalName\":\"meganb@contoso.example\",\"DisplayName\":\"Megan Bowen\"}]");
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", Path.Combine(dir, "tenant"));
-            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile).ErrorLogPath = Path.Combine(dir, "Log");
         }
 
         public void Dispose()
         {
             settingsXml.Dispose();
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
-            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
             FetchUsers.userInfoColl.Clear();
             TaskScheduler.OneDriveUserColl.Clear();
-            Directory.Delete(dir, true);
+            testTenant.Dispose();
         }
 
         [Fact]

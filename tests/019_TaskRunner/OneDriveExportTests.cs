@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using MailArchiver;
 using MailExport;
 using MailSuite.Support;
-using Pelvera.Office.Application.Logging;
 using TaskRunner;
 using Xunit;
 
@@ -20,13 +19,12 @@ namespace Tests.TaskRunner
     public class OneDriveExportTests : IDisposable
     {
         const string Admin = "admin@contoso.example";
-        readonly string dir = Path.Combine(Path.GetTempPath(), "onedrive-" + Guid.NewGuid().ToString("N"));
-        string Tenant { get { return Path.Combine(dir, "tenant"); } }
-        string Output { get { return Path.Combine(dir, "export"); } }
+        readonly TestTenant testTenant = new TestTenant("onedrive");
+        string Tenant { get { return testTenant.Tenant; } }
+        string Output { get { return Path.Combine(testTenant.Dir, "export"); } }
 
         public OneDriveExportTests()
         {
-            Directory.CreateDirectory(Tenant);
             string users = "", sites = "";
             foreach (string user in new[] { "alexw", "meganb" })
             {
@@ -43,9 +41,6 @@ namespace Tests.TaskRunner
             }
             File.WriteAllText(Path.Combine(Tenant, "users.json"), "[" + users + "{\"UserPrincipalName\":\"" + Admin + "\"}]");
             File.WriteAllText(Path.Combine(Tenant, "sites.json"), "[" + sites.TrimEnd(',') + "]");
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", Tenant);
-            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", Tenant);
-            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile).ErrorLogPath = Path.Combine(dir, "Log");
             Valuestore.UseMFA = false;
         }
 
@@ -57,10 +52,7 @@ namespace Tests.TaskRunner
 
         public void Dispose()
         {
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
-            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
-            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
-            Directory.Delete(dir, true);
+            testTenant.Dispose();
         }
 
         static void Set(object form, string field, object value)

@@ -1,13 +1,11 @@
 using System;
 using System.Data;
-using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using IxneVio.Teams;
 using MailSuite.Support;
-using Pelvera.Office.Application.Logging;
 using Xunit;
 using Runner = TeamsTaskRunner.TeamsTaskRunner;
 
@@ -22,14 +20,13 @@ namespace Tests.MailReports
     public class TeamsTaskRunnerTests : IDisposable
     {
         const string Admin = "admin@contoso.example";
-        readonly string dir = Path.Combine(Path.GetTempPath(), "teamsrunner-" + Guid.NewGuid().ToString("N"));
+        readonly TestTenant testTenant = new TestTenant("teamsrunner");
         readonly SettingsXml settingsXml;
         readonly StaticState settings = new StaticState(typeof(Valuestore), typeof(global::SPOnlineReporter.SPProduct), typeof(Runner));
 
         public TeamsTaskRunnerTests()
         {
-            string tenant = Path.Combine(dir, "tenant");
-            Directory.CreateDirectory(tenant);
+            string tenant = testTenant.Tenant;
             File.WriteAllText(Path.Combine(tenant, "users.json"), "["
                 + "{\"UserPrincipalName\":\"alexw@contoso.example\",\"DisplayName\":\"Alex Wilber\",\"ExternalDirectoryObjectId\":\"id-alexw\"},"
                 + "{\"UserPrincipalName\":\"meganb@contoso.example\",\"DisplayName\":\"Megan Bowen\",\"ExternalDirectoryObjectId\":\"id-meganb\"}]");
@@ -38,13 +35,10 @@ namespace Tests.MailReports
                 + "\"ResourceProvisioningOptions\":[\"Team\"],\"Members\":[\"alexw@contoso.example\",\"meganb@contoso.example\"]},"
                 + "{\"Name\":\"Marketing\",\"DisplayName\":\"Marketing\",\"PrimarySmtpAddress\":\"marketing@contoso.example\",\"ExternalDirectoryObjectId\":\"team-mkt\",\"RecipientTypeDetails\":\"GroupMailbox\","
                 + "\"ResourceProvisioningOptions\":[\"Team\"],\"Members\":[\"meganb@contoso.example\"]}]");
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", tenant);
-            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", Path.Combine(dir, "credentials"));
-            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile).ErrorLogPath = Path.Combine(dir, "Log");
             new global::SPOnlineReporter.ProfileManager().AddProfile(Admin, "S3cret!");
 
             // The data folder that settings.xml names: the report database is the tenant's SQLite file.
-            string data = Path.Combine(dir, "data");
+            string data = Path.Combine(testTenant.Dir, "data");
             settingsXml = new SettingsXml(data, "6x", "1x");
             SettingsXml.ChooseSQLite(data);
             Valuestore.TenantName = "contoso";
@@ -57,11 +51,7 @@ namespace Tests.MailReports
             settings.Dispose();
             Valuestore.SelectedTeamsList.Clear();
             settingsXml.Dispose();
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
-            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
-            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
-            SQLiteConnection.ClearAllPools();
-            Directory.Delete(dir, true);
+            testTenant.Dispose();
         }
 
         [Fact]

@@ -7,7 +7,6 @@ using System.IO;
 using MailSuite.Support;
 using Newtonsoft.Json.Linq;
 using NormeBex;
-using Pelvera.Office.Application.Logging;
 using Xunit;
 
 namespace Tests.NormeBex
@@ -20,19 +19,14 @@ namespace Tests.NormeBex
     public class TrafficDataCollectorTests : IDisposable
     {
         const string Admin = "admin@contoso.example";
-        readonly string dir = Path.Combine(Path.GetTempPath(), "traffic-" + Guid.NewGuid().ToString("N"));
+        readonly TestTenant testTenant = new TestTenant("traffic");
         readonly SettingsXml settingsXml;
 
         public TrafficDataCollectorTests()
         {
-            Directory.CreateDirectory(Path.Combine(dir, "tenant"));
-            Directory.CreateDirectory(Path.Combine(dir, "credentials"));
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", Path.Combine(dir, "tenant"));
-            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", Path.Combine(dir, "credentials"));
-            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
-            settingsXml = new SettingsXml(Path.Combine(dir, "data"), "1x");
+            settingsXml = new SettingsXml(Path.Combine(testTenant.Dir, "data"), "1x");
             // The tenant's database settings: SQLite.
-            SettingsXml.ChooseSQLite(Path.Combine(dir, "data"));
+            SettingsXml.ChooseSQLite(Path.Combine(testTenant.Dir, "data"));
             ProfileManagerBase.AddProfile(Admin, "secret");
             Valuestore.UserName = Admin;
             Valuestore.TenantName = "contoso";
@@ -42,12 +36,10 @@ namespace Tests.NormeBex
 
         public void Dispose()
         {
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
-            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
             Valuestore.UserName = null;
             Valuestore.TenantName = null;
             settingsXml.Dispose();
-            Directory.Delete(dir, true);
+            testTenant.Dispose();
         }
 
         static JObject Trace(string id, string sender, DateTime received)
@@ -60,7 +52,7 @@ namespace Tests.NormeBex
 
         void Traces(params JObject[] traces)
         {
-            File.WriteAllText(Path.Combine(dir, "tenant", "messagetrace.json"), new JArray(traces).ToString());
+            File.WriteAllText(Path.Combine(testTenant.Dir, "tenant", "messagetrace.json"), new JArray(traces).ToString());
         }
 
         DataTable Collected()

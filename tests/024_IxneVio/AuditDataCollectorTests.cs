@@ -8,7 +8,6 @@ using System.Xml.Linq;
 using IxneVio.Audit;
 using MailSuite.Support;
 using Microsoft.IdentityModel.Clients.ActiveDirectory;
-using Pelvera.Office.Application.Logging;
 using Xunit;
 
 namespace Tests.IxneVio
@@ -23,7 +22,7 @@ namespace Tests.IxneVio
     [Collection("ErrorLog")]
     public class AuditDataCollectorTests : IDisposable
     {
-        readonly string dir = Path.Combine(Path.GetTempPath(), "auditcollect-" + Guid.NewGuid().ToString("N"));
+        readonly TestTenant testTenant = new TestTenant("auditcollect");
         // The data folder as both settings files name it: the collection's (1x) and the report
         // database settings' (6x).
         readonly SettingsXml settingsXml;
@@ -33,8 +32,7 @@ namespace Tests.IxneVio
 
         public AuditDataCollectorTests()
         {
-            string tenant = Path.Combine(dir, "tenant");
-            Directory.CreateDirectory(tenant);
+            string tenant = testTenant.Tenant;
             File.WriteAllText(Path.Combine(tenant, "auditsubscriptions.json"),
                 "[{\"ContentType\":\"Audit.SharePoint\",\"Status\":\"enabled\"},{\"ContentType\":\"Audit.Exchange\",\"Status\":\"enabled\"}]");
             File.WriteAllText(Path.Combine(tenant, "auditrecords.json"), "["
@@ -43,14 +41,9 @@ namespace Tests.IxneVio
                 + Record("sp-3", "megan@contoso.example", "FileAccessed", "OneDrive", 14, 5) + ","
                 + Record("ex-1", "alex@contoso.example", "MailboxLogin", "Exchange", 11, 0) + ","
                 + Record("ad-1", "adele@contoso.example", "UserLoggedIn", "AzureActiveDirectory", 12, 0) + "]");
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", tenant);
-            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", Path.Combine(dir, "credentials"));
-            Directory.CreateDirectory(Path.Combine(dir, "credentials"));
-            ErrorLogWriter log = ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
-            log.ErrorLogPath = Path.Combine(dir, "Log");
 
             // The data folder and its settings as the settings window writes them: SQLite (2).
-            data = Path.Combine(dir, "data");
+            data = Path.Combine(testTenant.Dir, "data");
             settingsXml = new SettingsXml(data, "1x", "6x");
             string settings = Path.Combine(data, "Pelvera Office 365 Management Suite Settings", "ServerSettings.xml");
             Directory.CreateDirectory(Path.GetDirectoryName(settings));
@@ -81,12 +74,8 @@ namespace Tests.IxneVio
             DataCollectorTaskRunner.DCAuthResult = null;
             DataCollectorTaskRunner.DCAccessToken = string.Empty;
             Valuestore.accessdblocation = null;
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
-            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
-            SQLiteConnection.ClearAllPools();
-            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
             settingsXml.Dispose();
-            Directory.Delete(dir, true);
+            testTenant.Dispose();
         }
 
         string Record(string id, string user, string operation, string workload, int hour, int minute)

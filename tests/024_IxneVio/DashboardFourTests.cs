@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using IxneVio;
 using MailSuite.Support;
-using Pelvera.Office.Application.Logging;
 using Xunit;
 
 namespace Tests.IxneVio
@@ -18,7 +16,7 @@ namespace Tests.IxneVio
     [Collection("ErrorLog")]
     public class DashboardFourTests : IDisposable
     {
-        readonly string dir = Path.Combine(Path.GetTempPath(), "dashfour-" + Guid.NewGuid().ToString("N"));
+        readonly TestTenant testTenant = new TestTenant("dashfour");
         // The report database's folder, as the dashboard (1x) and the SharePoint reporter's settings (6x) read it.
         readonly SettingsXml settingsXml;
         readonly object connection;
@@ -26,8 +24,7 @@ namespace Tests.IxneVio
 
         public DashboardFourTests()
         {
-            string tenant = Path.Combine(dir, "tenant");
-            Directory.CreateDirectory(tenant);
+            string tenant = testTenant.Tenant;
             File.WriteAllText(Path.Combine(tenant, "users.json"), "[{\"UserPrincipalName\":\"alexw@contoso.example\",\"DisplayName\":\"Alex Wilber\",\"Department\":\"Sales\"},{\"UserPrincipalName\":\"meganb@contoso.example\",\"DisplayName\":\"Megan Bowen\"}]");
             File.WriteAllText(Path.Combine(tenant, "groups.json"), "[{\"Name\":\"Sales\",\"DisplayName\":\"Sales\",\"PrimarySmtpAddress\":\"sales@contoso.example\",\"RecipientTypeDetails\":\"MailUniversalDistributionGroup\",\"WhenCreated\":\"2024-03-01T10:00:00\",\"Members\":[\"alexw@contoso.example\",\"meganb@contoso.example\"],\"Owners\":[\"alexw@contoso.example\"]},"
                 + "{\"Name\":\"Team\",\"DisplayName\":\"Team\",\"PrimarySmtpAddress\":\"team@contoso.example\",\"RecipientTypeDetails\":\"GroupMailbox\",\"WhenCreated\":\"2024-04-01T10:00:00\",\"Members\":[\"meganb@contoso.example\"],\"Owners\":[\"meganb@contoso.example\"]}]");
@@ -37,11 +34,9 @@ namespace Tests.IxneVio
                 + "{\"Url\":\"https://contoso-my.sharepoint.com/personal/meganb\",\"Title\":\"Megan Bowen\",\"Owner\":\"meganb@contoso.example\",\"Template\":\"SPSPERS#10\",\"StorageUsageCurrent\":512,\"StorageQuota\":1024,\"LastItemModifiedDate\":\"" + DateTime.Today.AddDays(-2).ToString("s") + "\",\"Created\":\"2023-02-01T00:00:00\",\"Lists\":[]},"
                 + "{\"Url\":\"https://contoso.sharepoint.com/sites/sales\",\"Title\":\"Sales\",\"Owner\":\"meganb@contoso.example\",\"Template\":\"STS#0\",\"SharingCapability\":\"ExternalUserAndGuestSharing\"},"
                 + "{\"Url\":\"https://contoso.sharepoint.com/sites/hr\",\"Title\":\"HR\",\"Owner\":\"alexw@contoso.example\",\"Template\":\"STS#0\"}]");
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", tenant);
-            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
-            settingsXml = new SettingsXml(Path.Combine(dir, "data"), "6x", "1x");
-            Directory.CreateDirectory(Path.Combine(dir, "data", "DB"));
-            SettingsXml.ChooseSQLite(Path.Combine(dir, "data"));
+            settingsXml = new SettingsXml(Path.Combine(testTenant.Dir, "data"), "6x", "1x");
+            Directory.CreateDirectory(Path.Combine(testTenant.Dir, "data", "DB"));
+            SettingsXml.ChooseSQLite(Path.Combine(testTenant.Dir, "data"));
             Valuestore.UserName = "admin@contoso.example";
             Valuestore.Password = "secret";
             Valuestore.TenantName = "contoso";
@@ -53,11 +48,9 @@ namespace Tests.IxneVio
         public void Dispose()
         {
             ((IDisposable)connection).Dispose();
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
             Valuestore.UserName = Valuestore.Password = Valuestore.TenantName = Valuestore.PersonalURL = null;
-            SQLiteConnection.ClearAllPools();
             settingsXml.Dispose();
-            Directory.Delete(dir, true);
+            testTenant.Dispose();
         }
 
         string[] Rows(string query)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -8,7 +7,6 @@ using System.Windows.Forms;
 using System.Xml.Linq;
 using IxneVio;
 using MailSuite.Support;
-using Pelvera.Office.Application.Logging;
 using PelveraTaskScheduler;
 using Xunit;
 
@@ -23,25 +21,20 @@ namespace Tests.IxneVio
     [Collection("ErrorLog")]
     public class ExchangeSchedulerTests : IDisposable
     {
-        readonly string dir = Path.Combine(Path.GetTempPath(), "exchgsched-" + Guid.NewGuid().ToString("N"));
+        readonly TestTenant testTenant = new TestTenant("exchgsched");
         readonly SettingsXml settingsXml;
 
         public ExchangeSchedulerTests()
         {
-            string tenant = Path.Combine(dir, "tenant");
-            Directory.CreateDirectory(tenant);
+            string tenant = testTenant.Tenant;
             File.WriteAllText(Path.Combine(tenant, "mailboxes.json"), "[" + string.Join(",", new[] { "Alex Wilber|alexw", "Megan Bowen|meganb" }.Select(m => m.Split('|')).Select(m =>
                 "{\"Identity\":\"" + m[0] + "\",\"Alias\":\"" + m[1] + "\",\"Name\":\"" + m[1] + "\",\"DisplayName\":\"" + m[0] + "\",\"PrimarySmtpAddress\":\"" + m[1]
                 + "@contoso.example\",\"DistinguishedName\":\"CN=" + m[1] + "\",\"RecipientTypeDetails\":\"UserMailbox\"}")) + "]");
             File.WriteAllText(Path.Combine(tenant, "users.json"), "[{\"UserPrincipalName\":\"alexw@contoso.example\",\"DisplayName\":\"Alex Wilber\",\"Department\":\"Sales\",\"Manager\":\"meganb@contoso.example\"},"
                 + "{\"UserPrincipalName\":\"meganb@contoso.example\",\"DisplayName\":\"Megan Bowen\",\"Department\":\"Marketing\"}]");
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", tenant);
-            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
-            settingsXml = new SettingsXml(Path.Combine(dir, "data"));
-            Directory.CreateDirectory(Path.Combine(dir, "data", "DB"));
-            SettingsXml.ChooseSQLite(Path.Combine(dir, "data"));
-            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", Path.Combine(dir, "credentials"));
-            Directory.CreateDirectory(Path.Combine(dir, "credentials"));
+            settingsXml = new SettingsXml(Path.Combine(testTenant.Dir, "data"));
+            Directory.CreateDirectory(Path.Combine(testTenant.Dir, "data", "DB"));
+            SettingsXml.ChooseSQLite(Path.Combine(testTenant.Dir, "data"));
             Valuestore.UserName = "admin@contoso.example";
             Valuestore.Password = "secret";
             Valuestore.TenantName = "contoso";
@@ -50,14 +43,11 @@ namespace Tests.IxneVio
 
         public void Dispose()
         {
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
-            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
             Valuestore.UserName = null;
             Valuestore.Password = null;
             Valuestore.TenantName = null;
-            SQLiteConnection.ClearAllPools();
             settingsXml.Dispose();
-            Directory.Delete(dir, true);
+            testTenant.Dispose();
         }
 
         static T Field<T>(object form, string name)
@@ -92,7 +82,7 @@ namespace Tests.IxneVio
                 recipients.Items.Cast<ListViewItem>().Single(i => i.SubItems[1].Text == "meganb@contoso.example").Checked = true;
 
                 Field<CheckBox>(wizard, "chkExport").Checked = true;
-                Field<TextBox>(wizard, "txtExportPath").Text = Path.Combine(dir, "Mailboxes.csv");
+                Field<TextBox>(wizard, "txtExportPath").Text = Path.Combine(testTenant.Dir, "Mailboxes.csv");
                 Field<ComboBox>(wizard, "drpScheduleType").SelectedItem = "Weekly";
                 Field<CheckBox>(wizard, "chkMonday").Checked = true;
                 Field<TextBox>(wizard, "txtTaskName").Text = "Weekly mailboxes";
@@ -102,7 +92,7 @@ namespace Tests.IxneVio
                 Call(wizard, "CreateSchedule", "Weekly mailboxes", "CONTOSO\\reports", "runas");
             }
 
-            string task = Path.Combine(dir, "data", "Task Settings", "ExchgOnlineReporter", "Weekly mailboxes");
+            string task = Path.Combine(testTenant.Dir, "data", "Task Settings", "ExchgOnlineReporter", "Weekly mailboxes");
             Assert.Equal(new[] { "meganb@contoso.example" }, XDocument.Load(Path.Combine(task, "Recipients.xml")).Descendants("smtpAddress").Select(a => a.Value));
 
             ScheduleTaskSettings schedule = new ScheduleTaskSettings().LoadScheduleSettings("Weekly mailboxes");

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Xml.Linq;
 using IxneVio.Teams;
 using MailSuite.Support;
-using Pelvera.Office.Application.Logging;
 using PelveraTaskScheduler;
 using Xunit;
 
@@ -20,22 +19,18 @@ namespace Tests.IxneVio
     [Collection("ErrorLog")]
     public class TeamsSchedulerTests : IDisposable
     {
-        readonly string dir = Path.Combine(Path.GetTempPath(), "teamstask-" + Guid.NewGuid().ToString("N"));
+        readonly TestTenant testTenant = new TestTenant("teamstask");
         readonly SettingsXml settingsXml;
         readonly WebEndpointsServer server;
 
         public TeamsSchedulerTests()
         {
-            string tenant = Path.Combine(dir, "tenant");
-            Directory.CreateDirectory(tenant);
+            string tenant = testTenant.Tenant;
             File.WriteAllText(Path.Combine(tenant, "groups.json"), "["
                 + "{\"Name\":\"Sales\",\"DisplayName\":\"Sales\",\"PrimarySmtpAddress\":\"sales@contoso.example\",\"ExternalDirectoryObjectId\":\"team-sales\",\"RecipientTypeDetails\":\"GroupMailbox\",\"ResourceProvisioningOptions\":[\"Team\"]},"
                 + "{\"Name\":\"Marketing\",\"DisplayName\":\"Marketing\",\"PrimarySmtpAddress\":\"marketing@contoso.example\",\"ExternalDirectoryObjectId\":\"team-mkt\",\"RecipientTypeDetails\":\"GroupMailbox\",\"ResourceProvisioningOptions\":[\"Team\"]},"
                 + "{\"Name\":\"Staff\",\"DisplayName\":\"Staff\",\"PrimarySmtpAddress\":\"staff@contoso.example\",\"ExternalDirectoryObjectId\":\"group-staff\",\"RecipientTypeDetails\":\"MailUniversalDistributionGroup\"}]");
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", tenant);
-            ErrorLogWriter log = ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
-            log.ErrorLogPath = Path.Combine(dir, "Log");
-            settingsXml = new SettingsXml(Path.Combine(dir, "data"));
+            settingsXml = new SettingsXml(Path.Combine(testTenant.Dir, "data"));
             Valuestore.TenantName = "contoso";
             Valuestore.UserName = "admin@contoso.example";
             server = new WebEndpointsServer();
@@ -44,10 +39,8 @@ namespace Tests.IxneVio
         public void Dispose()
         {
             server.Dispose();
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
-            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
             settingsXml.Dispose();
-            Directory.Delete(dir, true);
+            testTenant.Dispose();
         }
 
         [Fact]
@@ -67,7 +60,7 @@ namespace Tests.IxneVio
                 scheduler.SaveTask("svc@contoso.example", "Pa55word");
             }
 
-            string folder = Path.Combine(dir, "data", "Task Settings", "TeamsReports", "Sales channels");
+            string folder = Path.Combine(testTenant.Dir, "data", "Task Settings", "TeamsReports", "Sales channels");
             XElement task = XDocument.Load(Path.Combine(folder, "Sales channels.xml")).Descendants("TaskProperties").Single();
             Assert.Equal("TeamsChannelsLstBoxItem", (string)task.Element("ReportName"));
             Assert.Equal("lstteams", (string)task.Element("ReportCategory"));
@@ -82,7 +75,7 @@ namespace Tests.IxneVio
             Assert.Equal(ScheduleTaskRunType.Weekly, schedule.Triggers[0].ScheduleRunType);
             Assert.Equal(2, schedule.Triggers[0].WeeksInterval);
             Assert.Equal("MONDAY | FRIDAY", schedule.Triggers[0].SelectedWeekDays);
-            Assert.Contains("Windows Task Scheduler can't be reached", File.ReadAllText(Path.Combine(dir, "Log", "ErrorLog.txt")));
+            Assert.Contains("Windows Task Scheduler can't be reached", File.ReadAllText(Path.Combine(testTenant.Dir, "Log", "ErrorLog.txt")));
 
             // Editing it: the report and the teams chosen are shown as saved.
             var details = new TeamsXmlDetails { ReportName = (string)task.Element("ReportName"), ExportPath = "", Description = "" };

@@ -19,20 +19,16 @@ namespace Tests.IxneVio
     public class TenantSettingsTests : IDisposable
     {
         const string Admin = "admin@contoso.example";
-        readonly string dir = Path.Combine(Path.GetTempPath(), "tenants-" + Guid.NewGuid().ToString("N"));
+        readonly TestTenant testTenant = new TestTenant("tenants");
         readonly SettingsXml settingsXml;
         readonly string user = Valuestore.UserName, password = Valuestore.Password, tenantName = Valuestore.TenantName, tenantId = Valuestore.TenantId, applicationId = Valuestore.ApplicationId;
         readonly short dbType = Valuestore.DBType;
 
         public TenantSettingsTests()
         {
-            string tenant = Path.Combine(dir, "tenant");
-            Directory.CreateDirectory(tenant);
+            string tenant = testTenant.Tenant;
             File.WriteAllText(Path.Combine(tenant, "tenant.json"), "{\"Admins\":[\"" + Admin + "\"]}");
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", tenant);
-            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", Path.Combine(dir, "credentials"));
-            Directory.CreateDirectory(Path.Combine(dir, "credentials"));
-            settingsXml = new SettingsXml(Path.Combine(dir, "data"), "1x", "6x");
+            settingsXml = new SettingsXml(Path.Combine(testTenant.Dir, "data"), "1x", "6x");
         }
 
         public void Dispose()
@@ -45,10 +41,8 @@ namespace Tests.IxneVio
             Valuestore.DBType = dbType;
             Valuestore.UseMFA = false;
             frmTenant.EditModeTenantName = string.Empty;
-            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
-            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
             settingsXml.Dispose();
-            Directory.Delete(dir, true);
+            testTenant.Dispose();
         }
 
         static T Field<T>(frmTenant form, string name)
