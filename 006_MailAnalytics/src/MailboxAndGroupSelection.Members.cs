@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
-using System.Data.OleDb;
-using System.Data.SQLite;
-using System.Data.SqlClient;
+using System.Data.Common;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -87,25 +85,9 @@ namespace Mail_Analytics
             {
                 if (cacheConnection == null)
                     EnumerateRecipients();
-                string command = string.Format("DELETE FROM [{0}]", table);
-                if (cacheConnection is SqlConnection)
-                {
-                    SqlConnection connection = (SqlConnection)cacheConnection;
-                    if (connection.State != ConnectionState.Open) connection.Open();
-                    new SqlCommand(command, connection).ExecuteNonQuery();
-                }
-                else if (cacheConnection is OleDbConnection)
-                {
-                    OleDbConnection connection = (OleDbConnection)cacheConnection;
-                    if (connection.State != ConnectionState.Open) connection.Open();
-                    new OleDbCommand(command, connection).ExecuteNonQuery();
-                }
-                else if (cacheConnection is SQLiteConnection)
-                {
-                    SQLiteConnection connection = (SQLiteConnection)cacheConnection;
-                    if (connection.State != ConnectionState.Open) connection.Open();
-                    new SQLiteCommand(command, connection).ExecuteNonQuery();
-                }
+                DbConnection connection = (DbConnection)cacheConnection;
+                if (connection.State != ConnectionState.Open) connection.Open();
+                IxneVio.DashboardCollector.Execute(connection, string.Format("DELETE FROM [{0}]", table));
                 dtgetcache.Clear();
             }
             catch (Exception ex)

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
-using System.Data.OleDb;
-using System.Data.SQLite;
-using System.Data.SqlClient;
+using System.Data.Common;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -122,25 +120,9 @@ namespace Mail_Analytics
             {
                 if (_connectionstring == null)
                     GenerateReport();
-                string command = string.Format("DELETE FROM [{0}]", tableName);
-                if (_connectionstring is SqlConnection)
-                {
-                    SqlConnection connection = (SqlConnection)_connectionstring;
-                    if (connection.State != ConnectionState.Open) connection.Open();
-                    new SqlCommand(command, connection).ExecuteNonQuery();
-                }
-                else if (_connectionstring is OleDbConnection)
-                {
-                    OleDbConnection connection = (OleDbConnection)_connectionstring;
-                    if (connection.State != ConnectionState.Open) connection.Open();
-                    new OleDbCommand(command, connection).ExecuteNonQuery();
-                }
-                else if (_connectionstring is SQLiteConnection)
-                {
-                    SQLiteConnection connection = (SQLiteConnection)_connectionstring;
-                    if (connection.State != ConnectionState.Open) connection.Open();
-                    new SQLiteCommand(command, connection).ExecuteNonQuery();
-                }
+                DbConnection connection = (DbConnection)_connectionstring;
+                if (connection.State != ConnectionState.Open) connection.Open();
+                IxneVio.DashboardCollector.Execute(connection, string.Format("DELETE FROM [{0}]", tableName));
             }
             catch (Exception ex)
             {
