@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
-using System.Reflection;
 using System.Windows.Forms;
 using AuditTaskRunner;
 using IxneVio.Audit;
@@ -13,6 +12,7 @@ using Pelvera.Office.Application.Logging;
 using Xunit;
 using Runner = AuditTaskRunner.AuditTaskRunner;
 
+using static Tests.Private;
 namespace Tests.AuditTaskRunner
 {
     // AuditTaskRunner.exe is started with the task name; its load asks the licence evaluator first, which
@@ -40,16 +40,6 @@ namespace Tests.AuditTaskRunner
             ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
             settingsXml.Dispose();
             Directory.Delete(dir, true);
-        }
-
-        static object Call(Runner form, string method, params object[] args)
-        {
-            return typeof(Runner).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, args);
-        }
-
-        static void Set(Runner form, string field, object value)
-        {
-            typeof(Runner).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).SetValue(form, value);
         }
 
         static JObject Record(string id, string user, string operation, string time)

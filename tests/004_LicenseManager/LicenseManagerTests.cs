@@ -11,6 +11,7 @@ using MailSuite.Support;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
+using static Tests.Private;
 namespace Tests.Licenses
 {
     // The licence manager wizard (frmLicenses): the users picked on its first page get the licences
@@ -81,16 +82,6 @@ namespace Tests.Licenses
         {
             JToken license = user["Licenses"].FirstOrDefault(l => (string)l["AccountSkuId"] == "contoso:" + sku);
             return license == null ? null : (string)license["ServiceStatus"].Single(s => (string)s["ServicePlan"]["ServiceName"] == plan)["ProvisioningStatus"];
-        }
-
-        static T Field<T>(object form, string name)
-        {
-            return (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
-        }
-
-        static object Call(object form, string name, params object[] args)
-        {
-            return form.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, args);
         }
 
         // The users page as it loads (the subscriptions and users read over Graph, then listed),

@@ -10,6 +10,7 @@ using Newtonsoft.Json.Linq;
 using Xunit;
 using Runner = LicTaskRunner.TaskRunner;
 
+using static Tests.Private;
 namespace Tests.LicTaskRunner
 {
     // LicTaskRunner.exe is started with the task name; its form asks the licence evaluator first, which
@@ -51,11 +52,6 @@ namespace Tests.LicTaskRunner
             server.Dispose();
             settingsXml.Dispose();
             testTenant.Dispose();
-        }
-
-        static void Set(object form, string field, object value)
-        {
-            typeof(Runner).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, value);
         }
 
         // The task "Sales licences": users of the Sales department get ENTERPRISEPACK with Teams turned off.

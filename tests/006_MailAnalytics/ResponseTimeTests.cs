@@ -7,6 +7,7 @@ using MailSuite.Support;
 using Microsoft.Exchange.WebServices.Data;
 using Xunit;
 
+using static Tests.Private;
 namespace Tests.MailAnalytics
 {
     // Response time of a distribution group: the members' inbox mails sent to the group and their
@@ -63,12 +64,6 @@ namespace Tests.MailAnalytics
             using (var adapter = new System.Data.SQLite.SQLiteDataAdapter("SELECT * FROM " + table, lite))
                 adapter.Fill(rows);
             return rows;
-        }
-
-        // The collection steps are internal to the program.
-        static void Call(AnalyticsDataCollection collection, string method, params object[] args)
-        {
-            typeof(AnalyticsDataCollection).GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(collection, args);
         }
 
         [Fact]

@@ -12,6 +12,7 @@ using MailSuite.Support;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
+using static Tests.Private;
 namespace Tests.MailAnalytics
 {
     // MainUI's Configure Data Collector: the collector form passes the period chosen (here from and to
@@ -47,11 +48,6 @@ namespace Tests.MailAnalytics
             return new JObject { ["Organization"] = "contoso.example", ["MessageId"] = "<" + id + "@contoso.example>", ["MessageTraceId"] = id,
                 ["Received"] = received, ["SenderAddress"] = "meganb@contoso.example", ["RecipientAddress"] = "alexw@contoso.example", ["Subject"] = "Budget",
                 ["Status"] = "Delivered", ["Size"] = 2048, ["FromIP"] = "", ["ToIP"] = "", ["Index"] = 0, ["StartDate"] = received.Date, ["EndDate"] = received.Date.AddDays(1) };
-        }
-
-        static T Field<T>(Form form, string name)
-        {
-            return (T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
         }
 
         [Fact]

@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using MailSuite.Support;
 using MailboxPermission;
 using Pelvera.Office.Application.Logging;
 using Xunit;
 
+using static Tests.Private;
 namespace Tests.MailboxPermission
 {
     // The wizards' recipient picker lists one kind of Exchange Online recipient (the PowerShell
@@ -45,11 +45,6 @@ namespace Tests.MailboxPermission
         {
             return "{\"Identity\":\"" + name + "\",\"Name\":\"" + name + "\",\"DisplayName\":\"" + name + "\",\"Alias\":\"" + alias + "\","
                 + "\"PrimarySmtpAddress\":\"" + alias + "@contoso.example\",\"DistinguishedName\":\"CN=" + name + "\",\"RecipientTypeDetails\":\"" + type + "\"}";
-        }
-
-        static T Field<T>(object form, string name)
-        {
-            return (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
         }
 
         // Shows the picker (its Load starts the listing) and waits for the listing to end.

@@ -7,6 +7,7 @@ using MailExport;
 using PelveraTaskScheduler;
 using Xunit;
 
+using static Tests.Private;
 namespace Tests.MailExport
 {
     // The export task manager copies a mail export or PST export task (CopyTask): the task folder's
@@ -51,9 +52,9 @@ namespace Tests.MailExport
 
             using (var copy = new CopyTask(task, kind, "export"))
             {
-                Field(copy, "txtCopySaveAsValue").Text = task + " 2";
-                Field(copy, "txtCopyRunAs").Text = "CONTOSO\\svc-export";
-                Field(copy, "txtCOpyPass").Text = "Secret-123";
+                Field<TextBox>(copy, "txtCopySaveAsValue").Text = task + " 2";
+                Field<TextBox>(copy, "txtCopyRunAs").Text = "CONTOSO\\svc-export";
+                Field<TextBox>(copy, "txtCOpyPass").Text = "Secret-123";
                 typeof(CopyTask).GetMethod("btnOk_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(copy, new object[] { null, EventArgs.Empty });
             }
 
@@ -69,11 +70,6 @@ namespace Tests.MailExport
             Assert.Equal(ScheduleTaskRunType.Daily, loaded.Triggers[0].ScheduleRunType);
             Assert.Equal(start, loaded.Triggers[0].StartDateTime);
             Assert.Equal(3, loaded.Triggers[0].DaysInterval);
-        }
-
-        static TextBox Field(CopyTask form, string name)
-        {
-            return (TextBox)typeof(CopyTask).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
         }
     }
 }

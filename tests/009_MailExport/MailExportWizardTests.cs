@@ -14,6 +14,7 @@ using PSTTaskRunner;
 using TaskRunner;
 using Xunit;
 
+using static Tests.Private;
 namespace Tests.MailExport
 {
     // The mail export, import and PST wizards (frmMailExport, frmMailImport, FrmNewExportToPst, as the
@@ -73,11 +74,6 @@ namespace Tests.MailExport
         {
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path, "From: Megan Bowen <meganb@contoso.example>\r\nTo: alexw@contoso.example\r\nSubject: " + subject + "\r\nDate: Mon, 02 Mar 2026 10:00:00 +0000\r\n\r\n" + subject + " text.\r\n");
-        }
-
-        static T Field<T>(object form, string name)
-        {
-            return (T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).GetValue(form);
         }
 
         /// <summary>The task's properties as TaskRunner loads them at its start.</summary>

@@ -10,6 +10,7 @@ using MailSuite.Support;
 using TaskRunner;
 using Xunit;
 
+using static Tests.Private;
 namespace Tests.MailExport
 {
     // The OneDrive export wizard (FrmOneDriveExport, as the export task manager opens it) saves a task
@@ -52,11 +53,6 @@ namespace Tests.MailExport
             Valuestore.UserName = null;
             settingsXml.Dispose();
             testTenant.Dispose();
-        }
-
-        static T Field<T>(object form, string name)
-        {
-            return (T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).GetValue(form);
         }
 
         [Fact]

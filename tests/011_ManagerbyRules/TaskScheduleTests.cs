@@ -1,12 +1,12 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Windows.Forms;
 using LicenseManager;
 using Pelvera.Office.Application.Logging;
 using PelveraTaskScheduler;
 using Xunit;
 
+using static Tests.Private;
 namespace Tests.ManagerbyRules
 {
     // The last page of the licensing-by-rules wizard (LicenseManager.ManagerbyRule, hosted in the WPF
@@ -34,11 +34,6 @@ namespace Tests.ManagerbyRules
             ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
             settingsXml.Dispose();
             Directory.Delete(dir, true);
-        }
-
-        static T Field<T>(object page, string name)
-        {
-            return (T)page.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page);
         }
 
         [Fact]

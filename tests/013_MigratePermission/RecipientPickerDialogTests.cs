@@ -1,10 +1,10 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Windows.Forms;
 using MigratePermission;
 using Xunit;
 
+using static Tests.Private;
 namespace Tests.MigratePermission
 {
     // The wizard's mailbox picker lists the on-premises server's mailboxes (Get-Mailbox over remote
@@ -31,11 +31,6 @@ namespace Tests.MigratePermission
         {
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
             Directory.Delete(folder, true);
-        }
-
-        static T Field<T>(object form, string name)
-        {
-            return (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(form);
         }
 
         // Shows the dialog (its Load starts the enumeration) and waits for the enumeration to end.

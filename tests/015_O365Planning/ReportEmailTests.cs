@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using O365Planning.Common;
 using Xunit;
 
+using static Tests.Private;
 namespace Tests.O365Planning
 {
     // A report is e-mailed from its viewer (FrmEmailFileDlg, Send): the report's table is exported in
@@ -64,11 +65,6 @@ namespace Tests.O365Planning
             Assert.Contains("Megan Bowen", csv);
             // The export is deleted once it is sent.
             Assert.Empty(Directory.GetFiles(Path.Combine(dir, "Export")));
-        }
-
-        static T Field<T>(FrmEmailFileDlg dialog, string name)
-        {
-            return (T)typeof(FrmEmailFileDlg).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
         }
     }
 }

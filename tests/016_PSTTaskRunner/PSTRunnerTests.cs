@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using MailArchiver;
 using MailExport;
@@ -11,6 +10,7 @@ using Microsoft.Exchange.WebServices.Data;
 using PSTTaskRunner;
 using Xunit;
 
+using static Tests.Private;
 namespace Tests.PSTTaskRunner
 {
     // PSTTaskRunner.exe is started with the task name; its load asks the licence evaluator first, which
@@ -43,11 +43,6 @@ namespace Tests.PSTTaskRunner
         {
             settingsXml.Dispose();
             testTenant.Dispose();
-        }
-
-        static void Set(object form, string field, object value)
-        {
-            typeof(PSTRunner).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, value);
         }
 
         // As the load runs it after reading the task: the form's thread answers the progress calls.

@@ -9,6 +9,7 @@ using PelveraTaskScheduler;
 using SPOnlineReporter;
 using Xunit;
 
+using static Tests.Private;
 namespace Tests.SPOnlineReporter
 {
     // The SharePoint task manager copies a task (CopyTask): the task's settings and user selections
@@ -64,9 +65,9 @@ namespace Tests.SPOnlineReporter
 
             using (var copy = new CopyTask("Weekly Sites"))
             {
-                Field(copy, "txtCopySaveAsValue").Text = "Weekly Sites Copy";
-                Field(copy, "txtCopyRunAs").Text = "CONTOSO\\svc-reports";
-                Field(copy, "txtCOpyPass").Text = "Secret-123";
+                Field<TextBox>(copy, "txtCopySaveAsValue").Text = "Weekly Sites Copy";
+                Field<TextBox>(copy, "txtCopyRunAs").Text = "CONTOSO\\svc-reports";
+                Field<TextBox>(copy, "txtCOpyPass").Text = "Secret-123";
                 typeof(CopyTask).GetMethod("btnOk_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(copy, new object[] { null, EventArgs.Empty });
             }
 
@@ -85,11 +86,6 @@ namespace Tests.SPOnlineReporter
             Assert.Equal(start, loaded.Triggers[0].StartDateTime);
             Assert.Equal(2, loaded.Triggers[0].WeeksInterval);
             Assert.Equal("MONDAY | FRIDAY", loaded.Triggers[0].SelectedWeekDays);
-        }
-
-        static TextBox Field(CopyTask form, string name)
-        {
-            return (TextBox)typeof(CopyTask).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
         }
     }
 
@@ -130,9 +126,9 @@ namespace Tests.SPOnlineReporter
 
             using (var copy = new CopyAuditTask("Site Audit", "mailexport", "auditsp"))
             {
-                Field(copy, "txtCopySaveAsValue").Text = "Site Audit 2";
-                Field(copy, "txtCopyRunAs").Text = "CONTOSO\\svc-audit";
-                Field(copy, "txtCOpyPass").Text = "Secret-123";
+                Field<TextBox>(copy, "txtCopySaveAsValue").Text = "Site Audit 2";
+                Field<TextBox>(copy, "txtCopyRunAs").Text = "CONTOSO\\svc-audit";
+                Field<TextBox>(copy, "txtCOpyPass").Text = "Secret-123";
                 typeof(CopyAuditTask).GetMethod("btnOk_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(copy, new object[] { null, EventArgs.Empty });
             }
 
@@ -148,11 +144,6 @@ namespace Tests.SPOnlineReporter
             Assert.Equal(ScheduleTaskRunType.Weekly, loaded.Triggers[0].ScheduleRunType);
             Assert.Equal(start, loaded.Triggers[0].StartDateTime);
             Assert.Equal("TUESDAY", loaded.Triggers[0].SelectedWeekDays);
-        }
-
-        static TextBox Field(CopyAuditTask form, string name)
-        {
-            return (TextBox)typeof(CopyAuditTask).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
         }
     }
 }

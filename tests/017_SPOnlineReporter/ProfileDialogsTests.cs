@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using SPOnlineReporter;
 using Xunit;
 
+using static Tests.Private;
 namespace Tests.SPOnlineReporter
 {
     // The SharePoint reporter's sign-in profiles (the accounts its tasks, exports and mails run as):
@@ -45,11 +46,6 @@ namespace Tests.SPOnlineReporter
             var credential = (NetworkCredential)new LicenseManager.ProfileManager().GetNetworkCredential("admin@contoso.example");
             Assert.Equal("admin@contoso.example", credential.UserName);
             Assert.Equal("S3cret!", credential.Password);
-        }
-
-        static T Field<T>(Form form, string name)
-        {
-            return (T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(form);
         }
     }
 

@@ -10,6 +10,7 @@ using PelveraTaskScheduler;
 using SPOnlineReporter;
 using Xunit;
 
+using static Tests.Private;
 namespace Tests.SPOnlineReporter
 {
     // The SharePoint task wizard (TaskScheduler) schedules a OneDrive report: the users picked in
@@ -49,12 +50,12 @@ namespace Tests.SPOnlineReporter
                 pick.SelectedUsercoll = new Dictionary<string, string[]> { { "meganb@contoso.example", new[] { "Megan Bowen", "", "", "" } } };
                 pick.IncludeOneDriveFiles = true;
                 pick.Show();
-                ListView users = Get<ListView>(pick, "lvUsers");
+                ListView users = Field<ListView>(pick, "lvUsers");
                 Assert.Equal(new[] { "Alex Wilber", "Megan Bowen" }, users.Items.Cast<ListViewItem>().Select(i => i.Text));
                 Assert.Equal(new[] { "meganb@contoso.example" }, users.CheckedItems.Cast<ListViewItem>().Select(i => i.SubItems[1].Text));
 
                 users.Items[0].Checked = true;
-                Get<CheckBox>(pick, "chkIncludeODFiles").Checked = false;
+                Field<CheckBox>(pick, "chkIncludeODFiles").Checked = false;
                 typeof(OneDriveUserSelection).GetMethod("btnOk_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(pick, new object[] { null, EventArgs.Empty });
             }
             Assert.Equal(new[] { "alexw@contoso.example", "meganb@contoso.example" }, OneDriveUserSelection.selectedUsers.Select(u => u.email));
@@ -73,16 +74,16 @@ namespace Tests.SPOnlineReporter
             var start = new DateTime(2026, 12, 21, 6, 30, 0);
             using (var wizard = new TaskScheduler("https://contoso.sharepoint.com", "admin@contoso.example", "pw", 0, false, "", "SP"))
             {
-                TreeView reports = Get<TreeView>(wizard, "trwReports");
+                TreeView reports = Field<TreeView>(wizard, "trwReports");
                 reports.SelectedNode = reports.Nodes.Cast<TreeNode>().SelectMany(c => c.Nodes.Cast<TreeNode>()).Single(n => n.Name == "SPOD3");
-                Get<TextBox>(wizard, "txtTaskName").Text = "OneDrive Storage";
-                Get<ComboBox>(wizard, "cmdScheduleType").SelectedItem = "Weekly";
-                Get<NumericUpDown>(wizard, "weeklyScheduleWeekSelection").Value = 2;
-                Get<CheckBox>(wizard, "chkMonday").Checked = true;
-                Get<CheckBox>(wizard, "chkThursday").Checked = true;
-                Get<DateTimePicker>(wizard, "startTimePicker").Value = start;
-                Invoke(wizard, "CreateScheduleEntry", "OneDrive Storage", "CONTOSO\\svc-reports", "Secret-123");
-                Invoke(wizard, "TaskScheduleRecipientSave", tasks);
+                Field<TextBox>(wizard, "txtTaskName").Text = "OneDrive Storage";
+                Field<ComboBox>(wizard, "cmdScheduleType").SelectedItem = "Weekly";
+                Field<NumericUpDown>(wizard, "weeklyScheduleWeekSelection").Value = 2;
+                Field<CheckBox>(wizard, "chkMonday").Checked = true;
+                Field<CheckBox>(wizard, "chkThursday").Checked = true;
+                Field<DateTimePicker>(wizard, "startTimePicker").Value = start;
+                Call(wizard, "CreateScheduleEntry", "OneDrive Storage", "CONTOSO\\svc-reports", "Secret-123");
+                Call(wizard, "TaskScheduleRecipientSave", tasks);
             }
 
             ScheduleTaskSettings loaded = new ScheduleTaskSettings().LoadScheduleSettings("OneDrive Storage");
@@ -98,16 +99,6 @@ namespace Tests.SPOnlineReporter
             // The users as the wizard's edit and the runner read them back.
             Assert.Equal(new[] { "alexw@contoso.example:Alex Wilber", "meganb@contoso.example:Megan Bowen" },
                 XDocument.Load(Path.Combine(folder, "Recipients.xml")).Descendants("User").Select(u => u.Element("smtpAddress").Value + ":" + u.Element("displayName").Value));
-        }
-
-        static T Get<T>(Form form, string name)
-        {
-            return (T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-        }
-
-        static void Invoke(Form form, string method, params object[] args)
-        {
-            form.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, args);
         }
     }
 }

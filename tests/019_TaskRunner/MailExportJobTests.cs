@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using MailArchiver;
 using MailExport;
 using MailSuite.Support;
@@ -11,6 +10,7 @@ using Pelvera.Office.Application.Logging;
 using TaskRunner;
 using Xunit;
 
+using static Tests.Private;
 namespace Tests.TaskRunner
 {
     // Behind the licence check, TaskRunner exports the chosen folder types of the task's mailboxes
@@ -38,11 +38,6 @@ namespace Tests.TaskRunner
             Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
             Directory.Delete(tenant, true);
             if (Directory.Exists(output)) Directory.Delete(output, true);
-        }
-
-        static void Set(object form, string field, object value)
-        {
-            typeof(frmMailExportTaskRunner).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).SetValue(form, value);
         }
 
         string[] Export(int mailboxLimit, params string[] mailboxes)

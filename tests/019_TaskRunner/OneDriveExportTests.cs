@@ -10,6 +10,7 @@ using MailSuite.Support;
 using TaskRunner;
 using Xunit;
 
+using static Tests.Private;
 namespace Tests.TaskRunner
 {
     // A "OneDrive Export" task (the OneDrive wizard's SelectedDocuments.xml and Recipients.xml): behind
@@ -53,11 +54,6 @@ namespace Tests.TaskRunner
         public void Dispose()
         {
             testTenant.Dispose();
-        }
-
-        static void Set(object form, string field, object value)
-        {
-            typeof(frmMailExportTaskRunner).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, value);
         }
 
         [Fact]

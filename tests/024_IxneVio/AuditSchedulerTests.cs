@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using IxneVio.Audit;
@@ -10,6 +9,7 @@ using Pelvera.Office.Application.Logging;
 using PelveraTaskScheduler;
 using Xunit;
 
+using static Tests.Private;
 namespace Tests.IxneVio
 {
     // Scheduling a named audit report (AuditScheduler, the wizard the audit task manager opens): the
@@ -39,11 +39,6 @@ namespace Tests.IxneVio
             ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
             settingsXml.Dispose();
             Directory.Delete(dir, true);
-        }
-
-        static T Field<T>(object form, string name)
-        {
-            return (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
         }
 
         [Fact]

@@ -8,6 +8,7 @@ using IxneVio;
 using MailSuite.Support;
 using Xunit;
 
+using static Tests.Private;
 namespace Tests.IxneVio
 {
     // The configuration dialog (frmConfigurationSettings) saves the database choice and the proxy,
@@ -35,11 +36,6 @@ namespace Tests.IxneVio
             Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
             settingsXml.Dispose();
             Directory.Delete(dir, true);
-        }
-
-        static T Field<T>(object form, string name)
-        {
-            return (T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
         }
 
         [Fact]

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using IxneVio;
 using Xunit;
 
+using static Tests.Private;
 namespace Tests.IxneVio
 {
     // An Exchange report is e-mailed from its e-mail dialog (FrmE_Mail, Send, as the report windows
@@ -62,11 +63,6 @@ namespace Tests.IxneVio
             Assert.Contains("Alex Wilber", csv);
             Assert.Contains("Megan Bowen", csv);
             Assert.Empty(Directory.GetFiles(Path.Combine(dir, "Export")));
-        }
-
-        static T Field<T>(object form, string name)
-        {
-            return (T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using IxneVio;
@@ -10,6 +9,7 @@ using MailSuite.Support;
 using PelveraTaskScheduler;
 using Xunit;
 
+using static Tests.Private;
 namespace Tests.IxneVio
 {
     // The Exchange report scheduler (ExchgScheduler, as the task manager opens it for a new task): a
@@ -48,16 +48,6 @@ namespace Tests.IxneVio
             Valuestore.TenantName = null;
             settingsXml.Dispose();
             testTenant.Dispose();
-        }
-
-        static T Field<T>(object form, string name)
-        {
-            return (T)typeof(ExchgScheduler).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-        }
-
-        static void Call(object form, string method, params object[] args)
-        {
-            typeof(ExchgScheduler).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, args);
         }
 
         [Fact]

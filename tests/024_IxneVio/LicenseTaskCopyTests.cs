@@ -9,6 +9,7 @@ using MailExport;
 using PelveraTaskScheduler;
 using Xunit;
 
+using static Tests.Private;
 namespace Tests.IxneVio
 {
     // The licence task manager (LicenseTaskManager, MainUI's "Manage Tasks" of the manager module, WPF)
@@ -52,9 +53,9 @@ namespace Tests.IxneVio
             // As the task manager's Copy opens it.
             using (var copy = new CopyTask("Sales E3", "mailexport", "license"))
             {
-                Field(copy, "txtCopySaveAsValue").Text = "Sales E5";
-                Field(copy, "txtCopyRunAs").Text = "CONTOSO\\svc-lic";
-                Field(copy, "txtCOpyPass").Text = "Secret-123";
+                Field<TextBox>(copy, "txtCopySaveAsValue").Text = "Sales E5";
+                Field<TextBox>(copy, "txtCopyRunAs").Text = "CONTOSO\\svc-lic";
+                Field<TextBox>(copy, "txtCOpyPass").Text = "Secret-123";
                 typeof(CopyTask).GetMethod("btnOk_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(copy, new object[] { null, EventArgs.Empty });
             }
 
@@ -67,11 +68,6 @@ namespace Tests.IxneVio
             Assert.Equal("CONTOSO\\svc-lic", loaded.UserName);
             Assert.EndsWith("\\LicTaskRunner.exe", loaded.Actions[0].ScheduleTaskRunnerAbsolutePath);
             Assert.Equal("\"Sales E5\"", loaded.Actions[0].ScheduleTaskRunnerArguments);
-        }
-
-        static TextBox Field(CopyTask form, string name)
-        {
-            return (TextBox)typeof(CopyTask).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
         }
     }
 }

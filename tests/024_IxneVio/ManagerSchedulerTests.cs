@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using IxneVio;
@@ -11,6 +10,7 @@ using Pelvera.Office.Application.Logging;
 using PelveraTaskScheduler;
 using Xunit;
 
+using static Tests.Private;
 namespace Tests.IxneVio
 {
     // Scheduling a manager report (ManagerScheduler, MainUI's "manager schedule" New Task): Finish asks
@@ -44,16 +44,6 @@ namespace Tests.IxneVio
             Directory.Delete(dir, true);
         }
 
-        static T Field<T>(object form, string name)
-        {
-            return (T)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
-        }
-
-        static void Call(object form, string method)
-        {
-            form.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, new object[] { null, EventArgs.Empty });
-        }
-
         [Fact]
         public void AScheduledManagerReportIsWrittenAsItsRunnerReadsIt()
         {
@@ -66,7 +56,7 @@ namespace Tests.IxneVio
                     Field<TextBox>(open, "txtTaskUsername").Text = "svc@contoso.example";
                     Field<TextBox>(open, "txtTaskPass").Text = "Pa55word";
                     Field<TextBox>(open, "txtConfirmPass").Text = "Pa55word";
-                    Call(open, "btnOk_Click");
+                    Call(open, "btnOk_Click", null, EventArgs.Empty);
                 }
             };
             answer.Start();
@@ -76,14 +66,14 @@ namespace Tests.IxneVio
                 scheduler.Show();
                 TreeView reports = Field<TreeView>(scheduler, "treeScheduleReports");
                 reports.SelectedNode = reports.Nodes.Cast<TreeNode>().Single(n => n.Name == "license1").Nodes["LI9"];
-                Call(scheduler, "btnNext_Click");
+                Call(scheduler, "btnNext_Click", null, EventArgs.Empty);
                 Assert.Equal("License type by Users (Matrix Format)", Field<TextBox>(scheduler, "txtSubject").Text);
                 Field<CheckBox>(scheduler, "chkExport").Checked = true;
                 Field<TextBox>(scheduler, "txtExportPath").Text = export;
                 Field<TextBox>(scheduler, "txtTaskName").Text = "Licence matrix";
                 Field<ComboBox>(scheduler, "drpScheduleType").SelectedItem = "Daily";
                 Field<NumericUpDown>(scheduler, "UdDay").Value = 3;
-                Call(scheduler, "btnFinish_Click");
+                Call(scheduler, "btnFinish_Click", null, EventArgs.Empty);
             }
             answer.Dispose();
 

@@ -9,6 +9,7 @@ using IxneVio;
 using MailSuite.Support;
 using Xunit;
 
+using static Tests.Private;
 namespace Tests.IxneVio
 {
     // The tenant dialog (frmTenant, which the settings window opens through Common.getAppDetails) connects
@@ -43,11 +44,6 @@ namespace Tests.IxneVio
             frmTenant.EditModeTenantName = string.Empty;
             settingsXml.Dispose();
             testTenant.Dispose();
-        }
-
-        static T Field<T>(frmTenant form, string name)
-        {
-            return (T)typeof(frmTenant).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
         }
 
         // The dialog as the settings window shows it: its fields filled in, then Finish.
