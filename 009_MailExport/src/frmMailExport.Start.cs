@@ -240,19 +240,20 @@ namespace MailExport
         {
             folderTypesSelected = folderTypes.CheckedItems.Cast<string>().ToList();
             checkedNodes.Clear();
-            CollectCheckedFolders(oq8ueZ.Nodes);
+            CollectCheckedFolders(oq8ueZ.Nodes, checkedNodes);
             if (uo.Checked)
                 LoadTenantMailboxes();
             TaskCreation();
         }
 
-        private void CollectCheckedFolders(TreeNodeCollection nodes)
+        /// <summary>The ids (tags) of the ticked folders of the tree, into checkedNodes (the import wizard's too).</summary>
+        internal static void CollectCheckedFolders(TreeNodeCollection nodes, List<string> checkedNodes)
         {
             foreach (TreeNode node in nodes)
             {
                 if (node.Checked && node.Tag != null)
                     checkedNodes.Add(node.Tag.ToString());
-                CollectCheckedFolders(node.Nodes);
+                CollectCheckedFolders(node.Nodes, checkedNodes);
             }
         }
 

@@ -250,20 +250,10 @@ namespace MailExport
         {
             folderTypesSelected = folderTypes.CheckedItems.Cast<string>().ToList();
             checkedNodes.Clear();
-            CollectCheckedFolders(oq8ueZ.Nodes);
+            CollectCheckedFolders(oq8ueZ.Nodes, checkedNodes);
             if (abn.Checked)
                 OaM5BZ();
             Callsaveprocess();
-        }
-
-        private void CollectCheckedFolders(TreeNodeCollection nodes)
-        {
-            foreach (TreeNode node in nodes)
-            {
-                if (node.Checked && node.Tag != null)
-                    checkedNodes.Add(node.Tag.ToString());
-                CollectCheckedFolders(node.Nodes);
-            }
         }
 
         private void InitializeComponent()
