@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
 using System.Windows.Forms;
 using MailSuite.Support;
 using Microsoft.VisualBasic;
@@ -20,19 +19,7 @@ namespace IxneVio
 
         private bool getproxy()
         {
-            bool isProxy = false;
-            try
-            {
-                if (WebProxy.GetDefaultProxy().Address.AbsoluteUri != string.Empty)
-                {
-                    isProxy = true;
-                }
-            }
-            catch (Exception)
-            {
-                isProxy = false;
-            }
-            return isProxy;
+            return Mail_Analytics.AnalyticsDataCollection.getproxy();
         }
 
         /// <summary>
