@@ -216,10 +216,7 @@ namespace MailExport
                 Invoke(ProcssUpdater);
             if (adusers.Count == 0)
             {
-                System.Security.SecureString password = new System.Security.SecureString();
-                foreach (char c in onlinePassword ?? string.Empty)
-                    password.AppendChar(c);
-                adusers = new ADUserDetails().EnumerateOnlineRecipients(password, onlineUsername);
+                adusers = new ADUserDetails().EnumerateOnlineRecipients(MailSuite.Support.Common.ToSecureString(onlinePassword), onlineUsername);
             }
         }
 

@@ -215,10 +215,7 @@ namespace MailExport
         {
             if (adusers.Count == 0)
             {
-                System.Security.SecureString password = new System.Security.SecureString();
-                foreach (char c in Valuestore.Password ?? string.Empty)
-                    password.AppendChar(c);
-                adusers = new ADUserDetails().EnumerateOnlineRecipients(password, Valuestore.UserName);
+                adusers = new ADUserDetails().EnumerateOnlineRecipients(MailSuite.Support.Common.ToSecureString(Valuestore.Password), Valuestore.UserName);
             }
             return adusers;
         }

@@ -6,7 +6,6 @@ using System.Globalization;
 using System.Linq;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
-using System.Security;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -226,11 +225,6 @@ namespace IxneVio
             Runspace runspace = null;
             try
             {
-                SecureString password = new SecureString();
-                foreach (char c in Valuestore.Password ?? string.Empty)
-                {
-                    password.AppendChar(c);
-                }
                 InitialSessionState session = InitialSessionState.CreateDefault();
                 session.ImportPSModule(new[] { "MSOnline" });
                 runspace = RunspaceFactory.CreateRunspace(session);
@@ -238,7 +232,7 @@ namespace IxneVio
                 using (PowerShell connect = PowerShell.Create())
                 {
                     connect.Runspace = runspace;
-                    connect.AddCommand("Connect-MsolService").AddParameter("Credential", new PSCredential(Valuestore.UserName, password)).Invoke();
+                    connect.AddCommand("Connect-MsolService").AddParameter("Credential", new PSCredential(Valuestore.UserName, Common.ToSecureString(Valuestore.Password))).Invoke();
                     if (connect.HadErrors)
                     {
                         strErrorMsg += " connecting to Office 365";

@@ -365,10 +365,7 @@ namespace IxneVio
             try
             {
                 Cursor.Current = Cursors.WaitCursor;
-                System.Security.SecureString password = new System.Security.SecureString();
-                foreach (char c in Valuestore.Password)
-                    password.AppendChar(c);
-                adusers = new MailExport.ADUserDetails().EnumerateOnlineRecipients(password, Valuestore.UserName);
+                adusers = new MailExport.ADUserDetails().EnumerateOnlineRecipients(Common.ToSecureString(Valuestore.Password), Valuestore.UserName);
             }
             catch (Exception ex)
             {

@@ -7,7 +7,6 @@ using System.Globalization;
 using System.Linq;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
-using System.Security;
 using System.Text.RegularExpressions;
 using O365Planning.Common;
 using Pelvera.Office.Application.Logging;
@@ -63,11 +62,8 @@ namespace O365Planning.Collection
                 Exchange_Settings server = new Exchange_Settings { SelectedServerFQDN = SelectedServerFQDN };
                 string password = string.Empty;
                 server.GetServerDetails(SelectedServerFQDN, ref server.SelectedExchangeServer, ref server.SelectedExchangeUserName, ref password, ref server.SelectedExchangeVersion);
-                SecureString securePassword = new SecureString();
-                foreach (char c in password)
-                    securePassword.AppendChar(c);
                 spaceRun = RunspaceFactory.CreateRunspace(new WSManConnectionInfo(new Uri("http://" + server.SelectedExchangeServer + "/powershell?serializationLevel=Full"),
-                    "http://schemas.microsoft.com/powershell/Microsoft.Exchange", new PSCredential(server.SelectedExchangeUserName, securePassword)));
+                    "http://schemas.microsoft.com/powershell/Microsoft.Exchange", new PSCredential(server.SelectedExchangeUserName, MailSuite.Support.Common.ToSecureString(password))));
                 spaceRun.Open();
                 Collect();
             }
