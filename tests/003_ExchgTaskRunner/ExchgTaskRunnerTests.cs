@@ -122,7 +122,7 @@ namespace Tests.ExchgTaskRunner
             };
             Run("groups1", "DG8", "Members of distribution groups", Path.Combine(testTenant.Dir, "groups.csv"));
 
-            // Under Mono the export stops at DataTableExtensions.AsDataView (README); the report's rows are in the store.
+            // Under Mono the export's table loader fails at the WPF MainUI.InactiveDays (README); the report's rows are in the store.
             using (var db = new System.Data.SQLite.SQLiteConnection("Data Source=" + Path.Combine(testTenant.Dir, "data", "DB", "contoso.sqlite")))
             {
                 db.Open();

@@ -447,7 +447,7 @@ namespace ExchangeReports
                             lstCustomFIelds.Add(fields);
                         }
 
-                    var dtview = dt.AsDataView();
+                    var dtview = new DataView(dt);
                     // Columns are removed from a copy so that the caller's table stays whole. The
                     // loop walks a second, separate copy because a collection cannot change while
                     // it is being enumerated.
@@ -509,7 +509,7 @@ namespace ExchangeReports
                         lstCustomFIelds.Add(strval);
                     }
 
-                var dtview = dt.AsDataView();
+                var dtview = new DataView(dt);
                 DataTable dtcustom = dtview.ToTable().Copy();
                 if (lstCustomFIelds.Count > 0)
                 {

@@ -281,9 +281,9 @@ namespace ExchgTaskRunner
                     // The cast throws if blnIncludeShared is null. That would abort the whole
                     // generic path through the outer catch.
                     analyticsDisplayTable.blnSharedAnalytic = (bool)analytics.blnIncludeShared;
-                    // AsDataView().ToTable().Copy() produces a new table detached from the grid
+                    // The view's ToTable().Copy() produces a new table detached from the grid
                     // source, so exporting or emailing it cannot change the grid's data.
-                    DataTable dataTable = analyticsDisplayTable.LoadGrid().AsDataView().ToTable().Copy();
+                    DataTable dataTable = new DataView(analyticsDisplayTable.LoadGrid()).ToTable().Copy();
                     if (reportDetails.ExportChecked)
                     {
                         if (InvokeRequired)

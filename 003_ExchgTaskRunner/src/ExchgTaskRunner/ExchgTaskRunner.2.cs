@@ -290,7 +290,7 @@ namespace ExchgTaskRunner
 
                     // dtResult is a detached copy. Removing columns from it leaves the loaded
                     // table unchanged.
-                    DataView skipCheckboxView = table.AsDataView();
+                    DataView skipCheckboxView = new DataView(table);
                     DataTable dtResult = skipCheckboxView.ToTable().Copy();
 
                     // An empty selection list keeps every column.

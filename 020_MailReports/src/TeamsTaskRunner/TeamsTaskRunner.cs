@@ -1199,7 +1199,7 @@ namespace TeamsTaskRunner
 
                     // ExportSource is a separate copy, so removing columns from it does not change
                     // ACLSource.
-                    DataView view1 = ACLSource.AsDataView();
+                    DataView view1 = new DataView(ACLSource);
                     DataTable ExportSource = view1.ToTable().Copy();
 
                     // An empty selection keeps every column. Otherwise a column is kept only if
