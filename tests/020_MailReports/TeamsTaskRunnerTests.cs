@@ -1,9 +1,8 @@
 using System;
-using System.Data;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using IxneVio.Teams;
 using MailSuite.Support;
 using Xunit;
@@ -14,7 +13,8 @@ namespace Tests.MailReports
     // TeamsTaskRunner.exe is started with the task name; its load asks the licence evaluator first, which
     // refuses, so the run ends there. Behind the check, the run reads the task that the Teams scheduler
     // wrote (the report and the chosen teams), collects the report from Graph (the web endpoints stand-in
-    // over a tenant folder) into the tenant's report database, and loads the report's table from there.
+    // over a tenant folder) into the tenant's report database in a new session, loads the report's table of
+    // that session from there, and exports and mails it.
     // settings.xml, the tenant folder, the credential store and the licence globals are process-wide.
     [Collection("ErrorLog")]
     public class TeamsTaskRunnerTests : IDisposable
@@ -29,12 +29,15 @@ namespace Tests.MailReports
             string tenant = testTenant.Tenant;
             File.WriteAllText(Path.Combine(tenant, "users.json"), "["
                 + "{\"UserPrincipalName\":\"alexw@contoso.example\",\"DisplayName\":\"Alex Wilber\",\"ExternalDirectoryObjectId\":\"id-alexw\"},"
-                + "{\"UserPrincipalName\":\"meganb@contoso.example\",\"DisplayName\":\"Megan Bowen\",\"ExternalDirectoryObjectId\":\"id-meganb\"}]");
+                + "{\"UserPrincipalName\":\"meganb@contoso.example\",\"DisplayName\":\"Megan Bowen\",\"ExternalDirectoryObjectId\":\"id-meganb\"},"
+                + "{\"UserPrincipalName\":\"adelev@contoso.example\",\"DisplayName\":\"Adele Vance\",\"ExternalDirectoryObjectId\":\"id-adelev\"}]");
             File.WriteAllText(Path.Combine(tenant, "groups.json"), "["
                 + "{\"Name\":\"Sales\",\"DisplayName\":\"Sales\",\"PrimarySmtpAddress\":\"sales@contoso.example\",\"ExternalDirectoryObjectId\":\"team-sales\",\"RecipientTypeDetails\":\"GroupMailbox\","
                 + "\"ResourceProvisioningOptions\":[\"Team\"],\"Members\":[\"alexw@contoso.example\",\"meganb@contoso.example\"]},"
                 + "{\"Name\":\"Marketing\",\"DisplayName\":\"Marketing\",\"PrimarySmtpAddress\":\"marketing@contoso.example\",\"ExternalDirectoryObjectId\":\"team-mkt\",\"RecipientTypeDetails\":\"GroupMailbox\","
-                + "\"ResourceProvisioningOptions\":[\"Team\"],\"Members\":[\"meganb@contoso.example\"]}]");
+                + "\"ResourceProvisioningOptions\":[\"Team\"],\"Members\":[\"meganb@contoso.example\"]},"
+                + "{\"Name\":\"Research\",\"DisplayName\":\"Research\",\"PrimarySmtpAddress\":\"research@contoso.example\",\"ExternalDirectoryObjectId\":\"team-res\",\"RecipientTypeDetails\":\"GroupMailbox\","
+                + "\"ResourceProvisioningOptions\":[\"Team\"],\"Members\":[\"adelev@contoso.example\"]}]");
             new global::SPOnlineReporter.ProfileManager().AddProfile(Admin, "S3cret!");
 
             // The data folder that settings.xml names: the report database is the tenant's SQLite file.
@@ -44,6 +47,7 @@ namespace Tests.MailReports
             Valuestore.TenantName = "contoso";
             Valuestore.UserName = Admin;
             Valuestore.UseMFA = false;
+            Valuestore.EmailUserName = "";
         }
 
         public void Dispose()
@@ -65,43 +69,67 @@ namespace Tests.MailReports
             Assert.Equal(0, Valuestore.TeamsRecordsLimit);
         }
 
-        [Fact]
-        public void ATeamMembersTaskCollectsTheChosenTeamsMembersIntoTheReportDatabase()
+        // The task as the Teams scheduler saves it (the members report over the teams checked), then
+        // run behind the licence check as the load runs it: the task's files, then its run on a pool thread.
+        void RunTask(string task, string exportPath, Action<XElement> mail, params string[] teams)
         {
+            using (TeamsScheduler scheduler = new TeamsScheduler(false, null, ""))
+            {
+                scheduler.Show();
+                scheduler.cboReports.SelectedItem = "List of Teams and its members";
+                foreach (TreeNode team in scheduler.tvTeams.Nodes)
+                    team.Checked = teams.Contains(team.Text);
+                scheduler.scheduleSettUI.txtTaskName.Text = task;
+                scheduler.scheduleSettUI.txtExportPath.Text = exportPath;
+                scheduler.SaveTask(Admin, "S3cret!");
+            }
+            // The scheduler offers no mail: its settings are set in the task file as the runner reads them.
+            string file = Path.Combine(testTenant.Dir, "data", "Task Settings", "TeamsReports", task, task + ".xml");
+            XDocument settings = XDocument.Load(file);
+            mail(settings.Root.Element("TaskProperties"));
+            settings.Save(file);
+
+            Runner._TaskName = task;
+            using (Runner form = new Runner())
+            {
+                IntPtr handle = form.Handle;
+                Valuestore.SelectedTeamsList.Clear();
+                Private.Call(form, "GetInfoFromXml", "", "");
+                System.Threading.Tasks.Task run = new System.Threading.Tasks.Task(() => Private.Call(form, "InitilizeTask"));
+                Private.Set(form, "reportTask", run);
+                run.Start();
+                Workers.Pump(run);
+            }
+        }
+
+        [Fact]
+        public void ATeamMembersTaskExportsAndMailsTheChosenTeamsOfThisRunOnly()
+        {
+            string export = Path.Combine(testTenant.Dir, "teams.csv");
+            SmtpListener smtp = new SmtpListener();
             using (WebEndpointsServer server = new WebEndpointsServer())
             {
-                // The task as the Teams scheduler saves it: the members report over both teams.
-                using (TeamsScheduler scheduler = new TeamsScheduler(false, null, ""))
+                // Another task collected the Sales team into the same report table before.
+                RunTask("Sales members", "", p => { }, "Sales");
+                smtp.Receive(() => RunTask("Team members", export, p =>
                 {
-                    scheduler.Show();
-                    scheduler.cboReports.SelectedItem = "List of Teams and its members";
-                    foreach (TreeNode team in scheduler.tvTeams.Nodes)
-                        team.Checked = true;
-                    scheduler.scheduleSettUI.txtTaskName.Text = "Team members";
-                    scheduler.SaveTask(Admin, "S3cret!");
-                }
-
-                // Behind the licence check, the load's steps: the task's files, then its run on a pool thread.
-                Runner._TaskName = "Team members";
-                using (Runner form = new Runner())
-                {
-                    IntPtr handle = form.Handle;
-                    Valuestore.SelectedTeamsList.Clear();
-                    typeof(Runner).GetMethod("GetInfoFromXml", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { "", "" });
-                    System.Threading.Tasks.Task run = new System.Threading.Tasks.Task(() => typeof(Runner).GetMethod("InitilizeTask", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null));
-                    typeof(Runner).GetField("reportTask", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, run);
-                    run.Start();
-                    Workers.Pump(run);
-                }
+                    p.Element("EmailChecked").Value = "true";
+                    p.Element("SmtpServer").Value = "localhost";
+                    p.Element("EmailFrom").Value = "reports@contoso.example";
+                    p.Element("EmailTo").Value = "alexw@contoso.example";
+                    p.Element("EmailSubject").Value = "Team members";
+                    p.Element("EmailAttachmentFormat").Value = ".csv";
+                }, "Marketing", "Research"));
             }
 
-            // Under Mono the run stops at DataTableExtensions.AsDataView (README), before the export; the
-            // table that it exports is the report's grid over the collected rows of this run.
-            object grid = Activator.CreateInstance(typeof(Runner).Assembly.GetType("MailReports.ReportGridLoader"), true);
-            DataTable report = (DataTable)grid.GetType().GetMethod("LoadGrid").Invoke(grid, null);
-            Assert.Equal(new[] { "Teams Name", "Address of Teams", "Number of Members", "Member Name", "Mail Id" }, report.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
-            Assert.Equal(new[] { "Marketing meganb@contoso.example 1", "Sales alexw@contoso.example 2", "Sales meganb@contoso.example 2" },
-                report.Rows.Cast<DataRow>().Select(r => r["Teams Name"] + " " + r["Mail Id"] + " " + r["Number of Members"]).OrderBy(m => m));
+            string[] chosen = { "Marketing,marketing@contoso.example,1,Megan Bowen,meganb@contoso.example", "Research,research@contoso.example,1,Adele Vance,adelev@contoso.example" };
+            foreach (string report in new[] { File.ReadAllText(export), smtp.Attachment("List of Teams and its members_") })
+            {
+                string[] rows = report.Split('\n').Select(l => l.Trim().Replace("\"", "")).Where(l => l.Contains("@contoso.example")).OrderBy(l => l).ToArray();
+                Assert.Equal(chosen, rows);
+            }
+            Assert.Contains("RCPT TO:<alexw@contoso.example>", smtp.Commands);
+            Assert.Contains("Subject: Team members", smtp.Message);
         }
     }
 }

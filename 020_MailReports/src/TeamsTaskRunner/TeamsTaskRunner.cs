@@ -1511,6 +1511,8 @@ namespace TeamsTaskRunner
                         // Checks the state of the background task before each table.
                         if (!reportTask.IsCanceled)
                         {
+                            // A new session of the table, so the report's latest-session filter keeps this run's rows only.
+                            NormeBex.Sample.GetSessionIndex(tablename, this.connection, this.oledbconn, this.sqliteConn, Valuestore.DBType);
                             if (tablename == "TeamsGeneral")
                             {
                                 vmmsmailBuilder.GetTeamsInfo(Valuestore.UserName, Valuestore.Password,  tablename, runspace, this.connection, this.oledbconn, this.sqliteConn, Valuestore.DBType, Valuestore.Timestamp, Valuestore.dicProxy);
