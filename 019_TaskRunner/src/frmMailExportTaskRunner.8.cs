@@ -448,11 +448,9 @@ namespace TaskRunner
 
         }
         /// <summary>
-        /// Because the handler is async void, the worker treats the work as finished at the first
-        /// await, so RunWorkerCompleted can fire while RunAsyncTask is still running, and
-        /// exceptions thrown after that await are not caught by the try below.
+        /// The worker's export; it waits for the OneDrive export, so RunWorkerCompleted fires when it ends.
         /// </summary>
-        private async void bgWorker_DoWork(object sender, DoWorkEventArgs e)
+        private void bgWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             try
             {
@@ -490,9 +488,9 @@ namespace TaskRunner
                     }
 
 
-                    await RunAsyncTask();
+                    RunAsyncTask().Wait();
                     // then the chosen documents of the task's users (or its one OneDrive) to the export location
-                    await ExportArchiveOneDriveContentAsync();
+                    ExportArchiveOneDriveContentAsync().Wait();
                 }
 
                 else

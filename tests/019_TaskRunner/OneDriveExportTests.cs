@@ -1,11 +1,8 @@
 using System;
-using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
-using System.Reflection;
-using System.Threading.Tasks;
-using System.Windows.Forms;
-using MailArchiver;
-using MailExport;
+using System.Linq;
+using System.Xml.Linq;
 using MailSuite.Support;
 using TaskRunner;
 using Xunit;
@@ -14,13 +11,16 @@ using static Tests.Private;
 namespace Tests.TaskRunner
 {
     // A "OneDrive Export" task (the OneDrive wizard's SelectedDocuments.xml and Recipients.xml): behind
-    // the licence check, each listed user's personal site is found through the admin site's profiles
-    // (CSOM) and the chosen libraries' files are copied to <export location>\<user>\<library>\.
+    // the licence check the load reads the task and the background worker runs the export, which finds
+    // each listed user's personal site through the admin site's profiles (CSOM) and copies the chosen
+    // libraries' files to <export location>\<user>\<library>\; the worker ends once they are copied.
     [Collection("ErrorLog")]
     public class OneDriveExportTests : IDisposable
     {
         const string Admin = "admin@contoso.example";
+        const string Task = "OneDrive of two";
         readonly TestTenant testTenant = new TestTenant("onedrive");
+        readonly SettingsXml settingsXml;
         string Tenant { get { return testTenant.Tenant; } }
         string Output { get { return Path.Combine(testTenant.Dir, "export"); } }
 
@@ -43,6 +43,14 @@ namespace Tests.TaskRunner
             File.WriteAllText(Path.Combine(Tenant, "users.json"), "[" + users + "{\"UserPrincipalName\":\"" + Admin + "\"}]");
             File.WriteAllText(Path.Combine(Tenant, "sites.json"), "[" + sites.TrimEnd(',') + "]");
             Valuestore.UseMFA = false;
+            // The task's files as the OneDrive wizard writes them under the data folder.
+            settingsXml = new SettingsXml(Path.Combine(testTenant.Dir, "data"));
+            string taskFolder = Path.Combine(testTenant.Dir, "data", "Task Settings", "Mail Export", Task);
+            Directory.CreateDirectory(taskFolder);
+            new XElement("NewDataSet", new XElement("TaskProperties", new XElement("OnlineUserName", Admin), new XElement("ExportLocation", Output + "\\"),
+                new XElement("RunAs", ""), new XElement("SelectedTaskType", "OneDrive Export"), new XElement("ODSpecificUser", "False"))).Save(Path.Combine(taskFolder, Task + ".xml"));
+            new XElement("NewDataSet", new[] { "alexw", "meganb" }.Select(u => new XElement("User", new XElement("displayName", u), new XElement("smtpAddress", u + "@contoso.example")))).Save(Path.Combine(taskFolder, "Recipients.xml"));
+            new XElement("NewDataSet", new[] { "alexw", "meganb" }.Select(u => new XElement("Table", new XElement("DocumentName", u + "@contoso.example|Documents|emptynode")))).Save(Path.Combine(taskFolder, "SelectedDocuments.xml"));
         }
 
         static string Library(string site, string title, int id, string file)
@@ -53,6 +61,7 @@ namespace Tests.TaskRunner
 
         public void Dispose()
         {
+            settingsXml.Dispose();
             testTenant.Dispose();
         }
 
@@ -64,16 +73,11 @@ namespace Tests.TaskRunner
             using (frmMailExportTaskRunner form = new frmMailExportTaskRunner())
             {
                 IntPtr handle = form.Handle;
-                Set(form, "exportDetails", new XmlDetails { OnlineUserName = Admin, ExportLocation = Output + "\\", RunAs = "", SelectedTaskType = "OneDrive Export" });
-                Set(form, "SelectedFolderCollection", new List<RecipientDetails>
-                {
-                    new RecipientDetails { smtpAddress = "alexw@contoso.example", displayName = "Alex" },
-                    new RecipientDetails { smtpAddress = "meganb@contoso.example", displayName = "Megan" },
-                });
-                Set(form, "selectedOneDriveDocuments", new List<string> { "alexw@contoso.example|Documents|emptynode", "meganb@contoso.example|Documents|emptynode" });
-                // As the form's background worker runs it, the form's thread answering its progress calls.
-                Task run = Task.Run(() => (Task)typeof(frmMailExportTaskRunner).GetMethod("ExportArchiveOneDriveContentAsync", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null));
-                Workers.Pump(run);
+                // The load from its licence check on: the task read, then the export on the worker.
+                Set(form, "_TaskName", Task);
+                Call(form, "LoadTask");
+                BackgroundWorker worker = Field<BackgroundWorker>(form, "ExportWorker");
+                Workers.RunToCompletion(worker, () => worker.RunWorkerAsync());
             }
 
             foreach (string user in new[] { "alexw", "meganb" })
