@@ -20,10 +20,10 @@ namespace LicenseManager
     /// </summary>
     public class ProfileManager
     {
-        private const string PassPhrase = "PASSPHRASE_PLACEHOLDER";
-        private const string SaltValue = "SALT_PLACEHOLDER";
+        private const string PassPhrase = "PASSPHRASE-PLACEHOLDER";
+        private const string SaltValue = "SALT-PLACEHOLDER";
         private const int PasswordIterations = 1000;
-        private const string InitVector = "IV_PLACEHOLDER16";
+        private const string InitVector = "IV-PLACEHOLDER16";
         private const int KeySize = 256;
         /// <summary>
         /// Marks entries written by this class; IsProfileExists and GetProfiles match it

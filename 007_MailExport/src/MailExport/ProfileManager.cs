@@ -20,12 +20,12 @@ namespace MailExport
         /// <summary>
         /// Represents a constant string value to passPhrase.
         /// </summary>
-        private const string c_passPhrase = "PASSPHRASE_PLACEHOLDER";
+        private const string c_passPhrase = "PASSPHRASE-PLACEHOLDER";
 
         /// <summary>
         /// InitVector for encryption.
         /// </summary>
-        private const string c_initVector = "storedcredential";
+        private const string c_initVector = "IV-PLACEHOLDER16";
 
         /// <summary>
         /// Number of iteration for password hash generation.
@@ -35,7 +35,7 @@ namespace MailExport
         /// <summary>
         /// Represents a constant string value for saltValue.
         /// </summary>
-        private const string c_saltValue = "SALT_PLACEHOLDER";
+        private const string c_saltValue = "SALT-PLACEHOLDER";
 
         /// <summary>
         /// Represents the number of bits used for keySize.
@@ -74,7 +74,7 @@ namespace MailExport
                         // Convert SecureString To string
                         password = Marshal.PtrToStringBSTR(Marshal.SecureStringToBSTR(credential.Password));
                         //Decrypting the password.
-                        password = Cryptographer.RijndaelDecrypt(password, ProfileManager.c_passPhrase, ProfileManager.c_initVector, ProfileManager.c_passwordIterations, ProfileManager.c_saltValue, ProfileManager.c_keySize);
+                        password = Cryptographer.RijndaelDecrypt(password, ProfileManager.c_passPhrase, ProfileManager.c_saltValue, ProfileManager.c_passwordIterations, ProfileManager.c_initVector, ProfileManager.c_keySize);
 
                         string userNameWithDomain = credential.UserName;
 
@@ -188,7 +188,7 @@ namespace MailExport
                     {
                         credentialPassword = new SecureString();
                         //Encrypt the Password before inserting into Secure Store
-                        password = Cryptographer.RijndaelEncrypt(password, ProfileManager.c_passPhrase, ProfileManager.c_initVector, ProfileManager.c_passwordIterations, ProfileManager.c_saltValue, ProfileManager.c_keySize);
+                        password = Cryptographer.RijndaelEncrypt(password, ProfileManager.c_passPhrase, ProfileManager.c_saltValue, ProfileManager.c_passwordIterations, ProfileManager.c_initVector, ProfileManager.c_keySize);
                         foreach (char c in password)
                         {
                             credentialPassword.AppendChar(c);
@@ -239,7 +239,7 @@ namespace MailExport
                     credential.Load();
                     credentialPassword = new SecureString();
                     //Encrypt the Password before inserting into Secure Store
-                    password = Cryptographer.RijndaelEncrypt(password, ProfileManager.c_passPhrase, ProfileManager.c_initVector, ProfileManager.c_passwordIterations, ProfileManager.c_saltValue, ProfileManager.c_keySize);
+                    password = Cryptographer.RijndaelEncrypt(password, ProfileManager.c_passPhrase, ProfileManager.c_saltValue, ProfileManager.c_passwordIterations, ProfileManager.c_initVector, ProfileManager.c_keySize);
                     foreach (char c in password)
                     {
                         credentialPassword.AppendChar(c);
