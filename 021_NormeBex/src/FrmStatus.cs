@@ -5,6 +5,8 @@ using System.Data.OleDb;
 using System.Data.SQLite;
 using System.Data.SqlClient;
 using System.Drawing;
+using System.Linq;
+using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 using System.Windows.Forms;
 using MailSuite.Support;
@@ -196,10 +198,12 @@ namespace NormeBex
         /// <summary>
         /// A report of the report viewers: in a new session (taken from the report's first table),
         /// each table that FunctionsOfMA names for it is filled by its collector, for each recipient
-        /// (for all mailboxes the e-mail and quota tables once, as their collector then reads every
-        /// recipient), or once for the tenant when the report has no recipients (statistics,
-        /// licences). The recipient's container is at index 3 of a mailbox, 1 of a mail item or
-        /// public folder and 4 of another recipient, as the pickers list them.
+        /// (for all recipients the groups' and contacts' general tables and the e-mail and quota
+        /// tables once, as their collector then reads every recipient), or once for the tenant for
+        /// a security impact report or a report without recipients (statistics, licences). A
+        /// recipient is listed as the pickers and EnumerateRecipients list it (name, distinguished
+        /// name, alias, identity): its container is its distinguished name for a mail item or
+        /// public folder, else its identity.
         /// </summary>
         private void CollectReport(Sample sample, Runspace runspace, SqlConnection connection, OleDbConnection oledbconn, SQLiteConnection sqliteConn, Dictionary<string, string[]> recipients)
         {
@@ -214,6 +218,47 @@ namespace NormeBex
             var filter = MailboxCategory.ItemSearchFilterCollection;
             DateTime start = MailboxCategory.StartDate, end = MailboxCategory.EndDate;
             Sample.GetSessionIndex(tables[0], connection, oledbconn, sqliteConn, db);
+            if (category == "SecurityImpactReport")
+            {
+                // The security impact tables hold what the whole tenant grants, each read once, as the
+                // manager runner reads them; the recipients narrow what the report shows (and are the
+                // users whose licences are listed). The grantees are named from the tenant's users (by
+                // user principal name) and distribution groups (by address).
+                Dictionary<string, string[]> users = new Dictionary<string, string[]>(), groups = new Dictionary<string, string[]>();
+                foreach (PSObject item in Sample.InvokeCommand(runspace, "Get-User", "Identity", null))
+                    users[Sample.Property(item, "UserPrincipalName")] = new string[] { Sample.Property(item, "DisplayName") };
+                foreach (PSObject item in Sample.InvokeCommand(runspace, "Get-DistributionGroup", "Identity", null))
+                    groups[Sample.Property(item, "WindowsEmailAddress")] = new string[] { Sample.Property(item, "DisplayName") };
+                foreach (string table in tables)
+                {
+                    SetStatus("Collecting " + table);
+                    switch (table)
+                    {
+                        case "ManagerGroupSecurityReport": sample.GetGroupMemberUserReport(user, pwd, table, "", "", connection, oledbconn, sqliteConn, db, stamp, proxy); break;
+                        case "ManagerDistGroupSecurityReport": sample.GetDistGroupMemberUserReport(user, pwd, table, "", "", runspace, connection, oledbconn, sqliteConn, db, stamp, proxy); break;
+                        case "ManagerAdminSecurityReport": sample.GetAdminRoleUserReport(user, pwd, table, "", "", connection, oledbconn, sqliteConn, db, stamp, proxy); break;
+                        case "ManagerMBSecurityReport": sample.GetOtherMailboxAccessUserReport(user, pwd, table, "", "", runspace, connection, oledbconn, sqliteConn, db, stamp, proxy, users); break;
+                        case "ManagerSharesMBSecurityReport": sample.GetSharedMailboxUserReport(user, pwd, table, "", "", runspace, connection, oledbconn, sqliteConn, db, stamp, proxy, users); break;
+                        case "ManagerPubFoldSecurityReport": sample.GetPublicFolderMailboxUserReport(user, pwd, table, "", "", runspace, connection, oledbconn, sqliteConn, db, stamp, proxy); break;
+                        case "ManagerLicenseSecurityReport":
+                            sample.GetLicenseInfoManagerUsersReport(user, pwd, table, connection, oledbconn, sqliteConn, db, stamp, proxy, recipients.Keys.Select(k => new Microsoft.Graph.User { UserPrincipalName = k }).ToList());
+                            break;
+                        case "NonOwnerMailboxAccessReport_1":
+                        case "SharedMailboxAccessReport_1":
+                            // One call per mailbox: the non-owner report takes the users' mailboxes, the
+                            // shared one the shared mailboxes.
+                            foreach (PSObject mailbox in Sample.InvokeCommand(runspace, "Get-Mailbox", "Identity", null))
+                            {
+                                if (table == "NonOwnerMailboxAccessReport_1")
+                                    sample.NonOwnerMailboxAccessReport(user, pwd, table, runspace, connection, oledbconn, sqliteConn, db, stamp, proxy, mailbox, users, groups);
+                                else
+                                    sample.SharedMailboxAccessReport(user, pwd, table, runspace, connection, oledbconn, sqliteConn, db, stamp, proxy, mailbox, users, groups);
+                            }
+                            break;
+                    }
+                }
+                return;
+            }
             if (recipients.Count == 0)
             {
                 foreach (string table in tables)
@@ -246,13 +291,13 @@ namespace NormeBex
                 {
                     try
                     {
-                        string container = category == "mailbox1" ? value[3] : category == "mailitem1" || category == "publicfolders1" ? value[1] : value[4];
+                        string container = category == "mailitem1" || category == "publicfolders1" ? value[1] : value[3];
                         MailSuite.Support.Valuestore.Type_of_Group[value[1]] = new string[] { value[3], value[2] };
                         switch (table)
                         {
                             case "MailboxGeneral": case "MailUserGeneral": sample.GetMailboxGeneral(user, pwd, table, container, key, runspace, all, connection, oledbconn, sqliteConn, db, stamp, proxy); break;
-                            case "DistributionGroupGeneral": sample.GetDistributionGroupGeneral(user, pwd, table, container, key, "", runspace, all, connection, oledbconn, sqliteConn, db, stamp, proxy); break;
-                            case "MailContactGeneral": sample.GetMailContactGeneral(user, pwd, table, container, key, runspace, all, connection, oledbconn, sqliteConn, db, stamp, proxy); break;
+                            case "DistributionGroupGeneral": if (!all || filledForAll.Add(table)) sample.GetDistributionGroupGeneral(user, pwd, table, container, key, "", runspace, all, connection, oledbconn, sqliteConn, db, stamp, proxy); break;
+                            case "MailContactGeneral": if (!all || filledForAll.Add(table)) sample.GetMailContactGeneral(user, pwd, table, container, key, runspace, all, connection, oledbconn, sqliteConn, db, stamp, proxy); break;
                             case "MailboxEmail": case "MailboxQuota": case "MailUserEmail": case "MailUserExSettings": case "DistributionGroupEmail": case "MailContactEmail":
                                 if (all && !filledForAll.Add(table))
                                     break;

@@ -228,13 +228,13 @@ namespace NormeBex
         }
 
         /// <summary>A property's value as text, or null where the object lacks it.</summary>
-        static string Property(PSObject item, string name)
+        internal static string Property(PSObject item, string name)
         {
             PSPropertyInfo property = item.Properties[name];
             return property == null || property.Value == null ? null : property.Value.ToString();
         }
 
-        static Collection<PSObject> InvokeCommand(Runspace runspace, string cmdlet, string parameter, string value)
+        internal static Collection<PSObject> InvokeCommand(Runspace runspace, string cmdlet, string parameter, string value)
         {
             Command command = new Command(cmdlet);
             if (value != null)
