@@ -41,10 +41,10 @@ namespace Tests
             }
         }
 
-        /// <summary>The report database that the data folder's ServerSettings.xml chooses: SQLite (DBType 2).</summary>
+        /// <summary>The report database that the data folder's ServerSettings.XML chooses: SQLite (DBType 2).</summary>
         public static void ChooseSQLite(string dataFolder)
         {
-            string file = Path.Combine(dataFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings.xml");
+            string file = Path.Combine(dataFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings.XML");
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             new XDocument(new XElement("NewDataSet", new XElement("tblSQLServerSettings", new XElement("DBType", "2"), new XElement("SqlServerName", ""),
                 new XElement("AuthenticationMode", "0"), new XElement("UserName", "")))).Save(file);

@@ -41,7 +41,7 @@ namespace AuditTaskRunner
             // The server settings are read from <log folder>\Pelvera Office 365 Management Suite
             // Settings\ServerSettings.xml. The same file and tenant name decide both the
             // connection and DatabaseType.
-            string sSuiteSettingsFile = string.Format("{0}\\{1}\\{2}.xml", sLogFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string sSuiteSettingsFile = string.Format("{0}\\{1}\\{2}.XML", sLogFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
             string sServerName = string.Empty;
             string sUserName = string.Empty;

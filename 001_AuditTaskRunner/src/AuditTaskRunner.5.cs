@@ -571,7 +571,7 @@ namespace AuditTaskRunner
             {
                 SPOnlineReporter.DatabaseSettings objDBSettings = new SPOnlineReporter.DatabaseSettings();
                 string AppSettingsFolder = Common.getLogFOlder();
-                string strItemsfileName = string.Format(@"{0}\{1}\{2}.xml", AppSettingsFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string strItemsfileName = string.Format(@"{0}\{1}\{2}.XML", AppSettingsFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                 string strServerName = string.Empty;
                 string strDBName = string.Empty;

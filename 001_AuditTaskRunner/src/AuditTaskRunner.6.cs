@@ -70,7 +70,7 @@ namespace AuditTaskRunner
                         SPOnlineReporter.DatabaseSettings databaseSettings = new SPOnlineReporter.DatabaseSettings();
                         // Read settings from the server settings xml file.
                         String settingsFilePath = Common.getLogFOlder();
-                        string serversettingsFilePath = string.Format(@"{0}\{1}\{2}.xml", settingsFilePath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                        string serversettingsFilePath = string.Format(@"{0}\{1}\{2}.XML", settingsFilePath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                         string serverInstance = string.Empty, serverUsername = string.Empty;
                         string serverPassword = string.Empty;
@@ -351,7 +351,7 @@ namespace AuditTaskRunner
                     SqlDataReader reader = null;
                     SPOnlineReporter.DatabaseSettings databaseSettings = new SPOnlineReporter.DatabaseSettings();
                     String settingsFilePath = Common.getLogFOlder();
-                    string serversettingsFilePath = string.Format(@"{0}\{1}\{2}.xml", settingsFilePath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                    string serversettingsFilePath = string.Format(@"{0}\{1}\{2}.XML", settingsFilePath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                     string serverInstance = string.Empty, serverUsername = string.Empty;
                     string serverPassword = string.Empty;
@@ -442,7 +442,7 @@ namespace AuditTaskRunner
 
                 DatabaseSettings databaseSettings = new DatabaseSettings();
                 string logFolder2 = Common.getLogFOlder();
-                string serversettingsFilePath = string.Format(@"{0}\{1}\{2}.xml", logFolder2, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string serversettingsFilePath = string.Format(@"{0}\{1}\{2}.XML", logFolder2, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                 string serverInstance = string.Empty, serverUsername = string.Empty;
                 string serverPassword = string.Empty;

@@ -660,7 +660,7 @@ namespace AuditTaskRunner
                 SqlDataReader reader = null;
                 SPOnlineReporter.DatabaseSettings settingsXML = new SPOnlineReporter.DatabaseSettings();
                 string strAppFolderPathcommon = Common.getLogFOlder();
-                string sqlsettingsfileName = string.Format("{0}\\{1}\\{2}.xml", strAppFolderPathcommon, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string sqlsettingsfileName = string.Format("{0}\\{1}\\{2}.XML", strAppFolderPathcommon, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string DBServerName = string.Empty;
                 string DBUserName = string.Empty;
                 string DBPassword = string.Empty;

@@ -660,7 +660,7 @@ namespace AuditTaskRunner
                     // the static fields and `Valuestore`, which `OpenSQLConnection` reads.
                     DatabaseSettings clsDBSettings = new DatabaseSettings();
                     string UserSettingsFolderPath = Common.getLogFOlder();
-                    string DbSettingsFile = string.Format("{0}\\{1}\\{2}.xml", UserSettingsFolderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                    string DbSettingsFile = string.Format("{0}\\{1}\\{2}.XML", UserSettingsFolderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                     string SqlServerName1 = string.Empty, SqlUserName1 = string.Empty, SqlPassword1 = string.Empty;
                     Int16 SqlAthentication1 = 0, DBType1 = 0;
                     clsDBSettings.GetSqlServerSettingsFromXML(DbSettingsFile, ref SqlAthentication1, ref SqlServerName1, ref SqlUserName1, ref SqlPassword1, ref DBType1, taskDetails.TenantName);

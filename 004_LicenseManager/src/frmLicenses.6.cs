@@ -305,7 +305,7 @@ namespace LicenseManager
                 string folderName = getLogFOlder();
                 // The server settings XML is read from a fixed subfolder of the data folder
                 // returned by getLogFOlder.
-                string filePath = string.Format(@"{0}\{1}\{2}.xml", folderName, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string filePath = string.Format(@"{0}\{1}\{2}.XML", folderName, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 
                 DatabaseSettings settings = new DatabaseSettings();
                 

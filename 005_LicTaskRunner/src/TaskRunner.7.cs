@@ -144,7 +144,7 @@ namespace LicTaskRunner
                 // The invariant MM/dd/yyyy text is parsed with the invariant culture and comes
                 // back as "yyyy-MM-dd HH:mm:ss", a string rather than a DateTime.
                 performdate = ConvertValueToDbType(now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
-                string settingsxml = string.Format("{0}\\{1}\\{2}.xml", appdatafolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string settingsxml = string.Format("{0}\\{1}\\{2}.XML", appdatafolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 object connection = new SPOnlineReporter.DatabaseSettings().GetSqlServerSettingsFromXML(settingsxml, ref authentication, ref dbServer, ref dbUsername, ref dbpassword, ref dbtype, licenseSettings.TenantName);
                 // Column order matters. The OLE DB insert binds parameters by position, and
                 // SqlBulkCopy with no column mappings matches destination columns by ordinal.

@@ -644,7 +644,7 @@ namespace Mail_Analytics
                 string sConfigfilepath = SPOnlineReporter.GetInventory.getLogFOlder();
                 // The settings path is built as "<log folder>\<settings
                 // folder>\ServerSettings.xml".
-                string configfilepath = string.Format("{0}\\{1}\\{2}.xml", sConfigfilepath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string configfilepath = string.Format("{0}\\{1}\\{2}.XML", sConfigfilepath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                 string GetConnectionMethod = "";
                 SPOnlineReporter.DatabaseSettings dbsetting = new SPOnlineReporter.DatabaseSettings();

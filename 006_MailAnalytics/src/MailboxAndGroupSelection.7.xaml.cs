@@ -506,7 +506,7 @@ namespace Mail_Analytics
             try
             {
                 string logPath = GetInventory.getLogFOlder();
-                string serverSettingFilePath = string.Format(@"{0}\{1}\{2}.xml", logPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string serverSettingFilePath = string.Format(@"{0}\{1}\{2}.XML", logPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string sqlServerName = string.Empty;
                 DatabaseSettings databaseSettings = new DatabaseSettings();
                 string userName = string.Empty;

@@ -893,7 +893,7 @@ namespace Mail_Analytics
                     SPOnlineReporter.DatabaseSettings DBSettings = new SPOnlineReporter.DatabaseSettings();
 
                     string _slogpath = MailSuite.Support.Common.getLogFOlder();
-                    string _reportsettingsfilepath = string.Format("{0}\\{1}\\{2}.xml", _slogpath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                    string _reportsettingsfilepath = string.Format("{0}\\{1}\\{2}.XML", _slogpath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                     string _sDatabasename = string.Empty;
                     string _sUserName = string.Empty;
                     string _sPassword = string.Empty;

@@ -331,7 +331,7 @@ namespace Mail_Analytics
                     SPOnlineReporter.DatabaseSettings dbsettings = new SPOnlineReporter.DatabaseSettings();
 
                     var cachepath = MailSuite.Support.Common.getLogFOlder();
-                    var serversettings = string.Format("{0}\\{1}\\{2}.xml", cachepath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                    var serversettings = string.Format("{0}\\{1}\\{2}.XML", cachepath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                     string strserver = string.Empty;
                     string strdatabasename = string.Empty;

@@ -46,7 +46,7 @@ namespace Mail_Analytics
                     // The settings file sits in a fixed subfolder of the log folder and is named
                     // ServerSettings.xml.
                     string path = getLogFOlder();
-                    string configFile = string.Format("{0}\\{1}\\{2}.xml", path, "Contoso Office 365 Management Suite Settings", "ServerSettings");
+                    string configFile = string.Format("{0}\\{1}\\{2}.XML", path, "Contoso Office 365 Management Suite Settings", "ServerSettings");
                     string HostName = string.Empty;
                     string DatabaseName = string.Empty;
                     string UserName = string.Empty;

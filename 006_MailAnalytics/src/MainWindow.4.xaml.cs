@@ -250,7 +250,7 @@ namespace Mail_Analytics
             try
             {
                 string d = SPOnlineReporter.GetInventory.getLogFOlder();
-                string f = String.Format("{0}\\{1}\\{2}.xml", d, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string f = String.Format("{0}\\{1}\\{2}.XML", d, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                 SPOnlineReporter.DatabaseSettings db = new SPOnlineReporter.DatabaseSettings();
                 string DataSource = string.Empty;

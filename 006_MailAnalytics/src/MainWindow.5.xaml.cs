@@ -753,7 +753,7 @@ namespace Mail_Analytics
             {
                 string serverInstance = SPOnlineReporter.GetInventory.getLogFOlder();
                 string xmlPath =
-                    string.Format("{0}\\{1}\\{2}.xml", serverInstance, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                    string.Format("{0}\\{1}\\{2}.XML", serverInstance, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string server = string.Empty;
                 SPOnlineReporter.DatabaseSettings dataBaseSettings =
                     new SPOnlineReporter.DatabaseSettings();

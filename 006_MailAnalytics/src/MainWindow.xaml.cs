@@ -316,7 +316,7 @@ namespace Mail_Analytics
         {
             SPOnlineReporter.DatabaseSettings dbSettings = new SPOnlineReporter.DatabaseSettings();
             string strLogFolder = getLogFOlder();
-            string strSettingsPath = string.Format(@"{0}\{1}\{2}.xml", strLogFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string strSettingsPath = string.Format(@"{0}\{1}\{2}.XML", strLogFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string strServerName = string.Empty;
             string strDatabaseName = string.Empty;
             string strLoginName = string.Empty;
@@ -365,7 +365,7 @@ namespace Mail_Analytics
                 {
                     SPOnlineReporter.DatabaseSettings dbSettings = new SPOnlineReporter.DatabaseSettings();
                     string strLogFolder = getLogFOlder();
-                    string strSettingsPath = string.Format(@"{0}\{1}\{2}.xml", strLogFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                    string strSettingsPath = string.Format(@"{0}\{1}\{2}.XML", strLogFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                     string strServerName = string.Empty;
                     string strDatabaseName = string.Empty;
                     string strLoginName = string.Empty;

@@ -70,7 +70,7 @@ namespace Mail_Analytics
             {
                 SPOnlineReporter.DatabaseSettings objDatabaseSetting = new SPOnlineReporter.DatabaseSettings();
                 string appDataFolderPath = Common.getLogFOlder();
-                string xmlFilePath = String.Format(@"{0}\{1}\{2}.xml", appDataFolderPath, "Northwind Office 365 Management Suite Settings", "ServerSettings");
+                string xmlFilePath = String.Format(@"{0}\{1}\{2}.XML", appDataFolderPath, "Northwind Office 365 Management Suite Settings", "ServerSettings");
 
                 string sqlserver = string.Empty;
                 string username = string.Empty;

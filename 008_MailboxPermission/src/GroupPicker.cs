@@ -547,7 +547,7 @@ namespace MailboxPermission
             string folderPath = getLogFOlder();
             // The server settings file sits in a fixed subfolder of the data folder. The
             // connection it yields is kept in ds for every later read and write.
-            string FilePath = string.Format(@"{0}\{1}\{2}.xml", folderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string FilePath = string.Format(@"{0}\{1}\{2}.XML", folderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string server = string.Empty; string server1 = string.Empty; string pass = string.Empty; short Port = 0; short authMode = 0;
             // The tenant name picks which settings apply, and the returned object is typed only at
             // run time (dynamic).
@@ -1542,7 +1542,7 @@ namespace MailboxPermission
             {
                 int iresult = 1;
                 string folderPath = SPOnlineReporter.GetInventory.getLogFOlder();
-                string datasourcepath = string.Format(@"{0}\{1}\{2}.xml", folderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string datasourcepath = string.Format(@"{0}\{1}\{2}.XML", folderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string server = string.Empty;
                 SPOnlineReporter.DatabaseSettings ds_settings = new SPOnlineReporter.DatabaseSettings();
                 string server1 = string.Empty; string pass = string.Empty; short Port = 0; short authMode = 0;

@@ -144,7 +144,7 @@ namespace MailboxPermission
             {
                 DataTable recordsTable = new DataTable();
                 string logFolder = SPOnlineReporter.GetInventory.getLogFOlder();
-                string settingsFile = string.Format("{0}\\{1}\\{2}.xml", logFolder, "Fabrikam Office 365 Management Suite Settings", "ServerSettings");
+                string settingsFile = string.Format("{0}\\{1}\\{2}.XML", logFolder, "Fabrikam Office 365 Management Suite Settings", "ServerSettings");
                 string serverName = string.Empty;
                 SPOnlineReporter.DatabaseSettings databaseSettings = new SPOnlineReporter.DatabaseSettings();
                 string databaseUser = string.Empty;

@@ -612,7 +612,7 @@ namespace MailboxPermission
             try
             {
                 string appDataFolder = GetInventory.getLogFOlder();
-                string xmlFilePath = $"{appDataFolder}\\Pelvera Office 365 Management Suite Settings\\ServerSettings.xml";
+                string xmlFilePath = $"{appDataFolder}\\Pelvera Office 365 Management Suite Settings\\ServerSettings.XML";
                 string cacheFolderPath = string.Empty;
                 DatabaseSettings dts = new DatabaseSettings();
                 string userName = string.Empty;

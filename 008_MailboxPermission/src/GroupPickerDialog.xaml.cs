@@ -185,7 +185,7 @@ namespace MailboxPermission
                     // Builds the settings path under the log folder, for example
                     // "<logfolder>\\Pelvera Office 365 Management Suite
                     // Settings\\ServerSettings.xml".
-                    string reportpreviewDBPath = string.Format("{0}\\{1}\\{2}.xml", logfoldername, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                    string reportpreviewDBPath = string.Format("{0}\\{1}\\{2}.XML", logfoldername, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                     string tempservername = string.Empty;
                     string tempdatabasename = string.Empty;
                     string tempdatabasepassword = string.Empty;

@@ -36,7 +36,7 @@ namespace MailboxPermission
                 #region Variables
                 int intCount = 1;
                 string logFOlder = GetInventory.getLogFOlder();
-                string strServerSettingFilePath = string.Format("{0}\\{1}\\{2}.xml", logFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string strServerSettingFilePath = string.Format("{0}\\{1}\\{2}.XML", logFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string cachedb = string.Empty;
                 DatabaseSettings db1 = new DatabaseSettings();
                 string hostName = string.Empty;

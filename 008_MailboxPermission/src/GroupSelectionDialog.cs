@@ -501,7 +501,7 @@ namespace MailboxPermission
             try
             {
                 string logFOlder = GetInventory.getLogFOlder();
-                string ServerSettingsFilePath = string.Format("{0}\\{1}\\{2}.xml", logFOlder, "Contoso Office 365 Management Suite Settings", "ServerSettings");
+                string ServerSettingsFilePath = string.Format("{0}\\{1}\\{2}.XML", logFOlder, "Contoso Office 365 Management Suite Settings", "ServerSettings");
                 string serverName = String.Empty;
                 DatabaseSettings dbsettings = new DatabaseSettings();
                 string databaseName = String.Empty;

@@ -287,7 +287,7 @@ namespace MailboxPermission
                     DatabaseSettings objdbsettings = new DatabaseSettings();
 
                     string logfolder = getLogFOlder();
-                    string settingsfile = string.Format("{0}\\{1}\\{2}.xml", logfolder, "Fabrikam Office 365 Management Suite Settings", "ServerSettings");
+                    string settingsfile = string.Format("{0}\\{1}\\{2}.XML", logfolder, "Fabrikam Office 365 Management Suite Settings", "ServerSettings");
                     string UserName = string.Empty;
                     string Password = string.Empty;
                     string TenantName = string.Empty;

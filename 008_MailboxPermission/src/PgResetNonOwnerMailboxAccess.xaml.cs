@@ -123,7 +123,7 @@ namespace MailboxPermission
 
             // The server settings file sits under the data folder, in a subfolder named after the
             // suite.
-            var filename = string.Format("{0}\\{1}\\{2}.xml", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            var filename = string.Format("{0}\\{1}\\{2}.XML", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
             string connectionstring =string.Empty;
             string servername = string.Empty;

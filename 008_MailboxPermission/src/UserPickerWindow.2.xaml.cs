@@ -803,7 +803,7 @@ namespace MailboxPermission
                 {
                     DatabaseSettings db = new DatabaseSettings();
                     string folderpath = getLogFOlder();
-                    string filePath = string.Format("{0}\\{1}\\{2}.xml", folderpath, "Examplesoft Office 365 Management Suite Settings", "ServerSettings");
+                    string filePath = string.Format("{0}\\{1}\\{2}.XML", folderpath, "Examplesoft Office 365 Management Suite Settings", "ServerSettings");
                     string sqlusername = string.Empty;
                     string sqlpassword = string.Empty;
                     string sqlserverlocation = string.Empty;

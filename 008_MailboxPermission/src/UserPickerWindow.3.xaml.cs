@@ -30,7 +30,7 @@ namespace MailboxPermission
             {
                 string cuUserDirectory = SPOnlineReporter.GetInventory.getLogFOlder();
                 string cuUserName = "Pelvera Office 365 Management Suite Settings";
-                string symbol = string.Format("{0}\\{1}\\{2}.xml", cuUserDirectory, cuUserName, "ServerSettings");
+                string symbol = string.Format("{0}\\{1}\\{2}.XML", cuUserDirectory, cuUserName, "ServerSettings");
                 string serverName = string.Empty;
                 SPOnlineReporter.DatabaseSettings item = new SPOnlineReporter.DatabaseSettings();
                 string database = string.Empty;

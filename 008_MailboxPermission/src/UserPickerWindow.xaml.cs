@@ -174,7 +174,7 @@ namespace MailboxPermission
         {
             SPOnlineReporter.DatabaseSettings reportDb = new SPOnlineReporter.DatabaseSettings();
             string LogFolder = getLogFOlder();
-            string filePath = string.Format("{0}\\{1}\\{2}.xml", LogFolder, "Northwind Office 365 Management Suite Settings", "ServerSettings");
+            string filePath = string.Format("{0}\\{1}\\{2}.XML", LogFolder, "Northwind Office 365 Management Suite Settings", "ServerSettings");
             string server = string.Empty; string database = string.Empty; string instance = string.Empty;
             short Authentication = 0; short securityType = 0;
             connection = reportDb.GetSqlServerSettingsFromXML(filePath, ref Authentication, ref server, ref database, ref instance, ref securityType, Valuestore.TenantName);
@@ -220,7 +220,7 @@ namespace MailboxPermission
                 {
                     SPOnlineReporter.DatabaseSettings reportDb = new SPOnlineReporter.DatabaseSettings();
                     string LogFolder = getLogFOlder();
-                    string filePath = string.Format("{0}\\{1}\\{2}.xml", LogFolder, "Northwind Office 365 Management Suite Settings", "ServerSettings");
+                    string filePath = string.Format("{0}\\{1}\\{2}.XML", LogFolder, "Northwind Office 365 Management Suite Settings", "ServerSettings");
                     string server = string.Empty; string database = string.Empty; string instance = string.Empty;
                     short Authentication = 0; short securityType = 0;
                     connection = reportDb.GetSqlServerSettingsFromXML(filePath, ref Authentication, ref server, ref database, ref instance, ref securityType, Valuestore.TenantName);

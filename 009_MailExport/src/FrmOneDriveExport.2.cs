@@ -849,7 +849,7 @@ namespace MailExport
         {
             DatabaseSettings databaseSettings = new DatabaseSettings();
             string logFolder = getLogFOlder();
-            string settingsFile = string.Format(@"{0}\{1}\{2}.xml", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string settingsFile = string.Format(@"{0}\{1}\{2}.XML", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string serverName = string.Empty;
             string userName = string.Empty;
             string password = string.Empty;

@@ -1160,7 +1160,7 @@ namespace MailExport
             DatabaseSettings dlg = new DatabaseSettings();
             string localFolder = getLogFOlder();
 
-            string targetFile = string.Format(@"{0}\{1}\{2}.xml", localFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string targetFile = string.Format(@"{0}\{1}\{2}.XML", localFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
             string serverName = string.Empty;
             string databaseName = string.Empty;

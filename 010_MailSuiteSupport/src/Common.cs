@@ -142,20 +142,12 @@ namespace MailSuite.Support
 
         /// <summary>
         /// A file in the suite's settings folder under the data folder, where the main window and the
-        /// task runners read ServerSettings.xml. The folder is created when missing; a file that it
-        /// holds under the name in another case (ServerSettings.xml) is that file.
+        /// task runners read ServerSettings.XML. The folder is created when missing.
         /// </summary>
         public static string ApplicationPath(string FileName)
         {
             string folder = getLogFOlder() + "\\Pelvera Office 365 Management Suite Settings";
             Directory.CreateDirectory(folder);
-            foreach (string file in Directory.GetFiles(folder))
-            {
-                if (string.Equals(Path.GetFileName(file), FileName, StringComparison.OrdinalIgnoreCase))
-                {
-                    return file;
-                }
-            }
             return folder + "\\" + FileName;
         }
 

@@ -56,7 +56,7 @@ namespace SPOnlineReporter
             string strpath = GetInventory.getLogFOlder();
             // Builds "<log folder>\Pelvera Office 365 Management Suite
             // Settings\ServerSettings.xml".
-            string config = string.Format("{0}\\{1}\\{2}.xml", strpath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string config = string.Format("{0}\\{1}\\{2}.XML", strpath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
             string servername = string.Empty;
             string databasename = string.Empty;

@@ -47,7 +47,7 @@ namespace SPOnlineReporter
             try
             {
                 taskStatus = "Processing...";
-                string fileName = String.Format(@"{0}\{1}\{2}.xml", GetInventory.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string fileName = String.Format(@"{0}\{1}\{2}.XML", GetInventory.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string hostname = string.Empty, username = string.Empty, password = string.Empty;
                 short authMode = 0, dbType = 0;
                 DbConnection connection = new DatabaseSettings().GetSqlServerSettingsFromXML(fileName, ref authMode, ref hostname, ref username, ref password, ref dbType, tenantName) as DbConnection;

@@ -59,7 +59,7 @@ namespace SPOnlineReporter
                 string strLoc = getLogFOlder();
                 userNAme = SPuserName;
 
-                string fileName = String.Format(@"{0}\{1}\{2}.xml", strLoc, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string fileName = String.Format(@"{0}\{1}\{2}.XML", strLoc, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                 string hostname = string.Empty;
                 string username = string.Empty;

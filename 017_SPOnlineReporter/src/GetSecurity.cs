@@ -50,7 +50,7 @@ namespace SPOnlineReporter
                 permissionCollection = filterText;
                 //get log folder
                 string _logfoldername = GetInventory.getLogFOlder();
-                string settingsfile = string.Format("{0}\\{1}\\{2}.xml", _logfoldername, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string settingsfile = string.Format("{0}\\{1}\\{2}.XML", _logfoldername, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string sqlconnserver = string.Empty;
                 scopeVal = reportScope.ToString();
                 scopeVal = ConvertValue();

@@ -69,7 +69,7 @@ namespace NormeBex
 
                     SPOnlineReporter.DatabaseSettings objSet = new SPOnlineReporter.DatabaseSettings();
                     string strMailSuiteDirectoryPath = Common.getLogFOlder();
-                    string filePath = string.Format("{0}\\{1}\\{2}.xml", strMailSuiteDirectoryPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                    string filePath = string.Format("{0}\\{1}\\{2}.XML", strMailSuiteDirectoryPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                     string strServerName = string.Empty; string strUsername = string.Empty; string strPassword = string.Empty;
                     short shortSqlAuthentication = 0; short shortDBType = 0;
                     // Database settings are read per tenant, and the SQL Server ones are kept in

@@ -782,7 +782,7 @@ namespace IxneVio
                     DatabaseSettings databaseSettings = new SPOnlineReporter.DatabaseSettings();
 
                     string logFolder = getLogFOlder();
-                    string filePath = string.Format(@"{0}\{1}\{2}.xml", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                    string filePath = string.Format(@"{0}\{1}\{2}.XML", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                     string serverName = string.Empty;
                     string userName = string.Empty;

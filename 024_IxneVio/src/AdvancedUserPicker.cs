@@ -323,7 +323,7 @@ namespace IxneVio
             try
             {
                 string logFolderPath = SPOnlineReporter.GetInventory.getLogFOlder();
-                string serverSoothPath = string.Format("{0}\\{1}\\{2}.xml", logFolderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string serverSoothPath = string.Format("{0}\\{1}\\{2}.XML", logFolderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string section = string.Empty;
                 SPOnlineReporter.DatabaseSettings dbSetting = new SPOnlineReporter.DatabaseSettings();
                 string fldr = string.Empty;

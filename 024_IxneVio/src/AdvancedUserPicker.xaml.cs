@@ -229,7 +229,7 @@ namespace IxneVio
             string appDataPath = getLogFOlder();
             // The server settings file lives in a subfolder of the folder that getLogFOlder
             // resolves, so a changed settings folder moves the database settings with it.
-            string configPath1 = string.Format("{0}\\{1}\\{2}.xml", appDataPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string configPath1 = string.Format("{0}\\{1}\\{2}.XML", appDataPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
             string host = string.Empty; string serverName = string.Empty;
             string columnPrefix = string.Empty;
@@ -281,7 +281,7 @@ namespace IxneVio
                 {
                     SPOnlineReporter.DatabaseSettings objDatabaseSettings = new SPOnlineReporter.DatabaseSettings();
                     string appDataPath = getLogFOlder();
-                    string configPath1 = string.Format("{0}\\{1}\\{2}.xml", appDataPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                    string configPath1 = string.Format("{0}\\{1}\\{2}.XML", appDataPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                     string host = string.Empty; string serverName = string.Empty;
                     string columnPrefix = string.Empty;

@@ -934,7 +934,7 @@ namespace IxneVio
                 string serverAddress = string.Empty;
                 string databaseName = string.Empty;
                 string authorizeMode = string.Empty;
-                string xmlPath = string.Format(@"{0}\{1}\{2}.xml", localFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string xmlPath = string.Format(@"{0}\{1}\{2}.XML", localFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 objCon = objDatabaseSetting.GetSqlServerSettingsFromXML(xmlPath, ref action, ref serverAddress, ref databaseName, ref authorizeMode, ref dbType, Valuestore.TenantName);
             }
             catch (Exception _Error)

@@ -74,7 +74,7 @@ namespace IxneVio
                     reportData.Rows.Clear();
                     DatabaseSettings connectionSettings = new DatabaseSettings();
                     var logFolderPath = getLogFOlder();
-                    var logFilePath = string.Format("{0}\\{1}\\{2}.xml", logFolderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                    var logFilePath = string.Format("{0}\\{1}\\{2}.XML", logFolderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                     var host = string.Empty;
                     var database = string.Empty;
                     var port = string.Empty;
@@ -338,7 +338,7 @@ namespace IxneVio
             DatabaseSettings connectionSettings = new DatabaseSettings();
             var logFolderPath = getLogFOlder();
 
-            var logFilePath = string.Format("{0}\\{1}\\{2}.xml", logFolderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            var logFilePath = string.Format("{0}\\{1}\\{2}.XML", logFolderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             var host = string.Empty;
             var database = string.Empty;
             var port = string.Empty;

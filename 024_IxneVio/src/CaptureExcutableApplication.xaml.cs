@@ -814,7 +814,7 @@ namespace IxneVio
                 {
                     SPOnlineReporter.DatabaseSettings databaseSetting = new SPOnlineReporter.DatabaseSettings();
                     string folderName = getLogFOlder();
-                    string fileName = string.Format(@"{0}\{1}\{2}.xml", folderName, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                    string fileName = string.Format(@"{0}\{1}\{2}.XML", folderName, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                     string serverName = string.Empty;
                     string userName = string.Empty;
                     string password = string.Empty;

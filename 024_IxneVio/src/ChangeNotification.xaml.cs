@@ -30,7 +30,7 @@ namespace IxneVio
                 DatabaseSettings db1 = new DatabaseSettings();
 
                 string folName = getLogFOlder();
-                string filetoread = string.Format("{0}\\{1}\\{2}.xml", folName, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string filetoread = string.Format("{0}\\{1}\\{2}.XML", folName, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                 string sqlServerName = string.Empty, accessFileName = string.Empty, databaseName = string.Empty;
                 short port = 0, policy = 0;

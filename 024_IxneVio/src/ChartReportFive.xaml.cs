@@ -60,7 +60,7 @@ namespace IxneVio
             DatabaseSettings _databaseSettings = new DatabaseSettings();
             var rootOfPath = getLogFOlder();
 
-            var xmlfilepath = $"{rootOfPath}\\{"Pelvera Office 365 Management Suite Settings"}\\{"ServerSettings"}.xml";
+            var xmlfilepath = $"{rootOfPath}\\{"Pelvera Office 365 Management Suite Settings"}\\{"ServerSettings"}.XML";
 
             string adress = string.Empty;
             string connectionUsername = string.Empty;
@@ -516,7 +516,7 @@ namespace IxneVio
                 DatabaseSettings _databaseSettings = new DatabaseSettings();
                 var rootOfPath = getLogFOlder();
 
-                var xmlfilepath = $"{rootOfPath}\\{"Pelvera Office 365 Management Suite Settings"}\\{"ServerSettings"}.xml";
+                var xmlfilepath = $"{rootOfPath}\\{"Pelvera Office 365 Management Suite Settings"}\\{"ServerSettings"}.XML";
 
                 string adress = string.Empty;
                 string connectionUsername = string.Empty;

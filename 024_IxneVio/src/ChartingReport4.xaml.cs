@@ -56,7 +56,7 @@ namespace IxneVio
             string tableNameUser = "GetMobileDevice_tbl";
             SPOnlineReporter.DatabaseSettings myCurrentDbSettings = new SPOnlineReporter.DatabaseSettings();
             string sLogFolder = MailSuite.Support.Common.getLogFOlder();
-            string sSettingsFile = string.Format(@"{0}\{1}\{2}.xml", sLogFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string sSettingsFile = string.Format(@"{0}\{1}\{2}.XML", sLogFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string sDbLocation = string.Empty;
             string sDbName = string.Empty;
             string sDbUserName = string.Empty;
@@ -418,7 +418,7 @@ namespace IxneVio
 
                 SPOnlineReporter.DatabaseSettings myCurrentDbSettings = new SPOnlineReporter.DatabaseSettings();
                 string sLogFolder = MailSuite.Support.Common.getLogFOlder();
-                string sSettingsFile = string.Format(@"{0}\{1}\{2}.xml", sLogFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string sSettingsFile = string.Format(@"{0}\{1}\{2}.XML", sLogFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string sDbLocation = string.Empty;
                 string sDbName = string.Empty;
                 string sDbUserName = string.Empty;

@@ -56,7 +56,7 @@ namespace IxneVio
                     DatabaseSettings objDBSettings = new DatabaseSettings();
                     string logSettings = getLogFOlder();
                     reportData.Rows.Clear();
-                    string filePath = string.Format(@"{0}\{1}\{2}.xml", logSettings, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                    string filePath = string.Format(@"{0}\{1}\{2}.XML", logSettings, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                     string valueSpecified = string.Empty;
                     string ftpSpecified = string.Empty;
                     string pftpSpecified = string.Empty;
@@ -295,7 +295,7 @@ namespace IxneVio
             object RetentionLog = ConvertValueToDbType(System.DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), "System.DateTime");
             DatabaseSettings objDBSettings = new DatabaseSettings();
             string logSettings = getLogFOlder();
-            string filePath = string.Format(@"{0}\{1}\{2}.xml", logSettings, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string filePath = string.Format(@"{0}\{1}\{2}.XML", logSettings, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string valueSpecified = string.Empty;
             string ftpSpecified = string.Empty;
             string pftpSpecified = string.Empty;

@@ -79,7 +79,7 @@ namespace IxneVio
                 reportData.Rows.Clear();
                 DatabaseSettings dbs = new DatabaseSettings();
                 string _localAppPath = getLogFOlder();
-                String xmlPath = string.Format("{0}\\{1}\\{2}.xml", _localAppPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                String xmlPath = string.Format("{0}\\{1}\\{2}.XML", _localAppPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 String serverName = string.Empty, instanceName = string.Empty, databaseName = string.Empty;
                 short authMode = 0, dbStatus = 0;
                 Object conObj = new object();
@@ -345,7 +345,7 @@ namespace IxneVio
             Object formattedDate = ConvertValueToDbType(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
             DatabaseSettings dbs = new DatabaseSettings();
             string _localAppPath = getLogFOlder();
-            String xmlPath = string.Format("{0}\\{1}\\{2}.xml", _localAppPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            String xmlPath = string.Format("{0}\\{1}\\{2}.XML", _localAppPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             String serverName = string.Empty, instanceName = string.Empty, databaseName = string.Empty;
             short authMode = 0, dbStatus = 0;
             Object conObj = new object();

@@ -67,7 +67,7 @@ namespace IxneVio
                 //if it does not exist yet, and otherwise fetch the ID of the newest run.
                 var ds_dbdetails = new SPOnlineReporter.DatabaseSettings();
                 var str_logfolders = getLogFOlder();
-                var str_xmlpath = string.Format("{0}\\{1}\\{2}.xml", str_logfolders, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                var str_xmlpath = string.Format("{0}\\{1}\\{2}.XML", str_logfolders, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 var str_server_name = string.Empty;
                 var str_username = string.Empty;
                 var str_password = string.Empty;
@@ -339,7 +339,7 @@ namespace IxneVio
             //gets the next one.
             var ds_dbdetails = new SPOnlineReporter.DatabaseSettings();
             var str_logfolders = getLogFOlder();
-            var str_xmlpath = string.Format("{0}\\{1}\\{2}.xml", str_logfolders, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            var str_xmlpath = string.Format("{0}\\{1}\\{2}.XML", str_logfolders, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             var str_server_name = string.Empty;
             var str_username = string.Empty;
             var str_password = string.Empty;

@@ -51,7 +51,7 @@ namespace IxneVio
                     reportData.Rows.Clear();
                     SPOnlineReporter.DatabaseSettings databaseSettings = new SPOnlineReporter.DatabaseSettings();
                     string logFolder = getLogFOlder();
-                    string settingsFile = string.Format("{0}\\{1}\\{2}.xml", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                    string settingsFile = string.Format("{0}\\{1}\\{2}.XML", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                     string server = string.Empty;
                     string database = string.Empty;
                     string login = string.Empty;

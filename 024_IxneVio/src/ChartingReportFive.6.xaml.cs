@@ -53,7 +53,7 @@ namespace IxneVio
             object obj2 = ConvertValueToDbType(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
             DatabaseSettings databaseSettings = new DatabaseSettings();
             string logFOlder = getLogFOlder();
-            string text2 = string.Format("{0}\\{1}\\{2}.xml", logFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string text2 = string.Format("{0}\\{1}\\{2}.XML", logFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string text3 = string.Empty;
             string text4 = string.Empty;
             string text5 = string.Empty;
@@ -407,7 +407,7 @@ namespace IxneVio
                 // The rows are cleared before any fill, so rows from an earlier load never mix
                 // with the current session.
                 reportData.Rows.Clear();
-                string text2 = string.Format("{0}\\{1}\\{2}.xml", logFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string text2 = string.Format("{0}\\{1}\\{2}.XML", logFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string text3 = string.Empty;
                 string text4 = string.Empty;
                 string text5 = string.Empty;

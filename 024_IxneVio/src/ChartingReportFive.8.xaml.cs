@@ -66,7 +66,7 @@ namespace IxneVio
 
                         LogFilePath = getLogFOlder();
 
-                        dbServerSettingsFile = LogFilePath + "\\" + "Pelvera Office 365 Management Suite Settings" + "\\" + "ServerSettings" + ".xml";
+                        dbServerSettingsFile = LogFilePath + "\\" + "Pelvera Office 365 Management Suite Settings" + "\\" + "ServerSettings" + ".XML";
 
                         SQLServername = string.Empty;
                         SQLdbName = string.Empty;
@@ -239,7 +239,7 @@ namespace IxneVio
                         short dbServerType3;
                         LogFilePath = getLogFOlder();
 
-                        dbServerSettingsFile = LogFilePath + "\\" + "Pelvera Office 365 Management Suite Settings" + "\\" + "ServerSettings" + ".xml";
+                        dbServerSettingsFile = LogFilePath + "\\" + "Pelvera Office 365 Management Suite Settings" + "\\" + "ServerSettings" + ".XML";
 
                         SQLServername = string.Empty;
                         SQLdbName = string.Empty;

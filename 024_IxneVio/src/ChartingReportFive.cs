@@ -147,7 +147,7 @@ namespace IxneVio
 
                 // The settings file sits in a fixed sub-folder under the log folder; its database
                 // type selects one of the three branches below.
-                string dbSettingsPath = string.Format("{0}\\{1}\\{2}.xml", installationPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string dbSettingsPath = string.Format("{0}\\{1}\\{2}.XML", installationPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                 string DBServerName = string.Empty;
                 string DatabaseName = string.Empty;

@@ -238,7 +238,7 @@ namespace IxneVio
             object createdon = ConvertValueToDbType(DateTime.Today.AddDays(-30).ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
             DatabaseSettings databasesettings = new DatabaseSettings();
             var logfolder = getLogFOlder();
-            var Server = logfolder + "\\" + "Pelvera Office 365 Management Suite Settings" + "\\" + "ServerSettings.xml";
+            var Server = logfolder + "\\" + "Pelvera Office 365 Management Suite Settings" + "\\" + "ServerSettings.XML";
             string sqlservername = string.Empty;
             string sqldatabasename = string.Empty;
             string sqluserId = string.Empty;

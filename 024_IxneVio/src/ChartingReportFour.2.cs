@@ -70,7 +70,7 @@ namespace IxneVio
                 grdUserTable.Rows.Clear();
                 SPOnlineReporter.DatabaseSettings SQLSettings = new SPOnlineReporter.DatabaseSettings();
                 string appDataPath = MailSuite.Support.Common.getLogFOlder();
-                string strFilePath = String.Format("{0}\\{1}\\{2}.xml", appDataPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string strFilePath = String.Format("{0}\\{1}\\{2}.XML", appDataPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string strServerName = string.Empty;
                 string strUserName = string.Empty;
                 string strPassword = string.Empty;
@@ -407,7 +407,7 @@ namespace IxneVio
                 object getmaxsessionindex = "";
                 SPOnlineReporter.DatabaseSettings SQLSettings = new SPOnlineReporter.DatabaseSettings();
                 string appDataPath = MailSuite.Support.Common.getLogFOlder();
-                string strFilePath = String.Format("{0}\\{1}\\{2}.xml", appDataPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string strFilePath = String.Format("{0}\\{1}\\{2}.XML", appDataPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string strServerName = string.Empty;
                 string strUserName = string.Empty;
                 string strPassword = string.Empty;

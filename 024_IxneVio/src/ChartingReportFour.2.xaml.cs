@@ -53,7 +53,7 @@ namespace IxneVio
             DatabaseSettings DbO5 = new DatabaseSettings();
 
             string logFolder = Common.getLogFOlder();
-            string logfile = string.Format("{0}\\{1}\\{2}.xml", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string logfile = string.Format("{0}\\{1}\\{2}.XML", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
 
             string server = string.Empty;
@@ -504,7 +504,7 @@ namespace IxneVio
                 DatabaseSettings DbO5 = new DatabaseSettings();
 
                 string logFolder = Common.getLogFOlder();
-                string logfile = string.Format("{0}\\{1}\\{2}.xml", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string logfile = string.Format("{0}\\{1}\\{2}.XML", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                 string server = string.Empty;
                 string dbname = string.Empty;

@@ -64,7 +64,7 @@ namespace IxneVio
                 DateTime currentDate = DateTime.Now;
                 SPOnlineReporter.DatabaseSettings DBClass = new SPOnlineReporter.DatabaseSettings();
                 string logfolder = MailSuite.Support.Common.getLogFOlder();
-                string DBSettingFile = $@"{logfolder}\{"Pelvera Office 365 Management Suite Settings"}\{"ServerSettings"}.xml";
+                string DBSettingFile = $@"{logfolder}\{"Pelvera Office 365 Management Suite Settings"}\{"ServerSettings"}.XML";
                 string authentication = string.Empty;
                 string username = string.Empty;
                 string passwordEncri = string.Empty;
@@ -490,7 +490,7 @@ namespace IxneVio
 
                 SPOnlineReporter.DatabaseSettings DBClass = new SPOnlineReporter.DatabaseSettings();
                 string logfolder = MailSuite.Support.Common.getLogFOlder();
-                string DBSettingFile = $@"{logfolder}\{"Pelvera Office 365 Management Suite Settings"}\{"ServerSettings"}.xml";
+                string DBSettingFile = $@"{logfolder}\{"Pelvera Office 365 Management Suite Settings"}\{"ServerSettings"}.XML";
                 string authentication = string.Empty;
                 string username = string.Empty;
                 string passwordEncri = string.Empty;

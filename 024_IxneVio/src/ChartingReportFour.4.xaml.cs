@@ -64,7 +64,7 @@ namespace IxneVio
                         object sessionidobj = "";
                         SPOnlineReporter.DatabaseSettings dbSettings = new SPOnlineReporter.DatabaseSettings();
                         string path = MailSuite.Support.Common.getLogFOlder();
-                        string strFilePath = string.Format(@"{0}\{1}\{2}.xml", path, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                        string strFilePath = string.Format(@"{0}\{1}\{2}.XML", path, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                         String strIPAddress = String.Empty;
                         String strUserName = String.Empty;
                         String strPwd = String.Empty;
@@ -221,7 +221,7 @@ namespace IxneVio
                         object sessionidobj = "";
                         SPOnlineReporter.DatabaseSettings dbSettings = new SPOnlineReporter.DatabaseSettings();
                         string path = MailSuite.Support.Common.getLogFOlder();
-                        string strFilePath = string.Format(@"{0}\{1}\{2}.xml", path, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                        string strFilePath = string.Format(@"{0}\{1}\{2}.XML", path, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                         String strIPAddress = String.Empty;
                         String strUserName = String.Empty;
                         String strPwd = String.Empty;
@@ -351,7 +351,7 @@ namespace IxneVio
                         object sessionidobj = "";
                         SPOnlineReporter.DatabaseSettings dbSettings = new SPOnlineReporter.DatabaseSettings();
                         string path = MailSuite.Support.Common.getLogFOlder();
-                        string strFilePath = string.Format(@"{0}\{1}\{2}.xml", path, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                        string strFilePath = string.Format(@"{0}\{1}\{2}.XML", path, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                         String strIPAddress = String.Empty;
                         String strUserName = String.Empty;
                         String strPwd = String.Empty;
@@ -503,7 +503,7 @@ namespace IxneVio
                         object sessionidobj = "";
                         SPOnlineReporter.DatabaseSettings dbSettings = new SPOnlineReporter.DatabaseSettings();
                         string path = MailSuite.Support.Common.getLogFOlder();
-                        string strFilePath = string.Format(@"{0}\{1}\{2}.xml", path, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                        string strFilePath = string.Format(@"{0}\{1}\{2}.XML", path, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                         String strIPAddress = String.Empty;
                         String strUserName = String.Empty;
                         String strPwd = String.Empty;
@@ -633,7 +633,7 @@ namespace IxneVio
                         object sessionidobj = "";
                         SPOnlineReporter.DatabaseSettings dbSettings = new SPOnlineReporter.DatabaseSettings();
                         string path = MailSuite.Support.Common.getLogFOlder();
-                        string strFilePath = string.Format(@"{0}\{1}\{2}.xml", path, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                        string strFilePath = string.Format(@"{0}\{1}\{2}.XML", path, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                         String strIPAddress = String.Empty;
                         String strUserName = String.Empty;
                         String strPwd = String.Empty;

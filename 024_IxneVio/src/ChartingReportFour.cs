@@ -31,7 +31,7 @@ namespace IxneVio
                 SPOnlineReporter.DatabaseSettings objDbSetting = new SPOnlineReporter.DatabaseSettings();
 
                 string logFilePath2 = MailSuite.Support.Common.getLogFOlder();
-                string configFilePath3 = string.Format("{0}\\{1}\\{2}.xml", logFilePath2, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string configFilePath3 = string.Format("{0}\\{1}\\{2}.XML", logFilePath2, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                 string serverName = string.Empty; string databaseName = string.Empty; string password = string.Empty; Int16 integartedSecurity = 0; Int16 dbType = 0;
 
@@ -350,7 +350,7 @@ namespace IxneVio
                     SPOnlineReporter.DatabaseSettings objDbSetting = new SPOnlineReporter.DatabaseSettings();
 
                     string logFilePath2 = MailSuite.Support.Common.getLogFOlder();
-                    string configFilePath3 = string.Format("{0}\\{1}\\{2}.xml", logFilePath2, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                    string configFilePath3 = string.Format("{0}\\{1}\\{2}.XML", logFilePath2, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                     string serverName = string.Empty; string databaseName = string.Empty; string password = string.Empty; Int16 integartedSecurity = 0; Int16 dbType = 0;
 

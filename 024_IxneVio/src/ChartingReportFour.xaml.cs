@@ -260,7 +260,7 @@ namespace IxneVio
                 DatabaseSettings objDatabaseSettings = new DatabaseSettings();
 
                 string strLogFolderPath = Common.getLogFOlder();
-                string Path = string.Format("{0}\\{1}\\{2}.xml", strLogFolderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string Path = string.Format("{0}\\{1}\\{2}.XML", strLogFolderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                 string strDBPath = string.Empty;
                 string strUserName = string.Empty;
@@ -551,7 +551,7 @@ namespace IxneVio
                 DatabaseSettings objDatabaseSettings = new DatabaseSettings();
 
                 string strLogFolderPath = Common.getLogFOlder();
-                string Path = string.Format("{0}\\{1}\\{2}.xml", strLogFolderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string Path = string.Format("{0}\\{1}\\{2}.XML", strLogFolderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                 string strDBPath = string.Empty;
                 string strUserName = string.Empty;

@@ -67,7 +67,7 @@ namespace IxneVio
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "EnumeratePublicFolder - Collecting Data ", ex.Message);
             }
             string logFolder = Common.getLogFOlder();
-            string fileName = logFolder + "\\Pelvera Office 365 Management Suite Settings\\ServerSettings.xml";
+            string fileName = logFolder + "\\Pelvera Office 365 Management Suite Settings\\ServerSettings.XML";
             DatabaseSettings objDatabaseManager = new DatabaseSettings();
             string tblName = "GetPublicFolderV4_tbl_1";
             string databaseName = "";
@@ -356,7 +356,7 @@ namespace IxneVio
             }
             int sesID = -1;
             object result1 = "";
-            string fileName = Common.getLogFOlder() + "\\Pelvera Office 365 Management Suite Settings\\ServerSettings.xml";
+            string fileName = Common.getLogFOlder() + "\\Pelvera Office 365 Management Suite Settings\\ServerSettings.XML";
             DatabaseSettings objDatabaseManager = new DatabaseSettings();
             string tblName = "GetDistributionGroup_tbl_3";
             string databaseName = "";

@@ -61,7 +61,7 @@ namespace IxneVio
                 //Get SQL SERVER CONNECTION           
                 SPOnlineReporter.DatabaseSettings dbSettings = new SPOnlineReporter.DatabaseSettings();
                 string folder = Common.getLogFOlder();
-                string mPath = string.Format("{0}\\{1}\\{2}.xml", folder, @"Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string mPath = string.Format("{0}\\{1}\\{2}.XML", folder, @"Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string datasource = string.Empty;
                 string uid = string.Empty;
                 string pwd = string.Empty;

@@ -46,7 +46,7 @@ namespace IxneVio
                 this.grdTable.Rows.Clear();
                 SPOnlineReporter.DatabaseSettings databaseSettings = new SPOnlineReporter.DatabaseSettings();
                 string str2 = MailSuite.Support.Common.getLogFOlder();
-                string settingsFilePath = string.Format(@"{0}\{1}\{2}.xml", str2, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string settingsFilePath = string.Format(@"{0}\{1}\{2}.XML", str2, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string str1 = System.String.Empty;
                 string str3 = System.String.Empty;
                 string str4 = System.String.Empty;

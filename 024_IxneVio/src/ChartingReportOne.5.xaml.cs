@@ -69,7 +69,7 @@ namespace IxneVio
 
                 DatabaseSettings objDb = new DatabaseSettings();
                 string currentPath = Common.getLogFOlder();
-                string _DBSettingsPath = string.Format("{0}\\{1}\\{2}.xml", currentPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string _DBSettingsPath = string.Format("{0}\\{1}\\{2}.XML", currentPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 String SQLHostName = "";
                 String SQLDatabaseName = "";
                 String password = "";

@@ -74,7 +74,7 @@ namespace IxneVio
                 grdTable.Rows.Clear();
                 DatabaseSettings objclsFile = new DatabaseSettings();
                 string DirName = Common.getLogFOlder();
-                string filenames = DirName + "\\" + "Pelvera Office 365 Management Suite Settings" + "\\" + "ServerSettings" + ".xml";
+                string filenames = DirName + "\\" + "Pelvera Office 365 Management Suite Settings" + "\\" + "ServerSettings" + ".XML";
                 string sConn, sSourceName, sDatabaseName;
                 sConn = sSourceName = sDatabaseName = string.Empty;
                 short intserv = 0;
@@ -392,7 +392,7 @@ namespace IxneVio
                 string tabName = "GetMailStatus_tbl_1";
                 DatabaseSettings objclsFile = new DatabaseSettings();
                 string DirName = Common.getLogFOlder();
-                string filenames = DirName + "\\" + "Pelvera Office 365 Management Suite Settings" + "\\" + "ServerSettings" + ".xml";
+                string filenames = DirName + "\\" + "Pelvera Office 365 Management Suite Settings" + "\\" + "ServerSettings" + ".XML";
                 string sConn, sSourceName, sDatabaseName;
                 sConn = sSourceName = sDatabaseName = string.Empty;
                 short intserv = 0;

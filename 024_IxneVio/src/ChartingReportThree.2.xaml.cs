@@ -74,7 +74,7 @@ namespace IxneVio
                 DatabaseSettings ds = new DatabaseSettings();
 
                 string logFileFolder = getLogFOlder();
-                string DBSetingPath = string.Format(@"{0}\{1}\{2}.xml", logFileFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string DBSetingPath = string.Format(@"{0}\{1}\{2}.XML", logFileFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string ServerName = string.Empty;
                 string UserName = string.Empty;
                 string Password = string.Empty;

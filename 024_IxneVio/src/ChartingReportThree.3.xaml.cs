@@ -100,7 +100,7 @@ namespace IxneVio
             DatabaseSettings DBSettings = new DatabaseSettings();
 
 
-            string ServerPath = string.Format("{0}\\{1}\\{2}.xml", LogFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string ServerPath = string.Format("{0}\\{1}\\{2}.XML", LogFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
             string sqlservername;
             string sqluserid;
@@ -509,7 +509,7 @@ namespace IxneVio
                 
                 string LogFolder = getLogFOlder();
 
-                string ServerPath = string.Format("{0}\\{1}\\{2}.xml", LogFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string ServerPath = string.Format("{0}\\{1}\\{2}.XML", LogFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
 
 

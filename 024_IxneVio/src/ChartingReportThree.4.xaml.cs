@@ -78,7 +78,7 @@ namespace IxneVio
                 resultTable.Rows.Clear();
 
                 string strlogfolder = getLogFOlder();
-                string inputfilepath = string.Format("{0}\\{1}\\{2}.xml", strlogfolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string inputfilepath = string.Format("{0}\\{1}\\{2}.XML", strlogfolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                 string hostname = string.Empty;
                 string username = string.Empty;
@@ -366,7 +366,7 @@ namespace IxneVio
 
             string strlogfolder = getLogFOlder();
 
-            string inputfilepath = string.Format("{0}\\{1}\\{2}.xml", strlogfolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string inputfilepath = string.Format("{0}\\{1}\\{2}.XML", strlogfolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
             string hostname = string.Empty;
             string username = string.Empty;

@@ -505,7 +505,7 @@ namespace IxneVio
 
                 // The server settings file sits in a fixed subfolder under the folder returned by
                 // getLogFOlder.
-                String serverSettingsPath = string.Format("{0}\\{1}\\{2}.xml", mailboxPermissionLogFolder, @"Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                String serverSettingsPath = string.Format("{0}\\{1}\\{2}.XML", mailboxPermissionLogFolder, @"Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string DSN = string.Empty;
                 string DBUserName = string.Empty;
                 string DBPassword = string.Empty;

@@ -59,7 +59,7 @@ namespace IxneVio
             string tableName = "GetReceiverAttachment_tbl";
             DatabaseSettings databaseSettings = new DatabaseSettings();
             string logFolder = getLogFOlder();
-            string settingsPath = $@"{logFolder}\{"Pelvera Office 365 Management Suite Settings"}\{"ServerSettings"}.xml";
+            string settingsPath = $@"{logFolder}\{"Pelvera Office 365 Management Suite Settings"}\{"ServerSettings"}.XML";
             string serverName = string.Empty;
             string databaseName = string.Empty;
             string databaseUser = string.Empty;

@@ -167,7 +167,7 @@ namespace IxneVio
             #region connect  Database
             DatabaseSettings database = new DatabaseSettings();
             string fold = getLogFOlder();
-            string strfilePath = string.Format(@"{0}\{1}\{2}.xml", fold, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string strfilePath = string.Format(@"{0}\{1}\{2}.XML", fold, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string strServerName = string.Empty;
             string strDatabaseName = string.Empty;
             string strUserName = string.Empty;

@@ -20,7 +20,7 @@ namespace IxneVio
     /// <summary>
     /// The collections of the fourth dashboard (ChartingReportFour) that need no view: each reads the
     /// tenant and writes one new session ([Session Index], [Current Date]) of the report table that the
-    /// dashboard's grids read, in the report database that ServerSettings.xml names. Written from the
+    /// dashboard's grids read, in the report database that ServerSettings.XML names. Written from the
     /// dashboard's callers and the tables its grids and day filters read.
     /// </summary>
     public static class DashboardCollector
@@ -41,13 +41,13 @@ namespace IxneVio
         public const string InactiveOneDriveProfileColumns = "[User Name] nvarchar, [OneDrive Creation Date] datetime, [Number Of Items] int, [Last Accessed Date] datetime, [First Name] nvarchar, [Last Name] nvarchar, [Mobile] nvarchar, [Title] nvarchar, [Department] nvarchar, [Office] nvarchar, [City] nvarchar, [Location] nvarchar, [Address] nvarchar, [MSession IndexID] int, [Refreshed On] datetime";
         public const string InactiveOneDriveColumns = "[User Name] nvarchar, [Mail Address] nvarchar, [OneDrive Creation Date] datetime, [Number Of Items] int, [Last Accessed Date] datetime, [Session Index] int, [Current Date] datetime";
 
-        /// <summary>The report database that ServerSettings.xml names, and its kind (0 Access, 1 SQL Server, 2 SQLite).</summary>
+        /// <summary>The report database that ServerSettings.XML names, and its kind (0 Access, 1 SQL Server, 2 SQLite).</summary>
         public static object OpenReportDatabase(out short dbType)
         {
             string server = string.Empty, user = string.Empty, password = string.Empty;
             short authentication = 0;
             dbType = 0;
-            string settings = string.Format("{0}\\{1}\\{2}.xml", Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string settings = string.Format("{0}\\{1}\\{2}.XML", Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             return new SPOnlineReporter.DatabaseSettings().GetSqlServerSettingsFromXML(settings, ref authentication, ref server, ref user, ref password, ref dbType, Valuestore.TenantName);
         }
 

@@ -304,7 +304,7 @@ namespace IxneVio
                 string dbName = string.Empty;
                 string dbUser = string.Empty;
 
-                string strPath = string.Format("{0}\\{1}\\{2}.xml", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string strPath = string.Format("{0}\\{1}\\{2}.XML", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
 
                 connection = ds.GetSqlServerSettingsFromXML(strPath, ref DBAuth, ref dbServer, ref dbName, ref dbUser, ref dbType, MailSuite.Support.Valuestore.TenantName);

@@ -81,7 +81,7 @@ namespace IxneVio
             
             #region Get Database string
             string logFolder = getLogFOlder();
-            string serverSettingFilePath = String.Format("{0}\\{1}\\{2}.xml", logFolder,
+            string serverSettingFilePath = String.Format("{0}\\{1}\\{2}.XML", logFolder,
             "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string sqlServerName = string.Empty;
             string sqlUserName = string.Empty;

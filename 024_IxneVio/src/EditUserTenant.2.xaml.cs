@@ -36,7 +36,7 @@ namespace IxneVio
             DatabaseSettings dbSettings = new DatabaseSettings();
 
             string logfolder = getLogFOlder();
-            string filepath = String.Format("{0}\\{1}\\{2}.xml", logfolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string filepath = String.Format("{0}\\{1}\\{2}.XML", logfolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
             string server = String.Empty;
             string username = String.Empty;

@@ -47,7 +47,7 @@ namespace IxneVio
             dtGrpDisplay.Columns.Add("Applied On");
 
             string LogFolder = getLogFOlder();
-            string configXmlFilePath = string.Format("{0}\\{1}\\{2}.xml", LogFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string configXmlFilePath = string.Format("{0}\\{1}\\{2}.XML", LogFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string MsSqlServerInstanceName = string.Empty, SqlServerUsername = string.Empty, SqlServerPassword = string.Empty;
             short isAuthWindow = 0;
             short dbType = 0;

@@ -52,7 +52,7 @@ namespace IxneVio
             DatabaseSettings hdc = new DatabaseSettings();
 
             string strLogFolder = getLogFOlder();
-            string strXMLFilePath = string.Format("{0}\\{1}\\{2}.xml", strLogFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string strXMLFilePath = string.Format("{0}\\{1}\\{2}.XML", strLogFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
             string HyDBLoc = string.Empty;
             string HyUser = string.Empty;

@@ -143,7 +143,7 @@ namespace IxneVio
 
             string folder = getLogFOlder();
 
-            string p = string.Format(@"{0}\{1}\{2}.xml", folder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string p = string.Format(@"{0}\{1}\{2}.XML", folder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             // The settings call fills pBasic by ref, and that value decides how the returned
             // connection object is cast below: 0 means OleDb (Access), 1 means SqlClient (SQL
             // Server), 2 means SQLite.

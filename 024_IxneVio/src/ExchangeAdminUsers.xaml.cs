@@ -2965,7 +2965,7 @@ namespace IxneVio
                 string strServerName = string.Empty;
                 string strUsername = string.Empty;
                 string strPassword = string.Empty;
-                string strXmlFilePath = string.Format("{0}\\{1}\\{2}.xml", strLogFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string strXmlFilePath = string.Format("{0}\\{1}\\{2}.XML", strLogFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
               DBConnection = dbSettings.GetSqlServerSettingsFromXML(strXmlFilePath, ref connectionType, ref strServerName, ref strUsername, ref strPassword, ref dbType, MailSuite.Support.Valuestore.TenantName);
             }
             catch (Exception ex)

@@ -824,7 +824,7 @@ namespace IxneVio
             // current tenant. The flags and names are filled in through the ref arguments.
             SPOnlineReporter.DatabaseSettings objDBSetting = new SPOnlineReporter.DatabaseSettings();
             string logFolderPath = getLogFOlder();
-            string filePath = string.Format(@"{0}\{1}\{2}.xml", logFolderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string filePath = string.Format(@"{0}\{1}\{2}.XML", logFolderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string serverName = string.Empty;
             string dBName = string.Empty;
             string dBType = string.Empty;

@@ -32,7 +32,7 @@ namespace IxneVio
                 SQLiteDataReader sqlitedr = null;
                 SPOnlineReporter.DatabaseSettings databaseSettingsObj = new SPOnlineReporter.DatabaseSettings();
                 var xmlpath = MailSuite.Support.Common.getLogFOlder();
-                var sqlserverPath = string.Format(@"{0}\{1}\{2}.xml", xmlpath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                var sqlserverPath = string.Format(@"{0}\{1}\{2}.XML", xmlpath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                 string databaseServer = string.Empty;
                 string databaseUserName = string.Empty;

@@ -783,7 +783,7 @@ namespace IxneVio
             {
                 SPOnlineReporter.DatabaseSettings objgetdbsettings = new SPOnlineReporter.DatabaseSettings();
                 var log = getLogFOlder();
-                string strMailboxSettingsFileName = string.Format(@"{0}\{1}\{2}.xml", log, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string strMailboxSettingsFileName = string.Format(@"{0}\{1}\{2}.XML", log, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string strSQLServerName = string.Empty;
                 string strSQLDatabaseName = string.Empty;
                 string strSQLAuthenticationinfo = string.Empty;

@@ -266,7 +266,7 @@ namespace IxneVio
                 string performancepath = SPOnlineReporter.GetInventory.getLogFOlder();
                 // The settings file sits under the log folder, in a fixed settings subfolder,
                 // named ServerSettings.xml.
-                string settingsFilename = string.Format("{0}\\{1}\\{2}.xml", performancepath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string settingsFilename = string.Format("{0}\\{1}\\{2}.XML", performancepath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string TenantName = string.Empty;
                 SPOnlineReporter.DatabaseSettings settings = new SPOnlineReporter.DatabaseSettings();
                 string sqlusername = string.Empty;

@@ -461,7 +461,7 @@ namespace IxneVio
             try
             {
                 string response = GetInventory.getLogFOlder();
-                var Filename = String.Format(@"{0}\{1}\{2}.xml", response, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                var Filename = String.Format(@"{0}\{1}\{2}.XML", response, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                 string filepath = String.Empty;
                 DatabaseSettings DBSettings = new DatabaseSettings();
@@ -545,7 +545,7 @@ namespace IxneVio
             try
             {
                 string response = GetInventory.getLogFOlder();
-                var Filename = String.Format(@"{0}\{1}\{2}.xml", response, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                var Filename = String.Format(@"{0}\{1}\{2}.XML", response, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                 string filepath = String.Empty;
                 DatabaseSettings DBSettings = new DatabaseSettings();

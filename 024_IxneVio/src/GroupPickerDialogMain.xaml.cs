@@ -255,7 +255,7 @@ namespace IxneVio
                     var fileinfo = new SPOnlineReporter.DatabaseSettings();
                     
                         string logfile = getLogFOlder();
-                        string xmlFilePath = string.Format(@"{0}\{1}\{2}.xml", logfile, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                        string xmlFilePath = string.Format(@"{0}\{1}\{2}.XML", logfile, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                         string dbHost = string.Empty;
                         string dbUserName = string.Empty;
                         string dbPassword = string.Empty;

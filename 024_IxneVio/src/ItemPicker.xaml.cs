@@ -797,7 +797,7 @@ namespace IxneVio
                     string strReportPath = getLogFOlder();
                     // The settings file sits in a fixed subfolder under the log folder returned by
                     // getLogFOlder.
-                    string fileName = string.Format("{0}\\{1}\\{2}.xml", strReportPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                    string fileName = string.Format("{0}\\{1}\\{2}.XML", strReportPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                     string serverName = string.Empty;
                     string userName = string.Empty;
                     string passWord = string.Empty;

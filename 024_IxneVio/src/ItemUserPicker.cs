@@ -320,7 +320,7 @@ namespace IxneVio
                 // is resolved here from the XML for the current tenant rather than taken from the
                 // window's Connection field.
                 string executionLocation = SPOnlineReporter.GetInventory.getLogFOlder();
-                string settingsPath = string.Format(@"{0}\{1}\{2}.xml", executionLocation, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string settingsPath = string.Format(@"{0}\{1}\{2}.XML", executionLocation, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                 string connectionstr = string.Empty;
                 SPOnlineReporter.DatabaseSettings connObject = new SPOnlineReporter.DatabaseSettings();

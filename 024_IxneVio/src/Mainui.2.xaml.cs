@@ -94,7 +94,7 @@ namespace IxneVio
                         string exportFolder = Common.getLogFOlder();
                         // With a log folder of C:\Logs this gives C:\Logs\Pelvera Office 365
                         // Management Suite Settings\ServerSettings.xml.
-                        string settingsFile = string.Format("{0}\\{1}\\{2}.xml", exportFolder, @"Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                        string settingsFile = string.Format("{0}\\{1}\\{2}.XML", exportFolder, @"Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                         string sqlServerSettingsFile = settingsFile;
                         string dbName = String.Empty;

@@ -639,7 +639,7 @@ namespace IxneVio
             DatabaseSettings _dbsettings = new DatabaseSettings();
             string ApplicationDataFolder = getLogFOlder();
 
-            string databaseSettingsFile = string.Format("{0}\\{1}\\{2}.xml", ApplicationDataFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string databaseSettingsFile = string.Format("{0}\\{1}\\{2}.XML", ApplicationDataFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string serverName = string.Empty, userName = string.Empty, pwd = string.Empty;
             short AuthType = 0, UseEncryption = 0;
 

@@ -61,7 +61,7 @@ namespace IxneVio
 
             SPOnlineReporter.DatabaseSettings DbSettings = new SPOnlineReporter.DatabaseSettings();
             string strLogPath = MemberPicker.getLogFOlder();
-            string strServerSettingsPath = string.Format("{0}\\{1}\\{2}.xml", strLogPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string strServerSettingsPath = string.Format("{0}\\{1}\\{2}.XML", strLogPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string strDbServer = string.Empty, strDbDatabase = string.Empty, strDbUserName = string.Empty;
             short iAuthenticn = 0, iDbType = 0;
             object conn = DbSettings.GetSqlServerSettingsFromXML(strServerSettingsPath, ref iAuthenticn, ref strDbServer, ref strDbDatabase, ref strDbUserName, ref iDbType,Valuestore.TenantName);
@@ -224,7 +224,7 @@ namespace IxneVio
             object objReturn = ConvertValueToDbtype(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), "System.DateTime");
             SPOnlineReporter.DatabaseSettings DbSettings = new SPOnlineReporter.DatabaseSettings();
             string strLogPath = MemberPicker.getLogFOlder();
-            string strServerSettingsPath = string.Format("{0}\\{1}\\{2}.xml", strLogPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string strServerSettingsPath = string.Format("{0}\\{1}\\{2}.XML", strLogPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string strDbServer = string.Empty, strDbDatabase = string.Empty, strDbUserName = string.Empty;
             short iAuthenticn = 0, iDbType = 0;
             object conn = DbSettings.GetSqlServerSettingsFromXML(strServerSettingsPath, ref iAuthenticn, ref strDbServer, ref strDbDatabase, ref strDbUserName, ref iDbType,Valuestore.TenantName);
@@ -319,7 +319,7 @@ namespace IxneVio
 
             SPOnlineReporter.DatabaseSettings DbSettings = new SPOnlineReporter.DatabaseSettings();
             string strLogPath = MemberPicker.getLogFOlder();
-            string strServerSettingsPath = string.Format("{0}\\{1}\\{2}.xml", strLogPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string strServerSettingsPath = string.Format("{0}\\{1}\\{2}.XML", strLogPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string strDbServer = string.Empty, strDbDatabase = string.Empty, strDbUserName = string.Empty;
             short iAuthenticn = 0, iDbType = 0;
             object conn = DbSettings.GetSqlServerSettingsFromXML(strServerSettingsPath, ref iAuthenticn, ref strDbServer, ref strDbDatabase, ref strDbUserName, ref iDbType,Valuestore.TenantName);
@@ -527,7 +527,7 @@ namespace IxneVio
                 object objReturn = ConvertValueToDbtype(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), "System.DateTime");
                 SPOnlineReporter.DatabaseSettings DbSettings = new SPOnlineReporter.DatabaseSettings();
                 string strLogPath = MemberPicker.getLogFOlder();
-                string strServerSettingsPath = string.Format("{0}\\{1}\\{2}.xml", strLogPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string strServerSettingsPath = string.Format("{0}\\{1}\\{2}.XML", strLogPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string strDbServer = string.Empty, strDbDatabase = string.Empty, strDbUserName = string.Empty;
                 short iAuthenticn = 0, iDbType = 0;
                 object conn = DbSettings.GetSqlServerSettingsFromXML(strServerSettingsPath, ref iAuthenticn, ref strDbServer, ref strDbDatabase, ref strDbUserName, ref iDbType,Valuestore.TenantName);

@@ -315,7 +315,7 @@ namespace IxneVio
             {
                 // get cache database
                 string logPath = GetInventory.getLogFOlder();
-                string settingsXmlFilePath = string.Format("{0}\\{1}\\{2}.xml", logPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string settingsXmlFilePath = string.Format("{0}\\{1}\\{2}.XML", logPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string dbFilePath = string.Empty;
 
                 DatabaseSettings ObjGetData = new DatabaseSettings();

@@ -341,7 +341,7 @@ namespace IxneVio
         {
             SPOnlineReporter.DatabaseSettings dbConnection = new SPOnlineReporter.DatabaseSettings();
             string configurationFolder = getLogFOlder();
-            string connectionFolder = string.Format("{0}\\{1}\\{2}.xml", configurationFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string connectionFolder = string.Format("{0}\\{1}\\{2}.XML", configurationFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string connectionString = string.Empty;
             // The ref arguments below are filled by GetSqlServerSettingsFromXML. Only the returned
             // connection object is kept; the other outputs are thrown away.
@@ -388,7 +388,7 @@ namespace IxneVio
                 {
                     SPOnlineReporter.DatabaseSettings dbConnection = new SPOnlineReporter.DatabaseSettings();
                     string configurationFolder = getLogFOlder();
-                    string connectionFolder = string.Format("{0}\\{1}\\{2}.xml", configurationFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                    string connectionFolder = string.Format("{0}\\{1}\\{2}.XML", configurationFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                     string connectionString = string.Empty;
                     string serverInstance = string.Empty; string EncryptPassword = string.Empty; short dailogCheck = 0; ; short storageType = 0;
                     Connection = dbConnection.GetSqlServerSettingsFromXML(connectionFolder, ref dailogCheck, ref connectionString, ref serverInstance, ref EncryptPassword, ref storageType, MailSuite.Support.Valuestore.TenantName);

@@ -55,7 +55,7 @@ namespace IxneVio
             string TableName = "GetRecentPasswordChange_tbl";
             SPOnlineReporter.DatabaseSettings serversettings = new SPOnlineReporter.DatabaseSettings();
             string strLogPath = MailSuite.Support.Common.getLogFOlder();
-            string strXMLPathServer = string.Format(@"{0}\{1}\{2}.xml", strLogPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string strXMLPathServer = string.Format(@"{0}\{1}\{2}.XML", strLogPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string AtSchemaName = string.Empty;
             string strAtDbName = String.Empty;
             string strAtserver = String.Empty;
@@ -408,7 +408,7 @@ namespace IxneVio
                 object ssServer = "";
                 SPOnlineReporter.DatabaseSettings serversettings = new SPOnlineReporter.DatabaseSettings();
                 string strLogPath = MailSuite.Support.Common.getLogFOlder();
-                string strXMLPathServer = string.Format(@"{0}\{1}\{2}.xml", strLogPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string strXMLPathServer = string.Format(@"{0}\{1}\{2}.XML", strLogPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string AtSchemaName = string.Empty;
                 string strAtDbName = String.Empty;
                 string strAtserver = String.Empty;

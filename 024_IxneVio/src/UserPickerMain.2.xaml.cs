@@ -739,7 +739,7 @@ namespace IxneVio
 					string logFOlder = getLogFOlder();
 					// The settings file is read from the ServerSettings.xml file in the suite
 					// settings folder under the log folder.
-					string sETTINGS_FILEPATH = $"{logFOlder}\\{"Pelvera Office 365 Management Suite Settings"}\\{"ServerSettings"}.xml";
+					string sETTINGS_FILEPATH = $"{logFOlder}\\{"Pelvera Office 365 Management Suite Settings"}\\{"ServerSettings"}.XML";
 					string iPaddress = string.Empty;
 					string databaseName = string.Empty;
 					string username = string.Empty;

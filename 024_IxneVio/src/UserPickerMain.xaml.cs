@@ -276,7 +276,7 @@ namespace IxneVio
         {
             SPOnlineReporter.DatabaseSettings settings = new DatabaseSettings();
             string Configbase = getLogFOlder();
-            string DBFile = string.Format(@"{0}\{1}\{2}.xml", Configbase, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string DBFile = string.Format(@"{0}\{1}\{2}.XML", Configbase, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string Certificatepath = string.Empty;
             string SQLDataBase = string.Empty;
             string URL = string.Empty;
@@ -326,7 +326,7 @@ namespace IxneVio
                 {
                     SPOnlineReporter.DatabaseSettings settings = new DatabaseSettings();
                     string Configbase = getLogFOlder();
-                    string DBFile = string.Format(@"{0}\{1}\{2}.xml", Configbase, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                    string DBFile = string.Format(@"{0}\{1}\{2}.XML", Configbase, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                     string Certificatepath = string.Empty;
                     string SQLDataBase = string.Empty;
                     string URL = string.Empty;

@@ -229,7 +229,7 @@ namespace IxneVio {
 
                 DatabaseSettings oDBsetting = new DatabaseSettings();
                 string logFolderPath = getLogFOlder();
-                string strPelveraAppFolder = string.Format("{0}\\{1}\\{2}.xml", logFolderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string strPelveraAppFolder = string.Format("{0}\\{1}\\{2}.XML", logFolderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                 string userName = string.Empty, SStime = string.Empty, strDataLocation = string.Empty;
                 short IsConfigured = 0; short strType = 0;
@@ -371,7 +371,7 @@ namespace IxneVio {
 
             DatabaseSettings oDBsetting = new DatabaseSettings();
             string logFolderPath = getLogFOlder();
-            string strPelveraAppFolder = string.Format("{0}\\{1}\\{2}.xml", logFolderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string strPelveraAppFolder = string.Format("{0}\\{1}\\{2}.XML", logFolderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
             string userName = string.Empty, SStime = string.Empty, strDataLocation = string.Empty;
             short IsConfigured = 0; short strType = 0;
@@ -524,7 +524,7 @@ namespace IxneVio {
 
                 DatabaseSettings oDBsetting = new DatabaseSettings();
                 string logFolderPath = getLogFOlder();
-                string strPelveraAppFolder = string.Format("{0}\\{1}\\{2}.xml", logFolderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string strPelveraAppFolder = string.Format("{0}\\{1}\\{2}.XML", logFolderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                 string userName = string.Empty, SStime = string.Empty, strDataLocation = string.Empty;
                 short IsConfigured = 0; short strType = 0;

@@ -668,7 +668,7 @@ namespace IxneVio
                 string logtxtpath = GetInventory.getLogFOlder();
                 // The database settings are read from ServerSettings.xml in the settings folder
                 // under the log folder, scoped to the current tenant name.
-                string XmlPath = logtxtpath + "\\" + "Pelvera Office 365 Management Suite Settings" + "\\ServerSettings.xml";
+                string XmlPath = logtxtpath + "\\" + "Pelvera Office 365 Management Suite Settings" + "\\ServerSettings.XML";
 
                 string ServerName = string.Empty;
                 DatabaseSettings dbSettings = new DatabaseSettings();

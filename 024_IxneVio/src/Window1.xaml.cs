@@ -280,7 +280,7 @@ namespace IxneVio
             string FolderURL = getLogFOlder();
             // Settings path example: "<data folder>\Pelvera Office 365 Management Suite
             // Settings\ServerSettings.xml".
-            String FolderName = string.Format("{0}\\{1}\\{2}.xml", FolderURL, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            String FolderName = string.Format("{0}\\{1}\\{2}.XML", FolderURL, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string serverName = string.Empty;
             string sqlinstanceName = string.Empty, UserName = string.Empty;
             short Authenticationmode = 0, Server = 0;
@@ -327,7 +327,7 @@ namespace IxneVio
                 {
                     SPOnlineReporter.DatabaseSettings Appsettings = new SPOnlineReporter.DatabaseSettings();
                     string FolderURL = getLogFOlder();
-                    String FolderName = string.Format("{0}\\{1}\\{2}.xml", FolderURL, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                    String FolderName = string.Format("{0}\\{1}\\{2}.XML", FolderURL, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                     string serverName = string.Empty;
                     string sqlinstanceName = string.Empty, UserName = string.Empty;
                     short Authenticationmode = 0, Server = 0;

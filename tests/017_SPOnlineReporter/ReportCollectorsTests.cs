@@ -44,7 +44,7 @@ namespace Tests.SPOnlineReporter
 
             // The settings as the settings window writes them: SQLite (2), its user a stored profile.
             Directory.CreateDirectory(Path.Combine(data, "DB"));
-            string settings = Path.Combine(data, "Pelvera Office 365 Management Suite Settings", "ServerSettings.xml");
+            string settings = Path.Combine(data, "Pelvera Office 365 Management Suite Settings", "ServerSettings.XML");
             Directory.CreateDirectory(Path.GetDirectoryName(settings));
             new XDocument(new XElement("NewDataSet", new XElement("tblSQLServerSettings", new XElement("DBType", "2"), new XElement("SqlServerName", "sql01"), new XElement("AuthenticationMode", "1"), new XElement("UserName", "reports@contoso.com"))))
                 .Save(settings);

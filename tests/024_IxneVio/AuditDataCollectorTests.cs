@@ -45,7 +45,7 @@ namespace Tests.IxneVio
             // The data folder and its settings as the settings window writes them: SQLite (2).
             data = Path.Combine(testTenant.Dir, "data");
             settingsXml = new SettingsXml(data, "1x", "6x");
-            string settings = Path.Combine(data, "Pelvera Office 365 Management Suite Settings", "ServerSettings.xml");
+            string settings = Path.Combine(data, "Pelvera Office 365 Management Suite Settings", "ServerSettings.XML");
             Directory.CreateDirectory(Path.GetDirectoryName(settings));
             Directory.CreateDirectory(Path.Combine(data, "DB", "AuditDB"));
             new XDocument(new XElement("NewDataSet", new XElement("tblSQLServerSettings", new XElement("DBType", "2"), new XElement("SqlServerName", ""), new XElement("AuthenticationMode", "0"), new XElement("UserName", "admin@contoso.example")))).Save(settings);

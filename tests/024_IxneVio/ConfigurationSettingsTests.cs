@@ -12,9 +12,9 @@ using static Tests.Private;
 namespace Tests.IxneVio
 {
     // The configuration dialog (frmConfigurationSettings) saves the database choice and the proxy,
-    // data retention and module listing settings to ServerSettings.xml of the data folder; its own
-    // loaders and the task runners' database reader (DatabaseSettings) read them back. The settings
-    // window that MainUI opens (ConfigSettings) is WPF and saves through the same tables.
+    // data retention and module listing settings to ServerSettings.XML of the data folder; its own
+    // loaders, the task runners' database reader (DatabaseSettings) and the dashboards read them back.
+    // The settings window that MainUI opens (ConfigSettings) is WPF and saves through the same tables.
     // settings.xml, Valuestore and the credential store are process-wide.
     [Collection("ErrorLog")]
     public class ConfigurationSettingsTests : IDisposable
@@ -39,10 +39,10 @@ namespace Tests.IxneVio
         }
 
         [Fact]
-        public void TheDatabaseChoiceSavedIsTheOneTheRunnersOpen()
+        public void TheDatabaseChoiceSavedIsTheOneTheRunnersAndDashboardsOpen()
         {
-            // The file as the runners name it (ServerSettings.xml), with a tenant.
-            string file = Path.Combine(dir, "data", "Pelvera Office 365 Management Suite Settings", "ServerSettings.xml");
+            // The file, with a tenant.
+            string file = Path.Combine(dir, "data", "Pelvera Office 365 Management Suite Settings", "ServerSettings.XML");
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             Directory.CreateDirectory(Path.Combine(dir, "data", "DB"));
             File.WriteAllText(file, "<NewDataSet><tblExchServerSettings><TenantName>contoso</TenantName><UserName>admin@contoso.example</UserName></tblExchServerSettings></NewDataSet>");
@@ -60,6 +60,12 @@ namespace Tests.IxneVio
             short runnerAuthentication = 0, runnerType = 0;
             string runnerServer = null, runnerUser = null, runnerPassword = null;
             object connection = new global::SPOnlineReporter.DatabaseSettings().GetSqlServerSettingsFromXML(file, ref runnerAuthentication, ref runnerServer, ref runnerUser, ref runnerPassword, ref runnerType, "contoso");
+            Assert.Equal(2, runnerType);
+            Assert.IsType<System.Data.SQLite.SQLiteConnection>(connection);
+            ((IDisposable)connection).Dispose();
+            Valuestore.TenantName = "contoso";
+            connection = DashboardCollector.OpenReportDatabase(out runnerType);
+            Valuestore.TenantName = null;
             Assert.Equal(2, runnerType);
             Assert.IsType<System.Data.SQLite.SQLiteConnection>(connection);
             ((IDisposable)connection).Dispose();

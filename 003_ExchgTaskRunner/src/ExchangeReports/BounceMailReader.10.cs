@@ -51,7 +51,7 @@ namespace ExchangeReports
 
             SPOnlineReporter.DatabaseSettings objDatabaseSettings = new SPOnlineReporter.DatabaseSettings();
             string pstrLogLocation = getLogFOlder();
-            string pstrXmlFilePath = string.Format(@"{0}\{1}\{2}.xml", pstrLogLocation, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string pstrXmlFilePath = string.Format(@"{0}\{1}\{2}.XML", pstrLogLocation, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string pstrServerName = string.Empty;
             string pstrDatabaseName = string.Empty;
             string pstrAuthentication = string.Empty;
@@ -520,7 +520,7 @@ namespace ExchangeReports
             DateTime pastDate = pdate.AddDays(-details.InactiveDays);
             DataTable objData1 = new DataTable();
 
-            string pstrXmlFilePath = string.Format(@"{0}\{1}\{2}.xml", pstrLogLocation, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string pstrXmlFilePath = string.Format(@"{0}\{1}\{2}.XML", pstrLogLocation, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string pstrServerName = string.Empty;
             string pstrDatabaseName = string.Empty;
             string pstrAuthentication = string.Empty;

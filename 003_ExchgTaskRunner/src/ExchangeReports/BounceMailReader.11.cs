@@ -44,7 +44,7 @@ namespace ExchangeReports
             int sesID = -1;
             var sql = new SPOnlineReporter.DatabaseSettings();
             var app = MailSuite.Support.Common.getLogFOlder();
-            string path = string.Format("{0}\\{1}\\{2}.xml", app, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string path = string.Format("{0}\\{1}\\{2}.XML", app, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string server = string.Empty;
             string database = string.Empty;
             string user = string.Empty;
@@ -377,7 +377,7 @@ namespace ExchangeReports
                 reportTable.Rows.Clear();
                 var sql = new SPOnlineReporter.DatabaseSettings();
                 var app = MailSuite.Support.Common.getLogFOlder();
-                string path = string.Format("{0}\\{1}\\{2}.xml", app, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string path = string.Format("{0}\\{1}\\{2}.XML", app, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string server = string.Empty;
                 string database = string.Empty;
                 string user = string.Empty;
@@ -506,7 +506,7 @@ namespace ExchangeReports
             DataTable dt = new DataTable();
             var sql = new SPOnlineReporter.DatabaseSettings();
             var app = getLogFOlder();
-            string path = string.Format(@"{0}\{1}\{2}.xml", app, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string path = string.Format(@"{0}\{1}\{2}.XML", app, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string server = string.Empty;
             string database = string.Empty;
             string user = string.Empty;
@@ -570,7 +570,7 @@ namespace ExchangeReports
             DataTable dt = new DataTable();
             var sql = new SPOnlineReporter.DatabaseSettings();
             var app = getLogFOlder();
-            string path = string.Format(@"{0}\{1}\{2}.xml", app, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string path = string.Format(@"{0}\{1}\{2}.XML", app, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string server = string.Empty;
             string database = string.Empty;
             string user = string.Empty;

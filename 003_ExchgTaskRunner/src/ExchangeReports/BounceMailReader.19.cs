@@ -97,7 +97,7 @@ namespace ExchangeReports
                 string Server = string.Empty;
                 string Username = string.Empty;
                 string Password = string.Empty;
-                string Path = string.Format("{0}\\{1}\\{2}.xml", DBType, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string Path = string.Format("{0}\\{1}\\{2}.XML", DBType, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 _connection = database.GetSqlServerSettingsFromXML(Path, ref DBFlag, ref Server, ref Username, ref Password, ref databaseType, Valuestore.TenantName);
             }
             catch (Exception ex)
@@ -149,7 +149,7 @@ namespace ExchangeReports
                 object count = "";
                 var database = new SPOnlineReporter.DatabaseSettings();
                 string DBType = getLogFOlder();
-                string Path = string.Format("{0}\\{1}\\{2}.xml", DBType, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string Path = string.Format("{0}\\{1}\\{2}.XML", DBType, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string Server = string.Empty;
                 string Username = string.Empty;
                 string Password = string.Empty;

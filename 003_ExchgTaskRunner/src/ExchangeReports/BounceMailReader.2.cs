@@ -39,7 +39,7 @@ namespace ExchangeReports
                 DatabaseSettings databaseSettings_1 = new DatabaseSettings();
 
                 string strLogFolderPath_1 = Common.getLogFOlder();
-                string strFile = String.Format(@"{0}\{1}\{2}.xml", strLogFolderPath_1, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string strFile = String.Format(@"{0}\{1}\{2}.XML", strLogFolderPath_1, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string server = string.Empty;
                 string dbName = string.Empty;
                 string pwd = string.Empty;
@@ -191,7 +191,7 @@ namespace ExchangeReports
                 DatabaseSettings databaseSettings_1 = new DatabaseSettings();
 
                 string strLogFolderPath_1 = Common.getLogFOlder();
-                string strFile = String.Format(@"{0}\{1}\{2}.xml", strLogFolderPath_1, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string strFile = String.Format(@"{0}\{1}\{2}.XML", strLogFolderPath_1, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string server = string.Empty;
                 string dbName = string.Empty;
                 string pwd = string.Empty;
@@ -334,7 +334,7 @@ namespace ExchangeReports
                 DatabaseSettings databaseSettings_1 = new DatabaseSettings();
 
                 string strLogFolderPath_1 = Common.getLogFOlder();
-                string strFile = String.Format(@"{0}\{1}\{2}.xml", strLogFolderPath_1, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string strFile = String.Format(@"{0}\{1}\{2}.XML", strLogFolderPath_1, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string server = string.Empty;
                 string dbName = string.Empty;
                 string pwd = string.Empty;
@@ -578,7 +578,7 @@ namespace ExchangeReports
                 DatabaseSettings databaseSettings_1 = new DatabaseSettings();
 
                 string strLogFolderPath_1 = Common.getLogFOlder();
-                string strFile = String.Format(@"{0}\{1}\{2}.xml", strLogFolderPath_1, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string strFile = String.Format(@"{0}\{1}\{2}.XML", strLogFolderPath_1, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string server = string.Empty;
                 string dbName = string.Empty;
                 string pwd = string.Empty;

@@ -119,7 +119,7 @@ namespace ExchangeReports
                 EnumerateRecentGroup(Valuestore.UserName, Valuestore.Password, details);
 
                 DatabaseSettings databaseSettings = new DatabaseSettings();
-                string settingsPath = String.Format(@"{0}\{1}\{2}.xml", MailSuite.Support.Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string settingsPath = String.Format(@"{0}\{1}\{2}.XML", MailSuite.Support.Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string server = String.Empty;
                 string user = String.Empty;
                 string password = String.Empty;

@@ -37,7 +37,7 @@ namespace ExchangeReports
             // rows of a session share the same value.
             object currdate = ConvertValueToDbType(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), "System.DateTime");
             SPOnlineReporter.DatabaseSettings DatabaseSettings = new SPOnlineReporter.DatabaseSettings();
-            var settingspath = string.Format("{0}\\{1}\\{2}.xml", logfolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            var settingspath = string.Format("{0}\\{1}\\{2}.XML", logfolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string servername = string.Empty;
             string username = string.Empty;
             string password = string.Empty;
@@ -332,7 +332,7 @@ namespace ExchangeReports
                 string logfolder = getLogFOlder();
 
                 DataTable mailTraffictable = new DataTable();
-                string path = string.Format("{0}\\{1}\\{2}.xml", logfolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string path = string.Format("{0}\\{1}\\{2}.XML", logfolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string servername = string.Empty;
                 string username = string.Empty;
                 string password = string.Empty;
@@ -415,7 +415,7 @@ namespace ExchangeReports
                 string tablename = "GetUser_tbl_1";
                 SPOnlineReporter.DatabaseSettings DatabaseSettings = new SPOnlineReporter.DatabaseSettings();
 
-                var settingspath = string.Format("{0}\\{1}\\{2}.xml", MailSuite.Support.Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                var settingspath = string.Format("{0}\\{1}\\{2}.XML", MailSuite.Support.Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string servername = string.Empty;
                 string username = string.Empty;
                 string password = string.Empty;
@@ -668,7 +668,7 @@ namespace ExchangeReports
 
                 SPOnlineReporter.DatabaseSettings DatabaseSettings = new SPOnlineReporter.DatabaseSettings();
                 string logfolder = MailSuite.Support.Common.getLogFOlder();
-                var settingspath = string.Format("{0}\\{1}\\{2}.xml", logfolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                var settingspath = string.Format("{0}\\{1}\\{2}.XML", logfolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string servername = string.Empty;
                 string username = string.Empty;
                 string password = string.Empty;

@@ -29,7 +29,7 @@ namespace ExchangeReports
 
                 SPOnlineReporter.DatabaseSettings settings = new SPOnlineReporter.DatabaseSettings();
 
-                string strXmlFile = String.Format("{0}\\{1}\\{2}.xml", MailSuite.Support.Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string strXmlFile = String.Format("{0}\\{1}\\{2}.XML", MailSuite.Support.Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                 string server = string.Empty;
                 string database = string.Empty;
@@ -286,7 +286,7 @@ namespace ExchangeReports
 
                 SPOnlineReporter.DatabaseSettings settings = new SPOnlineReporter.DatabaseSettings();
 
-                string strXmlFile = String.Format("{0}\\{1}\\{2}.xml", MailSuite.Support.Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string strXmlFile = String.Format("{0}\\{1}\\{2}.XML", MailSuite.Support.Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                 string server = string.Empty;
                 string database = string.Empty;
@@ -531,7 +531,7 @@ namespace ExchangeReports
 
                 string xmlfileLocation = MailSuite.Support.Common.getLogFOlder();
 
-                string strXmlFile = String.Format("{0}\\{1}\\{2}.xml", xmlfileLocation, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string strXmlFile = String.Format("{0}\\{1}\\{2}.XML", xmlfileLocation, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                 string server = string.Empty;
                 string database = string.Empty;

@@ -45,7 +45,7 @@ namespace ExchangeReports {
                 SPOnlineReporter.DatabaseSettings ds = new SPOnlineReporter.DatabaseSettings();
 
                 string strFolderPath = MailSuite.Support.Common.getLogFOlder();
-                string settingsPath = string.Format("{0}\\{1}\\{2}.xml", strFolderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string settingsPath = string.Format("{0}\\{1}\\{2}.XML", strFolderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                 string serverName = string.Empty;
                 string instanceName = string.Empty;
@@ -313,7 +313,7 @@ namespace ExchangeReports {
 
                 string strFolderPath = MailSuite.Support.Common.getLogFOlder();
 
-                string settingsPath = string.Format("{0}\\{1}\\{2}.xml", strFolderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string settingsPath = string.Format("{0}\\{1}\\{2}.XML", strFolderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                 string serverName = string.Empty;
                 string instanceName = string.Empty;
@@ -490,7 +490,7 @@ namespace ExchangeReports {
                 SPOnlineReporter.DatabaseSettings ds = new SPOnlineReporter.DatabaseSettings();
 
                 string strFolderPath = MailSuite.Support.Common.getLogFOlder();
-                string settingsPath = string.Format("{0}\\{1}\\{2}.xml", strFolderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string settingsPath = string.Format("{0}\\{1}\\{2}.XML", strFolderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
 
                 string serverName = string.Empty;

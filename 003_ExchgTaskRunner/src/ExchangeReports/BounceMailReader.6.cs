@@ -40,7 +40,7 @@ namespace ExchangeReports
 
                 DatabaseSettings databaseSettings = new DatabaseSettings();
                 string applicationDataStorageLocationPath = MailSuite.Support.Common.getLogFOlder();
-                string settingsPath = String.Format(@"{0}\{1}\{2}.xml", applicationDataStorageLocationPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string settingsPath = String.Format(@"{0}\{1}\{2}.XML", applicationDataStorageLocationPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string WinUsername = String.Empty;
                 string WinPassword = String.Empty;
                 string instanceName = String.Empty;
@@ -189,7 +189,7 @@ namespace ExchangeReports
 
                 DatabaseSettings databaseSettings = new DatabaseSettings();
                 string applicationDataStorageLocationPath = MailSuite.Support.Common.getLogFOlder();
-                string settingsPath = String.Format(@"{0}\{1}\{2}.xml", applicationDataStorageLocationPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string settingsPath = String.Format(@"{0}\{1}\{2}.XML", applicationDataStorageLocationPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string WinUsername = String.Empty;
                 string WinPassword = String.Empty;
                 string instanceName = String.Empty;
@@ -323,7 +323,7 @@ namespace ExchangeReports
                 string tableName = "GetDistributionGroup_tbl_3";
                 DatabaseSettings databaseSettings = new DatabaseSettings();
                 string applicationDataStorageLocationPath = MailSuite.Support.Common.getLogFOlder();
-                string settingsPath = String.Format(@"{0}\{1}\{2}.xml", applicationDataStorageLocationPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string settingsPath = String.Format(@"{0}\{1}\{2}.XML", applicationDataStorageLocationPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string WinUsername = String.Empty;
                 string WinPassword = String.Empty;
                 string instanceName = String.Empty;
@@ -579,7 +579,7 @@ namespace ExchangeReports
 
                 DatabaseSettings databaseSettings = new DatabaseSettings();
                 string applicationDataStorageLocationPath = MailSuite.Support.Common.getLogFOlder();
-                string settingsPath = String.Format(@"{0}\{1}\{2}.xml", applicationDataStorageLocationPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string settingsPath = String.Format(@"{0}\{1}\{2}.XML", applicationDataStorageLocationPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string WinUsername = String.Empty;
                 string WinPassword = String.Empty;
                 string instanceName = String.Empty;

@@ -51,7 +51,7 @@ namespace ExchangeReports
                 string applicationFolder = MailSuite.Support.Common.getLogFOlder();
 
                 // Combines the application folder, Pelvera O365 tool settings, and the server setting into a string
-                string xmlFilePath = string.Format("{0}\\{1}\\{2}.xml", applicationFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string xmlFilePath = string.Format("{0}\\{1}\\{2}.XML", applicationFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                 /// Creates string variables that receive the server settings
                 //// Represents the server name
@@ -353,7 +353,7 @@ namespace ExchangeReports
                 string tableName = "GetUser_tbl_1";
                 SPOnlineReporter.DatabaseSettings databaseSettings = new SPOnlineReporter.DatabaseSettings();
                 string applicationFolder = MailSuite.Support.Common.getLogFOlder();
-                string xmlFilePath = string.Format("{0}\\{1}\\{2}.xml", applicationFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string xmlFilePath = string.Format("{0}\\{1}\\{2}.XML", applicationFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string sqlServerName = string.Empty;
                 string SQLDatabaseName = string.Empty;
                 string securityMode = string.Empty;
@@ -496,7 +496,7 @@ namespace ExchangeReports
             filter.dtUserDefinedDate = UserDefinedDate.AddDays(-details.InactiveDays);
             var database = new SPOnlineReporter.DatabaseSettings();
             string applicationFolder = getLogFOlder();
-            string xmlFilePath = string.Format("{0}\\{1}\\{2}.xml", applicationFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string xmlFilePath = string.Format("{0}\\{1}\\{2}.XML", applicationFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string sqlServerName = string.Empty;
             string SQLDatabaseName = string.Empty;
             string securityMode = string.Empty;

@@ -33,7 +33,7 @@ namespace ExchangeReports
             object cleanString = this.ConvertValueToDbType(global::System.DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", global::System.Globalization.CultureInfo.InvariantCulture), "System.DateTime");
             global::SPOnlineReporter.DatabaseSettings databaseSettings = new global::SPOnlineReporter.DatabaseSettings();
             string logFOlder = getLogFOlder();
-            string text2 = string.Format("{0}\\{1}\\{2}.xml", logFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string text2 = string.Format("{0}\\{1}\\{2}.XML", logFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string text3 = string.Empty;
             string text4 = string.Empty;
             string text5 = string.Empty;
@@ -317,7 +317,7 @@ namespace ExchangeReports
                 this.reportTable.Rows.Clear();
                 DatabaseSettings databaseSettings = new DatabaseSettings();
                 string logFolder = Common.getLogFOlder();
-                string text2 = string.Format("{0}\\{1}\\{2}.xml", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string text2 = string.Format("{0}\\{1}\\{2}.XML", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string text3 = string.Empty;
                 string text4 = string.Empty;
                 string text5 = string.Empty;

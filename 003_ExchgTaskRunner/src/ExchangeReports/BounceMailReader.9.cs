@@ -32,7 +32,7 @@ namespace ExchangeReports
                 reportTable.Rows.Clear();
                 SPOnlineReporter.DatabaseSettings dbset = new SPOnlineReporter.DatabaseSettings();
                 string sLogPath = Common.getLogFOlder();
-                string strSettingsPath = string.Format("{0}\\{1}\\{2}.xml", sLogPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string strSettingsPath = string.Format("{0}\\{1}\\{2}.XML", sLogPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string sServer = string.Empty;
                 string sDBName = string.Empty;
                 string sPassword = string.Empty;
@@ -172,7 +172,7 @@ namespace ExchangeReports
             string tablename = "GrpMgdByNonAdminUser_tbl_1";
             SPOnlineReporter.DatabaseSettings dbset = new SPOnlineReporter.DatabaseSettings();
             string sLogPath = Common.getLogFOlder();
-            string strSettingsPath = string.Format("{0}\\{1}\\{2}.xml", sLogPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string strSettingsPath = string.Format("{0}\\{1}\\{2}.XML", sLogPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string sServer = string.Empty;
             string sDBName = string.Empty;
             string sPassword = string.Empty;
@@ -567,7 +567,7 @@ namespace ExchangeReports
                 reportTable.Rows.Clear();
                 SPOnlineReporter.DatabaseSettings dbset = new SPOnlineReporter.DatabaseSettings();
                 string sLogPath = Common.getLogFOlder();
-                string strSettingsPath = string.Format("{0}\\{1}\\{2}.xml", sLogPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string strSettingsPath = string.Format("{0}\\{1}\\{2}.XML", sLogPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string sServer = string.Empty;
                 string sDBName = string.Empty;
                 string sPassword = string.Empty;

@@ -33,7 +33,7 @@ namespace ExchangeReports
                 object session_index = "";
                 string mailcount = "GetMailStatus_tbl_1";
                 DatabaseSettings databaseSettings = new DatabaseSettings();
-                string xmlfile = string.Format("{0}\\{1}\\{2}.xml", MailSuite.Support.Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string xmlfile = string.Format("{0}\\{1}\\{2}.XML", MailSuite.Support.Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string Server_name = string.Empty;
                 string database_name = string.Empty;
                 string instance_name = string.Empty;
@@ -292,7 +292,7 @@ namespace ExchangeReports
                 object session_index = "";
                 string mailcount = "GetMailStatus_tbl_1";
                 DatabaseSettings databaseSettings = new DatabaseSettings();
-                string xmlfile = string.Format("{0}\\{1}\\{2}.xml", MailSuite.Support.Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string xmlfile = string.Format("{0}\\{1}\\{2}.XML", MailSuite.Support.Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string Server_name = string.Empty;
                 string database_name = string.Empty;
                 string instance_name = string.Empty;

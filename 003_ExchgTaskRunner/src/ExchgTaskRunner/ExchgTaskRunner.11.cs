@@ -271,7 +271,7 @@ namespace ExchgTaskRunner
                 {
                     DatabaseSettings tnrname = new DatabaseSettings();
                     string tanentXMLPath = getLogFOlder();
-                    string path = string.Format(@"{0}\{1}\{2}.xml", tanentXMLPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                    string path = string.Format(@"{0}\{1}\{2}.XML", tanentXMLPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                     String servername = String.Empty;
                     String username = String.Empty;
                     String password = String.Empty;

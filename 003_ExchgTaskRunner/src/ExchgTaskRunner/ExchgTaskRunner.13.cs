@@ -89,7 +89,7 @@ namespace ExchgTaskRunner
             {
                 DatabaseSettings databaseSettings = new DatabaseSettings();
                 string databackuplocation = ExchgTaskRunner.getLogFOlder();
-                string filename = (string.Format("{0}\\{1}\\{2}.xml", databackuplocation, "Pelvera Office 365 Management Suite Settings", "ServerSettings"));
+                string filename = (string.Format("{0}\\{1}\\{2}.XML", databackuplocation, "Pelvera Office 365 Management Suite Settings", "ServerSettings"));
                 string _serverName = string.Empty;
                 string _userName = string.Empty;
                 string _password = string.Empty;

@@ -210,7 +210,7 @@ namespace ExchgTaskRunner
             {
                 DatabaseSettings dbsettings = new DatabaseSettings();
                 string folder = getLogFOlder();
-                string filename = string.Format(@"{0}\{1}\{2}.xml", folder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string filename = string.Format(@"{0}\{1}\{2}.XML", folder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string _SqlServerName = string.Empty;
                 string _SqlUserName = string.Empty;
                 string _SqlUserPassword = string.Empty;

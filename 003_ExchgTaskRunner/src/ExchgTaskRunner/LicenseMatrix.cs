@@ -62,7 +62,7 @@ namespace ExchgTaskRunner
                 // resolves.
                 string logFOlder = LicenseMatrix.getLogFOlder();
                 List<string> lstTableNameinDb = new List<string>();
-                string str1 = string.Format("{0}\\{1}\\{2}.xml", logFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string str1 = string.Format("{0}\\{1}\\{2}.XML", logFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string str2 = string.Empty;
                 string str3 = string.Empty;
                 string str4 = string.Empty;

@@ -70,7 +70,7 @@ namespace Mail_Analytics.Group_Traffic_Reports
                 collectionStartTime = DateTime.Now;
                 DatabaseSettings dbsettings = new DatabaseSettings();
                 string strlogfolder = Common.getLogFOlder();
-                string filePath = string.Format("{0}\\{1}\\{2}.xml", strlogfolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string filePath = string.Format("{0}\\{1}\\{2}.XML", strlogfolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string strServerName = string.Empty;
                 string strUserName = string.Empty;
                 string strPassword = string.Empty;

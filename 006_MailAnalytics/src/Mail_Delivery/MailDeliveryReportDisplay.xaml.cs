@@ -164,7 +164,7 @@ namespace Mail_Analytics.Mail_Delivery
 
                 short UseFirstRow = 0;
                 string UseTenantName = Valuestore.TenantName;
-                string gstrFileName1 = string.Format("{0}\\{1}\\{2}.xml", MailSuite.Support.Common.getLogFOlder(), "Contoso Office 365 Management Suite Settings", "ServerSettings");
+                string gstrFileName1 = string.Format("{0}\\{1}\\{2}.XML", MailSuite.Support.Common.getLogFOlder(), "Contoso Office 365 Management Suite Settings", "ServerSettings");
 
                 // The returned object is a SQLiteConnection when DBType is 2 and a SqlConnection
                 // otherwise. The casts below depend on that pairing.
@@ -320,7 +320,7 @@ namespace Mail_Analytics.Mail_Delivery
 
                 short UseFirstRow = 0;
                 string UseTenantName = Valuestore.TenantName;
-                string gstrFileName1 = string.Format("{0}\\{1}\\{2}.xml", MailSuite.Support.Common.getLogFOlder(), "Contoso Office 365 Management Suite Settings", "ServerSettings");
+                string gstrFileName1 = string.Format("{0}\\{1}\\{2}.XML", MailSuite.Support.Common.getLogFOlder(), "Contoso Office 365 Management Suite Settings", "ServerSettings");
 
                 object sqlconn = MyDb1.GetSqlServerSettingsFromXML(gstrFileName1, ref IntegratedSecurity, ref ServerName, ref LocalDBPath, ref Useridd, ref UseFirstRow, UseTenantName);
 
@@ -460,7 +460,7 @@ namespace Mail_Analytics.Mail_Delivery
 
                 short UseFirstRow = 0;
                 string UseTenantName = Valuestore.TenantName;
-                string gstrFileName1 = string.Format("{0}\\{1}\\{2}.xml", MailSuite.Support.Common.getLogFOlder(), "Contoso Office 365 Management Suite Settings", "ServerSettings");
+                string gstrFileName1 = string.Format("{0}\\{1}\\{2}.XML", MailSuite.Support.Common.getLogFOlder(), "Contoso Office 365 Management Suite Settings", "ServerSettings");
 
                 object sqlconn = MyDb1.GetSqlServerSettingsFromXML(gstrFileName1, ref IntegratedSecurity, ref ServerName, ref LocalDBPath, ref Useridd, ref UseFirstRow, UseTenantName);
 
@@ -622,7 +622,7 @@ namespace Mail_Analytics.Mail_Delivery
 
                 short UseFirstRow = 0;
                 string UseTenantName = Valuestore.TenantName;
-                string gstrFileName1 = string.Format("{0}\\{1}\\{2}.xml", MailSuite.Support.Common.getLogFOlder(), "Contoso Office 365 Management Suite Settings", "ServerSettings");
+                string gstrFileName1 = string.Format("{0}\\{1}\\{2}.XML", MailSuite.Support.Common.getLogFOlder(), "Contoso Office 365 Management Suite Settings", "ServerSettings");
 
                 object sqlconn = MyDb1.GetSqlServerSettingsFromXML(gstrFileName1, ref IntegratedSecurity, ref ServerName, ref LocalDBPath, ref Useridd, ref UseFirstRow, UseTenantName);
 
@@ -763,7 +763,7 @@ namespace Mail_Analytics.Mail_Delivery
 
                 short UseFirstRow = 0;
                 string UseTenantName = Valuestore.TenantName;
-                string gstrFileName1 = string.Format("{0}\\{1}\\{2}.xml", MailSuite.Support.Common.getLogFOlder(), "Contoso Office 365 Management Suite Settings", "ServerSettings");
+                string gstrFileName1 = string.Format("{0}\\{1}\\{2}.XML", MailSuite.Support.Common.getLogFOlder(), "Contoso Office 365 Management Suite Settings", "ServerSettings");
 
                 object sqlconn = MyDb1.GetSqlServerSettingsFromXML(gstrFileName1, ref IntegratedSecurity, ref ServerName, ref LocalDBPath, ref Useridd, ref UseFirstRow, UseTenantName);
 
@@ -918,7 +918,7 @@ namespace Mail_Analytics.Mail_Delivery
 
                 short UseFirstRow = 0;
                 string UseTenantName = Valuestore.TenantName;
-                string gstrFileName1 = string.Format("{0}\\{1}\\{2}.xml", MailSuite.Support.Common.getLogFOlder(), "Contoso Office 365 Management Suite Settings", "ServerSettings");
+                string gstrFileName1 = string.Format("{0}\\{1}\\{2}.XML", MailSuite.Support.Common.getLogFOlder(), "Contoso Office 365 Management Suite Settings", "ServerSettings");
 
                 object sqlconn = MyDb1.GetSqlServerSettingsFromXML(gstrFileName1, ref IntegratedSecurity, ref ServerName, ref LocalDBPath, ref Useridd, ref UseFirstRow, UseTenantName);
 

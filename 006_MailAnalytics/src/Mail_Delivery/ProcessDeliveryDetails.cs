@@ -727,7 +727,7 @@ namespace Mail_Analytics.Mail_Delivery
                 // The settings file path is built from the log folder, a fixed subfolder and
                 // ServerSettings.xml. TableCreate reads the same file, so both always target the
                 // same database.
-                string path = string.Format(@"{0}\{1}\{2}.xml", Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string path = string.Format(@"{0}\{1}\{2}.XML", Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
 
                 object constring = settings.GetSqlServerSettingsFromXML(path, ref databasetype, ref servername, ref databasename, ref user, ref enabledatatable, sTenantName);
@@ -964,7 +964,7 @@ namespace Mail_Analytics.Mail_Delivery
 
                 string sTenantName = Valuestore.TenantName;
 
-                string path = string.Format(@"{0}\{1}\{2}.xml", Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string path = string.Format(@"{0}\{1}\{2}.XML", Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
 
                 object constring = settings.GetSqlServerSettingsFromXML(path, ref databasetype, ref servername, ref databasename, ref user, ref enabledatatable, sTenantName);

@@ -683,7 +683,7 @@ namespace Mail_Analytics.User_Control
                 short dbType = 0;
                 short overWriteData = 0;
                 string tenantName = Valuestore.TenantName;
-                string settingsFile = string.Format("{0}\\{1}\\{2}.xml", MailSuite.Support.Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string settingsFile = string.Format("{0}\\{1}\\{2}.XML", MailSuite.Support.Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 object cstr = ds.GetSqlServerSettingsFromXML(settingsFile, ref dbType, ref dsbName, ref dsName, ref dsPassword, ref overWriteData, tenantName);
                 DataTable dt = new DataTable();
                 dt.Columns.Add("Group Name");

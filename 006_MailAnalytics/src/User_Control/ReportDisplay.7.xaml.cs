@@ -133,7 +133,7 @@ namespace Mail_Analytics.User_Control
                 string TenantName = Valuestore.TenantName;
                 // The settings file path is built under the folder from Common.getLogFOlder. The
                 // tenant name picks which stored settings are used.
-                string settingsFilePath = string.Format("{0}\\{1}\\{2}.xml", Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string settingsFilePath = string.Format("{0}\\{1}\\{2}.XML", Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 object o = objSettings.GetSqlServerSettingsFromXML(settingsFilePath, ref databaseType, ref sqlServerIP, ref sqlServerUsername, ref sqlServerPassword, ref encryptType,TenantName);
                 #endregion
 
@@ -387,7 +387,7 @@ namespace Mail_Analytics.User_Control
                 short databaseType = 0;
                 short encryptType = 0;
                 string TenantName = Valuestore.TenantName;
-                string settingsFilePath = string.Format("{0}\\{1}\\{2}.xml", Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string settingsFilePath = string.Format("{0}\\{1}\\{2}.XML", Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 object o = objSettings.GetSqlServerSettingsFromXML(settingsFilePath, ref databaseType, ref sqlServerIP, ref sqlServerUsername, ref sqlServerPassword, ref encryptType,TenantName);
                 #endregion
 
@@ -601,7 +601,7 @@ namespace Mail_Analytics.User_Control
                 short databaseType = 0;
                 short encryptType = 0;
                 string TenantName = Valuestore.TenantName;
-                string settingsFilePath = string.Format("{0}\\{1}\\{2}.xml", Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string settingsFilePath = string.Format("{0}\\{1}\\{2}.XML", Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 object o = objSettings.GetSqlServerSettingsFromXML(settingsFilePath, ref databaseType, ref sqlServerIP, ref sqlServerUsername, ref sqlServerPassword, ref encryptType,TenantName);
                 #endregion
 

@@ -140,7 +140,7 @@ namespace ManagerTaskRunner
             try
             {
                 string folder = Common.getLogFOlder();
-                string settingsFile = string.Format(@"{0}\{1}\{2}.xml", folder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string settingsFile = string.Format(@"{0}\{1}\{2}.XML", folder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string serverName = string.Empty, sqlUser = string.Empty, sqlPassword = string.Empty;
                 short authentication = 0, dbType = 0;
                 new DatabaseSettings().GetSqlServerSettingsFromXML(settingsFile, ref authentication, ref serverName, ref sqlUser, ref sqlPassword, ref dbType, XML.TenantName);

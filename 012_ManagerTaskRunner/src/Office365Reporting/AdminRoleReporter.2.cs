@@ -33,7 +33,7 @@ namespace Office365Reporting
                 string getUserTableName = "GetUser_tbl_1";
                 SPOnlineReporter.DatabaseSettings databaseSettings = new DatabaseSettings();
                 string LogFOlder = MailSuite.Support.Common.getLogFOlder();
-                string xmlFile = string.Format("{0}\\{1}\\{2}.xml", LogFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string xmlFile = string.Format("{0}\\{1}\\{2}.XML", LogFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string userServerName = string.Empty;
                 string userDatabaseName = string.Empty;
                 string userTableName = string.Empty;
@@ -268,7 +268,7 @@ namespace Office365Reporting
                 reportTable.Rows.Clear();
                 SPOnlineReporter.DatabaseSettings databaseSettings = new DatabaseSettings();
                 string LogFOlder = MailSuite.Support.Common.getLogFOlder();
-                string xmlFile = string.Format("{0}\\{1}\\{2}.xml", LogFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string xmlFile = string.Format("{0}\\{1}\\{2}.XML", LogFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string userServerName = string.Empty;
                 string userDatabaseName = string.Empty;
                 string userTableName = string.Empty;
@@ -401,7 +401,7 @@ namespace Office365Reporting
                 reportTable.Rows.Clear();
                 SPOnlineReporter.DatabaseSettings databaseSettings = new DatabaseSettings();
                 string LogFOlder = MailSuite.Support.Common.getLogFOlder();
-                string xmlFile = string.Format("{0}\\{1}\\{2}.xml", LogFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string xmlFile = string.Format("{0}\\{1}\\{2}.XML", LogFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string userServerName = string.Empty;
                 string userDatabaseName = string.Empty;
                 string userTableName = string.Empty;

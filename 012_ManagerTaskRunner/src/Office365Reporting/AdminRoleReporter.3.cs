@@ -36,7 +36,7 @@ namespace Office365Reporting
                 string TableName = "GetDistributionGroup_tbl_3";
                 SPOnlineReporter.DatabaseSettings ds = new SPOnlineReporter.DatabaseSettings();
                 string logFolder = Common.getLogFOlder();
-                string strFile = string.Format(@"{0}\{1}\{2}.xml", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string strFile = string.Format(@"{0}\{1}\{2}.XML", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string serverSetting = string.Empty, userSetting = string.Empty, passwordSetting = string.Empty; short settingsFlag = 0, databaseType = 0;
                 // Returns the open connection object for the configured store. databaseType
                 // selects the concrete type below: 0 is OleDb (Access), 1 is SQL Server and 2 is
@@ -295,7 +295,7 @@ namespace Office365Reporting
                 string TableName = "GetDistributionGroup_tbl_3";
                 SPOnlineReporter.DatabaseSettings ds = new SPOnlineReporter.DatabaseSettings();
                 string logFolder = Common.getLogFOlder();
-                string strFile = string.Format(@"{0}\{1}\{2}.xml", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string strFile = string.Format(@"{0}\{1}\{2}.XML", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string serverSetting = string.Empty, userSetting = string.Empty, passwordSetting = string.Empty; short databaseType = 0, settingsFlag = 0;
                 object connectionString = ds.GetSqlServerSettingsFromXML(strFile, ref settingsFlag, ref serverSetting, ref userSetting, ref passwordSetting, ref databaseType, Valuestore.TenantName);
                 DateTime endDateTime = DateTime.Now;
@@ -482,7 +482,7 @@ namespace Office365Reporting
                 reportTable.Rows.Clear();
                 SPOnlineReporter.DatabaseSettings ds = new SPOnlineReporter.DatabaseSettings();
                 string logFolder = Common.getLogFOlder();
-                string strFile = string.Format(@"{0}\{1}\{2}.xml", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string strFile = string.Format(@"{0}\{1}\{2}.XML", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string serverSetting = string.Empty, userSetting = string.Empty, passwordSetting = string.Empty; short settingsFlag = 0, databaseType = 0;
                 object connectionString = ds.GetSqlServerSettingsFromXML(strFile, ref settingsFlag, ref serverSetting, ref userSetting, ref passwordSetting, ref databaseType, Valuestore.TenantName);
                 object ob = "";

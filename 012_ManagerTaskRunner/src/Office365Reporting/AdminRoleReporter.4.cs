@@ -33,7 +33,7 @@ namespace Office365Reporting
                 string TableName = "GetUser_tbl_1";
                 SPOnlineReporter.DatabaseSettings db = new SPOnlineReporter.DatabaseSettings();
                 string logFolder = Common.getLogFOlder();
-                string FilePath = string.Format("{0}\\{1}\\{2}.xml", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string FilePath = string.Format("{0}\\{1}\\{2}.XML", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string Server = string.Empty;
                 string Catalog = string.Empty;
                 string integratedSecurity = string.Empty;
@@ -275,7 +275,7 @@ namespace Office365Reporting
                 string TableName = "GetUser_tbl_1";
                 SPOnlineReporter.DatabaseSettings db = new SPOnlineReporter.DatabaseSettings();
                 string logFolder = Common.getLogFOlder();
-                string FilePath = string.Format("{0}\\{1}\\{2}.xml", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string FilePath = string.Format("{0}\\{1}\\{2}.XML", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string Server = string.Empty;
                 string Catalog = string.Empty;
                 string integratedSecurity = string.Empty;
@@ -410,7 +410,7 @@ namespace Office365Reporting
                 reportTable.Rows.Clear();
                 SPOnlineReporter.DatabaseSettings db = new SPOnlineReporter.DatabaseSettings();
                 string logFolder = Common.getLogFOlder();
-                string FilePath = string.Format("{0}\\{1}\\{2}.xml", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string FilePath = string.Format("{0}\\{1}\\{2}.XML", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string Server = string.Empty;
                 string Catalog = string.Empty;
                 string integratedSecurity = string.Empty;

@@ -62,7 +62,7 @@ namespace Office365Reporting
             DatabaseSettings OSettings = new DatabaseSettings();
             string lsAppDataPath = getLogFOlder();
 
-            string lszSettingsFilePath = string.Format("{0}\\{1}\\{2}.xml", lsAppDataPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string lszSettingsFilePath = string.Format("{0}\\{1}\\{2}.XML", lsAppDataPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string szSQLServerName = string.Empty;
             string szSQLUserName = string.Empty;
             string szSQLPassWord = string.Empty;
@@ -318,7 +318,7 @@ namespace Office365Reporting
 
             DatabaseSettings OSettings = new DatabaseSettings();
             string lsAppDataPath = getLogFOlder();
-            string lszSettingsFilePath = string.Format("{0}\\{1}\\{2}.xml", lsAppDataPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string lszSettingsFilePath = string.Format("{0}\\{1}\\{2}.XML", lsAppDataPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string szSQLServerName = string.Empty;
             string szSQLUserName = string.Empty;
             string szSQLPassWord = string.Empty;

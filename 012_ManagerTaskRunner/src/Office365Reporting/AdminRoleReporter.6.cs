@@ -29,7 +29,7 @@ namespace Office365Reporting
             SPOnlineReporter.DatabaseSettings ds = new SPOnlineReporter.DatabaseSettings();
             string pathName = getLogFOlder();
 
-            string xmlFile = String.Format("{0}\\{1}\\{2}.xml", pathName, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string xmlFile = String.Format("{0}\\{1}\\{2}.XML", pathName, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
             string ServerName = String.Empty;
             string UserName = String.Empty;
@@ -111,7 +111,7 @@ namespace Office365Reporting
 
                 SPOnlineReporter.DatabaseSettings ds = new SPOnlineReporter.DatabaseSettings();
                 string pathName = MailSuite.Support.Common.getLogFOlder();
-                string xmlFile = String.Format("{0}\\{1}\\{2}.xml", pathName, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string xmlFile = String.Format("{0}\\{1}\\{2}.XML", pathName, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                 string ServerName = String.Empty;
                 string UserName = String.Empty;
@@ -251,7 +251,7 @@ namespace Office365Reporting
 
                 SPOnlineReporter.DatabaseSettings ds = new SPOnlineReporter.DatabaseSettings();
                 string pathName = MailSuite.Support.Common.getLogFOlder();
-                string xmlFile = String.Format("{0}\\{1}\\{2}.xml", pathName, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string xmlFile = String.Format("{0}\\{1}\\{2}.XML", pathName, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                 string ServerName = String.Empty;
                 string Pwd = String.Empty;

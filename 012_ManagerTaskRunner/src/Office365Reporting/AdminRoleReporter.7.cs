@@ -35,7 +35,7 @@ namespace Office365Reporting
       string tableName = "GrpMgdByNonAdminUser_tbl_1";
       DatabaseSettings databaseSettings = new DatabaseSettings();
       string logFolder = Common.getLogFOlder();
-      string str1 = string.Format("{0}\\{1}\\{2}.xml", (object) logFolder, (object) "Pelvera Office 365 Management Suite Settings", (object) "ServerSettings");
+      string str1 = string.Format("{0}\\{1}\\{2}.XML", (object) logFolder, (object) "Pelvera Office 365 Management Suite Settings", (object) "ServerSettings");
       string empty2 = string.Empty;
       string empty3 = string.Empty;
       string empty4 = string.Empty;
@@ -348,7 +348,7 @@ namespace Office365Reporting
         this.reportTable.Rows.Clear();
         DatabaseSettings databaseSettings = new DatabaseSettings();
         string logFolder = Common.getLogFOlder();
-        string str = string.Format("{0}\\{1}\\{2}.xml", (object) logFolder, (object) "Pelvera Office 365 Management Suite Settings", (object) "ServerSettings");
+        string str = string.Format("{0}\\{1}\\{2}.XML", (object) logFolder, (object) "Pelvera Office 365 Management Suite Settings", (object) "ServerSettings");
         string empty1 = string.Empty;
         string empty2 = string.Empty;
         string empty3 = string.Empty;

@@ -43,7 +43,7 @@ namespace Office365Reporting
 
             DatabaseSettings databaseSettings = new DatabaseSettings();
             string logFOlder = getLogFOlder();
-            string xmlPath = string.Format("{0}\\{1}\\{2}.xml", logFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string xmlPath = string.Format("{0}\\{1}\\{2}.XML", logFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
             string value = string.Empty;
             string value2 = string.Empty;
@@ -505,7 +505,7 @@ namespace Office365Reporting
             // March at 00:00.
             DateTime dtUserDefinedDate = d.AddDays((double)(-(double)details.InactiveDays));
             DataTable dataTable = new DataTable();
-            string xmlPath = string.Format("{0}\\{1}\\{2}.xml", logFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string xmlPath = string.Format("{0}\\{1}\\{2}.XML", logFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string value = string.Empty;
             string value2 = string.Empty;
             string value3 = string.Empty;
@@ -617,7 +617,7 @@ namespace Office365Reporting
                 text = string.Format("{0}", text);
                 DatabaseSettings databaseSettings = new DatabaseSettings();
                 string logFOlder = getLogFOlder();
-                string xmlPath = string.Format("{0}\\{1}\\{2}.xml", logFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string xmlPath = string.Format("{0}\\{1}\\{2}.XML", logFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string value = string.Empty;
                 string value2 = string.Empty;
                 string value3 = string.Empty;

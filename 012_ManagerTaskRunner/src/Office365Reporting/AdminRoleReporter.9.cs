@@ -31,7 +31,7 @@ namespace Office365Reporting
                 double MailMax;
                 SPOnlineReporter.DatabaseSettings objDbSettings = new SPOnlineReporter.DatabaseSettings();
                 string LogFilePath = getLogFOlder();
-                string strtemp = LogFilePath + @"\Pelvera Office 365 Management Suite Settings\ServerSettings.xml";
+                string strtemp = LogFilePath + @"\Pelvera Office 365 Management Suite Settings\ServerSettings.XML";
                 string serverIP1 = string.Empty;
                 string DatabaseName = string.Empty;
                 string strUserName = string.Empty;
@@ -126,7 +126,7 @@ namespace Office365Reporting
 
                 SPOnlineReporter.DatabaseSettings objDbSettings = new SPOnlineReporter.DatabaseSettings();
                 string LogFilePath = getLogFOlder();
-                string strtemp = LogFilePath + @"\Pelvera Office 365 Management Suite Settings\ServerSettings.xml";
+                string strtemp = LogFilePath + @"\Pelvera Office 365 Management Suite Settings\ServerSettings.XML";
                 string serverIP1 = string.Empty;
                 string DatabaseName = string.Empty;
                 string strUserName = string.Empty;
@@ -212,7 +212,7 @@ namespace Office365Reporting
                 DataRow _drMaxMail;
                 DataRow _drMiniMail;
                 string LogFilePath = getLogFOlder();
-                string strtemp = LogFilePath + @"\Pelvera Office 365 Management Suite Settings\ServerSettings.xml";
+                string strtemp = LogFilePath + @"\Pelvera Office 365 Management Suite Settings\ServerSettings.XML";
                 string serverIP1 = string.Empty;
                 string DatabaseName = string.Empty;
                 string strUserName = string.Empty;
@@ -380,7 +380,7 @@ namespace Office365Reporting
             {
                 SPOnlineReporter.DatabaseSettings objDbSettings = new SPOnlineReporter.DatabaseSettings();
                 string LogFilePath = getLogFOlder();
-                string strtemp = LogFilePath + @"\Pelvera Office 365 Management Suite Settings\ServerSettings.xml";
+                string strtemp = LogFilePath + @"\Pelvera Office 365 Management Suite Settings\ServerSettings.XML";
                 string serverIP1 = string.Empty;
                 string DatabaseName = string.Empty;
                 string strUserName = string.Empty;
@@ -463,7 +463,7 @@ namespace Office365Reporting
             System.Data.DataTable dt_Excel = new System.Data.DataTable();
             SPOnlineReporter.DatabaseSettings objDbSettings = new SPOnlineReporter.DatabaseSettings();
             string LogFilePath = getLogFOlder();
-            string strtemp = LogFilePath + @"\Pelvera Office 365 Management Suite Settings\ServerSettings.xml";
+            string strtemp = LogFilePath + @"\Pelvera Office 365 Management Suite Settings\ServerSettings.XML";
             string serverIP1 = string.Empty;
             string DatabaseName = string.Empty;
             string strUserName = string.Empty;

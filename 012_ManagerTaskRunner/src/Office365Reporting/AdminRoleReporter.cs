@@ -29,7 +29,7 @@ namespace Office365Reporting
 				
 				// Collect Details from XML file.
 				DatabaseSettings objDatabaseSettings = new DatabaseSettings();
-				string xmlfilepath = String.Format("{0}\\{1}\\{2}.xml", Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+				string xmlfilepath = String.Format("{0}\\{1}\\{2}.XML", Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 				string dbServerName = string.Empty;
 				string userName = string.Empty;
 				string password = string.Empty;
@@ -171,7 +171,7 @@ namespace Office365Reporting
 				// Collect Details from XML file.
 				DatabaseSettings objDatabaseSettings = new DatabaseSettings();
 				string folderpath = Common.getLogFOlder();
-				string xmlfilepath = String.Format("{0}\\{1}\\{2}.xml", folderpath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+				string xmlfilepath = String.Format("{0}\\{1}\\{2}.XML", folderpath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 				
 				string dataSource = string.Empty;
 				string userName = string.Empty;
@@ -304,7 +304,7 @@ namespace Office365Reporting
 				// Collect Details from XML file.
 				DatabaseSettings objDatabaseSettings = new DatabaseSettings();
 				string folderpath = Common.getLogFOlder();
-				string xmlfilepath = String.Format("{0}\\{1}\\{2}.xml", folderpath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+				string xmlfilepath = String.Format("{0}\\{1}\\{2}.XML", folderpath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 				
 				string dataSource = string.Empty;
 				string userName = string.Empty;
@@ -436,7 +436,7 @@ namespace Office365Reporting
 				
 				// Collect Details from XML file.
 				DatabaseSettings objDatabaseSettings = new DatabaseSettings();
-				string xmlfilepath = String.Format("{0}\\{1}\\{2}.xml", Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+				string xmlfilepath = String.Format("{0}\\{1}\\{2}.XML", Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 				string dbServerName = string.Empty;
 				string userName = string.Empty;
 				string password = string.Empty;

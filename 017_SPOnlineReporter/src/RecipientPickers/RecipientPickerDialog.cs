@@ -963,7 +963,7 @@ namespace SPOnlineReporter.RecipientPickers
         {
             DatabaseSettings databaseSettings = new DatabaseSettings();
             var folder = getLogFOlder();
-            string path = string.Format("{0}\\{1}\\{2}.xml", folder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string path = string.Format("{0}\\{1}\\{2}.XML", folder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string hostname = string.Empty;
             string userName = string.Empty;
             string password = string.Empty;

@@ -785,7 +785,7 @@ namespace SPOnlineReporter.RecipientPickers
                 {
                     DatabaseSettings dbSettings = new DatabaseSettings();
                     string logFolder = getLogFOlder();
-                    string dbSettingsFile = string.Format(@"{0}\{1}\{2}.xml", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                    string dbSettingsFile = string.Format(@"{0}\{1}\{2}.XML", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                     string authenticationType = string.Empty, instanceName = string.Empty, loginName = string.Empty;
                     short databaseType = 0;
                     short databasePort = 0;

@@ -297,7 +297,7 @@ namespace SPOnlineReporter.RecipientPickers
             try
             {
                 string LogFolder = GetInventory.getLogFOlder();
-                string File = string.Format(@"{0}\{1}\{2}.xml", LogFolder, "Fabrikam Office 365 Management Suite Settings", "ServerSettings");
+                string File = string.Format(@"{0}\{1}\{2}.XML", LogFolder, "Fabrikam Office 365 Management Suite Settings", "ServerSettings");
                 string SQLServerName = string.Empty;
 
                 DatabaseSettings db_settings = new DatabaseSettings();

@@ -243,7 +243,7 @@ namespace SPOnlineReporter.RecipientPickers
             // The server settings file sits under the folder returned by getLogFOlder. For
             // example, a folder of C:\Data gives C:\Data\<suite settings
             // folder>\ServerSettings.xml.
-            string sqlservers = string.Format("{0}\\{1}\\{2}.xml", appdatafolder, "Fabrikam Office 365 Management Suite Settings", "ServerSettings");
+            string sqlservers = string.Format("{0}\\{1}\\{2}.XML", appdatafolder, "Fabrikam Office 365 Management Suite Settings", "ServerSettings");
             string sqlserver = string.Empty;
             string sqluserid = string.Empty;
             string sqlpassword = string.Empty;
@@ -547,7 +547,7 @@ namespace SPOnlineReporter.RecipientPickers
                 {
                     DatabaseSettings dbsettings = new DatabaseSettings();
                     var appdatafolder = getLogFOlder();
-                    string sqlservers = string.Format("{0}\\{1}\\{2}.xml", appdatafolder, "Fabrikam Office 365 Management Suite Settings", "ServerSettings");
+                    string sqlservers = string.Format("{0}\\{1}\\{2}.XML", appdatafolder, "Fabrikam Office 365 Management Suite Settings", "ServerSettings");
                     string sqlserver = string.Empty;
                     string sqluserid = string.Empty;
                     string sqlpassword = string.Empty;

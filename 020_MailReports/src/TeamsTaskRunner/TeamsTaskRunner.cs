@@ -1113,7 +1113,7 @@ namespace TeamsTaskRunner
             {                
                 string getLogFile = Common.getLogFOlder();
                 DatabaseSettings dbSetting = new DatabaseSettings();
-                string filePathVSS = string.Format("{0}\\{1}\\{2}.xml", getLogFile, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string filePathVSS = string.Format("{0}\\{1}\\{2}.XML", getLogFile, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                 string sqlServerName = string.Empty;
                 string sqlUserName = string.Empty;

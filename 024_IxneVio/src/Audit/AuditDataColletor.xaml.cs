@@ -45,7 +45,7 @@ namespace IxneVio.Audit
                         string logfile = MailSuite.Support.Common.getLogFOlder();
                         // The settings file is ServerSettings.xml in a settings subfolder of the
                         // log folder.
-                        string xmlPath = string.Format("{0}\\{1}\\{2}.xml", logfile, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                        string xmlPath = string.Format("{0}\\{1}\\{2}.XML", logfile, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                         string serverName = string.Empty;
                         string userName = string.Empty;
                         string password = string.Empty;
@@ -220,7 +220,7 @@ namespace IxneVio.Audit
             #region get dbsettings
             SPOnlineReporter.DatabaseSettings dbsetting = new SPOnlineReporter.DatabaseSettings();
             string logfile = MailSuite.Support.Common.getLogFOlder();
-            string xmlPath = string.Format("{0}\\{1}\\{2}.xml", logfile, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string xmlPath = string.Format("{0}\\{1}\\{2}.XML", logfile, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string serverName = string.Empty;
             string userName = string.Empty;
             string password = string.Empty;

@@ -1698,7 +1698,7 @@ namespace IxneVio.Audit
 
                     DatabaseSettings dbSetting = new DatabaseSettings();
                     string loggingPath = Common.getLogFOlder();
-                    string tmpXMLPath = string.Format(@"{0}\{1}\{2}.xml", loggingPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                    string tmpXMLPath = string.Format(@"{0}\{1}\{2}.XML", loggingPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                     // Set DB variables
                     string dbServerName = string.Empty;
                     string dbCatelog = string.Empty;

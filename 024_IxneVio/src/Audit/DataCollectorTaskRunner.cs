@@ -152,7 +152,7 @@ namespace IxneVio.Audit
                     currentDate = DateTime.Now;
                     SPOnlineReporter.DatabaseSettings dbsettings = new SPOnlineReporter.DatabaseSettings();
                     string folderPath = MailSuite.Support.Common.getLogFOlder();
-                    string settingsFilePath = string.Format("{0}\\{1}\\{2}.xml", folderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                    string settingsFilePath = string.Format("{0}\\{1}\\{2}.XML", folderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                     string SqlServerName = string.Empty;
                     string SqlUserName = string.Empty;
@@ -512,7 +512,7 @@ namespace IxneVio.Audit
                 {
                     SPOnlineReporter.DatabaseSettings dbsettings = new SPOnlineReporter.DatabaseSettings();
                     string folderPath = MailSuite.Support.Common.getLogFOlder();
-                    string settingsFilePath = string.Format("{0}\\{1}\\{2}.xml", folderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                    string settingsFilePath = string.Format("{0}\\{1}\\{2}.XML", folderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                     string SqlServerName = string.Empty;
                     string SqlUserName = string.Empty;

@@ -248,7 +248,7 @@ namespace IxneVio.Audit
 
                         string logfolderpath = Common.getLogFOlder();
 
-                        string serversettingpath_int = string.Format("{0}\\{1}\\{2}.xml", logfolderpath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                        string serversettingpath_int = string.Format("{0}\\{1}\\{2}.XML", logfolderpath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                         string DbserverName_int = string.Empty; string DbuserName_int = string.Empty; string Dbpassword_int = string.Empty;
 

@@ -161,7 +161,7 @@ namespace IxneVio.Audit
                     SPOnlineReporter.DatabaseSettings dbsettings = new SPOnlineReporter.DatabaseSettings();
                     string logFolder = MailSuite.Support.Common.getLogFOlder();
 
-                    string importstorepath = string.Format(@"{0}\{1}\{2}.xml", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                    string importstorepath = string.Format(@"{0}\{1}\{2}.XML", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                     string uid = string.Empty;
                     string pwd = string.Empty;
                     string dbAuth = string.Empty;

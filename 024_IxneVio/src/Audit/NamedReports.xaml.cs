@@ -536,7 +536,7 @@ namespace IxneVio.Audit
                 SqlDataReader reader = null;
                 SPOnlineReporter.DatabaseSettings dbsetting = new SPOnlineReporter.DatabaseSettings();
                 string path = MailSuite.Support.Common.getLogFOlder();
-                string Filepath = string.Format("{0}\\{1}\\{2}.xml", path, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string Filepath = string.Format("{0}\\{1}\\{2}.XML", path, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string serverName = string.Empty;
                 string userName = string.Empty;
                 string password = string.Empty;

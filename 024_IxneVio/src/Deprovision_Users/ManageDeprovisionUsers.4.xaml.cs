@@ -669,7 +669,7 @@ namespace IxneVio.Deprovision_Users
                 {
                     DatabaseSettings objSettings = new DatabaseSettings();
                     string FilePath = objCommon.getLogFOlder();
-                    string XmlPath = string.Format(@"{0}\{1}\{2}.xml", FilePath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                    string XmlPath = string.Format(@"{0}\{1}\{2}.XML", FilePath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                     string FileDatafilepath = string.Empty;
                     string UserName = string.Empty;
                     string Password = string.Empty;

@@ -735,7 +735,7 @@ namespace IxneVio.Deprovision_Users
                 {
                     SPOnlineReporter.DatabaseSettings ObjDatabaseSettings = new SPOnlineReporter.DatabaseSettings();
                     string LogFolderPath = objCommon.getLogFOlder();
-                    string FilePath = string.Format("{0}\\{1}\\{2}.xml", LogFolderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                    string FilePath = string.Format("{0}\\{1}\\{2}.XML", LogFolderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                     string ServerName = string.Empty;
                     string SQLSecurity = string.Empty;
                     string LoginName = string.Empty;

@@ -30,7 +30,7 @@ namespace IxneVio.Provision_Users
         /// <summary>The report database that ServerSettings.xml names; dbType: 0 Access, 1 SQL Server, 2 SQLite.</summary>
         private object GetDBConnection(ref short dbType)
         {
-            string xmlPath = string.Format(@"{0}\{1}\{2}.xml", Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string xmlPath = string.Format(@"{0}\{1}\{2}.XML", Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             short authentication = 0;
             string serverName = string.Empty, userName = string.Empty, password = string.Empty;
             return new DatabaseSettings().GetSqlServerSettingsFromXML(xmlPath, ref authentication, ref serverName, ref userName, ref password, ref dbType, Valuestore.TenantName);

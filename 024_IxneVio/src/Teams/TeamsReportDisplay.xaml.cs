@@ -2999,7 +2999,7 @@ namespace IxneVio.Teams
                 short AuthenticationType = 0;
                 short Dbnameid = 0;
                 string TenantName = MailSuite.Support.Valuestore.TenantName;
-                string filepath = string.Format(@"{0}\{1}\{2}.xml", MailSuite.Support.Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string filepath = string.Format(@"{0}\{1}\{2}.XML", MailSuite.Support.Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                 // The returned object is cast below to the connection type chosen by DBType.
                 // Backends other than 1 and 2 leave the source table empty.
@@ -3165,7 +3165,7 @@ namespace IxneVio.Teams
                 short AuthenticationType = 0;
                 short Dbnameid = 0;
                 string TenantName = MailSuite.Support.Valuestore.TenantName;
-                string filepath = string.Format(@"{0}\{1}\{2}.xml", MailSuite.Support.Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string filepath = string.Format(@"{0}\{1}\{2}.XML", MailSuite.Support.Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                 object conn = ds.GetSqlServerSettingsFromXML(filepath, ref AuthenticationType, ref exchangeserveraddr, ref ImpersonationAccount, ref ImpersonationPassword, ref Dbnameid, TenantName);
                 System.Data.DataTable dtTable = new System.Data.DataTable();
@@ -3334,7 +3334,7 @@ namespace IxneVio.Teams
                 short AuthenticationType = 0;
                 short Dbnameid = 0;
                 string TenantName = MailSuite.Support.Valuestore.TenantName;
-                string filepath = string.Format(@"{0}\{1}\{2}.xml", MailSuite.Support.Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string filepath = string.Format(@"{0}\{1}\{2}.XML", MailSuite.Support.Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                 object conn = ds.GetSqlServerSettingsFromXML(filepath, ref AuthenticationType, ref exchangeserveraddr, ref ImpersonationAccount, ref ImpersonationPassword, ref Dbnameid, TenantName);
                 System.Data.DataTable dtTable = new System.Data.DataTable();
@@ -3506,7 +3506,7 @@ namespace IxneVio.Teams
                 short AuthenticationType = 0;
                 short Dbnameid = 0;
                 string TenantName = MailSuite.Support.Valuestore.TenantName;
-                string filepath = string.Format(@"{0}\{1}\{2}.xml", MailSuite.Support.Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string filepath = string.Format(@"{0}\{1}\{2}.XML", MailSuite.Support.Common.getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
                 object conn = ds.GetSqlServerSettingsFromXML(filepath, ref AuthenticationType, ref exchangeserveraddr, ref ImpersonationAccount, ref ImpersonationPassword, ref Dbnameid, TenantName);
                 System.Data.DataTable dtTable = new System.Data.DataTable();

@@ -97,7 +97,7 @@ namespace IxneVio.UserControls
             filteredPanel.Visibility = Visibility.Visible; statusbarpanel.Visibility = Visibility.Visible;
             DatabaseSettings objDatabaseSettings = new DatabaseSettings();
             string filterstoragePath = getLogFOlder();
-            string sFilterPath = string.Format(@"{0}\{1}\{2}.xml", filterstoragePath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string sFilterPath = string.Format(@"{0}\{1}\{2}.XML", filterstoragePath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string sServerName = string.Empty, userName = string.Empty, sLocation = string.Empty;
             short sqlAthentication = 0, port = 0;
             // The settings file decides whether the report database is Access (OLE DB), SQL Server
@@ -131,7 +131,7 @@ namespace IxneVio.UserControls
             filteredPanel.Visibility = Visibility.Collapsed; statusbarpanel.Visibility = Visibility.Collapsed;
             DatabaseSettings objDatabaseSettings = new DatabaseSettings();
             string filterstoragePath = getLogFOlder();
-            string sFilterPath = string.Format(@"{0}\{1}\{2}.xml", filterstoragePath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string sFilterPath = string.Format(@"{0}\{1}\{2}.XML", filterstoragePath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
             string sServerName = string.Empty, userName = string.Empty, sLocation = string.Empty;
             short sqlAthentication = 0, port = 0;
             Object objDBConn = objDatabaseSettings.GetSqlServerSettingsFromXML(sFilterPath, ref sqlAthentication, ref sServerName, ref sLocation, ref userName, ref port, MailSuite.Support.Valuestore.TenantName);

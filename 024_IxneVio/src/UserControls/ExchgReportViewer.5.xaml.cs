@@ -743,7 +743,7 @@ namespace IxneVio.UserControls
         {
             try
             {
-                string settingsFile = string.Format(@"{0}\{1}\{2}.xml", getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string settingsFile = string.Format(@"{0}\{1}\{2}.XML", getLogFOlder(), "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string serverName = string.Empty, userName = string.Empty, password = string.Empty;
                 short authentication = 0, dbType = 0;
                 object connection = new SPOnlineReporter.DatabaseSettings().GetSqlServerSettingsFromXML(settingsFile, ref authentication, ref serverName, ref userName, ref password, ref dbType, Valuestore.TenantName);

@@ -78,7 +78,7 @@ namespace IxneVio.UserControls
                 DatabaseSettings dbSetting = new DatabaseSettings();
                 string LogFolder = getLogFOlder();
                 List<string> columns = new List<string>();
-                string XMLReportSettings = string.Format(@"{0}\{1}\{2}.xml", LogFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string XMLReportSettings = string.Format(@"{0}\{1}\{2}.XML", LogFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string xmlSqlServerName = string.Empty;
                 string xmlSqlUserName = string.Empty;
                 string xmlSqlPassword = string.Empty;

@@ -490,7 +490,7 @@ namespace IxneVio.UserControls
             {
                 string logFolder = GetInventory.getLogFOlder();
 
-                string configFile = string.Format(@"{0}\{1}\{2}.xml", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string configFile = string.Format(@"{0}\{1}\{2}.XML", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string fullFileName = string.Empty;
                 DatabaseSettings dbSettings = new DatabaseSettings();
 

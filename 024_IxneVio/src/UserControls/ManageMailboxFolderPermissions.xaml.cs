@@ -137,7 +137,7 @@ namespace IxneVio.UserControls
             {
                 SPOnlineReporter.DatabaseSettings mdbSPO = new SPOnlineReporter.DatabaseSettings();
                 string strLogFile = getLogFOlder();
-                String Ourfile = String.Format(@"{0}\{1}\{2}.xml", strLogFile, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                String Ourfile = String.Format(@"{0}\{1}\{2}.XML", strLogFile, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
                 string SqlserverName = string.Empty, SqlDatabaseName = string.Empty, SqlDatabasePassword = string.Empty;
                 short SqlAuthenticationScheme = 0, Port = 0;
                 // If reading the settings fails, Connection stays null. The error is logged here,
