@@ -3,11 +3,9 @@ using System.Data;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Xml.Linq;
 using IxneVio.Audit;
 using MailSuite.Support;
-using Microsoft.IdentityModel.Clients.ActiveDirectory;
 using Xunit;
 
 namespace Tests.IxneVio
@@ -16,8 +14,7 @@ namespace Tests.IxneVio
     // that the audit viewer and the event query window show): for each chosen content type and each
     // hour of each day, the Management Activity API's blobs are listed and read (the web endpoints
     // stand-in over the tenant folder's audit records), and their records stored, one table a
-    // workload, in the tenant's audit database. The sign-in server isn't rebuilt: the test fills the
-    // dialog's token cache as a sign-in would. Process-wide state (settings.xml, the tenant folder,
+    // workload, in the tenant's audit database. Process-wide state (settings.xml, the tenant folder,
     // the credential store, Valuestore): the "ErrorLog" collection.
     [Collection("ErrorLog")]
     public class AuditDataCollectorTests : IDisposable
@@ -33,6 +30,8 @@ namespace Tests.IxneVio
         public AuditDataCollectorTests()
         {
             string tenant = testTenant.Tenant;
+            // The admin signs in (the ADAL stand-in) as an account of the tenant.
+            File.WriteAllText(Path.Combine(tenant, "users.json"), "[{\"UserPrincipalName\":\"admin@contoso.example\"}]");
             File.WriteAllText(Path.Combine(tenant, "auditsubscriptions.json"),
                 "[{\"ContentType\":\"Audit.SharePoint\",\"Status\":\"enabled\"},{\"ContentType\":\"Audit.Exchange\",\"Status\":\"enabled\"}]");
             File.WriteAllText(Path.Combine(tenant, "auditrecords.json"), "["
@@ -59,13 +58,6 @@ namespace Tests.IxneVio
             Valuestore.accessdblocation = Path.Combine(data, "DB", "contoso.mdb");
             Assert.True(ProfileManagerBase.AddProfile(Valuestore.UserName, Valuestore.Password));
             server = new WebEndpointsServer();
-
-            // The token the sign-in gave, kept where the dialog keeps it.
-            Type adal = typeof(AuthenticationResult).Assembly.GetType("Microsoft.Identity.Core.Cache.AdalResult");
-            object result = Activator.CreateInstance(adal, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { "Bearer", "token", DateTimeOffset.UtcNow.AddHours(1) }, null);
-            DataCollectorTaskRunner.DCAuthResult = (AuthenticationResult)Activator.CreateInstance(typeof(AuthenticationResult), BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { result }, null);
-            DataCollectorTaskRunner.DCAccessToken = DataCollectorTaskRunner.DCAuthResult.AccessToken;
-            DataCollectorTaskRunner.DCExpiresOn = DataCollectorTaskRunner.DCAuthResult.ExpiresOn;
         }
 
         public void Dispose()
