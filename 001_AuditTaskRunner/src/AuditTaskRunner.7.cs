@@ -83,8 +83,11 @@ namespace AuditTaskRunner
 				requestImg.Headers.Add("Authorization", "Bearer " + result.AccessToken);
 				requestImg.ContentType = "application/json";
 				requestImg.Method = "GET";
-				var responseImg = (HttpWebResponse)requestImg.GetResponse();
-				var resultImg = new StreamReader(responseImg.GetResponseStream()).ReadToEnd();
+				// Each response is closed once read, so its connection goes back to the pool for
+				// the other hours.
+				string resultImg;
+				using (var responseImg = (HttpWebResponse)requestImg.GetResponse())
+					resultImg = new StreamReader(responseImg.GetResponseStream()).ReadToEnd();
 				JArray subscriptions = JArray.Parse(resultImg);
 				DateTime dtr = DateTime.Now;
 				// The start time is taken after the content list is downloaded, not when the
@@ -99,8 +102,9 @@ namespace AuditTaskRunner
 						request.Headers.Add("Authorization", "Bearer " + result.AccessToken);
 						request.ContentType = "application/json";
 						request.Method = "GET";
-						var response = (HttpWebResponse)request.GetResponse();
-						var responseResult = new StreamReader(response.GetResponseStream()).ReadToEnd();
+						string responseResult;
+						using (var response = (HttpWebResponse)request.GetResponse())
+							responseResult = new StreamReader(response.GetResponseStream()).ReadToEnd();
 						JArray auditSubscriptions = JArray.Parse(responseResult);
 						// Overwritten for each blob, so it holds only the last blob's event count.
 						outputFile = "Total Audit Log Events: " + auditSubscriptions.Count;

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using AuditTaskRunner;
 using IxneVio.Audit;
@@ -19,27 +20,27 @@ namespace Tests.AuditTaskRunner
     // refuses, so the run ends there. Behind the check, the audit records that the Management Activity API
     // hands over are written into the audit database (one table per workload, SQLite here), and a named
     // report reads the task's events of its date range from there and exports them. settings.xml (the data
-    // folder) and the licence globals are process-wide.
+    // folder), the tenant folder, the credential store and the licence globals are process-wide.
     [Collection("ErrorLog")]
     public class AuditTaskRunnerTests : IDisposable
     {
-        readonly string dir = Path.Combine(Path.GetTempPath(), "audit-" + Guid.NewGuid().ToString("N"));
+        readonly TestTenant testTenant = new TestTenant("audit");
+        readonly string dir;
         // The audit database's folder is read through Common.getLogFOlder, from the "1x" settings.xml.
         readonly SettingsXml settingsXml;
 
         public AuditTaskRunnerTests()
         {
-            Directory.CreateDirectory(dir);
-            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile).ErrorLogPath = Path.Combine(dir, "Log");
+            dir = testTenant.Dir;
             settingsXml = new SettingsXml(Path.Combine(dir, "data"), "6x", "1x");
             Valuestore.RecipientCollection = null;
         }
 
         public void Dispose()
         {
-            ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
+            Valuestore.RecipientCollection = null;
             settingsXml.Dispose();
-            Directory.Delete(dir, true);
+            testTenant.Dispose();
         }
 
         static JObject Record(string id, string user, string operation, string time)
@@ -87,6 +88,85 @@ namespace Tests.AuditTaskRunner
             // Other operations, and the same operation outside the date range, stay out.
             Assert.Single(System.Text.RegularExpressions.Regex.Matches(report, "alexw@contoso.example"));
             Assert.DoesNotContain("adelev@contoso.example", report);
+        }
+
+        // An event query task (the task's workloads, from the wizard's day on) as the form's load runs it
+        // behind the licence check: the admin of the task signs in, each workload's subscription is started
+        // and each hour's content read from the Management Activity API (the web endpoints stand-in).
+        string CollectAs(string admin, DateTime day)
+        {
+            Assert.True(ProfileManagerBase.AddProfile(admin, "S3cret!"));
+            // A runner's process starts without the token that the subscription requests keep.
+            typeof(OAuthMessageHandler).GetField("cachedResult", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            using (WebEndpointsServer server = new WebEndpointsServer())
+            using (Runner form = new Runner())
+            {
+                IntPtr handle = form.Handle;
+                Set(form, "taskDetails", new global::AuditTaskRunner.XmlDetails { TenantName = "contoso", UserName = admin, ReportName = "AuditQuery2", ReportCategoryHeader = "Event query report" });
+                Set(form, "workloadCollection", new List<string> { "Audit.Exchange", "Audit.SharePoint" });
+                Set(form, "fromDate", (DateTime?)day);
+                Set(form, "endDate", (DateTime?)day);
+                Workers.Pump((System.Threading.Tasks.Task)Call(form, "CollectAuditData"));
+            }
+            return string.Concat(Directory.GetFiles(Path.Combine(dir, "Log")).Select(File.ReadAllText));
+        }
+
+        void WriteTenant(DateTime day)
+        {
+            File.WriteAllText(Path.Combine(testTenant.Tenant, "users.json"), "[{\"UserPrincipalName\":\"admin@contoso.example\"},{\"UserPrincipalName\":\"alexw@contoso.example\"},{\"UserPrincipalName\":\"meganb@contoso.example\"}]");
+            File.WriteAllText(Path.Combine(testTenant.Tenant, "auditrecords.json"), new JArray(
+                Record("a1", "alexw@contoso.example", "New-InboxRule", day.AddHours(9).ToString("s")),
+                Record("a2", "meganb@contoso.example", "Set-InboxRule", day.AddHours(14).ToString("s")),
+                Record("a3", "adelev@contoso.example", "New-InboxRule", day.AddHours(15).ToString("s")),
+                Record("a4", "alexw@contoso.example", "MailItemsAccessed", day.AddHours(16).ToString("s")),
+                JObject.Parse("{\"Id\":\"s1\",\"UserId\":\"alexw@contoso.example\",\"Operation\":\"FileAccessed\",\"Workload\":\"SharePoint\",\"RecordType\":6,\"CreationTime\":\"" + day.AddHours(10).ToString("s") + "\"}")).ToString());
+        }
+
+        [Fact]
+        public void AnEventQueryTaskCollectsTheAuditLogAndANamedReportExportsTheChosenUsersEvents()
+        {
+            DateTime day = DateTime.Today.AddDays(-1);
+            WriteTenant(day);
+            CollectAs("admin@contoso.example", day);
+
+            string database = Path.Combine(dir, "data") + "\\DB\\AuditDB\\GetAllValues2_contoso.sqlite";
+            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + database))
+            {
+                connection.Open();
+                Assert.Equal(4L, (long)new SQLiteCommand("select count(*) from Exchangetbl", connection).ExecuteScalar());
+                Assert.Equal(1L, (long)new SQLiteCommand("select count(*) from SharePointtbl", connection).ExecuteScalar());
+            }
+
+            // The inbox rules report of the two users chosen in the wizard (Recipients.xml).
+            string export = Path.Combine(dir, "inbox-rules.csv");
+            Valuestore.RecipientCollection = new Dictionary<string, string[]> { { "alexw@contoso.example", new string[5] }, { "meganb@contoso.example", new string[5] } };
+            using (Runner form = new Runner())
+            {
+                IntPtr handle = form.Handle;
+                Set(form, "taskDetails", new global::AuditTaskRunner.XmlDetails { TenantName = "contoso", ReportName = "AuditExchange3", ReportCategoryHeader = "Inbox rules", ExportChecked = true, ExportPath = export, OverwriteConditions = "overwrite" });
+                Set(form, "fromDate", (DateTime?)day);
+                Set(form, "endDate", (DateTime?)day);
+                Set(form, "eventNames", new List<string> { "New-InboxRule", "Set-InboxRule" });
+                Workers.Pump(System.Threading.Tasks.Task.Run(() => Call(form, "BackgroundWorkerDoWork", null, null)));
+            }
+            string report = File.ReadAllText(export);
+            Assert.Contains("alexw@contoso.example", report);
+            Assert.Contains("Set-InboxRule", report);
+            // Another user's event of the report, and another event of a chosen user, stay out.
+            Assert.DoesNotContain("adelev@contoso.example", report);
+            Assert.DoesNotContain("MailItemsAccessed", report);
+        }
+
+        [Fact]
+        public void AnAccountTheTenantDoesNotHoldIsRefusedAtSignInAndNothingIsCollected()
+        {
+            DateTime day = DateTime.Today.AddDays(-1);
+            WriteTenant(day);
+
+            string log = CollectAs("intruder@contoso.example", day);
+
+            Assert.Contains("AADSTS50034: The user account intruder@contoso.example does not exist", log);
+            Assert.False(File.Exists(Path.Combine(testTenant.Tenant, "auditsubscriptions.json")));
         }
 
         [Fact]
