@@ -42,6 +42,7 @@ namespace Tests.IxneVio
             Valuestore.TenantName = "contoso";
             Valuestore.PersonalURL = "https://contoso-admin.sharepoint.com";
             Valuestore.UseMFA = false;
+            Valuestore.TenantId = "contoso-tenant-id";
             connection = DashboardCollector.OpenReportDatabase(out dbType);
         }
 
@@ -49,6 +50,7 @@ namespace Tests.IxneVio
         {
             ((IDisposable)connection).Dispose();
             Valuestore.UserName = Valuestore.Password = Valuestore.TenantName = Valuestore.PersonalURL = null;
+            Valuestore.TenantId = string.Empty;
             settingsXml.Dispose();
             testTenant.Dispose();
         }
