@@ -11,11 +11,6 @@ namespace NormeBex
     public partial class Sample
     {
         /// <summary>
-        /// The table that GetLicenseInfoUsers fills (report 22).
-        /// </summary>
-        private DataTable LicenseTable;
-
-        /// <summary>
         /// Adds to the table the columns of report number tableIndex, named as the collectors of
         /// that report fill them and in the order of the report's database table (SqlBulkCopy
         /// matches columns by position). SessionIndex is an integer and CurrentDate a date; the

@@ -21,7 +21,7 @@ namespace NormeBex
     {
         /// <summary>
         /// Collects every directory user with their subscribed SKUs and service plans into
-        /// LicenseTable, then always writes that table to the store chosen by DBType in the finally
+        /// resultTable2, then always writes that table to the store chosen by DBType in the finally
         /// block, even after a failure partway through.
         /// </summary>
         public void GetLicenseInfoUsers(string UserName, string Password, string TableName, Runspace runspace, SqlConnection Connection, OleDbConnection oledbconn, SQLiteConnection sqliteConn, Int16 DBType, string Timestamp, Dictionary<Int16, string[]> dicProxy)
@@ -29,8 +29,8 @@ namespace NormeBex
             try
             {
 
-                LicenseTable = new DataTable();
-                AddReportColumns(LicenseTable, 22);
+                resultTable2 = new DataTable();
+                AddReportColumns(resultTable2, 22);
                 object currentdate = null;
                 try
                 {
@@ -189,7 +189,7 @@ namespace NormeBex
                                             {
                                                 if (assignedLicense.Contains(item.skuId))
                                                 {
-                                                    drlicenseinfousers = LicenseTable.NewRow();
+                                                    drlicenseinfousers = resultTable2.NewRow();
                                                     drlicenseinfousers["Display name"] = value.displayName;
                                                     drlicenseinfousers["First name"] = value.givenName;
                                                     drlicenseinfousers["Last name"] = value.surname;
@@ -216,7 +216,7 @@ namespace NormeBex
                                                     drlicenseinfousers["Timestamp"] = Timestamp;
                                                     drlicenseinfousers["SessionIndex"] = sessionIndex;
                                                     drlicenseinfousers["CurrentDate"] = currentdate;
-                                                    LicenseTable.Rows.Add(drlicenseinfousers);
+                                                    resultTable2.Rows.Add(drlicenseinfousers);
                                                 }
                                             }
                                             catch (Exception ex)
@@ -233,7 +233,7 @@ namespace NormeBex
                             }
                             else
                             {
-                                drlicenseinfousers = LicenseTable.NewRow();
+                                drlicenseinfousers = resultTable2.NewRow();
                                 drlicenseinfousers["Display name"] = value.displayName;
                                 drlicenseinfousers["First name"] = value.givenName;
                                 drlicenseinfousers["Last name"] = value.surname;
@@ -249,7 +249,7 @@ namespace NormeBex
                                 drlicenseinfousers["Timestamp"] = Timestamp;
                                 drlicenseinfousers["SessionIndex"] = sessionIndex;
                                 drlicenseinfousers["CurrentDate"] = currentdate;
-                                LicenseTable.Rows.Add(drlicenseinfousers);
+                                resultTable2.Rows.Add(drlicenseinfousers);
                             }
                         }
                         catch (Exception ex)
@@ -277,9 +277,9 @@ namespace NormeBex
                     // called even when the table is empty.
                     if (DBType == 1)
                     {
-                        if (LicenseTable.Rows.Count > 0)
+                        if (resultTable2.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, LicenseTable, Connection);
+                            BulkCopyToSql(TableName, resultTable2, Connection);
                         }
                     }
                     else if (DBType == 0)
@@ -298,9 +298,9 @@ namespace NormeBex
                 try
                 {
                     // The table is cleared and released after each run so that a later call starts
-                    // with a fresh LicenseTable.
-                    LicenseTable.Rows.Clear();
-                    LicenseTable = null;
+                    // with a fresh resultTable2.
+                    resultTable2.Rows.Clear();
+                    resultTable2 = null;
 
                 }
                 catch (Exception) { }

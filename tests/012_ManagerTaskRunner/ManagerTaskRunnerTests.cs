@@ -12,8 +12,9 @@ namespace Tests.ManagerTaskRunner
     // ManagerTaskRunner.exe is started by the task scheduler with the task's name; its load checks
     // the licence first and closes when it is refused (the evaluator always refuses). Behind the
     // check, the run takes the task the manager scheduler wrote and exports its report: here the
-    // licence matrix (Graph over the web endpoints stand-in) and the security impact report of the
-    // users (Graph and Exchange Online stand-ins, into the tenant's SQLite report database). The
+    // licence matrix and the users by licence type (Graph over the web endpoints stand-in), the
+    // security impact report of the users (Graph and Exchange Online stand-ins, into the tenant's
+    // SQLite report database). The
     // tenant folder, settings.xml, the credential store and the licence globals are process-wide.
     [Collection("ErrorLog")]
     public class ManagerTaskRunnerTests : IDisposable
@@ -93,8 +94,11 @@ namespace Tests.ManagerTaskRunner
             MethodInfo run = typeof(Runner).GetMethod("bgWorker_DoWork", BindingFlags.Instance | BindingFlags.NonPublic);
             // The window exists while its run reports progress to it from the pool thread.
             IntPtr handle = form.Handle;
-            System.Threading.Tasks.Task worker = System.Threading.Tasks.Task.Run(() => (System.Threading.Tasks.Task)run.Invoke(form, new object[] { form, null }));
-            Workers.Pump(worker);
+            // The load keeps the started run as Task_Instance, which the collection asks whether it was cancelled.
+            var worker = new System.Threading.Tasks.Task<System.Threading.Tasks.Task>(() => (System.Threading.Tasks.Task)run.Invoke(form, new object[] { form, null }));
+            typeof(Runner).GetField("Task_Instance", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, worker);
+            worker.Start();
+            Workers.Pump(System.Threading.Tasks.TaskExtensions.Unwrap(worker));
         }
 
         [Fact]
@@ -140,6 +144,19 @@ namespace Tests.ManagerTaskRunner
             Assert.True(row(Alex, "Other User Mailbox Access", new[] { "--NA--" }));
             Assert.True(row(Alex, "License Granted for the User", new[] { "EXCHANGE_S_ENTERPRISE", "Disabled" }));
             Assert.True(row(Megan, "License Granted for the User", new[] { "EXCHANGE_S_ENTERPRISE", "Success" }));
+        }
+
+        [Fact]
+        public void UsersByLicenceTypeTaskExportsEachUsersServicePlans()
+        {
+            // The users' licences are read through Graph (subscribedskus, users) into the
+            // report database, and the report is read back from there.
+            string export = Path.Combine(testTenant.Dir, "users.csv");
+            Run("license1", "LI3", "Users by license type", export);
+
+            string[] lines = File.ReadAllLines(export);
+            Assert.Contains("\"ENTERPRISEPACK\",\"6fd2c87f-b296-42f0-b197-1e91e994b900\",\"EXCHANGE_S_ENTERPRISE\",\"Success\",\"Alex Wilber\",\"Alex\",\"Wilber\",\"alexw@contoso.example\",\"\",\"\",\"Yes\",\"US\"", lines);
+            Assert.Contains("\"ENTERPRISEPACK\",\"6fd2c87f-b296-42f0-b197-1e91e994b900\",\"TEAMS1\",\"Success\",\"Megan Bowen\",\"Megan\",\"Bowen\",\"meganb@contoso.example\",\"\",\"\",\"Yes\",\"DE\"", lines);
         }
 
         [Fact]
