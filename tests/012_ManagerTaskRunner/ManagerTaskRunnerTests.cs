@@ -14,7 +14,7 @@ namespace Tests.ManagerTaskRunner
     // check, the run takes the task the manager scheduler wrote and exports its report: here the
     // licence matrix and the users by licence type (Graph over the web endpoints stand-in), the
     // security impact report of the users (Graph and Exchange Online stand-ins, into the tenant's
-    // SQLite report database). The
+    // SQLite report database) and the admin-role and mobile-device dashboards. The
     // tenant folder, settings.xml, the credential store and the licence globals are process-wide.
     [Collection("ErrorLog")]
     public class ManagerTaskRunnerTests : IDisposable
@@ -157,6 +157,34 @@ namespace Tests.ManagerTaskRunner
             string[] lines = File.ReadAllLines(export);
             Assert.Contains("\"ENTERPRISEPACK\",\"6fd2c87f-b296-42f0-b197-1e91e994b900\",\"EXCHANGE_S_ENTERPRISE\",\"Success\",\"Alex Wilber\",\"Alex\",\"Wilber\",\"alexw@contoso.example\",\"\",\"\",\"Yes\",\"US\"", lines);
             Assert.Contains("\"ENTERPRISEPACK\",\"6fd2c87f-b296-42f0-b197-1e91e994b900\",\"TEAMS1\",\"Success\",\"Megan Bowen\",\"Megan\",\"Bowen\",\"meganb@contoso.example\",\"\",\"\",\"Yes\",\"DE\"", lines);
+        }
+
+        [Fact]
+        public void AdminRoleDashboardExportsTheRoleHolders()
+        {
+            File.WriteAllText(Path.Combine(testTenant.Tenant, "roles.json"), "[{\"ObjectId\":\"62e90394-69f5-4237-9190-012177145e10\",\"Name\":\"Company Administrator\",\"Members\":[\"alexw@contoso.example\",\"meganb@contoso.example\"]}]");
+            string export = Path.Combine(testTenant.Dir, "admins.csv");
+            Run("Dashboard", "DS10", "List of Users with admin roles", export);
+
+            string[] lines = File.ReadAllLines(export);
+            Assert.Contains("\"Alex Wilber\",\"alexw@contoso.example\",\"Company Administrator\"", lines);
+            Assert.Contains("\"Megan Bowen\",\"meganb@contoso.example\",\"Company Administrator\"", lines);
+        }
+
+        [Fact]
+        public void MobileDeviceDashboardExportsEveryDevice()
+        {
+            Func<string, string, string, string> device = (user, name, imei) => "{\"UserDisplayName\":\"" + user + "\",\"FriendlyName\":\"" + name + "\",\"DeviceImei\":\"" + imei + "\",\"DeviceOS\":\"iOS 17\","
+                + "\"DeviceMobileOperator\":\"\",\"DeviceOSLanguage\":\"en\",\"DeviceTelephoneNumber\":\"\",\"DeviceType\":\"iPhone\",\"DeviceUserAgent\":\"Outlook\",\"DeviceModel\":\"iPhone\","
+                + "\"FirstSyncTime\":\"2024-02-01T09:00:00\",\"DeviceAccessState\":\"Allowed\",\"DeviceAccessStateReason\":\"Global\",\"ClientVersion\":\"1.0\",\"ClientType\":\"Outlook\","
+                + "\"IsDisabled\":false,\"Identity\":\"" + name + "\",\"WhenCreated\":\"2024-02-01T09:00:00\",\"WhenChanged\":\"2024-02-02T09:00:00\"}";
+            File.WriteAllText(Path.Combine(testTenant.Tenant, "mobiledevices.json"), "[" + device("Alex Wilber", "Alex phone", "111") + "," + device("Megan Bowen", "Megan phone", "222") + "]");
+            string export = Path.Combine(testTenant.Dir, "devices.csv");
+            Run("Dashboard", "DS12", "List of Mobile Devices", export);
+
+            string[] lines = File.ReadAllLines(export);
+            Assert.Contains(lines, l => l.StartsWith("\"Alex Wilber\",\"Alex phone\",\"111\",\"iOS 17\""));
+            Assert.Contains(lines, l => l.StartsWith("\"Megan Bowen\",\"Megan phone\",\"222\",\"iOS 17\""));
         }
 
         [Fact]

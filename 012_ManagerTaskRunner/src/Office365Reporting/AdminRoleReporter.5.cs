@@ -374,7 +374,7 @@ namespace Office365Reporting
             else if (dwDatabaseFlag == (short)2)
             {
                 SqlConnection SqlConnection = new SqlConnection();
-                OleDbConnection AccessConn = new OleDbConnection();
+                OleDbConnection AccessConn = null;
                 SQLiteConnection SQLiteConn = (SQLiteConnection)objConnection;
                 if (!DoesTableExistInDatabase(DatabaseTable, SqlConnection, AccessConn, SQLiteConn, dwDatabaseFlag))
                 {

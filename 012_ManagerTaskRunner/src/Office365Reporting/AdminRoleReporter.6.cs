@@ -96,7 +96,7 @@ namespace Office365Reporting
         }
 
         /// <summary>
-        /// This method builds the admin-role report. It reads the latest session index, makes sure
+        /// This method builds the admin-role report. It reads the next session index, makes sure
         /// the table exists, collects fresh assignments, then loads the rows for SessionID and
         /// delivers them. Any exception is logged and not rethrown.
         /// </summary>
@@ -148,15 +148,14 @@ namespace Office365Reporting
                             result = sql3cmd.ExecuteScalar();
                         }
                     }
-                    // The SessionID passed in is overwritten with the highest stored session
-                    // index. This read happens before EnumerateAdminRole adds its rows.
-                    if (!string.IsNullOrEmpty(result.ToString()))
-                        SessionID = int.Parse(result.ToString());
                 }
                 catch (Exception ex)
                 {
                     ActiveErrorLogWriter.WriteToLog(this.logSource, "FillAdminRole", ex.Message);
                 }
+                // The SessionID passed in is overwritten with the session that EnumerateAdminRole
+                // adds below: one past the highest stored index, or 1 when none is stored yet.
+                SessionID = string.IsNullOrEmpty(result.ToString()) ? 1 : int.Parse(result.ToString()) + 1;
 
                 // Only the SqlClient and SQLite providers get a create-table step. With OleDb
                 // (Type 0), the table has to exist already.
@@ -183,7 +182,7 @@ namespace Office365Reporting
                 else if (Type == 2)
                 {
                     System.Data.SqlClient.SqlConnection sql = new System.Data.SqlClient.SqlConnection();
-                    OleDbConnection oledb = new OleDbConnection();
+                    OleDbConnection oledb = null;
                     System.Data.SQLite.SQLiteConnection sql3 = (System.Data.SQLite.SQLiteConnection)conn;
 
                     if (!DoesTableExistInDatabase(TableName, sql, oledb, sql3, Type))
