@@ -12,8 +12,9 @@ namespace Tests.ManagerTaskRunner
     // ManagerTaskRunner.exe is started by the task scheduler with the task's name; its load checks
     // the licence first and closes when it is refused (the evaluator always refuses). Behind the
     // check, the run takes the task the manager scheduler wrote and exports its report: here the
-    // licence matrix (Graph over the web endpoints stand-in) and the security impact report of the
-    // users (Graph and Exchange Online stand-ins, into the tenant's SQLite report database). The
+    // licence matrix and the users by licence type (Graph over the web endpoints stand-in), the
+    // security impact report of the users (Graph and Exchange Online stand-ins, into the tenant's
+    // SQLite report database) and the admin-role and mobile-device dashboards. The
     // tenant folder, settings.xml, the credential store and the licence globals are process-wide.
     [Collection("ErrorLog")]
     public class ManagerTaskRunnerTests : IDisposable
@@ -93,8 +94,11 @@ namespace Tests.ManagerTaskRunner
             MethodInfo run = typeof(Runner).GetMethod("bgWorker_DoWork", BindingFlags.Instance | BindingFlags.NonPublic);
             // The window exists while its run reports progress to it from the pool thread.
             IntPtr handle = form.Handle;
-            System.Threading.Tasks.Task worker = System.Threading.Tasks.Task.Run(() => (System.Threading.Tasks.Task)run.Invoke(form, new object[] { form, null }));
-            Workers.Pump(worker);
+            // The load keeps the started run as Task_Instance, which the collection asks whether it was cancelled.
+            var worker = new System.Threading.Tasks.Task<System.Threading.Tasks.Task>(() => (System.Threading.Tasks.Task)run.Invoke(form, new object[] { form, null }));
+            typeof(Runner).GetField("Task_Instance", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, worker);
+            worker.Start();
+            Workers.Pump(System.Threading.Tasks.TaskExtensions.Unwrap(worker));
         }
 
         [Fact]
@@ -140,6 +144,47 @@ namespace Tests.ManagerTaskRunner
             Assert.True(row(Alex, "Other User Mailbox Access", new[] { "--NA--" }));
             Assert.True(row(Alex, "License Granted for the User", new[] { "EXCHANGE_S_ENTERPRISE", "Disabled" }));
             Assert.True(row(Megan, "License Granted for the User", new[] { "EXCHANGE_S_ENTERPRISE", "Success" }));
+        }
+
+        [Fact]
+        public void UsersByLicenceTypeTaskExportsEachUsersServicePlans()
+        {
+            // The users' licences are read through Graph (subscribedskus, users) into the
+            // report database, and the report is read back from there.
+            string export = Path.Combine(testTenant.Dir, "users.csv");
+            Run("license1", "LI3", "Users by license type", export);
+
+            string[] lines = File.ReadAllLines(export);
+            Assert.Contains("\"ENTERPRISEPACK\",\"6fd2c87f-b296-42f0-b197-1e91e994b900\",\"EXCHANGE_S_ENTERPRISE\",\"Success\",\"Alex Wilber\",\"Alex\",\"Wilber\",\"alexw@contoso.example\",\"\",\"\",\"Yes\",\"US\"", lines);
+            Assert.Contains("\"ENTERPRISEPACK\",\"6fd2c87f-b296-42f0-b197-1e91e994b900\",\"TEAMS1\",\"Success\",\"Megan Bowen\",\"Megan\",\"Bowen\",\"meganb@contoso.example\",\"\",\"\",\"Yes\",\"DE\"", lines);
+        }
+
+        [Fact]
+        public void AdminRoleDashboardExportsTheRoleHolders()
+        {
+            File.WriteAllText(Path.Combine(testTenant.Tenant, "roles.json"), "[{\"ObjectId\":\"62e90394-69f5-4237-9190-012177145e10\",\"Name\":\"Company Administrator\",\"Members\":[\"alexw@contoso.example\",\"meganb@contoso.example\"]}]");
+            string export = Path.Combine(testTenant.Dir, "admins.csv");
+            Run("Dashboard", "DS10", "List of Users with admin roles", export);
+
+            string[] lines = File.ReadAllLines(export);
+            Assert.Contains("\"Alex Wilber\",\"alexw@contoso.example\",\"Company Administrator\"", lines);
+            Assert.Contains("\"Megan Bowen\",\"meganb@contoso.example\",\"Company Administrator\"", lines);
+        }
+
+        [Fact]
+        public void MobileDeviceDashboardExportsEveryDevice()
+        {
+            Func<string, string, string, string> device = (user, name, imei) => "{\"UserDisplayName\":\"" + user + "\",\"FriendlyName\":\"" + name + "\",\"DeviceImei\":\"" + imei + "\",\"DeviceOS\":\"iOS 17\","
+                + "\"DeviceMobileOperator\":\"\",\"DeviceOSLanguage\":\"en\",\"DeviceTelephoneNumber\":\"\",\"DeviceType\":\"iPhone\",\"DeviceUserAgent\":\"Outlook\",\"DeviceModel\":\"iPhone\","
+                + "\"FirstSyncTime\":\"2024-02-01T09:00:00\",\"DeviceAccessState\":\"Allowed\",\"DeviceAccessStateReason\":\"Global\",\"ClientVersion\":\"1.0\",\"ClientType\":\"Outlook\","
+                + "\"IsDisabled\":false,\"Identity\":\"" + name + "\",\"WhenCreated\":\"2024-02-01T09:00:00\",\"WhenChanged\":\"2024-02-02T09:00:00\"}";
+            File.WriteAllText(Path.Combine(testTenant.Tenant, "mobiledevices.json"), "[" + device("Alex Wilber", "Alex phone", "111") + "," + device("Megan Bowen", "Megan phone", "222") + "]");
+            string export = Path.Combine(testTenant.Dir, "devices.csv");
+            Run("Dashboard", "DS12", "List of Mobile Devices", export);
+
+            string[] lines = File.ReadAllLines(export);
+            Assert.Contains(lines, l => l.StartsWith("\"Alex Wilber\",\"Alex phone\",\"111\",\"iOS 17\""));
+            Assert.Contains(lines, l => l.StartsWith("\"Megan Bowen\",\"Megan phone\",\"222\",\"iOS 17\""));
         }
 
         [Fact]
