@@ -658,6 +658,35 @@ namespace IxneVio
             }
         }
         /// <summary>
+        /// Opens an entry of the audit, event query, schedule, traffic log, Teams analytics and
+        /// migration planning lists, whose areas the handlers above don't pass on. The item's Tag
+        /// is "category|area"; its caption is the first AccessText of its Grid, as the searches
+        /// read it.
+        /// </summary>
+        private void lstReports_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+        {
+            try
+            {
+                var lstItem = (sender as ListBox).SelectedItem as ListBoxItem;
+                string[] tag = lstItem.Tag.ToString().Split('|');
+                if (lstItemCollection.Contains(lstItem))
+                {
+                    lstItemCollection.Remove(lstItem);
+                }
+                ClearSelection();
+                if (lstItem != null)
+                {
+                    lstItemCollection.Add(lstItem);
+                }
+                var header = (lstItem.Content as Grid).Children[0] as AccessText;
+                this.AddNewTabItem(lstItem.Name, tag[0], lstItem.Name, header.Text, tag[1]);
+            }
+            catch (Exception ex)
+            {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog("mainui", "lstReports_SelectionChanged", ex.Message);
+            }
+        }
+        /// <summary>
         /// Handles a pick in the conversation reports list. It records the chosen report name and
         /// category in Valuestore before RunConversationReport, which reads the name back from
         /// there.
