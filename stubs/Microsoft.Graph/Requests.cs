@@ -78,7 +78,7 @@ namespace Microsoft.Graph
     {
         public async Task<IGraphServiceUsersCollectionPage> GetAsync()
         {
-            return await Fetch<GraphServiceUsersCollectionPage, GraphServiceUsersCollectionRequest>((p, r) => p.NextPageRequest = r);
+            return await Fetch<GraphServiceUsersCollectionPage, GraphServiceUsersCollectionRequest>((p, r) => p.NextPageRequest = r).ConfigureAwait(false);
         }
     }
 
@@ -96,7 +96,7 @@ namespace Microsoft.Graph
     {
         public async Task<IGraphServiceGroupsCollectionPage> GetAsync()
         {
-            return await Fetch<GraphServiceGroupsCollectionPage, GraphServiceGroupsCollectionRequest>((p, r) => p.NextPageRequest = r);
+            return await Fetch<GraphServiceGroupsCollectionPage, GraphServiceGroupsCollectionRequest>((p, r) => p.NextPageRequest = r).ConfigureAwait(false);
         }
     }
 
@@ -114,7 +114,7 @@ namespace Microsoft.Graph
     {
         public async Task<IGraphServiceDirectoryRolesCollectionPage> GetAsync()
         {
-            return await Fetch<GraphServiceDirectoryRolesCollectionPage, GraphServiceDirectoryRolesCollectionRequest>((p, r) => p.NextPageRequest = r);
+            return await Fetch<GraphServiceDirectoryRolesCollectionPage, GraphServiceDirectoryRolesCollectionRequest>((p, r) => p.NextPageRequest = r).ConfigureAwait(false);
         }
     }
 
@@ -132,7 +132,7 @@ namespace Microsoft.Graph
     {
         public async Task<IGroupMembersCollectionWithReferencesPage> GetAsync()
         {
-            return await Fetch<GroupMembersCollectionWithReferencesPage, GroupMembersCollectionWithReferencesRequest>((p, r) => p.NextPageRequest = r);
+            return await Fetch<GroupMembersCollectionWithReferencesPage, GroupMembersCollectionWithReferencesRequest>((p, r) => p.NextPageRequest = r).ConfigureAwait(false);
         }
     }
 
@@ -150,7 +150,7 @@ namespace Microsoft.Graph
     {
         public async Task<IDirectoryRoleMembersCollectionWithReferencesPage> GetAsync()
         {
-            return await Fetch<DirectoryRoleMembersCollectionWithReferencesPage, DirectoryRoleMembersCollectionWithReferencesRequest>((p, r) => p.NextPageRequest = r);
+            return await Fetch<DirectoryRoleMembersCollectionWithReferencesPage, DirectoryRoleMembersCollectionWithReferencesRequest>((p, r) => p.NextPageRequest = r).ConfigureAwait(false);
         }
     }
 
@@ -279,7 +279,7 @@ namespace Microsoft.Graph
     {
         public async Task<IDirectoryObjectGetMemberGroupsCollectionPage> PostAsync()
         {
-            return await Fetch<DirectoryObjectGetMemberGroupsCollectionPage, DirectoryObjectGetMemberGroupsRequest>((p, r) => p.NextPageRequest = r);
+            return await Fetch<DirectoryObjectGetMemberGroupsCollectionPage, DirectoryObjectGetMemberGroupsRequest>((p, r) => p.NextPageRequest = r).ConfigureAwait(false);
         }
     }
 

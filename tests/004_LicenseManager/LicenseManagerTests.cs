@@ -5,6 +5,7 @@ using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using LicenseManager;
 using MailSuite.Support;
@@ -163,6 +164,52 @@ namespace Tests.Licenses
             string csv = File.ReadAllText(Path.Combine(data, "LicenseChanges_contoso.csv"));
             Assert.Contains("meganb@contoso.example", csv);
             Assert.Contains("INTUNE_A", csv);
+        }
+
+        // The window as MainUI opens it (ShowDialog) on the forms thread, with the forms context in place
+        // (as a forms program's loop has it; xunit's own stands there otherwise): its load lists the
+        // tenant's groups (the Graph client's pages waited on with .Result on the forms thread) while the
+        // check refuses; behind it, the two users of the group picked get a subscription.
+        [Fact]
+        public void TheWindowListsTheGroupsAndLicensesAGroupsUsersOnTheFormsThread()
+        {
+            File.WriteAllText(Path.Combine(tenant, "groups.json"), @"[{ ""ExternalDirectoryObjectId"": ""g1"", ""DisplayName"": ""Sales"", ""Members"": [""alexw@contoso.example"", ""meganb@contoso.example""] },
+ { ""ExternalDirectoryObjectId"": ""g2"", ""DisplayName"": ""Legal"" }]");
+            SynchronizationContext context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            using (new StaticState(typeof(Valuestore), typeof(global::SPOnlineReporter.SPProduct)))
+            using (var form = new frmLicenses())
+            {
+                try
+                {
+                    // Mono raises Load before it makes this thread the handle's owner (Windows does so
+                    // first): the handle is made first, so that the load's workers see it as this thread's.
+                    Assert.NotEqual(IntPtr.Zero, form.Handle);
+                    // Should the load deadlock, its wait is interrupted after a minute: no group is listed.
+                    Thread forms = Thread.CurrentThread;
+                    using (new System.Threading.Timer(_ => forms.Interrupt(), null, 60000, Timeout.Infinite))
+                        form.ShowDialog();
+                    ComboBox box = Field<ComboBox>(form, "domainComboBox");
+                    Assert.Equal(new[] { "Sales", "Legal" }, box.Items.Cast<KeyValuePair<string, string>>().Select(g => g.Value.Trim()).SkipWhile(g => g != "Groups").Skip(1));
+                    // Behind the check, the window as it would stay open (its handle made again).
+                    Assert.NotEqual(IntPtr.Zero, form.Handle);
+                    box.SelectedValue = "g1";
+                    Call(form, "OnAddAllClick", null, EventArgs.Empty);
+                    Call(form, "OnNextClick", null, EventArgs.Empty);
+                    Check(form, "EMS", "INTUNE_A");
+                    bool completed = false;
+                    Field<BackgroundWorker>(form, "ApplyWorker").RunWorkerCompleted += (s, e) => completed = true;
+                    Call(form, "PerformActions");
+                    var clock = System.Diagnostics.Stopwatch.StartNew();
+                    while (!completed && clock.Elapsed.TotalSeconds < 60) Application.DoEvents();
+                    Assert.True(completed);
+                }
+                finally { SynchronizationContext.SetSynchronizationContext(context); }
+            }
+
+            Assert.Equal("Success", Status(StoredUser(tenant, "alexw"), "EMS", "INTUNE_A"));
+            Assert.Equal("Success", Status(StoredUser(tenant, "meganb"), "EMS", "INTUNE_A"));
+            Assert.Null(Status(StoredUser(tenant, "diegos"), "EMS", "INTUNE_A"));
         }
 
         [Fact]
