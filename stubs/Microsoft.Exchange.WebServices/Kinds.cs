@@ -223,7 +223,7 @@ namespace Microsoft.Exchange.WebServices.Data
         public AppointmentType AppointmentType { get { return XEnum("AppointmentType", IsRecurring ? AppointmentType.RecurringMaster : AppointmentType.Single); } }
         public int AppointmentState { get { return XInt("AppointmentState") ?? 3; } }
         public int AppointmentSequenceNumber { get { return XInt("AppointmentSequenceNumber") ?? 0; } }
-        public bool MeetingRequestWasSent { get { return true; } }
+        public bool MeetingRequestWasSent { get { return !string.Equals(X("MeetingRequestWasSent"), "false", StringComparison.OrdinalIgnoreCase); } }
         public Recurrence Recurrence { get { return XRecurrence; } }
     }
 

@@ -81,7 +81,7 @@ namespace WebEndpoints
                         return Page(request, DirectoryData.Members(role, users, groups).Where(m => DirectoryData.IsUser(m, users)).Select(m => new JObject
                         {
                             ["id"] = roleId + "_" + DirectoryData.UserId(m), ["roleId"] = roleId, ["userId"] = DirectoryData.UserId(m),
-                            ["isElevated"] = true, ["expirationDateTime"] = null, ["resultMessage"] = null,
+                            ["isElevated"] = !DirectoryData.HasMember(new JObject { ["Members"] = role["EligibleMembers"] }, m, users, groups), ["expirationDateTime"] = null, ["resultMessage"] = null,
                         }));
                     }
                     break;
@@ -224,7 +224,7 @@ namespace WebEndpoints
                 ["skuId"] = (string)sku["SkuId"],
                 ["skuPartNumber"] = (string)sku["SkuPartNumber"] ?? accountSkuId.Substring(accountSkuId.IndexOf(':') + 1),
                 ["appliesTo"] = sku["TargetClass"] ?? "User",
-                ["capabilityStatus"] = "Enabled",
+                ["capabilityStatus"] = sku["CapabilityStatus"] ?? "Enabled",
                 ["consumedUnits"] = users.Count(u => DirectoryData.Licenses((JObject)u).Any(l => l.Key == id)),
                 ["prepaidUnits"] = new JObject { ["enabled"] = sku["ActiveUnits"] ?? 0, ["suspended"] = sku["SuspendedUnits"] ?? 0, ["warning"] = sku["WarningUnits"] ?? 0 },
                 ["servicePlans"] = new JArray(((sku["ServiceStatus"] as JArray) ?? new JArray()).Select(p => new JObject

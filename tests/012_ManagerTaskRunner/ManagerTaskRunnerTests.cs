@@ -93,8 +93,11 @@ namespace Tests.ManagerTaskRunner
             MethodInfo run = typeof(Runner).GetMethod("bgWorker_DoWork", BindingFlags.Instance | BindingFlags.NonPublic);
             // The window exists while its run reports progress to it from the pool thread.
             IntPtr handle = form.Handle;
-            System.Threading.Tasks.Task worker = System.Threading.Tasks.Task.Run(() => (System.Threading.Tasks.Task)run.Invoke(form, new object[] { form, null }));
-            Workers.Pump(worker);
+            // The load keeps the run's task, which the collection asks whether it was cancelled.
+            var worker = new System.Threading.Tasks.Task<System.Threading.Tasks.Task>(() => (System.Threading.Tasks.Task)run.Invoke(form, new object[] { form, null }));
+            typeof(Runner).GetField("Task_Instance", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, worker);
+            worker.Start();
+            Workers.Pump(System.Threading.Tasks.TaskExtensions.Unwrap(worker));
         }
 
         [Fact]
@@ -119,6 +122,21 @@ namespace Tests.ManagerTaskRunner
             Assert.Contains("\"Display Name\",\"First Name\",\"Last Name\",\"User Principal Name\",\"Licensed\",\"Usage Location\",\"Assigned License\",\"TEAMS1\",\"EXCHANGE_S_ENTERPRISE\"", lines);
             Assert.Contains("\"Alex Wilber\",\"Alex\",\"Wilber\",\"alexw@contoso.example\",\"Yes\",\"US\",\"ENTERPRISEPACK\",\"Enabled\",\"Enabled\"", lines);
             Assert.Contains("\"Megan Bowen\",\"Megan\",\"Bowen\",\"meganb@contoso.example\",\"Yes\",\"DE\",\"ENTERPRISEPACK\",\"Enabled\",\"Enabled\"", lines);
+        }
+
+        [Fact]
+        public void OrganizationLicenceReportListsEachPlanOfTheSubscriptionsWithTheirState()
+        {
+            // The subscription is past its end, in its warning days.
+            string skus = Path.Combine(testTenant.Tenant, "tenant.json");
+            File.WriteAllText(skus, File.ReadAllText(skus).Replace("\"ActiveUnits\":5,", "\"ActiveUnits\":5,\"CapabilityStatus\":\"Warning\","));
+            string export = Path.Combine(testTenant.Dir, "licences.csv");
+            Run("license1", "LI1", "Organization License", export);
+
+            // One row per plan, with the subscription's state.
+            string[] lines = File.ReadAllLines(export);
+            foreach (string plan in new[] { "TEAMS1", "EXCHANGE_S_ENTERPRISE" })
+                Assert.Contains(lines, l => l.StartsWith("\"ENTERPRISEPACK\",") && l.Contains("\"Warning\"") && l.Contains("\"" + plan + "\""));
         }
 
         [Fact]
