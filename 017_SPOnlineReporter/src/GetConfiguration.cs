@@ -96,7 +96,11 @@ namespace SPOnlineReporter
                     ReportViewer.collectionTime = collectionTime;
                     using (DbCommand read = connection.CreateCommand())
                     {
-                        read.CommandText = String.Format("SELECT * FROM [{0}] WHERE [Session Index] = {1}{2}", tableName, session, filterText == "" ? "" : " AND " + filterText);
+                        read.CommandText = String.Format("SELECT * FROM [{0}] WHERE [Session Index] = @session{1}", tableName, filterText == "" ? "" : " AND " + filterText);
+                        DbParameter value = read.CreateParameter();
+                        value.ParameterName = "@session";
+                        value.Value = session;
+                        read.Parameters.Add(value);
                         using (DbDataReader reader = read.ExecuteReader())
                             table.Load(reader);
                     }

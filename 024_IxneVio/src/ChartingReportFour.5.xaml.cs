@@ -288,7 +288,7 @@ namespace IxneVio
                 }
                 else
                 {
-                    DataTable rows = DashboardCollector.Read(connection, "select " + shownColumns + " from [" + table + "] where [Session Index] = " + sessionIndex + condition);
+                    DataTable rows = DashboardCollector.Read(connection, "select " + shownColumns + " from [" + table + "] where [Session Index] = @p0" + condition, sessionIndex);
                     if (rows.Rows.Count == 0)
                         DataNotAvailable();
                     else

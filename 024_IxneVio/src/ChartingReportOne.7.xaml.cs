@@ -221,7 +221,7 @@ namespace IxneVio
                         return;
                     }
                 }
-                DataTable top = DashboardCollector.Read(connection, "select [User Name], [URL], [Allocated(MB)], [Used(MB)], [Usage %] from [" + OneDriveTable + "] where [Session Index] = " + sessionIndex + " order by [Used(MB)] desc");
+                DataTable top = DashboardCollector.Read(connection, "select [User Name], [URL], [Allocated(MB)], [Used(MB)], [Usage %] from [" + OneDriveTable + "] where [Session Index] = @p0 order by [Used(MB)] desc", sessionIndex);
                 while (top.Rows.Count > 10)
                     top.Rows.RemoveAt(10);
                 Dispatcher.BeginInvoke(new Action(() =>

@@ -143,7 +143,7 @@ namespace IxneVio
         /// <summary>The ten rows of the session with the largest value of orderColumn.</summary>
         private DataTable TopTen(object connection, string table, int session, string orderColumn)
         {
-            DataTable rows = DashboardCollector.Read(connection, "select * from [" + table + "] where [MSession IndexID] = " + session + " order by [" + orderColumn + "] desc");
+            DataTable rows = DashboardCollector.Read(connection, "select * from [" + table + "] where [MSession IndexID] = @p0 order by [" + orderColumn + "] desc", session);
             while (rows.Rows.Count > 10)
                 rows.Rows.RemoveAt(10);
             return rows;

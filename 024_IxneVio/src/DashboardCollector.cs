@@ -67,16 +67,13 @@ namespace IxneVio
             return Convert.ToInt32(last);
         }
 
-        /// <summary>The rows of one query.</summary>
-        public static DataTable Read(object connection, string query)
+        /// <summary>The rows of one query, the values given as its parameters @p0, @p1, ….</summary>
+        public static DataTable Read(object connection, string query, params object[] values)
         {
             DataTable rows = new DataTable();
-            using (DbCommand command = ((DbConnection)connection).CreateCommand())
-            {
-                command.CommandText = query;
-                using (DbDataReader reader = command.ExecuteReader())
-                    rows.Load(reader);
-            }
+            using (DbCommand command = Command(connection, query, values))
+            using (DbDataReader reader = command.ExecuteReader())
+                rows.Load(reader);
             return rows;
         }
 
@@ -246,18 +243,23 @@ namespace IxneVio
 
         public static void Execute(object connection, string text, params object[] values)
         {
-            using (DbCommand command = ((DbConnection)connection).CreateCommand())
-            {
-                command.CommandText = text;
-                for (int i = 0; i < values.Length; i++)
-                {
-                    DbParameter parameter = command.CreateParameter();
-                    parameter.ParameterName = "@p" + i;
-                    parameter.Value = values[i] ?? DBNull.Value;
-                    command.Parameters.Add(parameter);
-                }
+            using (DbCommand command = Command(connection, text, values))
                 command.ExecuteNonQuery();
+        }
+
+        /// <summary>A command of the connection with the values as its parameters @p0, @p1, ….</summary>
+        private static DbCommand Command(object connection, string text, object[] values)
+        {
+            DbCommand command = ((DbConnection)connection).CreateCommand();
+            command.CommandText = text;
+            for (int i = 0; i < values.Length; i++)
+            {
+                DbParameter parameter = command.CreateParameter();
+                parameter.ParameterName = "@p" + i;
+                parameter.Value = values[i] ?? DBNull.Value;
+                command.Parameters.Add(parameter);
             }
+            return command;
         }
 
         public static object Scalar(object connection, string query)
