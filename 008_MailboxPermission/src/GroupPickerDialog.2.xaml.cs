@@ -17,6 +17,7 @@ using UserAttributesDialog = IxneVio.UserAttributeMain;
 using GroupAttributes = IxneVio.GroupAttributesDialog;
 using UsersInformation = MailboxPermission.UserPickerWindow.UsersInformation;
 using ServiceDetails = MailboxPermission.UserPickerWindow.ServiceDetails;
+using ListviewCol = IxneVio.ListviewCol;
 
 namespace MailboxPermission
 {

@@ -14,6 +14,7 @@ using MailSuite.Support;
 using Pelvera.Office.Application.Logging;
 using UsersInformation = MailboxPermission.UserPickerWindow.UsersInformation;
 using GroupsInformation = IxneVio.GroupsInformation;
+using ListviewCol = IxneVio.ListviewCol;
 
 namespace MailboxPermission
 {
@@ -52,30 +53,6 @@ namespace MailboxPermission
         Button ff2ZC { get { return LbtnAdd; } }
         Button u2vSj { get { return btnSearch; } }
         Button fx { get { return btnRefreshGrp; } }
-
-        /// <summary>One group of the list; the Group* and other names are the same values.</summary>
-        public class ListviewCol
-        {
-            public string Tag { get; set; }
-            public bool MBItem { get; set; }
-            public string MBName { get; set; }
-            public string MBEmailAddress { get; set; }
-            public string MBDistingName { get; set; }
-            public string MBAlias { get; set; }
-            public string MBIdentity { get; set; }
-            public string MBType { get; set; }
-            public string MBColor { get; set; }
-            public string RecipientType { get; set; }
-            public string GroupObjectId { get; set; }
-            public int MemberCount { get; set; }
-            public string CHName { get { return MBName; } set { MBName = value; } }
-            public string GroupName { get { return MBName; } set { MBName = value; } }
-            public string GroupEmailAddress { get { return MBEmailAddress; } set { MBEmailAddress = value; } }
-            public string DistinguishedName { get { return MBDistingName; } set { MBDistingName = value; } }
-            public string Alias { get { return MBAlias; } set { MBAlias = value; } }
-            public string Identity { get { return MBIdentity; } set { MBIdentity = value; } }
-            public string ObjectType { get { return MBType; } set { MBType = value; } }
-        }
 
         /// <summary>The groups found by attributes, bound once all are added.</summary>
         class Listviewcollection1

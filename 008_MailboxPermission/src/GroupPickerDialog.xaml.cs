@@ -28,6 +28,7 @@ using GroupAttributes = IxneVio.GroupAttributesDialog;
 using UsersInformation = MailboxPermission.UserPickerWindow.UsersInformation;
 using ServiceDetails = MailboxPermission.UserPickerWindow.ServiceDetails;
 using GroupsInformation = IxneVio.GroupsInformation;
+using ListviewCol = IxneVio.ListviewCol;
 namespace MailboxPermission
 {
     public partial class GroupPickerDialog : Window

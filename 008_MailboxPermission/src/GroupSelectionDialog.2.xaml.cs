@@ -20,6 +20,7 @@ using static Pelvera.Office.Application.Logging.ErrorLog;
 using UserAttributesDialog = IxneVio.UserAttributeMain;
 using UsersInformation = MailboxPermission.UserPickerWindow.UsersInformation;
 using ServiceDetails = MailboxPermission.UserPickerWindow.ServiceDetails;
+using ListviewCol = IxneVio.ListviewCol;
 
 namespace MailboxPermission
 {

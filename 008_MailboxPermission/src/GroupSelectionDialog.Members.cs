@@ -11,6 +11,7 @@ using System.Windows.Controls;
 using MailSuite.Support;
 using Pelvera.Office.Application.Logging;
 using UsersInformation = MailboxPermission.UserPickerWindow.UsersInformation;
+using ListviewCol = IxneVio.ListviewCol;
 
 namespace MailboxPermission
 {
@@ -40,22 +41,6 @@ namespace MailboxPermission
         Button ff2ZC { get { return Select_btn; } }
         CheckBox TT9v8Z { get { return ExcludeGrpAttr; } }
         Label MYQIOZ { get { return lblsync; } }
-
-        /// <summary>One group of the list; the other names are the same values.</summary>
-        public class ListviewCol
-        {
-            public bool lstItem { get; set; }
-            public string Names { get; set; }
-            public string EmailAddress { get; set; }
-            public string AccessRight { get; set; }
-            public string IsInherited { get; set; }
-            public string lstName { get { return Names; } set { Names = value; } }
-            public string MBName { get { return Names; } set { Names = value; } }
-            public string lstEmailAddr { get { return EmailAddress; } set { EmailAddress = value; } }
-            public string primarySMTPAddress { get { return EmailAddress; } set { EmailAddress = value; } }
-            public string MBEmailAddress { get { return EmailAddress; } set { EmailAddress = value; } }
-            public string lstAccount { get { return EmailAddress; } set { EmailAddress = value; } }
-        }
 
         /// <summary>Lists the cached groups of one kind (RecipientTypeDetails), all of them for none.</summary>
         private void fGrpMgmt(string recipientType)

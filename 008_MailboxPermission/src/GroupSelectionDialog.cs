@@ -15,6 +15,7 @@ using Pelvera.Office.Application.Logging;
 using UserAttributesDialog = IxneVio.UserAttributeMain;
 using UsersInformation = MailboxPermission.UserPickerWindow.UsersInformation;
 using ServiceDetails = MailboxPermission.UserPickerWindow.ServiceDetails;
+using ListviewCol = IxneVio.ListviewCol;
 
 namespace MailboxPermission
 {

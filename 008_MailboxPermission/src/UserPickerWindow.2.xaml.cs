@@ -19,6 +19,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Net.Http;
 using System.Web;
+using ListviewCol = IxneVio.ListviewCol;
 
 namespace MailboxPermission
 {

@@ -14,6 +14,7 @@ using System.Management.Automation.Runspaces;
 using System.Windows.Media.Animation;
 using MailSuite.Support;
 using static Pelvera.Office.Application.Logging.ErrorLog;
+using ListviewCol = IxneVio.ListviewCol;
 
 namespace MailboxPermission
 {

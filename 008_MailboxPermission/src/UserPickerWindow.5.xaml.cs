@@ -1,3 +1,4 @@
+using ListviewCol = IxneVio.ListviewCol;
 namespace MailboxPermission {
     using Microsoft.Exchange.WebServices.Data;
     using System;

@@ -13,6 +13,7 @@ using System.Windows.Controls;
 using MailSuite.Support;
 using Pelvera.Office.Application.Logging;
 using UserAttributesDialog = IxneVio.UserAttributeMain;
+using ListviewCol = IxneVio.ListviewCol;
 
 namespace MailboxPermission
 {
@@ -53,28 +54,6 @@ namespace MailboxPermission
         /// <summary>The latest session index of the cache table, under the names the pieces use.</summary>
         int MHpLPZ { get { return SessionID; } set { SessionID = value; } }
         int UsersCount { get { return SessionID; } }
-
-        /// <summary>One row of the user list; the MB* and colItem names are the same values.</summary>
-        public class ListviewCol
-        {
-            public bool lstItem { get; set; }
-            public string lstName { get; set; }
-            public string lstEmailAddr { get; set; }
-            public string lstDistName { get; set; }
-            public string lstAlias { get; set; }
-            public string lstIdentity { get; set; }
-            public string lstAccountType { get; set; }
-            public string lstColor { get; set; }
-            public bool colItem { get { return lstItem; } set { lstItem = value; } }
-            public string MBName { get { return lstName; } set { lstName = value; } }
-            public string MBEmailAddress { get { return lstEmailAddr; } set { lstEmailAddr = value; } }
-            public string MBDistingName { get { return lstDistName; } set { lstDistName = value; } }
-            public string MBAlias { get { return lstAlias; } set { lstAlias = value; } }
-            public string MBIdentity { get { return lstIdentity; } set { lstIdentity = value; } }
-            public string MBRecipientType { get { return lstAccountType; } set { lstAccountType = value; } }
-            public string MBColorstatus { get { return lstColor; } set { lstColor = value; } }
-            public string MBTag { get { return lstEmailAddr; } set { lstEmailAddr = value; } }
-        }
 
         /// <summary>One user of the attribute cache, with one service plan (or one group of a user).</summary>
         public class UsersInformation

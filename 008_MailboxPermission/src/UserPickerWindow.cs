@@ -312,7 +312,7 @@ namespace MailboxPermission
                 {
                     MailboxPermission.UserPickerWindow.cm inputParameters = new MailboxPermission.UserPickerWindow.cm();
                     inputParameters.app = this;
-                    inputParameters.Listviewcollection = new System.Collections.Generic.List<MailboxPermission.UserPickerWindow.ListviewCol>();
+                    inputParameters.Listviewcollection = new System.Collections.Generic.List<IxneVio.ListviewCol>();
                     System.Collections.Generic.List<string> distributionEmailAddress = new System.Collections.Generic.List<string>();
                     foreach (MailboxPermission.UserPickerWindow.UsersInformation user in filteredUsers)
                     {

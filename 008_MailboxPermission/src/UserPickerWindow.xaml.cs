@@ -16,6 +16,7 @@ using System.Windows.Input;
 using System.Xml.Linq;
 using UserAttributesDialog = IxneVio.UserAttributeMain;
 using SearchAttributeMapping = IxneVio.UserAttributeMain.SearchAttributeMapping;
+using ListviewCol = IxneVio.ListviewCol;
 namespace MailboxPermission
 {
     public partial class UserPickerWindow : Window
