@@ -126,6 +126,21 @@ namespace Tests.ManagerTaskRunner
         }
 
         [Fact]
+        public void OrganizationLicenceReportListsEachPlanOfTheSubscriptionsWithTheirState()
+        {
+            // The subscription is past its end, in its warning days.
+            string skus = Path.Combine(testTenant.Tenant, "tenant.json");
+            File.WriteAllText(skus, File.ReadAllText(skus).Replace("\"ActiveUnits\":5,", "\"ActiveUnits\":5,\"CapabilityStatus\":\"Warning\","));
+            string export = Path.Combine(testTenant.Dir, "licences.csv");
+            Run("license1", "LI1", "Organization License", export);
+
+            // One row per plan, with the subscription's state.
+            string[] lines = File.ReadAllLines(export);
+            foreach (string plan in new[] { "TEAMS1", "EXCHANGE_S_ENTERPRISE" })
+                Assert.Contains(lines, l => l.StartsWith("\"ENTERPRISEPACK\",") && l.Contains("\"Warning\"") && l.Contains("\"" + plan + "\""));
+        }
+
+        [Fact]
         public void SecurityImpactReportShowsEachUsersGroupsRolesMailboxAccessAndLicences()
         {
             string export = Path.Combine(testTenant.Dir, "security.csv");
