@@ -641,7 +641,7 @@ namespace TaskRunner
 
 				// Paging starts from an empty position. Each page hands back the position of the
 				// next one, and null ends the loop.
-				CamlQuery camlQueryWithPaging = new CamlQuery { ViewXml = @query.ViewXml };
+				CamlQuery camlQueryWithPaging = new CamlQuery { ViewXml = @query.ViewXml, FolderServerRelativeUrl = query.FolderServerRelativeUrl };
 				camlQueryWithPaging.ListItemCollectionPosition = new ListItemCollectionPosition();
 
 				do

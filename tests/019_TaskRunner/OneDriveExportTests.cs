@@ -13,7 +13,8 @@ namespace Tests.TaskRunner
     // A "OneDrive Export" task (the OneDrive wizard's SelectedDocuments.xml and Recipients.xml): behind
     // the licence check the load reads the task and the background worker runs the export, which finds
     // each listed user's personal site through the admin site's profiles (CSOM) and copies the chosen
-    // libraries' files to <export location>\<user>\<library>\; the worker ends once they are copied.
+    // libraries' files, those of their subfolders among them, to <export location>\<user>\<library>\; the
+    // worker ends once they are copied.
     [Collection("ErrorLog")]
     public class OneDriveExportTests : IDisposable
     {
@@ -32,8 +33,8 @@ namespace Tests.TaskRunner
                 string upn = user + "@contoso.example", path = "/personal/" + user + "_contoso_example";
                 users += "{\"UserPrincipalName\":\"" + upn + "\",\"DisplayName\":\"" + user + "\"},";
                 sites += "{\"Url\":\"https://contoso-my.sharepoint.com" + path + "\",\"Title\":\"" + user + "\",\"Template\":\"SPSPERS#10\",\"Owner\":\"" + upn + "\",\"Lists\":["
-                    + Library(path, "Documents", 1, "plan.docx") + "," + Library(path, "Archive", 2, "old.docx") + "]},";
-                foreach (string file in new[] { "Documents/plan.docx", "Archive/old.docx" })
+                    + Library(path, "Documents", 1, "plan.docx", Item(path + "/Documents/Sub", 3, "Folder") + "," + Item(path + "/Documents/Sub/notes.txt", 4)) + "," + Library(path, "Archive", 2, "old.docx") + "]},";
+                foreach (string file in new[] { "Documents/plan.docx", "Documents/Sub/notes.txt", "Archive/old.docx" })
                 {
                     string content = Path.Combine(Tenant, "sites", "contoso-my.sharepoint.com", "personal", user + "_contoso_example", file);
                     Directory.CreateDirectory(Path.GetDirectoryName(content));
@@ -53,10 +54,15 @@ namespace Tests.TaskRunner
             new XElement("NewDataSet", new[] { "alexw", "meganb" }.Select(u => new XElement("Table", new XElement("DocumentName", u + "@contoso.example|Documents|emptynode")))).Save(Path.Combine(taskFolder, "SelectedDocuments.xml"));
         }
 
-        static string Library(string site, string title, int id, string file)
+        static string Library(string site, string title, int id, string file, string more = null)
         {
             return "{\"Id\":\"6f1d3a52-0000-4000-8000-00000000000" + id + "\",\"Title\":\"" + title + "\",\"BaseTemplate\":101,\"RootFolder\":\"" + site + "/" + title
-                + "\",\"Items\":[{\"Id\":" + id + ",\"FileSystemObjectType\":\"File\",\"FileRef\":\"" + site + "/" + title + "/" + file + "\",\"FileLeafRef\":\"" + file + "\"}]}";
+                + "\",\"Items\":[" + Item(site + "/" + title + "/" + file, id) + (more == null ? "" : "," + more) + "]}";
+        }
+
+        static string Item(string fileRef, int id, string type = "File")
+        {
+            return "{\"Id\":" + id + ",\"FileSystemObjectType\":\"" + type + "\",\"FileRef\":\"" + fileRef + "\",\"FileLeafRef\":\"" + Path.GetFileName(fileRef) + "\"}";
         }
 
         public void Dispose()
@@ -84,6 +90,9 @@ namespace Tests.TaskRunner
             {
                 string folder = Path.Combine(Output, user + "@contoso.example");
                 Assert.Equal(user + " Documents/plan.docx", File.ReadAllText(Path.Combine(folder, "Documents", "plan.docx")));
+                // The subfolder's file is read in its own query and copied beside the others, once.
+                Assert.Equal(user + " Documents/Sub/notes.txt", File.ReadAllText(Path.Combine(folder, "Documents", "notes.txt")));
+                Assert.Equal(2, Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Length);
                 // A library that was not chosen stays behind.
                 Assert.False(Directory.Exists(Path.Combine(folder, "Archive")));
             }
