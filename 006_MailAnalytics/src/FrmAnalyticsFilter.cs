@@ -73,6 +73,7 @@ namespace Mail_Analytics
                     tbFilter.Items[8].ImageKey = "Delete";
                     tbFilter.Items[10].ImageKey = "Clear";
                     LoadFields();
+                    new IxneVio.FunctionsOfMA().CheckAndCreateTable("Filter_2", SQLcon, MSAcon, SQLiteCon, Valuestore.DBType, MODULE_NAME);
                     LoadOperator();
 
                     if(Valuestore.DBType == (short)DBTypes.SQLSERVER)

@@ -121,6 +121,7 @@ namespace IxneVio
                 this.tbFilter.Items[8].ImageKey = "Delete";
                 this.tbFilter.Items[10].ImageKey = "Clear";
                 LoadFields();
+                new FunctionsOfMA().CheckAndCreateTable("Filter_2", connection, oledbconn, sqliteConnection, MailSuite.Support.Valuestore.DBType, ModuleName);
                 LoadOperator();
                 // DBType 1 uses SqlClient, 0 uses OleDb for Access, and any other value uses
                 // SQLite. The same mapping is used throughout the form.

@@ -1552,6 +1552,20 @@ namespace IxneVio
                                 break;
                             #endregion
 
+                            #region "Report filter"
+
+                            // The filter dialogs insert without a column list, in this order.
+                            case "Filter_2":
+                                if (DBType == 0) {
+                                    batable = "create table Filter_2([Report ID] LONGTEXT,[Report Name] LONGTEXT,[User Name] LONGTEXT,[Report Condition] LONGTEXT)";
+                                } else if (DBType == 1) {
+                                    batable = "create table Filter_2([Report ID] nvarchar(max),[Report Name] nvarchar(max),[User Name] nvarchar(max),[Report Condition] nvarchar(max))";
+                                } else if (DBType == 2) {
+                                    batable = "create table Filter_2([Report ID] nvarchar,[Report Name] nvarchar,[User Name] nvarchar,[Report Condition] nvarchar)";
+                                }
+                                break;
+                            #endregion
+
                             #region "Security impact report"
 
                             case "ManagerGroupSecurityReport":

@@ -12,7 +12,8 @@ namespace Tests.IxneVio
 {
     // The report filter dialog (FrmFilter), as the report viewers open it with the columns they show:
     // a condition on one of the report's columns built in it is saved for the report in the report
-    // database (Filter_2), where the report's query reads it and the dialog finds it again.
+    // database (Filter_2, which the dialog makes in a new one), where the report's query reads it
+    // and the dialog finds it again.
     // Process-wide state: "ErrorLog".
     [Collection("ErrorLog")]
     public class FilterDialogTests : IDisposable
@@ -43,7 +44,6 @@ namespace Tests.IxneVio
             System.Data.OleDb.OleDbConnection ole;
             System.Data.SQLite.SQLiteConnection connection;
             Assert.True(Common.OpenSQLConnection("", "", "", 0, "", out sql, out ole, out connection, 2, "Test", Valuestore.accessdblocation));
-            DashboardCollector.Execute(connection, "create table Filter_2([Report ID] nvarchar, [Report Name] nvarchar, [User Name] nvarchar, [Report Condition] nvarchar)");
             DashboardCollector.Execute(connection, "create table DistributionGroupGeneral([Display Name] nvarchar, [E-mail] nvarchar)");
             DashboardCollector.Execute(connection, "insert into DistributionGroupGeneral values ('Sales', 'sales@contoso.example'), ('Staff', 'staff@contoso.example')");
 
