@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using IxneVio;
 using MailSuite.Support;
@@ -14,7 +15,7 @@ namespace Tests.ManagerTaskRunner
     // check, the run takes the task the manager scheduler wrote and exports its report: here the
     // licence matrix and the users by licence type (Graph over the web endpoints stand-in), the
     // security impact report of the users (Graph and Exchange Online stand-ins, into the tenant's
-    // SQLite report database) and the admin-role and mobile-device dashboards. The
+    // SQLite report database) and the dashboards. The
     // tenant folder, settings.xml, the credential store and the licence globals are process-wide.
     [Collection("ErrorLog")]
     public class ManagerTaskRunnerTests : IDisposable
@@ -200,6 +201,78 @@ namespace Tests.ManagerTaskRunner
             string[] lines = File.ReadAllLines(export);
             Assert.Contains(lines, l => l.StartsWith("\"Alex Wilber\",\"Alex phone\",\"111\",\"iOS 17\""));
             Assert.Contains(lines, l => l.StartsWith("\"Megan Bowen\",\"Megan phone\",\"222\",\"iOS 17\""));
+        }
+
+        // A dashboard task's export, and the rows below its title, report name and column header.
+        string[] RunDashboard(string report, string header)
+        {
+            string export = Path.Combine(testTenant.Dir, report + ".csv");
+            Run("Dashboard", report, header, export);
+            return File.ReadAllLines(export);
+        }
+
+        static string[] Rows(string[] export)
+        {
+            return export.Skip(4).Where(l => l.Length > 0).ToArray();
+        }
+
+        [Fact]
+        public void MailboxDashboardsExportTheTopMailboxesBySizeAndCountAndTheSharedOnes()
+        {
+            Func<string, string, string, bool, long, string, string> mailbox = (name, display, type, shared, items, size) => "{\"Name\":\"" + name + "\",\"DisplayName\":\"" + display + "\",\"Identity\":\"" + display + "\",\"Alias\":\"" + name + "\","
+                + "\"UserPrincipalName\":\"" + name + "@contoso.example\",\"PrimarySmtpAddress\":\"" + name + "@contoso.example\",\"UsageLocation\":\"US\",\"AccountDisabled\":false,\"RecipientTypeDetails\":\"" + type + "\",\"IsShared\":" + (shared ? "true" : "false") + ","
+                + "\"WhenMailboxCreated\":\"2024-01-02T10:00:00\",\"WhenCreated\":\"2024-01-02T10:00:00\",\"WhenChanged\":\"2024-01-03T10:00:00\",\"Statistics\":{\"ItemCount\":" + items + ",\"TotalItemSize\":\"" + size + "\"}}";
+            File.WriteAllText(Path.Combine(testTenant.Tenant, "mailboxes.json"), "[" + mailbox("alexw", "Alex Wilber", "UserMailbox", false, 120, "2 MB (2,097,152 bytes)") + ","
+                + mailbox("meganb", "Megan Bowen", "UserMailbox", false, 300, "1 MB (1,048,576 bytes)") + "," + mailbox("info", "Info", "SharedMailbox", true, 5, "10 KB (10,240 bytes)") + "]");
+
+            string alex = "\"Alex Wilber\",\"alexw@contoso.example\",", megan = "\"Megan Bowen\",\"meganb@contoso.example\",", info = "\"Info\",\"info@contoso.example\",";
+            Assert.Equal(new[] { alex + "\"2048\",\"2024-01-02\",\"\",\"120\"", megan + "\"1024\",\"2024-01-02\",\"\",\"300\"", info + "\"10\",\"2024-01-02\",\"\",\"5\"" },
+                Rows(RunDashboard("DS01", "Top Users by Mail Size")));
+            Assert.Equal(new[] { megan + "\"300\",\"2024-01-02\",\"\",\"1024\"", alex + "\"120\",\"2024-01-02\",\"\",\"2048\"", info + "\"5\",\"2024-01-02\",\"\",\"10\"" },
+                Rows(RunDashboard("DS02", "Top Users by Mail Count")));
+            string[] shared = Rows(RunDashboard("DS14", "List of Shared Mailboxes"));
+            Assert.Single(shared);
+            Assert.StartsWith("\"info\",\"Info\",\"Info\",\"info\",\"US\",\"info@contoso.example\",\"No\",", shared[0]);
+        }
+
+        [Fact]
+        public void GroupDashboardsExportTheGroupsTheRecentOnesAndThoseANonAdminOwns()
+        {
+            // Alex, who holds an admin role, owns Project X; Megan owns Sales Team, made ten days ago.
+            File.WriteAllText(Path.Combine(testTenant.Tenant, "groups.json"), "["
+                + "{\"Name\":\"Project X\",\"DisplayName\":\"Project X\",\"PrimarySmtpAddress\":\"projectx@contoso.example\",\"RecipientTypeDetails\":\"MailUniversalSecurityGroup\",\"WhenCreated\":\"2024-03-01T10:00:00\",\"Members\":[\"alexw@contoso.example\",\"meganb@contoso.example\"],\"Owners\":[\"alexw@contoso.example\"]},"
+                + "{\"Name\":\"Sales Team\",\"DisplayName\":\"Sales Team\",\"PrimarySmtpAddress\":\"sales@contoso.example\",\"RecipientTypeDetails\":\"MailUniversalDistributionGroup\",\"WhenCreated\":\"" + DateTime.UtcNow.AddDays(-10).ToString("s") + "\",\"Members\":[\"meganb@contoso.example\"],\"Owners\":[\"meganb@contoso.example\"]}]");
+
+            string[] groups = Rows(RunDashboard("DS11", "List of Groups"));
+            Assert.Equal(2, groups.Length);
+            Assert.True(groups[0].StartsWith("\"Sales Team\",\"sales@contoso.example\",") && groups[0].EndsWith(",\"1\""));
+            Assert.True(groups[1].StartsWith("\"Project X\",\"projectx@contoso.example\",") && groups[1].EndsWith(",\"2\""));
+            string[] recent = Rows(RunDashboard("DSRecentGroups", "Recently created groups"));
+            Assert.Single(recent);
+            Assert.StartsWith("\"Sales Team\",\"sales@contoso.example\",\"distributiongroups\",", recent[0]);
+            string[] nonAdmin = Rows(RunDashboard("DS19", "Groups managed by Non-Admin users"));
+            Assert.Single(nonAdmin);
+            Assert.StartsWith("\"Sales Team\",\"sales@contoso.example\",\"Distribution List\",\"meganb@contoso.example\",", nonAdmin[0]);
+        }
+
+        [Fact]
+        public void UserDashboardsExportTheRecentlyCreatedAndDeletedUsers()
+        {
+            // Megan's account was made ten days ago, Alex's long before; the directory lists no deleted user.
+            string users = Path.Combine(testTenant.Tenant, "users.json");
+            File.WriteAllText(users, File.ReadAllText(users).Replace("\"Identity\":\"Megan Bowen\",\"WhenCreated\":\"2024-01-02T10:00:00\"", "\"Identity\":\"Megan Bowen\",\"WhenCreated\":\"" + DateTime.UtcNow.AddDays(-10).ToString("s") + "\""));
+
+            string[] created = Rows(RunDashboard("DS16", "Recently created Users"));
+            Assert.Single(created);
+            Assert.StartsWith("\"Megan Bowen\",\"meganb@contoso.example\",\"Megan\",\"Bowen\",", created[0]);
+            string[] deleted = RunDashboard("DS17", "Recently Deleted Users");
+            Assert.Contains("\"Report Name\",\"Recently Deleted Users\"", deleted);
+            Assert.Equal(new[] { "\"No data is available\"" }, Rows(deleted));
+            // The deleted users' report collected the users as the session after the created users' one.
+            short dbType;
+            object db = DashboardCollector.OpenReportDatabase(out dbType);
+            using ((IDisposable)db)
+                Assert.Equal(new object[] { "Alex Wilber", "Megan Bowen" }, DashboardCollector.Read(db, "select [Display Name] from [GetUser_tbl_1] where [Session Index] = 2 order by 1").Rows.Cast<DataRow>().Select(r => r[0]));
         }
 
         [Fact]

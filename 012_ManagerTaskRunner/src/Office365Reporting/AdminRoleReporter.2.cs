@@ -67,7 +67,7 @@ namespace Office365Reporting
                     else if (usDataBaseType == 1)
                     {
                         SqlConnection conn = (SqlConnection)userObj;
-                        OleDbConnection conn1 = new OleDbConnection();
+                        OleDbConnection conn1 = null;
                         using (SqlCommand command = new SqlCommand("select MAX([Session Index]) from " + getUserTableName, conn))
                         {
                             sessionID = command.ExecuteScalar();
@@ -76,7 +76,7 @@ namespace Office365Reporting
                     else if (usDataBaseType == 2)
                     {
                         SQLiteConnection conn = (SQLiteConnection)userObj;
-                        OleDbConnection conn1 = new OleDbConnection();
+                        OleDbConnection conn1 = null;
                         using (SQLiteCommand command = new SQLiteCommand("select MAX([Session Index]) from " + getUserTableName, conn))
                         {
                             sessionID = command.ExecuteScalar();
@@ -292,7 +292,7 @@ namespace Office365Reporting
                     else if (usDataBaseType == 1)
                     {
                         SqlConnection conn = (SqlConnection)userObj;
-                        OleDbConnection conn1 = new OleDbConnection();
+                        OleDbConnection conn1 = null;
                         using (SqlCommand command = new SqlCommand("select MAX([Session Index]) from " + getUserTableName, conn))
                         {
                             sessionID = command.ExecuteScalar();
@@ -301,29 +301,25 @@ namespace Office365Reporting
                     else if (usDataBaseType == 2)
                     {
                         SQLiteConnection conn = (SQLiteConnection)userObj;
-                        OleDbConnection conn1 = new OleDbConnection();
+                        OleDbConnection conn1 = null;
                         using (SQLiteCommand command = new SQLiteCommand("select MAX([Session Index]) from " + getUserTableName, conn))
                         {
                             sessionID = command.ExecuteScalar();
                         }
-                    }
-                    // The passed SessionID is replaced by the stored maximum. It is kept only when
-                    // the table is empty or the lookup fails.
-                    if (!string.IsNullOrEmpty(sessionID.ToString()))
-                    {
-                        SessionID = int.Parse(sessionID.ToString());
                     }
                 }
                 catch (Exception erhjnfg)
                 {
                     ActiveErrorLogWriter.WriteToLog(logSource, "FillUserGrid", erhjnfg.Message);
                 }
+                // The session that the collection below adds: one past the highest stored index, or 1.
+                SessionID = string.IsNullOrEmpty(sessionID.ToString()) ? 1 : int.Parse(sessionID.ToString()) + 1;
                 // Tables are created only for SQL Server and SQLite. Type 0 expects the table to
                 // exist already.
                 if (usDataBaseType == 1)
                 {
                     SqlConnection conn = (SqlConnection)userObj;
-                    OleDbConnection conn1 = new OleDbConnection();
+                    OleDbConnection conn1 = null;
                     SQLiteConnection conn2 = new SQLiteConnection();
                     if (!DoesTableExistInDatabase(getUserTableName, conn, conn1, conn2, usDataBaseType))
                     {
@@ -338,7 +334,7 @@ namespace Office365Reporting
                 else if(usDataBaseType==2)
                 {
                     SqlConnection conn = new SqlConnection();
-                    OleDbConnection conn1=new OleDbConnection();
+                    OleDbConnection conn1=null;
                     SQLiteConnection conn2 = (SQLiteConnection)userObj;
                     if (!DoesTableExistInDatabase(getUserTableName, conn, conn1, conn2, usDataBaseType))
                     {
@@ -425,7 +421,7 @@ namespace Office365Reporting
                     else if (usDataBaseType == 1)
                     {
                         SqlConnection conn = (SqlConnection)userObj;
-                        OleDbConnection conn1 = new OleDbConnection();
+                        OleDbConnection conn1 = null;
                         using (SqlCommand command = new SqlCommand("select MAX([Session Index]) from " + getGroupTableName, conn))
                         {
                             sessionID = command.ExecuteScalar();
@@ -434,27 +430,23 @@ namespace Office365Reporting
                     else if (usDataBaseType == 2)
                     {
                         SQLiteConnection conn = (SQLiteConnection)userObj;
-                        OleDbConnection conn1 = new OleDbConnection();
+                        OleDbConnection conn1 = null;
                         using (SQLiteCommand command = new SQLiteCommand("select MAX([Session Index]) from " + getGroupTableName, conn))
                         {
                             sessionID = command.ExecuteScalar();
                         }
-                    }
-                    // As with users, the stored maximum replaces the passed SessionID unless the
-                    // table is empty or the lookup fails.
-                    if (!string.IsNullOrEmpty(sessionID.ToString()))
-                    {
-                        SessionID = int.Parse(sessionID.ToString());
                     }
                 }
                 catch (Exception cbn)
                 {
                     ActiveErrorLogWriter.WriteToLog(logSource, "FillRecentGroupGrid", cbn.Message);
                 }
+                // The session that the collection below adds: one past the highest stored index, or 1.
+                SessionID = string.IsNullOrEmpty(sessionID.ToString()) ? 1 : int.Parse(sessionID.ToString()) + 1;
                 if (usDataBaseType == 1)
                 {
                     SqlConnection conn = (SqlConnection)userObj;
-                    OleDbConnection conn1 = new OleDbConnection();
+                    OleDbConnection conn1 = null;
                     SQLiteConnection conn2 = new SQLiteConnection();
                     if (!DoesTableExistInDatabase(getGroupTableName, conn, conn1, conn2, usDataBaseType))
                     {
@@ -469,7 +461,7 @@ namespace Office365Reporting
                 else if (usDataBaseType == 2)
                 {
                     SqlConnection conn = new SqlConnection();
-                    OleDbConnection conn1 = new OleDbConnection();
+                    OleDbConnection conn1 = null;
                     SQLiteConnection conn2 = (SQLiteConnection)userObj;
                     if (!DoesTableExistInDatabase(getGroupTableName, conn, conn1, conn2, usDataBaseType))
                     {

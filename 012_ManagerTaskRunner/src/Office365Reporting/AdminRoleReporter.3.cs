@@ -470,8 +470,8 @@ namespace Office365Reporting
 
         /// <summary>
         /// Makes sure the table exists, runs a new snapshot, then reads the rows for SessionID into
-        /// reportTable and sends them as "List of Groups". The SessionID argument is kept only when
-        /// the table has no stored maximum or the lookup failed.
+        /// reportTable and sends them as "List of Groups". The SessionID argument is replaced by the
+        /// session that the snapshot adds.
         /// </summary>
         public void FillNumberOfGroup(ManagerXmlDetails details, int SessionID)
         {
@@ -515,17 +515,13 @@ namespace Office365Reporting
                         }
 
                     }
-                    // SessionID is taken from the maximum read here, before EnumerateGroup runs,
-                    // so it holds the index that was newest at this point.
-                    if (!string.IsNullOrEmpty(ob.ToString()))
-                    {
-                        SessionID = int.Parse(ob.ToString());
-                    }
                 }
                 catch (Exception ex)
                 {
                     ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "FillMailCountChart", ex.Message);
                 }
+                // The session that the collection below adds: one past the highest stored index, or 1.
+                SessionID = string.IsNullOrEmpty(ob.ToString()) ? 1 : int.Parse(ob.ToString()) + 1;
                 // Tables are created only for SQL Server and SQLite. For Access, the table is
                 // expected to exist already.
                 if (databaseType == 1)
@@ -533,7 +529,7 @@ namespace Office365Reporting
                     SqlConnection sqlConn = (SqlConnection)connectionString;
                     // The unused connection arguments are empty placeholders.
                     // DoesTableExistInDatabase picks the connection that matches databaseType.
-                    OleDbConnection oleDbConn = new OleDbConnection();
+                    OleDbConnection oleDbConn = null;
                     SQLiteConnection sqliteConn = new SQLiteConnection();
                     if (!DoesTableExistInDatabase(TableName, sqlConn, oleDbConn, sqliteConn, databaseType))
                     {
@@ -549,7 +545,7 @@ namespace Office365Reporting
                 else if (databaseType == 2)
                 {
                     SqlConnection sqlConn = new SqlConnection();
-                    OleDbConnection oleDbConn = new OleDbConnection();
+                    OleDbConnection oleDbConn = null;
                     SQLiteConnection sqliteConn = (SQLiteConnection)connectionString;
                     if (!DoesTableExistInDatabase(TableName, sqlConn, oleDbConn, sqliteConn, databaseType))
                     {

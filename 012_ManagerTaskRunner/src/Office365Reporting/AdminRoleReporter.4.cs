@@ -253,8 +253,8 @@ namespace Office365Reporting
             }
         }
         /// <summary>
-        /// Loads the latest session from GetUser_tbl_1 and keeps users whose Deleted Date is on or
-        /// after today minus details.InactiveDays, oldest deletion first.
+        /// Collects the users into a new session of GetUser_tbl_1, keeps those whose Deleted Date is
+        /// on or after today minus details.InactiveDays, oldest deletion first, and delivers them.
         /// </summary>
         public void FillRecentDeletedUserGrid(IxneVio.ManagerXmlDetails details, int SessionID)
         {
@@ -309,23 +309,20 @@ namespace Office365Reporting
                             SessionaIndex = command.ExecuteScalar();
                         }
                     }
-                    // When the table is empty, the SessionID passed in by the caller is kept.
-                    if (!string.IsNullOrEmpty(SessionaIndex.ToString()))
-                    {
-                        SessionID = int.Parse(SessionaIndex.ToString());
-                    }
                 }
                 catch (Exception exp)
                 {
                     Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "FillRecentDeletedUserGrid", exp.Message);
                 }
+                // The session that the collection below adds: one past the highest stored index, or 1.
+                SessionID = string.IsNullOrEmpty(SessionaIndex.ToString()) ? 1 : int.Parse(SessionaIndex.ToString()) + 1;
                 // The table is created only for SQL Server and SQLite. The unused connection
                 // arguments are empty placeholders, since the last argument selects which provider
                 // is checked.
                 if (Database == 1)
                 {
                     SqlConnection connections = (SqlConnection)connection;
-                    OleDbConnection connectiontobeused = new OleDbConnection();
+                    OleDbConnection connectiontobeused = null;
                     System.Data.SQLite.SQLiteConnection connectiontobeused1 = new System.Data.SQLite.SQLiteConnection();
                     if (!DoesTableExistInDatabase(TableName, connections, connectiontobeused, connectiontobeused1, 1))
                     {
@@ -340,16 +337,18 @@ namespace Office365Reporting
                 else if (Database == 2)
                 {
                     SqlConnection connectiontobeused = new SqlConnection();
-                    OleDbConnection connectiontobeused1 = new OleDbConnection();
+                    OleDbConnection connectiontobeused1 = null;
                     System.Data.SQLite.SQLiteConnection connections = (System.Data.SQLite.SQLiteConnection)connection;
                     if (!DoesTableExistInDatabase(TableName, connectiontobeused, connectiontobeused1, connections, Database))
                     {
-                        using (System.Data.SQLite.SQLiteCommand createcmd = new System.Data.SQLite.SQLiteCommand(@"create table [" + TableName + @"] ([Display Name] nvarchar, [Mail Address] nvarchar, [Mail] nvarchar(max), [First Name] nvarchar, [Last Name] nvarchar, [User Enabled] nvarchar, [User Type] nvarchar, [Office] nvarchar, [Department] nvarchar, [Designation] nvarchar, [Is Licensed] nvarchar, [Mobile] nvarchar, [City] nvarchar, [Country] nvarchar, [Usage Location] nvarchar, [Created Date] datetime, [Deleted Date] datetime, [Session Index] int, [Current Date] datetime)", connections))
+                        using (System.Data.SQLite.SQLiteCommand createcmd = new System.Data.SQLite.SQLiteCommand(@"create table [" + TableName + @"] ([Display Name] nvarchar, [Mail Address] nvarchar, [Mail] nvarchar, [First Name] nvarchar, [Last Name] nvarchar, [User Enabled] nvarchar, [User Type] nvarchar, [Office] nvarchar, [Department] nvarchar, [Designation] nvarchar, [Is Licensed] nvarchar, [Mobile] nvarchar, [City] nvarchar, [Country] nvarchar, [Usage Location] nvarchar, [Created Date] datetime, [Deleted Date] datetime, [Session Index] int, [Current Date] datetime)", connections))
                         {
                             createcmd.ExecuteNonQuery();
                         }
                     }
                 }
+                // The users are collected into the session read back below.
+                EnumerateRecentDeletedUser(Valuestore.UserName, Valuestore.Password, details);
                 // Rows are read only for SQL Server and SQLite. With OleDb, recentsusers stays
                 // without columns.
                 if (SessionID != -1)
@@ -395,6 +394,7 @@ namespace Office365Reporting
             {
                 Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "FillRecentDeletedUserGrid - End ", exp.Message);
             }
+            DeliverReport(details, "Recently Deleted Users", reportTable);
         }
         /// <summary>
         /// Enumerates mailboxes into GetMailbox_tbl and delivers the shared ones from the latest
@@ -422,7 +422,7 @@ namespace Office365Reporting
                 {
                     // OleDb and SQLite read MAX of [MSession IndexID], the column created below.
                     // The SQL Server branch queries [Session Index], which the created table does
-                    // not have, so it throws and is logged, and the caller's SessionID is kept.
+                    // not have, so it throws and is logged, and SessionID becomes 1.
                     if (Database == 0)
                     {
                         OleDbConnection connections = (OleDbConnection)connection;
@@ -447,22 +447,17 @@ namespace Office365Reporting
                             SessionaIndex = command.ExecuteScalar();
                         }
                     }
-                    // The session number is read before EnumerateSharedFolder runs. The select
-                    // below therefore uses the maximum that existed before this scan, or the
-                    // caller's value on an empty table.
-                    if (!string.IsNullOrEmpty(SessionaIndex.ToString()))
-                    {
-                        SessionID = int.Parse(SessionaIndex.ToString());
-                    }
                 }
                 catch (Exception exp)
                 {
                     Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "FillSharedFolderGrid", exp.Message);
                 }
+                // The session that the collection below adds: one past the highest stored index, or 1.
+                SessionID = string.IsNullOrEmpty(SessionaIndex.ToString()) ? 1 : int.Parse(SessionaIndex.ToString()) + 1;
                 if (Database == 1)
                 {
                     SqlConnection connections = (SqlConnection)connection;
-                    OleDbConnection connectiontobeused = new OleDbConnection();
+                    OleDbConnection connectiontobeused = null;
                     System.Data.SQLite.SQLiteConnection connectiontobeused1 = new System.Data.SQLite.SQLiteConnection();
                     if (!DoesTableExistInDatabase(TableName, connections, connectiontobeused, connectiontobeused1, 1))
                     {
@@ -475,7 +470,7 @@ namespace Office365Reporting
                 else if (Database == 2)
                 {
                     SqlConnection connectiontobeused = new SqlConnection();
-                    OleDbConnection connectiontobeused1 = new OleDbConnection();
+                    OleDbConnection connectiontobeused1 = null;
                     System.Data.SQLite.SQLiteConnection connections = (System.Data.SQLite.SQLiteConnection)connection;
                     if (!DoesTableExistInDatabase(TableName, connectiontobeused, connectiontobeused1, connections, Database))
                     {

@@ -105,7 +105,7 @@ namespace Office365Reporting
             else if (dwDatabaseFlag == (short)1)
             {
                 SqlConnection objconnection = (SqlConnection)objConnection;
-                OleDbConnection SqlConn = new OleDbConnection();
+                OleDbConnection SqlConn = null;
                 SQLiteConnection SQLConn = new SQLiteConnection();
                 if (!DoesTableExistInDatabase(DatabaseTable, objconnection, SqlConn, SQLConn, (short)1))
                 {
@@ -125,7 +125,7 @@ namespace Office365Reporting
             else if (dwDatabaseFlag == (short)2)
             {
                 SqlConnection SqlConnection = new SqlConnection();
-                OleDbConnection AccessConn = new OleDbConnection();
+                OleDbConnection AccessConn = null;
                 SQLiteConnection SQLiteConn = (SQLiteConnection)objConnection;
                 if (!DoesTableExistInDatabase(DatabaseTable, SqlConnection, AccessConn, SQLiteConn, dwDatabaseFlag))
                 {

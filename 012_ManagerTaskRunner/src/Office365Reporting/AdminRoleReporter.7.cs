@@ -378,22 +378,19 @@ namespace Office365Reporting
             using (SQLiteCommand sqliteCommand = new SQLiteCommand("select MAX([Session Index]) from " + tableName, connection))
               obj = sqliteCommand.ExecuteScalar();
           }
-          // SessionID is overwritten with the highest session already stored, read before this
-          // call enumerates and inserts. When the lookup yields nothing, the caller's value is
-          // kept.
-          if (!string.IsNullOrEmpty(obj.ToString()))
-            SessionID = int.Parse(obj.ToString());
         }
         catch (Exception ex)
         {
           ActiveErrorLogWriter.WriteToLog(this.logSource, nameof (FillNonAdminUser), ex.Message);
         }
+        // The session that the collection below adds: one past the highest stored index, or 1.
+        SessionID = string.IsNullOrEmpty(obj.ToString()) ? 1 : int.Parse(obj.ToString()) + 1;
         // The table is created only if it is missing, before enumeration, so the insert has a
         // target. The SQL Server form uses nvarchar(max), and the SQLite form uses plain nvarchar.
         if ((int) num2 == 1)
         {
           SqlConnection connection1 = (SqlConnection) sqlServerSettingsFromXml;
-          OleDbConnection oleDbConnection = new OleDbConnection();
+          OleDbConnection oleDbConnection = null;
           SQLiteConnection connection2 = new SQLiteConnection();
           // Only the connection matching code 1 is real. The other two are empty placeholders
           // required by the method's signature.
@@ -406,7 +403,7 @@ namespace Office365Reporting
         else if ((int) num2 == 2)
         {
           SqlConnection connection1 = new SqlConnection();
-          OleDbConnection oleDbConnection = new OleDbConnection();
+          OleDbConnection oleDbConnection = null;
           SQLiteConnection connection2 = (SQLiteConnection) sqlServerSettingsFromXml;
           // num2 is 2 here, so the SQLite connection is the one checked.
           if (!DoesTableExistInDatabase(tableName, connection1, oleDbConnection, connection2, num2))

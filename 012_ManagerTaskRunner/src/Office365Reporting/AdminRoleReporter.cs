@@ -215,15 +215,13 @@ namespace Office365Reporting
 							strSessionIndex = cmd.ExecuteScalar();
 						}
 					}
-					if (!string.IsNullOrEmpty(strSessionIndex.ToString()))
-					{
-						SessionID = int.Parse(strSessionIndex.ToString());
-					}
 				}
 				catch (Exception exp)
 				{
 					ActiveErrorLogWriter.WriteToLog(logSource, "FillMailCountChart", exp.Message);
 				}
+				// The session that the collection below adds: one past the highest stored index, or 1.
+				SessionID = string.IsNullOrEmpty(strSessionIndex.ToString()) ? 1 : int.Parse(strSessionIndex.ToString()) + 1;
 				
 				// create the database table if it does not exist
 				
@@ -231,7 +229,7 @@ namespace Office365Reporting
 				{
 					SqlConnection connection = (SqlConnection)conn;
 					
-					OleDbConnection oleDbConnection = new OleDbConnection();
+					OleDbConnection oleDbConnection = null;
 					
 					SQLiteConnection sQLiteConnection = new SQLiteConnection();
 					
@@ -247,7 +245,7 @@ namespace Office365Reporting
 				{
 					SqlConnection connection = new SqlConnection();
 					
-					OleDbConnection oleDbConnection = new OleDbConnection();
+					OleDbConnection oleDbConnection = null;
 					
 					SQLiteConnection sQLiteConnection = (SQLiteConnection)conn;
 					
@@ -347,15 +345,13 @@ namespace Office365Reporting
 							strSessionIndex = cmd.ExecuteScalar();
 						}
 					}
-					if (!string.IsNullOrEmpty(strSessionIndex.ToString()))
-					{
-						SessionID = int.Parse(strSessionIndex.ToString());
-					}
 				}
 				catch (Exception exp)
 				{
 					ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateMailSize", exp.Message);
 				}
+				// The session that the collection below adds: one past the highest stored index, or 1.
+				SessionID = string.IsNullOrEmpty(strSessionIndex.ToString()) ? 1 : int.Parse(strSessionIndex.ToString()) + 1;
 				
 				// create the database table if it does not exist
 				
@@ -363,7 +359,7 @@ namespace Office365Reporting
 				{
 					SqlConnection connection = (SqlConnection)conn;
 					
-					OleDbConnection oleDbConnection = new OleDbConnection();
+					OleDbConnection oleDbConnection = null;
 					
 					SQLiteConnection sQLiteConnection = new SQLiteConnection();
 					
@@ -379,7 +375,7 @@ namespace Office365Reporting
 				{
 					SqlConnection connection = new SqlConnection();
 					
-					OleDbConnection oleDbConnection = new OleDbConnection();
+					OleDbConnection oleDbConnection = null;
 					
 					SQLiteConnection sQLiteConnection = (SQLiteConnection)conn;
 					
@@ -630,7 +626,7 @@ namespace Office365Reporting
 											itemValue = rowdetails.CurrentDate;
 											break;
 									}
-									sqlCmd.Append(string.Format("{0}, ", itemValue));
+									sqlCmd.Append(string.Format("'{0}', ", itemValue));
 								}
 								sqlCmd.Remove(sqlCmd.Length - 2, 1); // remove the trailing comma
 								string strSql = sqlCmd.Append(")").ToString();
@@ -715,7 +711,7 @@ namespace Office365Reporting
 											itemValue = rowdetails.CurrentDate;
 											break;
 									}
-									sqlCmd.Append(string.Format("{0}, ", itemValue));
+									sqlCmd.Append(string.Format("'{0}', ", itemValue));
 								}
 								sqlCmd.Remove(sqlCmd.Length - 2, 1); // remove the trailing comma
 								string strSql = sqlCmd.Append(")").ToString();
