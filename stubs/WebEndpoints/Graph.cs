@@ -139,7 +139,7 @@ namespace WebEndpoints
                 ["assignedLicenses"] = AssignedLicenses(u),
                 ["assignedPlans"] = new JArray(AssignedPlans(u)),
                 ["city"] = u["City"], ["country"] = u["CountryOrRegion"],
-                ["createdDateTime"] = Iso(u["WhenCreated"]), ["deletedDateTime"] = null,
+                ["createdDateTime"] = Iso(u["WhenCreated"]), ["deletedDateTime"] = Iso(u["WhenSoftDeleted"]),
                 ["department"] = u["Department"], ["displayName"] = u["DisplayName"],
                 ["givenName"] = u["FirstName"], ["jobTitle"] = u["Title"],
                 ["mail"] = u["WindowsEmailAddress"] ?? u["PrimarySmtpAddress"], ["mobilePhone"] = u["MobilePhone"],

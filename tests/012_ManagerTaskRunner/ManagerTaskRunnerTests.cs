@@ -226,9 +226,9 @@ namespace Tests.ManagerTaskRunner
                 + mailbox("meganb", "Megan Bowen", "UserMailbox", false, 300, "1 MB (1,048,576 bytes)") + "," + mailbox("info", "Info", "SharedMailbox", true, 5, "10 KB (10,240 bytes)") + "]");
 
             string alex = "\"Alex Wilber\",\"alexw@contoso.example\",", megan = "\"Megan Bowen\",\"meganb@contoso.example\",", info = "\"Info\",\"info@contoso.example\",";
-            Assert.Equal(new[] { alex + "\"2048\",\"2024-01-02\",\"\",\"120\"", megan + "\"1024\",\"2024-01-02\",\"\",\"300\"", info + "\"10\",\"2024-01-02\",\"\",\"5\"" },
+            Assert.Equal(new[] { alex + "\"2\",\"2024-01-02\",\"\",\"120\"", megan + "\"1\",\"2024-01-02\",\"\",\"300\"", info + "\"0.0098\",\"2024-01-02\",\"\",\"5\"" },
                 Rows(RunDashboard("DS01", "Top Users by Mail Size")));
-            Assert.Equal(new[] { megan + "\"300\",\"2024-01-02\",\"\",\"1024\"", alex + "\"120\",\"2024-01-02\",\"\",\"2048\"", info + "\"5\",\"2024-01-02\",\"\",\"10\"" },
+            Assert.Equal(new[] { megan + "\"300\",\"2024-01-02\",\"\",\"1\"", alex + "\"120\",\"2024-01-02\",\"\",\"2\"", info + "\"5\",\"2024-01-02\",\"\",\"0.0098\"" },
                 Rows(RunDashboard("DS02", "Top Users by Mail Count")));
             string[] shared = Rows(RunDashboard("DS14", "List of Shared Mailboxes"));
             Assert.Single(shared);
@@ -258,21 +258,26 @@ namespace Tests.ManagerTaskRunner
         [Fact]
         public void UserDashboardsExportTheRecentlyCreatedAndDeletedUsers()
         {
-            // Megan's account was made ten days ago, Alex's long before; the directory lists no deleted user.
+            // Megan's account was made ten days ago, Alex's long before; Nestor was deleted 3 days ago,
+            // Patti 200 days ago (the task's days are 90).
+            Func<string, int, string> deletedUser = (name, days) => ",{\"Name\":\"" + name + "\",\"DisplayName\":\"" + name + "\",\"UserPrincipalName\":\"" + name.Split(' ')[0].ToLower() + "@contoso.example\",\"Identity\":\"" + name + "\","
+                + "\"WhenCreated\":\"2023-01-02T10:00:00\",\"WhenSoftDeleted\":\"" + DateTime.UtcNow.AddDays(-days).ToString("s") + "\"}";
             string users = Path.Combine(testTenant.Tenant, "users.json");
-            File.WriteAllText(users, File.ReadAllText(users).Replace("\"Identity\":\"Megan Bowen\",\"WhenCreated\":\"2024-01-02T10:00:00\"", "\"Identity\":\"Megan Bowen\",\"WhenCreated\":\"" + DateTime.UtcNow.AddDays(-10).ToString("s") + "\""));
+            File.WriteAllText(users, File.ReadAllText(users).Replace("\"Identity\":\"Megan Bowen\",\"WhenCreated\":\"2024-01-02T10:00:00\"", "\"Identity\":\"Megan Bowen\",\"WhenCreated\":\"" + DateTime.UtcNow.AddDays(-10).ToString("s") + "\"")
+                .TrimEnd(']') + deletedUser("Nestor Wilke", 3) + deletedUser("Patti Fernandez", 200) + "]");
 
             string[] created = Rows(RunDashboard("DS16", "Recently created Users"));
             Assert.Single(created);
             Assert.StartsWith("\"Megan Bowen\",\"meganb@contoso.example\",\"Megan\",\"Bowen\",", created[0]);
             string[] deleted = RunDashboard("DS17", "Recently Deleted Users");
             Assert.Contains("\"Report Name\",\"Recently Deleted Users\"", deleted);
-            Assert.Equal(new[] { "\"No data is available\"" }, Rows(deleted));
+            Assert.Single(Rows(deleted));
+            Assert.StartsWith("\"Nestor Wilke\",\"nestor@contoso.example\",", Rows(deleted)[0]);
             // The deleted users' report collected the users as the session after the created users' one.
             short dbType;
             object db = DashboardCollector.OpenReportDatabase(out dbType);
             using ((IDisposable)db)
-                Assert.Equal(new object[] { "Alex Wilber", "Megan Bowen" }, DashboardCollector.Read(db, "select [Display Name] from [GetUser_tbl_1] where [Session Index] = 2 order by 1").Rows.Cast<DataRow>().Select(r => r[0]));
+                Assert.Equal(new object[] { "Alex Wilber", "Megan Bowen", "Nestor Wilke", "Patti Fernandez" }, DashboardCollector.Read(db, "select [Display Name] from [GetUser_tbl_1] where [Session Index] = 2 order by 1").Rows.Cast<DataRow>().Select(r => r[0]));
         }
 
         [Fact]

@@ -381,10 +381,8 @@ namespace Office365Reporting
                     }
                 }
 
-                // Field<DateTime> throws on a row with an empty Deleted Date. The exception is
-                // caught below, reportTable stays as the empty table created above, and the report
-                // is not filled.
-                var temp1 = recentsusers.AsEnumerable().Where(p => p.Field<DateTime>("Deleted Date").Date >= t.dtUserDefinedDate).OrderBy(p => p.Field<DateTime>("Deleted Date"));
+                // Users without a Deleted Date (not deleted) are left out.
+                var temp1 = recentsusers.AsEnumerable().Where(p => p.Field<DateTime?>("Deleted Date") != null && p.Field<DateTime?>("Deleted Date").Value.Date >= t.dtUserDefinedDate).OrderBy(p => p.Field<DateTime?>("Deleted Date"));
                 // CopyToDataTable throws when no rows match the cutoff. That is also caught below,
                 // and reportTable stays empty.
                 DataTable result = temp1.CopyToDataTable<DataRow>();
@@ -420,9 +418,7 @@ namespace Office365Reporting
                 object SessionaIndex = "";
                 try
                 {
-                    // OleDb and SQLite read MAX of [MSession IndexID], the column created below.
-                    // The SQL Server branch queries [Session Index], which the created table does
-                    // not have, so it throws and is logged, and SessionID becomes 1.
+                    // Each branch reads MAX of [MSession IndexID], the column created below.
                     if (Database == 0)
                     {
                         OleDbConnection connections = (OleDbConnection)connection;
@@ -434,7 +430,7 @@ namespace Office365Reporting
                     else if (Database == 1)
                     {
                         SqlConnection connections = (SqlConnection)connection;
-                        using (SqlCommand command = new SqlCommand(@"select MAX([Session Index]) from " + TableName, connections))
+                        using (SqlCommand command = new SqlCommand(@"select MAX([MSession IndexID]) from " + TableName, connections))
                         {
                             SessionaIndex = command.ExecuteScalar();
                         }

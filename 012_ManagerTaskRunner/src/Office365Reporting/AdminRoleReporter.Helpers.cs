@@ -52,10 +52,10 @@ namespace Office365Reporting
             }
         }
 
-        /// <summary>A size that the usage report gives in kilobytes, in megabytes with the given decimals.</summary>
+        /// <summary>A size that the usage report gives in bytes, in megabytes with the given decimals.</summary>
         private string ConvertBytes(long value, int decimalPlaces)
         {
-            return Math.Round(value / 1024m, decimalPlaces).ToString(System.Globalization.CultureInfo.InvariantCulture);
+            return Math.Round(value / 1024m / 1024m, decimalPlaces).ToString(System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>Users created on or after the cutoff (a row without a date counts).</summary>
