@@ -81,11 +81,15 @@ namespace AuditTaskRunner
                                 foreach (string tablename in tablesToFilter)
                                 {
                                     // A MailboxLogin event also matches rows whose operation is
-                                    // UserLoggedIn. sEventOperation is never reset, so later event
-                                    // names in the same run keep matching UserLoggedIn as well.
+                                    // UserLoggedIn. Other event names match only their own
+                                    // operation.
                                     if (Table == "MailboxLogin")
                                     {
                                         sEventOperation = "UserLoggedIn";
+                                    }
+                                    else
+                                    {
+                                        sEventOperation = string.Empty;
                                     }
                                     string fromDateString = String.Empty;
                                     string endDateString = String.Empty;
@@ -151,6 +155,8 @@ namespace AuditTaskRunner
                                                     ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "getvaluesfromdb", ex.Message);
                                                 }
                                             }
+
+                                            reader2.Close();
 
                                             // Same latest-event-per-user query with the comparison
                                             // reversed. A user whose most recent event is on or
@@ -354,10 +360,9 @@ namespace AuditTaskRunner
                                     else
                                     {
                                         // The table name is joined into the text. The date bounds
-                                        // here use the DateTime values' default text form, not the
-                                        // yyyy-MM-dd strings, and the end bound has no extra day.
+                                        // use the yyyy-MM-dd strings with the extended end day.
                                         // Only the two operation values are passed as parameters.
-                                        command = new SqlCommand("select [UserId],[Operations],[Creation Date],[EventDetails] from " + tablename + " where [Creation Date] >= '" + fromDate + "' and [Creation Date] <='" + endDate + "'" + " and ([Operations] = @operation or [Operations] = @eventOperation)", connection);
+                                        command = new SqlCommand("select [UserId],[Operations],[Creation Date],[EventDetails] from " + tablename + " where [Creation Date] >= '" + fromDateString + "' and [Creation Date] <='" + endDateString + "'" + " and ([Operations] = @operation or [Operations] = @eventOperation)", connection);
                                         command.Parameters.AddWithValue("@operation", Table);
                                         command.Parameters.AddWithValue("@eventOperation", sEventOperation);
                                         reader = command.ExecuteReader();
@@ -377,6 +382,7 @@ namespace AuditTaskRunner
                                                 resultTable.Rows.Add(reader[0], reader[1], reader[2], reader[3]);
                                             }
                                         }
+                                        reader.Close();
                                         command.Dispose();
                                     }
 
@@ -421,10 +427,13 @@ namespace AuditTaskRunner
                                                 // does not take the operation filter.
                                                 if (taskDetails.ReportName == "AuditsiteAdministration5")
                                                 {
-                                                    resultTable.Columns.Add("User Name", typeof(string));
-                                                    resultTable.Columns.Add("Operations", typeof(string));
-                                                    resultTable.Columns.Add("Last Accessed Date", typeof(DateTime));
-                                                    resultTable.Columns.Add("EventDetails", typeof(string));
+                                                    if (resultTable.Columns.Count == 0)
+                                                    {
+                                                        resultTable.Columns.Add("User Name", typeof(string));
+                                                        resultTable.Columns.Add("Operations", typeof(string));
+                                                        resultTable.Columns.Add("Last Accessed Date", typeof(DateTime));
+                                                        resultTable.Columns.Add("EventDetails", typeof(string));
+                                                    }
                                                     // A row matches when its UserId equals either the
                                                     // lowercased or the stored form of the recipient ID.
                                                     command = new SqlCommand("select [UserId],[Operations],[Creation Date],[EventDetails] from SharePointtbl where [Creation Date] >= '" + fromDateString + "' and [Creation Date] <='" + endDateString + "' and ([UserId]= @userId or [UserId]= @selectedUserId)", connection);
@@ -435,7 +444,7 @@ namespace AuditTaskRunner
                                                 }
                                                 else
                                                 {
-                                                    command = new SqlCommand("select [UserId],[Operations],[Creation Date],[EventDetails] from " + tablename + " where [Creation Date] >= '" + fromDate + "' and [Creation Date] <='" + endDate + "'" + " and ([Operations] = @operation or [Operations] = @eventOperation) and ([UserId]= @userId or [UserId]= @selectedUserId)", connection);
+                                                    command = new SqlCommand("select [UserId],[Operations],[Creation Date],[EventDetails] from " + tablename + " where [Creation Date] >= '" + fromDateString + "' and [Creation Date] <='" + endDateString + "'" + " and ([Operations] = @operation or [Operations] = @eventOperation) and ([UserId]= @userId or [UserId]= @selectedUserId)", connection);
                                                     command.Parameters.AddWithValue("@operation", Table);
                                                     command.Parameters.AddWithValue("@eventOperation", sEventOperation);
                                                     command.Parameters.AddWithValue("@userId", Userid.ToLower());
@@ -459,6 +468,7 @@ namespace AuditTaskRunner
                                                         resultTable.Rows.Add(reader[0], reader[1], reader[2], reader[3]);
                                                     }
                                                 }
+                                                reader.Close();
                                                 command.Dispose();
                                             }
                                             catch (Exception ex)
@@ -579,7 +589,7 @@ namespace AuditTaskRunner
                                                     {
                                                         date = "No activites performed by this user recently";
                                                         ops = "";
-                                                        lastActivityByUser.Add(u.ToLower(), new ReportInfo { SettingValue = date, SettingOwner = ops });
+                                                        lastActivityByUser[u.ToLower()] = new ReportInfo { SettingValue = date, SettingOwner = ops };
                                                     }
                                                 }
                                             }
@@ -860,10 +870,13 @@ namespace AuditTaskRunner
                                             // log table, ignoring the event name.
                                             if (taskDetails.ReportName == "AuditsiteAdministration5")
                                             {
-                                                resultTable.Columns.Add("User Name", typeof(string));
-                                                resultTable.Columns.Add("Operations", typeof(string));
-                                                resultTable.Columns.Add("Last Accessed Date", typeof(DateTime));
-                                                resultTable.Columns.Add("EventDetails", typeof(string));
+                                                if (resultTable.Columns.Count == 0)
+                                                {
+                                                    resultTable.Columns.Add("User Name", typeof(string));
+                                                    resultTable.Columns.Add("Operations", typeof(string));
+                                                    resultTable.Columns.Add("Last Accessed Date", typeof(DateTime));
+                                                    resultTable.Columns.Add("EventDetails", typeof(string));
+                                                }
                                                 cmd = new SQLiteCommand("select [UserId],[Operations],[Creation Date],[EventDetails] from SharePointtbl where [Creation Date] >= '" + fromDateString + "' and [Creation Date] <='" + endDateString + "' and ([UserId]= @userId or [UserId]= @selectedUserId) group by [Identity]", sqlconn);
                                                 cmd.Parameters.AddWithValue("@userId", Userid);
                                                 cmd.Parameters.AddWithValue("@selectedUserId", selectedUserid);
@@ -871,7 +884,7 @@ namespace AuditTaskRunner
                                             }
                                             else
                                             {
-                                                // Unlike the server path, the SQLite query uses the
+                                                // As on the server path, the SQLite query uses the
                                                 // yyyy-MM-dd strings with the extended end day.
                                                 cmd = new SQLiteCommand("select [UserId],[Operations],[Creation Date],[EventDetails] from " + tablename + " where [Creation Date] >= '" + fromDateString + "' and [Creation Date] <='" + endDateString + "'" + "and ([Operations] = @operation or [Operations] = @eventOperation) and ([UserId]= @userId or [UserId]= @selectedUserId) group by [Identity]", sqlconn);
                                                 cmd.Parameters.AddWithValue("@operation", Table);

@@ -90,6 +90,40 @@ namespace Tests.AuditTaskRunner
             Assert.DoesNotContain("adelev@contoso.example", report);
         }
 
+        [Fact]
+        public void TheSiteAdministrationReportOfTwoChosenUsersListsBoth()
+        {
+            string export = Path.Combine(dir, "site-admin.csv");
+            Valuestore.RecipientCollection = new Dictionary<string, string[]> { { "alexw@contoso.example", new string[5] }, { "meganb@contoso.example", new string[5] } };
+            using (Runner form = new Runner())
+            {
+                IntPtr handle = form.Handle;
+                var details = new global::AuditTaskRunner.XmlDetails { TenantName = "contoso", ReportName = "AuditsiteAdministration5", ReportCategoryHeader = "Site administration", ExportChecked = true, ExportPath = export, OverwriteConditions = "overwrite" };
+                Set(form, "taskDetails", details);
+                Set(form, "fromDate", (DateTime?)new DateTime(2026, 3, 1));
+                Set(form, "endDate", (DateTime?)new DateTime(2026, 3, 3));
+                Set(form, "eventNames", new List<string> { "SiteCollectionAdminAdded" });
+
+                ConcurrentBag<RowData> rows = new ConcurrentBag<RowData>();
+                AuditAllColumns columns = new AuditAllColumns();
+                foreach (var user in new[] { "alexw@contoso.example", "meganb@contoso.example" })
+                    columns.Fetch(JObject.Parse("{\"Id\":\"" + user + "\",\"UserId\":\"" + user + "\",\"Operation\":\"SiteCollectionAdminAdded\",\"Workload\":\"SharePoint\",\"RecordType\":6,\"CreationTime\":\"2026-03-02T10:00:00\"}"), ref rows, rows.Count, "03/02/2026 10:00:00", "03/02/2026 10:59:59");
+                Call(form, "CreateReportTables", 2, new List<ColumnsToCreate>(), "SharePointtbl");
+                using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + Path.Combine(dir, "data") + "\\DB\\AuditDB\\GetAllValues2_contoso.sqlite"))
+                {
+                    connection.Open();
+                    Call(form, "WriteRowsToSqlite", rows, connection);
+                }
+
+                // As the report worker runs it for this report: the SharePoint table only.
+                Call(form, "BuildReportData", details, new List<string> { "SharePointtbl" });
+            }
+
+            string report = File.ReadAllText(export);
+            Assert.Contains("alexw@contoso.example", report);
+            Assert.Contains("meganb@contoso.example", report);
+        }
+
         // An event query task (the task's workloads, from the wizard's day on) as the form's load runs it
         // behind the licence check: the admin of the task signs in, each workload's subscription is started
         // and each hour's content read from the Management Activity API (the web endpoints stand-in).
