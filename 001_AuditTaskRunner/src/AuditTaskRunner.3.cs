@@ -48,7 +48,7 @@ namespace AuditTaskRunner
                 DataTable.Columns.Add("EventDetails");
                 // Rows are grouped by UserId compared in lower case, so "A@x" and "a@x" form one
                 // entry; the displayed name is the casing of the first row in the group.
-                foreach (var list in dt.AsEnumerable().GroupBy(x => x["UserId"].ToString().ToLower()).Select(g => new { UserName = g.First()["UserId"].ToString(), EventDate = (g.Max(x => x["CreationTime"]).ToString().Split(' '))[0], EventTime = (g.Max(x => x["CreationTime"]).ToString().Split(' '))[1], EventDetails = g.Max(x => x["EventDetails"]).ToString() }))
+                foreach (var list in dt.AsEnumerable().GroupBy(x => x["UserId"].ToString().ToLower()).Select(g => new { UserName = g.First()["UserId"].ToString(), EventDate = (g.Max(x => x["CreationTime"]).ToString().Split(' '))[0], EventTime = (g.Max(x => x["CreationTime"]).ToString().Split(' '))[1], EventDetails = g.OrderByDescending(x => x["CreationTime"]).First()["EventDetails"].ToString() }))
                 {
                     try
                     {
@@ -59,9 +59,8 @@ namespace AuditTaskRunner
                         dr["EventDetails"] = list.EventDetails;
                         DataTable.Rows.Add(dr);
                         DataTable.AcceptChanges();
-                        // This stores the casing of the first row, while the check below compares
-                        // against user.ToLower(); a name stored with upper-case letters will not
-                        // match and that user can be listed twice.
+                        // This stores the casing of the first row; the check below compares
+                        // names ignoring case, so each user is listed once.
                         users.Add(list.UserName);
                     }
                     catch (Exception ex)
@@ -78,7 +77,7 @@ namespace AuditTaskRunner
                     {
                         // Users with no password-change row in the input are added with a
                         // placeholder text in the date column and empty time and details.
-                        if (!users.Contains(user.ToLower()))
+                        if (!users.Contains(user, StringComparer.OrdinalIgnoreCase))
                         {
                             DataRow dr = DataTable.NewRow();
                             dr["User Name"] = user;
@@ -296,6 +295,10 @@ namespace AuditTaskRunner
                     }
 
                     catch (HttpRequestException)
+                    {
+                        return false;
+                    }
+                    catch (AggregateException)
                     {
                         return false;
                     }
