@@ -607,6 +607,7 @@ namespace AuditTaskRunner
                         // It is checked before that reader is replaced inside the loop.
                         if (objsqldr.HasRows && lstTables.Count >= 1)
                         {
+                            objsqldr.Close();
                             foreach (string tables in lstTables)
                             {
                                 try
@@ -625,9 +626,14 @@ namespace AuditTaskRunner
                                         // moves on to the next one.
                                         collectedDates.Add(strTable, objsqldr[0].ToString());
                                     }
+                                    objsqldr.Close();
                                 }
                                 catch (Exception ex)
                                 {
+                                    if (objsqldr != null)
+                                    {
+                                        objsqldr.Close();
+                                    }
                                     Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "GetCollectedMaxDates", ex.Message);
                                 }
                             }
