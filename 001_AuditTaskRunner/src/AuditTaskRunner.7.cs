@@ -185,6 +185,10 @@ namespace AuditTaskRunner
 						}
 					}
 				}
+				else
+				{
+					ActiveErrorLogWriter.WriteToLog(logSource, "Feedinformation", webException.Message);
+				}
 			}
 			return rowDatas;
 		}
