@@ -90,10 +90,10 @@ namespace AuditTaskRunner
                         { obj = SqlBytes.Null; }
                         else
                         {
-                            // The bytes are ASCII-encoded and then formatted with string.Format.
-                            // The result is the text of the array's type name, not its contents.
+                            // A byte array is passed on as it is; any other value is ASCII-encoded.
+                            // The result is the bytes themselves, not the array's type name.
                             obj = Encoding.ASCII.GetBytes(value.ToString());
-                            obj = string.Format("{0}", obj);
+                            obj = value as byte[] ?? (byte[])obj;
                         }
                         break;
                     case "System.Boolean":
@@ -137,17 +137,13 @@ namespace AuditTaskRunner
                         { obj = SqlDecimal.Null; }
                         else
                         {
-                            // Both separators are stripped here too, so "3.75" becomes 375m and
-                            // "1,000" becomes 1000m.
+                            // Commas are stripped and "." is read as the decimal point, so "3.75"
+                            // becomes 3.75m and "1,000" becomes 1000m.
                             if (value.ToString().Contains(","))
                             {
                                 value = value.ToString().Replace(",", "");
                             }
-                            if (value.ToString().Contains("."))
-                            {
-                                value = value.ToString().Replace(".", "");
-                            }
-                            obj = Convert.ToDecimal(value.ToString());
+                            obj = Convert.ToDecimal(value.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Double":
@@ -155,16 +151,13 @@ namespace AuditTaskRunner
                         { obj = SqlDouble.Null; }
                         else
                         {
-                            // Both separators are stripped here too, so "2.5" becomes 25.0.
+                            // Commas are stripped and "." is read as the decimal point, so "2.5"
+                            // stays 2.5.
                             if (value.ToString().Contains(","))
                             {
                                 value = value.ToString().Replace(",", "");
                             }
-                            if (value.ToString().Contains("."))
-                            {
-                                value = value.ToString().Replace(".", "");
-                            }
-                            obj = Convert.ToDouble(value.ToString());
+                            obj = Convert.ToDouble(value.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Int32":
