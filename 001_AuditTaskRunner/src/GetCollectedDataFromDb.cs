@@ -1109,6 +1109,7 @@ namespace AuditTaskRunner
                                     {
                                         ErrorLog.ActiveErrorLogWriter.WriteToLog(fileName, "buildauditreportquery", ex.Message);
                                     }
+                                    connection.Close();
                                 }
                         }
                         else
@@ -1178,6 +1179,7 @@ namespace AuditTaskRunner
                                     }
                                 }
                             }
+                            break;
                         }
                     }
                 }
@@ -1273,7 +1275,7 @@ namespace AuditTaskRunner
                                                 }
                                                 else
                                                 {
-                                                    reportQuery = string.Format("select * from [{0}] where ({1}) and [Creation Date] >= '{2}' and [Creation Date] <= '{3}' and {4} COLLATE NOCASE", lstBoxTableName, GetOperationsString(selectedEvents), startDateValue.Value.Date.ToString("yyyy-MM-dd HH:mm:ss"), endDateValue.Value.Date.AddHours(23).AddMinutes(59).AddSeconds(59).ToString("yyyy-MM-dd HH:mm:ss"), GetUsersOperationsString(selectedUserIds));
+                                                    reportQuery = string.Format("select * from [{0}] where ({1}) and [Creation Date] >= '{2}' and [Creation Date] <= '{3}' and ({4} COLLATE NOCASE)", lstBoxTableName, GetOperationsString(selectedEvents), startDateValue.Value.Date.ToString("yyyy-MM-dd HH:mm:ss"), endDateValue.Value.Date.AddHours(23).AddMinutes(59).AddSeconds(59).ToString("yyyy-MM-dd HH:mm:ss"), GetUsersOperationsString(selectedUserIds));
                                                 }
 
                                                 var oledrdr = Common.OpenLiteDataReaderWithQuery(reportQuery, liteConn, "BuildAuditReportQuery");
@@ -1647,7 +1649,7 @@ namespace AuditTaskRunner
                                 }
                                 else
                                 {
-                                    startDateEndDateRange = string.Format("select * from [{0}] where  [Creation Date] >= '{1}' and [Creation Date] <= '{2}' and {3} COLLATE NOCASE", "getallreportstbl", startDateValue.Value.Date.ToString("yyyy-MM-dd HH:mm:ss"), endDateValue.Value.Date.AddHours(23).AddMinutes(59).AddSeconds(59).ToString("yyyy-MM-dd HH:mm:ss"), GetUsersOperationsString(selectedUserIds));
+                                    startDateEndDateRange = string.Format("select * from [{0}] where  [Creation Date] >= '{1}' and [Creation Date] <= '{2}' and ({3} COLLATE NOCASE)", "getallreportstbl", startDateValue.Value.Date.ToString("yyyy-MM-dd HH:mm:ss"), endDateValue.Value.Date.AddHours(23).AddMinutes(59).AddSeconds(59).ToString("yyyy-MM-dd HH:mm:ss"), GetUsersOperationsString(selectedUserIds));
                                 }
 
                                 // The connection is opened a second time on the same file just
@@ -1687,6 +1689,7 @@ namespace AuditTaskRunner
                                     }
                                 }
                             }
+                            break;
                         }
                     }
                 }
@@ -1754,10 +1757,9 @@ namespace AuditTaskRunner
                 {
                     try
                     {
-                        // Group keys are lower-cased, but Graph names are compared as returned. A
-                        // user whose name differs only in case from its audit id is added a second
-                        // time as not logged in.
-                        if (data.Where(x => x.UserName == userval).ToList().Count == 0)
+                        // Group keys are lower-cased, so Graph names are compared without regard
+                        // to case.
+                        if (data.Where(x => string.Equals(x.UserName, userval, StringComparison.OrdinalIgnoreCase)).ToList().Count == 0)
                         {
                             DataRow dRow = resultDtbl.NewRow();
                             dRow["User Name"] = userval;
