@@ -190,9 +190,8 @@ namespace DeprovisionTaskRunner
                                     }
 
                                 }
-                            }
-                            else if (Valuestore.DBType == 2)
-                            {
+                                else if (Valuestore.DBType == 2)
+                                {
                                 Valuestore.UserName = dr["UserName"].ToString();
                                 Valuestore.TenantName = dr["TenantName"].ToString();
                                 Valuestore.Url = dr["URL"].ToString();
@@ -226,6 +225,7 @@ namespace DeprovisionTaskRunner
                                 {
                                     ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetTenantDetails", "No Stored profile for the username '" + Valuestore.UserName + "' is not available.");
                                 }
+                            }
                             }
                         }
                     }
@@ -521,7 +521,8 @@ namespace DeprovisionTaskRunner
                     this.Close();
                 }
 
-                MessageBox.Show("Task completed successfully.", "De-provision Users", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                if (action == "Task Complete" && e.Error == null)
+                    MessageBox.Show("Task completed successfully.", "De-provision Users", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             catch (Exception ex)
             {
