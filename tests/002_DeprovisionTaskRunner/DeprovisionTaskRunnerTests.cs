@@ -95,6 +95,25 @@ namespace Tests.DeprovisionTaskRunner
         }
 
         [Fact]
+        public void TheUserLeavesARoleGroupThatListsTheAddressInOtherLetterCase()
+        {
+            Assert.True(ProfileManagerBase.AddProfile(Admin, "S3cret!"));
+            // The mailbox's address is stored with capitals; the task lists it in lower case.
+            string mailboxes = Path.Combine(tenant, "mailboxes.json");
+            File.WriteAllText(mailboxes, File.ReadAllText(mailboxes).Replace("\"PrimarySmtpAddress\":\"alexw@", "\"PrimarySmtpAddress\":\"AlexW@"));
+            File.WriteAllText(Path.Combine(tenant, "groups.json"), "[{\"Name\":\"Recipient Management\",\"DisplayName\":\"Recipient Management\",\"RecipientTypeDetails\":\"RoleGroup\",\"Members\":[\"AlexW@contoso.example\"]}]");
+            Runner form = new Runner();
+            XmlDetails details = new XmlDetails { OnlineUserName = Admin, RemoveUserFromAdminRoleChecked = true };
+            typeof(Runner).GetField("taskDetails", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, details);
+            form.lstUserDeprovsion.Add("alexw@contoso.example");
+
+            RunWorker(form);
+
+            JObject group = (JObject)JArray.Parse(File.ReadAllText(Path.Combine(tenant, "groups.json")))[0];
+            Assert.Empty(group["Members"]);
+        }
+
+        [Fact]
         public void IncomingMailIsForwardedToTheTargetListedForThatUser()
         {
             Assert.True(ProfileManagerBase.AddProfile(Admin, "S3cret!"));

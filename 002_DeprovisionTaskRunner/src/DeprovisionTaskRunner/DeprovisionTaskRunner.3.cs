@@ -127,7 +127,7 @@ namespace DeprovisionTaskRunner
                 Command removeMemToDL = new Command("Add-UnifiedGroupLinks");
                 removeMemToDL.Parameters.Add("Identity", groupNames.GroupMail.ToString());
                 removeMemToDL.Parameters.Add("Links", groupNames.EmailIdToAdd);
-                removeMemToDL.Parameters.Add("LinkType", "Member");
+                removeMemToDL.Parameters.Add("LinkType", "Members");
 
                 Pipeline pipe3 = null;
                 pipe3 = powerShellRunspace.CreatePipeline();
@@ -284,9 +284,8 @@ namespace DeprovisionTaskRunner
                     }
                 }
                 // Removal runs only if the user's address appears among the listed members. The
-                // comparison is exact and case-sensitive against DeprovisionUserEmailAddress, so a
-                // difference in letter case skips the removal and returns false.
-                if (memberInfo.Count > 0 && memberInfo.Contains(DeprovisionUserEmailAddress))
+                // comparison against DeprovisionUserEmailAddress ignores letter case.
+                if (memberInfo.Count > 0 && memberInfo.Contains(DeprovisionUserEmailAddress, StringComparer.OrdinalIgnoreCase))
                 {
                     Command removeMemFromDL = new Command("Remove-UnifiedGroupLinks");
                     removeMemFromDL.Parameters.Add("Identity", grpName);
@@ -369,9 +368,9 @@ namespace DeprovisionTaskRunner
                         }
                     }
                 }
-                // This uses the same exact, case-sensitive membership test as the unified group
+                // This uses the same case-insensitive membership test as the unified group
                 // path. A user who is not listed leaves the result false.
-                if (memberInfo.Count > 0 && memberInfo.Contains(DeprovisionUserEmailAddress))
+                if (memberInfo.Count > 0 && memberInfo.Contains(DeprovisionUserEmailAddress, StringComparer.OrdinalIgnoreCase))
                 {
                     Command removeMemFromDL = new Command("Remove-DistributionGroupMember");
                     removeMemFromDL.Parameters.Add("Identity", grpName);
@@ -543,9 +542,9 @@ namespace DeprovisionTaskRunner
                                 memberInfo.Add(MemberPrimaryAddress);
                             }
                         }
-                        // The match is exact and case-sensitive. Role groups without the user are
+                        // The match ignores letter case. Role groups without the user are
                         // skipped.
-                        if (memberInfo.Count > 0 && memberInfo.Contains(strUserEmail))
+                        if (memberInfo.Count > 0 && memberInfo.Contains(strUserEmail, StringComparer.OrdinalIgnoreCase))
                         {
                             Command invokurm = new Command("Remove-RoleGroupMember");
                             invokurm.Parameters.Add("Identity", identitiyroles);
@@ -617,12 +616,11 @@ namespace DeprovisionTaskRunner
                         IEnumerable<Microsoft.Graph.User> Query = allIndexUsers.Cast<Microsoft.Graph.User>().Where(userName => userName.UserPrincipalName.ToLower() == DeprovisionUserEmailAddress.ToLower());
                         if (Query.ToList().Count > 0)
                         {
-                            // The flag is set on the cached user object, and the whole object is
-                            // then sent as the update. Its other property values are sent along
-                            // with it.
+                            // The flag is set on the cached user object, and only that flag is
+                            // sent as the update.
                             Query.ToList()[0].AccountEnabled = false;
                             graphclient.Users[
-                                Query.ToList()[0].Id].Request().UpdateAsync(Query.ToList()[0]).Wait();
+                                Query.ToList()[0].Id].Request().UpdateAsync(new Microsoft.Graph.User { AccountEnabled = false }).Wait();
                         }
                     }
                     catch (Exception Ex)
