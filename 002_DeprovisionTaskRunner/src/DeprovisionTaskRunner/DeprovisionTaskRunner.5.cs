@@ -379,10 +379,9 @@ namespace DeprovisionTaskRunner
                             {
                                 statusLabel.Text = "Archiving user one drive content...";
                             }
-                            // This is the only await in the handler. Once it yields, the handler
-                            // returns to its caller, and every later step for this user, and all
-                            // remaining users, runs in the continuation.
-                            await _ArchiveUserOneDrive(UserName);
+                            // The archive is waited on here, so the handler does not return
+                            // before every later step for this user, and all remaining users, has run.
+                            _ArchiveUserOneDrive(UserName).GetAwaiter().GetResult();
                         }
                         #endregion
                         #region CopyPermissions
@@ -755,7 +754,7 @@ namespace DeprovisionTaskRunner
                     root.Attributes.SetNamedItem(exportAttribute);
                 }
                 Task task = Task.Factory.StartNew(() => _exchangeManager.BeginExportSessionForSpecificUserMailbox(taskDetails.OnlineUserName, taskDetails.AzurePwd, taskDetails.ExportUriLink, smtpAddress, resultsMessage));
-                while (task.Status != TaskStatus.RanToCompletion) ;
+                task.Wait();
             }
             catch (Exception exo)
             {
@@ -791,7 +790,7 @@ namespace DeprovisionTaskRunner
                     root.Attributes.SetNamedItem(exportAttribute);
                 }
                 Task task = Task.Factory.StartNew(() => _exchangeManager.BeginExportSessionForSpecificUserOnlineArchive(taskDetails.OnlineUserName, taskDetails.AzurePwd, taskDetails.ExportUriLink, smtpAddress, resultsMessage));
-                while (task.Status != TaskStatus.RanToCompletion) ;
+                task.Wait();
             }
             catch (Exception exo)
             {
