@@ -96,6 +96,7 @@ namespace DeprovisionTaskRunner
                             // false and owner rights are granted below.
                             ccOneDrive = await MailSuite.Support.Common.GetClientContext(0, UserOneDrive, LogonUsername, LogonPassword, 1);
                             Microsoft.SharePoint.Client.User checkAdmin = ccOneDrive.Web.EnsureUser(LogonUsername);
+                            ccOneDrive.Load(checkAdmin, u => u.IsSiteAdmin);
                             MailSuite.Support.Common.ExecuteQueryWithIncrementalRetry(ccOneDrive, 5, 500, "Deprovision-ArchiveOneDriveContent1");
                             ccOneDrive.ExecuteQuery();
                             if (checkAdmin.IsSiteAdmin)
