@@ -225,15 +225,15 @@ namespace ExchangeReports
                                 PSCommand command1 = new PSCommand();
                                 command1.AddCommand("Get-MessageTrace");
                                 command1.AddParameter("RecipientAddress", mailAdd);
-                                command1.AddParameter("StartDate", pDate.ToString());
-                                command1.AddParameter("EndDate", previousData.ToString());                                
+                                command1.AddParameter("StartDate", pDate.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture));
+                                command1.AddParameter("EndDate", Convert.ToDateTime(previousData, CultureInfo.InvariantCulture).ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture));                                
                                 powerShell.Commands = command1;
                                 powerShell.Runspace = runspace;
                                 Collection<PSObject> psOutput1 = powerShell.Invoke();
 
                                 // Each received message produces one row per group, so an active
-                                // group can have many rows; the report filter later keeps only old
-                                // messages.
+                                // group can have many rows; the report filter later keeps only each
+                                // group's latest message.
                                 if (psOutput1.Count > 0)
                                 {                                   
                                     foreach (PSObject propEvent in psOutput1)
@@ -563,12 +563,14 @@ namespace ExchangeReports
                     }
                 }
             }
-            // Rows with a null date give a null comparison and are dropped, so groups with no
-            // traced mail are not in this result. Rows whose last message falls on or before the
-            // cutoff are kept, sorted with the oldest first.
+            // Only each group's latest row is considered. Groups with no traced mail, or whose
+            // last message falls on or before the cutoff, are kept, sorted with the oldest first.
+            HashSet<DataRow> latestRows = new HashSet<DataRow>(objData1.AsEnumerable()
+                .GroupBy(r => r["Identity"].ToString())
+                .Select(g => g.OrderByDescending(r => r.Field<DateTime?>("Last Accessed Date")).First()));
             EnumerableRowCollection<DataRow> query = from row in objData1.AsEnumerable()
-                                                     where pastDate >= (DateTime?)row["Last Accessed Date"]
-                                                     orderby (DateTime?)row["Last Accessed Date"]
+                                                     where latestRows.Contains(row) && (row.Field<DateTime?>("Last Accessed Date") == null || pastDate >= row.Field<DateTime?>("Last Accessed Date"))
+                                                     orderby row.Field<DateTime?>("Last Accessed Date")
                                                      select row;
             // CopyToDataTable throws when there are no rows, so an empty result skips the export.
             if (query.Count() != 0)
