@@ -135,8 +135,8 @@ namespace ExchangeReports
                         url = rootObject.nextPage;
                     }
                     HttpResponseMessage response = httpClient.GetAsync(url, HttpCompletionOption.ResponseContentRead).Result;
-                    // The body is HTML-decoded, and below all backslashes are removed before
-                    // deserializing. A failed response is logged here and still passed to the
+                    // The body is HTML-decoded before deserializing. A failed response is logged
+                    // here and still passed to the
                     // deserializer.
                     string content = System.Web.HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
                     try
@@ -152,7 +152,7 @@ namespace ExchangeReports
                     }
                     // This replaces rootObject on every page, and its nextPage drives the loop
                     // condition.
-                    rootObject = JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(content.Replace("\\", ""));
+                    rootObject = JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(content);
                     foreach (MailSuite.Support.GraphProperties.PropertyBag Obj in rootObject.value)
                     {
                         try
@@ -276,6 +276,8 @@ namespace ExchangeReports
                                             {
                                                 TurnOn_Off_O365SA(usersiteurl, true, UserName, admincontext);
                                             }
+                                            try
+                                            {
                                             context.Load(context.Site, conSite => conSite.Usage);
                                             MailSuite.Support.Common.ExecuteQueryWithIncrementalRetry(context, 5, 500, "ETR-EnumerateODriveStroge2");
 
@@ -300,6 +302,20 @@ namespace ExchangeReports
                                             double Round = Math.Round(Mbaa, 4);
                                             double GBaa = Round / 1024;
                                             double Allocated = Math.Round(GBaa, 2);
+                                            DataRow dataRow = onedriveTable.NewRow();
+                                            dataRow["User Name"] = psobj.displayName;
+                                            dataRow["Mail Address"] = psobj.userPrincipalName;
+                                            dataRow["URL"] = usersiteurl;
+                                            dataRow["Allocated(MB)"] = (double.IsNaN(Allocated) || double.IsInfinity(Allocated)) ? (object)DBNull.Value : Allocated;
+                                            dataRow["Used(MB)"] = Math.Round(varUsage, 2);
+                                            dataRow["Usage %"] = Math.Round(userAllocation, 4);
+                                            dataRow["Session Index"] = sesID;
+                                            dataRow["Current Date"] = currentDate;
+                                            onedriveTable.Rows.Add(dataRow);
+                                            context = null;
+                                            }
+                                            finally
+                                            {
                                             // Access is removed only if it was granted above. It
                                             // is also kept when the site owner's login name
                                             // contains the admin's UserName, so the admin's own
@@ -309,17 +325,7 @@ namespace ExchangeReports
                                                 TurnOn_Off_O365SA(usersiteurl, false, UserName, admincontext);
 
                                             }
-                                            DataRow dataRow = onedriveTable.NewRow();
-                                            dataRow["User Name"] = psobj.displayName;
-                                            dataRow["Mail Address"] = psobj.userPrincipalName;
-                                            dataRow["URL"] = usersiteurl;
-                                            dataRow["Allocated(MB)"] = Allocated;
-                                            dataRow["Used(MB)"] = Math.Round(varUsage, 2);
-                                            dataRow["Usage %"] = Math.Round(userAllocation, 4);
-                                            dataRow["Session Index"] = sesID;
-                                            dataRow["Current Date"] = currentDate;
-                                            onedriveTable.Rows.Add(dataRow);
-                                            context = null;
+                                            }
                                         }
 
                                     }
