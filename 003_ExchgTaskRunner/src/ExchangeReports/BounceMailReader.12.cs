@@ -449,8 +449,8 @@ namespace ExchangeReports
                                                                     // entry is used. WorkHours[0] is the start of the
                                                                     // day and WorkHours[1] the end. The three tests run
                                                                     // in order and the first one that matches wins.
-                                                                    // Hours and minutes are compared as separate fields,
-                                                                    // not as a single time of day.
+                                                                    // Times of day are compared as whole values of
+                                                                    // hours and minutes.
                                                                     if (lstIgnoreDays.Count != 0)
                                                                     {
                                                                         try
@@ -460,23 +460,24 @@ namespace ExchangeReports
                                                                             {
                                                                                 TimeSpan ts = dtFirstDate.TimeOfDay;
                                                                                 TimeSpan WorkStart = new TimeSpan(lstIgnoreDays[0].WorkHours[0].Hours, lstIgnoreDays[0].WorkHours[0].Minutes, 0);
+                                                                                TimeSpan WorkEnd = new TimeSpan(lstIgnoreDays[0].WorkHours[1].Hours, lstIgnoreDays[0].WorkHours[1].Minutes, 0);
                                                                                 // Worked example, with work hours 09:30–18:00 and an
-                                                                                // arrival at 07:10. This first test fails (7 <= 18
-                                                                                // holds but 10 <= 0 does not, and 7 >= 9 is false).
-                                                                                // The second test fails (7 >= 18). The third test
-                                                                                // holds (7 <= 9 and 10 <= 30), so the start becomes
+                                                                                // arrival at 07:10. This first test fails (07:10 is
+                                                                                // before 09:30). The second test fails (07:10 is not
+                                                                                // after 18:00). The third test holds (07:10 is
+                                                                                // before 09:30), so the start becomes
                                                                                 // 09:30 the same day.
-                                                                                if (((ts.Hours <= lstIgnoreDays[0].WorkHours[1].Hours && ts.Minutes <= lstIgnoreDays[0].WorkHours[1].Minutes) || ts.Hours >= lstIgnoreDays[0].WorkHours[0].Hours) && ts.Minutes >= lstIgnoreDays[0].WorkHours[0].Minutes)
+                                                                                if (ts >= WorkStart && ts <= WorkEnd)
                                                                                 {
                                                                                     Days = dtFirstDate;
                                                                                 }
-                                                                                else if (ts.Hours >= lstIgnoreDays[0].WorkHours[1].Hours && ts.Minutes >= lstIgnoreDays[0].WorkHours[1].Minutes)
+                                                                                else if (ts > WorkEnd)
                                                                                 {
                                                                                     // Arrival after the working day: the clock starts at
                                                                                     // the beginning of the next day's working hours.
                                                                                     Days = dtFirstDate.Date.AddDays(1) + WorkStart;
                                                                                 }
-                                                                                else if (ts.Hours <= lstIgnoreDays[0].WorkHours[0].Hours && ts.Minutes <= lstIgnoreDays[0].WorkHours[0].Minutes)
+                                                                                else if (ts < WorkStart)
                                                                                 {
                                                                                     // Arrival before the working day: the clock starts
                                                                                     // at the beginning of that day's working hours.
@@ -803,11 +804,11 @@ namespace ExchangeReports
                                                     }
                                                     if (isConExist)
                                                     {
-                                                        // The summary row is added only if some row in the
-                                                        // response table has the selected mailbox as its
-                                                        // sender. This test looks at the whole table, not
-                                                        // only this conversation.
-                                                        if (dtConversationEnu.AsEnumerable().Any(n => n.Field<string>("Sender") == strMailbox))
+                                                        // The summary row is added only if some row of this
+                                                        // conversation in the response table has the selected
+                                                        // mailbox as its sender, compared without regard to
+                                                        // case.
+                                                        if (dtConversationEnu.AsEnumerable().Any(n => n.Field<string>("ConID") == conVal.Id.UniqueId && string.Equals((n.Field<string>("Sender") ?? string.Empty).Trim(), strMailbox.Trim(), StringComparison.OrdinalIgnoreCase)))
                                                         {
                                                             dtConversationTemp.Rows.Add(drConvInfo);
                                                         }
