@@ -107,6 +107,8 @@ namespace ExchangeReports
                 ConvertValueToDbType(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                 PowerShell ps = PowerShell.Create();
                 Runspace Rs = GetServiceRunspace();
+                try
+                {
                 PSCommand Cmd = new PSCommand();
                 Cmd.AddCommand("Get-RecipientPermission");
                 Cmd.AddParameter("Identity", groupSMTP);
@@ -131,11 +133,12 @@ namespace ExchangeReports
                         // explicitly granted Send As trustees are recorded.
                         if (!psobj.Properties["Trustee"].Value.ToString().Contains("NT AUTHORITY\\SELF") && psobj.Properties["IsInherited"].Value.ToString().ToLower() == "false")
                         {
-                            // This takes the first cached row whose sixth column is "UserMailbox"
+                            // This takes the trustee's cached row whose sixth column is "UserMailbox"
                             // or "Mailbox " (with a trailing space). If none matches, rowPermit is
                             // null and the indexer throws. The catch below then logs the entry and
                             // skips it without stopping the loop.
-                            DataRow rowPermit = grdTable.AsEnumerable().Where(x => (x[5].ToString() == "UserMailbox" || x[5].ToString() == "Mailbox ")).FirstOrDefault();
+                            string trustee = psobj.Properties["Trustee"].Value.ToString();
+                            DataRow rowPermit = grdTable.AsEnumerable().Where(x => (x[5].ToString() == "UserMailbox" || x[5].ToString() == "Mailbox ") && MatchesMailboxRow(x, trustee)).FirstOrDefault();
                             DataRow row = dtSendAsUsers.NewRow();
                             #region Add Details to datarow
                             row["User Name"] = rowPermit[0];
@@ -168,6 +171,7 @@ namespace ExchangeReports
                 {
                     // The same PowerShell object and runspace are reused. Each callee replaces
                     // ps.Commands before it invokes.
+                    visitedSendOnGroups = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                     CollectDistributionGroupPermissions(ps, Rs, srclabel, dtGroup, ref dtSendAsUsers, grdTable);
                 }
                 else if (strParent == "Shared")
@@ -175,6 +179,17 @@ namespace ExchangeReports
                     CollectSharedMailboxPermissions(ps, Rs, srclabel, ref dtSendAsUsers, grdTable);
                 }
                 WriteToDatabase(Connection, dtSendAsUsers, "Cache_SendAsUsers");
+                }
+                finally
+                {
+                    //Close Powershell Objects
+                    if (Rs != null)
+                    {
+                        Rs.Close();
+                        Rs.Dispose();
+                    }
+                    ps.Dispose();
+                }
             }
             catch (Exception ex)
             {
@@ -190,6 +205,7 @@ namespace ExchangeReports
         {
             foreach (string splitSendOn in srclabel.Split(new string[] { "[VSS]" }, StringSplitOptions.None))
             {
+                visitedSendOnGroups.Add(splitSendOn.Trim());
                 PSCommand Cmd1 = new PSCommand();
                 Cmd1.AddCommand("Get-DistributionGroup");
                 Cmd1.AddParameter("Identity", splitSendOn);
@@ -208,7 +224,7 @@ namespace ExchangeReports
                         // It is collected into strValue and followed by a recursive call.
                         try
                         {
-                            DataRow rowPermit = grdTable.AsEnumerable().Where(x => (x[5].ToString() == "UserMailbox" || x[5].ToString() == "Mailbox ")).FirstOrDefault();
+                            DataRow rowPermit = grdTable.AsEnumerable().Where(x => (x[5].ToString() == "UserMailbox" || x[5].ToString() == "Mailbox ") && MatchesMailboxRow(x, split1)).FirstOrDefault();
                             DataRow row = dtSendAsUsers.NewRow();
                             #region Add Details to datarow
                             row["User Name"] = rowPermit[0];
@@ -223,23 +239,25 @@ namespace ExchangeReports
                         }
                         catch (Exception)
                         {
-                            // Each failed token adds "name [VSS]" to strValue. For example, tokens
+                            // Each failed token naming a cached group not yet visited adds "name [VSS]"
+                            // to strValue. For example, tokens
                             // g1 and g2 give "g1 [VSS]g2 [VSS]", which the next call splits into
                             // "g1 ", "g2 " and a final empty entry.
-                            strValue += split1 + " ";
                             try
                             {
-                                // rowGroup is not used further. "[VSS]" is appended unless this
-                                // lookup throws.
+                                // The token is appended only when this lookup finds a group.
                                 DataRow rowGroup = dtGroup.AsEnumerable().Where(x => x[3].ToString().ToLower() == split1.ToLower()).FirstOrDefault();
-                                strValue += "[VSS]";
+                                if (rowGroup != null && visitedSendOnGroups.Add(split1))
+                                {
+                                    strValue += split1 + " [VSS]";
+                                }
                             }
                             catch (Exception)
                             { }
                         }
                     }
                     // The recursion stops only when a pass has no failing tokens, or only a lone
-                    // "[VSS]". Tokens that keep failing at every depth keep the recursion going.
+                    // "[VSS]". Each group is queued at most once, so the recursion ends.
                     if (!string.IsNullOrEmpty(strValue) && strValue.Trim() != "[VSS]")
                     {
                         CollectDistributionGroupPermissions(ps, Rs, strValue, dtGroup, ref dtSendAsUsers, grdTable);
@@ -304,7 +322,7 @@ namespace ExchangeReports
                             row["Distinguished Name"] = psobj.Properties["DistinguishedName"].Value.ToString();
                             row["Alias"] = psobj.Properties["Alias"].Value.ToString();
                             row["Identity"] = psobj.Properties["Identity"].Value.ToString();
-                            row["ObjectType"] = psobj.Properties["IsShared"].Value.ToString();
+                            row["ObjectType"] = psobj.Properties["RecipientTypeDetails"].Value.ToString();
                             row["Recipient Type"] = psobj.Properties["RecipientType"].Value.ToString();
                             // Every row in this batch gets the same session index and open time,
                             // so the MAX([Session Index]) queries treat them as one session.
@@ -398,6 +416,17 @@ namespace ExchangeReports
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "GetSharedPermission - I", ex.Message);
             }
+        }
+
+        private HashSet<string> visitedSendOnGroups = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+
+        private static bool MatchesMailboxRow(DataRow x, string name)
+        {
+            name = name.Trim();
+            return string.Equals(x[0].ToString(), name, StringComparison.OrdinalIgnoreCase)
+                || string.Equals(x[1].ToString(), name, StringComparison.OrdinalIgnoreCase)
+                || string.Equals(x[3].ToString(), name, StringComparison.OrdinalIgnoreCase)
+                || string.Equals(x[4].ToString(), name, StringComparison.OrdinalIgnoreCase);
         }
 
         #endregion
@@ -495,7 +524,7 @@ namespace ExchangeReports
                     {
                         // Add throws on an address already present. The catch then returns the
                         // entries added so far and skips the rest.
-                        usersDetails.Add(row["Mail Address"].ToString(), row["Display Name"].ToString());
+                        usersDetails.Add(row["Mail Address"].ToString(), row["User Name"].ToString());
                     }
                 }
             }
