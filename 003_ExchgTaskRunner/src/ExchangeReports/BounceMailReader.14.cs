@@ -45,8 +45,13 @@ namespace ExchangeReports
                 {
                     string[] parts = entry.Split(new char[] { ',' });
                     string thresholdUnit = threshold.Split(new char[] { ' ' })[1].Trim();
+                    int entryStart = count;
                     foreach (string part in parts)
                     {
+                        if (count != entryStart)
+                        {
+                            break;
+                        }
                         string unit = part.Split(new char[] { ' ' })[1];
                         if (unit != null)
                         {
@@ -299,7 +304,12 @@ namespace ExchangeReports
                 folderView.PropertySet = folderProperties;
                 foreach (Folder subFolder in folder.FindFolders(folderView))
                 {
-                    foreach (Microsoft.Exchange.WebServices.Data.Item item in subFolder.FindItems(filter, itemView))
+                    itemView.Offset = offset;
+                    FindItemsResults<Microsoft.Exchange.WebServices.Data.Item> foundItems;
+                    do
+                    {
+                    foundItems = subFolder.FindItems(filter, itemView);
+                    foreach (Microsoft.Exchange.WebServices.Data.Item item in foundItems)
                     {
                         if (!conversationIds.Contains(item.ConversationId.UniqueId))
                         {
@@ -352,6 +362,8 @@ namespace ExchangeReports
                             }
                         }
                     }
+                    itemView.Offset += foundItems.Items.Count;
+                    } while (foundItems.MoreAvailable);
                 }
             }
             catch (Exception ex)
