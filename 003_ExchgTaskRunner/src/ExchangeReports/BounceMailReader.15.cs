@@ -185,8 +185,11 @@ namespace ExchangeReports
                             emailItemsPropertySetInboxfolder.Add(PidTagDistinguishedName);
                             view.PropertySet = emailItemsPropertySetInboxfolder;
                             SearchFilter collectionview = new SearchFilter.ContainsSubstring(ItemSchema.DisplayTo, grpChoice.Value );
-                            FindItemsResults<Item> filteredEmailItems = folderview.FindItems(collectionview, view);
-                            foreach (var item in filteredEmailItems.AsEnumerable().Where(item => CheckCondition(((EmailMessage)item).ReceivedRepresenting.Address, ((EmailMessage)item).ReceivedRepresenting.Name, grpChoice.Value.Split(new[] { " && " }, StringSplitOptions.None)[0], grpChoice.Value.Split(new[] { " && " }, StringSplitOptions.None)[1]) == true && dGmember == ((EmailMessage)item).ToRecipients.FirstOrDefault().Address))
+                            FindItemsResults<Item> filteredEmailItems;
+                            do
+                            {
+                            filteredEmailItems = folderview.FindItems(collectionview, view);
+                            foreach (var item in filteredEmailItems.AsEnumerable().Where(item => IsGroupMemberItem(item, grpChoice.Value, dGmember)))
                             {
                                 try
                                 {
@@ -224,6 +227,8 @@ namespace ExchangeReports
                                     ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateDistributionInboundGroup - I", ex.Message);
                                 }
                             }
+                            view.Offset += filteredEmailItems.Items.Count;
+                            } while (filteredEmailItems.MoreAvailable);
                             if (folderview.ChildFolderCount > 0)
                             {
                                 AppendSubFolderItems(service,folderview, ref dtDistributionGroup, collectionview, grpChoice.Value, dGmember, grpChoice.Key, iSessionID, CurrentDate, dicFilterBasedOnDate);
@@ -259,8 +264,9 @@ namespace ExchangeReports
                     if (xmlData.EmailChecked == true)
                         ExportByEmail(xmlData, dtDistributionGroup, xmlData.ReportHeader, "");
                 }
-                catch (System.Exception)
+                catch (System.Exception ex)
                 {
+                    ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateDistributionInboundGroup - III", ex.Message);
                 }
             }
         }
@@ -283,9 +289,15 @@ namespace ExchangeReports
                 FindFoldersResults subFolders = rootfolder.FindFolders(folderView);
                 foreach (Folder subFolder in subFolders)
                 {
-                    FindItemsResults<Item> allItemsInFolder = subFolder.FindItems(emailfilter, view);
+                    view.Offset = 0;
+                    FindItemsResults<Item> allItemsInFolder;
+                    do
+                    {
+                    allItemsInFolder = subFolder.FindItems(emailfilter, view);
                     foreach (Item item in allItemsInFolder)
                     {
+                        if (!IsGroupMemberItem(item, grpChoiceValue, dGmember))
+                            continue;
                         try
                         {
                             DataRow dr = dtDistributionGroup.NewRow();
@@ -328,12 +340,22 @@ namespace ExchangeReports
                             ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "SubFolderEnumeration - I", ex.Message);
                         }
                     }
+                    view.Offset += allItemsInFolder.Items.Count;
+                    } while (allItemsInFolder.MoreAvailable);
                 }
             }
             catch (System.Exception ex)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "SubFolderEnumeration - II", ex.Message);
             }
+        }
+        private bool IsGroupMemberItem(Item item, string grpChoiceValue, string dGmember)
+        {
+            EmailMessage objEmail = item as EmailMessage;
+            if (objEmail == null || objEmail.ReceivedRepresenting == null || objEmail.ToRecipients == null || objEmail.ToRecipients.FirstOrDefault() == null)
+                return false;
+            string[] groupParts = grpChoiceValue.Split(new[] { " && " }, StringSplitOptions.None);
+            return CheckCondition(objEmail.ReceivedRepresenting.Address, objEmail.ReceivedRepresenting.Name, groupParts[0], groupParts[1]) == true && dGmember == objEmail.ToRecipients.FirstOrDefault().Address;
         }
         private bool IsWithinDateRange(DateTime receivedDate, Dictionary<string, string> dicFilterBasedOnDate)
         {
