@@ -620,7 +620,8 @@ namespace ExchangeReports
 				_ExchangeService.EnableScpLookup = false;
 				_ExchangeService.Url = new Uri(@"https://outlook.office365.com/EWS/Exchange.asmx");
 				// Impersonation and the anchor mailbox header are set only when impersonating the
-				// mailbox succeeds; otherwise the service reads as the signed-in account.
+				// mailbox succeeds; otherwise no folder is returned, unless the mailbox is the
+				// signed-in account's own.
 				if (TryImpersonateUser(_ExchangeService, ObjectMail))
 				{
 					_ExchangeService.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, ObjectMail);
@@ -636,6 +637,8 @@ namespace ExchangeReports
 				else
 				{
 					_ExchangeService.ImpersonatedUserId = null;
+					if (!string.Equals(ObjectMail, UserName, StringComparison.OrdinalIgnoreCase))
+						return null;
 				}
 
 				ExtendedPropertyDefinition AttachpropDef = new ExtendedPropertyDefinition(26293, MapiPropertyType.String);
