@@ -56,10 +56,10 @@ namespace ExchangeReports
                     {
                         object propertyValue;
                         DataRow row = DT_mails.NewRow();
-                        // A non-message item gives null here, and the first member access then
-                        // throws into the outer catch. That ends the enumeration for the whole
-                        // folder tree.
+                        // A non-message item gives null here and is skipped.
                         Microsoft.Exchange.WebServices.Data.EmailMessage emailMessage = obj as Microsoft.Exchange.WebServices.Data.EmailMessage;
+                        if (emailMessage == null)
+                            continue;
                         row["Group Name"] = (object)GroupName;
                         row["Folder Name"] = (object)folder.DisplayName;
                         if (folder.TryGetProperty(extendedPropertyDefinition, out propertyValue))
@@ -198,7 +198,7 @@ namespace ExchangeReports
                                 // The table is created only when it is missing. When it exists,
                                 // the highest stored SessionID is read instead, so new rows
                                 // continue the numbering.
-                                using (OleDbCommand oleDbCommand = new OleDbCommand("CREATE TABLE [" + Tablename + "] ([ConvID] LONGTEXT, [Subject] LONGTEXT, [Sender Address] LONGTEXT, [To Adddress] LONGTEXT, [Cc Recipients] LONGTEXT, [Bcc Recipients] LONGTEXT, [Created Date] datetime, [Sent Date] datetime, [Received Date] datetime, [Bounced Date] datetime, [Modified Date] datetime, [HasAttachment] LONGTEXT, [SessionID] integer, [Refreshed On] datetime)", olkconn))
+                                using (OleDbCommand oleDbCommand = new OleDbCommand("CREATE TABLE [" + Tablename + "] ([ConvID] LONGTEXT, [Subject] LONGTEXT, [Sender Address] LONGTEXT, [To Address] LONGTEXT, [Cc Recipients] LONGTEXT, [Bcc Recipients] LONGTEXT, [Created Date] datetime, [Sent Date] datetime, [Received Date] datetime, [Bounced Date] datetime, [Modified Date] datetime, [HasAttachment] LONGTEXT, [SessionID] integer, [Refreshed On] datetime)", olkconn))
                                     oleDbCommand.ExecuteNonQuery();
                             }
                             else
@@ -422,13 +422,13 @@ namespace ExchangeReports
                                                         else
                                                         {
                                                             // A later bounce in the same conversation gets a row
-                                                            // of its own. The matched row's Bounced Date is set
-                                                            // first and the copy is made after, so the copy
-                                                            // carries the new bounce date.
+                                                            // of its own. The copy is made from the matched row
+                                                            // and then given the new bounce date, so the matched
+                                                            // row keeps its earlier one.
                                                             DataRow row = dataTable.NewRow();
                                                             EnumerableRowCollection<DataRow> dataRowCollection = dataTable.AsEnumerable().Where<DataRow>(new Func<DataRow, bool>(conversationFilter.MatchesConversationIdAlt4));
-                                                            ((IEnumerable<DataRow>)dataRowCollection).First<DataRow>().SetField<object>("Bounced Date", ConvertValueToDbType((object)conversationFilter.eMail.DateTimeReceived, "System.DateTime"));
                                                             row.ItemArray = ((IEnumerable<DataRow>)dataRowCollection).First<DataRow>().ItemArray.Clone() as object[];
+                                                            row.SetField<object>("Bounced Date", ConvertValueToDbType((object)conversationFilter.eMail.DateTimeReceived, "System.DateTime"));
                                                             // The copied row needs its own ConvID, otherwise the
                                                             // existence check at the top would match it as the
                                                             // same conversation. The marker and the running
