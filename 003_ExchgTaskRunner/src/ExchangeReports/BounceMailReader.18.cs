@@ -350,14 +350,14 @@ namespace ExchangeReports
                     // Rows are inserted whether the table was just created or already existed, so
                     // repeated runs append unless ClearStorageTables ran first.
                     this.InsertTableRows(dbConnection, dataTable);
-                    // num advances only when create and insert both succeed; a table that throws
-                    // earlier keeps the same num, so the next table is created with the wrong
-                    // layout.
+                    // num advances for every table, including one that throws, so each table
+                    // keeps its own layout.
                     num++;
                 }
                 catch (Exception ex)
                 {
                     ActiveErrorLogWriter.WriteToLog(this.logSource, "RecordDatabaseStorage - II", ex.Message);
+                    num++;
                 }
             }
         }
