@@ -729,8 +729,8 @@ namespace ExchangeReports
                             _value = System.Data.SqlTypes.SqlBytes.Null;
                         else
                         {
-                            _value = (new ASCIIEncoding()).GetBytes(value.ToString());
-                            _value = string.Format("{0}", _value);
+                            byte[] bytes = value as byte[];
+                            _value = bytes ?? (new ASCIIEncoding()).GetBytes(value.ToString());
                         }
 
                         break;
@@ -797,8 +797,6 @@ namespace ExchangeReports
                         {
                             if (value.ToString().Contains(","))
                                 value = value.ToString().Replace(",", "");
-                            if (value.ToString().Contains("."))
-                                value = value.ToString().Replace(".", "");
                             _value = decimal.Parse(value.ToString());
                         }
                         break;
@@ -811,8 +809,6 @@ namespace ExchangeReports
                         {
                             if (value.ToString().Contains(","))
                                 value = value.ToString().Replace(",", "");
-                            if (value.ToString().Contains("."))
-                                value = value.ToString().Replace(".", "");
                             _value = double.Parse(value.ToString());
                         }
                         break;
