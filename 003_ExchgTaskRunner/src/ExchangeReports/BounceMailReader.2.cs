@@ -21,7 +21,7 @@ namespace ExchangeReports
     partial class BounceMailReader
     {
         /// <summary>
-        /// Builds the "Top Users by Mail Count" chart. It reads the highest session index, makes
+        /// Builds the "Top Users by Mail Count" chart. It reads the next session index, makes
         /// sure the mailbox table exists, runs the enumeration, then loads the ten rows with the
         /// most items for that session and passes them to the exporters. Every exception ends up in
         /// the error log, so a failure at any step means DispatchExports is not called for this
@@ -58,8 +58,8 @@ namespace ExchangeReports
                 try
                 {
                     // This lookup runs before the table is created further down. On the first run
-                    // against a new database it throws, the error is logged, and SessionID keeps
-                    // the value the caller passed in.
+                    // against a new database it throws, the error is logged, and the session
+                    // starts at 1.
                     if (dbType == 0)
                     {
                         using (OleDbCommand cmd = new OleDbCommand(@"" + "select MAX([Session Index]) from " + h + "", (OleDbConnection)conn_1))
@@ -81,19 +81,14 @@ namespace ExchangeReports
                             result_2 = cmd.ExecuteScalar();
                         }
                     }
-
-                    // On an empty table MAX returns DBNull, whose ToString is empty, so the
-                    // caller's SessionID is kept. Otherwise the parameter is overwritten with the
-                    // stored maximum, for example 7.
-                    if (!string.IsNullOrEmpty(result_2.ToString()))
-                    {
-                        SessionID = int.Parse(result_2.ToString());
-                    }
                 }
                 catch (Exception ex)
                 {
                     ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "FillMailCountChart", ex.Message);
                 }
+                // The session that EnumerateMailCount below adds: one past the stored maximum, or
+                // 1 when MAX gives DBNull on an empty table or the lookup fails.
+                SessionID = string.IsNullOrEmpty(result_2.ToString()) ? 1 : int.Parse(result_2.ToString()) + 1;
 
                 // Only SQL Server (1) and SQLite (2) get the table created here. The unused
                 // connection arguments are new, empty objects, and dbType tells the helper which
@@ -134,9 +129,7 @@ namespace ExchangeReports
                 }
 
 
-                // SessionID was fixed before this enumeration ran. The select below therefore
-                // filters on the highest index that existed at that point, not on one this call
-                // may add.
+                // SessionID was fixed before this enumeration ran, as the index it adds.
                 EnumerateMailCount(Valuestore.UserName, Valuestore.Password , details);
 
                 if (dbType == 1)
@@ -203,7 +196,7 @@ namespace ExchangeReports
 
                 object result_2 = "";
                 // If the table does not exist yet or the lookup fails, the error is logged and the
-                // caller's SessionID is used.
+                // session starts at 1.
                 try
                 {
                     if (dbType == 0)
@@ -227,18 +220,13 @@ namespace ExchangeReports
                             result_2 = cmd.ExecuteScalar();
                         }
                     }
-
-                    // DBNull from MAX on an empty table gives an empty string, so the caller's
-                    // SessionID is kept.
-                    if (!string.IsNullOrEmpty(result_2.ToString()))
-                    {
-                        SessionID = int.Parse(result_2.ToString());
-                    }
                 }
                 catch (Exception ex)
                 {
                     ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateMailSize", ex.Message);
                 }
+                // The session that EnumerateMailSize below adds: one past the stored maximum, or 1.
+                SessionID = string.IsNullOrEmpty(result_2.ToString()) ? 1 : int.Parse(result_2.ToString()) + 1;
 
                 // The table definition must stay identical to the one in FillMailCountChart,
                 // because both charts read the same table.
@@ -275,8 +263,7 @@ namespace ExchangeReports
                     }
                 }
 
-                // SessionID was read before this call, so the select below uses the highest index
-                // stored beforehand.
+                // SessionID was worked out before this call, as the index it adds.
                 EnumerateMailSize(Valuestore.UserName, Valuestore.Password, details);
 
                 if (dbType == 1)
@@ -661,9 +648,29 @@ namespace ExchangeReports
 
 
                 // SessionID was read before this run. The enumeration stamps its rows with the
-                // stored maximum plus one, so the select below reads the rows of the session that
-                // was the highest before this call.
+                // stored maximum plus one, so the maximum is read again afterwards and the select
+                // below reads the rows of the highest session after this call.
                 EnumeratePublicFolder(Valuestore.UserName, Valuestore.Password, details);
+
+                object result_3 = "";
+                if (dbType == 1)
+                {
+                    using (SqlCommand cmd = new SqlCommand(@"" + "select MAX([Session Index]) from " + h + "", (SqlConnection)conn_1))
+                    {
+                        result_3 = cmd.ExecuteScalar();
+                    }
+                }
+                else if (dbType == 2)
+                {
+                    using (SQLiteCommand cmd = new SQLiteCommand(@"" + "select MAX([Session Index]) from " + h + "", (SQLiteConnection)conn_1))
+                    {
+                        result_3 = cmd.ExecuteScalar();
+                    }
+                }
+                if (!string.IsNullOrEmpty(result_3.ToString()))
+                {
+                    SessionID = int.Parse(result_3.ToString());
+                }
 
                 if (dbType == 1)
                 {
