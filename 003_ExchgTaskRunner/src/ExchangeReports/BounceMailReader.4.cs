@@ -25,7 +25,7 @@ namespace ExchangeReports
 
                 object LastSessionID = "";
 
-                string tableName = "GetUser_tbl";
+                string tableName = "GetUser_tbl_1";
 
                 SPOnlineReporter.DatabaseSettings settings = new SPOnlineReporter.DatabaseSettings();
 
@@ -170,9 +170,9 @@ namespace ExchangeReports
                             }
                             catch { }
 
-                            // Every backslash is removed before parsing, including those inside
-                            // string values.
-                            rootObject = JsonConvert.DeserializeObject<RootObject>(responseContentString.Replace("\\", ""));
+                            // The body is parsed as returned, so escape sequences inside string
+                            // values are kept.
+                            rootObject = JsonConvert.DeserializeObject<RootObject>(responseContentString);
 
                             // Paging stops once a page carries no next-page link. All pages are
                             // buffered in memory before any row is built.
@@ -416,7 +416,7 @@ namespace ExchangeReports
                             }
                             catch { }
 
-                            rootObject = JsonConvert.DeserializeObject<RootObject>(responseContentString.Replace("\\", ""));
+                            rootObject = JsonConvert.DeserializeObject<RootObject>(responseContentString);
 
                             foreach (PropertyBag obj in rootObject.value)
                             {
@@ -580,19 +580,14 @@ namespace ExchangeReports
                             lastsessionid = command1.ExecuteScalar();
                         }
                     }
-
-                    // When the table already has sessions, the caller's SessionID is replaced by
-                    // the highest stored one. Otherwise, and on a query error, the passed value is
-                    // used.
-                    if (!string.IsNullOrEmpty(lastsessionid.ToString()))
-                    {
-                        SessionID = int.Parse(lastsessionid.ToString());
-                    }
                 }
                 catch (Exception ex)
                 {
                     ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "FillMailCountChart", ex.Message);
                 }
+                // The session that EnumerateMailbox below adds: one past the highest stored one, or
+                // 1 when the table is empty or missing.
+                SessionID = string.IsNullOrEmpty(lastsessionid.ToString()) ? 1 : int.Parse(lastsessionid.ToString()) + 1;
 
                 //check whether given table exists in database
                 if (databaseFormat == 1)
@@ -632,8 +627,7 @@ namespace ExchangeReports
                     }
                 }
 
-                // Collection and storage happen here, after the session number for the select
-                // below has already been read.
+                // Collection and storage happen here, under the session number worked out above.
                 EnumerateMailbox(MailSuite.Support.Valuestore.UserName, MailSuite.Support.Valuestore.Password, details);
 
                 // Only SQL Server and SQLite fill the report. For format 0 the export receives the
