@@ -177,9 +177,9 @@ namespace ExchangeReports {
                         }
                         catch { }
 
-                        // Every backslash is stripped from the body before it is deserialized, so
-                        // any value that contains a backslash reaches the table without it.
-                        rootobj = JsonConvert.DeserializeObject<RootObject>(jsonContent.Replace("\\", ""));
+                        // The body is deserialized as returned, so JSON escapes in values are
+                        // kept intact.
+                        rootobj = JsonConvert.DeserializeObject<RootObject>(jsonContent);
 
                         foreach (MailSuite.Support.GraphProperties.PropertyBag obj in rootobj.value)
                         {
@@ -678,9 +678,9 @@ namespace ExchangeReports {
                                         }
                                         catch { }
 
-                                        // Members are parsed with the same backslash stripping and
-                                        // decoding used for users.
-                                        rootobj = JsonConvert.DeserializeObject<RootObject>(jsonContent.Replace("\\", ""));
+                                        // Members are parsed as returned, after HTML entities are
+                                        // decoded.
+                                        rootobj = JsonConvert.DeserializeObject<RootObject>(jsonContent);
 
                                         foreach (MailSuite.Support.GraphProperties.PropertyBag obj in rootobj.value)
                                         {
