@@ -81,20 +81,16 @@ namespace ExchangeReports
                             MaxDate = Cmd.ExecuteScalar();
                         }
                     }
-                    // MAX over an empty table gives a database null, whose text is empty, so the
-                    // caller's SessionID is kept. Otherwise the parameter is replaced by the
-                    // highest stored index.
-                    if (!string.IsNullOrEmpty(MaxDate.ToString()))
-                    {
-                        SessionID = int.Parse(MaxDate.ToString());
-                    }
                 }
                 catch (Exception ex)
                 {
                     // A failed lookup, for example when the table does not exist yet, is only
-                    // logged. SessionID then keeps the value passed in.
+                    // logged. The session then starts at 1.
                     ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "FillRecentGroupGrid", ex.Message);
                 }
+                // The session that EnumerateRecentGroup below adds: one past the highest stored one,
+                // or 1.
+                SessionID = string.IsNullOrEmpty(MaxDate.ToString()) ? 1 : int.Parse(MaxDate.ToString()) + 1;
 
                 // Only SQL Server (1) and SQLite (2) get the table created here. With type 0 the
                 // later select and fill are skipped as well, so the filter runs over an empty
@@ -230,17 +226,14 @@ namespace ExchangeReports
                             MaxDate = Cmd.ExecuteScalar();
                         }
                     }
-                    // An empty table yields a database null, so the passed SessionID stays unless
-                    // a stored maximum exists.
-                    if (!string.IsNullOrEmpty(MaxDate.ToString()))
-                    {
-                        SessionID = int.Parse(MaxDate.ToString());
-                    }
                 }
                 catch (Exception ex)
                 {
                     ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "Fillexternaluser", ex.Message);
                 }
+                // The session that EnumerateExternalUser below adds: one past the highest stored one,
+                // or 1.
+                SessionID = string.IsNullOrEmpty(MaxDate.ToString()) ? 1 : int.Parse(MaxDate.ToString()) + 1;
 
                 if (dbType == 1)
                 {
@@ -665,6 +658,14 @@ namespace ExchangeReports
                 if (dbType == 1)
                 {
                     SqlConnection EFOSqlConnection = (SqlConnection)conn;
+                    using (SqlCommand maxCmd = new SqlCommand("select MAX([Session Index]) from " + tableName, EFOSqlConnection))
+                    {
+                        object latestSession = maxCmd.ExecuteScalar();
+                        if (latestSession != null && !string.IsNullOrEmpty(latestSession.ToString()))
+                        {
+                            SessionID = int.Parse(latestSession.ToString());
+                        }
+                    }
                     // Descending order by display name is the order the exported list keeps.
                     using (SqlCommand SqlCommandObj = new SqlCommand("select [Display Name], [Mail Address], [Group Type], [Created Date], [Member Count] from " + tableName + " where [Session Index] = " + SessionID + " order by [Display Name] desc ", EFOSqlConnection))
                     {
@@ -677,6 +678,14 @@ namespace ExchangeReports
                 else if (dbType == 2)
                 {
                     SQLiteConnection sqliteConnection = (SQLiteConnection)conn;
+                    using (SQLiteCommand maxCmd = new SQLiteCommand("select MAX([Session Index]) from " + tableName, sqliteConnection))
+                    {
+                        object latestSession = maxCmd.ExecuteScalar();
+                        if (latestSession != null && !string.IsNullOrEmpty(latestSession.ToString()))
+                        {
+                            SessionID = int.Parse(latestSession.ToString());
+                        }
+                    }
                     using (SQLiteCommand SqlCommandObj = new SQLiteCommand("select [Display Name], [Mail Address], [Group Type], [Created Date], [Member Count] from " + tableName + " where [Session Index] = " + SessionID + " order by [Display Name] desc ", sqliteConnection))
                     {
                         using (SQLiteDataAdapter dataAdapter = new SQLiteDataAdapter(SqlCommandObj))
