@@ -275,8 +275,8 @@ namespace ExchangeReports
                 {
                     try
                     {
-                        // When MFA is in use, the runspace is left open rather than closed here.
-                        if (!Valuestore.UseMFA)
+                        // The runspace is closed here whether or not MFA is in use.
+                        if (runspace != null)
                         {
                             runspace.Close();
                             runspace.Dispose();
@@ -306,8 +306,8 @@ namespace ExchangeReports
         }
 
         /// <summary>
-        /// Reads the highest stored session number, makes sure the table exists, runs the
-        /// enumeration, and then exports the shared mailboxes of SessionID sorted by user name.
+        /// Runs the enumeration, reads the highest stored session number, makes sure the table
+        /// exists, and then exports the shared mailboxes of SessionID sorted by user name.
         /// </summary>
         public void FillSharedFolderGrid(ExchgTaskRunner.XmlDetails details, int SessionID)
         {
@@ -324,6 +324,7 @@ namespace ExchangeReports
                 short num = 0;
                 short num2 = 0;
                 object obj = databaseSettings.GetSqlServerSettingsFromXML(text2, ref num, ref text3, ref text4, ref text5, ref num2, Valuestore.TenantName);
+                EnumerateSharedFolder(Valuestore.UserName, Valuestore.Password, details);
                 // If the table is missing or empty, indexNo stays empty or becomes DBNull. In that
                 // case SessionID keeps the value the caller passed.
                 object indexNo = "";
@@ -356,8 +357,8 @@ namespace ExchangeReports
                             indexNo = sQLiteCommand.ExecuteScalar();
                         }
                     }
-                    // The session number is read here, before EnumerateSharedFolder below adds the
-                    // rows for a new session.
+                    // The session number is read here, after EnumerateSharedFolder above has added
+                    // the rows for a new session.
                     if (!string.IsNullOrEmpty(indexNo.ToString()))
                     {
                         SessionID = int.Parse(indexNo.ToString());
@@ -368,8 +369,7 @@ namespace ExchangeReports
                     Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "FillSharedFolderGrid", ex.Message);
                 }
                 // Only the SQL Server and SQLite kinds create the table at this point. With OleDb,
-                // the MAX query above throws on a missing table, which is logged, and
-                // EnumerateSharedFolder creates the table.
+                // EnumerateSharedFolder above creates the table.
                 if (num2 == 1)
                 {
                     global::System.Data.SqlClient.SqlConnection sqlConnection2 = (global::System.Data.SqlClient.SqlConnection)obj;
@@ -396,7 +396,6 @@ namespace ExchangeReports
                         }
                     }
                 }
-                EnumerateSharedFolder(Valuestore.UserName, Valuestore.Password, details);
                 // SessionID is formatted straight into the SQL text. It is an int, so only digits
                 // can reach the query.
                 string text6 = string.Format("select * from [{0}] where [MSession IndexID] = {1} and [IsShared] = 'Yes'", text, SessionID);
