@@ -16,7 +16,7 @@ namespace ExchangeReports
     partial class BounceMailReader
     {
         /// <summary>
-        /// Loads the latest session of admin role holders for the report. It reads the highest
+        /// Loads the latest session of admin role holders for the report. It works out the next
         /// session number, makes sure the table exists, runs EnumerateAdminRole, then fills
         /// reportTable with the rows of that session and hands it to DispatchExports. Any failure
         /// is logged and nothing is exported.
@@ -73,19 +73,15 @@ namespace ExchangeReports
                             SessNumber = olecmd.ExecuteScalar();
                         }
                     }
-                    // MAX over an empty table returns DBNull, whose ToString is empty. In that
-                    // case SessionID keeps the value the caller passed in.
-                    if (!string.IsNullOrEmpty(SessNumber.ToString()))
-                    {
-                        SessionID = int.Parse(SessNumber.ToString());
-                    }
                 }
                 catch (Exception ex)
                 {
-                    // A failed lookup is only logged, so the method goes on with the caller's
-                    // SessionID.
+                    // A failed lookup is only logged, so the session starts at 1.
                     ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "FillAdminRole", ex.Message);
                 }
+                // The session that EnumerateAdminRole below adds: one past the highest stored one,
+                // or 1.
+                SessionID = string.IsNullOrEmpty(SessNumber.ToString()) ? 1 : int.Parse(SessNumber.ToString()) + 1;
 
                 // create table for current report
                 if (iSQLDB == 1)
@@ -606,10 +602,11 @@ namespace ExchangeReports
                             SessNumber = olecmd.ExecuteScalar();
                         }
                     }
-                    // An empty table leaves SessionID as passed in by the caller.
+                    // An empty table leaves SessionID as passed in by the caller. Otherwise the
+                    // enumeration below writes one above the stored maximum, so that is read back.
                     if (!string.IsNullOrEmpty(SessNumber.ToString()))
                     {
-                        SessionID = int.Parse(SessNumber.ToString());
+                        SessionID = int.Parse(SessNumber.ToString()) + 1;
                     }
                 }
                 catch (Exception ex)
