@@ -97,11 +97,11 @@ namespace ExchangeReports
                     count = 1;
                 }
                 #endregion
+                Runspace RemoteRunspace = null;
                 try
                 {
                     List<MailboxUsagePropertyBag> Mailbox_Properties = new List<MailboxUsagePropertyBag>();
                     SecureString securepassword = new SecureString();
-                    Runspace RemoteRunspace = null;
 
                     // Without MFA, a new remote runspace is opened for each call to the
                     // powershell-liveid endpoint. With MFA, one runspace is kept in
@@ -132,16 +132,15 @@ namespace ExchangeReports
                         else
                         {
                             RemoteRunspace = Valuestore.RegularRunspace;
-                            // The runspace is shared, and an open that fails is ignored. The
-                            // paging query that follows then fails on its own, and that failure is
-                            // logged by the enclosing catch.
+                            // The runspace is shared. A broken one cannot be opened again, so it is
+                            // replaced by a new connection; a failure there is logged by the
+                            // enclosing catch.
                             if (RemoteRunspace.RunspaceStateInfo.State == RunspaceState.Broken)
                             {
-                                try
-                                {
-                                    RemoteRunspace.Open();
-                                }
-                                catch { }
+                                Valuestore.RegularRunspace = null;
+                                RemoteRunspace.Dispose();
+                                MailSuite.Support.Common.ConnectToMFA(ref tenantID, out RemoteRunspace, "WildCard");
+                                Valuestore.RegularRunspace = RemoteRunspace;
                             }
                         }
                     }
@@ -270,6 +269,13 @@ namespace ExchangeReports
                 {
                     ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateMailCount", ex.Message);
                 }
+                finally
+                {
+                    if (MailSuite.Support.Valuestore.UseMFA == false && RemoteRunspace != null)
+                    {
+                        RemoteRunspace.Dispose();
+                    }
+                }
                 return;
             }
             catch (Exception ex)
@@ -349,11 +355,11 @@ namespace ExchangeReports
                     count = 1;
                 }
                 #endregion
+                Runspace RemoteRunspace = null;
                 try
                 {
                     List<MailboxUsagePropertyBag> Mailbox_Properties = new List<MailboxUsagePropertyBag>();
                     SecureString securepassword = new SecureString();
-                    Runspace RemoteRunspace = null;
 
                     if (MailSuite.Support.Valuestore.UseMFA == false)
                     {
@@ -380,11 +386,10 @@ namespace ExchangeReports
                             RemoteRunspace = Valuestore.RegularRunspace;
                             if (RemoteRunspace.RunspaceStateInfo.State == RunspaceState.Broken)
                             {
-                                try
-                                {
-                                    RemoteRunspace.Open();
-                                }
-                                catch { }
+                                Valuestore.RegularRunspace = null;
+                                RemoteRunspace.Dispose();
+                                MailSuite.Support.Common.ConnectToMFA(ref tenantID, out RemoteRunspace, "WildCard");
+                                Valuestore.RegularRunspace = RemoteRunspace;
                             }
                         }
                     }
@@ -488,6 +493,13 @@ namespace ExchangeReports
                 catch (Exception ex)
                 {
                     ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateMailSize", ex.Message);
+                }
+                finally
+                {
+                    if (MailSuite.Support.Valuestore.UseMFA == false && RemoteRunspace != null)
+                    {
+                        RemoteRunspace.Dispose();
+                    }
                 }
                 return;
             }
