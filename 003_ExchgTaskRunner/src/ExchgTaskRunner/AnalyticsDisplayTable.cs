@@ -403,6 +403,10 @@ namespace ExchgTaskRunner
                                 readDetailTableData_mdb.Close();
                             }
                         }
+                        else if (readDetailTableData_mdb != null)
+                        {
+                            readDetailTableData_mdb.Close();
+                        }
                     }
                     else if (dbtype == 1)
                     {
@@ -426,6 +430,10 @@ namespace ExchgTaskRunner
                               readDetailTableData.Close();
                             }
                         }
+                        else if (readDetailTableData != null)
+                        {
+                            readDetailTableData.Close();
+                        }
                     }
                     else if (dbtype == 2)
                     {
@@ -447,6 +455,10 @@ namespace ExchgTaskRunner
                                 {
                                     readDetailTableData_sqlit.Close();
                                 }
+                            }
+                            else if (readDetailTableData_sqlit != null)
+                            {
+                                readDetailTableData_sqlit.Close();
                             }
                     }
                 }
@@ -1080,11 +1092,10 @@ namespace ExchgTaskRunner
                                         string day = string.Format("{0}  To  {1}", dtStartDate.Date.ToString("dd-MMM-yy"), dtEndDateValue.Date.ToString("dd-MMM-yy"));
                                         row["Date"] = day;
                                         row["Total Mail Count"] = vals;
-                                        // The same week label for the same address is added only
-                                        // once, even though the loop visits one entry per mail
-                                        // time. The first folder reached for that address and week
-                                        // is the one kept.
-                                        if (!detailsummaryTable.AsEnumerable().Any(r => day == r.Field<string>("Date") && Mail.EmailAddr == r.Field<string>("Email Address")))
+                                        // The same week label for the same address and folder is
+                                        // added only once, even though the loop visits one entry
+                                        // per mail time. Each folder keeps its own row per week.
+                                        if (!detailsummaryTable.AsEnumerable().Any(r => day == r.Field<string>("Date") && Mail.EmailAddr == r.Field<string>("Email Address") && Mail.FolderName == r.Field<string>("Folder Name")))
                                         {
                                             detailsummaryTable.Rows.Add(row);
                                         }
@@ -2056,6 +2067,7 @@ namespace ExchgTaskRunner
                 {
                     if (datareader != null)
                     {
+                        datareader.Close();
                         datareader = Common.OpenDataReaderWithQuery(query, connection, "");
                         if (datareader != null)
                         {
