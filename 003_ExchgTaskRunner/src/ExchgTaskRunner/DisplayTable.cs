@@ -1165,13 +1165,12 @@ namespace ExchgTaskRunner
                 case "MB20":
                     DateTime lastlogon;
                     // The cutoff is the start of the day that lies MainUI.InactiveDays days before
-                    // now. Example: with 30 days, it is midnight 30 days ago. The short-date round
-                    // trip drops the time of day.
+                    // now. Example: with 30 days, it is midnight 30 days ago. Taking the date
+                    // part drops the time of day.
                     DateTime Today = System.DateTime.Now;
                     Today = Today.AddDays(-(MainUI.InactiveDays));
-                    // ToShortDateString uses the current culture while the parse uses the
-                    // invariant culture. The two date orders can differ between cultures.
-                    lastlogon = Convert.ToDateTime(Today.ToShortDateString(), CultureInfo.InvariantCulture);
+                    // The date part is taken directly, so no culture-dependent text is parsed.
+                    lastlogon = Today.Date;
                     // The #...# delimiters are the Access date literal syntax, with the date
                     // written as yyyy-MM-dd HH:mm:ss.
                     strwhere = string.Format("[Last Logon Time] < #{0}#", lastlogon.ToString("yyyy-MM-dd HH:mm:ss"));
@@ -1205,6 +1204,7 @@ namespace ExchgTaskRunner
             // used for a hit. firstTime keeps its value of 0 in this method.
             int firstTime = 0;
             int macIAMtime2 = 1;
+            string consBase = ConsQuery;
 
             try
             {
@@ -1251,30 +1251,31 @@ namespace ExchgTaskRunner
                                 whereclause = query + " WHERE T0.[Identity]='" + EscapeSqlValue(email) + "'";
                                 // ConsQuery gets the same condition so that the SELECT INTO for
                                 // the first hit copies only this recipient's rows.
-                                ConsQuery = ConsQuery + " WHERE T0.[Identity]='" + EscapeSqlValue(email) + "'";
+                                ConsQuery = consBase + " WHERE T0.[Identity]='" + EscapeSqlValue(email) + "'";
                             }
                             else if (Valuestore.ReportId == "MBL20")
                             {
-                                // The displayed query matches T0.[Object Name] while ConsQuery
-                                // matches T0.[Object Path], both against valuecoll[2].
+                                // The displayed query and ConsQuery both match T0.[Object Name]
+                                // against valuecoll[2].
                                 whereclause = query + " WHERE T0.[Object Name]='" + EscapeSqlValue(valuecoll[2]) + "'";
-                                ConsQuery = ConsQuery + " WHERE T0.[Object Path]='" + EscapeSqlValue(valuecoll[2]) + "'";
+                                ConsQuery = consBase + " WHERE T0.[Object Name]='" + EscapeSqlValue(valuecoll[2]) + "'";
                             }
                             else if (Valuestore.ReportId == "MI10")
                             {
-                                whereclause = query + " And T0.[Object Path]='" + EscapeSqlValue(objectname) + "'";
+                                whereclause = query + " WHERE T0.[Object Path]='" + EscapeSqlValue(objectname) + "'";
+                                ConsQuery = consBase + " WHERE T0.[Object Path]='" + EscapeSqlValue(objectname) + "'";
                             }
                             else if (Valuestore.ReportId == "MI12" || Valuestore.ReportName == "Mail Item Details" || Valuestore.ReportName == "Mail Attachments" || Valuestore.ReportId == "MI13")
                             {
                                 // These reports are keyed by [Email Address] without an alias,
                                 // because their source tables carry the address themselves.
                                 whereclause = query + " WHERE [Email Address]='" + EscapeSqlValue(objectname) + "'";
-                                ConsQuery = ConsQuery + " WHERE [Email Address]='" + EscapeSqlValue(objectname) + "'";
+                                ConsQuery = consBase + " WHERE [Email Address]='" + EscapeSqlValue(objectname) + "'";
                             }
                             else
                             {
                                 whereclause = query + " WHERE T0.[Object Path]='" + EscapeSqlValue(objectname) + "'";
-                                ConsQuery = ConsQuery + " WHERE T0.[Object Path]='" + EscapeSqlValue(objectname) + "'";
+                                ConsQuery = consBase + " WHERE T0.[Object Path]='" + EscapeSqlValue(objectname) + "'";
                             }
                         }
                         else
