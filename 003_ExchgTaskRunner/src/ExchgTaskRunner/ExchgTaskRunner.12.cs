@@ -47,7 +47,7 @@ namespace ExchgTaskRunner
             // These three flags start equal to AllMailboxes. Once a General, Email or Quota style
             // table has been filled for the first recipient, the matching flag is cleared so later
             // recipients skip that call, because the all-mailbox call gathers every recipient at
-            // once. The General flag is never cleared here.
+            // once.
             bool MailboxGeneral = AllMailboxes;
             bool MailboxEmails = AllMailboxes;
             bool MailboxQuota = AllMailboxes;
@@ -219,10 +219,10 @@ namespace ExchgTaskRunner
                                     // here, and the per-recipient catch below logs it and skips
                                     // that recipient.
                                     strName = otherAttr[0];
-                                    // Type_of_Group is keyed by the value at index 1. A duplicate
+                                    // Type_of_Group is keyed by the value at index 1. A repeated
                                     // key, for example on a second run against a shared store that
-                                    // was not cleared, throws, and that recipient is skipped.
-                                    MailSuite.Support.Valuestore.Type_of_Group.Add(row.Value[1], new string[] { row.Value[3], row.Value[2] });
+                                    // was not cleared, replaces the earlier entry.
+                                    MailSuite.Support.Valuestore.Type_of_Group[row.Value[1]] = new string[] { row.Value[3], row.Value[2] };
                                     // Add throws when the key repeats. Recipient keys therefore
                                     // have to be unique within one run.
                                     RecipientCollectionCancel.Add(key, new string[] { strName, container, "", "" });
@@ -260,7 +260,10 @@ namespace ExchgTaskRunner
                                                 if (AllMailboxes)
                                                 {
                                                     if (MailboxGeneral)
+                                                    {
                                                         outputInfo.GetMailboxGeneral(UserName, Password, tableName, container, key, powerShellRunspace, AllMailboxes, connection, oledbconn, sqliteConn, DBType, Timestamp, dicProxy);
+                                                        MailboxGeneral = false;
+                                                    }
                                                 }
                                                 else
                                                     outputInfo.GetMailboxGeneral(UserName, Password, tableName, container, key, powerShellRunspace, AllMailboxes, connection, oledbconn, sqliteConn, DBType, Timestamp, dicProxy);
