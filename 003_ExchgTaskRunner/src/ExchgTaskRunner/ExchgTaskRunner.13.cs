@@ -225,9 +225,9 @@ namespace ExchgTaskRunner
                                             ExportReportLocally(dT);
                                         }
                                     }
-                                    // Email is not gated on the table count, so a two-table option
-                                    // sends once after the first table and again after the second.
-                                    if (reportDetails.EmailChecked)
+                                    // Email follows the same table-count rule as export, so a
+                                    // two-table option sends once, after the second table.
+                                    if (reportDetails.EmailChecked && (TablenameRspTimeSummay.Count == 1 || tableCount == 2))
                                     {
                                         // When neither manual recipients nor owners are ticked,
                                         // the default is SendReportEmail.
