@@ -137,6 +137,22 @@ namespace Tests.ExchgTaskRunner
         }
 
         [Fact]
+        public void ResponseTimeInputsAreReadFromTheDataFolderThatSettingsXmlNames()
+        {
+            // The scheduler writes the task's response-time inputs under the data folder settings.xml names.
+            string task = Path.Combine(testTenant.Dir, "data", "Task Settings", "ExchgOnlineReporter", "Response times");
+            Directory.CreateDirectory(task);
+            File.WriteAllText(Path.Combine(task, "ResponseTimeSummaryInputs.xml"), "<NewDataSet><ResponseTimeSummaryInputs><DateRangeType>On</DateRangeType>"
+                + "<FromDate>2024-03-01T00:00:00</FromDate><ExceedTimeValue>2</ExceedTimeValue><ExceedTimeValueType>Hours</ExceedTimeValueType><IsAutoMailsAdd>false</IsAutoMailsAdd></ResponseTimeSummaryInputs></NewDataSet>");
+            Runner._TaskName = "Response times";
+            Valuestore.ReportId = "Resp_Time_Summary";
+
+            typeof(Runner).GetMethod("LoadAnalyticsInputs", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(new Runner(), null);
+
+            Assert.Equal(new DateTime(2024, 3, 1), Valuestore.UserinboxinputDetails.Single().FromDate);
+        }
+
+        [Fact]
         public void ATaskOfACategoryTheRunnerDoesNotTakeRunsNothing()
         {
             string export = Path.Combine(testTenant.Dir, "matrix.csv");

@@ -75,22 +75,21 @@ namespace ExchgTaskRunner
                             sttachmentFileName = string.Format("{0}\\{1}\\{2}\\{3}\\{4}.xml", prlist.Element("Location").Value, "Task Settings", "ExchgOnlineReporter", _TaskName, "AttachmentFileName");
                             if (MailSuite.Support.Valuestore.ReportId == "MailsON-NWHrs")
                             {
-                                // In this branch only the four common files use the Location from
-                                // settings.xml. The non-working-hours, resource mailbox and
-                                // response-time paths are still built under CommonDocuments, the
-                                // same as when settings.xml is absent.
-                                nonWorkingHoursInputs = string.Format("{0}\\{1}\\{2}\\{3}\\{4}\\{5}.xml", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "Pelvera Office 365 Management Suite", "Task Settings", "ExchgOnlineReporter", _TaskName, "MailsNwHrsInputs");
+                                // In this branch the non-working-hours, resource mailbox and
+                                // response-time paths use the Location from settings.xml, the
+                                // same as the four common files.
+                                nonWorkingHoursInputs = string.Format("{0}\\{1}\\{2}\\{3}\\{4}.xml", prlist.Element("Location").Value, "Task Settings", "ExchgOnlineReporter", _TaskName, "MailsNwHrsInputs");
                             }
                             // Same precedence as the branch above: each report name is paired with
                             // the "ResMBReports" category.
                             if (MailSuite.Support.Valuestore.ReportName == "Resource Mailbox Usage" && MailSuite.Support.Valuestore.ReportCategory == "ResMBReports" || MailSuite.Support.Valuestore.ReportCategory == "ResMBReports" && MailSuite.Support.Valuestore.ReportName == "Top 10 Users by Mailbox Usage")
                             {
-                                resourceMB = string.Format("{0}\\{1}\\{2}\\{3}\\{4}\\{5}.xml", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "Pelvera Office 365 Management Suite", "Task Settings", "ExchgOnlineReporter", _TaskName, "ResourceMailboxInputs");
+                                resourceMB = string.Format("{0}\\{1}\\{2}\\{3}\\{4}.xml", prlist.Element("Location").Value, "Task Settings", "ExchgOnlineReporter", _TaskName, "ResourceMailboxInputs");
                             }
                             if (MailSuite.Support.Valuestore.ReportId == "RespTimeSummary" || MailSuite.Support.Valuestore.ReportId == "Resp_Time_Summary" || MailSuite.Support.Valuestore.ReportId == "ResponseTimeSummaryDistributionGroup" || MailSuite.Support.Valuestore.ReportId == "Response_Time_Shared_Mailbox_Summary" || MailSuite.Support.Valuestore.ReportId == "ResponseTimeformailsfromExternalusers")
                             {
-                                responseTime = string.Format("{0}\\{1}\\{2}\\{3}\\{4}\\{5}.xml", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "Pelvera Office 365 Management Suite", "Task Settings", "ExchgOnlineReporter", _TaskName, "ResponseTimeSummaryInputs");
-                                nonWorkingHoursInputs = string.Format("{0}\\{1}\\{2}\\{3}\\{4}\\{5}.xml", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "Pelvera Office 365 Management Suite", "Task Settings", "ExchgOnlineReporter", _TaskName, "MailsNwHrsInputs");
+                                responseTime = string.Format("{0}\\{1}\\{2}\\{3}\\{4}.xml", prlist.Element("Location").Value, "Task Settings", "ExchgOnlineReporter", _TaskName, "ResponseTimeSummaryInputs");
+                                nonWorkingHoursInputs = string.Format("{0}\\{1}\\{2}\\{3}\\{4}.xml", prlist.Element("Location").Value, "Task Settings", "ExchgOnlineReporter", _TaskName, "MailsNwHrsInputs");
                             }
                         }
                         catch (Exception ex)
