@@ -272,7 +272,7 @@ namespace Microsoft.Exchange.WebServices.Data
         { Folders = new System.Collections.ObjectModel.Collection<Folder>(folders); TotalCount = totalCount; NextPageOffset = nextPageOffset; }
         public System.Collections.ObjectModel.Collection<Folder> Folders { get; private set; }
         public int TotalCount { get; private set; }
-        internal int? NextPageOffset { get; private set; }
+        public int? NextPageOffset { get; private set; }
         public bool MoreAvailable { get { return NextPageOffset.HasValue; } }
         public IEnumerator<Folder> GetEnumerator() { return Folders.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }

@@ -511,14 +511,17 @@ namespace ExchgTaskRunner
 
                             FolderId folderDetails = analyticsData.folderObjectType("publicfolders");
 
-                            FindFoldersResults findFolderRes = exchangeService.FindFolders(folderDetails, view);
+                            FindFoldersResults findFolderRes;
+                            do
+                            {
+                            findFolderRes = exchangeService.FindFolders(folderDetails, view);
                             foreach (Folder item in findFolderRes.Folders)
                             {
                                 try
                                 {
                                     // Only public folders whose display name matches kvp.Value[0]
-                                    // are picked, compared without regard to case. Only the first
-                                    // 100 top-level folders, one page of the view, are checked.
+                                    // are picked, compared without regard to case. All top-level
+                                    // folders are checked, one page of the view at a time.
                                     if (item.DisplayName.ToLower() == kvp.Value[0].ToLower())
                                     {
                                         lstFolders.Add(item);
@@ -537,6 +540,11 @@ namespace ExchgTaskRunner
                                 }
 
                             }
+                            if (findFolderRes.NextPageOffset.HasValue)
+                            {
+                                view.Offset = findFolderRes.NextPageOffset.Value;
+                            }
+                            } while (findFolderRes.MoreAvailable && findFolderRes.NextPageOffset.HasValue);
                             foreach (Folder folder1 in lstFolders)
                             {
                                 try
