@@ -49,7 +49,10 @@ namespace ExchgTaskRunner
                         searchFilterDateParams = new List<SearchFilter>();
 
                         var search = new SearchFilter.SearchFilterCollection(LogicalOperator.And, dateFilterCollection);
-                        searchFilterDateParams.Add(search);
+                        if (dateFilterCollection.Count > 0)
+                        {
+                            searchFilterDateParams.Add(search);
+                        }
                     }
                     else if (analytics.DateRange.ToLower() == "on")
                     {
@@ -81,7 +84,7 @@ namespace ExchgTaskRunner
                     {
                         if (MailSuite.Support.Valuestore.ReportCategory == "ResMBReports")
                         {
-                            analytics.DateValue = Convert.ToDateTime(fromDate).ToShortDateString();
+                            analytics.DateValue = Convert.ToDateTime(fromDate).ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                         }
 
                         searchFilter = new SearchFilter.IsGreaterThanOrEqualTo(ItemSchema.DateTimeReceived, DateTime.Parse(analytics.DateValue, System.Globalization.CultureInfo.InvariantCulture));
@@ -95,7 +98,7 @@ namespace ExchgTaskRunner
                     {
                         if (MailSuite.Support.Valuestore.ReportCategory == "ResMBReports")
                         {
-                            analytics.DateValue = Convert.ToDateTime(fromDate).ToShortDateString();
+                            analytics.DateValue = Convert.ToDateTime(fromDate).ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
                         }
 
                         searchFilter = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeReceived, DateTime.Parse(analytics.DateValue, System.Globalization.CultureInfo.InvariantCulture));
@@ -126,7 +129,7 @@ namespace ExchgTaskRunner
                                 fromDateValue = Convert.ToDateTime(res.FromDate);
                                 fromDateValue = fromDateValue.Date;
                                 toDateValue = Convert.ToDateTime(res.ToDate);
-                                toDateValue = toDateValue.Date;
+                                toDateValue = toDateValue.Date.AddHours(23).AddMinutes(59).AddSeconds(59);
                             }
                         }
 
@@ -236,8 +239,7 @@ namespace ExchgTaskRunner
                                     foreach (string bodycond in bodytextVal.Trim().Split(anyORSeperator, StringSplitOptions.RemoveEmptyEntries))
                                     {
                                         string allwordcondbodyVal = bodycond.Trim();
-                                        searchFilterHeaderparams.Add(new SearchFilter.ContainsSubstring(ItemSchema.Body, allwordcondbodyVal));
-                                        searchFilterHeaderparams.Add(new SearchFilter.ContainsSubstring(ItemSchema.Subject, allwordcondbodyVal));
+                                        searchFilterHeaderparams.Add(new SearchFilter.SearchFilterCollection(LogicalOperator.Or, new SearchFilter.ContainsSubstring(ItemSchema.Body, allwordcondbodyVal), new SearchFilter.ContainsSubstring(ItemSchema.Subject, allwordcondbodyVal)));
                                     }
                                 }
                                 else if (mconds.ToLower().Contains("the exact phrase"))
