@@ -52,7 +52,7 @@ namespace ExchgTaskRunner
             else if (WeekValue.ToLower() == "yesterday")
             {
                 FromDate = new DateTime(Yesterday_Date.Year, Yesterday_Date.Month, Yesterday_Date.Day).Date;
-                Month_EndDate = Yesterday_Date.AddHours(23);
+                Month_EndDate = FromDate.AddHours(23);
                 Month_EndDate = Month_EndDate.AddMinutes(59);
                 ToDate = Month_EndDate.AddSeconds(59);
                 Valuestore.DateListMailsOnNonWorkingHours.Add(FromDate.Date);
