@@ -209,9 +209,8 @@ namespace ExchgTaskRunner
                     }
                 }
                 // If no usable Location was read, strExportPath is still empty here and
-                // CreateDirectory throws. The outer catch then logs the error and the method
-                // returns an empty path.
-                if (!System.IO.Directory.Exists(strExportPath))
+                // folder creation is skipped.
+                if (!string.IsNullOrEmpty(strExportPath) && !System.IO.Directory.Exists(strExportPath))
                 {
                     System.IO.Directory.CreateDirectory(strExportPath);
                 }
@@ -223,9 +222,9 @@ namespace ExchgTaskRunner
                 if (reportDetails.OverwriteConditions.ToLower() == "rename")
                 {
                     // The "rename" setting adds a timestamp to the file name so a new file is
-                    // written each run. "hh" is a 12-hour clock with no AM/PM marker, so runs
-                    // twelve hours apart can produce the same name.
-                    path = string.Format("{0}\\{1}_{2}.xlsx", directorypath, reportDetails.ReportHeader, DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss"));
+                    // written each run. "HH" is a 24-hour clock, so runs twelve hours apart get
+                    // different names.
+                    path = string.Format("{0}\\{1}_{2}.xlsx", directorypath, reportDetails.ReportHeader, DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"));
                 }
                 else
                 {
@@ -252,14 +251,15 @@ namespace ExchgTaskRunner
             try
             {
                 AnalyticsChartReport report;
-                // datarow is created once, outside the row loop, so each report's TotalValues
-                // holds the values of every row read so far, not only its own row.
+                // datarow is renewed for each row, so each report's TotalValues holds only the
+                // values of its own row.
                 List<byte> datarow = new List<byte>();
                 if (dt.Rows.Count > 0)
                 {
                     foreach (DataRow dr in dt.Rows)
                     {
                         report = new AnalyticsChartReport();
+                        datarow = new List<byte>();
                         foreach (object item in dr.ItemArray)
                         {
                             if (item.ToString().ToLower() == "total count")
