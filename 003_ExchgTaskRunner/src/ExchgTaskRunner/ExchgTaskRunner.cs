@@ -596,11 +596,10 @@ namespace ExchgTaskRunner
                             //ExceptionDates
                             if (true)
                             {
-                                // ExceptionDates must hold at least one date. An empty value
-                                // splits into one empty string, Convert.ToDateTime throws, and the
-                                // holiday is not added.
+                                // ExceptionDates may be empty. Empty entries are skipped, so an
+                                // empty value gives an empty list and the holiday is still added.
                                 List<DateTime> dates = new List<DateTime>();
-                                foreach (string str in xeleConv.Element("ExceptionDates").Value.TrimEnd(';').Split(';'))
+                                foreach (string str in xeleConv.Element("ExceptionDates").Value.TrimEnd(';').Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
                                 {
                                     dates.Add(Convert.ToDateTime(str));
                                 }
