@@ -9,9 +9,8 @@ namespace ExchgTaskRunner
             //Write the Excel File
             try
             {
-                // The sheet name is also the prefix of every chart formula, so spaces are taken
-                // out to keep references like Name!$B$1 valid without quoting. Any other character
-                // that needs quoting in a sheet name is kept as it is.
+                // The sheet name is also the prefix of every chart formula, where it is quoted as
+                // 'Name'!$B$1. Spaces are taken out. Any other character is kept as it is.
                 string sheetname = reportDetails.ReportHeader.ToString().Trim().Replace(" ", string.Empty);
                 using (DocumentFormat.OpenXml.Packaging.SpreadsheetDocument spreadSheet = DocumentFormat.OpenXml.Packaging.SpreadsheetDocument.Create(filename, DocumentFormat.OpenXml.SpreadsheetDocumentType.Workbook))
                 {
@@ -85,22 +84,19 @@ namespace ExchgTaskRunner
                         })).AppendChild(new DocumentFormat.OpenXml.Drawing.Charts.CategoryAxisData()).AppendChild(new DocumentFormat.OpenXml.Drawing.Charts.StringReference(new DocumentFormat.OpenXml.Drawing.Charts.Formula
                         {
                             Text =
-                            string.Format("{0}!$B$1:${1}$1",sheetname,colrange.ToUpper())
+                            string.Format("'{0}'!$B$1:${1}$1",sheetname.Replace("'", "''"),colrange.ToUpper())
                         }))
                         .AppendChild(new DocumentFormat.OpenXml.Drawing.Charts.StringCache());
-                        // The point count comes from the full column count, including the first
-                        // column.
-                        stringCache.Append(new DocumentFormat.OpenXml.OpenXmlElement[] { new DocumentFormat.OpenXml.Drawing.Charts.PointCount() { Val = System.Convert.ToUInt32(dt.Columns.Count) } });
+                        // The point count leaves out the first column, which holds the label.
+                        stringCache.Append(new DocumentFormat.OpenXml.OpenXmlElement[] { new DocumentFormat.OpenXml.Drawing.Charts.PointCount() { Val = System.Convert.ToUInt32(dt.Columns.Count - 1) } });
 
-                        // Category points take indexes from 1 to one less than the column count,
-                        // matching the captions after the first column. The point count written
-                        // above is the full column count, one more than the number of points
-                        // written here.
+                        // Category points take indexes from 0, matching the captions after the
+                        // first column and the value points, which are also indexed from 0.
                         for (int j = 1; j < dt.Columns.Count; j++)
                         {
                             System.Data.DataColumn dc = dt.Columns[j];
                             stringCache.AppendChild
-                                (new DocumentFormat.OpenXml.Drawing.Charts.NumericPoint() { Index = System.Convert.ToUInt32(j) }).
+                                (new DocumentFormat.OpenXml.Drawing.Charts.NumericPoint() { Index = System.Convert.ToUInt32(j - 1) }).
                                 Append(new DocumentFormat.OpenXml.OpenXmlElement[] { new DocumentFormat.OpenXml.Drawing.Charts.NumericValue(string.Format("{0}", dc.Caption)) });
                         }
                     }
@@ -118,10 +114,10 @@ namespace ExchgTaskRunner
                         barChartSeries.MoveNext();
                         // Each series reads its values from its own sheet row, B to the last
                         // column. In the first pass of this loop excelRowNumber is 2, so with 4
-                        // columns the formula is Sheet!$B$2:$D$2.
+                        // columns the formula is 'Sheet'!$B$2:$D$2.
                         DocumentFormat.OpenXml.Drawing.Charts.NumberingCache numberingCache = barChartSeries.Current.AppendChild(new DocumentFormat.OpenXml.Drawing.Charts.Values()).AppendChild(new DocumentFormat.OpenXml.Drawing.Charts.NumberReference()
                         {
-                            Formula = new DocumentFormat.OpenXml.Drawing.Charts.Formula() { Text = string.Format("{0}!$B${1}:${2}${1}", sheetname, excelRowNumber, colrange.ToUpper()) }
+                            Formula = new DocumentFormat.OpenXml.Drawing.Charts.Formula() { Text = string.Format("'{0}'!$B${1}:${2}${1}", sheetname.Replace("'", "''"), excelRowNumber, colrange.ToUpper()) }
                         })
                         .AppendChild(new DocumentFormat.OpenXml.Drawing.Charts.NumberingCache());
                         // The value point count leaves out the first column, which holds the
