@@ -201,17 +201,22 @@ namespace ExchgTaskRunner
                            )
                         {
                             // Example: finalfname C:\out\rep.html, report "List of Users" at
-                            // 14:30:05 gives C:\out\rep_List of Users_2024-03-01-02-30-05.html.
-                            // The hour is 12-hour, so a second export twelve hours later on the
-                            // same day reuses the name.
-                            newfName = string.Format("{0}\\{1}_{2}{3}", strDirectoty, strFileName + "_" + reportname, DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss"), strFileExt);
+                            // 14:30:05 gives C:\out\rep_List of Users_2024-03-01-14-30-05.html.
+                            // The hour is 24-hour, so only exports in the same second share a
+                            // name.
+                            newfName = string.Format("{0}\\{1}_{2}{3}", strDirectoty, strFileName + "_" + reportname, DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"), strFileExt);
                         }
                         else
                         {
-                            newfName = string.Format("{0}\\{1}_{2}{3}", strDirectoty, strFileName, DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss"), strFileExt);
+                            newfName = string.Format("{0}\\{1}_{2}{3}", strDirectoty, strFileName, DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"), strFileExt);
                         }
-                        // This copy does not overwrite, so a name collision in the same second, or
-                        // twelve hours apart, throws. fName is then not deleted.
+                        // This copy does not overwrite, so a name taken in the same second gets
+                        // a counter: rep_2024-03-01-14-30-05_1.html.
+                        string stampedfName = newfName;
+                        for (int n = 1; System.IO.File.Exists(newfName); n++)
+                        {
+                            newfName = string.Format("{0}_{1}{2}", stampedfName.Substring(0, stampedfName.Length - strFileExt.Length), n, strFileExt);
+                        }
                         System.IO.File.Copy(fName, newfName);
                     }
                     else
@@ -348,11 +353,11 @@ namespace ExchgTaskRunner
                             reportname == "List of Users"
                            )
                         {
-                            newfName = string.Format("{0}\\{1}_{2}{3}", strDirectoty, strFileName + "_" + reportname, DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss"), strFileExt);
+                            newfName = string.Format("{0}\\{1}_{2}{3}", strDirectoty, strFileName + "_" + reportname, DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"), strFileExt);
                         }
                         else
                         {
-                            newfName = string.Format("{0}\\{1}_{2}{3}", strDirectoty, strFileName, DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss"), strFileExt);
+                            newfName = string.Format("{0}\\{1}_{2}{3}", strDirectoty, strFileName, DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"), strFileExt);
                         }
 
                         // This copy does not overwrite; a same-name collision throws before fName
@@ -483,11 +488,11 @@ namespace ExchgTaskRunner
                             reportname == "List of Users"
                            )
                         {
-                            newfName = string.Format("{0}\\{1}_{2}{3}", strDirectoty, strFileName + "_" + reportname, DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss"), strFileExt);
+                            newfName = string.Format("{0}\\{1}_{2}{3}", strDirectoty, strFileName + "_" + reportname, DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"), strFileExt);
                         }
                         else
                         {
-                            newfName = string.Format("{0}\\{1}_{2}{3}", strDirectoty, strFileName, DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss"), strFileExt);
+                            newfName = string.Format("{0}\\{1}_{2}{3}", strDirectoty, strFileName, DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"), strFileExt);
                         }
                         // This copy does not overwrite; a collision throws and the working file is
                         // kept.
