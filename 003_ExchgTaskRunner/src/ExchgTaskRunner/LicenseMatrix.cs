@@ -197,9 +197,8 @@ namespace ExchgTaskRunner
                             }
                         }
                         catch { }
-                        // The same backslash stripping as for subscriptions is applied before
-                        // deserializing the users page.
-                        rootObjforgetuser = Newtonsoft.Json.JsonConvert.DeserializeObject<RootObject>(myJsonResponse.Replace("\\", ""));
+                        // The users page is deserialized with its escape sequences kept intact.
+                        rootObjforgetuser = Newtonsoft.Json.JsonConvert.DeserializeObject<RootObject>(myJsonResponse);
                         foreach (var metaData in rootObjforgetuser.value)
                         {
                             try
@@ -479,6 +478,11 @@ namespace ExchgTaskRunner
                 {
                     sqlreader.Close();
                     sqlreader = null;
+                }
+                if (sqlitereader != null)
+                {
+                    sqlitereader.Close();
+                    sqlitereader = null;
                 }
                 if (sqlcmd != null)
                 {
