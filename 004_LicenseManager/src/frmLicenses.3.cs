@@ -149,7 +149,7 @@ namespace LicenseManager
 
                         // If a page fails to deserialize, the exception leaves the loop, so users
                         // from later pages are lost and matching never runs for any user.
-                        rootObject = JsonConvert.DeserializeObject<RootObject>(responseBody.Replace("\\", ""));
+                        rootObject = JsonConvert.DeserializeObject<RootObject>(responseBody);
 
                         // This try/catch only guards the Add; a null value list (for example from
                         // an error body) throws at the foreach itself and is caught by the outer
