@@ -350,9 +350,9 @@ public partial class TaskRunner : Form
 
 		internal bool AnySkuNotMatches(UsersInformation ui)
 		{
-			// This is true when any one SKU differs from the search value. A user holding the
-			// searched SKU plus any other SKU still passes, while a user with no SKUs fails.
-			return ((IEnumerable<object>)ui.AccountSKUId).Any(this.SkuIdNotEqualsSearch);
+			// This is true when every SKU differs from the search value. A user holding the
+			// searched SKU fails, as does a user with no SKUs.
+			return ((IEnumerable<object>)ui.AccountSKUId).Any() && ((IEnumerable<object>)ui.AccountSKUId).All(this.SkuIdNotEqualsSearch);
 		}
 
 		internal bool SkuIdNotEqualsSearch(object item)
