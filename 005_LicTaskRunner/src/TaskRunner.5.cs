@@ -372,6 +372,7 @@ namespace LicTaskRunner
                 } while (MorePagesAvailable == true);
                 if (dirObjects != null && dirObjects.Count > 0)
                 {
+                    var excludedNames = new HashSet<string>();
                     foreach (var Obj in dirObjects)
                     {
 
@@ -396,11 +397,13 @@ namespace LicTaskRunner
                             //Filter the users not available in the selected user list.
                             else
                             {
-                                // In exclude mode, all entries whose name differs from this
-                                // member's are added, and this is done for each member separately.
+                                // In exclude mode, entries whose name matches any member seen so
+                                // far are removed, and the remaining entries are added once each.
                                 // For example, with list [A, B, C] and members A and B, the result
-                                // is [B, C, A, C], not [C]. Entries can repeat.
-                                var vListMembers = UsersInformation.Cast<UsersInformation>().Where(o => o.DisplayName != groupVal);
+                                // is [C].
+                                excludedNames.Add(groupVal);
+                                MemberListStorage.RemoveAll(o => o.DisplayName == groupVal);
+                                var vListMembers = UsersInformation.Cast<UsersInformation>().Where(o => !excludedNames.Contains(o.DisplayName) && !MemberListStorage.Contains(o));
                                 if (vListMembers.ToList().Count > 0)
                                 {
                                     MemberListStorage.AddRange(vListMembers.ToList());
