@@ -141,7 +141,7 @@ namespace LicTaskRunner
                         // A failed page still reaches this line; if its body does not deserialize
                         // into RootObject, the whole user read stops in the outer catch and users
                         // from earlier pages are not processed.
-                        obj = JsonConvert.DeserializeObject<RootObject>(content1.Replace("\\", ""));
+                        obj = JsonConvert.DeserializeObject<RootObject>(content1);
 
                         foreach (var objProperty in obj.value)
                         {

@@ -94,6 +94,14 @@ namespace Tests.LicTaskRunner
         }
 
         [Fact]
+        public void AUserWhoseNameHoldsAQuoteIsReadAndLicensed()
+        {
+            File.WriteAllText(Path.Combine(Tenant, "users.json"), "[" + User("1", "alexw", "Alex \\\"AJ\\\" Wilber", "Sales") + ",{\"UserPrincipalName\":\"" + Admin + "\"}]");
+
+            Assert.Equal(new[] { "alexw@contoso.example" }, Run(0));
+        }
+
+        [Fact]
         public void StartEndsAtTheRefusedLicenceCheck()
         {
             Valuestore.MgrUserAccountLimit = 5;
