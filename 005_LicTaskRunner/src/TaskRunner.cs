@@ -501,13 +501,8 @@ namespace LicTaskRunner
             }
             finally
             {
-                // The per-run runspace is released after the mailbox fetch. The MFA runspace is
-                // left open for reuse.
-                if (!MailSuite.Support.Valuestore.UseMFA)
-                {
-                    mailboxRunspace.Close();
-                    mailboxRunspace.Dispose();
-                }
+                // The per-run runspace stays open for the assignment calls and is released in
+                // OnWorkerDoWork. The MFA runspace is left open for reuse.
             }
 
            
@@ -580,7 +575,7 @@ namespace LicTaskRunner
             try
             {
                 var uservaluse = from t in creationDates.Cast<CreatedDateDetails>()
-                                 where t.SmtpAddress == sAddress
+                                 where t.SmtpAddress == Convert.ToString(sAddress)
                                  select t.CreatedDate;
 
                 // The query runs when ToList is called, so a match is enumerated twice: once to
