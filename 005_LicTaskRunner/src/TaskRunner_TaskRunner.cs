@@ -82,8 +82,9 @@ namespace LicTaskRunner
                             // rather than by object ID.
                             membershipFilter.groupVal = directoryUser.DisplayName;
 
-                            // For each directory user, the whole prepared list is filtered again
-                            // and every hit is appended, so finalObjList grows per member.
+                            // In corporate mode, for each directory user, the whole prepared list is filtered
+                            // again and every hit is appended, so finalObjList grows per member. Otherwise
+                            // users matching none of the members are appended once, at the first member.
                             if (australiaWithCorporate)
                             {
                                 var query1 = from UsersInformation u in australia where membershipFilter.IsInGroup(u) select u;
@@ -94,8 +95,8 @@ namespace LicTaskRunner
                             }
                             else
                             {
-                                var query1 = from UsersInformation u in australia where membershipFilter.IsNotInGroup(u) select u;
-                                if (query1.ToList().Count > 0)
+                                var query1 = from UsersInformation u in australia where allItems.OfType<User>().All(m => new GroupMembershipFilter { groupVal = m.DisplayName }.IsNotInGroup(u)) select u;
+                                if (ReferenceEquals(input, allItems.OfType<User>().First()) && query1.ToList().Count > 0)
                                 {
                                     finalObjList.AddRange(query1.ToList());
                                 }
