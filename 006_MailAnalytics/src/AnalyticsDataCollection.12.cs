@@ -84,7 +84,7 @@ namespace Mail_Analytics
                         if (fieldValue != null)
                         {
                             returnValue = Encoding.ASCII.GetBytes(fieldValue.ToString());
-                            returnValue = string.Format("'{0}'", returnValue);
+                            returnValue = string.Format("'{0}'", BitConverter.ToString((byte[])returnValue).Replace("-", ""));
                         }
                         else
                         {
