@@ -405,10 +405,10 @@ namespace Mail_Analytics
                             string avaraging = string.Empty;
 
                             //Max and Min
-                            object ObjLongestResponseTime = unionTables.AsEnumerable().Where(r => r.Field<string>("User Email Address") == distinctdataset.distintusr).Max(r => r.Field<object>("TotalResponseTimeMinutes"));
+                            object ObjLongestResponseTime = unionTables.AsEnumerable().Where(r => r.Field<string>("User Email Address") == distinctdataset.distintusr && r.Field<string>("Received Mail From Address") == distinctdataset.Senderaddress).Max(r => r.Field<object>("TotalResponseTimeMinutes"));
                             ConverttoDay(ref logestdays, ref logestHours, ref logestMinutes, ObjLongestResponseTime, ref logeststring);
 
-                            object ObjShotestResponseTime = unionTables.AsEnumerable().Where(r => r.Field<string>("User Email Address") == distinctdataset.distintusr).Min(r => r.Field<object>("TotalResponseTimeMinutes"));
+                            object ObjShotestResponseTime = unionTables.AsEnumerable().Where(r => r.Field<string>("User Email Address") == distinctdataset.distintusr && r.Field<string>("Received Mail From Address") == distinctdataset.Senderaddress).Min(r => r.Field<object>("TotalResponseTimeMinutes"));
                             ConverttoDay(ref Shortestdays, ref ShortestHours, ref ShortestMinutes, ObjShotestResponseTime, ref Shoretststring);
 
                             ConverttoDay(ref avarageDays, ref avarageHours, ref avarageMinutes, distinctdataset.average, ref avaraging);
@@ -775,7 +775,7 @@ namespace Mail_Analytics
                 emailrow["Current Date"] = ConvertValueToDbtype(DateTime.Now.ToString(@"MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), typeof(DateTime).ToString());
                 //For Session Index
                 emailrow["SessionIndex"] = sessionIndex;
-                dtAutoreply.Rows.Add();
+                dtAutoreply.Rows.Add(emailrow);
                 xaWpf = string.Empty;
                 xaWpf = "TBL_AutoReplyMails_SharedMB_1";
                 WritetoDatabase(emailrow, sqlcon, acclsconn, sqllitecon, dtAutoreply);
