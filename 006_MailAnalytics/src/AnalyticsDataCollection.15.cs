@@ -584,7 +584,7 @@ namespace Mail_Analytics
             int actualDays = actualDuration.Days;
             int actualMinutes = actualDuration.Minutes;
             int actualHours = actualDuration.Hours;
-            // Each branch needs a non-zero minutes part. For example, 1.00:05 matches the
+            // Each unit is shown only when non-zero. For example, 1.00:05 matches the
             // days-and-minutes branch and gives "1 Days,5 Minutes". Spans under one minute fall to
             // the last branch.
             if (totalDays != 0 && totalHours != 0 && totalMinutes != 0)
@@ -602,6 +602,18 @@ namespace Mail_Analytics
             else if (totalDays != 0 && totalHours == 0 && totalMinutes != 0)
             {
                 totalDurationText = string.Format("{0}{1},{2}{3}", totalDays.ToString(), " Days", totalMinutes.ToString(), " Minutes");
+            }
+            else if (totalDays != 0 && totalHours != 0 && totalMinutes == 0)
+            {
+                totalDurationText = string.Format("{0}{1},{2}{3}", totalDays.ToString(), " Days", totalHours.ToString(), " Hours");
+            }
+            else if (totalDays != 0 && totalHours == 0 && totalMinutes == 0)
+            {
+                totalDurationText = string.Format("{0}{1}", totalDays.ToString(), " Days");
+            }
+            else if (totalDays == 0 && totalHours != 0 && totalMinutes == 0)
+            {
+                totalDurationText = string.Format("{0}{1}", totalHours.ToString(), " Hours");
             }
             else
             {
@@ -624,6 +636,18 @@ namespace Mail_Analytics
             else if (actualDays != 0 && actualHours == 0 && actualMinutes != 0)
             {
                 actualDurationText = string.Format("{0}{1},{2}{3}", actualDays.ToString(), " Days", actualMinutes.ToString(), " Minutes");
+            }
+            else if (actualDays != 0 && actualHours != 0 && actualMinutes == 0)
+            {
+                actualDurationText = string.Format("{0}{1},{2}{3}", actualDays.ToString(), " Days", actualHours.ToString(), " Hours");
+            }
+            else if (actualDays != 0 && actualHours == 0 && actualMinutes == 0)
+            {
+                actualDurationText = string.Format("{0}{1}", actualDays.ToString(), " Days");
+            }
+            else if (actualDays == 0 && actualHours != 0 && actualMinutes == 0)
+            {
+                actualDurationText = string.Format("{0}{1}", actualHours.ToString(), " Hours");
             }
             else
             {

@@ -96,5 +96,25 @@ namespace Tests.MailAnalytics
             Assert.Equal("b@contoso.com", average["Responded From"]);
             Assert.Equal("30 Minutes", average["Average Response Time"]);
         }
+
+        [Fact]
+        public void AWholeHoursResponseTimeReadsInHours()
+        {
+            // b@ answered after exactly two hours, over the one-hour limit.
+            Mail("a@contoso.com", "Inbox", "m1", "From: x@fabrikam.com\r\nTo: sales@contoso.com\r\nMessage-ID: <m1@fabrikam.com>\r\n", new DateTime(2026, 12, 1, 9, 0, 0));
+            Mail("b@contoso.com", "Sent Items", "r1", "From: b@contoso.com\r\nTo: x@fabrikam.com\r\nMessage-ID: <r1@contoso.com>\r\nIn-Reply-To: <m1@fabrikam.com>\r\n", new DateTime(2026, 12, 1, 11, 0, 0));
+
+            var collection = new AnalyticsDataCollection();
+            Call(collection, "GetCollectionMemberinbox_DistributionGroup", true);
+            ExchangeService a = As("a@contoso.com"), b = As("b@contoso.com");
+            Call(collection, "CollectDistributionGroupMembersInboxMails", a.FindItems(WellKnownFolderName.Inbox, new ItemView(100)).Items.ToList(),
+                "A", "a@contoso.com", a, "Sales", "sales@contoso.com", false, false, Folder.Bind(a, WellKnownFolderName.Inbox), "Inbox");
+            Call(collection, "GetDisGroupSendAsUserSentMails", b.FindItems(WellKnownFolderName.SentItems, new ItemView(100)).Items.ToList(),
+                "Sales", "sales@contoso.com", "b@contoso.com", b, false, false, Folder.Bind(b, WellKnownFolderName.SentItems));
+            Call(collection, "P8nl1Z", "hours", 1, false, "Sales", "sales@contoso.com", true, a);
+
+            DataRow exceeded = Read("TBL_DistributionMails_AfterExceedLimit_6").Rows.Cast<DataRow>().Single();
+            Assert.Equal("2 Hours", exceeded["Total Response Mail Time Duration"]);
+        }
     }
 }
