@@ -443,7 +443,7 @@ public partial class AnalyticsDataCollection
                                             // The date is formatted as month/day/year before
                                             // conversion, so it does not depend on the current
                                             // culture's order.
-                                            dr["CurrentDate"] = ConvertValueToDbtype(endtime.ToString("MM/dd/yyyy HH:mm:ss"), "System.DateTime");
+                                            dr["CurrentDate"] = ConvertValueToDbtype(endtime.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                                             dr["SessionIndex"] = sessionIndex;
 
 
@@ -623,7 +623,7 @@ public partial class AnalyticsDataCollection
                     // Rows are grouped by mailbox and original sender. Average over decimal? skips
                     // null minutes, and an all-null group yields null.
                     var SearchResult4 = Analyticsmail.AsEnumerable().GroupBy(x => new { mailboxaddress = x.Field<string>("User Email Address"), name = x.Field<string>("Received Mail From Address") }).
-                        Select(grp => new { Mailboxaddress = grp.Key.mailboxaddress, Respondedfrom = grp.Key.name, count = grp.Count(), average = grp.Average(x => x.Field<decimal?>("ActualResponseTimeMinutes")) }).ToList();
+                        Select(grp => new { Mailboxaddress = grp.Key.mailboxaddress, Respondedfrom = grp.Key.name, count = grp.Count(), average = grp.Average(x => ReadResponseMinutes(x)) }).ToList();
 
 
 
@@ -639,10 +639,10 @@ public partial class AnalyticsDataCollection
                             int minutes = 0;
                             // Rows whose minutes read "NULL" as text are excluded from the longest
                             // and shortest values.
-                            var maxDate = (Analyticsmail.AsEnumerable().Where(row => row.Field<string>("User Email Address") == distintusr.Mailboxaddress && row.Field<string>("Received Mail From Address") == distintusr.Respondedfrom && row.Field<string>("ActualResponseTimeMinutes") != "NULL")
+                            var maxDate = (Analyticsmail.AsEnumerable().Where(row => row.Field<string>("User Email Address") == distintusr.Mailboxaddress && row.Field<string>("Received Mail From Address") == distintusr.Respondedfrom && Convert.ToString(row["ActualResponseTimeMinutes"]) != "NULL")
                                 .Max(row => row.Field<object>("ActualResponseTimeMinutes")));
 
-                            var minDate = (Analyticsmail.AsEnumerable().Where(row => row.Field<string>("User Email Address") == distintusr.Mailboxaddress && row.Field<string>("Received Mail From Address") == distintusr.Respondedfrom && row.Field<string>("ActualResponseTimeMinutes") != "NULL")
+                            var minDate = (Analyticsmail.AsEnumerable().Where(row => row.Field<string>("User Email Address") == distintusr.Mailboxaddress && row.Field<string>("Received Mail From Address") == distintusr.Respondedfrom && Convert.ToString(row["ActualResponseTimeMinutes"]) != "NULL")
                             .Min(row => row.Field<object>("ActualResponseTimeMinutes")));
 
                             string maxrespondtime = string.Empty;
@@ -680,7 +680,7 @@ public partial class AnalyticsDataCollection
                             row1["Mailbox Name"] = userids;
                             row1["Number of Mails Received"] = day;
                             row1["Number of Responses"] = groupcount;
-                            row1["Responded From"] = distintusr.Mailboxaddress;
+                            row1["Responded From"] = distintusr.Respondedfrom;
                             row1["Number of Responses by user"] = distintusr.count;
 
                             row1["Average Response Time"] = averagetime;
@@ -713,7 +713,7 @@ public partial class AnalyticsDataCollection
 
                             mailboxaddress = x.Field<string>("User Email Address"),
                         }).
-                            Select(grp => new { Mailboxaddress = grp.Key.mailboxaddress, count = grp.Count(), average = grp.Average(x => x.Field<decimal?>("ActualResponseTimeMinutes")) });
+                            Select(grp => new { Mailboxaddress = grp.Key.mailboxaddress, count = grp.Count(), average = grp.Average(x => ReadResponseMinutes(x)) });
 
 
 
@@ -813,6 +813,15 @@ public partial class AnalyticsDataCollection
                 Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(AnalyticsDataCollection.ModuleName, ModuleScope, ex.Message);
 
             }
+        }
+
+        private static decimal? ReadResponseMinutes(DataRow row)
+        {
+            object value = row["ActualResponseTimeMinutes"];
+            if (value == null || value == DBNull.Value) return null;
+            if (value is decimal) return (decimal)value;
+            decimal parsed;
+            return decimal.TryParse(Convert.ToString(value), out parsed) ? parsed : (decimal?)null;
         }
 
         #endregion
