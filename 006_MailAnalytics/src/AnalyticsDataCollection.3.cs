@@ -62,6 +62,18 @@ namespace Mail_Analytics
             {
                 ReasonableTimeDuration = string.Format("{0}{1},{2}{3}", ReasonableTimeDays.ToString(), " Days", ReasonableTimeMinutes.ToString(), " Minutes");
             }
+            else if (ReasonableTimeDays != 0 && ReasonableTimeHours != 0 && ReasonableTimeMinutes == 0)
+            {
+                ReasonableTimeDuration = string.Format("{0}{1},{2}{3}", ReasonableTimeDays.ToString(), " Days", ReasonableTimeHours.ToString(), " Hours");
+            }
+            else if (ReasonableTimeDays == 0 && ReasonableTimeHours != 0 && ReasonableTimeMinutes == 0)
+            {
+                ReasonableTimeDuration = string.Format("{0}{1}", ReasonableTimeHours.ToString(), " Hours");
+            }
+            else if (ReasonableTimeDays != 0 && ReasonableTimeHours == 0 && ReasonableTimeMinutes == 0)
+            {
+                ReasonableTimeDuration = string.Format("{0}{1}", ReasonableTimeDays.ToString(), " Days");
+            }
             else
             {
                 ReasonableTimeDuration = "Less than 1 minute";
@@ -88,6 +100,18 @@ namespace Mail_Analytics
             else if (ActualTimeDays != 0 && ActualTimeHours == 0 && ActualTimeMinutes != 0)
             {
                 ActualTimeDuration = string.Format("{0}{1},{2}{3}", ActualTimeDays.ToString(), " Days", ActualTimeMinutes.ToString(), " Minutes");
+            }
+            else if (ActualTimeDays != 0 && ActualTimeHours != 0 && ActualTimeMinutes == 0)
+            {
+                ActualTimeDuration = string.Format("{0}{1},{2}{3}", ActualTimeDays.ToString(), " Days", ActualTimeHours.ToString(), " Hours");
+            }
+            else if (ActualTimeDays == 0 && ActualTimeHours != 0 && ActualTimeMinutes == 0)
+            {
+                ActualTimeDuration = string.Format("{0}{1}", ActualTimeHours.ToString(), " Hours");
+            }
+            else if (ActualTimeDays != 0 && ActualTimeHours == 0 && ActualTimeMinutes == 0)
+            {
+                ActualTimeDuration = string.Format("{0}{1}", ActualTimeDays.ToString(), " Days");
             }
             else
             {
@@ -253,7 +277,7 @@ namespace Mail_Analytics
             newRow["Responded Mail Sent Time"] = sentTime;
             // This column receives the mailReceivedTime parameter, which ReadSentMailRow sets to
             // the time of reading, not a mail time.
-            newRow["CurrentDate"] = ConvertValueToDbtype(mailReceivedTime.ToString("MM/dd/yyyy HH:mm:ss"), "System.DateTime");
+            newRow["CurrentDate"] = ConvertValueToDbtype(mailReceivedTime.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
             newRow["SessionIndex"] = sessionIndex;
             dtFullLog.Rows.Add(newRow);
             if (dtFullLog.Rows.Count != 0)
@@ -461,8 +485,8 @@ namespace Mail_Analytics
                 StoringReceivedMessageCc.Append(receivedaddress.Address).Append(",");
             }
             drMail["CC"] = StoringReceivedMessageCc.ToString().TrimEnd(',');
-            drMail["Received Mail Time"] = ConvertValueToDbtype(messageitem.DateTimeReceived.ToString("MM/dd/yyyy HH:mm:ss"), "System.DateTime");
-            drMail["CurrentDate"] = ConvertValueToDbtype(System.DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss"), "System.DateTime");
+            drMail["Received Mail Time"] = ConvertValueToDbtype(messageitem.DateTimeReceived.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+            drMail["CurrentDate"] = ConvertValueToDbtype(System.DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
             drMail["SessionIndex"] = sessionIndex;
         }
 
