@@ -92,6 +92,7 @@ namespace Mail_Analytics
         {
             string loginacct = MailSuite.Support.Valuestore.UserName;
             string loginpassword = MailSuite.Support.Valuestore.Password;
+            bool openedHere = false;
             try
             {
                 List<string> Permissions = new List<string>();
@@ -107,6 +108,7 @@ namespace Mail_Analytics
                     if (rs == null)
                     {
                         MailSuite.Support.Common.OpenRunspace(loginacct, loginpassword, MailSuite.Support.Valuestore.Url, out rs, connShell, "");
+                        openedHere = true;
                     }
 
                     // Only a Disconnected runspace is reopened. Other states are used as they are.
@@ -216,6 +218,10 @@ namespace Mail_Analytics
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "CheckPermissionsForUserMailbox", ex.Message);
             }
+            if (openedHere && rs != null)
+            {
+                rs.Dispose();
+            }
             return allUsers;
         }
 
@@ -314,11 +320,11 @@ namespace Mail_Analytics
                 // The date is formatted with a fixed month-first pattern before conversion. The
                 // conversion must therefore read it the same way, or a day and month up to 12
                 // could be swapped.
-                newRow["Received Mail Time"] = AnalyticsDataCollection.ConvertValueToDbtype(email.DateTimeReceived.ToString("MM/dd/yyyy HH:mm:ss"), "System.DateTime");
-                newRow["CurrentDate"] = ConvertValueToDbtype(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss"), "System.DateTime");
+                newRow["Received Mail Time"] = AnalyticsDataCollection.ConvertValueToDbtype(email.DateTimeReceived.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), "System.DateTime");
+                newRow["CurrentDate"] = ConvertValueToDbtype(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), "System.DateTime");
                 newRow["SessionIndex"] = sessionIndex;
                 newRow["Has Responses"] = "Yes";
-                newRow["CurrentDate"] = ConvertValueToDbtype(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss"), "System.DateTime");
+                newRow["CurrentDate"] = ConvertValueToDbtype(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), "System.DateTime");
                 newRow["SessionIndex"] = sessionIndex;
             }
             catch (Exception ex)
@@ -414,7 +420,7 @@ namespace Mail_Analytics
                 mailBoxReports.Columns.Add("SessionIndex", typeof(int));
 
                 //This table store the mailbox users requried columns
-                responseTime = new DataTable();
+                responseTime.Reset();
                 responseTime.Columns.Add("User Mailbox Name");
                 responseTime.Columns.Add("User Email Address");
                 responseTime.Columns.Add("Received Mail From Address");
@@ -437,7 +443,7 @@ namespace Mail_Analytics
                 responseTime.Columns.Add("SessionIndex", typeof(int));
 
                 //This table store the mailbox users requried columns
-                NoResponseMails = new DataTable();
+                NoResponseMails.Reset();
                 NoResponseMails.Columns.Add("User Mailbox Name");
                 NoResponseMails.Columns.Add("User Email Address");
                 NoResponseMails.Columns.Add("Received Mail From Address");
