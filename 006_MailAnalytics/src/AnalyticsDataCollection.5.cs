@@ -118,7 +118,7 @@ namespace Mail_Analytics
                         // The Access distribution branch is the only Access path that defines a
                         // full-conversation statement. This Access layout has no [Folder Path] or
                         // [Actual Sender Address] column.
-                        DistributionFullCoversation="Create table TBL_FullCoversation_8([Mailbox Name] LongText,[From Address] LongText,[To Address] LongText,[Folder Name] LongText,[Subject] LongText,[CC] LongText,[Received Mail Time] LongText,[Has Responses] LongText,[Responded Mail From Address] LongText,[Responded Mail To Address] LongText,[Responded Mail Folder Name] Longtext,[Responded Mail Subject] Longtext,[Responded Mail CC] LongText,[Responded Mail Sent Time] LongText,[CurrentDate] DateTime,[SessionIndex] integer)";
+                        DistributionFullCoversation="Create table TBL_DistributionFullCoversation_5([Mailbox Name] LongText,[From Address] LongText,[To Address] LongText,[Folder Name] LongText,[Subject] LongText,[CC] LongText,[Received Mail Time] LongText,[Has Responses] LongText,[Responded Mail From Address] LongText,[Responded Mail To Address] LongText,[Responded Mail Folder Name] Longtext,[Responded Mail Subject] Longtext,[Responded Mail CC] LongText,[Responded Mail Sent Time] LongText,[CurrentDate] DateTime,[SessionIndex] integer)";
                         // Dictionary.Add throws on a duplicate key. Every key in one branch must
                         // stay distinct, or the whole method falls into the catch and no table is
                         // created.
