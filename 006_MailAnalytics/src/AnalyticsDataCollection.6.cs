@@ -80,6 +80,7 @@ namespace Mail_Analytics
                 nc.Columns.Add("SessionIndex");
 
                 DataRow dr;
+                int writtenRowCount = 0;
 
                 try
                 {
@@ -99,6 +100,7 @@ namespace Mail_Analytics
                         {
 
                             // The table is emptied before each item.
+                            writtenRowCount += nc.Rows.Count;
                             nc.Rows.Clear();
                             dr = nc.NewRow();
                             DateTime dfDateTime;
@@ -173,10 +175,10 @@ namespace Mail_Analytics
                                                         // time was used for matching. Each is written as
                                                         // month-first text and handed to
                                                         // ConvertValueToDbtype for conversion.
-                                                        dr["Sent Time"] = ConvertValueToDbtype(mailsList.DateTimeSent.ToString("MM/dd/yyyy HH:mm:ss"), "System.DateTime");
-                                                        dr["Received Time"] = ConvertValueToDbtype(mailsList.DateTimeReceived.ToString("MM/dd/yyyy HH:mm:ss"), "System.DateTime");
-                                                        dr["Modified Time"] = ConvertValueToDbtype(mailsList.LastModifiedTime.ToString("MM/dd/yyyy HH:mm:ss"), "System.DateTime");
-                                                        dr["Created Time"] = ConvertValueToDbtype(mailsList.DateTimeCreated.ToString("MM/dd/yyyy HH:mm:ss"), "System.DateTime");
+                                                        dr["Sent Time"] = ConvertValueToDbtype(mailsList.DateTimeSent.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+                                                        dr["Received Time"] = ConvertValueToDbtype(mailsList.DateTimeReceived.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+                                                        dr["Modified Time"] = ConvertValueToDbtype(mailsList.LastModifiedTime.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+                                                        dr["Created Time"] = ConvertValueToDbtype(mailsList.DateTimeCreated.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                                                         dr["SessionIndex"] = sessionIndex;
                                                         // Stored as the text "Yes" or "No", matching the
                                                         // text column in the table.
@@ -246,10 +248,10 @@ namespace Mail_Analytics
                                                 dr["Email Address"] = MailboxEmail;
                                                 dr["Folder Path"] = FolderPath;
                                                 dr["Folder Name"] = FolderName;
-                                                dr["Sent Time"] = ConvertValueToDbtype(mailsList.DateTimeSent.ToString("MM/dd/yyyy HH:mm:ss"), "System.DateTime");
-                                                dr["Received Time"] = ConvertValueToDbtype(mailsList.DateTimeReceived.ToString("MM/dd/yyyy HH:mm:ss"), "System.DateTime");
-                                                dr["Modified Time"] = ConvertValueToDbtype(mailsList.LastModifiedTime.ToString("MM/dd/yyyy HH:mm:ss"), "System.DateTime");
-                                                dr["Created Time"] = ConvertValueToDbtype(mailsList.DateTimeCreated.ToString("MM/dd/yyyy HH:mm:ss"), "System.DateTime");
+                                                dr["Sent Time"] = ConvertValueToDbtype(mailsList.DateTimeSent.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+                                                dr["Received Time"] = ConvertValueToDbtype(mailsList.DateTimeReceived.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+                                                dr["Modified Time"] = ConvertValueToDbtype(mailsList.LastModifiedTime.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+                                                dr["Created Time"] = ConvertValueToDbtype(mailsList.DateTimeCreated.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                                                 dr["SessionIndex"] = sessionIndex;
                                                 if (mailsList.HasAttachments)
                                                 {
@@ -332,10 +334,10 @@ namespace Mail_Analytics
                                                 dr["Email Address"] = MailboxEmail;
                                                 dr["Folder Path"] = FolderPath;
                                                 dr["Folder Name"] = FolderName;
-                                                dr["Sent Time"] = ConvertValueToDbtype(mailsList.DateTimeSent.ToString("MM/dd/yyyy HH:mm:ss"), "System.DateTime");
-                                                dr["Received Time"] = ConvertValueToDbtype(mailsList.DateTimeReceived.ToString("MM/dd/yyyy HH:mm:ss"), "System.DateTime");
-                                                dr["Modified Time"] = ConvertValueToDbtype(mailsList.LastModifiedTime.ToString("MM/dd/yyyy HH:mm:ss"), "System.DateTime");
-                                                dr["Created Time"] = ConvertValueToDbtype(mailsList.DateTimeCreated.ToString("MM/dd/yyyy HH:mm:ss"), "System.DateTime");
+                                                dr["Sent Time"] = ConvertValueToDbtype(mailsList.DateTimeSent.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+                                                dr["Received Time"] = ConvertValueToDbtype(mailsList.DateTimeReceived.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+                                                dr["Modified Time"] = ConvertValueToDbtype(mailsList.LastModifiedTime.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+                                                dr["Created Time"] = ConvertValueToDbtype(mailsList.DateTimeCreated.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                                                 dr["SessionIndex"] = sessionIndex;
                                                 if (mailsList.HasAttachments)
                                                 {
@@ -402,8 +404,8 @@ namespace Mail_Analytics
                         Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, methodname, ex.Message);
                     }
                 }
-                // No rows in the table sets both nh and Valuestore.LoadPanelEmpty to true.
-                if (nc.Rows.Count == 0)
+                // No rows added for any item sets both nh and Valuestore.LoadPanelEmpty to true.
+                if (writtenRowCount + nc.Rows.Count == 0)
                 {
                     nh = true;
                     Valuestore.LoadPanelEmpty = nh;
@@ -514,7 +516,7 @@ namespace Mail_Analytics
                         dr["Type"] = type;
                     }
                     // The received time is stored even for Outbound rows.
-                    dr["Received Date"] = ConvertValueToDbtype(mailsList.DateTimeReceived.ToString("MM/dd/yyyy HH:mm:ss"), "System.DateTime");
+                    dr["Received Date"] = ConvertValueToDbtype(mailsList.DateTimeReceived.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                     dr["SessionIndex"] = sessionIndex;
                     dr["CurrentDate"] = CurrentDate;
 
