@@ -88,10 +88,10 @@ namespace Mail_Analytics
 
                 dates.Add(date);
                 // Advances to one second before midnight on the same day next month. Example: Jan
-                // 15 10:00 becomes Feb 14 23:59:59. The loop visits each month once, and the check
+                // 15 10:00 becomes Feb 15 23:59:59. The loop visits each month once, and the check
                 // against endDate uses that new value.
                 var nxtMonth = startDate.AddMonths(1);
-                nxtMonth = nxtMonth.Date;
+                nxtMonth = nxtMonth.Date.AddDays(1);
                 startDate = nxtMonth.AddSeconds(-1);
             }
 
