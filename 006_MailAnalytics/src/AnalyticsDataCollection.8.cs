@@ -78,6 +78,12 @@ namespace Mail_Analytics
                         StartDate = DateTime.Now;
                         EndDate = DateTime.Parse(SelectedDateValue, System.Globalization.CultureInfo.InvariantCulture);
                         EndDate = EndDate.AddHours(23).AddMinutes(59).AddSeconds(59);
+                        // The items are those received up to the chosen date, so a date before
+                        // today starts the range at the earliest of them.
+                        if (EndDate < StartDate)
+                        {
+                            StartDate = itemCollection.Count > 0 ? itemCollection.Min(item => item.DateTimeReceived).Date : EndDate.Date;
+                        }
                     }
                     else if (SelectedDate.ToLower() == "between")
                     {
@@ -303,6 +309,10 @@ namespace Mail_Analytics
                         startDateValue = DateTime.Now;
                         endDateValue = DateTime.Parse(SelectedDateValue, System.Globalization.CultureInfo.InvariantCulture);
                         endDateValue = endDateValue.AddHours(23).AddMinutes(59).AddSeconds(59);
+                        if (endDateValue < startDateValue)
+                        {
+                            startDateValue = itemCollection.Count > 0 ? itemCollection.Min(item => item.DateTimeReceived).Date : endDateValue.Date;
+                        }
                     }
                     else if (SelectedDate.ToLower() == "between")
                     {
@@ -523,6 +533,10 @@ namespace Mail_Analytics
                         startDateValue = DateTime.Now;
                         endDateValue = DateTime.Parse(SelectedDateValue, System.Globalization.CultureInfo.InvariantCulture);
                         endDateValue = endDateValue.AddHours(23).AddMinutes(59).AddSeconds(59);
+                        if (endDateValue < startDateValue)
+                        {
+                            startDateValue = itemCollection.Count > 0 ? itemCollection.Min(item => item.DateTimeReceived).Date : endDateValue.Date;
+                        }
                     }
                     else if (SelectedDate.ToLower() == "between")
                     {
@@ -613,9 +627,8 @@ namespace Mail_Analytics
                         // name passed to CheckDayOfWeek.
                         int folderItemCount = itemCollection.Cast<Item>().Where(item => CheckDayOfWeek(item, day)).Count();
 
-                        // Double division: with days = 0 the result is Infinity, or NaN when the
-                        // count is also 0, and that value is stored.
-                        double ddays = double.Parse(folderItemCount.ToString()) / double.Parse(days.ToString());
+                        // Double division; a weekday that does not occur in the range stores 0.
+                        double ddays = days == 0 ? 0 : double.Parse(folderItemCount.ToString()) / double.Parse(days.ToString());
                         dr["Average on " + day] = Math.Round(ddays, 3);
                     }
 

@@ -85,6 +85,31 @@ namespace Tests.MailAnalytics
         }
 
         [Fact]
+        public void OnOrBeforeAPastDateCountsTheMailsUpToThatDate()
+        {
+            Mail("one", new DateTime(2020, 6, 1, 9, 10, 0));
+            Mail("two", new DateTime(2020, 6, 2, 9, 40, 0));
+            SqlConnection sql;
+            OleDbConnection ole;
+            SQLiteConnection lite;
+            Assert.True(Common.OpenSQLConnection("", "", "", 0, "", out sql, out ole, out lite, 2, "Test", Path.Combine(folder, "report.sqlite")));
+            using (lite)
+            {
+                new AnalyticsDataCollection().GetMailboxFoldersTimeHoursVolumeCount(Inbox(), "A", "a@contoso.com", "\\Inbox", "Inbox",
+                    sql, ole, lite, "on or before", "06/02/2020");
+
+                if (lite.State != System.Data.ConnectionState.Open) lite.Open();
+                using (var cmd = new SQLiteCommand("SELECT [09:00 to 09:59], [Total Mail Count] FROM tblMailFoldersTimeHoursVolumeCount", lite))
+                using (var reader = cmd.ExecuteReader())
+                {
+                    Assert.True(reader.Read());
+                    Assert.Equal(1.0, Convert.ToDouble(reader.GetValue(0)));
+                    Assert.Equal(2, Convert.ToInt32(reader.GetValue(1)));
+                }
+            }
+        }
+
+        [Fact]
         public void AttachmentsAreListedByFileNameWithTheirSize()
         {
             File.WriteAllText(Path.Combine(folder, "mail", "a@contoso.com", "Inbox", "quote.eml"),
