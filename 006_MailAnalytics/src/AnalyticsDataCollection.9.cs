@@ -367,10 +367,9 @@ namespace Mail_Analytics
 
                         DataRow matchedDr = null;
                         // Rows are grouped by exact, case-sensitive subject, so messages with the
-                        // same subject add their sizes to one row. A row whose subject is null
-                        // makes Field<string> return null and Equals throw; the catch below then
-                        // drops this item without a trace.
-                        matchedDr = nc.Rows.Cast<DataRow>().Where(r => r.Field<string>("Message Subject").Equals(MailSubject)).FirstOrDefault();
+                        // same subject add their sizes to one row. Messages with no subject share
+                        // one row of their own.
+                        matchedDr = nc.Rows.Cast<DataRow>().Where(r => string.Equals(r.Field<string>("Message Subject"), MailSubject)).FirstOrDefault();
                         if (matchedDr == null)
                         {
                             DataRow dr = this.nc.NewRow();
@@ -615,10 +614,9 @@ namespace Mail_Analytics
                     {
                         DataRow matchedDr = null;
                         // Unlike GetMailSizeBySubject, subjects are matched case-insensitively
-                        // here, so "Invoice" and "INVOICE" share one row. A null subject throws,
-                        // and this loop has no per-item catch, so one such item ends the whole
-                        // method before any row is written.
-                        matchedDr = nc.Rows.Cast<DataRow>().Where(r => r.Field<string>("Message Subject").ToLower().Equals(item.Subject.ToLower())).FirstOrDefault();
+                        // here, so "Invoice" and "INVOICE" share one row. Messages with no subject
+                        // share one row of their own.
+                        matchedDr = nc.Rows.Cast<DataRow>().Where(r => string.Equals(r.Field<string>("Message Subject")?.ToLower(), item.Subject?.ToLower())).FirstOrDefault();
                         if (matchedDr == null)
                         {
                             DataRow dr = this.nc.NewRow();

@@ -85,6 +85,31 @@ namespace Tests.MailAnalytics
         }
 
         [Fact]
+        public void MailsWithoutSubjectDoNotDropTheMailsAfterThem()
+        {
+            // Newest first: the mail without a subject is read before the two others.
+            Mail("Offer", new DateTime(2026, 12, 1, 9, 0, 0));
+            Mail("Order", new DateTime(2026, 12, 1, 10, 0, 0));
+            File.WriteAllText(Path.Combine(folder, "mail", "a@contoso.com", "Inbox", "none.eml"),
+                "From: b@contoso.com\r\nTo: a@contoso.com\r\nDate: Wed, 2 Dec 2026 09:00:00 +0000\r\n\r\nbody\r\n");
+            SqlConnection sql;
+            OleDbConnection ole;
+            SQLiteConnection lite;
+            Assert.True(Common.OpenSQLConnection("", "", "", 0, "", out sql, out ole, out lite, 2, "Test", Path.Combine(folder, "report.sqlite")));
+            using (lite)
+            {
+                new AnalyticsDataCollection().GetMailSizeBySubject(Inbox(), "A", "a@contoso.com", "\\Inbox", "Inbox", sql, ole, lite);
+
+                if (lite.State != System.Data.ConnectionState.Open) lite.Open();
+                var subjects = new List<string>();
+                using (var cmd = new SQLiteCommand("SELECT [Message Subject] FROM tblMailSizebyMessageSubject", lite))
+                using (var reader = cmd.ExecuteReader())
+                    while (reader.Read()) subjects.Add(reader.IsDBNull(0) ? null : reader.GetString(0));
+                Assert.Equal(new[] { null, "Offer", "Order" }, subjects.OrderBy(s => s));
+            }
+        }
+
+        [Fact]
         public void OnOrBeforeAPastDateCountsTheMailsUpToThatDate()
         {
             Mail("one", new DateTime(2020, 6, 1, 9, 10, 0));
