@@ -238,7 +238,7 @@ namespace Mail_Analytics
                         else
                         {
                             DataRow dataRow_Items = dataTable_Items.NewRow();
-                            if (MailSuite.Support.Valuestore.ReportName == "Resp_Time_Summary" || MailSuite.Support.Valuestore.ReportName == "Response Time Summary for Mailbox" | MailSuite.Support.Valuestore.ReportName == "ResponseTimeformailsfromExternalusers" | MailSuite.Support.Valuestore.ReportName == "Response Time for mails from External users")
+                            if ((MailSuite.Support.Valuestore.ReportName == "Resp_Time_Summary" || MailSuite.Support.Valuestore.ReportName == "Response Time Summary for Mailbox" | MailSuite.Support.Valuestore.ReportName == "ResponseTimeformailsfromExternalusers" | MailSuite.Support.Valuestore.ReportName == "Response Time for mails from External users") && dataTable_Items.Columns.Contains("Mailbox Name"))
                             {
                                 dataRow_Items["Mailbox Name"] = targetMailbox;
                             }
