@@ -188,15 +188,14 @@ namespace Mail_Analytics
                 }
 
                 CheckAndCreateDatabaseTables(connection, oledbconn, sqliteconn, strSQL, xaWpf, Valuestore.DBType);
-                // The DataTable uses "Display Name", "Session Index", "Current Date" and "Total
-                // Count", while the CREATE statements name those columns DisplayName, Session
-                // Index, Current Date and Total count.
+                // The DataTable uses "DisplayName", "Session Index", "Current Date" and "Total
+                // count", the same names the CREATE statements give those columns.
                 nc = new DataTable();
                 nc.Columns.Add("Email Address");
-                nc.Columns.Add("Display Name");
+                nc.Columns.Add("DisplayName");
                 nc.Columns.Add("Session Index");
                 nc.Columns.Add("Current Date");
-                nc.Columns.Add("Total Count");
+                nc.Columns.Add("Total count");
 
                 object objcurrentdate = null;
                 try
@@ -256,11 +255,11 @@ namespace Mail_Analytics
                         {
                             DataRow dr = nc.NewRow();
                             dr["Email Address"] = key.emailaddress;
-                            dr["Display Name"] = key.DisplayName;
+                            dr["DisplayName"] = key.DisplayName;
                             dr["Current Date"] = objcurrentdate;
                             dr["Session Index"] = sessionIndex;
                             //2. Count    
-                            dr["Total Count"] = key.count;
+                            dr["Total count"] = key.count;
 
                             nc.Rows.Add(dr);
 
@@ -381,11 +380,14 @@ namespace Mail_Analytics
                 catch (Exception ex) { ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetSharedMailboxsendasPermissions", ex.Message); }
                 finally
                 {
-                    // The runspace is disposed in this block even when it is the cached MFA
-                    // runspace, so the next call gets a runspace that can no longer be used.
+                    // The runspace is closed and disposed in this block only when it is not the
+                    // cached MFA runspace, so the next call can reuse the cached one.
                     psCmd.Dispose();
-                    runspace.Dispose();
-                    runspace.Close();
+                    if (!Valuestore.UseMFA)
+                    {
+                        runspace.Close();
+                        runspace.Dispose();
+                    }
                 }
             }
             catch (Exception ex) { ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetSharedMailboxsendasPermissions", ex.Message); }

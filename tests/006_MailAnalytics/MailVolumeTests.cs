@@ -135,6 +135,41 @@ namespace Tests.MailAnalytics
         }
 
         [Fact]
+        public void TopUsersOfARoomAreStoredWithTheirMeetingCount()
+        {
+            string calendar = Path.Combine(folder, "mail", "room@contoso.com", "Calendar");
+            Directory.CreateDirectory(calendar);
+            for (int i = 1; i <= 2; i++)
+                File.WriteAllText(Path.Combine(calendar, "m" + i + ".eml"), "From: b@contoso.com\r\nSubject: Sync\r\nDate: Tue, 1 Dec 2026 09:00:00 +0000\r\n" +
+                    "X-Item-Class: IPM.Appointment\r\nX-RequiredAttendees: Ann <ann@contoso.com>\r\n\r\nbody\r\n");
+            var service = new ExchangeService(ExchangeVersion.Exchange2007_SP1)
+            {
+                Credentials = new WebCredentials("admin@contoso.com", "x"),
+                ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, "room@contoso.com")
+            };
+            SqlConnection sql;
+            OleDbConnection ole;
+            SQLiteConnection lite;
+            Assert.True(Common.OpenSQLConnection("", "", "", 0, "", out sql, out ole, out lite, 2, "Test", Path.Combine(folder, "report.sqlite")));
+            using (lite)
+            {
+                new AnalyticsDataCollection().GetListofTopUsersOnRessourceMB(service.FindItems(WellKnownFolderName.Calendar, new ItemView(100)).Items.ToList(), service,
+                    "Room", "room@contoso.com", "\\Calendar", "Calendar", sql, ole, lite);
+
+                if (lite.State != System.Data.ConnectionState.Open) lite.Open();
+                using (var cmd = new SQLiteCommand("SELECT [Email Address], [DisplayName], [Total count] FROM tblTopUsersONResourceMailBox", lite))
+                using (var reader = cmd.ExecuteReader())
+                {
+                    Assert.True(reader.Read());
+                    Assert.Equal("ann@contoso.com", reader.GetValue(0));
+                    Assert.Equal("Ann", reader.GetValue(1));
+                    Assert.Equal(2, Convert.ToInt32(reader.GetValue(2)));
+                    Assert.False(reader.Read());
+                }
+            }
+        }
+
+        [Fact]
         public void AttachmentsAreListedByFileNameWithTheirSize()
         {
             File.WriteAllText(Path.Combine(folder, "mail", "a@contoso.com", "Inbox", "quote.eml"),
