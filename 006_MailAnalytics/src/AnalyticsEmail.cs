@@ -133,6 +133,7 @@ namespace Mail_Analytics
                         }
                         catch (AuthenticationException)
                         {
+                            if (smtp.Credentials != null) throw;
                             ErrorLog.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmail", "Port 25 set for mailing");
                             smtp.Port = 25;
                             smtp.EnableSsl = false;
