@@ -395,6 +395,7 @@ namespace Mail_Analytics
                     {
                         ResponseTimeHeaderValueSet(ref objCSV, ref objExcel, ref objHtml, reportName);
                         recordsTable = Valuestore.ReponseTimeReportrecordstable;
+                        mGlob.ExcelColumnCount = recordsTable.Columns.Count;
                     }
                     if (!string.IsNullOrEmpty(recordlimit))
                     {
