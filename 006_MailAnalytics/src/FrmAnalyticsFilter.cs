@@ -520,6 +520,8 @@ namespace Mail_Analytics
                 // (b" has one of each and is accepted.
                 if(filterStr.Replace("(", "").Length != filterStr.Replace(")", "").Length) {
                     MessageBox.Show("Mismatched Parentheses.", Text, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                    sFilter = false;
+                    this.DialogResult = System.Windows.Forms.DialogResult.None;
                     return;
                 } else {
                     // All saved conditions for this report are deleted before the insert, so this
@@ -1107,7 +1109,7 @@ namespace Mail_Analytics
                         break;
                 }
             }
-            else
+            else if (tableNames.Length > 0)
                 strreportname = tableNames[0];
 
             strdata = cboField.Text.Trim();
@@ -1173,7 +1175,7 @@ namespace Mail_Analytics
 					// case below. Example: abc becomes like '%abc%'.
 					strtest = "%" + strtest + "%";
 				}
-				switch(DATA_TYPE)
+				switch(cboOperator.Text == "Contains" ? (short)FilterDataTypes.TEXT : DATA_TYPE)
 				{
 					case (short)FilterDataTypes.DATETIME:
 						if(MailSuite.Support.Valuestore.DBType == (short)DBTypes.SQLSERVER)

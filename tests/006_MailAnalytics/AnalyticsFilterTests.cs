@@ -62,5 +62,22 @@ namespace Tests.MailAnalytics
             using (FrmAnalyticsFilter filter = Open())
                 Assert.Equal(new[] { "[Group Name] = 'Sales'" }, filter.lbDisplayFilter.Items.Cast<string>());
         }
+
+        [Fact]
+        public void AddOnAReportWithoutATableDoesNotFail()
+        {
+            // The folders' mail volume by month has no table of its own: no column is offered,
+            // and Add leaves the dialog open.
+            Valuestore.ReportCategory = "lstMailVolumeReport";
+            Valuestore.ReportId = "MA7";
+            using (FrmAnalyticsFilter filter = new FrmAnalyticsFilter(new List<string>()) { strMailVolumeTimeRange = "Month" })
+            {
+                filter.Show();
+                Assert.Empty(filter.cboField.Items);
+                Field<TextBox>(filter, "cboData").Text = "Sales";
+                Call(filter, "cmdAdd_Click", filter.cmdAdd, EventArgs.Empty);
+                Assert.True(filter.Visible);
+            }
+        }
     }
 }
