@@ -42,11 +42,13 @@ namespace Mail_Analytics
                 if (Valuestore.strAnalyticsDateRange.ToLower() == "anytime")
                 {
                     searchFilterCollectionForDate = new List<SearchFilter>();
-                    // For "anytime" the date group wraps an empty AND collection. That still
-                    // counts as one member of the date list, so the filtered paging branch is the
-                    // one used.
+                    // For "anytime" the date group wraps an empty AND collection. It is added to
+                    // the date list only when it has members, so no empty group reaches the query.
                     SearchFilter fm = new SearchFilter.SearchFilterCollection(LogicalOperator.And, searchFilterCollecionForDates);
-                    searchFilterCollectionForDate.Add(fm);
+                    if (searchFilterCollecionForDates.Count > 0)
+                    {
+                        searchFilterCollectionForDate.Add(fm);
+                    }
                 }
                 else if (Valuestore.strAnalyticsDateRange.ToLower() == "on")
                 {
