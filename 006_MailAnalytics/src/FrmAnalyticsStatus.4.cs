@@ -149,11 +149,11 @@ namespace Mail_Analytics
 					   else
 					   {
 							BetweenDateFrom = Convert.ToDateTime(MailSuite.Support.Valuestore.resMbFromDate);
-							// Here both ends are cut to midnight, so items received after 00:00 on
-							// the end date fall outside the range.
+							// The start is cut to midnight and the end widened to 23:59:59, so the
+							// whole end date is included.
 							BetweenDateFrom = BetweenDateFrom.Date;
 							BetweenDateTo = Convert.ToDateTime(MailSuite.Support.Valuestore.resmbtoDate);
-							BetweenDateTo = BetweenDateTo.Date;
+							BetweenDateTo = BetweenDateTo.Date.AddHours(23).AddMinutes(59).AddSeconds(59);
 							SearchFilter ORSD1 = new SearchFilter.IsGreaterThanOrEqualTo(ItemSchema.DateTimeReceived, BetweenDateFrom);
 							SearchFilter ORED1 = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeReceived, BetweenDateTo);
 							listBody.Add(ORSD1);
