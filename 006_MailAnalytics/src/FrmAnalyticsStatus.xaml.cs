@@ -112,10 +112,9 @@ namespace Mail_Analytics
                             {
                                 try
                                 {
-                                    // Folders are de-duplicated by display name only. Two folders
-                                    // with the same name in different places end up as a single
-                                    // entry, and the first one found is kept.
-                                    if (allfolders.Cast<Folder>().Where(x => x.DisplayName == folderlist.DisplayName).ToList().Count == 0)
+                                    // Folders are de-duplicated by folder Id, so two folders with
+                                    // the same name in different places are both kept.
+                                    if (allfolders.Cast<Folder>().Where(x => x.Id.UniqueId == folderlist.Id.UniqueId).ToList().Count == 0)
                                         allfolders.Add(folderlist);
 
                                     if (folderlist.FindFolders(folderView).TotalCount > 0)
@@ -145,7 +144,7 @@ namespace Mail_Analytics
                             {
                                 try
                                 {
-                                    if (!defaultfoldernames.Contains(folderlist.DisplayName.ToLower()) && allfolders.Cast<Folder>().Where(x => x.DisplayName == folderlist.DisplayName).ToList().Count == 0)
+                                    if (!defaultfoldernames.Contains(folderlist.DisplayName.ToLower()) && allfolders.Cast<Folder>().Where(x => x.Id.UniqueId == folderlist.Id.UniqueId).ToList().Count == 0)
                                         allfolders.Add(folderlist);
 
                                     if (folderlist.FindFolders(folderView).TotalCount > 0 && Valuestore.IsSubfoldersIncluded == true)
@@ -163,11 +162,11 @@ namespace Mail_Analytics
                         // Loop through all folders
                         foreach (Folder f in allfolders)
                         {
-                            // The paging state is shared across folders, so moreItems and the item
-                            // list are reset for each folder. offset and findResults are not reset
-                            // here, so GetAllItems receives whatever values the previous folder
-                            // left in them.
+                            // The paging state is shared across folders, so moreItems, offset,
+                            // findResults and the item list are reset for each folder.
                             moreItems = true;
+                            offset = 0;
+                            findResults = null;
                             ItemsInFolder.Clear();
                             findsetups(SearchFilter, f, ItemsInFolder, ref findResults, ref offset, pageSize, ref moreItems);
 
@@ -273,7 +272,7 @@ namespace Mail_Analytics
                             {
                                 try
                                 {
-                                    if (allinboxfolders.Cast<Folder>().Where(x => x.DisplayName == folderlist.DisplayName).ToList().Count == 0)
+                                    if (allinboxfolders.Cast<Folder>().Where(x => x.Id.UniqueId == folderlist.Id.UniqueId).ToList().Count == 0)
                                         allinboxfolders.Add(folderlist);
 
                                     if ( folderlist.FindFolders(folderView).TotalCount > 0)
@@ -299,7 +298,7 @@ namespace Mail_Analytics
                             {
                                 try
                                 {
-                                    if (!defaultfoldernames.Contains(folderlist.DisplayName.ToLower()) && allinboxfolders.Cast<Folder>().Where(x => x.DisplayName == folderlist.DisplayName).ToList().Count == 0)
+                                    if (!defaultfoldernames.Contains(folderlist.DisplayName.ToLower()) && allinboxfolders.Cast<Folder>().Where(x => x.Id.UniqueId == folderlist.Id.UniqueId).ToList().Count == 0)
                                         allinboxfolders.Add(folderlist);
 
                                     if (folderlist.FindFolders(folderView).TotalCount > 0 && Valuestore.IsSubfoldersIncluded == true)
@@ -324,8 +323,10 @@ namespace Mail_Analytics
                             string msgId;
                             // The extended property is only present after the folder is loaded
                             // with a property set that includes it. If TryGetProperty finds
-                            // nothing, msgId stays null and Encoding.GetBytes throws; the folder's
-                            // catch below logs that, and the folder is skipped.
+                            // nothing, msgId stays null and Encoding.GetBytes throws; the catch
+                            // around this block logs that, and the folder is skipped.
+                            try
+                            {
                             folderplist.Load(mId);
                             folderplist.TryGetProperty(MsgId, out msgId);
 #pragma warning disable
@@ -350,6 +351,12 @@ namespace Mail_Analytics
                             // gives the folder path with the separators replaced. The rewritten
                             // msgId goes to InsertInboxData as the folder path.
                             msgId = unicode.GetString(array);
+                            }
+                            catch (Exception ex)
+                            {
+                                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, formName + "- 1", ex.Message);
+                                continue;
+                            }
                             // For Getting the folder path - End
 
                             int offset = 0;
@@ -437,11 +444,13 @@ namespace Mail_Analytics
             results = new Collection<PSObject>();
             PowerShell powerShellInstance = null;
             WSManConnectionInfo connectionInfo = null;
+            bool ownsRunspace = false;
 
             if (!Valuestore.UseMFA)
             {
                 if (rsDisrtributionGroups == null)
                 {
+                    ownsRunspace = true;
                     // Without MFA, the runspace is opened on demand, or reopened if it is closed.
                     // With MFA, the one stored in Valuestore.RegularRunspace is reused, so only
                     // the first call connects.
@@ -577,6 +586,8 @@ namespace Mail_Analytics
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog("FrmAnalyticsStatus", "Generate Date", ex.Message);
             }
+            if (ownsRunspace && rsDisrtributionGroups != null)
+                rsDisrtributionGroups.Dispose();
             return results;
         }
 
