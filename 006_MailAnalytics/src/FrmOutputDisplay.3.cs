@@ -207,6 +207,8 @@ namespace Mail_Analytics
 							//converting this type of formate (3-Sep-14)
 							dtStartDateValue = DateTime.Parse(arrDateStr[0], CultureInfo.InvariantCulture);
 							dtEndDateValue = DateTime.Parse(arrDateStr[1], CultureInfo.InvariantCulture);
+							if (dtEndDateValue.TimeOfDay == TimeSpan.Zero)
+								dtEndDateValue = dtEndDateValue.AddHours(23).AddMinutes(59).AddSeconds(59);
 
 							DayOfWeek wStartDay = DayOfWeek.Saturday;
 							DateTime dtTemp = dtStartDateValue;
