@@ -255,6 +255,8 @@ namespace Mail_Analytics
                                 string[] strActualDateRange = Valuestore.strAnalyticsDateValue.Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
                                 dtStart = DateTime.Parse(strActualDateRange[0], CultureInfo.InvariantCulture);
                                 dtEnd = DateTime.Parse(strActualDateRange[1], CultureInfo.InvariantCulture);
+                                if (dtEnd.TimeOfDay == TimeSpan.Zero)
+                                    dtEnd = dtEnd.AddHours(23).AddMinutes(59).AddSeconds(59);
                                 // Weeks end on Saturday. A bucket runs from the current start up
                                 // to the next Saturday, or the same day if the start is already a
                                 // Saturday.
@@ -485,7 +487,7 @@ namespace Mail_Analytics
                                     {
                                         int hourDayCount = 0;
                                         // The hour text is read from column 6 here, not column 5.
-                                        hourDayCount = dataTable.Rows.Cast<DataRow>().Where(r => r.ItemArray[0].ToString() == Info.Mailboxname && r.ItemArray[1].ToString() == Info.EmailAddr && r.ItemArray[2].ToString() == Info.Folpath && r.ItemArray[4].ToString() == Info.Folname && r.ItemArray[6].ToString() == h.ToString()).Count();
+                                        hourDayCount = dataTable.Rows.Cast<DataRow>().Where(r => r.ItemArray[0].ToString() == Info.Mailboxname && r.ItemArray[1].ToString() == Info.EmailAddr && r.ItemArray[2].ToString() == Info.Folpath && r.ItemArray[4].ToString() == Info.Folname && r.ItemArray[5].ToString() == Info.Ftype && r.ItemArray[6].ToString() == h.ToString()).Count();
                                         row[h + ":00 to " + h + ":59"] = hourDayCount;
                                         Everyday = Everyday + hourDayCount;
                                     }
@@ -525,7 +527,7 @@ namespace Mail_Analytics
                                     {
                                         int dayCount = 0;
                                         // The day name is read from column 7 here.
-                                        dayCount = dataTable.Rows.Cast<DataRow>().Where(r => r.ItemArray[0].ToString() == Info.Mailboxname && r.ItemArray[1].ToString() == Info.EmailAddr && r.ItemArray[2].ToString() == Info.Folpath && r.ItemArray[4].ToString() == Info.Folname && r.ItemArray[7].ToString() == itemDay).Count();
+                                        dayCount = dataTable.Rows.Cast<DataRow>().Where(r => r.ItemArray[0].ToString() == Info.Mailboxname && r.ItemArray[1].ToString() == Info.EmailAddr && r.ItemArray[2].ToString() == Info.Folpath && r.ItemArray[4].ToString() == Info.Folname && r.ItemArray[5].ToString() == Info.Ftype && r.ItemArray[7].ToString() == itemDay).Count();
                                         row[itemDay] = dayCount;
                                         Everyday = Everyday + dayCount;
                                     }
@@ -596,6 +598,8 @@ namespace Mail_Analytics
                                 string[] strActualDateRange = Valuestore.strAnalyticsDateValue.Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
                                 dtStart = DateTime.Parse(strActualDateRange[0], CultureInfo.InvariantCulture);
                                 dtEnd = DateTime.Parse(strActualDateRange[1], CultureInfo.InvariantCulture);
+                                if (dtEnd.TimeOfDay == TimeSpan.Zero)
+                                    dtEnd = dtEnd.AddHours(23).AddMinutes(59).AddSeconds(59);
                                 var FromDt_DayOfWeek = DayOfWeek.Saturday;
                                 var FromDt_timeofday = dtStart;
 
@@ -626,7 +630,7 @@ namespace Mail_Analytics
                                             // Column 8 must convert to DateTime. Unlike the other
                                             // week branch, no check for an existing label is made,
                                             // so each distinct key gets its own set of week rows.
-                                            count = dataTable.Rows.Cast<DataRow>().Where(r => r.ItemArray[0].ToString() == myinfo.Mailboxname && r.ItemArray[1].ToString() == myinfo.EmailAddr && r.ItemArray[2].ToString() == myinfo.Folpath && r.ItemArray[4].ToString() == myinfo.Folname && Convert.ToDateTime(r.ItemArray[8]) >= dtStartDateValue && Convert.ToDateTime(r.ItemArray[8]) <= dtEndDate).Count();
+                                            count = dataTable.Rows.Cast<DataRow>().Where(r => r.ItemArray[0].ToString() == myinfo.Mailboxname && r.ItemArray[1].ToString() == myinfo.EmailAddr && r.ItemArray[2].ToString() == myinfo.Folpath && r.ItemArray[4].ToString() == myinfo.Folname && r.ItemArray[5].ToString() == myinfo.Ftype && Convert.ToDateTime(r.ItemArray[8]) >= dtStartDateValue && Convert.ToDateTime(r.ItemArray[8]) <= dtEndDate).Count();
                                             DataRow row = BindGrid.NewRow();
                                             row["Mailbox Name"] = myinfo.Mailboxname;
                                             row["Email Address"] = myinfo.EmailAddr;
