@@ -97,10 +97,10 @@ namespace Mail_Analytics
             }
             #endregion
             #region SessionIndex
-            // This runs outside the try block. An empty source table makes Max throw, and so does
-            // a null SessionIndex cell, because Field<int> cannot hold DBNull. Either exception
-            // goes to the caller instead of the error log.
-            int SessionIndex = dtsource.AsEnumerable().Max(row => row.Field<int>("SessionIndex"));
+            // This runs outside the try block. An empty source table gives a maximum of 0. A null
+            // SessionIndex cell makes Max throw, because Field<int> cannot hold DBNull, and that
+            // exception goes to the caller instead of the error log.
+            int SessionIndex = dtsource.AsEnumerable().Select(row => row.Field<int>("SessionIndex")).DefaultIfEmpty(0).Max();
             // Keeps only the rows of the highest session. A maximum of 0 leaves every row in
             // place.
             if (SessionIndex != 0)
