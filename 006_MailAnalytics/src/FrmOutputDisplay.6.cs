@@ -233,7 +233,7 @@ namespace Mail_Analytics
                                         }
                                     }
                                 }
-                                // Readers without rows are not closed in this path.
+                                // Readers without rows are closed in the else branch below.
                                 if (olereader.HasRows)
                                 {
                                     // DataTable.Load merges rows into the existing schema, so
@@ -262,6 +262,10 @@ namespace Mail_Analytics
                                     {
                                         olereader.Close();
                                     }
+                                }
+                                else
+                                {
+                                    olereader.Close();
                                 }
                             }
                         }
@@ -349,6 +353,10 @@ namespace Mail_Analytics
                                         reader.Close();
                                     }
                                 }
+                                else
+                                {
+                                    reader.Close();
+                                }
                             }
                         }
                         else if (choice == 2)
@@ -435,6 +443,10 @@ namespace Mail_Analytics
                                         sqlitereader.Close();
                                     }
                                 }
+                                else
+                                {
+                                    sqlitereader.Close();
+                                }
                             }
                         }
                     }
@@ -456,6 +468,8 @@ namespace Mail_Analytics
             catch (System.Exception ex)
             {
                 Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog("FrmOutputDisplay", "FillAnalyticsGrid", ex.Message);
+                if (reader != null) reader.Close();
+                if (sqlitereader != null) sqlitereader.Close();
             }
         }
 
