@@ -187,7 +187,7 @@ namespace Mail_Analytics
                                         // The RowFilter is evaluated by DataView against the
                                         // loaded table's column names, not by the database, so
                                         // this expression has to name a column present in dtTable.
-                                        dtTable.DefaultView.RowFilter = string.Format("T0.SessionIndex = {0}", max);
+                                        dtTable.DefaultView.RowFilter = string.Format("SessionId = {0}", max);
                                     }
                                 }
                                 // ItemsSource belongs to a WPF control, so it is assigned on the
@@ -440,7 +440,7 @@ namespace Mail_Analytics
                                             int max = dtTable.AsEnumerable().Max(r => r.Field<int>("SessionId"));
                                             if (max != 0)
                                             {
-                                                dtTable.DefaultView.RowFilter = string.Format("T0.SessionIndex = {0}", max);
+                                                dtTable.DefaultView.RowFilter = string.Format("SessionId = {0}", max);
                                             }                                       
                                     }
                                 }
@@ -708,9 +708,9 @@ namespace Mail_Analytics
                 }
                   else if (Valuestore.ReportCategory == "lstResourceMailbox" && Valuestore.ReportId == "lbiRoomTopUsers")
                 {
-                    // In the Access store, the top-users query has no session filter and no ORDER
-                    // BY, so TOP 10 returns the first ten rows Access yields.
-                    selectQuery = string.Format("SELECT Top 10 * FROM {0}", tablename);
+                    // In the Access store, the top-users query is limited to the current session
+                    // and ordered by [Total Count], so TOP 10 returns the ten busiest rows.
+                    selectQuery = string.Format("SELECT Top 10 * FROM {0} Where [sessionindex] = {1} Order by [Total Count] desc", tablename, AnalyticsDataCollection.sessionIndex);
                 }
                 else
                 {
