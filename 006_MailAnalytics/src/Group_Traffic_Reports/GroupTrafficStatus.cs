@@ -49,14 +49,15 @@ namespace Mail_Analytics.Group_Traffic_Reports
         /// </summary>
         private int runspaceTimeInterval = 870;
         /// <summary>
-        /// This flag is static and never reset to false here, so once Cancel is pressed, later
-        /// dialogs in the same process stop before fetching any page.
+        /// This flag is static and is reset to false when a dialog is created, so Cancel stops
+        /// only the collection of the dialog that is open.
         /// </summary>
         private static bool stopProcessing;
         private string currentActivity = "Collecting mails...";
         public GroupTrafficStatus()
         {
             InitializeComponent();
+            stopProcessing = false;
         }
         /// <summary>
         /// Loads the server settings first and stores them in Valuestore, because both table
@@ -264,10 +265,9 @@ namespace Mail_Analytics.Group_Traffic_Reports
                             break;
                         case "yesterday":
                             startDate = yesterday.Date;
-                            // yesterday is 23:59:59 on the previous day, so adding 23:59:59 lands
-                            // just before midnight at the end of today. Only dates are used later
-                            // by EachDay, so this end still covers through today's date.
-                            endDate = yesterday.AddHours(23);
+                            // yesterday.Date is midnight at the start of the previous day, so
+                            // adding 23:59:59 ends the window at 23:59:59 on that same day.
+                            endDate = yesterday.Date.AddHours(23);
                             endDate = endDate.AddMinutes(59);
                             endDate = endDate.AddSeconds(59);
                             break;
@@ -402,13 +402,13 @@ namespace Mail_Analytics.Group_Traffic_Reports
                                             string eDate = string.Empty;
                                             if (hourLoop == 0)
                                             {
-                                                sDate = eachday.Date.ToString("MM/dd/yyyy HH:mm tt", CultureInfo.InvariantCulture);
-                                                eDate = eachday.Date.AddHours(12).ToString("MM/dd/yyyy HH:mm tt", CultureInfo.InvariantCulture);
+                                                sDate = eachday.Date.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+                                                eDate = eachday.Date.AddHours(12).ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
                                             }
                                             else
                                             {
-                                                sDate = eachday.Date.AddHours(12).ToString("MM/dd/yyyy HH:mm tt", CultureInfo.InvariantCulture);
-                                                eDate = eachday.Date.AddHours(23).AddMinutes(59).AddSeconds(59).ToString("MM/dd/yyyy HH:mm tt", CultureInfo.InvariantCulture);
+                                                sDate = eachday.Date.AddHours(12).ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+                                                eDate = eachday.Date.AddHours(23).AddMinutes(59).AddSeconds(59).ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
                                             }
                                             // Paging stops on the first empty page, on Cancel, or
                                             // after page 1000. With a page size of 1000, one
@@ -436,6 +436,10 @@ namespace Mail_Analytics.Group_Traffic_Reports
                                                         // rows from one batch can share a timestamp that
                                                         // differs from the first collection start.
                                                         collectionStartTime = DateTime.Now;
+                                                        if (Valuestore.UseMFA)
+                                                        {
+                                                            Valuestore.RegularRunspace = null;
+                                                        }
                                                         runSpaceInstance.Close();
                                                         runSpaceInstance.Dispose();
                                                         runSpaceInstance = null;
