@@ -314,9 +314,10 @@ namespace Mail_Analytics.Group_Traffic_Reports
                     System.Windows.MessageBox.Show("Select atleast one group to proceed", "Group Picker", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Warning);
                 } else {
                     SaveSelectedRecipients();
-                    GetSelectedDateValueRange();
-                    dialogResult = true;
-                    Close();
+                    if (GetSelectedDateValueRange()) {
+                        dialogResult = true;
+                        Close();
+                    }
                 }
             } catch (Exception ex) {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(log_window, "btnOK_Click", ex.Message);
