@@ -448,8 +448,8 @@ namespace Mail_Analytics
                 {
                     // Value throws while either picker is empty; the catch logs that and the
                     // buttons stay as they were.
-                    DateTime firstDate = DateTime.Parse(dtFromDate.SelectedDate.Value.ToString(), CultureInfo.InvariantCulture);
-                    DateTime SecondDate = DateTime.Parse(dtTodate.SelectedDate.Value.ToString(), CultureInfo.InvariantCulture);
+                    DateTime firstDate = dtFromDate.SelectedDate.Value;
+                    DateTime SecondDate = dtTodate.SelectedDate.Value;
 
                     // Whole days from firstDate to SecondDate; negative when To is before From,
                     // which falls into the up to seven days case.
@@ -545,8 +545,10 @@ namespace Mail_Analytics
                     GrowthChartDisplay.blnSharedMailbox = false;
                 }
 
-                // Even if this shows a missing date message, the dialog still closes as accepted.
+                // If this shows a missing date message for Between, the dialog stays open.
                 GetSelectedDateValueRange();
+                if (cmbDateRange.Text.Trim().ToLower() == "between" && !(dtFromDate.SelectedDate.HasValue && dtTodate.SelectedDate.HasValue))
+                    return;
 
                 // Set before Close so the caller sees success once ShowDialog returns.
                 blnAnalyticsGrowth = true;
