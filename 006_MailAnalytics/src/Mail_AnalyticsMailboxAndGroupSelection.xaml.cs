@@ -284,9 +284,9 @@ namespace Mail_Analytics
                 var listofNonWorkingMailboxitems = new List<string>();
                 foreach (var item in zf.Items)
                 {
-                    // Removal is by substring: with "sales-team" selected, an item "sales" is
-                    // removed as well.
-                    if (!zf.SelectedValue.ToString().Contains(item.ToString()))
+                    // Removal is by exact text match: with "sales-team" selected, an item "sales"
+                    // is kept.
+                    if (zf.SelectedValue.ToString() != item.ToString())
                     {
                         listofNonWorkingMailboxitems.Add(item.ToString());
                         Valuestore.ListofMailsOnNonWorkingHourscollection.Add(item.ToString());
@@ -322,9 +322,9 @@ namespace Mail_Analytics
                 var listofdateitems = new List<string>();
                 foreach (var item in zk.Items)
                 {
-                    // An item is dropped whenever its text occurs inside the selected value's
-                    // text, not only on an exact match.
-                    if (!zk.SelectedValue.ToString().Contains(item.ToString()))
+                    // An item is dropped only when its text exactly matches the selected value's
+                    // text.
+                    if (zk.SelectedValue.ToString() != item.ToString())
                     {
                         listofdateitems.Add(item.ToString());
                         // Convert.ToDateTime parses with the current culture. If one item fails,
