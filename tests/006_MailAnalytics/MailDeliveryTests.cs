@@ -3,6 +3,7 @@ using System.Data;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Mail_Analytics.Mail_Delivery;
 using MailSuite.Support;
 using Xunit;
@@ -43,6 +44,7 @@ namespace Tests.MailAnalytics
         {
             Valuestore.UserName = user;
             Valuestore.TenantName = tenantName;
+            MailDeliveryStatus.IsCanceled = false;
             settingsXml.Dispose();
             testTenant.Dispose();
         }
@@ -72,6 +74,25 @@ namespace Tests.MailAnalytics
             Assert.Equal(new object[] { "Yes", "Yes", "No", "Offer" }, rows.Rows[0].ItemArray.Skip(1));
             Assert.Equal(new object[] { "Yes", "No", "Yes", "Offer" }, rows.Rows[1].ItemArray.Skip(1));
             Assert.Equal("Mail deleted permanently or not received", rows.Rows[2][1]);
+        }
+
+        [Fact]
+        public void AStatusWindowOpenedAfterACancelledOneCollectsTheRecipients()
+        {
+            Mail("a@contoso.com", "Sent Items", "");
+            Mail("b@contoso.com", "Inbox", "X-Is-Read: true\r\n");
+            string item = "mail/a@contoso.com/Sent Items/offer.eml";
+            using (var cancelled = new MailDeliveryStatus("on", "12/01/2026", "a@contoso.com", item, ""))
+                typeof(MailDeliveryStatus).GetMethod("btn_Close_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(cancelled, new object[] { null, EventArgs.Empty });
+
+            using (var status = new MailDeliveryStatus("on", "12/01/2026", "a@contoso.com", item, ""))
+                status.ShowDialog();
+
+            var rows = new DataTable();
+            using (var lite = new SQLiteConnection("Data Source=" + Path.Combine(data, "DB", "contoso.sqlite")))
+            using (var adapter = new SQLiteDataAdapter("SELECT [Recipient Address] FROM MailRecipientStatus ORDER BY [Recipient Address]", lite))
+                adapter.Fill(rows);
+            Assert.Equal(new[] { "b@contoso.com", "d@contoso.com" }, rows.Rows.Cast<DataRow>().Select(r => (string)r[0]));
         }
     }
 }

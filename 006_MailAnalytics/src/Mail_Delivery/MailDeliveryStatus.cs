@@ -30,8 +30,8 @@ namespace Mail_Analytics.Mail_Delivery
         private Stopwatch stopwatch = new Stopwatch();
 
         /// <summary>
-        /// Static, so it is shared by every instance of this form. This class only ever sets it to
-        /// true and never resets it.
+        /// Static, so it is shared by every instance of this form. It is reset to false when a
+        /// form is created, so Cancel stops only the collection of the form that is open.
         /// </summary>
         public static bool IsCanceled = false;
         #endregion
@@ -39,6 +39,7 @@ namespace Mail_Analytics.Mail_Delivery
         public MailDeliveryStatus(string dateConditionFromUI, string DateValueFromUI, string selectedMailboxFromUI, string selectedItemIdsFromUI, string conversationIdsFromUI)
         {
             InitializeComponent();
+            IsCanceled = false;
             dateCondition = dateConditionFromUI;
             dateValue = DateValueFromUI;
             selectedMailbox = selectedMailboxFromUI;
@@ -46,12 +47,12 @@ namespace Mail_Analytics.Mail_Delivery
             conversationIds = conversationIdsFromUI;
         }
         #region Events Declaration
-        private async void bgWorker_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
+        private void bgWorker_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
             try
             {
                 ProcessDeliveryDetails otData = new ProcessDeliveryDetails();
-                await otData.InitiateDataCollection(dateCondition, dateValue, selectedMailbox, selectedItemIds, conversationIds);
+                otData.InitiateDataCollection(dateCondition, dateValue, selectedMailbox, selectedItemIds, conversationIds).GetAwaiter().GetResult();
             }
             catch (Exception ex)
             {
