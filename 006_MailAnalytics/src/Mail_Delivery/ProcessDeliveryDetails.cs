@@ -594,17 +594,20 @@ namespace Mail_Analytics.Mail_Delivery
                         else
                         {
                             runspace = Valuestore.RegularRunspace;
-                            // A broken shared runspace gets one reopen attempt. If that fails, the
-                            // error is swallowed and Invoke then fails and is logged.
+                            // A broken shared runspace is discarded and replaced by a new
+                            // connection, which is then shared for later calls.
                             if (runspace.RunspaceStateInfo.State == RunspaceState.Broken)
                             {
                                 try
                                 {
-                                    runspace.Open();
+                                    runspace.Dispose();
                                 }
                                 catch
                                 {
                                 }
+                                Valuestore.RegularRunspace = null;
+                                Common.ConnectToMFA(ref pSHostname, out runspace, string.Empty);
+                                Valuestore.RegularRunspace = runspace;
                             }
                         }
                     }
