@@ -1264,17 +1264,17 @@ namespace Mail_Analytics.Mail_Delivery
         }
 
         /// <summary>
-        /// async void means the worker sees this method as finished at its first await. The rest
-        /// runs on later continuations.
+        /// Runs to the end on the worker thread, so the worker completes only after the mails are
+        /// loaded.
         /// </summary>
-        private async void bgWorkerGetMails_DoWork(object sender, DoWorkEventArgs e)
+        private void bgWorkerGetMails_DoWork(object sender, DoWorkEventArgs e)
         {
             try
             {
                 ListviewCol lstitemname = new ListviewCol();
-                // The await makes sure lstitemname is read from the list on the UI thread before
-                // it is used below.
-                await this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+                // The blocking Invoke makes sure lstitemname is read from the list on the UI thread
+                // before it is used below.
+                this.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                 {
                     lblmailItems.Content = "loading mail items...";
                     StackPanelLoading.Visibility = Visibility.Visible;
@@ -1298,7 +1298,7 @@ namespace Mail_Analytics.Mail_Delivery
                 else
                 {
                     string accessToken = string.Empty;
-                    accessToken = await Common.GetAccessTokenforEWS("https://outlook.office.com/EWS.AccessAsUser.All");
+                    accessToken = Common.GetAccessTokenforEWS("https://outlook.office.com/EWS.AccessAsUser.All").GetAwaiter().GetResult();
                     if (accessToken != null && accessToken != string.Empty)
                         service.Credentials = new OAuthCredentials(accessToken);
                     else
@@ -1397,7 +1397,7 @@ namespace Mail_Analytics.Mail_Delivery
 
 
 
-                await Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+                Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                 {
                     rdgMail.Columns.Clear();
                     // Columns are rebuilt on every load. "Recipients" becomes a button column, and
@@ -1536,7 +1536,7 @@ namespace Mail_Analytics.Mail_Delivery
                         }
                         else if (DateCondition.ToLower() == "today")
                             DateValue = System.DateTime.Now.Date.ToString("MM/dd/yyyy HH:mm:ss");
-                        else if (DateCondition.ToLower() == "in the last 7 days")
+                        else if (DateCondition.ToLower() == "last 7 days")
                         {
                             DateTime presdate = System.DateTime.Now;
                             DateTime Date = presdate.AddDays(-6);
