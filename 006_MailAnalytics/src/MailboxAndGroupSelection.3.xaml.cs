@@ -240,6 +240,7 @@ namespace Mail_Analytics
                             
                             var rawJSONrole = JsonConvert.DeserializeObject(resultrole.Replace("\\", ""));
                             roleassignments = JObject.Parse(rawJSONrole.ToString());
+                            Rootobject.nextPage = (string)roleassignments["@odata.nextLink"];
 
                             // valuelist is filled once, from the dictionary values, the first time
                             // a page is processed. Later keys and pages find it already full and
@@ -344,7 +345,7 @@ namespace Mail_Analytics
                                         catch
                                         {
                                         }
-                                        var rawJSONuser = JsonConvert.DeserializeObject(resultuser.Replace("\\", ""));
+                                        var rawJSONuser = JsonConvert.DeserializeObject(resultuser);
                                         usermember = JObject.Parse(rawJSONuser.ToString());
 
                                         // Only the first entry of names is taken before the break.
