@@ -57,8 +57,8 @@ namespace Mail_Analytics
                 subdt.Columns.Add("Session Index");
                 subdt.Columns.Add("Current Date");
                 subdt.Columns.Add("Context Login");
-                // This inner catch is empty, so a failure to write the cache is not logged. Only
-                // the outer catch logs.
+                // This inner catch logs a failure to write the cache, and the outer catch logs
+                // anything else.
                 try
                 {
                     SecureString securestr = new SecureString();
@@ -154,12 +154,12 @@ namespace Mail_Analytics
                     }
                     finally
                     {
-                        // With MFA the runspace is left open, so it is only disposed here when MFA
-                        // is off.
-                        if (!Valuestore.UseMFA)
+                        // The runspace is local to this call, so it is always closed and disposed
+                        // here.
+                        if (rs != null)
                         {
-                            rs.Dispose();
                             rs.Close();
+                            rs.Dispose();
                             rs = null;
                         }
                         if (powershell != null)
@@ -354,8 +354,9 @@ namespace Mail_Analytics
                     }
 
                 }
-                catch (Exception)
+                catch (Exception excDb)
                 {
+                    ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetMobileDevicesUsers - CacheWrite", excDb.Message);
                 }
             }
 
