@@ -170,10 +170,10 @@ namespace Mail_Analytics
                         }
                         else
                         {
-                            // GetBytes produces an array, and formatting that array gives its type
-                            // name in quotes, not the bytes.
+                            // GetBytes produces an array; the text of the value is what is
+                            // returned, wrapped in quotes.
                             output = System.Text.Encoding.ASCII.GetBytes(value);
-                            output = string.Format("'{0}'", output);
+                            output = string.Format("'{0}'", value);
                         }
                         break;
                     case "System.Boolean":
@@ -235,10 +235,6 @@ namespace Mail_Analytics
                             {
                                 value = value.Replace(",", "");
                             }
-                            if (value.Contains('.'))
-                            {
-                                value = value.Replace(".", "");
-                            }
                             output = Decimal.Parse(value);
                         }
                         break;
@@ -252,10 +248,6 @@ namespace Mail_Analytics
                             if (value.Contains(','))
                             {
                                 value = value.Replace(",", "");
-                            }
-                            if (value.Contains('.'))
-                            {
-                                value = value.Replace(".", "");
                             }
                             output = Double.Parse(value);
                         }
