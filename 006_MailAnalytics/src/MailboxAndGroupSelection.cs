@@ -255,7 +255,7 @@ namespace Mail_Analytics
                                 }
 
                                 //// 1. User Enumeration
-                                jsonObjectPage = JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(jsonString.Replace("\\", ""));
+                                jsonObjectPage = JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(jsonString);
 
                                 foreach(var userValue in jsonObjectPage.value)
                                 {
