@@ -182,8 +182,8 @@ namespace Mail_Analytics
 
             InitializeProgressbarStatus();
             // selectedComboboxItem starts as an empty string and is only assigned non-null values,
-            // so this always selects the first date range entry.
-            if (selectedComboboxItem != null)
+            // so the first date range entry is selected only when no range was restored.
+            if (string.IsNullOrEmpty(selectedComboboxItem))
                 cmbDateRange.SelectedIndex = 0;
 
             cboMessageSizeSelection.SelectedIndex = 0;
