@@ -306,9 +306,11 @@ namespace Mail_Analytics
                             myFormsRunSpace = Valuestore.RegularRunspace;
                             if (myFormsRunSpace.RunspaceStateInfo.State == RunspaceState.Broken)
                             {
-                                // A failed reopen is ignored, so the cmdlet invoke later fails and
-                                // is logged by the outer catch.
-                                try { myFormsRunSpace.Open(); } catch { }
+                                // A broken runspace cannot be reopened, so a new MFA session
+                                // replaces the stored one.
+                                try { myFormsRunSpace.Dispose(); } catch { }
+                                Common.ConnectToMFA(ref adminUpn, out myFormsRunSpace);
+                                Valuestore.RegularRunspace = myFormsRunSpace;
                             }
                         }
                     }
@@ -396,10 +398,10 @@ namespace Mail_Analytics
                                 {
                                     Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetLicenseInfoUsers", ex.Message);
                                 }
-                                // All backslashes are stripped before deserializing. An error body
+                                // The body is deserialized as it is. An error body
                                 // still reaches this line, because the status check above only
                                 // logs.
-                                pjUsersList = Newtonsoft.Json.JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(result.Replace("\\", ""));
+                                pjUsersList = Newtonsoft.Json.JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(result);
                                 foreach (var user in pjUsersList.value)
                                 {
                                     try
