@@ -33,7 +33,7 @@ namespace Mail_Analytics
                 spDateSelection.Visibility = Visibility.Hidden;
                 spTimeOptions.Visibility = Visibility.Hidden;
                 spIntervalOptions.Visibility = Visibility.Hidden;
-                cmbDateRange.SelectedItem = cmbDateRange.SelectedIndex;
+                cmbDateRange.SelectedItem = cmbDateRange.Items[cmbDateRange.SelectedIndex];
 
                 DateTime dttoDate = DateTime.Today;
                 // This is the first day of the current month: for a date of 15 March it gives 1
@@ -826,9 +826,9 @@ namespace Mail_Analytics
                 {
                     try
                     {
-                        // With MFA in use, the runspace is left open and not disposed. The
-                        // PowerShell object is disposed in both cases.
-                        if (!Valuestore.UseMFA)
+                        // The runspace is local to this call, so it is always closed and disposed
+                        // here, as is the PowerShell object.
+                        if (runspace != null)
                         {
                             runspace.Close();
                             runspace.Dispose();
