@@ -335,7 +335,7 @@ namespace Mail_Analytics
 
                 if (MDevices.Rows.Count > 0)
                 {
-                    List<ListviewCol> Listviewcollection = new List<ListviewCol>();
+                    ObservableCollection<ListviewCol> Listviewcollection = new ObservableCollection<ListviewCol>();
                     List<string> NistboxEmail = new List<string>();
                     foreach (DataRow dr in MDevices.Rows)
                     {
@@ -480,7 +480,7 @@ namespace Mail_Analytics
                     }
                     finally
                     {
-                        if(MailSuite.Support.Valuestore.UseMFA==false)
+                        if(Runspace != null)
                         {                           
                             Runspace.Dispose();
                             Runspace.Close();
