@@ -571,9 +571,7 @@ namespace Mail_Analytics
 
                 foreach (var item in lstNonworkingTime.Items)
                 {
-                    // An item is dropped when its text is contained in the selected value's text,
-                    // not only on an exact match.
-                    if (lstNonworkingTime.SelectedValue.ToString().Contains(item.ToString()))
+                    if (lstNonworkingTime.SelectedValue.ToString() == item.ToString())
                     {
 
                     }
@@ -613,7 +611,7 @@ namespace Mail_Analytics
 
                 foreach (var item in lstOtherHolidays.Items)
                 {
-                    if (lstOtherHolidays.SelectedValue.ToString().Contains(item.ToString()))
+                    if (lstOtherHolidays.SelectedValue.ToString() == item.ToString())
                     {
 
                     }
