@@ -157,9 +157,8 @@ namespace Mail_Analytics
                             }
                         }
                         catch { }
-                        // The same backslash stripping is applied to each user page before it is
-                        // deserialized.
-                        finaloutput = JsonConvert.DeserializeObject<RootObject>(text.Replace(@"\", ""));
+                        // Each user page is deserialized with its escape sequences left intact.
+                        finaloutput = JsonConvert.DeserializeObject<RootObject>(text);
                         foreach (var item in finaloutput.value)
                         {
 
@@ -252,8 +251,8 @@ namespace Mail_Analytics
                                                     data["Country"] = item.country;
                                                     data["Usage Location"] = item.usageLocation;
                                                     data["Created Date"] = item.createdDateTime;
-                                                    data["Last Password Change"] = DateTime.Now;
-                                                    data["Last Logon"] = DateTime.Now;
+                                                    data["Last Password Change"] = DBNull.Value;
+                                                    data["Last Logon"] = DBNull.Value;
                                                     // Rows are tagged with the session number after the
                                                     // current one.
                                                     data["Session Index"] = SessionIndex + 1;
