@@ -638,7 +638,6 @@ namespace Mail_Analytics
                         else
                         {
                             value = Encoding.ASCII.GetBytes(str);
-                            value = $"'{value}'";
                         }
                         break;
                     case "System.Boolean":
@@ -708,14 +707,9 @@ namespace Mail_Analytics
                                 str = str.Replace(",", "");
                             }
 
-                            if (str.Contains("."))
-                            {
-                                str = str.Replace(".", "");
-                            }
-
-                            // The separators are removed as for Int64, so decimal places are lost.
-                            // For example, "3.50" parses as 350.
-                            value = decimal.Parse(str);
+                            // Thousands separators are removed, and the dot is kept as the decimal
+                            // point. For example, "3.50" parses as 3.50.
+                            value = decimal.Parse(str, CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Double":
@@ -730,13 +724,9 @@ namespace Mail_Analytics
                                 str = str.Replace(",", "");
                             }
 
-                            if (str.Contains("."))
-                            {
-                                str = str.Replace(".", "");
-                            }
-
-                            // The separators are removed as for Int64, so "2.5" parses as 25.
-                            value = double.Parse(str);
+                            // Thousands separators are removed, and the dot is kept, so "2.5"
+                            // parses as 2.5.
+                            value = double.Parse(str, CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Int32":
