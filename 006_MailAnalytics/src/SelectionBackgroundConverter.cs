@@ -14,9 +14,9 @@ namespace Mail_Analytics
             if (!isSelected)
                 return Brushes.Transparent;
 
-            // Returns a Color, not a Brush, and throws if ThemeBrush is missing or is not a
+            // Returns the ThemeBrush resource, and throws if it is not a
             // SolidColorBrush.
-            return (((SolidColorBrush)Application.Current.Resources["ThemeBrush"]).Color);
+            return ((SolidColorBrush)Application.Current.Resources["ThemeBrush"]);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
