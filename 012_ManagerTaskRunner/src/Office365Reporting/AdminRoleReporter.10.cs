@@ -288,7 +288,7 @@ namespace Office365Reporting
                         if (value == null)
                             dbValue = SqlBytes.Null;
                         else
-                            dbValue = string.Format("{0}", Encoding.ASCII.GetBytes(text));
+                            dbValue = value as byte[] ?? Encoding.ASCII.GetBytes(text);
                         break;
                     case "System.Boolean":
                         if (value == null)
@@ -321,13 +321,13 @@ namespace Office365Reporting
                         if (value == null)
                             dbValue = SqlDecimal.Null;
                         else
-                            dbValue = decimal.Parse(text.Replace(",", "").Replace(".", ""));
+                            dbValue = decimal.Parse(text.Replace(",", ""));
                         break;
                     case "System.Double":
                         if (value == null)
                             dbValue = SqlDouble.Null;
                         else
-                            dbValue = double.Parse(text.Replace(",", "").Replace(".", ""));
+                            dbValue = double.Parse(text.Replace(",", ""));
                         break;
                     case "System.Int32":
                         if (value == null)
