@@ -270,9 +270,9 @@ namespace Office365Reporting
                 {
                     try
                     {
-                        // When Valuestore.UseMFA is set, the runspace is not closed here. The
+                        // The runspace is closed here whether or not MFA is in use. The
                         // PowerShell instance is disposed in both cases.
-                        if (!Valuestore.UseMFA)
+                        if (runspace != null)
                         {
                             runspace.Close();
                             runspace.Dispose();
