@@ -215,10 +215,10 @@ namespace Office365Reporting
                                     PSCommand commands1 = new PSCommand();
                                     commands1.AddCommand("Get-MessageTrace");
                                     commands1.AddParameter("RecipientAddress", StrprimarySmtpAddress);
-                                    // Both dates are sent as text formatted by the current
-                                    // culture, while refreshedDate was formatted as MM/dd/yyyy.
-                                    commands1.AddParameter("StartDate", ymd.ToString());
-                                    commands1.AddParameter("EndDate", refreshedDate.ToString());
+                                    // Both dates are sent as MM/dd/yyyy text in the invariant
+                                    // culture.
+                                    commands1.AddParameter("StartDate", ymd.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture));
+                                    commands1.AddParameter("EndDate", Convert.ToDateTime(refreshedDate, CultureInfo.InvariantCulture).ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture));
                                     // The same PowerShell instance is reused for every group.
                                     // Replacing Commands discards the previous group's command
                                     // before the next Invoke.
@@ -557,13 +557,17 @@ namespace Office365Reporting
             }
 
 
-            // A row qualifies when either its last access or its creation date is on or before the
-            // cutoff. A null date never satisfies its comparison, so groups without traces qualify
-            // only by age. Sorting by the nullable date puts null last access dates first.
+            // Only each group's latest row is considered. It qualifies when either its last access
+            // or its creation date is on or before the cutoff. A null date never satisfies its
+            // comparison, so groups without traces qualify only by age. Sorting by the nullable
+            // date puts null last access dates first.
+            HashSet<DataRow> latestRows = new HashSet<DataRow>(dataTable.AsEnumerable()
+                .GroupBy(r => r["Identity"].ToString())
+                .Select(g => g.OrderByDescending(r => r.Field<DateTime?>("Last Accessed Date")).First()));
             var oResult =
         from procs in
         dataTable.AsEnumerable()
-        where (dtUserDefinedDate >= procs.Field<DateTime?>("Last Accessed Date")) || (dtUserDefinedDate >= procs.Field<DateTime?>("Created Date"))
+        where latestRows.Contains(procs) && ((dtUserDefinedDate >= procs.Field<DateTime?>("Last Accessed Date")) || (dtUserDefinedDate >= procs.Field<DateTime?>("Created Date")))
         orderby procs.Field<DateTime?>("Last Accessed Date")
         select procs;
             if (oResult.Count<DataRow>() != 0)
