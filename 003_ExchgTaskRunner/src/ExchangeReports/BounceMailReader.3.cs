@@ -540,9 +540,9 @@ namespace ExchangeReports
                             }
                         }
                         catch { }
-                        // All backslashes are removed from the response text before parsing, so
-                        // escape sequences in values do not reach the JSON parser.
-                        val = JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(Resultval.Replace(@"\", ""));
+                        // The response text is parsed as returned, so escape sequences in values
+                        // reach the JSON parser.
+                        val = JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(Resultval);
                         foreach (MailSuite.Support.GraphProperties.PropertyBag usermail in val.value)
                         {
                             try
