@@ -498,10 +498,9 @@ namespace ExchangeReports
 
                                         }
 
-                                        // Backslashes are removed from the body before
-                                        // deserializing. The loop continues while the response
-                                        // supplies a next-page link.
-                                        groupMemberObject = JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(jsonStringGraph.Replace("\\", ""));
+                                        // The body is deserialized as returned. The loop
+                                        // continues while the response supplies a next-page link.
+                                        groupMemberObject = JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(jsonStringGraph);
                                         // If the response has no value array, for example an error
                                         // body, this throws. The group is then skipped by the
                                         // per-group catch.
