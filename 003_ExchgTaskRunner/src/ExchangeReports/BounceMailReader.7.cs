@@ -205,8 +205,8 @@ namespace ExchangeReports
                         {
                         }
 
-                        /// Deserializes the response after removing the backslashes
-                        daa = JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(response.Replace("\\", ""));
+                        /// Deserializes the response
+                        daa = JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(response);
                         // Users from all pages are collected first and only turned into rows once
                         // paging has finished.
                         foreach (var usr in daa.value)
