@@ -268,9 +268,9 @@ namespace ExchangeReports
                         }
 
                         //To Convert JSON text contents to class
-                        rootObj = JsonConvert.DeserializeObject<RoleRootObject>(json.Replace("\\", ""));
-                        // Backslashes are removed and HTML entities decoded before deserializing,
-                        // so escaped characters in the payload are turned back into plain ones.
+                        rootObj = JsonConvert.DeserializeObject<RoleRootObject>(json);
+                        // HTML entities are decoded before deserializing, so entity-encoded
+                        // characters in the payload are turned back into plain ones.
                         foreach (RolePropertyBag singlemail in rootObj.value)
                         {
                             try
@@ -318,7 +318,7 @@ namespace ExchangeReports
                                     }
 
                                     //To Convert JSON text contents to class
-                                    rootObj1 = JsonConvert.DeserializeObject<RoleMemberRootObject>(json1.Replace("\\", ""));
+                                    rootObj1 = JsonConvert.DeserializeObject<RoleMemberRootObject>(json1);
                                     foreach (RoleMemberPropertyBag mem in rootObj1.value)
                                     {
                                         try
@@ -341,7 +341,7 @@ namespace ExchangeReports
                                             }
 
                                             //To Convert JSON text contents to class
-                                            pp = JsonConvert.DeserializeObject<PropertyBag>(json2.Replace("\\", ""));
+                                            pp = JsonConvert.DeserializeObject<PropertyBag>(json2);
                                             // The same user may hold several roles, so UPNs are
                                             // stored once. Contains is case-sensitive, and the
                                             // owner check below uses it the same way.
@@ -467,7 +467,7 @@ namespace ExchangeReports
                                             }
 
                                             //To Convert JSON text contents to class
-                                            mail = JsonConvert.DeserializeObject<RootObject>(json.Replace("\\", ""));
+                                            mail = JsonConvert.DeserializeObject<RootObject>(json);
                                             foreach (PropertyBag singlemail in mail.value)
                                             {
                                                 try
