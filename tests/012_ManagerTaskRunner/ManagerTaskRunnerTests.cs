@@ -281,6 +281,19 @@ namespace Tests.ManagerTaskRunner
         }
 
         [Fact]
+        public void RecentlyCreatedUsersDashboardKeepsAQuoteInAUsersName()
+        {
+            // Megan's account was made ten days ago, and her display name holds a quote.
+            string users = Path.Combine(testTenant.Tenant, "users.json");
+            File.WriteAllText(users, File.ReadAllText(users).Replace("\"DisplayName\":\"Megan Bowen\"", "\"DisplayName\":\"Megan \\\"Meg\\\" Bowen\"")
+                .Replace("\"Identity\":\"Megan Bowen\",\"WhenCreated\":\"2024-01-02T10:00:00\"", "\"Identity\":\"Megan Bowen\",\"WhenCreated\":\"" + DateTime.UtcNow.AddDays(-10).ToString("s") + "\""));
+
+            string[] created = Rows(RunDashboard("DS16", "Recently created Users"));
+            Assert.Single(created);
+            Assert.StartsWith("\"Megan \"\"Meg\"\" Bowen\",\"meganb@contoso.example\",", created[0]);
+        }
+
+        [Fact]
         public void ATaskOfACategoryTheRunnerDoesNotTakeRunsNothing()
         {
             // The scheduler's licence categories are license1 and license2; any other is not run.

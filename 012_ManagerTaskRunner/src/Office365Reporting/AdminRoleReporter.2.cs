@@ -155,9 +155,9 @@ namespace Office365Reporting
                             }
                         }
                         catch { }
-                        // Backslashes are removed from the body before deserialization, so any
-                        // escaped characters inside JSON strings lose their escape.
-                        rootp = JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(jjj1.Replace("\\", ""));
+                        // The body is deserialized as returned, so escaped characters inside
+                        // JSON strings keep their escape.
+                        rootp = JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(jjj1);
                         foreach (var jkl in rootp.value)
                         {
                             try
