@@ -213,14 +213,13 @@ namespace Office365Reporting
                                         catch
                                         { }
 
-                                        // Every backslash is stripped before parsing, so escaped
-                                        // characters in the body never reach the JSON parser. The
-                                        // body has also already been HTML-decoded. root stays
+                                        // The body is parsed as returned, after it has been
+                                        // HTML-decoded. root stays
                                         // shared across groups, but it is only reused while
                                         // nextPage is set, and the do-while exits only once
                                         // nextPage is empty. That means the next group always
                                         // starts from its own members URL.
-                                        root = JsonConvert.DeserializeObject<RootObject>(json.Replace("\\", ""));
+                                        root = JsonConvert.DeserializeObject<RootObject>(json);
                                         foreach (PropertyBag value in root.value)
                                         {
                                             try
@@ -414,10 +413,9 @@ namespace Office365Reporting
                                         catch
                                         { }
 
-                                        // Backslashes are removed before parsing, and a failure
-                                        // body without value makes the foreach throw, so that
-                                        // group is skipped.
-                                        root = JsonConvert.DeserializeObject<RootObject>(json.Replace("\\", ""));
+                                        // A failure body without value makes the foreach throw,
+                                        // so that group is skipped.
+                                        root = JsonConvert.DeserializeObject<RootObject>(json);
                                         foreach (var value in root.value)
                                         {
                                             try
