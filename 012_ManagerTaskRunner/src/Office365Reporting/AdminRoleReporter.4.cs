@@ -148,9 +148,9 @@ namespace Office365Reporting
                             }
                         }
                         catch { }
-                        // Every backslash is removed before parsing, so JSON escape sequences
-                        // never reach the deserializer. Values that contained a backslash lose it.
-                        rtobject = JsonConvert.DeserializeObject<RootObject>(responsestring.Replace("\\", ""));
+                        // The body is parsed as returned, so JSON escape sequences reach the
+                        // deserializer.
+                        rtobject = JsonConvert.DeserializeObject<RootObject>(responsestring);
                         foreach (PropertyBag user in rtobject.value)
                         {
                             try
