@@ -340,10 +340,7 @@ namespace Office365Reporting
                             roleUrl = roleObj.nextPage;
                         }
                         System.Net.Http.HttpResponseMessage roleResponse = httpClient.GetAsync(roleUrl, System.Net.Http.HttpCompletionOption.ResponseContentRead).Result;
-                        // The body is HTML-decoded, and below every backslash is stripped, before
-                        // it is deserialized. Any JSON escape sequence in the payload is lost by
-                        // this, so values holding escaped quotes or backslashes can change or fail
-                        // to parse.
+                        // The body is HTML-decoded before it is deserialized.
                         string jsonStr = System.Web.HttpUtility.HtmlDecode(roleResponse.Content.ReadAsStringAsync().Result);
                         try
                         {
@@ -357,7 +354,7 @@ namespace Office365Reporting
                         // A failed status is only logged, and the body is still deserialized. If
                         // that error body has no value list, the foreach below throws, and the
                         // outer catch ends the whole enumeration with nothing stored.
-                        roleObj = Newtonsoft.Json.JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RoleRootObject>(jsonStr.Replace("\\", ""));
+                        roleObj = Newtonsoft.Json.JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RoleRootObject>(jsonStr);
                         // Each page's roles are buffered into roleBagObjs first, so that all role
                         // pages are read before any per-role assignment request is sent.
                         foreach (var bagObj in roleObj.value)
@@ -401,7 +398,7 @@ namespace Office365Reporting
                                         }
                                     }
                                     catch { }
-                                    roleMemberObj = Newtonsoft.Json.JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RoleMemberRootObject>(memberJson.Replace("\\", ""));
+                                    roleMemberObj = Newtonsoft.Json.JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RoleMemberRootObject>(memberJson);
                                     // Each assignment costs one extra request to the users
                                     // endpoint to get the display name and principal name. A
                                     // failure for one member is logged in the catch below, and
@@ -423,7 +420,7 @@ namespace Office365Reporting
                                                 }
                                             }
                                             catch { }
-                                            propertyBagObj = Newtonsoft.Json.JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.PropertyBag>(userJson.Replace("\\", ""));
+                                            propertyBagObj = Newtonsoft.Json.JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.PropertyBag>(userJson);
 
                                             DataRow dataRow = rolemgDataTable.NewRow();
                                             dataRow["User Name"] = propertyBagObj.displayName;
