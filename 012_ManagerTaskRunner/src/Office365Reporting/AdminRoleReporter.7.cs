@@ -95,7 +95,7 @@ namespace Office365Reporting
                 if (!string.IsNullOrEmpty(roleRootObject1.nextPage))
                     str2 = roleRootObject1.nextPage;
                 HttpResponseMessage result1 = httpClient.GetAsync(str2, HttpCompletionOption.ResponseContentRead).Result;
-                // The body is HTML-decoded, and below its backslashes are removed before parsing.
+                // The body is HTML-decoded before parsing.
                 // A failed status is only logged, and the body is still handed to the JSON parser.
                 string xml = HttpUtility.HtmlDecode(result1.Content.ReadAsStringAsync().Result);
                 try
@@ -109,7 +109,7 @@ namespace Office365Reporting
                 catch
                 {
                 }
-                roleRootObject1 = JsonConvert.DeserializeObject<Support.GraphProperties.RoleRootObject>(xml.Replace("\\", ""));
+                roleRootObject1 = JsonConvert.DeserializeObject<Support.GraphProperties.RoleRootObject>(xml);
                 foreach (Support.GraphProperties.RolePropertyBag rolePropertyBag in roleRootObject1.value)
                 {
                     try
@@ -149,7 +149,7 @@ namespace Office365Reporting
                     catch
                     {
                     }
-                    roleMemberRootObject1 = JsonConvert.DeserializeObject<Support.GraphProperties.RoleMemberRootObject>(xml.Replace("\\", ""));
+                    roleMemberRootObject1 = JsonConvert.DeserializeObject<Support.GraphProperties.RoleMemberRootObject>(xml);
                     foreach (Support.GraphProperties.RoleMemberPropertyBag roleMemberPropertyBag in roleMemberRootObject1.value)
                     {
                       try
@@ -170,7 +170,7 @@ namespace Office365Reporting
                         catch
                         {
                         }
-                        propertyBag = JsonConvert.DeserializeObject<Support.GraphProperties.PropertyBag>(userXml.Replace("\\", ""));
+                        propertyBag = JsonConvert.DeserializeObject<Support.GraphProperties.PropertyBag>(userXml);
                         // stringList becomes the set of privileged principal names. Duplicates are
                         // skipped because one user can hold several roles.
                         if (!stringList.Contains(propertyBag.userPrincipalName))
@@ -274,7 +274,7 @@ namespace Office365Reporting
                         catch
                         {
                         }
-                        foreach (Support.GraphProperties.PropertyBag propertyBag1 in JsonConvert.DeserializeObject<Support.GraphProperties.RootObject>(xml.Replace("\\", "")).value)
+                        foreach (Support.GraphProperties.PropertyBag propertyBag1 in JsonConvert.DeserializeObject<Support.GraphProperties.RootObject>(xml).value)
                         {
                           try
                           {
