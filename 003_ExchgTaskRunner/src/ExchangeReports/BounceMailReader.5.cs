@@ -356,19 +356,14 @@ namespace ExchangeReports {
                             CalculateSessionIndex = CalSessionIndex.ExecuteScalar();
                         }
                     }
-
-                    // This reads the current maximum without incrementing it, so the report points
-                    // at the latest stored snapshot rather than a new one. The SessionID argument
-                    // is kept only when the table holds no rows.
-                    if (!string.IsNullOrEmpty(CalculateSessionIndex.ToString()))
-                    {
-                        SessionID = int.Parse(CalculateSessionIndex.ToString());
-                    }
                 }
                 catch (Exception ex)
                 {
                     Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "FillUserGrid", ex.Message);
                 }
+                // The session that EnumerateGetUser below adds: one past the highest stored one,
+                // or 1.
+                SessionID = string.IsNullOrEmpty(CalculateSessionIndex.ToString()) ? 1 : int.Parse(CalculateSessionIndex.ToString()) + 1;
 
                 // SQL Server and SQLite get the table created on demand, with the same column
                 // names and order that the snapshot rows use. Other database modes are not handled
