@@ -713,17 +713,14 @@ namespace ExchangeReports
 
                         }
                     }
-                    // When the table has rows, SessionID is replaced by the highest session stored
-                    // at this point. When it has none, or the query fails, the argument is kept.
-                    if (!string.IsNullOrEmpty(maxval.ToString()))
-                    {
-                        SessionID = int.Parse(maxval.ToString());
-                    }
                 }
                 catch (Exception ex)
                 {
                     ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "FillUserGrid", ex.Message);
                 }
+                // The session that EnumerateGetUser below adds: one past the highest stored one,
+                // or 1.
+                SessionID = string.IsNullOrEmpty(maxval.ToString()) ? 1 : int.Parse(maxval.ToString()) + 1;
 
 
 
