@@ -37,8 +37,8 @@ namespace ExchangeReports
                 // column. When a folder lacks it, the path is stored as an empty string.
                 Microsoft.Exchange.WebServices.Data.ExtendedPropertyDefinition extendedPropertyDefinition = new Microsoft.Exchange.WebServices.Data.ExtendedPropertyDefinition(26293, MapiPropertyType.String);
                 int offset = 0;
-                // The offset is never advanced, so only the first 1000 matching items of each
-                // folder are read.
+                // The offset advances page by page, so every matching item of each folder is
+                // read.
                 Microsoft.Exchange.WebServices.Data.ItemView view = new Microsoft.Exchange.WebServices.Data.ItemView(1000, offset);
                 Microsoft.Exchange.WebServices.Data.PropertySet propertySet1 = new Microsoft.Exchange.WebServices.Data.PropertySet(BasePropertySet.FirstClassProperties);
                 propertySet1.Add(extendedPropertyDefinition);
@@ -52,7 +52,12 @@ namespace ExchangeReports
                 view1_1.PropertySet = propertySet2;
                 foreach (Microsoft.Exchange.WebServices.Data.Folder folder in Folder.FindFolders(view1_1))
                 {
-                    foreach (Microsoft.Exchange.WebServices.Data.Item obj in folder.FindItems(searchFilterCollection, view))
+                    view.Offset = offset;
+                    Microsoft.Exchange.WebServices.Data.FindItemsResults<Microsoft.Exchange.WebServices.Data.Item> foundItems;
+                    do
+                    {
+                    foundItems = folder.FindItems(searchFilterCollection, view);
+                    foreach (Microsoft.Exchange.WebServices.Data.Item obj in foundItems)
                     {
                         object propertyValue;
                         DataRow row = DT_mails.NewRow();
@@ -90,6 +95,8 @@ namespace ExchangeReports
                         if (IsWithinDateRange(emailMessage.DateTimeReceived, excutiondate))
                             DT_mails.Rows.Add(row);
                     }
+                    view.Offset += foundItems.Items.Count;
+                    } while (foundItems.MoreAvailable);
                 }
             }
             catch (Exception ex)
