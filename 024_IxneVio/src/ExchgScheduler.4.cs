@@ -326,8 +326,9 @@ namespace IxneVio
                                 }
                                 List<DateTime> dtPack = new List<DateTime>();
                                 // ExceptionDates is ';'-separated, with an optional trailing ';'.
-                                // Each entry is converted with the current culture's date format.
-                                foreach (string strDate in (chkValue.Element("ExceptionDates").Value.TrimEnd(';').Split(';')))
+                                // Each entry is converted with the current culture's date format;
+                                // an empty value gives an empty list.
+                                foreach (string strDate in (chkValue.Element("ExceptionDates").Value.TrimEnd(';').Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries)))
                                 {
 
                                     dtPack.Add(Convert.ToDateTime(strDate));
