@@ -192,11 +192,11 @@ namespace ManagerTaskRunner
                         {
                             // Rename example: "out_List of Users_2024-01-05-03-10-22.html"-style
                             // names. The timestamp resolution is one second.
-                            targetFile = string.Format(@"{0}\{1}_{2}{3}", sdirectory, fname + "_" + EventName, DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss"), fextension);
+                            targetFile = string.Format(@"{0}\{1}_{2}{3}", sdirectory, fname + "_" + EventName, DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"), fextension);
                         }
                         else
                         {
-                            targetFile = string.Format(@"{0}\{1}_{2}{3}", sdirectory, fname, DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss"), fextension);
+                            targetFile = string.Format(@"{0}\{1}_{2}{3}", sdirectory, fname, DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"), fextension);
                         }
 
                         // This copy does not overwrite. If a file with the same timestamped name
@@ -329,11 +329,11 @@ namespace ManagerTaskRunner
                             EventName == "Recently added Groups" || EventName == "List of Mailboxes" ||
                             EventName == "List of Users")
                         {
-                            targetFile = string.Format(@"{0}\{1}_{2}{3}", sdirectory, fname + "_" + EventName, DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss"), fextension);
+                            targetFile = string.Format(@"{0}\{1}_{2}{3}", sdirectory, fname + "_" + EventName, DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"), fextension);
                         }
                         else
                         {
-                            targetFile = string.Format(@"{0}\{1}_{2}{3}", sdirectory, fname, DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss"), fextension);
+                            targetFile = string.Format(@"{0}\{1}_{2}{3}", sdirectory, fname, DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"), fextension);
                         }
 
                         File.Copy(Dest_ArchiveReportFileName, targetFile);
@@ -451,11 +451,11 @@ namespace ManagerTaskRunner
                             EventName == "Recently added Groups" || EventName == "List of Mailboxes" ||
                             EventName == "List of Users")
                         {
-                            targetFile = string.Format(@"{0}\{1}_{2}{3}", sdirectory, fname + "_" + EventName, DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss"), fextension);
+                            targetFile = string.Format(@"{0}\{1}_{2}{3}", sdirectory, fname + "_" + EventName, DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"), fextension);
                         }
                         else
                         {
-                            targetFile = string.Format(@"{0}\{1}_{2}{3}", sdirectory, fname, DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss"), fextension);
+                            targetFile = string.Format(@"{0}\{1}_{2}{3}", sdirectory, fname, DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"), fextension);
                         }
                         // This copy does not overwrite. If a file with the same timestamped name
                         // already exists, it throws, is logged, and the temporary file is left
