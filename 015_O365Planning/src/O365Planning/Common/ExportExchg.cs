@@ -223,7 +223,7 @@ namespace O365Planning.Common
                         // A declined overwrite saves as e.g. "Report 2024-03-05 02-07-09.html"
                         // beside the existing file. That file is never replaced unless the same
                         // name is produced within the same second.
-                        string newcsvfilename = string.Format("{0}\\{1}{2}", dirName, onlyFileName + " " + DateTime.Now.ToString("yyyy-MM-dd hh-mm-ss"), Ext);
+                        string newcsvfilename = string.Format("{0}\\{1}{2}", dirName, onlyFileName + " " + DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss"), Ext);
                         System.IO.File.Copy(fileAbsolutePath, newcsvfilename, true);
                         System.IO.File.Delete(fileAbsolutePath);
                     }
@@ -341,7 +341,7 @@ namespace O365Planning.Common
                         string dirName = System.IO.Path.GetDirectoryName(xlsxFilePath);
                         string onlyFileName = System.IO.Path.GetFileNameWithoutExtension(xlsxFilePath);
                         string Ext = System.IO.Path.GetExtension(xlsxFilePath);
-                        string newcsvfilename = string.Format("{0}\\{1}{2}", dirName, onlyFileName + " " + DateTime.Now.ToString("yyyy-MM-dd hh-mm-ss"), Ext);
+                        string newcsvfilename = string.Format("{0}\\{1}{2}", dirName, onlyFileName + " " + DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss"), Ext);
                         System.IO.File.Copy(fileAbsolutePath, newcsvfilename, true);
                         System.IO.File.Delete(fileAbsolutePath);
                     }
@@ -456,7 +456,7 @@ namespace O365Planning.Common
                         string dirName = System.IO.Path.GetDirectoryName(csvFilePath);
                         string onlyFileName = System.IO.Path.GetFileNameWithoutExtension(csvFilePath);
                         string Ext = System.IO.Path.GetExtension(csvFilePath);
-                        string newcsvfilename = string.Format("{0}\\{1}{2}", dirName, onlyFileName + " " + DateTime.Now.ToString("yyyy-MM-dd hh-mm-ss"), Ext);
+                        string newcsvfilename = string.Format("{0}\\{1}{2}", dirName, onlyFileName + " " + DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss"), Ext);
                         System.IO.File.Copy(fileAbsolutePath, newcsvfilename, true);
                         System.IO.File.Delete(fileAbsolutePath);
                     }
