@@ -213,7 +213,7 @@ namespace SPOnlineReporter
                             // report_2019-03-05-04-07-09.html. If that name also exists, Copy
                             // throws and the temporary file is not deleted.
                             string replacesPubFilePath = string.Format(@"{0}\{1}_{2}{3}",
-                            filePath, fileName, DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss"), fileExtension);
+                            filePath, fileName, DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"), fileExtension);
                             System.IO.File.Copy(pOutputPath, replacesPubFilePath);
                         }
                         else
@@ -334,7 +334,7 @@ namespace SPOnlineReporter
                         if (overwriteConditon == OverwriteCondition.rename)
                         {
                             string replacesPubFilePath = string.Format(@"{0}\{1}_{2}{3}",
-                            filePath, fileName, DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss"), fileExtension);
+                            filePath, fileName, DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"), fileExtension);
                             System.IO.File.Copy(pOutputPath, replacesPubFilePath);
                         }
                         else
@@ -453,7 +453,7 @@ namespace SPOnlineReporter
                         if (overwriteConditon == OverwriteCondition.rename)
                         {
                             string replacesPubFilePath = string.Format(@"{0}\{1}_{2}{3}",
-                            filePath, fileName, DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss"), fileExtension);
+                            filePath, fileName, DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"), fileExtension);
                             System.IO.File.Copy(pOutputPath, replacesPubFilePath);
                         }
                         else
@@ -551,11 +551,11 @@ namespace SPOnlineReporter
                     webCont.ExecuteQuery();
                 }
 
-                // In rename mode a timestamp is added to the name, in the same 12-hour format used
+                // In rename mode a timestamp is added to the name, in the same 24-hour format used
                 // for local files.
                 if (existingItems.Count != 0 && overwriteCond == OverwriteCondition.rename)
                 {
-                    newFile.Url = string.Format("{0}_{1}{2}", pubFileName, DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss"), pubExtension);
+                    newFile.Url = string.Format("{0}_{1}{2}", pubFileName, DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"), pubExtension);
                     
                     //upload in the library
                     webCont.Load(docLibrary.RootFolder.Files);
