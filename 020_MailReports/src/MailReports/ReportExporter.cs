@@ -171,7 +171,7 @@ namespace MailReports
 						// the extension, so "report.csv" becomes "report_<timestamp>.csv". This
 						// copy does not overwrite, so if that name already exists it throws and
 						// the staging file below is not deleted.
-						Filepath = string.Format(@"{0}{1}{2}_{3}{4}", localDirectory, @"\", filename, DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss"), fileextension);
+						Filepath = string.Format(@"{0}{1}{2}_{3}{4}", localDirectory, @"\", filename, DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"), fileextension);
                         File.Copy(AppdataLocalPath, Filepath);
                     }
                     else
@@ -261,7 +261,7 @@ namespace MailReports
                         string Filepath = string.Empty;
                         // Same rename rule as HTML: name_<timestamp>.ext next to the original,
                         // with no overwrite.
-                        Filepath = string.Format(@"{0}{1}{2}_{3}{4}", localDirectory, @"\", filename, DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss"), fileextension);
+                        Filepath = string.Format(@"{0}{1}{2}_{3}{4}", localDirectory, @"\", filename, DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"), fileextension);
                         File.Copy(AppdataLocalPath, Filepath);
                     }
                     else
@@ -335,7 +335,7 @@ namespace MailReports
                         string Filepath = string.Empty;
 						// Same rename rule as HTML: name_<timestamp>.ext next to the original,
 						// with no overwrite.
-						Filepath = string.Format(@"{0}{1}{2}_{3}{4}", localDirectory, @"\", filename, DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss"), fileextension);
+						Filepath = string.Format(@"{0}{1}{2}_{3}{4}", localDirectory, @"\", filename, DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"), fileextension);
                         File.Copy(AppdataLocalPath, Filepath);
                     }
                     else
