@@ -257,7 +257,7 @@ namespace IxneVio
                     // same second, File.Copy throws and the failure is only logged.
                     if (overwriteConditon == OverwriteCondition.rename)
                     {
-                        string newFileName = string.Format("{0}\\{1}_{2}{3}", fileName, justFileName, System.DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss"), extension);
+                        string newFileName = string.Format("{0}\\{1}_{2}{3}", fileName, justFileName, System.DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"), extension);
                         File.Copy(exportFilePath, newFileName);
                        
                     }
@@ -406,7 +406,7 @@ namespace IxneVio
                     string extension = Path.GetExtension(exportPath);
                     if (overwriteConditon == OverwriteCondition.rename)
                     {
-                        string newFileName = string.Format("{0}\\{1}_{2}{3}", fileName, justFileName, System.DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss"), extension);
+                        string newFileName = string.Format("{0}\\{1}_{2}{3}", fileName, justFileName, System.DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"), extension);
                         File.Copy(exportFilePath, newFileName);
                     }
                     else
@@ -546,7 +546,7 @@ namespace IxneVio
                     string extension = Path.GetExtension(exportPath);
                     if (overwriteCondition == OverwriteCondition.rename)
                     {
-                        string newFileName = string.Format("{0}\\{1}_{2}{3}", fileName, justFileName, System.DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss"), extension);
+                        string newFileName = string.Format("{0}\\{1}_{2}{3}", fileName, justFileName, System.DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss"), extension);
                         File.Copy(exportFilePath, newFileName);
                     }
                     else
