@@ -100,6 +100,7 @@ namespace ManagerTaskRunner
 						}
 						catch (AuthenticationException)
 						{
+							if (smtpClient.Credentials != null) throw;
 							ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmail", "Port 25 set for mailing");
 							smtpClient.Port = 25;
 							smtpClient.EnableSsl = false;
@@ -347,6 +348,7 @@ namespace ManagerTaskRunner
 							}
 							catch (AuthenticationException)
 							{
+								if (smtpClient.Credentials != null) throw;
 								ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmail", "Port 25 set for mailing");
 								smtpClient.Port = 25;
 								smtpClient.EnableSsl = false;
@@ -420,6 +422,7 @@ namespace ManagerTaskRunner
 								}
 								catch (AuthenticationException)
 								{
+									if (smtpClient2.Credentials != null) throw;
 									ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmail", "Port 25 set for mailing");
 									smtpClient2.Port = 25;
 									smtpClient2.EnableSsl = false;
@@ -486,6 +489,7 @@ namespace ManagerTaskRunner
 								}
 								catch (AuthenticationException)
 								{
+									if (smtpClient3.Credentials != null) throw;
 									ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmail", "Port 25 set for mailing");
 									smtpClient3.Port = 25;
 									smtpClient3.EnableSsl = false;
