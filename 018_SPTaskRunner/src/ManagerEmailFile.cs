@@ -128,6 +128,7 @@ namespace SPTaskRunner
 
                     catch (AuthenticationException)
                     {
+                        if (client.Credentials != null) throw;
                         ActiveErrorLogWriter.WriteToLog(ErrFileName, StringTable.TextSegment209(), StringTable.TextSegment210());
                         client.Port = 25;
                         client.EnableSsl = false;
@@ -408,6 +409,7 @@ namespace SPTaskRunner
 
                             catch (AuthenticationException)
                             {
+                                if (client.Credentials != null) throw;
                                 ActiveErrorLogWriter.WriteToLog(ErrFileName, StringTable.TextSegment209(), StringTable.TextSegment210());
                                 client.Port = 25;
                                 client.EnableSsl = false;
@@ -498,6 +500,7 @@ namespace SPTaskRunner
 
                                 catch (AuthenticationException)
                                 {
+                                    if (client.Credentials != null) throw;
                                     ActiveErrorLogWriter.WriteToLog(ErrFileName, StringTable.TextSegment209(), StringTable.TextSegment210());
                                     client.Port = 25;
                                     client.EnableSsl = false;
@@ -581,6 +584,7 @@ namespace SPTaskRunner
 
                                 catch (AuthenticationException)
                                 {
+                                    if (client.Credentials != null) throw;
                                     ActiveErrorLogWriter.WriteToLog(ErrFileName, StringTable.TextSegment209(), StringTable.TextSegment210());
                                     client.Port = 25;
                                     client.EnableSsl = false;
