@@ -160,6 +160,7 @@ namespace MailReports {
                         }
                         catch (System.Security.Authentication.AuthenticationException)
                         {
+                            if (smtpclient.Credentials != null) throw;
                             ErrorLog.ActiveErrorLogWriter.WriteToLog(logModule, "SendEmail", "Port 25 set for mailing");
                             smtpclient.Port = 25;
                             smtpclient.EnableSsl = false;
