@@ -116,6 +116,7 @@ namespace IxneVio
                             }
                             catch (AuthenticationException ae)
                             {
+                                if (smtpServer.Credentials != null) throw;
                                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "SendEmail", "Port 25 set for mailing");
                                 smtpServer.Port = 25;
                                 smtpServer.EnableSsl = false;
@@ -202,6 +203,7 @@ namespace IxneVio
                                 }
                                 catch (AuthenticationException ae)
                                 {
+                                    if (smtpServer.Credentials != null) throw;
                                     ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "SendEmail", "Port 25 set for mailing");
                                     smtpServer.Port = 25;
                                     smtpServer.EnableSsl = false;
@@ -280,6 +282,7 @@ namespace IxneVio
                                 }
                                 catch (AuthenticationException ae)
                                 {
+                                    if (smtpServer.Credentials != null) throw;
                                     ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "SendEmail", "Port 25 set for mailing");
                                     smtpServer.Port = 25;
                                     smtpServer.EnableSsl = false;
