@@ -559,9 +559,9 @@ namespace Mail_Analytics
                             {
                                 try
                                 {
-                                    // A folder is skipped when one with the same display name and
-                                    // total count is already collected.
-                                    if (folderscollect.Cast<Folder>().Where(f => f.DisplayName == folderlist.DisplayName && f.TotalCount == folderlist.TotalCount).ToList().Count() == 0)
+                                    // A folder is skipped when it is already collected (same
+                                    // folder Id).
+                                    if (folderscollect.Cast<Folder>().Where(f => f.Id.UniqueId == folderlist.Id.UniqueId).ToList().Count() == 0)
                                     {
                                         folderscollect.Add(folderlist);
                                     }
@@ -594,7 +594,7 @@ namespace Mail_Analytics
                             {
                                 try
                                 {
-                                    if (!defaultfoldercollection1.Contains(folderlist.DisplayName.ToLower()) && (folderscollect.Cast<Folder>().Where(f => f.DisplayName == folderlist.DisplayName && f.TotalCount == folderlist.TotalCount).ToList().Count == 0))
+                                    if (!defaultfoldercollection1.Contains(folderlist.DisplayName.ToLower()) && (folderscollect.Cast<Folder>().Where(f => f.Id.UniqueId == folderlist.Id.UniqueId).ToList().Count == 0))
                                     {
                                         folderscollect.Add(folderlist);
                                     }
