@@ -168,7 +168,7 @@ namespace Mail_Analytics
                             catch
                             {
                             }
-                            licenseinfousers = Newtonsoft.Json.JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(contusers.Replace(@"\", ""));
+                            licenseinfousers = Newtonsoft.Json.JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(contusers);
                      
                             foreach (MailSuite.Support.GraphProperties.PropertyBag field in licenseinfousers.value)
                             {
@@ -254,10 +254,8 @@ namespace Mail_Analytics
                                                     dr["Country"] = field.country;
                                                     dr["Usage Location"] = field.usageLocation;
                                                     dr["Created Date"] = field.createdDateTime;
-                                                    // Both columns receive the time the row is built,
-                                                    // not a value read from the directory.
-                                                    dr["Last Password Change"] = DateTime.Now;
-                                                    dr["Last Logon"] = DateTime.Now;
+                                                    dr["Last Password Change"] = DBNull.Value;
+                                                    dr["Last Logon"] = DBNull.Value;
                                                     // Every row of this run carries the same session
                                                     // number, one above LoggingIndex.
                                                     dr["Session Index"] = sessionIndex + 1;
