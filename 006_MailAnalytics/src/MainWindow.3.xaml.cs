@@ -387,7 +387,7 @@ namespace Mail_Analytics
                                         }
                                     }
                                     catch { }
-                                    json = JObject.Parse(JsonConvert.DeserializeObject(response.Replace(@"\", "")).ToString());
+                                    json = JObject.Parse(JsonConvert.DeserializeObject(response).ToString());
 
                                     // Only the first entry of RoleUnique is taken, so Rolename is
                                     // the same for every row.
