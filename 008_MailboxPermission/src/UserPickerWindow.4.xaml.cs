@@ -331,10 +331,8 @@ namespace MailboxPermission
                                                         dr["Country"] = Entry.country;
                                                         dr["Usage Location"] = Entry.usageLocation;
                                                         dr["Created Date"] = Entry.createdDateTime;
-                                                        // Both timestamps are filled with the load time, not
-                                                        // with values from the user record.
-                                                        dr["Last Password Change"] = DateTime.Now;
-                                                        dr["Last Logon"] = DateTime.Now;
+                                                        dr["Last Password Change"] = DBNull.Value;
+                                                        dr["Last Logon"] = DBNull.Value;
                                                         // UsersCount is not changed in this method, so every
                                                         // row gets the same index.
                                                         dr["Session Index"] = UsersCount + 1;
