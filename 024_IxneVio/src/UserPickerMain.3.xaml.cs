@@ -312,10 +312,8 @@ namespace IxneVio
                                                     _dr["Country"] = ApiRes.country;
                                                     _dr["Usage Location"] = ApiRes.usageLocation;                                                    
                                                     _dr["Created Date"] = ApiRes.createdDateTime;
-                                                    // Both of these columns get the current local time,
-                                                    // not values from the API.
-                                                    _dr["Last Password Change"] = DateTime.Now;
-                                                    _dr["Last Logon"] = DateTime.Now;
+                                                    _dr["Last Password Change"] = DBNull.Value;
+                                                    _dr["Last Logon"] = DBNull.Value;
 
                                                     // The rows are tagged with the session number after
                                                     // the current sessionIndex. sessionIndex itself is
