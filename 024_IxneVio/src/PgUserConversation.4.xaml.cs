@@ -302,8 +302,8 @@ namespace IxneVio
                                                     dr["Country"] = user1.country;
                                                     dr["Usage Location"] = user1.usageLocation;
                                                     dr["Created Date"] = user1.createdDateTime;
-                                                    dr["Last Password Change"] = DateTime.Now;
-                                                    dr["Last Logon"] = DateTime.Now;
+                                                    dr["Last Password Change"] = DBNull.Value;
+                                                    dr["Last Logon"] = DBNull.Value;
                                                     // Rows are tagged with the next session index, not
                                                     // the current one.
                                                     dr["Session Index"] = sessionIndex + 1;
