@@ -282,10 +282,10 @@ namespace IxneVio
                                                     NewRow1["Country"] = item.country;
                                                     NewRow1["Usage Location"] = item.usageLocation;
                                                     NewRow1["Created Date"] = item.createdDateTime;
-                                                    NewRow1["Last Password Change"] = DateTime.Now;
+                                                    NewRow1["Last Password Change"] = DBNull.Value;
 
 
-                                                    NewRow1["Last Logon"] = DateTime.Now;
+                                                    NewRow1["Last Logon"] = DBNull.Value;
                                                     // Every row of this run gets the same session index,
                                                     // one above the current value.
                                                     NewRow1["Session Index"] = sessionIndex + 1;
