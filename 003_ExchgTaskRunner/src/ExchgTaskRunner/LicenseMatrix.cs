@@ -110,10 +110,9 @@ namespace ExchgTaskRunner
                         }
                     }
                     catch { }
-                    // Backslashes are removed before parsing, so escape sequences in the JSON body
-                    // are dropped rather than decoded. The subscription list is then read from the
-                    // "value" array.
-                    dynamic data = JObject.Parse(HttpResponseMessageResult.Replace("\\", ""));
+                    // The JSON body is parsed as it is, so escape sequences are decoded. The
+                    // subscription list is then read from the "value" array.
+                    dynamic data = JObject.Parse(HttpResponseMessageResult);
                     #region licensesubsreadtempdb
                     List<LicensePropertyBag> lstservice = new List<LicensePropertyBag>();
                     List<SubscribedSkus> lstorginfo = new List<SubscribedSkus>();
@@ -1006,7 +1005,7 @@ namespace ExchgTaskRunner
                         else
                         {
                             sValue = Encoding.ASCII.GetBytes(value);
-                            sValue = string.Format("'{0}'", sValue);
+                            sValue = string.Format("'{0}'", BitConverter.ToString((byte[])sValue).Replace("-", ""));
                         }
                         break;
                     case "System.Boolean":
@@ -1064,9 +1063,7 @@ namespace ExchgTaskRunner
                         {
                             if (value.Contains(','))
                                 value = value.Replace(",", "");
-                            if (value.Contains('.'))
-                                value = value.Replace(".", "");
-                            sValue = Convert.ToDecimal(value);
+                            sValue = Convert.ToDecimal(value, System.Globalization.CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Double":
@@ -1078,9 +1075,7 @@ namespace ExchgTaskRunner
                         {
                             if (value.Contains(','))
                                 value = value.Replace(",", "");
-                            if (value.Contains('.'))
-                                value = value.Replace(".", "");
-                            sValue = Convert.ToDouble(value);
+                            sValue = Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Int32":
