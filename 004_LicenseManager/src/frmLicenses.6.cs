@@ -105,9 +105,8 @@ namespace LicenseManager
                         else
                         {
                             convertedValue = System.Text.Encoding.ASCII.GetBytes(fieldValue.ToString());
-                            // After this line the result is the quoted text of the byte array's
-                            // type name, not its contents.
-                            convertedValue = string.Format("'{0}'", convertedValue);
+                            // After this line the result is the quoted hex text of the bytes.
+                            convertedValue = string.Format("'{0}'", BitConverter.ToString((byte[])convertedValue).Replace("-", ""));
                             break;
                         }
                         break;
@@ -170,9 +169,7 @@ namespace LicenseManager
                         {
                             if (fieldValue.ToString().Contains(","))
                                 fieldValue = fieldValue.ToString().Replace(",", "");
-                            if (fieldValue.ToString().Contains("."))
-                                fieldValue = fieldValue.ToString().Replace(".", "");
-                            convertedValue = Convert.ToDecimal(fieldValue.ToString());
+                            convertedValue = Convert.ToDecimal(fieldValue.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Double":
@@ -184,9 +181,7 @@ namespace LicenseManager
                         {
                             if (fieldValue.ToString().Contains(","))
                                 fieldValue = fieldValue.ToString().Replace(",", "");
-                            if (fieldValue.ToString().Contains("."))
-                                fieldValue = fieldValue.ToString().Replace(".", "");
-                            convertedValue = Convert.ToDouble(fieldValue.ToString());
+                            convertedValue = Convert.ToDouble(fieldValue.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Int32":
