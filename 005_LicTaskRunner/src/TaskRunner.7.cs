@@ -475,7 +475,7 @@ namespace LicTaskRunner
                             break;
                         }
                         obj = ASCIIEncoding.ASCII.GetBytes(value);
-                        obj = string.Format("'{0}'", obj);
+                        obj = string.Format("'{0}'", BitConverter.ToString((byte[])obj).Replace("-", ""));
                         break;
                     case "System.Boolean":
                         if (value == null) {
@@ -525,10 +525,7 @@ namespace LicTaskRunner
                         if (value.Contains(",")) {
                             value = value.Replace(",", "");
                         }
-                        if (value.Contains(".")) {
-                            value = value.Replace(".", "");
-                        }
-                        obj = Decimal.Parse(value);
+                        obj = Decimal.Parse(value, CultureInfo.InvariantCulture);
                         break;
                     case "System.Double":
                         if (value == null) {
@@ -538,10 +535,7 @@ namespace LicTaskRunner
                         if (value.Contains(",")) {
                             value = value.Replace(",", "");
                         }
-                        if (value.Contains(".")) {
-                            value = value.Replace(".", "");
-                        }
-                        obj = Double.Parse(value);
+                        obj = Double.Parse(value, CultureInfo.InvariantCulture);
                         break;
                     case "System.Int32":
                         if (value == null) {
