@@ -211,9 +211,8 @@ namespace AuditTaskRunner
                         BaseUri = activitiesList.nextPage;
                     }
                     HttpResponseMessage response = httpClient.GetAsync(BaseUri, HttpCompletionOption.ResponseContentRead).Result;
-                    // The body is HTML-decoded and, before parsing, all backslashes are removed;
-                    // JSON escapes such as \" or \n therefore do not survive into the parsed
-                    // values.
+                    // The body is HTML-decoded and then parsed as it is, so JSON escapes such as
+                    // \" or \n are decoded into the parsed values.
                     string result = HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
                     try
                     {
@@ -226,7 +225,7 @@ namespace AuditTaskRunner
                         }
                     }
                     catch { }
-                    activitiesList = JsonConvert.DeserializeObject<GraphProperties.RootObject>(result.Replace(@"\", ""));
+                    activitiesList = JsonConvert.DeserializeObject<GraphProperties.RootObject>(result);
                     foreach (GraphProperties.PropertyBag principalData in activitiesList.value)
                     {
                         try
