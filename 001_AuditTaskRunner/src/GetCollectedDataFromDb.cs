@@ -1822,9 +1822,9 @@ namespace AuditTaskRunner
                     catch
                     {
                     }
-                    // All backslashes are stripped before deserializing, so escaped characters
-                    // inside string values lose their escape.
-                    dataObject = (RootObject)Newtonsoft.Json.JsonConvert.DeserializeObject(jsonResult.Replace("\\", ""), typeof(RootObject));
+                    // The body is deserialized as it is, so escaped characters inside string
+                    // values are decoded.
+                    dataObject = (RootObject)Newtonsoft.Json.JsonConvert.DeserializeObject(jsonResult, typeof(RootObject));
                     foreach (PropertyBag value in dataObject.value)
                     {
                         try
