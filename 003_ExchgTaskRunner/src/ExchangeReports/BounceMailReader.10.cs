@@ -473,9 +473,9 @@ namespace ExchangeReports
                 {
                     try
                     {
-                        // With MFA the runspace is left open; otherwise it is closed and disposed
+                        // The runspace is local to this call, so it is always closed and disposed
                         // here.
-                        if (!Valuestore.UseMFA)
+                        if (runspace != null)
                         {
                             runspace.Close();
                             runspace.Dispose();
