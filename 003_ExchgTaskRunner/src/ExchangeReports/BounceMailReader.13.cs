@@ -345,7 +345,7 @@ namespace ExchangeReports
                     try
                     {
                         //Close Powershell Objects
-                        if (!Valuestore.UseMFA)
+                        if (Rs != null)
                         {
                             Rs.Close();
                             Rs.Dispose();
