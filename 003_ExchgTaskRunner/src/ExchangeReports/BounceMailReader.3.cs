@@ -272,9 +272,9 @@ namespace ExchangeReports
                 {
                     try
                     {
-                        // The runspace is closed and disposed only when UseMFA is off. With MFA
-                        // on, it is left as it is.
-                        if (!MailSuite.Support.Valuestore.UseMFA)
+                        // The runspace is local to this call, so it is always closed and disposed
+                        // here.
+                        if (Rs != null)
                         {
                             Rs.Close();
                             Rs.Dispose();
