@@ -47,8 +47,8 @@ namespace LicenseManager
                     }
                 }
                 catch { }
-                // Every backslash in the response is removed before it is parsed.
-                dynamic obj = JObject.Parse(responseToast.Replace(@"\", ""));
+                // The response is parsed as it is.
+                dynamic obj = JObject.Parse(responseToast);
                 foreach (var node in obj["value"])
                 {
                     // An unreadable SKU entry is logged and skipped, so the remaining entries are
