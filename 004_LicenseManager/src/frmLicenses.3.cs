@@ -73,10 +73,9 @@ namespace LicenseManager
                     }
                     catch { }
 
-                    // Every backslash is removed before parsing, including JSON escapes, so an
-                    // escaped quote inside a string value becomes a bare quote and can make the
-                    // parse fail.
-                    var root = JObject.Parse(responseBody1.Replace("\\", "")); ;
+                    // The body is parsed as it is, so JSON escapes such as an escaped quote inside
+                    // a string value are decoded.
+                    var root = JObject.Parse(responseBody1); ;
                     List<LicensePropertyBag> LicenseInformation = new List<LicensePropertyBag>();
                     // One row per service plan inside each SKU, with the SKU fields copied onto
                     // each row. A SKU with three plans gives three rows sharing the same skuId.
