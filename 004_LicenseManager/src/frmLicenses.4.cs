@@ -300,7 +300,7 @@ namespace LicenseManager
                     {
                     }
 
-                    JsonOrganizations = JsonConvert.DeserializeObject<RootObject>(responseString.Replace("\\", ""));
+                    JsonOrganizations = JsonConvert.DeserializeObject<RootObject>(responseString);
                     foreach (PropertyBag Organization in JsonOrganizations.value)
                     {
                         try
