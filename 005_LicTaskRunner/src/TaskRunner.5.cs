@@ -273,9 +273,9 @@ namespace LicTaskRunner
                 {
                 }
 
-                // Every backslash is removed before parsing, so escaped characters inside JSON
-                // strings lose their escapes.
-                dynamic json = JObject.Parse(Res.Replace("\\", ""));
+                // The body is parsed as it is, so escaped characters inside JSON strings are
+                // decoded.
+                dynamic json = JObject.Parse(Res);
                 foreach (var item in json["value"])
                 {
                     // A SKU that fails is logged and skipped, and the remaining SKUs are still
