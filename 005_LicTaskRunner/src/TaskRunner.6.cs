@@ -65,9 +65,9 @@ namespace LicTaskRunner
                     {
                     }
 
-                    // Every backslash is stripped before parsing, which also removes JSON escape
-                    // sequences in string values.
-                    dynamic jsonobj = Newtonsoft.Json.Linq.JObject.Parse(content.Replace("\\", ""));
+                    // The body is parsed as it is, so JSON escape sequences in string values are
+                    // decoded.
+                    dynamic jsonobj = Newtonsoft.Json.Linq.JObject.Parse(content);
                     List<LicensePropertyBag> lic = new List<LicensePropertyBag>();
 
                     foreach (var sku in jsonobj["value"])
