@@ -696,10 +696,10 @@ namespace Mail_Analytics.Group_Traffic_Reports
                         }
                     }
                     catch { }
-                    // All backslashes are removed from the body before parsing, and the body has
-                    // already been HTML-decoded. A failed response is still parsed, and the whole
-                    // method falls to its catch if that body has no value list.
-                    members = JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(resultString.Replace("\\", ""));
+                    // The body is parsed as it is, after it has been HTML-decoded. A failed
+                    // response is still parsed, and the whole method falls to its catch if that
+                    // body has no value list.
+                    members = JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(resultString);
                     foreach (var member in members.value)
                     {
                         try
