@@ -72,7 +72,7 @@ namespace Mail_Analytics
                            
 
                             HttpResponseMessage adminresponse = client.GetAsync(URL, HttpCompletionOption.ResponseContentRead).Result;
-                            // The body is HTML-decoded and stripped of backslashes before parsing.
+                            // The body is HTML-decoded and then parsed as it is.
                             // It is read even on a failed status, so the error text can be logged.
                             string resultadminrole = HttpUtility.HtmlDecode(adminresponse.Content.ReadAsStringAsync().Result);
 
@@ -91,7 +91,7 @@ namespace Mail_Analytics
                             // On a failed response the body is still parsed. A body without a
                             // "value" array makes the loop below throw, which the outer catch
                             // logs.
-                            var rawJSONadminrole = JsonConvert.DeserializeObject(resultadminrole.Replace("\\",""));
+                            var rawJSONadminrole = JsonConvert.DeserializeObject(resultadminrole);
                             adminrole = JObject.Parse(rawJSONadminrole.ToString());
 
                         } while (!string.IsNullOrEmpty(AdminRootObject.nextPage));
@@ -238,7 +238,7 @@ namespace Mail_Analytics
                             {
                             }
                             
-                            var rawJSONrole = JsonConvert.DeserializeObject(resultrole.Replace("\\", ""));
+                            var rawJSONrole = JsonConvert.DeserializeObject(resultrole);
                             roleassignments = JObject.Parse(rawJSONrole.ToString());
                             Rootobject.nextPage = (string)roleassignments["@odata.nextLink"];
 
