@@ -102,7 +102,7 @@ namespace Mail_Analytics
                     catch
                     {
                     }
-                    dynamic licenseJsonLUOne = Newtonsoft.Json.Linq.JObject.Parse(contLicenseuserOne.Replace(@"\", ""));
+                    dynamic licenseJsonLUOne = Newtonsoft.Json.Linq.JObject.Parse(contLicenseuserOne);
                     List<MailSuite.Support.GraphProperties.LicensePropertyBag> parentLicenses = new List<MailSuite.Support.GraphProperties.LicensePropertyBag>();
                     // One entry is built per pair of subscribed SKU and service plan, with the SKU
                     // fields copied onto each. An SKU listing 3 plans gives 3 entries with the
