@@ -142,10 +142,10 @@ namespace Mail_Analytics
                                 }
                             }
                             catch { }
-                            // Backslashes are stripped and the text is deserialized once before
-                            // being parsed as an object. This handles a body that arrives as a
-                            // JSON string wrapping the real object.
-                            json = JObject.Parse(JsonConvert.DeserializeObject(response.Replace(@"\", "")).ToString());
+                            // The text is deserialized once before being parsed as an object.
+                            // This handles a body that arrives as a JSON string wrapping the real
+                            // object.
+                            json = JObject.Parse(JsonConvert.DeserializeObject(response).ToString());
                         }
                         while (!string.IsNullOrEmpty(_root.nextPage));
                         foreach (var UPN in json["value"])
@@ -279,7 +279,7 @@ namespace Mail_Analytics
                                 }
                             }
                             catch { }
-                            json = JObject.Parse(JsonConvert.DeserializeObject(response.Replace(@"\", "")).ToString());
+                            json = JObject.Parse(JsonConvert.DeserializeObject(response).ToString());
                             // RoleUnique is filled once with every role name. Later pages and
                             // roles find it already as long as the dictionary and skip this step.
                             if (AdminRoleId.Values.Count > RoleUnique.Count)
