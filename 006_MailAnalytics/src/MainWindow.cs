@@ -101,9 +101,9 @@ namespace Mail_Analytics
                         }
                     }
                     catch { }
-                    // Backslashes are stripped from the whole body before parsing. Any escaped
-                    // character inside a JSON string value loses its escape.
-                    dynamic graphdata = JObject.Parse(json.Replace(@"\", ""));
+                    // The whole body is parsed as it is, so an escaped character inside a JSON
+                    // string value is decoded.
+                    dynamic graphdata = JObject.Parse(json);
                     List<MailSuite.Support.GraphProperties.LicensePropertyBag> lstLicense = new List<MailSuite.Support.GraphProperties.LicensePropertyBag>();
                     foreach (var graph in graphdata["value"])
                     {
