@@ -176,10 +176,10 @@ namespace MailSuite.Support
                 {
 
                 }
-                // Every backslash is removed before parsing, so an escaped quote inside a JSON
-                // string becomes a bare quote and can make the parse throw; that lands in the
-                // outer catch and the method returns an empty list.
-                dynamic json = JObject.Parse((output).Replace("\\", ""));
+                // The body is parsed as it is, so an escaped quote inside a JSON string stays
+                // part of the value. A body that does not parse lands in the outer catch and the
+                // method returns an empty list.
+                dynamic json = JObject.Parse(output);
                 foreach (var item in json["value"])
                 {
                     // A malformed entry is logged and skipped, so one bad SKU does not drop the
