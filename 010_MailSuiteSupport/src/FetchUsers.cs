@@ -322,9 +322,8 @@ namespace MailSuite.Support
 
                     }
 
-                    // Backslashes are removed before deserializing, the same as the other Graph
-                    // reads.
-                    RootObj = Newtonsoft.Json.JsonConvert.DeserializeObject<GraphProperties.RootObject>(jsonresult.Replace("\\", ""));
+                    // The body is deserialized as it is, the same as the other Graph reads.
+                    RootObj = Newtonsoft.Json.JsonConvert.DeserializeObject<GraphProperties.RootObject>(jsonresult);
 
                     // Every group's displayName is added, so duplicate or null names pass through
                     // unchanged.
@@ -529,9 +528,9 @@ namespace MailSuite.Support
                     {
 
                     }
-                    // Backslashes are stripped and HTML entities decoded before parsing. Any JSON
-                    // value that legitimately contains a backslash loses it.
-                    dynamic json = JObject.Parse(jsonresult.Replace("\\", ""));
+                    // HTML entities are decoded before parsing; backslashes are kept, so JSON
+                    // escapes are decoded by the parser.
+                    dynamic json = JObject.Parse(jsonresult);
 
                     List<GraphProperties.LicensePropertyBag> license = new List<GraphProperties.LicensePropertyBag>();
 
@@ -615,7 +614,7 @@ namespace MailSuite.Support
                         // A failed request still reaches this point after logging. If the error
                         // body has no value array, the foreach below throws and the whole fetch is
                         // abandoned in the outer catch.
-                        RootObj = Newtonsoft.Json.JsonConvert.DeserializeObject<GraphProperties.RootObject>(jsonresult1.Replace("\\", ""));
+                        RootObj = Newtonsoft.Json.JsonConvert.DeserializeObject<GraphProperties.RootObject>(jsonresult1);
 
                         foreach (GraphProperties.PropertyBag ob in RootObj.value)
                         {
