@@ -1141,7 +1141,7 @@ namespace MailboxPermission
                         else
                         {
                             retData = Encoding.ASCII.GetBytes(columnVal.ToString()); ;
-                            retData = string.Format("'{0}'", retData);
+                            retData = string.Format("'{0}'", BitConverter.ToString((byte[])retData).Replace("-", ""));
                         }
                         break;
                     case "System.Boolean":
@@ -1201,11 +1201,7 @@ namespace MailboxPermission
                             {
                                 columnVal = columnVal.ToString().Replace(",", "");
                             }
-                            if (columnVal.ToString().Contains("."))
-                            {
-                                columnVal = columnVal.ToString().Replace(".", "");
-                            }
-                            retData = decimal.Parse(columnVal.ToString());
+                            retData = decimal.Parse(columnVal.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Double":
@@ -1219,11 +1215,7 @@ namespace MailboxPermission
                             {
                                 columnVal = columnVal.ToString().Replace(",", "");
                             }
-                            if (columnVal.ToString().Contains("."))
-                            {
-                                columnVal = columnVal.ToString().Replace(".", "");
-                            }
-                            retData = double.Parse(columnVal.ToString());
+                            retData = double.Parse(columnVal.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                         }
 
                         break;
