@@ -719,7 +719,7 @@ namespace MailboxPermission {
                         {
                             // ASCII encoding turns any non-ASCII character into '?'.
                             returnVal = Encoding.ASCII.GetBytes(value);
-                            returnVal = string.Format("'{0}'", returnVal);
+                            returnVal = string.Format("'{0}'", BitConverter.ToString((byte[])returnVal).Replace("-", ""));
                         }
                         break;
                     case "System.Boolean":
@@ -783,9 +783,7 @@ namespace MailboxPermission {
                         {
                             if (value.Contains(','))
                                 value = value.Replace(",", "");
-                            if (value.Contains('.'))
-                                value = value.Replace(".", "");
-                            returnVal = decimal.Parse(value);
+                            returnVal = decimal.Parse(value, CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Double":
@@ -797,9 +795,7 @@ namespace MailboxPermission {
                         {
                             if (value.Contains(','))
                                 value = value.Replace(",", "");
-                            if (value.Contains('.'))
-                                value = value.Replace(".", "");
-                            returnVal = double.Parse(value);
+                            returnVal = double.Parse(value, CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Int32":
