@@ -1199,7 +1199,7 @@ namespace MailboxPermission
                         else
                         {
                             convertedValue = Encoding.ASCII.GetBytes(value.ToString());
-                            convertedValue = string.Format("'{0}'", convertedValue);
+                            convertedValue = string.Format("'{0}'", BitConverter.ToString((byte[])convertedValue).Replace("-", ""));
                         }
                         break;
                     case "System.Boolean":
@@ -1265,11 +1265,7 @@ namespace MailboxPermission
                             {
                                 value = value.ToString().Replace(",", "");
                             }
-                            if (value.ToString().Contains("."))
-                            {
-                                value = value.ToString().Replace(".", "");
-                            }
-                            convertedValue = decimal.Parse(value.ToString());
+                            convertedValue = decimal.Parse(value.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Double":
@@ -1283,11 +1279,7 @@ namespace MailboxPermission
                             {
                                 value = value.ToString().Replace(",", "");
                             }
-                            if (value.ToString().Contains("."))
-                            {
-                                value = value.ToString().Replace(".", "");
-                            }
-                            convertedValue = double.Parse(value.ToString());
+                            convertedValue = double.Parse(value.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Int32":
