@@ -516,7 +516,7 @@ namespace MailboxPermission
                         else
                         {
                             strxValue = System.Text.ASCIIEncoding.ASCII.GetBytes(strValue);
-                            strxValue = string.Format(@"'{0}'", strxValue);
+                            strxValue = string.Format(@"'{0}'", BitConverter.ToString((byte[])strxValue).Replace("-", ""));
                         } break;
                     case "System.Boolean":
                         if (strValue == null)
@@ -568,11 +568,7 @@ namespace MailboxPermission
                             {
                                 strValue = strValue.Replace(",", "");
                             }
-                            if (strValue.Contains("."))
-                            {
-                                strValue = strValue.Replace(".", "");
-                            }
-                            strxValue = Decimal.Parse(strValue);
+                            strxValue = Decimal.Parse(strValue, System.Globalization.CultureInfo.InvariantCulture);
                         } break;
                     case "System.Double":
                         if (strValue == null)
@@ -585,11 +581,7 @@ namespace MailboxPermission
                             {
                                 strValue = strValue.Replace(",", "");
                             }
-                            if (strValue.Contains("."))
-                            {
-                                strValue = strValue.Replace(".", "");
-                            }
-                            strxValue = double.Parse(strValue);
+                            strxValue = double.Parse(strValue, System.Globalization.CultureInfo.InvariantCulture);
                         } break;
                     case "System.Int32":
                         if (strValue == null)
