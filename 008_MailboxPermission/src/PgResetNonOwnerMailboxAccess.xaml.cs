@@ -395,9 +395,9 @@ namespace MailboxPermission
                         // Close the runspace.
                         try
                         {
-                            // With multi-factor sign-in, the runspace is left open instead of
-                            // being closed and disposed.
-                            if (!Valuestore.UseMFA)
+                            // The runspace is local to this call, so it is always closed and
+                            // disposed here.
+                            if (myRunspace != null)
                             {
                                 myRunspace.Close();
                                 myRunspace.Dispose();
@@ -591,7 +591,7 @@ namespace MailboxPermission
                         else
                         {
                             Converted_Value = Encoding.ASCII.GetBytes(value.ToString());
-                            Converted_Value = string.Format("'{0}'", Converted_Value);
+                            Converted_Value = string.Format("'{0}'", BitConverter.ToString((byte[])Converted_Value).Replace("-", ""));
                         }
                         break;
                     case "System.Boolean":
@@ -650,9 +650,7 @@ namespace MailboxPermission
                         {
                             if (value.ToString().Contains(","))
                                 value = value.ToString().Replace(",", "");
-                            if (value.ToString().Contains("."))
-                                value = value.ToString().Replace(".", "");
-                            Converted_Value = Decimal.Parse(value.ToString());
+                            Converted_Value = Decimal.Parse(value.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Double":
@@ -662,9 +660,7 @@ namespace MailboxPermission
                         {
                             if (value.ToString().Contains(","))
                                 value = value.ToString().Replace(",", "");
-                            if (value.ToString().Contains("."))
-                                value = value.ToString().Replace(".", "");
-                            Converted_Value = Double.Parse(value.ToString());
+                            Converted_Value = Double.Parse(value.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Int32":
