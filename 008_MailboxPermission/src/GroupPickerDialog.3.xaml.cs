@@ -110,9 +110,9 @@ namespace MailboxPermission
                     }
                     catch { }
 
-                    // Backslashes are stripped before parsing, so any escaped character inside a
-                    // string value loses its escape.
-                    dynamic d = JObject.Parse(data.Replace(@"\", ""));
+                    // The body is parsed as returned, so any escaped character inside a string
+                    // value keeps its escape.
+                    dynamic d = JObject.Parse(data);
                     List<LicensePropertyBag> lsdl = new List<LicensePropertyBag>();
                     foreach (var item in d["value"])
                     {
@@ -185,7 +185,7 @@ namespace MailboxPermission
                         // A failed response is still deserialized. Its body decides whether
                         // re.value and re.nextPage are usable, and an exception here ends the
                         // whole load through the outer catch.
-                        re = JsonConvert.DeserializeObject<RootObject>(data1.Replace(@"\", ""));
+                        re = JsonConvert.DeserializeObject<RootObject>(data1);
                         foreach (var item1 in re.value)
                         {
                             try
