@@ -194,10 +194,9 @@ namespace MailboxPermission
                                 {
                                     ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetLicenseInfoUsers", ex.Message);
                                 }
-                                // All backslashes are stripped before deserializing, which also
-                                // removes JSON escape sequences inside string values.
-                                string a = result.Replace("\\", "");
-                                licenseInfo = JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(a);
+                                // The body is deserialized as returned, so JSON escape sequences
+                                // inside string values are kept.
+                                licenseInfo = JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(result);
                                 foreach (MailSuite.Support.GraphProperties.PropertyBag userInfoItem in licenseInfo.value)
                                 {
                                     try
@@ -899,7 +898,7 @@ namespace MailboxPermission
                             // The body is deserialized, turned back into a string and then parsed
                             // again so it can be read as a JObject; r keeps only the last page
                             // read.
-                            r = JObject.Parse(JsonConvert.DeserializeObject(result.Replace("\\", "")).ToString());
+                            r = JObject.Parse(JsonConvert.DeserializeObject(result).ToString());
 
                         } while (!string.IsNullOrEmpty(licenseInfo.nextPage));
 
