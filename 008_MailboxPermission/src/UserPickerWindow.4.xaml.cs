@@ -126,9 +126,9 @@ namespace MailboxPermission
                         {
                         }
 
-                        // Backslashes are stripped before parsing, which also removes JSON escape
-                        // sequences from string values.
-                        dynamic userobject = Newtonsoft.Json.Linq.JObject.Parse(jsonResponse1.Replace("\\", ""));
+                        // The body is parsed as returned, so JSON escape sequences in string values
+                        // are kept.
+                        dynamic userobject = Newtonsoft.Json.Linq.JObject.Parse(jsonResponse1);
 
                         var licences = new List<MailSuite.Support.GraphProperties.LicensePropertyBag>();
 
@@ -229,7 +229,7 @@ namespace MailboxPermission
                             // foreach throws; the outer catch then abandons the whole refresh.
                             Root1 = Newtonsoft.Json.JsonConvert
                                 .DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(
-                                    jsonResponse.Replace("\\", ""));
+                                    jsonResponse);
                             foreach (var propertyBag in Root1.value)
                             {
                                 try
