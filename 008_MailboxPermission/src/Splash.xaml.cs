@@ -55,11 +55,11 @@ namespace MailboxPermission {
                                     }
                                 }
                                 catch {};
-                                // Backslashes are stripped before parsing, so escape sequences in
-                                // the payload are removed rather than interpreted. The string is
+                                // The body is parsed as returned, so escape sequences in the
+                                // payload are interpreted rather than removed. The string is
                                 // deserialized, turned back into text, and then parsed as a
                                 // JObject.
-                                UserRows = JObject.Parse(JsonConvert.DeserializeObject(result.Replace("\\", "")).ToString());
+                                UserRows = JObject.Parse(JsonConvert.DeserializeObject(result).ToString());
                                 // The role names are copied only while the list is shorter than
                                 // devMails, so they are added once and not again for each later
                                 // role or page.
@@ -147,7 +147,7 @@ namespace MailboxPermission {
                                         }
                                     }
                                     catch {};
-                                    UserRows = JObject.Parse(JsonConvert.DeserializeObject(result.Replace("\\", "")).ToString());
+                                    UserRows = JObject.Parse(JsonConvert.DeserializeObject(result).ToString());
                                     // The loop breaks on its first pass, so every row gets the
                                     // first name in configurationList whatever the user's role id
                                     // is. An empty list leaves RoleName as it was.
