@@ -521,9 +521,9 @@ namespace MailboxPermission
                 {
                     try
                     {
-                        // Under MFA the runspace is not closed here. Without MFA it is closed and
-                        // disposed after every call.
-                        if (Valuestore.UseMFA == false)
+                        // The runspace is local to this call, so it is closed and disposed here
+                        // with or without MFA.
+                        if (runSpace != null)
                         {
                             runSpace.Close();
                             runSpace.Dispose();
