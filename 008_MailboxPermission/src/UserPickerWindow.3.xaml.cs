@@ -297,13 +297,12 @@ namespace MailboxPermission
                     }
                     finally
                     {
-                        // The runspace is disposed only when Valuestore.UseMFA is false; with MFA
-                        // on it is left as it is. The PowerShell object is disposed in either
-                        // case.
-                        if (Valuestore.UseMFA == false)
+                        // The runspace is local to this call, so it is always closed and disposed
+                        // here. The PowerShell object is disposed in either case.
+                        if (get_runspace != null)
                         {
-                            get_runspace.Dispose();
                             get_runspace.Close();
+                            get_runspace.Dispose();
                             get_runspace = null;
                         }
                         if (ps != null)
