@@ -896,7 +896,7 @@ namespace MailExport
                             else
                             {
                                 varReturnValue = Encoding.ASCII.GetBytes(fieldValue.ToString());
-                                varReturnValue = string.Format("'{0}'", varReturnValue);
+                                varReturnValue = string.Format("'{0}'", BitConverter.ToString((byte[])varReturnValue).Replace("-", ""));
                             }
                         }
                         break;
@@ -955,16 +955,13 @@ namespace MailExport
                             }
                             else
                             {
-                                // The same separator stripping as Int64, so "2.5" becomes 25.
+                                // Commas are stripped and "." is read as the decimal point, so
+                                // "2.5" stays 2.5.
                                 if (fieldValue.ToString().Contains(','))
                                 {
                                     fieldValue = fieldValue.ToString().Replace(",", "");
                                 }
-                                if (fieldValue.ToString().Contains('.'))
-                                {
-                                    fieldValue = fieldValue.ToString().Replace(".", "");
-                                }
-                                varReturnValue = Decimal.Parse(fieldValue.ToString());
+                                varReturnValue = Decimal.Parse(fieldValue.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                             }
                         }
                         break;
@@ -980,11 +977,7 @@ namespace MailExport
                                 {
                                     fieldValue = fieldValue.ToString().Replace(",", "");
                                 }
-                                if (fieldValue.ToString().Contains('.'))
-                                {
-                                    fieldValue = fieldValue.ToString().Replace(".", "");
-                                }
-                                varReturnValue = Double.Parse(fieldValue.ToString());
+                                varReturnValue = Double.Parse(fieldValue.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                             }
                         }
                         break;
