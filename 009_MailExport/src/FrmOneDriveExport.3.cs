@@ -771,7 +771,7 @@ namespace MailExport
                         else
                         {
                             returnedValue = Encoding.ASCII.GetBytes(value.ToString());
-                            returnedValue = string.Format("'{0}'", returnedValue);
+                            returnedValue = string.Format("'{0}'", BitConverter.ToString((byte[])returnedValue).Replace("-", ""));
                         }
 
                         break;
@@ -841,12 +841,7 @@ namespace MailExport
                                 value = value.ToString().Replace(",", "");
                             }
 
-                            if (value.ToString().Contains("."))
-                            {
-                                value = value.ToString().Replace(".", "");
-                            }
-
-                            returnedValue = decimal.Parse(value.ToString());
+                            returnedValue = decimal.Parse(value.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
 
@@ -862,12 +857,7 @@ namespace MailExport
                                 value = value.ToString().Replace(",", "");
                             }
 
-                            if (value.ToString().Contains("."))
-                            {
-                                value = value.ToString().Replace(".", "");
-                            }
-
-                            returnedValue = double.Parse(value.ToString());
+                            returnedValue = double.Parse(value.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
 
