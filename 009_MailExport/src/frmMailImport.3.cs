@@ -600,10 +600,10 @@ namespace MailExport
                     {
                         try
                         {
-                            // When MFA is in use the runspace is not closed here.
+                            // The runspace is local to this call, so it is always closed here.
                             // powerShellInstance is still disposed, and it is null if Open threw,
                             // in which case the error is logged.
-                            if (MailSuite.Support.Valuestore.UseMFA == false)
+                            if (remoteRunspace != null)
                             {
                                 remoteRunspace.Close();
                                 remoteRunspace.Dispose();
@@ -702,8 +702,8 @@ namespace MailExport
                         else
                         {
                             // Both thousands separators and decimal points are removed before
-                            // parsing, so "1,234.5" parses as 12345. The same applies to every
-                            // numeric case here.
+                            // parsing, so "1,234.5" parses as 12345. The same applies to the other
+                            // integer cases here.
                             if (value.ToString().Contains(','))
                             {
                                 value = value.ToString().Replace(",", "");
@@ -724,9 +724,9 @@ namespace MailExport
                         else
                         {
                             returnValue = System.Text.Encoding.ASCII.GetBytes(value.ToString());
-                            // This formats the byte array object itself, so the result is the
-                            // quoted type name and not the byte contents.
-                            returnValue = string.Format("'{0}'", returnValue);
+                            // The bytes are written as hex digits, so the result is the quoted
+                            // byte contents and not the type name.
+                            returnValue = string.Format("'{0}'", BitConverter.ToString((byte[])returnValue).Replace("-", ""));
                         }
                         break;
                     case "System.Boolean":
@@ -793,11 +793,7 @@ namespace MailExport
                             {
                                 value = value.ToString().Replace(",", "");
                             }
-                            if (value.ToString().Contains('.'))
-                            {
-                                value = value.ToString().Replace(".", "");
-                            }
-                            returnValue = Decimal.Parse(value.ToString());
+                            returnValue = Decimal.Parse(value.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Double":
@@ -811,12 +807,7 @@ namespace MailExport
                             {
                                 value = value.ToString().Replace(",", "");
                             }
-
-                            if (value.ToString().Contains('.'))
-                            {
-                                value = value.ToString().Replace(".", "");
-                            }
-                            returnValue = Double.Parse(value.ToString());
+                            returnValue = Double.Parse(value.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Int32":
