@@ -177,7 +177,7 @@ namespace Office365Reporting
                         if (value == null)
                             dbValue = SqlBytes.Null;
                         else
-                            dbValue = string.Format("'{0}'", Encoding.ASCII.GetBytes(value));
+                            dbValue = string.Format("'{0}'", BitConverter.ToString(Encoding.ASCII.GetBytes(value)).Replace("-", ""));
                         break;
                     case "System.Boolean":
                         if (value == null)
@@ -199,13 +199,13 @@ namespace Office365Reporting
                         if (value == null)
                             dbValue = SqlDecimal.Null;
                         else
-                            dbValue = decimal.Parse(value.Replace(",", "").Replace(".", ""));
+                            dbValue = decimal.Parse(value.Replace(",", ""), CultureInfo.InvariantCulture);
                         break;
                     case "System.Double":
                         if (value == null)
                             dbValue = SqlDouble.Null;
                         else
-                            dbValue = double.Parse(value.Replace(",", "").Replace(".", ""));
+                            dbValue = double.Parse(value.Replace(",", ""), CultureInfo.InvariantCulture);
                         break;
                     case "System.Int32":
                         if (value == null)
@@ -321,13 +321,13 @@ namespace Office365Reporting
                         if (value == null)
                             dbValue = SqlDecimal.Null;
                         else
-                            dbValue = decimal.Parse(text.Replace(",", ""));
+                            dbValue = decimal.Parse(text.Replace(",", ""), CultureInfo.InvariantCulture);
                         break;
                     case "System.Double":
                         if (value == null)
                             dbValue = SqlDouble.Null;
                         else
-                            dbValue = double.Parse(text.Replace(",", ""));
+                            dbValue = double.Parse(text.Replace(",", ""), CultureInfo.InvariantCulture);
                         break;
                     case "System.Int32":
                         if (value == null)
