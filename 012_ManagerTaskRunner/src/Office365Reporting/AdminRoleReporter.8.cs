@@ -456,9 +456,9 @@ namespace Office365Reporting
                     // Close the runspace
                     try
                     {
-                        // With MFA the runspace is left open and not disposed; only the PowerShell
-                        // instance is released.
-                        if (!Valuestore.UseMFA)
+                        // The runspace is closed here whether or not MFA is in use. The PowerShell
+                        // instance is released too.
+                        if (runspace != null)
                         {
                             runspace.Close();
                             runspace.Dispose();
