@@ -503,9 +503,9 @@ namespace Office365Reporting
                 {
                     try
                     {
-                        // When Valuestore.UseMFA is set, the runspace is left open; only the
-                        // PowerShell instance is disposed.
-                        if (!Valuestore.UseMFA)
+                        // The runspace is closed here whether or not MFA is in use. The
+                        // PowerShell instance is disposed in both cases.
+                        if (runspace != null)
                         {
                             runspace.Close();
                             runspace.Dispose();
