@@ -137,7 +137,7 @@ namespace MigratePermission
             {
                 try
                 {
-                    if (!MailSuite.Support.Valuestore.UseMFA)
+                    if (runspace != null)
                     {
                         runspace.Close();
                         runspace.Dispose();
