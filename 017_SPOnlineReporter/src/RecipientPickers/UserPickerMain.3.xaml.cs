@@ -619,7 +619,7 @@ namespace SPOnlineReporter.RecipientPickers
                         else
                         {
                             outValue = System.Text.Encoding.ASCII.GetBytes(inValue);
-                            outValue = string.Format("'{0}'", outValue);
+                            outValue = string.Format("'{0}'", BitConverter.ToString((byte[])outValue).Replace("-", ""));
                         }
                         break;
 
@@ -691,11 +691,7 @@ namespace SPOnlineReporter.RecipientPickers
                             {
                                 inValue = inValue.Replace(",", "");
                             }
-                            if (inValue.Contains('.'))
-                            {
-                                inValue = inValue.Replace(".", "");
-                            }
-                            outValue = decimal.Parse(inValue);
+                            outValue = decimal.Parse(inValue, CultureInfo.InvariantCulture);
                         }
                         break;
 
@@ -710,11 +706,7 @@ namespace SPOnlineReporter.RecipientPickers
                             {
                                 inValue = inValue.Replace(",", "");
                             }
-                            if (inValue.Contains('.'))
-                            {
-                                inValue = inValue.Replace(".", "");
-                            }
-                            outValue = double.Parse(inValue);
+                            outValue = double.Parse(inValue, CultureInfo.InvariantCulture);
                         }
                         break;
 
