@@ -197,7 +197,7 @@ namespace SPOnlineReporter
                         else
                         {
                             dbDataValue = System.Text.Encoding.ASCII.GetBytes(OriginalDataValue);
-                            dbDataValue = string.Format("'{0}'", dbDataValue);
+                            dbDataValue = string.Format("'{0}'", BitConverter.ToString((byte[])dbDataValue).Replace("-", ""));
                         }
                         break;
                     case "System.Boolean":
@@ -232,8 +232,7 @@ namespace SPOnlineReporter
                         else
                         {
                             if (OriginalDataValue.Contains(",")) OriginalDataValue = OriginalDataValue.Replace(",", "");
-                            if (OriginalDataValue.Contains(".")) OriginalDataValue = OriginalDataValue.Replace(".", "");
-                            dbDataValue = Decimal.Parse(OriginalDataValue);
+                            dbDataValue = Decimal.Parse(OriginalDataValue, CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Double":
@@ -241,8 +240,7 @@ namespace SPOnlineReporter
                         else
                         {
                             if (OriginalDataValue.Contains(",")) OriginalDataValue = OriginalDataValue.Replace(",", "");
-                            if (OriginalDataValue.Contains(".")) OriginalDataValue = OriginalDataValue.Replace(".", "");
-                            dbDataValue = Double.Parse(OriginalDataValue);
+                            dbDataValue = Double.Parse(OriginalDataValue, CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Int32":
