@@ -3191,7 +3191,7 @@ namespace SPOnlineReporter
                             else
                             {
                                 converted = System.Text.Encoding.ASCII.GetBytes(val);
-                                converted = string.Format("'{0}'", converted);
+                                converted = string.Format("'{0}'", BitConverter.ToString((byte[])converted).Replace("-", ""));
                             }
                             break;
                         }
@@ -3261,11 +3261,7 @@ namespace SPOnlineReporter
                                 {
                                     val = val.Replace(",", "");
                                 }
-                                if (val.Contains("."))
-                                {
-                                    val = val.Replace(".", "");
-                                }
-                                converted = decimal.Parse(val);
+                                converted = decimal.Parse(val, CultureInfo.InvariantCulture);
                             }
                             break;
                         }
@@ -3281,11 +3277,7 @@ namespace SPOnlineReporter
                                 {
                                     val = val.Replace(",", "");
                                 }
-                                if (val.Contains("."))
-                                {
-                                    val = val.Replace(".", "");
-                                }
-                                converted = double.Parse(val);
+                                converted = double.Parse(val, CultureInfo.InvariantCulture);
                             }
                             break;
                         }
