@@ -390,8 +390,8 @@ namespace SPOnlineReporter
                         else
                         {
                             convertedValue = System.Text.Encoding.ASCII.GetBytes(val.ToString());
-                            // This formats the byte array object itself, not its contents.
-                            convertedValue = string.Format("'{0}'", convertedValue);
+                            // The bytes are formatted as hex digits, so the literal holds the data.
+                            convertedValue = string.Format("'{0}'", BitConverter.ToString((byte[])convertedValue).Replace("-", ""));
                         }
                         break;
                     case "System.Boolean":
