@@ -452,8 +452,7 @@ namespace SPOnlineReporter.RecipientPickers
                                 { }
 
                                 var graphData = result;
-                                // Backslashes are stripped from the JSON before deserialising.
-                                root = JsonConvert.DeserializeObject<RootObject>(graphData.Replace("\\", ""));
+                                root = JsonConvert.DeserializeObject<RootObject>(graphData);
                                 foreach (var user in root.value)
                                 {
                                     try
@@ -861,9 +860,9 @@ namespace SPOnlineReporter.RecipientPickers
                     {
                         try
                         {
-                            // With MFA the runspace is left open, and only the PowerShell command
-                            // is disposed.
-                            if (Valuestore.UseMFA == false)
+                            // The runspace is local to this call, so it is always closed and
+                            // disposed here, as is the PowerShell command.
+                            if (runspace != null)
                             {
                                 runspace.Close();
                                 runspace.Dispose();
@@ -1630,8 +1629,9 @@ namespace SPOnlineReporter.RecipientPickers
         }
 
         /// <summary>
-        /// Normalises a value for storage. Strings get single quotes doubled. Numeric types have
-        /// both ',' and '.' stripped before parsing, so "1,234.50" becomes 123450. Dates become
+        /// Normalises a value for storage. Strings get single quotes doubled. Integer types have
+        /// both ',' and '.' stripped before parsing, so "1,234" becomes 1234; decimal and double
+        /// keep '.' as the decimal point, so "1,234.50" becomes 1234.50. Dates become
         /// "yyyy-MM-dd HH:mm:ss". Several types come back wrapped in quotes as strings. A null
         /// input gives the matching Sql*.Null, and a parse failure is logged and returns the
         /// quote-adjusted input.
@@ -1684,7 +1684,7 @@ namespace SPOnlineReporter.RecipientPickers
                         else
                         {
                             retVal = Encoding.ASCII.GetBytes(value.ToString());
-                            retVal = string.Format("'{0}'", retVal);
+                            retVal = string.Format("'{0}'", BitConverter.ToString((byte[])retVal).Replace("-", ""));
                         }
                         break;
                     case "System.Boolean":
@@ -1748,11 +1748,7 @@ namespace SPOnlineReporter.RecipientPickers
                             {
                                 value = value.ToString().Replace(",", "");
                             }
-                            if (value.ToString().Contains("."))
-                            {
-                                value = value.ToString().Replace(".", "");
-                            }
-                            retVal = decimal.Parse(value.ToString());
+                            retVal = decimal.Parse(value.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Double":
@@ -1766,11 +1762,7 @@ namespace SPOnlineReporter.RecipientPickers
                             {
                                 value = value.ToString().Replace(",", "");
                             }
-                            if (value.ToString().Contains("."))
-                            {
-                                value = value.ToString().Replace(".", "");
-                            }
-                            retVal = double.Parse(value.ToString());
+                            retVal = double.Parse(value.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Int32":
