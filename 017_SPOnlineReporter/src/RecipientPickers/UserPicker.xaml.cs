@@ -197,9 +197,9 @@ namespace SPOnlineReporter.RecipientPickers
                                 }
                                 catch { }
 
-                                // Backslashes are removed from the body before parsing. A value
-                                // that truly contains a backslash loses it.
-                                graphResultParent = JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(result.Replace(@"\", ""));
+                                // The body is parsed as returned, so a value that truly contains a
+                                // backslash keeps it.
+                                graphResultParent = JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(result);
 
                                 foreach (MailSuite.Support.GraphProperties.PropertyBag b1 in graphResultParent.value)
                                 {
