@@ -92,10 +92,10 @@ namespace SPOnlineReporter.RecipientPickers
                         {
 
                         }
-                        // Every backslash is stripped before parsing, including those that start
-                        // JSON escapes. The text is then round-tripped through JsonConvert and
-                        // parsed again as a JObject. Only the last page parsed stays in OutPut.
-                        tempJson = JsonConvert.DeserializeObject(tests.Replace("\\", "")).ToString();
+                        // The body is parsed as returned, so JSON escapes are kept. The text is
+                        // then round-tripped through JsonConvert and parsed again as a JObject.
+                        // Only the last page parsed stays in OutPut.
+                        tempJson = JsonConvert.DeserializeObject(tests).ToString();
                         OutPut = JObject.Parse(tempJson);
 
                     } while (!string.IsNullOrEmpty(_Json.nextPage));
@@ -266,7 +266,7 @@ namespace SPOnlineReporter.RecipientPickers
                         {
 
                         }
-                        tempJson = JsonConvert.DeserializeObject(tests.Replace("\\", "")).ToString();
+                        tempJson = JsonConvert.DeserializeObject(tests).ToString();
                         OutPut = JObject.Parse(tempJson);
 
 
@@ -387,7 +387,7 @@ namespace SPOnlineReporter.RecipientPickers
                                     {
 
                                     }
-                                    tempJson = JsonConvert.DeserializeObject(tests.Replace("\\", "")).ToString();
+                                    tempJson = JsonConvert.DeserializeObject(tests).ToString();
                                     OutPut = JObject.Parse(tempJson);
                                     // The loop breaks on its first pass, so roleName is always the
                                     // first role name in the list. If the list is empty, roleName
