@@ -90,9 +90,8 @@ namespace SPOnlineReporter.RecipientPickers {
                     }
                     catch {
                     }
-                    // Backslashes are stripped before parsing, which also removes escapes inside
-                    // JSON strings.
-                    dynamic skuJson = Newtonsoft.Json.Linq.JObject.Parse(skuContent.Replace("\\", ""));
+                    // The body is parsed as returned, so escapes inside JSON strings are kept.
+                    dynamic skuJson = Newtonsoft.Json.Linq.JObject.Parse(skuContent);
                     List<MailSuite.Support.GraphProperties.LicensePropertyBag> licenses = new List<MailSuite.Support.GraphProperties.LicensePropertyBag>();
                     // One LicensePropertyBag per service plan per SKU, so a SKU with 3 plans gives
                     // 3 entries that share skuId and skuPartNumber.
@@ -157,7 +156,7 @@ namespace SPOnlineReporter.RecipientPickers {
                         // If the body does not deserialize to a page, usersPage or its value can
                         // be null. That throws, the remaining pages are abandoned and the method
                         // ends.
-                        usersPage = Newtonsoft.Json.JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(usersContent.Replace("\\", ""));
+                        usersPage = Newtonsoft.Json.JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(usersContent);
                         foreach (MailSuite.Support.GraphProperties.PropertyBag user in usersPage.value)
                         {
                             try
