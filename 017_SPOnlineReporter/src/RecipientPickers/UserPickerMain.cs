@@ -590,11 +590,11 @@ namespace SPOnlineReporter.RecipientPickers
                     }
                     finally
                     {
-                        // Under MFA the runspace is left open instead of disposed.
-                        if (!MailSuite.Support.Valuestore.UseMFA)
+                        // The runspace is local to this call, so it is always closed and disposed.
+                        if (powerShellRunSpace != null)
                         {
-                            powerShellRunSpace.Dispose();
                             powerShellRunSpace.Close();
+                            powerShellRunSpace.Dispose();
                             powerShellRunSpace = null;
                         }
                         if (invokePowerShell != null)
