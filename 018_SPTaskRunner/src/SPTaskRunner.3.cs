@@ -103,7 +103,7 @@ namespace SPTaskRunner
 						else
 						{
 							ReturnValue = Encoding.ASCII.GetBytes(values.ToString());
-							ReturnValue = string.Format(StringTable.LoadString357(), ReturnValue);
+							ReturnValue = values as byte[] ?? (byte[])ReturnValue;
 						}
 
 						break;
@@ -176,12 +176,7 @@ namespace SPTaskRunner
 								values = values.ToString().Replace(",", "");
 							}
 
-							if (values.ToString().Contains("."))
-							{
-								values = values.ToString().Replace(".", "");
-							}
-
-							ReturnValue = decimal.Parse(values.ToString());
+							ReturnValue = decimal.Parse(values.ToString(), CultureInfo.InvariantCulture);
 						}
 
 						break;
@@ -197,12 +192,7 @@ namespace SPTaskRunner
 								values = values.ToString().Replace(",", "");
 							}
 
-							if (values.ToString().Contains("."))
-							{
-								values = values.ToString().Replace(".", "");
-							}
-
-							ReturnValue = double.Parse(values.ToString());
+							ReturnValue = double.Parse(values.ToString(), CultureInfo.InvariantCulture);
 						}
 
 						break;
