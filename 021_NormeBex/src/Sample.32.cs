@@ -97,7 +97,7 @@ namespace NormeBex
                         else
                         {
                             obj = System.Text.Encoding.ASCII.GetBytes(Obj.ToString());
-                            obj = string.Format("'{0}'", obj);
+                            obj = string.Format("'{0}'", BitConverter.ToString((byte[])obj).Replace("-", ""));
                         }
                         break;
 
@@ -153,9 +153,7 @@ namespace NormeBex
                         {
                             if (Obj.ToString().Contains(","))
                                 Obj = Obj.ToString().Replace(",", "");
-                            if (Obj.ToString().Contains("."))
-                                Obj = Obj.ToString().Replace(".", "");
-                            obj = decimal.Parse(Obj.ToString());
+                            obj = decimal.Parse(Obj.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
 
@@ -166,9 +164,7 @@ namespace NormeBex
                         {
                             if (Obj.ToString().Contains(","))
                                 Obj = Obj.ToString().Replace(",", "");
-                            if (Obj.ToString().Contains("."))
-                                Obj = Obj.ToString().Replace(".", "");
-                            obj = double.Parse(Obj.ToString());
+                            obj = double.Parse(Obj.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
 
