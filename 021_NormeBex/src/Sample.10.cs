@@ -81,10 +81,9 @@ namespace NormeBex
                         }
                     }
                     catch { }
-                    // Backslashes are stripped before parsing; if that breaks the JSON, the
-                    // untouched text is parsed instead, and a failure there ends the whole
-                    // collection.
-                    string json = resultlicenseInfo.Replace("\\", "");
+                    // The text is parsed as returned; if that fails, it is parsed once more, and a
+                    // failure there ends the whole collection.
+                    string json = resultlicenseInfo;
                     dynamic googleSearch = null;
                     try
                     {
@@ -164,11 +163,11 @@ namespace NormeBex
                                 }
                             }
                             catch { }
-                            string json_2 = result_2.Replace("\\", "");
+                            string json_2 = result_2;
                             try
                             {
-                                // The raw text is the fallback here too, used only when the
-                                // backslash-stripped text fails to deserialize.
+                                // The same text is the fallback here too, used only when the
+                                // first attempt fails to deserialize.
                                 groupgetValues = JsonConvert.DeserializeObject<RootObject>(json_2);
                             }
                             catch (Exception ex)
@@ -203,7 +202,7 @@ namespace NormeBex
                             string groupMembersUrl = Valuestore.AzureResourceUrl + "/beta/groups/" + (obj.id).ToString() + "/assignedLicenses";
                             HttpResponseMessage groupInfo3 = httpClient.GetAsync(groupMembersUrl, HttpCompletionOption.ResponseContentRead).Result;
                             string result_3 = HttpUtility.HtmlDecode(groupInfo3.Content.ReadAsStringAsync().Result);
-                            string json_3 = result_3.Replace("\\", "");
+                            string json_3 = result_3;
                             dynamic googleSearch_3 = null;
                             try
                             {
