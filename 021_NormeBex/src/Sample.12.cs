@@ -111,10 +111,9 @@ namespace NormeBex
                         }
                         catch { }
 
-                        // Backslashes are stripped so the decoded text parses as JSON; this also
-                        // removes legitimate escapes, so if the stripped text fails to parse, the
-                        // unstripped text is parsed instead.
-                        var responseString = jsonText.Replace("\\", "");
+                        // The decoded text is parsed as returned, escapes included; if it fails to
+                        // parse, the catch logs it and parses the same text again.
+                        var responseString = jsonText;
 
 
                         dynamic jsonObj;
@@ -198,12 +197,12 @@ namespace NormeBex
                                     }
                                     catch { }
 
-                                    var channelResponseString = channelJsonText.Replace("\\", "");
+                                    var channelResponseString = channelJsonText;
 
                                     try
                                     {
                                         // The same fallback as for the team list applies: the
-                                        // stripped text is tried first, then the raw text.
+                                        // text is tried as returned, then once more.
                                         groupRootObject = Newtonsoft.Json.JsonConvert.DeserializeObject<GroupRootObject>(channelResponseString);
                                     }
                                     catch (Exception jsonError)
@@ -272,7 +271,7 @@ namespace NormeBex
                                     }
                                     catch { }
 
-                                    var memberResponseString = memberJsonText.Replace("\\", "");
+                                    var memberResponseString = memberJsonText;
 
 
                                     try
