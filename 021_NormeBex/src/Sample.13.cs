@@ -91,10 +91,10 @@ namespace NormeBex
                             }
                             catch
                             { }
-                            // Backslashes are stripped before parsing. If the stripped text does
-                            // not parse, the catch retries on the unaltered text. A failure there
-                            // leaves the catch and ends the whole collection.
-                            string jsnText = jsonText.Replace("\\", "");
+                            // The text is parsed as returned. If it does not parse, the catch
+                            // retries on the same text. A failure there leaves the catch and
+                            // ends the whole collection.
+                            string jsnText = jsonText;
                             try
                             {
                                 root = JsonConvert.DeserializeObject<GraphProperties.RootObject>(jsnText);
@@ -228,9 +228,9 @@ namespace NormeBex
                     }
                     catch { }
 
-                    // This uses the same two-step parse as the member pages: the text with
-                    // backslashes removed first, then the original text if that fails.
-                    string jsnText = jsonText.Replace("\\", "");
+                    // This uses the same two-step parse as the member pages: the text as
+                    // returned, then the same text once more if that fails.
+                    string jsnText = jsonText;
                     dynamic jsObjRobject = null;
                     try
                     {
@@ -293,7 +293,7 @@ namespace NormeBex
                                 }
                                 catch
                                 { }
-                                string getListjsnText = getListText.Replace("\\", "");
+                                string getListjsnText = getListText;
                                 try
                                 {
                                     root = JsonConvert.DeserializeObject<GraphProperties.RootObject>(getListjsnText);
