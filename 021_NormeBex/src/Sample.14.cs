@@ -71,10 +71,9 @@ namespace NormeBex
                     {
                     }
 
-                    // All backslashes are stripped before parsing, which also removes JSON
-                    // escapes; if that breaks the text, the catch below parses the decoded content
-                    // as it came.
-                    string ReponseText = responseContent.Replace("\\", "");
+                    // The decoded content is parsed as it came, JSON escapes included; if that
+                    // fails, the catch below parses it once more.
+                    string ReponseText = responseContent;
                     dynamic jsonObj = null;
 
                     try
@@ -148,7 +147,7 @@ namespace NormeBex
                                 {
                                 }
 
-                                string responseText2 = responseContent2.Replace("\\", "");
+                                string responseText2 = responseContent2;
 
                                 try
                                 {
@@ -318,9 +317,9 @@ namespace NormeBex
                             catch
                             {
                             }
-                            // Same backslash stripping as above, with the decoded content as the
-                            // fallback when parsing fails.
-                            string responseText = responseContent.Replace("\\", "");
+                            // Parsed as above, with the decoded content as the fallback when
+                            // parsing fails.
+                            string responseText = responseContent;
 
                             try
                             {
