@@ -80,10 +80,9 @@ namespace NormeBex
                             }
                             catch { }
 
-                            // Backslashes are stripped first. If that breaks the JSON, the raw
-                            // text is parsed instead, and an error there ends collection for the
-                            // whole run.
-                            string jsonText = ResonseText.Replace("\\", "");
+                            // The text is parsed as returned. If that fails, it is parsed once
+                            // more, and an error there ends collection for the whole run.
+                            string jsonText = ResonseText;
                             dynamic d = null;
                             try
                             {
@@ -135,7 +134,7 @@ namespace NormeBex
                                         }
                                         catch { }
 
-                                        string jsonText1 = OwnerResonseText.Replace("\\", "");
+                                        string jsonText1 = OwnerResonseText;
                                         try
                                         {
                                             groupownerRootObj = JsonConvert.DeserializeObject<GroupRootObject>(jsonText1);
@@ -143,8 +142,8 @@ namespace NormeBex
                                         catch (Exception ex)
                                         {
                                             ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetTeamsOwnersNotMembersInfo2-jsonText", ex.Message);
-                                            // Fallback to the unaltered text when stripping
-                                            // backslashes produced invalid JSON.
+                                            // Fallback to the same text when the first parse
+                                            // failed.
                                             groupownerRootObj = JsonConvert.DeserializeObject<GroupRootObject>(OwnerResonseText);
                                         }
 
@@ -191,7 +190,7 @@ namespace NormeBex
                                         }
                                         catch { }
 
-                                        string jsonText1 = MemberResonseText.Replace("\\", "");
+                                        string jsonText1 = MemberResonseText;
                                         try
                                         {
                                             groupmemberRootObj = JsonConvert.DeserializeObject<GroupRootObject>(jsonText1);
