@@ -98,10 +98,9 @@ namespace NormeBex
                             catch
                             {
                             }
-                            // Every backslash is removed before parsing, including those inside
-                            // escaped quotes. If that breaks the JSON, the catch below parses the
-                            // untouched text instead.
-                            string stringVal = jsonText.Replace("\\", "");
+                            // The text is parsed as returned, escaped quotes included. If that
+                            // fails, the catch below logs it and parses the same text again.
+                            string stringVal = jsonText;
                             try
                             {
                                 team = JsonConvert.DeserializeObject<ChannelRootObject>(stringVal);
