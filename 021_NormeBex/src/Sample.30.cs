@@ -48,9 +48,9 @@ namespace NormeBex
                     }
                 }
                 catch { }
-                // Every backslash is stripped before parsing, so escaped characters inside string
-                // values lose their escape.
-                dynamic obj = JObject.Parse(responsecontent.Replace("\\", ""));
+                // The response text is parsed as returned, so escaped characters inside string
+                // values keep their escape.
+                dynamic obj = JObject.Parse(responsecontent);
                 List<MailSuite.Support.GraphProperties.LicensePropertyBag> licenseList = new List<MailSuite.Support.GraphProperties.LicensePropertyBag>();
 
                 // Flattens the tenant's packages into one row per service plan, copying the
@@ -129,7 +129,7 @@ namespace NormeBex
                     catch { }
                     // Replacing userslist here is what ends the loop; if deserialization throws,
                     // the outer catch returns without building any user output.
-                    userslist = JsonConvert.DeserializeObject<RootObject>(responsecontent1.Replace("\\", ""));
+                    userslist = JsonConvert.DeserializeObject<RootObject>(responsecontent1);
 
 
                     foreach (var users in userslist.value)
