@@ -66,9 +66,9 @@ namespace NormeBex
                         ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "Getlicensebycount", json);
                     }
                 } catch { }
-                // Backslashes are stripped before parsing. This also removes escaped quotes inside
-                // string values, so a value containing one can break the parse.
-                dynamic reqcontent = JObject.Parse(json.Replace("\\",""));
+                // The text is parsed as returned, so escaped quotes inside string values are
+                // kept.
+                dynamic reqcontent = JObject.Parse(json);
                 List<LicensePropertyBag> lstsvc = new List<LicensePropertyBag>();
                 //convert the licencesku servicelan to object
                 foreach (var licensesku in reqcontent["value"])
@@ -137,7 +137,7 @@ namespace NormeBex
                     // An error response is still deserialized. If it has no value list, the
                     // foreach throws and the outer catch ends collection, but the summary written
                     // in finally is still attempted.
-                    RO = JsonConvert.DeserializeObject<RootObject>(json2.Replace("\\", ""));
+                    RO = JsonConvert.DeserializeObject<RootObject>(json2);
                     foreach (PropertyBag user in RO.value)
                     {
                         try
