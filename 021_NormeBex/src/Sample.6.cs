@@ -665,9 +665,8 @@ namespace NormeBex
                                             url = sRoot.nextPage;
                                         }
                                         HttpResponseMessage response = client.GetAsync(url, HttpCompletionOption.ResponseContentRead).Result;
-                                        // The body is HTML-decoded, and later has backslashes
-                                        // removed, before JSON parsing; both change any member
-                                        // field that contains those characters.
+                                        // The body is HTML-decoded before JSON parsing, which
+                                        // changes any member field that contains an entity.
                                         string responseObject = HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
 
                                         try
@@ -686,7 +685,7 @@ namespace NormeBex
                                         }
                                         catch { }
 
-                                        sRoot = JsonConvert.DeserializeObject<GraphProperties.RootObject>(responseObject.Replace("\\", ""));
+                                        sRoot = JsonConvert.DeserializeObject<GraphProperties.RootObject>(responseObject);
 
                                         foreach (GraphProperties.PropertyBag propertyBag in sRoot.value)
                                         {
