@@ -62,11 +62,10 @@ namespace NormeBex
                         }
                     }
                     catch { }
-                    // Every backslash is stripped before parsing so the text reads as plain JSON;
-                    // as a result, escaped quotes inside values are lost too. A failed status is
-                    // only logged above, and an error body without "value" throws here, which
-                    // skips all remaining collection.
-                    dynamic tempObj = JObject.Parse(documentText.Replace("\\", ""));
+                    // The text is parsed as returned, so escaped quotes inside values are kept. A
+                    // failed status is only logged above, and an error body without "value" throws
+                    // here, which skips all remaining collection.
+                    dynamic tempObj = JObject.Parse(documentText);
                     List<LicensePropertyBag> Liclist = new List<LicensePropertyBag>();
                     // Builds one flat entry per SKU and service-plan pair, copying the SKU fields
                     // onto each entry. For example, a SKU with 12 plans gives 12 entries. A bad
@@ -129,10 +128,10 @@ namespace NormeBex
                             }
                         }
                         catch { }
-                        // The same backslash stripping as the SKU response is applied here. If a
-                        // page fails to deserialize, the loop ends with the users gathered so far
-                        // discarded, because the exception leaves the whole try block.
-                        tempObjUsers = Newtonsoft.Json.JsonConvert.DeserializeObject<RootObject>(Userslist.Replace("\\", ""));
+                        // This page is parsed as returned, like the SKU response. If a page fails
+                        // to deserialize, the loop ends with the users gathered so far discarded,
+                        // because the exception leaves the whole try block.
+                        tempObjUsers = Newtonsoft.Json.JsonConvert.DeserializeObject<RootObject>(Userslist);
                         foreach (var values in tempObjUsers.value)
                         {
                             try
