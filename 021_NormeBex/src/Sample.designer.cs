@@ -54,7 +54,7 @@ namespace NormeBex
                         }
                     } catch { }
 
-                    dynamic items = Newtonsoft.Json.Linq.JObject.Parse(responseString.Replace(@"\", ""));
+                    dynamic items = Newtonsoft.Json.Linq.JObject.Parse(responseString);
 
                     foreach (var item in items.value)
                     {
