@@ -89,10 +89,9 @@ namespace NormeBex
 
                         }
                         catch { }
-                        // Backslashes are stripped from the body before deserializing. If that
-                        // makes the JSON invalid, the catch below logs the failure and retries
-                        // with the unmodified text.
-                        string replacedText = jsonText.Replace(@"\", "");
+                        // The body is deserialized as returned. If that fails, the catch below
+                        // logs the failure and retries with the same text.
+                        string replacedText = jsonText;
 
                         try
                         {
@@ -228,7 +227,7 @@ namespace NormeBex
 
                         }
                         catch { }
-                        string replacedText = jsonText.Replace(@"\", "");
+                        string replacedText = jsonText;
 
                         try
                         {
@@ -392,7 +391,7 @@ namespace NormeBex
                                     }
                                 }
                                 catch { }
-                                string replacedText = jsonText.Replace(@"\", "");
+                                string replacedText = jsonText;
 
                                 try
                                 {
