@@ -225,9 +225,8 @@ namespace IxneVio
                                     ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetLicenseInfoUsers", ex.Message);
                                 }
 
-                                // Backslashes are stripped from the JSON before it is parsed into
-                                // RootObject.
-                                result = JsonConvert.DeserializeObject<RootObject>(output.Replace("\\", ""));
+                                // The JSON is parsed into RootObject as it is.
+                                result = JsonConvert.DeserializeObject<RootObject>(output);
                                 foreach (PropertyBag p in result.value)
                                 {
                                     try
