@@ -102,10 +102,9 @@ namespace IxneVio
                                 }
                             }
                             catch { }
-                            // Backslashes are stripped before parsing, and the parsed value is
-                            // then re-parsed as a JObject. Any JSON escape sequence in the body is
-                            // therefore lost before "value" is read.
-                            get = JObject.Parse((JsonConvert.DeserializeObject(result.Replace("\\", "")).ToString()));
+                            // The body is parsed as it is, and the parsed value is then re-parsed
+                            // as a JObject before "value" is read.
+                            get = JObject.Parse((JsonConvert.DeserializeObject(result).ToString()));
 
                             foreach (var item in get["value"])//Get Admin Role Users
                             {
@@ -281,7 +280,7 @@ namespace IxneVio
                                 }
                             }
                             catch { }
-                            get = JObject.Parse((JsonConvert.DeserializeObject(result.Replace("\\", "")).ToString()));
+                            get = JObject.Parse((JsonConvert.DeserializeObject(result).ToString()));
                             {
                                 // The role names are copied into roId only once, the first time
                                 // roId has fewer entries than roleIds. Later pages and roles do
@@ -395,7 +394,7 @@ namespace IxneVio
                                         }
                                     }
                                     catch { }
-                                    get = JObject.Parse((JsonConvert.DeserializeObject(result.Replace("\\", "")).ToString()));
+                                    get = JObject.Parse((JsonConvert.DeserializeObject(result).ToString()));
                                     {
                                         // The loop breaks on its first pass, so rolename becomes
                                         // the first entry of rolesnames, or stays empty when the
