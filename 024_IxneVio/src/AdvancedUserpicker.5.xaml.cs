@@ -98,9 +98,9 @@ namespace IxneVio
                     }
                     catch { }
 
-                    // Every backslash is stripped before parsing. The user pages at line 147 are
-                    // read the same way.
-                    dynamic dyObjlicense = JObject.Parse(licenseJsonResult.Replace("\\", ""));
+                    // The body is parsed as it is. The user pages at line 147 are read the same
+                    // way.
+                    dynamic dyObjlicense = JObject.Parse(licenseJsonResult);
                     List<LicensePropertyBag> LbClcResultList = new List<LicensePropertyBag>();
                     // Flattens the catalogue to one entry per SKU and service plan. For example, 2
                     // SKUs with 3 and 4 plans give 7 entries. A plan that fails to map is logged
@@ -170,7 +170,7 @@ namespace IxneVio
                             }
                         }
                         catch { }
-                        rootusers = JsonConvert.DeserializeObject<RootObject>(jsonResultUser.Replace("\\", ""));
+                        rootusers = JsonConvert.DeserializeObject<RootObject>(jsonResultUser);
                         foreach (PropertyBag item in rootusers.value)
                         {
                             try
