@@ -685,11 +685,9 @@ namespace IxneVio.Audit
                         catch
                         {
                         }
-                        // All backslashes are stripped from the body before deserializing, so
-                        // escaped characters in the JSON reach the parser without their escape.
-                        // The next page link, when present in the result, becomes the next request
-                        // URI.
-                        deser = Newtonsoft.Json.JsonConvert.DeserializeObject<GraphProperties.RootObject>(result.Replace("\\", ""));
+                        // The body is deserialized as it is. The next page link, when present in
+                        // the result, becomes the next request URI.
+                        deser = Newtonsoft.Json.JsonConvert.DeserializeObject<GraphProperties.RootObject>(result);
                         foreach (GraphProperties.PropertyBag data in deser.value)
                         {
                             try
