@@ -209,11 +209,9 @@ namespace IxneVio
                                 {
                                     ActiveErrorLogWriter.WriteToLog(ModuleName, "GetLicenseInfoUsers", ex.Message);
                                 }
-                                // Backslashes are stripped before parsing, so escaped characters
-                                // in the payload reach the deserializer without their escape
-                                // prefix. The body is parsed even when the status was not a
-                                // success.
-                                root = JsonConvert.DeserializeObject<RootObject>(contents.Replace("\\", ""));
+                                // The payload is parsed as it is. The body is parsed even when
+                                // the status was not a success.
+                                root = JsonConvert.DeserializeObject<RootObject>(contents);
                                 foreach (PropertyBag pro in root.value)
                                 {
                                     try
