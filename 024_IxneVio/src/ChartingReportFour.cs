@@ -156,9 +156,9 @@ namespace IxneVio
                         catch
                         {
                         }
-                        // Backslashes are removed from the whole response before it is
-                        // deserialized, so values that contained them are stored without them.
-                        root = Newtonsoft.Json.JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(responseString.Replace("\\", ""));
+                        // The whole response is deserialized as it is, so values that contain
+                        // backslashes or escaped quotes are stored as they are.
+                        root = Newtonsoft.Json.JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(responseString);
                         foreach (MailSuite.Support.GraphProperties.PropertyBag propertyBag in root.value)
                         {
                             try
