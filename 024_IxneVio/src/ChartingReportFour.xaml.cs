@@ -399,16 +399,6 @@ namespace IxneVio
 
                         }
                         var resultstring = strResult;
-                        try
-                        {
-                            // Backslashes are removed before parsing. This drops every JSON escape
-                            // in the body, including escaped quotes inside values.
-                            resultstring = strResult.Replace("\\", "");
-                        }
-                        catch(Exception ex)
-                        {
-                            ErrorLogWriter.ActiveErrorLogWriter.WriteToLog(ModuleName, "enemeratemailbox-string", ex.Message);
-                        }
 
                         // Parse errors and a missing "value" array throw out to the outer catch.
                         // The pages already collected are then discarded, and nothing is saved for
@@ -677,9 +667,9 @@ namespace IxneVio
 
                         }
 
-                        // Escape characters are stripped before parsing. A body that cannot be
-                        // parsed ends the run, without saving anything, through the outer catch.
-                        MailboxCollection = JsonConvert.DeserializeObject<GraphProperties.RootObject>(strResult.Replace("\\", ""));
+                        // The body is parsed as it is. A body that cannot be parsed ends the run,
+                        // without saving anything, through the outer catch.
+                        MailboxCollection = JsonConvert.DeserializeObject<GraphProperties.RootObject>(strResult);
 
                         foreach (var item in MailboxCollection.value)
                         {
