@@ -553,9 +553,9 @@ namespace IxneVio
                                     }
                                     catch
                                     { }
-                                    // Every backslash is removed from the JSON before parsing, so
-                                    // any escaped character in the member data loses its escape.
-                                    RootObject response1 = JsonConvert.DeserializeObject<RootObject>(jsonresult.Replace("\\", ""));
+                                    // The JSON is parsed as it is, so escaped characters in the
+                                    // member data keep their meaning.
+                                    RootObject response1 = JsonConvert.DeserializeObject<RootObject>(jsonresult);
                                     properties = response1;
 
                                     foreach (var objectsCollection in response1.value)
