@@ -157,10 +157,10 @@ namespace IxneVio
                             apiUrl = adminRoleList.nextPage;
                         }
                         HttpResponseMessage responseMsg1 = httpClient1.GetAsync(apiUrl, HttpCompletionOption.ResponseContentRead).Result;
-                        // The body is HTML-decoded here, and backslashes are stripped before
-                        // parsing. The body is still parsed when the status is not a success; a
-                        // body without a value list then makes the foreach throw, and the outer
-                        // catch ends the whole collection.
+                        // The body is HTML-decoded here and parsed as it is. The body is still
+                        // parsed when the status is not a success; a body without a value list
+                        // then makes the foreach throw, and the outer catch ends the whole
+                        // collection.
                         string content1 = HttpUtility.HtmlDecode(responseMsg1.Content.ReadAsStringAsync().Result);
                         try
                         {
@@ -173,7 +173,7 @@ namespace IxneVio
                         catch
                         {
                         }
-                        adminRoleList = JsonConvert.DeserializeObject<RoleRootObject>(content1.Replace(@"\", ""));
+                        adminRoleList = JsonConvert.DeserializeObject<RoleRootObject>(content1);
                         foreach (var role in adminRoleList.value)
                         {
                             try
@@ -217,7 +217,7 @@ namespace IxneVio
                                     {
 
                                     }
-                                    adminRoleMemberList = JsonConvert.DeserializeObject<RoleMemberRootObject>(content2.Replace(@"\", ""));
+                                    adminRoleMemberList = JsonConvert.DeserializeObject<RoleMemberRootObject>(content2);
                                     foreach (var grpMember in adminRoleMemberList.value)
                                     {
                                         // Each member is handled in its own try, so a failed user
@@ -238,7 +238,7 @@ namespace IxneVio
                                             }
                                             catch
                                             { }
-                                            rootObject = JsonConvert.DeserializeObject<PropertyBag>(content3.Replace(@"\", ""));
+                                            rootObject = JsonConvert.DeserializeObject<PropertyBag>(content3);
                                             DataRow dr = UserListTable.NewRow();
                                             dr["User Name"] = rootObject.displayName;
                                             dr["Mail Address"] = rootObject.userPrincipalName;
