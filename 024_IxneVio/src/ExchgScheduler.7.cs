@@ -50,10 +50,9 @@ namespace IxneVio
                     }
                 }
                 catch { }
-                // Backslashes are stripped from the whole response before parsing, so any escaped
-                // character in a JSON string loses its escape. An escaped quote inside the display
-                // name would then make the parse throw, and the method returns an empty string.
-                dynamic obj = Newtonsoft.Json.Linq.JObject.Parse(strResponseContent.Replace(@"\", ""));
+                // The whole response is parsed as it is, so an escaped quote inside the display
+                // name is read as part of the name.
+                dynamic obj = Newtonsoft.Json.Linq.JObject.Parse(strResponseContent);
                 // If displayName is missing, the indexer yields null and the dynamic conversion
                 // fails. That lands in the catch, and the empty result stands.
                 managerName = obj["displayName"];
