@@ -83,9 +83,8 @@ namespace IxneVio
                         if (fieldValue != null)
                         {
                             ivalue = System.Text.Encoding.ASCII.GetBytes(fieldValue);
-                            // This wraps the array's type name in quotes, not its bytes, because
-                            // string.Format calls ToString on the byte array.
-                            ivalue = string.Format("'{0}'", ivalue);
+                            // The bytes are written as hex text in quotes.
+                            ivalue = string.Format("'{0}'", BitConverter.ToString((byte[])ivalue).Replace("-", ""));
                         }
                         else
                         {
@@ -141,8 +140,8 @@ namespace IxneVio
                         }
                         break;
 
-                    // Removing the "." changes the scale, so "3.50" parses as 350. The same
-                    // applies to Double, Int32 and Int16.
+                    // Commas are stripped and "." is read as the decimal point, so "3.50" parses as
+                    // 3.50. The same applies to Double; Int32 and Int16 still drop the ".".
                     case "System.Decimal":
                         if (fieldValue != null)
                         {
@@ -150,11 +149,7 @@ namespace IxneVio
                             {
                                 fieldValue = fieldValue.Replace(",", "");
                             }
-                            if (fieldValue.Contains("."))
-                            {
-                                fieldValue = fieldValue.Replace(".", "");
-                            }
-                            ivalue = Decimal.Parse(fieldValue);
+                            ivalue = Decimal.Parse(fieldValue, System.Globalization.CultureInfo.InvariantCulture);
                         }
                         else
                         {
@@ -168,11 +163,7 @@ namespace IxneVio
                             {
                                 fieldValue = fieldValue.Replace(",", "");
                             }
-                            if (fieldValue.Contains("."))
-                            {
-                                fieldValue = fieldValue.Replace(".", "");
-                            }
-                            ivalue = Double.Parse(fieldValue);
+                            ivalue = Double.Parse(fieldValue, System.Globalization.CultureInfo.InvariantCulture);
                         }
                         else
                         {
