@@ -88,7 +88,7 @@ namespace IxneVio.Deprovision_Users
                         }
 
                         byte[] byteRowGuid = Encoding.ASCII.GetBytes(fieldValue);
-                        param = string.Format("'{0}'", byteRowGuid);
+                        param = string.Format("'{0}'", BitConverter.ToString(byteRowGuid).Replace("-", ""));
                         break;
                     case "System.Boolean":
                         if (fieldValue == null)
@@ -143,11 +143,7 @@ namespace IxneVio.Deprovision_Users
                         {
                             fieldValue = fieldValue.Replace(",", "");
                         }
-                        if (fieldValue.Contains('.'))
-                        {
-                            fieldValue = fieldValue.Replace(".", "");
-                        }
-                        param = Decimal.Parse(fieldValue);
+                        param = Decimal.Parse(fieldValue, CultureInfo.InvariantCulture);
                         break;
                     case "System.Double":
                         if (fieldValue == null)
@@ -160,11 +156,7 @@ namespace IxneVio.Deprovision_Users
                         {
                             fieldValue = fieldValue.Replace(",", "");
                         }
-                        if (fieldValue.Contains('.'))
-                        {
-                            fieldValue = fieldValue.Replace(".", "");
-                        }
-                        param = Double.Parse(fieldValue);
+                        param = Double.Parse(fieldValue, CultureInfo.InvariantCulture);
                         break;
                     case "System.Int32":
                         if (fieldValue == null)
