@@ -414,7 +414,7 @@ namespace IxneVio
                         else
                         {
                             strretVal = Encoding.ASCII.GetBytes(fieldValue);
-                            strretVal = string.Format("'{0}'", strretVal);
+                            strretVal = string.Format("'{0}'", BitConverter.ToString((byte[])strretVal).Replace("-", ""));
                         }
                         break;
                     case "System.Boolean":
@@ -460,11 +460,7 @@ namespace IxneVio
                             {
                                 fieldValue = fieldValue.Replace(",", "");
                             }
-                            if (fieldValue.Contains('.'))
-                            {
-                                fieldValue = fieldValue.Replace(".", "");
-                            }
-                            strretVal = decimal.Parse(fieldValue);
+                            strretVal = decimal.Parse(fieldValue, CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Double":
@@ -476,11 +472,7 @@ namespace IxneVio
                             {
                                 fieldValue = fieldValue.Replace(",", "");
                             }
-                            if (fieldValue.Contains('.'))
-                            {
-                                fieldValue = fieldValue.Replace(".", "");
-                            }
-                            strretVal = double.Parse(fieldValue);
+                            strretVal = double.Parse(fieldValue, CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Int32":
