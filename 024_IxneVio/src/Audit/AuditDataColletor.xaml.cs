@@ -707,7 +707,7 @@ namespace IxneVio.Audit
                         else
                         {
                             byte[] byteArray = System.Text.Encoding.ASCII.GetBytes(fieldValue.ToString());
-                            result = System.String.Format("{0}", byteArray);
+                            result = fieldValue as byte[] ?? byteArray;
                         }
                         break;
                     case "System.Boolean":
@@ -784,12 +784,7 @@ namespace IxneVio.Audit
                                 fieldValue = fieldValue.ToString().Replace(",", "");
 
                             }
-                            if (System.Linq.Enumerable.Contains(fieldValue.ToString(), '.'))
-                            {
-                                fieldValue = fieldValue.ToString().Replace(".", "");
-
-                            }
-                            result = Decimal.Parse(fieldValue.ToString());
+                            result = Decimal.Parse(fieldValue.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Double":
@@ -804,12 +799,7 @@ namespace IxneVio.Audit
                                 fieldValue = fieldValue.ToString().Replace(",", "");
 
                             }
-                            if (System.Linq.Enumerable.Contains(fieldValue.ToString(), '.'))
-                            {
-                                fieldValue = fieldValue.ToString().Replace(".", "");
-
-                            }
-                            result = Double.Parse(fieldValue.ToString());
+                            result = Double.Parse(fieldValue.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Int32":
