@@ -783,10 +783,9 @@ namespace IxneVio.Audit
                             vObject = SqlBytes.Null;
                         else
                         {
-                            // The ASCII bytes are then formatted with "{0}", which yields the
-                            // array's type name and not its contents.
+                            // A byte array is kept as it is; any other value gives its ASCII bytes.
                             vObject = Encoding.ASCII.GetBytes(fieldValue.ToString());
-                            vObject = string.Format("{0}", vObject);
+                            vObject = fieldValue as byte[] ?? (byte[])vObject;
                         }
                         break;
                     case "System.Boolean":
@@ -835,14 +834,12 @@ namespace IxneVio.Audit
                             vObject = SqlDecimal.Null;
                         else
                         {
-                            // As for Int64, both separators are removed, so "3.75" parses as 375.
+                            // Commas are removed and "." is read as the decimal point, so "3.75"
+                            // parses as 3.75.
                             if (fieldValue.ToString().Contains(","))
                                 fieldValue = fieldValue.ToString().Replace(",", "");
 
-                            if (fieldValue.ToString().Contains("."))
-                                fieldValue = fieldValue.ToString().Replace(".", "");
-
-                            vObject = Decimal.Parse(fieldValue.ToString());
+                            vObject = Decimal.Parse(fieldValue.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Double":
@@ -850,15 +847,12 @@ namespace IxneVio.Audit
                             vObject = SqlDouble.Null;
                         else
                         {
-                            // Same separator stripping as the integer branches, so "2.5" becomes
-                            // 25.
+                            // Commas are removed and "." is read as the decimal point, so "2.5"
+                            // stays 2.5.
                             if (fieldValue.ToString().Contains(","))
                                 fieldValue = fieldValue.ToString().Replace(",", "");
 
-                            if (fieldValue.ToString().Contains("."))
-                                fieldValue = fieldValue.ToString().Replace(".", "");
-
-                            vObject = Double.Parse(fieldValue.ToString());
+                            vObject = Double.Parse(fieldValue.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Int32":
