@@ -372,7 +372,7 @@ namespace IxneVio
                         else
                         {
                             convertedValue = System.Text.Encoding.ASCII.GetBytes(colData.ToString());
-                            convertedValue = string.Format("{0}", convertedValue);
+                            convertedValue = colData as byte[] ?? (byte[])convertedValue;
                         }
                         break;
 
@@ -442,11 +442,7 @@ namespace IxneVio
                             {
                                 colData = colData.ToString().Replace(",", "");
                             }
-                            if (colData.ToString().Contains("."))
-                            {
-                                colData = colData.ToString().Replace(".", "");
-                            }
-                            convertedValue = decimal.Parse(colData.ToString());
+                            convertedValue = decimal.Parse(colData.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                         }
                         break;
 
@@ -461,11 +457,7 @@ namespace IxneVio
                             {
                                 colData = colData.ToString().Replace(",", "");
                             }
-                            if (colData.ToString().Contains("."))
-                            {
-                                colData = colData.ToString().Replace(".", "");
-                            }
-                            convertedValue = double.Parse(colData.ToString());
+                            convertedValue = double.Parse(colData.ToString(), System.Globalization.CultureInfo.InvariantCulture);
                         }
                         break;
 
