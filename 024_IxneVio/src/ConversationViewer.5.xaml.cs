@@ -688,10 +688,10 @@ namespace IxneVio
                         }
                         else
                         {
-                            // The byte array is immediately replaced by its formatted text, so the
-                            // stored value is the type name "System.Byte[]" rather than the bytes.
+                            // A byte array is kept as it is; any other value is stored as its ASCII
+                            // bytes, not as the type name "System.Byte[]".
                             dbField = System.Text.Encoding.ASCII.GetBytes(fieldValue.ToString());
-                            dbField = string.Format("{0}", dbField);
+                            dbField = fieldValue as byte[] ?? (byte[])dbField;
                         }
                         break;
                     case "System.Boolean":
@@ -760,11 +760,7 @@ namespace IxneVio
                             {
                                 fieldValue = fieldValue.ToString().Replace(",", "");
                             }
-                            if (fieldValue.ToString().Contains("."))
-                            {
-                                fieldValue = fieldValue.ToString().Replace(".", "");
-                            }
-                            dbField = decimal.Parse(fieldValue.ToString());
+                            dbField = decimal.Parse(fieldValue.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Double":
@@ -778,11 +774,7 @@ namespace IxneVio
                             {
                                 fieldValue = fieldValue.ToString().Replace(",", "");
                             }
-                            if (fieldValue.ToString().Contains("."))
-                            {
-                                fieldValue = fieldValue.ToString().Replace(".", "");
-                            }
-                            dbField = double.Parse(fieldValue.ToString());
+                            dbField = double.Parse(fieldValue.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Int32":
