@@ -577,7 +577,7 @@ namespace IxneVio
                             break;
                         }
                         value = Encoding.ASCII.GetBytes(fieldValue.ToString());
-                        value = string.Format("{0}", value);
+                        value = fieldValue as byte[] ?? (byte[])value;
                         break;
                     case "System.Boolean":
                         if (fieldValue == null)
@@ -631,11 +631,7 @@ namespace IxneVio
                         {
                             fieldValue = fieldValue.ToString().Replace(",", "");
                         }
-                        if (fieldValue.ToString().Contains("."))
-                        {
-                            fieldValue = fieldValue.ToString().Replace(".", "");
-                        }
-                        value = Decimal.Parse(fieldValue.ToString());
+                        value = Decimal.Parse(fieldValue.ToString(), CultureInfo.InvariantCulture);
                         break;
                     case "System.Double":
                         if (fieldValue == null)
@@ -647,11 +643,7 @@ namespace IxneVio
                         {
                             fieldValue = fieldValue.ToString().Replace(",", "");
                         }
-                        if (fieldValue.ToString().Contains("."))
-                        {
-                            fieldValue = fieldValue.ToString().Replace(".", "");
-                        }
-                        value = Double.Parse(fieldValue.ToString());
+                        value = Double.Parse(fieldValue.ToString(), CultureInfo.InvariantCulture);
                         break;
                     case "System.Int32":
                         if (fieldValue == null)
