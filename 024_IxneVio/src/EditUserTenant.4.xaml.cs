@@ -77,7 +77,7 @@ namespace IxneVio
                         else
                         {
                             convertedValue = System.Text.Encoding.ASCII.GetBytes(fieldValue.ToString());
-                            convertedValue = string.Format("{0}", convertedValue);
+                            convertedValue = fieldValue as byte[] ?? (byte[])convertedValue;
                         }
                         break;
 
@@ -143,11 +143,7 @@ namespace IxneVio
                             {
                                 fieldValue = fieldValue.ToString().Replace(",", "");
                             }
-                            if (fieldValue.ToString().Contains("."))
-                            {
-                                fieldValue = fieldValue.ToString().Replace(".", "");
-                            }
-                            convertedValue = decimal.Parse(fieldValue.ToString());
+                            convertedValue = decimal.Parse(fieldValue.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
 
@@ -162,11 +158,7 @@ namespace IxneVio
                             {
                                 fieldValue = fieldValue.ToString().Replace(",", "");
                             }
-                            if (fieldValue.ToString().Contains("."))
-                            {
-                                fieldValue = fieldValue.ToString().Replace(".", "");
-                            }
-                            convertedValue = double.Parse(fieldValue.ToString());
+                            convertedValue = double.Parse(fieldValue.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
 
