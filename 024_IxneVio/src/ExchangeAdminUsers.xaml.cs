@@ -695,7 +695,7 @@ namespace IxneVio
                 {
                     try
                     {
-                        if (!MailSuite.Support.Valuestore.UseMFA)
+                        if (RunSpaceOpen != null)
                         {
                             RunSpaceOpen.Close();
                             RunSpaceOpen.Dispose();
@@ -1229,7 +1229,7 @@ namespace IxneVio
                         else
                         {
                             fieldobj = Encoding.ASCII.GetBytes(fieldValue.ToString());
-                            fieldobj = string.Format("{0}", fieldobj);
+                            fieldobj = fieldValue as byte[] ?? (byte[])fieldobj;
                         }
                         break;
                     case "System.Boolean":
@@ -1283,11 +1283,7 @@ namespace IxneVio
                             {
                                 fieldValue = fieldValue.ToString().Replace(",", "");
                             }
-                            if (Enumerable.Contains(fieldValue.ToString(), '.'))
-                            {
-                                fieldValue = fieldValue.ToString().Replace(".", "");
-                            }
-                            fieldobj = Decimal.Parse(fieldValue.ToString());
+                            fieldobj = Decimal.Parse(fieldValue.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Double":
@@ -1299,11 +1295,7 @@ namespace IxneVio
                             {
                                 fieldValue = fieldValue.ToString().Replace(",", "");
                             }
-                            if (Enumerable.Contains(fieldValue.ToString(), '.'))
-                            {
-                                fieldValue = fieldValue.ToString().Replace(".", "");
-                            }
-                            fieldobj = Double.Parse(fieldValue.ToString());
+                            fieldobj = Double.Parse(fieldValue.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Int32":
