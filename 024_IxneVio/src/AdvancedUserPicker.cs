@@ -617,12 +617,12 @@ namespace IxneVio
                     }
                     finally
                     {
-                        // With MFA the runspace is left open instead of being disposed. The
-                        // PowerShell instance is disposed in both cases.
-                        if (!MailSuite.Support.Valuestore.UseMFA)
+                        // The runspace is local to this call, so it is always closed and disposed
+                        // here. The PowerShell instance is disposed in both cases.
+                        if (myRunSpace != null)
                         {
-                            myRunSpace.Dispose();
                             myRunSpace.Close();
+                            myRunSpace.Dispose();
                             myRunSpace = null;
                         }
                         if (PowerShellInstance != null)
