@@ -251,9 +251,9 @@ namespace IxneVio
             {
                 try
                 {
-                    // With MFA the runspace is left open and only the PowerShell instance is
-                    // disposed. Without MFA both are closed here, on success or failure.
-                    if (!Valuestore.UseMFA)
+                    // The runspace is opened for this call only, so it is closed here with or
+                    // without MFA, on success or failure, and the PowerShell instance is disposed.
+                    if (runspace != null)
                     {
                         runspace.Close();
                         runspace.Dispose();
@@ -632,9 +632,9 @@ namespace IxneVio
             {
                 try
                 {
-                    // The runspace stays open under MFA; otherwise it is closed even when
-                    // collection failed.
-                    if (!Valuestore.UseMFA)
+                    // The runspace is opened for this call only, so it is closed with or without
+                    // MFA, even when collection failed.
+                    if (runspace != null)
                     {
                         runspace.Close();
                         runspace.Dispose();
