@@ -579,9 +579,9 @@ namespace IxneVio
                 {
                     try
                     {
-                        // With MFA the runspace is left open, presumably shared, so only the
-                        // basic-auth runspace is closed here.
-                        if (!Valuestore.UseMFA)
+                        // The runspace is created for this call, so it is closed here with or
+                        // without MFA.
+                        if (runSpace != null)
                         {
                             runSpace.Close();
                             runSpace.Dispose();
