@@ -450,9 +450,10 @@ namespace IxneVio
                 {
                     try
                     {
-                        // With MFA the runspace is left open and not disposed. Only the local
-                        // PowerShell object and the credential reference are released.
-                        if (!MailSuite.Support.Valuestore.UseMFA)
+                        // The runspace is created for this call, so it is closed and disposed with
+                        // or without MFA, and the local PowerShell object and the credential
+                        // reference are released.
+                        if (runspace != null)
                         {
                             runspace.Close();
                             runspace.Dispose();
