@@ -733,7 +733,7 @@ namespace IxneVio
                         {
                             byte[] x = System.Text.Encoding.ASCII.GetBytes(fieldValue.ToString());
                             retValue = x;
-                            retValue = string.Format("'{0}'", retValue);
+                            retValue = string.Format("'{0}'", BitConverter.ToString(x).Replace("-", ""));
                         }
                         break;
 
@@ -816,11 +816,7 @@ namespace IxneVio
                             {
                                 fieldValue = fieldValue.ToString().Replace(",", "");
                             }
-                            if (fieldValue.ToString().Contains('.'))
-                            {
-                                fieldValue = fieldValue.ToString().Replace(".", "");
-                            }
-                            retValue = System.Decimal.Parse(fieldValue.ToString());
+                            retValue = System.Decimal.Parse(fieldValue.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
 
@@ -839,11 +835,7 @@ namespace IxneVio
                             {
                                 fieldValue = fieldValue.ToString().Replace(",", "");
                             }
-                            if (fieldValue.ToString().Contains('.'))
-                            {
-                                fieldValue = fieldValue.ToString().Replace(".", "");
-                            }
-                            retValue = System.Double.Parse(fieldValue.ToString());
+                            retValue = System.Double.Parse(fieldValue.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
 
