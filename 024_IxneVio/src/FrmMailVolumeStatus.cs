@@ -1250,7 +1250,7 @@ namespace IxneVio
 					else
 					{
 						result = Encoding.ASCII.GetBytes(fieldValue.ToString());
-						result = string.Format("'{0}'", result);
+						result = string.Format("'{0}'", BitConverter.ToString((byte[])result).Replace("-", ""));
 					}
 					break;
 				case "System.Boolean":
@@ -1308,11 +1308,7 @@ namespace IxneVio
 						{
 							fieldValue = fieldValue.ToString().Replace(",", "");
 						}
-						if (fieldValue.ToString().Contains("."))
-						{
-							fieldValue = fieldValue.ToString().Replace(".", "");
-						}
-						result = decimal.Parse(fieldValue.ToString());
+						result = decimal.Parse(fieldValue.ToString(), CultureInfo.InvariantCulture);
 					}
 					break;
 				case "System.Double":
@@ -1326,11 +1322,7 @@ namespace IxneVio
 						{
 							fieldValue = fieldValue.ToString().Replace(",", "");
 						}
-						if (fieldValue.ToString().Contains("."))
-						{
-							fieldValue = fieldValue.ToString().Replace(".", "");
-						}
-						result = double.Parse(fieldValue.ToString());
+						result = double.Parse(fieldValue.ToString(), CultureInfo.InvariantCulture);
 					}
 					break;
 				case "System.Int32":
