@@ -510,7 +510,7 @@ namespace IxneVio
                         else
                         {
                             objDbValue = Encoding.ASCII.GetBytes(objValueToConvert.ToString());
-                            objDbValue = string.Format("{0}", objDbValue);
+                            objDbValue = objValueToConvert as byte[] ?? (byte[])objDbValue;
                         }
                         break;
                     case "System.Boolean":
@@ -580,11 +580,7 @@ namespace IxneVio
                             {
                                 objValueToConvert = objValueToConvert.ToString().Replace(",", "");
                             }
-                            if (System.Linq.Enumerable.Contains<char>(objValueToConvert.ToString(), '.'))
-                            {
-                                objValueToConvert = objValueToConvert.ToString().Replace(".", "");
-                            }
-                            objDbValue = Decimal.Parse(objValueToConvert.ToString());
+                            objDbValue = Decimal.Parse(objValueToConvert.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Double":
@@ -596,11 +592,7 @@ namespace IxneVio
                             {
                                 objValueToConvert = objValueToConvert.ToString().Replace(",", "");
                             }
-                            if (System.Linq.Enumerable.Contains<char>(objValueToConvert.ToString(), '.'))
-                            {
-                                objValueToConvert = objValueToConvert.ToString().Replace(".", "");
-                            }
-                            objDbValue = Double.Parse(objValueToConvert.ToString());
+                            objDbValue = Double.Parse(objValueToConvert.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Int32":
