@@ -171,9 +171,9 @@ namespace IxneVio
                                     HttpResponseMessage httpresponse = httpclient.GetAsync(newMethod, HttpCompletionOption.ResponseContentRead).Result;
 
 
-                                    // The body is HTML-decoded before parsing, and every backslash
-                                    // is stripped below. Any value that really contains a
-                                    // backslash reaches the table without it.
+                                    // The body is HTML-decoded before parsing, and its
+                                    // backslashes are kept, so a value that really contains a
+                                    // backslash reaches the table with it.
                                     string rawdata = HttpUtility.HtmlDecode(httpresponse.Content.ReadAsStringAsync().Result);
 
                                     try
@@ -195,7 +195,7 @@ namespace IxneVio
 
                                     // Each page replaces parserotj, and the loop condition reads
                                     // nextPage from this latest page.
-                                    parserotj = JsonConvert.DeserializeObject<RootObject>(rawdata.Replace("\\", ""));
+                                    parserotj = JsonConvert.DeserializeObject<RootObject>(rawdata);
 
                                     foreach (PropertyBag properties in parserotj.value)
                                     {
