@@ -103,10 +103,9 @@ namespace IxneVio
 
                             }
 
-                            // Backslashes are removed before parsing, so escape sequences inside
-                            // string values are lost. A value that needs an escaped quote to stay
-                            // valid JSON would make the parse throw.
-                            jsonObj = JObject.Parse(JsonConvert.DeserializeObject(sptotal.Replace(@"\", "")).ToString());
+                            // The body is parsed as it is, so escape sequences inside string
+                            // values are kept.
+                            jsonObj = JObject.Parse(JsonConvert.DeserializeObject(sptotal).ToString());
                         } while (!string.IsNullOrEmpty(privilegedusers.nextPage));
                         // Iterate over the "value" array in the JSON response
                         foreach (var value in jsonObj["value"])
@@ -289,7 +288,7 @@ namespace IxneVio
                             }
 
                             // Parse the JSON response
-                            jsonObj = JObject.Parse(JsonConvert.DeserializeObject(sptotal.Replace(@"\", "")).ToString());
+                            jsonObj = JObject.Parse(JsonConvert.DeserializeObject(sptotal).ToString());
                             // The guard stops the names from being appended again on later pages
                             // or roles. After the first copy, both counts are equal.
                             if (roleIds.Values.Count > privilegedrolename.Count)
@@ -689,7 +688,7 @@ namespace IxneVio
 
                                     }
 
-                                    jsonObj = JObject.Parse(JsonConvert.DeserializeObject(sptotal.Replace(@"\", "")).ToString());
+                                    jsonObj = JObject.Parse(JsonConvert.DeserializeObject(sptotal).ToString());
                                     DataRow dbRow;
                                     foreach (var roleids in rolesnames)
                                     {
