@@ -127,9 +127,9 @@ namespace IxneVio
 
                     }
 
-                    // Backslashes are stripped before parsing, so any escaped character inside a
-                    // JSON string value loses its escape.
-                    dynamic LicensObj = JObject.Parse(tempResult.Replace("\\", ""));
+                    // The body is parsed as it is, so any escaped character inside a JSON string
+                    // value keeps its escape.
+                    dynamic LicensObj = JObject.Parse(tempResult);
                     List<LicensePropertyBag> LicenceList = new List<LicensePropertyBag>();
                     // One LicensePropertyBag is produced per (SKU, service plan) pair. For
                     // example, 2 SKUs with 3 and 4 plans give 7 entries, each carrying the SKU
@@ -202,7 +202,7 @@ namespace IxneVio
                         // A body that does not deserialize throws to the outer catch. That
                         // abandons the whole collection, and nothing is written because
                         // dbTableLicense is still empty.
-                        rootobjt = JsonConvert.DeserializeObject<RootObject>(tempResulttempResult.Replace("\\", ""));
+                        rootobjt = JsonConvert.DeserializeObject<RootObject>(tempResulttempResult);
                         foreach (PropertyBag prop in rootobjt.value)
                         {
                             try
