@@ -733,7 +733,7 @@ namespace IxneVio
                         {
 
                             retValue = Encoding.ASCII.GetBytes(fieldValue);
-                            retValue = string.Format("'{0}'", retValue);
+                            retValue = string.Format("'{0}'", BitConverter.ToString((byte[])retValue).Replace("-", ""));
                         }
 
                         break;
@@ -800,12 +800,7 @@ namespace IxneVio
                                 fieldValue = fieldValue.Replace(",", "");
                             }
 
-                            if (fieldValue.Contains('.'))
-                            {
-                                fieldValue = fieldValue.Replace(".", "");
-                            }
-
-                            retValue = Decimal.Parse(fieldValue);
+                            retValue = Decimal.Parse(fieldValue, CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Double":
@@ -820,12 +815,7 @@ namespace IxneVio
                                 fieldValue = fieldValue.Replace(",", "");
                             }
 
-                            if (fieldValue.Contains('.'))
-                            {
-                                fieldValue = fieldValue.Replace(".", "");
-                            }
-
-                            retValue = Double.Parse(fieldValue);
+                            retValue = Double.Parse(fieldValue, CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Int32":
