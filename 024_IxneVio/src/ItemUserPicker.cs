@@ -610,12 +610,12 @@ namespace IxneVio
                     }
                     finally
                     {
-                        // The runspace is disposed only when MFA is off. Under MFA it is left
-                        // undisposed and is not reused in this method.
-                        if (!MailSuite.Support.Valuestore.UseMFA)
+                        // The runspace is local to this call, so it is always closed and disposed
+                        // here.
+                        if (Ex365Runspace != null)
                         {
-                            Ex365Runspace.Dispose();
                             Ex365Runspace.Close();
+                            Ex365Runspace.Dispose();
                             Ex365Runspace = null;
                         }
                         if (ps != null)
