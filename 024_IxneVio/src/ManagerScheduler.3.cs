@@ -407,10 +407,9 @@ namespace IxneVio
                                         ActiveErrorLogWriter.WriteToLog(ModuleName, "GetLicenseInfoUsers", ex.Message);
                                     }
 
-                                    // Every backslash is removed from the body before parsing, so
-                                    // escaped characters in values reach the parser without their
-                                    // escapes.
-                                    jsonstatus = JsonConvert.DeserializeObject<RootObject>(responseResult.Replace("\\", ""));
+                                    // The body is parsed as it is, so escaped characters in
+                                    // values reach the parser with their escapes.
+                                    jsonstatus = JsonConvert.DeserializeObject<RootObject>(responseResult);
 
 
                                     foreach (var user in jsonstatus.value)
@@ -828,10 +827,10 @@ namespace IxneVio
                     {
                         try
                         {
-                            // With MFA the runspace is neither closed nor disposed here. Any
-                            // exception during cleanup, including one from a command that was
-                            // never created, is only logged.
-                            if (!MailSuite.Support.Valuestore.UseMFA)
+                            // The runspace is local to this call, so it is always closed and
+                            // disposed here. Any exception during cleanup, including one from a
+                            // command that was never created, is only logged.
+                            if (rsrunspace != null)
                             {
                                 rsrunspace.Close();
                                 rsrunspace.Dispose();
