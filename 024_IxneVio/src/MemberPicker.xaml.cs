@@ -697,7 +697,7 @@ namespace IxneVio
                             System.Text.ASCIIEncoding encoding = new
                             System.Text.ASCIIEncoding();
                             objReturn = encoding.GetBytes(fieldValue.ToString());
-                            objReturn = string.Format("{0}", objReturn);
+                            objReturn = fieldValue as byte[] ?? (byte[])objReturn;
                         }
                         break;
 
@@ -766,11 +766,7 @@ namespace IxneVio
                             {
                                 fieldValue = fieldValue.ToString().Replace(",", "");
                             }
-                            if (fieldValue.ToString().Contains('.'))
-                            {
-                                fieldValue = fieldValue.ToString().Replace(".", "");
-                            }
-                            objReturn = decimal.Parse(fieldValue.ToString());
+                            objReturn = decimal.Parse(fieldValue.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
 
@@ -785,11 +781,7 @@ namespace IxneVio
                             {
                                 fieldValue = fieldValue.ToString().Replace(",", "");
                             }
-                            if (fieldValue.ToString().Contains('.'))
-                            {
-                                fieldValue = fieldValue.ToString().Replace(".", "");
-                            }
-                            objReturn = double.Parse(fieldValue.ToString());
+                            objReturn = double.Parse(fieldValue.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
 
