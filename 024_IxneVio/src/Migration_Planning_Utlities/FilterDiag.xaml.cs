@@ -366,7 +366,7 @@ namespace IxneVio.Migration_Planning_Utlities
                         else
                         {
                             dbfieldValue = Encoding.ASCII.GetBytes(fieldValue.ToString());
-                            dbfieldValue = string.Format("'{0}'", dbfieldValue);
+                            dbfieldValue = string.Format("'{0}'", BitConverter.ToString((byte[])dbfieldValue).Replace("-", ""));
                         }
                         break;
                     case "System.Boolean":
@@ -413,11 +413,7 @@ namespace IxneVio.Migration_Planning_Utlities
                             {
                                 fieldValue = fieldValue.ToString().Replace(",", "");
                             }
-                            if (fieldValue.ToString().Contains('.'))
-                            {
-                                fieldValue = fieldValue.ToString().Replace(".", "");
-                            }
-                            dbfieldValue = Decimal.Parse((fieldValue.ToString()));
+                            dbfieldValue = Decimal.Parse((fieldValue.ToString()), CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Double":
@@ -429,11 +425,7 @@ namespace IxneVio.Migration_Planning_Utlities
                             {
                                 fieldValue = fieldValue.ToString().Replace(",", "");
                             }
-                            if (fieldValue.ToString().Contains('.'))
-                            {
-                                fieldValue = fieldValue.ToString().Replace(".", "");
-                            }
-                            dbfieldValue = Double.Parse((fieldValue.ToString()));
+                            dbfieldValue = Double.Parse((fieldValue.ToString()), CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Int32":
