@@ -108,11 +108,10 @@ namespace IxneVio
                                 catch
                                 {
                                 }
-                                // Every backslash is stripped before the body is deserialized and
-                                // re-parsed into a JObject. Any escaped character in the JSON
-                                // therefore loses its escape. The JObject from the last request is
-                                // the one read below.
-                                jObject = Newtonsoft.Json.Linq.JObject.Parse(JsonConvert.DeserializeObject(resultContent.Replace("\\", "")).ToString());
+                                // The body is deserialized as it is and re-parsed into a JObject,
+                                // so escaped characters in the JSON keep their escapes. The
+                                // JObject from the last request is the one read below.
+                                jObject = Newtonsoft.Json.Linq.JObject.Parse(JsonConvert.DeserializeObject(resultContent).ToString());
                             }
                             while (!string.IsNullOrEmpty(rootObject.nextPage));
 
@@ -267,9 +266,9 @@ namespace IxneVio
                             catch
                             {
                             }
-                            // Same backslash stripping and re-parse as the role list request. A
+                            // Same parse and re-parse as the role list request. A
                             // parse failure skips only this role, through the catch below.
-                            jObject = Newtonsoft.Json.Linq.JObject.Parse(JsonConvert.DeserializeObject(resultContent.Replace("\\", "")).ToString());
+                            jObject = Newtonsoft.Json.Linq.JObject.Parse(JsonConvert.DeserializeObject(resultContent).ToString());
                        
                         
                         // The list is filled only while it is shorter than the dictionary's
@@ -386,7 +385,7 @@ HttpCompletionOption.ResponseContentRead).Result;
                                     catch
                                     {
                                     }
-                                    jObject = Newtonsoft.Json.Linq.JObject.Parse(JsonConvert.DeserializeObject(resultContent.Replace("\\", "")).ToString());
+                                    jObject = Newtonsoft.Json.Linq.JObject.Parse(JsonConvert.DeserializeObject(resultContent).ToString());
                                     // The loop breaks on its first element, so every row gets the
                                     // first role name in the list. An empty list leaves roleNames
                                     // empty.
