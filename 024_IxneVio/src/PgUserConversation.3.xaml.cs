@@ -594,11 +594,12 @@ namespace IxneVio
                     }
                     finally
                     {
-                        // When MFA is in use the runspace is left open and not disposed here.
-                        if (!Valuestore.UseMFA)
+                        // The runspace is local to this call, so it is always closed and disposed
+                        // here.
+                        if (runspace != null)
                         {
-                            runspace.Dispose();
                             runspace.Close();
+                            runspace.Dispose();
                             runspace = null;
                         }
                         if (powerShell != null)
