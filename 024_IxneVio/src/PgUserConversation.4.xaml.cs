@@ -124,9 +124,9 @@ namespace IxneVio
                     }
                     catch { }
 
-                    // The response is HTML-decoded and stripped of every backslash before parsing.
-                    // Any JSON escape inside a value is therefore removed along with it.
-                    dynamic GraphProperty = Newtonsoft.Json.Linq.JObject.Parse(result.Replace("\\", ""));
+                    // The response is HTML-decoded before parsing. Its backslashes are kept, so
+                    // any JSON escape inside a value stays intact.
+                    dynamic GraphProperty = Newtonsoft.Json.Linq.JObject.Parse(result);
 
                     List<MailSuite.Support.GraphProperties.LicensePropertyBag> Licenselist = new List<MailSuite.Support.GraphProperties.LicensePropertyBag>();
 
@@ -205,7 +205,7 @@ namespace IxneVio
                         // The body is parsed even when the status check above failed. If it cannot
                         // be deserialised, the exception leaves the loop and is caught by the
                         // outer handler.
-                        prop = Newtonsoft.Json.JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(result1.Replace("\\",""));
+                        prop = Newtonsoft.Json.JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(result1);
 
                         foreach (var getvalue in prop.value)
                         {
