@@ -69,7 +69,7 @@ namespace IxneVio.Provision_Users
                         string exceptionMsg = string.Empty;
 
                         // The MFA runspace is created once and then shared. Later calls reuse it
-                        // and only try to reopen it when its state is Broken.
+                        // and replace it with a new connection only when its state is Broken.
                         if (Valuestore.RegularRunspace == null)
                         {
                             Common.ConnectToMFA(ref exceptionMsg, out runspace);
@@ -80,13 +80,12 @@ namespace IxneVio.Provision_Users
                             runspace = Valuestore.RegularRunspace;
                             if (runspace.RunspaceStateInfo.State == RunspaceState.Broken)
                             {
-                                // A failed reopen is swallowed. Any pipeline on a runspace that is
-                                // still broken then throws, and the outer catch logs it.
-                                try
-                                {
-                                    runspace.Open();
-                                }
-                                catch { }
+                                // A broken runspace cannot be opened again, so it is replaced by a
+                                // new connection, which is then shared for later calls.
+                                Valuestore.RegularRunspace = null;
+                                runspace.Dispose();
+                                Common.ConnectToMFA(ref exceptionMsg, out runspace);
+                                Valuestore.RegularRunspace = runspace;
                             }
 
                         }
@@ -168,12 +167,10 @@ namespace IxneVio.Provision_Users
                             runspace = Valuestore.RegularRunspace;
                             if (runspace.RunspaceStateInfo.State == RunspaceState.Broken)
                             {
-                                try
-                                {
-                                    runspace.Open();
-                                }
-                                catch { }
-
+                                Valuestore.RegularRunspace = null;
+                                runspace.Dispose();
+                                Common.ConnectToMFA(ref exceptionMsg, out runspace);
+                                Valuestore.RegularRunspace = runspace;
                             }
 
                         }
