@@ -402,8 +402,9 @@ namespace IxneVio.Provision_Users
         }
 
         /// <summary>
-        /// Strings get their single quotes doubled. Numeric types have every comma and dot removed
-        /// before parsing. If parsing throws, the error is logged and the value after quote
+        /// Strings get their single quotes doubled. Numeric types have every comma removed before
+        /// parsing; integer types lose every dot too, while decimal and double read the dot as the
+        /// decimal point. If parsing throws, the error is logged and the value after quote
         /// doubling is returned unchanged. A null input returns the typed SQL null for the matching
         /// case.
         /// </summary>
@@ -462,7 +463,7 @@ namespace IxneVio.Provision_Users
                         else
                         {
                             returnvalue = System.Text.Encoding.ASCII.GetBytes(fieldValue.ToString());
-                            returnvalue = string.Format("{0}", returnvalue);
+                            returnvalue = fieldValue as byte[] ?? (byte[])returnvalue;
                         }
                         break;
 
@@ -540,11 +541,7 @@ namespace IxneVio.Provision_Users
                             {
                                 fieldValue = fieldValue.ToString().Replace(",", "");
                             }
-                            if (fieldValue.ToString().Contains('.'))
-                            {
-                                fieldValue = fieldValue.ToString().Replace(".", "");
-                            }
-                            returnvalue = decimal.Parse(fieldValue.ToString());
+                            returnvalue = decimal.Parse(fieldValue.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
 
@@ -559,11 +556,7 @@ namespace IxneVio.Provision_Users
                             {
                                 fieldValue = fieldValue.ToString().Replace(",", "");
                             }
-                            if (fieldValue.ToString().Contains('.'))
-                            {
-                                fieldValue = fieldValue.ToString().Replace(".", "");
-                            }
-                            returnvalue = double.Parse(fieldValue.ToString());
+                            returnvalue = double.Parse(fieldValue.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
 
