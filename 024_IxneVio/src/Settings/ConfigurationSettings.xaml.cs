@@ -435,9 +435,9 @@ namespace IxneVio.Settings
                     try
                     {
 
-                            // The runspace is closed and disposed only when MFA is off. With MFA
-                            // on, the opened runspace is left as it is.
-                            if ((!Valuestore.UseMFA))
+                            // The runspace is local to this call, so it is always closed and
+                            // disposed here.
+                            if (Connection != null)
                             {
                                 Connection.Close();
                                 Connection.Dispose();
