@@ -536,7 +536,7 @@ namespace IxneVio.UserControls
                         else
                         {
                             convertedValue = Encoding.ASCII.GetBytes(fieldValue);
-                            convertedValue = String.Format("'{0}'", convertedValue);
+                            convertedValue = String.Format("'{0}'", BitConverter.ToString((byte[])convertedValue).Replace("-", ""));
                         }
                         break;
 
@@ -601,11 +601,7 @@ namespace IxneVio.UserControls
                             {
                                 fieldValue = fieldValue.Replace(",", "");
                             }
-                            if (fieldValue.Contains("."))
-                            {
-                                fieldValue = fieldValue.Replace(".", "");
-                            }
-                            convertedValue = decimal.Parse(fieldValue);
+                            convertedValue = decimal.Parse(fieldValue, CultureInfo.InvariantCulture);
                         }
                         break;
 
@@ -620,11 +616,7 @@ namespace IxneVio.UserControls
                             {
                                 fieldValue = fieldValue.Replace(",", "");
                             }
-                            if (fieldValue.Contains("."))
-                            {
-                                fieldValue = fieldValue.Replace(".", "");
-                            }
-                            convertedValue = double.Parse(fieldValue);
+                            convertedValue = double.Parse(fieldValue, CultureInfo.InvariantCulture);
                         }
                         break;
 
@@ -753,7 +745,7 @@ namespace IxneVio.UserControls
                 using (System.Net.Http.HttpClient httpClient = new System.Net.Http.HttpClient())
                 {
                     httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + Common.GetAuthResult());
-                    dynamic subscriptions = JObject.Parse(System.Web.HttpUtility.HtmlDecode(httpClient.GetAsync(Valuestore.AzureResourceUrl + "/v1.0/subscribedskus").Result.Content.ReadAsStringAsync().Result).Replace("\\", ""));
+                    dynamic subscriptions = JObject.Parse(System.Web.HttpUtility.HtmlDecode(httpClient.GetAsync(Valuestore.AzureResourceUrl + "/v1.0/subscribedskus").Result.Content.ReadAsStringAsync().Result));
                     foreach (dynamic sku in subscriptions["value"])
                     {
                         skus.Add(new SubscribedSkus { appliesTo = sku.appliesTo, capabilityStatus = sku.capabilityStatus, consumedUnits = sku.consumedUnits, id = sku.id, skuId = sku.skuId, skuPartNumber = sku.skuPartNumber });
@@ -769,7 +761,7 @@ namespace IxneVio.UserControls
                     {
                         if (!string.IsNullOrEmpty(page.nextPage))
                             url = page.nextPage;
-                        page = Newtonsoft.Json.JsonConvert.DeserializeObject<RootObject>(System.Web.HttpUtility.HtmlDecode(httpClient.GetAsync(url).Result.Content.ReadAsStringAsync().Result).Replace("\\", ""));
+                        page = Newtonsoft.Json.JsonConvert.DeserializeObject<RootObject>(System.Web.HttpUtility.HtmlDecode(httpClient.GetAsync(url).Result.Content.ReadAsStringAsync().Result));
                         users.AddRange(page.value);
                     }
                     while (!string.IsNullOrEmpty(page.nextPage));
