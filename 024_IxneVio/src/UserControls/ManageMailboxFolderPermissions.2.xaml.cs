@@ -281,7 +281,7 @@ namespace IxneVio.UserControls
                         else
                         {
                             dbValue = System.Text.Encoding.ASCII.GetBytes(fieldValue.ToString());
-                            dbValue = string.Format("'{0}'", dbValue);
+                            dbValue = string.Format("'{0}'", BitConverter.ToString((byte[])dbValue).Replace("-", ""));
 
                         }
                         break;
@@ -340,9 +340,7 @@ namespace IxneVio.UserControls
                         {
                             if (fieldValue.ToString().Contains(','))
                                 fieldValue = fieldValue.ToString().Replace(",", "");
-                            if (fieldValue.ToString().Contains('.'))
-                                fieldValue = fieldValue.ToString().Replace(".", "");
-                            dbValue = Decimal.Parse(fieldValue.ToString());
+                            dbValue = Decimal.Parse(fieldValue.ToString(), CultureInfo.InvariantCulture);
 
                         }
                         break;
@@ -356,9 +354,7 @@ namespace IxneVio.UserControls
                         {
                             if (fieldValue.ToString().Contains(','))
                                 fieldValue = fieldValue.ToString().Replace(",", "");
-                            if (fieldValue.ToString().Contains('.'))
-                                fieldValue = fieldValue.ToString().Replace(".", "");
-                            dbValue = Double.Parse(fieldValue.ToString());
+                            dbValue = Double.Parse(fieldValue.ToString(), CultureInfo.InvariantCulture);
 
                         }
                         break;
