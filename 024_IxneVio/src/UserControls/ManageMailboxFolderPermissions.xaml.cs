@@ -244,16 +244,14 @@ namespace IxneVio.UserControls
                         else
                         {
                             runspace = Valuestore.RegularRunspace;
+                            // A broken shared runspace cannot be opened again, so it is replaced
+                            // by a new connection, which is then shared for later loads.
                             if (runspace.RunspaceStateInfo.State == RunspaceState.Broken)
                             {
-                                try
-                                {
-                                    runspace.Open();
-                                }
-                                catch (Exception ex)
-                                {
-
-                                }
+                                Valuestore.RegularRunspace = null;
+                                runspace.Dispose();
+                                Common.ConnectToMFA(ref msg, out runspace, string.Empty);
+                                Valuestore.RegularRunspace = runspace;
                             }
                         }
                     }
