@@ -77,7 +77,7 @@ namespace IxneVio
                         else
                         {
                             sqlType = System.Text.ASCIIEncoding.ASCII.GetBytes(fieldValue);
-                            sqlType = string.Format("'{0}'", sqlType);
+                            sqlType = string.Format("'{0}'", BitConverter.ToString((byte[])sqlType).Replace("-", ""));
                         }
                         break;
                     case "System.Boolean":
