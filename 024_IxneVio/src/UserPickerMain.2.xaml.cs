@@ -186,9 +186,8 @@ namespace IxneVio
 								catch
 								{
 								}
-								// Every backslash is removed from the body before it is parsed as
-								// JSON.
-								rootObject = JsonConvert.DeserializeObject<RootObject>(value.Replace("\\", ""));
+								// The body is parsed as JSON as it is, backslashes included.
+								rootObject = JsonConvert.DeserializeObject<RootObject>(value);
 								foreach (PropertyBag value2 in rootObject.value)
 								{
 									try
