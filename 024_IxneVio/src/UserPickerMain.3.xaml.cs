@@ -110,7 +110,7 @@ namespace IxneVio
                     }
                     catch { }
 
-                    dynamic dResult = Newtonsoft.Json.Linq.JObject.Parse((content1.Replace(@"\", "")));
+                    dynamic dResult = Newtonsoft.Json.Linq.JObject.Parse(content1);
 
                     var ApiResultLicense = new List<LicensePropertyBag>();
 
@@ -205,7 +205,7 @@ namespace IxneVio
                         catch { }
                         // Each page replaces rootObject1, so the loop condition always reads the
                         // nextPage of the latest page.
-                        rootObject1 = JsonConvert.DeserializeObject<RootObject>((content.Replace(@"\", "")));
+                        rootObject1 = JsonConvert.DeserializeObject<RootObject>(content);
 
                         foreach (var source in rootObject1.value)
                         {
