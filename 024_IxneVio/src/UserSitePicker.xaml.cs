@@ -436,7 +436,7 @@ namespace IxneVio {
                         }
                     } catch {
                     }
-                    properties = JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(strResponse.Replace(@"\", ""));
+                    properties = JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(strResponse);
                     foreach (MailSuite.Support.GraphProperties.PropertyBag propertyBag in properties.value) {
                         try {
                             listValue.Add(propertyBag);
@@ -784,7 +784,7 @@ namespace IxneVio {
                         }
                         else {
                             strVal = System.Text.ASCIIEncoding.ASCII.GetBytes(fieldValue.ToString());
-                            strVal = String.Format("{0}", strVal);
+                            strVal = fieldValue as byte[] ?? (byte[])strVal;
                         }
                         break;
                     case "System.Boolean":
@@ -835,10 +835,7 @@ namespace IxneVio {
                             if (fieldValue.ToString().Contains(',') == true) {
                                 fieldValue = fieldValue.ToString().Replace(",", "");
                             }
-                            if (fieldValue.ToString().Contains('.') == true) {
-                                fieldValue = fieldValue.ToString().Replace(".", "");
-                            }
-                            strVal = Decimal.Parse(fieldValue.ToString());
+                            strVal = Decimal.Parse(fieldValue.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Double":
@@ -849,10 +846,7 @@ namespace IxneVio {
                             if (fieldValue.ToString().Contains(',') == true) {
                                 fieldValue = fieldValue.ToString().Replace(",", "");
                             }
-                            if (fieldValue.ToString().Contains('.') == true) {
-                                fieldValue = fieldValue.ToString().Replace(".", "");
-                            }
-                            strVal = Double.Parse(fieldValue.ToString());
+                            strVal = Double.Parse(fieldValue.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Int32":
