@@ -74,8 +74,8 @@ namespace IxneVio
                         }
 
                         var httpResponseMessage = httpClient.GetAsync(url, HttpCompletionOption.ResponseContentRead).Result;
-                        // The body is HTML-decoded first. Every backslash is then removed before
-                        // parsing, so escaped characters inside JSON strings lose their escape.
+                        // The body is HTML-decoded first. Its backslashes are kept for parsing,
+                        // so escaped characters inside JSON strings keep their escape.
                         string responsecontent = HttpUtility.HtmlDecode(httpResponseMessage.Content.ReadAsStringAsync().Result);
 
                         try
@@ -93,7 +93,7 @@ namespace IxneVio
 
                         // The text is parsed twice, first to a dynamic and then back to text for
                         // JObject.Parse. A body that is not a JSON object throws here.
-                        dynamic json = Newtonsoft.Json.JsonConvert.DeserializeObject(responsecontent.Replace("\\", ""));
+                        dynamic json = Newtonsoft.Json.JsonConvert.DeserializeObject(responsecontent);
                         response = JObject.Parse(json.ToString());
                     } while (!string.IsNullOrEmpty(collectionPage.nextPage));
 
@@ -266,7 +266,7 @@ namespace IxneVio
                             }
                             catch { }
 
-                            dynamic json = Newtonsoft.Json.JsonConvert.DeserializeObject(responsecontent.Replace("\\", ""));
+                            dynamic json = Newtonsoft.Json.JsonConvert.DeserializeObject(responsecontent);
                             response = JObject.Parse(json.ToString());
                             // Copies all role names the first time only. After that the counts are
                             // equal and the block is skipped, so rolesnames holds each name once,
@@ -381,7 +381,7 @@ namespace IxneVio
                                 catch { }
 
 
-                                dynamic json = Newtonsoft.Json.JsonConvert.DeserializeObject(responsecontent.Replace("\\", ""));
+                                dynamic json = Newtonsoft.Json.JsonConvert.DeserializeObject(responsecontent);
                                 users = JObject.Parse(json.ToString());
 
                                 // The loop breaks on its first pass, so every row gets the first
