@@ -133,12 +133,12 @@ namespace IxneVio
                     }
                     finally
                     {
-                        // When Valuestore.UseMFA is true, the runspace is left open rather than
-                        // disposed.
-                        if (!Valuestore.UseMFA)
+                        // The runspace is local to this call, so it is always closed and disposed
+                        // here.
+                        if (runSpace != null)
                         {
-                            runSpace.Dispose();
                             runSpace.Close();
+                            runSpace.Dispose();
                             runSpace = null;
                         }
                         if (powershell != null)
