@@ -571,9 +571,9 @@ namespace IxneVio
                 {
                     try
                     {
-                        // With MFA on, the runspace is left open here rather than closed and
-                        // disposed.
-                        if (!Valuestore.UseMFA)
+                        // The runspace is local to this call, so it is always closed and disposed
+                        // here.
+                        if (objSpace != null)
                         {
                             objSpace.Close();
                             objSpace.Dispose();
