@@ -546,10 +546,10 @@ namespace IxneVio
                 {
                     try
                     {
-                        // When Valuestore.UseMFA is set, the runspace is left open rather than
-                        // closed. Any exception during cleanup is swallowed so it cannot change
+                        // The runspace is local to this call, so it is always closed and
+                        // disposed. Any exception during cleanup is swallowed so it cannot change
                         // the result.
-                        if (!Valuestore.UseMFA)
+                        if (runspace != null)
                         {
                             runspace.Close();
                             runspace.Dispose();
