@@ -73,10 +73,9 @@ namespace LicenseManager
                     }
                     catch { }
 
-                    // Every backslash is removed before parsing, including JSON escapes, so an
-                    // escaped quote inside a string value becomes a bare quote and can make the
-                    // parse fail.
-                    var root = JObject.Parse(responseBody1.Replace("\\", "")); ;
+                    // The body is parsed as it is, so JSON escapes such as an escaped quote inside
+                    // a string value are decoded.
+                    var root = JObject.Parse(responseBody1); ;
                     List<LicensePropertyBag> LicenseInformation = new List<LicensePropertyBag>();
                     // One row per service plan inside each SKU, with the SKU fields copied onto
                     // each row. A SKU with three plans gives three rows sharing the same skuId.
@@ -149,7 +148,7 @@ namespace LicenseManager
 
                         // If a page fails to deserialize, the exception leaves the loop, so users
                         // from later pages are lost and matching never runs for any user.
-                        rootObject = JsonConvert.DeserializeObject<RootObject>(responseBody.Replace("\\", ""));
+                        rootObject = JsonConvert.DeserializeObject<RootObject>(responseBody);
 
                         // This try/catch only guards the Add; a null value list (for example from
                         // an error body) throws at the foreach itself and is caught by the outer

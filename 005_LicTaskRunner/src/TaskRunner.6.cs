@@ -65,9 +65,9 @@ namespace LicTaskRunner
                     {
                     }
 
-                    // Every backslash is stripped before parsing, which also removes JSON escape
-                    // sequences in string values.
-                    dynamic jsonobj = Newtonsoft.Json.Linq.JObject.Parse(content.Replace("\\", ""));
+                    // The body is parsed as it is, so JSON escape sequences in string values are
+                    // decoded.
+                    dynamic jsonobj = Newtonsoft.Json.Linq.JObject.Parse(content);
                     List<LicensePropertyBag> lic = new List<LicensePropertyBag>();
 
                     foreach (var sku in jsonobj["value"])
@@ -141,7 +141,7 @@ namespace LicTaskRunner
                         // A failed page still reaches this line; if its body does not deserialize
                         // into RootObject, the whole user read stops in the outer catch and users
                         // from earlier pages are not processed.
-                        obj = JsonConvert.DeserializeObject<RootObject>(content1.Replace("\\", ""));
+                        obj = JsonConvert.DeserializeObject<RootObject>(content1);
 
                         foreach (var objProperty in obj.value)
                         {

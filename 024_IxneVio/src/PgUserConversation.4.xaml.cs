@@ -124,9 +124,9 @@ namespace IxneVio
                     }
                     catch { }
 
-                    // The response is HTML-decoded and stripped of every backslash before parsing.
-                    // Any JSON escape inside a value is therefore removed along with it.
-                    dynamic GraphProperty = Newtonsoft.Json.Linq.JObject.Parse(result.Replace("\\", ""));
+                    // The response is HTML-decoded before parsing. Its backslashes are kept, so
+                    // any JSON escape inside a value stays intact.
+                    dynamic GraphProperty = Newtonsoft.Json.Linq.JObject.Parse(result);
 
                     List<MailSuite.Support.GraphProperties.LicensePropertyBag> Licenselist = new List<MailSuite.Support.GraphProperties.LicensePropertyBag>();
 
@@ -205,7 +205,7 @@ namespace IxneVio
                         // The body is parsed even when the status check above failed. If it cannot
                         // be deserialised, the exception leaves the loop and is caught by the
                         // outer handler.
-                        prop = Newtonsoft.Json.JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(result1.Replace("\\",""));
+                        prop = Newtonsoft.Json.JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(result1);
 
                         foreach (var getvalue in prop.value)
                         {
@@ -302,8 +302,8 @@ namespace IxneVio
                                                     dr["Country"] = user1.country;
                                                     dr["Usage Location"] = user1.usageLocation;
                                                     dr["Created Date"] = user1.createdDateTime;
-                                                    dr["Last Password Change"] = DateTime.Now;
-                                                    dr["Last Logon"] = DateTime.Now;
+                                                    dr["Last Password Change"] = DBNull.Value;
+                                                    dr["Last Logon"] = DBNull.Value;
                                                     // Rows are tagged with the next session index, not
                                                     // the current one.
                                                     dr["Session Index"] = sessionIndex + 1;

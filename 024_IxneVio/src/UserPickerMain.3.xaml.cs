@@ -110,7 +110,7 @@ namespace IxneVio
                     }
                     catch { }
 
-                    dynamic dResult = Newtonsoft.Json.Linq.JObject.Parse((content1.Replace(@"\", "")));
+                    dynamic dResult = Newtonsoft.Json.Linq.JObject.Parse(content1);
 
                     var ApiResultLicense = new List<LicensePropertyBag>();
 
@@ -205,7 +205,7 @@ namespace IxneVio
                         catch { }
                         // Each page replaces rootObject1, so the loop condition always reads the
                         // nextPage of the latest page.
-                        rootObject1 = JsonConvert.DeserializeObject<RootObject>((content.Replace(@"\", "")));
+                        rootObject1 = JsonConvert.DeserializeObject<RootObject>(content);
 
                         foreach (var source in rootObject1.value)
                         {
@@ -312,10 +312,8 @@ namespace IxneVio
                                                     _dr["Country"] = ApiRes.country;
                                                     _dr["Usage Location"] = ApiRes.usageLocation;                                                    
                                                     _dr["Created Date"] = ApiRes.createdDateTime;
-                                                    // Both of these columns get the current local time,
-                                                    // not values from the API.
-                                                    _dr["Last Password Change"] = DateTime.Now;
-                                                    _dr["Last Logon"] = DateTime.Now;
+                                                    _dr["Last Password Change"] = DBNull.Value;
+                                                    _dr["Last Logon"] = DBNull.Value;
 
                                                     // The rows are tagged with the session number after
                                                     // the current sessionIndex. sessionIndex itself is

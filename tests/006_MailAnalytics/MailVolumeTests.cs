@@ -85,6 +85,91 @@ namespace Tests.MailAnalytics
         }
 
         [Fact]
+        public void MailsWithoutSubjectDoNotDropTheMailsAfterThem()
+        {
+            // Newest first: the mail without a subject is read before the two others.
+            Mail("Offer", new DateTime(2026, 12, 1, 9, 0, 0));
+            Mail("Order", new DateTime(2026, 12, 1, 10, 0, 0));
+            File.WriteAllText(Path.Combine(folder, "mail", "a@contoso.com", "Inbox", "none.eml"),
+                "From: b@contoso.com\r\nTo: a@contoso.com\r\nDate: Wed, 2 Dec 2026 09:00:00 +0000\r\n\r\nbody\r\n");
+            SqlConnection sql;
+            OleDbConnection ole;
+            SQLiteConnection lite;
+            Assert.True(Common.OpenSQLConnection("", "", "", 0, "", out sql, out ole, out lite, 2, "Test", Path.Combine(folder, "report.sqlite")));
+            using (lite)
+            {
+                new AnalyticsDataCollection().GetMailSizeBySubject(Inbox(), "A", "a@contoso.com", "\\Inbox", "Inbox", sql, ole, lite);
+
+                if (lite.State != System.Data.ConnectionState.Open) lite.Open();
+                var subjects = new List<string>();
+                using (var cmd = new SQLiteCommand("SELECT [Message Subject] FROM tblMailSizebyMessageSubject", lite))
+                using (var reader = cmd.ExecuteReader())
+                    while (reader.Read()) subjects.Add(reader.IsDBNull(0) ? null : reader.GetString(0));
+                Assert.Equal(new[] { null, "Offer", "Order" }, subjects.OrderBy(s => s));
+            }
+        }
+
+        [Fact]
+        public void OnOrBeforeAPastDateCountsTheMailsUpToThatDate()
+        {
+            Mail("one", new DateTime(2020, 6, 1, 9, 10, 0));
+            Mail("two", new DateTime(2020, 6, 2, 9, 40, 0));
+            SqlConnection sql;
+            OleDbConnection ole;
+            SQLiteConnection lite;
+            Assert.True(Common.OpenSQLConnection("", "", "", 0, "", out sql, out ole, out lite, 2, "Test", Path.Combine(folder, "report.sqlite")));
+            using (lite)
+            {
+                new AnalyticsDataCollection().GetMailboxFoldersTimeHoursVolumeCount(Inbox(), "A", "a@contoso.com", "\\Inbox", "Inbox",
+                    sql, ole, lite, "on or before", "06/02/2020");
+
+                if (lite.State != System.Data.ConnectionState.Open) lite.Open();
+                using (var cmd = new SQLiteCommand("SELECT [09:00 to 09:59], [Total Mail Count] FROM tblMailFoldersTimeHoursVolumeCount", lite))
+                using (var reader = cmd.ExecuteReader())
+                {
+                    Assert.True(reader.Read());
+                    Assert.Equal(1.0, Convert.ToDouble(reader.GetValue(0)));
+                    Assert.Equal(2, Convert.ToInt32(reader.GetValue(1)));
+                }
+            }
+        }
+
+        [Fact]
+        public void TopUsersOfARoomAreStoredWithTheirMeetingCount()
+        {
+            string calendar = Path.Combine(folder, "mail", "room@contoso.com", "Calendar");
+            Directory.CreateDirectory(calendar);
+            for (int i = 1; i <= 2; i++)
+                File.WriteAllText(Path.Combine(calendar, "m" + i + ".eml"), "From: b@contoso.com\r\nSubject: Sync\r\nDate: Tue, 1 Dec 2026 09:00:00 +0000\r\n" +
+                    "X-Item-Class: IPM.Appointment\r\nX-RequiredAttendees: Ann <ann@contoso.com>\r\n\r\nbody\r\n");
+            var service = new ExchangeService(ExchangeVersion.Exchange2007_SP1)
+            {
+                Credentials = new WebCredentials("admin@contoso.com", "x"),
+                ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, "room@contoso.com")
+            };
+            SqlConnection sql;
+            OleDbConnection ole;
+            SQLiteConnection lite;
+            Assert.True(Common.OpenSQLConnection("", "", "", 0, "", out sql, out ole, out lite, 2, "Test", Path.Combine(folder, "report.sqlite")));
+            using (lite)
+            {
+                new AnalyticsDataCollection().GetListofTopUsersOnRessourceMB(service.FindItems(WellKnownFolderName.Calendar, new ItemView(100)).Items.ToList(), service,
+                    "Room", "room@contoso.com", "\\Calendar", "Calendar", sql, ole, lite);
+
+                if (lite.State != System.Data.ConnectionState.Open) lite.Open();
+                using (var cmd = new SQLiteCommand("SELECT [Email Address], [DisplayName], [Total count] FROM tblTopUsersONResourceMailBox", lite))
+                using (var reader = cmd.ExecuteReader())
+                {
+                    Assert.True(reader.Read());
+                    Assert.Equal("ann@contoso.com", reader.GetValue(0));
+                    Assert.Equal("Ann", reader.GetValue(1));
+                    Assert.Equal(2, Convert.ToInt32(reader.GetValue(2)));
+                    Assert.False(reader.Read());
+                }
+            }
+        }
+
+        [Fact]
         public void AttachmentsAreListedByFileNameWithTheirSize()
         {
             File.WriteAllText(Path.Combine(folder, "mail", "a@contoso.com", "Inbox", "quote.eml"),

@@ -37,8 +37,8 @@ namespace ExchangeReports
                 // column. When a folder lacks it, the path is stored as an empty string.
                 Microsoft.Exchange.WebServices.Data.ExtendedPropertyDefinition extendedPropertyDefinition = new Microsoft.Exchange.WebServices.Data.ExtendedPropertyDefinition(26293, MapiPropertyType.String);
                 int offset = 0;
-                // The offset is never advanced, so only the first 1000 matching items of each
-                // folder are read.
+                // The offset advances page by page, so every matching item of each folder is
+                // read.
                 Microsoft.Exchange.WebServices.Data.ItemView view = new Microsoft.Exchange.WebServices.Data.ItemView(1000, offset);
                 Microsoft.Exchange.WebServices.Data.PropertySet propertySet1 = new Microsoft.Exchange.WebServices.Data.PropertySet(BasePropertySet.FirstClassProperties);
                 propertySet1.Add(extendedPropertyDefinition);
@@ -52,14 +52,19 @@ namespace ExchangeReports
                 view1_1.PropertySet = propertySet2;
                 foreach (Microsoft.Exchange.WebServices.Data.Folder folder in Folder.FindFolders(view1_1))
                 {
-                    foreach (Microsoft.Exchange.WebServices.Data.Item obj in folder.FindItems(searchFilterCollection, view))
+                    view.Offset = offset;
+                    Microsoft.Exchange.WebServices.Data.FindItemsResults<Microsoft.Exchange.WebServices.Data.Item> foundItems;
+                    do
+                    {
+                    foundItems = folder.FindItems(searchFilterCollection, view);
+                    foreach (Microsoft.Exchange.WebServices.Data.Item obj in foundItems)
                     {
                         object propertyValue;
                         DataRow row = DT_mails.NewRow();
-                        // A non-message item gives null here, and the first member access then
-                        // throws into the outer catch. That ends the enumeration for the whole
-                        // folder tree.
+                        // A non-message item gives null here and is skipped.
                         Microsoft.Exchange.WebServices.Data.EmailMessage emailMessage = obj as Microsoft.Exchange.WebServices.Data.EmailMessage;
+                        if (emailMessage == null)
+                            continue;
                         row["Group Name"] = (object)GroupName;
                         row["Folder Name"] = (object)folder.DisplayName;
                         if (folder.TryGetProperty(extendedPropertyDefinition, out propertyValue))
@@ -90,6 +95,8 @@ namespace ExchangeReports
                         if (IsWithinDateRange(emailMessage.DateTimeReceived, excutiondate))
                             DT_mails.Rows.Add(row);
                     }
+                    view.Offset += foundItems.Items.Count;
+                    } while (foundItems.MoreAvailable);
                 }
             }
             catch (Exception ex)
@@ -198,7 +205,7 @@ namespace ExchangeReports
                                 // The table is created only when it is missing. When it exists,
                                 // the highest stored SessionID is read instead, so new rows
                                 // continue the numbering.
-                                using (OleDbCommand oleDbCommand = new OleDbCommand("CREATE TABLE [" + Tablename + "] ([ConvID] LONGTEXT, [Subject] LONGTEXT, [Sender Address] LONGTEXT, [To Adddress] LONGTEXT, [Cc Recipients] LONGTEXT, [Bcc Recipients] LONGTEXT, [Created Date] datetime, [Sent Date] datetime, [Received Date] datetime, [Bounced Date] datetime, [Modified Date] datetime, [HasAttachment] LONGTEXT, [SessionID] integer, [Refreshed On] datetime)", olkconn))
+                                using (OleDbCommand oleDbCommand = new OleDbCommand("CREATE TABLE [" + Tablename + "] ([ConvID] LONGTEXT, [Subject] LONGTEXT, [Sender Address] LONGTEXT, [To Address] LONGTEXT, [Cc Recipients] LONGTEXT, [Bcc Recipients] LONGTEXT, [Created Date] datetime, [Sent Date] datetime, [Received Date] datetime, [Bounced Date] datetime, [Modified Date] datetime, [HasAttachment] LONGTEXT, [SessionID] integer, [Refreshed On] datetime)", olkconn))
                                     oleDbCommand.ExecuteNonQuery();
                             }
                             else
@@ -422,13 +429,13 @@ namespace ExchangeReports
                                                         else
                                                         {
                                                             // A later bounce in the same conversation gets a row
-                                                            // of its own. The matched row's Bounced Date is set
-                                                            // first and the copy is made after, so the copy
-                                                            // carries the new bounce date.
+                                                            // of its own. The copy is made from the matched row
+                                                            // and then given the new bounce date, so the matched
+                                                            // row keeps its earlier one.
                                                             DataRow row = dataTable.NewRow();
                                                             EnumerableRowCollection<DataRow> dataRowCollection = dataTable.AsEnumerable().Where<DataRow>(new Func<DataRow, bool>(conversationFilter.MatchesConversationIdAlt4));
-                                                            ((IEnumerable<DataRow>)dataRowCollection).First<DataRow>().SetField<object>("Bounced Date", ConvertValueToDbType((object)conversationFilter.eMail.DateTimeReceived, "System.DateTime"));
                                                             row.ItemArray = ((IEnumerable<DataRow>)dataRowCollection).First<DataRow>().ItemArray.Clone() as object[];
+                                                            row.SetField<object>("Bounced Date", ConvertValueToDbType((object)conversationFilter.eMail.DateTimeReceived, "System.DateTime"));
                                                             // The copied row needs its own ConvID, otherwise the
                                                             // existence check at the top would match it as the
                                                             // same conversation. The marker and the running

@@ -272,9 +272,9 @@ namespace ExchangeReports
                 {
                     try
                     {
-                        // The runspace is closed and disposed only when UseMFA is off. With MFA
-                        // on, it is left as it is.
-                        if (!MailSuite.Support.Valuestore.UseMFA)
+                        // The runspace is local to this call, so it is always closed and disposed
+                        // here.
+                        if (Rs != null)
                         {
                             Rs.Close();
                             Rs.Dispose();
@@ -540,9 +540,9 @@ namespace ExchangeReports
                             }
                         }
                         catch { }
-                        // All backslashes are removed from the response text before parsing, so
-                        // escape sequences in values do not reach the JSON parser.
-                        val = JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(Resultval.Replace(@"\", ""));
+                        // The response text is parsed as returned, so escape sequences in values
+                        // reach the JSON parser.
+                        val = JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(Resultval);
                         foreach (MailSuite.Support.GraphProperties.PropertyBag usermail in val.value)
                         {
                             try
@@ -713,17 +713,14 @@ namespace ExchangeReports
 
                         }
                     }
-                    // When the table has rows, SessionID is replaced by the highest session stored
-                    // at this point. When it has none, or the query fails, the argument is kept.
-                    if (!string.IsNullOrEmpty(maxval.ToString()))
-                    {
-                        SessionID = int.Parse(maxval.ToString());
-                    }
                 }
                 catch (Exception ex)
                 {
                     ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "FillUserGrid", ex.Message);
                 }
+                // The session that EnumerateGetUser below adds: one past the highest stored one,
+                // or 1.
+                SessionID = string.IsNullOrEmpty(maxval.ToString()) ? 1 : int.Parse(maxval.ToString()) + 1;
 
 
 

@@ -177,9 +177,9 @@ namespace ExchangeReports {
                         }
                         catch { }
 
-                        // Every backslash is stripped from the body before it is deserialized, so
-                        // any value that contains a backslash reaches the table without it.
-                        rootobj = JsonConvert.DeserializeObject<RootObject>(jsonContent.Replace("\\", ""));
+                        // The body is deserialized as returned, so JSON escapes in values are
+                        // kept intact.
+                        rootobj = JsonConvert.DeserializeObject<RootObject>(jsonContent);
 
                         foreach (MailSuite.Support.GraphProperties.PropertyBag obj in rootobj.value)
                         {
@@ -356,19 +356,14 @@ namespace ExchangeReports {
                             CalculateSessionIndex = CalSessionIndex.ExecuteScalar();
                         }
                     }
-
-                    // This reads the current maximum without incrementing it, so the report points
-                    // at the latest stored snapshot rather than a new one. The SessionID argument
-                    // is kept only when the table holds no rows.
-                    if (!string.IsNullOrEmpty(CalculateSessionIndex.ToString()))
-                    {
-                        SessionID = int.Parse(CalculateSessionIndex.ToString());
-                    }
                 }
                 catch (Exception ex)
                 {
                     Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "FillUserGrid", ex.Message);
                 }
+                // The session that EnumerateGetUser below adds: one past the highest stored one,
+                // or 1.
+                SessionID = string.IsNullOrEmpty(CalculateSessionIndex.ToString()) ? 1 : int.Parse(CalculateSessionIndex.ToString()) + 1;
 
                 // SQL Server and SQLite get the table created on demand, with the same column
                 // names and order that the snapshot rows use. Other database modes are not handled
@@ -678,9 +673,9 @@ namespace ExchangeReports {
                                         }
                                         catch { }
 
-                                        // Members are parsed with the same backslash stripping and
-                                        // decoding used for users.
-                                        rootobj = JsonConvert.DeserializeObject<RootObject>(jsonContent.Replace("\\", ""));
+                                        // Members are parsed as returned, after HTML entities are
+                                        // decoded.
+                                        rootobj = JsonConvert.DeserializeObject<RootObject>(jsonContent);
 
                                         foreach (MailSuite.Support.GraphProperties.PropertyBag obj in rootobj.value)
                                         {
