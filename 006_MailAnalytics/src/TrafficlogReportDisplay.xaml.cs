@@ -116,9 +116,9 @@ namespace Mail_Analytics
                 System.Data.DataTable dt = new System.Data.DataTable();
                 Valuestore.ReportId = reportDetails;
                 Valuestore.ReportName = reportTitle;
-                // The type name test separates the plain views (ObservableCollection) from the
-                // summarized view (DataView). A null ItemsSource throws here and is logged.
-                if (ReportResult.ItemsSource.GetType().Name.Contains("ObservableCollection"))
+                // The type test separates the plain views (ObservableCollection, or no source in
+                // Detail view) from the summarized view (DataView).
+                if (!(ReportResult.ItemsSource is System.Data.DataView))
                 {
                     if (this.container == "Summary")
                     {
@@ -145,8 +145,7 @@ namespace Mail_Analytics
                         }
                     }
                     // In Detail view ReportResult has no source, because BindtoGrid clears it. The
-                    // check above only passes when Summary was bound last, so this branch runs
-                    // only in that case.
+                    // check above passes in that case too, so this branch reads the detail grid.
                     if (this.container == "Detail")
                     {
                         ObservableCollection<DetailedProperties> collection = this.DataGridDetailBinding.ItemsSource as ObservableCollection<DetailedProperties>;
@@ -278,7 +277,7 @@ namespace Mail_Analytics
                     }
 
                     DataTable dt = new DataTable();
-                    if (this.ReportResult.ItemsSource.GetType().Name.Contains("ObservableCollection"))
+                    if (!(this.ReportResult.ItemsSource is System.Data.DataView))
                     {
                         if (this.container == "Summary")
                         {
@@ -810,9 +809,9 @@ namespace Mail_Analytics
                             fromValueForWeekly = fromValue;
 
                             // toValue is the parsed end date at midnight. Looping while fromValue
-                            // is before it still reaches the end day, because the last bucket is
+                            // is on or before it reaches the end day, and the last bucket is
                             // clipped to 23:59:59 of toValue's date.
-                            while (fromValue < toValue)
+                            while (fromValue <= toValue)
                             {
                                 // Advances to the Saturday that closes the current bucket. If
                                 // fromValue is already a Saturday, the bucket is that single day.
@@ -1066,10 +1065,10 @@ namespace Mail_Analytics
 
                 foreach (DateTime datevalue in listofDates)
                 {
-                    // Column names use the current culture's short date with '/' replaced by '-',
-                    // because '/' has meaning in WPF binding paths and would break the column
-                    // binding. Each lookup below must build the key the same way.
-                    dt.Columns.Add(datevalue.ToShortDateString().Replace('/', '-'));
+                    // Column names use the current culture's short date with '/' and '.' replaced
+                    // by '-', because both have meaning in WPF binding paths and would break the
+                    // column binding. Each lookup below must build the key the same way.
+                    dt.Columns.Add(datevalue.ToShortDateString().Replace('/', '-').Replace('.', '-'));
                 }
                 dt.Columns.Add("Total Mail Count", typeof(int));
 
@@ -1100,7 +1099,7 @@ namespace Mail_Analytics
                                     resultSet = collection.Where(r => r.ReceivedDate.Date.ToShortDateString().Replace('/', '-') == currentDateValue && (r.RecipientAddress.ToLower() == userName.EmailAddress.ToLower() || r.SenderAddress.ToLower() == userName.EmailAddress.ToLower())).Count();
                                     break;
                             }
-                            row[currentDateValue] = resultSet;
+                            row[currentDateValue.Replace('.', '-')] = resultSet;
                             totalcount += resultSet;
                         }
                         row["Total Mail Count"] = totalcount;
@@ -1132,7 +1131,7 @@ namespace Mail_Analytics
                                 {
                                     resultSet = collection.Where(r => r.ReceivedDate.Date.ToShortDateString().Replace('/', '-') == currentDateValue && r.MailType.ToLower() == mail.ToLower() && r.SenderAddress.ToLower() == userName.EmailAddress.ToLower()).Count();
                                 }
-                                row[currentDateValue] = resultSet;
+                                row[currentDateValue.Replace('.', '-')] = resultSet;
                                 totalcount += resultSet;
                             }
                             row["Total Mail Count"] = totalcount;
@@ -2432,6 +2431,16 @@ namespace Mail_Analytics
                     currentDateValue = DateTime.Parse(between[0], CultureInfo.InvariantCulture);
                     oldDateValue = DateTime.Parse(between[1], CultureInfo.InvariantCulture);
                     this.oldDateValue = oldDateValue.AddHours(23).AddMinutes(59).AddSeconds(59);
+                }
+                else if (strSelectedDataRange.ToLower() == "anytime")
+                {
+                    DateTime? minDate = GetMinimumdate(Valuestore.DBType);
+                    DateTime? maxDate = GetMaximumdate(Valuestore.DBType);
+                    if (minDate.HasValue && maxDate.HasValue)
+                    {
+                        this.currentDateValue = minDate.Value.Date;
+                        this.oldDateValue = maxDate.Value.Date.AddHours(23).AddMinutes(59).AddSeconds(59);
+                    }
                 }
             }
             catch (Exception ex)
