@@ -990,8 +990,10 @@ namespace Mail_Analytics.User_Control
 							encoder.Save(fileStream);
 						}
 					}
-					catch (Exception)
+					catch (Exception ex)
 					{
+						ErrorLog.ActiveErrorLogWriter.WriteToLog(GrowthChartDisplay.ModuleName, "btnSaveChart_Click", ex.Message);
+						System.Windows.MessageBox.Show(ex.Message, "Save Chart", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
 					}
 				}
 			}
