@@ -181,31 +181,6 @@ namespace Mail_Analytics.User_Control
                             dr["Received Mail Time"] = Result.ReceivedMailTime;
                             LocalDatatable.Rows.Add(dr);
                         }
-                    } else {
-                        var RowResult1 = dataTable.AsEnumerable().Select(p => new { mailboxusername = p.Field<string>("User Mailbox Name"), MailboxEmailAddress = p.Field<string>("User Email Address"), ReceivedMailFromAddress = p.Field<string>("Received Mailbox From Address"), ReceivedMailToAddress = p.Field<string>("Received Mail To Address"), ReceivedMailCC = p.Field<string>("Received Mail CC"), ReceivedMailSubject = p.Field<string>("Received Mail Subject"), ReceivedMailTime = p.Field<DateTime>("Received Mail Time") });
-                        LocalDatatable.Clear();
-                        LocalDatatable.Columns.Add("User Mailbox Name");
-                        LocalDatatable.Columns.Add("User Email Address");
-                        LocalDatatable.Columns.Add("Received Mailbox From Address");
-                        LocalDatatable.Columns.Add("Received Mail To Address");
-                        LocalDatatable.Columns.Add("Received Mail CC");
-                        LocalDatatable.Columns.Add("Received Mail Subject");
-                        LocalDatatable.Columns.Add("Received Mail Time");
-                        if (RowResult1.ToList().Count != 0)
-                        {
-                            foreach (var Result in RowResult1)
-                            {
-                                DataRow dr = LocalDatatable.NewRow();
-                                dr["User Mailbox Name"] = Result.mailboxusername;
-                                dr["User Email Address"] = Result.MailboxEmailAddress;
-                                dr["Received Mailbox From Address"] = Result.ReceivedMailFromAddress;
-                                dr["Received Mail To Address"] = Result.ReceivedMailToAddress;
-                                dr["Received Mail CC"] = Result.ReceivedMailCC;
-                                dr["Received Mail Subject"] = Result.ReceivedMailSubject;
-                                dr["Received Mail Time"] = Result.ReceivedMailTime;
-                                LocalDatatable.Rows.Add(dr);
-                            }
-                        }
                     }
                 } else {
                     // When the exclusion setting is off, every row is copied into the seven-column
