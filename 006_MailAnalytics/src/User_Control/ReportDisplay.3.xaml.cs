@@ -568,9 +568,9 @@ namespace Mail_Analytics.User_Control
                         // An item whose content is not a CheckBox gives null here and throws. The
                         // inner catch logs it and skips that item.
                         System.Windows.Controls.CheckBox chkBox = item.Content as System.Windows.Controls.CheckBox;
-                        // The same substring rule as in loadcolumnsincombo applies, so a checked
-                        // name contained in an earlier checked name is dropped.
-                        if (chkBox.IsChecked == true && selectedColumns.Cast<string>().Where(x => x.Contains(chkBox.Content.ToString())).ToList().Count == 0)
+                        // A checked name is added only when the same name is not already in the
+                        // list, so each checked column appears once.
+                        if (chkBox.IsChecked == true && selectedColumns.Cast<string>().Where(x => x == chkBox.Content.ToString()).ToList().Count == 0)
                         {
                             selectedColumns.Add(chkBox.Content.ToString());
                         }
