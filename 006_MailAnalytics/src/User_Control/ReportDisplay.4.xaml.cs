@@ -246,12 +246,12 @@ namespace Mail_Analytics.User_Control
                                     StrDisplayType = "Summarize by Time";
                                     Count = null;
 
-                                    // Groups the whole table by DateCol, not just this mailbox.
-                                    // Only a group whose key equals the mailbox address produces a
-                                    // point, so each mailbox gets at most one bar here.
-                                    var DateGroups = dtChartTable.AsEnumerable().GroupBy(m => m.Field<string>("DateCol")).Select(k => new
+                                    // Groups the whole table by mailbox and DateCol. Only the
+                                    // groups of this mailbox produce points, one bar per date.
+                                    var DateGroups = dtChartTable.AsEnumerable().GroupBy(m => new { Mailbox = m.Field<string>("MailboxEmail"), Date = m.Field<string>("DateCol") }).Select(k => new
                                     {
-                                        Operation = k.Key,
+                                        Operation = k.Key.Date,
+                                        Mailbox = k.Key.Mailbox,
                                         Count = k.Count(),
                                     });
                                     foreach (var date in DateGroups)
@@ -260,7 +260,7 @@ namespace Mail_Analytics.User_Control
                                         {
                                             strFolderName = date.Operation;
                                             Count = date.Count;
-                                            if (r.EmailAddress.ToString() == date.Operation)
+                                            if (r.EmailAddress.ToString() == date.Mailbox)
                                             {
                                                 Result.Add(new KeyValuePair<string, object>(strFolderName + "   ", Count));
                                             }
