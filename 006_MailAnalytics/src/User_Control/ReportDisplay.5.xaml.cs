@@ -290,8 +290,7 @@ namespace Mail_Analytics.User_Control
                 inst1.SeriesDefinitions.Clear();
                 inst2.SeriesDefinitions.Clear();
 
-                // Pairs are still split by Flow_Type here, but the filter on the next lines
-                // ignores it.
+                // Pairs are split by Flow_Type here, and the filters below match on it too.
                 var lst = dtChartTable.AsEnumerable().Select(r => new { EmailAddress = r.Field<string>("DeliveredTo"), FType = r.Field<object>("Flow_Type") }).Distinct().ToList();
                 var v = ChartTypeDisplay.SelectedItem as ComboBoxItem;
                 ChartType = v.Content.ToString();
@@ -308,9 +307,9 @@ namespace Mail_Analytics.User_Control
                         try
                         {
                             lstvalues = new List<KeyValuePair<string, object>>();
-                            // This matches on DeliveredTo only. Each (address, flow type) pair
-                            // therefore charts the rows of every flow type for that address.
-                            var Chartdata = dtChartTable.AsEnumerable().Where(td => td.Field<string>("DeliveredTo") == recipient.EmailAddress.ToString());
+                            // This matches on DeliveredTo and Flow_Type, so each pair charts only
+                            // its own rows.
+                            var Chartdata = dtChartTable.AsEnumerable().Where(td => td.Field<string>("DeliveredTo") == recipient.EmailAddress.ToString() && td["Flow_Type"].Equals(recipient.FType));
                             if (Chartdata.ToList().Count > 0)
                             {
                                 string strtemp = string.Empty;
@@ -353,13 +352,13 @@ namespace Mail_Analytics.User_Control
                                         }
 
                                         strsumTotalC = "Summarize by : Day";
-                                        var lstTemp = dtChartTable.AsEnumerable().Where(tsd => tsd.Field<string>("DeliveredTo") == recipient.EmailAddress.ToString()).Select(r => new { Date = r.Field<string>("Date") }).Distinct();
+                                        var lstTemp = dtChartTable.AsEnumerable().Where(tsd => tsd.Field<string>("DeliveredTo") == recipient.EmailAddress.ToString() && tsd["Flow_Type"].Equals(recipient.FType)).Select(r => new { Date = r.Field<string>("Date") }).Distinct();
 
                                         foreach (var date in lstTemp)
                                         {
                                             TotalValue = null;
                                             var qTemp = from thtTemp in dtChartTable.Rows.Cast<DataRow>()
-                                                        where Convert.ToString(thtTemp["Date"]) == date.Date && Convert.ToString(thtTemp["DeliveredTo"]) == recipient.EmailAddress.ToString()
+                                                        where Convert.ToString(thtTemp["Date"]) == date.Date && Convert.ToString(thtTemp["DeliveredTo"]) == recipient.EmailAddress.ToString() && thtTemp["Flow_Type"].Equals(recipient.FType)
                                                         select thtTemp;
 
                                             foreach (DataRow days in qTemp)
@@ -383,13 +382,13 @@ namespace Mail_Analytics.User_Control
                                         }
 
                                         strsumTotalC = "Summarize by : Week";
-                                        var lstTemp = dtChartTable.AsEnumerable().Where(tsd => tsd.Field<string>("DeliveredTo") == recipient.EmailAddress.ToString()).Select(r => new { Date = r.Field<string>("Week") }).Distinct();
+                                        var lstTemp = dtChartTable.AsEnumerable().Where(tsd => tsd.Field<string>("DeliveredTo") == recipient.EmailAddress.ToString() && tsd["Flow_Type"].Equals(recipient.FType)).Select(r => new { Date = r.Field<string>("Week") }).Distinct();
 
                                         foreach (var week in lstTemp)
                                         {
                                             TotalValue = null;
                                             var qTemp = from thtTemp in dtChartTable.Rows.Cast<DataRow>()
-                                                        where Convert.ToString(thtTemp["Week"]) == week.Date && Convert.ToString(thtTemp["DeliveredTo"]) == recipient.EmailAddress.ToString()
+                                                        where Convert.ToString(thtTemp["Week"]) == week.Date && Convert.ToString(thtTemp["DeliveredTo"]) == recipient.EmailAddress.ToString() && thtTemp["Flow_Type"].Equals(recipient.FType)
                                                         select thtTemp;
 
                                             foreach (DataRow weeks in qTemp)
@@ -461,8 +460,7 @@ namespace Mail_Analytics.User_Control
                                 }
                             }
 
-                            // The flow type is still in the series name, even though the data
-                            // above was not filtered by it.
+                            // The flow type is in the series name, matching the filter above.
                             string fwName = string.Format("{0} ({1})", recipient.EmailAddress.ToString(), recipient.FType.ToString());
 
                             switch (ChartType)
