@@ -847,7 +847,7 @@ namespace Mail_Analytics.User_Control
 
                         // Each column binds to the DataTable column by name, so headers and
                         // bindings share the same date strings.
-                        dgColumn.Binding = new System.Windows.Data.Binding(dc.ColumnName);
+                        dgColumn.Binding = new System.Windows.Data.Binding("[" + dc.ColumnName + "]");
 
                         string headerText = dc.ColumnName;
                         dgColumn.Header = headerText;
