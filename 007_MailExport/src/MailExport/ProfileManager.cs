@@ -78,10 +78,10 @@ namespace MailExport
 
                         string userNameWithDomain = credential.UserName;
 
-                        if (userNameWithDomain.Contains("\\\\") == true)
+                        if (userNameWithDomain.Contains("\\") == true)
                         {
-                            domain = userNameWithDomain.Substring(0, userNameWithDomain.IndexOf("\\\\"));
-                            username = userNameWithDomain.Substring(userNameWithDomain.IndexOf("\\\\") + 1);
+                            domain = userNameWithDomain.Substring(0, userNameWithDomain.IndexOf("\\"));
+                            username = userNameWithDomain.Substring(userNameWithDomain.IndexOf("\\") + 1);
                         }
                         else
                         {
