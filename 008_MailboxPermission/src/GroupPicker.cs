@@ -682,8 +682,8 @@ namespace MailboxPermission
                 if (ds.ToString().ToLower().Contains("oledbconnection"))
                 {
                     System.Data.OleDb.OleDbConnection con = (System.Data.OleDb.OleDbConnection)ds;
-                    // Only the OleDb path opens the connection itself here. The other paths expect
-                    // the connection as it comes from the settings reader.
+                    // Each path opens the connection itself here if it is closed, since the
+                    // readers close it after every read.
                     if (con.State == System.Data.ConnectionState.Closed)
                     {
                         con.Open();
@@ -742,6 +742,10 @@ namespace MailboxPermission
                 else if (ds.ToString().ToLower().Contains("sqlconnection"))
                 {
                     SqlConnection con = (SqlConnection)ds;
+                    if (con.State == System.Data.ConnectionState.Closed)
+                    {
+                        con.Open();
+                    }
                     // The existence check looks up the name in sysobjects, so any object with that
                     // name, not only a table, prevents creation.
                     using (SqlCommand cmd = new SqlCommand(string.Format("If not exists (select name from sysobjects where name = '{0}') CREATE TABLE {1}([Display Name] nvarchar(max),[E-mail Address] nvarchar(max),[Distinguished Name] nvarchar(max),[Alias] nvarchar(max), [Identity] nvarchar(max), [ObjectType] nvarchar(max), [Recipient Type] nvarchar(max), [Session Index] int, [Current Date] datetime, [Context Login] nvarchar(max))", name, name), con))
@@ -775,6 +779,10 @@ namespace MailboxPermission
                 else
                 {
                     System.Data.SQLite.SQLiteConnection sqlconn = (System.Data.SQLite.SQLiteConnection)ds;
+                    if (sqlconn.State == System.Data.ConnectionState.Closed)
+                    {
+                        sqlconn.Open();
+                    }
                     using (SQLiteCommand cmd = new SQLiteCommand(string.Format("CREATE TABLE If not exists {1}([Display Name] nvarchar,[E-mail Address] nvarchar,[Distinguished Name] nvarchar,[Alias] nvarchar, [Identity] nvarchar, [ObjectType] nvarchar, [Recipient Type] nvarchar, [Session Index] int, [Current Date] datetime, [Context Login] nvarchar)", name, name), sqlconn))
                     {
                         cmd.ExecuteNonQuery();
