@@ -199,6 +199,7 @@ namespace MailboxPermission
                 if (recordsTable.Rows.Count>0)
                 {
                     List<ListviewCol> Listviewcollection = new List<ListviewCol>();
+                    AllGroupColl = new Dictionary<string, string[]>();
                     this.Dispatcher.Invoke(new Action(() =>
                     {
                         foreach (DataRow dr in recordsTable.Rows)
@@ -208,13 +209,13 @@ namespace MailboxPermission
 
                             if (!Listviewcollection.Any(item => item.CHName == dr["CHName"].ToString()))
                             {
-                                // AllGroupColl is not recreated here, so a CHName added by an
-                                // earlier load makes Add throw. The exception is logged by the
-                                // catch below and ends the load.
+                                // AllGroupColl is recreated for each load, so a CHName added by an
+                                // earlier load does not make Add throw.
                                 AllGroupColl.Add(dr["CHName"].ToString(), new string[] { dr["ConsistencyCheckMode"].ToString() });
                                 Listviewcollection.Add(cs);
                             }
                         }
+                        BqNJQ.ItemsSource = Listviewcollection;
                     }));
                 }
                 this.Dispatcher.Invoke(new Action(() =>
