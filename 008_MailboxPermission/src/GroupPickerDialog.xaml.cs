@@ -640,7 +640,9 @@ namespace MailboxPermission
                         // Each page's "value" array holds the groups. A failure on one group or
                         // one member is logged and skipped, so the rest of the page is still
                         // processed.
-                        foreach (var rs in Newtonsoft.Json.Linq.JObject.Parse(new StreamReader(webrequest.GetResponse().GetResponseStream()).ReadToEnd().ToString())["value"])
+                        Newtonsoft.Json.Linq.JObject page = Newtonsoft.Json.Linq.JObject.Parse(new StreamReader(webrequest.GetResponse().GetResponseStream()).ReadToEnd().ToString());
+                        template.nextPage = (string)page["@odata.nextLink"];
+                        foreach (var rs in page["value"])
                         {
                             try
                             {
