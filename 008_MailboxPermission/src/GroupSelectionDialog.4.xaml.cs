@@ -24,9 +24,8 @@ namespace MailboxPermission
     public partial class GroupSelectionDialog : Window
     {
         /// <summary>
-        /// Starts a worker thread, but GetGroupDetails re-posts itself to the panel's dispatcher
-        /// when called off the UI thread, so all the Graph calls and database work below end up
-        /// running on the UI thread.
+        /// Starts a worker thread that runs GetGroupDetails, so the Graph calls and database work
+        /// below run off the UI thread. Only the UI updates are posted to the dispatcher.
         /// </summary>
         private void WindChecker()
         {
@@ -36,12 +35,12 @@ namespace MailboxPermission
 
         private void GetGroupDetails()
         {
-            // When called from the worker thread, this queues the whole method on the UI
-            // dispatcher and returns at once, so the worker thread ends straight away.
-            if (!panel.Dispatcher.CheckAccess())
+            // When called on the UI thread, this starts the whole method on a worker thread
+            // and returns at once, so the UI thread is not blocked.
+            if (panel.Dispatcher.CheckAccess())
             {
                 Action pars = new Action(GetGroupDetails);
-                panel.Dispatcher.BeginInvoke(pars);
+                new Thread(new ThreadStart(pars)).Start();
                 return;
             }
             else
@@ -319,10 +318,10 @@ namespace MailboxPermission
                             }
                         }
                     }
-                    // recordsTable is cleared and reused as the buffer for the query. Fill then
-                    // adds the DistroGroupsBase columns next to the user columns that are already
-                    // there.
+                    // recordsTable is cleared and replaced with a fresh table as the buffer for
+                    // the query, so Fill gives it only the DistroGroupsBase columns.
                     recordsTable.Rows.Clear();
+                    recordsTable = new DataTable();
                     // Groups are only shown when at least one user passed the filters. Otherwise
                     // the list keeps its earlier contents.
                     if (objUsersList.Count != 0)
