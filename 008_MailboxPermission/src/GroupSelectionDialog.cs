@@ -285,11 +285,11 @@ namespace MailboxPermission
                                 {
                                     finalList = lstfilteredUsers.Cast<UsersInformation>().Where(x => x.CreatedDate >= startDate && x.CreatedDate <= endDate).ToList();
                                 }
-                                else if (searchAtt.condition == "On or after")
+                                else if (string.Equals(searchAtt.condition, "on or after", StringComparison.OrdinalIgnoreCase))
                                 {
                                     finalList = lstfilteredUsers.Cast<UsersInformation>().Where(x => x.CreatedDate >= startDate).ToList();
                                 }
-                                else if (searchAtt.condition == "On or before")
+                                else if (string.Equals(searchAtt.condition, "on or before", StringComparison.OrdinalIgnoreCase))
                                 {
                                     finalList = lstfilteredUsers.Cast<UsersInformation>().Where(x => x.CreatedDate <= endDate).ToList();
                                 }
@@ -389,10 +389,14 @@ namespace MailboxPermission
                     catch (Exception ex)
                     {
                         ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetAdvancedUserAttributes", ex.Message);
+                        if (andcount == 1 || ANDCondition == true)
+                        {
+                            lstexclusionList = new List<UsersInformation>();
+                        }
                     }
                 }
-                // This runs even when every condition threw, in which case the list is the initial
-                // user list or the last successful result.
+                // This runs even when a condition threw; such a condition is treated as matching
+                // no users.
                 AddFilteredUserstoListview(lstexclusionList);
             }
             catch (Exception ex)
