@@ -102,6 +102,8 @@ namespace MailboxPermission
                 pg1.Visibility = System.Windows.Visibility.Visible;
                 pg1.IsIndeterminate = true;
 
+                Fetch_btn.IsEnabled = false;
+
                 Select_btn.IsEnabled = false;
 
                 Refresh_btn.IsEnabled = false;
