@@ -149,7 +149,7 @@ namespace MailboxPermission
         {
             try
             {
-                if (lstMailboxes.Items.Count > 0)
+                if (lstMailboxes.Items.Count > 0 && lstMailboxes.SelectedItems.Count > 0)
                 {
                     int itemCount = 0;
                     if (lstMailboxes.SelectedItems.Count > 0)
@@ -157,18 +157,17 @@ namespace MailboxPermission
                         int selectedItemCount = lstMailboxes.SelectedItems.Count;
                         for (int i = 0; i < selectedItemCount; i++)
                         {
-                            // This assumes the selected rows are contiguous and start at
-                            // SelectedIndex. A scattered multi-selection removes the wrong
-                            // entries.
+                            // Each selected row is taken from SelectedItems, so a scattered
+                            // multi-selection removes exactly the chosen entries.
                             itemCount = lstMailboxes.SelectedIndex + i;
-                            ListviewCol MBox = lstMailboxes.Items[itemCount] as ListviewCol;
+                            ListviewCol MBox = lstMailboxes.SelectedItems[i] as ListviewCol;
                             UserCollection.Remove(MBox.MBEmailAddress.ToString());
                         }
                     }
                     else
                     {
                         // With nothing selected, SelectedIndex is -1, so index 0 (the first row)
-                        // is removed.
+                        // would be removed; the outer check keeps that case from reaching here.
                         itemCount = lstMailboxes.SelectedIndex + 1;
                         lstMailboxes.SelectedItem = lstMailboxes.SelectedIndex.ToString();
                         ListviewCol MBox = lstMailboxes.Items[itemCount] as ListviewCol;
