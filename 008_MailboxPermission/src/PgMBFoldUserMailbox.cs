@@ -387,6 +387,39 @@ namespace MailboxPermission
             Getfolderbytypes();
         }
         /// <summary>
+        /// Gets the highest session index stored in the folder cache table.
+        /// </summary>
+        private int GetLatestSessionIndex(string tableName)
+        {
+            DataTable dt;
+            if (Valuestore.DBType == 0)
+            {
+                dt = getRecordsFromSql("[" + tableName + "]", oledbconn, "");
+            }
+            else if (Valuestore.DBType == 1)
+            {
+                dt = getRecordsFromSql("[dbo].[" + tableName + "]", connection, "");
+            }
+            else
+            {
+                dt = getRecordsFromSql("[" + tableName + "]", sqliteCOnn, "");
+            }
+            int index = 0;
+            if (dt.Rows.Count > 0)
+            {
+                int.TryParse(dt.Rows[0]["Session Index"].ToString(), out index);
+            }
+            return index;
+        }
+        /// <summary>
+        /// Splits a "mailbox,e-mail" tag at its last comma.
+        /// </summary>
+        private static string[] SplitTag(string tag)
+        {
+            int idx = tag.LastIndexOf(',');
+            return idx < 0 ? new string[] { tag } : new string[] { tag.Substring(0, idx), tag.Substring(idx + 1) };
+        }
+        /// <summary>
         /// Retrieves the session informatiohn from table
         /// </summary>
         /// <param name="tableName">Name of the table.</param>
@@ -587,6 +620,7 @@ namespace MailboxPermission
                             if (!firstTime)
                             {
                                 firstTime = true;
+                                sessionIndex = GetLatestSessionIndex(tblAllFolders);
                                 isCancelled = false;
 
                                 // Only certificates with no SSL policy errors are accepted. This
@@ -639,7 +673,7 @@ namespace MailboxPermission
                                 this.Dispatcher.Invoke((Action)(() =>
                                 {
                                     // The Tag holds "mailbox,e-mail". The check handlers split it
-                                    // on commas and use its first part as the key prefix.
+                                    // at its last comma and use the part before it as the key prefix.
                                     newItem1 = new TreeViewItem() { Header = new CheckBox() { Content = mbxName, IsChecked = Ischeckedroot, Tag = (mbxName + "," + Mailbox.Value[0]) }, };
                                     trvReport.Items.Add(newItem1);
                                 }));
@@ -853,8 +887,8 @@ namespace MailboxPermission
                     bool ischeckedroot = false;
 
                     // If binding Junk Email while impersonating succeeds, this mailbox is
-                    // impersonated. Otherwise impersonation is cleared and calls run as the
-                    // signed-in account.
+                    // impersonated. Otherwise impersonation is cleared and only the signed-in
+                    // account's own mailbox is listed.
                     if (CheckImpersonation(exchgService, rcpt))
                     {
                         exchgService.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, rcpt);
@@ -872,6 +906,10 @@ namespace MailboxPermission
                         // Clearing the impersonation stops the previous mailbox's identity from
                         // carrying over to this one.
                         exchgService.ImpersonatedUserId = null;
+                        if (!string.Equals(Email, Valuestore.UserName, StringComparison.OrdinalIgnoreCase))
+                        {
+                            return;
+                        }
                     }
 
                     newClass.GetAllFolders(wkf, exchgService);
@@ -1398,10 +1436,9 @@ namespace MailboxPermission
             var chk = e.OriginalSource as CheckBox;
             if (chk != null)
             {
-                char[] delimiterChars = { ',' };
                 string foldername = chk.Content.ToString();
 
-                string[] tagValue = chk.Tag.ToString().Split(delimiterChars);
+                string[] tagValue = SplitTag(chk.Tag.ToString());
 
                 string mailboxfoldername = string.Empty;
 
@@ -1434,10 +1471,9 @@ namespace MailboxPermission
             var chk = e.OriginalSource as CheckBox;
             if (chk != null)
             {
-                char[] delimiterChars = { ',' };
                 string foldername = chk.Content.ToString();
 
-                string[] tagValue = chk.Tag.ToString().Split(delimiterChars);
+                string[] tagValue = SplitTag(chk.Tag.ToString());
 
                 string mailboxfoldername = string.Empty;
 
@@ -1590,13 +1626,18 @@ namespace MailboxPermission
                 Boolean IsResult = MailSuite.Support.Common.OpenSQLConnection(Valuestore.SqlServerName, Valuestore.SqlUserName, Valuestore.SqlPassword, Valuestore.SqlAuthentication, dataBaseName, out connection, out oledbconn, out sqliteCOnn, (Valuestore.DBType), "", Valuestore.accessdblocation);
                 if (IsResult)
                 {
-                    // The Tags are read before the tree is cleared, because clearing the tree
-                    // loses them.
+                    // The mailbox names are read before the tree is cleared, because clearing the
+                    // tree loses them.
                     this.Dispatcher.Invoke((Action)(() =>
                     {
                         foreach (TreeViewItem item in trvReport.Items)
                         {
-                            Mailboxes.Add(item.Tag.ToString());
+                            var header = item.Header as CheckBox;
+                            string[] rcpt;
+                            if (header != null && MailboxCollection != null && MailboxCollection.TryGetValue(header.Content.ToString(), out rcpt))
+                            {
+                                Mailboxes.Add(string.Join("||", new string[] { header.Content.ToString(), rcpt[0], rcpt[1], rcpt[2], rcpt[3] }));
+                            }
                         }
                     }));
 
@@ -1614,6 +1655,7 @@ namespace MailboxPermission
                         if (!firstTime)
                         {
                             firstTime = true;
+                            sessionIndex = GetLatestSessionIndex(tblAllFolders);
 
                             isCancelled = false;
 
