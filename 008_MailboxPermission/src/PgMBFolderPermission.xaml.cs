@@ -31,7 +31,6 @@ namespace MailboxPermission
         /// </summary>
         void permissionsChanged(object sender, SelectionChangedEventArgs e)
         {
-            cbPermissions.SelectedItem = cbPermissions.SelectedIndex;
             ComboBoxItem item=(ComboBoxItem)cbPermissions.SelectedItem;
             // Each branch compares the whole item text, ignoring case, so the branches can be in
             // any order. "Editor" cannot match "Publishing Editor". A new ComboBoxItem whose text
