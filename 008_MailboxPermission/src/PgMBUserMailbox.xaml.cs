@@ -107,7 +107,7 @@ namespace MailboxPermission
                         if (!(ListView_UserSelected.Items.Contains(this.Name)))
                         {
                             ListView_UserSelected.Items.Add(this.Name);
-                            MailboxUsers.Add(this.Name, new string[] { this.AccountType });
+                            MailboxUsers[this.Name] = new string[] { this.AccountType };
                         }
                     }
                 }
