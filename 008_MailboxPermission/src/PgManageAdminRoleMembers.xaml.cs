@@ -142,7 +142,7 @@ namespace MailboxPermission
         private void btn_removeConnectorScope_Click(object sender, RoutedEventArgs e)
         {
             int selectedIndex = 0;
-                    if (this.LB_SelectedAdminRoles.Items.Count > 0)
+                    if (this.LB_SelectedAdminRoles.Items.Count > 0 && this.LB_SelectedAdminRoles.SelectedItems.Count > 0)
                     {
                         if (this.LB_SelectedAdminRoles.SelectedItems.Count > 0)
                         {
