@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
+using System.Data.Common;
 using System.Data.OleDb;
 using System.Data.SQLite;
 using System.Data.SqlClient;
@@ -303,7 +304,7 @@ namespace MailboxPermission
                             }
                             else
                             {
-                                OleDbConnection oledb = (OleDbConnection)ConnDatabase;
+                                DbConnection oledb = (DbConnection)ConnDatabase;
                                 try
                                 {
                                     oledb.Open();
@@ -371,7 +372,8 @@ namespace MailboxPermission
                                         {
                                             stq = stq.Replace("]]", "]");
                                         }
-                                        OleDbCommand cmd = new OleDbCommand(stq, oledb);
+                                        DbCommand cmd = oledb.CreateCommand();
+                                        cmd.CommandText = stq;
                                         cmd.ExecuteNonQuery();
                                     }
 
@@ -380,7 +382,10 @@ namespace MailboxPermission
                                         ActiveErrorLogWriter.WriteToLog("ResetMailboxAccess", "GenerateData", G.Message);
                                     }
                                 }
-                                dt_viewload = getRecordsFromMdb(TableName, oledb, "");
+                                if (oledb is SQLiteConnection)
+                                    dt_viewload = getRecordsFromLocalSqlite(string.Format("[{0}]", TableName), (SQLiteConnection)oledb, "");
+                                else
+                                    dt_viewload = getRecordsFromMdb(TableName, (OleDbConnection)oledb, "");
                             }
 
                         }
@@ -814,6 +819,8 @@ namespace MailboxPermission
                 else if (ConnDatabase.ToString().ToLower().Contains("sqlconnection"))
                 {
                     SqlConnection sqldb = (SqlConnection)ConnDatabase;
+                    if (sqldb.State == ConnectionState.Closed)
+                        sqldb.Open();
                     {
                         // sysobjects is checked by name, so the create statement runs only the
                         // first time.
