@@ -355,7 +355,7 @@ namespace MailboxPermission
                 {
                     if (NmbxF.IsChecked.Value)
                     {
-                        if (OwnerType == "Multiple" || OwnerType == "Loademailbox")
+                        if (OwnerType == "Multiple" || OwnerType == "LoadMailbox")
                         {
                             // In the multi-select modes, select-all skips these mailbox types, so
                             // only user-type mailboxes are picked up.
@@ -363,7 +363,7 @@ namespace MailboxPermission
                             {
                                 ((ListviewCol)item).MBItem = NmbxF.IsChecked.Value;
                                 if (((ListviewCol)item).MBItem)
-                                    UserCollection.Add(((ListviewCol)item).MBEmailAddress, new string[] { ((ListviewCol)item).MBName, ((ListviewCol)item).MBDistingName, ((ListviewCol)item).MBAlias, ((ListviewCol)item).MBIdentity });
+                                    UserCollection[((ListviewCol)item).MBEmailAddress] = new string[] { ((ListviewCol)item).MBName, ((ListviewCol)item).MBDistingName, ((ListviewCol)item).MBAlias, ((ListviewCol)item).MBIdentity };
                             }
                         }
                         else
@@ -381,7 +381,7 @@ namespace MailboxPermission
                                 }
                             ((ListviewCol)item).MBItem = NmbxF.IsChecked.Value;
                             if (((ListviewCol)item).MBItem)
-                                UserCollection.Add(((ListviewCol)item).MBEmailAddress, new string[] { ((ListviewCol)item).MBName, ((ListviewCol)item).MBDistingName, ((ListviewCol)item).MBAlias, ((ListviewCol)item).MBIdentity });
+                                UserCollection[((ListviewCol)item).MBEmailAddress] = new string[] { ((ListviewCol)item).MBName, ((ListviewCol)item).MBDistingName, ((ListviewCol)item).MBAlias, ((ListviewCol)item).MBIdentity };
                         }
                     }
                     else
@@ -394,7 +394,7 @@ namespace MailboxPermission
                 ZGlIo.Content = $"{UserCollection.Count} user(s) selected.";
                 ff2ZC.IsEnabled = UserCollection.Count > 0;
 
-                if (OwnerType == "Multiple" || OwnerType == "Loademailbox")
+                if (OwnerType == "Multiple" || OwnerType == "LoadMailbox")
                 {
                     UpdateImageColor();
                 }
@@ -429,7 +429,7 @@ namespace MailboxPermission
                 {
                     // Conversion of these mailbox types is only offered outside the multi-select
                     // modes. Among them, only shared mailboxes go on to the conversion dialog.
-                    if (OwnerType != "Multiple" && OwnerType != "Loademailbox")
+                    if (OwnerType != "Multiple" && OwnerType != "LoadMailbox")
                     {
 
                         if (row.MBType.ToLower() == "shared mailbox")//Only shared mailbox are allow to convert to regular mailbox
@@ -838,9 +838,10 @@ namespace MailboxPermission
             for (int i = 0; i < MailboxCollection.Count(); i++)
             {
                 var emailAddr = MailboxCollection.ElementAt(i).Key;
-                // Listviewcollection restarts on every outer pass. UserCol does not, so each
-                // address is added to a list at most once across all passes.
-                Listviewcollection = new List<ListviewCol>();
+                // Listviewcollection is started only before the first row is built. UserCol
+                // persists, so each address is added to the list at most once across all passes.
+                if (UserCol.Count == 0)
+                    Listviewcollection = new List<ListviewCol>();
                 foreach (var obj in MailboxCollection)
                 {
                     string lstName, lstAlias, lstIdentity, lstAccountType, lstEmailAddr, lstDistName;
@@ -997,10 +998,11 @@ namespace MailboxPermission
                                 }
 
                                 // Only when the key fails is Value[3] tried as a second chance.
-                                // The flag is already set, though, so a match here does not clear
-                                // it.
+                                // The flag is reset first, except for an exact "NOT" test, so a
+                                // match here can clear it.
                                 if (boolexclude == true)
                                 {
+                                    boolexclude = att.op == "NOT" && !(inpValue.Contains("%") || inpValue.Contains("*"));
                                     if (inpValue.Contains("%") || inpValue.Contains("*"))
                                     {
                                         if (val[3] == null || val[3] == "" || !DynamicContainsArray(val[3], inpValue))
@@ -1399,7 +1401,7 @@ namespace MailboxPermission
                 }
             }
 
-            FptNH.ItemsSource = Listviewcollection.OrderBy(c => c.MBEmailAddress);
+            FptNH.ItemsSource = Listviewcollection.Where(c => MailboxCollection.ContainsKey(c.MBEmailAddress)).OrderBy(c => c.MBEmailAddress);
         }
 
         /// <summary>
@@ -1423,18 +1425,21 @@ namespace MailboxPermission
             }
             else
             {
-                // When at most one wildcard is left in the prefix, the text must also end with the
-                // pattern minus its wildcards. This check is case-sensitive. Example: "*ab*"
-                // leaves "*ab" with its '*' at index 0, so the text must end with "ab".
-                if (containstextWithouthlastindex.LastIndexOf("*") <= 0)
+                // When the pattern does not end with a wildcard, the text must also end with the
+                // part after the last wildcard, ignoring case. Example: "*ab" needs the text to
+                // end with "ab".
+                if (!containsText.EndsWith("*"))
                 {
-                    if (!text.EndsWith(containsText.Replace("*", "")))
+                    if (!text.ToLower().EndsWith(containsText.Substring(containsText.LastIndexOf("*") + 1).ToLower()))
                     {
                         return false;
                     }
                 }
-                // Drops the first character of the prefix, whatever it is. With "*ab" the
-                // substring test is then "ab". With "ab*" it is "b".
+                // A prefix without a leading wildcard must start the text, so "ab*" is a
+                // starts-with test. Otherwise the leading '*' is dropped: with prefix "*ab" the
+                // substring test is then "ab".
+                if (!containstextWithouthlastindex.StartsWith("*"))
+                    return text.ToLower().StartsWith(containstextWithouthlastindex.ToLower());
                 containstextWithouthlastindex = containstextWithouthlastindex.Substring(1);
                 return text.ToLower().Contains(containstextWithouthlastindex.ToLower());
             }
@@ -1504,14 +1509,15 @@ namespace MailboxPermission
                         ComboBoxItem TagDropdown = att.SearchDropdown;
                         string currTag = (string)TagDropdown.Tag;
                         string inpValue = att.value;
+                        if (!MailboxCollection.ContainsKey(emailAddr))
+                            break;
 
                         switch (currTag)
                         {
                             //Case (Tag) generated from searach dropdown
                             case "ExchangeDistinguished":
                                 // A failed criterion removes the entry and steps i back. Later
-                                // criteria in the same pass then read whatever entry now sits at
-                                // index i.
+                                // criteria in the same pass are then skipped for it.
                                 if (inpValue != MailboxCollection.ElementAt(i).Value[1])
                                 {
                                     MailboxCollection.Remove(emailAddr);
@@ -1683,7 +1689,7 @@ namespace MailboxPermission
             {
                 ((ListviewCol)item).MBItem = true;
                 if (((ListviewCol)item).MBItem)
-                    UserCollection.Add(((ListviewCol)item).MBEmailAddress, new string[] { ((ListviewCol)item).MBName, ((ListviewCol)item).MBDistingName, ((ListviewCol)item).MBAlias, ((ListviewCol)item).MBIdentity });
+                    UserCollection[((ListviewCol)item).MBEmailAddress] = new string[] { ((ListviewCol)item).MBName, ((ListviewCol)item).MBDistingName, ((ListviewCol)item).MBAlias, ((ListviewCol)item).MBIdentity };
             }
             ZGlIo.Visibility = Visibility.Visible;
             ZGlIo.Content = $"{UserCollection.Count} user(s) selected.";
