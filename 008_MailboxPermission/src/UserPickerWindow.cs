@@ -201,15 +201,14 @@ namespace MailboxPermission
                                     startDate = System.Convert.ToDateTime(cDate, System.Globalization.CultureInfo.CurrentCulture);
                                     endDate = System.Convert.ToDateTime(cDate, System.Globalization.CultureInfo.CurrentCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
                                 }
-                                // Here the conditions are compared with "On or after" and "On or
-                                // before" in capital letters, while the other two date attributes
-                                // use lowercase. A condition that does not match exactly falls
-                                // back to the whole-day or whole-range test.
+                                // Here the conditions "on or after" and "on or before" are
+                                // compared without regard to case. A condition that does not
+                                // match falls back to the whole-day or whole-range test.
                                 if (searchAtt.condition == "is")
                                     rslt1 = (from r in userInformation.Cast<UserPickerWindow.UsersInformation>() where r.CreatedDate >= startDate && r.CreatedDate <= endDate select r).ToList();
-                                else if (searchAtt.condition == "On or after")
+                                else if (string.Equals(searchAtt.condition, "On or after", System.StringComparison.OrdinalIgnoreCase))
                                     rslt1 = (from r in userInformation.Cast<UserPickerWindow.UsersInformation>() where r.CreatedDate >= startDate select r).ToList();
-                                else if (searchAtt.condition == "On or before")
+                                else if (string.Equals(searchAtt.condition, "On or before", System.StringComparison.OrdinalIgnoreCase))
                                     rslt1 = (from r in userInformation.Cast<UserPickerWindow.UsersInformation>() where r.CreatedDate <= endDate select r).ToList();
                                 else
                                     rslt1 = (from r in userInformation.Cast<UserPickerWindow.UsersInformation>() where r.CreatedDate >= startDate && r.CreatedDate <= endDate select r).ToList();
