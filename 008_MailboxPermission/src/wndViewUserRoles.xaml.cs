@@ -42,6 +42,7 @@ namespace MailboxPermission
         /// process. Later openings only filter the cached rows and make no new shell calls.
         /// </summary>
         public static DataTable dtRolestable = new DataTable();
+        private static readonly object rolesTableLock = new object();
 
         public WndViewUserRoles()
         {
@@ -113,6 +114,7 @@ namespace MailboxPermission
             {
                 // The roles are fetched only when the shared table has no rows. A tenant with no
                 // role group members therefore triggers a fresh fetch on every opening.
+                lock (rolesTableLock)
                 if (dtRolestable.Rows.Count == 0)
                 {
                     // This runs on the worker thread, so controls are touched only through the
@@ -219,9 +221,9 @@ namespace MailboxPermission
                     }));
                 }
             }
-            catch (Exception)
+            catch (Exception exc)
             {
-
+                ActiveErrorLogWriter.WriteToLog(ModuleName, "DoAdminRoleWork", exc.Message);
             }
         }
 
