@@ -855,14 +855,13 @@ namespace MailExport
             try
             {
                 ListView.SelectedIndexCollection indexes = akk.SelectedIndices;
-                foreach (object item in indexes)
+                foreach (object item in indexes.Cast<int>().OrderByDescending(i => i).ToList())
                 {
                     try
                     {
 
-                        // SelectedIndices is live, so removing an item changes the collection
-                        // being looped over. With several rows selected, some may be skipped or
-                        // the loop may throw, and that error is logged by the outer catch.
+                        // The selected indexes are copied and visited from the highest down, so
+                        // each removal leaves the remaining indexes valid.
                         ListViewItem lvitem = akk.Items[int.Parse(item.ToString())];
                         akk.Items.Remove(lvitem);
                         if (int.Parse(item.ToString()) != 0)
