@@ -131,12 +131,12 @@ namespace MailExport
                     aog.SelectedIndex++;
                     aod.Enabled = true;
 
-                    // The next button stays enabled on the last tab and finish becomes available.
+                    // The next button is disabled on the last tab and finish becomes available.
                     // Other tabs keep finish disabled.
                     if (aog.SelectedIndex == aog.TabCount - 1)
                     {
-                        aod.Enabled = true;
-                        AbDta.Enabled = false; ;
+                        aod.Enabled = false;
+                        AbDta.Enabled = true;
                         kGm06.Enabled = true;
                     }
                     else
@@ -397,8 +397,8 @@ namespace MailExport
 
         /// <summary>
         /// Writes the task definition as a folder named after the task containing name.xml,
-        /// SelectedDocuments.xml and Recipients.xml. Returns false only for an empty name or a name
-        /// clash in create mode, and true if an exception is thrown and logged.
+        /// SelectedDocuments.xml and Recipients.xml. Returns false for an empty name, a name clash
+        /// in create mode, or an exception that reaches the outer handler and is logged.
         /// </summary>
         private bool TempTaskCreation()
         {
@@ -624,6 +624,7 @@ namespace MailExport
             }
             catch (Exception ex)
             {
+                status = false;
                 ErrorLog.ActiveErrorLogWriter.WriteToLog("TaskSchedule", "TaskScheduler()", ex.Message);
             }
             return status;
