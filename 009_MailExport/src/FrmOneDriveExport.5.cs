@@ -75,11 +75,13 @@ namespace MailExport
                         daysSelected += (yXepuZ.Checked ? (daysSelected != string.Empty ? " | " : "") + "Thursday" : "");
                         daysSelected += (apd.Checked ? (daysSelected != string.Empty ? " | " : "") + "Friday" : "");
                         daysSelected += (vWG0nZ.Checked ? (daysSelected != string.Empty ? " | " : "") + "Saturday" : "");
-                        // When no day is ticked, a warning is shown and SelectedWeekDays stays
-                        // unset. Execution still continues to the save below.
+                        // When no day is ticked, a warning is shown and the method returns before
+                        // any stored task is changed.
                         if (string.IsNullOrEmpty(daysSelected))
                         {
                             MessageBox.Show("Invalid Weekly task. Ensure one or more weeks are selected.", "Weekly Selection", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            ejuBOZ = true;
+                            return;
                         }
                         else
                         {
@@ -93,10 +95,12 @@ namespace MailExport
                         newTrigger.DaysOfMonth = apm.Value.ToString();
                         newTrigger.StartDateTime = T0rKR.Value;
                         // The month list is read from a field filled elsewhere on the form, not
-                        // from a control. An empty value only triggers the warning.
+                        // from a control. An empty value shows the warning and returns without saving.
                         if (string.IsNullOrEmpty(aI2gy))
                         {
                             MessageBox.Show("Invalid monthly task. Ensure one or more months are selected.", "Monthly Task", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            ejuBOZ = true;
+                            return;
                         }
                         else
                         {
@@ -428,9 +432,8 @@ namespace MailExport
                         string node = chekedDoc.Tag.ToString();
                         // A node whose first child is "emptynode" has not been expanded, so its
                         // saved entries are restored from documentDetails instead of from child
-                        // nodes. A node with no children throws here, and the catch logs it and
-                        // ends the walk.
-                        if (chekedDoc.Nodes[0].Text == "emptynode")
+                        // nodes. A node with no children is skipped.
+                        if (chekedDoc.Nodes.Count > 0 && chekedDoc.Nodes[0].Text == "emptynode")
                         {
                             doccheckedNodes.Remove(node);
                             if (!documentDetails.Contains(node))
