@@ -121,6 +121,7 @@ namespace MailExport
                     }
                     catch (Exception ex)
                     {
+                        context = null;
                         Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(logModuleName, "GetSelectedUsersPersonalSiteFromEnteredUrl", ex.Message);
                     }
                 }
