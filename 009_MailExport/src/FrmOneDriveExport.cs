@@ -416,9 +416,10 @@ namespace MailExport
                     settings.IncludeSubPublicFolders = false;
                 }
             }
-            // For OneDrive tasks the RunAs field holds the tenant URL, replacing the one worked
-            // out during form load.
-            this.spTenantURL = settings.RunAs;
+            // For OneDrive tasks the RunAs field, when present, holds the tenant URL, replacing
+            // the one worked out during form load.
+            if (!string.IsNullOrEmpty(settings.RunAs))
+                this.spTenantURL = settings.RunAs;
             // The SaveMetadata flag is reused to record the "use my OneDrive" choice as 1 or 0.
             if (settings.SaveMetadata == true)
             {
