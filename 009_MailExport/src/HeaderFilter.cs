@@ -72,8 +72,14 @@ namespace MailExport
             // The OK button is wired to this handler, so the list is rebuilt from scratch each
             // time and repeated clicks never add duplicate rows.
             dgRowCollection.Clear();
+            errorProvider1.Clear();
             // Rows added on OK carry exclude = false.
             doProcessing(false);
+            if (errorProvider1.GetError(txtFromSize) != string.Empty || errorProvider1.GetError(txtToSize) != string.Empty)
+            {
+                this.DialogResult = DialogResult.None;
+                return;
+            }
             this.Close();
 
         }
@@ -176,8 +182,8 @@ namespace MailExport
                 // index; both treat index 0 as "no size filter".
                 if (drpMoreSize.Text.Trim().ToLower() != "doesn't matter")
                 {
-                    // An unparsable number adds no size row, but the dialog still closes and keeps
-                    // the other rows.
+                    // An unparsable number adds no size row, and the OK handler then keeps the
+                    // dialog open so the error icon can be seen.
                     if (p1 & p2)
                     {
                         // A blank field counts as unparsable, so these emptiness checks only
