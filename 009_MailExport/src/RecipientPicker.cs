@@ -383,7 +383,7 @@ namespace MailExport
                                 dr["Distinguished Name"] = obj.Properties["DistinguishedName"].Value.ToString();
                                 dr["Alias"] = obj.Properties["Alias"].Value.ToString();
                                 dr["Identity"] = obj.Properties["Identity"].Value.ToString();
-                                dr["ObjectType"] = "user";
+                                dr["ObjectType"] = Reports == (short)2 ? "group" : "user";
                                 // Every row of one fetch gets the same index, one above the
                                 // highest already stored, so the readers' "MAX([Session Index])"
                                 // filter returns just this latest fetch. For example, with stored
@@ -401,10 +401,13 @@ namespace MailExport
                             }
                         }
 
-                        // Distribution groups are always appended, whatever Reports is, with the
+                        // Distribution groups are appended unless Reports already fetched them, with the
                         // same Session Index and date as the rows above. Because of that they
                         // belong to the same snapshot.
-                        extractGroups(eMail, password, uriPath, ref dt_users, rs);
+                        if (Reports != (short)2)
+                        {
+                            extractGroups(eMail, password, uriPath, ref dt_users, rs);
+                        }
 
                         if (dt_users.Rows.Count > 0)
                         {
