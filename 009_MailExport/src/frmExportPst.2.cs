@@ -124,9 +124,9 @@ namespace MailExport
         /// <summary>
         /// This builds one action and one trigger from the frequency controls and saves them to the
         /// scheduler. In edit mode it first deletes the existing entry with the same name.
-        /// isTaskCreationError becomes true only when the save or the settings XML write throws. A
-        /// failure while building the trigger is logged by the outer catch and leaves the flag
-        /// unchanged.
+        /// isTaskCreationError becomes true when the trigger cannot be built or when the save or
+        /// the settings XML write throws. A failure while building the trigger is logged by the
+        /// outer catch, which also sets the flag.
         /// </summary>
         private void CreateSchedule(string TaskName, string UserName, string Password)
         {
@@ -183,11 +183,12 @@ namespace MailExport
                         args += chkBoxFri.Checked ? (args != string.Empty ? " | " : "") + "Friday" : "";
                         args += chkBoxSat.Checked ? (args != string.Empty ? " | " : "") + "Saturday" : "";
                         
-                        // When no day is checked, a warning is shown, but the method carries on
-                        // and saves the trigger without SelectedWeekDays.
+                        // When no day is checked, a warning is shown and nothing is saved.
                         if (string.IsNullOrEmpty(args))
                         {
                             MessageBox.Show("Invalid Weekly task. Ensure one or more weeks are selected.", "Weekly Selection", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            isTaskCreationError = true;
+                            return;
                         }
                         else
                         {
@@ -232,7 +233,8 @@ namespace MailExport
                         stsTrigger.StartDateTime = dtpTime.Value;
 
                         // txtStartAfter is free text. A non-numeric or empty value makes int.Parse
-                        // throw, and the outer catch only logs it, so no task is saved.
+                        // throw, and the outer catch logs it and sets the error flag, so no task
+                        // is saved.
                         stsTrigger.IdleInterval = int.Parse(txtStartAfter.Text.ToString());
 
                         stsScheduleSettings.IsRunOnIdleOnly = true;
@@ -277,6 +279,7 @@ namespace MailExport
             }
             catch (Exception ex)
             {
+                isTaskCreationError = true;
                 Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog("ScheduleCreation", "CreateSchedule", ex.Message);
             }
         }
@@ -391,9 +394,9 @@ namespace MailExport
         
         /// <summary>
         /// Writes the task's configuration under &lt;root&gt;\&lt;task name&gt;: the properties
-        /// XML, Recipients.xml and, for selected folders, the folder lists. It returns false only
-        /// when the name is empty or, for a new task, the folder already exists. Exceptions are
-        /// logged and still return true.
+        /// XML, Recipients.xml and, for selected folders, the folder lists. It returns false when
+        /// the name is empty, when, for a new task, the folder already exists, or when writing the
+        /// configuration throws. Recipient and folder list errors are logged and still return true.
         /// </summary>
         private bool ListViewandatt()
         {
@@ -723,6 +726,7 @@ namespace MailExport
             }
             catch (Exception ex)
             {
+                status = false;
                 Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog("TaskSchedule", "TaskScheduler()", ex.Message);
             }
 
