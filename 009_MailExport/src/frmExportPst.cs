@@ -764,10 +764,10 @@ namespace MailExport
             try
             {
                 ListView.SelectedIndexCollection mycol = lvRecipients.SelectedIndices;
-                // Removes items by their indices captured before removal. After the first removal,
-                // later indices point at shifted items. Each index is handled in its own try, so a
-                // failure on one does not stop the others.
-                foreach (Object obj in mycol)
+                // Removes items by their indices captured before removal, highest first, so
+                // earlier removals never shift the indices still to be handled. Each index is
+                // handled in its own try, so a failure on one does not stop the others.
+                foreach (Object obj in mycol.Cast<int>().OrderByDescending(index => index).ToList())
                 {
                     try
                     {
