@@ -757,7 +757,6 @@ namespace MailExport
         private void rdoDaysRadio_Click(object sender, EventArgs e)
         {
             this.po.Enabled = pk.Checked;
-            this.H6gwsZ.Enabled = pk.Checked;
         }
 
         private void rdoMonthRadio_Click(object sender, EventArgs e)
