@@ -569,10 +569,11 @@ namespace MailExport
             }
             catch (Exception exc)
             {
+                valid = false;
                 ErrorLog.ActiveErrorLogWriter.WriteToLog("TaskSchedule", "TaskScheduler()", exc.Message);
             }
-            // This is false only for the two validation failures. An exception while writing still
-            // returns true.
+            // This is false for the two validation failures and for any exception that reaches the
+            // outer handler.
             return valid;
         }
         private object GetAdvancedFilterSettings()
