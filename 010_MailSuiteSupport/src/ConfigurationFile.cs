@@ -46,7 +46,7 @@ namespace MailSuite.Support
                         // RefreshConfigurationData; if it is null, Combine throws, the catch
                         // swallows the error, and nothing is saved.
                         xmlPath = System.IO.Path.Combine(Product.hiddenAppDataPath, "settings.xml");
-                        FileStream fileStream = new FileStream(xmlPath, File.Exists(xmlPath) ? FileMode.OpenOrCreate : FileMode.Create);
+                        FileStream fileStream = new FileStream(xmlPath, FileMode.Create);
                         XmlSerializer serializer = new XmlSerializer(typeof(Configuration));
                         serializer.Serialize(fileStream, ProductConfig);
                         fileStream.Close();
@@ -69,6 +69,7 @@ namespace MailSuite.Support
                     // The object is reset first, so a missing or unreadable file leaves an empty
                     // configuration, not the values from an earlier load.
                     ProductConfig = new Configuration();
+                    xmlPath = System.IO.Path.Combine(Product.hiddenAppDataPath, "settings.xml");
                     if (File.Exists(xmlPath))
                     {
                         FileStream fileStream = new FileStream(xmlPath, FileMode.Open, FileAccess.Read);
