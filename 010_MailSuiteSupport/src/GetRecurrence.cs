@@ -53,10 +53,10 @@ namespace MailSuite.Support
                             }
                             else if (DailyPattern.EndDate.HasValue)
                             {
-                                // EndDate is a nullable date formatted by ToString with the
-                                // current culture, so the windowEnd text depends on the machine's
+                                // EndDate holds a value here and is written in the fixed XML date
+                                // format, so the windowEnd text does not depend on the machine's
                                 // regional settings.
-                                XElement outEndDate = new XElement("windowEnd", DailyPattern.EndDate.ToString());
+                                XElement outEndDate = new XElement("windowEnd", DailyPattern.EndDate.Value);
                                 outrule.Add(outEndDate);
                             }
                         }
@@ -135,10 +135,9 @@ namespace MailSuite.Support
                             // Monday and Wednesday every 2 weeks gives mo="TRUE" we="TRUE"
                             // weekFrequency="2" with extra spaces.
                             string outwerkly_attributes = string.Format("{0} weekFrequency=\"{1}\"", weekdaysproperties, WeeklyPattern.Interval.ToString());
-                            // SetValue stores this as the element's text, not as attributes, so
-                            // the quotes are escaped on output rather than forming real XML
-                            // attributes.
-                            outweekly.SetValue(outwerkly_attributes);
+                            // The string is parsed into real XML attributes on the weekly element,
+                            // with a repeated day flag written only once.
+                            outweekly.ReplaceAttributes(XElement.Parse("<weekly " + string.Join(" ", outwerkly_attributes.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Distinct()) + " />").Attributes());
                         }
                         else
                         {
