@@ -70,14 +70,14 @@ namespace MailSuite.Support.GraphProperties
         public string importance { get; set; }
         public string sensitivity { get; set; }
         /// <summary>
-        /// Typed as lists, so these fields bind only when the JSON holds an array here.
+        /// List fields bind only when the JSON holds an array; single JSON objects are typed as object.
         /// </summary>
-        public List<Object> start { get; set; }
-        public List<Object> end { get; set; }
-        public List<Object> location { get; set; }
+        public Object start { get; set; }
+        public Object end { get; set; }
+        public Object location { get; set; }
         public List<Object> recurrence { get; set; }
         public List<Object> attendees { get; set; }
-        public List<Object> organizer { get; set; }
+        public Object organizer { get; set; }
     }
     public class EventRootObject
     {
