@@ -98,9 +98,10 @@ namespace MailSuite.Support
         private void StartReportProcessing(string csvfile)
         {
             string Method = "StartReportProcessing";
+            StreamWriter sw = null;
             try
             {
-                StreamWriter sw = new StreamWriter(csvfile, true);
+                sw = new StreamWriter(csvfile, true);
                 StreamWriter swriter = sw;
                 // The first line holds the product name and version, then the current time in the
                 // local culture's format.
@@ -121,6 +122,11 @@ namespace MailSuite.Support
             catch (Exception ex)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(sClassName, Method, ex.Message);
+            }
+            finally
+            {
+                if (sw != null)
+                    sw.Close();
             }
         }
 
