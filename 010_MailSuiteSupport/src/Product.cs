@@ -410,7 +410,8 @@ namespace MailSuite.Support
                     ProductConfiguration.ConfigurationManager.DeSerialize();
                     // The path found here is kept as it is when it already ends with
                     // appDataFolderName; otherwise that folder name is appended to it.
-                    ProductConfiguration.ConfigurationManager.ProductConfig.CommonAppDataPath = @"C:\ProgramData\Fabrikam\Fabrikam Office 365 Management Suite";
+                    if (string.IsNullOrEmpty(ProductConfiguration.ConfigurationManager.ProductConfig.CommonAppDataPath))
+                        ProductConfiguration.ConfigurationManager.ProductConfig.CommonAppDataPath = @"C:\ProgramData\Fabrikam\Fabrikam Office 365 Management Suite";
                     // The check ignores case, so a path ending in the folder name in another case
                     // is not given a second copy of the folder.
                     if (ProductConfiguration.ConfigurationManager.ProductConfig.CommonAppDataPath.EndsWith(appDataFolderName, StringComparison.InvariantCultureIgnoreCase))
