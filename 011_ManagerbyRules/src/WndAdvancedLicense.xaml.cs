@@ -106,9 +106,9 @@ namespace ManagerbyRules
                             var checkedcomboItem = AccountComboBox.Items.Cast<ComboBoxItem>().Where(T => T.Tag.ToString() == license.LicensePack);
                             if (checkedcomboItem.ToList().Count > 0)
                             {
-                                // Replaced, not appended: only the services of the last unchecked
-                                // account are kept for the second pass.
-                                checkedItems = checkedcomboItem.ToList();
+                                // Appended, so the services of every unchecked account are kept
+                                // for the second pass.
+                                checkedItems.AddRange(checkedcomboItem.ToList());
                                 foreach (var item in checkedcomboItem.ToList())
                                 {
                                     ((CheckBox)item.Content).IsChecked = true;
@@ -135,9 +135,8 @@ namespace ManagerbyRules
                 {
                     try
                     {
-                        // Matches on service name alone across the recorded rows, regardless of
-                        // which entry produced them.
-                        var uncheckedcomboItem = checkedItems.Where(T => ((CheckBox)T.Content).Content.ToString() == license.DisableOption);
+                        // Matches the entry's account and service name across the recorded rows.
+                        var uncheckedcomboItem = checkedItems.Where(T => T.Tag.ToString() == license.LicensePack && ((CheckBox)T.Content).Content.ToString() == license.DisableOption);
                         if (uncheckedcomboItem.ToList().Count > 0)
                         {
                             foreach (var item in uncheckedcomboItem.ToList())
