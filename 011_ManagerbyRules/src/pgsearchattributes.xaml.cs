@@ -1113,10 +1113,10 @@ namespace ManagerbyRules
                                 {
                                     // The stored value is "account-service", built from the item's
                                     // Tag (the account id) and the service name. The duplicate Tag
-                                    // uses only the service name, so the same service name under
-                                    // two accounts counts as a duplicate.
+                                    // uses that same value, so the same service name under two
+                                    // accounts gives two separate rows.
                                     searchCriteria.value = string.Format("{0}-{1}", item.Tag.ToString(), chkContent.Content.ToString());
-                                    searchCriteria.Tag = string.Format("{0}{1}{2}", AttributeNameCombo.Text.Trim(), ConditionCombo.Text, chkContent.Content.ToString());
+                                    searchCriteria.Tag = string.Format("{0}{1}{2}", AttributeNameCombo.Text.Trim(), ConditionCombo.Text, searchCriteria.value);
                                     if ((from SearchCondition i in SearchConditionsList.Items
                                          where i.Tag == searchCriteria.Tag
                                          select i).ToList().Count == 0)
