@@ -1607,13 +1607,14 @@ namespace SPTaskRunner
                 }
                 else if (dataReadLite != null)
                 {
+                    dataReadLite.Close();
                     dataReadLite = Common.OpenLiteDataReaderWithQuery(query, sqliteConn, "");
                     if (dataReadLite != null)
                     {
                         if (dataReadLite.HasRows)
                         {
                             string query1;
-                            if (initialCount == 1)
+                            if (++initialCount == 1)
                             {
                                 query1 = ConsQuery;
                             }

@@ -200,8 +200,10 @@ namespace ManagerTaskRunner
                             if (arTable[i] == "InactiveMailboxes")
                                 FilterQuery = GetFilterString(Valuestore.ReportId);
                         }
-                        if (!string.IsNullOrEmpty(FilterQuery))
+                        if (!string.IsNullOrEmpty(FilterQuery) && !QueryCondition.ToString().Contains(FilterQuery))
                         {
+                            if (QueryCondition.Length > 0)
+                                QueryCondition.Append(" AND ");
                             QueryCondition.Append(FilterQuery);
                         }
                         //to makeup Query1
@@ -705,20 +707,20 @@ namespace ManagerTaskRunner
                     break;
                 case "MB20":
                     // Both branches compute the same cutoff: the given number of days back,
-                    // truncated to midnight by the short-date round trip. It is written as an
+                    // truncated to midnight. It is written as an
                     // Access #date# literal.
                     if (IxneVio.MainUI.InactiveDays == 90)
                     {
                         System.DateTime now = System.DateTime.Now;
                         now = now.AddDays(-90);
-                        System.DateTime days = System.Convert.ToDateTime(now.ToShortDateString(), CultureInfo.InvariantCulture);
+                        System.DateTime days = now.Date;
                         FilterQuery= string.Format("[Last Logon Time] < #{0}#", days.ToString("yyyy-MM-dd HH:mm:ss"));
                     }
                     else
                     {
                         System.DateTime now1 = System.DateTime.Now;
                         now1 = now1.AddDays(-IxneVio.MainUI.InactiveDays);
-                        System.DateTime days1 = System.Convert.ToDateTime(now1.ToShortDateString(), CultureInfo.InvariantCulture);
+                        System.DateTime days1 = now1.Date;
                         FilterQuery = string.Format("[Last Logon Time] < #{0}#", days1.ToString("yyyy-MM-dd HH:mm:ss"));
                     }
                     break;
