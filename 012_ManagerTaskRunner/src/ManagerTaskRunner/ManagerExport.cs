@@ -36,8 +36,8 @@ namespace ManagerTaskRunner
 
                 if (!File.Exists(Src_SettingsFile))
                 {
-                    // The default working folder is used only when settings.xml is absent. If the
-                    // file exists but holds no location, this default is not used.
+                    // The default working folder is used when settings.xml is absent, and also
+                    // when the file exists but holds no location.
                     Dest_AppDataFolder = string.Format("{0}\\{1}\\{2}", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "Pelvera Office 365 Management Suite", "Export");
                 }
                 else
@@ -56,9 +56,13 @@ namespace ManagerTaskRunner
                     }
                 }
 
-                // If no usable Location was read from the settings file, Dest_AppDataFolder is
-                // still empty here. CreateDirectory then throws, and the outer catch ends the
-                // export without writing a file.
+                // If no usable Location was read from the settings file, the default working
+                // folder is used.
+                if (string.IsNullOrEmpty(Dest_AppDataFolder))
+                {
+                    Dest_AppDataFolder = string.Format("{0}\\{1}\\{2}", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "Pelvera Office 365 Management Suite", "Export");
+                }
+
                 if (!Directory.Exists(Dest_AppDataFolder))
                 {
                     Directory.CreateDirectory(Dest_AppDataFolder);
@@ -73,19 +77,19 @@ namespace ManagerTaskRunner
                     // The temporary name has the shape "exportcsv_yyyy-MM-dd-hh-mm-ss.csv" for all
                     // three formats. "hh" is the 12-hour clock, so 3 AM and 3 PM both give "03".
                     downloadTemppath = string.Format(@"{0}\{1}_{2}.csv", Dest_AppDataFolder, "exportcsv", DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss"));
-                    // ManagerUserReport is always passed as "" from here, so each writer takes its
+                    // ManagerUserReport is passed on, so an empty value makes each writer take its
                     // plain data path.
-                    WriteToCSV(recordsTable, downloadTemppath, localPath, overwriteConditon, reportName,EvalRestriction, "");
+                    WriteToCSV(recordsTable, downloadTemppath, localPath, overwriteConditon, reportName,EvalRestriction, ManagerUserReport);
                 }
                 else if (pf.ToLower() == ".xlsx")
                 {
                     downloadTemppath = string.Format(@"{0}\{1}_{2}.xlsx", Dest_AppDataFolder, "exportcsv", DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss"));
-                    WriteToXlsx(recordsTable, downloadTemppath, localPath, overwriteConditon, reportName, EvalRestriction, "");
+                    WriteToXlsx(recordsTable, downloadTemppath, localPath, overwriteConditon, reportName, EvalRestriction, ManagerUserReport);
                 }
                 else
                 {
                     downloadTemppath = string.Format(@"{0}\{1}_{2}.html", Dest_AppDataFolder, "exportcsv", DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss"));
-                    WriteToHtml(recordsTable, downloadTemppath, localPath, overwriteConditon, reportName,EvalRestriction, "");
+                    WriteToHtml(recordsTable, downloadTemppath, localPath, overwriteConditon, reportName,EvalRestriction, ManagerUserReport);
                 }
 
             }
