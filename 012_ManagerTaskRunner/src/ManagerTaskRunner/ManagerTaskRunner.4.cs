@@ -263,7 +263,7 @@ namespace ManagerTaskRunner
 
                                 // Index 0 of the recipient array is passed as the folder argument
                                 // to the mail item, attachment and other-mailbox collectors.
-                                currentFolder = v[0];
+                                currentFolder = v.Length != 0 ? v[0] : string.Empty;
 
                                 // Keys come from the recipient dictionary's key set, so Add never
                                 // meets a duplicate here. The array holds the folder, the site and
@@ -1187,13 +1187,16 @@ namespace ManagerTaskRunner
                                                         // The delegate is marked async but contains no
                                                         // await. Its body therefore runs to completion
                                                         // inside Invoke, and parentContext is set before
-                                                        // Invoke returns. The context is only created on
-                                                        // this path when the call comes from a non-UI
-                                                        // thread.
+                                                        // Invoke returns. On the UI thread the context is
+                                                        // created directly.
                                                         Invoke(new MethodInvoker(async () =>
                                                         {
                                                             parentContext = SharePointHelper.GetOnedriveClientContext(personalurl, ManagerTaskRunner.UserName);
                                                         }));
+                                                    }
+                                                    else
+                                                    {
+                                                        parentContext = SharePointHelper.GetOnedriveClientContext(personalurl, ManagerTaskRunner.UserName);
                                                     }
 
                                                     UserCollection allSiteUsers = parentContext.Web.SiteUsers;
@@ -1322,6 +1325,10 @@ namespace ManagerTaskRunner
                                                                                     {
                                                                                         context = SharePointHelper.GetOnedriveClientContext(usersiteurl, ManagerTaskRunner.UserName);
                                                                                     }));
+                                                                                }
+                                                                                else
+                                                                                {
+                                                                                    context = SharePointHelper.GetOnedriveClientContext(usersiteurl, ManagerTaskRunner.UserName);
                                                                                 }
                                                                                 Microsoft.SharePoint.Client.User targetUser = context.Web.EnsureUser(ManagerTaskRunner.UserName);
                                                                                 context.Load(targetUser);
@@ -1474,13 +1481,13 @@ namespace ManagerTaskRunner
                                                             // the loop walks results1. The two counts can
                                                             // differ.
                                                             lblHeader.Text = string.Format("Processing {0}: {1} in {2}", currentObject, mailcount, ManagerTaskRunner.RecipientCollection.Count);
-                                                            pbarExport.Value = mailcount;
+                                                            pbarExport.Value = Math.Min(mailcount, pbarExport.Maximum);
                                                         }));
                                                     }
                                                     else
                                                     {
                                                         lblHeader.Text = string.Format("Processing {0}: {1} in {2}", currentObject, mailcount, ManagerTaskRunner.RecipientCollection.Count);
-                                                        pbarExport.Value = mailcount;
+                                                        pbarExport.Value = Math.Min(mailcount, pbarExport.Maximum);
                                                     }
                                                     hlpInst.NonOwnerMailboxAccessReport(
                                                         ManagerTaskRunner.UserName,
