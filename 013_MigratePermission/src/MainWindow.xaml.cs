@@ -96,6 +96,8 @@ namespace MigratePermission
 
         private const string applicationName = "MigratePermissions";
 
+        private bool blnApplyFailed = false;
+
         #endregion
 
         public MainWindow()
@@ -441,6 +443,8 @@ namespace MigratePermission
             MailSuite.Support.Valuestore.SpecificMailbox = true;
             MailSuite.Support.Valuestore.AllMailbox = false;
             SetInfoForUsers();
+            if (blnApplyFailed)
+                return;
             // The window closes whether or not the run was cancelled. The success message is shown
             // only when no cancel flag is set.
             if (NormeBex.MailboxCategory.blnCancel == false)
@@ -455,6 +459,7 @@ namespace MigratePermission
       
         public void SetInfoForUsers()
         {
+            blnApplyFailed = false;
             try
             {
 
@@ -484,8 +489,9 @@ namespace MigratePermission
             }
             catch (Exception ex)
             {
-                // Any database or GetData failure is shown as its message only, and the window
-                // still closes afterwards.
+                // Any database or GetData failure is shown as its message, and the window
+                // stays open afterwards.
+                blnApplyFailed = true;
                 MessageBox.Show(ex.Message);
             }
 
@@ -494,13 +500,13 @@ namespace MigratePermission
         }
         public void SetMigratePermission(string UserName, string Password, SqlConnection Connection, OleDbConnection oledbconn, short DBType, string Timestamp, Dictionary<short, string[]> dicProxy, System.Data.DataTable datatable)
         {
+            Runspace runSpace = null;
             try
             {
                 bool Sendasflag = false;
                 bool Fullaccessflag = false;
                 bool OnBehalfFlag = false;
 
-                Runspace runSpace = null;
                 WSManConnectionInfo connectionInfo = null;
 
                 // Without MFA a new runspace is opened on every call. With MFA one shared runspace
@@ -598,8 +604,9 @@ namespace MigratePermission
                         string Alias = string.Empty;
                         string EmailAddress = string.Empty;
                         // A failed Get-Mailbox call is only logged, so commandResult stays null
-                        // here and the foreach throws; the outer catch then logs it and every
-                        // remaining row is skipped.
+                        // here and only this row is skipped.
+                        if (commandResult == null)
+                            continue;
                         foreach (var item in commandResult)
                         {
                             displayname = (item.Properties["DisplayName"].Value).ToString();
@@ -749,6 +756,11 @@ namespace MigratePermission
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(applicationName, "MigratePermission", ex.Message);
 
+            }
+            finally
+            {
+                if (!Valuestore.UseMFA && runSpace != null)
+                    runSpace.Dispose();
             }
         }
         private bool IsProxyServerSetForBrowser()
