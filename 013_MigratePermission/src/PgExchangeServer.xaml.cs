@@ -295,7 +295,7 @@ namespace MigratePermission
 
             strEVersion = serverInfo.ExchVersion;
 
-            strEServerName = serverInfo.EServerName;
+            strEServerName = serverInfo.EFQDN;
 
             strEUserName = serverInfo.EUserName;
 
@@ -558,7 +558,7 @@ namespace MigratePermission
                 System.Net.ServicePointManager.ServerCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback(RemoteCertificateValidationCallback);
                 ExchangeService exService = new ExchangeService(ExchangeVersion.Exchange2007_SP1);
 
-                strSName = strSName.Trim().Split(new char[] { '.' })[0];
+                strSName = strSName.Trim();
                 // This relies on ExchangeValidateControl having required a backslash. "CORP\admin"
                 // gives domain "CORP" and user "admin", and any further backslash segments are
                 // ignored.
