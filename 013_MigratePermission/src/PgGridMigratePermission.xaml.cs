@@ -173,8 +173,9 @@ namespace MigratePermission
                 backgroundSearch.DoWork += new DoWorkEventHandler(backgroundSearch_DoWork);
                 backgroundSearch.RunWorkerCompleted -= new RunWorkerCompletedEventHandler(backgroundSearch_RunWorkerCompleted);
                 backgroundSearch.RunWorkerCompleted += new RunWorkerCompletedEventHandler(backgroundSearch_RunWorkerCompleted);
-                // RunWorkerAsync throws if the worker is still busy from an earlier click. Nothing
-                // here disables the button while the scan runs.
+                // RunWorkerAsync throws if the worker is still busy from an earlier click, so the
+                // button is disabled while the scan runs and re-enabled when it completes.
+                btnShowRecipient.IsEnabled = false;
                 backgroundSearch.RunWorkerAsync();
             }            
         }
@@ -263,10 +264,11 @@ namespace MigratePermission
                                         }
                                         strAccessRight = objCMPSObject.Properties["AccessRights"].Value.ToString();
 
-                                        // Only entries whose AccessRights text is exactly
+                                        // Only entries whose AccessRights text includes
                                         // FullAccess are listed. An entry that combines FullAccess
-                                        // with other rights does not match and gets no row.
-                                        if (string.Equals(strAccessRight.Trim(), "FullAccess", StringComparison.InvariantCultureIgnoreCase))
+                                        // with other rights also gets a row, as FullAccess, the
+                                        // right that the apply step grants.
+                                        if (strAccessRight.IndexOf("FullAccess", StringComparison.InvariantCultureIgnoreCase) >= 0)
                                         {
                                             DataRow drow = datatable.NewRow();
                                             drow["Display Name"] = eachRecipient.Key;
@@ -275,7 +277,7 @@ namespace MigratePermission
                                             drow["User Name"] = dispname;
                                             drow["User Alias"] = samaccountname;
                                             drow["User EmailAddress"] = userprincipalname;
-                                            drow["Access Rights"] = strAccessRight;
+                                            drow["Access Rights"] = "FullAccess";
                                             datatable.Rows.Add(drow);
                                         }
                                     }
