@@ -132,6 +132,9 @@ namespace MigratePermission
             catch (Exception ex)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(this.LogClass, "EnumerateRecipients", ex.Message);
+                base.Invoke(new MethodInvoker(delegate {
+                    this.errorLabel.Text = ex.Message;
+                }));
             }
             finally
             {
