@@ -129,12 +129,12 @@ namespace GroupPolicyReports
                         GetServerDetails(SelectedServerFQDN, ref SelectedExchangeServer, ref SelectedExchangeUserName, ref strExchangePassword, ref SelectedExchangeVersion, ref SelectedDirectoryServer, ref SelectedDirectoryUserName, ref strDirectoryPassword);
 
                         System.Security.SecureString passWord = new System.Security.SecureString();
-                        foreach (char c in strExchangePassword)
+                        foreach (char c in strDirectoryPassword)
                         {
                             passWord.AppendChar(c);
                         }
                         string schemaURI = "http://schemas.microsoft.com/powershell/Microsoft.PowerShell";
-                        PSCredential credential = new PSCredential(SelectedExchangeUserName, passWord);
+                        PSCredential credential = new PSCredential(SelectedDirectoryUserName, passWord);
 
                         var connectInfo = new WSManConnectionInfo(false, SelectedDirectoryServer, intWinRMPort, "/wsman", schemaURI, credential);
                         objRunspace = RunspaceFactory.CreateRunspace(connectInfo);
@@ -295,12 +295,12 @@ namespace GroupPolicyReports
                         GetServerDetails(SelectedServerFQDN, ref SelectedExchangeServer, ref SelectedExchangeUserName, ref strExchangePassword, ref SelectedExchangeVersion, ref SelectedDirectoryServer, ref SelectedDirectoryUserName, ref strDirectoryPassword);
 
                         System.Security.SecureString passWord = new System.Security.SecureString();
-                        foreach (char c in strExchangePassword)
+                        foreach (char c in strDirectoryPassword)
                         {
                             passWord.AppendChar(c);
                         }
                         string schemaURI = "http://schemas.microsoft.com/powershell/Microsoft.PowerShell";
-                        PSCredential credential = new PSCredential(SelectedExchangeUserName, passWord);
+                        PSCredential credential = new PSCredential(SelectedDirectoryUserName, passWord);
 
                         var connectInfo = new WSManConnectionInfo(false, SelectedDirectoryServer, intWinRMPort, "/wsman", schemaURI, credential);
                         objRunspace = RunspaceFactory.CreateRunspace(connectInfo);
@@ -358,7 +358,7 @@ namespace GroupPolicyReports
                                         {
                                             permissiontype = permissionoutput;
                                         }
-                                       else if (permissionoutput == "Edit Setting")
+                                       else if (permissionoutput == "Edit" || permissionoutput == "Apply")
                                         {
                                             permissiontype = permissionoutput;
                                         }
