@@ -337,13 +337,13 @@ namespace O365Planning.Collection
                             ListofGroupsAndValues.Rows[iCounter]["Group Type"] = "Universal distribution group";
                         }
                         ListofGroupsAndValues.Rows[iCounter]["ADS Path"] = TempTable.Rows[iCounter]["ADsPath"];
-                        ListofGroupsAndValues.Rows[iCounter]["Member of"] = TempTable.Rows[iCounter]["Memberof"];
-                        // A null ManagedBy is copied through as DBNull. Otherwise each "||"
+                        ListofGroupsAndValues.Rows[iCounter]["Member of"] = TempTable.Columns.Contains("Memberof") ? TempTable.Rows[iCounter]["Memberof"] : DBNull.Value;
+                        // A missing or null ManagedBy is stored as DBNull. Otherwise each "||"
                         // separator is turned into a newline so several managers show on separate
                         // lines.
-                        if (Information.IsDBNull(TempTable.Rows[iCounter]["ManagedBy"]))
+                        if (!TempTable.Columns.Contains("ManagedBy") || Information.IsDBNull(TempTable.Rows[iCounter]["ManagedBy"]))
                         {
-                            ListofGroupsAndValues.Rows[iCounter]["Managed By"] = TempTable.Rows[iCounter]["ManagedBy"];
+                            ListofGroupsAndValues.Rows[iCounter]["Managed By"] = DBNull.Value;
                         }
                         else
                         {
@@ -2582,8 +2582,8 @@ namespace O365Planning.Collection
                                         else if (_strHeaderValues == "useraccountcontrol")
                                         {
                                             // The password and disabled flags are membership tests
-                                            // against the shared value lists. Locked is true only
-                                            // when the value is exactly 16.
+                                            // against the shared value lists. Locked is true when
+                                            // the lockout bit (16) is set.
                                             int UserController = (int)singleobject.Properties[_strHeaderValues][0];
                                             if (Common.PasswordExpires.Contains(UserController))
                                             {
@@ -2601,7 +2601,7 @@ namespace O365Planning.Collection
                                             {
                                                 ResultedGridview.Rows[iEachRow]["AccountDisabled"] = "False";
                                             }
-                                            if (UserController == 16)
+                                            if ((UserController & 16) == 16)
                                             {
                                                 ResultedGridview.Rows[iEachRow]["LockedAccount"] = "True";
                                             }
