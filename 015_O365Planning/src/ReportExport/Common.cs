@@ -38,7 +38,7 @@ namespace ReportExport
             switch (_StatusUpdaterInfo.StatusUpdaterType)
             {
                 case Common.StatusUpdaterTypeEnum.ShowProgressBarWithPercentage:
-                    (form.pgBar).Style = ProgressBarStyle.Marquee;
+                    (form.pgBar).Style = ProgressBarStyle.Blocks;
                     break;
                 // In this mode the progress bar is disposed and the layout hook is called to
                 // arrange the remaining controls.
