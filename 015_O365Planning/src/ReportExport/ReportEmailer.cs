@@ -284,6 +284,9 @@ namespace ReportExport
             {
                 ZipCreated = false;
                 ActiveErrorLogWriter.WriteToLog(_ActiveErrorLogFileName, "ZipFilesAndFolders", ex.Message);
+                // A file that failed leaves the package open; it is closed so that its file can
+                // be deleted after the unzipped export is sent.
+                try { if (Zippackage != null) Zippackage.Close(); } catch { }
             }
             return ZipCreated;
         }
@@ -336,6 +339,7 @@ namespace ReportExport
             catch (Exception ex)
             {
                 ActiveErrorLogWriter.WriteToLog(_ActiveErrorLogFileName, "AddFilesAndFolder", ex.Message);
+                throw;
             }
         }
 
@@ -430,6 +434,7 @@ namespace ReportExport
             catch (Exception ex)
             {
                 ActiveErrorLogWriter.WriteToLog(_ActiveErrorLogFileName, "AddFileToZip", ex.Message);
+                throw;
             }
         }
 
@@ -646,6 +651,7 @@ namespace ReportExport
             catch (Exception ex)
             {
                 ActiveErrorLogWriter.WriteToLog("publishfile", "writetohtml", ex.Message);
+                throw;
             }
         }
 
