@@ -493,8 +493,8 @@ namespace PSTTaskRunner
                     case "Full Name":
                         if (itm is Contact)
                         {
-                            // The Full Name field is filled from PhoneticFullName.
-                            value = ((Contact)obj).PhoneticFullName;
+                            // The Full Name field is filled from DisplayName.
+                            value = ((Contact)obj).DisplayName;
                         }
                         break;
                     // Last Name and Surname both read Surname, so either field name yields the
