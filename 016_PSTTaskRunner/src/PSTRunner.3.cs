@@ -158,12 +158,11 @@ namespace PSTTaskRunner
 
                                             FolderView folderView = new FolderView(pageSize, offset);
 
-                                            // This bind runs on every page, so the root is added
-                                            // once per page. With 250 subfolders (three pages),
-                                            // the root ends up in the collection three times and
-                                            // its items are exported three times.
+                                            // This bind runs on every page, but the root is added
+                                            // to the collection only with the first page.
                                             Folder rootfolder = Folder.Bind(Service, ParseWellKnownFolder(folderType));
-                                            filteredCollection.Add(rootfolder);
+                                            if (offset == 0)
+                                                filteredCollection.Add(rootfolder);
                                             findFolderResults = Service.FindFolders(ParseWellKnownFolder(folderType), folderView);
 
                                             foreach (Microsoft.Exchange.WebServices.Data.Folder folder in findFolderResults.Folders)
@@ -366,11 +365,11 @@ namespace PSTTaskRunner
                                                                 folderView.Traversal = FolderTraversal.Deep;
                                                             }
 
-                                                            // As in the public branch, the root is bound and
-                                                            // added once per page. A mailbox with more than 100
-                                                            // matching folders exports its root more than once.
+                                                            // As in the public branch, the root is bound on
+                                                            // every page but added only with the first page.
                                                             Folder rootfolder = Folder.Bind(Service, ParseWellKnownFolder(folderType));
-                                                            filteredCollection.Add(rootfolder);
+                                                            if (offset == 0)
+                                                                filteredCollection.Add(rootfolder);
 
                                                             findFolderResults = Service.FindFolders(ParseWellKnownFolder(folderType), folderView);
 
@@ -612,7 +611,8 @@ namespace PSTTaskRunner
                                                                             }
 
                                                                             Folder rootfolder = Folder.Bind(Service, ParseWellKnownFolder(folderType));
-                                                                            filteredCollection.Add(rootfolder);
+                                                                            if (offset == 0)
+                                                                                filteredCollection.Add(rootfolder);
 
                                                                             findFolderResults = Service.FindFolders(ParseWellKnownFolder(folderType), folderView);
 
