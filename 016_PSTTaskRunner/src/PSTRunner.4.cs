@@ -34,6 +34,7 @@ namespace PSTTaskRunner
             List<Item> emails = new List<Item>();
             string[] lines = File.ReadAllLines(logFolder + "\\MsgToPSTUniqueId.txt");
             List<string> storedIds = lines.ToList();
+            HashSet<string> seenIds = new HashSet<string>();
             do
             {
                 if (xmlDetails.TaskType != "msgtopstforpublicfolders")
@@ -44,7 +45,8 @@ namespace PSTTaskRunner
                 {
                     Console.WriteLine("Getting Mail Items in Public Folder Id::" + folderName.DisplayName + "||" + folderName.Id);
                 }
-                emails = await FindItemsAsync(xmlDetails, null, new List<SearchFilter>(), folderName, xmlDetails.filterExchangeArray, xmlDetails.filterAnyKeywordArray);
+                emails = await FindItemsAsync(xmlDetails, null, new List<SearchFilter>(), folderName, xmlDetails.filterExchangeArray, xmlDetails.filterAnyKeywordArray) ?? new List<Item>();
+                emails = emails.Where(o => seenIds.Add(o.Id.UniqueId)).ToList();
                 if (xmlDetails.TaskType == "msgtopst")
                 {
                     if (emails.Count() <= 0)
@@ -115,7 +117,10 @@ namespace PSTTaskRunner
                                 else
                                 {
                                     var foldersIds = userFolderIds.Where(o => o != ArchiveFolderId.UniqueId).ToList();
-                                    rootFolderId = new FolderId(foldersIds[0]);
+                                    if (foldersIds.Count > 0)
+                                    {
+                                        rootFolderId = new FolderId(foldersIds[0]);
+                                    }
                                     foldersIds.Clear();
                                 }
                                 xmlDetails.userMailBoxRootfolderList.Add(recipientSmtp, rootFolderId);
@@ -183,6 +188,7 @@ namespace PSTTaskRunner
                                         if (xmlDetails.TaskType != "msgtopst")
                                         {
                                             emlitem.PSTExportPath = emlitem.PSTExportPath + "\\Archive";
+                                            System.IO.Directory.CreateDirectory(emlitem.PSTExportPath);
                                         }
 
                                         string identifier = "";
@@ -255,7 +261,7 @@ namespace PSTTaskRunner
                                                             }
                                                             else
                                                             {
-                                                                using (System.IO.Stream st = System.IO.File.OpenWrite(emlitem.PSTExportPath + "\\" + identifier + ".ics"))
+                                                                using (System.IO.Stream st = System.IO.File.OpenWrite(emlitem.PSTExportPath + "\\" + System.Text.RegularExpressions.Regex.Replace(identifier, "[/|\\\\:]", "") + ".ics"))
                                                                 {
                                                                     if ((anyNonOfCorrespondingItem is EmailMessage) == false)
                                                                     {
@@ -304,7 +310,7 @@ namespace PSTTaskRunner
                                                         }
                                                         else
                                                         {
-                                                            using (System.IO.Stream st = System.IO.File.OpenWrite(emlitem.PSTExportPath + "\\" + identifier + ".ics"))
+                                                            using (System.IO.Stream st = System.IO.File.OpenWrite(emlitem.PSTExportPath + "\\" + System.Text.RegularExpressions.Regex.Replace(identifier, "[/|\\\\:]", "") + ".ics"))
                                                             {
                                                                 if ((anyNonOfCorrespondingItem is EmailMessage) == false)
                                                                 {
@@ -350,7 +356,7 @@ namespace PSTTaskRunner
                                                 }
                                                 else
                                                 {
-                                                    using (System.IO.Stream st = System.IO.File.OpenWrite(emlitem.PSTExportPath + "\\" + identifier + ".ics"))
+                                                    using (System.IO.Stream st = System.IO.File.OpenWrite(emlitem.PSTExportPath + "\\" + System.Text.RegularExpressions.Regex.Replace(identifier, "[/|\\\\:]", "") + ".ics"))
                                                     {
                                                         if ((anyNonOfCorrespondingItem is EmailMessage) == false)
                                                         {
