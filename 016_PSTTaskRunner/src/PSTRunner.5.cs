@@ -309,19 +309,18 @@ namespace PSTTaskRunner
                     case "yesterday":
                         DateTime yesterday = DateTime.Now.AddDays(-1);
                         yesterday = yesterday.Date;
-                        // The format string has no culture argument, so the date separator comes
-                        // from the current culture. On a culture using "." the result reads
-                        // "05.31.2024 00:00:00".
-                        filterValue = yesterday.ToString("MM/dd/yyyy HH:mm:ss");
+                        // The invariant culture keeps the slashes literal, whatever the regional
+                        // settings of the machine.
+                        filterValue = yesterday.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
                         break;
                     case "today":
-                        filterValue = DateTime.Now.Date.ToString("MM/dd/yyyy HH:mm:ss");
+                        filterValue = DateTime.Now.Date.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
                         break;
                     case "in the last 7 days":
                         DateTime LastWeek = DateTime.Now.AddDays(-7);
                         // The range runs from midnight seven days back to midnight today. For
                         // example, on 10th June it is 06/03 00:00:00 to 06/10 00:00:00.
-                        filterValue = string.Format("{0} to {1}", LastWeek.Date.ToString("MM/dd/yyyy HH:mm:ss"), DateTime.Now.Date.ToString("MM/dd/yyyy HH:mm:ss"));
+                        filterValue = string.Format("{0} to {1}", LastWeek.Date.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), DateTime.Now.Date.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture));
                         break;
                     case "last week":
                         DayOfWeek enddayOfWeek = DayOfWeek.Sunday;
@@ -337,7 +336,7 @@ namespace PSTTaskRunner
                         // 2nd to Saturday 8th.
                         DateTime ebeginWeek = endWeek.AddDays(-7);
                         DateTime eaendWeek = endWeek.AddDays(-1);    //Last Saturday
-                        filterValue = string.Format("{0} to {1}", ebeginWeek.Date.ToString("MM/dd/yyyy HH:mm:ss"), eaendWeek.Date.ToString("MM/dd/yyyy HH:mm:ss"));
+                        filterValue = string.Format("{0} to {1}", ebeginWeek.Date.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), eaendWeek.Date.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture));
                         break;
                     case "this week":
                         DayOfWeek dayOfWeek = DayOfWeek.Sunday;
@@ -349,7 +348,7 @@ namespace PSTTaskRunner
                         // This week runs from the most recent Sunday to the Saturday six days
                         // later, even when that Saturday is in the future.
                         DateTime endWeek1 = beginWeek.AddDays(6);
-                        filterValue = string.Format("{0} to {1}", beginWeek.Date.ToString("MM/dd/yyyy HH:mm:ss"), endWeek1.Date.ToString("MM/dd/yyyy HH:mm:ss"));
+                        filterValue = string.Format("{0} to {1}", beginWeek.Date.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), endWeek1.Date.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture));
                         break;
 
                     case "incremental":
@@ -366,7 +365,7 @@ namespace PSTTaskRunner
                             {
                                 // The stored time is read with the invariant culture and written
                                 // back out with the invariant culture, so the slashes are literal
-                                // here, unlike in the other cases.
+                                // here, as in the other cases.
                                 filterValue = Convert.ToDateTime(XPathNavigator.SelectSingleNode("//QueryTime[FolderId = '" + String.Format("{0}_{1}", recipientSmtp, folderId) + "' ]/StartTime", CreateNamespaceManager()).Value, CultureInfo.InvariantCulture).ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
                             }
                         }
@@ -383,14 +382,14 @@ namespace PSTTaskRunner
                         DateTime firstOfMonth = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
                         DateTime startDate = firstOfMonth.AddMonths(-1);
                         DateTime endDate = firstOfMonth.AddDays(-1);
-                        filterValue = string.Format("{0} to {1}", startDate.Date.ToString("MM/dd/yyyy HH:mm:ss"), endDate.Date.ToString("MM/dd/yyyy HH:mm:ss"));
+                        filterValue = string.Format("{0} to {1}", startDate.Date.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), endDate.Date.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture));
                         break;
                     case "this month":
                         DateTime startDate1 = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
                         // The end date is the last calendar day at midnight, so times later on
                         // that day fall outside the end value as formatted.
                         DateTime endDate1 = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.DaysInMonth(DateTime.Now.Year, DateTime.Now.Month));
-                        filterValue = string.Format("{0} to {1}", startDate1.Date.ToString("MM/dd/yyyy HH:mm:ss"), endDate1.Date.ToString("MM/dd/yyyy HH:mm:ss"));
+                        filterValue = string.Format("{0} to {1}", startDate1.Date.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), endDate1.Date.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture));
                         break;
                     default:
                         // Any condition not listed is passed through as the caller's own value,
