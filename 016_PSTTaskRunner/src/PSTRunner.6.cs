@@ -733,26 +733,27 @@ namespace PSTTaskRunner
                         {
                             // Only the pattern type and the start and end dates are copied.
                             // Interval, days of week and occurrence counts keep Outlook's
-                            // defaults. The casts throw if StartDate or EndDate has no value.
+                            // defaults. The cast throws if StartDate has no value; a missing
+                            // EndDate leaves the series without an end.
                             case "DailyPattern":
                                 pStandard.RecurrenceType = outlook.OlRecurrenceType.olRecursDaily;
                                 pStandard.PatternStartDate = (DateTime)rp.StartDate;
-                                pStandard.PatternEndDate = (DateTime)rp.EndDate;
+                                if (rp.EndDate.HasValue) pStandard.PatternEndDate = rp.EndDate.Value; else pStandard.NoEndDate = true;
                                 break;
                             case "WeeklyPattern":
                                 pStandard.RecurrenceType = outlook.OlRecurrenceType.olRecursWeekly;
                                 pStandard.PatternStartDate = (DateTime)rp.StartDate;
-                                pStandard.PatternEndDate = (DateTime)rp.EndDate;
+                                if (rp.EndDate.HasValue) pStandard.PatternEndDate = rp.EndDate.Value; else pStandard.NoEndDate = true;
                                 break;
                             case "MonthlyPattern":
                                 pStandard.RecurrenceType = outlook.OlRecurrenceType.olRecursMonthly;
                                 pStandard.PatternStartDate = (DateTime)rp.StartDate;
-                                pStandard.PatternEndDate = (DateTime)rp.EndDate;
+                                if (rp.EndDate.HasValue) pStandard.PatternEndDate = rp.EndDate.Value; else pStandard.NoEndDate = true;
                                 break;
                             case "YearlyPattern":
                                 pStandard.RecurrenceType = outlook.OlRecurrenceType.olRecursYearly;
                                 pStandard.PatternStartDate = (DateTime)rp.StartDate;
-                                pStandard.PatternEndDate = (DateTime)rp.EndDate;
+                                if (rp.EndDate.HasValue) pStandard.PatternEndDate = rp.EndDate.Value; else pStandard.NoEndDate = true;
                                 break;
                             // Relative monthly sets only the type, and the dates stay as Outlook
                             // set them. Pattern types not listed leave the pattern unchanged.
@@ -878,22 +879,22 @@ namespace PSTTaskRunner
                             case "DailyPattern":
                                 pStandard.RecurrenceType = outlook.OlRecurrenceType.olRecursDaily;
                                 pStandard.PatternStartDate = (DateTime)rp.StartDate;
-                                pStandard.PatternEndDate = (DateTime)rp.EndDate;
+                                if (rp.EndDate.HasValue) pStandard.PatternEndDate = rp.EndDate.Value; else pStandard.NoEndDate = true;
                                 break;
                             case "WeeklyPattern":
                                 pStandard.RecurrenceType = outlook.OlRecurrenceType.olRecursWeekly;
                                 pStandard.PatternStartDate = (DateTime)rp.StartDate;
-                                pStandard.PatternEndDate = (DateTime)rp.EndDate;
+                                if (rp.EndDate.HasValue) pStandard.PatternEndDate = rp.EndDate.Value; else pStandard.NoEndDate = true;
                                 break;
                             case "MonthlyPattern":
                                 pStandard.RecurrenceType = outlook.OlRecurrenceType.olRecursMonthly;
                                 pStandard.PatternStartDate = (DateTime)rp.StartDate;
-                                pStandard.PatternEndDate = (DateTime)rp.EndDate;
+                                if (rp.EndDate.HasValue) pStandard.PatternEndDate = rp.EndDate.Value; else pStandard.NoEndDate = true;
                                 break;
                             case "YearlyPattern":
                                 pStandard.RecurrenceType = outlook.OlRecurrenceType.olRecursYearly;
                                 pStandard.PatternStartDate = (DateTime)rp.StartDate;
-                                pStandard.PatternEndDate = (DateTime)rp.EndDate;
+                                if (rp.EndDate.HasValue) pStandard.PatternEndDate = rp.EndDate.Value; else pStandard.NoEndDate = true;
                                 break;
                             case "RelativeMonthlyPattern":
                                 pStandard.RecurrenceType = outlook.OlRecurrenceType.olRecursMonthNth;

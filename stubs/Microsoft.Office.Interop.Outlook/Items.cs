@@ -244,6 +244,8 @@ namespace Microsoft.Office.Interop.Outlook
         public DateTime PatternStartDate { get; set; }
 
         public DateTime PatternEndDate { get; set; }
+
+        public bool NoEndDate { get; set; }
     }
 
     public class Recipients
