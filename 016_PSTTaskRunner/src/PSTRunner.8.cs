@@ -194,13 +194,11 @@ namespace PSTTaskRunner
                                     {
                                         if (excludeNot == true)
                                         {
-                                            if (condition.ToLower() == "contains")
-                                            { ItemfilterCollection.Add(new SearchFilter.Not(new SearchFilter.ContainsSubstring(ItemSchema.Body, value))); }
+                                            ItemfilterCollection.Add(new SearchFilter.Not(new SearchFilter.ContainsSubstring(ItemSchema.Subject, value)));
                                         }
                                         else
                                         {
-                                            if (condition.ToLower() == "contains")
-                                            { ItemfilterCollection.Add(new SearchFilter.ContainsSubstring(ItemSchema.Body, value)); }
+                                            ItemfilterCollection.Add(new SearchFilter.ContainsSubstring(ItemSchema.Subject, value));
                                         }
                                     }
                                 }
