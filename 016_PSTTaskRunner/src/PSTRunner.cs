@@ -57,7 +57,7 @@ namespace PSTTaskRunner
         /// Taken once, when the form is built, so the history and statistics files of one run land
         /// in the same Task History subfolder.
         /// </summary>
-        private string historyTimestamp = DateTime.Now.ToString("yyyyMMddhhmmss", CultureInfo.InvariantCulture);
+        private string historyTimestamp = DateTime.Now.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture);
 
         /// <summary>
         /// Also fixed when the form is built, so StartTime in both history files is the
