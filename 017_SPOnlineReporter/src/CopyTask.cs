@@ -21,9 +21,10 @@ namespace SPOnlineReporter
     public class CopyTask : System.Windows.Forms.Form
     {
         /// <summary>
-        /// Set to true by TaskSchedule only when saving the schedule throws. LoadTaskXmlDetails
-        /// resets it before scheduling and reads it afterwards to decide between closing the dialog
-        /// and warning about a duplicate schedule.
+        /// Set to true by TaskSchedule when saving the schedule throws, and by LoadTaskXmlDetails
+        /// when the Save As name is already used. LoadTaskXmlDetails resets it before scheduling
+        /// and reads it afterwards to decide between closing the dialog and warning about a
+        /// duplicate schedule. btnOk_Click reads it to skip copying the selection files.
         /// </summary>
         bool backup = false;
         IContainer components;
@@ -214,6 +215,11 @@ namespace SPOnlineReporter
                         // This runs before the file copies below because it creates the new task
                         // folder. The copies then go into that folder.
                         LoadTaskXmlDetails(taskProps);
+                        if (backup)
+                        {
+                            this.DialogResult = System.Windows.Forms.DialogResult.None;
+                            return;
+                        }
                         //Copy SelectedUser file
                         try
                         {
@@ -248,9 +254,8 @@ namespace SPOnlineReporter
                         {
                             ErrorLog.ActiveErrorLogWriter.WriteToLog("CopyTask", "btnOk_Click()", ex.Message);
                         }
-                        // Reached whether or not the settings were written, because
-                        // LoadTaskXmlDetails reports its own failures with a message box or a log
-                        // entry.
+                        // Reached unless LoadTaskXmlDetails set backup. LoadTaskXmlDetails reports
+                        // its own failures with a message box or a log entry.
                         this.Close();
                     }
                     else if (this.txtCopySaveAsValue.Text.Trim() == "")
@@ -337,6 +342,7 @@ namespace SPOnlineReporter
                 if (taskExists(string.Format("{0}\\{1}", folderPath, this.txtCopySaveAsValue.Text.Trim())))
                 {
                     System.Windows.Forms.MessageBox.Show("Task with the same name already exists. Create a task with an unique name", "Create Task", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                    backup = true;
                 }
                 else
                 {
@@ -560,10 +566,12 @@ namespace SPOnlineReporter
                         trigger.ScheduleRunType = ScheduleTaskRunType.ONLOGON;
                         trigger.StartDateTime = Convert.ToDateTime(ScheduleTaskSettings.Triggers[0].StartDateTime, CultureInfo.CurrentCulture);
                         break;
-                    // For DAILY and ONSHUTDOWN only the run type is copied. Start time and
-                    // interval are not.
+                    // For ONSHUTDOWN only the run type is copied. Start time and interval are
+                    // not.
                     case ScheduleTaskRunType.DAILY:
                         trigger.ScheduleRunType = ScheduleTaskRunType.DAILY;
+                        trigger.DaysInterval = ScheduleTaskSettings.Triggers[0].DaysInterval;
+                        trigger.StartDateTime = ScheduleTaskSettings.Triggers[0].StartDateTime;
                         break;
                     case ScheduleTaskRunType.ONSHUTDOWN:
                         trigger.ScheduleRunType = ScheduleTaskRunType.ONSHUTDOWN;
