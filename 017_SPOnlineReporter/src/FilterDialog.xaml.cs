@@ -133,9 +133,8 @@ namespace SPOnlineReporter
                 }
                 else
                 {
-                    // Maps the displayed name back to the table column. Every "-" becomes "||",
-                    // including a hyphen that was in the name itself.
-                    dtc = _records.Columns[cmdColumnName.SelectedItem.ToString().Replace("-", "||")];
+                    // Maps the displayed name back to the table column whose displayed form matches it.
+                    dtc = FindMatrixColumn(cmdColumnName.SelectedItem.ToString());
                 }
                 switch (dtc.DataType.FullName)
                 {
@@ -195,7 +194,7 @@ namespace SPOnlineReporter
                 }
                 else
                 {
-                    dtc = _records.Columns[cmdColumnName.SelectedItem.ToString().Replace("-", "||")];
+                    dtc = FindMatrixColumn(cmdColumnName.SelectedItem.ToString());
                 }
                 if (dtc.DataType.FullName == "System.String")
                 {
@@ -518,6 +517,21 @@ namespace SPOnlineReporter
                 ErrorLog.ActiveErrorLogWriter.WriteToLog("sample", "ConvertValueToDbType", ex.Message);
             }
             return convertedValue;
+        }
+
+        /// <summary>
+        /// Returns the table column whose name, shown with "-" in place of "||", equals the given name.
+        /// </summary>
+        private DataColumn FindMatrixColumn(string displayName)
+        {
+            foreach (DataColumn dc in _records.Columns)
+            {
+                if (dc.ColumnName.Replace("||", "-") == displayName)
+                {
+                    return dc;
+                }
+            }
+            return null;
         }
 
         /// <summary>
