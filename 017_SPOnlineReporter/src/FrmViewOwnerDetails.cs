@@ -68,8 +68,11 @@ namespace SPOnlineReporter
 
         private async void bgwViewOwners_DoWork(object sender, DoWorkEventArgs e)
         {
-            dtGridviewOwners.Rows.Clear();
-            dtGridviewOwners.DataSource = null;
+            this.Invoke((MethodInvoker)(() =>
+            {
+                dtGridviewOwners.Rows.Clear();
+                dtGridviewOwners.DataSource = null;
+            }));
             await CollectOwnersInformation();
         }
 
