@@ -110,8 +110,11 @@ namespace SPOnlineReporter
                     }
                 }
             }
-            // If settings.xml exists but holds no readable Location, appDataFolder is still empty
-            // here and the directory calls get an empty path.
+            // If settings.xml exists but holds no readable Location, the default folder is used.
+            if (string.IsNullOrWhiteSpace(appDataFolder))
+            {
+                appDataFolder = string.Format("{0}\\{1}", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "Contoso Office 365 Management Suite");
+            }
             if (!System.IO.Directory.Exists(appDataFolder))
             {
                 System.IO.Directory.CreateDirectory(appDataFolder);
@@ -612,12 +615,12 @@ namespace SPOnlineReporter
                             // A site is added only when URL, user name and authentication type all
                             // differ from every saved entry; the same URL with another account or
                             // method becomes a separate entry.
-                            if ((list_mappingDetails.Where(mappedSite => mappedSite.Url == txtsspUrl.Text.Trim() && mappedSite.Username == cmbExchnageProfiles.SelectedItem.ToString() && mappedSite.Authentication == cmbAuthenticationType.Text.Trim()).ToList()).Count == 0)
+                            if ((list_mappingDetails.Where(mappedSite => mappedSite.Url == txtsspUrl.Text.Trim() && mappedSite.Username == cmbExchnageProfiles.Text.Trim() && mappedSite.Authentication == cmbAuthenticationType.Text.Trim()).ToList()).Count == 0)
                             {
                                 list_mappingDetails.Add(new RecentSitesMapping
                                 {
                                     Url = txtsspUrl.Text.Trim(),
-                                    Username = cmbExchnageProfiles.SelectedItem.ToString(),
+                                    Username = cmbExchnageProfiles.Text.Trim(),
                                     Authentication = cmbAuthenticationType.Text.Trim()
 
                                 });
