@@ -535,7 +535,7 @@ namespace SPOnlineReporter
                 // the new file is added.
                 if (existingItems.Count != 0 && overwriteCond == OverwriteCondition.overwrite)
                 {
-                    foreach (ListItem item in existingItems)
+                    foreach (ListItem item in existingItems.ToList())
                     {
                         item.DeleteObject();
                         webCont.ExecuteQuery();
