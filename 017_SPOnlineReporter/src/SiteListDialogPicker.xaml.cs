@@ -132,10 +132,12 @@ namespace SPOnlineReporter
                             var dicVal = await siteAllColl.GetAllSiteData(sItem, chkTemp, circProgress, isDone, dicUserSelection);
                             foreach (KeyValuePair<string, string> t in dicVal)
                             {
-                                // Here Add is not guarded by ContainsKey as in the "Sites" branch,
-                                // so a key already present in dicUserSelection makes Add throw
-                                // inside the background task, outside this method's try block.
-                                dicUserSelection.Add(t.Key, t.Value);
+                                // Add is guarded by ContainsKey as in the "Sites" branch, so a key
+                                // already present in dicUserSelection is kept as it is.
+                                if (!dicUserSelection.ContainsKey(t.Key))
+                                {
+                                    dicUserSelection.Add(t.Key, t.Value);
+                                }
                             }
                         });
 
