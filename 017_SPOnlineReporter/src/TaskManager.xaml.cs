@@ -667,6 +667,7 @@ namespace SPOnlineReporter
                        from querycolchild in XDocument.Load(selectedUsers).Descendants("User")
                        select querycolchild;
 
+                RecipientsCollection.Clear();
                 foreach (XElement el in coluserColChild)
                 {
                     try
@@ -686,10 +687,10 @@ namespace SPOnlineReporter
                     }
 
                 }
-                // RecipientsCollection is an instance list that is never cleared, so opening the
-                // same control's details again adds the same users a second time. Dictionary.Add
-                // then throws on the repeated smtpAddress key, and nothing in this method catches
-                // that.
+                // RecipientsCollection is cleared before the users are read, so opening the same
+                // control's details again does not add the same users a second time. A repeated
+                // smtpAddress within one file still makes Dictionary.Add throw, and nothing in
+                // this method catches that.
                 if (RecipientsCollection.Count > 0)
                 {
                     MailSuite.Support.Valuestore.RecipientCollection = new Dictionary<string, string[]>();
@@ -869,9 +870,9 @@ namespace SPOnlineReporter
                 ConnectionDetails.Add(new TaskSettings.ConnectionDetailsView() { Property = "Report Name", Value = getReportName(taskDetails.ReportName) });
                 ConnectionDetails.Add(new TaskSettings.ConnectionDetailsView() { Property = "Report Category", Value = getReportCategory(taskDetails.ReportCategory) });
                 ConnectionDetails.Add(new TaskSettings.ConnectionDetailsView() { Property = "Report Scope", Value = taskDetails.ReportScope });
-                // ReportScope is dereferenced directly, so a task whose scope was never read (for
-                // example an audit task) throws here, and the schedule section is never filled.
-                if (taskDetails.ReportScope.ToLower() == "specific list only")
+                // A task whose scope was never read (for example an audit task) has a null
+                // ReportScope and simply skips the list name.
+                if (taskDetails.ReportScope != null && taskDetails.ReportScope.ToLower() == "specific list only")
                 {
                     ConnectionDetails.Add(new TaskSettings.ConnectionDetailsView() { Property = "List Name", Value = taskDetails.ScopeList });
                 }
