@@ -38,8 +38,9 @@ namespace SPOnlineReporter
             string strAppName = "SPTaskCreation";
             try
             {
-                // Reset before each attempt. CreateScheduleEntry sets this flag to true only when
-                // saving the scheduler task throws, and the check further down reads it.
+                // Reset before each attempt. CreateScheduleEntry sets this flag to true when the
+                // trigger is invalid or saving the scheduler task throws, and the check further
+                // down reads it.
                 isScheduleCreated = false;
                 // The account entered here is the one the scheduled task runs under. Its user and
                 // password go straight to CreateScheduleEntry.
@@ -348,10 +349,9 @@ namespace SPOnlineReporter
                         // scheduled task is deleted inside this call first.
                         CreateScheduleEntry(txtTaskName.Text.Trim(), objschedulascredentials.taskUser, objschedulascredentials.taskPass);
 
-                        // Files are written when saving the scheduler task did not throw, or
-                        // always in edit mode. On a new task whose save threw, only the warning
-                        // below appears.
-                        if ((isScheduleCreated == false) || (isEditMode == true))
+                        // Files are written only when the scheduler task was saved. Otherwise
+                        // only the warning below appears.
+                        if (isScheduleCreated == false)
                         {
 
                             // The row joins the table only now, so a single-row TaskProperties
@@ -442,8 +442,8 @@ namespace SPOnlineReporter
 
         /// <summary>
         /// Builds the settings, action and single trigger for the Windows task, then saves it
-        /// through PelveraTaskScheduler. Only an exception thrown by the save sets
-        /// isScheduleCreated to true.
+        /// through PelveraTaskScheduler. An invalid weekly or monthly trigger, or an exception
+        /// thrown by the save, sets isScheduleCreated to true.
         /// </summary>
         private void CreateScheduleEntry(string scheduleName, string usrName, string password)
         {
@@ -509,12 +509,12 @@ namespace SPOnlineReporter
                         strWeeks += chkThursday.Checked ? (strWeeks != string.Empty ? " | " : "") + "Thursday" : "";
                         strWeeks += chkFriday.Checked ? (strWeeks != string.Empty ? " | " : "") + "Friday" : "";
                         strWeeks += chkSaturday.Checked ? (strWeeks != string.Empty ? " | " : "") + "Saturday" : "";
-                        // The break inside this branch only leaves the switch. Execution continues
-                        // to the save below.
+                        // With no day checked, the task is not saved.
                         if (string.IsNullOrEmpty(strWeeks))
                         {
                             System.Windows.Forms.MessageBox.Show("Invalid Weekly task. Ensure one or more weeks are selected.", "Weekly Selection", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                            break;
+                            isScheduleCreated = true;
+                            return;
                         }
                         else
                         {
@@ -530,7 +530,8 @@ namespace SPOnlineReporter
                         if (string.IsNullOrEmpty(SelectedMonths))
                         {
                             System.Windows.Forms.MessageBox.Show("Invalid monthly task. Ensure one or more months are selected.", "Monthly Task", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                            break;
+                            isScheduleCreated = true;
+                            return;
                         }
                         else
                         {
@@ -586,7 +587,7 @@ namespace SPOnlineReporter
                 catch (Exception ex)
                 {
                     // Here the flag signals that the save failed. CreateSchedule then skips
-                    // writing the task files unless it is in edit mode.
+                    // writing the task files.
                     isScheduleCreated = true;
                     ActiveErrorLogWriter.WriteToLog("ScheduleCreation", "CreateSchedule", ex.Message);
                 }
