@@ -19,8 +19,7 @@ namespace SPOnlineReporter
         /// Validates the wizard step at tabIndex and returns whether the wizard may move on. The
         /// result is kept in yj, which starts true and is cleared by any failed check;
         /// ady(tabIndex) runs only when every check for the step has passed. Any exception is
-        /// logged and the current yj is returned, so a throw before a check has cleared it still
-        /// reports success.
+        /// logged and the step reports failure.
         /// </summary>
         private async Task<bool> ValidateFieldsAsync(int tabIndex)
         {
@@ -432,6 +431,7 @@ namespace SPOnlineReporter
             catch (Exception ex)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog("sponlinereporter.taskscheduler", "fldsvalidation", ex.Message);
+                this.yj = false;
             }
             return this.yj;
         }
