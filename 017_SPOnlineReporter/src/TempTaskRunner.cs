@@ -442,6 +442,11 @@ namespace SPOnlineReporter
             Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog("temptaskrunner", "bgWorker_RunWorkerCompleted", string.Format("Report Name - {0}, Time - {1}", reportName, sw.Elapsed.ToString()));
             sw.Stop();
             timer2.Stop();
+            if (e.Error != null)
+            {
+                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog("temptaskrunner", "bgWorker_RunWorkerCompleted", e.Error.Message);
+                MessageBox.Show("The report could not be generated.\n" + e.Error.Message, "Pelvera Office 365 Management Suite", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
             Close();
         }
 
