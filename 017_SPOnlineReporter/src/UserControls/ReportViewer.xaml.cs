@@ -95,6 +95,7 @@ namespace SPOnlineReporter.UserControls
                                 if (rootItem.Items.Count > 0)
                                 {
                                     (rootItem.Items[0] as TreeViewItem).IsSelected = true;
+                                    return;
                                 }
                             }
                             break;
@@ -386,7 +387,7 @@ namespace SPOnlineReporter.UserControls
             processStatusUpdater.OnProcessStatusUpdate("Connecting to SharePoint...");
         }
 
-        private void btnexport_click(object sender, RoutedEventArgs e)
+        private async void btnexport_click(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -409,6 +410,13 @@ namespace SPOnlineReporter.UserControls
                     this.processStatusUpdater = new Pelvera.Office.Application.UI.ProcessStatusUpdater(false);
                     this.processStatusUpdater.ProcessStart += new Pelvera.Office.Application.UI.ProcessStatusDialog.ProcessStartEventHandler(this.ProcessStatusUpdater_PrcoessStarted);
                     this.processStatusUpdater.StartProcess(null, "GetContext", null);
+                }
+
+                // The "GetContext" step completes asynchronously, so the context is awaited here
+                // when it is still missing or points at another site.
+                if ((srcContext == null) || (srcContext.Url != SiteUrlTextBox))
+                {
+                    srcContext = await MailSuite.Support.Common.GetClientContext(AuthenticationComboBox, SiteUrlTextBox, UsernameTextBox, PasswordTextBox, 3);
                 }
 
                 ExportFile ef = new ExportFile(srcContext, exportList, SiteUrlTextBox, txtReportProperty.Text.Trim(), grupCombo.Text.Trim());
