@@ -251,7 +251,7 @@ namespace SPOnlineReporter.UserControls
                         lblInProgress.Visibility = System.Windows.Visibility.Visible;
                         btnOk.IsEnabled = false;
                         // The sign-in work is queued on the dispatcher at Normal priority, so it
-                        // runs after this handler returns. The lines after this call run first.
+                        // runs after this handler returns.
                         this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal,
                         new Action(async () =>
                         {
@@ -279,7 +279,7 @@ namespace SPOnlineReporter.UserControls
                                     // profile name; any other index stores the fixed text
                                     // "Federated Authentication" in place of a user name.
                                     if (cboAuthType.SelectedIndex == 0)
-                                        listBoxItems.Add(new RecentSitesMapping() { Url = txtSiteUrl.Text.Trim(), Username = UsercomboBox.SelectedItem.ToString(), Authentication = cboAuthType.Text.Trim(), TenantName = cboTenantName.Text });
+                                        listBoxItems.Add(new RecentSitesMapping() { Url = txtSiteUrl.Text.Trim(), Username = UsercomboBox.SelectedItem != null ? UsercomboBox.SelectedItem.ToString() : UsercomboBox.Text.Trim(), Authentication = cboAuthType.Text.Trim(), TenantName = cboTenantName.Text });
                                     else
                                         listBoxItems.Add(new RecentSitesMapping() { Url = txtSiteUrl.Text.Trim(), Username = "Federated Authentication", Authentication = cboAuthType.Text.Trim(), TenantName = cboTenantName.Text });
                                     lvReg.ItemsSource = listBoxItems;
@@ -299,16 +299,18 @@ namespace SPOnlineReporter.UserControls
                                 // selects the first site.
                                 saveSiteMapping();
                                 readSiteMapingFromXML();
+                                btnOk.IsEnabled = true;
+                                formsWindow.Close();
                             }
                             catch (Exception ex)
                             {
                                 Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog("mainwindow", "btnok_Click_dispatcher", ex.Message);
+                                lblInProgress.Visibility = System.Windows.Visibility.Hidden;
+                                btnOk.IsEnabled = true;
+                                System.Windows.MessageBox.Show("Could not sign in to the site: " + ex.Message, "Task Wizard", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation);
                             }
 
                         }));
-
-                        btnOk.IsEnabled = true;
-                        formsWindow.Close();
                     }
                 }
                 else
