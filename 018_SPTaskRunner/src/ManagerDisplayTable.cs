@@ -1074,7 +1074,7 @@ namespace SPTaskRunner
                             if (reader.HasRows)
                             {
                                 string query;
-                                if (initialCount == 1)
+                                if (++initialCount == 1)
                                 {
                                     query = ConsQuery;
                                 }
@@ -1096,7 +1096,7 @@ namespace SPTaskRunner
                             if (SLiteReader.HasRows)
                             {
                                 string query;
-                                if (initialCount == 1)
+                                if (++initialCount == 1)
                                 {
                                     query = ConsQuery;
                                 }
@@ -1555,13 +1555,14 @@ namespace SPTaskRunner
                 {
                     if (dataReaders != null)
                     {
+                        dataReaders.Close();
                         dataReaders = Common.OpenDataReaderWithQuery(query, connection, "");
                         if (dataReaders != null)
                         {
                             if (dataReaders.HasRows)
                             {
                                 string query1;
-                                if (initialCount == 1)
+                                if (++initialCount == 1)
                                 {
                                     query1 = ConsQuery;
                                 }
