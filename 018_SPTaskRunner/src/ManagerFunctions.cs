@@ -74,7 +74,7 @@ namespace SPTaskRunner
                 {
                     foreach (string TableName in TableNames)
                     {
-                        if (!(string.IsNullOrEmpty(TableName)) && (Common.DoesTableExistInDatabase(TableName, connection, oledbconn, liteConn, Convert.ToInt16(1))))
+                        if (!(string.IsNullOrEmpty(TableName)) && (Common.DoesTableExistInDatabase(TableName, connection, oledbconn, liteConn, Convert.ToInt16(2))))
                         {
                             // Same step on SQLite through liteConn.
                             SQLiteCommand cmd_CreateTable = new SQLiteCommand(StringTable.TextSegment124() + TableName + StringTable.LoadString308(), liteConn) { CommandTimeout = 0 };
