@@ -308,16 +308,15 @@ namespace SPTaskRunner
                                                             {
                                                                 StatusLabel.Text = string.Format(StringTable.LoadString001(), StringTable.LoadString002(), mailboxcount, totalCount);
                                                                 // progressBar.Value has to stay within the Maximum
-                                                                // set earlier from RecipientCollection.Count. A
-                                                                // larger value throws ArgumentOutOfRangeException,
-                                                                // which the per-user catch logs.
-                                                                progressBar.Value = mailboxcount;
+                                                                // set earlier from RecipientCollection.Count, so
+                                                                // the value is capped at that Maximum.
+                                                                progressBar.Value = Math.Min(mailboxcount, progressBar.Maximum);
                                                             });
                                                         }
                                                         else
                                                         {
                                                             StatusLabel.Text = string.Format(StringTable.LoadString001(), StringTable.LoadString002(), mailboxcount, totalCount);
-                                                            progressBar.Value = mailboxcount;
+                                                            progressBar.Value = Math.Min(mailboxcount, progressBar.Maximum);
                                                         }
                                                         // Only principals whose type name, lowercased,
                                                         // matches LoadString342 get a profile lookup; other
