@@ -370,8 +370,20 @@ namespace SPTaskRunner
                                     }
 
 
-                                    tenantSpContext.Load(tenantSpContext.Site, site => site.Usage);
-                                    Common.ExecuteQueryWithIncrementalRetry(tenantSpContext, 5, 500, StringTable.LoadStringIotaDialytika());
+                                    try
+                                    {
+                                        tenantSpContext.Load(tenantSpContext.Site, site => site.Usage);
+                                        Common.ExecuteQueryWithIncrementalRetry(tenantSpContext, 5, 500, StringTable.LoadStringIotaDialytika());
+                                    }
+                                    finally
+                                    {
+                                        // Rights granted above are revoked once the usage read ends,
+                                        // even if it throws. The revoke is skipped when the user
+                                        // already had them, or when the account's own name appears
+                                        // in the profile key.
+                                        if (!personalurl.ToLower().Contains(UserName.ToLower()) && !isSiteAdmin)
+                                            TryAssignSiteAdmin(personalsiteurl, false, UserName, clientcontext);
+                                    }
                                     var siteUsage = tenantSpContext.Site.Usage;
                                     // Storage is in bytes, so dividing by 1,000,000 gives decimal
                                     // megabytes despite the name. For example, 2,500,000,000 bytes
@@ -385,14 +397,6 @@ namespace SPTaskRunner
                                     // gives 10000 MB, which becomes 9.77. A fraction of zero
                                     // yields Infinity or NaN rather than an exception.
                                     var myquota = Math.Round(Math.Round((usedquoataGB * 100) / permissionpercentage, 4) / 1024.0, 2);
-
-                                    // Rights granted above are revoked afterwards. The revoke is
-                                    // skipped when the user already had them, or when the
-                                    // account's own name appears in the profile key. If the usage
-                                    // read throws, the revoke line is never reached.
-                                    if (!personalurl.ToLower().Contains(UserName.ToLower()) && !isSiteAdmin)
-                                        TryAssignSiteAdmin(personalsiteurl, false, UserName, clientcontext);
-
 
                                     var dr = datatable.NewRow();
 
