@@ -94,7 +94,7 @@ namespace TaskRunner
                 else if (sColumnName == "ItemSize (KB)")
                 {
                     //Get Item Size
-                    metaVal = item.Size;
+                    metaVal = item.Size / 1024;
                 }
                 else if (sColumnName == "Bcc")
                 {
@@ -777,13 +777,13 @@ namespace TaskRunner
                 }
                 else if (sColumnName == "Full Name")
                 {
-                    // "Full Name" reads PhoneticFullName, not DisplayName.
+                    // "Full Name" reads DisplayName, not PhoneticFullName.
                     if (item is Contact)
                     {
                         //Bind to Contact
                         Contact ctct = Contact.Bind(service, item.Id);
-                        //Get PhoneticFullName
-                        metaVal = ctct.PhoneticFullName;
+                        //Get DisplayName
+                        metaVal = ctct.DisplayName;
                     }
                 }
                 else if (sColumnName == "Last Name")
