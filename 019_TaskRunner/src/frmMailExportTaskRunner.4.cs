@@ -1263,9 +1263,9 @@ namespace TaskRunner
                                 }
                             }
                             // Attachments go in an "Attachments" folder next to the item's export
-                            // file. exportFile is empty in import mode, so the folder then
-                            // resolves from an empty directory name.
-                            if (exportDetails.SaveAttachments == true)
+                            // file. Import mode writes no local file, so attachments are not
+                            // saved to disk there.
+                            if (exportDetails.SaveAttachments == true && xmlDetails.TaskType != "msgtospimport" && xmlDetails.TaskType != "extospimport")
                             {
                                 // Load fetches the attachment collection, which the item returned
                                 // by FindItems does not carry.
