@@ -242,6 +242,7 @@ namespace TaskRunner
                     else if (part.Contains("item id"))
                     {
                         string itemId = GetItemMetadata(item, "ItemId", Service).ToString();
+                        itemId = invalidChars.Replace(itemId, "");
                         fileName = string.Format("{0}_{1}", fileName, itemId);
                     }
                     else if (part.Contains("folder name"))
@@ -412,6 +413,7 @@ namespace TaskRunner
                     else if (part.Contains("item id"))
                     {
                         string itemId = GetItemMetadata(item, "ItemId", Service).ToString();
+                        itemId = invalidChars.Replace(itemId, "");
                         fileName = string.Format("{0}_{1}", fileName, itemId);
                     }
                     else if (part.Contains("to"))
