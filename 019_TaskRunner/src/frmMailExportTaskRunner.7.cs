@@ -310,9 +310,9 @@ namespace TaskRunner
 					// IndexOf returns -1, Substring throws, and the outer catch ends the whole
 					// scan.
 					string strUrl = context.Url.Substring(0, context.Url.ToLower().IndexOf(".com/"));
-					if (strUrl.Contains("-my.sharepoint.com"))
+					if (strUrl.Contains("-my.sharepoint") || strUrl.Contains("-admin.sharepoint"))
 					{
-						strUrl = strUrl.Substring(0, strUrl.IndexOf(".com/"));
+						strUrl = strUrl.Replace("-admin.sharepoint", "-my.sharepoint");
 						strUrl = strUrl + ".com/personal/";
 					}
 					else
@@ -723,7 +723,7 @@ namespace TaskRunner
 										if (Common.ValidateFilePath(exportFolderPath, objFileName) == false)
 										{
 
-											DownloadListItemFile(context, iWeb, oListItem, lstName, FolderPath);
+											DownloadListItemFile(context, iWeb, oListItem, lstName, exportFolderPath);
 										}
 										else
 										{
