@@ -142,7 +142,7 @@ namespace MailReports {
             string TableName = string.Empty;
             string FilterWhere = string.Empty;
             ConsQuery = string.Empty;
-            FilterQuery = string.Empty;
+            FilterQuery = FilterQuery ?? string.Empty;
             try
             {              
                 string strDatabaseName = Common.GetReportDataBaseName(Valuestore.TenantName, "");
@@ -237,8 +237,8 @@ namespace MailReports {
                         }
                     }
 
-                    // FilterQuery is reset to empty at the top of this method, so the filter
-                    // branches are reached only if something sets it in between.
+                    // FilterQuery holds any filter the caller set before LoadGrid, so the filter
+                    // branches are reached when it is not empty.
                     FilterWhere = FilterQuery;
                     if (joinquery.Length > 0)
                     {
@@ -1223,6 +1223,7 @@ namespace MailReports {
             SQLiteDataReader myReaderLite = null;
             string SelectQuery = string.Empty;
             int before = 1;
+            string ConsBaseQuery = ConsQuery;
             try
             {
                 // With no selected recipients nothing is queried and the grid table stays as
@@ -1241,9 +1242,9 @@ namespace MailReports {
                     str2 = EscapeSqlValue(e.Key);
 
                     ID = e.Value;
-                    // When a recipient's value array is empty, str1 keeps the previous recipient's
-                    // value, and for the first recipient it stays empty and the recipient is
-                    // skipped.
+                    str1 = string.Empty;
+                    // When a recipient's value array is empty, str1 stays empty and the recipient
+                    // is skipped.
                     if (ID.Length != 0)
                     {
                         // For MB10 the recipient identifier is taken from index 3 of the value
@@ -1252,9 +1253,12 @@ namespace MailReports {
                         if (Valuestore.ReportId == "MB10") str1 = EscapeSqlValue(ID[3]);
                         else str1 = EscapeSqlValue(ID[2]);
                     }
-                    // When no identifier is found, SelectQuery keeps the previous recipient's
-                    // query, which is then run again for this recipient. For the first recipient
-                    // it is empty.
+                    // When no identifier is found, the recipient is skipped so no earlier query
+                    // runs again.
+                    if (string.IsNullOrEmpty(str1))
+                    {
+                        continue;
+                    }
                     if (!string.IsNullOrEmpty(str1))
                     {
                         SelectQuery = string.Empty;
@@ -1268,34 +1272,31 @@ namespace MailReports {
                                 SelectQuery = TableName + " WHERE T0.[Identity]='" + str1 + "'";
                                 // ConsQuery gains the same recipient predicate as the grid query,
                                 // so the consolidated table holds the same rows the grid shows.
-                                // With more than one recipient, a further WHERE is appended after
-                                // the one already present.
-                                ConsQuery = ConsQuery + " WHERE T0.[Identity]='" + str1 + "'";
+                                // Each recipient's predicate is added to the base consolidation
+                                // query.
+                                ConsQuery = ConsBaseQuery + " WHERE T0.[Identity]='" + str1 + "'";
                             }
                             else if (Valuestore.ReportId == "MBL20")
                             {
                                 SelectQuery = TableName + " WHERE T0.[Object Name]='" + EscapeSqlValue(ID[2]) + "'";
-                                // The grid query matches this report on Object Name while the
-                                // consolidated query matches on Object Path, both using the same
-                                // recipient value.
-                                ConsQuery = ConsQuery + " WHERE T0.[Object Path]='" + EscapeSqlValue(ID[2]) + "'";
+                                // The grid query and the consolidated query both match this
+                                // report on Object Name using the same recipient value.
+                                ConsQuery = ConsBaseQuery + " WHERE T0.[Object Name]='" + EscapeSqlValue(ID[2]) + "'";
                             }
                             else if (Valuestore.ReportId == "MI10")
                             {
-                                // For MI10 there is no WHERE in the query at this point, yet the
-                                // predicate is joined with " And ". ConsQuery is also left without
-                                // a recipient condition.
-                                SelectQuery = TableName + " And T0.[Object Path]='" + str2 + "'";
+                                // For MI10 ConsQuery is left without a recipient condition.
+                                SelectQuery = TableName + " WHERE T0.[Object Path]='" + str2 + "'";
                             }
                             else if (Valuestore.ReportId == "MI12" || Valuestore.ReportName == "Mail Item Details" || Valuestore.ReportName == "Mail Attachments" || Valuestore.ReportId=="MI13")
                             {
                                 SelectQuery = TableName + " WHERE [Email Address]='" + str2 + "'";
-                                ConsQuery = ConsQuery + " WHERE [Email Address]='" + str2 + "'";
+                                ConsQuery = ConsBaseQuery + " WHERE [Email Address]='" + str2 + "'";
                             }
                             else
                             {
                                 SelectQuery = TableName + " WHERE T0.[Object Path]='" + str2 + "'";
-                                ConsQuery = ConsQuery + " WHERE T0.[Object Path]='" + str2 + "'";
+                                ConsQuery = ConsBaseQuery + " WHERE T0.[Object Path]='" + str2 + "'";
                             }
                         }
                         else
