@@ -245,6 +245,8 @@ namespace MailReports {
             {
                 result = false;
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(logModule, "ZipFilesAndFolders", ex.Message);
+                if (allzipFilePackage != null)
+                    allzipFilePackage.Close();
             }
             return result;
         }
@@ -287,6 +289,7 @@ namespace MailReports {
             catch (Exception ex)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(logModule, "AddFilesAndFolder", ex.Message);
+                throw;
             }
         }
         /// <summary>
@@ -378,6 +381,7 @@ namespace MailReports {
             catch (Exception ex)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(logModule, "AddFileToZip", ex.Message);
+                throw;
             }
         }
 
