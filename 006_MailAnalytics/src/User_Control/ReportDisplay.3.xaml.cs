@@ -454,10 +454,9 @@ namespace Mail_Analytics.User_Control
                         chkUserSelect.IsChecked = true;
                         item.Content = chkUserSelect;
                         ACCXHZ.Items.Add(item);
-                        // The duplicate test is a substring match. A column whose name is
-                        // contained in an earlier selected name, such as "Size" after "ItemSize",
-                        // is shown in the picker but not added to selectedColumns.
-                        if (selectedColumns.Cast<string>().Where(x => x.Contains(chkUserSelect.Content.ToString())).ToList().Count == 0)
+                        // The duplicate test matches whole names, so a column whose name is
+                        // contained in an earlier name, such as "Size" after "ItemSize", is added too.
+                        if (selectedColumns.Cast<string>().Where(x => x == chkUserSelect.Content.ToString()).ToList().Count == 0)
                         {
                             selectedColumns.Add(chkUserSelect.Content.ToString());
                         }
