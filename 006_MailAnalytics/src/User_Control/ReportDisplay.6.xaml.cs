@@ -516,7 +516,11 @@ namespace Mail_Analytics.User_Control
                             encoder.Save(stm);
                         }
                     }
-                    catch (Exception) { }
+                    catch (Exception ex)
+                    {
+                        Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ReportDisplay.ModuleName, "btnSaveChart_Click", ex.Message);
+                        System.Windows.MessageBox.Show(ex.Message, "Save Chart", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                    }
                 }
             }
             catch (Exception ex)
