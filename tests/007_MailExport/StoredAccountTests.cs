@@ -28,5 +28,14 @@ namespace Tests.MailExport
             Assert.Equal(new[] { Admin, "S3cret!" }, new[] { export.UserName, export.Password });
             Assert.Equal("S3cret!", new global::SPOnlineReporter.ProfileManager().GetNetworkCredential(Admin).Password);
         }
+
+        [Fact]
+        public void ADomainAccountIsReadBackAsItsUserInItsDomain()
+        {
+            Assert.True(ProfileManagerBase.AddProfile("CONTOSO\\exportadmin", "S3cret!"));
+
+            NetworkCredential export = (NetworkCredential)new global::MailExport.ProfileManager().GetNetworkCredential("CONTOSO\\exportadmin");
+            Assert.Equal(new[] { "CONTOSO", "exportadmin", "S3cret!" }, new[] { export.Domain, export.UserName, export.Password });
+        }
     }
 }
