@@ -60,6 +60,7 @@ namespace MailboxPermission {
                                 // deserialized, turned back into text, and then parsed as a
                                 // JObject.
                                 UserRows = JObject.Parse(JsonConvert.DeserializeObject(result).ToString());
+                                dBRooter.nextPage = (string)UserRows["@odata.nextLink"];
                                 // The role names are copied only while the list is shorter than
                                 // devMails, so they are added once and not again for each later
                                 // role or page.
@@ -110,9 +111,9 @@ namespace MailboxPermission {
                 DateTime QDate = DateTime.Now;
                 owp0eZ = "Cache_Admin1_RoleMembers";
                 JObject UserRows = null;
-                // These values are declared outside the user loop. If a user's JSON lacks
-                // displayName or userPrincipalName, that row keeps the value left by the previous
-                // user.
+                // These values are declared outside the user loop. Displayname and Email are
+                // cleared before each user's details are read, so a missing field leaves that
+                // cell empty.
                 string Displayname = string.Empty, Email = string.Empty, RoleName = string.Empty;
                 DataTable dtData = new DataTable();
                 dtData.Columns.Add("Display Name");
@@ -160,6 +161,8 @@ namespace MailboxPermission {
                                             ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateAdminRoleData()", ex.Message);
                                         }
                                     }
+                                    Displayname = string.Empty;
+                                    Email = string.Empty;
                                     foreach (KeyValuePair<string, JToken> row in UserRows) {
                                         try {
                                             if (row.Key == "displayName") {
