@@ -970,6 +970,7 @@ namespace MailboxPermission {
 
                 this.Dispatcher.Invoke(new System.Action(() =>
                 {
+                    Listviewcollection.AddRange(FptNH.Items.Cast<ListviewCol>());
                     FptNH.ItemsSource = null;
                 }));
 
@@ -995,6 +996,7 @@ namespace MailboxPermission {
                             ObjCount++;
                         }
                     }
+                    FptNH.ItemsSource = Listviewcollection;
                 }));
             }
             catch (Exception ex)
@@ -1069,9 +1071,9 @@ namespace MailboxPermission {
         {
             CheckBox chkBox = sender as CheckBox;
             string Tagval = chkBox.Tag.ToString();
-            // The query also requires colItem == true, so an untick removes users only if their
-            // row still counts as ticked.
-            var mycolloection = from ListviewCol obj in FptNH.Items where (obj.colItem == true) && (obj.MBTag == Tagval) select obj;
+            // The query also requires colItem == false, so an untick removes users only if their
+            // row no longer counts as ticked.
+            var mycolloection = from ListviewCol obj in FptNH.Items where (obj.colItem == false) && (obj.MBTag == Tagval) select obj;
             if (mycolloection.ToList().Count > 0)
             {
                 foreach (var selectedItems in mycolloection.ToList())
