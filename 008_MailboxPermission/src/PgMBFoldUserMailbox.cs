@@ -214,7 +214,7 @@ namespace MailboxPermission
                                 if (!lstMailboxes.Items.Contains(Name))
                                 {
                                     lstMailboxes.Items.Add(Name);
-                                    MailboxUsers.Add(Name, new string[] { AccountType });
+                                    MailboxUsers[Name] = new string[] { AccountType };
                                 }
                             }
                         }
@@ -247,7 +247,7 @@ namespace MailboxPermission
         /// <param name="e">The <see cref="RoutedEventArgs"/> instance containing the event data.</param>
         private void btnRemove_Click(object sender, RoutedEventArgs e)
         {
-            if (lstMailboxes.Items.Count > 0)
+            if (lstMailboxes.Items.Count > 0 && lstMailboxes.SelectedItems.Count > 0)
             {
                 int intItemsCount = 0;
                 if (lstMailboxes.SelectedItems.Count > 0)
@@ -1551,7 +1551,7 @@ namespace MailboxPermission
                                 if (!lstMailboxes.Items.Contains(Name))
                                 {
                                     lstMailboxes.Items.Add(Name);
-                                    MailboxUsers.Add(Name, new string[] { AccountType });
+                                    MailboxUsers[Name] = new string[] { AccountType };
                                 }
                             }
                         }
