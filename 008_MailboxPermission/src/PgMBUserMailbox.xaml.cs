@@ -131,7 +131,7 @@ namespace MailboxPermission
         /// </summary>
         private void Button_RemoveUser_Click(object sender, RoutedEventArgs e)
         {
-            if (ListView_UserSelected.Items.Count > 0)
+            if (ListView_UserSelected.Items.Count > 0 && ListView_UserSelected.SelectedItems.Count > 0)
             {
                 int select = 0;
                 if (ListView_UserSelected.SelectedItems.Count > 0)
@@ -303,7 +303,7 @@ namespace MailboxPermission
         /// </summary>
         private void Button_RemoveMailbox_Click(object sender, RoutedEventArgs e)
         {
-            if (ListView_MailboxSelected.Items.Count > 0)
+            if (ListView_MailboxSelected.Items.Count > 0 && ListView_MailboxSelected.SelectedItems.Count > 0)
             {
                 int select = 0;
                 if (ListView_MailboxSelected.SelectedItems.Count > 0)
@@ -402,7 +402,7 @@ namespace MailboxPermission
                         if (!(ListView_UserSelected.Items.Contains(this.Name)))
                         {
                             ListView_UserSelected.Items.Add(this.Name);
-                            MailboxUsers.Add(this.Name, new string[] { this.AccountType });
+                            MailboxUsers[this.Name] = new string[] { this.AccountType };
                         }
                     }
                 }
