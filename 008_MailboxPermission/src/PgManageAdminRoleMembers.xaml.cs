@@ -239,7 +239,7 @@ namespace MailboxPermission
         {
             int selectedIndex = 0;
 
-                    if (this.LB_SelectedMailBoxCollection.Items.Count > 0)
+                    if (this.LB_SelectedMailBoxCollection.Items.Count > 0 && this.LB_SelectedMailBoxCollection.SelectedItems.Count > 0)
                     {
                         if (this.LB_SelectedMailBoxCollection.SelectedItems.Count > 0)
                         {
