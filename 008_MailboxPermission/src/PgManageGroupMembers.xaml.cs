@@ -124,7 +124,7 @@ namespace MailboxPermission
         /// </summary>
         private void btnRemoveUser_Click(object sender, RoutedEventArgs e)
         {
-            if (lvUser.Items.Count > 0)
+            if (lvUser.Items.Count > 0 && lvUser.SelectedItems.Count > 0)
             {
                 int varIndex = 0;
                 if (lvUser.SelectedItems.Count > 0)
@@ -277,7 +277,7 @@ namespace MailboxPermission
         /// </summary>
         private void btnRemoveGroup_Click(object sender, RoutedEventArgs e)
         {
-            if (lvGroup.Items.Count > 0)
+            if (lvGroup.Items.Count > 0 && lvGroup.SelectedItems.Count > 0)
             {
                 int varIndex = 0;
                 if (lvGroup.SelectedItems.Count > 0)
