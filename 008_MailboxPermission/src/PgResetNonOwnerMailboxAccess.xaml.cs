@@ -852,6 +852,8 @@ namespace MailboxPermission
                 else //sqlite
                 {
                     SQLiteConnection connslite = (SQLiteConnection)ConnDatabase;
+                    if (connslite.State == ConnectionState.Closed)
+                        connslite.Open();
                     // IF NOT EXISTS makes this statement harmless when the table is already there.
                     using (SQLiteCommand cmdsq = new SQLiteCommand(string.Format("CREATE TABLE If not exists {1}([Display Name] nvarchar,[E-mail Address] nvarchar,[Distinguished Name] nvarchar,[Alias] nvarchar, [Identity] nvarchar, [ObjectType] nvarchar, [Recipient Type] nvarchar, [Session Index] int, [Current Date] datetime, [Context Login] nvarchar)", table, table), connslite))
                     {
