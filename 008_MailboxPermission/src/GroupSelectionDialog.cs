@@ -315,11 +315,11 @@ namespace MailboxPermission
                                 {
                                     finalList = lstfilteredUsers.Cast<UsersInformation>().Where(x => x.LastPasswordChange >= startDatePassword && x.LastPasswordChange <= endDatePassword).ToList();
                                 }
-                                else if (searchAtt.condition == "on or after")
+                                else if (string.Equals(searchAtt.condition, "on or after", StringComparison.OrdinalIgnoreCase))
                                 {
                                     finalList = lstfilteredUsers.Cast<UsersInformation>().Where(x => x.LastPasswordChange >= startDatePassword).ToList();
                                 }
-                                else if (searchAtt.condition == "on or before")
+                                else if (string.Equals(searchAtt.condition, "on or before", StringComparison.OrdinalIgnoreCase))
                                 {
                                     finalList = lstfilteredUsers.Cast<UsersInformation>().Where(x => x.LastPasswordChange <= endDatePassword).ToList();
                                 }
@@ -345,11 +345,11 @@ namespace MailboxPermission
                                 {
                                     finalList = lstfilteredUsers.Cast<UsersInformation>().Where(x => x.LastLogonTime >= LastlogonstartDate && x.LastLogonTime <= LastlogonendDate).ToList();
                                 }
-                                else if (searchAtt.condition == "on or after")
+                                else if (string.Equals(searchAtt.condition, "on or after", StringComparison.OrdinalIgnoreCase))
                                 {
                                     finalList = lstfilteredUsers.Cast<UsersInformation>().Where(x => x.LastLogonTime >= LastlogonstartDate).ToList();
                                 }
-                                else if (searchAtt.condition == "on or before")
+                                else if (string.Equals(searchAtt.condition, "on or before", StringComparison.OrdinalIgnoreCase))
                                 {
                                     finalList = lstfilteredUsers.Cast<UsersInformation>().Where(x => x.LastLogonTime <= LastlogonendDate).ToList();
                                 }
