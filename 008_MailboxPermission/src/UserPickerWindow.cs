@@ -228,9 +228,9 @@ namespace MailboxPermission
                                 }
                                 if (searchAtt.condition == "is")
                                     rslt1 = (from r in userInformation.Cast<UserPickerWindow.UsersInformation>() where r.LastPasswordChange >= startDatePassword && r.LastPasswordChange <= endDatePassword select r).ToList();
-                                else if (searchAtt.condition == "on or after")
+                                else if (string.Equals(searchAtt.condition, "on or after", System.StringComparison.OrdinalIgnoreCase))
                                     rslt1 = (from r in userInformation.Cast<UserPickerWindow.UsersInformation>() where r.LastPasswordChange >= startDatePassword select r).ToList();
-                                else if (searchAtt.condition == "on or before")
+                                else if (string.Equals(searchAtt.condition, "on or before", System.StringComparison.OrdinalIgnoreCase))
                                     rslt1 = (from r in userInformation.Cast<UserPickerWindow.UsersInformation>() where r.LastPasswordChange <= endDatePassword select r).ToList();
                                 else
                                     rslt1 = (from r in userInformation.Cast<UserPickerWindow.UsersInformation>() where r.LastPasswordChange >= startDatePassword && r.LastPasswordChange <= endDatePassword select r).ToList();
@@ -250,9 +250,9 @@ namespace MailboxPermission
                                 }
                                 if (searchAtt.condition == "is")
                                     rslt1 = (from r in userInformation.Cast<UserPickerWindow.UsersInformation>() where r.LastLogonTime >= LastlogonstartDate && r.LastLogonTime <= LastlogonendDate select r).ToList();
-                                else if (searchAtt.condition == "on or after")
+                                else if (string.Equals(searchAtt.condition, "on or after", System.StringComparison.OrdinalIgnoreCase))
                                     rslt1 = (from r in userInformation.Cast<UserPickerWindow.UsersInformation>() where r.LastLogonTime >= LastlogonstartDate select r).ToList();
-                                else if (searchAtt.condition == "on or before")
+                                else if (string.Equals(searchAtt.condition, "on or before", System.StringComparison.OrdinalIgnoreCase))
                                     rslt1 = (from r in userInformation.Cast<UserPickerWindow.UsersInformation>() where r.LastLogonTime <= LastlogonendDate select r).ToList();
                                 else
                                     rslt1 = (from r in userInformation.Cast<UserPickerWindow.UsersInformation>() where r.LastLogonTime >= LastlogonstartDate && r.LastLogonTime <= LastlogonendDate select r).ToList();
