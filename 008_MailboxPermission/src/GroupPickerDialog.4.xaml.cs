@@ -286,11 +286,11 @@ namespace MailboxPermission
                                     // then drops the whole condition, not just that user.
                                     userdetailsList1 = UserInfo.Cast<UsersInformation>().Where(a => a.CreatedDate.Value.Date == startDate.Date).ToList();
                                 }
-                                else if (searchAtt.condition == "On or after")
+                                else if (string.Equals(searchAtt.condition, "On or after", StringComparison.OrdinalIgnoreCase))
                                 {
                                     userdetailsList1 = UserInfo.Cast<UsersInformation>().Where(a => a.CreatedDate.Value.Date >= startDate.Date).ToList();
                                 }
-                                else if (searchAtt.condition == "On or before")
+                                else if (string.Equals(searchAtt.condition, "On or before", StringComparison.OrdinalIgnoreCase))
                                 {
                                     userdetailsList1 = UserInfo.Cast<UsersInformation>().Where(a => a.CreatedDate.Value.Date <= startDate.Date).ToList();
                                 }
@@ -322,11 +322,11 @@ namespace MailboxPermission
                                 {
                                     userdetailsList1 = UserInfo.Cast<UsersInformation>().Where(a => a.LastPasswordChange.Value.Date == startDatePassword.Date).ToList();
                                 }
-                                else if (searchAtt.condition == "on or after")
+                                else if (string.Equals(searchAtt.condition, "on or after", StringComparison.OrdinalIgnoreCase))
                                 {
                                     userdetailsList1 = UserInfo.Cast<UsersInformation>().Where(a => a.LastPasswordChange.Value.Date >= startDatePassword.Date).ToList();
                                 }
-                                else if (searchAtt.condition == "on or before")
+                                else if (string.Equals(searchAtt.condition, "on or before", StringComparison.OrdinalIgnoreCase))
                                 {
                                     userdetailsList1 = UserInfo.Cast<UsersInformation>().Where(a => a.LastPasswordChange.Value.Date <= startDatePassword.Date).ToList();
                                 }
@@ -352,11 +352,11 @@ namespace MailboxPermission
                                 {
                                     userdetailsList1 = UserInfo.Cast<UsersInformation>().Where(a => a.LastLogonTime.Value.Date == LastlogonstartDate.Date).ToList();
                                 }
-                                else if (searchAtt.condition == "on or after")
+                                else if (string.Equals(searchAtt.condition, "on or after", StringComparison.OrdinalIgnoreCase))
                                 {
                                     userdetailsList1 = UserInfo.Cast<UsersInformation>().Where(a => a.LastLogonTime.Value.Date >= LastlogonstartDate.Date).ToList();
                                 }
-                                else if (searchAtt.condition == "on or before")
+                                else if (string.Equals(searchAtt.condition, "on or before", StringComparison.OrdinalIgnoreCase))
                                 {
                                     userdetailsList1 = UserInfo.Cast<UsersInformation>().Where(a => a.LastLogonTime.Value.Date <= LastlogonstartDate.Date).ToList();
                                 }
