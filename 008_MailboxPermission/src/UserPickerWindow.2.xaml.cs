@@ -849,6 +849,7 @@ namespace MailboxPermission
                 {
                     MailSuite.Support.GraphProperties.RootObject licenseInfo = new MailSuite.Support.GraphProperties.RootObject();
                     JObject r = null;
+                    JArray roles = new JArray();
                     this.Dispatcher.Invoke(new Action(() =>
                     {
                         ZGlIo.Visibility = Visibility.Collapsed;
@@ -869,8 +870,7 @@ namespace MailboxPermission
                         // Build the URL and optional request headers. 
                         string requestURL = Valuestore.AzureResourceUrl + "/beta/privilegedroles";
 
-                        // licenseInfo is never updated inside this loop, so nextPage stays empty
-                        // and only the first page of roles is read.
+                        // licenseInfo.nextPage is taken from each page, so every page of roles is read.
                         do
                         {
 
@@ -896,13 +896,14 @@ namespace MailboxPermission
                             {
                             }
                             // The body is deserialized, turned back into a string and then parsed
-                            // again so it can be read as a JObject; r keeps only the last page
-                            // read.
+                            // again so it can be read as a JObject; each page's roles are kept.
                             r = JObject.Parse(JsonConvert.DeserializeObject(result).ToString());
+                            roles.Merge(r["value"]);
+                            licenseInfo.nextPage = (string)r["@odata.nextLink"];
 
                         } while (!string.IsNullOrEmpty(licenseInfo.nextPage));
 
-                        foreach (var item in (JArray)r["value"])
+                        foreach (var item in roles)
                         {
                             try
                             {
