@@ -201,11 +201,12 @@ namespace MailExport
                         stsTrigger.DaysOfMonth = numMonthly.Value.ToString();
                         stsTrigger.StartDateTime = dtpTime.Value;
                         // The months come from the field method, not from a control read here. As
-                        // with weekly, an empty value shows a warning and the save still goes
-                        // ahead.
+                        // with weekly, an empty value shows a warning and nothing is saved.
                         if (string.IsNullOrEmpty(method))
                         {
                             MessageBox.Show("Invalid monthly task. Ensure one or more months are selected.", "Monthly Task", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            isTaskCreationError = true;
+                            return;
                         }
                         else
                         {
