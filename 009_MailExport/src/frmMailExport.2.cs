@@ -21,8 +21,8 @@ namespace MailExport
     {
         /// <summary>
         /// Validates the dialog, then writes the task's settings files under a per-task folder
-        /// named after the trimmed task name. Returns false only when the name is empty or already
-        /// taken in create mode. Any other failure is logged, and the method still returns true.
+        /// named after the trimmed task name. Returns false when the name is empty or already taken
+        /// in create mode, or when a failure reaches the outer handler and is logged.
         /// </summary>
         private bool TaskScheduler()
         {
@@ -84,7 +84,7 @@ namespace MailExport
                     }
 
                     // An empty anchor path makes CreateDirectory throw. The outer catch then logs
-                    // it and the method returns true without writing anything.
+                    // it and the method returns false without writing anything.
                     if (!Directory.Exists(strAnchorpath  ))
                     {
                         Directory.CreateDirectory(strAnchorpath  );
@@ -701,6 +701,7 @@ namespace MailExport
             }
             catch (Exception ex)
             {
+                validTask = false;
                 ErrorLog.ActiveErrorLogWriter.WriteToLog("TaskSchedule", "TaskScheduler()", ex.Message);
             }
 
@@ -837,7 +838,7 @@ namespace MailExport
         /// <summary>
         /// Builds a scheduler entry that runs TaskRunner.exe from the application folder, with the
         /// quoted task name as its only argument. It then saves the entry and its XML copy.
-        /// Failures are only logged.
+        /// Failures are logged and set ejuBOZ.
         /// </summary>
         private void CreateSchedule(string strScheduleName, string strUserName, string strPassword)
         {
@@ -898,12 +899,14 @@ namespace MailExport
                         str += (pf.Checked) ? (str != string.Empty ? " | " : "") + "Friday" : "";
                         str += (vWG0nZ.Checked) ? (str != string.Empty ? " | " : "") + "Saturday" : "";
 
-                        // With no day checked, a warning is shown but the trigger is still saved,
-                        // without selected days. The same holds for months below.
+                        // With no day checked, a warning is shown and nothing is saved. The same
+                        // holds for months below.
                         if (string.IsNullOrEmpty(str))
                         {
                             MessageBox.Show("Invalid Weekly task. Ensure one or more weeks are selected.",
                                 "Weekly Selection", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            ejuBOZ = true;
+                            return;
                         }
                         else
                         {
@@ -919,6 +922,8 @@ namespace MailExport
                         {
                             MessageBox.Show("Invalid monthly task. Ensure one or more months are selected.",
                                 "Monthly Task", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            ejuBOZ = true;
+                            return;
                         }
                         else
                         {                            
@@ -944,8 +949,8 @@ namespace MailExport
                     case ScheduleTaskRunType.OnIdle:
                         t.ScheduleRunType = ScheduleTaskRunType.OnIdle;
                         t.StartDateTime = T0rKR.Value;
-                        // int.Parse throws on non-numeric idle text. The outer catch then logs it,
-                        // and no task is saved.
+                        // int.Parse throws on non-numeric idle text. The outer catch then logs it
+                        // and sets ejuBOZ, and no task is saved.
                         t.IdleInterval = int.Parse(Bki0lZ.Text.ToString());
                         ts.IsRunOnIdleOnly = true;
                         ts.IdleInterval = Bki0lZ.Text.ToString() + " Minutes";
@@ -981,6 +986,7 @@ namespace MailExport
             }
             catch (Exception ex)
             {
+                ejuBOZ = true;
                 ErrorLog.ActiveErrorLogWriter.WriteToLog("ScheduleCreation", "CreateSchedule", ex.Message);
             }
         }
