@@ -30,9 +30,9 @@ namespace MailExport
         /// <returns></returns>
         private bool SaveTaskSettings()
         {
-            // Return value reports validation only: it becomes false only when the task name is
-            // empty or already taken outside edit mode; any I/O or serialization failure below is
-            // logged and still returns true.
+            // It becomes false when the task name is empty or already taken outside edit mode, or
+            // when a failure reaches the outer catch; failures inside the sections below are only
+            // logged.
             bool isTaskSaved = true;
 
             try
@@ -103,7 +103,7 @@ namespace MailExport
                 if (!Directory.Exists(taskSettingsFolder))
                 {
                     // If taskSettingsFolder is still empty here, CreateDirectory throws and the
-                    // outer catch logs it, so nothing is saved but the method returns true.
+                    // outer catch logs it, so nothing is saved and the method returns false.
                     Directory.CreateDirectory(taskSettingsFolder);
                 }
 
@@ -669,6 +669,7 @@ namespace MailExport
             }
             catch (Exception ex)
             {
+                isTaskSaved = false;
                 Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "TaskScheduler()", ex.Message);
             }
 
@@ -791,11 +792,12 @@ namespace MailExport
                         selectedWeekDays += yXepuZ.Checked ? (selectedWeekDays != String.Empty ? " | " : "") + "Thursday" : "";
                         selectedWeekDays += aan.Checked ? (selectedWeekDays != String.Empty ? " | " : "") + "Friday" : "";
                         selectedWeekDays += vWG0nZ.Checked ? (selectedWeekDays != String.Empty ? " | " : "") + "Saturday" : "";
-                        // An empty selection only shows a message; the trigger is still saved
-                        // without week days.
+                        // An empty selection shows a message and nothing is saved.
                         if (String.IsNullOrEmpty(selectedWeekDays))
                         {
                             MessageBox.Show("Invalid Weekly task. Ensure one or more weeks are selected.", "Weekly Selection", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                            ejuBOZ = true;
+                            return;
                         }
                         else
                         {
@@ -806,11 +808,13 @@ namespace MailExport
                         scheduletrigger.ScheduleRunType = ScheduleTaskRunType.Monthly;
                         scheduletrigger.DaysOfMonth = aaw.Value.ToString();
                         scheduletrigger.StartDateTime = T0rKR.Value;
-                        // Same here: with no months chosen the message is shown but the schedule
-                        // is saved anyway.
+                        // Same here: with no months chosen the message is shown and nothing is
+                        // saved.
                         if (String.IsNullOrEmpty(aI2gy))
                         {
                             MessageBox.Show("Invalid monthly task. Ensure one or more months are selected.", "Monthly Task", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                            ejuBOZ = true;
+                            return;
                         }
                         else
                         {
@@ -835,8 +839,8 @@ namespace MailExport
                     case ScheduleTaskRunType.StartsAtIdle:
                         scheduletrigger.ScheduleRunType = ScheduleTaskRunType.StartsAtIdle;
                         scheduletrigger.StartDateTime = T0rKR.Value;
-                        // Throws on non-numeric input; the outer catch logs it and no schedule is
-                        // created.
+                        // Throws on non-numeric input; the outer catch logs it and sets ejuBOZ, and
+                        // no schedule is created.
                         scheduletrigger.IdleInterval = Int32.Parse(Bki0lZ.Text.ToString());
                         scheduleSettings.IsRunOnIdleOnly = true;
                         scheduleSettings.IdleInterval = Bki0lZ.Text.ToString() + " Minutes";
@@ -866,6 +870,7 @@ namespace MailExport
             }
             catch (Exception ex)
             {
+                ejuBOZ = true;
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "CreateSchedule", ex.Message);
             }
         }
