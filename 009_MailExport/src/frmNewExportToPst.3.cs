@@ -738,11 +738,12 @@ namespace MailExport
                         days += chkThursday.Checked ? (days != string.Empty ? " | " : "") + "Thursday" : "";
                         days += chkFriday.Checked ? (days != string.Empty ? " | " : "") + "Friday" : "";
                         days += chkSaturday.Checked ? (days != string.Empty ? " | " : "") + "Saturday" : "";
-                        // With no day checked, a warning is shown but saving goes on without
-                        // SelectedWeekDays.
+                        // With no day checked, a warning is shown and nothing is saved.
                         if (string.IsNullOrEmpty(days))
                         {
                             MessageBox.Show("Invalid Weekly task. Ensure one or more weeks are selected.", "Weekly Selection", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            isErrorWhileSavingUserDetails = true;
+                            return;
                         }
                         else
                         {
@@ -753,11 +754,13 @@ namespace MailExport
                         trigger.ScheduleRunType = ScheduleTaskRunType.Monthly;
                         trigger.DaysOfMonth = numMonthSingleDay.Value.ToString();
                         trigger.StartDateTime = timeScheduleDaily.Value;
-                        // As with weekly, with no months chosen only a warning is shown and the
-                        // trigger has no months.
+                        // As with weekly, with no months chosen a warning is shown and nothing is
+                        // saved.
                         if (string.IsNullOrEmpty(monthlyScheduleMonths))
                         {
                             MessageBox.Show("Invalid monthly task. Ensure one or more months are selected.", "Monthly Task", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            isErrorWhileSavingUserDetails = true;
+                            return;
                         }
                         else
                         {
