@@ -632,9 +632,8 @@ namespace MailExport
 
         private void rdoDayOfMonth_CheckedChanged(object sender, EventArgs e)
         {
-            // The day-of-month input and H6gwsZ follow this radio button's state.
+            // The day-of-month input follows this radio button's state.
             aaw.Enabled = aas.Checked;
-            H6gwsZ.Enabled = aas.Checked;
         }
 
         private void rdoWeekdayOfMonth_CheckedChanged(object sender, EventArgs e)
