@@ -230,5 +230,21 @@ namespace Tests.MailExport
             Assert.Equal(output, (string)properties.Element("ExportLocation"));
             Assert.Contains("alexw@contoso.example", XDocument.Load(Path.Combine(task, "Recipients.xml")).Descendants("smtpAddress").Single().Value);
         }
+
+        [Fact]
+        public void TheRecipientsSelectedTogetherAreTheOnesRemoved()
+        {
+            using (frmExportPst wizard = new frmExportPst(""))
+            {
+                ListView recipients = Field<ListView>(wizard, "lvRecipients");
+                IntPtr handle = recipients.Handle;
+                foreach (string user in new[] { "Alex Wilber|alexw", "Megan Bowen|meganb", "Lee Gu|leeg" })
+                    recipients.Items.Add(new ListViewItem(new[] { user.Split('|')[0], user.Split('|')[1] + "@contoso.example", "USER" }));
+                recipients.Items[0].Selected = true;
+                recipients.Items[1].Selected = true;
+                Call(wizard, "btnRecRemove_Click", null, EventArgs.Empty);
+                Assert.Equal(new[] { "Lee Gu" }, recipients.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray());
+            }
+        }
     }
 }
