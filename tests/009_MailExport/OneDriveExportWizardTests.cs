@@ -86,5 +86,17 @@ namespace Tests.MailExport
             Assert.Equal("alexw's plan", File.ReadAllText(Path.Combine(Output, "alexw@contoso.example", "Documents", "plan.docx")));
             Assert.False(Directory.Exists(Path.Combine(Output, "meganb@contoso.example")));
         }
+
+        [Fact]
+        public void ATaskWhoseFilesCannotBeWrittenIsNotTakenAsSaved()
+        {
+            // settings.xml names no data folder: the task's folder can't be made.
+            File.WriteAllText(SettingsXml.PathOf("6x"), "<Settings><AppdataFolder /></Settings>");
+            using (FrmOneDriveExport wizard = new FrmOneDriveExport("", "exportonedrive"))
+            {
+                Field<TextBox>(wizard, "txt_taskName").Text = "Alex OneDrive";
+                Assert.False((bool)Call(wizard, "TempTaskCreation"));
+            }
+        }
     }
 }
