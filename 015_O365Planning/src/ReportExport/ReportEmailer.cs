@@ -746,6 +746,7 @@ namespace ReportExport
             catch (Exception ex)
             {
                 ActiveErrorLogWriter.WriteToLog("publishfile", "writetoxlsx", ex.Message);
+                throw;
             }
         }
 
@@ -839,6 +840,7 @@ namespace ReportExport
             catch (Exception ex)
             {
                 ActiveErrorLogWriter.WriteToLog("publishfile", "writetocsv", ex.Message);
+                throw;
             }
         }
 
