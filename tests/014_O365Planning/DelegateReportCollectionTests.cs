@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
@@ -75,6 +76,31 @@ namespace Tests.O365Planning
             DataTable dormant = Report("Inactive_or_Dormant_Mailboxes", 30);
 
             Assert.Equal("Bob", dormant.Rows.Cast<DataRow>().Single()["Display Name"]);
+        }
+
+        [Fact]
+        public void PolicyPermissionsAreReadWithTheDirectoryAccount()
+        {
+            // The domain controller's own account, not the Exchange one, may open its session.
+            File.WriteAllText(Path.Combine(testTenant.Tenant, "tenant.json"), "{\"Admins\":[\"dcadmin@contoso.example\"]}");
+            File.WriteAllText(Path.Combine(testTenant.Tenant, "gpos.json"), @"[
+ { ""DisplayName"": ""Default Domain Policy"", ""Name"": ""Default Domain Policy"", ""Permissions"": [
+   { ""Trustee"": ""Helpdesk"", ""TrusteeType"": ""Group"", ""Permission"": ""GpoEdit"", ""Inherited"": false },
+   { ""Trustee"": ""Authenticated Users"", ""TrusteeType"": ""Group"", ""Permission"": ""GpoApply"", ""Inherited"": false } ] } ]");
+            ProfileManagerBase.AddProfile("dcadmin@contoso.example", "Dc!Pass1");
+            string settingsFile = MailSuite.Support.Common.ApplicationPath("MigrationPlanningServerSettings.XML").Replace('\\', '/');
+            DataSet settings = new DataSet();
+            settings.ReadXml(settingsFile);
+            settings.Tables[Product.DirectoryServerSettingsTableName].Rows[0]["Directory Username"] = "dcadmin@contoso.example";
+            settings.WriteXml(settingsFile);
+
+            new DelegateReportCollection { DBName = DBName, CategoryName = "Group_Policy", ReportName = "GrouppolicyPermission", ReportText = "GrouppolicyPermission",
+                SelectedServerFQDN = "exch01.contoso.example" }.CollectResultantData(new List<string> { "Default Domain Policy" },
+                new Dictionary<string, string> { { "Helpdesk", "Group" }, { "Authenticated Users", "Group" } });
+            DataTable stored = new DataTable();
+            new DataBaseTables().GetResultedTable(DBName, "Select * from [GrouppolicyPermission] order by [Name]", ref stored);
+
+            Assert.Equal(new[] { "Authenticated Users:Apply", "Helpdesk:Edit" }, stored.Rows.Cast<DataRow>().Select(r => r["Name"] + ":" + r["Permission"]).ToArray());
         }
     }
 }
