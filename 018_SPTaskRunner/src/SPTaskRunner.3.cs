@@ -116,22 +116,22 @@ namespace SPTaskRunner
 						{
 							if (values.ToString().ToLower() == "yes")
 							{
-								values = "1";
+								values = "true";
 							}
 
 							if (values.ToString().ToLower() == "no")
 							{
-								values = "0";
+								values = "false";
 							}
 
 							if (values.ToString().ToLower() == "true")
 							{
-								values = "1";
+								values = "true";
 							}
 
 							if (values.ToString().ToLower() == "false")
 							{
-								values = "0";
+								values = "false";
 							}
 
 							ReturnValue = bool.Parse(values.ToString());
