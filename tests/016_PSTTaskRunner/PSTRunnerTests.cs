@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -46,10 +47,10 @@ namespace Tests.PSTTaskRunner
         }
 
         // As the load runs it after reading the task: the form's thread answers the progress calls.
-        void Export(int mailboxLimit)
+        void Export(int mailboxLimit, string folderType = "inbox", params ExchangeItemMapping[] rules)
         {
             Valuestore.ExportMailBoxLimit = mailboxLimit;
-            XmlDetails task = new XmlDetails { TaskType = "msgtopst", SelectedFolderOption = "foldertypes", ExportLocation = Output, OnlineUserName = "admin@contoso.example" };
+            XmlDetails task = new XmlDetails { TaskType = "msgtopst", SelectedFolderOption = "foldertypes", ExportLocation = Output, OnlineUserName = "admin@contoso.example", ItemFilterSettings = "and" };
             ExchangeService service = new ExchangeService { Credentials = new WebCredentials("admin@contoso.example", "pw"), Url = new Uri("https://outlook.office365.com/EWS/Exchange.asmx") };
             using (PSTRunner form = new PSTRunner())
             {
@@ -59,7 +60,7 @@ namespace Tests.PSTTaskRunner
                 Set(form, "exportSettings", task);
                 Set(form, "queryTimeFolder", TaskFolder);
                 List<RecipientDetails> mailboxes = new[] { "alexw", "meganb" }.Select(m => new RecipientDetails { smtpAddress = m + "@contoso.example||user", displayName = m }).ToList();
-                System.Threading.Tasks.Task run = System.Threading.Tasks.Task.Run(() => form.RunExchangetoSP(service, task, new List<ExchangeFolderMapping>(), mailboxes, new List<string> { "inbox" }, new List<ExchangeItemMapping>(), Output));
+                System.Threading.Tasks.Task run = System.Threading.Tasks.Task.Run(() => form.RunExchangetoSP(service, task, new List<ExchangeFolderMapping>(), mailboxes, new List<string> { folderType }, rules.ToList(), Output));
                 Workers.Pump(run);
             }
         }
@@ -105,6 +106,55 @@ namespace Tests.PSTTaskRunner
             Assert.True(global::SPOnlineReporter.SPProduct.gblnEvalExpired);
             Assert.Equal(0, Valuestore.ExportMailBoxLimit);
             Assert.False(Directory.Exists(Output));
+        }
+
+        void AddMail(string user, string folder, string name, string headers)
+        {
+            string path = Path.Combine(testTenant.Dir, "tenant", "mail", user + "@contoso.example", folder);
+            Directory.CreateDirectory(path);
+            File.WriteAllText(Path.Combine(path, name), "From: Megan Bowen <meganb@contoso.example>\r\nTo: " + user + "@contoso.example\r\n" + headers + "\r\n\r\nText.\r\n");
+        }
+
+        [Fact]
+        public void ASubjectRuleOtherThanContainsKeepsOnlyTheMatchingMail()
+        {
+            AddMail("alexw", "Inbox", "lunch.eml", "Subject: Lunch\r\nDate: Tue, 03 Mar 2026 10:00:00 +0000");
+
+            Export(0, "inbox", new ExchangeItemMapping { property = "subject", condition = "equals", value = "Budget" });
+
+            Assert.Contains("Subject: Budget for alexw", File.ReadAllText(Messages("alexw").Single()));
+        }
+
+        [Fact]
+        public void AReceivedYesterdayRuleKeepsYesterdaysMailWhereTheDateSeparatorIsNotASlash()
+        {
+            string yesterday = DateTime.Now.Date.AddDays(-1).AddHours(12).ToString("ddd, d MMM yyyy HH:mm:ss zzz", CultureInfo.InvariantCulture);
+            AddMail("alexw", "Inbox", "minutes.eml", "Subject: Minutes\r\nDate: " + yesterday);
+            CultureInfo culture = CultureInfo.CurrentCulture, threads = CultureInfo.DefaultThreadCurrentCulture;
+            try
+            {
+                // Finnish regional settings write dates as 03.02.2026 and times as 00.00.00.
+                CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("fi-FI");
+                Export(0, "inbox", new ExchangeItemMapping { property = "received", condition = "yesterday", value = "" });
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+                CultureInfo.DefaultThreadCurrentCulture = threads;
+            }
+
+            Assert.Contains("Subject: Minutes", File.ReadAllText(Messages("alexw").Single()));
+        }
+
+        [Fact]
+        public void ARecurringAppointmentWithoutAnEndIsWrittenToThePst()
+        {
+            AddMail("alexw", "Calendar", "standup.eml", "Subject: Stand-up\r\nDate: Mon, 02 Mar 2026 08:00:00 +0000\r\nX-Item-Class: IPM.Appointment\r\n"
+                + "X-Start: Mon, 02 Mar 2026 09:00:00 +0000\r\nX-End: Mon, 02 Mar 2026 09:15:00 +0000\r\nX-Recurrence: Daily;Interval=1;Start=2026-03-02T00:00:00");
+
+            Export(0, "calendar");
+
+            Assert.Single(Directory.GetFiles(Path.Combine(Output, TaskName), "*.xml", SearchOption.AllDirectories), f => File.ReadAllText(f).Contains("Stand-up"));
         }
     }
 }
