@@ -1086,7 +1086,7 @@ namespace SPOnlineReporter
                             ErrorLog.ActiveErrorLogWriter.WriteToLog("getsecurity", "comparepermissionstablecreate", ex.Message);
                         }
                     }
-                    if (!tableCollection.Contains("Security_ComparePermissions"))
+                    if (!tableCollection.Contains("Security_EmptyPermissions_1"))
                     {
                         using (OleDbCommand _tableCreationcmd = new OleDbCommand("CREATE TABLE [Security_EmptyPermissions_1] ([Object Type] LONGTEXT, [Site Url] LONGTEXT, [Site Title] LONGTEXT, [Site Description] LONGTEXT, [Number Of Subwebs] integer, [Number Of Lists] integer, [List Url] LONGTEXT, [List Name] LONGTEXT, [List Template] LONGTEXT, [List Description] LONGTEXT, [Number Of List Items] integer, [List Item Url] LONGTEXT, [List Item Title] LONGTEXT, [Author] LONGTEXT, [Created Date] datetime, [Editor] LONGTEXT, [Modified Date] datetime, [Session Index] integer, [Current Date] datetime, [Context Login] LONGTEXT, [Requested User] LONGTEXT, [Report Scope] LONGTEXT, [Report List] LONGTEXT, [Report Site] LONGTEXT)", _conn))
                         {
@@ -3013,7 +3013,7 @@ namespace SPOnlineReporter
                     }
 
                     DataTable dt = new DataTable();
-                    SqlCommand cmd = new SqlCommand(string.Format("SELECT [Report Scope], [Report List], [Report Site] FROM {0} where ([Session Index]) in (select MAX ([Session Index]) as 'Session Index' FROM {0})", "[Security_ConsolidatedPermissions]"), _conn);
+                    SqlCommand cmd = new SqlCommand(string.Format("SELECT [Report Scope], '' AS [Report List], [Report Site] FROM {0} where ([Session Index]) in (select MAX ([Session Index]) as 'Session Index' FROM {0})", "[Security_ConsolidatedPermissions]"), _conn);
                     cmd.CommandTimeout = 0;
                     SqlDataAdapter adapter = new SqlDataAdapter(cmd);
                     adapter.Fill(dt);
@@ -3575,6 +3575,43 @@ namespace SPOnlineReporter
                     catch (Exception ex)
                     {
                         ErrorLog.ActiveErrorLogWriter.WriteToLog("getsecurity", "writetodatabase", ex.Message);
+                    }
+                }
+                else if (sqlconnection.ToString().ToLower().Contains("oledbconnection"))
+                {
+                    OleDbConnection _conn = (OleDbConnection)sqlconnection;
+                    foreach (DataRow r in dataReport.Rows)
+                    {
+                        try
+                        {
+                            OleDbCommand insertCommand = new OleDbCommand();
+                            StringBuilder builder = new StringBuilder();
+                            builder.Append(string.Format("INSERT INTO [{0}] ", tablenameUserPermissions));
+                            builder.Append("(");
+                            foreach (DataColumn clmn in dataReport.Columns)
+                            {
+                                builder.Append(string.Format("[{0}], ", clmn.ColumnName));
+                            }
+                            builder.Remove(builder.Length - 2, 1);
+                            builder.Append(")");
+                            builder.Append(" VALUES (");
+                            foreach (DataColumn clmn in dataReport.Columns)
+                            {
+                                string columnval = r[clmn.ColumnName].ToString();
+                                insertCommand.Parameters.AddWithValue("?", columnval == "" ? (object)DBNull.Value : r[clmn.ColumnName]);
+                                builder.Append("?, ");
+                            }
+                            builder.Remove(builder.Length - 2, 1);
+                            string commandText = builder.Append(")").ToString();
+                            commandText = commandText.Replace("[[", "[").Replace("]]", "]");
+                            insertCommand.CommandText = commandText;
+                            insertCommand.Connection = _conn;
+                            insertCommand.ExecuteNonQuery();
+                        }
+                        catch (Exception ex)
+                        {
+                            ErrorLog.ActiveErrorLogWriter.WriteToLog("getsecurity", "writetodatabase", ex.Message);
+                        }
                     }
                 }
                 else
