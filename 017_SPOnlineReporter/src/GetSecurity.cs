@@ -3105,7 +3105,7 @@ namespace SPOnlineReporter
                         }
                     }
                     DataTable dt = new DataTable();
-                    SQLiteCommand cmd = new SQLiteCommand(string.Format("SELECT [Report Scope], [Report List], [Report Site] FROM {0} where ([Session Index]) in (select MAX ([Session Index]) as 'Session Index' FROM {0})", "[Security_ConsolidatedPermissions]"), _conn);
+                    SQLiteCommand cmd = new SQLiteCommand(string.Format("SELECT [Report Scope], '' AS [Report List], [Report Site] FROM {0} where ([Session Index]) in (select MAX ([Session Index]) as 'Session Index' FROM {0})", "[Security_ConsolidatedPermissions]"), _conn);
                     cmd.CommandTimeout = 0;
                     SQLiteDataAdapter adapter = new SQLiteDataAdapter(cmd);
                     adapter.Fill(dt);
