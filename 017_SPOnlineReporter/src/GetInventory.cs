@@ -894,6 +894,23 @@ namespace SPOnlineReporter
                     }
                     catch (Exception generalexception) { ErrorLog.ActiveErrorLogWriter.WriteToLog("getsecurity", "writetodatabase", generalexception.Message); }
                 }
+                else if (con.ToString().ToLower().Contains("oledbconnection"))
+                {
+                    OleDbConnection connection = (OleDbConnection)con;
+                    foreach (DataRow dr in dt.Rows)
+                    {
+                        try
+                        {
+                            OleDbCommand command = new OleDbCommand(String.Format("INSERT INTO [{0}] ({1}) VALUES ({2})", masterTableName, String.Join(", ", dt.Columns.Cast<DataColumn>().Select(dc => String.Format("[{0}]", dc.ColumnName))), String.Join(", ", dt.Columns.Cast<DataColumn>().Select(dc => "?"))).Replace("[[", "[").Replace("]]", "]"), connection);
+                            foreach (DataColumn dc in dt.Columns)
+                            {
+                                command.Parameters.AddWithValue("?", dr[dc.ColumnName].ToString() == "" ? (object)DBNull.Value : dr[dc.ColumnName]);
+                            }
+                            command.ExecuteNonQuery();
+                        }
+                        catch (Exception generalexception) { ErrorLog.ActiveErrorLogWriter.WriteToLog("getsecurity", "writetodatabase", generalexception.Message); }
+                    }
+                }
                 else
                 {
                     SQLiteConnection connection = (SQLiteConnection)con;
