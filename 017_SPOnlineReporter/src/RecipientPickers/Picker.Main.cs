@@ -55,6 +55,7 @@ namespace SPOnlineReporter.RecipientPickers
                         password.AppendChar(c);
 
                     Dictionary<string, string> AdminRoleDic = new Dictionary<string, string>();
+                    List<JToken> roleTokens = new List<JToken>();
 
 
                     // A fresh bearer token is fetched for this run. Each request below sends it as
@@ -79,8 +80,8 @@ namespace SPOnlineReporter.RecipientPickers
                         try
                         {
                             // A failed status is only logged. The body is still parsed below, so
-                            // an error payload without a "value" array throws at the foreach and
-                            // ends in the outer catch.
+                            // an error payload without a "value" array throws there and ends in
+                            // the outer catch.
                             if (!msg.IsSuccessStatusCode)
                             {
                                 ErrorLogWriter _stErrorLog = ErrorLogWriter.ActiveErrorLogWriter;
@@ -94,15 +95,17 @@ namespace SPOnlineReporter.RecipientPickers
                         }
                         // The body is parsed as returned, so JSON escapes are kept. The text is
                         // then round-tripped through JsonConvert and parsed again as a JObject.
-                        // Only the last page parsed stays in OutPut.
+                        // Each page's roles are kept in roleTokens and its link in _Json.
                         tempJson = JsonConvert.DeserializeObject(tests).ToString();
                         OutPut = JObject.Parse(tempJson);
+                        _Json = JsonConvert.DeserializeObject<RootObject>(tempJson);
+                        roleTokens.AddRange(OutPut["value"]);
 
                     } while (!string.IsNullOrEmpty(_Json.nextPage));
-                    // A missing "value" member makes this enumeration throw. That is caught by the
+                    // A missing "value" member on any page makes the paging loop throw. That is caught by the
                     // method-level handler, so no role members are loaded and the empty-list
                     // indicator is not shown either.
-                    foreach (JToken token in OutPut["value"])
+                    foreach (JToken token in roleTokens)
                     {
                         try
                         {
@@ -268,6 +271,7 @@ namespace SPOnlineReporter.RecipientPickers
                         }
                         tempJson = JsonConvert.DeserializeObject(tests).ToString();
                         OutPut = JObject.Parse(tempJson);
+                        _Json = JsonConvert.DeserializeObject<RootObject>(tempJson);
 
 
                         // The list starts empty, so the first page of the first role copies in
@@ -334,8 +338,8 @@ namespace SPOnlineReporter.RecipientPickers
                 String tempJson = String.Empty;
 
                 JObject OutPut = null;
-                // These values are declared outside the user loop. If a profile lacks displayName
-                // or userPrincipalName, the previous user's value carries over into the new row.
+                // These values are declared outside the user loop. They are reset for each user,
+                // so a profile lacking displayName or userPrincipalName leaves that value empty.
                 String emailaddress = string.Empty;
                 String upn = string.Empty;
                 String roleName = string.Empty;
@@ -387,6 +391,10 @@ namespace SPOnlineReporter.RecipientPickers
                                     {
 
                                     }
+                                    if (!msg.IsSuccessStatusCode)
+                                        continue;
+                                    emailaddress = string.Empty;
+                                    upn = string.Empty;
                                     tempJson = JsonConvert.DeserializeObject(tests).ToString();
                                     OutPut = JObject.Parse(tempJson);
                                     // The loop breaks on its first pass, so roleName is always the
