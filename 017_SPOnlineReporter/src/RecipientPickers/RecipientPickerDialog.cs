@@ -156,8 +156,8 @@ namespace SPOnlineReporter.RecipientPickers
                 chkUseUsers.Visible = true;
             }
             // At construction Reports still holds its default 0, so this chain only ever reads
-            // UseSameMailbox. The other branches apply only if Reports is set before this code
-            // runs again.
+            // UseSameMailbox. The Load handler applies the flag of the report kind that was set
+            // afterwards.
             if (Reports == 0)
             {
                 chkUseUsers.Checked = Valuestore.UseSameMailbox;
@@ -569,8 +569,8 @@ namespace SPOnlineReporter.RecipientPickers
                         {
                             foreach (var item2 in Propertybagss)
                             {
-                                // Only groups whose Mail is not an empty string are listed.
-                                if (item2.Mail != string.Empty)
+                                // Only groups whose Mail is neither null nor an empty string are listed.
+                                if (!string.IsNullOrEmpty(item2.Mail))
                                 {
                                     var grpId = item2.Id;
                                     var grpdisplayname = item2.DisplayName;
@@ -949,6 +949,22 @@ namespace SPOnlineReporter.RecipientPickers
             {
                 ChkOnedrivefiles.Visible = false;
                 IncludeOneDriveFiles = false;
+            }
+            if (Reports == 1)
+            {
+                chkUseUsers.Checked = Valuestore.UseSameUsers;
+            }
+            else if (Reports == 2)
+            {
+                chkUseUsers.Checked = Valuestore.UseSameGroups;
+            }
+            else if (Reports == 3)
+            {
+                chkUseUsers.Checked = Valuestore.UseSameContacts;
+            }
+            else if (Reports == 4)
+            {
+                chkUseUsers.Checked = Valuestore.UseSamePublicFolders;
             }
             enumerationWorker.RunWorkerAsync();
 
