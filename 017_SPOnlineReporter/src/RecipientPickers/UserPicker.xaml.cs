@@ -295,9 +295,8 @@ namespace SPOnlineReporter.RecipientPickers
                             // Groups.
                             foreach (var group in graphGroupCollection)
                             {
-                                // Groups whose Mail is an empty string are skipped. Only that
-                                // exact value is tested.
-                                if (group.Mail != string.Empty)
+                                // Groups whose Mail is null or an empty string are skipped.
+                                if (!string.IsNullOrEmpty(group.Mail))
                                 {
                                     string _id = group.Id;
                                     string groupName = group.DisplayName;
