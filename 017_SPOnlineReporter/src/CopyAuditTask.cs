@@ -558,9 +558,7 @@ namespace SPOnlineReporter
                         {
                             Trigger.ScheduleRunType = ScheduleTaskRunType.Daily;
                             Trigger.DaysInterval = objScheduleSettings.Triggers[0].DaysInterval;
-                            // A daily copy starts from the moment of copying, while the other run
-                            // types keep the source's start time.
-                            Trigger.StartDateTime = DateTime.Now;
+                            Trigger.StartDateTime = objScheduleSettings.Triggers[0].StartDateTime;
 
                             break;
                         }
