@@ -593,7 +593,7 @@ namespace SPOnlineReporter
                     StatusInfo.Visibility = Visibility.Visible;
                     btnOk.IsEnabled = false;
                     // The connection runs as a queued async delegate, so the click handler returns
-                    // right away; btnOk is turned back on before the connection finishes.
+                    // right away; btnOk is turned back on when the connection finishes.
                     this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Action(async () =>
                      {
                          try
@@ -639,15 +639,18 @@ namespace SPOnlineReporter
 
 
                             Populate_RecentSites();
+                            btnOk.IsEnabled = true;
 
                          }
                          catch (Exception ex)
                          {
                              ErrorLog.ActiveErrorLogWriter.WriteToLog("mainwindow", "btnok_Click_dispatcher", ex.Message);
+                             StatusInfo.Visibility = Visibility.Hidden;
+                             btnOk.IsEnabled = true;
+                             System.Windows.MessageBox.Show("Could not sign in to the site: " + ex.Message, "Task Wizard", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                          }
 
                      }));
-                    btnOk.IsEnabled = true;
 
 
                     
