@@ -525,7 +525,7 @@ namespace SPOnlineReporter.UserControls
             SelectTreeViewItem(_CategoryName.TrimEnd(new char[] { '1' }), _ReportName.TrimEnd(new char[] { '1' }));
         }
 
-        private void LoadedContent()
+        private async void LoadedContent()
         {
             try
             {
@@ -540,6 +540,14 @@ namespace SPOnlineReporter.UserControls
                     this.processStatusUpdater = new Pelvera.Office.Application.UI.ProcessStatusUpdater(false);
                     this.processStatusUpdater.ProcessStart += new Pelvera.Office.Application.UI.ProcessStatusDialog.ProcessStartEventHandler(this.ProcessStatusUpdater_PrcoessStarted);
                     this.processStatusUpdater.StartProcess(null, "GetContextExecuteQuery", null);
+                }
+
+                // The "GetContextExecuteQuery" step completes asynchronously, so the context is
+                // awaited here when it is still missing or points at another site.
+                if ((srcContext == null) || (srcContext.Url != SiteUrlTextBox))
+                {
+                    srcContext = await MailSuite.Support.Common.GetClientContext(AuthenticationComboBox, SiteUrlTextBox, UsernameTextBox, PasswordTextBox, 3);
+                    srcContext.ExecuteQuery();
                 }
 
                 // Only lists that are not hidden are offered. A list whose Hidden flag cannot be
