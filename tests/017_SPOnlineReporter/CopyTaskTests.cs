@@ -87,6 +87,39 @@ namespace Tests.SPOnlineReporter
             Assert.Equal(2, loaded.Triggers[0].WeeksInterval);
             Assert.Equal("MONDAY | FRIDAY", loaded.Triggers[0].SelectedWeekDays);
         }
+
+        [Fact]
+        public void CopyOfADailyTaskRunsAtTheSameTimeEverySameNumberOfDays()
+        {
+            Directory.CreateDirectory(Path.Combine(tasks, "Daily Sites"));
+            var settings = new DataTable("TaskProperties");
+            foreach (string p in Properties)
+                settings.Columns.Add(p);
+            DataRow row = settings.NewRow();
+            foreach (string p in Properties)
+                row[p] = p.EndsWith("Checked") || p.StartsWith("Publish") && (p.EndsWith("Site")) ? "False" : p.EndsWith("AuthenticationType") ? "0" : "";
+            row["ReportName"] = "siteinventory";
+            settings.Rows.Add(row);
+            settings.WriteXml(Path.Combine(tasks, "Daily Sites", "Daily Sites.xml"));
+            var start = new DateTime(2026, 12, 21, 5, 15, 0);
+            var schedule = new ScheduleTaskSettings { ScheduleTaskName = "Daily Sites", UserName = "CONTOSO\\old", EnableSchedule = true };
+            schedule.Actions = new List<ScheduleTaskAction> { new ScheduleTaskAction { ScheduleTaskRunnerAbsolutePath = "/opt/suite/SPTaskRunner.exe", ScheduleTaskRunnerArguments = "\"Daily Sites\"" } };
+            schedule.Triggers = new List<ScheduleTrigger> { new ScheduleTrigger { ScheduleRunType = ScheduleTaskRunType.Daily_Scheduler, StartDateTime = start, DaysInterval = 3, EnableSchedule = true } };
+            schedule.SaveTaskSettingsToXMLFile(Path.Combine(tasks, "Daily Sites", "ScheduleDetails.xml"));
+
+            using (var copy = new CopyTask("Daily Sites"))
+            {
+                Field<TextBox>(copy, "txtCopySaveAsValue").Text = "Daily Sites Copy";
+                Field<TextBox>(copy, "txtCopyRunAs").Text = "CONTOSO\\svc-reports";
+                Field<TextBox>(copy, "txtCOpyPass").Text = "Secret-123";
+                typeof(CopyTask).GetMethod("btnOk_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(copy, new object[] { null, EventArgs.Empty });
+            }
+
+            ScheduleTaskSettings loaded = new ScheduleTaskSettings().LoadScheduleSettings("Daily Sites Copy");
+            Assert.Equal(ScheduleTaskRunType.DAILY, loaded.Triggers[0].ScheduleRunType);
+            Assert.Equal(start, loaded.Triggers[0].StartDateTime);
+            Assert.Equal(3, loaded.Triggers[0].DaysInterval);
+        }
     }
 
     // The SharePoint audit tasks are copied by CopyAuditTask: the files of the task folder, and the new
