@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Spreadsheet;
 using MailArchiver;
 using MailExport;
 using MailSuite.Support;
@@ -40,10 +42,13 @@ namespace Tests.TaskRunner
             if (Directory.Exists(output)) Directory.Delete(output, true);
         }
 
+        bool saveMetadata;
+        List<string> folderTypes = new List<string> { "inbox" };
+
         string[] Export(int mailboxLimit, params string[] mailboxes)
         {
             Valuestore.ExportMailBoxLimit = mailboxLimit;
-            XmlDetails task = new XmlDetails { TaskType = "msgtosp", SelectedFolderOption = "foldertypes", ExportLocation = output, ExportFileName = "Subject", ItemFilterSettings = "and" };
+            XmlDetails task = new XmlDetails { TaskType = "msgtosp", SelectedFolderOption = "foldertypes", ExportLocation = output, ExportFileName = "Subject", ExportContactName = "Subject", ItemFilterSettings = "and", SaveMetadata = saveMetadata };
             ExchangeService service = new ExchangeService { Credentials = new WebCredentials("alexw@contoso.example", "pw"), Url = new Uri("https://outlook.office365.com/EWS/Exchange.asmx") };
             using (frmMailExportTaskRunner form = new frmMailExportTaskRunner())
             {
@@ -54,7 +59,7 @@ namespace Tests.TaskRunner
                 Set(form, "exportFolderPath", output);
                 form.RunExchangetoSP(service, task, new List<ExchangeFolderMapping>(),
                     mailboxes.Select(m => new RecipientDetails { smtpAddress = m + "||user", displayName = m }).ToList(),
-                    new List<string> { "inbox" }, new List<ExchangeItemMapping>(), output);
+                    folderTypes, new List<ExchangeItemMapping>(), output);
             }
             string taskFolder = Path.Combine(output, "Weekly export");
             return Directory.Exists(taskFolder) ? Directory.GetFiles(taskFolder, "*.eml", SearchOption.AllDirectories) : new string[0];
@@ -79,6 +84,36 @@ namespace Tests.TaskRunner
 
             Assert.Single(files);
             Assert.Contains("alexw@contoso.example", files[0]);
+        }
+
+        // The rows of a metadata sheet below its caption row, by column caption.
+        static List<Dictionary<string, string>> Metadata(string file)
+        {
+            using (SpreadsheetDocument doc = SpreadsheetDocument.Open(file, false))
+            {
+                List<string[]> rows = doc.WorkbookPart.WorksheetParts.First().Worksheet.Descendants<Row>().Select(r => r.Elements<Cell>().Select(c => c.InnerText).ToArray()).ToList();
+                int head = rows.FindIndex(r => r.Contains("ItemSize (KB)"));
+                return rows.Skip(head + 1).Select(r => rows[head].Select((name, i) => new { name, value = r[i] }).ToDictionary(c => c.name, c => c.value)).ToList();
+            }
+        }
+
+        [Fact]
+        public void TheMetadataSheetsGiveTheSizeInKilobytesAndTheContactsFullName()
+        {
+            string mailbox = Path.Combine(tenant, "mail", "alexw@contoso.example");
+            string report = Path.Combine(mailbox, "Inbox", "report.eml");
+            File.WriteAllText(report, message.Replace("Budget", "Report").Replace("The figures.", new string('x', 5000)));
+            Directory.CreateDirectory(Path.Combine(mailbox, "Contacts"));
+            File.WriteAllText(Path.Combine(mailbox, "Contacts", "megan.eml"), "X-Item-Class: IPM.Contact\r\nSubject: Megan Bowen\r\nX-GivenName: Megan\r\nX-Surname: Bowen\r\n\r\n");
+            saveMetadata = true;
+            folderTypes.Add("contacts");
+
+            Export(0, "alexw@contoso.example");
+
+            string exported = Path.Combine(output, "Weekly export", "alexw@contoso.example");
+            List<Dictionary<string, string>> mails = Metadata(Path.Combine(exported, "Inbox", "alexw@contoso.example_Inbox_Metadata.xlsx"));
+            Assert.Equal((new FileInfo(report).Length / 1024).ToString(), mails.Single(m => m["Subject"] == "Report")["ItemSize (KB)"]);
+            Assert.Equal("Megan Bowen", Metadata(Path.Combine(exported, "Contacts", "alexw@contoso.example_Contacts_Metadata.xlsx")).Single()["Full Name"]);
         }
     }
 }
