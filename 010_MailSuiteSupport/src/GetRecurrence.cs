@@ -160,7 +160,7 @@ namespace MailSuite.Support
                             }
                             else if (WeeklyPattern.EndDate.HasValue)
                             {
-                                XElement outEndDate = new XElement("windowEnd", WeeklyPattern.EndDate.ToString());
+                                XElement outEndDate = new XElement("windowEnd", WeeklyPattern.EndDate.Value);
                                 outrule.Add(outEndDate);
                             }
                         }
@@ -194,7 +194,7 @@ namespace MailSuite.Support
                             }
                             else if (RelativeMonthlyPattern.EndDate.HasValue)
                             {
-                                XElement outEndDate = new XElement("windowEnd", RelativeMonthlyPattern.EndDate.ToString());
+                                XElement outEndDate = new XElement("windowEnd", RelativeMonthlyPattern.EndDate.Value);
                                 outrule.Add(outEndDate);
                             }
                         }
@@ -278,7 +278,7 @@ namespace MailSuite.Support
                             }
                             else if (MonthlyPattern.EndDate.HasValue)
                             {
-                                XElement outEndDate = new XElement("windowEnd", MonthlyPattern.EndDate.ToString());
+                                XElement outEndDate = new XElement("windowEnd", MonthlyPattern.EndDate.Value);
                                 outrule.Add(outEndDate);
                             }
                         }
@@ -318,7 +318,7 @@ namespace MailSuite.Support
                             }
                             else if (YearlyPattern.EndDate.HasValue)
                             {
-                                XElement outEndDate = new XElement("windowEnd", YearlyPattern.EndDate.ToString());
+                                XElement outEndDate = new XElement("windowEnd", YearlyPattern.EndDate.Value);
                                 outrule.Add(outEndDate);
                             }
                         }
@@ -403,7 +403,7 @@ namespace MailSuite.Support
                             }
                             else if (relativeYearlyPattern.EndDate.HasValue)
                             {
-                                XElement outEndDate = new XElement("windowEnd", relativeYearlyPattern.EndDate.ToString());
+                                XElement outEndDate = new XElement("windowEnd", relativeYearlyPattern.EndDate.Value);
                                 outrule.Add(outEndDate);
                             }
                         }
