@@ -199,8 +199,7 @@ namespace ManagerbyRules
         {
             try
             {
-                // This holds only the items from the last unchecked pack processed. Each unchecked
-                // mapping replaces the list rather than adding to it.
+                // This holds the items of every unchecked pack processed.
                 List<ComboBoxItem> itemsToUncheck = new List<ComboBoxItem>();
                 foreach (LicenseItemMapping license in licenseMappingList)
                 {
@@ -227,7 +226,7 @@ namespace ManagerbyRules
                             IEnumerable<ComboBoxItem> items = pgAttr.LicenseListCombo.Items.Cast<ComboBoxItem>().Where(item => item.Tag.ToString() == license.LicensePack);
                             if (items.ToList().Count > 0)
                             {
-                                itemsToUncheck = items.ToList();
+                                itemsToUncheck.AddRange(items.ToList());
                                 foreach (ComboBoxItem item in items.ToList())
                                 {
                                     CheckBox itemCheckBox = (CheckBox)item.Content;
@@ -252,10 +251,8 @@ namespace ManagerbyRules
                 {
                     try
                     {
-                        // Matching is by caption only, so an option with the same caption in the
-                        // remembered pack is cleared even when the mapping belongs to a different
-                        // pack.
-                        IEnumerable<ComboBoxItem> itemsToFind = itemsToUncheck.Where(item => ((CheckBox)item.Content).Content.ToString() == license.DisableOption);
+                        // Matching is by the mapping's pack and caption.
+                        IEnumerable<ComboBoxItem> itemsToFind = itemsToUncheck.Where(item => item.Tag.ToString() == license.LicensePack && ((CheckBox)item.Content).Content.ToString() == license.DisableOption);
                         if (itemsToFind.ToList().Count > 0)
                         {
                             foreach (ComboBoxItem item in itemsToFind.ToList())
