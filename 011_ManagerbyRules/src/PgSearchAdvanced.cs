@@ -893,10 +893,9 @@ namespace ManagerbyRules
                                     // alone adds nothing. One list row is added per ticked
                                     // service.
                                     searchCriteria.value = string.Format("{0}-{1}", item.Tag.ToString(), childCb1.Content.ToString());
-                                    // This Tag uses the service name without the account id. So a
-                                    // second ticked service with the same name under another
-                                    // organisation compares equal to the first and is not added.
-                                    searchCriteria.Tag = string.Format("{0}{1}{2}", attributeNameCombo.Text.Trim(), conditionCombo.Text, childCb1.Content.ToString());
+                                    // This Tag uses the same value, so the same service name under
+                                    // two organisations gives two separate rows.
+                                    searchCriteria.Tag = string.Format("{0}{1}{2}", attributeNameCombo.Text.Trim(), conditionCombo.Text, searchCriteria.value);
                                     if (conditionsList.Items.Cast<SearchCondition>().Where(h => h.Tag == (searchCriteria.Tag)).ToList().Count == 0)
                                     {
                                         conditionsList.Items.Add(searchCriteria);// add new criteria in listview
