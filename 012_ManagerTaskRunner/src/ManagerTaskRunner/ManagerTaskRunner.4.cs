@@ -883,6 +883,11 @@ namespace ManagerTaskRunner
                                             pbarExport.Maximum = TableNames.Count;
                                         }));
                                     }
+                                    else
+                                    {
+                                        pbarExport.Value = 0;
+                                        pbarExport.Maximum = TableNames.Count;
+                                    }
                                 }
 
                                 bool sessionIndexed = false;
@@ -1227,6 +1232,11 @@ namespace ManagerTaskRunner
                                                             pbarExport.Value = 0;
                                                             pbarExport.Maximum = TotalCount;
                                                         }));
+                                                    }
+                                                    else
+                                                    {
+                                                        pbarExport.Value = 0;
+                                                        pbarExport.Maximum = TotalCount;
                                                     }
 
                                                     SPOnlineReporter.MainWindow.ReportScope scope = SPOnlineReporter.MainWindow.ReportScope.AllLocations;
