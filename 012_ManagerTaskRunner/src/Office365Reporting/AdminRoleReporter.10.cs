@@ -38,7 +38,7 @@ namespace Office365Reporting
                 return true;
             }
 
-            if ((sslPolicyErrors & SslPolicyErrors.RemoteCertificateChainErrors) != 0)
+            if (sslPolicyErrors == SslPolicyErrors.RemoteCertificateChainErrors)
             {
                 if (certificate == null || chain == null || chain.ChainStatus == null)
                 {
