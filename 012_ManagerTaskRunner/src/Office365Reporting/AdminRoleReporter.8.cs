@@ -557,9 +557,9 @@ namespace Office365Reporting
             }
 
 
-            // Only each group's latest row is considered. It qualifies when either its last access
-            // or its creation date is on or before the cutoff. A null date never satisfies its
-            // comparison, so groups without traces qualify only by age. Sorting by the nullable
+            // Only each group's latest row is considered. It qualifies when its last access is on
+            // or before the cutoff, or when it has no last access and its creation date is on or
+            // before the cutoff, so groups without traces qualify only by age. Sorting by the nullable
             // date puts null last access dates first.
             HashSet<DataRow> latestRows = new HashSet<DataRow>(dataTable.AsEnumerable()
                 .GroupBy(r => r["Identity"].ToString())
@@ -567,7 +567,7 @@ namespace Office365Reporting
             var oResult =
         from procs in
         dataTable.AsEnumerable()
-        where latestRows.Contains(procs) && ((dtUserDefinedDate >= procs.Field<DateTime?>("Last Accessed Date")) || (dtUserDefinedDate >= procs.Field<DateTime?>("Created Date")))
+        where latestRows.Contains(procs) && ((dtUserDefinedDate >= procs.Field<DateTime?>("Last Accessed Date")) || (procs.Field<DateTime?>("Last Accessed Date") == null && dtUserDefinedDate >= procs.Field<DateTime?>("Created Date")))
         orderby procs.Field<DateTime?>("Last Accessed Date")
         select procs;
             if (oResult.Count<DataRow>() != 0)
@@ -677,13 +677,13 @@ namespace Office365Reporting
                     SQLiteConnection sqLiteConnection = (SQLiteConnection)oo;
                     using (SQLiteCommand SQLiteCommand = new SQLiteCommand("select MAX([MSession IndexID]) from " + @as, sqLiteConnection))
                     {
-                        obj = SQLiteCommand.ExecuteScalar();
+                        obj = Convert.ToInt32(SQLiteCommand.ExecuteScalar());
                     }
-                    using (SQLiteCommand SQLiteCommand2 = new SQLiteCommand($"select Top 10 COUNT(*) from {@as} where [Last Login] <= '{text}' and [MSession IndexID] = {(int)obj}", sqLiteConnection))
+                    using (SQLiteCommand SQLiteCommand2 = new SQLiteCommand($"select COUNT(*) from {@as} where [Last Login] <= '{text}' and [MSession IndexID] = {(int)obj}", sqLiteConnection))
                     {
                         obj3 = Convert.ToInt32(SQLiteCommand2.ExecuteScalar());
                     }
-                    using (SQLiteCommand SQLiteCommand3 = new SQLiteCommand($"select Top 10 COUNT(*) from {@as} where [MSession IndexID] = {(int)obj}", sqLiteConnection))
+                    using (SQLiteCommand SQLiteCommand3 = new SQLiteCommand($"select COUNT(*) from {@as} where [MSession IndexID] = {(int)obj}", sqLiteConnection))
                     {
                         obj2 = Convert.ToInt32(SQLiteCommand3.ExecuteScalar());
                     }
