@@ -66,7 +66,7 @@ namespace Office365Reporting
                 else if (dbInt == 2)
                 {
                     System.Data.SQLite.SQLiteConnection sqliteConnection1 = (System.Data.SQLite.SQLiteConnection)dbConn;
-                    using (System.Data.SQLite.SQLiteCommand _sqLiteCommand1 = new System.Data.SQLite.SQLiteCommand(@"select Top 10 [User Name], [Total Item Size(MB)] as MailGroupCount from " + tablName + " where [MSession IndexID] IN (select MAX([MSession IndexID]) from " + tablName + ") order by MailGroupCount desc", sqliteConnection1))
+                    using (System.Data.SQLite.SQLiteCommand _sqLiteCommand1 = new System.Data.SQLite.SQLiteCommand(@"select [User Name], [Total Item Size(MB)] as MailGroupCount from " + tablName + " where [MSession IndexID] IN (select MAX([MSession IndexID]) from " + tablName + ") order by MailGroupCount desc limit 10", sqliteConnection1))
                     {
                         using (System.Data.SQLite.SQLiteDataAdapter _sqlAdp1 = new System.Data.SQLite.SQLiteDataAdapter(_sqLiteCommand1))
                         { _sqlAdp1.Fill(dt_Excel); }
@@ -156,7 +156,7 @@ namespace Office365Reporting
                 else if (UserType == 2)
                 {
                     System.Data.SQLite.SQLiteConnection sqliteConnection1 = (System.Data.SQLite.SQLiteConnection)dbConn;
-                    using (System.Data.SQLite.SQLiteCommand _sqLiteCommand1 = new System.Data.SQLite.SQLiteCommand(@"select Top 10 [User Name], [Item Count] as MailGroupCount from " + tablName + " where [MSession IndexID] IN (select MAX([MSession IndexID]) from " + tablName + ") order by [Item Count] desc", sqliteConnection1))
+                    using (System.Data.SQLite.SQLiteCommand _sqLiteCommand1 = new System.Data.SQLite.SQLiteCommand(@"select [User Name], [Item Count] as MailGroupCount from " + tablName + " where [MSession IndexID] IN (select MAX([MSession IndexID]) from " + tablName + ") order by [Item Count] desc limit 10", sqliteConnection1))
                     {
                         using (System.Data.SQLite.SQLiteDataAdapter _sqlAdp1 = new System.Data.SQLite.SQLiteDataAdapter(_sqLiteCommand1))
                         { _sqlAdp1.Fill(dt_Excel); }
@@ -250,7 +250,7 @@ namespace Office365Reporting
                 else if (UserType == 2)
                 {
                     System.Data.SQLite.SQLiteConnection sqliteConnection1 = (System.Data.SQLite.SQLiteConnection)dbConn;
-                    using (System.Data.SQLite.SQLiteCommand _sqLiteCommand1 = new System.Data.SQLite.SQLiteCommand(@"select Top 10 [User Name],sum([Mail Count]) as MailGroupCount from " + tablName + " where [MDirection] = 'Incoming' and [MSession IndexID] IN (select max([MSession IndexID]) FROM " + tablName + ") group by [User Name] order by MailGroupCount desc ", sqliteConnection1))
+                    using (System.Data.SQLite.SQLiteCommand _sqLiteCommand1 = new System.Data.SQLite.SQLiteCommand(@"select [User Name],sum([Mail Count]) as MailGroupCount from " + tablName + " where [MDirection] = 'Incoming' and [MSession IndexID] IN (select max([MSession IndexID]) FROM " + tablName + ") group by [User Name] order by MailGroupCount desc limit 10", sqliteConnection1))
                     {
                         using (System.Data.SQLite.SQLiteDataAdapter _sqlAdp1 = new System.Data.SQLite.SQLiteDataAdapter(_sqLiteCommand1))
                         { _sqlAdp1.Fill(dt_Excel); }
@@ -410,7 +410,7 @@ namespace Office365Reporting
                 else if (UserType == 2)
                 {
                     System.Data.SQLite.SQLiteConnection sqliteConnection1 = (System.Data.SQLite.SQLiteConnection)dbConn;
-                    using (System.Data.SQLite.SQLiteCommand _sqLiteCommand1 = new System.Data.SQLite.SQLiteCommand(@"select Top 10 [User Name],[Last Login] FROM " + tablName + " where [MSession IndexID] IN (select MAX([MSession IndexID]) from " + tablName + ")", sqliteConnection1))
+                    using (System.Data.SQLite.SQLiteCommand _sqLiteCommand1 = new System.Data.SQLite.SQLiteCommand(@"select [User Name],[Last Login] FROM " + tablName + " where [MSession IndexID] IN (select MAX([MSession IndexID]) from " + tablName + ") limit 10", sqliteConnection1))
                     {
                         using (System.Data.SQLite.SQLiteDataAdapter _sqlAdp1 = new System.Data.SQLite.SQLiteDataAdapter(_sqLiteCommand1))
                         { _sqlAdp1.Fill(dt_Excel); }
@@ -493,7 +493,7 @@ namespace Office365Reporting
             }
             else if (UserType == 2)
             {
-                System.Data.SQLite.SQLiteConnection sqliteConnection1 = (System.Data.SQLite.SQLiteConnection)dbConn; using (System.Data.SQLite.SQLiteCommand _sqLiteCommand1 = new System.Data.SQLite.SQLiteCommand(@"select Top 10 [User Name], [Attachment Size(MB)] as MailGroupCount from " + tablName + " where [MSession IndexID] IN (select MAX([MSession IndexID]) from " + tablName + ") order by MailGroupCount desc", sqliteConnection1))
+                System.Data.SQLite.SQLiteConnection sqliteConnection1 = (System.Data.SQLite.SQLiteConnection)dbConn; using (System.Data.SQLite.SQLiteCommand _sqLiteCommand1 = new System.Data.SQLite.SQLiteCommand(@"select [User Name], [Attachment Size(MB)] as MailGroupCount from " + tablName + " where [MSession IndexID] IN (select MAX([MSession IndexID]) from " + tablName + ") order by MailGroupCount desc limit 10", sqliteConnection1))
                 {
                     using (System.Data.SQLite.SQLiteDataAdapter _sqlAdp1 = new System.Data.SQLite.SQLiteDataAdapter(_sqLiteCommand1))
                     { 
