@@ -488,7 +488,7 @@ namespace TaskRunner
         /// </summary>
         private static string FormatRange(DateTime start, DateTime end)
         {
-            return string.Format("{0} to {1}", start.Date.ToString(DateRangeFormat), end.Date.ToString(DateRangeFormat));
+            return string.Format("{0} to {1}", start.Date.ToString(DateRangeFormat, CultureInfo.InvariantCulture), end.Date.ToString(DateRangeFormat, CultureInfo.InvariantCulture));
         }
 
         /// <summary>
@@ -507,10 +507,10 @@ namespace TaskRunner
                 switch (condition.ToLower())
                 {
                     case "yesterday":
-                        dateRange = DateTime.Now.AddDays(-1).Date.ToString(DateRangeFormat);
+                        dateRange = DateTime.Now.AddDays(-1).Date.ToString(DateRangeFormat, CultureInfo.InvariantCulture);
                         break;
                     case "today":
-                        dateRange = DateTime.Now.Date.ToString(DateRangeFormat);
+                        dateRange = DateTime.Now.Date.ToString(DateRangeFormat, CultureInfo.InvariantCulture);
                         break;
                     case "in the last 7 days":
                         dateRange = FormatRange(DateTime.Now.AddDays(-7), DateTime.Now);
