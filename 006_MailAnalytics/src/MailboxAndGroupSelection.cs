@@ -391,7 +391,7 @@ namespace Mail_Analytics
                             foreach (var Group in objectColl)
                             {
                                 //// 2. Group Data
-                                if (Group.Mail != string.Empty)
+                                if (!string.IsNullOrEmpty(Group.Mail))
                                 {
                                     var id = Group.Id;
                                     var displayName = Group.DisplayName;
