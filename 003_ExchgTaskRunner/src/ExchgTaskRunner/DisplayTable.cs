@@ -182,7 +182,7 @@ namespace ExchgTaskRunner
             // rebuilds the consolidation statement for the current report.
             ConsQuery = string.Empty;
 
-            FilterQuery = string.Empty;
+            FilterQuery = FilterQuery ?? string.Empty;
 
             try
             {
@@ -323,9 +323,8 @@ namespace ExchgTaskRunner
                             }
                         }
                     }
-                    // FilterQuery is always empty at this point, so only the branches below that
-                    // do not use it take effect.
-                    FilterQuery = "";
+                    // FilterQuery holds any filter the caller set before LoadGrid, so the filter
+                    // branches below are taken when it is not empty.
                     if (sbWhere.Length > 0)
                     {
                         if (!string.IsNullOrEmpty(FilterQuery))
@@ -441,10 +440,7 @@ namespace ExchgTaskRunner
                             sbTables.Append("," + tablename[i] + " T" + i);
                         }
 
-                        // FilterQuery is cleared on every pass, so ExportFilter always ends up
-                        // false here.
-                        FilterQuery = "";
-                       
+                        // ExportFilter is true when the caller set a filter before LoadGrid.
                         if (!string.IsNullOrEmpty(FilterQuery))
                         {
                             Valuestore.ExportFilter = true;
