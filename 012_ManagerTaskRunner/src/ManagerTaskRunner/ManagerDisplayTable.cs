@@ -442,6 +442,7 @@ namespace ManagerTaskRunner
             SQLiteDataReader sqlitereader = null;
             int x = 0;
             int count1 = 1;
+            string ConsBaseQuery = ConsQuery;
             try
             {
                 if (Valuestore.RecipientCollection != null)
@@ -451,6 +452,7 @@ namespace ManagerTaskRunner
                         email = EscapeSqlValue(keyValue.Key);
                         string dataValue = string.Empty;
                         string[] valarray = keyValue.Value;
+                        temp2 = string.Empty;
 
                         // The recipient values are read by position and must hold at least four
                         // entries, or five for mailbox1 when index 3 is a distinguished name.
@@ -478,25 +480,25 @@ namespace ManagerTaskRunner
                                 topreport = EscapeSqlValue(valarray[3]);
                             }
                         }
-                        // temp2 is not cleared between recipients, so an entry with no values
-                        // reuses the previous recipient's path.
+                        // temp2 is cleared for each recipient, so an entry with no values
+                        // queries no earlier recipient's path.
                         if (!string.IsNullOrEmpty(temp2))
                         {
                             dataValue = string.Empty;
                             // The first condition needs WHERE, and later ones are joined with AND.
-                            // ConsQuery is given the same first condition so the table it creates
-                            // holds the first recipient's rows.
+                            // ConsQuery is built from its base query with the same condition so
+                            // the table it creates holds the first recipient's rows.
                             if (!query.Contains("WHERE"))
                             {
                                 if (Valuestore.ReportCategory == "SecurityImpactReport")
                                 {
                                     dataValue = query + " WHERE T0.[Identity]='" + temp2 + "'";
-                                    ConsQuery = ConsQuery + " WHERE T0.[Identity]='" + temp2 + "'";
+                                    ConsQuery = ConsBaseQuery + " WHERE T0.[Identity]='" + temp2 + "'";
                                 }
                                 else
                                 {
                                     dataValue = query + " WHERE T0.[Object Path]='" + temp2 + "'";
-                                    ConsQuery = ConsQuery + " WHERE T0.[Object Path]='" + temp2 + "'";
+                                    ConsQuery = ConsBaseQuery + " WHERE T0.[Object Path]='" + temp2 + "'";
                                 }
                             }
                             else
