@@ -301,8 +301,8 @@ namespace ExchgTaskRunner
                     }
                 }
 
-                // The result is true once the loop finishes, even if some items were skipped or
-                // AddFilesAndFolder logged and swallowed an error for them.
+                // The result is true once the loop finishes, even if some items were skipped. A
+                // file that can't be added throws, and the result stays false.
                 blZipFilesAndFolders = true;
                 // Flush and Close write the package to disk. The file can be attached only after
                 // this.
@@ -315,6 +315,7 @@ namespace ExchgTaskRunner
             {
                 blZipFilesAndFolders = false;
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(gstrClassName, "ZipFilesAndFolders", ex.Message);
+                try { if (zipFile != null) zipFile.Close(); } catch { }
             }
             return blZipFilesAndFolders;
         }
@@ -386,6 +387,7 @@ namespace ExchgTaskRunner
             {
                 blZipFilesAndFolders = false;
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(gstrClassName, "ZipFilesAndFolders", ex.Message);
+                try { if (zipFile != null) zipFile.Close(); } catch { }
             }
             return blZipFilesAndFolders;
         }
@@ -716,9 +718,10 @@ namespace ExchgTaskRunner
             }
             catch (Exception ex)
             {
-                // Errors are logged and not rethrown. A failure on one item leaves the rest of the
-                // zip to be built, and the caller still reports success.
+                // Errors are logged and rethrown, so the caller does not report an incomplete zip
+                // as a success.
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(gstrClassName, "AddFilesAndFolder", ex.Message);
+                throw;
             }
         }
 
@@ -849,6 +852,7 @@ namespace ExchgTaskRunner
             catch (Exception ex)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(gstrClassName, "AddFileToZip", ex.Message);
+                throw;
             }
 
         }
