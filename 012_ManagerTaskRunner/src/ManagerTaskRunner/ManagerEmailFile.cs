@@ -206,6 +206,7 @@ namespace ManagerTaskRunner
 			{
 				bool result = false;
 				ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "ZipFilesAndFolders", ex2.Message);
+				try { if (package != null) package.Close(); } catch { }
 				return result;
 			}
 		}
@@ -269,6 +270,7 @@ namespace ManagerTaskRunner
 			{
 				bool result = false;
 				ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "ZipFilesAndFolders", ex2.Message);
+				try { if (package != null) package.Close(); } catch { }
 				return result;
 			}
 		}
@@ -583,6 +585,7 @@ namespace ManagerTaskRunner
 			catch (Exception ex)
 			{
 				ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "AddFilesAndFolder", ex.Message);
+				throw;
 			}
 		}
 
@@ -648,6 +651,7 @@ namespace ManagerTaskRunner
 			catch (Exception ex)
 			{
 				ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "AddFileToZip", ex.Message);
+				throw;
 			}
 		}
 
