@@ -264,6 +264,7 @@ namespace Mail_Analytics
             {
                 status = false;
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(moduleName, "ZipFilesAndFolders", ex.Message);
+                try { if (zipFilePackage != null) zipFilePackage.Close(); } catch { }
             }
             return status;
         }
@@ -305,6 +306,7 @@ namespace Mail_Analytics
             catch (Exception ex)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(moduleName, "AddFilesAndFolder", ex.Message);
+                throw;
             }
         }
         //Adding file to zip
@@ -382,6 +384,7 @@ namespace Mail_Analytics
             catch (Exception ex)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(moduleName, "AddFileToZip", ex.Message);
+                throw;
             }
         }
 
