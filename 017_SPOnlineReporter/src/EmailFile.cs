@@ -285,14 +285,15 @@ namespace SPOnlineReporter
             {
                 Result = false;
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(module, "ZipFilesAndFolders", ex.Message);
+                try { if (zipFilePackage != null) zipFilePackage.Close(); } catch { }
             }
             return Result;
         }
 
         /// <summary>
         /// Adds a folder recursively, or a single file, to the package. Entry names are relative to
-        /// ZipRootFolder, which the caller must set first. Failures are logged and stop only the
-        /// current folder or file.
+        /// ZipRootFolder, which the caller must set first. Failures are logged and rethrown, so
+        /// the zip step fails.
         /// </summary>
         public void AddFilesAndFolder(string itemToZip, Package zipFilePackage)
         {
@@ -309,7 +310,7 @@ namespace SPOnlineReporter
                             // stored relative to that root. For example, with root C:\Export and
                             // file C:\Export\sub\a.csv, the entry becomes "sub\a.csv". Every file
                             // path must start with ZipRootFolder, otherwise Substring throws and
-                            // the error is only logged.
+                            // the zip step fails.
                             zipPath = fileName.Substring(ZipRootFolder.Length + 1, fileName.Length - ZipRootFolder.Length - 1);
                             AddFileToZip(zipPath, fileName, zipFilePackage);
                         }
@@ -332,6 +333,7 @@ namespace SPOnlineReporter
             catch (Exception ex)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(module, "AddFilesAndFolder", ex.Message);
+                throw;
             }
         }
 
@@ -413,6 +415,7 @@ namespace SPOnlineReporter
             catch (Exception ex)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(module, "AddFileToZip", ex.Message);
+                throw;
             }
         }
 
