@@ -246,6 +246,7 @@ namespace SPTaskRunner
             {
                 flag = false;
                 ActiveErrorLogWriter.WriteToLog(ErrFileName, StringTable.TextSegment214(), ex.Message);
+                try { if (zipFilePackage != null) zipFilePackage.Close(); } catch { }
             }
 
             return flag;
@@ -311,6 +312,7 @@ namespace SPTaskRunner
             {
                 flag = false;
                 ActiveErrorLogWriter.WriteToLog(ErrFileName, StringTable.TextSegment214(), ex.Message);
+                try { if (zipFilePackage != null) zipFilePackage.Close(); } catch { }
             }
 
             return flag;
@@ -693,6 +695,7 @@ namespace SPTaskRunner
             {
 
                 ActiveErrorLogWriter.WriteToLog(ErrFileName, StringTable.TextSegment208(), ex.Message);
+                throw;
             }
         }
 
@@ -768,6 +771,7 @@ namespace SPTaskRunner
             {
 
                 ActiveErrorLogWriter.WriteToLog(ErrFileName, StringTable.TextSegment207(), exAddFile.Message);
+                throw;
             }
         }       
 
