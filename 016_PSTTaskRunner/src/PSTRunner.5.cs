@@ -134,6 +134,7 @@ namespace PSTTaskRunner
                     else if (atthName[k].ToLower().Contains("item id"))
                     {
                         string itemId = GetItemFieldValue(item, "ItemId", service, false, rptItemId).ToString();
+                        itemId = fileNameCleanerPattern.Replace(itemId, "");
                         fullPath = string.Format("{0}_{1}", fullPath, itemId);
                     }
                     else if (atthName[k].ToLower().Contains("to"))
