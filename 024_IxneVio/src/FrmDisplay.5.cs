@@ -78,6 +78,7 @@ namespace IxneVio
                 // One table collects rows from every object, because each dtTable.Load appends to
                 // it. The grid is bound only once, after the loop ends.
                 DataTable dtTable = new DataTable();
+                string ConsBaseQuery = ConsQuery;
 
                 foreach (KeyValuePair<string, String[]> entry in Valuestore.RecipientCollection)
                 {
@@ -89,22 +90,20 @@ namespace IxneVio
                         string sqlObjectName = EscapeSqlLiteral(ObjectName);
                         String[] members = entry.Value;
 
-                        // Entries with an empty array keep Address and DisplayName from the
-                        // previous object. Those fields are read by position: index 1 is the
-                        // address and index 2 is the display name.
+                        // Entries with an empty array leave Address empty. The fields are read
+                        // by position: index 1 is the address and index 2 is the display name.
+                        Address = string.Empty;
+                        tempQuery = string.Empty;
                         if (members.Length != 0)
                         {
                             Address = EscapeSqlLiteral(members[1]);
                             DisplayName = EscapeSqlLiteral(members[2]);
                         }
 
-                        // When Address is empty, tempQuery keeps the value from the previous
-                        // object, because it is reset only inside this block. The report-specific
-                        // blocks below may then overwrite it.
+                        // When Address is empty, tempQuery stays empty, so no earlier object's
+                        // query runs again. The report-specific blocks below may then set it.
                         if (!string.IsNullOrEmpty(Address))
                         {
-                            tempQuery = string.Empty;
-
                             // A plain Contains check decides whether to start a WHERE clause or
                             // append with AND. It is case-sensitive, so a query that says "where"
                             // in lowercase would get a second WHERE.
@@ -113,15 +112,14 @@ namespace IxneVio
                                 if (Valuestore.ReportId == "MI12" || Valuestore.ReportName == "Mail Item Details" || Valuestore.ReportName == "Mail Attachments" || Valuestore.ReportId == "MI13")
                                 {
                                     tempQuery = Query + " WHERE [Email Address]='" + sqlObjectName + "'";
-                                    // ConsQuery is extended only when Query has no WHERE. It is
-                                    // also appended on every object that reaches this branch, so a
-                                    // second pass adds another WHERE to the same string.
-                                    ConsQuery = ConsQuery + " WHERE [Email Address]='" + sqlObjectName + "'";
+                                    // ConsQuery is extended only when Query has no WHERE. Each
+                                    // object's predicate is added to the base consolidation query.
+                                    ConsQuery = ConsBaseQuery + " WHERE [Email Address]='" + sqlObjectName + "'";
                                 }
                                 else
                                 {
                                     tempQuery = Query + " WHERE T0.[Object Path]='" + Address + "'";
-                                    ConsQuery = ConsQuery + " WHERE T0.[Object Path]='" + Address + "'";
+                                    ConsQuery = ConsBaseQuery + " WHERE T0.[Object Path]='" + Address + "'";
                                 }
                             }
                             else
