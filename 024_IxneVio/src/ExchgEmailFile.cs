@@ -244,9 +244,8 @@ namespace IxneVio
         }
 
         /// <summary>
-        /// Zips each ';'-separated file or folder into zipFilePath. It returns false only if
-        /// opening, flushing or closing the package throws. Failures on single files are logged and
-        /// skipped.
+        /// Zips each ';'-separated file or folder into zipFilePath. It returns false if opening,
+        /// flushing or closing the package, or adding any file, throws.
         /// </summary>
         public bool ZipFilesAndFolders(string itemToZip, string zipFilePath)
         {
@@ -317,6 +316,9 @@ namespace IxneVio
             {
                 returnValue = false;
                 ActiveErrorLogWriter.WriteToLog(ModuleName, "ZipFilesAndFolders", Ex.Message);
+                // A file that failed leaves the package open; it is closed so that its file can
+                // be deleted after the unzipped report is sent.
+                try { if (Zipfile != null) Zipfile.Close(); } catch { }
             }
 
             return returnValue;
@@ -324,7 +326,7 @@ namespace IxneVio
 
         /// <summary>
         /// Recursively adds the files of a folder, then its subfolders. An exception is logged and
-        /// ends only the current level, while the caller still goes on.
+        /// passed on to the caller.
         /// </summary>
         public void AddFilesAndFolder(string itemToZip, Package zipFilePackage)
         {
@@ -362,6 +364,7 @@ namespace IxneVio
             catch (Exception Ex)
             {
                 ActiveErrorLogWriter.WriteToLog(ModuleName, "AddFilesAndFolder", Ex.Message);
+                throw;
             }
         }
 
@@ -459,10 +462,12 @@ namespace IxneVio
             catch (InvalidOperationException InvOpEx)
             {
                 ActiveErrorLogWriter.WriteToLog(ModuleName, "AddFileToZip", InvOpEx.Message);
+                throw;
             }
             catch (Exception Ex)
             {
                 ActiveErrorLogWriter.WriteToLog(ModuleName, "AddFileToZip", Ex.Message);
+                throw;
             }
         }
 
