@@ -403,6 +403,9 @@ namespace IxneVio
             {
                 isZipGenreated = false;
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "ZipFilesAndFolders", ex.Message);
+                // A file that failed leaves the package open; it is closed so that its file can
+                // be deleted after the unzipped report is sent.
+                try { if (zipFilePackage != null) zipFilePackage.Close(); } catch { }
             }
             finally
             {
@@ -444,6 +447,7 @@ namespace IxneVio
             catch (Exception ex)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "AddFilesAndFolder", ex.Message);
+                throw;
             }
 
         }
@@ -509,6 +513,7 @@ namespace IxneVio
             catch (Exception ex)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "AddFileToZip", ex.Message);
+                throw;
             }
         }
 
