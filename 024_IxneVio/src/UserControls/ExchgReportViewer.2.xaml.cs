@@ -90,10 +90,11 @@ namespace IxneVio.UserControls
           // filter was chosen; an empty string means none.
           if (SPOnlineReporter.FilterDialog.filterText != "")
           {
-            // The filter text uses "-" and the matrix table's column names use "||", so the text
-            // is rewritten to match them. LoadColumnsInCombo performs the reverse swap for
-            // display.
-            SPOnlineReporter.FilterDialog.filterText = SPOnlineReporter.FilterDialog.filterText.Replace("-", "||");
+            // The filter text names the columns with "-" where the matrix table's column names use
+            // "||", so each bracketed name is rewritten to its column; values keep their "-".
+            // LoadColumnsInCombo performs the reverse swap for display.
+            foreach (DataColumn dc in (lvReports.ItemsSource as DataView).Table.Columns)
+              SPOnlineReporter.FilterDialog.filterText = SPOnlineReporter.FilterDialog.filterText.Replace("[" + dc.ColumnName.Replace("||", "-") + "]", "[" + dc.ColumnName + "]");
             filteredPanel.Visibility = Visibility.Visible; statusbarpanel.Visibility = Visibility.Visible;
             DatabaseSettings objDatabaseSettings = new DatabaseSettings();
             string filterstoragePath = getLogFOlder();
