@@ -2180,8 +2180,10 @@ namespace IxneVio.Teams
                             enc.Save(outStream);
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "btnSaveChart_Click", ex.Message);
+                        System.Windows.MessageBox.Show(ex.Message, "Save Chart", MessageBoxButton.OK, MessageBoxImage.Error);
                     }
                 }
             }
@@ -3645,7 +3647,7 @@ namespace IxneVio.Teams
                         coldef.EditingElementStyle = editingStyle;
 
 
-                        coldef.Binding = new Binding(col.ColumnName);
+                        coldef.Binding = new Binding("[" + col.ColumnName + "]");
                         //get column name
                         string columnName = col.ColumnName;
                         coldef.Header = columnName;
