@@ -258,7 +258,8 @@ namespace IxneVio
 
                         drTaskDetails["TenantName"] = Valuestore.TenantName;
                         drTaskDetails["Description"] = txtDescription.Text;
-                        CreateSchedule(txtTaskName.Text.Trim(), ScheduleTaskCredentials.taskUser, ScheduleTaskCredentials.taskPass);
+                        if (!CreateSchedule(txtTaskName.Text.Trim(), ScheduleTaskCredentials.taskUser, ScheduleTaskCredentials.taskPass))
+                            return;
                         dtTaskDetails.Rows.Add(drTaskDetails);
                         if (!System.IO.Directory.Exists(string.Format(@"{0}\{1}", DataPath, txtTaskName.Text.Trim())))
                         {
@@ -418,7 +419,7 @@ namespace IxneVio
             return scheduleTaskRunType;
         }
 
-        private void CreateSchedule(string taskName, string userName, string password)
+        private bool CreateSchedule(string taskName, string userName, string password)
         {
             PelveraTaskScheduler.ScheduleTaskSettings scheduleTaskSettings = new PelveraTaskScheduler.ScheduleTaskSettings();
             try
@@ -480,6 +481,7 @@ namespace IxneVio
                         if (string.IsNullOrEmpty(WeekDays))
                         {
                             MessageBox.Show("Invalid Weekly task. Ensure one or more weeks are selected.", "Weekly Selection", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                            return false;
                         }
                         else
                         {
@@ -495,6 +497,7 @@ namespace IxneVio
                         if (string.IsNullOrEmpty(_selectedMonths))
                         {
                             MessageBox.Show("Invalid monthly task. Ensure one or more months are selected.", "Monthly Task", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                            return false;
                         }
                         else
                         {
@@ -545,6 +548,7 @@ namespace IxneVio
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "CreateSchedule", ex.Message);
             }
+            return true;
 
 
 
