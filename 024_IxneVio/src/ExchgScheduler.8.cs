@@ -68,6 +68,8 @@ namespace IxneVio
                         {
                             MessageBox.Show("Invalid monthly task. Ensure one or more months are selected.",
                                 "Monthly Task", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            scheduleExists = true;
+                            return;
                         }
                         else
                         {
@@ -84,6 +86,8 @@ namespace IxneVio
                         {
                             MessageBox.Show("Invalid monthly task. Ensure one or more months are selected.",
                                 "Monthly Task", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            scheduleExists = true;
+                            return;
                         }
                         else
                         {
@@ -105,6 +109,8 @@ namespace IxneVio
                         if (string.IsNullOrEmpty(schdwkdays))
                         {
                             MessageBox.Show("Invalid Weekly task. Ensure one or more weeks are selected.", "Weekly Selection", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            scheduleExists = true;
+                            return;
                         }
                         else
                         {
