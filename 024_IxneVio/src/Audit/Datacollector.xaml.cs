@@ -290,8 +290,8 @@ namespace IxneVio.Audit
                         dr["TenantName"] = MailSuite.Support.Valuestore.TenantName;
                         dr["Description"] = "";
                         // Creates or replaces the Windows task and writes ScheduleDetails.xml,
-                        // Recipients.xml and Events.xml. It sets scheduleExists only if saving the
-                        // task throws.
+                        // Recipients.xml and Events.xml. It sets scheduleExists if the weekly or
+                        // monthly trigger has no day or month, or if saving the task throws.
                         CreateSchedule(scheduleSettUI.txtTaskName.Text.Trim(), tCredentials.taskUser, tCredentials.taskPass);
 
                         // In edit mode the properties file is written even if the scheduler call
@@ -637,10 +637,13 @@ namespace IxneVio.Audit
                         selectedDayofWeek += scheduleSettUI.chkFriday.Checked ? ((String.IsNullOrEmpty(selectedDayofWeek)) ? "" : " | ") + "Friday" : "";
                         selectedDayofWeek += scheduleSettUI.chkSaturday.Checked ? ((String.IsNullOrEmpty(selectedDayofWeek)) ? "" : " | ") + "Saturday" : "";
 
-                        // With no day checked, a message is shown and SelectedWeekDays is left
-                        // unset. The method still goes on to save the task.
+                        // With no day checked, a message is shown and nothing is saved.
                         if (String.IsNullOrEmpty(selectedDayofWeek))
+                        {
                             System.Windows.MessageBox.Show("Invalid Weekly task. Ensure one or more weeks are selected.", "Weekly Selection", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                            scheduleExists = true;
+                            return;
+                        }
                         else
                             triggers.SelectedWeekDays = selectedDayofWeek.ToUpper();
                         break;
@@ -649,9 +652,13 @@ namespace IxneVio.Audit
                         triggers.DaysOfMonth = scheduleSettUI.UDMonthDay.Value.ToString();
                         triggers.StartDateTime = scheduleSettUI.dtpStartTime.Value;
                         // _selectedMonths is filled outside this method. When it is empty, a
-                        // message is shown and SelectedMonths is left unset.
+                        // message is shown and nothing is saved.
                         if (string.IsNullOrEmpty(_selectedMonths))
+                        {
                             System.Windows.MessageBox.Show("Invalid monthly task. Ensure one or more months are selected.", "Monthly Task", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                            scheduleExists = true;
+                            return;
+                        }
                         else
                             triggers.SelectedMonths = _selectedMonths;
 
