@@ -515,11 +515,11 @@ namespace IxneVio.Audit
                         selectedWeekDays += chkThursday.Checked ? (selectedWeekDays != string.Empty ? " | " : "") + "Thursday" : "";
                         selectedWeekDays += chkFriday.Checked ? (selectedWeekDays != string.Empty ? " | " : "") + "Friday" : "";
                         selectedWeekDays += chkSaturday.Checked ? (selectedWeekDays != string.Empty ? " | " : "") + "Saturday" : "";
-                        // With no day ticked the warning is shown and SelectedWeekDays is left
-                        // unset on the trigger.
+                        // With no day ticked the warning is shown and no schedule is registered.
                         if (string.IsNullOrEmpty(selectedWeekDays))
                         {
                             MessageBox.Show("Invalid Weekly task. Ensure one or more weeks are selected.", "Weekly Selection", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            return;
                         }
                         else
                         {
@@ -535,10 +535,11 @@ namespace IxneVio.Audit
                         settings.DaysOfMonth = UDMonthDay.Value.ToString();
                         settings.StartDateTime = dtpStartTime.Value;
                         // _selectedMonths is filled outside this method. When it is null or empty
-                        // the warning is shown and SelectedMonths stays unset.
+                        // the warning is shown and no schedule is registered.
                         if (string.IsNullOrEmpty(_selectedMonths))
                         {
                             MessageBox.Show("Invalid monthly task. Ensure one or more months are selected.", "Monthly Task", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            return;
                         }
                         else
                         {
