@@ -1497,9 +1497,6 @@ namespace IxneVio.Deprovision_Users
             try
             {
                 drpSelectForwardUsers.Text = drpSelectForwardUsers.Text.Trim();
-                // This assigns an int index as SelectedItem. The selection comes from the
-                // dropdown's string items, so the name is read from SelectedItem right after.
-                drpSelectForwardUsers.SelectedItem = drpSelectForwardUsers.SelectedIndex;
                 drpSelectedUserName = drpSelectForwardUsers.SelectedItem.ToString();
 
                 MailboxEnumeration();
