@@ -643,7 +643,6 @@ namespace IxneVio.Deprovision_Users
             try
             {
                 drpSelectForwardUsers.Text = drpSelectForwardUsers.Text.Trim();
-                drpSelectForwardUsers.SelectedItem = drpSelectForwardUsers.SelectedIndex;
                 var vallistcheck = drpSelectForwardUsers.SelectedItem.ToString();
                 if (ForwardEmailUserCollection.Keys.Contains(vallistcheck) == true)
                 {
