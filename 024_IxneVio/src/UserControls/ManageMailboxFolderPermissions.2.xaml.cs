@@ -593,7 +593,6 @@ namespace IxneVio.UserControls
                 {
                     if (CboPermission.SelectedIndex != -1)
                     {
-                        CboPermission.SelectedItem = CboPermission.SelectedIndex;
                         if (String.Compare("None", cbiSelection.Content.ToString(), StringComparison.InvariantCultureIgnoreCase) == 0)
                         {
 
