@@ -1150,9 +1150,6 @@ namespace IxneVio
             try
             {
                 lstUserImpactReport.ItemsSource = null;
-                // The selected index is assigned to SelectedItem; the content read on the next
-                // line comes from the ComboBoxItem that SelectedItem holds afterwards.
-                CboExternalPermissions.SelectedItem = CboExternalPermissions.SelectedIndex;
                 string sName = ((ComboBoxItem)CboExternalPermissions.SelectedItem).Content.ToString();
 
                 FrmDisplay frmDis = new FrmDisplay(true);
