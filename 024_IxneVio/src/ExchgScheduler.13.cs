@@ -749,7 +749,6 @@ namespace IxneVio
                         }
                     }
                 }
-                cboDateRangeselection.SelectedItem = cboDateRangeselection.SelectedIndex;
                 string strDateRange = cboDateRangeselection.SelectedItem.ToString();
                 Dictionary<string, string[]> dicPreliminary = Mail_Analytics.AnalyticsDataCollection.GetRequiredDate(strDateRange);
                 DateTime minValue = DateTime.Now;
