@@ -82,7 +82,7 @@ namespace IxneVio.Deprovision_Users
         {
             try
             {
-                if (lvwSelectedEmailAddress.Items.Count > 0)
+                if (lvwSelectedEmailAddress.Items.Count > 0 && lvwSelectedEmailAddress.SelectedItems.Count > 0)
                 {
                     int a = 0;
                     if (lvwSelectedEmailAddress.SelectedItems.Count > 0)
@@ -103,8 +103,6 @@ namespace IxneVio.Deprovision_Users
                     }
                     else
                     {
-                        // With items present but none selected, SelectedIndex is -1, so a becomes
-                        // 0 and the first item is removed.
                         a = lvwSelectedEmailAddress.SelectedIndex + 1;
                         lvwSelectedEmailAddress.SelectedItem = lvwSelectedEmailAddress.SelectedIndex.ToString();
                         string delSourItem = Convert.ToString(lvwSelectedEmailAddress.Items[a].ToString());
