@@ -275,10 +275,9 @@ namespace IxneVio
                                     }
 
                                     // Created Date compares its conditions as "On or after" and
-                                    // "On or before" with capital O. The password and logon cases
-                                    // use lowercase, and the compare is case-sensitive, so a
-                                    // mismatched case falls through to the whole-window test
-                                    // below.
+                                    // "On or before" with capital O, as the attribute dialog
+                                    // offers them. The password and logon cases compare them
+                                    // without regard to case.
                                     if (searchAtt.condition == "is")
                                     {
                                         tempfilteredUserInfo = usersInfoColl.Cast<UsersInformation>().Where(userInfo => userInfo.CreatedDate >= startDate && userInfo.CreatedDate <= endDate).ToList();
@@ -326,11 +325,11 @@ namespace IxneVio
                                     {
                                         tempfilteredUserInfo = usersInfoColl.Cast<UsersInformation>().Where(userInfo => userInfo.LastPasswordChange >= startDatePassword && userInfo.LastPasswordChange <= endDatePassword).ToList();
                                     }
-                                    else if (searchAtt.condition == "on or after")
+                                    else if (string.Equals(searchAtt.condition, "on or after", StringComparison.OrdinalIgnoreCase))
                                     {
                                         tempfilteredUserInfo = usersInfoColl.Cast<UsersInformation>().Where(userInfo => userInfo.LastPasswordChange >= startDatePassword).ToList();
                                     }
-                                    else if (searchAtt.condition == "on or before")
+                                    else if (string.Equals(searchAtt.condition, "on or before", StringComparison.OrdinalIgnoreCase))
                                     {
                                         tempfilteredUserInfo = usersInfoColl.Cast<UsersInformation>().Where(userInfo => userInfo.LastPasswordChange <= endDatePassword).ToList();
                                     }
@@ -367,11 +366,11 @@ namespace IxneVio
                                     {
                                         tempfilteredUserInfo = usersInfoColl.Cast<UsersInformation>().Where(userInfo => userInfo.LastLogonTime >= LastlogonstartDate && userInfo.LastLogonTime <= LastlogonendDate).ToList();
                                     }
-                                    else if (searchAtt.condition == "on or after")
+                                    else if (string.Equals(searchAtt.condition, "on or after", StringComparison.OrdinalIgnoreCase))
                                     {
                                         tempfilteredUserInfo = usersInfoColl.Cast<UsersInformation>().Where(userInfo => userInfo.LastLogonTime >= LastlogonstartDate).ToList();
                                     }
-                                    else if (searchAtt.condition == "on or before")
+                                    else if (string.Equals(searchAtt.condition, "on or before", StringComparison.OrdinalIgnoreCase))
                                     {
                                         tempfilteredUserInfo = usersInfoColl.Cast<UsersInformation>().Where(userInfo => userInfo.LastLogonTime <= LastlogonendDate).ToList();
                                     }
