@@ -118,14 +118,14 @@ namespace IxneVio.Migration_Planning_Utlities
 
                 SecureString password = new SecureString();
                 string passSholizer = "http://schemas.microsoft.com/powershell/Microsoft.PowerShell";
-                foreach (char c in SelectedExchangePassword)
+                foreach (char c in SelectedDirectoryPassword)
                 {
                     password.AppendChar(c);
                 }
-                PSCredential creds = new PSCredential(SelectedExchangeUserName, password);
+                PSCredential creds = new PSCredential(SelectedDirectoryUserName, password);
                 // WSMan over plain HTTP on port 5985 with the standard Microsoft.PowerShell shell
-                // URI. The remote host is the directory server, but the Exchange account's
-                // credentials are used.
+                // URI. The remote host is the directory server, with the directory account's
+                // credentials.
                 WSManConnectionInfo connectionInfo = new WSManConnectionInfo(false, SelectedDirectoryServer, powershellnotusingSSL, "/wsman", passSholizer, creds);
                 remoteRunspace = RunspaceFactory.CreateRunspace(connectionInfo);
                 // The mechanism is set on the connection info before Open, which is when it takes
