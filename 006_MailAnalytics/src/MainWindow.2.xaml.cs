@@ -516,8 +516,8 @@ namespace Mail_Analytics
                         {
                             foreach (Microsoft.Graph.Group objGroup in colGroup)
                             {
-                                // Groups whose Mail is exactly an empty string are skipped.
-                                if (objGroup.Mail != string.Empty)
+                                // Groups whose Mail is null or an empty string are skipped.
+                                if (!string.IsNullOrEmpty(objGroup.Mail))
                                 {
                                     string strDispName = objGroup.DisplayName;
                                     string strMailNick = objGroup.Mail;
