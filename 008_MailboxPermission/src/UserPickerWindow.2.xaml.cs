@@ -302,9 +302,8 @@ namespace MailboxPermission
                             foreach (Microsoft.Graph.Group userInfoItem in userInfo)
                             {
 
-                                // Only an empty string is skipped here; a group whose Mail is null
-                                // still gets added.
-                                if (userInfoItem.Mail != string.Empty)
+                                // Groups whose Mail is null or an empty string are skipped.
+                                if (!string.IsNullOrEmpty(userInfoItem.Mail))
                                 {
                                     string objectId = userInfoItem.Id;
                                     string userDisplayName = userInfoItem.DisplayName;
