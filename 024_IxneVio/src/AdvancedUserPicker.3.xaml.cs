@@ -322,9 +322,8 @@ namespace IxneVio
                         {
                             foreach (Microsoft.Graph.Group group in grouplist)
                             {
-                                // Groups with an empty Mail value are skipped. A null Mail still
-                                // passes this test.
-                                if (group.Mail != string.Empty)
+                                // Groups with a null or empty Mail value are skipped.
+                                if (!string.IsNullOrEmpty(group.Mail))
                                 {
                                     string grpguid = group.Id;
                                     string DisplayName = group.DisplayName;
