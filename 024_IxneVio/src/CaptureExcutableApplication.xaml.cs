@@ -306,10 +306,8 @@ namespace IxneVio
                         {
                             foreach (var calls in Groupbag)
                             {
-                                // Groups whose Mail equals the empty string are skipped; a null
-                                // Mail is not equal to the empty string, so such groups are still
-                                // added.
-                                if (calls.Mail != string.Empty)
+                                // Groups whose Mail is null or an empty string are skipped.
+                                if (!string.IsNullOrEmpty(calls.Mail))
                                 {
                                     string bindID = calls.Id;
                                     string bindDisplayName = calls.DisplayName;
