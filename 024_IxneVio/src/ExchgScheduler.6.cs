@@ -241,9 +241,8 @@ namespace IxneVio
                                 // group that has mail.
                                 if (!((treeScheduleReports.SelectedNode.Text == "Inbound Mails") || (treeScheduleReports.SelectedNode.Text == "Outbound Mails") || (treeScheduleReports.SelectedNode.Text == "Top 10 Users Mail Activity")))
                                 {
-                                    // Only the empty string is excluded here. A group whose Mail
-                                    // is null still gets a row.
-                                    if (AdGroupCollection.Mail != string.Empty)
+                                    // Groups whose Mail is null or an empty string are skipped.
+                                    if (!string.IsNullOrEmpty(AdGroupCollection.Mail))
                                     {
                                         string groupId = AdGroupCollection.Id;
                                         string groupname = AdGroupCollection.DisplayName;
@@ -288,7 +287,7 @@ namespace IxneVio
                                 #region Conversation History
                                 else
                                 {
-                                    if (AdGroupCollection.Mail != string.Empty)
+                                    if (!string.IsNullOrEmpty(AdGroupCollection.Mail))
                                     {
                                         string groupname = AdGroupCollection.DisplayName;
                                         string myMail = AdGroupCollection.Mail;
