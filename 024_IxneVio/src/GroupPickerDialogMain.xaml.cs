@@ -382,9 +382,8 @@ namespace IxneVio
                             foreach (var result in groups)
                             {
 
-                                // Only an empty string is skipped. A group whose Mail is null
-                                // still passes this check.
-                                if (result.Mail != string.Empty)
+                                // Groups whose Mail is null or an empty string are skipped.
+                                if (!string.IsNullOrEmpty(result.Mail))
                                 {
 
                                     string groupidentity = result.Id;
