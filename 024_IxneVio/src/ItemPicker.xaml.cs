@@ -288,9 +288,8 @@ namespace IxneVio
                             {
                                 foreach (Microsoft.Graph.Group gr in groups)
                                 {
-                                    // Only an empty-string Mail is skipped. Groups whose Mail is
-                                    // null still get a row.
-                                    if (gr.Mail != string.Empty)
+                                    // Groups whose Mail is null or an empty string are skipped.
+                                    if (!string.IsNullOrEmpty(gr.Mail))
                                     {
                                         var identity = gr.Id;
                                         var dispName = gr.DisplayName;
