@@ -526,12 +526,11 @@ namespace IxneVio
                                 foreach (Microsoft.Graph.Group group in groups)
                                 {
                                     {
-                                        // Only groups whose Mail is not the empty string are
-                                        // listed; a null Mail still passes this test. The type is
-                                        // decided in order: "Unified" in GroupTypes gives an
+                                        // Only groups whose Mail is neither null nor the empty
+                                        // string are listed. The type is decided in order: "Unified" in GroupTypes gives an
                                         // Office 365 group, then SecurityEnabled gives a security
                                         // group, and anything else is a distribution group.
-                                        if (group.Mail != string.Empty)
+                                        if (!string.IsNullOrEmpty(group.Mail))
                                         {
                                             var gid = group.Id;
                                             var groupname = group.DisplayName;
