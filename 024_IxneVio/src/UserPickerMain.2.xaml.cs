@@ -274,9 +274,8 @@ namespace IxneVio
 						{
 							foreach (Group item4 in list)
 							{
-								// Only an empty Mail string is skipped. A null Mail is not equal
-								// to string.Empty, so that group is still listed.
-								if (item4.Mail != string.Empty)
+								// Groups whose Mail is null or an empty string are skipped.
+								if (!string.IsNullOrEmpty(item4.Mail))
 								{
 									string text2 = item4.Id;
 									string text3 = item4.DisplayName;
