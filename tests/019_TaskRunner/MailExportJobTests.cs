@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using DocumentFormat.OpenXml.Packaging;
@@ -44,6 +45,7 @@ namespace Tests.TaskRunner
 
         bool saveMetadata;
         List<string> folderTypes = new List<string> { "inbox" };
+        List<ExchangeItemMapping> rules = new List<ExchangeItemMapping>();
 
         string[] Export(int mailboxLimit, params string[] mailboxes)
         {
@@ -59,7 +61,7 @@ namespace Tests.TaskRunner
                 Set(form, "exportFolderPath", output);
                 form.RunExchangetoSP(service, task, new List<ExchangeFolderMapping>(),
                     mailboxes.Select(m => new RecipientDetails { smtpAddress = m + "||user", displayName = m }).ToList(),
-                    folderTypes, new List<ExchangeItemMapping>(), output);
+                    folderTypes, rules, output);
             }
             string taskFolder = Path.Combine(output, "Weekly export");
             return Directory.Exists(taskFolder) ? Directory.GetFiles(taskFolder, "*.eml", SearchOption.AllDirectories) : new string[0];
@@ -114,6 +116,29 @@ namespace Tests.TaskRunner
             List<Dictionary<string, string>> mails = Metadata(Path.Combine(exported, "Inbox", "alexw@contoso.example_Inbox_Metadata.xlsx"));
             Assert.Equal((new FileInfo(report).Length / 1024).ToString(), mails.Single(m => m["Subject"] == "Report")["ItemSize (KB)"]);
             Assert.Equal("Megan Bowen", Metadata(Path.Combine(exported, "Contacts", "alexw@contoso.example_Contacts_Metadata.xlsx")).Single()["Full Name"]);
+        }
+
+        [Fact]
+        public void AReceivedYesterdayRuleKeepsYesterdaysMailWhereTheDateSeparatorIsNotASlash()
+        {
+            string yesterday = DateTime.Now.Date.AddDays(-1).AddHours(12).ToString("ddd, d MMM yyyy HH:mm:ss zzz", CultureInfo.InvariantCulture);
+            File.WriteAllText(Path.Combine(tenant, "mail", "alexw@contoso.example", "Inbox", "minutes.eml"), message.Replace("Budget", "Minutes").Replace("Mon, 02 Mar 2026 10:00:00 +0000", yesterday));
+            rules.Add(new ExchangeItemMapping { property = "received", condition = "yesterday", value = "" });
+            CultureInfo culture = CultureInfo.CurrentCulture, threads = CultureInfo.DefaultThreadCurrentCulture;
+            string[] files;
+            try
+            {
+                // Finnish regional settings write dates as 03.02.2026 and times as 00.00.00.
+                CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("fi-FI");
+                files = Export(0, "alexw@contoso.example");
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+                CultureInfo.DefaultThreadCurrentCulture = threads;
+            }
+
+            Assert.Contains("Subject: Minutes", File.ReadAllText(files.Single()));
         }
     }
 }
