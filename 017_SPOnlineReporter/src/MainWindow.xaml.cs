@@ -110,8 +110,11 @@ namespace SPOnlineReporter
                     }
                 }
             }
-            // If settings.xml exists but holds no readable Location, appDataFolder is still empty
-            // here and the directory calls get an empty path.
+            // If settings.xml exists but holds no readable Location, the default folder is used.
+            if (string.IsNullOrWhiteSpace(appDataFolder))
+            {
+                appDataFolder = string.Format("{0}\\{1}", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "Contoso Office 365 Management Suite");
+            }
             if (!System.IO.Directory.Exists(appDataFolder))
             {
                 System.IO.Directory.CreateDirectory(appDataFolder);
@@ -590,7 +593,7 @@ namespace SPOnlineReporter
                     StatusInfo.Visibility = Visibility.Visible;
                     btnOk.IsEnabled = false;
                     // The connection runs as a queued async delegate, so the click handler returns
-                    // right away; btnOk is turned back on before the connection finishes.
+                    // right away; btnOk is turned back on when the connection finishes.
                     this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Action(async () =>
                      {
                          try
@@ -612,12 +615,12 @@ namespace SPOnlineReporter
                             // A site is added only when URL, user name and authentication type all
                             // differ from every saved entry; the same URL with another account or
                             // method becomes a separate entry.
-                            if ((list_mappingDetails.Where(mappedSite => mappedSite.Url == txtsspUrl.Text.Trim() && mappedSite.Username == cmbExchnageProfiles.SelectedItem.ToString() && mappedSite.Authentication == cmbAuthenticationType.Text.Trim()).ToList()).Count == 0)
+                            if ((list_mappingDetails.Where(mappedSite => mappedSite.Url == txtsspUrl.Text.Trim() && mappedSite.Username == cmbExchnageProfiles.Text.Trim() && mappedSite.Authentication == cmbAuthenticationType.Text.Trim()).ToList()).Count == 0)
                             {
                                 list_mappingDetails.Add(new RecentSitesMapping
                                 {
                                     Url = txtsspUrl.Text.Trim(),
-                                    Username = cmbExchnageProfiles.SelectedItem.ToString(),
+                                    Username = cmbExchnageProfiles.Text.Trim(),
                                     Authentication = cmbAuthenticationType.Text.Trim()
 
                                 });
@@ -636,15 +639,18 @@ namespace SPOnlineReporter
 
 
                             Populate_RecentSites();
+                            btnOk.IsEnabled = true;
 
                          }
                          catch (Exception ex)
                          {
                              ErrorLog.ActiveErrorLogWriter.WriteToLog("mainwindow", "btnok_Click_dispatcher", ex.Message);
+                             StatusInfo.Visibility = Visibility.Hidden;
+                             btnOk.IsEnabled = true;
+                             System.Windows.MessageBox.Show("Could not sign in to the site: " + ex.Message, "Task Wizard", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                          }
 
                      }));
-                    btnOk.IsEnabled = true;
 
 
                     

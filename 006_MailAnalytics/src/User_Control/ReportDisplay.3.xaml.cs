@@ -454,10 +454,9 @@ namespace Mail_Analytics.User_Control
                         chkUserSelect.IsChecked = true;
                         item.Content = chkUserSelect;
                         ACCXHZ.Items.Add(item);
-                        // The duplicate test is a substring match. A column whose name is
-                        // contained in an earlier selected name, such as "Size" after "ItemSize",
-                        // is shown in the picker but not added to selectedColumns.
-                        if (selectedColumns.Cast<string>().Where(x => x.Contains(chkUserSelect.Content.ToString())).ToList().Count == 0)
+                        // The duplicate test matches whole names, so a column whose name is
+                        // contained in an earlier name, such as "Size" after "ItemSize", is added too.
+                        if (selectedColumns.Cast<string>().Where(x => x == chkUserSelect.Content.ToString()).ToList().Count == 0)
                         {
                             selectedColumns.Add(chkUserSelect.Content.ToString());
                         }
@@ -568,9 +567,9 @@ namespace Mail_Analytics.User_Control
                         // An item whose content is not a CheckBox gives null here and throws. The
                         // inner catch logs it and skips that item.
                         System.Windows.Controls.CheckBox chkBox = item.Content as System.Windows.Controls.CheckBox;
-                        // The same substring rule as in loadcolumnsincombo applies, so a checked
-                        // name contained in an earlier checked name is dropped.
-                        if (chkBox.IsChecked == true && selectedColumns.Cast<string>().Where(x => x.Contains(chkBox.Content.ToString())).ToList().Count == 0)
+                        // A checked name is added only when the same name is not already in the
+                        // list, so each checked column appears once.
+                        if (chkBox.IsChecked == true && selectedColumns.Cast<string>().Where(x => x == chkBox.Content.ToString()).ToList().Count == 0)
                         {
                             selectedColumns.Add(chkBox.Content.ToString());
                         }

@@ -516,7 +516,11 @@ namespace Mail_Analytics.User_Control
                             encoder.Save(stm);
                         }
                     }
-                    catch (Exception) { }
+                    catch (Exception ex)
+                    {
+                        Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ReportDisplay.ModuleName, "btnSaveChart_Click", ex.Message);
+                        System.Windows.MessageBox.Show(ex.Message, "Save Chart", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                    }
                 }
             }
             catch (Exception ex)
@@ -847,7 +851,7 @@ namespace Mail_Analytics.User_Control
 
                         // Each column binds to the DataTable column by name, so headers and
                         // bindings share the same date strings.
-                        dgColumn.Binding = new System.Windows.Data.Binding(dc.ColumnName);
+                        dgColumn.Binding = new System.Windows.Data.Binding("[" + dc.ColumnName + "]");
 
                         string headerText = dc.ColumnName;
                         dgColumn.Header = headerText;

@@ -200,8 +200,10 @@ namespace ManagerTaskRunner
                             if (arTable[i] == "InactiveMailboxes")
                                 FilterQuery = GetFilterString(Valuestore.ReportId);
                         }
-                        if (!string.IsNullOrEmpty(FilterQuery))
+                        if (!string.IsNullOrEmpty(FilterQuery) && !QueryCondition.ToString().Contains(FilterQuery))
                         {
+                            if (QueryCondition.Length > 0)
+                                QueryCondition.Append(" AND ");
                             QueryCondition.Append(FilterQuery);
                         }
                         //to makeup Query1
@@ -440,6 +442,7 @@ namespace ManagerTaskRunner
             SQLiteDataReader sqlitereader = null;
             int x = 0;
             int count1 = 1;
+            string ConsBaseQuery = ConsQuery;
             try
             {
                 if (Valuestore.RecipientCollection != null)
@@ -449,6 +452,7 @@ namespace ManagerTaskRunner
                         email = EscapeSqlValue(keyValue.Key);
                         string dataValue = string.Empty;
                         string[] valarray = keyValue.Value;
+                        temp2 = string.Empty;
 
                         // The recipient values are read by position and must hold at least four
                         // entries, or five for mailbox1 when index 3 is a distinguished name.
@@ -476,25 +480,25 @@ namespace ManagerTaskRunner
                                 topreport = EscapeSqlValue(valarray[3]);
                             }
                         }
-                        // temp2 is not cleared between recipients, so an entry with no values
-                        // reuses the previous recipient's path.
+                        // temp2 is cleared for each recipient, so an entry with no values
+                        // queries no earlier recipient's path.
                         if (!string.IsNullOrEmpty(temp2))
                         {
                             dataValue = string.Empty;
                             // The first condition needs WHERE, and later ones are joined with AND.
-                            // ConsQuery is given the same first condition so the table it creates
-                            // holds the first recipient's rows.
+                            // ConsQuery is built from its base query with the same condition so
+                            // the table it creates holds the first recipient's rows.
                             if (!query.Contains("WHERE"))
                             {
                                 if (Valuestore.ReportCategory == "SecurityImpactReport")
                                 {
                                     dataValue = query + " WHERE T0.[Identity]='" + temp2 + "'";
-                                    ConsQuery = ConsQuery + " WHERE T0.[Identity]='" + temp2 + "'";
+                                    ConsQuery = ConsBaseQuery + " WHERE T0.[Identity]='" + temp2 + "'";
                                 }
                                 else
                                 {
                                     dataValue = query + " WHERE T0.[Object Path]='" + temp2 + "'";
-                                    ConsQuery = ConsQuery + " WHERE T0.[Object Path]='" + temp2 + "'";
+                                    ConsQuery = ConsBaseQuery + " WHERE T0.[Object Path]='" + temp2 + "'";
                                 }
                             }
                             else
@@ -705,20 +709,20 @@ namespace ManagerTaskRunner
                     break;
                 case "MB20":
                     // Both branches compute the same cutoff: the given number of days back,
-                    // truncated to midnight by the short-date round trip. It is written as an
+                    // truncated to midnight. It is written as an
                     // Access #date# literal.
                     if (IxneVio.MainUI.InactiveDays == 90)
                     {
                         System.DateTime now = System.DateTime.Now;
                         now = now.AddDays(-90);
-                        System.DateTime days = System.Convert.ToDateTime(now.ToShortDateString(), CultureInfo.InvariantCulture);
+                        System.DateTime days = now.Date;
                         FilterQuery= string.Format("[Last Logon Time] < #{0}#", days.ToString("yyyy-MM-dd HH:mm:ss"));
                     }
                     else
                     {
                         System.DateTime now1 = System.DateTime.Now;
                         now1 = now1.AddDays(-IxneVio.MainUI.InactiveDays);
-                        System.DateTime days1 = System.Convert.ToDateTime(now1.ToShortDateString(), CultureInfo.InvariantCulture);
+                        System.DateTime days1 = now1.Date;
                         FilterQuery = string.Format("[Last Logon Time] < #{0}#", days1.ToString("yyyy-MM-dd HH:mm:ss"));
                     }
                     break;
