@@ -1184,7 +1184,7 @@ namespace MailReports
                             case "ExternalInboxItem1":
 
                                 if (DBType == 0)
-                                    cmd = "create table ExternalInboxItem(" +
+                                    cmd = "create table ExternalInboxItem1(" +
                                         "[Object Path] LONGTEXT," +
                                         "[From] nvarchar(255)," +
                                         "[To] nvarchar(255)," +
@@ -1200,7 +1200,7 @@ namespace MailReports
                                         "[Item Last Modified Time] nvarchar(255), [SessionIndex] integer, [CurrentDate] datetime)";
                                 else if (DBType == 1)
                                 {
-                                    cmd = "create table ExternalInboxItem(" +
+                                    cmd = "create table ExternalInboxItem1(" +
                                         "[Object Path] nvarchar(3096)," +
                                         "[From] nvarchar(255)," +
                                         "[To] nvarchar(255)," +
@@ -1214,11 +1214,11 @@ namespace MailReports
                                         "[Item Sent Date] nvarchar(255)," +
                                         "[Item Last Modified Name] nvarchar(255)," +
                                         "[Item Last Modified Time] nvarchar(255), [SessionIndex] int, [CurrentDate] datetime)";
-                                    cmd2 = "CREATE INDEX idxObjectPath1 ON ExternalInboxItem ([Object Path])";
+                                    cmd2 = "CREATE INDEX idxObjectPath1 ON ExternalInboxItem1 ([Object Path])";
                                 }
                                 else if (DBType == 2)
                                 {
-                                    cmd = "create table ExternalInboxItem(" +
+                                    cmd = "create table ExternalInboxItem1(" +
                                         "[Object Path] nvarchar(3096)," +
                                         "[From] nvarchar(255)," +
                                         "[To] nvarchar(255)," +
@@ -1232,14 +1232,14 @@ namespace MailReports
                                         "[Item Sent Date] nvarchar(255)," +
                                         "[Item Last Modified Name] nvarchar(255)," +
                                         "[Item Last Modified Time] nvarchar(255), [SessionIndex] int, [CurrentDate] datetime)";
-                                    cmd2 = "CREATE INDEX idxObjectPath1 ON ExternalInboxItem ([Object Path])";
+                                    cmd2 = "CREATE INDEX idxObjectPath1 ON ExternalInboxItem1 ([Object Path])";
                                 }
                                 break;
 
                             case "ExternalSentItem1":
 
                                 if (DBType == 0)
-                                    cmd = "create table ExternalSentItem(" +
+                                    cmd = "create table ExternalSentItem1(" +
                                         "[Object Path] LONGTEXT, " +
                                         "[From] nvarchar(255)," +
                                         "[To] nvarchar(255)," +
@@ -1255,7 +1255,7 @@ namespace MailReports
                                         "[Item Last Modified Time] nvarchar(255), [SessionIndex] integer, [CurrentDate] datetime)";
                                 else if (DBType == 1)
                                 {
-                                    cmd = "create table ExternalSentItem(" +
+                                    cmd = "create table ExternalSentItem1(" +
                                         "[Object Path] nvarchar(3096), " +
                                         "[From] nvarchar(255)," +
                                         "[To] nvarchar(255)," +
@@ -1269,11 +1269,11 @@ namespace MailReports
                                         "[Item Sent Date] nvarchar(255)," +
                                         "[Item Last Modified Name] nvarchar(255)," +
                                         "[Item Last Modified Time] nvarchar(255), [SessionIndex] int, [CurrentDate] datetime)";
-                                    cmd2 = "CREATE INDEX idxObjectPath1 ON ExternalSentItem ([Object Path])";
+                                    cmd2 = "CREATE INDEX idxObjectPath1 ON ExternalSentItem1 ([Object Path])";
                                 }
                                 else if (DBType == 2)
                                 {
-                                    cmd = "create table ExternalSentItem(" +
+                                    cmd = "create table ExternalSentItem1(" +
                                         "[Object Path] nvarchar(3096), " +
                                         "[From] nvarchar(255)," +
                                         "[To] nvarchar(255)," +
@@ -1287,7 +1287,7 @@ namespace MailReports
                                         "[Item Sent Date] nvarchar(255)," +
                                         "[Item Last Modified Name] nvarchar(255)," +
                                         "[Item Last Modified Time] nvarchar(255), [SessionIndex] int, [CurrentDate] datetime)";
-                                    cmd2 = "CREATE INDEX idxObjectPath1 ON ExternalSentItem ([Object Path])";
+                                    cmd2 = "CREATE INDEX idxObjectPath1 ON ExternalSentItem1 ([Object Path])";
                                 }
                                 break;
 
