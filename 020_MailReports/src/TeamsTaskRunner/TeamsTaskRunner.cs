@@ -125,6 +125,8 @@ namespace TeamsTaskRunner
 
         private string endTime = string.Empty;
 
+        private bool reportFailed = false;
+
         /// <summary>
         /// Source name passed to every WriteToLog call in this class.
         /// </summary>
@@ -256,9 +258,6 @@ namespace TeamsTaskRunner
                     // from an earlier run are kept.
                     Valuestore.SelectedTeamsList.Clear();
                     taskDetails = this.LoadXmlDetails();
-                    // Runs after LoadXmlDetails because it matches rows on taskDetails.TenantName,
-                    // which that method fills in.
-                    tenantDetailsLoaded = GetTenantDetails();
                 }
             }
             catch (Exception ex)
@@ -526,6 +525,10 @@ namespace TeamsTaskRunner
 
                     SPOnlineReporter.ProfileManager profilerpwd = new ProfileManager();
                     System.Net.NetworkCredential credent = profilerpwd.GetNetworkCredential(taskDetails.UserName);
+
+                    // Matches rows on taskDetails.TenantName, filled in above, and must finish
+                    // before the report task starts reading Valuestore.
+                    tenantDetailsLoaded = GetTenantDetails();
 
                     // The report runs off the UI thread so the window stays responsive. Any work
                     // that touches controls is marshalled back with Invoke.
@@ -1072,7 +1075,7 @@ namespace TeamsTaskRunner
                     {
                         lblStatus.Text = "Report Complete...";
                     }
-                    status = "Report Complete";
+                    status = reportFailed ? "Report Failed" : "Report Complete";
                     ErrorLog.ActiveErrorLogWriter.ErrorLogPath = logFolder + "\\Log";
                     ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "RunWorkerCompletedEventArgs()", "Task Completed");
                 }
@@ -1147,7 +1150,7 @@ namespace TeamsTaskRunner
                 string dbNameToConnect = Common.GetReportDataBaseName(Valuestore.TenantName, string.Empty);
 
                 // If the database cannot be opened, nothing is collected, exported or mailed, and
-                // the run is still recorded as complete.
+                // the run is recorded as failed.
                 if (Common.OpenSQLConnection(SqlServerName, SqlUserName, SqlPassword, this.SqlAthentication, dbNameToConnect, out connection, out oledbconn, out sqliteConn, DBType, string.Empty, Valuestore.accessdblocation))
                 {
                     // Every row written in this run is stamped with this one timestamp.
@@ -1242,10 +1245,15 @@ namespace TeamsTaskRunner
                         this.MailReportData(ExportSource);
                     }
                 }
+                else
+                {
+                    reportFailed = true;
+                }
             }
             catch (Exception ex)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "getinfofortabs", ex.Message);
+                reportFailed = true;
             }
         }
 
@@ -1294,7 +1302,11 @@ namespace TeamsTaskRunner
             {
                 lblStatus.Text = "Sending E-mail...";
             }
-            mailer.ExporttoLocal(dataTable, taskDetails.EmailAttachmentFormat, taskDetails.EmailFrom, taskDetails.EmailTo, taskDetails.EmailSubject, taskDetails.EmailBodyText, taskDetails.EmailAttachmentFormat, taskDetails.SmtpServer, blnCompressed, taskDetails.ReportHeader, isTrialSplitFiles);
+            // The mailer logs its own errors and only returns false.
+            if (!mailer.ExporttoLocal(dataTable, taskDetails.EmailAttachmentFormat, taskDetails.EmailFrom, taskDetails.EmailTo, taskDetails.EmailSubject, taskDetails.EmailBodyText, taskDetails.EmailAttachmentFormat, taskDetails.SmtpServer, blnCompressed, taskDetails.ReportHeader, isTrialSplitFiles))
+            {
+                reportFailed = true;
+            }
         }
         /// <summary>
         /// Writes the report table to the task's export folder. Failures are logged and do not stop
@@ -1338,6 +1350,7 @@ namespace TeamsTaskRunner
             catch (Exception ex)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "btnOk_Click", ex.Message);
+                reportFailed = true;
             }
         }
 
@@ -1574,6 +1587,7 @@ namespace TeamsTaskRunner
             catch (Exception ex)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "GetAllRecipientsInfo()", ex.Message);
+                reportFailed = true;
             }
             finally
             {
