@@ -145,13 +145,13 @@ namespace NormeBex
                         try
                         {
                             // The first request uses the base groups URL; later requests follow
-                            // nextPage until it is empty. If a page fails and groupgetValues keeps
-                            // an old nextPage, that page is requested again, which can repeat
-                            // without end.
+                            // nextPage until it is empty. If a page fails before it is read,
+                            // nextPage stays empty and paging stops.
                             if (!string.IsNullOrEmpty(groupgetValues.nextPage))
                             {
                                 groupListUrl = groupgetValues.nextPage;
                             }
+                            groupgetValues = new RootObject();
                             HttpResponseMessage groupInfo2 = httpClient.GetAsync(groupListUrl, HttpCompletionOption.ResponseContentRead).Result;
                             string result_2 = HttpUtility.HtmlDecode(groupInfo2.Content.ReadAsStringAsync().Result);
                             try
