@@ -115,7 +115,11 @@ namespace NormeBex
                             }
 
                             // A failed request still reaches this point. If the error body has no
-                            // value list, the enumeration throws and the outer catch ends the run.
+                            // value list, this team is left and the loop moves to the next team.
+                            if (team == null || team.value == null)
+                            {
+                                break;
+                            }
                             foreach (var team_object in team.value)
                             {
                                 try
