@@ -85,10 +85,10 @@ namespace NormeBex
                                         // .Result blocks the calling thread until each page
                                         // arrives, so the pages are fetched one after another.
                                         var response = http.GetAsync(apiUrl, HttpCompletionOption.ResponseContentRead).Result;
-                                        // The body is HTML-decoded before it is parsed as JSON, so
-                                        // entity-encoded characters in subjects or names reach the
-                                        // row as plain text.
-                                        string content = System.Web.HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
+                                        // The body is parsed as JSON as received. The subject and
+                                        // location are HTML-decoded afterwards, so entity-encoded
+                                        // characters in them reach the row as plain text.
+                                        string content = response.Content.ReadAsStringAsync().Result;
 
                                         // The status text is refreshed for each page and shows the
                                         // team currently being read.
@@ -137,8 +137,8 @@ namespace NormeBex
 
                                             dtRow["Start Time"] = startDate.ToLocalTime().ToString();
                                             dtRow["End Time"] = endDate.ToLocalTime().ToString();
-                                            dtRow["Location"] = item.location["displayName"];
-                                            dtRow["Subject"] = item.subject;
+                                            dtRow["Location"] = System.Web.HttpUtility.HtmlDecode((string)item.location["displayName"]);
+                                            dtRow["Subject"] = System.Web.HttpUtility.HtmlDecode((string)item.subject);
                                             dtRow["Importance"] = item.importance;
                                             dtRow["Reminder before start (in mins)"] = item.reminderMinutesBeforeStart;
                                             // Organizer, attendees and recurrence each have their
@@ -311,7 +311,7 @@ namespace NormeBex
 
                                                         if (interval == "1")
                                                         {
-                                                            recurrence = "Occurs every other " +
+                                                            recurrence = "Occurs every " +
                                                                 daysOfWeek.TrimStart(',').Trim() + " @ " + startDate.ToLocalTime().ToString("HH:mm");
                                                         }
                                                         else
@@ -453,10 +453,10 @@ namespace NormeBex
                                                 
                                                 // An end date of "0001-01-01" is taken to mean the
                                                 // series has no end, so only the pattern text is
-                                                // kept. Any other value, including an empty string
-                                                // when the event has no range entry, adds " until "
-                                                // and that value.
-                                                if (endDateChoice == "0001-01-01")
+                                                // kept. An empty end date, as with no range entry or
+                                                // a numbered range, also keeps only the pattern text.
+                                                // Any other value adds " until " and that value.
+                                                if (endDateChoice == "0001-01-01" || string.IsNullOrEmpty(endDateChoice))
                                                 {
                                                     recur = recurrence;
                                                 }

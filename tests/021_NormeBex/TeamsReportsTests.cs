@@ -134,7 +134,7 @@ namespace Tests.NormeBex
             Assert.Equal("alexw@contoso.example", meeting["Organizer"]);
             Assert.Equal("meganb@contoso.example", meeting["Required Attendees"]);
             Assert.Equal(new DateTime(2026, 3, 2, 10, 0, 0, DateTimeKind.Utc).ToLocalTime().ToString(), meeting["Start Time"]);
-            Assert.StartsWith("Occurs every other monday @ ", (string)meeting["Recurrence"]);
+            Assert.StartsWith("Occurs every monday @ ", (string)meeting["Recurrence"]);
         }
 
         [Fact]
