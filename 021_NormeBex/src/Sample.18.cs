@@ -125,7 +125,7 @@ namespace NormeBex
                                             }
 
                                             HttpResponseMessage resultantMessage = client.GetAsync(urlchannel, HttpCompletionOption.ResponseContentRead).Result;
-                                            var resultmessage = HttpUtility.HtmlDecode(resultantMessage.Content.ReadAsStringAsync().Result);
+                                            var resultmessage = resultantMessage.Content.ReadAsStringAsync().Result;
                                             taskStatus = string.Format("Processing '{0}' team '{1}' channel...", tmplCollection.lstName, channel.displayName);
                                             try
                                             {
@@ -223,6 +223,7 @@ namespace NormeBex
                                                         // nextLink.
                                                         string urlkeymessages = urlchannelbase + "/" + mmsg.id + "/replies";
                                                         string urldetailedmessage = string.Empty;
+                                                        List<string> SenderList = new List<string>();
                                                         do
                                                         {
                                                             if (!string.IsNullOrEmpty(urldetailedmessage))
@@ -246,13 +247,9 @@ namespace NormeBex
 
                                                             dynamic dynobjmsgdetailed = JObject.Parse(resultmessageDetailed);
                                                             urldetailedmessage = Convert.ToString(dynobjmsgdetailed["@odata.nextLink"]);
-                                                            // SenderList is rebuilt for each page of replies,
-                                                            // not once per message. A message whose replies span
-                                                            // several pages therefore gets one set of rows per
-                                                            // page. Count and Total Count cover only that page,
-                                                            // and the same sender can appear in more than one
-                                                            // row.
-                                                            List<string> SenderList = new List<string>();
+                                                            // SenderList collects senders across all pages of
+                                                            // replies, and rows are written once the last page
+                                                            // has been read.
                                                             foreach (dynamic msgDetail in dynobjmsgdetailed["value"])
                                                             {
                                                                 // A reply without a user sender, such as one from an
@@ -269,8 +266,13 @@ namespace NormeBex
                                                                 }
                                                             }
 
+                                                            if (!string.IsNullOrEmpty(urldetailedmessage))
+                                                            {
+                                                                continue;
+                                                            }
+
                                                             var uniqueList = new List<string>();
-                                                            // A page with no readable senders still produces a
+                                                            // A message with no readable senders still produces a
                                                             // single row with empty Sender and zero counts. This
                                                             // keeps meetings with no replies in the report.
                                                             if (SenderList.Count > 0)
@@ -289,9 +291,9 @@ namespace NormeBex
                                                                         try
                                                                         {
                                                                             uniqueList.Add(ss.sender);
-                                                                            // This holds the number of replies on this page from
+                                                                            // This holds the number of replies to this message from
                                                                             // this sender. Total Count is the number of replies
-                                                                            // on the page that had a readable sender, so a reply
+                                                                            // to the message that had a readable sender, so a reply
                                                                             // without a from.user is left out of both.
                                                                             IEnumerable<string> filteredAlertsDetailed = (from string s1 in SenderList select s1).Where(s1 => string.Equals(ss.sender, s1, StringComparison.OrdinalIgnoreCase));
                                                                             row = resultTable2.NewRow();
