@@ -200,6 +200,8 @@ namespace NormeBex
                         dataRow["Windows NT Account"] = "";
                         dataRow["Database Name"] = psobj.Properties["DatabaseName"].Value.ToString();
 
+                        CultureInfo savedCulture = Thread.CurrentThread.CurrentCulture;
+                        CultureInfo savedUICulture = Thread.CurrentThread.CurrentUICulture;
                         try
                         {
                             String cultureName;
@@ -230,10 +232,10 @@ namespace NormeBex
 
                             dataRow["Total Size (KB)"] = tsize;
 
-                            // This restores the culture only on success. If parsing throws, the
-                            // catch does not reset it, and the thread keeps the culture set above.
-                            Thread.CurrentThread.CurrentUICulture = CultureInfo.CreateSpecificCulture(cultureName);
-                            Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture(cultureName);
+                            // This restores the original culture on success. If parsing throws,
+                            // the catch restores it.
+                            Thread.CurrentThread.CurrentUICulture = savedUICulture;
+                            Thread.CurrentThread.CurrentCulture = savedCulture;
 
                         }
                         catch (Exception ex)
@@ -241,6 +243,8 @@ namespace NormeBex
                             // Text without "(" fails at index [1]. Text that is not numeric fails
                             // in the conversion. Either way the size is recorded as 0 and the row
                             // is kept.
+                            Thread.CurrentThread.CurrentUICulture = savedUICulture;
+                            Thread.CurrentThread.CurrentCulture = savedCulture;
                             dataRow["Total Size (KB)"] = 0;
                             ErrorLog.ActiveErrorLogWriter.WriteToLog(Sample.ModuleName, "GetMailboxSize", "Column-Total K::" + ex.Message);
                         }
@@ -299,12 +303,14 @@ namespace NormeBex
 
                             dataRow["Deleted Items (KB)"] = tsizedeleted;
 
-                            Thread.CurrentThread.CurrentUICulture = CultureInfo.CreateSpecificCulture(cultureName);
-                            Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture(cultureName);
+                            Thread.CurrentThread.CurrentUICulture = savedUICulture;
+                            Thread.CurrentThread.CurrentCulture = savedCulture;
 
                         }
                         catch (Exception ex)
                         {
+                            Thread.CurrentThread.CurrentUICulture = savedUICulture;
+                            Thread.CurrentThread.CurrentCulture = savedCulture;
                             dataRow["Deleted Items (KB)"] = 0;
                             ErrorLog.ActiveErrorLogWriter.WriteToLog(Sample.ModuleName, "GetMailboxSize", "Column-Deleted Items (KB)::" + ex.Message);
                         }
