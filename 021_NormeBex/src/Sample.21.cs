@@ -58,6 +58,7 @@ namespace NormeBex
                             var url = MailSuite.Support.Valuestore.AzureResourceUrl + "/v1.0/groups/" + teams.Tag + "/events";
 
                             string  Result1 = string.Empty;
+                            int teamFirstRow = resultTable2.Rows.Count;
                             // Paging loop: the first request uses the group events URL, and each
                             // later request uses the full nextLink from the previous page. It ends
                             // when a page has no nextLink.
@@ -71,9 +72,9 @@ namespace NormeBex
                                 // exception here is caught by the per-team catch, so one failing
                                 // team does not stop the others.
                                 HttpResponseMessage response = client.GetAsync(url, HttpCompletionOption.ResponseContentRead).Result;
-                                // The body is HTML-decoded before JSON parsing, so entities inside
-                                // field values become literal characters.
-                                var outputresult = System.Web.HttpUtility.HtmlDecode((response.Content.ReadAsStringAsync().Result));
+                                // The body is parsed as returned, so entities inside field values
+                                // stay as they are.
+                                var outputresult = response.Content.ReadAsStringAsync().Result;
                                 taskStatus = string.Format("Processing '{0}' team events...", teams.lstName);
                                 try
                                 {
@@ -100,9 +101,8 @@ namespace NormeBex
                                     dr = resultTable2.NewRow();
                                     dr["Teams Name"] = teams.lstName;
                                     dr["Address of Teams"] = teams.lstEmailAddress;
-                                    // This is the event count of the current page only, not of the
-                                    // whole team. For example, a team with 25 events split over
-                                    // pages of 10, 10 and 5 gets 10, 10 and 5 on its rows.
+                                    // This is first the event count of the current page; after the
+                                    // last page, every row of the team is set to the team's total.
                                     dr["Total Number of Meetings"] = result.value.Count;
                                     dr["Total Meeting Hours"] = EventData.start.dateTime;
                                     dr["Total Meeting Hours (per day)"] = EventData.start.dateTime;
@@ -366,6 +366,8 @@ namespace NormeBex
 
                                 }
                             } while (!string.IsNullOrEmpty(Result1));
+                            for (int i = teamFirstRow; i < resultTable2.Rows.Count; i++)
+                                resultTable2.Rows[i]["Total Number of Meetings"] = resultTable2.Rows.Count - teamFirstRow;
 
 
                         }
