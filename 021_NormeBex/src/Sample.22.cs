@@ -108,8 +108,6 @@ namespace NormeBex
                             row = resultTable2.NewRow();
                             row["Script"] = Script;
                             row["Timestamp"] = Timestamp;
-                            row["SessionIndex"] = sessionIndex;
-                            row["CurrentDate"] = objStarttime;
                             resultTable2.Rows.Add(row);
                         }
                     }
@@ -306,6 +304,7 @@ namespace NormeBex
             Collection<PSObject> Results1 = null;
             Pipeline Pipeline = null;
             Command Command = null;
+            Runspace OpenedRunspace = null;
             try
             {
                 if (CmdNo == 0)
@@ -519,6 +518,10 @@ namespace NormeBex
                     Command = new Command("Get-RecipientPermission");
                     Command.Parameters.Add("-Identity", ObjectName);
                 }
+                if (Command == null)
+                {
+                    return Results1;
+                }
                 // Every command except the folder statistics one has -ErrorAction Stop, so cmdlet
                 // errors surface as exceptions and are caught below. The folder statistics command
                 // lets non-terminating errors pass and still returns partial output.
@@ -573,6 +576,7 @@ namespace NormeBex
                         // The local runspace variable is replaced, so the caller's runspace object
                         // is not the one that gets opened.
                         OpenRunspace(MailboxCategory.UserName, MailboxCategory.Password, MailboxCategory.Url, out runspace, ConnectionInfo, dicProxy, "");
+                        OpenedRunspace = runspace;
                     }
                 }
                 Pipeline = runspace.CreatePipeline();
@@ -596,6 +600,10 @@ namespace NormeBex
             catch (Exception ex)
             {
                 Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "ConnecttoServerPS", ex.Message);
+            }
+            if (OpenedRunspace != null)
+            {
+                OpenedRunspace.Dispose();
             }
             return Results1;
         }
