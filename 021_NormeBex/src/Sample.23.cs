@@ -145,12 +145,16 @@ namespace NormeBex
                             return;
                         }
                         AttributeName = CSVParser.Split(attributesname).Where(field => field != delimiter).ToArray();
-                        // Rows are assumed to end with CRLF. Because of the trailing line break,
-                        // the last split element is empty, and the loop below stops before it. A
-                        // row that is not terminated by CRLF is never processed.
-                        string[] userinfo = Regex.Split(sr.ReadToEnd(), "\r\n");
-                        for (int j = 0; j < userinfo.Length - 1; j++)
+                        // Rows may end with CRLF or LF, and the last row may lack a line break.
+                        // Empty split elements, such as the one after a trailing line break, are
+                        // skipped.
+                        string[] userinfo = Regex.Split(sr.ReadToEnd(), "\r?\n");
+                        for (int j = 0; j < userinfo.Length; j++)
                         {
+                            if (userinfo[j].Length == 0)
+                            {
+                                continue;
+                            }
                             string[] MailboxNames = CSVParser.Split(userinfo[j]).Where(field => field != delimiter).ToArray();
                             int iCount = 0;
                             mycommand = new Command("New-Mailbox");
@@ -356,11 +360,11 @@ namespace NormeBex
 
                                 string accessRights = "Full Access Permission";
 
-                                if (DBType == 0)
+                                if (DBType == 0 || DBType == 2)
                                 {
                                     // The user column records the whole selection entry, not the
                                     // individual user name resolved above. Rows are inserted here
-                                    // only for DBType 0 and collected only for DBType 1. No other
+                                    // for DBType 0 and 2 and collected only for DBType 1. No other
                                     // type gets a row for this right.
                                     Common.ExecuteQuery("INSERT INTO " + TableName + " VALUES('" + EscapeSqlValue(ObjectName) + "','" + EscapeSqlValue(splist) + "','" + prvilegesType + "','" + accessRights + "','" + EscapeSqlValue(status) + "')", Connection, oledbconn, sqliteConn, DBType, "SetMailboxPermissions");
                                 }
@@ -425,10 +429,10 @@ namespace NormeBex
 
                                 string accessRights = "Send As Permission";
 
-                                if (DBType == 0)
+                                if (DBType == 0 || DBType == 2)
                                 {
-                                    // The same DBType rule as for Full Access applies: only 0 and
-                                    // 1 record a Send As result.
+                                    // The same DBType rule as for Full Access applies: only 0, 1
+                                    // and 2 record a Send As result.
                                     Common.ExecuteQuery("INSERT INTO " + TableName + " VALUES('" + EscapeSqlValue(ObjectName) + "','" + EscapeSqlValue(splist) + "','" + prvilegesType + "','" + accessRights + "','" + EscapeSqlValue(status) + "')", Connection, oledbconn, sqliteConn, DBType, "SetMailboxPermissions");
                                 }
 
@@ -469,9 +473,9 @@ namespace NormeBex
                                     results1 = PSObjdata.Properties["GrantSendOnBehalfTo"];
                                 }
                                 // If the lookup returned nothing, results1 is null and this
-                                // throws. The empty catch then leaves delegates empty, and the
-                                // Set-Mailbox call below writes only the users added in this pass.
-                                object valueList = ((results1.Value as PSObject).BaseObject);
+                                // throws. The catch then logs the error and skips this entry, so
+                                // existing delegates are not overwritten.
+                                object valueList = results1.Value is PSObject ? ((PSObject)results1.Value).BaseObject : results1.Value;
 
                                 if (valueList is IEnumerable)
                                 {
@@ -486,7 +490,9 @@ namespace NormeBex
 
                             catch (Exception ex)
                             {
-
+                                delegates.Clear();
+                                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "SendOnbahalf - SetMailboxPermissions", ex.Message);
+                                continue;
                             }
                         }
 
@@ -544,7 +550,7 @@ namespace NormeBex
                         if (DBType == 0)
                         {
                             // onBehalfUserName is never assigned in this method, so the user
-                            // column is written as an empty string for this right. Unlike the
+                            // column is written as an empty string for this right. Like the
                             // other rights, Send On Behalf also records a row for DBType 2.
                             Common.ExecuteQuery("INSERT INTO " + TableName + " VALUES('" + EscapeSqlValue(ObjectName) + "','" + EscapeSqlValue(onBehalfUserName) + "','" + prvilegesType + "','" + accessRights2 + "','" + EscapeSqlValue(status) + "')", Connection, oledbconn, sqliteConn, DBType, "SetMailboxPermissions");
                         }
