@@ -252,9 +252,8 @@ namespace NormeBex
                         DataTable publickFolderpath = new DataTable();
                         string publicFolderPath = "select [Folder Name] from PublicFoldersPath ";
                         // The branch uses MailboxCategory.DBType and MailboxCategory credentials,
-                        // not the DBType, UserName and Password parameters. For any value other
-                        // than 0 or 1, no path lookup runs, publickFolderpath stays empty, and no
-                        // rows are added for this folder.
+                        // not the DBType, UserName and Password parameters. Any value other than
+                        // 0 or 1 reads the paths from the local file database.
                         if (MailboxCategory.DBType == 0)
                         {
                             // If the PublicFoldersPath table is still empty, it is filled once
@@ -277,6 +276,15 @@ namespace NormeBex
                                     sqliteConn, MailboxCategory.DBType, MailboxCategory.dicProxy);
                             }
                             publickFolderpath = MailSuite.Support.Common.OpenDataTableWithQuery("select [Folder Path] from  PublicFoldersPath Where [Folder Name] = '" + _pso.ToString().Replace("'", "''") + "'", Connection, "GetAllRecipientsInfo()");
+                        }
+                        else
+                        {
+                            if (MailSuite.Support.Common.OpenLiteDataTableWithQuery(publicFolderPath, sqliteConn, "").Rows.Count == 0)
+                            {
+                                GetPublicFoldersPathUserReport(MailboxCategory.UserName, MailboxCategory.Password, "PublicFoldersPath", runspace, Connection, oledbconn,
+                                    sqliteConn, MailboxCategory.DBType, MailboxCategory.dicProxy);
+                            }
+                            publickFolderpath = MailSuite.Support.Common.OpenLiteDataTableWithQuery("select [Folder Path] from  PublicFoldersPath Where [Folder Name] = '" + _pso.ToString().Replace("'", "''") + "'", sqliteConn, "GetAllRecipientsInfo()");
                         }
                         // A folder name with no matching stored path produces no rows. One name
                         // that matches several paths is queried once for each path.
