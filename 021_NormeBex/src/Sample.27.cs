@@ -331,7 +331,6 @@ namespace NormeBex
                                             row["Item Last Modified Time"] = string.Empty;
                                         }
                                         row["Has Attachments"] = message.HasAttachments.ToString();
-                                        row["Subject"] = message.Subject.Replace("'", "''");
                                         row["Item Size (KB)"] = message.Size;
                                         row["Item Created Date"] = message.DateTimeCreated.ToString("MM/dd/yyyy HH:mm:ss");
                                         row["Item Received Date"] = message.DateTimeReceived.ToString("MM/dd/yyyy HH:mm:ss");
