@@ -359,6 +359,8 @@ namespace NormeBex
                         foreach (var item in findResults1.Items)
                         {
                             EmailMessage emailMessages = item as EmailMessage;
+                            if (emailMessages == null)
+                                continue;
                             // Properties are loaded again for each item so that ToRecipients is
                             // filled in. This costs one extra request per item.
                             emailMessages.Load(new PropertySet(BasePropertySet.FirstClassProperties, EmailMessageSchema.From, EmailMessageSchema.ToRecipients, ItemSchema.LastModifiedTime));
@@ -420,10 +422,9 @@ namespace NormeBex
                                         // GetDates returns.
                                         if (!Valuestore.MailItemDateOption.Contains("Anytime"))
                                         {
-                                            // The date is parsed with the current culture from the
-                                            // MM/dd/yyyy text written above, so the result depends
-                                            // on the machine locale.
-                                            DateTime rcvddate = Convert.ToDateTime(dr["Item Received Date"].ToString());
+                                            // The date is read back from the MM/dd/yyyy text written
+                                            // above, using the same format and culture.
+                                            DateTime rcvddate = DateTime.ParseExact(dr["Item Received Date"].ToString(), "MM/dd/yyyy HH:mm:ss", CultureInfo.CurrentCulture);
                                             // "between", "on" and the named ranges all contain no
                                             // "or", so they take this branch. "on or after" and
                                             // "on or before" take the ones below.
