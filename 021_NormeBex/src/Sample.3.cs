@@ -695,9 +695,9 @@ namespace NormeBex
                                         {
                                             foreach (Microsoft.Exchange.WebServices.Data.Attachment attachment in item.Attachments)
                                             {
-                                                // Name and extension are only refreshed for file
-                                                // attachments; for item attachments the previous
-                                                // attachment's name and extension are written again.
+                                                // The extension is only taken from file attachment
+                                                // names; other attachments are stored with their own
+                                                // name and an empty extension.
                                                 if (attachment is FileAttachment)
                                                 {
                                                     if (!(string.IsNullOrEmpty(attachment.Name)))
@@ -726,6 +726,11 @@ namespace NormeBex
                                                     {
                                                         strAttachmentExtnt = string.Empty;
                                                     }
+                                                }
+                                                else
+                                                {
+                                                    strAttachmentName = attachment.Name ?? string.Empty;
+                                                    strAttachmentExtnt = string.Empty;
                                                 }
 
                                                 string LCreationTime = null;
