@@ -392,9 +392,16 @@ namespace NormeBex
                             PropertySet propset_conversation = new PropertySet(BasePropertySet.FirstClassProperties);
                             propset_conversation.Add(ConversationTopic);
                             view.PropertySet = propset_conversation;
-                            // Unlike the fixed-root pass, this always passes the filter, even when
-                            // lstfilter is empty and the And group has no members.
-                            results = livefolder.FindItems(readfilter2, view);
+                            // As in the fixed-root pass, the filter is only passed when lstfilter
+                            // has entries.
+                            if ((lstfilter.Count != 0))
+                            {
+                                results = livefolder.FindItems(readfilter2, view);
+                            }
+                            else
+                            {
+                                results = livefolder.FindItems(view);
+                            }
                             TotalCount = results.TotalCount;
                             if ((results.TotalCount > 0))
                             {
