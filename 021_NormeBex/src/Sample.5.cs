@@ -284,11 +284,11 @@ namespace NormeBex
 
                     // GrantSendOnBehalfTo comes from the mailbox object itself, not from a
                     // separate query. A missing property makes deliverToMailboxDelegate null, and
-                    // the next line throws; the outer catch ends the whole scan and keeps only the
-                    // results gathered so far.
-                    var deliverToMailboxDelegate = psObject.Properties["GrantSendOnBehalfTo"].Value as PSObject;
+                    // then baseObject is null, so no send-on-behalf entries are added for this
+                    // mailbox.
+                    var deliverToMailboxDelegate = psObject.Properties["GrantSendOnBehalfTo"] != null ? psObject.Properties["GrantSendOnBehalfTo"].Value as PSObject : null;
                     var delegateIdentities = new List<string>();
-                    var baseObject = deliverToMailboxDelegate.BaseObject;
+                    var baseObject = deliverToMailboxDelegate != null ? deliverToMailboxDelegate.BaseObject : null;
 
                     // A non-enumerable value, for example an empty or scalar property, leaves
                     // delegateIdentities empty, so no send-on-behalf entries are added for this
@@ -462,15 +462,15 @@ namespace NormeBex
                 }
                 else if (dateOption.ToLower() == "on or after")
                 {
-                    // The "on or after" and "on or before" options use the raw stored value with
-                    // no end-of-day widening. With "on or before 03/05/2024", mail received later
-                    // on 5 March is excluded.
+                    // The "on or after" option uses the raw stored value with no widening. The
+                    // "on or before" option widens the date to 23:59:59, so with "on or before
+                    // 03/05/2024", mail received later on 5 March is included.
                     endDate = new SearchFilter.IsGreaterThanOrEqualTo(EmailMessageSchema.DateTimeReceived, DateTime.Parse(dateValue, System.Globalization.CultureInfo.InvariantCulture));
                     LstFilters_1.Add(endDate);
                 }
                 else if (dateOption.ToLower() == "on or before")
                 {
-                    endDate = new SearchFilter.IsLessThanOrEqualTo(EmailMessageSchema.DateTimeReceived, DateTime.Parse(dateValue, System.Globalization.CultureInfo.InvariantCulture));
+                    endDate = new SearchFilter.IsLessThanOrEqualTo(EmailMessageSchema.DateTimeReceived, DateTime.Parse(dateValue, System.Globalization.CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59));
                     LstFilters_1.Add(endDate);
                 }
                 else if (dateValue.ToLower().Contains("to"))
