@@ -771,7 +771,7 @@ namespace NormeBex
                     }
                 }
             }
-            catch (RemoteException exp)
+            catch (Exception exp)
             {
                 ActiveErrorLogWriter.WriteToLog(ModuleName, "GetPublicFolderSize", exp.Message);
             }
