@@ -76,10 +76,10 @@ namespace NormeBex
                                 // with no "(" throws IndexOutOfRange, and the catch below then
                                 // treats the folder as having size 0.
                                 totalItemSize = Convert.ToInt32((Convert.ToInt64(psObject.Properties["TotalItemSize"].Value.ToString().Split(new string[] { "(" }, StringSplitOptions.None)[1].Split('b')[0].Trim().Replace(",", ""))) / 1024);
-                                // Convert.ToInt16 throws OverflowException above 32767 items. The
-                                // catch then zeroes both counts, and the folder can be reported as
-                                // empty.
-                                itemCount = Convert.ToInt16(psObject.Properties["ItemCount"].Value);
+                                // Convert.ToInt32 throws OverflowException above Int32.MaxValue
+                                // items. The catch then zeroes both counts, and the folder can be
+                                // reported as empty.
+                                itemCount = Convert.ToInt32(psObject.Properties["ItemCount"].Value);
 
                                 // This restores the culture by the invariant culture's name, not
                                 // by the culture the thread had on entry, so a thread that started
