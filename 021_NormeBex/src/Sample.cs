@@ -682,7 +682,7 @@ namespace NormeBex
                         dr["Recipient Limits"] = item.Properties["RecipientLimits"].Value;
                         dr["Mailboxes hidden from Address Book"] = item.Properties["HiddenFromAddressListsEnabled"].Value;
                         dr["Use Default DB Quota"] = item.Properties["UseDatabaseQuotaDefaults"].Value;
-                        dr["Account is disabled"] = item.Properties["IsMailboxEnabled"].Value;
+                        dr["Account is disabled"] = !Convert.ToBoolean(item.Properties["IsMailboxEnabled"].Value);
 
                         dr["Timestamp"] = Timestamp;
                         dr["SessionIndex"] = sessionIndex;
