@@ -339,7 +339,7 @@ namespace NormeBex
                 {
                     using (SqlCommand sqlCmd = new SqlCommand(string.Format("SELECT TOP 1 * FROM [dbo].[{0}] WHERE [dbo].[{0}].[Received Date] = @received and [dbo].[{0}].[SenderAddress] = @sender and [dbo].[{0}].[RecipientAddress] = @recipient and [dbo].[{0}].[MessageTraceId] = @messagetrace", dbTableName), sqlCon))
                     {
-                        sqlCmd.Parameters.AddWithValue("@received", received);
+                        sqlCmd.Parameters.AddWithValue("@received", DateTime.ParseExact(received, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
                         sqlCmd.Parameters.AddWithValue("@sender", senderaddress);
                         sqlCmd.Parameters.AddWithValue("@recipient", recipientaddress);
                         sqlCmd.Parameters.AddWithValue("@messagetrace", messagetrace);
@@ -706,7 +706,7 @@ namespace NormeBex
                 {
                     try
                     {
-                        // Each day is fetched in two halves, 00:00–12:00 and 12:00–23:59. The
+                        // Each day is fetched in two halves, 00:00–12:00 and 12:00–next 00:00. The
                         // 12:00 boundary belongs to both queries, so any overlap is removed by the
                         // duplicate check on insert.
                         for(int iTemp=0;iTemp<=1; iTemp++)
@@ -729,8 +729,8 @@ namespace NormeBex
                                 {
                                     dateAlone = day.Date.AddHours(12).ToString("MM/dd/yyyy HH:mm tt", CultureInfo.InvariantCulture);
                                     // The format drops seconds, so this end bound is sent as
-                                    // 23:59.
-                                    dateAlone1 = day.Date.AddHours(23).AddMinutes(59).AddSeconds(59).ToString("MM/dd/yyyy HH:mm tt", CultureInfo.InvariantCulture);
+                                    // the next day's 00:00.
+                                    dateAlone1 = day.Date.AddDays(1).ToString("MM/dd/yyyy HH:mm tt", CultureInfo.InvariantCulture);
 
                                 }
                                 // Up to 1000 pages of 1000 records per half day, at most 1,000,000
@@ -747,6 +747,10 @@ namespace NormeBex
                                         if ((DateTime.Now - openRunspaceTime).TotalSeconds >= maxMinutesTimeRunspace)
                                         {
                                             openRunspaceTime = DateTime.Now;
+                                            if (Valuestore.RegularRunspace == runSpace)
+                                            {
+                                                Valuestore.RegularRunspace = null;
+                                            }
                                             runSpace.Close();
                                             runSpace.Dispose();
                                             runSpace = null;
