@@ -254,7 +254,7 @@ namespace ZalvaVik
 								// The item key holds the mail address and the text holds cn. The
 								// Properties button reads the key as the e-mail, and the To, Cc
 								// and Bcc buttons copy the text.
-								objListViewItem = this.lvwRecipients.Items.Add(objRecipient.Properties["mail"][0].ToString(), objRecipient.Properties["cn"][0].ToString(), strRecipientType);
+								objListViewItem = this.lvwRecipients.Items.Add(objRecipient.Properties.Contains("mail") ? objRecipient.Properties["mail"][0].ToString() : "", objRecipient.Properties["cn"][0].ToString(), strRecipientType);
 								// An empty subitem is added when an attribute is missing, which
 								// keeps the later values under the right column headers.
 								if (objRecipient.Properties.Contains("telephoneNumber")) {
