@@ -415,8 +415,10 @@ namespace IxneVio
                                         // The user response is a single JSON object, so its
                                         // top-level properties are scanned for the two fields
                                         // needed. userdisplayName and useremailaddress are
-                                        // declared outside the loop. If a response lacks one of
-                                        // them, the value from the previous user is kept.
+                                        // declared outside the loop, so they are cleared first.
+                                        // A failed lookup or a missing field adds no row.
+                                        userdisplayName = string.Empty;
+                                        useremailaddress = string.Empty;
                                         foreach (var item in get)//Get All Role Users
                                         {
                                             try
@@ -436,6 +438,10 @@ namespace IxneVio
                                                 ErrorLogWriter ewri1 = ErrorLog.ActiveErrorLogWriter;
                                                 ewri1.WriteToLog(ModuleName, "GenerateAdminRoleData()", ex.Message);
                                             }
+                                        }
+                                        if (!response.IsSuccessStatusCode || string.IsNullOrEmpty(userdisplayName) || string.IsNullOrEmpty(useremailaddress))
+                                        {
+                                            break;
                                         }
                                         // Only the name, address, role, session and date columns
                                         // are filled. The distinguished name and member type
