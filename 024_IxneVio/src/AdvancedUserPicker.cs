@@ -796,8 +796,9 @@ namespace IxneVio
                         }));
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetMobileDevicesUsers", ex.Message);
                 }
             }
             catch (Exception ex)
