@@ -254,6 +254,10 @@ namespace IxneVio
                                 var tempTm = dtIF.AsEnumerable().Where(x => x.Field<string>("SubConID") == objK.ConSubID).Select(x => x.Field<string>("LeastResponseTime")).ToList();
                                 var TimeLeastPeriod = GetTimeSpanComparison(tempTm, "Min");
                                 var allClQMR = dtIF.AsEnumerable().Where(y => y.Field<string>("SubConID") == objK.ConSubID && y.Field<string>("LeastResponseTime") == TimeLeastPeriod).Select(y => y.Field<string>("UserMailID")).FirstOrDefault();
+                                if (exceedVal.Trim().Split(' ').Count() == 1)
+                                {
+                                    exceedVal = "0 " + exceedVal.Trim();
+                                }
                                 var countTemp = GetNumCount(responseTimes, exceedVal, newArrTime, objK.ConSubID);
                                 var sentItems = 0;
                                 // For mailbox types other than Distributed, mails sent counts the
@@ -273,11 +277,10 @@ namespace IxneVio
                                     // The unanswered count is rebuilt below from arrival minutes,
                                     // so the "Nil" count is discarded.
                                     SentTime = 0;
-                                    // These minute strings are ordered as text. The comparisons
-                                    // below convert them back to DateTime, so the result does not
-                                    // depend on that order.
-                                    var counterNumsAD = dtRF.AsEnumerable().Where(y => y.Field<string>("SubConID") == objK.ConSubID && y.Field<string>("Sender") != strSelectedUser).Select(x => x.Field<DateTime>("ArrivedOn").ToString("dd-MMM-yy HH:mm")).Distinct().OrderBy(x => x);
-                                    var timesArrivedAD = dtRF.AsEnumerable().Where(y => y.Field<string>("SubConID") == objK.ConSubID && y.Field<string>("Sender") == strSelectedUser).Select(x => x.Field<DateTime>("ArrivedOn").ToString("dd-MMM-yy HH:mm")).Distinct().OrderBy(x => x);
+                                    // These minute strings are ordered by their DateTime value,
+                                    // which the comparisons below rely on.
+                                    var counterNumsAD = dtRF.AsEnumerable().Where(y => y.Field<string>("SubConID") == objK.ConSubID && y.Field<string>("Sender") != strSelectedUser).Select(x => x.Field<DateTime>("ArrivedOn").ToString("dd-MMM-yy HH:mm")).Distinct().OrderBy(x => Convert.ToDateTime(x));
+                                    var timesArrivedAD = dtRF.AsEnumerable().Where(y => y.Field<string>("SubConID") == objK.ConSubID && y.Field<string>("Sender") == strSelectedUser).Select(x => x.Field<DateTime>("ArrivedOn").ToString("dd-MMM-yy HH:mm")).Distinct().OrderBy(x => Convert.ToDateTime(x));
                                     if (counterNumsAD.Count() != 0)
                                     {
                                         foreach (var newVar in counterNumsAD)
@@ -296,7 +299,7 @@ namespace IxneVio
                                                     // 10:05, a reply at 10:10 and another mail at 11:00
                                                     // with no later reply, the count is 2: 10:00 and
                                                     // 11:00.
-                                                    var tolClenT = counterNumsAD.Where(x => Convert.ToDateTime(x) < Convert.ToDateTime(isok)).Select(x => x).OrderByDescending(m => m);
+                                                    var tolClenT = counterNumsAD.Where(x => Convert.ToDateTime(x) < Convert.ToDateTime(isok)).Select(x => x).OrderByDescending(m => Convert.ToDateTime(m));
                                                     var allCleans = tolClenT.FirstOrDefault();
                                                     if (Convert.ToDateTime(tolVal) != Convert.ToDateTime(allCleans))
                                                     {
@@ -668,7 +671,10 @@ namespace IxneVio
                                         }
                                     }
                                     // Only conversations that pass the sender filter are added.
-                                    _allConv.Add(objConv);
+                                    lock (bckHoldObj)
+                                    {
+                                        _allConv.Add(objConv);
+                                    }
                                 }
                             }
                             catch (Exception ex)
@@ -690,9 +696,9 @@ namespace IxneVio
                                     if (dtr1[3].ToString().ToLower() == "first arrived" && objK.ConSubID == dtr1[2].ToString())
                                     {
                                         subject = dtr1[5].ToString();
+                                        strSenderAD = dtr1[0].ToString();
+                                        ADghClea = dtr1[6].ToString();
                                     }
-                                    strSenderAD = dtr1[0].ToString();
-                                    ADghClea = dtr1[6].ToString();
                                 }
                             }
                             AllConversation objConv = new AllConversation();
@@ -726,7 +732,10 @@ namespace IxneVio
                                 dt.Rows.Add(dr);
                             }
                             objConv.Items = v.Items;
-                            _allConv.Add(objConv);
+                            lock (bckHoldObj)
+                            {
+                                _allConv.Add(objConv);
+                            }
                         }
                     }
                 }
@@ -834,10 +843,10 @@ namespace IxneVio
             return blnFiler;
         }
         /// <summary>
-        /// Counts response-time parts at or above the threshold. The threshold is "N unit", and its
+        /// Counts responses with a part at or above the threshold. The threshold is "N unit", and its
         /// unit must be plural: mins, hrs, days or weeks. A part in a larger unit always counts,
         /// while a part in the same unit compares the numbers. For example, with "2 hrs", "3 hrs"
-        /// and "1 days" count but "45 mins" does not. Each counted part uses the next arrival time
+        /// and "1 days" count but "45 mins" does not. Each counted response uses its own arrival time
         /// in lstDatetime. Any error is logged, and the count reached so far is returned.
         /// </summary>
         private int GetNumCount(List<string> lstItem, string Comparer, List<DateTime> lstDatetime, string ConCode)
@@ -846,13 +855,20 @@ namespace IxneVio
             string dcDel = ";";
             try
             {
+                int itemIndex = -1;
                 foreach (var aiItem in lstItem)
                 {
+                    itemIndex = itemIndex + 1;
                     var poTl = aiItem.Split(',');
                     // Throws when the threshold has no unit. The catch then returns 0.
                     var lastTItem = Comparer.Split(' ')[1].Trim();
+                    var startCount = numCount;
                     foreach (var plaIt in poTl)
                     {
+                        if (numCount > startCount)
+                        {
+                            break;
+                        }
                         var newVal = plaIt.Split(' ')[1];
                         switch (newVal)
                         {
@@ -860,12 +876,12 @@ namespace IxneVio
                             case "week":
                                 if (lastTItem == "mins" || lastTItem == "hrs" || lastTItem == "days")
                                 {
-                                    dcDel = dcDel + lstDatetime[numCount].ToString("dd-MMM-yyyy HH:mm:ss") + ";";
+                                    dcDel = dcDel + lstDatetime[itemIndex].ToString("dd-MMM-yyyy HH:mm:ss") + ";";
                                     numCount = numCount + 1;
                                 }
                                 else if ((lastTItem == "weeks") && (Convert.ToInt32(plaIt.Split(' ')[0]) >= Convert.ToInt32(Comparer.Split(' ')[0])))
                                 {
-                                    dcDel = dcDel + lstDatetime[numCount].ToString("dd-MMM-yyyy HH:mm:ss") + ";";
+                                    dcDel = dcDel + lstDatetime[itemIndex].ToString("dd-MMM-yyyy HH:mm:ss") + ";";
                                     numCount = numCount + 1;
                                 }
                                 break;
@@ -874,12 +890,12 @@ namespace IxneVio
                             case "day":
                                 if (lastTItem == "mins" || lastTItem == "hrs")
                                 {
-                                    dcDel = dcDel + lstDatetime[numCount].ToString("dd-MMM-yyyy HH:mm:ss") + ";";
+                                    dcDel = dcDel + lstDatetime[itemIndex].ToString("dd-MMM-yyyy HH:mm:ss") + ";";
                                     numCount = numCount + 1;
                                 }
                                 else if ((lastTItem == "days") && (Convert.ToInt32(plaIt.Split(' ')[0]) >= Convert.ToInt32(Comparer.Split(' ')[0])))
                                 {
-                                    dcDel = dcDel + lstDatetime[numCount].ToString("dd-MMM-yyyy HH:mm:ss") + ";";
+                                    dcDel = dcDel + lstDatetime[itemIndex].ToString("dd-MMM-yyyy HH:mm:ss") + ";";
                                     numCount = numCount + 1;
                                 }
                                 break;
@@ -887,12 +903,12 @@ namespace IxneVio
                             case "hr":
                                 if (lastTItem == "mins")
                                 {
-                                    dcDel = dcDel + lstDatetime[numCount].ToString("dd-MMM-yyyy HH:mm:ss") + ";";
+                                    dcDel = dcDel + lstDatetime[itemIndex].ToString("dd-MMM-yyyy HH:mm:ss") + ";";
                                     numCount = numCount + 1;
                                 }
                                 else if ((lastTItem == "hrs") && (Convert.ToInt32(plaIt.Split(' ')[0]) >= Convert.ToInt32(Comparer.Split(' ')[0])))
                                 {
-                                    dcDel = dcDel + lstDatetime[numCount].ToString("dd-MMM-yyyy HH:mm:ss") + ";";
+                                    dcDel = dcDel + lstDatetime[itemIndex].ToString("dd-MMM-yyyy HH:mm:ss") + ";";
                                     numCount = numCount + 1;
                                 }
                                 break;
@@ -900,7 +916,7 @@ namespace IxneVio
                             case "min":
                                 if ((lastTItem == "mins") && (Convert.ToInt32(plaIt.Split(' ')[0]) >= Convert.ToInt32(Comparer.Split(' ')[0])))
                                 {
-                                    dcDel = dcDel + lstDatetime[numCount].ToString("dd-MMM-yyyy HH:mm:ss") + ";";
+                                    dcDel = dcDel + lstDatetime[itemIndex].ToString("dd-MMM-yyyy HH:mm:ss") + ";";
                                     numCount = numCount + 1;
                                 }
                                 break;
@@ -1017,7 +1033,7 @@ namespace IxneVio
                 TimeSpan? newT = null;
                 foreach (var lstVal in lstItem)
                 {
-                    if (!string.IsNullOrEmpty(lstVal) || lstVal.ToLower() != "null")
+                    if (!string.IsNullOrEmpty(lstVal) && lstVal.ToLower() != "null")
                     {
                         var splittedValAr = lstVal.Split(',');
                         var returningTotaldays = 0;
