@@ -145,19 +145,19 @@ namespace IxneVio.Audit
                     extendedPropertiesData = extendedPropertiesData + tempextendedPropertiesData;
                 }
 
-                if (auditValues.SelectToken("ClientInfoString") is JObject)
+                if (auditValues.SelectToken("ClientInfoString") != null)
                 {
                     var withssolinmass = auditValues.SelectToken("ClientInfoString").ToString();
                     extendedPropertiesData = extendedPropertiesData + "CleientInfo:" + withssolinmass + "\r\n";
                 }
 
-                if (auditValues.SelectToken("ExternalAccess") is JObject)
+                if (auditValues.SelectToken("ExternalAccess") != null)
                 {
                     var witassolin = auditValues.SelectToken("ExternalAccess").ToString();
                     extendedPropertiesData = extendedPropertiesData + "ExternalAccess:" + witassolin + "\r\n";
                 }
 
-                if (auditValues.SelectToken("LogonType") is JObject)
+                if (auditValues.SelectToken("LogonType") != null)
                 {
                     var logtype = auditValues.SelectToken("LogonType").ToString();
                     if (logtype == "0")
@@ -187,19 +187,19 @@ namespace IxneVio.Audit
                     extendedPropertiesData = extendedPropertiesData + "LogonType:" + logtype + "\r\n";
                 }
 
-                if (auditValues.SelectToken("LogonUserSid") is JObject)
+                if (auditValues.SelectToken("LogonUserSid") != null)
                 {
                     var logonusersid = auditValues.SelectToken("LogonUserSid").ToString();
                     extendedPropertiesData = extendedPropertiesData + "LogonUserSid:" + logonusersid + "\r\n";
                 }
 
-                if (auditValues.SelectToken("MailboxGuid") is JObject)
+                if (auditValues.SelectToken("MailboxGuid") != null)
                 {
                     var logonusersid = auditValues.SelectToken("MailboxGuid").ToString();
                     extendedPropertiesData = extendedPropertiesData + "MailboxGuid:" + logonusersid + "\r\n";
                 }
 
-                if (auditValues.SelectToken("MailboxOwnerSid") is JObject)
+                if (auditValues.SelectToken("MailboxOwnerSid") != null)
                 {
                     var logonusersid = auditValues.SelectToken("MailboxOwnerSid").ToString();
                     extendedPropertiesData = extendedPropertiesData + "MailboxOwnerSid:" + logonusersid + "\r\n";
@@ -310,19 +310,19 @@ namespace IxneVio.Audit
                 if (auditValues.SelectToken("ApplicationDisplayName") != null || auditValues.SelectToken("ApplicationDisplayName") is JObject)
                 {
                     var logonusersid = auditValues.SelectToken("ApplicationDisplayName").ToString();
-                    extendedPropertiesData = extendedPropertiesData + "ApplicationDisplayName:" + "\r\n";
+                    extendedPropertiesData = extendedPropertiesData + "ApplicationDisplayName:" + logonusersid + "\r\n";
                 }
 
                 if (auditValues.SelectToken("ModifiedProperties") != null || auditValues.SelectToken("ModifiedProperties") is JObject)
                 {
                     var logonusersid = auditValues.SelectToken("ModifiedProperties").ToString();
-                    extendedPropertiesData = extendedPropertiesData + "ModifiedProperties:" + "\r\n";
+                    extendedPropertiesData = extendedPropertiesData + "ModifiedProperties:" + logonusersid + "\r\n";
                 }
 
                 if (auditValues.SelectToken("UniqueSharingId") != null)
                 {
                     var logonusersid = auditValues.SelectToken("UniqueSharingId").ToString();
-                    extendedPropertiesData = extendedPropertiesData + "UniqueSharingId:" + "\r\n";
+                    extendedPropertiesData = extendedPropertiesData + "UniqueSharingId:" + logonusersid + "\r\n";
                 }
 
                 // Any UserType value is accepted. Only the codes listed below are replaced with
@@ -435,29 +435,12 @@ namespace IxneVio.Audit
                     {
                         var userid = e["Name"];
                         var objectid = e["Value"];
-                        var userid2 = e["Name"];
-                        var objectid2 = e["Value"];
-                        var userid3 = e["Name"];
-                        var objectid3 = e["Value"];
-                        var userid4 = e["Name"];
-                        var objectid4 = e["Value"];
-                        var userid5 = e["Name"];
-                        var objectid5 = e["Value"];
-                        var userid6 = e["Name"];
-                        var objectid6 = e["Value"];
-                        var userid7 = e["Name"];
-                        var objectid7 = e["Value"];
-                        var userid8 = e["Name"];
-                        var objectid8 = e["Value"];
-
-                        tempextendedPropertiesData = tempextendedPropertiesData + userid + ":" + objectid + System.Environment.NewLine + userid2 + ":" + objectid2 + System.Environment.NewLine +
-                            userid3 + ":" + objectid3 + "\r\n" + userid4 + ":" + objectid4 + "\r\n" + userid5 + ":" + objectid5 + "\r\n" +
-                            userid6 + ":" + objectid6 + "\r\n" + userid7 + ":" + objectid7 + "\r\n" + userid8 + ":" + objectid8 + "\r\n";
+                        tempextendedPropertiesData = tempextendedPropertiesData + userid + ":" + objectid + System.Environment.NewLine;
                     }
                     extendedPropertiesData = extendedPropertiesData + tempextendedPropertiesData;
                 }
 
-                if (auditValues.SelectToken("ObjectType") is JObject)
+                if (auditValues.SelectToken("ObjectType") != null)
                 {
                     var witassolin = auditValues.SelectToken("ObjectType").ToString();
                     extendedPropertiesData = extendedPropertiesData + "ObjectType:" + witassolin + "\r\n";
