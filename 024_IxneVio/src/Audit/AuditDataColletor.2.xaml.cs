@@ -82,13 +82,10 @@ namespace IxneVio.Audit
                                 if (auditDataValue.Contains("\"ExtendedProperties\":[{"))
                                 {
                                     int beginIndex = auditDataValue.IndexOf("\"ExtendedProperties\":[{");
-                                    int endIndex = auditDataValue.IndexOf("}]");
-                                    // The length adds 3 past the start of the first "}]" in the
-                                    // whole string, so the cut keeps "}]" plus one more character,
-                                    // usually the comma after the array. That first "}]" may
-                                    // belong to an earlier array than ExtendedProperties; in that
-                                    // case endIndex is below beginIndex and Substring throws,
-                                    // which the catch below logs, leaving activityCount at 0.
+                                    int endIndex = auditDataValue.IndexOf("}]", beginIndex);
+                                    // The length adds 3 past the start of the first "}]" after
+                                    // the array start, so the cut keeps "}]" plus one more
+                                    // character, usually the comma after the array.
                                     extendedProperties = auditDataValue.Substring(beginIndex, endIndex - beginIndex + 3);
                                     // Removing the cut text before the next search means the later
                                     // IndexOf("}]") calls find the close of the next array rather
@@ -101,7 +98,7 @@ namespace IxneVio.Audit
                                 if (auditDataValue.Contains("\"Actor\":[{"))
                                 {
                                     int beginIndex = auditDataValue.IndexOf("\"Actor\":[{");
-                                    int endIndex = auditDataValue.IndexOf("}]");
+                                    int endIndex = auditDataValue.IndexOf("}]", beginIndex);
                                     actor = auditDataValue.Substring(beginIndex, endIndex - beginIndex + 3);
                                     auditDataValue = auditDataValue.Replace(actor, "");
                                     actor = actor.Replace("\"Actor\":[{", "");
@@ -110,7 +107,7 @@ namespace IxneVio.Audit
                                 if (auditDataValue.Contains("\"Target\":[{"))
                                 {
                                     int beginIndex = auditDataValue.IndexOf("\"Target\":[{");
-                                    int endIndex = auditDataValue.IndexOf("}]");
+                                    int endIndex = auditDataValue.IndexOf("}]", beginIndex);
                                     target = auditDataValue.Substring(beginIndex, endIndex - beginIndex + 3);
                                     auditDataValue = auditDataValue.Replace(target, "");
                                     target = target.Replace("\"Target\":[{", "");
@@ -270,9 +267,9 @@ namespace IxneVio.Audit
                         {
                             var selectedDate = DateTime.Now.AddDays(-1);
                             startDate = selectedDate;
-                            // Start and end are one day apart, so after trimming the range covers
-                            // yesterday and today.
-                            endDate = selectedDate.AddDays(1);
+                            // Start and end are the same day, so after trimming the range covers
+                            // yesterday only.
+                            endDate = selectedDate;
                             break;
                         }
 
