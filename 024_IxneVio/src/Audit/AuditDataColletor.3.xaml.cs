@@ -37,7 +37,7 @@ namespace IxneVio.Audit
                 string scheduleString = GetScheduleTypeInString(objTrigger.ScheduleRunType);
 
                 // IndexOf returns -1 when the label is not in the drop-down, which clears the
-                // selection. This happens for OnMonthlyWeekDays and any unlisted run type, because
+                // selection. This happens for any unlisted run type, because
                 // GetScheduleTypeInString returns an empty string for them.
                 int index = scheduleSettUI.drpScheduleType.Items.IndexOf(scheduleString);
                 scheduleSettUI.drpScheduleType.SelectedIndex = index;
@@ -193,8 +193,8 @@ namespace IxneVio.Audit
         }
 
         /// <summary>
-        /// Maps a run type to the label used in the schedule type drop-down. OnMonthlyWeekDays and
-        /// any unlisted value give an empty string.
+        /// Maps a run type to the label used in the schedule type drop-down. OnMonthlyWeekDays
+        /// gives the monthly label, and any unlisted value gives an empty string.
         /// </summary>
         private string GetScheduleTypeInString(ScheduleTaskRunType scheduleTaskRunType)
         {
@@ -210,6 +210,7 @@ namespace IxneVio.Audit
                         ret = "Weekly";
                         break;
                     case ScheduleTaskRunType.OnMonthly:
+                    case ScheduleTaskRunType.OnMonthlyWeekDays:
                         ret = "Monthly";
                         break;
 
