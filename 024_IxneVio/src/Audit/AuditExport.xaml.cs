@@ -146,6 +146,7 @@ namespace IxneVio.Audit
                         {
                             // Keys must be unique in collectionData; an exception here is caught
                             // per row and only logged, and that row is not exported.
+                            collectionData.Clear();
                             collectionData.Add("Report Header", row.CategoryHeaders);
                             collectionData.Add("From Date", row.startDated);
                             collectionData.Add("To Date", row.endDated);
