@@ -260,9 +260,12 @@ namespace IxneVio.Audit
             string methodName = "btnOK_Click";
             try
             {
-                // Clears the shared list for every report, then refills it only with this dialog's
-                // conditions, so other reports' saved filters are dropped.
-                AuditViewer.filterConditions.Clear();
+                // Removes this report's conditions from the shared list, then refills it with this
+                // dialog's conditions, so other reports' saved filters are kept.
+                foreach (ListViewItemSource oldSource in AuditViewer.filterConditions.Cast<ListViewItemSource>().Where(lvOld => lvOld.ReportName == ReportNameFromUI).ToList())
+                {
+                    AuditViewer.filterConditions.Remove(oldSource);
+                }
                 foreach (ListViewItemSource lvsource in lstFilterConditions.Items)
                 {
                     try
