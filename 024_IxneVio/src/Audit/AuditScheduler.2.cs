@@ -159,7 +159,7 @@ namespace IxneVio.Audit
                         listSpecificSharingEvent.Add(new ListBoxItems() { EventDisplayName = "Anonymous link created", EventInternalName = "Anonymous link created" });
                         listSpecificSharingEvent.Add(new ListBoxItems() { EventDisplayName = "Anonymous link used", EventInternalName = "Anonymous link used" });
                         listSpecificSharingEvent.Add(new ListBoxItems() { EventDisplayName = "Anonymous link updated", EventInternalName = "Anonymous link updated" });
-                        listSpecificSharingEvent.Add(new ListBoxItems() { EventDisplayName = "Anonymous link removed", EventInternalName = "Anonymous link created removed" });
+                        listSpecificSharingEvent.Add(new ListBoxItems() { EventDisplayName = "Anonymous link removed", EventInternalName = "Anonymous link removed" });
                         listSpecificSharingEvent.Add(new ListBoxItems() { EventDisplayName = "Sharing set", EventInternalName = "Sharing set" });
                         listSpecificSharingEvent.Add(new ListBoxItems() { EventDisplayName = "Sharing revoked", EventInternalName = "Sharing revoked" });
                        
