@@ -452,9 +452,8 @@ namespace IxneVio.Audit
                         };
                         selectedEvents.Add(sendAs);
                         break;
-                    // Adds two entries. The second pairs the Event "Update service principal" with
-                    // the display name "Updated message". The two strings are saved exactly as
-                    // written here.
+                    // Adds two entries. The second pairs the Event "Update" with the display name
+                    // "Updated message". The two strings are saved exactly as written here.
                     case "Auditmailbox5":
                         SelectedCategories create = new SelectedCategories
                         {
@@ -465,7 +464,7 @@ namespace IxneVio.Audit
                         SelectedCategories update = new SelectedCategories
                         {
                             Category = "lstAuditMailbox",
-                            Event = "Update service principal",
+                            Event = "Update",
                             EventDisplayName = "Updated message"
                         };
                         selectedEvents.Add(create);
