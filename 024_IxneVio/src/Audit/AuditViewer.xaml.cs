@@ -1759,7 +1759,11 @@ namespace IxneVio.Audit
                 string strBinding = column.Tag.ToString();
                 if (listViewSortCol != null)
                 {
-                    AdornerLayer.GetAdornerLayer(listViewSortCol).Remove(listViewSortAdorner);
+                    AdornerLayer oldSortLayer = AdornerLayer.GetAdornerLayer(listViewSortCol);
+                    if (oldSortLayer != null)
+                    {
+                        oldSortLayer.Remove(listViewSortAdorner);
+                    }
                     lstFileActivities.Items.SortDescriptions.Clear();
 
                 }
