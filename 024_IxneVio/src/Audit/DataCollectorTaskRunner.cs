@@ -1041,6 +1041,11 @@ namespace IxneVio.Audit
                                     }
 
                                     workload = workload + "tbl";
+                                    // A row whose Identity is already stored, as on a re-collected day, is skipped.
+                                    if (CheckWhetherItemExists(Convert.ToString(mainrow.Identity), workload, null, null, sqlConn))
+                                    {
+                                        continue;
+                                    }
                                     StringBuilder insertCommand = new StringBuilder();
                                     // The name is bracket-quoted with ] doubled, so a Workload
                                     // value containing ] stays part of the name.
@@ -1167,6 +1172,11 @@ namespace IxneVio.Audit
                         }
 
                         workload = workload + "tbl";
+                        // A row whose Identity is already stored, as on a re-collected day, is skipped.
+                        if (CheckWhetherItemExists(Convert.ToString(sqlrow.Identity), workload, null, sqlConn, null))
+                        {
+                            continue;
+                        }
                         StringBuilder insertCommand = new StringBuilder();
 
                         insertCommand.Append(string.Format("INSERT INTO [{0}] ", workload.Replace("]", "]]")));
