@@ -109,6 +109,10 @@ namespace IxneVio.Audit
                         System.Windows.MessageBox.Show("Task with the same name already exists. Create a Task with an unique name", "Create Task", MessageBoxButton.OK, MessageBoxImage.Exclamation);
 
                     }
+                    else if (GetScheduleTaskType() == PelveraTaskScheduler.ScheduleTaskRunType.Weekly && !(scheduleSettUI.chkSunday.Checked || scheduleSettUI.chkMonday.Checked || scheduleSettUI.chkTuesday.Checked || scheduleSettUI.chkWednessday.Checked || scheduleSettUI.chkThursday.Checked || scheduleSettUI.chkFriday.Checked || scheduleSettUI.chkSaturday.Checked))
+                    {
+                        System.Windows.MessageBox.Show("Invalid Weekly task. Ensure one or more weeks are selected.", "Weekly Selection", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    }
                     else
                     {
                         // Every column is added untyped, so each is stored as a string. The bool
@@ -773,9 +777,8 @@ namespace IxneVio.Audit
 
         /// <summary>
         /// Each call runs the same pipeline again to fetch the next batch, and the batches
-        /// accumulate in currentCount. Recursion continues until a call returns an empty batch and
-        /// currentCount equals totalCount, so a source that keeps returning records, or whose
-        /// counts never match, keeps recursing.
+        /// accumulate in currentCount. Recursion continues until a call returns an empty batch,
+        /// so a source that keeps returning records keeps recursing.
         /// </summary>
         private void ExecuteCmdlet(ref Collection<PSObject> objectColl, PowerShell pipe, string lstBoxName, short dbType, Object connection, string logFolder, Int32 sessionIndex)
         {
@@ -803,7 +806,7 @@ namespace IxneVio.Audit
 
                 // Recursion happens inside the try, so an exception at any depth ends that call
                 // and the logged error stops the fetching.
-                if (currentCount != totalCount || objectColl.Count != 0)
+                if (objectColl.Count != 0)
                 {
                     ExecuteCmdlet(ref objectColl, pipe, lstBoxName, dbType, connection, logFolder, sessionIndex);
                 }
