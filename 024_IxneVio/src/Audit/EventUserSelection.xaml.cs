@@ -236,13 +236,13 @@ namespace IxneVio.Audit
                 switch (condition.ToLower())
                 {
                     case "yesterday":
-                        // Starts at this time yesterday, not at midnight, and ends at 23:59:59
-                        // today, so the range spans about two calendar days.
-                        startDate = DateTime.Now.AddDays(-1);
-                        endDate = DateTime.Now.Date.AddHours(23).AddMinutes(59).AddSeconds(59);
+                        // Starts at midnight yesterday and ends at 23:59:59
+                        // yesterday, so the range spans one calendar day.
+                        startDate = DateTime.Now.Date.AddDays(-1);
+                        endDate = DateTime.Now.Date.AddDays(-1).AddHours(23).AddMinutes(59).AddSeconds(59);
                         break;
                     case "today":
-                        startDate = DateTime.Now;
+                        startDate = DateTime.Now.Date;
                         endDate = DateTime.Now.Date.AddHours(23).AddMinutes(59).AddSeconds(59);
                         break;
                     case "in the last 7 days":
