@@ -103,7 +103,7 @@ namespace IxneVio.Audit
                             // removing items from MailboxUsers while looping over it would throw.
                             foreach (SelectedUser userSelected in MailboxUsers)
                             {
-                                if (userSelected.Name == AccountType)
+                                if (AccountType == "Users")
                                 {
                                     userstodel.Add(userSelected.SMTP);
                                 }
@@ -137,9 +137,9 @@ namespace IxneVio.Audit
                                         Name = kvSP.Key,
                                         SMTP = data[0]
                                     };
-                                    Name = kvSP.Key;
-                                    EmailAddress = data[0];
                                     MailboxUsers.Add(itemsCollect);
+                                    EmailAddress = data[0];
+                                    Name = kvSP.Key;
                                 }
                             }
                             catch (Exception exe)
@@ -285,6 +285,7 @@ namespace IxneVio.Audit
                                 {
                                     if (mdr.HasRows && tableNames.Count >= 1)
                                     {
+                                        mdr.Close();
                                         foreach (string table in tableNames)
                                         {
                                             try
@@ -304,6 +305,7 @@ namespace IxneVio.Audit
                                                     // its date has already gone into arrleng.
                                                     collectedDates.Add(strquery,mdr[0].ToString());
                                                 }
+                                                mdr.Close();
                                             }
                                             catch
                                             {
@@ -317,8 +319,8 @@ namespace IxneVio.Audit
                                         {
                                             // The latest stored creation date across all tables is
                                             // taken as the point already collected up to.
-                                            // arrleng.Max compares the values as strings.
-                                            DateTime enddate = DateTime.Parse(arrleng.Max());
+                                            // Each value is parsed as a date before the newest is picked.
+                                            DateTime enddate = arrleng.Max(item => DateTime.Parse(item));
                                             // If the requested start falls on or after the newest
                                             // stored date, collection resumes the day after it.
                                             // For example, if the newest stored row is from the
@@ -446,7 +448,7 @@ namespace IxneVio.Audit
                                 bool isConnectionSuccess = Common.OpenSQLConnection("", "", "", 0, "", out sqlConn, out oledbConnection, out sqliteConn, 0, "CreateAuditReportTables", mdbPath);
                                 if (isConnectionSuccess && (oledbConnection != null && oledbConnection.State == ConnectionState.Open))
                                 {
-                                    List<string> tableNames = Common.GetAllTableNamesinDB(connection, oledbconn, sqliteConn, 0);
+                                    List<string> tableNames = Common.GetAllTableNamesinDB(connection, oledbConnection, sqliteConn, 0);
                                     // startDate.Value throws if the start is null. The outer catch
                                     // then logs it, and no task is created.
                                     this.ScheduleTaskCreation(startDate.Value, endDate.Value, tableNames);
