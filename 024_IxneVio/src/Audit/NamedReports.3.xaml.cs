@@ -175,13 +175,16 @@ namespace IxneVio.Audit
                     try
                     {
                         string _auditOperation = string.Empty;
-                        // Only the category of the last selected event is kept. With no selected
+                        // The category of each selected event is kept. With no selected
                         // events, a single empty string is passed as the action list.
                         foreach (var eventName in selectedEvents)
                         {
                             _auditOperation = eventName.Category;
+                            if (!auditActions.Contains(_auditOperation))
+                                auditActions.Add(_auditOperation);
                         }
-                        auditActions.Add(_auditOperation);
+                        if (auditActions.Count == 0)
+                            auditActions.Add(_auditOperation);
                         LoadFromDB(auditActions, dbType, selectedStartTime, selectedEndDateTime);
                     }
                     catch (Exception ex)
@@ -229,7 +232,7 @@ namespace IxneVio.Audit
 
                             //Get count of each action
                             var selectedData = from aggregatedRow in originalTable.AsEnumerable()
-                                               where aggregatedRow.Field<string>("User Name") == accessedTime.UserName
+                                               where aggregatedRow.Field<string>("User Name").ToLower() == accessedTime.UserName
                                                group aggregatedRow by aggregatedRow.Field<string>("Operations").ToLower() into grouped
                                                orderby grouped.Count() descending
                                                select new { Operation = grouped.Key, topHits = grouped.Count() };
