@@ -112,18 +112,18 @@ namespace IxneVio.Audit
                                 {
                                     Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, methodName, ex.Message);
                                 }
-                                if (AuditFilter.FilterOperand == "and")
+                                if (whereCondition.Length > 0 && AuditFilter.FilterOperand == "and")
                                 {
                                     // The filter loop appends the operand after every clause with
                                     // no trailing space, so the string ends in " and" or " or".
                                     // For "and", dropping 3 characters leaves a trailing space,
                                     // which the Trim below removes. For example, "[User] = 'a'
-                                    // and" becomes "[User] = 'a'". This runs whenever
-                                    // filterConditions is non-empty, even if no entry matched this
+                                    // and" becomes "[User] = 'a'". This runs only when at
+                                    // least one entry matched this
                                     // report.
                                     whereCondition = whereCondition.Substring(0, whereCondition.Length - 3);
                                 }
-                                else
+                                else if (whereCondition.Length > 0)
                                 {
                                     // "or" is 2 characters. For example, "[User] = 'a' or" becomes
                                     // "[User] = 'a' " before the trim.
