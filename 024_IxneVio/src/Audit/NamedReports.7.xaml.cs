@@ -527,7 +527,7 @@ namespace IxneVio.Audit
                     // A row counts for this event when its operation matches either the internal
                     // event name or its display name, because the Operations column may hold
                     // either form.
-                    var records = agg.Where(aggValue => aggValue.Month == i && (aggValue.Operation == eventName || aggValue.Operation == eventDisplayName));
+                    var records = agg.Where(aggValue => aggValue.Month == i && (aggValue.Operation == (eventName == "MailboxLogin" ? "UserLoggedIn" : eventName) || aggValue.Operation == eventDisplayName));
                     int count = 0;
                     foreach (var record in records.ToList())
                     {
@@ -709,7 +709,7 @@ namespace IxneVio.Audit
                         maxCount += count;
                         // The key is the short date string, so the uniqueness of a date depends on
                         // the current culture's short date format.
-                        if (list.Cast<ChartData>().Where(c => c.Key == dateValue.Date.ToShortDateString() && ((dateValue.Operation == "UserLoggedIn") || (dateValue.Operation == eventDisplayName))).ToList().Count == 0)
+                        if (list.Cast<ChartData>().Where(c => c.Key == dateValue.Date.ToShortDateString()).ToList().Count == 0)
                         {
                             list.Add(new ChartData { Key = dateValue.Date.ToShortDateString(), Value = count });
                         }
@@ -723,7 +723,7 @@ namespace IxneVio.Audit
                             count = count + record.Count;
                         }
                         maxCount += count;
-                        if (list.Cast<ChartData>().Where(c => c.Key == dateValue.Date.ToShortDateString() && ((dateValue.Operation == eventName) || (dateValue.Operation == eventDisplayName))).ToList().Count == 0)
+                        if (list.Cast<ChartData>().Where(c => c.Key == dateValue.Date.ToShortDateString()).ToList().Count == 0)
                         {
                             list.Add(new ChartData { Key = dateValue.Date.ToShortDateString(), Value = count });
                         }
