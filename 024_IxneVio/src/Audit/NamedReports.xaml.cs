@@ -559,10 +559,10 @@ namespace IxneVio.Audit
                     // AuditDB\GetAllValues2_contoso.mdb.
                     string readerdbpath = path1 + "\\" + "AuditDB" + "\\" + initcategory + "_" + MailSuite.Support.Valuestore.TenantName + ".mdb";
 
-                    // The store type passed here is SQLite, yet the path is an .mdb file and only
+                    // The store type passed here is Access, matching the .mdb path, and only
                     // the Access connection is checked below, so the list is filled only when
                     // AccessCon comes back open.
-                    if ((MailSuite.Support.Common.OpenSQLConnection(String.Empty, String.Empty, String.Empty, 0, String.Empty, out SQLCon, out AccessCon, out sqliteConnection, (short)DBSource.SQLite, "CreateAuditReportTables", readerdbpath))) // sqlCon is an opened connection
+                    if ((MailSuite.Support.Common.OpenSQLConnection(String.Empty, String.Empty, String.Empty, 0, String.Empty, out SQLCon, out AccessCon, out sqliteConnection, (short)DBSource.Access, "CreateAuditReportTables", readerdbpath))) // sqlCon is an opened connection
                     {
                         if (AccessCon != null && AccessCon.State == System.Data.ConnectionState.Open)
                         {
