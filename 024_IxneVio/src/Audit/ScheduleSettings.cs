@@ -214,8 +214,8 @@ namespace IxneVio.Audit
             // An existing file can be picked without a confirmation prompt.
             saveFileDialog.OverwritePrompt = false;
             saveFileDialog.Filter = "Csv file (*.csv)|*.csv|Excel file (*.xlsx)|*.xlsx|Web page (*.html)|*.html";
-            saveFileDialog.ShowDialog(this);
-            txtExportPath.Text = saveFileDialog.FileName;
+            if (saveFileDialog.ShowDialog(this) == DialogResult.OK)
+                txtExportPath.Text = saveFileDialog.FileName;
         }
     }
 
