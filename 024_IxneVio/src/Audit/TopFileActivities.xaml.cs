@@ -111,21 +111,21 @@ namespace IxneVio.Audit
                 // which branch runs.
                 switch (condition.ToLower())
                 {
-                    // The start keeps the current clock time. At 14:30 on the 10th this gives 9th
-                    // 14:30 to 9th 23:59:59.
+                    // The start is midnight. At 14:30 on the 10th this gives 9th
+                    // 00:00 to 9th 23:59:59.
                     case "yesterday":
                         DateTime UTCDateTime = DateTime.Now;
                         UTCDateTime = UTCDateTime.AddDays(-1);
-                        startDate = UTCDateTime;
+                        startDate = UTCDateTime.Date;
                         UTCDateTime = UTCDateTime.Date;
 
                         UTCDateTime = UTCDateTime.AddHours(23);
                         UTCDateTime = UTCDateTime.AddMinutes(59);
                         endDate = UTCDateTime.AddSeconds(59);
                         break;
-                    // Runs from the current moment to 23:59:59 today.
+                    // Runs from 00:00 to 23:59:59 today.
                     case "today":
-                        startDate = DateTime.Now;
+                        startDate = DateTime.Today;
                         UTCDateTime = DateTime.Now;
                         UTCDateTime = UTCDateTime.Date;
 
