@@ -106,13 +106,12 @@ namespace IxneVio.Audit
                 {
                     case "yesterday":
                         DateTime yesterday = DateTime.Now.AddDays(-1);
-                        startDate = yesterday;
+                        startDate = yesterday.Date;
                         endDate = yesterday.Date.AddHours(23).AddMinutes(59).AddSeconds(59);
                         break;
                     case "today":
-                        // Today starts at the current time, not midnight, so events earlier today
-                        // fall outside the range.
-                        startDate = DateTime.Now;
+                        // Today starts at midnight, so events earlier today fall inside the range.
+                        startDate = DateTime.Today;
                         endDate = DateTime.Now.Date.AddHours(23).AddMinutes(59).AddSeconds(59);
                         break;
                     case "in the last 7 days":
