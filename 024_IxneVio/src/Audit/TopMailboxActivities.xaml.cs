@@ -64,7 +64,7 @@ namespace IxneVio.Audit
 
                 // Computed before validation, so the static times update even when no event is
                 // chosen.
-                GetDateRange(cmbDateRange.Text, dtFromPicker.SelectedDate, dtToPicker.SelectedDate, out selectedStartTime, out selectedEndDateTime);
+                GetDateRange(cmbDateRange.Text, dtFromPicker.SelectedDate, dtToPicker.IsEnabled ? dtToPicker.SelectedDate : null, out selectedStartTime, out selectedEndDateTime);
 
                 if (lstSelectedEvents.Count > 0)
                 {
@@ -93,12 +93,12 @@ namespace IxneVio.Audit
                 {
                     case "yesterday":
                         DateTime yesterday = DateTime.Now.AddDays(-1);
-                        startDate = yesterday;                        
+                        startDate = yesterday.Date;                        
                         endDate = yesterday.Date.AddHours(23).AddMinutes(59).AddSeconds(59);
                         break;
                     case "today":                        
-                        // Starts at the current time, not midnight.
-                        startDate = DateTime.Now;                        
+                        // Starts at midnight today.
+                        startDate = DateTime.Now.Date;                        
                         endDate = DateTime.Now.Date.AddHours(23).AddMinutes(59).AddSeconds(59);
                         break;
                     case "in the last 7 days":
