@@ -73,8 +73,8 @@ namespace IxneVio.Audit
         }
         /// <summary>
         /// Maps a combo caption to a start and end time, matching on lower-cased text, so the
-        /// captions in the XAML must keep these spellings. Presets "today", "yesterday" and "in the
-        /// last 7 days" start at the current time of day, not midnight. Every end is 23:59:59 of
+        /// captions in the XAML must keep these spellings. Preset "in the last 7 days" starts at
+        /// the current time of day, not midnight. Every end is 23:59:59 of
         /// its last day.
         /// </summary>
         public void GetDateRange(string condition, DateTime? startValue, DateTime? endValue, out DateTime? startDate, out DateTime? endDate)
@@ -89,12 +89,12 @@ namespace IxneVio.Audit
                     case "yesterday":
                         {
                             DateTime yesterday = DateTime.Now.AddDays(-1);
-                            startDate = new DateTime?(yesterday);
+                            startDate = new DateTime?(yesterday.Date);
                             endDate = new DateTime?(yesterday.Date.AddHours(23).AddMinutes(59).AddSeconds(59));
                             break;
                         }
                     case "today":
-                        startDate = new DateTime?(DateTime.Now);
+                        startDate = new DateTime?(DateTime.Now.Date);
                         endDate = new DateTime?(DateTime.Now.Date.AddHours(23).AddMinutes(59).AddSeconds(59));
                         break;
                     case "in the last 7 days":
