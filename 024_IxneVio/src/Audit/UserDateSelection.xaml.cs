@@ -17,7 +17,7 @@ namespace IxneVio.Audit
     public partial class UserDateSelection : Window
     {
         /// <summary>
-        /// Stays true after an OK click even if the user check keeps the window open.
+        /// Set true by an OK click and reset when the user check keeps the window open.
         /// </summary>
         public bool dialogResult = false;
         /// <summary>
@@ -81,6 +81,7 @@ namespace IxneVio.Audit
                     if (Valuestore.RecipientCollection.Count == 0)
                     {
                         MessageBox.Show("Select atleast one user to proceed", "User Selection", MessageBoxButton.OK, MessageBoxImage.Warning);
+                        dialogResult = false;
                     }
                     else
                     {
@@ -104,11 +105,11 @@ namespace IxneVio.Audit
                 {
                     case "yesterday":
                         DateTime Yesterday = DateTime.Now.AddDays(-1);
-                        startDate = Yesterday;
+                        startDate = Yesterday.Date;
                         endDate = Yesterday.Date.AddHours(23).AddMinutes(59).AddSeconds(59);
                         break;
                     case "today":
-                        startDate = DateTime.Now;
+                        startDate = DateTime.Today;
                         endDate = DateTime.Now.Date.AddHours(23).AddMinutes(59).AddSeconds(59);
                         break;
                     case "in the last 7 days":
@@ -220,6 +221,7 @@ namespace IxneVio.Audit
                             MailboxUsers.Remove(hasPiority.ToList()[0]);
                         }
                     }
+                    MailboxUsers.Clear();
                     foreach (var user in userpicker.Recipientcollection)
                     {
                         try
@@ -232,9 +234,9 @@ namespace IxneVio.Audit
                                 SelectedUser selectedUser = new SelectedUser();
                                 selectedUser.Name = user.Key;
                                 selectedUser.SMTP = trusteeName[0];
+                                MailboxUsers.Add(selectedUser);
                                 this.Name = user.Key;
                                 this.EmailAddress = trusteeName[0];
-                                MailboxUsers.Add(selectedUser);
                             }
                         }
                         catch (Exception ex)
