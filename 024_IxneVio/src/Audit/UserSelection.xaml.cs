@@ -206,6 +206,7 @@ namespace IxneVio.Audit
                 else if (Valuestore.RecipientCollection == null || Valuestore.RecipientCollection.Count == 0)
                 { 
                     MessageBox.Show("Select atleast one user to proceed", "User Selection", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    this.dialogResult = false;
                 }
                 else
                 {
