@@ -171,13 +171,13 @@ namespace IxneVio
                     string onBehalf = objPermissions.Properties["GrantSendOnBehalfTo"].Value.ToString();
                     if (!string.IsNullOrEmpty(onBehalf))
                     {
-                        char[] delimiterChars = { ' ', '\t' };
-
-                        // The value is split on single spaces and tabs only. Runs of whitespace
-                        // produce empty strings, and each empty string still goes to Get-User as
-                        // an Identity. A display name that contains a space is split into separate
-                        // lookups.
-                        string[] obehalf = onBehalf.Split(delimiterChars);
+                        // Each value of the multi-valued property is looked up on its own, so a
+                        // display name that contains a space stays whole. A value that is not a
+                        // collection is looked up as a whole.
+                        object behalfValue = objPermissions.Properties["GrantSendOnBehalfTo"].Value;
+                        object behalfBase = behalfValue is PSObject behalfObject ? behalfObject.BaseObject : behalfValue;
+                        System.Collections.IEnumerable behalfValues = behalfBase is string ? null : behalfBase as System.Collections.IEnumerable;
+                        string[] obehalf = behalfValues != null ? behalfValues.Cast<object>().Where(v => v != null && !string.IsNullOrWhiteSpace(v.ToString())).Select(v => v.ToString()).ToArray() : new string[] { onBehalf };
                         foreach (string text in obehalf)
                         {
                             Collection<PSObject> Coll = new Collection<PSObject>();
@@ -277,6 +277,7 @@ namespace IxneVio
             Collection<PSObject> results = null;
             Pipeline pipeline = null;
             Command myCommand = null;
+            bool openedHere = false;
             try
             {
                 // CmdNo 1 is Get-DistributionGroup, either for one identity or for all groups.
@@ -313,6 +314,7 @@ namespace IxneVio
                     string password = MailSuite.Support.Valuestore.Password;
                     string url = MailSuite.Support.Valuestore.Url;
                     MailSuite.Support.Common.OpenRunspace(userName, password, url, out runspace, connectionInfo, MailSuite.Support.Valuestore.WindowId);
+                    openedHere = true;
                     if (runspace.RunspaceStateInfo.State == RunspaceState.Closed)
                     {
                         runspace.Open();
@@ -361,6 +363,21 @@ namespace IxneVio
             catch (Exception ex)
             {
                 ActiveErrorLogWriter.WriteToLog(ModuleName, "ConnecttoServerPS", ex.Message);
+            }
+            finally
+            {
+                try
+                {
+                    if (openedHere && runspace != null)
+                    {
+                        runspace.Close();
+                        runspace.Dispose();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    ActiveErrorLogWriter.WriteToLog(ModuleName, "ConnecttoServerPS", ex.Message);
+                }
             }
             return results;
         }
