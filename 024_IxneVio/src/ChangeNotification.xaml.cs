@@ -2202,7 +2202,7 @@ namespace IxneVio
 
                                 string lastsession = dt.Rows[0]["SessionIndex"].ToString();
 
-                                using (OleDbCommand cmd1 = new OleDbCommand("SELECT DISTINCT T0.[Object Name],T0.[Display Name],T0.[SessionIndex],T1.[Number of members],T1.[Member Name],T1.[First Name], T1.[Last Name],T1.[Alias],T1.[E-mail],T1.[Company],T1.[SessionIndex] FROM DistributionGroupGeneral T0,DistributionGroupMember T1  WHERE T0.[Object Path] = T1.[Object Path] AND T0.[SessionIndex] = " + lastsession, con))
+                                using (OleDbCommand cmd1 = new OleDbCommand("SELECT DISTINCT T0.[Object Name],T0.[Display Name],T0.[SessionIndex],T1.[Number of members],T1.[Member Name],T1.[First Name], T1.[Last Name],T1.[Alias],T1.[E-mail],T1.[Company],T1.[SessionIndex] FROM DistributionGroupGeneral T0,DistributionGroupMember T1  WHERE T0.[Object Path] = T1.[Object Path] AND T0.[SessionIndex] = " + lastsession + " AND T1.[SessionIndex] = " + lastsession, con))
                                 {
                                     using (OleDbDataAdapter daCopyDatatable = new OleDbDataAdapter(cmd1))
                                     {
