@@ -326,6 +326,8 @@ namespace IxneVio
                                                     // already an admin of this personal site.
                                                     GrantSiteAdminAccess(UrlSite, true, AdminAccountname, cont);
                                                 }
+                                                try
+                                                {
                                                 // If GetClientContext threw above, cont2 is still
                                                 // null. The resulting exception is caught by the
                                                 // per-user catch, so only this user is skipped.
@@ -348,20 +350,11 @@ namespace IxneVio
                                                 double varUsed = Math.Round((storageAllocated * (100)) / (varPercent), 4);
                                                 double varUsedGB = Math.Round(varUsed / 1024, 2);
 
-                                                // The temporary rights are removed again unless the
-                                                // site belongs to the admin account itself, or the
-                                                // account was already an admin before this run.
-                                                if (!userUPN.LoginName.ToLower().Contains(AdminAccountname.ToLower()) && !isdministrator)
-                                                {
-                                                    GrantSiteAdminAccess(UrlSite, false, AdminAccountname, cont);
-                                                }
-
                                                 // The insert names no columns, so the values must
                                                 // follow the column order of the CREATE TABLE
-                                                // statements above. Only user name and URL are bound
-                                                // as parameters. The numbers are formatted with the
-                                                // current culture and inserted as quoted text.
-                                                string strinprt1 = "Insert into " + sqltbl + " Values(@UserName, @Url,'" + varUsedGB.ToString() + "','" + Math.Round(storageAllocated, 2).ToString() + "','" + Math.Round(varPercent, 4).ToString() + "'," + indexid + ",'" + datetime + "')";
+                                                // statements above. All values except the run number
+                                                // are bound as parameters, in placeholder order.
+                                                string strinprt1 = "Insert into " + sqltbl + " Values(@UserName, @Url, @Used, @Allocated, @Percent," + indexid + ", @RefreshedOn)";
                                                 if (databaseType == (int)SPOnlineReporter.DatabaseType.MSAccess)
                                                 {
                                                     OleDbConnection connAccess = (OleDbConnection)conn;
@@ -369,6 +362,10 @@ namespace IxneVio
                                                     {
                                                         cmdAccess.Parameters.AddWithValue("@UserName", textOfStatusBlock);
                                                         cmdAccess.Parameters.AddWithValue("@Url", UrlSite);
+                                                        cmdAccess.Parameters.AddWithValue("@Used", varUsedGB);
+                                                        cmdAccess.Parameters.AddWithValue("@Allocated", Math.Round(storageAllocated, 2));
+                                                        cmdAccess.Parameters.AddWithValue("@Percent", Math.Round(varPercent, 4));
+                                                        cmdAccess.Parameters.AddWithValue("@RefreshedOn", datetime);
                                                         cmdAccess.ExecuteNonQuery();
                                                     }
                                                 }
@@ -379,6 +376,10 @@ namespace IxneVio
                                                     {
                                                         cmdSql.Parameters.AddWithValue("@UserName", textOfStatusBlock);
                                                         cmdSql.Parameters.AddWithValue("@Url", UrlSite);
+                                                        cmdSql.Parameters.AddWithValue("@Used", varUsedGB);
+                                                        cmdSql.Parameters.AddWithValue("@Allocated", Math.Round(storageAllocated, 2));
+                                                        cmdSql.Parameters.AddWithValue("@Percent", Math.Round(varPercent, 4));
+                                                        cmdSql.Parameters.AddWithValue("@RefreshedOn", datetime);
                                                         cmdSql.ExecuteNonQuery();
                                                     }
                                                 }
@@ -389,6 +390,10 @@ namespace IxneVio
                                                     {
                                                         cmdSQLite.Parameters.AddWithValue("@UserName", textOfStatusBlock);
                                                         cmdSQLite.Parameters.AddWithValue("@Url", UrlSite);
+                                                        cmdSQLite.Parameters.AddWithValue("@Used", varUsedGB);
+                                                        cmdSQLite.Parameters.AddWithValue("@Allocated", Math.Round(storageAllocated, 2));
+                                                        cmdSQLite.Parameters.AddWithValue("@Percent", Math.Round(varPercent, 4));
+                                                        cmdSQLite.Parameters.AddWithValue("@RefreshedOn", datetime);
                                                         cmdSQLite.ExecuteNonQuery();
                                                     }
                                                 }
@@ -397,6 +402,17 @@ namespace IxneVio
                                                 // reloaded, so it is only increased after a
                                                 // successful insert.
                                                 processedCount++;
+                                                }
+                                                finally
+                                                {
+                                                // The temporary rights are removed again unless the
+                                                // site belongs to the admin account itself, or the
+                                                // account was already an admin before this run.
+                                                if (!userUPN.LoginName.ToLower().Contains(AdminAccountname.ToLower()) && !isdministrator)
+                                                {
+                                                    GrantSiteAdminAccess(UrlSite, false, AdminAccountname, cont);
+                                                }
+                                                }
                                             }
                                         }
                                     }
