@@ -221,15 +221,15 @@ namespace IxneVio
                                     collectMobileDevice.Add(MailSuite.Support.Common.ConvertValueToDbtype(result.Properties["DeviceType"].Value == null ? (string)null : result.Properties["DeviceType"].Value.ToString(), "System.String", runningDbMode));
                                     collectMobileDevice.Add(MailSuite.Support.Common.ConvertValueToDbtype(result.Properties["DeviceUserAgent"].Value == null ? (string)null : result.Properties["DeviceUserAgent"].Value.ToString(), "System.String", runningDbMode));
                                     collectMobileDevice.Add(MailSuite.Support.Common.ConvertValueToDbtype(result.Properties["DeviceModel"].Value == null ? (string)null : result.Properties["DeviceModel"].Value.ToString(), "System.String", runningDbMode));
-                                    collectMobileDevice.Add(MailSuite.Support.Common.ConvertValueToDbtype(result.Properties["FirstSyncTime"].Value == null ? (string)null : result.Properties["FirstSyncTime"].Value.ToString(), "System.String", runningDbMode));
+                                    collectMobileDevice.Add(MailSuite.Support.Common.ConvertValueToDbtype(result.Properties["FirstSyncTime"].Value == null ? (string)null : Convert.ToString(result.Properties["FirstSyncTime"].Value, CultureInfo.InvariantCulture), "System.String", runningDbMode));
                                     collectMobileDevice.Add(MailSuite.Support.Common.ConvertValueToDbtype(result.Properties["DeviceAccessState"].Value == null ? (string)null : result.Properties["DeviceAccessState"].Value.ToString(), "System.String", runningDbMode));
                                     collectMobileDevice.Add(MailSuite.Support.Common.ConvertValueToDbtype(result.Properties["DeviceAccessStateReason"].Value == null ? (string)null : result.Properties["DeviceAccessStateReason"].Value.ToString(), "System.String", runningDbMode));
                                     collectMobileDevice.Add(MailSuite.Support.Common.ConvertValueToDbtype(result.Properties["ClientVersion"].Value == null ? (string)null : result.Properties["ClientVersion"].Value.ToString(), "System.String", runningDbMode));
                                     collectMobileDevice.Add(MailSuite.Support.Common.ConvertValueToDbtype(result.Properties["ClientType"].Value == null ? (string)null : result.Properties["ClientType"].Value.ToString(), "System.String", runningDbMode));
                                     collectMobileDevice.Add(MailSuite.Support.Common.ConvertValueToDbtype(result.Properties["IsDisabled"].Value == null ? (string)null : result.Properties["IsDisabled"].Value.ToString(), "System.String", runningDbMode));
                                     collectMobileDevice.Add(MailSuite.Support.Common.ConvertValueToDbtype(result.Properties["Identity"].Value == null ? (string)null : result.Properties["Identity"].Value.ToString(), "System.String", runningDbMode));
-                                    collectMobileDevice.Add(MailSuite.Support.Common.ConvertValueToDbtype(result.Properties["WhenCreated"].Value == null ? (string)null : result.Properties["WhenCreated"].Value.ToString(), "System.String", runningDbMode));
-                                    collectMobileDevice.Add(MailSuite.Support.Common.ConvertValueToDbtype(result.Properties["WhenChanged"].Value == null ? (string)null : result.Properties["WhenChanged"].Value.ToString(), "System.String", runningDbMode));
+                                    collectMobileDevice.Add(MailSuite.Support.Common.ConvertValueToDbtype(result.Properties["WhenCreated"].Value == null ? (string)null : Convert.ToString(result.Properties["WhenCreated"].Value, CultureInfo.InvariantCulture), "System.String", runningDbMode));
+                                    collectMobileDevice.Add(MailSuite.Support.Common.ConvertValueToDbtype(result.Properties["WhenChanged"].Value == null ? (string)null : Convert.ToString(result.Properties["WhenChanged"].Value, CultureInfo.InvariantCulture), "System.String", runningDbMode));
                                     // Indexes 10, 17 and 18 must stay in step with the order of
                                     // the Add calls above. These date strings are parsed and
                                     // rewritten as MM/dd/yyyy HH:mm:ss with the invariant culture,
@@ -357,6 +357,16 @@ namespace IxneVio
 
                     }
                 }
+            }
+            catch (System.Management.Automation.Remoting.PSRemotingTransportException e)
+            {
+                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "EnumerateMobileDevice - PSRemotingTransportException ", e.Message);
+
+                if (doHide == false)
+                {
+                    ConnectionNotAvailable("Unable to connect with your Office365 tenant. Please check your network connection and try again");
+                }
+                else { MainUI.chkEmptyStatus7 = true; }
             }
             catch (Exception ex)
             {
