@@ -351,7 +351,7 @@ namespace IxneVio
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateInactiveDistributionGroup - PsCredentials", ex6.Message);
             }
             // The panel is stopped only when it was started at the start, so the two calls stay paired.
-            if (doStart && processedCount != 0)
+            if (doStart)
             {
                 LoadingPanelStop(false);
             }
