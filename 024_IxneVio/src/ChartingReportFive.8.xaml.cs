@@ -295,7 +295,7 @@ namespace IxneVio
 
                             using (SQLiteCommand sqlOledbCommand = new SQLiteCommand("select * from " + tablename + " where [MSession IndexID] = @IndexID", Connection))
                             {
-                                sqlOledbCommand.Parameters.AddWithValue("@IndexID", (int)dbServerType);
+                                sqlOledbCommand.Parameters.AddWithValue("@IndexID", Convert.ToInt32(dbServerType));
                                 using (SQLiteDataAdapter adapter = new SQLiteDataAdapter(sqlOledbCommand))
                                 {
                                     adapter.Fill(itm);
@@ -305,7 +305,7 @@ namespace IxneVio
 
 
 
-                        var newGroupResults = itm.AsEnumerable().Where(myRow => myRow.Field<DateTime>("Last Accessed Date") <= dtUserDefinedDate).OrderBy(myRow => myRow.Field<DateTime>("Last Accessed Date"));
+                        var newGroupResults = itm.AsEnumerable().Where(myRow => (myRow.Field<DateTime?>("Last Accessed Date") <= dtUserDefinedDate) || myRow.Field<DateTime?>("Last Accessed Date") == null).OrderBy(myRow => myRow.Field<DateTime?>("Last Accessed Date"));
                         if (newGroupResults.Count() != 0)
                         {
 
