@@ -630,6 +630,10 @@ namespace IxneVio
                                 // memory, so a run that saved nothing is not displayed.
                                 FillInactiveDistributionGroup(false);
                             }
+                            else
+                            {
+                                NodataPanel();
+                            }
                         }
                     }
                     else
@@ -667,6 +671,10 @@ namespace IxneVio
                     if (emptyCheck == true)
                     {
                         MainUI.chkEmptyStatus8 = true;
+                    }
+                    else
+                    {
+                        NodataPanel();
                     }
                 }
                 finally
