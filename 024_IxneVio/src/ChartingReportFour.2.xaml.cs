@@ -422,6 +422,19 @@ namespace IxneVio
             catch (Exception e_Exception)
             {
                 ActiveErrorLogWriter.WriteToLog(ModuleName, "EnumerateSharedFolder - PsCredentials", e_Exception.Message);
+
+                if (doHide == false)
+                {
+                    ConnectionNotAvailable("Unable to connect with your Office365 tenant. Please check your network connection and try again");
+                }
+                else
+                {
+                    MainUI.chkEmptyStatus5 = true;
+                }
+                if (doCheck == true)
+                {
+                    LoadingPanelStop(false);
+                }
             }
 
             // The panel is stopped only if at least one row was written, so an empty or failed run
