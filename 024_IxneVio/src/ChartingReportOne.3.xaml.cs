@@ -179,6 +179,17 @@ namespace IxneVio
                             }
                         }
                     }
+                    else if (dbType == 0)
+                    {
+                        OleDbConnection dbConn = (OleDbConnection)connection;
+                        using (OleDbCommand cmd = new OleDbCommand(@"select Top 10 [Display Name], [Mail Address], [Member Count], [Group Type], [Created Date] from " + tabName + @" where [Session Index] = " + sessionIndex + " order by [Member Count] desc ", dbConn))
+                        {
+                            using (OleDbDataAdapter da = new OleDbDataAdapter(cmd))
+                            {
+                                da.Fill(grdTable);
+                            }
+                        }
+                    }
                     if (grdTable.Rows.Count != 0)
                     {
                         // Export and email are enabled whenever the snapshot has rows, even when
