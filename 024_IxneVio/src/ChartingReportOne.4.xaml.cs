@@ -43,6 +43,7 @@ namespace IxneVio
                 string tabName = "GetMailStatus_tbl_1";
                 // The shared table is cleared first because Fill appends rows to any already
                 // present.
+                this.Dispatcher.Invoke(new System.Action(() => this.grdReportOne.ItemsSource = null));
                 this.grdTable.Rows.Clear();
                 SPOnlineReporter.DatabaseSettings databaseSettings = new SPOnlineReporter.DatabaseSettings();
                 string str2 = MailSuite.Support.Common.getLogFOlder();
@@ -140,7 +141,18 @@ namespace IxneVio
                 {
                     #region Binding Sql data to Grid
 
-                    if (dbType == 1)
+                    if (dbType == 0)
+                    {
+                        System.Data.OleDb.OleDbConnection conn = (System.Data.OleDb.OleDbConnection)connection;
+                        using (System.Data.OleDb.OleDbCommand myCommand = new System.Data.OleDb.OleDbCommand("select Top 10 [Display Name], [User Principal Name], [Item Count], [Mailbox Created Date], [Last Activity Date],  [Storage Used(MB)] from " + tabName + " where [Session Index] = " + sessionIndex + " order by [Item Count] desc", conn))
+                        {
+                            using (System.Data.OleDb.OleDbDataAdapter myAdapter = new System.Data.OleDb.OleDbDataAdapter(myCommand))
+                            {
+                                myAdapter.Fill(grdTable);
+                            }
+                        }
+                    }
+                    else if (dbType == 1)
                     {
 
                         System.Data.SqlClient.SqlConnection conn = (System.Data.SqlClient.SqlConnection)connection;
