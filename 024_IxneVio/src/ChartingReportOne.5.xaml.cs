@@ -176,7 +176,17 @@ namespace IxneVio
                 // stored data is skipped and a fresh public-folder collection is started instead.
                 if (sessionIndex != -1)
                 {
-                    if (dbType == 1)
+                    if (dbType == 0)
+                    {
+                        OleDbConnection cnnSQLDest = (OleDbConnection)connSQL;
+
+                        using (OleDbCommand cmd = new OleDbCommand("select Top 10 [Folder Name], [Folder Path], [Item Count], [Folder Size(MB)] from " + TableName + " where [Session Index] = " + sessionIndex + " order by [Folder Size(MB)] desc", cnnSQLDest))
+                        using (OleDbDataAdapter sqlAdapter = new OleDbDataAdapter(cmd))
+                        {
+                            sqlAdapter.Fill(grdTable);
+                        }
+                    }
+                    else if (dbType == 1)
                     {
                         SqlConnection cnnSQLDest = (SqlConnection)connSQL;
                         
