@@ -163,11 +163,22 @@ namespace IxneVio
                     }
                 }
                 
-                // The top-ten query only runs for dbType 1 and 2. With dbType 0, grdTable stays
-                // empty and execution falls through to DataNotAvailable.
+                // The top-ten query runs for every provider. When it returns no rows, grdTable
+                // stays empty and execution falls through to DataNotAvailable.
                 if (sessionIndex != -1)
                 {
-                    if (dbType == 1)
+                    if (dbType == 0)
+                    {
+                        OleDbConnection dbconn1 = (OleDbConnection)connection;
+                        using (OleDbCommand cmdCreate = new OleDbCommand("select Top 10 [Display Name], [User Principal Name], [Storage Used(MB)], [Mailbox Created Date], [Last Activity Date], [Item Count] from " + tabName + " where [Session Index] = " + sessionIndex + " order by [Storage Used(MB)] desc", dbconn1))
+                        {
+                            using (OleDbDataAdapter objAdapter = new OleDbDataAdapter(cmdCreate))
+                            {
+                                objAdapter.Fill(grdTable);
+                            }
+                        }
+                    }
+                    else if (dbType == 1)
                     {
                         SqlConnection dbconnSqlServer = (SqlConnection)connection;
                         // SQL Server limits rows with TOP 10 and SQLite with LIMIT 10. Both sort
