@@ -613,6 +613,7 @@ namespace IxneVio
 
                         // Access and SQL Server use TOP 10, while SQLite uses LIMIT 10. Only rows
                         // of the newest session are read, largest first.
+                        using (accessconn)
                         using (OleDbCommand objloadcmd = new OleDbCommand("select Top 10 * from " + tablename + " where " + " [MSession IndexID] = " + (int)getindex + " order by [Attachment Size(MB)] desc", accessconn))
                         {
                             using (OleDbDataAdapter da = new OleDbDataAdapter(objloadcmd))
