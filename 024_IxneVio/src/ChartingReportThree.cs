@@ -69,6 +69,8 @@ namespace IxneVio
             // 0, 1 and 2 select OleDb, SQL Server and SQLite; each branch casts the returned
             // connection to that provider's type, so the type code and connection must agree or
             // the cast throws.
+            try
+            {
             if (databaseType == 0)
             {
                 OleDbConnection connection = (OleDbConnection)databaseConnection;
@@ -95,6 +97,16 @@ namespace IxneVio
                 {
                     maxSessionId = command3.ExecuteScalar();
                 }
+            }
+            }
+            catch (Exception exception7)
+            {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(this.logSource, "EnumerateReceiverAttachments - SessionId", exception7.Message);
+                if (showProgress)
+                {
+                    this.HideLoadingPanel();
+                }
+                return;
             }
             int sessionId = 0;
             // MAX over an empty table returns DBNull, whose ToString is empty, so the first run
