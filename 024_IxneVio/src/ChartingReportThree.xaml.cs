@@ -392,26 +392,26 @@ namespace IxneVio
                                                     {
                                                         TextQuery = "Insert into " + table + " Values(" + nameParam + "," + searchId + ",'"
                                                                             + obj + "','" + MailBoxName + "','" + LastLogonTime + "'," + OutValue[4] + "," + OutValue[5] + ","
-                                                                            + typeParam + "," + l1 + "," + l2 + "," + userParam + ")";
+                                                                            + typeParam + "," + l1.ToString(CultureInfo.InvariantCulture) + "," + l2.ToString(CultureInfo.InvariantCulture) + "," + userParam + ")";
                                                     }
                                                     else
                                                     {
                                                         TextQuery = "Insert into " + table + " Values(" + nameParam + "," + searchId + ",'"
                                                             + obj + "'," + System.Data.SqlTypes.SqlDateTime.Null + ",'" + LastLogonTime + "'," + OutValue[4] + "," + OutValue[5] + ","
-                                                            + typeParam + "," + l1 + "," + l2 + "," + userParam + ")";
+                                                            + typeParam + "," + l1.ToString(CultureInfo.InvariantCulture) + "," + l2.ToString(CultureInfo.InvariantCulture) + "," + userParam + ")";
                                                     }
                                                 }
                                                 else if (OutValue[1] != null)
                                                 {
                                                     TextQuery = "Insert into " + table + " Values(" + nameParam + "," + searchId + ",'"
                                                                         + obj + "','" + MailBoxName + "'," + System.Data.SqlTypes.SqlDateTime.Null + "," + OutValue[4] + "," + OutValue[5] + ","
-                                                                        + typeParam + "," + l1 + "," + l2 + "," + userParam + ")";
+                                                                        + typeParam + "," + l1.ToString(CultureInfo.InvariantCulture) + "," + l2.ToString(CultureInfo.InvariantCulture) + "," + userParam + ")";
                                                 }
                                                 else
                                                 {
                                                     TextQuery = "Insert into " + table + " Values(" + nameParam + "," + searchId + ",'"
                                                             + obj + "'," + System.Data.SqlTypes.SqlDateTime.Null + "," + System.Data.SqlTypes.SqlDateTime.Null + "," + OutValue[4] + "," + OutValue[5] + ","
-                                                            + typeParam + "," + l1 + "," + l2 + "," + userParam + ")";
+                                                            + typeParam + "," + l1.ToString(CultureInfo.InvariantCulture) + "," + l2.ToString(CultureInfo.InvariantCulture) + "," + userParam + ")";
                                                 }
 
                                                 // The discovery search mailbox is left out of the
