@@ -321,7 +321,7 @@ namespace IxneVio
                     // Sunday at midnight to Saturday at 23:59:59.
                     DateTime previousMonthSunday = startingDate.AddDays(-7);
                     DateTime previousMonthSaturday = startingDate.AddDays(-1).AddDays(1).AddSeconds(-1);
-                    strDate = previousMonthSunday.ToString() + " to " + previousMonthSaturday.ToString();
+                    strDate = previousMonthSunday.ToString() + " - " + previousMonthSaturday.ToString();
                     break;
                 case "This Week":
                     DayOfWeek sunday = DayOfWeek.Sunday;
