@@ -30,7 +30,7 @@ namespace IxneVio
         public string strSummarise = string.Empty;
         /// <summary>
         /// Date filters handed back to the caller. Report and group modes add one entry per OK
-        /// click. Search mode replaces the list with the page's own list.
+        /// click that passes validation. Search mode replaces the list with the page's own list.
         /// </summary>
         public List<ConversationFilterValue> lstProp = new List<ConversationFilterValue>();
         public List<Holiday> lstHolidayDates = new List<Holiday>();
@@ -238,7 +238,6 @@ namespace IxneVio
                         // FieldValue keeps the date-mode label, so the caller can interpret
                         // FieldDate.
                         filterVal.FieldValue = comboItem.Content.ToString();
-                        lstProp.Add(filterVal);
                         lstHolidayDates = pgCon.lstHollDays;
                         // Without the numeric box, the threshold falls back to "0 mins".
                         if (pgCon.txtNumeric != null)
@@ -254,6 +253,7 @@ namespace IxneVio
                         }
                         if (okReact == true)
                         {
+                            lstProp.Add(filterVal);
                             this.DialogResult = true;
                             this.Close();
                         }
@@ -336,9 +336,9 @@ namespace IxneVio
 
                             filterVal.FieldName = strProperty;
                             filterVal.FieldValue = comboItem.Content.ToString();
-                            lstProp.Add(filterVal);
                             if (okReact == true)
                             {
+                                lstProp.Add(filterVal);
                                 // strShowMe is copied only on success, so the caller reads it
                                 // together with DialogResult true.
                                 strSummarise = pgDistGrp.strShowMe;
@@ -417,9 +417,9 @@ namespace IxneVio
 
                             filterVal.FieldName = strProperty;
                             filterVal.FieldValue = comboItem.Content.ToString();
-                            lstProp.Add(filterVal);
                             if (okReact == true)
                             {
+                                lstProp.Add(filterVal);
                                 strSummarise = pgTopDist.strShowMe;
                                 this.DialogResult = true;
                                 this.Close();
