@@ -534,21 +534,22 @@ namespace IxneVio
                                                                                     {
                                                                                         TimeSpan temp = earliest.TimeOfDay;
                                                                                         TimeSpan ts = new TimeSpan(lstIgnoreDays[0].WorkHours[0].Hours, lstIgnoreDays[0].WorkHours[0].Minutes, 0);
-                                                                                        // Hours and minutes are compared separately, not as
+                                                                                        TimeSpan tsEnd = new TimeSpan(lstIgnoreDays[0].WorkHours[1].Hours, lstIgnoreDays[0].WorkHours[1].Minutes, 0);
+                                                                                        // The arrival is compared with the start and end as
                                                                                         // one time of day. If no branch matches,
                                                                                         // validTimeExByHoliday stays MinValue and is passed
                                                                                         // on as it is.
-                                                                                        if (((temp.Hours <= lstIgnoreDays[0].WorkHours[1].Hours && temp.Minutes <= lstIgnoreDays[0].WorkHours[1].Minutes) | temp.Hours >= lstIgnoreDays[0].WorkHours[0].Hours) && temp.Minutes >= lstIgnoreDays[0].WorkHours[0].Minutes)
+                                                                                        if (temp >= ts && temp <= tsEnd)
                                                                                         {
                                                                                             validTimeExByHoliday = earliest;
                                                                                         }
-                                                                                        else if (temp.Hours >= lstIgnoreDays[0].WorkHours[1].Hours && temp.Minutes >= lstIgnoreDays[0].WorkHours[1].Minutes)
+                                                                                        else if (temp > tsEnd)
                                                                                         {
                                                                                             // For example, with hours 09:00–18:00, an arrival at
                                                                                             // 19:30 on Monday is counted from 09:00 on Tuesday.
                                                                                             validTimeExByHoliday = earliest.Date.AddDays(1) + ts;
                                                                                         }
-                                                                                        else if (temp.Hours <= lstIgnoreDays[0].WorkHours[0].Hours && temp.Minutes <= lstIgnoreDays[0].WorkHours[0].Minutes)
+                                                                                        else if (temp < ts)
                                                                                         {
                                                                                             validTimeExByHoliday = earliest.Date + ts;
                                                                                         }
@@ -911,15 +912,15 @@ namespace IxneVio
                                                 Timedescription.Clear();
                                                 SharedSentitems.Clear();
                                                 TempOUtbox.Clear();
+                                                intExAc = 0;
+                                                intCount = 0;
                                                 foreach (GetConversationItemsResponse conRes in conItems)
                                                 {
                                                     string IParray = string.Empty;
                                                     foreach (var conItem in conRes.Conversation.ConversationNodes.Reverse())
                                                     {
                                                         // intExAc counts inbox messages and intCount counts
-                                                        // all messages. Neither is reset per conversation or
-                                                        // per user, so they keep growing across the whole
-                                                        // run.
+                                                        // all messages. Both are reset for each conversation.
                                                         intExAc++;
                                                         intCount++;
                                                         EmailMessage emailMessage = conItem.Items.FirstOrDefault() as EmailMessage;
@@ -1077,10 +1078,8 @@ namespace IxneVio
                                                             drFinMsg["ConID"] = ss.Conversationid;
                                                             drFinMsg["SubConID"] = ss.shtconversationid;
                                                             drFinMsg["ItemName"] = "First Arrived";
-                                                            // ItemID receives IParray, the id of the last
-                                                            // message handled in the loops above, not this
-                                                            // message's own id.
-                                                            drFinMsg["ItemID"] = IParray;
+                                                            // ItemID receives this message's own id.
+                                                            drFinMsg["ItemID"] = ss.emailitemid;
                                                             drFinMsg["ItemSubject"] = ss.MailSubject;
                                                             drFinMsg["ItemArrival"] = ss.Receivedtime;
                                                             try
@@ -1288,8 +1287,8 @@ namespace IxneVio
                                                             try
                                                             {
                                                                 // A threshold of "0" disables counting and resets
-                                                                // exceedVal to "0", so later conversations see no
-                                                                // unit.
+                                                                // exceedVal to "0", keeping its unit for later
+                                                                // conversations.
                                                                 if (Useraboveval[0] != "0")
                                                                 {
                                                                     if (Timeless == "mins")
@@ -1318,7 +1317,7 @@ namespace IxneVio
                                                                     }
                                                                     else if (Timeless == "weeks")
                                                                     {
-                                                                        int weekcovert = (Convert.ToInt16(Useraboveval[0]) / 7);
+                                                                        int weekcovert = (Convert.ToInt16(Useraboveval[0]) * 7);
                                                                         if (keyshareVal.Value.Days < weekcovert)
                                                                         {
                                                                             intshareExceedTimeCount = intshareExceedTimeCount + 1;
@@ -1327,7 +1326,7 @@ namespace IxneVio
                                                                 }
                                                                 else
                                                                 {
-                                                                    exceedVal = "0";
+                                                                    exceedVal = "0 " + Timeless;
                                                                 }
                                                             }
                                                             catch
@@ -1337,8 +1336,8 @@ namespace IxneVio
                                                           
                                                         }
                                                         // The count is keyed by the 24-character short id.
-                                                        // The same id appearing twice makes Add throw.
-                                                        Valuestore.sharemailboxexceedtimecount.Add(conVal.Id.UniqueId.Substring(conVal.Id.UniqueId.Length - 24, 24), intshareExceedTimeCount);
+                                                        // The same id appearing twice replaces the earlier count.
+                                                        Valuestore.sharemailboxexceedtimecount[conVal.Id.UniqueId.Substring(conVal.Id.UniqueId.Length - 24, 24)] = intshareExceedTimeCount;
                                                         foreach (var keyshareVal in Timedescription)
                                                         {
                                                             if (shareBoxarr.Count != 0)
