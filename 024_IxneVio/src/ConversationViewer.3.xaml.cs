@@ -181,8 +181,9 @@ namespace IxneVio
                         // When impersonation of the user is possible, requests run as that mailbox
                         // and X-AnchorMailbox is set to the same address. Remove comes before Add
                         // so a header left from the previous user is replaced rather than
-                        // duplicated. Otherwise impersonation is cleared and the folders of the
-                        // connecting account are searched.
+                        // duplicated. Otherwise impersonation and the header are cleared and the
+                        // user is skipped, unless it is the connecting account, whose own folders
+                        // are then searched.
                         bool IsUserAvailable = CheckImpersonation(service, conFilter.FieldValue);
                         // The extended property is added to the property set used for the folder
                         // binds and the item search.
@@ -201,7 +202,16 @@ namespace IxneVio
                             catch { }
                         }
                         else
+                        {
                             service.ImpersonatedUserId = null;
+                            try
+                            {
+                                service.HttpHeaders.Remove("X-AnchorMailbox");
+                            }
+                            catch { }
+                            if (!string.Equals(conFilter.FieldValue, MailSuite.Support.Valuestore.UserName, StringComparison.OrdinalIgnoreCase))
+                                continue;
+                        }
 
                         int offset = 0;
                         // Only one page of up to 1000 items is requested per folder, and offset
