@@ -228,13 +228,13 @@ namespace IxneVio
                     {
                         foreach (Item mail in findResults)
                         {
-                            // The first item whose conversation is already listed ends the walk of
-                            // this folder's results, not just that item. The list is shared across
+                            // An item whose conversation is already listed is skipped, and the walk
+                            // of this folder's results goes on. The list is shared across
                             // folders and calls through the ref parameter, so a conversation found
                             // earlier is never added twice.
                             if (lstConvID.Contains(mail.ConversationId.UniqueId))
                             {
-                                break;
+                                continue;
                             }
 
                             // A failure on one item is logged and skipped. For example, a
