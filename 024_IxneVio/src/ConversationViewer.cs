@@ -105,13 +105,13 @@ namespace IxneVio {
                     objNoRecord.Children.Add(objNodisplay);
                     // With one child or fewer, the notice is added straight away. Otherwise the
                     // third child, taken to be an earlier notice, is removed first. If exactly two
-                    // children remain, RemoveAt(2) throws on the UI thread.
+                    // children remain, the earlier notice is the second child and is removed.
                     if (this.grdExpanderConv.Children.Count <= 1) {
                         System.Windows.Controls.Grid.SetRow(objNoRecord, 1);
                         this.grdExpanderConv.Children.Add(objNoRecord);
                     }
                     else {
-                        grdExpanderConv.Children.RemoveAt(2);
+                        grdExpanderConv.Children.RemoveAt(this.grdExpanderConv.Children.Count == 2 ? 1 : 2);
                         System.Windows.Controls.Grid.SetRow(objNoRecord, 1);
                         this.grdExpanderConv.Children.Add(objNoRecord);
                     }
