@@ -378,14 +378,15 @@ namespace IxneVio
                             strGrpVal1 += strVal + " ";
                             try
                             {
-                                // FirstOrDefault returns null when nothing matches, and the cast
-                                // does not throw on null, so "[VSS]" is appended after every
-                                // collected token whether or not a group matched.
-                                DataRow dr = (DataRow)newGrptbl.AsEnumerable().Where(myRow => myRow.Field<string>("Display Name") == strGrpVal1.Trim()).FirstOrDefault();
+                                // FirstOrDefault returns null when nothing matches, so "[VSS]" is
+                                // appended only when the text collected since the last marker
+                                // matches a group.
+                                DataRow dr = (DataRow)newGrptbl.AsEnumerable().Where(myRow => myRow.Field<string>("Display Name") == strGrpVal1.Split(new string[] { "[VSS]" }, StringSplitOptions.None).Last().Trim()).FirstOrDefault();
 
                                 // The "[VSS]" marker closes one candidate group name so the
                                 // recursive call can split the text back into separate identities.
-                                strGrpVal1 += "[VSS]";
+                                if (dr != null)
+                                    strGrpVal1 = strGrpVal1.TrimEnd() + "[VSS]";
                             }
                             catch (Exception ex1) { }
                         }
@@ -505,12 +506,17 @@ namespace IxneVio
         /// </summary>
         private void GetSharedPermission(PowerShell powershell, Runspace runspace, string strGrpColl, ref DataTable dbTable, DataTable newMailtbl)
         {
-            PSCommand objcmd = new PSCommand();
-            objcmd.AddCommand("Get-MailboxPermission");
-            objcmd.AddParameter("Identity", strGrpColl);
-            powershell.Commands = objcmd;
-            powershell.Runspace = runspace;
-            Collection<PSObject> Mailperlist = powershell.Invoke();
+            Collection<PSObject> Mailperlist = new Collection<PSObject>();
+            foreach (string strGrp in strGrpColl.Split(new string[] { "[VSS]" }, StringSplitOptions.None))
+            {
+                PSCommand objcmd = new PSCommand();
+                objcmd.AddCommand("Get-MailboxPermission");
+                objcmd.AddParameter("Identity", strGrp);
+                powershell.Commands = objcmd;
+                powershell.Runspace = runspace;
+                foreach (PSObject psobjRes in powershell.Invoke())
+                    Mailperlist.Add(psobjRes);
+            }
             try
             {
                 foreach (PSObject psobj in Mailperlist)
@@ -520,7 +526,7 @@ namespace IxneVio
                         // This uses the same filter as the send-as pass: the SELF entry and
                         // inherited grants are dropped, and a user with no cached mailbox is
                         // skipped by the empty catch.
-                        if (!psobj.Properties["Trustee"].Value.ToString().Contains("NT AUTHORITY\\SELF") && psobj.Properties["IsInherited"].Value.ToString().ToLower() == "false")
+                        if (!psobj.Properties["User"].Value.ToString().Contains("NT AUTHORITY\\SELF") && psobj.Properties["IsInherited"].Value.ToString().ToLower() == "false")
                         {
                             DataRow dr = newMailtbl.AsEnumerable().Where(myRow => myRow.Field<string>("E-mail Address") == psobj.Properties["User"].Value.ToString()).FirstOrDefault();
                             DataRow dr1 = dbTable.NewRow();
