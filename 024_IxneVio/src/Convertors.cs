@@ -101,8 +101,8 @@ namespace IxneVio
         }
 
         /// <summary>
-        /// Dates with the same label compare equal so they sort as one bucket; otherwise they are
-        /// ordered chronologically.
+        /// Dates with the same label, both before or both from the start of last month, compare
+        /// equal so they sort as one bucket; otherwise they are ordered chronologically.
         /// </summary>
         public static int Compare(DateTime a, DateTime b)
         {
@@ -110,7 +110,11 @@ namespace IxneVio
             var bb = Convert(b);
 
             if (aa == bb)
-                return 0;
+            {
+                var lastMonthStart = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).AddMonths(-1);
+                if ((a.Date < lastMonthStart) == (b.Date < lastMonthStart))
+                    return 0;
+            }
             return a.CompareTo(b);
         }
 
