@@ -153,9 +153,11 @@ namespace IxneVio
             }
             catch (Exception ex)
             {
-                // Only the message is logged. If the exception is thrown after the wait cursor is
-                // set, the cursor is not reset here.
+                // Only the message is logged. The wait cursor is reset and the user is told the
+                // mail was not sent.
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "btnSend_Click", ex.Message);
+                Mouse.OverrideCursor = null;
+                MessageBox.Show(ex.Message, "Send Mail", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
         /// <summary>
