@@ -102,8 +102,8 @@ namespace IxneVio
         }
         /// <summary>
         /// Fills the combo with one checkbox per DayOfWeek, ticking those in strWeekOff. Checkboxes
-        /// ticked here raise ItemChecked before their handlers are attached, so lstComboValues
-        /// starts empty.
+        /// ticked here do not raise ItemChecked, as their handlers are attached later, so each
+        /// ticked day is added to lstComboValues directly.
         /// </summary>
         public void LoadCombo(List<DayOfWeek> strWeekOff ) {
             var enumVal = Enum.GetValues(typeof(DayOfWeek));
@@ -119,8 +119,10 @@ namespace IxneVio
                 ComboBoxItem newComboBoxItem = new ComboBoxItem();
                 CheckBox newCheckBox = new CheckBox();
                 newCheckBox.Content= s;
-                if(strWeekOff.Contains(s) )
+                if(strWeekOff.Contains(s) ) {
                     newCheckBox.IsChecked=true;
+                    lstComboValues.Add( s );
+                }
                 else
                     newCheckBox.IsChecked=false;
                 newCheckBox.Checked += new RoutedEventHandler(ItemChecked);
