@@ -440,6 +440,7 @@ namespace IxneVio.Deprovision_Users
             catch (Exception ex)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "SaveTaskAsXml", ex.Message);
+                blnSaveDone = false;
             }
             return blnSaveDone;
         }
