@@ -490,8 +490,9 @@ namespace IxneVio.Deprovision_Users
 
                 if (ValidInputs(email))
                 {
-                    // iCount counts the addresses added through this button. When it reaches 5,
+                    // iCount is set to the number of addresses now in the list. When it reaches 5,
                     // any further typed address is refused with a message.
+                    iCount = lvwSelectedEmailAddress.Items.Count;
                     if (iCount < 5)
                     {
                         string strEmailAddress = TxtEmailAddress.Text.Trim();
