@@ -748,7 +748,7 @@ namespace IxneVio.Deprovision_Users
                 txtLastName.Clear();
                 txtDisplayName.Clear();
                 txtUserName.Clear();
-                string assignedValue = string.Empty;
+                string assignedValue = Convert.ToString((lbxSelectedUsers.SelectedItem as ListBoxItem)?.Content);
 
                 foreach (var SelectedReplaceItem in UserReplaceAdditionalDetailsClass)
                 {
