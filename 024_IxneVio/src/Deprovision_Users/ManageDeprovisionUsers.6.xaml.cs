@@ -35,7 +35,7 @@ namespace IxneVio.Deprovision_Users
             try
             {
                 Boolean flag = true;
-                string SelectedUser = string.Empty;
+                string SelectedUser = Convert.ToString((lbxSelectedUsers.SelectedItem as ListBoxItem)?.Content);
                 UserDeprovisionReplaceDetails userReplace = new UserDeprovisionReplaceDetails();
                 userReplace.SelectedUserName = SelectedUser;
                 userReplace.FirstName = txtFirstName.Text.Trim();
@@ -232,7 +232,7 @@ namespace IxneVio.Deprovision_Users
                 ResetuserpasswordGrid.IsEnabled = false;
                 // After clearing, the current Username is put back, so the selected list is never
                 // left empty by a reset.
-                lstEmailAddrCol.Clear(); lvwSelectedEmailAddress.Items.Clear();
+                lstEmailAddrCol.Clear(); lstEmailAddress.Clear(); lvwSelectedEmailAddress.Items.Clear();
                 lvwSelectedEmailAddress.Items.Add(Username);
                 // The lower-cased copy goes to lstEmailAddress, while lstEmailAddrCol keeps the
                 // trimmed original casing.
