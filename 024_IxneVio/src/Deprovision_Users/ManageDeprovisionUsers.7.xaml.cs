@@ -64,7 +64,8 @@ namespace IxneVio.Deprovision_Users
 
                         if (File.Exists($"{LogDir}\\{"DeprovisionTemplates"}\\{txtTemplateName.Text.Trim()}.xml"))
                         {
-                            blnValidateChecked = false;
+                            blnValidateChecked = true;
+                            blnValidate = false;
                             MessageBox.Show("The entered template name already exists. Enter a new name and try again", "Create Template", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                         }
                         else
@@ -74,9 +75,13 @@ namespace IxneVio.Deprovision_Users
                     }
                     else
                     {
-                        blnValidateChecked = false;
+                        blnValidateChecked = true;
+                        blnValidate = false;
                         MessageBox.Show("Template name cannot be empty. Enter a name and try again", "Create Template", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                     }
+
+                    if (blnValidate == false)
+                        return blnValidate;
                 }
 
                 if (ChkReplacementAccount.IsChecked == true)
