@@ -131,5 +131,31 @@ namespace Tests.MailReports
             Assert.Contains("RCPT TO:<alexw@contoso.example>", smtp.Commands);
             Assert.Contains("Subject: Team members", smtp.Message);
         }
+
+        // MI7 and MI8 (external inbox and sent items) in the report database (SQLite): each table the
+        // report lists is created under that name, so a later run finds it.
+        [Fact]
+        public void TheExternalItemReportsTablesAreCreatedUnderTheirOwnNames()
+        {
+            Type manager = typeof(Runner).Assembly.GetType("MailReports.ReportTableManager");
+            object tables = Activator.CreateInstance(manager, true);
+            System.Data.SqlClient.SqlConnection sql;
+            System.Data.OleDb.OleDbConnection ole;
+            System.Data.SQLite.SQLiteConnection lite;
+            Assert.True(Common.OpenSQLConnection("", "", "", 0, "", out sql, out ole, out lite, 2, "Test", Path.Combine(testTenant.Dir, "report.sqlite")));
+            using (lite)
+            {
+                foreach (string report in new[] { "MI7", "MI8" })
+                {
+                    object[] args = { report, "MailItem", "", null };
+                    manager.GetMethod("GetTableNames").Invoke(null, args);
+                    foreach (string table in (System.Collections.Generic.List<string>)args[3])
+                    {
+                        manager.GetMethod("CheckAndCreateTable").Invoke(tables, new object[] { table, sql, ole, lite, (short)2, "" });
+                        Assert.True(Common.DoesTableExistInDatabase(table, sql, ole, lite, 2), table);
+                    }
+                }
+            }
+        }
     }
 }
