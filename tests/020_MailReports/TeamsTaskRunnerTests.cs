@@ -93,6 +93,8 @@ namespace Tests.MailReports
             using (Runner form = new Runner())
             {
                 IntPtr handle = form.Handle;
+                // The load makes the run's history folder; the run's end writes its TaskHistory.xml there.
+                Directory.CreateDirectory(Path.Combine(testTenant.Dir, "data", "Task History", "TeamsReports", task, Private.Field<string>(form, "runTimestamp")));
                 Valuestore.SelectedTeamsList.Clear();
                 Private.Call(form, "GetInfoFromXml", "", "");
                 System.Threading.Tasks.Task run = new System.Threading.Tasks.Task(() => Private.Call(form, "InitilizeTask"));
@@ -130,6 +132,27 @@ namespace Tests.MailReports
             }
             Assert.Contains("RCPT TO:<alexw@contoso.example>", smtp.Commands);
             Assert.Contains("Subject: Team members", smtp.Message);
+        }
+
+        [Fact]
+        public void ATaskWhoseReportMailIsNotSentIsRecordedAsFailed()
+        {
+            using (WebEndpointsServer server = new WebEndpointsServer())
+            {
+                // No mail server answers.
+                RunTask("Unsent members", "", p =>
+                {
+                    p.Element("EmailChecked").Value = "true";
+                    p.Element("SmtpServer").Value = "localhost";
+                    p.Element("EmailFrom").Value = "reports@contoso.example";
+                    p.Element("EmailTo").Value = "alexw@contoso.example";
+                    p.Element("EmailSubject").Value = "Team members";
+                    p.Element("EmailAttachmentFormat").Value = ".csv";
+                }, "Sales");
+            }
+
+            string history = Assert.Single(Directory.GetFiles(Path.Combine(testTenant.Dir, "data", "Task History", "TeamsReports", "Unsent members"), "TaskHistory.xml", SearchOption.AllDirectories));
+            Assert.Equal("Report Failed", XDocument.Load(history).Root.Element("TaskHistory").Element("TaskResult").Value);
         }
 
         // MI7 and MI8 (external inbox and sent items) in the report database (SQLite): each table the
