@@ -351,12 +351,11 @@ namespace IxneVio
                                         }
                                     }
 
-                                    // These Value calls throw when a group has no created or
-                                    // renewed date. That exception escapes the loop and is handled
-                                    // by the outer catch, which stops adding any further groups.
-                                    DateTime createdDate = group.CreatedDateTime.Value.UtcDateTime;
+                                    // A group with no created or renewed date gets the default
+                                    // value here, so it is still added to the list.
+                                    DateTime createdDate = group.CreatedDateTime.GetValueOrDefault().UtcDateTime;
                                     createdDate.ToLocalTime();
-                                    DateTime renewedTime = group.RenewedDateTime.Value.UtcDateTime;
+                                    DateTime renewedTime = group.RenewedDateTime.GetValueOrDefault().UtcDateTime;
                                     renewedTime.ToLocalTime();
                                     var recVisibility = group.Visibility;
                                     DataRow rows = recordsDataTable.NewRow();
