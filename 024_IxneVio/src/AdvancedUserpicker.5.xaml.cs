@@ -160,7 +160,7 @@ namespace IxneVio
                             stringUrlUser = rootusers.nextPage;
                         }
                         HttpResponseMessage resultuser = nexGenClient.GetAsync(stringUrlUser, HttpCompletionOption.ResponseContentRead).Result;
-                        var jsonResultUser = HttpUtility.HtmlDecode(resultuser.Content.ReadAsStringAsync().Result);
+                        var jsonResultUser = resultuser.Content.ReadAsStringAsync().Result;
                         try
                         {
                             if (!resultuser.IsSuccessStatusCode)
