@@ -206,8 +206,7 @@ namespace IxneVio
                                 }
 
                                 HttpResponseMessage response = client.GetAsync(usersUrl, HttpCompletionOption.ResponseContentRead).Result;
-                                // The body is HTML-decoded before it is deserialized.
-                                string output = HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
+                                string output = response.Content.ReadAsStringAsync().Result;
 
                                 try
                                 {
