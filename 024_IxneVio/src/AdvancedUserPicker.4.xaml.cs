@@ -382,7 +382,7 @@ namespace IxneVio
                                         getUrl = pagingstatus.nextPage;
                                     }
                                     System.Net.Http.HttpResponseMessage response = client.GetAsync(getUrl, System.Net.Http.HttpCompletionOption.ResponseContentRead).Result;
-                                    string result = System.Web.HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
+                                    string result = response.Content.ReadAsStringAsync().Result;
                                     try
                                     {
                                         if (!response.IsSuccessStatusCode)
