@@ -239,7 +239,7 @@ namespace IxneVio.Audit
                     case "AuditMicrosoftTeamActivity1":
                         // Microsoft Team
                         SelectedCategories microsoftTeam = new SelectedCategories() { Category = "lstAuditMicrosoftTeam", Event = "TeamCreated", EventDisplayName = "Created team" };
-                        SelectedCategories microsoftTeam1 = new SelectedCategories() { Category = "lstAuditMicrosoftTeam", Event = "TeamDeleted ", EventDisplayName = "Deleted team" };
+                        SelectedCategories microsoftTeam1 = new SelectedCategories() { Category = "lstAuditMicrosoftTeam", Event = "TeamDeleted", EventDisplayName = "Deleted team" };
                         selectedEvents.Add(microsoftTeam);
                         selectedEvents.Add(microsoftTeam1);
                         break;
@@ -253,8 +253,8 @@ namespace IxneVio.Audit
                     case "AuditMicrosoftTeamActivity3":
                         // Microsoft Settings Modifications
                         SelectedCategories microsoftTeamsSetting = new SelectedCategories() { Category = "lstAuditMicrosoftTeam", Event = "OrganizationSettingChanged", EventDisplayName = "Changed organization setting" };
-                        SelectedCategories microsoftTeamsSetting1 = new SelectedCategories() { Category = "lstAuditMicrosoftTeam", Event = "TeamSettingChanged ", EventDisplayName = "Changed team setting" };
-                        SelectedCategories microsoftTeamsSetting2 = new SelectedCategories() { Category = "lstAuditMicrosoftTeam", Event = "ChannelSettingChanged ", EventDisplayName = "Changed channel setting" };
+                        SelectedCategories microsoftTeamsSetting1 = new SelectedCategories() { Category = "lstAuditMicrosoftTeam", Event = "TeamSettingChanged", EventDisplayName = "Changed team setting" };
+                        SelectedCategories microsoftTeamsSetting2 = new SelectedCategories() { Category = "lstAuditMicrosoftTeam", Event = "ChannelSettingChanged", EventDisplayName = "Changed channel setting" };
                         selectedEvents.Add(microsoftTeamsSetting);
                         selectedEvents.Add(microsoftTeamsSetting1);
                         selectedEvents.Add(microsoftTeamsSetting2);
@@ -267,7 +267,7 @@ namespace IxneVio.Audit
                     case "AuditMicrosoftTeamActivity5":
                         // Team Addition And Deletion
                         SelectedCategories teamAddition = new SelectedCategories() { Category = "lstAuditMicrosoftTeam", Event = "MemberAdded", EventDisplayName = "Added members to team" };
-                        SelectedCategories teamDeletion = new SelectedCategories() { Category = "lstAuditMicrosoftTeam", Event = "MemberRemoved ", EventDisplayName = "Removed members from team" };
+                        SelectedCategories teamDeletion = new SelectedCategories() { Category = "lstAuditMicrosoftTeam", Event = "MemberRemoved", EventDisplayName = "Removed members from team" };
                         selectedEvents.Add(teamAddition);
                         selectedEvents.Add(teamDeletion);
                         break;
