@@ -246,7 +246,7 @@ namespace IxneVio.Audit
                     case "AuditMicrosoftTeamActivity2":
                         // Microsoft Teams Channel
                         SelectedCategories microsoftTeamsChannel = new SelectedCategories() { Category = "lstAuditMicrosoftTeam", Event = "ChannelAdded", EventDisplayName = "Added channel" };
-                        SelectedCategories microsoftTeamsChannel1 = new SelectedCategories() { Category = "lstAuditMicrosoftTeam", Event = "ChannelDeleted ", EventDisplayName = "Deleted channel" };
+                        SelectedCategories microsoftTeamsChannel1 = new SelectedCategories() { Category = "lstAuditMicrosoftTeam", Event = "ChannelDeleted", EventDisplayName = "Deleted channel" };
                         selectedEvents.Add(microsoftTeamsChannel);
                         selectedEvents.Add(microsoftTeamsChannel1);
                         break;
