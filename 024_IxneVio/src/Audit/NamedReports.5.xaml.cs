@@ -250,13 +250,12 @@ namespace IxneVio.Audit
                             Event = "TeamCreated",
                             EventDisplayName = "Created team"
                         };
-                        // The Event text is passed on exactly as written, including its
-                        // whitespace. Anything that compares it must match character for
-                        // character.
+                        // The Event text is passed on exactly as written. Anything that
+                        // compares it must match character for character.
                         SelectedCategories TeamDeleted = new SelectedCategories
                         {
                             Category = "lstAuditMicrosoftTeam",
-                            Event = "TeamDeleted ",
+                            Event = "TeamDeleted",
                             EventDisplayName = "Deleted team"
                         };
                         selectedEvents.Add(TeamCreated);
@@ -272,7 +271,7 @@ namespace IxneVio.Audit
                         SelectedCategories ChannelDeleted = new SelectedCategories
                         {
                             Category = "lstAuditMicrosoftTeam",
-                            Event = "ChannelDeleted ",
+                            Event = "ChannelDeleted",
                             EventDisplayName = "Deleted channel"
                         };
                         selectedEvents.Add(ChannelAdded);
@@ -288,13 +287,13 @@ namespace IxneVio.Audit
                         SelectedCategories TeamSettingChanged = new SelectedCategories
                         {
                             Category = "lstAuditMicrosoftTeam",
-                            Event = "TeamSettingChanged ",
+                            Event = "TeamSettingChanged",
                             EventDisplayName = "Changed team setting"
                         };
                         SelectedCategories ChannelSettingChanged = new SelectedCategories
                         {
                             Category = "lstAuditMicrosoftTeam",
-                            Event = "ChannelSettingChanged ",
+                            Event = "ChannelSettingChanged",
                             EventDisplayName = "Changed channel setting"
                         };
                         selectedEvents.Add(OrganizationSettingChanged);
@@ -320,7 +319,7 @@ namespace IxneVio.Audit
                         SelectedCategories MemberRemoved = new SelectedCategories
                         {
                             Category = "lstAuditMicrosoftTeam",
-                            Event = "MemberRemoved ",
+                            Event = "MemberRemoved",
                             EventDisplayName = "Removed members from team"
                         };
                         selectedEvents.Add(MemberAdded);
