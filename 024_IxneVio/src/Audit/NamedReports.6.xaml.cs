@@ -192,7 +192,7 @@ namespace IxneVio.Audit
 
                         SelectedCategories c5 = new SelectedCategories();
                         c5.Category = "lstAuditMailbox";
-                        c5.Event = "Update service principal";
+                        c5.Event = "Update";
                         c5.EventDisplayName = "Updated message";
 
                         selectedEvents.Add(c4);
