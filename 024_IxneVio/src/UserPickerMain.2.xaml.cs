@@ -297,8 +297,8 @@ namespace IxneVio
 									}
 									bool? mailEnabled = item4.MailEnabled;
 									bool? securityEnabled = item4.SecurityEnabled;
-									DateTime createdDateTime = item4.CreatedDateTime.Value.UtcDateTime.ToLocalTime();
-									DateTime renewedDateTime = item4.RenewedDateTime.Value.UtcDateTime.ToLocalTime();
+									DateTime createdDateTime = item4.CreatedDateTime.GetValueOrDefault().UtcDateTime.ToLocalTime();
+									DateTime renewedDateTime = item4.RenewedDateTime.GetValueOrDefault().UtcDateTime.ToLocalTime();
 									string visibility = item4.Visibility;
 									DataRow dataRow2 = dataTable.NewRow();
 									dataRow2["Display Name"] = text3;
