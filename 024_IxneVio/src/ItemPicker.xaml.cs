@@ -313,11 +313,10 @@ namespace IxneVio
                                         }
                                         var isEmailEnabled = gr.MailEnabled;
                                         var securityEnabled = gr.SecurityEnabled;
-                                        // .Value throws when either date is missing. That
-                                        // exception leaves the whole fetch through the outer
-                                        // catch, so nothing from this run is stored.
-                                        var createdOn = gr.CreatedDateTime.Value.UtcDateTime.ToLocalTime();
-                                        var modifiedOn = gr.RenewedDateTime.Value.UtcDateTime.ToLocalTime();
+                                        // A group with no created or renewed date gets the
+                                        // default value here, so it is still listed.
+                                        var createdOn = gr.CreatedDateTime.GetValueOrDefault().UtcDateTime.ToLocalTime();
+                                        var modifiedOn = gr.RenewedDateTime.GetValueOrDefault().UtcDateTime.ToLocalTime();
                                         var visibility = gr.Visibility;
 
                                         DataRow dtRow = userTable.NewRow();
