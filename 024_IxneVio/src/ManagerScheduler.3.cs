@@ -553,9 +553,9 @@ namespace IxneVio
 
                                             var securityenabled = group.SecurityEnabled;
                                             var createdDateTime = group.CreatedDateTime;
-                                            createdDateTime.Value.UtcDateTime.ToLocalTime();
+                                            createdDateTime.GetValueOrDefault().UtcDateTime.ToLocalTime();
                                             var renewedDateTime = group.RenewedDateTime;
-                                            renewedDateTime.Value.UtcDateTime.ToLocalTime();
+                                            renewedDateTime.GetValueOrDefault().UtcDateTime.ToLocalTime();
 
                                             var visibility = group.Visibility;
 
