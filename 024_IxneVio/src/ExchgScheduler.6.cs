@@ -265,11 +265,10 @@ namespace IxneVio
                                         {
                                             groupType = "distributiongroups";
                                         }
-                                        // .Value throws when either timestamp is missing, and the
-                                        // outer catch then drops the whole batch. Neither value is
-                                        // written to the row.
-                                        var groupCreateTime = AdGroupCollection.CreatedDateTime.Value.UtcDateTime.ToLocalTime();
-                                        var groupReceivedTime = AdGroupCollection.RenewedDateTime.Value.UtcDateTime.ToLocalTime();
+                                        // A missing timestamp gives the default value here.
+                                        // Neither value is written to the row.
+                                        var groupCreateTime = AdGroupCollection.CreatedDateTime.GetValueOrDefault().UtcDateTime.ToLocalTime();
+                                        var groupReceivedTime = AdGroupCollection.RenewedDateTime.GetValueOrDefault().UtcDateTime.ToLocalTime();
                                         
                                         DataRow dr = dtbl.NewRow();
                                         dr["Display Name"] = (groupname);
@@ -304,8 +303,8 @@ namespace IxneVio
                                         {
                                             groupType = "distributiongroups";
                                         }
-                                        var groupCreateTime = AdGroupCollection.CreatedDateTime.Value.UtcDateTime.ToLocalTime();
-                                        var groupReceivedTime = AdGroupCollection.RenewedDateTime.Value.UtcDateTime.ToLocalTime();
+                                        var groupCreateTime = AdGroupCollection.CreatedDateTime.GetValueOrDefault().UtcDateTime.ToLocalTime();
+                                        var groupReceivedTime = AdGroupCollection.RenewedDateTime.GetValueOrDefault().UtcDateTime.ToLocalTime();
                                         if (groupType == "distributiongroups")
                                         {
                                             DataRow dr = dtbl.NewRow();
