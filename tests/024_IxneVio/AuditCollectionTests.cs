@@ -50,6 +50,27 @@ namespace Tests.IxneVio
         }
 
         [Fact]
+        public void MailboxRecordKeepsItsPlainFieldsAndEachDataEntryOnce()
+        {
+            var record = JObject.Parse(@"{
+                ""Id"": ""7a2e"", ""UserId"": ""adele@contoso.example"", ""Operation"": ""MailboxLogin"",
+                ""Workload"": ""Exchange"", ""CreationTime"": ""2026-12-01T10:15:00"",
+                ""ClientInfoString"": ""Client=OWA"", ""ExternalAccess"": false, ""LogonType"": 0,
+                ""MailboxGuid"": ""0b5c"", ""Data"": [ { ""Name"": ""Folder"", ""Value"": ""Inbox"" } ] }");
+            var rows = new ConcurrentBag<RowData>();
+
+            new AuditAllColumns().Fetch(record, ref rows, 1, "a", "b");
+
+            string details = rows.Single().EventDetails;
+            Assert.Contains("CleientInfo:Client=OWA\r\n", details);
+            Assert.Contains("ExternalAccess:False\r\n", details);
+            Assert.Contains("LogonType:a mailbox owner\r\n", details);
+            Assert.Contains("MailboxGuid:0b5c\r\n", details);
+            Assert.Contains("Folder:Inbox", details);
+            Assert.Equal(details.IndexOf("Folder:Inbox"), details.LastIndexOf("Folder:Inbox"));
+        }
+
+        [Fact]
         public void RecordWithoutIdIsLoggedAndLeftOut()
         {
             ErrorLogWriter writer = ErrorLog.CreateErrorLogWriter(LogFileType.TextFile);
