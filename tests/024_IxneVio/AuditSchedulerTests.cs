@@ -97,5 +97,26 @@ namespace Tests.IxneVio
                 Assert.False(Field<TextBox>(edit, "txtTaskName").Enabled);
             }
         }
+
+        [Theory]
+        [InlineData("AuditMicrosoftTeamActivity1", "TeamCreated", "TeamDeleted")]
+        [InlineData("AuditMicrosoftTeamActivity3", "OrganizationSettingChanged", "TeamSettingChanged", "ChannelSettingChanged")]
+        [InlineData("AuditMicrosoftTeamActivity5", "MemberAdded", "MemberRemoved")]
+        [InlineData("Auditmailbox5", "Create", "Update")]
+        public void AScheduledReportSavesTheAuditOperationsItsRunnerMatches(string report, params string[] operations)
+        {
+            string folder = Path.Combine(dir, "events");
+            using (var wizard = new AuditScheduler())
+            {
+                wizard.Show();
+                TreeView reports = Field<TreeView>(wizard, "treeScheduleReports");
+                reports.SelectedNode = reports.Nodes.Find(report, true).Single();
+                Field<TextBox>(wizard, "txtTaskName").Text = "Named";
+                Call(wizard, "SaveEvents", folder);
+            }
+
+            string[] saved = XDocument.Load(Path.Combine(folder, "Named", "Events.xml")).Descendants("Mappings").Elements("Event").Select(e => (string)e.Element("Event")).ToArray();
+            Assert.Equal(operations, saved);
+        }
     }
 }
