@@ -101,5 +101,29 @@ namespace Tests.IxneVio
             // Dates are kept as the collection writes them: MM/dd/yyyy HH:mm:ss.
             Assert.Equal(day.AddHours(9).AddMinutes(40).ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), rows.Rows[2]["Created"]);
         }
+
+        [Fact]
+        public void ARerunFromTheLastCollectedDayStoresThatDaysRecordsOnce()
+        {
+            for (int run = 0; run < 2; run++)
+                using (var collector = new DataCollectorTaskRunner())
+                {
+                    collector.reportName = "AuditQuery2";
+                    collector.workloadCollection.Add("Audit.SharePoint");
+                    collector.fromDate = day;
+                    collector.endDate = day.AddHours(23).AddMinutes(59).AddSeconds(59);
+                    // The rerun resumes at the stored last collected date, as the audit log collection passes it.
+                    if (run == 1)
+                        collector.collectedDates.Add("SharePointtbl", day.AddHours(14).AddMinutes(5).ToString());
+                    collector.ShowDialog();
+                }
+
+            using (var connection = new SQLiteConnection("Data Source=" + Path.Combine(data, "DB", "AuditDB", "GetAllValues2_contoso.sqlite")))
+            using (var command = new SQLiteCommand("SELECT COUNT(*) FROM SharePointtbl", connection))
+            {
+                connection.Open();
+                Assert.Equal(3L, Convert.ToInt64(command.ExecuteScalar()));
+            }
+        }
     }
 }
