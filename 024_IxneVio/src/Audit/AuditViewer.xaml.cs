@@ -621,11 +621,11 @@ namespace IxneVio.Audit
                                     {
                                         ActiveErrorLogWriter.WriteToLog(ModuleName, MethodName, ex.Message);
                                     }
-                                    if (AuditFilter.FilterOperand == "and")
+                                    if (queryFileAndPage.Length > 0 && AuditFilter.FilterOperand == "and")
                                     {
                                         queryFileAndPage = queryFileAndPage.Substring(0, queryFileAndPage.Length - 3);
                                     }
-                                    else
+                                    else if (queryFileAndPage.Length > 0)
                                     {
                                         queryFileAndPage = queryFileAndPage.Substring(0, queryFileAndPage.Length - 2);
                                     }
