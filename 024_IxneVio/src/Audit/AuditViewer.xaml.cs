@@ -966,7 +966,7 @@ namespace IxneVio.Audit
                     ActiveErrorLogWriter.WriteToLog(ModuleName, "ExecuteCmdlet", ex.Message);
                 }
 
-                if (currentCount != totalCount || objectColl.Count != 0)
+                if (objectColl.Count != 0)
                 {
                     ExecuteCmdlet(ref objectColl, pipe, lstBoxName, dbType, connection, logFolder, sessionIndex);
                 }
