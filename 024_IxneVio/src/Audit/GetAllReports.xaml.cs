@@ -376,7 +376,7 @@ namespace IxneVio.Audit
                                         // came back empty.
                                         if ((Enumerable.Where(arrleng, item => item == null || item.Trim() == string.Empty)).Count().ToString() == "0")
                                         {
-                                            DateTime enddate = DateTime.Parse(arrleng.Max());
+                                            DateTime enddate = arrleng.Max(item => DateTime.Parse(item));
                                             if (startDate >= enddate)
                                             {
                                                 startDate = enddate.AddDays(1);
