@@ -85,11 +85,10 @@ namespace IxneVio.Audit
                 switch (condition.ToLower())
                 {
                     case "yesterday":
-                        // The start keeps the current time of day rather than midnight. For
-                        // example, run at 14:30, the range is yesterday 14:30 to yesterday
-                        // 23:59:59.
+                        // The start is midnight. For example, run at 14:30, the range is
+                        // yesterday 00:00 to yesterday 23:59:59.
                         var utcyesterday = DateTime.Now.AddDays(-1);
-                        startDate = utcyesterday;
+                        startDate = utcyesterday.Date;
                         endDate = utcyesterday.Date.AddHours(23).AddMinutes(59).AddSeconds(59);
                         break;
                     case "today":
