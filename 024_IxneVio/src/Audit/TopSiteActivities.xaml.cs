@@ -72,8 +72,8 @@ namespace IxneVio.Audit
         }
         /// <summary>
         /// Lower-cased combo captions choose the case, so the XAML text and these labels must stay
-        /// in step. Each end is 23:59:59. The presets "today", "yesterday" and "in the last 7 days"
-        /// keep the current time of day as their start.
+        /// in step. Each end is 23:59:59. The preset "in the last 7 days" keeps the current time of
+        /// day as its start.
         /// </summary>
         public void GetDateRange(string condition, DateTime? startValue, DateTime? endValue, out DateTime? startDate, out DateTime? endDate)
         {
@@ -84,12 +84,12 @@ namespace IxneVio.Audit
                     case "yesterday":
                         {
                             DateTime yesterday = DateTime.Now.AddDays(-1);
-                            startDate = new DateTime?(yesterday);
+                            startDate = new DateTime?(yesterday.Date);
                             endDate = new DateTime?(yesterday.Date.AddHours(23).AddMinutes(59).AddSeconds(59));
                             break;
                         }
                     case "today":
-                        startDate = new DateTime?(DateTime.Now);
+                        startDate = new DateTime?(DateTime.Now.Date);
                         endDate = new DateTime?(DateTime.Now.Date.AddHours(23).AddMinutes(59).AddSeconds(59));
                         break;
                     case "in the last 7 days":
