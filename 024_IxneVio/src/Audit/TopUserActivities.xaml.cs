@@ -99,14 +99,14 @@ namespace IxneVio.Audit
                 switch (condition.ToLower())
                 {
                     case "yesterday":
-                        // Start keeps the current time of day, so at 15:00 the range runs from
-                        // 15:00 yesterday to 23:59:59 yesterday.
+                        // Start is midnight, so at 15:00 the range runs from
+                        // 00:00 yesterday to 23:59:59 yesterday.
                         DateTime Yesterday = DateTime.Now.AddDays(-1);
-                        startDate = Yesterday;
+                        startDate = Yesterday.Date;
                         endDate = Yesterday.Date.AddHours(23).AddMinutes(59).AddSeconds(59);
                         break;
                     case "today":
-                        startDate = DateTime.Now;
+                        startDate = DateTime.Today;
                         endDate = DateTime.Now.Date.AddHours(23).AddMinutes(59).AddSeconds(59);
                         break;
                     case "in the last 7 days":
