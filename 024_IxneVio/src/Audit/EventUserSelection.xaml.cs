@@ -178,7 +178,7 @@ namespace IxneVio.Audit
                 }
                 // Dates are computed before validation, so the static start and end are updated
                 // even when a warning below keeps the dialog open.
-                GetDateRange(cmbDateRange.Text, dtFromPicker.SelectedDate, dtToPicker.SelectedDate, out selectedStartTime, out selectedEndDateTime);
+                GetDateRange(cmbDateRange.Text, dtFromPicker.SelectedDate, dtToPicker.IsEnabled ? dtToPicker.SelectedDate : null, out selectedStartTime, out selectedEndDateTime);
                 
                 // With "All users" any previously chosen recipients in Valuestore are discarded
                 // before closing.
