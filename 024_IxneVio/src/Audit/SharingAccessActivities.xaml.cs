@@ -62,7 +62,7 @@ namespace IxneVio.Audit
                 }
                 // The Text of the combo is used as the condition, so the item labels in the XAML
                 // must match the case strings in GetDateRange once lowercased.
-                GetDateRange(cmbDateRange.Text, dtFromPicker.SelectedDate, dtToPicker.SelectedDate, out selectedStartTime, out selectedEndDateTime);
+                GetDateRange(cmbDateRange.Text, dtFromPicker.SelectedDate, dtToPicker.IsEnabled ? dtToPicker.SelectedDate : null, out selectedStartTime, out selectedEndDateTime);
                 Close();
             }
             catch (Exception ex)
