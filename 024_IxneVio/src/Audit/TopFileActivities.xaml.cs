@@ -77,7 +77,7 @@ namespace IxneVio.Audit
 
                 // This runs before the empty-selection check, so the static dates are updated even
                 // when the dialog stays open.
-                GetDateRange(cmbDateRange.Text, dtFromPicker.SelectedDate, dtToPicker.SelectedDate, out selectedStartTime, out selectedEndDateTime);
+                GetDateRange(cmbDateRange.Text, dtFromPicker.SelectedDate, dtToPicker.IsEnabled ? dtToPicker.SelectedDate : null, out selectedStartTime, out selectedEndDateTime);
 
                 // With no event chosen the window stays open so the user can correct the choice.
                 if (lstSelectedEvents.Count > 0)
