@@ -73,7 +73,7 @@ namespace IxneVio.Audit
 
                 // Runs before the event check, so the static times change even when the dialog
                 // then refuses to close.
-                GetDateRange(cmbDateRange.Text, dtFromPicker.SelectedDate, dtToPicker.SelectedDate, out selectedStartTime, out selectedEndDateTime);
+                GetDateRange(cmbDateRange.Text, dtFromPicker.SelectedDate, dtToPicker.IsEnabled ? dtToPicker.SelectedDate : null, out selectedStartTime, out selectedEndDateTime);
 
                 if (lstSelectedEvents.Count > 0)
                 {
