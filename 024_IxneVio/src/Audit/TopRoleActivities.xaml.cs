@@ -56,7 +56,7 @@ namespace IxneVio.Audit
                 }
                 // The date range is computed and stored even when no event is ticked and the
                 // dialog stays open.
-                GetDateRange(cmbDateRange.Text, dtFromPicker.SelectedDate, dtToPicker.SelectedDate, out selectedStartTime, out selectedEndDateTime);
+                GetDateRange(cmbDateRange.Text, dtFromPicker.SelectedDate, dtToPicker.IsEnabled ? dtToPicker.SelectedDate : null, out selectedStartTime, out selectedEndDateTime);
                 if (lstSelectedEvents.Count > 0)
                 {
                     this.Close();
