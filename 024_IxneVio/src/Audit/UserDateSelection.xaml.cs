@@ -68,7 +68,7 @@ namespace IxneVio.Audit
                 dialogResult = true;
                 // Computed before the user check, so the static range is updated even when the
                 // dialog stays open.
-                GetDateRange(cmbDateRange.Text, dtFromPicker.SelectedDate, dtToPicker.SelectedDate,
+                GetDateRange(cmbDateRange.Text, dtFromPicker.SelectedDate, dtToPicker.IsEnabled ? dtToPicker.SelectedDate : null,
                                               out selectedStartTime, out selectedEndDateTime);
                 if (rdbAllUsers.IsChecked == true)
                 {
