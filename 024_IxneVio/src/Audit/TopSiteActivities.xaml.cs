@@ -55,7 +55,7 @@ namespace IxneVio.Audit
                 }
                 // The range is stored before the empty check, so the static fields change even
                 // when the dialog refuses to close.
-                GetDateRange(cmbDateRange.Text, dtFromPicker.SelectedDate, dtToPicker.SelectedDate, out selectedStartTime, out selectedEndDateTime);
+                GetDateRange(cmbDateRange.Text, dtFromPicker.SelectedDate, dtToPicker.IsEnabled ? dtToPicker.SelectedDate : null, out selectedStartTime, out selectedEndDateTime);
                 if (lstSelectedEvents.Count > 0)
                 {
                     this.Close();
