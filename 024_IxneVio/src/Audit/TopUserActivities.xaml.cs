@@ -70,7 +70,7 @@ namespace IxneVio.Audit
                 }
                 // The range is recomputed on every click, even when the event check below then
                 // keeps the dialog open.
-                GetDateRange(cmbDateRange.Text, dtFromPicker.SelectedDate, dtToPicker.SelectedDate,
+                GetDateRange(cmbDateRange.Text, dtFromPicker.SelectedDate, dtToPicker.IsEnabled ? dtToPicker.SelectedDate : null,
                                               out selectedStartTime, out selectedEndDateTime);
                 // With no event ticked the window stays open, so the caller only gets control back
                 // with at least one event or after Cancel.
