@@ -208,6 +208,7 @@ namespace IxneVio.Audit
                     else if (Valuestore.RecipientCollection.Count == 0)
                     {
                         System.Windows.MessageBox.Show("Select atleast one user to proceed", "User Selection", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation);
+                        dialogResult = false;
                     }
                     else
                     {
