@@ -202,15 +202,15 @@ namespace IxneVio
                                     {
                                         ActiveErrorLogWriter.WriteToLog(ModuleName, "EnumerateUsers", response.ReasonPhrase);
                                         ActiveErrorLogWriter.WriteToLog(ModuleName, "EnumerateUsers", contents);
-
+                                        break;
                                     }
                                 }
                                 catch (Exception ex)
                                 {
                                     ActiveErrorLogWriter.WriteToLog(ModuleName, "GetLicenseInfoUsers", ex.Message);
                                 }
-                                // The payload is parsed as it is. The body is parsed even when
-                                // the status was not a success.
+                                // The payload is parsed as it is. A response that was not a
+                                // success ends the paging before its body is parsed.
                                 root = JsonConvert.DeserializeObject<RootObject>(contents);
                                 foreach (PropertyBag pro in root.value)
                                 {
@@ -289,6 +289,7 @@ namespace IxneVio
                                     row["E-mail Address"] = userdetails.userPrincipalName;                                  
                                     row["Distinguished Name"] = userdetails.givenName;
                                     row["Identity"] = userdetails.id;
+                                    row["ObjectType"] = "user";
                                     row["Session Index"] = sessionIndex + 1;
                                     row["Current Date"] = ConvertValueToDbtype(currentDate.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                                     row["Context Login"] = Environment.UserDomainName + @"\" + Environment.UserName;
