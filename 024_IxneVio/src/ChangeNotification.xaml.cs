@@ -2220,7 +2220,7 @@ namespace IxneVio
 
                                 string endsession = dt2.Rows[0]["SessionIndex"].ToString();
 
-                                using (OleDbCommand cmd1 = new OleDbCommand("SELECT DISTINCT T0.[Object Name],T0.[Display Name],T0.[SessionIndex],T1.[Number of members],T1.[Member Name],T1.[First Name], T1.[Last Name],T1.[Alias],T1.[E-mail],T1.[Company],T1.[SessionIndex] FROM DistributionGroupGeneral T0,DistributionGroupMember T1  WHERE T0.[Object Path] = T1.[Object Path] AND T0.[SessionIndex] = " + endsession, con))
+                                using (OleDbCommand cmd1 = new OleDbCommand("SELECT DISTINCT T0.[Object Name],T0.[Display Name],T0.[SessionIndex],T1.[Number of members],T1.[Member Name],T1.[First Name], T1.[Last Name],T1.[Alias],T1.[E-mail],T1.[Company],T1.[SessionIndex] FROM DistributionGroupGeneral T0,DistributionGroupMember T1  WHERE T0.[Object Path] = T1.[Object Path] AND T0.[SessionIndex] = " + endsession + " AND T1.[SessionIndex] = " + endsession, con))
                                 {
                                     using (OleDbDataAdapter daCopyDatatable = new OleDbDataAdapter(cmd1))
                                     {
@@ -2253,7 +2253,7 @@ namespace IxneVio
 
                                 string lastsession = dt.Rows[0]["SessionIndex"].ToString();
 
-                                using (SqlCommand cmd1 = new SqlCommand("SELECT DISTINCT T0.[Object Name],T0.[Display Name],T0.[SessionIndex],T1.[Number of members],T1.[Member Name],T1.[First Name], T1.[Last Name],T1.[Alias],T1.[E-mail],T1.[Company],T1.[SessionIndex] FROM DistributionGroupGeneral T0,DistributionGroupMember T1  WHERE T0.[Object Path] = T1.[Object Path] AND T0.[SessionIndex] = " + lastsession, con))
+                                using (SqlCommand cmd1 = new SqlCommand("SELECT DISTINCT T0.[Object Name],T0.[Display Name],T0.[SessionIndex],T1.[Number of members],T1.[Member Name],T1.[First Name], T1.[Last Name],T1.[Alias],T1.[E-mail],T1.[Company],T1.[SessionIndex] FROM DistributionGroupGeneral T0,DistributionGroupMember T1  WHERE T0.[Object Path] = T1.[Object Path] AND T0.[SessionIndex] = " + lastsession + " AND T1.[SessionIndex] = " + lastsession, con))
                                 {
                                     using (SqlDataAdapter daCopyDatatable = new SqlDataAdapter(cmd1))
                                     {
@@ -2271,7 +2271,7 @@ namespace IxneVio
 
                                 string endsession = dt2.Rows[0]["SessionIndex"].ToString();
 
-                                using (SqlCommand cmd1 = new SqlCommand("SELECT DISTINCT T0.[Object Name],T0.[Display Name],T0.[SessionIndex],T1.[Number of members],T1.[Member Name],T1.[First Name], T1.[Last Name],T1.[Alias],T1.[E-mail],T1.[Company],T1.[SessionIndex] FROM DistributionGroupGeneral T0,DistributionGroupMember T1  WHERE T0.[Object Path] = T1.[Object Path] AND T0.[SessionIndex] = " + endsession, con))
+                                using (SqlCommand cmd1 = new SqlCommand("SELECT DISTINCT T0.[Object Name],T0.[Display Name],T0.[SessionIndex],T1.[Number of members],T1.[Member Name],T1.[First Name], T1.[Last Name],T1.[Alias],T1.[E-mail],T1.[Company],T1.[SessionIndex] FROM DistributionGroupGeneral T0,DistributionGroupMember T1  WHERE T0.[Object Path] = T1.[Object Path] AND T0.[SessionIndex] = " + endsession + " AND T1.[SessionIndex] = " + endsession, con))
                                 {
                                     using (SqlDataAdapter daCopyDatatable = new SqlDataAdapter(cmd1))
                                     {
@@ -2303,7 +2303,7 @@ namespace IxneVio
 
                                 string lastsession = dt.Rows[0]["SessionIndex"].ToString();
 
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("SELECT DISTINCT T0.[Object Name],T0.[Display Name],T0.[SessionIndex],T1.[Number of members],T1.[Member Name],T1.[First Name], T1.[Last Name],T1.[Alias],T1.[E-mail],T1.[Company],T1.[SessionIndex] FROM DistributionGroupGeneral T0,DistributionGroupMember T1  WHERE T0.[Object Path] = T1.[Object Path] AND T0.[SessionIndex] = " + lastsession, con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("SELECT DISTINCT T0.[Object Name],T0.[Display Name],T0.[SessionIndex],T1.[Number of members],T1.[Member Name],T1.[First Name], T1.[Last Name],T1.[Alias],T1.[E-mail],T1.[Company],T1.[SessionIndex] FROM DistributionGroupGeneral T0,DistributionGroupMember T1  WHERE T0.[Object Path] = T1.[Object Path] AND T0.[SessionIndex] = " + lastsession + " AND T1.[SessionIndex] = " + lastsession, con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
@@ -2321,7 +2321,7 @@ namespace IxneVio
 
                                 string endsession = dt2.Rows[0]["SessionIndex"].ToString();
 
-                                using (SQLiteCommand cmd1 = new SQLiteCommand("SELECT DISTINCT T0.[Object Name],T0.[Display Name],T0.[SessionIndex],T1.[Number of members],T1.[Member Name],T1.[First Name], T1.[Last Name],T1.[Alias],T1.[E-mail],T1.[Company],T1.[SessionIndex] FROM DistributionGroupGeneral T0,DistributionGroupMember T1  WHERE T0.[Object Path] = T1.[Object Path] AND T0.[SessionIndex] = " + endsession, con))
+                                using (SQLiteCommand cmd1 = new SQLiteCommand("SELECT DISTINCT T0.[Object Name],T0.[Display Name],T0.[SessionIndex],T1.[Number of members],T1.[Member Name],T1.[First Name], T1.[Last Name],T1.[Alias],T1.[E-mail],T1.[Company],T1.[SessionIndex] FROM DistributionGroupGeneral T0,DistributionGroupMember T1  WHERE T0.[Object Path] = T1.[Object Path] AND T0.[SessionIndex] = " + endsession + " AND T1.[SessionIndex] = " + endsession, con))
                                 {
                                     using (SQLiteDataAdapter daCopyDatatable = new SQLiteDataAdapter(cmd1))
                                     {
