@@ -71,6 +71,7 @@ namespace IxneVio
                 string tabName = "GetMailStatus_tbl_1";
                 // grdTable is cleared before each fill so rows from an earlier session are not
                 // mixed into the top-ten list.
+                Dispatcher.Invoke(new Action(() => grdReportOne.ItemsSource = null));
                 grdTable.Rows.Clear();
                 DatabaseSettings objclsFile = new DatabaseSettings();
                 string DirName = Common.getLogFOlder();
