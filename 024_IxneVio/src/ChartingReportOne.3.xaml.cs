@@ -56,6 +56,7 @@ namespace IxneVio
                 string tabName = "GetDistributionGroup_tbl_3";
                 // Rows are cleared so that repeated calls do not append a second top ten. The
                 // columns stay from the previous fill.
+                this.Dispatcher.Invoke(new Action(() => grdReportOne.ItemsSource = null));
                 grdTable.Rows.Clear();
 
                 //Get SQL SERVER CONNECTION           
