@@ -63,6 +63,7 @@ namespace IxneVio
 
                 // Fill appends to an existing table, so the rows from the previous run must be
                 // cleared first. Otherwise old and new rows would mix in the grid and the chart.
+                Dispatcher.Invoke(new Action(() => grdReportOne.ItemsSource = null));
                 grdTable.Rows.Clear();
 
                 #region "SQL Connection"
