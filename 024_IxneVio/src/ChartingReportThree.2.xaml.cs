@@ -69,6 +69,7 @@ namespace IxneVio
 
                 object MaxSessIndID = "";
 
+                Dispatcher.Invoke((Action)(() => ReceiverDataGrid.ItemsSource = null));
                 resultTable.Rows.Clear();
 
                 DatabaseSettings ds = new DatabaseSettings();
