@@ -75,6 +75,7 @@ namespace IxneVio
                 Object indexid = "";
                 
                 DatabaseSettings objDatabaseSettings = new DatabaseSettings();
+                this.Dispatcher.Invoke(new Action(() => ReceiverDataGrid.ItemsSource = null));
                 resultTable.Rows.Clear();
 
                 string strlogfolder = getLogFOlder();
