@@ -176,6 +176,7 @@ namespace IxneVio
                         // Access and SQL Server limit results with TOP 10, while SQLite uses LIMIT
                         // 10 below. In every case these are the ten largest sizes of the latest
                         // session.
+                        using (cn)
                         using (OleDbCommand cmd = new OleDbCommand("select Top 10 * from " + tableName + " where  [MSession IndexID] = " + (int)indexid + " order by [Attachment Size(MB)] desc", cn))
                         using (OleDbDataAdapter da = new OleDbDataAdapter(cmd))
                             da.Fill(resultTable);
