@@ -713,6 +713,12 @@ namespace IxneVio
             catch (Exception ex)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "FillSenderAttachmentChart - End", ex.Message);
+                if (view.doStart)
+                {
+                    HideLoadingPanel();
+                }
+                string errorText = ex.Message;
+                Dispatcher.BeginInvoke((Action)(() => MessageBox.Show("Unable to load report data: " + errorText)));
             }
         }
 
