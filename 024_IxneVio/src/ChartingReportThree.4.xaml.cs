@@ -329,6 +329,12 @@ namespace IxneVio
             catch (Exception ex)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "FillReceiverAttachmentChart - End", ex.Message);
+                if (doStart)
+                {
+                    HideLoadingPanel();
+                }
+                string errorText = ex.Message;
+                Dispatcher.BeginInvoke((Action)(() => MessageBox.Show("Unable to load report data: " + errorText)));
             }
         }
 
