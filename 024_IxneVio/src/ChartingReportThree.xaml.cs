@@ -178,6 +178,8 @@ namespace IxneVio
             // Provider type 0 is OLE DB, 1 is SQL Server and 2 is SQLite. The object returned
             // above is cast to the connection type that matches it, so every branch below must
             // keep the same pairing.
+            try
+            {
             if (strProviderType == 0)
             {
                 OleDbConnection conn = (OleDbConnection)obj1;
@@ -231,6 +233,16 @@ namespace IxneVio
                             cmd.Dispose();
                     }
                 };
+            }
+            }
+            catch (Exception ex)
+            {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateMailStatus - SessionId", ex.Message);
+                if (bDataCollect)
+                {
+                    HideLoadingPanel();
+                }
+                return;
             }
 
 
