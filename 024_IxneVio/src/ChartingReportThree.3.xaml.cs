@@ -121,6 +121,8 @@ namespace IxneVio
             // pairing.
             object val = DBSettings.GetSqlServerSettingsFromXML(ServerPath, ref dbsettings, ref sqlservername, ref sqluserid, ref sqlpassword, ref sqlsettings,MailSuite.Support.Valuestore.TenantName);
 
+            try
+            {
             if (sqlsettings == 0)
             {
                 OleDbConnection accessconn = (OleDbConnection)val;
@@ -157,6 +159,16 @@ namespace IxneVio
                 {
                     getindex = t.ExecuteScalar();
                 }
+            }
+            }
+            catch (Exception ex)
+            {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateSenderAttachments - SessionId", ex.Message);
+                if (refresh)
+                {
+                    HideLoadingPanel();
+                }
+                return;
             }
 
             // MAX over an empty table yields DBNull, whose string form is empty, so the first
