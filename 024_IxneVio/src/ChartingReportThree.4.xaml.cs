@@ -384,6 +384,8 @@ namespace IxneVio
             short db = 0;
             Object o = objDatabaseSettings.GetSqlServerSettingsFromXML(inputfilepath, ref windowsAuth, ref hostname, ref username, ref password, ref db, Valuestore.TenantName);
 
+            try
+            {
             if (db == (short)DatabaseType.MSAccess)
             {
                 OleDbConnection cn = (OleDbConnection)o;
@@ -410,6 +412,16 @@ namespace IxneVio
 
                 using (SQLiteCommand cmd = new SQLiteCommand("select MAX([MSession IndexID]) from " + tableName, slitecn))
                     indexid = cmd.ExecuteScalar();
+            }
+            }
+            catch (Exception ex)
+            {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateTopDistributionGroup - SessionId", ex.Message);
+                if (isBreak)
+                {
+                    HideLoadingPanel();
+                }
+                return;
             }
 
             if (!string.IsNullOrEmpty(indexid.ToString()))
