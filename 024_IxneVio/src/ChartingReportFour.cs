@@ -441,7 +441,18 @@ namespace IxneVio
                     // instead of read from the table.
                     if (sessionIndex != -1)
                     {
-                        if (dbType == 1)
+                        if (dbType == 0)
+                        {
+                            System.Data.OleDb.OleDbConnection cnn = (System.Data.OleDb.OleDbConnection)connection;
+                            using (System.Data.OleDb.OleDbCommand command = new System.Data.OleDb.OleDbCommand("select [Display Name], [Mail Address], [First Name], [Last Name], [User Enabled], [User Type], [Office], [Department], [Designation], [Is Licensed], [Mobile], [City], [Country], [Usage Location], [Created Date] from " + tabName + " where [Session Index] = " + sessionIndex, cnn))
+                            {
+                                using (System.Data.OleDb.OleDbDataAdapter adp = new System.Data.OleDb.OleDbDataAdapter(command))
+                                {
+                                    adp.Fill(grdUserTable);
+                                }
+                            }
+                        }
+                        else if (dbType == 1)
                         {
                             System.Data.SqlClient.SqlConnection cnn = (System.Data.SqlClient.SqlConnection)connection;
                             // Mail, Deleted Date, Session Index and Current Date are not selected,
@@ -465,8 +476,8 @@ namespace IxneVio
                                 }
                             }
                         }
-                        // Stored rows are only read for dbType 1 and 2. For any other type the
-                        // table stays empty and the report shows that no data is available.
+                        // Stored rows are read for every provider. When the session has none,
+                        // the report shows that no data is available.
                         if (grdUserTable.Rows.Count != 0)
                         {
                             this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Action(() =>
