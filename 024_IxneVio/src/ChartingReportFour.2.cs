@@ -177,9 +177,20 @@ namespace IxneVio
                 // enumeration runs instead.
                 if (sessionIndex != -1)
                 {
-                    // Only SqlClient and SQLite fill the table. With OleDb (dbType 0) the table
-                    // stays empty, so the DataNotAvailable branch runs.
-                    if (dbType == 1)
+                    if (dbType == 0)
+                    {
+                        OleDbConnection cn = (OleDbConnection)connection;
+#pragma warning disable CA2100
+                        using (OleDbCommand cmd = new OleDbCommand(string.Format("select [User Name], [URL], [Allocated(MB)], [Used(MB)], [Usage %] from {0} where [Session Index] = {1}", tabName, sessionIndex), cn))
+                        {
+                            using (OleDbDataAdapter sda = new OleDbDataAdapter(cmd))
+                            {
+                                sda.Fill(grdUserTable);
+                            }
+                        }
+#pragma warning restore CA2100
+                    }
+                    else if (dbType == 1)
                     {
                         SqlConnection cn = (SqlConnection)connection;
 #pragma warning disable CA2100
@@ -333,8 +344,8 @@ namespace IxneVio
                     }
                     else
                     {
-                        // Rows can be absent even with a valid session index, for example under
-                        // OleDb or for a session with no rows.
+                        // Rows can be absent even with a valid session index, for a session
+                        // with no rows.
                         DataNotAvailable();
 
                     }
@@ -502,7 +513,20 @@ namespace IxneVio
                 // is collected.
                 if (sessionIndex != -1)
                 {
-                    if (dbType == 1)
+                    if (dbType == 0)
+                    {
+                        OleDbConnection cn = (OleDbConnection)connection;
+#pragma warning disable CA2100
+                        using (OleDbCommand cmd = new OleDbCommand("select [User Name], [Mail Address], [OneDrive Creation Date], [Number Of Items], [Last Accessed Date] from " + tabName + " where [Session Index] = " + sessionIndex + "", cn))
+                        {
+                            using (OleDbDataAdapter sda = new OleDbDataAdapter(cmd))
+                            {
+                                sda.Fill(grdUserTable);
+                            }
+                        }
+#pragma warning restore CA2100
+                    }
+                    else if (dbType == 1)
                     {
                         SqlConnection cn = (SqlConnection)connection;
 #pragma warning disable CA2100
