@@ -583,7 +583,22 @@ namespace IxneVio
                 // collected from the directory instead.
                 if (sessionIndex != -1)
                 {
-                    if (DBType == 1)
+                    if (DBType == 0)
+                    {
+                        OleDbConnection accessConnection = (OleDbConnection)Connection;
+                        using (
+                            var cmd =
+                                new OleDbCommand(
+                                    "select [User Name], [Mail Address], [Role Name] from " + tabName1 +
+                                    " where [Session Index] = " + sessionIndex, accessConnection))
+                        {
+                            using (var dataAdapter = new OleDbDataAdapter(cmd))
+                            {
+                                dataAdapter.Fill(grdUserTable);
+                            }
+                        }
+                    }
+                    else if (DBType == 1)
                     {
                         SqlConnection sqlConnection = (SqlConnection)Connection;
                         using (
