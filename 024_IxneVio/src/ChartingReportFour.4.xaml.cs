@@ -640,10 +640,23 @@ namespace IxneVio
                         Int16 intWindowsauth = 0;
                         Int16 dbtype = 0;
                         object objconnection = dbSettings.GetSqlServerSettingsFromXML(strFilePath, ref intWindowsauth, ref strIPAddress, ref strUserName, ref strPwd, ref dbtype, MailSuite.Support.Valuestore.TenantName);
-                        // Only SqlClient and SQLite are handled for groups. With dbtype 0,
-                        // dtmapping stays empty, so the query below yields nothing and the
-                        // no-records label is shown.
-                        if (dbtype == 1)
+                        if (dbtype == 0)
+                        {
+
+                            OleDbConnection oleConn = (OleDbConnection)objconnection;
+                            using (OleDbCommand cmd1 = new OleDbCommand("select MAX([Session Index]) from " + strtable, oleConn))
+                            {
+                                sessionidobj = cmd1.ExecuteScalar();
+                            }
+                            using (OleDbCommand cmdgetarchiveremail = new OleDbCommand("select [Display Name], [Mail Address], [Group Type], [Created Date], [Member Count] from " + strtable + " where [Session Index] = " + (int)sessionidobj, oleConn))
+                            {
+                                using (OleDbDataAdapter adp = new OleDbDataAdapter(cmdgetarchiveremail))
+                                {
+                                    adp.Fill(dtmapping);
+                                }
+                            }
+                        }
+                        else if (dbtype == 1)
                         {
 
                             SqlConnection oleConn = (SqlConnection)objconnection;
