@@ -1105,7 +1105,7 @@ namespace IxneVio
                                                                 drFinMsg["ConID"] = ss.Conversationid;
                                                                 drFinMsg["SubConID"] = ss.shtconversationid;
                                                                 drFinMsg["ItemName"] = "Last Arrived";
-                                                                drFinMsg["ItemID"] = IParray;
+                                                                drFinMsg["ItemID"] = ss.emailitemid;
                                                                 drFinMsg["ItemSubject"] = ss.MailSubject;
                                                                 drFinMsg["ItemArrival"] = ss.Receivedtime;
                                                             }
@@ -1115,7 +1115,7 @@ namespace IxneVio
                                                                 drFinMsg["ConID"] = ss.Conversationid;
                                                                 drFinMsg["SubConID"] = ss.shtconversationid;
                                                                 drFinMsg["ItemName"] = "Nil";
-                                                                drFinMsg["ItemID"] = IParray;
+                                                                drFinMsg["ItemID"] = ss.emailitemid;
                                                                 drFinMsg["ItemSubject"] = ss.MailSubject;
                                                                 drFinMsg["ItemArrival"] = ss.Receivedtime;
                                                             }
@@ -1148,7 +1148,7 @@ namespace IxneVio
                                                             drFinMsg["ConID"] = ss.Conversationid;
                                                             drFinMsg["SubConID"] = ss.shtconversationid;
                                                             drFinMsg["ItemName"] = "First Sent";
-                                                            drFinMsg["ItemID"] = IParray;
+                                                            drFinMsg["ItemID"] = ss.emailitemid;
                                                             drFinMsg["ItemSubject"] = ss.MailSubject;
                                                             drFinMsg["ItemArrival"] = ss.Receivedtime;
                                                         }
@@ -1158,7 +1158,7 @@ namespace IxneVio
                                                             drFinMsg["ConID"] = ss.Conversationid;
                                                             drFinMsg["SubConID"] = ss.shtconversationid;
                                                             drFinMsg["ItemName"] = "Last Sent";
-                                                            drFinMsg["ItemID"] = IParray;
+                                                            drFinMsg["ItemID"] = ss.emailitemid;
                                                             drFinMsg["ItemSubject"] = ss.MailSubject;
                                                             drFinMsg["ItemArrival"] = ss.Receivedtime;
                                                         }
@@ -1168,7 +1168,7 @@ namespace IxneVio
                                                             drFinMsg["ConID"] = ss.Conversationid;
                                                             drFinMsg["SubConID"] = ss.shtconversationid;
                                                             drFinMsg["ItemName"] = "None";
-                                                            drFinMsg["ItemID"] = IParray;
+                                                            drFinMsg["ItemID"] = ss.emailitemid;
                                                             drFinMsg["ItemSubject"] = ss.MailSubject;
                                                             drFinMsg["ItemArrival"] = ss.Receivedtime;
                                                         }
