@@ -188,8 +188,11 @@ namespace IxneVio
                         }
                         else
                         {
-                            // Without impersonation, the query runs as the signed-in account.
+                            // Without impersonation, the query runs as the signed-in account,
+                            // so only that account's own mailbox is read; other users are skipped.
                             esService.ImpersonatedUserId = null;
+                            if (!string.Equals(keyPairVal.Key, Valuestore.UserName, StringComparison.OrdinalIgnoreCase))
+                                continue;
                         }
                    
                         // Only the first 1000 conversations in the Inbox are fetched. No paging is
