@@ -159,11 +159,11 @@ namespace IxneVio.Deprovision_Users
 
                  // The connected tenant user is always the first selected address, since e-mail
                  // notices are sent from that account.
-                 lvwSelectedEmailAddress.Items.Clear();
+                 lvwSelectedEmailAddress.Items.Clear(); lstEmailAddress.Clear(); lstEmailAddrCol.Clear();
                  lvwSelectedEmailAddress.Items.Add(Username);
                  // lstEmailAddress holds the lower-cased address and lstEmailAddrCol the trimmed
-                 // one; the two lists differ in normalisation. Neither is cleared here, so each
-                 // reload appends the tenant user again.
+                 // one; the two lists differ in normalisation. Both are cleared with the list view,
+                 // so a reload keeps the tenant user once.
                  lstEmailAddress.Add(Username.ToLower());
                  lstEmailAddrCol.Add(Username.Trim());
                  // Counts the entries added above; it is not reset on reload.
