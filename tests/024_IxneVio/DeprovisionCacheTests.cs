@@ -55,5 +55,13 @@ namespace Tests.IxneVio
             Assert.Equal("2026-12-01 10:15:00", common.ConvertValueToDbtype("12/01/2026 10:15:00", "System.DateTime"));
             Assert.Equal(SqlInt64.Null, common.ConvertValueToDbtype(null, "System.Int64"));
         }
+
+        [Fact]
+        public void FractionalValuesKeepTheirDecimalPoint()
+        {
+            var common = new CommonClass();
+            Assert.Equal(12.5m, common.ConvertValueToDbtype("12.5", "System.Decimal"));
+            Assert.Equal(0.75, common.ConvertValueToDbtype("0.75", "System.Double"));
+        }
     }
 }
