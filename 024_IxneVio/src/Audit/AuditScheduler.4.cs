@@ -616,15 +616,13 @@ namespace IxneVio.Audit
         private void btnSaveAs_Click(object sender, EventArgs e)
         {
             SaveFileDialog objSaveDialog = new SaveFileDialog();
-            // An existing file can be chosen without a confirmation prompt. The dialog result is
-            // not checked, so cancelling writes the dialog's FileName, empty by default, into the
-            // path box.
+            // An existing file can be chosen without a confirmation prompt.
             objSaveDialog.OverwritePrompt = false;
             // The filter order sets which extension index the dialog reports. Reordering it
             // changes that index.
             objSaveDialog.Filter = "Csv file (*.csv)|*.csv|Excel file (*.xlsx)|*.xlsx|Web page (*.html)|*.html";
-            objSaveDialog.ShowDialog(this);
-            txtExportPath.Text = objSaveDialog.FileName;
+            if (objSaveDialog.ShowDialog(this) == DialogResult.OK)
+                txtExportPath.Text = objSaveDialog.FileName;
         }
 
         private void cmbDateRangeNewUserReports_SelectedIndexChanged(object sender, EventArgs e)
