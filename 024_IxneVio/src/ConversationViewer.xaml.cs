@@ -348,10 +348,13 @@ namespace IxneVio
                 Collection<PSObject> DrList = powershell.Invoke();
                 try
                 {
-                    // GrantSendOnBehalfTo is flattened to text and split on single spaces, so a
-                    // name that contains spaces arrives as several tokens. A token that matches no
+                    // Each value of the multi-valued GrantSendOnBehalfTo is taken whole, so a
+                    // name that contains spaces stays one entry. A value that matches no
                     // mailbox Identity is treated as part of a group name instead.
-                    string[] strSend = DrList[0].Properties["GrantSendOnBehalfTo"].Value.ToString().Split(' ');
+                    object behalfValue = DrList[0].Properties["GrantSendOnBehalfTo"].Value;
+                    object behalfBase = behalfValue is PSObject behalfObject ? behalfObject.BaseObject : behalfValue;
+                    System.Collections.IEnumerable behalfValues = behalfBase is string ? null : behalfBase as System.Collections.IEnumerable;
+                    string[] strSend = behalfValues != null ? behalfValues.Cast<object>().Where(v => v != null && !string.IsNullOrWhiteSpace(v.ToString())).Select(v => v.ToString()).ToArray() : new string[] { behalfValue.ToString() };
                     string strGrpVal1 = string.Empty;
                     foreach (string strVal in strSend)
                     {
@@ -371,10 +374,9 @@ namespace IxneVio
                         }
                         catch (Exception ex)
                         {
-                            // Tokens that fail the mailbox lookup are gathered here. Consecutive
-                            // tokens join with spaces, for example "Sales" then "Team" become
-                            // "Sales Team ", until the trimmed text matches a Display Name in the
-                            // group cache.
+                            // Values that fail the mailbox lookup are gathered here. Consecutive
+                            // values join with spaces until the trimmed text matches a Display
+                            // Name in the group cache.
                             strGrpVal1 += strVal + " ";
                             try
                             {
