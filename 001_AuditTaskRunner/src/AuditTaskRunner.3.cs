@@ -650,6 +650,11 @@ namespace AuditTaskRunner
                         if (tableName == "SecurityComplianceCenter") { tableName = "General"; }
                         else if (tableName == "OneDrive") { tableName = "SharePoint"; }
                         tableName = tableName + "tbl";
+                        // A row whose Identity is already stored, as on a re-collected day, is skipped.
+                        if (CheckWhetherItemExists(Result.Identity, tableName, null, SqlCon, null))
+                        {
+                            continue;
+                        }
                         StringBuilder sb = new StringBuilder();
                         sb.Append(string.Format("INSERT INTO [{0}] ", tableName));
                         sb.Append("(");
@@ -790,6 +795,11 @@ namespace AuditTaskRunner
                                     if (tableName == "SecurityComplianceCenter") { tableName = "General"; }
                                     else if (tableName == "OneDrive") { tableName = "SharePoint"; }
                                     tableName = tableName + "tbl";
+                                    // A row whose Identity is already stored, as on a re-collected day, is skipped.
+                                    if (CheckWhetherItemExists(Result.Identity, tableName, null, null, Con))
+                                    {
+                                        continue;
+                                    }
                                     StringBuilder sb = new StringBuilder();
                                     sb.Append(string.Format("INSERT INTO [{0}] ", tableName));
                                     sb.Append("(");
