@@ -200,7 +200,7 @@ namespace AuditTaskRunner
                                             // When the database already holds events for this
                                             // workload, collection restarts at the start of the
                                             // latest collected day. That day is fetched again in
-                                            // full, so its hours can be written a second time.
+                                            // full; its rows already stored are skipped.
                                             bool isDate = TryGetMaxDate(load, ref DtTemp);
 
                                             DateTime dayStart;
