@@ -127,7 +127,7 @@ namespace Tests.AuditTaskRunner
         // An event query task (the task's workloads, from the wizard's day on) as the form's load runs it
         // behind the licence check: the admin of the task signs in, each workload's subscription is started
         // and each hour's content read from the Management Activity API (the web endpoints stand-in).
-        string CollectAs(string admin, DateTime day)
+        string CollectAs(string admin, DateTime day, DateTime? end = null)
         {
             Assert.True(ProfileManagerBase.AddProfile(admin, "S3cret!"));
             // A runner's process starts without the token that the subscription requests keep.
@@ -139,7 +139,7 @@ namespace Tests.AuditTaskRunner
                 Set(form, "taskDetails", new global::AuditTaskRunner.XmlDetails { TenantName = "contoso", UserName = admin, ReportName = "AuditQuery2", ReportCategoryHeader = "Event query report" });
                 Set(form, "workloadCollection", new List<string> { "Audit.Exchange", "Audit.SharePoint" });
                 Set(form, "fromDate", (DateTime?)day);
-                Set(form, "endDate", (DateTime?)day);
+                Set(form, "endDate", (DateTime?)(end ?? day));
                 Workers.Pump((System.Threading.Tasks.Task)Call(form, "CollectAuditData"));
             }
             return string.Concat(Directory.GetFiles(Path.Combine(dir, "Log")).Select(File.ReadAllText));
@@ -189,6 +189,24 @@ namespace Tests.AuditTaskRunner
             // Another user's event of the report, and another event of a chosen user, stay out.
             Assert.DoesNotContain("adelev@contoso.example", report);
             Assert.DoesNotContain("MailItemsAccessed", report);
+        }
+
+        [Fact]
+        public void ARerunFromTheLastCollectedDayStoresThatDaysRecordsOnce()
+        {
+            DateTime day = DateTime.Today.AddDays(-1);
+            WriteTenant(day);
+            DateTime end = day.AddHours(23).AddMinutes(59).AddSeconds(59);
+            // The second run resumes at midnight of the stored last collected date.
+            CollectAs("admin@contoso.example", day, end);
+            CollectAs("admin@contoso.example", day, end);
+
+            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + Path.Combine(dir, "data") + "\\DB\\AuditDB\\GetAllValues2_contoso.sqlite"))
+            {
+                connection.Open();
+                Assert.Equal(4L, (long)new SQLiteCommand("select count(*) from Exchangetbl", connection).ExecuteScalar());
+                Assert.Equal(1L, (long)new SQLiteCommand("select count(*) from SharePointtbl", connection).ExecuteScalar());
+            }
         }
 
         [Fact]
