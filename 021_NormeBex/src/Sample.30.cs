@@ -117,7 +117,7 @@ namespace NormeBex
                     }
                     HttpResponseMessage httpResponse1 = task.GetAsync(graphEndPoints1, HttpCompletionOption.ResponseContentRead).Result;
 
-                    string responsecontent1 = HttpUtility.HtmlDecode(httpResponse1.Content.ReadAsStringAsync().Result);
+                    string responsecontent1 = httpResponse1.Content.ReadAsStringAsync().Result;
                     try
                     {
                         if (!httpResponse1.IsSuccessStatusCode)
