@@ -590,7 +590,7 @@ namespace NormeBex
                     // GetDateRange joins its two dates with " to ". The dates hold only digits,
                     // slashes, colons and spaces, so splitting on "to" yields exactly the start
                     // and end parts. The leftover spaces are accepted by DateTime.Parse.
-                    string[] s = GetDateRange(_dateOption).Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] s = GetDateRange("in the last 7 days").Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
                     DateTime _start = DateTime.Parse(s[0], CultureInfo.InvariantCulture);
                     DateTime _sEnd = DateTime.Parse(s[1], CultureInfo.InvariantCulture);
                     _sEnd = _sEnd.AddHours(23);
