@@ -165,7 +165,7 @@ namespace NormeBex
                                                     string[] idAttachments = Convert.ToString(mmsg.attachments[0].content.ToString()).Split('"');
                                                     var urleventMsg = MailSuite.Support.Valuestore.AzureResourceUrl + "/v1.0/groups/" + tmplCollection.Tag + "/events/" + idAttachments[3];
                                                     HttpResponseMessage resultantEventMsg = client.GetAsync(urleventMsg, HttpCompletionOption.ResponseContentRead).Result;
-                                                    var resulteventMsg = HttpUtility.HtmlDecode(resultantEventMsg.Content.ReadAsStringAsync().Result);
+                                                    var resulteventMsg = resultantEventMsg.Content.ReadAsStringAsync().Result;
                                                     try
                                                     {
                                                         if (resultantEventMsg.IsSuccessStatusCode == false)
@@ -232,7 +232,7 @@ namespace NormeBex
                                                             }
 
                                                             HttpResponseMessage resultantMessageDetailed = client.GetAsync(urlkeymessages, HttpCompletionOption.ResponseContentRead).Result;
-                                                            var resultmessageDetailed = HttpUtility.HtmlDecode(resultantMessageDetailed.Content.ReadAsStringAsync().Result);
+                                                            var resultmessageDetailed = resultantMessageDetailed.Content.ReadAsStringAsync().Result;
                                                             try
                                                             {
                                                                 if (resultantMessageDetailed.IsSuccessStatusCode == false)
