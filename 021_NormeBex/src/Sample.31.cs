@@ -124,7 +124,7 @@ namespace NormeBex
                         requestUrl = RO.nextPage;
                     }
                     HttpResponseMessage response2 = hc.GetAsync(requestUrl, HttpCompletionOption.ResponseContentRead).Result;
-                    string json2 = System.Web.HttpUtility.HtmlDecode(response2.Content.ReadAsStringAsync().Result);
+                    string json2 = response2.Content.ReadAsStringAsync().Result;
                     try
                     {
                         if (!response2.IsSuccessStatusCode)
