@@ -118,7 +118,7 @@ namespace NormeBex
                             requestUrlUsers = tempObjUsers.nextPage;
                         }
                         HttpResponseMessage Result = httpClient.GetAsync(requestUrlUsers, HttpCompletionOption.ResponseContentRead).Result;
-                        string Userslist = HttpUtility.HtmlDecode(Result.Content.ReadAsStringAsync().Result);
+                        string Userslist = Result.Content.ReadAsStringAsync().Result;
                         try
                         {
                             if (!Result.IsSuccessStatusCode)
