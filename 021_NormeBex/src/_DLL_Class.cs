@@ -215,7 +215,7 @@ namespace NormeBex
                         }
 
                         HttpResponseMessage response = client.GetAsync(url, HttpCompletionOption.ResponseContentRead).Result;
-                        string jsonText = System.Web.HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
+                        string jsonText = response.Content.ReadAsStringAsync().Result;
 
                         try
                         {
