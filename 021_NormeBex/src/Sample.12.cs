@@ -258,7 +258,7 @@ namespace NormeBex
 
                                     var memberResponseTask = client.GetAsync(membersUrl, HttpCompletionOption.ResponseContentRead);
                                     var memberResponseResult = memberResponseTask.Result;
-                                    var memberJsonText = HttpUtility.HtmlDecode(memberResponseResult.Content.ReadAsStringAsync().Result);
+                                    var memberJsonText = memberResponseResult.Content.ReadAsStringAsync().Result;
 
 
                                     try
