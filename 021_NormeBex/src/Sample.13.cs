@@ -77,7 +77,7 @@ namespace NormeBex
                             }
                             //Calling of GraphMethod
                             HttpResponseMessage response = _client.GetAsync(url, HttpCompletionOption.ResponseContentRead).Result;
-                            string jsonText = HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
+                            string jsonText = response.Content.ReadAsStringAsync().Result;
                             try
                             {
                                 // A failed status is only logged. The body is still parsed below,
@@ -282,7 +282,7 @@ namespace NormeBex
                                 }
                                 //Calling of GraphMethod
                                 HttpResponseMessage getListResponse = _client.GetAsync(url1, HttpCompletionOption.ResponseContentRead).Result;
-                                string getListText = HttpUtility.HtmlDecode(getListResponse.Content.ReadAsStringAsync().Result);
+                                string getListText = getListResponse.Content.ReadAsStringAsync().Result;
                                 try
                                 {
                                     if (!getListResponse.IsSuccessStatusCode)
