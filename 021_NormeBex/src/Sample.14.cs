@@ -134,7 +134,7 @@ namespace NormeBex
 
                                 HttpResponseMessage response2 = client.GetAsync(uri2, HttpCompletionOption.ResponseContentRead).Result;
                                 // Parse the JSON string
-                                string responseContent2 = HttpUtility.HtmlDecode(response2.Content.ReadAsStringAsync().Result);
+                                string responseContent2 = response2.Content.ReadAsStringAsync().Result;
                                 try
                                 {
                                     if (!response2.IsSuccessStatusCode)
@@ -305,7 +305,7 @@ namespace NormeBex
                             HttpResponseMessage response = client.GetAsync(uri, HttpCompletionOption.ResponseContentRead).Result;
 
                             // Parse the JSON string
-                            string responseContent = HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
+                            string responseContent = response.Content.ReadAsStringAsync().Result;
                             try
                             {
                                 if (!response.IsSuccessStatusCode)
@@ -317,7 +317,7 @@ namespace NormeBex
                             catch
                             {
                             }
-                            // Parsed as above, with the decoded content as the fallback when
+                            // Parsed as above, with the same content as the fallback when
                             // parsing fails.
                             string responseText = responseContent;
 
