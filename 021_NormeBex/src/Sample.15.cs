@@ -123,7 +123,7 @@ namespace NormeBex
                                             portalUri = groupownerRootObj.nextPage;
                                         }
                                         var Ownerresponse = httpClient.GetAsync(portalUri, HttpCompletionOption.ResponseContentRead).Result;
-                                        string OwnerResonseText = HttpUtility.HtmlDecode(Ownerresponse.Content.ReadAsStringAsync().Result);
+                                        string OwnerResonseText = Ownerresponse.Content.ReadAsStringAsync().Result;
                                         try
                                         {
                                             if (!Ownerresponse.IsSuccessStatusCode)
@@ -179,7 +179,7 @@ namespace NormeBex
                                             portalUriForMembers = groupmemberRootObj.nextPage;
                                         }
                                         var Memberresponse = httpClient.GetAsync(portalUriForMembers, HttpCompletionOption.ResponseContentRead).Result;
-                                        string MemberResonseText = HttpUtility.HtmlDecode(Memberresponse.Content.ReadAsStringAsync().Result);
+                                        string MemberResonseText = Memberresponse.Content.ReadAsStringAsync().Result;
                                         try
                                         {
                                             if (!Memberresponse.IsSuccessStatusCode)
