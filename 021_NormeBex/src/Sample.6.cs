@@ -665,9 +665,8 @@ namespace NormeBex
                                             url = sRoot.nextPage;
                                         }
                                         HttpResponseMessage response = client.GetAsync(url, HttpCompletionOption.ResponseContentRead).Result;
-                                        // The body is HTML-decoded before JSON parsing, which
-                                        // changes any member field that contains an entity.
-                                        string responseObject = HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
+                                        // The body is parsed as JSON as received.
+                                        string responseObject = response.Content.ReadAsStringAsync().Result;
 
                                         try
                                         {
