@@ -358,14 +358,14 @@ namespace NormeBex
                     var client = new HttpClient();
                     client.DefaultRequestHeaders.Add("Authorization", "Bearer " + result);
 
-                    // One root object is shared across all selected users. Each user's paging loop
-                    // exits only when nextPage is empty, so the next user always starts from its
-                    // own memberOf URL.
+                    // One root object is shared across all selected users. It is reset at the start
+                    // of each user, so every user always starts from its own memberOf URL.
                     MailSuite.Support.GraphProperties.GroupRootObject rootObject1 = new MailSuite.Support.GraphProperties.GroupRootObject();
                     foreach (TeamsReceipentCollection emailT in Valuestore.SelectedTeamsList)
                     {
                         try
                         {
+                            rootObject1 = new MailSuite.Support.GraphProperties.GroupRootObject();
                             // Tag is inserted directly into the path as the user identifier for
                             // the memberOf request.
                             string url = Valuestore.AzureResourceUrl + "/v1.0/users/" + emailT.Tag + "/memberOf";
