@@ -612,6 +612,8 @@ namespace NormeBex
                         dataRow["Windows NT Account"] = "";
                         dataRow["Database Name"] = psobj.Properties["DatabaseName"].Value.ToString();
 
+                        CultureInfo savedCulture = Thread.CurrentThread.CurrentCulture;
+                        CultureInfo savedUICulture = Thread.CurrentThread.CurrentUICulture;
                         try
                         {
                             String cultureName;
@@ -633,12 +635,14 @@ namespace NormeBex
 
                             dataRow["Total Size (KB)"] = tsize;
 
-                            Thread.CurrentThread.CurrentUICulture = CultureInfo.CreateSpecificCulture(cultureName);
-                            Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture(cultureName);
+                            Thread.CurrentThread.CurrentUICulture = savedUICulture;
+                            Thread.CurrentThread.CurrentCulture = savedCulture;
 
                         }
                         catch (Exception ex)
                         {
+                            Thread.CurrentThread.CurrentUICulture = savedUICulture;
+                            Thread.CurrentThread.CurrentCulture = savedCulture;
                             dataRow["Total Size (KB)"] = 0;
                             ErrorLog.ActiveErrorLogWriter.WriteToLog(Sample.ModuleName, "GetMailboxSize", "Column-Total K::" + ex.Message);
                         }
@@ -693,12 +697,14 @@ namespace NormeBex
 
                             dataRow["Deleted Items (KB)"] = tsizedeleted;
 
-                            Thread.CurrentThread.CurrentUICulture = CultureInfo.CreateSpecificCulture(cultureName);
-                            Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture(cultureName);
+                            Thread.CurrentThread.CurrentUICulture = savedUICulture;
+                            Thread.CurrentThread.CurrentCulture = savedCulture;
 
                         }
                         catch (Exception ex)
                         {
+                            Thread.CurrentThread.CurrentUICulture = savedUICulture;
+                            Thread.CurrentThread.CurrentCulture = savedCulture;
                             dataRow["Deleted Items (KB)"] = 0;
                             ErrorLog.ActiveErrorLogWriter.WriteToLog(Sample.ModuleName, "GetMailboxSize", "Column-Deleted Items (KB)::" + ex.Message);
                         }
