@@ -70,13 +70,13 @@ namespace NormeBex
                                 dr1["Mailbox Type"] = res1.Properties["MailboxType"].Value.ToString();
                                 dr1["Windows NT Account"] = "";
                                 dr1["Database Name"] = res1.Properties["DatabaseName"].Value.ToString();
+                                CultureInfo savedCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
+                                CultureInfo savedUICulture = System.Threading.Thread.CurrentThread.CurrentUICulture;
                                 try
                                 {
-                                    string sUiCultureName = CultureInfo.InvariantCulture.Name;
                                     // The thread culture is switched to en-US or invariant only
-                                    // around the size parse; if the parse throws, the catch below
-                                    // does not restore it, so the thread keeps this culture
-                                    // afterwards.
+                                    // around the size parse; it is restored afterwards, and by the
+                                    // catch below if the parse throws.
                                     CultureInfo ci = (System.Threading.Thread.CurrentThread.CurrentCulture.Name == "en-US" ? CultureInfo.InvariantCulture : CultureInfo.CreateSpecificCulture("en-US"));
                                     System.Threading.Thread.CurrentThread.CurrentCulture = ci;
                                     System.Threading.Thread.CurrentThread.CurrentUICulture = ci;
@@ -89,15 +89,14 @@ namespace NormeBex
                                     int TotalItemSize = Convert.ToInt32(Convert.ToInt64(res1.Properties["TotalItemSize"].Value.ToString().Split(new string[] { "(" }, StringSplitOptions.None)[1].Split('b')[0].Trim().Replace(",", "")) / 1024);
                                     dr1["Total Size (KB)"] = TotalItemSize;
 
-                                    // This restores the invariant culture rather than the culture
-                                    // the thread had on entry, because the saved name is taken
-                                    // from CultureInfo.InvariantCulture.
-                                    CultureInfo ci1 = CultureInfo.CreateSpecificCulture(sUiCultureName);
-                                    System.Threading.Thread.CurrentThread.CurrentCulture = ci1;
-                                    System.Threading.Thread.CurrentThread.CurrentUICulture = ci1;
+                                    // This restores the culture the thread had on entry.
+                                    System.Threading.Thread.CurrentThread.CurrentCulture = savedCulture;
+                                    System.Threading.Thread.CurrentThread.CurrentUICulture = savedUICulture;
                                 }
                                 catch (Exception ex)
                                 {
+                                    System.Threading.Thread.CurrentThread.CurrentCulture = savedCulture;
+                                    System.Threading.Thread.CurrentThread.CurrentUICulture = savedUICulture;
                                     dr1["Total Size (KB)"] = 0;
                                     ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetMailboxSizeExceedingLimits", "Column-Total K::" + ex.Message);
                                 }
@@ -147,7 +146,6 @@ namespace NormeBex
 
                                 try
                                 {
-                                    string sUiCultureName = CultureInfo.InvariantCulture.Name;
                                     CultureInfo ci = (System.Threading.Thread.CurrentThread.CurrentCulture.Name == "en-US" ? CultureInfo.InvariantCulture : CultureInfo.CreateSpecificCulture("en-US"));
                                     System.Threading.Thread.CurrentThread.CurrentCulture = ci;
                                     System.Threading.Thread.CurrentThread.CurrentUICulture = ci;
@@ -158,12 +156,13 @@ namespace NormeBex
                                     int TotalItemSize = Convert.ToInt32(Convert.ToInt64(res1.Properties["TotalDeletedItemSize"].Value.ToString().Split(new string[] { "(" }, StringSplitOptions.None)[1].Split('b')[0].Trim().Replace(",", "")) / 1024);
                                     dr1["Deleted Items (KB)"] = TotalItemSize;
 
-                                    CultureInfo ci1 = CultureInfo.CreateSpecificCulture(sUiCultureName);
-                                    System.Threading.Thread.CurrentThread.CurrentCulture = ci1;
-                                    System.Threading.Thread.CurrentThread.CurrentUICulture = ci1;
+                                    System.Threading.Thread.CurrentThread.CurrentCulture = savedCulture;
+                                    System.Threading.Thread.CurrentThread.CurrentUICulture = savedUICulture;
                                 }
                                 catch (Exception ex)
                                 {
+                                    System.Threading.Thread.CurrentThread.CurrentCulture = savedCulture;
+                                    System.Threading.Thread.CurrentThread.CurrentUICulture = savedUICulture;
                                     dr1["Deleted Items (KB)"] = 0;
                                     ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetMailboxSizeExceedingLimits", "Column-Deleted Items (KB)::" + ex.Message);
                                 }
@@ -546,9 +545,10 @@ namespace NormeBex
                             dr1["Folder Name"] = res1.Properties["Name"].Value;
                             dr1["Folder Path"] = res1.Properties["FolderPath"].Value;
 
+                            CultureInfo savedCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
+                            CultureInfo savedUICulture = System.Threading.Thread.CurrentThread.CurrentUICulture;
                             try
                             {
-                                string sUiCultureName = CultureInfo.InvariantCulture.Name;
                                 CultureInfo ci = (System.Threading.Thread.CurrentThread.CurrentCulture.Name == "en-US" ? CultureInfo.InvariantCulture : CultureInfo.CreateSpecificCulture("en-US"));
                                 System.Threading.Thread.CurrentThread.CurrentCulture = ci;
                                 System.Threading.Thread.CurrentThread.CurrentUICulture = ci;
@@ -556,12 +556,13 @@ namespace NormeBex
                                 int TotalItemSize = Convert.ToInt32(Convert.ToInt64(res1.Properties["FolderAndSubfolderSize"].Value.ToString().Split(new string[] { "(" }, StringSplitOptions.None)[1].Split('b')[0].Trim().Replace(",", "")) / 1024);
                                 dr1["Total Size (KB)"] = TotalItemSize;
 
-                                CultureInfo ci1 = CultureInfo.CreateSpecificCulture(sUiCultureName);
-                                System.Threading.Thread.CurrentThread.CurrentCulture = ci1;
-                                System.Threading.Thread.CurrentThread.CurrentUICulture = ci1;
+                                System.Threading.Thread.CurrentThread.CurrentCulture = savedCulture;
+                                System.Threading.Thread.CurrentThread.CurrentUICulture = savedUICulture;
                             }
                             catch (Exception ex)
                             {
+                                System.Threading.Thread.CurrentThread.CurrentCulture = savedCulture;
+                                System.Threading.Thread.CurrentThread.CurrentUICulture = savedUICulture;
                                 dr1["Total Size (KB)"] = 0;
                                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetMailboxFolderProperties", "Column-Total k::" + ex.Message);
                             }
