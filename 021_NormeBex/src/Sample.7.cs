@@ -636,13 +636,13 @@ namespace NormeBex
                         dr["Contact count"] = (remoteobject.Properties["ContactCount"].Value);
                         dr["Owner count"] = (remoteobject.Properties["OwnerCount"].Value);
 
+                        String strCurrCulture = System.Threading.Thread.CurrentThread.CurrentCulture.Name;
                         try
                         {
                             // Convert.ToInt64 parses with the thread's current culture. The
                             // culture is therefore switched before parsing and put back by name
                             // afterwards. If the current name is already "en-US", InvariantCulture
                             // is used instead of creating it again.
-                            String strCurrCulture = System.Threading.Thread.CurrentThread.CurrentCulture.Name;
 
                             if (System.Threading.Thread.CurrentThread.CurrentCulture.Name == "en-US")
                             {
@@ -663,13 +663,15 @@ namespace NormeBex
                             // 0.
                             int totalitemvalue = Convert.ToInt32(Convert.ToInt64((remoteobject.Properties["TotalItemSize"].Value).ToString().Split(new string[] { "(" }, System.StringSplitOptions.None)[1].Split(new char[] { 'b' })[0].Trim().Replace(",", "")) / 1024);
                             dr["Total Size (KB)"] = totalitemvalue;
-                            // The saved culture is restored only when parsing succeeds. On an
-                            // exception the catch runs without this restore.
+                            // The saved culture is restored here, and by the catch when parsing
+                            // throws.
                             System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.CreateSpecificCulture(strCurrCulture);
                             System.Threading.Thread.CurrentThread.CurrentUICulture = System.Globalization.CultureInfo.CreateSpecificCulture(strCurrCulture);
                         }
                         catch (Exception eee)
                         {
+                            System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.CreateSpecificCulture(strCurrCulture);
+                            System.Threading.Thread.CurrentThread.CurrentUICulture = System.Globalization.CultureInfo.CreateSpecificCulture(strCurrCulture);
                             // A folder whose size cannot be parsed still gets a row, with 0 KB,
                             // instead of being dropped.
                             dr["Total Size (KB)"] = 0;
@@ -730,9 +732,8 @@ namespace NormeBex
 
                         try
                         {
-                            // The culture is saved and switched again for the second parse, so
-                            // this one does not depend on how the first parse ended.
-                            String strCurrCulture = System.Threading.Thread.CurrentThread.CurrentCulture.Name;
+                            // The culture is switched again for the second parse and put back to
+                            // the same saved name, whether or not the parse succeeds.
 
 
                             if (System.Threading.Thread.CurrentThread.CurrentCulture.Name == "en-US")
@@ -756,6 +757,8 @@ namespace NormeBex
                         }
                         catch (Exception e)
                         {
+                            System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.CreateSpecificCulture(strCurrCulture);
+                            System.Threading.Thread.CurrentThread.CurrentUICulture = System.Globalization.CultureInfo.CreateSpecificCulture(strCurrCulture);
                             dr["Deleted Items (KB)"] = 0;
                             ActiveErrorLogWriter.WriteToLog(ModuleName, "GetPublicFolderSize", "Column-Deleted Items (KB)::" + e.Message);
                         }
