@@ -54,11 +54,10 @@ namespace NormeBex
                             int totalItemSize = 0;
                             int itemCount = 0;
                             // The thread culture is switched to en-US or invariant before parsing
-                            // and put back afterwards. If parsing throws, the restore lines are
-                            // skipped, so the thread stays in the switched culture.
+                            // and put back afterwards, also when parsing throws.
+                            String ci = System.Threading.Thread.CurrentThread.CurrentCulture.Name;
                             try
                             {
-                                String ci = System.Globalization.CultureInfo.InvariantCulture.Name;
                                 if (System.Threading.Thread.CurrentThread.CurrentCulture.Name == "en-US")
                                 {
                                     System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
@@ -81,14 +80,14 @@ namespace NormeBex
                                 // reported as empty.
                                 itemCount = Convert.ToInt32(psObject.Properties["ItemCount"].Value);
 
-                                // This restores the culture by the invariant culture's name, not
-                                // by the culture the thread had on entry, so a thread that started
-                                // in another culture does not get its own culture back.
+                                // This restores the culture the thread had on entry, by its name.
                                 System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.CreateSpecificCulture(ci);
                                 System.Threading.Thread.CurrentThread.CurrentUICulture = System.Globalization.CultureInfo.CreateSpecificCulture(ci);
                             }
                             catch (Exception e1)
                             {
+                                System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.CreateSpecificCulture(ci);
+                                System.Threading.Thread.CurrentThread.CurrentUICulture = System.Globalization.CultureInfo.CreateSpecificCulture(ci);
                                 totalItemSize = 0;
                                 itemCount = 0;
 
@@ -140,11 +139,9 @@ namespace NormeBex
                                     dr["Last modified time"] = "";
                                 }
 
-                                // Same culture switch and restore as the size parse above, and it
-                                // is skipped the same way when parsing throws.
+                                // Same culture switch and restore as the size parse above.
                                 try
                                 {
-                                    String ci = System.Globalization.CultureInfo.InvariantCulture.Name;
                                     if (System.Threading.Thread.CurrentThread.CurrentCulture.Name == "en-US")
                                     {
                                         System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
@@ -166,6 +163,8 @@ namespace NormeBex
                                 }
                                 catch (Exception e3)
                                 {
+                                    System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.CreateSpecificCulture(ci);
+                                    System.Threading.Thread.CurrentThread.CurrentUICulture = System.Globalization.CultureInfo.CreateSpecificCulture(ci);
                                     dr["Deleted Items (KB)"] = 0;
                                     Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetEmptyPublicFolder", "Column-Deleted Items (KB)::" + e3.Message);
                                 }
