@@ -482,10 +482,9 @@ namespace NormeBex
                         dr["Retention Start Date"] = item.Properties["StartDateForRetentionHold"].Value;
                         dr["Retention End Date"] = item.Properties["EndDateForRetentionHold"].Value;
 
+                        var defaultCulture = Thread.CurrentThread.CurrentCulture.Name;
                         try
                         {
-                            var defaultCulture = CultureInfo.InvariantCulture.Name;
-
                             string[] outGoingSize = null;
                             var outGoingKB = 0;
 
@@ -515,22 +514,22 @@ namespace NormeBex
                             outGoingKB = Convert.ToInt32((Convert.ToInt64(outGoingSize[0]) / 1024));
 
                             dr["Outgoing Message Size (KB)"] = outGoingKB;
-                            // The restore uses the invariant culture's name, not the culture that
-                            // was current before the block. After any successful conversion, the
-                            // thread stays on that culture rather than its starting one.
+                            // The restore uses the name of the culture that was current before
+                            // the block; the catch restores it too when the conversion throws.
                             currculture = CultureInfo.CreateSpecificCulture(defaultCulture);
                             Thread.CurrentThread.CurrentCulture = currculture;
                             Thread.CurrentThread.CurrentUICulture = currculture;
                         }
                         catch (Exception ex)
                         {
+                            Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture(defaultCulture);
+                            Thread.CurrentThread.CurrentUICulture = CultureInfo.CreateSpecificCulture(defaultCulture);
                             dr["Outgoing Message Size (KB)"] = 0;
                             ActiveErrorLogWriter.WriteToLog(ModuleName, "GetMailboxQuota", "Outgoing Message Size (KB)::" + ex.Message);
                         }
 
                         try
                         {
-                            var defaultCulture = CultureInfo.InvariantCulture.Name;
                             string[] InCommingSize = null;
                             var inCommingKB = 0;
 
@@ -555,6 +554,8 @@ namespace NormeBex
                         }
                         catch (Exception ex)
                         {
+                            Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture(defaultCulture);
+                            Thread.CurrentThread.CurrentUICulture = CultureInfo.CreateSpecificCulture(defaultCulture);
                             dr["Incoming Message Size (KB)"] = 0;
                             ActiveErrorLogWriter.WriteToLog(ModuleName, "GetMailboxQuota", "Incoming Message Size (KB)::" + ex.Message);
                         }
@@ -566,7 +567,6 @@ namespace NormeBex
 
                         try
                         {
-                            var defaultCulture = CultureInfo.InvariantCulture.Name;
                             string[] issueWarningQuota = null;
                             var issueWarningQuotaKb = 0;
 
@@ -591,13 +591,14 @@ namespace NormeBex
                         }
                         catch (Exception ex)
                         {
+                            Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture(defaultCulture);
+                            Thread.CurrentThread.CurrentUICulture = CultureInfo.CreateSpecificCulture(defaultCulture);
                             dr["Issue warning at (KB)"] = 0;
                             ActiveErrorLogWriter.WriteToLog(ModuleName, "GetMailboxQuota", "Column-Issue warning at (KB)::" + ex.Message);
                         }
 
                         try
                         {
-                            var defaultCulture = CultureInfo.InvariantCulture.Name;
                             string[] issueProhibitSendQuotaQuota = null;
                             var issueProhibitSendQuotaKb = 0;
 
@@ -622,13 +623,14 @@ namespace NormeBex
                         }
                         catch (Exception ex)
                         {
+                            Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture(defaultCulture);
+                            Thread.CurrentThread.CurrentUICulture = CultureInfo.CreateSpecificCulture(defaultCulture);
                             dr["Prohibit send at (KB)"] = 0;
                             ActiveErrorLogWriter.WriteToLog(ModuleName, "GetMailboxQuota", "Column-Prohibit send at (KB)::" + ex.Message);
                         }
 
                         try
                         {
-                            var defaultCulture = CultureInfo.InvariantCulture.Name;
                             string[] issueProhibitSendReceiveQuota = null;
                             var issueProhibitSendReceiveQuotaKb = 0;
 
@@ -653,6 +655,8 @@ namespace NormeBex
                         }
                         catch (Exception ex)
                         {
+                            Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture(defaultCulture);
+                            Thread.CurrentThread.CurrentUICulture = CultureInfo.CreateSpecificCulture(defaultCulture);
                             dr["Prohibit send and receive at (KB)"] = 0;
                             ActiveErrorLogWriter.WriteToLog(ModuleName, "GetMailboxQuota", "Column-Prohibit send and receive at (KB)::" + ex.Message);
                         }
