@@ -169,8 +169,7 @@ namespace NormeBex
                                     Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetEmptyPublicFolder", "Column-Deleted Items (KB)::" + e3.Message);
                                 }
                                 // These reads are not guarded. A missing property throws, which
-                                // ends the whole loop and is not caught by the RemoteException
-                                // handler.
+                                // ends the whole loop; the handler below logs it.
                                 dr["Total number of associated messages"] = psObject.Properties["AssociatedItemCount"].Value;
                                 dr["Total number of deleted items"] = psObject.Properties["DeletedItemCount"].Value;
                                 dr["Timestamp"] = Timestamp;
@@ -183,7 +182,7 @@ namespace NormeBex
                     }
                 }
             }
-            catch (RemoteException e1)
+            catch (Exception e1)
             {
                 Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetEmptyPublicFolder", e1.Message);
             }
