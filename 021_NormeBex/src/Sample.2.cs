@@ -349,10 +349,8 @@ namespace NormeBex
                 }
 
             }
-            catch (RemoteException remoteEx)
+            catch (Exception remoteEx)
             {
-                // Only RemoteException is caught here. Other exceptions still run the finally
-                // block and then propagate to the caller.
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(Sample.ModuleName, "GetMailboxSize", remoteEx.Message);
             }
             finally
@@ -740,10 +738,8 @@ namespace NormeBex
                 }
 
             }
-            catch (RemoteException remoteEx)
+            catch (Exception remoteEx)
             {
-                // Only RemoteException is caught. Other exceptions propagate after the write in
-                // the finally block runs.
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(Sample.ModuleName, "GetMailboxSize", remoteEx.Message);
             }
             finally
