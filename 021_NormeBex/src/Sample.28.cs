@@ -295,7 +295,8 @@ namespace NormeBex
 
                                     }
                                 dr["Has Attachments"] = emailMessage.HasAttachments.ToString();
-                                dr["Subject"] = emailMessage.Subject.Replace("'", "''");
+                                if (emailMessage.Subject != null)
+                                    dr["Subject"] = emailMessage.Subject.Replace("'", "''");
                                 dr["Item Size (KB)"] = emailMessage.Size;
                                 dr["Item Created Date"] = emailMessage.DateTimeCreated.ToString("MM/dd/yyyy HH:mm:ss");
                                 dr["Item Received Date"] = emailMessage.DateTimeReceived.ToString("MM/dd/yyyy HH:mm:ss");
@@ -409,7 +410,6 @@ namespace NormeBex
 
                                         }
                                         dr["Has Attachments"] = emailMessages.HasAttachments.ToString();
-                                        dr["Subject"] = emailMessages.Subject.Replace("'", "''");
                                         dr["Item Size (KB)"] = emailMessages.Size;
                                         dr["Item Created Date"] = emailMessages.DateTimeCreated.ToString("MM/dd/yyyy HH:mm:ss");
                                         dr["Item Received Date"] = emailMessages.DateTimeReceived.ToString("MM/dd/yyyy HH:mm:ss");
