@@ -128,8 +128,8 @@ namespace NormeBex
             }
             else if (Valuestore.MailItemDateOption.ToLower() == "on or before")
             {
-                sfSearchFilter = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeReceived, DateTime.Parse(Valuestore.MailItemDateValue, CultureInfo.InvariantCulture));
-                sfSearchFilter = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeReceived, DateTime.Parse(Valuestore.MailItemDateValue, CultureInfo.InvariantCulture));
+                sfSearchFilter = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeReceived, DateTime.Parse(Valuestore.MailItemDateValue, CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59));
+                sfSearchFilter = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeReceived, DateTime.Parse(Valuestore.MailItemDateValue, CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59));
                 searchFilterRecv.Add(sfSearchFilter);
                 SearchFilter sfOrderDateSearchFilter = new SearchFilter.SearchFilterCollection(LogicalOperator.And, searchFilterRecv);
                 searchFilterCollection.Add(sfOrderDateSearchFilter);
@@ -445,7 +445,7 @@ namespace NormeBex
                                             }
                                             else if (Valuestore.MailItemDateOption.Contains("before"))
                                             {
-                                                blinsert = rcvddate <= Valuestore.MailItemFromDate ? true : false;
+                                                blinsert = rcvddate <= Valuestore.MailItemFromDate.Date.AddHours(23).AddMinutes(59).AddSeconds(59) ? true : false;
                                             }
 
                                         }
