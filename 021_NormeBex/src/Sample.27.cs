@@ -114,8 +114,8 @@ namespace NormeBex
             }
             else if (MailSuite.Support.Valuestore.MailItemDateOption.ToLower() == "on or after")
             {
-                // "on or after" and "on or before" use the parsed date as is, which is midnight of
-                // that day.
+                // "on or after" uses the parsed date as is, which is midnight of that day; "on or
+                // before" widens it to 23:59:59 of that day.
                 searchFilter = new SearchFilter.IsGreaterThanOrEqualTo(ItemSchema.DateTimeReceived, DateTime.Parse(MailSuite.Support.Valuestore.MailItemDateValue, CultureInfo.InvariantCulture));
                 searchFilter = new SearchFilter.IsGreaterThanOrEqualTo(ItemSchema.DateTimeReceived, DateTime.Parse(MailSuite.Support.Valuestore.MailItemDateValue, CultureInfo.InvariantCulture));
                 searches.Add(searchFilter);
@@ -124,8 +124,8 @@ namespace NormeBex
             }
             else if (MailSuite.Support.Valuestore.MailItemDateOption.ToLower() == "on or before")
             {
-                searchFilter = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeReceived, DateTime.Parse(MailSuite.Support.Valuestore.MailItemDateValue, CultureInfo.InvariantCulture));
-                searchFilter = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeReceived, DateTime.Parse(MailSuite.Support.Valuestore.MailItemDateValue, CultureInfo.InvariantCulture));
+                searchFilter = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeReceived, DateTime.Parse(MailSuite.Support.Valuestore.MailItemDateValue, CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59));
+                searchFilter = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeReceived, DateTime.Parse(MailSuite.Support.Valuestore.MailItemDateValue, CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59));
                 searches.Add(searchFilter);
                 SearchFilter.SearchFilterCollection searchFilterCollection = new SearchFilter.SearchFilterCollection(LogicalOperator.And, searches);
                 searchFilters.Add(searchFilterCollection);
