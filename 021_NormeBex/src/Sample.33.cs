@@ -82,7 +82,7 @@ namespace NormeBex
 
             else if ((Valuestore.MailItemDateOption.ToLower() == "on or before"))
             {
-                sfcollection = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeReceived, DateTime.Parse(Valuestore.MailItemDateValue, System.Globalization.CultureInfo.InvariantCulture));
+                sfcollection = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeReceived, DateTime.Parse(Valuestore.MailItemDateValue, System.Globalization.CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59));
                 lstgettextfilter.Add(sfcollection);
             }
 
