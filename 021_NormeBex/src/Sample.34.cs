@@ -82,7 +82,7 @@ namespace NormeBex
 
             else if (Valuestore.MailItemDateOption.ToLower() == "on or before")
             {
-                searchFilter = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeReceived, DateTime.Parse(Valuestore.MailItemDateValue, CultureInfo.InvariantCulture));
+                searchFilter = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeReceived, DateTime.Parse(Valuestore.MailItemDateValue, CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59));
                 sfcCollection5.Add(searchFilter);
             }
 
