@@ -138,6 +138,19 @@ namespace Tests.NormeBex
         }
 
         [Fact]
+        public void AMeetingWhoseSubjectHoldsAnEncodedQuoteIsStillRead()
+        {
+            File.WriteAllText(Path.Combine(tenant, "mail", "sales@contoso.example", "Calendar", "plan.eml"), "From: Alex Wilber <alexw@contoso.example>\r\n"
+                + "Subject: Plan &quot;Q2&quot;\r\nDate: Mon, 02 Mar 2026 08:00:00 +0000\r\nX-Item-Class: IPM.Appointment\r\n"
+                + "X-Start: Tue, 03 Mar 2026 10:00:00 +0000\r\nX-End: Tue, 03 Mar 2026 11:00:00 +0000\r\n\r\nPlan\r\n");
+            ChooseSales();
+            Sample.GetSessionIndex("TeamsMeetings", sql, ole, lite, 2);
+            new Sample().GetTeamsMeetingsInfo("admin@contoso.example", "pw", "TeamsMeetings", null, sql, ole, lite, 2, "", null);
+
+            Assert.Equal(new[] { "Plan \"Q2\"", "Weekly sync" }, Read("SELECT * FROM TeamsMeetings ORDER BY [Subject]").Rows.Cast<DataRow>().Select(r => (string)r["Subject"]));
+        }
+
+        [Fact]
         public void TheRepliesToAChannelMeetingAreCountedPerSender()
         {
             ChooseSales();
@@ -154,5 +167,6 @@ namespace Tests.NormeBex
                 Assert.Equal("3", r["Total Count"]);
             });
         }
+
     }
 }
