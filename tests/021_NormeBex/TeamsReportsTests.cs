@@ -168,5 +168,19 @@ namespace Tests.NormeBex
             });
         }
 
+        [Fact]
+        public void AChannelMeetingWhoseBodiesHoldAnEncodedQuoteIsStillCounted()
+        {
+            string groups = Path.Combine(tenant, "groups.json");
+            File.WriteAllText(groups, File.ReadAllText(groups).Replace("\"Body\":\"Weekly sync\"", "\"Body\":\"Weekly &quot;sync&quot;\"")
+                .Replace("\"Body\":\"Notes\"", "\"Body\":\"&quot;Notes&quot;\""));
+            ChooseSales();
+            Sample.GetSessionIndex("TeamsMeetingsMessages", sql, ole, lite, 2);
+            new Sample().GetTeamsMeetingsMessagesInfo("admin@contoso.example", "pw", "TeamsMeetingsMessages", null, sql, ole, lite, 2, "", null);
+
+            DataTable rows = Read("SELECT * FROM TeamsMeetingsMessages ORDER BY [Sender]");
+            Assert.Equal(new[] { "Alex Wilber:2", "Megan Bowen:1" }, rows.Rows.Cast<DataRow>().Select(r => r["Sender"] + ":" + r["Count"]));
+        }
+
     }
 }
