@@ -25,6 +25,8 @@ namespace Tests.NormeBex
         const string MeetingsTable = "create table TeamsMeetings([Teams Name] nvarchar,[Address of Teams] nvarchar,[Start Time] nvarchar,"
             + "[End Time] nvarchar,[Location] nvarchar,[Subject] nvarchar,[Importance] nvarchar,[Reminder before start (in mins)] nvarchar,"
             + "[Organizer] nvarchar,[Required Attendees] nvarchar,[Optional Attendees] nvarchar,[Recurrence] nvarchar,[SessionIndex] int,[CurrentDate] datetime)";
+        const string ChannelsTable = "create table TeamsChannelsGeneral_1([Teams Name] nvarchar,[Address of Teams] nvarchar,[Number of Channels] nvarchar,"
+            + "[Channel Name] nvarchar,[Mail Address] nvarchar,[Membership Type] nvarchar,[SessionIndex] int,[CurrentDate] datetime)";
         const string MessagesTable = "create table TeamsMeetingsMessages([Teams Name] nvarchar,[Address of Teams] nvarchar,[Subject] nvarchar,"
             + "[Channel] nvarchar,[Start Time] nvarchar,[End Time] nvarchar,[Location] nvarchar,[Organizer] nvarchar,[Sender] nvarchar,"
             + "[Count] int,[Total Count] nvarchar,[SessionIndex] int,[CurrentDate] datetime)";
@@ -182,5 +184,17 @@ namespace Tests.NormeBex
             Assert.Equal(new[] { "Alex Wilber:2", "Megan Bowen:1" }, rows.Rows.Cast<DataRow>().Select(r => r["Sender"] + ":" + r["Count"]));
         }
 
+        [Fact]
+        public void ATeamThatAnswersWithAnErrorDoesNotStopTheNextTeamsChannels()
+        {
+            Assert.True(Common.ExecuteQuery(ChannelsTable, sql, ole, lite, 2, "Test"));
+            Valuestore.SelectedTeamsList.Add(new TeamsReceipentCollection { Tag = "team-gone", lstName = "Gone", lstEmailAddress = "gone@contoso.example" });
+            ChooseSales();
+            Sample.GetSessionIndex("TeamsChannelsGeneral_1", sql, ole, lite, 2);
+            new Sample().GetTeamsChannelsInfo("admin@contoso.example", "pw", "TeamsChannelsGeneral_1", null, sql, ole, lite, 2, "", null);
+
+            Assert.Equal(new[] { "Sales|Deals", "Sales|General" },
+                Read("SELECT * FROM TeamsChannelsGeneral_1 ORDER BY [Channel Name]").Rows.Cast<DataRow>().Select(r => r["Teams Name"] + "|" + r["Channel Name"]));
+        }
     }
 }
