@@ -4,6 +4,7 @@ using System.Data.OleDb;
 using System.Data.SQLite;
 using System.Data.SqlClient;
 using System.IO;
+using System.Linq;
 using MailSuite.Support;
 using Newtonsoft.Json.Linq;
 using NormeBex;
@@ -86,6 +87,16 @@ namespace Tests.NormeBex
                 Trace("t3", "meganb@contoso.example", today.AddHours(1)));
             new TrafficDataCollector().InitiateDataCollection("last 3 days", DateTime.Now, DateTime.Now, false);
             Assert.Equal(3, Collected().Rows.Count);
+        }
+
+        [Fact]
+        public void AMessageReceivedInTheLastMinuteOfADayIsCollected()
+        {
+            Traces(Trace("late", "meganb@contoso.example", DateTime.Now.Date.AddDays(-1).AddHours(23).AddMinutes(59).AddSeconds(30)));
+            new TrafficDataCollector().InitiateDataCollection("last 3 days", DateTime.Now, DateTime.Now, false);
+
+            DataTable rows = Collected();
+            Assert.Equal(new[] { "late" }, rows.Rows.Cast<DataRow>().Select(r => (string)r[0]));
         }
     }
 }
