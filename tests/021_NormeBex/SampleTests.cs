@@ -226,6 +226,22 @@ namespace Tests.NormeBex
         }
 
         [Fact]
+        public void APostInAnInboxSubfolderDoesNotStopTheExternalInboxReport()
+        {
+            string projects = Path.Combine(tenant, "mail", "alexw@contoso.example", "Inbox", "Projects");
+            Directory.CreateDirectory(projects);
+            File.WriteAllText(Path.Combine(projects, "note.eml"), "From: Megan Bowen <meganb@contoso.example>\r\nSubject: Project note\r\n"
+                + "Date: Wed, 04 Mar 2026 09:00:00 +0000\r\nX-Item-Class: IPM.Post\r\n\r\nA note.\r\n");
+            Valuestore.MailItemDateOption = "on or after";
+            Valuestore.MailItemDateValue = "03/01/2026";
+
+            new Sample().GetExternalInboxItems(Admin, "pw", "ExternalInboxItem", "alexw@contoso.example", "CN=alexw").Wait();
+
+            DataRow row = Assert.Single(Read("SELECT * FROM ExternalInboxItem").Rows.Cast<DataRow>());
+            Assert.Equal("Offer", row["Subject"]);
+        }
+
+        [Fact]
         public void UnreadMailItemsOfAMailboxAreWrittenToTheReportDatabase()
         {
             Valuestore.MailItemDateOption = "Anytime";
