@@ -242,6 +242,20 @@ namespace Tests.NormeBex
         }
 
         [Fact]
+        public void TheLast7DaysOptionLeavesOlderExternalMailOut()
+        {
+            File.WriteAllText(Path.Combine(tenant, "mail", "alexw@contoso.example", "Inbox", "recent.eml"),
+                "From: Pat Partner <pat@fabrikam.example>\r\nTo: alexw@contoso.example\r\nSubject: Recent offer\r\nX-Is-Read: false\r\n"
+                + "Date: " + DateTime.UtcNow.AddDays(-2).ToString("r", System.Globalization.CultureInfo.InvariantCulture) + "\r\n\r\nA new offer.\r\n");
+            Valuestore.MailItemDateOption = "last 7 days";
+
+            new Sample().GetExternalInboxItems(Admin, "pw", "ExternalInboxItem", "alexw@contoso.example", "CN=alexw").Wait();
+
+            DataRow row = Assert.Single(Read("SELECT * FROM ExternalInboxItem").Rows.Cast<DataRow>());
+            Assert.Equal("Recent offer", row["Subject"]);
+        }
+
+        [Fact]
         public void UnreadMailItemsOfAMailboxAreWrittenToTheReportDatabase()
         {
             Valuestore.MailItemDateOption = "Anytime";
