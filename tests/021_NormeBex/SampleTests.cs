@@ -256,6 +256,22 @@ namespace Tests.NormeBex
         }
 
         [Fact]
+        public void SharedMailboxesAreCreatedFromACsvWithLineFeedsAndNoFinalLineBreak()
+        {
+            string csv = Path.Combine(tenant, "shared.csv");
+            File.WriteAllText(csv, "Name,DisplayName\nsupport,Support Desk\nhelp,Help Desk");
+            Sample sample = new Sample();
+            Runspace runspace = Open(sample);
+
+            sample.CreateSharedMailboxes(Admin, "pw", "SharedMailbox", runspace, sql, ole, lite, 2, Stamp, csv, "", "", "", null, null, null);
+
+            var names = Newtonsoft.Json.Linq.JArray.Parse(File.ReadAllText(Path.Combine(tenant, "mailboxes.json"))).Select(m => (string)m["Name"]);
+            Assert.Contains("support", names);
+            Assert.Contains("help", names);
+            runspace.Dispose();
+        }
+
+        [Fact]
         public void UnreadMailItemsOfAMailboxAreWrittenToTheReportDatabase()
         {
             Valuestore.MailItemDateOption = "Anytime";
