@@ -49,6 +49,11 @@ namespace Tests.NormeBex
             + "[Created] nvarchar,[Received] nvarchar,[Sent] nvarchar,[Last Modified Name] nvarchar,[Last Modified] nvarchar,"
             + "[Timestamp] nvarchar(255), [SessionIndex] int, [CurrentDate] datetime)";
 
+        const string EmptyPublicFolderTable = "create table EmptyPublicFolder([Object Path] nvarchar,[Folder name] nvarchar,[Folder path] nvarchar,[Contact count] nvarchar,"
+            + "[Owner count] nvarchar,[Total Size (KB)] nvarchar,[Total number of items] nvarchar,[Created time] nvarchar,[Last modified time] nvarchar,"
+            + "[Deleted Items (KB)] nvarchar,[Total number of associated messages] nvarchar,[Total number of deleted items] nvarchar,"
+            + "[Timestamp] nvarchar(255), [SessionIndex] int, [CurrentDate] datetime)";
+
         readonly string tenant = Path.Combine(Path.GetTempPath(), "tenant-" + Guid.NewGuid().ToString("N"));
         readonly ErrorLogWriter log;
         SqlConnection sql;
@@ -269,6 +274,31 @@ namespace Tests.NormeBex
             Assert.Contains("support", names);
             Assert.Contains("help", names);
             runspace.Dispose();
+        }
+
+        [Fact]
+        public void APublicFolderOfMoreThan32767ItemsIsNotReportedEmpty()
+        {
+            File.WriteAllText(Path.Combine(tenant, "publicfolders.json"), "[" + PublicFolder("Archive", "50 MB (52,428,800 bytes)", 40000) + ","
+                + PublicFolder("Unused", "0 B (0 bytes)", 0) + "]");
+            Assert.True(Common.ExecuteQuery(EmptyPublicFolderTable, sql, ole, lite, 2, "Test"));
+            Sample sample = new Sample();
+            Runspace runspace = Open(sample);
+            Sample.GetSessionIndex("EmptyPublicFolder", sql, ole, lite, 2);
+
+            foreach (string folder in new[] { "\\Archive", "\\Unused" })
+                sample.GetEmptyPublicFolder(Admin, "pw", "EmptyPublicFolder", folder, folder, runspace, sql, ole, lite, 2, Stamp, null);
+
+            DataRow row = Assert.Single(Read("SELECT * FROM EmptyPublicFolder").Rows.Cast<DataRow>());
+            Assert.Equal("Unused", row["Folder name"]);
+            runspace.Dispose();
+        }
+
+        static string PublicFolder(string name, string size, int items)
+        {
+            return "{\"Identity\":\"\\\\" + name + "\",\"Name\":\"" + name + "\",\"Statistics\":{\"TotalItemSize\":\"" + size + "\",\"ItemCount\":" + items + ","
+                + "\"TotalDeletedItemSize\":\"0 B (0 bytes)\",\"AssociatedItemCount\":0,\"DeletedItemCount\":0,\"ContactCount\":0,\"OwnerCount\":1,"
+                + "\"CreationTime\":\"2025-01-10T09:00:00\",\"LastModificationTime\":\"2026-02-01T09:00:00\"}}";
         }
 
         [Fact]
