@@ -294,6 +294,34 @@ namespace Tests.NormeBex
             runspace.Dispose();
         }
 
+        [Fact]
+        public void ThePublicFolderUserReportOfTheLocalFileDatabaseListsAFoldersUsers()
+        {
+            File.WriteAllText(Path.Combine(tenant, "publicfolders.json"), "[{\"Identity\":\"Projects\",\"Name\":\"Projects\","
+                + "\"ClientPermissions\":[{\"User\":\"Megan Bowen\",\"AccessRights\":[\"Owner\"],\"FolderName\":\"Projects\"}]}]");
+            Assert.True(Common.ExecuteQuery("create table PublicFoldersPath([Folder Path] nvarchar,[Folder Name] nvarchar)", sql, ole, lite, 2, "Test"));
+            Assert.True(Common.ExecuteQuery("create table ManagerPubFoldSecurityReport([Account Name] nvarchar(3096),[Folder Name] nvarchar,[Folder Path] nvarchar(3096),"
+                + "[Identity] nvarchar,[User E-mail Address] nvarchar,[AccessRights] nvarchar(255),[SessionIndex] int, [CurrentDate] datetime)", sql, ole, lite, 2, "Test"));
+            short dbType = MailboxCategory.DBType;
+            MailboxCategory.DBType = 2;
+            Sample sample = new Sample();
+            Runspace runspace = Open(sample);
+            try
+            {
+                Sample.GetSessionIndex("ManagerPubFoldSecurityReport", sql, ole, lite, 2);
+                sample.GetPublicFolderMailboxUserReport(Admin, "pw", "ManagerPubFoldSecurityReport", "", "", runspace, sql, ole, lite, 2, Stamp, null);
+            }
+            finally
+            {
+                MailboxCategory.DBType = dbType;
+                runspace.Dispose();
+            }
+
+            DataRow row = Assert.Single(Read("SELECT * FROM ManagerPubFoldSecurityReport").Rows.Cast<DataRow>());
+            Assert.Equal("Megan Bowen", row["Account Name"]);
+            Assert.Equal("Projects", row["Folder Name"]);
+        }
+
         static string PublicFolder(string name, string size, int items)
         {
             return "{\"Identity\":\"\\\\" + name + "\",\"Name\":\"" + name + "\",\"Statistics\":{\"TotalItemSize\":\"" + size + "\",\"ItemCount\":" + items + ","
