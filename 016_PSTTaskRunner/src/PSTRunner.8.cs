@@ -257,11 +257,11 @@ namespace PSTTaskRunner
                                     {
                                         if (excludeNot == true)
                                         {
-                                            filter = new SearchFilter.Not(new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeReceived, DateTime.Parse(value, CultureInfo.InvariantCulture)));
+                                            filter = new SearchFilter.Not(new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeReceived, DateTime.Parse(value, CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59)));
                                         }
                                         else
                                         {
-                                            filter = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeReceived, DateTime.Parse(value, CultureInfo.InvariantCulture));
+                                            filter = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeReceived, DateTime.Parse(value, CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59));
                                         }
                                     }
                                     else if (condition.ToLower() == "incremental")
@@ -349,11 +349,11 @@ namespace PSTTaskRunner
                                     {
                                         if (excludeNot == true)
                                         {
-                                            filter = new SearchFilter.Not(new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeSent, DateTime.Parse(value, CultureInfo.InvariantCulture)));
+                                            filter = new SearchFilter.Not(new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeSent, DateTime.Parse(value, CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59)));
                                         }
                                         else
                                         {
-                                            filter = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeSent, DateTime.Parse(value, CultureInfo.InvariantCulture));
+                                            filter = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeSent, DateTime.Parse(value, CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59));
                                         }
                                     }
                                     else if (condition.ToLower() == "incremental")
@@ -437,11 +437,11 @@ namespace PSTTaskRunner
                                     {
                                         if (excludeNot == true)
                                         {
-                                            filter = new SearchFilter.Not(new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeCreated, DateTime.Parse(value, CultureInfo.InvariantCulture)));
+                                            filter = new SearchFilter.Not(new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeCreated, DateTime.Parse(value, CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59)));
                                         }
                                         else
                                         {
-                                            filter = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeCreated, DateTime.Parse(value, CultureInfo.InvariantCulture));
+                                            filter = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeCreated, DateTime.Parse(value, CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59));
                                         }
                                     }
                                     else if (condition.ToLower() == "incremental")
@@ -525,11 +525,11 @@ namespace PSTTaskRunner
                                     {
                                         if (excludeNot == true)
                                         {
-                                            filter = new SearchFilter.Not(new SearchFilter.IsLessThanOrEqualTo(ItemSchema.LastModifiedTime, DateTime.Parse(value, CultureInfo.InvariantCulture)));
+                                            filter = new SearchFilter.Not(new SearchFilter.IsLessThanOrEqualTo(ItemSchema.LastModifiedTime, DateTime.Parse(value, CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59)));
                                         }
                                         else
                                         {
-                                            filter = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.LastModifiedTime, DateTime.Parse(value, CultureInfo.InvariantCulture));
+                                            filter = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.LastModifiedTime, DateTime.Parse(value, CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59));
                                         }
                                     }
                                     else if (condition.ToLower() == "incremental")
