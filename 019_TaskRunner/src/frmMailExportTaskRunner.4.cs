@@ -290,8 +290,8 @@ namespace TaskRunner
                                         }
                                         else if (condition.ToLower() == "on or before")
                                         {
-                                            if (exclude) { filter = new SearchFilter.Not(new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeReceived, DateTime.Parse(value, CultureInfo.InvariantCulture))); }
-                                            else { filter = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeReceived, DateTime.Parse(value, CultureInfo.InvariantCulture)); }
+                                            if (exclude) { filter = new SearchFilter.Not(new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeReceived, DateTime.Parse(value, CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59))); }
+                                            else { filter = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeReceived, DateTime.Parse(value, CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59)); }
                                         }
                                         else if (condition.ToLower() == "incremental")
                                         {
@@ -396,8 +396,8 @@ namespace TaskRunner
                                         }
                                         else if (condition.ToLower() == "on or before")
                                         {
-                                            if (exclude) { filter = new SearchFilter.Not(new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeSent, DateTime.Parse(value, CultureInfo.InvariantCulture))); }
-                                            else { filter = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeSent, DateTime.Parse(value, CultureInfo.InvariantCulture)); }
+                                            if (exclude) { filter = new SearchFilter.Not(new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeSent, DateTime.Parse(value, CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59))); }
+                                            else { filter = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeSent, DateTime.Parse(value, CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59)); }
                                         }
                                         else if (condition.ToLower() == "incremental")
                                         {
@@ -481,8 +481,8 @@ namespace TaskRunner
                                         }
                                         else if (condition.ToLower() == "on or before")
                                         {
-                                            if (exclude) { filter = new SearchFilter.Not(new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeCreated, DateTime.Parse(value, CultureInfo.InvariantCulture))); }
-                                            else { filter = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeCreated, DateTime.Parse(value, CultureInfo.InvariantCulture)); }
+                                            if (exclude) { filter = new SearchFilter.Not(new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeCreated, DateTime.Parse(value, CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59))); }
+                                            else { filter = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeCreated, DateTime.Parse(value, CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59)); }
                                         }
                                         else if (condition.ToLower() == "incremental")
                                         {
@@ -566,8 +566,8 @@ namespace TaskRunner
                                         }
                                         else if (condition.ToLower() == "on or before")
                                         {
-                                            if (exclude) { filter = new SearchFilter.Not(new SearchFilter.IsLessThanOrEqualTo(ItemSchema.LastModifiedTime, DateTime.Parse(value, CultureInfo.InvariantCulture))); }
-                                            else { filter = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.LastModifiedTime, DateTime.Parse(value, CultureInfo.InvariantCulture)); }
+                                            if (exclude) { filter = new SearchFilter.Not(new SearchFilter.IsLessThanOrEqualTo(ItemSchema.LastModifiedTime, DateTime.Parse(value, CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59))); }
+                                            else { filter = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.LastModifiedTime, DateTime.Parse(value, CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59)); }
                                         }
                                         else if (condition.ToLower() == "incremental")
                                         {
