@@ -147,6 +147,17 @@ namespace Tests.PSTTaskRunner
         }
 
         [Fact]
+        public void AReceivedOnOrBeforeRuleKeepsMailReceivedDuringTheChosenDay()
+        {
+            AddMail("alexw", "Inbox", "lunch.eml", "Subject: Lunch\r\nDate: Tue, 03 Mar 2026 10:00:00 +0000");
+
+            // The wizard writes the chosen date at midnight: budget.eml came at 10:00 on 2 March.
+            Export(0, "inbox", new ExchangeItemMapping { property = "received", condition = "On or before", value = "03/02/2026 00:00:00" });
+
+            Assert.Contains("Subject: Budget for alexw", File.ReadAllText(Messages("alexw").Single()));
+        }
+
+        [Fact]
         public void ARecurringAppointmentWithoutAnEndIsWrittenToThePst()
         {
             AddMail("alexw", "Calendar", "standup.eml", "Subject: Stand-up\r\nDate: Mon, 02 Mar 2026 08:00:00 +0000\r\nX-Item-Class: IPM.Appointment\r\n"
