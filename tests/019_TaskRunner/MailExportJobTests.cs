@@ -140,5 +140,17 @@ namespace Tests.TaskRunner
 
             Assert.Contains("Subject: Minutes", File.ReadAllText(files.Single()));
         }
+
+        [Fact]
+        public void AReceivedOnOrBeforeRuleKeepsMailReceivedDuringTheChosenDay()
+        {
+            File.WriteAllText(Path.Combine(tenant, "mail", "alexw@contoso.example", "Inbox", "lunch.eml"), message.Replace("Budget", "Lunch").Replace("Mon, 02 Mar 2026", "Tue, 03 Mar 2026"));
+            // The wizard writes the chosen date at midnight: budget.eml came at 10:00 on 2 March.
+            rules.Add(new ExchangeItemMapping { property = "received", condition = "On or before", value = "03/02/2026 00:00:00" });
+
+            string[] files = Export(0, "alexw@contoso.example");
+
+            Assert.Contains("Subject: Budget", File.ReadAllText(files.Single()));
+        }
     }
 }
