@@ -143,7 +143,7 @@ namespace Office365Reporting
                         // The call blocks on .Result, so this method runs synchronously on the
                         // calling thread.
                         var result = hhh.GetAsync(ss, HttpCompletionOption.ResponseContentRead).Result;
-                        var jjj1 = HttpUtility.HtmlDecode(result.Content.ReadAsStringAsync().Result);
+                        var jjj1 = result.Content.ReadAsStringAsync().Result;
                         // A failed status is only logged. The body is still parsed below, and its
                         // error content usually has no value list.
                         try
