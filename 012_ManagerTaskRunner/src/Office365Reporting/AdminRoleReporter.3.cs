@@ -196,7 +196,7 @@ namespace Office365Reporting
                                         if (!string.IsNullOrEmpty(root.nextPage))
                                             UrlNextLink = root.nextPage;
                                         HttpResponseMessage response = httpClient.GetAsync(UrlNextLink, HttpCompletionOption.ResponseContentRead).Result;
-                                        string json = HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
+                                        string json = response.Content.ReadAsStringAsync().Result;
 
                                         try
                                         {
@@ -213,8 +213,7 @@ namespace Office365Reporting
                                         catch
                                         { }
 
-                                        // The body is parsed as returned, after it has been
-                                        // HTML-decoded. root stays
+                                        // The body is parsed as returned. root stays
                                         // shared across groups, but it is only reused while
                                         // nextPage is set, and the do-while exits only once
                                         // nextPage is empty. That means the next group always
@@ -400,7 +399,7 @@ namespace Office365Reporting
                                         if (!string.IsNullOrEmpty(root.nextPage))
                                             UrlNextLink = root.nextPage;
                                         HttpResponseMessage response = httpClient.GetAsync(UrlNextLink, HttpCompletionOption.ResponseContentRead).Result;
-                                        string json = HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
+                                        string json = response.Content.ReadAsStringAsync().Result;
 
                                         try
                                         {
