@@ -134,9 +134,7 @@ namespace Office365Reporting
 
                         HttpResponseMessage httpResponse = httpClient.GetAsync(baseuri, HttpCompletionOption.ResponseContentRead).Result;
 
-                        // The body is HTML-decoded before deserializing, so entity-encoded
-                        // characters in names reach the JSON parser as plain characters.
-                        string responsestring = System.Web.HttpUtility.HtmlDecode(httpResponse.Content.ReadAsStringAsync().Result);
+                        string responsestring = httpResponse.Content.ReadAsStringAsync().Result;
                         try
                         {
                             // A failed status is logged together with its body. Deserialization
