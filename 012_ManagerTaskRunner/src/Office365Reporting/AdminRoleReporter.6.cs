@@ -410,7 +410,7 @@ namespace Office365Reporting
                                             //Get Member details
                                             string userMemberUrl = string.Format(MailSuite.Support.Valuestore.AzureResourceUrl + "/v1.0/users/{0}", memberBagObj.userId);
                                             System.Net.Http.HttpResponseMessage userMemberResponse = httpClient.GetAsync(userMemberUrl, System.Net.Http.HttpCompletionOption.ResponseContentRead).Result;
-                                            string userJson = System.Web.HttpUtility.HtmlDecode(userMemberResponse.Content.ReadAsStringAsync().Result);
+                                            string userJson = userMemberResponse.Content.ReadAsStringAsync().Result;
                                             try
                                             {
                                                 if (!userMemberResponse.IsSuccessStatusCode)
