@@ -158,7 +158,7 @@ namespace Office365Reporting
                         // individually to get the principal name used for comparison.
                         string str4 = string.Format(Valuestore.AzureResourceUrl + "/v1.0/users/{0}", (object) roleMemberPropertyBag.userId);
                         HttpResponseMessage result3 = httpClient.GetAsync(str4, HttpCompletionOption.ResponseContentRead).Result;
-                        string userXml = HttpUtility.HtmlDecode(result3.Content.ReadAsStringAsync().Result);
+                        string userXml = result3.Content.ReadAsStringAsync().Result;
                         try
                         {
                           if (!result3.IsSuccessStatusCode)
@@ -262,7 +262,7 @@ namespace Office365Reporting
                         if (!string.IsNullOrEmpty(roleRootObject1.nextPage))
                           str2 = roleRootObject1.nextPage;
                         HttpResponseMessage result2 = httpClient.GetAsync(ownersUrl, HttpCompletionOption.ResponseContentRead).Result;
-                        string xml = HttpUtility.HtmlDecode(result2.Content.ReadAsStringAsync().Result);
+                        string xml = result2.Content.ReadAsStringAsync().Result;
                         try
                         {
                             if (!result2.IsSuccessStatusCode)
