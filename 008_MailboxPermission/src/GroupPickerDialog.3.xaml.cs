@@ -171,7 +171,7 @@ namespace MailboxPermission
                         }
 
                         HttpResponseMessage responseMessage1 = baseClient_.GetAsync(requestUrl1, HttpCompletionOption.ResponseContentRead).Result;
-                        string data1 = HttpUtility.HtmlDecode(responseMessage1.Content.ReadAsStringAsync().Result);
+                        string data1 = responseMessage1.Content.ReadAsStringAsync().Result;
                         try
                         {
                             if (!responseMessage1.IsSuccessStatusCode)
