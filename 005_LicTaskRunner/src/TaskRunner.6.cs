@@ -125,7 +125,7 @@ namespace LicTaskRunner
                             nextPageLink1 = obj.nextPage;
                         }
                         var clientResponse = httpClient.GetAsync(nextPageLink1, HttpCompletionOption.ResponseContentRead).Result;
-                        var content1 = HttpUtility.HtmlDecode(clientResponse.Content.ReadAsStringAsync().Result);
+                        var content1 = clientResponse.Content.ReadAsStringAsync().Result;
                         try
                         {
                             if (!clientResponse.IsSuccessStatusCode)
