@@ -102,6 +102,14 @@ namespace Tests.LicTaskRunner
         }
 
         [Fact]
+        public void AUserWhoseNameHoldsAnHtmlEntityIsReadAndLicensed()
+        {
+            File.WriteAllText(Path.Combine(Tenant, "users.json"), "[" + User("1", "alexw", "Alex &quot;AJ&quot; Wilber", "Sales") + ",{\"UserPrincipalName\":\"" + Admin + "\"}]");
+
+            Assert.Equal(new[] { "alexw@contoso.example" }, Run(0));
+        }
+
+        [Fact]
         public void StartEndsAtTheRefusedLicenceCheck()
         {
             Valuestore.MgrUserAccountLimit = 5;
