@@ -294,6 +294,19 @@ namespace Tests.ManagerTaskRunner
         }
 
         [Fact]
+        public void RecentlyCreatedUsersDashboardKeepsAnHtmlEntityInAUsersName()
+        {
+            // Megan's account was made ten days ago, and her display name holds an HTML entity.
+            string users = Path.Combine(testTenant.Tenant, "users.json");
+            File.WriteAllText(users, File.ReadAllText(users).Replace("\"DisplayName\":\"Megan Bowen\"", "\"DisplayName\":\"Megan &quot;Meg&quot; Bowen\"")
+                .Replace("\"Identity\":\"Megan Bowen\",\"WhenCreated\":\"2024-01-02T10:00:00\"", "\"Identity\":\"Megan Bowen\",\"WhenCreated\":\"" + DateTime.UtcNow.AddDays(-10).ToString("s") + "\""));
+
+            string[] created = Rows(RunDashboard("DS16", "Recently created Users"));
+            Assert.Single(created);
+            Assert.StartsWith("\"Megan &quot;Meg&quot; Bowen\",\"meganb@contoso.example\",", created[0]);
+        }
+
+        [Fact]
         public void ATaskOfACategoryTheRunnerDoesNotTakeRunsNothing()
         {
             // The scheduler's licence categories are license1 and license2; any other is not run.
