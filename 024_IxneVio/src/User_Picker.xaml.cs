@@ -369,7 +369,7 @@ namespace IxneVio
                                 }
 
                                 var httpResponseMessage = httpClient.GetAsync(url, HttpCompletionOption.ResponseContentRead).Result;
-                                string responsecontent = HttpUtility.HtmlDecode(httpResponseMessage.Content.ReadAsStringAsync().Result);   
+                                string responsecontent = httpResponseMessage.Content.ReadAsStringAsync().Result;   
                                 try
                                 {
                                     if (!httpResponseMessage.IsSuccessStatusCode)
