@@ -171,7 +171,7 @@ namespace IxneVio
 									requestUri = rootObject.nextPage;
 								}
 								HttpResponseMessage httpResponseMessage = httpClient.GetAsync(requestUri, HttpCompletionOption.ResponseContentRead).Result;
-								string value = System.Web.HttpUtility.HtmlDecode(httpResponseMessage.Content.ReadAsStringAsync().Result);
+								string value = httpResponseMessage.Content.ReadAsStringAsync().Result;
 								try
 								{
 									// A failed response is only logged. Its body is still
