@@ -193,7 +193,7 @@ namespace IxneVio
                         }
 
                         var response = http.GetAsync(url1, System.Net.Http.HttpCompletionOption.ResponseContentRead).Result;
-                        var content = System.Web.HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
+                        var content = response.Content.ReadAsStringAsync().Result;
                         try
                         {
                             if (!response.IsSuccessStatusCode)
