@@ -190,7 +190,7 @@ namespace IxneVio
                             uri = prop.nextPage;
                         }
                         var response1 = client.GetAsync(uri, HttpCompletionOption.ResponseContentRead).Result;
-                        var result1 = HttpUtility.HtmlDecode(response1.Content.ReadAsStringAsync().Result);
+                        var result1 = response1.Content.ReadAsStringAsync().Result;
                        
                         try
                         {
