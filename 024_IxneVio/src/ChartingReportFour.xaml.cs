@@ -382,9 +382,9 @@ namespace IxneVio
                         // therefore expected to run off the UI thread.
                         var content = client.GetAsync(Url, HttpCompletionOption.ResponseContentRead).Result;
 
-                        // An error response is still decoded and parsed below. Its status and body
+                        // An error response is still parsed below. Its status and body
                         // are only logged here, not acted on.
-                        var strResult = HttpUtility.HtmlDecode(content.Content.ReadAsStringAsync().Result);
+                        var strResult = content.Content.ReadAsStringAsync().Result;
 
                         try
                         {
@@ -652,7 +652,7 @@ namespace IxneVio
                         // downloaded before any filtering takes place.
                         var content = client.GetAsync(Url, HttpCompletionOption.ResponseContentRead).Result;
 
-                        var strResult = HttpUtility.HtmlDecode(content.Content.ReadAsStringAsync().Result);
+                        var strResult = content.Content.ReadAsStringAsync().Result;
 
                         try
                         {
