@@ -673,7 +673,7 @@ namespace IxneVio
                                         apiUrlGroup = privilegedusers.nextPage;
                                     }
                                     HttpResponseMessage responseGroup = client.GetAsync(apiUrlGroup, HttpCompletionOption.ResponseContentRead).Result;
-                                    string sptotal = HttpUtility.HtmlDecode(responseGroup.Content.ReadAsStringAsync().Result);
+                                    string sptotal = responseGroup.Content.ReadAsStringAsync().Result;
 
                                     try
                                     {
