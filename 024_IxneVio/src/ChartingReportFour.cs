@@ -141,7 +141,7 @@ namespace IxneVio
                         // .Result blocks the calling thread until the whole response body has been
                         // read.
                         System.Net.Http.HttpResponseMessage message = client.GetAsync(uri1, System.Net.Http.HttpCompletionOption.ResponseContentRead).Result;
-                        string responseString = System.Web.HttpUtility.HtmlDecode(message.Content.ReadAsStringAsync().Result);
+                        string responseString = message.Content.ReadAsStringAsync().Result;
                         try
                         {
                             // A failed status is only logged. The body is still deserialized
