@@ -35,9 +35,7 @@ namespace IxneVio
                 // .Result blocks the calling thread until the whole response body has been read.
                 // If this runs on the UI thread, the dialog freezes for the length of the request.
                 graphResponse = clsHttpClient.GetAsync(Query, System.Net.Http.HttpCompletionOption.ResponseContentRead, CancellationToken.None).Result;
-                // The body is HTML-decoded before parsing. An entity such as &amp; in a name
-                // becomes & before the JSON is read.
-                string strResponseContent = System.Web.HttpUtility.HtmlDecode(graphResponse.Content.ReadAsStringAsync().Result);
+                string strResponseContent = graphResponse.Content.ReadAsStringAsync().Result;
                 // Logging is wrapped in its own try so that a logging failure does not stop the
                 // parse below. An error body still reaches the parse, which throws on the missing
                 // displayName and falls through to the outer catch.
