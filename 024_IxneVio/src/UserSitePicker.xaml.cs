@@ -426,7 +426,7 @@ namespace IxneVio {
                     }
 
                     HttpResponseMessage myWebResponse = client.GetAsync(requestURL, HttpCompletionOption.ResponseContentRead).Result;
-                    string strResponse = HttpUtility.HtmlDecode(myWebResponse.Content.ReadAsStringAsync().Result);
+                    string strResponse = myWebResponse.Content.ReadAsStringAsync().Result;
                     try {
                         // A failed status is logged with its body, but the body is still
                         // deserialized below.
