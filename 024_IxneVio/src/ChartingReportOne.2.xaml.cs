@@ -541,7 +541,7 @@ namespace IxneVio
                                     // and if that body has no value list, the foreach throws and
                                     // the group is skipped.
                                     HttpResponseMessage response = client.GetAsync(nodes, HttpCompletionOption.ResponseContentRead).Result;
-                                    string jsonresult = HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
+                                    string jsonresult = response.Content.ReadAsStringAsync().Result;
                                     try
                                     {
                                         if (!response.IsSuccessStatusCode)
