@@ -184,7 +184,7 @@ namespace IxneVio
                         if (!string.IsNullOrEmpty(rootobjt.nextPage))
                             url = rootobjt.nextPage;
                         response = client.GetAsync(url, HttpCompletionOption.ResponseContentRead).Result;
-                        var tempResulttempResult = System.Web.HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
+                        var tempResulttempResult = response.Content.ReadAsStringAsync().Result;
 
                         try
                         {
