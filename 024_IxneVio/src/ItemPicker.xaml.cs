@@ -171,10 +171,9 @@ namespace IxneVio
                                     HttpResponseMessage httpresponse = httpclient.GetAsync(newMethod, HttpCompletionOption.ResponseContentRead).Result;
 
 
-                                    // The body is HTML-decoded before parsing, and its
-                                    // backslashes are kept, so a value that really contains a
-                                    // backslash reaches the table with it.
-                                    string rawdata = HttpUtility.HtmlDecode(httpresponse.Content.ReadAsStringAsync().Result);
+                                    // The body is parsed with its backslashes kept, so a value
+                                    // that really contains a backslash reaches the table with it.
+                                    string rawdata = httpresponse.Content.ReadAsStringAsync().Result;
 
                                     try
                                     {
