@@ -227,7 +227,7 @@ namespace IxneVio
                                         {
                                             string apiUrl2 = string.Format(MailSuite.Support.Valuestore.AzureResourceUrl + "/v1.0/users/{0}", grpMember.userId);
                                             HttpResponseMessage responseMsg3 = httpClient1.GetAsync(apiUrl2, HttpCompletionOption.ResponseContentRead).Result;
-                                            string content3 = HttpUtility.HtmlDecode(responseMsg3.Content.ReadAsStringAsync().Result);
+                                            string content3 = responseMsg3.Content.ReadAsStringAsync().Result;
                                             try
                                             {
                                                 if (!responseMsg3.IsSuccessStatusCode)
