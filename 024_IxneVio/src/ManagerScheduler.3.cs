@@ -388,9 +388,7 @@ namespace IxneVio
                                     }
 
                                     HttpResponseMessage response = client.GetAsync(getUrl, HttpCompletionOption.ResponseContentRead).Result;
-                                    // The body is HTML-decoded before parsing, so entity-encoded
-                                    // characters in names become plain characters.
-                                    string responseResult = System.Web.HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
+                                    string responseResult = response.Content.ReadAsStringAsync().Result;
                                     try
                                     {
                                         // A failed status is only logged. The body is still
