@@ -195,7 +195,7 @@ namespace IxneVio
                                     uri = root.nextPage;
                                 }
                                 var response = httpClient.GetAsync(uri, HttpCompletionOption.ResponseContentRead).Result;
-                                string contents = HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
+                                string contents = response.Content.ReadAsStringAsync().Result;
                                 try
                                 {
                                     if (!response.IsSuccessStatusCode)
