@@ -761,7 +761,7 @@ namespace IxneVio.UserControls
                     {
                         if (!string.IsNullOrEmpty(page.nextPage))
                             url = page.nextPage;
-                        page = Newtonsoft.Json.JsonConvert.DeserializeObject<RootObject>(System.Web.HttpUtility.HtmlDecode(httpClient.GetAsync(url).Result.Content.ReadAsStringAsync().Result));
+                        page = Newtonsoft.Json.JsonConvert.DeserializeObject<RootObject>(httpClient.GetAsync(url).Result.Content.ReadAsStringAsync().Result);
                         users.AddRange(page.value);
                     }
                     while (!string.IsNullOrEmpty(page.nextPage));
