@@ -670,9 +670,9 @@ namespace IxneVio.Audit
                         // Blocks on the request and on reading its content; this runs inside the
                         // ProcessStart handler of the status dialog.
                         HttpResponseMessage msg = httpClient.GetAsync(uri, HttpCompletionOption.ResponseContentRead).Result;
-                        // Each response body is HTML-decoded before parsing; the raw text is also
-                        // what goes to the error log when the status is not a success.
-                        string result = System.Web.HttpUtility.HtmlDecode(msg.Content.ReadAsStringAsync().Result);
+                        // Each response body is parsed as it is; the same text is also what goes to
+                        // the error log when the status is not a success.
+                        string result = msg.Content.ReadAsStringAsync().Result;
                         try
                         {
                             // Error Log.
