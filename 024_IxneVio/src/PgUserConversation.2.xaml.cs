@@ -373,7 +373,7 @@ namespace IxneVio
                                     var response = httpClient3.GetAsync(
 url3,
 HttpCompletionOption.ResponseContentRead).Result;
-                                    string resultContent = System.Web.HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
+                                    string resultContent = response.Content.ReadAsStringAsync().Result;
                                     try
                                     {
                                         if (!response.IsSuccessStatusCode)
