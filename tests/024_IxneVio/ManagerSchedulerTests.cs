@@ -98,5 +98,38 @@ namespace Tests.IxneVio
             Assert.Equal(ScheduleTaskRunType.Daily, schedule.Triggers[0].ScheduleRunType);
             Assert.Equal(3, schedule.Triggers[0].DaysInterval);
         }
+
+        [Fact]
+        public void AUserWhoseNameHoldsAnEncodedQuoteIsCollectedWithTheOthers()
+        {
+            // The recipients page collects the tenant's users (Graph) into the report database (SQLite).
+            string tenant = Path.Combine(dir, "tenant");
+            Directory.CreateDirectory(tenant);
+            File.WriteAllText(Path.Combine(tenant, "users.json"), "[{\"UserPrincipalName\":\"alexw@contoso.example\",\"DisplayName\":\"Alex &quot;Al&quot; Wilber\"},"
+                + "{\"UserPrincipalName\":\"meganb@contoso.example\",\"DisplayName\":\"Megan Bowen\"}]");
+            Directory.CreateDirectory(Path.Combine(dir, "data", "DB"));
+            SettingsXml.ChooseSQLite(Path.Combine(dir, "data"));
+            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", tenant);
+            try
+            {
+                using (new WebEndpointsServer())
+                using (var scheduler = new ManagerScheduler(false, null, "", "", "", "", 0))
+                {
+                    IntPtr handle = scheduler.Handle;
+                    TreeView reports = Field<TreeView>(scheduler, "treeScheduleReports");
+                    reports.SelectedNode = reports.Nodes.Cast<TreeNode>().Single(n => n.Name == "license1").Nodes["LI9"];
+                    Call(scheduler, "LoadListView");
+                    Call(scheduler, "LoadExistingData");
+                    Call(scheduler, "GenerateData");
+                    Assert.Equal(new[] { "Alex &quot;Al&quot; Wilber", "Megan Bowen" },
+                        Field<System.Data.DataTable>(scheduler, "recordsTable").Rows.Cast<System.Data.DataRow>().Select(r => (string)r["Display Name"]).OrderBy(n => n));
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
+                System.Data.SQLite.SQLiteConnection.ClearAllPools();
+            }
+        }
     }
 }
