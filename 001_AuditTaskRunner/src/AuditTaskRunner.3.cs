@@ -211,9 +211,9 @@ namespace AuditTaskRunner
                         BaseUri = activitiesList.nextPage;
                     }
                     HttpResponseMessage response = httpClient.GetAsync(BaseUri, HttpCompletionOption.ResponseContentRead).Result;
-                    // The body is HTML-decoded and then parsed as it is, so JSON escapes such as
-                    // \" or \n are decoded into the parsed values.
-                    string result = HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
+                    // The body is parsed as it is, so JSON escapes such as \" or \n are decoded
+                    // into the parsed values.
+                    string result = response.Content.ReadAsStringAsync().Result;
                     try
                     {
                         // A failed status is only logged; the body is still parsed below, and an
