@@ -1808,7 +1808,7 @@ namespace AuditTaskRunner
                     }
                     // `.Result` blocks the calling thread until the response has been read.
                     var response = httpClient.GetAsync(apiUrl, HttpCompletionOption.ResponseContentRead).Result; // Blocking call!      
-                    string jsonResult = HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
+                    string jsonResult = response.Content.ReadAsStringAsync().Result;
                     try
                     {
                         // A failed status is only logged. The body is still deserialized below,
