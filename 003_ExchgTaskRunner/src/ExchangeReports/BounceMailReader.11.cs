@@ -135,10 +135,8 @@ namespace ExchangeReports
                         url = rootObject.nextPage;
                     }
                     HttpResponseMessage response = httpClient.GetAsync(url, HttpCompletionOption.ResponseContentRead).Result;
-                    // The body is HTML-decoded before deserializing. A failed response is logged
-                    // here and still passed to the
-                    // deserializer.
-                    string content = System.Web.HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
+                    // A failed response is logged here and still passed to the deserializer.
+                    string content = response.Content.ReadAsStringAsync().Result;
                     try
                     {
                         if (!response.IsSuccessStatusCode)
