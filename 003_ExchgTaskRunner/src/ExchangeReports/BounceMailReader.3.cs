@@ -528,7 +528,7 @@ namespace ExchangeReports
                         // .Result blocks the calling thread until the response body has been read.
                         HttpResponseMessage response = client.GetAsync(url, HttpCompletionOption.ResponseContentRead).Result;
 
-                        string Resultval = HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
+                        string Resultval = response.Content.ReadAsStringAsync().Result;
                         try
                         {
                             // A failed status is only logged, and the body is still passed to
