@@ -152,9 +152,7 @@ namespace ExchangeReports
                             // been read.
                             var response = client.GetAsync(url, HttpCompletionOption.ResponseContentRead).Result;
 
-                            // The body is HTML-decoded before JSON parsing, so entity-encoded
-                            // characters reach the deserializer as plain characters.
-                            string responseContentString = HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
+                            string responseContentString = response.Content.ReadAsStringAsync().Result;
 
                             try
                             {
@@ -403,7 +401,7 @@ namespace ExchangeReports
 
                             var response = client.GetAsync(url, HttpCompletionOption.ResponseContentRead).Result;
 
-                            string responseContentString = HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
+                            string responseContentString = response.Content.ReadAsStringAsync().Result;
 
                             try
                             {
