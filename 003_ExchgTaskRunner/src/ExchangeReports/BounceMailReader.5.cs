@@ -661,7 +661,7 @@ namespace ExchangeReports {
 
 
                                         HttpResponseMessage response = clientRes.GetAsync(urltouse, HttpCompletionOption.ResponseContentRead).Result;
-                                        var jsonContent = HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
+                                        var jsonContent = response.Content.ReadAsStringAsync().Result;
 
                                         try
                                         {
@@ -673,8 +673,7 @@ namespace ExchangeReports {
                                         }
                                         catch { }
 
-                                        // Members are parsed as returned, after HTML entities are
-                                        // decoded.
+                                        // Members are parsed as returned.
                                         rootobj = JsonConvert.DeserializeObject<RootObject>(jsonContent);
 
                                         foreach (MailSuite.Support.GraphProperties.PropertyBag obj in rootobj.value)
