@@ -484,7 +484,7 @@ namespace ExchangeReports
                                         // Each page request blocks on Result. A failed status is
                                         // logged, but its body is still parsed below.
                                         HttpResponseMessage responseGraph = httpClient.GetAsync(graphUrl, HttpCompletionOption.ResponseContentRead).Result;
-                                        string jsonStringGraph = HttpUtility.HtmlDecode(responseGraph.Content.ReadAsStringAsync().Result);
+                                        string jsonStringGraph = responseGraph.Content.ReadAsStringAsync().Result;
                                         try
                                         {
                                             if (!responseGraph.IsSuccessStatusCode)
