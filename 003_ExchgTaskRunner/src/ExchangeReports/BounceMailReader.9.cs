@@ -327,7 +327,7 @@ namespace ExchangeReports
                                             // id to a UPN.
                                             string baseurl2 = string.Format(Valuestore.AzureResourceUrl + "/v1.0/users/{0}", mem.userId);
                                             HttpResponseMessage response2 = http.GetAsync(baseurl2, HttpCompletionOption.ResponseContentRead).Result;
-                                            var json2 = HttpUtility.HtmlDecode(response2.Content.ReadAsStringAsync().Result);
+                                            var json2 = response2.Content.ReadAsStringAsync().Result;
                                             try
                                             {
                                                 if (!response2.IsSuccessStatusCode)
@@ -453,7 +453,7 @@ namespace ExchangeReports
                                             }
 
                                             HttpResponseMessage response = http.GetAsync(baseurl2, HttpCompletionOption.ResponseContentRead).Result;
-                                            var json = HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
+                                            var json = response.Content.ReadAsStringAsync().Result;
                                             try
                                             {
                                                 if (!response.IsSuccessStatusCode)
