@@ -124,6 +124,29 @@ namespace Tests.AuditTaskRunner
             Assert.Contains("meganb@contoso.example", report);
         }
 
+        [Fact]
+        public void ThePasswordChangeReportListsAUserWhoseNameHoldsAnHtmlEntity()
+        {
+            // Alex changed his password; Megan, whose display name holds an HTML entity, did not.
+            File.WriteAllText(Path.Combine(testTenant.Tenant, "users.json"), "[{\"UserPrincipalName\":\"admin@contoso.example\"},{\"UserPrincipalName\":\"alexw@contoso.example\"},{\"UserPrincipalName\":\"meganb@contoso.example\",\"DisplayName\":\"Megan &quot;Meg&quot; Bowen\"}]");
+            Assert.True(ProfileManagerBase.AddProfile("admin@contoso.example", "S3cret!"));
+            System.Data.DataTable events = new System.Data.DataTable();
+            events.Columns.Add("UserId");
+            events.Columns.Add("CreationTime", typeof(DateTime));
+            events.Columns.Add("EventDetails");
+            events.Rows.Add("alexw@contoso.example", new DateTime(2026, 3, 2, 10, 0, 0), "Change user password.");
+
+            System.Data.DataTable report;
+            using (WebEndpointsServer server = new WebEndpointsServer())
+            using (Runner form = new Runner())
+            {
+                Set(form, "taskDetails", new global::AuditTaskRunner.XmlDetails { TenantName = "contoso", UserName = "admin@contoso.example", ReportName = "AuditUser4" });
+                report = (System.Data.DataTable)Call(form, "BuildLastLoginReport", events);
+            }
+
+            Assert.Contains(report.Rows.Cast<System.Data.DataRow>(), r => (string)r["User Name"] == "meganb@contoso.example" && (string)r["Last Modified Date"] == "Password not changed Recently");
+        }
+
         // An event query task (the task's workloads, from the wizard's day on) as the form's load runs it
         // behind the licence check: the admin of the task signs in, each workload's subscription is started
         // and each hour's content read from the Management Activity API (the web endpoints stand-in).
