@@ -135,7 +135,7 @@ namespace LicenseManager
                             url = rootObject.nextPage;
                         }
                         var result = client.GetAsync(url, HttpCompletionOption.ResponseContentRead).Result;
-                        var responseBody = HttpUtility.HtmlDecode(result.Content.ReadAsStringAsync().Result);
+                        var responseBody = result.Content.ReadAsStringAsync().Result;
                         try
                         {
                             if (result.IsSuccessStatusCode == false)
