@@ -286,7 +286,7 @@ namespace LicenseManager
                     }
 
                     HttpResponseMessage response = client.GetAsync(strQuery, HttpCompletionOption.ResponseContentRead).Result;
-                    string responseString = HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
+                    string responseString = response.Content.ReadAsStringAsync().Result;
 
                     try
                     {
