@@ -596,7 +596,6 @@ namespace MailSuite.Support
 
                         HttpResponseMessage hrm1 = http.GetAsync(usersURL, HttpCompletionOption.ResponseContentRead).Result;
                         string jsonresult1 = hrm1.Content.ReadAsStringAsync().Result;
-                        jsonresult1 = HttpUtility.HtmlDecode(jsonresult1);
 
                         try
                         {
