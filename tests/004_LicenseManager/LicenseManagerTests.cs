@@ -227,6 +227,17 @@ namespace Tests.Licenses
         }
 
         [Fact]
+        public void AUserWhoseNameHoldsAnHtmlEntityIsListedWithTheOthers()
+        {
+            File.WriteAllText(Path.Combine(tenant, "users.json"), "[" + User("alexw", "Alex &quot;AJ&quot; Wilber", "11111111-1111-1111-1111-111111111111", "[]") + ","
+                + User("meganb", "Megan Bowen", "33333333-3333-3333-3333-333333333333", "[]") + "]");
+            using (var form = new frmLicenses())
+                form.GetLicenseInfoUsers();
+
+            Assert.Equal(new[] { "Alex &quot;AJ&quot; Wilber", "Megan Bowen" }, ((List<frmLicenses.UsersInformation>)Static("allUsers")).Select(u => (string)u.DisplayName).OrderBy(n => n));
+        }
+
+        [Fact]
         public void RemovingASubscriptionStopsAtTheLicencesUserAccountLimit()
         {
             // The licence allows changing one user account: of the users picked (Alex, Diego, Megan)
