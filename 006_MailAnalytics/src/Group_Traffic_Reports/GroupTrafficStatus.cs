@@ -686,7 +686,7 @@ namespace Mail_Analytics.Group_Traffic_Reports
                         uri = members.nextPage;
                     }
                     var result = client.GetAsync(uri, HttpCompletionOption.ResponseContentRead).Result;
-                    var resultString = HttpUtility.HtmlDecode(result.Content.ReadAsStringAsync().Result);
+                    var resultString = result.Content.ReadAsStringAsync().Result;
                     try
                     {
                         if (result.IsSuccessStatusCode == false)
@@ -696,7 +696,7 @@ namespace Mail_Analytics.Group_Traffic_Reports
                         }
                     }
                     catch { }
-                    // The body is parsed as it is, after it has been HTML-decoded. A failed
+                    // The body is parsed as it is. A failed
                     // response is still parsed, and the whole method falls to its catch if that
                     // body has no value list.
                     members = JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(resultString);
