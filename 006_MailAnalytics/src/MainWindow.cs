@@ -147,7 +147,7 @@ namespace Mail_Analytics
                         if (!string.IsNullOrEmpty(finaloutput.nextPage)) { url = finaloutput.nextPage; }
                         response = client.GetAsync(url, HttpCompletionOption.ResponseContentRead).Result;
                         var result = response.Content.ReadAsStringAsync().Result;
-                        string text = HttpUtility.HtmlDecode(result);
+                        string text = result;
                         try
                         {
                             if (!response.IsSuccessStatusCode)
