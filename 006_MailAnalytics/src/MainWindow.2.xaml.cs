@@ -383,9 +383,7 @@ namespace Mail_Analytics
                                     strUrl = pjUsersList.nextPage;
                                 }
                                 HttpResponseMessage response = httpClient.GetAsync(strUrl, HttpCompletionOption.ResponseContentRead).Result;
-                                // The body is HTML-decoded before JSON parsing, so entities such
-                                // as &amp; reach the deserializer as plain characters.
-                                string result = HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
+                                string result = response.Content.ReadAsStringAsync().Result;
                                 try
                                 {
                                     if (response.IsSuccessStatusCode == false)
