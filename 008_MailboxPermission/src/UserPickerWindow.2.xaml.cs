@@ -174,10 +174,9 @@ namespace MailboxPermission
                                 }
 
                                 HttpResponseMessage response = client.GetAsync(requestURL, HttpCompletionOption.ResponseContentRead).Result;
-                                // The body is HTML-decoded before parsing. A failed status is only
-                                // logged and the body is still parsed, so an error response yields
-                                // no users, or throws if value is missing.
-                                string result = HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
+                                // A failed status is only logged and the body is still parsed, so
+                                // an error response yields no users, or throws if value is missing.
+                                string result = response.Content.ReadAsStringAsync().Result;
                                 try
                                 {
                                     // Check to see if the response was a success, if not then...
