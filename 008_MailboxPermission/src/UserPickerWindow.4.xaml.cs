@@ -207,7 +207,7 @@ namespace MailboxPermission
                             }
 
                             var apiCaller = Http.GetAsync(url, HttpCompletionOption.ResponseContentRead).Result;
-                            var jsonResponse = HttpUtility.HtmlDecode(apiCaller.Content.ReadAsStringAsync().Result);
+                            var jsonResponse = apiCaller.Content.ReadAsStringAsync().Result;
                             try
                             {
                                 if (!apiCaller.IsSuccessStatusCode == true)
