@@ -140,7 +140,7 @@ namespace MailboxPermission {
                                         gp = dBRooter.nextPage;
                                     }
                                     HttpResponseMessage response = httpClient.GetAsync(gp, HttpCompletionOption.ResponseContentRead).Result;
-                                    var result = HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
+                                    var result = response.Content.ReadAsStringAsync().Result;
                                     try {
                                         if (!response.IsSuccessStatusCode) {
                                             ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "EnumerateAdminRole", response.ReasonPhrase);
