@@ -89,6 +89,26 @@ namespace Tests.MailAnalytics
         }
 
         [Fact]
+        public void AMemberWhoseNameHoldsAnHtmlEntityDoesNotLoseTheGroupsMembers()
+        {
+            File.WriteAllText(Path.Combine(tenant, "users.json"), "[{\"UserPrincipalName\":\"a@contoso.com\",\"DisplayName\":\"Alex\"},{\"UserPrincipalName\":\"b@contoso.com\",\"DisplayName\":\"Bea &quot;B&quot; Ortiz\"}]");
+            Valuestore.ReportId = "GroupTrafficLogs_Inbound";
+            Valuestore.strAnalyticsDateRange = "between";
+            Valuestore.strAnalyticsDateValue = "12/01/2026 to 12/02/2026";
+            Valuestore.RecipientCollection = new System.Collections.Generic.Dictionary<string, string[]> { { "11111111-2222-3333-4444-555555555555", new[] { "Sales" } } };
+
+            using (var status = new GroupTrafficStatus())
+                typeof(GroupTrafficStatus).GetMethod("bgWorker_DoWork", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                    .Invoke(status, new object[] { null, new System.ComponentModel.DoWorkEventArgs(null) });
+
+            using (var lite = new SQLiteConnection("Data Source=" + Path.Combine(data, "DB", "contoso.sqlite")))
+            {
+                lite.Open();
+                Assert.Equal(2L, new SQLiteCommand("SELECT COUNT(*) FROM GroupTrafficData", lite).ExecuteScalar());
+            }
+        }
+
+        [Fact]
         public void ACancelledCollectionDoesNotStopTheNextOne()
         {
             // Cancel pressed in one status window; a later window of the same run collects.
