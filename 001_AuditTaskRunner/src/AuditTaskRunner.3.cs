@@ -211,9 +211,9 @@ namespace AuditTaskRunner
                         BaseUri = activitiesList.nextPage;
                     }
                     HttpResponseMessage response = httpClient.GetAsync(BaseUri, HttpCompletionOption.ResponseContentRead).Result;
-                    // The body is HTML-decoded and then parsed as it is, so JSON escapes such as
-                    // \" or \n are decoded into the parsed values.
-                    string result = HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
+                    // The body is parsed as it is, so JSON escapes such as \" or \n are decoded
+                    // into the parsed values.
+                    string result = response.Content.ReadAsStringAsync().Result;
                     try
                     {
                         // A failed status is only logged; the body is still parsed below, and an
@@ -650,6 +650,11 @@ namespace AuditTaskRunner
                         if (tableName == "SecurityComplianceCenter") { tableName = "General"; }
                         else if (tableName == "OneDrive") { tableName = "SharePoint"; }
                         tableName = tableName + "tbl";
+                        // A row whose Identity is already stored, as on a re-collected day, is skipped.
+                        if (CheckWhetherItemExists(Result.Identity, tableName, null, SqlCon, null))
+                        {
+                            continue;
+                        }
                         StringBuilder sb = new StringBuilder();
                         sb.Append(string.Format("INSERT INTO [{0}] ", tableName));
                         sb.Append("(");
@@ -790,6 +795,11 @@ namespace AuditTaskRunner
                                     if (tableName == "SecurityComplianceCenter") { tableName = "General"; }
                                     else if (tableName == "OneDrive") { tableName = "SharePoint"; }
                                     tableName = tableName + "tbl";
+                                    // A row whose Identity is already stored, as on a re-collected day, is skipped.
+                                    if (CheckWhetherItemExists(Result.Identity, tableName, null, null, Con))
+                                    {
+                                        continue;
+                                    }
                                     StringBuilder sb = new StringBuilder();
                                     sb.Append(string.Format("INSERT INTO [{0}] ", tableName));
                                     sb.Append("(");

@@ -128,8 +128,8 @@ namespace NormeBex
             }
             else if (Valuestore.MailItemDateOption.ToLower() == "on or before")
             {
-                sfSearchFilter = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeReceived, DateTime.Parse(Valuestore.MailItemDateValue, CultureInfo.InvariantCulture));
-                sfSearchFilter = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeReceived, DateTime.Parse(Valuestore.MailItemDateValue, CultureInfo.InvariantCulture));
+                sfSearchFilter = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeReceived, DateTime.Parse(Valuestore.MailItemDateValue, CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59));
+                sfSearchFilter = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeReceived, DateTime.Parse(Valuestore.MailItemDateValue, CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59));
                 searchFilterRecv.Add(sfSearchFilter);
                 SearchFilter sfOrderDateSearchFilter = new SearchFilter.SearchFilterCollection(LogicalOperator.And, searchFilterRecv);
                 searchFilterCollection.Add(sfOrderDateSearchFilter);
@@ -295,7 +295,8 @@ namespace NormeBex
 
                                     }
                                 dr["Has Attachments"] = emailMessage.HasAttachments.ToString();
-                                dr["Subject"] = emailMessage.Subject.Replace("'", "''");
+                                if (emailMessage.Subject != null)
+                                    dr["Subject"] = emailMessage.Subject.Replace("'", "''");
                                 dr["Item Size (KB)"] = emailMessage.Size;
                                 dr["Item Created Date"] = emailMessage.DateTimeCreated.ToString("MM/dd/yyyy HH:mm:ss");
                                 dr["Item Received Date"] = emailMessage.DateTimeReceived.ToString("MM/dd/yyyy HH:mm:ss");
@@ -359,6 +360,8 @@ namespace NormeBex
                         foreach (var item in findResults1.Items)
                         {
                             EmailMessage emailMessages = item as EmailMessage;
+                            if (emailMessages == null)
+                                continue;
                             // Properties are loaded again for each item so that ToRecipients is
                             // filled in. This costs one extra request per item.
                             emailMessages.Load(new PropertySet(BasePropertySet.FirstClassProperties, EmailMessageSchema.From, EmailMessageSchema.ToRecipients, ItemSchema.LastModifiedTime));
@@ -407,7 +410,6 @@ namespace NormeBex
 
                                         }
                                         dr["Has Attachments"] = emailMessages.HasAttachments.ToString();
-                                        dr["Subject"] = emailMessages.Subject.Replace("'", "''");
                                         dr["Item Size (KB)"] = emailMessages.Size;
                                         dr["Item Created Date"] = emailMessages.DateTimeCreated.ToString("MM/dd/yyyy HH:mm:ss");
                                         dr["Item Received Date"] = emailMessages.DateTimeReceived.ToString("MM/dd/yyyy HH:mm:ss");
@@ -420,10 +422,9 @@ namespace NormeBex
                                         // GetDates returns.
                                         if (!Valuestore.MailItemDateOption.Contains("Anytime"))
                                         {
-                                            // The date is parsed with the current culture from the
-                                            // MM/dd/yyyy text written above, so the result depends
-                                            // on the machine locale.
-                                            DateTime rcvddate = Convert.ToDateTime(dr["Item Received Date"].ToString());
+                                            // The date is read back from the MM/dd/yyyy text written
+                                            // above, using the same format and culture.
+                                            DateTime rcvddate = DateTime.ParseExact(dr["Item Received Date"].ToString(), "MM/dd/yyyy HH:mm:ss", CultureInfo.CurrentCulture);
                                             // "between", "on" and the named ranges all contain no
                                             // "or", so they take this branch. "on or after" and
                                             // "on or before" take the ones below.
@@ -444,7 +445,7 @@ namespace NormeBex
                                             }
                                             else if (Valuestore.MailItemDateOption.Contains("before"))
                                             {
-                                                blinsert = rcvddate <= Valuestore.MailItemFromDate ? true : false;
+                                                blinsert = rcvddate <= Valuestore.MailItemFromDate.Date.AddHours(23).AddMinutes(59).AddSeconds(59) ? true : false;
                                             }
 
                                         }

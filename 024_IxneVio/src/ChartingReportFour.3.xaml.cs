@@ -227,7 +227,7 @@ namespace IxneVio
                                         {
                                             string apiUrl2 = string.Format(MailSuite.Support.Valuestore.AzureResourceUrl + "/v1.0/users/{0}", grpMember.userId);
                                             HttpResponseMessage responseMsg3 = httpClient1.GetAsync(apiUrl2, HttpCompletionOption.ResponseContentRead).Result;
-                                            string content3 = HttpUtility.HtmlDecode(responseMsg3.Content.ReadAsStringAsync().Result);
+                                            string content3 = responseMsg3.Content.ReadAsStringAsync().Result;
                                             try
                                             {
                                                 if (!responseMsg3.IsSuccessStatusCode)
@@ -583,7 +583,22 @@ namespace IxneVio
                 // collected from the directory instead.
                 if (sessionIndex != -1)
                 {
-                    if (DBType == 1)
+                    if (DBType == 0)
+                    {
+                        OleDbConnection accessConnection = (OleDbConnection)Connection;
+                        using (
+                            var cmd =
+                                new OleDbCommand(
+                                    "select [User Name], [Mail Address], [Role Name] from " + tabName1 +
+                                    " where [Session Index] = " + sessionIndex, accessConnection))
+                        {
+                            using (var dataAdapter = new OleDbDataAdapter(cmd))
+                            {
+                                dataAdapter.Fill(grdUserTable);
+                            }
+                        }
+                    }
+                    else if (DBType == 1)
                     {
                         SqlConnection sqlConnection = (SqlConnection)Connection;
                         using (

@@ -56,6 +56,7 @@ namespace IxneVio
                 string tabName = "GetDistributionGroup_tbl_3";
                 // Rows are cleared so that repeated calls do not append a second top ten. The
                 // columns stay from the previous fill.
+                this.Dispatcher.Invoke(new Action(() => grdReportOne.ItemsSource = null));
                 grdTable.Rows.Clear();
 
                 //Get SQL SERVER CONNECTION           
@@ -174,6 +175,17 @@ namespace IxneVio
                         using (SQLiteCommand cmd = new SQLiteCommand(@"select [Display Name], [Mail Address], [Member Count], [Group Type], [Created Date] from " + tabName + @" where [Session Index] = " + sessionIndex + " order by [Member Count] desc limit 10 ", dbConn))
                         {
                             using (SQLiteDataAdapter da = new SQLiteDataAdapter(cmd))
+                            {
+                                da.Fill(grdTable);
+                            }
+                        }
+                    }
+                    else if (dbType == 0)
+                    {
+                        OleDbConnection dbConn = (OleDbConnection)connection;
+                        using (OleDbCommand cmd = new OleDbCommand(@"select Top 10 [Display Name], [Mail Address], [Member Count], [Group Type], [Created Date] from " + tabName + @" where [Session Index] = " + sessionIndex + " order by [Member Count] desc ", dbConn))
+                        {
+                            using (OleDbDataAdapter da = new OleDbDataAdapter(cmd))
                             {
                                 da.Fill(grdTable);
                             }

@@ -69,6 +69,7 @@ namespace IxneVio
 
                 object MaxSessIndID = "";
 
+                Dispatcher.Invoke((Action)(() => ReceiverDataGrid.ItemsSource = null));
                 resultTable.Rows.Clear();
 
                 DatabaseSettings ds = new DatabaseSettings();
@@ -386,6 +387,12 @@ namespace IxneVio
             catch (Exception ex)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "FillActiveInActiveChart - End", ex.Message);
+                if (doStart)
+                {
+                    HideLoadingPanel();
+                }
+                string errorText = ex.Message;
+                Dispatcher.BeginInvoke((Action)(() => MessageBox.Show("Unable to load report data: " + errorText)));
             }
         }
         #endregion

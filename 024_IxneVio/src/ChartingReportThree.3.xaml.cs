@@ -121,6 +121,8 @@ namespace IxneVio
             // pairing.
             object val = DBSettings.GetSqlServerSettingsFromXML(ServerPath, ref dbsettings, ref sqlservername, ref sqluserid, ref sqlpassword, ref sqlsettings,MailSuite.Support.Valuestore.TenantName);
 
+            try
+            {
             if (sqlsettings == 0)
             {
                 OleDbConnection accessconn = (OleDbConnection)val;
@@ -157,6 +159,16 @@ namespace IxneVio
                 {
                     getindex = t.ExecuteScalar();
                 }
+            }
+            }
+            catch (Exception ex)
+            {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateSenderAttachments - SessionId", ex.Message);
+                if (refresh)
+                {
+                    HideLoadingPanel();
+                }
+                return;
             }
 
             // MAX over an empty table yields DBNull, whose string form is empty, so the first
@@ -613,6 +625,7 @@ namespace IxneVio
 
                         // Access and SQL Server use TOP 10, while SQLite uses LIMIT 10. Only rows
                         // of the newest session are read, largest first.
+                        using (accessconn)
                         using (OleDbCommand objloadcmd = new OleDbCommand("select Top 10 * from " + tablename + " where " + " [MSession IndexID] = " + (int)getindex + " order by [Attachment Size(MB)] desc", accessconn))
                         {
                             using (OleDbDataAdapter da = new OleDbDataAdapter(objloadcmd))
@@ -712,6 +725,12 @@ namespace IxneVio
             catch (Exception ex)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "FillSenderAttachmentChart - End", ex.Message);
+                if (view.doStart)
+                {
+                    HideLoadingPanel();
+                }
+                string errorText = ex.Message;
+                Dispatcher.BeginInvoke((Action)(() => MessageBox.Show("Unable to load report data: " + errorText)));
             }
         }
 

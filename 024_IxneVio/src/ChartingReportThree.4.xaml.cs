@@ -75,6 +75,7 @@ namespace IxneVio
                 Object indexid = "";
                 
                 DatabaseSettings objDatabaseSettings = new DatabaseSettings();
+                this.Dispatcher.Invoke(new Action(() => ReceiverDataGrid.ItemsSource = null));
                 resultTable.Rows.Clear();
 
                 string strlogfolder = getLogFOlder();
@@ -175,6 +176,7 @@ namespace IxneVio
                         // Access and SQL Server limit results with TOP 10, while SQLite uses LIMIT
                         // 10 below. In every case these are the ten largest sizes of the latest
                         // session.
+                        using (cn)
                         using (OleDbCommand cmd = new OleDbCommand("select Top 10 * from " + tableName + " where  [MSession IndexID] = " + (int)indexid + " order by [Attachment Size(MB)] desc", cn))
                         using (OleDbDataAdapter da = new OleDbDataAdapter(cmd))
                             da.Fill(resultTable);
@@ -327,6 +329,12 @@ namespace IxneVio
             catch (Exception ex)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "FillReceiverAttachmentChart - End", ex.Message);
+                if (doStart)
+                {
+                    HideLoadingPanel();
+                }
+                string errorText = ex.Message;
+                Dispatcher.BeginInvoke((Action)(() => MessageBox.Show("Unable to load report data: " + errorText)));
             }
         }
 
@@ -376,6 +384,8 @@ namespace IxneVio
             short db = 0;
             Object o = objDatabaseSettings.GetSqlServerSettingsFromXML(inputfilepath, ref windowsAuth, ref hostname, ref username, ref password, ref db, Valuestore.TenantName);
 
+            try
+            {
             if (db == (short)DatabaseType.MSAccess)
             {
                 OleDbConnection cn = (OleDbConnection)o;
@@ -402,6 +412,16 @@ namespace IxneVio
 
                 using (SQLiteCommand cmd = new SQLiteCommand("select MAX([MSession IndexID]) from " + tableName, slitecn))
                     indexid = cmd.ExecuteScalar();
+            }
+            }
+            catch (Exception ex)
+            {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateTopDistributionGroup - SessionId", ex.Message);
+                if (isBreak)
+                {
+                    HideLoadingPanel();
+                }
+                return;
             }
 
             if (!string.IsNullOrEmpty(indexid.ToString()))

@@ -178,6 +178,8 @@ namespace IxneVio
             // Provider type 0 is OLE DB, 1 is SQL Server and 2 is SQLite. The object returned
             // above is cast to the connection type that matches it, so every branch below must
             // keep the same pairing.
+            try
+            {
             if (strProviderType == 0)
             {
                 OleDbConnection conn = (OleDbConnection)obj1;
@@ -231,6 +233,16 @@ namespace IxneVio
                             cmd.Dispose();
                     }
                 };
+            }
+            }
+            catch (Exception ex)
+            {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateMailStatus - SessionId", ex.Message);
+                if (bDataCollect)
+                {
+                    HideLoadingPanel();
+                }
+                return;
             }
 
 
@@ -392,26 +404,26 @@ namespace IxneVio
                                                     {
                                                         TextQuery = "Insert into " + table + " Values(" + nameParam + "," + searchId + ",'"
                                                                             + obj + "','" + MailBoxName + "','" + LastLogonTime + "'," + OutValue[4] + "," + OutValue[5] + ","
-                                                                            + typeParam + "," + l1 + "," + l2 + "," + userParam + ")";
+                                                                            + typeParam + "," + l1.ToString(CultureInfo.InvariantCulture) + "," + l2.ToString(CultureInfo.InvariantCulture) + "," + userParam + ")";
                                                     }
                                                     else
                                                     {
                                                         TextQuery = "Insert into " + table + " Values(" + nameParam + "," + searchId + ",'"
                                                             + obj + "'," + System.Data.SqlTypes.SqlDateTime.Null + ",'" + LastLogonTime + "'," + OutValue[4] + "," + OutValue[5] + ","
-                                                            + typeParam + "," + l1 + "," + l2 + "," + userParam + ")";
+                                                            + typeParam + "," + l1.ToString(CultureInfo.InvariantCulture) + "," + l2.ToString(CultureInfo.InvariantCulture) + "," + userParam + ")";
                                                     }
                                                 }
                                                 else if (OutValue[1] != null)
                                                 {
                                                     TextQuery = "Insert into " + table + " Values(" + nameParam + "," + searchId + ",'"
                                                                         + obj + "','" + MailBoxName + "'," + System.Data.SqlTypes.SqlDateTime.Null + "," + OutValue[4] + "," + OutValue[5] + ","
-                                                                        + typeParam + "," + l1 + "," + l2 + "," + userParam + ")";
+                                                                        + typeParam + "," + l1.ToString(CultureInfo.InvariantCulture) + "," + l2.ToString(CultureInfo.InvariantCulture) + "," + userParam + ")";
                                                 }
                                                 else
                                                 {
                                                     TextQuery = "Insert into " + table + " Values(" + nameParam + "," + searchId + ",'"
                                                             + obj + "'," + System.Data.SqlTypes.SqlDateTime.Null + "," + System.Data.SqlTypes.SqlDateTime.Null + "," + OutValue[4] + "," + OutValue[5] + ","
-                                                            + typeParam + "," + l1 + "," + l2 + "," + userParam + ")";
+                                                            + typeParam + "," + l1.ToString(CultureInfo.InvariantCulture) + "," + l2.ToString(CultureInfo.InvariantCulture) + "," + userParam + ")";
                                                 }
 
                                                 // The discovery search mailbox is left out of the

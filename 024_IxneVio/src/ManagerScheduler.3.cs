@@ -388,9 +388,7 @@ namespace IxneVio
                                     }
 
                                     HttpResponseMessage response = client.GetAsync(getUrl, HttpCompletionOption.ResponseContentRead).Result;
-                                    // The body is HTML-decoded before parsing, so entity-encoded
-                                    // characters in names become plain characters.
-                                    string responseResult = System.Web.HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
+                                    string responseResult = response.Content.ReadAsStringAsync().Result;
                                     try
                                     {
                                         // A failed status is only logged. The body is still
@@ -553,9 +551,9 @@ namespace IxneVio
 
                                             var securityenabled = group.SecurityEnabled;
                                             var createdDateTime = group.CreatedDateTime;
-                                            createdDateTime.Value.UtcDateTime.ToLocalTime();
+                                            createdDateTime.GetValueOrDefault().UtcDateTime.ToLocalTime();
                                             var renewedDateTime = group.RenewedDateTime;
-                                            renewedDateTime.Value.UtcDateTime.ToLocalTime();
+                                            renewedDateTime.GetValueOrDefault().UtcDateTime.ToLocalTime();
 
                                             var visibility = group.Visibility;
 

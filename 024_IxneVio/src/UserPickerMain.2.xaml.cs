@@ -171,7 +171,7 @@ namespace IxneVio
 									requestUri = rootObject.nextPage;
 								}
 								HttpResponseMessage httpResponseMessage = httpClient.GetAsync(requestUri, HttpCompletionOption.ResponseContentRead).Result;
-								string value = System.Web.HttpUtility.HtmlDecode(httpResponseMessage.Content.ReadAsStringAsync().Result);
+								string value = httpResponseMessage.Content.ReadAsStringAsync().Result;
 								try
 								{
 									// A failed response is only logged. Its body is still
@@ -297,8 +297,8 @@ namespace IxneVio
 									}
 									bool? mailEnabled = item4.MailEnabled;
 									bool? securityEnabled = item4.SecurityEnabled;
-									DateTime createdDateTime = item4.CreatedDateTime.Value.UtcDateTime.ToLocalTime();
-									DateTime renewedDateTime = item4.RenewedDateTime.Value.UtcDateTime.ToLocalTime();
+									DateTime createdDateTime = item4.CreatedDateTime.GetValueOrDefault().UtcDateTime.ToLocalTime();
+									DateTime renewedDateTime = item4.RenewedDateTime.GetValueOrDefault().UtcDateTime.ToLocalTime();
 									string visibility = item4.Visibility;
 									DataRow dataRow2 = dataTable.NewRow();
 									dataRow2["Display Name"] = text3;

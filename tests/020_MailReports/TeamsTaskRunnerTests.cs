@@ -93,6 +93,8 @@ namespace Tests.MailReports
             using (Runner form = new Runner())
             {
                 IntPtr handle = form.Handle;
+                // The load makes the run's history folder; the run's end writes its TaskHistory.xml there.
+                Directory.CreateDirectory(Path.Combine(testTenant.Dir, "data", "Task History", "TeamsReports", task, Private.Field<string>(form, "runTimestamp")));
                 Valuestore.SelectedTeamsList.Clear();
                 Private.Call(form, "GetInfoFromXml", "", "");
                 System.Threading.Tasks.Task run = new System.Threading.Tasks.Task(() => Private.Call(form, "InitilizeTask"));
@@ -130,6 +132,53 @@ namespace Tests.MailReports
             }
             Assert.Contains("RCPT TO:<alexw@contoso.example>", smtp.Commands);
             Assert.Contains("Subject: Team members", smtp.Message);
+        }
+
+        [Fact]
+        public void ATaskWhoseReportMailIsNotSentIsRecordedAsFailed()
+        {
+            using (WebEndpointsServer server = new WebEndpointsServer())
+            {
+                // No mail server answers.
+                RunTask("Unsent members", "", p =>
+                {
+                    p.Element("EmailChecked").Value = "true";
+                    p.Element("SmtpServer").Value = "localhost";
+                    p.Element("EmailFrom").Value = "reports@contoso.example";
+                    p.Element("EmailTo").Value = "alexw@contoso.example";
+                    p.Element("EmailSubject").Value = "Team members";
+                    p.Element("EmailAttachmentFormat").Value = ".csv";
+                }, "Sales");
+            }
+
+            string history = Assert.Single(Directory.GetFiles(Path.Combine(testTenant.Dir, "data", "Task History", "TeamsReports", "Unsent members"), "TaskHistory.xml", SearchOption.AllDirectories));
+            Assert.Equal("Report Failed", XDocument.Load(history).Root.Element("TaskHistory").Element("TaskResult").Value);
+        }
+
+        // MI7 and MI8 (external inbox and sent items) in the report database (SQLite): each table the
+        // report lists is created under that name, so a later run finds it.
+        [Fact]
+        public void TheExternalItemReportsTablesAreCreatedUnderTheirOwnNames()
+        {
+            Type manager = typeof(Runner).Assembly.GetType("MailReports.ReportTableManager");
+            object tables = Activator.CreateInstance(manager, true);
+            System.Data.SqlClient.SqlConnection sql;
+            System.Data.OleDb.OleDbConnection ole;
+            System.Data.SQLite.SQLiteConnection lite;
+            Assert.True(Common.OpenSQLConnection("", "", "", 0, "", out sql, out ole, out lite, 2, "Test", Path.Combine(testTenant.Dir, "report.sqlite")));
+            using (lite)
+            {
+                foreach (string report in new[] { "MI7", "MI8" })
+                {
+                    object[] args = { report, "MailItem", "", null };
+                    manager.GetMethod("GetTableNames").Invoke(null, args);
+                    foreach (string table in (System.Collections.Generic.List<string>)args[3])
+                    {
+                        manager.GetMethod("CheckAndCreateTable").Invoke(tables, new object[] { table, sql, ole, lite, (short)2, "" });
+                        Assert.True(Common.DoesTableExistInDatabase(table, sql, ole, lite, 2), table);
+                    }
+                }
+            }
         }
     }
 }

@@ -49,6 +49,11 @@ namespace Tests.NormeBex
             + "[Created] nvarchar,[Received] nvarchar,[Sent] nvarchar,[Last Modified Name] nvarchar,[Last Modified] nvarchar,"
             + "[Timestamp] nvarchar(255), [SessionIndex] int, [CurrentDate] datetime)";
 
+        const string EmptyPublicFolderTable = "create table EmptyPublicFolder([Object Path] nvarchar,[Folder name] nvarchar,[Folder path] nvarchar,[Contact count] nvarchar,"
+            + "[Owner count] nvarchar,[Total Size (KB)] nvarchar,[Total number of items] nvarchar,[Created time] nvarchar,[Last modified time] nvarchar,"
+            + "[Deleted Items (KB)] nvarchar,[Total number of associated messages] nvarchar,[Total number of deleted items] nvarchar,"
+            + "[Timestamp] nvarchar(255), [SessionIndex] int, [CurrentDate] datetime)";
+
         readonly string tenant = Path.Combine(Path.GetTempPath(), "tenant-" + Guid.NewGuid().ToString("N"));
         readonly ErrorLogWriter log;
         SqlConnection sql;
@@ -223,6 +228,105 @@ namespace Tests.NormeBex
             Assert.Equal("Offer", row["Subject"]);
             Assert.Equal("CN=alexw", row["Object Path"]);
             Assert.Equal("Inbox", row["Folder Name"]);
+        }
+
+        [Fact]
+        public void APostInAnInboxSubfolderDoesNotStopTheExternalInboxReport()
+        {
+            string projects = Path.Combine(tenant, "mail", "alexw@contoso.example", "Inbox", "Projects");
+            Directory.CreateDirectory(projects);
+            File.WriteAllText(Path.Combine(projects, "note.eml"), "From: Megan Bowen <meganb@contoso.example>\r\nSubject: Project note\r\n"
+                + "Date: Wed, 04 Mar 2026 09:00:00 +0000\r\nX-Item-Class: IPM.Post\r\n\r\nA note.\r\n");
+            Valuestore.MailItemDateOption = "on or after";
+            Valuestore.MailItemDateValue = "03/01/2026";
+
+            new Sample().GetExternalInboxItems(Admin, "pw", "ExternalInboxItem", "alexw@contoso.example", "CN=alexw").Wait();
+
+            DataRow row = Assert.Single(Read("SELECT * FROM ExternalInboxItem").Rows.Cast<DataRow>());
+            Assert.Equal("Offer", row["Subject"]);
+        }
+
+        [Fact]
+        public void TheLast7DaysOptionLeavesOlderExternalMailOut()
+        {
+            File.WriteAllText(Path.Combine(tenant, "mail", "alexw@contoso.example", "Inbox", "recent.eml"),
+                "From: Pat Partner <pat@fabrikam.example>\r\nTo: alexw@contoso.example\r\nSubject: Recent offer\r\nX-Is-Read: false\r\n"
+                + "Date: " + DateTime.UtcNow.AddDays(-2).ToString("r", System.Globalization.CultureInfo.InvariantCulture) + "\r\n\r\nA new offer.\r\n");
+            Valuestore.MailItemDateOption = "last 7 days";
+
+            new Sample().GetExternalInboxItems(Admin, "pw", "ExternalInboxItem", "alexw@contoso.example", "CN=alexw").Wait();
+
+            DataRow row = Assert.Single(Read("SELECT * FROM ExternalInboxItem").Rows.Cast<DataRow>());
+            Assert.Equal("Recent offer", row["Subject"]);
+        }
+
+        [Fact]
+        public void SharedMailboxesAreCreatedFromACsvWithLineFeedsAndNoFinalLineBreak()
+        {
+            string csv = Path.Combine(tenant, "shared.csv");
+            File.WriteAllText(csv, "Name,DisplayName\nsupport,Support Desk\nhelp,Help Desk");
+            Sample sample = new Sample();
+            Runspace runspace = Open(sample);
+
+            sample.CreateSharedMailboxes(Admin, "pw", "SharedMailbox", runspace, sql, ole, lite, 2, Stamp, csv, "", "", "", null, null, null);
+
+            var names = Newtonsoft.Json.Linq.JArray.Parse(File.ReadAllText(Path.Combine(tenant, "mailboxes.json"))).Select(m => (string)m["Name"]);
+            Assert.Contains("support", names);
+            Assert.Contains("help", names);
+            runspace.Dispose();
+        }
+
+        [Fact]
+        public void APublicFolderOfMoreThan32767ItemsIsNotReportedEmpty()
+        {
+            File.WriteAllText(Path.Combine(tenant, "publicfolders.json"), "[" + PublicFolder("Archive", "50 MB (52,428,800 bytes)", 40000) + ","
+                + PublicFolder("Unused", "0 B (0 bytes)", 0) + "]");
+            Assert.True(Common.ExecuteQuery(EmptyPublicFolderTable, sql, ole, lite, 2, "Test"));
+            Sample sample = new Sample();
+            Runspace runspace = Open(sample);
+            Sample.GetSessionIndex("EmptyPublicFolder", sql, ole, lite, 2);
+
+            foreach (string folder in new[] { "\\Archive", "\\Unused" })
+                sample.GetEmptyPublicFolder(Admin, "pw", "EmptyPublicFolder", folder, folder, runspace, sql, ole, lite, 2, Stamp, null);
+
+            DataRow row = Assert.Single(Read("SELECT * FROM EmptyPublicFolder").Rows.Cast<DataRow>());
+            Assert.Equal("Unused", row["Folder name"]);
+            runspace.Dispose();
+        }
+
+        [Fact]
+        public void ThePublicFolderUserReportOfTheLocalFileDatabaseListsAFoldersUsers()
+        {
+            File.WriteAllText(Path.Combine(tenant, "publicfolders.json"), "[{\"Identity\":\"Projects\",\"Name\":\"Projects\","
+                + "\"ClientPermissions\":[{\"User\":\"Megan Bowen\",\"AccessRights\":[\"Owner\"],\"FolderName\":\"Projects\"}]}]");
+            Assert.True(Common.ExecuteQuery("create table PublicFoldersPath([Folder Path] nvarchar,[Folder Name] nvarchar)", sql, ole, lite, 2, "Test"));
+            Assert.True(Common.ExecuteQuery("create table ManagerPubFoldSecurityReport([Account Name] nvarchar(3096),[Folder Name] nvarchar,[Folder Path] nvarchar(3096),"
+                + "[Identity] nvarchar,[User E-mail Address] nvarchar,[AccessRights] nvarchar(255),[SessionIndex] int, [CurrentDate] datetime)", sql, ole, lite, 2, "Test"));
+            short dbType = MailboxCategory.DBType;
+            MailboxCategory.DBType = 2;
+            Sample sample = new Sample();
+            Runspace runspace = Open(sample);
+            try
+            {
+                Sample.GetSessionIndex("ManagerPubFoldSecurityReport", sql, ole, lite, 2);
+                sample.GetPublicFolderMailboxUserReport(Admin, "pw", "ManagerPubFoldSecurityReport", "", "", runspace, sql, ole, lite, 2, Stamp, null);
+            }
+            finally
+            {
+                MailboxCategory.DBType = dbType;
+                runspace.Dispose();
+            }
+
+            DataRow row = Assert.Single(Read("SELECT * FROM ManagerPubFoldSecurityReport").Rows.Cast<DataRow>());
+            Assert.Equal("Megan Bowen", row["Account Name"]);
+            Assert.Equal("Projects", row["Folder Name"]);
+        }
+
+        static string PublicFolder(string name, string size, int items)
+        {
+            return "{\"Identity\":\"\\\\" + name + "\",\"Name\":\"" + name + "\",\"Statistics\":{\"TotalItemSize\":\"" + size + "\",\"ItemCount\":" + items + ","
+                + "\"TotalDeletedItemSize\":\"0 B (0 bytes)\",\"AssociatedItemCount\":0,\"DeletedItemCount\":0,\"ContactCount\":0,\"OwnerCount\":1,"
+                + "\"CreationTime\":\"2025-01-10T09:00:00\",\"LastModificationTime\":\"2026-02-01T09:00:00\"}}";
         }
 
         [Fact]

@@ -25,6 +25,8 @@ namespace Tests.NormeBex
         const string MeetingsTable = "create table TeamsMeetings([Teams Name] nvarchar,[Address of Teams] nvarchar,[Start Time] nvarchar,"
             + "[End Time] nvarchar,[Location] nvarchar,[Subject] nvarchar,[Importance] nvarchar,[Reminder before start (in mins)] nvarchar,"
             + "[Organizer] nvarchar,[Required Attendees] nvarchar,[Optional Attendees] nvarchar,[Recurrence] nvarchar,[SessionIndex] int,[CurrentDate] datetime)";
+        const string ChannelsTable = "create table TeamsChannelsGeneral_1([Teams Name] nvarchar,[Address of Teams] nvarchar,[Number of Channels] nvarchar,"
+            + "[Channel Name] nvarchar,[Mail Address] nvarchar,[Membership Type] nvarchar,[SessionIndex] int,[CurrentDate] datetime)";
         const string MessagesTable = "create table TeamsMeetingsMessages([Teams Name] nvarchar,[Address of Teams] nvarchar,[Subject] nvarchar,"
             + "[Channel] nvarchar,[Start Time] nvarchar,[End Time] nvarchar,[Location] nvarchar,[Organizer] nvarchar,[Sender] nvarchar,"
             + "[Count] int,[Total Count] nvarchar,[SessionIndex] int,[CurrentDate] datetime)";
@@ -134,7 +136,20 @@ namespace Tests.NormeBex
             Assert.Equal("alexw@contoso.example", meeting["Organizer"]);
             Assert.Equal("meganb@contoso.example", meeting["Required Attendees"]);
             Assert.Equal(new DateTime(2026, 3, 2, 10, 0, 0, DateTimeKind.Utc).ToLocalTime().ToString(), meeting["Start Time"]);
-            Assert.StartsWith("Occurs every other monday @ ", (string)meeting["Recurrence"]);
+            Assert.StartsWith("Occurs every monday @ ", (string)meeting["Recurrence"]);
+        }
+
+        [Fact]
+        public void AMeetingWhoseSubjectHoldsAnEncodedQuoteIsStillRead()
+        {
+            File.WriteAllText(Path.Combine(tenant, "mail", "sales@contoso.example", "Calendar", "plan.eml"), "From: Alex Wilber <alexw@contoso.example>\r\n"
+                + "Subject: Plan &quot;Q2&quot;\r\nDate: Mon, 02 Mar 2026 08:00:00 +0000\r\nX-Item-Class: IPM.Appointment\r\n"
+                + "X-Start: Tue, 03 Mar 2026 10:00:00 +0000\r\nX-End: Tue, 03 Mar 2026 11:00:00 +0000\r\n\r\nPlan\r\n");
+            ChooseSales();
+            Sample.GetSessionIndex("TeamsMeetings", sql, ole, lite, 2);
+            new Sample().GetTeamsMeetingsInfo("admin@contoso.example", "pw", "TeamsMeetings", null, sql, ole, lite, 2, "", null);
+
+            Assert.Equal(new[] { "Plan \"Q2\"", "Weekly sync" }, Read("SELECT * FROM TeamsMeetings ORDER BY [Subject]").Rows.Cast<DataRow>().Select(r => (string)r["Subject"]));
         }
 
         [Fact]
@@ -153,6 +168,33 @@ namespace Tests.NormeBex
                 Assert.Equal("alexw@contoso.example", r["Organizer"]);
                 Assert.Equal("3", r["Total Count"]);
             });
+        }
+
+        [Fact]
+        public void AChannelMeetingWhoseBodiesHoldAnEncodedQuoteIsStillCounted()
+        {
+            string groups = Path.Combine(tenant, "groups.json");
+            File.WriteAllText(groups, File.ReadAllText(groups).Replace("\"Body\":\"Weekly sync\"", "\"Body\":\"Weekly &quot;sync&quot;\"")
+                .Replace("\"Body\":\"Notes\"", "\"Body\":\"&quot;Notes&quot;\""));
+            ChooseSales();
+            Sample.GetSessionIndex("TeamsMeetingsMessages", sql, ole, lite, 2);
+            new Sample().GetTeamsMeetingsMessagesInfo("admin@contoso.example", "pw", "TeamsMeetingsMessages", null, sql, ole, lite, 2, "", null);
+
+            DataTable rows = Read("SELECT * FROM TeamsMeetingsMessages ORDER BY [Sender]");
+            Assert.Equal(new[] { "Alex Wilber:2", "Megan Bowen:1" }, rows.Rows.Cast<DataRow>().Select(r => r["Sender"] + ":" + r["Count"]));
+        }
+
+        [Fact]
+        public void ATeamThatAnswersWithAnErrorDoesNotStopTheNextTeamsChannels()
+        {
+            Assert.True(Common.ExecuteQuery(ChannelsTable, sql, ole, lite, 2, "Test"));
+            Valuestore.SelectedTeamsList.Add(new TeamsReceipentCollection { Tag = "team-gone", lstName = "Gone", lstEmailAddress = "gone@contoso.example" });
+            ChooseSales();
+            Sample.GetSessionIndex("TeamsChannelsGeneral_1", sql, ole, lite, 2);
+            new Sample().GetTeamsChannelsInfo("admin@contoso.example", "pw", "TeamsChannelsGeneral_1", null, sql, ole, lite, 2, "", null);
+
+            Assert.Equal(new[] { "Sales|Deals", "Sales|General" },
+                Read("SELECT * FROM TeamsChannelsGeneral_1 ORDER BY [Channel Name]").Rows.Cast<DataRow>().Select(r => r["Teams Name"] + "|" + r["Channel Name"]));
         }
     }
 }

@@ -239,22 +239,22 @@ namespace IxneVio.Audit
                     case "AuditMicrosoftTeamActivity1":
                         // Microsoft Team
                         SelectedCategories microsoftTeam = new SelectedCategories() { Category = "lstAuditMicrosoftTeam", Event = "TeamCreated", EventDisplayName = "Created team" };
-                        SelectedCategories microsoftTeam1 = new SelectedCategories() { Category = "lstAuditMicrosoftTeam", Event = "TeamDeleted ", EventDisplayName = "Deleted team" };
+                        SelectedCategories microsoftTeam1 = new SelectedCategories() { Category = "lstAuditMicrosoftTeam", Event = "TeamDeleted", EventDisplayName = "Deleted team" };
                         selectedEvents.Add(microsoftTeam);
                         selectedEvents.Add(microsoftTeam1);
                         break;
                     case "AuditMicrosoftTeamActivity2":
                         // Microsoft Teams Channel
                         SelectedCategories microsoftTeamsChannel = new SelectedCategories() { Category = "lstAuditMicrosoftTeam", Event = "ChannelAdded", EventDisplayName = "Added channel" };
-                        SelectedCategories microsoftTeamsChannel1 = new SelectedCategories() { Category = "lstAuditMicrosoftTeam", Event = "ChannelDeleted ", EventDisplayName = "Deleted channel" };
+                        SelectedCategories microsoftTeamsChannel1 = new SelectedCategories() { Category = "lstAuditMicrosoftTeam", Event = "ChannelDeleted", EventDisplayName = "Deleted channel" };
                         selectedEvents.Add(microsoftTeamsChannel);
                         selectedEvents.Add(microsoftTeamsChannel1);
                         break;
                     case "AuditMicrosoftTeamActivity3":
                         // Microsoft Settings Modifications
                         SelectedCategories microsoftTeamsSetting = new SelectedCategories() { Category = "lstAuditMicrosoftTeam", Event = "OrganizationSettingChanged", EventDisplayName = "Changed organization setting" };
-                        SelectedCategories microsoftTeamsSetting1 = new SelectedCategories() { Category = "lstAuditMicrosoftTeam", Event = "TeamSettingChanged ", EventDisplayName = "Changed team setting" };
-                        SelectedCategories microsoftTeamsSetting2 = new SelectedCategories() { Category = "lstAuditMicrosoftTeam", Event = "ChannelSettingChanged ", EventDisplayName = "Changed channel setting" };
+                        SelectedCategories microsoftTeamsSetting1 = new SelectedCategories() { Category = "lstAuditMicrosoftTeam", Event = "TeamSettingChanged", EventDisplayName = "Changed team setting" };
+                        SelectedCategories microsoftTeamsSetting2 = new SelectedCategories() { Category = "lstAuditMicrosoftTeam", Event = "ChannelSettingChanged", EventDisplayName = "Changed channel setting" };
                         selectedEvents.Add(microsoftTeamsSetting);
                         selectedEvents.Add(microsoftTeamsSetting1);
                         selectedEvents.Add(microsoftTeamsSetting2);
@@ -267,7 +267,7 @@ namespace IxneVio.Audit
                     case "AuditMicrosoftTeamActivity5":
                         // Team Addition And Deletion
                         SelectedCategories teamAddition = new SelectedCategories() { Category = "lstAuditMicrosoftTeam", Event = "MemberAdded", EventDisplayName = "Added members to team" };
-                        SelectedCategories teamDeletion = new SelectedCategories() { Category = "lstAuditMicrosoftTeam", Event = "MemberRemoved ", EventDisplayName = "Removed members from team" };
+                        SelectedCategories teamDeletion = new SelectedCategories() { Category = "lstAuditMicrosoftTeam", Event = "MemberRemoved", EventDisplayName = "Removed members from team" };
                         selectedEvents.Add(teamAddition);
                         selectedEvents.Add(teamDeletion);
                         break;
@@ -616,15 +616,13 @@ namespace IxneVio.Audit
         private void btnSaveAs_Click(object sender, EventArgs e)
         {
             SaveFileDialog objSaveDialog = new SaveFileDialog();
-            // An existing file can be chosen without a confirmation prompt. The dialog result is
-            // not checked, so cancelling writes the dialog's FileName, empty by default, into the
-            // path box.
+            // An existing file can be chosen without a confirmation prompt.
             objSaveDialog.OverwritePrompt = false;
             // The filter order sets which extension index the dialog reports. Reordering it
             // changes that index.
             objSaveDialog.Filter = "Csv file (*.csv)|*.csv|Excel file (*.xlsx)|*.xlsx|Web page (*.html)|*.html";
-            objSaveDialog.ShowDialog(this);
-            txtExportPath.Text = objSaveDialog.FileName;
+            if (objSaveDialog.ShowDialog(this) == DialogResult.OK)
+                txtExportPath.Text = objSaveDialog.FileName;
         }
 
         private void cmbDateRangeNewUserReports_SelectedIndexChanged(object sender, EventArgs e)

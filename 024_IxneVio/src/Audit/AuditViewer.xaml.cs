@@ -621,11 +621,11 @@ namespace IxneVio.Audit
                                     {
                                         ActiveErrorLogWriter.WriteToLog(ModuleName, MethodName, ex.Message);
                                     }
-                                    if (AuditFilter.FilterOperand == "and")
+                                    if (queryFileAndPage.Length > 0 && AuditFilter.FilterOperand == "and")
                                     {
                                         queryFileAndPage = queryFileAndPage.Substring(0, queryFileAndPage.Length - 3);
                                     }
-                                    else
+                                    else if (queryFileAndPage.Length > 0)
                                     {
                                         queryFileAndPage = queryFileAndPage.Substring(0, queryFileAndPage.Length - 2);
                                     }
@@ -966,7 +966,7 @@ namespace IxneVio.Audit
                     ActiveErrorLogWriter.WriteToLog(ModuleName, "ExecuteCmdlet", ex.Message);
                 }
 
-                if (currentCount != totalCount || objectColl.Count != 0)
+                if (objectColl.Count != 0)
                 {
                     ExecuteCmdlet(ref objectColl, pipe, lstBoxName, dbType, connection, logFolder, sessionIndex);
                 }
@@ -1759,7 +1759,11 @@ namespace IxneVio.Audit
                 string strBinding = column.Tag.ToString();
                 if (listViewSortCol != null)
                 {
-                    AdornerLayer.GetAdornerLayer(listViewSortCol).Remove(listViewSortAdorner);
+                    AdornerLayer oldSortLayer = AdornerLayer.GetAdornerLayer(listViewSortCol);
+                    if (oldSortLayer != null)
+                    {
+                        oldSortLayer.Remove(listViewSortAdorner);
+                    }
                     lstFileActivities.Items.SortDescriptions.Clear();
 
                 }

@@ -178,7 +178,7 @@ namespace IxneVio.Audit
                 }
                 // Dates are computed before validation, so the static start and end are updated
                 // even when a warning below keeps the dialog open.
-                GetDateRange(cmbDateRange.Text, dtFromPicker.SelectedDate, dtToPicker.SelectedDate, out selectedStartTime, out selectedEndDateTime);
+                GetDateRange(cmbDateRange.Text, dtFromPicker.SelectedDate, dtToPicker.IsEnabled ? dtToPicker.SelectedDate : null, out selectedStartTime, out selectedEndDateTime);
                 
                 // With "All users" any previously chosen recipients in Valuestore are discarded
                 // before closing.
@@ -208,6 +208,7 @@ namespace IxneVio.Audit
                     else if (Valuestore.RecipientCollection.Count == 0)
                     {
                         System.Windows.MessageBox.Show("Select atleast one user to proceed", "User Selection", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation);
+                        dialogResult = false;
                     }
                     else
                     {
@@ -236,13 +237,13 @@ namespace IxneVio.Audit
                 switch (condition.ToLower())
                 {
                     case "yesterday":
-                        // Starts at this time yesterday, not at midnight, and ends at 23:59:59
-                        // today, so the range spans about two calendar days.
-                        startDate = DateTime.Now.AddDays(-1);
-                        endDate = DateTime.Now.Date.AddHours(23).AddMinutes(59).AddSeconds(59);
+                        // Starts at midnight yesterday and ends at 23:59:59
+                        // yesterday, so the range spans one calendar day.
+                        startDate = DateTime.Now.Date.AddDays(-1);
+                        endDate = DateTime.Now.Date.AddDays(-1).AddHours(23).AddMinutes(59).AddSeconds(59);
                         break;
                     case "today":
-                        startDate = DateTime.Now;
+                        startDate = DateTime.Now.Date;
                         endDate = DateTime.Now.Date.AddHours(23).AddMinutes(59).AddSeconds(59);
                         break;
                     case "in the last 7 days":

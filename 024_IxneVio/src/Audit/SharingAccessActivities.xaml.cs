@@ -62,7 +62,7 @@ namespace IxneVio.Audit
                 }
                 // The Text of the combo is used as the condition, so the item labels in the XAML
                 // must match the case strings in GetDateRange once lowercased.
-                GetDateRange(cmbDateRange.Text, dtFromPicker.SelectedDate, dtToPicker.SelectedDate, out selectedStartTime, out selectedEndDateTime);
+                GetDateRange(cmbDateRange.Text, dtFromPicker.SelectedDate, dtToPicker.IsEnabled ? dtToPicker.SelectedDate : null, out selectedStartTime, out selectedEndDateTime);
                 Close();
             }
             catch (Exception ex)
@@ -85,15 +85,14 @@ namespace IxneVio.Audit
                 switch (condition.ToLower())
                 {
                     case "yesterday":
-                        // The start keeps the current time of day rather than midnight. For
-                        // example, run at 14:30, the range is yesterday 14:30 to yesterday
-                        // 23:59:59.
+                        // The start is midnight. For example, run at 14:30, the range is
+                        // yesterday 00:00 to yesterday 23:59:59.
                         var utcyesterday = DateTime.Now.AddDays(-1);
-                        startDate = utcyesterday;
+                        startDate = utcyesterday.Date;
                         endDate = utcyesterday.Date.AddHours(23).AddMinutes(59).AddSeconds(59);
                         break;
                     case "today":
-                        startDate = DateTime.Now;
+                        startDate = DateTime.Now.Date;
                         endDate = DateTime.Now.Date.AddHours(23).AddMinutes(59).AddSeconds(59);
                         break;
                     case "in the last 7 days":

@@ -77,7 +77,7 @@ namespace IxneVio.Audit
 
                 // This runs before the empty-selection check, so the static dates are updated even
                 // when the dialog stays open.
-                GetDateRange(cmbDateRange.Text, dtFromPicker.SelectedDate, dtToPicker.SelectedDate, out selectedStartTime, out selectedEndDateTime);
+                GetDateRange(cmbDateRange.Text, dtFromPicker.SelectedDate, dtToPicker.IsEnabled ? dtToPicker.SelectedDate : null, out selectedStartTime, out selectedEndDateTime);
 
                 // With no event chosen the window stays open so the user can correct the choice.
                 if (lstSelectedEvents.Count > 0)
@@ -111,21 +111,21 @@ namespace IxneVio.Audit
                 // which branch runs.
                 switch (condition.ToLower())
                 {
-                    // The start keeps the current clock time. At 14:30 on the 10th this gives 9th
-                    // 14:30 to 9th 23:59:59.
+                    // The start is midnight. At 14:30 on the 10th this gives 9th
+                    // 00:00 to 9th 23:59:59.
                     case "yesterday":
                         DateTime UTCDateTime = DateTime.Now;
                         UTCDateTime = UTCDateTime.AddDays(-1);
-                        startDate = UTCDateTime;
+                        startDate = UTCDateTime.Date;
                         UTCDateTime = UTCDateTime.Date;
 
                         UTCDateTime = UTCDateTime.AddHours(23);
                         UTCDateTime = UTCDateTime.AddMinutes(59);
                         endDate = UTCDateTime.AddSeconds(59);
                         break;
-                    // Runs from the current moment to 23:59:59 today.
+                    // Runs from 00:00 to 23:59:59 today.
                     case "today":
-                        startDate = DateTime.Now;
+                        startDate = DateTime.Today;
                         UTCDateTime = DateTime.Now;
                         UTCDateTime = UTCDateTime.Date;
 

@@ -73,7 +73,7 @@ namespace IxneVio.Audit
 
                 // Runs before the event check, so the static times change even when the dialog
                 // then refuses to close.
-                GetDateRange(cmbDateRange.Text, dtFromPicker.SelectedDate, dtToPicker.SelectedDate, out selectedStartTime, out selectedEndDateTime);
+                GetDateRange(cmbDateRange.Text, dtFromPicker.SelectedDate, dtToPicker.IsEnabled ? dtToPicker.SelectedDate : null, out selectedStartTime, out selectedEndDateTime);
 
                 if (lstSelectedEvents.Count > 0)
                 {
@@ -106,13 +106,12 @@ namespace IxneVio.Audit
                 {
                     case "yesterday":
                         DateTime yesterday = DateTime.Now.AddDays(-1);
-                        startDate = yesterday;
+                        startDate = yesterday.Date;
                         endDate = yesterday.Date.AddHours(23).AddMinutes(59).AddSeconds(59);
                         break;
                     case "today":
-                        // Today starts at the current time, not midnight, so events earlier today
-                        // fall outside the range.
-                        startDate = DateTime.Now;
+                        // Today starts at midnight, so events earlier today fall inside the range.
+                        startDate = DateTime.Today;
                         endDate = DateTime.Now.Date.AddHours(23).AddMinutes(59).AddSeconds(59);
                         break;
                     case "in the last 7 days":
