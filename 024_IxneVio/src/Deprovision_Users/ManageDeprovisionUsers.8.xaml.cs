@@ -539,32 +539,32 @@ namespace IxneVio.Deprovision_Users
                 string Selectedname = string.Empty;
                 Selectedname = (lblCopyRolePerm.SelectedItem as ListBoxItem).Content.ToString();
                 int indexs = lblCopyRolePerm.SelectedIndex;
+                string previousUser = (e.RemovedItems.Count > 0 && e.RemovedItems[0] is ListBoxItem) ? ((ListBoxItem)e.RemovedItems[0]).Content.ToString() : null;
 
                 // This follows the same rule as the forward address: it stores under the previous
                 // user, a blank entry removes it, and an invalid entry keeps the old one.
-                if (!string.IsNullOrEmpty(txtCopyRoleEmailAddress.Text.Trim()))
+                if (previousUser != null && !string.IsNullOrEmpty(txtCopyRoleEmailAddress.Text.Trim()))
                 {
                     string copyRoleAddress = txtCopyRoleEmailAddress.Text.Trim();
                     if (ValidInputs(copyRoleAddress))
                     {
-                        if (dctCopyPermEmailAddrCol.Keys.Contains(SelectedUser))
+                        if (dctCopyPermEmailAddrCol.Keys.Contains(previousUser))
                         {
-                            dctCopyPermEmailAddrCol.Remove(SelectedUser);
+                            dctCopyPermEmailAddrCol.Remove(previousUser);
                         }
-                        dctCopyPermEmailAddrCol.Add(SelectedUser, new string[] { txtCopyRoleEmailAddress.Text });
+                        dctCopyPermEmailAddrCol.Add(previousUser, new string[] { txtCopyRoleEmailAddress.Text });
                     }
                 }
                 else
                 {
-                    if (dctCopyPermEmailAddrCol.Keys.Contains(SelectedUser))
+                    if (previousUser != null && dctCopyPermEmailAddrCol.Keys.Contains(previousUser))
                     {
-                        dctCopyPermEmailAddrCol.Remove(SelectedUser);
+                        dctCopyPermEmailAddrCol.Remove(previousUser);
                     }
                 }
                 SelectedUser = Selectedname;
                 // This handler shares SelectedUser and SelectedForwardIndex with the forward and
-                // group lists, so switching lists carries the previous list's selected user into
-                // this save.
+                // group lists, so the save above uses this list's own previously selected item.
                 SelectedForwardIndex = indexs;
                 txtCopyRoleEmailAddress.Text = "";
                 foreach (KeyValuePair<string, string[]> kvp in dctCopyPermEmailAddrCol)
