@@ -832,6 +832,15 @@ namespace IxneVio.Deprovision_Users
         {
             try
             {
+                if (Connection == null)
+                {
+                    SPOnlineReporter.DatabaseSettings dbSettings = new SPOnlineReporter.DatabaseSettings();
+                    string logPath = objCommon.getLogFOlder();
+                    string dbSettingsPath = String.Format("{0}\\{1}\\{2}.XML", logPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                    string ServerName = string.Empty, UserName = string.Empty, Password = string.Empty;
+                    short DatabaseType = 0; short Authentication = 0;
+                    Connection = dbSettings.GetSqlServerSettingsFromXML(dbSettingsPath, ref DatabaseType, ref ServerName, ref UserName, ref Password, ref Authentication, Valuestore.TenantName);
+                }
                 #region tableCreate
                 if (Connection.ToString().ToLower().Contains("oledbconnection"))
                 {
