@@ -748,9 +748,9 @@ namespace IxneVio.Deprovision_Users
                 List<DirectoryObject> roleMembers = new List<DirectoryObject>();
 
                 // Paging is done by reassigning dirRole.Members, so the role object ends up
-                // holding only the last page it fetched. The loop reads the members already
-                // attached to the role object; if Members was not populated on the role, this
-                // throws and is logged below.
+                // holding only the last page it fetched. The first page of members is requested
+                // for the role before the loop reads them.
+                dirRole.Members = graphClient.DirectoryRoles[dirRole.Id].Members.Request().GetAsync().Result;
                 bool NextPage = false;
                 do
                 {
@@ -814,13 +814,14 @@ namespace IxneVio.Deprovision_Users
 
         /// <summary>
         /// A group that is a member of a role is expanded here and written with the group's own
-        /// display name, not the role's name. This reads the group's Members collection directly
-        /// without requesting it, so a group whose Members was not loaded throws and is logged.
+        /// display name, not the role's name. The group's members are requested before they are
+        /// read.
         /// </summary>
         void LoadUsersinGroupsforRoles(ref DataTable dtRolesandGroupstable, GraphServiceClient graphClient, Microsoft.Graph.Group dirRole)
         {
             try
             {
+                dirRole.Members = graphClient.Groups[dirRole.Id].Members.Request().GetAsync().Result;
                 bool NextPage = false;
                 do
                 {
