@@ -300,15 +300,19 @@ namespace IxneVio
                             if (fldr != null)
                             {
                                 int SubCount = 0;
-                                var TotCount = fldr.FindItems(srchFilter, itmView);
-                                foreach (var item in fldr.FindItems(srchFilter, itmView))
+                                itmView.Offset = 0;
+                                FindItemsResults<Item> TotCount;
+                                do
+                                {
+                                TotCount = fldr.FindItems(srchFilter, itmView);
+                                foreach (var item in TotCount)
                                 {
                                     try
                                     {
                                         SubCount++;
                                         Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
                                         {
-                                            objStatusUpdater.OnProcessStatusUpdate("Processing: " + permUser.DisplayName.ToString() + " (" + myCount + "/" + permissionsList.Count + ") from " + ObjectName.ToString() + ". \nCurrent Item: " + SubCount + " of " + TotCount.Count());
+                                            objStatusUpdater.OnProcessStatusUpdate("Processing: " + permUser.DisplayName.ToString() + " (" + myCount + "/" + permissionsList.Count + ") from " + ObjectName.ToString() + ". \nCurrent Item: " + SubCount + " of " + TotCount.TotalCount);
                                         }));
                                     }
                                     catch (Exception Ex)
@@ -339,6 +343,8 @@ namespace IxneVio
                                     if (StoreValue(em.DateTimeReceived))
                                         grdDBtbl.Rows.Add(dataRow);
                                 }
+                                itmView.Offset += TotCount.Items.Count;
+                                } while (TotCount.MoreAvailable);
                             }
                             if (fldr.ChildFolderCount > 0)
                                 SubFolderSentItems(fldr, ref grdDBtbl, srchFilter, permUser.DisplayName, keyVal.Value, sesID, CurrentDatetime);
