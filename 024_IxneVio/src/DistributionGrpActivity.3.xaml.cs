@@ -34,7 +34,7 @@ namespace IxneVio
         private void EnumerateDLPPolicy(string UserName, string Password)
         {
             string StartEndDate = string.Empty;
-            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+            this.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
             {
                 objStatusUpdater.OnProcessStatusUpdate("Collecting report data...");
                 StartEndDate = GetConversionDate(dicSelection.Keys.FirstOrDefault());
@@ -420,13 +420,13 @@ namespace IxneVio
                 if (Condition.Split('|').First().Contains("On"))
                 {
                     var strHereNow = ConvertValueToDbtype((Condition.Split('|').Last()), "System.DateTime");
-                    // The On-style filters are applied only when the selected date is today.
-                    if (Convert.ToDateTime(strHereNow).Date == DateTime.Today)
+                    // The On-style filters are applied for any selected date.
+                    if (strHereNow != null)
                     {
                         switch (Condition.Split('|').First())
                         {
                             case "On":
-                                Condition = " and [Created Date] = '" + strHereNow + "'";
+                                Condition = " and ([Created Date] >= '" + strHereNow + "' and [Created Date] < '" + ConvertValueToDbtype(Convert.ToDateTime(strHereNow).Date.AddDays(1), "System.DateTime") + "')";
                                 // Invoke blocks until the heading is set, so the text matches the
                                 // condition this call returns.
                                 this.Dispatcher.Invoke(() =>
@@ -458,9 +458,10 @@ namespace IxneVio
                     var strDateRange = Condition.Split('|').Last();
                     var BeginDate = ConvertValueToDbtype((strDateRange.Split('&')).First(), "System.DateTime");
                     var EndDate = ConvertValueToDbtype((strDateRange.Split('&')).Last(), "System.DateTime");
-                    // Both ends are inclusive. An end date that has no time part includes only
-                    // midnight of that day.
-                    Condition = " and ([Created Date] >= '" + BeginDate + "' and [Created Date] <= '" + EndDate + "')";
+                    // Both ends are inclusive. An end date that has no time part includes the
+                    // whole of that day.
+                    var EndBound = Convert.ToDateTime(EndDate).TimeOfDay == TimeSpan.Zero ? " < '" + ConvertValueToDbtype(Convert.ToDateTime(EndDate).AddDays(1), "System.DateTime") + "'" : " <= '" + EndDate + "'";
+                    Condition = " and ([Created Date] >= '" + BeginDate + "' and [Created Date]" + EndBound + ")";
                     this.Dispatcher.Invoke(() =>
                     {
                         tblkHeading.Text = "Selected Date: " + dicSelection.Keys.FirstOrDefault().Split('|').First() + " (" + Convert.ToDateTime(BeginDate).ToString("dd-MM-yy") + " to " + Convert.ToDateTime(EndDate).ToString("dd-MM-yy") + ")";
@@ -574,13 +575,13 @@ namespace IxneVio
                         strSensitiveInfo = strSensitiveInfo.TrimStart(' ', ',');
                         row["Policy Name"] = ConvertValueToDbtype(result.Properties["ParentPolicyName"].Value, "System.String");
                         row["Sensitive Info Type"] = strSensitiveInfo;
-                        // ReportSeverityLevel is converted as System.DateTime, and
-                        // GenerateIncidentReport fills Created By; the column names differ from
+                        // ReportSeverityLevel is converted as System.String, and
+                        // CreatedBy fills Created By; the column names differ from
                         // the source properties.
-                        row["Severity Level"] = ConvertValueToDbtype(result.Properties["ReportSeverityLevel"].Value, "System.DateTime");
+                        row["Severity Level"] = ConvertValueToDbtype(result.Properties["ReportSeverityLevel"].Value, "System.String");
                         row["Activation Date"] = ConvertValueToDbtype(result.Properties["ActivationDate"].Value, "System.DateTime");
                         row["Expiry Date"] = ConvertValueToDbtype(result.Properties["ExpiryDate"].Value, "System.DateTime");
-                        row["Created By"] = ConvertValueToDbtype(result.Properties["GenerateIncidentReport"].Value, "System.String");
+                        row["Created By"] = ConvertValueToDbtype(result.Properties["CreatedBy"].Value, "System.String");
                         row["Notify Email Custom Text"] = ConvertValueToDbtype(result.Properties["NotifyEmailCustomText"].Value, "System.String");
                         row["Workload"] = ConvertValueToDbtype(result.Properties["Workload"].Value, "System.String");
                         row["Disabled"] = ConvertValueToDbtype(result.Properties["Disabled"].Value, "System.String");
