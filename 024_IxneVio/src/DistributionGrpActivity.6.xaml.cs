@@ -50,11 +50,14 @@ namespace IxneVio
                 {
                     Dictionary<object, object> collection = new Dictionary<object, object>();
                     // The first copy creates dtTemp with grdTable's columns, and later senders are
-                    // appended into it. CopyToDataTable throws on an empty sequence, so each
-                    // sender needs at least one Internal row.
+                    // appended into it. A sender with no Internal rows adds no rows to it.
                     if (dtTemp.Rows.Count == 0)
                     {
-                        dtTemp = grdTable.AsEnumerable().Where(row => strFrom.usrFrom == row.Field<string>("From") && row.Field<string>("Type User") == "Internal").CopyToDataTable().Copy();
+                        var internalRows = grdTable.AsEnumerable().Where(row => strFrom.usrFrom == row.Field<string>("From") && row.Field<string>("Type User") == "Internal").ToList();
+                        if (internalRows.Count > 0)
+                        {
+                            dtTemp = internalRows.CopyToDataTable().Copy();
+                        }
                     }
                     else
                     {
@@ -172,11 +175,12 @@ namespace IxneVio
                 Dictionary<object, object> collection = new Dictionary<object, object>();
 
 
-                // The policy name comes from the combo box text. CopyToDataTable throws if no row
-                // matches it.
+                // The policy name comes from the combo box text. If no row matches it, an empty
+                // table with the same columns is used.
                 string strGrp = cbColunmSelection.Text;
 
-                var foundRow = grdTable.AsEnumerable().Where(n => n.Field<string>("Dlp Compliance Policy") == strGrp).CopyToDataTable();
+                var matchedRows = grdTable.AsEnumerable().Where(n => n.Field<string>("Dlp Compliance Policy") == strGrp).ToList();
+                var foundRow = matchedRows.Count > 0 ? matchedRows.CopyToDataTable() : grdTable.Clone();
 
                 dtSummaryGrid.ItemsSource = null;
                 dtSummaryGrid.ItemsSource = foundRow.DefaultView;
@@ -373,9 +377,8 @@ namespace IxneVio
             double totalNoOfDays = (toDate - startDate).Days;
             double minDays = (((7) + ((int)Week) - (int)startDate.DayOfWeek) % 7);
             var restDays = totalNoOfDays % 7;
-            // This is floating-point division, so a span that is not a multiple of 7 leaves a
-            // fractional part in the result.
-            double result = totalNoOfDays / 7;
+            // Only whole weeks are counted; the remaining days are handled by isIncluded.
+            double result = Math.Floor(totalNoOfDays / 7);
             double isIncluded = restDays >= minDays ? 1 : 0;
             return result + isIncluded;
         }
@@ -420,6 +423,11 @@ namespace IxneVio
             catch (Exception ex)
             {
                 ActiveErrorLogWriter.WriteToLog(ModuleName, "GetServiceRunspace", ex.Message);
+                if (serviceRunspace != null)
+                {
+                    serviceRunspace.Dispose();
+                    serviceRunspace = null;
+                }
             }
             return serviceRunspace;
         }
