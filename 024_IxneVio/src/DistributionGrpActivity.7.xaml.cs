@@ -254,9 +254,10 @@ namespace IxneVio
 
             string strGrp = (String)((System.Windows.Controls.ComboBox)sender).SelectedItem;
             Dictionary<Object, object> ChartData = new Dictionary<Object, object>();
-            // CopyToDataTable throws when no row matches the selected policy. The grid below then
-            // shows only that policy's records.
-            DataTable Audittable = grdTable.AsEnumerable().Where(n => (string)n.Field<string>("Dlp Compliance Policy") == strGrp).CopyToDataTable();
+            // When no row matches the selected policy, an empty table with the same columns is
+            // used. The grid below then shows only that policy's records.
+            var matchedRows = grdTable.AsEnumerable().Where(n => (string)n.Field<string>("Dlp Compliance Policy") == strGrp);
+            DataTable Audittable = matchedRows.Any() ? matchedRows.CopyToDataTable() : grdTable.Clone();
 
             dtSummaryGrid.ItemsSource = null;
             dtSummaryGrid.ItemsSource = Audittable.DefaultView;
