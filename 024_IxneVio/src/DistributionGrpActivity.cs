@@ -127,7 +127,7 @@ namespace IxneVio
                     // not match ShortDBType are passed as fresh, unopened placeholders.
                     if (!DoesTableExistInDatabase(Tablename, oleDBConn, Conn, oleSqlLiteConn, ShortDBType))
                     {
-                        using (OleDbCommand cmd = new OleDbCommand("CREATE TABLE [" + Tablename + "] ([ConvID] LONGTEXT, [Mailbox Name] LONGTEXT, [Folder Name] LONGTEXT, [Folder Path] LONGTEXT, [Subject] LONGTEXT, [Sender Address] LONGTEXT, [To Adddress] LONGTEXT, [Cc Recipients] LONGTEXT, [Bcc Recipients] LONGTEXT, [Created Date] datetime, [Sent Date] datetime, [Received Date] datetime, [Bounced Address] LONGTEXT, [Bounced Date] datetime, [Modified Date] datetime, [HasAttachment] LONGTEXT, [SessionID] integer, [Refreshed On] datetime)", Conn))
+                        using (OleDbCommand cmd = new OleDbCommand("CREATE TABLE [" + Tablename + "] ([ConvID] LONGTEXT, [Mailbox Name] LONGTEXT, [Folder Name] LONGTEXT, [Folder Path] LONGTEXT, [Subject] LONGTEXT, [Sender Address] LONGTEXT, [To Address] LONGTEXT, [Cc Recipients] LONGTEXT, [Bcc Recipients] LONGTEXT, [Created Date] datetime, [Sent Date] datetime, [Received Date] datetime, [Bounced Address] LONGTEXT, [Bounced Date] datetime, [Modified Date] datetime, [HasAttachment] LONGTEXT, [SessionID] integer, [Refreshed On] datetime)", Conn))
                         {
                             cmd.ExecuteNonQuery();
                         }
@@ -348,9 +348,9 @@ namespace IxneVio
                             // string throws, so the folder is skipped by the mailbox-level catch.
                             string folderstructurename = Encoding.Unicode.GetString(HexStringToByteArray(BitConverter.ToString(Encoding.Unicode.GetBytes((string)result)).Replace("FE-FF", "5C-00").Replace("-", "")));
 
-                            // Only conversations whose first item class contains ".NDR" are taken,
+                            // Only conversations with any item class containing ".NDR" are taken,
                             // which limits the work to conversations holding a bounce report.
-                            foreach (Conversation grp in allconversations1.AsEnumerable().Where(x => x.ItemClasses.First().Contains(".NDR")))
+                            foreach (Conversation grp in allconversations1.AsEnumerable().Where(x => x.ItemClasses.Any(c => c.Contains(".NDR"))))
                             {
                                 try
                                 {
