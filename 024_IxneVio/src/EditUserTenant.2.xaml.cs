@@ -168,7 +168,7 @@ namespace IxneVio
                             }
                         }
 
-                        using (OleDbCommand cmd = new OleDbCommand("select  [Country], [State], [City], [Department] from " + SQLTableName + " where [MSession IndexID] = " + (int)MaxSessionId, conn))
+                        using (OleDbCommand cmd = new OleDbCommand("select [Designation], [Country], [State], [City], [Department] from " + SQLTableName + " where [MSession IndexID] = " + (int)MaxSessionId, conn))
                         {
                             using (OleDbDataAdapter da = new OleDbDataAdapter(cmd))
                             {
