@@ -51,12 +51,13 @@ namespace IxneVio
             string MsSqlServerInstanceName = string.Empty, SqlServerUsername = string.Empty, SqlServerPassword = string.Empty;
             short isAuthWindow = 0;
             short dbType = 0;
+            object activeDBCon = null;
             try
             {
                 // This fills dbType and the SQL Server credentials from the tenant's
                 // ServerSettings.xml, which lives under the log folder. It returns an open
                 // connection whose concrete type follows dbType.
-                object activeDBCon = objExJETInsertRD.GetSqlServerSettingsFromXML(configXmlFilePath, ref isAuthWindow, ref MsSqlServerInstanceName, ref SqlServerUsername, ref SqlServerPassword, ref dbType, Valuestore.TenantName);
+                activeDBCon = objExJETInsertRD.GetSqlServerSettingsFromXML(configXmlFilePath, ref isAuthWindow, ref MsSqlServerInstanceName, ref SqlServerUsername, ref SqlServerPassword, ref dbType, Valuestore.TenantName);
                 strQueryValues = string.Empty;
                 // core changes allowed group only
                 foreach (string item in lstGetIT.ToArray())
@@ -398,6 +399,14 @@ namespace IxneVio
                 // Any failure while reading settings or querying is logged, and the grid is left
                 // as it was before the call.
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "FillTenantUser - Second", helEx.Message);
+            }
+            finally
+            {
+                IDisposable disposableCon = activeDBCon as IDisposable;
+                if (disposableCon != null)
+                {
+                    disposableCon.Dispose();
+                }
             }
         }
     }
