@@ -264,7 +264,7 @@ namespace IxneVio
                         foreach (var item in Result)
                         {
 
-                            string RoleIdentity = (string)ConvertValueToDbtype(item.Properties[("Identity")].Value, "System.String");
+                            string RoleIdentity = Convert.ToString(item.Properties[("Identity")].Value);
                             DataRow dr = tbl.NewRow();
                             #region Progress
                             try
@@ -669,7 +669,7 @@ namespace IxneVio
                                         ErrorLogWriter.ActiveErrorLogWriter.WriteToLog(ModuleName, "MsolUser", msolEx.Message);
                                     }
                                 }
-                                if (tbl.Rows.Count > 0 && tblMain.Rows.Count > 0)
+                                if (tbl.Rows.Count > 0)
                                 {
                                     WriteIntoTable(DBConnection, tbl, tblMain, tblAllRoles, tbl_ExchangeRoles, tbl_Members, tbl_AllRoles);
                                 }
