@@ -151,14 +151,14 @@ namespace IxneVio
 
                         try
                         {
-                            // SSL is always tried first. The unencrypted path exists only in the
-                            // authentication fallback.
+                            // SSL is always tried first, and the authentication fallback keeps
+                            // it enabled.
                             emailClient.EnableSsl = true;
                             emailClient.Send(message);
                         }
                         catch (AuthenticationException AuthEx)
                         {
-                            // The port 25 retry without SSL runs only when no credentials were
+                            // The port 25 retry runs only when no credentials were
                             // attached, which happens only when no stored user name exists. An
                             // authentication failure with credentials is rethrown and lands in the
                             // general handler below.
@@ -167,13 +167,13 @@ namespace IxneVio
                                 throw;
                             }
 
-                            // The log entry records that the plain port 25 fallback was taken, so
-                            // a delivery without SSL can be traced later.
+                            // The log entry records that the port 25 fallback was taken, so
+                            // a delivery on port 25 can be traced later.
                             ActiveErrorLogWriter.WriteToLog(ModuleName, "SendEmail", "Port 25 set for mailing");
                             // This retry reuses the same message and attachment, so the file must
                             // still be open and readable at this point.
                             emailClient.Port = 25;
-                            emailClient.EnableSsl = false;
+                            emailClient.EnableSsl = true;
                             emailClient.Send(message);
                         }
                         
