@@ -178,6 +178,7 @@ namespace IxneVio
                     MailAnalyticsTable.Columns.Add("ItemSizeValue");
                     MailAnalyticsTable.Columns.Add("AttachmentType");
                     MailAnalyticsTable.Columns.Add("AttachmentSize");
+                    MailAnalyticsTable.Columns.Add("IncludeShared");
                     DataRow MailAnalyticsRow = MailAnalyticsTable.NewRow();
                     // The non-working-hours report takes its date range from DateRangeCombo, and
                     // every other report takes it from cboDateRangeselection.
@@ -197,6 +198,7 @@ namespace IxneVio
                         MailAnalyticsRow["SelectedDate"] = SelectedDateOption;
                         MailAnalyticsRow["SelectedTime"] = SelectedTimeOption;
                         MailAnalyticsRow["DateValue"] = SelectedDateValues;
+                        MailAnalyticsRow["IncludeShared"] = ChkIncludeShared.Checked;
                     }
                     else
                     {
