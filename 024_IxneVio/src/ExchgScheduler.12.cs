@@ -964,6 +964,7 @@ namespace IxneVio
                 ResMBallInputsPanel.Visible = true;
                 EventCreatedDate.Checked = true;
                 ResourceMailboxDTRangecombo.SelectedIndex = 0;
+                ResSummarizeChkBx.Enabled = true;
                 ResSummarizeChkBx.Checked = false;
                 // Summarizing starts unchecked, so its combo stays disabled until the checkbox is
                 // ticked.
@@ -1011,12 +1012,13 @@ namespace IxneVio
                         checkboxchecked();
                         NwHFolders_CheckChanged();
                         // calenderbool is set by the checks above when From comes after To. The
-                        // message shows and the wizard jumps to tab 4, but the flag is then reset
-                        // and does not change the result.
+                        // message shows, the wizard jumps to tab 4 and the validation fails; the
+                        // flag stays set until the dates change, so a second Next fails too.
                         if (calenderbool == true)
                         {
                             MessageBox.Show("From Date should be smaller than To Date");
                             this.tabScheduleWizard.SelectedIndex = 4;
+                            return false;
                         }
                         calenderbool = false;
                     }
