@@ -511,8 +511,8 @@ namespace IxneVio
                 cmbAttachmentFormat.Items.Clear();
                 cmbownerAttachment.Items.Clear();
 
-                // Growth reports offer only .xlsx and leave the owner list empty. SelectedIndex =
-                // 0 on an empty list throws, and no handler here catches it.
+                // Growth reports offer only .xlsx and leave the owner list empty, so no owner
+                // format is selected for them.
                 if(treeScheduleReports.SelectedNode.Parent.Name == "lstMailGrowthReport")
                     cmbAttachmentFormat.Items.Add(".xlsx");
 
@@ -527,7 +527,8 @@ namespace IxneVio
                     cmbownerAttachment.Items.Add(".html");
                 }
                 cmbAttachmentFormat.SelectedIndex = 0;
-                cmbownerAttachment.SelectedIndex = 0;
+                if (cmbownerAttachment.Items.Count > 0)
+                    cmbownerAttachment.SelectedIndex = 0;
 
                 // In edit mode the saved format replaces the default, but only for the email
                 // attachment combo and only when email was enabled.
@@ -586,8 +587,10 @@ namespace IxneVio
                 objConversationFilterValue.FieldValue = cbBoxCustomDate.Text;
                 lstProp.Add(objConversationFilterValue);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(this.ModuleName, "GetConversationDateRangeValue()", ex.Message);
+                return false;
             }
             return true;
         }
