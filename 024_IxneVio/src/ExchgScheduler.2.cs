@@ -228,7 +228,7 @@ namespace IxneVio
                 ScheduleTrigger trigger = scheduleDetails.Triggers[0];
                 string scheduleTypeText = GetScheduleTypeInString(trigger.ScheduleRunType);
                 // IndexOf returns -1 when the text is not in the drop-down, for example when
-                // GetScheduleTypeInString gives an empty string for MONTHLYDOW. Setting
+                // GetScheduleTypeInString gives an empty string for an unknown run type. Setting
                 // SelectedIndex to -1 clears the selection.
                 int scheduleTypeIndex = this.drpScheduleType.Items.IndexOf(scheduleTypeText);
                 this.drpScheduleType.SelectedIndex = scheduleTypeIndex;
@@ -370,8 +370,7 @@ namespace IxneVio
         }
 
         /// <summary>
-        /// Returns the display text used in drpScheduleType. MONTHLYDOW and unknown values give an
-        /// empty string.
+        /// Returns the display text used in drpScheduleType. Unknown values give an empty string.
         /// </summary>
         private string GetScheduleTypeInString(ScheduleTaskRunType scheduleTaskRunType)
         {
@@ -387,6 +386,7 @@ namespace IxneVio
                         scheduleTaskRunTypeValue = "Weekly";
                         break;
                     case ScheduleTaskRunType.MONTHLY:
+                    case ScheduleTaskRunType.MONTHLYDOW:
                         scheduleTaskRunTypeValue = "Monthly";
                         break;
                     case ScheduleTaskRunType.ONCE:
