@@ -15,8 +15,7 @@ namespace IxneVio
 
         /// <summary>
         /// Validates the current wizard tab and picks the next tab. Returns true when the step may
-        /// advance. Any exception is logged and the method returns whatever the flag held when the
-        /// exception was thrown.
+        /// advance. Any exception is logged and the method returns false.
         /// </summary>
         private Boolean fldsValidation()
         {
@@ -25,9 +24,9 @@ namespace IxneVio
             Boolean errFlg = true;
             try
             {
-                // This runs before any tab check and reads SelectedNode.Name with no null guard.
-                // When no node is selected it throws, the exception is caught and logged, and the
-                // method returns true.
+                // This runs before any tab check. When no node is selected the label is left as
+                // it is, and case 0 rejects the missing selection.
+                if (treeScheduleReports.SelectedNode != null)
                 if (treeScheduleReports.SelectedNode.Name == "DS16") { label4.Text = "Users added in the past:"; }
                 else if (treeScheduleReports.SelectedNode.Name == "DSRecentGroups") { label4.Text = "Groups added in the past:"; }
                 else { label4.Text = "Mailboxes not accessed for the past:";}
@@ -389,7 +388,7 @@ namespace IxneVio
                                         // Finds the row whose "E-mail Address" matches strView,
                                         // ignoring case. First() throws when nothing matches, and
                                         // a null address throws on ToLower. Either exception is
-                                        // caught and logged, and the flag stays true.
+                                        // caught and logged, and the step fails.
                                         EnumerableRowCollection<DataRow> mailboxdetails = from DataRow myRow in recordsTable.AsEnumerable() where myRow.Field<string>("E-mail Address").ToLower() == strView.ToLower() select myRow;
                                         // Item 1 of the matched row is written first, followed by
                                         // "%" and then item 0.
@@ -480,7 +479,7 @@ namespace IxneVio
                 // straight to the catch block.
                 SetEmailExportTypeforAnalytics();
             }
-            catch (Exception Ex) { ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "fldsValidation", Ex.Message); }
+            catch (Exception Ex) { errFlg = false; ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "fldsValidation", Ex.Message); }
             return errFlg;
         }
         #endregion
