@@ -591,10 +591,11 @@ namespace IxneVio
                                 rdb90days.Visible = true;
                             }
                         }
-                        // This line always runs for "Mailbox Reports", so it replaces the 4 set
-                        // above and the decrement lands on tab 0. The index 15–17 branch therefore
-                        // only changes the label and the visibility of the radio buttons.
-                        tabScheduleWizard.SelectedIndex = 1;
+                        else
+                        {
+                            // Other "Mailbox Reports" nodes go back to tab 0 after the decrement.
+                            tabScheduleWizard.SelectedIndex = 1;
+                        }
                     }
                     else if (treeScheduleReports.SelectedNode.Parent.Text == "Resource Mailbox Reports             ")
                     {
