@@ -288,14 +288,15 @@ namespace IxneVio
                         {
 
                         }
-                        // Dates are tried in three ways: a culture-independent general parse, then
+                        // Dates are tried in three ways: a general parse in the current culture, which
+                        // the scheduler writes them in and the runner reads them with, then
                         // day-dash-month-dash-year, then day-slash-month-slash-year, each with a
                         // 24-hour time. This lets files written under different regional formats
                         // load.
                         try
                         {
-                            taskDetails.StartDate = Convert.ToDateTime(element.Element("StartDate").Value, CultureInfo.InvariantCulture);
-                            taskDetails.EndDate = Convert.ToDateTime(element.Element("EndDate").Value, CultureInfo.InvariantCulture);
+                            taskDetails.StartDate = Convert.ToDateTime(element.Element("StartDate").Value, CultureInfo.CurrentCulture);
+                            taskDetails.EndDate = Convert.ToDateTime(element.Element("EndDate").Value, CultureInfo.CurrentCulture);
                         }
                         catch 
                         {
