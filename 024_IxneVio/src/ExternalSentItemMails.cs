@@ -86,8 +86,11 @@ namespace IxneVio
                     FindExternalInboxEmails(service);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog("ExternalSentItemMails", "FillCredential",
+                  string.Format("{0}", ex.Message));
+                System.Windows.MessageBox.Show(ex.Message);
             }
         }
         private static WebProxy setProxy()
@@ -137,8 +140,8 @@ namespace IxneVio
                         if ((certificate.Subject == certificate.Issuer) &&
                            (status.Status == System.Security.Cryptography.X509Certificates.X509ChainStatusFlags.UntrustedRoot))
                         {
-                            // Self-signed certificates with an untrusted root are valid. 
-                            continue;
+                            // Self-signed certificates with an untrusted root are not accepted.
+                            return false;
                         }
                         else
                         {
@@ -152,10 +155,9 @@ namespace IxneVio
                     }
                 }
 
-                // When processing reaches this line, the only errors in the certificate chain are 
-                // untrusted root errors for self-signed certificates. These certificates are valid
-                // for default Exchange server installations, so return true.
-                return true;
+                // When processing reaches this line, the chain was reported as having errors
+                // that could not be shown to be harmless, so return false.
+                return false;
             }
             else
             {
