@@ -98,7 +98,9 @@ namespace IxneVio
                 {
                     // The license lookup only runs when the worker has not been cancelled. After
                     // cancellation the list stays empty and no placeholder rows are added.
-                    licenseUsers = GetLicenseInfoUsers(credentials.UserName, credentials.Password);
+                    // The lookup reads the users through the application's Graph client, so it
+                    // runs without a stored profile too.
+                    licenseUsers = GetLicenseInfoUsers(credentials?.UserName, credentials?.Password);
                 }
                 if (backgroundWorker1.CancellationPending == false)
                 {
