@@ -110,10 +110,9 @@ namespace IxneVio
                         sbTables.Append("," + tableName[i]);
                     }
                     // The where clause depends only on ReportId, not on the table. So it is
-                    // fetched again on every pass and appended once per table with no separator,
-                    // and with two tables the same text appears twice in a row.
+                    // fetched again on every pass but appended only once.
                     WhereQuery = GetWhereQuery(MailSuite.Support.Valuestore.ReportId);
-                    if (!string.IsNullOrEmpty(WhereQuery))
+                    if (!string.IsNullOrEmpty(WhereQuery) && sbQuery.Length == 0)
                     {
                         sbQuery.Append(WhereQuery);
                     }
@@ -187,12 +186,11 @@ namespace IxneVio
         /// </summary>
         private void LoadExistingData(string DisQuery)
         {
+            SqlDataReader reader = null;
+            OleDbDataReader oledbreader = null;
+            SQLiteDataReader sqliteDatareader = null;
             try
             {
-
-                SqlDataReader reader = null;
-                OleDbDataReader oledbreader = null;
-                SQLiteDataReader sqliteDatareader = null;
 
                 // Column names in this list get no grid column, so session bookkeeping fields stay
                 // hidden. The match is made on the lower-cased reader name, so entries must be
@@ -320,12 +318,14 @@ namespace IxneVio
                             int maxColValue = 0;
                             try
                             {
+                                try
+                                {
                                 if (dtTable.Columns.Contains("SessionIndex"))
                                 {
                                     // Only rows from the highest SessionIndex are shown, so the
                                     // grid holds the latest collection session. Field<int> throws
                                     // if the column holds DBNull or a non-int type, and the catch
-                                    // below then skips setting ItemsSource.
+                                    // below then leaves the view unfiltered.
                                     maxColValue = dtTable.AsEnumerable().Max(r => r.Field<int>("SessionIndex"));
                                     // A maximum of zero leaves the view unfiltered, so every row
                                     // is shown. For example, with sessions 3, 5 and 5 the filter
@@ -337,10 +337,15 @@ namespace IxneVio
                                 {
                                     // Without a plain SessionIndex column the prefixed
                                     // "T0.SessionIndex" name is assumed. If neither column exists,
-                                    // Field throws, and the grid is not bound for this load.
+                                    // Field throws, and the grid is bound unfiltered for this load.
                                     maxColValue = dtTable.AsEnumerable().Max(r => r.Field<int>("T0.SessionIndex"));
                                     if (maxColValue != 0)
                                         dtTable.DefaultView.RowFilter = string.Format("T0.SessionIndex = {0}", maxColValue);
+                                }
+                                }
+                                catch (Exception ex)
+                                {
+                                    ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "loadexistingdata", ex.Message);
                                 }
 
                                 if (this.InvokeRequired)
@@ -362,8 +367,8 @@ namespace IxneVio
                             }
                             finally
                             {
-                                // The reader is disposed only when it had rows. When HasRows is
-                                // false, nothing here disposes it.
+                                // The reader is disposed here when it had rows; otherwise the
+                                // outer finally disposes it.
                                 reader.Dispose();
                                 // The view bound above belongs to this table, and the table is
                                 // disposed right after binding. The grid keeps using that view, so
@@ -494,6 +499,8 @@ namespace IxneVio
                             int maxColValue = 0;
                             try
                             {
+                                try
+                                {
                                 if (dtTable.Columns.Contains("SessionIndex"))
                                 {
                                     maxColValue = dtTable.AsEnumerable().Max(r => r.Field<int>("SessionIndex"));
@@ -505,6 +512,11 @@ namespace IxneVio
                                     maxColValue = dtTable.AsEnumerable().Max(r => r.Field<int>("T0.SessionIndex"));
                                     if (maxColValue != 0)
                                         dtTable.DefaultView.RowFilter = string.Format("T0.SessionIndex = {0}", maxColValue);
+                                }
+                                }
+                                catch (Exception ex)
+                                {
+                                    ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "loadexistingdata", ex.Message);
                                 }
 
                                 if (this.InvokeRequired)
@@ -629,7 +641,7 @@ namespace IxneVio
                             int maxColValue = 0;
                             try
                             {
-                                // Unlike the other two branches, OLE DB failures in the session
+                                // As in the other two branches, OLE DB failures in the session
                                 // filter are caught here. The grid is still bound, unfiltered,
                                 // when the session column is missing or null.
                                 try
@@ -679,6 +691,12 @@ namespace IxneVio
             catch (Exception ex)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog("frmdisplay", "loadexistingdata", ex.Message);
+            }
+            finally
+            {
+                if (reader != null) reader.Dispose();
+                if (oledbreader != null) oledbreader.Dispose();
+                if (sqliteDatareader != null) sqliteDatareader.Dispose();
             }
 
         }
