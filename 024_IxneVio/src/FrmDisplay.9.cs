@@ -106,6 +106,7 @@ namespace IxneVio
 
                     var openConnection = MailSuite.Support.Common.OpenSQLConnection(MailSuite.Support.Valuestore.SqlServerName, MailSuite.Support.Valuestore.SqlUserName, MailSuite.Support.Valuestore.SqlPassword, MailSuite.Support.Valuestore.SqlAuthentication, dbName, out sqlcon, out accesscon, out sqlitecon, 1, "", "");
 
+                    using (sqlcon)
                     if (openConnection)
                     {
                         if (sqlcon != null && sqlcon.State == ConnectionState.Open)
@@ -135,6 +136,8 @@ namespace IxneVio
                                         // index 0 of each source row is never used.
                                         SourceLoginTable.Rows.Add(rd[1], rd[2], rd[3], rd[4]);
                                     }
+
+                                    rd.Close();
 
                                     foreach (var g in geteventtbl)
                                     {
@@ -177,13 +180,15 @@ namespace IxneVio
                                             dt.Rows.Add(sqldr[1], sqldr[2], sqldr[3], sqldr[4], sqldr[5], sqldr[6], sqldr[7], sqldr[8], sqldr[9], sqldr[10], sqldr[11], sqldr[12], sqldr[13], sqldr[14], sqldr[15], sqldr[16]);
                                         }
 
-                                        // The command is disposed after every operation query. The
-                                        // readers themselves are not closed here.
+                                        // The reader and the command are closed after every
+                                        // operation query.
+                                        sqldr.Close();
                                         sqlcom.Dispose();
                                     }
                                 }
                                 else if (MailSuite.Support.Valuestore.RecipientCollection != null)
                                 {
+                                    selectedUserids.Clear();
                                     foreach (var k in MailSuite.Support.Valuestore.RecipientCollection)
                                     {
                                         try
@@ -197,10 +202,10 @@ namespace IxneVio
                                         {
                                             ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "btnSearchNow_Click", ex.Message);
                                         }
+                                    }
 
-                                        // This loop is nested inside the recipient loop. Each new
-                                        // recipient therefore re-queries every id collected so
-                                        // far, including ids from earlier calls.
+                                        // This loop runs after all recipient ids of this pass
+                                        // have been collected.
                                         foreach (var s in selectedUserids)
                                         {
                                             var user = s.ToLower();
@@ -221,6 +226,8 @@ namespace IxneVio
                                             {
                                                 SourceLoginTable.Rows.Add(rd[1], rd[2], rd[3], rd[4]);
                                             }
+
+                                            rd.Close();
 
                                             foreach (var g in geteventtbl)
                                             {
@@ -257,10 +264,10 @@ namespace IxneVio
                                                     dt.Rows.Add(sqldr[1], sqldr[2], sqldr[3], sqldr[4], sqldr[5], sqldr[6], sqldr[7], sqldr[8], sqldr[9], sqldr[10], sqldr[11], sqldr[12], sqldr[13], sqldr[14], sqldr[15], sqldr[16]);
                                                 }
 
+                                                sqldr.Close();
                                                 sqlcom.Dispose();
                                             }
                                         }
-                                    }
                                 }
                             }
                         }
@@ -292,6 +299,7 @@ namespace IxneVio
 
                     var value = MailSuite.Support.Common.OpenSQLConnection("", "", "", 0, "", out sqlcon, out accesscon, out sqlitecon, 2, "CreateAuditReportTables", dbPath3);
 
+                    using (sqlitecon)
                     if (value)
                     {
                         if (sqlitecon != null && sqlitecon.State == ConnectionState.Open)
@@ -300,9 +308,10 @@ namespace IxneVio
                             {
                                 // In the SQLite branch the operation loop sits outside the
                                 // recipient check. The full-table copy into SourceLoginTable is
-                                // therefore repeated once for every selected operation.
+                                // kept only from the first selected operation.
                                 foreach (var x in sqltbl)
                                 {
+                                    var sourceRowsCopied = false;
                                     foreach (var g in geteventtbl)
                                     {
                                         if (MailSuite.Support.Valuestore.RecipientCollection == null)
@@ -318,10 +327,13 @@ namespace IxneVio
                                                 SourceLoginTable.Columns.Add("Event Time", typeof(string));
                                             }
 
-                                            while (sqlitedr.Read())
+                                            while (!sourceRowsCopied && sqlitedr.Read())
                                             {
                                                 SourceLoginTable.Rows.Add(sqlitedr[1], sqlitedr[2], sqlitedr[3], sqlitedr[4]);
                                             }
+
+                                            sqlitedr.Close();
+                                            sourceRowsCopied = true;
 
                                             if (cmbDateText == "Today")
                                             {
@@ -383,10 +395,12 @@ namespace IxneVio
                                                 }
                                             }
 
+                                            sqlitedr.Close();
                                             sqlitecom.Dispose();
                                         }
                                         else if (MailSuite.Support.Valuestore.RecipientCollection != null)
                                         {
+                                            selectedUserids.Clear();
                                             foreach (var k in MailSuite.Support.Valuestore.RecipientCollection)
                                             {
                                                 try
@@ -402,7 +416,7 @@ namespace IxneVio
                                             }
 
                                             // This runs once for each table and each operation.
-                                            // Each pass adds every recipient again before the
+                                            // Each pass rebuilds the recipient list before the
                                             // users are queried.
                                             foreach (var s in selectedUserids)
                                             {
@@ -424,6 +438,8 @@ namespace IxneVio
                                                 {
                                                     SourceLoginTable.Rows.Add(sqlitedr[1], sqlitedr[2], sqlitedr[3], sqlitedr[4]);
                                                 }
+
+                                                sqlitedr.Close();
 
                                                 // The user query uses the current operation g from
                                                 // the enclosing loop.
@@ -470,6 +486,7 @@ namespace IxneVio
                                                     }
                                                 }
 
+                                                sqlitedr.Close();
                                                 sqlitecom.Dispose();
                                             }
                                         }
@@ -574,8 +591,9 @@ namespace IxneVio
                 {
                     // Skipped when cancellation is pending, which leaves userNames empty so no
                     // placeholder rows are added. cred is filled only when a profile exists for
-                    // the current user name.
-                    userNames = GetLicenseInfoUsers(cred.UserName, cred.Password);
+                    // the current user name; the lookup reads the users through the
+                    // application's Graph client, so it runs without one too.
+                    userNames = GetLicenseInfoUsers(cred?.UserName, cred?.Password);
                 }
 
                 if (!backgroundWorker1.CancellationPending)
