@@ -1049,6 +1049,8 @@ namespace IxneVio
                 if (iLeftParenthesesCount != iRightParenthesesCount)
                 {
                     MessageBox.Show("Mismatched Parentheses.", Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    sFilter = false;
+                    DialogResult = DialogResult.None;
                 }
                 else
                 {
@@ -1151,6 +1153,9 @@ namespace IxneVio
                                         break;
                                     case "system.datetime":
                                         iDataType = 2;
+                                        break;
+                                    case "system.boolean":
+                                        iDataType = 3;
                                         break;
                                 }
                                 rsFieldType.Close();
@@ -1846,6 +1851,10 @@ namespace IxneVio
                         strData = "'" + strData.Replace("'", "''") + "'";
                         break;
                     case 1:
+                        if (cboOperator.Text == "Contains")
+                        {
+                            strData = "'" + strData + "'";
+                        }
                         break;
                     case 3:
                         break;
@@ -1912,8 +1921,24 @@ namespace IxneVio
             AddDatatoFilter("OR");
         }
         /// <summary>
-        /// Puts "(" at the very start of the selected item in both lists, so the lists stay
-        /// aligned. cmdOK only checks that the counts balance.
+        /// Places "(" after a leading " AND " or " OR " connector, or at the start when there is none.
+        /// </summary>
+        private static string InsertOpenParenthesis(string value)
+        {
+            if (value.StartsWith(" AND "))
+            {
+                return " AND (" + value.Substring(5);
+            }
+            if (value.StartsWith(" OR "))
+            {
+                return " OR (" + value.Substring(4);
+            }
+            return "(" + value;
+        }
+
+        /// <summary>
+        /// Puts "(" at the start of the selected item's condition, after any connector, in both
+        /// lists, so the lists stay aligned. cmdOK only checks that the counts balance.
         /// </summary>
         private void Open_Click(object sender, EventArgs e)
         {
@@ -1924,8 +1949,8 @@ namespace IxneVio
             {
                 iStartIndex = lbDisplayFilter.SelectedIndex;
                 strFilterStr = lbDisplayFilter.Items[iStartIndex].ToString();
-                lbDisplayFilter.Items[iStartIndex] = "(" + strFilterStr;
-                lbFilter.Items[iStartIndex] = "(" + lbFilter.Items[iStartIndex].ToString();
+                lbDisplayFilter.Items[iStartIndex] = InsertOpenParenthesis(strFilterStr);
+                lbFilter.Items[iStartIndex] = InsertOpenParenthesis(lbFilter.Items[iStartIndex].ToString());
             }
         }
 
