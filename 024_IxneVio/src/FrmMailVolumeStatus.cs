@@ -298,6 +298,8 @@ namespace IxneVio
                 }
                 else if (Valuestore.MailVolumeFolders == "Inbox, Sent Items and Custom Folders")
                 {
+                    list3.Add(WellKnownFolderName.Inbox);
+                    list3.Add(WellKnownFolderName.SentItems);
                     list3.Add(WellKnownFolderName.MsgFolderRoot);
                 }
                 else
@@ -416,7 +418,7 @@ namespace IxneVio
                                     folder = Folder.Bind(Service, item4);
                                     GetFolderCountsforMailbox(folder, value, recipient, list2, startdate, endDate, "", text);
                                     
-                                    if (Valuestore.IncludeMailVolumeSubfolders)
+                                    if (Valuestore.IncludeMailVolumeSubfolders && !list3.Contains(WellKnownFolderName.MsgFolderRoot))
                                     {
                                         // All folders come back from one request, with no paging.
                                         FolderView folderView = new FolderView(int.MaxValue);
