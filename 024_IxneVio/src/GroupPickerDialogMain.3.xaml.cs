@@ -48,10 +48,10 @@ namespace IxneVio
                     {
                         string GroupName = kvp.Value[0];
                         string EmailAddr = kvp.Key;
-                        string DistName = kvp.Value[0];
-                        string Alias = kvp.Value[0];
-                        string Identity = kvp.Value[1];
-                        string RecipientTypeDetails = kvp.Value[2];
+                        string DistName = kvp.Value[1];
+                        string Alias = kvp.Value[2];
+                        string Identity = kvp.Value[3];
+                        string RecipientTypeDetails = kvp.Value[5];
                         bool lstItem = false;
                         if (!string.IsNullOrEmpty(GroupName))
                         {
@@ -199,8 +199,8 @@ namespace IxneVio
                 }
                 else if (filteredUsersColl.Count == 0 && ExcludeGroupAttributes)
                 {
-                    // This path reads indexes up to 5 from the value array, while the branch above
-                    // reads only up to 2. Each array must therefore hold at least six entries
+                    // This path reads indexes up to 5 from the value array, as does the branch
+                    // above. Each array must therefore hold at least six entries
                     // here, or an IndexOutOfRangeException is caught and logged.
                     foreach (KeyValuePair<string, string[]> kvp in AllGroupColl)
                     {

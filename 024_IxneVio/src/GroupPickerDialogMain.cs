@@ -404,7 +404,8 @@ namespace IxneVio
                             try
                             {
                                 // Column positions are fixed: 0 is the name, 1 is the e-mail
-                                // address, 4 is the group id and 5 is the recipient type.
+                                // address, 2 the distinguished name, 3 the alias, 4 is the group
+                                // id and 5 is the recipient type.
                                 string GroupName = _drow[0].ToString();
                                 string EmailAddr = _drow[1].ToString();
                                 string RecipientTypeDetails = _drow[5].ToString();
@@ -421,7 +422,7 @@ namespace IxneVio
                                     // address all share the "" key and collapse to a single entry.
                                     if (!AllGroupColl.ContainsKey(EmailAddr))
                                     {
-                                        AllGroupColl.Add(EmailAddr, new string[] { GroupName, EmailAddr, RecipientTypeDetails });
+                                        AllGroupColl.Add(EmailAddr, new string[] { GroupName, _drow[2].ToString(), _drow[3].ToString(), groupId, EmailAddr, RecipientTypeDetails });
                                         Dispatcher.Invoke((Action)(() =>
                     {
                                             ListviewCol allmetadata = new ListviewCol { Tag = EmailAddr, MBItem = lstItem, MBName = GroupName, MBEmailAddress = EmailAddr, GroupType = RecipientTypeDetails, MBIdentity=groupId };
