@@ -272,10 +272,10 @@ namespace IxneVio
                 lblstatus.Visibility = Visibility.Visible;
                 // Unchecked is detached before IsChecked is cleared, so unchecking does not run
                 // the handler and wipe state a second time. The same ChkSelectAll_Unchecked
-                // handler is then attached to Checked, not Unchecked.
+                // handler is then attached to Unchecked again.
                 ChkSelectAll.Unchecked -= new System.Windows.RoutedEventHandler(ChkSelectAll_Unchecked);
                 ChkSelectAll.IsChecked = false;
-                ChkSelectAll.Checked += new System.Windows.RoutedEventHandler(ChkSelectAll_Unchecked);
+                ChkSelectAll.Unchecked += new System.Windows.RoutedEventHandler(ChkSelectAll_Unchecked);
                 // The attribute button is only active while the attribute option is chosen.
                 btnExclGroupAttributes.IsEnabled = false;
                 // Get distribution groups
@@ -301,7 +301,7 @@ namespace IxneVio
                 lblstatus.Visibility = Visibility.Visible;
                 ChkSelectAll.Unchecked -= new System.Windows.RoutedEventHandler(ChkSelectAll_Unchecked);
                 ChkSelectAll.IsChecked = false;
-                ChkSelectAll.Checked += new System.Windows.RoutedEventHandler(ChkSelectAll_Unchecked);
+                ChkSelectAll.Unchecked += new System.Windows.RoutedEventHandler(ChkSelectAll_Unchecked);
                 btnExclGroupAttributes.IsEnabled = false;
                 // Get security groups
                 GetGroupsRecipientType("securitygroup");
@@ -328,7 +328,7 @@ namespace IxneVio
                 lblstatus.Visibility = Visibility.Hidden;
                 ChkSelectAll.Unchecked -= new System.Windows.RoutedEventHandler(ChkSelectAll_Unchecked);
                 ChkSelectAll.IsChecked = false;
-                ChkSelectAll.Checked += new System.Windows.RoutedEventHandler(ChkSelectAll_Unchecked);
+                ChkSelectAll.Unchecked += new System.Windows.RoutedEventHandler(ChkSelectAll_Unchecked);
                 // Checked fires only when the button becomes checked, so the else branch is
                 // reached only if IsChecked is false or null at that point.
                 if (rbtnExclAttrGroups.IsChecked == true)
