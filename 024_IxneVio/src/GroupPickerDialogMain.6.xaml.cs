@@ -53,7 +53,7 @@ namespace IxneVio
                             // Dictionary.Add throws on a duplicate address; the inner catch logs
                             // it and skips that group, so the count can be lower than the rows
                             // shown.
-                            GroupSelectionCollection.Add(itemchecked.MBEmailAddress, new[] { itemchecked.MBName, itemchecked.MBDistingName, itemchecked.MBName, itemchecked.MBEmailAddress, itemchecked.GroupType });
+                            GroupSelectionCollection.Add(itemchecked.MBEmailAddress, new[] { itemchecked.MBName, itemchecked.MBDistingName, itemchecked.MBAlias, itemchecked.MBIdentity, itemchecked.GroupType });
 
                         }
                         catch (Exception ex) { ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "ChkSelectAll_Checked", ex.Message); }
