@@ -69,6 +69,7 @@ namespace IxneVio
                         var request1 = WebRequest.Create(url) as HttpWebRequest;
                         request1.Headers.Add("Authorization", "Bearer " + accessToken1);
                         JObject rss = JObject.Parse(new System.IO.StreamReader(request1.GetResponse().GetResponseStream()).ReadToEnd().ToString());
+                        grpRoot.nextPage = (string)rss["@odata.nextLink"];
                         foreach (JToken ee in rss["value"])
                         {
                             try
@@ -488,10 +489,15 @@ namespace IxneVio
                     recordsTable = getRecordsFromSql("[dbo].[Cache_GroupUsers]", sqlcnn, whereCond);
 
                 }
-                else
+                else if (ocnn.ToString().ToLower().Contains("oledbconnection"))
                 {
                     OleDbConnection oledbCnn = (OleDbConnection)ocnn;
                     recordsTable = getRecordsFromMdb("[Cache_GroupUsers]", oledbCnn, whereCond);
+                }
+                else
+                {
+                    SQLiteConnection sqliteCnn = (SQLiteConnection)ocnn;
+                    recordsTable = getRecordsFromSqlite("[Cache_GroupUsers]", sqliteCnn, whereCond);
                 }
 
                 Dispatcher.Invoke((Action)(() =>
