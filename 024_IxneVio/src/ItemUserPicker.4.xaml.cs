@@ -116,7 +116,7 @@ namespace IxneVio
                 {
 
                     // An exception in one criterion, such as a date that cannot be parsed, is
-                    // logged. That criterion's filter is then skipped, but the remaining criteria
+                    // logged. That criterion then matches no users, and the remaining criteria
                     // still run.
                     try
                     {
@@ -146,8 +146,8 @@ namespace IxneVio
                                 break;
 
                             case "Assigned License Name":
-                                // Both branches run the same filter, so the condition chosen for
-                                // this property does not change the result.
+                                // Any condition other than "equals" selects the users that the
+                                // "equals" filter would not select.
                                 if (searchAtt.condition == "equals")
                                 {
                                     // A value containing '-' is treated as SKU plus service name.
@@ -173,13 +173,13 @@ namespace IxneVio
                                     if (searchAtt.value.ToString().ToLower().Contains('-') == true)
                                     {
                                         usersInfoCollFilter = (from userInfo in usersInfoColl.Cast<UsersInformation>()
-                                                               where (userInfo.AccountSKUId.ToString().ToLower() + "-" + userInfo.ServiceName.ToString().ToLower() == searchAtt.value.ToString().ToLower() && userInfo.ServiceStatus.ToString().ToLower() == "success")
+                                                               where !(userInfo.AccountSKUId.ToString().ToLower() + "-" + userInfo.ServiceName.ToString().ToLower() == searchAtt.value.ToString().ToLower() && userInfo.ServiceStatus.ToString().ToLower() == "success")
                                                                select userInfo).ToList<UsersInformation>();
                                     }
                                     else
                                     {
                                         usersInfoCollFilter = (from userInfo in usersInfoColl.Cast<UsersInformation>()
-                                                               where userInfo.AccountSKUId.ToString().ToLower() == searchAtt.value.ToString().ToLower()
+                                                               where userInfo.AccountSKUId.ToString().ToLower() != searchAtt.value.ToString().ToLower()
                                                                select userInfo).ToList<UsersInformation>();
                                     }
                                 }
@@ -471,6 +471,10 @@ namespace IxneVio
                     catch (Exception ex)
                     {
                         Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetAdvancedUserAttributes", ex.Message);
+                        if (andConition == 1 || ANDCondition == true)
+                        {
+                            usersInfoCollFilterUser = new List<UsersInformation>();
+                        }
                     }
                 }
 
