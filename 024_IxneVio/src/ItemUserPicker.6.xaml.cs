@@ -662,9 +662,9 @@ namespace IxneVio
                         else
                         {
                             isDateValid = true;
-                            // Presence is checked on SelectedDate, but the stored value comes from
-                            // DisplayDate.
-                            strDateValue = dtFromPicker.DisplayDate.Date.ToString("MM/dd/yyyy HH:mm:ss");
+                            // Presence is checked on SelectedDate, and the stored value comes from
+                            // SelectedDate as well.
+                            strDateValue = dtFromPicker.SelectedDate.Value.Date.ToString("MM/dd/yyyy HH:mm:ss");
                         }
                     }
                     #endregion
@@ -688,7 +688,7 @@ namespace IxneVio
                             isDateValid = true;
                             // Both dates are formatted as "MM/dd/yyyy HH:mm:ss" at midnight and
                             // joined by " to ". Their order is not checked here.
-                            strDateValue = string.Format("{0} to {1}", dtFromPicker.DisplayDate.Date.ToString("MM/dd/yyyy HH:mm:ss"), dtToPicker.DisplayDate.Date.ToString("MM/dd/yyyy HH:mm:ss"));
+                            strDateValue = string.Format("{0} to {1}", dtFromPicker.SelectedDate.Value.Date.ToString("MM/dd/yyyy HH:mm:ss"), dtToPicker.SelectedDate.Value.Date.ToString("MM/dd/yyyy HH:mm:ss"));
                         }
                     }
                     #endregion
