@@ -160,7 +160,7 @@ namespace IxneVio
                 {
                     // Space pressed on the checkbox itself is left to the checkbox, so the row is
                     // not toggled twice.
-                    if (!(sender is System.Windows.Controls.CheckBox))
+                    if (!(e.OriginalSource is System.Windows.Controls.CheckBox))
                     {
                         // SelectedIndex is -1 when no row is selected; the container lookup then
                         // returns null and the failure is only logged.
