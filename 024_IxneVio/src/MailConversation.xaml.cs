@@ -388,7 +388,7 @@ namespace IxneVio
                 {
                     foreach (X509ChainStatus status in chain.ChainStatus)
                     {
-                        // untrusted root should be ignored
+                        // an untrusted self-signed root is left to the return below
                         if ((certificate.Subject == certificate.Issuer) &&
                             (status.Status == X509ChainStatusFlags.UntrustedRoot))
                         {
@@ -406,10 +406,9 @@ namespace IxneVio
                         }
                     }
                 }
-                // When processing reaches this line, the only errors in the certificate chain are 
-                // untrusted root errors for self-signed certificates. These certificates are valid
-                // for default Exchange server installations, so return true.
-                return true;
+                // When processing reaches this line, the certificate chain still reported errors,
+                // so the certificate is not trusted and the method returns false.
+                return false;
             }
             else
             {
