@@ -170,10 +170,10 @@ namespace IxneVio
                 // is then only recorded in the else branch, and the credential check is skipped.
                 if (ReportSelected && CheckCredValues())
                 {
-                    MainTabControl.Visibility = System.Windows.Visibility.Collapsed;
+                    MainTabControl.Visibility = System.Windows.Visibility.Visible;
                     ExportTabControl.Visibility = System.Windows.Visibility.Collapsed;
                     SPTabControl.Visibility = System.Windows.Visibility.Collapsed;
-                    ManagerTabControl.Visibility = System.Windows.Visibility.Visible;
+                    ManagerTabControl.Visibility = System.Windows.Visibility.Collapsed;
 
                     ListBox lb = sender as ListBox;
 
