@@ -83,9 +83,8 @@ namespace IxneVio
                 }
 
 
-                // This test is a separate if and not part of the chain below. A "Teams" tag
-                // therefore also falls through to the final else and reaches DashboardFavourites
-                // unless the first field is "conversation_reports".
+                // This test heads the chain below, so a "Teams" tag only opens its tab and does
+                // not reach the final else.
                 if (ReportListDatasouce[1] == "Teams")
                 {
                     TabControl tabcontrol = GetTabControl(ReportListDatasouce[1], ReportListDatasouce[0]);
@@ -95,7 +94,7 @@ namespace IxneVio
                 // The area values are compared with exact, case-sensitive strings: "exchange",
                 // "Exchangemanager", "mailanalytics". A tag that differs only in case skips these
                 // branches and goes to the final else.
-                if (ReportListDatasouce[1] == "exchange")
+                else if (ReportListDatasouce[1] == "exchange")
                 {
                     AccessText txtAccssText = (((StackPanel)lstBoxItem.Content)).Children[0] as AccessText;
                     // Both branches call AddNewTabItem with the same arguments, so an empty or a
