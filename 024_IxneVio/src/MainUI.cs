@@ -348,7 +348,7 @@ namespace IxneVio
             ManagerTabControl.Visibility = Visibility.Collapsed;
             MigrationPlanningTabControl.Visibility = Visibility.Collapsed;
             TeamsTabControl.Visibility = Visibility.Collapsed;
-            TeamsTabControl.Visibility = Visibility.Collapsed;
+            AuditTabControl.Visibility = Visibility.Collapsed;
             // The feature type is lower-cased before matching, so every case label below must be
             // written in lower case.
             switch (FeatureType.ToLower())
