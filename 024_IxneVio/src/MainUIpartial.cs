@@ -188,10 +188,10 @@ namespace IxneVio
                 // The item goes into lstItemCollection even when it is a duplicate and never
                 // reaches the list box.
                 lstItemCollection.Add(newItem);
-                // Adds the favourite only if no existing entry has the same Tag, so loading the
+                // Adds the favourite only if no existing entry has the same Tag and Name, so loading the
                 // same favourite string twice does not double the list.
                 if ((from item in lstSharePointFavourites.Items.Cast<ListBoxItem>()
-                     where item.Tag.ToString() == newItem.Tag.ToString()
+                     where item.Tag.ToString() == newItem.Tag.ToString() && item.Name == newItem.Name
                      select item).ToList().Count == 0)
                     lstSharePointFavourites.Items.Add(newItem);
             }
