@@ -119,7 +119,7 @@ namespace IxneVio
                             // With accessdblocation C:\Data\app.mdb and tenant T1 this gives
                             // C:\Data\AuditDB\GetAllValues2_T1.mdb.
                             string dbpath = accessfilename + @"\" + "AuditDB" + @"\" + dbtype + "_" + Valuestore.TenantName + ".mdb";
-                            if (Common.OpenSQLConnection(String.Empty, String.Empty, String.Empty, 0, String.Empty, out conn, out accessconn, out sqliteConn, (short)DBType.SQLITE, "CreateAuditReportTables", dbpath))
+                            if (Common.OpenSQLConnection(String.Empty, String.Empty, String.Empty, 0, String.Empty, out conn, out accessconn, out sqliteConn, (short)DBType.MDB, "CreateAuditReportTables", dbpath))
                             {
                                 if (accessconn != null && accessconn.State == ConnectionState.Open)
                                 {
