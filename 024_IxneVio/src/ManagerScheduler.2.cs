@@ -32,14 +32,13 @@ namespace IxneVio
             valid = true;
             try
             {
-                // The period label is set before anything else, using SelectedNode without a null
-                // check. When nothing is selected this throws, and the catch returns whatever
-                // valid is at that point, which is true.
-                if (treeScheduleReports.SelectedNode.Name == "DS16")
+                // The period label is set before anything else. When nothing is selected the
+                // default label is used, and case 0 rejects the missing selection.
+                if (treeScheduleReports.SelectedNode != null && treeScheduleReports.SelectedNode.Name == "DS16")
                 {
                     this.label1.Text = "Users added in the past:";
                 }
-                else if (treeScheduleReports.SelectedNode.Name == "DSRecentGroups")
+                else if (treeScheduleReports.SelectedNode != null && treeScheduleReports.SelectedNode.Name == "DSRecentGroups")
                 {
                     this.label1.Text = "Groups added in the past:";
                 }
@@ -96,9 +95,8 @@ namespace IxneVio
                                 }
 
 
-                                // This block repeats the check above, so with valid still true
-                                // every checked column is appended a second time. For example,
-                                // "Alias" becomes "Alias,Alias".
+                                // This block repeats the check above and rebuilds the list from
+                                // scratch, so each checked column appears only once.
                                 if (valid == true && lvwCustomize.Items.Count > 0)
                                 {
                                     if (lvwCustomize.CheckedItems.Count == 0)
@@ -110,6 +108,7 @@ namespace IxneVio
                                     }
                                     else
                                     {
+                                        SelectedCustomFieldTable1 = "";
 
                                         foreach (ListViewItem item in lvwCustomize.CheckedItems)
                                         {
