@@ -1265,9 +1265,9 @@ namespace IxneVio.Migration_Planning_Utlities
             foreach (var item in selectclass)
             {
                 var GroupUsersName = item.name;
-                // The dictionary is keyed by name. Dictionary.Add throws on a name already
-                // present, including one left from an earlier Collect on this instance.
-                getdvalues.Add(GroupUsersName, checktypes);
+                // The dictionary is keyed by name. A name already present, including one left
+                // from an earlier Collect on this instance, takes the current type.
+                getdvalues[GroupUsersName] = checktypes;
 
                 {
                     transferpolicies(policyselection, getdvalues);
