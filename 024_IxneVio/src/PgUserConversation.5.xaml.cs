@@ -74,6 +74,7 @@ namespace IxneVio
 
                     this.Dispatcher.Invoke(new Action(() =>
                     {
+                        lvwSelectedConversation.ItemsSource = Listviewcollection.OrderBy(UserName => UserName.MBName);
                         lblProgress.Visibility = System.Windows.Visibility.Collapsed;
                         Userprogrssbar.Visibility = System.Windows.Visibility.Collapsed;
                         lblUserCount.Visibility = System.Windows.Visibility.Visible;
