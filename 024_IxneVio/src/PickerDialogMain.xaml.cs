@@ -100,16 +100,16 @@ namespace IxneVio
                                     {
 
                                         // This branch runs for every condition other than
-                                        // "equals", but it applies exactly the same tests as the
-                                        // "equals" branch.
+                                        // "equals", and keeps the users that the "equals" branch
+                                        // would not match.
                                         if (searchAtt.value.ToString().ToLower().Contains("-"))
                                         {
-                                            tempfilteredUserInfo = usersInfoColl.Cast<UsersInformation>().Where(userInfo => userInfo.AccountSKUId.ToString().ToLower() + "-" + userInfo.ServiceName.ToString().ToLower() == searchAtt.value.ToString().ToLower() && userInfo.ServiceStatus.ToString().ToLower() == "success").ToList();
+                                            tempfilteredUserInfo = usersInfoColl.Cast<UsersInformation>().Where(userInfo => !(userInfo.AccountSKUId.ToString().ToLower() + "-" + userInfo.ServiceName.ToString().ToLower() == searchAtt.value.ToString().ToLower() && userInfo.ServiceStatus.ToString().ToLower() == "success")).ToList();
                                         }
 
                                         else
                                         {
-                                            tempfilteredUserInfo = usersInfoColl.Cast<UsersInformation>().Where(userInfo => userInfo.AccountSKUId.ToString().ToLower() == searchAtt.value.ToString().ToLower()).ToList();
+                                            tempfilteredUserInfo = usersInfoColl.Cast<UsersInformation>().Where(userInfo => userInfo.AccountSKUId.ToString().ToLower() != searchAtt.value.ToString().ToLower()).ToList();
                                         }
                                     }
                                     break;
