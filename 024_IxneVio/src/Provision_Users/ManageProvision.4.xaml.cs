@@ -291,6 +291,7 @@ namespace IxneVio.Provision_Users
                 }
                 catch (Exception ex)
                 {
+                    iCount++;
                     ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "WritetoDatabase - III", ex.Message);
                 }
             }
@@ -507,6 +508,10 @@ namespace IxneVio.Provision_Users
             catch (Exception ex)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetAllValue - I", ex.Message);
+                GenTabl.Rows.Clear();
+                AddlnTabl.Rows.Clear();
+                RawTabl.Rows.Clear();
+                ReleaseAllControl();
             }
         }
 
