@@ -332,12 +332,21 @@ namespace IxneVio.Settings {
 
                 // The sender is checked by its XAML name through dynamic, so renaming the button
                 // in markup silently turns an edit into an add.
+                byte[] savedSettings = null;
+                string settingsPath = MailSuite.Support.Common.ApplicationPath("ServerSettings.XML");
                 if (((dynamic)sender).Name == "btnTenantEditTenant") {
+                    if (System.IO.File.Exists(settingsPath)) {
+                        savedSettings = System.IO.File.ReadAllBytes(settingsPath);
+                    }
                     O365Planning.Common.Common.DeleteTenantSettingsintoXML(((TenantSettings)dgvTentantsdetials.SelectedItem).TenantName);
                 }
 
                 await MailSuite.Support.Common.getAppDetails();
                 dicTenantdetails = MailSuite.Support.Common.dicTenantdetails;
+
+                if (!MailSuite.Support.Common.DialogResultValue && savedSettings != null) {
+                    System.IO.File.WriteAllBytes(settingsPath, savedSettings);
+                }
 
                 // The grid is reloaded only when the dialog reports success; the refresh and
                 // button state below run either way.
