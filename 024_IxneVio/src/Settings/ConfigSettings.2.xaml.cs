@@ -631,6 +631,7 @@ namespace IxneVio.Settings
                         if (DBType == 0)
                         {
                             Valuestore.DBType = DBType;
+                            strError = string.Empty;
                             if (!Common.DoesMDBExist(Valuestore.accessdblocation))
                             {
                                 // Table setup runs even if creation failed. Only strError decides
@@ -654,6 +655,7 @@ namespace IxneVio.Settings
                         else if (DBType == 2)
                         {
                             Valuestore.DBType = DBType;
+                            strError = string.Empty;
                             if (!Common.DoesMDBExist(Valuestore.SqliteDbLocation))
                             {
                                 Common.CreateSqliteDb(Valuestore.SqliteDbLocation, ref strError);
