@@ -828,13 +828,13 @@ namespace IxneVio.Settings
 						if (ValidateSPInputs() && SQLValid)
 						{
 							isRunning = true;
-							// Awaiting BeginInvoke only waits until the async lambda reaches its
-							// first await, not until CreateContext finishes, so the SPLogin status
-							// step can start while the context is still being built.
-							await base.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(async () =>
+							// The task returned by the async lambda is awaited as well, so
+							// CreateContext finishes before the SPLogin status step starts and
+							// before SPValid is read.
+							await await base.Dispatcher.InvokeAsync(async () =>
 							{
 								await CreateContext();
-							}));
+							}, DispatcherPriority.Normal);
 							ProcessStatus = new Pelvera.Office.Application.UI.ProcessStatusUpdater(false);
 							ProcessStatus.ProcessStart += ProcessStatus_ProcessStart;
 							ProcessStatus.StartProcess(null, "SPLogin", null);
@@ -852,12 +852,12 @@ namespace IxneVio.Settings
 						if (ValidateODInputs() && ODValid && SQLValid)
 						{
 							isRunning = true;
-							// Awaiting BeginInvoke here likewise returns before
-							// OneDriveCreateContext completes.
-							await base.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(async () =>
+							// The inner task is likewise awaited, so OneDriveCreateContext
+							// completes before ODValid is read.
+							await await base.Dispatcher.InvokeAsync(async () =>
 							{
 								await OneDriveCreateContext();
-							}));
+							}, DispatcherPriority.Normal);
 							ProcessStatus = new Pelvera.Office.Application.UI.ProcessStatusUpdater(false);
 							ProcessStatus.ProcessStart += ProcessStatus_ProcessStart;
 							ProcessStatus.StartProcess(null, "ODLogin", null);
