@@ -70,12 +70,14 @@ namespace IxneVio.Settings
                         dtGridTenantDetails.Columns.Add("UserName");
                         dtGridTenantDetails.Columns.Add("Description");
                         dtGridTenantDetails.Columns.Add("Authentication");
+                        dgvTentantsdetials.ItemsSource = null;
+                        cmboExchangeOnlineTenantName.Items.Clear();
+                        cmboSPOnlineTenantName.Items.Clear();
                         foreach (DataRow dr in datatable.Rows)
                         {
                             DataRow dGridRow = dtGridTenantDetails.NewRow();
-                            // The grid's item count does not change inside this loop, because
-                            // ItemsSource is assigned only after it. So rows are copied only when
-                            // the grid was empty at the start, and all rows are skipped otherwise.
+                            // The grid and both combos are emptied before this loop, and
+                            // ItemsSource is assigned only after it, so every row is copied.
                             if (dgvTentantsdetials.Items.Count == 0)
                             {
                                 dGridRow["TenantName"] = dr["TenantName"].ToString();
@@ -104,8 +106,7 @@ namespace IxneVio.Settings
                         }
                         dgvTentantsdetials.ItemsSource = dtGridTenantDetails.DefaultView;
 
-                        // Returns true whenever the file has at least one tenant row, even if no
-                        // row was copied because the grid was already filled.
+                        // Returns true whenever the file has at least one tenant row.
                         IsTenantExists = true;
                         if (cmboExchangeOnlineTenantName.Items.Count > 0)
                         {
