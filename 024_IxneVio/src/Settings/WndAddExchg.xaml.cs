@@ -863,7 +863,7 @@ namespace IxneVio.Settings
                 if (DirectoryblnConnectReturnValue & ExchangeblnConnectReturnValue)
                 {
                     // Assign User Name and Password in the Profile Settings
-                    if (ProfileManagerBase.IsProfileExist(DirectoryUserName))
+                    if (!ProfileManagerBase.IsProfileExist(DirectoryUserName))
                     {
                         ProfileManagerBase.AddProfile(DirectoryUserName, DirectoryPassword);
                     }
@@ -872,7 +872,7 @@ namespace IxneVio.Settings
                         ProfileManagerBase.UpdateProfile(DirectoryUserName, DirectoryPassword);
                     }
 
-                    if (ProfileManagerBase.IsProfileExist(ExchangeUserName))
+                    if (!ProfileManagerBase.IsProfileExist(ExchangeUserName))
                     {
                         ProfileManagerBase.AddProfile(ExchangeUserName, ExchangePassword);
                     }
