@@ -45,11 +45,12 @@ namespace IxneVio.Teams
                 if (Valuestore.strAnalyticsDateRange.ToLower() == "anytime")
                 {                  
                     searchFilterList = new List<SearchFilter>();
-                    // "anytime" adds an And collection over the still-empty searchFilterList3, so
-                    // searchFilterList has one entry and the filtered FindItems path below is
-                    // taken.
+                    // "anytime" sets no date bound. The And collection over searchFilterList3 is
+                    // added only when that list has entries, so with no bound searchFilterList
+                    // stays empty.
                     SearchFilter dtRangeFilter = new SearchFilter.SearchFilterCollection(LogicalOperator.And, searchFilterList3);
-                    searchFilterList.Add(dtRangeFilter);
+                    if (searchFilterList3.Count > 0)
+                        searchFilterList.Add(dtRangeFilter);
                 }
                 else if (Valuestore.strAnalyticsDateRange.ToLower() == "on")
                 {
@@ -115,6 +116,9 @@ namespace IxneVio.Teams
                     else
                     {
                         inboxMailFilter = new SearchFilter.IsLessThanOrEqualTo(GetAppSchema(Valuestore.RoomEventSelectedDate), DateTime.Parse(Valuestore.strAnalyticsDateValue, CultureInfo.InvariantCulture));
+                        searchFilterList3.Add(inboxMailFilter);
+                        SearchFilter dtRangeFilter = new SearchFilter.SearchFilterCollection(LogicalOperator.And, searchFilterList3);
+                        searchFilterList.Add(dtRangeFilter);
                     }
                 }
                 else if (Valuestore.strAnalyticsDateRange.ToLower() == "between")
@@ -260,11 +264,11 @@ namespace IxneVio.Teams
                         {
                             ItemView view = new ItemView(pageSize, index);
                             results = folderName.FindItems(combinedFilter, view);
-                            // For this report the list is cleared on every page. rcvItems and
-                            // Itemcollectioncount end up holding only the last page fetched.
+                            // For this report the list is cleared before the first page, and
+                            // Itemcollectioncount holds the running count of all pages fetched.
                             if (Valuestore.ReportId == "Mails_ON_Nw_Hours")
                             {
-                                rcvItems.Clear();
+                                if (index == 0) rcvItems.Clear();
                                 rcvItems.AddRange(results.Items);
                                 Valuestore.Itemcollectioncount = rcvItems.Count();
                             }
@@ -303,7 +307,7 @@ namespace IxneVio.Teams
 
                             if (Valuestore.ReportId == "Mails_ON_Nw_Hours")
                             {
-                                rcvItems.Clear();
+                                if (index1 == 0) rcvItems.Clear();
                                 rcvItems.AddRange(results.Items);
                                 Valuestore.Itemcollectioncount = rcvItems.Count();
                             }
