@@ -123,7 +123,7 @@ namespace IxneVio.Teams
                     // table. Any other value reads the recurrence-dates table instead. The
                     // TableName argument is overwritten here, so the caller's value is only used
                     // for the session-index lookup above.
-                    if (string.IsNullOrEmpty(Valuestore.strAnalyticsTimeValue.ToLower()) || (Valuestore.strAnalyticsTimeValue.ToLower() == "none"))
+                    if (string.IsNullOrEmpty(Valuestore.strAnalyticsTimeValue) || (Valuestore.strAnalyticsTimeValue.ToLower() == "none"))
                     {
                         TableName = "tblEventAnalyticsVolume";
                         // recordsTable is passed by ref and is the field that both grid paths read
