@@ -299,7 +299,7 @@ namespace IxneVio.Teams
                                     int count = 0;
                                     count = datatable.Rows.Cast<DataRow>().Where(x => x.Field<object>("Teams Name").ToString().Equals(Mail.Mailboxnames)
                                       && x.Field<object>("Address of Teams").ToString().Equals(Mail.Emailaddress)
-                                      && x.Field<DateTime>("StartTime").ToString("dddd").Equals(day)).Count();
+                                      && x.Field<DateTime>("StartTime").ToString("dddd", System.Globalization.CultureInfo.InvariantCulture).Equals(day)).Count();
                                     _row[day] = count;
                                     total += count;
                                 }
@@ -338,7 +338,7 @@ namespace IxneVio.Teams
                                     count = datatable.Rows.Cast<DataRow>().Where(
                                         x => x.Field<object>("Teams Name").ToString().Equals(Mail.Mailboxnames) &&
                                         x.Field<object>("Address of Teams").ToString().Equals(Mail.Emailaddress)
-                                        && x.Field<DateTime>("Event Dates").ToString("dd-MMMM-yyyy").Equals(Date.ReceivedDate)).Count();
+                                        && x.Field<DateTime>("Event Dates").ToShortDateString().Equals(Date.ReceivedDate)).Count();
                                     DataRow _row = dtSummaryData.NewRow();
                                     _row["Teams Name"] = Mail.Mailboxnames;
                                     _row["Address of Teams"] = Mail.Emailaddress;
