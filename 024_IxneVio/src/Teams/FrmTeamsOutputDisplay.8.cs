@@ -114,6 +114,7 @@ namespace IxneVio.Teams
                             sReportCondition = dr["Report Condition"].ToString();
                         }
                     }
+                    if (dr != null) dr.Close();
 
                 }
                 #endregion
@@ -136,6 +137,7 @@ namespace IxneVio.Teams
                             sReportCondition = dr["Report Condition"].ToString();
                         }
                     }
+                    if (dr != null) dr.Close();
                 }
                 else if (Valuestore.DBType == (short)Support.DBType.SQLite)
                 {
@@ -153,6 +155,7 @@ namespace IxneVio.Teams
                             sReportCondition = dr["Report Condition"].ToString();
                         }
                     }
+                    if (dr != null) dr.Close();
                 }
                 #endregion
             }
@@ -230,7 +233,7 @@ namespace IxneVio.Teams
                         }
                         #endregion Mailbox Mode
 
-                            else if (!string.IsNullOrEmpty(FolderID))
+                            if (!string.IsNullOrEmpty(FolderID))
                             {
                                 SQLQuery = string.Empty;
                                 if (!Query.Contains("WHERE"))
@@ -295,6 +298,8 @@ namespace IxneVio.Teams
 
                             if (olereader != null)
                             {
+                                try
+                                {
                                 // Adding Columns to Grid
                                 if (this.InvokeRequired)
                                 {
@@ -405,6 +410,8 @@ namespace IxneVio.Teams
                                     finally { olereader.Close(); }
 
                                 }
+                                }
+                                finally { olereader.Close(); }
                             }
                         }
                             #endregion OLEDB
@@ -501,6 +508,7 @@ namespace IxneVio.Teams
                                         finally { reader.Close(); }
 
                                     }
+                                    reader.Close();
                                 }
                             }
                             #endregion SQL Express
@@ -599,6 +607,7 @@ namespace IxneVio.Teams
                                         finally { sqlitereader.Close(); }
 
                                     }
+                                    sqlitereader.Close();
                                 }
                             }
                             #endregion Sqlite
