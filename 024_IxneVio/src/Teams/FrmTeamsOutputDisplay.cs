@@ -429,7 +429,7 @@ namespace IxneVio.Teams
                                 Collection<Folder> folders = new Collection<Folder>();
                                 FolderView view = new FolderView(PageSize, offset);
                                 Folder.Bind(Service, objDataColl.folderObjectType("publicfolders"));
-                                Service.FindFolders(objDataColl.folderObjectType("publicfolders"), view);
+                                folders = Service.FindFolders(objDataColl.folderObjectType("publicfolders"), view).Folders;
         
                                 foreach (Folder folder in folders)
                                 {
