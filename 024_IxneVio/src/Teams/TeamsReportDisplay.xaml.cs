@@ -1513,9 +1513,8 @@ namespace IxneVio.Teams
                 if (DtGrdAnalyticsReports.Items.Count == 0)
                 {
 
-                    // With an error list present, the empty text is replaced even when the list is
-                    // empty, which leaves the panel blank.
-                    if (MailSuite.Support.Valuestore.errorMessages.Count != 0 || MailSuite.Support.Valuestore.errorMessages != null)
+                    // The empty text is replaced only when the error list has at least one entry.
+                    if (MailSuite.Support.Valuestore.errorMessages != null && MailSuite.Support.Valuestore.errorMessages.Count != 0)
                     {
 
 
@@ -2219,6 +2218,7 @@ namespace IxneVio.Teams
             MailSuite.Support.Valuestore.ReportCategory = strReportCategory;
             MailSuite.Support.Valuestore.ReportId = strReportId;
             MailSuite.Support.Valuestore.ReportName = strReportName;
+            var chartBeforeExport = ChartAnalytics;
 
             try
             {
@@ -2240,7 +2240,7 @@ namespace IxneVio.Teams
                 ErrorLogPath = Product.CurrentPath(ref ErrorLogPath);
 
                 // When the report/chart switch is hidden, no chart is passed to the export dialog.
-                // The field keeps the null value afterwards.
+                // The field is restored once the export is finished.
                 if (GrdReportChartView.Visibility == Visibility.Collapsed)
                 {
                     ChartAnalytics = null;
@@ -2298,6 +2298,7 @@ namespace IxneVio.Teams
 
             }
 
+            ChartAnalytics = chartBeforeExport;
             return bResult;
         }
 
@@ -3727,8 +3728,28 @@ namespace IxneVio.Teams
                         }
                         break;
 
+                    case "this week":
+                        startDateTimeValue = FirstDayofTheWeek;
+                        endDateTimeValue = ThisWeekEndDt;
+                        break;
+
+                    case "last week":
+                        startDateTimeValue = LastWeekStartDt;
+                        endDateTimeValue = LastWeekEndDt;
+                        break;
+
+                    case "this month":
+                        startDateTimeValue = ThisMonthFirstDay;
+                        endDateTimeValue = ThisMonthEndDt;
+                        break;
+
+                    case "last month":
+                        startDateTimeValue = LastMonthStartDt;
+                        endDateTimeValue = LastMonthEndDt;
+                        break;
+
                     default:
-                        // Every other range name, including "on" and the week and month names, is
+                        // Every other range name, including "on", is
                         // parsed as a single date. Text that is not a date throws, is logged, and
                         // leaves the 10-day default.
                         startDateTimeValue = Convert.ToDateTime(MailSuite.Support.Valuestore.strAnalyticsDateValue, System.Globalization.CultureInfo.InvariantCulture).Date;
