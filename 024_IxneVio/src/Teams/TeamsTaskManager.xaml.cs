@@ -105,7 +105,7 @@ namespace IxneVio.Teams
                             // When settings.xml holds several AppdataFolder elements, the last one
                             // that has a Location wins. One with no Location is logged and
                             // skipped, and filePath keeps its earlier value.
-                            filePath = string.Format("{0}\\{1}\\{2}", config.Element("Location").Value, "Task Settings", "TeamsReports");
+                            filePath = string.Format("{0}", config.Element("Location").Value);
                         }
                         catch (Exception ex)
                         {
