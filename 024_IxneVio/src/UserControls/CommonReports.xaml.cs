@@ -336,6 +336,8 @@ namespace IxneVio.UserControls
                         Query = FilteredQuery;
                         FilteredQuery = string.Empty;
                     }
+                    else
+                        Query = this.FilteredQuery;
 
                 }
                 else
