@@ -328,8 +328,8 @@ namespace IxneVio.UserControls
                         string _dispname = rc.Key;
                         string _Email = rc.Value[0];
                         // Impersonation state lives on the shared Service. It is reset to null
-                        // when the probe fails, so that mailbox is queried as the signed-in
-                        // account, not as the previously impersonated one.
+                        // when the probe fails, and any mailbox but the signed-in account's own
+                        // is skipped rather than queried as the signed-in account.
                         if (CheckImpersonation(Service, _Email) == true)
                         {
                             Service.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, _Email);
@@ -340,7 +340,7 @@ namespace IxneVio.UserControls
                             }
                             catch { }
                         }
-                        else { Service.ImpersonatedUserId = null; }
+                        else { Service.ImpersonatedUserId = null; if (!string.Equals(_Email, Valuestore.UserName, StringComparison.OrdinalIgnoreCase)) continue; }
                         string _PrimarySmtpAddress = string.Empty;
                         // Counts the calendar-day boundaries crossed. For "in the last 7 days",
                         // the range runs from six days ago at 00:00:00 to today at 23:59:59, which
