@@ -132,10 +132,17 @@ namespace IxneVio.UserControls
                         btnEmail.IsEnabled = false;
 
                         this.OutlookExpanderItems.Visibility = System.Windows.Visibility.Visible;
+                        GrdShared_Mailboxes_Settings.ItemsSource = null;
+                        GrdPublic_Folders_Usage.ItemsSource = null;
+                        GrdPublic_Folders_Settings.ItemsSource = null;
                         GrdShared_Mailboxes_Settings.Items.Clear();
                         GrdPublic_Folders_Usage.Items.Clear();
                         GrdPublic_Folders_Settings.Items.Clear();
+                        GrdShared_Mailboxes_Settings.Columns.Clear();
+                        GrdPublic_Folders_Usage.Columns.Clear();
+                        GrdPublic_Folders_Settings.Columns.Clear();
 
+                        Listofreports.Clear();
                         Listofreports.Add("Shared_Mailbox_Settings");
                         Listofreports.Add("Shared_Mailbox_Usage");
                         Listofreports.Add("Calender_Info_Settings");
