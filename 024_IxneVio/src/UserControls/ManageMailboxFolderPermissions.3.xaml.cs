@@ -400,6 +400,7 @@ namespace IxneVio.UserControls
             catch (Exception ex)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "btnApplyPermissions_Click", ex.Message);
+                SetUIControlsVisibility(true);
             }
             finally
             {
@@ -485,6 +486,7 @@ namespace IxneVio.UserControls
             catch (Exception ex)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "ConnecttoExchangeMailExtractor", ex.Message);
+                throw;
             }
         }
         private void GetAllSubfolders(ExchangeMailExtractor.ExchangeMail mailExtractor, ExchangeService Service, KeyValuePair<string, string[]> selectedpath)
@@ -559,6 +561,7 @@ namespace IxneVio.UserControls
             catch (Exception ex)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetAllSubfolders", ex.Message);
+                throw;
             }
         }
         private void GetListofPublicfolders_Subfolder(ExchangeMailExtractor.ExchangeMail mailExtractor, ExchangeService Service, KeyValuePair<string, string[]> selectedpath)
@@ -613,6 +616,7 @@ namespace IxneVio.UserControls
             {
 
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetListofPublicfolders_Subfolder", ex.Message);
+                throw;
             }
         }
         private void Subfolders_of_subfolders_Permissions(ExchangeService Service, Folder SubfolderName, ref Dictionary<string, string[]> SelectedFolderPath, ref List<collectionofolderandid> Listof_subfolders_Id_path, string fpPathString)
