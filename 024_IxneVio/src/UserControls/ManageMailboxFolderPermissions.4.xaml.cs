@@ -292,7 +292,7 @@ namespace IxneVio.UserControls
                 {
                     // Here an existing runspace field is reused if one is set, instead of always
                     // opening a new one.
-                    if (runspace == null)
+                    if (runspace == null || runspace.RunspaceStateInfo.State == RunspaceState.Closed || runspace.RunspaceStateInfo.State == RunspaceState.Broken)
                     {
                         MailSuite.Support.Common.OpenRunspace(MailSuite.Support.Valuestore.UserName, MailSuite.Support.Valuestore.Password, onlineUrl, out runspace, connectionInfo, "");
                     }
