@@ -134,9 +134,9 @@ namespace IxneVio.UserControls
                     {
                         try
                         {
-                            // A direct cast fails if the provider returns the date as text. When
-                            // that happens the previous dateCollectionTime is kept.
-                            this.dateCollectionTime = (DateTime)(cmd.ExecuteScalar());
+                            // The provider may return the date as text, so it is converted rather
+                            // than cast. If it cannot be converted the previous dateCollectionTime is kept.
+                            this.dateCollectionTime = Convert.ToDateTime(cmd.ExecuteScalar());
                         }
                         catch
                         {
