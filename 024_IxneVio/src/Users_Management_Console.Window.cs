@@ -334,8 +334,9 @@ namespace IxneVio
                         this.Dispatcher.Invoke(new Action(() => lblDataCollectionTime.Content = dateCollectionTime.ToString()));
                     }
                 }
-                catch (Exception)
+                catch (Exception expOut)
                 {
+                    ActiveErrorLogWriter.WriteToLog(ModuleName, "GetMobileDevicesUsers", expOut.Message);
                 }
             }
             catch (Exception expMD)
