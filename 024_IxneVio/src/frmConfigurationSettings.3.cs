@@ -689,6 +689,10 @@ namespace IxneVio
         }
         private void tpbtnedit_Click(object sender, EventArgs e)
         {
+            if (dgvTentantsdetials.SelectedRows.Count == 0)
+            {
+                return;
+            }
             frmTenant objtnt = new frmTenant();
             // EditModeTenantName is static and must be set before ShowDialog so the dialog can
             // load that tenant. A row must be selected, or SelectedRows[0] throws.
