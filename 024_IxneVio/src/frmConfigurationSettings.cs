@@ -719,6 +719,7 @@ namespace IxneVio
                         errorProvider1.Clear();
                         drpTenantName.Enabled = true;
                         drpExchgUserName.Enabled = true;
+                        txtPassword.Enabled = true;
                     }
                 }
                 else if (e.Node.Index == 2)
