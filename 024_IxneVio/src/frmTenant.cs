@@ -148,7 +148,7 @@ namespace IxneVio
                 // strError is written only by the single-factor path of ValidateCredentials. The
                 // multi-factor path reports into dicerrorlist instead. The empty catch above still
                 // lets this check run if starting the process throws.
-                if (string.IsNullOrEmpty(strError))
+                if (ConnectVal && string.IsNullOrEmpty(strError))
                 {
                     //Set this form's DialogResultValue to true, so that the parent form, on
                     //this form's closure, can get this information through its DialogResult property
