@@ -123,16 +123,16 @@ namespace IxneVio
                         foreach (DataRow dr in dt.Rows)
                         {
                             DataRow newdr1 = dt1.NewRow();
+                            newdr1["TenantName"] = dr["TenantName"].ToString();
+                            newdr1["UserName"] = dr["UserName"].ToString();
+                            newdr1["Description"] = dr["Description"].ToString();
+                            dt1.Rows.Add(newdr1);
+                            dt1.AcceptChanges();
                             // A tenant already in the grid's first column is skipped, so it is not
-                            // added a second time to the grid table or the three tenant combo
+                            // added a second time to the three tenant combo
                             // boxes. Names are compared exactly, case included.
                             if (dgvTentantsdetials.Rows.Cast<DataGridViewRow>().Where(nde => nde.Cells[0].Value.ToString() == dr["TenantName"].ToString()).ToList().Count == 0)
                             {
-                                newdr1["TenantName"] = dr["TenantName"].ToString();
-                                newdr1["UserName"] = dr["UserName"].ToString();
-                                newdr1["Description"] = dr["Description"].ToString();
-                                dt1.Rows.Add(newdr1);
-                                dt1.AcceptChanges();
                                 drpTenantName.Items.Add(dr["TenantName"].ToString());
                                 drpSPTenantName.Items.Add(dr["TenantName"].ToString());
                                 drpODTenantName.Items.Add(dr["TenantName"].ToString());
@@ -648,13 +648,18 @@ namespace IxneVio
         
         
         /// <summary>
-        /// Invoke runs StatusODUpdate on the UI thread and waits for it, so this method can be
-        /// called from a worker thread. Input is checked first. A connection is tried only when the
+        /// When called from a worker thread, the whole method is run on the UI thread through
+        /// Invoke. Input is checked first. A connection is tried only when the
         /// URL, user name (unless authentication index 1) and tenant are all given.
         /// </summary>
         private void OneDriveCreateContext()
         {
 
+            if (this.InvokeRequired)
+            {
+                this.Invoke(new MethodInvoker(OneDriveCreateContext));
+                return;
+            }
             try
             {
                 ProcssUpdater = new UpdateCallback(StatusODUpdate);
@@ -712,6 +717,7 @@ namespace IxneVio
                         }       
                         catch(Exception ex)
                         {
+                            ODValid = false;
                             ErrorLog.ActiveErrorLogWriter.WriteToLog("mainwindow", "btnok_Click_dispatcher", ex.Message);
                         }
                         OK_Button.Enabled = true;
