@@ -430,8 +430,7 @@ namespace Pelvera.ReportServices
                     // below.
                     prevFolder = dataReader["Folder Path"].ToString();
                 }
-                // On an exception the catch only logs. The writer is not closed, so the file
-                // handle stays open until the writer is collected.
+                // On an exception the catch logs and closes the writer.
                 HTMLWriter.Flush();
                 HTMLWriter.Close();
 
@@ -439,6 +438,11 @@ namespace Pelvera.ReportServices
             }
             catch (Exception ex)
             {
+                if (HTMLWriter != null)
+                {
+                    HTMLWriter.Close();
+                    HTMLWriter = null;
+                }
                 // Information.Err() is VB's error object. Inside a C# catch it is not filled from
                 // ex, so the number and text logged may not describe this failure.
                 mGlob.WriteToLog(Information.Err().Number.ToString(), Information.Err().Description, strAssemblyName, "AppendDataReaderComparisonforSQL");
@@ -1582,7 +1586,7 @@ namespace Pelvera.ReportServices
                                 if(startPosition>i)
                                 {
                                 }
-                                else if (Operators.CompareString(dr[i].ToString().ToLower(), ParentColumnName.ToLower(), false) == 0)
+                                else if (ParentColumnName != null && Operators.CompareString(dr[i].ToString().ToLower(), ParentColumnName.ToLower(), false) == 0)
                                 {
                                     HTMLWriter.WriteLine("     <Td style=background-color:Lavender;white-space:nowrap;font-family:Calibri;><font size=3><b>" + Value.ToString() + "</b></font></Td>");
                                     familycolumnvalue = true;
@@ -1633,6 +1637,11 @@ namespace Pelvera.ReportServices
             }
             catch (Exception ex)
             {
+                if (HTMLWriter != null)
+                {
+                    HTMLWriter.Close();
+                    HTMLWriter = null;
+                }
                 // The log names the GridView method, not AppendUserReportDataFromDataTable.
                 mGlob.WriteToLog(Information.Err().Number.ToString(), Information.Err().Description, strAssemblyName, "AppendUserReportDataFromGridView");
             }
