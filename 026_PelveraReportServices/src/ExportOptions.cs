@@ -877,9 +877,11 @@ namespace Pelvera.ReportServices
                 if (!string.IsNullOrEmpty(_exporSettingsInfo.ExportFormat))
                 {
                     // A saved format that is not in the list, such as SQL when that option is off,
-                    // leaves the combo unchanged.
+                    // falls back to the first entry in the list.
                     if(cmbFileType.Items.Contains(_exporSettingsInfo.ExportFormat))
                         cmbFileType.Text = _exporSettingsInfo.ExportFormat;
+                    else
+                        cmbFileType.Text = cmbFileType.Items[0].ToString();
                 }
                 else
                 {
