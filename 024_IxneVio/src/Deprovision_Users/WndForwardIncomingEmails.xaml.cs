@@ -509,10 +509,10 @@ namespace IxneVio.Deprovision_Users
                 CheckBox cb = sender as CheckBox;
                 string Tagval = cb.Tag.ToString();
                 string drpSelectUser = drpSelectForwardUsers.Text;
-                // This compares the row's Tag, which the list sets to the e-mail address, against
-                // the checkbox Tag, which is the display name.
+                // This compares the row's display name against the checkbox Tag, which is the
+                // display name.
                 var list = from ForwardAddressListviewCol listcol in lvwSelectedMailboxtoAttachEmailId.Items.Cast<ForwardAddressListviewCol>()
-                           where listcol.Tag.ToString() == Tagval
+                           where listcol.MBName == Tagval
                            select listcol;
 
                 if (list.ToList().Count > 0)
@@ -1480,7 +1480,7 @@ namespace IxneVio.Deprovision_Users
                 drpSelectForwardUsers.SelectedIndex = 0;
 
                 if (ForwardEmailUserCollection.Count > 0)
-                    ForwardUserCollection = ForwardEmailUserCollection;
+                    ForwardUserCollection = new Dictionary<string, string[]>(ForwardEmailUserCollection);
 
             }
             catch (Exception ex)
