@@ -104,8 +104,8 @@ namespace IxneVio.Migration_Planning_Utlities
                     // Reverses the display substitution so the real column name is found.
                     dc = collectionTable.Columns[cmdColumnName.SelectedItem.ToString().Replace("-", "||")];
                 }
-                // Only DateTime and Int32 columns are offered ordering comparisons; everything
-                // else gets equality and Contains.
+                // Only DateTime and Int32 columns are offered ordering comparisons; String columns
+                // get equality and Contains, and everything else gets equality only.
                 switch (dc.DataType.FullName)
                 {
                     case "System.String":
@@ -115,7 +115,7 @@ namespace IxneVio.Migration_Planning_Utlities
                     case "System.Int32":
                         arrCondition.AddRange(new string[] { "Equals", "Not Equals", "Greater than", "Greater than or equals", "Lesser than", "Lesser than or equals" }); break;
                     default:
-                        arrCondition.AddRange(new string[] { "Equals", "Not Equals", "Contains" }); break;
+                        arrCondition.AddRange(new string[] { "Equals", "Not Equals" }); break;
                 }
 
                 #region DateCheck
@@ -385,9 +385,9 @@ namespace IxneVio.Migration_Planning_Utlities
                     case "System.DateTime":
                         if (fieldValue != null)
                         {
-                            // The parsed date is printed with the current culture; the caller
+                            // The parsed date is printed with the invariant culture; the caller
                             // wraps it in # to mark a date literal.
-                            dbfieldValue = Convert.ToDateTime(fieldValue, CultureInfo.InvariantCulture).ToString();
+                            dbfieldValue = Convert.ToDateTime(fieldValue, CultureInfo.CurrentCulture).ToString(CultureInfo.InvariantCulture);
                             dbfieldValue = string.Format("{0}", dbfieldValue);
                         }
                         else
