@@ -147,9 +147,9 @@ namespace SPOnlineReporter
                     case "System.Int32":
                         lstCondition.AddRange(new string[] { "Equals", "Not Equals", "Greater than", "Greater than or equals", "Lesser than", "Lesser than or equals" });
                         break;
-                    // Types with no case of their own get the string comparisons.
+                    // Types with no case of their own get equality only.
                     default:
-                        lstCondition.AddRange(new string[] { "Equals", "Not Equals", "Contains" });
+                        lstCondition.AddRange(new string[] { "Equals", "Not Equals" });
                         break;
                 }
                 if (dtc.DataType.FullName == "System.DateTime")
