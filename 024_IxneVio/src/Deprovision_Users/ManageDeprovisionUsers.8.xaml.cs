@@ -138,14 +138,15 @@ namespace IxneVio.Deprovision_Users
                 // When nothing is selected, the "as" cast yields null and dereferencing it throws.
                 // The outer catch logs that and leaves the form untouched.
                 SelectedUserName = (lbxSelectedUsers.SelectedItem as ListBoxItem).Content.ToString();
+                string previousUser = (e.RemovedItems.Count > 0 && e.RemovedItems[0] is ListBoxItem) ? ((ListBoxItem)e.RemovedItems[0]).Content.ToString() : null;
                 // The order matters here. The text boxes still hold the previously selected user's
-                // entries, so they must be saved under the old SelectedUser before SelectedUser is
-                // replaced and the boxes are cleared. If every box is blank, nothing is saved and
+                // entries, so they must be saved under this list's previous item before SelectedUser
+                // is replaced and the boxes are cleared. If every box is blank, nothing is saved and
                 // any stored record for that user is kept.
-                if (!string.IsNullOrEmpty(txtDisplayName.Text.Trim()) || !string.IsNullOrEmpty(txtUserName.Text.Trim())
-                    || !string.IsNullOrEmpty(txtFirstName.Text.Trim()) || !string.IsNullOrEmpty(txtLastName.Text.Trim()))
+                if (previousUser != null && (!string.IsNullOrEmpty(txtDisplayName.Text.Trim()) || !string.IsNullOrEmpty(txtUserName.Text.Trim())
+                    || !string.IsNullOrEmpty(txtFirstName.Text.Trim()) || !string.IsNullOrEmpty(txtLastName.Text.Trim())))
                 {
-                    SaveReplaceDetails(SelectedUser);
+                    SaveReplaceDetails(previousUser);
                 }
                 SelectedUser = SelectedUserName;
                 txtFirstName.Clear();
@@ -399,30 +400,31 @@ namespace IxneVio.Deprovision_Users
                 string Selectedname = string.Empty;
                 Selectedname = (lbxForwardMailbox.SelectedItem as ListBoxItem).Content.ToString();
                 int indexs = lbxForwardMailbox.SelectedIndex;
+                string previousUser = (e.RemovedItems.Count > 0 && e.RemovedItems[0] is ListBoxItem) ? ((ListBoxItem)e.RemovedItems[0]).Content.ToString() : null;
 
                 // As with the replacement details, the address typed for the previously selected
                 // user is stored before SelectedUser switches. A blank box removes that user's
                 // entry. A non-blank address that fails ValidInputs changes nothing, so any
                 // earlier stored address stays.
-                if (!string.IsNullOrEmpty(txtForwardAddress.Text.Trim()))
+                if (previousUser != null && !string.IsNullOrEmpty(txtForwardAddress.Text.Trim()))
                 {
                     string forwardAddress = txtForwardAddress.Text.Trim();
                     if (ValidInputs(forwardAddress))
                     {
                         // The entry is removed before Add because Add throws when the key already
                         // exists.
-                        if (dctForwardEmailAddrCol.Keys.Contains(SelectedUser))
+                        if (dctForwardEmailAddrCol.Keys.Contains(previousUser))
                         {
-                            dctForwardEmailAddrCol.Remove(SelectedUser);
+                            dctForwardEmailAddrCol.Remove(previousUser);
                         }
-                        dctForwardEmailAddrCol.Add(SelectedUser, new string[] { txtForwardAddress.Text });
+                        dctForwardEmailAddrCol.Add(previousUser, new string[] { txtForwardAddress.Text });
                     }
                 }
                 else
                 {
-                    if (dctForwardEmailAddrCol.Keys.Contains(SelectedUser))
+                    if (previousUser != null && dctForwardEmailAddrCol.Keys.Contains(previousUser))
                     {
-                        dctForwardEmailAddrCol.Remove(SelectedUser);
+                        dctForwardEmailAddrCol.Remove(previousUser);
                     }
                 }
                 SelectedUser = Selectedname;
@@ -607,26 +609,27 @@ namespace IxneVio.Deprovision_Users
                 string Selectedname = string.Empty;
                 Selectedname = (lblCopyAdminRolePerm.SelectedItem as ListBoxItem).Content.ToString();
                 int indexs = lblCopyAdminRolePerm.SelectedIndex;
+                string previousUser = (e.RemovedItems.Count > 0 && e.RemovedItems[0] is ListBoxItem) ? ((ListBoxItem)e.RemovedItems[0]).Content.ToString() : null;
 
                 // This follows the same store-before-switch rule for admin role copying: a blank
                 // entry removes it and an invalid entry keeps the old value.
-                if (!string.IsNullOrEmpty(txtCopyAdminRoleEmailAddress.Text.Trim()))
+                if (previousUser != null && !string.IsNullOrEmpty(txtCopyAdminRoleEmailAddress.Text.Trim()))
                 {
                     string copyAdminRoleAddress = txtCopyAdminRoleEmailAddress.Text.Trim();
                     if (ValidInputs(copyAdminRoleAddress))
                     {
-                        if (dctCopyAdminPermEmailAddrCol.Keys.Contains(SelectedUser))
+                        if (dctCopyAdminPermEmailAddrCol.Keys.Contains(previousUser))
                         {
-                            dctCopyAdminPermEmailAddrCol.Remove(SelectedUser);
+                            dctCopyAdminPermEmailAddrCol.Remove(previousUser);
                         }
-                        dctCopyAdminPermEmailAddrCol.Add(SelectedUser, new string[] { txtCopyAdminRoleEmailAddress.Text });
+                        dctCopyAdminPermEmailAddrCol.Add(previousUser, new string[] { txtCopyAdminRoleEmailAddress.Text });
                     }
                 }
                 else
                 {
-                    if (dctCopyAdminPermEmailAddrCol.Keys.Contains(SelectedUser))
+                    if (previousUser != null && dctCopyAdminPermEmailAddrCol.Keys.Contains(previousUser))
                     {
-                        dctCopyAdminPermEmailAddrCol.Remove(SelectedUser);
+                        dctCopyAdminPermEmailAddrCol.Remove(previousUser);
                     }
                 }
                 SelectedUser = Selectedname;
@@ -654,26 +657,27 @@ namespace IxneVio.Deprovision_Users
                 string Selectedname = string.Empty;
                 Selectedname = (lblCopyGroup.SelectedItem as ListBoxItem).Content.ToString();
                 int indexs = lblCopyGroup.SelectedIndex;
+                string previousUser = (e.RemovedItems.Count > 0 && e.RemovedItems[0] is ListBoxItem) ? ((ListBoxItem)e.RemovedItems[0]).Content.ToString() : null;
 
                 // This follows the same store-before-switch rule for group membership copying: a
                 // blank entry removes it and an invalid entry keeps the old value.
-                if (!string.IsNullOrEmpty(txtCopyGroupEmailAddress.Text.Trim()))
+                if (previousUser != null && !string.IsNullOrEmpty(txtCopyGroupEmailAddress.Text.Trim()))
                 {
                     string copyGroupAddress = txtCopyGroupEmailAddress.Text.Trim();
                     if (ValidInputs(copyGroupAddress))
                     {
-                        if (dctCopyGroupMembershipAddrCol.Keys.Contains(SelectedUser))
+                        if (dctCopyGroupMembershipAddrCol.Keys.Contains(previousUser))
                         {
-                            dctCopyGroupMembershipAddrCol.Remove(SelectedUser);
+                            dctCopyGroupMembershipAddrCol.Remove(previousUser);
                         }
-                        dctCopyGroupMembershipAddrCol.Add(SelectedUser, new string[] { txtCopyGroupEmailAddress.Text });
+                        dctCopyGroupMembershipAddrCol.Add(previousUser, new string[] { txtCopyGroupEmailAddress.Text });
                     }
                 }
                 else
                 {
-                    if (dctCopyGroupMembershipAddrCol.Keys.Contains(SelectedUser))
+                    if (previousUser != null && dctCopyGroupMembershipAddrCol.Keys.Contains(previousUser))
                     {
-                        dctCopyGroupMembershipAddrCol.Remove(SelectedUser);
+                        dctCopyGroupMembershipAddrCol.Remove(previousUser);
                     }
                 }
                 SelectedUser = Selectedname;
