@@ -95,10 +95,10 @@ namespace IxneVio.Deprovision_Users
                     {
                         if (!string.IsNullOrEmpty(txtDisplayName.Text.Trim()) && !string.IsNullOrEmpty(txtUserName.Text.Trim()))
                         {
-                            // Replacement details for SelectedUser are saved only when both the
+                            // Replacement details for the list's user are saved only when both the
                             // display name and the user name are filled in. The check below looks
                             // at every stored entry, not just this user's.
-                            SaveReplaceDetails(SelectedUser);
+                            SaveReplaceDetails(ListUser(lbxSelectedUsers));
                         }
                         // This passes if any user already has replacement details stored, even
                         // when the boxes for the current user are empty.
@@ -283,16 +283,16 @@ namespace IxneVio.Deprovision_Users
                             // rejected, this code shows no message of its own.
                             if (ValidInputs(Emails))
                             {
-                                // The old entry for SelectedUser is removed first because
+                                // The old entry for the list's user is removed first because
                                 // Dictionary.Add throws on a duplicate key. This keeps one entry
                                 // per user.
-                                if (dctCopyPermEmailAddrCol.Keys.Contains(SelectedUser))
+                                if (dctCopyPermEmailAddrCol.Keys.Contains(ListUser(lblCopyRolePerm)))
                                 {
-                                    dctCopyPermEmailAddrCol.Remove(SelectedUser);
+                                    dctCopyPermEmailAddrCol.Remove(ListUser(lblCopyRolePerm));
                                 }
                                 // The untrimmed box text is stored as a single-element array.
                                 // Splitting it into separate addresses, if any, happens later.
-                                dctCopyPermEmailAddrCol.Add(SelectedUser, new string[] { txtCopyRoleEmailAddress.Text });
+                                dctCopyPermEmailAddrCol.Add(ListUser(lblCopyRolePerm), new string[] { txtCopyRoleEmailAddress.Text });
                             }
                             else
                             {
@@ -330,11 +330,11 @@ namespace IxneVio.Deprovision_Users
                             // dictionary for admin roles.
                             if (ValidInputs(Emails))
                             {
-                                if (dctCopyAdminPermEmailAddrCol.Keys.Contains(SelectedUser))
+                                if (dctCopyAdminPermEmailAddrCol.Keys.Contains(ListUser(lblCopyAdminRolePerm)))
                                 {
-                                    dctCopyAdminPermEmailAddrCol.Remove(SelectedUser);
+                                    dctCopyAdminPermEmailAddrCol.Remove(ListUser(lblCopyAdminRolePerm));
                                 }
-                                dctCopyAdminPermEmailAddrCol.Add(SelectedUser, new string[] { txtCopyAdminRoleEmailAddress.Text });
+                                dctCopyAdminPermEmailAddrCol.Add(ListUser(lblCopyAdminRolePerm), new string[] { txtCopyAdminRoleEmailAddress.Text });
                             }
                             else
                             {
@@ -369,11 +369,11 @@ namespace IxneVio.Deprovision_Users
                             // Same rules for group membership copying, kept in its own dictionary.
                             if (ValidInputs(Emails))
                             {
-                                if (dctCopyGroupMembershipAddrCol.Keys.Contains(SelectedUser))
+                                if (dctCopyGroupMembershipAddrCol.Keys.Contains(ListUser(lblCopyGroup)))
                                 {
-                                    dctCopyGroupMembershipAddrCol.Remove(SelectedUser);
+                                    dctCopyGroupMembershipAddrCol.Remove(ListUser(lblCopyGroup));
                                 }
-                                dctCopyGroupMembershipAddrCol.Add(SelectedUser, new string[] { txtCopyGroupEmailAddress.Text });
+                                dctCopyGroupMembershipAddrCol.Add(ListUser(lblCopyGroup), new string[] { txtCopyGroupEmailAddress.Text });
                             }
                             else
                             {
@@ -407,11 +407,11 @@ namespace IxneVio.Deprovision_Users
 
                             if (ValidInputs(Emails))
                             {
-                                if (dctForwardEmailAddrCol.Keys.Contains(SelectedUser))
+                                if (dctForwardEmailAddrCol.Keys.Contains(ListUser(lbxForwardMailbox)))
                                 {
-                                    dctForwardEmailAddrCol.Remove(SelectedUser);
+                                    dctForwardEmailAddrCol.Remove(ListUser(lbxForwardMailbox));
                                 }
-                                dctForwardEmailAddrCol.Add(SelectedUser, new string[] { txtForwardAddress.Text });
+                                dctForwardEmailAddrCol.Add(ListUser(lbxForwardMailbox), new string[] { txtForwardAddress.Text });
                             }
                             else
                             {
@@ -477,6 +477,11 @@ namespace IxneVio.Deprovision_Users
             }
             return blnValidate;
         }
+
+        /// <summary>
+        /// The user selected in one of the per-user lists, whose box holds that user's entry.
+        /// </summary>
+        private static string ListUser(ListBox list) => Convert.ToString((list.SelectedItem as ListBoxItem)?.Content);
 
         /// <summary>
         /// Saves the template first, if requested. It then either stores a scheduled task behind a
