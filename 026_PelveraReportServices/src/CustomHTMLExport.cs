@@ -683,6 +683,11 @@ namespace Pelvera.ReportServices
             }
             catch (Exception ex)
             {
+                if (HTMLWriter != null)
+                {
+                    HTMLWriter.Close();
+                    HTMLWriter = null;
+                }
                 mGlob.WriteToLog(Information.Err().Number.ToString(), Information.Err().Description, strAssemblyName, "AppendDataReaderComparisonforMDB");
             }
         }
@@ -879,6 +884,11 @@ namespace Pelvera.ReportServices
             }
             catch (Exception ex)
             {
+                if (HTMLWriter != null)
+                {
+                    HTMLWriter.Close();
+                    HTMLWriter = null;
+                }
                 mGlob.WriteToLog(Information.Err().Number.ToString(), Information.Err().Description, strAssemblyName, "AppendDataReaderforMDB");
             }
         }
@@ -1066,6 +1076,11 @@ namespace Pelvera.ReportServices
             }
             catch (Exception ex)
             {
+                if (HTMLWriter != null)
+                {
+                    HTMLWriter.Close();
+                    HTMLWriter = null;
+                }
                 mGlob.WriteToLog(Information.Err().Number.ToString(), Information.Err().Description, strAssemblyName, "AppendDataReaderforSql");
             }
         }
@@ -1300,6 +1315,11 @@ namespace Pelvera.ReportServices
             }
             catch (Exception ex)
             {
+                if (HTMLWriter != null)
+                {
+                    HTMLWriter.Close();
+                    HTMLWriter = null;
+                }
                 mGlob.WriteToLog(Information.Err().Number.ToString(), Information.Err().Description, strAssemblyName, "AppendDataFromGridView");
             }
         }
@@ -1392,6 +1412,11 @@ namespace Pelvera.ReportServices
             }
             catch (Exception ex)
             {
+                if (HTMLWriter != null)
+                {
+                    HTMLWriter.Close();
+                    HTMLWriter = null;
+                }
                 // The log names AppendDataFromGridView even though the failure is in the DataTable
                 // method.
                 mGlob.WriteToLog(Information.Err().Number.ToString(), Information.Err().Description, strAssemblyName, "AppendDataFromGridView");
