@@ -113,6 +113,11 @@ namespace Pelvera.ReportServices
             }
             catch (Exception ex)
             {
+                if (CSVWriter != null)
+                {
+                    CSVWriter.Close();
+                    CSVWriter = null;
+                }
                 mGlob.WriteToLog(Information.Err().Number.ToString(), Information.Err().Description, strAssemblyName, "AppendDataFromDatatable");
             }
         }
@@ -163,6 +168,11 @@ namespace Pelvera.ReportServices
             }
             catch (Exception ex)
             {
+                if (CSVWriter != null)
+                {
+                    CSVWriter.Close();
+                    CSVWriter = null;
+                }
                 mGlob.WriteToLog(Information.Err().Number.ToString(), Information.Err().Description, strAssemblyName, "AppendUserReportDataFromDatatable");
             }
         }
