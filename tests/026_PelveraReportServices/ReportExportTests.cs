@@ -163,6 +163,21 @@ namespace Tests.PelveraReportServices
         }
 
         [Fact]
+        public void UserReportWithoutExpanderNamesWritesItsRows()
+        {
+            // The user-report append called with its default (null) parent and child names.
+            Licence("", -1);
+            string file = Path.Combine(dir, "user.html");
+            var html = new CustomHTMLExport { Productname = "Pelvera Office 365 Management Suite", ProductVersion = "6.3", InputFileName = file, ReportName = "List of Users", IsEval = false };
+            DataTable t = Table(2);
+            string userReport = "TRUE";
+            html.StartReportProcessing();
+            html.AppendUserReportDataFromDataTable(ref t, ref userReport);
+            html.EndReportProcessing("");
+            Assert.Contains(">User 2</font></Td>", File.ReadAllText(file));
+        }
+
+        [Fact]
         public void EmptyTableGivesAFileWithItsHeader()
         {
             Licence("", -1);
