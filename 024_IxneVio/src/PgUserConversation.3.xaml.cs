@@ -777,8 +777,9 @@ namespace IxneVio
                             });
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetMobileDevicesUsers", ex.Message);
                 }
             }
             catch (Exception ex)
