@@ -221,11 +221,17 @@ namespace IxneVio
             catch (Exception ex)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateAdminRoleData()", ex.Message);
+                Dispatcher.Invoke(new Action(() =>
+                {
+                    this.lblProgress.Visibility = Visibility.Hidden;
+                    this.Userprogrssbar.Visibility = Visibility.Hidden;
+                    this.lblNoobject.Visibility = Visibility.Visible;
+                }));
             }
         }
         #endregion
         /// <summary>
-        /// For each role id, reads its assignments and records user id to role id in the
+        /// For each role id, reads its assignments and records user id to role name in the
         /// roleswithusers field. It then loads the member details and caches them.
         /// </summary>
         private void GetSpecificIdValue(Dictionary<string, string> roleIds)
@@ -269,6 +275,7 @@ namespace IxneVio
                             // Same parse and re-parse as the role list request. A
                             // parse failure skips only this role, through the catch below.
                             jObject = Newtonsoft.Json.Linq.JObject.Parse(JsonConvert.DeserializeObject(resultContent).ToString());
+                            rootObject.nextPage = (string)jObject["@odata.nextLink"];
                        
                         
                         // The list is filled only while it is shorter than the dictionary's
@@ -288,11 +295,11 @@ namespace IxneVio
                                 string userId = result["userId"].ToString();
                                 string roleId = result["roleId"].ToString();
                                 // roleswithusers is keyed by user id, so a user assigned to
-                                // several roles keeps only the first role id seen. The field is
+                                // several roles keeps only the first role seen. The field is
                                 // never cleared here, so entries from earlier calls remain.
                                 if (!roleswithusers.ContainsKey(userId))
                                 {
-                                    roleswithusers.Add(userId, roleId);
+                                    roleswithusers.Add(userId, roleIds[idkey]);
                                 }
                             }
                             catch (Exception ex)
@@ -322,7 +329,8 @@ namespace IxneVio
         /// <summary>
         /// Looks up each user id through the users endpoint and builds one row per user. The rows
         /// are written to Cache_Admin1_RoleMembers, recordsTable is reloaded from that table, and
-        /// the collection time is shown. Only the keys of roleswithuserid are read.
+        /// the collection time is shown. Each key of roleswithuserid is a user id and its value is
+        /// that user's role name.
         /// </summary>
         private void GetAdminRoleMembers(Dictionary<string,string> roleswithuserid, List<string> rolesnames)
         {
@@ -386,21 +394,7 @@ HttpCompletionOption.ResponseContentRead).Result;
                                     {
                                     }
                                     jObject = Newtonsoft.Json.Linq.JObject.Parse(JsonConvert.DeserializeObject(resultContent).ToString());
-                                    // The loop breaks on its first element, so every row gets the
-                                    // first role name in the list. An empty list leaves roleNames
-                                    // empty.
-                                    foreach (string roleName in rolesnames)
-                                    {
-                                        try
-                                        {
-                                            roleNames = roleName;
-                                            break;
-                                        }
-                                        catch (Exception ex)
-                                        {
-                                            ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateAdminRoleData()", ex.Message);
-                                        }
-                                    }
+                                    roleNames = roleswithuserid[id];
                                     // Only the top-level properties of the user object are read.
                                     // If a response lacks displayName or userPrincipalName, the
                                     // value from the previous user is carried over.
