@@ -480,8 +480,8 @@ namespace IxneVio
                 ExtendedPropertyDefinition PR_FOLDER_PATH = new ExtendedPropertyDefinition(0x66B5, MapiPropertyType.String);
                 int offset = 0;
 
-                // Each folder returns at most 1000 matching items, and the offset is never
-                // advanced, so items beyond the first 1000 in a folder are not reported.
+                // Each page holds at most 1000 matching items; the offset is advanced page by
+                // page until a folder has no more.
                 ItemView messageView = new ItemView(1000, offset);
                 PropertySet PS_FOLDER_PATH = new PropertySet(BasePropertySet.FirstClassProperties);
                 PS_FOLDER_PATH.Add(PR_FOLDER_PATH);
@@ -495,7 +495,11 @@ namespace IxneVio
                 SubFolders.PropertySet = PS_FOLDER_PATH1;
                 foreach (Folder f in myFolder.FindFolders(SubFolders))
                 {
-                    FindItemsResults<Item> newItems = f.FindItems(srchFilter, messageView);
+                    messageView.Offset = 0;
+                    FindItemsResults<Item> newItems;
+                    do
+                    {
+                    newItems = f.FindItems(srchFilter, messageView);
                     foreach (Microsoft.Exchange.WebServices.Data.Item item in newItems)
                     {
                         object objFolderPath = null;
@@ -541,6 +545,8 @@ namespace IxneVio
                             grdTable.Rows.Add(rw1);
                         }
                     }
+                    messageView.Offset += newItems.Items.Count;
+                    } while (newItems.MoreAvailable);
                 }
 
             }
