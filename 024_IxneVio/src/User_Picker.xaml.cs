@@ -219,11 +219,17 @@ namespace IxneVio
             catch (Exception ex)
             {
                 ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateAdminRoleData()", ex.Message);
+                this.Dispatcher.Invoke(() =>
+                {
+                    Userprogrssbar.Visibility = Visibility.Hidden;
+                    lblLoadingText.Visibility = Visibility.Hidden;
+                    lblNoobject.Visibility = Visibility.Visible;
+                });
             }
         }
 
         /// <summary>
-        /// Collects role assignments for every role id and keeps one role id per user in
+        /// Collects role assignments for every role id and keeps one role name per user in
         /// roleswithusers. It then hands off to GetAdminRoleMembers even if every request failed.
         /// </summary>
         private void GetSpecificIdValue(Dictionary<string, string> roleIds)
@@ -268,6 +274,7 @@ namespace IxneVio
 
                             dynamic json = Newtonsoft.Json.JsonConvert.DeserializeObject(responsecontent);
                             response = JObject.Parse(json.ToString());
+                            collectionPage.nextPage = (string)response["@odata.nextLink"];
                             // Copies all role names the first time only. After that the counts are
                             // equal and the block is skipped, so rolesnames holds each name once,
                             // in dictionary order.
@@ -287,10 +294,10 @@ namespace IxneVio
                                     string id = value["roleId"].ToString();
 
                                     // A user assigned to several roles keeps only the first role
-                                    // id seen. Later assignments are dropped, not merged.
+                                    // seen. Later assignments are dropped, not merged.
                                     if (roleswithusers.ContainsKey(userId) == false)
                                     {
-                                        roleswithusers.Add(userId, id);
+                                        roleswithusers.Add(userId, roleIds[roleId]);
                                     }
                                 }
                                 catch (Exception ex)
@@ -384,22 +391,7 @@ namespace IxneVio
                                 dynamic json = Newtonsoft.Json.JsonConvert.DeserializeObject(responsecontent);
                                 users = JObject.Parse(json.ToString());
 
-                                // The loop breaks on its first pass, so every row gets the first
-                                // entry of rolesnames whatever role the user holds. If the list is
-                                // empty, the row keeps the roleName from the previous user, or an
-                                // empty string.
-                                foreach (var rolename in rolesnames)
-                                {
-                                    try
-                                    {
-                                        roleName = rolename;
-                                        break;
-                                    }
-                                    catch (Exception ex)
-                                    {
-                                        ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateAdminRoleData()", ex.Message);
-                                    }
-                                }
+                                roleName = roleswithuserid[roleid];
 
                                 // displayName and upn are declared outside the loops. If a
                                 // response lacks one of these keys, the row reuses the previous
