@@ -237,12 +237,18 @@ namespace IxneVio
             catch (Exception ex)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateAdminRoleData()", ex.Message);
+                this.Dispatcher.Invoke(new Action(() =>
+                {
+                    Userprogrssbar.Visibility = Visibility.Collapsed;
+                    lblLoadingText.Visibility = Visibility.Collapsed;
+                    lblNoobject.Visibility = Visibility.Visible;
+                }));
             }
         }
 
         /// <summary>
         /// For each role id, this reads the role's assignments and maps each user id to one role
-        /// id. It then passes the full map on to GetAdminRoleMembers.
+        /// name. It then passes the full map on to GetAdminRoleMembers.
         /// </summary>
         private void GetSpecificIdValue(Dictionary<string, string> roleIds)
         {
@@ -289,6 +295,7 @@ namespace IxneVio
 
                             // Parse the JSON response
                             jsonObj = JObject.Parse(JsonConvert.DeserializeObject(sptotal).ToString());
+                            privilegedusers.nextPage = (string)jsonObj["@odata.nextLink"];
                             // The guard stops the names from being appended again on later pages
                             // or roles. After the first copy, both counts are equal.
                             if (roleIds.Values.Count > privilegedrolename.Count)
@@ -310,7 +317,7 @@ namespace IxneVio
                                     // cache row per user.
                                     if (!roleswithusers.ContainsKey(userId))
                                     {
-                                        roleswithusers.Add(userId, Roleid);
+                                        roleswithusers.Add(userId, roleIds[roleId]);
                                     }
                                 }
                                 catch (Exception ex)
@@ -690,18 +697,7 @@ namespace IxneVio
 
                                     jsonObj = JObject.Parse(JsonConvert.DeserializeObject(sptotal).ToString());
                                     DataRow dbRow;
-                                    foreach (var roleids in rolesnames)
-                                    {
-                                        try
-                                        {
-                                            userRoleName = roleids;
-                                            break;
-                                        }
-                                        catch (Exception ex)
-                                        {
-                                            ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateAdminRoleData()", ex.Message);
-                                        }
-                                    }
+                                    userRoleName = roleswithuserid[userid];
                                     // Iterate over the properties in the jsonObj
                                     foreach (var property in jsonObj)
                                     {
