@@ -234,6 +234,12 @@ namespace IxneVio
             {
                 ErrorLogWriter ewri1 = ErrorLog.ActiveErrorLogWriter;
                 ewri1.WriteToLog(ModuleName, "GenerateAdminRoleData()", ex.Message);
+                this.Dispatcher.Invoke((Action)(() =>
+                {
+                    Userprogrssbar.Visibility = System.Windows.Visibility.Hidden;
+                    lblLoadingText.Visibility = System.Windows.Visibility.Hidden;
+                    lblNoobject.Visibility = System.Windows.Visibility.Visible;
+                }));
             }
         }
 
@@ -281,6 +287,7 @@ namespace IxneVio
                             }
                             catch { }
                             get = JObject.Parse((JsonConvert.DeserializeObject(result).ToString()));
+                            pagingstatus.nextPage = (string)get["@odata.nextLink"];
                             {
                                 // The role names are copied into roId only once, the first time
                                 // roId has fewer entries than roleIds. Later pages and roles do
@@ -305,7 +312,7 @@ namespace IxneVio
                                         // are skipped, so Add cannot throw on a duplicate key.
                                         if (!roleswithusers.ContainsKey(userid))
                                         {
-                                            roleswithusers.Add(userid, roleId);
+                                            roleswithusers.Add(userid, roleIds[key]);
                                         }
                                     }
                                     catch (Exception ex)
@@ -396,22 +403,7 @@ namespace IxneVio
                                     catch { }
                                     get = JObject.Parse((JsonConvert.DeserializeObject(result).ToString()));
                                     {
-                                        // The loop breaks on its first pass, so rolename becomes
-                                        // the first entry of rolesnames, or stays empty when the
-                                        // list is empty.
-                                        foreach (string rolenamesload in rolesnames)
-                                        {
-                                            try
-                                            {
-                                                rolename = rolenamesload;
-                                                break;
-                                            }
-                                            catch (Exception ex)
-                                            {
-                                                ErrorLogWriter ewri1 = ErrorLog.ActiveErrorLogWriter;
-                                                ewri1.WriteToLog(ModuleName, "GenerateAdminRoleData()", ex.Message);
-                                            }
-                                        }
+                                        rolename = roleswithuserid[userid];
                                         // The user response is a single JSON object, so its
                                         // top-level properties are scanned for the two fields
                                         // needed. userdisplayName and useremailaddress are
