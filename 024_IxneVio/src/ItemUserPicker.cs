@@ -778,8 +778,10 @@ namespace IxneVio
                         }));
                     }
                 }
-                catch (Exception)
-                { }
+                catch (Exception ex)
+                {
+                    ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetMobileDevicesUsers", ex.Message);
+                }
             }
             catch (Exception ex)
             {
