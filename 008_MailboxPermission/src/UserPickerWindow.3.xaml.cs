@@ -519,9 +519,9 @@ namespace MailboxPermission
                         });
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-
+                    ActiveErrorLogWriter.WriteToLog(ModuleName, "GetMobileDevicesUsers", ex.Message);
                 }
             }
             catch (Exception ex)
