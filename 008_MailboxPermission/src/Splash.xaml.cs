@@ -73,11 +73,11 @@ namespace MailboxPermission {
                                     try {
                                         string UserName = rowData["userId"].ToString();
                                         string RoleID = rowData["roleId"].ToString();
-                                        // A user is kept once, with the first role id seen for
+                                        // A user is kept once, with the first role seen for
                                         // that user. Later assignments for the same user are
                                         // skipped.
                                         if (!uc.ContainsKey(UserName)) {
-                                            uc.Add(UserName, RoleID);
+                                            uc.Add(UserName, devMails[UserID]);
                                         }
                                     }
                                     catch (Exception ex) {
@@ -149,18 +149,7 @@ namespace MailboxPermission {
                                     }
                                     catch {};
                                     UserRows = JObject.Parse(JsonConvert.DeserializeObject(result).ToString());
-                                    // The loop breaks on its first pass, so every row gets the
-                                    // first name in configurationList whatever the user's role id
-                                    // is. An empty list leaves RoleName as it was.
-                                    foreach (string RoleID in configurationList) {
-                                        try {
-                                            RoleName = RoleID;
-                                            break;
-                                        }
-                                        catch (Exception ex) {
-                                            ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateAdminRoleData()", ex.Message);
-                                        }
-                                    }
+                                    RoleName = DictObjs[UserID];
                                     Displayname = string.Empty;
                                     Email = string.Empty;
                                     foreach (KeyValuePair<string, JToken> row in UserRows) {
