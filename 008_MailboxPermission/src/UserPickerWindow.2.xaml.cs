@@ -994,6 +994,12 @@ namespace MailboxPermission
             catch (Exception asqd)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateAdminRoleData()", asqd.Message);
+                this.Dispatcher.Invoke(new Action(() =>
+                {
+                    uo.Visibility = Visibility.Hidden;
+                    up.Visibility = Visibility.Hidden;
+                    um.Visibility = Visibility.Visible;
+                }));
             }
         }
     }
