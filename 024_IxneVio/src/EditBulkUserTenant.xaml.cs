@@ -331,10 +331,9 @@ namespace IxneVio
 
                                     try
                                     {
-                                        // ManagedBy is flattened with ToString and split on single
-                                        // spaces. Each piece must equal a user's Identity exactly
-                                        // or the lookup fails.
-                                        string[] ListManagers = outputItem.Properties["ManagedBy"].Value.ToString().Split(' ');
+                                        // ManagedBy is read one entry per owner. Each entry must
+                                        // equal a user's Identity exactly or the lookup fails.
+                                        string[] ListManagers = ((outputItem.Properties["ManagedBy"].Value as PSObject).BaseObject as System.Collections.ArrayList).Cast<object>().Select(m => m.ToString()).ToArray();
                                         for (int i = 0; i < ListManagers.Length; i++)
                                         {
                                             string manager = ListManagers[i];
@@ -558,13 +557,6 @@ namespace IxneVio
                         }
                         #endregion
                     }
-                    // The loading panel is stopped only on the success path. If an exception is
-                    // thrown, it stays up.
-                    if (doCheck)
-                    {
-                       
-                        LoadingPanelStop(true);
-                    }
                 }
                 catch (System.Management.Automation.Remoting.PSRemotingTransportException ex)
                 {
@@ -577,6 +569,11 @@ namespace IxneVio
                 }
                 finally
                 {
+                    // The loading panel is stopped here, on success and on error alike.
+                    if (doCheck)
+                    {
+                        LoadingPanelStop(true);
+                    }
                     try
                     {
                         // The runspace is created for this call, so it is closed here with or
