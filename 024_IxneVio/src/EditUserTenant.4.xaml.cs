@@ -566,7 +566,7 @@ namespace IxneVio
                 }
             }
 
-            strPreviousRow = strPreviousRow + " where [EmailID] = '" + lstUserElem[4] + "' and ";
+            strPreviousRow = strPreviousRow + " where [EmailID] = '" + (lstUserElem.Count > 4 ? lstUserElem[4] : string.Empty) + "' and ";
             return strPreviousRow;
         }
 
