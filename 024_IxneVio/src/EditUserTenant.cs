@@ -315,11 +315,11 @@ namespace IxneVio
                                     {
                                         Command command = new Command("Update-DistributionGroupMember");
                                         command.Parameters.Add(new CommandParameter("Identity", grpData.Keys.ToList()[keyIndex].ToString()));
-                                        // A first element of "" means the edited member list is
+                                        // No non-empty element means the edited member list is
                                         // empty. Members is then passed as null, which leaves the
                                         // group with no members. Otherwise blank entries such as
                                         // the one from a trailing comma are dropped first.
-                                        if (strowners[0] != "")
+                                        if (strowners.Any(x => !string.IsNullOrEmpty(x)))
                                         {
                                             strowners = strowners.Where(x => !string.IsNullOrEmpty(x)).ToArray();
                                             foreach (string owner in strowners)
@@ -565,10 +565,11 @@ namespace IxneVio
         {
             try
             {
-                retrievedUsers = pagedCollection.GetNextPageAsync().Result.CurrentPage.Where(user => user.ObjectId.Equals(UserPrincipalName)).ToList();
-                if (retrievedUsers.Count == 0 && pagedCollection.MorePagesAvailable)
+                var nextPage = pagedCollection.GetNextPageAsync().Result;
+                retrievedUsers = nextPage.CurrentPage.Where(user => user.ObjectId.Equals(UserPrincipalName)).ToList();
+                if (retrievedUsers.Count == 0 && nextPage.MorePagesAvailable)
                 {
-                    GetRecursiveUser(ref retrievedUsers, pagedCollection, UserPrincipalName);
+                    GetRecursiveUser(ref retrievedUsers, nextPage, UserPrincipalName);
                 }
             }
             catch (Exception ex)
