@@ -247,10 +247,8 @@ namespace IxneVio
                                                 foreach (PSObject objRes in objResult)
                                                 {
                                                     // Only the ManagedBy value of the last returned
-                                                    // object is kept. Its string form is split on
-                                                    // spaces, so an owner name that contains a space
-                                                    // comes apart into separate tokens.
-                                                    strRecieved = ConvertValueToDbtype(((PSMemberInfo)objRes.Properties["ManagedBy"]).Value, "System.String").ToString().Split(' ');
+                                                    // object is kept, one entry per owner.
+                                                    strRecieved = ((((PSMemberInfo)objRes.Properties["ManagedBy"]).Value as PSObject).BaseObject as System.Collections.ArrayList).Cast<object>().Select(m => m.ToString()).ToArray();
                                                 }
 
                                                 try
