@@ -325,7 +325,7 @@ namespace IxneVio
                                             DataRow dr1 = tbl1.NewRow();
 
                                             dr1["Guid"] = ConvertValueToDbtype(item.Properties[("Guid")].Value, "System.String");
-                                            dr1["MemberObj"] = ConvertValueToDbtype(item1.Properties[("DisplayName")].Value, "System.String");
+                                            dr1["MemberObj"] = Convert.ToString(item1.Properties[("DisplayName")].Value);
                                             dr1["RoleGroup"] = RoleIdentity;
                                             dr1["SessionID"] = SessionID;
 
@@ -338,7 +338,7 @@ namespace IxneVio
                                             }
                                             else
                                             {
-                                                string MemberIdentity = (string)ConvertValueToDbtype(item1.Properties[("Identity")].Value, "System.String");
+                                                string MemberIdentity = Convert.ToString(item1.Properties[("Identity")].Value);
                                                 dr1["MemberMail"] = "None";
                                                 dr1["IsShow"] = "Visible";
 
@@ -408,10 +408,10 @@ namespace IxneVio
                                 }
                                 #endregion
                                 dr["Guid"] = ConvertValueToDbtype(item.Properties[("Guid")].Value, "System.String");
-                                dr["Identity"] = ConvertValueToDbtype(item.Properties[("Identity")].Value, "System.String");
+                                dr["Identity"] = RoleIdentity;
                                 if (!string.IsNullOrEmpty(item.Properties[("DisplayName")].Value.ToString()))
                                 {
-                                    dr["Display Name"] = ConvertValueToDbtype(item.Properties[("DisplayName")].Value, "System.String");
+                                    dr["Display Name"] = Convert.ToString(item.Properties[("DisplayName")].Value);
                                 }
                                 else
                                 {
