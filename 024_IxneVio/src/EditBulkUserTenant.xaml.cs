@@ -602,6 +602,14 @@ namespace IxneVio
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "EnumerateFillDistribution - Last", ex.Message);
             }
+            finally
+            {
+                IDisposable disposableCon = connection as IDisposable;
+                if (disposableCon != null)
+                {
+                    disposableCon.Dispose();
+                }
+            }
         }        
        
 
