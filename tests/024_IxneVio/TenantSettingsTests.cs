@@ -41,6 +41,7 @@ namespace Tests.IxneVio
             Valuestore.ApplicationId = applicationId;
             Valuestore.DBType = dbType;
             Valuestore.UseMFA = false;
+            Valuestore.RegularRunspace = null;
             frmTenant.EditModeTenantName = string.Empty;
             settingsXml.Dispose();
             testTenant.Dispose();
@@ -117,6 +118,28 @@ namespace Tests.IxneVio
             Assert.True(form.DialogResultValue);
             DataRow row = Assert.Single(Tenants());
             Assert.Equal(new[] { "contoso", "Moved", "app-2" }, new[] { "TenantName", "Description", "ApplicationId" }.Select(c => row[c].ToString()).ToArray());
+        }
+
+        [Fact]
+        public void AFailedMultiFactorSignInIsNotTakenAsConnected()
+        {
+            // The failure's message and error list are closed as a user would.
+            var answer = new Timer { Interval = 200 };
+            answer.Tick += (s, e) =>
+            {
+                foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm" || f is global::SPOnlineReporter.frmErrorViewer).ToList())
+                    open.Close();
+            };
+            answer.Start();
+            frmTenant form = Finish(0, f =>
+            {
+                Field<TextBox>(f, "txtTenantName").Text = "contoso";
+                Field<ComboBox>(f, "cmdAuthenticationType").SelectedIndex = 1;
+                Field<TextBox>(f, "txtUserName").Text = Admin;
+            });
+            answer.Dispose();
+            Assert.False(form.DialogResultValue);
+            Assert.Empty(Tenants());
         }
     }
 }
