@@ -95,5 +95,24 @@ namespace Tests.IxneVio
                 Assert.True(Valuestore.ShowAllModules);
             }
         }
+
+        [Fact]
+        public void EditWithTenantsListedButNoneSelectedDoesNothing()
+        {
+            string file = Path.Combine(dir, "data", "Pelvera Office 365 Management Suite Settings", "ServerSettings.XML");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, "<NewDataSet><tblExchServerSettings><TenantName>contoso</TenantName><UserName>admin@contoso.example</UserName><Description /></tblExchServerSettings></NewDataSet>");
+            using (frmConfigurationSettings settings = new frmConfigurationSettings())
+            {
+                settings.Show();
+                // The tenant list, as the tenant node shows it.
+                Call(settings, "LoadTenantsinGrid");
+                DataGridView grid = Field<DataGridView>(settings, "dgvTentantsdetials");
+                Assert.Equal(1, grid.Rows.Count);
+                grid.ClearSelection();
+                Call(settings, "tpbtnedit_Click", null, EventArgs.Empty);
+                Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f is frmTenant);
+            }
+        }
     }
 }
