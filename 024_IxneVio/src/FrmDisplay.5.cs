@@ -683,6 +683,10 @@ namespace IxneVio
                                     }
 
                                 }
+                                else
+                                {
+                                    reader.Close();
+                                }
 
                             }
                         }
