@@ -796,7 +796,7 @@ namespace IxneVio
                         else
                         {
                             retValue = Convert.ToDateTime(fieldValue, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd HH:mm:ss");
-                            retValue = string.Format("{0}", retValue);
+                            retValue = string.Format("'{0}'", retValue);
                         }
                         break;
 
