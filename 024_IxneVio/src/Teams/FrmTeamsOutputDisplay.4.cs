@@ -403,7 +403,7 @@ namespace IxneVio.Teams
 
                     // The same table choice as the SQL Server branch: empty or "none" reads the
                     // volume table, anything else reads recurrence dates.
-                    if (string.IsNullOrEmpty(Valuestore.strAnalyticsTimeValue.ToLower()) || (Valuestore.strAnalyticsTimeValue.ToLower() == "none"))
+                    if (string.IsNullOrEmpty(Valuestore.strAnalyticsTimeValue) || (Valuestore.strAnalyticsTimeValue.ToLower() == "none"))
                     {
                         TableName = "tblEventAnalyticsVolume";
                         getRecordsFromSqlite(TableName, sqliteconn, FilterQuery, ref recordsTable);
