@@ -241,7 +241,7 @@ namespace IxneVio.Teams
                       Emailaddress = names.Field<object>("Address of Teams")
                   }).Distinct();
 
-                if (MailSuite.Support.Valuestore.strAnalyticsTimeValue.ToLower() == "hour of day")
+                if (MailSuite.Support.Valuestore.strAnalyticsTimeValue?.ToLower() == "hour of day")
                 {
                     dtSummaryData.Columns.Add("Teams Name", typeof(System.String));
                     dtSummaryData.Columns.Add("Address of Teams", typeof(System.String));
@@ -274,7 +274,7 @@ namespace IxneVio.Teams
                         }
                     }
                 }
-                else if (MailSuite.Support.Valuestore.strAnalyticsTimeValue.ToLower() == "day of week")
+                else if (MailSuite.Support.Valuestore.strAnalyticsTimeValue?.ToLower() == "day of week")
                 {
                     dtSummaryData.Columns.Add("Teams Name", typeof(System.String));
                     dtSummaryData.Columns.Add("Address of Teams", typeof(System.String));
@@ -312,7 +312,7 @@ namespace IxneVio.Teams
                         }
                     }
                 }
-                else if (MailSuite.Support.Valuestore.strAnalyticsTimeValue.ToLower() == "day")
+                else if (MailSuite.Support.Valuestore.strAnalyticsTimeValue?.ToLower() == "day")
                 {
                     dtSummaryData.Columns.Add("Teams Name", typeof(System.String));
                     dtSummaryData.Columns.Add("Address of Teams", typeof(System.String));
@@ -350,7 +350,7 @@ namespace IxneVio.Teams
                         }
                     }
                 }
-                else if (MailSuite.Support.Valuestore.strAnalyticsTimeValue.ToLower() == "week")
+                else if (MailSuite.Support.Valuestore.strAnalyticsTimeValue?.ToLower() == "week")
                 {
                     if (getTeams.ToList().Count > 0)
                     {
