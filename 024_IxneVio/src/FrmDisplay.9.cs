@@ -60,6 +60,7 @@ namespace IxneVio
                     var access_DatabasePath = string.Format("{0}\\{1}\\{2}_{3}.mdb", dpath1, "AuditDB", dbName1, MailSuite.Support.Valuestore.TenantName);
                     var value = MailSuite.Support.Common.OpenSQLConnection("", "", "", 0, "", out sqlcon, out accesscon, out sqlitecon, 0, "CreateAuditReportTables", access_DatabasePath);
 
+                    using (accesscon)
                     if (value)
                     {
                         if (accesscon != null && accesscon.State == ConnectionState.Open)
@@ -434,7 +435,7 @@ namespace IxneVio
                                                     SourceLoginTable.Columns.Add("Event Time", typeof(string));
                                                 }
 
-                                                while (sqlitedr.Read())
+                                                while (!sourceRowsCopied && sqlitedr.Read())
                                                 {
                                                     SourceLoginTable.Rows.Add(sqlitedr[1], sqlitedr[2], sqlitedr[3], sqlitedr[4]);
                                                 }
@@ -489,6 +490,7 @@ namespace IxneVio
                                                 sqlitedr.Close();
                                                 sqlitecom.Dispose();
                                             }
+                                            sourceRowsCopied = true;
                                         }
                                     }
                                 }
