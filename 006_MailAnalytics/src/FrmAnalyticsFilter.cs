@@ -626,6 +626,10 @@ namespace Mail_Analytics
 									case "system.datetime":
 										result = 2;
 										break;
+
+									case "system.boolean":
+										result = 3;
+										break;
 								}
 								dr.Close();
 								break;
@@ -1275,8 +1279,10 @@ namespace Mail_Analytics
 					// The display text, not the stored text, is copied into both lists, so for
 					// prefixed conditions the "T0."/"T1."/"T2." alias is lost from lbFilter after
 					// editing a parenthesis.
-					lbDisplayFilter.Items[Index] = "(" + cur;
-					lbFilter.Items[Index] = "(" + cur;
+					// The "(" goes after the row's leading " AND " or " OR ", so the condition stays valid SQL.
+					string conj = cur.StartsWith(" AND ") ? " AND " : cur.StartsWith(" OR ") ? " OR " : "";
+					lbDisplayFilter.Items[Index] = conj + "(" + cur.Substring(conj.Length);
+					lbFilter.Items[Index] = conj + "(" + cur.Substring(conj.Length);
 				}
 			}
 		}
