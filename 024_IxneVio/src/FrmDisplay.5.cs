@@ -408,10 +408,14 @@ namespace IxneVio
                                     }
                                     finally
                                     {
-                                        // The reader is closed only when it returned rows. An
-                                        // empty reader is left open.
+                                        // The reader is closed here when it returned rows, and in
+                                        // the else branch when it is empty.
                                         olereader.Close();
                                     }
+                                }
+                                else
+                                {
+                                    olereader.Close();
                                 }
                             }
                         }
@@ -550,6 +554,10 @@ namespace IxneVio
                                     {
                                         sqlitedataReader.Close();
                                     }
+                                }
+                                else
+                                {
+                                    sqlitedataReader.Close();
                                 }
 
 
@@ -793,8 +801,6 @@ namespace IxneVio
                 {
                     SqlDataReader sqlreader = null;
                     sqlreader = Common.OpenDataReaderWithQuery("Select Distinct [Report Condition] From Filter_2 Where [Report Id] = '" + EscapeSqlLiteral(ReportId) + "'", connection, "GetFilterQuery()");
-                    // The readers in this method are never closed here, so they rely on the
-                    // connection helpers or on finalization.
                     if (sqlreader != null)
                     {
                         if (sqlreader.HasRows)
@@ -804,6 +810,7 @@ namespace IxneVio
                                 filter = sqlreader["Report Condition"].ToString();
                             }
                         }
+                        sqlreader.Close();
                     }
                 }
                 else if (Valuestore.DBType == 2)
@@ -819,6 +826,7 @@ namespace IxneVio
                                 filter = sqlitereader["Report Condition"].ToString();
                             }
                         }
+                        sqlitereader.Close();
                     }
                 }
                 else if (Valuestore.DBType == 0)
@@ -835,6 +843,7 @@ namespace IxneVio
                                 filter = olereader["Report Condition"].ToString();
                             }
                         }
+                        olereader.Close();
                     }
                 }
             }
