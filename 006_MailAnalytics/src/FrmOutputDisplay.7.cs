@@ -520,6 +520,7 @@ namespace Mail_Analytics
                         }
                         
                     }                   
+                    if (reader != null) reader.Close();
                 }
                 else if (Valuestore.DBType == 0)
                 {//oledb
@@ -535,6 +536,7 @@ namespace Mail_Analytics
                             condition = oledbreader["Report Condition"].ToString();
                         }
                     }
+                    if (oledbreader != null) oledbreader.Close();
                 }
 
 
@@ -550,6 +552,7 @@ namespace Mail_Analytics
                         }
                        
                     }                  
+                    if (sqlitereader != null) sqlitereader.Close();
                 }
                
             }
