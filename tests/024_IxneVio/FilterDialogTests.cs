@@ -73,5 +73,39 @@ namespace Tests.IxneVio
                 Assert.Equal(new[] { "[Display Name] = 'Sales'" }, filter.lbDisplayFilter.Items.Cast<string>());
             }
         }
+
+        // "(" on a condition after the first goes after its OR, so the saved condition still reads
+        // as a WHERE clause.
+        [Fact]
+        public void AParenthesisOnALaterConditionKeepsTheSavedConditionValid()
+        {
+            System.Data.SqlClient.SqlConnection sql;
+            System.Data.OleDb.OleDbConnection ole;
+            System.Data.SQLite.SQLiteConnection connection;
+            Assert.True(Common.OpenSQLConnection("", "", "", 0, "", out sql, out ole, out connection, 2, "Test", Valuestore.accessdblocation));
+            DashboardCollector.Execute(connection, "create table DistributionGroupGeneral([Display Name] nvarchar, [E-mail] nvarchar)");
+            DashboardCollector.Execute(connection, "insert into DistributionGroupGeneral values ('Sales', 'sales@contoso.example'), ('Staff', 'staff@contoso.example'), ('HR', 'hr@contoso.example')");
+
+            using (FrmFilter filter = new FrmFilter(new List<string> { "Display Name", "E-mail" }))
+            {
+                filter.Show();
+                filter.cboField.Items.Add("[Display Name]");
+                filter.cboField.SelectedIndex = 0;
+                filter.cboOperator.Text = "Equals";
+                Field<TextBox>(filter, "cboData").Text = "Sales";
+                Call(filter, "cmdAdd_Click", filter.cmdAdd, EventArgs.Empty);
+                Field<TextBox>(filter, "cboData").Text = "Staff";
+                Call(filter, "cmdORToFilter_Click", null, EventArgs.Empty);
+                filter.lbDisplayFilter.SelectedIndex = 1;
+                Call(filter, "Open_Click", null, EventArgs.Empty);
+                Call(filter, "Close1_Click", null, EventArgs.Empty);
+                Assert.Equal(" OR ([Display Name] = 'Staff')", filter.lbDisplayFilter.Items[1]);
+                Call(filter, "cmdOK_Click", filter.cmdOK, EventArgs.Empty);
+            }
+
+            string condition = (string)DashboardCollector.Read(connection, "select [Report Condition] from Filter_2 where [Report ID] = 'DG1'").Rows.Cast<System.Data.DataRow>().Single()[0];
+            Assert.Equal(new object[] { "Sales", "Staff" }, DashboardCollector.Read(connection, "select T0.[Display Name] from DistributionGroupGeneral T0 where " + condition + " order by 1").Rows.Cast<System.Data.DataRow>().Select(r => r[0]));
+            connection.Dispose();
+        }
     }
 }
