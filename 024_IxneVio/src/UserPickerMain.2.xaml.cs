@@ -89,18 +89,19 @@ namespace IxneVio
 						else
 						{
 							rsExchangeSession = Valuestore.RegularRunspace;
-							// A disconnected shared runspace is reopened. If that fails, the error
-							// is swallowed and the later Invoke reports it through the outer
-							// catch.
-							if (rsExchangeSession.RunspaceStateInfo.State == RunspaceState.Disconnected)
+							// A shared runspace that is no longer open is replaced with a new MFA
+							// session, which is stored in Valuestore for later calls.
+							if (rsExchangeSession.RunspaceStateInfo.State != RunspaceState.Opened)
 							{
 								try
 								{
-									rsExchangeSession.Open();
+									rsExchangeSession.Dispose();
 								}
 								catch
 								{
 								}
+								Common.ConnectToMFA(ref authErrorMessage, out rsExchangeSession);
+								Valuestore.RegularRunspace = rsExchangeSession;
 							}
 						}
 					}
