@@ -147,6 +147,8 @@ namespace IxneVio {
                     // ContainerFromIndex returns the generated container for the currently
                     // selected row.
                     ListViewItem item = (ListViewItem)lvwUserDisplay.ItemContainerGenerator.ContainerFromIndex(idx);
+                    if (item == null)
+                        return;
                     CheckBox myDataTemplateCheckBox = this.FindVisualChild<CheckBox>(item, "chkGridBox");
                     if (myDataTemplateCheckBox.IsChecked == true)
                         myDataTemplateCheckBox.IsChecked = false;
@@ -512,6 +514,7 @@ namespace IxneVio {
                 }
             } catch (Exception ex) {
                 ErrorLogWriter.ActiveErrorLogWriter.WriteToLog(ModuleName, "EnumerateExternalUsers - PsCredentials", ex.Message);
+                GetAllEnable();
             }
         }
 
@@ -716,10 +719,11 @@ namespace IxneVio {
                 }
                 if (lstOption.Count == 0) {
                     System.Windows.MessageBox.Show("Atleast one option is required.", "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
-                    // The Click handler is detached while Sites is re-ticked in code, and the list
-                    // is reset to both options.
+                    // The Click handler is detached while Sites and Lists are re-ticked in code, and
+                    // the list is reset to both options.
                     _check.Click -= SiteList_Click;
                     chkSite.IsChecked = true;
+                    chkList.IsChecked = true;
                     _check.Click += SiteList_Click;
                     lstOption.Add("Sites");
                     lstOption.Add("Lists");
