@@ -142,7 +142,7 @@ namespace IxneVio {
             // Space on a list row toggles that row's checkbox, so users can pick rows from the
             // keyboard. The checkbox is found by its template name in the row container.
             if (e.Key == Key.Space) {
-                if (!(sender is CheckBox)) {
+                if (!(e.OriginalSource is CheckBox)) {
                     int idx = lvwUserDisplay.SelectedIndex;
                     // ContainerFromIndex returns the generated container for the currently
                     // selected row.
