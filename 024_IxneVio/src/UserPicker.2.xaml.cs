@@ -805,7 +805,7 @@ namespace IxneVio
                 {
                     // Space toggles the checkbox of the selected row. This raises its Checked or
                     // Unchecked handler, which updates UserCollection and the selection label.
-                    if (!(sender is CheckBox))
+                    if (!(e.OriginalSource is CheckBox))
                     {
                         int index = lvwSelectedUsers.SelectedIndex;
                         ListViewItem item = (ListViewItem)lvwSelectedUsers.ItemContainerGenerator.ContainerFromIndex(index);
