@@ -829,7 +829,7 @@ namespace MailboxPermission
                 // since a focused checkbox toggles by itself.
                 if (e.Key == Key.Space)
                 {
-                    if (!(sender is CheckBox))
+                    if (!(e.OriginalSource is CheckBox))
                     {
                         int index1 = BqNJQ.SelectedIndex;
 
