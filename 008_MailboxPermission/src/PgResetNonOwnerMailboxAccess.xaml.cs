@@ -1279,7 +1279,7 @@ namespace MailboxPermission
                 // Space on the list toggles the checkbox of the selected row. The CheckBox style
                 // routes its own key presses here too, and those are skipped so a Space on a
                 // focused checkbox is not toggled twice.
-                if (e.Key == Key.Space && !(sender is CheckBox))
+                if (e.Key == Key.Space && !(e.OriginalSource is CheckBox))
                 {
                     int index = lstAvailMailbox.SelectedIndex;
                     // With no selected row, the index is -1 and the container is null. The
