@@ -133,7 +133,7 @@ namespace IxneVio
             {
                 if (e.Key == Key.Space)
                 {
-                    if (!(sender is CheckBox))
+                    if (!(e.OriginalSource is CheckBox))
                     {
                         // With no row selected the index is -1 and no container is found. The
                         // lookup that follows then fails, and the catch logs it.
