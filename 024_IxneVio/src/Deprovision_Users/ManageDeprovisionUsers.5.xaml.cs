@@ -306,7 +306,7 @@ namespace IxneVio.Deprovision_Users
         {
             try
             {
-                if (e.Key == System.Windows.Input.Key.Space && !(sender is System.Windows.Controls.CheckBox))
+                if (e.Key == System.Windows.Input.Key.Space && !(e.OriginalSource is System.Windows.Controls.CheckBox))
                 {
                     int index = lvwSelectedMailboxtoAttachEmailId.SelectedIndex;
                     // Returns null when the row at the selected index is virtualized or nothing is
