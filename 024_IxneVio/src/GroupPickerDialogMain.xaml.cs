@@ -119,7 +119,7 @@ namespace IxneVio
         {
             try
             {
-                if (e.Key == Key.Space && !(sender is CheckBox))
+                if (e.Key == Key.Space && !(e.OriginalSource is CheckBox))
                 {
                     // If nothing is selected, the index is -1 and no container is found; the throw
                     // that follows is caught and only logged.
