@@ -366,7 +366,7 @@ namespace Mail_Analytics
             try
             {
                 // Toggle the row's check box on Space when the focus is not on a check box
-                if (e.Key == Key.Space && !(sender is CheckBox))
+                if (e.Key == Key.Space && !(e.OriginalSource is CheckBox))
                 {
                     // This assumes a row is selected. With no selection the container is null and
                     // the lookup fails, and the exception is only logged.
