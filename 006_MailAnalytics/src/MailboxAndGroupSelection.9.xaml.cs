@@ -253,7 +253,7 @@ namespace Mail_Analytics
                 {
                     // When the key comes from the checkbox itself, the toggle is skipped, since
                     // the checkbox already handles Space on its own.
-                    if (!(sender is CheckBox))
+                    if (!(e.OriginalSource is CheckBox))
                     {
                         int index = lvwSelectedUsers.SelectedIndex;
                         // With nothing selected, SelectedIndex is -1 and no container is returned.
