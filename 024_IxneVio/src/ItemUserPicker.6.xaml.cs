@@ -479,11 +479,11 @@ namespace IxneVio
                     // above need a from date, and only index 11 also needs a to date.
                     if (cmbDateRange.SelectedIndex >= 8)
                     {
-                        MailSuite.Support.Valuestore.MailItemFromDate = dtFromPicker.DisplayDate;
+                        MailSuite.Support.Valuestore.MailItemFromDate = dtFromPicker.SelectedDate ?? dtFromPicker.DisplayDate;
 
                         if (cmbDateRange.SelectedIndex == 11)
                         {
-                            MailSuite.Support.Valuestore.MailItemToDate = dtToPicker.DisplayDate;
+                            MailSuite.Support.Valuestore.MailItemToDate = dtToPicker.SelectedDate ?? dtToPicker.DisplayDate;
                         }
                     }
                     // This must run after the pickers are read. It can also show a warning and
