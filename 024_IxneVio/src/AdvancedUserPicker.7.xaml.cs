@@ -681,13 +681,13 @@ namespace IxneVio
 
                 Valuestore.MailItemDateOption = cmbDateRange.Text;
                 // The index values are tied to the order of the combo box items. Index 8 and above
-                // stores a From date, and only index 11 also stores a To date. DisplayDate is
-                // used, not SelectedDate.
+                // stores a From date, and only index 11 also stores a To date. SelectedDate is
+                // used, and DisplayDate only when no date is selected.
                 if (cmbDateRange.SelectedIndex >= 8)
                 {
-                    Valuestore.MailItemFromDate = dtFromPicker.DisplayDate;
+                    Valuestore.MailItemFromDate = dtFromPicker.SelectedDate ?? dtFromPicker.DisplayDate;
                     if(cmbDateRange.SelectedIndex==11)
-                        Valuestore.MailItemToDate = dtToPicker.DisplayDate;
+                        Valuestore.MailItemToDate = dtToPicker.SelectedDate ?? dtToPicker.DisplayDate;
                 }
 
                 // The folder choice is saved as the radio button's caption text. When no other
