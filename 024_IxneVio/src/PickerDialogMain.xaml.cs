@@ -48,9 +48,8 @@ namespace IxneVio
                     try
                     {
                         // The counter is bumped before the switch runs. If a criterion throws, it
-                        // is skipped, but it has still used up the "first criterion" slot. For
-                        // example, if criterion 1 fails to parse, criterion 2 is merged with the
-                        // full input instead of replacing it.
+                        // matches no users: it empties the result when it is the first criterion
+                        // or the criteria are joined by AND.
                         count++;
                         // A property name that matches no case leaves tempfilteredUserInfo as it
                         // was from the previous criterion, so that earlier result is merged again.
@@ -410,9 +409,13 @@ namespace IxneVio
                     }
                     catch (Exception e)
                     {
-                        // A failing criterion is logged and skipped, and the loop goes on with the
-                        // next one. The message text is the only detail recorded.
+                        // A failing criterion is logged and matches no users, and the loop goes on
+                        // with the next one. The message text is the only detail recorded.
                         Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetAdvancedUserAttributes", e.Message);
+                        if (count == 1 || ANDCondition)
+                        {
+                            filteredUserInfo = new List<UsersInformation>();
+                        }
                     }
 
                 }
