@@ -41,9 +41,8 @@ namespace IxneVio
                     try
                     {
                         // The counter goes up before the switch, so a row with an unknown
-                        // property, or one that throws, still counts as a row. A failing first row
-                        // leaves grpColl empty, and OR then adds nothing for it while AND
-                        // intersects against the unfiltered input.
+                        // property, or one that throws, still counts as a row. A row that throws
+                        // matches no groups.
                         conditionCheck = conditionCheck + 1;
                         // Any property not listed here leaves grpColl as the previous row's
                         // result, and that result is merged again.
@@ -178,6 +177,10 @@ namespace IxneVio
                     catch (Exception ex)
                     {
                         Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(GroupPickerDialogMain.ModuleName, "GetAdvancedGroupAttributes", ex.Message);
+                        if (conditionCheck == 1 || ANDCondition == true)
+                        {
+                            filteredGroupsColl = new List<GroupsInformation>();
+                        }
                     }
                 }
                 // This is reached even when some rows failed, so the list shows whatever the
