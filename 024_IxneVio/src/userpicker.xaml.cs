@@ -525,10 +525,13 @@ namespace IxneVio
                     }
                     catch (Exception ex)
                     {
-                        // A failing criterion, such as an unparsable date, is logged and skipped.
-                        // Its filtered list may still be the previous one, because the assignment
-                        // never happened.
+                        // A failing criterion, such as an unparsable date, is logged and matches
+                        // no users.
                         ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetAdvancedUserAttributes", ex.Message);
+                        if (attributecount == 1 || ANDCondition)
+                        {
+                            UserDetails = new List<UsersInformation>();
+                        }
                     }
                 }
 
