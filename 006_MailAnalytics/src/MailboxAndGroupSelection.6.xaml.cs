@@ -105,7 +105,7 @@ namespace Mail_Analytics
                 List<UsersInformation> result = new List<UsersInformation>();
                 int count = 0;
                 // Rules are applied in list order, and count marks whether this is the first one.
-                // A rule that throws is logged and skipped, and the next rule still runs.
+                // A rule that throws is logged and matches no users, and the next rule still runs.
                 foreach (UserAttributeMain.SearchAttributeMapping singlepattern in UserAttributeMain.itemmappingList.mappingDetails)
                 {
                     try
@@ -422,6 +422,10 @@ namespace Mail_Analytics
                     catch (Exception ex)
                     {
                         ActiveErrorLogWriter.WriteToLog(ModuleName, "GetAdvancedUserAttributes", ex.Message);
+                        if (count == 1 || ANDCondition)
+                        {
+                            user = new List<UsersInformation>();
+                        }
                     }
                 }
                 AddFilteredUserstoListview(user);
