@@ -458,9 +458,13 @@ namespace Mail_Analytics
                     }
                     catch (Exception ex)
                     {
-                        // A failing condition is logged and skipped, and the loop goes on with the
-                        // next mapping.
+                        // A failing condition is logged and matches no users, and the loop goes on
+                        // with the next mapping.
                         ActiveErrorLogWriter.WriteToLog(ModuleName, "GetAdvancedUserAttributes", ex.Message);
+                        if (mappingcount == 1 || ANDCondition)
+                        {
+                            filteredUsers = new List<UsersInformation>();
+                        }
                     }
                 }
 
