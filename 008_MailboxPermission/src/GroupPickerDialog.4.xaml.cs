@@ -375,8 +375,7 @@ namespace MailboxPermission
                         }
                         // The first condition only seeds the result, and later conditions are
                         // combined with it. listCount goes up before the filtering runs, so a
-                        // condition that throws still counts as "first" and leaves the result
-                        // unchanged.
+                        // condition that throws still counts, and it matches no users.
                         if (listCount > 1)
                         {
                             if (ANDCondition)
@@ -411,6 +410,10 @@ namespace MailboxPermission
                     catch (Exception ex)
                     {
                         ActiveErrorLogWriter.WriteToLog(ModuleName, "GetAdvancedUserAttributes", ex.Message);
+                        if (listCount == 1 || ANDCondition)
+                        {
+                            userdetailsList = new List<UsersInformation>();
+                        }
                     }
 
                 }
