@@ -375,6 +375,8 @@ namespace MailboxPermission
                     catch (Exception ex)
                     {
                         ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetAdvancedGroupAttributes", ex.Message);
+                        if (i == 1 || ANDCondition)
+                            TotalCollection = new List<GroupsInformation>();
                     }
                 }
                 AddFilteredGroupstoListview(TotalCollection);
