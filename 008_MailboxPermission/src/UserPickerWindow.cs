@@ -291,10 +291,12 @@ namespace MailboxPermission
                     catch (System.Exception ex)
                     {
                         Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetAdvancedUserAttributes", ex.Message);
+                        if (rowsCount == 1 || ANDCondition)
+                            rslt = new System.Collections.Generic.List<UserPickerWindow.UsersInformation>();
                     }
                 }
                 // This runs after every condition, including ones that failed and were logged, and
-                // it uses whatever result has built up by then.
+                // it uses whatever result has built up by then; a failed one matches no users.
                 FilteredUsersUpdate(rslt);
             }
             catch (System.Exception ex)
