@@ -160,18 +160,20 @@ namespace MailboxPermission
                         else
                         {
                             runspace = Valuestore.RegularRunspace;
-                            if (runspace.RunspaceStateInfo.State == RunspaceState.Disconnected)
+                            if (runspace.RunspaceStateInfo.State != RunspaceState.Opened)
                             {
-                                // A failed reopen is ignored. The commands below then fail and are
-                                // logged by RetrieveAdminRoles.
+                                // A runspace that is no longer open cannot be reopened, so a new
+                                // MFA session replaces the stored one.
                                 try
                                 {
-                                    runspace.Open();
+                                    runspace.Dispose();
                                 }
                                 catch
                                 {
 
                                 }
+                                Common.ConnectToMFA(ref url, out runspace, string.Empty);
+                                Valuestore.RegularRunspace = runspace;
                             }
                         }
                     }
