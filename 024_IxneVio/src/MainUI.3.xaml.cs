@@ -41,6 +41,7 @@ namespace IxneVio
                 ExportTabControl.Visibility = System.Windows.Visibility.Collapsed;
                 SPTabControl.Visibility = System.Windows.Visibility.Collapsed;
                 ManagerTabControl.Visibility = System.Windows.Visibility.Collapsed;
+                AuditTabControl.Visibility = System.Windows.Visibility.Collapsed;
 
                 // BeginInvoke queues the loading panel start on the dispatcher, so it runs after
                 // this method returns, once the new tab is in place. Tag "One" goes with
@@ -325,13 +326,14 @@ namespace IxneVio
                 // report tab opens.
                 if (ReportSelected && CheckCredValues())
                 {
-                    // All five tab controls are hidden first, then only the one for the current
+                    // All six tab controls are hidden first, then only the one for the current
                     // module is shown again. activeTab receives the new tab.
                     MainTabControl.Visibility = System.Windows.Visibility.Collapsed;
                     ExportTabControl.Visibility = System.Windows.Visibility.Collapsed;
                     SPTabControl.Visibility = System.Windows.Visibility.Collapsed;
                     ManagerTabControl.Visibility = System.Windows.Visibility.Collapsed;
                     MigrationPlanningTabControl.Visibility = System.Windows.Visibility.Collapsed;
+                    AuditTabControl.Visibility = System.Windows.Visibility.Collapsed;
                     TabControl activeTab = MainTabControl;
 
                     // The module name must match exactly. Any other module, including the report
