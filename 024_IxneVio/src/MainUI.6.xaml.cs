@@ -749,6 +749,7 @@ namespace IxneVio
                     ExportTabControl.Visibility = Visibility.Collapsed;
                     SPTabControl.Visibility = Visibility.Collapsed;
                     ManagerTabControl.Visibility = Visibility.Collapsed;                    
+                    AuditTabControl.Visibility = Visibility.Collapsed;
                     TabItem tabitem = new TabItem();
                     tabitem.VerticalAlignment = VerticalAlignment.Stretch;
                     tabitem.HorizontalAlignment = HorizontalAlignment.Stretch;
