@@ -420,7 +420,7 @@ namespace IxneVio
                 lstItemCollection.Add(newItem);
                 // A source tagged "Exchangemanager" skips the duplicate check. Repeated loads can
                 // therefore add the same favourite more than once.
-                if ((lstExchgFavourites.Items.Cast<ListBoxItem>().Where(item => item.Tag.ToString() == newItem.Tag.ToString()).ToList()).Count == 0 || parentBox.Tag.ToString() == "Exchangemanager")
+                if ((lstExchgFavourites.Items.Cast<ListBoxItem>().Where(item => item.Tag.ToString() == newItem.Tag.ToString() && item.Name == newItem.Name).ToList()).Count == 0 || parentBox.Tag.ToString() == "Exchangemanager")
                     lstExchgFavourites.Items.Add(newItem);
             }
             catch (Exception Ex)
