@@ -55,7 +55,7 @@ namespace IxneVio.UserControls
                     if (!tableNameList.Contains(tableName))
                     {
                         string query = string.Empty;
-                        if (ManagerModuleSelectedFeatureText != "Public Folder Permission")
+                        if (ManagerModuleSelectedFeatureText != "Public Folder Permissions")
                             query = string.Format("CREATE TABLE [{0}] ([Display Name] LONGTEXT, [E-mail Address] LONGTEXT, [Distinguished Name] LONGTEXT, [Alias] LONGTEXT, [Identity] LONGTEXT, [ObjectType] LONGTEXT, [Recipient Type] LONGTEXT, [Session Index] integer, [Current Date] datetime, [Context Login] LONGTEXT)", tableName);
                         else
                             query = string.Format("CREATE TABLE[{0}] ([Folder Name] LONGTEXT,[Session Index] integer,[Current Date] DateTime,[Context Login] LONGTEXT,[Folder Id] LONGTEXT)", tableName);
