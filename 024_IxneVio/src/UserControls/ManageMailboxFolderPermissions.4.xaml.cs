@@ -75,7 +75,7 @@ namespace IxneVio.UserControls
                     var plainResponse = string.Empty;
                     // Only the first MFA call connects. Later calls reuse the stored runspace and
                     // skip the interactive sign-in.
-                    if (MailSuite.Support.Valuestore.RegularRunspace == null)
+                    if (MailSuite.Support.Valuestore.RegularRunspace == null || MailSuite.Support.Valuestore.RegularRunspace.RunspaceStateInfo.State == RunspaceState.Broken)
                     {
                         MailSuite.Support.Common.ConnectToMFA(ref plainResponse, out runspace, "");
                         MailSuite.Support.Valuestore.RegularRunspace = runspace;
@@ -304,7 +304,7 @@ namespace IxneVio.UserControls
                 else
                 {
                     var plainResponse = string.Empty;
-                    if (MailSuite.Support.Valuestore.RegularRunspace == null)
+                    if (MailSuite.Support.Valuestore.RegularRunspace == null || MailSuite.Support.Valuestore.RegularRunspace.RunspaceStateInfo.State == RunspaceState.Broken)
                     {
                         MailSuite.Support.Common.ConnectToMFA(ref plainResponse, out runspace, "");
                         MailSuite.Support.Valuestore.RegularRunspace = runspace;
