@@ -306,7 +306,7 @@ namespace IxneVio.Deprovision_Users
                     {
                         try
                         {
-                            dateCollectionTime = (DateTime)command.ExecuteScalar();
+                            dateCollectionTime = Convert.ToDateTime(command.ExecuteScalar());
                         }
                         catch { }
                     }
