@@ -89,12 +89,12 @@ namespace IxneVio
                         else
                         {
                             runspace = MailSuite.Support.Valuestore.RegularRunspace;
-                            // A cached runspace may have been closed earlier. Reopening it is
-                            // attempted, and if that fails the error is ignored, so the later
-                            // Invoke is where the failure shows up.
+                            // A cached runspace may have been closed earlier. A closed runspace
+                            // cannot be reopened, so a new one is connected and cached instead.
                             if (runspace.RunspaceStateInfo.State == RunspaceState.Closed)
                             {
-                                try { runspace.Open(); } catch { }
+                                MailSuite.Support.Common.ConnectToMFA(ref Token, out runspace, "");
+                                MailSuite.Support.Valuestore.RegularRunspace = runspace;
                             }
                         }
                     }
@@ -640,14 +640,18 @@ namespace IxneVio
                     }
                 }
                 #region DataView
-                // The list is cleared only when the call runs off the UI thread. On the UI thread,
-                // the items from earlier calls remain.
+                // The list is cleared before rebuilding, marshalled to the UI thread when the
+                // call runs off it.
                 if (this.InvokeRequired)
                 {
                     this.Invoke(new MethodInvoker(delegate()
                     {
                         this.RecipientsListview.Items.Clear();
                     }));
+                }
+                else
+                {
+                    this.RecipientsListview.Items.Clear();
                 }
                 // Mail traffic report nodes get two extra columns, Manager and Department, and
                 // also fill TrafficUsers. Any other node gets just name and mail.
