@@ -541,12 +541,14 @@ namespace IxneVio
                 catch (Exception ex)
                 {
                     ErrorLog.ActiveErrorLogWriter.WriteToLog("ScheduleCreation", "CreateSchedule", ex.Message);
+                    return false;
                 }
 
             }
             catch (Exception ex)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "CreateSchedule", ex.Message);
+                return false;
             }
             return true;
 
