@@ -24,8 +24,7 @@ namespace IxneVio
         /// <summary>
         /// Validates the current wizard tab and, for tabs 0 to 2, also moves the wizard forward,
         /// loads data and starts the background recipient scan. It returns false when the user must
-        /// correct input. Any exception is logged, and the last value of the valid field is
-        /// returned.
+        /// correct input. Any exception is logged, and false is returned.
         /// </summary>
         private async Task<bool> fldsValidation()
         {
@@ -248,7 +247,7 @@ namespace IxneVio
                             ShowProgressEx();
                             RecipientsListview.Items.Clear();
                             // RunWorkerAsync throws if the worker is still busy from an earlier
-                            // Next. The catch below only logs that, and valid stays true.
+                            // Next. The catch below logs that, and the step fails.
                             backgroundWorker1.RunWorkerAsync();
                             pgBar.Visible = true;
                             loadingLabel.Visible = true;
@@ -292,6 +291,7 @@ namespace IxneVio
             }
             catch (Exception ex)
             {
+                valid = false;
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "fldsValidation", ex.Message);
             }
             return valid;
