@@ -119,7 +119,7 @@ namespace IxneVio
                                 if (smtpServer.Credentials != null) throw;
                                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "SendEmail", "Port 25 set for mailing");
                                 smtpServer.Port = 25;
-                                smtpServer.EnableSsl = false;
+                                smtpServer.EnableSsl = true;
                                 smtpServer.Send(mail);
                             }
                             returnType = true;
@@ -206,7 +206,7 @@ namespace IxneVio
                                     if (smtpServer.Credentials != null) throw;
                                     ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "SendEmail", "Port 25 set for mailing");
                                     smtpServer.Port = 25;
-                                    smtpServer.EnableSsl = false;
+                                    smtpServer.EnableSsl = true;
                                     smtpServer.Send(mail);
                                 }
                                 returnType = true;
@@ -285,7 +285,7 @@ namespace IxneVio
                                     if (smtpServer.Credentials != null) throw;
                                     ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "SendEmail", "Port 25 set for mailing");
                                     smtpServer.Port = 25;
-                                    smtpServer.EnableSsl = false;
+                                    smtpServer.EnableSsl = true;
                                     smtpServer.Send(mail);
                                 }
                                 returnType = true;
