@@ -103,7 +103,7 @@ namespace ManagerTaskRunner
 							if (smtpClient.Credentials != null) throw;
 							ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmail", "Port 25 set for mailing");
 							smtpClient.Port = 25;
-							smtpClient.EnableSsl = false;
+							smtpClient.EnableSsl = true;
 							smtpClient.Send(mailMessage);
 						}
 						flag = true;
@@ -353,7 +353,7 @@ namespace ManagerTaskRunner
 								if (smtpClient.Credentials != null) throw;
 								ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmail", "Port 25 set for mailing");
 								smtpClient.Port = 25;
-								smtpClient.EnableSsl = false;
+								smtpClient.EnableSsl = true;
 								smtpClient.Send(mailMessage);
 							}
 							flag = true;
@@ -427,7 +427,7 @@ namespace ManagerTaskRunner
 									if (smtpClient2.Credentials != null) throw;
 									ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmail", "Port 25 set for mailing");
 									smtpClient2.Port = 25;
-									smtpClient2.EnableSsl = false;
+									smtpClient2.EnableSsl = true;
 									smtpClient2.Send(mailMessage);
 								}
 								flag = true;
@@ -494,7 +494,7 @@ namespace ManagerTaskRunner
 									if (smtpClient3.Credentials != null) throw;
 									ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmail", "Port 25 set for mailing");
 									smtpClient3.Port = 25;
-									smtpClient3.EnableSsl = false;
+									smtpClient3.EnableSsl = true;
 									smtpClient3.Send(mailMessage);
 								}
 								flag = true;
