@@ -131,7 +131,7 @@ namespace SPTaskRunner
                         if (client.Credentials != null) throw;
                         ActiveErrorLogWriter.WriteToLog(ErrFileName, StringTable.TextSegment209(), StringTable.TextSegment210());
                         client.Port = 25;
-                        client.EnableSsl = false;
+                        client.EnableSsl = true;
                         client.Send(message);
                     }
 
@@ -414,7 +414,7 @@ namespace SPTaskRunner
                                 if (client.Credentials != null) throw;
                                 ActiveErrorLogWriter.WriteToLog(ErrFileName, StringTable.TextSegment209(), StringTable.TextSegment210());
                                 client.Port = 25;
-                                client.EnableSsl = false;
+                                client.EnableSsl = true;
                                 client.Send(message);
                             }
 
@@ -505,7 +505,7 @@ namespace SPTaskRunner
                                     if (client.Credentials != null) throw;
                                     ActiveErrorLogWriter.WriteToLog(ErrFileName, StringTable.TextSegment209(), StringTable.TextSegment210());
                                     client.Port = 25;
-                                    client.EnableSsl = false;
+                                    client.EnableSsl = true;
                                     client.Send(message);
                                 }
 
@@ -589,7 +589,7 @@ namespace SPTaskRunner
                                     if (client.Credentials != null) throw;
                                     ActiveErrorLogWriter.WriteToLog(ErrFileName, StringTable.TextSegment209(), StringTable.TextSegment210());
                                     client.Port = 25;
-                                    client.EnableSsl = false;
+                                    client.EnableSsl = true;
                                     client.Send(message);
                                 }
 
