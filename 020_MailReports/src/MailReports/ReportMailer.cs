@@ -163,7 +163,7 @@ namespace MailReports {
                             if (smtpclient.Credentials != null) throw;
                             ErrorLog.ActiveErrorLogWriter.WriteToLog(logModule, "SendEmail", "Port 25 set for mailing");
                             smtpclient.Port = 25;
-                            smtpclient.EnableSsl = false;
+                            smtpclient.EnableSsl = true;
                             smtpclient.Send(mailMessage);
                         }
                         result = true;
