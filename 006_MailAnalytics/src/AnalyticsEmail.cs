@@ -136,7 +136,7 @@ namespace Mail_Analytics
                             if (smtp.Credentials != null) throw;
                             ErrorLog.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmail", "Port 25 set for mailing");
                             smtp.Port = 25;
-                            smtp.EnableSsl = false;
+                            smtp.EnableSsl = true;
                             smtp.Send(message);
                         }
 
