@@ -703,6 +703,7 @@ namespace IxneVio
                         scheduleType = "Weekly";
                         break;
                     case PelveraTaskScheduler.ScheduleTaskRunType.Monthly:
+                    case PelveraTaskScheduler.ScheduleTaskRunType.Monthly_DayofWeek:
                         scheduleType = "Monthly";
                         break;
                     case PelveraTaskScheduler.ScheduleTaskRunType.Once:
