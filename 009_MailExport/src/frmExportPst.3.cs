@@ -308,8 +308,7 @@ namespace MailExport
                 ScheduleTrigger trigger = settings.Triggers[0];
                 var scheduleType = GetScheduleTypeInString(trigger.ScheduleRunType);
                 // IndexOf returns -1 when the text is not a combo item, and SelectedIndex -1
-                // clears the selection. Monthlyoccur maps to an empty string, so it always gives
-                // -1 here.
+                // clears the selection.
                 var index = km.Items.IndexOf(scheduleType);
                 km.SelectedIndex = index;
 
@@ -435,8 +434,7 @@ namespace MailExport
         }
 
         /// <summary>
-        /// This gives the combo-box text for a run type. Types not listed, such as Monthlyoccur,
-        /// give an empty string.
+        /// This gives the combo-box text for a run type. Types not listed give an empty string.
         /// </summary>
         private string GetScheduleTypeInString(ScheduleTaskRunType scheduleRunType)
         {
@@ -452,6 +450,7 @@ namespace MailExport
                         choice = "Weekly";
                         break;
                     case ScheduleTaskRunType.Monthly:
+                    case ScheduleTaskRunType.Monthlyoccur:
                         choice = "Monthly";
                         break;
                     case ScheduleTaskRunType.Once:
