@@ -615,8 +615,7 @@ namespace MailExport
 
         /// <summary>
         /// Maps a run type to the text used in the schedule-type combo. These strings must match
-        /// the combo items exactly for IndexOf to find them. MonthlyDay and unknown types give an
-        /// empty string.
+        /// the combo items exactly for IndexOf to find them. Unknown types give an empty string.
         /// </summary>
         private string GetScheduleTypeInString(PelveraTaskScheduler.ScheduleTaskRunType runType)
         {
@@ -632,6 +631,7 @@ namespace MailExport
                         strScheduleType = "Weekly";
                         break;
                     case PelveraTaskScheduler.ScheduleTaskRunType.Monthly:
+                    case PelveraTaskScheduler.ScheduleTaskRunType.MonthlyDay:
                         strScheduleType = "Monthly";
                         break;
                     case PelveraTaskScheduler.ScheduleTaskRunType.TASK_TIME_TRIGGER_ONCE:
