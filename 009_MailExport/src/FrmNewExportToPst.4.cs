@@ -410,8 +410,8 @@ namespace MailExport
                 ScheduleTrigger st = sd.Triggers[0];
                 string value = GetScheduleTypeInString(st.ScheduleRunType);
                 // IndexOf returns -1 when the string is not in the list, for example the empty
-                // string that comes back for MonthlyDOW. Setting SelectedIndex to -1 clears the
-                // selection.
+                // string that comes back for an unknown type. Setting SelectedIndex to -1 clears
+                // the selection.
                 int i = aip.Items.IndexOf(value);
                 aip.SelectedIndex = i;
 
@@ -554,7 +554,7 @@ namespace MailExport
         }
         /// <summary>
         /// Maps a run type to its schedule list entry; the text must match aip's items exactly.
-        /// MonthlyDOW and unknown types give an empty string.
+        /// Unknown types give an empty string.
         /// </summary>
         private string GetScheduleTypeInString(ScheduleTaskRunType runType)
         {
@@ -573,6 +573,7 @@ namespace MailExport
 
                         break;
                     case ScheduleTaskRunType.Monthly:
+                    case ScheduleTaskRunType.MonthlyDOW:
                         strScheduleType = "Monthly";
 
                         break;
