@@ -100,13 +100,8 @@ namespace DeprovisionTaskRunner
                         powerShellRunspace = Valuestore.RegularRunspace;
                         if (powerShellRunspace.RunspaceStateInfo.State == RunspaceState.Closed)
                         {
-                            try
-                            {
-                                // A failed reopen is swallowed. Commands that later use this
-                                // runspace throw, and those errors are caught per user.
-                                powerShellRunspace.Open();
-                            }
-                            catch { }
+                            Common.ConnectToMFA(ref str, out powerShellRunspace, "");
+                            Valuestore.RegularRunspace = powerShellRunspace;
                         }
                     }
                 }
