@@ -309,7 +309,7 @@ namespace ExchangeReports
 				{
 					var dupAddress = string.Empty;
 					// Under MFA one runspace is created once and kept in Valuestore for reuse; a
-					// closed one is reopened and any failure to reopen is ignored.
+					// closed one is replaced by a new connection.
 					if (MailSuite.Support.Valuestore.RegularRunspace == null)
 					{
 						MailSuite.Support.Common.ConnectToMFA(ref dupAddress, out runspace, "");
@@ -320,9 +320,8 @@ namespace ExchangeReports
 						runspace = MailSuite.Support.Valuestore.RegularRunspace;
 						if (runspace.RunspaceStateInfo.State == RunspaceState.Closed)
 						{
-							try
-							{ runspace.Open(); }
-							catch { }
+							MailSuite.Support.Common.ConnectToMFA(ref dupAddress, out runspace, "");
+							MailSuite.Support.Valuestore.RegularRunspace = runspace;
 						}
 					}
 				}
@@ -555,9 +554,8 @@ namespace ExchangeReports
 							runspace = MailSuite.Support.Valuestore.RegularRunspace;
 							if (runspace.RunspaceStateInfo.State == RunspaceState.Closed)
 							{
-								try
-								{ runspace.Open(); }
-								catch { }
+								MailSuite.Support.Common.ConnectToMFA(ref dupUrl, out runspace, "");
+								MailSuite.Support.Valuestore.RegularRunspace = runspace;
 							}
 						}
 					}
