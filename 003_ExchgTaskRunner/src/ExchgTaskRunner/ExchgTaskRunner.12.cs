@@ -98,16 +98,12 @@ namespace ExchgTaskRunner
                     {
                         powerShellRunspace = MailSuite.Support.Valuestore.RegularRunspace;
 
-                        // A kept MFA runspace may have been closed since the last run. Reopen
-                        // errors are ignored here; later pipeline calls then fail and are logged
-                        // per table.
+                        // A kept MFA runspace may have been closed since the last run; a closed
+                        // one cannot be opened again, so it is replaced by a new connection.
                         if (powerShellRunspace.RunspaceStateInfo.State == RunspaceState.Closed)
                         {
-                            try
-                            {
-                                powerShellRunspace.Open();
-                            }
-                            catch { }
+                            Common.ConnectToMFA(ref strReport, out powerShellRunspace, "");
+                            MailSuite.Support.Valuestore.RegularRunspace = powerShellRunspace;
                         }
                     }
                 }
