@@ -86,8 +86,7 @@ namespace ExchgTaskRunner
                             string mfaPosh = string.Empty;
                             // In MFA mode, the first connection is stored in
                             // Valuestore.RegularRunspace and reused on later calls. A closed
-                            // stored runspace is reopened, and any failure there is swallowed, so
-                            // later commands fail on their own and get logged.
+                            // stored runspace is replaced by a new connection.
                             if (Valuestore.RegularRunspace == null)
                             {
                                 Common.ConnectToMFA(ref mfaPosh, out powerShellRunspace, "");
@@ -98,11 +97,8 @@ namespace ExchgTaskRunner
                                 powerShellRunspace = Valuestore.RegularRunspace;
                                 if (powerShellRunspace.RunspaceStateInfo.State == RunspaceState.Closed)
                                 {
-                                    try
-                                    {
-                                        powerShellRunspace.Open();
-                                    }
-                                    catch { }
+                                    Common.ConnectToMFA(ref mfaPosh, out powerShellRunspace, "");
+                                    Valuestore.RegularRunspace = powerShellRunspace;
                                 }
                             }
                         }
@@ -292,11 +288,8 @@ namespace ExchgTaskRunner
 
                         if (powerShellRunspace.RunspaceStateInfo.State == RunspaceState.Closed)
                         {
-                            try
-                            {
-                                powerShellRunspace.Open();
-                            }
-                            catch { }
+                            Common.ConnectToMFA(ref mfaPosh, out powerShellRunspace, "");
+                            Valuestore.RegularRunspace = powerShellRunspace;
                         }
                     }
 
@@ -411,11 +404,8 @@ namespace ExchgTaskRunner
 
                                         if (powerShellRunspace.RunspaceStateInfo.State == RunspaceState.Closed)
                                         {
-                                            try
-                                            {
-                                                powerShellRunspace.Open();
-                                            }
-                                            catch { }
+                                            Common.ConnectToMFA(ref mfaCmd, out powerShellRunspace, "");
+                                            Valuestore.RegularRunspace = powerShellRunspace;
                                         }
                                     }
                                 }
