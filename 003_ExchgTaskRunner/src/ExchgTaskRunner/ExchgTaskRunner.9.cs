@@ -349,8 +349,8 @@ namespace ExchgTaskRunner
                 {
                     string tenantname = string.Empty;
                     // With MFA, one runspace is created and cached in Valuestore.RegularRunspace,
-                    // then reused for the rest of the run. Errors from reopening it are ignored,
-                    // and the state check inside the loop retries the connection.
+                    // then reused for the rest of the run. A closed one is replaced by a new
+                    // connection.
                     if (Valuestore.RegularRunspace == null)
                     {
                         Common.ConnectToMFA(ref tenantname, out powerShellRunspace, "");
@@ -361,14 +361,8 @@ namespace ExchgTaskRunner
                         powerShellRunspace = Valuestore.RegularRunspace;
                         if (powerShellRunspace.RunspaceStateInfo.State == RunspaceState.Closed)
                         {
-                            try
-                            {
-                                powerShellRunspace.Open();
-                            }
-                            catch
-                            {
-
-                            }
+                            Common.ConnectToMFA(ref tenantname, out powerShellRunspace, "");
+                            Valuestore.RegularRunspace = powerShellRunspace;
                         }
                     }
 
@@ -410,14 +404,8 @@ namespace ExchgTaskRunner
                                 powerShellRunspace = Valuestore.RegularRunspace;
                                 if (powerShellRunspace.RunspaceStateInfo.State == RunspaceState.Closed)
                                 {
-                                    try
-                                    {
-                                        powerShellRunspace.Open();
-                                    }
-                                    catch
-                                    {
-
-                                    }
+                                    Common.ConnectToMFA(ref tenantname, out powerShellRunspace, "");
+                                    Valuestore.RegularRunspace = powerShellRunspace;
                                 }
                             }
                         }
