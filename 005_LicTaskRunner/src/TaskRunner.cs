@@ -465,7 +465,7 @@ namespace LicTaskRunner
                         string intMesage = string.Empty;
 
                         // With MFA, the interactive sign-in happens only when no runspace is
-                        // cached. Later calls reuse the cached one and reopen it if it has closed.
+                        // cached. Later calls reuse the cached one and replace it if it has closed.
                         if (Valuestore.RegularRunspace == null)
                         {
                             Common.ConnectToMFA(ref intMesage, out mailboxRunspace, "");
@@ -477,15 +477,8 @@ namespace LicTaskRunner
 
                             if (mailboxRunspace.RunspaceStateInfo.State == RunspaceState.Closed)
                             {
-                                // A failure to reopen is ignored here. The Get-Mailbox call that
-                                // follows then fails and is logged by the outer catch.
-                                try
-                                {
-                                    mailboxRunspace.Open();
-                                }
-                                catch
-                                {
-                                }
+                                Common.ConnectToMFA(ref intMesage, out mailboxRunspace, "");
+                                Valuestore.RegularRunspace = mailboxRunspace;
                             }
 
                            
