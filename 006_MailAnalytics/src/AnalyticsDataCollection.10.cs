@@ -584,7 +584,7 @@ namespace Mail_Analytics
                                         // With MFA, the connected runspace is cached in
                                         // Valuestore.RegularRunspace, so the MFA sign-in happens
                                         // only when no runspace is cached yet. Later calls reuse
-                                        // the cached runspace and reopen it if it is closed.
+                                        // the cached runspace and replace it if it is closed.
                                         if (Valuestore.RegularRunspace == null)
                                         {
                                             MailSuite.Support.Common.ConnectToMFA(ref tokenValue, out runspace, "");
@@ -596,7 +596,8 @@ namespace Mail_Analytics
 
                                             if (runspace.RunspaceStateInfo.State == RunspaceState.Closed)
                                             {
-                                                try { runspace.Open(); } catch { }
+                                                MailSuite.Support.Common.ConnectToMFA(ref tokenValue, out runspace, "");
+                                                Valuestore.RegularRunspace = runspace;
                                             }
                                         }
                                     }
