@@ -114,11 +114,8 @@ namespace Mail_Analytics
                                 runspace = Valuestore.RegularRunspace;
                                 if (runspace.RunspaceStateInfo.State == System.Management.Automation.Runspaces.RunspaceState.Closed)
                                 {
-                                    try
-                                    {
-                                        runspace.Open();
-                                    }
-                                    catch { }
+                                    Common.ConnectToMFA(ref exchangeAdminEmail, out runspace, "");
+                                    Valuestore.RegularRunspace = runspace;
                                 }
                             }
                         }
