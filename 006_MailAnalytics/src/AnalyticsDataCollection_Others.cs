@@ -308,7 +308,7 @@ namespace Mail_Analytics
 
                 // Without MFA a fresh runspace is opened from the stored user name and password.
                 // With MFA one runspace is kept in Valuestore.RegularRunspace and reused, and it
-                // is reopened here if it has closed.
+                // is replaced here if it has closed.
                 if (!Valuestore.UseMFA)
                 {
                     Common.OpenRunspace(MailSuite.Support.Valuestore.UserName, MailSuite.Support.Valuestore.Password, connectionString, out runspace, OConnInfo, "");
@@ -332,11 +332,8 @@ namespace Mail_Analytics
                         runspace = Valuestore.RegularRunspace;
                         if (runspace.RunspaceStateInfo.State == RunspaceState.Closed)
                         {
-                            try
-                            {
-                                runspace.Open();
-                            }
-                            catch { }
+                            Common.ConnectToMFA(ref psoutput, out runspace, "");
+                            Valuestore.RegularRunspace = runspace;
                         }
                     }
                 }
