@@ -80,16 +80,8 @@ namespace Mail_Analytics
                             runspace = Valuestore.RegularRunspace;
                             if (runspace.RunspaceStateInfo.State == RunspaceState.Closed)
                             {
-                                try
-                                {
-                                    // A cached runspace that fails to reopen is still used. The
-                                    // error is only logged.
-                                    runspace.Open();
-                                }
-                                catch (Exception ex)
-                                {
-                                    ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "Getconversationreportinbox - tryopenrunspace-inner", ex.Message);
-                                }
+                                Common.ConnectToMFA(ref mfaMessage, out runspace, "");
+                                Valuestore.RegularRunspace = runspace;
                             }
                         }
                     }
