@@ -168,8 +168,8 @@ namespace Mail_Analytics
                     powerShellRunspace = Valuestore.RegularRunspace;
                     if (powerShellRunspace.RunspaceStateInfo.State == RunspaceState.Closed)
                     {
-                        try { powerShellRunspace.Open(); }
-                        catch { }
+                        Common.ConnectToMFA(ref mfaMessage, out powerShellRunspace, "");
+                        Valuestore.RegularRunspace = powerShellRunspace;
                     }
                 }
             }
