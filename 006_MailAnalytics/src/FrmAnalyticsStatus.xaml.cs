@@ -475,12 +475,8 @@ namespace Mail_Analytics
                     rsDisrtributionGroups = Valuestore.RegularRunspace;
                     if (rsDisrtributionGroups.RunspaceStateInfo.State == RunspaceState.Closed)
                     {
-                        try
-                        {
-                            rsDisrtributionGroups.Open();
-                        }
-                        catch
-                        { }
+                        Common.ConnectToMFA(ref adminUrl, out rsDisrtributionGroups, "");
+                        Valuestore.RegularRunspace = rsDisrtributionGroups;
                     }
                 }
             }
