@@ -458,17 +458,12 @@ namespace Mail_Analytics.Mail_Delivery
                         else
                         {
                             runspace = Valuestore.RegularRunspace;
-                            // A closed shared runspace is reopened. Failures are ignored here and
-                            // show up when the command is invoked.
+                            // A closed shared runspace cannot be opened again, so it is replaced by
+                            // a new connection.
                             if (runspace.RunspaceStateInfo.State == RunspaceState.Closed)
                             {
-                                try
-                                {
-                                    runspace.Open();
-                                }
-                                catch
-                                {
-                                }
+                                Common.ConnectToMFA(ref token, out runspace, "");
+                                Valuestore.RegularRunspace = runspace;
                             }
                         }
                     }
