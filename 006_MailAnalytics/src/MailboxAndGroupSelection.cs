@@ -125,7 +125,7 @@ namespace Mail_Analytics
                     {
                         var Session = string.Empty;
                         // The first MFA call creates the shared runspace. Later calls reuse it and
-                        // try to reopen it if it has closed.
+                        // replace it with a new connection if it has closed.
                         if (MailSuite.Support.Valuestore.RegularRunspace == null)
                         {
                             MailSuite.Support.Common.ConnectToMFA(ref Session, out runSpace);
@@ -137,16 +137,8 @@ namespace Mail_Analytics
                             runSpace = MailSuite.Support.Valuestore.RegularRunspace;
                             if (RunspaceState.Closed == runSpace.RunspaceStateInfo.State)
                             {
-                                // A failed reopen is swallowed. The later Invoke on that runspace
-                                // then throws, and the outer catch logs it.
-                                try
-                                {
-                                    runSpace.Open();
-
-                                }
-                                catch
-                                {
-                                }
+                                MailSuite.Support.Common.ConnectToMFA(ref Session, out runSpace);
+                                MailSuite.Support.Valuestore.RegularRunspace = runSpace;
                             }
                         }
 
