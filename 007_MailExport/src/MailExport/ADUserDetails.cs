@@ -131,15 +131,8 @@ namespace MailExport
                         Runspace = Valuestore.RegularRunspace;
                         if (Runspace.RunspaceStateInfo.State == RunspaceState.Closed)
                         {
-                            try
-                            {
-                                Runspace.Open();
-                            }
-                            catch
-                            {
-
-                            }
-
+                            Common.ConnectToMFA(ref PowershellURL, out Runspace);
+                            Valuestore.RegularRunspace = Runspace;
                         }
                     }
 
