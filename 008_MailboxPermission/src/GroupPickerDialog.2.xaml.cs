@@ -86,15 +86,8 @@ namespace MailboxPermission
                             runspace = MailSuite.Support.Valuestore.RegularRunspace;
                             if (runspace.RunspaceStateInfo.State == RunspaceState.Closed)
                             {
-                                // Failure to reopen the shared MFA runspace is swallowed, so the
-                                // method still goes on to read the inventory.
-                                try
-                                {
-                                    runspace.Open();
-                                }
-                                catch
-                                {
-                                }
+                                MailSuite.Support.Common.ConnectToMFA(ref piResults, out runspace, "");
+                                MailSuite.Support.Valuestore.RegularRunspace = runspace;
                             }
                         }
                     }
