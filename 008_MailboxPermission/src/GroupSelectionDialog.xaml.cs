@@ -945,8 +945,8 @@ namespace MailboxPermission
                         string errorMsg = string.Empty;
 
                         // Under MFA the runspace is created once and kept in
-                        // Valuestore.RegularRunspace. Later dialogs reuse it and reopen it if it
-                        // was closed, and a failure to reopen is ignored.
+                        // Valuestore.RegularRunspace. Later dialogs reuse it and replace it with a
+                        // new connection if it was closed.
                         if (Valuestore.RegularRunspace == null)
                         {
                             MailSuite.Support.Common.ConnectToMFA(ref errorMsg, out rs, "");
@@ -958,13 +958,8 @@ namespace MailboxPermission
                             rs = MailSuite.Support.Valuestore.RegularRunspace;
                             if (rs.RunspaceStateInfo.State == RunspaceState.Closed)
                             {
-                                try
-                                {
-                                    rs.Open();
-                                }
-                                catch
-                                {
-                                }
+                                MailSuite.Support.Common.ConnectToMFA(ref errorMsg, out rs, "");
+                                MailSuite.Support.Valuestore.RegularRunspace = rs;
                             }
                         }
                     }
