@@ -85,15 +85,8 @@ namespace MailboxPermission
                             runspace = Valuestore.RegularRunspace;
                             if ((runspace.RunspaceStateInfo.State == RunspaceState.Closed))
                             {
-                                try
-                                {
-                                    // A failure to reopen the shared MFA runspace is ignored here,
-                                    // so it only surfaces when the command is invoked.
-                                    runspace.Open();
-                                }
-                                catch     
-                                {
-                                }
+                                Common.ConnectToMFA(ref adminURL, out runspace, "");
+                                Valuestore.RegularRunspace = runspace;
                             }
                         }
                     }
