@@ -253,12 +253,8 @@ namespace MailExport
 
                                 if (runspace.RunspaceStateInfo.State == RunspaceState.Closed)
                                 {
-                                    try
-                                    {
-                                        runspace.Open();
-                                    }
-                                    catch
-                                    { }
+                                    MailSuite.Support.Common.ConnectToMFA(ref stro, out runspace, "");
+                                    MailSuite.Support.Valuestore.RegularRunspace = runspace;
                                 }
                             }
                         }
