@@ -294,8 +294,7 @@ namespace MailExport
                     {
                         string varTempCommand = string.Empty;
                         // With MFA the runspace is created once and kept in Valuestore. Later
-                        // calls reuse it and reopen it if it has closed, ignoring any failure to
-                        // reopen.
+                        // calls reuse it and replace it with a new connection if it has closed.
                         if (MailSuite.Support.Valuestore.RegularRunspace == null)
                         {
                             MailSuite.Support.Common.ConnectToMFA(ref varTempCommand, out rs);
@@ -306,11 +305,8 @@ namespace MailExport
                             rs = MailSuite.Support.Valuestore.RegularRunspace;
                             if (rs.RunspaceStateInfo.State == RunspaceState.Closed)
                             {
-                                try
-                                {
-                                    rs.Open();
-                                }
-                                catch { }
+                                MailSuite.Support.Common.ConnectToMFA(ref varTempCommand, out rs);
+                                MailSuite.Support.Valuestore.RegularRunspace = rs;
                             }
                         }
                     }
