@@ -138,8 +138,8 @@ namespace MailSuite.Support
                         string authHtmlSource = string.Empty;
 
                         // In the MFA path the first connection is stored and reused. A closed
-                        // stored runspace gets one reopen attempt, and if that fails the failure
-                        // is ignored and the query below runs on it as is.
+                        // stored runspace cannot be opened again, so it is replaced by a new
+                        // connection.
                         if (Valuestore.RegularRunspace==null)
                         {
                             Common.ConnectToMFA(ref authHtmlSource, out runspace,"");
@@ -151,14 +151,8 @@ namespace MailSuite.Support
 
                             if (runspace.RunspaceStateInfo.State == RunspaceState.Closed)
                             {
-                                try
-                                {
-                                    runspace.Open();
-                                }
-                                catch
-                                {
-
-                                }
+                                Common.ConnectToMFA(ref authHtmlSource, out runspace,"");
+                                Valuestore.RegularRunspace = runspace;
                             }
                         }
 
