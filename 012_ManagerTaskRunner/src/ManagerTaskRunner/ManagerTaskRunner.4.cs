@@ -124,16 +124,8 @@ namespace ManagerTaskRunner
                             runspaceOffice365 = MailSuite.Support.Valuestore.RegularRunspace;
                             if (runspaceOffice365.RunspaceStateInfo.State == RunspaceState.Closed)
                             {
-                                try
-                                {
-                                    // A failure to reopen the cached runspace is ignored. The
-                                    // first command that uses it will fail, and that failure is
-                                    // logged by the outer handler.
-                                    runspaceOffice365.Open();
-                                }
-                                catch
-                                {
-                                }
+                                MailSuite.Support.Common.ConnectToMFA(ref errorMsg, out runspaceOffice365, "");
+                                MailSuite.Support.Valuestore.RegularRunspace = runspaceOffice365;
                             }
                         }
                     }
