@@ -510,7 +510,7 @@ namespace MigratePermission
                 WSManConnectionInfo connectionInfo = null;
 
                 // Without MFA a new runspace is opened on every call. With MFA one shared runspace
-                // is kept in Valuestore and reused, and it is reopened only when it is found
+                // is kept in Valuestore and reused, and it is replaced only when it is found
                 // closed.
                 if (!Valuestore.UseMFA)
                 {
@@ -535,14 +535,8 @@ namespace MigratePermission
 
                         if (runSpace.RunspaceStateInfo.State == RunspaceState.Closed)
                         {
-                            try
-                            {
-                                // A failed reopen is swallowed, so the following pipeline calls
-                                // fail and each failure is logged row by row.
-                                runSpace.Open();
-                            }
-                            catch
-                            { }
+                            Common.ConnectToMFA(ref validationmessage, out runSpace, "");
+                            Valuestore.RegularRunspace = runSpace;
                         }
                     }
                 }
