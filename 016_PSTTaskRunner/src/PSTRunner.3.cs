@@ -534,14 +534,8 @@ namespace PSTTaskRunner
                                                             runspace = Valuestore.RegularRunspace;
                                                             if (runspace.RunspaceStateInfo.State == RunspaceState.Closed)
                                                             {
-                                                                try
-                                                                {
-                                                                    // A failed reopen is ignored. The PowerShell call
-                                                                    // below then fails on the closed runspace and is
-                                                                    // logged.
-                                                                    runspace.Open();
-                                                                }
-                                                                catch { }
+                                                                MailSuite.Support.Common.ConnectToMFA(ref errorMsg, out runspace, "");
+                                                                Valuestore.RegularRunspace = runspace;
                                                             }
                                                         }
                                                     }
