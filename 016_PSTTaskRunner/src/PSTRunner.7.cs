@@ -463,16 +463,12 @@ namespace PSTTaskRunner
                                 else
                                 {
                                     remoterunspace = Valuestore.RegularRunspace;
-                                    // A cached runspace that was closed is reopened. Open failures
-                                    // are swallowed, so the commands below may then fail for each
-                                    // address, and each failure is logged.
+                                    // A cached runspace that was closed cannot be opened again, so
+                                    // it is replaced by a new connection.
                                     if (remoterunspace.RunspaceStateInfo.State == RunspaceState.Closed)
                                     {
-                                        try
-                                        {
-                                            remoterunspace.Open();
-                                        }
-                                        catch { }
+                                        Common.ConnectToMFA(ref oAuthtoken, out remoterunspace);
+                                        Valuestore.RegularRunspace = remoterunspace;
                                     }
                                 }
 
