@@ -175,15 +175,8 @@ namespace SPOnlineReporter
                     rnoc = Valuestore.RegularRunspace;
                     if (rnoc.RunspaceStateInfo.State == RunspaceState.Closed)
                     {
-                        try
-                        {
-                            // A failure to reopen the shared runspace is swallowed here. The
-                            // per-recipient catch below then logs the errors from the pipelines
-                            // that run on it.
-                            rnoc.Open();
-                        }
-                        catch { }
-
+                        Common.ConnectToMFA(ref errmsg, out rnoc);
+                        Valuestore.RegularRunspace = rnoc;
                     }
                 }
             }
@@ -311,11 +304,8 @@ namespace SPOnlineReporter
                     rnoc = Valuestore.RegularRunspace;
                     if (rnoc.RunspaceStateInfo.State == RunspaceState.Closed)
                     {
-                        try
-                        {
-                            rnoc.Open();
-                        }
-                        catch { }
+                        Common.ConnectToMFA(ref errmsg, out rnoc);
+                        Valuestore.RegularRunspace = rnoc;
                     }
                 }
             }
