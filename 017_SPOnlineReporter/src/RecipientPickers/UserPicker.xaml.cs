@@ -90,9 +90,8 @@ namespace SPOnlineReporter.RecipientPickers
                             regularRunspace = Valuestore.RegularRunspace;
                             if (regularRunspace.RunspaceStateInfo.State == RunspaceState.Closed)
                             {
-                                // A reopen failure is swallowed; commands run later on the
-                                // runspace will then fail and be logged by the outer catch.
-                                try { regularRunspace.Open(); } catch { }
+                                Common.ConnectToMFA(ref accessToken, out regularRunspace);
+                                Valuestore.RegularRunspace = regularRunspace;
                             }
                         }
                     }
