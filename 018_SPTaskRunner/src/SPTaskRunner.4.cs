@@ -89,8 +89,8 @@ namespace SPTaskRunner
                 {
                     string apptokenstr = string.Empty;
                     // The MFA runspace is created once and cached in Valuestore so later runs
-                    // reuse it without another interactive sign-in. A failure to reopen is
-                    // swallowed, so the run continues with the runspace as it is.
+                    // reuse it without another interactive sign-in. A closed one cannot be opened
+                    // again, so it is replaced by a new connection.
                     if (Valuestore.RegularRunspace == null)
                     {
                         Common.ConnectToMFA(ref apptokenstr, out powerShellRunspace, string.Empty);
@@ -101,12 +101,8 @@ namespace SPTaskRunner
                         powerShellRunspace = Valuestore.RegularRunspace;
                         if (powerShellRunspace.RunspaceStateInfo.State == RunspaceState.Closed)
                         {
-                            try
-                            {
-                                powerShellRunspace.Open();
-
-                            }
-                            catch { }
+                            Common.ConnectToMFA(ref apptokenstr, out powerShellRunspace, string.Empty);
+                            Valuestore.RegularRunspace = powerShellRunspace;
                         }
                     }
                 }
