@@ -434,7 +434,7 @@ namespace TaskRunner
                                                     // Without MFA a new runspace is opened for each
                                                     // group. With MFA a single runspace is cached in
                                                     // Valuestore.RegularRunspace and reused by later
-                                                    // groups and runs, and it is reopened if it has
+                                                    // groups and runs, and it is replaced if it has
                                                     // closed.
                                                     if (!Valuestore.UseMFA)
                                                     {
@@ -457,17 +457,8 @@ namespace TaskRunner
                                                             runSpace = Valuestore.RegularRunspace;
                                                             if (runSpace.RunspaceStateInfo.State == RunspaceState.Closed)
                                                             {
-                                                                // A failed reopen is ignored here. The cmdlet call
-                                                                // below then fails and is logged by the catch that
-                                                                // follows.
-                                                                try
-                                                                {
-                                                                    runSpace.Open();
-                                                                }
-                                                                catch
-                                                                {
-
-                                                                }
+                                                                Common.ConnectToMFA(ref errorText, out runSpace, "");
+                                                                Valuestore.RegularRunspace = runSpace;
                                                             }
                                                         }
                                                     }
