@@ -1461,7 +1461,7 @@ namespace TeamsTaskRunner
 
                         // An MFA run creates one runspace per process and keeps it in
                         // Valuestore.RegularRunspace, so later runs do not prompt again. A
-                        // runspace that fails to reopen is used as it is.
+                        // closed one is replaced by a new connection.
                         if (Valuestore.RegularRunspace == null)
                         {
                             Common.ConnectToMFA(ref responseval, out runspace, string.Empty);
@@ -1473,11 +1473,8 @@ namespace TeamsTaskRunner
 
                             if (runspace.RunspaceStateInfo.State == RunspaceState.Closed)
                             {
-                                try
-                                {
-                                    runspace.Open();
-                                }
-                                catch { }
+                                Common.ConnectToMFA(ref responseval, out runspace, string.Empty);
+                                Valuestore.RegularRunspace = runspace;
                             }
                         }
                     }
