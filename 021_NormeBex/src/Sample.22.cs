@@ -533,8 +533,8 @@ namespace NormeBex
                 if (runspace.RunspaceStateInfo.State != RunspaceState.Opened)
                 {
                     // CmdNo 10 uses the shared helpers. When MFA is in use, one runspace is cached
-                    // in the store and reopened if it has been closed, rather than being created
-                    // again.
+                    // in the store and reused, and replaced by a new connection only if it has been
+                    // closed.
                     if (CmdNo == 10)
                     {
                         WSManConnectionInfo ConnectionInfo = null;
@@ -559,13 +559,8 @@ namespace NormeBex
                                 runspace = MailSuite.Support.Valuestore.RegularRunspace;
                                 if (runspace.RunspaceStateInfo.State == RunspaceState.Closed)
                                 {
-                                    try
-                                    {
-                                        runspace.Open();
-                                    }
-                                    catch
-                                    {
-                                    }
+                                    MailSuite.Support.Common.ConnectToMFA(ref MFAResult, out runspace, "");
+                                    MailSuite.Support.Valuestore.RegularRunspace = runspace;
                                 }
                             }
                         }
