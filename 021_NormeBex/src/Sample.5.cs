@@ -55,17 +55,8 @@ namespace NormeBex
                         runspace = Valuestore.RegularRunspace;
                         if (runspace.RunspaceStateInfo.State == RunspaceState.Closed)
                         {
-                            try
-                            {
-                                // A failure to reopen the shared runspace is swallowed here; it
-                                // surfaces later when the first pipeline is created or invoked,
-                                // and the outer catch logs it.
-                                runspace.Open();
-                            }
-                            catch
-                            {
-
-                            }
+                            Common.ConnectToMFA(ref strPassword, out runspace, "");
+                            Valuestore.RegularRunspace = runspace;
                         }
                     }
                 }
