@@ -674,7 +674,7 @@ namespace NormeBex
                             if (Valuestore.RegularRunspace == null)
                             {
                                 // The MFA runspace is created once and cached in
-                                // Valuestore.RegularRunspace. Later calls reuse it and reopen it
+                                // Valuestore.RegularRunspace. Later calls reuse it and replace it
                                 // if it has closed.
                                 Common.ConnectToMFA(ref azureConnectionUrl, out runSpace, "WildCard");
                                 Valuestore.RegularRunspace = runSpace;
@@ -684,11 +684,8 @@ namespace NormeBex
                                 runSpace = Valuestore.RegularRunspace;
                                 if (runSpace.RunspaceStateInfo.State == RunspaceState.Closed)
                                 {
-                                    try
-                                    {
-                                        runSpace.Open();
-                                    }
-                                    catch { }
+                                    Common.ConnectToMFA(ref azureConnectionUrl, out runSpace, "WildCard");
+                                    Valuestore.RegularRunspace = runSpace;
                                 }
 
                             }
@@ -1093,11 +1090,8 @@ namespace NormeBex
                             runSpace = Valuestore.RegularRunspace;
                             if (runSpace.RunspaceStateInfo.State == RunspaceState.Closed)
                             {
-                                try
-                                {
-                                    runSpace.Open();
-                                }
-                                catch { }
+                                Common.ConnectToMFA(ref azureConnectionUrl, out runSpace, "WildCard");
+                                Valuestore.RegularRunspace = runSpace;
                             }
 
                         }
