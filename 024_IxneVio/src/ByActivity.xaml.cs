@@ -36,8 +36,7 @@ namespace IxneVio
             {
                 WSManConnectionInfo connectionInfo = null;
                 // The non-MFA path opens a new runspace on every call. The MFA path reuses one
-                // cached runspace and reopens it if it is closed. Failures while reopening are
-                // swallowed, so a runspace that cannot be opened fails later at CreatePipeline.
+                // cached runspace and replaces it with a new connection if it is closed.
                 if (MailSuite.Support.Valuestore.UseMFA == false)
                 {
                     string userName = MailSuite.Support.Valuestore.UserName;
@@ -62,14 +61,8 @@ namespace IxneVio
                         runspace = MailSuite.Support.Valuestore.RegularRunspace;
                         if (runspace.RunspaceStateInfo.State == RunspaceState.Closed)
                         {
-                            try
-                            {
-                                runspace.Open();
-                            }
-                            catch
-                            {
-
-                            }
+                            MailSuite.Support.Common.ConnectToMFA(ref exception, out runspace, MailSuite.Support.Valuestore.WindowId);
+                            MailSuite.Support.Valuestore.RegularRunspace = runspace;
                         }
                     }
                 }
@@ -333,14 +326,8 @@ namespace IxneVio
                         runspace = MailSuite.Support.Valuestore.RegularRunspace;
                         if (runspace.RunspaceStateInfo.State == RunspaceState.Closed)
                         {
-                            try
-                            {
-                                runspace.Open();
-                            }
-                            catch
-                            {
-
-                            }
+                            MailSuite.Support.Common.ConnectToMFA(ref exception, out runspace, MailSuite.Support.Valuestore.WindowId);
+                            MailSuite.Support.Valuestore.RegularRunspace = runspace;
                         }
                     }
                 }
