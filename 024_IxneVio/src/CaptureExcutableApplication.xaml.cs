@@ -108,14 +108,8 @@ namespace IxneVio
                             runspace = Valuestore.RegularRunspace;
                             if (runspace.RunspaceStateInfo.State == RunspaceState.Closed)
                             {
-                                // A failure to reopen the stored runspace is ignored here; the
-                                // command that uses it later fails instead and is logged by the
-                                // catch below.
-                                try
-                                {
-                                    runspace.Open();
-                                }
-                                catch { }
+                                Common.ConnectToMFA(ref error, out runspace, "");
+                                Valuestore.RegularRunspace = runspace;
                             }
                         }
                     }
