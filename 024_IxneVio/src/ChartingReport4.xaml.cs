@@ -148,7 +148,7 @@ namespace IxneVio
                 {
                     string usernameO365 = string.Empty;
                     // The first MFA call connects and caches the runspace. Later calls reuse it
-                    // and reopen it if it has been closed.
+                    // and replace it with a new connection if it has been closed.
                     if (MailSuite.Support.Valuestore.RegularRunspace == null)
                     {
 
@@ -161,10 +161,8 @@ namespace IxneVio
                         runspace = MailSuite.Support.Valuestore.RegularRunspace;
                         if (runspace.RunspaceStateInfo.State == RunspaceState.Closed)
                         {
-                            // A failed reopen is swallowed. The Invoke below then fails on the
-                            // unusable runspace and is logged by the general catch.
-                            try { runspace.Open(); }
-                            catch { }
+                            MailSuite.Support.Common.ConnectToMFA(ref usernameO365, out runspace, "");
+                            MailSuite.Support.Valuestore.RegularRunspace = runspace;
                         }
                     }
                 }
