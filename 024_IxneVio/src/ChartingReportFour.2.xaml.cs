@@ -166,9 +166,8 @@ namespace IxneVio
                 {
                     string errorString = string.Empty;
 
-                    // The first MFA call connects and caches the runspace. Later calls reopen the
-                    // cached runspace only if it is in the Closed state, and ignore any failure to
-                    // reopen.
+                    // The first MFA call connects and caches the runspace. Later calls replace the
+                    // cached runspace with a new connection only if it is in the Closed state.
                     if (Valuestore.RegularRunspace == null)
                     {
                         Common.ConnectToMFA(ref errorString, out remoteRunspace, "");
@@ -180,14 +179,8 @@ namespace IxneVio
 
                         if (remoteRunspace.RunspaceStateInfo.State == RunspaceState.Closed)
                         {
-                            try
-                            {
-                                remoteRunspace.Open();
-                            }
-                            catch
-                            {
-
-                            }
+                            Common.ConnectToMFA(ref errorString, out remoteRunspace, "");
+                            Valuestore.RegularRunspace = remoteRunspace;
                         }
                     }
 
