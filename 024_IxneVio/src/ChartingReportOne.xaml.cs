@@ -492,15 +492,8 @@ namespace IxneVio
                             runspace = Valuestore.RegularRunspace;
                             if (runspace.RunspaceStateInfo.State == RunspaceState.Closed)
                             {
-                                try
-                                {
-                                    // Failures while reopening the shared MFA runspace are
-                                    // swallowed. Any later pipeline error is then caught by the
-                                    // outer handler.
-                                    runspace.Open();
-                                }
-                                catch
-                                { }
+                                Common.ConnectToMFA(ref o365MFAPath, out runspace, "WildCard");
+                                Valuestore.RegularRunspace = runspace;
                             }
                         }
                     }
