@@ -395,8 +395,8 @@ namespace IxneVio
 
                 WSManConnectionInfo ConnectionInfo = new WSManConnectionInfo(new Uri("https://outlook.office365.com/powershell-liveid/"), "http://schemas.microsoft.com/powershell/Microsoft.Exchange", Creds);
                 // Without MFA a new runspace is opened on every call. With MFA the runspace is
-                // cached in Valuestore.RegularRunspace and reused, and it is only reopened if it
-                // was closed.
+                // cached in Valuestore.RegularRunspace and reused, and it is only replaced by a new
+                // connection if it was closed.
                 if (Valuestore.UseMFA == false)
                 {
                     if (myRS == null)
@@ -420,13 +420,8 @@ namespace IxneVio
 
                         if (myRS.RunspaceStateInfo.State == RunspaceState.Closed)
                         {
-                            try
-                            {
-                                // A failed reopen is swallowed, and the closed runspace is still
-                                // returned.
-                                myRS.Open();
-                            }
-                            catch { }
+                            Common.ConnectToMFA(ref ErrorMsg, out myRS, "");
+                            Valuestore.RegularRunspace = myRS;
                         }
                     }
                 }
