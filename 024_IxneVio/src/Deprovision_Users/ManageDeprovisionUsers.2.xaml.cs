@@ -83,19 +83,12 @@ namespace IxneVio.Deprovision_Users
                         else
                         {
                             myRunSpace = Valuestore.RegularRunspace;
-                            // A reused MFA runspace may have been closed elsewhere; reopening is
-                            // attempted and a failure is ignored, so the Get-Mailbox call below
-                            // reports the problem instead.
+                            // A reused MFA runspace may have been closed elsewhere; a closed one
+                            // cannot be opened again, so it is replaced by a new connection.
                             if (myRunSpace.RunspaceStateInfo.State == RunspaceState.Closed)
                             {
-                                try
-                                {
-                                    myRunSpace.Open();
-                                }
-                                catch
-                                {
-
-                                }
+                                MailSuite.Support.Common.ConnectToMFA(ref connUri11, out myRunSpace);
+                                Valuestore.RegularRunspace = myRunSpace;
                             }
                         }
                     }
