@@ -128,7 +128,7 @@ namespace IxneVio
                 Runspace runspace = null;
                 // Without MFA a fresh runspace is built from the stored name and password and
                 // closed again in the finally block. With MFA one shared runspace is kept in
-                // Valuestore and only reopened when it is closed, so it is not disposed here.
+                // Valuestore and only replaced when it is closed, so it is not disposed here.
                 if(!Valuestore.UseMFA)
                 {
                 foreach (char c in Password)
@@ -157,14 +157,8 @@ namespace IxneVio
                         runspace = Valuestore.RegularRunspace;
                         if (runspace.RunspaceStateInfo.State == RunspaceState.Closed)
                         {
-                            try
-                            {
-                                runspace.Open();
-                            }
-                            catch
-                            {
-
-                            }
+                            Common.ConnectToMFA(ref TokenString, out runspace);
+                            Valuestore.RegularRunspace = runspace;
                         }
                     }
                     
