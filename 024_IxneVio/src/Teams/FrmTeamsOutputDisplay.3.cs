@@ -265,13 +265,8 @@ namespace IxneVio.Teams
                             runspace = Valuestore.RegularRunspace;
                             if (runspace.RunspaceStateInfo.State == System.Management.Automation.Runspaces.RunspaceState.Closed)
                             {
-                                try
-                                {
-                                    // A failure to reopen the cached runspace is ignored, and
-                                    // processing continues with it as it is.
-                                    runspace.Open();
-                                }
-                                catch { }
+                                Common.ConnectToMFA(ref upn, out runspace, "");
+                                Valuestore.RegularRunspace = runspace;
                             }
                         }
                     }
