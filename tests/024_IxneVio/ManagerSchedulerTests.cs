@@ -100,6 +100,19 @@ namespace Tests.IxneVio
         }
 
         [Fact]
+        public void EachCheckedColumnIsListedOnce()
+        {
+            using (var scheduler = new ManagerScheduler(false, null, "", "", "", "", 0))
+            {
+                scheduler.Show();
+                TreeView reports = Field<TreeView>(scheduler, "treeScheduleReports");
+                reports.SelectedNode = reports.Nodes.Cast<TreeNode>().Single(n => n.Name == "Dashboard").Nodes["DS10"];
+                Call(scheduler, "btnNext_Click", null, EventArgs.Empty);
+                Assert.Equal("User Name,Mail Address,Role Name", Field<string>(scheduler, "SelectedCustomFieldTable1"));
+            }
+        }
+
+        [Fact]
         public void AUserWhoseNameHoldsAnEncodedQuoteIsCollectedWithTheOthers()
         {
             // The recipients page collects the tenant's users (Graph) into the report database (SQLite).
