@@ -93,5 +93,21 @@ namespace Tests.IxneVio
             Assert.Equal(ScheduleTaskRunType.Weekly, schedule.Triggers.Single().ScheduleRunType);
             Assert.Equal("MONDAY", schedule.Triggers.Single().SelectedWeekDays);
         }
+
+        [Fact]
+        public void AGrowthReportKeepsItsIncludeSharedOption()
+        {
+            using (ExchgScheduler wizard = new ExchgScheduler(false, null, ""))
+            {
+                IntPtr handle = wizard.Handle;
+                TreeView reports = Field<TreeView>(wizard, "treeScheduleReports");
+                reports.SelectedNode = reports.Nodes["lstMailGrowthReport"].Nodes["mailboxgrowth"];
+                Field<CheckBox>(wizard, "ChkIncludeShared").Checked = true;
+                Field<TextBox>(wizard, "txtTaskName").Text = "Mailbox growth";
+                Call(wizard, "MailAnalyticsDetails", testTenant.Dir);
+            }
+            XElement properties = XDocument.Load(Path.Combine(testTenant.Dir, "Mailbox growth", "MailAnalytics.xml")).Descendants("AnalyticsProperties").Single();
+            Assert.True(bool.Parse((string)properties.Element("IncludeShared")));
+        }
     }
 }
