@@ -844,14 +844,18 @@ namespace IxneVio
                         }
                     }
                 }
-                // The list is cleared only when running off the UI thread, which is the
-                // background-worker path. A call made on the UI thread adds to the existing items.
+                // The list is cleared before rebuilding, marshalled to the UI thread when the
+                // call runs off it (the background-worker path).
                 if (this.InvokeRequired)
                 {
                     this.Invoke((System.Delegate)new MethodInvoker(delegate ()
                     {
                         RecipientsListview.Items.Clear();
                     }));
+                }
+                else
+                {
+                    RecipientsListview.Items.Clear();
                 }
                 foreach (DataRow dr in recordsTable.Rows)
                 {
