@@ -1066,8 +1066,8 @@ namespace IxneVio.Deprovision_Users
                     else
                     {
                         string message = string.Empty;
-                        // The MFA runspace is created once and cached globally. Later calls reopen
-                        // it if it was closed, and a failed reopen is ignored.
+                        // The MFA runspace is created once and cached globally. Later calls connect
+                        // a new one in its place if it was closed.
                         if (MailSuite.Support.Valuestore.RegularRunspace == null)
                         {
                             MailSuite.Support.Common.ConnectToMFA(ref message, out runspace, "");
@@ -1078,12 +1078,8 @@ namespace IxneVio.Deprovision_Users
                             runspace = MailSuite.Support.Valuestore.RegularRunspace;
                             if (runspace.RunspaceStateInfo.State == System.Management.Automation.Runspaces.RunspaceState.Closed)
                             {
-                                try
-                                {
-                                    runspace.Open();
-                                }
-                                catch
-                                { }
+                                MailSuite.Support.Common.ConnectToMFA(ref message, out runspace, "");
+                                MailSuite.Support.Valuestore.RegularRunspace = runspace;
                             }
                         }
                     }
