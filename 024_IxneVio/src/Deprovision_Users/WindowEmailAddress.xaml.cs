@@ -543,11 +543,8 @@ namespace IxneVio.Deprovision_Users
                             userRunspace = Valuestore.RegularRunspace;
                             if (userRunspace.RunspaceStateInfo.State == RunspaceState.Closed)
                             {
-                                // A failure to reopen the shared runspace is swallowed. The Invoke
-                                // below then reports the failure, and it is logged by the
-                                // surrounding catch.
-                                try { userRunspace.Open(); }
-                                catch { }
+                                MailSuite.Support.Common.ConnectToMFA(ref powerShellStdOut, out userRunspace, "");
+                                Valuestore.RegularRunspace = userRunspace;
                             }
                         }
                     }
