@@ -364,15 +364,8 @@ namespace IxneVio.Teams
                         runspace = MailSuite.Support.Valuestore.RegularRunspace;
                         if (runspace.RunspaceStateInfo.State == RunspaceState.Closed)
                         {
-                            // A failure to reopen the cached MFA runspace is swallowed. The loop
-                            // still runs with the runspace in whatever state it is in.
-                            try
-                            {
-                                runspace.Open();
-                            }
-                            catch
-                            {
-                            }
+                            Common.ConnectToMFA(ref url, out runspace, localServerName);
+                            MailSuite.Support.Valuestore.RegularRunspace = runspace;
                         }
                     }
                 }
