@@ -86,18 +86,12 @@ namespace IxneVio
                         else
                         {
                             runspace = Valuestore.RegularRunspace;
-                            // A shared runspace that was closed is reopened here. An Open failure
-                            // is swallowed, so the error only shows up when a cmdlet is invoked
-                            // later; it is then logged by the outer catch.
+                            // A shared runspace that was closed cannot be reopened, so a new one
+                            // is connected and shared in its place.
                             if (runspace.RunspaceStateInfo.State == RunspaceState.Closed)
                             {
-                                try
-                                {
-                                    runspace.Open();
-                                }
-                                catch (Exception e)
-                                {
-                                }
+                                Common.ConnectToMFA(ref session, out runspace, string.Empty);
+                                Valuestore.RegularRunspace = runspace;
                             }
                         }
                     }
