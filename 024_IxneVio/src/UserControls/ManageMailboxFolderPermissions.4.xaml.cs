@@ -73,9 +73,9 @@ namespace IxneVio.UserControls
                 else
                 {
                     var plainResponse = string.Empty;
-                    // Only the first MFA call connects. Later calls reuse the stored runspace and
-                    // skip the interactive sign-in.
-                    if (MailSuite.Support.Valuestore.RegularRunspace == null || MailSuite.Support.Valuestore.RegularRunspace.RunspaceStateInfo.State == RunspaceState.Broken)
+                    // Only the first MFA call, or one that finds the stored runspace broken or
+                    // closed, connects. Later calls reuse it and skip the interactive sign-in.
+                    if (MailSuite.Support.Valuestore.RegularRunspace == null || MailSuite.Support.Valuestore.RegularRunspace.RunspaceStateInfo.State == RunspaceState.Broken || MailSuite.Support.Valuestore.RegularRunspace.RunspaceStateInfo.State == RunspaceState.Closed)
                     {
                         MailSuite.Support.Common.ConnectToMFA(ref plainResponse, out runspace, "");
                         MailSuite.Support.Valuestore.RegularRunspace = runspace;
@@ -304,7 +304,7 @@ namespace IxneVio.UserControls
                 else
                 {
                     var plainResponse = string.Empty;
-                    if (MailSuite.Support.Valuestore.RegularRunspace == null || MailSuite.Support.Valuestore.RegularRunspace.RunspaceStateInfo.State == RunspaceState.Broken)
+                    if (MailSuite.Support.Valuestore.RegularRunspace == null || MailSuite.Support.Valuestore.RegularRunspace.RunspaceStateInfo.State == RunspaceState.Broken || MailSuite.Support.Valuestore.RegularRunspace.RunspaceStateInfo.State == RunspaceState.Closed)
                     {
                         MailSuite.Support.Common.ConnectToMFA(ref plainResponse, out runspace, "");
                         MailSuite.Support.Valuestore.RegularRunspace = runspace;
