@@ -380,8 +380,8 @@ namespace IxneVio
                             // mailbox's address, so this holds the recipient's SMTP address.
                             var impersonationAddress = Service.ImpersonatedUserId != null ? Service.ImpersonatedUserId.Id : "";
                             // On success the id and anchor header are set again for this mailbox.
-                            // On failure impersonation is cleared, and the binds below go to the
-                            // signed-in account's own mailbox.
+                            // On failure impersonation is cleared, and any mailbox but the
+                            // signed-in account's own is skipped rather than counted as it.
                             if (impersonationSuccess)
                             {
                                 Service.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, impersonationAddress);
@@ -395,6 +395,11 @@ namespace IxneVio
                             else
                             {
                                 Service.ImpersonatedUserId = null;
+                                if (!string.Equals(adEmailAddress1, Valuestore.UserName, StringComparison.OrdinalIgnoreCase))
+                                {
+                                    num++;
+                                    continue;
+                                }
                             }
                             // Whole-day difference between the range ends. It is the same for
                             // every mailbox and folder.
