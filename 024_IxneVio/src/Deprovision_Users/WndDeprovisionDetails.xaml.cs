@@ -486,7 +486,8 @@ namespace IxneVio.Deprovision_Users
 
                     // Without MFA, a fresh runspace is opened here and disposed after the query.
                     // With MFA, one runspace is created once, stored in
-                    // Valuestore.RegularRunspace, and reused by later openings.
+                    // Valuestore.RegularRunspace, and reused by later openings; a closed
+                    // one cannot reopen, so it is replaced by a new connection.
                     if (!Valuestore.UseMFA)                   
                     {
 
@@ -503,7 +504,7 @@ namespace IxneVio.Deprovision_Users
                     {
                         string error = string.Empty;
              
-                        if (Valuestore.RegularRunspace == null)
+                        if (Valuestore.RegularRunspace == null || Valuestore.RegularRunspace.RunspaceStateInfo.State == RunspaceState.Closed)
                         {
                            Common.ConnectToMFA(ref error, out runspace, ParentWindowCopy.TenantConstants.ExchangeAdminApi.OfficeO365);
                             Valuestore.RegularRunspace = runspace;
