@@ -371,9 +371,9 @@ namespace IxneVio.Deprovision_Users
                     else
                     {
                         string errormsg = string.Empty;
-                        // The MFA connection is set up once and stored. Later calls reuse it and
-                        // skip the interactive sign-in.
-                        if (MailSuite.Support.Valuestore.RegularRunspace == null)
+                        // The MFA connection is set up and stored once, and again when the stored
+                        // one is closed. Later calls reuse it and skip the interactive sign-in.
+                        if (MailSuite.Support.Valuestore.RegularRunspace == null || MailSuite.Support.Valuestore.RegularRunspace.RunspaceStateInfo.State == RunspaceState.Closed)
                         {
                             MailSuite.Support.Common.ConnectToMFA(ref errormsg, out runspace, "");
                             MailSuite.Support.Valuestore.RegularRunspace = runspace;
