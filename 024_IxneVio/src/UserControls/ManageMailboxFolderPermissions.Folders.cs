@@ -118,7 +118,7 @@ namespace IxneVio.UserControls
                 {
                     Common.OpenRunspace(Valuestore.UserName, Valuestore.Password, "https://outlook.office365.com/powershell-liveid/", out session, null, "");
                 }
-                else if (Valuestore.RegularRunspace == null || Valuestore.RegularRunspace.RunspaceStateInfo.State == RunspaceState.Broken)
+                else if (Valuestore.RegularRunspace == null || Valuestore.RegularRunspace.RunspaceStateInfo.State == RunspaceState.Broken || Valuestore.RegularRunspace.RunspaceStateInfo.State == RunspaceState.Closed)
                 {
                     string message = string.Empty;
                     Common.ConnectToMFA(ref message, out session, "");
