@@ -106,9 +106,9 @@ namespace IxneVio
                     {
                         string environment = string.Empty;
 
-                        // The first MFA call connects and stores the runspace. Later calls reuse
-                        // it, so the user is not prompted again.
-                        if (Valuestore.RegularRunspace == null)
+                        // The first MFA call, or one that finds the stored runspace closed, connects
+                        // and stores it. Later calls reuse it, so the user is not prompted again.
+                        if (Valuestore.RegularRunspace == null || Valuestore.RegularRunspace.RunspaceStateInfo.State == RunspaceState.Closed)
                         {
                             Common.ConnectToMFA(ref environment, out runspace);
                             Valuestore.RegularRunspace = runspace;
