@@ -344,8 +344,9 @@ namespace Mail_Analytics.Group_Traffic_Reports
                             string emailAddress = string.Empty;
                             // With MFA, one runspace is shared through Valuestore.RegularRunspace
                             // and reused across calls. That is why the cleanup at the end closes
-                            // the runspace only when MFA is off.
-                            if (Valuestore.RegularRunspace == null)
+                            // the runspace only when MFA is off. A closed one cannot reopen, so it
+                            // is replaced by a new connection.
+                            if (Valuestore.RegularRunspace == null || Valuestore.RegularRunspace.RunspaceStateInfo.State == RunspaceState.Closed)
                             {
                                 Common.ConnectToMFA(ref emailAddress, out runSpaceInstance, "WildCard");
                                 Valuestore.RegularRunspace = runSpaceInstance;
@@ -1250,9 +1251,9 @@ namespace Mail_Analytics.Group_Traffic_Reports
                     {
                         string emailAddress = string.Empty;
                         // Under MFA, an existing shared runspace is reused even if it is not
-                        // BeforeOpen. A broken shared session is therefore handed back rather than
-                        // rebuilt from here.
-                        if (Valuestore.RegularRunspace == null)
+                        // BeforeOpen, unless it is closed: then a new one is connected. A broken
+                        // shared session is therefore handed back rather than rebuilt from here.
+                        if (Valuestore.RegularRunspace == null || Valuestore.RegularRunspace.RunspaceStateInfo.State == RunspaceState.Closed)
                         {
                             Common.ConnectToMFA(ref emailAddress, out runSpaceInstance, "WildCard");
                             Valuestore.RegularRunspace = runSpaceInstance;
