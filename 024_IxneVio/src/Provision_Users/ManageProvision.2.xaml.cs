@@ -69,7 +69,7 @@ namespace IxneVio.Provision_Users
                         string exceptionMsg = string.Empty;
 
                         // The MFA runspace is created once and then shared. Later calls reuse it
-                        // and replace it with a new connection only when its state is Broken.
+                        // and replace it with a new connection only when it is Broken or Closed.
                         if (Valuestore.RegularRunspace == null)
                         {
                             Common.ConnectToMFA(ref exceptionMsg, out runspace);
@@ -78,10 +78,10 @@ namespace IxneVio.Provision_Users
                         else
                         {
                             runspace = Valuestore.RegularRunspace;
-                            if (runspace.RunspaceStateInfo.State == RunspaceState.Broken)
+                            if (runspace.RunspaceStateInfo.State == RunspaceState.Broken || runspace.RunspaceStateInfo.State == RunspaceState.Closed)
                             {
-                                // A broken runspace cannot be opened again, so it is replaced by a
-                                // new connection, which is then shared for later calls.
+                                // A broken or closed runspace cannot be opened again, so it is replaced
+                                // by a new connection, which is then shared for later calls.
                                 Valuestore.RegularRunspace = null;
                                 runspace.Dispose();
                                 Common.ConnectToMFA(ref exceptionMsg, out runspace);
@@ -165,7 +165,7 @@ namespace IxneVio.Provision_Users
                         else
                         {
                             runspace = Valuestore.RegularRunspace;
-                            if (runspace.RunspaceStateInfo.State == RunspaceState.Broken)
+                            if (runspace.RunspaceStateInfo.State == RunspaceState.Broken || runspace.RunspaceStateInfo.State == RunspaceState.Closed)
                             {
                                 Valuestore.RegularRunspace = null;
                                 runspace.Dispose();
