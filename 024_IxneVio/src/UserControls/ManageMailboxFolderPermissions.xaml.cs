@@ -244,9 +244,9 @@ namespace IxneVio.UserControls
                         else
                         {
                             runspace = Valuestore.RegularRunspace;
-                            // A broken shared runspace cannot be opened again, so it is replaced
-                            // by a new connection, which is then shared for later loads.
-                            if (runspace.RunspaceStateInfo.State == RunspaceState.Broken)
+                            // A broken or closed shared runspace cannot be opened again, so it is
+                            // replaced by a new connection, which is then shared for later loads.
+                            if (runspace.RunspaceStateInfo.State == RunspaceState.Broken || runspace.RunspaceStateInfo.State == RunspaceState.Closed)
                             {
                                 Valuestore.RegularRunspace = null;
                                 runspace.Dispose();
