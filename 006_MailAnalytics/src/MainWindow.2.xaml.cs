@@ -304,10 +304,10 @@ namespace Mail_Analytics
                         else
                         {
                             myFormsRunSpace = Valuestore.RegularRunspace;
-                            if (myFormsRunSpace.RunspaceStateInfo.State == RunspaceState.Broken)
+                            if (myFormsRunSpace.RunspaceStateInfo.State == RunspaceState.Broken || myFormsRunSpace.RunspaceStateInfo.State == RunspaceState.Closed)
                             {
-                                // A broken runspace cannot be reopened, so a new MFA session
-                                // replaces the stored one.
+                                // A broken or closed runspace cannot be reopened, so a new MFA
+                                // session replaces the stored one.
                                 try { myFormsRunSpace.Dispose(); } catch { }
                                 Common.ConnectToMFA(ref adminUpn, out myFormsRunSpace);
                                 Valuestore.RegularRunspace = myFormsRunSpace;
