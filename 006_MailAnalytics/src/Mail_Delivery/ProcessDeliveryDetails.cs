@@ -594,9 +594,9 @@ namespace Mail_Analytics.Mail_Delivery
                         else
                         {
                             runspace = Valuestore.RegularRunspace;
-                            // A broken shared runspace is discarded and replaced by a new
-                            // connection, which is then shared for later calls.
-                            if (runspace.RunspaceStateInfo.State == RunspaceState.Broken)
+                            // A broken or closed shared runspace is discarded and replaced by a
+                            // new connection, which is then shared for later calls.
+                            if (runspace.RunspaceStateInfo.State == RunspaceState.Broken || runspace.RunspaceStateInfo.State == RunspaceState.Closed)
                             {
                                 try
                                 {
