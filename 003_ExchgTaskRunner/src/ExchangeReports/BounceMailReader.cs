@@ -132,10 +132,10 @@ namespace ExchangeReports
                         else
                         {
                             RemoteRunspace = Valuestore.RegularRunspace;
-                            // The runspace is shared. A broken one cannot be opened again, so it is
-                            // replaced by a new connection; a failure there is logged by the
-                            // enclosing catch.
-                            if (RemoteRunspace.RunspaceStateInfo.State == RunspaceState.Broken)
+                            // The runspace is shared. A broken or closed one cannot be opened again,
+                            // so it is replaced by a new connection; a failure there is logged by
+                            // the enclosing catch.
+                            if (RemoteRunspace.RunspaceStateInfo.State == RunspaceState.Broken || RemoteRunspace.RunspaceStateInfo.State == RunspaceState.Closed)
                             {
                                 Valuestore.RegularRunspace = null;
                                 RemoteRunspace.Dispose();
@@ -384,7 +384,7 @@ namespace ExchangeReports
                         else
                         {
                             RemoteRunspace = Valuestore.RegularRunspace;
-                            if (RemoteRunspace.RunspaceStateInfo.State == RunspaceState.Broken)
+                            if (RemoteRunspace.RunspaceStateInfo.State == RunspaceState.Broken || RemoteRunspace.RunspaceStateInfo.State == RunspaceState.Closed)
                             {
                                 Valuestore.RegularRunspace = null;
                                 RemoteRunspace.Dispose();
