@@ -447,7 +447,7 @@ namespace IxneVio.Provision_Users
             }
             else
             {
-                if (Valuestore.RegularRunspace == null)
+                if (Valuestore.RegularRunspace == null || Valuestore.RegularRunspace.RunspaceStateInfo.State == RunspaceState.Closed)
                 {
                     string exceptionMsg = string.Empty;
                     Common.ConnectToMFA(ref exceptionMsg, out runspace);
