@@ -91,7 +91,7 @@ namespace MailboxPermission
                 if (Valuestore.UseMFA)
                 {
                     string message = string.Empty;
-                    if (Valuestore.RegularRunspace == null)
+                    if (Valuestore.RegularRunspace == null || Valuestore.RegularRunspace.RunspaceStateInfo.State == RunspaceState.Closed)
                     {
                         Common.ConnectToMFA(ref message, out runspace, "");
                         Valuestore.RegularRunspace = runspace;
