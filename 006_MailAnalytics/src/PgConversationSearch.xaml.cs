@@ -40,6 +40,13 @@ namespace Mail_Analytics
             {
                 if (Valuestore.UseMFA)
                 {
+                    // A closed shared runspace cannot reopen, so a new connection replaces it.
+                    if (Valuestore.RegularRunspace != null && Valuestore.RegularRunspace.RunspaceStateInfo.State == RunspaceState.Closed)
+                    {
+                        string message = string.Empty;
+                        Common.ConnectToMFA(ref message, out runspace, "");
+                        Valuestore.RegularRunspace = runspace;
+                    }
                     runspace = Valuestore.RegularRunspace;
                 }
                 else
