@@ -86,7 +86,16 @@ namespace Mail_Analytics.User_Control
             try
             {
                 if (Valuestore.UseMFA)
+                {
+                    // A closed shared runspace cannot reopen, so a new connection replaces it.
+                    if (Valuestore.RegularRunspace != null && Valuestore.RegularRunspace.RunspaceStateInfo.State == RunspaceState.Closed)
+                    {
+                        string message = string.Empty;
+                        Common.ConnectToMFA(ref message, out runspace, "");
+                        Valuestore.RegularRunspace = runspace;
+                    }
                     runspace = Valuestore.RegularRunspace;
+                }
                 else
                     Common.OpenRunspace(UserName, Password, "https://outlook.office365.com/powershell-liveid/", out runspace, null, "");
                 PowerShell ps = PowerShell.Create().AddCommand("Get-Mailbox").AddParameter("RecipientTypeDetails", "RoomMailbox,EquipmentMailbox").AddParameter("ResultSize", "Unlimited");
