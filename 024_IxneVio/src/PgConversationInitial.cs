@@ -101,7 +101,16 @@ namespace IxneVio
             try
             {
                 if (Valuestore.UseMFA)
+                {
+                    // A closed shared runspace cannot reopen, so a new connection replaces it.
+                    if (Valuestore.RegularRunspace != null && Valuestore.RegularRunspace.RunspaceStateInfo.State == RunspaceState.Closed)
+                    {
+                        string message = string.Empty;
+                        Common.ConnectToMFA(ref message, out runspace, "");
+                        Valuestore.RegularRunspace = runspace;
+                    }
                     runspace = Valuestore.RegularRunspace;
+                }
                 else
                     Common.OpenRunspace(Valuestore.UserName, Valuestore.Password, "https://outlook.office365.com/powershell-liveid/", out runspace, null, "");
                 PowerShell ps = PowerShell.Create().AddCommand(cmdlet).AddParameter("ResultSize", "Unlimited");
