@@ -41,9 +41,8 @@ namespace IxneVio
                     try
                     {
                         // The counter goes up before the switch, so a row with an unknown
-                        // property, or one that throws, still counts as a row. A failing first row
-                        // leaves grpColl empty, and OR then adds nothing for it while AND
-                        // intersects against the unfiltered input.
+                        // property, or one that throws, still counts as a row. A row that throws
+                        // matches no groups.
                         conditionCheck = conditionCheck + 1;
                         // Any property not listed here leaves grpColl as the previous row's
                         // result, and that result is merged again.
@@ -178,6 +177,10 @@ namespace IxneVio
                     catch (Exception ex)
                     {
                         Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(GroupPickerDialogMain.ModuleName, "GetAdvancedGroupAttributes", ex.Message);
+                        if (conditionCheck == 1 || ANDCondition == true)
+                        {
+                            filteredGroupsColl = new List<GroupsInformation>();
+                        }
                     }
                 }
                 // This is reached even when some rows failed, so the list shows whatever the
@@ -272,10 +275,10 @@ namespace IxneVio
                 lblstatus.Visibility = Visibility.Visible;
                 // Unchecked is detached before IsChecked is cleared, so unchecking does not run
                 // the handler and wipe state a second time. The same ChkSelectAll_Unchecked
-                // handler is then attached to Checked, not Unchecked.
+                // handler is then attached to Unchecked again.
                 ChkSelectAll.Unchecked -= new System.Windows.RoutedEventHandler(ChkSelectAll_Unchecked);
                 ChkSelectAll.IsChecked = false;
-                ChkSelectAll.Checked += new System.Windows.RoutedEventHandler(ChkSelectAll_Unchecked);
+                ChkSelectAll.Unchecked += new System.Windows.RoutedEventHandler(ChkSelectAll_Unchecked);
                 // The attribute button is only active while the attribute option is chosen.
                 btnExclGroupAttributes.IsEnabled = false;
                 // Get distribution groups
@@ -301,7 +304,7 @@ namespace IxneVio
                 lblstatus.Visibility = Visibility.Visible;
                 ChkSelectAll.Unchecked -= new System.Windows.RoutedEventHandler(ChkSelectAll_Unchecked);
                 ChkSelectAll.IsChecked = false;
-                ChkSelectAll.Checked += new System.Windows.RoutedEventHandler(ChkSelectAll_Unchecked);
+                ChkSelectAll.Unchecked += new System.Windows.RoutedEventHandler(ChkSelectAll_Unchecked);
                 btnExclGroupAttributes.IsEnabled = false;
                 // Get security groups
                 GetGroupsRecipientType("securitygroup");
@@ -328,7 +331,7 @@ namespace IxneVio
                 lblstatus.Visibility = Visibility.Hidden;
                 ChkSelectAll.Unchecked -= new System.Windows.RoutedEventHandler(ChkSelectAll_Unchecked);
                 ChkSelectAll.IsChecked = false;
-                ChkSelectAll.Checked += new System.Windows.RoutedEventHandler(ChkSelectAll_Unchecked);
+                ChkSelectAll.Unchecked += new System.Windows.RoutedEventHandler(ChkSelectAll_Unchecked);
                 // Checked fires only when the button becomes checked, so the else branch is
                 // reached only if IsChecked is false or null at that point.
                 if (rbtnExclAttrGroups.IsChecked == true)

@@ -24,22 +24,20 @@ namespace IxneVio
         /// <summary>
         /// Validates the current wizard tab and, for tabs 0 to 2, also moves the wizard forward,
         /// loads data and starts the background recipient scan. It returns false when the user must
-        /// correct input. Any exception is logged, and the last value of the valid field is
-        /// returned.
+        /// correct input. Any exception is logged, and false is returned.
         /// </summary>
         private async Task<bool> fldsValidation()
         {
             valid = true;
             try
             {
-                // The period label is set before anything else, using SelectedNode without a null
-                // check. When nothing is selected this throws, and the catch returns whatever
-                // valid is at that point, which is true.
-                if (treeScheduleReports.SelectedNode.Name == "DS16")
+                // The period label is set before anything else. When nothing is selected the
+                // default label is used, and case 0 rejects the missing selection.
+                if (treeScheduleReports.SelectedNode != null && treeScheduleReports.SelectedNode.Name == "DS16")
                 {
                     this.label1.Text = "Users added in the past:";
                 }
-                else if (treeScheduleReports.SelectedNode.Name == "DSRecentGroups")
+                else if (treeScheduleReports.SelectedNode != null && treeScheduleReports.SelectedNode.Name == "DSRecentGroups")
                 {
                     this.label1.Text = "Groups added in the past:";
                 }
@@ -96,9 +94,8 @@ namespace IxneVio
                                 }
 
 
-                                // This block repeats the check above, so with valid still true
-                                // every checked column is appended a second time. For example,
-                                // "Alias" becomes "Alias,Alias".
+                                // This block repeats the check above and rebuilds the list from
+                                // scratch, so each checked column appears only once.
                                 if (valid == true && lvwCustomize.Items.Count > 0)
                                 {
                                     if (lvwCustomize.CheckedItems.Count == 0)
@@ -110,6 +107,7 @@ namespace IxneVio
                                     }
                                     else
                                     {
+                                        SelectedCustomFieldTable1 = "";
 
                                         foreach (ListViewItem item in lvwCustomize.CheckedItems)
                                         {
@@ -249,7 +247,7 @@ namespace IxneVio
                             ShowProgressEx();
                             RecipientsListview.Items.Clear();
                             // RunWorkerAsync throws if the worker is still busy from an earlier
-                            // Next. The catch below only logs that, and valid stays true.
+                            // Next. The catch below logs that, and the step fails.
                             backgroundWorker1.RunWorkerAsync();
                             pgBar.Visible = true;
                             loadingLabel.Visible = true;
@@ -293,6 +291,7 @@ namespace IxneVio
             }
             catch (Exception ex)
             {
+                valid = false;
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "fldsValidation", ex.Message);
             }
             return valid;

@@ -543,11 +543,8 @@ namespace IxneVio.Deprovision_Users
                             userRunspace = Valuestore.RegularRunspace;
                             if (userRunspace.RunspaceStateInfo.State == RunspaceState.Closed)
                             {
-                                // A failure to reopen the shared runspace is swallowed. The Invoke
-                                // below then reports the failure, and it is logged by the
-                                // surrounding catch.
-                                try { userRunspace.Open(); }
-                                catch { }
+                                MailSuite.Support.Common.ConnectToMFA(ref powerShellStdOut, out userRunspace, "");
+                                Valuestore.RegularRunspace = userRunspace;
                             }
                         }
                     }
@@ -832,6 +829,15 @@ namespace IxneVio.Deprovision_Users
         {
             try
             {
+                if (Connection == null)
+                {
+                    SPOnlineReporter.DatabaseSettings dbSettings = new SPOnlineReporter.DatabaseSettings();
+                    string logPath = objCommon.getLogFOlder();
+                    string dbSettingsPath = String.Format("{0}\\{1}\\{2}.XML", logPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                    string ServerName = string.Empty, UserName = string.Empty, Password = string.Empty;
+                    short DatabaseType = 0; short Authentication = 0;
+                    Connection = dbSettings.GetSqlServerSettingsFromXML(dbSettingsPath, ref DatabaseType, ref ServerName, ref UserName, ref Password, ref Authentication, Valuestore.TenantName);
+                }
                 #region tableCreate
                 if (Connection.ToString().ToLower().Contains("oledbconnection"))
                 {

@@ -486,7 +486,8 @@ namespace IxneVio.Deprovision_Users
 
                     // Without MFA, a fresh runspace is opened here and disposed after the query.
                     // With MFA, one runspace is created once, stored in
-                    // Valuestore.RegularRunspace, and reused by later openings.
+                    // Valuestore.RegularRunspace, and reused by later openings; a closed
+                    // one cannot reopen, so it is replaced by a new connection.
                     if (!Valuestore.UseMFA)                   
                     {
 
@@ -503,7 +504,7 @@ namespace IxneVio.Deprovision_Users
                     {
                         string error = string.Empty;
              
-                        if (Valuestore.RegularRunspace == null)
+                        if (Valuestore.RegularRunspace == null || Valuestore.RegularRunspace.RunspaceStateInfo.State == RunspaceState.Closed)
                         {
                            Common.ConnectToMFA(ref error, out runspace, ParentWindowCopy.TenantConstants.ExchangeAdminApi.OfficeO365);
                             Valuestore.RegularRunspace = runspace;
@@ -748,9 +749,9 @@ namespace IxneVio.Deprovision_Users
                 List<DirectoryObject> roleMembers = new List<DirectoryObject>();
 
                 // Paging is done by reassigning dirRole.Members, so the role object ends up
-                // holding only the last page it fetched. The loop reads the members already
-                // attached to the role object; if Members was not populated on the role, this
-                // throws and is logged below.
+                // holding only the last page it fetched. The first page of members is requested
+                // for the role before the loop reads them.
+                dirRole.Members = graphClient.DirectoryRoles[dirRole.Id].Members.Request().GetAsync().Result;
                 bool NextPage = false;
                 do
                 {
@@ -814,13 +815,14 @@ namespace IxneVio.Deprovision_Users
 
         /// <summary>
         /// A group that is a member of a role is expanded here and written with the group's own
-        /// display name, not the role's name. This reads the group's Members collection directly
-        /// without requesting it, so a group whose Members was not loaded throws and is logged.
+        /// display name, not the role's name. The group's members are requested before they are
+        /// read.
         /// </summary>
         void LoadUsersinGroupsforRoles(ref DataTable dtRolesandGroupstable, GraphServiceClient graphClient, Microsoft.Graph.Group dirRole)
         {
             try
             {
+                dirRole.Members = graphClient.Groups[dirRole.Id].Members.Request().GetAsync().Result;
                 bool NextPage = false;
                 do
                 {

@@ -509,10 +509,10 @@ namespace IxneVio.Deprovision_Users
                 CheckBox cb = sender as CheckBox;
                 string Tagval = cb.Tag.ToString();
                 string drpSelectUser = drpSelectForwardUsers.Text;
-                // This compares the row's Tag, which the list sets to the e-mail address, against
-                // the checkbox Tag, which is the display name.
+                // This compares the row's display name against the checkbox Tag, which is the
+                // display name.
                 var list = from ForwardAddressListviewCol listcol in lvwSelectedMailboxtoAttachEmailId.Items.Cast<ForwardAddressListviewCol>()
-                           where listcol.Tag.ToString() == Tagval
+                           where listcol.MBName == Tagval
                            select listcol;
 
                 if (list.ToList().Count > 0)
@@ -1066,8 +1066,8 @@ namespace IxneVio.Deprovision_Users
                     else
                     {
                         string message = string.Empty;
-                        // The MFA runspace is created once and cached globally. Later calls reopen
-                        // it if it was closed, and a failed reopen is ignored.
+                        // The MFA runspace is created once and cached globally. Later calls connect
+                        // a new one in its place if it was closed.
                         if (MailSuite.Support.Valuestore.RegularRunspace == null)
                         {
                             MailSuite.Support.Common.ConnectToMFA(ref message, out runspace, "");
@@ -1078,12 +1078,8 @@ namespace IxneVio.Deprovision_Users
                             runspace = MailSuite.Support.Valuestore.RegularRunspace;
                             if (runspace.RunspaceStateInfo.State == System.Management.Automation.Runspaces.RunspaceState.Closed)
                             {
-                                try
-                                {
-                                    runspace.Open();
-                                }
-                                catch
-                                { }
+                                MailSuite.Support.Common.ConnectToMFA(ref message, out runspace, "");
+                                MailSuite.Support.Valuestore.RegularRunspace = runspace;
                             }
                         }
                     }
@@ -1480,7 +1476,7 @@ namespace IxneVio.Deprovision_Users
                 drpSelectForwardUsers.SelectedIndex = 0;
 
                 if (ForwardEmailUserCollection.Count > 0)
-                    ForwardUserCollection = ForwardEmailUserCollection;
+                    ForwardUserCollection = new Dictionary<string, string[]>(ForwardEmailUserCollection);
 
             }
             catch (Exception ex)

@@ -364,15 +364,8 @@ namespace IxneVio.Teams
                         runspace = MailSuite.Support.Valuestore.RegularRunspace;
                         if (runspace.RunspaceStateInfo.State == RunspaceState.Closed)
                         {
-                            // A failure to reopen the cached MFA runspace is swallowed. The loop
-                            // still runs with the runspace in whatever state it is in.
-                            try
-                            {
-                                runspace.Open();
-                            }
-                            catch
-                            {
-                            }
+                            Common.ConnectToMFA(ref url, out runspace, localServerName);
+                            MailSuite.Support.Valuestore.RegularRunspace = runspace;
                         }
                     }
                 }
@@ -429,7 +422,7 @@ namespace IxneVio.Teams
                                 Collection<Folder> folders = new Collection<Folder>();
                                 FolderView view = new FolderView(PageSize, offset);
                                 Folder.Bind(Service, objDataColl.folderObjectType("publicfolders"));
-                                Service.FindFolders(objDataColl.folderObjectType("publicfolders"), view);
+                                folders = Service.FindFolders(objDataColl.folderObjectType("publicfolders"), view).Folders;
         
                                 foreach (Folder folder in folders)
                                 {

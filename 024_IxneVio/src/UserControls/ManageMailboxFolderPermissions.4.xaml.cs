@@ -73,9 +73,9 @@ namespace IxneVio.UserControls
                 else
                 {
                     var plainResponse = string.Empty;
-                    // Only the first MFA call connects. Later calls reuse the stored runspace and
-                    // skip the interactive sign-in.
-                    if (MailSuite.Support.Valuestore.RegularRunspace == null)
+                    // Only the first MFA call, or one that finds the stored runspace broken or
+                    // closed, connects. Later calls reuse it and skip the interactive sign-in.
+                    if (MailSuite.Support.Valuestore.RegularRunspace == null || MailSuite.Support.Valuestore.RegularRunspace.RunspaceStateInfo.State == RunspaceState.Broken || MailSuite.Support.Valuestore.RegularRunspace.RunspaceStateInfo.State == RunspaceState.Closed)
                     {
                         MailSuite.Support.Common.ConnectToMFA(ref plainResponse, out runspace, "");
                         MailSuite.Support.Valuestore.RegularRunspace = runspace;
@@ -292,7 +292,7 @@ namespace IxneVio.UserControls
                 {
                     // Here an existing runspace field is reused if one is set, instead of always
                     // opening a new one.
-                    if (runspace == null)
+                    if (runspace == null || runspace.RunspaceStateInfo.State == RunspaceState.Closed || runspace.RunspaceStateInfo.State == RunspaceState.Broken)
                     {
                         MailSuite.Support.Common.OpenRunspace(MailSuite.Support.Valuestore.UserName, MailSuite.Support.Valuestore.Password, onlineUrl, out runspace, connectionInfo, "");
                     }
@@ -304,7 +304,7 @@ namespace IxneVio.UserControls
                 else
                 {
                     var plainResponse = string.Empty;
-                    if (MailSuite.Support.Valuestore.RegularRunspace == null)
+                    if (MailSuite.Support.Valuestore.RegularRunspace == null || MailSuite.Support.Valuestore.RegularRunspace.RunspaceStateInfo.State == RunspaceState.Broken || MailSuite.Support.Valuestore.RegularRunspace.RunspaceStateInfo.State == RunspaceState.Closed)
                     {
                         MailSuite.Support.Common.ConnectToMFA(ref plainResponse, out runspace, "");
                         MailSuite.Support.Valuestore.RegularRunspace = runspace;
