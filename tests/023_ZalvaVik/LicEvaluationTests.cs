@@ -11,7 +11,7 @@ namespace Tests.ZalvaVik
         [Fact]
         public void TheEvaluatorRefusesAsCheckEvalAsksIt()
         {
-            // Set up as the CheckEval copies do (001 AuditTaskRunner.5.cs), through the Fennodex
+            // Set up as the CheckEval copies do (001 AuditTaskRunner.EvaluationAndFormEvents.cs), through the Fennodex
             // name that some of them use.
             Vss_LicEvaluation objLic = new Fennodex_LicEvaluation();
             objLic.SetAppPath(System.IO.Path.GetTempPath());
