@@ -317,7 +317,7 @@ namespace PSTTaskRunner
         }
     }
 
-    /// <summary>The item icons of the form's status line (the first commit has no images: blank).</summary>
+    /// <summary>The item icons of the form's status line, blank 16 by 16 images.</summary>
     internal static class Resources
     {
         internal static Image mail { get { return new Bitmap(16, 16); } }
