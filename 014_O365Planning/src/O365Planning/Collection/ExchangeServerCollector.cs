@@ -15,7 +15,7 @@ namespace O365Planning.Collection
 {
     /// <summary>
     /// The migration-planning collectors of the on-premises Exchange server that DelegateReportCollection
-    /// starts and the first commit lacks (permissions, mailboxes, public folders): as Exchange_Settings
+    /// starts (permissions, mailboxes, public folders): as Exchange_Settings
     /// does, each reads the server named in the server settings with its stored profile behind the
     /// progress dialog, and fills the report's tables, which the delegate has just created. A column
     /// takes the property of the same name (spaces and units dropped); sizes in KB or MB come from the
