@@ -88,10 +88,10 @@ namespace O365Planning.Common
 		/// </summary>
 		public static string ApplicationPath(string FileName)
 		{
-			string empty = string.Empty;
-			string text = "Examplesoft Office 365 Management Suite Settings";
-			empty = CurrentPath(ref text);
-			return empty + "\\" + FileName;
+			string settingsPath = string.Empty;
+			string settingsFolderName = "Examplesoft Office 365 Management Suite Settings";
+			settingsPath = CurrentPath(ref settingsFolderName);
+			return settingsPath + "\\" + FileName;
 		}
 
 		/// <summary>
@@ -143,21 +143,21 @@ namespace O365Planning.Common
 		{
 			DataSet dataSet = new DataSet();
 			DataTable dataTable = new DataTable(TableName);
-			string text = "";
+			string settingsFile = "";
 			DataTable dataTable2 = null;
 			try
 			{
 				// The path always starts out empty, so the default settings file is always used.
-				if (string.IsNullOrEmpty(text))
+				if (string.IsNullOrEmpty(settingsFile))
 				{
-					text = MailSuite.Support.Common.ApplicationPath("ServerSettings.XML");
+					settingsFile = MailSuite.Support.Common.ApplicationPath("ServerSettings.XML");
 				}
 				// The table gets its column layout before the file is read. If the file lacks the
 				// table, the empty table that is added still has the expected columns.
 				SetReportHeader("Tenant Settings", ref dataTable);
-				if (System.IO.File.Exists(text))
+				if (System.IO.File.Exists(settingsFile))
 				{
-					dataSet.ReadXml(text);
+					dataSet.ReadXml(settingsFile);
 					if (dataSet.Tables.Contains("tblExchServerSettings"))
 					{
 						dataTable = dataSet.Tables["tblExchServerSettings"];
@@ -208,21 +208,21 @@ namespace O365Planning.Common
 		{
 			DataSet dataSet = new DataSet();
 			DataTable dataTable = new DataTable(TableName);
-			string text = string.Empty;
+			string settingsFile = string.Empty;
 			DataTable dataTable2 = null;
 			try
 			{
-				if (String.IsNullOrEmpty(text))
+				if (String.IsNullOrEmpty(settingsFile))
 				{
-					text = MailSuite.Support.Common.ApplicationPath("MigrationPlanningServerSettings.XML");
+					settingsFile = MailSuite.Support.Common.ApplicationPath("MigrationPlanningServerSettings.XML");
 				}
 				// TableName is used as the header key, and SetReportHeader only recognises certain
 				// names. For any other name it sets the table to null, so ReadXml still runs but
 				// no rows are returned.
 				SetReportHeader(TableName, ref dataTable);
-				if (System.IO.File.Exists(text))
+				if (System.IO.File.Exists(settingsFile))
 				{
-					dataSet.ReadXml(text);
+					dataSet.ReadXml(settingsFile);
 					if (dataSet.Tables.Contains(Product.DirectoryServerSettingsTableName))
 					{
 						dataTable = dataSet.Tables[Product.DirectoryServerSettingsTableName];
@@ -268,18 +268,18 @@ namespace O365Planning.Common
 		{
 			DataSet dataSet = new DataSet();
 			DataTable dataTable = new DataTable(TableName);
-			string text = string.Empty;
+			string settingsFile = string.Empty;
 			DataTable dataTable2 = null;
 			try
 			{
-				if (string.IsNullOrEmpty(text))
+				if (string.IsNullOrEmpty(settingsFile))
 				{
-					text = MailSuite.Support.Common.ApplicationPath("MigrationPlanningServerSettings.XML");
+					settingsFile = MailSuite.Support.Common.ApplicationPath("MigrationPlanningServerSettings.XML");
 				}
 				SetReportHeader(TableName, ref dataTable);
-				if (System.IO.File.Exists(text))
+				if (System.IO.File.Exists(settingsFile))
 				{
-					dataSet.ReadXml(text);
+					dataSet.ReadXml(settingsFile);
 					if (dataSet.Tables.Contains(Product.DatabaseSettingsTableName))
 					{
 						dataTable = dataSet.Tables[Product.DatabaseSettingsTableName];
@@ -325,18 +325,18 @@ namespace O365Planning.Common
 		{
 			DataSet dataSet = new DataSet();
 			DataTable dataTable = new DataTable("SMTP Server Settings");
-			string text = "";
+			string settingsFile = "";
 			DataTable dataTable2 = null;
 			try
 			{
-				if (string.IsNullOrEmpty(text))
+				if (string.IsNullOrEmpty(settingsFile))
 				{
-					text = MailSuite.Support.Common.ApplicationPath("MigrationPlanningServerSettings.XML");
+					settingsFile = MailSuite.Support.Common.ApplicationPath("MigrationPlanningServerSettings.XML");
 				}
 				SetReportHeader("SMTP Server Settings", ref dataTable);
-				if (System.IO.File.Exists(text))
+				if (System.IO.File.Exists(settingsFile))
 				{
-					dataSet.ReadXml(text);
+					dataSet.ReadXml(settingsFile);
 					if (dataSet.Tables.Contains(Product.SMTPServerSettingsTableName))
 					{
 						dataTable = dataSet.Tables[Product.SMTPServerSettingsTableName];
@@ -430,7 +430,7 @@ namespace O365Planning.Common
 		/// </summary>
 		public static double ConvertFolderSizeToKB(string SourceValues, string MethodName = "")
 		{
-			double num = 0;
+			double byteCount = 0;
 			double result = 0;
 			try
 			{
@@ -438,13 +438,13 @@ namespace O365Planning.Common
 				{
 					// double.Parse uses the current culture, so thousands separators such as
 					// "2,048" are accepted only where that culture allows them.
-					num = double.Parse(SourceValues.Split('(')[1].Split(')')[0].Split(' ')[0].ToString());
+					byteCount = double.Parse(SourceValues.Split('(')[1].Split(')')[0].Split(' ')[0].ToString());
 				}
 				else
 				{
-					num = double.Parse(SourceValues);
+					byteCount = double.Parse(SourceValues);
 				}
-				result = num / 1024.0;
+				result = byteCount / 1024.0;
 				result = Math.Round(result, 2);
 			}
 			catch (Exception ex)
@@ -461,22 +461,22 @@ namespace O365Planning.Common
 		/// </summary>
 		public static double ConvertFolderSizeToMB(string SourceValues, string MethodName = "")
 		{
-			double num = 0;
+			double size = 0;
 			try
 			{
-				num = ConvertFolderSizeToKB(SourceValues);
-				if (num > 0)
+				size = ConvertFolderSizeToKB(SourceValues);
+				if (size > 0)
 				{
-					num /= 1024.0;
-					num = Math.Round(num, 2);
+					size /= 1024.0;
+					size = Math.Round(size, 2);
 				}
 			}
 			catch (Exception ex)
 			{
 				ErrorLog.ActiveErrorLogWriter.WriteToLog("Common", MethodName, ex.Message);
-				num = 0;
+				size = 0;
 			}
-			return num;
+			return size;
 		}
 
 		/// <summary>
@@ -486,28 +486,28 @@ namespace O365Planning.Common
 		/// </summary>
 		public static string getLogFOlder()
 		{
-			string text = string.Empty;
+			string logFolder = string.Empty;
 			try
 			{
-				string text2 = string.Format("{0}\\{1}\\{2}\\{3}\\{4}", System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "Examplesoft", "Examplesoft Office 365 Management Suite", "6x", "Config");
-				if (!System.IO.Directory.Exists(text2))
+				string configFolder = string.Format("{0}\\{1}\\{2}\\{3}\\{4}", System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "Examplesoft", "Examplesoft Office 365 Management Suite", "6x", "Config");
+				if (!System.IO.Directory.Exists(configFolder))
 				{
-					System.IO.Directory.CreateDirectory(text2);
+					System.IO.Directory.CreateDirectory(configFolder);
 				}
-				string text3 = string.Format("{0}\\settings.xml", text2);
-				if (!System.IO.File.Exists(text3))
+				string settingsFile = string.Format("{0}\\settings.xml", configFolder);
+				if (!System.IO.File.Exists(settingsFile))
 				{
-					text = string.Format("{0}\\{1}", System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonDocuments), "Office 365 Suite");
+					logFolder = string.Format("{0}\\{1}", System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonDocuments), "Office 365 Suite");
 				}
 				else
 				{
 					// When there are several AppdataFolder elements, the last one with a Location
 					// wins.
-					foreach (XElement item in XDocument.Load(text3).Descendants("AppdataFolder"))
+					foreach (XElement item in XDocument.Load(settingsFile).Descendants("AppdataFolder"))
 					{
 						try
 						{
-							text = item.Element("Location").Value;
+							logFolder = item.Element("Location").Value;
 						}
 						catch (Exception ex)
 						{
@@ -515,18 +515,18 @@ namespace O365Planning.Common
 						}
 					}
 				}
-				// If settings.xml has no Location, text stays empty and Directory.CreateDirectory
+				// If settings.xml has no Location, logFolder stays empty and Directory.CreateDirectory
 				// throws. The outer catch logs this and an empty string is returned.
-				if (!System.IO.Directory.Exists(text))
+				if (!System.IO.Directory.Exists(logFolder))
 				{
-					System.IO.Directory.CreateDirectory(text);
+					System.IO.Directory.CreateDirectory(logFolder);
 				}
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				ErrorLog.ActiveErrorLogWriter.WriteToLog(ERRSRC, "getlogfolder()", ex2.Message);
+				ErrorLog.ActiveErrorLogWriter.WriteToLog(ERRSRC, "getlogfolder()", ex.Message);
 			}
-			return text;
+			return logFolder;
 		}
 
 		/// <summary>
@@ -579,23 +579,23 @@ namespace O365Planning.Common
 		/// </summary>
 		public static bool DeleteExchangeServerSettingsintoXML(string ServerName)
 		{
-			bool flag = false;
-			string text = string.Empty;
+			bool deleted = false;
+			string settingsFile = string.Empty;
 			try
 			{
-				bool flag2 = false;
+				bool written = false;
 				DataSet dataSet = new DataSet();
 				DataTable dataTable = new DataTable(Product.DirectoryServerSettingsTableName);
 				try
 				{
-					if (string.IsNullOrEmpty(text))
+					if (string.IsNullOrEmpty(settingsFile))
 					{
-						text = MailSuite.Support.Common.ApplicationPath("MigrationPlanningServerSettings.XML");
+						settingsFile = MailSuite.Support.Common.ApplicationPath("MigrationPlanningServerSettings.XML");
 					}
 					SetReportHeader("Exchange Server Settings", ref dataTable);
-					if (System.IO.File.Exists(text))
+					if (System.IO.File.Exists(settingsFile))
 					{
-						dataSet.ReadXml(text);
+						dataSet.ReadXml(settingsFile);
 						if (dataSet.Tables.Contains(Product.DirectoryServerSettingsTableName))
 						{
 							dataTable = dataSet.Tables[Product.DirectoryServerSettingsTableName];
@@ -607,19 +607,19 @@ namespace O365Planning.Common
 					}
 					if (dataTable != null && dataTable.Rows.Count > 0)
 					{
-						int num = -1;
+						int matchIndex = -1;
 						// The loop does not stop at a match, so only the last matching row is
 						// removed; earlier duplicates stay in the file.
 						for (int i = 0; dataTable.Rows.Count > i; i++)
 						{
 							if (dataTable.Rows[i]["Exchange Server FQDN"].ToString().ToLower() == ServerName.ToLower())
 							{
-								num = i;
+								matchIndex = i;
 							}
 						}
-						if (num != -1)
+						if (matchIndex != -1)
 						{
-							dataTable.Rows.RemoveAt(num);
+							dataTable.Rows.RemoveAt(matchIndex);
 						}
 					}
 					// AcceptChanges runs before WriteXml so the removal is committed and the file
@@ -627,8 +627,8 @@ namespace O365Planning.Common
 					dataSet.AcceptChanges();
 					// The file is written even when it did not exist before, which creates it with
 					// an empty table.
-					dataSet.WriteXml(text);
-					flag2 = true;
+					dataSet.WriteXml(settingsFile);
+					written = true;
 					dataTable.Dispose();
 					dataSet.Dispose();
 				}
@@ -638,14 +638,14 @@ namespace O365Planning.Common
 				}
 				finally
 				{
-					flag = flag2;
+					deleted = written;
 				}
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				ErrorLog.ActiveErrorLogWriter.WriteToLog(ERRSRC, "WriteServerSettingsintoXML", ex2.Message);
+				ErrorLog.ActiveErrorLogWriter.WriteToLog(ERRSRC, "WriteServerSettingsintoXML", ex.Message);
 			}
-			return flag;
+			return deleted;
 		}
 
 		/// <summary>
@@ -654,23 +654,23 @@ namespace O365Planning.Common
 		/// </summary>
 		public static bool DeleteTenantSettingsintoXML(string TenantName)
 		{
-			bool flag = false;
-			string text = string.Empty;
+			bool deleted = false;
+			string settingsFile = string.Empty;
 			try
 			{
-				bool flag2 = false;
+				bool written = false;
 				DataSet dataSet = new DataSet();
 				DataTable dataTable = new DataTable(Product.TenantSettingsTableName);
 				try
 				{
-					if (string.IsNullOrEmpty(text))
+					if (string.IsNullOrEmpty(settingsFile))
 					{
-						text = MailSuite.Support.Common.ApplicationPath("ServerSettings.XML");
+						settingsFile = MailSuite.Support.Common.ApplicationPath("ServerSettings.XML");
 					}
 					SetReportHeader("Tenant Settings", ref dataTable);
-					if (System.IO.File.Exists(text))
+					if (System.IO.File.Exists(settingsFile))
 					{
-						dataSet.ReadXml(text);
+						dataSet.ReadXml(settingsFile);
 						if (dataSet.Tables.Contains(Product.TenantSettingsTableName))
 						{
 							dataTable = dataSet.Tables[Product.TenantSettingsTableName];
@@ -682,24 +682,24 @@ namespace O365Planning.Common
 					}
 					if (dataTable != null && dataTable.Rows.Count > 0)
 					{
-						int num = -1;
+						int matchIndex = -1;
 						for (int i = 0; dataTable.Rows.Count > i; i++)
 						{
 							// A null TenantName throws here; the exception is logged and the
 							// method returns false.
 							if (dataTable.Rows[i]["TenantName"].ToString().ToLower() == TenantName.ToLower())
 							{
-								num = i;
+								matchIndex = i;
 							}
 						}
-						if (num != -1)
+						if (matchIndex != -1)
 						{
-							dataTable.Rows.RemoveAt(num);
+							dataTable.Rows.RemoveAt(matchIndex);
 						}
 					}
 					dataSet.AcceptChanges();
-					dataSet.WriteXml(text);
-					flag2 = true;
+					dataSet.WriteXml(settingsFile);
+					written = true;
 					dataTable.Dispose();
 					dataSet.Dispose();
 				}
@@ -709,14 +709,14 @@ namespace O365Planning.Common
 				}
 				finally
 				{
-					flag = flag2;
+					deleted = written;
 				}
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				ErrorLog.ActiveErrorLogWriter.WriteToLog(ERRSRC, "WriteServerSettingsintoXML", ex2.Message);
+				ErrorLog.ActiveErrorLogWriter.WriteToLog(ERRSRC, "WriteServerSettingsintoXML", ex.Message);
 			}
-			return flag;
+			return deleted;
 		}
 
 		/// <summary>
