@@ -141,24 +141,24 @@ namespace SPTaskRunner
         /// </summary>
         private bool LoadDatabaseSettings()
         {
-            bool flag = false;
+            bool hasAccounts = false;
             try
             {
                 SPOnlineReporter.DatabaseSettings dbSettings = new SPOnlineReporter.DatabaseSettings();
                 string logFolder = this.getLogFOlder();
                 string databaseSettingsFile = string.Format(StringTable.LoadString003(), logFolder, StringTable.LoadString004(), StringTable.LoadString005());
-                string text = string.Empty;
-                string text2 = string.Empty;
-                string text3 = string.Empty;
+                string serverName = string.Empty;
+                string userName = string.Empty;
+                string password = string.Empty;
                 short sqlauthen = 0;
                 short sqltype = 0;
                 // Valuestore.TenantName is passed in here, but rows below are matched against
                 // taskDetails.TenantName, so ReadTaskDetails must run first or no row will match.
-                dbSettings.GetSqlServerSettingsFromXML(databaseSettingsFile, ref sqlauthen, ref text, ref text2, ref text3, ref sqltype, Valuestore.TenantName);
+                dbSettings.GetSqlServerSettingsFromXML(databaseSettingsFile, ref sqlauthen, ref serverName, ref userName, ref password, ref sqltype, Valuestore.TenantName);
                 this.SqlAthentication = sqlauthen;
-                SqlServerName = text;
-                SqlUserName = text2;
-                SqlPassword = text3;
+                SqlServerName = serverName;
+                SqlUserName = userName;
+                SqlPassword = password;
                 DBType = sqltype;
                 Valuestore.SqlAuthentication = this.SqlAthentication;
                 Valuestore.SqlServerName = SqlServerName;
@@ -214,32 +214,32 @@ namespace SPTaskRunner
                                 // 1 and 2 do nothing.
                                 if (Valuestore.DBType == 0)
                                 {
-                                    DataRow row2 = tenantAccounts.NewRow();
-                                    row2[StringTable.DecodeAt136164Len20()] = row[StringTable.DecodeAt136164Len20()].ToString();
-                                    row2[StringTable.DecodeAt88688Len16()] = row[StringTable.DecodeAt88688Len16()].ToString();
-                                    row2[StringTable.LoadString216()] = row[StringTable.LoadString216()].ToString();
-                                    row2[StringTable.DecodeAt91314Len28()] = StringTable.DecodeAt167268Len56();
-                                    row2[StringTable.DecodeAt169824Len16()] = string.Empty;
-                                    row2[StringTable.DecodeAt167950Len26()] = string.Empty;
-                                    row2[StringTable.DecodeAt126438Len22()] = string.Empty;
+                                    DataRow tenantRow = tenantAccounts.NewRow();
+                                    tenantRow[StringTable.DecodeAt136164Len20()] = row[StringTable.DecodeAt136164Len20()].ToString();
+                                    tenantRow[StringTable.DecodeAt88688Len16()] = row[StringTable.DecodeAt88688Len16()].ToString();
+                                    tenantRow[StringTable.LoadString216()] = row[StringTable.LoadString216()].ToString();
+                                    tenantRow[StringTable.DecodeAt91314Len28()] = StringTable.DecodeAt167268Len56();
+                                    tenantRow[StringTable.DecodeAt169824Len16()] = string.Empty;
+                                    tenantRow[StringTable.DecodeAt167950Len26()] = string.Empty;
+                                    tenantRow[StringTable.DecodeAt126438Len22()] = string.Empty;
                                     // Older account files may lack the MFA and app registration
                                     // columns; reading a missing column throws, which leaves the
                                     // defaults set just above. A missing column partway through
                                     // leaves the earlier ones copied.
                                     try
                                     {
-                                        row2[StringTable.DecodeAt91314Len28()] = row[StringTable.DecodeAt91314Len28()].ToString();
-                                        row2[StringTable.DecodeAt169824Len16()] = row[StringTable.DecodeAt169824Len16()].ToString();
-                                        row2[StringTable.DecodeAt167950Len26()] = row[StringTable.DecodeAt167950Len26()].ToString();
-                                        row2[StringTable.DecodeAt126438Len22()] = row[StringTable.DecodeAt126438Len22()].ToString();
+                                        tenantRow[StringTable.DecodeAt91314Len28()] = row[StringTable.DecodeAt91314Len28()].ToString();
+                                        tenantRow[StringTable.DecodeAt169824Len16()] = row[StringTable.DecodeAt169824Len16()].ToString();
+                                        tenantRow[StringTable.DecodeAt167950Len26()] = row[StringTable.DecodeAt167950Len26()].ToString();
+                                        tenantRow[StringTable.DecodeAt126438Len22()] = row[StringTable.DecodeAt126438Len22()].ToString();
                                     }
                                     catch { }
                                     // These are set for every matching row, so if several rows
                                     // share the tenant name the last one wins.
-                                    Valuestore.TenantId = row2[StringTable.DecodeAt169824Len16()].ToString();
-                                    Valuestore.ApplicationId = row2[StringTable.DecodeAt167950Len26()].ToString();
-                                    Valuestore.RedirectUrl = row2[StringTable.DecodeAt126438Len22()].ToString();
-                                    if (row2[StringTable.DecodeAt91314Len28()].ToString() == StringTable.DecodeAt164584Len54())
+                                    Valuestore.TenantId = tenantRow[StringTable.DecodeAt169824Len16()].ToString();
+                                    Valuestore.ApplicationId = tenantRow[StringTable.DecodeAt167950Len26()].ToString();
+                                    Valuestore.RedirectUrl = tenantRow[StringTable.DecodeAt126438Len22()].ToString();
+                                    if (tenantRow[StringTable.DecodeAt91314Len28()].ToString() == StringTable.DecodeAt164584Len54())
                                     {
                                         Valuestore.UseMFA = true;
                                     }
@@ -247,7 +247,7 @@ namespace SPTaskRunner
                                     {
                                         Valuestore.UseMFA = false;
                                     }
-                                    tenantAccounts.Rows.Add(row2);
+                                    tenantAccounts.Rows.Add(tenantRow);
                                     tenantAccounts.AcceptChanges();
                                 }
                                 else if (Valuestore.DBType == 1 || Valuestore.DBType == 2)
@@ -299,7 +299,7 @@ namespace SPTaskRunner
                             }
                         }
                         // Set once the table has rows, whether or not a matching tenant was found.
-                        flag = true;
+                        hasAccounts = true;
                     }
                 }
             }
@@ -307,7 +307,7 @@ namespace SPTaskRunner
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, StringTable.DecodeAt72500Len48(), exception.Message);
             }
-            return flag;
+            return hasAccounts;
         }
         
         /// <summary>
@@ -732,15 +732,15 @@ namespace SPTaskRunner
                 }
                 if (System.IO.File.Exists(str4))
                 {
-                    foreach (XElement element4 in XDocument.Load(str4).Descendants(StringTable.LoadString002()))
+                    foreach (XElement recipientElement in XDocument.Load(str4).Descendants(StringTable.LoadString002()))
                     {
                         try
                         {
-                            string toemail = element4.Element(StringTable.DecodeAt48924Len22()).Value.ToString();
-                            string guid = element4.Element(StringTable.DecodeAt47698Len22()).Value.ToString();
-                            string mailboxAddress = element4.Element(StringTable.DecodeAt47332Len34()).Value.ToString();
-                            string issue = element4.Element(StringTable.DecodeAt46020Len10()).Value.ToString();
-                            string status = element4.Element(StringTable.DecodeAt42554Len16()).Value.ToString();
+                            string toemail = recipientElement.Element(StringTable.DecodeAt48924Len22()).Value.ToString();
+                            string guid = recipientElement.Element(StringTable.DecodeAt47698Len22()).Value.ToString();
+                            string mailboxAddress = recipientElement.Element(StringTable.DecodeAt47332Len34()).Value.ToString();
+                            string issue = recipientElement.Element(StringTable.DecodeAt46020Len10()).Value.ToString();
+                            string status = recipientElement.Element(StringTable.DecodeAt42554Len16()).Value.ToString();
                             // The key is the guid element; Dictionary.Add throws on a duplicate
                             // guid, so a repeated entry is logged and dropped and the first one
                             // kept. The array order is recipient, mailbox address, issue, status,
@@ -764,12 +764,12 @@ namespace SPTaskRunner
                     // valueLookup stays null when this file does not exist, so code that uses it
                     // must check for null first.
                     this.valueLookup = new Dictionary<string, string>();
-                    foreach (XElement element4 in XDocument.Load(str5).Descendants(StringTable.LoadString002()))
+                    foreach (XElement recipientElement in XDocument.Load(str5).Descendants(StringTable.LoadString002()))
                     {
                         try
                         {                            
-                            string guid = element4.Element(StringTable.DecodeAt47698Len22()).Value;
-                            string toemail = element4.Element(StringTable.DecodeAt48924Len22()).Value;
+                            string guid = recipientElement.Element(StringTable.DecodeAt47698Len22()).Value;
+                            string toemail = recipientElement.Element(StringTable.DecodeAt48924Len22()).Value;
                             // A duplicate guid throws here before the lower-cased key is added, so
                             // lowerCaseKeys and valueLookup stay in step, with one entry each per
                             // distinct guid.
