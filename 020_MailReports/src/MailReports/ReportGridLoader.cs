@@ -1216,8 +1216,8 @@ namespace MailReports {
         /// <param name="dbtype">The database type.</param>
         private void FillGrid(string TableName, SqlConnection myConnection, OleDbConnection myConnectionOLEDB,SQLiteConnection myConnectionLite, short dbtype)
         {
-            string str1 = string.Empty;
-            string str2 = string.Empty;
+            string recipientId = string.Empty;
+            string recipientPath = string.Empty;
             string[] ID;
             SqlDataReader myReader = null;
             SQLiteDataReader myReaderLite = null;
@@ -1239,27 +1239,27 @@ namespace MailReports {
                 {
                     // The dictionary key is the recipient path. Single quotes are doubled because
                     // the value is spliced into a quoted SQL literal.
-                    str2 = EscapeSqlValue(e.Key);
+                    recipientPath = EscapeSqlValue(e.Key);
 
                     ID = e.Value;
-                    str1 = string.Empty;
-                    // When a recipient's value array is empty, str1 stays empty and the recipient
+                    recipientId = string.Empty;
+                    // When a recipient's value array is empty, recipientId stays empty and the recipient
                     // is skipped.
                     if (ID.Length != 0)
                     {
                         // For MB10 the recipient identifier is taken from index 3 of the value
                         // array, and for every other report from index 2. The array must be long
                         // enough for that index.
-                        if (Valuestore.ReportId == "MB10") str1 = EscapeSqlValue(ID[3]);
-                        else str1 = EscapeSqlValue(ID[2]);
+                        if (Valuestore.ReportId == "MB10") recipientId = EscapeSqlValue(ID[3]);
+                        else recipientId = EscapeSqlValue(ID[2]);
                     }
                     // When no identifier is found, the recipient is skipped so no earlier query
                     // runs again.
-                    if (string.IsNullOrEmpty(str1))
+                    if (string.IsNullOrEmpty(recipientId))
                     {
                         continue;
                     }
-                    if (!string.IsNullOrEmpty(str1))
+                    if (!string.IsNullOrEmpty(recipientId))
                     {
                         SelectQuery = string.Empty;
                         // The per-recipient predicate is joined with " And " when the built query
@@ -1269,12 +1269,12 @@ namespace MailReports {
                         {
                             if (Valuestore.ReportCategory == "SecurityImpactReport")
                             {
-                                SelectQuery = TableName + " WHERE T0.[Identity]='" + str1 + "'";
+                                SelectQuery = TableName + " WHERE T0.[Identity]='" + recipientId + "'";
                                 // ConsQuery gains the same recipient predicate as the grid query,
                                 // so the consolidated table holds the same rows the grid shows.
                                 // Each recipient's predicate is added to the base consolidation
                                 // query.
-                                ConsQuery = ConsBaseQuery + " WHERE T0.[Identity]='" + str1 + "'";
+                                ConsQuery = ConsBaseQuery + " WHERE T0.[Identity]='" + recipientId + "'";
                             }
                             else if (Valuestore.ReportId == "MBL20")
                             {
@@ -1286,17 +1286,17 @@ namespace MailReports {
                             else if (Valuestore.ReportId == "MI10")
                             {
                                 // For MI10 ConsQuery is left without a recipient condition.
-                                SelectQuery = TableName + " WHERE T0.[Object Path]='" + str2 + "'";
+                                SelectQuery = TableName + " WHERE T0.[Object Path]='" + recipientPath + "'";
                             }
                             else if (Valuestore.ReportId == "MI12" || Valuestore.ReportName == "Mail Item Details" || Valuestore.ReportName == "Mail Attachments" || Valuestore.ReportId=="MI13")
                             {
-                                SelectQuery = TableName + " WHERE [Email Address]='" + str2 + "'";
-                                ConsQuery = ConsBaseQuery + " WHERE [Email Address]='" + str2 + "'";
+                                SelectQuery = TableName + " WHERE [Email Address]='" + recipientPath + "'";
+                                ConsQuery = ConsBaseQuery + " WHERE [Email Address]='" + recipientPath + "'";
                             }
                             else
                             {
-                                SelectQuery = TableName + " WHERE T0.[Object Path]='" + str2 + "'";
-                                ConsQuery = ConsBaseQuery + " WHERE T0.[Object Path]='" + str2 + "'";
+                                SelectQuery = TableName + " WHERE T0.[Object Path]='" + recipientPath + "'";
+                                ConsQuery = ConsBaseQuery + " WHERE T0.[Object Path]='" + recipientPath + "'";
                             }
                         }
                         else
@@ -1307,11 +1307,11 @@ namespace MailReports {
                             }
                             else if (Valuestore.ReportId == "MI12" || Valuestore.ReportName == "Mail Item Details" || Valuestore.ReportName == "Mail Attachments" || Valuestore.ReportId == "MI13")
                             {
-                                SelectQuery = TableName + " And [Email Address]='" + str2 + "'";
+                                SelectQuery = TableName + " And [Email Address]='" + recipientPath + "'";
                             }
                             else
                             {
-                                SelectQuery = TableName + " And T0.[Object Path]='" + str2 + "'";
+                                SelectQuery = TableName + " And T0.[Object Path]='" + recipientPath + "'";
                             }
                         }
                     }
