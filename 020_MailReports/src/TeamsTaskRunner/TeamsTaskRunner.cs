@@ -274,10 +274,10 @@ namespace TeamsTaskRunner
         /// </summary>
         private bool GetTenantDetails()
         {
-            bool flag = false;
+            bool hasTenantRows = false;
             try
             {
-                string str = string.Empty;
+                string settingsFile = string.Empty;
                 DataSet set = new DataSet();
                 // Default table used only if the XML holds no tblExchServerSettings table. In that
                 // case the lookup below returns null and the method returns false.
@@ -287,26 +287,26 @@ namespace TeamsTaskRunner
                 table.Columns.Add(new DataColumn("URL"));
                 table.Columns.Add(new DataColumn("CredValues"));
                 table.Columns.Add(new DataColumn("Description"));
-                // str is always empty at this point, so the path always comes from
+                // settingsFile is always empty at this point, so the path always comes from
                 // Common.ApplicationPath.
-                if (string.IsNullOrEmpty(str))
+                if (string.IsNullOrEmpty(settingsFile))
                 {
-                    str = Common.ApplicationPath("ServerSettings.XML");
+                    settingsFile = Common.ApplicationPath("ServerSettings.XML");
                 }
-                if (File.Exists(str))
+                if (File.Exists(settingsFile))
                 {
-                    set.ReadXml(str);
+                    set.ReadXml(settingsFile);
                     table = set.Tables["tblExchServerSettings"];
                     if ((table != null) && (table.Rows.Count > 0))
                     {
-                        DataTable table2 = new DataTable();
-                        table2.Columns.Add("TenantName");
-                        table2.Columns.Add("UserName");
-                        table2.Columns.Add("Description");
-                        table2.Columns.Add("Authentication");
-                        table2.Columns.Add("TenantId");
-                        table2.Columns.Add("ApplicationId");
-                        table2.Columns.Add("RedirectUrl");
+                        DataTable tenantAccounts = new DataTable();
+                        tenantAccounts.Columns.Add("TenantName");
+                        tenantAccounts.Columns.Add("UserName");
+                        tenantAccounts.Columns.Add("Description");
+                        tenantAccounts.Columns.Add("Authentication");
+                        tenantAccounts.Columns.Add("TenantId");
+                        tenantAccounts.Columns.Add("ApplicationId");
+                        tenantAccounts.Columns.Add("RedirectUrl");
                         foreach (DataRow row in table.Rows)
                         {
                             // Plain string equality, so the tenant name must match exactly,
@@ -318,14 +318,14 @@ namespace TeamsTaskRunner
                                // DBType 1 or 2.
                                if (Valuestore.DBType == 0)
                                 {
-                                    DataRow row2 = table2.NewRow();
-                                    row2["TenantName"] = row["TenantName"].ToString();
-                                    row2["UserName"] = row["UserName"].ToString();
-                                    row2["Description"] = row["Description"].ToString();
-                                    row2["Authentication"] = "Single Factor Authentication";
-                                    row2["TenantId"] = string.Empty;
-                                    row2["ApplicationId"] = string.Empty;
-                                    row2["RedirectUrl"] = string.Empty;
+                                    DataRow tenantRow = tenantAccounts.NewRow();
+                                    tenantRow["TenantName"] = row["TenantName"].ToString();
+                                    tenantRow["UserName"] = row["UserName"].ToString();
+                                    tenantRow["Description"] = row["Description"].ToString();
+                                    tenantRow["Authentication"] = "Single Factor Authentication";
+                                    tenantRow["TenantId"] = string.Empty;
+                                    tenantRow["ApplicationId"] = string.Empty;
+                                    tenantRow["RedirectUrl"] = string.Empty;
                                     // Older settings files may not have the Authentication,
                                     // TenantId, ApplicationId or RedirectUrl columns. Reading a
                                     // missing column throws, and the defaults set above remain:
@@ -333,21 +333,21 @@ namespace TeamsTaskRunner
                                     // that failed keep the values already copied.
                                     try
                                     {
-                                        row2["Authentication"] = row["Authentication"].ToString();
-                                        row2["TenantId"] = row["TenantId"].ToString();
-                                        row2["ApplicationId"] = row["ApplicationId"].ToString();
-                                        row2["RedirectUrl"] = row["RedirectUrl"].ToString();
+                                        tenantRow["Authentication"] = row["Authentication"].ToString();
+                                        tenantRow["TenantId"] = row["TenantId"].ToString();
+                                        tenantRow["ApplicationId"] = row["ApplicationId"].ToString();
+                                        tenantRow["RedirectUrl"] = row["RedirectUrl"].ToString();
                                     }
                                     catch
                                     {
                                     }
-                                    Valuestore.TenantId = row2["TenantId"].ToString();
-                                    Valuestore.ApplicationId = row2["ApplicationId"].ToString();
-                                    Valuestore.RedirectUrl = row2["RedirectUrl"].ToString();
+                                    Valuestore.TenantId = tenantRow["TenantId"].ToString();
+                                    Valuestore.ApplicationId = tenantRow["ApplicationId"].ToString();
+                                    Valuestore.RedirectUrl = tenantRow["RedirectUrl"].ToString();
                                     // Only the exact text "Multi Factor Authentication" turns MFA
                                     // on. Any other value, including a missing one, means single
                                     // factor.
-                                    if (row2["Authentication"].ToString() == "Multi Factor Authentication")
+                                    if (tenantRow["Authentication"].ToString() == "Multi Factor Authentication")
                                     {
                                         Valuestore.UseMFA = true;
                                     }
@@ -355,8 +355,8 @@ namespace TeamsTaskRunner
                                     {
                                         Valuestore.UseMFA = false;
                                     }
-                                    table2.Rows.Add(row2);
-                                    table2.AcceptChanges();
+                                    tenantAccounts.Rows.Add(tenantRow);
+                                    tenantAccounts.AcceptChanges();
                                     // Skips the DBType 1/2 block for this row.
                                     continue;
                                 }
@@ -365,13 +365,13 @@ namespace TeamsTaskRunner
                                     Valuestore.UserName = row["UserName"].ToString();
                                     Valuestore.TenantName = row["TenantName"].ToString();
                                     Valuestore.Url = row["URL"].ToString();
-                                    string str3 = "Single Factor Authentication";
-                                    // Same tolerance for missing columns as above. str3 stays
+                                    string authentication = "Single Factor Authentication";
+                                    // Same tolerance for missing columns as above. authentication stays
                                     // "Single Factor Authentication" if Authentication cannot be
                                     // read.
                                     try
                                     {
-                                        str3 = row["Authentication"].ToString();
+                                        authentication = row["Authentication"].ToString();
                                         Valuestore.TenantId = row["TenantId"].ToString();
                                         Valuestore.ApplicationId = row["ApplicationId"].ToString();
                                         Valuestore.RedirectUrl = row["RedirectUrl"].ToString();
@@ -379,7 +379,7 @@ namespace TeamsTaskRunner
                                     catch
                                     {
                                     }
-                                    if (str3 == "Multi Factor Authentication")
+                                    if (authentication == "Multi Factor Authentication")
                                     {
                                         Valuestore.UseMFA = true;
                                     }
@@ -413,7 +413,7 @@ namespace TeamsTaskRunner
                                 }
                             }
                         }
-                        flag = true;
+                        hasTenantRows = true;
                     }
                 }
             }
@@ -422,7 +422,7 @@ namespace TeamsTaskRunner
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "ServiceTenantCredentials", exception.Message);
             }
             
-            return flag;
+            return hasTenantRows;
         }
 
         /// <summary>
@@ -917,16 +917,16 @@ namespace TeamsTaskRunner
                 if (File.Exists(recipientsFilename))
                 {
                     XDocument document2 = XDocument.Load(recipientsFilename);                     
-                    foreach (XElement element3 in document2.Descendants("User"))
+                    foreach (XElement userElement in document2.Descendants("User"))
                     {
                         // A User element without displayName, smtpAddress or identity is skipped
                         // and logged. The other users are still read.
                         try
                         {
                             TeamsReceipentCollection selectedobj = new TeamsReceipentCollection();
-                            selectedobj.lstName = element3.Element("displayName").Value;
-                            selectedobj.lstEmailAddress = element3.Element("smtpAddress").Value;
-                            selectedobj.Tag = element3.Element("identity").Value;
+                            selectedobj.lstName = userElement.Element("displayName").Value;
+                            selectedobj.lstEmailAddress = userElement.Element("smtpAddress").Value;
+                            selectedobj.Tag = userElement.Element("identity").Value;
                             Valuestore.SelectedTeamsList.Add(selectedobj);
                         }
                         catch (Exception ex)
