@@ -1269,7 +1269,7 @@ namespace O365Planning.Collection
                                     ResultedTableValue.Columns.Add(col);
                                 }
                             }
-                            int a1 = 0;
+                            int rowIndex = 0;
                             foreach (PSObject result in PsHandler)
                             {
                                 ResultedTableValue.Rows.Add();
@@ -1280,10 +1280,10 @@ namespace O365Planning.Collection
                                     // column from being looked up.
                                     if (Information.IsDBNull(result.Properties[ResultedTableValue.Columns[i].Caption]) == false && ResultedTableValue.Columns[i].Caption != "")
                                     {
-                                        ResultedTableValue.Rows[a1][i] = result.Properties[ResultedTableValue.Columns[i].Caption].Value;
+                                        ResultedTableValue.Rows[rowIndex][i] = result.Properties[ResultedTableValue.Columns[i].Caption].Value;
                                     }
                                 }
-                                a1++;
+                                rowIndex++;
                             }
                         }
                     }
@@ -1391,7 +1391,7 @@ namespace O365Planning.Collection
                                     ResultedTableValue.Columns.Add(col);
                                 }
                             }
-                            int a1 = 0;
+                            int rowIndex = 0;
                             foreach (PSObject result in PsHandler)
                             {
                                 ResultedTableValue.Rows.Add();
@@ -1399,10 +1399,10 @@ namespace O365Planning.Collection
                                 {
                                     if (Information.IsDBNull(result.Properties[ResultedTableValue.Columns[i].Caption]) == false && ResultedTableValue.Columns[i].Caption != "")
                                     {
-                                        ResultedTableValue.Rows[a1][i] = result.Properties[ResultedTableValue.Columns[i].Caption].Value;
+                                        ResultedTableValue.Rows[rowIndex][i] = result.Properties[ResultedTableValue.Columns[i].Caption].Value;
                                     }
                                 }
-                                a1++;
+                                rowIndex++;
                             }
                         }
                     }
@@ -1523,7 +1523,7 @@ namespace O365Planning.Collection
                                 }
                             }
                             string colValue = string.Empty;
-                            int a1 = 0;
+                            int rowIndex = 0;
                             foreach (PSObject result in PsHandler)
                             {
                                 ResultedTableValue.Rows.Add();
@@ -1547,7 +1547,7 @@ namespace O365Planning.Collection
                                         }
                                         if (Information.IsDBNull(result.Properties[colValue]) == false && ResultedTableValue.Columns[i].Caption != "")
                                         {
-                                                ResultedTableValue.Rows[a1][i] = result.Properties[colValue].Value;                                               
+                                                ResultedTableValue.Rows[rowIndex][i] = result.Properties[colValue].Value;                                               
                                         }                                        
                                     }
                                     catch (Exception)
@@ -1555,7 +1555,7 @@ namespace O365Planning.Collection
 
                                     }
                                 }
-                                a1++;
+                                rowIndex++;
                             }
                         }
                     }
@@ -1710,7 +1710,7 @@ namespace O365Planning.Collection
                             }
                         }
                         string colValue = string.Empty;
-                        int a1 = 0;
+                        int rowIndex = 0;
                         foreach (PSObject result in PsHandler)
                         {
                             ResultedTable.Rows.Add();
@@ -1732,7 +1732,7 @@ namespace O365Planning.Collection
                                         PSPropertyInfo pi = result.Properties.First(c => c.Name == colValue);
                                         if (result.Properties.Contains(pi))
                                         {
-                                            ResultedTable.Rows[a1][i] = result.Properties[colValue].Value;
+                                            ResultedTable.Rows[rowIndex][i] = result.Properties[colValue].Value;
                                         }                                        
                                     }
                                     catch (Exception)
@@ -1742,7 +1742,7 @@ namespace O365Planning.Collection
                                 }
                                 colValue = string.Empty;
                             }
-                            a1++;
+                            rowIndex++;
                         }
                     }
                 }
@@ -2444,21 +2444,21 @@ namespace O365Planning.Collection
         /// </summary>
         public bool getproxy()
         {
-            bool flag = false;
+            bool hasProxy = false;
             try
             {
                 // GetDefaultProxy reads the system proxy settings. A missing address throws here
                 // and is reported as false.
                 if (WebProxy.GetDefaultProxy().Address.AbsoluteUri != string.Empty)
                 {
-                    flag = true;
+                    hasProxy = true;
                 }
             }
             catch (Exception)
             {
-                flag = false;
+                hasProxy = false;
             }
-            return flag;
+            return hasProxy;
         }
     }
 }
