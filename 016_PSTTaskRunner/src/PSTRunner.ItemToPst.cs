@@ -308,11 +308,11 @@ namespace PSTTaskRunner
                         // The path comparison is an exact, case-sensitive string match, and the
                         // last matching store wins. If none matches, storeInfo stays null and
                         // GetRootFolder throws.
-                        foreach (outlook.Store item1 in reqProp.OutlookObject.Session.Stores)
+                        foreach (outlook.Store store in reqProp.OutlookObject.Session.Stores)
                         {
-                            if (item1.FilePath == reqProp.exportPath)
+                            if (store.FilePath == reqProp.exportPath)
                             {
-                                storeInfo = item1;
+                                storeInfo = store;
                             }
                         }
                         outlook.Folder root = (outlook.Folder)storeInfo.GetRootFolder();
@@ -621,11 +621,11 @@ namespace PSTTaskRunner
                     exportStatusLabel.Invoke((MethodInvoker)delegate { exportStatusLabel.Show(); label15.Text = subject; pictureBox1.BackgroundImage = Resources.calendar; });
                     outlook.Store storeInfo = null;
                     reqProp.OutlookObject.Session.AddStore(reqProp.exportPath);
-                    foreach (outlook.Store item1 in reqProp.OutlookObject.Session.Stores)
+                    foreach (outlook.Store store in reqProp.OutlookObject.Session.Stores)
                     {
-                        if (item1.FilePath == reqProp.exportPath)
+                        if (store.FilePath == reqProp.exportPath)
                         {
-                            storeInfo = item1;
+                            storeInfo = store;
                         }
                     }
                     outlook.Folder root = (outlook.Folder)storeInfo.GetRootFolder();
@@ -779,11 +779,11 @@ namespace PSTTaskRunner
                     exportStatusLabel.Invoke((MethodInvoker)delegate { exportStatusLabel.Show(); label15.Text = subject; pictureBox1.BackgroundImage = Resources.calendar; });
                     outlook.Store storeInfo = null;
                     reqProp.OutlookObject.Session.AddStore(reqProp.exportPath);
-                    foreach (outlook.Store item1 in reqProp.OutlookObject.Session.Stores)
+                    foreach (outlook.Store store in reqProp.OutlookObject.Session.Stores)
                     {
-                        if (item1.FilePath == reqProp.exportPath)
+                        if (store.FilePath == reqProp.exportPath)
                         {
-                            storeInfo = item1;
+                            storeInfo = store;
                         }
                     }
                     outlook.Folder root = (outlook.Folder)storeInfo.GetRootFolder();
@@ -919,11 +919,11 @@ namespace PSTTaskRunner
                     exportStatusLabel.Invoke((MethodInvoker)delegate { exportStatusLabel.Show(); label15.Text = subject; pictureBox1.BackgroundImage = Resources.task; });
                     outlook.Store storeInfo = null;
                     reqProp.OutlookObject.Session.AddStore(reqProp.exportPath);
-                    foreach (outlook.Store item1 in reqProp.OutlookObject.Session.Stores)
+                    foreach (outlook.Store store in reqProp.OutlookObject.Session.Stores)
                     {
-                        if (item1.FilePath == reqProp.exportPath)
+                        if (store.FilePath == reqProp.exportPath)
                         {
-                            storeInfo = item1;
+                            storeInfo = store;
                         }
                     }
                     outlook.Folder root = (outlook.Folder)storeInfo.GetRootFolder();
