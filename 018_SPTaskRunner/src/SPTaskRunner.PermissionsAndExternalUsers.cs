@@ -308,13 +308,13 @@ namespace SPTaskRunner
                 string uname = string.Empty;
                 string pwd = string.Empty;
                 short AuthMode = 0;
-                short short0 = 0;
-                object allDetails = databaseSettings.GetSqlServerSettingsFromXML(strXmlPath, ref AuthMode, ref srvname, ref uname, ref pwd, ref short0, MailSuite.Support.Valuestore.TenantName);
+                short dbType = 0;
+                object allDetails = databaseSettings.GetSqlServerSettingsFromXML(strXmlPath, ref AuthMode, ref srvname, ref uname, ref pwd, ref dbType, MailSuite.Support.Valuestore.TenantName);
                 DateTime now = DateTime.Now;
-                MailSuite.Support.Common.ConvertValueToDbtype(now.ToString(StringTable.LoadString021(), CultureInfo.InvariantCulture), StringTable.LoadString022(), short0);
+                MailSuite.Support.Common.ConvertValueToDbtype(now.ToString(StringTable.LoadString021(), CultureInfo.InvariantCulture), StringTable.LoadString022(), dbType);
                 try
                 {
-                    if (short0 == 1)
+                    if (dbType == 1)
                     {
                         SqlConnection sqlConn = (SqlConnection)allDetails;
                         OleDbConnection oleConn = new OleDbConnection();
@@ -328,13 +328,13 @@ namespace SPTaskRunner
                             }
                         }
                     }
-                    else if (short0 == 2)
+                    else if (dbType == 2)
                     {
                         SqlConnection sqlConn = new SqlConnection();
                         OleDbConnection oleConn = new OleDbConnection();
                         SQLiteConnection sqliteConn = (SQLiteConnection)allDetails;
 
-                        if (!DoesTableExistInDatabase(SessionTable, sqlConn, oleConn, sqliteConn, short0))
+                        if (!DoesTableExistInDatabase(SessionTable, sqlConn, oleConn, sqliteConn, dbType))
                         {
                             using (SQLiteCommand command = new SQLiteCommand(string.Format(StringTable.LoadString252(), SessionTable), sqliteConn))
                             {
@@ -342,7 +342,7 @@ namespace SPTaskRunner
                             }
                         }
                     }
-                    if (short0 == 0)
+                    if (dbType == 0)
                     {
                         OleDbConnection coneDb = (OleDbConnection)allDetails;
                         SqlConnection Sqlconn = new SqlConnection();
@@ -351,7 +351,7 @@ namespace SPTaskRunner
                             max = cmd.ExecuteScalar();
                         }
                     }
-                    else if (short0 == 1)
+                    else if (dbType == 1)
                     {
                         SqlConnection coneDb = (SqlConnection)allDetails;
                         OleDbConnection oleconn = new OleDbConnection();
@@ -360,7 +360,7 @@ namespace SPTaskRunner
                             max = cmd.ExecuteScalar();
                         }
                     }
-                    else if (short0 == 2)
+                    else if (dbType == 2)
                     {
                         SQLiteConnection sqliteconn = (SQLiteConnection)allDetails;
                         OleDbConnection oleconn = new OleDbConnection();
