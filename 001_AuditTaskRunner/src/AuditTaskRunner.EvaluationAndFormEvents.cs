@@ -501,7 +501,7 @@ namespace AuditTaskRunner
         /// <returns></returns>
         private bool TryGetMaxDate(string datetable, ref DateTime maxdate)
         {
-            bool flag = false;
+            bool parsed = false;
             try
             {
                 string collecteddate = string.Empty;
@@ -532,12 +532,12 @@ namespace AuditTaskRunner
                 // value leaves maxdate untouched and returns false.
                 if (!string.IsNullOrEmpty(collecteddate))
                 {
-                    flag = DateTime.TryParse(collecteddate, out dtmax);
+                    parsed = DateTime.TryParse(collecteddate, out dtmax);
 
                     // A collected date later than the end date is ignored and maxdate keeps the
                     // caller's value, but the method still returns true because the parse
                     // succeeded.
-                    if (flag && dtmax <= endDate.Value)
+                    if (parsed && dtmax <= endDate.Value)
                     {
                         maxdate = dtmax.Date;
                         // If the latest collected date is more than seven days older than now, the
@@ -557,7 +557,7 @@ namespace AuditTaskRunner
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "getmaxdate", ex.Message);
             }
 
-            return flag;
+            return parsed;
         }
         #endregion
         /// <summary>
