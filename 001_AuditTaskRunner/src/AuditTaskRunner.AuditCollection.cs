@@ -236,8 +236,8 @@ namespace AuditTaskRunner
                                             }
                                             else
                                             {
-                                                string temp = tempTable.Substring(tempTable.LastIndexOf(".") + 1);
-                                                workloadTrim = temp + "tbl";
+                                                string workloadName = tempTable.Substring(tempTable.LastIndexOf(".") + 1);
+                                                workloadTrim = workloadName + "tbl";
                                             }
                                             // Tables are ensured before any hour is queued,
                                             // because HandleResourceAsync writes into workloadTrim

@@ -666,23 +666,23 @@ namespace AuditTaskRunner
                         {
                             try
                             {
-                                string temp = string.Empty;
+                                string columnName = string.Empty;
                                 // Two properties map to column names containing a space, matching
                                 // the "[Creation Date]" and "[Result Index]" columns created in
                                 // CreateReportTables.
                                 if (PropertyItem.Name == "CreationDate")
                                 {
-                                    temp = "Creation Date";
+                                    columnName = "Creation Date";
                                 }
                                 else if (PropertyItem.Name == "ResultIndex")
                                 {
-                                    temp = "Result Index";
+                                    columnName = "Result Index";
                                 }
                                 else
                                 {
-                                    temp = PropertyItem.Name;
+                                    columnName = PropertyItem.Name;
                                 }
-                                sb.Append(string.Format("[{0}], ", temp));
+                                sb.Append(string.Format("[{0}], ", columnName));
                             }
                             catch (Exception ex)
                             {
@@ -808,20 +808,20 @@ namespace AuditTaskRunner
                                     {
                                         try
                                         {
-                                            string temp = string.Empty;
+                                            string columnName = string.Empty;
                                             if (PropertyItem.Name == "CreationDate")
                                             {
-                                                temp = "Creation Date";
+                                                columnName = "Creation Date";
                                             }
                                             else if (PropertyItem.Name == "ResultIndex")
                                             {
-                                                temp = "Result Index";
+                                                columnName = "Result Index";
                                             }
                                             else
                                             {
-                                                temp = PropertyItem.Name;
+                                                columnName = PropertyItem.Name;
                                             }
-                                            sb.Append(string.Format("[{0}], ", temp));
+                                            sb.Append(string.Format("[{0}], ", columnName));
                                         }
                                         catch (Exception ex)
                                         {

@@ -38,7 +38,7 @@ namespace AuditTaskRunner
         /// </summary>
         private object ConvertValueToDbType(object value, string type)
         {
-            object obj;
+            object converted;
             try
             {
                 // A single quote is doubled only for strings, so "O'Neil" becomes "O''Neil". Every
@@ -58,16 +58,16 @@ namespace AuditTaskRunner
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog("GetConfiguration", "convertvaluetodbtype_singlequote", ex.Message);
             }
-            // obj starts as the possibly quote-doubled value, so a failing conversion below still
+            // converted starts as the possibly quote-doubled value, so a failing conversion below still
             // returns that value.
-            obj = value;
+            converted = value;
             try
             {
                 switch (type)
                 {
                     case "System.Int64":
                         if (value == null)
-                        { obj = SqlInt64.Null; }
+                        { converted = SqlInt64.Null; }
                         else
                         {
                             // Both separators are stripped before parsing, so every digit is kept.
@@ -82,23 +82,23 @@ namespace AuditTaskRunner
                                 value = value.ToString().Replace(".", "");
                             }
 
-                            obj = Convert.ToInt64(value.ToString());
+                            converted = Convert.ToInt64(value.ToString());
                         }
                         break;
                     case "System.Byte[]":
                         if (value == null)
-                        { obj = SqlBytes.Null; }
+                        { converted = SqlBytes.Null; }
                         else
                         {
                             // A byte array is passed on as it is; any other value is ASCII-encoded.
                             // The result is the bytes themselves, not the array's type name.
-                            obj = Encoding.ASCII.GetBytes(value.ToString());
-                            obj = value as byte[] ?? (byte[])obj;
+                            converted = Encoding.ASCII.GetBytes(value.ToString());
+                            converted = value as byte[] ?? (byte[])converted;
                         }
                         break;
                     case "System.Boolean":
                         if (value == null)
-                        { obj = SqlBoolean.Null; }
+                        { converted = SqlBoolean.Null; }
                         else
                         {
                             // Yes/no and 1/0 are mapped to true/false first, because
@@ -108,33 +108,33 @@ namespace AuditTaskRunner
                             if (value.ToString().ToLower() == "1") { value = "true"; }
                             if (value.ToString().ToLower() == "0") { value = "false"; }
 
-                            obj = Convert.ToBoolean(value.ToString());
+                            converted = Convert.ToBoolean(value.ToString());
                         }
                         break;
                     case "System.DateTime":
                         if (value == null)
-                        { obj = SqlDateTime.Null; }
+                        { converted = SqlDateTime.Null; }
                         else
                         {
                             // The date is rendered as the text "yyyy-MM-dd HH:mm:ss", not a
                             // DateTime, so the value goes out as a string. For example, 5 March
                             // 2024 14:07 becomes "2024-03-05 14:07:00".
-                            obj = Convert.ToDateTime(value, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd HH:mm:ss");
-                            obj = string.Format("{0}", obj);
+                            converted = Convert.ToDateTime(value, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd HH:mm:ss");
+                            converted = string.Format("{0}", converted);
                         }
                         break;
                     case "System.DateTimeOffset":
                         if (value == null)
-                        { obj = SqlDateTime.Null; }
+                        { converted = SqlDateTime.Null; }
                         else
                         {
-                            obj = Convert.ToDateTime(value, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd HH:mm:ss");
-                            obj = string.Format("{0}", obj);
+                            converted = Convert.ToDateTime(value, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd HH:mm:ss");
+                            converted = string.Format("{0}", converted);
                         }
                         break;
                     case "System.Decimal":
                         if (value == null)
-                        { obj = SqlDecimal.Null; }
+                        { converted = SqlDecimal.Null; }
                         else
                         {
                             // Commas are stripped and "." is read as the decimal point, so "3.75"
@@ -143,12 +143,12 @@ namespace AuditTaskRunner
                             {
                                 value = value.ToString().Replace(",", "");
                             }
-                            obj = Convert.ToDecimal(value.ToString(), CultureInfo.InvariantCulture);
+                            converted = Convert.ToDecimal(value.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Double":
                         if (value == null)
-                        { obj = SqlDouble.Null; }
+                        { converted = SqlDouble.Null; }
                         else
                         {
                             // Commas are stripped and "." is read as the decimal point, so "2.5"
@@ -157,12 +157,12 @@ namespace AuditTaskRunner
                             {
                                 value = value.ToString().Replace(",", "");
                             }
-                            obj = Convert.ToDouble(value.ToString(), CultureInfo.InvariantCulture);
+                            converted = Convert.ToDouble(value.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
                     case "System.Int32":
                         if (value == null)
-                        { obj = SqlInt32.Null; }
+                        { converted = SqlInt32.Null; }
                         else
                         {
                             // Both separators are stripped here too, so "1,024" becomes 1024. A
@@ -176,23 +176,23 @@ namespace AuditTaskRunner
                             {
                                 value = value.ToString().Replace(".", "");
                             }
-                            obj = Convert.ToInt32(value.ToString());
+                            converted = Convert.ToInt32(value.ToString());
                         }
                         break;
                     case "System.Single":
                         if (value == null)
-                        { obj = SqlSingle.Null; }
+                        { converted = SqlSingle.Null; }
                         else
                         {
                             // Single is parsed with the current culture and then turned back into
                             // text.
-                            obj = Convert.ToSingle(value.ToString());
-                            obj = string.Format("{0}", obj);
+                            converted = Convert.ToSingle(value.ToString());
+                            converted = string.Format("{0}", converted);
                         }
                         break;
                     case "System.Int16":
                         if (value == null)
-                        { obj = SqlInt16.Null; }
+                        { converted = SqlInt16.Null; }
                         else
                         {
                             // Both separators are stripped here too, so "40,000" becomes 40000.
@@ -206,38 +206,38 @@ namespace AuditTaskRunner
                             {
                                 value = value.ToString().Replace(".", "");
                             }
-                            obj = Convert.ToInt16(value.ToString());
+                            converted = Convert.ToInt16(value.ToString());
                         }
                         break;
                     case "System.TimeSpan":
                         if (value == null)
-                        { obj = TimeSpan.Zero; }
+                        { converted = TimeSpan.Zero; }
                         else
                         {
                             // TimeSpan.Parse expects forms such as "01:30:00", which gives the
                             // text "01:30:00".
-                            obj = TimeSpan.Parse(value.ToString());
-                            obj = string.Format("{0}", obj);
+                            converted = TimeSpan.Parse(value.ToString());
+                            converted = string.Format("{0}", converted);
                         }
                         break;
                     case "System.Byte":
                         if (value == null)
-                        { obj = SqlByte.Null; }
+                        { converted = SqlByte.Null; }
                         else
                         {
                             // byte.Parse takes 0 through 255. Anything outside that range is
                             // logged and the value is returned unchanged.
-                            obj = byte.Parse(value.ToString());
-                            obj = string.Format("{0}", Convert.ToByte(obj));
+                            converted = byte.Parse(value.ToString());
+                            converted = string.Format("{0}", Convert.ToByte(converted));
                         }
                         break;
                     case "System.Guid":
                         if (value == null)
-                        { obj = SqlGuid.Null; }
+                        { converted = SqlGuid.Null; }
                         else
                         {
-                            obj = Guid.Parse(value.ToString());
-                            obj = string.Format("{0}", Convert.ToString(obj));
+                            converted = Guid.Parse(value.ToString());
+                            converted = string.Format("{0}", Convert.ToString(converted));
                         }
                         break;
                     // Any other type name is passed through as its string form, and null becomes
@@ -245,12 +245,12 @@ namespace AuditTaskRunner
                     default:
                         if (value == null)
                         {
-                            obj = SqlString.Null;
+                            converted = SqlString.Null;
                         }
                         else
                         {
-                            obj = value;
-                            obj = string.Format("{0}", Convert.ToString(obj));
+                            converted = value;
+                            converted = string.Format("{0}", Convert.ToString(converted));
                         }
                         break;
 
@@ -260,7 +260,7 @@ namespace AuditTaskRunner
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog("getinventory", "ConvertValueToDbType", ex.Message);
             }
-            return obj;
+            return converted;
         }
 
         /// <summary>
