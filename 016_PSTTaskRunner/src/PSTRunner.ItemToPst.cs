@@ -325,13 +325,13 @@ namespace PSTTaskRunner
                             // folder is reused if it exists, and created as a contacts folder if
                             // it does not. This keeps each source folder in one archive folder
                             // across calls.
-                            foreach (outlook.Folder obj in reqProp.ContactsFolder.Folders)
+                            foreach (outlook.Folder folder in reqProp.ContactsFolder.Folders)
                             {
                                 try
                                 {
-                                    if (obj.Name == reqProp.folderName)
+                                    if (folder.Name == reqProp.folderName)
                                     {
-                                        contactFolder = obj;
+                                        contactFolder = folder;
                                         hasFolder = true;
                                     }
                                 }
@@ -634,13 +634,13 @@ namespace PSTTaskRunner
                     bool hasFolder = false;
                     try
                     {
-                        foreach (outlook.Folder obj in reqProp.CalendarFolder.Folders)
+                        foreach (outlook.Folder folder in reqProp.CalendarFolder.Folders)
                         {
                             try
                             {
-                                if (obj.Name == reqProp.folderName)
+                                if (folder.Name == reqProp.folderName)
                                 {
-                                    calendarFolder = obj;
+                                    calendarFolder = folder;
                                     hasFolder = true;
                                 }
                             }
@@ -792,13 +792,13 @@ namespace PSTTaskRunner
                     bool hasFolder = false;
                     try
                     {
-                        foreach (outlook.Folder obj in reqProp.CalendarFolder.Folders)
+                        foreach (outlook.Folder folder in reqProp.CalendarFolder.Folders)
                         {
                             try
                             {
-                                if (obj.Name == reqProp.folderName)
+                                if (folder.Name == reqProp.folderName)
                                 {
-                                    calendarFolder = obj;
+                                    calendarFolder = folder;
                                     hasFolder = true;
                                 }
                             }
@@ -932,13 +932,13 @@ namespace PSTTaskRunner
                     bool hasFolder = false;
                     try
                     {
-                        foreach (outlook.Folder obj in reqProp.TasksFolder.Folders)
+                        foreach (outlook.Folder folder in reqProp.TasksFolder.Folders)
                         {
                             try
                             {
-                                if (obj.Name == reqProp.folderName)
+                                if (folder.Name == reqProp.folderName)
                                 {
-                                    taskJournal = obj;
+                                    taskJournal = folder;
                                     hasFolder = true;
                                 }
                             }
