@@ -208,7 +208,7 @@ namespace SPTaskRunner
                 short DatabaseTypeId = 0;
                 object obj_Connection = DB.GetSqlServerSettingsFromXML(xmlConfigPath, ref Success, ref tmpServerName, ref tmpDbName, ref tmpDatabaseTableName, ref DatabaseTypeId, MailSuite.Support.Valuestore.TenantName);
 
-                object obj = "";
+                object maxSession = "";
                 try
                 {
                     if (DatabaseTypeId == 0)
@@ -217,7 +217,7 @@ namespace SPTaskRunner
                         SqlConnection sqlConn = new SqlConnection();
                         using (OleDbCommand cmdSelectOrgEnrollList = new OleDbCommand(StringTable.LoadString025() + tableName, connection))
                         {
-                            obj = cmdSelectOrgEnrollList.ExecuteScalar();
+                            maxSession = cmdSelectOrgEnrollList.ExecuteScalar();
                         }
                     }
                     else if (DatabaseTypeId == 1)
@@ -226,7 +226,7 @@ namespace SPTaskRunner
                         OleDbConnection oracleConn = new OleDbConnection();
                         using (SqlCommand cmdSelectOrgEnrollList = new SqlCommand(StringTable.LoadString025() + tableName, connection))
                         {
-                            obj = cmdSelectOrgEnrollList.ExecuteScalar();
+                            maxSession = cmdSelectOrgEnrollList.ExecuteScalar();
                         }
                     }
                     else if (DatabaseTypeId == 2)
@@ -235,13 +235,13 @@ namespace SPTaskRunner
                         OleDbConnection oleconn = new OleDbConnection();
                         using (SQLiteCommand cmdSelectOrgEnrollList = new SQLiteCommand(StringTable.LoadString025() + tableName, connection))
                         {
-                            obj = cmdSelectOrgEnrollList.ExecuteScalar();
+                            maxSession = cmdSelectOrgEnrollList.ExecuteScalar();
                         }
                     }
 
-                    if (!string.IsNullOrEmpty(obj.ToString()))
+                    if (!string.IsNullOrEmpty(maxSession.ToString()))
                     {
-                        sessionIndex = Int32.Parse(obj.ToString());
+                        sessionIndex = Int32.Parse(maxSession.ToString());
                     }
                 }
                 catch (Exception oEx)
@@ -336,7 +336,7 @@ namespace SPTaskRunner
 
                 String tableName = StringTable.Ϊ();
 
-                object obj = "";
+                object maxSession = "";
                 SPOnlineReporter.DatabaseSettings DB = new SPOnlineReporter.DatabaseSettings();
 
                 String mailFilesPath = MailSuite.Support.Common.getLogFOlder();
@@ -358,7 +358,7 @@ namespace SPTaskRunner
 
                         using (OleDbCommand cmdSelectOrgEnrollList = new OleDbCommand(StringTable.LoadString025() + tableName, connection))
                         {
-                            obj = cmdSelectOrgEnrollList.ExecuteScalar();
+                            maxSession = cmdSelectOrgEnrollList.ExecuteScalar();
 
                         }
                     }
@@ -369,7 +369,7 @@ namespace SPTaskRunner
 
                         using (SqlCommand cmdSelectOrgEnrollList = new SqlCommand(StringTable.LoadString025() + tableName, connection))
                         {
-                            obj = cmdSelectOrgEnrollList.ExecuteScalar();
+                            maxSession = cmdSelectOrgEnrollList.ExecuteScalar();
 
                         }
                     }
@@ -380,14 +380,14 @@ namespace SPTaskRunner
 
                         using (SQLiteCommand cmdSelectOrgEnrollList = new SQLiteCommand(StringTable.LoadString025() + tableName, connection))
                         {
-                            obj = cmdSelectOrgEnrollList.ExecuteScalar();
+                            maxSession = cmdSelectOrgEnrollList.ExecuteScalar();
 
                         }
                     }
 
-                    if (!string.IsNullOrEmpty(obj.ToString()))
+                    if (!string.IsNullOrEmpty(maxSession.ToString()))
                     {
-                        SessionID = Int32.Parse(obj.ToString());
+                        SessionID = Int32.Parse(maxSession.ToString());
                     }
                 }
                 catch (Exception oEx)
@@ -502,7 +502,7 @@ namespace SPTaskRunner
                 short DatabaseTypeId = 0;
                 object obj_Connection = DB.GetSqlServerSettingsFromXML(xmlConfigPath, ref Success, ref tmpServerName, ref tmpDbName, ref tmpDatabaseTableName, ref DatabaseTypeId, MailSuite.Support.Valuestore.TenantName);
 
-                object obj = "";
+                object maxSession = "";
 
                 try
                 {
@@ -512,7 +512,7 @@ namespace SPTaskRunner
                         SqlConnection sqlConn = new SqlConnection();
                         using (OleDbCommand cmdSelectOrgEnrollList = new OleDbCommand(StringTable.LoadString025() + tableName, connection))
                         {
-                            obj = cmdSelectOrgEnrollList.ExecuteScalar();
+                            maxSession = cmdSelectOrgEnrollList.ExecuteScalar();
 
                         }
                     }
@@ -524,7 +524,7 @@ namespace SPTaskRunner
 
                         using (SqlCommand cmdSelectOrgEnrollList = new SqlCommand(StringTable.LoadString025() + tableName, connection))
                         {
-                            obj = cmdSelectOrgEnrollList.ExecuteScalar();
+                            maxSession = cmdSelectOrgEnrollList.ExecuteScalar();
 
                         }
                     }
@@ -536,14 +536,14 @@ namespace SPTaskRunner
 
                         using (SQLiteCommand cmdSelectOrgEnrollList = new SQLiteCommand(StringTable.LoadString025() + tableName, connection))
                         {
-                            obj = cmdSelectOrgEnrollList.ExecuteScalar();
+                            maxSession = cmdSelectOrgEnrollList.ExecuteScalar();
 
                         }
                     }
 
-                    if (!string.IsNullOrEmpty(obj.ToString()))
+                    if (!string.IsNullOrEmpty(maxSession.ToString()))
                     {
-                        SessionID = Int32.Parse(obj.ToString());
+                        SessionID = Int32.Parse(maxSession.ToString());
 
                     }
 
@@ -630,7 +630,7 @@ namespace SPTaskRunner
         public static bool DoesTableExistInDatabase(string TableName, SqlConnection connection, OleDbConnection oledbconn, SQLiteConnection liteConn, short DBType)
         {
             bool Exists = false;
-            object obj = null;
+            object foundTable = null;
 
             try
             {
@@ -656,11 +656,11 @@ namespace SPTaskRunner
                     if (connection != null && connection.State == System.Data.ConnectionState.Open)
                     {
                         SqlCommand command = new SqlCommand(StringTable.LoadString376() + Quotes(TableName), connection);
-                        obj = command.ExecuteScalar();
+                        foundTable = command.ExecuteScalar();
                         command.Dispose();
-                        if (obj != null)
+                        if (foundTable != null)
                         {
-                            if (TableName.CompareTo(obj) == 0)
+                            if (TableName.CompareTo(foundTable) == 0)
                             {
                                 Exists = true;
                             }
@@ -672,11 +672,11 @@ namespace SPTaskRunner
                     if (liteConn != null && liteConn.State == System.Data.ConnectionState.Open)
                     {
                         SQLiteCommand command = new SQLiteCommand(String.Format(StringTable.LoadString377(), MailSuite.Support.Common.Quotes(TableName)), liteConn);
-                        obj = command.ExecuteScalar();
+                        foundTable = command.ExecuteScalar();
                         command.Dispose();
-                        if (obj != null)
+                        if (foundTable != null)
                         {
-                            if (TableName.CompareTo(obj) == 0)
+                            if (TableName.CompareTo(foundTable) == 0)
                             {
                                 Exists = true;
                             }
