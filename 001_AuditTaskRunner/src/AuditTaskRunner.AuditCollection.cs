@@ -401,7 +401,7 @@ namespace AuditTaskRunner
                         // folder>\DB\AuditDB\GetAllValues2_<tenant>.sqlite. HandleResourceAsync
                         // writes to the same path, so the two must match.
                         string sqliteFilePath = string.Format(@"{0}\{1}\{2}\{3}_{4}.sqlite", settingsFilePath, "DB", "AuditDB", databasename, taskDetails.TenantName);
-                        if (Common.OpenSQLConnection("", "", "", (short)0, "", out sqlConnection, out oleDbConnection, out sqliteConnection, (short)2, "CreateAuditReportTables", sqliteFilePath)
+                        if (Common.OpenSQLConnection("", "", "", 0, "", out sqlConnection, out oleDbConnection, out sqliteConnection, (short)DataSource.Sqlite, "CreateAuditReportTables", sqliteFilePath)
                             && sqliteConnection != null && sqliteConnection.State == ConnectionState.Open)
                         {
                             // In the SQLite branch every table in the file is treated as a
@@ -492,7 +492,7 @@ namespace AuditTaskRunner
                         OleDbConnection connection = null;
                         SQLiteConnection sqconnection = null;
                         string databasename = "GetAllValues2";
-                        var result = Common.OpenSQLConnection("", "", "", (short)0, "", out sqlConnection, out connection, out sqconnection, (short)2, "CreateAuditReportTables",
+                        var result = Common.OpenSQLConnection("", "", "", 0, "", out sqlConnection, out connection, out sqconnection, (short)DataSource.Sqlite, "CreateAuditReportTables",
                                     string.Format(@"{0}\{1}\{2}\{3}_{4}.sqlite", 
                                     logFolder2, "DB", "AuditDB", databasename, Valuestore.TenantName)
                                     );
