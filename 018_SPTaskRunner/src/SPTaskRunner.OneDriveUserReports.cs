@@ -94,8 +94,8 @@ namespace SPTaskRunner
                                     else strValue = null;
                                 }
 
-                                object test = MailSuite.Support.Common.ConvertValueToDbtype(strValue, dc.DataType.FullName, (int)MailSuite.Support.Valuestore.DBType);
-                                insertQuery.Append(String.Format(StringTable.LoadString304(), (object)test));
+                                object test = MailSuite.Support.Common.ConvertValueToDbtype(strValue, dc.DataType.FullName, MailSuite.Support.Valuestore.DBType);
+                                insertQuery.Append(String.Format(StringTable.LoadString304(), test));
                             }
 
                             insertQuery.Remove(insertQuery.Length - 2, 1);
@@ -129,7 +129,7 @@ namespace SPTaskRunner
                             {
                                 try
                                 {
-                                    insertQuery.Append(String.Format(StringTable.LoadString298(), (object)dc.ColumnName));
+                                    insertQuery.Append(String.Format(StringTable.LoadString298(), dc.ColumnName));
                                 }
                                 catch (Exception ex)
                                 {
@@ -155,7 +155,7 @@ namespace SPTaskRunner
                                     if (strValue != null)
                                         strValue = Convert.ToDateTime(strValue, System.Globalization.CultureInfo.CurrentCulture).ToString(StringTable.LoadString021(), System.Globalization.CultureInfo.InvariantCulture);
                                 }
-                                object test = MailSuite.Support.Common.ConvertValueToDbtype(strValue, dc.DataType.FullName, (int)MailSuite.Support.Valuestore.DBType);
+                                object test = MailSuite.Support.Common.ConvertValueToDbtype(strValue, dc.DataType.FullName, MailSuite.Support.Valuestore.DBType);
                                 insertQuery.Append(String.Format(StringTable.LoadString304(), test));
                             }
 
