@@ -94,8 +94,8 @@ namespace SPTaskRunner
                                     else strValue = null;
                                 }
 
-                                object test = MailSuite.Support.Common.ConvertValueToDbtype(strValue, dc.DataType.FullName, MailSuite.Support.Valuestore.DBType);
-                                insertQuery.Append(String.Format(StringTable.LoadString304(), test));
+                                object dbValue = MailSuite.Support.Common.ConvertValueToDbtype(strValue, dc.DataType.FullName, MailSuite.Support.Valuestore.DBType);
+                                insertQuery.Append(String.Format(StringTable.LoadString304(), dbValue));
                             }
 
                             insertQuery.Remove(insertQuery.Length - 2, 1);
@@ -155,8 +155,8 @@ namespace SPTaskRunner
                                     if (strValue != null)
                                         strValue = Convert.ToDateTime(strValue, System.Globalization.CultureInfo.CurrentCulture).ToString(StringTable.LoadString021(), System.Globalization.CultureInfo.InvariantCulture);
                                 }
-                                object test = MailSuite.Support.Common.ConvertValueToDbtype(strValue, dc.DataType.FullName, MailSuite.Support.Valuestore.DBType);
-                                insertQuery.Append(String.Format(StringTable.LoadString304(), test));
+                                object dbValue = MailSuite.Support.Common.ConvertValueToDbtype(strValue, dc.DataType.FullName, MailSuite.Support.Valuestore.DBType);
+                                insertQuery.Append(String.Format(StringTable.LoadString304(), dbValue));
                             }
 
                             insertQuery.Remove(insertQuery.Length - 2, 1);
