@@ -2612,7 +2612,7 @@ namespace O365Planning.Collection
                                         }
                                         else if (_strHeaderValues.ToLower() == "lastlogon")
                                         {
-                                            if ((object)System.DBNull.Value != singleobject.Properties[_strHeaderValues][0])
+                                            if (System.DBNull.Value != singleobject.Properties[_strHeaderValues][0])
                                             {
 
                                                 DateTime lastlogon = DateTime.FromFileTime((long)singleobject.Properties[_strHeaderValues][0]);
@@ -2633,7 +2633,7 @@ namespace O365Planning.Collection
                                         else if (_strHeaderValues.ToLower() == "whencreated" || _strHeaderValues.ToLower() == "whenchanged")
                                         {
 
-                                            if ((object)System.DBNull.Value != singleobject.Properties[_strHeaderValues][0])
+                                            if (System.DBNull.Value != singleobject.Properties[_strHeaderValues][0])
                                             {
                                                 DateTime timeconvert = Common.ConvertGivenvaluetoDateTimeFormat(singleobject.Properties[_strHeaderValues][0].ToString());
                                                 ResultedGridview.Rows[iEachRow][_strHeaderValues] = timeconvert;
@@ -2758,7 +2758,7 @@ namespace O365Planning.Collection
                                             }
                                             else if (strcolumns.ToLower() == "lastlogon" || strcolumns.ToLower() == "lastlogoff")
                                             {
-                                                if ((object)System.DBNull.Value != singleobject.Properties[strcolumns][0])
+                                                if (System.DBNull.Value != singleobject.Properties[strcolumns][0])
                                                 {
                                                     // A lastlogon or lastlogoff of 0 means it was never
                                                     // recorded. The cell is left null instead of holding
@@ -2772,7 +2772,7 @@ namespace O365Planning.Collection
                                             }
                                             else if (strcolumns.ToLower() == "whencreated" || strcolumns.ToLower() == "whenchanged")
                                             {
-                                                if ((object)System.DBNull.Value != singleobject.Properties[strcolumns][0])
+                                                if (System.DBNull.Value != singleobject.Properties[strcolumns][0])
                                                 {
                                                     DateTime timeconvert = Common.ConvertGivenvaluetoDateTimeFormat(singleobject.Properties[strcolumns][0].ToString());
 
