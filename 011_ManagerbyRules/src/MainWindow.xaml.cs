@@ -944,10 +944,10 @@ namespace ManagerbyRules
                                                             // saved as an option, which assumes the parent's
                                                             // caption equals the pack tag.
                                                             IEnumerable<PgSearchAttributes.ComboBoxObjects> items = searchCondition.ComboBoxData.Cast<PgSearchAttributes.ComboBoxObjects>().Where(item => item.Tag.ToString().Split(new string[] { "|parent" }, StringSplitOptions.RemoveEmptyEntries)[0] == tagValues[0]);
-                                                            // The flag is false as soon as any option in the
+                                                            // allOptionsChecked is false as soon as any option in the
                                                             // pack is unchecked. Only a pack with every option
                                                             // checked records checked entries.
-                                                            bool flag = true;
+                                                            bool allOptionsChecked = true;
                                                             if (items.ToList().Count > 0) //to check for license items
                                                             {
                                                                 foreach (PgSearchAttributes.ComboBoxObjects item in items.ToList())
@@ -956,7 +956,7 @@ namespace ManagerbyRules
                                                                     {
                                                                         if (tagValues[0] != item.CheckText)
                                                                         {
-                                                                            flag = false;
+                                                                            allOptionsChecked = false;
                                                                             LicenseItemMapping mapping = new LicenseItemMapping
                                                                             {
                                                                                 LicensePack = tagValues[0],
@@ -968,7 +968,7 @@ namespace ManagerbyRules
                                                                         }
                                                                     }
                                                                 }
-                                                                if (flag == true)
+                                                                if (allOptionsChecked == true)
                                                                 {
                                                                     foreach (PgSearchAttributes.ComboBoxObjects item in items.ToList())
                                                                     {
