@@ -198,13 +198,13 @@ namespace SPTaskRunner
 
         public bool ZipFilesAndFolders(string itemToZip, string zipFilePath)
         {
-            bool flag = false;
+            bool zipped = false;
             char[] delimiterChars = { ';' };
             Package zipFilePackage = null;
            
             try
             {
-                flag = false;
+                zipped = false;
                 if (!String.IsNullOrEmpty(zipFilePath))
                 {
                     try
@@ -237,24 +237,24 @@ namespace SPTaskRunner
 
                    
                 }
-                flag = true;
+                zipped = true;
                 zipFilePackage.Flush();
                 zipFilePackage.Close();
                 zipFilePackage = null;
             }
             catch (Exception ex)
             {
-                flag = false;
+                zipped = false;
                 ActiveErrorLogWriter.WriteToLog(ErrFileName, StringTable.TextSegment214(), ex.Message);
                 try { if (zipFilePackage != null) zipFilePackage.Close(); } catch { }
             }
 
-            return flag;
+            return zipped;
         }
 
         public bool DashboardZipFilesAndFolders(string itemToZip1,string itemToZip2,string zipFilePath)
         {
-            bool flag = false;
+            bool zipped = false;
             char[] delimiterChars = { ';' };
 
 
@@ -271,7 +271,7 @@ namespace SPTaskRunner
             }
             try
             {
-                flag = false;
+                zipped = false;
                 if (!String.IsNullOrEmpty(zipFilePath))
                 {
                     try
@@ -303,19 +303,19 @@ namespace SPTaskRunner
                     }
 
                 }
-                flag = true;
+                zipped = true;
                 zipFilePackage.Flush();
                 zipFilePackage.Close();
                 zipFilePackage = null;
             }
             catch (Exception ex)
             {
-                flag = false;
+                zipped = false;
                 ActiveErrorLogWriter.WriteToLog(ErrFileName, StringTable.TextSegment214(), ex.Message);
                 try { if (zipFilePackage != null) zipFilePackage.Close(); } catch { }
             }
 
-            return flag;
+            return zipped;
         }
         public bool DashboardSendEmailScheduler(TaskXmlDetails xmlValues, string attachmentPath,string attachmentPath1, string ZipfilePathName,
            ref string ReportStatus)
