@@ -330,12 +330,12 @@ namespace AuditTaskRunner
                                                 {
                                                     try
                                                     {
-                                                        string e1 = reader[3].ToString();
+                                                        string eventDetails = reader[3].ToString();
                                                         // The site URL and object ID are parsed out of the
                                                         // EventDetails text of each row. A parse failure is
                                                         // logged and only that row is dropped.
-                                                        string siteurl = ExtractSiteUrl(e1);
-                                                        string objectid = ExtractObjectId(e1);
+                                                        string siteurl = ExtractSiteUrl(eventDetails);
+                                                        string objectid = ExtractObjectId(eventDetails);
                                                         // The reader's column order (user, operation, date,
                                                         // details) is rearranged to match the columns
                                                         // declared above.
@@ -717,9 +717,9 @@ namespace AuditTaskRunner
                                                 {
                                                     try
                                                     {
-                                                        string e1 = reader1[3].ToString();
-                                                        string siteurl = ExtractSiteUrl(e1);
-                                                        string objectid = ExtractObjectId(e1);
+                                                        string eventDetails = reader1[3].ToString();
+                                                        string siteurl = ExtractSiteUrl(eventDetails);
+                                                        string objectid = ExtractObjectId(eventDetails);
                                                         resultTable.Rows.Add(siteurl, objectid, reader1[1], reader1[0], reader1[2], reader1[3]);
                                                     }
                                                     catch (Exception ex)
