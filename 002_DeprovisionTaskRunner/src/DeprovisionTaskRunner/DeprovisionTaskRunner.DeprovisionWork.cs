@@ -175,10 +175,10 @@ namespace DeprovisionTaskRunner
                 // steps below use.
                 var graphusers = graphClient.Users
                 .Request().GetAsync().Result;
-                bool morepages1 = false;
+                bool morePages = false;
                 do
                 {
-                    morepages1 = false;
+                    morePages = false;
                     foreach (var we in graphusers.CurrentPage.ToList())
                     {
 
@@ -188,9 +188,9 @@ namespace DeprovisionTaskRunner
                     if (graphusers.NextPageRequest != null)
                     {
                         graphusers = graphusers.NextPageRequest.GetAsync().Result;
-                        morepages1 = true;
+                        morePages = true;
                     }
-                } while (morepages1);
+                } while (morePages);
 
 
                 foreach (string lstUser in lstUserDeprovsion)

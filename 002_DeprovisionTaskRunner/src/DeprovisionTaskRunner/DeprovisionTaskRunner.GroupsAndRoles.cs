@@ -528,13 +528,13 @@ namespace DeprovisionTaskRunner
                         Collection<PSObject> roleObj = invokule.Invoke();
                         if (roleObj.Count > 0)
                         {
-                            foreach (PSObject psobj1 in roleObj)
+                            foreach (PSObject roleMember in roleObj)
                             {
-                                string displayName = ((PSMemberInfo)psobj1.Properties["DisplayName"]).Value.ToString();
-                                string MemberPrimaryAddress = ((PSMemberInfo)psobj1.Properties["primarysmtpaddress"]).Value.ToString();
+                                string displayName = ((PSMemberInfo)roleMember.Properties["DisplayName"]).Value.ToString();
+                                string MemberPrimaryAddress = ((PSMemberInfo)roleMember.Properties["primarysmtpaddress"]).Value.ToString();
                                 if (string.IsNullOrEmpty(MemberPrimaryAddress))
                                 {
-                                    MemberPrimaryAddress = ((PSMemberInfo)psobj1.Properties["WindowsLiveId"]).Value.ToString();
+                                    MemberPrimaryAddress = ((PSMemberInfo)roleMember.Properties["WindowsLiveId"]).Value.ToString();
                                 }
                                 // Unlike the group paths, an empty address is still added here. It
                                 // never equals a real address, so it has no effect on the match

@@ -610,19 +610,19 @@ namespace DeprovisionTaskRunner
 
                 // The config folder is created if missing so that later reads of settings.xml have
                 // a place to live.
-                string cDirectory1 = string.Format("{0}\\{1}\\{2}\\{3}\\{4}", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config");
-                if (!Directory.Exists(cDirectory1))
+                string configFolder = string.Format("{0}\\{1}\\{2}\\{3}\\{4}", Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config");
+                if (!Directory.Exists(configFolder))
                 {
 
 
-                    Directory.CreateDirectory(cDirectory1);
+                    Directory.CreateDirectory(configFolder);
 
                 }
-                string cDirectory2 = string.Format("{0}\\settings.xml", cDirectory1);
+                string settingsFile = string.Format("{0}\\settings.xml", configFolder);
                 // Without settings.xml the history goes under the common documents folder.
                 // Otherwise it is written once for every AppdataFolder Location listed in that
                 // file.
-                if (!File.Exists(cDirectory2))
+                if (!File.Exists(settingsFile))
                 {
 
 
@@ -633,7 +633,7 @@ namespace DeprovisionTaskRunner
                 }
                 else
                 {
-                    IEnumerable<XElement> records = XDocument.Load(cDirectory2).Descendants("AppdataFolder");
+                    IEnumerable<XElement> records = XDocument.Load(settingsFile).Descendants("AppdataFolder");
                     foreach (XElement result in records)
                     {
                         try
