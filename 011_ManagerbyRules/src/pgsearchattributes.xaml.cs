@@ -1224,10 +1224,10 @@ namespace ManagerbyRules
                                     // so the whole day is included. For example, midnight on a
                                     // selected day becomes that day at 23:59:59. The duplicate Tag
                                     // below is still built from the unshifted date.
-                                    DateTime t1 = DateTime.Parse(DateValuePicker.SelectedDate.ToString());
-                                    t1 = t1.AddHours(23);
-                                    t1 = t1.AddMinutes(59);
-                                    var date = t1.AddSeconds(59);
+                                    DateTime endOfDay = DateTime.Parse(DateValuePicker.SelectedDate.ToString());
+                                    endOfDay = endOfDay.AddHours(23);
+                                    endOfDay = endOfDay.AddMinutes(59);
+                                    var date = endOfDay.AddSeconds(59);
                                     searchCriteria.value = date.ToString();
                                     searchCriteria.Tag = string.Format("{0}{1}{2}", AttributeNameCombo.Text.Trim(), ConditionCombo.Text, DateValuePicker.SelectedDate.ToString());
                                     if ((from SearchCondition i in SearchConditionsList.Items
