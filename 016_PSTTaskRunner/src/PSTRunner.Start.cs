@@ -18,7 +18,7 @@ using Outlook = Microsoft.Office.Interop.Outlook;
 namespace PSTTaskRunner
 {
     /// <summary>
-    /// The start of the runner and the members its pieces use but no piece declares: the form's
+    /// The start of the runner and the members its other partial files share: the form's
     /// controls, the run's counters and lists, the export's start and its item pipeline.
     /// </summary>
     public partial class PSTRunner : Form
@@ -33,7 +33,7 @@ namespace PSTTaskRunner
         private List<FailedItems> failedItemsList = new List<FailedItems>();
         private List<PSTProperties> itemRecords = new List<PSTProperties>();
         private List<FolderDetails> folderDetailsList = new List<FolderDetails>();
-        // the mailbox-to-PST export of ExportItemsAsync (.4)
+        // the mailbox-to-PST export of ExportItemsAsync
         private string userEmail = string.Empty;
         private string parentTaskName = string.Empty;
         private string foldername = string.Empty;
