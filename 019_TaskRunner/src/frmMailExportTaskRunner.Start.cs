@@ -17,8 +17,9 @@ using Microsoft.SharePoint.Client;
 namespace TaskRunner
 {
 	/// <summary>
-	/// The start of the runner and the members its pieces use but no piece declares: the controls that
-	/// InitializeComponent (.8) builds, the run's state, and the form's load.
+	/// The start of the runner and the members its other partial files share: the controls that
+	/// InitializeComponent (in frmMailExportTaskRunner.LayoutAndWorker.cs) builds, the run's state,
+	/// and the form's load.
 	/// </summary>
 	public partial class frmMailExportTaskRunner : Form
 	{
@@ -52,7 +53,7 @@ namespace TaskRunner
 		private Panel TopPanel;
 		private Label TaskNameLabel;
 		private Label DateTimeLabel;
-		// the item progress of ExportFolderItems (.4)
+		// the item progress of ExportFolderItems
 		private ProgressBar ga = new ProgressBar();
 		private Label pbValue = new Label();
 
@@ -78,7 +79,7 @@ namespace TaskRunner
 		private WriteQueryTimeList queryTimeList = new WriteQueryTimeList();
 		private int calEventType;
 		private string RecurrData = string.Empty;
-		// OneDrive export (.7)
+		// OneDrive export (frmMailExportTaskRunner.EvaluationAndSharePoint.cs)
 		private string strListTitle = "Documents";
 		private List<string> strOneDriveList = new List<string>();
 		private List<string> lstOneDriveCollection = new List<string>();
@@ -166,7 +167,7 @@ namespace TaskRunner
 			return MailSuite.Support.Common.GetClientContext(0, string.Format("https://{0}-admin.sharepoint.com", tenant), credential.UserName, credential.Password).Result;
 		}
 
-		/// <summary>The web with its title, its lists and its sub sites, read for the OneDrive export (.9).</summary>
+		/// <summary>The web with its title, its lists and its sub sites, read for the OneDrive export (frmMailExportTaskRunner.OneDriveArchive.cs).</summary>
 		private ClientContext LoadWebContext(ClientContext context, Web web)
 		{
 			context.Load(web, w => w.Title, w => w.Url, w => w.Lists, w => w.Webs);
