@@ -50,9 +50,9 @@ namespace MailSuite.Support
                     TimeSpan startEnd = firstDayEndDate - firstDayStartDate;
 
                     // Length of one working day in seconds, e.g. 09:00 to 17:30 gives 30600.
-                    int numHours = startEnd.Days * 24 * 60 * 60 + startEnd.Hours * 60 * 60 + startEnd.Minutes * 60 + startEnd.Seconds;
+                    int workingDaySeconds = startEnd.Days * 24 * 60 * 60 + startEnd.Hours * 60 * 60 + startEnd.Minutes * 60 + startEnd.Seconds;
 
-                    totalTimeDiff = firstDayWorkingPeriod + lastDayworkperiod - numHours;
+                    totalTimeDiff = firstDayWorkingPeriod + lastDayworkperiod - workingDaySeconds;
                 }
             }
             else if (days > 1)
