@@ -89,10 +89,10 @@ namespace DeprovisionTaskRunner
                 }
                 else
                 {
-                    string str = string.Empty;
+                    string connectMessage = string.Empty;
                     if (Valuestore.RegularRunspace == null)
                     {
-                        Common.ConnectToMFA(ref str, out powerShellRunspace, "");
+                        Common.ConnectToMFA(ref connectMessage, out powerShellRunspace, "");
                         Valuestore.RegularRunspace = powerShellRunspace;
                     }
                     else
@@ -100,7 +100,7 @@ namespace DeprovisionTaskRunner
                         powerShellRunspace = Valuestore.RegularRunspace;
                         if (powerShellRunspace.RunspaceStateInfo.State == RunspaceState.Closed)
                         {
-                            Common.ConnectToMFA(ref str, out powerShellRunspace, "");
+                            Common.ConnectToMFA(ref connectMessage, out powerShellRunspace, "");
                             Valuestore.RegularRunspace = powerShellRunspace;
                         }
                     }
