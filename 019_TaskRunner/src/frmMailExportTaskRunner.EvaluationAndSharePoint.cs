@@ -586,8 +586,8 @@ namespace TaskRunner
 			try
 			{
 				string strAdminSite = string.Empty;
-				Uri x = new Uri(targetSiteUrl);
-				string strSiteProtocol = x.GetLeftPart(UriPartial.Authority);
+				Uri siteUri = new Uri(targetSiteUrl);
+				string strSiteProtocol = siteUri.GetLeftPart(UriPartial.Authority);
 
 				// Only hosts containing "-my.sharepoint.com" are accepted. Any other host returns
 				// "Not a valid Tenant Site" and makes no call.
