@@ -82,7 +82,7 @@ namespace AuditTaskRunner
 
                         try
                         {
-                            if (dbType == 1)      // get SQl server connection type
+                            if (dbType == (short)DataSource.SqlServer)      // get SQl server connection type
                             {
 
                                 SqlConnection cmdFromDB = (SqlConnection)commandFromDB;
@@ -360,7 +360,7 @@ namespace AuditTaskRunner
                     // settings by the task's tenant rather than Valuestore.TenantName.
                     databaseSettings.GetSqlServerSettingsFromXML(serversettingsFilePath, ref encrypted, ref serverInstance, ref serverUsername, ref serverPassword, ref DatabaseType, taskDetails.TenantName);
 
-                    if (DatabaseType == 1)
+                    if (DatabaseType == (short)DataSource.SqlServer)
                     {
                         SqlConnection sqlConnection = null;
                         OleDbConnection oleDbConnection = null;
@@ -475,7 +475,7 @@ namespace AuditTaskRunner
                 // rows are discarded.
                 if (taskDetails.ReportName == "AuditQuery2" || taskDetails.ReportName == "AuditQuery2SP")
                 {
-                    if (dbType == 1)
+                    if (dbType == (short)DataSource.SqlServer)
                     {
                         SqlConnection connection = (SqlConnection)dbConnection;
 

@@ -57,7 +57,7 @@ namespace AuditTaskRunner
 
             DataTable filtertbl;
 
-            if (DatabaseType == 1)
+            if (DatabaseType == (short)DataSource.SqlServer)
             {
                 SqlConnection connection = null;
                 System.Data.OleDb.OleDbConnection OleConnection = null;

@@ -662,7 +662,7 @@ namespace AuditTaskRunner
                 // below.
                 settingsXML.GetSqlServerSettingsFromXML(sqlsettingsfileName, ref UseWindowsAuthentication, ref DBServerName, ref DBUserName, ref DBPassword, ref DatabaseType, taskDetails.TenantName);
 
-                if (DatabaseType == 1)
+                if (DatabaseType == (short)DataSource.SqlServer)
                 {
                     SqlConnection sqlConnection = null; OleDbConnection oleConnection = null; SQLiteConnection sqLiteConnection = null;
                     string databasename = Common.GetReportDataBaseName(taskDetails.TenantName, "");
@@ -904,7 +904,7 @@ namespace AuditTaskRunner
                                     // DBType 0 copies the row into a local table and sets only the
                                     // IDs and MFA flag. DBType 1 or 2 also sets the user, tenant,
                                     // URL and stored password. Other values set nothing.
-                                    if (Valuestore.DBType == 0)
+                                    if (Valuestore.DBType == (short)DataSource.Access)
                                     {
                                         DataRow drnew = dt.NewRow();
                                         drnew["TenantName"] = dr["TenantName"].ToString();
@@ -947,7 +947,7 @@ namespace AuditTaskRunner
                                         dt.Rows.Add(drnew);
                                         dt.AcceptChanges();
                                     }
-                                    else if (Valuestore.DBType == 1 || Valuestore.DBType == 2)
+                                    else if (Valuestore.DBType == (short)DataSource.SqlServer || Valuestore.DBType == (short)DataSource.Sqlite)
                                     {
                                         Valuestore.UserName = dr["UserName"].ToString();
                                         Valuestore.TenantName = dr["TenantName"].ToString();
