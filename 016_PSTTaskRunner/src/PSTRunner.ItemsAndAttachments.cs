@@ -950,7 +950,7 @@ namespace PSTTaskRunner
                                     exportPath = string.Format("{0}\\{1}_{2}{3}",
                                         folderName,
                                         fileNameonly,
-                                        System.Guid.NewGuid().ToString().ToString(),
+                                        System.Guid.NewGuid().ToString(),
                                         extensiononly);
                                     using (System.IO.FileStream fs = System.IO.File.OpenWrite(exportPath))
                                     {
