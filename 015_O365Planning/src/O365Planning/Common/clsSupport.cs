@@ -144,7 +144,7 @@ namespace O365Planning.Common
 			DataSet dataSet = new DataSet();
 			DataTable dataTable = new DataTable(TableName);
 			string settingsFile = "";
-			DataTable dataTable2 = null;
+			DataTable selectedRows = null;
 			try
 			{
 				// The path always starts out empty, so the default settings file is always used.
@@ -172,11 +172,11 @@ namespace O365Planning.Common
 						{
 							// CopyToDataTable throws when Select finds no rows. The catch then
 							// returns null, so no match gives the same result as an error.
-							dataTable2 = dataTable.Select("[Tenant Name]=" + Quotes(TenantName)).CopyToDataTable();
+							selectedRows = dataTable.Select("[Tenant Name]=" + Quotes(TenantName)).CopyToDataTable();
 						}
 						else
 						{
-							dataTable2 = dataTable.Select().CopyToDataTable();
+							selectedRows = dataTable.Select().CopyToDataTable();
 						}
 					}
 				}
@@ -184,7 +184,7 @@ namespace O365Planning.Common
 			catch (Exception ex)
 			{
 				ErrorLog.ActiveErrorLogWriter.WriteToLog(ERRSRC, "GetMainDetailsforTaskFromXML", ex.Message);
-				dataTable2 = null;
+				selectedRows = null;
 			}
 			finally
 			{
@@ -196,7 +196,7 @@ namespace O365Planning.Common
 					dataSet.Dispose();
 				}
 			}
-			return dataTable2;
+			return selectedRows;
 		}
 
 		/// <summary>
@@ -209,7 +209,7 @@ namespace O365Planning.Common
 			DataSet dataSet = new DataSet();
 			DataTable dataTable = new DataTable(TableName);
 			string settingsFile = string.Empty;
-			DataTable dataTable2 = null;
+			DataTable selectedRows = null;
 			try
 			{
 				if (String.IsNullOrEmpty(settingsFile))
@@ -235,11 +235,11 @@ namespace O365Planning.Common
 					{
 						if (!string.IsNullOrEmpty(ReportName))
 						{
-							dataTable2 = dataTable.Select("[Exchange Server FQDN]=" + Quotes(ReportName)).CopyToDataTable();
+							selectedRows = dataTable.Select("[Exchange Server FQDN]=" + Quotes(ReportName)).CopyToDataTable();
 						}
 						else
 						{
-							dataTable2 = dataTable.Select().CopyToDataTable();
+							selectedRows = dataTable.Select().CopyToDataTable();
 						}
 					}
 				}
@@ -247,7 +247,7 @@ namespace O365Planning.Common
 			catch (Exception ex)
 			{
 				ErrorLog.ActiveErrorLogWriter.WriteToLog(ERRSRC, "GetMainDetailsforTaskFromXML", ex.Message);
-				dataTable2 = null;
+				selectedRows = null;
 			}
 			finally
 			{
@@ -257,7 +257,7 @@ namespace O365Planning.Common
 					dataSet.Dispose();
 				}
 			}
-			return dataTable2;
+			return selectedRows;
 		}
 
 		/// <summary>
@@ -269,7 +269,7 @@ namespace O365Planning.Common
 			DataSet dataSet = new DataSet();
 			DataTable dataTable = new DataTable(TableName);
 			string settingsFile = string.Empty;
-			DataTable dataTable2 = null;
+			DataTable selectedRows = null;
 			try
 			{
 				if (string.IsNullOrEmpty(settingsFile))
@@ -292,11 +292,11 @@ namespace O365Planning.Common
 					{
 						if (!string.IsNullOrEmpty(ReportName))
 						{
-							dataTable2 = dataTable.Select("[Exchange Server FQDN]=" + Quotes(ReportName)).CopyToDataTable();
+							selectedRows = dataTable.Select("[Exchange Server FQDN]=" + Quotes(ReportName)).CopyToDataTable();
 						}
 						else
 						{
-							dataTable2 = dataTable.Select().CopyToDataTable();
+							selectedRows = dataTable.Select().CopyToDataTable();
 						}
 					}
 				}
@@ -304,7 +304,7 @@ namespace O365Planning.Common
 			catch (Exception ex)
 			{
 				ErrorLog.ActiveErrorLogWriter.WriteToLog(ERRSRC, "GetMainDetailsforTaskFromXML", ex.Message);
-				dataTable2 = null;
+				selectedRows = null;
 			}
 			finally
 			{
@@ -314,7 +314,7 @@ namespace O365Planning.Common
 					dataSet.Dispose();
 				}
 			}
-			return dataTable2;
+			return selectedRows;
 		}
 
 		/// <summary>
@@ -326,7 +326,7 @@ namespace O365Planning.Common
 			DataSet dataSet = new DataSet();
 			DataTable dataTable = new DataTable("SMTP Server Settings");
 			string settingsFile = "";
-			DataTable dataTable2 = null;
+			DataTable selectedRows = null;
 			try
 			{
 				if (string.IsNullOrEmpty(settingsFile))
@@ -347,14 +347,14 @@ namespace O365Planning.Common
 					}
 					if (dataTable != null && dataTable.Rows.Count > 0)
 					{
-						dataTable2 = dataTable.Select().CopyToDataTable();
+						selectedRows = dataTable.Select().CopyToDataTable();
 					}
 				}
 			}
 			catch (Exception ex)
 			{
 				ErrorLog.ActiveErrorLogWriter.WriteToLog(ERRSRC, "GetMainDetailsforTaskFromXML", ex.Message);
-				dataTable2 = null;
+				selectedRows = null;
 			}
 			finally
 			{
@@ -364,7 +364,7 @@ namespace O365Planning.Common
 					dataSet.Dispose();
 				}
 			}
-			return dataTable2;
+			return selectedRows;
 		}
 
 		/// <summary>
