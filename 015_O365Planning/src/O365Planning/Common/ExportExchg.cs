@@ -32,24 +32,24 @@ namespace O365Planning.Common
                 var exportDir = string.Empty;
                 // Builds the shared config folder under CommonApplicationData and creates it if
                 // needed, so the settings.xml lookup below has a folder to look in.
-                string Path2 = string.Format("{0}\\{1}\\{2}\\{3}\\{4}",
+                string configFolder = string.Format("{0}\\{1}\\{2}\\{3}\\{4}",
                Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
                  "Contoso", "Contoso Office 365 Management Suite", "6x", "Config");
-                if (!System.IO.Directory.Exists(Path2))
+                if (!System.IO.Directory.Exists(configFolder))
                 {
-                    System.IO.Directory.CreateDirectory(Path2);
+                    System.IO.Directory.CreateDirectory(configFolder);
                 }
-                string Path1 = string.Format("{0}\\settings.xml",
-              Path2);
+                string settingsFile = string.Format("{0}\\settings.xml",
+              configFolder);
                 // Without settings.xml the working folder falls back to Export under the public
                 // Documents folder.
-                if (!System.IO.File.Exists(Path1))
+                if (!System.IO.File.Exists(settingsFile))
                 {
                     exportDir = string.Format("{0}\\{1}\\{2}", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "Office 365 Suite", "Export");
                 }
                 else
                 {
-                    XDocument doc = XDocument.Load(Path1);
+                    XDocument doc = XDocument.Load(settingsFile);
                     // When settings.xml has several AppdataFolder elements, the last readable
                     // Location wins. One without a Location child throws inside the inner try, is
                     // logged, and is skipped.
