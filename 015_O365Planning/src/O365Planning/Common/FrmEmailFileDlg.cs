@@ -495,11 +495,11 @@ namespace O365Planning.Common
                 {
                     // When several AppdataFolder entries exist, the last readable Location wins;
                     // an entry without Location is logged and skipped.
-                    foreach (XElement xmlStrTemp1 in XDocument.Load(strSettingsFilename).Descendants("AppdataFolder"))
+                    foreach (XElement appdataFolder in XDocument.Load(strSettingsFilename).Descendants("AppdataFolder"))
                     {
                         try
                         {
-                            LogFOlder = xmlStrTemp1.Element("Location").Value;
+                            LogFOlder = appdataFolder.Element("Location").Value;
 
                         }
                         catch (Exception ex)
