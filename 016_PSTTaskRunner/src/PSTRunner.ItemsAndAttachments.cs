@@ -877,9 +877,9 @@ namespace PSTTaskRunner
             System.Runtime.InteropServices.ComTypes.FILETIME ft = new System.Runtime.InteropServices.ComTypes.FILETIME();
             try
             {
-                long hFT2 = date.ToFileTime();
-                ft.dwLowDateTime = (int)(hFT2 & 0xFFFFFFFF);
-                ft.dwHighDateTime = (int)(hFT2 >> 32);
+                long fileTime = date.ToFileTime();
+                ft.dwLowDateTime = (int)(fileTime & 0xFFFFFFFF);
+                ft.dwHighDateTime = (int)(fileTime >> 32);
 
             }
             catch (Exception ex)
