@@ -337,7 +337,7 @@ namespace TaskRunner
 					// the next one, and null ends the loop.
 					camlQueryWithPaging.ListItemCollectionPosition = new ListItemCollectionPosition();
 
-					var list1 = context.Web.Lists.GetByTitle(strListTitle);
+					var targetList = context.Web.Lists.GetByTitle(strListTitle);
 					// Read all personal site user information to variable
 					do
 					{
@@ -374,7 +374,7 @@ namespace TaskRunner
 
 										do
 										{
-											collListItem = list1.GetItems(camlQueryWithPaginglist);
+											collListItem = targetList.GetItems(camlQueryWithPaginglist);
 
 											context.Load(collListItem);
 											context.ExecuteQueryWithIncrementalRetry(5, MailSuite.Support.Common.gintRetryDelay,"SPO reports");
