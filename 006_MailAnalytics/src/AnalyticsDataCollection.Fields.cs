@@ -8,9 +8,8 @@ using Microsoft.Exchange.WebServices.Data;
 namespace Mail_Analytics
 {
     /// <summary>
-    /// The members of AnalyticsDataCollection that its other pieces use and no piece declares:
-    /// the working table and its name, the report-database connections, and the time-bucket
-    /// tests of the volume-by-time reports.
+    /// The shared members of AnalyticsDataCollection: the working table and its name, the
+    /// report-database connections, and the time-bucket tests of the volume-by-time reports.
     /// </summary>
     public partial class AnalyticsDataCollection
     {
