@@ -5,9 +5,9 @@ using System.Text;
 namespace Mail_Analytics
 {
     /// <summary>
-    /// The members of FrmOutputDisplay that its other pieces use and no piece declares: the
-    /// growth report's type, the attachment filter of the report's query, and the hour and
-    /// day-of-week tests of the traffic summary.
+    /// The shared members of FrmOutputDisplay: the growth report's type, the attachment
+    /// filter of the report's query, and the hour and day-of-week tests of the traffic
+    /// summary.
     /// </summary>
     public partial class FrmOutputDisplay
     {
