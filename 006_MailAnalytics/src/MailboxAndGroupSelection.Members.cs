@@ -12,10 +12,9 @@ using ListviewCol = IxneVio.ListviewCol;
 namespace Mail_Analytics
 {
     /// <summary>
-    /// The report dialog's members that its other pieces use and none declares: the cache table of
-    /// the recipients listed and its rows, the wizard page, the workers, and the steps of the
-    /// recipient pickers (the picker list, the saved conditions, the cache cleared before a
-    /// refresh, the rows of a cache table listed).
+    /// The report dialog's shared members: the cache table of the recipients listed and its rows,
+    /// the wizard page, the workers, and the steps of the recipient pickers (the picker list, the
+    /// saved conditions, the cache cleared before a refresh, the rows of a cache table listed).
     /// </summary>
     public partial class MailboxAndGroupSelection
     {
