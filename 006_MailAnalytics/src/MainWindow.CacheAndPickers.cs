@@ -12,10 +12,9 @@ using ListviewCol = IxneVio.ListviewCol;
 namespace Mail_Analytics
 {
     /// <summary>
-    /// The report window's members that its other pieces use and none declares: the cache tables
-    /// and their rows, the session indexes, the pickers' workers, and the steps of the user pickers
-    /// (the picker list, the saved conditions, the cache cleared before a refresh, the admin role
-    /// members listed).
+    /// The report window's shared members: the cache tables and their rows, the session indexes,
+    /// the pickers' workers, and the steps of the user pickers (the picker list, the saved
+    /// conditions, the cache cleared before a refresh, the admin role members listed).
     /// </summary>
     public partial class MainWindow
     {
