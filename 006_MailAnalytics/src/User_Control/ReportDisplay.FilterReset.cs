@@ -10,8 +10,8 @@ using Pelvera.Office.Application.Logging;
 namespace Mail_Analytics.User_Control
 {
     /// <summary>
-    /// The report display's members that its other pieces call and none declares: the chart view
-    /// collapsed while the report view comes up, and the report's saved filter cleared.
+    /// The report display's shared helpers: the chart view collapsed while the report view comes
+    /// up, and the report's saved filter cleared.
     /// </summary>
     public partial class ReportDisplay
     {
