@@ -17,7 +17,7 @@ namespace Mail_Analytics
         /// through the matches, and passes them to the report handler chosen by category and report
         /// ID. Any failure is logged, and no exception leaves this method.
         /// </summary>
-        private void uy(KeyValuePair<string, string[]> a, ExchangeService b, Folder e, ExchangeMail h, string i, WellKnownFolderName o, string v, string x, string @as)
+        private void CollectFolderReport(KeyValuePair<string, string[]> mailbox, ExchangeService service, Folder folder, ExchangeMail exchangeMail, string mailboxName, WellKnownFolderName folderType, string folderPath, string mailboxDisplayName, string mailboxAddress)
         {
             try
             {
@@ -26,7 +26,7 @@ namespace Mail_Analytics
                 strAnd = "AND";
 
                 List<Item> itemCollection = new List<Item>();
-                FindItemsResults<Item> uam = null;
+                FindItemsResults<Item> findResults = null;
 
                 #region filter for report filter
                 List<SearchFilter> searchFilterCollection = new List<SearchFilter>();
@@ -44,10 +44,10 @@ namespace Mail_Analytics
                     searchFilterCollectionForDate = new List<SearchFilter>();
                     // For "anytime" the date group wraps an empty AND collection. It is added to
                     // the date list only when it has members, so no empty group reaches the query.
-                    SearchFilter fm = new SearchFilter.SearchFilterCollection(LogicalOperator.And, searchFilterCollecionForDates);
+                    SearchFilter dateRangeFilter = new SearchFilter.SearchFilterCollection(LogicalOperator.And, searchFilterCollecionForDates);
                     if (searchFilterCollecionForDates.Count > 0)
                     {
-                        searchFilterCollectionForDate.Add(fm);
+                        searchFilterCollectionForDate.Add(dateRangeFilter);
                     }
                 }
                 else if (Valuestore.strAnalyticsDateRange.ToLower() == "on")
@@ -70,8 +70,8 @@ namespace Mail_Analytics
                         searchFilterCollecionForDates.Add(dateasstartdate);
                         searchFilterCollecionForDates.Add(dateasenddate);
 
-                        SearchFilter fm = new SearchFilter.SearchFilterCollection(LogicalOperator.And, searchFilterCollecionForDates);
-                        searchFilterCollectionForDate.Add(fm);
+                        SearchFilter dateRangeFilter = new SearchFilter.SearchFilterCollection(LogicalOperator.And, searchFilterCollecionForDates);
+                        searchFilterCollectionForDate.Add(dateRangeFilter);
                     }
                     else
                     {
@@ -80,8 +80,8 @@ namespace Mail_Analytics
                         searchFilterCollecionForDates.Add(dateasstartdate);
                         searchFilterCollecionForDates.Add(dateasenddate);
 
-                        SearchFilter fm = new SearchFilter.SearchFilterCollection(LogicalOperator.And, searchFilterCollecionForDates);
-                        searchFilterCollectionForDate.Add(fm);
+                        SearchFilter dateRangeFilter = new SearchFilter.SearchFilterCollection(LogicalOperator.And, searchFilterCollecionForDates);
+                        searchFilterCollectionForDate.Add(dateRangeFilter);
                     }
                 }
                 else if (Valuestore.strAnalyticsDateRange.ToLower() == "on or after")
@@ -93,8 +93,8 @@ namespace Mail_Analytics
                     {
                         filter = new SearchFilter.IsGreaterThanOrEqualTo(ItemSchema.DateTimeReceived, DateTime.Parse((Valuestore.strAnalyticsDateValue), CultureInfo.InvariantCulture));
                         searchFilterCollecionForDates.Add(filter);
-                        SearchFilter fm = new SearchFilter.SearchFilterCollection(LogicalOperator.And, searchFilterCollecionForDates);
-                        searchFilterCollectionForDate.Add(fm);
+                        SearchFilter dateRangeFilter = new SearchFilter.SearchFilterCollection(LogicalOperator.And, searchFilterCollecionForDates);
+                        searchFilterCollectionForDate.Add(dateRangeFilter);
                     }
                     else
                     {
@@ -112,8 +112,8 @@ namespace Mail_Analytics
                     {
                         filter = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeReceived, DateTime.Parse((Valuestore.strAnalyticsDateValue), CultureInfo.InvariantCulture));
                         searchFilterCollecionForDates.Add(filter);
-                        SearchFilter fm = new SearchFilter.SearchFilterCollection(LogicalOperator.And, searchFilterCollecionForDates);
-                        searchFilterCollectionForDate.Add(fm);
+                        SearchFilter dateRangeFilter = new SearchFilter.SearchFilterCollection(LogicalOperator.And, searchFilterCollecionForDates);
+                        searchFilterCollectionForDate.Add(dateRangeFilter);
                     }
                     else
                     {
@@ -142,8 +142,8 @@ namespace Mail_Analytics
                         searchFilterCollecionForDates.Add(dateasstartdate);
                         searchFilterCollecionForDates.Add(dateasenddate);
 
-                        SearchFilter fm = new SearchFilter.SearchFilterCollection(LogicalOperator.And, searchFilterCollecionForDates);
-                        searchFilterCollectionForDate.Add(fm);
+                        SearchFilter dateRangeFilter = new SearchFilter.SearchFilterCollection(LogicalOperator.And, searchFilterCollecionForDates);
+                        searchFilterCollectionForDate.Add(dateRangeFilter);
                     }
                     else
                     {
@@ -152,8 +152,8 @@ namespace Mail_Analytics
                         searchFilterCollecionForDates.Add(dateasstartdate);
                         searchFilterCollecionForDates.Add(dateasenddate);
 
-                        SearchFilter fm = new SearchFilter.SearchFilterCollection(LogicalOperator.And, searchFilterCollecionForDates);
-                        searchFilterCollectionForDate.Add(fm);
+                        SearchFilter dateRangeFilter = new SearchFilter.SearchFilterCollection(LogicalOperator.And, searchFilterCollecionForDates);
+                        searchFilterCollectionForDate.Add(dateRangeFilter);
                     }
                 }
                 else
@@ -183,8 +183,8 @@ namespace Mail_Analytics
                                 SearchFilter dateasenddate = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.DateTimeSent, enddate);
                                 searchFilterCollecionForDates.Add(dateasstartdate);
                                 searchFilterCollecionForDates.Add(dateasenddate);
-                                SearchFilter fm = new SearchFilter.SearchFilterCollection(LogicalOperator.And, searchFilterCollecionForDates);
-                                searchFilterCollectionForDate.Add(fm);
+                                SearchFilter dateRangeFilter = new SearchFilter.SearchFilterCollection(LogicalOperator.And, searchFilterCollecionForDates);
+                                searchFilterCollectionForDate.Add(dateRangeFilter);
                             }
                             else
                             {
@@ -203,8 +203,8 @@ namespace Mail_Analytics
                                 SearchFilter dateasenddate = new SearchFilter.IsLessThanOrEqualTo(GetPR_CONVERSATION_TOPIC(Valuestore.RoomEventSelectedDate), enddate);
                                 searchFilterCollecionForDates.Add(dateasstartdate);
                                 searchFilterCollecionForDates.Add(dateasenddate);
-                                SearchFilter fm = new SearchFilter.SearchFilterCollection(LogicalOperator.And, searchFilterCollecionForDates);
-                                searchFilterCollectionForDate.Add(fm);
+                                SearchFilter dateRangeFilter = new SearchFilter.SearchFilterCollection(LogicalOperator.And, searchFilterCollecionForDates);
+                                searchFilterCollectionForDate.Add(dateRangeFilter);
                             }
                         }
                     }
@@ -214,13 +214,13 @@ namespace Mail_Analytics
                 if (Valuestore.ReportCategory != "lstResourceMailbox")
                 {
                     #region for mail subject and body
-                    foreach (string ab in Valuestore.lstAnalyticsSubject)
+                    foreach (string subjectCondition in Valuestore.lstAnalyticsSubject)
                     {
-                        if (!string.IsNullOrEmpty(ab))
+                        if (!string.IsNullOrEmpty(subjectCondition))
                         {
                             // Each entry has the form "<condition>: <words>". An entry with no ':'
                             // throws at lstCon[1]. Text after a second ':' is dropped.
-                            string[] lstCon = ab.Split(':');
+                            string[] lstCon = subjectCondition.Split(':');
                             string stringCon = lstCon[0].Trim().ToLower();
                             string stringCon1 = lstCon[1].Trim().ToLower();
                             char[] charsplit = { ';', ',' };
@@ -269,11 +269,11 @@ namespace Mail_Analytics
                             }
                         }
                     }
-                    foreach (string ad in Valuestore.lstAnalyticsBodykeyword)
+                    foreach (string bodyCondition in Valuestore.lstAnalyticsBodykeyword)
                     {
-                        if (!string.IsNullOrEmpty(ad))
+                        if (!string.IsNullOrEmpty(bodyCondition))
                         {
-                            string[] lstCon = ad.Split(':');
+                            string[] lstCon = bodyCondition.Split(':');
                             string stringCon = lstCon[0].Trim().ToLower();
                             string stringCon1 = lstCon[1].Trim().ToLower();
                             char[] charsplit = { ';', ',' };
@@ -326,8 +326,8 @@ namespace Mail_Analytics
                         string[] size = Valuestore.strAnalyticsSize.Split(':');
                         string condition = size[0].Trim().ToLower();
                         string conditiondate = size[1].Trim();
-                        int Mbs = 0;
-                        int lkb = 0;
+                        int unitBytes = 0;
+                        int upperUnitBytes = 0;
                         if (condition != "between")
                         {
                             filter = null;
@@ -335,34 +335,34 @@ namespace Mail_Analytics
                             string trimString = kbSplit[0].Trim();
                             if (kbSplit[1].Trim().ToUpper() == "KB")
                             {
-                                Mbs = 1024;
+                                unitBytes = 1024;
                             }
                             else
                             {
-                                Mbs = 1048576;
+                                unitBytes = 1048576;
                             }
                             if (condition == "equals (approximately)")
                             {
                                 // The byte count is number × multiplier. For example, "5 MB" gives
                                 // 5 × 1048576 = 5242880, and "300 KB" gives 307200. The product is
                                 // an int, so MB values above 2047 exceed its range.
-                                filter = new SearchFilter.IsEqualTo(ItemSchema.Size, (int.Parse(trimString) * Mbs));
+                                filter = new SearchFilter.IsEqualTo(ItemSchema.Size, (int.Parse(trimString) * unitBytes));
                             }
                             else if (condition == "greater than")
                             {
-                                filter = new SearchFilter.IsGreaterThan(ItemSchema.Size, (int.Parse(trimString) * Mbs));
+                                filter = new SearchFilter.IsGreaterThan(ItemSchema.Size, (int.Parse(trimString) * unitBytes));
                             }
                             else if (condition == "greater than or equal to")
                             {
-                                filter = new SearchFilter.IsGreaterThanOrEqualTo(ItemSchema.Size, (int.Parse(trimString) * Mbs));
+                                filter = new SearchFilter.IsGreaterThanOrEqualTo(ItemSchema.Size, (int.Parse(trimString) * unitBytes));
                             }
                             else if (condition == "less than")
                             {
-                                filter = new SearchFilter.IsLessThan(ItemSchema.Size, (int.Parse(trimString) * Mbs));
+                                filter = new SearchFilter.IsLessThan(ItemSchema.Size, (int.Parse(trimString) * unitBytes));
                             }
                             else if (condition == "less than or equal to")
                             {
-                                filter = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.Size, (int.Parse(trimString) * Mbs));
+                                filter = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.Size, (int.Parse(trimString) * unitBytes));
                             }
                             // A condition label not listed above leaves filter null, and no size
                             // term is added.
@@ -381,32 +381,32 @@ namespace Mail_Analytics
                             string firstvalue = SplitFirstString[0].Trim();
                             if (SplitFirstString[1].Trim().ToUpper() == "KB")
                             {
-                                Mbs = 1024;
+                                unitBytes = 1024;
                             }
                             else
                             {
-                                Mbs = 1048576;
+                                unitBytes = 1048576;
                             }
                             string[] SplitFirstSecond = splitString[1].Trim().Split(' ');
                             string secondvalue = SplitFirstSecond[0].Trim();
                             if (SplitFirstSecond[1].Trim().ToUpper() == "KB")
                             {
-                                lkb = 1024;
+                                upperUnitBytes = 1024;
                             }
                             else
                             {
-                                lkb = 1048576;
+                                upperUnitBytes = 1048576;
                             }
 
-                            SearchFilter greaterthan = new SearchFilter.IsGreaterThanOrEqualTo(ItemSchema.Size, (int.Parse(firstvalue) * Mbs));
-                            SearchFilter lessthan = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.Size, (int.Parse(secondvalue) * lkb));
+                            SearchFilter greaterthan = new SearchFilter.IsGreaterThanOrEqualTo(ItemSchema.Size, (int.Parse(firstvalue) * unitBytes));
+                            SearchFilter lessthan = new SearchFilter.IsLessThanOrEqualTo(ItemSchema.Size, (int.Parse(secondvalue) * upperUnitBytes));
                             // The size bounds go into the same list as the date bounds and are
                             // wrapped into another AND group in the date collection.
                             searchFilterCollecionForDates.Add(greaterthan);
                             searchFilterCollecionForDates.Add(lessthan);
 
-                            SearchFilter fm = new SearchFilter.SearchFilterCollection(LogicalOperator.And, searchFilterCollecionForDates);
-                            searchFilterCollectionForDate.Add(fm);
+                            SearchFilter dateRangeFilter = new SearchFilter.SearchFilterCollection(LogicalOperator.And, searchFilterCollecionForDates);
+                            searchFilterCollectionForDate.Add(dateRangeFilter);
                         }
                     }
                     #endregion
@@ -549,9 +549,9 @@ namespace Mail_Analytics
                 #region combine report filters
                 // When no folder path is given, it defaults to a backslash followed by the
                 // folder's display name.
-                if (string.IsNullOrEmpty(v))
+                if (string.IsNullOrEmpty(folderPath))
                 {
-                    v = string.Format("\\{0}", e.DisplayName);
+                    folderPath = string.Format("\\{0}", folder.DisplayName);
                 }
                 // All "any of these words" conditions share one OR collection, so matching any
                 // single word is enough. Body keywords add both a Body and a Subject test, so a
@@ -597,22 +597,22 @@ namespace Mail_Analytics
                             // false. For the non-working-hours report the list is cleared and
                             // handed on page by page, so that table sees one page at a time and
                             // never the whole folder.
-                            uam = e.FindItems(filterones, view);
+                            findResults = folder.FindItems(filterones, view);
                             if (Valuestore.ReportId == "Mails_ON_Nw_Hours")
                             {
                                 // Clearing here means Itemcollectioncount holds only the size of
                                 // the current page, and itemCollection ends the loop holding just
                                 // the last page. The percentage block below works from that list.
                                 itemCollection.Clear();
-                                itemCollection.AddRange(uam.Items);
+                                itemCollection.AddRange(findResults.Items);
                                 Valuestore.Itemcollectioncount = itemCollection.Count();
-                                dataCollection.MailsOnNonWorkingHoursTable(itemCollection, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn, b);
+                                dataCollection.MailsOnNonWorkingHoursTable(itemCollection, mailbox.Value[0], mailbox.Key, folderPath, folder.DisplayName, connection, oledbconn, sqliteconn, service);
                             }
                             else
                             {
-                                itemCollection.AddRange(uam.Items);
+                                itemCollection.AddRange(findResults.Items);
                             }
-                            if (!uam.MoreAvailable)
+                            if (!findResults.MoreAvailable)
                             {
                                 morereult = false;
                                 break;
@@ -641,19 +641,19 @@ namespace Mail_Analytics
                         while (morereult)
                         {
                             ItemView view = new ItemView(pageSize1, offset1);
-                            uam = e.FindItems(view);
+                            findResults = folder.FindItems(view);
                             if (Valuestore.ReportId == "Mails_ON_Nw_Hours")
                             {
                                 itemCollection.Clear();
-                                itemCollection.AddRange(uam.Items);
+                                itemCollection.AddRange(findResults.Items);
                                 Valuestore.Itemcollectioncount = itemCollection.Count();
-                                dataCollection.MailsOnNonWorkingHoursTable(itemCollection, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn, b);
+                                dataCollection.MailsOnNonWorkingHoursTable(itemCollection, mailbox.Value[0], mailbox.Key, folderPath, folder.DisplayName, connection, oledbconn, sqliteconn, service);
                             }
                             else
                             {
-                                itemCollection.AddRange(uam.Items);
+                                itemCollection.AddRange(findResults.Items);
                             }
-                            if (!uam.MoreAvailable)
+                            if (!findResults.MoreAvailable)
                             {
                                 morereult = false;
                                 break;
@@ -701,13 +701,13 @@ namespace Mail_Analytics
                 {
                     if (Valuestore.ReportId == "mailinbound" || Valuestore.ReportId == "mailoutbound" || Valuestore.ReportId == "mailinoutbound")
                     {
-                        dataCollection.GetInboundandOutboundVolume(itemCollection, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn);
+                        dataCollection.GetInboundandOutboundVolume(itemCollection, mailbox.Value[0], mailbox.Key, folderPath, folder.DisplayName, connection, oledbconn, sqliteconn);
                     }
                     else if (Valuestore.ReportId == "MA1" || Valuestore.ReportId == "MA2" || Valuestore.ReportId == "MA3")
                     {
                         if (Valuestore.ReportId == "MA1")
                         {
-                            dataCollection.GetMailCountBySubject(itemCollection, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn);
+                            dataCollection.GetMailCountBySubject(itemCollection, mailbox.Value[0], mailbox.Key, folderPath, folder.DisplayName, connection, oledbconn, sqliteconn);
                         }
                         else if (Valuestore.ReportId == "MA2")
                         {
@@ -715,13 +715,13 @@ namespace Mail_Analytics
                             // table. Any other text uses the custom ranges parsed from
                             // strAnalyticsSize.
                             if (Valuestore.strAnalyticsVolumeDistSize.ToLower() == "show item count with distribution sub-range size")
-                                dataCollection.GetMailCountByDistributionSizeRange(itemCollection, b, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn, TotalCountPercentage, TotalSizePercentage);
+                                dataCollection.GetMailCountByDistributionSizeRange(itemCollection, service, mailbox.Value[0], mailbox.Key, folderPath, folder.DisplayName, connection, oledbconn, sqliteconn, TotalCountPercentage, TotalSizePercentage);
                             else
-                                dataCollection.GetMailCountByCustomSizeRange(itemCollection, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn, Valuestore.strAnalyticsSize, TotalCountPercentage, TotalSizePercentage);
+                                dataCollection.GetMailCountByCustomSizeRange(itemCollection, mailbox.Value[0], mailbox.Key, folderPath, folder.DisplayName, connection, oledbconn, sqliteconn, Valuestore.strAnalyticsSize, TotalCountPercentage, TotalSizePercentage);
                         }
                         else if (Valuestore.ReportId == "MA3")
                         {
-                            dataCollection.GetMailCountByKeywords(itemCollection, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn, Valuestore.lstAnalyticsBodykeyword);
+                            dataCollection.GetMailCountByKeywords(itemCollection, mailbox.Value[0], mailbox.Key, folderPath, folder.DisplayName, connection, oledbconn, sqliteconn, Valuestore.lstAnalyticsBodykeyword);
                         }
                     }
                     else if (Valuestore.ReportId == "MA4" || Valuestore.ReportId == "MA5" || Valuestore.ReportId == "MA6" || Valuestore.ReportId == "MA7")
@@ -736,26 +736,26 @@ namespace Mail_Analytics
                                 {
                                     if (Valuestore.strAnalyticsTimeValue.ToLower() == "hour of day")
                                     {
-                                        dataCollection.GetMailboxFoldersTimeHoursVolumeCount(itemCollection, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn, Valuestore.strAnalyticsDateRange, Valuestore.strAnalyticsDateValue);
+                                        dataCollection.GetMailboxFoldersTimeHoursVolumeCount(itemCollection, mailbox.Value[0], mailbox.Key, folderPath, folder.DisplayName, connection, oledbconn, sqliteconn, Valuestore.strAnalyticsDateRange, Valuestore.strAnalyticsDateValue);
                                     }
                                     else if (Valuestore.strAnalyticsTimeValue.ToLower() == "day" || Valuestore.strAnalyticsTimeValue.ToLower() == "week")
                                     {
-                                        dataCollection.GetMailboxFoldersTimeDailyVolumeCount(itemCollection, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn, Valuestore.strAnalyticsDateRange, Valuestore.strAnalyticsDateValue, Valuestore.strAnalyticsTimeValue);
+                                        dataCollection.GetMailboxFoldersTimeDailyVolumeCount(itemCollection, mailbox.Value[0], mailbox.Key, folderPath, folder.DisplayName, connection, oledbconn, sqliteconn, Valuestore.strAnalyticsDateRange, Valuestore.strAnalyticsDateValue, Valuestore.strAnalyticsTimeValue);
                                     }
                                     else if (Valuestore.strAnalyticsTimeValue.ToLower() == "day of week")
                                     {
-                                        dataCollection.GetMailboxFoldersTimeDayOfWeekVolumeCount(itemCollection, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn, Valuestore.strAnalyticsDateRange, Valuestore.strAnalyticsDateValue, Valuestore.strAnalyticsTimeValue);
+                                        dataCollection.GetMailboxFoldersTimeDayOfWeekVolumeCount(itemCollection, mailbox.Value[0], mailbox.Key, folderPath, folder.DisplayName, connection, oledbconn, sqliteconn, Valuestore.strAnalyticsDateRange, Valuestore.strAnalyticsDateValue, Valuestore.strAnalyticsTimeValue);
                                     }
                                 }
                                 else
-                                    dataCollection.GetMailboxFoldersVolumeCount(itemCollection, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn, Valuestore.strAnalyticsDateRange, Valuestore.strAnalyticsDateValue);
+                                    dataCollection.GetMailboxFoldersVolumeCount(itemCollection, mailbox.Value[0], mailbox.Key, folderPath, folder.DisplayName, connection, oledbconn, sqliteconn, Valuestore.strAnalyticsDateRange, Valuestore.strAnalyticsDateValue);
                             }
                             else
-                                dataCollection.GetMailboxFoldersRecipientsCount(itemCollection, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn);
+                                dataCollection.GetMailboxFoldersRecipientsCount(itemCollection, mailbox.Value[0], mailbox.Key, folderPath, folder.DisplayName, connection, oledbconn, sqliteconn);
                         }
                         else if (Valuestore.ReportId == "MA5" || Valuestore.ReportId == "MA6")
                         {
-                            dataCollection.GetMailboxReadUnreadImportanceCount(itemCollection, b, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn);
+                            dataCollection.GetMailboxReadUnreadImportanceCount(itemCollection, service, mailbox.Value[0], mailbox.Key, folderPath, folder.DisplayName, connection, oledbconn, sqliteconn);
                         }
                     }
                 }
@@ -766,7 +766,7 @@ namespace Mail_Analytics
                 {
                     if (Valuestore.ReportId == "MAS1")
                     {
-                        dataCollection.GetMailSizeBySubject(itemCollection, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn);
+                        dataCollection.GetMailSizeBySubject(itemCollection, mailbox.Value[0], mailbox.Key, folderPath, folder.DisplayName, connection, oledbconn, sqliteconn);
                     }
                 }
                 #endregion
@@ -778,19 +778,19 @@ namespace Mail_Analytics
                     {
                         if (Valuestore.ReportId == "MAA1")
                         {
-                            dataCollection.GetMailCountByAttachments(itemCollection, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn, null);
+                            dataCollection.GetMailCountByAttachments(itemCollection, mailbox.Value[0], mailbox.Key, folderPath, folder.DisplayName, connection, oledbconn, sqliteconn, null);
                         }
                         else if (Valuestore.ReportId == "MAA2")
                         {
-                            dataCollection.GetMailAttachmentsBySubject(itemCollection, b, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn);
+                            dataCollection.GetMailAttachmentsBySubject(itemCollection, service, mailbox.Value[0], mailbox.Key, folderPath, folder.DisplayName, connection, oledbconn, sqliteconn);
                         }
                         else if (Valuestore.ReportId == "MAA3")
                         {
-                            dataCollection.GetMailAttachmentsByFileName(itemCollection, b, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn);
+                            dataCollection.GetMailAttachmentsByFileName(itemCollection, service, mailbox.Value[0], mailbox.Key, folderPath, folder.DisplayName, connection, oledbconn, sqliteconn);
                         }
                         else if (Valuestore.ReportId == "MAA4" || Valuestore.ReportId == "MAA5")
                         {
-                            dataCollection.GetMailAttachmentsByKeywords(itemCollection, b, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn);
+                            dataCollection.GetMailAttachmentsByKeywords(itemCollection, service, mailbox.Value[0], mailbox.Key, folderPath, folder.DisplayName, connection, oledbconn, sqliteconn);
                         }
                     }
                 }
@@ -801,18 +801,18 @@ namespace Mail_Analytics
                 {
                     if (Valuestore.ReportId == "lbiRoomUsage")
                     {
-                        dataCollection.GetRoomEvents(itemCollection, b, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn);
+                        dataCollection.GetRoomEvents(itemCollection, service, mailbox.Value[0], mailbox.Key, folderPath, folder.DisplayName, connection, oledbconn, sqliteconn);
                     }
                     else if (Valuestore.ReportId == "lbiRoomTopUsers")
                     {
-                        dataCollection.GetListofTopUsersOnRessourceMB(itemCollection, b, a.Value[0], a.Key, v, e.DisplayName, connection, oledbconn, sqliteconn);
+                        dataCollection.GetListofTopUsersOnRessourceMB(itemCollection, service, mailbox.Value[0], mailbox.Key, folderPath, folder.DisplayName, connection, oledbconn, sqliteconn);
                     }
                 }
                 #endregion
             }
-            catch (Exception y)
+            catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "Enumerateitems", y.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "Enumerateitems", ex.Message);
             }
         }
     }

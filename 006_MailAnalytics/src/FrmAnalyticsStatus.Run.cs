@@ -228,7 +228,7 @@ namespace Mail_Analytics
         /// <summary>
         /// Walks the selected folders (Valuestore.lstAnalyticsMailboxFolder) of each selected
         /// mailbox, with their subfolders where "messagefoldersrecursive" is chosen, and hands
-        /// each folder to the report's collector (uy). The resource mailbox reports read the
+        /// each folder to the report's collector (CollectFolderReport). The resource mailbox reports read the
         /// calendar only. The mailbox's total size and count (Get-MailboxStatistics) are the base
         /// of the folders' percentages.
         /// </summary>
@@ -340,7 +340,7 @@ namespace Mail_Analytics
                                 object folderPath;
                                 folder.TryGetProperty(folderPathProperty, out folderPath);
                                 ShowStatus((() => H65UrZ.Text = string.Format("Current {0}: {1}", "folder", folder.DisplayName)));
-                                uy(kvp, vv4AJZ, folder, exchangeMail, strMailboxName, folderType, folderPath as string, kvp.Value[0], kvp.Key);
+                                CollectFolderReport(kvp, vv4AJZ, folder, exchangeMail, strMailboxName, folderType, folderPath as string, kvp.Value[0], kvp.Key);
                             }
                             catch (Exception ex)
                             {
