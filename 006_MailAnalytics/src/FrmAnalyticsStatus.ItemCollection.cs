@@ -105,11 +105,11 @@ namespace Mail_Analytics
                     // thread.
                     if (InvokeRequired)
                     {
-                        Invoke((MethodInvoker)(() => H4rnmZ.Text = ""));
+                        Invoke((MethodInvoker)(() => lblProgress.Text = ""));
                     }
                     else
                     {
-                        H4rnmZ.Text = "";
+                        lblProgress.Text = "";
                     }
 
                     string type = userlist.ObjectType;
@@ -312,14 +312,14 @@ namespace Mail_Analytics
                                 {
                                     Invoke((MethodInvoker)(() =>
                                     {
-                                        H5dqoZ.Text = string.Format("Collecting report data for {0}...", userlist.EmailAddress);
-                                        H4ILlZ.Text = string.Format("Folder Name: {2} ({0}/{1})", processingmailboxcount, AllFolders.Count, folderlist.DisplayName);
+                                        lblStatus.Text = string.Format("Collecting report data for {0}...", userlist.EmailAddress);
+                                        lblCurrentObject.Text = string.Format("Folder Name: {2} ({0}/{1})", processingmailboxcount, AllFolders.Count, folderlist.DisplayName);
                                     }));
                                 }
                                 else
                                 {
-                                    H5dqoZ.Text = string.Format("Collecting report data for {0}...", userlist.EmailAddress);
-                                    H4ILlZ.Text = string.Format("Folder Name: {2} ({0}/{1})", processingmailboxcount, AllFolders.Count, folderlist.DisplayName);
+                                    lblStatus.Text = string.Format("Collecting report data for {0}...", userlist.EmailAddress);
+                                    lblCurrentObject.Text = string.Format("Folder Name: {2} ({0}/{1})", processingmailboxcount, AllFolders.Count, folderlist.DisplayName);
                                 }
 
                                 List<Item> Mailsitemcollection = new List<Item>();
@@ -480,11 +480,11 @@ namespace Mail_Analytics
 
                     if (InvokeRequired)
                     {
-                        Invoke((MethodInvoker)(() => H4rnmZ.Text = string.Format("Collecting Mail items...")));
+                        Invoke((MethodInvoker)(() => lblProgress.Text = string.Format("Collecting Mail items...")));
                     }
                     else
                     {
-                        H4rnmZ.Text = string.Format("Collecting Mail items...");
+                        lblProgress.Text = string.Format("Collecting Mail items...");
                     }
 
                     if (findResults.MoreAvailable == false)
@@ -549,11 +549,11 @@ namespace Mail_Analytics
 
                 if (InvokeRequired)
                 {
-                    Invoke((MethodInvoker)(() => H65UrZ.Text = "Analyzing mail responses ..."));
+                    Invoke((MethodInvoker)(() => lblCurrentFolder.Text = "Analyzing mail responses ..."));
                 }
                 else
                 {
-                    H65UrZ.Text = "Analyzing mail responses ...";
+                    lblCurrentFolder.Text = "Analyzing mail responses ...";
                 }
 
                 // inactivegroup is true only on the first call of a run.

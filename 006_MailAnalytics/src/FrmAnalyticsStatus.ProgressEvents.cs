@@ -12,13 +12,13 @@ namespace Mail_Analytics
         {
             MethodInvoker method = delegate
             {
-                H4ILlZ.Text = string.Format("Current {0}: {1}", currentObject, ObjectName);
+                lblCurrentObject.Text = string.Format("Current {0}: {1}", currentObject, ObjectName);
                 // Each new object resets the folder label until folder events arrive.
-                H65UrZ.Text = string.Format("Current {0}: {1}", "folder", "collecting folders...");
-                H4rnmZ.Text = string.Format("Processing {0}: {1} in {2}", currentObject, iCount, Valuestore.RecipientCollection.Count);
+                lblCurrentFolder.Text = string.Format("Current {0}: {1}", "folder", "collecting folders...");
+                lblProgress.Text = string.Format("Processing {0}: {1} in {2}", currentObject, iCount, Valuestore.RecipientCollection.Count);
                 // iCount must lie within the bar's Minimum and Maximum, or the Value setter
                 // throws.
-                uk.Value = iCount;
+                progressBar.Value = iCount;
             };
             // Invoke blocks the worker thread until the window's thread has run the delegate, so
             // each progress event finishes before the worker moves on. The labels are only touched
@@ -33,7 +33,7 @@ namespace Mail_Analytics
         {
             MethodInvoker method = delegate
             {
-                H65UrZ.Text = string.Format("Current {0}: {1}", "folder", folder.DisplayName);
+                lblCurrentFolder.Text = string.Format("Current {0}: {1}", "folder", folder.DisplayName);
             };
             Invoke(method);
         }

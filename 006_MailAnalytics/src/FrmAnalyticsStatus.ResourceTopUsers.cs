@@ -207,14 +207,14 @@ public partial class FrmAnalyticsStatus : Form
 			{
 				this.Invoke(new MethodInvoker(delegate
 				{
-					this.H5dqoZ.Text = "Processing...";
-					this.uk.Style = ProgressBarStyle.Marquee;
+					this.lblStatus.Text = "Processing...";
+					this.progressBar.Style = ProgressBarStyle.Marquee;
 				}));
 			}
 			else
 			{
-				this.H5dqoZ.Text = "Processing...";
-				this.uk.Style = ProgressBarStyle.Marquee;
+				this.lblStatus.Text = "Processing...";
+				this.progressBar.Style = ProgressBarStyle.Marquee;
 			}
 			string ReportDB = Common.GetReportDataBaseName(Valuestore.TenantName, "");
 			if (Common.OpenSQLConnection(Valuestore.SqlServerName, Valuestore.SqlUserName, Valuestore.SqlPassword, Valuestore.SqlAuthentication, ReportDB, out connection, out oledbconn, out sqliteconn, Valuestore.DBType, "", Valuestore.accessdblocation))
@@ -225,26 +225,26 @@ public partial class FrmAnalyticsStatus : Form
 					{
 						this.Invoke(new MethodInvoker(delegate
 						{
-							this.H5dqoZ.Text = "";
-							this.H4ILlZ.Text = "";
-							this.H4rnmZ.Text = "";
-							this.uk.Style = ProgressBarStyle.Marquee;
-							this.uk.Value = 0;
+							this.lblStatus.Text = "";
+							this.lblCurrentObject.Text = "";
+							this.lblProgress.Text = "";
+							this.progressBar.Style = ProgressBarStyle.Marquee;
+							this.progressBar.Value = 0;
 							// Maximum is set to the recipient count, so the bar is meant to take
 							// one step per recipient.
-							this.uk.Maximum = Valuestore.RecipientCollection.Count;
-							this.H5dqoZ.Text = "Collecting report data...";
+							this.progressBar.Maximum = Valuestore.RecipientCollection.Count;
+							this.lblStatus.Text = "Collecting report data...";
 						}));
 					}
 					else
 					{
-						this.H5dqoZ.Text = "";
-						this.H4ILlZ.Text = "";
-						this.H4rnmZ.Text = "";
-						this.uk.Style = ProgressBarStyle.Marquee;
-						this.uk.Value = 0;
-						this.uk.Maximum = Valuestore.RecipientCollection.Count;
-						this.H5dqoZ.Text = "Collecting report data...";
+						this.lblStatus.Text = "";
+						this.lblCurrentObject.Text = "";
+						this.lblProgress.Text = "";
+						this.progressBar.Style = ProgressBarStyle.Marquee;
+						this.progressBar.Value = 0;
+						this.progressBar.Maximum = Valuestore.RecipientCollection.Count;
+						this.lblStatus.Text = "Collecting report data...";
 					}
 				}
 				await GetMailboxAnalyticsStatistics();
@@ -266,7 +266,7 @@ public partial class FrmAnalyticsStatus : Form
 			// Both stopwatch and timer are stopped before closing, so the elapsed-time display
 			// stops updating.
 			uj.Stop();
-			uo.Stop();
+			exportTimer.Stop();
 			Close();
 		}
 		catch (System.Exception ex) { ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "bgWorker_RunWorkerCompleted", ex.Message); }
@@ -278,7 +278,7 @@ public partial class FrmAnalyticsStatus : Form
 		{
 			// Cancellation is signalled two ways, through the worker and through the static
 			// blnCancel flag. The form closes at once without waiting for the work to stop.
-			up.CancelAsync();
+			bgWorker.CancelAsync();
 			NormeBex.MailboxCategory.blnCancel = true;
 			Close();
 		}
@@ -299,7 +299,7 @@ public partial class FrmAnalyticsStatus : Form
 				TimeSpan ts = uj.Elapsed;
 				// Shows days.hours:minutes:seconds. For example, 1 day 2 h 3 min 4 s shows as
 				// "01.02:03:04".
-				un.Text = string.Format("{0:00}.{1:00}:{2:00}:{3:00}", ts.Days, ts.Hours, ts.Minutes, ts.Seconds);
+				TimeLabel.Text = string.Format("{0:00}.{1:00}:{2:00}:{3:00}", ts.Days, ts.Hours, ts.Minutes, ts.Seconds);
 				// The current mail item is shown only for the response-time reports listed here.
 				if (Valuestore.ReportName == "Response Time Summary" || Valuestore.ReportName == "Resp_Time_Summary" || Valuestore.ReportName == "Response_Time_Shared_Mailbox_Summary" || Valuestore.ReportName == "ResponseTimeformailsfromExternalusers")
 				{
@@ -307,12 +307,12 @@ public partial class FrmAnalyticsStatus : Form
 					{
 						this.Invoke(new MethodInvoker(delegate
 						{
-							H65UrZ.Text = AnalyticsDataCollection.Processingmailitem;
+							lblCurrentFolder.Text = AnalyticsDataCollection.Processingmailitem;
 						}));
 					}
 					else
 					{
-						H65UrZ.Text = AnalyticsDataCollection.Processingmailitem;
+						lblCurrentFolder.Text = AnalyticsDataCollection.Processingmailitem;
 					}
 				}
 				
@@ -322,7 +322,7 @@ public partial class FrmAnalyticsStatus : Form
 		{
 			// Any failure while updating blanks the elapsed-time text instead of leaving a stale
 			// value.
-			un.Text = string.Empty;
+			TimeLabel.Text = string.Empty;
 		}
 	}
 
@@ -333,108 +333,108 @@ public partial class FrmAnalyticsStatus : Form
 	protected override void Dispose(bool disposing)
 	{
 		// Disposing the container also disposes the timer created with it.
-		if (disposing && (yvjqFZ != null))
+		if (disposing && (components != null))
 		{
-			yvjqFZ.Dispose();
+			components.Dispose();
 		}
 		base.Dispose(disposing);
 	}
 
 	private void InitializeComponent()
 	{
-		this.yvjqFZ = new System.ComponentModel.Container();
-		this.uk = new System.Windows.Forms.ProgressBar();
-		this.ul = new System.Windows.Forms.Button();
-		this.um = new System.Windows.Forms.Label();
-		this.un = new System.Windows.Forms.Label();
-		this.uo = new System.Windows.Forms.Timer(this.yvjqFZ);
-		this.up = new System.ComponentModel.BackgroundWorker();
-		this.H4rnmZ = new System.Windows.Forms.Label();
-		this.H4ILlZ = new System.Windows.Forms.Label();
-		this.H5dqoZ = new System.Windows.Forms.Label();
-		this.H65UrZ = new System.Windows.Forms.Label();
+		this.components = new System.ComponentModel.Container();
+		this.progressBar = new System.Windows.Forms.ProgressBar();
+		this.btnCancel = new System.Windows.Forms.Button();
+		this.ElapsedTimeLabel = new System.Windows.Forms.Label();
+		this.TimeLabel = new System.Windows.Forms.Label();
+		this.exportTimer = new System.Windows.Forms.Timer(this.components);
+		this.bgWorker = new System.ComponentModel.BackgroundWorker();
+		this.lblProgress = new System.Windows.Forms.Label();
+		this.lblCurrentObject = new System.Windows.Forms.Label();
+		this.lblStatus = new System.Windows.Forms.Label();
+		this.lblCurrentFolder = new System.Windows.Forms.Label();
 		this.SuspendLayout();
 		// 
 		// progressBar1
 		// 
-		this.uk.Location = new System.Drawing.Point(1, 112);
-		this.uk.Name = "progressBar1";
-		this.uk.Size = new System.Drawing.Size(439, 21);
-		this.uk.TabIndex = 5;
-		this.uk.Click += new System.EventHandler(this.progressBar1_Click);
+		this.progressBar.Location = new System.Drawing.Point(1, 112);
+		this.progressBar.Name = "progressBar1";
+		this.progressBar.Size = new System.Drawing.Size(439, 21);
+		this.progressBar.TabIndex = 5;
+		this.progressBar.Click += new System.EventHandler(this.progressBar1_Click);
 		// 
 		// button1
 		// 
-		this.ul.Location = new System.Drawing.Point(361, 136);
-		this.ul.Name = "button1";
-		this.ul.Size = new System.Drawing.Size(75, 23);
-		this.ul.TabIndex = 4;
-		this.ul.Text = "Cancel";
-		this.ul.UseVisualStyleBackColor = true;
-		this.ul.Click += new System.EventHandler(this.button1_Click);
+		this.btnCancel.Location = new System.Drawing.Point(361, 136);
+		this.btnCancel.Name = "button1";
+		this.btnCancel.Size = new System.Drawing.Size(75, 23);
+		this.btnCancel.TabIndex = 4;
+		this.btnCancel.Text = "Cancel";
+		this.btnCancel.UseVisualStyleBackColor = true;
+		this.btnCancel.Click += new System.EventHandler(this.button1_Click);
 		// 
 		// label5
 		// 
-		this.um.AutoSize = true;
-		this.um.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-		this.um.Location = new System.Drawing.Point(7, 141);
-		this.um.Name = "ElapsedTimeLabel";
-		this.um.Size = new System.Drawing.Size(84, 13);
-		this.um.TabIndex = 24;
-		this.um.Text = "Elapsed Time:";
+		this.ElapsedTimeLabel.AutoSize = true;
+		this.ElapsedTimeLabel.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+		this.ElapsedTimeLabel.Location = new System.Drawing.Point(7, 141);
+		this.ElapsedTimeLabel.Name = "ElapsedTimeLabel";
+		this.ElapsedTimeLabel.Size = new System.Drawing.Size(84, 13);
+		this.ElapsedTimeLabel.TabIndex = 24;
+		this.ElapsedTimeLabel.Text = "Elapsed Time:";
 		// 
 		// label6
 		// 
-		this.un.AutoSize = true;
-		this.un.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-		this.un.Location = new System.Drawing.Point(95, 141);
-		this.un.Name = "TimeLabel";
-		this.un.Size = new System.Drawing.Size(67, 13);
-		this.un.TabIndex = 23;
-		this.un.Text = "00.00:00:00";
+		this.TimeLabel.AutoSize = true;
+		this.TimeLabel.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+		this.TimeLabel.Location = new System.Drawing.Point(95, 141);
+		this.TimeLabel.Name = "TimeLabel";
+		this.TimeLabel.Size = new System.Drawing.Size(67, 13);
+		this.TimeLabel.TabIndex = 23;
+		this.TimeLabel.Text = "00.00:00:00";
 		// 
 		// exportTimer
 		// 
-		this.uo.Tick += new System.EventHandler(this.exportTimer_Tick);
+		this.exportTimer.Tick += new System.EventHandler(this.exportTimer_Tick);
 		// 
 		// bgWorker
 		// 
-		this.up.WorkerReportsProgress = true;
-		this.up.WorkerSupportsCancellation = true;
-		this.up.DoWork += new System.ComponentModel.DoWorkEventHandler(this.bgWorker_DoWork);
-		this.up.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.bgWorker_RunWorkerCompleted);
+		this.bgWorker.WorkerReportsProgress = true;
+		this.bgWorker.WorkerSupportsCancellation = true;
+		this.bgWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(this.bgWorker_DoWork);
+		this.bgWorker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.bgWorker_RunWorkerCompleted);
 		// 
 		// label3
 		// 
-		this.H4rnmZ.AutoSize = true;
-		this.H4rnmZ.Location = new System.Drawing.Point(17, 85);
-		this.H4rnmZ.Name = "label3";
-		this.H4rnmZ.Size = new System.Drawing.Size(0, 13);
-		this.H4rnmZ.TabIndex = 27;
+		this.lblProgress.AutoSize = true;
+		this.lblProgress.Location = new System.Drawing.Point(17, 85);
+		this.lblProgress.Name = "label3";
+		this.lblProgress.Size = new System.Drawing.Size(0, 13);
+		this.lblProgress.TabIndex = 27;
 		// 
 		// label2
 		// 
-		this.H4ILlZ.AutoSize = true;
-		this.H4ILlZ.Location = new System.Drawing.Point(17, 35);
-		this.H4ILlZ.Name = "label2";
-		this.H4ILlZ.Size = new System.Drawing.Size(0, 13);
-		this.H4ILlZ.TabIndex = 26;
+		this.lblCurrentObject.AutoSize = true;
+		this.lblCurrentObject.Location = new System.Drawing.Point(17, 35);
+		this.lblCurrentObject.Name = "label2";
+		this.lblCurrentObject.Size = new System.Drawing.Size(0, 13);
+		this.lblCurrentObject.TabIndex = 26;
 		// 
 		// label1
 		// 
-		this.H5dqoZ.AutoSize = true;
-		this.H5dqoZ.Location = new System.Drawing.Point(17, 10);
-		this.H5dqoZ.Name = "label1";
-		this.H5dqoZ.Size = new System.Drawing.Size(0, 13);
-		this.H5dqoZ.TabIndex = 25;
+		this.lblStatus.AutoSize = true;
+		this.lblStatus.Location = new System.Drawing.Point(17, 10);
+		this.lblStatus.Name = "label1";
+		this.lblStatus.Size = new System.Drawing.Size(0, 13);
+		this.lblStatus.TabIndex = 25;
 		// 
 		// label4
 		// 
-		this.H65UrZ.AutoSize = true;
-		this.H65UrZ.Location = new System.Drawing.Point(17, 60);
-		this.H65UrZ.Name = "label4";
-		this.H65UrZ.Size = new System.Drawing.Size(0, 13);
-		this.H65UrZ.TabIndex = 28;
+		this.lblCurrentFolder.AutoSize = true;
+		this.lblCurrentFolder.Location = new System.Drawing.Point(17, 60);
+		this.lblCurrentFolder.Name = "label4";
+		this.lblCurrentFolder.Size = new System.Drawing.Size(0, 13);
+		this.lblCurrentFolder.TabIndex = 28;
 		// 
 		// FrmAnalyticsStatus
 		// 
@@ -442,14 +442,14 @@ public partial class FrmAnalyticsStatus : Form
 		this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
 		this.ClientSize = new System.Drawing.Size(441, 163);
 		this.ControlBox = false;
-		this.Controls.Add(this.H65UrZ);
-		this.Controls.Add(this.H4rnmZ);
-		this.Controls.Add(this.H4ILlZ);
-		this.Controls.Add(this.H5dqoZ);
-		this.Controls.Add(this.um);
-		this.Controls.Add(this.un);
-		this.Controls.Add(this.uk);
-		this.Controls.Add(this.ul);
+		this.Controls.Add(this.lblCurrentFolder);
+		this.Controls.Add(this.lblProgress);
+		this.Controls.Add(this.lblCurrentObject);
+		this.Controls.Add(this.lblStatus);
+		this.Controls.Add(this.ElapsedTimeLabel);
+		this.Controls.Add(this.TimeLabel);
+		this.Controls.Add(this.progressBar);
+		this.Controls.Add(this.btnCancel);
 		this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
 		this.MaximizeBox = false;
 		this.MinimizeBox = false;
@@ -462,16 +462,16 @@ public partial class FrmAnalyticsStatus : Form
 		this.PerformLayout();
 	}
 
-	private System.ComponentModel.IContainer yvjqFZ;
-	private System.Windows.Forms.ProgressBar uk;
-	private System.Windows.Forms.Button ul;
-	private System.Windows.Forms.Label um;
-	private System.Windows.Forms.Label un;
-	private System.Windows.Forms.Timer uo;
-	private System.ComponentModel.BackgroundWorker up;
-	private System.Windows.Forms.Label H4rnmZ;
-	private System.Windows.Forms.Label H4ILlZ;
-	private System.Windows.Forms.Label H5dqoZ;
-	private System.Windows.Forms.Label H65UrZ;
+	private System.ComponentModel.IContainer components;
+	private System.Windows.Forms.ProgressBar progressBar;
+	private System.Windows.Forms.Button btnCancel;
+	private System.Windows.Forms.Label ElapsedTimeLabel;
+	private System.Windows.Forms.Label TimeLabel;
+	private System.Windows.Forms.Timer exportTimer;
+	private System.ComponentModel.BackgroundWorker bgWorker;
+	private System.Windows.Forms.Label lblProgress;
+	private System.Windows.Forms.Label lblCurrentObject;
+	private System.Windows.Forms.Label lblStatus;
+	private System.Windows.Forms.Label lblCurrentFolder;
 }
 }

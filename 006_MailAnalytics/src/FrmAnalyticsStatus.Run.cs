@@ -28,7 +28,7 @@ namespace Mail_Analytics
     public partial class FrmAnalyticsStatus : Form
     {
         AnalyticsDataCollection dataCollection = new AnalyticsDataCollection();
-        ExchangeService vv4AJZ = new ExchangeService();
+        ExchangeService exchangeService = new ExchangeService();
         ExchangeMail mailExtractor = new ExchangeMail();
         Runspace powerShellRunspace;
         SqlConnection connection;
@@ -81,8 +81,8 @@ namespace Mail_Analytics
             ProgressReport_Status = true;
             NormeBex.MailboxCategory.blnCancel = false;
             uj.Start();
-            uo.Start();
-            up.RunWorkerAsync();
+            exportTimer.Start();
+            bgWorker.RunWorkerAsync();
         }
 
         private void bgWorker_DoWork(object sender, DoWorkEventArgs e)
@@ -104,21 +104,21 @@ namespace Mail_Analytics
                 {
                     Common.OpenSQLConnection(Valuestore.SqlServerName, Valuestore.SqlUserName, Valuestore.SqlPassword, Valuestore.SqlAuthentication, Common.GetReportDataBaseName(Valuestore.TenantName, ""), out connection, out oledbconn, out sqliteconn, Valuestore.DBType, "", Valuestore.accessdblocation);
                 }
-                vv4AJZ.Credentials = new WebCredentials(Valuestore.UserName, Valuestore.Password);
-                vv4AJZ.WebProxy = setProxy();
-                vv4AJZ.Timeout = 300000;
-                vv4AJZ.EnableScpLookup = false;
-                vv4AJZ.Url = new Uri("https://outlook.office365.com/EWS/Exchange.asmx");
+                exchangeService.Credentials = new WebCredentials(Valuestore.UserName, Valuestore.Password);
+                exchangeService.WebProxy = setProxy();
+                exchangeService.Timeout = 300000;
+                exchangeService.EnableScpLookup = false;
+                exchangeService.Url = new Uri("https://outlook.office365.com/EWS/Exchange.asmx");
                 mailExtractor.Username = Valuestore.UserName;
                 mailExtractor.password = Valuestore.Password;
                 mailExtractor.Domainname = string.Empty;
                 mailExtractor.Servername = string.Empty;
                 mailExtractor.GetInput();
-                mailExtractor.Connect(vv4AJZ);
+                mailExtractor.Connect(exchangeService);
 
                 if (ResponseTimeReports.Contains(Valuestore.ReportId) || ResponseTimeReports.Contains(Valuestore.ReportName))
                 {
-                    Getconversationreportinbox(mailExtractor, vv4AJZ);
+                    Getconversationreportinbox(mailExtractor, exchangeService);
                 }
                 else if (Valuestore.ReportId == "MA8" || Valuestore.ReportId == "MA9" || Valuestore.ReportId == "MA10" || Valuestore.ReportId == "MAS2" || Valuestore.ReportId == "MA11" || Valuestore.ReportCategory == "lstMailGrowthReport")
                 {
@@ -245,7 +245,7 @@ namespace Mail_Analytics
                     return;
 
                 int iCount = 1;
-                ShowStatus((() => { uk.Style = ProgressBarStyle.Blocks; uk.Maximum = Math.Max(1, Valuestore.RecipientCollection.Count); H5dqoZ.Text = "Collecting report data..."; }));
+                ShowStatus((() => { progressBar.Style = ProgressBarStyle.Blocks; progressBar.Maximum = Math.Max(1, Valuestore.RecipientCollection.Count); lblStatus.Text = "Collecting report data..."; }));
                 foreach (KeyValuePair<string, string[]> kvp in Valuestore.RecipientCollection)
                 {
                     if (NormeBex.MailboxCategory.blnCancel)
@@ -254,10 +254,10 @@ namespace Mail_Analytics
                     int current = iCount;
                     ShowStatus((() =>
                     {
-                        H4ILlZ.Text = string.Format("Current {0}: {1}", "mailbox", kvp.Value[0]);
-                        H65UrZ.Text = string.Format("Current {0}: {1}", "folder", "collecting folders...");
-                        H4rnmZ.Text = string.Format("Processing {0}: {1} in {2}", "mailbox", current, Valuestore.RecipientCollection.Count);
-                        uk.Value = Math.Min(current, uk.Maximum);
+                        lblCurrentObject.Text = string.Format("Current {0}: {1}", "mailbox", kvp.Value[0]);
+                        lblCurrentFolder.Text = string.Format("Current {0}: {1}", "folder", "collecting folders...");
+                        lblProgress.Text = string.Format("Processing {0}: {1} in {2}", "mailbox", current, Valuestore.RecipientCollection.Count);
+                        progressBar.Value = Math.Min(current, progressBar.Maximum);
                     }));
 
                     MailboxOverallSizeinKB = 0;
@@ -281,19 +281,19 @@ namespace Mail_Analytics
                         ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetMailboxStatistics", ex.Message);
                     }
 
-                    if (dataCollection.CheckImpersonation(vv4AJZ, strMailboxName))
+                    if (dataCollection.CheckImpersonation(exchangeService, strMailboxName))
                     {
-                        vv4AJZ.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, strMailboxName);
+                        exchangeService.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, strMailboxName);
                         try
                         {
-                            vv4AJZ.HttpHeaders.Remove("X-AnchorMailbox");
-                            vv4AJZ.HttpHeaders.Add("X-AnchorMailbox", strMailboxName);
+                            exchangeService.HttpHeaders.Remove("X-AnchorMailbox");
+                            exchangeService.HttpHeaders.Add("X-AnchorMailbox", strMailboxName);
                         }
                         catch { }
                     }
                     else
                     {
-                        vv4AJZ.ImpersonatedUserId = null;
+                        exchangeService.ImpersonatedUserId = null;
                     }
 
                     ExtendedPropertyDefinition folderPathProperty = new ExtendedPropertyDefinition(0x66B5, MapiPropertyType.String);
@@ -306,11 +306,11 @@ namespace Mail_Analytics
                         {
                             if (strSelectedFldrType.ToLower() != "custom")
                             {
-                                lstFolders.Add(Folder.Bind(vv4AJZ, folderType, folderPropertyset));
+                                lstFolders.Add(Folder.Bind(exchangeService, folderType, folderPropertyset));
                                 if (blnIncludeSubFolder)
                                 {
                                     FolderView folderview = new FolderView(Int32.MaxValue) { Traversal = FolderTraversal.Deep, PropertySet = folderPropertyset };
-                                    foreach (Folder fldr in vv4AJZ.FindFolders(folderType, folderview).Folders)
+                                    foreach (Folder fldr in exchangeService.FindFolders(folderType, folderview).Folders)
                                         lstFolders.Add(fldr);
                                 }
                             }
@@ -319,7 +319,7 @@ namespace Mail_Analytics
                                 FolderView folderview = new FolderView(Int32.MaxValue) { PropertySet = folderPropertyset };
                                 if (blnIncludeSubFolder)
                                     folderview.Traversal = FolderTraversal.Deep;
-                                foreach (Folder fldr in vv4AJZ.FindFolders(folderType, folderview).Folders)
+                                foreach (Folder fldr in exchangeService.FindFolders(folderType, folderview).Folders)
                                 {
                                     if (!lstDefaultFolders.Contains(fldr.DisplayName.ToLower()))
                                         lstFolders.Add(fldr);
@@ -339,8 +339,8 @@ namespace Mail_Analytics
                             {
                                 object folderPath;
                                 folder.TryGetProperty(folderPathProperty, out folderPath);
-                                ShowStatus((() => H65UrZ.Text = string.Format("Current {0}: {1}", "folder", folder.DisplayName)));
-                                CollectFolderReport(kvp, vv4AJZ, folder, exchangeMail, strMailboxName, folderType, folderPath as string, kvp.Value[0], kvp.Key);
+                                ShowStatus((() => lblCurrentFolder.Text = string.Format("Current {0}: {1}", "folder", folder.DisplayName)));
+                                CollectFolderReport(kvp, exchangeService, folder, exchangeMail, strMailboxName, folderType, folderPath as string, kvp.Value[0], kvp.Key);
                             }
                             catch (Exception ex)
                             {
@@ -372,7 +372,7 @@ namespace Mail_Analytics
         {
             try
             {
-                ShowStatus((() => { uk.Style = ProgressBarStyle.Marquee; H5dqoZ.Text = "Collecting report data..."; }));
+                ShowStatus((() => { progressBar.Style = ProgressBarStyle.Marquee; lblStatus.Text = "Collecting report data..."; }));
                 SearchFilter startDateFilter = null;
                 SearchFilter endDateFilter = null;
                 SearchFilter rangeFilter = null;

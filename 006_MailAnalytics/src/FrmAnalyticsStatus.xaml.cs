@@ -60,12 +60,12 @@ namespace Mail_Analytics
                     {
                         this.Invoke((System.Windows.Forms.MethodInvoker)delegate ()
                         {
-                            H65UrZ.Text = string.Format("Fetching items from {0} member's Sent Items ({1}/{2})...", grpMailbox, progresscount, Members.Count);
+                            lblCurrentFolder.Text = string.Format("Fetching items from {0} member's Sent Items ({1}/{2})...", grpMailbox, progresscount, Members.Count);
                         });
                     }
                     else
                     {
-                        H65UrZ.Text = string.Format("Fetching items from {0} member's Sent Items ({1}/{2})...", grpMailbox, progresscount, Members.Count);
+                        lblCurrentFolder.Text = string.Format("Fetching items from {0} member's Sent Items ({1}/{2})...", grpMailbox, progresscount, Members.Count);
                     }
 
                     // The shared service is impersonated only when the check passes. Otherwise the
@@ -73,22 +73,22 @@ namespace Mail_Analytics
                     // not carry into this bind. X-AnchorMailbox is removed before it is added
                     // again because the header collection rejects a duplicate key; any failure
                     // there is ignored.
-                    if (dataCollection.CheckImpersonation(vv4AJZ, email))
+                    if (dataCollection.CheckImpersonation(exchangeService, email))
                     {
-                        vv4AJZ.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, email);
+                        exchangeService.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, email);
                         try
                         {
-                            vv4AJZ.HttpHeaders.Remove("X-AnchorMailbox");
-                            vv4AJZ.HttpHeaders.Add("X-AnchorMailbox", email);
+                            exchangeService.HttpHeaders.Remove("X-AnchorMailbox");
+                            exchangeService.HttpHeaders.Add("X-AnchorMailbox", email);
                         }
                         catch
                         { }
                     }
                     else
                     {
-                        vv4AJZ.ImpersonatedUserId = null;
+                        exchangeService.ImpersonatedUserId = null;
                     }
-                    Folder sentitems = Folder.Bind(vv4AJZ, WellKnownFolderName.SentItems);
+                    Folder sentitems = Folder.Bind(exchangeService, WellKnownFolderName.SentItems);
                     List<Item> ItemsInFolder = new List<Item>();
                     FindItemsResults<Item> findResults = null;
                     int offset = 0;
@@ -108,7 +108,7 @@ namespace Mail_Analytics
 
                             // System and hidden folders are excluded by display name before any
                             // items are read.
-                            foreach (Folder folderlist in vv4AJZ.FindFolders(WellKnownFolderName.SentItems, folderView).Folders.AsEnumerable().Where(x => x.DisplayName != "Recoverable Items" && x.DisplayName != "Purges" && x.DisplayName != "Versions" && x.DisplayName != "DiscoveryHolds"  && x.DisplayName != "PersonMetadata" && x.DisplayName != "Calendar Logging").Select(x => x))
+                            foreach (Folder folderlist in exchangeService.FindFolders(WellKnownFolderName.SentItems, folderView).Folders.AsEnumerable().Where(x => x.DisplayName != "Recoverable Items" && x.DisplayName != "Purges" && x.DisplayName != "Versions" && x.DisplayName != "DiscoveryHolds"  && x.DisplayName != "PersonMetadata" && x.DisplayName != "Calendar Logging").Select(x => x))
                             {
                                 try
                                 {
@@ -140,7 +140,7 @@ namespace Mail_Analytics
                             FolderView folderView = new FolderView(int.MaxValue);
                             folderView.Traversal = FolderTraversal.Deep;
 
-                            foreach (Folder folderlist in vv4AJZ.FindFolders(WellKnownFolderName.MsgFolderRoot, folderView).Folders.AsEnumerable().Where(x => x.DisplayName != "Recoverable Items" && x.DisplayName != "Purges" && x.DisplayName != "Versions" && x.DisplayName != "DiscoveryHolds" && x.DisplayName != "PersonMetadata" && x.DisplayName != "Calendar Logging").Select(x => x))
+                            foreach (Folder folderlist in exchangeService.FindFolders(WellKnownFolderName.MsgFolderRoot, folderView).Folders.AsEnumerable().Where(x => x.DisplayName != "Recoverable Items" && x.DisplayName != "Purges" && x.DisplayName != "Versions" && x.DisplayName != "DiscoveryHolds" && x.DisplayName != "PersonMetadata" && x.DisplayName != "Calendar Logging").Select(x => x))
                             {
                                 try
                                 {
@@ -212,12 +212,12 @@ namespace Mail_Analytics
                 {
                     this.Invoke((System.Windows.Forms.MethodInvoker)delegate()
                     {
-                        H65UrZ.Text = string.Format("Fetching items from {0} member's Inbox ({1}/{2})...", grpMailbox, progresscount, results.Count);
+                        lblCurrentFolder.Text = string.Format("Fetching items from {0} member's Inbox ({1}/{2})...", grpMailbox, progresscount, results.Count);
                     });
                 }
                 else
                 {
-                    H65UrZ.Text = string.Format("Fetching items from {0} member's Inbox ({1}/{2})...", grpMailbox, progresscount, results.Count);
+                    lblCurrentFolder.Text = string.Format("Fetching items from {0} member's Inbox ({1}/{2})...", grpMailbox, progresscount, results.Count);
                 }
 
                 try {
@@ -236,23 +236,23 @@ namespace Mail_Analytics
 
                     // For making the sending and Inbox uniformed end
 
-                    if (dataCollection.CheckImpersonation(vv4AJZ, email))
+                    if (dataCollection.CheckImpersonation(exchangeService, email))
                     {
-                        vv4AJZ.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, email);
+                        exchangeService.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, email);
                         try
                         {
-                            vv4AJZ.HttpHeaders.Remove("X-AnchorMailbox");
-                            vv4AJZ.HttpHeaders.Add("X-AnchorMailbox", email);
+                            exchangeService.HttpHeaders.Remove("X-AnchorMailbox");
+                            exchangeService.HttpHeaders.Add("X-AnchorMailbox", email);
                         }
                         catch
                         { }
                     }
                     else
                     {
-                        vv4AJZ.ImpersonatedUserId = null;
+                        exchangeService.ImpersonatedUserId = null;
                     }
 
-                    Folder inbox = Folder.Bind(vv4AJZ, WellKnownFolderName.Inbox);
+                    Folder inbox = Folder.Bind(exchangeService, WellKnownFolderName.Inbox);
 
                     // For Getting the folder path
                     ExtendedPropertyDefinition MsgId = new ExtendedPropertyDefinition(0x66B5, MapiPropertyType.String);
@@ -268,7 +268,7 @@ namespace Mail_Analytics
                             FolderView folderView = new FolderView(int.MaxValue);
                             folderView.Traversal = FolderTraversal.Deep;
 
-                            foreach (Folder folderlist in vv4AJZ.FindFolders(WellKnownFolderName.Inbox, folderView).Folders.AsEnumerable().Where(x => x.DisplayName != "Recoverable Items" && x.DisplayName != "Purges" && x.DisplayName != "Versions" && x.DisplayName != "DiscoveryHolds" && x.DisplayName != "PersonMetadata" && x.DisplayName != "Calendar Logging").Select(x => x))
+                            foreach (Folder folderlist in exchangeService.FindFolders(WellKnownFolderName.Inbox, folderView).Folders.AsEnumerable().Where(x => x.DisplayName != "Recoverable Items" && x.DisplayName != "Purges" && x.DisplayName != "Versions" && x.DisplayName != "DiscoveryHolds" && x.DisplayName != "PersonMetadata" && x.DisplayName != "Calendar Logging").Select(x => x))
                             {
                                 try
                                 {
@@ -294,7 +294,7 @@ namespace Mail_Analytics
                             FolderView folderView = new FolderView(int.MaxValue);
                             folderView.Traversal = FolderTraversal.Deep;
 
-                            foreach (Folder folderlist in vv4AJZ.FindFolders(WellKnownFolderName.MsgFolderRoot, folderView).Folders.AsEnumerable().Where(x => x.DisplayName != "Recoverable Items" && x.DisplayName != "Purges" && x.DisplayName != "Versions" && x.DisplayName != "DiscoveryHolds" && x.DisplayName != "PersonMetadata" && x.DisplayName != "Calendar Logging").Select(x => x))
+                            foreach (Folder folderlist in exchangeService.FindFolders(WellKnownFolderName.MsgFolderRoot, folderView).Folders.AsEnumerable().Where(x => x.DisplayName != "Recoverable Items" && x.DisplayName != "Purges" && x.DisplayName != "Versions" && x.DisplayName != "DiscoveryHolds" && x.DisplayName != "PersonMetadata" && x.DisplayName != "Calendar Logging").Select(x => x))
                             {
                                 try
                                 {
