@@ -22,10 +22,10 @@ namespace Mail_Analytics
         {
             try
             {
-                // xaWpf names the target table and must be the same name used in the CREATE
+                // reportTableName names the target table and must be the same name used in the CREATE
                 // statement. It is an instance field, so calls on the same object must not
                 // overlap.
-                xaWpf = "tblMailFoldersRecipientsCount";
+                reportTableName = "tblMailFoldersRecipientsCount";
                 string createTableQuery = string.Empty;
                 if (Valuestore.DBType == Database_Type.Microsoft_Access)
                 {
@@ -42,16 +42,16 @@ namespace Mail_Analytics
 
                 // The CREATE text has to match this DBType. If DBType is none of the three, the
                 // query stays empty and is passed on that way.
-                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, createTableQuery, xaWpf, Valuestore.DBType);
+                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, createTableQuery, reportTableName, Valuestore.DBType);
 
-                nc = new DataTable();
-                nc.Columns.Add("Mailbox Name", Type.GetType("System.String"));
-                nc.Columns.Add("Email Address", Type.GetType("System.String"));
-                nc.Columns.Add("Folder Path", Type.GetType("System.String"));
-                nc.Columns.Add("Folder Name", Type.GetType("System.String"));
-                nc.Columns.Add("Total Mail Count", Type.GetType("System.Int32"));
-                nc.Columns.Add("SessionIndex");
-                nc.Columns.Add("CurrentDate");
+                reportTable = new DataTable();
+                reportTable.Columns.Add("Mailbox Name", Type.GetType("System.String"));
+                reportTable.Columns.Add("Email Address", Type.GetType("System.String"));
+                reportTable.Columns.Add("Folder Path", Type.GetType("System.String"));
+                reportTable.Columns.Add("Folder Name", Type.GetType("System.String"));
+                reportTable.Columns.Add("Total Mail Count", Type.GetType("System.Int32"));
+                reportTable.Columns.Add("SessionIndex");
+                reportTable.Columns.Add("CurrentDate");
 
                 object currentDate = null;
                 try
@@ -63,7 +63,7 @@ namespace Mail_Analytics
                 }
                 catch { }
 
-                DataRow dr = this.nc.NewRow();
+                DataRow dr = this.reportTable.NewRow();
                 dr["Mailbox Name"] = MailboxName;
                 dr["Email Address"] = MailboxEmail;
                 dr["Folder Path"] = FolderPath;
@@ -71,11 +71,11 @@ namespace Mail_Analytics
                 dr["Total Mail Count"] = itemCollection.Count;
                 dr["SessionIndex"] = sessionIndex;
                 dr["CurrentDate"] = currentDate;
-                this.nc.Rows.Add(dr);
+                this.reportTable.Rows.Add(dr);
 
                 // Only the single row built just above is written. The table is passed along as
                 // well, and its columns give the shape of the row.
-                WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, nc);
+                WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, reportTable);
             }
             catch (Exception ex)
             {
@@ -83,13 +83,13 @@ namespace Mail_Analytics
             }
             finally
             {
-                // nc is an instance field shared by every Get method, so it is cleared and set to
+                // reportTable is an instance field shared by every Get method, so it is cleared and set to
                 // null after each call. The inner catch keeps the finally block from throwing when
-                // nc is already null because the method failed before creating it.
+                // reportTable is already null because the method failed before creating it.
                 try
                 {
-                    nc.Rows.Clear();
-                    nc = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception ex)
                 {
@@ -110,12 +110,12 @@ namespace Mail_Analytics
                 {
                     if (Valuestore.ReportId == "MA5")
                     {
-                        xaWpf = "tblMailVolumeReadUnreadCount";
+                        reportTableName = "tblMailVolumeReadUnreadCount";
                         createTableQuery = "create table tblMailVolumeReadUnreadCount([Mailbox Name] LONGTEXT, [Email Address] LONGTEXT, [Folder Path] LONGTEXT, [Folder Name] LONGTEXT, [Type] LONGTEXT, [Read Mail Count] integer, [Unread Mail Count] integer, [Total Count] integer, [SessionIndex] integer, [CurrentDate] datetime)";
                     }
                     else
                     {
-                        xaWpf = "tblMailVolumeImportanceCount";
+                        reportTableName = "tblMailVolumeImportanceCount";
                         createTableQuery = "create table tblMailVolumeImportanceCount([Mailbox Name] LONGTEXT, [Email Address] LONGTEXT, [Folder Path] LONGTEXT, [Folder Name] LONGTEXT, [Type] LONGTEXT, [High Importance Count] integer, [Low Importance Count] integer, [Normal Importance Count] integer, [Total Count] integer, [SessionIndex] integer, [CurrentDate] datetime)";
                     }
                 }
@@ -123,12 +123,12 @@ namespace Mail_Analytics
                 {
                     if (Valuestore.ReportId == "MA5")
                     {
-                        xaWpf = "tblMailVolumeReadUnreadCount";
+                        reportTableName = "tblMailVolumeReadUnreadCount";
                         createTableQuery = "create table tblMailVolumeReadUnreadCount([Mailbox Name] nvarchar(max), [Email Address] nvarchar(max), [Folder Path] nvarchar(max), [Folder Name] nvarchar(max), [Type] nvarchar(max), [Read Mail Count] int, [Unread Mail Count] int, [Total Count] int, [SessionIndex] int, [CurrentDate] datetime)";
                     }
                     else
                     {
-                        xaWpf = "tblMailVolumeImportanceCount";
+                        reportTableName = "tblMailVolumeImportanceCount";
                         createTableQuery = "create table tblMailVolumeImportanceCount([Mailbox Name] nvarchar(max), [Email Address] nvarchar(max), [Folder Path] nvarchar(max), [Folder Name] nvarchar(max), [Type] nvarchar(max), [High Importance Count] int, [Low Importance Count] int, [Normal Importance Count] int, [Total Count] int, [SessionIndex] int, [CurrentDate] datetime)";
                     }
                 }
@@ -136,19 +136,19 @@ namespace Mail_Analytics
                 {
                     if (Valuestore.ReportId == "MA5")
                     {
-                        xaWpf = "tblMailVolumeReadUnreadCount";
+                        reportTableName = "tblMailVolumeReadUnreadCount";
                         createTableQuery = "create table tblMailVolumeReadUnreadCount([Mailbox Name] nvarchar, [Email Address] nvarchar, [Folder Path] nvarchar, [Folder Name] nvarchar, [Type] nvarchar, [Read Mail Count] int, [Unread Mail Count] int, [Total Count] int, [SessionIndex] int, [CurrentDate] datetime)";
                     }
                     else
                     {
-                        xaWpf = "tblMailVolumeImportanceCount";
+                        reportTableName = "tblMailVolumeImportanceCount";
                         createTableQuery = "create table tblMailVolumeImportanceCount([Mailbox Name] nvarchar, [Email Address] nvarchar, [Folder Path] nvarchar, [Folder Name] nvarchar, [Type] nvarchar, [High Importance Count] int, [Low Importance Count] int, [Normal Importance Count] int, [Total Count] int, [SessionIndex] int, [CurrentDate] datetime)";
                     }
                 }
 
-                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, createTableQuery, xaWpf, Valuestore.DBType);
+                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, createTableQuery, reportTableName, Valuestore.DBType);
 
-                nc = new DataTable();
+                reportTable = new DataTable();
 
                 object currentDate = null;
                 try
@@ -175,16 +175,16 @@ namespace Mail_Analytics
                 // any other value creates the table and writes nothing.
                 if (Valuestore.ReportId == "MA5")
                 {
-                    nc.Columns.Add("Mailbox Name", Type.GetType("System.String"));
-                    nc.Columns.Add("Email Address", Type.GetType("System.String"));
-                    nc.Columns.Add("Folder Path", Type.GetType("System.String"));
-                    nc.Columns.Add("Folder Name", Type.GetType("System.String"));
-                    nc.Columns.Add("Type", Type.GetType("System.String"));
-                    nc.Columns.Add("Read Mail Count", Type.GetType("System.Int32"));
-                    nc.Columns.Add("Unread Mail Count", Type.GetType("System.Int32"));
-                    nc.Columns.Add("Total Count", Type.GetType("System.Int32"));
-                    nc.Columns.Add("SessionIndex");
-                    nc.Columns.Add("CurrentDate");
+                    reportTable.Columns.Add("Mailbox Name", Type.GetType("System.String"));
+                    reportTable.Columns.Add("Email Address", Type.GetType("System.String"));
+                    reportTable.Columns.Add("Folder Path", Type.GetType("System.String"));
+                    reportTable.Columns.Add("Folder Name", Type.GetType("System.String"));
+                    reportTable.Columns.Add("Type", Type.GetType("System.String"));
+                    reportTable.Columns.Add("Read Mail Count", Type.GetType("System.Int32"));
+                    reportTable.Columns.Add("Unread Mail Count", Type.GetType("System.Int32"));
+                    reportTable.Columns.Add("Total Count", Type.GetType("System.Int32"));
+                    reportTable.Columns.Add("SessionIndex");
+                    reportTable.Columns.Add("CurrentDate");
 
                     int ReadCount = 0;
                     int UnreadCount = 0;
@@ -208,7 +208,7 @@ namespace Mail_Analytics
                         catch { }
                     }
 
-                    DataRow dr = this.nc.NewRow();
+                    DataRow dr = this.reportTable.NewRow();
                     dr["Mailbox Name"] = MailboxName;
                     dr["Email Address"] = MailboxEmail;
                     dr["Folder Path"] = FolderPath;
@@ -221,22 +221,22 @@ namespace Mail_Analytics
                     dr["Total Count"] = itemCollection.Count;
                     dr["SessionIndex"] = sessionIndex;
                     dr["CurrentDate"] = currentDate;
-                    this.nc.Rows.Add(dr);
-                    WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, nc);
+                    this.reportTable.Rows.Add(dr);
+                    WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, reportTable);
                 }
                 else if (Valuestore.ReportId == "MA6")
                 {
-                    nc.Columns.Add("Mailbox Name", Type.GetType("System.String"));
-                    nc.Columns.Add("Email Address", Type.GetType("System.String"));
-                    nc.Columns.Add("Folder Path", Type.GetType("System.String"));
-                    nc.Columns.Add("Folder Name", Type.GetType("System.String"));
-                    nc.Columns.Add("Type", Type.GetType("System.String"));
-                    nc.Columns.Add("High Importance Count", Type.GetType("System.Int32"));
-                    nc.Columns.Add("Low Importance Count", Type.GetType("System.Int32"));
-                    nc.Columns.Add("Normal Importance Count", Type.GetType("System.Int32"));
-                    nc.Columns.Add("Total Count", Type.GetType("System.Int32"));
-                    nc.Columns.Add("SessionIndex");
-                    nc.Columns.Add("CurrentDate");
+                    reportTable.Columns.Add("Mailbox Name", Type.GetType("System.String"));
+                    reportTable.Columns.Add("Email Address", Type.GetType("System.String"));
+                    reportTable.Columns.Add("Folder Path", Type.GetType("System.String"));
+                    reportTable.Columns.Add("Folder Name", Type.GetType("System.String"));
+                    reportTable.Columns.Add("Type", Type.GetType("System.String"));
+                    reportTable.Columns.Add("High Importance Count", Type.GetType("System.Int32"));
+                    reportTable.Columns.Add("Low Importance Count", Type.GetType("System.Int32"));
+                    reportTable.Columns.Add("Normal Importance Count", Type.GetType("System.Int32"));
+                    reportTable.Columns.Add("Total Count", Type.GetType("System.Int32"));
+                    reportTable.Columns.Add("SessionIndex");
+                    reportTable.Columns.Add("CurrentDate");
 
                     int HighCount = 0;
                     int LowCount = 0;
@@ -262,7 +262,7 @@ namespace Mail_Analytics
                         catch { }
                     }
 
-                    DataRow dr = nc.NewRow();
+                    DataRow dr = reportTable.NewRow();
                     dr["Mailbox Name"] = MailboxName;
                     dr["Email Address"] = MailboxEmail;
                     dr["Folder Path"] = FolderPath;
@@ -274,8 +274,8 @@ namespace Mail_Analytics
                     dr["Total Count"] = itemCollection.Count;
                     dr["SessionIndex"] = sessionIndex;
                     dr["CurrentDate"] = currentDate;
-                    this.nc.Rows.Add(dr);
-                    WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, nc);
+                    this.reportTable.Rows.Add(dr);
+                    WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, reportTable);
                 }
             }
             catch (Exception ex)
@@ -286,8 +286,8 @@ namespace Mail_Analytics
             {
                 try
                 {
-                    nc.Rows.Clear();
-                    nc = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception ex)
                 {
@@ -303,7 +303,7 @@ namespace Mail_Analytics
         {
             try
             {
-                xaWpf = "tblMailSizebyMessageSubject";
+                reportTableName = "tblMailSizebyMessageSubject";
                 string createTableQuery = string.Empty;
                 if (Valuestore.DBType == Database_Type.Microsoft_Access)
                 {
@@ -318,20 +318,20 @@ namespace Mail_Analytics
                     createTableQuery = "create table tblMailSizebyMessageSubject([Mailbox Name] nvarchar, [Email Address] nvarchar, [Folder Path] nvarchar, [Folder Name] nvarchar, [Type] nvarchar, [Message Subject] nvarchar, [Message Size (Bytes)] int, [Message Size (KB)] float, [Message Size (MB)] float, [SessionIndex] int, [CurrentDate] datetime)";
                 }
 
-                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, createTableQuery, xaWpf, Valuestore.DBType);
+                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, createTableQuery, reportTableName, Valuestore.DBType);
 
-                nc = new DataTable();
-                nc.Columns.Add("Mailbox Name", Type.GetType("System.String"));
-                nc.Columns.Add("Email Address", Type.GetType("System.String"));
-                nc.Columns.Add("Folder Path", Type.GetType("System.String"));
-                nc.Columns.Add("Folder Name", Type.GetType("System.String"));
-                nc.Columns.Add("Type", Type.GetType("System.String"));
-                nc.Columns.Add("Message Subject", Type.GetType("System.String"));
-                nc.Columns.Add("Message Size (Bytes)", Type.GetType("System.Int32"));
-                nc.Columns.Add("Message Size (KB)", Type.GetType("System.Double"));
-                nc.Columns.Add("Message Size (MB)", Type.GetType("System.Double"));
-                nc.Columns.Add("SessionIndex");
-                nc.Columns.Add("CurrentDate");
+                reportTable = new DataTable();
+                reportTable.Columns.Add("Mailbox Name", Type.GetType("System.String"));
+                reportTable.Columns.Add("Email Address", Type.GetType("System.String"));
+                reportTable.Columns.Add("Folder Path", Type.GetType("System.String"));
+                reportTable.Columns.Add("Folder Name", Type.GetType("System.String"));
+                reportTable.Columns.Add("Type", Type.GetType("System.String"));
+                reportTable.Columns.Add("Message Subject", Type.GetType("System.String"));
+                reportTable.Columns.Add("Message Size (Bytes)", Type.GetType("System.Int32"));
+                reportTable.Columns.Add("Message Size (KB)", Type.GetType("System.Double"));
+                reportTable.Columns.Add("Message Size (MB)", Type.GetType("System.Double"));
+                reportTable.Columns.Add("SessionIndex");
+                reportTable.Columns.Add("CurrentDate");
 
                 object currentDate = null;
                 try
@@ -369,10 +369,10 @@ namespace Mail_Analytics
                         // Rows are grouped by exact, case-sensitive subject, so messages with the
                         // same subject add their sizes to one row. Messages with no subject share
                         // one row of their own.
-                        matchedDr = nc.Rows.Cast<DataRow>().Where(r => string.Equals(r.Field<string>("Message Subject"), MailSubject)).FirstOrDefault();
+                        matchedDr = reportTable.Rows.Cast<DataRow>().Where(r => string.Equals(r.Field<string>("Message Subject"), MailSubject)).FirstOrDefault();
                         if (matchedDr == null)
                         {
-                            DataRow dr = this.nc.NewRow();
+                            DataRow dr = this.reportTable.NewRow();
                             dr["Mailbox Name"] = MailboxName;
                             dr["Email Address"] = MailboxEmail;
                             dr["Folder Path"] = FolderPath;
@@ -401,7 +401,7 @@ namespace Mail_Analytics
                             dr["Message Size (MB)"] = Math.Round(MailSizeinMB, 3);
                             dr["SessionIndex"] = sessionIndex;
                             dr["CurrentDate"] = currentDate;
-                            this.nc.Rows.Add(dr);
+                            this.reportTable.Rows.Add(dr);
                         }
                         else
                         {
@@ -427,7 +427,7 @@ namespace Mail_Analytics
                             // AcceptChanges marks every row in the table as Unchanged, not just
                             // the matched one. Nothing here checks RowState before the rows are
                             // written.
-                            nc.AcceptChanges();
+                            reportTable.AcceptChanges();
                         }
                     }
                     catch { }
@@ -436,11 +436,11 @@ namespace Mail_Analytics
                 // Rows are written only after every item has been added to them, so each subject
                 // reaches the database once with its totals. Each row write has its own catch, so
                 // one failed row does not stop the ones after it.
-                foreach (DataRow dr in nc.Rows)
+                foreach (DataRow dr in reportTable.Rows)
                 {
                     try
                     {
-                        WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, nc);
+                        WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, reportTable);
                     }
                     catch (Exception ex)
                     {
@@ -456,8 +456,8 @@ namespace Mail_Analytics
             {
                 try
                 {
-                    nc.Rows.Clear();
-                    nc = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception ex)
                 {
@@ -472,7 +472,7 @@ namespace Mail_Analytics
         {
             try
             {
-                xaWpf = "tblMailVolumebyAttachments";
+                reportTableName = "tblMailVolumebyAttachments";
                 string createTableQuery = string.Empty;
                 if (Valuestore.DBType == Database_Type.Microsoft_Access)
                 {
@@ -487,17 +487,17 @@ namespace Mail_Analytics
                     createTableQuery = "create table tblMailVolumebyAttachments([Mailbox Name] nvarchar, [Email Address] nvarchar, [Folder Path] nvarchar, [Folder Name] nvarchar, [Type] nvarchar, [Total Attachment Count] int, [SessionIndex] int, [CurrentDate] datetime)";
                 }
 
-                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, createTableQuery, xaWpf, Valuestore.DBType);
+                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, createTableQuery, reportTableName, Valuestore.DBType);
 
-                nc = new DataTable();
-                nc.Columns.Add("Mailbox Name", Type.GetType("System.String"));
-                nc.Columns.Add("Email Address", Type.GetType("System.String"));
-                nc.Columns.Add("Folder Path", Type.GetType("System.String"));
-                nc.Columns.Add("Folder Name", Type.GetType("System.String"));
-                nc.Columns.Add("Type", Type.GetType("System.String"));
-                nc.Columns.Add("Total Attachment Count", Type.GetType("System.Int32"));
-                nc.Columns.Add("SessionIndex");
-                nc.Columns.Add("CurrentDate");
+                reportTable = new DataTable();
+                reportTable.Columns.Add("Mailbox Name", Type.GetType("System.String"));
+                reportTable.Columns.Add("Email Address", Type.GetType("System.String"));
+                reportTable.Columns.Add("Folder Path", Type.GetType("System.String"));
+                reportTable.Columns.Add("Folder Name", Type.GetType("System.String"));
+                reportTable.Columns.Add("Type", Type.GetType("System.String"));
+                reportTable.Columns.Add("Total Attachment Count", Type.GetType("System.Int32"));
+                reportTable.Columns.Add("SessionIndex");
+                reportTable.Columns.Add("CurrentDate");
 
                 object currentDate = null;
                 try
@@ -517,7 +517,7 @@ namespace Mail_Analytics
                 }
 
                 // get count by attachments
-                DataRow dr = this.nc.NewRow();
+                DataRow dr = this.reportTable.NewRow();
                 dr["Mailbox Name"] = MailboxName;
                 dr["Email Address"] = MailboxEmail;
                 dr["Folder Path"] = FolderPath;
@@ -528,8 +528,8 @@ namespace Mail_Analytics
                 dr["Total Attachment Count"] = itemCollection.Count;
                 dr["SessionIndex"] = sessionIndex;
                 dr["CurrentDate"] = currentDate;
-                this.nc.Rows.Add(dr);
-                WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, nc);
+                this.reportTable.Rows.Add(dr);
+                WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, reportTable);
             }
             catch (Exception ex)
             {
@@ -539,8 +539,8 @@ namespace Mail_Analytics
             {
                 try
                 {
-                    nc.Rows.Clear();
-                    nc = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception ex)
                 {
@@ -556,7 +556,7 @@ namespace Mail_Analytics
         {
             try
             {
-                xaWpf = "tblMailAttachmentsbySubject";
+                reportTableName = "tblMailAttachmentsbySubject";
                 string createTableQuery = string.Empty;
                 if (Valuestore.DBType == Database_Type.Microsoft_Access)
                 {
@@ -571,19 +571,19 @@ namespace Mail_Analytics
                     createTableQuery = "create table tblMailAttachmentsbySubject([Mailbox Name] nvarchar, [Email Address] nvarchar, [Folder Path] nvarchar, [Folder Name] nvarchar, [Type] nvarchar, [Message Subject] nvarchar, [Total Message Count] int, [Total Message Size (KB)] float, [SessionIndex] int, [CurrentDate] datetime)";
                 }
 
-                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, createTableQuery, xaWpf, Valuestore.DBType);
+                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, createTableQuery, reportTableName, Valuestore.DBType);
 
-                nc = new DataTable();
-                nc.Columns.Add("Mailbox Name", Type.GetType("System.String"));
-                nc.Columns.Add("Email Address", Type.GetType("System.String"));
-                nc.Columns.Add("Folder Path", Type.GetType("System.String"));
-                nc.Columns.Add("Folder Name", Type.GetType("System.String"));
-                nc.Columns.Add("Type", Type.GetType("System.String"));
-                nc.Columns.Add("Message Subject", Type.GetType("System.String"));
-                nc.Columns.Add("Total Message Count", Type.GetType("System.Int32"));
-                nc.Columns.Add("Total Message Size (KB)", Type.GetType("System.Double"));
-                nc.Columns.Add("SessionIndex");
-                nc.Columns.Add("CurrentDate");
+                reportTable = new DataTable();
+                reportTable.Columns.Add("Mailbox Name", Type.GetType("System.String"));
+                reportTable.Columns.Add("Email Address", Type.GetType("System.String"));
+                reportTable.Columns.Add("Folder Path", Type.GetType("System.String"));
+                reportTable.Columns.Add("Folder Name", Type.GetType("System.String"));
+                reportTable.Columns.Add("Type", Type.GetType("System.String"));
+                reportTable.Columns.Add("Message Subject", Type.GetType("System.String"));
+                reportTable.Columns.Add("Total Message Count", Type.GetType("System.Int32"));
+                reportTable.Columns.Add("Total Message Size (KB)", Type.GetType("System.Double"));
+                reportTable.Columns.Add("SessionIndex");
+                reportTable.Columns.Add("CurrentDate");
 
                 object currentDate = null;
                 try
@@ -616,10 +616,10 @@ namespace Mail_Analytics
                         // Unlike GetMailSizeBySubject, subjects are matched case-insensitively
                         // here, so "Invoice" and "INVOICE" share one row. Messages with no subject
                         // share one row of their own.
-                        matchedDr = nc.Rows.Cast<DataRow>().Where(r => string.Equals(r.Field<string>("Message Subject")?.ToLower(), item.Subject?.ToLower())).FirstOrDefault();
+                        matchedDr = reportTable.Rows.Cast<DataRow>().Where(r => string.Equals(r.Field<string>("Message Subject")?.ToLower(), item.Subject?.ToLower())).FirstOrDefault();
                         if (matchedDr == null)
                         {
-                            DataRow dr = this.nc.NewRow();
+                            DataRow dr = this.reportTable.NewRow();
                             dr["Mailbox Name"] = MailboxName;
                             dr["Email Address"] = MailboxEmail;
                             dr["Folder Path"] = FolderPath;
@@ -645,7 +645,7 @@ namespace Mail_Analytics
                             dr["Total Message Size (KB)"] = Math.Round(itemSize, 3);
                             dr["SessionIndex"] = sessionIndex;
                             dr["CurrentDate"] = currentDate;
-                            this.nc.Rows.Add(dr);
+                            this.reportTable.Rows.Add(dr);
                         }
                         else
                         {
@@ -658,16 +658,16 @@ namespace Mail_Analytics
                             matchedDr["Total Message Size (KB)"] = allotedMsgSize;
 
                             matchedDr.EndEdit();
-                            nc.AcceptChanges();
+                            reportTable.AcceptChanges();
                         }
                     }
                 }
 
-                foreach (DataRow dr in nc.Rows)
+                foreach (DataRow dr in reportTable.Rows)
                 {
                     try
                     {
-                        WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, nc);
+                        WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, reportTable);
                     }
                     catch (Exception ex)
                     {
@@ -683,8 +683,8 @@ namespace Mail_Analytics
             {
                 try
                 {
-                    nc.Rows.Clear();
-                    nc = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception ex)
                 {

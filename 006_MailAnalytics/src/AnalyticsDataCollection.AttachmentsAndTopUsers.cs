@@ -30,7 +30,7 @@ namespace Mail_Analytics
             {
                 // The table name is kept in a shared field and passed to the table check below, so
                 // it must match the name in the create statements.
-                xaWpf = "tblMailAttachmentsbyFileName";
+                reportTableName = "tblMailAttachmentsbyFileName";
 
                 string createTableQuery = string.Empty;
 
@@ -52,22 +52,22 @@ namespace Mail_Analytics
 
                 // The table must exist before any row is written. The create statement is passed
                 // together with the table name for that check.
-                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, createTableQuery, xaWpf, Valuestore.DBType);
+                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, createTableQuery, reportTableName, Valuestore.DBType);
 
                 // The column names here must match the table columns, because whole rows of this
                 // table are handed to WritetoDatabase.
-                nc = new DataTable();
-                nc.Columns.Add("Mailbox Name", typeof(string));
-                nc.Columns.Add("Email Address", typeof(string));
-                nc.Columns.Add("Folder Path", typeof(string));
-                nc.Columns.Add("Folder Name", typeof(string));
-                nc.Columns.Add("Type", typeof(string));
-                nc.Columns.Add("Message Subject", typeof(string));
-                nc.Columns.Add("Attachment File Name", typeof(string));
-                nc.Columns.Add("Total Attachment Count", typeof(Int32));
-                nc.Columns.Add("Total Attachment Size (KB)", typeof(double));
-                nc.Columns.Add("SessionIndex");
-                nc.Columns.Add("CurrentDate");
+                reportTable = new DataTable();
+                reportTable.Columns.Add("Mailbox Name", typeof(string));
+                reportTable.Columns.Add("Email Address", typeof(string));
+                reportTable.Columns.Add("Folder Path", typeof(string));
+                reportTable.Columns.Add("Folder Name", typeof(string));
+                reportTable.Columns.Add("Type", typeof(string));
+                reportTable.Columns.Add("Message Subject", typeof(string));
+                reportTable.Columns.Add("Attachment File Name", typeof(string));
+                reportTable.Columns.Add("Total Attachment Count", typeof(Int32));
+                reportTable.Columns.Add("Total Attachment Size (KB)", typeof(double));
+                reportTable.Columns.Add("SessionIndex");
+                reportTable.Columns.Add("CurrentDate");
 
                 DataRow dr;
                 object currTime = null;
@@ -156,7 +156,7 @@ namespace Mail_Analytics
 
                                     DataRow nRow = null;
 
-                                    var result = from r in nc.Rows.Cast<DataRow>()
+                                    var result = from r in reportTable.Rows.Cast<DataRow>()
                                                  where r["Attachment File Name"].ToString() == attfn
                                                  select r;
 
@@ -164,7 +164,7 @@ namespace Mail_Analytics
                                     {
                                         if (result != null)
                                         {
-                                            dr = nc.NewRow();
+                                            dr = reportTable.NewRow();
                                             dr["Mailbox Name"] = MailboxName;
                                             dr["Email Address"] = MailboxEmail;
                                             dr["Folder Path"] = FolderPath;
@@ -192,7 +192,7 @@ namespace Mail_Analytics
                                             dr["Total Attachment Size (KB)"] = Math.Round((double)fileattSize, 3);
                                             dr["SessionIndex"] = sessionIndex;
                                             dr["CurrentDate"] = currTime;
-                                            nc.Rows.Add(dr);
+                                            reportTable.Rows.Add(dr);
                                         }
                                         else
                                         {
@@ -201,7 +201,7 @@ namespace Mail_Analytics
                                             double j = (double)nRow["Total Attachment Size (KB)"];
                                             nRow["Total Attachment Size (KB)"] = j + Math.Round((double)fileattSize, 3);
                                             nRow.EndEdit();
-                                            nc.AcceptChanges();
+                                            reportTable.AcceptChanges();
                                         }
                                     }
                                     catch
@@ -222,11 +222,11 @@ namespace Mail_Analytics
 
                 // Rows are written only after every item has been collected. A failed write is
                 // logged, and the remaining rows are still written.
-                foreach (DataRow nRow in nc.Rows)
+                foreach (DataRow nRow in reportTable.Rows)
                 {
                     try
                     {
-                        WritetoDatabase(nRow, SqlConnection, OleDbConnection, SqliteConnection, nc);
+                        WritetoDatabase(nRow, SqlConnection, OleDbConnection, SqliteConnection, reportTable);
                     }
                     catch (Exception SQLExcp)
                     {
@@ -242,10 +242,10 @@ namespace Mail_Analytics
             {
                 try
                 {
-                    // nc is a shared field, so it is cleared and released whether or not
-                    // collection succeeded. The try guards the case where nc was never created.
-                    nc.Rows.Clear();
-                    nc = null;
+                    // reportTable is a shared field, so it is cleared and released whether or not
+                    // collection succeeded. The try guards the case where reportTable was never created.
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception) { }
             }
@@ -255,7 +255,7 @@ namespace Mail_Analytics
         {
             try
             {
-                xaWpf = "tblMailAttachmentsbyKeywords";
+                reportTableName = "tblMailAttachmentsbyKeywords";
 
                 string createTableQuery = string.Empty;
 
@@ -271,22 +271,22 @@ namespace Mail_Analytics
                     createTableQuery = "create table tblMailAttachmentsbyKeywords([Mailbox Name] nvarchar, " +
                    "[Email Address] nvarchar, [Folder Path] nvarchar, [Folder Name] nvarchar, [Type] nvarchar, [Message Subject] nvarchar, [Message Size (KB)] float, [Attachment File Name] nvarchar, [Attachment File Extension] nvarchar, [Extension Type] nvarchar, [Attachment Size (KB)] float, [SessionIndex] int, [CurrentDate] datetime)";
                 
-                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, createTableQuery, xaWpf, Valuestore.DBType);
+                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, createTableQuery, reportTableName, Valuestore.DBType);
 
-                nc = new DataTable();
-                nc.Columns.Add("Mailbox Name", typeof(string));
-                nc.Columns.Add("Email Address", typeof(string));
-                nc.Columns.Add("Folder Path", typeof(string));
-                nc.Columns.Add("Folder Name", typeof(string));
-                nc.Columns.Add("Type", typeof(string));
-                nc.Columns.Add("Message Subject", typeof(string));
-                nc.Columns.Add("Message Size (KB)", typeof(double));
-                nc.Columns.Add("Attachment File Name", typeof(string));
-                nc.Columns.Add("Attachment File Extension", typeof(string));
-                nc.Columns.Add("Extension Type", typeof(string));
-                nc.Columns.Add("Attachment Size (KB)", typeof(string));
-                nc.Columns.Add("SessionIndex");
-                nc.Columns.Add("CurrentDate");
+                reportTable = new DataTable();
+                reportTable.Columns.Add("Mailbox Name", typeof(string));
+                reportTable.Columns.Add("Email Address", typeof(string));
+                reportTable.Columns.Add("Folder Path", typeof(string));
+                reportTable.Columns.Add("Folder Name", typeof(string));
+                reportTable.Columns.Add("Type", typeof(string));
+                reportTable.Columns.Add("Message Subject", typeof(string));
+                reportTable.Columns.Add("Message Size (KB)", typeof(double));
+                reportTable.Columns.Add("Attachment File Name", typeof(string));
+                reportTable.Columns.Add("Attachment File Extension", typeof(string));
+                reportTable.Columns.Add("Extension Type", typeof(string));
+                reportTable.Columns.Add("Attachment Size (KB)", typeof(string));
+                reportTable.Columns.Add("SessionIndex");
+                reportTable.Columns.Add("CurrentDate");
 
                 DataRow dr;
                 object currTime = null;
@@ -394,7 +394,7 @@ namespace Mail_Analytics
 
                                 }
 
-                                dr = nc.NewRow();
+                                dr = reportTable.NewRow();
                                 dr["Mailbox Name"] = MailboxName;
                                 dr["Email Address"] = MailboxEmail;
                                 dr["Folder Path"] = FolderPath;
@@ -425,12 +425,12 @@ namespace Mail_Analytics
                                 dr["Attachment Size (KB)"] = Math.Round(fileattSize, 3);
                                 dr["SessionIndex"] = sessionIndex;
                                 dr["CurrentDate"] = currTime;
-                                nc.Rows.Add(dr);
+                                reportTable.Rows.Add(dr);
 
                                 // Unlike the report by file name, each row here is written right
                                 // after it is built, so rows stored before a later failure remain
                                 // in the database.
-                                WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, nc);
+                                WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, reportTable);
                             }
                         }
                         else
@@ -438,7 +438,7 @@ namespace Mail_Analytics
                             // This handles an item flagged as having attachments whose bound
                             // collection is empty. It still writes one row, with empty attachment
                             // name, extension and type and a size of 0.
-                            dr = nc.NewRow();
+                            dr = reportTable.NewRow();
                             dr["Mailbox Name"] = MailboxName;
                             dr["Email Address"] = MailboxEmail;
                             dr["Folder Path"] = FolderPath;
@@ -468,9 +468,9 @@ namespace Mail_Analytics
                             dr["Attachment Size (KB)"] = Math.Round(fileattSize, 3);
                             dr["SessionIndex"] = sessionIndex;
                             dr["CurrentDate"] = currTime;
-                            nc.Rows.Add(dr);
+                            reportTable.Rows.Add(dr);
 
-                            WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, nc);
+                            WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, reportTable);
                         }
                     }
                 }
@@ -483,9 +483,9 @@ namespace Mail_Analytics
             {
                 try
                 {
-                    // The shared nc table is released even when collection fails partway through.
-                    nc.Rows.Clear();
-                    nc = null;
+                    // The shared reportTable is released even when collection fails partway through.
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception) { }
             }
@@ -498,7 +498,7 @@ namespace Mail_Analytics
         {
             try
             {
-                xaWpf = "tblTopUsersbyMailboxCountandSize";
+                reportTableName = "tblTopUsersbyMailboxCountandSize";
 
                 string createTableQuery = string.Empty;
 
@@ -514,15 +514,15 @@ namespace Mail_Analytics
                     createTableQuery = "create table tblTopUsersbyMailboxCountandSize([Mailbox Name] nvarchar, " +
                     "[Email Address] nvarchar, [Total Mail Count] int, [Total Mail Size(MB)] float, [SessionIndex] int, [CurrentDate] datetime)";
 
-                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, createTableQuery, xaWpf, Valuestore.DBType);
+                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, createTableQuery, reportTableName, Valuestore.DBType);
 
-                nc = new DataTable();
-                nc.Columns.Add("Mailbox Name", typeof(string));
-                nc.Columns.Add("Email Address", typeof(string));
-                nc.Columns.Add("Total Mail Count", typeof(Int32));
-                nc.Columns.Add("Total Mail Size(MB)", typeof(double));
-                nc.Columns.Add("SessionIndex");
-                nc.Columns.Add("CurrentDate");
+                reportTable = new DataTable();
+                reportTable.Columns.Add("Mailbox Name", typeof(string));
+                reportTable.Columns.Add("Email Address", typeof(string));
+                reportTable.Columns.Add("Total Mail Count", typeof(Int32));
+                reportTable.Columns.Add("Total Mail Size(MB)", typeof(double));
+                reportTable.Columns.Add("SessionIndex");
+                reportTable.Columns.Add("CurrentDate");
 
                 DataRow dr;
                 object currTime = null;
@@ -641,17 +641,17 @@ namespace Mail_Analytics
                                             // fit in Int32.
                                             int totalcount = int.Parse(gm.Properties["ItemCount"].Value.ToString());
 
-                                            dr = nc.NewRow();
+                                            dr = reportTable.NewRow();
                                             dr["Mailbox Name"] = userName;
                                             dr["Email Address"] = userEmail;
                                             dr["Total Mail Count"] = totalcount;
                                             dr["Total Mail Size(MB)"] = totalsize;
                                             dr["SessionIndex"] = sessionIndex;
                                             dr["CurrentDate"] = currTime;
-                                            nc.Rows.Add(dr);
+                                            reportTable.Rows.Add(dr);
 
                                             // Each mailbox row is written as soon as it is built.
-                                            WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, nc);
+                                            WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, reportTable);
                                         }
                                         catch (Exception ex1)
                                         {

@@ -145,10 +145,10 @@ namespace Mail_Analytics
             dt.Rows.Add(dr);
             if (dt.Rows.Count != 0)
             {
-                // xaWpf is set to the target table just before the row is written.
-                xaWpf = string.Empty;
-                xaWpf = "TBL_DistributionMails_WithInExceedTimeLimit_6";
-                WritetoDatabase(dr, ne, ng, nf, dt);
+                // reportTableName is set to the target table just before the row is written.
+                reportTableName = string.Empty;
+                reportTableName = "TBL_DistributionMails_WithInExceedTimeLimit_6";
+                WritetoDatabase(dr, reportSqlConnection, reportOleDbConnection, reportSqliteConnection, dt);
             }
             return dr;
         }
@@ -169,8 +169,8 @@ namespace Mail_Analytics
             dr["CurrentDate"] = ConvertValueToDbtype(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
             dr["SessionIndex"] = sessionIndex;
             dt.Rows.Add(dr);
-            xaWpf = "TBL_DistributionFullCoversation_5";
-            WritetoDatabase(dr, ne, ng, nf, dt);
+            reportTableName = "TBL_DistributionFullCoversation_5";
+            WritetoDatabase(dr, reportSqlConnection, reportOleDbConnection, reportSqliteConnection, dt);
         }
 
         #endregion
@@ -190,18 +190,18 @@ namespace Mail_Analytics
                 string dBaseName = Common.GetReportDataBaseName(Valuestore.TenantName, "");
                 string tbldistributionmail = string.Empty;
                 if (Common.OpenSQLConnection(Valuestore.SqlServerName, Valuestore.SqlUserName, Valuestore.SqlPassword, Valuestore.SqlAuthentication, dBaseName,
-                    out ne, out ng, out nf, Valuestore.DBType, "", Valuestore.accessdblocation))
+                    out reportSqlConnection, out reportOleDbConnection, out reportSqliteConnection, Valuestore.DBType, "", Valuestore.accessdblocation))
                 {
                     foreach (string tableName in mbxlist)
                     {
 
-                        // DBType 1 reads through the SQL Server connection ne and DBType 2 through
-                        // the SQLite connection nf. Any other value reads nothing.
+                        // DBType 1 reads through the SQL Server connection reportSqlConnection and DBType 2 through
+                        // the SQLite connection reportSqliteConnection. Any other value reads nothing.
                         if (Valuestore.DBType == 1)
                         {
-                            if (ne.State == 0)
+                            if (reportSqlConnection.State == 0)
                             {
-                                ne.Open();
+                                reportSqlConnection.Open();
                             }
                             // The summary-style reports and the listed exceed or within-limit
                             // tables key rows by [User Email Address]. Every other table keys them
@@ -217,7 +217,7 @@ namespace Mail_Analytics
                             }
                             // A CommandTimeout of 0 lets large session tables load without a time
                             // limit.
-                            SqlCommand sqlcmd = new SqlCommand(tbldistributionmail, ne) { CommandTimeout = 0 };
+                            SqlCommand sqlcmd = new SqlCommand(tbldistributionmail, reportSqlConnection) { CommandTimeout = 0 };
                             sqlcmd.Parameters.AddWithValue("@groupname", groupname ?? string.Empty);
                             SqlDataAdapter sqlda = new SqlDataAdapter(sqlcmd);
                             // These tables and reports load into dt and the rest into dtNew. Fill
@@ -235,9 +235,9 @@ namespace Mail_Analytics
                         }
                         else if (Valuestore.DBType == 2)
                         {
-                            if (nf.State == 0)
+                            if (reportSqliteConnection.State == 0)
                             {
-                                nf.Open();
+                                reportSqliteConnection.Open();
                             }
                             // Mirrors the SQL Server branch for SQLite, and this condition also
                             // accepts the spaced report name "Response Time Summary for
@@ -250,7 +250,7 @@ namespace Mail_Analytics
                             {
                                 tbldistributionmail = string.Format("Select * From {0} Where [SessionIndex] = {1} and [Group Name] = @groupname", tableName, sessionIndex);
                             }
-                            SQLiteCommand litecmd = new SQLiteCommand(tbldistributionmail, nf) { CommandTimeout = 0 };
+                            SQLiteCommand litecmd = new SQLiteCommand(tbldistributionmail, reportSqliteConnection) { CommandTimeout = 0 };
                             litecmd.Parameters.AddWithValue("@groupname", groupname ?? string.Empty);
                             SQLiteDataAdapter sqlda = new SQLiteDataAdapter(litecmd);
                             if (tableName == "TBL_DistributionMemberInboxMails_1" || tableName == "TBL_ExceedTime_SharedMB_4" || tableName == "TBL_NonExceedTime_SharedMB_4" || Valuestore.ReportName == "Response_Time_Shared_Mailbox_Summary" || Valuestore.ReportName == "Resp_Time_Summary" || Valuestore.ReportName == "Response Time Summary for Mailbox" || Valuestore.ReportName == "Response Time for mails from External users" || Valuestore.ReportName == "ResponseTimeformailsfromExternalusers" || tableName == "TBL_DistributionMails_WithInExceedTimeLimit_6" || tableName == "TBL_DistributionMails_AfterExceedLimit_6")
@@ -270,13 +270,13 @@ namespace Mail_Analytics
                 if (Valuestore.DBType == 1)
                 {
 
-                    if (ne != null && ne.State == ConnectionState.Open)
-                        ne.Close();
+                    if (reportSqlConnection != null && reportSqlConnection.State == ConnectionState.Open)
+                        reportSqlConnection.Close();
                 }
                 else if (Valuestore.DBType == 2)
                 {
-                    if (nf != null && nf.State == ConnectionState.Open)
-                        nf.Close();
+                    if (reportSqliteConnection != null && reportSqliteConnection.State == ConnectionState.Open)
+                        reportSqliteConnection.Close();
                 }
             }
             catch (Exception ex)
@@ -388,7 +388,7 @@ namespace Mail_Analytics
             string dBaseName = Common.GetReportDataBaseName(Valuestore.TenantName,"");
 
 
-            if (Common.OpenSQLConnection(Valuestore.SqlServerName, Valuestore.SqlUserName, Valuestore.SqlPassword, Valuestore.SqlAuthentication, dBaseName, out ne, out ng, out nf, Valuestore.DBType, "", Valuestore.accessdblocation))
+            if (Common.OpenSQLConnection(Valuestore.SqlServerName, Valuestore.SqlUserName, Valuestore.SqlPassword, Valuestore.SqlAuthentication, dBaseName, out reportSqlConnection, out reportOleDbConnection, out reportSqliteConnection, Valuestore.DBType, "", Valuestore.accessdblocation))
             {
                 string query = string.Empty;
                 tableName = "TBL_DistributionMemberInboxMails_1";
@@ -412,7 +412,7 @@ namespace Mail_Analytics
                 // whether the table already exists.
                 if (toexport)
                 {
-                    CheckAndCreateDatabaseTables(ne, ng, nf, query, tableName, Valuestore.DBType);
+                    CheckAndCreateDatabaseTables(reportSqlConnection, reportOleDbConnection, reportSqliteConnection, query, tableName, Valuestore.DBType);
                 }
                 // The same query variable and tableName field are reused for the second table, so
                 // each statement is built before its own create call.
@@ -430,19 +430,19 @@ namespace Mail_Analytics
 
                 if (toexport)
                 {
-                    CheckAndCreateDatabaseTables(ne, ng, nf, query, tableName, Valuestore.DBType);
+                    CheckAndCreateDatabaseTables(reportSqlConnection, reportOleDbConnection, reportSqliteConnection, query, tableName, Valuestore.DBType);
                 }
             }
             // The connection is closed whether or not the tables were created.
             if (Valuestore.DBType == 1)
             {
-                if (ne != null && ne.State == ConnectionState.Open)
-                    ne.Close();
+                if (reportSqlConnection != null && reportSqlConnection.State == ConnectionState.Open)
+                    reportSqlConnection.Close();
             }
             else if (Valuestore.DBType == 2)
             {
-                if (nf != null && nf.State == ConnectionState.Open)
-                    nf.Close();
+                if (reportSqliteConnection != null && reportSqliteConnection.State == ConnectionState.Open)
+                    reportSqliteConnection.Close();
             }
         }
         #endregion

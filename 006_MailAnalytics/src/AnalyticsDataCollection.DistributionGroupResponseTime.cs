@@ -50,7 +50,7 @@ namespace Mail_Analytics
                 // The five setting strings stay empty unless loadSettings is true.
                 if (loadSettings == true)
                 {
-                    CreateTablesInboxConversationSummary(nf, ng, ne, settingsMap, ref firstSetting, ref secondSetting, ref thirdSetting, ref fourthSetting, ref fifthSetting);
+                    CreateTablesInboxConversationSummary(reportSqliteConnection, reportOleDbConnection, reportSqlConnection, settingsMap, ref firstSetting, ref secondSetting, ref thirdSetting, ref fourthSetting, ref fifthSetting);
                 }
                 #region Create response datatable
                 averageTable = new DataTable();
@@ -96,24 +96,24 @@ namespace Mail_Analytics
                 #endregion
                 #region Distribution Response File Create
 
-                nc = new DataTable();
+                reportTable = new DataTable();
 
-                nc.Columns.Add("Mailbox Name");
-                nc.Columns.Add("Email Address");
-                nc.Columns.Add("Number of Mails Received");
-                nc.Columns.Add("Number of Mails with Responses");
-                nc.Columns.Add("Total Number of Mails without Responses");
+                reportTable.Columns.Add("Mailbox Name");
+                reportTable.Columns.Add("Email Address");
+                reportTable.Columns.Add("Number of Mails Received");
+                reportTable.Columns.Add("Number of Mails with Responses");
+                reportTable.Columns.Add("Total Number of Mails without Responses");
                 // The distribution-group summary report leaves out the automatic-reply columns.
                 if (MailSuite.Support.Valuestore.ReportName != "ResponseTimeSummaryDistributionGroup")
                 {
-                    nc.Columns.Add("Number of Automatic Replies");
-                    nc.Columns.Add("Actual Mails without Responses");
+                    reportTable.Columns.Add("Number of Automatic Replies");
+                    reportTable.Columns.Add("Actual Mails without Responses");
                 }
-                nc.Columns.Add("Number of Mails within the Response Time limit");
-                nc.Columns.Add("Number of Mails exceeding the Response Time limit");
-                nc.Columns.Add("Average Response Time");
-                nc.Columns.Add("Current Date");
-                nc.Columns.Add("SessionIndex");
+                reportTable.Columns.Add("Number of Mails within the Response Time limit");
+                reportTable.Columns.Add("Number of Mails exceeding the Response Time limit");
+                reportTable.Columns.Add("Average Response Time");
+                reportTable.Columns.Add("Current Date");
+                reportTable.Columns.Add("SessionIndex");
                 #endregion
                 #region Distribution No Response Mails sheet
                 noResponseTable = new DataTable();
@@ -315,8 +315,8 @@ namespace Mail_Analytics
                                 conversationTable.Rows.Add(conversationRow);
                                 // The target table name is set immediately before each
                                 // WritetoDatabase call. Keep the two lines in this order.
-                                xaWpf = "TBL_DistributionFullCoversation_5";
-                                WritetoDatabase(conversationRow, ne, ng, nf, conversationTable);
+                                reportTableName = "TBL_DistributionFullCoversation_5";
+                                WritetoDatabase(conversationRow, reportSqlConnection, reportOleDbConnection, reportSqliteConnection, conversationTable);
 
                                 TimeSpan businessDuration = new TimeSpan();
                                 TimeSpan totalDuration = new TimeSpan();
@@ -364,7 +364,7 @@ namespace Mail_Analytics
                                     }
                                     else
                                     {
-                                        oj(exceedTable, ref exceedLimitCount, currentGroupName, currentGroupAddress, receivedTime, receivedFrom, receivedTo, receivedCc, receivedSubject, sentTime, sentFrom, sentTo, sentCc, sentSubject, ref totalDuration, ref businessDuration, actualSender);
+                                        WriteExceedLimitRow(exceedTable, ref exceedLimitCount, currentGroupName, currentGroupAddress, receivedTime, receivedFrom, receivedTo, receivedCc, receivedSubject, sentTime, sentFrom, sentTo, sentCc, sentSubject, ref totalDuration, ref businessDuration, actualSender);
                                     }
                                 }
                                 else if (timeUnit == "hours" || timeUnit == "hrs")
@@ -375,7 +375,7 @@ namespace Mail_Analytics
                                     }
                                     else
                                     {
-                                        oj(exceedTable, ref exceedLimitCount, currentGroupName, currentGroupAddress, receivedTime, receivedFrom, receivedTo, receivedCc, receivedSubject, sentTime, sentFrom, sentTo, sentCc, sentSubject, ref totalDuration, ref businessDuration, actualSender);
+                                        WriteExceedLimitRow(exceedTable, ref exceedLimitCount, currentGroupName, currentGroupAddress, receivedTime, receivedFrom, receivedTo, receivedCc, receivedSubject, sentTime, sentFrom, sentTo, sentCc, sentSubject, ref totalDuration, ref businessDuration, actualSender);
                                     }
                                 }
                                 else if (timeUnit == "days")
@@ -386,7 +386,7 @@ namespace Mail_Analytics
                                     }
                                     else
                                     {
-                                        oj(exceedTable, ref exceedLimitCount, currentGroupName, currentGroupAddress, receivedTime, receivedFrom, receivedTo, receivedCc, receivedSubject, sentTime, sentFrom, sentTo, sentCc, sentSubject, ref totalDuration, ref businessDuration, actualSender);
+                                        WriteExceedLimitRow(exceedTable, ref exceedLimitCount, currentGroupName, currentGroupAddress, receivedTime, receivedFrom, receivedTo, receivedCc, receivedSubject, sentTime, sentFrom, sentTo, sentCc, sentSubject, ref totalDuration, ref businessDuration, actualSender);
                                     }
                                 }
                                 else if (timeUnit == "weeks" || timeUnit == "Weeks")
@@ -400,7 +400,7 @@ namespace Mail_Analytics
                                     }
                                     else
                                     {
-                                        oj(exceedTable, ref exceedLimitCount, currentGroupName, currentGroupAddress, receivedTime, receivedFrom, receivedTo, receivedCc, receivedSubject, sentTime, sentFrom, sentTo, sentCc, sentSubject, ref totalDuration, ref businessDuration, actualSender);
+                                        WriteExceedLimitRow(exceedTable, ref exceedLimitCount, currentGroupName, currentGroupAddress, receivedTime, receivedFrom, receivedTo, receivedCc, receivedSubject, sentTime, sentFrom, sentTo, sentCc, sentSubject, ref totalDuration, ref businessDuration, actualSender);
                                     }
                                 }
                             }
@@ -419,14 +419,14 @@ namespace Mail_Analytics
                         conversationRow["CurrentDate"] = ConvertValueToDbtype(System.DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                         conversationRow["SessionIndex"] = sessionIndex;
                         conversationTable.Rows.Add(conversationRow);
-                        xaWpf = "TBL_DistributionFullCoversation_5";
-                        WritetoDatabase(conversationRow, ne, ng, nf, conversationTable);
+                        reportTableName = "TBL_DistributionFullCoversation_5";
+                        WritetoDatabase(conversationRow, reportSqlConnection, reportOleDbConnection, reportSqliteConnection, conversationTable);
                         noResponseCount++;
                         noResponseRow["Current Date"] = ConvertValueToDbtype(System.DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                         noResponseRow["SessionIndex"] = sessionIndex;
                         noResponseTable.Rows.Add(noResponseRow);
-                        xaWpf = "TBL_DistributionNOResponseMail_4";
-                        WritetoDatabase(noResponseRow, ne, ng, nf, noResponseTable);
+                        reportTableName = "TBL_DistributionNOResponseMail_4";
+                        WritetoDatabase(noResponseRow, reportSqlConnection, reportOleDbConnection, reportSqliteConnection, noResponseTable);
                     }
                 }
             }
@@ -493,9 +493,9 @@ namespace Mail_Analytics
                     averageTable.Rows.Add(averageRow);
                     if (averageTable.Rows.Count != 0)
                     {
-                        xaWpf = string.Empty;
-                        xaWpf = "TBL_AvgResponseTime_4";
-                        WritetoDatabase(averageRow, ne, ng, nf, averageTable);
+                        reportTableName = string.Empty;
+                        reportTableName = "TBL_AvgResponseTime_4";
+                        WritetoDatabase(averageRow, reportSqlConnection, reportOleDbConnection, reportSqliteConnection, averageTable);
                     }
                 }
                 catch
@@ -529,7 +529,7 @@ namespace Mail_Analytics
             ConverttoDay(ref durationDays, ref durationHours, ref durationMinutes, overallAverage, ref summaryAverage);
             // Exactly one summary row is written per call, even when the group had no mails, in
             // which case every count is zero.
-            DataRow summaryRow = nc.NewRow();
+            DataRow summaryRow = reportTable.NewRow();
             summaryRow["Mailbox Name"] = currentGroupName;
             summaryRow["Email Address"] = currentGroupAddress;
             summaryRow["Number of Mails Received"] = mailCount;
@@ -540,12 +540,12 @@ namespace Mail_Analytics
             summaryRow["Average Response Time"] = summaryAverage;
             summaryRow["Current Date"] = ConvertValueToDbtype(System.DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
             summaryRow["SessionIndex"] = sessionIndex;
-            nc.Rows.Add(summaryRow);
-            if (nc.Rows.Count != 0)
+            reportTable.Rows.Add(summaryRow);
+            if (reportTable.Rows.Count != 0)
             {
-                xaWpf = string.Empty;
-                xaWpf = "TBL_DistributionAnalytics_Summary_4";
-                WritetoDatabase(summaryRow, ne, ng, nf, nc);
+                reportTableName = string.Empty;
+                reportTableName = "TBL_DistributionAnalytics_Summary_4";
+                WritetoDatabase(summaryRow, reportSqlConnection, reportOleDbConnection, reportSqliteConnection, reportTable);
             }
 
             #endregion
@@ -565,7 +565,7 @@ namespace Mail_Analytics
         /// minutes, adds it and writes it. The table name is set to the exceed-limit table whatever
         /// table is passed in.
         /// </summary>
-        private DataRow oj(DataTable table, ref int counter, string mailboxName, string mailboxAddress, DateTime receivedTime, string receivedFrom, string receivedTo, string receivedCc, string receivedSubject, DateTime sentTime, string sentFrom, string sentTo, string sentCc, string sentSubject, ref TimeSpan totalDuration, ref TimeSpan actualDuration, string actualSender)
+        private DataRow WriteExceedLimitRow(DataTable table, ref int counter, string mailboxName, string mailboxAddress, DateTime receivedTime, string receivedFrom, string receivedTo, string receivedCc, string receivedSubject, DateTime sentTime, string sentFrom, string sentTo, string sentCc, string sentSubject, ref TimeSpan totalDuration, ref TimeSpan actualDuration, string actualSender)
         {
             counter++;
             DataRow row = table.NewRow();
@@ -675,8 +675,8 @@ namespace Mail_Analytics
             // here. Keep the two lines together.
             if (table.Rows.Count != 0)
             {
-                xaWpf = "TBL_DistributionMails_AfterExceedLimit_6";
-                WritetoDatabase(row, ne, ng, nf, table);
+                reportTableName = "TBL_DistributionMails_AfterExceedLimit_6";
+                WritetoDatabase(row, reportSqlConnection, reportOleDbConnection, reportSqliteConnection, table);
             }
             return row;
         }

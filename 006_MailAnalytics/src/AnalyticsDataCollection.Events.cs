@@ -23,7 +23,7 @@ namespace Mail_Analytics
         {
             try
             {
-                xaWpf = "tblEventAnalyticsVolume";
+                reportTableName = "tblEventAnalyticsVolume";
                 string createQuery = string.Empty;
                 if (Valuestore.DBType == 0)
                 {
@@ -37,25 +37,25 @@ namespace Mail_Analytics
                 {
                     createQuery = "create table tblEventAnalyticsVolume([Teams Name] nvarchar, [Address of Teams] nvarchar, [Total Number of Meetings] int, [Total Meeting Hours] float, [SessionIndex] int, [CurrentDate] datetime)";
                 }
-                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, createQuery, xaWpf, Valuestore.DBType);
+                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, createQuery, reportTableName, Valuestore.DBType);
 
-                nc = new DataTable();
-                nc.Columns.Add("Teams Name", typeof(string));
-                nc.Columns.Add("Address of Teams", typeof(string));
-                nc.Columns.Add("Total Number of Meetings", typeof(int));
-                nc.Columns.Add("Total Meeting Hours", typeof(double));
-                nc.Columns.Add("SessionIndex");
-                nc.Columns.Add("CurrentDate");
+                reportTable = new DataTable();
+                reportTable.Columns.Add("Teams Name", typeof(string));
+                reportTable.Columns.Add("Address of Teams", typeof(string));
+                reportTable.Columns.Add("Total Number of Meetings", typeof(int));
+                reportTable.Columns.Add("Total Meeting Hours", typeof(double));
+                reportTable.Columns.Add("SessionIndex");
+                reportTable.Columns.Add("CurrentDate");
 
-                DataRow dr = nc.NewRow();
+                DataRow dr = reportTable.NewRow();
                 dr["Teams Name"] = TeamsName;
                 dr["Address of Teams"] = TeamsEmail;
                 dr["Total Number of Meetings"] = itemCollection.Count;
                 dr["Total Meeting Hours"] = Math.Round(itemCollection.OfType<Appointment>().Sum(a => (a.End - a.Start).TotalHours), 2);
                 dr["SessionIndex"] = sessionIndex;
                 dr["CurrentDate"] = ConvertValueToDbtype(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
-                nc.Rows.Add(dr);
-                WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, nc);
+                reportTable.Rows.Add(dr);
+                WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, reportTable);
             }
             catch (Exception ex)
             {

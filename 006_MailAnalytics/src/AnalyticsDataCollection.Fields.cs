@@ -14,16 +14,16 @@ namespace Mail_Analytics
     public partial class AnalyticsDataCollection
     {
         // The rows of the report being collected, and the name of its table in the report database.
-        private DataTable nc;
-        private string xaWpf = string.Empty;
+        private DataTable reportTable;
+        private string reportTableName = string.Empty;
 
         // The report-database connections, as Common.OpenSQLConnection opens them.
-        private SqlConnection ne;
-        private OleDbConnection ng;
-        private SQLiteConnection nf;
+        private SqlConnection reportSqlConnection;
+        private OleDbConnection reportOleDbConnection;
+        private SQLiteConnection reportSqliteConnection;
 
         // Set when the non-working-hours collection found nothing to show.
-        private bool nh;
+        private bool nonWorkingHoursEmpty;
 
         /// <summary>"H1".."H24" to the hour column of the volume-by-hour table: "00:00 to 00:59".."23:00 to 23:59".</summary>
         private static string UpdateColoumInDatatable(string hourColumn)

@@ -26,9 +26,9 @@ namespace Mail_Analytics
                 DateTime StartDate;
                 DateTime EndDate;
 
-                // xaWpf holds the target table name; CheckAndCreateDatabaseTables receives it
+                // reportTableName holds the target table name; CheckAndCreateDatabaseTables receives it
                 // together with the matching create statement, so both must name the same table.
-                xaWpf = "tblMailFoldersTimeHoursVolumeCount";
+                reportTableName = "tblMailFoldersTimeHoursVolumeCount";
                 string tableQuery = string.Empty;
                 // The hour column headers in these statements have to match the names
                 // UpdateColoumInDatatable builds for H1 to H24, because the DataTable row is
@@ -48,7 +48,7 @@ namespace Mail_Analytics
 
                 // The create statement is chosen by Valuestore.DBType; any other engine value
                 // leaves tableQuery empty.
-                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, tableQuery, xaWpf, Valuestore.DBType);
+                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, tableQuery, reportTableName, Valuestore.DBType);
 
                 Dictionary<string, string[]> dRange = new Dictionary<string, string[]>();
                 StartDate = DateTime.Now;
@@ -131,24 +131,24 @@ namespace Mail_Analytics
                     dateValue = string.Format("{0} to {1}", StartDate.ToShortDateString(), EndDate.ToShortDateString());
                 }
 
-                nc = new DataTable();
-                nc.Columns.Add("Mailbox Name", typeof(string));
-                nc.Columns.Add("Email Address", typeof(string));
-                nc.Columns.Add("Folder Path", typeof(string));
-                nc.Columns.Add("Folder Name", typeof(string));
-                nc.Columns.Add("Date", typeof(string));
+                reportTable = new DataTable();
+                reportTable.Columns.Add("Mailbox Name", typeof(string));
+                reportTable.Columns.Add("Email Address", typeof(string));
+                reportTable.Columns.Add("Folder Path", typeof(string));
+                reportTable.Columns.Add("Folder Name", typeof(string));
+                reportTable.Columns.Add("Date", typeof(string));
                 // Columns H1 to H24 stand for hours 0 to 23. H1 is the 00:00 to 00:59 bucket, so
                 // the writing loop below subtracts 1.
                 for (int hourCount = 1; hourCount <= 24; hourCount++)
                 {
                     string dtColumnHourValue = string.Format("H{0}", hourCount.ToString());
                     string dtColumnHour = UpdateColoumInDatatable(dtColumnHourValue);
-                    nc.Columns.Add(dtColumnHour, typeof(double));
+                    reportTable.Columns.Add(dtColumnHour, typeof(double));
                 }
 
-                nc.Columns.Add("Total Mail Count", typeof(int));
-                nc.Columns.Add("SessionIndex");
-                nc.Columns.Add("CurrentDate");
+                reportTable.Columns.Add("Total Mail Count", typeof(int));
+                reportTable.Columns.Add("SessionIndex");
+                reportTable.Columns.Add("CurrentDate");
 
                 object CurrentDate = null;
                 try
@@ -174,7 +174,7 @@ namespace Mail_Analytics
                 DataRow dr;
                 try
                 {
-                    dr = nc.NewRow();
+                    dr = reportTable.NewRow();
                     dr["Mailbox Name"] = MailboxName;
                     dr["Email Address"] = MailboxEmail;
                     dr["Folder Path"] = FolderPath;
@@ -207,10 +207,10 @@ namespace Mail_Analytics
                     // index.
                     dr["SessionIndex"] = AnalyticsDataCollection.sessionIndex;
                     dr["CurrentDate"] = CurrentDate;
-                    nc.Rows.Add(dr);
+                    reportTable.Rows.Add(dr);
 
-                    // nc holds only this one row, and it is passed along with the row.
-                    WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, nc);
+                    // reportTable holds only this one row, and it is passed along with the row.
+                    WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, reportTable);
                 }
                 catch (Exception ex)
                 {
@@ -227,10 +227,10 @@ namespace Mail_Analytics
             {
                 try
                 {
-                    // nc is an instance field. It is emptied and set to null after every call, and
+                    // reportTable is an instance field. It is emptied and set to null after every call, and
                     // any exception here is swallowed, so each method builds a fresh table.
-                    nc.Rows.Clear();
-                    nc = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception ex)
                 { }
@@ -249,7 +249,7 @@ namespace Mail_Analytics
                 // below writes a row.
                 if (SelectedTimeRange.ToLower() == "day")
                 {
-                    xaWpf = "tblMailFoldersTimeDailyVolumeCount";
+                    reportTableName = "tblMailFoldersTimeDailyVolumeCount";
                     string tableQuery = string.Empty;
                     if (Valuestore.DBType == (short)DBType.Access)
                     {
@@ -264,11 +264,11 @@ namespace Mail_Analytics
                         tableQuery = "create table tblMailFoldersTimeDailyVolumeCount([Mailbox Name] nvarchar, [Email Address] nvarchar, [Folder Path] nvarchar, [Folder Name] nvarchar, [Date] nvarchar, [Total Mail Count] int, [SessionIndex] int, [CurrentDate] datetime)";
                     }
 
-                    CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, tableQuery, xaWpf, Valuestore.DBType);
+                    CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, tableQuery, reportTableName, Valuestore.DBType);
                 }
                 else if (SelectedTimeRange.ToLower() == "week")
                 {
-                    xaWpf = "tblMailFoldersTimeWeeklyVolumeCount";
+                    reportTableName = "tblMailFoldersTimeWeeklyVolumeCount";
                     string tableQuery = string.Empty;
                     if (Valuestore.DBType == (short)DBType.Access)
                     {
@@ -283,7 +283,7 @@ namespace Mail_Analytics
                         tableQuery = "create table tblMailFoldersTimeWeeklyVolumeCount([Mailbox Name] nvarchar, [Email Address] nvarchar, [Folder Path] nvarchar, [Folder Name] nvarchar, [Date] nvarchar, [Total Mail Count] int, [SessionIndex] int, [CurrentDate] datetime)";
                     }
 
-                    CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, tableQuery, xaWpf, Valuestore.DBType);
+                    CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, tableQuery, reportTableName, Valuestore.DBType);
                 }
 
                 Dictionary<string, string[]> dRange = new Dictionary<string, string[]>();
@@ -348,15 +348,15 @@ namespace Mail_Analytics
                     dateValue = string.Format("{0} to {1}", startDateValue.ToShortDateString(), endDateValue.ToShortDateString());
                 }
 
-                nc = new DataTable();
-                nc.Columns.Add("Mailbox Name", typeof(string));
-                nc.Columns.Add("Email Address", typeof(string));
-                nc.Columns.Add("Folder Path", typeof(string));
-                nc.Columns.Add("Folder Name", typeof(string));
-                nc.Columns.Add("Date", typeof(string));
-                nc.Columns.Add("Total Mail Count", typeof(int));
-                nc.Columns.Add("SessionIndex");
-                nc.Columns.Add("CurrentDate");
+                reportTable = new DataTable();
+                reportTable.Columns.Add("Mailbox Name", typeof(string));
+                reportTable.Columns.Add("Email Address", typeof(string));
+                reportTable.Columns.Add("Folder Path", typeof(string));
+                reportTable.Columns.Add("Folder Name", typeof(string));
+                reportTable.Columns.Add("Date", typeof(string));
+                reportTable.Columns.Add("Total Mail Count", typeof(int));
+                reportTable.Columns.Add("SessionIndex");
+                reportTable.Columns.Add("CurrentDate");
 
                 object CurrentDate = null;
                 try
@@ -383,7 +383,7 @@ namespace Mail_Analytics
                     {
                         try
                         {
-                            dr = nc.NewRow();
+                            dr = reportTable.NewRow();
                             dr["Mailbox Name"] = MailboxName;
                             dr["Email Address"] = MailboxEmail;
                             dr["Folder Path"] = FolderPath;
@@ -396,9 +396,9 @@ namespace Mail_Analytics
                             dr["Total Mail Count"] = folderItemCount;
                             dr["SessionIndex"] = AnalyticsDataCollection.sessionIndex;
                             dr["CurrentDate"] = CurrentDate;
-                            nc.Rows.Add(dr);
+                            reportTable.Rows.Add(dr);
 
-                            WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, nc);
+                            WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, reportTable);
 
                             // Adding one second to 23:59:59 moves to the next midnight, so
                             // consecutive days never overlap.
@@ -441,7 +441,7 @@ namespace Mail_Analytics
                             dtEndDate = endDateValue;
                         }
 
-                        dr = nc.NewRow();
+                        dr = reportTable.NewRow();
                         dr["Mailbox Name"] = MailboxName;
                         dr["Email Address"] = MailboxEmail;
                         dr["Folder Path"] = FolderPath;
@@ -456,9 +456,9 @@ namespace Mail_Analytics
                         dr["Total Mail Count"] = folderItemCount;
                         dr["SessionIndex"] = AnalyticsDataCollection.sessionIndex;
                         dr["CurrentDate"] = CurrentDate;
-                        nc.Rows.Add(dr);
+                        reportTable.Rows.Add(dr);
 
-                        WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, nc);
+                        WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, reportTable);
 
                         // The next week starts one second after Saturday 23:59:59, which is Sunday
                         // at midnight. The next row's label starts there too.
@@ -477,8 +477,8 @@ namespace Mail_Analytics
             {
                 try
                 {
-                    nc.Rows.Clear();
-                    nc = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception ex)
                 { }
@@ -492,7 +492,7 @@ namespace Mail_Analytics
         {
             try
             {
-                xaWpf = "tblMailFoldersTimeDayOfWeekVolumeCount";
+                reportTableName = "tblMailFoldersTimeDayOfWeekVolumeCount";
 
 
                 string tableQuery = string.Empty;
@@ -509,7 +509,7 @@ namespace Mail_Analytics
                     tableQuery = "create table tblMailFoldersTimeDayOfWeekVolumeCount([Mailbox Name] nvarchar, [Email Address] nvarchar, [Folder Path] nvarchar, [Folder Name] nvarchar, [Date] nvarchar, [Average on Sunday] float, [Average on Monday] float, [Average on Tuesday] float, [Average on Wednesday] float, [Average on Thursday] float, [Average on Friday] float, [Average on Saturday] float, [SessionIndex] int, [CurrentDate] datetime)";
                 }
 
-                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, tableQuery, xaWpf, Valuestore.DBType);
+                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, tableQuery, reportTableName, Valuestore.DBType);
 
                 Dictionary<string, string[]> dRange = new Dictionary<string, string[]>();
                 string dateValue = string.Empty;
@@ -576,19 +576,19 @@ namespace Mail_Analytics
                 // These strings are compared with DayOfWeek.ToString(), so they must match the
                 // enum names exactly. Their order also sets the column order.
                 string[] arrDay = new string[] { "Sunday", "Monday", "Tuesday", "Wednesday", "Thursday", "Friday", "Saturday" };
-                nc = new DataTable();
-                nc.Columns.Add("Mailbox Name", typeof(string));
-                nc.Columns.Add("Email Address", typeof(string));
-                nc.Columns.Add("Folder Path", typeof(string));
-                nc.Columns.Add("Folder Name", typeof(string));
-                nc.Columns.Add("Date", typeof(string));
+                reportTable = new DataTable();
+                reportTable.Columns.Add("Mailbox Name", typeof(string));
+                reportTable.Columns.Add("Email Address", typeof(string));
+                reportTable.Columns.Add("Folder Path", typeof(string));
+                reportTable.Columns.Add("Folder Name", typeof(string));
+                reportTable.Columns.Add("Date", typeof(string));
                 foreach (string day in arrDay)
                 {
-                    nc.Columns.Add("Average on " + day, typeof(double));
+                    reportTable.Columns.Add("Average on " + day, typeof(double));
                 }
 
-                nc.Columns.Add("SessionIndex");
-                nc.Columns.Add("CurrentDate");
+                reportTable.Columns.Add("SessionIndex");
+                reportTable.Columns.Add("CurrentDate");
 
                 object CurrentDate = null;
                 try
@@ -602,7 +602,7 @@ namespace Mail_Analytics
                 // Only "day of week" produces a row. The table is created for any range value.
                 if (SelectedTimeRange.ToLower() == "day of week")
                 {
-                    dr = nc.NewRow();
+                    dr = reportTable.NewRow();
                     dr["Mailbox Name"] = MailboxName;
                     dr["Email Address"] = MailboxEmail;
                     dr["Folder Path"] = FolderPath;
@@ -634,9 +634,9 @@ namespace Mail_Analytics
 
                     dr["SessionIndex"] = AnalyticsDataCollection.sessionIndex;
                     dr["CurrentDate"] = CurrentDate;
-                    nc.Rows.Add(dr);
+                    reportTable.Rows.Add(dr);
 
-                    WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, nc);
+                    WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, reportTable);
                 }
             }
             catch (Exception ex)
@@ -647,8 +647,8 @@ namespace Mail_Analytics
             {
                 try
                 {
-                    nc.Rows.Clear();
-                    nc = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception ex)
                 { }

@@ -85,27 +85,27 @@ public partial class AnalyticsDataCollection
                     dataTable_FullCoversation.Columns.Add("CurrentDate", typeof(string));
                     dataTable_FullCoversation.Columns.Add("SessionIndex", typeof(Int32));
 
-                    nc = new DataTable();
-                    nc.Columns.Add("Mailbox Name");
-                    nc.Columns.Add("Email Address");
-                    nc.Columns.Add("Number of Mails Received");
-                    nc.Columns.Add("Number of Mails with Responses");
-                    nc.Columns.Add("Total Number of Mails without Responses");
+                    reportTable = new DataTable();
+                    reportTable.Columns.Add("Mailbox Name");
+                    reportTable.Columns.Add("Email Address");
+                    reportTable.Columns.Add("Number of Mails Received");
+                    reportTable.Columns.Add("Number of Mails with Responses");
+                    reportTable.Columns.Add("Total Number of Mails without Responses");
 
                     // The summary columns depend on the report. The distribution-group report has
                     // no automatic-reply split.
                     if (Valuestore.ReportName != "ResponseTimeSummaryDistributionGroup")
                     {
-                        nc.Columns.Add("Number of Automatic Replies");
-                        nc.Columns.Add("Actual Mails without Responses");
+                        reportTable.Columns.Add("Number of Automatic Replies");
+                        reportTable.Columns.Add("Actual Mails without Responses");
                     }
 
-                    nc.Columns.Add("Number of Mails within the Response Time limit");
-                    nc.Columns.Add("Number of Mails exceeding the Response Time limit");
+                    reportTable.Columns.Add("Number of Mails within the Response Time limit");
+                    reportTable.Columns.Add("Number of Mails exceeding the Response Time limit");
 
-                    nc.Columns.Add("Average Response Time");
-                    nc.Columns.Add("Current Date");
-                    nc.Columns.Add("SessionIndex");
+                    reportTable.Columns.Add("Average Response Time");
+                    reportTable.Columns.Add("Current Date");
+                    reportTable.Columns.Add("SessionIndex");
 
                     dataTable = new DataTable();
                     dataTable.Columns.Add("User Mailbox Name");
@@ -451,11 +451,11 @@ public partial class AnalyticsDataCollection
 
                                             if (dataTable_FullCoversation.Rows.Count != 0)
                                             {
-                                                xaWpf = String.Empty;
+                                                reportTableName = String.Empty;
                                                 // The table name is set immediately before every
                                                 // WritetoDatabase call, so each write sets it again
                                                 // rather than relying on a previous value.
-                                                xaWpf = string.Concat("TBL_FullCoversation_8");
+                                                reportTableName = string.Concat("TBL_FullCoversation_8");
                                                 WritetoDatabase(dr, Sqlconnection, Accessconnection, Sqlitecon, dataTable_FullCoversation);
 
                                             }
@@ -695,8 +695,8 @@ public partial class AnalyticsDataCollection
 
                             if (exceedanalytics.Rows.Count != 0)
                             {
-                                xaWpf = String.Empty;
-                                xaWpf = string.Concat("TBL_AverageResponseTime_UsermailBox_7");
+                                reportTableName = String.Empty;
+                                reportTableName = string.Concat("TBL_AverageResponseTime_UsermailBox_7");
                                 WritetoDatabase(row1, Sqlconnection, Accessconnection, Sqlitecon, exceedanalytics);
 
                             }
@@ -750,7 +750,7 @@ public partial class AnalyticsDataCollection
                         {
                         }
 
-                        DataRow row = nc.NewRow();
+                        DataRow row = reportTable.NewRow();
                         row["Mailbox Name"] = Useremailaddress;
                         row["Email Address"] = userids;
 
@@ -781,13 +781,13 @@ public partial class AnalyticsDataCollection
 
                         row["SessionIndex"] = sessionIndex;
 
-                        nc.Rows.Add(row);
-                        if (nc.Rows.Count != 0)
+                        reportTable.Rows.Add(row);
+                        if (reportTable.Rows.Count != 0)
                         {
-                            xaWpf = String.Empty;
-                            xaWpf = string.Concat("TBL_InboxConversation_Analytics_7");
+                            reportTableName = String.Empty;
+                            reportTableName = string.Concat("TBL_InboxConversation_Analytics_7");
 
-                            WritetoDatabase(row, Sqlconnection, Accessconnection, Sqlitecon, nc);
+                            WritetoDatabase(row, Sqlconnection, Accessconnection, Sqlitecon, reportTable);
                         }
                     }
                     catch (Exception ex)

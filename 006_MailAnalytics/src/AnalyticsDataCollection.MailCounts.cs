@@ -137,14 +137,14 @@ namespace Mail_Analytics
         {
             try
             {
-                // The table name is kept in xaWpf and passed to CheckAndCreateDatabaseTables,
+                // The table name is kept in reportTableName and passed to CheckAndCreateDatabaseTables,
                 // which receives the create statement for the current database type.
-                xaWpf = "tblMailVolumebySubject";
+                reportTableName = "tblMailVolumebySubject";
 
                 // create a table only if the table is not there
                 string query = string.Empty;
                 // The column names must stay the same in all three dialects and in the DataTable
-                // built below, because rows are written by column name from nc.
+                // built below, because rows are written by column name from reportTable.
                 if(Valuestore.DBType == (int)DBFormat.Access)
                 {
                     query = "create table tblMailVolumebySubject([Mailbox Name] LONGTEXT, [Email Address] LONGTEXT, [Folder Path] LONGTEXT, [Folder Name] LONGTEXT, [Type] LONGTEXT, [Message Subject] LONGTEXT, [Total Mail Count] integer, [SessionIndex] integer, [CurrentDate] datetime)";
@@ -159,24 +159,24 @@ namespace Mail_Analytics
                 }
 
 
-                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, query, xaWpf, Valuestore.DBType);
+                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, query, reportTableName, Valuestore.DBType);
 
                 //Create the Data Table Structure
-                this.nc = new DataTable();
+                this.reportTable = new DataTable();
 
                 // Add the coulmns to the Data Table
 
-                nc.Columns.Add("Mailbox Name", typeof(string));
-                nc.Columns.Add("Email Address", typeof(string));
-                nc.Columns.Add("Folder Path", typeof(string));
-                nc.Columns.Add("Folder Name", typeof(string));
-                nc.Columns.Add("Type", typeof(string));
-                nc.Columns.Add("Message Subject", typeof(string));
-                nc.Columns.Add("Total Mail Count", typeof(int));
+                reportTable.Columns.Add("Mailbox Name", typeof(string));
+                reportTable.Columns.Add("Email Address", typeof(string));
+                reportTable.Columns.Add("Folder Path", typeof(string));
+                reportTable.Columns.Add("Folder Name", typeof(string));
+                reportTable.Columns.Add("Type", typeof(string));
+                reportTable.Columns.Add("Message Subject", typeof(string));
+                reportTable.Columns.Add("Total Mail Count", typeof(int));
                 // SessionIndex and CurrentDate have no declared type, so they take whatever value
                 // is assigned, including the converted timestamp or null.
-                nc.Columns.Add("SessionIndex");
-                nc.Columns.Add("CurrentDate");
+                reportTable.Columns.Add("SessionIndex");
+                reportTable.Columns.Add("CurrentDate");
 
 
                 DataRow datarow;
@@ -214,11 +214,11 @@ namespace Mail_Analytics
                             // Groups by exact, case-sensitive subject text. Each item scans all
                             // rows built so far, so the work grows with the number of items times
                             // the number of distinct subjects.
-                            var row = nc.Rows.Cast<DataRow>().Where(r => Convert.ToString(r["Message Subject"]) == item.Subject).FirstOrDefault();
+                            var row = reportTable.Rows.Cast<DataRow>().Where(r => Convert.ToString(r["Message Subject"]) == item.Subject).FirstOrDefault();
 
                             if (row == null)
                             {
-                                datarow = nc.NewRow();
+                                datarow = reportTable.NewRow();
                                 datarow["Mailbox Name"] = MailboxName;
                                 datarow["Email Address"] = MailboxEmail;
                                 datarow["Folder Path"] = FolderPath;
@@ -249,7 +249,7 @@ namespace Mail_Analytics
                                 datarow["SessionIndex"] = sessionIndex;
                                 datarow["CurrentDate"] = currentdate;
 
-                                nc.Rows.Add(datarow);
+                                reportTable.Rows.Add(datarow);
                             }
                             else
                             {
@@ -260,7 +260,7 @@ namespace Mail_Analytics
                                 row["Total Mail Count"] = totalMailCount + 1;
 
                                 row.EndEdit();
-                                nc.AcceptChanges();
+                                reportTable.AcceptChanges();
                             }
                         }
                         catch
@@ -269,11 +269,11 @@ namespace Mail_Analytics
 
                     // Each grouped row is written separately, and a failed write is logged without
                     // stopping the other rows.
-                    foreach (DataRow dr in nc.Rows)
+                    foreach (DataRow dr in reportTable.Rows)
                     {
                         try
                         {
-                            WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, nc);
+                            WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, reportTable);
                         }
                         catch (Exception err)
                         {
@@ -299,10 +299,10 @@ namespace Mail_Analytics
 
                 try
                 {
-                    // Runs even when nc was never created. The NullReferenceException that results
-                    // is swallowed, and nc always ends up null.
-                    this.nc.Rows.Clear();
-                    this.nc = null;
+                    // Runs even when reportTable was never created. The NullReferenceException that results
+                    // is swallowed, and reportTable always ends up null.
+                    this.reportTable.Rows.Clear();
+                    this.reportTable = null;
                 }
                 catch (Exception) { }
             }
@@ -318,7 +318,7 @@ namespace Mail_Analytics
         {
             try
             {
-                xaWpf = "tblMailVolumebyDistributionSize";
+                reportTableName = "tblMailVolumebyDistributionSize";
 
                 // create a table only if the table is not there
                 string query = string.Empty;
@@ -337,29 +337,29 @@ namespace Mail_Analytics
                 }
 
                 
-                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, query, xaWpf, Valuestore.DBType);
+                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, query, reportTableName, Valuestore.DBType);
 
                 // Create the Data Table Structure
-                this.nc = new DataTable();
+                this.reportTable = new DataTable();
 
                 // Add the coulmns to the Data Table
-                nc.Columns.Add("Mailbox Name", typeof(string));
-                nc.Columns.Add("Email Address", typeof(string));
-                nc.Columns.Add("Folder Path", typeof(string));
-                nc.Columns.Add("Folder Name", typeof(string));
-                nc.Columns.Add("Type", typeof(string));
+                reportTable.Columns.Add("Mailbox Name", typeof(string));
+                reportTable.Columns.Add("Email Address", typeof(string));
+                reportTable.Columns.Add("Folder Path", typeof(string));
+                reportTable.Columns.Add("Folder Name", typeof(string));
+                reportTable.Columns.Add("Type", typeof(string));
 
-                nc.Columns.Add("Less than 50 KB", typeof(int));
-                nc.Columns.Add("50 KB - 250 KB", typeof(int));
-                nc.Columns.Add("250 KB - 500 KB", typeof(int));
-                nc.Columns.Add("500 KB - 1 MB", typeof(int));
-                nc.Columns.Add("Greater than 1 MB", typeof(int));
+                reportTable.Columns.Add("Less than 50 KB", typeof(int));
+                reportTable.Columns.Add("50 KB - 250 KB", typeof(int));
+                reportTable.Columns.Add("250 KB - 500 KB", typeof(int));
+                reportTable.Columns.Add("500 KB - 1 MB", typeof(int));
+                reportTable.Columns.Add("Greater than 1 MB", typeof(int));
 
-                nc.Columns.Add("Total Mail Count", typeof(int));
-                nc.Columns.Add("% of Total Count", typeof(double));
-                nc.Columns.Add("% of Total Size", typeof(double));
-                nc.Columns.Add("SessionIndex");
-                nc.Columns.Add("CurrentDate");
+                reportTable.Columns.Add("Total Mail Count", typeof(int));
+                reportTable.Columns.Add("% of Total Count", typeof(double));
+                reportTable.Columns.Add("% of Total Size", typeof(double));
+                reportTable.Columns.Add("SessionIndex");
+                reportTable.Columns.Add("CurrentDate");
 
 
 
@@ -386,7 +386,7 @@ namespace Mail_Analytics
                     type = "Inbound";
                 }
 
-                datarow = nc.NewRow();
+                datarow = reportTable.NewRow();
                 datarow["Mailbox Name"] = MailboxName;
                 datarow["Email Address"] = MailboxEmail;
                 datarow["Folder Path"] = FolderPath;
@@ -411,10 +411,10 @@ namespace Mail_Analytics
                 datarow["SessionIndex"] = sessionIndex;
                 datarow["CurrentDate"] = currentdate;
 
-                nc.Rows.Add(datarow);
+                reportTable.Rows.Add(datarow);
 
                 // Write to the table using the Data Table
-                WritetoDatabase(datarow, SqlConnection, OleDbConnection, SqliteConnection, nc);
+                WritetoDatabase(datarow, SqlConnection, OleDbConnection, SqliteConnection, reportTable);
 
             }
             catch (Exception err)
@@ -426,8 +426,8 @@ namespace Mail_Analytics
                 // Remove the Data Table
                 try
                 {
-                    this.nc.Rows.Clear();
-                    this.nc = null;
+                    this.reportTable.Rows.Clear();
+                    this.reportTable = null;
                 }
                 catch (Exception) { }
             }
@@ -443,7 +443,7 @@ namespace Mail_Analytics
         {
             try
             {
-                xaWpf = "tblMailVolumebyCustomSize";
+                reportTableName = "tblMailVolumebyCustomSize";
 
                 // create a table only if the table is not there
                 string query = string.Empty;
@@ -460,25 +460,25 @@ namespace Mail_Analytics
                     query = "create table tblMailVolumebyCustomSize([Mailbox Name] nvarchar, [Email Address] nvarchar, [Folder Path] nvarchar, [Folder Name] nvarchar, [Type] nvarchar, [Message Size Range] nvarchar, [Total Message Count] int, [% of Total Count] float, [% of Total Size] float, [SessionIndex] int, [CurrentDate] datetime)";
                 }
 
-                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, query, xaWpf, Valuestore.DBType);
+                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, query, reportTableName, Valuestore.DBType);
 
                 // Create the Data Table Structure
-                this.nc = new DataTable();
+                this.reportTable = new DataTable();
 
                 // Add the coulmns to the Data Table
-                nc.Columns.Add("Mailbox Name", typeof(string));
-                nc.Columns.Add("Email Address", typeof(string));
-                nc.Columns.Add("Folder Path", typeof(string));
-                nc.Columns.Add("Folder Name", typeof(string));
-                nc.Columns.Add("Type", typeof(string));
+                reportTable.Columns.Add("Mailbox Name", typeof(string));
+                reportTable.Columns.Add("Email Address", typeof(string));
+                reportTable.Columns.Add("Folder Path", typeof(string));
+                reportTable.Columns.Add("Folder Name", typeof(string));
+                reportTable.Columns.Add("Type", typeof(string));
 
-                nc.Columns.Add("Message Size Range", typeof(string));
+                reportTable.Columns.Add("Message Size Range", typeof(string));
                 
-                nc.Columns.Add("Total Message Count", typeof(int));
-                nc.Columns.Add("% of Total Count", typeof(double));
-                nc.Columns.Add("% of Total Size", typeof(double));
-                nc.Columns.Add("SessionIndex");
-                nc.Columns.Add("CurrentDate");
+                reportTable.Columns.Add("Total Message Count", typeof(int));
+                reportTable.Columns.Add("% of Total Count", typeof(double));
+                reportTable.Columns.Add("% of Total Size", typeof(double));
+                reportTable.Columns.Add("SessionIndex");
+                reportTable.Columns.Add("CurrentDate");
 
                 DataRow datarow;
 
@@ -514,7 +514,7 @@ namespace Mail_Analytics
                     type = "Inbound";
                 }
 
-                datarow = nc.NewRow();
+                datarow = reportTable.NewRow();
                 datarow["Mailbox Name"] = MailboxName;
                 datarow["Email Address"] = MailboxEmail;
                 datarow["Folder Path"] = FolderPath;
@@ -529,10 +529,10 @@ namespace Mail_Analytics
                 datarow["SessionIndex"] = sessionIndex;
                 datarow["CurrentDate"] = currentdate;
 
-                nc.Rows.Add(datarow);
+                reportTable.Rows.Add(datarow);
 
                 // Write to the table using the Data Table
-                WritetoDatabase(datarow, SqlConnection, OleDbConnection, SqliteConnection, nc);
+                WritetoDatabase(datarow, SqlConnection, OleDbConnection, SqliteConnection, reportTable);
 
             }
             catch (Exception err)
@@ -544,8 +544,8 @@ namespace Mail_Analytics
                 // Remove the Data Table
                 try
                 {
-                    this.nc.Rows.Clear();
-                    this.nc = null;
+                    this.reportTable.Rows.Clear();
+                    this.reportTable = null;
                 }
                 catch (Exception) { }
             }
@@ -561,7 +561,7 @@ namespace Mail_Analytics
         {
             try
             {
-                xaWpf = "tblMailVolumebyBodyKeywords";
+                reportTableName = "tblMailVolumebyBodyKeywords";
 
                 // create a table only if the table is not there
                 string query = string.Empty;
@@ -578,24 +578,24 @@ namespace Mail_Analytics
                     query = "create table tblMailVolumebyBodyKeywords([Mailbox Name] nvarchar, [Email Address] nvarchar, [Folder Path] nvarchar, [Folder Name] nvarchar, [Type] nvarchar, [Body Keyword] nvarchar, [Total Mail Count] int, [SessionIndex] int, [CurrentDate] datetime)";
                 }
 
-                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, query, xaWpf, Valuestore.DBType);
+                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, query, reportTableName, Valuestore.DBType);
 
                 // Create the Data Table Structure
-                this.nc = new DataTable();
+                this.reportTable = new DataTable();
 
                 // Add the coulmns to the Data Table
 
-                nc.Columns.Add("Mailbox Name", typeof(string));
-                nc.Columns.Add("Email Address", typeof(string));
-                nc.Columns.Add("Folder Path", typeof(string));
-                nc.Columns.Add("Folder Name", typeof(string));
-                nc.Columns.Add("Type", typeof(string));
+                reportTable.Columns.Add("Mailbox Name", typeof(string));
+                reportTable.Columns.Add("Email Address", typeof(string));
+                reportTable.Columns.Add("Folder Path", typeof(string));
+                reportTable.Columns.Add("Folder Name", typeof(string));
+                reportTable.Columns.Add("Type", typeof(string));
 
-                nc.Columns.Add("Body Keyword", typeof(string));
+                reportTable.Columns.Add("Body Keyword", typeof(string));
                 
-                nc.Columns.Add("Total Mail Count", typeof(int));
-                nc.Columns.Add("SessionIndex");
-                nc.Columns.Add("CurrentDate");
+                reportTable.Columns.Add("Total Mail Count", typeof(int));
+                reportTable.Columns.Add("SessionIndex");
+                reportTable.Columns.Add("CurrentDate");
 
                 DataRow datarow;
 
@@ -646,7 +646,7 @@ namespace Mail_Analytics
 
 
 
-                datarow = nc.NewRow();
+                datarow = reportTable.NewRow();
                 datarow["Mailbox Name"] = MailboxName;
                 datarow["Email Address"] = MailboxEmail;
                 datarow["Folder Path"] = FolderPath;
@@ -660,10 +660,10 @@ namespace Mail_Analytics
                 datarow["SessionIndex"] = sessionIndex;
                 datarow["CurrentDate"] = currentdate;
 
-                nc.Rows.Add(datarow);
+                reportTable.Rows.Add(datarow);
 
                 // Write to the table using the Data Table
-                WritetoDatabase(datarow, SqlConnection, OleDbConnection, SqliteConnection, nc);
+                WritetoDatabase(datarow, SqlConnection, OleDbConnection, SqliteConnection, reportTable);
 
             }
             catch (Exception err)
@@ -676,8 +676,8 @@ namespace Mail_Analytics
                 // Remove the Data Table
                 try
                 {
-                    this.nc.Rows.Clear();
-                    this.nc = null;
+                    this.reportTable.Rows.Clear();
+                    this.reportTable = null;
                 }
                 catch (Exception) { }
             }
@@ -693,7 +693,7 @@ namespace Mail_Analytics
         {
             try
             {
-                xaWpf = "tblMailFoldersVolumeCount";
+                reportTableName = "tblMailFoldersVolumeCount";
 
                 // create a table only if the table is not there
                 string query = String.Empty;
@@ -711,7 +711,7 @@ namespace Mail_Analytics
                     query = "create table tblMailFoldersVolumeCount([Mailbox Name] nvarchar, [Email Address] nvarchar, [Folder Path] nvarchar, [Folder Name] nvarchar, [Date] nvarchar, [Total Mail Count] int, [SessionIndex] int, [CurrentDate] datetime)";
                 }
 
-                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, query, xaWpf, Valuestore.DBType);
+                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, query, reportTableName, Valuestore.DBType);
 
                 Dictionary<string, string[]> dict = new Dictionary<string, string[]>();
 
@@ -822,18 +822,18 @@ namespace Mail_Analytics
                 }
 
                 // Create the Data Table Structure
-                this.nc = new DataTable();
+                this.reportTable = new DataTable();
 
                 // Add the coulmns to the Data Table
 
-                nc.Columns.Add("Mailbox Name", typeof(string));
-                nc.Columns.Add("Email Address", typeof(string));
-                nc.Columns.Add("Folder Path", typeof(string));
-                nc.Columns.Add("Folder Name", typeof(string));
-                nc.Columns.Add("Date", typeof(string));
-                nc.Columns.Add("Total Mail Count", typeof(int));
-                nc.Columns.Add("SessionIndex");
-                nc.Columns.Add("CurrentDate");
+                reportTable.Columns.Add("Mailbox Name", typeof(string));
+                reportTable.Columns.Add("Email Address", typeof(string));
+                reportTable.Columns.Add("Folder Path", typeof(string));
+                reportTable.Columns.Add("Folder Name", typeof(string));
+                reportTable.Columns.Add("Date", typeof(string));
+                reportTable.Columns.Add("Total Mail Count", typeof(int));
+                reportTable.Columns.Add("SessionIndex");
+                reportTable.Columns.Add("CurrentDate");
 
                 dynamic currentdate = null;
                 try
@@ -847,7 +847,7 @@ namespace Mail_Analytics
                 { }
 
                 DataRow datarow;
-                datarow = nc.NewRow();
+                datarow = reportTable.NewRow();
                 datarow["Mailbox Name"] = MailboxName;
                 datarow["Email Address"] = MailboxEmail;
                 datarow["Folder Path"] = FolderPath;
@@ -860,10 +860,10 @@ namespace Mail_Analytics
                 datarow["SessionIndex"] = sessionIndex;
                 datarow["CurrentDate"] = currentdate;
 
-                nc.Rows.Add(datarow);
+                reportTable.Rows.Add(datarow);
 
                 // Write to the table using the Data Table
-                WritetoDatabase(datarow, SqlConnection, OleDbConnection, SqliteConnection, nc);
+                WritetoDatabase(datarow, SqlConnection, OleDbConnection, SqliteConnection, reportTable);
 
             }
             catch (Exception err)
@@ -875,8 +875,8 @@ namespace Mail_Analytics
                 // Remove the Data Table
                 try
                 {
-                    this.nc.Rows.Clear();
-                    this.nc = null;
+                    this.reportTable.Rows.Clear();
+                    this.reportTable = null;
                 }
                 catch (Exception) { }
             }

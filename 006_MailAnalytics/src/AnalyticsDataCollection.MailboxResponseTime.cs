@@ -172,9 +172,9 @@ namespace Mail_Analytics
             oSentReceivedResultDataTable.Rows.Add(newrow);
             if (oSentReceivedResultDataTable.Rows.Count != 0)
             {
-                // xaWpf names the target table and is set just before WritetoDatabase; keep the
+                // reportTableName names the target table and is set just before WritetoDatabase; keep the
                 // assignment and the call together in this order.
-                xaWpf = "TBL_InboxConversation_Analytics_ExceedTime_8";
+                reportTableName = "TBL_InboxConversation_Analytics_ExceedTime_8";
 
                 WritetoDatabase(newrow, oSqlConnection, oOleDbConnection, oSQLiteConnection, oSentReceivedResultDataTable);
             }
@@ -253,10 +253,10 @@ namespace Mail_Analytics
             oSentReceivedResultDataTable.Rows.Add(newrow);
             if (oSentReceivedResultDataTable.Rows.Count != 0)
             {
-                xaWpf = string.Empty;
+                reportTableName = string.Empty;
                 // Overwrites the empty string set on the previous line; only this table name
                 // reaches WritetoDatabase.
-                xaWpf = "TBL_InboxConversation_Analtics_NOnExceedTime_8";
+                reportTableName = "TBL_InboxConversation_Analtics_NOnExceedTime_8";
 
                 WritetoDatabase(newrow, oSqlConnection, oOleDbConnection, oSQLiteConnection, oSentReceivedResultDataTable);
             }
@@ -282,8 +282,8 @@ namespace Mail_Analytics
             dtFullLog.Rows.Add(newRow);
             if (dtFullLog.Rows.Count != 0)
             {
-                xaWpf = string.Empty;
-                xaWpf = "TBL_FullCoversation_8";
+                reportTableName = string.Empty;
+                reportTableName = "TBL_FullCoversation_8";
 
                 WritetoDatabase(newRow, oSqlConnection, oOleDbConnection, oSQLiteConnection, dtFullLog);
             }
@@ -357,8 +357,8 @@ namespace Mail_Analytics
                     dtFullLog.Rows.Add(newRow);
                     if (dtFullLog.Rows.Count != 0)
                     {
-                        xaWpf = string.Empty;
-                        xaWpf = "TBL_FullCoversation_8";
+                        reportTableName = string.Empty;
+                        reportTableName = "TBL_FullCoversation_8";
 
                         WritetoDatabase(newRow, oSqlConnection, oOleDbConnection, oSQLiteConnection, dtFullLog);
                     }
@@ -447,8 +447,8 @@ namespace Mail_Analytics
             table.Rows.Add(newRow);
             if (table.Rows.Count != 0)
             {
-                xaWpf = string.Empty;
-                xaWpf = "TBL_NOResponseMail_7";
+                reportTableName = string.Empty;
+                reportTableName = "TBL_NOResponseMail_7";
                 WritetoDatabase(newRow, oSqlConnection, oOleDbConnection, oSQLiteConnection, table);
             }
         }

@@ -28,10 +28,10 @@ namespace Mail_Analytics
             // Reset at the start so the flag reflects only this call.
             Valuestore.LoadPanelEmpty = false;
             string methodname = "MailsOnNonWorkingHoursTable";
-            nh = false;
+            nonWorkingHoursEmpty = false;
             try
             {
-                xaWpf = "TblMailsOnNonWorkingHours";
+                reportTableName = "TblMailsOnNonWorkingHours";
 
                 string createQuery = string.Empty;
 
@@ -58,26 +58,26 @@ namespace Mail_Analytics
                         "[Modified Time] DateTime, [Created Time] DateTime,[From] nvarchar,[To] nvarchar,[Cc] nvarchar,[Bcc] nvarchar,[Subject] nvarchar,[Attachments] nvarchar)";
                 }
                 // The target table must exist before any row is written below.
-                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, createQuery, xaWpf, Valuestore.DBType);
+                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, createQuery, reportTableName, Valuestore.DBType);
                 //Adding columns to datatable
 
-                nc = new DataTable();
+                reportTable = new DataTable();
                 // Column names match the bracketed column names in the create query.
-                nc.Columns.Add("Mailbox Name", typeof(string));
-                nc.Columns.Add("Email Address", typeof(string));
-                nc.Columns.Add("Folder Path", typeof(string));
-                nc.Columns.Add("Folder Name", typeof(string));
-                nc.Columns.Add("Sent Time");
-                nc.Columns.Add("Received Time");
-                nc.Columns.Add("Created Time");
-                nc.Columns.Add("Modified Time");
-                nc.Columns.Add("From", typeof(string));
-                nc.Columns.Add("To", typeof(string));
-                nc.Columns.Add("Cc", typeof(string));
-                nc.Columns.Add("Bcc", typeof(string));
-                nc.Columns.Add("Subject", typeof(string));
-                nc.Columns.Add("Attachments", typeof(string));
-                nc.Columns.Add("SessionIndex");
+                reportTable.Columns.Add("Mailbox Name", typeof(string));
+                reportTable.Columns.Add("Email Address", typeof(string));
+                reportTable.Columns.Add("Folder Path", typeof(string));
+                reportTable.Columns.Add("Folder Name", typeof(string));
+                reportTable.Columns.Add("Sent Time");
+                reportTable.Columns.Add("Received Time");
+                reportTable.Columns.Add("Created Time");
+                reportTable.Columns.Add("Modified Time");
+                reportTable.Columns.Add("From", typeof(string));
+                reportTable.Columns.Add("To", typeof(string));
+                reportTable.Columns.Add("Cc", typeof(string));
+                reportTable.Columns.Add("Bcc", typeof(string));
+                reportTable.Columns.Add("Subject", typeof(string));
+                reportTable.Columns.Add("Attachments", typeof(string));
+                reportTable.Columns.Add("SessionIndex");
 
                 DataRow dr;
                 int writtenRowCount = 0;
@@ -100,9 +100,9 @@ namespace Mail_Analytics
                         {
 
                             // The table is emptied before each item.
-                            writtenRowCount += nc.Rows.Count;
-                            nc.Rows.Clear();
-                            dr = nc.NewRow();
+                            writtenRowCount += reportTable.Rows.Count;
+                            reportTable.Rows.Clear();
+                            dr = reportTable.NewRow();
                             DateTime dfDateTime;
 
                             // The builders are created once per item and appended to for every
@@ -237,8 +237,8 @@ namespace Mail_Analytics
                                                         // The row is added to the table before
                                                         // WritetoDatabase, which receives both the row and
                                                         // the table.
-                                                        nc.Rows.Add(dr);
-                                                        WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, nc);
+                                                        reportTable.Rows.Add(dr);
+                                                        WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, reportTable);
                                                     }
                                                 }
                                             }
@@ -297,8 +297,8 @@ namespace Mail_Analytics
                                                     dr["To"] = toRecipient.ToString().TrimEnd(',');
 
                                                 }
-                                                nc.Rows.Add(dr);
-                                                WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, nc);
+                                                reportTable.Rows.Add(dr);
+                                                WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, reportTable);
                                             }
                                         }
                                     }
@@ -383,8 +383,8 @@ namespace Mail_Analytics
                                                     dr["To"] = toRecipient.ToString().TrimEnd(',');
 
                                                 }
-                                                nc.Rows.Add(dr);
-                                                WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, nc);
+                                                reportTable.Rows.Add(dr);
+                                                WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, reportTable);
                                             }
                                         }
                                         catch (Exception ex)
@@ -404,11 +404,11 @@ namespace Mail_Analytics
                         Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, methodname, ex.Message);
                     }
                 }
-                // No rows added for any item sets both nh and Valuestore.LoadPanelEmpty to true.
-                if (writtenRowCount + nc.Rows.Count == 0)
+                // No rows added for any item sets both nonWorkingHoursEmpty and Valuestore.LoadPanelEmpty to true.
+                if (writtenRowCount + reportTable.Rows.Count == 0)
                 {
-                    nh = true;
-                    Valuestore.LoadPanelEmpty = nh;
+                    nonWorkingHoursEmpty = true;
+                    Valuestore.LoadPanelEmpty = nonWorkingHoursEmpty;
                 }
             }
             catch (Exception ex)
@@ -432,7 +432,7 @@ namespace Mail_Analytics
             {
                 // Table name passed to CheckAndCreateDatabaseTables. It must equal the name in the
                 // create query.
-                xaWpf = "tblInboundOutboundVolume";
+                reportTableName = "tblInboundOutboundVolume";
 
                 string createQuery = string.Empty;
 
@@ -451,17 +451,17 @@ namespace Mail_Analytics
                     createQuery = "create table tblInboundOutboundVolume([Mailbox Name] nvarchar, [Email Address] nvarchar, [Folder Path] nvarchar, [Folder Name] nvarchar, [Type] nvarchar, [Received Date] Datetime, [SessionIndex] int, [CurrentDate] datetime)";
                 }
 
-                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, createQuery, xaWpf, Valuestore.DBType);
+                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, createQuery, reportTableName, Valuestore.DBType);
                 // Adding columns to datatable
-                nc = new DataTable();
-                nc.Columns.Add("Mailbox Name", typeof(string));
-                nc.Columns.Add("Email Address", typeof(string));
-                nc.Columns.Add("Folder Path", typeof(string));
-                nc.Columns.Add("Folder Name", typeof(string));
-                nc.Columns.Add("Type", typeof(string));
-                nc.Columns.Add("Received Date");
-                nc.Columns.Add("SessionIndex");
-                nc.Columns.Add("CurrentDate");
+                reportTable = new DataTable();
+                reportTable.Columns.Add("Mailbox Name", typeof(string));
+                reportTable.Columns.Add("Email Address", typeof(string));
+                reportTable.Columns.Add("Folder Path", typeof(string));
+                reportTable.Columns.Add("Folder Name", typeof(string));
+                reportTable.Columns.Add("Type", typeof(string));
+                reportTable.Columns.Add("Received Date");
+                reportTable.Columns.Add("SessionIndex");
+                reportTable.Columns.Add("CurrentDate");
 
                 DataRow dr;
                 object CurrentDate = null;
@@ -489,7 +489,7 @@ namespace Mail_Analytics
                 }
                 foreach (Microsoft.Exchange.WebServices.Data.Item mailsList in itemCollection)
                 {
-                    dr = nc.NewRow();
+                    dr = reportTable.NewRow();
 
                     dr["Mailbox Name"] = MailboxName;
                     dr["Email Address"] = MailboxEmail;
@@ -522,9 +522,9 @@ namespace Mail_Analytics
 
 
 
-                    nc.Rows.Add(dr);
+                    reportTable.Rows.Add(dr);
                     // One database write per item, so the cost grows with the item count.
-                    WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, nc);
+                    WritetoDatabase(dr, SqlConnection, OleDbConnection, SqliteConnection, reportTable);
 
                 }
 

@@ -239,7 +239,7 @@ namespace Mail_Analytics
                                                 // which names the record to store.
                                                 if (NonExceedTimeTable.Rows.Count != 0)
                                                 {
-                                                    xaWpf = "TBL_NonExceedTime_SharedMB_4";
+                                                    reportTableName = "TBL_NonExceedTime_SharedMB_4";
                                                     WritetoDatabase(row_Insert, sqlcon, acclsconn, sqllitecon, NonExceedTimeTable);
                                                 }
                                             }
@@ -249,7 +249,7 @@ namespace Mail_Analytics
                                                 ResponseExceedTimeLimit(username, fullName, ref TotalExceedLimit, fromAdrress, incomingAddress, subject, fromcc, CSVdatewithMilliSeconds, dt, ref totalres, ref Bussinesshourres, row_Update, ExceedTimeTable);
                                                 if (ExceedTimeTable.Rows.Count != 0)
                                                 {
-                                                    xaWpf = "TBL_ExceedTime_SharedMB_4";
+                                                    reportTableName = "TBL_ExceedTime_SharedMB_4";
                                                     WritetoDatabase(row_Update, sqlcon, acclsconn, sqllitecon, ExceedTimeTable);
                                                 }
                                             }
@@ -262,7 +262,7 @@ namespace Mail_Analytics
                                                 ResponseWithinLimit(username, fullName, ref TotalWithinLimit, fromAdrress, incomingAddress, subject, fromcc, CSVdatewithMilliSeconds, dt, ref totalres, ref Bussinesshourres, row_Insert, NonExceedTimeTable);
                                                 if (NonExceedTimeTable.Rows.Count != 0)
                                                 {
-                                                    xaWpf = "TBL_NonExceedTime_SharedMB_4";
+                                                    reportTableName = "TBL_NonExceedTime_SharedMB_4";
                                                     WritetoDatabase(row_Insert, sqlcon, acclsconn, sqllitecon, NonExceedTimeTable);
                                                 }
                                             }
@@ -272,7 +272,7 @@ namespace Mail_Analytics
                                                 ResponseExceedTimeLimit(username, fullName, ref TotalExceedLimit, fromAdrress, incomingAddress, subject, fromcc, CSVdatewithMilliSeconds, dt, ref totalres, ref Bussinesshourres, row_Update, ExceedTimeTable);
                                                 if (ExceedTimeTable.Rows.Count != 0)
                                                 {
-                                                    xaWpf = "TBL_ExceedTime_SharedMB_4";
+                                                    reportTableName = "TBL_ExceedTime_SharedMB_4";
                                                     WritetoDatabase(row_Update, sqlcon, acclsconn, sqllitecon, ExceedTimeTable);
                                                 }
                                             }
@@ -285,7 +285,7 @@ namespace Mail_Analytics
                                                 ResponseWithinLimit(username, fullName, ref TotalWithinLimit, fromAdrress, incomingAddress, subject, fromcc, CSVdatewithMilliSeconds, dt, ref totalres, ref Bussinesshourres, row_Insert, NonExceedTimeTable);
                                                 if (NonExceedTimeTable.Rows.Count != 0)
                                                 {
-                                                    xaWpf = "TBL_NonExceedTime_SharedMB_4";
+                                                    reportTableName = "TBL_NonExceedTime_SharedMB_4";
                                                     WritetoDatabase(row_Insert, sqlcon, acclsconn, sqllitecon, NonExceedTimeTable);
                                                 }
                                             }
@@ -295,7 +295,7 @@ namespace Mail_Analytics
                                                 ResponseExceedTimeLimit(username, fullName, ref TotalExceedLimit, fromAdrress, incomingAddress, subject, fromcc, CSVdatewithMilliSeconds, dt, ref totalres, ref Bussinesshourres, row_Update, ExceedTimeTable);
                                                 if (ExceedTimeTable.Rows.Count != 0)
                                                 {
-                                                    xaWpf = "TBL_ExceedTime_SharedMB_4";
+                                                    reportTableName = "TBL_ExceedTime_SharedMB_4";
                                                     WritetoDatabase(row_Update, sqlcon, acclsconn, sqllitecon, ExceedTimeTable);
                                                 }
                                             }
@@ -312,7 +312,7 @@ namespace Mail_Analytics
                                                 ResponseWithinLimit(username, fullName, ref TotalWithinLimit, fromAdrress, incomingAddress, subject, fromcc, CSVdatewithMilliSeconds, dt, ref totalres, ref Bussinesshourres, row_Insert, NonExceedTimeTable);
                                                 if (NonExceedTimeTable.Rows.Count != 0)
                                                 {
-                                                    xaWpf = "TBL_NonExceedTime_SharedMB_4";
+                                                    reportTableName = "TBL_NonExceedTime_SharedMB_4";
                                                     WritetoDatabase(row_Insert, sqlcon, acclsconn, sqllitecon, NonExceedTimeTable);
                                                 }
                                             }
@@ -322,7 +322,7 @@ namespace Mail_Analytics
                                                 ResponseExceedTimeLimit(username, fullName, ref TotalExceedLimit, fromAdrress, incomingAddress, subject, fromcc, CSVdatewithMilliSeconds, dt, ref totalres, ref Bussinesshourres, row_Update, ExceedTimeTable);
                                                 if (ExceedTimeTable.Rows.Count != 0)
                                                 {
-                                                    xaWpf = "TBL_ExceedTime_SharedMB_4";
+                                                    reportTableName = "TBL_ExceedTime_SharedMB_4";
                                                     WritetoDatabase(row_Update, sqlcon, acclsconn, sqllitecon, ExceedTimeTable);
                                                 }
                                             }
@@ -446,8 +446,8 @@ namespace Mail_Analytics
 
                             if (AverageResponseTime_SharedMB.Rows.Count > 0)
                             {
-                                xaWpf = string.Empty;
-                                xaWpf = "TBL_AverageResponseTime_SharedMB_1";
+                                reportTableName = string.Empty;
+                                reportTableName = "TBL_AverageResponseTime_SharedMB_1";
                                 WritetoDatabase(row, sqlcon, acclsconn, sqllitecon, AverageResponseTime_SharedMB);
                             }
                         }
@@ -534,8 +534,8 @@ namespace Mail_Analytics
             AverageResponseTable_O365_Last12Months.Rows.Add(newrow);
             if (AverageResponseTable_O365_Last12Months.Rows.Count != 0)
             {
-                xaWpf = string.Empty;
-                xaWpf = "TBL_AnalyticsSummary_SharedMB_1";
+                reportTableName = string.Empty;
+                reportTableName = "TBL_AnalyticsSummary_SharedMB_1";
                 WritetoDatabase(newrow, sqlcon, acclsconn, sqllitecon, AverageResponseTable_O365_Last12Months);
             }
 
@@ -776,8 +776,8 @@ namespace Mail_Analytics
                 //For Session Index
                 emailrow["SessionIndex"] = sessionIndex;
                 dtAutoreply.Rows.Add(emailrow);
-                xaWpf = string.Empty;
-                xaWpf = "TBL_AutoReplyMails_SharedMB_1";
+                reportTableName = string.Empty;
+                reportTableName = "TBL_AutoReplyMails_SharedMB_1";
                 WritetoDatabase(emailrow, sqlcon, acclsconn, sqllitecon, dtAutoreply);
 
             }

@@ -208,10 +208,10 @@ namespace Mail_Analytics
                         dr_fullconv["SessionIndex"] = sessionIndex;
                         dr["SessionIndex"] = sessionIndex;
 
-                        // xaWpf must hold the target table name before each WritetoDatabase call,
+                        // reportTableName must hold the target table name before each WritetoDatabase call,
                         // because the row is inserted into whatever table it names; setting it in
                         // a different order sends the row to the wrong table.
-                        this.xaWpf = "TBL_Fullconv_SharedMb_2";
+                        this.reportTableName = "TBL_Fullconv_SharedMb_2";
                         // The row is added to the in-memory table before the database write, so
                         // the table always contains every row that was attempted, even if the
                         // insert fails.
@@ -220,7 +220,7 @@ namespace Mail_Analytics
 
                         // Switch the target table before storing the received-mail row; it goes to
                         // the no-response table, not the full-conversation table.
-                        this.xaWpf = "TBL_NOResponseMail_SharedMB_1";
+                        this.reportTableName = "TBL_NOResponseMail_SharedMB_1";
                         dtReceivedMails.Rows.Add(dr);
                         WritetoDatabase(dr, connection_mail_archive, conn_mail_archive, sqLiteConnection, dtReceivedMails);              //Inserting all the Received Mails                  
                 }
@@ -272,10 +272,10 @@ namespace Mail_Analytics
             // the values still end up on the same row object that is written below.
             dtFullConversation.Rows.Add(dr_fullconv);
 
-            xaWpf = string.Empty;
+            reportTableName = string.Empty;
             // The target table name must be set before WritetoDatabase, which inserts into the
-            // table named by xaWpf.
-            xaWpf = "TBL_Fullconv_SharedMb_2";
+            // table named by reportTableName.
+            reportTableName = "TBL_Fullconv_SharedMb_2";
             dr_fullconv["CurrentDate"] = ConvertValueToDbtype(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
             dr_fullconv["SessionIndex"] = sessionIndex;
             WritetoDatabase(dr_fullconv, connection_mail_archive, conn_mail_archive, sqLiteConnection, dtFullConversation);      //Inserting Full Conversations

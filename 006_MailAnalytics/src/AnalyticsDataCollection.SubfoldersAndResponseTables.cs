@@ -383,24 +383,24 @@ namespace Mail_Analytics
                 MaximunreceivingMails.Columns.Add("CurrentDate", typeof(string));
                 MaximunreceivingMails.Columns.Add("SessionIndex", typeof(int));
 
-                nc = new DataTable();
-                nc.Columns.Add("Mailbox Name");
-                nc.Columns.Add("Email Address");
-                nc.Columns.Add("Number of Mails Received");
-                nc.Columns.Add("Number of Mails with Responses");
-                nc.Columns.Add("Total Number of Mails without Responses");
+                reportTable = new DataTable();
+                reportTable.Columns.Add("Mailbox Name");
+                reportTable.Columns.Add("Email Address");
+                reportTable.Columns.Add("Number of Mails Received");
+                reportTable.Columns.Add("Number of Mails with Responses");
+                reportTable.Columns.Add("Total Number of Mails without Responses");
                 // The automatic-reply columns are left out only for the short distribution-group
                 // report name.
                 if (MailSuite.Support.Valuestore.ReportName != "ResponseTimeSummaryDistributionGroup")
                 {
-                    nc.Columns.Add("Number of Automatic Replies");
-                    nc.Columns.Add("Actual Mails without Responses");
+                    reportTable.Columns.Add("Number of Automatic Replies");
+                    reportTable.Columns.Add("Actual Mails without Responses");
                 }
-                nc.Columns.Add("Number of Mails within the Response Time limit");
-                nc.Columns.Add("Number of Mails exceeding the Response Time limit");
-                nc.Columns.Add("Average Response Time");
-                nc.Columns.Add("Current Date");
-                nc.Columns.Add("SessionIndex");
+                reportTable.Columns.Add("Number of Mails within the Response Time limit");
+                reportTable.Columns.Add("Number of Mails exceeding the Response Time limit");
+                reportTable.Columns.Add("Average Response Time");
+                reportTable.Columns.Add("Current Date");
+                reportTable.Columns.Add("SessionIndex");
 
                 mailBoxReports = new DataTable();
                 mailBoxReports.Columns.Add("User Mailbox Name");

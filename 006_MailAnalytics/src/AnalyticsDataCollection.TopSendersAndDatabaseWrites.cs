@@ -39,37 +39,37 @@ namespace Mail_Analytics
             // never sees an exception.
             try
             {
-                xaWpf = "tblTopSendersReceiversbyMailCount";
+                reportTableName = "tblTopSendersReceiversbyMailCount";
                 string commandString = string.Empty;
                 // DBType 0 is OleDb (LONGTEXT), 1 is SqlClient (nvarchar(max)) and 2 is SQLite
                 // (plain nvarchar). Any other value leaves commandString empty.
                 if (Valuestore.DBType == 0)
                 {
-                    commandString = "create table  " + xaWpf + "([Mailbox Name] LONGTEXT, [Email Address] LONGTEXT, [AccountType] LONGTEXT, [Direction] LONGTEXT, [Total Mail Count] integer, [SessionIndex] integer, [CurrentDate] datetime)";
+                    commandString = "create table  " + reportTableName + "([Mailbox Name] LONGTEXT, [Email Address] LONGTEXT, [AccountType] LONGTEXT, [Direction] LONGTEXT, [Total Mail Count] integer, [SessionIndex] integer, [CurrentDate] datetime)";
                 }
                 else if (Valuestore.DBType == 1)
                 {
-                    commandString = "create table  " + xaWpf + "([Mailbox Name] nvarchar(max), [Email Address] nvarchar(max), [AccountType] nvarchar(max), [Direction] nvarchar(max), [Total Mail Count] int, [SessionIndex] int, [CurrentDate] datetime)";
+                    commandString = "create table  " + reportTableName + "([Mailbox Name] nvarchar(max), [Email Address] nvarchar(max), [AccountType] nvarchar(max), [Direction] nvarchar(max), [Total Mail Count] int, [SessionIndex] int, [CurrentDate] datetime)";
                 }
                 else if (Valuestore.DBType == 2)
                 {
-                    commandString = "create table  " + xaWpf + "([Mailbox Name] nvarchar, [Email Address] nvarchar, [AccountType] nvarchar, [Direction] nvarchar, [Total Mail Count] int, [SessionIndex] int, [CurrentDate] datetime)";
+                    commandString = "create table  " + reportTableName + "([Mailbox Name] nvarchar, [Email Address] nvarchar, [AccountType] nvarchar, [Direction] nvarchar, [Total Mail Count] int, [SessionIndex] int, [CurrentDate] datetime)";
                 }
 
                 // This must run before any row is built, because it also sets sessionIndex, which
                 // every row written below carries.
-                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, commandString, xaWpf, Valuestore.DBType);
-                nc = new DataTable();
-                nc.Columns.Add("Mailbox Name", typeof(string));
-                nc.Columns.Add("Email Address", typeof(string));
-                nc.Columns.Add("AccountType", typeof(string));
-                nc.Columns.Add("Direction", typeof(string));
-                nc.Columns.Add("Total Mail Count", typeof(int));
+                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, commandString, reportTableName, Valuestore.DBType);
+                reportTable = new DataTable();
+                reportTable.Columns.Add("Mailbox Name", typeof(string));
+                reportTable.Columns.Add("Email Address", typeof(string));
+                reportTable.Columns.Add("AccountType", typeof(string));
+                reportTable.Columns.Add("Direction", typeof(string));
+                reportTable.Columns.Add("Total Mail Count", typeof(int));
                 // SessionIndex and CurrentDate are untyped, which makes them string columns.
                 // WritetoDatabase therefore binds them as parameters instead of pasting them in as
                 // literals.
-                nc.Columns.Add("SessionIndex");
-                nc.Columns.Add("CurrentDate");
+                reportTable.Columns.Add("SessionIndex");
+                reportTable.Columns.Add("CurrentDate");
                 DataRow collectionTable;
 
                 object insertDateTime = null;
@@ -190,7 +190,7 @@ namespace Mail_Analytics
                                 if (obj.Properties["EventType"].Value.ToString() == "TopMailUser")
                                 {
 
-                                    collectionTable = nc.NewRow();
+                                    collectionTable = reportTable.NewRow();
                                     collectionTable["Mailbox Name"] = accountname;
                                     collectionTable["Email Address"] = email;
                                     collectionTable["AccountType"] = acctype;
@@ -198,8 +198,8 @@ namespace Mail_Analytics
                                     collectionTable["Total Mail Count"] = mailcount;
                                     collectionTable["SessionIndex"] = sessionIndex;
                                     collectionTable["CurrentDate"] = insertDateTime;
-                                    nc.Rows.Add(collectionTable);
-                                    WritetoDatabase(collectionTable, SqlConnection, OleDbConnection, SqliteConnection, nc);
+                                    reportTable.Rows.Add(collectionTable);
+                                    WritetoDatabase(collectionTable, SqlConnection, OleDbConnection, SqliteConnection, reportTable);
                                 }
                             }
                             catch (System.Exception ce)
@@ -233,29 +233,29 @@ namespace Mail_Analytics
         {
             try
             {
-                xaWpf = "tblAnalyticsGrowthReport";
+                reportTableName = "tblAnalyticsGrowthReport";
                 string commandString = string.Empty;
                 if (Valuestore.DBType == 0)
                 {
-                    commandString = "create table  " + xaWpf + "([Display Name] LONGTEXT, [Email Address] LONGTEXT, [Type] LONGTEXT, [Created Date] datetime, [SessionIndex] integer, [CurrentDate] datetime)";
+                    commandString = "create table  " + reportTableName + "([Display Name] LONGTEXT, [Email Address] LONGTEXT, [Type] LONGTEXT, [Created Date] datetime, [SessionIndex] integer, [CurrentDate] datetime)";
                 }
                 else if (Valuestore.DBType == 1)
                 {
-                    commandString = "create table  " + xaWpf + "([Display Name] nvarchar(max), [Email Address] nvarchar(max), [Type] nvarchar(max), [Created Date] datetime, [SessionIndex] int, [CurrentDate] datetime)";
+                    commandString = "create table  " + reportTableName + "([Display Name] nvarchar(max), [Email Address] nvarchar(max), [Type] nvarchar(max), [Created Date] datetime, [SessionIndex] int, [CurrentDate] datetime)";
                 }
                 else if (Valuestore.DBType == 2)
                 {
-                    commandString = "create table  " + xaWpf + "([Display Name] nvarchar, [Email Address] nvarchar, [Type] nvarchar, [Created Date] datetime, [SessionIndex] int, [CurrentDate] datetime)";
+                    commandString = "create table  " + reportTableName + "([Display Name] nvarchar, [Email Address] nvarchar, [Type] nvarchar, [Created Date] datetime, [SessionIndex] int, [CurrentDate] datetime)";
                 }
 
-                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, commandString, xaWpf, Valuestore.DBType);
-                nc = new DataTable();
-                nc.Columns.Add("Display Name");
-                nc.Columns.Add("Email Address");
-                nc.Columns.Add("Type");
-                nc.Columns.Add("Created Date", typeof(DateTime));
-                nc.Columns.Add("SessionIndex");
-                nc.Columns.Add("CurrentDate", typeof(DateTime));
+                CheckAndCreateDatabaseTables(SqlConnection, OleDbConnection, SqliteConnection, commandString, reportTableName, Valuestore.DBType);
+                reportTable = new DataTable();
+                reportTable.Columns.Add("Display Name");
+                reportTable.Columns.Add("Email Address");
+                reportTable.Columns.Add("Type");
+                reportTable.Columns.Add("Created Date", typeof(DateTime));
+                reportTable.Columns.Add("SessionIndex");
+                reportTable.Columns.Add("CurrentDate", typeof(DateTime));
                 DataRow collectionTable;
                 DateTime dtCurrentDateTime = DateTime.Now;
                 string report = string.Empty;
@@ -350,7 +350,7 @@ namespace Mail_Analytics
                         {
                             try
                             {
-                                collectionTable = nc.NewRow();
+                                collectionTable = reportTable.NewRow();
                                 collectionTable["Display Name"] = _psobject.Properties["DisplayName"].Value.ToString();
 
                                 if (report.ToUpper() == "USER")
@@ -423,8 +423,8 @@ namespace Mail_Analytics
                                 // All rows in one run share a single timestamp, taken once before
                                 // paging starts.
                                 collectionTable["CurrentDate"] = dtCurrentDateTime;
-                                nc.Rows.Add(collectionTable);
-                                WritetoDatabase(collectionTable, SqlConnection, OleDbConnection, SqliteConnection, nc);
+                                reportTable.Rows.Add(collectionTable);
+                                WritetoDatabase(collectionTable, SqlConnection, OleDbConnection, SqliteConnection, reportTable);
 
                             }
                             catch (System.Exception ce)
@@ -529,9 +529,9 @@ namespace Mail_Analytics
                         }
                         else
                         {
-                            // The third connection argument here is ng, not the OleDbConnection
+                            // The third connection argument here is reportOleDbConnection, not the OleDbConnection
                             // parameter.
-                            GetSessionIndex("TBL_DistributionAnalytics_Summary_4", SqlConnection, ng, SqliteConnection, DBType);
+                            GetSessionIndex("TBL_DistributionAnalytics_Summary_4", SqlConnection, reportOleDbConnection, SqliteConnection, DBType);
                         }
                         blnSessionindex = false;
                     }
@@ -574,7 +574,7 @@ namespace Mail_Analytics
         }
 
         /// <summary>
-        /// Inserts one row into the table named by xaWpf, listing columns in the order of
+        /// Inserts one row into the table named by reportTableName, listing columns in the order of
         /// dtTable.Columns. collectionTable must belong to, or match, dtTable's schema. Failures
         /// are logged and added to Valuestore.errorMessages once per distinct message, and are
         /// never rethrown, so the caller carries on with the next row.
@@ -583,11 +583,11 @@ namespace Mail_Analytics
         {
             string databaseName = Common.GetReportDataBaseName(Valuestore.TenantName);
             // For this report id the target table comes from Valuestore.CurrentTable rather than
-            // the table last set up by the caller. The change to xaWpf stays in place for later
+            // the table last set up by the caller. The change to reportTableName stays in place for later
             // writes.
             if (Valuestore.ReportId == "lbiRoomTopUsers")
             {
-                xaWpf = Valuestore.CurrentTable;
+                reportTableName = Valuestore.CurrentTable;
             }
             try
             {
@@ -609,7 +609,7 @@ namespace Mail_Analytics
                     try
                     {
                         StringBuilder insertString = new StringBuilder();
-                        insertString.Append(string.Format("INSERT INTO [{0}] ", xaWpf));
+                        insertString.Append(string.Format("INSERT INTO [{0}] ", reportTableName));
                         insertString.Append("(");
 
                         foreach (DataColumn dc in dtTable.Columns)
@@ -706,7 +706,7 @@ namespace Mail_Analytics
                     try
                     {
                         StringBuilder insertString = new StringBuilder();
-                        insertString.Append(string.Format("INSERT INTO [{0}] ", xaWpf));
+                        insertString.Append(string.Format("INSERT INTO [{0}] ", reportTableName));
                         insertString.Append("(");
 
                         foreach (DataColumn dc in dtTable.Columns)

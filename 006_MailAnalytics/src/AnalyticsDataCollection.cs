@@ -28,7 +28,7 @@ namespace Mail_Analytics
         {
             try
             {
-                xaWpf = "tblRoomDetails_1";
+                reportTableName = "tblRoomDetails_1";
                 string Schema = string.Empty;
 
                 // Each branch builds the same columns in the same order, using that engine's own
@@ -48,7 +48,7 @@ namespace Mail_Analytics
 
                 // The table must exist before any row is written. The schema chosen above goes
                 // with the configured database type.
-                CheckAndCreateDatabaseTables(sqlCOnnection, oledbConn, SqliteConnection, Schema, xaWpf, MailSuite.Support.Valuestore.DBType);
+                CheckAndCreateDatabaseTables(sqlCOnnection, oledbConn, SqliteConnection, Schema, reportTableName, MailSuite.Support.Valuestore.DBType);
 
                 // These column names must match the ones in the create statements above, since
                 // rows are written under these names.

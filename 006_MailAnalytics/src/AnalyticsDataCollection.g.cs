@@ -159,7 +159,7 @@ namespace Mail_Analytics
         private void StoreSendItemsRecords(List<Item> items, DataTable dataTable_Items, ExchangeService service, string sharedMailbox, string targetMailbox, string sendAsUser
             , SQLiteConnection sql_lite_con, SqlConnection sql_con, OleDbConnection oledb_con, Folder folderlist, string folderpath)
         {
-            xaWpf = sendAsUser;
+            reportTableName = sendAsUser;
             foreach (Item item in items)
             {
                 try
@@ -281,7 +281,7 @@ namespace Mail_Analytics
                                                                 , string groupname, string groupEmail, Boolean IsIncludeSub, Boolean IsIncludeCustomFolder, Folder folderlist, string folderpath)
         {
             string methodName = "CollectDistributionGroupMembersInboxMails()";
-            xaWpf = "TBL_DistributionMemberInboxMails_1";
+            reportTableName = "TBL_DistributionMemberInboxMails_1";
             string targetDatabase = MailSuite.Support.Common.GetReportDataBaseName(MailSuite.Support.Valuestore.TenantName, string.Empty);
             SqlConnection sql_con = null;
             SQLiteConnection sql_lite_con = null;
@@ -387,7 +387,7 @@ namespace Mail_Analytics
                                     dataRow_Items["CurrecntDate"] = ConvertValueToDbtype(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                                     dataRow_Items["SessionIndex"] = sessionIndex;
                                     dataTable_Items.Rows.Add(dataRow_Items);
-                                    if (!CheckWhetherItemExists(message.InternetMessageId, xaWpf, oledb_con, sql_con, sql_lite_con, groupname))
+                                    if (!CheckWhetherItemExists(message.InternetMessageId, reportTableName, oledb_con, sql_con, sql_lite_con, groupname))
                                         WritetoDatabase(dataRow_Items, sql_con, oledb_con, sql_lite_con, dataTable_Items);
                                 }
                             }
@@ -421,7 +421,7 @@ namespace Mail_Analytics
         {
             try
             {
-                xaWpf = "TBL_DisGroupSendAsUserSentMailsTable";
+                reportTableName = "TBL_DisGroupSendAsUserSentMailsTable";
                 DataTable dataTable_Items = new DataTable();
                 dataTable_Items.Columns.Add("Group Name");
                 dataTable_Items.Columns.Add("Group Email Address");
@@ -464,7 +464,7 @@ namespace Mail_Analytics
                     dataRow_Items["CurrecntDate"] = ConvertValueToDbtype(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                     dataRow_Items["SessionIndex"] = sessionIndex;
                     dataTable_Items.Rows.Add(dataRow_Items);
-                    WritetoDatabase(dataRow_Items, ne, ng, nf, dataTable_Items);
+                    WritetoDatabase(dataRow_Items, reportSqlConnection, reportOleDbConnection, reportSqliteConnection, dataTable_Items);
                 }
             }
             catch (Exception ex)

@@ -39,9 +39,9 @@ namespace Mail_Analytics
             string methodName = "GetRoomEvents";
             try
             {
-                // xaWpf names the target table. CheckAndCreateDatabaseTables receives it together
+                // reportTableName names the target table. CheckAndCreateDatabaseTables receives it together
                 // with the CREATE statement for the selected database type.
-                xaWpf = "tblRoomEvents_1";
+                reportTableName = "tblRoomEvents_1";
                 String strSQL = String.Empty;
                 // The column types differ per backend, for example LONGTEXT for Access and
                 // nvarchar(max) for SQL Server. Any other DBType leaves strSQL empty.
@@ -58,26 +58,26 @@ namespace Mail_Analytics
                     strSQL = "create table tblRoomEvents_1([Mailbox Name] nvarchar, [Email Address] nvarchar, [Subject] nvarchar, [Organizer] nvarchar, [Created Date] datetime, [Start Date] datetime, [End Date] datetime, [Duration (in Hours)] nvarchar, [Location] nvarchar, [Required Attendees] nvarchar, [Optional Attendees] nvarchar, [Is Reminder Set] nvarchar, [Reminder Date] datetime, [Is Recurring] nvarchar, [SessionIndex] int, [CurrentDate] datetime)";
                 }
 
-                CheckAndCreateDatabaseTables(connection, oledbconn, sqliteconn, strSQL, xaWpf, Valuestore.DBType);
+                CheckAndCreateDatabaseTables(connection, oledbconn, sqliteconn, strSQL, reportTableName, Valuestore.DBType);
                 // The DataTable column names must match the database table's columns, since each
                 // row is passed to WritetoDatabase together with this table.
-                nc = new DataTable();
-                nc.Columns.Add("Mailbox Name", typeof(System.String));
-                nc.Columns.Add("Email Address", typeof(System.String));
-                nc.Columns.Add("Subject", typeof(System.String));
-                nc.Columns.Add("Organizer", typeof(System.String));
-                nc.Columns.Add("Created Date");
-                nc.Columns.Add("Start Date");
-                nc.Columns.Add("End Date");
-                nc.Columns.Add("Duration (in Hours)");
-                nc.Columns.Add("Location", typeof(System.String));
-                nc.Columns.Add("Required Attendees", typeof(System.String));
-                nc.Columns.Add("Optional Attendees", typeof(System.String));
-                nc.Columns.Add("Is Reminder Set", typeof(System.String));
-                nc.Columns.Add("Reminder Date");
-                nc.Columns.Add("Is Recurring", typeof(System.String));
-                nc.Columns.Add("SessionIndex", typeof(int));
-                nc.Columns.Add("CurrentDate");
+                reportTable = new DataTable();
+                reportTable.Columns.Add("Mailbox Name", typeof(System.String));
+                reportTable.Columns.Add("Email Address", typeof(System.String));
+                reportTable.Columns.Add("Subject", typeof(System.String));
+                reportTable.Columns.Add("Organizer", typeof(System.String));
+                reportTable.Columns.Add("Created Date");
+                reportTable.Columns.Add("Start Date");
+                reportTable.Columns.Add("End Date");
+                reportTable.Columns.Add("Duration (in Hours)");
+                reportTable.Columns.Add("Location", typeof(System.String));
+                reportTable.Columns.Add("Required Attendees", typeof(System.String));
+                reportTable.Columns.Add("Optional Attendees", typeof(System.String));
+                reportTable.Columns.Add("Is Reminder Set", typeof(System.String));
+                reportTable.Columns.Add("Reminder Date");
+                reportTable.Columns.Add("Is Recurring", typeof(System.String));
+                reportTable.Columns.Add("SessionIndex", typeof(int));
+                reportTable.Columns.Add("CurrentDate");
 
                 object objcurrentdate = null;
                 try
@@ -98,7 +98,7 @@ namespace Mail_Analytics
                             // Binding loads the full appointment, because items from a folder
                             // listing may not carry attendee and reminder properties.
                             Microsoft.Exchange.WebServices.Data.Appointment appointment = Microsoft.Exchange.WebServices.Data.Appointment.Bind(service, item.Id);
-                            DataRow dr = nc.NewRow();
+                            DataRow dr = reportTable.NewRow();
                             dr["Mailbox Name"] = MailBoxDisplayName;
                             dr["Email Address"] = MailboxAddress;
                             dr["Subject"] = appointment.Subject;
@@ -141,9 +141,9 @@ namespace Mail_Analytics
                             // Each row is added to the table and also written at once, so a
                             // failure on one item loses only that row; the catch below logs it and
                             // the loop goes on.
-                            nc.Rows.Add(dr);
+                            reportTable.Rows.Add(dr);
 
-                            WritetoDatabase(dr, connection, oledbconn, sqliteconn, nc);
+                            WritetoDatabase(dr, connection, oledbconn, sqliteconn, reportTable);
                         }
                     }
                     catch (Exception ex)
@@ -171,7 +171,7 @@ namespace Mail_Analytics
             string methodName = "GetListofTopUsersOnRessourceMB";
             try
             {
-                xaWpf = "tblTopUsersONResourceMailBox";
+                reportTableName = "tblTopUsersONResourceMailBox";
                 String strSQL = String.Empty;
 
                 if (Valuestore.DBType == (short)DBType.MSAccess)
@@ -187,15 +187,15 @@ namespace Mail_Analytics
                     strSQL = "create table tblTopUsersONResourceMailBox([Email Address] nvarchar,[Session Index] int,[Current Date] DateTime,[Total count] int,[DisplayName] nvarchar)";
                 }
 
-                CheckAndCreateDatabaseTables(connection, oledbconn, sqliteconn, strSQL, xaWpf, Valuestore.DBType);
+                CheckAndCreateDatabaseTables(connection, oledbconn, sqliteconn, strSQL, reportTableName, Valuestore.DBType);
                 // The DataTable uses "DisplayName", "Session Index", "Current Date" and "Total
                 // count", the same names the CREATE statements give those columns.
-                nc = new DataTable();
-                nc.Columns.Add("Email Address");
-                nc.Columns.Add("DisplayName");
-                nc.Columns.Add("Session Index");
-                nc.Columns.Add("Current Date");
-                nc.Columns.Add("Total count");
+                reportTable = new DataTable();
+                reportTable.Columns.Add("Email Address");
+                reportTable.Columns.Add("DisplayName");
+                reportTable.Columns.Add("Session Index");
+                reportTable.Columns.Add("Current Date");
+                reportTable.Columns.Add("Total count");
 
                 object objcurrentdate = null;
                 try
@@ -253,7 +253,7 @@ namespace Mail_Analytics
                         //1.Email Address 
                         try
                         {
-                            DataRow dr = nc.NewRow();
+                            DataRow dr = reportTable.NewRow();
                             dr["Email Address"] = key.emailaddress;
                             dr["DisplayName"] = key.DisplayName;
                             dr["Current Date"] = objcurrentdate;
@@ -261,9 +261,9 @@ namespace Mail_Analytics
                             //2. Count    
                             dr["Total count"] = key.count;
 
-                            nc.Rows.Add(dr);
+                            reportTable.Rows.Add(dr);
 
-                            WritetoDatabase(dr, connection, oledbconn, sqliteconn, nc);
+                            WritetoDatabase(dr, connection, oledbconn, sqliteconn, reportTable);
                         }
                         catch (Exception ex)
                         {
