@@ -93,7 +93,7 @@ namespace Mail_Analytics
                             // time.
                             if (!string.IsNullOrEmpty(EmailAddress))
                             {
-                                vx = GetAttachmentQuery();
+                                attachmentQuery = GetAttachmentQuery();
 
                                 RoomReportQuery = string.Empty;
                                 // A query that already has a WHERE clause gets the email filter
@@ -102,12 +102,12 @@ namespace Mail_Analytics
                                 // detected.
                                 if (!CreatedQuery.Contains("WHERE"))
                                 {
-                                    RoomReportQuery = CreatedQuery + " WHERE [Email Address]='" + EmailAddress.Replace("'", "''") + "'" + vx.ToString();
+                                    RoomReportQuery = CreatedQuery + " WHERE [Email Address]='" + EmailAddress.Replace("'", "''") + "'" + attachmentQuery.ToString();
 
                                 }
                                 else
                                 {
-                                    RoomReportQuery = CreatedQuery + " And [Email Address]='" + EmailAddress.Replace("'", "''") + "'" + vx.ToString();
+                                    RoomReportQuery = CreatedQuery + " And [Email Address]='" + EmailAddress.Replace("'", "''") + "'" + attachmentQuery.ToString();
                                 }
                             }
                         }

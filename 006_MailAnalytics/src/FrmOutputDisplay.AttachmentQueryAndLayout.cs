@@ -21,9 +21,9 @@ namespace Mail_Analytics
     {
         private StringBuilder GetAttachmentQuery()
         {
-            // vx is a field that is replaced on every call. A builder returned earlier stays its
-            // own object, but vx now refers to the new one.
-            vx = new StringBuilder();
+            // attachmentQuery is a field that is replaced on every call. A builder returned earlier stays its
+            // own object, but attachmentQuery now refers to the new one.
+            attachmentQuery = new StringBuilder();
 
             try
             {
@@ -40,7 +40,7 @@ namespace Mail_Analytics
                             // prefixed with it, so the group reads "(a OR b OR c)".
                             bool addOrCond = false;
 
-                            vx.Append(" AND (");
+                            attachmentQuery.Append(" AND (");
 
                             foreach (MailSuite.Support.AttachmentFileName obj in ReportDisplay.lstAttachmentfileDetails)
                             {
@@ -75,12 +75,12 @@ namespace Mail_Analytics
                                 else if (attachmentOperator.ToLower() == "does not ends with")
                                     queryStr = string.Format(" {0} [Attachment File Name] not like '%{1}'", strOrCondition, fileName);
 
-                                vx.Append(queryStr);
+                                attachmentQuery.Append(queryStr);
 
                                 addOrCond = true;
                             }
 
-                            vx.Append(")");
+                            attachmentQuery.Append(")");
                         }
                     }
                     else if (Valuestore.ReportId == "MAA4")
@@ -91,7 +91,7 @@ namespace Mail_Analytics
                         {
                             bool addOrCond = false;
 
-                            vx.Append(" AND (");
+                            attachmentQuery.Append(" AND (");
 
                             foreach (string strFileType in Valuestore.lstAnalyticsFileExtension)
                             {
@@ -116,12 +116,12 @@ namespace Mail_Analytics
 
                                 queryStr = string.Format(" {0} [Extension Type] = '{1}'", strOrCondition, fileType);
 
-                                vx.Append(queryStr);
+                                attachmentQuery.Append(queryStr);
 
                                 addOrCond = true;
                             }
 
-                            vx.Append(")");
+                            attachmentQuery.Append(")");
                         }
                     }
                     else if (Valuestore.ReportId == "MAA5")
@@ -157,15 +157,15 @@ namespace Mail_Analytics
                                 // The comparisons use whole kilobytes. "equals (approximately)" is
                                 // still an exact = test on that integer value.
                                 if (strcondition == "equals (approximately)")
-                                    vx.Append(string.Format(" AND [Attachment Size (KB)] = {0}", intAttachmentSize));
+                                    attachmentQuery.Append(string.Format(" AND [Attachment Size (KB)] = {0}", intAttachmentSize));
                                 else if (strcondition == "greater than")
-                                    vx.Append(string.Format(" AND [Attachment Size (KB)] > {0}", intAttachmentSize));
+                                    attachmentQuery.Append(string.Format(" AND [Attachment Size (KB)] > {0}", intAttachmentSize));
                                 else if (strcondition == "greater than or equal to")
-                                    vx.Append(string.Format(" AND [Attachment Size (KB)] >= {0}", intAttachmentSize));
+                                    attachmentQuery.Append(string.Format(" AND [Attachment Size (KB)] >= {0}", intAttachmentSize));
                                 else if (strcondition == "less than")
-                                    vx.Append(string.Format(" AND [Attachment Size (KB)] < {0}", intAttachmentSize));
+                                    attachmentQuery.Append(string.Format(" AND [Attachment Size (KB)] < {0}", intAttachmentSize));
                                 else if (strcondition == "less than or equal to")
-                                    vx.Append(string.Format(" AND [Attachment Size (KB)] <= {0}", intAttachmentSize));
+                                    attachmentQuery.Append(string.Format(" AND [Attachment Size (KB)] <= {0}", intAttachmentSize));
                             }
                             else if (strcondition == "between")
                             {
@@ -195,7 +195,7 @@ namespace Mail_Analytics
 
                                 // Both bounds are inclusive. The order is not checked, so if the
                                 // lower bound is greater than the upper, no rows match.
-                                vx.Append(string.Format(" AND ([Attachment Size (KB)] >= {0} AND [Attachment Size (KB)] <= {1})", intAttachmentSize, intSecondRangeAttachmentSize));
+                                attachmentQuery.Append(string.Format(" AND ([Attachment Size (KB)] >= {0} AND [Attachment Size (KB)] <= {1})", intAttachmentSize, intSecondRangeAttachmentSize));
                             }
                         }
                     }
@@ -207,7 +207,7 @@ namespace Mail_Analytics
                 // was appended before the exception, which may be an unclosed " AND (".
                 ErrorLog.ActiveErrorLogWriter.WriteToLog("FrmOutputDisplay", "GetAttachmentQuery", ex.Message);
             }
-            return vx;
+            return attachmentQuery;
         }
 
         /// <summary>

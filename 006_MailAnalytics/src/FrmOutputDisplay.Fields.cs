@@ -15,7 +15,7 @@ namespace Mail_Analytics
         string StrReportType = string.Empty;
 
         // The attachment conditions added to the report's query (GetAttachmentQuery).
-        StringBuilder vx = new StringBuilder();
+        StringBuilder attachmentQuery = new StringBuilder();
 
         static bool isTrueForTime(int hour, DataRow row)
         {

@@ -24,7 +24,7 @@ namespace Mail_Analytics
         /// table is returned as far as it was built, which may have columns but no rows, or no
         /// columns at all.
         /// </summary>
-        private System.Data.DataTable oLEFC(System.Data.DataTable dataTable)
+        private System.Data.DataTable BuildReportTable(System.Data.DataTable dataTable)
         {
             System.Data.DataTable BindGrid = new System.Data.DataTable();
             try

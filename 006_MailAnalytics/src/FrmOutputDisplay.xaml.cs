@@ -350,7 +350,7 @@ namespace Mail_Analytics
                     getRecordsFromMdb(Organization_Name, _oleDBConnection, FilterQuery, ref recordsTable);
                     // The OleDb branch converts the rows through OLEFillConvertDataTable rather
                     // than ConvertDataTable.
-                    dtTable = oLEFC(recordsTable);
+                    dtTable = BuildReportTable(recordsTable);
                     if (dtTable != null)
                     {
                         if (this.InvokeRequired)
@@ -570,7 +570,7 @@ namespace Mail_Analytics
                     }
                     // This line is reached for non-traffic reports and for traffic reports outside
                     // the Summary view.
-                    dtTable = oLEFC(recordsTable);
+                    dtTable = BuildReportTable(recordsTable);
                     if (dtTable != null)
                     {
                         if (this.InvokeRequired)
@@ -782,7 +782,7 @@ namespace Mail_Analytics
                             }
                         }
                     }
-                    dtTable = oLEFC(recordsTable);
+                    dtTable = BuildReportTable(recordsTable);
                     if (dtTable != null)
                     {
                         if (this.InvokeRequired)
