@@ -71,15 +71,15 @@ namespace Mail_Analytics
             Tablenames.Clear();
             // Only these four keys produce table names. For any other value the list stays empty
             // after Clear, and no report is filled.
-            if (vv == "Resp_Time_Summary" || vv == "ResponseTimeSummaryDistributionGroup" || vv == "Response_Time_Shared_Mailbox_Summary" || vv == "ResponseTimeformailsfromExternalusers")
+            if (reportName == "Resp_Time_Summary" || reportName == "ResponseTimeSummaryDistributionGroup" || reportName == "Response_Time_Shared_Mailbox_Summary" || reportName == "ResponseTimeformailsfromExternalusers")
             {
                 // The selected mail type decides which tables are read. An empty selection reads
                 // the summary table for the chosen mailbox kind.
                 if (Valuestore.ResponseTimeSummarySelectedMailType == "")
                 {
-                    if (vv == "ResponseTimeSummaryDistributionGroup")
+                    if (reportName == "ResponseTimeSummaryDistributionGroup")
                         Tablenames.Add("TBL_DistributionAnalytics_Summary_4");
-                    else if (vv == "Response_Time_Shared_Mailbox_Summary")
+                    else if (reportName == "Response_Time_Shared_Mailbox_Summary")
                         Tablenames.Add("TBL_AnalyticsSummary_SharedMB_1");
                     else
                         Tablenames.Add("TBL_InboxConversation_Analytics_7");
@@ -89,12 +89,12 @@ namespace Mail_Analytics
                     // Responded mails are the union of the "exceeding" and "within limit" tables,
                     // so two tables are added here. Both are filled in order into the same
                     // recordsTable below.
-                    if (vv == "ResponseTimeSummaryDistributionGroup")
+                    if (reportName == "ResponseTimeSummaryDistributionGroup")
                     {
                         Tablenames.Add("TBL_DistributionMails_AfterExceedLimit_6");
                         Tablenames.Add("TBL_DistributionMails_WithInExceedTimeLimit_6");
                     }
-                    else if (vv == "Response_Time_Shared_Mailbox_Summary")
+                    else if (reportName == "Response_Time_Shared_Mailbox_Summary")
                     {
                         Tablenames.Add("TBL_NonExceedTime_SharedMB_4");
                         Tablenames.Add("TBL_ExceedTime_SharedMB_4");
@@ -107,18 +107,18 @@ namespace Mail_Analytics
                 }
                 else if (Valuestore.ResponseTimeSummarySelectedMailType.ToLower() == "none")
                 {
-                    if (vv == "ResponseTimeSummaryDistributionGroup")
+                    if (reportName == "ResponseTimeSummaryDistributionGroup")
                         Tablenames.Add("TBL_DistributionFullCoversation_5");
-                    else if (vv == "Response_Time_Shared_Mailbox_Summary")
+                    else if (reportName == "Response_Time_Shared_Mailbox_Summary")
                         Tablenames.Add("TBL_Fullconv_SharedMb_2");
                     else
                         Tablenames.Add("TBL_FullCoversation_8");
                 }
                 else if (Valuestore.ResponseTimeSummarySelectedMailType == "Unresponded Mails")
                 {
-                    if (vv == "ResponseTimeSummaryDistributionGroup")
+                    if (reportName == "ResponseTimeSummaryDistributionGroup")
                         Tablenames.Add("TBL_DistributionNOResponseMail_4");
-                    else if (vv == "Response_Time_Shared_Mailbox_Summary")
+                    else if (reportName == "Response_Time_Shared_Mailbox_Summary")
                         Tablenames.Add("TBL_NOResponseMail_SharedMB_1");
                     else
                         Tablenames.Add("TBL_NOResponseMail_7");
@@ -127,7 +127,7 @@ namespace Mail_Analytics
                 {
                     // There is no distribution group table for this mail type. The distribution
                     // group report falls through to the user mailbox table.
-                    if (vv == "Response_Time_Shared_Mailbox_Summary")
+                    if (reportName == "Response_Time_Shared_Mailbox_Summary")
                         Tablenames.Add("TBL_NOResponseMail_SharedMB_1");
                     else
                         Tablenames.Add("TBL_NOResponseMail_7");
@@ -136,25 +136,25 @@ namespace Mail_Analytics
                 {
                     // Outside shared mailboxes, automatic mails come from the same no-response
                     // table as user mails.
-                    if (vv == "Response_Time_Shared_Mailbox_Summary")
+                    if (reportName == "Response_Time_Shared_Mailbox_Summary")
                         Tablenames.Add("TBL_AutoReplyMails_SharedMB_1");
                     else
                         Tablenames.Add("TBL_NOResponseMail_7");
                 }
                 else if (Valuestore.ResponseTimeSummarySelectedMailType == "Responses within Response Time Limit")
                 {
-                    if (vv == "ResponseTimeSummaryDistributionGroup")
+                    if (reportName == "ResponseTimeSummaryDistributionGroup")
                         Tablenames.Add("TBL_DistributionMails_WithInExceedTimeLimit_6");
-                    else if (vv == "Response_Time_Shared_Mailbox_Summary")
+                    else if (reportName == "Response_Time_Shared_Mailbox_Summary")
                         Tablenames.Add("TBL_NonExceedTime_SharedMB_4");
                     else
                         Tablenames.Add("TBL_InboxConversation_Analtics_NOnExceedTime_8");
                 }
                 else if (Valuestore.ResponseTimeSummarySelectedMailType == "Responses Exceeding Response Time Limit")
                 {
-                    if (vv == "ResponseTimeSummaryDistributionGroup")
+                    if (reportName == "ResponseTimeSummaryDistributionGroup")
                         Tablenames.Add("TBL_DistributionMails_AfterExceedLimit_6");
-                    else if (vv == "Response_Time_Shared_Mailbox_Summary")
+                    else if (reportName == "Response_Time_Shared_Mailbox_Summary")
                         Tablenames.Add("TBL_ExceedTime_SharedMB_4");
                     else
                         Tablenames.Add("TBL_InboxConversation_Analytics_ExceedTime_8");
@@ -163,11 +163,11 @@ namespace Mail_Analytics
                 {
                     // The distribution group check comes second here. The final branch lists its
                     // two keys explicitly, so no other key adds a table.
-                    if (vv == "Response_Time_Shared_Mailbox_Summary")
+                    if (reportName == "Response_Time_Shared_Mailbox_Summary")
                         Tablenames.Add("TBL_AverageResponseTime_SharedMB_1");
-                    else if (vv == "ResponseTimeSummaryDistributionGroup")
+                    else if (reportName == "ResponseTimeSummaryDistributionGroup")
                         Tablenames.Add("TBL_AvgResponseTime_4");
-                    else if (vv == "Resp_Time_Summary" || vv == "ResponseTimeformailsfromExternalusers")
+                    else if (reportName == "Resp_Time_Summary" || reportName == "ResponseTimeformailsfromExternalusers")
                         Tablenames.Add("TBL_AverageResponseTime_UsermailBox_7");
                 }
 
@@ -244,13 +244,13 @@ namespace Mail_Analytics
                     // selects the unfiltered form of each query.
                     FilterQuery = GetFilterQuery(Valuestore.ReportId);
                     if (string.IsNullOrEmpty(FilterQuery))
-                        vy = false;
+                        hasSavedFilter = false;
                     else
-                        vy = true;
+                        hasSavedFilter = true;
 
                     if (Valuestore.ReportId == "MA8")
                     {
-                        if (!vy)
+                        if (!hasSavedFilter)
                         {
                             // DBType 0 and 1 share the TOP syntax. Every other value is treated as
                             // SQLite.
@@ -271,7 +271,7 @@ namespace Mail_Analytics
                     {
                         // MAS2 ranks by total size instead of count. The column name contains
                         // parentheses, so it must stay bracketed.
-                        if (!vy)
+                        if (!hasSavedFilter)
                         {
                             if (Valuestore.DBType == 0 || Valuestore.DBType == 1)
                                 strQuery = string.Format("SELECT TOP 10 {0} FROM {1} WHERE [SessionIndex] = {2} Order By [Total Mail Size(MB)] DESC", bindColumns.ToString(), TableName, ProcessIndex);
@@ -293,7 +293,7 @@ namespace Mail_Analytics
                         // so that every condition is combined with AND.
                         if (Valuestore.ReportId == "MA9")
                         {
-                            if (!vy)
+                            if (!hasSavedFilter)
                             {
                                 if (Valuestore.DBType == 0 || Valuestore.DBType == 1)
                                     strQuery = string.Format("SELECT TOP 10 {0} FROM {1} WHERE ([SessionIndex] = {2} AND [Direction] = 'Outgoing') Order By [Total Mail Count] DESC", bindColumns.ToString(), TableName, ProcessIndex);
@@ -310,7 +310,7 @@ namespace Mail_Analytics
                         }
                         else if (Valuestore.ReportId == "MA10")
                         {
-                            if (!vy)
+                            if (!hasSavedFilter)
                             {
 
                                 if (Valuestore.DBType == 0 || Valuestore.DBType == 1)
@@ -329,7 +329,7 @@ namespace Mail_Analytics
                         else if (Valuestore.ReportId == "MA11")
                         {
                             // MA11 narrows the outgoing ranking further to group accounts.
-                            if (!vy)
+                            if (!hasSavedFilter)
                             {
                                 if (Valuestore.DBType == 0 || Valuestore.DBType == 1)
                                     strQuery = string.Format("SELECT TOP 10 {0} FROM {1} WHERE ([SessionIndex] = {2} AND [Direction] = 'Outgoing' AND [AccountType] = 'group') Order By [Total Mail Count] DESC", bindColumns.ToString(), TableName, ProcessIndex);
@@ -379,9 +379,9 @@ namespace Mail_Analytics
 
                     FilterQuery = GetFilterQuery(Valuestore.ReportId);
                     if (string.IsNullOrEmpty(FilterQuery))
-                        vy = false;
+                        hasSavedFilter = false;
                     else
-                        vy = true;
+                        hasSavedFilter = true;
 
                     if (!string.IsNullOrEmpty(FilterQuery))
                     {
@@ -436,9 +436,9 @@ namespace Mail_Analytics
                 {
                     FilterQuery = GetFilterQuery(Valuestore.ReportId);
                     if (string.IsNullOrEmpty(FilterQuery))
-                        vy = false;
+                        hasSavedFilter = false;
                     else
-                        vy = true;
+                        hasSavedFilter = true;
 
                     // recordsTable is passed by ref and may be replaced. The filtered copy below
                     // is what gets shown.
@@ -491,9 +491,9 @@ namespace Mail_Analytics
                 {
                     FilterQuery = GetFilterQuery(Valuestore.ReportId);
                     if (string.IsNullOrEmpty(FilterQuery))
-                        vy = false;
+                        hasSavedFilter = false;
                     else
-                        vy = true;
+                        hasSavedFilter = true;
 
                     getRecordsFromSql(TableName, connection, FilterQuery, ref recordsTable);
 
@@ -540,9 +540,9 @@ namespace Mail_Analytics
                 {
                     FilterQuery = GetFilterQuery(Valuestore.ReportId);
                     if (string.IsNullOrEmpty(FilterQuery))
-                        vy = false;
+                        hasSavedFilter = false;
                     else
-                        vy = true;
+                        hasSavedFilter = true;
 
                     getRecordsFromSqlite(TableName, sqliteconn, FilterQuery, ref recordsTable);
 

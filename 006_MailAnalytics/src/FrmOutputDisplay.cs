@@ -57,11 +57,11 @@ namespace Mail_Analytics
         public List<string> Tablenames = new List<string>();
 
         /// <summary>
-        /// vy and vv are kept as they are. vv holds the report name passed to the constructor and
+        /// reportName holds the report name passed to the constructor and
         /// stays empty when the parameterless constructor is used.
         /// </summary>
-        internal static bool vy;
-        string vv = string.Empty;
+        internal static bool hasSavedFilter;
+        string reportName = string.Empty;
         public FrmOutputDisplay()
         {
             InitializeComponent();
@@ -73,7 +73,7 @@ namespace Mail_Analytics
         public FrmOutputDisplay(string reportNameFromUIConversation)
         {
             InitializeComponent();
-            vv = reportNameFromUIConversation;
+            reportName = reportNameFromUIConversation;
         }
 
         private void FrmOutputDisplay_Load(object sender, EventArgs e)
@@ -104,7 +104,7 @@ namespace Mail_Analytics
             // Only these four report names take the response-time path. Any other name, including
             // the empty default, goes to the PopulateDataGrid overload that takes a grid and fills
             // dgvExchangeReports.
-            if (vv == "Resp_Time_Summary" || vv == "ResponseTimeSummaryDistributionGroup" || vv == "Response_Time_Shared_Mailbox_Summary" || vv == "ResponseTimeformailsfromExternalusers")
+            if (reportName == "Resp_Time_Summary" || reportName == "ResponseTimeSummaryDistributionGroup" || reportName == "Response_Time_Shared_Mailbox_Summary" || reportName == "ResponseTimeformailsfromExternalusers")
             {
                 ResponseTimeReports();
                 // The return keeps the response-time reports from also filling dgvExchangeReports.
@@ -217,11 +217,11 @@ namespace Mail_Analytics
                 // argument. Summary and external-user reports use the inbox analytics table,
                 // shared mailboxes their own summary, and every other name the distribution
                 // summary.
-                if (vv == "Resp_Time_Summary" || vv == "ResponseTimeformailsfromExternalusers")
+                if (reportName == "Resp_Time_Summary" || reportName == "ResponseTimeformailsfromExternalusers")
                 {
                     tablename = "TBL_InboxConversation_Analytics_7";
                 }
-                else if (vv == "Response_Time_Shared_Mailbox_Summary")
+                else if (reportName == "Response_Time_Shared_Mailbox_Summary")
                 {
                     tablename = "TBL_AnalyticsSummary_SharedMB_1";
                 }
@@ -248,11 +248,11 @@ namespace Mail_Analytics
                 {
                     // Shared-mailbox reports use their own table set, matched in the else branch.
                     // All other report names share the inbox and distribution tables.
-                    if (vv != "Response_Time_Shared_Mailbox_Summary")
+                    if (reportName != "Response_Time_Shared_Mailbox_Summary")
                     {
                         if (table == "TBL_InboxConversation_Analytics_7" || table == "TBL_DistributionAnalytics_Summary_4")
                         {
-                            if (vv == "ResponseTimeSummaryDistributionGroup")
+                            if (reportName == "ResponseTimeSummaryDistributionGroup")
                             {
                                 // The distribution-group summary leaves out the unresponded user
                                 // and automatic-reply counts that the other summary returns.
@@ -265,7 +265,7 @@ namespace Mail_Analytics
                         }
                         else if (table == "TBL_InboxConversation_Analytics_ExceedTime_8" || table == "TBL_DistributionMails_AfterExceedLimit_6")
                         {
-                            if (vv == "ResponseTimeSummaryDistributionGroup")
+                            if (reportName == "ResponseTimeSummaryDistributionGroup")
                             {
                                 query = string.Format("SELECT [User Mailbox Name] as [Mailbox Name],[User Email Address] as [Email Address],[Received Mail From Address] as [From],[Received Mail To Address] as [To],[Received Mail CC] as [Cc],[Received Mail Subject] as [Subject],[Received Mail ReceivedTime] as [Received Mail Time],[Actual Sender Address],[Sent Mail From Address] as [Responded From],[Sent Mail To Address] as [Responded To],[Sent Mail CC] as [Responded Cc],[Sent Mail Subject] as [Responded Subject],[Sent Mail Time] as [Responded On],[Total Response Mail Time Duration] as [Total Response Time (including non-working hours)], [Actual Response Mail Time Duration] as [Actual Response Time (working hours only)] FROM [{0}] where [SessionIndex] = {1}", table, SessionIndex);
                             }
@@ -277,7 +277,7 @@ namespace Mail_Analytics
                         }
                         else if (table == "TBL_InboxConversation_Analtics_NOnExceedTime_8" || table == "TBL_DistributionMails_WithInExceedTimeLimit_6")
                         {
-                            if (vv == "ResponseTimeSummaryDistributionGroup")
+                            if (reportName == "ResponseTimeSummaryDistributionGroup")
                             {
                                 query = string.Format("SELECT [User Mailbox Name] as [Mailbox Name],[User Email Address] as [Email Address],[Received Mail From Address] as [From],[Received Mail To Address] as [To],[Received Mail CC] as [Cc],[Received Mail Subject] as [Subject],[Received Mail ReceivedTime] as [Received Mail Time],[Actual Sender Address],[Sent Mail From Address] as [Responded From],[Sent Mail To Address] as [Responded To],[Sent Mail CC] as [Responded Cc],[Sent Mail Subject] as [Responded Subject],[Sent Mail Time] as [Responded On],[Total Response Mail Time Duration] as [Total Response Time (including non-working hours)], [Actual Response Mail Time Duration] as [Actual Response Time (working hours only)] FROM [{0}] where [SessionIndex] = {1}", table, SessionIndex);
                             }

@@ -53,13 +53,13 @@ namespace Mail_Analytics
                 GetSessionIndex(Organization_Name, _sqlconnection, _oleDBConnection, _sqliteConnection, Valuestore.DBType);
                 if (Valuestore.DBType == 0)
                 {
-                    // vy records whether a saved filter exists for the current report; an empty or
+                    // hasSavedFilter records whether a saved filter exists for the current report; an empty or
                     // null filter query sets it to false.
                     FilterQuery = GetFilterQuery(Valuestore.ReportId);
                     if (string.IsNullOrEmpty(FilterQuery))
-                        vy = false;
+                        hasSavedFilter = false;
                     else
-                        vy = true;
+                        hasSavedFilter = true;
                     // recordsTable is a shared field filled by reference; ConvertDataTable then
                     // builds the table the grid binds to.
                     getRecordsFromMdb(Organization_Name, _oleDBConnection, FilterQuery, ref recordsTable);
@@ -145,9 +145,9 @@ namespace Mail_Analytics
                 {
                     FilterQuery = GetFilterQuery(Valuestore.ReportId);
                     if (string.IsNullOrEmpty(FilterQuery))
-                        vy = false;
+                        hasSavedFilter = false;
                     else
-                        vy = true;
+                        hasSavedFilter = true;
                     getRecordsFromSql(Organization_Name, _sqlconnection, FilterQuery, ref recordsTable);
                     dtTable = GetGroupedTableForTopUsersUsage(recordsTable);
                     if (dtTable != null)
@@ -215,9 +215,9 @@ namespace Mail_Analytics
                 {
                     FilterQuery = GetFilterQuery(Valuestore.ReportId);
                     if (string.IsNullOrEmpty(FilterQuery))
-                        vy = false;
+                        hasSavedFilter = false;
                     else
-                        vy = true;
+                        hasSavedFilter = true;
                     getRecordsFromSqlite(Organization_Name, _sqliteConnection, FilterQuery, ref recordsTable);
                     dtTable = GetGroupedTableForTopUsersUsage(recordsTable);
                     if (dtTable != null)
@@ -344,9 +344,9 @@ namespace Mail_Analytics
                 {
                     FilterQuery = GetFilterQuery(Valuestore.ReportId);
                     if (string.IsNullOrEmpty(FilterQuery))
-                        vy = false;
+                        hasSavedFilter = false;
                     else
-                        vy = true;
+                        hasSavedFilter = true;
                     getRecordsFromMdb(Organization_Name, _oleDBConnection, FilterQuery, ref recordsTable);
                     // The OleDb branch converts the rows through OLEFillConvertDataTable rather
                     // than ConvertDataTable.
@@ -440,9 +440,9 @@ namespace Mail_Analytics
                 {
                     FilterQuery = GetFilterQuery(Valuestore.ReportId);
                     if (string.IsNullOrEmpty(FilterQuery))
-                        vy = false;
+                        hasSavedFilter = false;
                     else
-                        vy = true;
+                        hasSavedFilter = true;
 
                     getRecordsFromSql(Organization_Name, _sqlconnection, FilterQuery, ref recordsTable);
                     // Only the three traffic reports can take the grouped Summary path; every
@@ -671,9 +671,9 @@ namespace Mail_Analytics
                 {
                     FilterQuery = GetFilterQuery(Valuestore.ReportId);
                     if (string.IsNullOrEmpty(FilterQuery))
-                        vy = false;
+                        hasSavedFilter = false;
                     else
-                        vy = true;
+                        hasSavedFilter = true;
 
                     // The SQLite branch mirrors the SQL Server branch step for step and differs
                     // only in the connection passed to ExecuteReader.

@@ -342,7 +342,7 @@ namespace Mail_Analytics.User_Control
                         wpLwLZ.Visibility = Visibility.Collapsed;
                         // When there are no rows but export is visible, kesz7Z is disabled here,
                         // while the generic branch below leaves it enabled.
-                        if (FrmOutputDisplay.vy)
+                        if (FrmOutputDisplay.hasSavedFilter)
                         {
                             pYXsvZ.Visibility = Visibility.Visible;
                             kesz7Z.IsEnabled = false;
@@ -384,7 +384,7 @@ namespace Mail_Analytics.User_Control
                         awy.Visibility = Visibility.Visible;
                         wpLwLZ.Visibility = Visibility.Collapsed;
                         axt.Visibility = Visibility.Visible;
-                        if (FrmOutputDisplay.vy)
+                        if (FrmOutputDisplay.hasSavedFilter)
                         {
                             pYXsvZ.Visibility = Visibility.Visible;
                             kesz7Z.IsEnabled = true;
@@ -403,7 +403,7 @@ namespace Mail_Analytics.User_Control
                     {
                         axf.Visibility = Visibility.Visible;
                         axt.Visibility = Visibility.Visible;
-                        if (FrmOutputDisplay.vy)
+                        if (FrmOutputDisplay.hasSavedFilter)
                         {
                             pYXsvZ.Visibility = Visibility.Visible;
                         }
