@@ -175,19 +175,19 @@ public partial class FrmAnalyticsStatus : Form
     #endregion
     private static System.Net.WebProxy setProxy()
     {
-        System.Net.WebProxy wbx = System.Net.WebProxy.GetDefaultProxy();
+        System.Net.WebProxy proxy = System.Net.WebProxy.GetDefaultProxy();
         try
         {
             // The process-wide default proxy is replaced only when the system proxy has an
             // address. The original proxy object is returned either way.
-            if (wbx.Address != null)
+            if (proxy.Address != null)
             {
-                wbx.Credentials = System.Net.CredentialCache.DefaultNetworkCredentials;
-                System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(wbx.Address, wbx.BypassProxyOnLocal, wbx.BypassList, wbx.Credentials);
+                proxy.Credentials = System.Net.CredentialCache.DefaultNetworkCredentials;
+                System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(proxy.Address, proxy.BypassProxyOnLocal, proxy.BypassList, proxy.Credentials);
             }
         }
         catch (System.Exception ex) { ErrorLog.ActiveErrorLogWriter.WriteToLog("ExchgReportViewer", "setProxy()", ex.Message); }
-        return wbx;
+        return proxy;
     }
 
     /// <summary>
@@ -265,7 +265,7 @@ public partial class FrmAnalyticsStatus : Form
 		{
 			// Both stopwatch and timer are stopped before closing, so the elapsed-time display
 			// stops updating.
-			uj.Stop();
+			stopwatch.Stop();
 			exportTimer.Stop();
 			Close();
 		}
@@ -294,9 +294,9 @@ public partial class FrmAnalyticsStatus : Form
 		AnalyticsDataCollection AnalyticsDataCollect = new AnalyticsDataCollection();
 		try
 		{
-			if (uj.IsRunning)
+			if (stopwatch.IsRunning)
 			{
-				TimeSpan ts = uj.Elapsed;
+				TimeSpan ts = stopwatch.Elapsed;
 				// Shows days.hours:minutes:seconds. For example, 1 day 2 h 3 min 4 s shows as
 				// "01.02:03:04".
 				TimeLabel.Text = string.Format("{0:00}.{1:00}:{2:00}:{3:00}", ts.Days, ts.Hours, ts.Minutes, ts.Seconds);

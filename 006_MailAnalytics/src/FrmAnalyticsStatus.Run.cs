@@ -34,7 +34,7 @@ namespace Mail_Analytics
         SqlConnection connection;
         OleDbConnection oledbconn;
         SQLiteConnection sqliteconn;
-        Stopwatch uj = new Stopwatch();
+        Stopwatch stopwatch = new Stopwatch();
         bool ProgressReport_Status;
 
         /// <summary>
@@ -80,7 +80,7 @@ namespace Mail_Analytics
         {
             ProgressReport_Status = true;
             NormeBex.MailboxCategory.blnCancel = false;
-            uj.Start();
+            stopwatch.Start();
             exportTimer.Start();
             bgWorker.RunWorkerAsync();
         }
