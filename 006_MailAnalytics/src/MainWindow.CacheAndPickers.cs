@@ -21,7 +21,7 @@ namespace Mail_Analytics
         private const string ModuleName = "MainWindow";
 
         // The cache tables of the pickers, and the rows read from them.
-        private string owp0eZ = string.Empty;
+        private string cacheTableName = string.Empty;
         private string StrCacheTable = string.Empty;
         private string DestinationTableName = string.Empty;
         private string TblAdName = string.Empty;
@@ -36,13 +36,13 @@ namespace Mail_Analytics
         private int i_sessionKeyAdminRoleMem;
         private DateTime dt_time = DateTime.Now;
         private DateTime ServerTime = DateTime.Now;
-        private DateTime kqIef = DateTime.Now;
+        private DateTime lastUpdatedTime = DateTime.Now;
         private object StartDate;
 
         // The pickers' workers and state.
-        private BackgroundWorker ana = new BackgroundWorker();
-        private BackgroundWorker anb = new BackgroundWorker();
-        private BackgroundWorker anc = new BackgroundWorker();
+        private BackgroundWorker adminRoleWorker = new BackgroundWorker();
+        private BackgroundWorker mobileDevicesWorker = new BackgroundWorker();
+        private BackgroundWorker attributesWorker = new BackgroundWorker();
         private object amu;
         private bool amr;
         private int clntcnt;
@@ -106,7 +106,7 @@ namespace Mail_Analytics
         /// </summary>
         private void GenerateSessionIndex()
         {
-            CreateACCMailboxDT(owp0eZ);
+            CreateACCMailboxDT(cacheTableName);
             SessionIndex = icount;
         }
 

@@ -261,12 +261,12 @@ namespace Mail_Analytics
                 if (MailboxReport == true)
                 {
                     Reports = 0;
-                    owp0eZ = "Cache_Mailbox";
+                    cacheTableName = "Cache_Mailbox";
                 }
                 else
                 {
                     Reports = Convert.ToInt16(5);
-                    owp0eZ = "Cache_User_Mailbox";
+                    cacheTableName = "Cache_User_Mailbox";
                 }
                 GenerateReport();
                 RefreshAllUsers = true;
@@ -295,15 +295,15 @@ namespace Mail_Analytics
                 #region Admin Role Users
                 loadingInitial();
                 Reports = Convert.ToInt16(5);
-                owp0eZ = "Cache_Admin1_RoleMembers";
+                cacheTableName = "Cache_Admin1_RoleMembers";
                 EnumerateRecipients();
                 RefreshAdminRoleUsers = true;
                 SelectedListBoxItem = "Admin Role Users";
-                ana = new BackgroundWorker();
-                ana.DoWork += ExtractDataSection;
-                ana.RunWorkerCompleted +=
+                adminRoleWorker = new BackgroundWorker();
+                adminRoleWorker.DoWork += ExtractDataSection;
+                adminRoleWorker.RunWorkerCompleted +=
                     ExtractDataSectionWorkerCompleted;
-                ana.RunWorkerAsync();
+                adminRoleWorker.RunWorkerAsync();
 
                 #endregion
             }
@@ -322,7 +322,7 @@ namespace Mail_Analytics
 
                 loadingInitial();
                 Reports = Convert.ToInt16(5);
-                owp0eZ = "Cache_AllGroups";
+                cacheTableName = "Cache_AllGroups";
                 EnumerateRecipients();
 
                 vywucZ.IsEnabled = false;
@@ -345,7 +345,7 @@ namespace Mail_Analytics
                 if (GroupSelectionDialog.SelectedGroupColl != null &&
                     GroupSelectionDialog.SelectedGroupColl.Count > 0)
                 {
-                    owp0eZ = "Cache_GroupUsers";
+                    cacheTableName = "Cache_GroupUsers";
                     string condition = string.Empty;
 
                     // The chosen groups are kept so the dialog reopens with the same selection
@@ -441,7 +441,7 @@ namespace Mail_Analytics
                     }));
                     Dispatcher.Invoke(new Action(() =>
                     {
-                        lblLastUpdatedTime.Content = kqIef.ToString();
+                        lblLastUpdatedTime.Content = lastUpdatedTime.ToString();
                         generatebutton.IsEnabled = true;
                         ChkSelectAll.IsEnabled = true;
                         AmSZo.IsEnabled = true;
@@ -475,15 +475,15 @@ namespace Mail_Analytics
 
                 loadingInitial();
                 Reports = Convert.ToInt16(5);
-                owp0eZ = "Cache_MobileDevices";
+                cacheTableName = "Cache_MobileDevices";
                 EnumerateRecipients();
                 RefreshMobileDeviceUsers = true;
                 SelectedListBoxItem = "Mobile Devices";
-                anb = new BackgroundWorker();
-                anb.DoWork += UpdateStatusSection;
-                anb.RunWorkerCompleted +=
+                mobileDevicesWorker = new BackgroundWorker();
+                mobileDevicesWorker.DoWork += UpdateStatusSection;
+                mobileDevicesWorker.RunWorkerCompleted +=
                     UpdateStatusSectionWorkerCompleted;
-                anb.RunWorkerAsync();
+                mobileDevicesWorker.RunWorkerAsync();
 
                 #endregion
 
@@ -560,7 +560,7 @@ namespace Mail_Analytics
                     lblNoDataFound.Visibility =
                         Visibility.Collapsed;
                     Reports = Convert.ToInt16(5);
-                    owp0eZ = "Cache_UserAttributeMailbox";
+                    cacheTableName = "Cache_UserAttributeMailbox";
                     EnumerateRecipients();
 
                     // Cached rows are offered only when this session has not already refreshed
@@ -589,11 +589,11 @@ namespace Mail_Analytics
                     {
                         await = true;
                         Valuestore.RefreshUserAttributes = true;
-                        anc = new BackgroundWorker();
-                        anc.DoWork += GetUsersByAttributes;
-                        anc.RunWorkerCompleted +=
+                        attributesWorker = new BackgroundWorker();
+                        attributesWorker.DoWork += GetUsersByAttributes;
+                        attributesWorker.RunWorkerCompleted +=
                             attributesworker_RunWorkerCompleted;
-                        anc.RunWorkerAsync();
+                        attributesWorker.RunWorkerAsync();
                     }
 
                     // Only the locally cached rows are shown synchronously; the wait cursor covers
@@ -640,7 +640,7 @@ namespace Mail_Analytics
                 loadingInitial();
                 Reports = 0;
                 SelectedListBoxItem = "All Mailboxes";
-                owp0eZ = "Cache_Analytics_Mailbox";
+                cacheTableName = "Cache_Analytics_Mailbox";
                 LoadAnalyticsRecords();
 
                 #endregion
@@ -662,7 +662,7 @@ namespace Mail_Analytics
                 loadingInitial();
                 Reports = 0;
                 SelectedListBoxItem = "Mailboxes";
-                owp0eZ = "Cache_Analytics_Mailbox";
+                cacheTableName = "Cache_Analytics_Mailbox";
                 LoadAnalyticsRecords();
 
                 #endregion
@@ -684,7 +684,7 @@ namespace Mail_Analytics
                 loadingInitial();
                 Reports = 0;
                 SelectedListBoxItem = "Shared Mailboxes";
-                owp0eZ = "Cache_Analytics_Mailbox";
+                cacheTableName = "Cache_Analytics_Mailbox";
                 LoadAnalyticsRecords();
 
                 #endregion
@@ -704,7 +704,7 @@ namespace Mail_Analytics
                 loadingInitial();
                 Reports = 2;
                 SelectedListBoxItem = "Distribution Groups";
-                owp0eZ = "Cache_Analytics_Groups";
+                cacheTableName = "Cache_Analytics_Groups";
                 GenerateReport();
 
                 RefreshAllUsers = true;
@@ -728,7 +728,7 @@ namespace Mail_Analytics
                 loadingInitial();
                 Reports = 4;
                 SelectedListBoxItem = "Public Folders";
-                owp0eZ = "Cache_Analytics_PublicFolders";
+                cacheTableName = "Cache_Analytics_PublicFolders";
                 // Public folders hide and uncheck the anw option before loading.
                 anw.IsChecked = false;
                 anw.Visibility = Visibility.Collapsed;
@@ -816,19 +816,19 @@ namespace Mail_Analytics
                 if (connectionObj.ToString().ToLower().Contains("sqlconnection"))
                 {
                     recordsTable =
-                        GetRecordsFromSQL("[dbo].[" + owp0eZ + "]",
+                        GetRecordsFromSQL("[dbo].[" + cacheTableName + "]",
                         (SqlConnection)connectionObj, condition);
                 }
                 else if (connectionObj.ToString().ToLower().Contains("oledbconnection"))
                 {
                     recordsTable =
-                        GetRecordsFromMDB("[" + owp0eZ + "]",
+                        GetRecordsFromMDB("[" + cacheTableName + "]",
                         (OleDbConnection)connectionObj, condition);
                 }
                 else
                 {
                     recordsTable =
-                        GetRecordsFromSQLite("[" + owp0eZ + "]",
+                        GetRecordsFromSQLite("[" + cacheTableName + "]",
                         (SQLiteConnection)connectionObj, condition);
                 }
 

@@ -567,12 +567,12 @@ namespace Mail_Analytics
                                     // sent in batches of 100.
                                     bulkCopy.BatchSize = 100;
                                     bulkCopy.BulkCopyTimeout = 0;
-                                    bulkCopy.DestinationTableName = owp0eZ;
+                                    bulkCopy.DestinationTableName = cacheTableName;
                                     bulkCopy.WriteToServer(dtmbx);
                                 }
                                 // The cache is reloaded from the database after the write, so the
                                 // listing below reads the stored rows rather than dtmbx.
-                                DT = GetRecordsFromSQL(string.Format("[dbo].[{0}]", owp0eZ), soconn, "");
+                                DT = GetRecordsFromSQL(string.Format("[dbo].[{0}]", cacheTableName), soconn, "");
 
                             }
                             else if (_connectionstring.ToString().ToLower().Contains("oledbconnection"))
@@ -591,7 +591,7 @@ namespace Mail_Analytics
                                     try
                                     {
                                         StringBuilder sb = new StringBuilder();
-                                        sb.Append(string.Format("INSERT INTO [{0}] ", owp0eZ));
+                                        sb.Append(string.Format("INSERT INTO [{0}] ", cacheTableName));
                                         sb.Append("(");
                                         foreach (System.Data.DataColumn col in dtmbx.Columns)
                                         {
@@ -642,7 +642,7 @@ namespace Mail_Analytics
                                     }
                                 }
 
-                                DT = GetRecordsFromMDB(owp0eZ, sdoconn, "");
+                                DT = GetRecordsFromMDB(cacheTableName, sdoconn, "");
                             }
                             else
                             {
@@ -663,7 +663,7 @@ namespace Mail_Analytics
                                     try
                                     {
                                         StringBuilder sb = new StringBuilder();
-                                        sb.Append(string.Format("INSERT INTO [{0}] ", owp0eZ));
+                                        sb.Append(string.Format("INSERT INTO [{0}] ", cacheTableName));
                                         sb.Append("(");
                                         foreach (System.Data.DataColumn col in dtmbx.Columns)
                                         {
@@ -714,23 +714,23 @@ namespace Mail_Analytics
                                 transac.Commit();
                                 cmd.Dispose();
 
-                                DT = GetRecordsFromSQLite(owp0eZ, sqconn, "");
+                                DT = GetRecordsFromSQLite(cacheTableName, sqconn, "");
                             }
-                            // kqIef is set to the fetch start time on every path, including the
+                            // lastUpdatedTime is set to the fetch start time on every path, including the
                             // finally block. The label therefore shows when the fetch began, not
                             // when it ended.
-                            kqIef = oDate;
+                            lastUpdatedTime = oDate;
                             this.Dispatcher.Invoke(new Action(() =>
                             {
-                                lblLastUpdatedTime.Content = kqIef.ToString();
+                                lblLastUpdatedTime.Content = lastUpdatedTime.ToString();
                             }));
                         }
                         else
                         {
-                            kqIef = oDate;
+                            lastUpdatedTime = oDate;
                             this.Dispatcher.Invoke(new Action(() =>
                             {
-                                lblLastUpdatedTime.Content = kqIef.ToString();
+                                lblLastUpdatedTime.Content = lastUpdatedTime.ToString();
                             }));
                         }
                     }
@@ -742,7 +742,7 @@ namespace Mail_Analytics
                     {
                         try
                         {
-                            kqIef = oDate;
+                            lastUpdatedTime = oDate;
                             if (Valuestore.UseMFA == false)
                             {
                                 // Only the non-MFA runspace is closed here. The shared MFA

@@ -439,20 +439,20 @@ namespace Mail_Analytics
                 if (SelectedListBoxItem == "Distribution Groups")
                 {
                     Reports = 2;
-                    owp0eZ = "Cache_Analytics_Groups";
+                    cacheTableName = "Cache_Analytics_Groups";
                 }
                 else if (SelectedListBoxItem == "Public Folders")
                 {
                     Reports = 4;
-                    owp0eZ = "Cache_Analytics_PublicFolders";
+                    cacheTableName = "Cache_Analytics_PublicFolders";
                 }
                 else
                 {
                     Reports = 0;
-                    owp0eZ = "Cache_Analytics_Mailbox";
+                    cacheTableName = "Cache_Analytics_Mailbox";
                 }
 
-                ClearTemporaryCache(owp0eZ);
+                ClearTemporaryCache(cacheTableName);
 
                 // A new worker is made on each refresh, so a click during a running load starts a
                 // second load.

@@ -110,7 +110,7 @@ namespace Mail_Analytics
 
         /// <summary>
         /// Startup runs in this order: the evaluation check, the UI defaults, the cache table name,
-        /// then the background load. owp0eZ must be set before loadworker starts, because the load
+        /// then the background load. cacheTableName must be set before loadworker starts, because the load
         /// reads from that table.
         /// </summary>
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -175,7 +175,7 @@ namespace Mail_Analytics
             userpikers.SelectedIndex = 0;
 
             SelectedListBoxItem = "All Mailboxes";
-            owp0eZ = "Cache_Analytics_Mailbox";
+            cacheTableName = "Cache_Analytics_Mailbox";
            
 
             LoadSavedObjects();
@@ -327,7 +327,7 @@ namespace Mail_Analytics
             _connectionstring = dbSettings.GetSqlServerSettingsFromXML(strSettingsPath, ref databaseType, ref strServerName, ref strDatabaseName, ref strLoginName, ref authenticationType, MailSuite.Support.Valuestore.TenantName);
 
             // Reports picks the cache table: 0 Mailbox, 1 MailUsers, 2 Groups, 3 MailContacts, 4
-            // PublicFolders, 5 User_Mailbox. Any other value leaves owp0eZ and the table
+            // PublicFolders, 5 User_Mailbox. Any other value leaves cacheTableName and the table
             // unchanged.
             if (Reports == 0)
             {
@@ -375,24 +375,24 @@ namespace Mail_Analytics
                 }
                 // Creating or inspecting the table first makes sure the select below never targets
                 // a missing table, and it refreshes the last-updated label.
-                CreateACCMailboxDT(owp0eZ);
+                CreateACCMailboxDT(cacheTableName);
                 // The connection is dispatched on its type name. Anything that is neither
                 // SqlConnection nor OleDbConnection is cast to SQLiteConnection, and the cast
                 // throws for any other type.
                 if (_connectionstring.ToString().ToLower().Contains("sqlconnection"))
                 {
                     SqlConnection connect = (SqlConnection)_connectionstring;
-                    DT = GetRecordsFromSQL(string.Format("[dbo].[{0}]", owp0eZ), connect, "");
+                    DT = GetRecordsFromSQL(string.Format("[dbo].[{0}]", cacheTableName), connect, "");
                 }
                 else if (_connectionstring.ToString().ToLower().Contains("oledbconnection"))
                 {
                     OleDbConnection connect = (OleDbConnection)_connectionstring;
-                    DT = GetRecordsFromMDB(string.Format("[{0}]", owp0eZ), connect, "");
+                    DT = GetRecordsFromMDB(string.Format("[{0}]", cacheTableName), connect, "");
                 }
                 else
                 {
                     SQLiteConnection connect = (SQLiteConnection)_connectionstring;
-                    DT = GetRecordsFromSQLite(string.Format("[{0}]", owp0eZ), connect, "");
+                    DT = GetRecordsFromSQLite(string.Format("[{0}]", cacheTableName), connect, "");
                 }
             }
             catch (Exception ex)
@@ -455,47 +455,47 @@ namespace Mail_Analytics
         }
 
         /// <summary>
-        /// Each CreateTable helper sets owp0eZ before creating the table, so a later
+        /// Each CreateTable helper sets cacheTableName before creating the table, so a later
         /// EnumerateRecipients reads from the same table.
         /// </summary>
         private void CreateTableMailUser()
         {
-            owp0eZ = "Cache_MailUsers";
+            cacheTableName = "Cache_MailUsers";
             CreateACCMailboxDT("Cache_MailUsers");
         }
 
         private void CreateTableMailContact()
         {
-            owp0eZ = "Cache_MailContacts";
+            cacheTableName = "Cache_MailContacts";
             CreateACCMailboxDT("Cache_MailContacts");
         }
 
         private void CreateTablePublicFolders()
         {
-            owp0eZ = "Cache_PublicFolders";
+            cacheTableName = "Cache_PublicFolders";
             CreateACCMailboxDT("Cache_PublicFolders");
         }
 
         private void CreateTableGroups()
         {
-            owp0eZ = "Cache_Groups";
+            cacheTableName = "Cache_Groups";
             CreateACCMailboxDT("Cache_Groups");
         }
 
         private void CreateTableGroupUsers()
         {
-            owp0eZ = "Cache_GroupUsers";
+            cacheTableName = "Cache_GroupUsers";
             CreateACCMailboxDT("Cache_GroupUsers");
         }
 
         private void CreateTableMailbox()
         {
-            owp0eZ = "Cache_Mailbox";
+            cacheTableName = "Cache_Mailbox";
             CreateACCMailboxDT("Cache_Mailbox");
         }
         private void CreateTableMailboxUser()
         {
-            owp0eZ = "Cache_User_Mailbox";
+            cacheTableName = "Cache_User_Mailbox";
             CreateACCMailboxDT("Cache_User_Mailbox");
         }
 
