@@ -297,7 +297,7 @@ namespace Mail_Analytics
             try
             {
                 DateTime datepart = DateTime.Now;
-                owp0eZ = "Cache_Admin1_RoleMembers";
+                cacheTableName = "Cache_Admin1_RoleMembers";
                 JObject usermember = null;
                 string displayName=string.Empty;
                 string uprinci = string.Empty;
@@ -439,14 +439,14 @@ namespace Mail_Analytics
                             bulkCopy.BatchSize = 100;
                             // A timeout of 0 lets the bulk copy run with no time limit.
                             bulkCopy.BulkCopyTimeout = 0;
-                            bulkCopy.DestinationTableName = owp0eZ;
+                            bulkCopy.DestinationTableName = cacheTableName;
 
                             bulkCopy.WriteToServer(fetchalldata);
                         }
 
                         // The table is read back from the cache after writing, so the list shows
                         // what the database holds rather than the in-memory rows.
-                        dtgetcache = GetRecordsFromSql(string.Format("[dbo].[{0}]", owp0eZ), (SqlConnection)sqlconn, "");
+                        dtgetcache = GetRecordsFromSql(string.Format("[dbo].[{0}]", cacheTableName), (SqlConnection)sqlconn, "");
                     }
                     else if (cacheConnection.ToString().ToLower().Contains("oledbconnection"))
                     {
@@ -463,7 +463,7 @@ namespace Mail_Analytics
                             try
                             {
                                 StringBuilder cmdstr = new StringBuilder();
-                                cmdstr.Append(string.Format("INSERT INTO [{0}] ", owp0eZ));
+                                cmdstr.Append(string.Format("INSERT INTO [{0}] ", cacheTableName));
                                 cmdstr.Append("(");
                                 foreach (DataColumn c in fetchalldata.Columns)
                                 {
@@ -528,7 +528,7 @@ namespace Mail_Analytics
                                 Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetAdminRoleMembers", ex.Message);
                             }
                         }
-                        dtgetcache = GetRecordsFromMdb(owp0eZ, oleconn, "");
+                        dtgetcache = GetRecordsFromMdb(cacheTableName, oleconn, "");
                     }
                     else
                     {
@@ -550,7 +550,7 @@ namespace Mail_Analytics
                             try
                             {
                                 StringBuilder cmdstr = new StringBuilder();
-                                cmdstr.Append(string.Format("INSERT INTO [{0}] ", owp0eZ));
+                                cmdstr.Append(string.Format("INSERT INTO [{0}] ", cacheTableName));
                                 cmdstr.Append("(");
                                 foreach (DataColumn c in fetchalldata.Columns)
                                 {
@@ -607,7 +607,7 @@ namespace Mail_Analytics
                         TRANSACTION.Commit();
                         COMMAND.Dispose();
 
-                        dtgetcache = GetRecordsFromSQLite(owp0eZ, sqliteconn, "");
+                        dtgetcache = GetRecordsFromSQLite(cacheTableName, sqliteconn, "");
                     }
                     // The timestamp label is updated even when no rows were written, so it
                     // reflects the time of the attempt.

@@ -21,7 +21,7 @@ namespace Mail_Analytics
         private const string ModuleName = "MailboxAndGroupSelection";
 
         // The cache table of the recipients listed (and of the users by attributes), its rows.
-        private string owp0eZ = string.Empty;
+        private string cacheTableName = string.Empty;
         private string tableName = string.Empty;
         private DataTable GlobalDataSource = new DataTable();
         private DataTable UserAttributeMailboxReport = new DataTable();
@@ -31,7 +31,7 @@ namespace Mail_Analytics
         private string UserObjectType = string.Empty;
         private bool IsSelectedMailboxesOnly;
         private object xz;
-        private BackgroundWorker yd = new BackgroundWorker();
+        private BackgroundWorker backgroundWorker = new BackgroundWorker();
         private List<ListBoxItem> lstItemUserCollection = new List<ListBoxItem>();
 
         /// <summary>

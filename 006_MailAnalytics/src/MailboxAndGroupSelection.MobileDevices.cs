@@ -44,7 +44,7 @@ namespace Mail_Analytics
                 // One timestamp is taken up front so that every row in this pass and the label
                 // shown on screen carry the same time.
                 DateTime current = DateTime.Now;
-                owp0eZ = "Cache_MobileDevices";
+                cacheTableName = "Cache_MobileDevices";
                 // The column names here must match the cache table's columns exactly. SqlBulkCopy
                 // maps by ordinal, and the INSERT statements below are built from these names.
                 DataTable subdt = new DataTable();
@@ -193,12 +193,12 @@ namespace Mail_Analytics
                                 // 100.
                                 bulkCopy.BatchSize = 100;
                                 bulkCopy.BulkCopyTimeout = 0;
-                                bulkCopy.DestinationTableName = owp0eZ;
+                                bulkCopy.DestinationTableName = cacheTableName;
                                 bulkCopy.WriteToServer(subdt);
                             }
                             // The cached table is reloaded into dtgetcache so that bgWorker4 can process
                             // it.
-                            dtgetcache = GetRecordsFromSql(string.Format("[dbo].[{0}]", owp0eZ), conn, "");
+                            dtgetcache = GetRecordsFromSql(string.Format("[dbo].[{0}]", cacheTableName), conn, "");
                         }
                         else if (cacheConnection.ToString().ToLower().Contains("oledbconnection"))
                         {
@@ -216,7 +216,7 @@ namespace Mail_Analytics
                                 try
                                 {
                                     StringBuilder sb = new StringBuilder();
-                                    sb.Append(string.Format("INSERT INTO [{0}] ", owp0eZ));
+                                    sb.Append(string.Format("INSERT INTO [{0}] ", cacheTableName));
                                     sb.Append("(");
                                     foreach (DataColumn column in subdt.Columns)
                                     {
@@ -269,7 +269,7 @@ namespace Mail_Analytics
                                     ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetMobileDevicesUsers", exc3.Message);
                                 }
                             }
-                            dtgetcache = GetRecordsFromMdb(owp0eZ, conn, "");
+                            dtgetcache = GetRecordsFromMdb(cacheTableName, conn, "");
                         }
                         else
                         {
@@ -286,7 +286,7 @@ namespace Mail_Analytics
                                 try
                                 {
                                     StringBuilder sb = new StringBuilder();
-                                    sb.Append(string.Format("INSERT INTO [{0}] ", owp0eZ));
+                                    sb.Append(string.Format("INSERT INTO [{0}] ", cacheTableName));
                                     sb.Append("(");
                                     foreach (DataColumn column in subdt.Columns)
                                     {
@@ -334,7 +334,7 @@ namespace Mail_Analytics
                                     ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetMobileDevicesUsers", exc1.Message);
                                 }
                             }
-                            dtgetcache = GetRecordsFromSQLite(owp0eZ, conn, "");
+                            dtgetcache = GetRecordsFromSQLite(cacheTableName, conn, "");
                         }
                         currentdate = current;
                         this.Dispatcher.Invoke(() =>

@@ -441,7 +441,7 @@ namespace Mail_Analytics
                 ResetRecipientView();
                 Reports = 0;
                 SelectedListBoxItem = "Mailboxes";
-                owp0eZ = "Cache_Analytics_Mailbox";
+                cacheTableName = "Cache_Analytics_Mailbox";
                 LoadRecipientsByType();
             }
             catch (Exception ex)
@@ -456,7 +456,7 @@ namespace Mail_Analytics
                 ResetRecipientView();
                 Reports = 0;
                 SelectedListBoxItem = "Shared Mailboxes";
-                owp0eZ = "Cache_Analytics_Mailbox";
+                cacheTableName = "Cache_Analytics_Mailbox";
                 LoadRecipientsByType();
             }
             catch (Exception ex)
@@ -471,15 +471,15 @@ namespace Mail_Analytics
                 ResetRecipientView();
                 Reports = 2;
                 SelectedListBoxItem = "Distribution Groups";
-                owp0eZ = "Cache_Analytics_Groups";
+                cacheTableName = "Cache_Analytics_Groups";
                 // Groups load on a BackgroundWorker rather than inline like mailboxes, so the UI
                 // stays responsive during this load.
                 EnumerateRecipients();
                 RefreshAllUsers = true;
-                yd = new BackgroundWorker();
-                yd.DoWork += backgroundWorker_DoWork;
-                yd.RunWorkerCompleted += backgroundWorker_RunWorkerCompleted;
-                yd.RunWorkerAsync();
+                backgroundWorker = new BackgroundWorker();
+                backgroundWorker.DoWork += backgroundWorker_DoWork;
+                backgroundWorker.RunWorkerCompleted += backgroundWorker_RunWorkerCompleted;
+                backgroundWorker.RunWorkerAsync();
             }
             catch (Exception ex)
             {
@@ -489,7 +489,7 @@ namespace Mail_Analytics
 
         /// <summary>
         /// Reads the database settings file, picks the SQL Server, Access or SQLite path by the
-        /// connection's type name, loads the latest cached rows for owp0eZ, and fills the list
+        /// connection's type name, loads the latest cached rows for cacheTableName, and fills the list
         /// sorted by display name. UI changes go through Dispatcher.Invoke so the method can also
         /// run on a worker thread.
         /// </summary>
@@ -541,21 +541,21 @@ namespace Mail_Analytics
                 {
                     SqlConnection sqlConnection = (SqlConnection)connection;
 
-                    recordsTable = GetRecordsFromSql("[dbo].[" + owp0eZ + "]", sqlConnection, RecipientTypeDetails);
+                    recordsTable = GetRecordsFromSql("[dbo].[" + cacheTableName + "]", sqlConnection, RecipientTypeDetails);
                 }
 
                 else if (connection.ToString().ToLower().Contains("oledbconnection") == true)
                 {
                     OleDbConnection oleDbConnection = (OleDbConnection)connection;
 
-                    recordsTable = GetRecordsFromMdb("[" + owp0eZ + "]", oleDbConnection, RecipientTypeDetails);
+                    recordsTable = GetRecordsFromMdb("[" + cacheTableName + "]", oleDbConnection, RecipientTypeDetails);
                 }
 
                 else
                 {
                     SQLiteConnection sqliteConnection = (SQLiteConnection)connection;
 
-                    recordsTable = GetRecordsFromSQLite("[" + owp0eZ + "]", sqliteConnection, RecipientTypeDetails);
+                    recordsTable = GetRecordsFromSQLite("[" + cacheTableName + "]", sqliteConnection, RecipientTypeDetails);
                 }
 
                 this.Dispatcher.Invoke((Action)(() =>

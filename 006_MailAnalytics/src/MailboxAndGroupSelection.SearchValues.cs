@@ -342,29 +342,29 @@ namespace Mail_Analytics
                 {
                     Reports = 2;
 
-                    owp0eZ = "Cache_Analytics_Groups";
+                    cacheTableName = "Cache_Analytics_Groups";
                 }
                 else if (SelectedListBoxItem == "Public Folders")
                 {
                     Reports = 4;
 
-                    owp0eZ = "Cache_Analytics_PublicFolders";
+                    cacheTableName = "Cache_Analytics_PublicFolders";
                 }
                 else
                 {
                     Reports = 0;
 
-                    owp0eZ = "Cache_Analytics_Mailbox";
+                    cacheTableName = "Cache_Analytics_Mailbox";
                 }
                 // The cache name must be set before the worker starts, since it is passed to
                 // ClearTemporaryCache first.
-                ClearTemporaryCache(owp0eZ);
+                ClearTemporaryCache(cacheTableName);
 
                 // A new worker is created on every refresh, each with its own handlers.
-                yd = new BackgroundWorker();
-                yd.DoWork += new DoWorkEventHandler(backgroundWorker_DoWork);
-                yd.RunWorkerCompleted += new RunWorkerCompletedEventHandler(backgroundWorker_RunWorkerCompleted);
-                yd.RunWorkerAsync();
+                backgroundWorker = new BackgroundWorker();
+                backgroundWorker.DoWork += new DoWorkEventHandler(backgroundWorker_DoWork);
+                backgroundWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(backgroundWorker_RunWorkerCompleted);
+                backgroundWorker.RunWorkerAsync();
 
             }
             catch (Exception err)

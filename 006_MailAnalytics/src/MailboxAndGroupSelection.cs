@@ -298,9 +298,9 @@ namespace Mail_Analytics
                                     // other property read below.
                                     var x = (protocollog.Properties["DisplayName"].Value).ToString(); ;
                                     // The discovery search mailbox is excluded here. A set
-                                    // CancellationPending on yd also makes each remaining row be
+                                    // CancellationPending on backgroundWorker also makes each remaining row be
                                     // skipped, rather than ending the loop.
-                                    if (!yd.CancellationPending && (protocollog.Properties["DisplayName"].Value).ToString() != "Discovery Search Mailbox")
+                                    if (!backgroundWorker.CancellationPending && (protocollog.Properties["DisplayName"].Value).ToString() != "Discovery Search Mailbox")
                                     {
                                         DataRow dr = dtmbx.NewRow();
                                         dr["Display Name"] = (protocollog.Properties["DisplayName"].Value).ToString();
@@ -456,12 +456,12 @@ namespace Mail_Analytics
                                     // A timeout of 0 lets the bulk copy run without a time limit.
                                     // BatchSize 100 sends the rows in groups of 100.
                                     bulkCopy.BulkCopyTimeout = 0;
-                                    bulkCopy.DestinationTableName = owp0eZ;
+                                    bulkCopy.DestinationTableName = cacheTableName;
                                     bulkCopy.WriteToServer(dtmbx);
                                 }
                                 // SQL Server is read back with the dbo schema. OLE DB and SQLite
                                 // below use the bare table name.
-                                dtgetcache = GetRecordsFromSql(string.Format("[dbo].[{0}]", owp0eZ), cnn, "");
+                                dtgetcache = GetRecordsFromSql(string.Format("[dbo].[{0}]", cacheTableName), cnn, "");
                             }
                             else if (cacheConnection.ToString().ToLower().Contains("oledbconnection"))
                             {
@@ -480,7 +480,7 @@ namespace Mail_Analytics
                                     {
                                         OleDbCommand cmd = new OleDbCommand();
                                         StringBuilder sqlQuery = new StringBuilder();
-                                        sqlQuery.Append(string.Format("INSERT INTO [{0}] ", owp0eZ));
+                                        sqlQuery.Append(string.Format("INSERT INTO [{0}] ", cacheTableName));
                                         sqlQuery.Append("(");
 
                                         foreach (DataColumn col in dtmbx.Columns)
@@ -537,7 +537,7 @@ namespace Mail_Analytics
                                         ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", ex.Message);
                                     }
                                 }
-                                dtgetcache = GetRecordsFromMdb(owp0eZ, cnn, "");
+                                dtgetcache = GetRecordsFromMdb(cacheTableName, cnn, "");
                             }
                             else
                             {
@@ -563,7 +563,7 @@ namespace Mail_Analytics
                                         // the names running from @p0 for each row.
                                         mycommand.Parameters.Clear();
                                         StringBuilder sqlQuery = new StringBuilder();
-                                        sqlQuery.Append(string.Format("INSERT INTO [{0}] ", owp0eZ));
+                                        sqlQuery.Append(string.Format("INSERT INTO [{0}] ", cacheTableName));
                                         sqlQuery.Append("(");
 
                                         foreach (DataColumn col in dtmbx.Columns)
@@ -616,7 +616,7 @@ namespace Mail_Analytics
 
                                 mytransaction.Commit();
                                 mycommand.Dispose();
-                                dtgetcache = GetRecordsFromSQLite(owp0eZ, cnn, "");
+                                dtgetcache = GetRecordsFromSQLite(cacheTableName, cnn, "");
                             }
 
                             // The last collection time is shown in lblExchangeMailboxCache whether or not any rows
@@ -896,24 +896,24 @@ namespace Mail_Analytics
                 }
 
                 //// To create ModuleName in Sql Server
-                MergeIfColumnDoesNotExists(owp0eZ);
+                MergeIfColumnDoesNotExists(cacheTableName);
 
                 if (cacheConnection.ToString().ToLower().Contains("sqlconnection"))
                 {
                     SqlConnection cnn = (SqlConnection)cacheConnection;
                     // This read decides whether GenerateData queries the service. An empty result
                     // here leads to a fresh load.
-                    dtgetcache = GetRecordsFromSql(string.Format("[dbo].[{0}]", owp0eZ), cnn, "");
+                    dtgetcache = GetRecordsFromSql(string.Format("[dbo].[{0}]", cacheTableName), cnn, "");
                 }
                 else if (cacheConnection.ToString().ToLower().Contains("oledbconnection"))
                 {
                     OleDbConnection cnn = (OleDbConnection)cacheConnection;
-                    dtgetcache = GetRecordsFromMdb(string.Format("[{0}]", owp0eZ), cnn, "");
+                    dtgetcache = GetRecordsFromMdb(string.Format("[{0}]", cacheTableName), cnn, "");
                 }
                 else
                 {
                     SQLiteConnection cnn = (SQLiteConnection)cacheConnection;
-                    dtgetcache = GetRecordsFromSQLite(string.Format("[{0}]", owp0eZ), cnn, "");
+                    dtgetcache = GetRecordsFromSQLite(string.Format("[{0}]", cacheTableName), cnn, "");
 
                 }
 

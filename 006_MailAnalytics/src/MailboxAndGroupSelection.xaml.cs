@@ -218,9 +218,9 @@ namespace Mail_Analytics
             BindUserPickersLst();
             lstLocationType.SelectedIndex = 0;
             SelectedListBoxItem = "All Mailboxes";
-            // owp0eZ names the cache table that the cache methods work on. EnumerateUsersFolders
+            // cacheTableName names the cache table that the cache methods work on. EnumerateUsersFolders
             // switches it to Cache_GroupUsers.
-            owp0eZ = "Cache_Analytics_Mailbox";
+            cacheTableName = "Cache_Analytics_Mailbox";
 
             LoadSavedObjects();
 
@@ -348,7 +348,7 @@ namespace Mail_Analytics
                 // The table is created if missing before it is read, and this call also sets
                 // sessionIndex and currentdate from the table's maximum values, so the load below
                 // never queries a table that doesn't exist.
-                MergeIfColumnDoesNotExists(owp0eZ);
+                MergeIfColumnDoesNotExists(cacheTableName);
                 // The provider is picked from the connection's type name, which ToString returns
                 // for these ADO.NET connection classes. "sqliteconnection" does not contain
                 // "sqlconnection", so a SQLite connection falls through to the last branch. Any
@@ -356,17 +356,17 @@ namespace Mail_Analytics
                 if (cacheConnection.ToString().ToLower().Contains("sqlconnection"))
                 {
                     SqlConnection sqlite = (SqlConnection)cacheConnection;
-                    dtgetcache = GetRecordsFromSql(string.Format("[dbo].[{0}]", owp0eZ), sqlite, "");
+                    dtgetcache = GetRecordsFromSql(string.Format("[dbo].[{0}]", cacheTableName), sqlite, "");
                 }
                 else if (cacheConnection.ToString().ToLower().Contains("oledbconnection"))
                 {
                     OleDbConnection sqlite = (OleDbConnection)cacheConnection;
-                    dtgetcache = GetRecordsFromMdb(string.Format("[{0}]", owp0eZ), sqlite, "");
+                    dtgetcache = GetRecordsFromMdb(string.Format("[{0}]", cacheTableName), sqlite, "");
                 }
                 else
                 {
                     SQLiteConnection sqlite = (SQLiteConnection)cacheConnection;
-                    dtgetcache = GetRecordsFromSQLite(string.Format("[{0}]", owp0eZ), sqlite, "");
+                    dtgetcache = GetRecordsFromSQLite(string.Format("[{0}]", cacheTableName), sqlite, "");
                 }
 
             }
@@ -379,7 +379,7 @@ namespace Mail_Analytics
         {
             // The field is changed first so later cache loads read the group users table rather
             // than the mailbox table.
-            owp0eZ = "Cache_GroupUsers";
+            cacheTableName = "Cache_GroupUsers";
             MergeIfColumnDoesNotExists("Cache_GroupUsers");
         }
         private void MergeIfColumnDoesNotExists(string TableName)
