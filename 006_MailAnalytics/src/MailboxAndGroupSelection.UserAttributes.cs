@@ -390,31 +390,31 @@ namespace Mail_Analytics
 								{
 									// Unset cells hold DBNull, whose ToString is "". Both empty
 									// strings and unset cells are therefore written as NULL.
-									string text = dataRow[dataColumn2.ColumnName].ToString();
-									if (text == "")
+									string cellValue = dataRow[dataColumn2.ColumnName].ToString();
+									if (cellValue == "")
 									{
-										text = null;
+										cellValue = null;
 									}
 									// OLE DB parameters are positional "?" markers, so they must
 									// be added in the same column order as the column list built
 									// above.
-									oleDbCommand.Parameters.AddWithValue("?", (object)text ?? DBNull.Value);
+									oleDbCommand.Parameters.AddWithValue("?", (object)cellValue ?? DBNull.Value);
 									stringBuilder.Append("?, ");
 								}
 								stringBuilder.Remove(stringBuilder.Length - 2, 1);
-								string text2 = stringBuilder.Append(")").ToString();
+								string insertSql = stringBuilder.Append(")").ToString();
 								// If a column name already carries brackets, wrapping it again
 								// would give "[[" or "]]". Those are collapsed back to single
 								// brackets here.
-								if (text2.ToLower().Contains("[["))
+								if (insertSql.ToLower().Contains("[["))
 								{
-									text2 = text2.Replace("[[", "[");
+									insertSql = insertSql.Replace("[[", "[");
 								}
-								if (text2.ToLower().Contains("]]"))
+								if (insertSql.ToLower().Contains("]]"))
 								{
-									text2 = text2.Replace("]]", "]");
+									insertSql = insertSql.Replace("]]", "]");
 								}
-								oleDbCommand.CommandText = text2;
+								oleDbCommand.CommandText = insertSql;
 								oleDbCommand.Connection = oleDbConnection;
 								oleDbCommand.ExecuteNonQuery();
 							}
@@ -470,29 +470,29 @@ namespace Mail_Analytics
 								stringBuilder.Append(" VALUES (");
 								foreach (DataColumn dataColumn3 in UserAttributeMailboxReport.Columns)
 								{
-									string text3 = dataRow[dataColumn3.ColumnName].ToString();
-									if (text3 == "")
+									string cellValue = dataRow[dataColumn3.ColumnName].ToString();
+									if (cellValue == "")
 									{
-										text3 = null;
+										cellValue = null;
 									}
 									// Parameters are cleared for each row, so the names restart at
 									// @p0. With 26 columns a row uses @p0 to @p25, in the same
 									// order as the column list.
 									string parameterName = "@p" + sqliteCommand.Parameters.Count;
-									sqliteCommand.Parameters.AddWithValue(parameterName, (object)text3 ?? DBNull.Value);
+									sqliteCommand.Parameters.AddWithValue(parameterName, (object)cellValue ?? DBNull.Value);
 									stringBuilder.Append(string.Format("{0}, ", parameterName));
 								}
 								stringBuilder.Remove(stringBuilder.Length - 2, 1);
-								string text4 = stringBuilder.Append(")").ToString();
-								if (text4.ToLower().Contains("[["))
+								string insertSql = stringBuilder.Append(")").ToString();
+								if (insertSql.ToLower().Contains("[["))
 								{
-									text4 = text4.Replace("[[", "[");
+									insertSql = insertSql.Replace("[[", "[");
 								}
-								if (text4.ToLower().Contains("]]"))
+								if (insertSql.ToLower().Contains("]]"))
 								{
-									text4 = text4.Replace("]]", "]");
+									insertSql = insertSql.Replace("]]", "]");
 								}
-								sqliteCommand.CommandText = text4;
+								sqliteCommand.CommandText = insertSql;
 								sqliteCommand.ExecuteNonQuery();
 							}
 							catch (Exception ex)
