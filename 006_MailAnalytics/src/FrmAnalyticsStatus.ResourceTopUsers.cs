@@ -136,11 +136,11 @@ public partial class FrmAnalyticsStatus : Form
                     {
                         try
                         {
-                            string str2 = att.Address;
-                            string str3 = att.Name;
+                            string attendeeAddress = att.Address;
+                            string attendeeName = att.Name;
                             ListEmailandDispName lsobj = new ListEmailandDispName();
-                            lsobj.emailaddress = str2;
-                            lsobj.DisplayName = str3;
+                            lsobj.emailaddress = attendeeAddress;
+                            lsobj.DisplayName = attendeeName;
                             // Appends to the caller's list without removing duplicates. The
                             // repeats are what InsertTopUsersintoDb counts later.
                             Attendee_checkList.Add(lsobj);
