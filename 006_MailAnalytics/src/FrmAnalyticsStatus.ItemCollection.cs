@@ -326,7 +326,7 @@ namespace Mail_Analytics
                                 FindItemsResults<Item> findResults = null;
                                 int offSet = 0;
                                 int itemPageSize = 100;
-                                bool flag = true;
+                                bool moreAvailable = true;
 
                                 try
                                 {
@@ -356,9 +356,9 @@ namespace Mail_Analytics
 
                                         searchFilter = new SearchFilter.SearchFilterCollection(LogicalOperator.And, searchFilterCollection1);
 
-                                        // offSet, flag and findResults are created fresh for each
+                                        // offSet, moreAvailable and findResults are created fresh for each
                                         // folder, so paging restarts at zero for every folder.
-                                        findsetups(searchFilter, folderlist, Mailsitemcollection, ref findResults, ref offSet, itemPageSize, ref flag);
+                                        findsetups(searchFilter, folderlist, Mailsitemcollection, ref findResults, ref offSet, itemPageSize, ref moreAvailable);
                                     }
                                     else
                                     {
@@ -384,7 +384,7 @@ namespace Mail_Analytics
 
                                         searchFilter = new SearchFilter.SearchFilterCollection(LogicalOperator.And, searchFilterCollection1);
 
-                                        findsetups(searchFilter, folderlist, Mailsitemcollection, ref findResults, ref offSet, itemPageSize, ref flag);
+                                        findsetups(searchFilter, folderlist, Mailsitemcollection, ref findResults, ref offSet, itemPageSize, ref moreAvailable);
                                     }
                                 }
                                 catch (Exception ex)
@@ -461,15 +461,15 @@ namespace Mail_Analytics
 
         /// <summary>
         /// Appends matching items to Mailsitemcollection one page at a time until the server
-        /// reports no more. flag and offSet are passed by ref, so after a normal finish flag is
+        /// reports no more. moreAvailable and offSet are passed by ref, so after a normal finish moreAvailable is
         /// false and a second call with the same variables fetches nothing.
         /// </summary>
-        private void findsetups(SearchFilter searchFilter, Folder filterFolder, List<Item> Mailsitemcollection, ref FindItemsResults<Item> findResults, ref int offSet, int itemPageSize, ref bool flag)
+        private void findsetups(SearchFilter searchFilter, Folder filterFolder, List<Item> Mailsitemcollection, ref FindItemsResults<Item> findResults, ref int offSet, int itemPageSize, ref bool moreAvailable)
         {
-            string vmttintq = "MailItemCollections()";
+            string methodName = "MailItemCollections()";
             try
             {
-                while (flag)
+                while (moreAvailable)
                 {
                     // Paging goes by offset. If items are added or removed during the loop, later
                     // pages can skip or repeat items.
@@ -489,10 +489,10 @@ namespace Mail_Analytics
 
                     if (findResults.MoreAvailable == false)
                     {
-                        flag = false;
+                        moreAvailable = false;
                     }
 
-                    if (flag)
+                    if (moreAvailable)
                     {
                         // The offset moves forward only while more pages remain. With a page size
                         // of 100, pages start at 0, 100, 200 and so on.
@@ -504,7 +504,7 @@ namespace Mail_Analytics
             {
                 // On an error the items from earlier pages stay in the list, and the caller goes
                 // on with that partial set.
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, vmttintq, ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, methodName, ex.Message);
             }
         }
 
@@ -517,7 +517,7 @@ namespace Mail_Analytics
         {
             try
             {
-                string vmttintq = "GetListofDistributionGroupMembers()";
+                string methodName = "GetListofDistributionGroupMembers()";
                 Collection<string> permissionDetails = new Collection<string>();
 
                 Collection<PSObject> _totalmembers = new Collection<PSObject>();
@@ -538,11 +538,11 @@ namespace Mail_Analytics
                 // empty group skips straight to the analysis.
                 if (_totalmembers.Count != 0)
                 {
-                    DistributionGroupInboxOperations(EmailAddress, UserName, Filter, Service, vmttintq, _totalmembers, permissionDetails, GetUserinboxRecords, foldername);
+                    DistributionGroupInboxOperations(EmailAddress, UserName, Filter, Service, methodName, _totalmembers, permissionDetails, GetUserinboxRecords, foldername);
                     // permissionDetails is passed by ref, so the Send As lookup can add to the
                     // details gathered during the member lookup.
                     sendasmembers = CheckPermissionsForDistributionGroup(sendasmembers, EmailAddress, UserName, "GetSendasUsers", runspace, ref permissionDetails);
-                    GetSubFoldersofDistributionGroup(EmailAddress, UserName, Filter, Service, vmttintq, sendasmembers, permissionDetails, GetUserinboxRecords);
+                    GetSubFoldersofDistributionGroup(EmailAddress, UserName, Filter, Service, methodName, sendasmembers, permissionDetails, GetUserinboxRecords);
                 }
 
                 #endregion Send As Distribution Group Members
