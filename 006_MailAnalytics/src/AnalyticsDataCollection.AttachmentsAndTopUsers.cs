@@ -36,16 +36,16 @@ namespace Mail_Analytics
 
                 // DBType selects the DDL dialect. 0 uses Access types (LONGTEXT, double), 1 uses
                 // SQL Server types (nvarchar(max), float), and 2 uses SQLite types.
-                if (Valuestore.DBType == 0)
+                if (Valuestore.DBType == Database_Type.Microsoft_Access)
                 { createTableQuery = "create table tblMailAttachmentsbyFileName([Mailbox Name] LONGTEXT, [Email Address] LONGTEXT, [Folder Path] LONGTEXT, [Folder Name] LONGTEXT, [Type] LONGTEXT, [Message Subject] LONGTEXT, [Attachment File Name] LONGTEXT, [Total Attachment Count] integer, [Total Attachment Size (KB)] double, [SessionIndex] integer, [CurrentDate] datetime)"; }
 
-                else if (Valuestore.DBType == 1)
+                else if (Valuestore.DBType == Database_Type.Microsoft_SQL)
                 {
                     createTableQuery = "create table tblMailAttachmentsbyFileName([Mailbox Name] nvarchar(max), " +
                      "[Email Address] nvarchar(max), [Folder Path] nvarchar(max), [Folder Name] nvarchar(max), [Type] nvarchar(max), [Message Subject] nvarchar(max), " +
                      "[Attachment File Name] nvarchar(max), [Total Attachment Count] int, [Total Attachment Size (KB)] float, [SessionIndex] int, [CurrentDate] datetime)";
                 }
-                else if (Valuestore.DBType == 2)
+                else if (Valuestore.DBType == Database_Type.SQLite)
                     createTableQuery = "create table tblMailAttachmentsbyFileName([Mailbox Name] nvarchar, " +
                     "[Email Address] nvarchar, [Folder Path] nvarchar, [Folder Name] nvarchar, [Type] nvarchar, [Message Subject] nvarchar, " +
                     "[Attachment File Name] nvarchar, [Total Attachment Count] int, [Total Attachment Size (KB)] float, [SessionIndex] int, [CurrentDate] datetime)";
@@ -259,15 +259,15 @@ namespace Mail_Analytics
 
                 string createTableQuery = string.Empty;
 
-                if (Valuestore.DBType == 0)
+                if (Valuestore.DBType == Database_Type.Microsoft_Access)
                 { createTableQuery = "create table tblMailAttachmentsbyKeywords([Mailbox Name] LONGTEXT, [Email Address] LONGTEXT, [Folder Path] LONGTEXT, [Folder Name] LONGTEXT, [Type] LONGTEXT, [Message Subject] LONGTEXT, [Message Size (KB)] double, [Attachment File Name] LONGTEXT, [Attachment File Extension] LONGTEXT, [Extension Type] LONGTEXT, [Attachment Size (KB)] double, [SessionIndex] integer, [CurrentDate] datetime)"; }
 
-                else if (Valuestore.DBType == 1)
+                else if (Valuestore.DBType == Database_Type.Microsoft_SQL)
                 {
                     createTableQuery = "create table tblMailAttachmentsbyKeywords([Mailbox Name] nvarchar(max), " +
                      "[Email Address] nvarchar(max), [Folder Path] nvarchar(max), [Folder Name] nvarchar(max), [Type] nvarchar(max), [Message Subject] nvarchar(max), [Message Size (KB)] float, [Attachment File Name] nvarchar(max), [Attachment File Extension] nvarchar(max), [Extension Type] nvarchar(max), [Attachment Size (KB)] float, [SessionIndex] int, [CurrentDate] datetime)";
                 }
-                else if (Valuestore.DBType == 2)
+                else if (Valuestore.DBType == Database_Type.SQLite)
                     createTableQuery = "create table tblMailAttachmentsbyKeywords([Mailbox Name] nvarchar, " +
                    "[Email Address] nvarchar, [Folder Path] nvarchar, [Folder Name] nvarchar, [Type] nvarchar, [Message Subject] nvarchar, [Message Size (KB)] float, [Attachment File Name] nvarchar, [Attachment File Extension] nvarchar, [Extension Type] nvarchar, [Attachment Size (KB)] float, [SessionIndex] int, [CurrentDate] datetime)";
                 
@@ -502,15 +502,15 @@ namespace Mail_Analytics
 
                 string createTableQuery = string.Empty;
 
-                if (Valuestore.DBType == 0)
+                if (Valuestore.DBType == Database_Type.Microsoft_Access)
                 { createTableQuery = "create table tblTopUsersbyMailboxCountandSize([Mailbox Name] LONGTEXT, [Email Address] LONGTEXT, [Total Mail Count] integer, [Total Mail Size(MB)] double, [SessionIndex] integer, [CurrentDate] datetime)"; }
 
-                else if (Valuestore.DBType == 1)
+                else if (Valuestore.DBType == Database_Type.Microsoft_SQL)
                 {
                     createTableQuery = "create table tblTopUsersbyMailboxCountandSize([Mailbox Name] nvarchar(max), " +
                      "[Email Address] nvarchar(max), [Total Mail Count] int, [Total Mail Size(MB)] float, [SessionIndex] int, [CurrentDate] datetime)";
                 }
-                else if (Valuestore.DBType == 2)
+                else if (Valuestore.DBType == Database_Type.SQLite)
                     createTableQuery = "create table tblTopUsersbyMailboxCountandSize([Mailbox Name] nvarchar, " +
                     "[Email Address] nvarchar, [Total Mail Count] int, [Total Mail Size(MB)] float, [SessionIndex] int, [CurrentDate] datetime)";
 

@@ -197,7 +197,7 @@ namespace Mail_Analytics
 
                         // DBType 1 reads through the SQL Server connection reportSqlConnection and DBType 2 through
                         // the SQLite connection reportSqliteConnection. Any other value reads nothing.
-                        if (Valuestore.DBType == 1)
+                        if (Valuestore.DBType == Database_Type.Microsoft_SQL)
                         {
                             if (reportSqlConnection.State == 0)
                             {
@@ -233,7 +233,7 @@ namespace Mail_Analytics
                             }
                             sqlda.Dispose();
                         }
-                        else if (Valuestore.DBType == 2)
+                        else if (Valuestore.DBType == Database_Type.SQLite)
                         {
                             if (reportSqliteConnection.State == 0)
                             {
@@ -267,13 +267,13 @@ namespace Mail_Analytics
                 }
                 // The connection is closed only when it is still open, which also covers the case
                 // where the connection was never opened.
-                if (Valuestore.DBType == 1)
+                if (Valuestore.DBType == Database_Type.Microsoft_SQL)
                 {
 
                     if (reportSqlConnection != null && reportSqlConnection.State == ConnectionState.Open)
                         reportSqlConnection.Close();
                 }
-                else if (Valuestore.DBType == 2)
+                else if (Valuestore.DBType == Database_Type.SQLite)
                 {
                     if (reportSqliteConnection != null && reportSqliteConnection.State == ConnectionState.Open)
                         reportSqliteConnection.Close();
@@ -392,7 +392,7 @@ namespace Mail_Analytics
             {
                 string query = string.Empty;
                 tableName = "TBL_DistributionMemberInboxMails_1";
-                if (Valuestore.DBType == 1)
+                if (Valuestore.DBType == Database_Type.Microsoft_SQL)
                 {
                     // SQL Server uses nvarchar(max) for text columns. The column names, including
                     // [CurrecntDate], must match what other queries against these tables use.
@@ -400,7 +400,7 @@ namespace Mail_Analytics
                                   "([Group Name] nvarchar(max),[Group Email Address] nvarchar(max),[Mailbox Name] nvarchar(max), [Email Address] nvarchar(max),[Folder Name] nvarchar(max),[Folder Path] nvarchar(max)," +
                                    "[Internet Message Id] nvarchar(Max),[Mail Received Time] DateTime,[From] nvarchar(max),[To] nvarchar(max),[Cc] nvarchar(max),[Bcc] nvarchar(max),[Subject] nvarchar(max),[CurrecntDate] datetime,[SessionIndex] int)", tableName);
                 }
-                if (Valuestore.DBType == 2)
+                if (Valuestore.DBType == Database_Type.SQLite)
                 {
                     // SQLite uses nvarchar without a length, since it does not limit text by
                     // declared size. The column set matches the SQL Server form.
@@ -417,12 +417,12 @@ namespace Mail_Analytics
                 // The same query variable and tableName field are reused for the second table, so
                 // each statement is built before its own create call.
                 tableName = "TBL_DisGroupSendAsUserSentMailsTable";
-                if (Valuestore.DBType == 1)
+                if (Valuestore.DBType == Database_Type.Microsoft_SQL)
                 {
                     query = string.Format("Create table {0}" +
                                   "([Group Name] nvarchar(max),[Group Email Address] nvarchar(max),[User Email Address] nvarchar(max),[Folder Name] nvarchar(max),[In Reply To] nvarchar(Max),[Mail Sent Time] DateTime,[From] nvarchar(max),[To] nvarchar(max),[Cc] nvarchar(max),[Subject] nvarchar(max),[CurrecntDate] datetime,[SessionIndex] int)", tableName);
                 }
-                else if (Valuestore.DBType == 2)
+                else if (Valuestore.DBType == Database_Type.SQLite)
                 {
                     query = string.Format("Create table {0}" +
                                 "([Group Name] nvarchar,[Group Email Address] nvarchar,[User Email Address] nvarchar,[Folder Name] nvarchar,[In Reply To]nvarchar,[Mail Sent Time] DateTime,[From] nvarchar,[To] nvarchar,[Cc] nvarchar,[Subject] nvarchar,[CurrecntDate] datetime,[SessionIndex] integer)", tableName);
@@ -434,12 +434,12 @@ namespace Mail_Analytics
                 }
             }
             // The connection is closed whether or not the tables were created.
-            if (Valuestore.DBType == 1)
+            if (Valuestore.DBType == Database_Type.Microsoft_SQL)
             {
                 if (reportSqlConnection != null && reportSqlConnection.State == ConnectionState.Open)
                     reportSqlConnection.Close();
             }
-            else if (Valuestore.DBType == 2)
+            else if (Valuestore.DBType == Database_Type.SQLite)
             {
                 if (reportSqliteConnection != null && reportSqliteConnection.State == ConnectionState.Open)
                     reportSqliteConnection.Close();

@@ -25,15 +25,15 @@ namespace Mail_Analytics
             {
                 reportTableName = "tblEventAnalyticsVolume";
                 string createQuery = string.Empty;
-                if (Valuestore.DBType == 0)
+                if (Valuestore.DBType == Database_Type.Microsoft_Access)
                 {
                     createQuery = "create table tblEventAnalyticsVolume([Teams Name] LONGTEXT, [Address of Teams] LONGTEXT, [Total Number of Meetings] integer, [Total Meeting Hours] double, [SessionIndex] integer, [CurrentDate] datetime)";
                 }
-                else if (Valuestore.DBType == 1)
+                else if (Valuestore.DBType == Database_Type.Microsoft_SQL)
                 {
                     createQuery = "create table tblEventAnalyticsVolume([Teams Name] nvarchar(max), [Address of Teams] nvarchar(max), [Total Number of Meetings] int, [Total Meeting Hours] float, [SessionIndex] int, [CurrentDate] datetime)";
                 }
-                else if (Valuestore.DBType == 2)
+                else if (Valuestore.DBType == Database_Type.SQLite)
                 {
                     createQuery = "create table tblEventAnalyticsVolume([Teams Name] nvarchar, [Address of Teams] nvarchar, [Total Number of Meetings] int, [Total Meeting Hours] float, [SessionIndex] int, [CurrentDate] datetime)";
                 }

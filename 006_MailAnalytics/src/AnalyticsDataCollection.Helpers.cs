@@ -282,7 +282,7 @@ namespace Mail_Analytics
                             returnValue = fieldValue;
 
                             //If DB is Sql Server, append  Unicode format in query for value format
-                            if (MailSuite.Support.Valuestore.DBType == 1)
+                            if (MailSuite.Support.Valuestore.DBType == Database_Type.Microsoft_SQL)
                             {
                                 returnValue = string.Format("N'{0}'", returnValue);
                             }

@@ -37,21 +37,21 @@ namespace Mail_Analytics
 
                 // DBType 0 builds Access types, 1 SQL Server and 2 SQLite. Any other value leaves
                 // createQuery empty.
-                if (Valuestore.DBType == 0)
+                if (Valuestore.DBType == Database_Type.Microsoft_Access)
                 {
                     createQuery = "Create table TblMailsOnNonWorkingHours([Mailbox Name] LONGTEXT, [Email Address] LONGTEXT, [Folder Path] LONGTEXT, [Folder Name] LONGTEXT," +
                         "[SessionIndex] integer, [Sent Time] datetime, [Received Time] DateTime," +
                         "[Modified Time] DateTime, [Created Time] DateTime," +
                         "[From] LONGTEXT,[To] LONGTEXT,[Cc] LONGTEXT,[Bcc] LONGTEXT,[Subject] LONGTEXT,[Attachments] LONGTEXT)";
                 }
-                else if (Valuestore.DBType == 1)
+                else if (Valuestore.DBType == Database_Type.Microsoft_SQL)
                 {
                     createQuery = "Create table TblMailsOnNonWorkingHours([Mailbox Name] nvarchar(max), [Email Address] nvarchar(max), [Folder Path] nvarchar(max), [Folder Name] nvarchar(max)," +
                         "[SessionIndex] int, [Sent Time] datetime, [Received Time] DateTime," +
                         "[Modified Time] DateTime, [Created Time] DateTime,[From] nvarchar(max),[To] nvarchar(max),[Cc] nvarchar(max),[Bcc] nvarchar(max),[Subject] nvarchar(max),[Attachments] nvarchar(max))";
 
                 }
-                else if (Valuestore.DBType == 2)
+                else if (Valuestore.DBType == Database_Type.SQLite)
                 {
                     createQuery = "Create table TblMailsOnNonWorkingHours([Mailbox Name] nvarchar, [Email Address] nvarchar, [Folder Path] nvarchar, [Folder Name] nvarchar," +
                         "[SessionIndex] int, [Sent Time] datetime, [Received Time] DateTime," +
@@ -438,15 +438,15 @@ namespace Mail_Analytics
 
                 // Same DBType mapping as the non-working-hours table: 0 Access, 1 SQL Server, 2
                 // SQLite.
-                if (Valuestore.DBType == 0)
+                if (Valuestore.DBType == Database_Type.Microsoft_Access)
                 {
                     createQuery = "create table tblInboundOutboundVolume([Mailbox Name] LONGTEXT, [Email Address] LONGTEXT, [Folder Path] LONGTEXT, [Folder Name] LONGTEXT, [Type] LONGTEXT, [Received Date] DateTime, [SessionIndex] integer, [CurrentDate] datetime)";
                 }
-                else if (Valuestore.DBType == 1)
+                else if (Valuestore.DBType == Database_Type.Microsoft_SQL)
                 {
                     createQuery = "create table tblInboundOutboundVolume([Mailbox Name] nvarchar(max), [Email Address] nvarchar(max), [Folder Path] nvarchar(max), [Folder Name] nvarchar(max), [Type] nvarchar(max), [Received Date] Datetime, [SessionIndex] int, [CurrentDate] datetime)";
                 }
-                else if (Valuestore.DBType == 2)
+                else if (Valuestore.DBType == Database_Type.SQLite)
                 {
                     createQuery = "create table tblInboundOutboundVolume([Mailbox Name] nvarchar, [Email Address] nvarchar, [Folder Path] nvarchar, [Folder Name] nvarchar, [Type] nvarchar, [Received Date] Datetime, [SessionIndex] int, [CurrentDate] datetime)";
                 }

@@ -235,7 +235,7 @@ namespace Mail_Analytics
             try
             {
                 string deleteQuery = string.Empty;
-                if (MailSuite.Support.Valuestore.DBType == 1)
+                if (MailSuite.Support.Valuestore.DBType == Database_Type.Microsoft_SQL)
                 {
                     if (con2.State == System.Data.ConnectionState.Closed)
                     {
@@ -255,7 +255,7 @@ namespace Mail_Analytics
                     // callers must reopen it before using it.
                     con2.Close();
                 }
-                else if (MailSuite.Support.Valuestore.DBType == 2)
+                else if (MailSuite.Support.Valuestore.DBType == Database_Type.SQLite)
                 {
                     if (con.State == System.Data.ConnectionState.Closed)
                     {

@@ -43,15 +43,15 @@ namespace Mail_Analytics
                 string commandString = string.Empty;
                 // DBType 0 is OleDb (LONGTEXT), 1 is SqlClient (nvarchar(max)) and 2 is SQLite
                 // (plain nvarchar). Any other value leaves commandString empty.
-                if (Valuestore.DBType == 0)
+                if (Valuestore.DBType == Database_Type.Microsoft_Access)
                 {
                     commandString = "create table  " + reportTableName + "([Mailbox Name] LONGTEXT, [Email Address] LONGTEXT, [AccountType] LONGTEXT, [Direction] LONGTEXT, [Total Mail Count] integer, [SessionIndex] integer, [CurrentDate] datetime)";
                 }
-                else if (Valuestore.DBType == 1)
+                else if (Valuestore.DBType == Database_Type.Microsoft_SQL)
                 {
                     commandString = "create table  " + reportTableName + "([Mailbox Name] nvarchar(max), [Email Address] nvarchar(max), [AccountType] nvarchar(max), [Direction] nvarchar(max), [Total Mail Count] int, [SessionIndex] int, [CurrentDate] datetime)";
                 }
-                else if (Valuestore.DBType == 2)
+                else if (Valuestore.DBType == Database_Type.SQLite)
                 {
                     commandString = "create table  " + reportTableName + "([Mailbox Name] nvarchar, [Email Address] nvarchar, [AccountType] nvarchar, [Direction] nvarchar, [Total Mail Count] int, [SessionIndex] int, [CurrentDate] datetime)";
                 }
@@ -235,15 +235,15 @@ namespace Mail_Analytics
             {
                 reportTableName = "tblAnalyticsGrowthReport";
                 string commandString = string.Empty;
-                if (Valuestore.DBType == 0)
+                if (Valuestore.DBType == Database_Type.Microsoft_Access)
                 {
                     commandString = "create table  " + reportTableName + "([Display Name] LONGTEXT, [Email Address] LONGTEXT, [Type] LONGTEXT, [Created Date] datetime, [SessionIndex] integer, [CurrentDate] datetime)";
                 }
-                else if (Valuestore.DBType == 1)
+                else if (Valuestore.DBType == Database_Type.Microsoft_SQL)
                 {
                     commandString = "create table  " + reportTableName + "([Display Name] nvarchar(max), [Email Address] nvarchar(max), [Type] nvarchar(max), [Created Date] datetime, [SessionIndex] int, [CurrentDate] datetime)";
                 }
-                else if (Valuestore.DBType == 2)
+                else if (Valuestore.DBType == Database_Type.SQLite)
                 {
                     commandString = "create table  " + reportTableName + "([Display Name] nvarchar, [Email Address] nvarchar, [Type] nvarchar, [Created Date] datetime, [SessionIndex] int, [CurrentDate] datetime)";
                 }
@@ -594,7 +594,7 @@ namespace Mail_Analytics
                 // DBType 1 uses the SqlClient connection. Every other value, including 0, takes
                 // the SQLite branch below and uses SqliteConnection, even though
                 // CheckAndCreateDatabaseTables creates DBType 0 tables through OleDb.
-                if (Valuestore.DBType == 1)
+                if (Valuestore.DBType == Database_Type.Microsoft_SQL)
                 {
 
                     try

@@ -402,12 +402,12 @@ namespace Mail_Analytics
                 {
                     Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, methodName, ex.Message);
                 }
-                if (MailSuite.Support.Valuestore.DBType == 1)
+                if (MailSuite.Support.Valuestore.DBType == Database_Type.Microsoft_SQL)
                 {
                     if (sql_con != null && sql_con.State == System.Data.ConnectionState.Open)
                         sql_con.Close();
                 }
-                else if (MailSuite.Support.Valuestore.DBType == 2)
+                else if (MailSuite.Support.Valuestore.DBType == Database_Type.SQLite)
                 {
                     if (sql_lite_con != null && sql_lite_con.State == System.Data.ConnectionState.Open)
                         sql_lite_con.Close();
