@@ -38,15 +38,15 @@ namespace Mail_Analytics
                 SQLiteDataReader sqlitereader = null;
 
 
-                if (Valuestore.DBType == 1)
+                if (Valuestore.DBType == Database_Type.Microsoft_SQL)
                 {
                     reader = Msg.OpenDataReaderWithQuery(query, connection, "");
                 }
-                else if (Valuestore.DBType == 0)
+                else if (Valuestore.DBType == Database_Type.Microsoft_Access)
                 {
                     oledbreader = Msg.OpenOleDataReaderWithQuery(query, oledbconn, true, "");
                 }
-                else if (Valuestore.DBType == 2)
+                else if (Valuestore.DBType == Database_Type.SQLite)
                 {
                     sqlitereader = Msg.OpenLiteDataReaderWithQuery(query, sqliteconn, "");
                 }
@@ -62,7 +62,7 @@ namespace Mail_Analytics
                 // Each store repeats the same four steps: show the marquee, build the grid
                 // columns, load the rows into a DataTable, then filter to the newest session and
                 // bind. A change to one branch needs the same change in the other two.
-                if (Valuestore.DBType == 1)
+                if (Valuestore.DBType == Database_Type.Microsoft_SQL)
                 {
                     if (reader != null)
                     {
@@ -224,7 +224,7 @@ namespace Mail_Analytics
                         }
                     }
                 }
-                else if (Valuestore.DBType == 2)
+                else if (Valuestore.DBType == Database_Type.SQLite)
                 {
                     // SQLite path. The same steps as SQL Server, with the SQLite reader.
                     if (sqlitereader != null)
@@ -343,7 +343,7 @@ namespace Mail_Analytics
                         }
                     }
                 }
-                else if(Valuestore.DBType == 0)
+                else if(Valuestore.DBType == Database_Type.Microsoft_Access)
                 {
                     // OleDb (Access) path.
                     if (oledbreader != null)
@@ -506,7 +506,7 @@ namespace Mail_Analytics
                 // example, O'Neil becomes O''Neil. A null id becomes an empty string and matches
                 // only an empty Report Id.
                 string reportidValue = (reportid ?? string.Empty).Replace("'", "''");
-                if (Valuestore.DBType == 1)
+                if (Valuestore.DBType == Database_Type.Microsoft_SQL)
                 {//sql server
                     SqlDataReader reader = null;
                     reader = Msg.OpenDataReaderWithQuery("Select Distinct [Report Condition] From Filter_2 Where [Report Id] = '" + reportidValue + "'", connection, "GetFilterQuery()");
@@ -522,7 +522,7 @@ namespace Mail_Analytics
                     }                   
                     if (reader != null) reader.Close();
                 }
-                else if (Valuestore.DBType == 0)
+                else if (Valuestore.DBType == Database_Type.Microsoft_Access)
                 {//oledb
                     // Pauses the calling thread for half a second before querying the Access file.
                     // On the UI thread, this freezes the form for that time.
@@ -540,7 +540,7 @@ namespace Mail_Analytics
                 }
 
 
-                else if (Valuestore.DBType == 2)
+                else if (Valuestore.DBType == Database_Type.SQLite)
                 {//SQlite
                     SQLiteDataReader sqlitereader = null;
                     sqlitereader = Msg.OpenLiteDataReaderWithQuery("Select Distinct [Report Condition] From Filter_2 Where [Report Id] = '" + reportidValue + "'", sqliteconn, "GetFilterQuery()");

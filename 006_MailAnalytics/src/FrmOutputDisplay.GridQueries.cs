@@ -254,14 +254,14 @@ namespace Mail_Analytics
                         {
                             // DBType 0 and 1 share the TOP syntax. Every other value is treated as
                             // SQLite.
-                            if (Valuestore.DBType == 0 || Valuestore.DBType == 1)
+                            if (Valuestore.DBType == Database_Type.Microsoft_Access || Valuestore.DBType == Database_Type.Microsoft_SQL)
                                 strQuery = string.Format("SELECT TOP 10 {0} FROM {1} WHERE [SessionIndex] = {2} Order By [Total Mail Count] DESC", bindColumns.ToString(), TableName, ProcessIndex);
                             else
                                 strQuery = string.Format("SELECT {0} FROM {1} WHERE [SessionIndex] = {2} Order By [Total Mail Count] DESC LIMIT 10", bindColumns.ToString(), TableName, ProcessIndex);
                         }
                         else
                         {
-                            if (Valuestore.DBType == 0 || Valuestore.DBType == 1)
+                            if (Valuestore.DBType == Database_Type.Microsoft_Access || Valuestore.DBType == Database_Type.Microsoft_SQL)
                                 strQuery = string.Format("SELECT TOP 10 {0} FROM {1} WHERE [SessionIndex] = {2} and {3} Order By [Total Mail Count] DESC", bindColumns.ToString(), TableName, ProcessIndex, FilterQuery);
                             else
                                 strQuery = string.Format("SELECT {0} FROM {1} WHERE [SessionIndex] = {2} and {3} Order By [Total Mail Count] DESC LIMIT 10", bindColumns.ToString(), TableName, ProcessIndex, FilterQuery);
@@ -273,14 +273,14 @@ namespace Mail_Analytics
                         // parentheses, so it must stay bracketed.
                         if (!hasSavedFilter)
                         {
-                            if (Valuestore.DBType == 0 || Valuestore.DBType == 1)
+                            if (Valuestore.DBType == Database_Type.Microsoft_Access || Valuestore.DBType == Database_Type.Microsoft_SQL)
                                 strQuery = string.Format("SELECT TOP 10 {0} FROM {1} WHERE [SessionIndex] = {2} Order By [Total Mail Size(MB)] DESC", bindColumns.ToString(), TableName, ProcessIndex);
                             else
                                 strQuery = string.Format("SELECT {0} FROM {1} WHERE [SessionIndex] = {2} Order By [Total Mail Size(MB)] DESC LIMIT 10", bindColumns.ToString(), TableName, ProcessIndex);
                         }
                         else
                         {
-                            if (Valuestore.DBType == 0 || Valuestore.DBType == 1)
+                            if (Valuestore.DBType == Database_Type.Microsoft_Access || Valuestore.DBType == Database_Type.Microsoft_SQL)
                                 strQuery = string.Format("SELECT TOP 10 {0} FROM {1} WHERE [SessionIndex] = {2} and {3} Order By [Total Mail Size(MB)] DESC", bindColumns.ToString(), TableName, ProcessIndex, FilterQuery);
                             else
                                 strQuery = string.Format("SELECT {0} FROM {1} WHERE [SessionIndex] = {2} and {3} Order By [Total Mail Size(MB)] DESC LIMIT 10", bindColumns.ToString(), TableName, ProcessIndex, FilterQuery);
@@ -295,14 +295,14 @@ namespace Mail_Analytics
                         {
                             if (!hasSavedFilter)
                             {
-                                if (Valuestore.DBType == 0 || Valuestore.DBType == 1)
+                                if (Valuestore.DBType == Database_Type.Microsoft_Access || Valuestore.DBType == Database_Type.Microsoft_SQL)
                                     strQuery = string.Format("SELECT TOP 10 {0} FROM {1} WHERE ([SessionIndex] = {2} AND [Direction] = 'Outgoing') Order By [Total Mail Count] DESC", bindColumns.ToString(), TableName, ProcessIndex);
                                 else
                                     strQuery = string.Format("SELECT {0} FROM {1} WHERE ([SessionIndex] = {2} AND [Direction] = 'Outgoing') Order By [Total Mail Count] DESC LIMIT 10", bindColumns.ToString(), TableName, ProcessIndex);
                             }
                             else
                             {
-                                if (Valuestore.DBType == 0 || Valuestore.DBType == 1)
+                                if (Valuestore.DBType == Database_Type.Microsoft_Access || Valuestore.DBType == Database_Type.Microsoft_SQL)
                                     strQuery = string.Format("SELECT TOP 10 {0} FROM {1} WHERE ([SessionIndex] = {2} and {3} AND [Direction] = 'Outgoing') Order By [Total Mail Count] DESC", bindColumns.ToString(), TableName, ProcessIndex, FilterQuery);
                                 else
                                     strQuery = string.Format("SELECT {0} FROM {1} WHERE ([SessionIndex] = {2} and {3} AND [Direction] = 'Outgoing') Order By [Total Mail Count] DESC LIMIT 10", bindColumns.ToString(), TableName, ProcessIndex, FilterQuery);
@@ -313,14 +313,14 @@ namespace Mail_Analytics
                             if (!hasSavedFilter)
                             {
 
-                                if (Valuestore.DBType == 0 || Valuestore.DBType == 1)
+                                if (Valuestore.DBType == Database_Type.Microsoft_Access || Valuestore.DBType == Database_Type.Microsoft_SQL)
                                     strQuery = string.Format("SELECT TOP 10 {0} FROM {1} WHERE ([SessionIndex] = {2} AND [Direction] = 'Incoming') Order By [Total Mail Count] DESC", bindColumns.ToString(), TableName, ProcessIndex);
                                 else
                                     strQuery = string.Format("SELECT {0} FROM {1} WHERE ([SessionIndex] = {2} AND [Direction] = 'Incoming') Order By [Total Mail Count] DESC LIMIT 10", bindColumns.ToString(), TableName, ProcessIndex);
                             }
                             else
                             {
-                                if (Valuestore.DBType == 0 || Valuestore.DBType == 1)
+                                if (Valuestore.DBType == Database_Type.Microsoft_Access || Valuestore.DBType == Database_Type.Microsoft_SQL)
                                     strQuery = string.Format("SELECT TOP 10 {0} FROM {1} WHERE ([SessionIndex] = {2} and {3} AND [Direction] = 'Incoming') Order By [Total Mail Count] DESC", bindColumns.ToString(), TableName, ProcessIndex, FilterQuery);
                                 else
                                     strQuery = string.Format("SELECT {0} FROM {1} WHERE ([SessionIndex] = {2} and {3} AND [Direction] = 'Incoming') Order By [Total Mail Count] DESC LIMIT 10", bindColumns.ToString(), TableName, ProcessIndex, FilterQuery);
@@ -331,14 +331,14 @@ namespace Mail_Analytics
                             // MA11 narrows the outgoing ranking further to group accounts.
                             if (!hasSavedFilter)
                             {
-                                if (Valuestore.DBType == 0 || Valuestore.DBType == 1)
+                                if (Valuestore.DBType == Database_Type.Microsoft_Access || Valuestore.DBType == Database_Type.Microsoft_SQL)
                                     strQuery = string.Format("SELECT TOP 10 {0} FROM {1} WHERE ([SessionIndex] = {2} AND [Direction] = 'Outgoing' AND [AccountType] = 'group') Order By [Total Mail Count] DESC", bindColumns.ToString(), TableName, ProcessIndex);
                                 else
                                     strQuery = string.Format("SELECT {0} FROM {1} WHERE ([SessionIndex] = {2} AND [Direction] = 'Outgoing' AND [AccountType] = 'group') Order By [Total Mail Count] DESC LIMIT 10", bindColumns.ToString(), TableName, ProcessIndex);
                             }
                             else
                             {
-                                if (Valuestore.DBType == 0 || Valuestore.DBType == 1)
+                                if (Valuestore.DBType == Database_Type.Microsoft_Access || Valuestore.DBType == Database_Type.Microsoft_SQL)
                                     strQuery = string.Format("SELECT TOP 10 {0} FROM {1} WHERE ([SessionIndex] = {2} and {3} AND [Direction] = 'Outgoing' AND [AccountType] = 'group') Order By [Total Mail Count] DESC", bindColumns.ToString(), TableName, ProcessIndex, FilterQuery);
                                 else
                                     strQuery = string.Format("SELECT {0} FROM {1} WHERE ([SessionIndex] = {2} and {3} AND [Direction] = 'Outgoing' AND [AccountType] = 'group') Order By [Total Mail Count] DESC LIMIT 10", bindColumns.ToString(), TableName, ProcessIndex, FilterQuery);
@@ -432,7 +432,7 @@ namespace Mail_Analytics
                 // DBType 0 goes through the OleDb connection, 1 through the SqlClient connection
                 // and 2 through SQLite. Any other value leaves dtable empty and shows an empty
                 // grid.
-                if (Valuestore.DBType == 0)
+                if (Valuestore.DBType == Database_Type.Microsoft_Access)
                 {
                     FilterQuery = GetFilterQuery(Valuestore.ReportId);
                     if (string.IsNullOrEmpty(FilterQuery))
@@ -487,7 +487,7 @@ namespace Mail_Analytics
                         }
                     }
                 }
-                else if (Valuestore.DBType == 1)
+                else if (Valuestore.DBType == Database_Type.Microsoft_SQL)
                 {
                     FilterQuery = GetFilterQuery(Valuestore.ReportId);
                     if (string.IsNullOrEmpty(FilterQuery))
@@ -536,7 +536,7 @@ namespace Mail_Analytics
                         }
                     }
                 }
-                else if (Valuestore.DBType == 2)
+                else if (Valuestore.DBType == Database_Type.SQLite)
                 {
                     FilterQuery = GetFilterQuery(Valuestore.ReportId);
                     if (string.IsNullOrEmpty(FilterQuery))

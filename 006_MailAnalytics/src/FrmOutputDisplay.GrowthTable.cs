@@ -81,17 +81,17 @@ namespace Mail_Analytics
             }
             #endregion
             #region Datatableretrieve
-            if (Valuestore.DBType == 0)
+            if (Valuestore.DBType == Database_Type.Microsoft_Access)
             {
                 // The retrieve call replaces dtsource by ref, so the table passed in only survives
                 // when DBType is not 0, 1 or 2.
                 getRecordsFromMdb(StrReportId, oledbconn, FilterQuery, ref dtsource);
             }
-            else if (Valuestore.DBType == 1)
+            else if (Valuestore.DBType == Database_Type.Microsoft_SQL)
             {
                 getRecordsFromSql(StrReportId, connection, FilterQuery, ref dtsource);
             }
-            else if (Valuestore.DBType == 2)
+            else if (Valuestore.DBType == Database_Type.SQLite)
             {
                 getRecordsFromSqlite(StrReportId, sqliteconn, FilterQuery, ref dtsource);
             }

@@ -51,7 +51,7 @@ namespace Mail_Analytics
                 // The session index is resolved before the report query runs, and the query
                 // depends on it for all three database kinds.
                 GetSessionIndex(Organization_Name, _sqlconnection, _oleDBConnection, _sqliteConnection, Valuestore.DBType);
-                if (Valuestore.DBType == 0)
+                if (Valuestore.DBType == Database_Type.Microsoft_Access)
                 {
                     // hasSavedFilter records whether a saved filter exists for the current report; an empty or
                     // null filter query sets it to false.
@@ -141,7 +141,7 @@ namespace Mail_Analytics
                         }
                     }
                 }
-                else if (Valuestore.DBType == 1)
+                else if (Valuestore.DBType == Database_Type.Microsoft_SQL)
                 {
                     FilterQuery = GetFilterQuery(Valuestore.ReportId);
                     if (string.IsNullOrEmpty(FilterQuery))
@@ -211,7 +211,7 @@ namespace Mail_Analytics
                         }
                     }
                 }
-                else if (Valuestore.DBType == 2)
+                else if (Valuestore.DBType == Database_Type.SQLite)
                 {
                     FilterQuery = GetFilterQuery(Valuestore.ReportId);
                     if (string.IsNullOrEmpty(FilterQuery))
