@@ -702,7 +702,7 @@ namespace Mail_Analytics.User_Control
 
                 // DBType 2 reads from SQLite and DBType 1 reads from SQL Server. Any other value
                 // leaves dt empty, so the output has headers only.
-                if (Valuestore.DBType == 2)
+                if (Valuestore.DBType == Database_Type.SQLite)
                 {
                     // The object returned by the settings call is cast to the connection type that
                     // matches DBType. If they disagree, the cast throws and the catch below logs
@@ -736,7 +736,7 @@ namespace Mail_Analytics.User_Control
                     }
 
                 }
-                else if (Valuestore.DBType == 1)
+                else if (Valuestore.DBType == Database_Type.Microsoft_SQL)
                 {
                     System.Data.SqlClient.SqlConnection sqlconnection = (System.Data.SqlClient.SqlConnection)cstr;
                     System.Data.SqlClient.SqlCommand sqlCommand = new System.Data.SqlClient.SqlCommand("SELECT [GroupName], [MailboxName], [Received Date], [SenderAddress], [RecipientAddress], [Subject], [MessageType] FROM [GroupTrafficData] where [CurrentDate] = @CurrentDate", sqlconnection) { CommandTimeout = 0 };

@@ -51,14 +51,14 @@ namespace Mail_Analytics.User_Control
                 if (Common.OpenSQLConnection(Valuestore.SqlServerName, Valuestore.SqlUserName, Valuestore.SqlPassword, Valuestore.SqlAuthentication, Common.GetReportDataBaseName(Valuestore.TenantName, ""), out sqlConnection, out oleDbConnection, out sqliteConnection, Valuestore.DBType, "", Valuestore.accessdblocation))
                 {
                     const string deleteFilter = "DELETE FROM Filter_2 WHERE [Report ID] = @ReportId";
-                    if (Valuestore.DBType == 0)
+                    if (Valuestore.DBType == Database_Type.Microsoft_Access)
                     {
                         if (oleDbConnection.State != ConnectionState.Open) oleDbConnection.Open();
                         OleDbCommand command = new OleDbCommand(deleteFilter.Replace("@ReportId", "?"), oleDbConnection);
                         command.Parameters.AddWithValue("ReportId", strReportId);
                         command.ExecuteNonQuery();
                     }
-                    else if (Valuestore.DBType == 1)
+                    else if (Valuestore.DBType == Database_Type.Microsoft_SQL)
                     {
                         if (sqlConnection.State != ConnectionState.Open) sqlConnection.Open();
                         SqlCommand command = new SqlCommand(deleteFilter, sqlConnection);

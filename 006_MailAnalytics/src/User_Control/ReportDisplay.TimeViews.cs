@@ -143,7 +143,7 @@ namespace Mail_Analytics.User_Control
 
                 // DBType 2 reads through SQLite and 1 through SQL Server. Any other value leaves
                 // objClassification empty, so the grid shows headers only.
-                if (Valuestore.DBType == 2)
+                if (Valuestore.DBType == Database_Type.SQLite)
                 {
                     SQLiteConnection DBObj = null;
                     // The object returned by the settings call is cast to the connection type
@@ -191,7 +191,7 @@ namespace Mail_Analytics.User_Control
                         }
                     }
                 }
-                else if (Valuestore.DBType == 1)
+                else if (Valuestore.DBType == Database_Type.Microsoft_SQL)
                 {
                     SqlConnection DBObj = null;
                     // The SQL Server branch needs the settings call to have returned a
@@ -396,7 +396,7 @@ namespace Mail_Analytics.User_Control
                 #region AppSettings.AnalyticsDateRange
                 DataTable dtRangeData=new DataTable();
 
-                if (Valuestore.DBType == 2)
+                if (Valuestore.DBType == Database_Type.SQLite)
                 {
                     SQLiteConnection DBObj = null;
                     DBObj = (SQLiteConnection)o;
@@ -428,7 +428,7 @@ namespace Mail_Analytics.User_Control
                         }
                     }
                 }
-                else if (Valuestore.DBType == 1)
+                else if (Valuestore.DBType == Database_Type.Microsoft_SQL)
                 {
                     SqlConnection DBObj = null;
                     DBObj = (SqlConnection)o;
@@ -610,7 +610,7 @@ namespace Mail_Analytics.User_Control
                 #region AppSettings.AnalyticsDateRange
                 DataTable dtRangeData=new DataTable();
 
-                if (Valuestore.DBType == 2)
+                if (Valuestore.DBType == Database_Type.SQLite)
                 {
                     SQLiteConnection DBObj = null;
                     DBObj = (SQLiteConnection)o;
@@ -642,7 +642,7 @@ namespace Mail_Analytics.User_Control
                         }
                     }
                 }
-                else if (Valuestore.DBType == 1)
+                else if (Valuestore.DBType == Database_Type.Microsoft_SQL)
                 {
                     SqlConnection DBObj = null;
                     DBObj = (SqlConnection)o;
