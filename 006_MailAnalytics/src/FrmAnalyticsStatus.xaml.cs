@@ -598,7 +598,7 @@ namespace Mail_Analytics
         void CreateSentitems(string TableName, SqlConnection cn, SQLiteConnection SQLitecn)
         {
             string s = "";
-            if (Valuestore.DBType == 1)
+            if (Valuestore.DBType == Database_Type.Microsoft_SQL)
             {
                 if (!Common.DoesTableExistInDatabase(TableName, cn, oledbconn, SQLitecn, Valuestore.DBType))
                 {
@@ -615,7 +615,7 @@ namespace Mail_Analytics
                 sqlCommand.ExecuteNonQuery();
                 cn.Close();
             }
-            else if (Valuestore.DBType == 2)
+            else if (Valuestore.DBType == Database_Type.SQLite)
             {
                 if (!Common.DoesTableExistInDatabase(TableName, cn, oledbconn, SQLitecn, Valuestore.DBType))
                 {
