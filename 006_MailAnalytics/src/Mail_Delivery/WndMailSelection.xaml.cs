@@ -626,7 +626,7 @@ namespace Mail_Analytics.Mail_Delivery
         {
             try
             {
-                if (Valuestore.DBType == 1)
+                if (Valuestore.DBType == Database_Type.Microsoft_SQL)
                 {
                     try
                     {
@@ -693,7 +693,7 @@ namespace Mail_Analytics.Mail_Delivery
                     catch (Exception oException) { ErrorLog.ActiveErrorLogWriter.WriteToLog(g_onUnload, "writetodatabase", oException.Message); }
 
                 }
-                else if (Valuestore.DBType == 0)
+                else if (Valuestore.DBType == Database_Type.Microsoft_Access)
                 {
                     try
                     {
@@ -826,11 +826,11 @@ namespace Mail_Analytics.Mail_Delivery
         {
             try
             {
-                if (Valuestore.DBType == 1)
+                if (Valuestore.DBType == Database_Type.Microsoft_SQL)
                 {
                     GetRecordsfromSql(mMblistFirstTable, mbCon, strTableName2);
                 }
-                else if (Valuestore.DBType == 2)
+                else if (Valuestore.DBType == Database_Type.SQLite)
                 {
                     GetRecordsfromSqlite(mMblistFirstTable, mbCon3, strTableName2);
                 }
@@ -1014,7 +1014,7 @@ namespace Mail_Analytics.Mail_Delivery
 
                     if (!Common.DoesTableExistInDatabase(strTableName, SQLCon, OleDBCon, SqliteCon, Valuestore.DBType))
                     {
-                        if (Valuestore.DBType == 0)
+                        if (Valuestore.DBType == Database_Type.Microsoft_Access)
                         {
                             if (OleDBCon.State == ConnectionState.Open)
                             {
@@ -1023,7 +1023,7 @@ namespace Mail_Analytics.Mail_Delivery
                                 ctableCommand.Dispose();
                             }
                         }
-                        else if (Valuestore.DBType == 1)
+                        else if (Valuestore.DBType == Database_Type.Microsoft_SQL)
                         {
                             if (SQLCon.State == ConnectionState.Open)
                             {
@@ -1032,7 +1032,7 @@ namespace Mail_Analytics.Mail_Delivery
                                 ctableCommand.Dispose();
                             }
                         }
-                        else if (Valuestore.DBType == 2)
+                        else if (Valuestore.DBType == Database_Type.SQLite)
                         {
                             if (SqliteCon.State == ConnectionState.Open)
                             {
@@ -1057,7 +1057,7 @@ namespace Mail_Analytics.Mail_Delivery
         /// </summary>
         private void GetSessionIndex(string strTableName)
         {
-            if (Valuestore.DBType == 1)
+            if (Valuestore.DBType == Database_Type.Microsoft_SQL)
             {
                 sessionindexcommand = string.Format("SELECT Max([Session Index]) from [{0}]", strTableName);
                 if (mCon.State == ConnectionState.Open)
@@ -1083,7 +1083,7 @@ namespace Mail_Analytics.Mail_Delivery
                 }
             }
 
-            else if (Valuestore.DBType == 2)
+            else if (Valuestore.DBType == Database_Type.SQLite)
             {
                 sessionindexcommand = string.Format("Select Max([Session Index]) from [{0}]", strTableName);
                 if (mCon3.State == ConnectionState.Open)
