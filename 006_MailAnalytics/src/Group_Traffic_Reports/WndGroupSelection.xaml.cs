@@ -727,9 +727,9 @@ namespace Mail_Analytics.Group_Traffic_Reports
         /// <param name="_MailboxTable">Groups table</param>
         private void GetMailboxesFromDb(DataTable dt, SqlConnection conn, OleDbConnection con, SQLiteConnection sqcon, string _MailboxTable) {
             try {
-                if (MailSuite.Support.Valuestore.DBType == 1) {
+                if (MailSuite.Support.Valuestore.DBType == Database_Type.Microsoft_SQL) {
                     GetRecordsfromSql(dt, conn, _MailboxTable);
-                } else if (MailSuite.Support.Valuestore.DBType == 2) {
+                } else if (MailSuite.Support.Valuestore.DBType == Database_Type.SQLite) {
                     GetRecordsfromSqlite(dt, sqcon, _MailboxTable);
                 }
             } catch (Exception ex) {
@@ -783,7 +783,7 @@ namespace Mail_Analytics.Group_Traffic_Reports
         /// <param name="dt">Groups table</param>
         private void WritetoDatabase(DataRow row, SqlConnection conn, OleDbConnection con, SQLiteConnection sqcon, DataTable dt) {
             try {
-                if (MailSuite.Support.Valuestore.DBType == 1) {
+                if (MailSuite.Support.Valuestore.DBType == Database_Type.Microsoft_SQL) {
                     try {
                         try {
                             if (conn.State == ConnectionState.Closed) {
@@ -846,7 +846,7 @@ namespace Mail_Analytics.Group_Traffic_Reports
                     } catch (Exception ex) {
                         ErrorLog.ActiveErrorLogWriter.WriteToLog(log_window, "writetodatabase", ex.Message);
                     }
-                } else if (MailSuite.Support.Valuestore.DBType == 0) {
+                } else if (MailSuite.Support.Valuestore.DBType == Database_Type.Microsoft_Access) {
                     try {
                         try {
                             if (con.State == ConnectionState.Closed) {
@@ -1017,19 +1017,19 @@ namespace Mail_Analytics.Group_Traffic_Reports
                 // and the new one is appended.
                 if ((conn != null) || (sqcon != null) || (con != null)) {
                     if (!MailSuite.Support.Common.DoesTableExistInDatabase(MailboxTable, conn, con, sqcon, MailSuite.Support.Valuestore.DBType)) {
-                        if (MailSuite.Support.Valuestore.DBType == 0) {
+                        if (MailSuite.Support.Valuestore.DBType == Database_Type.Microsoft_Access) {
                             if (con.State == ConnectionState.Open) {
                                 OleDbCommand createcmd = new OleDbCommand() { Connection = con, CommandText = command };
                                 createcmd.ExecuteNonQuery();
                                 createcmd.Dispose();
                             }
-                        } else if (MailSuite.Support.Valuestore.DBType == 1) {
+                        } else if (MailSuite.Support.Valuestore.DBType == Database_Type.Microsoft_SQL) {
                             if (conn.State == ConnectionState.Open) {
                                 SqlCommand createcmd = new SqlCommand() { Connection = conn, CommandText = command };
                                 createcmd.ExecuteNonQuery();
                                 createcmd.Dispose();
                             }
-                        } else if (MailSuite.Support.Valuestore.DBType == 2) {
+                        } else if (MailSuite.Support.Valuestore.DBType == Database_Type.SQLite) {
                             if (sqcon.State == ConnectionState.Open) {
                                 SQLiteCommand createcmd = new SQLiteCommand() { Connection = sqcon, CommandText = command };
                                 createcmd.ExecuteNonQuery();
@@ -1072,7 +1072,7 @@ namespace Mail_Analytics.Group_Traffic_Reports
         /// </summary>
         /// <param name="MailboxTable">Groups table name</param>
         private void getLastSessionIndex(string MailboxTable) {
-            if (MailSuite.Support.Valuestore.DBType == 1) {
+            if (MailSuite.Support.Valuestore.DBType == Database_Type.Microsoft_SQL) {
                 sessionindexcommand = string.Format("SELECT Max([Session Index]) from [{0}]", MailboxTable);
                 if (conn.State == ConnectionState.Open) {
                     try {
@@ -1097,7 +1097,7 @@ namespace Mail_Analytics.Group_Traffic_Reports
                     } catch { }
                 }
 
-            } else if (MailSuite.Support.Valuestore.DBType == 2) {
+            } else if (MailSuite.Support.Valuestore.DBType == Database_Type.SQLite) {
                 sessionindexcommand = string.Format("Select Max([Session Index]) from [{0}]", MailboxTable);
                 if (sqcon.State == ConnectionState.Open) {
                     try {
