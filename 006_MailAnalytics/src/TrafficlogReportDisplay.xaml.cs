@@ -1376,7 +1376,7 @@ namespace Mail_Analytics
                 // DBType 2 reads the per-tenant SQLite file and DBType 1 reads the SQL Server
                 // report database. Any other value leaves _allobersvablecollection empty, so the
                 // summarized grid shows headers only.
-                if (Valuestore.DBType == 2)
+                if (Valuestore.DBType == Database_Type.SQLite)
                 {
                     foreach (TrafficLogUserSelection userName in trafficUserCollection)
                     {
@@ -1531,7 +1531,7 @@ namespace Mail_Analytics
                         }
                     }
                 }
-                else if (Valuestore.DBType == 1)
+                else if (Valuestore.DBType == Database_Type.Microsoft_SQL)
                 {
                     foreach (var userName in trafficUserCollection)
                     {
@@ -1709,7 +1709,7 @@ namespace Mail_Analytics
 
                     _summaryobservablecollection.Clear();
                     _detailedobservablecollection.Clear();
-                    if (Valuestore.DBType == 2)
+                    if (Valuestore.DBType == Database_Type.SQLite)
                     {
                         foreach (TrafficLogUserSelection userName in trafficUserCollection)
                         {
@@ -1900,7 +1900,7 @@ namespace Mail_Analytics
                             }
                         }
                     }
-                    else if (Valuestore.DBType == 1)
+                    else if (Valuestore.DBType == Database_Type.Microsoft_SQL)
                     {
                         foreach (var userName in trafficUserCollection)
                         {
@@ -2107,7 +2107,7 @@ namespace Mail_Analytics
             bool blnReportCreated = true;
             try
             {
-                if (Valuestore.DBType == 0)
+                if (Valuestore.DBType == Database_Type.Microsoft_Access)
                 {
                     SqlConnection objSqlReportsCon = null;
                     OleDbConnection objOleDbReportsCon = null;
@@ -2129,7 +2129,7 @@ namespace Mail_Analytics
                         Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(errorLogSource, "CheckCollectorConfigured", ex.Message);
                     }
                 }
-                else if (Valuestore.DBType == 1)
+                else if (Valuestore.DBType == Database_Type.Microsoft_SQL)
                 {
                     SqlConnection objSqlReportsCon1 = null;
                     OleDbConnection objOleDbReportsCon1 = null;
