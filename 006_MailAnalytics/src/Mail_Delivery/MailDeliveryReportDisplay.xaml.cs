@@ -185,7 +185,7 @@ namespace Mail_Analytics.Mail_Delivery
 
                 // DBType 2 selects the SQLite branch, which names the table without the [dbo]
                 // schema. Every other value goes to SQL Server.
-                if (Valuestore.DBType == 2)
+                if (Valuestore.DBType == Database_Type.SQLite)
                 {
 
 
@@ -337,7 +337,7 @@ namespace Mail_Analytics.Mail_Delivery
 
 
 
-                if (Valuestore.DBType == 2)
+                if (Valuestore.DBType == Database_Type.SQLite)
                 {
 
 
@@ -479,7 +479,7 @@ namespace Mail_Analytics.Mail_Delivery
 
 
 
-                if (Valuestore.DBType == 2)
+                if (Valuestore.DBType == Database_Type.SQLite)
                 {
 
 
@@ -640,7 +640,7 @@ namespace Mail_Analytics.Mail_Delivery
 
 
 
-                if (Valuestore.DBType == 2)
+                if (Valuestore.DBType == Database_Type.SQLite)
                 {
 
 
@@ -781,7 +781,7 @@ namespace Mail_Analytics.Mail_Delivery
 
                 
                 
-                if (Valuestore.DBType == 2)
+                if (Valuestore.DBType == Database_Type.SQLite)
                 {
 
 
@@ -934,7 +934,7 @@ namespace Mail_Analytics.Mail_Delivery
                 ExportedData1.Columns.Add("Number of users who likely deleted the mail permanently or didn't receive the mail");
 
 
-                if (Valuestore.DBType == 2)
+                if (Valuestore.DBType == Database_Type.SQLite)
                 {
 
 
