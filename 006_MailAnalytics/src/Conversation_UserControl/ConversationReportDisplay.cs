@@ -416,7 +416,7 @@ namespace Mail_Analytics.Conversation_UserControl
                 int sessionindex = exc.GetSessionIndex(tablename, sqlconnection, oldbconnection, sqlliteconnection, Valuestore.DBType);
                 // DBType 1 reads from SQL Server; every other value reads through the SQLite
                 // connection.
-                if (Valuestore.DBType == 1)
+                if (Valuestore.DBType == Database_Type.Microsoft_SQL)
                     GetRecordsfromSQL(tablename, sqlconnection, sessionindex);
                 else
                     GetRecordsFromSqlite(tablename, sqlliteconnection, sessionindex);
