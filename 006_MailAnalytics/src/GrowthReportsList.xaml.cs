@@ -117,7 +117,7 @@ namespace Mail_Analytics
 
                     // Expects text such as "Between (01/31/2024 to 02/15/2024)": takes what
                     // follows the first parenthesis, drops the closing one and splits on "to".
-                    string[] strBetweenDateRange = Selecteddaterange.Split(new char[] { '(' })[1].ToString().Trim().TrimEnd(new char[] { ')' }).Split(new[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] strBetweenDateRange = Selecteddaterange.Split(new char[] { '(' })[1].Trim().TrimEnd(new char[] { ')' }).Split(new[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
                     // Invariant culture reads month first, to match the MM/dd/yyyy text written by
                     // GetSelectedDateValueRange.
                     dtFromDate.SelectedDate = DateTime.Parse(strBetweenDateRange[0], CultureInfo.InvariantCulture);
