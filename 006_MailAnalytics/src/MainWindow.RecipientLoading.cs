@@ -255,15 +255,15 @@ namespace Mail_Analytics
                         lblStatus.Visibility = System.Windows.Visibility.Visible;
                         if (Reports == 0)
                         {
-                            lblStatus.Content = string.Format("Loading mailboxes...", "");
+                            lblStatus.Content = "Loading mailboxes...";
                         }
                         else if (Reports == 2)
                         {
-                            lblStatus.Content = string.Format("Loading groups...", "");
+                            lblStatus.Content = "Loading groups...";
                         }
                         else if (Reports == 4)
                         {
-                            lblStatus.Content = string.Format("Loading public folders...", "");
+                            lblStatus.Content = "Loading public folders...";
                         }
                     }));
 
