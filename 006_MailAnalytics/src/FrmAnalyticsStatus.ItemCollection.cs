@@ -480,11 +480,11 @@ namespace Mail_Analytics
 
                     if (InvokeRequired)
                     {
-                        Invoke((MethodInvoker)(() => lblProgress.Text = string.Format("Collecting Mail items...")));
+                        Invoke((MethodInvoker)(() => lblProgress.Text = "Collecting Mail items..."));
                     }
                     else
                     {
-                        lblProgress.Text = string.Format("Collecting Mail items...");
+                        lblProgress.Text = "Collecting Mail items...";
                     }
 
                     if (findResults.MoreAvailable == false)
