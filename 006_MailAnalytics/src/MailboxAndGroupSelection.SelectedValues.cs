@@ -719,12 +719,12 @@ namespace Mail_Analytics
                 // lower case.
                 if (cmbDateRange.Text == "Today" || cmbDateRange.Text == "Yesterday" || cmbDateRange.Text == "On")
                 {
-                    MessageBox.Show(string.Format("Please select the time range for Non-Working Hours "), "Time Selection", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    MessageBox.Show("Please select the time range for Non-Working Hours ", "Time Selection", MessageBoxButton.OK, MessageBoxImage.Exclamation);
 
                 }
                 else
                 {
-                    MessageBox.Show(string.Format("Please specify atleast one search condition to proceed, a Holiday or Non-Working Hours or Weekly Holiday"), "Time Selection", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                    MessageBox.Show("Please specify atleast one search condition to proceed, a Holiday or Non-Working Hours or Weekly Holiday", "Time Selection", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 }                   
           
             }

@@ -65,15 +65,15 @@ namespace Mail_Analytics
                         // shows whatever it held before.
                         if (Reports == 0)
                         {
-                            status.Content = string.Format("Loading mailboxes...");
+                            status.Content = "Loading mailboxes...";
                         }
                         else if (Reports == 2)
                         {
-                            status.Content = string.Format("Loading groups...");
+                            status.Content = "Loading groups...";
                         }
                         else if (Reports == 4)
                         {
-                            status.Content = string.Format("Loading public folders...");
+                            status.Content = "Loading public folders...";
 
                         }
                     }));
