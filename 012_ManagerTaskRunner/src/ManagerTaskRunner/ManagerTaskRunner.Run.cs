@@ -17,9 +17,8 @@ using ErrorLog = Pelvera.Office.Application.Logging.ErrorLog;
 namespace ManagerTaskRunner
 {
     /// <summary>
-    /// The members that the runner's pieces call and the first commit lacks: the task's settings
-    /// as the manager scheduler writes them, the run's shared state, and the collect, export and
-    /// mail steps of a report, written from their callers and from the Exchange runner's form.
+    /// The task's settings as the manager scheduler writes them, the run's shared state, and the
+    /// collect, export and mail steps of a report.
     /// </summary>
     public partial class ManagerTaskRunner
     {
