@@ -8,9 +8,8 @@ using System.Linq;
 namespace Office365Reporting
 {
     /// <summary>
-    /// The pieces that the dashboard collectors call and the first commit lacks, written from
-    /// their callers: storing a collected table, the size of a usage report in megabytes, and the
-    /// date filters of the recent-users and recent-groups reports.
+    /// What the dashboard collectors call: storing a collected table, the size of a usage report
+    /// in megabytes, and the date filters of the recent-users and recent-groups reports.
     /// </summary>
     internal partial class AdminRoleReporter
     {
