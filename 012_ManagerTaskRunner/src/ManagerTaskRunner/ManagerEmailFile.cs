@@ -23,22 +23,22 @@ namespace ManagerTaskRunner
 		private string moduleName = "ManagerEmailFile";
 		public bool SendEmail(string sender, string recipients, string subject, string body, string attachmentFormat, string smtpServerName, string attachmentPath, bool IsZipNeeded, string ZipfilePathName, ref string ReportStatus, string SenderDisplayName)
 		{
-			string text = string.Empty;
-			bool flag = false;
-			bool flag2 = false;
-			char c = ';';
-			string text2 = string.Empty;
+			string serverName = string.Empty;
+			bool sent = false;
+			bool zipped = false;
+			char addrSeparator = ';';
+			string errorMessage = string.Empty;
 			try
 			{
-				string text3 = "<br /><br /><br /><hr color=\"#0000ff\" style=\"font-size: 12pt; font-family: Times New Roman\" /><span style=\"font-size: 10pt; font-family: Tahoma\">This is automatically generated mail from Pelvera Office 365 Management Suite v6.3. Please visit </span><a href=\"http://www.suite-vendor.example/\"><span style=\"font-size: 10pt; font-family: Tahoma\">www.suite-vendor.example</span></a><span style=\"font-size: 10pt; font-family: Tahoma\"> for updates and more products.</span>";
-				string value = Environment.NewLine + Environment.NewLine + Environment.NewLine + "This is automatically generated mail from Pelvera Office 365 Management Suite v6.3. Please visit www.suite-vendor.example for updates and more products.";
-				flag2 = false;
+				string footerHtml = "<br /><br /><br /><hr color=\"#0000ff\" style=\"font-size: 12pt; font-family: Times New Roman\" /><span style=\"font-size: 10pt; font-family: Tahoma\">This is automatically generated mail from Pelvera Office 365 Management Suite v6.3. Please visit </span><a href=\"http://www.suite-vendor.example/\"><span style=\"font-size: 10pt; font-family: Tahoma\">www.suite-vendor.example</span></a><span style=\"font-size: 10pt; font-family: Tahoma\"> for updates and more products.</span>";
+				string footerText = Environment.NewLine + Environment.NewLine + Environment.NewLine + "This is automatically generated mail from Pelvera Office 365 Management Suite v6.3. Please visit www.suite-vendor.example for updates and more products.";
+				zipped = false;
 				if (string.IsNullOrEmpty(smtpServerName))
 				{
 					smtpServerName = "Default";
 				}
-				text = smtpServerName;
-				if (!string.IsNullOrEmpty(text))
+				serverName = smtpServerName;
+				if (!string.IsNullOrEmpty(serverName))
 				{
 					MailMessage mailMessage = new MailMessage();
 					if (!string.IsNullOrEmpty(SenderDisplayName))
@@ -49,42 +49,42 @@ namespace ManagerTaskRunner
 					{
 						mailMessage.From = new MailAddress(sender, sender);
 					}
-					foreach (string text5 in recipients.Split(new char[1]
+					foreach (string recipient in recipients.Split(new char[1]
 					{
-						c
+						addrSeparator
 					}))
 					{
-						if (!string.IsNullOrEmpty(text5))
+						if (!string.IsNullOrEmpty(recipient))
 						{
-							mailMessage.To.Add(text5);
+							mailMessage.To.Add(recipient);
 						}
 					}
 					mailMessage.Subject = subject;
-					AlternateView item = AlternateView.CreateAlternateViewFromString(body + value, null, "text/plain");
-					AlternateView item2 = AlternateView.CreateAlternateViewFromString(body.Replace(Environment.NewLine, "<br />") + text3, null, "text/html");
-					mailMessage.AlternateViews.Add(item);
-					mailMessage.AlternateViews.Add(item2);
+					AlternateView plainView = AlternateView.CreateAlternateViewFromString(body + footerText, null, "text/plain");
+					AlternateView htmlView = AlternateView.CreateAlternateViewFromString(body.Replace(Environment.NewLine, "<br />") + footerHtml, null, "text/html");
+					mailMessage.AlternateViews.Add(plainView);
+					mailMessage.AlternateViews.Add(htmlView);
 					mailMessage.Body = body;
 					if (IsZipNeeded)
 					{
-						flag2 = ZipFilesAndFolders(attachmentPath, ZipfilePathName);
+						zipped = ZipFilesAndFolders(attachmentPath, ZipfilePathName);
 					}
 					Attachment attachment = null;
-					attachment = ((!flag2) ? new Attachment(attachmentPath) : new Attachment(ZipfilePathName));
+					attachment = ((!zipped) ? new Attachment(attachmentPath) : new Attachment(ZipfilePathName));
 					mailMessage.Attachments.Add(attachment);
 					try
 					{
 						if (string.IsNullOrEmpty(Valuestore.EmailUserName))
 						{
-							string empty2 = string.Empty;
-							string empty3 = string.Empty;
-							string empty4 = string.Empty;
-							if (Common.GetSMTPServerSettingsFromXML("", ref empty3, ref empty2, ref empty4))
+							string storedFromAddress = string.Empty;
+							string storedSmtpServer = string.Empty;
+							string storedUserName = string.Empty;
+							if (Common.GetSMTPServerSettingsFromXML("", ref storedSmtpServer, ref storedFromAddress, ref storedUserName))
 							{
-								Valuestore.EmailUserName = empty4;
+								Valuestore.EmailUserName = storedUserName;
 							}
 						}
-						SmtpClient smtpClient = new SmtpClient(text);
+						SmtpClient smtpClient = new SmtpClient(serverName);
 						smtpClient.UseDefaultCredentials = false;
 						if (!string.IsNullOrEmpty(Valuestore.EmailUserName))
 						{
@@ -106,53 +106,53 @@ namespace ManagerTaskRunner
 							smtpClient.EnableSsl = true;
 							smtpClient.Send(mailMessage);
 						}
-						flag = true;
+						sent = true;
 						smtpClient = null;
 						attachment.Dispose();
 						mailMessage.Attachments.Clear();
 					}
 					catch (SmtpFailedRecipientsException ex)
 					{
-						flag = false;
+						sent = false;
 						ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmail - SMTPException", ex.Message);
-						text2 = "Failed to deliver message to following recipients.";
+						errorMessage = "Failed to deliver message to following recipients.";
 						for (int i = 0; i <= ex.InnerExceptions.Length - 1; i++)
 						{
 							ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmail - Failed to deliver message to " + ex.InnerExceptions[i].FailedRecipient, ex.Message);
-							text2 = text2 + Environment.NewLine + ex.InnerExceptions[i].FailedRecipient;
+							errorMessage = errorMessage + Environment.NewLine + ex.InnerExceptions[i].FailedRecipient;
 						}
 					}
 					catch (SmtpException ex2)
 					{
-						flag = false;
-						text2 += ex2.Message;
+						sent = false;
+						errorMessage += ex2.Message;
 						ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmail - SMTPException", ex2.Message);
 					}
 					catch (Exception ex3)
 					{
-						flag = false;
-						text2 += ex3.Message;
+						sent = false;
+						errorMessage += ex3.Message;
 						ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmail", ex3.Message);
 					}
 				}
 				else
 				{
-					text2 += "SMTP Server name is not set.";
+					errorMessage += "SMTP Server name is not set.";
 					ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmail", "SMTP Server name is not set.");
-					flag = false;
+					sent = false;
 				}
 			}
 			catch (Exception ex4)
 			{
-				flag = false;
-				text2 += ex4.Message;
-				ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmail", text2);
+				sent = false;
+				errorMessage += ex4.Message;
+				ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmail", errorMessage);
 			}
 			finally
 			{
-				ReportStatus = text2;
+				ReportStatus = errorMessage;
 			}
-			return flag;
+			return sent;
 		}
 
 		private string zipRootFolder = string.Empty;
@@ -161,7 +161,7 @@ namespace ManagerTaskRunner
 			Package package = null;
 			try
 			{
-				bool flag = false;
+				bool zipped = false;
 				if (!string.IsNullOrEmpty(zipFilePath))
 				{
 					try
@@ -177,30 +177,30 @@ namespace ManagerTaskRunner
 					}
 				}
 				package = Package.Open(zipFilePath, FileMode.OpenOrCreate, FileAccess.ReadWrite);
-				string[] array = itemToZip.Split(new char[1]
+				string[] items = itemToZip.Split(new char[1]
 				{
 					';'
 				});
-				foreach (string text in array)
+				foreach (string item in items)
 				{
-					if (Directory.Exists(text))
+					if (Directory.Exists(item))
 					{
-						zipRootFolder = text;
+						zipRootFolder = item;
 
-						AddFilesAndFolder(text, package);
+						AddFilesAndFolder(item, package);
 					}
-					else if (File.Exists(text))
+					else if (File.Exists(item))
 					{
-						FileInfo fileInfo = new FileInfo(text);
+						FileInfo fileInfo = new FileInfo(item);
 						zipRootFolder = fileInfo.Directory.FullName;
-						AddFilesAndFolder(text, package);
+						AddFilesAndFolder(item, package);
 					}
 				}
-				flag = true;
+				zipped = true;
 				package.Flush();
 				package.Close();
 				package = null;
-				return flag;
+				return zipped;
 			}
 			catch (Exception ex2)
 			{
@@ -214,19 +214,19 @@ namespace ManagerTaskRunner
 		public bool DashboardZipFilesAndFolders(string itemToZip1, string itemToZip2, string zipFilePath)
 		{
 			Package package = null;
-			char c = ';';
-			string text = string.Empty;
+			char addrSeparator = ';';
+			string itemsToZip = string.Empty;
 			if (!string.IsNullOrEmpty(itemToZip2))
 			{
-				text = itemToZip1 + ";" + itemToZip2;
+				itemsToZip = itemToZip1 + ";" + itemToZip2;
 			}
 			else
 			{
-				text = itemToZip1;
+				itemsToZip = itemToZip1;
 			}
 			try
 			{
-				bool flag = false;
+				bool zipped = false;
 				if (!string.IsNullOrEmpty(zipFilePath))
 				{
 					try
@@ -242,29 +242,29 @@ namespace ManagerTaskRunner
 					}
 				}
 				package = Package.Open(zipFilePath, FileMode.OpenOrCreate, FileAccess.ReadWrite);
-				string[] array = text.Split(new char[1]
+				string[] items = itemsToZip.Split(new char[1]
 				{
-					c
+					addrSeparator
 				});
-				foreach (string text2 in array)
+				foreach (string item in items)
 				{
-					if (Directory.Exists(text2))
+					if (Directory.Exists(item))
 					{
-						zipRootFolder = text2;
-						AddFilesAndFolder(text2, package);
+						zipRootFolder = item;
+						AddFilesAndFolder(item, package);
 					}
-					else if (File.Exists(text2))
+					else if (File.Exists(item))
 					{
-						FileInfo fileInfo = new FileInfo(text2);
+						FileInfo fileInfo = new FileInfo(item);
 						zipRootFolder = fileInfo.Directory.FullName;
-						AddFilesAndFolder(text2, package);
+						AddFilesAndFolder(item, package);
 					}
 				}
-				flag = true;
+				zipped = true;
 				package.Flush();
 				package.Close();
 				package = null;
-				return flag;
+				return zipped;
 			}
 			catch (Exception ex2)
 			{
@@ -277,47 +277,47 @@ namespace ManagerTaskRunner
 
 		public bool DashboardSendEmailScheduler(IxneVio.ManagerXmlDetails xmlValues, string attachmentPath, string attachmentPath1, string ZipfilePathName, ref string ReportStatus)
 		{
-			string text = string.Empty;
-			bool flag = false;
-			bool flag2 = false;
-			char c = ';';
-			string text2 = string.Empty;
+			string serverName = string.Empty;
+			bool sent = false;
+			bool zipped = false;
+			char addrSeparator = ';';
+			string errorMessage = string.Empty;
 			try
 			{
-				string text3 = "<br /><br /><br /><hr color=\"#0000ff\" style=\"font-size: 12pt; font-family: Times New Roman\" /><span style=\"font-size: 10pt; font-family: Tahoma\">This is automatically generated mail from Pelvera Office 365 Management Suite v6.3. Please visit </span><a href=\"http://www.suite-vendor.example/\"><span style=\"font-size: 10pt; font-family: Tahoma\">www.suite-vendor.example</span></a><span style=\"font-size: 10pt; font-family: Tahoma\"> for updates and more products.</span>";
-				string value = Environment.NewLine + Environment.NewLine + Environment.NewLine + "This is automatically generated mail from Pelvera Office 365 Management Suite v6.3. Please visit www.suite-vendor.example for updates and more products.";
-				flag2 = false;
+				string footerHtml = "<br /><br /><br /><hr color=\"#0000ff\" style=\"font-size: 12pt; font-family: Times New Roman\" /><span style=\"font-size: 10pt; font-family: Tahoma\">This is automatically generated mail from Pelvera Office 365 Management Suite v6.3. Please visit </span><a href=\"http://www.suite-vendor.example/\"><span style=\"font-size: 10pt; font-family: Tahoma\">www.suite-vendor.example</span></a><span style=\"font-size: 10pt; font-family: Tahoma\"> for updates and more products.</span>";
+				string footerText = Environment.NewLine + Environment.NewLine + Environment.NewLine + "This is automatically generated mail from Pelvera Office 365 Management Suite v6.3. Please visit www.suite-vendor.example for updates and more products.";
+				zipped = false;
 				if (string.IsNullOrEmpty(xmlValues.SmtpServer))
 				{
 					xmlValues.SmtpServer = "Default";
 				}
-				text = xmlValues.SmtpServer;
-				if (!string.IsNullOrEmpty(text))
+				serverName = xmlValues.SmtpServer;
+				if (!string.IsNullOrEmpty(serverName))
 				{
 					MailMessage mailMessage = new MailMessage();
 					mailMessage.From = new MailAddress(xmlValues.EmailFrom, xmlValues.EmailFrom);
-					string[] array = xmlValues.EmailTo.Split(new char[1]
+					string[] recipientList = xmlValues.EmailTo.Split(new char[1]
 					{
-						c
+						addrSeparator
 					});
-					foreach (string text5 in array)
+					foreach (string recipient in recipientList)
 					{
-						if (!string.IsNullOrEmpty(text5))
+						if (!string.IsNullOrEmpty(recipient))
 						{
-							mailMessage.To.Add(text5);
+							mailMessage.To.Add(recipient);
 						}
 					}
 					mailMessage.Subject = xmlValues.EmailSubject;
-					AlternateView item = AlternateView.CreateAlternateViewFromString(xmlValues.EmailBodyText + value, null, "text/plain");
-					AlternateView item2 = AlternateView.CreateAlternateViewFromString(xmlValues.EmailBodyText.Replace(Environment.NewLine, "<br />") + text3, null, "text/html");
-					mailMessage.AlternateViews.Add(item);
-					mailMessage.AlternateViews.Add(item2);
+					AlternateView plainView = AlternateView.CreateAlternateViewFromString(xmlValues.EmailBodyText + footerText, null, "text/plain");
+					AlternateView htmlView = AlternateView.CreateAlternateViewFromString(xmlValues.EmailBodyText.Replace(Environment.NewLine, "<br />") + footerHtml, null, "text/html");
+					mailMessage.AlternateViews.Add(plainView);
+					mailMessage.AlternateViews.Add(htmlView);
 					mailMessage.Body = xmlValues.EmailBodyText;
 					if (xmlValues.EmailCompressChecked)
 					{
-						flag2 = DashboardZipFilesAndFolders(attachmentPath, attachmentPath1, ZipfilePathName);
+						zipped = DashboardZipFilesAndFolders(attachmentPath, attachmentPath1, ZipfilePathName);
 					}
-					if (flag2)
+					if (zipped)
 					{
 						Attachment attachment = new Attachment(ZipfilePathName);
 						mailMessage.Attachments.Add(attachment);
@@ -325,15 +325,15 @@ namespace ManagerTaskRunner
 						{
 							if (string.IsNullOrEmpty(Valuestore.EmailUserName))
 							{
-								string empty2 = string.Empty;
-								string empty3 = string.Empty;
-								string empty4 = string.Empty;
-								if (Common.GetSMTPServerSettingsFromXML("", ref empty3, ref empty2, ref empty4))
+								string storedFromAddress = string.Empty;
+								string storedSmtpServer = string.Empty;
+								string storedUserName = string.Empty;
+								if (Common.GetSMTPServerSettingsFromXML("", ref storedSmtpServer, ref storedFromAddress, ref storedUserName))
 								{
-									Valuestore.EmailUserName = empty4;
+									Valuestore.EmailUserName = storedUserName;
 								}
 							}
-							SmtpClient smtpClient = new SmtpClient(text);
+							SmtpClient smtpClient = new SmtpClient(serverName);
 							smtpClient.UseDefaultCredentials = false;
 							if (!string.IsNullOrEmpty(Valuestore.EmailUserName))
 							{
@@ -356,32 +356,32 @@ namespace ManagerTaskRunner
 								smtpClient.EnableSsl = true;
 								smtpClient.Send(mailMessage);
 							}
-							flag = true;
+							sent = true;
 							smtpClient = null;
 							attachment.Dispose();
 							mailMessage.Attachments.Clear();
 						}
 						catch (SmtpFailedRecipientsException ex)
 						{
-							flag = false;
+							sent = false;
 							ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmail - SMTPException", ex.Message);
-							text2 = "Failed to deliver message to following recipients.";
+							errorMessage = "Failed to deliver message to following recipients.";
 							for (int j = 0; j <= ex.InnerExceptions.Length - 1; j++)
 							{
 								ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmail - Failed to deliver message to " + ex.InnerExceptions[j].FailedRecipient, ex.Message);
-								text2 = text2 + Environment.NewLine + ex.InnerExceptions[j].FailedRecipient;
+								errorMessage = errorMessage + Environment.NewLine + ex.InnerExceptions[j].FailedRecipient;
 							}
 						}
 						catch (SmtpException ex2)
 						{
-							flag = false;
-							text2 += ex2.Message;
+							sent = false;
+							errorMessage += ex2.Message;
 							ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmail - SMTPException", ex2.Message);
 						}
 						catch (Exception ex3)
 						{
-							flag = false;
-							text2 += ex3.Message;
+							sent = false;
+							errorMessage += ex3.Message;
 							ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmail", ex3.Message);
 						}
 					}
@@ -399,15 +399,15 @@ namespace ManagerTaskRunner
 							{
 								if (string.IsNullOrEmpty(Valuestore.EmailUserName))
 								{
-									string empty5 = string.Empty;
-									string empty6 = string.Empty;
-									string empty7 = string.Empty;
-									if (Common.GetSMTPServerSettingsFromXML("", ref empty6, ref empty5, ref empty7))
+									string storedFromAddress = string.Empty;
+									string storedSmtpServer = string.Empty;
+									string storedUserName = string.Empty;
+									if (Common.GetSMTPServerSettingsFromXML("", ref storedSmtpServer, ref storedFromAddress, ref storedUserName))
 									{
-										Valuestore.EmailUserName = empty7;
+										Valuestore.EmailUserName = storedUserName;
 									}
 								}
-								SmtpClient smtpClient2 = new SmtpClient(text);
+								SmtpClient smtpClient2 = new SmtpClient(serverName);
 								smtpClient2.UseDefaultCredentials = false;
 								if (!string.IsNullOrEmpty(Valuestore.EmailUserName))
 								{
@@ -430,7 +430,7 @@ namespace ManagerTaskRunner
 									smtpClient2.EnableSsl = true;
 									smtpClient2.Send(mailMessage);
 								}
-								flag = true;
+								sent = true;
 								smtpClient2 = null;
 								attachment2.Dispose();
 								attachment3.Dispose();
@@ -438,25 +438,25 @@ namespace ManagerTaskRunner
 							}
 							catch (SmtpFailedRecipientsException ex4)
 							{
-								flag = false;
+								sent = false;
 								ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmail - SMTPException", ex4.Message);
-								text2 = "Failed to deliver message to following recipients.";
+								errorMessage = "Failed to deliver message to following recipients.";
 								for (int k = 0; k <= ex4.InnerExceptions.Length - 1; k++)
 								{
 									ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmail - Failed to deliver message to " + ex4.InnerExceptions[k].FailedRecipient, ex4.Message);
-									text2 = text2 + Environment.NewLine + ex4.InnerExceptions[k].FailedRecipient;
+									errorMessage = errorMessage + Environment.NewLine + ex4.InnerExceptions[k].FailedRecipient;
 								}
 							}
 							catch (SmtpException ex5)
 							{
-								flag = false;
-								text2 += ex5.Message;
+								sent = false;
+								errorMessage += ex5.Message;
 								ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmail - SMTPException", ex5.Message);
 							}
 							catch (Exception ex6)
 							{
-								flag = false;
-								text2 += ex6.Message;
+								sent = false;
+								errorMessage += ex6.Message;
 								ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmail", ex6.Message);
 							}
 						}
@@ -466,15 +466,15 @@ namespace ManagerTaskRunner
 							{
 								if (string.IsNullOrEmpty(Valuestore.EmailUserName))
 								{
-									string empty8 = string.Empty;
-									string empty9 = string.Empty;
-									string empty10 = string.Empty;
-									if (Common.GetSMTPServerSettingsFromXML("", ref empty9, ref empty8, ref empty10))
+									string storedFromAddress = string.Empty;
+									string storedSmtpServer = string.Empty;
+									string storedUserName = string.Empty;
+									if (Common.GetSMTPServerSettingsFromXML("", ref storedSmtpServer, ref storedFromAddress, ref storedUserName))
 									{
-										Valuestore.EmailUserName = empty10;
+										Valuestore.EmailUserName = storedUserName;
 									}
 								}
-								SmtpClient smtpClient3 = new SmtpClient(text);
+								SmtpClient smtpClient3 = new SmtpClient(serverName);
 								smtpClient3.UseDefaultCredentials = false;
 								if (!string.IsNullOrEmpty(Valuestore.EmailUserName))
 								{
@@ -497,32 +497,32 @@ namespace ManagerTaskRunner
 									smtpClient3.EnableSsl = true;
 									smtpClient3.Send(mailMessage);
 								}
-								flag = true;
+								sent = true;
 								smtpClient3 = null;
 								attachment2.Dispose();
 								mailMessage.Attachments.Clear();
 							}
 							catch (SmtpFailedRecipientsException ex7)
 							{
-								flag = false;
+								sent = false;
 								ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmail - SMTPException", ex7.Message);
-								text2 = "Failed to deliver message to following recipients.";
+								errorMessage = "Failed to deliver message to following recipients.";
 								for (int l = 0; l <= ex7.InnerExceptions.Length - 1; l++)
 								{
 									ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmail - Failed to deliver message to " + ex7.InnerExceptions[l].FailedRecipient, ex7.Message);
-									text2 = text2 + Environment.NewLine + ex7.InnerExceptions[l].FailedRecipient;
+									errorMessage = errorMessage + Environment.NewLine + ex7.InnerExceptions[l].FailedRecipient;
 								}
 							}
 							catch (SmtpException ex8)
 							{
-								flag = false;
-								text2 += ex8.Message;
+								sent = false;
+								errorMessage += ex8.Message;
 								ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmail - SMTPException", ex8.Message);
 							}
 							catch (Exception ex9)
 							{
-								flag = false;
-								text2 += ex9.Message;
+								sent = false;
+								errorMessage += ex9.Message;
 								ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmail", ex9.Message);
 							}
 						}
@@ -530,22 +530,22 @@ namespace ManagerTaskRunner
 				}
 				else
 				{
-					text2 += "SMTP Server name is not set.";
+					errorMessage += "SMTP Server name is not set.";
 					ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmail", "SMTP Server name is not set.");
-					flag = false;
+					sent = false;
 				}
 			}
 			catch (Exception ex10)
 			{
-				flag = false;
-				text2 += ex10.Message;
-				ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmail", text2);
+				sent = false;
+				errorMessage += ex10.Message;
+				ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmail", errorMessage);
 			}
 			finally
 			{
-				ReportStatus = text2;
+				ReportStatus = errorMessage;
 			}
-			return flag;
+			return sent;
 		}
 
 		public void AddFilesAndFolder(string itemToZip, Package zipFilePackage)
@@ -559,19 +559,19 @@ namespace ManagerTaskRunner
 					if (files.Length != 0)
 					{
 						string[] array = files;
-						foreach (string text in array)
+						foreach (string filePath in array)
 						{
-							sourceFilePath = text.Substring(zipRootFolder.Length + 1, text.Length - zipRootFolder.Length - 1);
+							sourceFilePath = filePath.Substring(zipRootFolder.Length + 1, filePath.Length - zipRootFolder.Length - 1);
 
-							AddFileToZip(sourceFilePath, text, zipFilePackage);
+							AddFileToZip(sourceFilePath, filePath, zipFilePackage);
 						}
 					}
 					if (Directory.GetDirectories(itemToZip).Length != 0)
 					{
 						string[] directories = Directory.GetDirectories(itemToZip);
-						foreach (string itemToZip2 in directories)
+						foreach (string subFolder in directories)
 						{
-							AddFilesAndFolder(itemToZip2, zipFilePackage);
+							AddFilesAndFolder(subFolder, zipFilePackage);
 						}
 					}
 					return;
@@ -592,7 +592,7 @@ namespace ManagerTaskRunner
 		public void AddFileToZip(string zipPath, string sourceFilePath, Package zipFilePackage)
 		{
 			string str = string.Empty;
-			string text = string.Empty;
+			string contentType = string.Empty;
 			try
 			{
 				if (zipPath.Contains(""))
@@ -609,42 +609,42 @@ namespace ManagerTaskRunner
 				{
 					zipFilePackage.DeletePart(partUri);
 				}
-				text = "application/zip";
+				contentType = "application/zip";
 				switch (Path.GetExtension(sourceFilePath).ToLower())
 				{
 					case ".xml":
-						text = "text/xml";
+						contentType = "text/xml";
 						break;
 					case ".txt":
-						text = "text/plain";
+						contentType = "text/plain";
 						break;
 					case ".rtf":
-						text = "application/rtf";
+						contentType = "application/rtf";
 						break;
 					case ".gif":
-						text = "image/gif";
+						contentType = "image/gif";
 						break;
 					case ".jpeg":
-						text = "image/jpeg";
+						contentType = "image/jpeg";
 						break;
 					case ".tiff":
-						text = "image/tiff";
+						contentType = "image/tiff";
 						break;
 					case ".pdf":
-						text = "application/pdf";
+						contentType = "application/pdf";
 						break;
 					case ".xls":
-						text = "text/richtext";
+						contentType = "text/richtext";
 						break;
 					case ".doc":
 					case ".docx":
 					case ".ppt":
 						break;
 					default:
-						text = "application/octet-stream";
+						contentType = "application/octet-stream";
 						break;
 				}
-				PackagePart packagePart = zipFilePackage.CreatePart(partUri, text, CompressionOption.Normal);
+				PackagePart packagePart = zipFilePackage.CreatePart(partUri, contentType, CompressionOption.Normal);
 				byte[] buffer = File.ReadAllBytes(sourceFilePath);
 				packagePart.GetStream().Write(buffer, 0, buffer.Length);
 			}
@@ -1076,7 +1076,7 @@ namespace ManagerTaskRunner
 
 		private double LoadSizeTotal(string rQuery, DataTable dataTable)
 		{
-			double num = 0.0;
+			double total = 0.0;
 			try
 			{
 				foreach (var item in from row in dataTable.AsEnumerable()
@@ -1087,14 +1087,14 @@ namespace ManagerTaskRunner
 										 Count = grp.Sum((DataRow row) => row.Field<double>("Size"))
 									 })
 				{
-					num += double.Parse(item.Count.ToString());
+					total += double.Parse(item.Count.ToString());
 				}
-				return Math.Round(num, 4);
+				return Math.Round(total, 4);
 			}
 			catch (Exception ex)
 			{
 				ExceptionUL.ActiveErrorLogWriter.WriteToLog("reportviewer", "loadtotalsize", ex.Message);
-				return num;
+				return total;
 			}
 		}
 		#endregion
@@ -1173,22 +1173,22 @@ namespace ManagerTaskRunner
 
 		public bool SendEmailtoOwner(string sender, string recipients, string subject, string body, string attachmentFormat, string smtpServerName, string attachmentPath, bool IsZipNeeded, string ZipfilePathName, ref string ReportStatus, string SenderDisplayName)
 		{
-			string text = string.Empty;
+			string serverName = string.Empty;
 			bool result = false;
 			char separator = ';';
-			string text3 = string.Empty;
+			string errorMessage = string.Empty;
 			smtpServerName = "smtp.office365.com";
 			try
 			{
-				string text2 = "<br /><br /><br /><hr color=\"#0000ff\" style=\"font-size: 12pt; font-family: Times New Roman\" /><span style=\"font-size: 10pt; font-family: Tahoma\">This is automatically generated mail from Pelvera Office 365 Management Suite v6.3. Please visit </span><a href=\"http://www.suite-vendor.example/\"><span style=\"font-size: 10pt; font-family: Tahoma\">www.suite-vendor.example</span></a><span style=\"font-size: 10pt; font-family: Tahoma\"> for updates and more products.</span>";
-				string value = Environment.NewLine + Environment.NewLine + Environment.NewLine + "This is automatically generated mail from Pelvera Office 365 Management Suite v6.3. Please visit www.suite-vendor.example for updates and more products.";
+				string footerHtml = "<br /><br /><br /><hr color=\"#0000ff\" style=\"font-size: 12pt; font-family: Times New Roman\" /><span style=\"font-size: 10pt; font-family: Tahoma\">This is automatically generated mail from Pelvera Office 365 Management Suite v6.3. Please visit </span><a href=\"http://www.suite-vendor.example/\"><span style=\"font-size: 10pt; font-family: Tahoma\">www.suite-vendor.example</span></a><span style=\"font-size: 10pt; font-family: Tahoma\"> for updates and more products.</span>";
+				string footerText = Environment.NewLine + Environment.NewLine + Environment.NewLine + "This is automatically generated mail from Pelvera Office 365 Management Suite v6.3. Please visit www.suite-vendor.example for updates and more products.";
 				result = false;
 				if (string.IsNullOrEmpty(smtpServerName))
 				{
 					smtpServerName = "Default";
 				}
-				text = smtpServerName;
-				if (!string.IsNullOrEmpty(text))
+				serverName = smtpServerName;
+				if (!string.IsNullOrEmpty(serverName))
 				{
 					MailMessage mailMessage = new MailMessage();
 					if (!string.IsNullOrEmpty(SenderDisplayName))
@@ -1199,19 +1199,19 @@ namespace ManagerTaskRunner
 					{
 						mailMessage.From = new MailAddress(sender, sender);
 					}
-					string[] array = recipients.Split(separator);
-					foreach (string text4 in array)
+					string[] recipientList = recipients.Split(separator);
+					foreach (string recipient in recipientList)
 					{
-						if (!string.IsNullOrEmpty(text4))
+						if (!string.IsNullOrEmpty(recipient))
 						{
-							mailMessage.To.Add(text4);
+							mailMessage.To.Add(recipient);
 						}
 					}
 					mailMessage.Subject = subject;
-					AlternateView item = AlternateView.CreateAlternateViewFromString(body + value, null, "text/plain");
-					AlternateView item2 = AlternateView.CreateAlternateViewFromString(body.Replace(Environment.NewLine, "<br />") + text2, null, "text/html");
-					mailMessage.AlternateViews.Add(item);
-					mailMessage.AlternateViews.Add(item2);
+					AlternateView plainView = AlternateView.CreateAlternateViewFromString(body + footerText, null, "text/plain");
+					AlternateView htmlView = AlternateView.CreateAlternateViewFromString(body.Replace(Environment.NewLine, "<br />") + footerHtml, null, "text/html");
+					mailMessage.AlternateViews.Add(plainView);
+					mailMessage.AlternateViews.Add(htmlView);
 					mailMessage.Body = body;
 					if (IsZipNeeded)
 					{
@@ -1224,15 +1224,15 @@ namespace ManagerTaskRunner
 					{
 						if (string.IsNullOrEmpty(Valuestore.EmailUserName))
 						{
-							string empty2 = string.Empty;
-							string empty3 = string.Empty;
-							string empty4 = string.Empty;
-							if (Common.GetSMTPServerSettingsFromXML("", ref empty3, ref empty2, ref empty4))
+							string storedFromAddress = string.Empty;
+							string storedSmtpServer = string.Empty;
+							string storedUserName = string.Empty;
+							if (Common.GetSMTPServerSettingsFromXML("", ref storedSmtpServer, ref storedFromAddress, ref storedUserName))
 							{
-								Valuestore.EmailUserName = empty4;
+								Valuestore.EmailUserName = storedUserName;
 							}
 						}
-						SmtpClient smtpClient = new SmtpClient(text);
+						SmtpClient smtpClient = new SmtpClient(serverName);
 						smtpClient.UseDefaultCredentials = false;
 						ProfileManager profileManager = new ProfileManager();
 						NetworkCredential networkCredential = (NetworkCredential)profileManager.GetNetworkCredential(Valuestore.EmailUserName);
@@ -1249,28 +1249,28 @@ namespace ManagerTaskRunner
 					{
 						result = false;
 						ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmailtoOwner - SMTPException", ex.Message);
-						text3 = "Failed to deliver message to following recipients.";
+						errorMessage = "Failed to deliver message to following recipients.";
 						for (int j = 0; j <= ex.InnerExceptions.Length - 1; j++)
 						{
 							ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmailtoOwner - Failed to deliver message to " + ex.InnerExceptions[j].FailedRecipient, ex.Message);
-							text3 = text3 + Environment.NewLine + ex.InnerExceptions[j].FailedRecipient;
+							errorMessage = errorMessage + Environment.NewLine + ex.InnerExceptions[j].FailedRecipient;
 						}
 					}
 					catch (SmtpException ex2)
 					{
 						result = false;
-						text3 += ex2.Message;
+						errorMessage += ex2.Message;
 						ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmailtoOwner - SMTPException", ex2.Message);
 					}
 					catch (Exception ex3)
 					{
 						result = false;
-						text3 += ex3.Message;
+						errorMessage += ex3.Message;
 						ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmailtoOwner", ex3.Message);
 					}
 					return result;
 				}
-				text3 += "SMTP Server name is not set.";
+				errorMessage += "SMTP Server name is not set.";
 				ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmailtoOwner", "SMTP Server name is not set.");
 				result = false;
 				return result;
@@ -1278,13 +1278,13 @@ namespace ManagerTaskRunner
 			catch (Exception ex4)
 			{
 				result = false;
-				text3 += ex4.Message;
-				ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmailtoOwner", text3);
+				errorMessage += ex4.Message;
+				ExceptionUL.ActiveErrorLogWriter.WriteToLog(moduleName, "SendEmailtoOwner", errorMessage);
 				return result;
 			}
 			finally
 			{
-				ReportStatus = text3;
+				ReportStatus = errorMessage;
 			}
 		}
 	}
