@@ -160,10 +160,10 @@ namespace ExchgTaskRunner
                         // name stays empty and no credentials are set below.
                         if (string.IsNullOrEmpty(Valuestore.EmailUserName))
                         {
-                            string emailUsername2 = "", emailpassword2 = "", emailAddress = "";
-                            if (Common.GetSMTPServerSettingsFromXML("", ref emailpassword2, ref emailUsername2, ref emailAddress) == true)
+                            string storedFromAddress = "", storedSmtpServer = "", storedUserName = "";
+                            if (Common.GetSMTPServerSettingsFromXML("", ref storedSmtpServer, ref storedFromAddress, ref storedUserName) == true)
                             {
-                                Valuestore.EmailUserName = emailAddress;
+                                Valuestore.EmailUserName = storedUserName;
                             }
                         }
                         smtpClient = new SmtpClient(SMTPserver);
@@ -476,10 +476,10 @@ namespace ExchgTaskRunner
                         {
                             if (string.IsNullOrEmpty(Valuestore.EmailUserName))
                             {
-                                string emailUsername2 = "", emailpassword2 = "", emailAddress = "";
-                                if (Common.GetSMTPServerSettingsFromXML("", ref emailpassword2, ref emailUsername2, ref emailAddress) == true)
+                                string storedFromAddress = "", storedSmtpServer = "", storedUserName = "";
+                                if (Common.GetSMTPServerSettingsFromXML("", ref storedSmtpServer, ref storedFromAddress, ref storedUserName) == true)
                                 {
-                                    Valuestore.EmailUserName = emailAddress;
+                                    Valuestore.EmailUserName = storedUserName;
                                 }
                             }
                             smtpClient = new SmtpClient(SMTPserver);
@@ -543,10 +543,10 @@ namespace ExchgTaskRunner
                             {
                                 if (string.IsNullOrEmpty(Valuestore.EmailUserName))
                                 {
-                                    string emailUsername2 = "", emailpassword2 = "", emailAddress = "";
-                                    if (Common.GetSMTPServerSettingsFromXML("", ref emailpassword2, ref emailUsername2, ref emailAddress) == true)
+                                    string storedFromAddress = "", storedSmtpServer = "", storedUserName = "";
+                                    if (Common.GetSMTPServerSettingsFromXML("", ref storedSmtpServer, ref storedFromAddress, ref storedUserName) == true)
                                     {
-                                        Valuestore.EmailUserName = emailAddress;
+                                        Valuestore.EmailUserName = storedUserName;
                                     }
                                 }
                                 smtpClient = new SmtpClient(SMTPserver);
@@ -599,10 +599,10 @@ namespace ExchgTaskRunner
                             {
                                 if (string.IsNullOrEmpty(Valuestore.EmailUserName))
                                 {
-                                    string emailUsername2 = "", emailpassword2 = "", emailAddress = "";
-                                    if (Common.GetSMTPServerSettingsFromXML("", ref emailpassword2, ref emailUsername2, ref emailAddress) == true)
+                                    string storedFromAddress = "", storedSmtpServer = "", storedUserName = "";
+                                    if (Common.GetSMTPServerSettingsFromXML("", ref storedSmtpServer, ref storedFromAddress, ref storedUserName) == true)
                                     {
-                                        Valuestore.EmailUserName = emailAddress;
+                                        Valuestore.EmailUserName = storedUserName;
                                     }
                                 }
                                 smtpClient = new SmtpClient(SMTPserver);
@@ -1593,10 +1593,10 @@ namespace ExchgTaskRunner
                     {
                         if (string.IsNullOrEmpty(Valuestore.EmailUserName))
                         {
-                            string emailUsername2 = "", emailpassword2 = "", emailAddress = "";
-                            if (Common.GetSMTPServerSettingsFromXML("", ref emailpassword2, ref emailUsername2, ref emailAddress) == true)
+                            string storedFromAddress = "", storedSmtpServer = "", storedUserName = "";
+                            if (Common.GetSMTPServerSettingsFromXML("", ref storedSmtpServer, ref storedFromAddress, ref storedUserName) == true)
                             {
-                                Valuestore.EmailUserName = emailAddress;
+                                Valuestore.EmailUserName = storedUserName;
                             }
                         }
 
