@@ -25,112 +25,112 @@ namespace ExchangeReports
         /// </summary>
         public void EnumerateSharedFolder(string UserName, string Password, ExchgTaskRunner.XmlDetails xmlData)
         {
-            int num;
-            object obj = "";
-            string text = "GetMailbox_tbl";
+            int sessionIndex;
+            object maxSession = "";
+            string tableName = "GetMailbox_tbl";
             // Taken once before any mailbox is read, so every row written in this run carries the
             // same Refreshed On value.
             object cleanString = this.ConvertValueToDbType(global::System.DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", global::System.Globalization.CultureInfo.InvariantCulture), "System.DateTime");
             global::SPOnlineReporter.DatabaseSettings databaseSettings = new global::SPOnlineReporter.DatabaseSettings();
             string logFOlder = getLogFOlder();
-            string text2 = string.Format("{0}\\{1}\\{2}.XML", logFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
-            string text3 = string.Empty;
-            string text4 = string.Empty;
-            string text5 = string.Empty;
-            short num2 = 0;
-            short num3 = 0;
-            // The out value in num3 chooses the database kind: 0 is an OleDb connection, 1 is SQL
-            // Server and 2 is SQLite. obj2 is cast to the matching connection type in each branch,
+            string settingsPath = string.Format("{0}\\{1}\\{2}.XML", logFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string sqlServer = string.Empty;
+            string sqlUser = string.Empty;
+            string sqlPassword = string.Empty;
+            short authentication = 0;
+            short dbType = 0;
+            // The out value in dbType chooses the database kind: 0 is an OleDb connection, 1 is SQL
+            // Server and 2 is SQLite. connection is cast to the matching connection type in each branch,
             // so the two must agree.
-            object obj2 = databaseSettings.GetSqlServerSettingsFromXML(text2, ref num2, ref text3, ref text4, ref text5, ref num3, Valuestore.TenantName);
-            if (num3 == 0)
+            object connection = databaseSettings.GetSqlServerSettingsFromXML(settingsPath, ref authentication, ref sqlServer, ref sqlUser, ref sqlPassword, ref dbType, Valuestore.TenantName);
+            if (dbType == 0)
             {
-                global::System.Data.OleDb.OleDbConnection oleDbConnection = (global::System.Data.OleDb.OleDbConnection)obj2;
+                global::System.Data.OleDb.OleDbConnection oleDbConnection = (global::System.Data.OleDb.OleDbConnection)connection;
                 global::System.Data.SqlClient.SqlConnection sqlConnection = new global::System.Data.SqlClient.SqlConnection();
                 global::System.Data.SQLite.SQLiteConnection sqliteConnection = new global::System.Data.SQLite.SQLiteConnection();
                 // The two connections not used for this kind are only passed so the existence
                 // check has an argument for each kind. The last argument selects which one it
                 // tests.
-                if (!DoesTableExistInDatabase(text, sqlConnection, oleDbConnection, sqliteConnection, 0))
+                if (!DoesTableExistInDatabase(tableName, sqlConnection, oleDbConnection, sqliteConnection, 0))
                 {
                     // The column order here must match the thirteen positional values in the
                     // insert below, because that insert names no columns.
-                    using (OleDbCommand oleDbCommand = new OleDbCommand("CREATE TABLE [" + text + "] ([User Name] LONGTEXT, [Display Name] LONGTEXT, [Identity] LONGTEXT, [Alias] LONGTEXT, [Location] LONGTEXT, [Mail Address] LONGTEXT, [Account Disabled] LONGTEXT, [Created Date] datetime, [Mailbox When Created] datetime, [Modified Date] datetime, [IsShared] LONGTEXT, [MSession IndexID] integer, [Refreshed On] datetime)", oleDbConnection))
+                    using (OleDbCommand oleDbCommand = new OleDbCommand("CREATE TABLE [" + tableName + "] ([User Name] LONGTEXT, [Display Name] LONGTEXT, [Identity] LONGTEXT, [Alias] LONGTEXT, [Location] LONGTEXT, [Mail Address] LONGTEXT, [Account Disabled] LONGTEXT, [Created Date] datetime, [Mailbox When Created] datetime, [Modified Date] datetime, [IsShared] LONGTEXT, [MSession IndexID] integer, [Refreshed On] datetime)", oleDbConnection))
                     {
                         oleDbCommand.ExecuteNonQuery();
                     }
                 }
                 else
                 {
-                    // A new table skips this query, so obj stays an empty string and the session
+                    // A new table skips this query, so maxSession stays an empty string and the session
                     // number starts at 1.
-                    using (global::System.Data.OleDb.OleDbCommand oleDbCommand2 = new global::System.Data.OleDb.OleDbCommand("select MAX([MSession IndexID]) from " + text, oleDbConnection))
+                    using (global::System.Data.OleDb.OleDbCommand oleDbCommand2 = new global::System.Data.OleDb.OleDbCommand("select MAX([MSession IndexID]) from " + tableName, oleDbConnection))
                     {
-                        obj = oleDbCommand2.ExecuteScalar();
+                        maxSession = oleDbCommand2.ExecuteScalar();
                     }
                 }
             }
-            else if (num3 == 1)
+            else if (dbType == 1)
             {
-                global::System.Data.SqlClient.SqlConnection sqlConnection2 = (global::System.Data.SqlClient.SqlConnection)obj2;
+                global::System.Data.SqlClient.SqlConnection sqlConnection2 = (global::System.Data.SqlClient.SqlConnection)connection;
                 global::System.Data.OleDb.OleDbConnection oleDbConnection2 = new global::System.Data.OleDb.OleDbConnection();
                 global::System.Data.SQLite.SQLiteConnection sqliteConnection2 = new global::System.Data.SQLite.SQLiteConnection();
-                if (!DoesTableExistInDatabase(text, sqlConnection2, oleDbConnection2, sqliteConnection2, 1))
+                if (!DoesTableExistInDatabase(tableName, sqlConnection2, oleDbConnection2, sqliteConnection2, 1))
                 {
-                    using (global::System.Data.SqlClient.SqlCommand sqlCommand = new global::System.Data.SqlClient.SqlCommand("CREATE TABLE " + text + " ([User Name] [nvarchar](max) NULL, [Display Name][nvarchar](max) NULL, [Identity][nvarchar](max) NULL, [Alias] [nvarchar](max)  NULL, [Location] [nvarchar](max) NULL, [Mail Address] [nvarchar](max) NULL, [Account Disabled] [nvarchar](max) NULL, [Created Date] [datetime] NULL, [Mailbox When Created] [datetime] NULL, [Modified Date] [datetime] NULL, [IsShared] [nvarchar](max) NULL, [MSession IndexID] [int] NULL, [Refreshed On] [datetime] NULL)", sqlConnection2))
+                    using (global::System.Data.SqlClient.SqlCommand sqlCommand = new global::System.Data.SqlClient.SqlCommand("CREATE TABLE " + tableName + " ([User Name] [nvarchar](max) NULL, [Display Name][nvarchar](max) NULL, [Identity][nvarchar](max) NULL, [Alias] [nvarchar](max)  NULL, [Location] [nvarchar](max) NULL, [Mail Address] [nvarchar](max) NULL, [Account Disabled] [nvarchar](max) NULL, [Created Date] [datetime] NULL, [Mailbox When Created] [datetime] NULL, [Modified Date] [datetime] NULL, [IsShared] [nvarchar](max) NULL, [MSession IndexID] [int] NULL, [Refreshed On] [datetime] NULL)", sqlConnection2))
                     {
                         sqlCommand.ExecuteNonQuery();
                     }
                 }
                 else
                 {
-                    using (global::System.Data.SqlClient.SqlCommand sqlCommand2 = new global::System.Data.SqlClient.SqlCommand("select MAX([MSession IndexID]) from " + text, sqlConnection2))
+                    using (global::System.Data.SqlClient.SqlCommand sqlCommand2 = new global::System.Data.SqlClient.SqlCommand("select MAX([MSession IndexID]) from " + tableName, sqlConnection2))
                     {
-                        obj = sqlCommand2.ExecuteScalar();
+                        maxSession = sqlCommand2.ExecuteScalar();
                     }
                 }
             }
-            else if (num3 == 2)
+            else if (dbType == 2)
             {
                 global::System.Data.SqlClient.SqlConnection sqlConnection3 = new global::System.Data.SqlClient.SqlConnection();
                 global::System.Data.OleDb.OleDbConnection oleDbConnection3 = new global::System.Data.OleDb.OleDbConnection();
-                global::System.Data.SQLite.SQLiteConnection connectionObj = (global::System.Data.SQLite.SQLiteConnection)obj2;
-                if (!DoesTableExistInDatabase(text, sqlConnection3, oleDbConnection3, connectionObj, num3))
+                global::System.Data.SQLite.SQLiteConnection connectionObj = (global::System.Data.SQLite.SQLiteConnection)connection;
+                if (!DoesTableExistInDatabase(tableName, sqlConnection3, oleDbConnection3, connectionObj, dbType))
                 {
-                    using (global::System.Data.SQLite.SQLiteCommand sQLiteCommand = new global::System.Data.SQLite.SQLiteCommand("CREATE TABLE " + text + " ([User Name] [nvarchar] NULL, [Display Name][nvarchar] NULL, [Identity][nvarchar] NULL, [Alias] [nvarchar]  NULL, [Location] [nvarchar] NULL, [Mail Address] [nvarchar] NULL, [Account Disabled] [nvarchar] NULL, [Created Date] [datetime] NULL, [Mailbox When Created] [datetime] NULL, [Modified Date] [datetime] NULL, [IsShared] [nvarchar] NULL, [MSession IndexID] [int] NULL, [Refreshed On] [datetime] NULL)", connectionObj))
+                    using (global::System.Data.SQLite.SQLiteCommand sQLiteCommand = new global::System.Data.SQLite.SQLiteCommand("CREATE TABLE " + tableName + " ([User Name] [nvarchar] NULL, [Display Name][nvarchar] NULL, [Identity][nvarchar] NULL, [Alias] [nvarchar]  NULL, [Location] [nvarchar] NULL, [Mail Address] [nvarchar] NULL, [Account Disabled] [nvarchar] NULL, [Created Date] [datetime] NULL, [Mailbox When Created] [datetime] NULL, [Modified Date] [datetime] NULL, [IsShared] [nvarchar] NULL, [MSession IndexID] [int] NULL, [Refreshed On] [datetime] NULL)", connectionObj))
                     {
                         sQLiteCommand.ExecuteNonQuery();
                     }
                 }
                 else
                 {
-                    using (global::System.Data.SQLite.SQLiteCommand sQLiteCommand2 = new global::System.Data.SQLite.SQLiteCommand("select MAX([MSession IndexID]) from " + text, connectionObj))
+                    using (global::System.Data.SQLite.SQLiteCommand sQLiteCommand2 = new global::System.Data.SQLite.SQLiteCommand("select MAX([MSession IndexID]) from " + tableName, connectionObj))
                     {
-                        obj = sQLiteCommand2.ExecuteScalar();
+                        maxSession = sQLiteCommand2.ExecuteScalar();
                     }
                 }
             }
             // ExecuteScalar on MAX over an empty table returns DBNull, whose ToString is empty, so
             // the first session is numbered 1. Otherwise the next session is one above the highest
             // stored, e.g. a stored maximum of 7 gives 8.
-            if (!string.IsNullOrEmpty(obj.ToString()))
+            if (!string.IsNullOrEmpty(maxSession.ToString()))
             {
-                num = int.Parse(obj.ToString());
-                num++;
+                sessionIndex = int.Parse(maxSession.ToString());
+                sessionIndex++;
             }
             else
             {
-                num = 1;
+                sessionIndex = 1;
             }
             try
             {
                 // The password is copied one character at a time because PSCredential only accepts
                 // a SecureString.
                 SecureString secureString = new SecureString();
-                string text6 = Password;
-                for (int i = 0; i < text6.Length; i++)
+                string plainPassword = Password;
+                for (int i = 0; i < plainPassword.Length; i++)
                 {
-                    char c = text6[i];
+                    char c = plainPassword[i];
                     secureString.AppendChar(c);
                 }
                 PSCredential psCredential = new PSCredential(UserName, secureString);
@@ -220,13 +220,13 @@ namespace ExchangeReports
                                 {
                                     list[10] = "No";
                                 }
-                                string cmdText = "Insert into " + text + " Values(@p0,@p1,@p2,@p3,@p4,@p5,@p6,@p7,@p8,@p9,@p10,@p11,@p12)";
+                                string cmdText = "Insert into " + tableName + " Values(@p0,@p1,@p2,@p3,@p4,@p5,@p6,@p7,@p8,@p9,@p10,@p11,@p12)";
                                 // Position decides the column: 11 is the session number and 12 is
                                 // the run time taken at the start.
-                                object[] insertValues = new object[] { list[0], list[1], list[2], list[3], list[4], list[5], list[6], cleanString2, cleanString3, cleanString4, list[10], num, cleanString };
-                                if (num3 == 0)
+                                object[] insertValues = new object[] { list[0], list[1], list[2], list[3], list[4], list[5], list[6], cleanString2, cleanString3, cleanString4, list[10], sessionIndex, cleanString };
+                                if (dbType == 0)
                                 {
-                                    global::System.Data.OleDb.OleDbConnection oleDbConnection4 = (global::System.Data.OleDb.OleDbConnection)obj2;
+                                    global::System.Data.OleDb.OleDbConnection oleDbConnection4 = (global::System.Data.OleDb.OleDbConnection)connection;
                                     using (global::System.Data.OleDb.OleDbCommand oleDbCommand3 = new global::System.Data.OleDb.OleDbCommand(cmdText, oleDbConnection4))
                                     {
                                         AddInsertParameters(oleDbCommand3, insertValues);
@@ -236,9 +236,9 @@ namespace ExchangeReports
                                         continue;
                                     }
                                 }
-                                if (num3 == 1)
+                                if (dbType == 1)
                                 {
-                                    global::System.Data.SqlClient.SqlConnection sqlConnection4 = (global::System.Data.SqlClient.SqlConnection)obj2;
+                                    global::System.Data.SqlClient.SqlConnection sqlConnection4 = (global::System.Data.SqlClient.SqlConnection)connection;
                                     using (global::System.Data.SqlClient.SqlCommand sqlCommand3 = new global::System.Data.SqlClient.SqlCommand(cmdText, sqlConnection4))
                                     {
                                         AddInsertParameters(sqlCommand3, insertValues);
@@ -246,9 +246,9 @@ namespace ExchangeReports
                                         continue;
                                     }
                                 }
-                                if (num3 == 2)
+                                if (dbType == 2)
                                 {
-                                    global::System.Data.SQLite.SQLiteConnection sqliteConnection5 = (global::System.Data.SQLite.SQLiteConnection)obj2;
+                                    global::System.Data.SQLite.SQLiteConnection sqliteConnection5 = (global::System.Data.SQLite.SQLiteConnection)connection;
                                     using (global::System.Data.SQLite.SQLiteCommand sQLiteCommand3 = new global::System.Data.SQLite.SQLiteCommand(cmdText, sqliteConnection5))
                                     {
                                         AddInsertParameters(sQLiteCommand3, insertValues);
@@ -313,46 +313,46 @@ namespace ExchangeReports
         {
             try
             {
-                string text = "GetMailbox_tbl";
+                string tableName = "GetMailbox_tbl";
                 this.reportTable.Rows.Clear();
                 DatabaseSettings databaseSettings = new DatabaseSettings();
                 string logFolder = Common.getLogFOlder();
-                string text2 = string.Format("{0}\\{1}\\{2}.XML", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
-                string text3 = string.Empty;
-                string text4 = string.Empty;
-                string text5 = string.Empty;
-                short num = 0;
-                short num2 = 0;
-                object obj = databaseSettings.GetSqlServerSettingsFromXML(text2, ref num, ref text3, ref text4, ref text5, ref num2, Valuestore.TenantName);
+                string settingsPath = string.Format("{0}\\{1}\\{2}.XML", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string sqlServer = string.Empty;
+                string sqlUser = string.Empty;
+                string sqlPassword = string.Empty;
+                short authentication = 0;
+                short dbType = 0;
+                object connection = databaseSettings.GetSqlServerSettingsFromXML(settingsPath, ref authentication, ref sqlServer, ref sqlUser, ref sqlPassword, ref dbType, Valuestore.TenantName);
                 EnumerateSharedFolder(Valuestore.UserName, Valuestore.Password, details);
                 // If the table is missing or empty, indexNo stays empty or becomes DBNull. In that
                 // case SessionID keeps the value the caller passed.
                 object indexNo = "";
                 try
                 {
-                    if (num2 == 0)
+                    if (dbType == 0)
                     {
-                        global::System.Data.OleDb.OleDbConnection oleDbConnection = (global::System.Data.OleDb.OleDbConnection)obj;
+                        global::System.Data.OleDb.OleDbConnection oleDbConnection = (global::System.Data.OleDb.OleDbConnection)connection;
                         new global::System.Data.SqlClient.SqlConnection();
-                        using (global::System.Data.OleDb.OleDbCommand oleDbCommand = new global::System.Data.OleDb.OleDbCommand("select MAX([MSession IndexID]) from " + text, oleDbConnection))
+                        using (global::System.Data.OleDb.OleDbCommand oleDbCommand = new global::System.Data.OleDb.OleDbCommand("select MAX([MSession IndexID]) from " + tableName, oleDbConnection))
                         {
                             indexNo = oleDbCommand.ExecuteScalar();
                         }
                     }
-                    else if (num2 == 1)
+                    else if (dbType == 1)
                     {
-                        global::System.Data.SqlClient.SqlConnection sqlConnection = (global::System.Data.SqlClient.SqlConnection)obj;
+                        global::System.Data.SqlClient.SqlConnection sqlConnection = (global::System.Data.SqlClient.SqlConnection)connection;
                         new global::System.Data.OleDb.OleDbConnection();
-                        using (global::System.Data.SqlClient.SqlCommand sqlCommand = new global::System.Data.SqlClient.SqlCommand("select MAX([MSession IndexID]) from " + text, sqlConnection))
+                        using (global::System.Data.SqlClient.SqlCommand sqlCommand = new global::System.Data.SqlClient.SqlCommand("select MAX([MSession IndexID]) from " + tableName, sqlConnection))
                         {
                             indexNo = sqlCommand.ExecuteScalar();
                         }
                     }
-                    else if (num2 == 2)
+                    else if (dbType == 2)
                     {
-                        global::System.Data.SQLite.SQLiteConnection sqliteConnection = (global::System.Data.SQLite.SQLiteConnection)obj;
+                        global::System.Data.SQLite.SQLiteConnection sqliteConnection = (global::System.Data.SQLite.SQLiteConnection)connection;
                         new global::System.Data.OleDb.OleDbConnection();
-                        using (global::System.Data.SQLite.SQLiteCommand sQLiteCommand = new global::System.Data.SQLite.SQLiteCommand("select MAX([MSession IndexID]) from " + text, sqliteConnection))
+                        using (global::System.Data.SQLite.SQLiteCommand sQLiteCommand = new global::System.Data.SQLite.SQLiteCommand("select MAX([MSession IndexID]) from " + tableName, sqliteConnection))
                         {
                             indexNo = sQLiteCommand.ExecuteScalar();
                         }
@@ -370,39 +370,39 @@ namespace ExchangeReports
                 }
                 // Only the SQL Server and SQLite kinds create the table at this point. With OleDb,
                 // EnumerateSharedFolder above creates the table.
-                if (num2 == 1)
+                if (dbType == 1)
                 {
-                    global::System.Data.SqlClient.SqlConnection sqlConnection2 = (global::System.Data.SqlClient.SqlConnection)obj;
+                    global::System.Data.SqlClient.SqlConnection sqlConnection2 = (global::System.Data.SqlClient.SqlConnection)connection;
                     global::System.Data.OleDb.OleDbConnection myaccessConnection = new global::System.Data.OleDb.OleDbConnection();
                     global::System.Data.SQLite.SQLiteConnection connectionObj = new global::System.Data.SQLite.SQLiteConnection();
-                    if (!DoesTableExistInDatabase(text, sqlConnection2, myaccessConnection, connectionObj, 1))
+                    if (!DoesTableExistInDatabase(tableName, sqlConnection2, myaccessConnection, connectionObj, 1))
                     {
-                        using (global::System.Data.SqlClient.SqlCommand sqlCommand2 = new global::System.Data.SqlClient.SqlCommand("CREATE TABLE " + text + " ([User Name] [nvarchar](max) NULL, [Display Name][nvarchar](max) NULL, [Identity][nvarchar](max) NULL, [Alias] [nvarchar](max)  NULL, [Location] [nvarchar](max) NULL, [Mail Address] [nvarchar](max) NULL, [Account Disabled] [nvarchar](max) NULL, [Created Date] [datetime] NULL, [Mailbox When Created] [datetime] NULL, [Modified Date] [datetime] NULL, [IsShared] [nvarchar](max) NULL, [MSession IndexID] [int] NULL, [Refreshed On] [datetime] NULL)", sqlConnection2))
+                        using (global::System.Data.SqlClient.SqlCommand sqlCommand2 = new global::System.Data.SqlClient.SqlCommand("CREATE TABLE " + tableName + " ([User Name] [nvarchar](max) NULL, [Display Name][nvarchar](max) NULL, [Identity][nvarchar](max) NULL, [Alias] [nvarchar](max)  NULL, [Location] [nvarchar](max) NULL, [Mail Address] [nvarchar](max) NULL, [Account Disabled] [nvarchar](max) NULL, [Created Date] [datetime] NULL, [Mailbox When Created] [datetime] NULL, [Modified Date] [datetime] NULL, [IsShared] [nvarchar](max) NULL, [MSession IndexID] [int] NULL, [Refreshed On] [datetime] NULL)", sqlConnection2))
                         {
                             sqlCommand2.ExecuteNonQuery();
                         }
                     }
                 }
-                else if (num2 == 2)
+                else if (dbType == 2)
                 {
                     global::System.Data.SqlClient.SqlConnection myConnection = new global::System.Data.SqlClient.SqlConnection();
                     global::System.Data.OleDb.OleDbConnection myaccessConnection2 = new global::System.Data.OleDb.OleDbConnection();
-                    global::System.Data.SQLite.SQLiteConnection connectionObj2 = (global::System.Data.SQLite.SQLiteConnection)obj;
-                    if (!DoesTableExistInDatabase(text, myConnection, myaccessConnection2, connectionObj2, num2))
+                    global::System.Data.SQLite.SQLiteConnection connectionObj2 = (global::System.Data.SQLite.SQLiteConnection)connection;
+                    if (!DoesTableExistInDatabase(tableName, myConnection, myaccessConnection2, connectionObj2, dbType))
                     {
-                        using (global::System.Data.SQLite.SQLiteCommand sQLiteCommand2 = new global::System.Data.SQLite.SQLiteCommand("CREATE TABLE " + text + " ([User Name] [nvarchar] NULL, [Display Name][nvarchar] NULL, [Identity][nvarchar] NULL, [Alias] [nvarchar]  NULL, [Location] [nvarchar] NULL, [Mail Address] [nvarchar] NULL, [Account Disabled] [nvarchar] NULL, [Created Date] [datetime] NULL, [Mailbox When Created] [datetime] NULL, [Modified Date] [datetime] NULL, [IsShared] [nvarchar] NULL, [MSession IndexID] [int] NULL, [Refreshed On] [datetime] NULL)", connectionObj2))
+                        using (global::System.Data.SQLite.SQLiteCommand sQLiteCommand2 = new global::System.Data.SQLite.SQLiteCommand("CREATE TABLE " + tableName + " ([User Name] [nvarchar] NULL, [Display Name][nvarchar] NULL, [Identity][nvarchar] NULL, [Alias] [nvarchar]  NULL, [Location] [nvarchar] NULL, [Mail Address] [nvarchar] NULL, [Account Disabled] [nvarchar] NULL, [Created Date] [datetime] NULL, [Mailbox When Created] [datetime] NULL, [Modified Date] [datetime] NULL, [IsShared] [nvarchar] NULL, [MSession IndexID] [int] NULL, [Refreshed On] [datetime] NULL)", connectionObj2))
                         {
                             sQLiteCommand2.ExecuteNonQuery();
                         }
                     }
                 }
-                // SessionID is formatted straight into the SQL text. It is an int, so only digits
+                // SessionID is formatted straight into the SQL tableName. It is an int, so only digits
                 // can reach the query.
-                string text6 = string.Format("select * from [{0}] where [MSession IndexID] = {1} and [IsShared] = 'Yes'", text, SessionID);
-                if (num2 == 0)
+                string selectQuery = string.Format("select * from [{0}] where [MSession IndexID] = {1} and [IsShared] = 'Yes'", tableName, SessionID);
+                if (dbType == 0)
                 {
-                    global::System.Data.OleDb.OleDbConnection oleDbConnection2 = (global::System.Data.OleDb.OleDbConnection)obj;
-                    using (global::System.Data.OleDb.OleDbCommand oleDbCommand2 = new global::System.Data.OleDb.OleDbCommand(text6, oleDbConnection2))
+                    global::System.Data.OleDb.OleDbConnection oleDbConnection2 = (global::System.Data.OleDb.OleDbConnection)connection;
+                    using (global::System.Data.OleDb.OleDbCommand oleDbCommand2 = new global::System.Data.OleDb.OleDbCommand(selectQuery, oleDbConnection2))
                     {
                         using (global::System.Data.OleDb.OleDbDataAdapter oleDbDataAdapter = new global::System.Data.OleDb.OleDbDataAdapter(oleDbCommand2))
                         {
@@ -410,10 +410,10 @@ namespace ExchangeReports
                         }
                     }
                 }
-                else if (num2 == 1)
+                else if (dbType == 1)
                 {
-                    global::System.Data.SqlClient.SqlConnection sqlConnection3 = (global::System.Data.SqlClient.SqlConnection)obj;
-                    using (global::System.Data.SqlClient.SqlCommand sqlCommand3 = new global::System.Data.SqlClient.SqlCommand(text6, sqlConnection3))
+                    global::System.Data.SqlClient.SqlConnection sqlConnection3 = (global::System.Data.SqlClient.SqlConnection)connection;
+                    using (global::System.Data.SqlClient.SqlCommand sqlCommand3 = new global::System.Data.SqlClient.SqlCommand(selectQuery, sqlConnection3))
                     {
                         using (global::System.Data.SqlClient.SqlDataAdapter sqlDataAdapter = new global::System.Data.SqlClient.SqlDataAdapter(sqlCommand3))
                         {
@@ -421,10 +421,10 @@ namespace ExchangeReports
                         }
                     }
                 }
-                else if (num2 == 2)
+                else if (dbType == 2)
                 {
-                    global::System.Data.SQLite.SQLiteConnection sqliteConnection2 = (global::System.Data.SQLite.SQLiteConnection)obj;
-                    using (global::System.Data.SQLite.SQLiteCommand sQLiteCommand3 = new global::System.Data.SQLite.SQLiteCommand(text6, sqliteConnection2))
+                    global::System.Data.SQLite.SQLiteConnection sqliteConnection2 = (global::System.Data.SQLite.SQLiteConnection)connection;
+                    using (global::System.Data.SQLite.SQLiteCommand sQLiteCommand3 = new global::System.Data.SQLite.SQLiteCommand(selectQuery, sqliteConnection2))
                     {
                         using (global::System.Data.SQLite.SQLiteDataAdapter sQLiteDataAdapter = new global::System.Data.SQLite.SQLiteDataAdapter(sQLiteCommand3))
                         {
