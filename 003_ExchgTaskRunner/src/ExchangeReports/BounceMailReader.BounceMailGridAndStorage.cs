@@ -209,10 +209,10 @@ namespace ExchangeReports
         private void CreateStorageTables(DataSet dataSet)
         {
             ConvertValueToDbType(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
-            // num selects the schema for each table in order: the first table gets the response
+            // schemaIndex selects the schema for each table in order: the first table gets the response
             // layout (2), the second the information layout (3), the third the item-ID layout (4).
             // A fourth table leaves the command text empty.
-            int num = 2;
+            int schemaIndex = 2;
             short databaseType = 0;
             object dbConnection = GetDatabaseSettings(ref databaseType);
             foreach (DataTable dataTable in dataSet.Tables)
@@ -232,7 +232,7 @@ namespace ExchangeReports
                             string commandText = string.Empty;
                             // Access uses LONGTEXT and bracketed table names; the SQL Server and
                             // SQLite branches below use nvarchar types for the same columns.
-                            if (num == 2)
+                            if (schemaIndex == 2)
                             {
                                 commandText = string.Concat(new string[]
                                 {
@@ -241,7 +241,7 @@ namespace ExchangeReports
                                 "] ([UserMailID] LONGTEXT, [ConID] LONGTEXT, [SubConID] LONGTEXT, [Subject] LONGTEXT, [Sender] LONGTEXT, [ArrivedOn] datetime, [ResponseTime] LONGTEXT, [ItemID] LONGTEXT)"
                                 });
                             }
-                            else if (num == 3)
+                            else if (schemaIndex == 3)
                             {
                                 commandText = string.Concat(new string[]
                                 {
@@ -250,7 +250,7 @@ namespace ExchangeReports
                                 "] ([UserMailID] LONGTEXT, [ConID] LONGTEXT, [SubConID] LONGTEXT, [FirstResponse] LONGTEXT, [LastResponse] LONGTEXT, [PeriodOfTopMost] LONGTEXT, [TopmostResponseTime] LONGTEXT,[PeriodOfLeastResponse] LONGTEXT, [LeastResponseTime] LONGTEXT, [LifeOfConversation] LONGTEXT)"
                                 });
                             }
-                            else if (num == 4)
+                            else if (schemaIndex == 4)
                             {
                                 commandText = string.Concat(new string[]
                                 {
@@ -273,7 +273,7 @@ namespace ExchangeReports
                         if (DoesTableExistInDatabase(tableName, sqlConnection, emptyOleDbConnection, emptySqliteConnection, 1) == false)
                         {
                             string commandText2 = string.Empty;
-                            if (num == 2)
+                            if (schemaIndex == 2)
                             {
                                 commandText2 = string.Concat(new string[]
                                 {
@@ -282,7 +282,7 @@ namespace ExchangeReports
                                 " ([UserMailID] [nvarchar](max) NULL, [ConID] [nvarchar](max) NULL, [SubConID] [nvarchar](max) NULL, [Subject] [nvarchar](max) NULL, [Sender] [nvarchar](max) NULL, [ArrivedOn] [datetime] NULL, [ResponseTime] [nvarchar](max) NULL, [ItemID] [nvarchar](max) NULL)"
                                 });
                             }
-                            else if (num == 3)
+                            else if (schemaIndex == 3)
                             {
                                 commandText2 = string.Concat(new string[]
                                 {
@@ -291,7 +291,7 @@ namespace ExchangeReports
                                 " ([UserMailID] [nvarchar](max) NULL, [ConID] [nvarchar](max) NULL, [SubConID] [nvarchar](max) NULL, [FirstResponse] [nvarchar](max) NULL, [LastResponse] [nvarchar](max) NULL, [PeriodOfTopMost] [nvarchar](max) NULL, [TopmostResponseTime] [nvarchar](max) NULL, [PeriodOfLeastResponse] [nvarchar](max) NULL, [LeastResponseTime] [nvarchar](max) NULL, [LifeOfConversation] [nvarchar](max) NULL)"
                                 });
                             }
-                            else if (num == 4)
+                            else if (schemaIndex == 4)
                             {
                                 commandText2 = string.Concat(new string[]
                                 {
@@ -314,7 +314,7 @@ namespace ExchangeReports
                         if (DoesTableExistInDatabase(tableName, emptySqlConnection, emptyOleDbConnection, sQLiteConnection, 2) == false)
                         {
                             string cmdText = string.Empty;
-                            if (num == 2)
+                            if (schemaIndex == 2)
                             {
                                 cmdText = string.Concat(new string[]
                                 {
@@ -323,7 +323,7 @@ namespace ExchangeReports
                                 " ([UserMailID] [nvarchar] NULL, [ConID] [nvarchar] NULL, [SubConID] [nvarchar] NULL, [Subject] [nvarchar] NULL, [Sender] [nvarchar] NULL, [ArrivedOn] [datetime] NULL, [ResponseTime] [nvarchar] NULL, [ItemID] [nvarchar] NULL)"
                                 });
                             }
-                            else if (num == 3)
+                            else if (schemaIndex == 3)
                             {
                                 cmdText = string.Concat(new string[]
                                 {
@@ -332,7 +332,7 @@ namespace ExchangeReports
                                 " ([UserMailID] [nvarchar] NULL, [ConID] [nvarchar] NULL, [SubConID] [nvarchar] NULL, [FirstResponse] [nvarchar] NULL, [LastResponse] [nvarchar] NULL, [PeriodOfTopMost] [nvarchar] NULL, [TopmostResponseTime] [nvarchar] NULL, [PeriodOfLeastResponse] [nvarchar] NULL, [LeastResponseTime] [nvarchar] NULL, [LifeOfConversation] [nvarchar] NULL)"
                                 });
                             }
-                            else if (num == 4)
+                            else if (schemaIndex == 4)
                             {
                                 cmdText = string.Concat(new string[]
                                 {
@@ -350,70 +350,70 @@ namespace ExchangeReports
                     // Rows are inserted whether the table was just created or already existed, so
                     // repeated runs append unless ClearStorageTables ran first.
                     this.InsertTableRows(dbConnection, dataTable);
-                    // num advances for every table, including one that throws, so each table
+                    // schemaIndex advances for every table, including one that throws, so each table
                     // keeps its own layout.
-                    num++;
+                    schemaIndex++;
                 }
                 catch (Exception ex)
                 {
                     ActiveErrorLogWriter.WriteToLog(this.logSource, "RecordDatabaseStorage - II", ex.Message);
-                    num++;
+                    schemaIndex++;
                 }
             }
         }
         private void ClearStorageTables()
         {
-            short num = 0;
-            object dbConnection = GetDatabaseSettings(ref num);
-            string[] array = new string[]
+            short databaseType = 0;
+            object dbConnection = GetDatabaseSettings(ref databaseType);
+            string[] tableNames = new string[]
             {
             "ConversationResponse_tbl",
             "ConversationInformation_tbl",
             "ConversationItemID_tbl"
             };
-            foreach (string text in array)
+            foreach (string tableName in tableNames)
             {
                 // Each table is cleared in its own try, so one failing table does not stop the
                 // others from being emptied.
                 try
                 {
-                    if (num == 0)
+                    if (databaseType == 0)
                     {
                         OleDbConnection connection = (OleDbConnection)dbConnection;
                         SqlConnection emptySqlConnection = new SqlConnection();
                         SQLiteConnection emptySqliteConnection = new SQLiteConnection();
-                        if (DoesTableExistInDatabase(text, emptySqlConnection, connection, emptySqliteConnection, 0) == true)
+                        if (DoesTableExistInDatabase(tableName, emptySqlConnection, connection, emptySqliteConnection, 0) == true)
                         {
-                            using (OleDbCommand oleDbCommand = new OleDbCommand("Delete from " + text, connection))
+                            using (OleDbCommand oleDbCommand = new OleDbCommand("Delete from " + tableName, connection))
                             {
                                 oleDbCommand.ExecuteNonQuery();
                             }
                         }
                     }
-                    else if (num == 1)
+                    else if (databaseType == 1)
                     {
                         SqlConnection sqlConnection = (SqlConnection)dbConnection;
                         OleDbConnection emptyOleDbConnection = new OleDbConnection();
                         SQLiteConnection emptySqliteConnection = new SQLiteConnection();
-                        if (DoesTableExistInDatabase(text, sqlConnection, emptyOleDbConnection, emptySqliteConnection, 1) == true)
+                        if (DoesTableExistInDatabase(tableName, sqlConnection, emptyOleDbConnection, emptySqliteConnection, 1) == true)
                         {
                             // SQL Server uses TRUNCATE, which needs the table to exist and not be
                             // referenced by a foreign key; Access and SQLite use DELETE since they
                             // have no TRUNCATE.
-                            using (SqlCommand sqlCommand = new SqlCommand("Truncate " + text, sqlConnection))
+                            using (SqlCommand sqlCommand = new SqlCommand("Truncate " + tableName, sqlConnection))
                             {
                                 sqlCommand.ExecuteNonQuery();
                             }
                         }
                     }
-                    else if (num == 2)
+                    else if (databaseType == 2)
                     {
                         SQLiteConnection sQLiteConnection = (SQLiteConnection)dbConnection;
                         OleDbConnection emptyOleDbConnection = new OleDbConnection();
                         SqlConnection emptySqlConnection = new SqlConnection();
-                        if (DoesTableExistInDatabase(text, emptySqlConnection, emptyOleDbConnection, sQLiteConnection, 2) == true)
+                        if (DoesTableExistInDatabase(tableName, emptySqlConnection, emptyOleDbConnection, sQLiteConnection, 2) == true)
                         {
-                            using (SQLiteCommand sQLiteCommand = new SQLiteCommand("Delete from " + text, sQLiteConnection))
+                            using (SQLiteCommand sQLiteCommand = new SQLiteCommand("Delete from " + tableName, sQLiteConnection))
                             {
                                 sQLiteCommand.ExecuteNonQuery();
                             }
@@ -481,12 +481,12 @@ namespace ExchangeReports
                         stringBuilder.Append(" VALUES (");
                         foreach (DataColumn dataColumn2 in table.Columns)
                         {
-                            string text = dataRow[dataColumn2.ColumnName].ToString();
-                            if (text == "")
+                            string cellText = dataRow[dataColumn2.ColumnName].ToString();
+                            if (cellText == "")
                             {
-                                text = null;
+                                cellText = null;
                             }
-                            object o = ConvertValueToDbType(text, dataColumn2.DataType.FullName);
+                            object dbValue = ConvertValueToDbType(cellText, dataColumn2.DataType.FullName);
                             // Placeholders are positional "?" markers, so the order of values must
                             // match the column order walked here; parameter names are ignored.
                             stringBuilder.Append("?, ");
@@ -495,11 +495,11 @@ namespace ExchangeReports
                             // can carry a real null here.
                             if (dataColumn2.DataType.FullName != "System.Int32")
                             {
-                                values.Add(string.Format("{0}", o));
+                                values.Add(string.Format("{0}", dbValue));
                             }
                             else
                             {
-                                values.Add(o ?? DBNull.Value);
+                                values.Add(dbValue ?? DBNull.Value);
                             }
                         }
                         stringBuilder.Remove(stringBuilder.Length - 2, 1);
@@ -555,20 +555,20 @@ namespace ExchangeReports
                         stringBuilder2.Append(" VALUES (");
                         foreach (DataColumn dataColumn4 in table.Columns)
                         {
-                            string text2 = dataRow2[dataColumn4.ColumnName].ToString();
-                            if (text2 == "")
+                            string cellText = dataRow2[dataColumn4.ColumnName].ToString();
+                            if (cellText == "")
                             {
-                                text2 = null;
+                                cellText = null;
                             }
-                            object o2 = ConvertValueToDbType(text2, dataColumn4.DataType.FullName);
+                            object dbValue = ConvertValueToDbType(cellText, dataColumn4.DataType.FullName);
                             stringBuilder2.Append("?, ");
                             if (dataColumn4.DataType.FullName != "System.Int32")
                             {
-                                values2.Add(string.Format("{0}", o2));
+                                values2.Add(string.Format("{0}", dbValue));
                             }
                             else
                             {
-                                values2.Add(o2 ?? DBNull.Value);
+                                values2.Add(dbValue ?? DBNull.Value);
                             }
                         }
                         stringBuilder2.Remove(stringBuilder2.Length - 2, 1);
@@ -639,27 +639,27 @@ namespace ExchangeReports
         }
         private string BuildDateFilter(ExchgTaskRunner.XmlDetails data)
         {
-            string text = data.DateSeries;
+            string dateFilter = data.DateSeries;
             // Any series containing "On" uses only StartDate. An unlisted value such as "On the
             // day" passes through unchanged as the filter text.
-            if (text.Contains("On"))
+            if (dateFilter.Contains("On"))
             {
                 object value = ConvertValueToDbType(data.StartDate, "System.DateTime");
-                switch (text)
+                switch (dateFilter)
                 {
                     case "On":
                         // The result is "start&end" in MM/dd/yyyy. For 03/15/2024, "On" yields
                         // "03/15/2024&03/15/2024".
-                        text = Convert.ToDateTime(value).ToString("MM/dd/yyyy") + "&" + Convert.ToDateTime(value).ToString("MM/dd/yyyy");
+                        dateFilter = Convert.ToDateTime(value).ToString("MM/dd/yyyy") + "&" + Convert.ToDateTime(value).ToString("MM/dd/yyyy");
                         break;
                     case "On or before":
                         // "On or before" looks back one year: 03/15/2024 gives
                         // "03/15/2023&03/15/2024".
-                        text = Convert.ToDateTime(value).AddYears(-1).ToString("MM/dd/yyyy") + "&" + Convert.ToDateTime(value).ToString("MM/dd/yyyy");
+                        dateFilter = Convert.ToDateTime(value).AddYears(-1).ToString("MM/dd/yyyy") + "&" + Convert.ToDateTime(value).ToString("MM/dd/yyyy");
                         break;
                     case "On or after":
                         // "On or after" runs from the start date to today.
-                        text = Convert.ToDateTime(value).ToString("MM/dd/yyyy") + "&" + System.DateTime.Today.Date.ToString("MM/dd/yyyy");
+                        dateFilter = Convert.ToDateTime(value).ToString("MM/dd/yyyy") + "&" + System.DateTime.Today.Date.ToString("MM/dd/yyyy");
                         break;
                 }
             }
@@ -667,9 +667,9 @@ namespace ExchangeReports
             {
                 object value = ConvertValueToDbType(data.StartDate, "System.DateTime");
                 object value2 = ConvertValueToDbType(data.EndDate, "System.DateTime");
-                text = Convert.ToDateTime(value).ToString("MM/dd/yyyy") + "&" + Convert.ToDateTime(value2).ToString("MM/dd/yyyy");
+                dateFilter = Convert.ToDateTime(value).ToString("MM/dd/yyyy") + "&" + Convert.ToDateTime(value2).ToString("MM/dd/yyyy");
             }
-            return text;
+            return dateFilter;
         }
         private bool TryImpersonateUser(ExchangeService service, string emailAddress)
         {
@@ -745,25 +745,25 @@ namespace ExchangeReports
                             stringBuilder.Append(" VALUES (");
                             foreach (DataColumn dataColumn2 in table.Columns)
                             {
-                                string text = dataRow[dataColumn2.ColumnName].ToString();
+                                string cellText = dataRow[dataColumn2.ColumnName].ToString();
                                 // Here the literal text "Null" is also treated as missing, unlike
                                 // InsertTableRows, and a null is always sent as DBNull for every
                                 // column type.
-                                if (text == "" || text == "Null")
+                                if (cellText == "" || cellText == "Null")
                                 {
-                                    text = null;
+                                    cellText = null;
                                 }
-                                object o = ConvertValueToDbType(text, dataColumn2.DataType.FullName);
+                                object dbValue = ConvertValueToDbType(cellText, dataColumn2.DataType.FullName);
                                 stringBuilder.Append("?, ");
-                                if (text != null)
+                                if (cellText != null)
                                 {
                                     if (dataColumn2.DataType.FullName != "System.Int32")
                                     {
-                                        values.Add(string.Format("{0}", o));
+                                        values.Add(string.Format("{0}", dbValue));
                                     }
                                     else
                                     {
-                                        values.Add(o ?? DBNull.Value);
+                                        values.Add(dbValue ?? DBNull.Value);
                                     }
                                 }
                                 else
@@ -824,22 +824,22 @@ namespace ExchangeReports
                             stringBuilder2.Append(" VALUES (");
                             foreach (DataColumn dataColumn4 in table.Columns)
                             {
-                                string text2 = dataRow2[dataColumn4.ColumnName].ToString();
-                                if (text2 == "" || text2 == "Null")
+                                string cellText = dataRow2[dataColumn4.ColumnName].ToString();
+                                if (cellText == "" || cellText == "Null")
                                 {
-                                    text2 = null;
+                                    cellText = null;
                                 }
-                                object o2 = ConvertValueToDbType(text2, dataColumn4.DataType.FullName);
+                                object dbValue = ConvertValueToDbType(cellText, dataColumn4.DataType.FullName);
                                 stringBuilder2.Append("?, ");
-                                if (text2 != null)
+                                if (cellText != null)
                                 {
                                     if (dataColumn4.DataType.FullName != "System.Int32")
                                     {
-                                        values2.Add(string.Format("{0}", o2));
+                                        values2.Add(string.Format("{0}", dbValue));
                                     }
                                     else
                                     {
-                                        values2.Add(o2 ?? DBNull.Value);
+                                        values2.Add(dbValue ?? DBNull.Value);
                                     }
                                 }
                                 else
