@@ -57,12 +57,12 @@ namespace ExchangeReports
                     do
                     {
                     foundItems = folder.FindItems(searchFilterCollection, view);
-                    foreach (Microsoft.Exchange.WebServices.Data.Item obj in foundItems)
+                    foreach (Microsoft.Exchange.WebServices.Data.Item foundItem in foundItems)
                     {
                         object propertyValue;
                         DataRow row = DT_mails.NewRow();
                         // A non-message item gives null here and is skipped.
-                        Microsoft.Exchange.WebServices.Data.EmailMessage emailMessage = obj as Microsoft.Exchange.WebServices.Data.EmailMessage;
+                        Microsoft.Exchange.WebServices.Data.EmailMessage emailMessage = foundItem as Microsoft.Exchange.WebServices.Data.EmailMessage;
                         if (emailMessage == null)
                             continue;
                         row["Group Name"] = (object)GroupName;
@@ -118,7 +118,7 @@ namespace ExchangeReports
             try
             {
                 DateRange dateRange = new DateRange();
-                bool flag = false;
+                bool rowsWritten = false;
                 string parameterValue = BuildDateFilter(xmlData);
                 // InvariantCulture is used so the date text is parsed the same way whatever the
                 // machine's regional settings.
@@ -183,12 +183,12 @@ namespace ExchangeReports
                 // falls back to 1.
                 short fromDatabase = 0;
                 int data_logging = 0;
-                object obj1 = (object)"";
+                object maxSession = (object)"";
                 string Tablename = "GetBounceMail_tbl";
                 DateTime now = DateTime.Now;
                 // The refresh time is taken once, so every row of this run shares the same
                 // Refreshed On value.
-                object obj2 = ConvertValueToDbType(now.ToString("MM/dd/yyyy HH:mm:ss", (IFormatProvider)CultureInfo.InvariantCulture), "System.DateTime");
+                object refreshedOn = ConvertValueToDbType(now.ToString("MM/dd/yyyy HH:mm:ss", (IFormatProvider)CultureInfo.InvariantCulture), "System.DateTime");
                 object Connection1 = GetDatabaseSettings(ref fromDatabase);
                 switch (fromDatabase)
                 {
@@ -211,7 +211,7 @@ namespace ExchangeReports
                             else
                             {
                                 using (OleDbCommand oleDbCommand = new OleDbCommand("select MAX([SessionID]) from " + Tablename, olkconn))
-                                    obj1 = oleDbCommand.ExecuteScalar();
+                                    maxSession = oleDbCommand.ExecuteScalar();
                             }
                             break;
                         }
@@ -228,7 +228,7 @@ namespace ExchangeReports
                             else
                             {
                                 using (SqlCommand sqlCommand = new SqlCommand("select MAX([SessionID]) from " + Tablename, sqlConnection))
-                                    obj1 = sqlCommand.ExecuteScalar();
+                                    maxSession = sqlCommand.ExecuteScalar();
                             }
                             break;
                         }
@@ -245,17 +245,17 @@ namespace ExchangeReports
                             else
                             {
                                 using (SQLiteCommand sqLiteCommand = new SQLiteCommand("select MAX([SessionID]) from " + Tablename, sqLiteConnection))
-                                    obj1 = ((DbCommand)sqLiteCommand).ExecuteScalar();
+                                    maxSession = ((DbCommand)sqLiteCommand).ExecuteScalar();
                             }
                             break;
                         }
                 }
                 // The session id is MAX(SessionID)+1, so a stored maximum of 7 gives 8. A new
-                // table leaves obj1 as "", and an empty table returns DBNull, whose ToString is
+                // table leaves maxSession as "", and an empty table returns DBNull, whose ToString is
                 // empty, so both cases start at 1.
-                if (!string.IsNullOrEmpty(obj1.ToString()))
+                if (!string.IsNullOrEmpty(maxSession.ToString()))
                 {
-                    data_logging = int.Parse(obj1.ToString());
+                    data_logging = int.Parse(maxSession.ToString());
                     ++data_logging;
                 }
                 else
@@ -366,10 +366,10 @@ namespace ExchangeReports
                                                 // Items received outside the requested window are
                                                 // skipped, even if other items of the same
                                                 // conversation fall inside it.
-                                                foreach (Microsoft.Exchange.WebServices.Data.Item obj3 in ((IEnumerable<Microsoft.Exchange.WebServices.Data.Item>)conversationNode.Items).AsEnumerable<Microsoft.Exchange.WebServices.Data.Item>().Where<Microsoft.Exchange.WebServices.Data.Item>(new Func<Microsoft.Exchange.WebServices.Data.Item, bool>(dateRange.IsReceivedWithinWindow)))
+                                                foreach (Microsoft.Exchange.WebServices.Data.Item conversationItem in ((IEnumerable<Microsoft.Exchange.WebServices.Data.Item>)conversationNode.Items).AsEnumerable<Microsoft.Exchange.WebServices.Data.Item>().Where<Microsoft.Exchange.WebServices.Data.Item>(new Func<Microsoft.Exchange.WebServices.Data.Item, bool>(dateRange.IsReceivedWithinWindow)))
                                                 {
                                                     ConversationFilter conversationFilter = new ConversationFilter();
-                                                    conversationFilter.eMail = (Microsoft.Exchange.WebServices.Data.EmailMessage)obj3;
+                                                    conversationFilter.eMail = (Microsoft.Exchange.WebServices.Data.EmailMessage)conversationItem;
                                                     // Only the first item of a conversation creates a
                                                     // row, and the row is keyed by ConvID. Bounced Date
                                                     // is seeded with DateTime.MinValue as a "not bounced
@@ -381,24 +381,24 @@ namespace ExchangeReports
                                                         row["ConvID"] = (object)((ServiceId)conversationFilter.eMail.ConversationId).UniqueId;
                                                         row["Subject"] = (object)conversationFilter.eMail.Subject;
                                                         row["Sender Address"] = (object)conversationFilter.eMail.Sender.Address;
-                                                        string str1 = string.Empty;
+                                                        string toList = string.Empty;
                                                         // The addresses are joined with ", " and the
                                                         // trailing separator is trimmed, so "a, b, " becomes
                                                         // "a, b". An empty recipient list gives "".
-                                                        foreach (string str2 in ((IEnumerable<EmailAddress>)conversationFilter.eMail.ToRecipients).AsEnumerable<EmailAddress>().Select<EmailAddress, string>(new Func<EmailAddress, string>(DelegateCache.Instance.GetAddress)).ToArray<string>())
-                                                            str1 = str1 + str2 + ", ";
-                                                        string str3 = str1.TrimEnd(',', ' ');
-                                                        string str4 = string.Empty;
-                                                        foreach (string str2 in ((IEnumerable<EmailAddress>)conversationFilter.eMail.CcRecipients).AsEnumerable<EmailAddress>().Select<EmailAddress, string>(new Func<EmailAddress, string>(DelegateCache.Instance.GetAddressValue)).ToArray<string>())
-                                                            str4 = str4 + str2 + ", ";
-                                                        string str5 = str4.TrimEnd(',', ' ');
-                                                        string str6 = string.Empty;
-                                                        foreach (string str2 in ((IEnumerable<EmailAddress>)conversationFilter.eMail.BccRecipients).AsEnumerable<EmailAddress>().Select<EmailAddress, string>(new Func<EmailAddress, string>(DelegateCache.Instance.GetAddressText)).ToArray<string>())
-                                                            str6 = str6 + str2 + ", ";
-                                                        string str7 = str6.TrimEnd(',', ' ');
-                                                        row["To Address"] = (object)str3;
-                                                        row["Cc Recipients"] = (object)str5;
-                                                        row["Bcc Recipients"] = (object)str7;
+                                                        foreach (string address in ((IEnumerable<EmailAddress>)conversationFilter.eMail.ToRecipients).AsEnumerable<EmailAddress>().Select<EmailAddress, string>(new Func<EmailAddress, string>(DelegateCache.Instance.GetAddress)).ToArray<string>())
+                                                            toList = toList + address + ", ";
+                                                        string toAddresses = toList.TrimEnd(',', ' ');
+                                                        string ccList = string.Empty;
+                                                        foreach (string address in ((IEnumerable<EmailAddress>)conversationFilter.eMail.CcRecipients).AsEnumerable<EmailAddress>().Select<EmailAddress, string>(new Func<EmailAddress, string>(DelegateCache.Instance.GetAddressValue)).ToArray<string>())
+                                                            ccList = ccList + address + ", ";
+                                                        string ccAddresses = ccList.TrimEnd(',', ' ');
+                                                        string bccList = string.Empty;
+                                                        foreach (string address in ((IEnumerable<EmailAddress>)conversationFilter.eMail.BccRecipients).AsEnumerable<EmailAddress>().Select<EmailAddress, string>(new Func<EmailAddress, string>(DelegateCache.Instance.GetAddressText)).ToArray<string>())
+                                                            bccList = bccList + address + ", ";
+                                                        string bccAddresses = bccList.TrimEnd(',', ' ');
+                                                        row["To Address"] = (object)toAddresses;
+                                                        row["Cc Recipients"] = (object)ccAddresses;
+                                                        row["Bcc Recipients"] = (object)bccAddresses;
                                                         row["Created Date"] = ConvertValueToDbType((object)conversationFilter.eMail.DateTimeCreated, "System.DateTime");
                                                         row["Sent Date"] = ConvertValueToDbType((object)conversationFilter.eMail.DateTimeSent, "System.DateTime");
                                                         row["Received Date"] = ConvertValueToDbType((object)conversationFilter.eMail.DateTimeReceived, "System.DateTime");
@@ -406,7 +406,7 @@ namespace ExchangeReports
                                                         row["Bounced Date"] = ConvertValueToDbType((object)DateTime.MinValue, "System.DateTime");
                                                         row["HasAttachment"] = (object)conversationFilter.eMail.HasAttachments;
                                                         row["SessionID"] = (object)data_logging;
-                                                        row["Refreshed On"] = obj2;
+                                                        row["Refreshed On"] = refreshedOn;
                                                         dataTable.Rows.Add(row);
                                                     }
                                                     else if (conversationFilter.eMail.ItemClass == "IPM.Note")
@@ -462,13 +462,13 @@ namespace ExchangeReports
                                 }
                             }
                             // Rows are written and cleared after each folder, so the duplicate
-                            // check above only sees the current folder. The flag records that at
+                            // check above only sees the current folder. rowsWritten records that at
                             // least one write happened.
                             if (dataTable.Rows.Count > 0)
                             {
                                 WriteToDatabase(Connection1, dataTable, dataTable.TableName);
                                 dataTable.Rows.Clear();
-                                flag = true;
+                                rowsWritten = true;
                             }
                         }
                     }
@@ -479,7 +479,7 @@ namespace ExchangeReports
                 }
                 // The bounce mail report is filled only when some rows were written during this
                 // run.
-                if (flag)
+                if (rowsWritten)
                     FillBounceMail(xmlData);
             }
             catch (Exception ex)
