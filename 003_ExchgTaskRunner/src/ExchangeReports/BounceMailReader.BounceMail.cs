@@ -65,30 +65,30 @@ namespace ExchangeReports
                         Microsoft.Exchange.WebServices.Data.EmailMessage emailMessage = foundItem as Microsoft.Exchange.WebServices.Data.EmailMessage;
                         if (emailMessage == null)
                             continue;
-                        row["Group Name"] = (object)GroupName;
-                        row["Folder Name"] = (object)folder.DisplayName;
+                        row["Group Name"] = GroupName;
+                        row["Folder Name"] = folder.DisplayName;
                         if (folder.TryGetProperty(extendedPropertyDefinition, out propertyValue))
                             row["Folder Path"] = propertyValue;
                         else
-                            row["Folder Path"] = (object)"";
-                        row["From"] = (object)UserName;
-                        row["To"] = (object)emailMessage.DisplayTo;
+                            row["Folder Path"] = "";
+                        row["From"] = UserName;
+                        row["To"] = emailMessage.DisplayTo;
                         try
                         {
                             // Single quotes are doubled for use inside a SQL literal. A null
                             // Subject throws, the error is swallowed and the column stays unset.
-                            row["Subject"] = (object)emailMessage.Subject.Replace("'", "''");
+                            row["Subject"] = emailMessage.Subject.Replace("'", "''");
                         }
                         catch (Exception)
                         {
                         }
-                        row["Size(KB)"] = (object)emailMessage.Size;
-                        row["HasAttachments"] = (object)emailMessage.HasAttachments.ToString();
-                        row["Received Date"] = (object)emailMessage.DateTimeReceived.ToLocalTime().ToString();
-                        row["Sent Date"] = (object)emailMessage.DateTimeSent.ToLocalTime().ToString();
-                        row["Last Modified Date"] = (object)emailMessage.LastModifiedTime.ToLocalTime().ToString();
-                        row["Last Modified By"] = (object)emailMessage.LastModifiedName;
-                        row["SessionID"] = (object)data_logging;
+                        row["Size(KB)"] = emailMessage.Size;
+                        row["HasAttachments"] = emailMessage.HasAttachments.ToString();
+                        row["Received Date"] = emailMessage.DateTimeReceived.ToLocalTime().ToString();
+                        row["Sent Date"] = emailMessage.DateTimeSent.ToLocalTime().ToString();
+                        row["Last Modified Date"] = emailMessage.LastModifiedTime.ToLocalTime().ToString();
+                        row["Last Modified By"] = emailMessage.LastModifiedName;
+                        row["SessionID"] = data_logging;
                         row["Refreshed On"] = Refreshed_On;
                         // The row is built first and added only when the received time is inside
                         // the range; otherwise it is discarded.
@@ -122,12 +122,12 @@ namespace ExchangeReports
                 string parameterValue = BuildDateFilter(xmlData);
                 // InvariantCulture is used so the date text is parsed the same way whatever the
                 // machine's regional settings.
-                dateRange.StartTime = Convert.ToDateTime(parameterValue.Split('&').FirstOrDefault<string>(), (IFormatProvider)CultureInfo.InvariantCulture);
+                dateRange.StartTime = Convert.ToDateTime(parameterValue.Split('&').FirstOrDefault<string>(), CultureInfo.InvariantCulture);
                 // The end date is pushed to the last second of its day, so the whole day is
                 // included: day D becomes D 23:59:59. The parameter is split on '&' into start and
                 // end. Without an '&', the first and last parts are the same string, so the window
                 // covers that single day.
-                dateRange.EndTime = Convert.ToDateTime(parameterValue.Split('&').LastOrDefault<string>(), (IFormatProvider)CultureInfo.InvariantCulture).AddDays(1.0).AddSeconds(-1.0);
+                dateRange.EndTime = Convert.ToDateTime(parameterValue.Split('&').LastOrDefault<string>(), CultureInfo.InvariantCulture).AddDays(1.0).AddSeconds(-1.0);
                 DataTable dataTable = new DataTable();
                 dataTable.TableName = "GetBounceMail_tbl";
                 dataTable.Columns.Add("ConvID");
@@ -183,12 +183,12 @@ namespace ExchangeReports
                 // falls back to 1.
                 short fromDatabase = 0;
                 int data_logging = 0;
-                object maxSession = (object)"";
+                object maxSession = "";
                 string Tablename = "GetBounceMail_tbl";
                 DateTime now = DateTime.Now;
                 // The refresh time is taken once, so every row of this run shares the same
                 // Refreshed On value.
-                object refreshedOn = ConvertValueToDbType(now.ToString("MM/dd/yyyy HH:mm:ss", (IFormatProvider)CultureInfo.InvariantCulture), "System.DateTime");
+                object refreshedOn = ConvertValueToDbType(now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                 object Connection1 = GetDatabaseSettings(ref fromDatabase);
                 switch (fromDatabase)
                 {
@@ -240,12 +240,12 @@ namespace ExchangeReports
                             if (!DoesTableExistInDatabase(Tablename, sqlConnection, oleDbConnection, sqLiteConnection, fromDatabase))
                             {
                                 using (SQLiteCommand sqLiteCommand = new SQLiteCommand("CREATE TABLE " + Tablename + " ([ConvID] [nvarchar] NuLL, [Subject] [nvarchar] NULL, [Sender Address] [nvarchar] NULL, [To Address] [nvarchar] NULL, [Cc Recipients][nvarchar] NULL, [Bcc Recipients][nvarchar] NULL, [Created Date] [datetime] NULL, [Sent Date] [datetime] NULL, [Received Date] [datetime] NULL, [Bounced Date] [datetime] NULL, [Modified Date] [datetime] NULL, [HasAttachment] [nvarchar] NULL, [SessionID] [int] NULL, [Refreshed On] [datetime] NULL)", sqLiteConnection))
-                                    ((DbCommand)sqLiteCommand).ExecuteNonQuery();
+                                    sqLiteCommand.ExecuteNonQuery();
                             }
                             else
                             {
                                 using (SQLiteCommand sqLiteCommand = new SQLiteCommand("select MAX([SessionID]) from " + Tablename, sqLiteConnection))
-                                    maxSession = ((DbCommand)sqLiteCommand).ExecuteScalar();
+                                    maxSession = sqLiteCommand.ExecuteScalar();
                             }
                             break;
                         }
@@ -315,12 +315,12 @@ namespace ExchangeReports
                         ConversationIndexedItemView view1_1 = new ConversationIndexedItemView(1000, 0, OffsetBasePoint.Beginning);
                         foreach (Microsoft.Exchange.WebServices.Data.Folder folder in collection)
                         {
-                            foreach (Microsoft.Exchange.WebServices.Data.Conversation conversation in ((IEnumerable<Microsoft.Exchange.WebServices.Data.Conversation>)_instance.FindConversation(view1_1, (FolderId)((ServiceId)folder.Id).UniqueId)).AsEnumerable<Microsoft.Exchange.WebServices.Data.Conversation>().Where<Microsoft.Exchange.WebServices.Data.Conversation>(new Func<Microsoft.Exchange.WebServices.Data.Conversation, bool>(DelegateCache.Instance.HasNdrItemClass)))
+                            foreach (Microsoft.Exchange.WebServices.Data.Conversation conversation in ((IEnumerable<Microsoft.Exchange.WebServices.Data.Conversation>)_instance.FindConversation(view1_1, (FolderId)folder.Id.UniqueId)).AsEnumerable<Microsoft.Exchange.WebServices.Data.Conversation>().Where<Microsoft.Exchange.WebServices.Data.Conversation>(new Func<Microsoft.Exchange.WebServices.Data.Conversation, bool>(DelegateCache.Instance.HasNdrItemClass)))
                             {
                                 try
                                 {
                                     Microsoft.Exchange.WebServices.Data.ConversationRequest conversationRequest1 = new Microsoft.Exchange.WebServices.Data.ConversationRequest();
-                                    conversationRequest1.ConversationId = (ConversationId)((ServiceId)conversation.Id).UniqueId;
+                                    conversationRequest1.ConversationId = (ConversationId)conversation.Id.UniqueId;
                                     Collection<Microsoft.Exchange.WebServices.Data.ConversationRequest> source = new Collection<Microsoft.Exchange.WebServices.Data.ConversationRequest>();
                                     source.Add(conversationRequest1);
                                     Microsoft.Exchange.WebServices.Data.PropertySet propertySet = new Microsoft.Exchange.WebServices.Data.PropertySet(BasePropertySet.FirstClassProperties, new PropertyDefinitionBase[7]
@@ -378,9 +378,9 @@ namespace ExchangeReports
                                                     if (!dataTable.AsEnumerable().Any<DataRow>(new Func<DataRow, bool>(conversationFilter.MatchesConversationId)))
                                                     {
                                                         DataRow row = dataTable.NewRow();
-                                                        row["ConvID"] = (object)((ServiceId)conversationFilter.eMail.ConversationId).UniqueId;
-                                                        row["Subject"] = (object)conversationFilter.eMail.Subject;
-                                                        row["Sender Address"] = (object)conversationFilter.eMail.Sender.Address;
+                                                        row["ConvID"] = conversationFilter.eMail.ConversationId.UniqueId;
+                                                        row["Subject"] = conversationFilter.eMail.Subject;
+                                                        row["Sender Address"] = conversationFilter.eMail.Sender.Address;
                                                         string toList = string.Empty;
                                                         // The addresses are joined with ", " and the
                                                         // trailing separator is trimmed, so "a, b, " becomes
@@ -396,24 +396,24 @@ namespace ExchangeReports
                                                         foreach (string address in ((IEnumerable<EmailAddress>)conversationFilter.eMail.BccRecipients).AsEnumerable<EmailAddress>().Select<EmailAddress, string>(new Func<EmailAddress, string>(DelegateCache.Instance.GetAddressText)).ToArray<string>())
                                                             bccList = bccList + address + ", ";
                                                         string bccAddresses = bccList.TrimEnd(',', ' ');
-                                                        row["To Address"] = (object)toAddresses;
-                                                        row["Cc Recipients"] = (object)ccAddresses;
-                                                        row["Bcc Recipients"] = (object)bccAddresses;
-                                                        row["Created Date"] = ConvertValueToDbType((object)conversationFilter.eMail.DateTimeCreated, "System.DateTime");
-                                                        row["Sent Date"] = ConvertValueToDbType((object)conversationFilter.eMail.DateTimeSent, "System.DateTime");
-                                                        row["Received Date"] = ConvertValueToDbType((object)conversationFilter.eMail.DateTimeReceived, "System.DateTime");
-                                                        row["Modified Date"] = ConvertValueToDbType((object)conversationFilter.eMail.LastModifiedTime, "System.DateTime");
-                                                        row["Bounced Date"] = ConvertValueToDbType((object)DateTime.MinValue, "System.DateTime");
-                                                        row["HasAttachment"] = (object)conversationFilter.eMail.HasAttachments;
-                                                        row["SessionID"] = (object)data_logging;
+                                                        row["To Address"] = toAddresses;
+                                                        row["Cc Recipients"] = ccAddresses;
+                                                        row["Bcc Recipients"] = bccAddresses;
+                                                        row["Created Date"] = ConvertValueToDbType(conversationFilter.eMail.DateTimeCreated, "System.DateTime");
+                                                        row["Sent Date"] = ConvertValueToDbType(conversationFilter.eMail.DateTimeSent, "System.DateTime");
+                                                        row["Received Date"] = ConvertValueToDbType(conversationFilter.eMail.DateTimeReceived, "System.DateTime");
+                                                        row["Modified Date"] = ConvertValueToDbType(conversationFilter.eMail.LastModifiedTime, "System.DateTime");
+                                                        row["Bounced Date"] = ConvertValueToDbType(DateTime.MinValue, "System.DateTime");
+                                                        row["HasAttachment"] = conversationFilter.eMail.HasAttachments;
+                                                        row["SessionID"] = data_logging;
                                                         row["Refreshed On"] = refreshedOn;
                                                         dataTable.Rows.Add(row);
                                                     }
                                                     else if (conversationFilter.eMail.ItemClass == "IPM.Note")
                                                     {
                                                         EnumerableRowCollection<DataRow> source1 = dataTable.AsEnumerable().Where<DataRow>(new Func<DataRow, bool>(conversationFilter.MatchesConversationIdAlt1));
-                                                        ((IEnumerable<DataRow>)source1).First<DataRow>().SetField<object>("Sent Date", ConvertValueToDbType((object)conversationFilter.eMail.DateTimeSent, "System.DateTime"));
-                                                        ((IEnumerable<DataRow>)source1).First<DataRow>().SetField<object>("Received Date", ConvertValueToDbType((object)conversationFilter.eMail.DateTimeReceived, "System.DateTime"));
+                                                        ((IEnumerable<DataRow>)source1).First<DataRow>().SetField<object>("Sent Date", ConvertValueToDbType(conversationFilter.eMail.DateTimeSent, "System.DateTime"));
+                                                        ((IEnumerable<DataRow>)source1).First<DataRow>().SetField<object>("Received Date", ConvertValueToDbType(conversationFilter.eMail.DateTimeReceived, "System.DateTime"));
                                                     }
                                                     else if (conversationFilter.eMail.ItemClass.Contains("REPORT.IPM.Note.NDR"))
                                                     {
@@ -424,7 +424,7 @@ namespace ExchangeReports
                                                         // column in place.
                                                         if (Convert.ToDateTime(((IEnumerable<DataRow>)dataTable.AsEnumerable().Where<DataRow>(new Func<DataRow, bool>(conversationFilter.MatchesConversationIdAlt2))).Select<DataRow, object>(new Func<DataRow, object>(DelegateCache.Instance.GetBouncedDate)).First<object>().ToString()) == DateTime.MinValue)
                                                         {
-                                                            ((IEnumerable<DataRow>)dataTable.AsEnumerable().Where<DataRow>(new Func<DataRow, bool>(conversationFilter.MatchesConversationIdAlt3))).First<DataRow>().SetField<object>("Bounced Date", ConvertValueToDbType((object)conversationFilter.eMail.DateTimeReceived, "System.DateTime"));
+                                                            ((IEnumerable<DataRow>)dataTable.AsEnumerable().Where<DataRow>(new Func<DataRow, bool>(conversationFilter.MatchesConversationIdAlt3))).First<DataRow>().SetField<object>("Bounced Date", ConvertValueToDbType(conversationFilter.eMail.DateTimeReceived, "System.DateTime"));
                                                         }
                                                         else
                                                         {
@@ -435,14 +435,14 @@ namespace ExchangeReports
                                                             DataRow row = dataTable.NewRow();
                                                             EnumerableRowCollection<DataRow> dataRowCollection = dataTable.AsEnumerable().Where<DataRow>(new Func<DataRow, bool>(conversationFilter.MatchesConversationIdAlt4));
                                                             row.ItemArray = ((IEnumerable<DataRow>)dataRowCollection).First<DataRow>().ItemArray.Clone() as object[];
-                                                            row.SetField<object>("Bounced Date", ConvertValueToDbType((object)conversationFilter.eMail.DateTimeReceived, "System.DateTime"));
+                                                            row.SetField<object>("Bounced Date", ConvertValueToDbType(conversationFilter.eMail.DateTimeReceived, "System.DateTime"));
                                                             // The copied row needs its own ConvID, otherwise the
                                                             // existence check at the top would match it as the
                                                             // same conversation. The marker and the running
                                                             // convSeq are appended, so the second and third
                                                             // bounces of conversation X become X + marker + 1
                                                             // and X + marker + 2.
-                                                            row.SetField<string>("ConvID", ((ServiceId)conversationFilter.eMail.ConversationId).UniqueId + "[FENNODEX]" + (object)convSeq);
+                                                            row.SetField<string>("ConvID", conversationFilter.eMail.ConversationId.UniqueId + "[FENNODEX]" + convSeq);
                                                             dataTable.Rows.Add(row);
                                                             ++convSeq;
                                                         }
