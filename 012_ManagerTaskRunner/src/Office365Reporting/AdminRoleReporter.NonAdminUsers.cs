@@ -30,51 +30,51 @@ namespace Office365Reporting
       string Password,
       ManagerXmlDetails xmlData)
     {
-      int num1 = 0;
-      object obj = (object) "";
+      int sessionIndex = 0;
+      object maxSession = (object) "";
       string tableName = "GrpMgdByNonAdminUser_tbl_1";
       DatabaseSettings databaseSettings = new DatabaseSettings();
       string logFolder = Common.getLogFOlder();
-      string str1 = string.Format("{0}\\{1}\\{2}.XML", (object) logFolder, (object) "Pelvera Office 365 Management Suite Settings", (object) "ServerSettings");
-      string empty2 = string.Empty;
-      string empty3 = string.Empty;
-      string empty4 = string.Empty;
-      short num2 = 0;
-      short num3 = 0;
-      object sqlServerSettingsFromXml = databaseSettings.GetSqlServerSettingsFromXML(str1, ref num2, ref empty2, ref empty3, ref empty4, ref num3, Support.Valuestore.TenantName);
+      string settingsPath = string.Format("{0}\\{1}\\{2}.XML", (object) logFolder, (object) "Pelvera Office 365 Management Suite Settings", (object) "ServerSettings");
+      string sqlServer = string.Empty;
+      string sqlUser = string.Empty;
+      string sqlPassword = string.Empty;
+      short authentication = 0;
+      short dbType = 0;
+      object sqlServerSettingsFromXml = databaseSettings.GetSqlServerSettingsFromXML(settingsPath, ref authentication, ref sqlServer, ref sqlUser, ref sqlPassword, ref dbType, Support.Valuestore.TenantName);
       // One timestamp is taken here so every row from this run gets the same Current Date.
       DateTime now = DateTime.Now;
-      Common.ConvertValueToDbtype(now.ToString("MM/dd/yyyy HH:mm:ss", (IFormatProvider) CultureInfo.InvariantCulture), "System.DateTime", (int) num3);
+      Common.ConvertValueToDbtype(now.ToString("MM/dd/yyyy HH:mm:ss", (IFormatProvider) CultureInfo.InvariantCulture), "System.DateTime", (int) dbType);
       try
       {
         // The provider code read from the settings file picks the connection type: 1 casts the
         // returned object to SqlConnection, 2 to SQLiteConnection.
-        if ((int) num3 == 1)
+        if ((int) dbType == 1)
         {
           SqlConnection connection = (SqlConnection) sqlServerSettingsFromXml;
           using (SqlCommand sqlCommand = new SqlCommand("select MAX([Session Index]) from " + tableName, connection))
-            obj = sqlCommand.ExecuteScalar();
+            maxSession = sqlCommand.ExecuteScalar();
         }
-        else if ((int) num3 == 2)
+        else if ((int) dbType == 2)
         {
           SQLiteConnection connection = (SQLiteConnection) sqlServerSettingsFromXml;
           using (SQLiteCommand sqliteCommand = new SQLiteCommand("select MAX([Session Index]) from " + tableName, connection))
-            obj = sqliteCommand.ExecuteScalar();
+            maxSession = sqliteCommand.ExecuteScalar();
         }
       }
       catch
       {
       }
-      // obj is still "" when the lookup fails or the provider code is neither 1 nor 2. MAX over an
+      // maxSession is still "" when the lookup fails or the provider code is neither 1 nor 2. MAX over an
       // empty table comes back as DBNull, whose text is empty. Either way the session starts at 1.
       // Otherwise it is one above the stored maximum, so a maximum of 7 gives 8.
-      if (!string.IsNullOrEmpty(obj.ToString()))
+      if (!string.IsNullOrEmpty(maxSession.ToString()))
       {
-        num1 = int.Parse(obj.ToString());
-        ++num1;
+        sessionIndex = int.Parse(maxSession.ToString());
+        ++sessionIndex;
       }
       else
-        num1 = 1;
+        sessionIndex = 1;
       try
       {
             List<Support.GraphProperties.RolePropertyBag> rolePropertyBagList = new List<Support.GraphProperties.RolePropertyBag>();
@@ -87,14 +87,14 @@ namespace Office365Reporting
             string empty = Common.GetAuthResult();
             HttpClient httpClient = new HttpClient();
             httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + empty);
-            string str2 = Valuestore.AzureResourceUrl + "/beta/privilegedRoles";
+            string rolesUrl = Valuestore.AzureResourceUrl + "/beta/privilegedRoles";
             do
             {
                 // Paging starts at the fixed URL. While the previous response carried a next-page
                 // link, that link replaces it.
                 if (!string.IsNullOrEmpty(roleRootObject1.nextPage))
-                    str2 = roleRootObject1.nextPage;
-                HttpResponseMessage result1 = httpClient.GetAsync(str2, HttpCompletionOption.ResponseContentRead).Result;
+                    rolesUrl = roleRootObject1.nextPage;
+                HttpResponseMessage result1 = httpClient.GetAsync(rolesUrl, HttpCompletionOption.ResponseContentRead).Result;
                 // The body is HTML-decoded before parsing.
                 // A failed status is only logged, and the body is still handed to the JSON parser.
                 string xml = HttpUtility.HtmlDecode(result1.Content.ReadAsStringAsync().Result);
@@ -131,12 +131,12 @@ namespace Office365Reporting
               {
                 try
                 {
-                  string str3 = string.Format(Valuestore.AzureResourceUrl + "/beta/privilegedRoles/{0}/assignments", (object) rolePropertyBag1.id);
+                  string assignmentsUrl = string.Format(Valuestore.AzureResourceUrl + "/beta/privilegedRoles/{0}/assignments", (object) rolePropertyBag1.id);
                   do
                   {
                     if (!string.IsNullOrEmpty(roleMemberRootObject1.nextPage))
-                      str3 = roleMemberRootObject1.nextPage;
-                    HttpResponseMessage result2 = httpClient.GetAsync(str3, HttpCompletionOption.ResponseContentRead).Result;
+                      assignmentsUrl = roleMemberRootObject1.nextPage;
+                    HttpResponseMessage result2 = httpClient.GetAsync(assignmentsUrl, HttpCompletionOption.ResponseContentRead).Result;
                     string xml = HttpUtility.HtmlDecode(result2.Content.ReadAsStringAsync().Result);
                     try
                     {
@@ -156,8 +156,8 @@ namespace Office365Reporting
                       {
                         // Assignments carry only a user id, so each member is looked up
                         // individually to get the principal name used for comparison.
-                        string str4 = string.Format(Valuestore.AzureResourceUrl + "/v1.0/users/{0}", (object) roleMemberPropertyBag.userId);
-                        HttpResponseMessage result3 = httpClient.GetAsync(str4, HttpCompletionOption.ResponseContentRead).Result;
+                        string userUrl = string.Format(Valuestore.AzureResourceUrl + "/v1.0/users/{0}", (object) roleMemberPropertyBag.userId);
+                        HttpResponseMessage result3 = httpClient.GetAsync(userUrl, HttpCompletionOption.ResponseContentRead).Result;
                         string userXml = result3.Content.ReadAsStringAsync().Result;
                         try
                         {
@@ -207,20 +207,20 @@ namespace Office365Reporting
               // Groups are read with the Graph SDK page by page, blocking on each request, until
               // no next-page request remains.
               IGraphServiceGroupsCollectionPage result = activeDirectoryClientAsApplication.Groups.Request().GetAsync().Result;
-              bool flag = false;
+              bool hasNextPage = false;
               List<string> stringList1 = new List<string>();
               do
               {
-                flag = false;
+                hasNextPage = false;
                 foreach (Microsoft.Graph.Group group in (IEnumerable<Microsoft.Graph.Group>) result.CurrentPage.ToList<Microsoft.Graph.Group>())
                   groupList.Add(group);
                 if (result.NextPageRequest != null)
                 {
                   result = result.NextPageRequest.GetAsync().Result;
-                  flag = true;
+                  hasNextPage = true;
                 }
               }
-              while (flag);
+              while (hasNextPage);
               if (groupList.Count > 0)
               {
                 foreach (Microsoft.Graph.Group group1 in groupList)
@@ -260,7 +260,7 @@ namespace Office365Reporting
                       do
                       {
                         if (!string.IsNullOrEmpty(roleRootObject1.nextPage))
-                          str2 = roleRootObject1.nextPage;
+                          rolesUrl = roleRootObject1.nextPage;
                         HttpResponseMessage result2 = httpClient.GetAsync(ownersUrl, HttpCompletionOption.ResponseContentRead).Result;
                         string xml = result2.Content.ReadAsStringAsync().Result;
                         try
@@ -288,23 +288,23 @@ namespace Office365Reporting
                       }
                       while (!string.IsNullOrEmpty(roleRootObject1.nextPage));
                     }
-                    row["Session Index"] = (object) num1;
+                    row["Session Index"] = (object) sessionIndex;
                     row["Current Date"] = (object) now;
                     string managedBy = string.Empty;
-                    // flag1 becomes true as soon as one owner is missing from the privileged set.
+                    // hasNonAdminOwner becomes true as soon as one owner is missing from the privileged set.
                     // A group with no owners never sets it and produces no row.
-                    bool flag1 = false;
+                    bool hasNonAdminOwner = false;
                     if (stringList1.Count > 0)
                       managedBy = string.Join(",", (IEnumerable<string>) stringList1);
-                    foreach (string str3 in stringList1)
+                    foreach (string ownerName in stringList1)
                     {
-                      if (!stringList.Contains(str3))
-                        flag1 = true;
+                      if (!stringList.Contains(ownerName))
+                        hasNonAdminOwner = true;
                     }
                     row["Managed By"] = (object) managedBy;
-                    row["Session Index"] = (object) num1;
+                    row["Session Index"] = (object) sessionIndex;
                     row["Current Date"] = (object) now;
-                    if (flag1)
+                    if (hasNonAdminOwner)
                     {
                       // Only groups with a non-privileged owner are added, and each row carries
                       // this run's session number.
@@ -348,35 +348,35 @@ namespace Office365Reporting
         this.reportTable.Rows.Clear();
         DatabaseSettings databaseSettings = new DatabaseSettings();
         string logFolder = Common.getLogFOlder();
-        string str = string.Format("{0}\\{1}\\{2}.XML", (object) logFolder, (object) "Pelvera Office 365 Management Suite Settings", (object) "ServerSettings");
-        string empty1 = string.Empty;
-        string empty2 = string.Empty;
-        string empty3 = string.Empty;
-        short num1 = 0;
-        short num2 = 0;
-        object sqlServerSettingsFromXml = databaseSettings.GetSqlServerSettingsFromXML(str, ref num1, ref empty1, ref empty2, ref empty3, ref num2, Support.Valuestore.TenantName);
-        object obj = (object) "";
+        string settingsPath = string.Format("{0}\\{1}\\{2}.XML", (object) logFolder, (object) "Pelvera Office 365 Management Suite Settings", (object) "ServerSettings");
+        string sqlServer = string.Empty;
+        string sqlUser = string.Empty;
+        string sqlPassword = string.Empty;
+        short authentication = 0;
+        short dbType = 0;
+        object sqlServerSettingsFromXml = databaseSettings.GetSqlServerSettingsFromXML(settingsPath, ref authentication, ref sqlServer, ref sqlUser, ref sqlPassword, ref dbType, Support.Valuestore.TenantName);
+        object maxSession = (object) "";
         try
         {
           // Code 0 uses OleDb here, but table creation and the read-back below handle only codes 1
           // and 2.
-          if ((int) num2 == 0)
+          if ((int) dbType == 0)
           {
             OleDbConnection connection = (OleDbConnection) sqlServerSettingsFromXml;
             using (OleDbCommand oleDbCommand = new OleDbCommand("select MAX([Session Index]) from " + tableName, connection))
-              obj = oleDbCommand.ExecuteScalar();
+              maxSession = oleDbCommand.ExecuteScalar();
           }
-          else if ((int) num2 == 1)
+          else if ((int) dbType == 1)
           {
             SqlConnection connection = (SqlConnection) sqlServerSettingsFromXml;
             using (SqlCommand sqlCommand = new SqlCommand("select MAX([Session Index]) from " + tableName, connection))
-              obj = sqlCommand.ExecuteScalar();
+              maxSession = sqlCommand.ExecuteScalar();
           }
-          else if ((int) num2 == 2)
+          else if ((int) dbType == 2)
           {
             SQLiteConnection connection = (SQLiteConnection) sqlServerSettingsFromXml;
             using (SQLiteCommand sqliteCommand = new SQLiteCommand("select MAX([Session Index]) from " + tableName, connection))
-              obj = sqliteCommand.ExecuteScalar();
+              maxSession = sqliteCommand.ExecuteScalar();
           }
         }
         catch (Exception ex)
@@ -384,10 +384,10 @@ namespace Office365Reporting
           ActiveErrorLogWriter.WriteToLog(this.logSource, nameof (FillNonAdminUser), ex.Message);
         }
         // The session that the collection below adds: one past the highest stored index, or 1.
-        SessionID = string.IsNullOrEmpty(obj.ToString()) ? 1 : int.Parse(obj.ToString()) + 1;
+        SessionID = string.IsNullOrEmpty(maxSession.ToString()) ? 1 : int.Parse(maxSession.ToString()) + 1;
         // The table is created only if it is missing, before enumeration, so the insert has a
         // target. The SQL Server form uses nvarchar(max), and the SQLite form uses plain nvarchar.
-        if ((int) num2 == 1)
+        if ((int) dbType == 1)
         {
           SqlConnection connection1 = (SqlConnection) sqlServerSettingsFromXml;
           OleDbConnection oleDbConnection = null;
@@ -400,13 +400,13 @@ namespace Office365Reporting
               sqlCommand.ExecuteNonQuery();
           }
         }
-        else if ((int) num2 == 2)
+        else if ((int) dbType == 2)
         {
           SqlConnection connection1 = new SqlConnection();
           OleDbConnection oleDbConnection = null;
           SQLiteConnection connection2 = (SQLiteConnection) sqlServerSettingsFromXml;
-          // num2 is 2 here, so the SQLite connection is the one checked.
-          if (!DoesTableExistInDatabase(tableName, connection1, oleDbConnection, connection2, num2))
+          // dbType is 2 here, so the SQLite connection is the one checked.
+          if (!DoesTableExistInDatabase(tableName, connection1, oleDbConnection, connection2, dbType))
           {
             using (SQLiteCommand sqliteCommand = new SQLiteCommand(string.Format("create table [{0}] ([Id] nvarchar, [Deleted DateTime] datetime, [Classification] nvarchar, [Managed By] nvarchar, [Created Date] datetime, [Description] nvarchar, [Display Name] nvarchar, [Group Type] nvarchar, [Mail Address] nvarchar, [Mail Enabled] nvarchar, [Security Enabled] nvarchar, [Visibility] nvarchar, [Session Index] int, [Current Date] datetime)", (object) tableName), connection2))
               sqliteCommand.ExecuteNonQuery();
@@ -415,7 +415,7 @@ namespace Office365Reporting
         // Enumeration reads the settings file again and opens its own session number, then writes
         // its rows.
         this.EnumerateNonAdminUser(Support.Valuestore.UserName, Support.Valuestore.Password, details);
-        if ((int) num2 == 1)
+        if ((int) dbType == 1)
         {
           SqlConnection connection1 = (SqlConnection) sqlServerSettingsFromXml;
           // The read-back selects only rows whose session index equals SessionID. Description is
@@ -426,7 +426,7 @@ namespace Office365Reporting
               sqlDataAdapter.Fill(this.reportTable);
           }
         }
-        else if ((int) num2 == 2)
+        else if ((int) dbType == 2)
         {
           SQLiteConnection connection1 = (SQLiteConnection) sqlServerSettingsFromXml;
           using (SQLiteCommand sqliteCommand = new SQLiteCommand("select [Display Name], [Mail Address], [Group Type], [Managed By], [Created Date], [Description] from " + tableName + " where [Session Index] = " + (object) SessionID, connection1))
