@@ -32,7 +32,7 @@ namespace Office365Reporting
             int SessionID;
             object maxMSessionIndexID = "";
 
-            string wbn = "GetInactiveDistributionGroup_tbl";
+            string tableName = "GetInactiveDistributionGroup_tbl";
             // The refresh time is captured once so that every row of this session carries the same
             // "Refreshed On" value. The same value is also passed as text for the trace EndDate.
             object refreshedDate = ConvertObjectToDbValue(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
@@ -45,28 +45,28 @@ namespace Office365Reporting
             string logFOlder = getLogFOlder();
             string xmlPath = string.Format("{0}\\{1}\\{2}.XML", logFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
-            string value = string.Empty;
-            string value2 = string.Empty;
-            string value3 = string.Empty;
-            short num = 0;
-            short num2 = 0;
+            string sqlServer = string.Empty;
+            string sqlUser = string.Empty;
+            string sqlPassword = string.Empty;
+            short authentication = 0;
+            short dbType = 0;
 
 
-            // num2 selects the storage backend: 0 is Access through OleDb, 1 is SQL Server and 2
-            // is SQLite. oo holds the open connection of the matching type, and each branch below
+            // dbType selects the storage backend: 0 is Access through OleDb, 1 is SQL Server and 2
+            // is SQLite. connection holds the open connection of the matching type, and each branch below
             // casts it to that type.
-            object oo = databaseSettings.GetSqlServerSettingsFromXML(xmlPath, ref num, ref value, ref value2, ref value3, ref num2, Valuestore.TenantName);
+            object connection = databaseSettings.GetSqlServerSettingsFromXML(xmlPath, ref authentication, ref sqlServer, ref sqlUser, ref sqlPassword, ref dbType, Valuestore.TenantName);
 
-            if (num2 == 0)
+            if (dbType == 0)
             {
-                OleDbConnection oleDbConnection = (OleDbConnection)oo;
+                OleDbConnection oleDbConnection = (OleDbConnection)connection;
                 SqlConnection sqlConnection = new SqlConnection();
                 SQLiteConnection sqLiteConnection = new SQLiteConnection();
                 // The two connections created just above are empty placeholders. Only the backend
                 // given by the last argument is actually used by the existence check.
-                if (!DoesTableExistInDatabase(wbn, sqlConnection, oleDbConnection, sqLiteConnection, 0))
+                if (!DoesTableExistInDatabase(tableName, sqlConnection, oleDbConnection, sqLiteConnection, 0))
                 {
-                    using (OleDbCommand oleDbCommand = new OleDbCommand("CREATE TABLE [" + wbn + "] ([Group Name] LONGTEXT, [Identity] LONGTEXT, [Display Name] LONGTEXT, [Recipient Type] LONGTEXT,  [Group Type] LONGTEXT, [Created Date] datetime, [Last Accessed Date] datetime, [Sender Address] LONGTEXT, [MSession IndexID] integer, [Refreshed On] datetime)", oleDbConnection))
+                    using (OleDbCommand oleDbCommand = new OleDbCommand("CREATE TABLE [" + tableName + "] ([Group Name] LONGTEXT, [Identity] LONGTEXT, [Display Name] LONGTEXT, [Recipient Type] LONGTEXT,  [Group Type] LONGTEXT, [Created Date] datetime, [Last Accessed Date] datetime, [Sender Address] LONGTEXT, [MSession IndexID] integer, [Refreshed On] datetime)", oleDbConnection))
                     {
                         oleDbCommand.ExecuteNonQuery();
                     }
@@ -75,47 +75,47 @@ namespace Office365Reporting
                 {
                     // When the table already exists, the highest stored session number is read so
                     // this run can take the next one.
-                    using (OleDbCommand oleDbCommand2 = new OleDbCommand("select MAX([MSession IndexID]) from " + wbn, oleDbConnection))
+                    using (OleDbCommand oleDbCommand2 = new OleDbCommand("select MAX([MSession IndexID]) from " + tableName, oleDbConnection))
                     {
                         maxMSessionIndexID = oleDbCommand2.ExecuteScalar();
                     }
                 }
             }
-            else if (num2 == 1)
+            else if (dbType == 1)
             {
-                SqlConnection sqlConnection2 = (SqlConnection)oo;
+                SqlConnection sqlConnection2 = (SqlConnection)connection;
                 OleDbConnection oleDbConnection2 = new OleDbConnection();
                 SQLiteConnection sqLiteConnection2 = new SQLiteConnection();
-                if (!DoesTableExistInDatabase(wbn, sqlConnection2, oleDbConnection2, sqLiteConnection2, 1))
+                if (!DoesTableExistInDatabase(tableName, sqlConnection2, oleDbConnection2, sqLiteConnection2, 1))
                 {
-                    using (SqlCommand sqlCommand = new SqlCommand("CREATE TABLE " + wbn + " ([Group Name] [nvarchar](max) NULL, [Identity] [nvarchar](max) NULL, [Display Name] [nvarchar](max) NULL, [Recipient Type] [nvarchar](max) NULL, [Group Type] [nvarchar](max) NULL, [Created Date] [datetime] NULL, [Last Accessed Date] [datetime] NULL,  [Sender Address] [nvarchar](max) NULL, [MSession IndexID] [int] NULL, [Refreshed On] [datetime] NULL) ", sqlConnection2))
+                    using (SqlCommand sqlCommand = new SqlCommand("CREATE TABLE " + tableName + " ([Group Name] [nvarchar](max) NULL, [Identity] [nvarchar](max) NULL, [Display Name] [nvarchar](max) NULL, [Recipient Type] [nvarchar](max) NULL, [Group Type] [nvarchar](max) NULL, [Created Date] [datetime] NULL, [Last Accessed Date] [datetime] NULL,  [Sender Address] [nvarchar](max) NULL, [MSession IndexID] [int] NULL, [Refreshed On] [datetime] NULL) ", sqlConnection2))
                     {
                         sqlCommand.ExecuteNonQuery();
                     }
                 }
                 else
                 {
-                    using (SqlCommand sqlCommand2 = new SqlCommand("select MAX([MSession IndexID]) from " + wbn, sqlConnection2))
+                    using (SqlCommand sqlCommand2 = new SqlCommand("select MAX([MSession IndexID]) from " + tableName, sqlConnection2))
                     {
                         maxMSessionIndexID = sqlCommand2.ExecuteScalar();
                     }
                 }
             }
-            else if (num2 == 2)
+            else if (dbType == 2)
             {
                 SqlConnection sqlConnection3 = new SqlConnection();
                 OleDbConnection oleDbConnection3 = new OleDbConnection();
-                SQLiteConnection sqLiteConnection3 = (SQLiteConnection)oo;
-                if (!DoesTableExistInDatabase(wbn, sqlConnection3, oleDbConnection3, sqLiteConnection3, num2))
+                SQLiteConnection sqLiteConnection3 = (SQLiteConnection)connection;
+                if (!DoesTableExistInDatabase(tableName, sqlConnection3, oleDbConnection3, sqLiteConnection3, dbType))
                 {
-                    using (SQLiteCommand sQLiteCommand = new SQLiteCommand("CREATE TABLE " + wbn + " ([Group Name] [nvarchar] NULL, [Identity] [nvarchar] NULL, [Display Name] [nvarchar] NULL, [Recipient Type] [nvarchar] NULL, [Group Type] [nvarchar] NULL, [Created Date] [datetime] NULL, [Last Accessed Date] [datetime] NULL,  [Sender Address] [nvarchar] NULL, [MSession IndexID] [int] NULL, [Refreshed On] [datetime] NULL) ", sqLiteConnection3))
+                    using (SQLiteCommand sQLiteCommand = new SQLiteCommand("CREATE TABLE " + tableName + " ([Group Name] [nvarchar] NULL, [Identity] [nvarchar] NULL, [Display Name] [nvarchar] NULL, [Recipient Type] [nvarchar] NULL, [Group Type] [nvarchar] NULL, [Created Date] [datetime] NULL, [Last Accessed Date] [datetime] NULL,  [Sender Address] [nvarchar] NULL, [MSession IndexID] [int] NULL, [Refreshed On] [datetime] NULL) ", sqLiteConnection3))
                     {
                         sQLiteCommand.ExecuteNonQuery();
                     }
                 }
                 else
                 {
-                    using (SQLiteCommand sQLiteCommand2 = new SQLiteCommand("select MAX([MSession IndexID]) from " + wbn, sqLiteConnection3))
+                    using (SQLiteCommand sQLiteCommand2 = new SQLiteCommand("select MAX([MSession IndexID]) from " + tableName, sqLiteConnection3))
                     {
                         maxMSessionIndexID = sQLiteCommand2.ExecuteScalar();
                     }
@@ -288,9 +288,9 @@ namespace Office365Reporting
                                 // The backend is recognised by the connection's type name in its
                                 // ToString text. Any connection that is neither SqlConnection nor
                                 // OleDbConnection falls through to the SQLite branch.
-                                if (oo.ToString().ToLower().Contains("sqlconnection"))
+                                if (connection.ToString().ToLower().Contains("sqlconnection"))
                                 {
-                                    using (SqlBulkCopy sbc = new SqlBulkCopy(((SqlConnection)oo)))
+                                    using (SqlBulkCopy sbc = new SqlBulkCopy(((SqlConnection)connection)))
                                     {
                                         //Set the database table name.
                                         sbc.BatchSize = 100;
@@ -299,20 +299,20 @@ namespace Office365Reporting
                                         sbc.BulkCopyTimeout = 0;
                                         // Bulk copy maps columns by position, so the DataTable
                                         // column order must match the CREATE TABLE order.
-                                        sbc.DestinationTableName = wbn;
+                                        sbc.DestinationTableName = tableName;
                                         sbc.WriteToServer(dtArch);
                                     }
                                 }
-                                else if (oo.ToString().ToLower().Contains("oledbconnection"))
+                                else if (connection.ToString().ToLower().Contains("oledbconnection"))
                                 {
-                                    OleDbConnection oleDbConnection2 = (OleDbConnection)oo;
+                                    OleDbConnection oleDbConnection2 = (OleDbConnection)connection;
                                     foreach (DataRow dr in dtArch.Rows)
                                     {
                                         try
                                         {
                                             StringBuilder qStringBuilder = new StringBuilder();
                                             OleDbCommand oleDbCommand = new OleDbCommand();
-                                            qStringBuilder.Append($"INSERT INTO [{wbn}] ");
+                                            qStringBuilder.Append($"INSERT INTO [{tableName}] ");
                                             qStringBuilder.Append("(");
                                             foreach (DataColumn dc in dtArch.Columns)
                                             {
@@ -375,14 +375,14 @@ namespace Office365Reporting
                                 }
                                 else
                                 {
-                                    SQLiteConnection sqLiteConnection2 = (SQLiteConnection)oo;
+                                    SQLiteConnection sqLiteConnection2 = (SQLiteConnection)connection;
                                     foreach (DataRow dr in dtArch.Rows)
                                     {
                                         try
                                         {
                                             StringBuilder qStringBuilder = new StringBuilder();
                                             SQLiteCommand oleDbCommand = new SQLiteCommand();
-                                            qStringBuilder.Append($"INSERT INTO [{wbn}] ");
+                                            qStringBuilder.Append($"INSERT INTO [{tableName}] ");
                                             qStringBuilder.Append("(");
                                             foreach (DataColumn dc in dtArch.Columns)
                                             {
@@ -493,7 +493,7 @@ namespace Office365Reporting
 
         public void FillInactiveDistributionGroup(ManagerXmlDetails details, int SessionID)
         {
-            string wbn = "GetInactiveDistributionGroup_tbl";
+            string tableName = "GetInactiveDistributionGroup_tbl";
             // The flag is set before any query runs, so a failed read below still suppresses the
             // fallback delivery.
             this.filledFromDatabase = true;
@@ -506,23 +506,23 @@ namespace Office365Reporting
             DateTime dtUserDefinedDate = d.AddDays((double)(-(double)details.InactiveDays));
             DataTable dataTable = new DataTable();
             string xmlPath = string.Format("{0}\\{1}\\{2}.XML", logFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
-            string value = string.Empty;
-            string value2 = string.Empty;
-            string value3 = string.Empty;
-            short num = 0;
-            short num2 = 0;
+            string sqlServer = string.Empty;
+            string sqlUser = string.Empty;
+            string sqlPassword = string.Empty;
+            short authentication = 0;
+            short dbType = 0;
             
 
-            object oo = databaseSettings.GetSqlServerSettingsFromXML(xmlPath, ref num, ref value, ref value2, ref value3, ref num2, Valuestore.TenantName);
+            object connection = databaseSettings.GetSqlServerSettingsFromXML(xmlPath, ref authentication, ref sqlServer, ref sqlUser, ref sqlPassword, ref dbType, Valuestore.TenantName);
 
 
-            if (num2 == 0)
+            if (dbType == 0)
             {
 
-                OleDbConnection oleDbConnection = (OleDbConnection)oo;
+                OleDbConnection oleDbConnection = (OleDbConnection)connection;
                 // Only the rows of the given session are read. Older sessions stay in the table
                 // but are not reported.
-                using (OleDbCommand oleDbCommand = new OleDbCommand("select * from " + wbn + " where [MSession IndexID] = " + SessionID + "", oleDbConnection))
+                using (OleDbCommand oleDbCommand = new OleDbCommand("select * from " + tableName + " where [MSession IndexID] = " + SessionID + "", oleDbConnection))
                 {
                     using (OleDbDataAdapter oleDbDataAdapter = new OleDbDataAdapter(oleDbCommand))
                     {
@@ -532,10 +532,10 @@ namespace Office365Reporting
             }
 
 
-            else if (num2 == 1)
+            else if (dbType == 1)
             {
-                SqlConnection sqlConnection = (SqlConnection)oo;
-                using (SqlCommand sqlCommand = new SqlCommand("select * from " + wbn + " where [MSession IndexID] = " + SessionID + "", sqlConnection))
+                SqlConnection sqlConnection = (SqlConnection)connection;
+                using (SqlCommand sqlCommand = new SqlCommand("select * from " + tableName + " where [MSession IndexID] = " + SessionID + "", sqlConnection))
                 {
                     using (SqlDataAdapter sqlDataAdapter = new SqlDataAdapter(sqlCommand))
                     {
@@ -544,10 +544,10 @@ namespace Office365Reporting
                 }
             }
 
-            else if (num2 == 2)
+            else if (dbType == 2)
             {
-                SQLiteConnection sqLiteConnection = (SQLiteConnection)oo;
-                using (SQLiteCommand sQLiteCommand = new SQLiteCommand("select * from " + wbn + " where [MSession IndexID] = " + SessionID + "", sqLiteConnection))
+                SQLiteConnection sqLiteConnection = (SQLiteConnection)connection;
+                using (SQLiteCommand sQLiteCommand = new SQLiteCommand("select * from " + tableName + " where [MSession IndexID] = " + SessionID + "", sqLiteConnection))
                 {
                     using (SQLiteDataAdapter sQLiteDataAdapter = new SQLiteDataAdapter(sQLiteCommand))
                     {
@@ -572,18 +572,18 @@ namespace Office365Reporting
         select procs;
             if (oResult.Count<DataRow>() != 0)
             {
-                DataTable dt1 = oResult.CopyToDataTable<DataRow>();
+                DataTable inactiveGroups = oResult.CopyToDataTable<DataRow>();
 
                 // The session bookkeeping columns are removed before the data is exported or
                 // mailed.
-                dt1.Columns.RemoveColumns("Refreshed On", "MSession IndexID");
+                inactiveGroups.Columns.RemoveColumns("Refreshed On", "MSession IndexID");
                 if (details.ExportChecked)
                 {
-                    ExportReportToLocalPath(details, dt1, "Inactive Distribution Groups");
+                    ExportReportToLocalPath(details, inactiveGroups, "Inactive Distribution Groups");
                 }
                 if (details.EmailChecked)
                 {
-                    ExportEmailToScheduler(details, dt1, "Inactive Distribution Groups");
+                    ExportEmailToScheduler(details, inactiveGroups, "Inactive Distribution Groups");
                 }
             }
         }
@@ -593,117 +593,117 @@ namespace Office365Reporting
         /// Sends a table as a named report through whichever outputs are enabled; the two outputs
         /// are independent.
         /// </summary>
-        private void DeliverReport(ManagerXmlDetails i, string @as, DataTable by)
+        private void DeliverReport(ManagerXmlDetails details, string reportName, DataTable reportData)
         {
-            if (i.ExportChecked)
+            if (details.ExportChecked)
             {
-                ExportReportToLocalPath(i, by, @as);
+                ExportReportToLocalPath(details, reportData, reportName);
             }
-            if (i.EmailChecked)
+            if (details.EmailChecked)
             {
-                ExportEmailToScheduler(i, by, @as);
+                ExportEmailToScheduler(details, reportData, reportName);
             }
         }
 
-        private DataTable BuildActiveInactiveStatus(int i, string @as)
+        private DataTable BuildActiveInactiveStatus(int dbType, string tableName)
         {
-            object obj = "";
+            object maxSession = "";
             DataTable dataTable = new DataTable();
             try
             {
-                object obj2 = "";
-                object obj3 = "";
+                object totalCount = "";
+                object inactiveCount = "";
                 DateTime todaysDate = Convert.ToDateTime(DateTime.Today, CultureInfo.InvariantCulture);
                 // Users whose last login is on or before two days ago at 00:00:01 count as
                 // inactive. On 10 June the cutoff text is "yyyy-MM-dd" for 8 June plus 00:00:01.
-                DateTime year = todaysDate.AddDays(-2.0);
-                string text = year.ToString("yyyy-MM-dd 00:00:01");
-                text = string.Format("{0}", text);
+                DateTime cutoffDate = todaysDate.AddDays(-2.0);
+                string cutoff = cutoffDate.ToString("yyyy-MM-dd 00:00:01");
+                cutoff = string.Format("{0}", cutoff);
                 DatabaseSettings databaseSettings = new DatabaseSettings();
                 string logFOlder = getLogFOlder();
                 string xmlPath = string.Format("{0}\\{1}\\{2}.XML", logFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
-                string value = string.Empty;
-                string value2 = string.Empty;
-                string value3 = string.Empty;
-                short num = 0;
-                short num2 = 0;
+                string sqlServer = string.Empty;
+                string sqlUser = string.Empty;
+                string sqlPassword = string.Empty;
+                short authentication = 0;
+                short storedDbType = 0;
 
 
-                object oo = databaseSettings.GetSqlServerSettingsFromXML(xmlPath, ref num, ref value, ref value2, ref value3, ref num2, Valuestore.TenantName);
+                object connection = databaseSettings.GetSqlServerSettingsFromXML(xmlPath, ref authentication, ref sqlServer, ref sqlUser, ref sqlPassword, ref storedDbType, Valuestore.TenantName);
 
 
 
-                if (i == 0)
+                if (dbType == 0)
                 {
-                    OleDbConnection oleDbConnection = (OleDbConnection)oo;
-                    using (OleDbCommand oleDbCommand = new OleDbCommand("select MAX([MSession IndexID]) from " + @as, oleDbConnection))
+                    OleDbConnection oleDbConnection = (OleDbConnection)connection;
+                    using (OleDbCommand oleDbCommand = new OleDbCommand("select MAX([MSession IndexID]) from " + tableName, oleDbConnection))
                     {
-                        obj = oleDbCommand.ExecuteScalar();
+                        maxSession = oleDbCommand.ExecuteScalar();
                     }
                     // Access needs the date enclosed in # delimiters; the other backends take it
                     // as a quoted string.
-                    using (OleDbCommand oleDbCommand2 = new OleDbCommand($"select Top 10 COUNT(*) from {@as} where [Last Login] <= #{text}# and [MSession IndexID] = {(int)obj}", oleDbConnection))
+                    using (OleDbCommand oleDbCommand2 = new OleDbCommand($"select Top 10 COUNT(*) from {tableName} where [Last Login] <= #{cutoff}# and [MSession IndexID] = {(int)maxSession}", oleDbConnection))
                     {
-                        obj3 = (int)oleDbCommand2.ExecuteScalar();
+                        inactiveCount = (int)oleDbCommand2.ExecuteScalar();
                     }
-                    using (OleDbCommand oleDbCommand3 = new OleDbCommand($"select Top 10 COUNT(*) from {@as} where [MSession IndexID] = {(int)obj}", oleDbConnection))
+                    using (OleDbCommand oleDbCommand3 = new OleDbCommand($"select Top 10 COUNT(*) from {tableName} where [MSession IndexID] = {(int)maxSession}", oleDbConnection))
                     {
-                        obj2 = (int)oleDbCommand3.ExecuteScalar();
-                    }
-                }
-
-
-
-
-                else if (i == 1)
-                {
-                    SqlConnection sqlConnection = (SqlConnection)oo;
-                    using (SqlCommand sqlCommand = new SqlCommand("select MAX([MSession IndexID]) from " + @as, sqlConnection))
-                    {
-                        obj = sqlCommand.ExecuteScalar();
-                    }
-                    using (SqlCommand sqlCommand2 = new SqlCommand($"select Top 10 COUNT(*) from {@as} where [Last Login] <= '{text}' and [MSession IndexID] = {(int)obj}", sqlConnection))
-                    {
-                        obj3 = Convert.ToInt32(sqlCommand2.ExecuteScalar());
-                    }
-                    using (SqlCommand sqlCommand3 = new SqlCommand($"select Top 10 COUNT(*) from {@as} where [MSession IndexID] = {(int)obj}", sqlConnection))
-                    {
-                        obj2 = Convert.ToInt32(sqlCommand3.ExecuteScalar());
+                        totalCount = (int)oleDbCommand3.ExecuteScalar();
                     }
                 }
 
-                else if (i == 2)
+
+
+
+                else if (dbType == 1)
                 {
-                    SQLiteConnection sqLiteConnection = (SQLiteConnection)oo;
-                    using (SQLiteCommand SQLiteCommand = new SQLiteCommand("select MAX([MSession IndexID]) from " + @as, sqLiteConnection))
+                    SqlConnection sqlConnection = (SqlConnection)connection;
+                    using (SqlCommand sqlCommand = new SqlCommand("select MAX([MSession IndexID]) from " + tableName, sqlConnection))
                     {
-                        obj = Convert.ToInt32(SQLiteCommand.ExecuteScalar());
+                        maxSession = sqlCommand.ExecuteScalar();
                     }
-                    using (SQLiteCommand SQLiteCommand2 = new SQLiteCommand($"select COUNT(*) from {@as} where [Last Login] <= '{text}' and [MSession IndexID] = {(int)obj}", sqLiteConnection))
+                    using (SqlCommand sqlCommand2 = new SqlCommand($"select Top 10 COUNT(*) from {tableName} where [Last Login] <= '{cutoff}' and [MSession IndexID] = {(int)maxSession}", sqlConnection))
                     {
-                        obj3 = Convert.ToInt32(SQLiteCommand2.ExecuteScalar());
+                        inactiveCount = Convert.ToInt32(sqlCommand2.ExecuteScalar());
                     }
-                    using (SQLiteCommand SQLiteCommand3 = new SQLiteCommand($"select COUNT(*) from {@as} where [MSession IndexID] = {(int)obj}", sqLiteConnection))
+                    using (SqlCommand sqlCommand3 = new SqlCommand($"select Top 10 COUNT(*) from {tableName} where [MSession IndexID] = {(int)maxSession}", sqlConnection))
                     {
-                        obj2 = Convert.ToInt32(SQLiteCommand3.ExecuteScalar());
+                        totalCount = Convert.ToInt32(sqlCommand3.ExecuteScalar());
+                    }
+                }
+
+                else if (dbType == 2)
+                {
+                    SQLiteConnection sqLiteConnection = (SQLiteConnection)connection;
+                    using (SQLiteCommand SQLiteCommand = new SQLiteCommand("select MAX([MSession IndexID]) from " + tableName, sqLiteConnection))
+                    {
+                        maxSession = Convert.ToInt32(SQLiteCommand.ExecuteScalar());
+                    }
+                    using (SQLiteCommand SQLiteCommand2 = new SQLiteCommand($"select COUNT(*) from {tableName} where [Last Login] <= '{cutoff}' and [MSession IndexID] = {(int)maxSession}", sqLiteConnection))
+                    {
+                        inactiveCount = Convert.ToInt32(SQLiteCommand2.ExecuteScalar());
+                    }
+                    using (SQLiteCommand SQLiteCommand3 = new SQLiteCommand($"select COUNT(*) from {tableName} where [MSession IndexID] = {(int)maxSession}", sqLiteConnection))
+                    {
+                        totalCount = Convert.ToInt32(SQLiteCommand3.ExecuteScalar());
                     }
                 }
 
 
                 // Active is the session total minus the inactive count: 50 users with 12 inactive
                 // gives 38 active.
-                int num3 = (int)obj2 - (int)obj3;
+                int activeCount = (int)totalCount - (int)inactiveCount;
                 dataTable.Columns.Add(new DataColumn("Status", typeof(string)));
                 dataTable.Columns.Add(new DataColumn("User Count", typeof(int)));
                 dataTable.Rows.Add(new object[]
                 {
                     "Active",
-                    num3
+                    activeCount
                 });
                 dataTable.Rows.Add(new object[]
                 {
                     "InActive",
-                    obj3
+                    inactiveCount
                 });
                 dataTable.AcceptChanges();
             }
