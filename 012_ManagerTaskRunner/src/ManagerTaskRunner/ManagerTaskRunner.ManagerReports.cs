@@ -587,17 +587,17 @@ namespace ManagerTaskRunner
                                                     // Single quotes in the recipient key are doubled so
                                                     // the name stays a valid SQL string literal. For
                                                     // example, O'Neil becomes O''Neil.
-                                                    DataTable dt2 = MailSuite.Support.Common.OpenoleDataTableWithQuery("select [Folder Path] from  PublicFoldersPath Where [Folder Name] = '" + currentUser.Replace("'", "''") + "'", oledbconn, "GetAllRecipientsInfo()");
+                                                    DataTable folderPaths = MailSuite.Support.Common.OpenoleDataTableWithQuery("select [Folder Path] from  PublicFoldersPath Where [Folder Name] = '" + currentUser.Replace("'", "''") + "'", oledbconn, "GetAllRecipientsInfo()");
 
                                                     // A folder name can map to several paths, and each
                                                     // matching path is processed in turn. With no
                                                     // matching row, nothing is written for this
                                                     // recipient.
-                                                    if (dt2.Rows.Count > 0)
+                                                    if (folderPaths.Rows.Count > 0)
                                                     {
-                                                        for (int j = 0; j < dt2.Rows.Count; j++)
+                                                        for (int j = 0; j < folderPaths.Rows.Count; j++)
                                                         {
-                                                            string publicspath = dt2.Rows[j]["Folder Path"].ToString();
+                                                            string publicspath = folderPaths.Rows[j]["Folder Path"].ToString();
 
                                                             // currentUser is overwritten with the folder path.
                                                             // Any table handled after this one in the same
@@ -627,13 +627,13 @@ namespace ManagerTaskRunner
                                                         hlpInst.GetPublicFoldersPath(ManagerTaskRunner.UserName, ManagerTaskRunner.Password, "PublicFoldersPath", runspaceOffice365, connection, oledbconn, sqliteConn, ManagerTaskRunner.DBType, dicProxy);
                                                     }
 
-                                                    DataTable dt2 = MailSuite.Support.Common.OpenDataTableWithQuery("select [Folder Path] from  PublicFoldersPath Where [Folder Name] = '" + currentUser.Replace("'", "''") + "'", connection, "GetAllRecipientsInfo()");
+                                                    DataTable folderPaths = MailSuite.Support.Common.OpenDataTableWithQuery("select [Folder Path] from  PublicFoldersPath Where [Folder Name] = '" + currentUser.Replace("'", "''") + "'", connection, "GetAllRecipientsInfo()");
 
-                                                    if (dt2.Rows.Count > 0)
+                                                    if (folderPaths.Rows.Count > 0)
                                                     {
-                                                        for (int j = 0; j < dt2.Rows.Count; j++)
+                                                        for (int j = 0; j < folderPaths.Rows.Count; j++)
                                                         {
-                                                            string publicspath = dt2.Rows[j]["Folder Path"].ToString();
+                                                            string publicspath = folderPaths.Rows[j]["Folder Path"].ToString();
 
                                                             currentUser = publicspath;
                                                             if (ManagerTaskRunner.ReportId == "PF11")
@@ -655,13 +655,13 @@ namespace ManagerTaskRunner
                                                     {
                                                         hlpInst.GetPublicFoldersPath(ManagerTaskRunner.UserName, ManagerTaskRunner.Password, "PublicFoldersPath", runspaceOffice365, connection, oledbconn, sqliteConn, ManagerTaskRunner.DBType, dicProxy);
                                                     }
-                                                    DataTable dt2 = MailSuite.Support.Common.OpenLiteDataTableWithQuery("select [Folder Path] from  PublicFoldersPath Where [Folder Name] = '" + currentUser.Replace("'", "''") + "'", sqliteConn, "GetAllRecipientsInfo()");
+                                                    DataTable folderPaths = MailSuite.Support.Common.OpenLiteDataTableWithQuery("select [Folder Path] from  PublicFoldersPath Where [Folder Name] = '" + currentUser.Replace("'", "''") + "'", sqliteConn, "GetAllRecipientsInfo()");
 
-                                                    if (dt2.Rows.Count > 0)
+                                                    if (folderPaths.Rows.Count > 0)
                                                     {
-                                                        for (int j = 0; j < dt2.Rows.Count; j++)
+                                                        for (int j = 0; j < folderPaths.Rows.Count; j++)
                                                         {
-                                                            string publicspath = dt2.Rows[j]["Folder Path"].ToString();
+                                                            string publicspath = folderPaths.Rows[j]["Folder Path"].ToString();
 
                                                             currentUser = publicspath;
                                                             if (ManagerTaskRunner.ReportId == "PF11")
@@ -703,13 +703,13 @@ namespace ManagerTaskRunner
                                                         hlpInst.GetPublicFoldersPath(ManagerTaskRunner.UserName, ManagerTaskRunner.Password, "PublicFoldersPath", runspaceOffice365, connection, oledbconn, sqliteConn, ManagerTaskRunner.DBType, dicProxy);
                                                     }
 
-                                                    DataTable dt2 = MailSuite.Support.Common.OpenoleDataTableWithQuery("select [Folder Path] from  PublicFoldersPath Where [Folder Name] = '" + currentUser.Replace("'", "''") + "'", oledbconn, "GetAllRecipientsInfo()");
+                                                    DataTable folderPaths = MailSuite.Support.Common.OpenoleDataTableWithQuery("select [Folder Path] from  PublicFoldersPath Where [Folder Name] = '" + currentUser.Replace("'", "''") + "'", oledbconn, "GetAllRecipientsInfo()");
 
-                                                    if (dt2.Rows.Count > 0)
+                                                    if (folderPaths.Rows.Count > 0)
                                                     {
-                                                        for (int j = 0; j < dt2.Rows.Count; j++)
+                                                        for (int j = 0; j < folderPaths.Rows.Count; j++)
                                                         {
-                                                            string publicspath = dt2.Rows[j]["Folder Path"].ToString();
+                                                            string publicspath = folderPaths.Rows[j]["Folder Path"].ToString();
                                                             // As with sizes, currentUser now holds the folder
                                                             // path for the rest of this recipient's tables.
                                                             currentUser = publicspath;
@@ -724,13 +724,13 @@ namespace ManagerTaskRunner
                                                         hlpInst.GetPublicFoldersPath(ManagerTaskRunner.UserName, ManagerTaskRunner.Password, "PublicFoldersPath", runspaceOffice365, connection, oledbconn, sqliteConn, ManagerTaskRunner.DBType, dicProxy);
                                                     }
 
-                                                    DataTable dt2 = MailSuite.Support.Common.OpenDataTableWithQuery("select [Folder Path] from  PublicFoldersPath Where [Folder Name] = '" + currentUser.Replace("'", "''") + "'", connection, "GetAllRecipientsInfo()");
+                                                    DataTable folderPaths = MailSuite.Support.Common.OpenDataTableWithQuery("select [Folder Path] from  PublicFoldersPath Where [Folder Name] = '" + currentUser.Replace("'", "''") + "'", connection, "GetAllRecipientsInfo()");
 
-                                                    if (dt2.Rows.Count > 0)
+                                                    if (folderPaths.Rows.Count > 0)
                                                     {
-                                                        for (int j = 0; j < dt2.Rows.Count; j++)
+                                                        for (int j = 0; j < folderPaths.Rows.Count; j++)
                                                         {
-                                                            string publicspath = dt2.Rows[j]["Folder Path"].ToString();
+                                                            string publicspath = folderPaths.Rows[j]["Folder Path"].ToString();
 
                                                             currentUser = publicspath;
                                                             hlpInst.GetPublicFolderPermission(ManagerTaskRunner.UserName, ManagerTaskRunner.Password, currentGroup, currentSite, currentUser, runspaceOffice365, connection, oledbconn, sqliteConn, ManagerTaskRunner.DBType, ManagerTaskRunner.Timestamp, dicProxy);
@@ -743,13 +743,13 @@ namespace ManagerTaskRunner
                                                     {
                                                         hlpInst.GetPublicFoldersPath(ManagerTaskRunner.UserName, ManagerTaskRunner.Password, "PublicFoldersPath", runspaceOffice365, connection, oledbconn, sqliteConn, ManagerTaskRunner.DBType, dicProxy);
                                                     }
-                                                    DataTable dt2 = MailSuite.Support.Common.OpenLiteDataTableWithQuery("select [Folder Path] from  PublicFoldersPath Where [Folder Name] = '" + currentUser.Replace("'", "''") + "'", sqliteConn, "GetAllRecipientsInfo()");
+                                                    DataTable folderPaths = MailSuite.Support.Common.OpenLiteDataTableWithQuery("select [Folder Path] from  PublicFoldersPath Where [Folder Name] = '" + currentUser.Replace("'", "''") + "'", sqliteConn, "GetAllRecipientsInfo()");
 
-                                                    if (dt2.Rows.Count > 0)
+                                                    if (folderPaths.Rows.Count > 0)
                                                     {
-                                                        for (int j = 0; j < dt2.Rows.Count; j++)
+                                                        for (int j = 0; j < folderPaths.Rows.Count; j++)
                                                         {
-                                                            string publicspath = dt2.Rows[j]["Folder Path"].ToString();
+                                                            string publicspath = folderPaths.Rows[j]["Folder Path"].ToString();
 
                                                             currentUser = publicspath;
                                                             hlpInst.GetPublicFolderPermission(ManagerTaskRunner.UserName, ManagerTaskRunner.Password, currentGroup, currentSite, currentUser, runspaceOffice365, connection, oledbconn, sqliteConn, ManagerTaskRunner.DBType, ManagerTaskRunner.Timestamp, dicProxy);
@@ -809,12 +809,12 @@ namespace ManagerTaskRunner
                                         {
                                             try
                                             {
-                                                string list0 = userObject.Properties["DisplayName"].Value.ToString();
-                                                string list1 = userObject.Properties["UserPrincipalName"].Value.ToString();
-                                                string list2 = userObject.Properties["Identity"].Value.ToString();
-                                                string list3 = userObject.Properties["WhenCreated"].Value.ToString();
-                                                string list4 = userObject.Properties["WhenChanged"].Value.ToString();
-                                                userDetails.Add(list1, new string[] { list0, list2, list3, list4 });
+                                                string displayName = userObject.Properties["DisplayName"].Value.ToString();
+                                                string userPrincipalName = userObject.Properties["UserPrincipalName"].Value.ToString();
+                                                string identity = userObject.Properties["Identity"].Value.ToString();
+                                                string whenCreated = userObject.Properties["WhenCreated"].Value.ToString();
+                                                string whenChanged = userObject.Properties["WhenChanged"].Value.ToString();
+                                                userDetails.Add(userPrincipalName, new string[] { displayName, identity, whenCreated, whenChanged });
                                             }
                                             catch (Exception exp1)
                                             {
@@ -839,13 +839,13 @@ namespace ManagerTaskRunner
                                             {
                                                 try
                                                 {
-                                                    string list0 = groupObject.Properties["DisplayName"].Value.ToString();
-                                                    string list1 = groupObject.Properties["WindowsEmailAddress"].Value.ToString();
+                                                    string displayName = groupObject.Properties["DisplayName"].Value.ToString();
+                                                    string emailAddress = groupObject.Properties["WindowsEmailAddress"].Value.ToString();
 
                                                     // Groups are keyed by WindowsEmailAddress. A group
                                                     // without one, or with a duplicate address, is
                                                     // logged and skipped.
-                                                    distributionGroups.Add(list1, new string[] { list0 });
+                                                    distributionGroups.Add(emailAddress, new string[] { displayName });
                                                 }
                                                 catch (Exception exp1)
                                                 {
