@@ -265,7 +265,7 @@ namespace ExchangeReports
         static string lastMessage = string.Empty;
         public static string strScheduler = "Processing...";
 
-        private void DispatchExports(XmlDetails xmldetails, string htmlpath, System.Data.DataTable dt)
+        private void DispatchExports(XmlDetails xmldetails, string reportName, System.Data.DataTable dt)
         {
             // The flag is set before either export runs, so it stays true even when both exports
             // fail.
@@ -273,11 +273,11 @@ namespace ExchangeReports
             // Export and email are independent; both run when both are checked.
             if (xmldetails.ExportChecked)
             {
-                ExportToLocal(xmldetails, dt, htmlpath);
+                ExportToLocal(xmldetails, dt, reportName);
             }
             if (xmldetails.EmailChecked)
             {
-                ExportByEmail(xmldetails, dt, htmlpath);
+                ExportByEmail(xmldetails, dt, reportName);
             }
         }
 
