@@ -142,7 +142,7 @@ namespace ExchgTaskRunner
                     // it and no table would be sent.
                     string lastItem = objectList.Last();
                     Valuestore.RespTimeSmrySendmailpathList = new List<string>();
-                    foreach (string obj in objectList)
+                    foreach (string filterOption in objectList)
                     {
                         try
                         {
@@ -150,7 +150,7 @@ namespace ExchgTaskRunner
                             // mail step know this is the last batch. Options are compared by
                             // value, so an earlier duplicate of the last option would set it
                             // early.
-                            if (obj.Equals(lastItem))
+                            if (filterOption.Equals(lastItem))
                             {
                                 ExchgEmailFile.RespTimeSummarySendMail = true;
                             }
@@ -159,9 +159,9 @@ namespace ExchgTaskRunner
                             // the combined rows.
                             DataTable dT = new DataTable();
                             Valuestore.RespTimeSmrySendmailPathString = string.Empty;
-                            Filtertype = obj;
+                            Filtertype = filterOption;
                             TablenameRspTimeSummay = new List<string>();
-                            AddReportTableNames(TablenameRspTimeSummay, obj);
+                            AddReportTableNames(TablenameRspTimeSummay, filterOption);
                             int tableCount = 0;
                             foreach (string tablename in TablenameRspTimeSummay)
                             {
@@ -177,7 +177,7 @@ namespace ExchgTaskRunner
                                     // them.
                                     if (Common.OpenSQLConnection(SqlServerName, SqlUserName, SqlPassword, SqlAthentication, strDataBase, out connection, out oledbconn, out sqliteConn, DBType, "", Valuestore.accessdblocation))
                                     {
-                                        BuildSelectQuery(ExchgTaskRunner.tablename, ref strSqlSelect, obj);
+                                        BuildSelectQuery(ExchgTaskRunner.tablename, ref strSqlSelect, filterOption);
 
                                         if (Valuestore.DBType == (short)DataBaseType.SQLite)
                                         {

@@ -102,7 +102,7 @@ namespace ExchgTaskRunner
             if (ExchgTaskRunner.ReportName != "Resource Mailbox Usage")
                 AddNonWorkingDates(FromDate, ToDate);
         }
-        private void AddNonWorkingDates(DateTime dt1, DateTime dt2)
+        private void AddNonWorkingDates(DateTime fromDate, DateTime toDate)
         {
             string LOGMETHODNAME = "WeekHolidaysDateEnumeration";
             // Each configured day name is handled on its own, so a range gets one pass per
@@ -111,17 +111,17 @@ namespace ExchgTaskRunner
             {
                 // The time of day is dropped so that the day difference counts whole calendar
                 // days.
-                DateTime var_dt1 = new DateTime(dt1.Year, dt1.Month, dt1.Day).Date;
-                DateTime var_dt2 = new DateTime(dt2.Year, dt2.Month, dt2.Day).Date;
+                DateTime firstDay = new DateTime(fromDate.Year, fromDate.Month, fromDate.Day).Date;
+                DateTime lastDay = new DateTime(toDate.Year, toDate.Month, toDate.Day).Date;
                 string day = string.Empty;
                 // The weekday name is produced from DayOfWeek.ToString(), so Enum.Parse below gets
                 // an exact member name.
                 ResolveDayOfWeek(days, ref day);
                 // Counts both ends of the range. From the 1st to the 7th this is 1 + 6 = 7 dates,
                 // and only those on the resolved weekday are kept.
-                foreach (DateTime list_day in (from first in Enumerable.Range(0, 1 + var_dt2.Subtract(var_dt1).Days).Select(delegate (int d)
+                foreach (DateTime nonWorkingDay in (from first in Enumerable.Range(0, 1 + lastDay.Subtract(firstDay).Days).Select(delegate (int d)
                                                                                                                       {
-                                                                                                                          return var_dt1.AddDays(d);
+                                                                                                                          return firstDay.AddDays(d);
                                                                                                                       }).ToArray<DateTime>()
                                                where first.DayOfWeek == (DayOfWeek)Enum.Parse(typeof(DayOfWeek), day)
                                                select first).ToList<DateTime>())
@@ -130,7 +130,7 @@ namespace ExchgTaskRunner
                     // added.
                     try
                     {
-                        Valuestore.DateListMailsOnNonWorkingHours.Add(list_day.Date);
+                        Valuestore.DateListMailsOnNonWorkingHours.Add(nonWorkingDay.Date);
                     }
                     catch (Exception ex)
                     {
