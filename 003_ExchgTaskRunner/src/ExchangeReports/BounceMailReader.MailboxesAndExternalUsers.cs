@@ -174,11 +174,11 @@ namespace ExchangeReports
 
                             // Paging stops once a page carries no next-page link. All pages are
                             // buffered in memory before any row is built.
-                            foreach (PropertyBag obj in rootObject.value)
+                            foreach (PropertyBag propertyBag in rootObject.value)
                             {
                                 try
                                 {
-                                    propertyBags.Add(obj);
+                                    propertyBags.Add(propertyBag);
                                 }
 
                                 catch (Exception ex)
@@ -416,11 +416,11 @@ namespace ExchangeReports
 
                             rootObject = JsonConvert.DeserializeObject<RootObject>(responseContentString);
 
-                            foreach (PropertyBag obj in rootObject.value)
+                            foreach (PropertyBag propertyBag in rootObject.value)
                             {
                                 try
                                 {
-                                    propertyBags.Add(obj);
+                                    propertyBags.Add(propertyBag);
                                 }
 
                                 catch (Exception ex)

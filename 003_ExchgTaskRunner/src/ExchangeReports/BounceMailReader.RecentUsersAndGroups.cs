@@ -181,11 +181,11 @@ namespace ExchangeReports {
                         // kept intact.
                         rootobj = JsonConvert.DeserializeObject<RootObject>(jsonContent);
 
-                        foreach (MailSuite.Support.GraphProperties.PropertyBag obj in rootobj.value)
+                        foreach (MailSuite.Support.GraphProperties.PropertyBag propertyBag in rootobj.value)
                         {
                             try
                             {
-                                objUserBag.Add(obj);
+                                objUserBag.Add(propertyBag);
                             }
                             catch (Exception ex)
                             {
@@ -588,9 +588,9 @@ namespace ExchangeReports {
 
                         // The group list is paged by the Graph client. Each page is copied out
                         // before NextPageRequest replaces the collection.
-                        foreach (Group obj in groupListres.CurrentPage.ToList())
+                        foreach (Group graphGroup in groupListres.CurrentPage.ToList())
                         {
-                            groupList.Add(obj);
+                            groupList.Add(graphGroup);
                         }
 
                         // pagenext is reset at the top of each pass, so the loop ends on the first
@@ -676,11 +676,11 @@ namespace ExchangeReports {
                                         // Members are parsed as returned.
                                         rootobj = JsonConvert.DeserializeObject<RootObject>(jsonContent);
 
-                                        foreach (MailSuite.Support.GraphProperties.PropertyBag obj in rootobj.value)
+                                        foreach (MailSuite.Support.GraphProperties.PropertyBag propertyBag in rootobj.value)
                                         {
                                             try
                                             {
-                                                objUserBag.Add(obj);
+                                                objUserBag.Add(propertyBag);
                                             }
                                             catch (Exception ex)
                                             {
