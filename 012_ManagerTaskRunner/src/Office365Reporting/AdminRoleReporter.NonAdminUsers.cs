@@ -31,11 +31,11 @@ namespace Office365Reporting
       ManagerXmlDetails xmlData)
     {
       int sessionIndex = 0;
-      object maxSession = (object) "";
+      object maxSession = "";
       string tableName = "GrpMgdByNonAdminUser_tbl_1";
       DatabaseSettings databaseSettings = new DatabaseSettings();
       string logFolder = Common.getLogFOlder();
-      string settingsPath = string.Format("{0}\\{1}\\{2}.XML", (object) logFolder, (object) "Pelvera Office 365 Management Suite Settings", (object) "ServerSettings");
+      string settingsPath = string.Format("{0}\\{1}\\{2}.XML", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
       string sqlServer = string.Empty;
       string sqlUser = string.Empty;
       string sqlPassword = string.Empty;
@@ -44,18 +44,18 @@ namespace Office365Reporting
       object sqlServerSettingsFromXml = databaseSettings.GetSqlServerSettingsFromXML(settingsPath, ref authentication, ref sqlServer, ref sqlUser, ref sqlPassword, ref dbType, Support.Valuestore.TenantName);
       // One timestamp is taken here so every row from this run gets the same Current Date.
       DateTime now = DateTime.Now;
-      Common.ConvertValueToDbtype(now.ToString("MM/dd/yyyy HH:mm:ss", (IFormatProvider) CultureInfo.InvariantCulture), "System.DateTime", (int) dbType);
+      Common.ConvertValueToDbtype(now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime", dbType);
       try
       {
         // The provider code read from the settings file picks the connection type: 1 casts the
         // returned object to SqlConnection, 2 to SQLiteConnection.
-        if ((int) dbType == 1)
+        if (dbType == 1)
         {
           SqlConnection connection = (SqlConnection) sqlServerSettingsFromXml;
           using (SqlCommand sqlCommand = new SqlCommand("select MAX([Session Index]) from " + tableName, connection))
             maxSession = sqlCommand.ExecuteScalar();
         }
-        else if ((int) dbType == 2)
+        else if (dbType == 2)
         {
           SQLiteConnection connection = (SQLiteConnection) sqlServerSettingsFromXml;
           using (SQLiteCommand sqliteCommand = new SQLiteCommand("select MAX([Session Index]) from " + tableName, connection))
@@ -131,7 +131,7 @@ namespace Office365Reporting
               {
                 try
                 {
-                  string assignmentsUrl = string.Format(Valuestore.AzureResourceUrl + "/beta/privilegedRoles/{0}/assignments", (object) rolePropertyBag1.id);
+                  string assignmentsUrl = string.Format(Valuestore.AzureResourceUrl + "/beta/privilegedRoles/{0}/assignments", rolePropertyBag1.id);
                   do
                   {
                     if (!string.IsNullOrEmpty(roleMemberRootObject1.nextPage))
@@ -156,7 +156,7 @@ namespace Office365Reporting
                       {
                         // Assignments carry only a user id, so each member is looked up
                         // individually to get the principal name used for comparison.
-                        string userUrl = string.Format(Valuestore.AzureResourceUrl + "/v1.0/users/{0}", (object) roleMemberPropertyBag.userId);
+                        string userUrl = string.Format(Valuestore.AzureResourceUrl + "/v1.0/users/{0}", roleMemberPropertyBag.userId);
                         HttpResponseMessage result3 = httpClient.GetAsync(userUrl, HttpCompletionOption.ResponseContentRead).Result;
                         string userXml = result3.Content.ReadAsStringAsync().Result;
                         try
@@ -231,13 +231,13 @@ namespace Office365Reporting
                     // owners of earlier groups would count against this one.
                     stringList1.Clear();
                     DataRow row = dataTable.NewRow();
-                    row["Display Name"] = (object) group1.DisplayName;
-                    row["Mail Address"] = (object) group1.Mail;
+                    row["Display Name"] = group1.DisplayName;
+                    row["Mail Address"] = group1.Mail;
                     // CreatedDateTime.Value throws when the date is absent. The catch below then
                     // logs it and skips only this group. The stored value is local time.
                     DateTime universalTime = group1.CreatedDateTime.Value.UtcDateTime;
                     DateTime localTime = universalTime.ToLocalTime();
-                    row["Created Date"] = this.ConvertObjectToDbValue(localTime.ToString("MM/dd/yyyy HH:mm:ss", (IFormatProvider) CultureInfo.InvariantCulture), "System.DateTime");
+                    row["Created Date"] = this.ConvertObjectToDbValue(localTime.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                     string groupType;
                     // Classification: "Unified" in GroupTypes means a Microsoft 365 group.
                     // Otherwise SecurityEnabled true means a security group, and false or null
@@ -251,12 +251,12 @@ namespace Office365Reporting
                       bool? securityEnabled = group1.SecurityEnabled;
                       groupType = (!securityEnabled.GetValueOrDefault() ? 0 : (securityEnabled.HasValue ? 1 : 0)) == 0 ? "Distribution List" : "Security Group";
                     }
-                    row["Group Type"] = (object) groupType;
+                    row["Group Type"] = groupType;
                     if (group1.Id != null)
                     {
                       // Owners come from the v1.0 endpoint, and each owner's principal name is
                       // collected as it is returned.
-                      string ownersUrl = string.Format(Valuestore.AzureResourceUrl + "/v1.0/groups/{0}/owners", (object) group1.Id);
+                      string ownersUrl = string.Format(Valuestore.AzureResourceUrl + "/v1.0/groups/{0}/owners", group1.Id);
                       do
                       {
                         if (!string.IsNullOrEmpty(roleRootObject1.nextPage))
@@ -288,22 +288,22 @@ namespace Office365Reporting
                       }
                       while (!string.IsNullOrEmpty(roleRootObject1.nextPage));
                     }
-                    row["Session Index"] = (object) sessionIndex;
-                    row["Current Date"] = (object) now;
+                    row["Session Index"] = sessionIndex;
+                    row["Current Date"] = now;
                     string managedBy = string.Empty;
                     // hasNonAdminOwner becomes true as soon as one owner is missing from the privileged set.
                     // A group with no owners never sets it and produces no row.
                     bool hasNonAdminOwner = false;
                     if (stringList1.Count > 0)
-                      managedBy = string.Join(",", (IEnumerable<string>) stringList1);
+                      managedBy = string.Join(",", stringList1);
                     foreach (string ownerName in stringList1)
                     {
                       if (!stringList.Contains(ownerName))
                         hasNonAdminOwner = true;
                     }
-                    row["Managed By"] = (object) managedBy;
-                    row["Session Index"] = (object) sessionIndex;
-                    row["Current Date"] = (object) now;
+                    row["Managed By"] = managedBy;
+                    row["Session Index"] = sessionIndex;
+                    row["Current Date"] = now;
                     if (hasNonAdminOwner)
                     {
                       // Only groups with a non-privileged owner are added, and each row carries
@@ -348,31 +348,31 @@ namespace Office365Reporting
         this.reportTable.Rows.Clear();
         DatabaseSettings databaseSettings = new DatabaseSettings();
         string logFolder = Common.getLogFOlder();
-        string settingsPath = string.Format("{0}\\{1}\\{2}.XML", (object) logFolder, (object) "Pelvera Office 365 Management Suite Settings", (object) "ServerSettings");
+        string settingsPath = string.Format("{0}\\{1}\\{2}.XML", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
         string sqlServer = string.Empty;
         string sqlUser = string.Empty;
         string sqlPassword = string.Empty;
         short authentication = 0;
         short dbType = 0;
         object sqlServerSettingsFromXml = databaseSettings.GetSqlServerSettingsFromXML(settingsPath, ref authentication, ref sqlServer, ref sqlUser, ref sqlPassword, ref dbType, Support.Valuestore.TenantName);
-        object maxSession = (object) "";
+        object maxSession = "";
         try
         {
           // Code 0 uses OleDb here, but table creation and the read-back below handle only codes 1
           // and 2.
-          if ((int) dbType == 0)
+          if (dbType == 0)
           {
             OleDbConnection connection = (OleDbConnection) sqlServerSettingsFromXml;
             using (OleDbCommand oleDbCommand = new OleDbCommand("select MAX([Session Index]) from " + tableName, connection))
               maxSession = oleDbCommand.ExecuteScalar();
           }
-          else if ((int) dbType == 1)
+          else if (dbType == 1)
           {
             SqlConnection connection = (SqlConnection) sqlServerSettingsFromXml;
             using (SqlCommand sqlCommand = new SqlCommand("select MAX([Session Index]) from " + tableName, connection))
               maxSession = sqlCommand.ExecuteScalar();
           }
-          else if ((int) dbType == 2)
+          else if (dbType == 2)
           {
             SQLiteConnection connection = (SQLiteConnection) sqlServerSettingsFromXml;
             using (SQLiteCommand sqliteCommand = new SQLiteCommand("select MAX([Session Index]) from " + tableName, connection))
@@ -387,7 +387,7 @@ namespace Office365Reporting
         SessionID = string.IsNullOrEmpty(maxSession.ToString()) ? 1 : int.Parse(maxSession.ToString()) + 1;
         // The table is created only if it is missing, before enumeration, so the insert has a
         // target. The SQL Server form uses nvarchar(max), and the SQLite form uses plain nvarchar.
-        if ((int) dbType == 1)
+        if (dbType == 1)
         {
           SqlConnection connection1 = (SqlConnection) sqlServerSettingsFromXml;
           OleDbConnection oleDbConnection = null;
@@ -396,11 +396,11 @@ namespace Office365Reporting
           // required by the method's signature.
           if (!DoesTableExistInDatabase(tableName, connection1, oleDbConnection, connection2, (short) 1))
           {
-            using (SqlCommand sqlCommand = new SqlCommand(string.Format("create table [{0}] ([Id] nvarchar(max), [Deleted DateTime] datetime, [Classification] nvarchar(max), [Managed By] nvarchar(max), [Created Date] datetime, [Description] nvarchar(max), [Display Name] nvarchar(max), [Group Type] nvarchar(max), [Mail Address] nvarchar(max), [Mail Enabled] nvarchar(max), [Security Enabled] nvarchar(max), [Visibility] nvarchar(max), [Session Index] int, [Current Date] datetime)", (object) tableName), connection1))
+            using (SqlCommand sqlCommand = new SqlCommand(string.Format("create table [{0}] ([Id] nvarchar(max), [Deleted DateTime] datetime, [Classification] nvarchar(max), [Managed By] nvarchar(max), [Created Date] datetime, [Description] nvarchar(max), [Display Name] nvarchar(max), [Group Type] nvarchar(max), [Mail Address] nvarchar(max), [Mail Enabled] nvarchar(max), [Security Enabled] nvarchar(max), [Visibility] nvarchar(max), [Session Index] int, [Current Date] datetime)", tableName), connection1))
               sqlCommand.ExecuteNonQuery();
           }
         }
-        else if ((int) dbType == 2)
+        else if (dbType == 2)
         {
           SqlConnection connection1 = new SqlConnection();
           OleDbConnection oleDbConnection = null;
@@ -408,28 +408,28 @@ namespace Office365Reporting
           // dbType is 2 here, so the SQLite connection is the one checked.
           if (!DoesTableExistInDatabase(tableName, connection1, oleDbConnection, connection2, dbType))
           {
-            using (SQLiteCommand sqliteCommand = new SQLiteCommand(string.Format("create table [{0}] ([Id] nvarchar, [Deleted DateTime] datetime, [Classification] nvarchar, [Managed By] nvarchar, [Created Date] datetime, [Description] nvarchar, [Display Name] nvarchar, [Group Type] nvarchar, [Mail Address] nvarchar, [Mail Enabled] nvarchar, [Security Enabled] nvarchar, [Visibility] nvarchar, [Session Index] int, [Current Date] datetime)", (object) tableName), connection2))
+            using (SQLiteCommand sqliteCommand = new SQLiteCommand(string.Format("create table [{0}] ([Id] nvarchar, [Deleted DateTime] datetime, [Classification] nvarchar, [Managed By] nvarchar, [Created Date] datetime, [Description] nvarchar, [Display Name] nvarchar, [Group Type] nvarchar, [Mail Address] nvarchar, [Mail Enabled] nvarchar, [Security Enabled] nvarchar, [Visibility] nvarchar, [Session Index] int, [Current Date] datetime)", tableName), connection2))
               sqliteCommand.ExecuteNonQuery();
           }
         }
         // Enumeration reads the settings file again and opens its own session number, then writes
         // its rows.
         this.EnumerateNonAdminUser(Support.Valuestore.UserName, Support.Valuestore.Password, details);
-        if ((int) dbType == 1)
+        if (dbType == 1)
         {
           SqlConnection connection1 = (SqlConnection) sqlServerSettingsFromXml;
           // The read-back selects only rows whose session index equals SessionID. Description is
           // never filled by enumeration, so it comes back empty.
-          using (SqlCommand sqlCommand = new SqlCommand("select [Display Name], [Mail Address], [Group Type], [Managed By], [Created Date], [Description] from " + tableName + " where [Session Index] = " + (object) SessionID, connection1))
+          using (SqlCommand sqlCommand = new SqlCommand("select [Display Name], [Mail Address], [Group Type], [Managed By], [Created Date], [Description] from " + tableName + " where [Session Index] = " + SessionID, connection1))
           {
             using (SqlDataAdapter sqlDataAdapter = new SqlDataAdapter(sqlCommand))
               sqlDataAdapter.Fill(this.reportTable);
           }
         }
-        else if ((int) dbType == 2)
+        else if (dbType == 2)
         {
           SQLiteConnection connection1 = (SQLiteConnection) sqlServerSettingsFromXml;
-          using (SQLiteCommand sqliteCommand = new SQLiteCommand("select [Display Name], [Mail Address], [Group Type], [Managed By], [Created Date], [Description] from " + tableName + " where [Session Index] = " + (object) SessionID, connection1))
+          using (SQLiteCommand sqliteCommand = new SQLiteCommand("select [Display Name], [Mail Address], [Group Type], [Managed By], [Created Date], [Description] from " + tableName + " where [Session Index] = " + SessionID, connection1))
           {
             using (SQLiteDataAdapter sqLiteDataAdapter = new SQLiteDataAdapter(sqliteCommand))
               sqLiteDataAdapter.Fill(this.reportTable);
