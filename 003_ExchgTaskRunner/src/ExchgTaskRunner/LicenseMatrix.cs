@@ -62,15 +62,15 @@ namespace ExchgTaskRunner
                 // resolves.
                 string logFOlder = LicenseMatrix.getLogFOlder();
                 List<string> lstTableNameinDb = new List<string>();
-                string str1 = string.Format("{0}\\{1}\\{2}.XML", logFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
-                string str2 = string.Empty;
-                string str3 = string.Empty;
-                string str4 = string.Empty;
-                short num1 = 0;
-                short num2 = 0;
+                string settingsPath = string.Format("{0}\\{1}\\{2}.XML", logFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string sqlServer = string.Empty;
+                string sqlUser = string.Empty;
+                string sqlPassword = string.Empty;
+                short authentication = 0;
+                short dbType = 0;
                 // The result is a SqlConnection, an OleDbConnection or a SQLiteConnection. Later
                 // branches tell them apart by the text of ToString().
-                object settings = databaseSettings.GetSqlServerSettingsFromXML(str1, ref num1, ref str2, ref str3, ref str4, ref num2, tenantName);
+                object settings = databaseSettings.GetSqlServerSettingsFromXML(settingsPath, ref authentication, ref sqlServer, ref sqlUser, ref sqlPassword, ref dbType, tenantName);
 
                 NetworkCredential NetCredos;
                 SecureString serstradmin;
