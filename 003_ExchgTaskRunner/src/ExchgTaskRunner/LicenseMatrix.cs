@@ -741,22 +741,22 @@ namespace ExchgTaskRunner
                             // This counter is only incremented. No row value depends on it.
                             i++;
                             DataRow dataRow = dataTableRef.NewRow();
-                            dataRow[this.constcolumn[0]] = (object)adObject.displayName;
-                            dataRow[this.constcolumn[1]] = (object)adObject.givenName;
-                            dataRow[this.constcolumn[2]] = (object)adObject.surname;
-                            dataRow[this.constcolumn[3]] = (object)adObject.userPrincipalName;
+                            dataRow[this.constcolumn[0]] = adObject.displayName;
+                            dataRow[this.constcolumn[1]] = adObject.givenName;
+                            dataRow[this.constcolumn[2]] = adObject.surname;
+                            dataRow[this.constcolumn[3]] = adObject.userPrincipalName;
                             // A user counts as licensed when at least one license is assigned,
                             // whichever subscription the row is for.
                             if (((List<object>)adObject.assignedLicenses).Count > 0)
                             {
-                                dataRow[this.constcolumn[4]] = (object)"Yes";
+                                dataRow[this.constcolumn[4]] = "Yes";
                             }
                             else
                             {
-                                dataRow[this.constcolumn[4]] = (object)"No";
+                                dataRow[this.constcolumn[4]] = "No";
                             }
-                            dataRow[this.constcolumn[5]] = (object)adObject.usageLocation;
-                            dataRow[this.constcolumn[6]] = (object)orgInfo.skuPartNumber;
+                            dataRow[this.constcolumn[5]] = adObject.usageLocation;
+                            dataRow[this.constcolumn[6]] = orgInfo.skuPartNumber;
 
 
                             foreach (string otherfld in arrayAssignedLicenses)
@@ -815,13 +815,13 @@ namespace ExchgTaskRunner
             {
                 // The config folder is created before it is checked, so the settings.xml lookup
                 // never fails on a missing directory.
-                string folder_xmlconfig = string.Format("{0}\\{1}\\{2}\\{3}\\{4}", (object)System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config");
+                string folder_xmlconfig = string.Format("{0}\\{1}\\{2}\\{3}\\{4}", System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config");
                 if (!Directory.Exists(folder_xmlconfig))
                     Directory.CreateDirectory(folder_xmlconfig);
-                string data = string.Format("{0}\\settings.xml", (object)folder_xmlconfig);
+                string data = string.Format("{0}\\settings.xml", folder_xmlconfig);
                 if (!File.Exists(data))
                 {
-                    logFolder = string.Format("{0}\\{1}", (object)System.Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), (object)"Pelvera Office 365 Management Suite");
+                    logFolder = string.Format("{0}\\{1}", System.Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "Pelvera Office 365 Management Suite");
                 }
                 else
                 {
@@ -859,15 +859,15 @@ namespace ExchgTaskRunner
             {
                 if (strWhereClause != "")
                 {
-                    strSYN = string.Format(" AND {0}", (object)strWhereClause);
+                    strSYN = string.Format(" AND {0}", strWhereClause);
                 }
                 string strQuery = string.Empty;
                 if (strWhereClause != "")
                 {
-                    strQuery = string.Format("SELECT * FROM {0} where {1}", (object)tableName, (object)strSYN);
+                    strQuery = string.Format("SELECT * FROM {0} where {1}", tableName, strSYN);
                 }
                 else
-                    strQuery = string.Format("SELECT * FROM {0}", (object)tableName);
+                    strQuery = string.Format("SELECT * FROM {0}", tableName);
                 SqlDataAdapter da = new SqlDataAdapter(new SqlCommand(strQuery, connection)
                 {
                     CommandTimeout = 0
@@ -896,15 +896,15 @@ namespace ExchgTaskRunner
             {
                 if (strWhereClause != "")
                 {
-                    strSYN = string.Format("{0}", (object)strWhereClause);
+                    strSYN = string.Format("{0}", strWhereClause);
                 }
                 string strQuery = string.Empty;
                 if (strWhereClause != "")
                 {
-                    strQuery = string.Format("SELECT * FROM {0} where {1}", (object)tableName, (object)strSYN);
+                    strQuery = string.Format("SELECT * FROM {0} where {1}", tableName, strSYN);
                 }
                 else
-                    strQuery = string.Format("SELECT * FROM {0}", (object)tableName);
+                    strQuery = string.Format("SELECT * FROM {0}", tableName);
                 OleDbDataAdapter da = new OleDbDataAdapter(new OleDbCommand(strQuery, myConnection)
                 {
                     CommandTimeout = 0
@@ -930,15 +930,15 @@ namespace ExchgTaskRunner
             {
                 if (strWhereClause != "")
                 {
-                    strSYN = string.Format("{0}", (object)strWhereClause);
+                    strSYN = string.Format("{0}", strWhereClause);
                 }
                 string strQuery = string.Empty;
                 if (strWhereClause != "")
                 {
-                    strQuery = string.Format("SELECT * FROM {0} where {1}", (object)tableName, (object)strSYN);
+                    strQuery = string.Format("SELECT * FROM {0} where {1}", tableName, strSYN);
                 }
                 else
-                    strQuery = string.Format("SELECT * FROM {0}", (object)tableName);
+                    strQuery = string.Format("SELECT * FROM {0}", tableName);
                 SQLiteDataAdapter da = new SQLiteDataAdapter(new SQLiteCommand(strQuery, myConnection)
                 {
                     CommandTimeout = 0
