@@ -143,7 +143,7 @@ namespace Office365Reporting
                         // The call blocks on .Result, so this method runs synchronously on the
                         // calling thread.
                         var result = hhh.GetAsync(ss, HttpCompletionOption.ResponseContentRead).Result;
-                        var jjj1 = result.Content.ReadAsStringAsync().Result;
+                        var responseJson = result.Content.ReadAsStringAsync().Result;
                         // A failed status is only logged. The body is still parsed below, and its
                         // error content usually has no value list.
                         try
@@ -151,13 +151,13 @@ namespace Office365Reporting
                             if (!result.IsSuccessStatusCode)
                             {
                                 ActiveErrorLogWriter.WriteToLog(logSource, "enemerategetuser", result.ReasonPhrase);
-                                ActiveErrorLogWriter.WriteToLog(logSource, "enemerategetuser", jjj1);
+                                ActiveErrorLogWriter.WriteToLog(logSource, "enemerategetuser", responseJson);
                             }
                         }
                         catch { }
                         // The body is deserialized as returned, so escaped characters inside
                         // JSON strings keep their escape.
-                        rootp = JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(jjj1);
+                        rootp = JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(responseJson);
                         foreach (var jkl in rootp.value)
                         {
                             try
