@@ -317,7 +317,7 @@ namespace ExchangeReports
             }
             // FillRecentDeletedUserGrid sets this flag, so this export runs only when that method
             // was not reached in this instance.
-            if (!chartRendered)
+            if (!reportDispatched)
             {
                 DispatchExports(xmlData, "Recently Deleted Users", reportTable);
             }
@@ -345,7 +345,7 @@ namespace ExchangeReports
             filter.dtUserDefinedDate = UserDefinedDate.AddDays(-details.InactiveDays);
             // Setting the flag here stops EnumerateRecentDeletedUser from dispatching the report a
             // second time.
-            chartRendered = true;
+            reportDispatched = true;
 
             try
             {
@@ -489,7 +489,7 @@ namespace ExchangeReports
             string tableName = "GetRecentPasswordChange_tbl";
             // Setting the flag marks the chart as handled before any data is read, even when the
             // read fails.
-            chartRendered = true;
+            reportDispatched = true;
             DateTime UserDefinedDate = Convert.ToDateTime(DateTime.Today, CultureInfo.InvariantCulture);
             // The same cutoff rule applies as for deleted users: midnight today minus
             // InactiveDays.

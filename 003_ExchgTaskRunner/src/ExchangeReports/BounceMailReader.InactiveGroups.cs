@@ -498,9 +498,9 @@ namespace ExchangeReports
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateInactiveDistributionGroup - PsCredentials", (ex.Message));
             }
-            // FillInactiveDistributionGroup sets chartRendered, so this fallback export runs only
+            // FillInactiveDistributionGroup sets reportDispatched, so this fallback export runs only
             // when no groups were fetched or an error happened before it was reached.
-            if (!chartRendered)
+            if (!reportDispatched)
             {
                 DispatchExports(xmlData, "Inactive Distribution Groups", reportTable);
             }
@@ -511,7 +511,7 @@ namespace ExchangeReports
             string Tablename = "GetInactiveDistributionGroup_tbl";
             // Set first so that the caller does not repeat the export, even when the query finds
             // no rows.
-            chartRendered = true;
+            reportDispatched = true;
             SPOnlineReporter.DatabaseSettings objDatabaseSettings = new SPOnlineReporter.DatabaseSettings();
             string pstrLogLocation = getLogFOlder();
             DateTime pdate = Convert.ToDateTime(DateTime.Today, CultureInfo.InvariantCulture);

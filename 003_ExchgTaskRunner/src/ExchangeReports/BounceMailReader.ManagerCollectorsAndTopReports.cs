@@ -94,7 +94,7 @@ namespace ExchangeReports
         public async Task EnumerateTopOneDriveUsers(string UserName, string Password, XmlDetails xmlData)
         {
             // Set before collecting, so the storage collection does not export its own report.
-            this.chartRendered = true;
+            this.reportDispatched = true;
             await EnumerateOneDriveStorage(UserName, Password, xmlData);
             try
             {

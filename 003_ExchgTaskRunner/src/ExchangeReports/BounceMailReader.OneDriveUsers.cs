@@ -33,7 +33,7 @@ namespace ExchangeReports
         /// <summary>
         /// Collects storage for every licensed user who is also in RecipientCollection and saves
         /// the rows as one new snapshot under the next session index. It then reloads the latest
-        /// snapshot into reportTable and exports it, unless chartRendered was set by another
+        /// snapshot into reportTable and exports it, unless reportDispatched was set by another
         /// report.
         /// </summary>
         public async Task EnumerateOneDriveStorage(string UserName, string Password, XmlDetails xmlData)
@@ -359,9 +359,9 @@ namespace ExchangeReports
             {
                 Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(this.logSource, @"EnumerateOneDriveStorage - PsCredentials", ex.Message);
             }
-            // EnumerateInActiveOneDriveUsers and FillInActiveOneDriveUsers set chartRendered to
+            // EnumerateInActiveOneDriveUsers and FillInActiveOneDriveUsers set reportDispatched to
             // true. After either has run, this report is not dispatched here.
-            if (this.chartRendered == false)
+            if (this.reportDispatched == false)
             {
 
 
@@ -498,14 +498,14 @@ namespace ExchangeReports
 
         /// <summary>
         /// Reads every row of the inactive-users table regardless of session and exports it as is,
-        /// with all columns. It also sets chartRendered so that the storage report does not
+        /// with all columns. It also sets reportDispatched so that the storage report does not
         /// dispatch.
         /// </summary>
         public async Task EnumerateInActiveOneDriveUsers(string UserName, string Password, XmlDetails xmlData)
         {
             string tblName = "GetInActiveOneDriveUsers_tbl";
             string[] sTableColumns = new string[] { };
-            this.chartRendered = true;
+            this.reportDispatched = true;
 
             DataTable dt = new DataTable();
             var sql = new SPOnlineReporter.DatabaseSettings();
@@ -569,7 +569,7 @@ namespace ExchangeReports
         {
             string tblName = "GetInActiveOneDriveUsers_tbl";
             string[] sTableColumns = new string[] { };
-            this.chartRendered = true;
+            this.reportDispatched = true;
 
             DataTable dt = new DataTable();
             var sql = new SPOnlineReporter.DatabaseSettings();

@@ -179,7 +179,7 @@ namespace ExchangeReports
                     System.Collections.ObjectModel.Collection<PSObject> results = power_shell.Invoke();
 
                     // With no records, nothing is inserted and FillOutboundChart is not called, so
-                    // chartRendered stays as it was.
+                    // reportDispatched stays as it was.
                     if (results.Count > 0)
                     {
                         List<object> values = new List<object>();
@@ -253,7 +253,7 @@ namespace ExchangeReports
                             }
 
                         }
-                        // FillOutboundChart sets chartRendered, which stops the fallback export at
+                        // FillOutboundChart sets reportDispatched, which stops the fallback export at
                         // the end of this method.
                         FillOutboundChart(xmlData, sessionID);
 
@@ -295,9 +295,9 @@ namespace ExchangeReports
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateTrafficOutbound - PsCredentials ", ex.Message);
             }
-            // chartRendered is a class member, so its value can also come from an earlier call on
+            // reportDispatched is a class member, so its value can also come from an earlier call on
             // the same instance.
-            if (!chartRendered)
+            if (!reportDispatched)
             {
                 DispatchExports(xmlData, "Top Senders by Attachment Size", reportTable);
             }
@@ -328,7 +328,7 @@ namespace ExchangeReports
                 SPOnlineReporter.DatabaseSettings DatabaseSettings = new SPOnlineReporter.DatabaseSettings();
                 // Set before any database work, so even a failed or empty read counts as rendered
                 // and blocks the fallback export in EnumerateTrafficOutbound.
-                chartRendered = true;
+                reportDispatched = true;
                 string logfolder = getLogFOlder();
 
                 DataTable mailTraffictable = new DataTable();

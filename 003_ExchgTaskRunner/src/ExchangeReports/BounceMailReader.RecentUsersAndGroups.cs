@@ -287,7 +287,7 @@ namespace ExchangeReports {
 
             // Exports run here only when no chart has been rendered. They send whatever
             // reportTable currently holds.
-            if (!chartRendered)
+            if (!reportDispatched)
             {
                 DispatchExports(xmlData, "Recently Created Users", reportTable);
             }

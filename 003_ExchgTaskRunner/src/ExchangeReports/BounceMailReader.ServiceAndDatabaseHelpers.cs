@@ -269,7 +269,7 @@ namespace ExchangeReports
         {
             // The flag is set before either export runs, so it stays true even when both exports
             // fail.
-            chartRendered = true;
+            reportDispatched = true;
             // Export and email are independent; both run when both are checked.
             if (xmldetails.ExportChecked)
             {

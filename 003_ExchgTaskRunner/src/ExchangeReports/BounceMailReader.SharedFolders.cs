@@ -298,8 +298,8 @@ namespace ExchangeReports
             {
                 global::Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(this.logSource, "EnumerateSharedFolder - PsCredentials", ex5.Message);
             }
-            // The export from reportTable only runs when chartRendered is false.
-            if (!this.chartRendered)
+            // The export from reportTable only runs when reportDispatched is false.
+            if (!this.reportDispatched)
             {
                 this.DispatchExports(xmlData, "List of Shared Mailboxes", this.reportTable);
             }

@@ -23,7 +23,7 @@ namespace ExchangeReports
     partial class BounceMailReader
     {
         #region"GetMailCount"
-        private bool chartRendered = false;
+        private bool reportDispatched = false;
         public void EnumerateMailCount(string UserName, string Password, ExchgTaskRunner.XmlDetails xmlData)
         {
             try
