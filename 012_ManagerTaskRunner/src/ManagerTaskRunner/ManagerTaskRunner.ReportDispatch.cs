@@ -32,11 +32,11 @@ namespace ManagerTaskRunner
                     case "Dashboard":
                         ProcessDashboardJsonData();
                         break;
-                    // Both license categories take the same path; EagerLicenseTable tells the
+                    // Both license categories take the same path; LicenseReport tells the
                     // reports apart by ReportName.
                     case "license1":
                     case "license2":
-                        await EagerLicenseTable(XML.ReportName);
+                        await LicenseReport(XML.ReportName);
                         break;
                     case "SecurityImpactReport":
                         await GetTabInfo();
@@ -125,7 +125,7 @@ namespace ManagerTaskRunner
         /// format) builds its own table and exports or mails it; every other id goes through
         /// GetInfoForTabs. Exceptions are swallowed.
         /// </summary>
-        async Task EagerLicenseTable(string ReportValue)
+        async Task LicenseReport(string ReportValue)
         {
             try
             {
