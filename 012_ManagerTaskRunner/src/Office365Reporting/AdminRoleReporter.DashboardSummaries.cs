@@ -542,15 +542,15 @@ namespace Office365Reporting
 
         private static bool IsHttpsUrl(String url)
         {
-            bool flag = false;
+            bool isHttps = false;
             // new Uri throws for null, for a relative path, or for a malformed string. The
             // exception is not caught here.
             var uri = new Uri(url);
             if (uri.Scheme == "https")
             {
-                flag = true;
+                isHttps = true;
             }
-            return flag;
+            return isHttps;
         }
     }
 }
