@@ -558,8 +558,7 @@ namespace ManagerTaskRunner
 					string[] files = Directory.GetFiles(itemToZip);
 					if (files.Length != 0)
 					{
-						string[] array = files;
-						foreach (string filePath in array)
+						foreach (string filePath in files)
 						{
 							sourceFilePath = filePath.Substring(zipRootFolder.Length + 1, filePath.Length - zipRootFolder.Length - 1);
 
