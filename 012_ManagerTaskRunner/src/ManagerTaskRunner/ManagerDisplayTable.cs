@@ -434,7 +434,7 @@ namespace ManagerTaskRunner
         //This method will populate the grid
         private void FillGrid(string query, SqlConnection sqlconnnew, OleDbConnection oleDbconnnew, SQLiteConnection sqliteConnnew, Int16 dbtype)
         {
-            String temp2 = string.Empty;
+            String recipientPath = string.Empty;
             String email = string.Empty;
             String topreport = string.Empty;
             String sqlquery = string.Empty;
@@ -452,7 +452,7 @@ namespace ManagerTaskRunner
                         email = EscapeSqlValue(keyValue.Key);
                         string dataValue = string.Empty;
                         string[] valarray = keyValue.Value;
-                        temp2 = string.Empty;
+                        recipientPath = string.Empty;
 
                         // The recipient values are read by position and must hold at least four
                         // entries, or five for mailbox1 when index 3 is a distinguished name.
@@ -465,24 +465,24 @@ namespace ManagerTaskRunner
                                 // slot further on.
                                 if (valarray[3].Contains("DC=") && valarray[3].Contains("OU="))
                                 {
-                                    temp2 = EscapeSqlValue(valarray[3]);
+                                    recipientPath = EscapeSqlValue(valarray[3]);
                                     topreport = EscapeSqlValue(valarray[4]);
                                 }
                                 else
                                 {
-                                    temp2 = EscapeSqlValue(valarray[2]);
+                                    recipientPath = EscapeSqlValue(valarray[2]);
                                     topreport = EscapeSqlValue(valarray[3]);
                                 }
                             }
                             else
                             {
-                                temp2 = EscapeSqlValue(valarray[2]);
+                                recipientPath = EscapeSqlValue(valarray[2]);
                                 topreport = EscapeSqlValue(valarray[3]);
                             }
                         }
-                        // temp2 is cleared for each recipient, so an entry with no values
+                        // recipientPath is cleared for each recipient, so an entry with no values
                         // queries no earlier recipient's path.
-                        if (!string.IsNullOrEmpty(temp2))
+                        if (!string.IsNullOrEmpty(recipientPath))
                         {
                             dataValue = string.Empty;
                             // The first condition needs WHERE, and later ones are joined with AND.
@@ -492,13 +492,13 @@ namespace ManagerTaskRunner
                             {
                                 if (Valuestore.ReportCategory == "SecurityImpactReport")
                                 {
-                                    dataValue = query + " WHERE T0.[Identity]='" + temp2 + "'";
-                                    ConsQuery = ConsBaseQuery + " WHERE T0.[Identity]='" + temp2 + "'";
+                                    dataValue = query + " WHERE T0.[Identity]='" + recipientPath + "'";
+                                    ConsQuery = ConsBaseQuery + " WHERE T0.[Identity]='" + recipientPath + "'";
                                 }
                                 else
                                 {
-                                    dataValue = query + " WHERE T0.[Object Path]='" + temp2 + "'";
-                                    ConsQuery = ConsBaseQuery + " WHERE T0.[Object Path]='" + temp2 + "'";
+                                    dataValue = query + " WHERE T0.[Object Path]='" + recipientPath + "'";
+                                    ConsQuery = ConsBaseQuery + " WHERE T0.[Object Path]='" + recipientPath + "'";
                                 }
                             }
                             else
@@ -509,7 +509,7 @@ namespace ManagerTaskRunner
                                 }
                                 else
                                 {
-                                    dataValue = query + " And T0.[Object Path]='" + temp2 + "'";
+                                    dataValue = query + " And T0.[Object Path]='" + recipientPath + "'";
                                 }
                             }
                         }
@@ -720,10 +720,10 @@ namespace ManagerTaskRunner
                     }
                     else
                     {
-                        System.DateTime now1 = System.DateTime.Now;
-                        now1 = now1.AddDays(-IxneVio.MainUI.InactiveDays);
-                        System.DateTime days1 = now1.Date;
-                        FilterQuery = string.Format("[Last Logon Time] < #{0}#", days1.ToString("yyyy-MM-dd HH:mm:ss"));
+                        System.DateTime cutoffTime = System.DateTime.Now;
+                        cutoffTime = cutoffTime.AddDays(-IxneVio.MainUI.InactiveDays);
+                        System.DateTime cutoffDate = cutoffTime.Date;
+                        FilterQuery = string.Format("[Last Logon Time] < #{0}#", cutoffDate.ToString("yyyy-MM-dd HH:mm:ss"));
                     }
                     break;
             }
