@@ -1775,8 +1775,8 @@ namespace ExchgTaskRunner
                         // and the next one starts a second later.
                         while (startDate < endDate)
                         {
-                            var dt1 = startDate;
-                            var dt2 = startDate.AddHours(23).AddMinutes(59).AddSeconds(59);
+                            var dayStart = startDate;
+                            var dayEnd = startDate.AddHours(23).AddMinutes(59).AddSeconds(59);
                             var val = 0;
                             if (IsDayOfWeek)
                             {
@@ -1796,7 +1796,7 @@ namespace ExchgTaskRunner
                             row["Day"] = startDate.Date.ToString("dd-MMM-yy");
                             row["Total Count"] = val;
                             chartResult.Rows.Add(row);
-                            startDate = dt2.AddSeconds(1);
+                            startDate = dayEnd.AddSeconds(1);
                         }
                     }
                 }
@@ -2018,8 +2018,8 @@ namespace ExchgTaskRunner
                         chartResult.Columns.Add("Total Count", typeof(int));
                         while (startDate < endDate)
                         {
-                            var dt1 = startDate;
-                            var dt2 = startDate.AddHours(23).AddMinutes(59).AddSeconds(59);
+                            var dayStart = startDate;
+                            var dayEnd = startDate.AddHours(23).AddMinutes(59).AddSeconds(59);
                             var val = 0;
                             if (IsDayOfWeek)
                             {
@@ -2037,7 +2037,7 @@ namespace ExchgTaskRunner
                             row["Day"] = startDate.Date.ToShortDateString();
                             row["Total Count"] = val;
                             chartResult.Rows.Add(row);
-                            startDate = dt2.AddSeconds(1);
+                            startDate = dayEnd.AddSeconds(1);
                         }
                     }
                 }
