@@ -1775,7 +1775,6 @@ namespace ExchgTaskRunner
                         // and the next one starts a second later.
                         while (startDate < endDate)
                         {
-                            var dayStart = startDate;
                             var dayEnd = startDate.AddHours(23).AddMinutes(59).AddSeconds(59);
                             var val = 0;
                             if (IsDayOfWeek)
@@ -2018,7 +2017,6 @@ namespace ExchgTaskRunner
                         chartResult.Columns.Add("Total Count", typeof(int));
                         while (startDate < endDate)
                         {
-                            var dayStart = startDate;
                             var dayEnd = startDate.AddHours(23).AddMinutes(59).AddSeconds(59);
                             var val = 0;
                             if (IsDayOfWeek)
