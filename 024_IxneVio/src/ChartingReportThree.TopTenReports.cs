@@ -22,9 +22,9 @@ namespace IxneVio
 {
     /// <summary>
     /// The members the third dashboard's pieces use and no piece holds: the controls its view builds
-    /// in code (InitializeComponent, .5), the load state its chart builders share, the empty report,
+    /// in code (InitializeComponent, ChartingReportThree.ViewAndSummaries.cs), the load state its chart builders share, the empty report,
     /// the column choice, and the top distribution groups and top OneDrive users, written from their
-    /// callers and the chart builders of .6.
+    /// callers and the chart builders of ChartingReportThree.ChartBuilders.cs.
     /// </summary>
     public partial class ChartingReportThree : UserControl
     {
