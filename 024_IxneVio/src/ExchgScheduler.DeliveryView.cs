@@ -183,7 +183,7 @@ namespace IxneVio
             this.grpScheduleInfoOnce.Visible = false;
             this.grpScheduleInfoIdle.Visible = false;
 
-            // the background work of the recipients page (.5, .6, .8)
+            // the background work of the recipients page
             this.backgroundWorker1.WorkerReportsProgress = true;
             this.backgroundWorker1.WorkerSupportsCancellation = true;
             this.backgroundWorker1.DoWork += new System.ComponentModel.DoWorkEventHandler(this.backgroundWorker1_DoWork);
