@@ -12,8 +12,8 @@ using Pelvera.Office.Application.Logging;
 namespace IxneVio
 {
     /// <summary>
-    /// The rest of the snapshot comparison (DisplayComparisonWizard opens it), written from
-    /// DisplayRecords and the wizard's use: a report and two of its collection dates are picked
+    /// The snapshot comparison (DisplayComparisonWizard opens it): a report and two of its
+    /// collection dates are picked
     /// (pgComp), the snapshots nearest those dates are read and what changed between them is kept
     /// in dtAllRows, with the dates chosen (strComboStart, strEndVal) and the dates there were
     /// (lstAvailableDate).

@@ -10,10 +10,9 @@ using ErrorLog = Pelvera.Office.Application.Logging.ErrorLog;
 namespace IxneVio
 {
     /// <summary>
-    /// The members the fifth dashboard's pieces use and no piece holds, written from their callers:
-    /// the work of each report's start code and of its refresh, the loading panel, the no-data and
-    /// connection messages, the column choice, and the inactive OneDrive users' collection. Each
-    /// stands under one name where the pieces called it by several.
+    /// The fifth dashboard's shared members: the work of each report's start code and of its
+    /// refresh, the loading panel, the no-data and connection messages, the column choice, and the
+    /// inactive OneDrive users' collection.
     /// </summary>
     public partial class ChartingReportFive : UserControl
     {

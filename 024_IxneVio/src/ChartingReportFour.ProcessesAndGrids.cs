@@ -15,8 +15,8 @@ using ErrorLog = Pelvera.Office.Application.Logging.ErrorLog;
 namespace IxneVio
 {
     /// <summary>
-    /// The members the fourth dashboard's pieces use and no piece holds, written from their callers:
-    /// the work of each process code the constructor and the refresh start, the loading panel and the
+    /// The fourth dashboard's shared members: the work of each process code the constructor and
+    /// the refresh start, the loading panel and the
     /// empty report, the grids of the stored user, mailbox, external user and group sessions (with the
     /// day filter of the recent ones), and the group, OneDrive and external sharing collections
     /// (DashboardCollector, ExternalShareTable).

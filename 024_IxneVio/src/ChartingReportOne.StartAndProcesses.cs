@@ -20,8 +20,7 @@ namespace IxneVio
 {
     /// <summary>
     /// The start of the first dashboard (mailbox size, mail count, public folders, top groups, top
-    /// OneDrive users, as MainUI opens it with the report's key) and the members its pieces use but
-    /// no piece holds, written from their callers.
+    /// OneDrive users, as MainUI opens it with the report's key) and its shared members.
     /// </summary>
     public partial class ChartingReportOne : System.Windows.Controls.UserControl
     {

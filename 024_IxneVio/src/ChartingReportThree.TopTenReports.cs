@@ -21,10 +21,9 @@ using Label = System.Windows.Controls.Label;
 namespace IxneVio
 {
     /// <summary>
-    /// The members the third dashboard's pieces use and no piece holds: the controls its view builds
-    /// in code (InitializeComponent, ChartingReportThree.ViewAndSummaries.cs), the load state its chart builders share, the empty report,
-    /// the column choice, and the top distribution groups and top OneDrive users, written from their
-    /// callers and the chart builders of ChartingReportThree.ChartBuilders.cs.
+    /// The third dashboard's shared members: the controls its view builds in code
+    /// (InitializeComponent), the load state its chart builders share, the empty report, the
+    /// column choice, and the top distribution groups and top OneDrive users.
     /// </summary>
     public partial class ChartingReportThree : UserControl
     {

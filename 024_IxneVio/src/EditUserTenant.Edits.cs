@@ -14,7 +14,7 @@ using Pelvera.Office.Application.Logging;
 
 namespace IxneVio
 {
-    // The bulk edit view's steps that its pieces call and no piece holds: the picker that starts it,
+    // The bulk edit view's shared steps: the picker that starts it,
     // the loading panel, the edits recorded from its grid cells and group pickers, and the users'
     // edits applied in Office 365 (Set-MsolUser) and in the stored users table.
     public partial class EditUserTenant : UserControl

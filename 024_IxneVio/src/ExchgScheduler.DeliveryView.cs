@@ -7,9 +7,9 @@ namespace IxneVio
     public partial class ExchgScheduler : System.Windows.Forms.Form
     {
         /// <summary>
-        /// The rest of the wizard's view, which the first commit's designer pieces stop short of: the
-        /// size and subject filters of the analytics page, the delivery page (export and e-mail), the
-        /// task and schedule page, the form itself and its background workers, in their plainest form.
+        /// The rest of the wizard's view: the size and subject filters of the analytics page, the
+        /// delivery page (export and e-mail), the task and schedule page, the form itself and its
+        /// background workers.
         /// </summary>
         private void InitializeComponentPart4()
         {

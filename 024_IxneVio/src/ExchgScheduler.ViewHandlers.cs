@@ -9,8 +9,7 @@ using ErrorLog = Pelvera.Office.Application.Logging.ErrorLog;
 namespace IxneVio
 {
     /// <summary>
-    /// The wizard's members that its pieces call and its view wires, but no piece of the first commit
-    /// holds, written from their callers: the date range, summary and holiday inputs of the analytics
+    /// The wizard's members that its view wires: the date range, summary and holiday inputs of the analytics
     /// reports, the recipient and attachment filters, the e-mail options and the single-recipient pick.
     /// </summary>
     public partial class ExchgScheduler : System.Windows.Forms.Form
