@@ -44,54 +44,54 @@ namespace IxneVio
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateExternalDistributionGroup - Collecting Data ", ex.Message);
             }
-            int num;
-            object obj = "";
-            string text = "GetExternalDistributionGroup_tbl";
+            int sessionIndex;
+            object maxSessionId = "";
+            string tableName = "GetExternalDistributionGroup_tbl";
             // The run timestamp is taken once, so every row this run inserts shares the same
             // "Refreshed On" value. The loader later reads that value from the last row to judge
             // the data's age.
-            object obj2 = ConvertValueToDbType(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+            object refreshedOn = ConvertValueToDbType(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
             DatabaseSettings databaseSettings = new DatabaseSettings();
             string logFOlder = getLogFOlder();
-            string text2 = string.Format("{0}\\{1}\\{2}.XML", logFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
-            string text3 = string.Empty;
-            string text4 = string.Empty;
-            string text5 = string.Empty;
-            short num2 = 0;
-            short num3 = 0;
-            // The returned object's concrete type follows num3: 0 is an OleDbConnection, 1 a
+            string settingsXmlPath = string.Format("{0}\\{1}\\{2}.XML", logFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+            string serverName = string.Empty;
+            string dbUserName = string.Empty;
+            string dbPassword = string.Empty;
+            short authenticationMode = 0;
+            short dbType = 0;
+            // The returned object's concrete type follows dbType: 0 is an OleDbConnection, 1 a
             // SqlConnection, 2 a SQLiteConnection. Every cast below depends on this pairing.
-            object sqlServerSettingsFromXML = databaseSettings.GetSqlServerSettingsFromXML(text2, ref num2, ref text3, ref text4, ref text5, ref num3, Valuestore.TenantName);
-            if (num3 == 0)
+            object sqlServerSettingsFromXML = databaseSettings.GetSqlServerSettingsFromXML(settingsXmlPath, ref authenticationMode, ref serverName, ref dbUserName, ref dbPassword, ref dbType, Valuestore.TenantName);
+            if (dbType == 0)
             {
                 OleDbConnection oleDbConnection = (OleDbConnection)sqlServerSettingsFromXML;
                 new SqlConnection();
-                using (OleDbCommand oleDbCommand = new OleDbCommand("select MAX([MSession IndexID]) from " + text, oleDbConnection))
+                using (OleDbCommand oleDbCommand = new OleDbCommand("select MAX([MSession IndexID]) from " + tableName, oleDbConnection))
                 {
-                    obj = oleDbCommand.ExecuteScalar();
+                    maxSessionId = oleDbCommand.ExecuteScalar();
                 }
             }
             else
             {
-                if (num3 == 1)
+                if (dbType == 1)
                 {
                     SqlConnection sqlConnection = (SqlConnection)sqlServerSettingsFromXML;
                     new OleDbConnection();
-                    using (SqlCommand sqlCommand = new SqlCommand("select MAX([MSession IndexID]) from " + text, sqlConnection))
+                    using (SqlCommand sqlCommand = new SqlCommand("select MAX([MSession IndexID]) from " + tableName, sqlConnection))
                     {
-                        obj = sqlCommand.ExecuteScalar();
+                        maxSessionId = sqlCommand.ExecuteScalar();
                     }
                 }
                 else
                 {
-                    if (num3 == 2)
+                    if (dbType == 2)
                     {
                         SQLiteConnection sQLiteConnection = (SQLiteConnection)sqlServerSettingsFromXML;
                         new OleDbConnection();
-                        SQLiteCommand sQLiteCommand = new SQLiteCommand("select MAX([MSession IndexID]) from " + text, sQLiteConnection);
+                        SQLiteCommand sQLiteCommand = new SQLiteCommand("select MAX([MSession IndexID]) from " + tableName, sQLiteConnection);
                         try
                         {
-                            obj = sQLiteCommand.ExecuteScalar();
+                            maxSessionId = sQLiteCommand.ExecuteScalar();
                         }
                         finally
                         {
@@ -105,29 +105,29 @@ namespace IxneVio
             }
             // On an empty table MAX returns DBNull, whose ToString is empty, so the first run gets
             // session 1. Otherwise the next session is the stored maximum plus one: a stored
-            // maximum of 4 makes this run session 5. If num3 is outside 0 to 2, obj stays "" and
+            // maximum of 4 makes this run session 5. If dbType is outside 0 to 2, maxSessionId stays "" and
             // numbering also starts at 1.
-            if (!string.IsNullOrEmpty(obj.ToString()))
+            if (!string.IsNullOrEmpty(maxSessionId.ToString()))
             {
                 // int.Parse throws if the scalar's text is not an integer. That exception is not
                 // caught inside this method.
-                int sessionID = int.Parse(obj.ToString());
-                num = sessionID;
-                num++;
+                int sessionID = int.Parse(maxSessionId.ToString());
+                sessionIndex = sessionID;
+                sessionIndex++;
             }
             else
             {
-                num = 1;
+                sessionIndex = 1;
             }
             try
             {
                 // PSCredential only accepts a SecureString, so the plain password is copied into
                 // one character by character.
                 SecureString secureString = new SecureString();
-                string text6 = password;
-                for (int i = 0; i < text6.Length; i++)
+                string plainPassword = password;
+                for (int i = 0; i < plainPassword.Length; i++)
                 {
-                    char c2 = text6[i];
+                    char c2 = plainPassword[i];
                     secureString.AppendChar(c2);
                 }
                 PSCredential pSCredential = new PSCredential(userName, secureString);
@@ -199,9 +199,9 @@ namespace IxneVio
                                     // DateTime.MinValue, so a group without a date is stored with
                                     // that minimum date rather than failing.
                                     DateTime whenCreated = Convert.ToDateTime(list[7], CultureInfo.InvariantCulture);
-                                    object obj3 = ConvertValueToDbType(whenCreated.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+                                    object createdOn = ConvertValueToDbType(whenCreated.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                                     DateTime whenChanged = Convert.ToDateTime(list[8], CultureInfo.InvariantCulture);
-                                    object obj4 = ConvertValueToDbType(whenChanged.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+                                    object changedOn = ConvertValueToDbType(whenChanged.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                                     // The flag is mapped to three states. True becomes "Internal
                                     // Senders Only", false becomes "Internal & External Senders",
                                     // and a missing value becomes null. The loader filters on
@@ -227,24 +227,24 @@ namespace IxneVio
                                     // so their string forms must parse in the target database. The
                                     // positional VALUES list relies on the table's eleven-column
                                     // order from the CREATE TABLE statements.
-                                    string text7 = string.Concat(new object[]
+                                    string insertQuery = string.Concat(new object[]
                                     {
                                         "Insert into ",
-                                        text,
+                                        tableName,
                                         " Values(@p0,@p1,@p2,@p3,@p4,@p5,@p6,'",
-                                        obj3,
+                                        createdOn,
                                         "','",
-                                        obj4,
+                                        changedOn,
                                         "',",
-                                        num,
+                                        sessionIndex,
                                         ",'",
-                                        obj2,
+                                        refreshedOn,
                                         "')"
                                     });
-                                    if (num3 == 0)
+                                    if (dbType == 0)
                                     {
                                         OleDbConnection oleDbConnection2 = (OleDbConnection)sqlServerSettingsFromXML;
-                                        using (OleDbCommand oleDbCommand2 = new OleDbCommand(text7, oleDbConnection2))
+                                        using (OleDbCommand oleDbCommand2 = new OleDbCommand(insertQuery, oleDbConnection2))
                                         {
                                             AddGroupParameters(oleDbCommand2, list);
                                             oleDbCommand2.ExecuteNonQuery();
@@ -252,10 +252,10 @@ namespace IxneVio
                                     }
                                     else
                                     {
-                                        if (num3 == 1)
+                                        if (dbType == 1)
                                         {
                                             SqlConnection sqlConnection2 = (SqlConnection)sqlServerSettingsFromXML;
-                                            using (SqlCommand sqlCommand2 = new SqlCommand(text7, sqlConnection2))
+                                            using (SqlCommand sqlCommand2 = new SqlCommand(insertQuery, sqlConnection2))
                                             {
                                                 AddGroupParameters(sqlCommand2, list);
                                                 sqlCommand2.ExecuteNonQuery();
@@ -263,10 +263,10 @@ namespace IxneVio
                                         }
                                         else
                                         {
-                                            if (num3 == 2)
+                                            if (dbType == 2)
                                             {
                                                 SQLiteConnection sQLiteConnection2 = (SQLiteConnection)sqlServerSettingsFromXML;
-                                                using (SQLiteCommand sQLiteCommand2 = new SQLiteCommand(text7, sQLiteConnection2))
+                                                using (SQLiteCommand sQLiteCommand2 = new SQLiteCommand(insertQuery, sQLiteConnection2))
                                                 {
                                                     AddGroupParameters(sQLiteCommand2, list);
                                                     sQLiteCommand2.ExecuteNonQuery();
@@ -277,11 +277,11 @@ namespace IxneVio
                                     processedCount++;
                                 }
                             }
-                            catch (Exception ex2)
+                            catch (Exception ex)
                             {
                                 // A failure on one group is logged and that group is skipped. The
                                 // loop continues with the next group.
-                                ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateExternalDistributionGroup - foreach", ex2.Message);
+                                ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateExternalDistributionGroup - foreach", ex.Message);
                             }
                         }
                         // Only interactive runs reload the grid, and only when at least one row
@@ -305,22 +305,22 @@ namespace IxneVio
                         }
                     }
                 }
-                catch (PSRemotingTransportException ex3)
+                catch (PSRemotingTransportException ex)
                 {
                     if (!isScheduled)
                     {
-                        ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateExternalDistributionGroup - PSRemotingTransportException", ex3.Message);
+                        ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateExternalDistributionGroup - PSRemotingTransportException", ex.Message);
                         ShowConnectionError();
                     }
                     else
                     {
-                        ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateExternalDistributionGroup - PSRemotingTransportException", ex3.Message);
+                        ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateExternalDistributionGroup - PSRemotingTransportException", ex.Message);
                         MainUI.chkEmptyStatus8 = true;
                     }
                 }
-                catch (Exception ex4)
+                catch (Exception ex)
                 {
-                    ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateExternalDistributionGroup - RunSpaceOpen", ex4.Message);
+                    ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateExternalDistributionGroup - RunSpaceOpen", ex.Message);
                     if (isScheduled)
                     {
                         MainUI.chkEmptyStatus8 = true;
@@ -340,15 +340,15 @@ namespace IxneVio
                         powerShell = null;
                         pSCredential = null;
                     }
-                    catch (Exception ex5)
+                    catch (Exception ex)
                     {
-                        ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateInactiveDistributionGroup - RunSpaceClose", ex5.Message);
+                        ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateInactiveDistributionGroup - RunSpaceClose", ex.Message);
                     }
                 }
             }
-            catch (Exception ex6)
+            catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateInactiveDistributionGroup - PsCredentials", ex6.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateInactiveDistributionGroup - PsCredentials", ex.Message);
             }
             // The panel is stopped only when it was started at the start, so the two calls stay paired.
             if (doStart)
@@ -399,33 +399,33 @@ namespace IxneVio
             }
             try
             {
-                string text = "GetExternalDistributionGroup_tbl";
+                string tableName = "GetExternalDistributionGroup_tbl";
                 string[] columnNames = new string[0];
-                object obj = "";
+                object maxSessionId = "";
                 DatabaseSettings databaseSettings = new DatabaseSettings();
                 string logFOlder = getLogFOlder();
                 // The rows are cleared before any fill, so rows from an earlier load never mix
                 // with the current session.
                 reportData.Rows.Clear();
-                string text2 = string.Format("{0}\\{1}\\{2}.XML", logFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
-                string text3 = string.Empty;
-                string text4 = string.Empty;
-                string text5 = string.Empty;
-                short num = 0;
-                short num2 = 0;
-                object sqlServerSettingsFromXML = databaseSettings.GetSqlServerSettingsFromXML(text2, ref num, ref text3, ref text4, ref text5, ref num2, Valuestore.TenantName);
-                if (num2 == 0)
+                string settingsXmlPath = string.Format("{0}\\{1}\\{2}.XML", logFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string serverName = string.Empty;
+                string dbUserName = string.Empty;
+                string dbPassword = string.Empty;
+                short authenticationMode = 0;
+                short dbType = 0;
+                object sqlServerSettingsFromXML = databaseSettings.GetSqlServerSettingsFromXML(settingsXmlPath, ref authenticationMode, ref serverName, ref dbUserName, ref dbPassword, ref dbType, Valuestore.TenantName);
+                if (dbType == 0)
                 {
                     OleDbConnection oleDbConnection = (OleDbConnection)sqlServerSettingsFromXML;
                     SqlConnection sqlConnection = new SqlConnection();
                     SQLiteConnection sqLiteConnection = new SQLiteConnection();
-                    // The table is created on first use. A new table has no session, so obj stays
+                    // The table is created on first use. A new table has no session, so maxSessionId stays
                     // "" and a collection is started further down.
-                    if (!DoesTableExistInDatabase(text, sqlConnection, oleDbConnection, sqLiteConnection, 0))
+                    if (!DoesTableExistInDatabase(tableName, sqlConnection, oleDbConnection, sqLiteConnection, 0))
                     {
                         // The column order here is the order the positional INSERT relies on. The
                         // other two CREATE TABLE statements keep the same order.
-                        string cmdText = "CREATE TABLE [" + text + "] ([Group Name] LONGTEXT, [Accepts Mail From] LONGTEXT, [Identity] LONGTEXT, [Display Name] LONGTEXT, [Recipient Type] LONGTEXT, [Recipient Type Details] LONGTEXT, [Group Type] LONGTEXT, [Created Date] datetime, [Modified Date] datetime, [MSession IndexID] integer, [Refreshed On] datetime)";
+                        string cmdText = "CREATE TABLE [" + tableName + "] ([Group Name] LONGTEXT, [Accepts Mail From] LONGTEXT, [Identity] LONGTEXT, [Display Name] LONGTEXT, [Recipient Type] LONGTEXT, [Recipient Type Details] LONGTEXT, [Group Type] LONGTEXT, [Created Date] datetime, [Modified Date] datetime, [MSession IndexID] integer, [Refreshed On] datetime)";
                         OleDbCommand oleDbCommand = new OleDbCommand(cmdText, oleDbConnection);
                         try
                         {
@@ -441,10 +441,10 @@ namespace IxneVio
                     }
                     else
                     {
-                        OleDbCommand oleDbCommand2 = new OleDbCommand("select MAX([MSession IndexID]) from " + text, oleDbConnection);
+                        OleDbCommand oleDbCommand2 = new OleDbCommand("select MAX([MSession IndexID]) from " + tableName, oleDbConnection);
                         try
                         {
-                            obj = oleDbCommand2.ExecuteScalar();
+                            maxSessionId = oleDbCommand2.ExecuteScalar();
                         }
                         finally
                         {
@@ -455,14 +455,14 @@ namespace IxneVio
                         }
                     }
                 }
-                else if (num2 == 1)
+                else if (dbType == 1)
                 {
                     SqlConnection sqlConnection2 = (SqlConnection)sqlServerSettingsFromXML;
                     OleDbConnection oleDbConnection2 = new OleDbConnection();
                     SQLiteConnection sqLiteConnection2 = new SQLiteConnection();
-                    if (!DoesTableExistInDatabase(text, sqlConnection2, oleDbConnection2, sqLiteConnection2, 1))
+                    if (!DoesTableExistInDatabase(tableName, sqlConnection2, oleDbConnection2, sqLiteConnection2, 1))
                     {
-                        string cmdText2 = "CREATE TABLE " + text + " ([Group Name] [nvarchar](max) NULL, [Accepts Mail From] [nvarchar](50) NULL, [Identity] [nvarchar](max) NULL, [Display Name] [nvarchar](max) NULL, [Recipient Type] [nvarchar](max) NULL, [Recipient Type Details] [nvarchar](max) NULL, [Group Type] [nvarchar](max) NULL, [Created Date] [datetime] NULL, [Modified Date] [datetime] NULL, [MSession IndexID] [int] NULL, [Refreshed On] [datetime] NULL)";
+                        string cmdText2 = "CREATE TABLE " + tableName + " ([Group Name] [nvarchar](max) NULL, [Accepts Mail From] [nvarchar](50) NULL, [Identity] [nvarchar](max) NULL, [Display Name] [nvarchar](max) NULL, [Recipient Type] [nvarchar](max) NULL, [Recipient Type Details] [nvarchar](max) NULL, [Group Type] [nvarchar](max) NULL, [Created Date] [datetime] NULL, [Modified Date] [datetime] NULL, [MSession IndexID] [int] NULL, [Refreshed On] [datetime] NULL)";
                         SqlCommand sqlCommand = new SqlCommand(cmdText2, sqlConnection2);
                         try
                         {
@@ -478,10 +478,10 @@ namespace IxneVio
                     }
                     else
                     {
-                        SqlCommand sqlCommand2 = new SqlCommand("select MAX([MSession IndexID]) from " + text, sqlConnection2);
+                        SqlCommand sqlCommand2 = new SqlCommand("select MAX([MSession IndexID]) from " + tableName, sqlConnection2);
                         try
                         {
-                            obj = sqlCommand2.ExecuteScalar();
+                            maxSessionId = sqlCommand2.ExecuteScalar();
                         }
                         finally
                         {
@@ -492,14 +492,14 @@ namespace IxneVio
                         }
                     }
                 }
-                else if (num2 == 2)
+                else if (dbType == 2)
                 {
                     SqlConnection sqlConnection3 = new SqlConnection();
                     OleDbConnection oleDbConnection3 = new OleDbConnection();
                     SQLiteConnection sQLiteConnection = (SQLiteConnection)sqlServerSettingsFromXML;
-                    if (!DoesTableExistInDatabase(text, sqlConnection3, oleDbConnection3, sQLiteConnection, num2))
+                    if (!DoesTableExistInDatabase(tableName, sqlConnection3, oleDbConnection3, sQLiteConnection, dbType))
                     {
-                        string cmdText3 = "CREATE TABLE " + text + " ([Group Name] [nvarchar] NULL, [Accepts Mail From] [nvarchar](50) NULL, [Identity] [nvarchar] NULL, [Display Name] [nvarchar] NULL, [Recipient Type] [nvarchar] NULL, [Recipient Type Details] [nvarchar] NULL, [Group Type] [nvarchar] NULL, [Created Date] [datetime] NULL, [Modified Date] [datetime] NULL, [MSession IndexID] [int] NULL, [Refreshed On] [datetime] NULL)";
+                        string cmdText3 = "CREATE TABLE " + tableName + " ([Group Name] [nvarchar] NULL, [Accepts Mail From] [nvarchar](50) NULL, [Identity] [nvarchar] NULL, [Display Name] [nvarchar] NULL, [Recipient Type] [nvarchar] NULL, [Recipient Type Details] [nvarchar] NULL, [Group Type] [nvarchar] NULL, [Created Date] [datetime] NULL, [Modified Date] [datetime] NULL, [MSession IndexID] [int] NULL, [Refreshed On] [datetime] NULL)";
                         SQLiteCommand sQLiteCommand = new SQLiteCommand(cmdText3, sQLiteConnection);
                         try
                         {
@@ -515,10 +515,10 @@ namespace IxneVio
                     }
                     else
                     {
-                        SQLiteCommand sQLiteCommand2 = new SQLiteCommand("select MAX([MSession IndexID]) from " + text, sQLiteConnection);
+                        SQLiteCommand sQLiteCommand2 = new SQLiteCommand("select MAX([MSession IndexID]) from " + tableName, sQLiteConnection);
                         try
                         {
-                            obj = sQLiteCommand2.ExecuteScalar();
+                            maxSessionId = sQLiteCommand2.ExecuteScalar();
                         }
                         finally
                         {
@@ -531,20 +531,20 @@ namespace IxneVio
                 }
                 // An empty value means the table was just created, holds no rows, or the provider
                 // type was not recognised. In each case a fresh collection runs.
-                if (!string.IsNullOrEmpty(obj.ToString()))
+                if (!string.IsNullOrEmpty(maxSessionId.ToString()))
                 {
-                    if (num2 == 0)
+                    if (dbType == 0)
                     {
                         OleDbConnection oleDbConnection4 = (OleDbConnection)sqlServerSettingsFromXML;
-                        // The cast (int)obj only succeeds if the provider boxes MAX as Int32. The
+                        // The cast (int)maxSessionId only succeeds if the provider boxes MAX as Int32. The
                         // SQLite branch parses the text instead, because SQLite returns integers
                         // as Int64.
                         using (OleDbCommand oleDbCommand3 = new OleDbCommand(string.Concat(new object[]
                         {
                             "select * from ",
-                            text,
+                            tableName,
                             " where ([MSession IndexID] = ",
-                            (int)obj,
+                            (int)maxSessionId,
                             ") and ([Accepts Mail From] <> 'Internal Senders Only' or [Accepts Mail From] = 'Internal & External Senders')"
                         }), oleDbConnection4))
                         {
@@ -554,15 +554,15 @@ namespace IxneVio
                             }
                         }
                     }
-                    else if (num2 == 1)
+                    else if (dbType == 1)
                     {
                         SqlConnection sqlConnection4 = (SqlConnection)sqlServerSettingsFromXML;
                         using (SqlCommand sqlCommand3 = new SqlCommand(string.Concat(new object[]
                         {
                             "select * from ",
-                            text,
+                            tableName,
                             " where ([MSession IndexID] = ",
-                            (int)obj,
+                            (int)maxSessionId,
                             ") and ([Accepts Mail From] <> 'Internal Senders Only' or [Accepts Mail From] = 'Internal & External Senders')"
                         }), sqlConnection4))
                         {
@@ -572,14 +572,14 @@ namespace IxneVio
                             }
                         }
                     }
-                    else if (num2 == 2)
+                    else if (dbType == 2)
                     {
                         SQLiteConnection sQLiteConnection2 = (SQLiteConnection)sqlServerSettingsFromXML;
-                        int sessionID = int.Parse(obj.ToString());
+                        int sessionID = int.Parse(maxSessionId.ToString());
                         using (SQLiteCommand sQLiteCommand3 = new SQLiteCommand(string.Concat(new object[]
                         {
                             "select * from ",
-                            text,
+                            tableName,
                             " where ([MSession IndexID] = ",
                             sessionID,
                             ") and ([Accepts Mail From] <> 'Internal Senders Only' or [Accepts Mail From] = 'Internal & External Senders')"
@@ -614,8 +614,8 @@ namespace IxneVio
                             // The age is counted in whole days. Data refreshed 2 days and 20 hours
                             // ago counts as 2. If that is below DataRetentionSettings, the data is
                             // shown as it is.
-                            int num4 = (DateTime.Now - Convert.ToDateTime(txtDateTime)).Days;
-                            if (num4 < Valuestore.DataRetentionSettings)
+                            int dataAgeDays = (DateTime.Now - Convert.ToDateTime(txtDateTime)).Days;
+                            if (dataAgeDays < Valuestore.DataRetentionSettings)
                             {
                                 Dispatcher dispatcher2 = base.Dispatcher;
                                 Action value = delegate ()
@@ -632,18 +632,18 @@ namespace IxneVio
                                         string[] array = columnNames;
                                         for (int j = 0; j < array.Length; j++)
                                         {
-                                            string text6 = array[j];
+                                            string columnName = array[j];
                                             ComboBoxItem comboBoxItem = new ComboBoxItem();
                                             CheckBox checkBox = new CheckBox();
                                             checkBox.Checked += new RoutedEventHandler(ColumnCheckBox_Checked);
                                             checkBox.Unchecked += new RoutedEventHandler(ColumnCheckBox_Unchecked);
-                                            checkBox.Content = text6;
+                                            checkBox.Content = columnName;
                                             checkBox.IsChecked = true;
                                             comboBoxItem.Content = checkBox;
                                             columnSelector.Items.Add(comboBoxItem);
                                             DataGridTextColumn dataGridTextColumn = new DataGridTextColumn();
-                                            dataGridTextColumn.Header = text6;
-                                            dataGridTextColumn.Binding = new Binding(text6);
+                                            dataGridTextColumn.Header = columnName;
+                                            dataGridTextColumn.Binding = new Binding(columnName);
                                             // Columns size to their content within 150 to 300
                                             // pixels, and long values wrap instead of widening the
                                             // grid.
