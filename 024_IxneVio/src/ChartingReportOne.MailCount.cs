@@ -46,17 +46,17 @@ namespace IxneVio
                 this.Dispatcher.Invoke(new System.Action(() => this.grdReportOne.ItemsSource = null));
                 this.grdTable.Rows.Clear();
                 SPOnlineReporter.DatabaseSettings databaseSettings = new SPOnlineReporter.DatabaseSettings();
-                string str2 = MailSuite.Support.Common.getLogFOlder();
-                string settingsFilePath = string.Format(@"{0}\{1}\{2}.XML", str2, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
-                string str1 = System.String.Empty;
-                string str3 = System.String.Empty;
-                string str4 = System.String.Empty;
+                string logFolder = MailSuite.Support.Common.getLogFOlder();
+                string settingsFilePath = string.Format(@"{0}\{1}\{2}.XML", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string serverName = System.String.Empty;
+                string dbUserName = System.String.Empty;
+                string dbPassword = System.String.Empty;
                 short port = 0;
                 short dbType = 0;
                 // Port, the three strings and dbType are filled through ref. The returned
                 // connection is cast by dbType below: 0 as OleDb, 1 as SQL Server, 2 as SQLite.
-                object connection = databaseSettings.GetSqlServerSettingsFromXML(settingsFilePath, ref port, ref str1, ref str3, ref str4, ref dbType, MailSuite.Support.Valuestore.TenantName);
-                object obj1 = "";
+                object connection = databaseSettings.GetSqlServerSettingsFromXML(settingsFilePath, ref port, ref serverName, ref dbUserName, ref dbPassword, ref dbType, MailSuite.Support.Valuestore.TenantName);
+                object queryResult = "";
                 try
                 {
                     // On a start call the caller's session index is replaced with the newest one
@@ -69,7 +69,7 @@ namespace IxneVio
                             System.Data.SqlClient.SqlConnection myConnection1 = new System.Data.SqlClient.SqlConnection();
                             using (System.Data.OleDb.OleDbCommand myCommand = new System.Data.OleDb.OleDbCommand("select MAX([Session Index]) from " + tabName + "", conn))
                             {
-                                obj1 = myCommand.ExecuteScalar();
+                                queryResult = myCommand.ExecuteScalar();
                             }
                         }
                         else if (dbType == 1)
@@ -78,7 +78,7 @@ namespace IxneVio
                             System.Data.OleDb.OleDbConnection myConnection1 = new System.Data.OleDb.OleDbConnection();
                             using (System.Data.SqlClient.SqlCommand myCommand = new System.Data.SqlClient.SqlCommand("select MAX([Session Index]) from " + tabName + "", conn))
                             {
-                                obj1 = myCommand.ExecuteScalar();
+                                queryResult = myCommand.ExecuteScalar();
                             }
                         }
                         else if (dbType == 2)
@@ -87,15 +87,15 @@ namespace IxneVio
                             System.Data.OleDb.OleDbConnection myConnection1 = new System.Data.OleDb.OleDbConnection();
                             using (System.Data.SQLite.SQLiteCommand myCommand = new System.Data.SQLite.SQLiteCommand("select MAX([Session Index]) from " + tabName + "", conn))
                             {
-                                obj1 = myCommand.ExecuteScalar();
+                                queryResult = myCommand.ExecuteScalar();
                             }
                         }
 
                         // MAX over an empty table returns DBNull, whose ToString is empty. In that
                         // case sessionIndex keeps the value the caller passed in.
-                        if (!string.IsNullOrEmpty(obj1.ToString()))
+                        if (!string.IsNullOrEmpty(queryResult.ToString()))
                         {
-                            sessionIndex = int.Parse(obj1.ToString());
+                            sessionIndex = int.Parse(queryResult.ToString());
                         }
                     }
                 }
@@ -285,14 +285,14 @@ namespace IxneVio
                                 {
                                     // The variable is reset so this lookup does not reuse the
                                     // session index value read earlier.
-                                    obj1 = null;
+                                    queryResult = null;
                                     if (dbType == 0)
                                     {
                                         System.Data.OleDb.OleDbConnection conn = (System.Data.OleDb.OleDbConnection)connection;
                                         System.Data.SqlClient.SqlConnection myConnection1 = new System.Data.SqlClient.SqlConnection();
                                         using (System.Data.OleDb.OleDbCommand myCommand = new System.Data.OleDb.OleDbCommand("select MAX([Current Date]) from " + tabName + "", conn))
                                         {
-                                            obj1 = myCommand.ExecuteScalar();
+                                            queryResult = myCommand.ExecuteScalar();
                                         }
                                     }
                                     else if (dbType == 1)
@@ -301,7 +301,7 @@ namespace IxneVio
                                         System.Data.OleDb.OleDbConnection myConnection1 = new System.Data.OleDb.OleDbConnection();
                                         using (System.Data.SqlClient.SqlCommand myCommand = new System.Data.SqlClient.SqlCommand("select MAX([Current Date]) from " + tabName + "", conn))
                                         {
-                                            obj1 = myCommand.ExecuteScalar();
+                                            queryResult = myCommand.ExecuteScalar();
                                         }
                                     }
                                     else if (dbType == 2)
@@ -310,17 +310,17 @@ namespace IxneVio
                                         System.Data.OleDb.OleDbConnection myConnection1 = new System.Data.OleDb.OleDbConnection();
                                         using (System.Data.SQLite.SQLiteCommand myCommand = new System.Data.SQLite.SQLiteCommand("select MAX([Current Date]) from " + tabName + "", conn))
                                         {
-                                            obj1 = myCommand.ExecuteScalar();
+                                            queryResult = myCommand.ExecuteScalar();
                                         }
                                     }
 
                                     // If the table holds a date, it is parsed and shown. Otherwise
                                     // the empty text from DBNull is shown as it is.
-                                    if (!string.IsNullOrEmpty(obj1.ToString()))
+                                    if (!string.IsNullOrEmpty(queryResult.ToString()))
                                     {
-                                        obj1 = System.DateTime.Parse(obj1.ToString());
+                                        queryResult = System.DateTime.Parse(queryResult.ToString());
                                     }
-                                    this.lblChartRefreshText.Text = obj1.ToString();
+                                    this.lblChartRefreshText.Text = queryResult.ToString();
                                 }
                                 catch (System.Exception exc)
                                 {

@@ -75,7 +75,7 @@ namespace IxneVio
             string dataabasePwd = "";
             Int16 dataabseport = 0;
             Int16 dbserveroption = 0;
-            object result1 = "";
+            object maxSessionId = "";
             // The returned connection's real type depends on dbserveroption: 0 is OleDb, 1 is
             // SqlClient and 2 is SQLite. The casts below must match that option.
             object connection = objDatabaseManager.GetSqlServerSettingsFromXML(fileName, ref dataabseport, ref databaseName, ref databaseUser, ref dataabasePwd, ref dbserveroption, Valuestore.TenantName);
@@ -87,7 +87,7 @@ namespace IxneVio
             {
 
                 // The next session number is the highest stored Session Index plus one. If the
-                // lookup throws, result1 stays an empty string and the session starts at 1.
+                // lookup throws, maxSessionId stays an empty string and the session starts at 1.
                 if (dbserveroption == 0)
                 {
 
@@ -95,7 +95,7 @@ namespace IxneVio
                     SqlConnection objsqlConnection = new SqlConnection();
                     using (OleDbCommand cmd = new OleDbCommand("select MAX([Session Index]) from " + tblName + "", osqlConn))
                     {
-                        result1 = cmd.ExecuteScalar();
+                        maxSessionId = cmd.ExecuteScalar();
 
                     }
                 }
@@ -106,7 +106,7 @@ namespace IxneVio
                     OleDbConnection objsqlConnection = new OleDbConnection();
                     using (SqlCommand cmd = new SqlCommand("select MAX([Session Index]) from " + tblName + "", osqlConn))
                     {
-                        result1 = cmd.ExecuteScalar();
+                        maxSessionId = cmd.ExecuteScalar();
                     }
                 }
                 else if (dbserveroption == 2)
@@ -116,7 +116,7 @@ namespace IxneVio
                     OleDbConnection objsqlConnection = new OleDbConnection();
                     using (SQLiteCommand cmd = new SQLiteCommand("select MAX([Session Index]) from " + tblName + "", osqlConn))
                     {
-                        result1 = cmd.ExecuteScalar();
+                        maxSessionId = cmd.ExecuteScalar();
                     }
                 }
             }
@@ -128,9 +128,9 @@ namespace IxneVio
             int sesID;
             // MAX over an empty table comes back as DBNull, whose ToString is empty, so the first
             // run gets session 1. For example, a stored maximum of 7 gives session 8.
-            if (!string.IsNullOrEmpty(result1.ToString()))
+            if (!string.IsNullOrEmpty(maxSessionId.ToString()))
             {
-                sesID = int.Parse(result1.ToString());
+                sesID = int.Parse(maxSessionId.ToString());
                 sesID += 1;
             }
             else
@@ -355,7 +355,7 @@ namespace IxneVio
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "EnumerateTopDistributionGroup - Collecting Data ", ex.Message);
             }
             int sesID = -1;
-            object result1 = "";
+            object maxSessionId = "";
             string fileName = Common.getLogFOlder() + "\\Pelvera Office 365 Management Suite Settings\\ServerSettings.XML";
             DatabaseSettings objDatabaseManager = new DatabaseSettings();
             string tblName = "GetDistributionGroup_tbl_3";
@@ -376,7 +376,7 @@ namespace IxneVio
                     SqlConnection objsqlConnection = new SqlConnection();
                     using (OleDbCommand cmd = new OleDbCommand("select MAX([Session Index]) from " + tblName + "", osqlConn))
                     {
-                        result1 = cmd.ExecuteScalar();
+                        maxSessionId = cmd.ExecuteScalar();
 
                     }
                 }
@@ -386,7 +386,7 @@ namespace IxneVio
                     OleDbConnection objsqlConnection = new OleDbConnection();
                     using (SqlCommand cmd = new SqlCommand("select MAX([Session Index]) from " + tblName + "", osqlConn))
                     {
-                        result1 = cmd.ExecuteScalar();
+                        maxSessionId = cmd.ExecuteScalar();
                     }
                 }
                 else if (dbserveroption == 2)
@@ -395,7 +395,7 @@ namespace IxneVio
                     OleDbConnection objsqlConnection = new OleDbConnection();
                     using (SQLiteCommand cmd = new SQLiteCommand("select MAX([Session Index]) from " + tblName + "", osqlConn))
                     {
-                        result1 = cmd.ExecuteScalar();
+                        maxSessionId = cmd.ExecuteScalar();
                     }
                 }
             }
@@ -405,10 +405,10 @@ namespace IxneVio
             }
 
             // As above, an empty or DBNull maximum starts the session at 1. A failed lookup also
-            // leaves result1 as "", which gives session 1.
-            if (!string.IsNullOrEmpty(result1.ToString()))
+            // leaves maxSessionId as "", which gives session 1.
+            if (!string.IsNullOrEmpty(maxSessionId.ToString()))
             {
-                sesID = int.Parse(result1.ToString());
+                sesID = int.Parse(maxSessionId.ToString());
                 sesID += 1;
             }
             else
