@@ -24,10 +24,10 @@ namespace IxneVio
 		/// </summary>
 		public static string getLogFOlder()
 		{
-			string text = string.Empty;
+			string folderPath = string.Empty;
 			try
 			{
-				string str = string.Format("{0}\\{1}\\{2}\\{3}\\{4}", new object[]
+				string configFolder = string.Format("{0}\\{1}\\{2}\\{3}\\{4}", new object[]
 				{
 					Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
 					"Pelvera",
@@ -35,24 +35,24 @@ namespace IxneVio
 					"6x",
 					"Config"
 				});
-				if (!Directory.Exists(str))
+				if (!Directory.Exists(configFolder))
 				{
-					Directory.CreateDirectory(str);
+					Directory.CreateDirectory(configFolder);
 				}
-				string text2 = string.Format("{0}\\settings.xml", str);
-				if (!File.Exists(text2))
+				string settingsFile = string.Format("{0}\\settings.xml", configFolder);
+				if (!File.Exists(settingsFile))
 				{
-					text = string.Format("{0}\\{1}", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "Pelvera Office 365 Management Suite");
+					folderPath = string.Format("{0}\\{1}", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "Pelvera Office 365 Management Suite");
 				}
 				else
 				{
-					foreach (XElement xelement in XDocument.Load(text2).Descendants("AppdataFolder"))
+					foreach (XElement xelement in XDocument.Load(settingsFile).Descendants("AppdataFolder"))
 					{
 						try
 						{
 							// An entry lacking Location throws NullReferenceException here. It is
 							// logged and the loop moves on, keeping any earlier value.
-							text = xelement.Element("Location").Value;
+							folderPath = xelement.Element("Location").Value;
 						}
 						catch (Exception ex)
 						{
@@ -60,18 +60,18 @@ namespace IxneVio
 						}
 					}
 				}
-				// If settings.xml held no usable Location, text is empty, so CreateDirectory
+				// If settings.xml held no usable Location, folderPath is empty, so CreateDirectory
 				// throws. The outer catch logs it and an empty string is returned.
-				if (!Directory.Exists(text))
+				if (!Directory.Exists(folderPath))
 				{
-					Directory.CreateDirectory(text);
+					Directory.CreateDirectory(folderPath);
 				}
 			}
 			catch (Exception ex)
 			{
 				ErrorLog.ActiveErrorLogWriter.WriteToLog("getinventory", "getlogfolder()", ex.Message);
 			}
-			return text;
+			return folderPath;
 		}
 
 		private void CheckMailUsers()
@@ -188,9 +188,9 @@ namespace IxneVio
 							// rethrown.
 							this.sessionIndex = (int)oleDbCommand.ExecuteScalar();
 						}
-						catch (Exception ex2)
+						catch (Exception ex)
 						{
-							ErrorLog.ActiveErrorLogWriter.WriteToLog("getinventory", "listinventorytablecreate", ex2.Message);
+							ErrorLog.ActiveErrorLogWriter.WriteToLog("getinventory", "listinventorytablecreate", ex.Message);
 						}
 					}
 					using (OleDbCommand oleDbCommand = new OleDbCommand(string.Format("SELECT Max([Current Date]) FROM [{0}]", tableName), oleDbConnection))
@@ -202,9 +202,9 @@ namespace IxneVio
 							// was ever read.
 							this.dateCollectionTime = (DateTime)oleDbCommand.ExecuteScalar();
 						}
-						catch (Exception ex3)
+						catch (Exception ex)
 						{
-							ErrorLog.ActiveErrorLogWriter.WriteToLog("getinventory", "listinventorytablecreate", ex3.Message);
+							ErrorLog.ActiveErrorLogWriter.WriteToLog("getinventory", "listinventorytablecreate", ex.Message);
 						}
 					}
 				}
@@ -320,9 +320,9 @@ namespace IxneVio
 					this.lblDataCollectionTime.Text = this.dateCollectionTime.ToString();
 				}
 			}
-			catch (Exception ex4)
+			catch (Exception ex)
 			{
-				ErrorLog.ActiveErrorLogWriter.WriteToLog("getinventory", "listinventorytablecreate", ex4.Message);
+				ErrorLog.ActiveErrorLogWriter.WriteToLog("getinventory", "listinventorytablecreate", ex.Message);
 			}
 		}
 
@@ -403,9 +403,9 @@ namespace IxneVio
 					}
 				}
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				ErrorLog.ActiveErrorLogWriter.WriteToLog("exchgscheduler", "GetSessionIndex", ex2.Message);
+				ErrorLog.ActiveErrorLogWriter.WriteToLog("exchgscheduler", "GetSessionIndex", ex.Message);
 			}
 		}
 

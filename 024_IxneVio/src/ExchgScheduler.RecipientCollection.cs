@@ -663,11 +663,11 @@ namespace IxneVio
                     treeScheduleReports.SelectedNode.Parent.Name == "ConvRep")
                 {
                     TrafficUsers.Clear();
-                    FetchUsers obj1 = new FetchUsers();
+                    FetchUsers userFetcher = new FetchUsers();
                     // The directory user cache is loaded once and reused by later calls while it
                     // is not empty.
                     if (FetchUsers.userInfoColl.Count == 0)
-                        obj1.GetAvailableUsers();
+                        userFetcher.GetAvailableUsers();
                     // One token is fetched per rebuild and shared across every manager lookup in
                     // the loop.
                     string token = MailSuite.Support.Common.GetAuthResult();

@@ -50,10 +50,10 @@ namespace IxneVio
                 catch { }
                 // The whole response is parsed as it is, so an escaped quote inside the display
                 // name is read as part of the name.
-                dynamic obj = Newtonsoft.Json.Linq.JObject.Parse(strResponseContent);
+                dynamic managerJson = Newtonsoft.Json.Linq.JObject.Parse(strResponseContent);
                 // If displayName is missing, the indexer yields null and the dynamic conversion
                 // fails. That lands in the catch, and the empty result stands.
-                managerName = obj["displayName"];
+                managerName = managerJson["displayName"];
             }
             catch (Exception e)
             { ErrorLog.ActiveErrorLogWriter.WriteToLog("exhgscheduler", "GetManagerName", e.Message); }
