@@ -109,7 +109,7 @@ namespace IxneVio
                     {
                         try
                         {
-                            foreach (var item1 in item.servicePlans)
+                            foreach (var servicePlan in item.servicePlans)
                             {
                                 try
                                 {
@@ -123,10 +123,10 @@ namespace IxneVio
                                         PrepaidUnitsSuspended = item.prepaidUnits.suspended,
                                         PrepaidUnitsWarning = item.prepaidUnits.warning,
 
-                                        serviceappliesTo = item1.appliesTo,
-                                        provisioningStatus = item1.provisioningStatus,
-                                        servicePlanId = item1.servicePlanId,
-                                        servicePlanName = item1.servicePlanName,
+                                        serviceappliesTo = servicePlan.appliesTo,
+                                        provisioningStatus = servicePlan.provisioningStatus,
+                                        servicePlanId = servicePlan.servicePlanId,
+                                        servicePlanName = servicePlan.servicePlanName,
                                         skuId = item.skuId,
                                         skuPartNumber = item.skuPartNumber
                                     };
