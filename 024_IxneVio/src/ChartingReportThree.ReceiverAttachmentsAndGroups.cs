@@ -491,7 +491,7 @@ namespace IxneVio
                     {
                         List<Object> valueForDatabase = new List<object>();
 
-                        foreach (PSObject obj in results)
+                        foreach (PSObject distributionGroup in results)
                         {
                             try
                             {
@@ -506,15 +506,15 @@ namespace IxneVio
                                 {
                                     valueForDatabase.Clear();
 
-                                    valueForDatabase.Add(ConvertValueToDbType((obj.Properties["Name"].Value), "System.String"));
-                                    valueForDatabase.Add(ConvertValueToDbType((obj.Properties["Identity"].Value), "System.String"));
-                                    valueForDatabase.Add(ConvertValueToDbType((obj.Properties["DisplayName"].Value), "System.String"));
-                                    valueForDatabase.Add(ConvertValueToDbType((obj.Properties["RecipientType"].Value), "System.String"));
-                                    valueForDatabase.Add(ConvertValueToDbType((obj.Properties["RecipientTypeDetails"].Value), "System.String"));
-                                    valueForDatabase.Add(ConvertValueToDbType((obj.Properties["GroupType"].Value), "System.String"));
+                                    valueForDatabase.Add(ConvertValueToDbType((distributionGroup.Properties["Name"].Value), "System.String"));
+                                    valueForDatabase.Add(ConvertValueToDbType((distributionGroup.Properties["Identity"].Value), "System.String"));
+                                    valueForDatabase.Add(ConvertValueToDbType((distributionGroup.Properties["DisplayName"].Value), "System.String"));
+                                    valueForDatabase.Add(ConvertValueToDbType((distributionGroup.Properties["RecipientType"].Value), "System.String"));
+                                    valueForDatabase.Add(ConvertValueToDbType((distributionGroup.Properties["RecipientTypeDetails"].Value), "System.String"));
+                                    valueForDatabase.Add(ConvertValueToDbType((distributionGroup.Properties["GroupType"].Value), "System.String"));
                                 
-                                    valueForDatabase.Add(obj.Properties["WhenCreated"].Value);
-                                    valueForDatabase.Add(obj.Properties["WhenChanged"].Value);
+                                    valueForDatabase.Add(distributionGroup.Properties["WhenCreated"].Value);
+                                    valueForDatabase.Add(distributionGroup.Properties["WhenChanged"].Value);
 
                                     // The raw WhenCreated and WhenChanged values pass through
                                     // invariant-culture text, so conversion does not depend on the
@@ -527,7 +527,7 @@ namespace IxneVio
                                     myCommand1.AddParameter("ResultSize", "Unlimited");
                                     // Identity is passed through unchanged from the group object
                                     // so the member lookup targets exactly that group.
-                                    myCommand1.AddParameter("Identity", obj.Properties["Identity"].Value);
+                                    myCommand1.AddParameter("Identity", distributionGroup.Properties["Identity"].Value);
                                     // The same PowerShell instance and runspace are reused for
                                     // each group by swapping its Commands. This avoids opening a
                                     // new remote session per group.
