@@ -366,8 +366,8 @@ namespace IxneVio
         {
             try
             {
-                Hyperlink obj = (Hyperlink)sender;
-                ConItem value = (ConItem)obj.DataContext;
+                Hyperlink hyperlink = (Hyperlink)sender;
+                ConItem value = (ConItem)hyperlink.DataContext;
                 DataTable tblResponse = new DataTable();
                 DataTable tblItems = new DataTable();
                 short selDatabase = 0;
@@ -431,7 +431,7 @@ namespace IxneVio
                         }
                     }
                 }
-                MailConversation formmailConversation = new MailConversation((obj.Tag.ToString()), tblItems, tblResponse, "Response");
+                MailConversation formmailConversation = new MailConversation((hyperlink.Tag.ToString()), tblItems, tblResponse, "Response");
                 // A minimum date returned by the form means there is nothing to show, so the
                 // dialog is not opened.
                 if (formmailConversation.newDateSelection != DateTime.MinValue)
