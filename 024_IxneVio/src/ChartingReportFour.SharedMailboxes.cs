@@ -71,7 +71,7 @@ namespace IxneVio
 
             try
             {
-                if (dbType == (Int16)0)
+                if (dbType == 0)
                 {
                     OleDbConnection cone = ((OleDbConnection)dbCon11);
                     SqlConnection myConn1 = new SqlConnection();
@@ -82,7 +82,7 @@ namespace IxneVio
                     }
 
                 }
-                else if (dbType == (Int16)1)
+                else if (dbType == 1)
                 {
                     SqlConnection cone = ((SqlConnection)dbCon11);
                     OleDbConnection myConn1 = new OleDbConnection();
@@ -92,7 +92,7 @@ namespace IxneVio
                     }
 
                 }
-                else if (dbType == (Int16)2)
+                else if (dbType == 2)
                 {
                     SQLiteConnection cone = ((SQLiteConnection)dbCon11);
                     OleDbConnection myConn1 = new OleDbConnection(); 
@@ -290,7 +290,7 @@ namespace IxneVio
                                         object[] insertValues = { csvRow[0], csvRow[1], csvRow[2], csvRow[3], csvRow[4], csvRow[5], csvRow[6], createdate, mailboxcreatedate, modifieddate, csvRow[10], sessionID, txtDateTimeSession };
 
 
-                                        if (dbType == (Int16)0)
+                                        if (dbType == 0)
                                         {
                                             OleDbConnection cone = ((OleDbConnection)dbCon11);
                                             // The OleDb provider binds parameters by position
@@ -307,7 +307,7 @@ namespace IxneVio
                                             }
 
                                         }
-                                        else if (dbType == (Int16)1)
+                                        else if (dbType == 1)
                                         {
                                             SqlConnection cone = ((SqlConnection)dbCon11);
                                             using (SqlCommand cmd = new SqlCommand(BuildInsertQuery(Tableinsert, insertValues.Length, false), cone))
@@ -320,7 +320,7 @@ namespace IxneVio
                                             }
 
                                         }
-                                        else if (dbType == (Int16)2)
+                                        else if (dbType == 2)
                                         {
                                             SQLiteConnection cone = ((SQLiteConnection)dbCon11);
                                             using (SQLiteCommand cmd = new SQLiteCommand(BuildInsertQuery(Tableinsert, insertValues.Length, false), cone))
@@ -528,7 +528,7 @@ namespace IxneVio
                 // dbType 0 is OleDb, 1 is SQL Server, and 2 is SQLite. Each branch creates the
                 // table if it is missing, using types for its own engine, then reads the newest
                 // session ID.
-                if (dbType == (Int16)0)
+                if (dbType == 0)
                 {
                     OleDbConnection cone = ((OleDbConnection)dbCon11);
                     SqlConnection myConn1 = new SqlConnection(); SQLiteConnection myConn2 = new SQLiteConnection();
@@ -547,7 +547,7 @@ namespace IxneVio
                     }
 
                 }
-                else if (dbType == (Int16)1)
+                else if (dbType == 1)
                 {
                     SqlConnection cone = ((SqlConnection)dbCon11);
                     OleDbConnection myConn1 = new OleDbConnection(); SQLiteConnection myConn2 = new SQLiteConnection();
@@ -564,7 +564,7 @@ namespace IxneVio
                         dbMaxSession = cmd.ExecuteScalar();
                     }
                 }
-                else if (dbType == (Int16)2)
+                else if (dbType == 2)
                 {
                     SqlConnection cone = new SqlConnection(); OleDbConnection myConn1 = new OleDbConnection();
                     SQLiteConnection myConn2 = (SQLiteConnection)dbCon11;
@@ -587,7 +587,7 @@ namespace IxneVio
                 // started.
                 if (!string.IsNullOrEmpty(dbMaxSession.ToString()))
                 {
-                    if (dbType == (Int16)0)
+                    if (dbType == 0)
                     {
                         OleDbConnection cone = ((OleDbConnection)dbCon11);
                         string getGroupInfoQuery = "select * from " + Tableinsert + " where [MSession IndexID] = " + (int)dbMaxSession + "";
@@ -601,7 +601,7 @@ namespace IxneVio
                         }
 
                     }
-                    else if (dbType == (Int16)1)
+                    else if (dbType == 1)
                     {
                         SqlConnection cone = ((SqlConnection)dbCon11);
                         string getGroupInfoQuery = "select * from " + Tableinsert + " where [MSession IndexID] = " + (int)dbMaxSession + "";
@@ -614,7 +614,7 @@ namespace IxneVio
                             }
                         }
                     }
-                    else if (dbType == (Int16)2)
+                    else if (dbType == 2)
                     {
                         SQLiteConnection cone = ((SQLiteConnection)dbCon11);
 
