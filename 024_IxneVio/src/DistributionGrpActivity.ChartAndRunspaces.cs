@@ -486,7 +486,7 @@ namespace IxneVio
             double dblSByte = bytes;
             // bytes is integer-divided while dblSByte keeps the fractional value of the last step.
             // That is why the text shows 1.5 rather than 1.
-            for (i = 0; i < Suffix.Length && bytes >= 1024; i++, bytes /= (long)1024)
+            for (i = 0; i < Suffix.Length && bytes >= 1024; i++, bytes /= 1024)
             {
                 dblSByte = bytes / 1024.0;
             }
