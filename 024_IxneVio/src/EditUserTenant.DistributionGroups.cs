@@ -324,7 +324,7 @@ namespace IxneVio
                                     boldCellFactory3.SetValue(Button.ContentProperty, "Select Owners..");
                                     boldCellFactory3.SetValue(Button.HeightProperty, (Double)24);
                                     boldCellFactory3.SetValue(Button.WidthProperty, (Double)110);
-                                    boldCellFactory3.SetValue(Button.FocusableProperty, (Boolean)false);
+                                    boldCellFactory3.SetValue(Button.FocusableProperty, false);
                                     boldCellFactory3.SetValue(Button.HorizontalAlignmentProperty, HorizontalAlignment.Center);
                                     // Each row gets its own Select Owners button. The click
                                     // handler has to work out which group was clicked from the
@@ -347,7 +347,7 @@ namespace IxneVio
                                     boldCellFactory4.SetValue(Button.ContentProperty, "Select Members..");
                                     boldCellFactory4.SetValue(Button.HeightProperty, (Double)24);
                                     boldCellFactory4.SetValue(Button.WidthProperty, (Double)110);
-                                    boldCellFactory4.SetValue(Button.FocusableProperty, (Boolean)false);
+                                    boldCellFactory4.SetValue(Button.FocusableProperty, false);
                                     boldCellFactory4.SetValue(Button.HorizontalAlignmentProperty, HorizontalAlignment.Center);
                                     // The Select Members button works the same way as the owners
                                     // button, but routes to btnMembers_Click.
