@@ -637,11 +637,11 @@ namespace IxneVio
             try
             {
                 DatabaseSettings objSqlDB = new DatabaseSettings();
-                short flag = 0;
+                short authenticationMode = 0;
                 var logFolderLoc = getLogFOlder();
                 string data_source = string.Empty, initial_catalog = string.Empty, password = string.Empty;
                 string SettingsPath = $"{logFolderLoc}\\Pelvera Office 365 Management Suite Settings\\{"ServerSettings"}.XML";
-                connection = objSqlDB.GetSqlServerSettingsFromXML(SettingsPath, ref flag, ref data_source, ref initial_catalog, ref password, ref dbType, Valuestore.TenantName);
+                connection = objSqlDB.GetSqlServerSettingsFromXML(SettingsPath, ref authenticationMode, ref data_source, ref initial_catalog, ref password, ref dbType, Valuestore.TenantName);
             }
             catch (Exception ex)
             {
