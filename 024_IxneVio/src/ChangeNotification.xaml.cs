@@ -35,7 +35,7 @@ namespace IxneVio
                 string sqlServerName = string.Empty, accessFileName = string.Empty, databaseName = string.Empty;
                 short port = 0, policy = 0;
 
-                object obj = db1.GetSqlServerSettingsFromXML(filetoread, ref port, ref sqlServerName, ref accessFileName, ref databaseName, ref policy, Valuestore.TenantName);
+                object connection = db1.GetSqlServerSettingsFromXML(filetoread, ref port, ref sqlServerName, ref accessFileName, ref databaseName, ref policy, Valuestore.TenantName);
 
                 switch (lcl)
                 {
@@ -44,7 +44,7 @@ namespace IxneVio
                         strReportTitle = "Mailbox General Information and Address Details";
                         if (policy == 0)
                         {
-                            OleDbConnection con = (OleDbConnection)obj;
+                            OleDbConnection con = (OleDbConnection)connection;
 
                             SqlConnection con3 = new SqlConnection();
                             SQLiteConnection con1 = new SQLiteConnection();
@@ -93,7 +93,7 @@ namespace IxneVio
                         }
                         else if (policy == 1)
                         {
-                            SqlConnection con = (SqlConnection)obj;
+                            SqlConnection con = (SqlConnection)connection;
 
                             OleDbConnection con1 = new OleDbConnection();
                             SQLiteConnection con2 = new SQLiteConnection();
@@ -143,7 +143,7 @@ namespace IxneVio
                             SqlConnection con1 = new SqlConnection();
                             OleDbConnection con2 = new OleDbConnection();
 
-                           SQLiteConnection con = (SQLiteConnection)obj;
+                           SQLiteConnection con = (SQLiteConnection)connection;
 
                             if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
                             {
@@ -196,7 +196,7 @@ namespace IxneVio
                         
                       if (policy == 0)
                         {
-                            OleDbConnection con = (OleDbConnection)obj;
+                            OleDbConnection con = (OleDbConnection)connection;
                             SqlConnection con3 = new SqlConnection();
                             SQLiteConnection con1 = new SQLiteConnection();
 
@@ -242,7 +242,7 @@ namespace IxneVio
                         }
                         else if (policy == 1)
                         {
-                           SqlConnection con = (SqlConnection)obj;
+                           SqlConnection con = (SqlConnection)connection;
 
                             OleDbConnection con1 = new OleDbConnection();
                             SQLiteConnection con2 = new SQLiteConnection();
@@ -292,7 +292,7 @@ namespace IxneVio
                             SqlConnection con1 = new SqlConnection();
                             OleDbConnection con2 = new OleDbConnection();
 
-                           SQLiteConnection con = (SQLiteConnection)obj;
+                           SQLiteConnection con = (SQLiteConnection)connection;
 
                             if (DoesTableExistInDatabase(tn, con1, con2, con, 2))
                             {
@@ -345,7 +345,7 @@ namespace IxneVio
 
                         if (policy == 0)
                         {
-                            OleDbConnection con = (OleDbConnection)obj;
+                            OleDbConnection con = (OleDbConnection)connection;
                             SqlConnection con3 = new SqlConnection();
                             SQLiteConnection con1 = new SQLiteConnection();
 
@@ -396,7 +396,7 @@ namespace IxneVio
 
                         else if (policy == 1)
                         {
-                            SqlConnection con = (SqlConnection)obj;
+                            SqlConnection con = (SqlConnection)connection;
 
                             OleDbConnection con1 = new OleDbConnection();
                             SQLiteConnection con2 = new SQLiteConnection();
@@ -450,7 +450,7 @@ namespace IxneVio
                             SqlConnection con1 = new SqlConnection();
                             OleDbConnection con2 = new OleDbConnection();
 
-                           SQLiteConnection con = (SQLiteConnection)obj;
+                           SQLiteConnection con = (SQLiteConnection)connection;
 
                             if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
                             {
@@ -502,7 +502,7 @@ namespace IxneVio
                         strReportTitle = "Mailbox Exchange Settings";
                         if (policy == 0)
                         {
-                            OleDbConnection con = (OleDbConnection)obj;
+                            OleDbConnection con = (OleDbConnection)connection;
                             SqlConnection con3 = new SqlConnection();
                             SQLiteConnection con1 = new SQLiteConnection();
 
@@ -553,7 +553,7 @@ namespace IxneVio
 
                         else if (policy == 1)
                         {
-                            SqlConnection con = (SqlConnection)obj;
+                            SqlConnection con = (SqlConnection)connection;
 
                             OleDbConnection con1 = new OleDbConnection();
                             SQLiteConnection con2 = new SQLiteConnection();
@@ -607,7 +607,7 @@ namespace IxneVio
                             SqlConnection con1 = new SqlConnection();
                             OleDbConnection con2 = new OleDbConnection();
 
-                           SQLiteConnection con = (SQLiteConnection)obj;
+                           SQLiteConnection con = (SQLiteConnection)connection;
 
                             if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
                             {
@@ -659,7 +659,7 @@ namespace IxneVio
 
                         if (policy == 0)
                         {
-                            OleDbConnection con = (OleDbConnection)obj;
+                            OleDbConnection con = (OleDbConnection)connection;
                             SqlConnection con3 = new SqlConnection();
                             SQLiteConnection con1 = new SQLiteConnection();
 
@@ -710,7 +710,7 @@ namespace IxneVio
 
                         else if (policy == 1)
                         {
-                            SqlConnection con = (SqlConnection)obj;
+                            SqlConnection con = (SqlConnection)connection;
 
                             OleDbConnection con1 = new OleDbConnection();
                             SQLiteConnection con2 = new SQLiteConnection();
@@ -763,7 +763,7 @@ namespace IxneVio
                             SqlConnection con1 = new SqlConnection();
                             OleDbConnection con2 = new OleDbConnection();
 
-                         SQLiteConnection con = (SQLiteConnection)obj;
+                         SQLiteConnection con = (SQLiteConnection)connection;
 
                             if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
                             {
@@ -815,7 +815,7 @@ namespace IxneVio
 
                         if (policy == 0)
                         {
-                            OleDbConnection con = (OleDbConnection)obj;
+                            OleDbConnection con = (OleDbConnection)connection;
                             SqlConnection con3 = new SqlConnection();
                             SQLiteConnection con1 = new SQLiteConnection();
 
@@ -865,7 +865,7 @@ namespace IxneVio
 
                         else if (policy == 1)
                         {
-                            SqlConnection con = (SqlConnection)obj;
+                            SqlConnection con = (SqlConnection)connection;
 
                             OleDbConnection con1 = new OleDbConnection();
                             SQLiteConnection con2 = new SQLiteConnection();
@@ -918,7 +918,7 @@ namespace IxneVio
                             SqlConnection con1 = new SqlConnection();
                             OleDbConnection con2 = new OleDbConnection();
 
-                           SQLiteConnection con = (SQLiteConnection)obj;
+                           SQLiteConnection con = (SQLiteConnection)connection;
 
                             if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
                             {
@@ -970,7 +970,7 @@ namespace IxneVio
 
                         if (policy == 0)
                         {
-                            OleDbConnection con = (OleDbConnection)obj;
+                            OleDbConnection con = (OleDbConnection)connection;
                             SqlConnection con3 = new SqlConnection();
                             SQLiteConnection con1 = new SQLiteConnection();
 
@@ -1020,7 +1020,7 @@ namespace IxneVio
 
                         else if (policy == 1)
                         {
-                            SqlConnection con = (SqlConnection)obj;
+                            SqlConnection con = (SqlConnection)connection;
 
                             OleDbConnection con1 = new OleDbConnection();
                             SQLiteConnection con2 = new SQLiteConnection();
@@ -1073,7 +1073,7 @@ namespace IxneVio
                             SqlConnection con1 = new SqlConnection();
                             OleDbConnection con2 = new OleDbConnection();
 
-                          SQLiteConnection con = (SQLiteConnection)obj;
+                          SQLiteConnection con = (SQLiteConnection)connection;
 
                             if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
                             {
@@ -1124,7 +1124,7 @@ namespace IxneVio
 
                         if (policy == 0)
                         {
-                            OleDbConnection con = (OleDbConnection)obj;
+                            OleDbConnection con = (OleDbConnection)connection;
                             SqlConnection con3 = new SqlConnection();
                             SQLiteConnection con1 = new SQLiteConnection();
 
@@ -1174,7 +1174,7 @@ namespace IxneVio
 
                         else if (policy == 1)
                         {
-                            SqlConnection con = (SqlConnection)obj;
+                            SqlConnection con = (SqlConnection)connection;
 
                             OleDbConnection con1 = new OleDbConnection();
                             SQLiteConnection con2 = new SQLiteConnection();
@@ -1227,7 +1227,7 @@ namespace IxneVio
                             SqlConnection con1 = new SqlConnection();
                             OleDbConnection con2 = new OleDbConnection();
 
-                            SQLiteConnection con = (SQLiteConnection)obj;
+                            SQLiteConnection con = (SQLiteConnection)connection;
 
                             if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
                             {
@@ -1279,7 +1279,7 @@ namespace IxneVio
 
                         if (policy == 0)
                         {
-                            OleDbConnection con = (OleDbConnection)obj;
+                            OleDbConnection con = (OleDbConnection)connection;
                             SqlConnection con3 = new SqlConnection();
                             SQLiteConnection con1 = new SQLiteConnection();
 
@@ -1326,7 +1326,7 @@ namespace IxneVio
 
                         else if (policy == 1)
                         {
-                            SqlConnection con = (SqlConnection)obj;
+                            SqlConnection con = (SqlConnection)connection;
 
                             OleDbConnection con1 = new OleDbConnection();
                             SQLiteConnection con2 = new SQLiteConnection();
@@ -1376,7 +1376,7 @@ namespace IxneVio
                             SqlConnection con1 = new SqlConnection();
                             OleDbConnection con2 = new OleDbConnection();
 
-                             SQLiteConnection con = (SQLiteConnection)obj;
+                             SQLiteConnection con = (SQLiteConnection)connection;
 
                             if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
                             {
@@ -1429,7 +1429,7 @@ namespace IxneVio
 
                         if (policy == 0)
                         {
-                            OleDbConnection con = (OleDbConnection)obj;
+                            OleDbConnection con = (OleDbConnection)connection;
                             SqlConnection con3 = new SqlConnection();
                             SQLiteConnection con1 = new SQLiteConnection();
 
@@ -1479,7 +1479,7 @@ namespace IxneVio
 
                         else if (policy == 1)
                         {
-                           SqlConnection con = (SqlConnection)obj;
+                           SqlConnection con = (SqlConnection)connection;
 
                             OleDbConnection con1 = new OleDbConnection();
                             SQLiteConnection con2 = new SQLiteConnection();
@@ -1532,7 +1532,7 @@ namespace IxneVio
                             SqlConnection con1 = new SqlConnection();
                             OleDbConnection con2 = new OleDbConnection();
 
-                           SQLiteConnection con = (SQLiteConnection)obj;
+                           SQLiteConnection con = (SQLiteConnection)connection;
 
                             if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
                             {
@@ -1584,7 +1584,7 @@ namespace IxneVio
 
                         if (policy == 0)
                         {
-                            OleDbConnection con = (OleDbConnection)obj;
+                            OleDbConnection con = (OleDbConnection)connection;
                             SqlConnection con3 = new SqlConnection();
                             SQLiteConnection con1 = new SQLiteConnection();
 
@@ -1631,7 +1631,7 @@ namespace IxneVio
 
                         else if (policy == 1)
                         {
-                            SqlConnection con = (SqlConnection)obj;
+                            SqlConnection con = (SqlConnection)connection;
 
                             OleDbConnection con1 = new OleDbConnection();
                             SQLiteConnection con2 = new SQLiteConnection();
@@ -1681,7 +1681,7 @@ namespace IxneVio
                             SqlConnection con1 = new SqlConnection();
                             OleDbConnection con2 = new OleDbConnection();
 
-                           SQLiteConnection con = (SQLiteConnection)obj;
+                           SQLiteConnection con = (SQLiteConnection)connection;
 
                             if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
                             {
@@ -1734,7 +1734,7 @@ namespace IxneVio
 
                         if (policy == 0)
                         {
-                            OleDbConnection con = (OleDbConnection)obj;
+                            OleDbConnection con = (OleDbConnection)connection;
                             SqlConnection con3 = new SqlConnection();
                             SQLiteConnection con1 = new SQLiteConnection();
 
@@ -1783,7 +1783,7 @@ namespace IxneVio
                         }
                         else if (policy == 1)
                         {
-                            SqlConnection con = (SqlConnection)obj;
+                            SqlConnection con = (SqlConnection)connection;
 
                             OleDbConnection con1 = new OleDbConnection();
                             SQLiteConnection con2 = new SQLiteConnection();
@@ -1836,7 +1836,7 @@ namespace IxneVio
                             SqlConnection con1 = new SqlConnection();
                             OleDbConnection con2 = new OleDbConnection();
 
-                            SQLiteConnection con = (SQLiteConnection)obj;
+                            SQLiteConnection con = (SQLiteConnection)connection;
 
                             if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
                             {
@@ -1887,7 +1887,7 @@ namespace IxneVio
 
                         if (policy == 0)
                         {
-                            OleDbConnection con = (OleDbConnection)obj;
+                            OleDbConnection con = (OleDbConnection)connection;
                             SqlConnection con3 = new SqlConnection();
                             SQLiteConnection con1 = new SQLiteConnection();
 
@@ -1934,7 +1934,7 @@ namespace IxneVio
 
                         else if (policy == 1)
                         {
-                            SqlConnection con = (SqlConnection)obj;
+                            SqlConnection con = (SqlConnection)connection;
 
                             OleDbConnection con1 = new OleDbConnection();
                             SQLiteConnection con2 = new SQLiteConnection();
@@ -1984,7 +1984,7 @@ namespace IxneVio
                             SqlConnection con1 = new SqlConnection();
                             OleDbConnection con2 = new OleDbConnection();
 
-                            SQLiteConnection con = (SQLiteConnection)obj;
+                            SQLiteConnection con = (SQLiteConnection)connection;
 
                             if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
                             {
@@ -2037,7 +2037,7 @@ namespace IxneVio
 
                         if (policy == 0)
                         {
-                            OleDbConnection con = (OleDbConnection)obj;
+                            OleDbConnection con = (OleDbConnection)connection;
                             SqlConnection con3 = new SqlConnection();
                             SQLiteConnection con1 = new SQLiteConnection();
 
@@ -2084,7 +2084,7 @@ namespace IxneVio
 
                         else if (policy == 1)
                         {
-                            SqlConnection con = (SqlConnection)obj;
+                            SqlConnection con = (SqlConnection)connection;
 
                             OleDbConnection con1 = new OleDbConnection();
                             SQLiteConnection con2 = new SQLiteConnection();
@@ -2134,7 +2134,7 @@ namespace IxneVio
                             SqlConnection con1 = new SqlConnection();
                             OleDbConnection con2 = new OleDbConnection();
 
-                           SQLiteConnection con = (SQLiteConnection)obj;
+                           SQLiteConnection con = (SQLiteConnection)connection;
 
                             if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
                             {
@@ -2186,7 +2186,7 @@ namespace IxneVio
 
                         if (policy == 0)
                         {
-                            OleDbConnection con = (OleDbConnection)obj;
+                            OleDbConnection con = (OleDbConnection)connection;
                             SqlConnection con3 = new SqlConnection();
                             SQLiteConnection con1 = new SQLiteConnection();
 
@@ -2236,7 +2236,7 @@ namespace IxneVio
 
                         else if (policy == 1)
                         {
-                            SqlConnection con = (SqlConnection)obj;
+                            SqlConnection con = (SqlConnection)connection;
 
                             OleDbConnection con1 = new OleDbConnection();
                             SQLiteConnection con2 = new SQLiteConnection();
@@ -2289,7 +2289,7 @@ namespace IxneVio
                             SqlConnection con1 = new SqlConnection();
                             OleDbConnection con2 = new OleDbConnection();
 
-                           SQLiteConnection con = (SQLiteConnection)obj;
+                           SQLiteConnection con = (SQLiteConnection)connection;
 
                             if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
                             {
@@ -2342,7 +2342,7 @@ namespace IxneVio
 
                         if (policy == 0)
                         {
-                            OleDbConnection con = (OleDbConnection)obj;
+                            OleDbConnection con = (OleDbConnection)connection;
                             SqlConnection con3 = new SqlConnection();
                             SQLiteConnection con1 = new SQLiteConnection();
 
@@ -2389,7 +2389,7 @@ namespace IxneVio
 
                         else if (policy == 1)
                         {
-                            SqlConnection con = (SqlConnection)obj;
+                            SqlConnection con = (SqlConnection)connection;
 
                             OleDbConnection con1 = new OleDbConnection();
                             SQLiteConnection con2 = new SQLiteConnection();
@@ -2439,7 +2439,7 @@ namespace IxneVio
                             SqlConnection con1 = new SqlConnection();
                             OleDbConnection con2 = new OleDbConnection();
 
-                            SQLiteConnection con = (SQLiteConnection)obj;
+                            SQLiteConnection con = (SQLiteConnection)connection;
 
 
                             if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
@@ -2492,7 +2492,7 @@ namespace IxneVio
 
                         if (policy == 1)
                         {
-                            SqlConnection con = (SqlConnection)obj;
+                            SqlConnection con = (SqlConnection)connection;
 
                             OleDbConnection con1 = new OleDbConnection();
                             SQLiteConnection con2 = new SQLiteConnection();
@@ -2542,7 +2542,7 @@ namespace IxneVio
                             SqlConnection con1 = new SqlConnection();
                             OleDbConnection con2 = new OleDbConnection();
 
-                            SQLiteConnection con = (SQLiteConnection)obj;
+                            SQLiteConnection con = (SQLiteConnection)connection;
 
                             if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
                             {
@@ -2593,7 +2593,7 @@ namespace IxneVio
 
                         if (policy == 0)
                         {
-                            OleDbConnection con = (OleDbConnection)obj;
+                            OleDbConnection con = (OleDbConnection)connection;
                             SqlConnection con3 = new SqlConnection();
                             SQLiteConnection con1 = new SQLiteConnection();
 
@@ -2639,7 +2639,7 @@ namespace IxneVio
                         }
                         else if (policy == 1)
                         {
-                            SqlConnection con = (SqlConnection)obj;
+                            SqlConnection con = (SqlConnection)connection;
 
                             OleDbConnection con1 = new OleDbConnection();
                             SQLiteConnection con2 = new SQLiteConnection();
@@ -2689,7 +2689,7 @@ namespace IxneVio
                             SqlConnection con1 = new SqlConnection();
                             OleDbConnection con2 = new OleDbConnection();
 
-                            SQLiteConnection con = (SQLiteConnection)obj;
+                            SQLiteConnection con = (SQLiteConnection)connection;
 
                             if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
                             {
@@ -2741,7 +2741,7 @@ namespace IxneVio
 
                         if (policy == 0)
                         {
-                            OleDbConnection con = (OleDbConnection)obj;
+                            OleDbConnection con = (OleDbConnection)connection;
                             SqlConnection con3 = new SqlConnection();
                             SQLiteConnection con1 = new SQLiteConnection();
 
@@ -2787,7 +2787,7 @@ namespace IxneVio
                         }
                         else if (policy == 1)
                         {
-                            SqlConnection con = (SqlConnection)obj;
+                            SqlConnection con = (SqlConnection)connection;
 
                             OleDbConnection con1 = new OleDbConnection();
                             SQLiteConnection con2 = new SQLiteConnection();
@@ -2837,7 +2837,7 @@ namespace IxneVio
                             SqlConnection con1 = new SqlConnection();
                             OleDbConnection con2 = new OleDbConnection();
 
-                            SQLiteConnection con = (SQLiteConnection)obj;
+                            SQLiteConnection con = (SQLiteConnection)connection;
 
                             if (DoesTableExistInDatabase(tn, con1, con2, con , 2))
                             {
