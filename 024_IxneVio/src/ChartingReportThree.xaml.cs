@@ -143,7 +143,7 @@ namespace IxneVio
             // One timestamp is taken per collection run and written into every row of that run, in
             // invariant MM/dd/yyyy HH:mm:ss form, so all rows from the same run carry the same
             // collection time.
-            object obj = ConvertValueToDbType(System.DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+            object refreshedOn = ConvertValueToDbType(System.DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
             string table = "GetMailStatus_tbl";
             #endregion
             if (bDataCollect)
@@ -403,26 +403,26 @@ namespace IxneVio
                                                     if (OutValue[1] != null)
                                                     {
                                                         TextQuery = "Insert into " + table + " Values(" + nameParam + "," + searchId + ",'"
-                                                                            + obj + "','" + MailBoxName + "','" + LastLogonTime + "'," + OutValue[4] + "," + OutValue[5] + ","
+                                                                            + refreshedOn + "','" + MailBoxName + "','" + LastLogonTime + "'," + OutValue[4] + "," + OutValue[5] + ","
                                                                             + typeParam + "," + l1.ToString(CultureInfo.InvariantCulture) + "," + l2.ToString(CultureInfo.InvariantCulture) + "," + userParam + ")";
                                                     }
                                                     else
                                                     {
                                                         TextQuery = "Insert into " + table + " Values(" + nameParam + "," + searchId + ",'"
-                                                            + obj + "'," + System.Data.SqlTypes.SqlDateTime.Null + ",'" + LastLogonTime + "'," + OutValue[4] + "," + OutValue[5] + ","
+                                                            + refreshedOn + "'," + System.Data.SqlTypes.SqlDateTime.Null + ",'" + LastLogonTime + "'," + OutValue[4] + "," + OutValue[5] + ","
                                                             + typeParam + "," + l1.ToString(CultureInfo.InvariantCulture) + "," + l2.ToString(CultureInfo.InvariantCulture) + "," + userParam + ")";
                                                     }
                                                 }
                                                 else if (OutValue[1] != null)
                                                 {
                                                     TextQuery = "Insert into " + table + " Values(" + nameParam + "," + searchId + ",'"
-                                                                        + obj + "','" + MailBoxName + "'," + System.Data.SqlTypes.SqlDateTime.Null + "," + OutValue[4] + "," + OutValue[5] + ","
+                                                                        + refreshedOn + "','" + MailBoxName + "'," + System.Data.SqlTypes.SqlDateTime.Null + "," + OutValue[4] + "," + OutValue[5] + ","
                                                                         + typeParam + "," + l1.ToString(CultureInfo.InvariantCulture) + "," + l2.ToString(CultureInfo.InvariantCulture) + "," + userParam + ")";
                                                 }
                                                 else
                                                 {
                                                     TextQuery = "Insert into " + table + " Values(" + nameParam + "," + searchId + ",'"
-                                                            + obj + "'," + System.Data.SqlTypes.SqlDateTime.Null + "," + System.Data.SqlTypes.SqlDateTime.Null + "," + OutValue[4] + "," + OutValue[5] + ","
+                                                            + refreshedOn + "'," + System.Data.SqlTypes.SqlDateTime.Null + "," + System.Data.SqlTypes.SqlDateTime.Null + "," + OutValue[4] + "," + OutValue[5] + ","
                                                             + typeParam + "," + l1.ToString(CultureInfo.InvariantCulture) + "," + l2.ToString(CultureInfo.InvariantCulture) + "," + userParam + ")";
                                                 }
 
