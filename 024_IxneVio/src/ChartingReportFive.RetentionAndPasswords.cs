@@ -60,7 +60,7 @@ namespace IxneVio
             {
                 // iDlastrun starts as an empty string, so if no MAX query runs (new table or
                 // unknown mode) its ToString() is empty and a fresh collection is started below.
-                object iDlastrun = ""; var str = "GetMailboxRetention_tbl"; var str_col_names = new string[] { };
+                object iDlastrun = ""; var tableName = "GetMailboxRetention_tbl"; var str_col_names = new string[] { };
                 reportData.Rows.Clear();
 
                 //This code block will connect to the database, create the report table
@@ -84,15 +84,15 @@ namespace IxneVio
                     var sqlight = new SQLiteConnection();
                     // Only the connection of the chosen mode comes from the settings; the other
                     // two are new, unopened objects passed only to fill the parameter list.
-                    if (!DoesTableExistInDatabase(str, sqlcon, oc, sqlight, 0))
+                    if (!DoesTableExistInDatabase(tableName, sqlcon, oc, sqlight, 0))
                     {
-                        var oc_tablecreation = @"CREATE TABLE [" + str + @"] ([User Name] LONGTEXT, [Retention Policy] LONGTEXT, [Display Name] LONGTEXT, [Identity] LONGTEXT, [Alias] LONGTEXT, [Location] LONGTEXT, [Mail Address] LONGTEXT, [Account Disabled] LONGTEXT, [Created Date] datetime, [Mailbox When Created] datetime, [Modified Date] datetime, [IsShared] LONGTEXT, [MSession IndexID] integer, [Refreshed On] datetime)";
+                        var oc_tablecreation = @"CREATE TABLE [" + tableName + @"] ([User Name] LONGTEXT, [Retention Policy] LONGTEXT, [Display Name] LONGTEXT, [Identity] LONGTEXT, [Alias] LONGTEXT, [Location] LONGTEXT, [Mail Address] LONGTEXT, [Account Disabled] LONGTEXT, [Created Date] datetime, [Mailbox When Created] datetime, [Modified Date] datetime, [IsShared] LONGTEXT, [MSession IndexID] integer, [Refreshed On] datetime)";
                         using (var command = new OleDbCommand(oc_tablecreation, oc))
                             command.ExecuteNonQuery();
                     }
                     else
                     {
-                        using (var command = new OleDbCommand("select MAX([MSession IndexID]) from " + str, oc))
+                        using (var command = new OleDbCommand("select MAX([MSession IndexID]) from " + tableName, oc))
                             iDlastrun = command.ExecuteScalar();
                     }
                 }
@@ -101,15 +101,15 @@ namespace IxneVio
                     var ss = (SqlConnection)obj_connection;
                     var olc = new OleDbConnection();
                     var sqlght = new SQLiteConnection();
-                    if (!DoesTableExistInDatabase(str, ss, olc, sqlght, 1))
+                    if (!DoesTableExistInDatabase(tableName, ss, olc, sqlght, 1))
                     {
-                        var ss_tablecreation = @"CREATE TABLE " + str + @" ([User Name] [nvarchar](max) NULL,[Retention Policy] [nvarchar](50) NULL, [Display Name][nvarchar](max) NULL, [Identity][nvarchar](max) NULL, [Alias] [nvarchar](max)  NULL, [Location] [nvarchar](max) NULL, [Mail Address] [nvarchar](max) NULL, [Account Disabled] [nvarchar](max) NULL, [Created Date] [datetime] NULL, [Mailbox When Created] [datetime] NULL, [Modified Date] [datetime] NULL, [IsShared] [nvarchar](max) NULL, [MSession IndexID] [int] NULL, [Refreshed On] [datetime] NULL)";
+                        var ss_tablecreation = @"CREATE TABLE " + tableName + @" ([User Name] [nvarchar](max) NULL,[Retention Policy] [nvarchar](50) NULL, [Display Name][nvarchar](max) NULL, [Identity][nvarchar](max) NULL, [Alias] [nvarchar](max)  NULL, [Location] [nvarchar](max) NULL, [Mail Address] [nvarchar](max) NULL, [Account Disabled] [nvarchar](max) NULL, [Created Date] [datetime] NULL, [Mailbox When Created] [datetime] NULL, [Modified Date] [datetime] NULL, [IsShared] [nvarchar](max) NULL, [MSession IndexID] [int] NULL, [Refreshed On] [datetime] NULL)";
                         using (var command = new SqlCommand(ss_tablecreation, ss))
                             command.ExecuteNonQuery();
                     }
                     else
                     {
-                        using (var command = new SqlCommand("select MAX([MSession IndexID]) from " + str, ss))
+                        using (var command = new SqlCommand("select MAX([MSession IndexID]) from " + tableName, ss))
                             iDlastrun = command.ExecuteScalar();
                     }
                 }
@@ -118,15 +118,15 @@ namespace IxneVio
                     var olc = new SqlConnection();
                     var os = new OleDbConnection();
                     var ss = (SQLiteConnection)obj_connection;
-                    if (!DoesTableExistInDatabase(str, olc, os, ss, s_dbmode))
+                    if (!DoesTableExistInDatabase(tableName, olc, os, ss, s_dbmode))
                     {
-                        var ss_tablecreation = @"CREATE TABLE " + str + @" ([User Name] [nvarchar] NULL,[Retention Policy] [nvarchar](50) NULL, [Display Name][nvarchar] NULL, [Identity][nvarchar] NULL, [Alias] [nvarchar]  NULL, [Location] [nvarchar] NULL, [Mail Address] [nvarchar] NULL, [Account Disabled] [nvarchar] NULL, [Created Date] [datetime] NULL, [Mailbox When Created] [datetime] NULL, [Modified Date] [datetime] NULL, [IsShared] [nvarchar] NULL, [MSession IndexID] [int] NULL, [Refreshed On] [datetime] NULL)";
+                        var ss_tablecreation = @"CREATE TABLE " + tableName + @" ([User Name] [nvarchar] NULL,[Retention Policy] [nvarchar](50) NULL, [Display Name][nvarchar] NULL, [Identity][nvarchar] NULL, [Alias] [nvarchar]  NULL, [Location] [nvarchar] NULL, [Mail Address] [nvarchar] NULL, [Account Disabled] [nvarchar] NULL, [Created Date] [datetime] NULL, [Mailbox When Created] [datetime] NULL, [Modified Date] [datetime] NULL, [IsShared] [nvarchar] NULL, [MSession IndexID] [int] NULL, [Refreshed On] [datetime] NULL)";
                         using (var command = new SQLiteCommand(ss_tablecreation, ss))
                             command.ExecuteNonQuery();
                     }
                     else
                     {
-                        using (var command = new SQLiteCommand("select MAX([MSession IndexID]) from " + str, ss))
+                        using (var command = new SQLiteCommand("select MAX([MSession IndexID]) from " + tableName, ss))
                             iDlastrun = command.ExecuteScalar();
                     }
                 }
@@ -143,7 +143,7 @@ namespace IxneVio
                         Thread.Sleep(500);
                         // The (int) cast unboxes and only works when the provider returns the MAX
                         // as Int32; any other boxed type throws and ends up in the outer catch.
-                        using (var command = new OleDbCommand("select * from " + str + " where [MSession IndexID] = " + (int)iDlastrun, oc))
+                        using (var command = new OleDbCommand("select * from " + tableName + " where [MSession IndexID] = " + (int)iDlastrun, oc))
                         using (var adapter = new OleDbDataAdapter(command))
                             adapter.Fill(reportData);
                     }
@@ -151,7 +151,7 @@ namespace IxneVio
                     {
                         var ss = (SqlConnection)obj_connection;
                         Thread.Sleep(500);
-                        using (var command = new SqlCommand("select * from " + str + " where [MSession IndexID] = " + (int)iDlastrun, ss))
+                        using (var command = new SqlCommand("select * from " + tableName + " where [MSession IndexID] = " + (int)iDlastrun, ss))
                         using (var adapter = new SqlDataAdapter(command))
                             adapter.Fill(reportData);
                     }
@@ -163,7 +163,7 @@ namespace IxneVio
                         // be unboxed straight to int, so the value is parsed from its text instead
                         // of cast.
                         var iidd = int.Parse(iDlastrun.ToString());
-                        using (var command = new SQLiteCommand("select * from " + str + " where [MSession IndexID] = " + iidd, ss))
+                        using (var command = new SQLiteCommand("select * from " + tableName + " where [MSession IndexID] = " + iidd, ss))
                         using (var adapter = new SQLiteDataAdapter(command))
                             adapter.Fill(reportData);
                     }
