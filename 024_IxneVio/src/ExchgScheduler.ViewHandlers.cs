@@ -409,11 +409,11 @@ namespace IxneVio
         /// <summary>Shows only the listed recipients whose name or address contains the text asked for.</summary>
         private void btnApplyFilter_Click(object sender, EventArgs e)
         {
-            string text = Interaction.InputBox("Show the recipients whose name or address contains:", "Filter", string.Empty).Trim().ToLower();
+            string filterText = Interaction.InputBox("Show the recipients whose name or address contains:", "Filter", string.Empty).Trim().ToLower();
             RecipientsListview.BeginUpdate();
             foreach (ListViewItem item in RecipientsListview.Items.Cast<ListViewItem>().ToList())
             {
-                if (text.Length > 0 && !item.SubItems.Cast<ListViewItem.ListViewSubItem>().Any(sub => sub.Text.ToLower().Contains(text)))
+                if (filterText.Length > 0 && !item.SubItems.Cast<ListViewItem.ListViewSubItem>().Any(sub => sub.Text.ToLower().Contains(filterText)))
                     RecipientsListview.Items.Remove(item);
             }
             RecipientsListview.EndUpdate();
