@@ -456,8 +456,7 @@ namespace IxneVio
         /// </summary>
         private static DateTime ToWholeSeconds(DateTime value)
         {
-            string text = value.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
-            return DateTime.ParseExact(text, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+            return DateTime.ParseExact(value.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
         }
 
         private static string BuildInsertQuery(string tableName, int valueCount, bool positional)
