@@ -12,7 +12,6 @@ using System.Data.SQLite;
 using System.Windows.Controls.Primitives;
 using static Pelvera.Office.Application.Logging.ErrorLog;
 using Pelvera.Office.Application.Utility.Utility;
-using copyVyaApp = Pelvera.Office.Application;
 using Pelvera.Office.Application.Utility.FilterControl;
 using System.Windows.Threading;
 
