@@ -491,10 +491,10 @@ namespace IxneVio
                     {
                         object objFolderPath = null;
                         DataRow rw1 = grdTable.NewRow();
-                        // If a result is not an EmailMessage, item1 is null and the next property
+                        // If a result is not an EmailMessage, emailMessage is null and the next property
                         // read throws. The outer catch then logs it and stops the whole
                         // enumeration, so later folders are skipped.
-                        EmailMessage item1 = item as EmailMessage;
+                        EmailMessage emailMessage = item as EmailMessage;
                         rw1["Group Name"] = strGroupName;
                         rw1["Folder Name"] = f.DisplayName;
                         if (f.TryGetProperty(PR_FOLDER_PATH, out objFolderPath))
@@ -506,28 +506,28 @@ namespace IxneVio
                             rw1["Folder Path"] = "";
                         }
                         rw1["From"] = strFrom;
-                        rw1["To"] = item1.DisplayTo;
+                        rw1["To"] = emailMessage.DisplayTo;
                         try
                         {
                             // Single quotes are doubled, presumably for later SQL-style use of the
                             // table. A null Subject throws here and leaves the cell unset without
                             // stopping the row.
-                            rw1["Subject"] = item1.Subject.Replace("'", "''");
+                            rw1["Subject"] = emailMessage.Subject.Replace("'", "''");
                         }
                         catch (Exception)
                         { }
-                        rw1["Size(KB)"] = item1.Size;
-                        rw1["HasAttachments"] = item1.HasAttachments.ToString();
+                        rw1["Size(KB)"] = emailMessage.Size;
+                        rw1["HasAttachments"] = emailMessage.HasAttachments.ToString();
                         // Dates are converted to local time and stored as culture-formatted
                         // strings, so they sort as text, not as dates.
-                        rw1["Received Date"] = item1.DateTimeReceived.ToLocalTime().ToString();
-                        rw1["Sent Date"] = item1.DateTimeSent.ToLocalTime().ToString();
-                        rw1["Last Modified Date"] = item1.LastModifiedTime.ToLocalTime().ToString();
-                        rw1["Last Modified By"] = item1.LastModifiedName;
+                        rw1["Received Date"] = emailMessage.DateTimeReceived.ToLocalTime().ToString();
+                        rw1["Sent Date"] = emailMessage.DateTimeSent.ToLocalTime().ToString();
+                        rw1["Last Modified Date"] = emailMessage.LastModifiedTime.ToLocalTime().ToString();
+                        rw1["Last Modified By"] = emailMessage.LastModifiedName;
                         rw1["SessionID"] = SessionId;
                         rw1["Refreshed On"] = TimesNow;
 
-                        if (StoreValue(item1.DateTimeReceived) == true)
+                        if (StoreValue(emailMessage.DateTimeReceived) == true)
                         {
                             grdTable.Rows.Add(rw1);
                         }
