@@ -60,9 +60,9 @@ namespace IxneVio
                     }
                 }));
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "FillArchiveMailbox - Loading Report ", ex1.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "FillArchiveMailbox - Loading Report ", ex.Message);
             }
             try
             {
@@ -297,9 +297,9 @@ namespace IxneVio
 
                 }
             }
-            catch (Exception ex3)
+            catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "FillArchiveMailbox - End", ex3.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "FillArchiveMailbox - End", ex.Message);
             }
         }
 
