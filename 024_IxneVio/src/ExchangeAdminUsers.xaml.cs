@@ -317,7 +317,7 @@ namespace IxneVio
                                     cmd1.AddParameter("Identity", RoleIdentity);
                                     objPowerShell.Commands = cmd1;
                                     objPowerShell.Runspace = RunSpaceOpen;
-                                    foreach (var item1 in objPowerShell.Invoke())
+                                    foreach (var member in objPowerShell.Invoke())
                                     {
                                         try
                                         {
@@ -325,24 +325,24 @@ namespace IxneVio
                                             DataRow dr1 = tbl1.NewRow();
 
                                             dr1["Guid"] = ConvertValueToDbtype(item.Properties[("Guid")].Value, "System.String");
-                                            dr1["MemberObj"] = Convert.ToString(item1.Properties[("DisplayName")].Value);
+                                            dr1["MemberObj"] = Convert.ToString(member.Properties[("DisplayName")].Value);
                                             dr1["RoleGroup"] = RoleIdentity;
                                             dr1["SessionID"] = SessionID;
 
 
 
-                                            if (item1.Properties[("PrimarySmtpAddress")].Value.ToString() != "")
+                                            if (member.Properties[("PrimarySmtpAddress")].Value.ToString() != "")
                                             {
-                                                dr1["MemberMail"] = ConvertValueToDbtype(item1.Properties[("PrimarySmtpAddress")].Value, "System.String");
+                                                dr1["MemberMail"] = ConvertValueToDbtype(member.Properties[("PrimarySmtpAddress")].Value, "System.String");
                                                 dr1["IsShow"] = "Hidden";
                                             }
                                             else
                                             {
-                                                string MemberIdentity = Convert.ToString(item1.Properties[("Identity")].Value);
+                                                string MemberIdentity = Convert.ToString(member.Properties[("Identity")].Value);
                                                 dr1["MemberMail"] = "None";
                                                 dr1["IsShow"] = "Visible";
 
-                                                if (item1.Properties[("RecipientType")].Value.ToString() == "User")
+                                                if (member.Properties[("RecipientType")].Value.ToString() == "User")
                                                 {
                                                     PSCommand cmdUser = new PSCommand();
                                                     cmdUser.AddCommand("Get-User");
@@ -375,20 +375,20 @@ namespace IxneVio
                                     objPowerShell.Commands = cmd2;
                                     objPowerShell.Runspace = RunSpaceOpen;
 
-                                    foreach (var item2 in objPowerShell.Invoke())
+                                    foreach (var roleAssignment in objPowerShell.Invoke())
                                     {
                                         try
                                         {
 
 
-                                            if (item2.Properties[("RoleAssignmentDelegationType")].Value.ToString() == "Regular")
+                                            if (roleAssignment.Properties[("RoleAssignmentDelegationType")].Value.ToString() == "Regular")
                                             {
                                                 DataRow dr2 = tbl2.NewRow();
 
                                                 dr2["Guid"] = ConvertValueToDbtype(item.Properties[("Guid")].Value, "System.String");
                                                 dr2["RoleGroup"] = RoleIdentity;
                                                 dr2["SessionID"] = SessionID;
-                                                dr2["RoleObj"] = ConvertValueToDbtype(item2.Properties[("Role")].Value, "System.String");
+                                                dr2["RoleObj"] = ConvertValueToDbtype(roleAssignment.Properties[("Role")].Value, "System.String");
                                                 tbl2.Rows.Add(dr2);
                                             }
 
