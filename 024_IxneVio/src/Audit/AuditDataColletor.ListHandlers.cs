@@ -11,7 +11,7 @@ namespace IxneVio.Audit
 {
     /// <summary>
     /// The state of the audit event picker that its other pieces share, and the handlers its
-    /// built-in-code view (.4) wires: the lists' check boxes, the category headers and the users
+    /// built-in-code view (AuditDataColletor.View.cs) wires: the lists' check boxes, the category headers and the users
     /// refine button.
     /// </summary>
     public partial class AuditDataColletor : Window
