@@ -26,7 +26,7 @@ namespace Tests
         public void EveryAreaIsOpenedFromAnEntryThatItsBranchAndWindowRead()
         {
             string[] areas = Quoted("FeatureType\\s*==\\s*\"([^\"]+)\"", "Mainui.2.xaml.cs");
-            string[] namedReports = Quoted("case \"(Audit[^\"]+)\"", "Audit/NamedReports.5.xaml.cs", "Audit/NamedReports.6.xaml.cs");
+            string[] namedReports = Quoted("case \"(Audit[^\"]+)\"", "Audit/NamedReports.SharingFolderAndGroupEvents.cs", "Audit/NamedReports.UserMailboxAndSiteEvents.cs");
             var view = XDocument.Load(Path.Combine(Src, "MainUI.xaml"));
             var tagged = view.Descendants(P + "ListBoxItem").Where(i => (i.Attribute("Tag")?.Value ?? "").Contains("|")).ToList();
 
