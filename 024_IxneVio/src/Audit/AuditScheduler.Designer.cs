@@ -1,6 +1,6 @@
 namespace IxneVio.Audit
 {
-    // The wizard's view (its designer code is not in the first commit), in its plainest working form:
+    // The wizard's view, in its plainest working form:
     // the controls that the pieces name, on the seven pages that btnNext_Click numbers, with their
     // handlers. The schedule controls are laid out as in ScheduleSettings.
     partial class AuditScheduler

@@ -17,7 +17,7 @@ using ProfileManager = MailExport.ProfileManager;
 namespace IxneVio.Audit
 {
     /// <summary>
-    /// The wizard's steps that the first commit lacks: Finish, which writes the task as the audit
+    /// The wizard's last steps: Finish, which writes the task as the audit
     /// task manager and AuditTaskRunner read it (&lt;task&gt;.xml, Recipients.xml, Events.xml and
     /// ScheduleDetails.xml under "Task Settings\AuditReports\&lt;task&gt;") and registers it to start
     /// AuditTaskRunner; and, for editing, the saved schedule and events shown again.
