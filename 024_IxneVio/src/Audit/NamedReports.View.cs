@@ -8,7 +8,7 @@ using System.Windows.Input;
 namespace IxneVio.Audit
 {
     /// <summary>
-    /// The named reports' view (not in the first commit), in its plainest working form, built in
+    /// The named reports' view, in its plainest working form, built in
     /// code into the fields the pieces declare: the report toolbar (period, active or inactive
     /// users, top users, summary interval, events, chart type, table or summary view, export and
     /// filter), the result grid with its chart, the summary chart and the event count and
