@@ -17,10 +17,10 @@ namespace IxneVio.UserControls
             System.Collections.Generic.List<string> tableNames;
             FunctionsOfMA.GetTableNames(MailSuite.Support.Valuestore.ReportId, MailSuite.Support.Valuestore.ReportCategory, MailSuite.Support.Valuestore.ReportName, out tableNames);
             int count = tableNames.Count;
-            bool flag = false;
+            bool succeeded = false;
             string name = string.Empty;
             string path = string.Empty;
-            string str3 = "Log\\Pelvera Office 365 Management Suite ErrorLog.txt";
+            string logPath = "Log\\Pelvera Office 365 Management Suite ErrorLog.txt";
             try
             {
                 name = MailSuite.Support.Valuestore.ReportName;
@@ -37,8 +37,8 @@ namespace IxneVio.UserControls
                 // Both paths are resolved against the program's current location; the log path is
                 // handed to the export dialog.
                 path = MailSuite.Support.Product.CurrentPath(ref path);
-                str3 = MailSuite.Support.Product.CurrentPath(ref str3);
-                ExportFileDlg exportFileDlg = new ExportFileDlg(this.UIReportHeader, str3);
+                logPath = MailSuite.Support.Product.CurrentPath(ref logPath);
+                ExportFileDlg exportFileDlg = new ExportFileDlg(this.UIReportHeader, logPath);
                 if (exportFileDlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
                     // The export is built from the grid's current view, so sorting and filtering
@@ -75,9 +75,9 @@ namespace IxneVio.UserControls
             catch (System.Exception ex)
             {
                 Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(this.ModuleName, "ExportReport()", ex.Message);
-                flag = false;
+                succeeded = false;
             }
-            return flag;
+            return succeeded;
         }
 
         /// <summary>

@@ -261,7 +261,7 @@ namespace IxneVio.UserControls
       {
         if (UIReportHeader != "License type by Users (Matrix Format)")
         {
-          System.Windows.Forms.DialogResult flag = System.Windows.Forms.DialogResult.None;
+          System.Windows.Forms.DialogResult dialogResult = System.Windows.Forms.DialogResult.None;
           RecipientPickerDialog recPicker = new RecipientPickerDialog(false);
           // Underscores are removed from the header for good. Later header comparisons in this
           // control see the cleaned text.
@@ -343,12 +343,12 @@ namespace IxneVio.UserControls
               if (objUserPickerMain.Recipientcollection != null && objUserPickerMain.Recipientcollection.Count > 0)
               {
                 MailSuite.Support.Valuestore.RecipientCollection = objUserPickerMain.Recipientcollection;
-                flag = System.Windows.Forms.DialogResult.OK;
+                dialogResult = System.Windows.Forms.DialogResult.OK;
                 // A picker closed with a false result still keeps its chosen recipients in the
                 // store, but the collection does not run.
                 if (objUserPickerMain.DialogResult == false)
                 {
-                  flag = System.Windows.Forms.DialogResult.Cancel;
+                  dialogResult = System.Windows.Forms.DialogResult.Cancel;
                 }
               }
             }
@@ -367,7 +367,7 @@ namespace IxneVio.UserControls
               // is kept.
               if (objUserPickerMain.DialogResult == true && objUserPickerMain.Recipientcollection.Count > 0)
               {
-                flag = System.Windows.Forms.DialogResult.OK;
+                dialogResult = System.Windows.Forms.DialogResult.OK;
                 MailSuite.Support.Valuestore.RecipientCollection = objUserPickerMain.Recipientcollection;
               }
             }
@@ -385,10 +385,10 @@ namespace IxneVio.UserControls
               if (objUserPickerMain.Recipientcollection != null && objUserPickerMain.Recipientcollection.Count > 0)
               {
                 MailSuite.Support.Valuestore.RecipientCollection = objUserPickerMain.Recipientcollection;
-                flag = System.Windows.Forms.DialogResult.OK;
+                dialogResult = System.Windows.Forms.DialogResult.OK;
                 if (objUserPickerMain.DialogResult == false)
                 {
-                  flag = System.Windows.Forms.DialogResult.Cancel;
+                  dialogResult = System.Windows.Forms.DialogResult.Cancel;
                 }
               }
             }
@@ -406,7 +406,7 @@ namespace IxneVio.UserControls
             if (groupPicker.GroupCollection != null && groupPicker.GroupCollection.Count > 0)
             {
               MailSuite.Support.Valuestore.RecipientCollection = groupPicker.GroupCollection;
-              flag = System.Windows.Forms.DialogResult.OK;
+              dialogResult = System.Windows.Forms.DialogResult.OK;
             }
           }
           else if (recPicker.Reports == 6 || recPicker.Reports == 7)
@@ -419,34 +419,34 @@ namespace IxneVio.UserControls
             var result = teamsPicker.ShowDialog();
             if (result == true)
             {
-              flag = System.Windows.Forms.DialogResult.OK;
+              dialogResult = System.Windows.Forms.DialogResult.OK;
             }
           }
           else if (recPicker.Reports == 8)
           {
             // Team-wide reports (kind 8) need no picker, so they go straight to collection.
-            flag = System.Windows.Forms.DialogResult.OK;
+            dialogResult = System.Windows.Forms.DialogResult.OK;
           }
           else
           {
             // Kind 5 and the MB20 report get their input from the dialogs below, not from the
             // recipient picker.
             if (recPicker.Reports != 5 && UIReportName != "MB20")
-              flag = recPicker.ShowDialog();
+              dialogResult = recPicker.ShowDialog();
           }
 
-          // For these types the input dialog's result replaces flag, overriding any picker result
+          // For these types the input dialog's result replaces dialogResult, overriding any picker result
           // set above.
           if (UIReportType == "mailboxstats1")
           {
             StatsReportInput dlgMailboxStatus = new StatsReportInput();
-            flag = dlgMailboxStatus.ShowDialog();
+            dialogResult = dlgMailboxStatus.ShowDialog();
           }
 
           if (UIReportName == "MB20")
           {
             InactiveReportInput objMailboxNotoginReport = new InactiveReportInput();
-            flag = objMailboxNotoginReport.ShowDialog();
+            dialogResult = objMailboxNotoginReport.ShowDialog();
           }
 
 
@@ -454,7 +454,7 @@ namespace IxneVio.UserControls
           // Statistics, licence and Teams reports pass this gate even if no picker returned OK,
           // because they may run without a selection. For mailbox statistics, the inner check
           // below still requires OK.
-          if (flag == System.Windows.Forms.DialogResult.OK || UIReportType == "mailboxstats1" || (UIReportType == "license1" && UIReportName != "MB20") || UIReportType == "license2" || UIReportType == "lstteams" || UIReportType == "lstteamsSecurity")
+          if (dialogResult == System.Windows.Forms.DialogResult.OK || UIReportType == "mailboxstats1" || (UIReportType == "license1" && UIReportName != "MB20") || UIReportType == "license2" || UIReportType == "lstteams" || UIReportType == "lstteamsSecurity")
           {
             if (CheckCredValues())
             {
@@ -497,7 +497,7 @@ namespace IxneVio.UserControls
                   break;
 
                 case "mailboxstats1":
-                  if (flag == System.Windows.Forms.DialogResult.OK)
+                  if (dialogResult == System.Windows.Forms.DialogResult.OK)
                   {
                     OtherReport();
                   }
