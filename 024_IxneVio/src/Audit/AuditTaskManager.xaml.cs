@@ -637,7 +637,7 @@ namespace IxneVio.Audit
 
                             if (xmlDetail.ReportHeader == "Custom Report (using Event Name)")
                             {
-                                AuditDataColletor obj5 = new AuditDataColletor
+                                AuditDataColletor collector = new AuditDataColletor
                                 {
                                     isEditMode = true,
                                     xmlDetails = xmlDetail,
@@ -647,11 +647,11 @@ namespace IxneVio.Audit
                                     Owner = Window.GetWindow(this)
                                     
                                 };
-                                obj5.ShowDialog();
+                                collector.ShowDialog();
                             }
                             else
                             {
-                                AuditScheduler obj4 = new AuditScheduler
+                                AuditScheduler scheduler = new AuditScheduler
                                 {
                                     isEditMode = true,
                                     xmlDetails = xmlDetail,
@@ -660,7 +660,7 @@ namespace IxneVio.Audit
                                     editReceientDetails = this.recipientDetails,
                                     StartPosition = FormStartPosition.CenterScreen
                                 };
-                                obj4.ShowDialog();
+                                scheduler.ShowDialog();
                             }
                             LoadScheduledTasks();
                         }
