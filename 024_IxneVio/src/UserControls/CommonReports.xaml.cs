@@ -813,14 +813,14 @@ namespace IxneVio.UserControls
                 }
                 else if (this.ReportName == "GrouppolicyPermission")
                 {
-                    PolicyCategory obj1 = new PolicyCategory();
-                    obj1.SelectedServerFQDN = SelectedServerFQDN;
-                    obj1.Owner = Application.Current.MainWindow;
-                    Nullable<bool> status = obj1.ShowDialog();
+                    PolicyCategory policyCategory = new PolicyCategory();
+                    policyCategory.SelectedServerFQDN = SelectedServerFQDN;
+                    policyCategory.Owner = Application.Current.MainWindow;
+                    Nullable<bool> status = policyCategory.ShowDialog();
                     if (status == true)
                     {
-                        PolicyList = obj1.policyselection;
-                        getpolicytype = obj1.getdvalues;
+                        PolicyList = policyCategory.policyselection;
+                        getpolicytype = policyCategory.getdvalues;
                         DelReports.CollectResultantData(PolicyList, getpolicytype);
                     }
                     else
