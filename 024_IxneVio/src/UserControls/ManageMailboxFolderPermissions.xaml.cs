@@ -93,9 +93,9 @@ namespace IxneVio.UserControls
             Password = Valuestore.Password;
             PnlLoading.Visibility = Visibility.Visible;
             GrdAnalyticsFolderPermissions.IsEnabled = true;
-            MailboxPermission.UserControlLoading b1 = new MailboxPermission.UserControlLoading();
+            MailboxPermission.UserControlLoading loadingControl = new MailboxPermission.UserControlLoading();
             PnlLoading.Children.Clear();
-            PnlLoading.Children.Insert(0, b1);
+            PnlLoading.Children.Insert(0, loadingControl);
             // The cache must be connected and read before the worker starts, because GenerateData
             // decides from recordsTable whether to fetch.
             LoadExistingData();
@@ -561,10 +561,10 @@ namespace IxneVio.UserControls
                             {
                                 var progressBar = new StackPanel();
                                 progressBar.Orientation = Orientation.Horizontal;
-                                CircularProgressBar b1 = new CircularProgressBar();
+                                CircularProgressBar spinner = new CircularProgressBar();
                                 TextBlock textBlock = new TextBlock();
                                 textBlock.Text = "   Collecting mailbox folders...";
-                                progressBar.Children.Add(b1);
+                                progressBar.Children.Add(spinner);
                                 progressBar.Children.Add(textBlock);
                                 // This placeholder child makes the mailbox node show an expander.
                                 // Folders are only fetched when the node is opened.
