@@ -203,12 +203,12 @@ namespace IxneVio.Provision_Users
                 // follows NextPageRequest until it is null, so the whole directory is read on
                 // every check.
                 var usersPagePage1 = graphAzureClient.Users.Request().GetAsync().Result;
-                bool flag = false;
+                bool morePages = false;
 
 
                 do
                 {
-                    flag = false;
+                    morePages = false;
 
                     foreach (var page in usersPagePage1.CurrentPage.ToList())
                     {
@@ -217,10 +217,10 @@ namespace IxneVio.Provision_Users
                     if (usersPagePage1.NextPageRequest != null)
                     {
                         usersPagePage1 = usersPagePage1.NextPageRequest.GetAsync().Result;
-                        flag = true;
+                        morePages = true;
                     }
 
-                } while (flag);
+                } while (morePages);
 
                 // Both sides are lowered, so the principal name matches regardless of case. The
                 // match runs only after every page has been collected.

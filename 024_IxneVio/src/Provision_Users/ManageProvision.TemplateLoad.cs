@@ -485,16 +485,16 @@ namespace IxneVio.Provision_Users
                                     LicenseUncheckedEvent(chkParentNode);
                                 }
                                 #endregion
-                                foreach (ServiceStatus item1 in serviceStatus)
+                                foreach (ServiceStatus planStatus in serviceStatus)
                                 {
                                     // Only plans whose provisioning status is "Success" are
                                     // listed, compared without regard to case.
-                                    if (item1.ProvisioningStatus.ToString().ToLower() == "success")
+                                    if (planStatus.ProvisioningStatus.ToString().ToLower() == "success")
                                     {
                                         #region ChildNodes
                                         // Plans that target the tenant rather than a user are left
                                         // out, since they cannot be set for each user.
-                                        if (item1.ServicePlan.TargetClass.ToString().ToLower() != "tenant")
+                                        if (planStatus.ServicePlan.TargetClass.ToString().ToLower() != "tenant")
                                         {
                                             ListBoxItem lbiChild = new ListBoxItem();
                                             lbiChild.Margin = new Thickness(20, 0, 0, 0);
@@ -516,8 +516,8 @@ namespace IxneVio.Provision_Users
                                             spanel.Children.Add(sep);
                                             CheckBox chk = new CheckBox();
                                             chk.Tag = "child";
-                                            chk.Content = string.Format("{0}", item1.ServicePlan.ServiceName);
-                                            licServiceName = item1.ServicePlan.ServiceName;
+                                            chk.Content = string.Format("{0}", planStatus.ServicePlan.ServiceName);
+                                            licServiceName = planStatus.ServicePlan.ServiceName;
                                             // A plan is ticked only when a template row names both
                                             // this SKU and this plan.
                                             if (this.LicenseCollectionFromTemplate.Cast<MailExport.ProvisionLicense>().Where(currentLicense => currentLicense.SKUName == licSkuName && currentLicense.ServiceName == licServiceName).ToList().Count > 0)
@@ -534,7 +534,7 @@ namespace IxneVio.Provision_Users
 
                                             lbiChild.Content = spanel;
                                             lstboxLicense.Items.Add(lbiChild);
-                                            lstAllLicense.Add(string.Format("{0}${1}", item1.ServicePlan.ServiceName, resultObj.Properties["SkuPartNumber"].Value.ToString()));
+                                            lstAllLicense.Add(string.Format("{0}${1}", planStatus.ServicePlan.ServiceName, resultObj.Properties["SkuPartNumber"].Value.ToString()));
                                             if (chk.IsChecked == true)
                                             {
                                                 LicenseCheckedEvent(chk);
