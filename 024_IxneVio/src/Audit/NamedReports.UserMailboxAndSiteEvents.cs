@@ -949,19 +949,19 @@ namespace IxneVio.Audit
         /// </summary>
         private bool getproxy()
         {
-            bool flag = false;
+            bool hasProxy = false;
             try
             {
                 if (!WebProxy.GetDefaultProxy().Address.AbsoluteUri.Equals(string.Empty))
                 {
-                    flag = true;
+                    hasProxy = true;
                 }
             }
             catch (Exception)
             {
-                flag = false;
+                hasProxy = false;
             }
-            return flag;
+            return hasProxy;
         }
 
         /// <summary>
