@@ -34,7 +34,7 @@ namespace IxneVio.Deprovision_Users
             // loop is only logged, and nothing is added.
             try
             {
-                Boolean flag = true;
+                Boolean requiredFieldsGiven = true;
                 string SelectedUser = Convert.ToString((lbxSelectedUsers.SelectedItem as ListBoxItem)?.Content);
                 UserDeprovisionReplaceDetails userReplace = new UserDeprovisionReplaceDetails();
                 userReplace.SelectedUserName = SelectedUser;
@@ -48,9 +48,9 @@ namespace IxneVio.Deprovision_Users
                 if ((string.IsNullOrEmpty(txtDisplayName.Text.Trim())) || (string.IsNullOrEmpty(txtUserName.Text.Trim())))
                 {
                     MessageBox.Show("Enter the required field to proceed.", "Replace user account", MessageBoxButton.OK, MessageBoxImage.Exclamation);
-                    // A false flag only stops the final Add further down. The rest of the method
+                    // A false requiredFieldsGiven only stops the final Add further down. The rest of the method
                     // still runs.
-                    flag = false;
+                    requiredFieldsGiven = false;
 
                 }
                 // Any earlier entry with the same SelectedUserName is removed before the new one
@@ -140,7 +140,7 @@ namespace IxneVio.Deprovision_Users
 
                 }
                
-                if (flag)
+                if (requiredFieldsGiven)
                 {
                     // The entry is stored only when both required fields were present.
                     UserReplaceAdditionalDetailsClass.Add(userReplace);
