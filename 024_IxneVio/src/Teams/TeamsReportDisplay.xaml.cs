@@ -778,12 +778,12 @@ namespace IxneVio.Teams
                                             // lookup. A row whose address differs only in case is
                                             // counted by the outer query but left out of these
                                             // sums.
-                                            foreach (DataRow item1 in dtChartTable.Rows.Cast<DataRow>().Where(row => row.Field<string>("Date") == item.Date.ToString() && row["Email Address"].ToString() == recipient.EmailAddress.ToString()
+                                            foreach (DataRow chartRow in dtChartTable.Rows.Cast<DataRow>().Where(row => row.Field<string>("Date") == item.Date.ToString() && row["Email Address"].ToString() == recipient.EmailAddress.ToString()
                                                                                   && row["Type"].ToString() == recipient.FType.ToString()))
                                             {
                                                 // Column 4 of the summary table holds the per-day
                                                 // count.
-                                                result = Convert.ToDouble(result) + Convert.ToDouble(item1[4]);
+                                                result = Convert.ToDouble(result) + Convert.ToDouble(chartRow[4]);
                                             }
                                             lstCollection.Add(new KeyValuePair<string, object>(item.Date.ToString() + "   ", result));
                                         }
@@ -804,10 +804,10 @@ namespace IxneVio.Teams
                                         foreach (var item in week)
                                         {
                                             result = null;
-                                            foreach (DataRow item1 in dtChartTable.Rows.Cast<DataRow>().Where(row => row.Field<string>("Date") == item.Date.ToString() && row["Email Address"].ToString() == recipient.EmailAddress.ToString()
+                                            foreach (DataRow chartRow in dtChartTable.Rows.Cast<DataRow>().Where(row => row.Field<string>("Date") == item.Date.ToString() && row["Email Address"].ToString() == recipient.EmailAddress.ToString()
                                                                                  && row["Type"].ToString() == recipient.FType.ToString()))
                                             {
-                                                result = Convert.ToDouble(result) + Convert.ToDouble(item1[4]);
+                                                result = Convert.ToDouble(result) + Convert.ToDouble(chartRow[4]);
                                             }
                                             lstCollection.Add(new KeyValuePair<string, object>(item.Date.ToString() + "   ", result));
                                         }
@@ -824,9 +824,9 @@ namespace IxneVio.Teams
                                         {
                                             i = i + 1;
                                             result = null;
-                                            foreach (DataRow item1 in QueriedResult)
+                                            foreach (DataRow chartRow in QueriedResult)
                                             {
-                                                result = Convert.ToDouble(result) + Convert.ToDouble(item1[i]);
+                                                result = Convert.ToDouble(result) + Convert.ToDouble(chartRow[i]);
                                             }
                                             lstCollection.Add(new KeyValuePair<string, object>(item + "   ", result));
                                         }
@@ -1362,12 +1362,12 @@ namespace IxneVio.Teams
                                         foreach (var item in date)
                                         {
                                             result = null;
-                                            foreach (DataRow item1 in dtChartTable.Rows.Cast<DataRow>().Where(row => row.Field<string>("Date") == item.Date.ToString() && row["Email Address"].ToString() == recipient.EmailAddress.ToString()
+                                            foreach (DataRow chartRow in dtChartTable.Rows.Cast<DataRow>().Where(row => row.Field<string>("Date") == item.Date.ToString() && row["Email Address"].ToString() == recipient.EmailAddress.ToString()
                                                                                   && row["Type"].ToString() == recipient.FType.ToString()))
                                             {
                                                 // Column 6 of the detail table holds the per-day
                                                 // count.
-                                                result = Convert.ToDouble(result) + Convert.ToDouble(item1[6]);
+                                                result = Convert.ToDouble(result) + Convert.ToDouble(chartRow[6]);
                                             }
                                             lstCollection.Add(new KeyValuePair<string, object>(item.Date.ToString() + "   ", result));
                                         }
@@ -1386,10 +1386,10 @@ namespace IxneVio.Teams
                                         foreach (var item in week)
                                         {
                                             result = null;
-                                            foreach (DataRow item1 in dtChartTable.Rows.Cast<DataRow>().Where(row => row.Field<string>("Date") == item.Date.ToString() && row["Email Address"].ToString() == recipient.EmailAddress.ToString()
+                                            foreach (DataRow chartRow in dtChartTable.Rows.Cast<DataRow>().Where(row => row.Field<string>("Date") == item.Date.ToString() && row["Email Address"].ToString() == recipient.EmailAddress.ToString()
                                                                                  && row["Type"].ToString() == recipient.FType.ToString()))
                                             {
-                                                result = Convert.ToDouble(result) + Convert.ToDouble(item1[6]);
+                                                result = Convert.ToDouble(result) + Convert.ToDouble(chartRow[6]);
                                             }
                                             lstCollection.Add(new KeyValuePair<string, object>(item.Date.ToString() + "   ", result));
                                         }
@@ -1405,9 +1405,9 @@ namespace IxneVio.Teams
                                         {
                                             i = i + 1;
                                             result = null;
-                                            foreach (DataRow item1 in QueriedResult)
+                                            foreach (DataRow chartRow in QueriedResult)
                                             {
-                                                result = Convert.ToDouble(result) + Convert.ToDouble(item1[i]);
+                                                result = Convert.ToDouble(result) + Convert.ToDouble(chartRow[i]);
                                             }
                                             lstCollection.Add(new KeyValuePair<string, object>(item + "   ", result));
                                         }
