@@ -312,7 +312,7 @@ namespace IxneVio.Audit
                             // The file is named after the task and sits inside the task's own
                             // folder, for example AuditReports\Weekly\Weekly.xml.
                             dt.WriteXml(appDataFolder + "\\" + scheduleSettUI.txtTaskName.Text.Trim() + "\\" + scheduleSettUI.txtTaskName.Text.Trim() + ".xml");
-                            Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "TaskScheduler()", (string)("Task " + scheduleSettUI.txtTaskName.Text + " is scheduled"));
+                            Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "TaskScheduler()", "Task " + scheduleSettUI.txtTaskName.Text + " is scheduled");
                             // The window closes only on success. On the validation and failure
                             // paths it stays open so the user can correct the input.
                             this.Close();
@@ -417,7 +417,7 @@ namespace IxneVio.Audit
 
             }
             // This line runs after the try/catch, so it is logged even when saving failed.
-            Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "SaveRecipients()", (string)("Task " + scheduleSettUI.txtTaskName.Text + " is scheduled"));
+            Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "SaveRecipients()", "Task " + scheduleSettUI.txtTaskName.Text + " is scheduled");
         }
         /// <summary>
         /// SaveEvents - To Save Events
@@ -470,7 +470,7 @@ namespace IxneVio.Audit
                 Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "SaveEvents", ex.Message);
             }
             // Logged unconditionally, like the recipients message.
-            Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "SaveEvents()", (string)("Task " + scheduleSettUI.txtTaskName.Text + " is scheduled"));
+            Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "SaveEvents()", "Task " + scheduleSettUI.txtTaskName.Text + " is scheduled");
         }
         /// <summary>
         /// ScheduleSettingsXml - To Schedule Settings XML
