@@ -485,56 +485,38 @@ namespace IxneVio.Deprovision_Users
 
                 #region Task Settings for De-Provision Users
 
-                // The local variable names below do not match the column names they hold; the
-                // column name strings are what end up in the file.
                 DataTable taskTable = new DataTable("ReplaceProperties");
-                DataColumn dc = new DataColumn("SelectedUserName");
-                taskTable.Columns.Add(dc);
+                taskTable.Columns.Add(new DataColumn("SelectedUserName"));
 
-                DataColumn dcResetpermission = new DataColumn("ReplaceFirstName");
-                taskTable.Columns.Add(dcResetpermission);
+                taskTable.Columns.Add(new DataColumn("ReplaceFirstName"));
 
-                DataColumn dcSelectedAddresses = new DataColumn("ReplaceLastName");
-                taskTable.Columns.Add(dcSelectedAddresses);
+                taskTable.Columns.Add(new DataColumn("ReplaceLastName"));
 
-                DataColumn dcRunAsAccount = new DataColumn("ReplaceDisplayName");
-                taskTable.Columns.Add(dcRunAsAccount);
+                taskTable.Columns.Add(new DataColumn("ReplaceDisplayName"));
 
-                DataColumn dcExportfolder = new DataColumn("ReplaceUserName");
-                taskTable.Columns.Add(dcExportfolder);
+                taskTable.Columns.Add(new DataColumn("ReplaceUserName"));
 
-                DataColumn dcExportFutureMessagesOnlyChecked = new DataColumn("ReplaceJobTitle");
-                taskTable.Columns.Add(dcExportFutureMessagesOnlyChecked);
+                taskTable.Columns.Add(new DataColumn("ReplaceJobTitle"));
 
-                DataColumn dcDateRangeChecked = new DataColumn("ReplaceDepartment");
-                taskTable.Columns.Add(dcDateRangeChecked);
+                taskTable.Columns.Add(new DataColumn("ReplaceDepartment"));
 
-                DataColumn dcShortdateStart = new DataColumn("ReplaceOffice");
-                taskTable.Columns.Add(dcShortdateStart);
+                taskTable.Columns.Add(new DataColumn("ReplaceOffice"));
 
-                DataColumn dcShortdateEnd = new DataColumn("ReplaceOfficePhone");
-                taskTable.Columns.Add(dcShortdateEnd);
+                taskTable.Columns.Add(new DataColumn("ReplaceOfficePhone"));
 
-                DataColumn dcDeletefiles = new DataColumn("ReplaceMobilePhone");
-                taskTable.Columns.Add(dcDeletefiles);
+                taskTable.Columns.Add(new DataColumn("ReplaceMobilePhone"));
 
-                DataColumn dcOverwritecondition = new DataColumn("ReplaceFaxNumber");
-                taskTable.Columns.Add(dcOverwritecondition);
+                taskTable.Columns.Add(new DataColumn("ReplaceFaxNumber"));
 
-                DataColumn dcRunOutlookChecked = new DataColumn("ReplaceStreetAddress");
-                taskTable.Columns.Add(dcRunOutlookChecked);
+                taskTable.Columns.Add(new DataColumn("ReplaceStreetAddress"));
 
-                DataColumn dcProfileChecked = new DataColumn("ReplaceCity");
-                taskTable.Columns.Add(dcProfileChecked);
+                taskTable.Columns.Add(new DataColumn("ReplaceCity"));
 
-                DataColumn dcProfileName = new DataColumn("ReplaceStateorProvince");
-                taskTable.Columns.Add(dcProfileName);
+                taskTable.Columns.Add(new DataColumn("ReplaceStateorProvince"));
 
-                DataColumn dcRunforallsubfolders = new DataColumn("ReplaceZIPorPostal");
-                taskTable.Columns.Add(dcRunforallsubfolders);
+                taskTable.Columns.Add(new DataColumn("ReplaceZIPorPostal"));
 
-                DataColumn dcIncludeAnnotations = new DataColumn("ReplaceCountryorRegion");
-                taskTable.Columns.Add(dcIncludeAnnotations);
+                taskTable.Columns.Add(new DataColumn("ReplaceCountryorRegion"));
                 foreach (UserDeprovisionReplaceDetails item in UserReplaceAdditionalDetailsClass)
                 {
                     DataRow taskRow = taskTable.NewRow();
