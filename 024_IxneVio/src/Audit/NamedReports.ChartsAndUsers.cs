@@ -620,8 +620,7 @@ namespace IxneVio.Audit
                 objStatusUpdaterloaduser.CanCancel = false;
                 objStatusUpdaterloaduser.MarqueeStyle = true;
                 isProcessEnded = false;
-                string Str = e.ProcessName;
-                if (Str == "LoadTable")
+                if (e.ProcessName == "LoadTable")
                 {
                     allrecipients();
                 }

@@ -23,8 +23,7 @@ namespace IxneVio.Audit
             try
             {
                 this.objStatusUpdaterloaddb.MarqueeStyle = true;
-                string processName = e.ProcessName;
-                switch (processName)
+                switch (e.ProcessName)
                 {
                     case "LoadTable":
                         getvaluesfromdb(selectedEvents, sqlTableList, selectedStartTime, selectedEndDateTime);

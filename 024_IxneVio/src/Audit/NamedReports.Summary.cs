@@ -240,9 +240,8 @@ namespace IxneVio.Audit
                 // status text.
                 objStatusUpdater.MarqueeStyle = true;
 
-                string processName = e.ProcessName;
 
-                if (processName == "LoadSummary")
+                if (e.ProcessName == "LoadSummary")
                 {
                     SummaryContent();
 
