@@ -1317,8 +1317,7 @@ namespace IxneVio.Audit
             try
             {
                 // Lower-casing lets options saved with any capitalisation match the cases below.
-                string conditionItem = condition.ToLower();
-                switch (conditionItem)
+                switch (condition.ToLower())
                 {
                     // These dates keep the current time of day rather than midnight. Callers that
                     // show the range take .Date before formatting.
