@@ -1481,8 +1481,7 @@ namespace IxneVio.Audit
             try
             {
 
-                string strCondition = condition.ToLower();
-                switch (strCondition)
+                switch (condition.ToLower())
                 {
                     case "yesterday":
                         DateTime date1 = DateTime.Now.AddDays(-1);
