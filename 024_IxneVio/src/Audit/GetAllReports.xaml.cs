@@ -1129,8 +1129,7 @@ namespace IxneVio.Audit
 
             try
             {
-                string str = condition.ToLower();
-                switch (str)
+                switch (condition.ToLower())
                 {
                     // Several cases here keep the current time of day on both bounds. btnok trims
                     // the start to midnight and the end to 23:59:59 later.
