@@ -45,8 +45,7 @@ namespace IxneVio.Deprovision_Users
                 // If the sender is not a CheckBox or has no Tag, this line throws a
                 // NullReferenceException. The catch below logs it and nothing else in the handler
                 // runs.
-                string strOption = (sender as System.Windows.Controls.CheckBox).Tag.ToString();
-                switch (strOption)
+                switch ((sender as System.Windows.Controls.CheckBox).Tag.ToString())
                 {
                     case "Reset Password":
                         // Either box of the pair counts as a choice, so the flag is set whichever
