@@ -39,9 +39,8 @@ namespace IxneVio.Deprovision_Users
         {
             try
             {
-                string chkUnchecked = (sender as CheckBox).Tag.ToString();
 
-                switch (chkUnchecked)
+                switch ((sender as CheckBox).Tag.ToString())
                 {
                     case "Reset Password":
 
