@@ -698,9 +698,8 @@ namespace IxneVio.Deprovision_Users
             objStatusUpdater.MarqueeStyle = true;
             try
             {
-                string processname = e.ProcessName;
 
-                switch (processname)
+                switch (e.ProcessName)
                 {
                     case "GenerateEmailAddressData":
                         GenerateEmailAddressData();
