@@ -3695,8 +3695,7 @@ namespace IxneVio.Teams
                 DateTime ThisMonthEndDt = ThisMonthFirstDay.AddMonths(1).AddSeconds(-1);
                 DateTime LastMonthStartDt = ThisMonthFirstDay.AddMonths(-1);
                 DateTime LastMonthEndDt = ThisMonthFirstDay.AddSeconds(-1);
-                string selecteddaterange = MailSuite.Support.Valuestore.strAnalyticsDateRange;
-                switch (selecteddaterange)
+                switch (MailSuite.Support.Valuestore.strAnalyticsDateRange)
                 {
                     case "last 7 days":
                         // "last 7 days" includes today. Example: on the 10th it runs from the 4th
