@@ -533,8 +533,7 @@ namespace IxneVio.UserControls
         public string GetDateRange(string dtrange)
         {
             string strdate = string.Empty;
-            string strRange = dtrange.ToLower();
-            switch (strRange)
+            switch (dtrange.ToLower())
             {
                 case "yesterday":
                     // Every range is built from local time and formatted at midnight with a fixed
