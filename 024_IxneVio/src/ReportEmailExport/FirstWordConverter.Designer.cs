@@ -16,11 +16,9 @@ namespace ReportEmailExport
                 {
                     return account;
                 }
-                string domain = account.Substring(0, index);
-                return domain;
+                return account.Substring(0, index);
             }
-            string defaultOut = "";
-            return defaultOut;
+            return "";
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
