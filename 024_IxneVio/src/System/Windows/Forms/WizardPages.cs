@@ -11,7 +11,7 @@ namespace System.Windows.Forms
         {
             // Outside the designer this message is answered here, which keeps the tab headers
             // hidden.
-            if (m.Msg == (int)0x1328 && this.DesignMode == false)
+            if (m.Msg == 0x1328 && this.DesignMode == false)
             {
                 m.Result = (IntPtr)1;
             }
