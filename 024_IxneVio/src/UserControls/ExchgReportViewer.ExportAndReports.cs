@@ -420,10 +420,10 @@ namespace IxneVio.UserControls
                     {
                         // Only the first column of each row is taken as the user name; duplicates
                         // are dropped, keeping first-seen order.
-                        string text = row.ItemArray[0].ToString();
-                        if (!list.Contains(text))
+                        string userName = row.ItemArray[0].ToString();
+                        if (!list.Contains(userName))
                         {
-                            list.Add(text);
+                            list.Add(userName);
                         }
                     }
                     catch (System.Exception ex)
@@ -516,17 +516,17 @@ namespace IxneVio.UserControls
                     }
                     else if (MailSuite.Support.Valuestore.DBType == 1)
                     {
-                        string text = string.Empty;
-                        // The SQL check reports its error text through the ref argument, which is
+                        string errorText = string.Empty;
+                        // The SQL check reports its error errorText through the ref argument, which is
                         // appended to the log entry.
-                        if (MailSuite.Support.Common.DoesDatabaseExist(MailSuite.Support.Common.GetReportDataBaseName(MailSuite.Support.Valuestore.TenantName, ""), MailSuite.Support.Valuestore.SqlServerName, MailSuite.Support.Valuestore.SqlUserName, MailSuite.Support.Valuestore.SqlPassword, MailSuite.Support.Valuestore.SqlAuthentication, ref text))
+                        if (MailSuite.Support.Common.DoesDatabaseExist(MailSuite.Support.Common.GetReportDataBaseName(MailSuite.Support.Valuestore.TenantName, ""), MailSuite.Support.Valuestore.SqlServerName, MailSuite.Support.Valuestore.SqlUserName, MailSuite.Support.Valuestore.SqlPassword, MailSuite.Support.Valuestore.SqlAuthentication, ref errorText))
                         {
                             result = true;
                         }
                         else
                         {
                             System.Windows.MessageBox.Show("This Module requires SQL database to proceed. Click Settings and Click Database settings to provide SQL Server settings. ", "Pelvera Office 365 Management Suite", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Asterisk);
-                            Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "CheckCredValues()", "SQl-Database does not exist" + text);
+                            Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "CheckCredValues()", "SQl-Database does not exist" + errorText);
                         }
                     }
                 }
