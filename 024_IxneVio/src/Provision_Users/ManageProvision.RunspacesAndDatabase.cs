@@ -176,13 +176,13 @@ namespace IxneVio.Provision_Users
                                     if (rawString == "" || rawString == "Null")
                                         rawString = null;
 
-                                    object obj = ConvertValueToDbtype(rawString, col.DataType.FullName);
+                                    object dbValue = ConvertValueToDbtype(rawString, col.DataType.FullName);
 
 
                                     if (rawString != null)
                                     {
                                         strbuilder.Append("?, ");
-                                        paramValues.Add(obj ?? DBNull.Value);
+                                        paramValues.Add(dbValue ?? DBNull.Value);
                                     }
                                     else
                                         strbuilder.Append(string.Format("{0}, ", "Null"));
@@ -249,13 +249,13 @@ namespace IxneVio.Provision_Users
                                     if (rawString == "" || rawString == "Null")
                                         rawString = null;
 
-                                    object obj = ConvertValueToDbtype(rawString, col.DataType.FullName);
+                                    object dbValue = ConvertValueToDbtype(rawString, col.DataType.FullName);
 
 
                                     if (rawString != null)
                                     {
                                         strbuilder.Append(string.Format("@p{0}, ", paramValues.Count));
-                                        paramValues.Add(obj ?? DBNull.Value);
+                                        paramValues.Add(dbValue ?? DBNull.Value);
                                     }
                                     else
                                         strbuilder.Append(string.Format("{0}, ", "Null"));
