@@ -736,8 +736,8 @@ namespace IxneVio.Audit
             string EventName = "btnNewTask_Click";
             try
             {
-                AuditScheduler obj = new AuditScheduler();
-                obj.ShowDialog();
+                AuditScheduler scheduler = new AuditScheduler();
+                scheduler.ShowDialog();
                 LoadScheduledTasks();
             }
             catch (Exception ex)
