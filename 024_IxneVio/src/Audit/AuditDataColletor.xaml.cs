@@ -214,8 +214,8 @@ namespace IxneVio.Audit
         {
             SqlCommand command = null;
             SqlDataReader dataReader = null;
-            SQLiteCommand command1 = null;
-            SQLiteDataReader dataReader1 = null;
+            SQLiteCommand sqliteCommand = null;
+            SQLiteDataReader sqliteReader = null;
 
             #region get dbsettings
             SPOnlineReporter.DatabaseSettings dbsetting = new SPOnlineReporter.DatabaseSettings();
@@ -290,7 +290,7 @@ namespace IxneVio.Audit
                                 // Invariant culture gives literal slashes here. With an empty type
                                 // name ConvertValueToDbtype takes its default branch and returns
                                 // the same string.
-                                object format1 = ConvertValueToDbtype(StartTime.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture), "");
+                                object startValue = ConvertValueToDbtype(StartTime.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture), "");
                                 if (cmbDateRange.Text == "Today")
                                 {
                                     // EndTime is turned to text and parsed back in the current
@@ -301,7 +301,7 @@ namespace IxneVio.Audit
                                     DateTime result = DateTime.Parse(inServerFormatTime);
                                     EndTime = result.ToString("yyyy/MM/dd");
                                     command = new SqlCommand(("select [UserId],[Operations],[Creation Date],[EventDetails] from " + str + " where [Creation Date] >= @startTime and [Creation Date] <= @endTime and [Operations] = @operation"), SQLConnection);
-                                    command.Parameters.AddWithValue("@startTime", format1);
+                                    command.Parameters.AddWithValue("@startTime", startValue);
                                     command.Parameters.AddWithValue("@endTime", EndTime);
                                 }
                                 else
@@ -351,9 +351,9 @@ namespace IxneVio.Audit
                                     }
                                     foreach (string userid in selectedUserids)
                                     {
-                                        string userid1 = userid.ToLower();
+                                        string lowerUserId = userid.ToLower();
                                         command = new SqlCommand(("Select distinct * from " + str + " where [UserId] = @userId"), SQLConnection);
-                                        command.Parameters.AddWithValue("@userId", userid1);
+                                        command.Parameters.AddWithValue("@userId", lowerUserId);
                                         dataReader = command.ExecuteReader();
                                         if (dtdateValue.Columns.Count == 0)
                                         {
@@ -376,7 +376,7 @@ namespace IxneVio.Audit
                                             StartTime = DateTime.Now;
                                             StartTime = StartTime.AddDays(-1);
 
-                                            object format1 = ConvertValueToDbtype(StartTime.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture), ""); ;
+                                            object startValue = ConvertValueToDbtype(StartTime.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture), ""); ;
                                             if (cmbDateRange.Text == "Today")
                                             {
                                                 string inServerFormatTime = EndTime.ToString();
@@ -384,7 +384,7 @@ namespace IxneVio.Audit
                                                 DateTime result = DateTime.Parse(inServerFormatTime);
                                                 EndTime = result.ToString("yyyy/MM/dd");
                                                 command = new SqlCommand(("select [UserId],[Operations],[Creation Date],[EventDetails] from " + str + " where [Creation Date] >= @startTime and [Creation Date] <= @endTime and [Operations] = @operation" + "  and [UserId]= @userId"), SQLConnection);
-                                                command.Parameters.AddWithValue("@startTime", format1);
+                                                command.Parameters.AddWithValue("@startTime", startValue);
                                                 command.Parameters.AddWithValue("@endTime", EndTime);
                                             }
                                             else
@@ -394,7 +394,7 @@ namespace IxneVio.Audit
                                                 command.Parameters.AddWithValue("@endTime", endtime ?? "");
                                             }
                                             command.Parameters.AddWithValue("@operation", eventtbl ?? "");
-                                            command.Parameters.AddWithValue("@userId", userid1);
+                                            command.Parameters.AddWithValue("@userId", lowerUserId);
                                             dataReader = command.ExecuteReader();
                                             if (virtualOutput.Columns.Count == 0)
                                             {
@@ -449,20 +449,20 @@ namespace IxneVio.Audit
                             {
                                 foreach (string eventtbl in geteventtbl)
                                 {
-                                    command1 = new SQLiteCommand(("Select distinct * from " + str ?? ""), SQLiteConnection);
+                                    sqliteCommand = new SQLiteCommand(("Select distinct * from " + str ?? ""), SQLiteConnection);
 
-                                    dataReader1 = command1.ExecuteReader();
+                                    sqliteReader = sqliteCommand.ExecuteReader();
                                     if (dtdateValue.Columns.Count == 0)
                                     {
                                         dtdateValue.Columns.Add("Operations", typeof(string));
                                         dtdateValue.Columns.Add("Creation Date", typeof(DateTime));
                                     }
-                                    if (dataReader1.HasRows)
+                                    if (sqliteReader.HasRows)
                                     {
-                                        while (dataReader1.Read())
+                                        while (sqliteReader.Read())
                                         {
 
-                                            dtdateValue.Rows.Add(dataReader1[2], dataReader1[6]);
+                                            dtdateValue.Rows.Add(sqliteReader[2], sqliteReader[6]);
 
                                         }
 
@@ -473,7 +473,7 @@ namespace IxneVio.Audit
                                    // The invariant culture makes this "yyyy-MM-dd" with literal
                                    // dashes. When [Creation Date] is stored as text, this form
                                    // sorts the same way as text and as a date.
-                                   object format1 = ConvertValueToDbtype(StartTime.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), "");
+                                   object startValue = ConvertValueToDbtype(StartTime.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), "");
                                     if (cmbDateRange.Text == "Today")
                                     {
                                         // On the first pass EndTime holds tomorrow's string from
@@ -484,18 +484,18 @@ namespace IxneVio.Audit
                                         EndTime = (DateTime.Parse(inServerFormatTime)).ToString("yyyy-MM-dd");
                                         // BETWEEN includes both ends, the same as the >= and <=
                                         // form in the other branch.
-                                        command1 = new SQLiteCommand(("select [UserId],[Operations],[Creation Date],[EventDetails] from " + str + " where [Creation Date] between @startTime and @endTime and [Operations] = @operation"), SQLiteConnection);
-                                        command1.Parameters.AddWithValue("@startTime", format1);
-                                        command1.Parameters.AddWithValue("@endTime", EndTime);
+                                        sqliteCommand = new SQLiteCommand(("select [UserId],[Operations],[Creation Date],[EventDetails] from " + str + " where [Creation Date] between @startTime and @endTime and [Operations] = @operation"), SQLiteConnection);
+                                        sqliteCommand.Parameters.AddWithValue("@startTime", startValue);
+                                        sqliteCommand.Parameters.AddWithValue("@endTime", EndTime);
                                     }
                                     else
                                     {
-                                        command1 = new SQLiteCommand(("select [UserId],[Operations],[Creation Date],[EventDetails] from " + str + " where [Creation Date] >= @startTime and [Creation Date] <= @endTime and [Operations] = @operation"), SQLiteConnection);
-                                        command1.Parameters.AddWithValue("@startTime", starttime ?? "");
-                                        command1.Parameters.AddWithValue("@endTime", endtime ?? "");
+                                        sqliteCommand = new SQLiteCommand(("select [UserId],[Operations],[Creation Date],[EventDetails] from " + str + " where [Creation Date] >= @startTime and [Creation Date] <= @endTime and [Operations] = @operation"), SQLiteConnection);
+                                        sqliteCommand.Parameters.AddWithValue("@startTime", starttime ?? "");
+                                        sqliteCommand.Parameters.AddWithValue("@endTime", endtime ?? "");
                                     }
-                                    command1.Parameters.AddWithValue("@operation", eventtbl ?? "");
-                                    dataReader1 = command1.ExecuteReader();
+                                    sqliteCommand.Parameters.AddWithValue("@operation", eventtbl ?? "");
+                                    sqliteReader = sqliteCommand.ExecuteReader();
 
                                     if (virtualOutput.Columns.Count == 0)
                                     {
@@ -506,15 +506,15 @@ namespace IxneVio.Audit
                                     }
 
 
-                                    if (dataReader1.HasRows)
+                                    if (sqliteReader.HasRows)
                                     {
-                                        while (dataReader1.Read())
+                                        while (sqliteReader.Read())
                                         {
                                             // A row that fails to add is logged and skipped, and
                                             // reading continues with the next row.
                                             try
                                             {
-                                                virtualOutput.Rows.Add(dataReader1[0], dataReader1[1], dataReader1[2], dataReader1[3]);
+                                                virtualOutput.Rows.Add(sqliteReader[0], sqliteReader[1], sqliteReader[2], sqliteReader[3]);
                                             }
                                             catch (Exception es)
                                             {
@@ -522,7 +522,7 @@ namespace IxneVio.Audit
                                             }
                                         }
                                     }
-                                    command1.Dispose();
+                                    sqliteCommand.Dispose();
                                 }
                             }
                         }
@@ -558,21 +558,21 @@ namespace IxneVio.Audit
                                         try
                                         {
                                             string user = userid.ToLower();
-                                            command1 = new SQLiteCommand(("Select distinct * from " + str + " where [UserId] = @userId"), SQLiteConnection);
-                                            command1.Parameters.AddWithValue("@userId", user);
+                                            sqliteCommand = new SQLiteCommand(("Select distinct * from " + str + " where [UserId] = @userId"), SQLiteConnection);
+                                            sqliteCommand.Parameters.AddWithValue("@userId", user);
 
-                                            dataReader1 = command1.ExecuteReader();
+                                            sqliteReader = sqliteCommand.ExecuteReader();
                                             if (dtdateValue.Columns.Count == 0)
                                             {
                                                 dtdateValue.Columns.Add("Operations", typeof(string));
                                                 dtdateValue.Columns.Add("Creation Date", typeof(DateTime));
                                             }
-                                            if (dataReader1.HasRows)
+                                            if (sqliteReader.HasRows)
                                             {
-                                                while (dataReader1.Read())
+                                                while (sqliteReader.Read())
                                                 {
 
-                                                    dtdateValue.Rows.Add(dataReader1[2], dataReader1[6]);
+                                                    dtdateValue.Rows.Add(sqliteReader[2], sqliteReader[6]);
 
                                                 }
 
@@ -580,26 +580,26 @@ namespace IxneVio.Audit
                                             StartTime = DateTime.Now;
                                             StartTime = StartTime.AddDays(-1);
 
-                                            object format1 = ConvertValueToDbtype(StartTime.ToString("dd-MM-yyyy", CultureInfo.InvariantCulture), ""); ;
+                                            object startValue = ConvertValueToDbtype(StartTime.ToString("dd-MM-yyyy", CultureInfo.InvariantCulture), ""); ;
                                             if (cmbDateRange.Text == "Today")
                                             {
                                                 string inServerFormatTime = EndTime.ToString();
                                                 EndTime = inServerFormatTime;
                                                 EndTime = (DateTime.Parse(inServerFormatTime)).ToString("dd-MM-yyyy");
-                                                command1 = new SQLiteCommand(("select [UserId],[Operations],[Creation Date],[EventDetails] from " + str + " where [Event Date] >= @startTime and [Event Date] <= @endTime and [Operations] = @operation" + "  and [UserId]= @userId"), SQLiteConnection);
-                                                command1.Parameters.AddWithValue("@startTime", format1);
-                                                command1.Parameters.AddWithValue("@endTime", EndTime);
+                                                sqliteCommand = new SQLiteCommand(("select [UserId],[Operations],[Creation Date],[EventDetails] from " + str + " where [Event Date] >= @startTime and [Event Date] <= @endTime and [Operations] = @operation" + "  and [UserId]= @userId"), SQLiteConnection);
+                                                sqliteCommand.Parameters.AddWithValue("@startTime", startValue);
+                                                sqliteCommand.Parameters.AddWithValue("@endTime", EndTime);
                                             }
                                             else
                                             {
-                                                command1 = new SQLiteCommand(("select [UserId],[Operations],[Creation Date],[EventDetails] from " + str + " where [Creation Date] >= @startTime and [Creation Date] <= @endTime and [Operations] = @operation" + " and [UserId]= @userId"), SQLiteConnection);
-                                                command1.Parameters.AddWithValue("@startTime", starttime ?? "");
-                                                command1.Parameters.AddWithValue("@endTime", endtime ?? "");
+                                                sqliteCommand = new SQLiteCommand(("select [UserId],[Operations],[Creation Date],[EventDetails] from " + str + " where [Creation Date] >= @startTime and [Creation Date] <= @endTime and [Operations] = @operation" + " and [UserId]= @userId"), SQLiteConnection);
+                                                sqliteCommand.Parameters.AddWithValue("@startTime", starttime ?? "");
+                                                sqliteCommand.Parameters.AddWithValue("@endTime", endtime ?? "");
                                             }
-                                            command1.Parameters.AddWithValue("@operation", eventtbl ?? "");
-                                            command1.Parameters.AddWithValue("@userId", user);
+                                            sqliteCommand.Parameters.AddWithValue("@operation", eventtbl ?? "");
+                                            sqliteCommand.Parameters.AddWithValue("@userId", user);
 
-                                            dataReader1 = command1.ExecuteReader();
+                                            sqliteReader = sqliteCommand.ExecuteReader();
                                             if (virtualOutput.Columns.Count == 0)
                                             {
                                                 virtualOutput.Columns.Add("User Name", typeof(string));
@@ -607,16 +607,16 @@ namespace IxneVio.Audit
                                                 virtualOutput.Columns.Add("Creation Date", typeof(DateTime));
                                                 virtualOutput.Columns.Add("EventDetails", typeof(string));
                                             }
-                                            if (dataReader1.HasRows)
+                                            if (sqliteReader.HasRows)
                                             {
                                                 try
                                                 {
                                                     // The try wraps the whole read loop, so the first
                                                     // failing row ends reading for this user and event.
                                                     // Other users and events still run.
-                                                    while (dataReader1.Read())
+                                                    while (sqliteReader.Read())
                                                     {
-                                                        virtualOutput.Rows.Add(dataReader1[0], dataReader1[1], dataReader1[2], dataReader1[3]);
+                                                        virtualOutput.Rows.Add(sqliteReader[0], sqliteReader[1], sqliteReader[2], sqliteReader[3]);
                                                     }
                                                 }
                                                 catch(Exception tes)
@@ -624,7 +624,7 @@ namespace IxneVio.Audit
                                                     ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "getvaluesfromdb", tes.Message);
                                                 }
                                             }
-                                            command1.Dispose();
+                                            sqliteCommand.Dispose();
                                         }
                                         catch (Exception ex)
                                         {
