@@ -647,18 +647,18 @@ namespace IxneVio.UserControls
                         folderName.Load(psPropSetFolderPath);
                         folderName.TryGetProperty(PR_FOLDER_PATH, out sPath);
                         string fpPathString = string.Empty;
-                        string test1 = "";
+                        string pathHex = "";
                         string[] folderpath = null;
 
                         // The path property separates levels with U+FFFE. In UTF-16LE that is the
                         // byte pair FE-FF, and it is swapped for 5C-00, the backslash, before the
                         // bytes are decoded again. For example, a separator followed by Inbox
                         // becomes "\Inbox".
-                        byte[] test = System.Text.Encoding.Unicode.GetBytes((string)sPath);
-                        test1 = BitConverter.ToString(test);
-                        test1 = test1.Replace("FE-FF", "5C-00");
-                        test1 = test1.Replace("-", "");
-                        fpPathString = System.Text.Encoding.Unicode.GetString(HexStringToByteArray(test1));
+                        byte[] pathBytes = System.Text.Encoding.Unicode.GetBytes((string)sPath);
+                        pathHex = BitConverter.ToString(pathBytes);
+                        pathHex = pathHex.Replace("FE-FF", "5C-00");
+                        pathHex = pathHex.Replace("-", "");
+                        fpPathString = System.Text.Encoding.Unicode.GetString(HexStringToByteArray(pathHex));
                         folderpath = fpPathString.ToString().Split('\\');
 
                         this.Dispatcher.Invoke(() =>
