@@ -46,30 +46,30 @@ namespace IxneVio.UserControls
                     System.Data.DataTable table = (this.lvReports.ItemsSource as System.Data.DataView).ToTable();
                     // Columns are removed from a copy while the original table is enumerated;
                     // removing them from the table being looped over would break the enumeration.
-                    System.Data.DataTable table2 = table.Copy();
+                    System.Data.DataTable exportTable = table.Copy();
                     foreach (System.Data.DataColumn column in table.Columns)
                     {
                         // Only the columns the user selected are kept; an empty selection leaves a
                         // table with no columns.
                         if (!this.selectedColumns.Contains(column.ColumnName))
                         {
-                            table2.Columns.Remove(column.ColumnName);
+                            exportTable.Columns.Remove(column.ColumnName);
                         }
                     }
-                    string path2 = exportFileDlg.filePath;
+                    string exportPath = exportFileDlg.filePath;
                     try
                     {
                         // An existing file at the chosen path is deleted first; a failure to
                         // delete is ignored and the export still runs.
-                        if (System.IO.File.Exists(path2))
+                        if (System.IO.File.Exists(exportPath))
                         {
-                            System.IO.File.Delete(path2);
+                            System.IO.File.Delete(exportPath);
                         }
                     }
                     catch
                     {
                     }
-                    this.ExportTableToFile(table2, path2);
+                    this.ExportTableToFile(exportTable, exportPath);
                 }
             }
             catch (System.Exception ex)

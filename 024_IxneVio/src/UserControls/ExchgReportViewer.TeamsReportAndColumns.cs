@@ -233,16 +233,16 @@ namespace IxneVio.UserControls
 
 
                         var Traffic_style = new Style(typeof(TextBlock));
-                        var T1 = new Trigger();
-                        T1.Property = TextBlock.TextProperty;
-                        T1.Value = "Enabled";
-                        T1.Setters.Add(new Setter(TextBlock.ForegroundProperty, new SolidColorBrush(System.Windows.Media.Colors.Green)));
-                        Traffic_style.Triggers.Add(T1);
-                        var T2 = new Trigger();
-                        T2.Property = TextBlock.TextProperty;
-                        T2.Value = "Disabled";
-                        T2.Setters.Add(new Setter(TextBlock.ForegroundProperty, new SolidColorBrush(System.Windows.Media.Colors.Red)));
-                        Traffic_style.Triggers.Add(T2);
+                        var enabledTrigger = new Trigger();
+                        enabledTrigger.Property = TextBlock.TextProperty;
+                        enabledTrigger.Value = "Enabled";
+                        enabledTrigger.Setters.Add(new Setter(TextBlock.ForegroundProperty, new SolidColorBrush(System.Windows.Media.Colors.Green)));
+                        Traffic_style.Triggers.Add(enabledTrigger);
+                        var disabledTrigger = new Trigger();
+                        disabledTrigger.Property = TextBlock.TextProperty;
+                        disabledTrigger.Value = "Disabled";
+                        disabledTrigger.Setters.Add(new Setter(TextBlock.ForegroundProperty, new SolidColorBrush(System.Windows.Media.Colors.Red)));
+                        Traffic_style.Triggers.Add(disabledTrigger);
                         var Pending = new Trigger();
                         Pending.Property = TextBlock.TextProperty;
                         Pending.Value = "Pending Input";

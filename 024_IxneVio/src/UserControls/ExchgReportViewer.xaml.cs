@@ -393,8 +393,8 @@ namespace IxneVio.UserControls
                     // picker again instead of reusing this selection.
                     LoadRecPicker = true;
                     PreviousReportType = "";
-                    StatsReportInput FrmRecipientPicker2 = new StatsReportInput();
-                    userInputVal = FrmRecipientPicker2.ShowDialog();
+                    StatsReportInput statsInput = new StatsReportInput();
+                    userInputVal = statsInput.ShowDialog();
                 }
                 if (UIReportName == "MB20")
                 {
