@@ -186,11 +186,10 @@ namespace IxneVio.Audit
                         // AddMonths clamps the day and rolls the year, so March 31 gives February
                         // 28 or 29, and January gives December of the year before.
                         DateTime lastMonth = DateTime.Now.AddMonths(-1);
-                        // Despite its name, this holds the first day of the previous month.
-                        DateTime FirstDayOfCurrentMonth = new DateTime(lastMonth.Year, lastMonth.Month, 1);
+                        DateTime firstDayOfLastMonth = new DateTime(lastMonth.Year, lastMonth.Month, 1);
                         // DaysInMonth supplies the last day, so leap years are covered.
                         DateTime lastMonthEndDate = new DateTime(lastMonth.Year, lastMonth.Month, DateTime.DaysInMonth(lastMonth.Year, lastMonth.Month));
-                        startDate = FirstDayOfCurrentMonth;
+                        startDate = firstDayOfLastMonth;
                         UTCDateTime = lastMonthEndDate.Date;
 
                         UTCDateTime = UTCDateTime.AddHours(23);
@@ -198,10 +197,10 @@ namespace IxneVio.Audit
                         endDate = UTCDateTime.AddSeconds(59);
                         break;
                     case "this month":
-                        DateTime FirstDayOfCurrentMonth2 = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
-                        DateTime lastMonthEndDate2 = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.DaysInMonth(DateTime.Now.Year, DateTime.Now.Month));
-                        startDate = FirstDayOfCurrentMonth2;
-                        UTCDateTime = lastMonthEndDate2.Date;
+                        DateTime firstDayOfThisMonth = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
+                        DateTime lastDayOfThisMonth = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.DaysInMonth(DateTime.Now.Year, DateTime.Now.Month));
+                        startDate = firstDayOfThisMonth;
+                        UTCDateTime = lastDayOfThisMonth.Date;
 
                         UTCDateTime = UTCDateTime.AddHours(23);
                         UTCDateTime = UTCDateTime.AddMinutes(59);
