@@ -322,22 +322,20 @@ namespace IxneVio.Audit
                     case "last month":
                         {
                             var lastMonth = DateTime.Now.AddMonths(-1);
-                            // Despite the names, this is the first day of the previous month and
-                            // the next is its last day, so for a date in March the range is 1 to
-                            // 28 or 29 February.
-                            var endOfLastMonth = new DateTime(lastMonth.Year, lastMonth.Month, 1);
-                            var lastMonthEnd = new DateTime(lastMonth.Year, lastMonth.Month, DateTime.DaysInMonth(lastMonth.Year, lastMonth.Month));
-                            startDate = endOfLastMonth;
-                            endDate = lastMonthEnd;
+                            // For a date in March the range is 1 to 28 or 29 February.
+                            var firstDayOfLastMonth = new DateTime(lastMonth.Year, lastMonth.Month, 1);
+                            var lastDayOfLastMonth = new DateTime(lastMonth.Year, lastMonth.Month, DateTime.DaysInMonth(lastMonth.Year, lastMonth.Month));
+                            startDate = firstDayOfLastMonth;
+                            endDate = lastDayOfLastMonth;
                             break;
                         }
 
                     case "this month":
                         {
-                            var endOfLastMonth = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
-                            var lastMonthEnd = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.DaysInMonth(DateTime.Now.Year, DateTime.Now.Month));
-                            startDate = endOfLastMonth;
-                            endDate = lastMonthEnd;
+                            var firstDayOfThisMonth = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
+                            var lastDayOfThisMonth = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.DaysInMonth(DateTime.Now.Year, DateTime.Now.Month));
+                            startDate = firstDayOfThisMonth;
+                            endDate = lastDayOfThisMonth;
                             break;
                         }
 
