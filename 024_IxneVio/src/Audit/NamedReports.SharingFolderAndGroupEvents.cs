@@ -375,9 +375,7 @@ namespace IxneVio.Audit
                         selectedEvents.Add(SearchRemoved);
                         break;
                     case "Auditediscovery2":
-                        // The variable name does not match the event it carries. Only the Event
-                        // and EventDisplayName values reach selectedEvents.
-                        SelectedCategories SearchCsUpdated = new SelectedCategories
+                        SelectedCategories SearchUpdated = new SelectedCategories
                         {
                             Category = "lstAuditeDiscovery",
                             Event = "SearchUpdated",
@@ -396,7 +394,7 @@ namespace IxneVio.Audit
                             EventDisplayName = "Stopped content search"
                         };
 
-                        selectedEvents.Add(SearchCsUpdated);
+                        selectedEvents.Add(SearchUpdated);
                         selectedEvents.Add(SearchStarted);
                         selectedEvents.Add(SearchStopped);
                         break;
