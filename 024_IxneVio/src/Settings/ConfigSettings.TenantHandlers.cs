@@ -28,11 +28,10 @@ namespace IxneVio.Settings {
     public partial class ConfigSettings : System.Windows.Window {
         /// <summary>
         /// Reads the DataRetention value from the saved proxy settings into UDMin. Returns true
-        /// only when the file exists and holds at least one proxy row; the return value does not
-        /// depend on tenants despite its name.
+        /// only when the file exists and holds at least one proxy row.
         /// </summary>
         public bool GetDataRetention(string XMLFilePath) {
-            bool hasTenants = false;
+            bool hasProxyRows = false;
 
             System.Data.DataSet MetaDataSet = new System.Data.DataSet();
             System.Data.DataTable MetaDataTable = new System.Data.DataTable("tblProxyServerSettings");
@@ -105,7 +104,7 @@ namespace IxneVio.Settings {
                             }
                         }
 
-                        hasTenants = true;
+                        hasProxyRows = true;
                     }
                 }
 
@@ -120,7 +119,7 @@ namespace IxneVio.Settings {
             } catch (System.Exception ex) {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetDataRetention", ex.Message);
 
-                hasTenants = false;
+                hasProxyRows = false;
 
             } finally {
                 // Both objects are disposed only when a table reference remains; if the file
@@ -131,7 +130,7 @@ namespace IxneVio.Settings {
                 }
             }
 
-            return hasTenants;
+            return hasProxyRows;
         }
 
         /// <summary>
