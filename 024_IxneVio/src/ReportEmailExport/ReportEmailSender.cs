@@ -29,14 +29,13 @@ namespace ReportEmailExport
             bool IsMailSent = false;
             string msgStatus = string.Empty;	
             var mDelimiter = ';';
-            // Despite its name, this flag records whether the zip was built, and it picks which
-            // attachment branch runs below.
-            bool IsEmailSent;
+            // Picks which attachment branch runs below.
+            bool isZipBuilt;
             try
             {
                 string prodRegards = "<br /><br /><br /><hr color=\"#0000ff\" style=\"font-size: 12pt; font-family: Times New Roman\" /><span style=\"font-size: 10pt; font-family: Tahoma\">This is automatically generated mail from Pelvera Office 365 Management Suite v4.0. Please visit </span><a href=\"http://www.product-updates.example/\"><span style=\"font-size: 10pt; font-family: Tahoma\">www.product-updates.example</span></a><span style=\"font-size: 10pt; font-family: Tahoma\"> for updates and more products.</span>";
                 string prodRegardsText = Environment.NewLine + Environment.NewLine + Environment.NewLine + "This is automatically generated mail from Pelvera Office 365 Management Suite v4.0. Please visit www.product-updates.example for updates and more products.";
-                IsEmailSent = false;
+                isZipBuilt = false;
                 // An empty server name is replaced with "Default", so the "SMTP Server name is not
                 // set" branch below cannot be reached through this path.
                 if (string.IsNullOrEmpty(smtpServerName))
@@ -76,9 +75,9 @@ namespace ReportEmailExport
                     // The zip takes both the export file and the chart. If zipping fails, the flag
                     // stays false and the files are attached one by one instead.
                     if (IsZipNeeded)
-                        IsEmailSent = ZipFilesAndFolders(attachmentPath, chartPath, ZipfilePathName);
+                        isZipBuilt = ZipFilesAndFolders(attachmentPath, chartPath, ZipfilePathName);
 
-                    if (IsEmailSent)
+                    if (isZipBuilt)
                     {
                         attachmentEmail = new System.Net.Mail.Attachment(ZipfilePathName);
                         newEmail.Attachments.Add(attachmentEmail);
