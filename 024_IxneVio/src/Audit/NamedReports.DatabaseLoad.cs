@@ -84,7 +84,7 @@ namespace IxneVio.Audit
                                                         }
                                                         break;
                                                     case "System.DateTime":
-                                                        if (Valuestore.DBType == 0)
+                                                        if (Valuestore.DBType == (short)DBSource.Access)
                                                         {
                                                             // When DBType is 0, date values are enclosed in #
                                                             // delimiters. Any other store gets them as quoted
