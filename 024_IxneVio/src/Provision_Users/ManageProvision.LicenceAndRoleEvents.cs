@@ -39,7 +39,7 @@ namespace IxneVio.Provision_Users
                 // is cleared, and the parent too when this was its last ticked plan.
                 if (chkBox.Tag.ToString().Contains("parent"))
                 {
-                    var planItems = (from object cbItem in lstboxLicense.Items.Cast<ListBoxItem>()
+                    var taggedItems = (from object cbItem in lstboxLicense.Items.Cast<ListBoxItem>()
                                  where ((ListBoxItem)cbItem).Tag.ToString() == tagValue
                                  select cbItem).ToList();
 
@@ -47,7 +47,7 @@ namespace IxneVio.Provision_Users
                     // the "name$tag" plan entries and any parent entry that holds the tag text.
                     lstItems.RemoveAll(item => item.Contains(tagValue));
 
-                    foreach (ListBoxItem expr in planItems.ToList())
+                    foreach (ListBoxItem expr in taggedItems.ToList())
                     {
                         try
                         {
