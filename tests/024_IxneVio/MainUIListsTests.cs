@@ -25,7 +25,7 @@ namespace Tests
         [Fact]
         public void EveryAreaIsOpenedFromAnEntryThatItsBranchAndWindowRead()
         {
-            string[] areas = Quoted("FeatureType\\s*==\\s*\"([^\"]+)\"", "Mainui.2.xaml.cs");
+            string[] areas = Quoted("FeatureType\\s*==\\s*\"([^\"]+)\"", "MainUI.ReportTabItems.cs");
             string[] namedReports = Quoted("case \"(Audit[^\"]+)\"", "Audit/NamedReports.SharingFolderAndGroupEvents.cs", "Audit/NamedReports.UserMailboxAndSiteEvents.cs");
             var view = XDocument.Load(Path.Combine(Src, "MainUI.xaml"));
             var tagged = view.Descendants(P + "ListBoxItem").Where(i => (i.Attribute("Tag")?.Value ?? "").Contains("|")).ToList();
