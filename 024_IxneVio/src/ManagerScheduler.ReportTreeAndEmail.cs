@@ -9,8 +9,7 @@ using Pelvera.Office.Application.Logging;
 namespace IxneVio
 {
     /// <summary>
-    /// The members that the manager scheduler's pieces call and the first commit lacks, written from
-    /// their callers: the schedule kinds in the order of the schedule list, the report tree's choice
+    /// The manager scheduler's schedule kinds in the order of the schedule list, the report tree's choice
     /// (its columns to customize), the select-all boxes, the e-mail options of the delivery page, the
     /// refresh worker and the group members' cache.
     /// </summary>

@@ -8,11 +8,10 @@ namespace IxneVio
     public partial class ManagerScheduler : System.Windows.Forms.Form
     {
         /// <summary>
-        /// The wizard's view, which the first commit lacks (its fields are in ManagerScheduler.cs), in
-        /// its plainest form: a page a step, in the order of BannerText (report, OneDrive settings,
-        /// users, date range, delivery, task and schedule), the reports that ManagerTaskRunner runs
-        /// in the tree (category and report by the names the task file keeps), and the handlers of
-        /// the pieces wired.
+        /// The wizard's view (its fields are in ManagerScheduler.cs): a page a step, in the order of
+        /// BannerText (report, OneDrive settings, users, date range, delivery, task and schedule), the
+        /// reports that ManagerTaskRunner runs in the tree (category and report by the names the task
+        /// file keeps), and the form's event handlers wired.
         /// </summary>
         private void InitializeComponent()
         {
