@@ -4,8 +4,8 @@ using System.Windows.Forms;
 
 namespace IxneVio
 {
-    // The configuration dialog's view, written in its plainest working form: the controls that its pieces
-    // declare, each page a panel that the settings tree brings to the front, and the handlers its pieces have.
+    // The configuration dialog's view: the controls that the form declares, each page a panel that the
+    // settings tree brings to the front, and the form's event handlers.
     public partial class frmConfigurationSettings
     {
         private void InitializeComponent()
