@@ -4,7 +4,7 @@ using System.Windows.Controls;
 namespace IxneVio
 {
     /// <summary>
-    /// The page of ChangeNotification, written from its use there: the report to compare
+    /// The page of ChangeNotification: the report to compare
     /// (ReportNameSelection, its id as DisplayRecords switches on it) and the first and last of its
     /// collection dates to compare.
     /// </summary>

@@ -10,8 +10,7 @@ using Pelvera.Office.Application.Logging;
 namespace IxneVio
 {
     /// <summary>
-    /// The response time report's page of ConversationDialogWindow, written from the dialog's use of
-    /// it: the mailboxes of a kind ("Mailbox", "Shared") or the distribution groups ("Distributed")
+    /// The response time report's page of ConversationDialogWindow: the mailboxes of a kind ("Mailbox", "Shared") or the distribution groups ("Distributed")
     /// of the tenant (Exchange Online), the one picked kept in strUserSelection as
     /// "kind[VSS]address%name" (as ConversationViewer and AllConvCollection read it), the date range
     /// (the pickers shown say which: one date, a range or none for a preset), the response time

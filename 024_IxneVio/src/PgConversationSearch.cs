@@ -6,8 +6,7 @@ using System.Windows.Controls;
 namespace IxneVio
 {
     /// <summary>
-    /// The conversation search and response time summary page of ConversationDialogWindow, written
-    /// from the dialog's use of it: the tenant's mailboxes to pick (lstFilterVal, name and address),
+    /// The conversation search and response time summary page of ConversationDialogWindow: the tenant's mailboxes to pick (lstFilterVal, name and address),
     /// for a search the subject words and how they match (stckPicker, ConversationInbox hidden), for
     /// a summary the date range and the response time limit (ResponsesummaryPanel, ConversationInbox).
     /// </summary>

@@ -9,8 +9,7 @@ using Pelvera.Office.Application.Logging;
 namespace IxneVio
 {
     /// <summary>
-    /// The distribution group activity's page of ConversationDialogWindow, written from the dialog's
-    /// use of it: first the groups to report on (dicGroupSelection, name to name: the groups whose
+    /// The distribution group activity's page of ConversationDialogWindow: first the groups to report on (dicGroupSelection, name to name: the groups whose
     /// members the pickers cached in Cache_GroupUsers, its newest session, which is what
     /// DistributionGrpActivity reads), then, after Next, the date range (the pickers enabled say
     /// which: one date, a range or none for a preset).

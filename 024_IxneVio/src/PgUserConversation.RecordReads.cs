@@ -10,10 +10,10 @@ using Pelvera.Office.Application.Logging;
 namespace IxneVio
 {
     /// <summary>
-    /// The members that the page's pieces use and none declares, written from their use and from
-    /// the recipient pickers whose steps they repeat (UserPickerMain): the cache table in use, the
-    /// users picked, the user lists' items, the newest session of a cache table, the value and proxy
-    /// helpers (006's), and the data collection's progress controls.
+    /// The page's shared members, as in the recipient pickers whose steps it repeats
+    /// (UserPickerMain): the cache table in use, the users picked, the user lists' items, the newest
+    /// session of a cache table, the value and proxy helpers, and the data collection's progress
+    /// controls.
     /// </summary>
     public partial class PgUserConversation : Page
     {
