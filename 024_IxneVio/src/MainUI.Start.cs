@@ -10,7 +10,7 @@ namespace IxneVio
 {
     /// <summary>
     /// Main window: its start, the module list that the licence checks walk, and the state the
-    /// other pieces share.
+    /// other partial files share.
     /// </summary>
     public partial class MainUI : Window
     {

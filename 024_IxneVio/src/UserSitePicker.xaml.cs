@@ -45,7 +45,7 @@ namespace IxneVio {
             InitializeComponent();
         }
 
-        /// <summary>The SharePoint task wizard's pick (017 TaskScheduler): the users chosen before stay chosen.</summary>
+        /// <summary>The SharePoint task wizard's pick (SPOnlineReporter's TaskScheduler): the users chosen before stay chosen.</summary>
         public UserSitePicker(Dictionary<string, string> dicPreviousChoices, string strPreviousOption) : this() {
             if (dicPreviousChoices != null)
                 dicUserChoices = new Dictionary<string, string>(dicPreviousChoices);
