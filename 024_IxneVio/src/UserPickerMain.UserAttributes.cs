@@ -80,7 +80,7 @@ namespace IxneVio
                 // is skipped and only the rows already in dbTableLicense go on to be saved.
                 if (recordsTable.Rows.Count == 0)
                 {
-                    Dispatcher.Invoke(bat);
+                    Dispatcher.Invoke(ShowUserAttributeProgress);
                     tableName = "Cache_UserAttributeMailbox";
 
                     string usrname = string.Empty;
@@ -374,9 +374,10 @@ namespace IxneVio
 
                 // This runs even when the fetch was skipped because cached records already
                 // existed.
-                Dispatcher.Invoke(bau);
+                Dispatcher.Invoke(ShowDisplayingUsers);
 
-                // No rows means nothing is written, and baw is signalled instead of bav.
+                // No rows means nothing is written, and CompleteUserAttributeProgressWithoutData is
+                // signalled instead of CompleteUserAttributeProgress.
                 if(dbTableLicense.Rows.Count > 0)
                 {
                     tableName = "Cache_UserAttributeMailbox";
@@ -583,15 +584,15 @@ namespace IxneVio
                         recordsTable = getRecordsFromSqlite(tableName, sqlcon, "");
                     }
                     // The collection time is recorded only after the rows are saved and reloaded.
-                    // bav then tells the window that data was found.
+                    // CompleteUserAttributeProgress then tells the window that data was found.
                     dateCollectionTime = InsertList;
-                    Dispatcher.Invoke(bav);
+                    Dispatcher.Invoke(CompleteUserAttributeProgress);
                 }
                 else
                 {
-                    // baw is the signal for when no rows were produced.
+                    // CompleteUserAttributeProgressWithoutData is the signal for when no rows were produced.
                     dateCollectionTime = InsertList;
-                    Dispatcher.Invoke(baw);
+                    Dispatcher.Invoke(CompleteUserAttributeProgressWithoutData);
                 }
             }
             catch (Exception ex)

@@ -814,7 +814,7 @@ namespace IxneVio
         /// The user attribute collection's progress (GenerateUserAttributeData): loading, then
         /// displaying, then the collection time with or without data.
         /// </summary>
-        private void bat()
+        private void ShowUserAttributeProgress()
         {
             Userprogrssbar.Visibility = Visibility.Visible;
             Userprogrssbar.IsIndeterminate = true;
@@ -822,17 +822,17 @@ namespace IxneVio
             lblLoadingText.Content = "Loading user attributes...";
         }
 
-        private void bau()
+        private void ShowDisplayingUsers()
         {
             lblLoadingText.Content = "Displaying users...";
         }
 
-        private void bav()
+        private void CompleteUserAttributeProgress()
         {
             lblDataCollectionTime.Content = dateCollectionTime.ToString();
         }
 
-        private void baw()
+        private void CompleteUserAttributeProgressWithoutData()
         {
             lblDataCollectionTime.Content = dateCollectionTime.ToString();
         }
