@@ -167,10 +167,10 @@ namespace IxneVio
                     label1.Text = "Processing...";
                     progressBar1.Style = System.Windows.Forms.ProgressBarStyle.Marquee;
                 }
-                string text = Common.GetReportDataBaseName(Valuestore.TenantName, "");
+                string databaseName = Common.GetReportDataBaseName(Valuestore.TenantName, "");
 				// Nothing runs unless the database opens and a recipient collection exists.
 				// Otherwise the worker completes and the form closes on its own.
-				if (Common.OpenSQLConnection(Valuestore.SqlServerName, Valuestore.SqlUserName, Valuestore.SqlPassword, Valuestore.SqlAuthentication, text, out connection, out oledbconn, out Sqliteconn, Valuestore.DBType, "", Valuestore.accessdblocation) && Valuestore.RecipientCollection != null)
+				if (Common.OpenSQLConnection(Valuestore.SqlServerName, Valuestore.SqlUserName, Valuestore.SqlPassword, Valuestore.SqlAuthentication, databaseName, out connection, out oledbconn, out Sqliteconn, Valuestore.DBType, "", Valuestore.accessdblocation) && Valuestore.RecipientCollection != null)
 				{
                     if (this.InvokeRequired)
                     {
@@ -213,18 +213,18 @@ namespace IxneVio
                 isCancelled = false;
                 string exchgVersion = string.Empty;
 
-                string text = string.Empty;
+                string domainName = string.Empty;
                 string username = string.Empty;
-                string text3 = string.Empty;
-                string text4 = string.Empty;
+                string password = string.Empty;
+                string serverName = string.Empty;
                 username = Valuestore.UserName;
-                text3 = Valuestore.Password;              
+                password = Valuestore.Password;              
 
                 // ServicePointManager is process-wide, so this callback applies to every HTTPS
                 // request the process makes. A certificate is accepted only when there are no
                 // policy errors.
                 ServicePointManager.ServerCertificateValidationCallback = Validate;
-                Service.Credentials = new WebCredentials(username, text3);
+                Service.Credentials = new WebCredentials(username, password);
                 Service.WebProxy = setProxy();
 
                 Service.TraceEnabled = true;
@@ -234,9 +234,9 @@ namespace IxneVio
 
                 mailExtractor.Exchangeversion = exchgVersion;
                 mailExtractor.Username = username;
-                mailExtractor.Domainname = text;
-                mailExtractor.password = text3;
-                mailExtractor.Servername = text4;                
+                mailExtractor.Domainname = domainName;
+                mailExtractor.password = password;
+                mailExtractor.Servername = serverName;                
                 mailExtractor.GetInput();
                 mailExtractor.Connect(Service);               
                 GetMailboxFolders(mailExtractor);
@@ -251,13 +251,13 @@ namespace IxneVio
 		{
 			try
 			{               
-                string text = "MailVolumeCountSentAndReceived";
+                string reportTableName = "MailVolumeCountSentAndReceived";
                 // Called once, before any mailbox, so every row of this run shares one
                 // SessionIndex. The table queried is the same one passed down as TableName for the
                 // inserts.
-                GetSessionIndex(text, connection, oledbconn, Valuestore.DBType);
-				List<string> list = new List<string>();
-				list.AddRange(new string[24]
+                GetSessionIndex(reportTableName, connection, oledbconn, Valuestore.DBType);
+				List<string> skippedFolderNames = new List<string>();
+				skippedFolderNames.AddRange(new string[24]
 				{
 					"inbox",
 					"drafts",
@@ -286,26 +286,26 @@ namespace IxneVio
 				});
 				Dictionary<string, string[]> dictionary = new Dictionary<string, string[]>();
                 Folder folder = null;
-                List<SearchFilter> list2 = new List<SearchFilter>();
-                List<WellKnownFolderName> list3 = new List<WellKnownFolderName>();
+                List<SearchFilter> searchFilters = new List<SearchFilter>();
+                List<WellKnownFolderName> folderKinds = new List<WellKnownFolderName>();
                 if (Valuestore.MailVolumeFolders == "Inbox")
                 {
-                    list3.Add(WellKnownFolderName.Inbox);
+                    folderKinds.Add(WellKnownFolderName.Inbox);
                 }
                 else if (Valuestore.MailVolumeFolders == "Sent Items")
                 {
-                    list3.Add(WellKnownFolderName.SentItems);
+                    folderKinds.Add(WellKnownFolderName.SentItems);
                 }
                 else if (Valuestore.MailVolumeFolders == "Inbox, Sent Items and Custom Folders")
                 {
-                    list3.Add(WellKnownFolderName.Inbox);
-                    list3.Add(WellKnownFolderName.SentItems);
-                    list3.Add(WellKnownFolderName.MsgFolderRoot);
+                    folderKinds.Add(WellKnownFolderName.Inbox);
+                    folderKinds.Add(WellKnownFolderName.SentItems);
+                    folderKinds.Add(WellKnownFolderName.MsgFolderRoot);
                 }
                 else
                 {
-                    list3.Add(WellKnownFolderName.Inbox);
-                    list3.Add(WellKnownFolderName.SentItems);
+                    folderKinds.Add(WellKnownFolderName.Inbox);
+                    folderKinds.Add(WellKnownFolderName.SentItems);
                 }
 
                 string mailItemDateOption = Valuestore.MailItemDateOption;
@@ -318,12 +318,12 @@ namespace IxneVio
 				// midnight.
 				if (requiredDate.Count > 0)
 				{
-					foreach (KeyValuePair<string, string[]> item3 in requiredDate)
+					foreach (KeyValuePair<string, string[]> dateRange in requiredDate)
 					{
 						// GetRequiredDate formats these with the current culture, so parsing must
 						// use the current culture too.
-						startdate = Convert.ToDateTime(item3.Key, CultureInfo.CurrentCulture);
-						endDate = Convert.ToDateTime(item3.Value[0], CultureInfo.CurrentCulture);
+						startdate = Convert.ToDateTime(dateRange.Key, CultureInfo.CurrentCulture);
+						endDate = Convert.ToDateTime(dateRange.Value[0], CultureInfo.CurrentCulture);
 					}
 				}
                 if (InvokeRequired)
@@ -341,7 +341,7 @@ namespace IxneVio
                 }
                 // Progress is 1-based against a Maximum equal to the recipient count, so the bar
                 // is full while the last mailbox runs.
-                int num = 1;
+                int mailboxNumber = 1;
 				string ObjectName = string.Empty;
 				string MailboxName = string.Empty;
 				string StatusDescription = string.Empty;
@@ -363,15 +363,15 @@ namespace IxneVio
                                 this.Invoke(new MethodInvoker(delegate ()
                                 {
                                     label2.Text = string.Format("Current {0}: {1}", currentObject, ObjectName);
-                                    label3.Text = string.Format("Processing {0}: {1} in {2}", currentObject, num, Valuestore.RecipientCollection.Count);
-                                    progressBar1.Value = num;
+                                    label3.Text = string.Format("Processing {0}: {1} in {2}", currentObject, mailboxNumber, Valuestore.RecipientCollection.Count);
+                                    progressBar1.Value = mailboxNumber;
                                 }));
                             }
                             else
                             {
                                 label2.Text = string.Format("Current {0}: {1}", currentObject, ObjectName);
-                                label3.Text = string.Format("Processing {0}: {1} in {2}", currentObject, num, Valuestore.RecipientCollection.Count);
-                                progressBar1.Value = num;
+                                label3.Text = string.Format("Processing {0}: {1} in {2}", currentObject, mailboxNumber, Valuestore.RecipientCollection.Count);
+                                progressBar1.Value = mailboxNumber;
                             }
 
                             var adEmailAddress1 = key;
@@ -397,14 +397,14 @@ namespace IxneVio
                                 Service.ImpersonatedUserId = null;
                                 if (!string.Equals(adEmailAddress1, Valuestore.UserName, StringComparison.OrdinalIgnoreCase))
                                 {
-                                    num++;
+                                    mailboxNumber++;
                                     continue;
                                 }
                             }
                             // Whole-day difference between the range ends. It is the same for
                             // every mailbox and folder.
-                            long value = DateAndTime.DateDiff(DateInterval.Day, startdate, endDate);
-							foreach (WellKnownFolderName item4 in list3)
+                            long dayDiff = DateAndTime.DateDiff(DateInterval.Day, startdate, endDate);
+							foreach (WellKnownFolderName folderKind in folderKinds)
 							{
 								StartDate = startdate;
 
@@ -418,26 +418,26 @@ namespace IxneVio
                                 // Inbox and Sent Items are counted themselves, then optionally
                                 // every folder beneath them. The root choice counts the folders
                                 // under the root and never the root itself.
-                                if (item4 != WellKnownFolderName.MsgFolderRoot)
+                                if (folderKind != WellKnownFolderName.MsgFolderRoot)
                                 {
-                                    folder = Folder.Bind(Service, item4);
-                                    GetFolderCountsforMailbox(folder, value, recipient, list2, startdate, endDate, "", text);
+                                    folder = Folder.Bind(Service, folderKind);
+                                    GetFolderCountsforMailbox(folder, dayDiff, recipient, searchFilters, startdate, endDate, "", reportTableName);
                                     
-                                    if (Valuestore.IncludeMailVolumeSubfolders && !list3.Contains(WellKnownFolderName.MsgFolderRoot))
+                                    if (Valuestore.IncludeMailVolumeSubfolders && !folderKinds.Contains(WellKnownFolderName.MsgFolderRoot))
                                     {
                                         // All folders come back from one request, with no paging.
                                         FolderView folderView = new FolderView(int.MaxValue);
                                         folderView.Traversal = FolderTraversal.Deep;
 
                                         folderView.PropertySet = propertys;
-                                        FindFoldersResults folders_User = Service.FindFolders(item4, folderView);
+                                        FindFoldersResults folders_User = Service.FindFolders(folderKind, folderView);
 
                                         foreach (Folder n in folders_User.Folders)
                                         {
                                             object folderpathpro = null;
                                             n.TryGetProperty(folderPath, out folderpathpro);
                                             string ConversationActionfolderpath = (string)folderpathpro;
-                                            GetFolderCountsforMailbox(n, value, recipient, list2, startdate, endDate, ConversationActionfolderpath, text);
+                                            GetFolderCountsforMailbox(n, dayDiff, recipient, searchFilters, startdate, endDate, ConversationActionfolderpath, reportTableName);
                                         }
                                     }
                                 }
@@ -453,23 +453,23 @@ namespace IxneVio
                                     folderView.PropertySet = propertys;
                                     // Only folders whose extended property is false are returned.
                                     // Deep traversal applies only when subfolders are included.
-                                    FindFoldersResults folder2 = Service.FindFolders(item4, new SearchFilter.IsEqualTo(extendedPropertyDefinition, false), folderView);
+                                    FindFoldersResults folder2 = Service.FindFolders(folderKind, new SearchFilter.IsEqualTo(extendedPropertyDefinition, false), folderView);
                                     foreach (Folder n in folder2.Folders )
                                     {
                                         // Names are lowercased before lookup, so the skip list
                                         // matches regardless of case. It is checked only in the
                                         // root branch.
-                                        if (!list.Contains(n.DisplayName.ToLower()))
+                                        if (!skippedFolderNames.Contains(n.DisplayName.ToLower()))
                                         {
                                                 object folderpathpro = null;
                                                 n.TryGetProperty(folderPath, out folderpathpro);
                                                 string ConversationActionfolderpath = (string)folderpathpro;
-                                                GetFolderCountsforMailbox(n, value, recipient, list2, startdate, endDate, ConversationActionfolderpath, text);
+                                                GetFolderCountsforMailbox(n, dayDiff, recipient, searchFilters, startdate, endDate, ConversationActionfolderpath, reportTableName);
                                         }
                                     }
                                 }
 							}
-							num++;
+							mailboxNumber++;
 						}
 					}
 				}
@@ -482,17 +482,17 @@ namespace IxneVio
 
 		/// <summary>
 		/// Counts one folder for one mailbox and writes the result to TableName before returning:
-		/// one row per day with 24 hour columns and a total. The value passed as HourDiff is a
+		/// one row per day with 24 hour columns and a total. The value passed as dayDiff is a
 		/// whole-day count.
 		/// </summary>
-		private void GetFolderCountsforMailbox(Folder folderName, long HourDiff, KeyValuePair<string, string[]> MailboxName, List<SearchFilter> AndDateRangeFilters, DateTime StartDate, DateTime EndDate, string FolderPath, string TableName)
+		private void GetFolderCountsforMailbox(Folder folderName, long dayDiff, KeyValuePair<string, string[]> MailboxName, List<SearchFilter> AndDateRangeFilters, DateTime StartDate, DateTime EndDate, string FolderPath, string TableName)
 		{
 			try
 			{
 				dt = new DataTable();
 				CreateColumns(dt);
 				DataRow dataRow;
-				object value = null;
+				object collectionDate = null;
 				try
 				{
 					// One timestamp per folder call, not per run, so rows in one session can carry
@@ -500,7 +500,7 @@ namespace IxneVio
 					// ConvertValueToDbtype reads it as month/day and returns "yyyy-MM-dd
 					// HH:mm:ss". If that conversion fails, the MM/dd/yyyy string passes through
 					// unchanged.
-					value = ConvertValueToDbtype(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+					collectionDate = ConvertValueToDbtype(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
 				}
 				catch
 				{
@@ -566,7 +566,7 @@ namespace IxneVio
                 // One row per calendar day: i runs from 0 to the day count inclusive. A "last
                 // week" range from Sunday 00:00:00 to Saturday 23:59:59 has a DateDiff of 6 days,
                 // which gives 7 rows. "today" gives 0 and one row.
-                for (int i = 0; i <= HourDiff; i++)
+                for (int i = 0; i <= dayDiff; i++)
 				{
 					// Hour windows restart at the day's start on each pass. StartDate here is this
 					// method's parameter, which shadows the static field of the same name, so
@@ -582,15 +582,15 @@ namespace IxneVio
 						dataRow["Folder Name"] = folderName.DisplayName;
 						// Date uses the current culture's short date format.
 						dataRow["Date"] = StartDate.ToShortDateString();
-						int num = 0;
+						int totalCount = 0;
 						// Each of the 24 windows runs 59 minutes 59 seconds and the next starts
 						// one second later, so a day gives 00:00:00–00:59:59, 01:00:00–01:59:59 …
 						// 23:00:00–23:59:59. An item counts only if its received hour also equals
 						// j.
 						for (int j = 0; j <= 23; j++)
 						{
-							int num2 = 0;
-							num2 = (from item in foldersItems.Cast<Item>()
+							int hourCount = 0;
+							hourCount = (from item in foldersItems.Cast<Item>()
 								where item.DateTimeReceived.Hour == j && item.DateTimeReceived >= StartDateTime && item.DateTimeReceived <= Starting_EndTime
 								select item).Count();
 							StartDateTime = Starting_EndTime.AddSeconds(1.0);
@@ -600,18 +600,18 @@ namespace IxneVio
 							// then throws, and the per-day catch skips the whole row.
 							string Hour = string.Format("H{0}", (j + 1)); 
 							string columnName = GetColumnName(Hour);
-							dataRow[columnName] = num2.ToString();
-							num += num2;
+							dataRow[columnName] = hourCount.ToString();
+							totalCount += hourCount;
 						}
 						// The total is the sum of the 24 hour counts, not a separate query.
-						dataRow["Total Count"] = num;
+						dataRow["Total Count"] = totalCount;
 						dataRow["SessionIndex"] = sessionIndex;
-						dataRow["CurrentDate"] = value;
+						dataRow["CurrentDate"] = collectionDate;
 						dt.Rows.Add(dataRow);
 					}
-					catch (Exception ex2)
+					catch (Exception ex)
 					{
-						ErrorLog.ActiveErrorLogWriter.WriteToLog("FrmMailVolumeStatus", "GetMailboxFolder - RootFolderCounts", ex2.Message);
+						ErrorLog.ActiveErrorLogWriter.WriteToLog("FrmMailVolumeStatus", "GetMailboxFolder - RootFolderCounts", ex.Message);
 					}
 					// Advances to the next day at the same time of day, which is midnight for
 					// every known date option.
@@ -624,9 +624,9 @@ namespace IxneVio
 					}
 				}
 			}
-			catch (Exception ex3)
+			catch (Exception ex)
 			{
-				ErrorLog.ActiveErrorLogWriter.WriteToLog("FrmMailVolumeStatus", "GetItemCountsForMailbox()", ex3.Message);
+				ErrorLog.ActiveErrorLogWriter.WriteToLog("FrmMailVolumeStatus", "GetItemCountsForMailbox()", ex.Message);
 			}
 			finally
 			{
@@ -652,9 +652,9 @@ namespace IxneVio
 						LoadInSQlite(Sqliteconn, TableName);
 					}
 				}
-				catch (Exception ex4)
+				catch (Exception ex)
 				{
-					ErrorLog.ActiveErrorLogWriter.WriteToLog("FrmMailVolumeStatus", "GetDistributionGroupEmail", "SqlCopy-Method " + ex4.Message);
+					ErrorLog.ActiveErrorLogWriter.WriteToLog("FrmMailVolumeStatus", "GetDistributionGroupEmail", "SqlCopy-Method " + ex.Message);
 				}
 				try
 				{
@@ -663,9 +663,9 @@ namespace IxneVio
 					// this field, so writing must finish before this point.
 					dt = null;
 				}
-				catch (Exception ex5)
+				catch (Exception ex)
 				{
-					ErrorLog.ActiveErrorLogWriter.WriteToLog("FrmMailVolumeStatus", "GetMailboxFolder - RootFolderCounts", ex5.Message);
+					ErrorLog.ActiveErrorLogWriter.WriteToLog("FrmMailVolumeStatus", "GetMailboxFolder - RootFolderCounts", ex.Message);
 				}
 			}
 		}
@@ -735,8 +735,8 @@ namespace IxneVio
 			case "in the last 7 days":
 			{
 				// Today minus 6 through today is 7 days inclusive.
-				DateTime dateTime = DateTime.Now.AddDays(-6.0);
-				result = string.Format("{0} to {1}", dateTime.Date.ToString("MM/dd/yyyy HH:mm:ss"), DateTime.Now.Date.ToString("MM/dd/yyyy HH:mm:ss"));
+				DateTime rangeStart = DateTime.Now.AddDays(-6.0);
+				result = string.Format("{0} to {1}", rangeStart.Date.ToString("MM/dd/yyyy HH:mm:ss"), DateTime.Now.Date.ToString("MM/dd/yyyy HH:mm:ss"));
 				break;
 			}
 			case "last week":
@@ -745,44 +745,44 @@ namespace IxneVio
 				// week is the 7 days before it. For a Wednesday, Sunday is 3 days back, so the
 				// range is Sunday 10 days ago through Saturday 4 days ago.
 				DayOfWeek firstDayOfWeek = DayOfWeek.Sunday;
-				DateTime dateTime = DateTime.Today;
-				while (dateTime.DayOfWeek != firstDayOfWeek)
+				DateTime weekStart = DateTime.Today;
+				while (weekStart.DayOfWeek != firstDayOfWeek)
 				{
-					dateTime = dateTime.AddDays(-1.0);
+					weekStart = weekStart.AddDays(-1.0);
 				}
-				DateTime dateTime2 = dateTime.AddDays(-7.0);
-				DateTime dateTime3 = dateTime.AddDays(-1.0);
-				result = string.Format("{0} to {1}", dateTime2.Date.ToString("MM/dd/yyyy HH:mm:ss"), dateTime3.Date.ToString("MM/dd/yyyy HH:mm:ss"));
+				DateTime rangeStart = weekStart.AddDays(-7.0);
+				DateTime rangeEnd = weekStart.AddDays(-1.0);
+				result = string.Format("{0} to {1}", rangeStart.Date.ToString("MM/dd/yyyy HH:mm:ss"), rangeEnd.Date.ToString("MM/dd/yyyy HH:mm:ss"));
 				break;
 			}
 			case "this week":
 			{
 				DayOfWeek dayOfWeek = DayOfWeek.Sunday;
-				DateTime dateTime = DateTime.Today;
-				while (dateTime.DayOfWeek != dayOfWeek)
+				DateTime rangeStart = DateTime.Today;
+				while (rangeStart.DayOfWeek != dayOfWeek)
 				{
-					dateTime = dateTime.AddDays(-1.0);
+					rangeStart = rangeStart.AddDays(-1.0);
 				}
 				// Saturday may be later than today. GetFolderCountsforMailbox stops at the current
 				// day.
-				DateTime dateTime4 = dateTime.AddDays(6.0);
-				result = string.Format("{0} to {1}", dateTime.Date.ToString("MM/dd/yyyy HH:mm:ss"), dateTime4.Date.ToString("MM/dd/yyyy HH:mm:ss"));
+				DateTime rangeEnd = rangeStart.AddDays(6.0);
+				result = string.Format("{0} to {1}", rangeStart.Date.ToString("MM/dd/yyyy HH:mm:ss"), rangeEnd.Date.ToString("MM/dd/yyyy HH:mm:ss"));
 				break;
 			}
 			case "last month":
 			{
 				DateTime lastMonth = DateTime.Now.AddMonths(-1);
-				DateTime dateTime = new DateTime(lastMonth.Year, lastMonth.Month, 1);
+				DateTime rangeStart = new DateTime(lastMonth.Year, lastMonth.Month, 1);
 				// DaysInMonth gives the last day, so February of a leap year ends on the 29th.
-				DateTime dateTime5 = new DateTime(lastMonth.Year, lastMonth.Month, DateTime.DaysInMonth(lastMonth.Year, lastMonth.Month));
-				result = string.Format("{0} to {1}", dateTime.Date.ToString("MM/dd/yyyy HH:mm:ss"), dateTime5.Date.ToString("MM/dd/yyyy HH:mm:ss"));
+				DateTime rangeEnd = new DateTime(lastMonth.Year, lastMonth.Month, DateTime.DaysInMonth(lastMonth.Year, lastMonth.Month));
+				result = string.Format("{0} to {1}", rangeStart.Date.ToString("MM/dd/yyyy HH:mm:ss"), rangeEnd.Date.ToString("MM/dd/yyyy HH:mm:ss"));
 				break;
 			}
 			case "this month":
 			{
-				DateTime dateTime = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
-				DateTime dateTime6 = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.DaysInMonth(DateTime.Now.Year, DateTime.Now.Month));
-				result = string.Format("{0} to {1}", dateTime.Date.ToString("MM/dd/yyyy HH:mm:ss"), dateTime6.Date.ToString("MM/dd/yyyy HH:mm:ss"));
+				DateTime rangeStart = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
+				DateTime rangeEnd = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.DaysInMonth(DateTime.Now.Year, DateTime.Now.Month));
+				result = string.Format("{0} to {1}", rangeStart.Date.ToString("MM/dd/yyyy HH:mm:ss"), rangeEnd.Date.ToString("MM/dd/yyyy HH:mm:ss"));
 				break;
 			}
 			// This value is never requested by GetRequiredDate, which handles only the listed
@@ -807,51 +807,51 @@ namespace IxneVio
 				string text = string.Empty;
 				if (DateRangeValues.ToLower() == "today")
 				{
-					DateTime dateTime = DateTime.Parse(GetDateRange(DateRangeValues), CultureInfo.InvariantCulture);
-					DateTime dateTime2 = DateTime.Parse(GetDateRange(DateRangeValues), CultureInfo.InvariantCulture).AddHours(23.0).AddMinutes(59.0);
-					DateTime dateTime3 = dateTime2.AddSeconds(59.0);
-					dictionary.Add(dateTime.ToString(), new string[1] { dateTime3.ToString() });
+					DateTime rangeStart = DateTime.Parse(GetDateRange(DateRangeValues), CultureInfo.InvariantCulture);
+					DateTime lastMinute = DateTime.Parse(GetDateRange(DateRangeValues), CultureInfo.InvariantCulture).AddHours(23.0).AddMinutes(59.0);
+					DateTime rangeEnd = lastMinute.AddSeconds(59.0);
+					dictionary.Add(rangeStart.ToString(), new string[1] { rangeEnd.ToString() });
 				}
 				else if (DateRangeValues.ToLower() == "yesterday")
 				{
-					DateTime dateTime4 = DateTime.Parse(GetDateRange(DateRangeValues), CultureInfo.InvariantCulture);
-					DateTime dateTime2 = DateTime.Parse(GetDateRange(DateRangeValues), CultureInfo.InvariantCulture).AddHours(23.0).AddMinutes(59.0);
-					DateTime dateTime5 = dateTime2.AddSeconds(59.0);
-					dictionary.Add(dateTime4.ToString(), new string[1] { dateTime5.ToString() });
+					DateTime rangeStart = DateTime.Parse(GetDateRange(DateRangeValues), CultureInfo.InvariantCulture);
+					DateTime lastMinute = DateTime.Parse(GetDateRange(DateRangeValues), CultureInfo.InvariantCulture).AddHours(23.0).AddMinutes(59.0);
+					DateTime rangeEnd = lastMinute.AddSeconds(59.0);
+					dictionary.Add(rangeStart.ToString(), new string[1] { rangeEnd.ToString() });
 				}
 				else if (DateRangeValues.ToLower() == "in the last 7 days")
 				{
 					// Split on "to". The date parts hold only digits, separators and spaces, so
 					// the word appears once, and Parse ignores the leftover spaces.
-					string[] array = GetDateRange(DateRangeValues).Split(new string[1] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-					DateTime dateTime6 = DateTime.Parse(array[0], CultureInfo.InvariantCulture);
-					DateTime dateTime7 = DateTime.Parse(array[1], CultureInfo.InvariantCulture).AddHours(23.0).AddMinutes(59.0);
-					DateTime dateTime8 = dateTime7.AddSeconds(59.0);
-					dictionary.Add(dateTime6.ToString(), new string[1] { dateTime8.ToString() });
+					string[] rangeParts = GetDateRange(DateRangeValues).Split(new string[1] { "to" }, StringSplitOptions.RemoveEmptyEntries);
+					DateTime rangeStart = DateTime.Parse(rangeParts[0], CultureInfo.InvariantCulture);
+					DateTime lastMinute = DateTime.Parse(rangeParts[1], CultureInfo.InvariantCulture).AddHours(23.0).AddMinutes(59.0);
+					DateTime rangeEnd = lastMinute.AddSeconds(59.0);
+					dictionary.Add(rangeStart.ToString(), new string[1] { rangeEnd.ToString() });
 				}
 				else if (DateRangeValues.ToLower() == "this week")
 				{
-					string[] array2 = GetDateRange(DateRangeValues).Split(new string[1] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-					DateTime dateTime9 = DateTime.Parse(array2[0], CultureInfo.InvariantCulture);
-					DateTime dateTime10 = DateTime.Parse(array2[1], CultureInfo.InvariantCulture).AddHours(23.0).AddMinutes(59.0);
-					DateTime dateTime11 = dateTime10.AddSeconds(59.0);
-					dictionary.Add(dateTime9.ToString(), new string[1] { dateTime11.ToString() });
+					string[] rangeParts = GetDateRange(DateRangeValues).Split(new string[1] { "to" }, StringSplitOptions.RemoveEmptyEntries);
+					DateTime rangeStart = DateTime.Parse(rangeParts[0], CultureInfo.InvariantCulture);
+					DateTime lastMinute = DateTime.Parse(rangeParts[1], CultureInfo.InvariantCulture).AddHours(23.0).AddMinutes(59.0);
+					DateTime rangeEnd = lastMinute.AddSeconds(59.0);
+					dictionary.Add(rangeStart.ToString(), new string[1] { rangeEnd.ToString() });
 				}
 				else if (DateRangeValues.ToLower() == "last week")
 				{
-					string[] array3 = GetDateRange(DateRangeValues).Split(new string[1] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-					DateTime dateTime12 = DateTime.Parse(array3[0], CultureInfo.InvariantCulture);
-					DateTime dateTime13 = DateTime.Parse(array3[1], CultureInfo.InvariantCulture).AddHours(23.0).AddMinutes(59.0);
-					DateTime dateTime14 = dateTime13.AddSeconds(59.0);
-					dictionary.Add(dateTime12.ToString(), new string[1] { dateTime14.ToString() });
+					string[] rangeParts = GetDateRange(DateRangeValues).Split(new string[1] { "to" }, StringSplitOptions.RemoveEmptyEntries);
+					DateTime rangeStart = DateTime.Parse(rangeParts[0], CultureInfo.InvariantCulture);
+					DateTime lastMinute = DateTime.Parse(rangeParts[1], CultureInfo.InvariantCulture).AddHours(23.0).AddMinutes(59.0);
+					DateTime rangeEnd = lastMinute.AddSeconds(59.0);
+					dictionary.Add(rangeStart.ToString(), new string[1] { rangeEnd.ToString() });
 				}
 				else if (DateRangeValues.ToLower() == "this month")
 				{
-					string[] array4 = GetDateRange(DateRangeValues).Split(new string[1] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-					DateTime dateTime15 = DateTime.Parse(array4[0], CultureInfo.InvariantCulture);
-					DateTime dateTime16 = DateTime.Parse(array4[1], CultureInfo.InvariantCulture).AddHours(23.0).AddMinutes(59.0);
-					DateTime dateTime17 = dateTime16.AddSeconds(59.0);
-					dictionary.Add(dateTime15.ToString(), new string[1] { dateTime17.ToString() });
+					string[] rangeParts = GetDateRange(DateRangeValues).Split(new string[1] { "to" }, StringSplitOptions.RemoveEmptyEntries);
+					DateTime rangeStart = DateTime.Parse(rangeParts[0], CultureInfo.InvariantCulture);
+					DateTime lastMinute = DateTime.Parse(rangeParts[1], CultureInfo.InvariantCulture).AddHours(23.0).AddMinutes(59.0);
+					DateTime rangeEnd = lastMinute.AddSeconds(59.0);
+					dictionary.Add(rangeStart.ToString(), new string[1] { rangeEnd.ToString() });
 				}
 				else
 				{
@@ -859,11 +859,11 @@ namespace IxneVio
 					{
 						return dictionary;
 					}
-					string[] array = GetDateRange(DateRangeValues).Split(new string[1] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-					DateTime dateTime18 = DateTime.Parse(array[0], CultureInfo.InvariantCulture);
-					DateTime dateTime2 = DateTime.Parse(array[1], CultureInfo.InvariantCulture).AddHours(23.0).AddMinutes(59.0);
-					DateTime dateTime19 = dateTime2.AddSeconds(59.0);
-					dictionary.Add(dateTime18.ToString(), new string[1] { dateTime19.ToString() });
+					string[] rangeParts = GetDateRange(DateRangeValues).Split(new string[1] { "to" }, StringSplitOptions.RemoveEmptyEntries);
+					DateTime rangeStart = DateTime.Parse(rangeParts[0], CultureInfo.InvariantCulture);
+					DateTime lastMinute = DateTime.Parse(rangeParts[1], CultureInfo.InvariantCulture).AddHours(23.0).AddMinutes(59.0);
+					DateTime rangeEnd = lastMinute.AddSeconds(59.0);
+					dictionary.Add(rangeStart.ToString(), new string[1] { rangeEnd.ToString() });
 				}
 			}
 			catch (Exception ex)
@@ -884,13 +884,13 @@ namespace IxneVio
 				sessionIndex = 1;
 				if (dbType == 0)
 				{
-					using (OleDbCommand oleDbCommand = new OleDbCommand(string.Format("SELECT Max([SessionIndex]) FROM [{0}]", TableName), oledbconn))
+					using (OleDbCommand maxSessionCommand = new OleDbCommand(string.Format("SELECT Max([SessionIndex]) FROM [{0}]", TableName), oledbconn))
 					{
 						try
 						{
 							// The unboxing cast succeeds only when the provider returns an Int32.
 							// Any other numeric type throws and the index stays at 1.
-							sessionIndex = (int)oleDbCommand.ExecuteScalar();
+							sessionIndex = (int)maxSessionCommand.ExecuteScalar();
 							sessionIndex++;
 						}
 						catch (Exception ex)
@@ -898,39 +898,39 @@ namespace IxneVio
 							ErrorLog.ActiveErrorLogWriter.WriteToLog("Sample", "GetSessionIndex", ex.Message);
 						}
 					}
-					using (OleDbCommand oleDbCommand2 = new OleDbCommand(string.Format("SELECT Max([CurrentDate]) FROM [{0}]", TableName), oledbconn))
+					using (OleDbCommand maxDateCommand = new OleDbCommand(string.Format("SELECT Max([CurrentDate]) FROM [{0}]", TableName), oledbconn))
 					{
 						try
 						{
 							// Keeps the construction-time Now when the table is empty or the value
 							// is not a DateTime.
-							dateCollectionTime = (DateTime)oleDbCommand2.ExecuteScalar();
+							dateCollectionTime = (DateTime)maxDateCommand.ExecuteScalar();
 						}
-						catch (Exception ex2)
+						catch (Exception ex)
 						{
-							ErrorLog.ActiveErrorLogWriter.WriteToLog("Sample", "GetSessionIndex", ex2.Message);
+							ErrorLog.ActiveErrorLogWriter.WriteToLog("Sample", "GetSessionIndex", ex.Message);
 						}
 					}
 					return;
 				}
 				if (dbType == 1)
 				{
-					using (SqlCommand sqlCommand = new SqlCommand(string.Format("SELECT Max([SessionIndex]) FROM [dbo].[{0}]", TableName), sqlCOnnection))
+					using (SqlCommand maxSessionCommand = new SqlCommand(string.Format("SELECT Max([SessionIndex]) FROM [dbo].[{0}]", TableName), sqlCOnnection))
 					{
 						try
 						{
-							sessionIndex = (int)sqlCommand.ExecuteScalar();
+							sessionIndex = (int)maxSessionCommand.ExecuteScalar();
 							sessionIndex++;
 						}
 						catch
 						{
 						}
 					}
-					using (SqlCommand sqlCommand2 = new SqlCommand(string.Format("SELECT Max([CurrentDate]) FROM [dbo].[{0}]", TableName), sqlCOnnection))
+					using (SqlCommand maxDateCommand = new SqlCommand(string.Format("SELECT Max([CurrentDate]) FROM [dbo].[{0}]", TableName), sqlCOnnection))
 					{
 						try
 						{
-							dateCollectionTime = (DateTime)sqlCommand2.ExecuteScalar();
+							dateCollectionTime = (DateTime)maxDateCommand.ExecuteScalar();
 						}
 						catch
 						{
@@ -938,34 +938,34 @@ namespace IxneVio
 					}
 					return;
 				}
-				using (SQLiteCommand sqlCommand3 = new SQLiteCommand(string.Format("SELECT Max([SessionIndex]) FROM [{0}]", TableName), Sqliteconn))
+				using (SQLiteCommand maxSessionCommand = new SQLiteCommand(string.Format("SELECT Max([SessionIndex]) FROM [{0}]", TableName), Sqliteconn))
 				{
 					try
 					{
 						// Going through the string and int.Parse accepts whatever integer type
 						// SQLite returns. DBNull turns into "", which fails to parse and leaves
 						// the index at 1.
-						sessionIndex = int.Parse(sqlCommand3.ExecuteScalar().ToString());
+						sessionIndex = int.Parse(maxSessionCommand.ExecuteScalar().ToString());
 						sessionIndex++;
 					}
 					catch
 					{
 					}
 				}
-				using (SQLiteCommand sqlCommand4 = new SQLiteCommand(string.Format("SELECT Max([CurrentDate]) FROM [{0}]", TableName), Sqliteconn))
+				using (SQLiteCommand maxDateCommand = new SQLiteCommand(string.Format("SELECT Max([CurrentDate]) FROM [{0}]", TableName), Sqliteconn))
 				{
 					try
 					{
-						dateCollectionTime = DateTime.Parse(sqlCommand4.ExecuteScalar().ToString());
+						dateCollectionTime = DateTime.Parse(maxDateCommand.ExecuteScalar().ToString());
 					}
 					catch
 					{
 					}
 				}
 			}
-			catch (Exception ex3)
+			catch (Exception ex)
 			{
-				ErrorLog.ActiveErrorLogWriter.WriteToLog("ExchgReportViewer", "GetSessionIndex()", ex3.Message);
+				ErrorLog.ActiveErrorLogWriter.WriteToLog("ExchgReportViewer", "GetSessionIndex()", ex.Message);
 			}
 		}
 
@@ -979,11 +979,11 @@ namespace IxneVio
 					stringBuilder.Append(string.Format("INSERT INTO [{0}] ", TableName));
 					stringBuilder.Append("(");
 					DataColumnCollection columns = dt.Columns;
-					foreach (DataColumn item in columns)
+					foreach (DataColumn column in columns)
 					{
 						try
 						{
-							stringBuilder.Append(string.Format("[{0}], ", item.ColumnName));
+							stringBuilder.Append(string.Format("[{0}], ", column.ColumnName));
 						}
 						catch (Exception ex)
 						{
@@ -997,38 +997,38 @@ namespace IxneVio
 					stringBuilder.Append(" VALUES (");
 					OleDbCommand oleDbCommand = new OleDbCommand();
 					DataColumnCollection columns2 = dt.Columns;
-					foreach (DataColumn item2 in columns2)
+					foreach (DataColumn column in columns2)
 					{
-						string text = row[item2.ColumnName].ToString();
+						string cellValue = row[column.ColumnName].ToString();
 						// Empty strings are stored as NULL rather than as empty text.
-						if (text == "")
+						if (cellValue == "")
 						{
-							text = null;
+							cellValue = null;
 						}
 						stringBuilder.Append("?, ");
 						// OleDb binds "?" placeholders by position and ignores names, so
 						// parameters must be added in the same column order as the list above.
-						oleDbCommand.Parameters.AddWithValue("@p" + oleDbCommand.Parameters.Count, (object)text ?? DBNull.Value);
+						oleDbCommand.Parameters.AddWithValue("@p" + oleDbCommand.Parameters.Count, (object)cellValue ?? DBNull.Value);
 					}
 					stringBuilder.Remove(stringBuilder.Length - 2, 1);
-					string text2 = stringBuilder.Append(")").ToString();
+					string insertQuery = stringBuilder.Append(")").ToString();
 					// Collapses doubled brackets when a table or column name already carried its
 					// own.
-					if (text2.ToLower().Contains("[["))
+					if (insertQuery.ToLower().Contains("[["))
 					{
-						text2 = text2.Replace("[[", "[");
+						insertQuery = insertQuery.Replace("[[", "[");
 					}
-					if (text2.ToLower().Contains("]]"))
+					if (insertQuery.ToLower().Contains("]]"))
 					{
-						text2 = text2.Replace("]]", "]");
+						insertQuery = insertQuery.Replace("]]", "]");
 					}
-					oleDbCommand.CommandText = text2;
+					oleDbCommand.CommandText = insertQuery;
 					oleDbCommand.Connection = oledbconn;
 					oleDbCommand.ExecuteNonQuery();
 				}
-				catch (Exception ex2)
+				catch (Exception ex)
 				{
-					ErrorLog.ActiveErrorLogWriter.WriteToLog("FrmMailVolumeStatus", "loadinmdb", ex2.Message);
+					ErrorLog.ActiveErrorLogWriter.WriteToLog("FrmMailVolumeStatus", "loadinmdb", ex.Message);
 				}
 			}
 		}
@@ -1043,11 +1043,11 @@ namespace IxneVio
 					stringBuilder.Append(string.Format("INSERT INTO [{0}] ", TableName));
 					stringBuilder.Append("(");
 					DataColumnCollection columns = dt.Columns;
-					foreach (DataColumn item in columns)
+					foreach (DataColumn column in columns)
 					{
 						try
 						{
-							stringBuilder.Append(string.Format("[{0}], ", item.ColumnName));
+							stringBuilder.Append(string.Format("[{0}], ", column.ColumnName));
 						}
 						catch (Exception ex)
 						{
@@ -1059,36 +1059,36 @@ namespace IxneVio
 					stringBuilder.Append(" VALUES (");
 					SQLiteCommand sqliteCommand = new SQLiteCommand();
 					DataColumnCollection columns2 = dt.Columns;
-					foreach (DataColumn item2 in columns2)
+					foreach (DataColumn column in columns2)
 					{
-						string text = row[item2.ColumnName].ToString();
-						if (text == "")
+						string cellValue = row[column.ColumnName].ToString();
+						if (cellValue == "")
 						{
-							text = null;
+							cellValue = null;
 						}
 						// SQLite binds by name, so each placeholder is written with the same @p<n>
 						// name as its parameter.
 						string parameterName = "@p" + sqliteCommand.Parameters.Count;
 						stringBuilder.Append(string.Format("{0}, ", parameterName));
-						sqliteCommand.Parameters.AddWithValue(parameterName, (object)text ?? DBNull.Value);
+						sqliteCommand.Parameters.AddWithValue(parameterName, (object)cellValue ?? DBNull.Value);
 					}
 					stringBuilder.Remove(stringBuilder.Length - 2, 1);
-					string text2 = stringBuilder.Append(")").ToString();
-					if (text2.ToLower().Contains("[["))
+					string insertQuery = stringBuilder.Append(")").ToString();
+					if (insertQuery.ToLower().Contains("[["))
 					{
-						text2 = text2.Replace("[[", "[");
+						insertQuery = insertQuery.Replace("[[", "[");
 					}
-					if (text2.ToLower().Contains("]]"))
+					if (insertQuery.ToLower().Contains("]]"))
 					{
-						text2 = text2.Replace("]]", "]");
+						insertQuery = insertQuery.Replace("]]", "]");
 					}
-					sqliteCommand.CommandText = text2;
+					sqliteCommand.CommandText = insertQuery;
 					sqliteCommand.Connection = oledbconn;
 					sqliteCommand.ExecuteNonQuery();
 				}
-				catch (Exception ex2)
+				catch (Exception ex)
 				{
-					ErrorLog.ActiveErrorLogWriter.WriteToLog("FrmMailVolumeStatus", "loadinsqlite", ex2.Message);
+					ErrorLog.ActiveErrorLogWriter.WriteToLog("FrmMailVolumeStatus", "loadinsqlite", ex.Message);
 				}
 			}
 		}
@@ -1112,9 +1112,9 @@ namespace IxneVio
 					ErrorLog.ActiveErrorLogWriter.WriteToLog("FrmMailVolumeStatus", "SqlCopy", "Inside Sql Bulk Copy" + ex.Message);
 				}
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				ErrorLog.ActiveErrorLogWriter.WriteToLog("FrmMailVolumeStatus", "SqlCopy", ex2.Message);
+				ErrorLog.ActiveErrorLogWriter.WriteToLog("FrmMailVolumeStatus", "SqlCopy", ex.Message);
 			}
 		}
 
@@ -1425,9 +1425,9 @@ namespace IxneVio
 					break;
 				}
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				ErrorLog.ActiveErrorLogWriter.WriteToLog("FrmMailVolumeStatus", "ConvertValueToDbType", ex2.Message);
+				ErrorLog.ActiveErrorLogWriter.WriteToLog("FrmMailVolumeStatus", "ConvertValueToDbType", ex.Message);
 			}
 			return result;
 		}
