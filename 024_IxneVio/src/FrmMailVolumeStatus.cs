@@ -284,7 +284,6 @@ namespace IxneVio
 					"junk email",
 					"conversation action settings"
 				});
-				Dictionary<string, string[]> dictionary = new Dictionary<string, string[]>();
                 Folder folder = null;
                 List<SearchFilter> searchFilters = new List<SearchFilter>();
                 List<WellKnownFolderName> folderKinds = new List<WellKnownFolderName>();
@@ -357,7 +356,6 @@ namespace IxneVio
                             ObjectName = recipient.Value[0];                            
                             MailboxName = recipient.Value[1];
                             string key = recipient.Key;
-                            string text3 = recipient.Value[0];
                             if (InvokeRequired)
                             {
                                 this.Invoke(new MethodInvoker(delegate ()
@@ -804,7 +802,6 @@ namespace IxneVio
 			Dictionary<string, string[]> dictionary = new Dictionary<string, string[]>();
 			try
 			{
-				string text = string.Empty;
 				if (DateRangeValues.ToLower() == "today")
 				{
 					DateTime rangeStart = DateTime.Parse(GetDateRange(DateRangeValues), CultureInfo.InvariantCulture);
