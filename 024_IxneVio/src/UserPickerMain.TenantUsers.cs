@@ -58,10 +58,10 @@ namespace IxneVio
 					DataTable dataTable = new DataTable();
 					PSCredential pSCredential = null;
 					Runspace rsExchangeSession = null;
-					DateTime dateTime = DateTime.Now;
-					List<Group> list = new List<Group>();
-					string text = string.Empty;
-					List<PropertyBag> list2 = new List<PropertyBag>();
+					DateTime collectionTime = DateTime.Now;
+					List<Group> groups = new List<Group>();
+					string groupType = string.Empty;
+					List<PropertyBag> graphUsers = new List<PropertyBag>();
 					// Without MFA, a new runspace is opened from the stored user name and password
 					// on every call, and the finally block closes it. With MFA, one runspace is
 					// kept in Valuestore and reused, so it is never closed here.
@@ -69,9 +69,9 @@ namespace IxneVio
 					{
 						SecureString secureString = new SecureString();
 						string password = Password;
-						foreach (char value in password)
+						foreach (char passwordChar in password)
 						{
-							secureString.AppendChar(value);
+							secureString.AppendChar(passwordChar);
 						}
 						pSCredential = new PSCredential(UserName, secureString);
 						WSManConnectionInfo connectionInfo = new WSManConnectionInfo(new Uri("https://outlook.office365.com/powershell-liveid/"), "http://schemas.microsoft.com/powershell/Microsoft.Exchange", (PSCredential)pSCredential);
@@ -126,23 +126,23 @@ namespace IxneVio
 						else if (Reports == 2)
 						{
 							IGraphServiceGroupsCollectionPage graphServiceGroupsCollectionPage = Common.GetActiveDirectoryClientAsApplication(Valuestore.TenantId, Valuestore.ApplicationId).Groups.Request().GetAsync().Result;
-							bool flag2 = false;
+							bool morePages = false;
 							// Graph returns groups one page at a time. The loop follows
-							// NextPageRequest until it is null, so every page ends up in list.
+							// NextPageRequest until it is null, so every page ends up in groups.
 							do
 							{
-								flag2 = false;
-								foreach (Group item in graphServiceGroupsCollectionPage.CurrentPage.ToList())
+								morePages = false;
+								foreach (Group group in graphServiceGroupsCollectionPage.CurrentPage.ToList())
 								{
-									list.Add(item);
+									groups.Add(group);
 								}
 								if (graphServiceGroupsCollectionPage.NextPageRequest != null)
 								{
 									graphServiceGroupsCollectionPage = graphServiceGroupsCollectionPage.NextPageRequest.GetAsync().Result;
-									flag2 = true;
+									morePages = true;
 								}
 							}
-							while (flag2);
+							while (morePages);
 						}
 						else if (Reports == 3)
 						{
@@ -172,7 +172,7 @@ namespace IxneVio
 									requestUri = rootObject.nextPage;
 								}
 								HttpResponseMessage httpResponseMessage = httpClient.GetAsync(requestUri, HttpCompletionOption.ResponseContentRead).Result;
-								string value = httpResponseMessage.Content.ReadAsStringAsync().Result;
+								string responseBody = httpResponseMessage.Content.ReadAsStringAsync().Result;
 								try
 								{
 									// A failed response is only logged. Its body is still
@@ -181,23 +181,23 @@ namespace IxneVio
 									if (!httpResponseMessage.IsSuccessStatusCode)
 									{
 										ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "enemerategetuser", httpResponseMessage.ReasonPhrase);
-										ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "enemerategetuser", value);
+										ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "enemerategetuser", responseBody);
 									}
 								}
 								catch
 								{
 								}
 								// The body is parsed as JSON as it is, backslashes included.
-								rootObject = JsonConvert.DeserializeObject<RootObject>(value);
-								foreach (PropertyBag value2 in rootObject.value)
+								rootObject = JsonConvert.DeserializeObject<RootObject>(responseBody);
+								foreach (PropertyBag graphUser in rootObject.value)
 								{
 									try
 									{
-										list2.Add(value2);
+										graphUsers.Add(graphUser);
 									}
-									catch (Exception ex3)
+									catch (Exception ex)
 									{
-										ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "enumerategetuser", ex3.Message);
+										ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "enumerategetuser", ex.Message);
 									}
 								}
 							}
@@ -219,95 +219,95 @@ namespace IxneVio
 						if (Reports == 0 || Reports == 3 || Reports == 4 || Reports == 1)
 						{
 							Collection<PSObject> collection = powerShell.Invoke();
-							foreach (PSObject item2 in collection)
+							foreach (PSObject mailbox in collection)
 							{
 								// The Discovery Search Mailbox is left out of the picker.
-								if (((PSMemberInfo)item2.Properties["DisplayName"]).Value.ToString() != "Discovery Search Mailbox")
+								if (((PSMemberInfo)mailbox.Properties["DisplayName"]).Value.ToString() != "Discovery Search Mailbox")
 								{
-									DataRow row = dataTable.NewRow();
-									row["Display Name"] = ((PSMemberInfo)item2.Properties["DisplayName"]).Value.ToString();
+									DataRow mailboxRow = dataTable.NewRow();
+									mailboxRow["Display Name"] = ((PSMemberInfo)mailbox.Properties["DisplayName"]).Value.ToString();
 
-									row["E-mail Address"] = ((PSMemberInfo)item2.Properties["primarysmtpaddress"]).Value.ToString();
-									row["Distinguished Name"] = ((PSMemberInfo)item2.Properties["DistinguishedName"]).Value.ToString();
-									row["Alias"] = ((PSMemberInfo)item2.Properties["Alias"]).Value.ToString();
-									row["Identity"] = ((PSMemberInfo)item2.Properties["Identity"]).Value.ToString();
-									row["ObjectType"] = "user";
-									row["Recipient Type"] = "";
+									mailboxRow["E-mail Address"] = ((PSMemberInfo)mailbox.Properties["primarysmtpaddress"]).Value.ToString();
+									mailboxRow["Distinguished Name"] = ((PSMemberInfo)mailbox.Properties["DistinguishedName"]).Value.ToString();
+									mailboxRow["Alias"] = ((PSMemberInfo)mailbox.Properties["Alias"]).Value.ToString();
+									mailboxRow["Identity"] = ((PSMemberInfo)mailbox.Properties["Identity"]).Value.ToString();
+									mailboxRow["ObjectType"] = "user";
+									mailboxRow["Recipient Type"] = "";
 									// Every row in this run is stamped with sessionIndex + 1, so
 									// all rows from one collection share one index.
-									row["Session Index"] = sessionIndex + 1;
+									mailboxRow["Session Index"] = sessionIndex + 1;
 									// The timestamp is formatted with the invariant culture before
 									// conversion, so the stored value does not depend on the local
 									// date format.
-									row["Current Date"] = ConvertValueToDbtype(dateTime.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
-									row["Context Login"] = Environment.UserDomainName + "\\" + Environment.UserName;
-									dataTable.Rows.Add(row);
+									mailboxRow["Current Date"] = ConvertValueToDbtype(collectionTime.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+									mailboxRow["Context Login"] = Environment.UserDomainName + "\\" + Environment.UserName;
+									dataTable.Rows.Add(mailboxRow);
 									dataTable.AcceptChanges();
 								}
 							}
 						}
 						else if (Reports == 5)
 						{
-							foreach (PropertyBag item3 in list2)
+							foreach (PropertyBag graphUser in graphUsers)
 							{
 								try
 								{
-									DataRow dataRow = dataTable.NewRow();
-									dataRow["Display Name"] = item3.displayName;
-									dataRow["E-mail Address"] = item3.userPrincipalName;
+									DataRow userRow = dataTable.NewRow();
+									userRow["Display Name"] = graphUser.displayName;
+									userRow["E-mail Address"] = graphUser.userPrincipalName;
 									// For Graph users, the given name goes into the Distinguished
 									// Name column. Alias and ObjectType stay empty.
-									dataRow["Distinguished Name"] = item3.givenName;
-									dataRow["Identity"] = item3.id;
-									dataRow["Session Index"] = sessionIndex + 1;
-									dataRow["Current Date"] = ConvertValueToDbtype(dateTime.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
-									dataRow["Context Login"] = Environment.UserDomainName + "\\" + Environment.UserName;
-									dataTable.Rows.Add(dataRow);
+									userRow["Distinguished Name"] = graphUser.givenName;
+									userRow["Identity"] = graphUser.id;
+									userRow["Session Index"] = sessionIndex + 1;
+									userRow["Current Date"] = ConvertValueToDbtype(collectionTime.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+									userRow["Context Login"] = Environment.UserDomainName + "\\" + Environment.UserName;
+									dataTable.Rows.Add(userRow);
 									dataTable.AcceptChanges();
 								}
-								catch (Exception ex4)
+								catch (Exception ex)
 								{
-									ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", ex4.Message);
+									ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", ex.Message);
 								}
 							}
 						}
 						else
 						{
-							foreach (Group item4 in list)
+							foreach (Group group in groups)
 							{
 								// Groups whose Mail is null or an empty string are skipped.
-								if (!string.IsNullOrEmpty(item4.Mail))
+								if (!string.IsNullOrEmpty(group.Mail))
 								{
-									string text2 = item4.Id;
-									string text3 = item4.DisplayName;
-									string text4 = item4.Mail;
-									text = string.Empty;
+									string groupId = group.Id;
+									string displayName = group.DisplayName;
+									string mailAddress = group.Mail;
+									groupType = string.Empty;
 									// Unified is checked first, so a Microsoft 365 group is never
 									// labelled a security group even when SecurityEnabled is true.
-									if (item4.GroupTypes.ToList().Count > 0 && item4.GroupTypes.Contains("Unified"))
+									if (group.GroupTypes.ToList().Count > 0 && group.GroupTypes.Contains("Unified"))
 									{
-										text = "office365groups";
+										groupType = "office365groups";
 									}
-									else if (item4.SecurityEnabled == true)
+									else if (group.SecurityEnabled == true)
 									{
-										text = "securitygroup";
+										groupType = "securitygroup";
 									}
 									else
 									{
-										text = "distributiongroups";
+										groupType = "distributiongroups";
 									}
-									bool? mailEnabled = item4.MailEnabled;
-									bool? securityEnabled = item4.SecurityEnabled;
-									DateTime createdDateTime = item4.CreatedDateTime.GetValueOrDefault().UtcDateTime.ToLocalTime();
-									DateTime renewedDateTime = item4.RenewedDateTime.GetValueOrDefault().UtcDateTime.ToLocalTime();
-									string visibility = item4.Visibility;
-									DataRow dataRow2 = dataTable.NewRow();
-									dataRow2["Display Name"] = text3;
-									dataRow2["E-mail Address"] = text4;
-									dataRow2["ObjectType"] = text;
-									dataRow2["Session Index"] = sessionIndex + 1;
-									dataRow2["Current Date"] = ConvertValueToDbtype(dateTime.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
-									dataTable.Rows.Add(dataRow2);
+									bool? mailEnabled = group.MailEnabled;
+									bool? securityEnabled = group.SecurityEnabled;
+									DateTime createdDateTime = group.CreatedDateTime.GetValueOrDefault().UtcDateTime.ToLocalTime();
+									DateTime renewedDateTime = group.RenewedDateTime.GetValueOrDefault().UtcDateTime.ToLocalTime();
+									string visibility = group.Visibility;
+									DataRow groupRow = dataTable.NewRow();
+									groupRow["Display Name"] = displayName;
+									groupRow["E-mail Address"] = mailAddress;
+									groupRow["ObjectType"] = groupType;
+									groupRow["Session Index"] = sessionIndex + 1;
+									groupRow["Current Date"] = ConvertValueToDbtype(collectionTime.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+									dataTable.Rows.Add(groupRow);
 									dataTable.AcceptChanges();
 								}
 							}
@@ -317,7 +317,7 @@ namespace IxneVio
 						RefreshAllUsers = true;
 						if (dataTable.Rows.Count > 0)
 						{
-							string text5;
+							string insertQuery;
 							// The store type is found from the connection object's ToString text:
 							// SQL Server, then OLE DB, then SQLite as the fallback.
 							if (Connection.ToString().ToLower().Contains("sqlconnection"))
@@ -364,7 +364,7 @@ namespace IxneVio
 								catch
 								{
 								}
-								foreach (DataRow row2 in dataTable.Rows)
+								foreach (DataRow row in dataTable.Rows)
 								{
 									try
 									{
@@ -385,9 +385,9 @@ namespace IxneVio
 											{
 												stringBuilder.Append($"[{column.ColumnName}], ");
 											}
-											catch (Exception ex7)
+											catch (Exception ex)
 											{
-												ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", ex7.Message);
+												ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", ex.Message);
 											}
 										}
 										// This removes the comma from the trailing ", " and leaves
@@ -395,64 +395,64 @@ namespace IxneVio
 										stringBuilder.Remove(stringBuilder.Length - 2, 1);
 										stringBuilder.Append(")");
 										stringBuilder.Append(" VALUES (");
-										foreach (DataColumn column2 in dataTable.Columns)
+										foreach (DataColumn column in dataTable.Columns)
 										{
-											string text6 = row2[column2.ColumnName].ToString();
+											string cellValue = row[column.ColumnName].ToString();
 											// Empty strings are stored as DBNull rather than as
 											// empty text.
-											if (text6 == "")
+											if (cellValue == "")
 											{
-												text6 = null;
+												cellValue = null;
 											}
 											// OLE DB binds "?" markers by position. The @p names
 											// do not matter, but the parameters must be added in
 											// column order.
 											stringBuilder.Append("?, ");
-											oleDbCommand.Parameters.AddWithValue($"@p{oleDbCommand.Parameters.Count}", (object)text6 ?? DBNull.Value);
+											oleDbCommand.Parameters.AddWithValue($"@p{oleDbCommand.Parameters.Count}", (object)cellValue ?? DBNull.Value);
 										}
 										stringBuilder.Remove(stringBuilder.Length - 2, 1);
-										text5 = stringBuilder.Append(")").ToString();
+										insertQuery = stringBuilder.Append(")").ToString();
 										// If tableName already carries brackets, wrapping it again
 										// gives "[[x]]". These replacements bring it back to
 										// "[x]".
-										if (text5.ToLower().Contains("[["))
+										if (insertQuery.ToLower().Contains("[["))
 										{
-											text5 = text5.Replace("[[", "[");
+											insertQuery = insertQuery.Replace("[[", "[");
 										}
-										if (text5.ToLower().Contains("]]"))
+										if (insertQuery.ToLower().Contains("]]"))
 										{
-											text5 = text5.Replace("]]", "]");
+											insertQuery = insertQuery.Replace("]]", "]");
 										}
-										oleDbCommand.CommandText = text5;
+										oleDbCommand.CommandText = insertQuery;
 										oleDbCommand.Connection = oleDbConnection;
 										oleDbCommand.ExecuteNonQuery();
 									}
-									catch (Exception ex8)
+									catch (Exception ex)
 									{
-										ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", ex8.Message);
+										ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", ex.Message);
 									}
 								}
 								recordsTable = getRecordsFromMdb(tableName, oleDbConnection);
 							}
 							else
 							{
-								SQLiteConnection obj3 = (SQLiteConnection)Connection;
+								SQLiteConnection sqliteConnection = (SQLiteConnection)Connection;
 								try
 								{
-									obj3.Open();
+									sqliteConnection.Open();
 								}
 								catch
 								{
 								}
 								// One transaction covers every SQLite insert. A row that fails is
 								// logged and skipped, and the rest are still committed.
-								SQLiteTransaction sQLiteTransaction = obj3.BeginTransaction();
-								SQLiteCommand sQLiteCommand = obj3.CreateCommand();
-								foreach (DataRow row3 in dataTable.Rows)
+								SQLiteTransaction sQLiteTransaction = sqliteConnection.BeginTransaction();
+								SQLiteCommand sQLiteCommand = sqliteConnection.CreateCommand();
+								foreach (DataRow row in dataTable.Rows)
 								{
 									try
 									{
-										StringBuilder stringBuilder2 = new StringBuilder();
+										StringBuilder stringBuilder = new StringBuilder();
 										// The same command object is reused for each row, so its
 										// parameters are cleared before the row's values are
 										// bound.
@@ -461,58 +461,58 @@ namespace IxneVio
 										{
 											tableName = "Cache_User_Mailbox";
 										}
-										stringBuilder2.Append($"INSERT INTO [{tableName}] ");
-										stringBuilder2.Append("(");
-										foreach (DataColumn column3 in dataTable.Columns)
+										stringBuilder.Append($"INSERT INTO [{tableName}] ");
+										stringBuilder.Append("(");
+										foreach (DataColumn column in dataTable.Columns)
 										{
 											try
 											{
-												stringBuilder2.Append($"[{column3.ColumnName}], ");
+												stringBuilder.Append($"[{column.ColumnName}], ");
 											}
-											catch (Exception ex10)
+											catch (Exception ex)
 											{
-												ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", ex10.Message);
+												ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", ex.Message);
 											}
 										}
-										stringBuilder2.Remove(stringBuilder2.Length - 2, 1);
-										stringBuilder2.Append(")");
-										stringBuilder2.Append(" VALUES (");
-										foreach (DataColumn column4 in dataTable.Columns)
+										stringBuilder.Remove(stringBuilder.Length - 2, 1);
+										stringBuilder.Append(")");
+										stringBuilder.Append(" VALUES (");
+										foreach (DataColumn column in dataTable.Columns)
 										{
-											string text7 = row3[column4.ColumnName].ToString();
-											if (text7 == "")
+											string cellValue = row[column.ColumnName].ToString();
+											if (cellValue == "")
 											{
-												text7 = null;
+												cellValue = null;
 											}
 											string parameterName = $"@p{sQLiteCommand.Parameters.Count}";
-											stringBuilder2.Append($"{parameterName}, ");
-											sQLiteCommand.Parameters.AddWithValue(parameterName, (object)text7 ?? DBNull.Value);
+											stringBuilder.Append($"{parameterName}, ");
+											sQLiteCommand.Parameters.AddWithValue(parameterName, (object)cellValue ?? DBNull.Value);
 										}
-										stringBuilder2.Remove(stringBuilder2.Length - 2, 1);
-										text5 = stringBuilder2.Append(")").ToString();
-										if (text5.ToLower().Contains("[["))
+										stringBuilder.Remove(stringBuilder.Length - 2, 1);
+										insertQuery = stringBuilder.Append(")").ToString();
+										if (insertQuery.ToLower().Contains("[["))
 										{
-											text5 = text5.Replace("[[", "[");
+											insertQuery = insertQuery.Replace("[[", "[");
 										}
-										if (text5.ToLower().Contains("]]"))
+										if (insertQuery.ToLower().Contains("]]"))
 										{
-											text5 = text5.Replace("]]", "]");
+											insertQuery = insertQuery.Replace("]]", "]");
 										}
-										sQLiteCommand.CommandText = text5;
+										sQLiteCommand.CommandText = insertQuery;
 										sQLiteCommand.ExecuteNonQuery();
 									}
-									catch (Exception ex11)
+									catch (Exception ex)
 									{
-										ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", ex11.Message);
+										ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", ex.Message);
 									}
 								}
 								sQLiteTransaction.Commit();
 								sQLiteCommand.Dispose();
-								recordsTable = getRecordsFromSqlite(tableName, obj3);
+								recordsTable = getRecordsFromSqlite(tableName, sqliteConnection);
 							}
 							// The collection time is shown even when nothing was fetched, so the
 							// label still updates after an empty result.
-							dateCollectionTime = dateTime;
+							dateCollectionTime = collectionTime;
 							Dispatcher.Invoke(delegate
 							{
 								lblDataCollectionTime.Content = dateCollectionTime.ToString();
@@ -520,22 +520,22 @@ namespace IxneVio
 						}
 						else
 						{
-							dateCollectionTime = dateTime;
+							dateCollectionTime = collectionTime;
 							Dispatcher.Invoke(delegate
 							{
 								lblDataCollectionTime.Content = dateCollectionTime.ToString();
 							});
 						}
 					}
-					catch (Exception ex12)
+					catch (Exception ex)
 					{
-						ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", ex12.Message);
+						ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", ex.Message);
 					}
 					finally
 					{
 						try
 						{
-							dateCollectionTime = dateTime;
+							dateCollectionTime = collectionTime;
 							powerShell?.Dispose();
 							powerShell = null;
 							pSCredential = null;
@@ -548,15 +548,15 @@ namespace IxneVio
 								rsExchangeSession = null;
 							}
 						}
-						catch (Exception ex13)
+						catch (Exception ex)
 						{
-							ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", ex13.Message);
+							ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", ex.Message);
 						}
 					}
 				}
-				int num = 1;
+				int listedCount = 1;
 				List<ListviewCol> Listviewcollection = new List<ListviewCol>();
-				List<string> list3 = new List<string>();
+				List<string> listedAddresses = new List<string>();
 				Dispatcher.Invoke(delegate
 				{
 					lvwSelectedUsers.ItemsSource = null;
@@ -577,28 +577,28 @@ namespace IxneVio
 				}
 				if (recordsTable.Rows.Count > 0)
 				{
-					foreach (DataRow row4 in recordsTable.Rows)
+					foreach (DataRow row in recordsTable.Rows)
 					{
 						try
 						{
 							bool lstItem = false;
-							string lstName = row4[0].ToString();
-							string lstEmailAddr = row4[1].ToString();
-							string lstDistName = row4[2].ToString();
-							string lstAlias = row4[3].ToString();
-							string lstIdentity = row4[4].ToString();
-							string lstAccountType = row4[5].ToString();
+							string lstName = row[0].ToString();
+							string lstEmailAddr = row[1].ToString();
+							string lstDistName = row[2].ToString();
+							string lstAlias = row[3].ToString();
+							string lstIdentity = row[4].ToString();
+							string lstAccountType = row[5].ToString();
 							string lstColor = "No";
 							// Rows are de-duplicated by e-mail address. The first row with a given
 							// address wins, and later ones are dropped.
-							if (!list3.Contains(lstEmailAddr))
+							if (!listedAddresses.Contains(lstEmailAddr))
 							{
-								list3.Add(lstEmailAddr);
+								listedAddresses.Add(lstEmailAddr);
 								// The item is built and added on the UI thread through
 								// Dispatcher.Invoke.
 								Dispatcher.Invoke(delegate
 								{
-									ListviewCol item5 = new ListviewCol
+									ListviewCol listItem = new ListviewCol
 									{
 										Tag = lstEmailAddr,
 										MBItem = lstItem,
@@ -610,14 +610,14 @@ namespace IxneVio
 										MBType = lstAccountType,
 										MBColor = lstColor
 									};
-									Listviewcollection.Add(item5);
+									Listviewcollection.Add(listItem);
 								});
-								num++;
+								listedCount++;
 							}
 						}
-						catch (Exception ex14)
+						catch (Exception ex)
 						{
-							ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", ex14.Message);
+							ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", ex.Message);
 						}
 					}
 					Dispatcher.Invoke(delegate
@@ -647,9 +647,9 @@ namespace IxneVio
 					});
 				}
 			}
-			catch (Exception ex15)
+			catch (Exception ex)
 			{
-				ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", ex15.Message);
+				ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", ex.Message);
 			}
 		}
 
@@ -675,9 +675,9 @@ namespace IxneVio
 				}
 				return result;
 			}
-			catch (Exception ex1)
+			catch (Exception ex)
 			{
-				ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetUserCreationDate", ex1.Message);
+				ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetUserCreationDate", ex.Message);
 				return result;
 			}
 		}
@@ -702,9 +702,9 @@ namespace IxneVio
 				}
 				return result;
 			}
-			catch (Exception ex1)
+			catch (Exception ex)
 			{
-				ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetUserCreationDate", ex1.Message);
+				ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetUserCreationDate", ex.Message);
 				return result;
 			}
 		}
@@ -766,9 +766,9 @@ namespace IxneVio
 					recordsTable = getRecordsFromSqlite($"[{tableName}]", sQLiteConnection);
 				}
 			}
-			catch (Exception ex9)
+			catch (Exception ex)
 			{
-				ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "EnumerateRecipients", ex9.Message);
+				ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "EnumerateRecipients", ex.Message);
 			}
 		}
 
