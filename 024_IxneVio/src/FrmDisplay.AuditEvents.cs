@@ -290,12 +290,12 @@ namespace IxneVio
                     // Monday gives Tuesday's date.
                     if (cmbDateText == "Today")
                     {
-                        var dt21 = DateTime.Now;
-                        dt21 = dt21.AddDays(1);
+                        var tomorrow = DateTime.Now;
+                        tomorrow = tomorrow.AddDays(1);
 
                         // The date string is converted with the invariant culture, so the format
                         // does not depend on the machine's locale.
-                        eDate = ConvertValueToDbtype(dt21.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), "");
+                        eDate = ConvertValueToDbtype(tomorrow.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), "");
                     }
 
                     var value = MailSuite.Support.Common.OpenSQLConnection("", "", "", 0, "", out sqlcon, out accesscon, out sqlitecon, 2, "CreateAuditReportTables", dbPath3);
