@@ -761,7 +761,7 @@ namespace IxneVio
                     // shown.
                     if (GroupAttributesDialog.GroupitemmappingList != null && GroupAttributesDialog.GroupitemmappingList.mappingDetails.Count > 0)
                     {
-                            bool flag = false;
+                            bool fetchStarted = false;
                             lblNoobject.Visibility = Visibility.Hidden;
                             tableName = "Cache_AllGroups";
                             EnumerateUsersfromDB();
@@ -772,13 +772,13 @@ namespace IxneVio
                             {
                                 InvalidateControls();
                                 lblstatus.Visibility = Visibility.Hidden;
-                                flag = true;
+                                fetchStarted = true;
                                 backGroundworker = new BackgroundWorker();
                                 backGroundworker.DoWork += backgroundworker_DoWork;
                                 backGroundworker.RunWorkerCompleted += backgroundworker_RunWorkerCompleted;
                                 backGroundworker.RunWorkerAsync();
                             }
-                            if (!flag)
+                            if (!fetchStarted)
                             {
                                 if (recordsTable.Rows.Count > 0)
                                 {
