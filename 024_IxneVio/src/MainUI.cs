@@ -715,7 +715,7 @@ namespace IxneVio
                     }
                 }
 
-                string s2 = $@"{Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)}\{@"Pelvera"}\{"Pelvera Office 365 Management Suite"}\{@"6x"}";
+                string appDataPath = $@"{Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)}\{@"Pelvera"}\{"Pelvera Office 365 Management Suite"}\{@"6x"}";
 
                 if (!Directory.Exists(logFolder))
                 {
@@ -752,7 +752,7 @@ namespace IxneVio
 
                 // appDataPath always points at the fixed folder under ProgramData. Only
                 // PublicFolderPath follows the movable location.
-                Valuestore.appDataPath = s2;
+                Valuestore.appDataPath = appDataPath;
                 Valuestore.PublicFolderPath = logFolder;
 
             }
