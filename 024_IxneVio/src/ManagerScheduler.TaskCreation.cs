@@ -22,14 +22,14 @@ namespace IxneVio
     {
         private void UdDay_KeyPress(object sender, KeyPressEventArgs e)
         {
-            bool flag = !char.IsNumber(e.KeyChar) & !(Strings.Asc(e.KeyChar) == 8);
-            if (flag)
+            bool notDigitOrBackspace = !char.IsNumber(e.KeyChar) & !(Strings.Asc(e.KeyChar) == 8);
+            if (notDigitOrBackspace)
             {
                 e.Handled = true;
                 return;
             }
-            bool flag2 = Strings.Len(this.UdDay.Text) == 4 & char.IsNumber(e.KeyChar);
-            if (flag2)
+            bool lengthReached = Strings.Len(this.UdDay.Text) == 4 & char.IsNumber(e.KeyChar);
+            if (lengthReached)
             {
                 e.Handled = true;
             }
@@ -47,7 +47,7 @@ namespace IxneVio
 
         private void btnFinish_Click(object sender, EventArgs e)
         {
-            bool flag = true;
+            bool validTaskName = true;
             if (txtTaskName.Text.Trim() == "")
             {
                 MessageBox.Show("Task Name cannot be empty", "Task", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
@@ -55,9 +55,9 @@ namespace IxneVio
             }
             if (txtTaskName.Text.Trim().IndexOfAny(Path.GetInvalidFileNameChars()) != -1 || txtTaskName.Text.Trim().Contains('.'))
             {
-                flag = false;
+                validTaskName = false;
             }
-            if (flag)
+            if (validTaskName)
             {
                 ScheduleTaskCreation();
             }
