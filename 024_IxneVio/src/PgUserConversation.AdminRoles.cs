@@ -691,24 +691,24 @@ HttpCompletionOption.ResponseContentRead).Result;
                             {
                                 if (PSOutput.Count > 0)
                                 {
-                                    foreach (PSObject obj in PSOutput)
+                                    foreach (PSObject group in PSOutput)
                                     {
                                         DataRow dr = dbTable.NewRow();
                                         // A property that is missing or null throws here. That
                                         // exception goes to the catch below and ends the loop for
                                         // all remaining groups. Rows already added are kept and
                                         // still saved.
-                                        dr["Display Name"] = obj.Properties["DisplayName"].Value.ToString();
-                                        dr["E-mail Address"] = obj.Properties["primarysmtpaddress"].Value.ToString();
-                                        dr["Distinguished Name"] = obj.Properties["DistinguishedName"].Value.ToString();
-                                        dr["Alias"] = obj.Properties["Alias"].Value.ToString();
-                                        dr["Identity"] = obj.Properties["Identity"].Value.ToString();
+                                        dr["Display Name"] = group.Properties["DisplayName"].Value.ToString();
+                                        dr["E-mail Address"] = group.Properties["primarysmtpaddress"].Value.ToString();
+                                        dr["Distinguished Name"] = group.Properties["DistinguishedName"].Value.ToString();
+                                        dr["Alias"] = group.Properties["Alias"].Value.ToString();
+                                        dr["Identity"] = group.Properties["Identity"].Value.ToString();
                                         dr["ObjectType"] = "group";
-                                        dr["Recipient Type"] = obj.Properties["RecipientType"].Value.ToString();
+                                        dr["Recipient Type"] = group.Properties["RecipientType"].Value.ToString();
                                         // The date values are stored as returned. The OleDb and
                                         // SQLite paths later turn them into text with ToString.
-                                        dr["Created Date"] = obj.Properties["WhenCreated"].Value;
-                                        dr["Modified Date"] = obj.Properties["WhenChanged"].Value;
+                                        dr["Created Date"] = group.Properties["WhenCreated"].Value;
+                                        dr["Modified Date"] = group.Properties["WhenChanged"].Value;
                                         dr["Session Index"] = this.sessionIndex + 1;
                                         dr["Current Date"] = ConvertValueToDbtype(dateCollectionTime.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), "System.DateTime");
                                         dr["Context Login"] = Environment.UserDomainName + "\\" + Environment.UserName;
@@ -718,7 +718,7 @@ HttpCompletionOption.ResponseContentRead).Result;
                                         // Members are written per group, right after the group's
                                         // row is added. A failure in this call also ends the group
                                         // loop.
-                                        WriteGroupUserstoDB(obj.Properties["Identity"].Value.ToString(), url, connInfo, runspace);
+                                        WriteGroupUserstoDB(group.Properties["Identity"].Value.ToString(), url, connInfo, runspace);
                                     }
                                 }
                             }

@@ -189,15 +189,15 @@ namespace IxneVio
                         {
                             uri = prop.nextPage;
                         }
-                        var response1 = client.GetAsync(uri, HttpCompletionOption.ResponseContentRead).Result;
-                        var result1 = response1.Content.ReadAsStringAsync().Result;
+                        var usersResponse = client.GetAsync(uri, HttpCompletionOption.ResponseContentRead).Result;
+                        var usersBody = usersResponse.Content.ReadAsStringAsync().Result;
                        
                         try
                         {
-                            if (!response1.IsSuccessStatusCode)
+                            if (!usersResponse.IsSuccessStatusCode)
                             {
-                                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetLicenseInfoUsers", response1.ReasonPhrase);
-                                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetLicenseInfoUsers", result1);
+                                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetLicenseInfoUsers", usersResponse.ReasonPhrase);
+                                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetLicenseInfoUsers", usersBody);
                             }
                         }
                         catch { }
@@ -205,7 +205,7 @@ namespace IxneVio
                         // The body is parsed even when the status check above failed. If it cannot
                         // be deserialised, the exception leaves the loop and is caught by the
                         // outer handler.
-                        prop = Newtonsoft.Json.JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(result1);
+                        prop = Newtonsoft.Json.JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(usersBody);
 
                         foreach (var getvalue in prop.value)
                         {
@@ -221,19 +221,19 @@ namespace IxneVio
                     }
                     while (!string.IsNullOrEmpty(prop.nextPage));
            
-                    foreach (MailSuite.Support.GraphProperties.PropertyBag user1 in PropertyList)
+                    foreach (MailSuite.Support.GraphProperties.PropertyBag user in PropertyList)
                     {
                         try
                         {
                             // A user who has assigned plans but none that match a held SKU gets no
                             // row at all. Only users with zero assigned plans reach the unlicensed
                             // branch below.
-                            if (user1.assignedPlans.Count > 0)
+                            if (user.assignedPlans.Count > 0)
                             {
                                 List<string> parentlicense = new List<string>();
                                 try
                                 {
-                                    foreach (var licenses in user1.assignedLicenses)
+                                    foreach (var licenses in user.assignedLicenses)
                                     {
                                         // Each assigned licence is reparsed from its string form
                                         // so its skuId can be read. A failure here leaves
@@ -247,7 +247,7 @@ namespace IxneVio
                                 {
                                     Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "getlicenseinfouser - getparentlicense", ex.Message);
                                 }
-                                foreach (var plan in user1.assignedPlans)
+                                foreach (var plan in user.assignedPlans)
                                 {
                                     try
                                     {
@@ -267,25 +267,25 @@ namespace IxneVio
                                                 if (parentlicense.Contains(property.skuId))
                                                 {
                                                     var dr = dbTableLicense.NewRow();
-                                                    dr["Display name"] = user1.displayName;
-                                                    dr["E-mail address"] = user1.userPrincipalName;
+                                                    dr["Display name"] = user.displayName;
+                                                    dr["E-mail address"] = user.userPrincipalName;
                                                     dr["Distinguished Name"] = "";
-                                                    dr["Alias"] = user1.displayName;
-                                                    dr["Identity"]=user1.id;
-                                                    dr["ObjectType"] = user1.userPrincipalName;
-                                                    dr["Recipient Type"] = user1.userType;
+                                                    dr["Alias"] = user.displayName;
+                                                    dr["Identity"]=user.id;
+                                                    dr["ObjectType"] = user.userPrincipalName;
+                                                    dr["Recipient Type"] = user.userType;
                                                     // DataColumnCollection name lookup ignores case when
                                                     // there is no exact match. "First Name", "Last Name"
                                                     // and "Usage Location" therefore resolve to the
                                                     // columns added above.
-                                                    dr["First Name"] = user1.givenName;
-                                                    dr["Last Name"] = user1.surname;
-                                                    dr["Department"] = user1.department;
-                                                    dr["Title"] = user1.jobTitle;
+                                                    dr["First Name"] = user.givenName;
+                                                    dr["Last Name"] = user.surname;
+                                                    dr["Department"] = user.department;
+                                                    dr["Title"] = user.jobTitle;
                                                     // Rows in this branch always report "Yes" when the
                                                     // user has any assigned licence. The unlicensed
                                                     // branch always writes "No".
-                                                    if (user1.assignedLicenses.Count > 0)
+                                                    if (user.assignedLicenses.Count > 0)
                                                     {
                                                         dr["Is Licensed"] = "Yes";
                                                     }
@@ -297,11 +297,11 @@ namespace IxneVio
                                                     dr["Service Name"] = property.servicePlanName;
                                                     dr["Service Type"] = property.skuId;
                                                     dr["Service Status"] = property.provisioningStatus;
-                                                    dr["City"] = user1.city;
-                                                    dr["State"] = user1.state;
-                                                    dr["Country"] = user1.country;
-                                                    dr["Usage Location"] = user1.usageLocation;
-                                                    dr["Created Date"] = user1.createdDateTime;
+                                                    dr["City"] = user.city;
+                                                    dr["State"] = user.state;
+                                                    dr["Country"] = user.country;
+                                                    dr["Usage Location"] = user.usageLocation;
+                                                    dr["Created Date"] = user.createdDateTime;
                                                     dr["Last Password Change"] = DBNull.Value;
                                                     dr["Last Logon"] = DBNull.Value;
                                                     // Rows are tagged with the next session index, not
@@ -330,13 +330,13 @@ namespace IxneVio
                                 // Columns not set here stay DBNull. That includes Identity, Title,
                                 // City, State, Country and Created Date.
                                 var drs = dbTableLicense.NewRow();
-                                drs["Display name"] = user1.displayName;
-                                drs["First Name"] = user1.givenName;
-                                drs["Last name"] = user1.surname;
-                                drs["E-mail address"] = user1.userPrincipalName;
-                                drs["Department"] = user1.department;
+                                drs["Display name"] = user.displayName;
+                                drs["First Name"] = user.givenName;
+                                drs["Last name"] = user.surname;
+                                drs["E-mail address"] = user.userPrincipalName;
+                                drs["Department"] = user.department;
                                 drs["Is Licensed"] = "No";
-                                drs["Usage Location"] = user1.usageLocation;
+                                drs["Usage Location"] = user.usageLocation;
                                 drs["Licenses"] = "";
                                 drs["Service Type"] = "";
                                 drs["Service Name"] = "";

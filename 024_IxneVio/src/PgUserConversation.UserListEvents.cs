@@ -35,14 +35,14 @@ namespace IxneVio
                     List<ListviewCol> Listviewcollection = new List<ListviewCol>();
                     List<string> UserCol = new List<string>();
 
-                    foreach (UsersInformation obj in filteredUsersColl)
+                    foreach (UsersInformation user in filteredUsersColl)
                     {
                         try
                         {
                             bool lstItem = false;
-                            string DisplayName = obj.DisplayName.ToString();
-                            string EmailAddr = obj.EmailAddress.ToString();
-                            string lstDistName = obj.DisplayName.ToString();
+                            string DisplayName = user.DisplayName.ToString();
+                            string EmailAddr = user.EmailAddress.ToString();
+                            string lstDistName = user.DisplayName.ToString();
                             string lstAlias = "";
                             string lstIdentity = "";
                             string lstAccountType = "";
@@ -396,17 +396,17 @@ namespace IxneVio
                     //user name and their attributes
                     List<ListviewCol> Listviewcollection = new List<ListviewCol>();
                     List<string> Userscoll = new List<string>();
-                    foreach (DataRow obj in recordsTable.Rows)
+                    foreach (DataRow row in recordsTable.Rows)
                     {
                         try
                         {
                             bool lstItem = false;
-                            string lstName = obj[0].ToString();
-                            string lstEmailAddr = obj[1].ToString();
-                            string lstDistName = obj[2].ToString();
-                            string lstAlias = obj[3].ToString();
-                            string lstIdentity = obj[4].ToString();
-                            string lstAccountType = obj[5].ToString();
+                            string lstName = row[0].ToString();
+                            string lstEmailAddr = row[1].ToString();
+                            string lstDistName = row[2].ToString();
+                            string lstAlias = row[3].ToString();
+                            string lstIdentity = row[4].ToString();
+                            string lstAccountType = row[5].ToString();
                             string lstColor = "No";
 
 
@@ -646,14 +646,14 @@ namespace IxneVio
 
                 this.Dispatcher.Invoke(new Action(() =>
                 {
-                    foreach (DataRow obj in recordsTable.Rows)
+                    foreach (DataRow row in recordsTable.Rows)
                     {
-                        string lstName = obj[0].ToString();
-                        string lstEmailAddr = obj[1].ToString();
-                        string lstDistName = obj[2].ToString();
-                        string lstAlias = obj[3].ToString();
-                        string lstIdentity = obj[4].ToString();
-                        string lstAccountType = obj[5].ToString();
+                        string lstName = row[0].ToString();
+                        string lstEmailAddr = row[1].ToString();
+                        string lstDistName = row[2].ToString();
+                        string lstAlias = row[3].ToString();
+                        string lstIdentity = row[4].ToString();
+                        string lstAccountType = row[5].ToString();
                         string lstColor = "No";
 
                         // Cached rows are de-duplicated by name. This also keeps
