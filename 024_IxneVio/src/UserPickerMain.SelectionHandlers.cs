@@ -429,7 +429,7 @@ namespace IxneVio
                     // The collection is cleared first so that adding every row cannot hit an
                     // existing key.
                     UserCollection.Clear();
-                    List<ListviewCol> list1 = new List<ListviewCol>();
+                    List<ListviewCol> listItems = new List<ListviewCol>();
 
                     foreach (ListviewCol listcol in lvwSelectedUsers.Items.Cast<ListviewCol>().Select(listcol => listcol).ToList())
                     {
@@ -438,12 +438,12 @@ namespace IxneVio
                         // the new state when ItemsSource is replaced. The search highlight is
                         // dropped (MBColor "No").
                         ListviewCol col = new ListviewCol() { Tag = listcol.MBEmailAddress, MBItem = true, MBName = listcol.MBName, MBEmailAddress = listcol.MBEmailAddress, MBDistingName = listcol.MBDistingName, MBAlias = listcol.MBAlias, MBIdentity = listcol.MBIdentity, MBType = listcol.MBType, MBColor = "No" };
-                        list1.Add(col);
+                        listItems.Add(col);
 
                         UserCollection.Add(listcol.MBEmailAddress, new string[] { listcol.MBName, listcol.MBDistingName, listcol.MBAlias, listcol.MBIdentity });    //For validating group items addition
                     }
 
-                    lvwSelectedUsers.ItemsSource = list1.OrderBy((ListviewCol User) => User.MBName);
+                    lvwSelectedUsers.ItemsSource = listItems.OrderBy((ListviewCol User) => User.MBName);
                     lblProgress.Content = string.Format("{0} user(s) selected.", UserCollection.Count);
                 }
             }
@@ -464,16 +464,16 @@ namespace IxneVio
                 {
                     // UserCollection stays empty after this, and every row is rebuilt unchecked.
                     UserCollection.Clear();
-                    List<ListviewCol> list1 = new List<ListviewCol>();
+                    List<ListviewCol> listItems = new List<ListviewCol>();
 
                     foreach (ListviewCol listcol in lvwSelectedUsers.Items.Cast<ListviewCol>().Select(listcol => listcol).ToList())
                     {
 
                         ListviewCol col = new ListviewCol() { Tag = listcol.MBEmailAddress, MBItem = false, MBName = listcol.MBName, MBEmailAddress = listcol.MBEmailAddress, MBDistingName = listcol.MBDistingName, MBAlias = listcol.MBAlias, MBIdentity = listcol.MBIdentity, MBType = listcol.MBType, MBColor = "No" };
-                        list1.Add(col);
+                        listItems.Add(col);
                     }
 
-                    lvwSelectedUsers.ItemsSource = list1.OrderBy((ListviewCol User) => User.MBName);
+                    lvwSelectedUsers.ItemsSource = listItems.OrderBy((ListviewCol User) => User.MBName);
                     lblProgress.Content = string.Format("{0} user(s) selected.", UserCollection.Count);
                 }
             }

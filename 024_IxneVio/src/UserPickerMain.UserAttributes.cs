@@ -95,22 +95,22 @@ namespace IxneVio
 
                     // .Result blocks the calling thread until the whole response body has been
                     // read.
-                    var response1 = http.GetAsync(url, System.Net.Http.HttpCompletionOption.ResponseContentRead).Result;
-                    var content1 = System.Web.HttpUtility.HtmlDecode(response1.Content.ReadAsStringAsync().Result);
+                    var skuResponse = http.GetAsync(url, System.Net.Http.HttpCompletionOption.ResponseContentRead).Result;
+                    var skuContent = System.Web.HttpUtility.HtmlDecode(skuResponse.Content.ReadAsStringAsync().Result);
 
                     try
                     {
                         // A failed status is only logged. Parsing still goes ahead on the error
                         // body, and any parse failure is caught by the outer handler.
-                        if (!response1.IsSuccessStatusCode)
+                        if (!skuResponse.IsSuccessStatusCode)
                         {
-                            ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetLicenseInfoUsers", response1.ReasonPhrase);
-                            ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetLicenseInfoUsers", content1);
+                            ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetLicenseInfoUsers", skuResponse.ReasonPhrase);
+                            ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetLicenseInfoUsers", skuContent);
                         }
                     }
                     catch { }
 
-                    dynamic dResult = Newtonsoft.Json.Linq.JObject.Parse(content1);
+                    dynamic dResult = Newtonsoft.Json.Linq.JObject.Parse(skuContent);
 
                     var ApiResultLicense = new List<LicensePropertyBag>();
 
@@ -176,9 +176,9 @@ namespace IxneVio
 
                     // The user list comes from the beta endpoint, while the SKUs above come from
                     // v1.0.
-                    var url1 = $"{Valuestore.AzureResourceUrl}/beta/users";
+                    var usersUrl = $"{Valuestore.AzureResourceUrl}/beta/users";
 
-                    var rootObject1 = new RootObject();
+                    var usersPage = new RootObject();
 
                     var result = new List<PropertyBag>();
 
@@ -187,12 +187,12 @@ namespace IxneVio
                     // row is built.
                     do
                     {
-                        if (!string.IsNullOrEmpty(rootObject1.nextPage))
+                        if (!string.IsNullOrEmpty(usersPage.nextPage))
                         {
-                            url1 = rootObject1.nextPage;
+                            usersUrl = usersPage.nextPage;
                         }
 
-                        var response = http.GetAsync(url1, System.Net.Http.HttpCompletionOption.ResponseContentRead).Result;
+                        var response = http.GetAsync(usersUrl, System.Net.Http.HttpCompletionOption.ResponseContentRead).Result;
                         var content = response.Content.ReadAsStringAsync().Result;
                         try
                         {
@@ -203,11 +203,11 @@ namespace IxneVio
                             }
                         }
                         catch { }
-                        // Each page replaces rootObject1, so the loop condition always reads the
+                        // Each page replaces usersPage, so the loop condition always reads the
                         // nextPage of the latest page.
-                        rootObject1 = JsonConvert.DeserializeObject<RootObject>(content);
+                        usersPage = JsonConvert.DeserializeObject<RootObject>(content);
 
-                        foreach (var source in rootObject1.value)
+                        foreach (var source in usersPage.value)
                         {
                             try
                             {
@@ -218,7 +218,7 @@ namespace IxneVio
                                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetLicenseInfoUsers", ex.Message);
                             }
                         }
-                    } while (!(string.IsNullOrEmpty(rootObject1.nextPage)));
+                    } while (!(string.IsNullOrEmpty(usersPage.nextPage)));
 
 
                     foreach (var ApiRes in result)
