@@ -115,19 +115,19 @@ namespace IxneVio
                     {
                         // The grid table leaves out URL, so the grid shows only tenant, user and
                         // description.
-                        DataTable dt1 = new DataTable();
-                        dt1.Columns.Add("TenantName");
-                        dt1.Columns.Add("UserName");
-                        dt1.Columns.Add("Description");
+                        DataTable tenantsGridTable = new DataTable();
+                        tenantsGridTable.Columns.Add("TenantName");
+                        tenantsGridTable.Columns.Add("UserName");
+                        tenantsGridTable.Columns.Add("Description");
                         
                         foreach (DataRow dr in dt.Rows)
                         {
-                            DataRow newdr1 = dt1.NewRow();
-                            newdr1["TenantName"] = dr["TenantName"].ToString();
-                            newdr1["UserName"] = dr["UserName"].ToString();
-                            newdr1["Description"] = dr["Description"].ToString();
-                            dt1.Rows.Add(newdr1);
-                            dt1.AcceptChanges();
+                            DataRow gridRow = tenantsGridTable.NewRow();
+                            gridRow["TenantName"] = dr["TenantName"].ToString();
+                            gridRow["UserName"] = dr["UserName"].ToString();
+                            gridRow["Description"] = dr["Description"].ToString();
+                            tenantsGridTable.Rows.Add(gridRow);
+                            tenantsGridTable.AcceptChanges();
                             // A tenant already in the grid's first column is skipped, so it is not
                             // added a second time to the three tenant combo
                             // boxes. Names are compared exactly, case included.
@@ -139,7 +139,7 @@ namespace IxneVio
                             }
                         }
 
-                        dgvTentantsdetials.DataSource = dt1;
+                        dgvTentantsdetials.DataSource = tenantsGridTable;
                         returnValue = true;
                         // Selecting index 0 raises SelectedIndexChanged on each combo box, so the
                         // first tenant becomes the selection as soon as the list loads.
@@ -211,12 +211,12 @@ namespace IxneVio
                         dgvTentantsdetials.Rows.Clear();
                        
                         
-                        DataTable dt1 = new DataTable();
-                        dt1.Columns.Add("TenantName");
+                        DataTable tenantsGridTable = new DataTable();
+                        tenantsGridTable.Columns.Add("TenantName");
                         
                        
-                        dt1.Columns.Add("UserName");
-                        dt1.Columns.Add("Description");
+                        tenantsGridTable.Columns.Add("UserName");
+                        tenantsGridTable.Columns.Add("Description");
 
                         foreach (DataRow dr in dt.Rows)
                         {
@@ -224,12 +224,12 @@ namespace IxneVio
                             {
                                 if (Type == 0)
                                 {
-                                    DataRow newdr1 = dt1.NewRow();
-                                    newdr1["TenantName"] = dr["TenantName"].ToString();
-                                    newdr1["UserName"] = dr["UserName"].ToString();
-                                    newdr1["Description"] = dr["Description"].ToString();
-                                    dt1.Rows.Add(newdr1);
-                                    dt1.AcceptChanges();
+                                    DataRow gridRow = tenantsGridTable.NewRow();
+                                    gridRow["TenantName"] = dr["TenantName"].ToString();
+                                    gridRow["UserName"] = dr["UserName"].ToString();
+                                    gridRow["Description"] = dr["Description"].ToString();
+                                    tenantsGridTable.Rows.Add(gridRow);
+                                    tenantsGridTable.AcceptChanges();
 
                                 }
                                 else if (Type == 1)
@@ -302,7 +302,7 @@ namespace IxneVio
                         // empty from the clearing above.
                         if (Type == 0)
                         {
-                            dgvTentantsdetials.DataSource = dt1;
+                            dgvTentantsdetials.DataSource = tenantsGridTable;
                             dgvTentantsdetials.Columns[0].Width = 120;
                             dgvTentantsdetials.Columns[0].DefaultCellStyle.BackColor = System.Drawing.Color.LightGray;
                         }
