@@ -389,9 +389,9 @@ namespace IxneVio
                                                     {
                                                         dt.Rows.Add(sqlitedr[1], sqlitedr[2], sqlitedr[3], sqlitedr[4], sqlitedr[5], sqlitedr[6], sqlitedr[7], sqlitedr[8], sqlitedr[9], sqlitedr[10], sqlitedr[11], sqlitedr[12], sqlitedr[13], sqlitedr[14], sqlitedr[15], sqlitedr[16]);
                                                     }
-                                                    catch (Exception e1)
+                                                    catch (Exception ex)
                                                     {
-                                                        ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "getvaluesfromdb", e1.Message);
+                                                        ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "getvaluesfromdb", ex.Message);
                                                     }
                                                 }
                                             }

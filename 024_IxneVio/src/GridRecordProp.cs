@@ -72,9 +72,9 @@ namespace IxneVio
                                     // fields are still highlighted.
                                     classObj.GetType().GetProperty(strRepalceWithSpa).SetValue(classObj, new SolidColorBrush(Colors.Cornsilk), null);
                                 }
-                                catch (Exception ex1)
+                                catch (Exception ex)
                                 {
-                                    ErrorLog.ActiveErrorLogWriter.WriteToLog("GridRecordProp", "ToList<T> - I", ex1.Message);
+                                    ErrorLog.ActiveErrorLogWriter.WriteToLog("GridRecordProp", "ToList<T> - I", ex.Message);
                                 }
                             }
 
@@ -153,9 +153,9 @@ namespace IxneVio
                                     }
                                 }
                             }
-                            catch (Exception ex1)
+                            catch (Exception ex)
                             {
-                                ErrorLog.ActiveErrorLogWriter.WriteToLog("GridRecordProp", "ToList<T> - II", ex1.Message);
+                                ErrorLog.ActiveErrorLogWriter.WriteToLog("GridRecordProp", "ToList<T> - II", ex.Message);
                             }
                             
                         }
@@ -165,9 +165,9 @@ namespace IxneVio
                         dataList.Add(classObj);
                         
                     }
-                    catch(Exception ex1)
+                    catch(Exception ex)
                     {
-                        ErrorLog.ActiveErrorLogWriter.WriteToLog("GridRecordProp", "ToList<T> - III", ex1.Message);
+                        ErrorLog.ActiveErrorLogWriter.WriteToLog("GridRecordProp", "ToList<T> - III", ex.Message);
                     }
                 }
             }

@@ -180,9 +180,9 @@ namespace IxneVio
                     lblProgress.Content = string.Format("{0} user(s) selected.", UserCollection.Count);
                 }
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "ChkSelectAll_Checked", ex1.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "ChkSelectAll_Checked", ex.Message);
             }
         }
 
@@ -216,9 +216,9 @@ namespace IxneVio
                     lblProgress.Content = string.Format("{0} user(s) selected.", UserCollection.Count);
                 }
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "ChkSelectAll_Unchecked", ex2.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "ChkSelectAll_Unchecked", ex.Message);
             }
         }
 
@@ -329,9 +329,9 @@ namespace IxneVio
                     System.Windows.MessageBox.Show("No object found", "Find", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 }
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "btnSearchUser_Click", ex1.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "btnSearchUser_Click", ex.Message);
             }
         }
 
@@ -694,9 +694,9 @@ namespace IxneVio
                     #endregion
                 }
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog("daterangefilter", "GetDateValue()", e1.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog("daterangefilter", "GetDateValue()", ex.Message);
             }
             return strDateValue;
         } 

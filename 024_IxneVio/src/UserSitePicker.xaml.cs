@@ -760,8 +760,8 @@ namespace IxneVio {
                         }
                     }
                 }
-            } catch (Exception ex1) {
-                ErrorLogWriter.ActiveErrorLogWriter.WriteToLog("GetConfiguration", "convertvaluetodbtype_singlequote", ex1.Message);
+            } catch (Exception ex) {
+                ErrorLogWriter.ActiveErrorLogWriter.WriteToLog("GetConfiguration", "convertvaluetodbtype_singlequote", ex.Message);
             }
             strVal = fieldValue;
             try {
