@@ -434,8 +434,8 @@ namespace IxneVio
                                         {
                                             object folderpathpro = null;
                                             n.TryGetProperty(folderPath, out folderpathpro);
-                                            string ConversationActionfolderpath = (string)folderpathpro;
-                                            GetFolderCountsforMailbox(n, dayDiff, recipient, searchFilters, startdate, endDate, ConversationActionfolderpath, reportTableName);
+                                            string subfolderPath = (string)folderpathpro;
+                                            GetFolderCountsforMailbox(n, dayDiff, recipient, searchFilters, startdate, endDate, subfolderPath, reportTableName);
                                         }
                                     }
                                 }
@@ -461,8 +461,8 @@ namespace IxneVio
                                         {
                                                 object folderpathpro = null;
                                                 n.TryGetProperty(folderPath, out folderpathpro);
-                                                string ConversationActionfolderpath = (string)folderpathpro;
-                                                GetFolderCountsforMailbox(n, dayDiff, recipient, searchFilters, startdate, endDate, ConversationActionfolderpath, reportTableName);
+                                                string subfolderPath = (string)folderpathpro;
+                                                GetFolderCountsforMailbox(n, dayDiff, recipient, searchFilters, startdate, endDate, subfolderPath, reportTableName);
                                         }
                                     }
                                 }
@@ -483,7 +483,7 @@ namespace IxneVio
 		/// one row per day with 24 hour columns and a total. The value passed as dayDiff is a
 		/// whole-day count.
 		/// </summary>
-		private void GetFolderCountsforMailbox(Folder folderName, long dayDiff, KeyValuePair<string, string[]> MailboxName, List<SearchFilter> AndDateRangeFilters, DateTime StartDate, DateTime EndDate, string FolderPath, string TableName)
+		private void GetFolderCountsforMailbox(Folder folder, long dayDiff, KeyValuePair<string, string[]> mailbox, List<SearchFilter> AndDateRangeFilters, DateTime StartDate, DateTime EndDate, string FolderPath, string TableName)
 		{
 			try
 			{
@@ -505,7 +505,7 @@ namespace IxneVio
 				}
                 if (string.IsNullOrEmpty(FolderPath))
                 {
-                    FolderPath = string.Format(@"\{0}", folderName.DisplayName);
+                    FolderPath = string.Format(@"\{0}", folder.DisplayName);
                 }
                 // Replaced with a fresh list here, so filters never build up across folders and
                 // the caller's list is not changed.
@@ -531,18 +531,18 @@ namespace IxneVio
                     FindItemsResults<Item> items = null;
                     try
                     {
-                        bool MorePermission = true;
-                        while (MorePermission)
+                        bool moreItems = true;
+                        while (moreItems)
                         {
                             ItemView view = new ItemView(PageSize, Page);
-                            items = folderName.FindItems(period, view);
+                            items = folder.FindItems(period, view);
                             foldersItems.AddRange(items.Items);
                             if (!items.MoreAvailable)
                             {
-                                MorePermission = false;
+                                moreItems = false;
                                 continue;
                             }
-                            if (MorePermission)
+                            if (moreItems)
                             {
                                 Page += PageSize;
                             }
@@ -574,10 +574,10 @@ namespace IxneVio
 					try
 					{
 						dataRow = dt.NewRow();
-						dataRow["Display Name"] = MailboxName.Value[0];
-						dataRow["E-mail Address"] = MailboxName.Key;
+						dataRow["Display Name"] = mailbox.Value[0];
+						dataRow["E-mail Address"] = mailbox.Key;
 						dataRow["Folder Path"] = FolderPath;
-						dataRow["Folder Name"] = folderName.DisplayName;
+						dataRow["Folder Name"] = folder.DisplayName;
 						// Date uses the current culture's short date format.
 						dataRow["Date"] = StartDate.ToShortDateString();
 						int totalCount = 0;
