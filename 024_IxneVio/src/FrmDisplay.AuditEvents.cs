@@ -46,7 +46,7 @@ namespace IxneVio
                 // DBType chooses the store. 0 is a file-based .mdb database, 1 is a server
                 // database, and any other value is a .sqlite file. The settings read just above do
                 // not take part in this choice.
-                if (MailSuite.Support.Valuestore.DBType == 0)
+                if (MailSuite.Support.Valuestore.DBType == (int)MailSuite.Support.DBType.Access)
                 {
                     SqlConnection sqlcon = null;
                     OleDbConnection accesscon = null;
@@ -93,7 +93,7 @@ namespace IxneVio
                         }
                     }
                 }
-                else if (MailSuite.Support.Valuestore.DBType == 1)
+                else if (MailSuite.Support.Valuestore.DBType == (int)MailSuite.Support.DBType.SQLServer)
                 {
                     SqlConnection sqlcon = null;
                     OleDbConnection accesscon = null;

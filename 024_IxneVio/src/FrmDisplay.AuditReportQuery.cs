@@ -56,7 +56,7 @@ namespace IxneVio
           Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, nameof (BuildAuditReportQuery), e.Message);
           ProjectData.ClearProjectError();
         }
-        if (Valuestore.DBType == (short) 0)
+        if (Valuestore.DBType == (int)DBType.Access)
         {
           SqlConnection auditSqlConnection = null;
           OleDbConnection auditOleDbConnection = null;
@@ -171,7 +171,7 @@ namespace IxneVio
             }
           }
         }
-        if (Valuestore.DBType == (short) 1)
+        if (Valuestore.DBType == (int)DBType.SQLServer)
         {
           foreach (string lstBoxName in this.AuditLstBoxNames)
           {
@@ -279,7 +279,7 @@ namespace IxneVio
             }
           }
         }
-        if (Valuestore.DBType != (short) 2)
+        if (Valuestore.DBType != (int)DBType.SQLite)
           return;
         SqlConnection liteSqlConnection = null;
         OleDbConnection liteOleDbConnection = null;

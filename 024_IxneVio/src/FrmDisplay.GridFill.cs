@@ -240,7 +240,7 @@ namespace IxneVio
                         // compared after ToLower, so the entries must stay in lowercase.
                         unmappedColumns.AddRange(new string[] {"sessionindex", "external", "t0.sessionindex", "t1.sessionindex"});
 
-                        if (DBType == 0)
+                        if (DBType == (int)MailSuite.Support.DBType.Access)
                         {
                             OleDbDataReader olereader = null;
                             olereader = Common.OpenOleDataReaderWithQuery(tempQuery, oledbconn, true);
@@ -419,7 +419,7 @@ namespace IxneVio
                                 }
                             }
                         }
-                        else if (DBType == 2)
+                        else if (DBType == (int)MailSuite.Support.DBType.SQLite)
                         {
                             SQLiteDataReader sqlitedataReader = null;
                             sqlitedataReader = Common.OpenLiteDataReaderWithQuery(tempQuery, sqliteConn);
@@ -563,7 +563,7 @@ namespace IxneVio
 
                             }
                         }
-                        else if (DBType == 1)
+                        else if (DBType == (int)MailSuite.Support.DBType.SQLServer)
                         {
                             reader = Common.OpenDataReaderWithQuery(tempQuery, connection);
                             if (reader != null)
@@ -797,7 +797,7 @@ namespace IxneVio
             string filter = string.Empty;
             try
             {
-                if (Valuestore.DBType == 1)
+                if (Valuestore.DBType == (int)DBType.SQLServer)
                 {
                     SqlDataReader sqlreader = null;
                     sqlreader = Common.OpenDataReaderWithQuery("Select Distinct [Report Condition] From Filter_2 Where [Report Id] = '" + EscapeSqlLiteral(ReportId) + "'", connection, "GetFilterQuery()");
@@ -813,7 +813,7 @@ namespace IxneVio
                         sqlreader.Close();
                     }
                 }
-                else if (Valuestore.DBType == 2)
+                else if (Valuestore.DBType == (int)DBType.SQLite)
                 {
                     SQLiteDataReader sqlitereader = null;
                     sqlitereader = Common.OpenLiteDataReaderWithQuery("Select Distinct [Report Condition] From Filter_2 Where [Report Id] = '" + EscapeSqlLiteral(ReportId) + "'", sqliteConn, "GetFilterQuery()");
@@ -829,7 +829,7 @@ namespace IxneVio
                         sqlitereader.Close();
                     }
                 }
-                else if (Valuestore.DBType == 0)
+                else if (Valuestore.DBType == (int)DBType.Access)
                 {
                     Thread.Sleep(500);
                     OleDbDataReader olereader = null;

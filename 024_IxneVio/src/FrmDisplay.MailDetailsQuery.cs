@@ -200,15 +200,15 @@ namespace IxneVio
                 
                 // DBType chooses the provider: 1 is SQL Server, 0 is OLE DB and 2 is SQLite. Any
                 // other value opens no reader, and the method does nothing.
-                if (MailSuite.Support.Valuestore.DBType == 1)
+                if (MailSuite.Support.Valuestore.DBType == (int)MailSuite.Support.DBType.SQLServer)
                     reader = MailSuite.Support.Common.OpenDataReaderWithQuery(DisQuery, connection, "");
-                else if (MailSuite.Support.Valuestore.DBType == 0)
+                else if (MailSuite.Support.Valuestore.DBType == (int)MailSuite.Support.DBType.Access)
                     oledbreader = MailSuite.Support.Common.OpenOleDataReaderWithQuery(DisQuery, oledbconn, true, "");
-                else if (MailSuite.Support.Valuestore.DBType == 2)
+                else if (MailSuite.Support.Valuestore.DBType == (int)MailSuite.Support.DBType.SQLite)
                     sqliteDatareader = MailSuite.Support.Common.OpenLiteDataReaderWithQuery(DisQuery, sqliteConn, "");
 
 
-                if (MailSuite.Support.Valuestore.DBType == 1)
+                if (MailSuite.Support.Valuestore.DBType == (int)MailSuite.Support.DBType.SQLServer)
                 {
                     if (reader != null)
                     {
@@ -378,7 +378,7 @@ namespace IxneVio
                         }
                     }
                 }
-                else if (MailSuite.Support.Valuestore.DBType == 2)
+                else if (MailSuite.Support.Valuestore.DBType == (int)MailSuite.Support.DBType.SQLite)
                 {
                     if (sqliteDatareader != null)
                     {
@@ -543,7 +543,7 @@ namespace IxneVio
                         }
                     }
                 }
-                else if (MailSuite.Support.Valuestore.DBType == 0)
+                else if (MailSuite.Support.Valuestore.DBType == (int)MailSuite.Support.DBType.Access)
                 {
                     if (oledbreader != null)
                     {

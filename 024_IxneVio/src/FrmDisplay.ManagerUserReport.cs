@@ -236,15 +236,15 @@ namespace IxneVio
                     }
 
 
-                    if (Valuestore.DBType == 0)
+                    if (Valuestore.DBType == (int)DBType.Access)
                     {
                         getRecordsFromMdb(TableName, this.oledbconn, Username, EmailAddress, ref recordsTable, usernamefilter);
                     }
-                    else if (Valuestore.DBType == 1)
+                    else if (Valuestore.DBType == (int)DBType.SQLServer)
                     {
                         getRecordsFromSql(TableName, this.connection, Username, EmailAddress, ref recordsTable, usernamefilter);
                     }
-                    else if (Valuestore.DBType == 2)
+                    else if (Valuestore.DBType == (int)DBType.SQLite)
                     {
                         getRecordsFromSqlite(TableName, this.sqliteConn, Username, EmailAddress, ref recordsTable, usernamefilter);
                     }
@@ -461,7 +461,7 @@ namespace IxneVio
             {   
                 if (MainTable.Rows.Count > 0)
                 {
-                    if (Valuestore.DBType == 1)
+                    if (Valuestore.DBType == (int)DBType.SQLServer)
                     {
                         if (this.connection != null && (this.connection.State == System.Data.ConnectionState.Open))
                         {
@@ -473,7 +473,7 @@ namespace IxneVio
                             this.SqlCopy(tableName, MainTable, this.connection);
                         }
                     }
-                    else if (Valuestore.DBType == 0)
+                    else if (Valuestore.DBType == (int)DBType.Access)
                     {
                         if (this.oledbconn != null && (this.oledbconn.State == System.Data.ConnectionState.Open))
                         {

@@ -105,7 +105,7 @@ namespace IxneVio
         public void DisplayAllValues()
         {
             // A DBType other than 0, 1 or 2 does nothing.
-            if (Valuestore.DBType == 0)
+            if (Valuestore.DBType == (int)DBType.Access)
             {
                 // Blocks the calling thread for one second before building. With DBType 0 that
                 // thread is the one running this method.
@@ -159,11 +159,11 @@ namespace IxneVio
                 // does not close the form for them.
                 Close();
             }
-            else if (Valuestore.DBType == 1)
+            else if (Valuestore.DBType == (int)DBType.SQLServer)
             {
                 backgroundWorker1.RunWorkerAsync();
             }
-            else if (Valuestore.DBType == 2)
+            else if (Valuestore.DBType == (int)DBType.SQLite)
             {
                 backgroundWorker1.RunWorkerAsync();
             }
