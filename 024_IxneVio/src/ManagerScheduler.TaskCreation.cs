@@ -217,30 +217,30 @@ namespace IxneVio
                         drTaskDetails["EmailChecked"] = chkEmail.Checked;
                         if (chkEmail.Checked == true)
                         {
-                            drTaskDetails["EmailtoOwnerChecked"] = (bool)(rbtnSendEmailtoOwner.Checked);
-                            drTaskDetails["EmailOwnerAttachmentFormat"] = ((string)(cmbownerAttachment.Text.Trim()));
-                            drTaskDetails["EmailOwnerCompressChecked"] = ((bool)(chkownerCompress.Checked));
-                            drTaskDetails["EmailtoManualChecked"] = ((bool)(rbtnManualEmail.Checked));
-                            drTaskDetails["SmtpServer"] = (string)(txtSmtp.Text);
-                            drTaskDetails["EmailFrom"] = (string)(txtFrom.Text);
-                            drTaskDetails["EmailTo"] = (string)(txtTo.Text);
-                            drTaskDetails["EmailSubject"] = (string)(txtSubject.Text);
-                            drTaskDetails["EmailAttachmentFormat"] = ((string)(cmbAttachmentFormat.Text.Trim()));
-                            drTaskDetails["EmailCompressChecked"] = ((bool)(chkCompress.Checked));
-                            drTaskDetails["EmailBodyText"] = (string)(txtBodyCOntent.Text);
+                            drTaskDetails["EmailtoOwnerChecked"] = rbtnSendEmailtoOwner.Checked;
+                            drTaskDetails["EmailOwnerAttachmentFormat"] = cmbownerAttachment.Text.Trim();
+                            drTaskDetails["EmailOwnerCompressChecked"] = chkownerCompress.Checked;
+                            drTaskDetails["EmailtoManualChecked"] = rbtnManualEmail.Checked;
+                            drTaskDetails["SmtpServer"] = txtSmtp.Text;
+                            drTaskDetails["EmailFrom"] = txtFrom.Text;
+                            drTaskDetails["EmailTo"] = txtTo.Text;
+                            drTaskDetails["EmailSubject"] = txtSubject.Text;
+                            drTaskDetails["EmailAttachmentFormat"] = cmbAttachmentFormat.Text.Trim();
+                            drTaskDetails["EmailCompressChecked"] = chkCompress.Checked;
+                            drTaskDetails["EmailBodyText"] = txtBodyCOntent.Text;
                         }
                         else
                         {
-                            drTaskDetails["EmailtoOwnerChecked"] = (bool)(rbtnSendEmailtoOwner.Checked);
+                            drTaskDetails["EmailtoOwnerChecked"] = rbtnSendEmailtoOwner.Checked;
                             drTaskDetails["EmailOwnerAttachmentFormat"] = "";
-                            drTaskDetails["EmailOwnerCompressChecked"] = (bool)(chkownerCompress.Checked);
-                            drTaskDetails["EmailtoManualChecked"] = (bool)(rbtnManualEmail.Checked);
+                            drTaskDetails["EmailOwnerCompressChecked"] = chkownerCompress.Checked;
+                            drTaskDetails["EmailtoManualChecked"] = rbtnManualEmail.Checked;
                             drTaskDetails["SmtpServer"] = "";
                             drTaskDetails["EmailFrom"] = "";
                             drTaskDetails["EmailTo"] = "";
                             drTaskDetails["EmailSubject"] = "";
                             drTaskDetails["EmailAttachmentFormat"] = "";
-                            drTaskDetails["EmailCompressChecked"] = (bool)(chkCompress.Checked);
+                            drTaskDetails["EmailCompressChecked"] = chkCompress.Checked;
                             drTaskDetails["EmailBodyText"] = "";
                         }
                         try
