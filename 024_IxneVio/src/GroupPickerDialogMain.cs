@@ -190,7 +190,7 @@ namespace IxneVio
 
                                 foreach (DataColumn coltype in _datatables.Columns)
                                 {
-                                    string value = (string)_dr[coltype.ColumnName].ToString();
+                                    string value = _dr[coltype.ColumnName].ToString();
                                     // An empty cell becomes null, so bound columns get DBNull and
                                     // inline columns go through ConvertValueToDbtype with null.
                                     // Identity is never filled in this method, so it always takes
@@ -262,7 +262,7 @@ namespace IxneVio
                                 queryString.Append(" VALUES (");
                                 foreach (DataColumn coltype in _datatables.Columns)
                                 {
-                                    string value = (string)_dr[coltype.ColumnName].ToString();
+                                    string value = _dr[coltype.ColumnName].ToString();
                                     if (value == "")
                                         value = null;
                                     if (graphValueColumns.Contains(coltype.ColumnName))
@@ -330,7 +330,7 @@ namespace IxneVio
                                 queryString.Append(" VALUES (");
                                 foreach (DataColumn coltype in _datatables.Columns)
                                 {
-                                    string value = (string)_dr[coltype.ColumnName].ToString();
+                                    string value = _dr[coltype.ColumnName].ToString();
                                     if (value == "")
                                         value = null;
                                     if (graphValueColumns.Contains(coltype.ColumnName))
