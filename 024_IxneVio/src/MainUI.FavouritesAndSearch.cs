@@ -39,7 +39,6 @@ using MigratePermission;
 
 using Pelvera.Office;
 using Microsoft.Online.SharePoint.TenantManagement;
-using PowerShellErrors = System.Management.Automation.PowerShell;
 using Newtonsoft.Json;
 
 using CommonHelper = MailSuite.Support.Helper;
