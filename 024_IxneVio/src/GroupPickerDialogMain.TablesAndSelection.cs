@@ -419,10 +419,10 @@ namespace IxneVio
 						}
 						foreach (var itemchecked in lvwSelectedGroups.Items.Cast<ListviewCol>().Where(listcol => listcol.MBItem == true).ToList())
 						{
-							var result12 = GroupSelectionCollection.Cast<KeyValuePair<string, string[]>>().Where(pairVal => pairVal.Key == itemchecked.MBEmailAddress);
+							var alreadySelected = GroupSelectionCollection.Cast<KeyValuePair<string, string[]>>().Where(pairVal => pairVal.Key == itemchecked.MBEmailAddress);
 							MailSuite.Support.Valuestore.Type_of_Group.Add(itemchecked.MBEmailAddress, new string[] { itemchecked.GroupType, itemchecked.MBIdentity });
 
-							if (result12.ToList().Count == 0)
+							if (alreadySelected.ToList().Count == 0)
 							{
 								GroupCollection.Add(itemchecked.MBEmailAddress, new string[] { itemchecked.MBName, itemchecked.MBDistingName, itemchecked.MBEmailAddress, itemchecked.MBIdentity, itemchecked.GroupType });
 
