@@ -307,8 +307,7 @@ namespace IxneVio
                     folderKinds.Add(WellKnownFolderName.SentItems);
                 }
 
-                string mailItemDateOption = Valuestore.MailItemDateOption;
-				Dictionary<string, string[]> requiredDate = GetRequiredDate(mailItemDateOption);
+				Dictionary<string, string[]> requiredDate = GetRequiredDate(Valuestore.MailItemDateOption);
 				DateTime startdate = DateTime.Now;
 				DateTime endDate = DateTime.Now;
 				// The dictionary holds at most one pair; the loop just unpacks it. For an option
@@ -355,7 +354,7 @@ namespace IxneVio
                         {
                             ObjectName = recipient.Value[0];                            
                             MailboxName = recipient.Value[1];
-                            string key = recipient.Key;
+                            string emailAddress = recipient.Key;
                             if (InvokeRequired)
                             {
                                 this.Invoke(new MethodInvoker(delegate ()
@@ -372,8 +371,7 @@ namespace IxneVio
                                 progressBar1.Value = mailboxNumber;
                             }
 
-                            var adEmailAddress1 = key;
-                            var impersonationSuccess = this.CheckImpersonation(Service, adEmailAddress1);
+                            var impersonationSuccess = this.CheckImpersonation(Service, emailAddress);
                             // Read after CheckImpersonation, which has just set the id to this
                             // mailbox's address, so this holds the recipient's SMTP address.
                             var impersonationAddress = Service.ImpersonatedUserId != null ? Service.ImpersonatedUserId.Id : "";
@@ -393,7 +391,7 @@ namespace IxneVio
                             else
                             {
                                 Service.ImpersonatedUserId = null;
-                                if (!string.Equals(adEmailAddress1, Valuestore.UserName, StringComparison.OrdinalIgnoreCase))
+                                if (!string.Equals(emailAddress, Valuestore.UserName, StringComparison.OrdinalIgnoreCase))
                                 {
                                     mailboxNumber++;
                                     continue;
