@@ -426,14 +426,14 @@ namespace IxneVio
                                         folderView.Traversal = FolderTraversal.Deep;
 
                                         folderView.PropertySet = propertys;
-                                        FindFoldersResults folders_User = Service.FindFolders(folderKind, folderView);
+                                        FindFoldersResults subfolders = Service.FindFolders(folderKind, folderView);
 
-                                        foreach (Folder n in folders_User.Folders)
+                                        foreach (Folder subfolder in subfolders.Folders)
                                         {
                                             object folderpathpro = null;
-                                            n.TryGetProperty(folderPath, out folderpathpro);
+                                            subfolder.TryGetProperty(folderPath, out folderpathpro);
                                             string subfolderPath = (string)folderpathpro;
-                                            GetFolderCountsforMailbox(n, dayDiff, recipient, searchFilters, startdate, endDate, subfolderPath, reportTableName);
+                                            GetFolderCountsforMailbox(subfolder, dayDiff, recipient, searchFilters, startdate, endDate, subfolderPath, reportTableName);
                                         }
                                     }
                                 }
@@ -449,18 +449,18 @@ namespace IxneVio
                                     folderView.PropertySet = propertys;
                                     // Only folders whose extended property is false are returned.
                                     // Deep traversal applies only when subfolders are included.
-                                    FindFoldersResults folder2 = Service.FindFolders(folderKind, new SearchFilter.IsEqualTo(extendedPropertyDefinition, false), folderView);
-                                    foreach (Folder n in folder2.Folders )
+                                    FindFoldersResults rootSubfolders = Service.FindFolders(folderKind, new SearchFilter.IsEqualTo(extendedPropertyDefinition, false), folderView);
+                                    foreach (Folder subfolder in rootSubfolders.Folders )
                                     {
                                         // Names are lowercased before lookup, so the skip list
                                         // matches regardless of case. It is checked only in the
                                         // root branch.
-                                        if (!skippedFolderNames.Contains(n.DisplayName.ToLower()))
+                                        if (!skippedFolderNames.Contains(subfolder.DisplayName.ToLower()))
                                         {
                                                 object folderpathpro = null;
-                                                n.TryGetProperty(folderPath, out folderpathpro);
+                                                subfolder.TryGetProperty(folderPath, out folderpathpro);
                                                 string subfolderPath = (string)folderpathpro;
-                                                GetFolderCountsforMailbox(n, dayDiff, recipient, searchFilters, startdate, endDate, subfolderPath, reportTableName);
+                                                GetFolderCountsforMailbox(subfolder, dayDiff, recipient, searchFilters, startdate, endDate, subfolderPath, reportTableName);
                                         }
                                     }
                                 }
