@@ -36,7 +36,7 @@ namespace NormeBex
                         "Mailboxes hidden from Address Book", "Use Default DB Quota",
                         "Account is disabled", "Timestamp", "SessionIndex", "CurrentDate" };
                     break;
-                case 1: // Sample.2.cs, Sample.3.cs
+                case 1: // Sample.MailboxSizeAndLogon.cs, Sample.MailboxFolders.cs
                     names = new string[] { "Server Name", "Object Path", "Object Name", "Display Name", "Mailbox Type",
                         "Windows NT Account", "Database Name", "Total Size (KB)",
                         "Total number of items", "Last Logon Time", "Last Logoff Time",
@@ -53,29 +53,29 @@ namespace NormeBex
                         "Post Office Box", "City", "Country or Region", "Created", "Modified",
                         "Timestamp", "SessionIndex", "CurrentDate" };
                     break;
-                case 3: // Sample.6.cs, Sample.7.cs, Sample.8.cs, Sample.cs
+                case 3: // Sample.DistributionGroups.cs, Sample.ContactsAndPublicFolders.cs, Sample.PublicFolderPermissionsAndUsage.cs, Sample.cs
                     names = new string[] { "Object Path", "Object Name", "Display Name", "Alias", "Email Address Type",
                         "Email Address", "Timestamp", "SessionIndex", "CurrentDate" };
                     break;
-                case 4: // Sample.2.cs
+                case 4: // Sample.MailboxSizeAndLogon.cs
                     names = new string[] { "Object Name", "User", "Type", "Permission", "Inherited", "State",
                         "Inheritance Type", "Timestamp", "SessionIndex", "CurrentDate" };
                     break;
-                case 5: // Sample.3.cs
+                case 5: // Sample.MailboxFolders.cs
                     names = new string[] { "Object Path", "Folder Name", "Folder Path", "First Activity Date",
                         "Last Activity Date", "Timestamp", "SessionIndex", "CurrentDate" };
                     break;
-                case 6: // Sample.3.cs
+                case 6: // Sample.MailboxFolders.cs
                     names = new string[] { "Object Path", "Folder Name", "Folder Path", "Account Name", "Permission Level",
                         "Timestamp", "SessionIndex", "CurrentDate" };
                     break;
-                case 7: // Sample.3.cs
+                case 7: // Sample.MailboxFolders.cs
                     names = new string[] { "Object Path", "Folder Name", "Folder Path", "Total Size (KB)", "Created Date",
                         "Folder Type", "Items in Folder", "Deleted Items in Folder",
                         "Items in Folder and Subfolders", "Deleted Items in Folder and Subfolders",
                         "Timestamp", "SessionIndex", "CurrentDate" };
                     break;
-                case 8: // Sample.4.cs
+                case 8: // Sample.SendAsItems.cs
                     names = new string[] { "Object Path", "Object Name", "Display Name", "Alias", "E-mail", "RecipientType",
                         "Outgoing Message Size (KB)", "Incoming Message Size (KB)",
                         "Accept Messages From", "Reject Messages From",
@@ -84,7 +84,7 @@ namespace NormeBex
                         "Deliver Messages To Both Forwarding Address And Mailbox", "Recipient Limits",
                         "Mailboxes hidden from Address Book", "Timestamp", "SessionIndex", "CurrentDate" };
                     break;
-                case 9: // Sample.6.cs
+                case 9: // Sample.DistributionGroups.cs
                     names = new string[] { "Object Path", "Object Name", "Display Name", "Alias", "E-mail",
                         "Recipient Type", "Group Type", "Managed By", "Member Join Restriction",
                         "Member Depart Restriction", "Outgoing Message Size (KB)",
@@ -93,12 +93,12 @@ namespace NormeBex
                         "Give Send On Behalf Of Permission To", "Mailboxes hidden from Address Book",
                         "Created", "Modified", "Timestamp", "SessionIndex", "CurrentDate" };
                     break;
-                case 10: // Sample.6.cs
+                case 10: // Sample.DistributionGroups.cs
                     names = new string[] { "Object Path", "Object Name", "Member Name", "Alias", "First Name", "Last Name",
                         "E-mail", "Company", "Number of members", "Timestamp", "SessionIndex",
                         "CurrentDate" };
                     break;
-                case 11: // Sample.7.cs
+                case 11: // Sample.ContactsAndPublicFolders.cs
                     names = new string[] { "Object Path", "Object Name", "Display Name", "Alias", "E-mail",
                         "Recipient Type", "Outgoing Message Size (KB)", "Incoming Message Size (KB)",
                         "Accept Messages From", "Reject Messages From",
@@ -108,7 +108,7 @@ namespace NormeBex
                         "Use Prefer Message Format", "Message Format", "Message Body Format",
                         "Timestamp", "SessionIndex", "CurrentDate" };
                     break;
-                case 12: // Sample.7.cs
+                case 12: // Sample.ContactsAndPublicFolders.cs
                     names = new string[] { "Object Path", "Object Name", "Display name", "Alias name", "E-mail address",
                         "Folder name", "Recipient type", "Outgoing message size (KB)",
                         "Incoming message size (KB)", "Accept messages from", "Reject messages from",
@@ -118,144 +118,144 @@ namespace NormeBex
                         "Mailboxes hidden from address book", "Created", "Modified",
                         "Address list membership", "Timestamp", "SessionIndex", "CurrentDate" };
                     break;
-                case 13: // Sample.7.cs
+                case 13: // Sample.ContactsAndPublicFolders.cs
                     names = new string[] { "Object Path", "Object Name", "Display name", "Alias name", "Folder name",
                         "E-mail Address Type", "E-mail address", "Timestamp", "SessionIndex",
                         "CurrentDate" };
                     break;
-                case 14: // Sample.7.cs
+                case 14: // Sample.ContactsAndPublicFolders.cs
                     names = new string[] { "Object Path", "Folder name", "Folder path", "Issue warning quota at (KB)",
                         "Prohibit post quota at (KB)", "Keep Deleted Item For (days)",
                         "Maximum item size", "Age limit", "Mail enabled", "Timestamp", "SessionIndex",
                         "CurrentDate" };
                     break;
-                case 15: // Sample.7.cs, Sample.8.cs
+                case 15: // Sample.ContactsAndPublicFolders.cs, Sample.PublicFolderPermissionsAndUsage.cs
                     names = new string[] { "Object Path", "Folder name", "Folder path", "Contact count", "Owner count",
                         "Total Size (KB)", "Total number of items", "Created time", "Last modified time",
                         "Deleted Items (KB)", "Total number of associated messages",
                         "Total number of deleted items", "Timestamp", "SessionIndex", "CurrentDate" };
                     break;
-                case 16: // Sample.8.cs
+                case 16: // Sample.PublicFolderPermissionsAndUsage.cs
                     names = new string[] { "Object Path", "Folder name", "Folder path", "Permissions", "Timestamp",
                         "SessionIndex", "CurrentDate" };
                     break;
-                case 17: // Sample.8.cs
+                case 17: // Sample.PublicFolderPermissionsAndUsage.cs
                     names = new string[] { "Tenant name", "Date", "Total number of active mailboxes",
                         "Number of accounts created", "Number of accounts deleted", "Timestamp",
                         "SessionIndex", "CurrentDate" };
                     break;
-                case 18: // Sample.8.cs
+                case 18: // Sample.PublicFolderPermissionsAndUsage.cs
                     names = new string[] { "Tenant name", "Date", "Group created", "Group deleted", "Timestamp",
                         "SessionIndex", "CurrentDate" };
                     break;
-                case 19: // Sample.8.cs
+                case 19: // Sample.PublicFolderPermissionsAndUsage.cs
                     names = new string[] { "Tenant name", "Date", "Total number of mailboxes",
                         "Total number of inactive mailboxes",
                         "Number of mailboxes exceeded warning size",
                         "Number of mailboxes which uses less than 25% of its quota", "Timestamp",
                         "SessionIndex", "CurrentDate" };
                     break;
-                case 20: // Sample.8.cs
+                case 20: // Sample.PublicFolderPermissionsAndUsage.cs
                     names = new string[] { "Tenant name", "Date", "User name", "E-mail address", "Mailbox plan",
                         "Mailbox size (bytes)", "Current mailbox size (bytes)", "Percentage used",
                         "Inactive", "Issue warning when exceeds (bytes)", "Exceeded warning quota",
                         "Timestamp", "SessionIndex", "CurrentDate" };
                     break;
-                case 21: // Sample.designer.cs
+                case 21: // Sample.LicenseInfoOrganization.cs
                     names = new string[] { "Sku Part Number", "Sku id", "License Id", "License Applies To",
                         "Capability Status", "Active Units", "Consumed Units", "Suspended units",
                         "Warning units", "Service Plan Name", "Service Plan Id", "Provisioning Status",
                         "Service Applies To", "Timestamp", "SessionIndex", "CurrentDate" };
                     break;
-                case 22: // Sample.31.cs, Sample.9.cs
+                case 22: // Sample.LicenseCount.cs, Sample.LicenseInfoUsers.cs
                     names = new string[] { "Display name", "First name", "Last name", "E-mail address", "Mobile phone",
                         "Department", "Licensed", "Sku Part Number", "Sku id", "Service Plan Name",
                         "Provisioning Status", "Usage location", "Timestamp", "SessionIndex",
                         "CurrentDate" };
                     break;
-                case 23: // Sample.31.cs
+                case 23: // Sample.LicenseCount.cs
                     names = new string[] { "Sku Part Number", "Service name", "Service status", "Assigned License Count",
                         "SessionIndex", "CurrentDate" };
                     break;
-                case 24: // Sample.23.cs
+                case 24: // Sample.MailboxPermissionChanges.cs
                     names = new string[] { "Object Name", "User Name", "Access Type", "Access Rights", "Status" };
                     break;
-                case 25: // Sample.24.cs
+                case 25: // Sample.GroupAndRolePermissionChanges.cs
                     names = new string[] { "Object Name", "Alias Name", "Email Address", "User Name", "Access Rights",
                         "Status" };
                     break;
-                case 29: // Sample.25.cs
+                case 29: // Sample.MailboxUserReports.cs
                     names = new string[] { "Account Name", "Mailbox Name", "Mailbox E-mail Address", "Identity",
                         "User E-mail Address", "AccessRights", "SessionIndex", "CurrentDate" };
                     break;
-                case 30: // Sample.25.cs
+                case 30: // Sample.MailboxUserReports.cs
                     names = new string[] { "Account Name", "Folder Name", "Folder Path", "Identity", "User E-mail Address",
                         "AccessRights", "SessionIndex", "CurrentDate" };
                     break;
-                case 32: // Sample.12.cs
+                case 32: // Sample.Teams.cs
                     names = new string[] { "Display name", "Mail Id", "Description", "Created Date", "Visibility",
                         "Number of Channels", "Number of Members", "SessionIndex", "CurrentDate" };
                     break;
-                case 33: // Sample.13.cs
+                case 33: // Sample.TeamMembers.cs
                     names = new string[] { "Teams Name", "Address of Teams", "Member Name", "Number of Members", "Mail Id",
                         "SessionIndex", "CurrentDate" };
                     break;
-                case 34: // _DLL_Class.cs
+                case 34: // Sample.TeamsUsers.cs
                     names = new string[] { "User Name", "Mail Address", "Name of the Teams", "Address of the Teams",
                         "SessionIndex", "CurrentDate" };
                     break;
-                case 35: // Sample.16.cs
+                case 35: // Sample.TeamsChannels.cs
                     names = new string[] { "Teams Name", "Address of Teams", "Number of Channels", "Channel Name",
                         "Mail Address", "Membership Type", "SessionIndex", "CurrentDate" };
                     break;
-                case 36: // _DLL_Class.cs
+                case 36: // Sample.TeamsUsers.cs
                     names = new string[] { "User Name", "Mail Address", "SessionIndex", "CurrentDate" };
                     break;
-                case 37: // Sample.14.cs
+                case 37: // Sample.TeamOwners.cs
                     names = new string[] { "Teams Name", "Address of Teams", "Number of Owners", "Owner Name",
                         "Mail Address", "SessionIndex", "CurrentDate" };
                     break;
-                case 38: // _DLL_Class.cs
+                case 38: // Sample.TeamsUsers.cs
                     names = new string[] { "Display Name", "Mail Address", "Description", "Created Date", "Deleted Date",
                         "Visibility", "SessionIndex", "CurrentDate" };
                     break;
-                case 39: // Sample.13.cs
+                case 39: // Sample.TeamMembers.cs
                     names = new string[] { "Teams Name", "Address of Teams", "Member Name", "Mail Id", "SessionIndex",
                         "CurrentDate" };
                     break;
-                case 40: // Sample.14.cs
+                case 40: // Sample.TeamOwners.cs
                     names = new string[] { "Teams Name", "Address of Teams", "Member Name", "Mail Id", "SessionIndex",
                         "CurrentDate" };
                     break;
-                case 41: // Sample.17.cs
+                case 41: // Sample.TeamsMeetings.cs
                     names = new string[] { "Teams Name", "Address of Teams", "Start Time", "End Time", "Location",
                         "Subject", "Importance", "Reminder before start (in mins)", "Organizer",
                         "Required Attendees", "Optional Attendees", "Recurrence", "SessionIndex",
                         "CurrentDate" };
                     break;
-                case 42: // Sample.19.cs
+                case 42: // Sample.TeamsApplications.cs
                     names = new string[] { "Teams Name", "Application Name", "Version", "SessionIndex", "CurrentDate" };
                     break;
-                case 43: // Sample.20.cs
+                case 43: // Sample.TeamsTabs.cs
                     names = new string[] { "Teams Name", "Channel Name", "Tab Name", "Tab Type", "Web Url", "Content Url",
                         "Distribution Method", "SessionIndex", "CurrentDate" };
                     break;
-                case 44: // Sample.15.cs
+                case 44: // Sample.TeamOwnersNotMembers.cs
                     names = new string[] { "Teams Name", "Address of Teams", "Owner Name", "Mail Address", "SessionIndex",
                         "CurrentDate" };
                     break;
-                case 45: // Sample.21.cs
+                case 45: // Sample.TeamsEventAnalytics.cs
                     names = new string[] { "Teams Name", "Address of Teams", "Total Number of Meetings",
                         "Total Meeting Hours", "Total Meeting Hours (per day)", "Active User",
                         "Start Time", "End Time", "Location", "Subject", "Importance",
                         "Reminder before start (in mins)", "Organizer", "Required Attendees",
                         "Optional Attendees", "Recurrence", "SessionIndex", "CurrentDate" };
                     break;
-                case 47: // Sample.10.cs
+                case 47: // Sample.LicenseCountByGroups.cs
                     names = new string[] { "Group Name", "Group Address", "Service Plan Name", "Sku Part Number",
                         "Total Count", "Timestamp", "SessionIndex", "CurrentDate" };
                     break;
-                case 48: // Sample.18.cs
+                case 48: // Sample.TeamsMeetingMessages.cs
                     names = new string[] { "Teams Name", "Address of Teams", "Subject", "Channel", "Start Time", "End Time",
                         "Location", "Organizer", "Sender", "Count", "Total Count", "SessionIndex",
                         "CurrentDate" };
