@@ -80,7 +80,7 @@ namespace LicTaskRunner
             refreshTimer.Tick += UpdateElapsedTime;
         }
 
-        /// <summary>The search attribute that a custom attribute rule compares with (LicTaskRunner.DownLoadLicense).</summary>
+        /// <summary>The search attribute that a custom attribute rule compares with (TaskRunner.RuleFilters.cs).</summary>
         private sealed partial class CustomAttributeFilter
         {
             public SearchAttributeMapping searchAtt;
