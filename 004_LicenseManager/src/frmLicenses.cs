@@ -310,12 +310,12 @@ namespace LicenseManager
                 // selection.
                 availableUsersList.Items.Clear();
                 selectedUsersList.Items.Clear();
-                using (System.Collections.Generic.List<frmLicenses.UsersInformation>.Enumerator enumerator = userList.GetEnumerator())
+                using (System.Collections.Generic.List<frmLicenses.UsersInformation>.Enumerator userEnumerator = userList.GetEnumerator())
                 {
-                    while (enumerator.MoveNext())
+                    while (userEnumerator.MoveNext())
                     {
                         frmLicenses.ListItemUserFilter userFilter = new frmLicenses.ListItemUserFilter();
-                        userFilter.userInfo = enumerator.Current;
+                        userFilter.userInfo = userEnumerator.Current;
                         // A user is listed only once even if several entries in the list share the
                         // same name.
                         if (System.Linq.Enumerable.ToList<System.Windows.Forms.ListViewItem>(System.Linq.Enumerable.Where<System.Windows.Forms.ListViewItem>(System.Linq.Enumerable.Cast<System.Windows.Forms.ListViewItem>(availableUsersList.Items), new System.Func<System.Windows.Forms.ListViewItem, bool>(userFilter.MatchesUserName))).Count == 0)
@@ -323,10 +323,10 @@ namespace LicenseManager
                             // Null fields show as empty text. The user principal name is the item
                             // key (the licence assignment finds the user by it) and the usage
                             // location goes into the second column.
-                            string text = (userFilter.userInfo.UserPrincipalName == null) ? string.Empty : userFilter.userInfo.UserPrincipalName;
-                            string text2 = (userFilter.userInfo.DisplayName == null) ? string.Empty : userFilter.userInfo.DisplayName.ToString();
-                            string text3 = (userFilter.userInfo.UsageLocation == null) ? string.Empty : userFilter.userInfo.UsageLocation.ToString();
-                            availableUsersList.Items.Add(text2, text).SubItems.Add(text3);
+                            string userPrincipalName = (userFilter.userInfo.UserPrincipalName == null) ? string.Empty : userFilter.userInfo.UserPrincipalName;
+                            string displayName = (userFilter.userInfo.DisplayName == null) ? string.Empty : userFilter.userInfo.DisplayName.ToString();
+                            string usageLocation = (userFilter.userInfo.UsageLocation == null) ? string.Empty : userFilter.userInfo.UsageLocation.ToString();
+                            availableUsersList.Items.Add(displayName, userPrincipalName).SubItems.Add(usageLocation);
                         }
                     }
                 }
@@ -367,7 +367,7 @@ namespace LicenseManager
                 licenseGrid.Columns.Add(myDGVCheckBoxColumn);
                 // Builds the per-user grid of three columns: name, a narrow spacer, and a checkbox
                 // column labelled with either the subscription or the service.
-                int num = 0;
+                int rowIndex = 0;
                 foreach (frmLicenses.OrganizationInformation organizationInformation in orgList)
                 {
                     System.Windows.Forms.TreeNode treeNode = LicenseTree.Nodes.Add(organizationInformation.AccountId);
@@ -384,17 +384,17 @@ namespace LicenseManager
                         }
                     }
                 }
-                // The tree loop does not use num; it is reset here before the grid rows are
+                // The tree loop does not use rowIndex; it is reset here before the grid rows are
                 // counted.
-                num = 0;
+                rowIndex = 0;
                 licenseGrid.Rows.Clear();
                 assignedUsersList.Items.Clear();
-                using (System.Collections.Generic.List<frmLicenses.UsersInformation>.Enumerator enumerator2 = userList.GetEnumerator())
+                using (System.Collections.Generic.List<frmLicenses.UsersInformation>.Enumerator userEnumerator = userList.GetEnumerator())
                 {
-                    while (enumerator2.MoveNext())
+                    while (userEnumerator.MoveNext())
                     {
                         frmLicenses.ParentRowFilter rowFilter = new frmLicenses.ParentRowFilter();
-                        rowFilter.userInfo = enumerator2.Current;
+                        rowFilter.userInfo = userEnumerator.Current;
                         // Each user, subscription and service has its own try block, so one bad
                         // record is logged and skipped while the rest still load.
                         try
@@ -408,37 +408,37 @@ namespace LicenseManager
                                 assignedUsersList.Items.Add(rowFilter.userInfo.DisplayName.ToString(), 1);
                                 // Throws if UserPrincipalName is null; the user-level catch then
                                 // skips this user, but the row already added above stays in the grid.
-                                string text = rowFilter.userInfo.UserPrincipalName.ToString();
-                                licenseGrid.Rows[num].Cells[0].Value = rowFilter.userInfo.DisplayName;
-                                licenseGrid.Rows[num].DefaultCellStyle.BackColor = System.Drawing.Color.Gainsboro;
-                                using (System.Collections.Generic.List<frmLicenses.OrganizationInformation>.Enumerator enumerator3 = orgList.GetEnumerator())
+                                string userPrincipalName = rowFilter.userInfo.UserPrincipalName.ToString();
+                                licenseGrid.Rows[rowIndex].Cells[0].Value = rowFilter.userInfo.DisplayName;
+                                licenseGrid.Rows[rowIndex].DefaultCellStyle.BackColor = System.Drawing.Color.Gainsboro;
+                                using (System.Collections.Generic.List<frmLicenses.OrganizationInformation>.Enumerator orgEnumerator = orgList.GetEnumerator())
                                 {
-                                    while (enumerator3.MoveNext())
+                                    while (orgEnumerator.MoveNext())
                                     {
                                         frmLicenses.OrgEntry orgEntry = new frmLicenses.OrgEntry();
-                                        orgEntry.orgInfo = enumerator3.Current;
+                                        orgEntry.orgInfo = orgEnumerator.Current;
                                         try
                                         {
-                                            // num is the next grid row to fill. For the first
+                                            // rowIndex is the next grid row to fill. For the first
                                             // subscription of a user the row added above is
-                                            // reused, so num equals Rows.Count only for the second
+                                            // reused, so rowIndex equals Rows.Count only for the second
                                             // and later subscriptions, which need a new parent
                                             // row.
-                                            if (num == licenseGrid.Rows.Count)
+                                            if (rowIndex == licenseGrid.Rows.Count)
                                             {
                                                 licenseGrid.Rows.Add();
-                                                licenseGrid.Rows[num].DefaultCellStyle.BackColor = System.Drawing.Color.Gainsboro;
+                                                licenseGrid.Rows[rowIndex].DefaultCellStyle.BackColor = System.Drawing.Color.Gainsboro;
                                                 // Tags have the form "parent|upn|accountId" or
                                                 // "child|upn|accountId"; code that reads the
                                                 // grid back depends on this three-part,
                                                 // pipe-separated layout.
-                                                licenseGrid.Rows[num].Tag = "parent|" + text + "|" + orgEntry.orgInfo.AccountId;
+                                                licenseGrid.Rows[rowIndex].Tag = "parent|" + userPrincipalName + "|" + orgEntry.orgInfo.AccountId;
                                             }
                                             else
                                             {
-                                                licenseGrid.Rows[num].Tag = "parent|" + text + "|" + orgEntry.orgInfo.AccountId;
+                                                licenseGrid.Rows[rowIndex].Tag = "parent|" + userPrincipalName + "|" + orgEntry.orgInfo.AccountId;
                                             }
-                                            (licenseGrid.Rows[num].Cells[2] as frmLicenses.MyDGVCheckBoxCell).Label = orgEntry.orgInfo.AccountId;
+                                            (licenseGrid.Rows[rowIndex].Cells[2] as frmLicenses.MyDGVCheckBoxCell).Label = orgEntry.orgInfo.AccountId;
                                             // The parent row starts checked only when the user's
                                             // count of available services equals the
                                             // subscription's count of active services; the counts
@@ -446,24 +446,24 @@ namespace LicenseManager
                                             // only those of this subscription.
                                             if (System.Linq.Enumerable.ToList<frmLicenses.ServiceDetails>(System.Linq.Enumerable.Where<frmLicenses.ServiceDetails>(System.Linq.Enumerable.Cast<frmLicenses.ServiceDetails>(rowFilter.userInfo.ServiceInformation), frmLicenses.DelegateCache.ServiceAvailableFilter ?? (frmLicenses.DelegateCache.ServiceAvailableFilter = new System.Func<frmLicenses.ServiceDetails, bool>(frmLicenses.DelegateCache.DefaultInstance.IsServiceAvailable)))).Count == System.Linq.Enumerable.ToList<frmLicenses.ServiceDetails>(System.Linq.Enumerable.Where<frmLicenses.ServiceDetails>(System.Linq.Enumerable.Cast<frmLicenses.ServiceDetails>(orgEntry.orgInfo.ServiceInformation), frmLicenses.DelegateCache.ServiceActiveFilter ?? (frmLicenses.DelegateCache.ServiceActiveFilter = new System.Func<frmLicenses.ServiceDetails, bool>(frmLicenses.DelegateCache.DefaultInstance.IsServiceActive)))).Count)
                                             {
-                                                licenseGrid.Rows[num].Cells[2].Value = true;
+                                                licenseGrid.Rows[rowIndex].Cells[2].Value = true;
                                             }
                                             else
                                             {
-                                                licenseGrid.Rows[num].Cells[2].Value = false;
+                                                licenseGrid.Rows[rowIndex].Cells[2].Value = false;
                                             }
-                                            num++;
+                                            rowIndex++;
                                             // Users with no services get only parent rows; their
                                             // subscription children are never listed.
                                             if (rowFilter.userInfo.ServiceInformation.Count > 0)
                                             {
-                                                using (System.Collections.Generic.List<frmLicenses.ServiceDetails>.Enumerator enumerator4 = orgEntry.orgInfo.ServiceInformation.GetEnumerator())
+                                                using (System.Collections.Generic.List<frmLicenses.ServiceDetails>.Enumerator serviceEnumerator = orgEntry.orgInfo.ServiceInformation.GetEnumerator())
                                                 {
-                                                    while (enumerator4.MoveNext())
+                                                    while (serviceEnumerator.MoveNext())
                                                     {
                                                         frmLicenses.ServiceEntry serviceEntry = new frmLicenses.ServiceEntry();
                                                         serviceEntry.OrgHolder = orgEntry;
-                                                        serviceEntry.detail = enumerator4.Current;
+                                                        serviceEntry.detail = serviceEnumerator.Current;
                                                         try
                                                         {
                                                             // Services still pending input or activation, and
@@ -473,8 +473,8 @@ namespace LicenseManager
                                                             if (serviceEntry.detail.ServiceStatus.ToLower() != "pendinginput" && serviceEntry.detail.ServiceStatus.ToLower() != "pendingactivation" && serviceEntry.detail.TargetClass.ToLower() != "tenant" && serviceEntry.detail.TargetClass.ToLower() != "company")
                                                             {
                                                                 licenseGrid.Rows.Add();
-                                                                licenseGrid.Rows[num].Cells[0].Value = "";
-                                                                (licenseGrid.Rows[num].Cells[2] as frmLicenses.MyDGVCheckBoxCell).Label = "             " + serviceEntry.detail.ServiceName;
+                                                                licenseGrid.Rows[rowIndex].Cells[0].Value = "";
+                                                                (licenseGrid.Rows[rowIndex].Cells[2] as frmLicenses.MyDGVCheckBoxCell).Label = "             " + serviceEntry.detail.ServiceName;
                                                                 // A child row is checked only when the user has a
                                                                 // matching service whose status is "success"; a
                                                                 // matching service with any other status, or no
@@ -483,22 +483,22 @@ namespace LicenseManager
                                                                 {
                                                                     if (System.Linq.Enumerable.ToList<frmLicenses.ServiceDetails>(System.Linq.Enumerable.Where<frmLicenses.ServiceDetails>(System.Linq.Enumerable.Cast<frmLicenses.ServiceDetails>(rowFilter.userInfo.ServiceInformation), new System.Func<frmLicenses.ServiceDetails, bool>(serviceEntry.MatchesService)))[0].ServiceStatus.ToLower() == "success")
                                                                     {
-                                                                        licenseGrid.Rows[num].Cells[2].Value = true;
+                                                                        licenseGrid.Rows[rowIndex].Cells[2].Value = true;
                                                                     }
                                                                     else
                                                                     {
-                                                                        licenseGrid.Rows[num].Cells[2].Value = false;
+                                                                        licenseGrid.Rows[rowIndex].Cells[2].Value = false;
                                                                     }
                                                                 }
                                                                 else
                                                                 {
-                                                                    licenseGrid.Rows[num].Cells[2].Value = false;
+                                                                    licenseGrid.Rows[rowIndex].Cells[2].Value = false;
                                                                 }
-                                                                licenseGrid.Rows[num].Tag = "child|" + text + "|" + serviceEntry.OrgHolder.orgInfo.AccountId;
-                                                                // num advances only when a child row is added, so
+                                                                licenseGrid.Rows[rowIndex].Tag = "child|" + userPrincipalName + "|" + serviceEntry.OrgHolder.orgInfo.AccountId;
+                                                                // rowIndex advances only when a child row is added, so
                                                                 // skipped services leave no gaps and row indexes
                                                                 // stay in step with Rows.Count.
-                                                                num++;
+                                                                rowIndex++;
                                                             }
                                                         }
                                                         catch (System.Exception ex)
