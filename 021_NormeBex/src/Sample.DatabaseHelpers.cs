@@ -50,26 +50,26 @@ namespace NormeBex
         /// doubled first, so O'Neil becomes O''Neil. Strings and several other types come back
         /// wrapped in quotes as SQL literals.
         /// </summary>
-        private object ConvertValueToDbType(object Obj, string Type)
+        private object ConvertValueToDbType(object value, string Type)
         {
-            object obj = null;
+            object result = null;
             try
             {
-                if (Obj != null)
+                if (value != null)
                 {
                     // Quote doubling runs before the type switch, so every branch sees the escaped
                     // text.
-                    if (Obj.ToString().Contains("'"))
-                        Obj = Obj.ToString().Replace("'", "''");
+                    if (value.ToString().Contains("'"))
+                        value = value.ToString().Replace("'", "''");
                 }
             }
             catch (Exception ex)
             {
                 Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(Sample.ModuleName, "convertvaluetodbtype_singlequote", ex.Message);
             }
-            // obj starts as the escaped input. If a parse below throws, the catch returns this
+            // result starts as the escaped input. If a parse below throws, the catch returns this
             // value unconverted.
-            obj = Obj;
+            result = value;
             try
             {
                 switch (Type)
@@ -77,161 +77,161 @@ namespace NormeBex
                     // Each null maps to the matching SqlTypes Null. An exception is TimeSpan,
                     // which maps to TimeSpan.Zero.
                     case "System.Int64":
-                        if (Obj == null)
-                            obj = System.Data.SqlTypes.SqlInt64.Null;
+                        if (value == null)
+                            result = System.Data.SqlTypes.SqlInt64.Null;
                         else
                         {
                             // Thousands separators are stripped before parsing, so "1,234" parses
                             // as 1234.
-                            if (Obj.ToString().Contains(","))
-                                Obj = Obj.ToString().Replace(",", "");
-                            if (Obj.ToString().Contains("."))
-                                Obj = Obj.ToString().Replace(".", "");
-                            obj = Int64.Parse(Obj.ToString());
+                            if (value.ToString().Contains(","))
+                                value = value.ToString().Replace(",", "");
+                            if (value.ToString().Contains("."))
+                                value = value.ToString().Replace(".", "");
+                            result = Int64.Parse(value.ToString());
                         }
                         break;
 
                     case "System.Byte[]":
-                        if (Obj == null)
-                            obj = System.Data.SqlTypes.SqlBytes.Null;
+                        if (value == null)
+                            result = System.Data.SqlTypes.SqlBytes.Null;
                         else
                         {
-                            obj = System.Text.Encoding.ASCII.GetBytes(Obj.ToString());
-                            obj = string.Format("'{0}'", BitConverter.ToString((byte[])obj).Replace("-", ""));
+                            result = System.Text.Encoding.ASCII.GetBytes(value.ToString());
+                            result = string.Format("'{0}'", BitConverter.ToString((byte[])result).Replace("-", ""));
                         }
                         break;
 
                     case "System.Boolean":
-                        if (Obj == null)
-                            obj = System.Data.SqlTypes.SqlBoolean.Null;
+                        if (value == null)
+                            result = System.Data.SqlTypes.SqlBoolean.Null;
                         else
                         {
                             // Accepts yes/no and 1/0 in addition to true/false. Any other text
                             // makes Boolean.Parse throw, and the escaped input is returned.
-                            if (Obj.ToString().ToLower() == "yes")
-                                Obj = "true";
-                            if (Obj.ToString().ToLower() == "no")
-                                Obj = "false";
-                            if (Obj.ToString().ToLower() == "1")
-                                Obj = "true";
-                            if (Obj.ToString().ToLower() == "0")
-                                Obj = "false";
-                            obj = Boolean.Parse(Obj.ToString());
+                            if (value.ToString().ToLower() == "yes")
+                                value = "true";
+                            if (value.ToString().ToLower() == "no")
+                                value = "false";
+                            if (value.ToString().ToLower() == "1")
+                                value = "true";
+                            if (value.ToString().ToLower() == "0")
+                                value = "false";
+                            result = Boolean.Parse(value.ToString());
                         }
                         break;
 
 
                     case "System.DateTime":
-                        if (Obj != null)
+                        if (value != null)
                         {
                             // Dates are parsed with the invariant culture and rewritten as
                             // "yyyy-MM-dd HH:mm:ss". Unlike the string branches, they are not
                             // wrapped in quotes.
-                            obj = Convert.ToDateTime(Obj, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd HH:mm:ss");
-                            Obj = string.Format("{0}", obj);
+                            result = Convert.ToDateTime(value, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd HH:mm:ss");
+                            value = string.Format("{0}", result);
                         }
                         else
                         {
-                            obj = System.Data.SqlTypes.SqlDateTime.Null;
+                            result = System.Data.SqlTypes.SqlDateTime.Null;
                         }
                         break;
 
                     case "System.DateTimeOffset":
-                        if (Obj == null)
-                            obj = System.Data.SqlTypes.SqlDateTime.Null;
+                        if (value == null)
+                            result = System.Data.SqlTypes.SqlDateTime.Null;
                         else
                         {
-                            obj = Convert.ToDateTime(Obj, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd HH:mm:ss");
-                            Obj = string.Format("{0}", obj);
+                            result = Convert.ToDateTime(value, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd HH:mm:ss");
+                            value = string.Format("{0}", result);
                         }
                         break;
 
                     case "System.Decimal":
-                        if (Obj == null)
-                            obj = System.Data.SqlTypes.SqlDecimal.Null;
+                        if (value == null)
+                            result = System.Data.SqlTypes.SqlDecimal.Null;
                         else
                         {
-                            if (Obj.ToString().Contains(","))
-                                Obj = Obj.ToString().Replace(",", "");
-                            obj = decimal.Parse(Obj.ToString(), CultureInfo.InvariantCulture);
+                            if (value.ToString().Contains(","))
+                                value = value.ToString().Replace(",", "");
+                            result = decimal.Parse(value.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
 
                     case "System.Double":
-                        if (Obj == null)
-                            obj = System.Data.SqlTypes.SqlDouble.Null;
+                        if (value == null)
+                            result = System.Data.SqlTypes.SqlDouble.Null;
                         else
                         {
-                            if (Obj.ToString().Contains(","))
-                                Obj = Obj.ToString().Replace(",", "");
-                            obj = double.Parse(Obj.ToString(), CultureInfo.InvariantCulture);
+                            if (value.ToString().Contains(","))
+                                value = value.ToString().Replace(",", "");
+                            result = double.Parse(value.ToString(), CultureInfo.InvariantCulture);
                         }
                         break;
 
                     case "System.Int32":
-                        if (Obj == null)
-                            obj = System.Data.SqlTypes.SqlInt32.Null;
+                        if (value == null)
+                            result = System.Data.SqlTypes.SqlInt32.Null;
                         else
                         {
-                            if (Obj.ToString().Contains(","))
-                                Obj = Obj.ToString().Replace(",", "");
-                            if (Obj.ToString().Contains("."))
-                                Obj = Obj.ToString().Replace(".", "");
-                            obj = Int32.Parse(Obj.ToString());
+                            if (value.ToString().Contains(","))
+                                value = value.ToString().Replace(",", "");
+                            if (value.ToString().Contains("."))
+                                value = value.ToString().Replace(".", "");
+                            result = Int32.Parse(value.ToString());
                         }
                         break;
 
 
                     case "System.Single":
-                        if (Obj == null)
-                            obj = System.Data.SqlTypes.SqlSingle.Null;
+                        if (value == null)
+                            result = System.Data.SqlTypes.SqlSingle.Null;
                         else
                         {
-                            obj = float.Parse(Obj.ToString());
-                            obj = string.Format("{0}", obj);
+                            result = float.Parse(value.ToString());
+                            result = string.Format("{0}", result);
                         }
                         break;
 
                     case "System.Int16":
-                        if (Obj == null)
-                            obj = System.Data.SqlTypes.SqlInt16.Null;
+                        if (value == null)
+                            result = System.Data.SqlTypes.SqlInt16.Null;
                         else
                         {
-                            if (Obj.ToString().Contains(","))
-                                Obj = Obj.ToString().Replace(",", "");
-                            if (Obj.ToString().Contains("."))
-                                Obj = Obj.ToString().Replace(".", "");
-                            obj = Int16.Parse(Obj.ToString());
+                            if (value.ToString().Contains(","))
+                                value = value.ToString().Replace(",", "");
+                            if (value.ToString().Contains("."))
+                                value = value.ToString().Replace(".", "");
+                            result = Int16.Parse(value.ToString());
                         }
                         break;
 
                     case "System.TimeSpan":
-                        if (Obj == null)
-                            obj = TimeSpan.Zero;
+                        if (value == null)
+                            result = TimeSpan.Zero;
                         else
                         {
-                            obj = TimeSpan.Parse(Obj.ToString());
-                            obj = string.Format("'{0}'", obj);
+                            result = TimeSpan.Parse(value.ToString());
+                            result = string.Format("'{0}'", result);
                         }
                         break;
 
                     case "System.Byte":
-                        if (Obj == null)
-                            obj = System.Data.SqlTypes.SqlByte.Null;
+                        if (value == null)
+                            result = System.Data.SqlTypes.SqlByte.Null;
                         else
                         {
-                            obj = Byte.Parse(Obj.ToString());
-                            obj = string.Format("'{0}'", obj);
+                            result = Byte.Parse(value.ToString());
+                            result = string.Format("'{0}'", result);
                         }
                         break;
 
                     case "System.Guid":
-                        if (Obj == null)
-                            obj = System.Data.SqlTypes.SqlGuid.Null;
+                        if (value == null)
+                            result = System.Data.SqlTypes.SqlGuid.Null;
                         else
                         {
-                            obj = Guid.Parse(Obj.ToString());
-                            obj = string.Format("'{0}'", obj);
+                            result = Guid.Parse(value.ToString());
+                            result = string.Format("'{0}'", result);
                         }
                         break;
 
@@ -239,12 +239,12 @@ namespace NormeBex
                     // Every type not listed above is treated as text and quoted. A null gives
                     // SqlString.Null.
                     default:
-                        if (Obj == null)
-                            obj = System.Data.SqlTypes.SqlString.Null;
+                        if (value == null)
+                            result = System.Data.SqlTypes.SqlString.Null;
                         else
                         {
-                            obj = Obj;
-                            obj = string.Format("'{0}'", obj);
+                            result = value;
+                            result = string.Format("'{0}'", result);
                         }
                         break;
                 }
@@ -252,9 +252,9 @@ namespace NormeBex
             catch (Exception ex)
             {
                 Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog("sample", "ConvertValueToDbType", ex.Message);
-                return obj;
+                return result;
             }
-            return obj;
+            return result;
         }
 
         /// <summary>
