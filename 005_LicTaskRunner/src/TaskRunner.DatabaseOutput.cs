@@ -453,12 +453,12 @@ namespace LicTaskRunner
             }
             catch (Exception ex) { ActiveErrorLogWriter.WriteToLog("GetConfiguration", "convertvaluetodbtype_singlequote", ex.Message); }
                 // Keeps the quote-doubled text as the fallback result if the switch throws.
-                object obj = value;
+                object result = value;
             try {
                 switch (sqlType) {
                     case "System.Int64":
                         if (value == null) {
-                            obj = System.Data.SqlTypes.SqlInt64.Null;
+                            result = System.Data.SqlTypes.SqlInt64.Null;
                             break;
                         }
                         if (value.Contains(",")) {
@@ -467,19 +467,19 @@ namespace LicTaskRunner
                         if (value.Contains(".")) {
                             value = value.Replace(".", "");
                         }
-                        obj = Int64.Parse(value);
+                        result = Int64.Parse(value);
                         break;
                     case "System.Byte[]":
                         if (value == null) {
-                            obj = System.Data.SqlTypes.SqlBytes.Null;
+                            result = System.Data.SqlTypes.SqlBytes.Null;
                             break;
                         }
-                        obj = ASCIIEncoding.ASCII.GetBytes(value);
-                        obj = string.Format("'{0}'", BitConverter.ToString((byte[])obj).Replace("-", ""));
+                        result = ASCIIEncoding.ASCII.GetBytes(value);
+                        result = string.Format("'{0}'", BitConverter.ToString((byte[])result).Replace("-", ""));
                         break;
                     case "System.Boolean":
                         if (value == null) {
-                            obj = System.Data.SqlTypes.SqlBoolean.Null;
+                            result = System.Data.SqlTypes.SqlBoolean.Null;
                             break;
                         }
                         // Accepts yes, no, 1 and 0 in any case. Anything else must parse as true
@@ -496,50 +496,50 @@ namespace LicTaskRunner
                         if (value.ToLower() == "0") {
                             value = "false";
                         }
-                        obj = Boolean.Parse(value);
+                        result = Boolean.Parse(value);
                         break;
                     case "System.DateTime":
                         if (value != null) {
                             // Always returns a string in "yyyy-MM-dd HH:mm:ss" form. Example:
                             // "03/04/2020 14:05:00" becomes "2020-03-04 14:05:00".
-                            obj = Convert.ToDateTime(value, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd HH:mm:ss");
-                            obj = string.Format("{0}", obj);
+                            result = Convert.ToDateTime(value, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd HH:mm:ss");
+                            result = string.Format("{0}", result);
                         }
                         else {
-                            obj = System.Data.SqlTypes.SqlDateTime.Null;
+                            result = System.Data.SqlTypes.SqlDateTime.Null;
                         }
                         break;
                     case "System.DateTimeOffset":
                         if (value == null) {
-                            obj = System.Data.SqlTypes.SqlDateTime.Null;
+                            result = System.Data.SqlTypes.SqlDateTime.Null;
                             break;
                         }
-                        obj = Convert.ToDateTime(value, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd HH:mm:ss");
-                        obj = string.Format("{0}", obj);
+                        result = Convert.ToDateTime(value, CultureInfo.InvariantCulture).ToString("yyyy-MM-dd HH:mm:ss");
+                        result = string.Format("{0}", result);
                         break;
                     case "System.Decimal":
                         if (value == null) {
-                            obj = System.Data.SqlTypes.SqlDecimal.Null;
+                            result = System.Data.SqlTypes.SqlDecimal.Null;
                             break;
                         }
                         if (value.Contains(",")) {
                             value = value.Replace(",", "");
                         }
-                        obj = Decimal.Parse(value, CultureInfo.InvariantCulture);
+                        result = Decimal.Parse(value, CultureInfo.InvariantCulture);
                         break;
                     case "System.Double":
                         if (value == null) {
-                            obj = System.Data.SqlTypes.SqlDouble.Null;
+                            result = System.Data.SqlTypes.SqlDouble.Null;
                             break;
                         }
                         if (value.Contains(",")) {
                             value = value.Replace(",", "");
                         }
-                        obj = Double.Parse(value, CultureInfo.InvariantCulture);
+                        result = Double.Parse(value, CultureInfo.InvariantCulture);
                         break;
                     case "System.Int32":
                         if (value == null) {
-                            obj = System.Data.SqlTypes.SqlInt32.Null;
+                            result = System.Data.SqlTypes.SqlInt32.Null;
                             break;
                         }
                         if (value.Contains(",")) {
@@ -548,19 +548,19 @@ namespace LicTaskRunner
                         if (value.Contains(".")) {
                             value = value.Replace(".", "");
                         }
-                        obj = Int32.Parse(value);
+                        result = Int32.Parse(value);
                         break;
                     case "System.Single":
                         if (value == null) {
-                            obj = System.Data.SqlTypes.SqlSingle.Null;
+                            result = System.Data.SqlTypes.SqlSingle.Null;
                             break;
                         }
-                        obj = Single.Parse(value);
-                        obj = string.Format("'{0}'", obj);
+                        result = Single.Parse(value);
+                        result = string.Format("'{0}'", result);
                         break;
                     case "System.Int16":
                         if (value == null) {
-                            obj = System.Data.SqlTypes.SqlInt16.Null;
+                            result = System.Data.SqlTypes.SqlInt16.Null;
                             break;
                         }
                         if (value.Contains(",")) {
@@ -569,47 +569,47 @@ namespace LicTaskRunner
                         if (value.Contains(".")) {
                             value = value.Replace(".", "");
                         }
-                        obj = Int16.Parse(value);
+                        result = Int16.Parse(value);
                         break;
                     case "System.TimeSpan":
                         if (value == null) {
-                            obj = TimeSpan.Zero;
+                            result = TimeSpan.Zero;
                             break;
                         }
-                        obj = TimeSpan.Parse(value);
-                        obj = string.Format("'{0}'", obj);
+                        result = TimeSpan.Parse(value);
+                        result = string.Format("'{0}'", result);
                         break;
                     case "System.Byte":
                         if (value == null) {
-                            obj = System.Data.SqlTypes.SqlByte.Null;
+                            result = System.Data.SqlTypes.SqlByte.Null;
                             break;
                         }
-                        obj = Byte.Parse(value);
-                        obj = string.Format("'{0}'", obj);
+                        result = Byte.Parse(value);
+                        result = string.Format("'{0}'", result);
                         break;
                     case "System.Guid":
                         if (value == null) {
-                            obj = System.Data.SqlTypes.SqlGuid.Null;
+                            result = System.Data.SqlTypes.SqlGuid.Null;
                             break;
                         }
-                        obj = Guid.Parse(value);
-                        obj = string.Format("'{0}'", obj);
+                        result = Guid.Parse(value);
+                        result = string.Format("'{0}'", result);
                         break;
                     default:
                         if (value == null) {
-                            obj = System.Data.SqlTypes.SqlString.Null;
+                            result = System.Data.SqlTypes.SqlString.Null;
                             break;
                         }
-                        obj = value;
+                        result = value;
                         // Types not listed above come back as the text wrapped in single quotes.
-                        obj = string.Format("'{0}'", obj);
+                        result = string.Format("'{0}'", result);
                         break;
                 }
             }
             catch (Exception ex) {
                 ActiveErrorLogWriter.WriteToLog("getsecurity", "convertvalietodbtype", ex.Message);
             }
-            return obj;
+            return result;
         }
         /// <summary>
         /// Maps a rule operator phrase to its short form. Both "less than" and "lesser than" give

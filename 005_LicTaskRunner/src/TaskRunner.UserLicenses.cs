@@ -114,15 +114,15 @@ namespace LicTaskRunner
                     }
 
                     var nextPageLink1 = Valuestore.AzureResourceUrl + "/beta/users";
-                    RootObject obj = new RootObject();
+                    RootObject usersPage = new RootObject();
                     List<PropertyBag> bag = new List<PropertyBag>();
                     // Pages are followed until a response has no nextPage. The first pass uses the
                     // fixed users address because the new RootObject has no nextPage yet.
                     do
                     {
-                        if (!string.IsNullOrEmpty(obj.nextPage))
+                        if (!string.IsNullOrEmpty(usersPage.nextPage))
                         {
-                            nextPageLink1 = obj.nextPage;
+                            nextPageLink1 = usersPage.nextPage;
                         }
                         var clientResponse = httpClient.GetAsync(nextPageLink1, HttpCompletionOption.ResponseContentRead).Result;
                         var content1 = clientResponse.Content.ReadAsStringAsync().Result;
@@ -141,9 +141,9 @@ namespace LicTaskRunner
                         // A failed page still reaches this line; if its body does not deserialize
                         // into RootObject, the whole user read stops in the outer catch and users
                         // from earlier pages are not processed.
-                        obj = JsonConvert.DeserializeObject<RootObject>(content1);
+                        usersPage = JsonConvert.DeserializeObject<RootObject>(content1);
 
-                        foreach (var objProperty in obj.value)
+                        foreach (var objProperty in usersPage.value)
                         {
                             try
                             {
@@ -154,7 +154,7 @@ namespace LicTaskRunner
                                 ActiveErrorLogWriter.WriteToLog(logSource, "GetLicenseInfoUsers", exp.Message);
                             }
                         }
-                    } while (!string.IsNullOrEmpty(obj.nextPage));
+                    } while (!string.IsNullOrEmpty(usersPage.nextPage));
 
 
                     // Users are only turned into records after every page has been collected, so a
