@@ -48,8 +48,8 @@ namespace LicenseManager
                 }
                 catch { }
                 // The response is parsed as it is.
-                dynamic obj = JObject.Parse(responseToast);
-                foreach (var node in obj["value"])
+                dynamic responseJson = JObject.Parse(responseToast);
+                foreach (var node in responseJson["value"])
                 {
                     // An unreadable SKU entry is logged and skipped, so the remaining entries are
                     // still added.

@@ -151,14 +151,14 @@ namespace LicenseManager
             string strlog = "btnAddAll_Click";
             try
             {
-                foreach (ListViewItem obj in availableUsersList.Items)
+                foreach (ListViewItem userItem in availableUsersList.Items)
                 {
                     try
                     {
-                        List<ListViewItem> DuplicateItems = (from ListViewItem lbItem in selectedUsersList.Items where lbItem.Text == obj.Text select lbItem).ToList<ListViewItem>();
+                        List<ListViewItem> DuplicateItems = (from ListViewItem lbItem in selectedUsersList.Items where lbItem.Text == userItem.Text select lbItem).ToList<ListViewItem>();
                         if (DuplicateItems.Count == 0)
                         {
-                            selectedUsersList.Items.Add(obj.Text, obj.ImageKey).SubItems.Add(obj.SubItems[1].Text);
+                            selectedUsersList.Items.Add(userItem.Text, userItem.ImageKey).SubItems.Add(userItem.SubItems[1].Text);
                         }
                     }
                     catch (Exception ex)
@@ -220,11 +220,11 @@ namespace LicenseManager
         {
             try
             {
-                foreach (ListViewItem obj in selectedUsersList.Items)
+                foreach (ListViewItem userItem in selectedUsersList.Items)
                 {
                     try
                     {
-                        selectedUsersList.Items.Remove(obj);
+                        selectedUsersList.Items.Remove(userItem);
                     }
                     catch (Exception ex)
                     {
