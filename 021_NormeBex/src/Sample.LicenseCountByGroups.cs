@@ -195,11 +195,11 @@ namespace NormeBex
                         }
                     }
                     while (!string.IsNullOrEmpty(groupgetValues.nextPage));
-                    foreach (var obj in Groups)
+                    foreach (var groupEntry in Groups)
                     {
                         try
                         { 
-                            string groupMembersUrl = Valuestore.AzureResourceUrl + "/beta/groups/" + (obj.id).ToString() + "/assignedLicenses";
+                            string groupMembersUrl = Valuestore.AzureResourceUrl + "/beta/groups/" + (groupEntry.id).ToString() + "/assignedLicenses";
                             HttpResponseMessage groupInfo3 = httpClient.GetAsync(groupMembersUrl, HttpCompletionOption.ResponseContentRead).Result;
                             string result_3 = HttpUtility.HtmlDecode(groupInfo3.Content.ReadAsStringAsync().Result);
                             string json_3 = result_3;
@@ -261,8 +261,8 @@ namespace NormeBex
                                                     LicensePackage = curentLicensepkg.skuPartNumber;
                                                 }
                                                 Row = resultTable2.NewRow();
-                                                Row["Group Name"] = obj.displayName;
-                                                Row["Group Address"] = obj.mail;
+                                                Row["Group Name"] = groupEntry.displayName;
+                                                Row["Group Address"] = groupEntry.mail;
                                                 Row["Service Plan Name"] = curentLicensepkg.servicePlanName;
                                                 Row["Sku Part Number"] = LicensePackage;
                                                 // TotalCount is the number of licence assignments on
@@ -292,8 +292,8 @@ namespace NormeBex
                                     // This column is looked up by name; DataColumnCollection
                                     // matching ignores case when no other column differs only in
                                     // case.
-                                    Row["Group name"] = obj.displayName;
-                                    Row["Group Address"] = obj.mail;
+                                    Row["Group name"] = groupEntry.displayName;
+                                    Row["Group Address"] = groupEntry.mail;
                                     Row["Sku Part Number"] = "";
                                     Row["Service Plan Name"] = "";
                                     Row["Total Count"] = "0";

@@ -50,13 +50,13 @@ namespace NormeBex
                 catch { }
                 // The response text is parsed as returned, so escaped characters inside string
                 // values keep their escape.
-                dynamic obj = JObject.Parse(responsecontent);
+                dynamic responseJson = JObject.Parse(responsecontent);
                 List<MailSuite.Support.GraphProperties.LicensePropertyBag> licenseList = new List<MailSuite.Support.GraphProperties.LicensePropertyBag>();
 
                 // Flattens the tenant's packages into one row per service plan, copying the
                 // package fields onto each. A package with three plans yields three rows sharing
                 // the same skuId.
-                foreach (var parentplans in obj.value)
+                foreach (var parentplans in responseJson.value)
                 {
                     try
                     {

@@ -49,13 +49,13 @@ namespace NormeBex
                 // The table layout comes from AddReportColumns with report id 43; the column names
                 // written below must match what it creates.
                 AddReportColumns(resultTable2, 43);
-                object obj = null;
+                object currentDate = null;
                 try
                 {
                     // One timestamp is taken for the whole run, so every row from every team
                     // shares the same CurrentDate. If conversion throws, rows are stored with a
                     // null date.
-                    obj = ConvertValueToDbType(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+                    currentDate = ConvertValueToDbType(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                 }
                 catch { }
 
@@ -172,7 +172,7 @@ namespace NormeBex
                                                     // sessionIndex ties every row of this run together
                                                     // in the stored table.
                                                     dr["SessionIndex"] = sessionIndex;
-                                                    dr["CurrentDate"] = obj;
+                                                    dr["CurrentDate"] = currentDate;
                                                     
                                                     resultTable2.Rows.Add(dr);
                                                     taskStatusAdditional = string.Empty;
