@@ -411,7 +411,7 @@ namespace NormeBex
                                                 foreach (Microsoft.Exchange.WebServices.Data.Attachment itemAttachment in currItem.Attachments)
                                                 {
                                                     string query = string.Empty;
-                                                    bool flag = false;
+                                                    bool attachmentMatches = false;
                                                     try
                                                     {
                                                         // Attachment rules are ORed: any rule that matches
@@ -425,13 +425,13 @@ namespace NormeBex
                                                                 case "equals":
                                                                     if (itemAttachment.Name.ToLower() == attachmentitemdetail.AtchFileName.ToLower())
                                                                     {
-                                                                        flag = true;
+                                                                        attachmentMatches = true;
                                                                     }
                                                                     break;
                                                                 case "contains":
                                                                     if (itemAttachment.Name.ToLower().Contains(attachmentitemdetail.AtchFileName.ToLower()))
                                                                     {
-                                                                        flag = true;
+                                                                        attachmentMatches = true;
                                                                     }
                                                                     break;
                                                             }
@@ -440,10 +440,10 @@ namespace NormeBex
                                                         // attachment is reported.
                                                         if (Valuestore.lstAttachmentfileDetails.Count == 0)
                                                         {
-                                                            flag = true;
+                                                            attachmentMatches = true;
                                                         }
 
-                                                        if (flag)
+                                                        if (attachmentMatches)
                                                         {
                                                             float fAttachmentSize = ConvertBytesToKilobytes(itemAttachment.Size);
                                                             float fCurrenmailItemSize = ConvertBytesToKilobytes(currItem.Size);

@@ -29,20 +29,20 @@ namespace NormeBex
         /// </summary>
         private bool HasDefaultProxy()
         {
-            bool flag = false;
+            bool hasProxy = false;
             try
             {
                 if (WebProxy.GetDefaultProxy().Address.AbsoluteUri != string.Empty)
                 {
-                    flag = true;
+                    hasProxy = true;
                 }
 
             }
             catch (Exception)
             {
-                flag = false;
+                hasProxy = false;
             }
-            return flag;
+            return hasProxy;
 
         }
         //Check Impersonation
