@@ -234,9 +234,6 @@ namespace NormeBex
 
                                 taskStatusAdditional = "Getting channel information from '" + value.displayName + "'...";
 
-                                // temp is assigned here but the row takes its own copy of the
-                                // count.
-                                var temp = groupList.Count.ToString();
                                 // Counts are stored as strings. A team whose channel request
                                 // succeeds with an empty list gets "0".
                                 row["Number of Channels"] = groupList.Count.ToString();
@@ -303,8 +300,6 @@ namespace NormeBex
                                 } while (!string.IsNullOrEmpty(groupRootObjectMem.nextPage));
 
                                 taskStatusAdditional = "Getting member information from '" + value.displayName + "'...";
-
-                                temp = groupListMem.Count.ToString();
 
                                 row["Number of Members"] = groupListMem.Count.ToString();
 
