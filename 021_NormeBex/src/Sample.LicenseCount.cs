@@ -270,16 +270,16 @@ namespace NormeBex
                         // separately for each package. For example, three users holding the plan
                         // through package A and one through package B give 3 on A's row and 1 on
                         // B's.
-                        var temp = dtusers.Rows.Cast<DataRow>().Where(a => (string)a["Service Plan Name"] == SvcSts.servicePlanName && (string)a["Sku id"] == SvcSts.skuId).ToList();
+                        var assignedRows = dtusers.Rows.Cast<DataRow>().Where(a => (string)a["Service Plan Name"] == SvcSts.servicePlanName && (string)a["Sku id"] == SvcSts.skuId).ToList();
                         // Both branches add a row, so every package plan appears in the summary,
                         // with 0 when no user holds it.
-                        if (temp.ToList().Count > 0)
+                        if (assignedRows.ToList().Count > 0)
                         {
                             dr = resultTable2.NewRow();
                             dr["Sku Part Number"] = SvcSts.skuPartNumber;
                             dr["Service name"] = SvcSts.servicePlanName;
                             dr["Service status"] = SvcSts.provisioningStatus;
-                            dr["Assigned License Count"] = temp.ToList().Count;
+                            dr["Assigned License Count"] = assignedRows.ToList().Count;
                             dr["SessionIndex"] = sessionIndex;
                             dr["CurrentDate"] = CurrentDate;
                             resultTable2.Rows.Add(dr);

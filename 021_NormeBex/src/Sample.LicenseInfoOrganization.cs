@@ -60,7 +60,7 @@ namespace NormeBex
                     {
                         try
                         {
-                            foreach (var item1 in item.servicePlans)
+                            foreach (var servicePlan in item.servicePlans)
                             {
                                 try
                                 {
@@ -76,10 +76,10 @@ namespace NormeBex
                                     dr["Suspended units"] = (item.prepaidUnits).suspended;
                                     dr["Warning units"] = (item.prepaidUnits).warning;
 
-                                    dr["Service Plan Name"] = item1.servicePlanName;
-                                    dr["Service Plan Id"] = item1.servicePlanId;
-                                    dr["Provisioning Status"] = item1.provisioningStatus;
-                                    dr["Service Applies To"] = item1.appliesTo;
+                                    dr["Service Plan Name"] = servicePlan.servicePlanName;
+                                    dr["Service Plan Id"] = servicePlan.servicePlanId;
+                                    dr["Provisioning Status"] = servicePlan.provisioningStatus;
+                                    dr["Service Applies To"] = servicePlan.appliesTo;
 
                                     dr["Timestamp"] = Timestamp;
                                     dr["SessionIndex"] = sessionIndex;

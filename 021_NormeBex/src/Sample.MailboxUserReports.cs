@@ -471,20 +471,20 @@ namespace NormeBex
                                 insertinfovalue1.Append(" VALUES (");
                                 foreach (DataColumn Dc in FolderCollection.Columns)
                                 {
-                                    string val1 = rowinfodraftVal1[Dc.ColumnName].ToString();
+                                    string cellValue = rowinfodraftVal1[Dc.ColumnName].ToString();
                                     // Empty strings are stored as DBNull rather than as empty
                                     // text. An empty Folder Path therefore becomes a null in the
                                     // table.
-                                    if (val1 == "")
+                                    if (cellValue == "")
                                     {
-                                        val1 = null;
+                                        cellValue = null;
                                     }
                                     // OleDb binds "?" placeholders by position, not by name. The
                                     // order of parameterValues must therefore match the column
                                     // order, and the "@p" names added below are not used for
                                     // matching.
                                     insertinfovalue1.Append("?, ");
-                                    parameterValues.Add(val1 == null ? (object)DBNull.Value : val1);
+                                    parameterValues.Add(cellValue == null ? (object)DBNull.Value : cellValue);
                                 }
 
                                 insertinfovalue1.Remove(insertinfovalue1.Length - 2, 1);
@@ -542,17 +542,17 @@ namespace NormeBex
                                 insertinfovalue1.Append(" VALUES (");
                                 foreach (DataColumn Dc in FolderCollection.Columns)
                                 {
-                                    string val1 = rowinfodraftVal1[Dc.ColumnName].ToString();
-                                    if (val1 == "")
+                                    string cellValue = rowinfodraftVal1[Dc.ColumnName].ToString();
+                                    if (cellValue == "")
                                     {
-                                        val1 = null;
+                                        cellValue = null;
                                     }
                                     // SQLite binds these by name, so each placeholder "@pN" uses
                                     // the index of the value added next. The first column gets
                                     // @p0, the second @p1, and these must match the names added
                                     // below.
                                     insertinfovalue1.Append(string.Format("@p{0}, ", parameterValues.Count));
-                                    parameterValues.Add(val1 == null ? (object)DBNull.Value : val1);
+                                    parameterValues.Add(cellValue == null ? (object)DBNull.Value : cellValue);
                                 }
 
                                 insertinfovalue1.Remove(insertinfovalue1.Length - 2, 1);

@@ -91,17 +91,17 @@ namespace NormeBex
                     List<MailSuite.Support.GraphProperties.GroupPropertyBag> propertyList = new List<MailSuite.Support.GraphProperties.GroupPropertyBag>();
                     // Each team's fields are copied one by one so that a single bad entry is
                     // logged and dropped without losing the rest of the list.
-                    foreach (var item2 in jsonObj["value"])
+                    foreach (var teamItem in jsonObj["value"])
                     {
                         try
                         {
                             MailSuite.Support.GraphProperties.GroupPropertyBag prop = new MailSuite.Support.GraphProperties.GroupPropertyBag();
-                            prop.displayName = item2.displayName;
-                            prop.mail = item2.mail;
-                            prop.description = item2.description;
-                            prop.id = item2.id;
-                            prop.createdDateTime = item2.createdDateTime;
-                            prop.visibility = item2.visibility;
+                            prop.displayName = teamItem.displayName;
+                            prop.mail = teamItem.mail;
+                            prop.description = teamItem.description;
+                            prop.id = teamItem.id;
+                            prop.createdDateTime = teamItem.createdDateTime;
+                            prop.visibility = teamItem.visibility;
 
                             propertyList.Add(prop);
                         }

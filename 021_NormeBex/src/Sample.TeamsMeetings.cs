@@ -152,10 +152,10 @@ namespace NormeBex
                                                 // ", address", and the leading comma is stripped
                                                 // afterwards. For example, one organizer gives
                                                 // "a@x", not ", a@x".
-                                                foreach (var item3 in item.organizer)
+                                                foreach (var organizerProperty in item.organizer)
                                                 {
                                                     {
-                                                        organizerName += ", " + item3.Value["address"];
+                                                        organizerName += ", " + organizerProperty.Value["address"];
                                                     }
                                                 }
                                                 // TrimStart(',') removes the leading separator, and
