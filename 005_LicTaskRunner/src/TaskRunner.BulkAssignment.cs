@@ -410,10 +410,9 @@ namespace LicTaskRunner
                                                             }
                                                         }
                                                     }
-                                                    List<Guid> temp = disablePlans.Distinct().ToList();
 
                                                     AssignedLicense azureLicense = new AssignedLicense();
-                                                    azureLicense.DisabledPlans = temp;
+                                                    azureLicense.DisabledPlans = disablePlans.Distinct().ToList();
                                                     azureLicense.SkuId = new Guid(currentSku.ToList()[0].AccountName);
                                                     licenseInfo.Add(azureLicense);
                                                 }
