@@ -250,9 +250,9 @@ namespace NormeBex
                                     // skipped without ending the page.
                                     try
                                     {
-                                        object messageClass = null;
-                                        conversationItem.TryGetProperty(ConversationTopic, out messageClass);
-                                        string subject = (string)messageClass;
+                                        object conversationTopic = null;
+                                        conversationItem.TryGetProperty(ConversationTopic, out conversationTopic);
+                                        string subject = (string)conversationTopic;
                                         string strDateModified = null;
                                         try
                                         {
@@ -409,9 +409,9 @@ namespace NormeBex
                                 {
                                     try
                                     {
-                                        object messageClass2 = null;
-                                        conversationItem.TryGetProperty(ConversationTopic, out messageClass2);
-                                        string subject = (string)messageClass2;
+                                        object conversationTopic = null;
+                                        conversationItem.TryGetProperty(ConversationTopic, out conversationTopic);
+                                        string subject = (string)conversationTopic;
                                         string strDateModified = null;
                                         try
                                         {
