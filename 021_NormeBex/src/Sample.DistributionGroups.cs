@@ -287,7 +287,7 @@ namespace NormeBex
 
                                     // DBType 1 is SQL Server, 0 is Access through OleDb, and any
                                     // other value goes to SQLite.
-                                    if (DBType == 1)
+                                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                                     {
                                         #region Count
                                         Single objectCount = 0;
@@ -309,7 +309,7 @@ namespace NormeBex
                                         #endregion
                                     }
 
-                                    else if (DBType == 0)
+                                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                                     {
                                         #region Count
                                         xmlRowData = null;
@@ -541,14 +541,14 @@ namespace NormeBex
                     // Runs in finally, so rows gathered before any failure are still stored. For
                     // SQL Server an empty table is skipped; the other two stores are called
                     // regardless.
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         if (resultTable2.Rows.Count > 0)
                         {
                             BulkCopyToSql(TableName, resultTable2, Connection);
                         }
                     }
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         // No table is passed here, so the rows must still be in resultTable2 when
                         // this runs.
@@ -743,14 +743,14 @@ namespace NormeBex
             {
                 try
                 {
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         if (resultTable2.Rows.Count > 0)
                         {
                             BulkCopyToSql(TableName, resultTable2, Connection);
                         }
                     }
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         InsertIntoMdb(oledbconn, TableName); ;
                     }
@@ -855,7 +855,7 @@ namespace NormeBex
                 {
                     // Same store rule as the other group methods: rows gathered before any failure
                     // are still written, and an empty table is skipped only for SQL Server.
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         if (resultTable2.Rows.Count > 0)
                         {
@@ -863,7 +863,7 @@ namespace NormeBex
                         }
                     }
 
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         InsertIntoMdb(oledbconn, TableName); ;
                     }

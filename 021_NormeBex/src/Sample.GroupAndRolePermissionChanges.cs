@@ -44,7 +44,7 @@ namespace NormeBex
             {
                 // With DBType 1, rows are buffered in memory and bulk-copied in the finally block.
                 // These column names must match the ones the rows are filled with below.
-                if (DBType == 1)
+                if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                 {
                     resultTable2 = new DataTable();
                     resultTable2.Columns.Add("Group Name");
@@ -123,14 +123,14 @@ namespace NormeBex
                             status = ex.Message.ToString();
                             Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "ManageGroupMembers", ex.Message);
                         }
-                        if (DBType == 0)
+                        if (DBType == (short)MailSuite.Support.DBType.Access)
                         {
                             // DBType 0, and any value other than 1, writes one row per user
                             // immediately. The value order must match the table's columns: group,
                             // alias, group email, user, user email, type, status.
                             ExecuteQuery("INSERT INTO " + TableName + " VALUES('" + EscapeSqlLiteral(strObjName) + "','" + EscapeSqlLiteral(strAliasName) + "','" + EscapeSqlLiteral(strEmailAddress) + "','" + EscapeSqlLiteral(strUserName) + "','" + EscapeSqlLiteral(strUserEmailAddress) + "','" + EscapeSqlLiteral(strType) + "','" + EscapeSqlLiteral(status) + "')", Connection, oledbconn, sqliteConn, DBType, TableName);
                         }
-                        else if (DBType == 1)
+                        else if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                         {
                             DataRow dr = resultTable2.NewRow();
                             dr["Group Name"] = strObjName;
@@ -184,11 +184,11 @@ namespace NormeBex
                             status = ex.Message.ToString();
                             Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "ManageGroupMembers", ex.Message);
                         }
-                        if (DBType == 0)
+                        if (DBType == (short)MailSuite.Support.DBType.Access)
                         {
                             ExecuteQuery("INSERT INTO " + TableName + " VALUES('" + EscapeSqlLiteral(strObjName) + "','" + EscapeSqlLiteral(strAliasName) + "','" + EscapeSqlLiteral(strEmailAddress) + "','" + EscapeSqlLiteral(strUserName) + "','" + EscapeSqlLiteral(strUserEmailAddress) + "','" + EscapeSqlLiteral(strType) + "','" + EscapeSqlLiteral(status) + "')", Connection, oledbconn, sqliteConn, DBType, TableName);
                         }
-                        else if (DBType == 1)
+                        else if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                         {
                             DataRow dr = resultTable2.NewRow();
                             dr["Group Name"] = strObjName;
@@ -220,7 +220,7 @@ namespace NormeBex
                     // are bulk-copied once at the end. Rows added before an exception cut the loop
                     // short still get written. If resultTable2 is null, the resulting exception is
                     // caught and logged here.
-                    if (DBType == 1 && resultTable2.Rows.Count > 0)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer && resultTable2.Rows.Count > 0)
                     {
                         BulkCopyToSql(TableName, resultTable2, Connection);
                     }
@@ -231,7 +231,7 @@ namespace NormeBex
                 }
                 try
                 {
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         // resultTable2 is a shared field that is emptied and nulled after every
                         // call, so each call must rebuild it before adding rows.
@@ -260,7 +260,7 @@ namespace NormeBex
         {
             try
             {
-                if (DBType == 1)
+                if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                 {
                     resultTable2 = new DataTable();
                     resultTable2.Columns.Add("Mailbox Name");
@@ -358,11 +358,11 @@ namespace NormeBex
 
                 // One row is written per mailbox whether or not the cmdlets above succeeded. Their
                 // failures only go to the error log.
-                if (DBType == 0)
+                if (DBType == (short)MailSuite.Support.DBType.Access)
                 {
                     ExecuteQuery("INSERT INTO " + TableName + " VALUES('" + EscapeSqlLiteral(MailboxName) + "','" + EscapeSqlLiteral(MailboxEmail) + "')", Connection, oledbconn, sqliteConn, DBType, TableName);
                 }
-                else if (DBType == 1)
+                else if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                 {
                     DataRow dr = resultTable2.NewRow();
                     dr["Mailbox Name"] = MailboxName;
@@ -383,7 +383,7 @@ namespace NormeBex
             {
                 try
                 {
-                    if (DBType == 1 && resultTable2.Rows.Count > 0)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer && resultTable2.Rows.Count > 0)
                     {
                         BulkCopyToSql(TableName, resultTable2, Connection);
                     }
@@ -394,7 +394,7 @@ namespace NormeBex
                 }
                 try
                 {
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         resultTable2.Rows.Clear();
                         resultTable2 = null;
@@ -577,7 +577,7 @@ namespace NormeBex
                 Boolean sendAs = false;
                 Boolean sendonbehalf = false;
                 string status = string.Empty;
-                if (DBType == 1)
+                if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                 {
                     resultTable2 = new DataTable();
                     // The rows below set Object Name, Alias Name, Email Address, User Name, Access
@@ -748,11 +748,11 @@ namespace NormeBex
 
                             // The status recorded is from whichever single cmdlet ran for this
                             // match.
-                            if (DBType == 0)
+                            if (DBType == (short)MailSuite.Support.DBType.Access)
                             {
                                 ExecuteQuery("INSERT INTO " + TableName + " VALUES('" + EscapeSqlLiteral(ExchDisplayName) + "','" + EscapeSqlLiteral(ExchAliasName) + "','" + EscapeSqlLiteral(ExchEmail) + "','" + EscapeSqlLiteral(ExchUserName) + "','" + EscapeSqlLiteral(ExchAccessRights) + "','" + EscapeSqlLiteral(status) + "')", Connection, oledbconn, sqliteConn, DBType, "SetMigratePermission");
                             }
-                            else if (DBType == 1)
+                            else if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                             {
                                 dr = resultTable2.NewRow();
                                 dr["Object Name"] = ExchDisplayName;
@@ -781,7 +781,7 @@ namespace NormeBex
             {
                 try
                 {
-                    if (DBType == 1 && resultTable2.Rows.Count > 0)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer && resultTable2.Rows.Count > 0)
                     {
                         BulkCopyToSql(TableName, resultTable2, Connection);
                     }
@@ -792,7 +792,7 @@ namespace NormeBex
                 }
                 try
                 {
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         resultTable2.Rows.Clear();
                         resultTable2 = null;

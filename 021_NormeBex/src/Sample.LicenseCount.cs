@@ -309,7 +309,7 @@ namespace NormeBex
                 {
                     // DBType 1 targets SQL Server and 0 targets Access; any other value goes to
                     // SQLite. Only the SQL Server path skips an empty table.
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         // If resultTable2 was never assigned, this throws and the catch below logs
                         // it.
@@ -318,7 +318,7 @@ namespace NormeBex
                             BulkCopyToSql(TableName, resultTable2, Connection);
                         }
                     }
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         InsertIntoMdb(oledbconn, TableName);
                     }

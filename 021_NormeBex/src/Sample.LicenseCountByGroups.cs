@@ -331,14 +331,14 @@ namespace NormeBex
                 {
                     // DBType 1 is SQL Server, 0 is Access, and any other value goes to SQLite.
                     // Only the SQL Server path skips an empty table.
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         if (resultTable2.Rows.Count > 0)
                         {
                             BulkCopyToSql(TableName, resultTable2, Connection);
                         }
                     }
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         InsertIntoMdb(oledbconn, TableName);
                     }

@@ -105,14 +105,14 @@ namespace NormeBex
             {
                 try
                 {
-                    if (DBType == 1)//MS SQL Server
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)//MS SQL Server
                     {
                         if (resultTable2.Rows.Count > 0)
                         {
                             BulkCopyToSql(TableName, resultTable2, Connection);
                         }
                     }
-                    else if (DBType == 0)//MS Access
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)//MS Access
                     {
                         InsertIntoMdb(oledbconn, TableName);
                     }

@@ -274,14 +274,14 @@ namespace NormeBex
                     // DBType 1 writes to SQL Server only when rows exist, 0 writes to the MDB
                     // file, and any other value writes to SQLite. The MDB and SQLite paths are
                     // called even when the table is empty.
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         if (resultTable2.Rows.Count > 0)
                         {
                             BulkCopyToSql(TableName, resultTable2, Connection);
                         }
                     }
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         InsertIntoMdb(oledbconn, TableName);
                     }

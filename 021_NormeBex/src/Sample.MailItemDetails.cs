@@ -506,7 +506,7 @@ namespace NormeBex
         {
             // DBType 1 writes through the SQL Server connection. Any other value writes through
             // the SQLite connection.
-            if (DBType == 1)
+            if (DBType == (short)MailSuite.Support.DBType.SQLServer)
             {
                 SqlCommand cmd = new SqlCommand()
                 {

@@ -281,7 +281,7 @@ namespace NormeBex
                                             // Each insert creates its own command on the caller's
                                             // open connection. Connections are neither opened nor
                                             // closed here.
-                                            if ((DBType == 1))
+                                            if ((DBType == (short)MailSuite.Support.DBType.SQLServer))
                                             {
                                                 SqlCommand sqlcmd = new SqlCommand
                                                 {
@@ -290,7 +290,7 @@ namespace NormeBex
                                                 AddInsertParameters(sqlcmd, TableName, rowValues);
                                                 sqlcmd.ExecuteNonQuery();
                                             }
-                                            else if ((DBType == 0))
+                                            else if ((DBType == (short)MailSuite.Support.DBType.Access))
                                             {
                                                 OleDbCommand oledbcmd = new OleDbCommand
                                                 {
@@ -330,7 +330,7 @@ namespace NormeBex
                                     object[] rowValues = new object[] { ObjectPath, EMailAddress, varfolder.DisplayName, "\\" + varfolder.DisplayName, TotalCount,
                                         string.Empty, string.Empty, string.Empty, 0, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty,
                                         Timestamp, sessionIndex, strTimeStamp };
-                                    if ((DBType == 1))
+                                    if ((DBType == (short)MailSuite.Support.DBType.SQLServer))
                                     {
                                         SqlCommand sqlcmd = new SqlCommand
                                         {
@@ -339,7 +339,7 @@ namespace NormeBex
                                         AddInsertParameters(sqlcmd, TableName, rowValues);
                                         sqlcmd.ExecuteNonQuery();
                                     }
-                                    else if ((DBType == 0))
+                                    else if ((DBType == (short)MailSuite.Support.DBType.Access))
                                     {
                                         OleDbCommand oledbcmd = new OleDbCommand
                                         {
@@ -429,7 +429,7 @@ namespace NormeBex
                                                 conversationItem.DateTimeCreated.ToString("MM/dd/yyyy HH:mm:ss"), conversationItem.DateTimeReceived.ToString("MM/dd/yyyy HH:mm:ss"),
                                                 conversationItem.DateTimeSent.ToString("MM/dd/yyyy HH:mm:ss"), conversationItem.LastModifiedName,
                                                 strDateModified, Timestamp, sessionIndex, strTimeStamp };
-                                            if ((DBType == 1))
+                                            if ((DBType == (short)MailSuite.Support.DBType.SQLServer))
                                             {
                                                 SqlCommand sqlcmd = new SqlCommand
                                                 {
@@ -438,7 +438,7 @@ namespace NormeBex
                                                 AddInsertParameters(sqlcmd, TableName, rowValues);
                                                 sqlcmd.ExecuteNonQuery();
                                             }
-                                            else if ((DBType == 0))
+                                            else if ((DBType == (short)MailSuite.Support.DBType.Access))
                                             {
                                                 OleDbCommand oledbcmd = new OleDbCommand
                                                 {
@@ -477,7 +477,7 @@ namespace NormeBex
                                     object[] rowValues = new object[] { ObjectPath, EMailAddress, foldername, messagetype, TotalCount,
                                         string.Empty, string.Empty, string.Empty, 0, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty,
                                         Timestamp, sessionIndex, strTimeStamp };
-                                    if ((DBType == 1))
+                                    if ((DBType == (short)MailSuite.Support.DBType.SQLServer))
                                     {
                                         SqlCommand sqlcmd = new SqlCommand
                                         {
@@ -486,7 +486,7 @@ namespace NormeBex
                                         AddInsertParameters(sqlcmd, TableName, rowValues);
                                         sqlcmd.ExecuteNonQuery();
                                     }
-                                    else if ((DBType == 0))
+                                    else if ((DBType == (short)MailSuite.Support.DBType.Access))
                                     {
                                         OleDbCommand oledbcmd = new OleDbCommand
                                         {

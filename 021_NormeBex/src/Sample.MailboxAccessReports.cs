@@ -383,14 +383,14 @@ namespace NormeBex
                     // SQLite. Only the bulk copy is skipped when there are no rows. The other two
                     // are given no table, so they presumably read the resultTable2 field, which
                     // means it must still be set at this point.
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         if (resultTable2.Rows.Count > 0)
                         {
                             BulkCopyToSql(TableName, resultTable2, Connection);
                         }
                     }
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         InsertIntoMdb(oledbconn, TableName);
                     }
@@ -626,14 +626,14 @@ namespace NormeBex
                     // DBType 1 bulk-copies to SQL Server only when rows exist, 0 writes through
                     // OLE DB, and anything else writes to SQLite. Those last two depend on the
                     // resultTable2 field still holding this call's rows.
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         if (resultTable2.Rows.Count > 0)
                         {
                             BulkCopyToSql(TableName, resultTable2, Connection);
                         }
                     }
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         InsertIntoMdb(oledbconn, TableName);
                     }

@@ -227,14 +227,14 @@ namespace NormeBex
                 {
                     // DBType 1 bulk copies the table to SQL Server, 0 writes to Access, and any
                     // other value writes to SQLite.
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         if (resultTable2.Rows.Count > 0)
                         {
                             BulkCopyToSql(TableName, resultTable2, Connection);
                         }
                     }
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         // InsertIntoMdb and InsertIntoSqlite take no table argument, so they must
                         // read the resultTable2 field, which is why it is nulled only after this
@@ -340,14 +340,14 @@ namespace NormeBex
             {
                 try
                 {
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         if (resultTable2.Rows.Count > 0)
                         {
                             BulkCopyToSql(TableName, resultTable2, Connection);
                         }
                     }
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         InsertIntoMdb(oledbconn, TableName);
                     }
@@ -477,14 +477,14 @@ namespace NormeBex
             {
                 try
                 {
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         if (resultTable2.Rows.Count > 0)
                         {
                             BulkCopyToSql(TableName, resultTable2, Connection);
                         }
                     }
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         InsertIntoMdb(oledbconn, TableName);
                     }
@@ -591,14 +591,14 @@ namespace NormeBex
             {
                 try
                 {
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         if (resultTable2.Rows.Count > 0)
                         {
                             BulkCopyToSql(TableName, resultTable2, Connection);
                         }
                     }
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         InsertIntoMdb(oledbconn, TableName);
                     }
@@ -769,7 +769,7 @@ namespace NormeBex
 
                                                 try
                                                 {
-                                                    if (DBType == 1)
+                                                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                                                     {
                                                         // The SQL Server insert binds every value as a
                                                         // parameter and relies on the table having exactly
@@ -793,7 +793,7 @@ namespace NormeBex
                                                         cmd.Parameters.AddWithValue("@CurrentDate", Convert.ToString(CurrentDate));
                                                         cmd.ExecuteNonQuery();
                                                     }
-                                                    else if (DBType == 0)
+                                                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                                                     {
                                                         // Access and SQLite get a literal query; names go
                                                         // through ReplaceQuotes but Timestamp, CurrentDate

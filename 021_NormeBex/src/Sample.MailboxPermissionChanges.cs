@@ -202,14 +202,14 @@ namespace NormeBex
                 {
                     // DBType 1 is SQL Server (bulk copy, only when rows exist), 0 is Access, and
                     // any other value is SQLite.
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         if (resultTable2.Rows.Count > 0)
                         {
                             BulkCopyToSql(TableName, resultTable2, Connection);
                         }
                     }
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         InsertIntoMdb(oledbconn, TableName);
                     }
@@ -253,7 +253,7 @@ namespace NormeBex
                 string status = string.Empty;
                 // Only SQL Server collects rows in memory for a bulk copy. The other database
                 // types insert each result immediately.
-                if (DBType == 1)
+                if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                 {
                     resultTable2 = new DataTable();
                     AddReportColumns(resultTable2, 24);
@@ -360,7 +360,7 @@ namespace NormeBex
 
                                 string accessRights = "Full Access Permission";
 
-                                if (DBType == 0 || DBType == 2)
+                                if (DBType == (short)MailSuite.Support.DBType.Access || DBType == (short)MailSuite.Support.DBType.SQLite)
                                 {
                                     // The user column records the whole selection entry, not the
                                     // individual user name resolved above. Rows are inserted here
@@ -368,7 +368,7 @@ namespace NormeBex
                                     // type gets a row for this right.
                                     Common.ExecuteQuery("INSERT INTO " + TableName + " VALUES('" + EscapeSqlValue(ObjectName) + "','" + EscapeSqlValue(splist) + "','" + prvilegesType + "','" + accessRights + "','" + EscapeSqlValue(status) + "')", Connection, oledbconn, sqliteConn, DBType, "SetMailboxPermissions");
                                 }
-                                else if (DBType == 1)
+                                else if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                                 {
                                     DataRow dr = resultTable2.NewRow();
                                     dr["Object Name"] = ObjectName;
@@ -429,14 +429,14 @@ namespace NormeBex
 
                                 string accessRights = "Send As Permission";
 
-                                if (DBType == 0 || DBType == 2)
+                                if (DBType == (short)MailSuite.Support.DBType.Access || DBType == (short)MailSuite.Support.DBType.SQLite)
                                 {
                                     // The same DBType rule as for Full Access applies: only 0, 1
                                     // and 2 record a Send As result.
                                     Common.ExecuteQuery("INSERT INTO " + TableName + " VALUES('" + EscapeSqlValue(ObjectName) + "','" + EscapeSqlValue(splist) + "','" + prvilegesType + "','" + accessRights + "','" + EscapeSqlValue(status) + "')", Connection, oledbconn, sqliteConn, DBType, "SetMailboxPermissions");
                                 }
 
-                                else if (DBType == 1)
+                                else if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                                 {
                                     DataRow dr = resultTable2.NewRow();
                                     dr["Object Name"] = ObjectName;
@@ -547,7 +547,7 @@ namespace NormeBex
 
                         string accessRights2 = "Send On Behalf Permission";
 
-                        if (DBType == 0)
+                        if (DBType == (short)MailSuite.Support.DBType.Access)
                         {
                             // onBehalfUserName is never assigned in this method, so the user
                             // column is written as an empty string for this right. Like the
@@ -555,7 +555,7 @@ namespace NormeBex
                             Common.ExecuteQuery("INSERT INTO " + TableName + " VALUES('" + EscapeSqlValue(ObjectName) + "','" + EscapeSqlValue(onBehalfUserName) + "','" + prvilegesType + "','" + accessRights2 + "','" + EscapeSqlValue(status) + "')", Connection, oledbconn, sqliteConn, DBType, "SetMailboxPermissions");
                         }
 
-                        else if (DBType == 1)
+                        else if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                         {
                             DataRow dr = resultTable2.NewRow();
                             dr["Object Name"] = ObjectName;
@@ -567,7 +567,7 @@ namespace NormeBex
                             resultTable2.Rows.Add(dr);
                         }
 
-                        else if (DBType == 2)
+                        else if (DBType == (short)MailSuite.Support.DBType.SQLite)
                         {
                             Common.ExecuteQuery("INSERT INTO " + TableName + " VALUES('" + EscapeSqlValue(ObjectName) + "','" + EscapeSqlValue(onBehalfUserName) + "','" + prvilegesType + "','" + accessRights2 + "','" + EscapeSqlValue(status) + "')", Connection, oledbconn, sqliteConn, DBType, "SetMailboxPermissions");
                         }
@@ -588,7 +588,7 @@ namespace NormeBex
                 {
                     // Rows collected for SQL Server are flushed once at the end, even after an
                     // early exception. Rows recorded before a failure are still exported.
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         if (resultTable2.Rows.Count > 0)
                         {
@@ -602,7 +602,7 @@ namespace NormeBex
                 }
                 try
                 {
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         resultTable2.Rows.Clear();
                         resultTable2 = null;
@@ -625,7 +625,7 @@ namespace NormeBex
         {
             try
             {
-                if (DBType == 1)
+                if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                 {
                     resultTable2 = new DataTable();
                     AddReportColumns(resultTable2, 24);
@@ -738,14 +738,14 @@ namespace NormeBex
                                         ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "SetMailboxFolderPermissions", ex.Message);
                                     }
                                 }
-                                if (DBType == 0)
+                                if (DBType == (short)MailSuite.Support.DBType.Access)
                                 {
                                     // The report always records FoldPermission, even when custom
                                     // rights were applied. A row is written for every DBType,
                                     // including when only the removal ran.
                                     Common.ExecuteQuery("INSERT INTO " + TableName + " VALUES('" + EscapeSqlValue(ObjectName) + "','" + EscapeSqlValue(splist) + "','" + prvilegesType + "','" + EscapeSqlValue(FoldPermission) + "','" + EscapeSqlValue(status) + "')", Connection, oledbconn, sqliteConn, DBType, "SetMailboxFolderPermissions");
                                 }
-                                else if (DBType == 1)
+                                else if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                                 {
                                     DataRow dr = resultTable2.NewRow();
                                     dr["Object Name"] = ObjectName;
@@ -782,7 +782,7 @@ namespace NormeBex
                 //Report Export
                 try
                 {
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         if (resultTable2.Rows.Count > 0)
                         {
@@ -796,7 +796,7 @@ namespace NormeBex
                 }
                 try
                 {
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         resultTable2.Rows.Clear();
                         resultTable2 = null;
@@ -819,7 +819,7 @@ namespace NormeBex
         {
             try
             {
-                if (DBType == 1)
+                if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                 {
                     // The four columns must match the names used in the DataRow below and the
                     // destination table used by the bulk copy.
@@ -873,13 +873,13 @@ namespace NormeBex
                         ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "ManageAdminRoleMembers", ex.Message);
                     }
 
-                    if (DBType == 0)
+                    if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         // The last argument passes the table name where the other methods pass a
                         // method name.
                         Common.ExecuteQuery("INSERT INTO " + TableName + " VALUES('" + EscapeSqlValue(rolevalues) + "','" + EscapeSqlValue(USERCOLKEY) + "','" + EscapeSqlValue(USERCOLVAL) + "','" + EscapeSqlValue(status) + "')", Connection, oledbconn, sqliteConn, DBType, TableName);
                     }
-                    else if(DBType == 1)
+                    else if(DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         DataRow dr = resultTable2.NewRow();
                         dr["Role Name"] = rolevalues;
@@ -908,7 +908,7 @@ namespace NormeBex
                 //Report Export
                 try
                 {
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         if (resultTable2.Rows.Count > 0)
                         {
@@ -922,7 +922,7 @@ namespace NormeBex
                 }
                 try
                 {
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         resultTable2.Rows.Clear();
                         resultTable2 = null;

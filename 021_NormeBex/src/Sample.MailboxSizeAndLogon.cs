@@ -105,7 +105,7 @@ namespace NormeBex
 
                     // DBType 1 is SQL Server and 0 is Access. Any other value falls through to
                     // SQLite.
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         // The SQL Server bulk copy is skipped for an empty table. The Access and
                         // SQLite inserts are called even when there are no rows.
@@ -117,7 +117,7 @@ namespace NormeBex
                         }
 
                     }
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         // The result table is not passed to this call, so resultTable2 must still
                         // hold the rows here. The table is cleared only after this call.
@@ -359,7 +359,7 @@ namespace NormeBex
                 {
 
                    
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         if (resultTable2.Rows.Count > 0)
                         {
@@ -372,7 +372,7 @@ namespace NormeBex
 
 
                     }
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         InsertIntoMdb(oledbconn, TableName);
                     }
@@ -392,7 +392,7 @@ namespace NormeBex
                 {
                     // The table is released only for SQL Server. For the other database types,
                     // resultTable2 keeps its rows after this method returns.
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         resultTable2.Rows.Clear();
                         resultTable2 = null;
@@ -519,7 +519,7 @@ namespace NormeBex
                 {
 
 
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         if (resultTable2.Rows.Count > 0)
                         {
@@ -533,7 +533,7 @@ namespace NormeBex
 
 
                     }
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         InsertIntoMdb(oledbconn, TableName);
                     }
@@ -747,7 +747,7 @@ namespace NormeBex
                 try
                 {
                    
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         if (resultTable2.Rows.Count > 0)
                         {
@@ -759,7 +759,7 @@ namespace NormeBex
 
 
                     }
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         InsertIntoMdb(oledbconn, TableName);
                     }

@@ -180,7 +180,7 @@ namespace NormeBex
                     // DBType 1 goes to the server database, 0 to the desktop database, and any
                     // other value to the local file database. Only the server path skips the write
                     // when there are no rows.
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         if (resultTable2.Rows.Count > 0)
                         {
@@ -188,7 +188,7 @@ namespace NormeBex
                             BulkCopyToSql(TableName, resultTable2, Connection);
                         }
                     }
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         InsertIntoMdb(oledbconn, TableName);
                     }
@@ -254,7 +254,7 @@ namespace NormeBex
                         // The branch uses MailboxCategory.DBType and MailboxCategory credentials,
                         // not the DBType, UserName and Password parameters. Any value other than
                         // 0 or 1 reads the paths from the local file database.
-                        if (MailboxCategory.DBType == 0)
+                        if (MailboxCategory.DBType == (short)MailSuite.Support.DBType.Access)
                         {
                             // If the PublicFoldersPath table is still empty, it is filled once
                             // before the first lookup. Later folders then find rows and skip the
@@ -268,7 +268,7 @@ namespace NormeBex
                             // inside a quoted SQL literal. For example, O'Brien becomes O''Brien.
                             publickFolderpath = MailSuite.Support.Common.OpenoleDataTableWithQuery("select [Folder Path] from  PublicFoldersPath Where [Folder Name] = '" + _pso.ToString().Replace("'", "''") + "'", oledbconn, "GetAllRecipientsInfo()");
                         }
-                        else if (MailboxCategory.DBType == 1)
+                        else if (MailboxCategory.DBType == (short)MailSuite.Support.DBType.SQLServer)
                         {
                             if (MailSuite.Support.Common.OpenDataTableWithQuery(publicFolderPath, Connection, "").Rows.Count == 0)
                             {
@@ -338,14 +338,14 @@ namespace NormeBex
             {
                 try
                 {
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         if (resultTable2.Rows.Count > 0)
                         {
                             BulkCopyToSql(TableName, resultTable2, Connection);
                         }
                     }
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         InsertIntoMdb(oledbconn, TableName);
                     }
@@ -431,14 +431,14 @@ namespace NormeBex
             {
                 try
                 {
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         // Unlike the report methods, there is no row-count check before the bulk
                         // copy here.
                         BulkCopyToSql(TableName, FolderCollection, Connection);
                         FolderCollection.Rows.Clear();
                     }
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         foreach (DataRow rowinfodraftVal1 in FolderCollection.Rows)
                         {
@@ -514,7 +514,7 @@ namespace NormeBex
                             }
                         }
                     }
-                    else if (DBType == 2)
+                    else if (DBType == (short)MailSuite.Support.DBType.SQLite)
                     {
                         foreach (DataRow rowinfodraftVal1 in FolderCollection.Rows)
                         {

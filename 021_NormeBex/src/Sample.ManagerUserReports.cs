@@ -204,14 +204,14 @@ namespace NormeBex
         {
             try
             {
-                if (DBType == 1)
+                if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                 {
                     if (resultTable2.Rows.Count > 0)
                     {
                         BulkCopyToSql(TableName, resultTable2, Connection);
                     }
                 }
-                else if (DBType == 0)
+                else if (DBType == (short)MailSuite.Support.DBType.Access)
                 {
                     InsertIntoMdb(oledbconn, TableName);
                 }

@@ -296,7 +296,7 @@ namespace NormeBex
                 {
                     // Only the SQL Server path skips an empty table. The Access and SQLite writers
                     // are called even when there are no rows.
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         // If the try block failed before resultTable2 was created, this throws.
                         // The catch below logs it as a copy error.
@@ -305,7 +305,7 @@ namespace NormeBex
                             BulkCopyToSql(TableName, resultTable2, SqlConnection);
                         }
                     }
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         InsertIntoMdb(oledbconn, TableName);
                     }
@@ -454,14 +454,14 @@ namespace NormeBex
             {
                 try
                 {
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         if (resultTable2.Rows.Count > 0)
                         {
                             BulkCopyToSql(TableName, resultTable2, Connection);
                         }
                     }
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         InsertIntoMdb(oledbconn, TableName);
                     }

@@ -115,7 +115,7 @@ namespace NormeBex
                     // This finally block runs after either return above, so rows gathered before
                     // an exception are still written. DBType 1 sends the table by bulk copy, 0
                     // writes through OLE DB, and any other value writes to SQLite.
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         // Only the bulk copy path checks for an empty table; the OLE DB and SQLite
                         // inserts are called even when no rows were collected.
@@ -124,7 +124,7 @@ namespace NormeBex
                             BulkCopyToSql(TableName, resultTable2, Connection);
                         }
                     }
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         InsertIntoMdb(oledbconn, TableName);
                     }
@@ -324,7 +324,7 @@ namespace NormeBex
                                         Convert.ToString(dt1)
                                     };
 
-                                    if (DBType == 1)
+                                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                                     {
                                         // Named markers @p0, @p1 and so on match the names set by
                                         // AddParameters.
@@ -339,7 +339,7 @@ namespace NormeBex
                                         AddParameters(cmd, values);
                                         cmd.ExecuteNonQuery();
                                     }
-                                    else if (DBType == 0)
+                                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                                     {
                                         // OLE DB binds parameters by position and uses "?"
                                         // markers, so the values must be added in the same order

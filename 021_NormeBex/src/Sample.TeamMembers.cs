@@ -155,14 +155,14 @@ namespace NormeBex
                 try
                 {
                     // DBType 1 means SQL Server, 0 means Access, and any other value means SQLite.
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         if (resultTable2.Rows.Count > 0)
                         {
                             BulkCopyToSql(TableName, resultTable2, Connection);
                         }
                     }
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         InsertIntoMdb(oledbconn, TableName);
                     }
@@ -359,14 +359,14 @@ namespace NormeBex
                 {
                     // The DBType mapping and the empty-table rule are the same as in
                     // GetTeamMembersInfo.
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         if (resultTable2.Rows.Count > 0)
                         {
                             BulkCopyToSql(TableName, resultTable2, Connection);
                         }
                     }
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         InsertIntoMdb(oledbconn, TableName);
                     }

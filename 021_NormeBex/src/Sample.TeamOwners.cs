@@ -222,14 +222,14 @@ namespace NormeBex
                 // SQLite.
                 try
                 {
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         // Bulk copy is skipped on an empty table; the other two paths are called
                         // whatever the row count.
                         if (resultTable2.Rows.Count > 0)
                             BulkCopyToSql(TableName, resultTable2, Connection);
                     }
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         InsertIntoMdb(oledbconn, TableName);
                     }
@@ -377,12 +377,12 @@ namespace NormeBex
             {
                 try
                 {
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         if (resultTable2.Rows.Count > 0)
                             BulkCopyToSql(TableName, resultTable2, Connection);
                     }
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         InsertIntoMdb(oledbconn, TableName);
                     }

@@ -270,7 +270,7 @@ namespace NormeBex
                 // to SQLite.
                 try
                 {
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         // Only the SQL Server path skips an empty table. The Access and SQLite
                         // inserts are called even with zero rows.
@@ -280,7 +280,7 @@ namespace NormeBex
                             BulkCopyToSql(TableName, resultTable2, Connection);                  
                         }
                     }
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         InsertIntoMdb(oledbconn, TableName);
                     }

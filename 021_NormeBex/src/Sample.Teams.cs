@@ -335,14 +335,14 @@ namespace NormeBex
                 // DBType 1 is SQL Server, 0 is Access, and any other value is SQLite.
                 try
                 {
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         // Bulk copy runs only when the table has rows. The Access and SQLite paths
                         // are called even when it is empty.
                         if (resultTable2.Rows.Count > 0)
                             BulkCopyToSql(TableName, resultTable2, Connection);
                     }
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         // InsertIntoMdb and InsertIntoSqlite take no table argument and rely on
                         // resultTable2 still being set, so they must run before it is cleared

@@ -162,7 +162,7 @@ namespace NormeBex
                 try
                 {
                     // DBType 1 is SQL Server and 0 is Access. Any other value goes to SQLite.
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         // Only the SQL Server path skips an empty table. The Access and SQLite
                         // inserts are always called.
@@ -171,7 +171,7 @@ namespace NormeBex
                             BulkCopyToSql(TableName, resultTable2, Connection);
                         }
                     }
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         InsertIntoMdb(oledbconn, TableName);
                     }

@@ -170,14 +170,14 @@ namespace NormeBex
                 // error are still saved. With DBType 1, an empty table skips the bulk copy.
                 try
                 {
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         if (resultTable2.Rows.Count > 0)
                         {
                             BulkCopyToSql(TableName, resultTable2, Connection);
                         }
                     }
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         InsertIntoMdb(oledbconn, TableName);
                     }

@@ -395,7 +395,7 @@ namespace NormeBex
                     // other value is SQLite. Only the SQL Server path skips an empty table. The
                     // other two are always called, and they take the table name without
                     // resultTable2 as an argument.
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         // BulkCopyToSql is called only when there are rows, so an empty run does
                         // not touch the SQL Server table.
@@ -404,7 +404,7 @@ namespace NormeBex
                             BulkCopyToSql(TableName, resultTable2, Connection);
                         }
                     }
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         InsertIntoMdb(oledbconn, TableName);
                     }

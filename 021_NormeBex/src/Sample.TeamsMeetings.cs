@@ -518,14 +518,14 @@ namespace NormeBex
                     // DBType picks the target. 1 bulk-copies to SQL Server, and only when there
                     // are rows. 0 goes to InsertIntoMdb, and any other value goes to
                     // InsertIntoSqlite.
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         if (resultTable2.Rows.Count > 0)
                         {
                             BulkCopyToSql(TableName, resultTable2, Connection);
                         }
                     }
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         InsertIntoMdb(oledbconn, TableName);
                     }

@@ -155,11 +155,11 @@ namespace NormeBex
                     // DBType 1 means SQL Server, and bulk copy runs only when there are rows.
                     // DBType 0 goes to Access, and any other value goes to SQLite. Those two are
                     // called without a row-count check.
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         if (resultTable2.Rows.Count > 0) { BulkCopyToSql(TableName, resultTable2, Connection); }
                     }
-                    else if (DBType == 0) { InsertIntoMdb(oledbconn, TableName); }
+                    else if (DBType == (short)MailSuite.Support.DBType.Access) { InsertIntoMdb(oledbconn, TableName); }
                     else { InsertIntoSqlite(sqliteConn, TableName); }
                 }
                 catch (Exception ex)
@@ -307,11 +307,11 @@ namespace NormeBex
                 //Copy all teams information to the selected database with specific table name
                 try
                 {
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         if (resultTable2.Rows.Count > 0) { BulkCopyToSql(TableName, resultTable2, Connection); }
                     }
-                    else if (DBType == 0) { InsertIntoMdb(oledbconn, TableName); }
+                    else if (DBType == (short)MailSuite.Support.DBType.Access) { InsertIntoMdb(oledbconn, TableName); }
                     else { InsertIntoSqlite(sqliteConn, TableName); }
                 }
                 catch (Exception ex)
@@ -459,11 +459,11 @@ namespace NormeBex
                 {
                     // The same database dispatch as the other methods: SQL Server is used only
                     // when rows exist, while Access and SQLite are always called.
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         if (resultTable2.Rows.Count > 0) { BulkCopyToSql(TableName, resultTable2, Connection); }
                     }
-                    else if (DBType == 0) { InsertIntoMdb(oledbconn, TableName); }
+                    else if (DBType == (short)MailSuite.Support.DBType.Access) { InsertIntoMdb(oledbconn, TableName); }
                     else { InsertIntoSqlite(sqliteConn, TableName); }
                 }
                 catch (Exception ex)

@@ -136,14 +136,14 @@ namespace NormeBex
                 // report.
                 try
                 {
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         // Only the SQL Server path skips an empty table. The Access and SQLite
                         // inserts are called even with zero rows.
                         if (resultTable2.Rows.Count > 0)
                             BulkCopyToSql(TableName, resultTable2, Connection);
                     }
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                         InsertIntoMdb(oledbconn, TableName);
                     else
                         InsertIntoSqlite(sqliteConn, TableName);
@@ -187,7 +187,7 @@ namespace NormeBex
                 // Closing brackets are doubled so the name stays inside the [..] quoting. For
                 // example, "a]b" becomes "[a]]b]".
                 TableName = (TableName ?? string.Empty).Replace("]", "]]");
-                if (dbType == 0)
+                if (dbType == (short)MailSuite.Support.DBType.Access)
                 {
                     using (OleDbCommand objCommand = new OleDbCommand(string.Format("SELECT Max([SessionIndex]) FROM [{0}]", TableName), oledbconn))
                     {
@@ -218,7 +218,7 @@ namespace NormeBex
                         }
                     }
                 }
-                else if (dbType == 1)
+                else if (dbType == (short)MailSuite.Support.DBType.SQLServer)
                 {
                     using (SqlCommand objCommand = new SqlCommand(string.Format("SELECT Max([SessionIndex]) FROM [dbo].[{0}]", TableName), sqlCOnnection))
                     {
@@ -239,7 +239,7 @@ namespace NormeBex
                         catch { }
                     }
                 }
-                else if (dbType == 2)
+                else if (dbType == (short)MailSuite.Support.DBType.SQLite)
                 {
                     using (SQLiteCommand objCommand = new SQLiteCommand(string.Format("SELECT Max([SessionIndex]) FROM [{0}]", TableName), sqliteConn))
                     {
@@ -286,7 +286,7 @@ namespace NormeBex
                 // This reset leaves later rows numbered 1 unless GetSessionIndex runs again.
                 sessionIndex = 1;
                 TableName = (TableName ?? string.Empty).Replace("]", "]]");
-                if (dbType == 0)
+                if (dbType == (short)MailSuite.Support.DBType.Access)
                 {
                     using (OleDbCommand cmdInbox = new OleDbCommand(string.Format("SELECT Max([CurrentDate]) FROM [{0}]", TableName), oledbconn))
                     {
@@ -300,7 +300,7 @@ namespace NormeBex
                         }
                     }
                 }
-                else if (dbType == 1)
+                else if (dbType == (short)MailSuite.Support.DBType.SQLServer)
                 {
                     using (SqlCommand cmdInbox = new SqlCommand(string.Format("SELECT Max([CurrentDate]) FROM [dbo].[{0}]", TableName), sqlCOnnection))
                     {
@@ -414,12 +414,12 @@ namespace NormeBex
             {
                 try
                 {
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         if (resultTable2.Rows.Count > 0)
                             BulkCopyToSql(TableName, resultTable2, Connection);
                     }
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                         InsertIntoMdb(oledbconn, TableName);
                     else
                         InsertIntoSqlite(sqliteConn, TableName);
@@ -704,12 +704,12 @@ namespace NormeBex
             {
                 try
                 {
-                    if (DBType == 1)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         if (resultTable2.Rows.Count > 0)
                             BulkCopyToSql(TableName, resultTable2, Connection);
                     }
-                    else if (DBType == 0)
+                    else if (DBType == (short)MailSuite.Support.DBType.Access)
                         InsertIntoMdb(oledbconn, TableName);
                     else
                         InsertIntoSqlite(sqliteConn, TableName);
