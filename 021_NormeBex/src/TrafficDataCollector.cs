@@ -154,7 +154,7 @@ namespace NormeBex
                     ErrorLog.ActiveErrorLogWriter.WriteToLog(strClassName, "Diag - CollectTrafficData_Dbtype", shortDbType);
                     // Only type 1 goes to SQL Server. Every other type value is written through
                     // WriteToSqlite.
-                    if (shortDbType == 1)
+                    if (shortDbType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         WriteToSql(dataToInsert);
                     }
@@ -1147,7 +1147,7 @@ namespace NormeBex
         {
             try
             {
-                if (shortDBType == 0)
+                if (shortDBType == (short)MailSuite.Support.DBType.Access)
                 {
                     #region Access Region
                     SqlConnection sqlCon = null;
@@ -1183,7 +1183,7 @@ namespace NormeBex
                     }
                     #endregion
                 }
-                else if (shortDBType == 1)
+                else if (shortDBType == (short)MailSuite.Support.DBType.SQLServer)
                 {
                     #region Sql Region
                     SqlConnection sqlCon = null;
@@ -1278,7 +1278,7 @@ namespace NormeBex
             DateTime? retreceived = null;
             try
             {
-                if (shortDbType == 0)
+                if (shortDbType == (short)MailSuite.Support.DBType.Access)
                 {
                     string fetchQuery = "SELECT Max([Received Date]) FROM [" + trafficDataTableNameInDB + "]";
                     SqlConnection sqlCon = null;
@@ -1311,7 +1311,7 @@ namespace NormeBex
                         ErrorLog.ActiveErrorLogWriter.WriteToLog(strClassName, "GetMaxDate", ex.Message);
                     }
                 }
-                else if (shortDbType == 1)
+                else if (shortDbType == (short)MailSuite.Support.DBType.SQLServer)
                 {
                     SqlConnection sqlCon = null;
                     OleDbConnection sqlCeCon = null;
@@ -1341,7 +1341,7 @@ namespace NormeBex
                         ErrorLog.ActiveErrorLogWriter.WriteToLog(strClassName, "GetMaxDate", ex.Message);
                     }
                 }
-                else if (shortDbType == 2)
+                else if (shortDbType == (short)MailSuite.Support.DBType.SQLite)
                 {
                     SqlConnection sqlCon = null;
                     OleDbConnection sqlCeCon = null;
