@@ -121,14 +121,14 @@ namespace LicenseManager
 
             try
             {
-                if (DBType == 0)
+                if (DBType == (short)MailSuite.Support.DBType.Access)
                 {
                     oledbconnection = new System.Data.OleDb.OleDbConnection();
                     oledbconnection.ConnectionString = @"Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + accessdblocation;
                     oledbconnection.Open();
                     return oledbconnection;
                 }
-                else if (DBType == 2)
+                else if (DBType == (short)MailSuite.Support.DBType.SQLite)
                 {
                     // Replaces every ".mdb" occurrence in the path, not only the extension.
                     accessdblocation = accessdblocation.Replace(".mdb", ".sqlite");
@@ -138,7 +138,7 @@ namespace LicenseManager
                     m_dbConnection.Open();
                     return m_dbConnection;
                 }
-                else if (DBType == 1)
+                else if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                 {
                     // A mode other than 0 or 1 leaves connection null, so null is returned.
                     if (SqlAuthentication == 0)
