@@ -223,7 +223,7 @@ namespace LicTaskRunner
                 // The Access file path is built from the tenant name under the DB folder. The
                 // common tables are created through that path before inserting, so the audit table
                 // is assumed to exist afterwards.
-                if (dbtype == 0) {
+                if (dbtype == (short)MailSuite.Support.DBType.Access) {
                     string database = string.Format("{0}\\{1}\\{2}.mdb", appdatafolder, "DB", licenseSettings.TenantName);
                     MailSuite.Support.Common.CreateCommonTables("", "", "", "", 0, 0, database);
                     var conn = (OleDbConnection)connection;
@@ -278,7 +278,7 @@ namespace LicTaskRunner
                         }
                     }
                 }
-                else if (dbtype == 1) {
+                else if (dbtype == (short)MailSuite.Support.DBType.SQLServer) {
                     MailSuite.Support.Common.CreateCommonTables(dbname, dbServer, dbUsername, dbpassword, authentication, 1, "");
                     // Bulk copy sends the whole table in one call, and any failure goes to the
                     // outer catch. Empty strings are sent as they are, not as NULL, unlike the
