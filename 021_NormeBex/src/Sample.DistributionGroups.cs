@@ -91,7 +91,7 @@ namespace NormeBex
 
                 // A null result means no connection or root folder, and the method then writes
                 // nothing.
-                Folder Allfolders = await  ConnectExchService(UserName, Password, EMailAddress, dicProxy, 1);
+                Folder Allfolders = await  ConnectExchService(UserName, Password, EMailAddress, dicProxy, ENUM_FOLDER_TYPE.Root_Folders);
                 if( Allfolders != null)
                 {
 

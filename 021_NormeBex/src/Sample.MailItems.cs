@@ -170,7 +170,7 @@ namespace NormeBex
                 // The int picks which root folder ConnectExchService binds. Only these three
                 // reports add to collFolders; the other reports bind a single root used just for
                 // the deep walk.
-                collFolder = await ConnectExchService(UserName, Password, EMailAddress, dicProxy, 2);
+                collFolder = await ConnectExchService(UserName, Password, EMailAddress, dicProxy, ENUM_FOLDER_TYPE.DeletedItems);
                 collFolders.Add(collFolder);
             }
             else if ((ReportId == "DMI3"))
@@ -187,7 +187,7 @@ namespace NormeBex
             }
             else
             {
-                collFolder = await ConnectExchService(UserName, Password, EMailAddress, dicProxy, 1);
+                collFolder = await ConnectExchService(UserName, Password, EMailAddress, dicProxy, ENUM_FOLDER_TYPE.Root_Folders);
             }
             List<SearchFilter> lstfilter = new List<SearchFilter>();
 

@@ -661,7 +661,7 @@ namespace NormeBex
 
                 }
 
-                objFolder = await ConnectExchService(UserName, Password, ObjectMail, dicProxy, 1);
+                objFolder = await ConnectExchService(UserName, Password, ObjectMail, dicProxy, ENUM_FOLDER_TYPE.Root_Folders);
                 if (objFolder != null)
                 {
                     objFolder.Load();

@@ -197,7 +197,7 @@ namespace NormeBex
 
                     // Connecting to each user's mailbox is awaited in turn, so users are processed
                     // one after another.
-                    oInbox = await ConnectExchService(UserName, Password, permUserCol[i].SmtpAddress, dicProxy, 4);
+                    oInbox = await ConnectExchService(UserName, Password, permUserCol[i].SmtpAddress, dicProxy, ENUM_FOLDER_TYPE.SentItems);
 
                     // If no folder comes back for this user, nothing is written for them.
                     if (oInbox != null)
