@@ -83,22 +83,21 @@ namespace NormeBex
                     catch { }
                     // The text is parsed as returned; if that fails, it is parsed once more, and a
                     // failure there ends the whole collection.
-                    string json = resultlicenseInfo;
-                    dynamic googleSearch = null;
+                    dynamic licenseJson = null;
                     try
                     {
-                        googleSearch = JObject.Parse(json);
+                        licenseJson = JObject.Parse(resultlicenseInfo);
                     }
                     catch (Exception ex)
                     {
                         ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetTeamsDeletedInfo-jsonText", ex.Message);
-                        googleSearch = JObject.Parse(resultlicenseInfo);
+                        licenseJson = JObject.Parse(resultlicenseInfo);
                     }
                     List<LicensePropertyBag> LicenseResult = new List<LicensePropertyBag>();
 
                     // Each SKU is flattened into one entry per service plan, repeating the SKU
                     // fields, so later matching can test the SKU id and the plan id together.
-                    foreach (var LicensesValue in googleSearch["value"])
+                    foreach (var LicensesValue in licenseJson["value"])
                     {
                         try
                         {
@@ -153,27 +152,26 @@ namespace NormeBex
                             }
                             groupgetValues = new RootObject();
                             HttpResponseMessage groupInfo2 = httpClient.GetAsync(groupListUrl, HttpCompletionOption.ResponseContentRead).Result;
-                            string result_2 = HttpUtility.HtmlDecode(groupInfo2.Content.ReadAsStringAsync().Result);
+                            string groupsPageText = HttpUtility.HtmlDecode(groupInfo2.Content.ReadAsStringAsync().Result);
                             try
                             {
                                 if (!groupInfo2.IsSuccessStatusCode)
                                 {
                                     ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetLicenseCountbyGroups", groupInfo2.ReasonPhrase);
-                                    ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetLicenseCountbyGroups", result_2);
+                                    ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetLicenseCountbyGroups", groupsPageText);
                                 }
                             }
                             catch { }
-                            string json_2 = result_2;
                             try
                             {
                                 // The same text is the fallback here too, used only when the
                                 // first attempt fails to deserialize.
-                                groupgetValues = JsonConvert.DeserializeObject<RootObject>(json_2);
+                                groupgetValues = JsonConvert.DeserializeObject<RootObject>(groupsPageText);
                             }
                             catch (Exception ex)
                             {
                                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetTeamsDeletedInfo-jsonText", ex.Message);
-                                groupgetValues = JsonConvert.DeserializeObject<RootObject>(result_2);
+                                groupgetValues = JsonConvert.DeserializeObject<RootObject>(groupsPageText);
                             }
                             // A page whose value list is null makes this throw; the catch logs it
                             // and the loop test decides whether paging goes on.
@@ -201,27 +199,26 @@ namespace NormeBex
                         { 
                             string groupMembersUrl = Valuestore.AzureResourceUrl + "/beta/groups/" + (groupEntry.id).ToString() + "/assignedLicenses";
                             HttpResponseMessage groupInfo3 = httpClient.GetAsync(groupMembersUrl, HttpCompletionOption.ResponseContentRead).Result;
-                            string result_3 = HttpUtility.HtmlDecode(groupInfo3.Content.ReadAsStringAsync().Result);
-                            string json_3 = result_3;
-                            dynamic googleSearch_3 = null;
+                            string groupLicensesText = HttpUtility.HtmlDecode(groupInfo3.Content.ReadAsStringAsync().Result);
+                            dynamic groupLicenseJson = null;
                             try
                             {
-                                googleSearch_3 = JObject.Parse(json_3);
+                                groupLicenseJson = JObject.Parse(groupLicensesText);
                             }
                             catch (Exception ex)
                             {
                                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetTeamsDeletedInfo-jsonText", ex.Message);
-                                googleSearch_3 = JObject.Parse(result_3);
+                                groupLicenseJson = JObject.Parse(groupLicensesText);
                             }
                             // A response without a "value" array makes this throw; the outer catch
                             // then logs it and the group is skipped with no row written.
-                            var TotalCount = googleSearch_3["value"].Count;
+                            var TotalCount = groupLicenseJson["value"].Count;
                             // A group with no assignments still gets a single row with empty SKU
                             // and plan and a count of "0", so every group appears in the report.
                             if (TotalCount != 0)
                             {
                                  
-                                foreach (var LicensesValue in googleSearch_3["value"])
+                                foreach (var LicensesValue in groupLicenseJson["value"])
                                 {
                                     List<string> refnames = new
                                              List<string>();
