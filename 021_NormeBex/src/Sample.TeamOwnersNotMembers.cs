@@ -65,7 +65,7 @@ namespace NormeBex
                             // Blocks on .Result, so the whole collection runs on the calling
                             // thread.
                             var response = httpClient.GetAsync(requestUri, HttpCompletionOption.ResponseContentRead).Result;
-                            string ResonseText = HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
+                            string responseText = HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
                             taskStatus = string.Empty;
                             try
                             {
@@ -75,32 +75,31 @@ namespace NormeBex
                                 if (!response.IsSuccessStatusCode)
                                 {
                                     ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetTeamsOwnersNotMembersInfo", response.ReasonPhrase);
-                                    ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetTeamsOwnersNotMembersInfo", ResonseText);
+                                    ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetTeamsOwnersNotMembersInfo", responseText);
                                 }
                             }
                             catch { }
 
                             // The text is parsed as returned. If that fails, it is parsed once
                             // more, and an error there ends collection for the whole run.
-                            string jsonText = ResonseText;
-                            dynamic d = null;
+                            dynamic groupsPage = null;
                             try
                             {
-                                d = JObject.Parse(jsonText);
+                                groupsPage = JObject.Parse(responseText);
                             }
                             catch (Exception ex)
                             {
                                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetTeamsOwnersNotMembersInfo1-jsonText", ex.Message);
-                                d = JObject.Parse(ResonseText);
+                                groupsPage = JObject.Parse(responseText);
                                 
                             }
 
                             // Read before the teams on this page are processed, so the next page
                             // is known even if a team fails below.
-                            nextPage = d["@odata.nextLink"];
+                            nextPage = groupsPage["@odata.nextLink"];
                             List<GroupPropertyBag> groupMember = new List<GroupPropertyBag>();
 
-                            foreach (var member in d.value)
+                            foreach (var member in groupsPage.value)
                             {
                                 // A failure on one team is logged and skipped, and the next team
                                 // is still processed.
@@ -123,28 +122,27 @@ namespace NormeBex
                                             portalUri = groupownerRootObj.nextPage;
                                         }
                                         var Ownerresponse = httpClient.GetAsync(portalUri, HttpCompletionOption.ResponseContentRead).Result;
-                                        string OwnerResonseText = Ownerresponse.Content.ReadAsStringAsync().Result;
+                                        string ownerResponseText = Ownerresponse.Content.ReadAsStringAsync().Result;
                                         try
                                         {
                                             if (!Ownerresponse.IsSuccessStatusCode)
                                             {
                                                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetTeamsOwnersNotMembersInfo", Ownerresponse.ReasonPhrase);
-                                                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetTeamsOwnersNotMembersInfo", OwnerResonseText);
+                                                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetTeamsOwnersNotMembersInfo", ownerResponseText);
                                             }
                                         }
                                         catch { }
 
-                                        string jsonText1 = OwnerResonseText;
                                         try
                                         {
-                                            groupownerRootObj = JsonConvert.DeserializeObject<GroupRootObject>(jsonText1);
+                                            groupownerRootObj = JsonConvert.DeserializeObject<GroupRootObject>(ownerResponseText);
                                         }
                                         catch (Exception ex)
                                         {
                                             ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetTeamsOwnersNotMembersInfo2-jsonText", ex.Message);
                                             // Fallback to the same text when the first parse
                                             // failed.
-                                            groupownerRootObj = JsonConvert.DeserializeObject<GroupRootObject>(OwnerResonseText);
+                                            groupownerRootObj = JsonConvert.DeserializeObject<GroupRootObject>(ownerResponseText);
                                         }
 
                                         // A page with no value array throws here. That drops this
@@ -179,28 +177,27 @@ namespace NormeBex
                                             portalUriForMembers = groupmemberRootObj.nextPage;
                                         }
                                         var Memberresponse = httpClient.GetAsync(portalUriForMembers, HttpCompletionOption.ResponseContentRead).Result;
-                                        string MemberResonseText = Memberresponse.Content.ReadAsStringAsync().Result;
+                                        string memberResponseText = Memberresponse.Content.ReadAsStringAsync().Result;
                                         try
                                         {
                                             if (!Memberresponse.IsSuccessStatusCode)
                                             {
                                                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetTeamsOwnersNotMembersInfo", Memberresponse.ReasonPhrase);
-                                                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetTeamsOwnersNotMembersInfo", MemberResonseText);
+                                                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetTeamsOwnersNotMembersInfo", memberResponseText);
                                             }
                                         }
                                         catch { }
 
-                                        string jsonText1 = MemberResonseText;
                                         try
                                         {
-                                            groupmemberRootObj = JsonConvert.DeserializeObject<GroupRootObject>(jsonText1);
+                                            groupmemberRootObj = JsonConvert.DeserializeObject<GroupRootObject>(memberResponseText);
                                         }
                                         catch (Exception ex)
                                         {
                                             ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetTeamsOwnersNotMembersInfo3-jsonText", ex.Message);
                                             // Same fallback as for owners, but for the member
                                             // response.
-                                            groupmemberRootObj = JsonConvert.DeserializeObject<GroupRootObject>(MemberResonseText);
+                                            groupmemberRootObj = JsonConvert.DeserializeObject<GroupRootObject>(memberResponseText);
                                         }
 
                                         foreach (var groupmember in groupmemberRootObj.value)
