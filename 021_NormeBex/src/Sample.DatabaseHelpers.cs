@@ -395,9 +395,8 @@ namespace NormeBex
                         DateTime startDate = lastSunday.AddDays(-1);
                         string range = @"{0} to {1}";
                         endDate = endDate.Date;
-                        string a = endDate.ToString("MM/dd/yyyy HH:mm:ss");
                         startDate = startDate.Date;
-                        value = string.Format(range, a.ToString(), startDate.ToString("MM/dd/yyyy HH:mm:ss"));
+                        value = string.Format(range, endDate.ToString("MM/dd/yyyy HH:mm:ss"), startDate.ToString("MM/dd/yyyy HH:mm:ss"));
                         break;
                     case "this week":
                         System.DayOfWeek lastSunday2 = System.DayOfWeek.Sunday;
