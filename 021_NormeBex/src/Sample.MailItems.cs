@@ -139,13 +139,13 @@ namespace NormeBex
             // column.
             ExtendedPropertyDefinition PidTagMessageClass = new ExtendedPropertyDefinition(0x66B5, MapiPropertyType.String);
             ExtendedPropertyDefinition ConversationTopic = new ExtendedPropertyDefinition(0xC1A, MapiPropertyType.String);
-            var _with1 = new PropertySet(BasePropertySet.FirstClassProperties);
-            _with1.Add(PidTagMessageClass);
+            var folderProperties = new PropertySet(BasePropertySet.FirstClassProperties);
+            folderProperties.Add(PidTagMessageClass);
             // One deep traversal view with no page limit lists every folder under the root in a
             // single FindFolders call.
             FolderView defaultview = new FolderView(int.MaxValue);
             defaultview.Traversal = FolderTraversal.Deep;
-            defaultview.PropertySet = _with1;
+            defaultview.PropertySet = folderProperties;
             SearchFilter readfilter = null;
             if (string.Compare(ReportId, "MI1", StringComparison.InvariantCultureIgnoreCase) == 0)
             {

@@ -259,7 +259,7 @@ namespace NormeBex
                     {
                         try
                         {
-                            bool b = false;
+                            bool hasTeamsPlan = false;
                             // assignedPlans entries are untyped, so each one is parsed as JSON to
                             // read its service name. Matching ignores case, and the first match is
                             // enough.
@@ -268,12 +268,12 @@ namespace NormeBex
                                 dynamic stuff = JObject.Parse(o1.ToString());
                                 if (stuff.service.ToString().ToLower() == "teamspaceapi")
                                 {
-                                    b = true;
+                                    hasTeamsPlan = true;
                                     break;
                                 }
                             }
 
-                            if (b)
+                            if (hasTeamsPlan)
                             {
                                 taskStatusAdditional = String.Empty;
                                 dRow = resultTable2.NewRow();
