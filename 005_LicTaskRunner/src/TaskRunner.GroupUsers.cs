@@ -19,13 +19,13 @@ namespace LicTaskRunner
         /// </summary>
         /// <param name="dpShell"></param>
         /// <param name="finalObjList"></param>
-        /// <param name="australia"></param>
-        /// <param name="australiaWithCorporate"></param>
+        /// <param name="candidateUsers"></param>
+        /// <param name="isGroupUsers"></param>
         /// <param name="strOrgName"></param>
         /// <param name="selectedVal"></param>
-        /// <param name="strgOrgName"></param>
-        /// <param name="httpClient"></param>
-        private void LoadUsersFromGroup(Runspace dpShell, ref List<UsersInformation> finalObjList, List<UsersInformation> australia, bool australiaWithCorporate, string strOrgName, string selectedVal, string strgOrgName , ActiveDirectoryClient httpClient)
+        /// <param name="groupName"></param>
+        /// <param name="adClient"></param>
+        private void LoadUsersFromGroup(Runspace dpShell, ref List<UsersInformation> finalObjList, List<UsersInformation> candidateUsers, bool isGroupUsers, string strOrgName, string selectedVal, string groupName , ActiveDirectoryClient adClient)
         {
             string methodName = "LoadUsersFromSubGroup";
             try
@@ -38,7 +38,7 @@ namespace LicTaskRunner
 
                 // Reverse lookup of the group ID by display name; the first matching key wins, and
                 // if none matches, selectedId stays empty.
-                var query = (from KeyValuePair<string, string> de in groupLookup where de.Value == strgOrgName select de.Key).ToList();
+                var query = (from KeyValuePair<string, string> de in groupLookup where de.Value == groupName select de.Key).ToList();
                 string selectedId = string.Empty;
                 if (query.ToList().Count >0)
                 {
@@ -46,7 +46,7 @@ namespace LicTaskRunner
                 }
                 var allItems = new List<IDirectoryObject>();
                 //Here selectedId is GroupId
-                IPagedCollection<IDirectoryObject> pagedCollection = httpClient.Groups.GetByObjectId(selectedId.ToString()).Members.ExecuteAsync().Result;
+                IPagedCollection<IDirectoryObject> pagedCollection = adClient.Groups.GetByObjectId(selectedId.ToString()).Members.ExecuteAsync().Result;
 
                 // Gather every page of members before processing, so nested groups are only walked
                 // after this group's list is complete.
@@ -82,12 +82,12 @@ namespace LicTaskRunner
                             // rather than by object ID.
                             membershipFilter.groupVal = directoryUser.DisplayName;
 
-                            // In corporate mode, for each directory user, the whole prepared list is filtered
+                            // With isGroupUsers set, for each directory user, the whole prepared list is filtered
                             // again and every hit is appended, so finalObjList grows per member. Otherwise
                             // users matching none of the members are appended once, at the first member.
-                            if (australiaWithCorporate)
+                            if (isGroupUsers)
                             {
-                                var query1 = from UsersInformation u in australia where membershipFilter.IsInGroup(u) select u;
+                                var query1 = from UsersInformation u in candidateUsers where membershipFilter.IsInGroup(u) select u;
                                 if (query1.ToList().Count > 0)
                                 {
                                     finalObjList.AddRange(query1.ToList());
@@ -95,7 +95,7 @@ namespace LicTaskRunner
                             }
                             else
                             {
-                                var query1 = from UsersInformation u in australia where allItems.OfType<User>().All(m => new GroupMembershipFilter { groupVal = m.DisplayName }.IsNotInGroup(u)) select u;
+                                var query1 = from UsersInformation u in candidateUsers where allItems.OfType<User>().All(m => new GroupMembershipFilter { groupVal = m.DisplayName }.IsNotInGroup(u)) select u;
                                 if (ReferenceEquals(input, allItems.OfType<User>().First()) && query1.ToList().Count > 0)
                                 {
                                     finalObjList.AddRange(query1.ToList());
@@ -108,7 +108,7 @@ namespace LicTaskRunner
                             // The nested group is passed by display name and resolved again
                             // through groupLookup, so it must be listed there under that name.
                             // Results go into the same finalObjList.
-                            LoadUsersFromGroup(dpShell, ref finalObjList, australia, australiaWithCorporate, strOrgName, selectedVal, strGroupName,httpClient);
+                            LoadUsersFromGroup(dpShell, ref finalObjList, candidateUsers, isGroupUsers, strOrgName, selectedVal, strGroupName,adClient);
                         }
                     }
                 }
