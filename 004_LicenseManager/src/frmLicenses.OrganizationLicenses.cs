@@ -35,7 +35,7 @@ namespace LicenseManager
                 // Blocking on Result waits here until the full response body has been read.
                 var hc = httpClient.GetAsync(checkURI, HttpCompletionOption.ResponseContentRead).Result;
 
-                string responseToast = HttpUtility.HtmlDecode(hc.Content.ReadAsStringAsync().Result);
+                string responseText = HttpUtility.HtmlDecode(hc.Content.ReadAsStringAsync().Result);
                 try
                 {
                     // A failed status is only logged; parsing still goes ahead, and a body without
@@ -43,12 +43,12 @@ namespace LicenseManager
                     if (!hc.IsSuccessStatusCode)
                     {
                         ActiveErrorLogWriter.WriteToLog(logSource, "GetLicenseInfoOrganization", hc.ReasonPhrase);
-                        ActiveErrorLogWriter.WriteToLog(logSource, "GetLicenseInfoOrganization", responseToast);
+                        ActiveErrorLogWriter.WriteToLog(logSource, "GetLicenseInfoOrganization", responseText);
                     }
                 }
                 catch { }
                 // The response is parsed as it is.
-                dynamic responseJson = JObject.Parse(responseToast);
+                dynamic responseJson = JObject.Parse(responseText);
                 foreach (var node in responseJson["value"])
                 {
                     // An unreadable SKU entry is logged and skipped, so the remaining entries are
