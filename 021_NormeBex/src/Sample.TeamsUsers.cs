@@ -263,10 +263,10 @@ namespace NormeBex
                             // assignedPlans entries are untyped, so each one is parsed as JSON to
                             // read its service name. Matching ignores case, and the first match is
                             // enough.
-                            foreach (object o1 in ent.assignedPlans)
+                            foreach (object planEntry in ent.assignedPlans)
                             {
-                                dynamic stuff = JObject.Parse(o1.ToString());
-                                if (stuff.service.ToString().ToLower() == "teamspaceapi")
+                                dynamic assignedPlan = JObject.Parse(planEntry.ToString());
+                                if (assignedPlan.service.ToString().ToLower() == "teamspaceapi")
                                 {
                                     hasTeamsPlan = true;
                                     break;
