@@ -8,7 +8,7 @@ using System.Net.Security;
 using ExchangeMailExtractor;
 using Microsoft.Exchange.WebServices.Data;
 using MailSuite.Support;
-using Vy = Pelvera.Office.Application.Logging.ErrorLog;
+using ErrorLog = Pelvera.Office.Application.Logging.ErrorLog;
 
 namespace NormeBex
 {
@@ -54,7 +54,7 @@ namespace NormeBex
                 }
                 else
                 {
-                    Vy.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetExternalInboxItems", "EWS");
+                    ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetExternalInboxItems", "EWS");
 
                 }
             }
@@ -308,7 +308,7 @@ namespace NormeBex
                         }
                         catch (Exception ex)
                         {
-                            Vy.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetExternalInboxItems", ex.Message);
+                            ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetExternalInboxItems", ex.Message);
 
 
                         }
@@ -460,7 +460,7 @@ namespace NormeBex
                                 }
                                 catch (Exception ex)
                                 {
-                                    Vy.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetSubFolders", ex.Message);
+                                    ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetSubFolders", ex.Message);
 
                                 }
                             }
