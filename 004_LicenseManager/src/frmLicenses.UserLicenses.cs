@@ -9,7 +9,6 @@ using ZalvaVik;
 using Pelvera.Office.Application;
 using System.Management.Automation;
 using Microsoft.Win32;
-using join = System.IO.Path;
 using System.Security.Cryptography;
 using System.Security.Principal;
 using Microsoft.Graph;
