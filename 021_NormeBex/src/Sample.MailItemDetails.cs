@@ -8,7 +8,6 @@ using Microsoft.SharePoint.Client;
 using SPOnlineReporter;
 using Microsoft.Online.SharePoint.TenantAdministration;
 using Microsoft.SharePoint.Client.UserProfiles;
-using SP = Microsoft.SharePoint.Client;
 using Microsoft.Exchange.WebServices.Data;
 using System.Data.SqlClient;
 using System.Windows.Forms;

@@ -14,7 +14,6 @@ using System.Reflection.Emit;
 using System.Data.SqlClient;
 using ErrorLog = Pelvera.Office.Application.Logging.ErrorLog;
 using System.Data;
-using Ex = Microsoft.Exchange.WebServices.Data;
 using Microsoft.Exchange.WebServices.Data;
 
 
