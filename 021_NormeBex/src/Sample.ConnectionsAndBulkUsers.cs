@@ -50,11 +50,11 @@ namespace NormeBex
                 catch (Exception ex)
                 {
                 }
-                resultTable2 = new DataTable();
+                reportTable = new DataTable();
                 DataColumn dtColumn = new DataColumn("Script");
-                resultTable2.Columns.Add(dtColumn);
+                reportTable.Columns.Add(dtColumn);
                 dtColumn = new DataColumn("Timestamp");
-                resultTable2.Columns.Add(dtColumn);
+                reportTable.Columns.Add(dtColumn);
 
                 DataRow row;
 
@@ -105,10 +105,10 @@ namespace NormeBex
                         }
                         else
                         {
-                            row = resultTable2.NewRow();
+                            row = reportTable.NewRow();
                             row["Script"] = Script;
                             row["Timestamp"] = Timestamp;
-                            resultTable2.Rows.Add(row);
+                            reportTable.Rows.Add(row);
                         }
                     }
                     catch (Exception ex1)
@@ -130,9 +130,9 @@ namespace NormeBex
                 {
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -153,8 +153,8 @@ namespace NormeBex
                 {
                     // The table field is cleared and released so the next call starts with a fresh
                     // table.
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception ex)
                 {

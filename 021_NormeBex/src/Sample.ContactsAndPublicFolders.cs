@@ -30,15 +30,15 @@ namespace NormeBex
         /// </summary>
         public void GetMailContactGeneral(string UserName, string Password, string TableName, string ObjectPath, string ObjectName, Runspace runspace, bool ForAllMailbox, SqlConnection Connection, OleDbConnection oledbconn, System.Data.SQLite.SQLiteConnection sqliteConn, short DBType, string Timestamp, Dictionary<short, string[]> dicProxy)
         {
-            // resultTable2 is a shared field that every method in this class rebuilds and then
+            // reportTable is a shared field that every method in this class rebuilds and then
             // sets to null. Two of these methods must never run at the same time on one instance.
             try
             {
                 //Creates a table
-                resultTable2 = new System.Data.DataTable();
+                reportTable = new System.Data.DataTable();
 
                 //Create Column for Mail Contact General
-                AddReportColumns(resultTable2, 11);
+                AddReportColumns(reportTable, 11);
 
                 object objCurrDate = null;
                 try
@@ -63,7 +63,7 @@ namespace NormeBex
                     {
 
 
-                        dr = resultTable2.NewRow();
+                        dr = reportTable.NewRow();
                         // Unlike the general settings columns, the Object Path here comes from
                         // each object's DistinguishedName, not from the ObjectPath argument.
                         dr["Object Path"] = (remoteobject.Properties["DistinguishedName"].Value);
@@ -94,7 +94,7 @@ namespace NormeBex
                         dr["Timestamp"] = Timestamp;
                         dr["SessionIndex"] = sessionIndex;
                         dr["CurrentDate"] = objCurrDate;
-                        resultTable2.Rows.Add(dr);
+                        reportTable.Rows.Add(dr);
                     }
                 }
             }
@@ -110,13 +110,13 @@ namespace NormeBex
                 {
                     // DBType 1 is SQL Server, 0 is Access, and any other value falls to SQLite.
                     // Only the SQL Server branch skips an empty table. The Access and SQLite calls
-                    // are given only the table name, never resultTable2.
+                    // are given only the table name, never reportTable.
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
                             //Inserts the records to Sql Table
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -140,8 +140,8 @@ namespace NormeBex
                     // Clearing is wrapped on its own, so a failure here never hides the logging
                     // above. Setting the field to null means the next method must create its own
                     // table.
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception)
                 {
@@ -160,10 +160,10 @@ namespace NormeBex
             {
 
                 //Creates a table
-                resultTable2 = new System.Data.DataTable();
+                reportTable = new System.Data.DataTable();
 
                 //Create Column for Mail Contact Email
-                AddReportColumns(resultTable2, 3);
+                AddReportColumns(reportTable, 3);
 
 
                 object objCurrDate = null;
@@ -202,7 +202,7 @@ namespace NormeBex
                                     // produce zero or many rows.
                                     if (buffer.Length == 2)
                                     {
-                                        dr = resultTable2.NewRow();
+                                        dr = reportTable.NewRow();
                                         dr["Object Path"] = (remoteobject.Properties["DistinguishedName"].Value);
                                         // The Object Name comes from Name here, whereas the
                                         // general contact method uses Identity.
@@ -214,7 +214,7 @@ namespace NormeBex
                                         dr["Timestamp"] = Timestamp;
                                         dr["SessionIndex"] = sessionIndex;
                                         dr["CurrentDate"] = objCurrDate;
-                                        resultTable2.Rows.Add(dr);
+                                        reportTable.Rows.Add(dr);
                                     }
 
                                 }
@@ -245,10 +245,10 @@ namespace NormeBex
                 {
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
                             //Inserts the records to Sql Table
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -267,8 +267,8 @@ namespace NormeBex
                 }
                 try
                 {
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception)
                 {
@@ -285,10 +285,10 @@ namespace NormeBex
             try
             {
                 //Creates a table
-                resultTable2 = new System.Data.DataTable();
+                reportTable = new System.Data.DataTable();
 
                 //Create Column based on public folder selected
-                AddReportColumns(resultTable2, 12);
+                AddReportColumns(reportTable, 12);
 
                 object objCurrDate = null;
                 try
@@ -307,7 +307,7 @@ namespace NormeBex
                 {
                     foreach (PSObject remoteobject in collObjects)
                     {
-                        dr = resultTable2.NewRow();
+                        dr = reportTable.NewRow();
                         // Every row gets the caller's ObjectPath, not the folder's own
                         // DistinguishedName.
                         dr["Object Path"] = ObjectPath;
@@ -336,7 +336,7 @@ namespace NormeBex
                         dr["Timestamp"] = Timestamp;
                         dr["SessionIndex"] = sessionIndex;
                         dr["CurrentDate"] = objCurrDate;
-                        resultTable2.Rows.Add(dr);
+                        reportTable.Rows.Add(dr);
                     }
                 }
             }
@@ -350,10 +350,10 @@ namespace NormeBex
                 {
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
                             //Inserts the records to Sql Table
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -372,8 +372,8 @@ namespace NormeBex
                 }
                 try
                 {
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception)
                 {
@@ -390,10 +390,10 @@ namespace NormeBex
             {
 
                 //Creates a table
-                resultTable2 = new System.Data.DataTable();
+                reportTable = new System.Data.DataTable();
 
                 //Create Column for Public Folder Email
-                AddReportColumns(resultTable2, 13);
+                AddReportColumns(reportTable, 13);
 
 
                 object objCurrDate = null;
@@ -425,7 +425,7 @@ namespace NormeBex
                                     string[] buffer = emailAddress.Split(new char[] { ':' }, 2);
                                     if (buffer.Length == 2)
                                     {
-                                        dr = resultTable2.NewRow();
+                                        dr = reportTable.NewRow();
                                         // Every value is converted with ToString here, so a null
                                         // property throws inside the per-address try. Only that
                                         // address is lost and logged, and the loop carries on with
@@ -440,7 +440,7 @@ namespace NormeBex
                                         dr["Timestamp"] = Timestamp;
                                         dr["SessionIndex"] = sessionIndex;
                                         dr["CurrentDate"] = objCurrDate;
-                                        resultTable2.Rows.Add(dr);
+                                        reportTable.Rows.Add(dr);
                                     }
 
                                 }
@@ -469,10 +469,10 @@ namespace NormeBex
                 {
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
                             //Inserts the records to Sql Table
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -491,8 +491,8 @@ namespace NormeBex
                 }
                 try
                 {
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception)
                 {
@@ -509,7 +509,7 @@ namespace NormeBex
             try
             {
                 //Creates a table
-                resultTable2 = new System.Data.DataTable();
+                reportTable = new System.Data.DataTable();
 
                 // The date is taken before the columns are added; the order does not matter,
                 // because the value is only read when rows are built.
@@ -523,7 +523,7 @@ namespace NormeBex
                 }
 
                 //Create Column Quota based on public folder
-                AddReportColumns(resultTable2, 14);
+                AddReportColumns(reportTable, 14);
 
 
                 DataRow dr;
@@ -537,7 +537,7 @@ namespace NormeBex
                 {
                     foreach (PSObject remoteobject in collObjects)
                     {
-                        dr = resultTable2.NewRow();
+                        dr = reportTable.NewRow();
                         dr["Object Path"] = ObjectPath;
                         dr["Folder name"] = (remoteobject.Properties["Name"].Value);
                         dr["Folder path"] = (remoteobject.Properties["Identity"].Value);
@@ -554,7 +554,7 @@ namespace NormeBex
                         dr["Timestamp"] = Timestamp;
                         dr["SessionIndex"] = sessionIndex;
                         dr["CurrentDate"] = objCurrDate;
-                        resultTable2.Rows.Add(dr);
+                        reportTable.Rows.Add(dr);
                     }
                 }
             }
@@ -568,10 +568,10 @@ namespace NormeBex
                 {
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
                             //Inserts the records to Sql Table
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -590,8 +590,8 @@ namespace NormeBex
                 }
                 try
                 {
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception)
                 {
@@ -607,10 +607,10 @@ namespace NormeBex
             try
             {
                 //Creates a table
-                resultTable2 = new System.Data.DataTable();
+                reportTable = new System.Data.DataTable();
 
                 //Create Column for Size based on public folder
-                AddReportColumns(resultTable2, 15);
+                AddReportColumns(reportTable, 15);
 
 
                 object objCurrDate = null;
@@ -629,7 +629,7 @@ namespace NormeBex
                 {
                     foreach (PSObject remoteobject in collObjects)
                     {
-                        dr = resultTable2.NewRow();
+                        dr = reportTable.NewRow();
                         dr["Object Path"] = ObjectPath;
                         dr["Folder name"] = (remoteobject.Properties["Name"].Value).ToString();
                         dr["Folder path"] = (remoteobject.Properties["Identity"].Value).ToString();
@@ -770,7 +770,7 @@ namespace NormeBex
                         dr["Timestamp"] = Timestamp;
                         dr["SessionIndex"] = sessionIndex;
                         dr["CurrentDate"] = objCurrDate;
-                        resultTable2.Rows.Add(dr);
+                        reportTable.Rows.Add(dr);
                     }
                 }
             }
@@ -784,10 +784,10 @@ namespace NormeBex
                 {
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
                             //Inserts the records to Sql Table
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -806,8 +806,8 @@ namespace NormeBex
                 }
                 try
                 {
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception)
                 {

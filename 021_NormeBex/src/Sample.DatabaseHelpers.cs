@@ -280,19 +280,19 @@ namespace NormeBex
         }
 
         /// <summary>
-        /// Writes every row of resultTable2 into TableName with one parameterised INSERT per row. A
+        /// Writes every row of reportTable into TableName with one parameterised INSERT per row. A
         /// row that fails is logged and skipped, so the remaining rows are still written.
         /// </summary>
         private void InsertIntoMdb(OleDbConnection oledbConn, String TableName)
         {
-            foreach (DataRow item in resultTable2.Rows)
+            foreach (DataRow item in reportTable.Rows)
             {
                 try
                 {
                     StringBuilder sbInsert = new StringBuilder();
                     sbInsert.Append(string.Format("INSERT INTO [{0}] ", TableName));
                     sbInsert.Append("(");
-                    foreach (DataColumn col in resultTable2.Columns)
+                    foreach (DataColumn col in reportTable.Columns)
                     {
                         try
                         {
@@ -309,7 +309,7 @@ namespace NormeBex
                     sbInsert.Append(")");
                     sbInsert.Append(" VALUES (");
                     List<object> values = new List<object>();
-                    foreach (DataColumn col in resultTable2.Columns)
+                    foreach (DataColumn col in reportTable.Columns)
                     {
                         // OleDb binds positional "?" markers in the order parameters are added.
                         // The values list is therefore filled in the same column order as the
@@ -456,14 +456,14 @@ namespace NormeBex
         /// </summary>
         private void InsertIntoSqlite(SQLiteConnection sqliteConn, String TableName)
         {
-            foreach (DataRow item in resultTable2.Rows)
+            foreach (DataRow item in reportTable.Rows)
             {
                 try
                 {
                     StringBuilder sbInsert = new StringBuilder();
                     sbInsert.Append(string.Format("INSERT INTO [{0}] ", TableName));
                     sbInsert.Append("(");
-                    foreach (DataColumn col in resultTable2.Columns)
+                    foreach (DataColumn col in reportTable.Columns)
                     {
                         try
                         {
@@ -478,7 +478,7 @@ namespace NormeBex
                     sbInsert.Append(")");
                     sbInsert.Append(" VALUES (");
                     List<object> values = new List<object>();
-                    foreach (DataColumn col in resultTable2.Columns)
+                    foreach (DataColumn col in reportTable.Columns)
                     {
                         // Named markers @p0, @p1 and so on take their number from values.Count
                         // before the Add. Each marker therefore matches the parameter index added

@@ -390,8 +390,8 @@ namespace NormeBex
 
             try
             {
-                resultTable2 = new DataTable();
-                AddReportColumns(resultTable2, 9);
+                reportTable = new DataTable();
+                AddReportColumns(reportTable, 9);
                 DataRow row;
                 object rundatevalue = null;
                 try
@@ -412,7 +412,7 @@ namespace NormeBex
 
                     foreach (PSObject psObject in objPSObjectCollection)
                     {
-                        row = resultTable2.NewRow();
+                        row = reportTable.NewRow();
 
                         row["Object Path"] = psObject.Properties["PrimarySmtpAddress"].Value;
                         row["Object Name"] = psObject.Properties["Identity"].Value;
@@ -511,7 +511,7 @@ namespace NormeBex
                             }
                         }
                         // These calls throw if the property value is null, which aborts the rest
-                        // of the row and the remaining groups. What is already in resultTable2 is
+                        // of the row and the remaining groups. What is already in reportTable is
                         // still written in finally.
                         row["Outgoing Message Size (KB)"] = psObject.Properties["MaxSendSize"].Value.ToString();
                         row["Incoming Message Size (KB)"] = psObject.Properties["MaxReceiveSize"].Value.ToString();
@@ -526,7 +526,7 @@ namespace NormeBex
                         row["SessionIndex"] = sessionIndex;
                         row["CurrentDate"] = rundatevalue;
 
-                        resultTable2.Rows.Add(row);
+                        reportTable.Rows.Add(row);
                     }
                 }
             }
@@ -543,14 +543,14 @@ namespace NormeBex
                     // regardless.
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
-                        // No table is passed here, so the rows must still be in resultTable2 when
+                        // No table is passed here, so the rows must still be in reportTable when
                         // this runs.
                         InsertIntoMdb(oledbconn, TableName); ;
                     }
@@ -572,8 +572,8 @@ namespace NormeBex
                 {
                     // Cleared only after the write step above, because that step needs the
                     // collected rows.
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception)
                 { }
@@ -588,8 +588,8 @@ namespace NormeBex
         {
             try
             {
-                resultTable2 = new DataTable();
-                AddReportColumns(resultTable2, 10);
+                reportTable = new DataTable();
+                AddReportColumns(reportTable, 10);
                 DataRow row;
                 object rundatevalue = null;
 
@@ -691,7 +691,7 @@ namespace NormeBex
                                             try
                                             {
 
-                                                row = resultTable2.NewRow();
+                                                row = reportTable.NewRow();
                                                 row["Object Path"] = ObjectName;
                                                 row["Member Name"] = propertyBag.displayName;
                                                 // The member's user principal name is stored as the
@@ -704,7 +704,7 @@ namespace NormeBex
                                                 row["Timestamp"] = Timestamp;
                                                 row["SessionIndex"] = sessionIndex;
                                                 row["CurrentDate"] = rundatevalue;
-                                                resultTable2.Rows.Add(row);
+                                                reportTable.Rows.Add(row);
                                             }
                                             catch (Exception ex)
                                             {
@@ -745,9 +745,9 @@ namespace NormeBex
                 {
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -770,8 +770,8 @@ namespace NormeBex
 
                 try
                 {
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception)
                 { }
@@ -786,10 +786,10 @@ namespace NormeBex
             Collection<PSObject> objPSObjectCollection;
             try
             {
-                resultTable2 = new DataTable();
+                reportTable = new DataTable();
                 // The argument 3 selects the column layout of this report table; the rows below
                 // must use the same column names.
-                AddReportColumns(resultTable2, 3);
+                AddReportColumns(reportTable, 3);
                 DataRow row;
                 object rundatevalue = null;
                 try
@@ -823,7 +823,7 @@ namespace NormeBex
                                     // Entries without a colon have no type prefix and are skipped.
                                     if (EmailAddress.Length == 2)
                                     {
-                                        row = resultTable2.NewRow();
+                                        row = reportTable.NewRow();
                                         row["Object Path"] = psObject.Properties["DistinguishedName"].Value;
                                         row["Object Name"] = psObject.Properties["Name"].Value;
                                         row["Display Name"] = psObject.Properties["DisplayName"].Value;
@@ -833,7 +833,7 @@ namespace NormeBex
                                         row["Timestamp"] = Timestamp;
                                         row["SessionIndex"] = sessionIndex;
                                         row["CurrentDate"] = rundatevalue;
-                                        resultTable2.Rows.Add(row);
+                                        reportTable.Rows.Add(row);
                                     }
                                 }
                                 catch (Exception ex)
@@ -857,9 +857,9 @@ namespace NormeBex
                     // are still written, and an empty table is skipped only for SQL Server.
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
 
@@ -879,8 +879,8 @@ namespace NormeBex
 
                 try
                 {
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception)
                 { }

@@ -46,14 +46,14 @@ namespace NormeBex
                 // These column names must match the ones the rows are filled with below.
                 if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                 {
-                    resultTable2 = new DataTable();
-                    resultTable2.Columns.Add("Group Name");
-                    resultTable2.Columns.Add("Alias Name");
-                    resultTable2.Columns.Add("Group Email Address");
-                    resultTable2.Columns.Add("User Name");
-                    resultTable2.Columns.Add("User Email Address");
-                    resultTable2.Columns.Add("Type");
-                    resultTable2.Columns.Add("Status");
+                    reportTable = new DataTable();
+                    reportTable.Columns.Add("Group Name");
+                    reportTable.Columns.Add("Alias Name");
+                    reportTable.Columns.Add("Group Email Address");
+                    reportTable.Columns.Add("User Name");
+                    reportTable.Columns.Add("User Email Address");
+                    reportTable.Columns.Add("Type");
+                    reportTable.Columns.Add("Status");
                 }
 
                 // GroupCollection.Value must hold at least three items: alias, email address and
@@ -132,7 +132,7 @@ namespace NormeBex
                         }
                         else if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                         {
-                            DataRow dr = resultTable2.NewRow();
+                            DataRow dr = reportTable.NewRow();
                             dr["Group Name"] = strObjName;
                             dr["Alias Name"] = strAliasName;
                             dr["Group Email Address"] = strEmailAddress;
@@ -140,7 +140,7 @@ namespace NormeBex
                             dr["User Email Address"] = strUserEmailAddress;
                             dr["Type"] = strType;
                             dr["Status"] = status;
-                            resultTable2.Rows.Add(dr);
+                            reportTable.Rows.Add(dr);
                         }
                         else
                         {
@@ -190,7 +190,7 @@ namespace NormeBex
                         }
                         else if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                         {
-                            DataRow dr = resultTable2.NewRow();
+                            DataRow dr = reportTable.NewRow();
                             dr["Group Name"] = strObjName;
                             dr["Alias Name"] = strAliasName;
                             dr["Group Email Address"] = strEmailAddress;
@@ -198,7 +198,7 @@ namespace NormeBex
                             dr["User Email Address"] = strUserEmailAddress;
                             dr["Type"] = strType;
                             dr["Status"] = status;
-                            resultTable2.Rows.Add(dr);
+                            reportTable.Rows.Add(dr);
                         }
                         else
                         {
@@ -218,11 +218,11 @@ namespace NormeBex
                 {
                     // A finally block also runs after the return above, so buffered DBType 1 rows
                     // are bulk-copied once at the end. Rows added before an exception cut the loop
-                    // short still get written. If resultTable2 is null, the resulting exception is
+                    // short still get written. If reportTable is null, the resulting exception is
                     // caught and logged here.
-                    if (DBType == (short)MailSuite.Support.DBType.SQLServer && resultTable2.Rows.Count > 0)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer && reportTable.Rows.Count > 0)
                     {
-                        BulkCopyToSql(TableName, resultTable2, Connection);
+                        BulkCopyToSql(TableName, reportTable, Connection);
                     }
                 }
                 catch (Exception ex)
@@ -233,10 +233,10 @@ namespace NormeBex
                 {
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        // resultTable2 is a shared field that is emptied and nulled after every
+                        // reportTable is a shared field that is emptied and nulled after every
                         // call, so each call must rebuild it before adding rows.
-                        resultTable2.Rows.Clear();
-                        resultTable2 = null;
+                        reportTable.Rows.Clear();
+                        reportTable = null;
                     }
                 }
                 catch (Exception)
@@ -262,9 +262,9 @@ namespace NormeBex
             {
                 if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                 {
-                    resultTable2 = new DataTable();
-                    resultTable2.Columns.Add("Mailbox Name");
-                    resultTable2.Columns.Add("Mailbox Email Address");
+                    reportTable = new DataTable();
+                    reportTable.Columns.Add("Mailbox Name");
+                    reportTable.Columns.Add("Mailbox Email Address");
                 }
 
                 // All three flags are constant true, so the full access, send-as and
@@ -364,10 +364,10 @@ namespace NormeBex
                 }
                 else if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                 {
-                    DataRow dr = resultTable2.NewRow();
+                    DataRow dr = reportTable.NewRow();
                     dr["Mailbox Name"] = MailboxName;
                     dr["Mailbox Email Address"] = MailboxEmail;
-                    resultTable2.Rows.Add(dr);
+                    reportTable.Rows.Add(dr);
                 }
                 else
                 {
@@ -383,9 +383,9 @@ namespace NormeBex
             {
                 try
                 {
-                    if (DBType == (short)MailSuite.Support.DBType.SQLServer && resultTable2.Rows.Count > 0)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer && reportTable.Rows.Count > 0)
                     {
-                        BulkCopyToSql(TableName, resultTable2, Connection);
+                        BulkCopyToSql(TableName, reportTable, Connection);
                     }
                 }
                 catch (Exception ex)
@@ -396,8 +396,8 @@ namespace NormeBex
                 {
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        resultTable2.Rows.Clear();
-                        resultTable2 = null;
+                        reportTable.Rows.Clear();
+                        reportTable = null;
                     }
                 }
                 catch (Exception)
@@ -579,10 +579,10 @@ namespace NormeBex
                 string status = string.Empty;
                 if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                 {
-                    resultTable2 = new DataTable();
+                    reportTable = new DataTable();
                     // The rows below set Object Name, Alias Name, Email Address, User Name, Access
                     // Rights and Status, so the columns added here must include those names.
-                    AddReportColumns(resultTable2, 25);
+                    AddReportColumns(reportTable, 25);
                 }
 
                 DataRow dr;
@@ -754,14 +754,14 @@ namespace NormeBex
                             }
                             else if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                             {
-                                dr = resultTable2.NewRow();
+                                dr = reportTable.NewRow();
                                 dr["Object Name"] = ExchDisplayName;
                                 dr["Alias Name"] = ExchAliasName;
                                 dr["Email Address"] = ExchEmail;
                                 dr["User Name"] = ExchUserName;
                                 dr["Access Rights"] = ExchAccessRights;
                                 dr["Status"] = status;
-                                resultTable2.Rows.Add(dr);
+                                reportTable.Rows.Add(dr);
                             }
                             else
                             {
@@ -781,9 +781,9 @@ namespace NormeBex
             {
                 try
                 {
-                    if (DBType == (short)MailSuite.Support.DBType.SQLServer && resultTable2.Rows.Count > 0)
+                    if (DBType == (short)MailSuite.Support.DBType.SQLServer && reportTable.Rows.Count > 0)
                     {
-                        BulkCopyToSql(TableName, resultTable2, Connection);
+                        BulkCopyToSql(TableName, reportTable, Connection);
                     }
                 }
                 catch (Exception ex)
@@ -794,8 +794,8 @@ namespace NormeBex
                 {
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        resultTable2.Rows.Clear();
-                        resultTable2 = null;
+                        reportTable.Rows.Clear();
+                        reportTable = null;
                     }
                 }
                 catch (Exception)

@@ -32,9 +32,9 @@ namespace NormeBex
             try
             {
                 DataRow dr;
-                resultTable2 = new DataTable();
+                reportTable = new DataTable();
                 DataTable dtusers = new DataTable();
-                AddReportColumns(resultTable2, 23);
+                AddReportColumns(reportTable, 23);
                 AddReportColumns(dtusers, 22);
                 object CurrentDate = null;
                 try
@@ -275,25 +275,25 @@ namespace NormeBex
                         // with 0 when no user holds it.
                         if (assignedRows.ToList().Count > 0)
                         {
-                            dr = resultTable2.NewRow();
+                            dr = reportTable.NewRow();
                             dr["Sku Part Number"] = SvcSts.skuPartNumber;
                             dr["Service name"] = SvcSts.servicePlanName;
                             dr["Service status"] = SvcSts.provisioningStatus;
                             dr["Assigned License Count"] = assignedRows.ToList().Count;
                             dr["SessionIndex"] = sessionIndex;
                             dr["CurrentDate"] = CurrentDate;
-                            resultTable2.Rows.Add(dr);
+                            reportTable.Rows.Add(dr);
                         }
                         else
                         {
-                            dr = resultTable2.NewRow();
+                            dr = reportTable.NewRow();
                             dr["Sku Part Number"] = SvcSts.skuPartNumber;
                             dr["Service name"] = SvcSts.servicePlanName;
                             dr["Service status"] = SvcSts.provisioningStatus;
                             dr["Assigned License Count"] = 0;
                             dr["SessionIndex"] = sessionIndex;
                             dr["CurrentDate"] = CurrentDate;
-                            resultTable2.Rows.Add(dr);
+                            reportTable.Rows.Add(dr);
                         }
                     }
                 }
@@ -311,11 +311,11 @@ namespace NormeBex
                     // SQLite. Only the SQL Server path skips an empty table.
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        // If resultTable2 was never assigned, this throws and the catch below logs
+                        // If reportTable was never assigned, this throws and the catch below logs
                         // it.
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -335,8 +335,8 @@ namespace NormeBex
                 {
                     // Clearing and nulling the shared table after the write keeps a later call
                     // from reusing this run's rows.
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception) { }
             }

@@ -39,10 +39,10 @@ namespace NormeBex
             try
             {
                 
-                resultTable2 = new DataTable();
+                reportTable = new DataTable();
                 // The table is rebuilt on each call and released in the finally block, so rows
                 // from one run never carry into the next.
-                AddReportColumns(resultTable2, 47);
+                AddReportColumns(reportTable, 47);
                 object CurentDate = null;
                 List<string> LicenseName = new List<string>();
                 GetOrginalLicenseName(LicenseName);
@@ -257,7 +257,7 @@ namespace NormeBex
                                                     // row is still written without a display name.
                                                     LicensePackage = curentLicensepkg.skuPartNumber;
                                                 }
-                                                Row = resultTable2.NewRow();
+                                                Row = reportTable.NewRow();
                                                 Row["Group Name"] = groupEntry.displayName;
                                                 Row["Group Address"] = groupEntry.mail;
                                                 Row["Service Plan Name"] = curentLicensepkg.servicePlanName;
@@ -270,7 +270,7 @@ namespace NormeBex
                                                 Row["Timestamp"] = Timestamp;
                                                 Row["SessionIndex"] = sessionIndex;
                                                 Row["CurrentDate"] = CurentDate;
-                                                resultTable2.Rows.Add(Row);
+                                                reportTable.Rows.Add(Row);
                                             }
                                             catch (Exception ex)
                                             {
@@ -285,7 +285,7 @@ namespace NormeBex
                                 //Getting the group name 
                                 try
                                 {
-                                    Row = resultTable2.NewRow();
+                                    Row = reportTable.NewRow();
                                     // This column is looked up by name; DataColumnCollection
                                     // matching ignores case when no other column differs only in
                                     // case.
@@ -297,7 +297,7 @@ namespace NormeBex
                                     Row["Timestamp"] = Timestamp;
                                     Row["SessionIndex"] = sessionIndex;
                                     Row["CurrentDate"] = CurentDate;
-                                    resultTable2.Rows.Add(Row);
+                                    reportTable.Rows.Add(Row);
                                 }
                                 catch (Exception ex)
                                 {
@@ -330,9 +330,9 @@ namespace NormeBex
                     // Only the SQL Server path skips an empty table.
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -352,8 +352,8 @@ namespace NormeBex
                 {
                     // Clearing and dropping the table frees the rows whether or not the write
                     // succeeded.
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception) { }
             }

@@ -28,8 +28,8 @@ namespace NormeBex
         {
             try
             {
-                resultTable2 = new DataTable();
-                AddReportColumns(resultTable2, 21);
+                reportTable = new DataTable();
+                AddReportColumns(reportTable, 21);
 
                 object CurrentDate = null;
 
@@ -64,7 +64,7 @@ namespace NormeBex
                             {
                                 try
                                 {
-                                    DataRow dr = resultTable2.NewRow();
+                                    DataRow dr = reportTable.NewRow();
 
                                     dr["Sku Part Number"] = item.skuPartNumber;
                                     dr["Sku id"] = item.skuId;
@@ -85,7 +85,7 @@ namespace NormeBex
                                     dr["SessionIndex"] = sessionIndex;
                                     dr["CurrentDate"] = CurrentDate;
 
-                                    resultTable2.Rows.Add(dr);
+                                    reportTable.Rows.Add(dr);
                                 }
                                 catch (Exception ex) { ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "getlicenseinfoorganization - foreach", ex.Message); }
                             }
@@ -107,9 +107,9 @@ namespace NormeBex
                 {
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)//MS SQL Server
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)//MS Access
@@ -125,8 +125,8 @@ namespace NormeBex
 
                 try
                 {
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception ex) { }
 

@@ -21,7 +21,7 @@ namespace NormeBex
     {
         /// <summary>
         /// Collects every directory user with their subscribed SKUs and service plans into
-        /// resultTable2, then always writes that table to the store chosen by DBType in the finally
+        /// reportTable, then always writes that table to the store chosen by DBType in the finally
         /// block, even after a failure partway through.
         /// </summary>
         public void GetLicenseInfoUsers(string UserName, string Password, string TableName, Runspace runspace, SqlConnection Connection, OleDbConnection oledbconn, SQLiteConnection sqliteConn, Int16 DBType, string Timestamp, Dictionary<Int16, string[]> dicProxy)
@@ -29,8 +29,8 @@ namespace NormeBex
             try
             {
 
-                resultTable2 = new DataTable();
-                AddReportColumns(resultTable2, 22);
+                reportTable = new DataTable();
+                AddReportColumns(reportTable, 22);
                 object currentdate = null;
                 try
                 {
@@ -188,7 +188,7 @@ namespace NormeBex
                                             {
                                                 if (assignedLicense.Contains(item.skuId))
                                                 {
-                                                    drlicenseinfousers = resultTable2.NewRow();
+                                                    drlicenseinfousers = reportTable.NewRow();
                                                     drlicenseinfousers["Display name"] = value.displayName;
                                                     drlicenseinfousers["First name"] = value.givenName;
                                                     drlicenseinfousers["Last name"] = value.surname;
@@ -215,7 +215,7 @@ namespace NormeBex
                                                     drlicenseinfousers["Timestamp"] = Timestamp;
                                                     drlicenseinfousers["SessionIndex"] = sessionIndex;
                                                     drlicenseinfousers["CurrentDate"] = currentdate;
-                                                    resultTable2.Rows.Add(drlicenseinfousers);
+                                                    reportTable.Rows.Add(drlicenseinfousers);
                                                 }
                                             }
                                             catch (Exception ex)
@@ -232,7 +232,7 @@ namespace NormeBex
                             }
                             else
                             {
-                                drlicenseinfousers = resultTable2.NewRow();
+                                drlicenseinfousers = reportTable.NewRow();
                                 drlicenseinfousers["Display name"] = value.displayName;
                                 drlicenseinfousers["First name"] = value.givenName;
                                 drlicenseinfousers["Last name"] = value.surname;
@@ -248,7 +248,7 @@ namespace NormeBex
                                 drlicenseinfousers["Timestamp"] = Timestamp;
                                 drlicenseinfousers["SessionIndex"] = sessionIndex;
                                 drlicenseinfousers["CurrentDate"] = currentdate;
-                                resultTable2.Rows.Add(drlicenseinfousers);
+                                reportTable.Rows.Add(drlicenseinfousers);
                             }
                         }
                         catch (Exception ex)
@@ -276,9 +276,9 @@ namespace NormeBex
                     // called even when the table is empty.
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -297,9 +297,9 @@ namespace NormeBex
                 try
                 {
                     // The table is cleared and released after each run so that a later call starts
-                    // with a fresh resultTable2.
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    // with a fresh reportTable.
+                    reportTable.Rows.Clear();
+                    reportTable = null;
 
                 }
                 catch (Exception) { }

@@ -36,19 +36,19 @@ namespace NormeBex
             try
             {
                 // The table is rebuilt on every call, and the column names must match the
-                // destination table. resultTable2 is a shared field, so calls on the same instance
+                // destination table. reportTable is a shared field, so calls on the same instance
                 // must not overlap.
-                resultTable2 = new DataTable();
-                resultTable2.Columns.Add("Mailbox Name");
-                resultTable2.Columns.Add("Mailbox E-mail Address");
-                resultTable2.Columns.Add("Identity");
-                resultTable2.Columns.Add("User or Group Name");
-                resultTable2.Columns.Add("Account Type");
-                resultTable2.Columns.Add("User or Group E-mail Address");
-                resultTable2.Columns.Add("Access Rights");
+                reportTable = new DataTable();
+                reportTable.Columns.Add("Mailbox Name");
+                reportTable.Columns.Add("Mailbox E-mail Address");
+                reportTable.Columns.Add("Identity");
+                reportTable.Columns.Add("User or Group Name");
+                reportTable.Columns.Add("Account Type");
+                reportTable.Columns.Add("User or Group E-mail Address");
+                reportTable.Columns.Add("Access Rights");
                 // custom columns for extra details
-                resultTable2.Columns.Add("SessionIndex");
-                resultTable2.Columns.Add("CurrentDate");
+                reportTable.Columns.Add("SessionIndex");
+                reportTable.Columns.Add("CurrentDate");
 
                 DataRow newRow;
                 object currentDate = null;
@@ -149,7 +149,7 @@ namespace NormeBex
                                         string permuserName = permuser;
                                         if (!string.Equals(mailboxDisplayName, permuserName, StringComparison.InvariantCultureIgnoreCase))
                                         {
-                                            newRow = resultTable2.NewRow();
+                                            newRow = reportTable.NewRow();
                                             newRow["Mailbox Name"] = Member.Properties["DisplayName"].Value;
                                             newRow["Mailbox E-mail Address"] = Member.Properties["UserPrincipalName"].Value.ToString();
                                             newRow["Identity"] = permission.Properties["Identity"].Value.ToString();
@@ -171,7 +171,7 @@ namespace NormeBex
                                             newRow["Access Rights"] = permission.Properties["AccessRights"].Value.ToString();
                                             newRow["SessionIndex"] = sessionIndex;
                                             newRow["CurrentDate"] = currentDate;
-                                            resultTable2.Rows.Add(newRow);
+                                            reportTable.Rows.Add(newRow);
                                         }
                                     }
                                 }
@@ -241,7 +241,7 @@ namespace NormeBex
                                         string permuserName = permuser;
                                         if (!string.Equals(mailboxDisplayName, permuserName, StringComparison.InvariantCultureIgnoreCase))
                                         {
-                                            newRow = resultTable2.NewRow();
+                                            newRow = reportTable.NewRow();
                                             newRow["Mailbox Name"] = Member.Properties["DisplayName"].Value;
                                             newRow["Mailbox E-mail Address"] = Member.Properties["UserPrincipalName"].Value.ToString();
                                             newRow["Identity"] = permission.Properties["Identity"].Value.ToString();
@@ -258,7 +258,7 @@ namespace NormeBex
                                             newRow["Access Rights"] = permission.Properties["AccessRights"].Value.ToString();
                                             newRow["SessionIndex"] = sessionIndex;
                                             newRow["CurrentDate"] = currentDate;
-                                            resultTable2.Rows.Add(newRow);
+                                            reportTable.Rows.Add(newRow);
                                         }
                                     }
                                 }
@@ -342,7 +342,7 @@ namespace NormeBex
                                 string permuserName = permuser;
                                 if (!string.Equals(mailboxDisplayName, permuserName, StringComparison.InvariantCultureIgnoreCase))
                                 {
-                                    newRow = resultTable2.NewRow();
+                                    newRow = reportTable.NewRow();
                                     newRow["Mailbox Name"] = Member.Properties["DisplayName"].Value;
                                     newRow["Mailbox E-mail Address"] = Member.Properties["UserPrincipalName"].Value.ToString();
                                     // Send-on-behalf is a property of the mailbox itself, so the
@@ -362,7 +362,7 @@ namespace NormeBex
                                     newRow["Access Rights"] = "SendOnBehalf";
                                     newRow["SessionIndex"] = sessionIndex;
                                     newRow["CurrentDate"] = currentDate;
-                                    resultTable2.Rows.Add(newRow);
+                                    reportTable.Rows.Add(newRow);
                                 }
                             }
 
@@ -381,13 +381,13 @@ namespace NormeBex
                 {
                     // DBType 1 is SQL Server bulk copy, 0 is OLE DB, and any other value is
                     // SQLite. Only the bulk copy is skipped when there are no rows. The other two
-                    // are given no table, so they presumably read the resultTable2 field, which
+                    // are given no table, so they presumably read the reportTable field, which
                     // means it must still be set at this point.
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -406,8 +406,8 @@ namespace NormeBex
                 {
                     // The table is released only after the write has run. If the table was never
                     // created, the resulting exception is swallowed here.
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception ex)
                 {
@@ -421,17 +421,17 @@ namespace NormeBex
         {
             try
             {
-                resultTable2 = new DataTable();
-                resultTable2.Columns.Add("Mailbox Name");
-                resultTable2.Columns.Add("Mailbox E-mail Address");
-                resultTable2.Columns.Add("Identity");
-                resultTable2.Columns.Add("User or Group Name");
-                resultTable2.Columns.Add("Account Type");
-                resultTable2.Columns.Add("User or Group E-mail Address");
-                resultTable2.Columns.Add("Access Rights");
+                reportTable = new DataTable();
+                reportTable.Columns.Add("Mailbox Name");
+                reportTable.Columns.Add("Mailbox E-mail Address");
+                reportTable.Columns.Add("Identity");
+                reportTable.Columns.Add("User or Group Name");
+                reportTable.Columns.Add("Account Type");
+                reportTable.Columns.Add("User or Group E-mail Address");
+                reportTable.Columns.Add("Access Rights");
                 // custom columns for extra details
-                resultTable2.Columns.Add("SessionIndex");
-                resultTable2.Columns.Add("CurrentDate");
+                reportTable.Columns.Add("SessionIndex");
+                reportTable.Columns.Add("CurrentDate");
 
                 DataRow newRow;
                 object currentDate = null;
@@ -508,7 +508,7 @@ namespace NormeBex
                                     if (!string.IsNullOrEmpty(permuser))
                                     {
 
-                                        newRow = resultTable2.NewRow();
+                                        newRow = reportTable.NewRow();
                                         newRow["Mailbox Name"] = MailboxName.Properties["DisplayName"].Value;
                                         newRow["Mailbox E-mail Address"] = MailboxName.Properties["UserPrincipalName"].Value.ToString();
                                         newRow["Identity"] = permission.Properties["Identity"].Value.ToString();
@@ -525,7 +525,7 @@ namespace NormeBex
                                         newRow["Access Rights"] = permission.Properties["AccessRights"].Value.ToString();
                                         newRow["SessionIndex"] = sessionIndex;
                                         newRow["CurrentDate"] = currentDate;
-                                        resultTable2.Rows.Add(newRow);
+                                        reportTable.Rows.Add(newRow);
                                     }
                                 }
                             }
@@ -588,7 +588,7 @@ namespace NormeBex
 
                                     if (!string.IsNullOrEmpty(permuser))
                                     {
-                                        newRow = resultTable2.NewRow();
+                                        newRow = reportTable.NewRow();
                                         newRow["Mailbox Name"] = MailboxName.Properties["DisplayName"].Value;
                                         newRow["Mailbox E-mail Address"] = MailboxName.Properties["UserPrincipalName"].Value.ToString();
                                         newRow["Identity"] = permission.Properties["Identity"].Value.ToString();
@@ -605,7 +605,7 @@ namespace NormeBex
                                         newRow["Access Rights"] = permission.Properties["AccessRights"].Value.ToString();
                                         newRow["SessionIndex"] = sessionIndex;
                                         newRow["CurrentDate"] = currentDate;
-                                        resultTable2.Rows.Add(newRow);
+                                        reportTable.Rows.Add(newRow);
                                     }
                                 }
                             }
@@ -625,12 +625,12 @@ namespace NormeBex
                 {
                     // DBType 1 bulk-copies to SQL Server only when rows exist, 0 writes through
                     // OLE DB, and anything else writes to SQLite. Those last two depend on the
-                    // resultTable2 field still holding this call's rows.
+                    // reportTable field still holding this call's rows.
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -649,8 +649,8 @@ namespace NormeBex
                 {
                     // The table is released after the write; a null table is ignored by the empty
                     // catch.
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception ex)
                 {

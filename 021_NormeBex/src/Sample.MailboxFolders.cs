@@ -29,10 +29,10 @@ namespace NormeBex
         {
             try
             {
-                // resultTable2 is a shared field, not a local, so these methods must not run at
+                // reportTable is a shared field, not a local, so these methods must not run at
                 // the same time on one instance; the finally block nulls it.
-                resultTable2 = new System.Data.DataTable();
-                AddReportColumns(resultTable2, 1);
+                reportTable = new System.Data.DataTable();
+                AddReportColumns(reportTable, 1);
                 DataRow dr1;
 
 
@@ -61,7 +61,7 @@ namespace NormeBex
                             // outer catch.
                             if (res1.Properties["StorageLimitStatus"].Value.ToString() == "IssueWarning")
                             {
-                                dr1 = resultTable2.NewRow();
+                                dr1 = reportTable.NewRow();
 
                                 dr1["Server Name"] = res1.Properties["ServerName"].Value.ToString();
                                 dr1["Object Path"] = ObjectPath;
@@ -210,7 +210,7 @@ namespace NormeBex
                                 dr1["Timestamp"] = Timestamp;
                                 dr1["SessionIndex"] = sessionIndex;
                                 dr1["CurrentDate"] = CurrentDate;
-                                resultTable2.Rows.Add(dr1);
+                                reportTable.Rows.Add(dr1);
                             }
 
                         }
@@ -229,15 +229,15 @@ namespace NormeBex
                     // other value writes to SQLite.
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         // InsertIntoMdb and InsertIntoSqlite take no table argument, so they must
-                        // read the resultTable2 field, which is why it is nulled only after this
+                        // read the reportTable field, which is why it is nulled only after this
                         // call.
                         InsertIntoMdb(oledbconn, TableName);
                     }
@@ -253,8 +253,8 @@ namespace NormeBex
 
                 try
                 {
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception)
                 {
@@ -272,8 +272,8 @@ namespace NormeBex
         {
             try
             {
-                resultTable2 = new System.Data.DataTable();
-                AddReportColumns(resultTable2, 5);
+                reportTable = new System.Data.DataTable();
+                AddReportColumns(reportTable, 5);
                 DataRow dr1;
 
 
@@ -293,7 +293,7 @@ namespace NormeBex
                         }
                         foreach (PSObject res1 in result)
                         {
-                            dr1 = resultTable2.NewRow();
+                            dr1 = reportTable.NewRow();
 
                             dr1["Object Path"] = ObjectPath;
                             dr1["Folder Name"] = res1.Properties["Name"].Value;
@@ -327,7 +327,7 @@ namespace NormeBex
                             dr1["Timestamp"] = Timestamp;
                             dr1["SessionIndex"] = sessionIndex;
                             dr1["CurrentDate"] = CurrentDate;
-                            resultTable2.Rows.Add(dr1);
+                            reportTable.Rows.Add(dr1);
                         }
                     }
                 }
@@ -342,9 +342,9 @@ namespace NormeBex
                 {
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -363,8 +363,8 @@ namespace NormeBex
 
                 try
                 {
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception)
                 {
@@ -381,8 +381,8 @@ namespace NormeBex
         {
             try
             {
-                resultTable2 = new System.Data.DataTable();
-                AddReportColumns(resultTable2, 6);
+                reportTable = new System.Data.DataTable();
+                AddReportColumns(reportTable, 6);
                 DataRow dr1;
 
 
@@ -434,7 +434,7 @@ namespace NormeBex
                                     {
                                         for (int j = 0; j < result.Count; j++)
                                         {
-                                            dr1 = resultTable2.NewRow();
+                                            dr1 = reportTable.NewRow();
 
                                             dr1["Object Path"] = ObjectName;
                                             dr1["Folder Name"] = result[j].Properties["FolderName"].Value;
@@ -456,7 +456,7 @@ namespace NormeBex
                                             dr1["Timestamp"] = Timestamp;
                                             dr1["SessionIndex"] = sessionIndex;
                                             dr1["CurrentDate"] = CurrentDate;
-                                            resultTable2.Rows.Add(dr1);
+                                            reportTable.Rows.Add(dr1);
                                         }
                                     }
                                 }
@@ -479,9 +479,9 @@ namespace NormeBex
                 {
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -500,8 +500,8 @@ namespace NormeBex
 
                 try
                 {
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception)
                 {
@@ -518,8 +518,8 @@ namespace NormeBex
         {
             try
             {
-                resultTable2 = new System.Data.DataTable();
-                AddReportColumns(resultTable2, 7);
+                reportTable = new System.Data.DataTable();
+                AddReportColumns(reportTable, 7);
                 DataRow dr1;
 
 
@@ -539,7 +539,7 @@ namespace NormeBex
                         }
                         foreach (PSObject res1 in result)
                         {
-                            dr1 = resultTable2.NewRow();
+                            dr1 = reportTable.NewRow();
 
                             dr1["Object Path"] = ObjectName;
                             dr1["Folder Name"] = res1.Properties["Name"].Value;
@@ -578,7 +578,7 @@ namespace NormeBex
                             dr1["Timestamp"] = Timestamp;
                             dr1["SessionIndex"] = sessionIndex;
                             dr1["CurrentDate"] = CurrentDate;
-                            resultTable2.Rows.Add(dr1);
+                            reportTable.Rows.Add(dr1);
                         }
                     }
                 }
@@ -593,9 +593,9 @@ namespace NormeBex
                 {
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -615,8 +615,8 @@ namespace NormeBex
 
                 try
                 {
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception)
                 {

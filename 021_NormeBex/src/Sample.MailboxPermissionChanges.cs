@@ -107,13 +107,13 @@ namespace NormeBex
                 }
 
 
-                // The finally block reads resultTable2, so it is rebuilt here before any step that
+                // The finally block reads reportTable, so it is rebuilt here before any step that
                 // can return or throw.
-                resultTable2 = new DataTable();
+                reportTable = new DataTable();
                 DataColumn myDataColumn = new DataColumn("Script");
-                resultTable2.Columns.Add(myDataColumn);
+                reportTable.Columns.Add(myDataColumn);
                 myDataColumn = new DataColumn("Timestamp");
-                resultTable2.Columns.Add(myDataColumn);
+                reportTable.Columns.Add(myDataColumn);
 
 
                 SecureString secureStr = new SecureString();
@@ -204,9 +204,9 @@ namespace NormeBex
                     // any other value is SQLite.
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -227,8 +227,8 @@ namespace NormeBex
                 {
                     // Clearing and nulling ends the use of the table for this run. A throw here is
                     // ignored so the method still completes.
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception ex)
                 {
@@ -239,7 +239,7 @@ namespace NormeBex
         /// <summary>
         /// For each selected user or group, this grants or removes Full Access, Send As and Send On
         /// Behalf on ObjectName, one pass per enabled right. Grant takes precedence when both flags
-        /// are set. Results go to resultTable2 for SQL Server, or are inserted row by row
+        /// are set. Results go to reportTable for SQL Server, or are inserted row by row
         /// otherwise.
         /// </summary>
         public void SetMailboxPermissions(string UserName, string Password, string TableName, string ObjectPath, string ObjectName,Runspace runspace, SqlConnection Connection, OleDbConnection oledbconn, SQLiteConnection sqliteConn, short DBType, Dictionary<short, string[]> dicProxy, bool SendAsPermission, bool FullAccessPermission, bool SendOnbehalfOf, Dictionary<string, string[]> lstMailboxes, bool GrantPermission, bool RemovePermission, bool AutoMapping)
@@ -255,8 +255,8 @@ namespace NormeBex
                 // types insert each result immediately.
                 if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                 {
-                    resultTable2 = new DataTable();
-                    AddReportColumns(resultTable2, 24);
+                    reportTable = new DataTable();
+                    AddReportColumns(reportTable, 24);
                 }
 
                 string onBehalfUserName = null;
@@ -370,14 +370,14 @@ namespace NormeBex
                                 }
                                 else if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                                 {
-                                    DataRow dr = resultTable2.NewRow();
+                                    DataRow dr = reportTable.NewRow();
                                     dr["Object Name"] = ObjectName;
                                     dr["User Name"] = splist;
                                     dr["Access Type"] = prvilegesType;
                                     dr["Access Rights"] = accessRights;
                                     dr["Status"] = status;
 
-                                    resultTable2.Rows.Add(dr);
+                                    reportTable.Rows.Add(dr);
                                 }
                             }
                             else
@@ -438,14 +438,14 @@ namespace NormeBex
 
                                 else if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                                 {
-                                    DataRow dr = resultTable2.NewRow();
+                                    DataRow dr = reportTable.NewRow();
                                     dr["Object Name"] = ObjectName;
                                     dr["User Name"] = splist;
                                     dr["Access Type"] = prvilegesType;
                                     dr["Access Rights"] = accessRights;
                                     dr["Status"] = status;
 
-                                    resultTable2.Rows.Add(dr);
+                                    reportTable.Rows.Add(dr);
                                 }
                             }
                         }
@@ -557,14 +557,14 @@ namespace NormeBex
 
                         else if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                         {
-                            DataRow dr = resultTable2.NewRow();
+                            DataRow dr = reportTable.NewRow();
                             dr["Object Name"] = ObjectName;
                             dr["User Name"] = onBehalfUserName;
                             dr["Access Type"] = prvilegesType;
                             dr["Access Rights"] = accessRights2;
                             dr["Status"] = status;
 
-                            resultTable2.Rows.Add(dr);
+                            reportTable.Rows.Add(dr);
                         }
 
                         else if (DBType == (short)MailSuite.Support.DBType.SQLite)
@@ -590,9 +590,9 @@ namespace NormeBex
                     // early exception. Rows recorded before a failure are still exported.
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                 }
@@ -604,8 +604,8 @@ namespace NormeBex
                 {
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        resultTable2.Rows.Clear();
-                        resultTable2 = null;
+                        reportTable.Rows.Clear();
+                        reportTable = null;
                     }
                 }
                 catch (Exception ex)
@@ -627,8 +627,8 @@ namespace NormeBex
             {
                 if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                 {
-                    resultTable2 = new DataTable();
-                    AddReportColumns(resultTable2, 24);
+                    reportTable = new DataTable();
+                    AddReportColumns(reportTable, 24);
                 }
 
                 string status = string.Empty;
@@ -747,14 +747,14 @@ namespace NormeBex
                                 }
                                 else if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                                 {
-                                    DataRow dr = resultTable2.NewRow();
+                                    DataRow dr = reportTable.NewRow();
                                     dr["Object Name"] = ObjectName;
                                     dr["User Name"] = splist;
                                     dr["Access Type"] = prvilegesType;
                                     dr["Access Rights"] = FoldPermission;
                                     dr["Status"] = status;
 
-                                    resultTable2.Rows.Add(dr);
+                                    reportTable.Rows.Add(dr);
                                 }
                                 else
                                 {
@@ -784,9 +784,9 @@ namespace NormeBex
                 {
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                 }
@@ -798,8 +798,8 @@ namespace NormeBex
                 {
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        resultTable2.Rows.Clear();
-                        resultTable2 = null;
+                        reportTable.Rows.Clear();
+                        reportTable = null;
                     }
                 }
                 catch (Exception ex)
@@ -823,11 +823,11 @@ namespace NormeBex
                 {
                     // The four columns must match the names used in the DataRow below and the
                     // destination table used by the bulk copy.
-                    resultTable2 = new DataTable();
-                    resultTable2.Columns.Add("Role Name");
-                    resultTable2.Columns.Add("User Name");
-                    resultTable2.Columns.Add("User Email Address");
-                    resultTable2.Columns.Add("Status");
+                    reportTable = new DataTable();
+                    reportTable.Columns.Add("Role Name");
+                    reportTable.Columns.Add("User Name");
+                    reportTable.Columns.Add("User Email Address");
+                    reportTable.Columns.Add("Status");
                 }
 
                 string rolevalues = RoleCollection.Key;
@@ -881,13 +881,13 @@ namespace NormeBex
                     }
                     else if(DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        DataRow dr = resultTable2.NewRow();
+                        DataRow dr = reportTable.NewRow();
                         dr["Role Name"] = rolevalues;
                         dr["User Name"] = USERCOLKEY;
                         dr["User Email Address"] = USERCOLVAL;
                         dr["Status"] = status;
 
-                        resultTable2.Rows.Add(dr);
+                        reportTable.Rows.Add(dr);
                     }
                     else
                     {
@@ -910,9 +910,9 @@ namespace NormeBex
                 {
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                 }
@@ -924,8 +924,8 @@ namespace NormeBex
                 {
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        resultTable2.Rows.Clear();
-                        resultTable2 = null;
+                        reportTable.Rows.Clear();
+                        reportTable = null;
                     }
                 }
                 catch (Exception ex)

@@ -33,10 +33,10 @@ namespace NormeBex
             // stored.
             try
             {
-                resultTable2 = new DataTable();
+                reportTable = new DataTable();
                 // Index 4 selects the permission column set. The names assigned below must match
                 // the column names that AddReportColumns creates for that index.
-                AddReportColumns(resultTable2, 4); //tableIndex
+                AddReportColumns(reportTable, 4); //tableIndex
 
                 DataRow dataRow;
 
@@ -65,7 +65,7 @@ namespace NormeBex
                     {
              
 
-                        dataRow = resultTable2.NewRow();
+                        dataRow = reportTable.NewRow();
                         dataRow["Object Name"] = psobj.Properties["Identity"].Value.ToString();
                         dataRow["User"] = psobj.Properties["User"].Value.ToString();
                         // Deny is compared as text, ignoring case, because a boolean value prints
@@ -84,7 +84,7 @@ namespace NormeBex
                         dataRow["SessionIndex"] = sessionIndex;
                         dataRow["CurrentDate"] = CurrentDate;
 
-                        resultTable2.Rows.Add(dataRow);
+                        reportTable.Rows.Add(dataRow);
                     }
 
                   
@@ -109,17 +109,17 @@ namespace NormeBex
                     {
                         // The SQL Server bulk copy is skipped for an empty table. The Access and
                         // SQLite inserts are called even when there are no rows.
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
 
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
 
                         }
 
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
-                        // The result table is not passed to this call, so resultTable2 must still
+                        // The result table is not passed to this call, so reportTable must still
                         // hold the rows here. The table is cleared only after this call.
                         InsertIntoMdb(oledbconn, TableName);
                     }
@@ -136,11 +136,11 @@ namespace NormeBex
                 }
                 try
                 {
-                    // The shared resultTable2 field is released so the next collection method
+                    // The shared reportTable field is released so the next collection method
                     // starts from a new table. If the write step never assigned it, the resulting
                     // exception is swallowed.
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception)
                 { }
@@ -164,10 +164,10 @@ namespace NormeBex
         {
             try
             {
-                resultTable2 = new DataTable();
+                reportTable = new DataTable();
                 // Index 1 selects the size and statistics column set. GetInactiveMailboxes uses
                 // the same set.
-                AddReportColumns(resultTable2, 1); //tableIndex
+                AddReportColumns(reportTable, 1); //tableIndex
 
           
 
@@ -188,7 +188,7 @@ namespace NormeBex
                    {}
                     foreach (PSObject psobj in result)
                     {
-                        dataRow = resultTable2.NewRow();
+                        dataRow = reportTable.NewRow();
                         dataRow["Server Name"] = psobj.Properties["ServerName"].Value.ToString();
                         // Object Path and Object Name come from the arguments, not from the
                         // result, so every row of one call carries the same values.
@@ -344,7 +344,7 @@ namespace NormeBex
                         dataRow["Timestamp"] = Timestamp;
                         dataRow["SessionIndex"] = sessionIndex;
                         dataRow["CurrentDate"] = CurrentDate;
-                        resultTable2.Rows.Add(dataRow);
+                        reportTable.Rows.Add(dataRow);
                     }
                 }
 
@@ -361,11 +361,11 @@ namespace NormeBex
                    
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
 
                           
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
 
                            
                         }
@@ -391,11 +391,11 @@ namespace NormeBex
                 try
                 {
                     // The table is released only for SQL Server. For the other database types,
-                    // resultTable2 keeps its rows after this method returns.
+                    // reportTable keeps its rows after this method returns.
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        resultTable2.Rows.Clear();
-                        resultTable2 = null;
+                        reportTable.Rows.Clear();
+                        reportTable = null;
                     }
                 }
                 catch (Exception)
@@ -420,21 +420,21 @@ namespace NormeBex
         {
             try
             {
-                resultTable2 = new DataTable();
+                reportTable = new DataTable();
                 // This method builds its own column set instead of using AddReportColumns. The
                 // names here must match the target table.
-                resultTable2.Columns.Add(@"Object Path");
-                resultTable2.Columns.Add(@"Object Name");
-                resultTable2.Columns.Add(@"Display Name");
-                resultTable2.Columns.Add(@"Alias");
-                resultTable2.Columns.Add(@"Email Address");
-                resultTable2.Columns.Add(@"Last Logon Time");
-                resultTable2.Columns.Add(@"Last Logoff Time");
-                resultTable2.Columns.Add(@"Created Date");
-                resultTable2.Columns.Add(@"Modified Date");
-                resultTable2.Columns.Add("Timestamp");
-                resultTable2.Columns.Add("SessionIndex");
-                resultTable2.Columns.Add("CurrentDate");
+                reportTable.Columns.Add(@"Object Path");
+                reportTable.Columns.Add(@"Object Name");
+                reportTable.Columns.Add(@"Display Name");
+                reportTable.Columns.Add(@"Alias");
+                reportTable.Columns.Add(@"Email Address");
+                reportTable.Columns.Add(@"Last Logon Time");
+                reportTable.Columns.Add(@"Last Logoff Time");
+                reportTable.Columns.Add(@"Created Date");
+                reportTable.Columns.Add(@"Modified Date");
+                reportTable.Columns.Add("Timestamp");
+                reportTable.Columns.Add("SessionIndex");
+                reportTable.Columns.Add("CurrentDate");
                 
                 DataRow dataRow;
                 // Query 2 lists the mailboxes, and query 1 is run once for each listed mailbox.
@@ -463,7 +463,7 @@ namespace NormeBex
                             {
                                 foreach (PSObject psobj2 in result2)
                                 {
-                                    dataRow = resultTable2.NewRow();
+                                    dataRow = reportTable.NewRow();
                                     // Directory fields come from the second result, while the
                                     // display name and times come from the outer mailbox object.
                                     dataRow["Object Path"] = psobj2.Properties["DistinguishedName"].Value.ToString();
@@ -500,7 +500,7 @@ namespace NormeBex
                                     dataRow["SessionIndex"] = sessionIndex;
                                     dataRow["CurrentDate"] = CurrentDate;
 
-                                    resultTable2.Rows.Add(dataRow);
+                                    reportTable.Rows.Add(dataRow);
                                 }
                             }
                         }
@@ -521,12 +521,12 @@ namespace NormeBex
 
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
 
                            
 
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
 
                            
                         }
@@ -550,8 +550,8 @@ namespace NormeBex
                 }
                 try
                 {
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception)
                 { }
@@ -577,10 +577,10 @@ namespace NormeBex
         {
             try
             {
-                resultTable2 = new DataTable();
+                reportTable = new DataTable();
                 // The inactive list uses the same column set, index 1, as GetMailboxSize, so both
                 // can write to tables of the same shape.
-                AddReportColumns(resultTable2, 1); //tableIndex
+                AddReportColumns(reportTable, 1); //tableIndex
 
             
                 DataRow dataRow;
@@ -601,7 +601,7 @@ namespace NormeBex
 
                     foreach (PSObject psobj in result)
                     {
-                        dataRow = resultTable2.NewRow();
+                        dataRow = reportTable.NewRow();
                         dataRow["Server Name"] = psobj.Properties["ServerName"].Value.ToString();
                         dataRow["Object Path"] = ObjectPath;
                         dataRow["Object Name"] = ObjectName;
@@ -733,7 +733,7 @@ namespace NormeBex
                         dataRow["Timestamp"] = Timestamp;
                         dataRow["SessionIndex"] = sessionIndex;
                         dataRow["CurrentDate"] = CurrentDate;
-                        resultTable2.Rows.Add(dataRow);
+                        reportTable.Rows.Add(dataRow);
                     }
                 }
 
@@ -749,10 +749,10 @@ namespace NormeBex
                    
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
 
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
 
                            
                         }
@@ -778,8 +778,8 @@ namespace NormeBex
                 try
                 {
                     // Unlike GetMailboxSize, the table is released for every database type.
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception)
                 { }

@@ -22,17 +22,17 @@ namespace NormeBex
             string ObjectName, Runspace runspace, SqlConnection Connection, OleDbConnection oledbconn, SQLiteConnection sqliteConn, short DBType, string Timestamp,
             Dictionary<short, string[]> dicProxy, Dictionary<string, string[]> lstUserPropertiesDetails)
         {
-            // The finally block always writes resultTable2 to the database, even after an
+            // The finally block always writes reportTable to the database, even after an
             // exception here. Rows collected before a failure are still stored, and a failure
             // partway through gives a partial report rather than nothing.
             try
             {
-                // resultTable2 is a field, not a local, so it is shared by every report method in
+                // reportTable is a field, not a local, so it is shared by every report method in
                 // this class. It is rebuilt at the start of each call and set to null in the
                 // finally block, so two of these methods must not run at the same time on one
                 // instance.
-                resultTable2 = new DataTable();
-                AddReportColumns(resultTable2, 29);
+                reportTable = new DataTable();
+                AddReportColumns(reportTable, 29);
                 DataRow _dr;
                 object col_CreatedDate = null;
                 try
@@ -102,7 +102,7 @@ namespace NormeBex
                                         // skipped entirely and gets no row.
                                         if (!string.IsNullOrEmpty(Accountname))
                                         {
-                                            _dr = resultTable2.NewRow();
+                                            _dr = reportTable.NewRow();
                                             _dr["Account Name"] = Accountname;
                                             _dr["Mailbox Name"] = _pso.Properties["DisplayName"].Value;
                                             _dr["Mailbox E-mail Address"] = _pso.Properties["UserPrincipalName"].Value.ToString();
@@ -111,7 +111,7 @@ namespace NormeBex
                                             _dr["AccessRights"] = _psobj.Properties["AccessRights"].Value.ToString();
                                             _dr["SessionIndex"] = sessionIndex;
                                             _dr["CurrentDate"] = col_CreatedDate;
-                                            resultTable2.Rows.Add(_dr);
+                                            reportTable.Rows.Add(_dr);
                                         }
                                     }
                                 }
@@ -147,7 +147,7 @@ namespace NormeBex
                                         }
                                         if (!string.IsNullOrEmpty(Accountname))
                                         {
-                                            _dr = resultTable2.NewRow();
+                                            _dr = reportTable.NewRow();
                                             _dr["Account Name"] = Accountname;
                                             _dr["Mailbox Name"] = _pso.Properties["DisplayName"].Value;
                                             _dr["Mailbox E-mail Address"] = _pso.Properties["UserPrincipalName"].Value.ToString();
@@ -156,7 +156,7 @@ namespace NormeBex
                                             _dr["AccessRights"] = _psobj.Properties["AccessRights"].Value.ToString();
                                             _dr["SessionIndex"] = sessionIndex;
                                             _dr["CurrentDate"] = col_CreatedDate;
-                                            resultTable2.Rows.Add(_dr);
+                                            reportTable.Rows.Add(_dr);
                                         }
                                     }
                                 }
@@ -182,10 +182,10 @@ namespace NormeBex
                     // when there are no rows.
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
                             // For DBType 1, an empty table is not written at all.
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -204,10 +204,10 @@ namespace NormeBex
                 try
                 {
                     // Clearing runs only after the write above, so the write still sees the
-                    // collected rows. A null resultTable2, from a failure before line 31 finishes,
+                    // collected rows. A null reportTable, from a failure before line 31 finishes,
                     // is caught and ignored here.
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception)
                 {
@@ -225,8 +225,8 @@ namespace NormeBex
             // collected, even if the scan stops partway through.
             try
             {
-                resultTable2 = new DataTable();
-                AddReportColumns(resultTable2, 30);
+                reportTable = new DataTable();
+                AddReportColumns(reportTable, 30);
                 DataRow _dr;
                 object col_CreatedDate = null;
                 DataTable publicfoldername = new DataTable();
@@ -307,7 +307,7 @@ namespace NormeBex
                                         // named users are reported.
                                         if (!string.Equals("Default", _userName, StringComparison.InvariantCultureIgnoreCase) && !string.Equals("Anonymous", _userName, StringComparison.InvariantCultureIgnoreCase))
                                         {
-                                            _dr = resultTable2.NewRow();
+                                            _dr = reportTable.NewRow();
                                             _dr["Account Name"] = _psobj.Properties["User"].Value.ToString();
                                             _dr["Folder Name"] = _psobj.Properties["FolderName"].Value;
                                             // The folder path and the identity columns both come
@@ -319,7 +319,7 @@ namespace NormeBex
                                             _dr["AccessRights"] = _psobj.Properties["AccessRights"].Value.ToString();
                                             _dr["SessionIndex"] = sessionIndex;
                                             _dr["CurrentDate"] = col_CreatedDate;
-                                            resultTable2.Rows.Add(_dr);
+                                            reportTable.Rows.Add(_dr);
                                         }
                                     }
                                 }
@@ -340,9 +340,9 @@ namespace NormeBex
                 {
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -360,8 +360,8 @@ namespace NormeBex
                 }
                 try
                 {
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception)
                 {

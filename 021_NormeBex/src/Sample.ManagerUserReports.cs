@@ -178,25 +178,25 @@ namespace NormeBex
 
         void StartManagerUserReport(params string[] columns)
         {
-            resultTable2 = new DataTable();
+            reportTable = new DataTable();
             foreach (string column in columns)
             {
-                resultTable2.Columns.Add(column);
+                reportTable.Columns.Add(column);
             }
-            resultTable2.Columns.Add("SessionIndex", typeof(int));
-            resultTable2.Columns.Add("CurrentDate", typeof(DateTime));
+            reportTable.Columns.Add("SessionIndex", typeof(int));
+            reportTable.Columns.Add("CurrentDate", typeof(DateTime));
         }
 
         void AddManagerUserReportRow(params object[] values)
         {
-            DataRow row = resultTable2.NewRow();
+            DataRow row = reportTable.NewRow();
             for (int i = 0; i < values.Length; i++)
             {
                 row[i] = values[i] ?? DBNull.Value;
             }
             row["SessionIndex"] = sessionIndex;
             row["CurrentDate"] = DateTime.Now;
-            resultTable2.Rows.Add(row);
+            reportTable.Rows.Add(row);
         }
 
         /// <summary>Stores the collected rows as the other user reports do (SQL Server, Access or SQLite).</summary>
@@ -206,9 +206,9 @@ namespace NormeBex
             {
                 if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                 {
-                    if (resultTable2.Rows.Count > 0)
+                    if (reportTable.Rows.Count > 0)
                     {
-                        BulkCopyToSql(TableName, resultTable2, Connection);
+                        BulkCopyToSql(TableName, reportTable, Connection);
                     }
                 }
                 else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -224,7 +224,7 @@ namespace NormeBex
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, procedure, "SqlCopy-Method " + ex.Message);
             }
-            resultTable2 = null;
+            reportTable = null;
         }
 
         /// <summary>A property's value as text, or null where the object lacks it.</summary>

@@ -47,7 +47,7 @@ namespace NormeBex
                 foreach (RoleAssignment role in item.RoleAssignments)
                 {
                     bool isExternal = false;
-                    DataRow _drow = resultTable2.NewRow();
+                    DataRow _drow = reportTable.NewRow();
                     _drow["Account Name"] = role.Member.Title;
                     string permlevels;
                     // PrincipalType is compared by its lower-cased name, so only the "user" value
@@ -130,10 +130,10 @@ namespace NormeBex
                     {
                         _drow["Size (in MB)"] = ConvertValueToDbType(size.ToString(), "System.Single");
                     }
-                    resultTable2.Rows.Add(_drow);
+                    reportTable.Rows.Add(_drow);
                     // AcceptChanges runs after each row, so all rows in the table have the
                     // Unchanged state when they are handed to the writers.
-                    resultTable2.AcceptChanges();
+                    reportTable.AcceptChanges();
                 }
             }
             catch (Exception ex)
@@ -151,18 +151,18 @@ namespace NormeBex
         {
             try
             {
-                resultTable2 = new DataTable();
+                reportTable = new DataTable();
                 // The "Site Collection Administrator Access" report produces exactly one row per
                 // site, with all admins joined by ';'. Every other report name produces one row
                 // per role assignment.
                 if (ReportName == "Site Collection Administrator Access")
                 {
-                    resultTable2.Columns.Add("Personal Site Of (User)");
-                    resultTable2.Columns.Add("Personal site Email");
-                    resultTable2.Columns.Add("Personal Site URL");
-                    resultTable2.Columns.Add("Site Admin Access");
-                    resultTable2.Columns.Add("SessionIndex");
-                    resultTable2.Columns.Add("CurrentDate");
+                    reportTable.Columns.Add("Personal Site Of (User)");
+                    reportTable.Columns.Add("Personal site Email");
+                    reportTable.Columns.Add("Personal Site URL");
+                    reportTable.Columns.Add("Site Admin Access");
+                    reportTable.Columns.Add("SessionIndex");
+                    reportTable.Columns.Add("CurrentDate");
                     string SiteAdmins = string.Empty;
                     UserCollection siteUsers = context.Web.SiteUsers;
                     context.Load(siteUsers);
@@ -190,28 +190,28 @@ namespace NormeBex
                     // Each name is appended after a ';', so the first character is a stray
                     // separator. If no admins were found, the cell is an empty string.
                     SiteAdmins = SiteAdmins.TrimStart(';');
-                    DataRow FullControltable = resultTable2.NewRow();
+                    DataRow FullControltable = reportTable.NewRow();
                     FullControltable["Personal Site Of (User)"] = UserDisplayName;
                     FullControltable["Personal Site Email"] = UserEmail;
                     FullControltable["Personal Site URL"] = PersonalURL;
                     FullControltable["Site Admin Access"] = SiteAdmins;
                     FullControltable["SessionIndex"] = sessionIndex;
                     FullControltable["CurrentDate"] = ConvertValueToDbType(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
-                    resultTable2.Rows.Add(FullControltable);
-                    resultTable2.AcceptChanges();
+                    reportTable.Rows.Add(FullControltable);
+                    reportTable.AcceptChanges();
                 }
                 else
                 {
-                    resultTable2.Columns.Add("Personal Site Of (User)");
-                    resultTable2.Columns.Add("Personal Site Email");
-                    resultTable2.Columns.Add("Personal Site URL");
-                    resultTable2.Columns.Add("User or Group Name");
-                    resultTable2.Columns.Add("Email Address");
-                    resultTable2.Columns.Add("Type");
-                    resultTable2.Columns.Add("Permission Levels");
-                    resultTable2.Columns.Add("External");
-                    resultTable2.Columns.Add("SessionIndex");
-                    resultTable2.Columns.Add("CurrentDate");
+                    reportTable.Columns.Add("Personal Site Of (User)");
+                    reportTable.Columns.Add("Personal Site Email");
+                    reportTable.Columns.Add("Personal Site URL");
+                    reportTable.Columns.Add("User or Group Name");
+                    reportTable.Columns.Add("Email Address");
+                    reportTable.Columns.Add("Type");
+                    reportTable.Columns.Add("Permission Levels");
+                    reportTable.Columns.Add("External");
+                    reportTable.Columns.Add("SessionIndex");
+                    reportTable.Columns.Add("CurrentDate");
                     RoleAssignmentCollection roleAssignCollection = context.Web.RoleAssignments;
                     context.Load(roleAssignCollection);
                     context.ExecuteQuery();
@@ -236,7 +236,7 @@ namespace NormeBex
                                 RoleValue = string.Format("{0},{1}", RoleValue, roleDefinition.Name);
                             }
                             RoleValue = RoleValue.TrimStart(',');
-                            DataRow dr9 = resultTable2.NewRow();
+                            DataRow dr9 = reportTable.NewRow();
                             dr9["Personal Site Of (User)"] = UserDisplayName;
                             dr9["Personal Site Email"] = UserEmail;
                             dr9["Personal Site URL"] = PersonalURL;
@@ -276,8 +276,8 @@ namespace NormeBex
                             }
                             dr9["SessionIndex"] = sessionIndex;
                             dr9["CurrentDate"] = ConvertValueToDbType(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
-                            resultTable2.Rows.Add(dr9);
-                            resultTable2.AcceptChanges();
+                            reportTable.Rows.Add(dr9);
+                            reportTable.AcceptChanges();
                         }
                         catch (Exception ex)
                         {
@@ -298,11 +298,11 @@ namespace NormeBex
                     // are called even when there are no rows.
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        // If the try block failed before resultTable2 was created, this throws.
+                        // If the try block failed before reportTable was created, this throws.
                         // The catch below logs it as a copy error.
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, SqlConnection);
+                            BulkCopyToSql(TableName, reportTable, SqlConnection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -322,8 +322,8 @@ namespace NormeBex
                 {
                     // The table is cleared and released after each call, because the next report
                     // call builds a new one into the same field.
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception)
                 {
@@ -340,31 +340,31 @@ namespace NormeBex
             try
             {
                 UserEmailDetails userFilter = new UserEmailDetails();
-                resultTable2 = new DataTable();
+                reportTable = new DataTable();
                 {
-                    resultTable2.Columns.Add("Display Name");
-                    resultTable2.Columns.Add("First Name");
-                    resultTable2.Columns.Add("Last Name");
-                    resultTable2.Columns.Add("E-mail Address");
-                    resultTable2.Columns.Add("Identity");
-                    resultTable2.Columns.Add("Mobile Phone");
-                    resultTable2.Columns.Add("Fax");
-                    resultTable2.Columns.Add("Office");
-                    resultTable2.Columns.Add("Title");
-                    resultTable2.Columns.Add("Department");
-                    resultTable2.Columns.Add("Blackberry User");
-                    resultTable2.Columns.Add("Licensed");
-                    resultTable2.Columns.Add("Street Address");
-                    resultTable2.Columns.Add("Postal Code");
-                    resultTable2.Columns.Add("City");
-                    resultTable2.Columns.Add("State or Province");
-                    resultTable2.Columns.Add("Country or Region");
-                    resultTable2.Columns.Add("Usage Location");
-                    resultTable2.Columns.Add("Last Password Change");
-                    resultTable2.Columns.Add("Created Date");
-                    resultTable2.Columns.Add("Modified Date");
-                    resultTable2.Columns.Add("SessionIndex");
-                    resultTable2.Columns.Add("CurrentDate");
+                    reportTable.Columns.Add("Display Name");
+                    reportTable.Columns.Add("First Name");
+                    reportTable.Columns.Add("Last Name");
+                    reportTable.Columns.Add("E-mail Address");
+                    reportTable.Columns.Add("Identity");
+                    reportTable.Columns.Add("Mobile Phone");
+                    reportTable.Columns.Add("Fax");
+                    reportTable.Columns.Add("Office");
+                    reportTable.Columns.Add("Title");
+                    reportTable.Columns.Add("Department");
+                    reportTable.Columns.Add("Blackberry User");
+                    reportTable.Columns.Add("Licensed");
+                    reportTable.Columns.Add("Street Address");
+                    reportTable.Columns.Add("Postal Code");
+                    reportTable.Columns.Add("City");
+                    reportTable.Columns.Add("State or Province");
+                    reportTable.Columns.Add("Country or Region");
+                    reportTable.Columns.Add("Usage Location");
+                    reportTable.Columns.Add("Last Password Change");
+                    reportTable.Columns.Add("Created Date");
+                    reportTable.Columns.Add("Modified Date");
+                    reportTable.Columns.Add("SessionIndex");
+                    reportTable.Columns.Add("CurrentDate");
 
                     DataRow dr1;
 
@@ -408,7 +408,7 @@ namespace NormeBex
                         }
                     }
 
-                    dr1 = resultTable2.NewRow();
+                    dr1 = reportTable.NewRow();
                     dr1["Display Name"] = UserProperties.DisplayName;
                     dr1["First Name"] = UserProperties.GivenName;
                     dr1["Last Name"] = UserProperties.Surname;
@@ -443,7 +443,7 @@ namespace NormeBex
                     dr1["Modified Date"] = Modified_Date;
                     dr1["SessionIndex"] = sessionIndex;
                     dr1["CurrentDate"] = CurrentDate;
-                    resultTable2.Rows.Add(dr1);
+                    reportTable.Rows.Add(dr1);
                 }
             }
             catch (Exception ex)
@@ -456,9 +456,9 @@ namespace NormeBex
                 {
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -476,8 +476,8 @@ namespace NormeBex
                 }
                 try
                 {
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception)
                 {

@@ -28,8 +28,8 @@ namespace NormeBex
                 #region Data Table
 
                 //Creating datatable columns
-                resultTable2 = new DataTable();
-                AddReportColumns(resultTable2, 15);
+                reportTable = new DataTable();
+                AddReportColumns(reportTable, 15);
                 #endregion
 
                 object currentDate = null;
@@ -99,7 +99,7 @@ namespace NormeBex
                             // as empty too.
                             if (totalItemSize == 0 && itemCount == 0)
                             {
-                                dr = resultTable2.NewRow();
+                                dr = reportTable.NewRow();
                                 dr["Object Path"] = ObjectPath;
                                 dr["Folder name"] = psObject.Properties["Name"].Value.ToString();
                                 dr["Folder path"] = psObject.Properties["Identity"].Value.ToString();
@@ -176,7 +176,7 @@ namespace NormeBex
                                 dr["SessionIndex"] = sessionIndex;
                                 dr["CurrentDate"] = currentDate;
 
-                                resultTable2.Rows.Add(dr);
+                                reportTable.Rows.Add(dr);
                             }
                         }
                     }
@@ -198,15 +198,15 @@ namespace NormeBex
                     {
                         // Bulk copy is skipped when there are no rows. The Access and SQLite paths
                         // are called with no row check.
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         // The table is not passed in. InsertIntoMdb and InsertIntoSqlite are
-                        // handed only the connection and table name, while resultTable2 is still
+                        // handed only the connection and table name, while reportTable is still
                         // set.
                         InsertIntoMdb(oledbconn, TableName);
                     }
@@ -224,7 +224,7 @@ namespace NormeBex
                 // would leave the inserts with nothing to write.
                 try
                 {
-                    resultTable2.Rows.Clear(); resultTable2 = null;
+                    reportTable.Rows.Clear(); reportTable = null;
                 }
                 catch (Exception e1)
                 {
@@ -249,8 +249,8 @@ namespace NormeBex
                 #region Data Table
 
                 //Creating datatable columns
-                resultTable2 = new DataTable();
-                AddReportColumns(resultTable2, 16);
+                reportTable = new DataTable();
+                AddReportColumns(reportTable, 16);
                 #endregion
 
                 object currentDate = null;
@@ -268,7 +268,7 @@ namespace NormeBex
                     {
                         foreach (PSObject psObject in psObjects)
                         {
-                            dr = resultTable2.NewRow();
+                            dr = reportTable.NewRow();
                             dr["Object Path"] = ObjectPath;
                             dr["Folder name"] = psObject.Properties["FolderName"].Value.ToString();
                             dr["Folder path"] = psObject.Properties["Identity"].Value.ToString();
@@ -289,7 +289,7 @@ namespace NormeBex
                             dr["Timestamp"] = Timestamp;
                             dr["SessionIndex"] = sessionIndex;
                             dr["CurrentDate"] = currentDate;
-                            resultTable2.Rows.Add(dr);
+                            reportTable.Rows.Add(dr);
 
                         }
 
@@ -308,9 +308,9 @@ namespace NormeBex
                 {
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -329,7 +329,7 @@ namespace NormeBex
                 }
                 try
                 {
-                    resultTable2.Rows.Clear(); resultTable2 = null;
+                    reportTable.Rows.Clear(); reportTable = null;
                 }
                 catch (Exception e1)
                 {
@@ -355,15 +355,15 @@ namespace NormeBex
                 #region Data Table
 
                 //Creating datatable columns
-                resultTable2 = new DataTable();
+                reportTable = new DataTable();
                 DataColumn dc = new DataColumn();
-                dc.ColumnName = "Folder Path"; resultTable2.Columns.Add(dc);
+                dc.ColumnName = "Folder Path"; reportTable.Columns.Add(dc);
                 dc = new DataColumn();
-                dc.ColumnName = "Folder Name"; resultTable2.Columns.Add(dc);
+                dc.ColumnName = "Folder Name"; reportTable.Columns.Add(dc);
                 dc = new DataColumn();
-                dc.ColumnName = "SessionIndex"; resultTable2.Columns.Add(dc);
+                dc.ColumnName = "SessionIndex"; reportTable.Columns.Add(dc);
                 dc = new DataColumn();
-                dc.ColumnName = "CurrentDate"; resultTable2.Columns.Add(dc);
+                dc.ColumnName = "CurrentDate"; reportTable.Columns.Add(dc);
                 #endregion
 
                 DataRow dr;
@@ -383,7 +383,7 @@ namespace NormeBex
                     {
                         foreach (PSObject psPublicFolder in psPublicFolderPath)
                         {
-                            dr = resultTable2.NewRow();
+                            dr = reportTable.NewRow();
                             try
                             {
                                 dr["Folder Path"] = psPublicFolder.Properties["Identity"].Value;
@@ -392,7 +392,7 @@ namespace NormeBex
                             dr["Folder Name"] = psPublicFolder.Properties["Name"].Value;
                             dr["SessionIndex"] = sessionIndex;
                             dr["CurrentDate"] = currentDate;
-                            resultTable2.Rows.Add(dr);
+                            reportTable.Rows.Add(dr);
                         }
                     }
                 }
@@ -410,12 +410,12 @@ namespace NormeBex
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         // The bulk copy runs even with zero rows here. Unlike the other reports,
-                        // resultTable2 is cleared but never set to null.
-                        BulkCopyToSql(TableName, resultTable2, Connection);
+                        // reportTable is cleared but never set to null.
+                        BulkCopyToSql(TableName, reportTable, Connection);
                         // Clearing happens only on the SQL Server path, so after an Access or
                         // SQLite save the rows stay in the shared field until the next report
                         // replaces it.
-                        resultTable2.Rows.Clear();
+                        reportTable.Rows.Clear();
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
@@ -451,14 +451,14 @@ namespace NormeBex
                 #region Data Table
 
                 //Creating datatable columns
-                resultTable2 = new DataTable();
+                reportTable = new DataTable();
                 object currentDate = null;
                 try
                 {
                     currentDate = ConvertValueToDbType(DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), "System.DateTime");
                 }
                 catch { }
-                AddReportColumns(resultTable2, 17);
+                AddReportColumns(reportTable, 17);
 
                 #endregion
                 DataRow dr;
@@ -469,7 +469,7 @@ namespace NormeBex
                     {
                         foreach (PSObject psObject in psObjects)
                         {
-                            dr = resultTable2.NewRow();
+                            dr = reportTable.NewRow();
                             dr["Tenant name"] = psObject.Properties["TenantName"].Value;
                             try
                             {
@@ -489,7 +489,7 @@ namespace NormeBex
                             dr["Timestamp"] = Timestamp;
                             dr["SessionIndex"] = sessionIndex;
                             dr["CurrentDate"] = currentDate;
-                            resultTable2.Rows.Add(dr);
+                            reportTable.Rows.Add(dr);
 
                         }
 
@@ -508,9 +508,9 @@ namespace NormeBex
                 {
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -529,7 +529,7 @@ namespace NormeBex
                 }
                 try
                 {
-                    resultTable2.Rows.Clear(); resultTable2 = null;
+                    reportTable.Rows.Clear(); reportTable = null;
                 }
                 catch (Exception e1)
                 {
@@ -554,8 +554,8 @@ namespace NormeBex
                 #region Data Table
 
                 //Creating datatable columns
-                resultTable2 = new DataTable();
-                AddReportColumns(resultTable2, 18);
+                reportTable = new DataTable();
+                AddReportColumns(reportTable, 18);
                 #endregion
 
                 object currentDate = null;
@@ -573,7 +573,7 @@ namespace NormeBex
                     {
                         foreach (PSObject psObject in psObjects)
                         {
-                            dr = resultTable2.NewRow();
+                            dr = reportTable.NewRow();
                             dr["Tenant name"] = psObject.Properties["TenantName"].Value;
                             try
                             {
@@ -590,7 +590,7 @@ namespace NormeBex
                             dr["Timestamp"] = Timestamp;
                             dr["SessionIndex"] = sessionIndex;
                             dr["CurrentDate"] = currentDate;
-                            resultTable2.Rows.Add(dr);
+                            reportTable.Rows.Add(dr);
                         }
 
                     }
@@ -609,9 +609,9 @@ namespace NormeBex
                 {
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -630,7 +630,7 @@ namespace NormeBex
                 }
                 try
                 {
-                    resultTable2.Rows.Clear(); resultTable2 = null;
+                    reportTable.Rows.Clear(); reportTable = null;
                 }
                 catch (Exception e1)
                 {
@@ -654,8 +654,8 @@ namespace NormeBex
             {
                 #region Data Table
                 //Creating datatable columns
-                resultTable2 = new DataTable();
-                AddReportColumns(resultTable2, 19);
+                reportTable = new DataTable();
+                AddReportColumns(reportTable, 19);
                 #endregion
                 object currentDate = null;
                 try
@@ -672,7 +672,7 @@ namespace NormeBex
                     {
                         foreach (PSObject psObject in psObjects)
                         {
-                            dr = resultTable2.NewRow();
+                            dr = reportTable.NewRow();
                             dr["Tenant name"] = psObject.Properties["TenantName"].Value;
                             try
                             {
@@ -691,7 +691,7 @@ namespace NormeBex
                             dr["Timestamp"] = Timestamp;
                             dr["SessionIndex"] = sessionIndex;
                             dr["CurrentDate"] = currentDate;
-                            resultTable2.Rows.Add(dr);
+                            reportTable.Rows.Add(dr);
                         }
 
                     }
@@ -710,9 +710,9 @@ namespace NormeBex
                 {
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -731,7 +731,7 @@ namespace NormeBex
                 }
                 try
                 {
-                    resultTable2.Rows.Clear(); resultTable2 = null;
+                    reportTable.Rows.Clear(); reportTable = null;
                 }
                 catch (Exception e1)
                 {
@@ -755,8 +755,8 @@ namespace NormeBex
                 #region Data Table
 
                 //Creating datatable columns
-                resultTable2 = new DataTable();
-                AddReportColumns(resultTable2, 20);
+                reportTable = new DataTable();
+                AddReportColumns(reportTable, 20);
                 #endregion
 
                 object currentDate = null;
@@ -774,7 +774,7 @@ namespace NormeBex
                     {
                         foreach (PSObject psObject in psObjects)
                         {
-                            dr = resultTable2.NewRow();
+                            dr = reportTable.NewRow();
                             dr["Tenant name"] = psObject.Properties["TenantName"].Value;
                             try
                             {
@@ -798,7 +798,7 @@ namespace NormeBex
                             dr["Timestamp"] = Timestamp;
                             dr["SessionIndex"] = sessionIndex;
                             dr["CurrentDate"] = currentDate;
-                            resultTable2.Rows.Add(dr);
+                            reportTable.Rows.Add(dr);
                         }
                     }
                 }
@@ -815,9 +815,9 @@ namespace NormeBex
                 {
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -836,7 +836,7 @@ namespace NormeBex
                 }
                 try
                 {
-                    resultTable2.Rows.Clear(); resultTable2 = null;
+                    reportTable.Rows.Clear(); reportTable = null;
                 }
                 catch (Exception e1)
                 {
@@ -861,8 +861,8 @@ namespace NormeBex
                 #region Data Table
 
                 //Creating datatable columns
-                resultTable2 = new DataTable();
-                AddReportColumns(resultTable2, 3);
+                reportTable = new DataTable();
+                AddReportColumns(reportTable, 3);
                 #endregion
 
                 DataRow dr;
@@ -897,7 +897,7 @@ namespace NormeBex
                                     // the part before the first ':' and the part after it are
                                     // kept, so any further ':' segments are dropped.
                                     string[] mailID = email.Split(new string[] { ":" }, StringSplitOptions.None);
-                                    dr = resultTable2.NewRow();
+                                    dr = reportTable.NewRow();
                                     dr["Object Path"] = psObject.Properties["DistinguishedName"].Value.ToString();
                                     dr["Object Name"] = psObject.Properties["Name"].Value.ToString();
                                     dr["Display Name"] = psObject.Properties["DisplayName"].Value.ToString();
@@ -915,7 +915,7 @@ namespace NormeBex
                                     dr["Timestamp"] = Timestamp;
                                     dr["SessionIndex"] = sessionIndex;
                                     dr["CurrentDate"] = currentDate;
-                                    resultTable2.Rows.Add(dr);
+                                    reportTable.Rows.Add(dr);
                                 }
                             }
                         }
@@ -934,9 +934,9 @@ namespace NormeBex
                 {
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -955,7 +955,7 @@ namespace NormeBex
                 }
                 try
                 {
-                    resultTable2.Rows.Clear(); resultTable2 = null;
+                    reportTable.Rows.Clear(); reportTable = null;
                 }
                 catch (Exception e1)
                 {

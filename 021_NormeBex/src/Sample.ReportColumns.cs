@@ -323,9 +323,9 @@ namespace NormeBex
                 return;
             using (sqliteConn)
             {
-                resultTable2 = table;
+                reportTable = table;
                 InsertIntoSqlite(sqliteConn, TableName);
-                resultTable2 = null;
+                reportTable = null;
             }
         }
 

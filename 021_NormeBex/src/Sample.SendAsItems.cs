@@ -39,8 +39,8 @@ namespace NormeBex
             {
                 //Columns for the table
 
-                resultTable2 = new DataTable();
-                AddReportColumns(resultTable2, 8);
+                reportTable = new DataTable();
+                AddReportColumns(reportTable, 8);
 
 
                 // fill data
@@ -64,7 +64,7 @@ namespace NormeBex
                     foreach (PSObject PS in userCollection)
                     {
                         // creates a new row in the format of the Table
-                        dr = resultTable2.NewRow();
+                        dr = reportTable.NewRow();
 
                         // fills the columns with the data
 
@@ -96,7 +96,7 @@ namespace NormeBex
                         dr["CurrentDate"] = dt1;
 
                         // adds the row
-                        resultTable2.Rows.Add(dr);
+                        reportTable.Rows.Add(dr);
                     }
                 }
                 return;
@@ -118,9 +118,9 @@ namespace NormeBex
                     {
                         // Only the bulk copy path checks for an empty table; the OLE DB and SQLite
                         // inserts are called even when no rows were collected.
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -140,8 +140,8 @@ namespace NormeBex
                 {
                     // The field is set to null so the next call starts from a new DataTable built
                     // by AddReportColumns.
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception ex)
                 { }

@@ -38,8 +38,8 @@ namespace NormeBex
                 taskStatusAdditional = string.Empty;
 
                 // Column set 33 defines the report columns that the row assignments below rely on.
-                resultTable2 = new DataTable();
-                AddReportColumns(resultTable2, 33);
+                reportTable = new DataTable();
+                AddReportColumns(reportTable, 33);
 
                 // If the conversion throws, CurrentDate stays null and every row gets a null date.
                 // The invariant culture keeps the format string independent of the machine's
@@ -114,7 +114,7 @@ namespace NormeBex
                                     #region Binding Values from graph to datatble
 
                                     taskStatusAdditional = string.Format("Getting '{0}' team's member information", group.lstName);
-                                    var row = resultTable2.NewRow();
+                                    var row = reportTable.NewRow();
                                     row["Teams Name"] = group.lstName;
                                     row["Address of Teams"] = group.lstEmailAddress;
                                     row["Member Name"] = data.displayName;
@@ -126,7 +126,7 @@ namespace NormeBex
                                     // team whose members come back over several pages gets a
                                     // different value on each page's rows.
                                     row["Number of Members"] = root.value.Count.ToString();
-                                    resultTable2.Rows.Add(row);
+                                    reportTable.Rows.Add(row);
                                     #endregion
                                 }
                                 catch (Exception ex)
@@ -157,9 +157,9 @@ namespace NormeBex
                     // DBType 1 means SQL Server, 0 means Access, and any other value means SQLite.
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -176,8 +176,8 @@ namespace NormeBex
                 {
                     // The table is cleared and released so a later call starts from a new table
                     // built by AddReportColumns.
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception) { }
             }
@@ -193,10 +193,10 @@ namespace NormeBex
         {
             try
             {
-                resultTable2 = new DataTable();
+                reportTable = new DataTable();
                 // Column set 39 gives this report its columns. The rows below fill every column
                 // except "Number of Members".
-                AddReportColumns(resultTable2, 39);
+                AddReportColumns(reportTable, 39);
 
                 object CurrentDate = null;
                 try
@@ -317,14 +317,14 @@ namespace NormeBex
                                             membersDatas.Add(data);
                                             #region Binding Values from graph to datatble
 
-                                            var row = resultTable2.NewRow();
+                                            var row = reportTable.NewRow();
                                             row["Teams Name"] = group.displayName;
                                             row["Address of Teams"] = group.mail;
                                             row["Member Name"] = data.displayName;
                                             row["Mail Id"] = data.userPrincipalName;
                                             row["SessionIndex"] = sessionIndex;
                                             row["CurrentDate"] = CurrentDate;
-                                            resultTable2.Rows.Add(row);
+                                            reportTable.Rows.Add(row);
 
                                             #endregion
                                         }
@@ -361,9 +361,9 @@ namespace NormeBex
                     // GetTeamMembersInfo.
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -378,8 +378,8 @@ namespace NormeBex
                 catch (Exception e) { Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetExternalTeamMembersInfo", "SqlCopy-Method " + e.Message); }
                 try
                 {
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception) { }
             }

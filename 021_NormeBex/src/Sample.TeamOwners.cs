@@ -25,10 +25,10 @@ namespace NormeBex
         {
             try
             {
-                resultTable2 = new DataTable();
+                reportTable = new DataTable();
                 // The number picks the column layout of this report; the rows below fill "Member
                 // Name" and "Mail Id".
-                AddReportColumns(resultTable2, 40);
+                AddReportColumns(reportTable, 40);
                 object timestamp = null;
                 try
                 {
@@ -178,14 +178,14 @@ namespace NormeBex
                                         {
                                             showingTheDetails.Add(row);
 
-                                            dr = resultTable2.NewRow();
+                                            dr = reportTable.NewRow();
                                             dr["Teams Name"] = itm.displayName;
                                             dr["Address of Teams"] = itm.mail;
                                             dr["Member Name"] = row.displayName;
                                             dr["Mail Id"] = row.userPrincipalName;
                                             dr["SessionIndex"] = sessionIndex;
                                             dr["CurrentDate"] = timestamp;
-                                            resultTable2.Rows.Add(dr);
+                                            reportTable.Rows.Add(dr);
                                         }
                                     }
                                     catch (Exception ex)
@@ -226,8 +226,8 @@ namespace NormeBex
                     {
                         // Bulk copy is skipped on an empty table; the other two paths are called
                         // whatever the row count.
-                        if (resultTable2.Rows.Count > 0)
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                        if (reportTable.Rows.Count > 0)
+                            BulkCopyToSql(TableName, reportTable, Connection);
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
@@ -246,8 +246,8 @@ namespace NormeBex
                 {
                     // Dropping the shared table after each save keeps rows of this report from
                     // being written again by the next one.
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception ex)
                 {
@@ -264,10 +264,10 @@ namespace NormeBex
                 // previous report.
                 taskStatus = string.Empty;
                 taskStatusAdditional = string.Empty;
-                resultTable2 = new DataTable();
+                reportTable = new DataTable();
                 // This layout has "Owner Name", "Mail Address" and "Number of Owners" in place of
                 // the guest report's columns.
-                AddReportColumns(resultTable2, 37);
+                AddReportColumns(reportTable, 37);
                 object timestamp = null;
                 try
                 {
@@ -340,7 +340,7 @@ namespace NormeBex
                                     taskStatusAdditional = string.Empty;
                                     showingTheDetails.Add(row);
 
-                                    dr = resultTable2.NewRow();
+                                    dr = reportTable.NewRow();
                                     dr["Teams Name"] = Eachteam.lstName;
                                     dr["Address of Teams"] = Eachteam.lstEmailAddress;
                                     dr["Owner Name"] = row.displayName;
@@ -351,7 +351,7 @@ namespace NormeBex
                                     // when the owners list comes back in more than one page each
                                     // row carries the size of its own page, not the team's total.
                                     dr["Number of Owners"] = PropertyList.value.Count.ToString();
-                                    resultTable2.Rows.Add(dr);
+                                    reportTable.Rows.Add(dr);
                                 }
                                 catch (Exception itemx)
                                 {
@@ -379,8 +379,8 @@ namespace NormeBex
                 {
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                        if (reportTable.Rows.Count > 0)
+                            BulkCopyToSql(TableName, reportTable, Connection);
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
@@ -397,8 +397,8 @@ namespace NormeBex
                 }
                 try
                 {
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception ex)
                 {

@@ -30,8 +30,8 @@ namespace NormeBex
                 taskStatus = string.Empty;
                 taskStatusAdditional = string.Empty;
 
-                resultTable2 = new DataTable();
-                AddReportColumns(resultTable2, 44);
+                reportTable = new DataTable();
+                AddReportColumns(reportTable, 44);
 
                 // Stays null if the conversion throws, and the rows then get a null CurrentDate
                 // instead of the whole run failing.
@@ -226,7 +226,7 @@ namespace NormeBex
                                             // Cleared per written row, so the additional status
                                             // stays empty while rows are being produced.
                                             taskStatusAdditional = string.Empty;
-                                            DataRow dr = resultTable2.NewRow();
+                                            DataRow dr = reportTable.NewRow();
                                             dr["Teams Name"] = member.displayName;
                                             dr["Address of Teams"] = member.mail;
                                             // Every row of one run carries the same session index
@@ -236,7 +236,7 @@ namespace NormeBex
                                             dr["CurrentDate"] = CurrentDate;
                                             dr["Owner Name"] = ownername.displayName;
                                             dr["Mail Address"] = ownername.mail;
-                                            resultTable2.Rows.Add(dr);
+                                            reportTable.Rows.Add(dr);
                                         }
                                     }
                                 }
@@ -271,10 +271,10 @@ namespace NormeBex
                     {
                         // Only the SQL Server path skips an empty table. The Access and SQLite
                         // inserts are called even with zero rows.
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
                             // Bulk copy runs only when there are rows to write.
-                            BulkCopyToSql(TableName, resultTable2, Connection);                  
+                            BulkCopyToSql(TableName, reportTable, Connection);                  
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -294,8 +294,8 @@ namespace NormeBex
                 {
                     // Clears and drops the shared table after saving, so the next call starts from
                     // a fresh one.
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                    
                 }
                 catch (Exception)

@@ -47,11 +47,11 @@ namespace NormeBex
                 taskStatus = string.Empty;
                 taskStatusAdditional = string.Empty;
 
-                resultTable2 = new DataTable();
+                reportTable = new DataTable();
 
                 // The report columns must include the names written below, such as "Number of
                 // Channels" and "Number of Members"; a missing column throws for each row.
-                AddReportColumns(resultTable2, 32);
+                AddReportColumns(reportTable, 32);
 
                 DataRow row;
 
@@ -158,7 +158,7 @@ namespace NormeBex
 
                                 resultGroupsList.Add(resultGroups);
 
-                                row = resultTable2.NewRow();
+                                row = reportTable.NewRow();
                                 row["Display name"] = value.displayName;
                                 row["Mail Id"] = value.mail;
                                 row["Description"] = value.description;
@@ -305,7 +305,7 @@ namespace NormeBex
 
                                 // The row is added only after both counts succeed, so a partially
                                 // filled row never reaches the table.
-                                resultTable2.Rows.Add(row);
+                                reportTable.Rows.Add(row);
                             }
                             catch (Exception error)
                             {
@@ -339,13 +339,13 @@ namespace NormeBex
                     {
                         // Bulk copy runs only when the table has rows. The Access and SQLite paths
                         // are called even when it is empty.
-                        if (resultTable2.Rows.Count > 0)
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                        if (reportTable.Rows.Count > 0)
+                            BulkCopyToSql(TableName, reportTable, Connection);
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
                     {
                         // InsertIntoMdb and InsertIntoSqlite take no table argument and rely on
-                        // resultTable2 still being set, so they must run before it is cleared
+                        // reportTable still being set, so they must run before it is cleared
                         // below.
                         InsertIntoMdb(oledbconn, TableName);
                     }
@@ -366,8 +366,8 @@ namespace NormeBex
 
                     // The table is released after saving so the next call starts with a fresh
                     // table from AddReportColumns.
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception error)
                 {

@@ -34,10 +34,10 @@ namespace NormeBex
                 taskStatus = string.Empty;
                 taskStatusAdditional = string.Empty;
 
-                resultTable2 = new DataTable();
+                reportTable = new DataTable();
                 // The table is rebuilt on every call, and the finally block always writes it out
                 // and then releases it.
-                AddReportColumns(resultTable2, 42);
+                AddReportColumns(reportTable, 42);
 
                 // Stays null if the conversion throws, so in that case the rows are stored with no
                 // CurrentDate value.
@@ -112,7 +112,7 @@ namespace NormeBex
                                     // on the page are still collected.
                                     try
                                     {
-                                        objRow = resultTable2.NewRow();
+                                        objRow = reportTable.NewRow();
 
                                         objRow["Teams Name"] = team.lstName;
 
@@ -124,7 +124,7 @@ namespace NormeBex
                                         objRow["SessionIndex"] = sessionIndex;
                                         objRow["CurrentDate"] = CurrentDate;
 
-                                        resultTable2.Rows.Add(objRow);
+                                        reportTable.Rows.Add(objRow);
 
                                         taskStatusAdditional = string.Format("Getting application information of '{0}'...", vTemp["displayName"].ToString(), team.lstName);
                                     }
@@ -166,9 +166,9 @@ namespace NormeBex
                     {
                         // Only the SQL Server path skips an empty table. The Access and SQLite
                         // inserts are always called.
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -190,8 +190,8 @@ namespace NormeBex
                 try
                 {
                     // This runs after the insert, so clearing the rows first would save nothing.
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception)
                 {

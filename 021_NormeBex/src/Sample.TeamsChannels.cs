@@ -29,7 +29,7 @@ namespace NormeBex
     public partial class Sample
     {
         /// <summary>
-        /// Pulls the channels of every team in Valuestore.SelectedTeamsList into resultTable2, one
+        /// Pulls the channels of every team in Valuestore.SelectedTeamsList into reportTable, one
         /// row per channel, and saves them when done. DBType 1 writes to the server connection, 0
         /// to the desktop file through oledbconn, and any other value to sqliteConn.
         /// </summary>
@@ -40,9 +40,9 @@ namespace NormeBex
                 taskStatus = string.Empty;
                 taskStatusAdditional = string.Empty;
 
-                resultTable2 = new DataTable();
+                reportTable = new DataTable();
 
-                AddReportColumns(resultTable2, 35);
+                AddReportColumns(reportTable, 35);
 
                 object dtToday = null;
 
@@ -130,7 +130,7 @@ namespace NormeBex
                                     // channel.
                                     taskStatusAdditional = string.Format("Getting channel information of '{0}' in team '{1}'...", team_object.displayName, team_collection_object.lstName);
 
-                                    dr = resultTable2.NewRow();
+                                    dr = reportTable.NewRow();
                                     dr["Teams Name"] = team_collection_object.lstName;
                                     dr["Address of Teams"] = team_collection_object.lstEmailAddress;
                                     dr["Channel Name"] = team_object.displayName;
@@ -142,7 +142,7 @@ namespace NormeBex
                                     // team whose channels come back over two pages of 20 and 5,
                                     // its rows hold 20 and 5, not 25.
                                     dr["Number of Channels"] = team.value.Count.ToString();
-                                    resultTable2.Rows.Add(dr);
+                                    reportTable.Rows.Add(dr);
 
                                 }
                                 catch (Exception ex)
@@ -172,9 +172,9 @@ namespace NormeBex
                 {
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -192,10 +192,10 @@ namespace NormeBex
                 }
                 try
                 {
-                    // resultTable2 is cleared and set to null only after the insert has been
+                    // reportTable is cleared and set to null only after the insert has been
                     // called, so the rows must be read before this point.
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception)
                 {

@@ -27,12 +27,12 @@ namespace NormeBex
 
                 #region Excel File for Reporting
 
-                resultTable2 = new DataTable();
+                reportTable = new DataTable();
 
                 // The table must have every column assigned below ("Teams Name" through
                 // "CurrentDate"), or the row assignment throws and the per-team catch drops the
                 // rest of that team's events.
-                AddReportColumns(resultTable2, 45);
+                AddReportColumns(reportTable, 45);
                 object currentTimeStampValue = null;
                 try
                 {
@@ -58,7 +58,7 @@ namespace NormeBex
                             var url = MailSuite.Support.Valuestore.AzureResourceUrl + "/v1.0/groups/" + teams.Tag + "/events";
 
                             string  Result1 = string.Empty;
-                            int teamFirstRow = resultTable2.Rows.Count;
+                            int teamFirstRow = reportTable.Rows.Count;
                             // Paging loop: the first request uses the group events URL, and each
                             // later request uses the full nextLink from the previous page. It ends
                             // when a page has no nextLink.
@@ -98,7 +98,7 @@ namespace NormeBex
                                 Result1 = result["@odata.nextLink"];
                                 foreach (var EventData in result.value)
                                 {
-                                    dr = resultTable2.NewRow();
+                                    dr = reportTable.NewRow();
                                     dr["Teams Name"] = teams.lstName;
                                     dr["Address of Teams"] = teams.lstEmailAddress;
                                     // This is first the event count of the current page; after the
@@ -361,13 +361,13 @@ namespace NormeBex
                                     // session, alongside the shared run timestamp.
                                     dr["SessionIndex"] = sessionIndex;
                                     dr["CurrentDate"] = currentTimeStampValue;
-                                    resultTable2.Rows.Add(dr);
+                                    reportTable.Rows.Add(dr);
 
 
                                 }
                             } while (!string.IsNullOrEmpty(Result1));
-                            for (int i = teamFirstRow; i < resultTable2.Rows.Count; i++)
-                                resultTable2.Rows[i]["Total Number of Meetings"] = resultTable2.Rows.Count - teamFirstRow;
+                            for (int i = teamFirstRow; i < reportTable.Rows.Count; i++)
+                                reportTable.Rows[i]["Total Number of Meetings"] = reportTable.Rows.Count - teamFirstRow;
 
 
                         }
@@ -399,10 +399,10 @@ namespace NormeBex
                 {
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
 
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -426,8 +426,8 @@ namespace NormeBex
                 {
                     // Clearing and dropping the shared table after the save means a later call
                     // starts from a fresh table built at the top of this method.
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
 
                 }
                 catch (Exception ex)

@@ -33,12 +33,12 @@ namespace NormeBex
         {
             try
             {
-                resultTable2 = new DataTable();
+                reportTable = new DataTable();
                 taskStatus = string.Empty;
                 taskStatusAdditional = string.Empty;
                 // The table is created fresh for each call. The finally block saves it and then
                 // clears it, so rows never carry over into the next call.
-                AddReportColumns(resultTable2, 48);
+                AddReportColumns(reportTable, 48);
                 var cDate = default(object);
                 try
                 {
@@ -296,7 +296,7 @@ namespace NormeBex
                                                                             // to the message that had a readable sender, so a reply
                                                                             // without a from.user is left out of both.
                                                                             IEnumerable<string> filteredAlertsDetailed = (from string s1 in SenderList select s1).Where(s1 => string.Equals(ss.sender, s1, StringComparison.OrdinalIgnoreCase));
-                                                                            row = resultTable2.NewRow();
+                                                                            row = reportTable.NewRow();
                                                                             row["Teams Name"] = tmplCollection.lstName;
                                                                             row["Address of Teams"] = tmplCollection.lstEmailAddress;
                                                                             row["Subject"] = messageInfo;
@@ -314,7 +314,7 @@ namespace NormeBex
                                                                             row["Total Count"] = Convert.ToString(SenderList.Count);
                                                                             row["SessionIndex"] = sessionIndex;
                                                                             row["CurrentDate"] = cDate;
-                                                                            resultTable2.Rows.Add(row);
+                                                                            reportTable.Rows.Add(row);
                                                                         }
                                                                         catch (Exception ex)
                                                                         {
@@ -327,7 +327,7 @@ namespace NormeBex
                                                             {
                                                                 try
                                                                 {
-                                                                    row = resultTable2.NewRow();
+                                                                    row = reportTable.NewRow();
                                                                     row["Teams Name"] = tmplCollection.lstName;
                                                                     row["Address of Teams"] = tmplCollection.lstEmailAddress;
                                                                     row["Subject"] = messageInfo;
@@ -341,7 +341,7 @@ namespace NormeBex
                                                                     row["Total Count"] = 0;
                                                                     row["SessionIndex"] = sessionIndex;
                                                                     row["CurrentDate"] = cDate;
-                                                                    resultTable2.Rows.Add(row);
+                                                                    reportTable.Rows.Add(row);
                                                                 }
                                                                 catch (Exception eo)
                                                                 {
@@ -394,14 +394,14 @@ namespace NormeBex
                     // DBType selects the target: 1 is SQL Server, 0 is Access via OleDb, and any
                     // other value is SQLite. Only the SQL Server path skips an empty table. The
                     // other two are always called, and they take the table name without
-                    // resultTable2 as an argument.
+                    // reportTable as an argument.
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         // BulkCopyToSql is called only when there are rows, so an empty run does
                         // not touch the SQL Server table.
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -422,10 +422,10 @@ namespace NormeBex
                 
                 try
                 {
-                    // If resultTable2 was never assigned, clearing it throws, and the empty catch
+                    // If reportTable was never assigned, clearing it throws, and the empty catch
                     // hides that.
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception)
                 {

@@ -26,14 +26,14 @@ namespace NormeBex
 
                     try
                     {
-                        resultTable2 = new System.Data.DataTable();
+                        reportTable = new System.Data.DataTable();
                         taskStatus = string.Empty;
                         taskStatusAdditional = string.Empty;
 
                         // The columns are created before any data is read. This lets the finally
                         // block below write the table, even an empty one, whatever failed in
                         // between.
-                        AddReportColumns(resultTable2, 41);
+                        AddReportColumns(reportTable, 41);
 
                         object currentDate = null;
                         try
@@ -124,7 +124,7 @@ namespace NormeBex
 
                                         foreach (var item in jObj["value"])
                                         {
-                                            dtRow = resultTable2.NewRow();
+                                            dtRow = reportTable.NewRow();
                                             dtRow["Teams Name"] = collList.lstName;
                                             dtRow["Address of Teams"] = collList.lstEmailAddress;
                                             // Assigning the "dateTime" strings to DateTime relies
@@ -478,7 +478,7 @@ namespace NormeBex
                                             dtRow["SessionIndex"] = sessionIndex;
                                             dtRow["CurrentDate"] = currentDate;
 
-                                            resultTable2.Rows.Add(dtRow);
+                                            reportTable.Rows.Add(dtRow);
                                         }
                                     }
                                     while (!string.IsNullOrEmpty(nextLink));
@@ -520,9 +520,9 @@ namespace NormeBex
                     // InsertIntoSqlite.
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -544,8 +544,8 @@ namespace NormeBex
                     {
                         // The table is cleared and released after every run, whatever the outcome,
                         // so the next call starts with a fresh table.
-                        resultTable2.Rows.Clear();
-                        resultTable2 = null;
+                        reportTable.Rows.Clear();
+                        reportTable = null;
                     }
                     catch (Exception)
                     {

@@ -45,10 +45,10 @@ namespace NormeBex
             {                
                 taskStatus = string.Empty;
                 taskStatusAdditional = string.Empty;                
-                resultTable2 = new DataTable();
+                reportTable = new DataTable();
                 // The table layout comes from AddReportColumns with report id 43; the column names
                 // written below must match what it creates.
-                AddReportColumns(resultTable2, 43);
+                AddReportColumns(reportTable, 43);
                 object currentDate = null;
                 try
                 {
@@ -152,7 +152,7 @@ namespace NormeBex
                                                 try
                                                 {
                                                     DataRow dr;
-                                                    dr = resultTable2.NewRow();                                                    
+                                                    dr = reportTable.NewRow();                                                    
                                                     dr["Teams Name"] = teams.lstName;
                                                     dr["Channel Name"] = channelValue.displayName;
                                                     dr["Tab Name"] = tabValue["displayName"];
@@ -174,7 +174,7 @@ namespace NormeBex
                                                     dr["SessionIndex"] = sessionIndex;
                                                     dr["CurrentDate"] = currentDate;
                                                     
-                                                    resultTable2.Rows.Add(dr);
+                                                    reportTable.Rows.Add(dr);
                                                     taskStatusAdditional = string.Empty;
                                                 }
                                                 catch (Exception ex)
@@ -221,9 +221,9 @@ namespace NormeBex
                     {
                         // Only the SQL Server path skips an empty table; the Access and SQLite
                         // inserts are always called.
-                        if (resultTable2.Rows.Count > 0)
+                        if (reportTable.Rows.Count > 0)
                         {
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                            BulkCopyToSql(TableName, reportTable, Connection);
                         }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
@@ -243,8 +243,8 @@ namespace NormeBex
                 {
                     // The shared table is cleared and released after the save so the next report
                     // call starts from a new table.
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception)
                 {

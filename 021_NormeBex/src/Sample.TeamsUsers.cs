@@ -37,8 +37,8 @@ namespace NormeBex
                 taskStatus = string.Empty;
                 taskStatusAdditional = string.Empty;
                 //Create a new table to store the updated teams information.  
-                resultTable2 = new DataTable();
-                AddReportColumns(resultTable2, 38);
+                reportTable = new DataTable();
+                AddReportColumns(reportTable, 38);
                 object cDate = null;
                 try
                 {
@@ -114,7 +114,7 @@ namespace NormeBex
                                     listPBag.Add(ent);
 
                                     taskStatusAdditional = String.Format("Getting information of '{0}'...", ent.displayName);
-                                    dRow = resultTable2.NewRow();
+                                    dRow = reportTable.NewRow();
                                     dRow["Display Name"] = ent.displayName;
                                     dRow["Mail Address"] = ent.mail;
                                     dRow["Description"] = ent.description;
@@ -125,7 +125,7 @@ namespace NormeBex
                                     // report run.
                                     dRow["SessionIndex"] = sessionIndex;
                                     dRow["CurrentDate"] = cDate;
-                                    resultTable2.Rows.Add(dRow);
+                                    reportTable.Rows.Add(dRow);
                                 }
                             }
                             catch (Exception ex)
@@ -157,7 +157,7 @@ namespace NormeBex
                     // called without a row-count check.
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0) { BulkCopyToSql(TableName, resultTable2, Connection); }
+                        if (reportTable.Rows.Count > 0) { BulkCopyToSql(TableName, reportTable, Connection); }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access) { InsertIntoMdb(oledbconn, TableName); }
                     else { InsertIntoSqlite(sqliteConn, TableName); }
@@ -172,7 +172,7 @@ namespace NormeBex
                 {
                     // The shared result table is cleared and set to null after the copy. Callers
                     // must not expect it to hold data once this method returns.
-                    resultTable2.Rows.Clear(); resultTable2 = null;
+                    reportTable.Rows.Clear(); reportTable = null;
                 }
                 catch (Exception) { }
             }
@@ -185,8 +185,8 @@ namespace NormeBex
                 taskStatus = string.Empty;
                 taskStatusAdditional = string.Empty;
                 //Create a new table to store the updated teams information.  
-                resultTable2 = new DataTable();
-                AddReportColumns(resultTable2, 36);
+                reportTable = new DataTable();
+                AddReportColumns(reportTable, 36);
                 object cDate = null;
                 try
                 {
@@ -276,12 +276,12 @@ namespace NormeBex
                             if (hasTeamsPlan)
                             {
                                 taskStatusAdditional = String.Empty;
-                                dRow = resultTable2.NewRow();
+                                dRow = reportTable.NewRow();
                                 dRow["User Name"] = ent.displayName;
                                 dRow["Mail Address"] = ent.mail;
                                 dRow["SessionIndex"] = sessionIndex;
                                 dRow["CurrentDate"] = cDate;
-                                resultTable2.Rows.Add(dRow);
+                                reportTable.Rows.Add(dRow);
                             }
 
                         }
@@ -309,7 +309,7 @@ namespace NormeBex
                 {
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0) { BulkCopyToSql(TableName, resultTable2, Connection); }
+                        if (reportTable.Rows.Count > 0) { BulkCopyToSql(TableName, reportTable, Connection); }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access) { InsertIntoMdb(oledbconn, TableName); }
                     else { InsertIntoSqlite(sqliteConn, TableName); }
@@ -322,7 +322,7 @@ namespace NormeBex
                 //Disposing data table
                 try
                 {
-                    resultTable2.Rows.Clear(); resultTable2 = null;
+                    reportTable.Rows.Clear(); reportTable = null;
                 }
                 catch (Exception ex)
                 {
@@ -342,8 +342,8 @@ namespace NormeBex
                 taskStatus = string.Empty;
                 taskStatusAdditional = string.Empty;
                 //Create a new table to store the updated teams information.  
-                resultTable2 = new DataTable();
-                AddReportColumns(resultTable2, 34);
+                reportTable = new DataTable();
+                AddReportColumns(reportTable, 34);
 
                 object cDate = null;
                 try
@@ -413,7 +413,7 @@ namespace NormeBex
                                         {
 
                                             taskStatusAdditional = String.Empty;
-                                            dRow = resultTable2.NewRow();
+                                            dRow = reportTable.NewRow();
                                             // User name and mail come from the selected list
                                             // entry, not from Graph, so rows show the names as the
                                             // user selected them.
@@ -423,7 +423,7 @@ namespace NormeBex
                                             dRow["Address of the Teams"] = ent.mail;
                                             dRow["SessionIndex"] = sessionIndex;
                                             dRow["CurrentDate"] = cDate;
-                                            resultTable2.Rows.Add(dRow);
+                                            reportTable.Rows.Add(dRow);
 
                                         }
                                     }
@@ -461,7 +461,7 @@ namespace NormeBex
                     // when rows exist, while Access and SQLite are always called.
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0) { BulkCopyToSql(TableName, resultTable2, Connection); }
+                        if (reportTable.Rows.Count > 0) { BulkCopyToSql(TableName, reportTable, Connection); }
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access) { InsertIntoMdb(oledbconn, TableName); }
                     else { InsertIntoSqlite(sqliteConn, TableName); }
@@ -474,7 +474,7 @@ namespace NormeBex
                 //Disposing data table
                 try
                 {
-                    resultTable2.Rows.Clear(); resultTable2 = null;
+                    reportTable.Rows.Clear(); reportTable = null;
                 }
                 catch (Exception ex)
                 {

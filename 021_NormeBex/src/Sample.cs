@@ -25,7 +25,7 @@ namespace NormeBex
 
         public const string ModuleName = "Sample";
 
-        private DataTable resultTable2;
+        private DataTable reportTable;
 
         private ClientContext clientContext;
 
@@ -47,9 +47,9 @@ namespace NormeBex
 
             try
             {
-                resultTable2 = new DataTable();
+                reportTable = new DataTable();
 
-                AddReportColumns(resultTable2, 2);
+                AddReportColumns(reportTable, 2);
 
                 var psObjectscoll = ConnecttoServerPS(UserName, Password, 0, ObjectName, ObjectPath, runspace, dicProxy, ForAllMailbox, 0, "", null, null, null);
                 if (psObjectscoll != null && psObjectscoll.Count > 0)
@@ -75,7 +75,7 @@ namespace NormeBex
                             // still passes, and a null value also passes.
                             if (item.Properties["WindowsEmailAddress"].Value != string.Empty)
                             {
-                                dr = resultTable2.NewRow();
+                                dr = reportTable.NewRow();
 
                                 dr["Object Path"] = item.Properties["WindowsEmailAddress"].Value;
                                 dr["Object Name"] = item.Properties["Identity"].Value;
@@ -115,7 +115,7 @@ namespace NormeBex
                                 dr["SessionIndex"] = sessionIndex;
                                 dr["CurrentDate"] = GetCurrentDateValue;
 
-                                resultTable2.Rows.Add(dr);
+                                reportTable.Rows.Add(dr);
                             }
                         }
                         catch (Exception ex)
@@ -140,8 +140,8 @@ namespace NormeBex
                     {
                         // Only the SQL Server path skips an empty table. The Access and SQLite
                         // inserts are called even with zero rows.
-                        if (resultTable2.Rows.Count > 0)
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                        if (reportTable.Rows.Count > 0)
+                            BulkCopyToSql(TableName, reportTable, Connection);
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
                         InsertIntoMdb(oledbconn, TableName);
@@ -155,10 +155,10 @@ namespace NormeBex
                 }
                 try
                 {
-                    // If the constructor at the top threw, resultTable2 may be null or left over.
+                    // If the constructor at the top threw, reportTable may be null or left over.
                     // This try swallows the resulting error.
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception)
                 {
@@ -346,9 +346,9 @@ namespace NormeBex
             DataRow dr;
             try
             {
-                resultTable2 = new DataTable();
+                reportTable = new DataTable();
 
-                AddReportColumns(resultTable2, 3);
+                AddReportColumns(reportTable, 3);
 
                 var psObjectscoll = ConnecttoServerPS(UserName, Password, 1, ObjectName, "", runspace, dicProxy, ForAllMailbox, 0, "", null, null, null);
                 if (psObjectscoll != null && psObjectscoll.Count > 0)
@@ -376,7 +376,7 @@ namespace NormeBex
                                     string[] args1 = email.Split(new char[]{':'}, 2);
                                     if (args1.Length == 2)
                                     {
-                                        dr = resultTable2.NewRow();
+                                        dr = reportTable.NewRow();
 
                                         dr["Object Path"] = item.Properties["WindowsEmailAddress"].Value;
                                         dr["Object Name"] = (item.Properties["Name"].Value).ToString();
@@ -394,7 +394,7 @@ namespace NormeBex
                                         dr["SessionIndex"] = sessionIndex;
                                         dr["CurrentDate"] = GetCurrentDateValue;
 
-                                        resultTable2.Rows.Add(dr);
+                                        reportTable.Rows.Add(dr);
                                     }
                                 }
                                 catch (Exception ex)
@@ -416,8 +416,8 @@ namespace NormeBex
                 {
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                        if (reportTable.Rows.Count > 0)
+                            BulkCopyToSql(TableName, reportTable, Connection);
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
                         InsertIntoMdb(oledbconn, TableName);
@@ -431,8 +431,8 @@ namespace NormeBex
                 }
                 try
                 {
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception)
                 {
@@ -448,9 +448,9 @@ namespace NormeBex
             CultureInfo currculture = null;
             try
             {
-                resultTable2 = new DataTable();
+                reportTable = new DataTable();
 
-                AddReportColumns(resultTable2, 0);
+                AddReportColumns(reportTable, 0);
 
                 // This uses the same query selector 1 as the e-mail report, so both reports read
                 // from one result shape. Quota fields come from properties on that object.
@@ -470,7 +470,7 @@ namespace NormeBex
                         // Each row is built without a per-item try, unlike the general and e-mail
                         // readers. An exception on one mailbox stops processing of every later
                         // item.
-                        dr = resultTable2.NewRow();
+                        dr = reportTable.NewRow();
 
                         dr["Object Path"] = item.Properties["WindowsEmailAddress"].Value;
                         dr["Object Name"] = item.Properties["Name"].Value;
@@ -692,7 +692,7 @@ namespace NormeBex
                         dr["SessionIndex"] = sessionIndex;
                         dr["CurrentDate"] = GetCurrentDateValue;
 
-                        resultTable2.Rows.Add(dr);
+                        reportTable.Rows.Add(dr);
                     }
                 }
             }
@@ -706,8 +706,8 @@ namespace NormeBex
                 {
                     if (DBType == (short)MailSuite.Support.DBType.SQLServer)
                     {
-                        if (resultTable2.Rows.Count > 0)
-                            BulkCopyToSql(TableName, resultTable2, Connection);
+                        if (reportTable.Rows.Count > 0)
+                            BulkCopyToSql(TableName, reportTable, Connection);
                     }
                     else if (DBType == (short)MailSuite.Support.DBType.Access)
                         InsertIntoMdb(oledbconn, TableName);
@@ -720,8 +720,8 @@ namespace NormeBex
                 }
                 try
                 {
-                    resultTable2.Rows.Clear();
-                    resultTable2 = null;
+                    reportTable.Rows.Clear();
+                    reportTable = null;
                 }
                 catch (Exception)
                 {
