@@ -513,7 +513,7 @@ namespace NormeBex
         }
 
         #region USERPERMISSIONS
-        private System.Data.DataTable resultTable = new System.Data.DataTable();
+        private System.Data.DataTable rolePermissionsTable = new System.Data.DataTable();
 
 
         public class UsersInformation

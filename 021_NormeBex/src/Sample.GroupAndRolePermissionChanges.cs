@@ -421,13 +421,13 @@ namespace NormeBex
         {
             try
             {
-                // resultTable is the field filled by CopyRolePermissionsforUserstoDatatable. If
+                // rolePermissionsTable is the field filled by CopyRolePermissionsforUserstoDatatable. If
                 // that has not run, or found no members, no role group is changed.
-                if (resultTable != null && resultTable.Rows.Count > 0)
+                if (rolePermissionsTable != null && rolePermissionsTable.Rows.Count > 0)
                 {
                     // Only rows whose Role Identity is exactly "Mail Recipients" are used,
                     // compared case-sensitively.
-                    IEnumerable<DataRow> filteredRowQuery2 = resultTable.Rows.Cast<DataRow>().Where(row => row.Field<string>("Role Identity") == "Mail Recipients");
+                    IEnumerable<DataRow> filteredRowQuery2 = rolePermissionsTable.Rows.Cast<DataRow>().Where(row => row.Field<string>("Role Identity") == "Mail Recipients");
                     if (filteredRowQuery2.ToList().Count > 0)
                     {
                         // The query is lazy, so it is evaluated again here, separately from the
@@ -466,12 +466,12 @@ namespace NormeBex
 
         public DataTable CopyRolePermissionsforUserstoDatatable(Runspace runspace)
         {
-            // Replaces the shared resultTable field, so rows from an earlier call are dropped.
-            resultTable = new DataTable();
-            resultTable.Columns.Add("Display Name");
-            resultTable.Columns.Add("Role Identity");
-            resultTable.Columns.Add("Member Name");
-            resultTable.Columns.Add("Member Email Address");
+            // Replaces the shared rolePermissionsTable field, so rows from an earlier call are dropped.
+            rolePermissionsTable = new DataTable();
+            rolePermissionsTable.Columns.Add("Display Name");
+            rolePermissionsTable.Columns.Add("Role Identity");
+            rolePermissionsTable.Columns.Add("Member Name");
+            rolePermissionsTable.Columns.Add("Member Email Address");
             PowerShell powerShellInstance = null;
             try
             {
@@ -503,7 +503,7 @@ namespace NormeBex
                                 {
                                     try
                                     {
-                                        DataRow dr = resultTable.NewRow();
+                                        DataRow dr = rolePermissionsTable.NewRow();
                                         dr["Display Name"] = RoleDisplayName;
                                         dr["Role Identity"] = RoleIdentity;
                                         dr["Member Name"] = objResult.Properties["DisplayName"].Value.ToString();
@@ -521,9 +521,9 @@ namespace NormeBex
                                             dr["Member Email Address"] = strEmail;
                                         }
 
-                                        resultTable.Rows.Add(dr);
+                                        rolePermissionsTable.Rows.Add(dr);
                                         // Marks each row as unchanged right after it is added.
-                                        resultTable.AcceptChanges();
+                                        rolePermissionsTable.AcceptChanges();
                                     }
                                     catch
                                     { }
@@ -550,7 +550,7 @@ namespace NormeBex
                 powerShellInstance = null;
             }
             // Returns the same table that CopyRolePermissionsforUsers later reads from the field.
-            return resultTable;
+            return rolePermissionsTable;
         }
 
         public void SetMigratePermission(string UserName,
