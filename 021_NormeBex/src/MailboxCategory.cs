@@ -110,7 +110,7 @@ namespace NormeBex
             // The form is created before the fields are set, so its constructor must not read
             // these statics; at that point they still hold values from the previous run, or
             // defaults on the first run.
-            FrmStatus ReportType = new FrmStatus();
+            FrmStatus statusForm = new FrmStatus();
 
             TenantName = TntName;
             UserName = UserNme;
@@ -153,7 +153,7 @@ namespace NormeBex
             CustomFoldPerms = CustomFoldPermission;
             // ShowDialog blocks until the status window closes, so every static field above must
             // be assigned before this call; the window reads them while the job runs.
-            ReportType.ShowDialog();
+            statusForm.ShowDialog();
         }
     }
 }
