@@ -66,8 +66,8 @@ namespace NormeBex
                     // One client and one token serve every request in this run, so a very long run
                     // can outlive the token.
                     httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + accessToken);
-                    string groupInfo = Valuestore.AzureResourceUrl + "/v1.0/subscribedskus";
-                    HttpResponseMessage licenseInfo = httpClient.GetAsync(groupInfo, HttpCompletionOption.ResponseContentRead).Result;
+                    string skusUrl = Valuestore.AzureResourceUrl + "/v1.0/subscribedskus";
+                    HttpResponseMessage licenseInfo = httpClient.GetAsync(skusUrl, HttpCompletionOption.ResponseContentRead).Result;
                     string resultlicenseInfo = HttpUtility.HtmlDecode(licenseInfo.Content.ReadAsStringAsync().Result);
                     try
                     {
@@ -151,13 +151,13 @@ namespace NormeBex
                                 groupListUrl = groupgetValues.nextPage;
                             }
                             groupgetValues = new RootObject();
-                            HttpResponseMessage groupInfo2 = httpClient.GetAsync(groupListUrl, HttpCompletionOption.ResponseContentRead).Result;
-                            string groupsPageText = HttpUtility.HtmlDecode(groupInfo2.Content.ReadAsStringAsync().Result);
+                            HttpResponseMessage groupsPageResponse = httpClient.GetAsync(groupListUrl, HttpCompletionOption.ResponseContentRead).Result;
+                            string groupsPageText = HttpUtility.HtmlDecode(groupsPageResponse.Content.ReadAsStringAsync().Result);
                             try
                             {
-                                if (!groupInfo2.IsSuccessStatusCode)
+                                if (!groupsPageResponse.IsSuccessStatusCode)
                                 {
-                                    ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetLicenseCountbyGroups", groupInfo2.ReasonPhrase);
+                                    ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetLicenseCountbyGroups", groupsPageResponse.ReasonPhrase);
                                     ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetLicenseCountbyGroups", groupsPageText);
                                 }
                             }
@@ -197,9 +197,9 @@ namespace NormeBex
                     {
                         try
                         { 
-                            string groupMembersUrl = Valuestore.AzureResourceUrl + "/beta/groups/" + (groupEntry.id).ToString() + "/assignedLicenses";
-                            HttpResponseMessage groupInfo3 = httpClient.GetAsync(groupMembersUrl, HttpCompletionOption.ResponseContentRead).Result;
-                            string groupLicensesText = HttpUtility.HtmlDecode(groupInfo3.Content.ReadAsStringAsync().Result);
+                            string groupLicensesUrl = Valuestore.AzureResourceUrl + "/beta/groups/" + (groupEntry.id).ToString() + "/assignedLicenses";
+                            HttpResponseMessage groupLicensesResponse = httpClient.GetAsync(groupLicensesUrl, HttpCompletionOption.ResponseContentRead).Result;
+                            string groupLicensesText = HttpUtility.HtmlDecode(groupLicensesResponse.Content.ReadAsStringAsync().Result);
                             dynamic groupLicenseJson = null;
                             try
                             {
