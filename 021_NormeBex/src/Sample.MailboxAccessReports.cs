@@ -146,14 +146,13 @@ namespace NormeBex
                                     // not check.
                                     if (!string.IsNullOrEmpty(permuser))
                                     {
-                                        string permuserName = permuser;
-                                        if (!string.Equals(mailboxDisplayName, permuserName, StringComparison.InvariantCultureIgnoreCase))
+                                        if (!string.Equals(mailboxDisplayName, permuser, StringComparison.InvariantCultureIgnoreCase))
                                         {
                                             newRow = reportTable.NewRow();
                                             newRow["Mailbox Name"] = Member.Properties["DisplayName"].Value;
                                             newRow["Mailbox E-mail Address"] = Member.Properties["UserPrincipalName"].Value.ToString();
                                             newRow["Identity"] = permission.Properties["Identity"].Value.ToString();
-                                            newRow["User or Group Name"] = permuserName;
+                                            newRow["User or Group Name"] = permuser;
                                             newRow["Account Type"] = accountType;
                                             // For users the e-mail column is filled from the raw
                                             // permission value. For groups it is filled from the
@@ -238,14 +237,13 @@ namespace NormeBex
 
                                     if (!string.IsNullOrEmpty(permuser))
                                     {
-                                        string permuserName = permuser;
-                                        if (!string.Equals(mailboxDisplayName, permuserName, StringComparison.InvariantCultureIgnoreCase))
+                                        if (!string.Equals(mailboxDisplayName, permuser, StringComparison.InvariantCultureIgnoreCase))
                                         {
                                             newRow = reportTable.NewRow();
                                             newRow["Mailbox Name"] = Member.Properties["DisplayName"].Value;
                                             newRow["Mailbox E-mail Address"] = Member.Properties["UserPrincipalName"].Value.ToString();
                                             newRow["Identity"] = permission.Properties["Identity"].Value.ToString();
-                                            newRow["User or Group Name"] = permuserName;
+                                            newRow["User or Group Name"] = permuser;
                                             newRow["Account Type"] = accountType;
                                             if (accountType.ToLower() == "user")
                                             {
@@ -339,8 +337,7 @@ namespace NormeBex
 
                             if (!string.IsNullOrEmpty(permuser))
                             {
-                                string permuserName = permuser;
-                                if (!string.Equals(mailboxDisplayName, permuserName, StringComparison.InvariantCultureIgnoreCase))
+                                if (!string.Equals(mailboxDisplayName, permuser, StringComparison.InvariantCultureIgnoreCase))
                                 {
                                     newRow = reportTable.NewRow();
                                     newRow["Mailbox Name"] = Member.Properties["DisplayName"].Value;
@@ -349,7 +346,7 @@ namespace NormeBex
                                     // Identity comes from the mailbox rather than from a
                                     // permission entry, and the rights text is a fixed literal.
                                     newRow["Identity"] = Member.Properties["Identity"].Value.ToString();
-                                    newRow["User or Group Name"] = permuserName;
+                                    newRow["User or Group Name"] = permuser;
                                     newRow["Account Type"] = accountType;
                                     if (accountType.ToLower() == "user")
                                     {

@@ -94,10 +94,9 @@ namespace NormeBex
                             // The text is parsed as returned. If it does not parse, the catch
                             // retries on the same text. A failure there leaves the catch and
                             // ends the whole collection.
-                            string jsnText = jsonText;
                             try
                             {
-                                root = JsonConvert.DeserializeObject<GraphProperties.RootObject>(jsnText);
+                                root = JsonConvert.DeserializeObject<GraphProperties.RootObject>(jsonText);
                             }
                             catch (Exception jsonEx)
                             {
@@ -230,11 +229,10 @@ namespace NormeBex
 
                     // This uses the same two-step parse as the member pages: the text as
                     // returned, then the same text once more if that fails.
-                    string jsnText = jsonText;
                     dynamic jsObjRobject = null;
                     try
                     {
-                        jsObjRobject = JObject.Parse(jsnText);
+                        jsObjRobject = JObject.Parse(jsonText);
                     }
                     catch (Exception jsonEx)
                     {
@@ -293,10 +291,9 @@ namespace NormeBex
                                 }
                                 catch
                                 { }
-                                string getListjsnText = getListText;
                                 try
                                 {
-                                    root = JsonConvert.DeserializeObject<GraphProperties.RootObject>(getListjsnText);
+                                    root = JsonConvert.DeserializeObject<GraphProperties.RootObject>(getListText);
                                 }
                                 catch (Exception jsonEx)
                                 {

@@ -73,12 +73,11 @@ namespace NormeBex
 
                     // The decoded content is parsed as it came, JSON escapes included; if that
                     // fails, the catch below parses it once more.
-                    string ReponseText = responseContent;
                     dynamic jsonObj = null;
 
                     try
                     {
-                        jsonObj = JObject.Parse(ReponseText);
+                        jsonObj = JObject.Parse(responseContent);
                     }
                     catch (Exception ex)
                     {
@@ -147,14 +146,12 @@ namespace NormeBex
                                 {
                                 }
 
-                                string responseText2 = responseContent2;
-
                                 try
                                 {
                                     // If both parses fail, PropertyList keeps the previous page,
                                     // whose nextPage is still set, so the same link is requested
                                     // again.
-                                    PropertyList = Newtonsoft.Json.JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(responseText2);
+                                    PropertyList = Newtonsoft.Json.JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(responseContent2);
                                 }
                                 catch (Exception ex)
                                 {
@@ -319,11 +316,9 @@ namespace NormeBex
                             }
                             // Parsed as above, with the same content as the fallback when
                             // parsing fails.
-                            string responseText = responseContent;
-
                             try
                             {
-                                PropertyList = JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(responseText);
+                                PropertyList = JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(responseContent);
                             }
                             catch (Exception ex)
                             {

@@ -113,13 +113,12 @@ namespace NormeBex
 
                         // The decoded text is parsed as returned, escapes included; if it fails to
                         // parse, the catch logs it and parses the same text again.
-                        var responseString = jsonText;
 
 
                         dynamic jsonObj;
                         try
                         {
-                            jsonObj = Newtonsoft.Json.Linq.JObject.Parse(responseString);
+                            jsonObj = Newtonsoft.Json.Linq.JObject.Parse(jsonText);
                         }
                         catch (Exception jsonError)
                         {
@@ -197,13 +196,12 @@ namespace NormeBex
                                     }
                                     catch { }
 
-                                    var channelResponseString = channelJsonText;
 
                                     try
                                     {
                                         // The same fallback as for the team list applies: the
                                         // text is tried as returned, then once more.
-                                        groupRootObject = Newtonsoft.Json.JsonConvert.DeserializeObject<GroupRootObject>(channelResponseString);
+                                        groupRootObject = Newtonsoft.Json.JsonConvert.DeserializeObject<GroupRootObject>(channelJsonText);
                                     }
                                     catch (Exception jsonError)
                                     {
@@ -268,12 +266,11 @@ namespace NormeBex
                                     }
                                     catch { }
 
-                                    var memberResponseString = memberJsonText;
 
 
                                     try
                                     {
-                                        groupRootObjectMem = Newtonsoft.Json.JsonConvert.DeserializeObject<GroupRootObject>(memberResponseString);
+                                        groupRootObjectMem = Newtonsoft.Json.JsonConvert.DeserializeObject<GroupRootObject>(memberJsonText);
                                     }
                                     catch (Exception jsonError)
                                     {

@@ -100,10 +100,9 @@ namespace NormeBex
                             }
                             // The text is parsed as returned, escaped quotes included. If that
                             // fails, the catch below logs it and parses the same text again.
-                            string stringVal = jsonText;
                             try
                             {
-                                team = JsonConvert.DeserializeObject<ChannelRootObject>(stringVal);
+                                team = JsonConvert.DeserializeObject<ChannelRootObject>(jsonText);
                             }
                             catch (Exception ex)
                             {

@@ -91,11 +91,10 @@ namespace NormeBex
                         catch { }
                         // The body is deserialized as returned. If that fails, the catch below
                         // logs the failure and retries with the same text.
-                        string replacedText = jsonText;
 
                         try
                         {
-                            rootObject1 = Newtonsoft.Json.JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.GroupRootObject>(replacedText);
+                            rootObject1 = Newtonsoft.Json.JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.GroupRootObject>(jsonText);
                         }
                         catch (Exception ex)
                         {
@@ -227,11 +226,10 @@ namespace NormeBex
 
                         }
                         catch { }
-                        string replacedText = jsonText;
 
                         try
                         {
-                            rootObject = Newtonsoft.Json.JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(replacedText);
+                            rootObject = Newtonsoft.Json.JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.RootObject>(jsonText);
                         }
                         catch (Exception ex)
                         {
@@ -391,11 +389,10 @@ namespace NormeBex
                                     }
                                 }
                                 catch { }
-                                string replacedText = jsonText;
 
                                 try
                                 {
-                                    rootObject1 = Newtonsoft.Json.JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.GroupRootObject>(replacedText);
+                                    rootObject1 = Newtonsoft.Json.JsonConvert.DeserializeObject<MailSuite.Support.GraphProperties.GroupRootObject>(jsonText);
                                 }
                                 catch (Exception ex)
                                 {
