@@ -179,15 +179,13 @@ namespace NormeBex
         {
             string Script = string.Empty;
             string License = string.Empty;
-            string ImportedcsvFileName = ImportedCsvFileName;
-            string ExportedcsvFileName = ExportedCsvFileName;
             var Delimiter = ",";
             // Splits on commas that are followed by an even number of double quotes up to the end
             // of the line, so commas inside a quoted field are kept. For example, Name,"Smith,
             // J",Dept yields three fields. The captured delimiter also comes back from Split,
             // which is why commas are filtered out afterwards.
             Regex CSVParser = new Regex("(" + Delimiter + ")(?=(?:[^\"]|\"[^\"]*\")*$)");
-            using (var reader = new StreamReader(ImportedcsvFileName))
+            using (var reader = new StreamReader(ImportedCsvFileName))
             {
                 String line = null;
                 line = reader.ReadLine();
@@ -232,15 +230,15 @@ namespace NormeBex
                 if (!string.IsNullOrWhiteSpace(License))
                 {
                     Script = "$Licenseoptns = New-MsolLicenseOptions -AccountSkuId " + QuoteLiteral(LicensePlanName) +
-                         " -DisabledPlans " + License + "\n Import-Csv " + QuoteLiteral(ImportedcsvFileName) +
+                         " -DisabledPlans " + License + "\n Import-Csv " + QuoteLiteral(ImportedCsvFileName) +
                          " | ForEach-Object { New-MsolUser " + commands + " -LicenseAssignment " +
-                         QuoteLiteral(LicensePlanName) + " -LicenseOptions $Licenseoptns -UsageLocation " + QuoteLiteral(CurrentLocation) + " } | Export-Csv " + QuoteLiteral(ExportedcsvFileName);
+                         QuoteLiteral(LicensePlanName) + " -LicenseOptions $Licenseoptns -UsageLocation " + QuoteLiteral(CurrentLocation) + " } | Export-Csv " + QuoteLiteral(ExportedCsvFileName);
                 }
                 else
                 {
-                    Script = "Import-Csv " + QuoteLiteral(ImportedcsvFileName) + " | ForEach-Object { New-MsolUser " + commands + "  -LicenseAssignment " +
+                    Script = "Import-Csv " + QuoteLiteral(ImportedCsvFileName) + " | ForEach-Object { New-MsolUser " + commands + "  -LicenseAssignment " +
                          QuoteLiteral(LicensePlanName)
-                         + " -UsageLocation " + QuoteLiteral(CurrentLocation) + " } | Export-Csv " + QuoteLiteral(ExportedcsvFileName);
+                         + " -UsageLocation " + QuoteLiteral(CurrentLocation) + " } | Export-Csv " + QuoteLiteral(ExportedCsvFileName);
                 }
                 return Script;
             }
