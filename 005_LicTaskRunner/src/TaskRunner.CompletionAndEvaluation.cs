@@ -535,7 +535,6 @@ namespace LicTaskRunner
 
         public User FindUser(string upn, ActiveDirectoryClient activeDirectoryClient)
         {
-            string searchString = upn;
             User results = new User();
             List<IUser> users = null;
             try
@@ -543,11 +542,11 @@ namespace LicTaskRunner
                 // Only the first page of users is fetched here. Later pages are walked only when
                 // this page has no match. The UPN compare ignores case, using lower-casing under
                 // the current culture.
-                users = activeDirectoryClient.Users.ExecuteAsync().Result.CurrentPage.Where(x => x.UserPrincipalName.ToLower() == searchString.ToLower()).ToList();
+                users = activeDirectoryClient.Users.ExecuteAsync().Result.CurrentPage.Where(x => x.UserPrincipalName.ToLower() == upn.ToLower()).ToList();
                 if (users.Count == 0)
                 {
                     if (activeDirectoryClient.Users.ExecuteAsync().Result.MorePagesAvailable)
-                        FindUserRecursive(ref users, activeDirectoryClient.Users.ExecuteAsync().Result, searchString);
+                        FindUserRecursive(ref users, activeDirectoryClient.Users.ExecuteAsync().Result, upn);
                 }
             }
             catch (Exception ex)
