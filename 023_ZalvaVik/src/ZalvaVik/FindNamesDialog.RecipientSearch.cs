@@ -204,9 +204,8 @@ namespace ZalvaVik
 				}
 			} catch (Exception ex) {
 				ProjectData.SetProjectError(ex);
-				var exProject = ex;
-				ActivationInfo.WriteToLogFile(ActivationInfo.gstrProductLogFilePath, Information.Err().Number, exProject.Message, "FindNameDialog", "GetAdditionalFilterString");
-				Interaction.MsgBox(exProject.Message, MsgBoxStyle.OkOnly | MsgBoxStyle.Information, ActivationInfo.gstrProductLongName + " - GAFS");
+				ActivationInfo.WriteToLogFile(ActivationInfo.gstrProductLogFilePath, Information.Err().Number, ex.Message, "FindNameDialog", "GetAdditionalFilterString");
+				Interaction.MsgBox(ex.Message, MsgBoxStyle.OkOnly | MsgBoxStyle.Information, ActivationInfo.gstrProductLongName + " - GAFS");
 				// On any error the extra criteria are dropped, so the search runs on the base
 				// filter alone.
 				strRetVal = "";
@@ -299,9 +298,8 @@ namespace ZalvaVik
 				return;
 			} catch (Exception ex) {
 				ProjectData.SetProjectError(ex);
-				var exProject = ex;
-				ActivationInfo.WriteToLogFile(ActivationInfo.gstrProductLogFilePath, Information.Err().Number, exProject.Message, "FindNameDialog", "FindRecipients");
-				Interaction.MsgBox(exProject.Message, MsgBoxStyle.OkOnly | MsgBoxStyle.Information, ActivationInfo.gstrProductLongName + " - FR");
+				ActivationInfo.WriteToLogFile(ActivationInfo.gstrProductLogFilePath, Information.Err().Number, ex.Message, "FindNameDialog", "FindRecipients");
+				Interaction.MsgBox(ex.Message, MsgBoxStyle.OkOnly | MsgBoxStyle.Information, ActivationInfo.gstrProductLongName + " - FR");
 				ProjectData.ClearProjectError();
 			}
 		}
@@ -367,9 +365,8 @@ namespace ZalvaVik
 				}
 			} catch (Exception ex) {
 				ProjectData.SetProjectError(ex);
-				var exProject = ex;
-				ActivationInfo.WriteToLogFile(ActivationInfo.gstrProductLogFilePath, Information.Err().Number, exProject.Message, "FindNamesDialog", "cmdProperties_Click");
-				Interaction.MsgBox(exProject.Message, MsgBoxStyle.OkOnly | MsgBoxStyle.Information, ActivationInfo.gstrProductLongName + " - PB");
+				ActivationInfo.WriteToLogFile(ActivationInfo.gstrProductLogFilePath, Information.Err().Number, ex.Message, "FindNamesDialog", "cmdProperties_Click");
+				Interaction.MsgBox(ex.Message, MsgBoxStyle.OkOnly | MsgBoxStyle.Information, ActivationInfo.gstrProductLongName + " - PB");
 				ProjectData.ClearProjectError();
 			}
 		}
