@@ -532,11 +532,8 @@ namespace App.CheckNames
                 // Records and then clears the Visual Basic error state so Err stays consistent for
                 // any code relying on it.
                 ProjectData.SetProjectError(ex);
-                {
-                    var withBlock = ex;
-                    // The short suffix in the caption tells which handler raised the message.
-                    MessageBox.Show(withBlock.Message, ActivationInfo.gstrProductLongName + " - CND", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                }
+                // The short suffix in the caption tells which handler raised the message.
+                MessageBox.Show(ex.Message, ActivationInfo.gstrProductLongName + " - CND", MessageBoxButtons.OK, MessageBoxIcon.Information);
 
                 ProjectData.ClearProjectError();
             }
@@ -562,10 +559,7 @@ namespace App.CheckNames
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                {
-                    var withBlock = ex;
-                    MessageBox.Show(withBlock.Message, ActivationInfo.gstrProductLongName + " - PBC", MessageBoxButtons.OK, MessageBoxIcon.Information);
-                }
+                MessageBox.Show(ex.Message, ActivationInfo.gstrProductLongName + " - PBC", MessageBoxButtons.OK, MessageBoxIcon.Information);
 
                 ProjectData.ClearProjectError();
             }
