@@ -365,8 +365,7 @@ namespace App.CheckNames
         {
             get
             {
-                var _TableLayoutPanel = _TableLayoutPanel1;
-                return _TableLayoutPanel;
+                return _TableLayoutPanel1;
             }
             [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             set
@@ -381,8 +380,7 @@ namespace App.CheckNames
             get
             {
                 // The field is read once, so the caller gets the reference held at that moment.
-                var _Button = _OK_Button;
-                return _Button;
+                return _OK_Button;
             }
             // Synchronized locks this form instance for the whole setter, so concurrent
             // assignments to these control properties run one at a time. The getters take no lock.
@@ -411,8 +409,7 @@ namespace App.CheckNames
         {
             get
             {
-                var _Button = _Cancel_Button;
-                return _Button;
+                return _Cancel_Button;
             }
             [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             set
@@ -437,8 +434,7 @@ namespace App.CheckNames
         {
             get
             {
-                var _TabControl = _TabControl1;
-                return _TabControl;
+                return _TabControl1;
             }
             [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             set
@@ -452,8 +448,7 @@ namespace App.CheckNames
         {
             get
             {
-                var _TabPage = _TabPage1;
-                return _TabPage;
+                return _TabPage1;
             }
             [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             set
@@ -467,8 +462,7 @@ namespace App.CheckNames
         {
             get
             {
-                var _Label = _lblTelephone;
-                return _Label;
+                return _lblTelephone;
             }
             [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             set
@@ -482,8 +476,7 @@ namespace App.CheckNames
         {
             get
             {
-                var _Label = _lblTitle;
-                return _Label;
+                return _lblTitle;
             }
             [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             set
@@ -497,8 +490,7 @@ namespace App.CheckNames
         {
             get
             {
-                var _Label = _lblDepartment;
-                return _Label;
+                return _lblDepartment;
             }
             [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             set
@@ -512,8 +504,7 @@ namespace App.CheckNames
         {
             get
             {
-                var _Label = _lblEmail;
-                return _Label;
+                return _lblEmail;
             }
             [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             set
@@ -527,8 +518,7 @@ namespace App.CheckNames
         {
             get
             {
-                var _Label = _lblAlias;
-                return _Label;
+                return _lblAlias;
             }
             [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             set
@@ -542,8 +532,7 @@ namespace App.CheckNames
         {
             get
             {
-                var _Label = _lblLastName;
-                return _Label;
+                return _lblLastName;
             }
             [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             set
@@ -557,8 +546,7 @@ namespace App.CheckNames
         {
             get
             {
-                var _Label = _lblDisplayName;
-                return _Label;
+                return _lblDisplayName;
             }
             [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             set
@@ -572,8 +560,7 @@ namespace App.CheckNames
         {
             get
             {
-                var _Label = _lblInitials;
-                return _Label;
+                return _lblInitials;
             }
             [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             set
@@ -587,8 +574,7 @@ namespace App.CheckNames
         {
             get
             {
-                var _Label = _lblFirstName;
-                return _Label;
+                return _lblFirstName;
             }
             [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             set
@@ -602,8 +588,7 @@ namespace App.CheckNames
         {
             get
             {
-                var _GroupBox = _GroupBox1;
-                return _GroupBox;
+                return _GroupBox1;
             }
             [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             set
@@ -617,8 +602,7 @@ namespace App.CheckNames
         {
             get
             {
-                var _Label = _lblWebpage;
-                return _Label;
+                return _lblWebpage;
             }
             [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             set
@@ -632,8 +616,7 @@ namespace App.CheckNames
         {
             get
             {
-                var _TextBox = _txtInitials;
-                return _TextBox;
+                return _txtInitials;
             }
             [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             set
@@ -647,8 +630,7 @@ namespace App.CheckNames
         {
             get
             {
-                var _TextBox = _txtDepartment;
-                return _TextBox;
+                return _txtDepartment;
             }
             [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             set
@@ -662,8 +644,7 @@ namespace App.CheckNames
         {
             get
             {
-                var _TextBox = _txtTitle;
-                return _TextBox;
+                return _txtTitle;
             }
             [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             set
@@ -677,8 +658,7 @@ namespace App.CheckNames
         {
             get
             {
-                var _TextBox = _txtDisplayName;
-                return _TextBox;
+                return _txtDisplayName;
             }
             [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             set
@@ -692,8 +672,7 @@ namespace App.CheckNames
         {
             get
             {
-                var _TextBox = _txtLastNAme;
-                return _TextBox;
+                return _txtLastNAme;
             }
             [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             set
@@ -707,8 +686,7 @@ namespace App.CheckNames
         {
             get
             {
-                var _TextBox = _txtFirstName;
-                return _TextBox;
+                return _txtFirstName;
             }
             [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             set
@@ -722,8 +700,7 @@ namespace App.CheckNames
         {
             get
             {
-                var _TextBox = _txtWebpage;
-                return _TextBox;
+                return _txtWebpage;
             }
             [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             set
@@ -737,8 +714,7 @@ namespace App.CheckNames
         {
             get
             {
-                var _TextBox = _txtTelephone;
-                return _TextBox;
+                return _txtTelephone;
             }
             [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             set
@@ -752,8 +728,7 @@ namespace App.CheckNames
         {
             get
             {
-                var _TextBox = _txtAlias;
-                return _TextBox;
+                return _txtAlias;
             }
             [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             set
@@ -767,8 +742,7 @@ namespace App.CheckNames
         {
             get
             {
-                var _TextBox = _txtEmail;
-                return _TextBox;
+                return _txtEmail;
             }
             [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             set
@@ -782,8 +756,7 @@ namespace App.CheckNames
         {
             get
             {
-                var _TextBox = _txtCompany;
-                return _TextBox;
+                return _txtCompany;
             }
             [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             set
@@ -797,8 +770,7 @@ namespace App.CheckNames
         {
             get
             {
-                var _Label = _lblCompany;
-                return _Label;
+                return _lblCompany;
             }
             [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             set
@@ -812,8 +784,7 @@ namespace App.CheckNames
         {
             get
             {
-                var _GroupBox = _GroupBox2;
-                return _GroupBox;
+                return _GroupBox2;
             }
             [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
             set
