@@ -242,12 +242,12 @@ namespace LicenseManager
                         }
                         else
                         {
-                            System.Collections.Generic.List<string> list = new System.Collections.Generic.List<string>();
+                            System.Collections.Generic.List<string> selectedNames = new System.Collections.Generic.List<string>();
                             foreach (System.Windows.Forms.ListViewItem listViewItem in selectedUsersList.Items)
                             {
-                                list.Add(listViewItem.Text);
+                                selectedNames.Add(listViewItem.Text);
                             }
-                            LoadUsersWizard(organizations, allUsers, list);
+                            LoadUsersWizard(organizations, allUsers, selectedNames);
                             // The next page is the last input step, so the button reads "Finish"
                             // there.
                             nextButton.Text = "Finish";
