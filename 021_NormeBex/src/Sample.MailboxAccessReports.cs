@@ -267,13 +267,13 @@ namespace NormeBex
     
 
                     // GrantSendOnBehalfTo must be a PSObject here. If it is null, or is not a
-                    // PSObject, test is null and reading its BaseObject on the next line throws,
+                    // PSObject, sendOnBehalfTo is null and reading its BaseObject on the next line throws,
                     // which loses only the send-on-behalf rows because the rows collected above
                     // are still written. A non-enumerable base object yields no delegates.
-                    PSObject test = Member.Properties["GrantSendOnBehalfTo"].Value as PSObject;
+                    PSObject sendOnBehalfTo = Member.Properties["GrantSendOnBehalfTo"].Value as PSObject;
                     DeputyUsers = new List<string>();
 
-                    var baseObj = test.BaseObject;
+                    var baseObj = sendOnBehalfTo.BaseObject;
 
                     if (baseObj is IEnumerable)
                     {
