@@ -211,7 +211,7 @@ namespace NormeBex
                             {
                                 try
                                 {
-                                    PlanFilter2 servicesInfo = new PlanFilter2();
+                                    ServicePlanFilter servicesInfo = new ServicePlanFilter();
                                     dynamic plansInfo = JObject.Parse(assignPlans.ToString());
                                     servicesInfo.planId = plansInfo.servicePlanId;
                                     // Maps the directory status to the report's wording: Enabled
@@ -234,7 +234,7 @@ namespace NormeBex
                                     // One assigned plan can match several package rows, one per
                                     // package that includes it, so a single plan may add more than
                                     // one row.
-                                    foreach (MailSuite.Support.GraphProperties.LicensePropertyBag licenses in licenseList.Where(servicesInfo.MatchesServicePlanIdAlt).ToList())
+                                    foreach (MailSuite.Support.GraphProperties.LicensePropertyBag licenses in licenseList.Where(servicesInfo.MatchesServicePlanId).ToList())
                                     {
                                         try
                                         {

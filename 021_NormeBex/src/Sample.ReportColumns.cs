@@ -291,11 +291,11 @@ namespace NormeBex
         /// <summary>
         /// Filter of the licence collector: the tenant's package rows of an assigned service plan.
         /// </summary>
-        private sealed class PlanFilter2
+        private sealed class ServicePlanFilter
         {
             public string planId;
 
-            public bool MatchesServicePlanIdAlt(MailSuite.Support.GraphProperties.LicensePropertyBag license)
+            public bool MatchesServicePlanId(MailSuite.Support.GraphProperties.LicensePropertyBag license)
             {
                 return string.Equals(license.servicePlanId, planId, StringComparison.OrdinalIgnoreCase);
             }
