@@ -1,6 +1,6 @@
 namespace LicenseManager
 {
-    // The wizard's view, in its plainest working form: the controls the code names and the handlers
+    // The wizard's view: the controls the code names and the handlers
     // it has. Pages of mainWizard: users (0), licence changes (1), progress (2); subWizard shows the
     // licence tree (same changes for every user) or the per-user grid.
     partial class frmLicenses
