@@ -15,7 +15,7 @@ using ManagerbyRules;
 namespace LicTaskRunner
 {
     /// <summary>
-    /// The start of the runner and the members its pieces use but no piece declares: the form's
+    /// The start of the runner and the members it shares across its files: the form's
     /// controls, the Exchange Online and MSOnline sessions and the users the rules work on.
     /// </summary>
     public partial class TaskRunner : Form
