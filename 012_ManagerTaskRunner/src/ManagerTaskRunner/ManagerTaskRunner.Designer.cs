@@ -12,7 +12,7 @@ namespace ManagerTaskRunner
         }
 
         /// <summary>
-        /// The runner's window in its plainest form: the header with the task name, the report's
+        /// The runner's window: the header with the task name, the report's
         /// category and name, the status line and progress bar that the run updates, and the timer
         /// of the elapsed time.
         /// </summary>
