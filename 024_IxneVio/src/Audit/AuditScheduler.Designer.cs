@@ -1,7 +1,7 @@
 namespace IxneVio.Audit
 {
-    // The wizard's view, in its plainest working form:
-    // the controls that the pieces name, on the seven pages that btnNext_Click numbers, with their
+    // The wizard's view:
+    // the controls that the code names, on the seven pages that btnNext_Click numbers, with their
     // handlers. The schedule controls are laid out as in ScheduleSettings.
     partial class AuditScheduler
     {
