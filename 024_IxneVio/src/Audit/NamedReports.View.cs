@@ -8,8 +8,8 @@ using System.Windows.Input;
 namespace IxneVio.Audit
 {
     /// <summary>
-    /// The named reports' view, in its plainest working form, built in
-    /// code into the fields the pieces declare: the report toolbar (period, active or inactive
+    /// The named reports' view, built in
+    /// code into the fields the class declares: the report toolbar (period, active or inactive
     /// users, top users, summary interval, events, chart type, table or summary view, export and
     /// filter), the result grid with its chart, the summary chart and the event count and
     /// collection time. And the reload for a period picked in the toolbar.
