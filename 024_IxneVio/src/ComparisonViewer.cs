@@ -7,7 +7,7 @@ namespace IxneVio
     /// <summary>
     /// The tab MainUI opens for "Compare Report Snapshots": the rows that differ between the two
     /// collections the comparison wizard chose (DisplayComparisonWizard), under the two snapshots
-    /// compared. Plainest form: a heading and a read-only grid; no rows when the wizard gave none.
+    /// compared: a heading and a read-only grid; no rows when the wizard gave none.
     /// </summary>
     public class ComparisonViewer : UserControl
     {
