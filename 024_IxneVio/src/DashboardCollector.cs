@@ -20,8 +20,7 @@ namespace IxneVio
     /// <summary>
     /// The collections of the fourth dashboard (ChartingReportFour) that need no view: each reads the
     /// tenant and writes one new session ([Session Index], [Current Date]) of the report table that the
-    /// dashboard's grids read, in the report database that ServerSettings.XML names. Written from the
-    /// dashboard's callers and the tables its grids and day filters read.
+    /// dashboard's grids read, in the report database that ServerSettings.XML names.
     /// </summary>
     public static class DashboardCollector
     {
