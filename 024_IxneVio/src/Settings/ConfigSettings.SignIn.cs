@@ -12,7 +12,7 @@ using SPOnlineReporter.UserControls;
 
 namespace IxneVio.Settings
 {
-    // The settings window's steps that its OK and load call and no piece holds: the current tenants
+    // The settings window's steps that its OK and load call: the current tenants
     // and sites read back, the report databases' folders, and the Exchange Online, SharePoint Online
     // and OneDrive sign-ins.
     public partial class ConfigSettings : Window
