@@ -191,7 +191,7 @@ namespace IxneVio.UserControls
             PnlApplyLoading = new StackPanel();
             PnlPermissionLoading = new StackPanel();
 
-            // The view in its plainest form: the labels the handlers compare, and every control
+            // The view: the labels the handlers compare, and every control
             // placed once (folders on the left, the folder's users and their rights on the right).
             string[] levels = { "None", "Owner", "Publishing Editor", "Editor", "Publishing Author", "Author", "Nonediting Author", "Reviewer", "Contributor", "Custom", "Free/Busy time, subject, location", "Free/Busy time" };
             for (int i = 0; i < levels.Length; i++)
