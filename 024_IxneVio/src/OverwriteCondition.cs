@@ -9,7 +9,7 @@ namespace IxneVio {
         
         rename = 1,
 
-        // the name the audit runner (001) gives every choice but overwrite
+        // the name the audit runner (AuditTaskRunner) gives every choice but overwrite
         none = rename,
     }
     
