@@ -41,7 +41,7 @@ namespace IxneVio
         public string AccessRight { get; set; }
         public string IsInherited { get; set; }
 
-        // The other names that the pickers (008) give the same values.
+        // The other names that the mailbox permission pickers (UserPickerWindow, GroupSelectionDialog, GroupPickerDialog) give the same values.
         public bool lstItem { get { return MBItem; } set { MBItem = value; } }
         public bool colItem { get { return MBItem; } set { MBItem = value; } }
         public string lstName { get { return MBName; } set { MBName = value; } }
