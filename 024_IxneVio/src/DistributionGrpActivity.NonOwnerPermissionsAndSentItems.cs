@@ -24,7 +24,7 @@ using Pelvera.Office.Application.UI;
 namespace IxneVio
 {
     /// <summary>
-    /// Interaction logic for ByActivity.xaml
+    /// Interaction logic for DistributionGrpActivity.xaml
     /// </summary>
     public partial class DistributionGrpActivity : UserControl
     {

@@ -29,7 +29,7 @@ using ExportFileDlg = O365Planning.Common.ExportFileDlg;
 namespace IxneVio
 {
     /// <summary>
-    /// Interaction logic for DistributionGrp_Analytics.xaml
+    /// Interaction logic for DistributionGrpActivity.xaml
     /// </summary>
     public partial class DistributionGrpActivity : System.Windows.Controls.UserControl
     {

@@ -20,7 +20,7 @@ using static IxneVio.UserAttributeMain;
 namespace IxneVio
 {
     /// <summary>
-    /// Interaction logic for PickerDialogMain.xaml
+    /// Interaction logic for GroupPickerDialogMain.xaml
     /// </summary>
     public partial class GroupPickerDialogMain : System.Windows.Window
     {

@@ -22,7 +22,7 @@ using Microsoft.SharePoint.Client;
 namespace IxneVio
 {
     /// <summary>
-    /// Interaction logic for GroupConversation.xaml
+    /// Interaction logic for PgUserConversation.xaml
     /// </summary>
     public partial class PgUserConversation
     {

@@ -39,7 +39,7 @@ using Microsoft.Online.Administration.Automation;
 namespace IxneVio
 {
     /// <summary>
-    /// Interaction logic for UserPicker.xaml
+    /// Interaction logic for UserPickerMain.xaml
     /// </summary>
     public partial class UserPickerMain : Window
     {

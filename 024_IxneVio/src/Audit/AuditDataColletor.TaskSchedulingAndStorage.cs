@@ -22,7 +22,7 @@ using System.Xml.Serialization;
 namespace IxneVio.Audit
 {
     /// <summary>
-    /// Interaction logic for Datacollector.xaml
+    /// Interaction logic for AuditDataColletor.xaml
     /// </summary>
     public partial class AuditDataColletor : Window
     {

@@ -32,7 +32,7 @@ using System.Net.Http;
 namespace IxneVio.Provision_Users
 {
     /// <summary>
-    /// Interaction logic for Provision_User.xaml
+    /// Interaction logic for ManageProvision.xaml
     /// </summary>
     public partial class ManageProvision : UserControl
     {

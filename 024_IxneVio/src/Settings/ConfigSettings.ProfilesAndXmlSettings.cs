@@ -14,7 +14,7 @@ using System.Text.RegularExpressions;
 namespace IxneVio.Settings
 {
     /// <summary>
-    /// Interaction logic for ConfigurationSettings.xaml
+    /// Interaction logic for ConfigSettings.xaml
     /// </summary>
 
     public partial class ConfigSettings
