@@ -27,13 +27,13 @@ namespace Mail_Analytics.User_Control
         {
             try
             {
-                fUj6x.Title = strReportName;
-                fUj6x.TitleStyle = (System.Windows.Style)MailAnalyticsReport.Resources["TitleStyle"];
+                mcChart.Title = strReportName;
+                mcChart.TitleStyle = (System.Windows.Style)MailAnalyticsReport.Resources["TitleStyle"];
                 // Bar charts are horizontal, so the value axis sits at the bottom and the
                 // categories sit on the left. That is why Yaxis titles the X axis here.
                 if (ChartType == "Bar Chart" || ChartType == "Stacked Bar Chart")
                 {
-                    fUj6x.Axes.Add(new BarSeriesAxis()
+                    mcChart.Axes.Add(new BarSeriesAxis()
                     {
                         Orientation = AxisOrientation.X,
                         Location = AxisLocation.Bottom,
@@ -42,7 +42,7 @@ namespace Mail_Analytics.User_Control
                         ShowGridLines = true
                     });
 
-                    fUj6x.Axes.Add(new CategoryAxis()
+                    mcChart.Axes.Add(new CategoryAxis()
                     {
 
                         Orientation = AxisOrientation.Y,
@@ -53,7 +53,7 @@ namespace Mail_Analytics.User_Control
                 }
                 else if (istype)
                 {
-                    fUj6x.Axes.Add(new CategoryAxis()
+                    mcChart.Axes.Add(new CategoryAxis()
                     {
                         Orientation = AxisOrientation.X,
                         Location = AxisLocation.Bottom,
@@ -63,7 +63,7 @@ namespace Mail_Analytics.User_Control
 
                     });
 
-                    fUj6x.Axes.Add(new LinearAxis()
+                    mcChart.Axes.Add(new LinearAxis()
                     {
                         Orientation = AxisOrientation.Y,
                         Location = AxisLocation.Left,
@@ -74,7 +74,7 @@ namespace Mail_Analytics.User_Control
                 }
                 else
                 {
-                    fUj6x.Axes.Add(new CategoryAxis()
+                    mcChart.Axes.Add(new CategoryAxis()
                     {
                         Orientation = AxisOrientation.X,
                         Location = AxisLocation.Bottom,
@@ -82,7 +82,7 @@ namespace Mail_Analytics.User_Control
                         TitleStyle = (System.Windows.Style)MailAnalyticsReport.Resources["LinearAxisXStyle"]
                     });
 
-                    fUj6x.Axes.Add(new LinearAxis()
+                    mcChart.Axes.Add(new LinearAxis()
                     {
                         Orientation = AxisOrientation.Y,
                         Location = AxisLocation.Left,
@@ -307,7 +307,7 @@ namespace Mail_Analytics.User_Control
             {
                 // The bar chart height grows with both rows and columns, at 40 pixels per bar. For
                 // example, 3 rows and 5 columns give 600 pixels.
-                fUj6x.Height = row * (col * 40);
+                mcChart.Height = row * (col * 40);
             }
             else if (ChartType == "Column Chart")
             {
@@ -315,17 +315,17 @@ namespace Mail_Analytics.User_Control
                 // 5 columns give 400 pixels instead of 200.
                 if (row == 1)
                     row++;
-                fUj6x.Width = row * (col * 40);
+                mcChart.Width = row * (col * 40);
             }
             else if (ChartType == "Stacked Bar Chart")
             {
                 // Stacked charts draw one bar per column, so only col counts, at 80 pixels each.
                 // For example, 5 columns give 400 pixels.
-                fUj6x.Height = col * 80;
+                mcChart.Height = col * 80;
             }
             else if (ChartType == "Stacked Column Chart")
             {
-                fUj6x.Width = col * 80;
+                mcChart.Width = col * 80;
             }
         }
 
@@ -351,21 +351,21 @@ namespace Mail_Analytics.User_Control
         {
             // The detail and chart views are exclusive. One set is shown while the other is
             // hidden, and bold marks the active toggle.
-            DMHBRZ.Visibility = System.Windows.Visibility.Visible;
-            axx.Visibility = System.Windows.Visibility.Collapsed;
-            awu.Visibility = System.Windows.Visibility.Visible;
+            DetailViewPanel.Visibility = System.Windows.Visibility.Visible;
+            dockChart.Visibility = System.Windows.Visibility.Collapsed;
+            DetailHeaderPanel.Visibility = System.Windows.Visibility.Visible;
             // Hidden, not Collapsed, keeps the element's layout space reserved.
-            aww.Visibility = System.Windows.Visibility.Hidden;
+            ChartToolbarPanel.Visibility = System.Windows.Visibility.Hidden;
             BtnOverview.FontWeight = System.Windows.FontWeights.Normal;
             OverView.FontWeight = System.Windows.FontWeights.Bold;
         }
 
         private void rdbChart_Checked(object sender, RoutedEventArgs e)
         {
-            DMHBRZ.Visibility = System.Windows.Visibility.Collapsed;
-            axx.Visibility = System.Windows.Visibility.Visible;
-            awu.Visibility = System.Windows.Visibility.Hidden;
-            aww.Visibility = System.Windows.Visibility.Visible;
+            DetailViewPanel.Visibility = System.Windows.Visibility.Collapsed;
+            dockChart.Visibility = System.Windows.Visibility.Visible;
+            DetailHeaderPanel.Visibility = System.Windows.Visibility.Hidden;
+            ChartToolbarPanel.Visibility = System.Windows.Visibility.Visible;
             BtnOverview.FontWeight = System.Windows.FontWeights.Bold;
             OverView.FontWeight = System.Windows.FontWeights.Normal;
         }
@@ -437,7 +437,7 @@ namespace Mail_Analytics.User_Control
                     ChartTypeDisplay.SelectedIndex = 0;
                     ChartTypeDisplay.SelectionChanged += cmbPageNumber_SelectionChanged;
 
-                    wpLwLZ.Visibility = System.Windows.Visibility.Collapsed;
+                    grdChartView.Visibility = System.Windows.Visibility.Collapsed;
                     // Raising Click on the two buttons replays their handlers, which puts the view
                     // toggles back into the default state.
                     BtnOverview.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
@@ -498,11 +498,11 @@ namespace Mail_Analytics.User_Control
                         // on-screen size, at 96 DPI. This leaves room for rendered content that
                         // extends past the chart's own bounds. For example, a 600x400 chart gives
                         // an 850x650 image.
-                        RenderTargetBitmap bmpCopied = new RenderTargetBitmap((int)(fUj6x.ActualWidth) + 250, (int)(fUj6x.ActualHeight) + 250, 96, 96, PixelFormats.Default);
+                        RenderTargetBitmap bmpCopied = new RenderTargetBitmap((int)(mcChart.ActualWidth) + 250, (int)(mcChart.ActualHeight) + 250, 96, 96, PixelFormats.Default);
                         // Only the chart element is rendered, not the surrounding panel. It is
                         // drawn at its current layout size, so it must already be measured and
                         // visible for ActualWidth and ActualHeight to be non-zero.
-                        bmpCopied.Render(this.fUj6x);
+                        bmpCopied.Render(this.mcChart);
 
                         // FileMode.Create truncates an existing file. The overwrite prompt above
                         // is the only confirmation the user gets.
@@ -552,7 +552,7 @@ namespace Mail_Analytics.User_Control
             {
                 // The same handler serves both radio buttons. Which one is checked picks the view
                 // passed to FrmOutputDisplay.
-                if (P1GPF.IsChecked == true)
+                if (rdbSummary.IsChecked == true)
                 {
                     reportType = "Summary";
                 }
@@ -609,7 +609,7 @@ namespace Mail_Analytics.User_Control
                 ChartTypeDisplay.SelectedIndex = 0;
                 ChartTypeDisplay.SelectionChanged += cmbPageNumber_SelectionChanged;
 
-                wpLwLZ.Visibility = System.Windows.Visibility.Collapsed;
+                grdChartView.Visibility = System.Windows.Visibility.Collapsed;
                 LoadAnalyticsChartData();
                 BtnOverview.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
                 OverView.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
@@ -823,10 +823,10 @@ namespace Mail_Analytics.User_Control
                 }
 
                 dgvExchangeReports.Visibility = System.Windows.Visibility.Visible;
-                awy.Visibility = System.Windows.Visibility.Collapsed;
+                NoRecordsPanel.Visibility = System.Windows.Visibility.Collapsed;
 
-                axh.IsEnabled = true;
-                KDisd.IsEnabled = true;
+                btnExportReport.IsEnabled = true;
+                btnEmailReport.IsEnabled = true;
 
                 dgvExchangeReports.Columns.Clear();
                 foreach (DataColumn dc in outPut.Columns)

@@ -325,53 +325,53 @@ namespace Mail_Analytics.User_Control
             {
                 // Every panel is reset to its default before the branches run, so each branch only
                 // needs to switch on what it shows.
-                awt.Visibility = Visibility.Visible;
-                axf.Visibility = Visibility.Collapsed;
-                awy.Visibility = Visibility.Collapsed;
-                axt.Visibility = Visibility.Collapsed;
-                kesz7Z.IsEnabled = true;
-                y4hmnZ.IsEnabled = true;
-                axc.IsEnabled = true;
+                ReportGrid.Visibility = Visibility.Visible;
+                grdResults.Visibility = Visibility.Collapsed;
+                NoRecordsPanel.Visibility = Visibility.Collapsed;
+                ReportStatusBar.Visibility = Visibility.Collapsed;
+                btnFilter.IsEnabled = true;
+                btnRefresh.IsEnabled = true;
+                btnNoRecordsFilter.IsEnabled = true;
                 // This report bases the empty state on Valuestore.Itemcollectioncount instead of
                 // the grid's item count. For the other reports the grid's rows decide.
                 if (strReportId == "Mails_ON_Nw_Hours")
                 {
                     if (Valuestore.Itemcollectioncount == 0)
                     {
-                        awy.Visibility = Visibility.Visible;
-                        wpLwLZ.Visibility = Visibility.Collapsed;
-                        // When there are no rows but export is visible, kesz7Z is disabled here,
+                        NoRecordsPanel.Visibility = Visibility.Visible;
+                        grdChartView.Visibility = Visibility.Collapsed;
+                        // When there are no rows but export is visible, btnFilter is disabled here,
                         // while the generic branch below leaves it enabled.
                         if (FrmOutputDisplay.hasSavedFilter)
                         {
-                            pYXsvZ.Visibility = Visibility.Visible;
-                            kesz7Z.IsEnabled = false;
-                            y4hmnZ.IsEnabled = true;
+                            spFilterApplied.Visibility = Visibility.Visible;
+                            btnFilter.IsEnabled = false;
+                            btnRefresh.IsEnabled = true;
 
                         }
                         else
                         {
-                            pYXsvZ.Visibility = Visibility.Collapsed;
-                            kesz7Z.IsEnabled = false;
-                            y4hmnZ.IsEnabled = false;
-                            axc.IsEnabled = false;
+                            spFilterApplied.Visibility = Visibility.Collapsed;
+                            btnFilter.IsEnabled = false;
+                            btnRefresh.IsEnabled = false;
+                            btnNoRecordsFilter.IsEnabled = false;
                         }
 
                     }
                     else
                     {
                         // With rows present, LoadPanelEmpty can still force the empty panel. In
-                        // that case axc is disabled.
+                        // that case btnNoRecordsFilter is disabled.
                         if (Valuestore.LoadPanelEmpty == true)
                         {
-                            awy.Visibility = Visibility.Visible;
-                            wpLwLZ.Visibility = Visibility.Collapsed;
-                            axc.IsEnabled = false;
+                            NoRecordsPanel.Visibility = Visibility.Visible;
+                            grdChartView.Visibility = Visibility.Collapsed;
+                            btnNoRecordsFilter.IsEnabled = false;
                         }
                         else
                         {
-                            axf.Visibility = Visibility.Visible;
-                            axt.Visibility = Visibility.Visible;
+                            grdResults.Visibility = Visibility.Visible;
+                            ReportStatusBar.Visibility = Visibility.Visible;
                         }
 
 
@@ -381,35 +381,35 @@ namespace Mail_Analytics.User_Control
                 {
                     if (dgvExchangeReports.Items.Count == 0)
                     {
-                        awy.Visibility = Visibility.Visible;
-                        wpLwLZ.Visibility = Visibility.Collapsed;
-                        axt.Visibility = Visibility.Visible;
+                        NoRecordsPanel.Visibility = Visibility.Visible;
+                        grdChartView.Visibility = Visibility.Collapsed;
+                        ReportStatusBar.Visibility = Visibility.Visible;
                         if (FrmOutputDisplay.hasSavedFilter)
                         {
-                            pYXsvZ.Visibility = Visibility.Visible;
-                            kesz7Z.IsEnabled = true;
-                            y4hmnZ.IsEnabled = true;
+                            spFilterApplied.Visibility = Visibility.Visible;
+                            btnFilter.IsEnabled = true;
+                            btnRefresh.IsEnabled = true;
                         }
                         else
                         {
-                            pYXsvZ.Visibility = Visibility.Collapsed;
-                            kesz7Z.IsEnabled = false;
-                            y4hmnZ.IsEnabled = false;
-                            axc.IsEnabled = false;
+                            spFilterApplied.Visibility = Visibility.Collapsed;
+                            btnFilter.IsEnabled = false;
+                            btnRefresh.IsEnabled = false;
+                            btnNoRecordsFilter.IsEnabled = false;
                         }
 
                     }
                     else
                     {
-                        axf.Visibility = Visibility.Visible;
-                        axt.Visibility = Visibility.Visible;
+                        grdResults.Visibility = Visibility.Visible;
+                        ReportStatusBar.Visibility = Visibility.Visible;
                         if (FrmOutputDisplay.hasSavedFilter)
                         {
-                            pYXsvZ.Visibility = Visibility.Visible;
+                            spFilterApplied.Visibility = Visibility.Visible;
                         }
                         else
                         {
-                            pYXsvZ.Visibility = Visibility.Collapsed;
+                            spFilterApplied.Visibility = Visibility.Collapsed;
                         }
 
                     }
@@ -435,7 +435,7 @@ namespace Mail_Analytics.User_Control
             {
 
                 selectedColumns.Clear();
-                ACCXHZ.Items.Clear();
+                cmbSelectColumns.Items.Clear();
                 foreach (DataColumn col in dt.Columns)
                 {
 
@@ -453,7 +453,7 @@ namespace Mail_Analytics.User_Control
                         // that was not filtered out.
                         chkUserSelect.IsChecked = true;
                         item.Content = chkUserSelect;
-                        ACCXHZ.Items.Add(item);
+                        cmbSelectColumns.Items.Add(item);
                         // The duplicate test matches whole names, so a column whose name is
                         // contained in an earlier name, such as "Size" after "ItemSize", is added too.
                         if (selectedColumns.Cast<string>().Where(x => x == chkUserSelect.Content.ToString()).ToList().Count == 0)
@@ -463,8 +463,8 @@ namespace Mail_Analytics.User_Control
                     }
 
                 };
-                ACCXHZ.Text = "<-- Select columns -->";
-                ACCXHZ.IsDropDownOpen = false;
+                cmbSelectColumns.Text = "<-- Select columns -->";
+                cmbSelectColumns.IsDropDownOpen = false;
                
             }
             catch (Exception err)
@@ -479,7 +479,7 @@ namespace Mail_Analytics.User_Control
         {
             try
             {
-                ACCXHZ.Text = "<-- Select columns -->";
+                cmbSelectColumns.Text = "<-- Select columns -->";
             }
             catch (Exception err)
             {
@@ -560,7 +560,7 @@ namespace Mail_Analytics.User_Control
             {
                 selectedColumns.Clear();
 
-                foreach (ComboBoxItem item in ACCXHZ.Items)
+                foreach (ComboBoxItem item in cmbSelectColumns.Items)
                 {
                     try
                     {
@@ -589,7 +589,7 @@ namespace Mail_Analytics.User_Control
 
         private void GrupCombo_DropDownClosed(object sender, EventArgs e)
         {
-            ACCXHZ.Text = "<-- Select columns -->";
+            cmbSelectColumns.Text = "<-- Select columns -->";
         }
 
         #region Combobox Selection Change in chart
@@ -626,7 +626,7 @@ namespace Mail_Analytics.User_Control
             try
             {
 
-                axz.Items.Clear();
+                cmbMailbox.Items.Clear();
 
                 // Null mailbox values collapse into a single null entry under Distinct.
                 var mailboxList = dtChartTable.AsEnumerable().Select(r => (object)r.Field<System.String>("Mailbox")).Distinct().ToList();
@@ -635,14 +635,14 @@ namespace Mail_Analytics.User_Control
                 {
                     foreach (var mailbox in mailboxList)
                     {
-                        axz.Items.Add(mailbox);
+                        cmbMailbox.Items.Add(mailbox);
                     }
                 }
                 // SelectedIndex 0 selects the first distinct mailbox, in first-seen row order.
                 // With no rows, the index is out of range and the call throws into the catch
                 // below.
-                axz.SelectedIndex = 0;
-                axz.IsDropDownOpen = false;
+                cmbMailbox.SelectedIndex = 0;
+                cmbMailbox.IsDropDownOpen = false;
             }
             catch (Exception ex)
             {
@@ -655,7 +655,7 @@ namespace Mail_Analytics.User_Control
             try
             {
                 selectedFolders.Clear();
-                aya.Items.Clear();
+                cmbMailFolder.Items.Clear();
                 var folderList = dtChartTable.AsEnumerable().Select(r => (object)r.Field<System.String>("FolderName")).Distinct().ToList();
 
 
@@ -664,15 +664,15 @@ namespace Mail_Analytics.User_Control
                 {
                     foreach (var folder in folderList)
                     {
-                        aya.Items.Add(folder);
+                        cmbMailFolder.Items.Add(folder);
                     }
                 }
-                // Selecting index 0 updates aya.Text, so the first folder becomes the only
+                // Selecting index 0 updates cmbMailFolder.Text, so the first folder becomes the only
                 // selected folder.
-                aya.SelectedIndex = 0;
+                cmbMailFolder.SelectedIndex = 0;
 
-                selectedFolders.Add(aya.Text);
-                aya.IsDropDownOpen = false;
+                selectedFolders.Add(cmbMailFolder.Text);
+                cmbMailFolder.IsDropDownOpen = false;
             }
 
             catch (Exception ex)
@@ -696,7 +696,7 @@ namespace Mail_Analytics.User_Control
             }
             // The drop-down is reopened so that several folders can be ticked without it closing
             // after each click.
-            aya.IsDropDownOpen = true;
+            cmbMailFolder.IsDropDownOpen = true;
         }
 
         private void MailFolder_UnChecked(object sender, RoutedEventArgs e)
@@ -707,7 +707,7 @@ namespace Mail_Analytics.User_Control
                 selectedFolders.Remove(ck.Content.ToString());
             }
 
-            aya.IsDropDownOpen = true;
+            cmbMailFolder.IsDropDownOpen = true;
         }
 
 
@@ -737,14 +737,14 @@ namespace Mail_Analytics.User_Control
         {
             // The size is reset to 800 by 600 and the minimums are set to match, so an earlier
             // report cannot leave the chart smaller.
-            fUj6x.Width = 800;
-            fUj6x.MinWidth = 800;
+            mcChart.Width = 800;
+            mcChart.MinWidth = 800;
 
-            fUj6x.Height = 600;
-            fUj6x.MinHeight = 600;
+            mcChart.Height = 600;
+            mcChart.MinHeight = 600;
 
-            fUj6x.Series.Clear();
-            fUj6x.Axes.Clear();
+            mcChart.Series.Clear();
+            mcChart.Axes.Clear();
         }
 
 
@@ -758,10 +758,10 @@ namespace Mail_Analytics.User_Control
 
             try
             {
-                // The folder selection is reset to the single folder now showing in aya. Any ticks
+                // The folder selection is reset to the single folder now showing in cmbMailFolder. Any ticks
                 // made in the drop-down are discarded before charting.
                 selectedFolders.Clear();
-                selectedFolders.Add(aya.Text);
+                selectedFolders.Add(cmbMailFolder.Text);
 
                 // ChartSelectionPanel starts collapsed and is shown only by the cases that need it. An unknown
                 // report ID leaves it collapsed and draws nothing.
@@ -772,7 +772,7 @@ namespace Mail_Analytics.User_Control
                     case "mailinbound":
                     case "mailoutbound":
                     case "mailinoutbound":
-                        wpLwLZ.Visibility = Visibility.Visible;
+                        grdChartView.Visibility = Visibility.Visible;
                         ChartSelectionPanel.Visibility = Visibility.Visible;
                         // reportType equal to "Summary" picks the summary chart. Any other value,
                         // including null, gives the distribution chart.
@@ -788,28 +788,28 @@ namespace Mail_Analytics.User_Control
                         break;
 
                     case "Mails_ON_Nw_Hours":
-                        wpLwLZ.Visibility = Visibility.Visible;
+                        grdChartView.Visibility = Visibility.Visible;
                         ChartSelectionPanel.Visibility = Visibility.Visible;
                         SummarizedTimeDataGrid();
                         break;
 
                     case "MA2":
-                        wpLwLZ.Visibility = Visibility.Visible;
+                        grdChartView.Visibility = Visibility.Visible;
                         GetMailVolumeSizeRangeChart();
                         break;
 
                     case "MA5":
-                        wpLwLZ.Visibility = Visibility.Visible;
+                        grdChartView.Visibility = Visibility.Visible;
                         GetFolderNameChart();
                         break;
 
                     case "MA6":
-                        wpLwLZ.Visibility = Visibility.Visible;
+                        grdChartView.Visibility = Visibility.Visible;
                         GetFolderNameChart();
                         break;
 
                     case "MA7":
-                        wpLwLZ.Visibility = Visibility.Visible;
+                        grdChartView.Visibility = Visibility.Visible;
                         ChartSelectionPanel.Visibility = Visibility.Visible;
                         // Both charts are drawn one after the other on the same chart control.
                         getAnalyticsby();
@@ -823,11 +823,11 @@ namespace Mail_Analytics.User_Control
                     case "MA10":
                     case "MA11":
                     case "MAS2":
-                        // These reports hide ChartHeader, Z8j6d and aya, so no folder choice is offered.
+                        // These reports hide ChartHeader, lblMailbox and cmbMailFolder, so no folder choice is offered.
                         ChartHeader.Visibility = Visibility.Collapsed;
-                        wpLwLZ.Visibility = Visibility.Visible;
-                        Z8j6d.Visibility = Visibility.Collapsed;
-                        aya.Visibility = Visibility.Collapsed;
+                        grdChartView.Visibility = Visibility.Visible;
+                        lblMailbox.Visibility = Visibility.Collapsed;
+                        cmbMailFolder.Visibility = Visibility.Collapsed;
                         GetTopMailVolumeCountChart();
                         break;
                     case "usergrowth":
@@ -838,20 +838,20 @@ namespace Mail_Analytics.User_Control
                     case "sharedmailboxgrowth":
                     case "publicfoldergrowth":
                         // Raising Click on BtnOverview runs that button's handlers as if it had been
-                        // clicked, before kesz7Z is hidden and the map is shown.
+                        // clicked, before btnFilter is hidden and the map is shown.
                         BtnOverview.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-                        kesz7Z.Visibility = Visibility.Collapsed;
+                        btnFilter.Visibility = Visibility.Collapsed;
                         SummarizedAnalyticsGrowth();
                         break;
 
                     case "lbiRoomUsage":
-                        wpLwLZ.Visibility = Visibility.Visible;
+                        grdChartView.Visibility = Visibility.Visible;
                         ChartSelectionPanel.Visibility = Visibility.Visible;
                         GetResourceMailboxChart();
                         break;
 
                     case "lbiRoomTopUsers":
-                        wpLwLZ.Visibility = Visibility.Visible;
+                        grdChartView.Visibility = Visibility.Visible;
                         ChartSelectionPanel.Visibility = Visibility.Collapsed;
                         GetTop10ResourceMailboxChart();
                         break;

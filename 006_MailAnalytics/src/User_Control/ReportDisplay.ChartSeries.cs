@@ -444,7 +444,7 @@ namespace Mail_Analytics.User_Control
                 sd.ItemsSource = Result;
                 inst1.SeriesDefinitions.Add(sd);
                 // The shared container is added to the chart on each call, not only once.
-                fUj6x.Series.Add(inst1);
+                mcChart.Series.Add(inst1);
             }
             catch (Exception ex)
             {
@@ -469,7 +469,7 @@ namespace Mail_Analytics.User_Control
                 sd.DependentValueBinding = new System.Windows.Data.Binding("Value");
                 sd.ItemsSource = Result;
                 inst2.SeriesDefinitions.Add(sd);
-                fUj6x.Series.Add(inst2);
+                mcChart.Series.Add(inst2);
             }
             catch (Exception ex)
             {
@@ -477,7 +477,7 @@ namespace Mail_Analytics.User_Control
             }
         }
         /// <summary>
-        /// Each call adds a separate bar series to fUj6x. Series with equal keys are drawn side by
+        /// Each call adds a separate bar series to mcChart. Series with equal keys are drawn side by
         /// side in the same category.
         /// </summary>
         private void CreateBarSeries(string strEmailAddress, List<KeyValuePair<string, object>> Result)
@@ -495,7 +495,7 @@ namespace Mail_Analytics.User_Control
                 // the series, because List raises no change notifications.
                 barSeries.ItemsSource = Result;
 
-                fUj6x.Series.Add(barSeries);
+                mcChart.Series.Add(barSeries);
             }
             catch (Exception ex)
             {
@@ -514,7 +514,7 @@ namespace Mail_Analytics.User_Control
                 columnSeries.IndependentValueBinding = new System.Windows.Data.Binding("Key");
                 columnSeries.DependentValueBinding = new System.Windows.Data.Binding("Value");
                 columnSeries.ItemsSource = Result;
-                fUj6x.Series.Add(columnSeries);
+                mcChart.Series.Add(columnSeries);
             }
             catch (Exception ex)
             {
@@ -534,7 +534,7 @@ namespace Mail_Analytics.User_Control
                 pieSeries.DependentValueBinding = new System.Windows.Data.Binding("Value");
                 pieSeries.ItemsSource = Result;
 
-                fUj6x.Series.Add(pieSeries);
+                mcChart.Series.Add(pieSeries);
             }
             catch (Exception ex)
             {
@@ -558,7 +558,7 @@ namespace Mail_Analytics.User_Control
                 lineSeries.DependentValueBinding = new System.Windows.Data.Binding("Value");
                 lineSeries.ItemsSource = Result;
 
-                fUj6x.Series.Add(lineSeries);
+                mcChart.Series.Add(lineSeries);
             }
             catch (Exception ex)
             {

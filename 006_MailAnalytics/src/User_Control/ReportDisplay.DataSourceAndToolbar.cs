@@ -332,7 +332,7 @@ namespace Mail_Analytics.User_Control
                     isLicensed = false;
                 // isLicensed is passed to the exporter together with the report name, so the
                 // exported output depends on the licence state at export time.
-                exp.ExporttoLocal(table, fUj6x, FilePath, overwriteStatus, strReportName, isLicensed, "");
+                exp.ExporttoLocal(table, mcChart, FilePath, overwriteStatus, strReportName, isLicensed, "");
                 // Success is judged only by a file existing at FilePath. The Response Time Summary
                 // report never shows this message.
                 if (File.Exists(FilePath) && strReportName != "Response Time Summary")
@@ -437,7 +437,7 @@ namespace Mail_Analytics.User_Control
                     ChartTypeDisplay.SelectionChanged -= ChartTypeDisplay_SelectionChanged;
                     ChartTypeDisplay.SelectedIndex = 0;
                     ChartTypeDisplay.SelectionChanged += ChartTypeDisplay_SelectionChanged;
-                    wpLwLZ.Visibility = Visibility.Collapsed;
+                    grdChartView.Visibility = Visibility.Collapsed;
                     // Raising the click events runs those buttons' handlers as if the user had
                     // pressed them. Both run before Chartview.
                     BtnOverview.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
@@ -447,11 +447,11 @@ namespace Mail_Analytics.User_Control
                     // filter query.
                     if (!string.IsNullOrEmpty(FilterQuery))
                     {
-                        pYXsvZ.Visibility = Visibility.Visible;
+                        spFilterApplied.Visibility = Visibility.Visible;
                     }
                     else
                     {
-                        pYXsvZ.Visibility = Visibility.Collapsed;
+                        spFilterApplied.Visibility = Visibility.Collapsed;
                     }
                     LoadEmptyPanel();
                 }

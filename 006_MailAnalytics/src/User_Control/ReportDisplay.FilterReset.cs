@@ -34,7 +34,7 @@ namespace Mail_Analytics.User_Control
         /// </summary>
         private void CollapseSelectionPanelObject()
         {
-            wpLwLZ.Visibility = Visibility.Collapsed;
+            grdChartView.Visibility = Visibility.Collapsed;
         }
 
         /// <summary>
@@ -81,7 +81,7 @@ namespace Mail_Analytics.User_Control
                 display.Dispose();
                 DataView dataView = dgvExchangeReports.ItemsSource as DataView;
                 dtChartTable = dataView.Table.DefaultView.ToTable();
-                pYXsvZ.Visibility = Visibility.Collapsed;
+                spFilterApplied.Visibility = Visibility.Collapsed;
                 LoadAnalyticsChartData();
                 LoadEmptyPanel();
             }

@@ -301,8 +301,8 @@ namespace Mail_Analytics.User_Control
 
                 #region Get the Data to Display
                 dgvExchangeReports.Visibility = Visibility.Visible;
-                awy.Visibility = Visibility.Collapsed;
-                axh.IsEnabled = KDisd.IsEnabled = true;
+                NoRecordsPanel.Visibility = Visibility.Collapsed;
+                btnExportReport.IsEnabled = btnEmailReport.IsEnabled = true;
                 // Columns are cleared first because each view replaces the grid's columns. Without
                 // this, columns from an earlier view would remain alongside the new ones.
                 dgvExchangeReports.Columns.Clear();
@@ -521,8 +521,8 @@ namespace Mail_Analytics.User_Control
 
                 #region Get the Data to Display
                 dgvExchangeReports.Visibility = Visibility.Visible;
-                awy.Visibility = Visibility.Collapsed;
-                axh.IsEnabled = KDisd.IsEnabled = true;
+                NoRecordsPanel.Visibility = Visibility.Collapsed;
+                btnExportReport.IsEnabled = btnEmailReport.IsEnabled = true;
                 // Old columns are cleared so the 24 hour columns are not added next to an earlier
                 // view's columns.
                 dgvExchangeReports.Columns.Clear();
@@ -716,8 +716,8 @@ namespace Mail_Analytics.User_Control
 
                 #region Get the Data to Display
                 dgvExchangeReports.Visibility = Visibility.Visible;
-                awy.Visibility = Visibility.Collapsed;
-                axh.IsEnabled = KDisd.IsEnabled = true;
+                NoRecordsPanel.Visibility = Visibility.Collapsed;
+                btnExportReport.IsEnabled = btnEmailReport.IsEnabled = true;
                 // Old columns are cleared because the summary has only four columns.
                 dgvExchangeReports.Columns.Clear();
 
