@@ -178,7 +178,7 @@ namespace Mail_Analytics
 
             pbStatus.Visibility = Visibility.Hidden;
             lblStatus.Visibility = Visibility.Collapsed;
-            vywucZ.IsEnabled = true;
+            btnRefreshUser.IsEnabled = true;
 
             // Drops the reference held in amu when this reset runs.
             if (amu != null)
@@ -190,19 +190,19 @@ namespace Mail_Analytics
                 lblNoDataFound.BringIntoView();
                 lblRowCount.Content = string.Empty;
                 ChkSelectAll.IsEnabled = false;
-                AmSZo.IsEnabled = false;
+                btnSearchUser.IsEnabled = false;
             }
             else
             {
                 lblNoDataFound.Visibility = Visibility.Collapsed;
                 generatebutton.IsEnabled = true;
                 ChkSelectAll.IsEnabled = true;
-                AmSZo.IsEnabled = true;
+                btnSearchUser.IsEnabled = true;
             }
 
-            anl.Visibility = Visibility.Visible;
+            spLastUpdated.Visibility = Visibility.Visible;
             lblLastUpdatedTime.Visibility = Visibility.Visible;
-            ann.IsEnabled = true;
+            spUserPickers.IsEnabled = true;
             pbStatus.IsIndeterminate = false;
             lblRowCount.Visibility = Visibility.Visible;
 
@@ -229,14 +229,14 @@ namespace Mail_Analytics
         {
             lblRowCount.Visibility = Visibility.Collapsed;
             lblNoDataFound.Visibility = Visibility.Collapsed;
-            anl.Visibility = Visibility.Visible;
+            spLastUpdated.Visibility = Visibility.Visible;
             lblLastUpdatedTime.Visibility = Visibility.Visible;
-            vywucZ.IsEnabled = true;
+            btnRefreshUser.IsEnabled = true;
             lvwSelectedUsers.ItemsSource = null;
             UserCollection.Clear();
-            ann.IsEnabled = false;
-            anw.IsChecked = false;
-            anw.Visibility = Visibility.Visible;
+            spUserPickers.IsEnabled = false;
+            chkIncludeDeletedItems.IsChecked = false;
+            chkIncludeDeletedItems.Visibility = Visibility.Visible;
             // The handler is detached while the select-all box is unchecked in code, so resetting
             // does not trigger the unselect-all logic; it is reattached right after.
             ChkSelectAll.Unchecked -= ChkSelectAll_Unchecked;
@@ -325,7 +325,7 @@ namespace Mail_Analytics
                 cacheTableName = "Cache_AllGroups";
                 EnumerateRecipients();
 
-                vywucZ.IsEnabled = false;
+                btnRefreshUser.IsEnabled = false;
                 RefreshGroupUsers = true;
                 SelectedListBoxItem = "Group Users";
                 GroupSelectionDialog userListDlg =
@@ -338,7 +338,7 @@ namespace Mail_Analytics
                 userListDlg.RefreshGroups = RefreshGroupUsers;
                 userListDlg.ShowDialog();
                 RefreshGroupUsers = true;
-                ann.IsEnabled = true;
+                spUserPickers.IsEnabled = true;
                 // A fresh table is created so that when no groups were chosen the row count below
                 // is zero and the empty-state panel is shown.
                 DT = new DataTable();
@@ -444,7 +444,7 @@ namespace Mail_Analytics
                         lblLastUpdatedTime.Content = lastUpdatedTime.ToString();
                         generatebutton.IsEnabled = true;
                         ChkSelectAll.IsEnabled = true;
-                        AmSZo.IsEnabled = true;
+                        btnSearchUser.IsEnabled = true;
                         lblRowCount.Visibility = Visibility.Visible;
                         pbStatus.Visibility = Visibility.Hidden;
                         // The count shown uses UserCollection, which was cleared in
@@ -504,7 +504,7 @@ namespace Mail_Analytics
                 loadingInitial();
                 SelectedListBoxItem = "User Attributes";
 
-                vywucZ.IsEnabled = false;
+                btnRefreshUser.IsEnabled = false;
                 attachsearch = new UserAttributeMain();
 
                 // License data must exist before the attribute dialog can fill its license combo,
@@ -534,7 +534,7 @@ namespace Mail_Analytics
                 attachsearch.IncludeAllUsers = true;
                 attachsearch.ShowDialog();
 
-                ann.IsEnabled = true;
+                spUserPickers.IsEnabled = true;
                 // The dialog's AND/OR choice is copied into this window; if neither is set the
                 // previous values are kept.
                 if (UserAttributeMain.ANDCondition)
@@ -729,9 +729,9 @@ namespace Mail_Analytics
                 Reports = 4;
                 SelectedListBoxItem = "Public Folders";
                 cacheTableName = "Cache_Analytics_PublicFolders";
-                // Public folders hide and uncheck the anw option before loading.
-                anw.IsChecked = false;
-                anw.Visibility = Visibility.Collapsed;
+                // Public folders hide and uncheck the chkIncludeDeletedItems option before loading.
+                chkIncludeDeletedItems.IsChecked = false;
+                chkIncludeDeletedItems.Visibility = Visibility.Collapsed;
                 GenerateReport();
 
                 backgroundworker_getusers = new BackgroundWorker();
@@ -887,9 +887,9 @@ namespace Mail_Analytics
 
                     lblRowCount.Visibility = Visibility.Collapsed;
                     lblNoDataFound.Visibility = Visibility.Collapsed;
-                    ann.IsEnabled = true;
-                    vywucZ.IsEnabled = true;
-                    AmSZo.IsEnabled = true;
+                    spUserPickers.IsEnabled = true;
+                    btnRefreshUser.IsEnabled = true;
+                    btnSearchUser.IsEnabled = true;
                     lblRowCount.Visibility = Visibility.Visible;
 
                     // Items.Count is read after ItemsSource was replaced above, so it reflects the
@@ -901,14 +901,14 @@ namespace Mail_Analytics
                         lblNoDataFound.BringIntoView();
                         lblRowCount.Content = string.Empty;
                         ChkSelectAll.IsEnabled = false;
-                        AmSZo.IsEnabled = false;
+                        btnSearchUser.IsEnabled = false;
                     }
                     else
                     {
                         lblNoDataFound.Visibility = Visibility.Collapsed;
                         generatebutton.IsEnabled = true;
                         ChkSelectAll.IsEnabled = true;
-                        AmSZo.IsEnabled = true;
+                        btnSearchUser.IsEnabled = true;
                     }
 
                     if (Reports == 0)

@@ -62,11 +62,11 @@ namespace Mail_Analytics
 
                 if (Valuestore.UseSameMailbox == true)
                 {
-                    peLjMZ.IsChecked = true;
+                    chkUseSameMailbox.IsChecked = true;
                 }
                 else
                 {
-                    peLjMZ.IsChecked = false;
+                    chkUseSameMailbox.IsChecked = false;
                 }
 
                 // coll stays empty when UserSelectionColl is null, so the count shown below is
@@ -83,20 +83,20 @@ namespace Mail_Analytics
                 // the stored strings must equal those tags exactly.
                 if (lstSelectedMailbox.Count > 0)
                 {
-                    if (lstSelectedMailbox.Contains(anw.Tag.ToString()))
+                    if (lstSelectedMailbox.Contains(chkIncludeDeletedItems.Tag.ToString()))
                     {
-                        anw.IsChecked = true;
+                        chkIncludeDeletedItems.IsChecked = true;
                     }
 
-                    if (lstSelectedMailbox.Contains(OasiH.Tag.ToString()))
+                    if (lstSelectedMailbox.Contains(chkAllMessageFolders.Tag.ToString()))
                     {
-                        OasiH.IsChecked = true;
+                        chkAllMessageFolders.IsChecked = true;
                     }
                 }
 
                 LoadDateFilterCriteria(strSelectedDateRange, strSelectedDateValue, strSelectedTimeValue);
-                LoadSelectedSearchFilterCriteria(lstSelectedSubject, OCReJZ, nrgqw);
-                LoadSelectedSearchFilterCriteria(lstSelectedBody, MaRut, aqa);
+                LoadSelectedSearchFilterCriteria(lstSelectedSubject, cmbSubject, txtSubject);
+                LoadSelectedSearchFilterCriteria(lstSelectedBody, cmbBodyKeyword, txtBodyKeyword);
             }
             catch (Exception ex)
             {
@@ -164,26 +164,26 @@ namespace Mail_Analytics
                 // unticks and disables it and resets it to the first entry.
                 if (!string.IsNullOrEmpty(SelectedTimeValue))
                 {
-                    apu.IsChecked = true;
-                    apv.IsEnabled = true;
+                    chkSummarize.IsChecked = true;
+                    cmbSummarizedBy.IsEnabled = true;
                     switch (SelectedTimeValue.ToLower())
                     {
                         case "hour of day":
-                            apv.SelectedIndex = 0;
+                            cmbSummarizedBy.SelectedIndex = 0;
                             break;
                         case "day of week":
-                            apv.SelectedIndex = 1;
+                            cmbSummarizedBy.SelectedIndex = 1;
                             break;
                         case "day":
-                            apv.SelectedIndex = 2;
+                            cmbSummarizedBy.SelectedIndex = 2;
                             break;
                         case "week":
-                            apv.SelectedIndex = 3;
+                            cmbSummarizedBy.SelectedIndex = 3;
                             break;
                         default:
-                            apu.IsChecked = false;
-                            apv.IsEnabled = false;
-                            apv.SelectedIndex = 0;
+                            chkSummarize.IsChecked = false;
+                            cmbSummarizedBy.IsEnabled = false;
+                            cmbSummarizedBy.SelectedIndex = 0;
                             break;
                     }
                 }

@@ -241,7 +241,7 @@ namespace Mail_Analytics
             {
                 var foundrecord = false;
                 var defaltrow = new List<ListviewCol>();
-                var find = H39LjZ.Text.Trim();
+                var find = txtSearchUser.Text.Trim();
                 foreach (var user in lvwSelectedUsers.Items)
                 {
                     try
@@ -359,26 +359,26 @@ namespace Mail_Analytics
                 if (iCurrentIndex == 1)
                 {
                     lblRowCount.Visibility = Visibility.Collapsed;
-                    ank.Visibility = Visibility.Collapsed;
-                    any.Visibility = Visibility.Collapsed;
+                    grdMailboxSelection.Visibility = Visibility.Collapsed;
+                    grdReportCriteria.Visibility = Visibility.Collapsed;
 
-                    arl.Visibility = Visibility.Collapsed;
-                    arh.Visibility = Visibility.Collapsed;
+                    spRecipientPickers.Visibility = Visibility.Collapsed;
+                    dockMailboxList.Visibility = Visibility.Collapsed;
                     arf.Visibility = Visibility.Collapsed;
-                    XaqKdZ.Visibility = Visibility.Collapsed;
+                    spFolderSelection.Visibility = Visibility.Collapsed;
 
 
-                    any.Visibility = Visibility.Visible;
+                    grdReportCriteria.Visibility = Visibility.Visible;
                     backbutton.IsEnabled = true;
                     generatebutton.IsEnabled = true;
 
-                    SqCfzZ.Visibility = Visibility.Visible;
-                    apa.Visibility = Visibility.Visible;
+                    spSubjectFilter.Visibility = Visibility.Visible;
+                    spBodyFilter.Visibility = Visibility.Visible;
                     // The non-working-hours report hides these two controls on the criteria page.
                     if (strReportId == "Mails_ON_Nw_Hours")
                     {
-                        SqCfzZ.Visibility = Visibility.Collapsed;
-                        apa.Visibility = Visibility.Collapsed;
+                        spSubjectFilter.Visibility = Visibility.Collapsed;
+                        spBodyFilter.Visibility = Visibility.Collapsed;
 
                     }
 
@@ -423,13 +423,13 @@ namespace Mail_Analytics
         {
             if (iCurrentIndex == 0)
             {
-                tTEI9Z.Content = "Recipient Mailboxes";
-                anj.Content = "Select the recipient mailboxes to fetch mail items";
+                lblWizardTitle.Content = "Recipient Mailboxes";
+                lblWizardDescription.Content = "Select the recipient mailboxes to fetch mail items";
             }
             else if (iCurrentIndex == 1)
             {
-                tTEI9Z.Content = "Report Criteria";
-                anj.Content = "Select report criteria for which you want to view mail items";
+                lblWizardTitle.Content = "Report Criteria";
+                lblWizardDescription.Content = "Select report criteria for which you want to view mail items";
 
             }
 
@@ -710,9 +710,9 @@ namespace Mail_Analytics
             {
                 // When the time option is off, the value is set to empty, so a time range from an
                 // earlier pass does not persist.
-                if (apu.IsChecked == true)
+                if (chkSummarize.IsChecked == true)
                 {
-                    MailSuite.Support.Valuestore.strAnalyticsTimeValue = apv.Text.Trim();
+                    MailSuite.Support.Valuestore.strAnalyticsTimeValue = cmbSummarizedBy.Text.Trim();
                 }
                 else
                 {

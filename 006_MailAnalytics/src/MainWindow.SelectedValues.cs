@@ -26,7 +26,7 @@ namespace Mail_Analytics
             MailSuite.Support.Valuestore.lstAnalyticsMailboxFolder = new List<string>();
 
             // Public Folders uses only the "publicfolders" entry, so the report-specific folders
-            // and the anw option are skipped. OasiH is still added below.
+            // and the chkIncludeDeletedItems option are skipped. chkAllMessageFolders is still added below.
             if (SelectedListBoxItem == "Public Folders")
             {
                 MailSuite.Support.Valuestore.lstAnalyticsMailboxFolder.Add("publicfolders");
@@ -45,13 +45,13 @@ namespace Mail_Analytics
                 }
                 else if (strReportId == "Mails_ON_Nw_Hours")
                 {
-                    // For this report, if neither aob nor I3ILoZ is checked, no base folder is
+                    // For this report, if neither rdoInbox nor rdoSentItems is checked, no base folder is
                     // added. The list may then be empty, or hold only the optional Tag entries.
-                    if (aob.IsChecked == true)
+                    if (rdoInbox.IsChecked == true)
                     {
                         MailSuite.Support.Valuestore.lstAnalyticsMailboxFolder.Add("inbox");
                     }
-                    else if (I3ILoZ.IsChecked == true)
+                    else if (rdoSentItems.IsChecked == true)
                     {
                         MailSuite.Support.Valuestore.lstAnalyticsMailboxFolder.Add("sentitems");
                     }
@@ -62,17 +62,17 @@ namespace Mail_Analytics
                     MailSuite.Support.Valuestore.lstAnalyticsMailboxFolder.Add("sentitems");
                 }
 
-                // anw is added only for mailbox-type selections. Its Tag text is used directly as
+                // chkIncludeDeletedItems is added only for mailbox-type selections. Its Tag text is used directly as
                 // a folder name.
-                if (anw.IsChecked == true)
+                if (chkIncludeDeletedItems.IsChecked == true)
                 {
-                    MailSuite.Support.Valuestore.lstAnalyticsMailboxFolder.Add(anw.Tag.ToString());
+                    MailSuite.Support.Valuestore.lstAnalyticsMailboxFolder.Add(chkIncludeDeletedItems.Tag.ToString());
                 }
             }
 
-            if (OasiH.IsChecked == true)
+            if (chkAllMessageFolders.IsChecked == true)
             {
-                MailSuite.Support.Valuestore.lstAnalyticsMailboxFolder.Add(OasiH.Tag.ToString());
+                MailSuite.Support.Valuestore.lstAnalyticsMailboxFolder.Add(chkAllMessageFolders.Tag.ToString());
             }
         }
 
@@ -142,12 +142,12 @@ namespace Mail_Analytics
             {
                 MailSuite.Support.Valuestore.lstAnalyticsSubject = new List<string>();
 
-                if (!string.IsNullOrEmpty(nrgqw.Text.Trim()))
+                if (!string.IsNullOrEmpty(txtSubject.Text.Trim()))
                 {
                     string strGetSubject = string.Empty;
 
-                    string strFilterName = OCReJZ.Text.Trim();
-                    string strKeyword = nrgqw.Text.Trim();
+                    string strFilterName = cmbSubject.Text.Trim();
+                    string strKeyword = txtSubject.Text.Trim();
 
                     // The stored entry pairs the filter name with the keyword, e.g. "Contains:
                     // invoice". A blank keyword leaves the list empty, even if a filter name is
@@ -169,12 +169,12 @@ namespace Mail_Analytics
             {
                 MailSuite.Support.Valuestore.lstAnalyticsBodykeyword = new List<string>();
 
-                if (!string.IsNullOrEmpty(aqa.Text.Trim()))
+                if (!string.IsNullOrEmpty(txtBodyKeyword.Text.Trim()))
                 {
                     string strGetBody = string.Empty;
 
-                    string strFilterName = MaRut.Text.Trim();
-                    string strKeyword = aqa.Text.Trim();
+                    string strFilterName = cmbBodyKeyword.Text.Trim();
+                    string strKeyword = txtBodyKeyword.Text.Trim();
 
                     // Same format as the subject filter: "<filter>: <keyword>". An empty or
                     // all-whitespace keyword adds nothing.
@@ -207,27 +207,27 @@ namespace Mail_Analytics
                 {
                     // The check passes if either box has text. A "between" filter then still needs
                     // both boxes to parse as integers.
-                    if (!string.IsNullOrEmpty(RAlKvZ.Text.Trim()) || !string.IsNullOrEmpty(aqi.Text.Trim()))
+                    if (!string.IsNullOrEmpty(txtSizeFromValue.Text.Trim()) || !string.IsNullOrEmpty(txtMailSizeToValue.Text.Trim()))
                     {
-                        if (aqg.Text.Trim() == "between")
+                        if (cmbMailSizeCondition.Text.Trim() == "between")
                         {
                             int intTest = 0, intTest1 = 0;
 
                             // Both values are parsed before either is reported. The first box's
                             // error wins, and focus moves to the box that failed.
-                            bool blnFirstValidation = int.TryParse(RAlKvZ.Text.Trim(), out intTest);
-                            blnSecondValidation = int.TryParse(aqi.Text.Trim(), out intTest1);
+                            bool blnFirstValidation = int.TryParse(txtSizeFromValue.Text.Trim(), out intTest);
+                            blnSecondValidation = int.TryParse(txtMailSizeToValue.Text.Trim(), out intTest1);
 
                             if (!blnFirstValidation)
                             {
                                 System.Windows.MessageBox.Show("Entered value is not valid", "Size Filter", MessageBoxButton.OK, MessageBoxImage.Warning);
-                                RAlKvZ.Focus();
+                                txtSizeFromValue.Focus();
                                 blnReturnResult = false;
                             }
                             else if (!blnSecondValidation)
                             {
                                 System.Windows.MessageBox.Show("Entered value is not valid", "Size Filter", MessageBoxButton.OK, MessageBoxImage.Warning);
-                                aqi.Focus();
+                                txtMailSizeToValue.Focus();
                                 blnReturnResult = false;
                             }
                             else
@@ -235,24 +235,24 @@ namespace Mail_Analytics
                                 // For a between filter the text reads e.g. "between: 10 KB to 20
                                 // KB". The two values are not compared, so a larger first value is
                                 // kept as entered.
-                                MailSuite.Support.Valuestore.strAnalyticsSize = string.Format("{0}: {1} {2} to {3} {4}", aqg.Text.Trim(), RAlKvZ.Text.Trim(), aqh.Text.Trim(), aqi.Text.Trim(), i1AERZ.Text.Trim());
+                                MailSuite.Support.Valuestore.strAnalyticsSize = string.Format("{0}: {1} {2} to {3} {4}", cmbMailSizeCondition.Text.Trim(), txtSizeFromValue.Text.Trim(), cmbMailSizeFromUnit.Text.Trim(), txtMailSizeToValue.Text.Trim(), cmbSizeToUnit.Text.Trim());
                             }
                         }
                         else
                         {
                             int intTest = 0;
 
-                            if (!int.TryParse(RAlKvZ.Text.Trim(), out intTest))
+                            if (!int.TryParse(txtSizeFromValue.Text.Trim(), out intTest))
                             {
                                 System.Windows.MessageBox.Show("Entered value is not valid", "Size Filter", MessageBoxButton.OK, MessageBoxImage.Warning);
-                                RAlKvZ.Focus();
+                                txtSizeFromValue.Focus();
                                 blnReturnResult = false;
                             }
                             else
                             {
                                 // A single-value filter reads e.g. "greater than: 5 MB". Only the
                                 // first box is used, and the second box is ignored.
-                                MailSuite.Support.Valuestore.strAnalyticsSize = string.Format("{0}: {1} {2}", aqg.Text.Trim(), RAlKvZ.Text.Trim(), aqh.Text.Trim());
+                                MailSuite.Support.Valuestore.strAnalyticsSize = string.Format("{0}: {1} {2}", cmbMailSizeCondition.Text.Trim(), txtSizeFromValue.Text.Trim(), cmbMailSizeFromUnit.Text.Trim());
                             }
                         }
 
@@ -292,47 +292,47 @@ namespace Mail_Analytics
                 bool blnSecondValidation = true;
 
 
-                if (!string.IsNullOrEmpty(aqo.Text.Trim()) || !string.IsNullOrEmpty(aqq.Text.Trim()))
+                if (!string.IsNullOrEmpty(txtAttachSizeFromValue.Text.Trim()) || !string.IsNullOrEmpty(txtAttachSizeToValue.Text.Trim()))
                 {
-                    if (aqn.Text.Trim() == "between")
+                    if (cmbAttachSizeCondition.Text.Trim() == "between")
                     {
                         int intTest = 0, intTest1 = 0;
 
-                        bool blnFirstValidation = int.TryParse(aqo.Text.Trim(), out intTest);
-                        blnSecondValidation = int.TryParse(aqq.Text.Trim(), out intTest1);
+                        bool blnFirstValidation = int.TryParse(txtAttachSizeFromValue.Text.Trim(), out intTest);
+                        blnSecondValidation = int.TryParse(txtAttachSizeToValue.Text.Trim(), out intTest1);
 
                         if (!blnFirstValidation)
                         {
                             System.Windows.MessageBox.Show("Entered value is not valid", "Size Filter", MessageBoxButton.OK, MessageBoxImage.Warning);
-                            aqo.Focus();
+                            txtAttachSizeFromValue.Focus();
                             blnReturnResult = false;
                         }
                         else if (!blnSecondValidation)
                         {
                             System.Windows.MessageBox.Show("Entered value is not valid", "Size Filter", MessageBoxButton.OK, MessageBoxImage.Warning);
-                            aqq.Focus();
+                            txtAttachSizeToValue.Focus();
                             blnReturnResult = false;
                         }
                         else
                         {
                             // Example result: "between: 1 MB to 5 MB". The values are not
                             // range-checked or ordered.
-                            MailSuite.Support.Valuestore.strAnalyticsAttachmentSize = string.Format("{0}: {1} {2} to {3} {4}", aqn.Text.Trim(), aqo.Text.Trim(), eDgJQZ.Text.Trim(), aqq.Text.Trim(), aqr.Text.Trim());
+                            MailSuite.Support.Valuestore.strAnalyticsAttachmentSize = string.Format("{0}: {1} {2} to {3} {4}", cmbAttachSizeCondition.Text.Trim(), txtAttachSizeFromValue.Text.Trim(), cmbAttachSizeFromUnit.Text.Trim(), txtAttachSizeToValue.Text.Trim(), cmbAttachSizeToUnit.Text.Trim());
                         }
                     }
                     else
                     {
                         int intTest = 0;
 
-                        if (!int.TryParse(aqo.Text.Trim(), out intTest))
+                        if (!int.TryParse(txtAttachSizeFromValue.Text.Trim(), out intTest))
                         {
                             System.Windows.MessageBox.Show("Entered value is not valid", "Size Filter", MessageBoxButton.OK, MessageBoxImage.Warning);
-                            aqo.Focus();
+                            txtAttachSizeFromValue.Focus();
                             blnReturnResult = false;
                         }
                         else
                         {
-                            MailSuite.Support.Valuestore.strAnalyticsAttachmentSize = string.Format("{0}: {1} {2}", aqn.Text.Trim(), aqo.Text.Trim(), eDgJQZ.Text.Trim());
+                            MailSuite.Support.Valuestore.strAnalyticsAttachmentSize = string.Format("{0}: {1} {2}", cmbAttachSizeCondition.Text.Trim(), txtAttachSizeFromValue.Text.Trim(), cmbAttachSizeFromUnit.Text.Trim());
                         }
                     }
 
@@ -430,9 +430,9 @@ namespace Mail_Analytics
 
                 DT.Rows.Clear();
 
-                vywucZ.IsEnabled = false;
+                btnRefreshUser.IsEnabled = false;
                 generatebutton.IsEnabled = false;
-                ann.IsEnabled = false;
+                spUserPickers.IsEnabled = false;
 
                 // Reports and the cache name are picked from the list type, and that cache is
                 // cleared before reloading. Any other selection counts as mailboxes.
@@ -706,12 +706,12 @@ namespace Mail_Analytics
 
                 try
                 {
-                    any.Visibility = Visibility.Collapsed;
+                    grdReportCriteria.Visibility = Visibility.Collapsed;
                     arf.Visibility = Visibility.Collapsed;
-                    arl.Visibility = Visibility.Visible;
-                    ank.Visibility = Visibility.Visible;
-                    arh.Visibility = Visibility.Visible;
-                    XaqKdZ.Visibility = Visibility.Collapsed;
+                    spRecipientPickers.Visibility = Visibility.Visible;
+                    grdMailboxSelection.Visibility = Visibility.Visible;
+                    dockMailboxList.Visibility = Visibility.Visible;
+                    spFolderSelection.Visibility = Visibility.Collapsed;
                     backbutton.IsEnabled = false;
                     lblRowCount.Visibility = Visibility.Visible;
 
@@ -748,28 +748,28 @@ namespace Mail_Analytics
         {
             try
             {
-                apv.Items.Clear();
+                cmbSummarizedBy.Items.Clear();
 
                 if (strValue == 1)
                 {
-                    apv.Items.Add("Hour of day");
+                    cmbSummarizedBy.Items.Add("Hour of day");
                 }
                 else if (strValue == 2)
                 {
-                    apv.Items.Add("Hour of day");
-                    apv.Items.Add("Day of week");
-                    apv.Items.Add("Day");
+                    cmbSummarizedBy.Items.Add("Hour of day");
+                    cmbSummarizedBy.Items.Add("Day of week");
+                    cmbSummarizedBy.Items.Add("Day");
                 }
                 else if (strValue == 3)
                 {
-                    apv.Items.Add("Hour of day");
-                    apv.Items.Add("Day of week");
-                    apv.Items.Add("Day");
-                    apv.Items.Add("Week");
+                    cmbSummarizedBy.Items.Add("Hour of day");
+                    cmbSummarizedBy.Items.Add("Day of week");
+                    cmbSummarizedBy.Items.Add("Day");
+                    cmbSummarizedBy.Items.Add("Week");
                 }
 
                 // Any other value leaves the list empty. Selecting index 0 then selects nothing.
-                apv.SelectedIndex = 0;
+                cmbSummarizedBy.SelectedIndex = 0;
             }
             catch (Exception ex)
             {
