@@ -22,119 +22,119 @@ namespace Mail_Analytics
 		{
 			try
 			{
-				yo.Visibility = Visibility.Visible;
+				spFilterPane.Visibility = Visibility.Visible;
 
 				//Date range 
-				zl.Visibility = Visibility.Collapsed;
+				spDateRange.Visibility = Visibility.Collapsed;
 
 				//Internal, External, Shared, Group, Distribution List
-				zt.Visibility = Visibility.Collapsed;
-				OxbOgZ.Visibility = Visibility.Collapsed;
-				aay.Visibility = Visibility.Collapsed;
-				abc.Visibility = Visibility.Collapsed;
-				acg.Visibility = Visibility.Collapsed;
-				abl.Visibility = Visibility.Collapsed;
-				acc.Visibility = Visibility.Collapsed;
-				za.Visibility = Visibility.Collapsed;
+				spMailboxType.Visibility = Visibility.Collapsed;
+				spSenderOptions.Visibility = Visibility.Collapsed;
+				spConversationOptions.Visibility = Visibility.Collapsed;
+				spRecipientOptions.Visibility = Visibility.Collapsed;
+				tabFilterSelection.Visibility = Visibility.Collapsed;
+				spAttachmentOptions.Visibility = Visibility.Collapsed;
+				spTrendOptions.Visibility = Visibility.Collapsed;
+				spNonWorkingHoursOptions.Visibility = Visibility.Collapsed;
 
 
-				// Inbound and outbound mail reports show only the mailbox type panel, and aaw
+				// Inbound and outbound mail reports show only the mailbox type panel, and cmbTimeGrouping
 				// stays disabled until the schedule check box turns it on.
 				if (reoprId == "mailinbound" || reoprId== "mailoutbound" || reoprId == "mailinoutbound")
 				{
-					zt.Visibility= Visibility.Visible;
-					aaw.IsEnabled = false;
+					spMailboxType.Visibility= Visibility.Visible;
+					cmbTimeGrouping.IsEnabled = false;
 				}
 				else if (reoprId == "Mails_ON_Nw_Hours")
 				{
-					zt.Visibility = Visibility.Visible;
-					za.Visibility = Visibility.Visible;
+					spMailboxType.Visibility = Visibility.Visible;
+					spNonWorkingHoursOptions.Visibility = Visibility.Visible;
 					chkAdditionalFolder.Visibility= Visibility.Collapsed;
-					aaw.IsEnabled = false;
+					cmbTimeGrouping.IsEnabled = false;
                 }
 				else if (reoprId == "MA1" || reoprId == "MAS1" || reoprId == "MAA2")
 				{
-					zl.Visibility = Visibility.Visible;
-					zt.Visibility = Visibility.Visible;
-					OxbOgZ.Visibility = Visibility.Visible;
+					spDateRange.Visibility = Visibility.Visible;
+					spMailboxType.Visibility = Visibility.Visible;
+					spSenderOptions.Visibility = Visibility.Visible;
 					
 				}
 				else if (reoprId == "MA3")
 				{
-					zl.Visibility = Visibility.Visible;
-					zt.Visibility = Visibility.Visible;
-					aay.Visibility= Visibility.Visible;
+					spDateRange.Visibility = Visibility.Visible;
+					spMailboxType.Visibility = Visibility.Visible;
+					spConversationOptions.Visibility= Visibility.Visible;
 				}
 				else if (reoprId == "MA2")
 				{
-					zl.Visibility = Visibility.Visible;
-					zt.Visibility = Visibility.Visible;
-					abc.Visibility= Visibility.Visible;
+					spDateRange.Visibility = Visibility.Visible;
+					spMailboxType.Visibility = Visibility.Visible;
+					spRecipientOptions.Visibility= Visibility.Visible;
 				}
 				else if (reoprId == "MA7")
 				{
-					zl.Visibility = Visibility.Visible;
-					zt.Visibility = Visibility.Visible;
-					aaw.IsEnabled = false;
+					spDateRange.Visibility = Visibility.Visible;
+					spMailboxType.Visibility = Visibility.Visible;
+					cmbTimeGrouping.IsEnabled = false;
 				}
 				else if (reoprId == "MA4")
 				{
-					zl.Visibility = Visibility.Visible;
-					zt.Visibility = Visibility.Visible;
-					acc.Visibility = Visibility.Visible;
+					spDateRange.Visibility = Visibility.Visible;
+					spMailboxType.Visibility = Visibility.Visible;
+					spTrendOptions.Visibility = Visibility.Visible;
 				}
 				else if (reoprId == "MA5" || reoprId == "MA6")
 				{
-					zl.Visibility = Visibility.Visible;
-					zt.Visibility = Visibility.Visible;
+					spDateRange.Visibility = Visibility.Visible;
+					spMailboxType.Visibility = Visibility.Visible;
 				}
 				else if (reoprId == "MA15")
 				{
-					zl.Visibility = Visibility.Visible;
-					zt.Visibility= Visibility.Visible;
-					abl.Visibility = Visibility.Visible;
+					spDateRange.Visibility = Visibility.Visible;
+					spMailboxType.Visibility= Visibility.Visible;
+					spAttachmentOptions.Visibility = Visibility.Visible;
 				}
 				else if (reoprId == "MAA1")
 				{
-					zl.Visibility = Visibility.Visible;
-					zt.Visibility = Visibility.Visible;
+					spDateRange.Visibility = Visibility.Visible;
+					spMailboxType.Visibility = Visibility.Visible;
 				}
 				else if (reoprId == "MAA3")
 				{
-					zl.Visibility = Visibility.Visible;
-					zt.Visibility = Visibility.Visible;
-					abl.Visibility = Visibility.Visible;
-					abn.Visibility= Visibility.Collapsed;
-					abt.Visibility = Visibility.Collapsed;
-					aby.Visibility = Visibility.Visible;
+					spDateRange.Visibility = Visibility.Visible;
+					spMailboxType.Visibility = Visibility.Visible;
+					spAttachmentOptions.Visibility = Visibility.Visible;
+					spAttachmentFilter1.Visibility= Visibility.Collapsed;
+					spAttachmentFilter2.Visibility = Visibility.Collapsed;
+					spAttachmentFilter3.Visibility = Visibility.Visible;
 				}
 				else if (reoprId == "MAA4")
 				{
-					zl.Visibility = Visibility.Visible;
-					zt.Visibility = Visibility.Visible;
-					abl.Visibility = Visibility.Visible;
-					abn.Visibility = Visibility.Collapsed;
-					abt.Visibility = Visibility.Visible;
-					aby.Visibility = Visibility.Collapsed;
+					spDateRange.Visibility = Visibility.Visible;
+					spMailboxType.Visibility = Visibility.Visible;
+					spAttachmentOptions.Visibility = Visibility.Visible;
+					spAttachmentFilter1.Visibility = Visibility.Collapsed;
+					spAttachmentFilter2.Visibility = Visibility.Visible;
+					spAttachmentFilter3.Visibility = Visibility.Collapsed;
 				}
 				else if (reoprId == "MAA5")
 				{
-					zl.Visibility = Visibility.Visible;
-					zt.Visibility = Visibility.Visible;
-					abl.Visibility = Visibility.Visible;
-					abn.Visibility = Visibility.Visible;
-					abt.Visibility = Visibility.Collapsed;
-					aby.Visibility = Visibility.Collapsed;
+					spDateRange.Visibility = Visibility.Visible;
+					spMailboxType.Visibility = Visibility.Visible;
+					spAttachmentOptions.Visibility = Visibility.Visible;
+					spAttachmentFilter1.Visibility = Visibility.Visible;
+					spAttachmentFilter2.Visibility = Visibility.Collapsed;
+					spAttachmentFilter3.Visibility = Visibility.Collapsed;
 				}
 				else
 				{
-					zl.Visibility = Visibility.Visible;
-					zt.Visibility = Visibility.Visible;
+					spDateRange.Visibility = Visibility.Visible;
+					spMailboxType.Visibility = Visibility.Visible;
 				}
 				// Hides the date-range panel for every report type, undoing any branch above that
 				// showed it; the panel shown earlier is never left visible when this method
 				// returns.
-				zl.Visibility = Visibility.Collapsed;
+				spDateRange.Visibility = Visibility.Collapsed;
 
 				
 			}
@@ -163,9 +163,9 @@ namespace Mail_Analytics
 		{
 			try
 			{
-				RAlKvZ.Clear();
-				abj.Clear();
-				switch (abh.SelectedIndex)
+				txtSizeFromValue.Clear();
+				txtSizeToValue.Clear();
+				switch (cmbSizeCondition.SelectedIndex)
 				{
 					//User entered some value for condition : greater than/ lesser than/ equal/blank
 					case 0:
@@ -173,17 +173,17 @@ namespace Mail_Analytics
 					case 3:
 					case 4:
 					case 5:
-						RAlKvZ.IsEnabled = true;
-						abj.IsEnabled = false;
-						abi.IsEnabled = true;
-						i1AERZ.IsEnabled = false;
+						txtSizeFromValue.IsEnabled = true;
+						txtSizeToValue.IsEnabled = false;
+						cmbSizeFromUnit.IsEnabled = true;
+						cmbSizeToUnit.IsEnabled = false;
 						break;
 					// range was checked, so enable the txfields and combofields
 					case 1:
-						RAlKvZ.IsEnabled = true;
-						abj.IsEnabled = true;
-						abi.IsEnabled = true;
-						i1AERZ.IsEnabled = true;
+						txtSizeFromValue.IsEnabled = true;
+						txtSizeToValue.IsEnabled = true;
+						cmbSizeFromUnit.IsEnabled = true;
+						cmbSizeToUnit.IsEnabled = true;
 						break;
 				}
 			}
@@ -201,17 +201,17 @@ namespace Mail_Analytics
 		{
 			try
 			{
-				if (acg.SelectedIndex == 0)
+				if (tabFilterSelection.SelectedIndex == 0)
 				{
-					XaqKdZ.Visibility = Visibility.Visible;
-					yz.Visibility = Visibility.Collapsed;
+					spFolderSelection.Visibility = Visibility.Visible;
+					spDateRangeContent.Visibility = Visibility.Collapsed;
 					TabDateRange = false;
 					TabFolder = true;
 				}
-				else if (acg.SelectedIndex == 1)
+				else if (tabFilterSelection.SelectedIndex == 1)
 				{
-					yz.Visibility = Visibility.Visible;
-					XaqKdZ.Visibility = Visibility.Collapsed;
+					spDateRangeContent.Visibility = Visibility.Visible;
+					spFolderSelection.Visibility = Visibility.Collapsed;
 					TabDateRange = true;
 					TabFolder = false;
 				}
@@ -230,32 +230,32 @@ namespace Mail_Analytics
 		{
 			try
 			{
-				abp.Clear();
-				abr.Clear();
-				switch (abo.SelectedIndex)
+				txtAttachmentSizeFromValue.Clear();
+				txtAttachmentSizeToValue.Clear();
+				switch (cmbAttachmentSizeCondition.SelectedIndex)
 				{
 					case 0:
-						abp.IsEnabled = false;
-						abr.IsEnabled = false;
-						eDgJQZ.IsEnabled = false;
-						abs.IsEnabled = false;
+						txtAttachmentSizeFromValue.IsEnabled = false;
+						txtAttachmentSizeToValue.IsEnabled = false;
+						cmbAttachSizeFromUnit.IsEnabled = false;
+						cmbAttachmentSizeToUnit.IsEnabled = false;
 						break;
 					case 1:
 					case 3:
 					case 4:
 					case 5:
 					case 6:
-						abp.IsEnabled = true;
-						abr.IsEnabled = false;
-						eDgJQZ.IsEnabled = true;
-						abs.IsEnabled = false;
+						txtAttachmentSizeFromValue.IsEnabled = true;
+						txtAttachmentSizeToValue.IsEnabled = false;
+						cmbAttachSizeFromUnit.IsEnabled = true;
+						cmbAttachmentSizeToUnit.IsEnabled = false;
 						break;
 					// range was checked, so enable the txfields and combofields
 					case 2:
-						abp.IsEnabled = true;
-						abr.IsEnabled = true;
-						eDgJQZ.IsEnabled = true;
-						abs.IsEnabled = true;
+						txtAttachmentSizeFromValue.IsEnabled = true;
+						txtAttachmentSizeToValue.IsEnabled = true;
+						cmbAttachSizeFromUnit.IsEnabled = true;
+						cmbAttachmentSizeToUnit.IsEnabled = true;
 						break;
 				}
 			}
@@ -343,8 +343,8 @@ namespace Mail_Analytics
 		{
 			try
 			{
-				string Filename = aca.Text.Trim();
-				string Condn = abz.Text.Trim();
+				string Filename = txtAttachmentFileName.Text.Trim();
+				string Condn = cmbAttachmentFileCondition.Text.Trim();
 				string AtchDelImage = @"..\Images\Delete.png";
 				string FinalValue = $"{Condn}{Filename}";
 
@@ -373,7 +373,7 @@ namespace Mail_Analytics
 						MessageBox.Show("Enter Filename to proceed", "Filename", MessageBoxButton.OK, MessageBoxImage.Information);
 					}
 					// The name box is cleared even when the name was empty or a duplicate.
-					aca.Clear(); aca.Focus();
+					txtAttachmentFileName.Clear(); txtAttachmentFileName.Focus();
 				}
 				else
 				{
@@ -515,16 +515,16 @@ namespace Mail_Analytics
         #region MA7
         /// <summary>
         /// The three radio handlers keep exactly one of the three size-mode flags true. Only the
-        /// size-range mode, rbMA8, shows and enables abf.
+        /// size-range mode, rbMA8, shows and enables stkpnlsize.
         /// </summary>
         private void rbMA7_Checked(object sender, RoutedEventArgs e)
         {
             blnShowWithoutSizeRange = true;
             blnShowWithSizeRange = false;
             blnShowDistributionSizeRange = false;
-            Valuestore.strAnalyticsVolumeDistSize = fpm7Z.Content.ToString();
-            abf.IsEnabled = false;
-            abf.Visibility = Visibility.Collapsed;
+            Valuestore.strAnalyticsVolumeDistSize = rbtnAnalyticsMailDistByWithoutRange.Content.ToString();
+            stkpnlsize.IsEnabled = false;
+            stkpnlsize.Visibility = Visibility.Collapsed;
         }
 
         private void rbMA4_Checked(object sender, RoutedEventArgs e)
@@ -532,9 +532,9 @@ namespace Mail_Analytics
             blnShowWithoutSizeRange = false;
             blnShowWithSizeRange = false;
             blnShowDistributionSizeRange = true;
-            Valuestore.strAnalyticsVolumeDistSize = abk.Content.ToString();
-            abf.IsEnabled = false;
-            abf.Visibility = Visibility.Collapsed;
+            Valuestore.strAnalyticsVolumeDistSize = rbtnAnalyticsSizeRange.Content.ToString();
+            stkpnlsize.IsEnabled = false;
+            stkpnlsize.Visibility = Visibility.Collapsed;
         }
 
         private void rbMA8_Checked(object sender, RoutedEventArgs e)
@@ -542,24 +542,24 @@ namespace Mail_Analytics
             blnShowWithoutSizeRange = false;
             blnShowWithSizeRange = true;
             blnShowDistributionSizeRange = false;
-            Valuestore.strAnalyticsVolumeDistSize = abe.Content.ToString();
-            abf.IsEnabled = true;
-            abf.Visibility = Visibility.Visible;
+            Valuestore.strAnalyticsVolumeDistSize = rbtnAnalyticsMailDistByRange.Content.ToString();
+            stkpnlsize.IsEnabled = true;
+            stkpnlsize.Visibility = Visibility.Visible;
         }
         #endregion
 
         #region WA716
         /// <summary>
-        /// aaw can only be used while report scheduling is checked.
+        /// cmbTimeGrouping can only be used while report scheduling is checked.
         /// </summary>
         private void chkbxScheduleReport_Checked(object sender, RoutedEventArgs e)
         {
-            aaw.IsEnabled = true;
+            cmbTimeGrouping.IsEnabled = true;
         }
 
         private void chkbxScheduleReport_UnChecked(object sender, RoutedEventArgs e)
         {
-            aaw.IsEnabled = false;
+            cmbTimeGrouping.IsEnabled = false;
         }
         #endregion
         #region Mails on Non-Working Hours
@@ -574,7 +574,7 @@ namespace Mail_Analytics
             string strProcedure = "AddOtherHolidays_Click";
             try
             {
-                if (BhBj4Z.SelectedDate is null)
+                if (dtSelectOtherHolidays.SelectedDate is null)
                 {
                     MessageBox.Show("Please select a date", "Date Selection", MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
@@ -582,8 +582,8 @@ namespace Mail_Analytics
                 {
                     // The duplicate check compares the picker's text, so the same date typed in
                     // another format is not treated as a duplicate.
-                    DateTime selectedDate = Convert.ToDateTime(BhBj4Z.Text);
-                    if (zk.Items.Contains(BhBj4Z.Text))
+                    DateTime selectedDate = Convert.ToDateTime(dtSelectOtherHolidays.Text);
+                    if (lstOtherHolidays.Items.Contains(dtSelectOtherHolidays.Text))
                     {
                         MessageBox.Show("Selected date already added in the list", "Date Selection", MessageBoxButton.OK, MessageBoxImage.Warning);
                     }
@@ -591,7 +591,7 @@ namespace Mail_Analytics
                     else
                     {
                         Valuestore.DateListMailsOnNonWorkingHours.Add(selectedDate);
-                        zk.Items.Add(BhBj4Z.Text);
+                        lstOtherHolidays.Items.Add(dtSelectOtherHolidays.Text);
                     }
                 }
             }
@@ -619,14 +619,14 @@ namespace Mail_Analytics
                     Condition = $"{FromTime.ToString("HH:mm")}{" To "}{ToTime.ToString("HH:mm")}";
                     string AddedTime = string.Empty;
                     // Accepts at most two ranges. The first is added without any overlap check.
-                    if (zf.Items.Count >= 2)
+                    if (lstNonworkingTime.Items.Count >= 2)
                     {
                         MessageBox.Show("You cannot add more than 2 time range for non-working hours", "Date Selection", MessageBoxButton.OK, MessageBoxImage.Warning);
                     }
-                    else if (zf.Items.Count == 0)
+                    else if (lstNonworkingTime.Items.Count == 0)
                     {
-                        zf.IsEnabled = true;
-                        zf.Items.Add(Condition);
+                        lstNonworkingTime.IsEnabled = true;
+                        lstNonworkingTime.Items.Add(Condition);
                         Valuestore.ListofMailsOnNonWorkingHourscollection.Add(Condition);
                         return;
                     }
@@ -677,7 +677,7 @@ namespace Mail_Analytics
 
                         if (IsTrue)
                         {
-                            zf.Items.Add(AddedTime);
+                            lstNonworkingTime.Items.Add(AddedTime);
                             Valuestore.ListofMailsOnNonWorkingHourscollection.Add(AddedTime);
                             IsTrue = false;
                         }

@@ -48,7 +48,7 @@ namespace Mail_Analytics
                     // IsChecked is a nullable bool, so an indeterminate checkbox counts as
                     // unchecked. The seven blocks below differ only in their checkbox and weekday,
                     // from Sunday to Saturday.
-                    if (gF03wZ.IsChecked == true)
+                    if (chkSunday.IsChecked == true)
                     {
                         DateTime dt1 = new DateTime(fromdate.Year, fromdate.Month, fromdate.Day);
                         // Dropping the time of day makes Subtract(...).Days count calendar days.
@@ -69,7 +69,7 @@ namespace Mail_Analytics
                         }
 
                     }
-                    if (hc8ywZ.IsChecked == true)
+                    if (chkMonday.IsChecked == true)
                     {
                         DateTime dt1 = new DateTime(fromdate.Year, fromdate.Month, fromdate.Day);
                         DateTime dt2 = new DateTime(todate.Year, todate.Month, todate.Day);
@@ -86,7 +86,7 @@ namespace Mail_Analytics
                             }
                         }
                     }
-                    if (zg.IsChecked == true)
+                    if (chkTuesday.IsChecked == true)
                     {
                         DateTime dt1 = new DateTime(fromdate.Year, fromdate.Month, fromdate.Day);
                         DateTime dt2 = new DateTime(todate.Year, todate.Month, todate.Day);
@@ -103,7 +103,7 @@ namespace Mail_Analytics
                             }
                         }
                     }
-                    if (zh.IsChecked == true)
+                    if (chkWednesday.IsChecked == true)
                     {
                         DateTime dt1 = new DateTime(fromdate.Year, fromdate.Month, fromdate.Day);
                         DateTime dt2 = new DateTime(todate.Year, todate.Month, todate.Day);
@@ -120,7 +120,7 @@ namespace Mail_Analytics
                             }
                         }
                     }
-                    if (CIa5T.IsChecked == true)
+                    if (chkThursday.IsChecked == true)
                     {
                         DateTime dt1 = new DateTime(fromdate.Year, fromdate.Month, fromdate.Day);
                         DateTime dt2 = new DateTime(todate.Year, todate.Month, todate.Day);
@@ -137,7 +137,7 @@ namespace Mail_Analytics
                             }
                         }
                     }
-                    if (zi.IsChecked == true)
+                    if (chkFriday.IsChecked == true)
                     {
                         DateTime dt1 = new DateTime(fromdate.Year, fromdate.Month, fromdate.Day);
                         DateTime dt2 = new DateTime(todate.Year, todate.Month, todate.Day);
@@ -154,7 +154,7 @@ namespace Mail_Analytics
                             }
                         }
                     }
-                    if (uIfnt.IsChecked == true)
+                    if (chkSaturday.IsChecked == true)
                     {
                         DateTime dt1 = new DateTime(fromdate.Year, fromdate.Month, fromdate.Day);
                         DateTime dt2 = new DateTime(todate.Year, todate.Month, todate.Day);
@@ -187,30 +187,30 @@ namespace Mail_Analytics
             String methodname = "dtFromPicker_SelectedDateChanged";
             try
             {
-                // The bounds of BhBj4Z depend on the cmbDateRange index. At 10 the from date becomes its
+                // The bounds of dtSelectOtherHolidays depend on the cmbDateRange index. At 10 the from date becomes its
                 // earliest date, at 9 its latest date, and at 8 its earliest date with no upper
                 // limit.
                 if (cmbDateRange.SelectedIndex == 10)
                 {
-                    BhBj4Z.DisplayDateStart = null;
+                    dtSelectOtherHolidays.DisplayDateStart = null;
                     DateTime _Fromdate = DateTime.Parse(dpFromDate.SelectedDate.ToString());
                     // Rebuilding from Year, Month and Day strips the time so the bound falls on a
                     // whole day.
-                    BhBj4Z.DisplayDateStart = new DateTime(_Fromdate.Year, _Fromdate.Month, _Fromdate.Day);
+                    dtSelectOtherHolidays.DisplayDateStart = new DateTime(_Fromdate.Year, _Fromdate.Month, _Fromdate.Day);
                 }
                 if (cmbDateRange.SelectedIndex == 9)
                 {
                     DateTime _Fromdate = DateTime.Parse(dpFromDate.SelectedDate.ToString());
-                    BhBj4Z.DisplayDateEnd = new DateTime(_Fromdate.Year, _Fromdate.Month, _Fromdate.Day);
+                    dtSelectOtherHolidays.DisplayDateEnd = new DateTime(_Fromdate.Year, _Fromdate.Month, _Fromdate.Day);
                     // At this index only an upper bound applies, so any earlier lower bound is
                     // removed.
-                    BhBj4Z.DisplayDateStart = null;
+                    dtSelectOtherHolidays.DisplayDateStart = null;
                 }
                 if (cmbDateRange.SelectedIndex == 8)
                 {
                     DateTime _Fromdate = DateTime.Parse(dpFromDate.SelectedDate.ToString());
-                    BhBj4Z.DisplayDateStart = new DateTime(_Fromdate.Year, _Fromdate.Month, _Fromdate.Day);
-                    BhBj4Z.DisplayDateEnd = null;
+                    dtSelectOtherHolidays.DisplayDateStart = new DateTime(_Fromdate.Year, _Fromdate.Month, _Fromdate.Day);
+                    dtSelectOtherHolidays.DisplayDateEnd = null;
                 }
             }
             catch (Exception objexception)
@@ -224,13 +224,13 @@ namespace Mail_Analytics
             String methodname = "dtToPicker_SelectedDateChanged";
             try
             {
-                // Only index 10 lets the to date limit BhBj4Z. Other indexes leave the upper bound
+                // Only index 10 lets the to date limit dtSelectOtherHolidays. Other indexes leave the upper bound
                 // as the from picker set it.
                 if (cmbDateRange.SelectedIndex == 10)
                 {
-                    BhBj4Z.DisplayDateEnd = null;
+                    dtSelectOtherHolidays.DisplayDateEnd = null;
                     DateTime _Todate = DateTime.Parse(dpToDate.SelectedDate.ToString());
-                    BhBj4Z.DisplayDateEnd = new DateTime(_Todate.Year, _Todate.Month, _Todate.Day);
+                    dtSelectOtherHolidays.DisplayDateEnd = new DateTime(_Todate.Year, _Todate.Month, _Todate.Day);
                 }
             }
             catch (Exception objexception)
@@ -272,30 +272,30 @@ namespace Mail_Analytics
             try
             {
                 // With nothing selected the click changes neither the list nor the collection.
-                if (zf.SelectedValue == null)
+                if (lstNonworkingTime.SelectedValue == null)
                 {
                     return;
                 }
                 // The collection is rebuilt from the remaining items, so after a click it holds
-                // exactly what zf shows.
+                // exactly what lstNonworkingTime shows.
                 Valuestore.ListofMailsOnNonWorkingHourscollection.Clear();
-                // Survivors are gathered in a separate list because zf.Items cannot be changed
+                // Survivors are gathered in a separate list because lstNonworkingTime.Items cannot be changed
                 // while the foreach is enumerating it.
                 var listofNonWorkingMailboxitems = new List<string>();
-                foreach (var item in zf.Items)
+                foreach (var item in lstNonworkingTime.Items)
                 {
                     // Removal is by exact text match: with "sales-team" selected, an item "sales"
                     // is kept.
-                    if (zf.SelectedValue.ToString() != item.ToString())
+                    if (lstNonworkingTime.SelectedValue.ToString() != item.ToString())
                     {
                         listofNonWorkingMailboxitems.Add(item.ToString());
                         Valuestore.ListofMailsOnNonWorkingHourscollection.Add(item.ToString());
                     }
                 }
-                zf.Items.Clear();
+                lstNonworkingTime.Items.Clear();
                 foreach (var item in listofNonWorkingMailboxitems)
                 {
-                    zf.Items.Add(item);
+                    lstNonworkingTime.Items.Add(item);
 
                 }
             }
@@ -311,32 +311,32 @@ namespace Mail_Analytics
             try
             {
                 // With nothing selected the click changes neither the list nor the collection.
-                if (zk.SelectedValue == null)
+                if (lstOtherHolidays.SelectedValue == null)
                 {
                     return;
                 }
                 // This collection is also filled with checked-weekday dates by
-                // checkboxMailsOnNonWorkingHours. Rebuilding it from zk alone leaves only the
-                // dates still listed in zk.
+                // checkboxMailsOnNonWorkingHours. Rebuilding it from lstOtherHolidays alone leaves only the
+                // dates still listed in lstOtherHolidays.
                 Valuestore.DateListMailsOnNonWorkingHours.Clear();
                 var listofdateitems = new List<string>();
-                foreach (var item in zk.Items)
+                foreach (var item in lstOtherHolidays.Items)
                 {
                     // An item is dropped only when its text exactly matches the selected value's
                     // text.
-                    if (zk.SelectedValue.ToString() != item.ToString())
+                    if (lstOtherHolidays.SelectedValue.ToString() != item.ToString())
                     {
                         listofdateitems.Add(item.ToString());
                         // Convert.ToDateTime parses with the current culture. If one item fails,
                         // the catch is reached after the collection was cleared, so it holds only
-                        // the dates added so far while zk keeps all its items.
+                        // the dates added so far while lstOtherHolidays keeps all its items.
                         Valuestore.DateListMailsOnNonWorkingHours.Add(Convert.ToDateTime(item.ToString()));
                     }
                 }
-                zk.Items.Clear();
+                lstOtherHolidays.Items.Clear();
                 foreach (var item in listofdateitems)
                 {
-                    zk.Items.Add(item);
+                    lstOtherHolidays.Items.Add(item);
 
                 }
             }
@@ -355,38 +355,38 @@ namespace Mail_Analytics
         {
             try
             {
-                // Nothing happens while aaw is null.
-                if (aaw != null)
+                // Nothing happens while cmbTimeGrouping is null.
+                if (cmbTimeGrouping != null)
                 {
-                    aaw.Items.Clear();
+                    cmbTimeGrouping.Items.Clear();
                     // a = 1, 2 or 3 gives 2, 4 or 6 grouping options, each set extending the
                     // previous one. Any other value leaves the list empty.
                     if (a == 1)
                     {
-                        aaw.Items.Add("None");
-                        aaw.Items.Add("Hour of day");
+                        cmbTimeGrouping.Items.Add("None");
+                        cmbTimeGrouping.Items.Add("Hour of day");
                     }
                     else if (a == 2)
                     {
-                        aaw.Items.Add("None");
-                        aaw.Items.Add("Hour of day");
-                        aaw.Items.Add("Day of week");
-                        aaw.Items.Add("Day");
+                        cmbTimeGrouping.Items.Add("None");
+                        cmbTimeGrouping.Items.Add("Hour of day");
+                        cmbTimeGrouping.Items.Add("Day of week");
+                        cmbTimeGrouping.Items.Add("Day");
                     }
                     else if (a == 3)
                     {
-                        aaw.Items.Add("None");
-                        aaw.Items.Add("Hour of day");
-                        aaw.Items.Add("Day of week");
-                        aaw.Items.Add("Day");
-                        aaw.Items.Add("Week");
-                        aaw.Items.Add("Month");
+                        cmbTimeGrouping.Items.Add("None");
+                        cmbTimeGrouping.Items.Add("Hour of day");
+                        cmbTimeGrouping.Items.Add("Day of week");
+                        cmbTimeGrouping.Items.Add("Day");
+                        cmbTimeGrouping.Items.Add("Week");
+                        cmbTimeGrouping.Items.Add("Month");
                     }
                     // Selecting index 0 makes "None" the default whenever options were loaded. An
                     // empty list is left without a selection.
-                    if (aaw.Items.Count > 0)
+                    if (cmbTimeGrouping.Items.Count > 0)
                     {
-                        aaw.SelectedIndex = 0;
+                        cmbTimeGrouping.SelectedIndex = 0;
                     }
                 }
             }
@@ -401,23 +401,23 @@ namespace Mail_Analytics
         /// </summary>
         public void HolidaysCheckboxEnable()
         {
-            gF03wZ.IsEnabled = true;
-            hc8ywZ.IsEnabled = true;
-            zg.IsEnabled = true;
-            zh.IsEnabled = true;
-            CIa5T.IsEnabled = true;
-            zi.IsEnabled = true;
-            uIfnt.IsEnabled = true;
+            chkSunday.IsEnabled = true;
+            chkMonday.IsEnabled = true;
+            chkTuesday.IsEnabled = true;
+            chkWednesday.IsEnabled = true;
+            chkThursday.IsEnabled = true;
+            chkFriday.IsEnabled = true;
+            chkSaturday.IsEnabled = true;
         }
         public void HolidaysCheckBoxDisable()
         {
-            gF03wZ.IsEnabled = false;
-            hc8ywZ.IsEnabled = false;
-            zg.IsEnabled = false;
-            zh.IsEnabled = false;
-            CIa5T.IsEnabled = false;
-            zi.IsEnabled = false;
-            uIfnt.IsEnabled = false;
+            chkSunday.IsEnabled = false;
+            chkMonday.IsEnabled = false;
+            chkTuesday.IsEnabled = false;
+            chkWednesday.IsEnabled = false;
+            chkThursday.IsEnabled = false;
+            chkFriday.IsEnabled = false;
+            chkSaturday.IsEnabled = false;
         }
         #endregion
     }

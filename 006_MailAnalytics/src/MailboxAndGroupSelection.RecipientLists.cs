@@ -363,14 +363,14 @@ namespace Mail_Analytics
         {
             progressBar.Visibility = System.Windows.Visibility.Hidden;
             status.Visibility = System.Windows.Visibility.Collapsed;
-            vywucZ.IsEnabled = true;
+            btnRefreshUser.IsEnabled = true;
 
             if (xz != null)
             {
                 xz = null;
             }
 
-            // With no rows, the select-all checkbox and AmSZo are disabled so nothing can be
+            // With no rows, the select-all checkbox and btnSearchUser are disabled so nothing can be
             // selected from an empty list.
             if (lvwSelectedUsers.Items.Count == 0)
             {
@@ -378,17 +378,17 @@ namespace Mail_Analytics
                 lblNoDataFound.BringIntoView();
                 lblSelectionCount.Content = string.Empty;
                 chkSelectAll.IsEnabled = false;
-                AmSZo.IsEnabled = false;
+                btnSearchUser.IsEnabled = false;
             }
             else
             {
                 lblNoDataFound.Visibility = System.Windows.Visibility.Collapsed;
                 btnNext.IsEnabled = true;
                 chkSelectAll.IsEnabled = true;
-                AmSZo.IsEnabled = true;
+                btnSearchUser.IsEnabled = true;
             }
 
-            yp.Visibility = System.Windows.Visibility.Visible;
+            spCacheLastUpdated.Visibility = System.Windows.Visibility.Visible;
             lblExchangeMailboxCache.Visibility = System.Windows.Visibility.Visible;
             lbUsersAndGroups.IsEnabled = true;
 
@@ -416,9 +416,9 @@ namespace Mail_Analytics
         {
             lblSelectionCount.Visibility = System.Windows.Visibility.Collapsed;
             lblNoDataFound.Visibility = System.Windows.Visibility.Collapsed;
-            yp.Visibility = System.Windows.Visibility.Visible;
+            spCacheLastUpdated.Visibility = System.Windows.Visibility.Visible;
             lblExchangeMailboxCache.Visibility = System.Windows.Visibility.Visible;
-            vywucZ.IsEnabled = true;
+            btnRefreshUser.IsEnabled = true;
 
             lvwSelectedUsers.ItemsSource = null;
             TrafficUserCollection.Clear();
@@ -599,8 +599,8 @@ namespace Mail_Analytics
                     lblSelectionCount.Visibility = System.Windows.Visibility.Collapsed;
                     lblNoDataFound.Visibility = System.Windows.Visibility.Collapsed;
                     lbUsersAndGroups.IsEnabled = true;
-                    vywucZ.IsEnabled = true;
-                    AmSZo.IsEnabled = true;
+                    btnRefreshUser.IsEnabled = true;
+                    btnSearchUser.IsEnabled = true;
 
                     lblSelectionCount.Visibility = System.Windows.Visibility.Visible;
                     if (lvwSelectedUsers.Items.Count == 0)
@@ -609,14 +609,14 @@ namespace Mail_Analytics
                         lblNoDataFound.BringIntoView();
                         lblSelectionCount.Content = string.Empty;
                         chkSelectAll.IsEnabled = false;
-                        AmSZo.IsEnabled = false;
+                        btnSearchUser.IsEnabled = false;
                     }
                     else
                     {
                         lblNoDataFound.Visibility = System.Windows.Visibility.Collapsed;
                         btnNext.IsEnabled = true;
                         chkSelectAll.IsEnabled = true;
-                        AmSZo.IsEnabled = true;
+                        btnSearchUser.IsEnabled = true;
                     }
 
                     if (Reports == 0)

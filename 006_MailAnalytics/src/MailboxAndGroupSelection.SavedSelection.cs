@@ -73,7 +73,7 @@ namespace Mail_Analytics
                     lvwSelectedUsers.ItemsSource = LVC.OrderBy(dateandtime => dateandtime.MBName);
                 }
 
-                peLjMZ.IsChecked = MailSuite.Support.Valuestore.UseSameMailbox;
+                chkUseSameMailbox.IsChecked = MailSuite.Support.Valuestore.UseSameMailbox;
 
                 // LVC stays empty when UserSelectionColl is null, giving "0 selected of N." while
                 // N still counts the existing items.
@@ -172,25 +172,25 @@ namespace Mail_Analytics
                 if (!string.IsNullOrEmpty(strTime))
                 {
                     chkSummarize.IsChecked = true;
-                    aaw.IsEnabled = true;
+                    cmbTimeGrouping.IsEnabled = true;
                     switch (strTime.ToLower())
                     {
                         default:
                             chkSummarize.IsChecked = false;
-                            aaw.IsEnabled = false;
-                            aaw.SelectedIndex = 0;
+                            cmbTimeGrouping.IsEnabled = false;
+                            cmbTimeGrouping.SelectedIndex = 0;
                             break;
                         case ("hour of day"):
-                            aaw.SelectedIndex = 0;
+                            cmbTimeGrouping.SelectedIndex = 0;
                             break;
                         case ("day of week"):
-                            aaw.SelectedIndex = 1;
+                            cmbTimeGrouping.SelectedIndex = 1;
                             break;
                         case ("day"):
-                            aaw.SelectedIndex = 2;
+                            cmbTimeGrouping.SelectedIndex = 2;
                             break;
                         case ("week"):
-                            aaw.SelectedIndex = 3;
+                            cmbTimeGrouping.SelectedIndex = 3;
                             break;
                     }
                 }

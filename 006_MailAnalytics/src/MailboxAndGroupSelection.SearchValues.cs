@@ -330,7 +330,7 @@ namespace Mail_Analytics
 
                 // The action buttons and the type list are disabled while the worker runs, to
                 // prevent a second search or a type change mid-load.
-                vywucZ.IsEnabled = false;
+                btnRefreshUser.IsEnabled = false;
 
                 btnNext.IsEnabled = false;
 
