@@ -25,7 +25,7 @@ namespace Mail_Analytics
         /// sorts each reply into within or over the limit. It then writes per-responder and group
         /// summaries.
         /// </summary>
-        internal void P8nl1Z(string timeUnit, int timeLimit, bool flag, string groupName, string groupAddress, bool loadSettings, ExchangeService service)
+        internal void CollectDistributionGroupResponseTime(string timeUnit, int timeLimit, bool flag, string groupName, string groupAddress, bool loadSettings, ExchangeService service)
         {
             // The inbox table comes first and the sent-mail table second. The first fills
             // inboxMails and the second fills responseMails, matching the argument order below.

@@ -557,7 +557,7 @@ namespace Mail_Analytics
                 }
 
                 // inactivegroup is true only on the first call of a run.
-                dataCollection.P8nl1Z(exceedtimetype, Exceedtimevalue, inactivegroup, UserName, EmailAddress, GetUserinboxRecords, Service);
+                dataCollection.CollectDistributionGroupResponseTime(exceedtimetype, Exceedtimevalue, inactivegroup, UserName, EmailAddress, GetUserinboxRecords, Service);
             }
             catch (Exception ex)
             {

@@ -81,7 +81,7 @@ namespace Tests.MailAnalytics
                 "A", "a@contoso.com", a, "Sales", "sales@contoso.com", false, false, Folder.Bind(a, WellKnownFolderName.Inbox), "Inbox");
             Call(collection, "GetDisGroupSendAsUserSentMails", b.FindItems(WellKnownFolderName.SentItems, new ItemView(100)).Items.ToList(),
                 "Sales", "sales@contoso.com", "b@contoso.com", b, false, false, Folder.Bind(b, WellKnownFolderName.SentItems));
-            Call(collection, "P8nl1Z", "hours", 1, false, "Sales", "sales@contoso.com", true, a);
+            Call(collection, "CollectDistributionGroupResponseTime", "hours", 1, false, "Sales", "sales@contoso.com", true, a);
 
             DataTable within = Read("TBL_DistributionMails_WithInExceedTimeLimit_6");
             Assert.Equal(1, within.Rows.Count);
@@ -111,7 +111,7 @@ namespace Tests.MailAnalytics
                 "A", "a@contoso.com", a, "Sales", "sales@contoso.com", false, false, Folder.Bind(a, WellKnownFolderName.Inbox), "Inbox");
             Call(collection, "GetDisGroupSendAsUserSentMails", b.FindItems(WellKnownFolderName.SentItems, new ItemView(100)).Items.ToList(),
                 "Sales", "sales@contoso.com", "b@contoso.com", b, false, false, Folder.Bind(b, WellKnownFolderName.SentItems));
-            Call(collection, "P8nl1Z", "hours", 1, false, "Sales", "sales@contoso.com", true, a);
+            Call(collection, "CollectDistributionGroupResponseTime", "hours", 1, false, "Sales", "sales@contoso.com", true, a);
 
             DataRow exceeded = Read("TBL_DistributionMails_AfterExceedLimit_6").Rows.Cast<DataRow>().Single();
             Assert.Equal("2 Hours", exceeded["Total Response Mail Time Duration"]);
