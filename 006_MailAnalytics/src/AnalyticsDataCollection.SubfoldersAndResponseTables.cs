@@ -142,9 +142,9 @@ namespace Mail_Analytics
                         }
                         Collection<PSObject> ResultSendAs = new Collection<PSObject>();
                         cmdSendAs.Runspace = rs;
-                        var aaa = cmdSendAs.Invoke();
+                        var sendAsResults = cmdSendAs.Invoke();
                         
-                        foreach (PSObject obj in aaa)
+                        foreach (PSObject obj in sendAsResults)
                         {
                             string trustee = string.Empty;
                             string identity = string.Empty;
