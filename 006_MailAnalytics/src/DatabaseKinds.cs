@@ -2,8 +2,8 @@ using MailSuite.Support;
 
 namespace Mail_Analytics
 {
-    // The report database's kind (Valuestore.DBType) under the names the analytics pieces use;
-    // each value is MailSuite.Support.DBType's.
+    // The report database's kind (Valuestore.DBType) under each name the analytics code reads it by;
+    // every value is MailSuite.Support.DBType's.
 
     public static class Database_Type
     {
