@@ -197,7 +197,7 @@ namespace Mail_Analytics
 
         #region Get the id value for the Ids got from MSgraph
         /// <summary>
-        /// This collects role assignments for each role id into yl and then builds the user rows. A
+        /// This collects role assignments for each role id into dctAttribute and then builds the user rows. A
         /// failure on one role is logged and the remaining roles are still processed.
         /// </summary>
         void getidvalue(Dictionary<string,string> dictionary)
