@@ -376,7 +376,7 @@ namespace Mail_Analytics.Conversation_UserControl
                 {
                     selecteditemname = "ResponseTimeSummary";
                 }
-                // This must run before rq: with isExportBool true, WaitToLoad rebuilds the detail
+                // This must run before the export: with isExportBool true, WaitToLoad rebuilds the detail
                 // table and assigns it to recordscollection, which is what gets exported.
                 WaitToLoad();
                 exchexport.ResponseTimeExporttoLocal(recordscollection, filename, overwritecondition, ReportType, isvssEval, "",selecteditemname,PeriodlblContentControl.Content, Timelblcontent.Content );
