@@ -364,7 +364,7 @@ namespace Mail_Analytics
 
                     spRecipientPickers.Visibility = Visibility.Collapsed;
                     dockMailboxList.Visibility = Visibility.Collapsed;
-                    arf.Visibility = Visibility.Collapsed;
+                    tabFilterOptions.Visibility = Visibility.Collapsed;
                     spFolderSelection.Visibility = Visibility.Collapsed;
 
 

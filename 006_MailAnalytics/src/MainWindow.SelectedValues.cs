@@ -129,7 +129,7 @@ namespace Mail_Analytics
             if (intChkState == 0)
             {
                 System.Windows.MessageBox.Show("Select atleast one file type to proceed", "File Type", MessageBoxButton.OK, MessageBoxImage.Warning);
-                arf.SelectedIndex = 1;
+                tabFilterOptions.SelectedIndex = 1;
                 blnResult = false;
             }
 
@@ -259,7 +259,7 @@ namespace Mail_Analytics
                         // switch to the filter tab when a value is invalid
                         if (!blnReturnResult)
                         {
-                            arf.SelectedIndex = 1;
+                            tabFilterOptions.SelectedIndex = 1;
                         }
                     }
                     else
@@ -339,7 +339,7 @@ namespace Mail_Analytics
                     // switch to the filter tab when a value is invalid
                     if (!blnReturnResult)
                     {
-                        arf.SelectedIndex = 1;
+                        tabFilterOptions.SelectedIndex = 1;
                     }
                 }
                 else
@@ -707,7 +707,7 @@ namespace Mail_Analytics
                 try
                 {
                     grdReportCriteria.Visibility = Visibility.Collapsed;
-                    arf.Visibility = Visibility.Collapsed;
+                    tabFilterOptions.Visibility = Visibility.Collapsed;
                     spRecipientPickers.Visibility = Visibility.Visible;
                     grdMailboxSelection.Visibility = Visibility.Visible;
                     dockMailboxList.Visibility = Visibility.Visible;
