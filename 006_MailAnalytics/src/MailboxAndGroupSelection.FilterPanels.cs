@@ -548,7 +548,7 @@ namespace Mail_Analytics
         }
         #endregion
 
-        #region WA716
+        #region Time grouping for scheduled reports
         /// <summary>
         /// cmbTimeGrouping can only be used while report scheduling is checked.
         /// </summary>
