@@ -108,8 +108,8 @@ namespace Mail_Analytics
                                             
                         if (string.IsNullOrEmpty(Valuestore.EmailUserName))
                         {
-                            string strServer = ""; string strPort = ""; string strUserName = "";
-                            if (MailSuite.Support.Common.GetSMTPServerSettingsFromXML("", ref strPort, ref strServer, ref strUserName) == true)
+                            string fromAddress = ""; string smtpServer = ""; string strUserName = "";
+                            if (MailSuite.Support.Common.GetSMTPServerSettingsFromXML("", ref smtpServer, ref fromAddress, ref strUserName) == true)
                             {
                                 Valuestore.EmailUserName = strUserName;
                             }
