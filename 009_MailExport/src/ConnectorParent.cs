@@ -4,8 +4,8 @@ namespace MailExport
 {
     /// <summary>
     /// The connector's window that the mail wizards open from their "connector settings" link; the
-    /// program's log still names the export task manager so. Its view is not in the first commit and
-    /// no code names a control of it: the plainest dialog.
+    /// program's log still names the export task manager so. No code names a control of it: a
+    /// plain dialog.
     /// </summary>
     public class ConnectorParent : Form
     {

@@ -4,8 +4,8 @@ namespace MailExport
 {
     /// <summary>
     /// Shows the PST wizard's user how a CSV file of mailboxes is laid out: a display name and an
-    /// e-mail address a line, as the wizard reads it. Its view is not in the first commit: the plainest
-    /// dialog, the two columns with one example line.
+    /// e-mail address a line, as the wizard reads it: a plain dialog, the two columns with one
+    /// example line.
     /// </summary>
     public class CsvPreview : Form
     {

@@ -16,10 +16,10 @@ namespace MailExport
 {
     /// <summary>
     /// The start of the export-to-PST wizard (its task is run by PSTTaskRunner) and the members its
-    /// pieces use but no piece declares: the controls (its designer code is not in the first commit:
-    /// plainest form, one scrolling page), the constructor the export task manager calls, the
-    /// mailboxes, folders and task it works on. Its pieces name one control under up to three names
-    /// (each from another build): the control stands once, its other names lead to it.
+    /// pieces use but no piece declares: the controls (in plain form, one scrolling page), the
+    /// constructor the export task manager calls, the mailboxes, folders and task it works on. Its
+    /// pieces name one control under up to three names: the control stands once, its other names
+    /// lead to it.
     /// </summary>
     public partial class FrmNewExportToPst : Form
     {

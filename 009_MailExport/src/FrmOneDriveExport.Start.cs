@@ -13,10 +13,9 @@ using Pelvera.Office.Application.UI;
 namespace MailExport
 {
     /// <summary>
-    /// The rest of the OneDrive export wizard's start: its view (the designer code is not in the first
-    /// commit: the controls FrmOneDriveExport.cs declares, in plainest form, one page a tab), the other
-    /// names its pieces from other builds give those controls, and the members they use that no piece
-    /// declares.
+    /// The rest of the OneDrive export wizard's start: its view (the controls FrmOneDriveExport.cs
+    /// declares, in plain form, one page a tab), the other names its pieces give those controls, and
+    /// the members they use that no piece declares.
     /// </summary>
     public partial class FrmOneDriveExport : Form
     {

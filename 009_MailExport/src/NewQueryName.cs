@@ -5,8 +5,7 @@ namespace MailExport
 {
     /// <summary>
     /// Asks for the name under which the wizard keeps its item conditions as a filter template (the
-    /// wizard reads SearchQueryName once the dialog closes). Its view is not in the first commit: the
-    /// plainest dialog, a name and OK.
+    /// wizard reads SearchQueryName once the dialog closes): a plain dialog, a name and OK.
     /// </summary>
     public class NewQueryName : Form
     {

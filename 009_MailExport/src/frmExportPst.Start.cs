@@ -11,9 +11,8 @@ namespace MailExport
 {
     /// <summary>
     /// The rest of the export-to-PST wizard (the older one, through an Outlook profile): its view (the
-    /// designer code is not in the first commit: the controls frmExportPst.cs declares, in plainest
-    /// form, a page a tab), the controls its pieces use that it doesn't declare, and the other names
-    /// those pieces from other builds give its controls.
+    /// controls frmExportPst.cs declares, in plain form, a page a tab), the controls its pieces use
+    /// that it doesn't declare, and the other names those pieces give its controls.
     /// </summary>
     public partial class frmExportPst : Form
     {

@@ -12,8 +12,8 @@ namespace MailExport
 {
     /// <summary>
     /// The start of the mail export wizard and the members its pieces use but no piece declares: the
-    /// controls (its designer code is not in the first commit: plainest form, one scrolling page), the
-    /// constructor the export task manager calls, the recipients, folders and task it works on.
+    /// controls (in plain form, one scrolling page), the constructor the export task manager calls,
+    /// the recipients, folders and task it works on.
     /// </summary>
     public partial class frmMailExport : Form
     {

@@ -18,9 +18,8 @@ namespace MailExport
     /// <summary>
     /// The start of the mail import wizard (it copies the chosen folders of source mailboxes into a
     /// folder of a target mailbox, run by TaskRunner) and the members its pieces use but no piece
-    /// declares: the controls (its designer code is not in the first commit: plainest form, one
-    /// scrolling page), the constructor the export task manager calls, the recipients, folders and
-    /// task it works on.
+    /// declares: the controls (in plain form, one scrolling page), the constructor the export task
+    /// manager calls, the recipients, folders and task it works on.
     /// </summary>
     public partial class frmMailImport : Form
     {
