@@ -1,6 +1,6 @@
-// The task wizard's designer part, which the first commit does not hold: the controls its pieces
-// name (several pieces name one control differently; those names stand for the same control), in
-// the plainest working form, with the handlers the pieces have.
+// The task wizard's designer part: the controls its pieces name (several pieces name one control
+// differently; those names stand for the same control), in plain form, with the handlers the
+// pieces have.
 using System.Windows.Forms;
 
 namespace SPOnlineReporter

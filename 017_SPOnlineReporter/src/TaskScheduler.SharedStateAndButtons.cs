@@ -10,8 +10,8 @@ using Pelvera.Office.Application.Logging;
 namespace SPOnlineReporter
 {
     /// <summary>
-    /// What the wizard's pieces share and the first commit leaves out: the state they keep under
-    /// their other names, the wizard's own buttons, and the steps they call.
+    /// What the wizard's pieces share: the state they keep under their other names, the wizard's
+    /// own buttons, and the steps they call.
     /// </summary>
     public partial class TaskScheduler : Form
     {
