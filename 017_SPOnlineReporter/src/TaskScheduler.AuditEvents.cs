@@ -15,7 +15,7 @@ namespace SPOnlineReporter
     public partial class TaskScheduler : Form
     {
         /// <summary>
-        /// Adds the audit events behind one ticked file-activity option to yn, tagged with category
+        /// Adds the audit events behind one ticked file-activity option to taskEvents, tagged with category
         /// "lstAuditFile". Unknown option names add nothing. The method does not check for repeats:
         /// "AuditFolder6" and "AuditFolder4" both add FileAccessed, and "AuditFolder7" and
         /// "AuditFolder3" both add FileDownloaded. Ticking both options of either pair gives
@@ -32,55 +32,55 @@ namespace SPOnlineReporter
                         var filecheckedIn = new SelectedCategories { Category = "lstAuditFile", Event = "FileCheckedIn", EventDisplayName = "Checked in file" };
                         var filecheckedout = new SelectedCategories { Category = "lstAuditFile", Event = "FileCheckedOut", EventDisplayName = "Checked out file" };
                         var filecheckout = new SelectedCategories { Category = "lstAuditFile", Event = "FileCheckOutDiscarded", EventDisplayName = "Discarded file check out" };
-                        yn.Add(filecheckedIn);
-                        yn.Add(filecheckedout);
-                        yn.Add(filecheckout);
+                        taskEvents.Add(filecheckedIn);
+                        taskEvents.Add(filecheckedout);
+                        taskEvents.Add(filecheckout);
                         break;
                     case "AuditFolder2":
                         var fileCopied = new SelectedCategories { Category = "lstAuditFile", Event = "FileCopied", EventDisplayName = "Copied file" };
                         var fileMoved = new SelectedCategories { Category = "lstAuditFile", Event = "FileMoved", EventDisplayName = "Moved file" };
 
-                        yn.Add(fileCopied);
-                        yn.Add(fileMoved);
+                        taskEvents.Add(fileCopied);
+                        taskEvents.Add(fileMoved);
                         break;
                     case "AuditFolder3":
                         var filedownload = new SelectedCategories { Category = "lstAuditFile", Event = "FileDownloaded", EventDisplayName = "Downloaded file" };
                         var fileUploaded = new SelectedCategories { Category = "lstAuditFile", Event = "FileUploaded", EventDisplayName = "Uploaded file" };
 
-                        yn.Add(filedownload);
-                        yn.Add(fileUploaded);
+                        taskEvents.Add(filedownload);
+                        taskEvents.Add(fileUploaded);
                         break;
                     case "AuditFolder4":
                         var fileAccessed = new SelectedCategories { Category = "lstAuditFile", Event = "FileAccessed", EventDisplayName = "Accessed file" };
                         var fileModified = new SelectedCategories { Category = "lstAuditFile", Event = "FileModified", EventDisplayName = "Modified file" };
                         var fileRenamed = new SelectedCategories { Category = "lstAuditFile", Event = "FileRenamed", EventDisplayName = "Renamed file" };
 
-                        yn.Add(fileAccessed);
-                        yn.Add(fileModified);
-                        yn.Add(fileRenamed);
+                        taskEvents.Add(fileAccessed);
+                        taskEvents.Add(fileModified);
+                        taskEvents.Add(fileRenamed);
                         break;
                     case "AuditFolder5":
                         var fileDeleted = new SelectedCategories { Category = "lstAuditFile", Event = "FileDeleted", EventDisplayName = "Deleted file" };
                         var fileRestored = new SelectedCategories { Category = "lstAuditFile", Event = "FileRestored", EventDisplayName = "Restored file" };
 
-                        yn.Add(fileDeleted);
-                        yn.Add(fileRestored);
+                        taskEvents.Add(fileDeleted);
+                        taskEvents.Add(fileRestored);
                         break;
                     case "AuditFolder6":
                         var fileAccesse = new SelectedCategories { Category = "lstAuditFile", Event = "FileAccessed", EventDisplayName = "Accessed file" };
 
-                        yn.Add(fileAccesse);
+                        taskEvents.Add(fileAccesse);
                         break;
                     case "AuditFolder7":
                         var filedwnload = new SelectedCategories { Category = "lstAuditFile", Event = "FileDownloaded", EventDisplayName = "Downloaded file" };
 
-                        yn.Add(filedwnload);
+                        taskEvents.Add(filedwnload);
                         break;
                     case "AuditFolder8":
                         // Adds one entry per item ticked in acn, using each item's own internal
                         // and display names. If a checked item is not a ListBoxItems, item1 is
                         // null and the next access throws. The catch only logs it, so entries
-                        // added before that item stay in yn and the rest are skipped.
+                        // added before that item stay in taskEvents and the rest are skipped.
                         foreach (var checkedItem in acn.CheckedItems)
                         {
                             var item1 = checkedItem as ListBoxItems;
@@ -88,7 +88,7 @@ namespace SPOnlineReporter
                             obj.Category = "lstAuditFile";
                             obj.Event = item1.EventInternalName;
                             obj.EventDisplayName = item1.EventDisplayName;
-                            yn.Add(obj);
+                            taskEvents.Add(obj);
                         }
                         break;
                     case "AuditFolder9":
@@ -101,30 +101,30 @@ namespace SPOnlineReporter
                             obj.Category = "lstAuditFile";
                             obj.Event = item1.EventInternalName;
                             obj.EventDisplayName = item1.EventDisplayName;
-                            yn.Add(obj);
+                            taskEvents.Add(obj);
                         }
                         break;
                     case "AuditFolder10":
                         var recyclebinfrststageAudit = new SelectedCategories { Category = "lstAuditFile", Event = "FileDeletedFirstStageRecycleBin", EventDisplayName = "Deleted file from recycle bin" };
                         var recyclebinsecstageAudit = new SelectedCategories { Category = "lstAuditFile", Event = "FileDeletedSecondStageRecycleBin", EventDisplayName = "Deleted file from Second Stage recycle bin" };
-                        yn.Add(recyclebinfrststageAudit);
-                        yn.Add(recyclebinsecstageAudit);
+                        taskEvents.Add(recyclebinfrststageAudit);
+                        taskEvents.Add(recyclebinsecstageAudit);
                         break;
                     case "AuditFolder11":
                         var versionsall = new SelectedCategories { Category = "lstAuditFile", Event = "FileVersionsAllRecycled", EventDisplayName = "Recycled all versions of file" };
                         var versionminors = new SelectedCategories { Category = "lstAuditFile", Event = "FileVersionsAllMinorsRecycled", EventDisplayName = "Recycled all minor versions of file" };
                         var versionrecycled = new SelectedCategories { Category = "lstAuditFile", Event = "FileVersionRecycled", EventDisplayName = "Recycled version of file" };
-                        yn.Add(versionsall);
-                        yn.Add(versionminors);
-                        yn.Add(versionrecycled);
+                        taskEvents.Add(versionsall);
+                        taskEvents.Add(versionminors);
+                        taskEvents.Add(versionrecycled);
                         break;
                     case "AuditFolder12":
                         var malwaredetect = new SelectedCategories { Category = "lstAuditFile", Event = "FileMalwareDetected", EventDisplayName = "Detected malware in file" };
-                        yn.Add(malwaredetect);
+                        taskEvents.Add(malwaredetect);
                         break;
                     case "AuditFolder13":
                         var pageviewed = new SelectedCategories { Category = "lstAuditFile", Event = "PageViewed", EventDisplayName = "Viewed page" };
-                        yn.Add(pageviewed);
+                        taskEvents.Add(pageviewed);
                         break;
                     default:
                         break;
@@ -133,14 +133,14 @@ namespace SPOnlineReporter
             }
             catch (Exception ex)
             {
-                // Errors are logged and swallowed, so a failure part-way through leaves yn with
+                // Errors are logged and swallowed, so a failure part-way through leaves taskEvents with
                 // whatever was already added.
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(yf, location, ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, location, ex.Message);
             }
         }
 
         /// <summary>
-        /// Adds folder-activity events to yn under category "lstAuditFolder". Unknown option names
+        /// Adds folder-activity events to taskEvents under category "lstAuditFolder". Unknown option names
         /// add nothing.
         /// </summary>
         private void AuditFoldersActivities(String checkVal)
@@ -153,28 +153,28 @@ namespace SPOnlineReporter
                     case "AuditFoldersin1":
                         var tcpy = new SelectedCategories { Category = "lstAuditFolder", Event = "FolderCopied", EventDisplayName = "Copied folder" };
                         var tmny = new SelectedCategories { Category = "lstAuditFolder", Event = "FolderMoved", EventDisplayName = "Moved folder" };
-                        yn.Add(tcpy);
-                        yn.Add(tmny);
+                        taskEvents.Add(tcpy);
+                        taskEvents.Add(tmny);
                         break;
                     case "AuditFoldersin2":
                         var tmy = new SelectedCategories { Category = "lstAuditFolder", Event = "FolderModified", EventDisplayName = "Modified folder" };
                         var tny = new SelectedCategories { Category = "lstAuditFolder", Event = "FolderRenamed", EventDisplayName = "Renamed folder" };
-                        yn.Add(tmy);
-                        yn.Add(tny);
+                        taskEvents.Add(tmy);
+                        taskEvents.Add(tny);
                         break;
                     case "AuditFoldersin3":
                         var tcY = new SelectedCategories { Category = "lstAuditFolder", Event = "FolderCreated", EventDisplayName = "Created folder" };
                         var tdY = new SelectedCategories { Category = "lstAuditFolder", Event = "FolderDeleted", EventDisplayName = "Deleted folder" };
                         var trY = new SelectedCategories { Category = "lstAuditFolder", Event = "FolderRestored", EventDisplayName = "Restored folder" };
-                        yn.Add(tcY);
-                        yn.Add(tdY);
-                        yn.Add(trY);
+                        taskEvents.Add(tcY);
+                        taskEvents.Add(tdY);
+                        taskEvents.Add(trY);
                         break;
                     case "AuditFoldersin4":
                         var tdr = new SelectedCategories { Category = "lstAuditFolder", Event = "FolderDeletedFirstStageRecycleBin", EventDisplayName = "Deleted folder from recycle bin" };
                         var tdrs = new SelectedCategories { Category = "lstAuditFolder", Event = "FolderDeletedSecondStageRecycleBin", EventDisplayName = "Deleted folder from second-stage recycle bin" };
-                        yn.Add(tdr);
-                        yn.Add(tdrs);
+                        taskEvents.Add(tdr);
+                        taskEvents.Add(tdrs);
                         break;
 
                     default:
@@ -184,12 +184,12 @@ namespace SPOnlineReporter
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(yf, location, ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, location, ex.Message);
             }
         }
 
         /// <summary>
-        /// Adds site-administration events to yn under category "lstAuditSPAdmin". Each
+        /// Adds site-administration events to taskEvents under category "lstAuditSPAdmin". Each
         /// "AuditsiteAdministrationN" option and its "AuditsiteAdministrationSPN" twin, for N from
         /// 1 to 3, add the same events.
         /// </summary>
@@ -203,35 +203,35 @@ namespace SPOnlineReporter
                     case "AuditsiteAdministration1":
                     case "AuditsiteAdministrationSP1":
                         var groupcreation = new SelectedCategories { Category = "lstAuditSPAdmin", Event = "AllowGroupCreationSet", EventDisplayName = "Allowed user to create groups" };
-                        yn.Add(groupcreation);
+                        taskEvents.Add(groupcreation);
                         break;
                     case "AuditsiteAdministration2":
                     case "AuditsiteAdministrationSP2":
                         var siteCollectionCreated = new SelectedCategories { Category = "lstAuditSPAdmin", Event = "SiteCollectionCreated", EventDisplayName = "Created site collection" };
                         var siterenamed = new SelectedCategories { Category = "lstAuditSPAdmin", Event = "SiteRenamed", EventDisplayName = "Renamed site" };
                         var sitedeleted = new SelectedCategories { Category = "lstAuditSPAdmin", Event = "SiteDeleted", EventDisplayName = "Deleted site" };
-                        yn.Add(siteCollectionCreated);
-                        yn.Add(siterenamed);
-                        yn.Add(sitedeleted);
+                        taskEvents.Add(siteCollectionCreated);
+                        taskEvents.Add(siterenamed);
+                        taskEvents.Add(sitedeleted);
                         break;
                     case "AuditsiteAdministration3":
                     case "AuditsiteAdministrationSP3":
                         var sharingpolchanged = new SelectedCategories { Category = "lstAuditSPAdmin", Event = "SharingPolicyChanged", EventDisplayName = "Changed a sharing policy" };
-                        yn.Add(sharingpolchanged);
+                        taskEvents.Add(sharingpolchanged);
                         break;
                     case "AuditsiteAdministration4":
                         SelectedCategories UlnameASM = new SelectedCategories { Category = "lstAuditSPAdmin", Event = "InactiveUsers", EventDisplayName = "Inactive Users" };
                         SelectedCategories URoleASM = new SelectedCategories { Category = "lstAuditSPAdmin", Event = "ActiveUsers", EventDisplayName = "Active Users" };
-                        yn.Add(UlnameASM);
-                        yn.Add(URoleASM);
+                        taskEvents.Add(UlnameASM);
+                        taskEvents.Add(URoleASM);
                         break;
                     case "AuditsiteAdministration5":
                         SelectedCategories UserActivity = new SelectedCategories { Category = "lstAuditSPAdmin", Event = "UsersActivity", EventDisplayName = "Users Activity" };
-                        yn.Add(UserActivity);
+                        taskEvents.Add(UserActivity);
                         break;
                     case "AuditsiteAdministration6":
                         SelectedCategories SiteVisits = new SelectedCategories { Category = "lstAuditSPAdmin", Event = "SiteVisits", EventDisplayName = "Site Visits" };
-                        yn.Add(SiteVisits);
+                        taskEvents.Add(SiteVisits);
                         break;
                     // This option is accepted but adds no events. With no default case, any other
                     // unmatched name also adds nothing.
@@ -242,7 +242,7 @@ namespace SPOnlineReporter
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(yf, location, ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, location, ex.Message);
             }
         }
 
@@ -358,7 +358,7 @@ namespace SPOnlineReporter
                 startDate = startValue;
                 endDate = endValue;
 
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(yf, "GetDateRange", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "GetDateRange", ex.Message);
             }
         }
     }

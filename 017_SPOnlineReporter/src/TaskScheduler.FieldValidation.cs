@@ -17,15 +17,15 @@ namespace SPOnlineReporter
     {
         /// <summary>
         /// Validates the wizard step at tabIndex and returns whether the wizard may move on. The
-        /// result is kept in yj, which starts true and is cleared by any failed check;
-        /// ady(tabIndex) runs only when every check for the step has passed. Any exception is
+        /// result is kept in stepValid, which starts true and is cleared by any failed check;
+        /// NavigateForward(tabIndex) runs only when every check for the step has passed. Any exception is
         /// logged and the step reports failure.
         /// </summary>
         private async Task<bool> ValidateFieldsAsync(int tabIndex)
         {
-            // Reset before checking because yj is a field and would otherwise carry a failure over
+            // Reset before checking because stepValid is a field and would otherwise carry a failure over
             // from an earlier step.
-            this.yj = true;
+            this.stepValid = true;
             try
             {
                 if ((tabIndex == 0))
@@ -33,23 +33,23 @@ namespace SPOnlineReporter
                     // Audit report nodes, tagged "audit folder" or "audit site", never get the
                     // extra tab at index 1, so the else branch below strips the tab pages back
                     // down.
-                    if (((this.KPSm7Z.SelectedNode.Tag.ToString() != "audit folder") && (this.KPSm7Z.SelectedNode.Tag.ToString() != "audit site")))
+                    if (((this.reportTree.SelectedNode.Tag.ToString() != "audit folder") && (this.reportTree.SelectedNode.Tag.ToString() != "audit site")))
                     {
                         // These named reports pick their users or sites through their own dialogs
                         // and use no scope tab, so the page at index 1 is only kept for other
                         // reports.
-                        if (((((((this.KPSm7Z.SelectedNode.Name != "SPOD1") && (this.KPSm7Z.SelectedNode.Name != "MODF1")) && (this.KPSm7Z.SelectedNode.Name != "SPSAP1")) && (this.KPSm7Z.SelectedNode.Name != "SPODAP1")) && (this.KPSm7Z.SelectedNode.Name != "SPOD2")) && (this.KPSm7Z.SelectedNode.Name != "SPOD3")) && (this.KPSm7Z.SelectedNode.Name != "SPOD4"))
+                        if (((((((this.reportTree.SelectedNode.Name != "SPOD1") && (this.reportTree.SelectedNode.Name != "MODF1")) && (this.reportTree.SelectedNode.Name != "SPSAP1")) && (this.reportTree.SelectedNode.Name != "SPODAP1")) && (this.reportTree.SelectedNode.Name != "SPOD2")) && (this.reportTree.SelectedNode.Name != "SPOD3")) && (this.reportTree.SelectedNode.Name != "SPOD4"))
                         {
                             if ((this.aao.TabPages.Count != 3))
                             {
-                                // The page yg always goes in at index 1, which keeps the step
+                                // The page sitePage always goes in at index 1, which keeps the step
                                 // order the same as the tabIndex values checked in this method.
-                                this.aao.TabPages.Insert(1, yg);
+                                this.aao.TabPages.Insert(1, sitePage);
                                 try
                                 {
                                     // A failed insert of the second page is ignored so that the
                                     // first insert still stands.
-                                    this.aao.TabPages.Insert(2, AHB0PZ);
+                                    this.aao.TabPages.Insert(2, scopePage);
                                 }
                                 catch
                                 {
@@ -60,23 +60,23 @@ namespace SPOnlineReporter
                         {
                             this.aao.TabPages.RemoveAt(1);
                         }
-                        if ((this.KPSm7Z.SelectedNode.Level == 1))
+                        if ((this.reportTree.SelectedNode.Level == 1))
                         {
-                            string nodeName = this.KPSm7Z.SelectedNode.Name;
+                            string nodeName = this.reportTree.SelectedNode.Name;
                             // Rebuilt from nothing on each pass so that going back and forward
                             // does not repeat the field names.
-                            this.cPr7iZ = "";
+                            this.selectedCustomFields = "";
                             if (((nodeName != "SPOD1") && (nodeName != "MODF1")))
                             {
-                                // An empty field list is not an error and leaves cPr7iZ empty.
+                                // An empty field list is not an error and leaves selectedCustomFields empty.
                                 // Only a populated list with nothing checked stops the wizard.
                                 if ((this.adg.Items.Count > 0))
                                 {
                                     if ((this.adg.CheckedItems.Count == 0))
                                     {
-                                        this.KPSm7Z.Select();
+                                        this.reportTree.Select();
                                         MessageBox.Show("Select at least one field to proceed.", "Column Selection", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-                                        this.yj = false;
+                                        this.stepValid = false;
                                     }
                                     else
                                     {
@@ -86,11 +86,11 @@ namespace SPOnlineReporter
                                             // example, checked "Title" and "Created" give
                                             // "Title,Created", with no comma before the first
                                             // name.
-                                            if ((cPr7iZ != ""))
+                                            if ((selectedCustomFields != ""))
                                             {
-                                                this.cPr7iZ = (cPr7iZ + ",");
+                                                this.selectedCustomFields = (selectedCustomFields + ",");
                                             }
-                                            this.cPr7iZ = (this.cPr7iZ + itemn.Text);
+                                            this.selectedCustomFields = (this.selectedCustomFields + itemn.Text);
                                         }
                                     }
                                 }
@@ -99,7 +99,7 @@ namespace SPOnlineReporter
                             {
                                 // SPOD1 and MODF1 take no field selection, so this step always
                                 // passes for them.
-                                this.yj = true;
+                                this.stepValid = true;
                             }
                         }
                     }
@@ -122,9 +122,9 @@ namespace SPOnlineReporter
                 {
                     this.ada.Visible = true;
                     this.H4rnmZ.Visible = true;
-                    // The list picker is shown only when the scope string in feQeDZ is not one of
+                    // The list picker is shown only when the scope string in reportScopeKind is not one of
                     // the site-level scopes.
-                    if ((((this.feQeDZ != "siteonly") && (this.feQeDZ != "site collection")) && (this.feQeDZ != "site")))
+                    if ((((this.reportScopeKind != "siteonly") && (this.reportScopeKind != "site collection")) && (this.reportScopeKind != "site")))
                     {
                         this.acz.Visible = true;
                         this.jeMoJ.Visible = true;
@@ -132,28 +132,28 @@ namespace SPOnlineReporter
                     if ((this.tltru.Text.Trim() == ""))
                     {
                         MessageBox.Show("Enter a valid site URL", "Task Wizard", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                        this.yj = false;
+                        this.stepValid = false;
                     }
                     else if (((this.yy.SelectedIndex != 1) && (this.iQYILZ.Text.Trim() == "")))
                     {
                         MessageBox.Show("Enter a valid user name", "Task Wizard", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                        this.yj = false;
+                        this.stepValid = false;
                     }
                     else if ((this.abu.SelectedIndex <= 0))
                     {
                         MessageBox.Show("Select a valid tenant name", "Task Wizard", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                        this.yj = false;
+                        this.stepValid = false;
                     }
                     else
                     {
                         // The connection is made only after the three input checks pass. The
-                        // context is kept in yk for use by later steps.
+                        // context is kept in siteContext for use by later steps.
                         var context = await Common.GetClientContext(this.yy.SelectedIndex, this.tltru.Text.Trim(), this.iQYILZ.Text.Trim(), this.zb.Text.Trim(), 1);
-                        this.yk = context;
+                        this.siteContext = context;
                         this.acz.Items.Clear();
                         // Hidden lists are left out of the picker. An error on one list is logged
                         // and skipped, so the other lists still load.
-                        foreach (List list in this.yk.Web.Lists)
+                        foreach (List list in this.siteContext.Web.Lists)
                         {
                             try
                             {
@@ -174,16 +174,16 @@ namespace SPOnlineReporter
                     }
                     // This runs even when a check above has failed, so the selected report's
                     // caption is refreshed in every case.
-                    this.VPNid.Text = this.KPSm7Z.SelectedNode.Text;
+                    this.VPNid.Text = this.reportTree.SelectedNode.Text;
                     // RefreshSelectedNode is async void and is not awaited, so the code below does
-                    // not wait for S1k4sZ to finish.
+                    // not wait for ShowReportScopes to finish.
                     this.RefreshSelectedNode();
-                    if ((this.KPSm7Z.SelectedNode != null))
+                    if ((this.reportTree.SelectedNode != null))
                     {
-                        this.VPNid.Text = this.KPSm7Z.SelectedNode.Text;
+                        this.VPNid.Text = this.reportTree.SelectedNode.Text;
                         // Permission and ExtS reports take their scope and list from
                         // ReportViewer's static values, so the scope and list controls are hidden.
-                        if ((((this.KPSm7Z.SelectedNode.Name == "usereffectiveperm") || (this.KPSm7Z.SelectedNode.Name == "userbasicperm")) || this.KPSm7Z.SelectedNode.Name.Contains("ExtS")))
+                        if ((((this.reportTree.SelectedNode.Name == "usereffectiveperm") || (this.reportTree.SelectedNode.Name == "userbasicperm")) || this.reportTree.SelectedNode.Name.Contains("ExtS")))
                         {
                             this.btnSelectUsers_Click();
                             this.ada.Visible = false;
@@ -193,11 +193,11 @@ namespace SPOnlineReporter
                             this.ada.Text = SPOnlineReporter.UserControls.ReportViewer.reportScopeName;
                             this.acz.Text = SPOnlineReporter.UserControls.ReportViewer.reportList;
                         }
-                        else if ((((((this.KPSm7Z.SelectedNode.Name == "SPOD1") || (this.KPSm7Z.SelectedNode.Name == "MODF1")) || (this.KPSm7Z.SelectedNode.Name == "SPSAP1")) || (this.KPSm7Z.SelectedNode.Name == "SPODAP1")) || (this.KPSm7Z.SelectedNode.Name == "SPOD3")))
+                        else if ((((((this.reportTree.SelectedNode.Name == "SPOD1") || (this.reportTree.SelectedNode.Name == "MODF1")) || (this.reportTree.SelectedNode.Name == "SPSAP1")) || (this.reportTree.SelectedNode.Name == "SPODAP1")) || (this.reportTree.SelectedNode.Name == "SPOD3")))
                         {
                             bool showUserPermissions = false;
                             // Only SPOD1 and MODF1 ask the user dialog to show user permissions.
-                            if (((this.KPSm7Z.SelectedNode.Name == "SPOD1") || (this.KPSm7Z.SelectedNode.Name == "MODF1")))
+                            if (((this.reportTree.SelectedNode.Name == "SPOD1") || (this.reportTree.SelectedNode.Name == "MODF1")))
                             {
                                 showUserPermissions = true;
                             }
@@ -235,10 +235,10 @@ namespace SPOnlineReporter
                             }
                             else
                             {
-                                this.yj = false;
+                                this.stepValid = false;
                             }
                         }
-                        else if (this.KPSm7Z.SelectedNode.Name.Contains("ExternalSharing3"))
+                        else if (this.reportTree.SelectedNode.Name.Contains("ExternalSharing3"))
                         {
                             SiteListDialogPicker picker = new SiteListDialogPicker("Sites", tltru.Text.Trim(), this.dicSiteSelection);
                             picker.Owner = System.Windows.Application.Current.MainWindow;
@@ -256,10 +256,10 @@ namespace SPOnlineReporter
                             {
                                 picker.dicUserSelection.Clear();
                                 picker.dicUserSelection = new Dictionary<string, string>(this.dicSiteSelection);
-                                this.yj = false;
+                                this.stepValid = false;
                             }
                         }
-                        else if (this.KPSm7Z.SelectedNode.Name.Contains("ExternalSharing4"))
+                        else if (this.reportTree.SelectedNode.Name.Contains("ExternalSharing4"))
                         {
                             SiteListDialogPicker picker = new SiteListDialogPicker("Lists", tltru.Text.Trim(), this.dicSiteSelection);
                             picker.Owner = System.Windows.Application.Current.MainWindow;
@@ -272,10 +272,10 @@ namespace SPOnlineReporter
                             {
                                 picker.dicUserSelection.Clear();
                                 picker.dicUserSelection = new Dictionary<string, string>(this.dicSiteSelection);
-                                this.yj = false;
+                                this.stepValid = false;
                             }
                         }
-                        else if (this.KPSm7Z.SelectedNode.Name.Contains("ExternalSharing5"))
+                        else if (this.reportTree.SelectedNode.Name.Contains("ExternalSharing5"))
                         {
                             UserSitePicker picker = new UserSitePicker(this.dicSiteSelection, this.strCheckSelection);
                             picker.Owner = System.Windows.Application.Current.MainWindow;
@@ -289,19 +289,19 @@ namespace SPOnlineReporter
                             {
                                 picker.dicUserChoices.Clear();
                                 picker.dicUserChoices = new Dictionary<string, string>(this.dicSiteSelection);
-                                this.yj = false;
+                                this.stepValid = false;
                             }
                         }
                     }
                     // The tab layout is applied again after the dialogs above, using the same
                     // rules as step 0, so page 1 matches the selected report.
-                    if (((this.KPSm7Z.SelectedNode.Tag.ToString() != "audit folder") && (this.KPSm7Z.SelectedNode.Tag.ToString() != "audit site")))
+                    if (((this.reportTree.SelectedNode.Tag.ToString() != "audit folder") && (this.reportTree.SelectedNode.Tag.ToString() != "audit site")))
                     {
-                        if (((((((this.KPSm7Z.SelectedNode.Name != "SPOD1") && (this.KPSm7Z.SelectedNode.Name != "MODF1")) && (this.KPSm7Z.SelectedNode.Name != "SPSAP1")) && (this.KPSm7Z.SelectedNode.Name != "SPODAP1")) && (this.KPSm7Z.SelectedNode.Name != "SPOD2")) && (this.KPSm7Z.SelectedNode.Name != "SPOD3")) && (this.KPSm7Z.SelectedNode.Name != "SPOD4"))
+                        if (((((((this.reportTree.SelectedNode.Name != "SPOD1") && (this.reportTree.SelectedNode.Name != "MODF1")) && (this.reportTree.SelectedNode.Name != "SPSAP1")) && (this.reportTree.SelectedNode.Name != "SPODAP1")) && (this.reportTree.SelectedNode.Name != "SPOD2")) && (this.reportTree.SelectedNode.Name != "SPOD3")) && (this.reportTree.SelectedNode.Name != "SPOD4"))
                         {
                             if ((this.aao.TabPages.Count != 3))
                             {
-                                this.aao.TabPages.Insert(1, yg);
+                                this.aao.TabPages.Insert(1, sitePage);
                             }
                         }
                         else if ((this.aao.TabPages.Count == 3))
@@ -316,27 +316,27 @@ namespace SPOnlineReporter
                 }
                 if ((tabIndex == 2))
                 {
-                    if (((this.KPSm7Z.SelectedNode.Tag.ToString() != "audit folder") && (this.KPSm7Z.SelectedNode.Tag.ToString() != "audit site")))
+                    if (((this.reportTree.SelectedNode.Tag.ToString() != "audit folder") && (this.reportTree.SelectedNode.Tag.ToString() != "audit site")))
                     {
                         // Scope and list are checked only for reports that use the scope page.
                         // Both checks can fail and show two messages in a row.
-                        if (((((((((this.KPSm7Z.SelectedNode.Name != "SPOD1") && (this.KPSm7Z.SelectedNode.Name != "MODF1")) && (this.KPSm7Z.SelectedNode.Name != "SPSAP1")) && (this.KPSm7Z.SelectedNode.Name != "SPODAP1")) && (this.KPSm7Z.SelectedNode.Name != "SPOD2")) && (this.KPSm7Z.SelectedNode.Name != "SPOD3")) && (this.KPSm7Z.SelectedNode.Name != "SPOD4")) && (this.KPSm7Z.SelectedNode.Name.Contains("ExtS") == false)) && (this.KPSm7Z.SelectedNode.Name.Contains("SPOD") == false))
+                        if (((((((((this.reportTree.SelectedNode.Name != "SPOD1") && (this.reportTree.SelectedNode.Name != "MODF1")) && (this.reportTree.SelectedNode.Name != "SPSAP1")) && (this.reportTree.SelectedNode.Name != "SPODAP1")) && (this.reportTree.SelectedNode.Name != "SPOD2")) && (this.reportTree.SelectedNode.Name != "SPOD3")) && (this.reportTree.SelectedNode.Name != "SPOD4")) && (this.reportTree.SelectedNode.Name.Contains("ExtS") == false)) && (this.reportTree.SelectedNode.Name.Contains("SPOD") == false))
                         {
                             if ((this.ada.SelectedIndex < 0))
                             {
-                                this.yj = false;
+                                this.stepValid = false;
                                 MessageBox.Show("Select a valid report scope to proceed", "Report Scope", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                             }
                             // The list is required only while its picker is visible, and it is
                             // visible only for non-site scopes.
                             if (((this.acz.Visible && (this.acz.SelectedIndex < 0))))
                             {
-                                this.yj = false;
+                                this.stepValid = false;
                                 MessageBox.Show("Select a valid list to proceed", "Select List", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                             }
                             if ((this.aao.TabPages.Count != 3))
                             {
-                                this.aao.TabPages.Insert(1, yg);
+                                this.aao.TabPages.Insert(1, sitePage);
                             }
                         }
                         else if ((this.aao.TabPages.Count == 3))
@@ -370,10 +370,10 @@ namespace SPOnlineReporter
                     }
                     // AuditsiteAdministration4 and AuditsiteAdministration6 do not need selected
                     // users. Every other report on this step needs at least one.
-                    if ((((this.KPSm7Z.SelectedNode.Name != "AuditsiteAdministration4") && (this.KPSm7Z.SelectedNode.Name != "AuditsiteAdministration6")) && (((MailSuite.Support.Valuestore.RecipientCollection == null) || (MailSuite.Support.Valuestore.RecipientCollection.Count == 0)))))
+                    if ((((this.reportTree.SelectedNode.Name != "AuditsiteAdministration4") && (this.reportTree.SelectedNode.Name != "AuditsiteAdministration6")) && (((MailSuite.Support.Valuestore.RecipientCollection == null) || (MailSuite.Support.Valuestore.RecipientCollection.Count == 0)))))
                     {
                         MessageBox.Show("Select users to to view the events performed by them", "Scheduler", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                        this.yj = false;
+                        this.stepValid = false;
                     }
                 }
                 if ((tabIndex == 4))
@@ -399,31 +399,31 @@ namespace SPOnlineReporter
                         if (((MailSuite.Support.Valuestore.RecipientCollection == null) || (MailSuite.Support.Valuestore.RecipientCollection.Count == 0)))
                         {
                             MessageBox.Show("Select users to to view the events performed by them", "Scheduler", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                            this.yj = false;
+                            this.stepValid = false;
                         }
                         else if ((this.acn.CheckedItems.Count <= 0))
                         {
                             MessageBox.Show("Select atleast one event to proceed", "Scheduler", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                            this.yj = false;
+                            this.stepValid = false;
                         }
                     }
                     else if ((this.acn.CheckedItems.Count <= 0))
                     {
                         MessageBox.Show("Select atleast one event to proceed", "Scheduler", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                        this.yj = false;
+                        this.stepValid = false;
                     }
                 }
                 if (((tabIndex == 5) && (this.acw.CheckedItems.Count <= 0)))
                 {
                     MessageBox.Show("Select atleast one event to proceed", "Scheduler", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                    this.yj = false;
+                    this.stepValid = false;
                 }
                 if ((tabIndex == 6))
                 {
-                    // adz() replaces yj, so its result alone decides whether step 6 passes.
-                    this.yj = this.CheckSaveSettings();
+                    // CheckSaveSettings() replaces stepValid, so its result alone decides whether step 6 passes.
+                    this.stepValid = this.CheckSaveSettings();
                 }
-                if (this.yj)
+                if (this.stepValid)
                 {
                     this.NavigateForward(tabIndex);
                 }
@@ -431,9 +431,9 @@ namespace SPOnlineReporter
             catch (Exception ex)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog("sponlinereporter.taskscheduler", "fldsvalidation", ex.Message);
-                this.yj = false;
+                this.stepValid = false;
             }
-            return this.yj;
+            return this.stepValid;
         }
 
         /// <summary>
@@ -463,7 +463,7 @@ namespace SPOnlineReporter
 
         private async void RefreshSelectedNode()
         {
-            await this.S1k4sZ();
+            await this.ShowReportScopes();
         }
     }
 }

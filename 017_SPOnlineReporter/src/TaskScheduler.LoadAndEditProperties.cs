@@ -101,7 +101,7 @@ namespace SPOnlineReporter
             {
                 tvRepDet.SelectedNode = tvRepDet.Nodes[0].Nodes[0];
             }
-            await S1k4sZ();
+            await ShowReportScopes();
 
 			// Finish is enabled only on the last tab, and column selection is disabled only on the
 			// first tab.

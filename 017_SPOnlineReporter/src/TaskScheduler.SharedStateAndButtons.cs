@@ -15,25 +15,25 @@ namespace SPOnlineReporter
     /// </summary>
     public partial class TaskScheduler : Form
     {
-        private string yf = "SPOnlineReporter.TaskScheduler";
+        private string logSource = "SPOnlineReporter.TaskScheduler";
         private string strAppName = "TaskScheduler";
-        private TabPage yg;
-        private TabPage AHB0PZ;
-        private bool yj;
-        private ClientContext yk;
+        private TabPage sitePage;
+        private TabPage scopePage;
+        private bool stepValid;
+        private ClientContext siteContext;
         private ClientContext cltadmin;
-        private string feQeDZ = string.Empty;
-        private string cPr7iZ = string.Empty;
+        private string reportScopeKind = string.Empty;
+        private string selectedCustomFields = string.Empty;
         private string SelectedMonths = string.Empty;
         private bool isCancelClicked;
         private bool isScheduleCreated;
 
         // The same values under the names the other pieces read them by.
-        private string yh { get { return GetInventory.getLogFOlder(); } }
-        private List<SelectedCategories> yn { get { return Events; } }
-        private List<RecipientDetails> cFyHcZ { get { return editReceientDetails; } }
-        private ClientContext cCTX { get { return yk; } }
-        private string customfields { get { return cPr7iZ; } }
+        private string logFolder { get { return GetInventory.getLogFOlder(); } }
+        private List<SelectedCategories> taskEvents { get { return Events; } }
+        private List<RecipientDetails> taskRecipients { get { return editReceientDetails; } }
+        private ClientContext cCTX { get { return siteContext; } }
+        private string customfields { get { return selectedCustomFields; } }
         private string strSiteUrl { get { return sSitesPath; } }
         private string strUserName { get { return sUserName; } }
         private string strPassword { get { return sPassword; } }
@@ -68,16 +68,16 @@ namespace SPOnlineReporter
 
         private void KPSm7Z_AfterSelect(object sender, TreeViewEventArgs e)
         {
-            S1k4sZ();
+            ShowReportScopes();
         }
 
         /// <summary>The scopes the selected report offers, by the scope kind its node carries.</summary>
-        private Task S1k4sZ()
+        private Task ShowReportScopes()
         {
-            TreeNode node = KPSm7Z.SelectedNode;
-            feQeDZ = node == null || node.Tag == null ? string.Empty : node.Tag.ToString();
+            TreeNode node = reportTree.SelectedNode;
+            reportScopeKind = node == null || node.Tag == null ? string.Empty : node.Tag.ToString();
             string[] scopes;
-            if (ScopeChoices.TryGetValue(feQeDZ, out scopes))
+            if (ScopeChoices.TryGetValue(reportScopeKind, out scopes))
             {
                 ada.Items.Clear();
                 ada.Items.AddRange(scopes);
@@ -86,8 +86,8 @@ namespace SPOnlineReporter
             return Task.CompletedTask;
         }
 
-        /// <summary>The events chosen for an audit report go to the task's events (yn).</summary>
-        private void aea(string reportName)
+        /// <summary>The events chosen for an audit report go to the task's events (taskEvents).</summary>
+        private void AddAuditEvents(string reportName)
         {
             if (reportName.StartsWith("AuditsiteAdministration"))
                 AuditSiteAdministration(reportName);
@@ -100,14 +100,14 @@ namespace SPOnlineReporter
         /// <summary>The scope page lists the lists of the site given on the site details page.</summary>
         private async Task<bool> getClientcontext(int tabIndex)
         {
-            if (tabIndex == 2 && yk == null && tltru.Text.Trim() != "")
+            if (tabIndex == 2 && siteContext == null && tltru.Text.Trim() != "")
             {
-                yk = await Common.GetClientContext(yy.SelectedIndex, tltru.Text.Trim(), iQYILZ.Text.Trim(), zb.Text.Trim(), 1);
+                siteContext = await Common.GetClientContext(yy.SelectedIndex, tltru.Text.Trim(), iQYILZ.Text.Trim(), zb.Text.Trim(), 1);
                 acz.Items.Clear();
-                foreach (List list in yk.Web.Lists.Where(l => !l.Hidden))
+                foreach (List list in siteContext.Web.Lists.Where(l => !l.Hidden))
                     acz.Items.Add(list.Title);
             }
-            return tabIndex != 2 || yk != null;
+            return tabIndex != 2 || siteContext != null;
         }
 
         /// <summary>The reports that can be scheduled, by category; each node's tag is the scope kind it offers, or its family.</summary>
@@ -145,7 +145,7 @@ namespace SPOnlineReporter
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(yf, "loadListsinSites", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "loadListsinSites", ex.Message);
             }
         }
 
@@ -164,7 +164,7 @@ namespace SPOnlineReporter
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(yf, "OpenConnection", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "OpenConnection", ex.Message);
                 return false;
             }
         }

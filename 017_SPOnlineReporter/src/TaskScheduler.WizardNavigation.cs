@@ -62,7 +62,7 @@ namespace SPOnlineReporter
                     {
                         // A missing Location element lands here. Only that element's paths are
                         // skipped, and the remaining AppdataFolder elements are still read.
-                        ErrorLog.ActiveErrorLogWriter.ErrorLogPath = yh + "\\Log";
+                        ErrorLog.ActiveErrorLogWriter.ErrorLogPath = logFolder + "\\Log";
                         ErrorLog.ActiveErrorLogWriter.WriteToLog("TaskRunnerFOrm", "AppDataFolderRead", ex.Message);
                     }
                 }
@@ -153,7 +153,7 @@ namespace SPOnlineReporter
                     }
                     catch (Exception ex)
                     {
-                        ErrorLog.ActiveErrorLogWriter.ErrorLogPath = yh + "\\Log";
+                        ErrorLog.ActiveErrorLogWriter.ErrorLogPath = logFolder + "\\Log";
                         ErrorLog.ActiveErrorLogWriter.WriteToLog("TempTaskRunner", "TempTaskRunner()", ex.Message);
                     }
                 }
@@ -169,7 +169,7 @@ namespace SPOnlineReporter
                     }
                     catch (Exception ex)
                     {
-                        ErrorLog.ActiveErrorLogWriter.ErrorLogPath = yh + "\\Log";
+                        ErrorLog.ActiveErrorLogWriter.ErrorLogPath = logFolder + "\\Log";
                         ErrorLog.ActiveErrorLogWriter.WriteToLog("TempTaskRunner", "TempTaskRunner()", ex.Message);
                     }
                 }
@@ -262,12 +262,12 @@ namespace SPOnlineReporter
                     H5dqoZ.Text = "Delivery Options";
                     // With no report node selected, the text falls through to the export-only
                     // message below.
-                    if (KPSm7Z.SelectedNode != null)
+                    if (reportTree.SelectedNode != null)
                     {
                         // These report names cannot be published, so the heading offers only
                         // Export or E-mail. The same list selects the page route in the navigation
                         // methods.
-                        if (KPSm7Z.SelectedNode.Name == "usereffectiveperm" || KPSm7Z.SelectedNode.Name == "userbasicperm" || KPSm7Z.SelectedNode.Name == "SPOD1" || KPSm7Z.SelectedNode.Name == "MODF1" || KPSm7Z.SelectedNode.Name == "SPSAP1" || KPSm7Z.SelectedNode.Name == "SPODAP1" || KPSm7Z.SelectedNode.Name == "SPOD2" || KPSm7Z.SelectedNode.Name == "SPOD3" || KPSm7Z.SelectedNode.Name == "SPOD4")
+                        if (reportTree.SelectedNode.Name == "usereffectiveperm" || reportTree.SelectedNode.Name == "userbasicperm" || reportTree.SelectedNode.Name == "SPOD1" || reportTree.SelectedNode.Name == "MODF1" || reportTree.SelectedNode.Name == "SPSAP1" || reportTree.SelectedNode.Name == "SPODAP1" || reportTree.SelectedNode.Name == "SPOD2" || reportTree.SelectedNode.Name == "SPOD3" || reportTree.SelectedNode.Name == "SPOD4")
                         {
                             H4ILlZ.Text = "Select the report delivery option. You can Export or E-mail the report using the options given below.";
                             break;
@@ -318,7 +318,7 @@ namespace SPOnlineReporter
                 kGm06.Enabled = false;
                 yr.Enabled = true;
             }
-            KPSm7Z.Select();
+            reportTree.Select();
         }
 
         /// <summary>
@@ -337,16 +337,16 @@ namespace SPOnlineReporter
                     case 6:
                             // A null SelectedNode or Tag throws here, and the exception is only
                             // logged. The tab then stays where it is.
-                            if (KPSm7Z.SelectedNode.Tag.ToString() == "audit folder" || KPSm7Z.SelectedNode.Tag.ToString() == "audit site")
+                            if (reportTree.SelectedNode.Tag.ToString() == "audit folder" || reportTree.SelectedNode.Tag.ToString() == "audit site")
                             {
                                 // The audit reports return to the same search page NavigateForward
                                 // sent them to: AuditFolder8 to 4, AuditFolder9 and AuditSite6 to
                                 // 5, and the rest to 3.
-                                if (KPSm7Z.SelectedNode.Name == "AuditFolder8")
+                                if (reportTree.SelectedNode.Name == "AuditFolder8")
                                 {
                                     yt.SelectedIndex = 4;
                                 }
-                                else if (KPSm7Z.SelectedNode.Name == "AuditFolder9" || KPSm7Z.SelectedNode.Name == "AuditSite6")
+                                else if (reportTree.SelectedNode.Name == "AuditFolder9" || reportTree.SelectedNode.Name == "AuditSite6")
                                 {
                                     yt.SelectedIndex = 5;
                                 }
@@ -355,7 +355,7 @@ namespace SPOnlineReporter
                                     yt.SelectedIndex = 3;
                                 }
                             }
-                            else if (KPSm7Z.SelectedNode.Name == "usereffectiveperm" || KPSm7Z.SelectedNode.Name == "userbasicperm" || KPSm7Z.SelectedNode.Name == "SPOD1" || KPSm7Z.SelectedNode.Name == "MODF1" || KPSm7Z.SelectedNode.Name == "SPSAP1" || KPSm7Z.SelectedNode.Name == "SPODAP1" || KPSm7Z.SelectedNode.Name == "SPOD2" || KPSm7Z.SelectedNode.Name == "SPOD3" || KPSm7Z.SelectedNode.Name == "SPOD4" || KPSm7Z.SelectedNode.Tag.ToString() == "externally shared report")
+                            else if (reportTree.SelectedNode.Name == "usereffectiveperm" || reportTree.SelectedNode.Name == "userbasicperm" || reportTree.SelectedNode.Name == "SPOD1" || reportTree.SelectedNode.Name == "MODF1" || reportTree.SelectedNode.Name == "SPSAP1" || reportTree.SelectedNode.Name == "SPODAP1" || reportTree.SelectedNode.Name == "SPOD2" || reportTree.SelectedNode.Name == "SPOD3" || reportTree.SelectedNode.Name == "SPOD4" || reportTree.SelectedNode.Tag.ToString() == "externally shared report")
                             {
                                 yt.SelectedIndex = 1;
                             }
@@ -378,7 +378,7 @@ namespace SPOnlineReporter
             }
             catch (Exception e)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(yf, strClassName, e.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, strClassName, e.Message);
             }
         }
         /// <summary>
@@ -397,17 +397,17 @@ namespace SPOnlineReporter
                     case 0:
                         // Tag sets the report family, and Name picks the exact search page within
                         // it.
-                        if (KPSm7Z.SelectedNode.Tag.ToString() == "audit folder" || KPSm7Z.SelectedNode.Tag.ToString() == "audit site")
+                        if (reportTree.SelectedNode.Tag.ToString() == "audit folder" || reportTree.SelectedNode.Tag.ToString() == "audit site")
                         {
-                            if (KPSm7Z.SelectedNode.Name == "AuditFolder8")
+                            if (reportTree.SelectedNode.Name == "AuditFolder8")
                             {
                                 yt.SelectedIndex = 4;
                             }
-                            else if (KPSm7Z.SelectedNode.Name == "AuditFolder9" || KPSm7Z.SelectedNode.Name == "AuditSite6")
+                            else if (reportTree.SelectedNode.Name == "AuditFolder9" || reportTree.SelectedNode.Name == "AuditSite6")
                             {
                                 yt.SelectedIndex = 5;
                             }
-                            else if (KPSm7Z.SelectedNode.Name == "AuditsiteAdministration4")
+                            else if (reportTree.SelectedNode.Name == "AuditsiteAdministration4")
                             {
                                 yt.SelectedIndex = 3;
                                 // Here the search page labels are changed or hidden for this
@@ -418,7 +418,7 @@ namespace SPOnlineReporter
                                 acd.Visible = false;
 
                             }
-                            else if (KPSm7Z.SelectedNode.Name == "AuditsiteAdministration6")
+                            else if (reportTree.SelectedNode.Name == "AuditsiteAdministration6")
                             {
                                 yt.SelectedIndex = 3;
                                 acb.Visible = false;
@@ -432,7 +432,7 @@ namespace SPOnlineReporter
                             }
                             // Runs for every audit report after the page is chosen, and is passed
                             // the node name.
-                            aea(KPSm7Z.SelectedNode.Name);
+                            AddAuditEvents(reportTree.SelectedNode.Name);
                         }
                         else
                         {
@@ -442,7 +442,7 @@ namespace SPOnlineReporter
                     case 1:
                         // These reports go straight from site details to delivery, skipping scope
                         // selection.
-                        if (KPSm7Z.SelectedNode.Name == "usereffectiveperm" || KPSm7Z.SelectedNode.Name == "userbasicperm" || KPSm7Z.SelectedNode.Name == "SPOD1" || KPSm7Z.SelectedNode.Name == "MODF1" || KPSm7Z.SelectedNode.Name == "SPSAP1" || KPSm7Z.SelectedNode.Name == "SPODAP1" || KPSm7Z.SelectedNode.Name == "SPOD2" || KPSm7Z.SelectedNode.Name == "SPOD3" || KPSm7Z.SelectedNode.Name == "SPOD4" || KPSm7Z.SelectedNode.Name.Contains("ExternalSharing"))
+                        if (reportTree.SelectedNode.Name == "usereffectiveperm" || reportTree.SelectedNode.Name == "userbasicperm" || reportTree.SelectedNode.Name == "SPOD1" || reportTree.SelectedNode.Name == "MODF1" || reportTree.SelectedNode.Name == "SPSAP1" || reportTree.SelectedNode.Name == "SPODAP1" || reportTree.SelectedNode.Name == "SPOD2" || reportTree.SelectedNode.Name == "SPOD3" || reportTree.SelectedNode.Name == "SPOD4" || reportTree.SelectedNode.Name.Contains("ExternalSharing"))
                         {
                             yt.SelectedIndex = 6;
                         }
@@ -463,7 +463,7 @@ namespace SPOnlineReporter
             }
             catch (Exception e)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(yf, strClassName, e.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, strClassName, e.Message);
             }
         }
         /// <summary>

@@ -29,8 +29,8 @@ namespace SPOnlineReporter
                 taskDetails = new TaskXmlDetails();
                 // Both lists are cleared first so that loading another task does not add to the
                 // previous task's events and recipients.
-                yn.Clear();
-                cFyHcZ.Clear();
+                taskEvents.Clear();
+                taskRecipients.Clear();
 
                 string tasksettingpath = string.Empty;
                 string RecipientSettingpath = string.Empty;
@@ -75,7 +75,7 @@ namespace SPOnlineReporter
                             EventsSettings = string.Format("{0}\\{1}\\{2}\\{3}\\{4}{5}", xEmail.Element("Location").Value, "Task Settings", "SPOnlineReporter", name, "Events", ".xml");
 
                         }
-                        catch (Exception ex) { ErrorLog.ActiveErrorLogWriter.WriteToLog(yf, methodName, ex.Message); }
+                        catch (Exception ex) { ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, methodName, ex.Message); }
                     }
                 }
 
@@ -151,7 +151,7 @@ namespace SPOnlineReporter
                                 endDate = taskDetails.OtherReportsEndDate;
                             }
                         }
-                        catch (Exception ex) { ErrorLog.ActiveErrorLogWriter.WriteToLog(yf, "getxmldetails_otherreports", ex.Message); }
+                        catch (Exception ex) { ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "getxmldetails_otherreports", ex.Message); }
 
                         taskDetails.OverwriteConditions = xTask.Element("OverwriteConditions").Value;
 
@@ -187,7 +187,7 @@ namespace SPOnlineReporter
                                 endDate = edt;
                             }
                         }
-                        catch (Exception ex) { ErrorLog.ActiveErrorLogWriter.WriteToLog(yf, "getxmldetails_specificreports", ex.Message); }
+                        catch (Exception ex) { ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "getxmldetails_specificreports", ex.Message); }
 
                         try
                         {
@@ -217,7 +217,7 @@ namespace SPOnlineReporter
                                 }
                             }
                         }
-                        catch (Exception ex) { ErrorLog.ActiveErrorLogWriter.WriteToLog(yf, "getxmldetails_newuserreports", ex.Message); }
+                        catch (Exception ex) { ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "getxmldetails_newuserreports", ex.Message); }
 
                         taskDetails.TenantName = xTask.Element("TenantName").Value;
 
@@ -238,13 +238,13 @@ namespace SPOnlineReporter
                                 endDate = edt;
                             }
                         }
-                        catch (Exception ex) { ErrorLog.ActiveErrorLogWriter.WriteToLog(yf, "getxmldetails_topreports", ex.Message); }
+                        catch (Exception ex) { ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "getxmldetails_topreports", ex.Message); }
 
                         taskDetails.UserName = xTask.Element("UserName").Value;
                     }
                     catch (Exception ex)
                     {
-                        ErrorLog.ActiveErrorLogWriter.WriteToLog(yf, "getxmldetails", ex.Message);
+                        ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "getxmldetails", ex.Message);
                     }
                 }
 
@@ -265,15 +265,15 @@ namespace SPOnlineReporter
                             selectUser.distinguishedname = xEmail.Element("distinguishedname").Value;
                             selectUser.alias = xEmail.Element("alias").Value;
                             selectUser.identity = xEmail.Element("identity").Value;
-                            cFyHcZ.Add(selectUser);
+                            taskRecipients.Add(selectUser);
                         }
-                        catch (Exception ex) { ErrorLog.ActiveErrorLogWriter.WriteToLog(yf, methodName, ex.Message); }
+                        catch (Exception ex) { ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, methodName, ex.Message); }
                     }
 
-                    if (cFyHcZ.Count > 0)
+                    if (taskRecipients.Count > 0)
                     {
                         MailSuite.Support.Valuestore.RecipientCollection = new Dictionary<string, string[]>();
-                        foreach (RecipientDetails sr in cFyHcZ)
+                        foreach (RecipientDetails sr in taskRecipients)
                         {
                             // Dictionary.Add throws on a repeated smtpAddress, and this loop has
                             // no inner try. A duplicate recipient therefore jumps to the outer
@@ -296,7 +296,7 @@ namespace SPOnlineReporter
 
 
                 List<string> events = new List<string>();
-                // When there is no events file, yn stays empty after the Clear above.
+                // When there is no events file, taskEvents stays empty after the Clear above.
                 if (File.Exists(EventsSettings))
                 {
 
@@ -309,10 +309,10 @@ namespace SPOnlineReporter
                             selectCategories.Category = xEmail.Element("Category").Value;
                             selectCategories.Event = xEmail.Element("Event").Value;
                             selectCategories.EventDisplayName = xEmail.Element("EventDisplayName").Value;
-                            yn.Add(selectCategories);
+                            taskEvents.Add(selectCategories);
                             events.Add(xEmail.Element("EventDisplayName").Value);
                         }
-                        catch (Exception ex) { ErrorLog.ActiveErrorLogWriter.WriteToLog(yf, methodName, ex.Message); }
+                        catch (Exception ex) { ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, methodName, ex.Message); }
                     }
                     string SelectedEventName = string.Join(",", events);
                 }
@@ -320,7 +320,7 @@ namespace SPOnlineReporter
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(yf, methodName, ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, methodName, ex.Message);
             }
             // The returned object may be only partly filled, because every failure above is logged
             // rather than rethrown.
@@ -341,7 +341,7 @@ namespace SPOnlineReporter
                 // Matching compares trimmed text and is case-sensitive. Only the first matching
                 // category and the first matching report are used. A null header or name throws
                 // inside the lambda and is logged.
-                var categoryList = KPSm7Z.Nodes.Cast<TreeNode>().Where(n => n.Text.Trim() == xmlDetails.ReportCategoryHeader.Trim());
+                var categoryList = reportTree.Nodes.Cast<TreeNode>().Where(n => n.Text.Trim() == xmlDetails.ReportCategoryHeader.Trim());
 
                 // When nothing matches, the tree keeps whatever node was selected before.
                 if (categoryList.ToList().Count > 0)
@@ -349,15 +349,15 @@ namespace SPOnlineReporter
                     var reportList = categoryList.ToList()[0].Nodes.Cast<TreeNode>().Where(n => n.Text.Trim() == xmlDetails.ReportName.Trim());
                     if (reportList.ToList().Count > 0)
                     {
-                        KPSm7Z.SelectedNode = reportList.ToList()[0];
-                        KPSm7Z.Select();
+                        reportTree.SelectedNode = reportList.ToList()[0];
+                        reportTree.Select();
                     }
                 }
 
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(yf, "selectreport", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "selectreport", ex.Message);
             }
         }
         #endregion
@@ -626,7 +626,7 @@ namespace SPOnlineReporter
             catch (Exception ex)
             {
 
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(yf, "GetScheduleTypeInString", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "GetScheduleTypeInString", ex.Message);
             }
             return scheduleType;
 

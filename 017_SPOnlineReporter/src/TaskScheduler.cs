@@ -270,8 +270,8 @@ namespace SPOnlineReporter
             isEditMode = EditMode;
             try
             {
-                yg = tabControl1.TabPages[1];
-                AHB0PZ = tabControl1.TabPages[2];
+                sitePage = tabControl1.TabPages[1];
+                scopePage = tabControl1.TabPages[2];
                 // Any failure while reading tab pages or the stored tenant name is swallowed here,
                 // so the form still opens with whatever the designer set.
                 cbTenant.Text = MailSuite.Support.Valuestore.SPTenantName;
