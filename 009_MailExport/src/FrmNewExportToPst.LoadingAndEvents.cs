@@ -53,7 +53,7 @@ namespace MailExport
         {
             MailArchiver.XmlDetails xd = new XmlDetails();
 
-            aiq.Text = jobname;
+            txtTaskName.Text = jobname;
             vuLWdZ(ahl.SelectedIndex);
             ScheduleTaskSettings scheduleSettings = new ScheduleTaskSettings();
 
@@ -235,7 +235,7 @@ namespace MailExport
             // side needs setting.
             if (xd.CreateTimeStampFolder)
             {
-                akp.Checked = true;
+                chkCreateNewExportFolder.Checked = true;
             }
             else
             {
@@ -246,7 +246,7 @@ namespace MailExport
             // comparison is case-sensitive.
             if (xd.MailBoxType == "all")
             {
-                aiz.Checked = true;
+                radTaskAllMailbox.Checked = true;
             }
             else
             {
@@ -255,11 +255,11 @@ namespace MailExport
 
             if (xd.ExportType == "full")
             {
-                DetJL.Checked = true;
+                radFullExportOption.Checked = true;
             }
             else
             {
-                aju.Checked = true;
+                radIncrementalExportOption.Checked = true;
             }
 
             opC3AZ.Text = xd.ExportLocation;
@@ -271,18 +271,18 @@ namespace MailExport
             // An unrecognised SelectedFolderOption leaves both folder radio buttons as they were.
             if (xd.SelectedFolderOption == "availablefolders")
             {
-                NKbSK.Checked = true;
+                rdoavfolders.Checked = true;
             }
             if (xd.SelectedFolderOption == "foldertypes")
             {
-                SMQS3.Checked = true;
+                rdofoldertypes.Checked = true;
             }
 
             // ToLower throws on a null ItemFilterSettings, which is possible when an early element
             // was missing and the outer catch left the field unset.
             if (xd.ItemFilterSettings.ToLower() == "and")
             {
-                TYRoJZ.Checked = true;
+                radOptionAll.Checked = true;
             }
             else
             {
@@ -293,7 +293,7 @@ namespace MailExport
             // both.
             if (xd.SaveFromCsv == false)
             {
-                f7xSFZ.Checked = true;
+                chkRecipientSelection.Checked = true;
                 List<RecipientDetails> mailboxList = new List<RecipientDetails>();
                 //read recipient list
                 try
@@ -372,8 +372,8 @@ namespace MailExport
             }
             else
             {
-                aku.Checked = true;
-                akv.Text = xd.CsvPath;
+                txtSaveCsv.Checked = true;
+                txtCsv.Text = xd.CsvPath;
             }
 
             // With no ScheduleDetails file, NkoNRZ is checked instead of loading schedule
@@ -412,41 +412,41 @@ namespace MailExport
                 // IndexOf returns -1 when the string is not in the list, for example the empty
                 // string that comes back for an unknown type. Setting SelectedIndex to -1 clears
                 // the selection.
-                int i = aip.Items.IndexOf(value);
-                aip.SelectedIndex = i;
+                int i = drpScheduleType.Items.IndexOf(value);
+                drpScheduleType.SelectedIndex = i;
 
 
                 // All schedule panels are hidden first; the matching case below shows, docks and
                 // raises one.
-                ail.Visible = false;
-                ahx.Visible = false;
-                aie.Visible = false;
-                ahv.Visible = false;
-                AiZokZ.Visible = false;
-                aiq.Text = sd.ScheduleTaskName;
+                gbpschedule_Daily.Visible = false;
+                gbpschedule_week.Visible = false;
+                gbpschedule_months.Visible = false;
+                gbpS_once.Visible = false;
+                gbpS_Idle.Visible = false;
+                txtTaskName.Text = sd.ScheduleTaskName;
 
-                ahr.Checked = true;
-                ahs.Enabled = true;
+                raShedule.Checked = true;
+                gpbSchedule.Enabled = true;
 
-                T0rKR.Value = sd.StartDateTime;
+                StartDateTimePicker.Value = sd.StartDateTime;
                 switch (st.ScheduleRunType)
                 {
                     case ScheduleTaskRunType.Daily:
-                        ail.Visible = true;
-                        ail.Dock = DockStyle.Fill;
-                        ail.BringToFront();
-                        aim.Value = st.DaysInterval;
+                        gbpschedule_Daily.Visible = true;
+                        gbpschedule_Daily.Dock = DockStyle.Fill;
+                        gbpschedule_Daily.BringToFront();
+                        Years.Value = st.DaysInterval;
 
                         break;
                     case ScheduleTaskRunType.Weekly:
 
-                        aib.Checked = false;
-                        ArHZx.Checked = false;
-                        ahz.Checked = false;
-                        yXepuZ.Checked = false;
-                        aia.Checked = false;
-                        vWG0nZ.Checked = false;
-                        UlUCKZ.Checked = false;
+                        chkMonday.Checked = false;
+                        chkTuesday.Checked = false;
+                        chkWednesday.Checked = false;
+                        chkThursday.Checked = false;
+                        chkFriday.Checked = false;
+                        chkSaturday.Checked = false;
+                        chkSunday.Checked = false;
 
                         string[] days = null;
                         // Weekdays are stored as uppercase English names joined by " | ". Names in
@@ -460,57 +460,57 @@ namespace MailExport
                             switch (days[idays].ToString())
                             {
                                 case "MONDAY":
-                                    aib.Checked = true;
+                                    chkMonday.Checked = true;
                                     break;
                                 case "TUESDAY":
-                                    ArHZx.Checked = true;
+                                    chkTuesday.Checked = true;
                                     break;
                                 case "WEDNESDAY":
-                                    ahz.Checked = true;
+                                    chkWednesday.Checked = true;
                                     break;
                                 case "THURSDAY":
-                                    yXepuZ.Checked = true;
+                                    chkThursday.Checked = true;
                                     break;
                                 case "FRIDAY":
-                                    aia.Checked = true;
+                                    chkFriday.Checked = true;
                                     break;
                                 case "SATURDAY":
-                                    vWG0nZ.Checked = true;
+                                    chkSaturday.Checked = true;
                                     break;
 
                                 case "SUNDAY":
-                                    UlUCKZ.Checked = true;
+                                    chkSunday.Checked = true;
                                     break;
                             }
                         }
 
-                        ahx.Visible = true;
-                        ahx.Dock = DockStyle.Fill;
-                        ahx.BringToFront();
+                        gbpschedule_week.Visible = true;
+                        gbpschedule_week.Dock = DockStyle.Fill;
+                        gbpschedule_week.BringToFront();
 
-                        ahy.Value = st.WeeksInterval;
+                        weeks.Value = st.WeeksInterval;
 
 
                         break;
                     case ScheduleTaskRunType.Monthly:
-                        aie.Visible = true;
-                        aie.Dock = DockStyle.Fill;
-                        aie.BringToFront();
+                        gbpschedule_months.Visible = true;
+                        gbpschedule_months.Dock = DockStyle.Fill;
+                        gbpschedule_months.BringToFront();
 
-                        // The Monthly branch writes into aim, the control the Daily branch also
+                        // The Monthly branch writes into Years, the control the Daily branch also
                         // uses, and decimal.Parse throws when DaysOfMonth is not a single number.
-                        aim.Value = decimal.Parse(st.DaysOfMonth);
+                        Years.Value = decimal.Parse(st.DaysOfMonth);
 
 
                         break;
                     case ScheduleTaskRunType.MonthlyDOW:
-                        aie.Visible = true;
-                        aie.Dock = DockStyle.Fill;
-                        aie.BringToFront();
+                        gbpschedule_months.Visible = true;
+                        gbpschedule_months.Dock = DockStyle.Fill;
+                        gbpschedule_months.BringToFront();
 
-                        aig.Checked = true;
-                        aih.Text = st.SelectedWeekParts;
-                        aik.Text = st.SelectedWeekDays;
+                        raDayOfMonth.Checked = true;
+                        DayCombo.Text = st.SelectedWeekParts;
+                        MonthCombo.Text = st.SelectedWeekDays;
                         // selectMonths is created but not kept or shown.
                         SelectMonths selectMonths = new SelectMonths(st.SelectedMonths);
 
@@ -522,25 +522,25 @@ namespace MailExport
 
                         break;
                     case ScheduleTaskRunType.Once:
-                        ahv.Visible = true;
-                        ahv.Dock = DockStyle.Fill;
-                        ahv.BringToFront();
+                        gbpS_once.Visible = true;
+                        gbpS_once.Dock = DockStyle.Fill;
+                        gbpS_once.BringToFront();
 
-                        flb9MZ.Value = sd.StartDateTime;
+                        dateTimeScheduleOne.Value = sd.StartDateTime;
 
                         break;
                     case ScheduleTaskRunType.OnIdle:
-                        AiZokZ.Visible = true;
-                        AiZokZ.Dock = DockStyle.Fill;
-                        AiZokZ.BringToFront();
+                        gbpS_Idle.Visible = true;
+                        gbpS_Idle.Dock = DockStyle.Fill;
+                        gbpS_Idle.BringToFront();
 
                         break;
                     // Unlisted run types fall back to the daily panel.
                     default:
-                        ail.Visible = true;
-                        ail.Dock = DockStyle.Fill;
-                        ail.BringToFront();
-                        aim.Value = st.DaysInterval;
+                        gbpschedule_Daily.Visible = true;
+                        gbpschedule_Daily.Dock = DockStyle.Fill;
+                        gbpschedule_Daily.BringToFront();
+                        Years.Value = st.DaysInterval;
 
                         break;
                 }
@@ -548,12 +548,12 @@ namespace MailExport
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "loadscheduleproperties", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "loadscheduleproperties", ex.Message);
             }
 
         }
         /// <summary>
-        /// Maps a run type to its schedule list entry; the text must match aip's items exactly.
+        /// Maps a run type to its schedule list entry; the text must match drpScheduleType's items exactly.
         /// Unknown types give an empty string.
         /// </summary>
         private string GetScheduleTypeInString(ScheduleTaskRunType runType)
@@ -598,7 +598,7 @@ namespace MailExport
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "GetScheduleTypeInString", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "GetScheduleTypeInString", ex.Message);
             }
 
 
@@ -615,12 +615,12 @@ namespace MailExport
                 {
                     this.Close();
                 }
-                aiq.Enabled = true;
+                txtTaskName.Enabled = true;
                 ajm.Visible = true;
-                aip.SelectedIndex = 0;
+                drpScheduleType.SelectedIndex = 0;
                 ajg.Visible = false;
                 ZLmbg.Visible = false;
-                oq8ueZ.Nodes.Clear();
+                tvExchangeStructure.Nodes.Clear();
                 ais.Visible = false;
                 // The default export folder sits under logFolder and is created here, so a fresh
                 // install has a valid target.
@@ -650,8 +650,8 @@ namespace MailExport
 
 
                     AbDta.Enabled = false;
-                    oq8ueZ.Nodes.Add("Public Folders");
-                    NKbSK.Text = "Select specific folders from public folders list";
+                    tvExchangeStructure.Nodes.Add("Public Folders");
+                    rdoavfolders.Text = "Select specific folders from public folders list";
                     aho.RunWorkerAsync();
                     // In a new public-folder job, PublicFolderOption is still unset here, so it
                     // falls to the specific-folders branch.
@@ -662,17 +662,17 @@ namespace MailExport
                     this.Text = "Export Message Folders to PST";
                     ZLmbg.Visible = true;
                     AbDta.Enabled = false;
-                    oq8ueZ.Nodes.Add("Message Folders");
-                    NKbSK.Text = "Select specific folders from recipient mailboxes";
+                    tvExchangeStructure.Nodes.Add("Message Folders");
+                    rdoavfolders.Text = "Select specific folders from recipient mailboxes";
                 }
-                // An empty ahc means a new job; otherwise it names the job to edit, and the job
+                // An empty strMailBoxHashKeyName means a new job; otherwise it names the job to edit, and the job
                 // name is locked.
-                if (ahc != "")
+                if (strMailBoxHashKeyName != "")
                 {
                     isEditMode = true;
-                    XmlDetails xd = LoadMailExportSettings(ahc);
+                    XmlDetails xd = LoadMailExportSettings(strMailBoxHashKeyName);
 
-                    aiq.Enabled = false;
+                    txtTaskName.Enabled = false;
                     // Called again after loading, so the saved public-folder option overrides the
                     // one applied above.
                     assignPFOptinToGui();
@@ -685,7 +685,7 @@ namespace MailExport
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "frmMailExport_Load", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "frmMailExport_Load", ex.Message);
             }
         }
 
@@ -738,7 +738,7 @@ namespace MailExport
             {
                 if (PublicFolderOption == "all")
                 {
-                    SMQS3.Checked = true;
+                    rdofoldertypes.Checked = true;
                     if (IncludeSubPublicFolders)
                     {
                         ajh.Checked = true;
@@ -753,7 +753,7 @@ namespace MailExport
                 }
                 else
                 {
-                    NKbSK.Checked = true;
+                    rdoavfolders.Checked = true;
                     ahl.SelectedIndex = 1;
                     ais.Visible = false;
                 }
@@ -771,7 +771,7 @@ namespace MailExport
         private void rbSelMailboxes_CheckedChanged(object sender, EventArgs e)
         {
             aiu.Enabled = false;
-            NKbSK.Visible = true;
+            rdoavfolders.Visible = true;
             if (aiy.Checked)
             {
                 akk.Items.Clear();
@@ -781,8 +781,8 @@ namespace MailExport
             else
             {
                 akk.Items.Clear();
-                SMQS3.Checked = true;
-                NKbSK.Visible = false;
+                rdofoldertypes.Checked = true;
+                rdoavfolders.Visible = false;
                 aiu.Enabled = false;
             }
         }
@@ -793,7 +793,7 @@ namespace MailExport
         private void rbReadData_CheckedChanged(object sender, EventArgs e)
         {
             aiu.Enabled = false;
-            NKbSK.Visible = true;
+            rdoavfolders.Visible = true;
             if (aiy.Checked)
             {
                 akk.Items.Clear();
@@ -802,8 +802,8 @@ namespace MailExport
             else
             {
                 akk.Items.Clear();
-                SMQS3.Checked = true;
-                NKbSK.Visible = false;
+                rdofoldertypes.Checked = true;
+                rdoavfolders.Visible = false;
                 aiu.Enabled = false;
             }
         }
@@ -903,7 +903,7 @@ namespace MailExport
         /// </summary>
         private void rbFolderTypes_CheckedChanged(object sender, EventArgs e)
         {
-            if (SMQS3.Checked)
+            if (rdofoldertypes.Checked)
             {
                 aja.SelectedIndex = 0;
             }
@@ -911,7 +911,7 @@ namespace MailExport
 
         private void rbSelectedFld_CheckedChanged(object sender, EventArgs e)
         {
-            if (NKbSK.Checked)
+            if (rdoavfolders.Checked)
             {
                 aja.SelectedIndex = 1;
             }

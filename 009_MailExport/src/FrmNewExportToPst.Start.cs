@@ -28,104 +28,62 @@ namespace MailExport
         private Label banner;
         private TabControl ahl;
         private TextBox txtTaskName;
-        private RadioButton aiz, aiy;
+        private RadioButton radTaskAllMailbox, aiy;
         private Panel aiu;
         private ListView akk;
         private Button addRecipients, removeRecipients;
-        private RadioButton f7xSFZ, aku;
-        private TextBox akv;
+        private RadioButton chkRecipientSelection, txtSaveCsv;
+        private TextBox txtCsv;
         private Panel ajm, ajg, ZLmbg, ais;
-        private RadioButton SMQS3, NKbSK;
+        private RadioButton rdofoldertypes, rdoavfolders;
         private TabControl aja;
         private CheckBox B9Tv8Z, ajh, ajb, ajc, enUpqZ, ajd, aje, akq, akr, ROIMa, XtVWH, akn, ajf, NmbxF;
         private Button AbDta;
         private Button kGm06;
-        private Panel ajk;
-        private Label H6gwsZ;
-        private TreeView oq8ueZ;
+        private Panel pnlLoading;
+        private Label lblLoading;
+        private TreeView tvExchangeStructure;
         private BackgroundWorker aho;
-        private RadioButton aju, DetJL;
-        private CheckBox ajs, ajt;
-        private DataGridView Nemgf, ajo, gnfz9, ZKyqZZ;
+        private RadioButton radIncrementalExportOption, radFullExportOption;
+        private CheckBox chkCreated, chkLastModified;
+        private DataGridView Nemgf, dataGridViewX2, dataGridViewX3, dataGridViewX4;
         private ImageList aki;
-        private RadioButton TYRoJZ, ajn;
+        private RadioButton radOptionAll, ajn;
         private TextBox opC3AZ;
         private Button browse;
         private FolderBrowserDialog folderBrowserDialog1;
-        private RadioButton akp, aF5zYZ;
+        private RadioButton chkCreateNewExportFolder, aF5zYZ;
         private Button newQuery;
-        private RadioButton NkoNRZ, ahr;
-        private Panel ahs;
-        private ComboBox aip;
-        private DateTimePicker T0rKR;
-        private Panel ail, ahx, aie, ahv, AiZokZ;
-        private NumericUpDown aim, ahy, day, numericUpDown1;
-        private CheckBox UlUCKZ, aib, ArHZx, ahz, yXepuZ, aia, vWG0nZ;
-        private RadioButton raDay, aig;
-        private ComboBox aih, aik;
+        private RadioButton NkoNRZ, raShedule;
+        private Panel gpbSchedule;
+        private ComboBox drpScheduleType;
+        private DateTimePicker StartDateTimePicker;
+        private Panel gbpschedule_Daily, gbpschedule_week, gbpschedule_months, gbpS_once, gbpS_Idle;
+        private NumericUpDown Years, weeks, day, numericUpDown1;
+        private CheckBox chkSunday, chkMonday, chkTuesday, chkWednesday, chkThursday, chkFriday, chkSaturday;
+        private RadioButton raDay, raDayOfMonth;
+        private ComboBox DayCombo, MonthCombo;
         private Button months;
-        private DateTimePicker flb9MZ;
+        private DateTimePicker dateTimeScheduleOne;
         private Button finish, cancel;
 
         // the other names of the controls above
-        private TextBox aiq { get { return txtTaskName; } }
         private TextBox txtSTaskName { get { return txtTaskName; } }
         private TextBox txtExportLocation { get { return opC3AZ; } }
         private TextBox txtFolder { get { return opC3AZ; } }
-        private RadioButton rdofoldertypes { get { return SMQS3; } }
-        private RadioButton rdoavfolders { get { return NKbSK; } }
-        private TreeView tvExchangeStructure { get { return oq8ueZ; } }
-        private Label lblLoading { get { return H6gwsZ; } }
-        private Panel pnlLoading { get { return ajk; } }
-        private RadioButton chkCreateNewExportFolder { get { return akp; } }
-        private RadioButton radTaskAllMailbox { get { return aiz; } }
         private RadioButton radTaskFilterUsers { get { return aiy; } }
         private ListView lstFilteredUsers { get { return akk; } }
-        private RadioButton radIncrementalExportOption { get { return aju; } }
-        private RadioButton radFullExportOption { get { return DetJL; } }
-        private RadioButton radOptionAll { get { return TYRoJZ; } }
-        private RadioButton chkRecipientSelection { get { return f7xSFZ; } }
-        private RadioButton txtSaveCsv { get { return aku; } }
-        private TextBox txtCsv { get { return akv; } }
-        private RadioButton raShedule { get { return ahr; } }
-        private Panel gpbSchedule { get { return ahs; } }
-        private ComboBox drpScheduleType { get { return aip; } }
-        private ComboBox lstSchedule { get { return aip; } }
-        private DateTimePicker StartDateTimePicker { get { return T0rKR; } }
-        private DateTimePicker timeScheduleDaily { get { return T0rKR; } }
-        private Panel gbpschedule_Daily { get { return ail; } }
-        private Panel gbpschedule_week { get { return ahx; } }
-        private Panel gbpschedule_months { get { return aie; } }
-        private Panel gbpS_once { get { return ahv; } }
-        private Panel gbpS_Idle { get { return AiZokZ; } }
-        private NumericUpDown Years { get { return aim; } }
-        private NumericUpDown numScheduleDays { get { return aim; } }
-        private NumericUpDown weeks { get { return ahy; } }
-        private NumericUpDown numScheduleWeeks { get { return ahy; } }
+        private ComboBox lstSchedule { get { return drpScheduleType; } }
+        private DateTimePicker timeScheduleDaily { get { return StartDateTimePicker; } }
+        private NumericUpDown numScheduleDays { get { return Years; } }
+        private NumericUpDown numScheduleWeeks { get { return weeks; } }
         private NumericUpDown numMonthSingleDay { get { return day; } }
         private NumericUpDown DaysNumeric { get { return numericUpDown1; } }
-        private CheckBox chkSunday { get { return UlUCKZ; } }
-        private CheckBox chkMonday { get { return aib; } }
-        private CheckBox chkTuesday { get { return ArHZx; } }
-        private CheckBox chkWednesday { get { return ahz; } }
-        private CheckBox chkThursday { get { return yXepuZ; } }
-        private CheckBox chkFriday { get { return aia; } }
-        private CheckBox chkSaturday { get { return vWG0nZ; } }
         private RadioButton radChooseDay { get { return raDay; } }
-        private RadioButton raDayOfMonth { get { return aig; } }
-        private ComboBox DayCombo { get { return aih; } }
-        private ComboBox MonthCombo { get { return aik; } }
-        private DateTimePicker dateTimeScheduleOne { get { return flb9MZ; } }
         private DataGridView dataGridViewX1 { get { return Nemgf; } }
-        private DataGridView dataGridViewX2 { get { return ajo; } }
-        private DataGridView dataGridViewX3 { get { return gnfz9; } }
-        private DataGridView dataGridViewX4 { get { return ZKyqZZ; } }
-        private CheckBox chkCreated { get { return ajs; } }
-        private CheckBox chkLastModified { get { return ajt; } }
 
-        // the task edited (ahc) and the state of the wizard
-        private string ahc = string.Empty;
-        private string strMailBoxHashKeyName { get { return ahc; } }
+        // the task edited (strMailBoxHashKeyName) and the state of the wizard
+        private string strMailBoxHashKeyName = string.Empty;
         private bool isEditMode;
         private string exchgConnType = string.Empty;
         public string onlineUsername = string.Empty;
@@ -139,8 +97,7 @@ namespace MailExport
         private List<string> folderTypesSelected = new List<string>();
         private List<string> selectedFoldersId = new List<string>();
         private List<ADUserDetails> adusers = new List<ADUserDetails>();
-        private ExchangeService vv4AJZ = new ExchangeService();
-        private ExchangeService OnlineService { get { return vv4AJZ; } }
+        private ExchangeService OnlineService = new ExchangeService();
         private bool isCancelled;
         // the recipients list changed
         private bool eDc9qZ;
@@ -182,12 +139,12 @@ namespace MailExport
         public FrmNewExportToPst(string taskName, string connType)
         {
             InitializeComponent();
-            ahc = taskName;
+            strMailBoxHashKeyName = taskName;
             exchgConnType = connType;
             onlineUsername = Valuestore.UserName;
             onlinePassword = Valuestore.Password;
             logFolder = Common.getLogFOlder();
-            T0rKR.Value = DateTime.Now.AddMinutes(5);
+            StartDateTimePicker.Value = DateTime.Now.AddMinutes(5);
         }
 
         /// <summary>The edited task's folder and item conditions back into the wizard.</summary>
@@ -272,7 +229,7 @@ namespace MailExport
         {
             if (ValidateFolderSelection())
             {
-                if (aiz.Checked)
+                if (radTaskAllMailbox.Checked)
                     sECc6();
                 StartTask();
             }
@@ -287,9 +244,9 @@ namespace MailExport
             foreach (string name in new[] { "Mailboxes", "Public folders", "All public folders" })
                 ahl.TabPages.Add(name);
             txtTaskName = new TextBox { Width = 300 };
-            aiz = new RadioButton { Text = "All mailboxes", Checked = true, AutoSize = true };
+            radTaskAllMailbox = new RadioButton { Text = "All mailboxes", Checked = true, AutoSize = true };
             aiy = new RadioButton { Text = "Specific mailboxes", AutoSize = true };
-            aiz.CheckedChanged += rbSelMailboxes_CheckedChanged;
+            radTaskAllMailbox.CheckedChanged += rbSelMailboxes_CheckedChanged;
             aiy.CheckedChanged += rbReadData_CheckedChanged;
             aiu = new FlowLayoutPanel { AutoSize = true, Enabled = false };
             akk = new ListView { View = View.Details, Width = 500, Height = 110, FullRowSelect = true };
@@ -301,19 +258,19 @@ namespace MailExport
             removeRecipients = new Button { Text = "Remove", AutoSize = true };
             removeRecipients.Click += btnRecRemove_Click;
             aiu.Controls.AddRange(new Control[] { akk, addRecipients, removeRecipients });
-            f7xSFZ = new RadioButton { Text = "Mailboxes listed here", Checked = true, AutoSize = true };
-            aku = new RadioButton { Text = "Mailboxes of a CSV file", AutoSize = true };
-            akv = new TextBox { Width = 300 };
-            ajm = Row(aiz, aiy);
+            chkRecipientSelection = new RadioButton { Text = "Mailboxes listed here", Checked = true, AutoSize = true };
+            txtSaveCsv = new RadioButton { Text = "Mailboxes of a CSV file", AutoSize = true };
+            txtCsv = new TextBox { Width = 300 };
+            ajm = Row(radTaskAllMailbox, aiy);
             ajg = new Panel { Visible = false, Height = 1 };
-            ZLmbg = Row(f7xSFZ, aku, akv);
+            ZLmbg = Row(chkRecipientSelection, txtSaveCsv, txtCsv);
             ais = new Panel { Visible = false, Height = 1 };
-            SMQS3 = new RadioButton { Text = "Folder types", Checked = true, AutoSize = true };
-            NKbSK = new RadioButton { Text = "Available folders", AutoSize = true };
-            SMQS3.Click += rbSelectfromEXCH_Click;
-            NKbSK.Click += rbAvailableFoldersf_Click;
-            SMQS3.CheckedChanged += rbFolderTypes_CheckedChanged;
-            NKbSK.CheckedChanged += rbSelectedFld_CheckedChanged;
+            rdofoldertypes = new RadioButton { Text = "Folder types", Checked = true, AutoSize = true };
+            rdoavfolders = new RadioButton { Text = "Available folders", AutoSize = true };
+            rdofoldertypes.Click += rbSelectfromEXCH_Click;
+            rdoavfolders.Click += rbAvailableFoldersf_Click;
+            rdofoldertypes.CheckedChanged += rbFolderTypes_CheckedChanged;
+            rdoavfolders.CheckedChanged += rbSelectedFld_CheckedChanged;
             B9Tv8Z = FolderType("Public folders", "publicfolders");
             ajh = FolderType("Public folders and subfolders", "publicfoldersrecursive");
             ajb = FolderType("All message folders", "messagefoldersrecursive");
@@ -338,83 +295,83 @@ namespace MailExport
             AbDta.Click += btnLoadFolders_Click;
             kGm06 = new Button { Text = "Stop", AutoSize = true };
             kGm06.Click += btnStop_Click;
-            ajk = new Panel { Visible = false, Height = 20, Width = 480 };
-            H6gwsZ = new Label { AutoSize = true };
-            ajk.Controls.Add(H6gwsZ);
-            oq8ueZ = new TreeView { CheckBoxes = true, Width = 480, Height = 160 };
-            oq8ueZ.AfterCheck += tvExchangeStructure_AfterCheck;
+            pnlLoading = new Panel { Visible = false, Height = 20, Width = 480 };
+            lblLoading = new Label { AutoSize = true };
+            pnlLoading.Controls.Add(lblLoading);
+            tvExchangeStructure = new TreeView { CheckBoxes = true, Width = 480, Height = 160 };
+            tvExchangeStructure.AfterCheck += tvExchangeStructure_AfterCheck;
             FlowLayoutPanel folderList = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown };
-            folderList.Controls.AddRange(new Control[] { Row(AbDta, kGm06), ajk, oq8ueZ });
+            folderList.Controls.AddRange(new Control[] { Row(AbDta, kGm06), pnlLoading, tvExchangeStructure });
             folders.Controls.Add(folderList);
             aja.TabPages.Add(types);
             aja.TabPages.Add(folders);
             aho = new BackgroundWorker { WorkerSupportsCancellation = true };
             aho.DoWork += backgroundWorker1_DoWork;
             aho.RunWorkerCompleted += backgroundWorker1_RunWorkerCompleted;
-            aju = new RadioButton { Text = "Basic item filter", Checked = true, AutoSize = true };
-            DetJL = new RadioButton { Text = "Advanced item filter", AutoSize = true };
-            ajs = new CheckBox { Text = "Items created today", AutoSize = true };
-            ajt = new CheckBox { Text = "Items modified since the last run", AutoSize = true };
+            radIncrementalExportOption = new RadioButton { Text = "Basic item filter", Checked = true, AutoSize = true };
+            radFullExportOption = new RadioButton { Text = "Advanced item filter", AutoSize = true };
+            chkCreated = new CheckBox { Text = "Items created today", AutoSize = true };
+            chkLastModified = new CheckBox { Text = "Items modified since the last run", AutoSize = true };
             aki = new ImageList(components);
             aki.Images.Add(new Bitmap(16, 16));
             aki.Images.Add(new Bitmap(16, 16));
             Nemgf = ConditionGrid();
-            ajo = ConditionGrid();
-            gnfz9 = ConditionGrid();
-            ZKyqZZ = ConditionGrid();
-            TYRoJZ = new RadioButton { Text = "All conditions", Checked = true, AutoSize = true };
+            dataGridViewX2 = ConditionGrid();
+            dataGridViewX3 = ConditionGrid();
+            dataGridViewX4 = ConditionGrid();
+            radOptionAll = new RadioButton { Text = "All conditions", Checked = true, AutoSize = true };
             ajn = new RadioButton { Text = "Any condition", AutoSize = true };
             opC3AZ = new TextBox { Width = 400 };
             browse = new Button { Text = "Browse...", AutoSize = true };
             browse.Click += btnFolderBrowse_Click;
             folderBrowserDialog1 = new FolderBrowserDialog();
-            akp = new RadioButton { Text = "A new folder for each run", AutoSize = true };
+            chkCreateNewExportFolder = new RadioButton { Text = "A new folder for each run", AutoSize = true };
             aF5zYZ = new RadioButton { Text = "The same folder", Checked = true, AutoSize = true };
             newQuery = new Button { Text = "Save filter as...", AutoSize = true };
             newQuery.Click += btnNewQuery_Click;
             NkoNRZ = new RadioButton { Text = "Run now", Checked = true, AutoSize = true };
-            ahr = new RadioButton { Text = "Schedule", AutoSize = true };
+            raShedule = new RadioButton { Text = "Schedule", AutoSize = true };
             NkoNRZ.CheckedChanged += raManually_CheckedChanged;
-            ahr.CheckedChanged += raShedule_CheckedChanged;
-            ahs = new FlowLayoutPanel { AutoSize = true, Enabled = false };
-            aip = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 160 };
-            aip.Items.AddRange(new object[] { "Daily", "Weekly", "Monthly", "Once", "At System startup", "At Logon", "When idle" });
-            aip.SelectedIndexChanged += drpScheduleType_SelectedIndexChanged;
-            T0rKR = new DateTimePicker { Format = DateTimePickerFormat.Time, ShowUpDown = true, Width = 120 };
-            aim = new NumericUpDown { Minimum = 1, Maximum = 365, Value = 1, Width = 60 };
-            aim.KeyPress += years_KeyPress;
-            ail = Row(new Label { Text = "Every (days):", AutoSize = true }, aim);
-            ahy = new NumericUpDown { Minimum = 1, Maximum = 52, Value = 1, Width = 60 };
-            ahy.KeyPress += Weeks_KeyPress;
-            UlUCKZ = new CheckBox { Text = "Sun", AutoSize = true };
-            aib = new CheckBox { Text = "Mon", AutoSize = true };
-            ArHZx = new CheckBox { Text = "Tue", AutoSize = true };
-            ahz = new CheckBox { Text = "Wed", AutoSize = true };
-            yXepuZ = new CheckBox { Text = "Thu", AutoSize = true };
-            aia = new CheckBox { Text = "Fri", AutoSize = true };
-            vWG0nZ = new CheckBox { Text = "Sat", AutoSize = true };
-            ahx = Row(ahy, UlUCKZ, aib, ArHZx, ahz, yXepuZ, aia, vWG0nZ);
+            raShedule.CheckedChanged += raShedule_CheckedChanged;
+            gpbSchedule = new FlowLayoutPanel { AutoSize = true, Enabled = false };
+            drpScheduleType = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 160 };
+            drpScheduleType.Items.AddRange(new object[] { "Daily", "Weekly", "Monthly", "Once", "At System startup", "At Logon", "When idle" });
+            drpScheduleType.SelectedIndexChanged += drpScheduleType_SelectedIndexChanged;
+            StartDateTimePicker = new DateTimePicker { Format = DateTimePickerFormat.Time, ShowUpDown = true, Width = 120 };
+            Years = new NumericUpDown { Minimum = 1, Maximum = 365, Value = 1, Width = 60 };
+            Years.KeyPress += years_KeyPress;
+            gbpschedule_Daily = Row(new Label { Text = "Every (days):", AutoSize = true }, Years);
+            weeks = new NumericUpDown { Minimum = 1, Maximum = 52, Value = 1, Width = 60 };
+            weeks.KeyPress += Weeks_KeyPress;
+            chkSunday = new CheckBox { Text = "Sun", AutoSize = true };
+            chkMonday = new CheckBox { Text = "Mon", AutoSize = true };
+            chkTuesday = new CheckBox { Text = "Tue", AutoSize = true };
+            chkWednesday = new CheckBox { Text = "Wed", AutoSize = true };
+            chkThursday = new CheckBox { Text = "Thu", AutoSize = true };
+            chkFriday = new CheckBox { Text = "Fri", AutoSize = true };
+            chkSaturday = new CheckBox { Text = "Sat", AutoSize = true };
+            gbpschedule_week = Row(weeks, chkSunday, chkMonday, chkTuesday, chkWednesday, chkThursday, chkFriday, chkSaturday);
             raDay = new RadioButton { Text = "Day", Checked = true, AutoSize = true };
-            aig = new RadioButton { Text = "The", AutoSize = true };
+            raDayOfMonth = new RadioButton { Text = "The", AutoSize = true };
             raDay.CheckedChanged += raDay_CheckedChanged;
-            aig.CheckedChanged += raDayOfMonth_CheckedChanged;
+            raDayOfMonth.CheckedChanged += raDayOfMonth_CheckedChanged;
             day = new NumericUpDown { Minimum = 1, Maximum = 31, Value = 1, Width = 60 };
             day.KeyPress += Day_KeyPress;
-            aih = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Enabled = false, Width = 80 };
-            aih.Items.AddRange(new object[] { "FIRST", "SECOND", "THIRD", "FOURTH", "LAST" });
-            aik = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Enabled = false, Width = 100 };
-            aik.Items.AddRange(new object[] { "SUNDAY", "MONDAY", "TUESDAY", "WEDNESDAY", "THURSDAY", "FRIDAY", "SATURDAY" });
+            DayCombo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Enabled = false, Width = 80 };
+            DayCombo.Items.AddRange(new object[] { "FIRST", "SECOND", "THIRD", "FOURTH", "LAST" });
+            MonthCombo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Enabled = false, Width = 100 };
+            MonthCombo.Items.AddRange(new object[] { "SUNDAY", "MONDAY", "TUESDAY", "WEDNESDAY", "THURSDAY", "FRIDAY", "SATURDAY" });
             months = new Button { Text = "Months...", AutoSize = true };
             months.Click += cmdMonths_Click_1;
-            aie = Row(raDay, day, aig, aih, aik, months);
-            flb9MZ = new DateTimePicker { Width = 120 };
-            ahv = Row(flb9MZ);
+            gbpschedule_months = Row(raDay, day, raDayOfMonth, DayCombo, MonthCombo, months);
+            dateTimeScheduleOne = new DateTimePicker { Width = 120 };
+            gbpS_once = Row(dateTimeScheduleOne);
             numericUpDown1 = new NumericUpDown { Minimum = 1, Maximum = 999, Value = 10, Width = 60 };
             numericUpDown1.KeyPress += Days_KeyPress;
-            AiZokZ = Row(numericUpDown1);
-            foreach (Panel panel in new Panel[] { ahx, aie, ahv, AiZokZ })
+            gbpS_Idle = Row(numericUpDown1);
+            foreach (Panel panel in new Panel[] { gbpschedule_week, gbpschedule_months, gbpS_once, gbpS_Idle })
                 panel.Visible = false;
-            ahs.Controls.AddRange(new Control[] { aip, T0rKR, ail, ahx, aie, ahv, AiZokZ });
+            gpbSchedule.Controls.AddRange(new Control[] { drpScheduleType, StartDateTimePicker, gbpschedule_Daily, gbpschedule_week, gbpschedule_months, gbpS_once, gbpS_Idle });
             finish = new Button { Text = "&Finish", AutoSize = true };
             finish.Click += finish_Click;
             cancel = new Button { Text = "Cancel", AutoSize = true, DialogResult = DialogResult.Cancel };
@@ -423,10 +380,10 @@ namespace MailExport
             page.Controls.AddRange(new Control[] {
                 banner, ahl, Row(new Label { Text = "Task name:", AutoSize = true }, txtTaskName),
                 ajm, ajg, aiu, ZLmbg, ais,
-                Row(SMQS3, NKbSK), aja,
-                Row(aju, DetJL), Row(ajs, ajt), Nemgf, ajo, gnfz9, ZKyqZZ, Row(TYRoJZ, ajn), newQuery,
-                Row(new Label { Text = "Export location:", AutoSize = true }, opC3AZ, browse), Row(akp, aF5zYZ),
-                Row(NkoNRZ, ahr), ahs, connector,
+                Row(rdofoldertypes, rdoavfolders), aja,
+                Row(radIncrementalExportOption, radFullExportOption), Row(chkCreated, chkLastModified), Nemgf, dataGridViewX2, dataGridViewX3, dataGridViewX4, Row(radOptionAll, ajn), newQuery,
+                Row(new Label { Text = "Export location:", AutoSize = true }, opC3AZ, browse), Row(chkCreateNewExportFolder, aF5zYZ),
+                Row(NkoNRZ, raShedule), gpbSchedule, connector,
                 Row(finish, cancel) });
             Controls.Add(page);
             AcceptButton = finish;

@@ -43,27 +43,27 @@ namespace MailExport
                         }
                         string appDataPath = string.Format("{0}\\settings.xml", appDataTaskPath);
                         // Without settings.xml, the task files are looked up under the common
-                        // documents folder in a subfolder named by ahc. Otherwise the root
+                        // documents folder in a subfolder named by strMailBoxHashKeyName. Otherwise the root
                         // location comes from settings.xml.
                         if (!File.Exists(appDataPath))
                         {
                             outputPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments),
-                                           "Pelvera Office 365 Management Suite", "Task Settings", "Mail Export", ahc);
+                                           "Pelvera Office 365 Management Suite", "Task Settings", "Mail Export", strMailBoxHashKeyName);
 
                             fileOperationSettingsPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}\\{5}.xml", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments),
-                                           "Pelvera Office 365 Management Suite", "Task Settings", "Mail Export", ahc, ahc);
+                                           "Pelvera Office 365 Management Suite", "Task Settings", "Mail Export", strMailBoxHashKeyName, strMailBoxHashKeyName);
 
                             scheduledetailsPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}\\{5}.xml", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments),
-                                           "Pelvera Office 365 Management Suite", "Task Settings", "Mail Export", ahc, "ScheduleDetails");
+                                           "Pelvera Office 365 Management Suite", "Task Settings", "Mail Export", strMailBoxHashKeyName, "ScheduleDetails");
 
                             folderDetailsPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}\\{5}.xml", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments),
-                                           "Pelvera Office 365 Management Suite", "Task Settings", "Mail Export", ahc, "FolderConditions");
+                                           "Pelvera Office 365 Management Suite", "Task Settings", "Mail Export", strMailBoxHashKeyName, "FolderConditions");
 
                             itemConditionsPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}\\{5}.xml", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments),
-                                           "Pelvera Office 365 Management Suite", "Task Settings", "Mail Export", ahc, "ItemConditions");
+                                           "Pelvera Office 365 Management Suite", "Task Settings", "Mail Export", strMailBoxHashKeyName, "ItemConditions");
 
                             selectedFoldersPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}\\{5}.xml", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments),
-                                           "Pelvera Office 365 Management Suite", "Task Settings", "Mail Export", ahc, "SelectedFolders");
+                                           "Pelvera Office 365 Management Suite", "Task Settings", "Mail Export", strMailBoxHashKeyName, "SelectedFolders");
                         }
                         else
                         {
@@ -78,22 +78,22 @@ namespace MailExport
                                 try
                                 {
                                     outputPath = string.Format("{0}\\{1}\\{2}\\{3}", appdataFolderEntry.Element("Location").Value,
-                                           "Task Settings", "Mail Export", ahc);
+                                           "Task Settings", "Mail Export", strMailBoxHashKeyName);
 
                                     fileOperationSettingsPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}.xml", appdataFolderEntry.Element("Location").Value,
-                                           "Task Settings", "Mail Export", ahc, ahc);
+                                           "Task Settings", "Mail Export", strMailBoxHashKeyName, strMailBoxHashKeyName);
 
                                     scheduledetailsPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}.xml", appdataFolderEntry.Element("Location").Value,
-                                           "Task Settings", "Mail Export", ahc, "ScheduleDetails");
+                                           "Task Settings", "Mail Export", strMailBoxHashKeyName, "ScheduleDetails");
 
                                     folderDetailsPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}.xml", appdataFolderEntry.Element("Location").Value,
-                                           "Task Settings", "Mail Export", ahc, "FolderConditions");
+                                           "Task Settings", "Mail Export", strMailBoxHashKeyName, "FolderConditions");
 
                                     itemConditionsPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}.xml", appdataFolderEntry.Element("Location").Value,
-                                           "Task Settings", "Mail Export", ahc, "ItemConditions");
+                                           "Task Settings", "Mail Export", strMailBoxHashKeyName, "ItemConditions");
 
                                     selectedFoldersPath = string.Format("{0}\\{1}\\{2}\\{3}\\{4}.xml", appdataFolderEntry.Element("Location").Value,
-                                           "Task Settings", "Mail Export", ahc, "SelectedFolders");
+                                           "Task Settings", "Mail Export", strMailBoxHashKeyName, "SelectedFolders");
                                 }
                                 catch (Exception ex)
                                 {
@@ -238,9 +238,9 @@ namespace MailExport
                                         case "created":
                                         case "modified":
                                             // Date properties go to the Nemgf grid. The other
-                                            // cases route subject and body to ajo, sender and
-                                            // recipient fields to gnfz9, and the remaining flags
-                                            // to ZKyqZZ.
+                                            // cases route subject and body to dataGridViewX2, sender and
+                                            // recipient fields to dataGridViewX3, and the remaining flags
+                                            // to dataGridViewX4.
                                             drcheckRecbeforeItem = Nemgf.Rows.Cast<System.Windows.Forms.DataGridViewRow>().Where(x => x.Tag == key);
                                             if (drcheckRecbeforeItem.ToList().Count == 0)
                                             {
@@ -253,21 +253,21 @@ namespace MailExport
                                             break;
                                         case "subject":
                                         case "body":
-                                            drcheckSndritem = ajo.Rows.Cast<System.Windows.Forms.DataGridViewRow>().Where(x => x.Tag == key);
+                                            drcheckSndritem = dataGridViewX2.Rows.Cast<System.Windows.Forms.DataGridViewRow>().Where(x => x.Tag == key);
                                             if (drcheckSndritem.ToList().Count == 0)
                                             {
-                                                int newRowIdx_P2 = ajo.Rows.Add(propertyName, conditionName, value, isExclude, aki.Images[1]);
-                                                ajo.Rows[newRowIdx_P2].Tag = key;
+                                                int newRowIdx_P2 = dataGridViewX2.Rows.Add(propertyName, conditionName, value, isExclude, aki.Images[1]);
+                                                dataGridViewX2.Rows[newRowIdx_P2].Tag = key;
                                             }
                                             break;
                                         case "from":
                                         case "to":
                                         case "cc":
-                                            drcheckBodyItem = gnfz9.Rows.Cast<System.Windows.Forms.DataGridViewRow>().Where(x => x.Tag == key);
+                                            drcheckBodyItem = dataGridViewX3.Rows.Cast<System.Windows.Forms.DataGridViewRow>().Where(x => x.Tag == key);
                                             if (drcheckBodyItem.ToList().Count == 0)
                                             {
-                                                int newRowIdx_P3 = gnfz9.Rows.Add(propertyName, conditionName, value, isExclude, aki.Images[1]);
-                                                gnfz9.Rows[newRowIdx_P3].Tag = key;
+                                                int newRowIdx_P3 = dataGridViewX3.Rows.Add(propertyName, conditionName, value, isExclude, aki.Images[1]);
+                                                dataGridViewX3.Rows[newRowIdx_P3].Tag = key;
                                             }
                                             break;
                                         case "categories":
@@ -275,11 +275,11 @@ namespace MailExport
                                         case "hasattachments":
                                         case "importance":
                                         case "size":
-                                            drcheckCategoriesItem = ZKyqZZ.Rows.Cast<System.Windows.Forms.DataGridViewRow>().Where(x => x.Tag == key);
+                                            drcheckCategoriesItem = dataGridViewX4.Rows.Cast<System.Windows.Forms.DataGridViewRow>().Where(x => x.Tag == key);
                                             if (drcheckCategoriesItem.ToList().Count == 0)
                                             {
-                                                int newRowIdx_P4 = ZKyqZZ.Rows.Add(propertyName, conditionName, value, isExclude, aki.Images[1]);
-                                                ZKyqZZ.Rows[newRowIdx_P4].Tag = key;
+                                                int newRowIdx_P4 = dataGridViewX4.Rows.Add(propertyName, conditionName, value, isExclude, aki.Images[1]);
+                                                dataGridViewX4.Rows[newRowIdx_P4].Tag = key;
                                             }
                                             break;
                                         default: break;
@@ -290,15 +290,15 @@ namespace MailExport
                                     // Both boxes are reset for every incremental entry, so with
                                     // several such entries only the last one read decides which
                                     // box stays checked.
-                                    ajs.Checked = false;
-                                    ajt.Checked = false;
+                                    chkCreated.Checked = false;
+                                    chkLastModified.Checked = false;
                                     switch (propertyName.ToLower())
                                     {
                                         case "created":
-                                            ajs.Checked = true;
+                                            chkCreated.Checked = true;
                                             break;
                                         case "modified":
-                                            ajt.Checked = true;
+                                            chkLastModified.Checked = true;
                                             break;
                                     }
                                 }
@@ -329,7 +329,7 @@ namespace MailExport
         private bool ValidateFolderSelection()
         {
             bool returnVal = true;
-            if (SMQS3.Checked)
+            if (rdofoldertypes.Checked)
             {
                 int folderCount = 0;
                 // Replaced on every call, so a failed validation leaves only the current selection
@@ -416,12 +416,12 @@ namespace MailExport
                     NmbxF.Checked = false;
                 }
             }
-            else if (NKbSK.Checked)
+            else if (rdoavfolders.Checked)
             {
                 // The walk starts at the second level. Root nodes themselves are never collected,
                 // only their descendants.
                 checkedNodes = new List<string>();
-                foreach (TreeNode rootnode in oq8ueZ.Nodes)
+                foreach (TreeNode rootnode in tvExchangeStructure.Nodes)
                 {
                     try
                     {
@@ -494,7 +494,7 @@ namespace MailExport
         /// </summary>
         private void rbSelectfromEXCH_Click(object sender, EventArgs e)
         {
-            if (SMQS3.Checked)
+            if (rdofoldertypes.Checked)
             {
                 aja.SelectedIndex = 0;
             }
@@ -505,7 +505,7 @@ namespace MailExport
         /// </summary>
         private void rbAvailableFoldersf_Click(object sender, EventArgs e)
         {
-            if (NKbSK.Checked)
+            if (rdoavfolders.Checked)
             {
                 aja.SelectedIndex = 1;
             }
@@ -534,16 +534,16 @@ namespace MailExport
                 // If cancellation is already pending, nothing is shown or loaded.
                 if (!aho.CancellationPending)
                 {
-                    if (ajk.InvokeRequired)
+                    if (pnlLoading.InvokeRequired)
                     {
-                        oq8ueZ.Invoke((MethodInvoker)delegate
+                        tvExchangeStructure.Invoke((MethodInvoker)delegate
                         {
-                            ajk.Visible = true;
+                            pnlLoading.Visible = true;
                         });
                     }
                     else
                     {
-                        ajk.Visible = true;
+                        pnlLoading.Visible = true;
                     }
                     GetFolderByTypes();
                 }
@@ -576,13 +576,13 @@ namespace MailExport
                 ExchangeMail _isolatedPstMail = new ExchangeMail();
                 ServicePointManager.ServerCertificateValidationCallback = myRemoteCertificateValidationCallback;
 
-                vv4AJZ.Credentials = new WebCredentials(username, password);
-                vv4AJZ.WebProxy = setProxy();
-                vv4AJZ.TraceEnabled = true;
+                OnlineService.Credentials = new WebCredentials(username, password);
+                OnlineService.WebProxy = setProxy();
+                OnlineService.TraceEnabled = true;
                 // Autodiscover SCP lookup is turned off because the service URL is set directly on
                 // the next line.
-                vv4AJZ.EnableScpLookup = false;
-                vv4AJZ.Url = new Uri("https://outlook.office365.com/EWS/Exchange.asmx");
+                OnlineService.EnableScpLookup = false;
+                OnlineService.Url = new Uri("https://outlook.office365.com/EWS/Exchange.asmx");
                 // Version, domain and server name are passed as empty strings. Only the username
                 // and password carry values.
                 _isolatedPstMail.Exchangeversion = exchVersion;
@@ -592,18 +592,18 @@ namespace MailExport
                 _isolatedPstMail.Servername = string.Empty;
                 _isolatedPstMail.GetInput();
 
-                _isolatedPstMail.Connect(vv4AJZ);
+                _isolatedPstMail.Connect(OnlineService);
 
-                if (H6gwsZ.InvokeRequired)
+                if (lblLoading.InvokeRequired)
                 {
-                    H6gwsZ.Invoke((MethodInvoker)delegate
+                    lblLoading.Invoke((MethodInvoker)delegate
                     {
-                        H6gwsZ.Text = "Loading folders...";
+                        lblLoading.Text = "Loading folders...";
                     });
                 }
                 else
                 {
-                    H6gwsZ.Text = "Loading folders...";
+                    lblLoading.Text = "Loading folders...";
                 }
 
                 // exchgConnType picks the public folder tree. Any other value loads the standard
@@ -617,18 +617,18 @@ namespace MailExport
                     SearchFolderRecursive(_isolatedPstMail);
                 }
 
-                if (oq8ueZ.InvokeRequired)
+                if (tvExchangeStructure.InvokeRequired)
                 {
-                    oq8ueZ.Invoke((MethodInvoker)delegate
+                    tvExchangeStructure.Invoke((MethodInvoker)delegate
                     {
                         // This expects the tree to already hold a root node at index 0. Otherwise
                         // the exception is caught and logged below.
-                        oq8ueZ.Nodes[0].Expand();
+                        tvExchangeStructure.Nodes[0].Expand();
                     });
                 }
                 else
                 {
-                    oq8ueZ.Nodes[0].Expand();
+                    tvExchangeStructure.Nodes[0].Expand();
                 }
             }
             catch (Exception ex)
@@ -678,48 +678,48 @@ namespace MailExport
                 // everything found beneath it.
                 folderNameList.Add(WellKnownFolderName.PublicFoldersRoot);
 
-                _exchangeMail.GetAllFolders(folderNameList, vv4AJZ);
+                _exchangeMail.GetAllFolders(folderNameList, OnlineService);
 
                 List<folderCollection> folderCOll = _exchangeMail.FolderCollection;
 
-                if (oq8ueZ.InvokeRequired)
+                if (tvExchangeStructure.InvokeRequired)
                 {
-                    oq8ueZ.Invoke((MethodInvoker)delegate
+                    tvExchangeStructure.Invoke((MethodInvoker)delegate
                     {
                         // Earlier children are cleared so reloading does not duplicate folders.
-                        oq8ueZ.Nodes[0].Nodes.Clear();
+                        tvExchangeStructure.Nodes[0].Nodes.Clear();
                     });
                 }
                 else
                 {
-                    oq8ueZ.Nodes[0].Nodes.Clear();
+                    tvExchangeStructure.Nodes[0].Nodes.Clear();
                 }
 
                 // The root node is read on the UI thread. The new TreeNode is only a placeholder
                 // until then.
                 TreeNode parentNode = new TreeNode();
-                if (oq8ueZ.InvokeRequired)
+                if (tvExchangeStructure.InvokeRequired)
                 {
-                    oq8ueZ.Invoke((MethodInvoker)delegate
+                    tvExchangeStructure.Invoke((MethodInvoker)delegate
                     {
-                        parentNode = oq8ueZ.Nodes[0];
+                        parentNode = tvExchangeStructure.Nodes[0];
                     });
                 }
                 else
                 {
-                    parentNode = oq8ueZ.Nodes[0];
+                    parentNode = tvExchangeStructure.Nodes[0];
                 }
                 TreeNode topNode = new TreeNode();
-                if (oq8ueZ.InvokeRequired)
+                if (tvExchangeStructure.InvokeRequired)
                 {
-                    oq8ueZ.Invoke((MethodInvoker)delegate
+                    tvExchangeStructure.Invoke((MethodInvoker)delegate
                     {
-                        topNode = oq8ueZ.Nodes[0];
+                        topNode = tvExchangeStructure.Nodes[0];
                     });
                 }
                 else
                 {
-                    topNode = oq8ueZ.Nodes[0];
+                    topNode = tvExchangeStructure.Nodes[0];
                 }
                 int currentCOunt = 0;
                 foreach (folderCollection folderName in folderCOll)
@@ -743,13 +743,13 @@ namespace MailExport
                             // name reuse it.
                             if (topNode.Nodes[folderPath[1]] == null)
                             {
-                                if (oq8ueZ.InvokeRequired)
+                                if (tvExchangeStructure.InvokeRequired)
                                 {
-                                    H6gwsZ.Invoke((MethodInvoker)delegate
+                                    lblLoading.Invoke((MethodInvoker)delegate
                                     {
-                                        H6gwsZ.Text = string.Format("Loading Public Folders {0} of {1}", currentCOunt, folderCOll.Count);
+                                        lblLoading.Text = string.Format("Loading Public Folders {0} of {1}", currentCOunt, folderCOll.Count);
                                     });
-                                    oq8ueZ.Invoke((MethodInvoker)delegate
+                                    tvExchangeStructure.Invoke((MethodInvoker)delegate
                                     {
                                         folderNode = topNode.Nodes.Add(folderPath[1], folderPath[1]);
                                         folderNode.Tag = folderName.Id;
@@ -757,23 +757,23 @@ namespace MailExport
                                 }
                                 else
                                 {
-                                    H6gwsZ.Text = string.Format("Loading Public Folders {0} of {1}", currentCOunt, folderCOll.Count);
+                                    lblLoading.Text = string.Format("Loading Public Folders {0} of {1}", currentCOunt, folderCOll.Count);
                                     folderNode = topNode.Nodes.Add(folderPath[1], folderPath[1]);
                                     folderNode.Tag = folderName.Id;
                                 }
                             }
                             else
                             {
-                                if (H6gwsZ.InvokeRequired)
+                                if (lblLoading.InvokeRequired)
                                 {
-                                    H6gwsZ.Invoke((MethodInvoker)delegate
+                                    lblLoading.Invoke((MethodInvoker)delegate
                                     {
-                                        H6gwsZ.Text = string.Format("Loading Public Folders {0} of {1}", currentCOunt, folderCOll.Count);
+                                        lblLoading.Text = string.Format("Loading Public Folders {0} of {1}", currentCOunt, folderCOll.Count);
                                     });
                                 }
                                 else
                                 {
-                                    H6gwsZ.Text = string.Format("Loading Public Folders {0} of {1}", currentCOunt, folderCOll.Count);
+                                    lblLoading.Text = string.Format("Loading Public Folders {0} of {1}", currentCOunt, folderCOll.Count);
                                 }
                                 folderNode = topNode.Nodes[folderPath[1]];
                             }
@@ -792,16 +792,16 @@ namespace MailExport
                     }
                 }
                 // The status text is reset once the loop ends, whether or not it was stopped.
-                if (H6gwsZ.InvokeRequired)
+                if (lblLoading.InvokeRequired)
                 {
-                    H6gwsZ.Invoke((MethodInvoker)delegate
+                    lblLoading.Invoke((MethodInvoker)delegate
                     {
-                        H6gwsZ.Text = "Loading folders...";
+                        lblLoading.Text = "Loading folders...";
                     });
                 }
                 else
                 {
-                    H6gwsZ.Text = "Loading folders...";
+                    lblLoading.Text = "Loading folders...";
                 }
                 // Errors that ExchangeMail gathered in strError during the folder fetch are logged
                 // here.
