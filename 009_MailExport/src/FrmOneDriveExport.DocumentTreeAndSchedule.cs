@@ -17,8 +17,8 @@ namespace MailExport
     public partial class FrmOneDriveExport : System.Windows.Forms.Form
     {
         /// <summary>
-        /// Reads the saved recipients file for the task folder named by ant and checks the matching
-        /// rows in aol. Every failure is logged and never raised.
+        /// Reads the saved recipients file for the task folder named by taskEditted and checks the matching
+        /// rows in lvw_users. Every failure is logged and never raised.
         /// </summary>
         private void LoadTaskRecipients()
         {
@@ -38,7 +38,7 @@ namespace MailExport
                 // and is logged.
                 if (!System.IO.File.Exists(SettingsPath))
                 {
-                    ScheduledRecipients = String.Format("{0}\\{1}\\{2}\\{3}\\{4}\\{5}{6}", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "Pelvera Office 365 Management Suite", "Task Settings", "Mail Export", ant, "Recipients", ".xml");
+                    ScheduledRecipients = String.Format("{0}\\{1}\\{2}\\{3}\\{4}\\{5}{6}", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "Pelvera Office 365 Management Suite", "Task Settings", "Mail Export", taskEditted, "Recipients", ".xml");
                 }
                 else
                 {
@@ -49,8 +49,8 @@ namespace MailExport
                         try
                         {
                             // For example, Location "D:\Data" gives "D:\Data\Task Settings\Mail
-                            // Export\<ant>\Recipients.xml".
-                            ScheduledRecipients = String.Format("{0}\\{1}\\{2}\\{3}\\{4}.xml", appdataFolderLoadEle.Element("Location").Value, "Task Settings", "Mail Export", ant, "Recipients");
+                            // Export\<taskEditted>\Recipients.xml".
+                            ScheduledRecipients = String.Format("{0}\\{1}\\{2}\\{3}\\{4}.xml", appdataFolderLoadEle.Element("Location").Value, "Task Settings", "Mail Export", taskEditted, "Recipients");
                         }
                         catch (Exception exApdat)
                         {
@@ -80,13 +80,13 @@ namespace MailExport
                         }
                         catch (Exception ex)
                         {
-                            ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "Edittaskloadproperties_loadrecipients_mappedColumns", ex.Message);
+                            ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "Edittaskloadproperties_loadrecipients_mappedColumns", ex.Message);
                         }
                     }
                 }
                 catch (Exception ex)
                 {
-                    ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "Edittaskloadproperties_loadrecipients", ex.Message);
+                    ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "Edittaskloadproperties_loadrecipients", ex.Message);
                 }
 
 
@@ -100,9 +100,9 @@ namespace MailExport
                             // The key is the display name followed directly by the address, with
                             // no separator. The subitem match runs only when no item has that key.
                             // Only the first matching item is checked.
-                            if (!aol.Items.ContainsKey(SubItemname))
+                            if (!lvw_users.Items.ContainsKey(SubItemname))
                             {
-                                var iteml = aol.Items.Cast<ListViewItem>().Where(i => i.SubItems[0].Text == recDetail.displayName
+                                var iteml = lvw_users.Items.Cast<ListViewItem>().Where(i => i.SubItems[0].Text == recDetail.displayName
                                  && i.SubItems[1].Text == recDetail.smtpAddress);
                                 if (iteml.ToList().Count > 0)
                                 {
@@ -112,14 +112,14 @@ namespace MailExport
                         }
                         catch (Exception ex)
                         {
-                            ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "Edittaskloadproperties_loadrecipientslstView", ex.Message);
+                            ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "Edittaskloadproperties_loadrecipientslstView", ex.Message);
                         }
                     }
                 }
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "checkrecipients", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "checkrecipients", ex.Message);
             }
         }
 
@@ -142,7 +142,7 @@ namespace MailExport
                 string SettingsPath = String.Format("{0}\\settings.xml", Appdatafolder);
                 if (!System.IO.File.Exists(SettingsPath))
                 {
-                    SelectedSharepointfolders = String.Format("{0}\\{1}\\{2}\\{3}\\{4}\\{5}{6}", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "Pelvera Office 365 Management Suite", "Task Settings", "Mail Export", ant, "SelectedDocuments", ".xml");
+                    SelectedSharepointfolders = String.Format("{0}\\{1}\\{2}\\{3}\\{4}\\{5}{6}", Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "Pelvera Office 365 Management Suite", "Task Settings", "Mail Export", taskEditted, "SelectedDocuments", ".xml");
                 }
                 else
                 {
@@ -153,11 +153,11 @@ namespace MailExport
                     {
                         try
                         {
-                            SelectedSharepointfolders = String.Format("{0}\\{1}\\{2}\\{3}\\{4}.xml", appdataFolderLoadEle.Element("Location").Value, "Task Settings", "Mail Export", ant, "SelectedDocuments");
+                            SelectedSharepointfolders = String.Format("{0}\\{1}\\{2}\\{3}\\{4}.xml", appdataFolderLoadEle.Element("Location").Value, "Task Settings", "Mail Export", taskEditted, "SelectedDocuments");
                         }
                         catch (Exception exApdat)
                         {
-                            ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "AppDataFolderRead", exApdat.Message);
+                            ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "AppDataFolderRead", exApdat.Message);
                         }
                     }
                 }
@@ -178,19 +178,19 @@ namespace MailExport
                         }
                         catch (Exception ex)
                         {
-                            ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "Edittaskloadproperties_GetSelectedDocuments", ex.Message);
+                            ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "Edittaskloadproperties_GetSelectedDocuments", ex.Message);
                         }
                     }
                 }
                 catch (Exception ex)
                 {
-                    ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "Edittaskloadproperties_GetSelectedDocuments", ex.Message);
+                    ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "Edittaskloadproperties_GetSelectedDocuments", ex.Message);
                 }
 
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "Edittaskloadproperties_GetSelectedDocuments", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "Edittaskloadproperties_GetSelectedDocuments", ex.Message);
             }
         }
 
@@ -205,7 +205,7 @@ namespace MailExport
             {
                 if (documentDetails.Count > 0)
                 {
-                    foreach (TreeNode Mainnodes in hEkuE.Nodes)
+                    foreach (TreeNode Mainnodes in trvw_clientUsers.Nodes)
                     {
                         try
                         {
@@ -235,20 +235,20 @@ namespace MailExport
                                 }
                                 catch (Exception ex)
                                 {
-                                    ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "backgroundWorker1_Completed_tvExchangeStructure.Nodes", ex.Message);
+                                    ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "backgroundWorker1_Completed_tvExchangeStructure.Nodes", ex.Message);
                                 }
                             }
                         }
                         catch (Exception ex)
                         {
-                            ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "backgroundWorker1_Completed_tvExchangeStructure.Nodes", ex.Message);
+                            ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "backgroundWorker1_Completed_tvExchangeStructure.Nodes", ex.Message);
                         }
                     }
                 }
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "checkrecipients", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "checkrecipients", ex.Message);
             }
         }
 
@@ -287,7 +287,7 @@ namespace MailExport
                     }
                     catch (Exception ex)
                     {
-                        ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "GetSubEditNodesTag", ex.Message);
+                        ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "GetSubEditNodesTag", ex.Message);
                     }
                 }
             }
@@ -302,20 +302,20 @@ namespace MailExport
                 {
                     this.Invoke(new MethodInvoker(delegate ()
                     {
-                        SCe0h.Visible = true;
-                        aod.Enabled = false;
-                        AbDta.Enabled = false;
-                        wy5bkZ.Style = ProgressBarStyle.Marquee;
-                        aqa.Text = string.Format("Loading : '{0}' content...", selectednode);
+                        pnl_wait.Visible = true;
+                        btn_next.Enabled = false;
+                        btn_back.Enabled = false;
+                        progress_export.Style = ProgressBarStyle.Marquee;
+                        lbl_waitText.Text = string.Format("Loading : '{0}' content...", selectednode);
                     }));
                 }
                 else
                 {
-                    SCe0h.Visible = true;
-                    aod.Enabled = false;
-                    AbDta.Enabled = false;
-                    wy5bkZ.Style = ProgressBarStyle.Marquee;
-                    aqa.Text = string.Format("Loading : '{0}' content...", selectednode);
+                    pnl_wait.Visible = true;
+                    btn_next.Enabled = false;
+                    btn_back.Enabled = false;
+                    progress_export.Style = ProgressBarStyle.Marquee;
+                    lbl_waitText.Text = string.Format("Loading : '{0}' content...", selectednode);
                 }
                 this.blnCancel = false;
 
@@ -332,7 +332,7 @@ namespace MailExport
                         // outer catch handles it. Trim and ToLower are applied before the host
                         // test below.
                         string AdminUrl = lsttagdetails[3].Trim().ToLower();
-                        string enteredUrl = xbiTg.Text.Trim();
+                        string enteredUrl = cmb_specificOD.Text.Trim();
                         // Children are fetched only when the fourth tag field names the admin
                         // host. For any other tag the placeholder is removed and the node is left
                         // empty.
@@ -340,7 +340,7 @@ namespace MailExport
                         {
                             if (this.blnCancel == false)
                             {
-                                if (aqh.Checked == true)
+                                if (radSelectedUsers.Checked == true)
                                 {
                                     // The task is started but not awaited, so the lines that
                                     // follow use whatever the context field holds when they run.
@@ -403,7 +403,7 @@ namespace MailExport
                                                 }
                                                 catch (Exception ex)
                                                 {
-                                                    ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "tvwSpecificdocuments_AfterExpand - for_each", ex.Message);
+                                                    ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "tvwSpecificdocuments_AfterExpand - for_each", ex.Message);
                                                 }
                                             }
                                         }
@@ -411,7 +411,7 @@ namespace MailExport
                                 }
                                 catch (Exception ex)
                                 {
-                                    ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "tvwSpecificdocuments_AfterExpand - after", ex.Message);
+                                    ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "tvwSpecificdocuments_AfterExpand - after", ex.Message);
                                 }
 
                             }
@@ -438,35 +438,35 @@ namespace MailExport
                 {
                     this.Invoke(new MethodInvoker(delegate ()
                     {
-                        aod.Enabled = true;
-                        AbDta.Enabled = true;
-                        SCe0h.Visible = false;
+                        btn_next.Enabled = true;
+                        btn_back.Enabled = true;
+                        pnl_wait.Visible = false;
                     }));
                 }
                 else
                 {
-                    aod.Enabled = true;
-                    AbDta.Enabled = true;
-                    SCe0h.Visible = false;
+                    btn_next.Enabled = true;
+                    btn_back.Enabled = true;
+                    pnl_wait.Visible = false;
                 }
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "tvwSpecificdocuments_AfterExpand", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "tvwSpecificdocuments_AfterExpand", ex.Message);
                 if (this.InvokeRequired)
                 {
                     this.Invoke(new MethodInvoker(delegate ()
                     {
-                        aod.Enabled = true;
-                        AbDta.Enabled = true;
-                        SCe0h.Visible = false;
+                        btn_next.Enabled = true;
+                        btn_back.Enabled = true;
+                        pnl_wait.Visible = false;
                     }));
                 }
                 else
                 {
-                    aod.Enabled = true;
-                    AbDta.Enabled = true;
-                    SCe0h.Visible = false;
+                    btn_next.Enabled = true;
+                    btn_back.Enabled = true;
+                    pnl_wait.Visible = false;
                 }
 
             }
@@ -535,7 +535,7 @@ namespace MailExport
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "ProcessLibraries", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "ProcessLibraries", ex.Message);
             }
         }
 
@@ -619,7 +619,7 @@ namespace MailExport
                         }
                         catch (Exception exfil)
                         {
-                            ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "ExportOneDriveCloudWorker-Files", exfil.Message);
+                            ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "ExportOneDriveCloudWorker-Files", exfil.Message);
                         }
 
                     }
@@ -756,7 +756,7 @@ namespace MailExport
                                 }
                                 catch (Exception ex)
                                 {
-                                    ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "tvwSpecificdocuments_AfterExpand", ex.Message);
+                                    ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "tvwSpecificdocuments_AfterExpand", ex.Message);
                                 }
                             }
                         }
@@ -766,7 +766,7 @@ namespace MailExport
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "tvwSpecificdocuments_AfterExpand", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "tvwSpecificdocuments_AfterExpand", ex.Message);
             }
         }
 
@@ -795,7 +795,7 @@ namespace MailExport
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "GetImpersonationUserContexFirstTimeAsync", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "GetImpersonationUserContexFirstTimeAsync", ex.Message);
             }
             return context;
         }
@@ -824,19 +824,19 @@ namespace MailExport
                 }
                 catch (Exception ex)
                 {
-                    ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "GetPersonalSiteUrlForUsers - not found", ex.Message);
+                    ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "GetPersonalSiteUrlForUsers - not found", ex.Message);
                 }
                 try
                 {
                     if (String.IsNullOrEmpty(SpUserLoginName))
                     {
                         SpUserLoginName = String.Format("i:0#.f|membership|{0}", UserEmailAddr);
-                        ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "GetPersonalSiteUrlForUsers - login framed", SpUserLoginName);
+                        ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "GetPersonalSiteUrlForUsers - login framed", SpUserLoginName);
                     }
                 }
                 catch (Exception ex)
                 {
-                    ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "GetPersonalSiteUrlForUsers - login framed", ex.Message);
+                    ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "GetPersonalSiteUrlForUsers - login framed", ex.Message);
                 }
                 var peopleManager = new Microsoft.SharePoint.Client.UserProfiles.PeopleManager(parentContext);
                 var personProperties = peopleManager.GetPropertiesFor(SpUserLoginName);
@@ -845,12 +845,12 @@ namespace MailExport
                 parentContext.Load(personProperties, userName => userName.Email, userName => userName.DisplayName, userName => userName.PersonalUrl);
                 Common.ExecuteQueryWithIncrementalRetry(parentContext, 5, 500, "MailExport-GetPersonalSiteUrlforUsers");
                 PersonalSiteUrl = personProperties.PersonalUrl;
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "GetPersonalSiteUrlForUsers - personal url", PersonalSiteUrl);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "GetPersonalSiteUrlForUsers - personal url", PersonalSiteUrl);
 
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "GetPersonalSiteUrlForUsers", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "GetPersonalSiteUrlForUsers", ex.Message);
             }
             return PersonalSiteUrl;
         }
@@ -919,84 +919,84 @@ namespace MailExport
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "tvwSpecificdocuments_AfterCheck", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "tvwSpecificdocuments_AfterCheck", ex.Message);
             }
         }
 
         /// <summary>
-        /// aov is disabled on the settings tab and enabled again on the scheduler tab.
+        /// grpsche is disabled on the settings tab and enabled again on the scheduler tab.
         /// </summary>
         private void onedrivetab_settings_Click(object sender, EventArgs e)
         {
-            aov.Enabled = false;
+            grpsche.Enabled = false;
         }
 
 
         private void onedrivetab_task_Scheduler_Click(object sender, EventArgs e)
         {
-            aov.Enabled = true;
+            grpsche.Enabled = true;
         }
 
         private void drpScheduleType_SelectedIndexChanged(object sender, EventArgs e)
         {
             try
             {
-                apo.Visible = false;
-                apa.Visible = false;
-                aph.Visible = false;
-                aoy.Visible = false;
-                AiZokZ.Visible = false;
+                pnl_scheduleDailyPanel.Visible = false;
+                pnl_scheduleWeeklyPanel.Visible = false;
+                pnl_scheduleMonthlyPanel.Visible = false;
+                pnl_ScheduleOncePanel.Visible = false;
+                pnl_AtWhenIdle.Visible = false;
 
                 // Every panel is hidden first, so exactly one of them shows for a matching text
                 // and none shows for any other text.
-                switch (aps.Text)
+                switch (cmb_scheduleType.Text)
                 {
                     case "Daily":
-                        apo.Visible = true;
-                        apo.Dock = DockStyle.Fill;
-                        apo.BringToFront();
+                        pnl_scheduleDailyPanel.Visible = true;
+                        pnl_scheduleDailyPanel.Dock = DockStyle.Fill;
+                        pnl_scheduleDailyPanel.BringToFront();
                         break;
                     case "Weekly":
-                        apa.Visible = true;
-                        apa.Dock = DockStyle.Fill;
-                        apa.BringToFront();
+                        pnl_scheduleWeeklyPanel.Visible = true;
+                        pnl_scheduleWeeklyPanel.Dock = DockStyle.Fill;
+                        pnl_scheduleWeeklyPanel.BringToFront();
                         break;
                     case "Monthly":
-                        aph.Visible = true;
-                        aph.Dock = DockStyle.Fill;
-                        aph.BringToFront();
+                        pnl_scheduleMonthlyPanel.Visible = true;
+                        pnl_scheduleMonthlyPanel.Dock = DockStyle.Fill;
+                        pnl_scheduleMonthlyPanel.BringToFront();
                         break;
                     case "Once":
-                        aoy.Visible = true;
-                        aoy.Dock = DockStyle.Fill;
-                        aoy.BringToFront();
+                        pnl_ScheduleOncePanel.Visible = true;
+                        pnl_ScheduleOncePanel.Dock = DockStyle.Fill;
+                        pnl_ScheduleOncePanel.BringToFront();
                         break;
                     case "When idle":
-                        AiZokZ.Visible = true;
-                        AiZokZ.Dock = DockStyle.Fill;
-                        AiZokZ.BringToFront();
+                        pnl_AtWhenIdle.Visible = true;
+                        pnl_AtWhenIdle.Dock = DockStyle.Fill;
+                        pnl_AtWhenIdle.BringToFront();
                         break;
                 }
-                // Indices 0 to 3 enable T0rKR and 4 to 6 disable it. Any other index leaves its
+                // Indices 0 to 3 enable dt_start and 4 to 6 disable it. Any other index leaves its
                 // state as it was.
-                switch (aps.SelectedIndex)
+                switch (cmb_scheduleType.SelectedIndex)
                 {
                     case 0:
                     case 1:
                     case 2:
                     case 3:
-                        T0rKR.Enabled = true;
+                        dt_start.Enabled = true;
                         break;
                     case 4:
                     case 5:
                     case 6:
-                        T0rKR.Enabled = false;
+                        dt_start.Enabled = false;
                         break;
                 }
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "drpScheduleType_SelectedIndexChanged", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "drpScheduleType_SelectedIndexChanged", ex.Message);
             }
             this.Refresh();
         }
@@ -1011,7 +1011,7 @@ namespace MailExport
             }
             else
             {
-                if (Bki0lZ.Text.Length == 3 & char.IsNumber(e.KeyChar))
+                if (nmd_idleMinutes.Text.Length == 3 & char.IsNumber(e.KeyChar))
                 {
                     // entered text has exceeded the limit => ignore new character
                     e.Handled = true;
@@ -1028,7 +1028,7 @@ namespace MailExport
             else
             {
                 // The same filter with a cap of 4 characters.
-                if (apb.Text.Length == 4 & char.IsNumber(e.KeyChar))
+                if (nmd_weekWeekly.Text.Length == 4 & char.IsNumber(e.KeyChar))
                 {
                     // entered text has exceeded the limit => ignore new character
                     e.Handled = true;
@@ -1061,13 +1061,13 @@ namespace MailExport
 
         private void optFirst_CheckedChanged(object sender, EventArgs e)
         {
-            apm.Enabled = api.Checked;
+            nmd_dayMonthly.Enabled = rbtn_onDay.Checked;
         }
 
         private void optThe_CheckedChanged(object sender, EventArgs e)
         {
-            apk.Enabled = apj.Checked;
-            apn.Enabled = apj.Checked;
+            cmb_dayInAweek.Enabled = rbtn_onDays.Checked;
+            cmb_months.Enabled = rbtn_onDays.Checked;
         }
 
 
@@ -1080,7 +1080,7 @@ namespace MailExport
             else
             {
                 // The same filter with a cap of 2 characters.
-                if (apm.Text.Length == 2 & char.IsNumber(e.KeyChar))
+                if (nmd_dayMonthly.Text.Length == 2 & char.IsNumber(e.KeyChar))
                 {
                     // entered text has exceeded the limit => ignore new character
                     e.Handled = true;
@@ -1096,7 +1096,7 @@ namespace MailExport
             else
             {
                 // The same filter with a cap of 4 characters.
-                if (app.Text.Length == 4 & char.IsNumber(e.KeyChar))
+                if (nmd_dayDaily.Text.Length == 4 & char.IsNumber(e.KeyChar))
                 {
                     // entered text has exceeded the limit => ignore new character
                     e.Handled = true;
@@ -1140,9 +1140,9 @@ namespace MailExport
                     }
                 }
 
-                // The file goes to "<base>\<aoo text>\ScheduleDetails.xml". The base is the common
+                // The file goes to "<base>\<txt_taskName text>\ScheduleDetails.xml". The base is the common
                 // documents default, or the last AppdataFolder Location as in LoadRecipients.
-                schTask.SaveTaskSettingsToXMLFile(ScheduledDetailsLocation + "\\" + aoo.Text.Trim() + "\\ScheduleDetails.xml");
+                schTask.SaveTaskSettingsToXMLFile(ScheduledDetailsLocation + "\\" + txt_taskName.Text.Trim() + "\\ScheduleDetails.xml");
 
             }
             catch (Exception ex)
@@ -1157,7 +1157,7 @@ namespace MailExport
             ScheduleTaskRunType schTaskRunType = ScheduleTaskRunType.Daily;
             try
             {
-                switch (aps.Text)
+                switch (cmb_scheduleType.Text)
                 {
                     case "Daily":
                         schTaskRunType = ScheduleTaskRunType.Daily;
@@ -1169,9 +1169,9 @@ namespace MailExport
                         schTaskRunType = ScheduleTaskRunType.Weekly;
                         break;
                     case "Monthly":
-                        // A checked api selects the relative monthly type; otherwise the plain
+                        // A checked rbtn_onDay selects the relative monthly type; otherwise the plain
                         // monthly type is used.
-                        if (api.Checked)
+                        if (rbtn_onDay.Checked)
                         {
                             schTaskRunType = ScheduleTaskRunType.MonthlyRelative;
                         }
@@ -1195,7 +1195,7 @@ namespace MailExport
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "GetScheduleTaskType", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "GetScheduleTaskType", ex.Message);
             }
             return schTaskRunType;
         }

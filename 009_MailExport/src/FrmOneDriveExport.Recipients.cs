@@ -282,7 +282,7 @@ namespace MailExport
                                                             select output)
                             {
                                 {
-                                    if (!aot.CancellationPending)
+                                    if (!checkloadlists_bkGrndProcess.CancellationPending)
                                     {
                                         string displayname = (((PSMemberInfo)outputItem.Properties["DisplayName"]).Value).ToString();
                                         if (displayname != "Discovery Search Mailbox")
@@ -495,7 +495,7 @@ namespace MailExport
 
                     catch (Exception ex)
                     {
-                        Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "EnumerateRecipients", ex.Message);
+                        Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "EnumerateRecipients", ex.Message);
                     }
                     finally
                     {
@@ -515,7 +515,7 @@ namespace MailExport
                         }
                         catch (Exception ex)
                         {
-                            Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "EnumerateRecipients", ex.Message);
+                            Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "EnumerateRecipients", ex.Message);
                         }
                     }
 
@@ -540,12 +540,12 @@ namespace MailExport
                         {
                             Invoke(new MethodInvoker(() =>
                             {
-                                aol.Items.Add(anw);
+                                lvw_users.Items.Add(anw);
                             }));
                         }
                         else
                         {
-                            aol.Items.Add(anw);
+                            lvw_users.Items.Add(anw);
                         }
 
                         count++;
@@ -564,20 +564,20 @@ namespace MailExport
                         Invoke(new MethodInvoker(() =>
                         {
 
-                            if (aol.Items.Count > 0)
+                            if (lvw_users.Items.Count > 0)
                             {
-                                aol.Items[0].Selected = true;
-                                aol.Select();
+                                lvw_users.Items[0].Selected = true;
+                                lvw_users.Select();
 
                             }
                         }));
                     }
                     else
                     {
-                        if (aol.Items.Count > 0)
+                        if (lvw_users.Items.Count > 0)
                         {
-                            aol.Items[0].Selected = true;
-                            aol.Select();
+                            lvw_users.Items[0].Selected = true;
+                            lvw_users.Select();
 
                         }
 
@@ -588,7 +588,7 @@ namespace MailExport
             }
             catch (Exception ex)
             {
-                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "generatedata", ex.Message);
+                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "generatedata", ex.Message);
             }
 
 
@@ -963,7 +963,7 @@ namespace MailExport
             }
             catch (Exception ex)
             {
-                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "ConvertValueToDbType", ex.Message);
+                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "ConvertValueToDbType", ex.Message);
             }
             return returnedValue;
         }
@@ -998,12 +998,12 @@ namespace MailExport
         private void ButtonControl3()
         {
             PIyE1.Visible = true;
-            PIyE1.Text = string.Format("{0} selected of {1}", aol.CheckedItems.Count, aol.Items.Count);
+            PIyE1.Text = string.Format("{0} selected of {1}", lvw_users.CheckedItems.Count, lvw_users.Items.Count);
 
-            apt.Visible = false;
-            aod.Enabled = true;
-            y4hmnZ.Enabled = true;
-            apu.Enabled = true;
+            progress_bar.Visible = false;
+            btn_next.Enabled = true;
+            btn_loadUsers.Enabled = true;
+            btn_filterUsers.Enabled = true;
 
         }
         #endregion

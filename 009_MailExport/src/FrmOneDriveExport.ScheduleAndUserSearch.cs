@@ -56,25 +56,25 @@ namespace MailExport
                 {
                     case ScheduleTaskRunType.Days:
                         newTrigger.ScheduleRunType = ScheduleTaskRunType.Days;
-                        newTrigger.DaysInterval = int.Parse(app.Value.ToString());
-                        newTrigger.StartDateTime = T0rKR.Value;
+                        newTrigger.DaysInterval = int.Parse(nmd_dayDaily.Value.ToString());
+                        newTrigger.StartDateTime = dt_start.Value;
                         break;
 
                     case ScheduleTaskRunType.Weeks:
                         newTrigger.ScheduleRunType = ScheduleTaskRunType.Weeks;
-                        newTrigger.StartDateTime = T0rKR.Value;
-                        newTrigger.WeeksInterval = int.Parse(apb.Value.ToString());
+                        newTrigger.StartDateTime = dt_start.Value;
+                        newTrigger.WeeksInterval = int.Parse(nmd_weekWeekly.Value.ToString());
                         daysSelected = String.Empty;
-                        daysSelected = UlUCKZ.Checked ? "Sunday" : "";
+                        daysSelected = ckbox_sun.Checked ? "Sunday" : "";
                         // The " | " separator is added only once a day is already in the string.
                         // For example, Monday and Friday give "Monday | Friday", which is stored
                         // as "MONDAY | FRIDAY".
-                        daysSelected += (ape.Checked ? (daysSelected != string.Empty ? " | " : "") + "Monday" : "");
-                        daysSelected += (ArHZx.Checked ? (daysSelected != string.Empty ? " | " : "") + "Tuesday" : "");
-                        daysSelected += (apc.Checked ? (daysSelected != string.Empty ? " | " : "") + "Wednesday" : "");
-                        daysSelected += (yXepuZ.Checked ? (daysSelected != string.Empty ? " | " : "") + "Thursday" : "");
-                        daysSelected += (apd.Checked ? (daysSelected != string.Empty ? " | " : "") + "Friday" : "");
-                        daysSelected += (vWG0nZ.Checked ? (daysSelected != string.Empty ? " | " : "") + "Saturday" : "");
+                        daysSelected += (ckbox_mon.Checked ? (daysSelected != string.Empty ? " | " : "") + "Monday" : "");
+                        daysSelected += (ckbox_tue.Checked ? (daysSelected != string.Empty ? " | " : "") + "Tuesday" : "");
+                        daysSelected += (ckbox_wed.Checked ? (daysSelected != string.Empty ? " | " : "") + "Wednesday" : "");
+                        daysSelected += (ckbox_thu.Checked ? (daysSelected != string.Empty ? " | " : "") + "Thursday" : "");
+                        daysSelected += (ckbox_fri.Checked ? (daysSelected != string.Empty ? " | " : "") + "Friday" : "");
+                        daysSelected += (ckbox_sat.Checked ? (daysSelected != string.Empty ? " | " : "") + "Saturday" : "");
                         // When no day is ticked, a warning is shown and the method returns before
                         // any stored task is changed.
                         if (string.IsNullOrEmpty(daysSelected))
@@ -92,8 +92,8 @@ namespace MailExport
 
                     case ScheduleTaskRunType.Months:
                         newTrigger.ScheduleRunType = ScheduleTaskRunType.Months;
-                        newTrigger.DaysOfMonth = apm.Value.ToString();
-                        newTrigger.StartDateTime = T0rKR.Value;
+                        newTrigger.DaysOfMonth = nmd_dayMonthly.Value.ToString();
+                        newTrigger.StartDateTime = dt_start.Value;
                         // The month list is read from a field filled elsewhere on the form, not
                         // from a control. An empty value shows the warning and returns without saving.
                         if (string.IsNullOrEmpty(aI2gy))
@@ -115,7 +115,7 @@ namespace MailExport
                         selectedmonth = String.Empty;
                         // The date comes from one picker and the time from another. Both are
                         // formatted with the current culture's short patterns.
-                        selectedmonth = flb9MZ.Value.ToShortDateString() + " " + T0rKR.Value.ToShortTimeString();
+                        selectedmonth = dt_runOnce.Value.ToShortDateString() + " " + dt_start.Value.ToShortTimeString();
                         // Parsing back with CurrentCulture matches the short formats used above,
                         // so the combined date and time round-trips on any locale.
                         newTrigger.StartDateTime = Convert.ToDateTime(selectedmonth, CultureInfo.CurrentCulture);
@@ -131,15 +131,15 @@ namespace MailExport
 
                     case ScheduleTaskRunType.Idle:
                         newTrigger.ScheduleRunType = ScheduleTaskRunType.Idle;
-                        newTrigger.StartDateTime = T0rKR.Value;
+                        newTrigger.StartDateTime = dt_start.Value;
                         // int.Parse throws on empty or non-numeric text. The outer catch then logs
                         // the error and no task is saved. For example, "10" gives an interval of
                         // 10.
-                        newTrigger.IdleInterval = int.Parse(Bki0lZ.Text);
+                        newTrigger.IdleInterval = int.Parse(nmd_idleMinutes.Text);
                         newTaskSettings.IsRunOnIdleOnly = true;
                         // The same text becomes the settings string, for example "10" becomes "10
                         // Minutes".
-                        newTaskSettings.IdleInterval = Bki0lZ.Text + " Minutes";
+                        newTaskSettings.IdleInterval = nmd_idleMinutes.Text + " Minutes";
                         break;
                 }
 
@@ -185,23 +185,23 @@ namespace MailExport
             {
                 // A refresh starts only when neither worker is running. Calling RunWorkerAsync on
                 // a busy BackgroundWorker throws InvalidOperationException.
-                if (!aot.IsBusy && !apw.IsBusy)
+                if (!checkloadlists_bkGrndProcess.IsBusy && !loadFolders_bkGrndProcess.IsBusy)
                 {
                     PIyE1.Visible = false;
-                    apt.Visible = true;
+                    progress_bar.Visible = true;
                     // Both lists are cleared before the reload so stale rows and users don't
                     // remain next to the new ones.
                     anv.Rows.Clear();
-                    aol.Items.Clear();
-                    apt.Style = ProgressBarStyle.Marquee;
-                    aod.Enabled = false;
+                    lvw_users.Items.Clear();
+                    progress_bar.Style = ProgressBarStyle.Marquee;
+                    btn_next.Enabled = false;
                     LoadSites(true);
-                    apw.RunWorkerAsync();
+                    loadFolders_bkGrndProcess.RunWorkerAsync();
                 }
             }
             catch (Exception er)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "btnRefresh_Click", er.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "btnRefresh_Click", er.Message);
             }
         }
 
@@ -241,12 +241,12 @@ namespace MailExport
                  
                 // Trimmed and lowercased once, and compared against lowercased item text, so the
                 // match ignores case and surrounding spaces.
-                string searchStr = orF9f.Text.Trim().ToLower();
+                string searchStr = txt_userFilter.Text.Trim().ToLower();
 
                 #region Reset users background color
                 // Every item is reset first, so highlights from an earlier search are cleared even
                 // when the new search is empty.
-                foreach (ListViewItem li in aol.Items)
+                foreach (ListViewItem li in lvw_users.Items)
                 {
                     try
                     {
@@ -270,7 +270,7 @@ namespace MailExport
                     {
                         // The per-item catch lets the remaining items still be checked when one
                         // item lacks the second column.
-                        ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "btnFind_Click", er.Message);
+                        ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "btnFind_Click", er.Message);
                     }
                 }
 
@@ -286,7 +286,7 @@ namespace MailExport
                         }
                         catch (Exception er)
                         {
-                            ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "btnFind_Click", er.Message);
+                            ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "btnFind_Click", er.Message);
                         }
                     }
                 }
@@ -298,7 +298,7 @@ namespace MailExport
             }
             catch (Exception er)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "btnFind_Click", er.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "btnFind_Click", er.Message);
             }
         }
 
@@ -335,7 +335,7 @@ namespace MailExport
                         }
                         catch (Exception er)
                         {
-                            ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "ProcessStatus_ProcessStart", er.Message);
+                            ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "ProcessStatus_ProcessStart", er.Message);
                         }
                         break;
 
@@ -345,7 +345,7 @@ namespace MailExport
             }
             catch (Exception er)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "ProcessStatus_ProcessStart", er.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "ProcessStatus_ProcessStart", er.Message);
             }
 
 
@@ -372,7 +372,7 @@ namespace MailExport
         {
             // The count is recomputed from the list on every check change. For example, 3 ticked
             // of 10 users shows "3 selected of 10".
-            PIyE1.Text = string.Format("{0} selected of {1}", aol.CheckedItems.Count, aol.Items.Count);
+            PIyE1.Text = string.Format("{0} selected of {1}", lvw_users.CheckedItems.Count, lvw_users.Items.Count);
         }
 
 
@@ -396,8 +396,8 @@ namespace MailExport
         {
             // The loader is hidden and the action re-enabled only here, after loading has
             // finished.
-            SCe0h.Visible = false;
-            aod.Enabled = true;
+            pnl_wait.Visible = false;
+            btn_next.Enabled = true;
             // EditFile runs on the UI thread after the nodes are loaded, so it can tick them.
             if (isEditMode)
             {
@@ -427,7 +427,7 @@ namespace MailExport
                 // With no saved documents, there is nothing to restore and the tree is not walked.
                 if (documentDetails.Count > 0)
                 {
-                    foreach (TreeNode chekedDoc in hEkuE.Nodes)
+                    foreach (TreeNode chekedDoc in trvw_clientUsers.Nodes)
                     {
                         string node = chekedDoc.Tag.ToString();
                         // A node whose first child is "emptynode" has not been expanded, so its
@@ -455,7 +455,7 @@ namespace MailExport
             }
             catch (Exception er)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "GetEditCheckedDocument", er.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "GetEditCheckedDocument", er.Message);
             }
         }
 
@@ -479,11 +479,11 @@ namespace MailExport
             // Both controls are first reset to the default state, then swapped when the
             // incremental option is checked. This keeps exactly one of them enabled.
             aqd.Enabled = false;
-            xbiTg.Enabled = true;
-            if (aqh.Checked)
+            cmb_specificOD.Enabled = true;
+            if (radSelectedUsers.Checked)
             {
                 aqd.Enabled = true;
-                xbiTg.Enabled = false;
+                cmb_specificOD.Enabled = false;
             }
         }
 
@@ -505,7 +505,7 @@ namespace MailExport
                 IEnumerable<XElement> sites = xdoc.Descendants("Site");
                 // The combo box is cleared even when listoutput is false, so calling with false
                 // leaves it empty.
-                xbiTg.Items.Clear();
+                cmb_specificOD.Items.Clear();
                 foreach (var site in sites)
                 {
                     try
@@ -521,20 +521,20 @@ namespace MailExport
                         {
                             if (site.Element("Url").Value != null)
                             {
-                                xbiTg.Items.Add(site.Element("Url").Value);
+                                cmb_specificOD.Items.Add(site.Element("Url").Value);
                             }
                         }
                         rs.Add(rSites);
                     }
                     catch (Exception er)
                     {
-                        ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "LoadSites _ 1", er.Message);
+                        ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "LoadSites _ 1", er.Message);
                     }
                 }
             }
             catch (Exception er)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "LoadSites", er.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "LoadSites", er.Message);
             }
             return rs;
         }
@@ -548,9 +548,9 @@ namespace MailExport
         {
             // The component field is disposed only on an explicit dispose, not during
             // finalization. The base class is always called afterwards.
-            if (disposing && (yvjqFZ != null))
+            if (disposing && (components != null))
             {
-                yvjqFZ.Dispose();
+                components.Dispose();
             }
             base.Dispose(disposing);
         }

@@ -25,66 +25,18 @@ namespace MailExport
         private TextBox txtspecify;
 
         // the other names of the declared controls
-        private WizardTabControl aog { get { return cfg_selection; } }
         private WizardTabControl tbcOneDriveExport { get { return cfg_selection; } }
-        private Button aod { get { return btn_next; } }
         private Button btnNext { get { return btn_next; } }
-        private Button AbDta { get { return btn_back; } }
         private Button btnPrev { get { return btn_back; } }
-        private Button kGm06 { get { return btn_finish; } }
         private Button btnExport { get { return btn_finish; } }
-        private ListView aol { get { return lvw_users; } }
         private ListView lstUsers { get { return lvw_users; } }
         private RadioButton rbSpecificOd { get { return raduseMyOD; } }
-        private RadioButton aqh { get { return radSelectedUsers; } }
         private RadioButton radUsers { get { return radSelectedUsers; } }
-        private ComboBox xbiTg { get { return cmb_specificOD; } }
         private ComboBox txtAccessPersonalUrl { get { return cmb_specificOD; } }
-        private TextBox aoo { get { return txt_taskName; } }
         private TextBox opC3AZ { get { return txt_brwseFolder; } }
         private TextBox txtExportFolder { get { return txt_brwseFolder; } }
-        private FolderBrowserDialog aor { get { return folderBrowserDialog; } }
-        private RadioButton aou { get { return rbtn_scheduleTask; } }
-        private CheckBox aoq { get { return fileNameTimeStamp; } }
-        private TreeView hEkuE { get { return trvw_clientUsers; } }
         private TreeView tvRootFolders { get { return trvw_clientUsers; } }
-        private ProgressBar apt { get { return progress_bar; } }
-        private ImageList aqc { get { return imgList_tree; } }
-        private Button y4hmnZ { get { return btn_loadUsers; } }
-        private Button apu { get { return btn_filterUsers; } }
-        private BackgroundWorker aot { get { return checkloadlists_bkGrndProcess; } }
-        private BackgroundWorker apw { get { return loadFolders_bkGrndProcess; } }
-        private NumericUpDown app { get { return nmd_dayDaily; } }
-        private NumericUpDown apb { get { return nmd_weekWeekly; } }
-        private NumericUpDown apm { get { return nmd_dayMonthly; } }
-        private RadioButton api { get { return rbtn_onDay; } }
-        private RadioButton apj { get { return rbtn_onDays; } }
-        private ComboBox apk { get { return cmb_dayInAweek; } }
-        private ComboBox apn { get { return cmb_months; } }
-        private ComboBox aps { get { return cmb_scheduleType; } }
-        private DateTimePicker T0rKR { get { return dt_start; } }
-        private DateTimePicker flb9MZ { get { return dt_runOnce; } }
-        private NumericUpDown Bki0lZ { get { return nmd_idleMinutes; } }
-        private GroupBox apo { get { return pnl_scheduleDailyPanel; } }
-        private GroupBox apa { get { return pnl_scheduleWeeklyPanel; } }
-        private GroupBox aph { get { return pnl_scheduleMonthlyPanel; } }
-        private GroupBox aoy { get { return pnl_ScheduleOncePanel; } }
-        private GroupBox AiZokZ { get { return pnl_AtWhenIdle; } }
-        private CheckBox UlUCKZ { get { return ckbox_sun; } }
-        private CheckBox ape { get { return ckbox_mon; } }
-        private CheckBox ArHZx { get { return ckbox_tue; } }
-        private CheckBox apc { get { return ckbox_wed; } }
-        private CheckBox yXepuZ { get { return ckbox_thu; } }
-        private CheckBox apd { get { return ckbox_fri; } }
-        private CheckBox vWG0nZ { get { return ckbox_sat; } }
-        private Panel SCe0h { get { return pnl_wait; } }
-        private ProgressBar wy5bkZ { get { return progress_export; } }
-        private Label aqa { get { return lbl_waitText; } }
-        private GroupBox aov { get { return grpsche; } }
-        private TextBox orF9f { get { return txt_userFilter; } }
         private ProcessStatusUpdater iRhO3 { get { return statusUpdater; } set { statusUpdater = value; } }
-        private IContainer yvjqFZ { get { return components; } }
-        private string ant { get { return taskEditted; } }
 
         // the state the pieces share
         private object anu;
@@ -95,13 +47,11 @@ namespace MailExport
         private bool ejuBOZ;
         private string aI2gy = "JANUARY | FEBRUARY | MARCH | APRIL | MAY | JUNE | JULY | AUGUST | SEPTEMBER | OCTOBER | NOVEMBER | DECEMBER";
         // the tenant's SharePoint admin site, kept with each user node and as the task's RunAs
-        private string C5GNGZ { get { return spTenantURL; } }
         private int SL0CyZ;
         private static System.Net.CookieCollection anx;
         private static string oUKutZ = string.Empty;
         private int OfficeVersion { get { return Valuestore.UseMFA ? 1 : 0; } }
         private int authenticationType { get { return OfficeVersion; } }
-        private string klV7L { get { return className; } }
         private string CurrentLogFile { get { return className; } }
         private string logModuleName { get { return className; } }
 

@@ -88,32 +88,32 @@ namespace MailExport
         {
             // Stepping back is applied before any button state is decided, so every comparison
             // below uses the new tab index.
-            aog.SelectedIndex--;
+            cfg_selection.SelectedIndex--;
 
-            AbDta.Enabled = true;
+            btn_back.Enabled = true;
 
             // On the last tab only the finish button stays enabled for moving forward. On the
             // first tab back is disabled, and the middle tabs enable both back and next.
-            if (aog.SelectedIndex == aog.TabCount - 1)
+            if (cfg_selection.SelectedIndex == cfg_selection.TabCount - 1)
             {
-                aod.Enabled = false;
-                kGm06.Enabled = true;
-                AbDta.Enabled = true;
+                btn_next.Enabled = false;
+                btn_finish.Enabled = true;
+                btn_back.Enabled = true;
             }
-            else if (aog.SelectedIndex == 0)
+            else if (cfg_selection.SelectedIndex == 0)
             {
                 PIyE1.Visible = true;
-                kGm06.Enabled = false;
-                AbDta.Enabled = false;
-                aod.Enabled = true;
+                btn_finish.Enabled = false;
+                btn_back.Enabled = false;
+                btn_next.Enabled = true;
             }
             else
             {
-                kGm06.Enabled = false;
-                AbDta.Enabled = true;
-                aod.Enabled = true;
+                btn_finish.Enabled = false;
+                btn_back.Enabled = true;
+                btn_next.Enabled = true;
             }
-            SetBannerText(aog.SelectedIndex);
+            SetBannerText(cfg_selection.SelectedIndex);
         }
 
         /// <summary>
@@ -126,25 +126,25 @@ namespace MailExport
             {
                 // The tab index is only advanced after the current tab validates. A tab with no
                 // rule in CheckTab (index 3, for example) always passes.
-                if (await CheckTab(aog.SelectedIndex))
+                if (await CheckTab(cfg_selection.SelectedIndex))
                 {
-                    aog.SelectedIndex++;
-                    aod.Enabled = true;
+                    cfg_selection.SelectedIndex++;
+                    btn_next.Enabled = true;
 
                     // The next button is disabled on the last tab and finish becomes available.
                     // Other tabs keep finish disabled.
-                    if (aog.SelectedIndex == aog.TabCount - 1)
+                    if (cfg_selection.SelectedIndex == cfg_selection.TabCount - 1)
                     {
-                        aod.Enabled = false;
-                        AbDta.Enabled = true;
-                        kGm06.Enabled = true;
+                        btn_next.Enabled = false;
+                        btn_back.Enabled = true;
+                        btn_finish.Enabled = true;
                     }
                     else
                     {
-                        AbDta.Enabled = true;
-                        kGm06.Enabled = false;
+                        btn_back.Enabled = true;
+                        btn_finish.Enabled = false;
                     }
-                    SetBannerText(aog.SelectedIndex);
+                    SetBannerText(cfg_selection.SelectedIndex);
                 }
             }
             catch (Exception ex)
@@ -167,7 +167,7 @@ namespace MailExport
                 status = true;
                 if (tabIndex == 0)
                 {
-                    if (aol.CheckedItems.Count == 0)
+                    if (lvw_users.CheckedItems.Count == 0)
                     {
                         status = false;
                         MessageBox.Show("Select atleast one user to continue", "User Selection", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
@@ -177,7 +177,7 @@ namespace MailExport
                 {
                     if (rbSpecificOd.Checked)
                     {
-                        if (xbiTg.Text.Trim() == "")
+                        if (cmb_specificOD.Text.Trim() == "")
                         {
                             MessageBox.Show("PLease provide OneDrive URL using the URL picker", "OneDrive Url not configured", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                             status = false;
@@ -190,7 +190,7 @@ namespace MailExport
                                 // Only absolute http or https addresses are accepted, so relative
                                 // paths and other schemes such as file: are rejected with the
                                 // message below.
-                                status = (Uri.TryCreate(xbiTg.Text.Trim(), UriKind.Absolute, out result)
+                                status = (Uri.TryCreate(cmb_specificOD.Text.Trim(), UriKind.Absolute, out result)
                                 && (result.Scheme == Uri.UriSchemeHttp || result.Scheme == Uri.UriSchemeHttps));
 
                                 if (status == false)
@@ -204,7 +204,7 @@ namespace MailExport
                             }
                         }
                     }
-                    else if (aqh.Checked)
+                    else if (radSelectedUsers.Checked)
                     {
 
                         status = true;
@@ -228,7 +228,7 @@ namespace MailExport
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "CheckTab", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "CheckTab", ex.Message);
             }
             return status;
         }
@@ -237,7 +237,7 @@ namespace MailExport
         {
             try
             {
-                string taskName = aoo.Text.Trim();
+                string taskName = txt_taskName.Text.Trim();
                 if (taskName == "")
                 {
                     MessageBox.Show("Task Name cannot be empty", "Task", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
@@ -263,7 +263,7 @@ namespace MailExport
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "btnFinish_Click", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "btnFinish_Click", ex.Message);
             }
         }
 
@@ -280,7 +280,7 @@ namespace MailExport
                 // cannot report a duplicate. The scheduling call is expected to set it when the
                 // name is already taken.
                 ejuBOZ = false;
-                if (aou.Checked)
+                if (rbtn_scheduleTask.Checked)
                 {
                     ScheduleTaskCredentials credentialsForm = new ScheduleTaskCredentials();
                     credentialsForm.StartPosition = FormStartPosition.CenterScreen;
@@ -290,7 +290,7 @@ namespace MailExport
                         bool isSaved = TempTaskCreation();
                         if (isSaved)
                         {
-                            CreateSchedule(aoo.Text.Trim(), credentialsForm.taskUser, credentialsForm.taskPass);
+                            CreateSchedule(txt_taskName.Text.Trim(), credentialsForm.taskUser, credentialsForm.taskPass);
                             // In edit mode the form closes even when the name already exists,
                             // because the existing scheduler entry belongs to the task being
                             // edited.
@@ -323,14 +323,14 @@ namespace MailExport
                         }
                         // The name is wrapped in quotes so that task names containing spaces reach
                         // TaskRunner as a single argument.
-                        Process.Start(Application.StartupPath + "\\TaskRunner.exe", "\"" + aoo.Text.Trim() + "\"");
+                        Process.Start(Application.StartupPath + "\\TaskRunner.exe", "\"" + txt_taskName.Text.Trim() + "\"");
                         Close();
                     }
                 }
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "taskcreation", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "taskcreation", ex.Message);
             }
         }
 
@@ -371,7 +371,7 @@ namespace MailExport
                         }
                     }
                 }
-                string scheduleFile = taskFolder + "\\" + aoo.Text.Trim() + "\\ScheduleDetails.xml";
+                string scheduleFile = taskFolder + "\\" + txt_taskName.Text.Trim() + "\\ScheduleDetails.xml";
                 if (File.Exists(scheduleFile))
                 {
                     // The schedule file is deleted before the scheduler entry is removed. If
@@ -381,17 +381,17 @@ namespace MailExport
                     try
                     {
                         ScheduleTaskSettings taskSettings = new ScheduleTaskSettings();
-                        taskSettings.DeleteTask(aoo.Text.Trim());
+                        taskSettings.DeleteTask(txt_taskName.Text.Trim());
                     }
                     catch (Exception ex)
                     {
-                        ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "avAddressCtrl_OnButtonClick", ex.Message);
+                        ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "avAddressCtrl_OnButtonClick", ex.Message);
                     }
                 }
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, methodName, ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(className, methodName, ex.Message);
             }
         }
 
@@ -437,12 +437,12 @@ namespace MailExport
                     Directory.CreateDirectory(taskFolder);
                 }
 
-                if (aoo.Text.Trim() == string.Empty)
+                if (txt_taskName.Text.Trim() == string.Empty)
                 {
                     status = false;
                     MessageBox.Show("Task name cannot be empty", "Create Task", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 }
-                else if (taskExists(string.Format(@"{0}\{1}", taskFolder, aoo.Text.Trim())) && !isEditMode)
+                else if (taskExists(string.Format(@"{0}\{1}", taskFolder, txt_taskName.Text.Trim())) && !isEditMode)
                 {
                     status = false;
                     MessageBox.Show("Task with the same name already exists. Create a task with an unique name", "Create Task", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
@@ -489,20 +489,20 @@ namespace MailExport
                     taskProperties.Columns.Add("ODSpecificURL");
 
                     DataRow taskRow = taskProperties.NewRow();
-                    taskRow["CreateTimeStampFolder"] = aoq.Checked;
+                    taskRow["CreateTimeStampFolder"] = fileNameTimeStamp.Checked;
                     taskRow["MailBoxType"] = "specific";
                     taskRow["ExportLocation"] = opC3AZ.Text.Trim();
                     taskRow["OnlineUserName"] = onlineUsername;
                     taskRow["TaskType"] = "exportonedrive";
-                    taskRow["RunAs"] = C5GNGZ.Trim();
-                    if (aqh.Checked)
+                    taskRow["RunAs"] = spTenantURL.Trim();
+                    if (radSelectedUsers.Checked)
                     {
                         taskRow["ODSpecificUser"] = false;
                         taskRow["ODSpecificURL"] = string.Empty;
                     }
                     else
                     {
-                        taskRow["ODSpecificURL"] = xbiTg.Text.Trim();
+                        taskRow["ODSpecificURL"] = cmb_specificOD.Text.Trim();
                         taskRow["ODSpecificUser"] = true;
                     }
                     // Stored as a boolean derived from the numeric option, so only a value of 1
@@ -538,12 +538,12 @@ namespace MailExport
                     taskRow["ExportType"] = "";
                     taskProperties.Rows.Add(taskRow);
 
-                    string taskDirectory = string.Format(@"{0}\{1}", taskFolder, aoo.Text.Trim());
+                    string taskDirectory = string.Format(@"{0}\{1}", taskFolder, txt_taskName.Text.Trim());
                     if (!Directory.Exists(taskDirectory))
                     {
                         Directory.CreateDirectory(taskDirectory);
                     }
-                    taskProperties.WriteXml(taskFolder + "\\" + aoo.Text.Trim() + "\\" + aoo.Text.Trim() + ".xml");
+                    taskProperties.WriteXml(taskFolder + "\\" + txt_taskName.Text.Trim() + "\\" + txt_taskName.Text.Trim() + ".xml");
                     if (!Directory.Exists(taskDirectory))
                     {
                         Directory.CreateDirectory(taskDirectory);
@@ -561,7 +561,7 @@ namespace MailExport
                             documentRow["DocumentName"] = document;
                             documentIds.Rows.Add(documentRow);
                         }
-                        documentIds.WriteXml(taskFolder + "\\" + aoo.Text.Trim() + "\\SelectedDocuments.xml");
+                        documentIds.WriteXml(taskFolder + "\\" + txt_taskName.Text.Trim() + "\\SelectedDocuments.xml");
                     }
                     catch (Exception ex)
                     {
@@ -574,9 +574,9 @@ namespace MailExport
                         // The checked user list is written even when a specific OneDrive address
                         // was chosen, so Recipients.xml may list users that the address mode does
                         // not use.
-                        if (aol.CheckedItems.Count > 0)
+                        if (lvw_users.CheckedItems.Count > 0)
                         {
-                            foreach (ListViewItem userItem in aol.CheckedItems)
+                            foreach (ListViewItem userItem in lvw_users.CheckedItems)
                             {
                                 try
                                 {
@@ -608,7 +608,7 @@ namespace MailExport
                                 Directory.CreateDirectory(taskDirectory);
                             }
                             XmlSerializer serializer = new XmlSerializer(typeof(RecipientMappingList));
-                            StreamWriter writer = new StreamWriter(taskFolder + "\\" + aoo.Text.Trim() + "\\Recipients.xml");
+                            StreamWriter writer = new StreamWriter(taskFolder + "\\" + txt_taskName.Text.Trim() + "\\Recipients.xml");
                             serializer.Serialize(writer, recipients);
                             // If Serialize throws, Close is never reached and the file handle
                             // stays open until the writer is finalized.
@@ -617,9 +617,9 @@ namespace MailExport
                     }
                     catch (Exception ex)
                     {
-                        ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "scheduletaskcreation_recdetails", ex.Message);
+                        ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "scheduletaskcreation_recdetails", ex.Message);
                     }
-                    ErrorLog.ActiveErrorLogWriter.WriteToLog("TaskSchedule", "TaskScheduler()", "Task " + aoo.Text + " is scheduled");
+                    ErrorLog.ActiveErrorLogWriter.WriteToLog("TaskSchedule", "TaskScheduler()", "Task " + txt_taskName.Text + " is scheduled");
                 }
             }
             catch (Exception ex)
@@ -651,21 +651,21 @@ namespace MailExport
         {
             try
             {
-                aor.SelectedPath = opC3AZ.Text.Trim();
-                aor.ShowDialog();
-                opC3AZ.Text = aor.SelectedPath;
+                folderBrowserDialog.SelectedPath = opC3AZ.Text.Trim();
+                folderBrowserDialog.ShowDialog();
+                opC3AZ.Text = folderBrowserDialog.SelectedPath;
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "btnFOlderBrowse_Click", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "btnFOlderBrowse_Click", ex.Message);
             }
         }
 
         private void ResetDocumentTree(object sender, EventArgs e)
         {
-            hEkuE.Enabled = false;
-            hEkuE.Nodes.Clear();
-            apt.Visible = false;
+            trvw_clientUsers.Enabled = false;
+            trvw_clientUsers.Nodes.Clear();
+            progress_bar.Visible = false;
         }
 
         /// <summary>
@@ -677,52 +677,52 @@ namespace MailExport
         {
             try
             {
-                hEkuE.ImageList = aqc;
-                if (aqh.Checked)
+                trvw_clientUsers.ImageList = imgList_tree;
+                if (radSelectedUsers.Checked)
                 {
-                    foreach (ListViewItem userItem in aol.Items)
+                    foreach (ListViewItem userItem in lvw_users.Items)
                     {
                         string emailaddr = userItem.SubItems[1].Text.ToString().Trim();
                         // Matching is done by node text, so a user already present is not added
                         // twice. Unchecking a user removes only the first matching node.
-                        IEnumerable<TreeNode> userNodes = hEkuE.Nodes.Cast<TreeNode>().Where(p => p.Text == emailaddr);
+                        IEnumerable<TreeNode> userNodes = trvw_clientUsers.Nodes.Cast<TreeNode>().Where(p => p.Text == emailaddr);
                         if (userItem.Checked)
                         {
                             if (userNodes.ToList().Count == 0)
                             {
-                                TreeNode userNode = hEkuE.Nodes.Add(emailaddr);
+                                TreeNode userNode = trvw_clientUsers.Nodes.Add(emailaddr);
                                 userNode.ImageIndex = 4;
                                 userNode.SelectedImageIndex = 4;
                                 userNode.Checked = true;
                                 userNode.Nodes.Add("emptynode");
-                                userNode.Tag = string.Format("{0} | {1} | {2} | {3}", emailaddr, "emptynode", "emptynode", C5GNGZ);
+                                userNode.Tag = string.Format("{0} | {1} | {2} | {3}", emailaddr, "emptynode", "emptynode", spTenantURL);
                                 userNode.Collapse();
                             }
                         }
                         else if (userNodes.ToList().Count > 0)
                         {
-                            hEkuE.Nodes.Remove(userNodes.ToList()[0]);
+                            trvw_clientUsers.Nodes.Remove(userNodes.ToList()[0]);
                         }
                     }
                 }
                 else
                 {
-                    IEnumerable<TreeNode> webNodes = hEkuE.Nodes.Cast<TreeNode>().Where(p => p.Text == webTitle);
+                    IEnumerable<TreeNode> webNodes = trvw_clientUsers.Nodes.Cast<TreeNode>().Where(p => p.Text == webTitle);
                     if (webNodes.ToList().Count == 0)
                     {
-                        TreeNode webNode = hEkuE.Nodes.Add(webTitle);
+                        TreeNode webNode = trvw_clientUsers.Nodes.Add(webTitle);
                         webNode.ImageIndex = 4;
                         webNode.SelectedImageIndex = 4;
                         webNode.Checked = true;
                         webNode.Nodes.Add("emptynode");
-                        webNode.Tag = string.Format("{0} | {1} | {2} | {3}", webTitle, "emptynode", "emptynode", C5GNGZ);
+                        webNode.Tag = string.Format("{0} | {1} | {2} | {3}", webTitle, "emptynode", "emptynode", spTenantURL);
                         webNode.Collapse();
                     }
                 }
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "AddSelectedUserstoTreeview", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "AddSelectedUserstoTreeview", ex.Message);
             }
         }
 
@@ -735,7 +735,7 @@ namespace MailExport
         {
             bool status = true;
             doccheckedNodes = new List<string>();
-            foreach (TreeNode userNode in hEkuE.Nodes)
+            foreach (TreeNode userNode in trvw_clientUsers.Nodes)
             {
                 try
                 {
@@ -832,7 +832,7 @@ namespace MailExport
                 }
                 catch (Exception ex)
                 {
-                    ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "checkallchildnodes", ex.Message);
+                    ErrorLog.ActiveErrorLogWriter.WriteToLog(className, "checkallchildnodes", ex.Message);
                 }
             }
         }
