@@ -44,7 +44,7 @@ namespace MailExport
                 ScheduleTaskSettings stSettings = new ScheduleTaskSettings();
                 // The task name is shown at once; LoadScheduleProperties later replaces it with
                 // the name stored in the schedule settings when a schedule file exists.
-                kn.Text = taskName;
+                txtTaskName.Text = taskName;
 
                 #region SETTINGS
 
@@ -163,13 +163,13 @@ namespace MailExport
                     // CSV path box is emptied for manual tasks so no stale path remains.
                     if (it.SaveFromCsv)
                     {
-                        mb.Checked = true;
-                        CFa7X.Text = it.CsvPath;
+                        rdoImportCsv.Checked = true;
+                        txtCSVFileToImport.Text = it.CsvPath;
                     }
                     else
                     {
-                        W0b5R.Checked = true;
-                        CFa7X.Text = "";
+                        radOnlineSelected.Checked = true;
+                        txtCSVFileToImport.Text = "";
                     }
                 }
                 catch (Exception ex)
@@ -178,37 +178,37 @@ namespace MailExport
                     ErrorLog.ActiveErrorLogWriter.WriteToLog("scheduletaskrunner", "scheduletaskrunner()", ex.Message);
                 }
 
-                // RunAs is shown only for CSV-based tasks; for manual tasks kq keeps whatever it
+                // RunAs is shown only for CSV-based tasks; for manual tasks cmbOutProfile keeps whatever it
                 // held.
                 if(it.SaveFromCsv)
-                    kq.Text = it.RunAs;
+                    cmbOutProfile.Text = it.RunAs;
 
-                // Only the exact value "all" selects jh. Any other value, including empty, selects
-                // jg, which decides below whether saved recipients are listed.
+                // Only the exact value "all" selects rdoAllmailboxes. Any other value, including empty, selects
+                // rdoRecipients, which decides below whether saved recipients are listed.
                 if (it.MailBoxType == "all")
                 {
-                    jh.Checked = true;
+                    rdoAllmailboxes.Checked = true;
                 }
                 else
                 {
-                    jg.Checked = true;
+                    rdoRecipients.Checked = true;
                 }
 
-                lg.Text = it.ExportLocation;
+                txtLogFolderPath.Text = it.ExportLocation;
 
                 // The values "skip" and "rename" match case-sensitively; anything else selects
-                // cC01Q.
+                // rbtnOverWrite.
                 if (it.FileOverwriteCondition == "skip")
                 {
                     ld.Checked = true;
                 }
                 else if (it.FileOverwriteCondition == "rename")
                 {
-                    le.Checked = true;
+                    rbtnRename.Checked = true;
                 }
                 else
                 {
-                    cC01Q.Checked = true;
+                    rbtnOverWrite.Checked = true;
                 }
                 // A missing recipients file is not an error; the list simply stays as it was.
                 if (File.Exists(recipientsFile))
@@ -225,7 +225,7 @@ namespace MailExport
                             RecipientDetails recipient = new RecipientDetails();
                             recipient.displayName = user.Element("displayName").Value;
                             recipient.smtpAddress = user.Element("smtpAddress").Value;
-                            cFyHcZ.Add(recipient);
+                            lstRecipientDetails.Add(recipient);
                         }
                         catch (Exception ex)
                         {
@@ -235,18 +235,18 @@ namespace MailExport
                     }
                 }
 
-                // Recipients reach the list view only when jg was checked by the MailBoxType step
+                // Recipients reach the list view only when rdoRecipients was checked by the MailBoxType step
                 // above, so that step must run first.
-                if (jg.Checked)
+                if (rdoRecipients.Checked)
                 {
-                    if (cFyHcZ.Count > 0)
+                    if (lstRecipientDetails.Count > 0)
                     {
-                        foreach (RecipientDetails r in cFyHcZ)
+                        foreach (RecipientDetails r in lstRecipientDetails)
                         {
                             try
                             {
                                 string key = string.Format("{0}{1}", r.displayName, r.smtpAddress);
-                                if (!jk.Items.ContainsKey(key))
+                                if (!lvRecipients.Items.ContainsKey(key))
                                 {
                                     ListViewItem itm = new ListViewItem(r.displayName);
                                     // An address holding '|' is split and its first and third
@@ -264,12 +264,12 @@ namespace MailExport
                                     }
                                     itm.ImageIndex = 0;
                                     itm.Name = string.Format("{0}{1}", r.displayName, r.smtpAddress);
-                                    jk.Items.Add(itm);
+                                    lvRecipients.Items.Add(itm);
                                 }
                             }
                             catch (Exception ex)
                             {
-                                ErrorLog.ActiveErrorLogWriter.WriteToLog(iq,
+                                ErrorLog.ActiveErrorLogWriter.WriteToLog(Name,
                                                                   "Edittaskloadproperties_loadrecipientslstView",
                                                                   ex.Message);
                             }
@@ -277,7 +277,7 @@ namespace MailExport
                     }
                 }
                 // Only the file's existence is checked here; LoadScheduleSettings is given the
-                // task name, not this path. Without a file, NkoNRZ is checked instead.
+                // task name, not this path. Without a file, rdoRunNow is checked instead.
                 if (File.Exists(scheduleDetailsxFile))
                 {
                     ScheduleTaskSettings ss = new ScheduleTaskSettings();
@@ -286,7 +286,7 @@ namespace MailExport
                 }
                 else
                 {
-                    NkoNRZ.Checked = true;
+                    rdoRunNow.Checked = true;
                 }
             }
             catch (Exception ex)
@@ -309,58 +309,58 @@ namespace MailExport
                 var scheduleType = GetScheduleTypeInString(trigger.ScheduleRunType);
                 // IndexOf returns -1 when the text is not a combo item, and SelectedIndex -1
                 // clears the selection.
-                var index = km.Items.IndexOf(scheduleType);
-                km.SelectedIndex = index;
+                var index = cmbScheduleType.Items.IndexOf(scheduleType);
+                cmbScheduleType.SelectedIndex = index;
 
                 // All schedule panels are hidden first so that the switch shows at most one,
                 // docked to fill and brought to front.
-                ki.Visible = false;
-                ju.Visible = false;
-                kb.Visible = false;
-                js.Visible = false;
-                AiZokZ.Visible = false;
-                kn.Text = settings.ScheduleTaskName;
-                jo.Checked = true;
-                jp.Enabled = true;
+                panelDays.Visible = false;
+                panelWeek.Visible = false;
+                panelMonth.Visible = false;
+                panelChoose.Visible = false;
+                panelCustom.Visible = false;
+                txtTaskName.Text = settings.ScheduleTaskName;
+                rdoSchedule.Checked = true;
+                panelSchedular.Enabled = true;
                 // The start time is set for every run type; Once also copies it into its own
                 // picker below.
-                T0rKR.Value = trigger.StartDateTime;
+                dtpWhenToRun_Copy.Value = trigger.StartDateTime;
                 switch (trigger.ScheduleRunType)
                 {
                     case ScheduleTaskRunType.Daily:
-                        ki.Visible = true;
-                        ki.Dock = DockStyle.Fill;
-                        ki.BringToFront();
-                        kj.Value = trigger.DaysInterval;
+                        panelDays.Visible = true;
+                        panelDays.Dock = DockStyle.Fill;
+                        panelDays.BringToFront();
+                        nudNumberOfHours.Value = trigger.DaysInterval;
                         break;
                     case ScheduleTaskRunType.Monthly:
-                        kb.Visible = true;
-                        kb.Dock = DockStyle.Fill;
-                        kb.BringToFront();
+                        panelMonth.Visible = true;
+                        panelMonth.Dock = DockStyle.Fill;
+                        panelMonth.BringToFront();
                         // DaysOfMonth is stored as text and parsed as a decimal. A non-numeric
                         // value throws, and the outer catch logs it after the monthly panel is
                         // already shown.
-                        kj.Value = decimal.Parse(trigger.DaysOfMonth);
+                        nudNumberOfHours.Value = decimal.Parse(trigger.DaysOfMonth);
                         break;
                     case ScheduleTaskRunType.Monthlyoccur:
-                        kb.Visible = true;
-                        kb.Dock = DockStyle.Fill;
-                        kb.BringToFront();
-                        kd.Checked = true;
-                        ke.Text = trigger.SelectedWeekParts;
-                        kh.Text = trigger.SelectedWeekDays;
+                        panelMonth.Visible = true;
+                        panelMonth.Dock = DockStyle.Fill;
+                        panelMonth.BringToFront();
+                        radDays.Checked = true;
+                        cmbDays.Text = trigger.SelectedWeekParts;
+                        cmbDays_Spction.Text = trigger.SelectedWeekDays;
                         SelectMonths selectiveMonths = new SelectMonths(trigger.SelectedMonths);
                         break;
                     case ScheduleTaskRunType.Weekly:
                         // All seven day boxes are cleared first so that only days named in the
                         // saved string end up checked.
-                        jy.Checked = false;
-                        ArHZx.Checked = false;
-                        jw.Checked = false;
-                        yXepuZ.Checked = false;
-                        jx.Checked = false;
-                        vWG0nZ.Checked = false;
-                        UlUCKZ.Checked = false;
+                        chkMonday.Checked = false;
+                        chkTuesday.Checked = false;
+                        chkWednesday.Checked = false;
+                        chkThursday.Checked = false;
+                        chkFriday.Checked = false;
+                        chkSaturday.Checked = false;
+                        chkSunday.Checked = false;
                         string[] days = null;
                         // The days are split on " | " with a binary, case-sensitive compare and no
                         // count limit. For example, "MONDAY | FRIDAY" gives two entries, and names
@@ -375,43 +375,43 @@ namespace MailExport
                             switch (days[i].ToString())
                             {
                                 case "MONDAY":
-                                    jy.Checked = true;
+                                    chkMonday.Checked = true;
                                     break;
                                 case "TUESDAY":
-                                    ArHZx.Checked = true;
+                                    chkTuesday.Checked = true;
                                     break;
                                 case "WEDNESDAY":
-                                    jw.Checked = true;
+                                    chkWednesday.Checked = true;
                                     break;
                                 case "THURSDAY":
-                                    yXepuZ.Checked = true;
+                                    chkThursday.Checked = true;
                                     break;
                                 case "FRIDAY":
-                                    jx.Checked = true;
+                                    chkFriday.Checked = true;
                                     break;
                                 case "SATURDAY":
-                                    vWG0nZ.Checked = true;
+                                    chkSaturday.Checked = true;
                                     break;
                                 case "SUNDAY":
-                                    UlUCKZ.Checked = true;
+                                    chkSunday.Checked = true;
                                     break;
                             }
                         }
-                        ju.Visible = true;
-                        ju.Dock = DockStyle.Fill;
-                        ju.BringToFront();
-                        jv.Value = trigger.WeeksInterval;
+                        panelWeek.Visible = true;
+                        panelWeek.Dock = DockStyle.Fill;
+                        panelWeek.BringToFront();
+                        nudMins.Value = trigger.WeeksInterval;
                         break;
                     case ScheduleTaskRunType.Once:
-                        js.Visible = true;
-                        js.Dock = DockStyle.Fill;
-                        js.BringToFront();
-                        flb9MZ.Value = trigger.StartDateTime;
+                        panelChoose.Visible = true;
+                        panelChoose.Dock = DockStyle.Fill;
+                        panelChoose.BringToFront();
+                        dtpWhenToRun.Value = trigger.StartDateTime;
                         break;
                     case ScheduleTaskRunType.Onidle:
-                        AiZokZ.Visible = true;
-                        AiZokZ.Dock = DockStyle.Fill;
-                        AiZokZ.BringToFront();
+                        panelCustom.Visible = true;
+                        panelCustom.Dock = DockStyle.Fill;
+                        panelCustom.BringToFront();
                         break;
                     // Startup and logon runs have no options panel, so every panel stays hidden.
                     case ScheduleTaskRunType.AtSystemStartup:
@@ -420,16 +420,16 @@ namespace MailExport
                         break;
                     // Any other run type falls back to the daily panel and interval.
                     default:
-                        ki.Visible = true;
-                        ki.Dock = DockStyle.Fill;
-                        ki.BringToFront();
-                        kj.Value = trigger.DaysInterval;
+                        panelDays.Visible = true;
+                        panelDays.Dock = DockStyle.Fill;
+                        panelDays.BringToFront();
+                        nudNumberOfHours.Value = trigger.DaysInterval;
                         break;
                 }
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, "loadscheduleproperties", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "loadscheduleproperties", ex.Message);
             }
         }
 
@@ -470,7 +470,7 @@ namespace MailExport
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, "GetScheduleTypeInString", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "GetScheduleTypeInString", ex.Message);
             }
             return choice;
         }
@@ -529,7 +529,7 @@ namespace MailExport
             }
             catch(Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, "backgroundWorker1_DoWork", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "backgroundWorker1_DoWork", ex.Message);
             }
         }
 
@@ -546,9 +546,9 @@ namespace MailExport
         {
             try
             {
-                iRhO3.ShowProgressBar = true;
-                iRhO3.CanCancel = true;
-                iRhO3.MarqueeStyle = true;
+                updater.ShowProgressBar = true;
+                updater.CanCancel = true;
+                updater.MarqueeStyle = true;
                 switch (e.ProcessName)
                 {
                     case "LoadOutlookUsers":
@@ -577,7 +577,7 @@ namespace MailExport
             }
             catch(Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, "ProcessStatus_ProcessStart", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "ProcessStatus_ProcessStart", ex.Message);
             }
         }
 
@@ -586,7 +586,7 @@ namespace MailExport
         /// </summary>
         private void Function()
         {
-            iRhO3.OnProcessStatusUpdate("Checking for required permissions...");
+            updater.OnProcessStatusUpdate("Checking for required permissions...");
         }
 
         private void cbEnableFolderFilter_CheckedChanged(object sender, EventArgs e)
@@ -596,96 +596,96 @@ namespace MailExport
 
         /// <summary>
         /// Both folder tabs are removed and then re-added according to their check boxes, so each
-        /// appears at most once. Insert(0) puts tpqzDZ ahead of XY8eA when both are checked.
+        /// appears at most once. Insert(0) puts tabPublicFolders ahead of tabMailboxFolders when both are checked.
         /// </summary>
         private void ToggleFoldersSelectionPanel()
         {
             try
             {
-                TabPage tbMailbox1 = XY8eA;
-                TabPage tbMailbox2 = tpqzDZ;
+                TabPage tbMailbox1 = tabMailboxFolders;
+                TabPage tbMailbox2 = tabPublicFolders;
                 // When called off the UI thread, every tab change is marshalled through Invoke and
                 // runs in the same order as the direct branch.
-                if (ln.InvokeRequired)
+                if (tabFolders.InvokeRequired)
                 {
-                    ln.Invoke(new MethodInvoker(() =>
+                    tabFolders.Invoke(new MethodInvoker(() =>
                     {
-                        ln.TabPages.Remove(XY8eA);
+                        tabFolders.TabPages.Remove(tabMailboxFolders);
                     }));
-                    ln.Invoke(new MethodInvoker(() =>
+                    tabFolders.Invoke(new MethodInvoker(() =>
                     {
-                        ln.TabPages.Remove(tpqzDZ);
+                        tabFolders.TabPages.Remove(tabPublicFolders);
                     }));
-                    if (ll.Checked)
+                    if (chkMailbox.Checked)
                     {
-                        ln.Invoke(new MethodInvoker(() =>
+                        tabFolders.Invoke(new MethodInvoker(() =>
                         {
-                            ln.TabPages.Insert(0, tbMailbox1);
+                            tabFolders.TabPages.Insert(0, tbMailbox1);
                         }));
                     }
 
-                    if (lj.Checked)
+                    if (chkPublicFolder.Checked)
                     {
-                        ln.Invoke(new MethodInvoker(() =>
+                        tabFolders.Invoke(new MethodInvoker(() =>
                         {
-                            ln.TabPages.Insert(0, tbMailbox2);
+                            tabFolders.TabPages.Insert(0, tbMailbox2);
                         }));
                     }
                 }
                 else
                 {
-                    ln.TabPages.Remove(XY8eA);
-                    ln.TabPages.Remove(tpqzDZ);
-                    if (ll.Checked)
+                    tabFolders.TabPages.Remove(tabMailboxFolders);
+                    tabFolders.TabPages.Remove(tabPublicFolders);
+                    if (chkMailbox.Checked)
                     {
-                        ln.TabPages.Insert(0, tbMailbox1);
+                        tabFolders.TabPages.Insert(0, tbMailbox1);
                     }
 
-                    if (lj.Checked)
+                    if (chkPublicFolder.Checked)
                     {
-                        ln.TabPages.Insert(0, tbMailbox2);
-                    }
-                }
-
-                // lw and ly follow whether either tab is shown. lm is set visible only here and
-                // only while Pu0LO is checked.
-                if (!ll.Checked && !lj.Checked)
-                {
-                    lw.Visible = false;
-                    ly.Visible = false;
-                    lm.Visible = false;
-                }
-
-                if (ll.Checked || lj.Checked)
-                {
-                    lw.Visible = true;
-                    ly.Visible = true;
-                    if (Pu0LO.Checked)
-                    {
-                        lm.Visible = true;
+                        tabFolders.TabPages.Insert(0, tbMailbox2);
                     }
                 }
 
-                if (!ll.Checked && !lj.Checked)
+                // lblFolderSelection and pnlFolderOptions follow whether either tab is shown. pnlFolderTabs is set visible only here and
+                // only while rdoSelectedFolders is checked.
+                if (!chkMailbox.Checked && !chkPublicFolder.Checked)
                 {
-                    lw.Visible = false;
-                    ly.Visible = false;
-                    lm.Visible = false;
+                    lblFolderSelection.Visible = false;
+                    pnlFolderOptions.Visible = false;
+                    pnlFolderTabs.Visible = false;
                 }
 
-                if (ll.Checked || lj.Checked)
+                if (chkMailbox.Checked || chkPublicFolder.Checked)
                 {
-                    lw.Visible = true;
-                    ly.Visible = true;
-                    if (Pu0LO.Checked)
+                    lblFolderSelection.Visible = true;
+                    pnlFolderOptions.Visible = true;
+                    if (rdoSelectedFolders.Checked)
                     {
-                        lm.Visible = true;
+                        pnlFolderTabs.Visible = true;
+                    }
+                }
+
+                if (!chkMailbox.Checked && !chkPublicFolder.Checked)
+                {
+                    lblFolderSelection.Visible = false;
+                    pnlFolderOptions.Visible = false;
+                    pnlFolderTabs.Visible = false;
+                }
+
+                if (chkMailbox.Checked || chkPublicFolder.Checked)
+                {
+                    lblFolderSelection.Visible = true;
+                    pnlFolderOptions.Visible = true;
+                    if (rdoSelectedFolders.Checked)
+                    {
+                        pnlFolderTabs.Visible = true;
                     }
                 }
             }
             catch(Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, "ToggleFoldersSelectionPanel", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "ToggleFoldersSelectionPanel", ex.Message);
             }
         }
 
@@ -711,9 +711,9 @@ namespace MailExport
                 XnNi4Z = new Dictionary<string, string>();
                 // For a manual list, the map is keyed by the address sub-item with the display
                 // name as value. When an address repeats, the first entry is kept.
-                if (W0b5R.Checked)
+                if (radOnlineSelected.Checked)
                 {
-                    foreach (ListViewItem userletem in jk.Items)
+                    foreach (ListViewItem userletem in lvRecipients.Items)
                     {
                         if (XnNi4Z.ContainsKey(userletem.SubItems[1].Text) == false)
                         {
@@ -725,12 +725,12 @@ namespace MailExport
                 {
                     // For the grid source, a row with an empty cell throws on Value.ToString() and
                     // is logged and skipped.
-                    for (int i = 0; i <= RQNoR.Rows.Count - 1; i++)
+                    for (int i = 0; i <= dgvNamesEmails.Rows.Count - 1; i++)
                     {
                         try
                         {
-                            var colFirstName = RQNoR.Rows[i].Cells[0] as DataGridViewTextBoxCell;
-                            var colLastName = RQNoR.Rows[i].Cells[1] as DataGridViewTextBoxCell;
+                            var colFirstName = dgvNamesEmails.Rows[i].Cells[0] as DataGridViewTextBoxCell;
+                            var colLastName = dgvNamesEmails.Rows[i].Cells[1] as DataGridViewTextBoxCell;
 
                             if (XnNi4Z.ContainsKey(colLastName.Value.ToString()) == false)
                             {
@@ -740,7 +740,7 @@ namespace MailExport
                         }
                         catch (Exception ex)
                         {
-                            ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, "getfolderbytypes", ex.Message);
+                            ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "getfolderbytypes", ex.Message);
                         }
                     }
                 }
@@ -771,65 +771,65 @@ namespace MailExport
                 ServicePointManager.ServerCertificateValidationCallback = MyRemoteCertificateValidationCallback;
                 // The service object uses a fixed Office 365 EWS endpoint. SCP lookup is off
                 // because the URL is set directly rather than discovered.
-                vv4AJZ.Credentials = new WebCredentials(username, password);
+                _service.Credentials = new WebCredentials(username, password);
                 // SetProxy also replaces WebRequest.DefaultWebProxy for the whole process when a
                 // default proxy address exists.
-                vv4AJZ.WebProxy = SetProxy();
-                vv4AJZ.TraceEnabled = false;
-                vv4AJZ.EnableScpLookup = false;
-                vv4AJZ.Url = new Uri("https://outlook.office365.com/EWS/Exchange.asmx");
+                _service.WebProxy = SetProxy();
+                _service.TraceEnabled = false;
+                _service.EnableScpLookup = false;
+                _service.Url = new Uri("https://outlook.office365.com/EWS/Exchange.asmx");
                 ews.Exchangeversion = exchversion;
                 ews.Username = username;
                 ews.Domainname = string.Empty;
                 ews.password = password;
                 ews.Servername = string.Empty;
                 ews.GetInput();
-                ews.Connect(vv4AJZ);
+                ews.Connect(_service);
 
-                if (lt.InvokeRequired)
+                if (lblMailFoldersList.InvokeRequired)
                 {
-                    lt.Invoke(new MethodInvoker(() =>
+                    lblMailFoldersList.Invoke(new MethodInvoker(() =>
                     {
-                        lt.Text = "Loading public folders...";
+                        lblMailFoldersList.Text = "Loading public folders...";
                     }));
                 }
                 else
                 {
-                     lt.Text = "Loading public folders...";
+                     lblMailFoldersList.Text = "Loading public folders...";
                 }
 
                 GetPublicFolders(ews);
 
                 lodfolders_fordesktopapp(ews);
                 // Both trees are expected to have a root node at index 0 after the two loads;
-                // GetPublicFolders always adds one to lp.
-                if (lo.InvokeRequired)
+                // GetPublicFolders always adds one to tvPublicFolders.
+                if (tvMailboxFolders.InvokeRequired)
                 {
-                    lo.Invoke(new MethodInvoker(() =>
+                    tvMailboxFolders.Invoke(new MethodInvoker(() =>
                     {
-                        lo.Nodes[0].Expand();
+                        tvMailboxFolders.Nodes[0].Expand();
                     }));
                 }
                 else
                 {
-                    lo.Nodes[0].Expand();
+                    tvMailboxFolders.Nodes[0].Expand();
                 }
 
-                if(lp.InvokeRequired)
+                if(tvPublicFolders.InvokeRequired)
                 {
-                    lp.Invoke(new MethodInvoker(() =>
+                    tvPublicFolders.Invoke(new MethodInvoker(() =>
                     {
-                        lp.Nodes[0].Expand();
+                        tvPublicFolders.Nodes[0].Expand();
                     }));
                 }
                 else
                 {
-                    lp.Nodes[0].Expand();
+                    tvPublicFolders.Nodes[0].Expand();
                 }
             }
             catch (Exception e)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, "getfolderbytypes()", e.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "getfolderbytypes()", e.Message);
             }
         }
 
@@ -863,32 +863,32 @@ namespace MailExport
             {
                 List<WellKnownFolderName> primaries = new List<WellKnownFolderName>();
                 primaries.Add(WellKnownFolderName.PublicFoldersRoot);
-                ews.GetAllFolders(primaries, vv4AJZ);
+                ews.GetAllFolders(primaries, _service);
                 var secondaryFolders = ews.FolderCollection;
 
                 // The tree is cleared and given a single root, "All Public Folders", so repeated
                 // loads never stack roots.
-                if (lp.InvokeRequired)
+                if (tvPublicFolders.InvokeRequired)
                 {
-                    lp.Invoke(new MethodInvoker(() =>
+                    tvPublicFolders.Invoke(new MethodInvoker(() =>
                     {
-                        lp.Nodes.Clear();
+                        tvPublicFolders.Nodes.Clear();
                     }));
-                    lp.Invoke(new MethodInvoker(() =>
+                    tvPublicFolders.Invoke(new MethodInvoker(() =>
                     {
-                        lp.Nodes.Add("All Public Folders");
+                        tvPublicFolders.Nodes.Add("All Public Folders");
                     }));
-                    lp.Invoke(new MethodInvoker(() =>
+                    tvPublicFolders.Invoke(new MethodInvoker(() =>
                     {
-                        lp.Nodes[0].Nodes.Clear();
+                        tvPublicFolders.Nodes[0].Nodes.Clear();
                     }));
                    
                 }
                 else
                 {
-                    lp.Nodes.Clear();
-                    lp.Nodes.Add("All Public Folders");
-                    lp.Nodes[0].Nodes.Clear();
+                    tvPublicFolders.Nodes.Clear();
+                    tvPublicFolders.Nodes.Add("All Public Folders");
+                    tvPublicFolders.Nodes[0].Nodes.Clear();
                 }
 
                 TreeNode rootFolder = new TreeNode();
@@ -896,31 +896,31 @@ namespace MailExport
 
                 // Invoke blocks until the delegate has run, so rootFolder and topNode hold the
                 // real root once these calls return.
-                if (lp.InvokeRequired)
+                if (tvPublicFolders.InvokeRequired)
                 {
-                    lp.Invoke(new MethodInvoker(() =>
+                    tvPublicFolders.Invoke(new MethodInvoker(() =>
                     {
-                        rootFolder = lp.Nodes[0];
+                        rootFolder = tvPublicFolders.Nodes[0];
                     }));
 
                 }
                 else
                 {
-                    rootFolder = lp.Nodes[0];
+                    rootFolder = tvPublicFolders.Nodes[0];
                 }
 
 
                 TreeNode topNode = new TreeNode();
-                if (lp.InvokeRequired)
+                if (tvPublicFolders.InvokeRequired)
                 {
-                    lp.Invoke(new MethodInvoker(() =>
+                    tvPublicFolders.Invoke(new MethodInvoker(() =>
                     {
-                        topNode = lp.Nodes[0];
+                        topNode = tvPublicFolders.Nodes[0];
                     }));
                 }
                 else
                 {
-                    topNode = lp.Nodes[0];
+                    topNode = tvPublicFolders.Nodes[0];
                 }
 
 
@@ -945,43 +945,43 @@ namespace MailExport
                             // level reuse the existing node instead of adding a duplicate.
                             if (topNode.Nodes[folderPath[1]] == null)
                             {
-                                if (lp.InvokeRequired)
+                                if (tvPublicFolders.InvokeRequired)
                                 {
-                                    this.lt.Invoke(new MethodInvoker(() =>
-                                                                                 this.lt.Text =
+                                    this.lblMailFoldersList.Invoke(new MethodInvoker(() =>
+                                                                                 this.lblMailFoldersList.Text =
                                                                                  string.Format(
                                                                                      "Loading Public Folders {0} of {1}",
                                                                                      currentCOunt,
                                                                                      secondaryFolders.Count)));
 
-                                    lp.Invoke(new MethodInvoker(() =>
+                                    tvPublicFolders.Invoke(new MethodInvoker(() =>
                                     {
                                         folderNode = topNode.Nodes.Add(folderPath[1], folderPath[1]);
                                     }));
-                                    lp.Invoke(new MethodInvoker(() =>
+                                    tvPublicFolders.Invoke(new MethodInvoker(() =>
                                     {
                                         folderNode.Tag = folderName.Id;
                                     }));
                                 }
                                 else
                                 {
-                                    lt.Text = string.Format("Loading Public Folders {0} of {1}", currentCOunt, secondaryFolders.Count);
+                                    lblMailFoldersList.Text = string.Format("Loading Public Folders {0} of {1}", currentCOunt, secondaryFolders.Count);
                                     folderNode = topNode.Nodes.Add(folderPath[1], folderPath[1]);
                                     folderNode.Tag = folderName.Id;
                                 }
                             }
                             else
                             {
-                                if(this.lt.InvokeRequired)
+                                if(this.lblMailFoldersList.InvokeRequired)
                                 {
-                                    this.lt.Invoke(new MethodInvoker(() =>
+                                    this.lblMailFoldersList.Invoke(new MethodInvoker(() =>
                                         {
-                                            this.lt.Text = string.Format("Loading Public Folders {0} of {1}", currentCOunt, secondaryFolders.Count);
+                                            this.lblMailFoldersList.Text = string.Format("Loading Public Folders {0} of {1}", currentCOunt, secondaryFolders.Count);
                                         }));
                                 }
                                 else
                                 {
-                                    this.lt.Text = string.Format("Loading Public Folders {0} of {1}", currentCOunt, secondaryFolders.Count);
+                                    this.lblMailFoldersList.Text = string.Format("Loading Public Folders {0} of {1}", currentCOunt, secondaryFolders.Count);
                                 }
 
                                 folderNode = topNode.Nodes[folderPath[1]];
@@ -991,37 +991,37 @@ namespace MailExport
                             // BuildFolderTree below the first-level node.
                             if (folderPath.Length > 2)
                             {
-                                SubNodeAdd(folderNode, folderPath, folderName, "", lp);
+                                SubNodeAdd(folderNode, folderPath, folderName, "", tvPublicFolders);
                             }
                         }
                     }
                     catch (Exception e)
                     {
-                        ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, "getpublicfolders_foldercoll", e.Message);
+                        ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "getpublicfolders_foldercoll", e.Message);
                     }
                 }
 
-                if (this.lt.InvokeRequired)
+                if (this.lblMailFoldersList.InvokeRequired)
                 {
-                    this.lt.Invoke(new MethodInvoker(() =>
+                    this.lblMailFoldersList.Invoke(new MethodInvoker(() =>
                     {
-                        this.lt.Text = "Loading public folders...";
+                        this.lblMailFoldersList.Text = "Loading public folders...";
                     }));
                 }
                 else
                 {
-                    lt.Text = "Loading public folders...";
+                    lblMailFoldersList.Text = "Loading public folders...";
                 }
                 // Any error text the mail component collected is logged once after all folders are
                 // processed; both null and empty mean none.
                 if (ews.strError != string.Empty && ews.strError != null)
                 {
-                    ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, "getpublicfolders()", ews.strError);
+                    ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "getpublicfolders()", ews.strError);
                 }
             }
             catch (Exception e)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, "getpublicfolders", e.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "getpublicfolders", e.Message);
             }
         }
     }

@@ -21,31 +21,31 @@ namespace MailExport
             {
                 List<WellKnownFolderName> lstWKN = new List<WellKnownFolderName>();
                 lstWKN.Add(WellKnownFolderName.MsgFolderRoot);
-                if (lo.InvokeRequired)
+                if (tvMailboxFolders.InvokeRequired)
                 {
-                    lo.Invoke(new MethodInvoker(delegate()
+                    tvMailboxFolders.Invoke(new MethodInvoker(delegate()
                     {
-                        lo.Nodes.Clear(); // root
-                        lo.Nodes.Add("Mailbox Folders");
-                        lo.Nodes[0].Nodes.Clear();
+                        tvMailboxFolders.Nodes.Clear(); // root
+                        tvMailboxFolders.Nodes.Add("Mailbox Folders");
+                        tvMailboxFolders.Nodes[0].Nodes.Clear();
                     }));
                 }
                 else
                 {
-                    lo.Nodes.Clear(); // root
-                    lo.Nodes.Add("Mailbox Folders");
-                    lo.Nodes[0].Nodes.Clear();
+                    tvMailboxFolders.Nodes.Clear(); // root
+                    tvMailboxFolders.Nodes.Add("Mailbox Folders");
+                    tvMailboxFolders.Nodes[0].Nodes.Clear();
                 }
-                if (lt.InvokeRequired)
+                if (lblMailFoldersList.InvokeRequired)
                 {
-                    lt.Invoke(new MethodInvoker(delegate()
+                    lblMailFoldersList.Invoke(new MethodInvoker(delegate()
                     {
-                        lt.Text = "Loading mailbox folders...";
+                        lblMailFoldersList.Text = "Loading mailbox folders...";
                     }));
                 }
                 else
                 {
-                    lt.Text = "Loading mailbox folders...";
+                    lblMailFoldersList.Text = "Loading mailbox folders...";
                 }
                 foreach (var recipient in XnNi4Z)
                 {
@@ -58,50 +58,50 @@ namespace MailExport
                     // CheckImpersonation sets the impersonated user and the anchor header on the
                     // shared service as a side effect. When it returns false, the impersonated
                     // user is cleared below, so the folders are read as the signed-in account.
-                    bool isImpersonation = CheckImpersonation(vv4AJZ, smtpAddress);
+                    bool isImpersonation = CheckImpersonation(_service, smtpAddress);
                     if (isImpersonation)
                     {
-                        vv4AJZ.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, smtpAddress);
+                        _service.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, smtpAddress);
                         try
                         {
                             // Remove comes before Add so that reusing the service for the next
                             // mailbox replaces the previous anchor header instead of adding a
                             // duplicate key. Any failure here is swallowed so that impersonation
                             // still goes ahead.
-                            vv4AJZ.HttpHeaders.Remove("X-AnchorMailbox");
-                            vv4AJZ.HttpHeaders.Add("X-AnchorMailbox", smtpAddress);
+                            _service.HttpHeaders.Remove("X-AnchorMailbox");
+                            _service.HttpHeaders.Add("X-AnchorMailbox", smtpAddress);
                         }
                         catch { }
                     }
                     else
-                        vv4AJZ.ImpersonatedUserId = null;
+                        _service.ImpersonatedUserId = null;
                     List<folderCollection> folderCOll;
 
                     // GetAllFolders fills emm.FolderCollection and emm.strError rather than
                     // returning them. Both are read right after the call, before the next mailbox
                     // overwrites them.
-                    emm.GetAllFolders(lstWKN, vv4AJZ);
+                    emm.GetAllFolders(lstWKN, _service);
                     folderCOll = emm.FolderCollection;
                     TreeNode thismailboxnode = new TreeNode();
                     TreeNode PubFolder = new TreeNode();
 
-                    if (lo.InvokeRequired)
+                    if (tvMailboxFolders.InvokeRequired)
                     {
-                        lo.Invoke(new MethodInvoker(delegate()
+                        tvMailboxFolders.Invoke(new MethodInvoker(delegate()
                         {
                             // Control access goes through Invoke whenever this runs off the UI
                             // thread, for example from the background worker. The local TreeNode
                             // variables are captured and assigned inside the delegates.
-                            thismailboxnode = lo.Nodes[0];
+                            thismailboxnode = tvMailboxFolders.Nodes[0];
                         }));
                     }
                     else
                     {
-                        thismailboxnode = lo.Nodes[0];
+                        thismailboxnode = tvMailboxFolders.Nodes[0];
                     }
-                    if (lo.InvokeRequired)
+                    if (tvMailboxFolders.InvokeRequired)
                     {
-                        lo.Invoke(new MethodInvoker(delegate()
+                        tvMailboxFolders.Invoke(new MethodInvoker(delegate()
                         {
                             PubFolder = thismailboxnode.Nodes.Add(displayName);
                         }));
@@ -133,18 +133,18 @@ namespace MailExport
                                 // with no separator throws here and is logged per folder below.
                                 if (PubFolder.Nodes[folderPath[1]] == null)
                                 {
-                                    if (lo.InvokeRequired)
+                                    if (tvMailboxFolders.InvokeRequired)
                                     {
-                                        lo.Invoke(new MethodInvoker(delegate()
+                                        tvMailboxFolders.Invoke(new MethodInvoker(delegate()
                                         {
-                                            lt.Text = string.Format("Loading {0} {1} of {2}", recipient.Key, count, folderCOll.Count);
+                                            lblMailFoldersList.Text = string.Format("Loading {0} {1} of {2}", recipient.Key, count, folderCOll.Count);
                                             publicFolderNode = PubFolder.Nodes.Add(folderPath[1], folderPath[1]);
                                             publicFolderNode.Tag = string.Format("{0}|{1}", folderName.Id, recipient.Key);
                                         }));
                                     }
                                     else
                                     {
-                                        lt.Text = string.Format("Loading {0} {1} of {2}", recipient.Key, count, folderCOll.Count);
+                                        lblMailFoldersList.Text = string.Format("Loading {0} {1} of {2}", recipient.Key, count, folderCOll.Count);
                                         publicFolderNode = PubFolder.Nodes.Add(folderPath[1], folderPath[1]);
                                         publicFolderNode.Tag = string.Format("{0}|{1}", folderName.Id, recipient.Key);
                                     }
@@ -152,16 +152,16 @@ namespace MailExport
                                 }
                                 else
                                 {
-                                    if (lt.InvokeRequired)
+                                    if (lblMailFoldersList.InvokeRequired)
                                     {
-                                        lt.Invoke(new MethodInvoker(delegate()
+                                        lblMailFoldersList.Invoke(new MethodInvoker(delegate()
                                         {
-                                            lt.Text = string.Format("Loading {0} {1} of {2}", recipient.Key, count, folderCOll.Count);
+                                            lblMailFoldersList.Text = string.Format("Loading {0} {1} of {2}", recipient.Key, count, folderCOll.Count);
                                         }));
                                     }
                                     else
                                     {
-                                        lt.Text = string.Format("Loading {0} {1} of {2}", recipient.Key, count, folderCOll.Count);
+                                        lblMailFoldersList.Text = string.Format("Loading {0} {1} of {2}", recipient.Key, count, folderCOll.Count);
                                     }
 
                                     publicFolderNode = PubFolder.Nodes[folderPath[1]];
@@ -169,13 +169,13 @@ namespace MailExport
 
                                 if (folderPath.Length > 2)
                                 {
-                                    SubNodeAdd(publicFolderNode, folderPath, folderName, recipient.Key, lo);
+                                    SubNodeAdd(publicFolderNode, folderPath, folderName, recipient.Key, tvMailboxFolders);
                                 }
                             }
                         }
                         catch (Exception ex4)
                         {
-                            ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, "getmsgfolders_foldercoll", ex4.Message);
+                            ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "getmsgfolders_foldercoll", ex4.Message);
                         }
                     }
 
@@ -183,25 +183,25 @@ namespace MailExport
                     // the next mailbox.
                     if (emm.strError != string.Empty && emm.strError != null)
                     {
-                        ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, "getmsgfolders()", emm.strError);
+                        ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "getmsgfolders()", emm.strError);
                     }
                 }
-                if (lt.InvokeRequired)
+                if (lblMailFoldersList.InvokeRequired)
                 {
-                    lt.Invoke(new MethodInvoker(delegate()
+                    lblMailFoldersList.Invoke(new MethodInvoker(delegate()
                     {
-                        lt.Text = "Loading mailbox folders...";
+                        lblMailFoldersList.Text = "Loading mailbox folders...";
                     }));
                 }
                 else
                 {
-                    lt.Text = "Loading mailbox folders...";
+                    lblMailFoldersList.Text = "Loading mailbox folders...";
                 }
             }
             catch (Exception ex3)
             {
 
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, "getmsgfolders()", ex3.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "getmsgfolders()", ex3.Message);
             }
         }
 
@@ -283,7 +283,7 @@ namespace MailExport
                 }
                 catch (Exception eAaa)
                 {
-                    ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, "subnodeadd", eAaa.Message);
+                    ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "subnodeadd", eAaa.Message);
                 }
             }
         }
@@ -307,9 +307,9 @@ namespace MailExport
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, "CheckImpersonation", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "CheckImpersonation", ex.Message);
 
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, "CheckImpersonation", string.Format("Application impersonation not assigned for the current user: {0}", MailSuite.Support.Valuestore.UserName));
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "CheckImpersonation", string.Format("Application impersonation not assigned for the current user: {0}", MailSuite.Support.Valuestore.UserName));
                 return false;
             }
         }
@@ -321,16 +321,16 @@ namespace MailExport
 
         private void DisableControls() // added for progress
         {
-            ln.Enabled = false;
-            iv.Enabled = false;
+            tabFolders.Enabled = false;
+            btnNext.Enabled = false;
         }
 
         private void bgWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            lt.Visible = false;
-            lu.Visible = false;
+            lblMailFoldersList.Visible = false;
+            prbList.Visible = false;
             EnableControls();
-            foreach (TreeNode tn in lo.Nodes)
+            foreach (TreeNode tn in tvMailboxFolders.Nodes)
             {
                 try
                 {
@@ -342,10 +342,10 @@ namespace MailExport
                 }
                 catch (Exception ex)
                 {
-                    ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, "backgroundWorker2_RunWorkerCompleted_msg", ex.Message);
+                    ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "backgroundWorker2_RunWorkerCompleted_msg", ex.Message);
                 }
             }
-            foreach (TreeNode tnp in lp.Nodes)
+            foreach (TreeNode tnp in tvPublicFolders.Nodes)
             {
                 try
                 {
@@ -354,7 +354,7 @@ namespace MailExport
                 }
                 catch (Exception ex)
                 {
-                    ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, "backgroundWorker2_RunWorkerCompleted_public", ex.Message);
+                    ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "backgroundWorker2_RunWorkerCompleted_public", ex.Message);
                 }
             }
             EnableControls();
@@ -363,8 +363,8 @@ namespace MailExport
         private void EnableControls() // added for progress
         {
 
-            ln.Enabled = true;
-            iv.Enabled = true;
+            tabFolders.Enabled = true;
+            btnNext.Enabled = true;
         }
 
         #region TreeView Related Functionality
@@ -389,7 +389,7 @@ namespace MailExport
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, "tvexchangestructure_aftercheck", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "tvexchangestructure_aftercheck", ex.Message);
             }
         }
 
@@ -411,7 +411,7 @@ namespace MailExport
                 }
                 catch (Exception eCpn)
                 {
-                    ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, "checkallchildnodes", eCpn.Message);
+                    ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "checkallchildnodes", eCpn.Message);
                 }
             }
         }
@@ -424,8 +424,8 @@ namespace MailExport
                 if (lh.Checked)
                 {
                     LoadOutlookUsers(adusers);
-                    kq.Visible = true;
-                    cuFhqZ.Visible = false;
+                    cmbOutProfile.Visible = true;
+                    cmbExchProfile.Visible = false;
                 }
                 else
                 {
@@ -434,7 +434,7 @@ namespace MailExport
             }
             catch (Exception ex) 
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, "checkallchildnodes", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "checkallchildnodes", ex.Message);
             }
         }
 
@@ -442,9 +442,9 @@ namespace MailExport
         {
             try
             {
-                cuFhqZ.Items.Clear();
-                kq.Visible = false;
-                cuFhqZ.Visible = true;
+                cmbExchProfile.Items.Clear();
+                cmbOutProfile.Visible = false;
+                cmbExchProfile.Visible = true;
                 foreach (var usr in adusers)
                 {
                     try
@@ -454,24 +454,24 @@ namespace MailExport
                         // logging.
                         if (!usr.Email.ToLower().Contains("discoverysearch"))
                         {
-                            cuFhqZ.Items.Add(usr.Email);
+                            cmbExchProfile.Items.Add(usr.Email);
                         }
                     }
                     catch (Exception exUsr1)
                     {
-                        ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, "LoadAllUsersinCombo", exUsr1.Message);
+                        ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "LoadAllUsersinCombo", exUsr1.Message);
                     }
                 }
                 // The first entry is preselected only when the list is not empty. Setting
                 // SelectedIndex to 0 on an empty list would throw.
-                if (cuFhqZ.Items.Count > 0)
+                if (cmbExchProfile.Items.Count > 0)
                 {
-                    cuFhqZ.SelectedIndex = 0;
+                    cmbExchProfile.SelectedIndex = 0;
                 }
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, "LoadAllUsersinCombo", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "LoadAllUsersinCombo", ex.Message);
             }
         }
         #endregion
@@ -480,24 +480,24 @@ namespace MailExport
         {
             try
             {
-                lm.Visible = false;
-                if (Pu0LO.Checked)
+                pnlFolderTabs.Visible = false;
+                if (rdoSelectedFolders.Checked)
                 {
-                    lm.Visible = true;
-                    lt.Visible = true;
-                    lu.Visible = true;
+                    pnlFolderTabs.Visible = true;
+                    lblMailFoldersList.Visible = true;
+                    prbList.Visible = true;
                     DisableControls();
                 }
                 else
                 {
-                    lt.Visible = false;
-                    lu.Visible = false;
+                    lblMailFoldersList.Visible = false;
+                    prbList.Visible = false;
                     EnableControls();
                 }
             }
             catch (Exception eBmf)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, "rdbAllFolders_CheckedChanged", eBmf.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "rdbAllFolders_CheckedChanged", eBmf.Message);
             }
         }
 
@@ -508,12 +508,12 @@ namespace MailExport
             {
                 // The dialog result is not checked, so cancelling leaves FileName at its previous
                 // value, which is then shown.
-                nY1ZQ.ShowDialog();
-                CFa7X.Text = nY1ZQ.FileName;
+                ofdCsvFile.ShowDialog();
+                txtCSVFileToImport.Text = ofdCsvFile.FileName;
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, functionName, ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, functionName, ex.Message);
             }
         }
 
@@ -524,28 +524,28 @@ namespace MailExport
             {
                 // The import mode and the manual selection mode are exclusive: each branch enables
                 // one set of controls and hides or disables the other.
-                if (mb.Checked)
+                if (rdoImportCsv.Checked)
                 {
-                    Ux3Xs.Enabled = false;
-                    jn.Visible = false;
-                    jm.Visible = false;
-                    jk.Visible = false;
-                    CFa7X.Enabled = true;
-                    vqz6hZ.Enabled = true;
+                    pnlRecipientButtons.Enabled = false;
+                    btnRecAdd.Visible = false;
+                    btnRecRemove.Visible = false;
+                    lvRecipients.Visible = false;
+                    txtCSVFileToImport.Enabled = true;
+                    btnBrowseCsv.Enabled = true;
                 }
                 else
                 {
-                    Ux3Xs.Enabled = true;
-                    jn.Visible = true;
-                    jm.Visible = true;
-                    jk.Visible = true;
-                    CFa7X.Enabled = false;
-                    vqz6hZ.Enabled = false;
+                    pnlRecipientButtons.Enabled = true;
+                    btnRecAdd.Visible = true;
+                    btnRecRemove.Visible = true;
+                    lvRecipients.Visible = true;
+                    txtCSVFileToImport.Enabled = false;
+                    btnBrowseCsv.Enabled = false;
                 }
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, functionName, ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, functionName, ex.Message);
             }
         }
 
@@ -607,7 +607,7 @@ namespace MailExport
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(iq, functionName, ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, functionName, ex.Message);
             }
 
             return srValue;
@@ -637,9 +637,9 @@ namespace MailExport
         protected override void Dispose(bool disposing)
         {
             // The base Form disposal still runs whether or not this field is set.
-            if (disposing && (yvjqFZ != null))
+            if (disposing && (components != null))
             {
-                yvjqFZ.Dispose();
+                components.Dispose();
             }
             base.Dispose(disposing);
         }

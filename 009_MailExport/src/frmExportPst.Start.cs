@@ -18,61 +18,26 @@ namespace MailExport
     {
         // controls the pieces use that frmExportPst.cs doesn't declare
         private CheckBox chkMailbox, chkArchive, chkPublicFolder, chkCreateTimeStampFolder, lh;
-        private RadioButton ld, le, cC01Q, rbtnSkip;
+        private RadioButton ld, rbtnRename, rbtnOverWrite, rbtnSkip;
         private TextBox txtStartAfter;
         private Button btnOAuthSignIn, logOffCurrentSesion;
 
         // the other names of the controls
-        private TextBox kn { get { return txtTaskName; } }
         private TextBox txtScheduleName { get { return txtTaskName; } }
-        private TextBox lg { get { return txtLogFolderPath; } }
         private TextBox txtLocation { get { return txtLogFolderPath; } }
-        private TextBox CFa7X { get { return txtCSVFileToImport; } }
         private TextBox txtSavecsv { get { return txtCSVFileToImport; } }
-        private RadioButton mb { get { return rdoImportCsv; } }
         private RadioButton rbtnSave { get { return rdoImportCsv; } }
-        private RadioButton W0b5R { get { return radOnlineSelected; } }
-        private RadioButton jh { get { return rdoAllmailboxes; } }
-        private RadioButton jg { get { return rdoRecipients; } }
-        private ComboBox kq { get { return cmbOutProfile; } }
         private ComboBox cmbRunAs { get { return cmbOutProfile; } }
-        private ComboBox cuFhqZ { get { return cmbExchProfile; } }
-        private ListView jk { get { return lvRecipients; } }
         private ListView lstRecipientUsers { get { return lvRecipients; } }
-        private RadioButton rbtnRename { get { return le; } }
-        private RadioButton rbtnOverWrite { get { return cC01Q; } }
-        private RadioButton NkoNRZ { get { return rdoRunNow; } }
-        private RadioButton jo { get { return rdoSchedule; } }
         private RadioButton rbtnThis { get { return rdoSchedule; } }
-        private GroupBox jp { get { return panelSchedular; } }
-        private ComboBox km { get { return cmbScheduleType; } }
         private ComboBox cmbFrequency { get { return cmbScheduleType; } }
-        private GroupBox ki { get { return panelDays; } }
-        private GroupBox ju { get { return panelWeek; } }
-        private GroupBox kb { get { return panelMonth; } }
-        private GroupBox js { get { return panelChoose; } }
-        private GroupBox AiZokZ { get { return panelCustom; } }
-        private DateTimePicker T0rKR { get { return dtpWhenToRun_Copy; } }
         private DateTimePicker dtpTime { get { return dtpWhenToRun_Copy; } }
-        private DateTimePicker flb9MZ { get { return dtpWhenToRun; } }
         private DateTimePicker dtpStartDt { get { return dtpWhenToRun; } }
-        private NumericUpDown kj { get { return nudNumberOfHours; } }
         private NumericUpDown numDays { get { return nudNumberOfHours; } }
         private NumericUpDown numMonthly { get { return nudNumberOfMins; } }
-        private NumericUpDown jv { get { return nudMins; } }
         private NumericUpDown numweekly { get { return nudMins; } }
         private RadioButton rbtnDayMonth { get { return radMinutes; } }
         private RadioButton rbtnEnableSoftDelMailbox { get { return rdoAllmailboxes; } }
-        private RadioButton kd { get { return radDays; } }
-        private ComboBox ke { get { return cmbDays; } }
-        private ComboBox kh { get { return cmbDays_Spction; } }
-        private CheckBox UlUCKZ { get { return chkSunday; } }
-        private CheckBox jy { get { return chkMonday; } }
-        private CheckBox ArHZx { get { return chkTuesday; } }
-        private CheckBox jw { get { return chkWednesday; } }
-        private CheckBox yXepuZ { get { return chkThursday; } }
-        private CheckBox jx { get { return chkFriday; } }
-        private CheckBox vWG0nZ { get { return chkSaturday; } }
         private CheckBox chkBoxSunday { get { return chkSunday; } }
         private CheckBox chkBoxMon { get { return chkMonday; } }
         private CheckBox chkBoxTue { get { return chkTuesday; } }
@@ -80,36 +45,12 @@ namespace MailExport
         private CheckBox chkBoxThu { get { return chkThursday; } }
         private CheckBox chkBoxFri { get { return chkFriday; } }
         private CheckBox chkBoxSat { get { return chkSaturday; } }
-        private CheckBox ll { get { return chkMailbox; } }
-        private CheckBox lj { get { return chkPublicFolder; } }
-        private TabControl ln { get { return tabFolders; } }
-        private TabPage XY8eA { get { return tabMailboxFolders; } }
-        private TabPage tpqzDZ { get { return tabPublicFolders; } }
-        private TreeView lo { get { return tvMailboxFolders; } }
         private TreeView tvOnlineMailboxes { get { return tvMailboxFolders; } }
-        private TreeView lp { get { return tvPublicFolders; } }
         private TreeView tvOnlinePublicFolders { get { return tvPublicFolders; } }
-        private RadioButton Pu0LO { get { return rdoSelectedFolders; } }
         private RadioButton rbtnSelected { get { return rdoSelectedFolders; } }
         private RadioButton rbtnFetch { get { return rdoAllFolders; } }
-        private Label lw { get { return lblFolderSelection; } }
-        private Panel ly { get { return pnlFolderOptions; } }
-        private Panel lm { get { return pnlFolderTabs; } }
-        private Label lt { get { return lblMailFoldersList; } }
-        private ProgressBar lu { get { return prbList; } }
-        private Button iv { get { return btnNext; } }
-        private DataGridView RQNoR { get { return dgvNamesEmails; } }
         private DataGridView dgvUsers { get { return dgvNamesEmails; } }
-        private OpenFileDialog nY1ZQ { get { return ofdCsvFile; } }
-        private Panel Ux3Xs { get { return pnlRecipientButtons; } }
-        private Button jn { get { return btnRecAdd; } }
-        private Button jm { get { return btnRecRemove; } }
-        private Button vqz6hZ { get { return btnBrowseCsv; } }
         private MailArchiver.XmlDetails it { get { return xmlDetails; } set { xmlDetails = value; } }
-        private List<RecipientDetails> cFyHcZ { get { return lstRecipientDetails; } }
-        private ExchangeService vv4AJZ { get { return _service; } }
-        private ProcessStatusUpdater iRhO3 { get { return updater; } }
-        private IContainer yvjqFZ { get { return components; } }
         private string method { get { return _selectedMonths; } }
 
         // the state the pieces share
@@ -118,7 +59,6 @@ namespace MailExport
         private bool ir;
         private bool isTaskCreationError;
         // the log source: this window
-        private string iq { get { return Name; } }
         private string filename { get { return Name; } }
 
         private void InitializeComponent()
@@ -144,9 +84,9 @@ namespace MailExport
             chkCreateTimeStampFolder.Text = "A new folder for each run";
             lh.Text = "All users";
             ld.Text = "Skip existing";
-            le.Text = "Rename";
-            le.Checked = true;
-            cC01Q.Text = "Overwrite";
+            rbtnRename.Text = "Rename";
+            rbtnRename.Checked = true;
+            rbtnOverWrite.Text = "Overwrite";
             radOffice365.Text = "Office 365";
             radOffice365.Checked = true;
             radExchange.Text = "Exchange";
@@ -167,7 +107,7 @@ namespace MailExport
             radMinutes.Checked = true;
             radDays.Text = "The";
             foreach (RadioButton radio in new[] { radOffice365, radExchange, rdoOnPremise, rdoOnline, radOnlineSelected, rdoImportCsv, rdoAllmailboxes, rdoRecipients,
-                rdoAllFolders, rdoSelectedFolders, rdoExcludeFolders, rdoRunNow, rdoSchedule, radMinutes, radDays, ld, le, cC01Q })
+                rdoAllFolders, rdoSelectedFolders, rdoExcludeFolders, rdoRunNow, rdoSchedule, radMinutes, radDays, ld, rbtnRename, rbtnOverWrite })
                 radio.AutoSize = true;
             lvRecipients.View = View.Details;
             lvRecipients.FullRowSelect = true;
@@ -225,7 +165,7 @@ namespace MailExport
                 Row(lblOutProfile, cmbOutProfile, cmbExchProfile, lh), Row(txtCSVFileToImport, btnBrowseCsv));
             Page(tabMailboxList, "Mailbox list", dgvNamesEmails);
             Page(tabExportSettings, "Export settings", Row(chkMailbox, chkArchive, chkPublicFolder), lblFolderSelection, pnlFolderOptions, lblMailFoldersList, prbList, pnlFolderTabs,
-                Row(chkIncludeSubfolders, chkCheckMail, chkCheckCalendar, chkCheckContacts, chkCreateSeparatePst), Row(ld, le, cC01Q));
+                Row(chkIncludeSubfolders, chkCheckMail, chkCheckCalendar, chkCheckContacts, chkCreateSeparatePst), Row(ld, rbtnRename, rbtnOverWrite));
             Page(tabTaskSettings, "Task settings", Row(lblTaskName, txtTaskName), Row(lblLogFolder, txtLogFolderPath, btnLogFolderPath), chkCreateTimeStampFolder,
                 Row(rdoRunNow, rdoSchedule), panelSchedular);
             TabControlWizard1.Dock = DockStyle.Fill;
