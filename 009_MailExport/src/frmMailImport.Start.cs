@@ -23,56 +23,56 @@ namespace MailExport
     /// </summary>
     public partial class frmMailImport : Form
     {
-        private IContainer yvjqFZ;
+        private IContainer components;
         private FlowLayoutPanel page;
-        // task, source mailboxes (all: abn, specific: abm with acy), target mailbox (adp) and folder (adl)
+        // task, source mailboxes (all: rdoAllMailboxes, specific: abm with acy), target mailbox (adp) and folder (adl)
         private TextBox abd;
-        private RadioButton abn;
+        private RadioButton rdoAllMailboxes;
         private RadioButton abm;
         private ListView acy;
         private ListView adp;
-        private Panel adt;
+        private Panel pnlLoadingMailboxes;
         private TextBox adl;
         private BackgroundWorker backgroundWorker3;
         // folders: the folder types, or the source mailboxes' own folders (loaded on demand)
-        private RadioButton SMQS3;
-        private RadioButton NKbSK;
+        private RadioButton rdofoldertypes;
+        private RadioButton rdoavfolders;
         private CheckedListBox folderTypes;
         private Button loadFolders;
-        private Panel acb;
-        private Label H6gwsZ;
-        private TreeView oq8ueZ;
+        private Panel pnlLoading;
+        private Label lblLoading;
+        private TreeView tvExchangeStructure;
         private BackgroundWorker bgWorker;
-        // items: basic (ack: created / modified today) or advanced conditions (DetJL: the grids)
-        private RadioButton ack;
-        private RadioButton DetJL;
-        private CheckBox aci;
-        private CheckBox acj;
+        // items: basic (rdoBasicFilter: created / modified today) or advanced conditions (rdoAdvancedFilter: the grids)
+        private RadioButton rdoBasicFilter;
+        private RadioButton rdoAdvancedFilter;
+        private CheckBox chkCreatedToday;
+        private CheckBox chkModifiedSinceLastRun;
         private DataGridView Nemgf;
         private DataGridView acf;
         private DataGridView gnfz9;
         private DataGridView ZKyqZZ;
-        private RadioButton TYRoJZ;
+        private RadioButton allConditions;
         private RadioButton anyCondition;
-        // existing items: merge (nF3sX) or rename
-        private RadioButton nF3sX;
+        // existing items: merge (mergeItems) or rename
+        private RadioButton mergeItems;
         private RadioButton renameItems;
-        // run now or on a schedule (aae)
+        // run now or on a schedule (rdoSchedule)
         private RadioButton runNow;
-        private RadioButton aae;
-        private Panel aaf;
-        private ComboBox abc;
-        private DateTimePicker T0rKR;
-        private Panel aay, aak, aar, aai, AiZokZ;
-        private NumericUpDown aaz;
-        private NumericUpDown aal;
-        private CheckBox UlUCKZ, aao, ArHZx, aam, yXepuZ, aan, vWG0nZ;
-        private RadioButton aas, aat;
-        private NumericUpDown aaw;
-        private ComboBox aau, aax;
+        private RadioButton rdoSchedule;
+        private Panel pnlSchedule;
+        private ComboBox drpScheduleType;
+        private DateTimePicker startTimePicker;
+        private Panel pnlDaily, pnlWeekly, pnlMonthly, pnlOnce, pnlIdle;
+        private NumericUpDown numDays;
+        private NumericUpDown numWeeks;
+        private CheckBox chkSunday, chkMonday, chkTuesday, chkWednesday, chkThursday, chkFriday, chkSaturday;
+        private RadioButton rdoDayOfMonth, rdoWeekdayOfMonth;
+        private NumericUpDown numDayOfMonth;
+        private ComboBox cmbWeekOfMonth, cmbWeekday;
         private Button months;
-        private DateTimePicker flb9MZ;
-        private TextBox Bki0lZ;
+        private DateTimePicker runOnceDatePicker;
+        private TextBox txtIdleMinutes;
         private LinkLabel connectorSettings;
         private Button finish;
         private Button cancel;
@@ -87,11 +87,11 @@ namespace MailExport
         private BackgroundWorker bw_ppp_genarate_data;
         private BackgroundWorker bw_remove_contact;
 
-        private ProcessStatusUpdater iRhO3;
+        private ProcessStatusUpdater updater;
         private UpdateCallback ProcssUpdater;
-        // the task edited (zq) and its properties (zk)
-        private string zq = string.Empty;
-        private XmlDetails zk = new XmlDetails();
+        // the task edited (editTaskName) and its properties (taskDetails)
+        private string editTaskName = string.Empty;
+        private XmlDetails taskDetails = new XmlDetails();
         private bool isEditMode;
         private string exchgConnType = string.Empty;
         public string onlineUsername = string.Empty;
@@ -105,12 +105,12 @@ namespace MailExport
         private List<string> selectedFoldersId = new List<string>();
         private List<ADUserDetails> adusers = new List<ADUserDetails>();
         // the mailboxes whose folders are loaded: smtp address, display name
-        private Dictionary<string, string> XnNi4Z = new Dictionary<string, string>();
-        private ExchangeService vv4AJZ = new ExchangeService();
+        private Dictionary<string, string> selectedMailboxes = new Dictionary<string, string>();
+        private ExchangeService exchangeService = new ExchangeService();
         private bool isCancelled;
         // set when the schedule can't be saved (a task of that name stands in the scheduler)
-        private bool ejuBOZ;
-        private string aI2gy = "JANUARY | FEBRUARY | MARCH | APRIL | MAY | JUNE | JULY | AUGUST | SEPTEMBER | OCTOBER | NOVEMBER | DECEMBER";
+        private bool scheduleFailed;
+        private string selectedMonths = "JANUARY | FEBRUARY | MARCH | APRIL | MAY | JUNE | JULY | AUGUST | SEPTEMBER | OCTOBER | NOVEMBER | DECEMBER";
         // the recipients table of the report database (.3): its connection, name, rows, last import
         private object _obj;
         private string _tableName = "Cache_Mailbox_Groups";
@@ -119,7 +119,6 @@ namespace MailExport
         private int sessionIndex;
         private ListViewItem i;
         // the log source: this window
-        private string klV7L { get { return Name; } }
         private string _errLogPath { get { return Name; } }
 
         /// <summary>
@@ -128,13 +127,13 @@ namespace MailExport
         public frmMailImport(string taskName, string connType)
         {
             InitializeComponent();
-            zq = taskName;
+            editTaskName = taskName;
             isEditMode = taskName != string.Empty;
             exchgConnType = connType;
             onlineUsername = Valuestore.UserName;
             onlinePassword = Valuestore.Password;
-            abc.SelectedIndex = 0;
-            T0rKR.Value = DateTime.Now.AddMinutes(5);
+            drpScheduleType.SelectedIndex = 0;
+            startTimePicker.Value = DateTime.Now.AddMinutes(5);
             if (isEditMode)
             {
                 abd.Text = taskName;
@@ -146,15 +145,15 @@ namespace MailExport
                     {
                         System.Reflection.PropertyInfo target = typeof(XmlDetails).GetProperty(property.Name.LocalName);
                         if (target != null && target.PropertyType == typeof(string))
-                            target.SetValue(zk, property.Value);
+                            target.SetValue(taskDetails, property.Value);
                     }
-                    adl.Text = zk.ExportFolderName;
-                    NKbSK.Checked = zk.SelectedFolderOption == "availablefolders";
-                    DetJL.Checked = zk.ExportType == "full";
+                    adl.Text = taskDetails.ExportFolderName;
+                    rdoavfolders.Checked = taskDetails.SelectedFolderOption == "availablefolders";
+                    rdoAdvancedFilter.Checked = taskDetails.ExportType == "full";
                 }
                 catch (Exception ex)
                 {
-                    ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "frmMailImport", ex.Message);
+                    ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "frmMailImport", ex.Message);
                 }
             }
         }
@@ -162,7 +161,7 @@ namespace MailExport
         /// <summary>The tenant's mailboxes are listed as targets when the window opens.</summary>
         private void frmMailImport_Load(object sender, EventArgs e)
         {
-            adt.Visible = true;
+            pnlLoadingMailboxes.Visible = true;
             backgroundWorker3.RunWorkerAsync();
         }
 
@@ -192,28 +191,28 @@ namespace MailExport
 
         private void loadFolders_Click(object sender, EventArgs e)
         {
-            XnNi4Z.Clear();
+            selectedMailboxes.Clear();
             if (abm.Checked)
             {
                 foreach (ListViewItem item in acy.Items)
-                    XnNi4Z[item.SubItems[1].Text] = item.Text;
+                    selectedMailboxes[item.SubItems[1].Text] = item.Text;
             }
             else
             {
                 OaM5BZ();
                 foreach (ADUserDetails user in adusers)
-                    XnNi4Z[user.Email] = user.Name;
+                    selectedMailboxes[user.Email] = user.Name;
             }
-            acb.Visible = true;
+            pnlLoading.Visible = true;
             bgWorker.RunWorkerAsync();
         }
 
         private void bgWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             ExchangeMailExtractor.ExchangeMail mail = new ExchangeMailExtractor.ExchangeMail();
-            vv4AJZ.Credentials = new WebCredentials(onlineUsername, onlinePassword);
-            vv4AJZ.Url = new Uri("https://outlook.office365.com/EWS/Exchange.asmx");
-            mail.Connect(vv4AJZ);
+            exchangeService.Credentials = new WebCredentials(onlineUsername, onlinePassword);
+            exchangeService.Url = new Uri("https://outlook.office365.com/EWS/Exchange.asmx");
+            mail.Connect(exchangeService);
             GetAllMailboxFolders(mail);
         }
 
@@ -246,99 +245,99 @@ namespace MailExport
         {
             folderTypesSelected = folderTypes.CheckedItems.Cast<string>().ToList();
             checkedNodes.Clear();
-            CollectCheckedFolders(oq8ueZ.Nodes, checkedNodes);
-            if (abn.Checked)
+            CollectCheckedFolders(tvExchangeStructure.Nodes, checkedNodes);
+            if (rdoAllMailboxes.Checked)
                 OaM5BZ();
             Callsaveprocess();
         }
 
         private void InitializeComponent()
         {
-            yvjqFZ = new Container();
+            components = new Container();
             page = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoScroll = true };
             abd = new TextBox { Width = 300 };
-            abn = new RadioButton { Text = "All mailboxes", Checked = true, AutoSize = true };
+            rdoAllMailboxes = new RadioButton { Text = "All mailboxes", Checked = true, AutoSize = true };
             abm = new RadioButton { Text = "Specific mailboxes", AutoSize = true };
             acy = NewRecipientList();
             adp = NewRecipientList();
             adp.MultiSelect = false;
             adp.HideSelection = false;
-            adt = new Panel { Visible = false, Height = 20, Width = 500 };
-            adt.Controls.Add(new Label { Text = "Loading mailboxes...", AutoSize = true });
+            pnlLoadingMailboxes = new Panel { Visible = false, Height = 20, Width = 500 };
+            pnlLoadingMailboxes.Controls.Add(new Label { Text = "Loading mailboxes...", AutoSize = true });
             adl = new TextBox { Text = "<Folder Name>", Width = 300 };
             backgroundWorker3 = new BackgroundWorker();
             backgroundWorker3.DoWork += backgroundWorker3_DoWork;
             backgroundWorker3.RunWorkerCompleted += backgroundWorker3_RunWorkerCompleted;
-            SMQS3 = new RadioButton { Text = "Folder types", Checked = true, AutoSize = true };
-            NKbSK = new RadioButton { Text = "Available folders", AutoSize = true };
+            rdofoldertypes = new RadioButton { Text = "Folder types", Checked = true, AutoSize = true };
+            rdoavfolders = new RadioButton { Text = "Available folders", AutoSize = true };
             folderTypes = new CheckedListBox { Width = 300, Height = 120, CheckOnClick = true };
             folderTypes.Items.AddRange(new object[] { "inbox", "sentitems", "deleteditems", "drafts", "calendar", "contacts", "tasks", "journal", "others" });
             loadFolders = new Button { Text = "Load folders", AutoSize = true };
             loadFolders.Click += loadFolders_Click;
-            acb = new Panel { Visible = false, Height = 24, Width = 500 };
-            H6gwsZ = new Label { AutoSize = true };
-            acb.Controls.Add(H6gwsZ);
-            oq8ueZ = new TreeView { CheckBoxes = true, Width = 500, Height = 160 };
-            oq8ueZ.Nodes.Add("Mailboxes");
-            oq8ueZ.AfterCheck += tvExchangeStructure_AfterCheck;
+            pnlLoading = new Panel { Visible = false, Height = 24, Width = 500 };
+            lblLoading = new Label { AutoSize = true };
+            pnlLoading.Controls.Add(lblLoading);
+            tvExchangeStructure = new TreeView { CheckBoxes = true, Width = 500, Height = 160 };
+            tvExchangeStructure.Nodes.Add("Mailboxes");
+            tvExchangeStructure.AfterCheck += tvExchangeStructure_AfterCheck;
             bgWorker = new BackgroundWorker();
             bgWorker.DoWork += bgWorker_DoWork;
             bgWorker.RunWorkerCompleted += bgWorker_RunWorkerCompleted;
-            ack = new RadioButton { Text = "Basic item filter", Checked = true, AutoSize = true };
-            DetJL = new RadioButton { Text = "Advanced item filter", AutoSize = true };
-            aci = new CheckBox { Text = "Items created today", AutoSize = true };
-            acj = new CheckBox { Text = "Items modified since the last run", AutoSize = true };
+            rdoBasicFilter = new RadioButton { Text = "Basic item filter", Checked = true, AutoSize = true };
+            rdoAdvancedFilter = new RadioButton { Text = "Advanced item filter", AutoSize = true };
+            chkCreatedToday = new CheckBox { Text = "Items created today", AutoSize = true };
+            chkModifiedSinceLastRun = new CheckBox { Text = "Items modified since the last run", AutoSize = true };
             Nemgf = NewConditionGrid();
             acf = NewConditionGrid();
             gnfz9 = NewConditionGrid();
             ZKyqZZ = NewConditionGrid();
-            TYRoJZ = new RadioButton { Text = "All conditions", Checked = true, AutoSize = true };
+            allConditions = new RadioButton { Text = "All conditions", Checked = true, AutoSize = true };
             anyCondition = new RadioButton { Text = "Any condition", AutoSize = true };
-            nF3sX = new RadioButton { Text = "Merge into existing folders", AutoSize = true };
+            mergeItems = new RadioButton { Text = "Merge into existing folders", AutoSize = true };
             renameItems = new RadioButton { Text = "Rename", Checked = true, AutoSize = true };
             runNow = new RadioButton { Text = "Run now", Checked = true, AutoSize = true };
-            aae = new RadioButton { Text = "Schedule", AutoSize = true };
+            rdoSchedule = new RadioButton { Text = "Schedule", AutoSize = true };
             runNow.Click += DisableScheduleOptions;
-            aae.Click += EnableScheduleOptions;
-            aaf = new Panel { Enabled = false, Width = 500, Height = 120 };
-            abc = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 160 };
-            abc.Items.AddRange(new object[] { "Daily", "Weekly", "Monthly", "Once", "At System startup", "At Logon", "When idle" });
-            abc.SelectedIndexChanged += drpScheduleType_SelectedIndexChanged;
-            T0rKR = new DateTimePicker { Format = DateTimePickerFormat.Time, ShowUpDown = true, Width = 120 };
-            aaz = new NumericUpDown { Minimum = 1, Maximum = 365, Value = 1, Width = 60 };
-            aaz.KeyPress += numDays_KeyPress;
-            aay = Row(new Label { Text = "Every (days):", AutoSize = true }, aaz);
-            aal = new NumericUpDown { Minimum = 1, Maximum = 52, Value = 1, Width = 60 };
-            aal.KeyPress += numWeeks_KeyPress;
-            UlUCKZ = new CheckBox { Text = "Sun", AutoSize = true };
-            aao = new CheckBox { Text = "Mon", AutoSize = true };
-            ArHZx = new CheckBox { Text = "Tue", AutoSize = true };
-            aam = new CheckBox { Text = "Wed", AutoSize = true };
-            yXepuZ = new CheckBox { Text = "Thu", AutoSize = true };
-            aan = new CheckBox { Text = "Fri", AutoSize = true };
-            vWG0nZ = new CheckBox { Text = "Sat", AutoSize = true };
-            aak = Row(aal, UlUCKZ, aao, ArHZx, aam, yXepuZ, aan, vWG0nZ);
-            aas = new RadioButton { Text = "Day", Checked = true, AutoSize = true };
-            aat = new RadioButton { Text = "The", AutoSize = true };
-            aas.CheckedChanged += rdoDayOfMonth_CheckedChanged;
-            aat.CheckedChanged += rdoWeekdayOfMonth_CheckedChanged;
-            aaw = new NumericUpDown { Minimum = 1, Maximum = 31, Value = 1, Width = 60 };
-            aaw.KeyPress += numDayOfMonth_KeyPress;
-            aau = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Enabled = false, Width = 80 };
-            aau.Items.AddRange(new object[] { "First", "Second", "Third", "Fourth", "Last" });
-            aax = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Enabled = false, Width = 100 };
-            aax.Items.AddRange(new object[] { "Sunday", "Monday", "Tuesday", "Wednesday", "Thursday", "Friday", "Saturday" });
+            rdoSchedule.Click += EnableScheduleOptions;
+            pnlSchedule = new Panel { Enabled = false, Width = 500, Height = 120 };
+            drpScheduleType = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 160 };
+            drpScheduleType.Items.AddRange(new object[] { "Daily", "Weekly", "Monthly", "Once", "At System startup", "At Logon", "When idle" });
+            drpScheduleType.SelectedIndexChanged += drpScheduleType_SelectedIndexChanged;
+            startTimePicker = new DateTimePicker { Format = DateTimePickerFormat.Time, ShowUpDown = true, Width = 120 };
+            numDays = new NumericUpDown { Minimum = 1, Maximum = 365, Value = 1, Width = 60 };
+            numDays.KeyPress += numDays_KeyPress;
+            pnlDaily = Row(new Label { Text = "Every (days):", AutoSize = true }, numDays);
+            numWeeks = new NumericUpDown { Minimum = 1, Maximum = 52, Value = 1, Width = 60 };
+            numWeeks.KeyPress += numWeeks_KeyPress;
+            chkSunday = new CheckBox { Text = "Sun", AutoSize = true };
+            chkMonday = new CheckBox { Text = "Mon", AutoSize = true };
+            chkTuesday = new CheckBox { Text = "Tue", AutoSize = true };
+            chkWednesday = new CheckBox { Text = "Wed", AutoSize = true };
+            chkThursday = new CheckBox { Text = "Thu", AutoSize = true };
+            chkFriday = new CheckBox { Text = "Fri", AutoSize = true };
+            chkSaturday = new CheckBox { Text = "Sat", AutoSize = true };
+            pnlWeekly = Row(numWeeks, chkSunday, chkMonday, chkTuesday, chkWednesday, chkThursday, chkFriday, chkSaturday);
+            rdoDayOfMonth = new RadioButton { Text = "Day", Checked = true, AutoSize = true };
+            rdoWeekdayOfMonth = new RadioButton { Text = "The", AutoSize = true };
+            rdoDayOfMonth.CheckedChanged += rdoDayOfMonth_CheckedChanged;
+            rdoWeekdayOfMonth.CheckedChanged += rdoWeekdayOfMonth_CheckedChanged;
+            numDayOfMonth = new NumericUpDown { Minimum = 1, Maximum = 31, Value = 1, Width = 60 };
+            numDayOfMonth.KeyPress += numDayOfMonth_KeyPress;
+            cmbWeekOfMonth = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Enabled = false, Width = 80 };
+            cmbWeekOfMonth.Items.AddRange(new object[] { "First", "Second", "Third", "Fourth", "Last" });
+            cmbWeekday = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Enabled = false, Width = 100 };
+            cmbWeekday.Items.AddRange(new object[] { "Sunday", "Monday", "Tuesday", "Wednesday", "Thursday", "Friday", "Saturday" });
             months = new Button { Text = "Months...", AutoSize = true };
             months.Click += cmdMonths_Click;
-            aar = Row(aas, aaw, aat, aau, aax, months);
-            flb9MZ = new DateTimePicker { Width = 120 };
-            aai = Row(flb9MZ);
-            Bki0lZ = new TextBox { Text = "10", Width = 60 };
-            Bki0lZ.KeyPress += numIdleMinutes_KeyPress;
-            AiZokZ = Row(Bki0lZ);
-            foreach (Panel panel in new Panel[] { aak, aar, aai, AiZokZ })
+            pnlMonthly = Row(rdoDayOfMonth, numDayOfMonth, rdoWeekdayOfMonth, cmbWeekOfMonth, cmbWeekday, months);
+            runOnceDatePicker = new DateTimePicker { Width = 120 };
+            pnlOnce = Row(runOnceDatePicker);
+            txtIdleMinutes = new TextBox { Text = "10", Width = 60 };
+            txtIdleMinutes.KeyPress += numIdleMinutes_KeyPress;
+            pnlIdle = Row(txtIdleMinutes);
+            foreach (Panel panel in new Panel[] { pnlWeekly, pnlMonthly, pnlOnce, pnlIdle })
                 panel.Visible = false;
-            aaf.Controls.Add(Row(abc, T0rKR, aay, aak, aar, aai, AiZokZ));
+            pnlSchedule.Controls.Add(Row(drpScheduleType, startTimePicker, pnlDaily, pnlWeekly, pnlMonthly, pnlOnce, pnlIdle));
             connectorSettings = new LinkLabel { Text = "Connector settings", AutoSize = true };
             connectorSettings.Click += OpenConnectorSettings_Click;
             finish = new Button { Text = "&Finish", AutoSize = true };
@@ -365,13 +364,13 @@ namespace MailExport
             bw_remove_contact.RunWorkerCompleted += bw_remove_contact_RunWorkerCompleted;
             page.Controls.AddRange(new Control[] {
                 Row(new Label { Text = "Task name:", AutoSize = true }, abd),
-                Row(abn, abm), acy,
+                Row(rdoAllMailboxes, abm), acy,
                 Row(txtGlobalSearch, btnFind, btnRefresh, lblLastimportdate), pnlProcessing, lvAllObject,
-                Row(SMQS3, NKbSK), folderTypes, loadFolders, acb, oq8ueZ,
-                Row(ack, DetJL), Row(aci, acj), Nemgf, acf, gnfz9, ZKyqZZ, Row(TYRoJZ, anyCondition),
-                new Label { Text = "Target mailbox:", AutoSize = true }, adt, adp,
-                Row(new Label { Text = "Target folder:", AutoSize = true }, adl), Row(nF3sX, renameItems),
-                Row(runNow, aae), aaf, connectorSettings,
+                Row(rdofoldertypes, rdoavfolders), folderTypes, loadFolders, pnlLoading, tvExchangeStructure,
+                Row(rdoBasicFilter, rdoAdvancedFilter), Row(chkCreatedToday, chkModifiedSinceLastRun), Nemgf, acf, gnfz9, ZKyqZZ, Row(allConditions, anyCondition),
+                new Label { Text = "Target mailbox:", AutoSize = true }, pnlLoadingMailboxes, adp,
+                Row(new Label { Text = "Target folder:", AutoSize = true }, adl), Row(mergeItems, renameItems),
+                Row(runNow, rdoSchedule), pnlSchedule, connectorSettings,
                 Row(finish, cancel) });
             Controls.Add(page);
             AcceptButton = finish;

@@ -94,7 +94,7 @@ namespace MailExport
                         }
                         catch (Exception ex)
                         {
-                            ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "AppDataFolderRead", ex.Message);
+                            ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "AppDataFolderRead", ex.Message);
                         }
                     }
                 }
@@ -185,7 +185,7 @@ namespace MailExport
                     newRow["FolderTimeStamp"] = false;
                     newRow["CreateTimeStampFolder"] = false;
 
-                    // And when TYRoJZ is checked, otherwise Or; this decides how the saved item
+                    // And when allConditions is checked, otherwise Or; this decides how the saved item
                     // conditions combine.
                     newRow["ItemFilterSettings"] = RadioANDNOT();
                     newRow["PublicFolderOption"] = PublicFolderOption;
@@ -196,7 +196,7 @@ namespace MailExport
                     newRow["ViewExportLocation"] = false;
                     newRow["SaveMetadata"] = false;
 
-                    if (abn.Checked)
+                    if (rdoAllMailboxes.Checked)
                     {
                         newRow["MailBoxType"] = "all";
                     }
@@ -226,7 +226,7 @@ namespace MailExport
                     newRow["ExportEventName"] = "";
                     newRow["RunAs"] = "";
 
-                    if (nF3sX.Checked)
+                    if (mergeItems.Checked)
                     {
                         newRow["FileOverwriteCondition"] = "merge";
                     }
@@ -255,20 +255,20 @@ namespace MailExport
 
                     // Both checks run independently; if neither option is checked the column stays
                     // DBNull and no SelectedFolders.xml is written below.
-                    if (SMQS3.Checked)
+                    if (rdofoldertypes.Checked)
                     {
                         newRow["SelectedFolderOption"] = "foldertypes";
                     }
-                    if (NKbSK.Checked)
+                    if (rdoavfolders.Checked)
                     {
                         newRow["SelectedFolderOption"] = "availablefolders";
                     }
-                    // ExportType stays unset when neither ack nor DetJL is checked.
-                    if (ack.Checked)
+                    // ExportType stays unset when neither rdoBasicFilter nor rdoAdvancedFilter is checked.
+                    if (rdoBasicFilter.Checked)
                     {
                         newRow["ExportType"] = "incremental";
                     }
-                    else if (DetJL.Checked)
+                    else if (rdoAdvancedFilter.Checked)
                     {
                         newRow["ExportType"] = "full";
                     }
@@ -309,7 +309,7 @@ namespace MailExport
 
                     // Folder types are stored as keywords; "others" is expanded into junk, search,
                     // notes and sync so the reader never has to know the group name.
-                    if (SMQS3.Checked) // export folder types
+                    if (rdofoldertypes.Checked) // export folder types
                     {
                         try
                         {
@@ -348,10 +348,10 @@ namespace MailExport
                         }
                         catch (Exception ex)
                         {
-                            Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "temptaskcreation_FolderTypescreate", ex.Message);
+                            Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "temptaskcreation_FolderTypescreate", ex.Message);
                         }
                     }
-                    if (NKbSK.Checked)
+                    if (rdoavfolders.Checked)
                     {
                         try
                         {
@@ -377,7 +377,7 @@ namespace MailExport
                         }
                         catch (Exception ex)
                         {
-                            Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "temptaskcreation_AvailableFolderscreate", ex.Message);
+                            Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "temptaskcreation_AvailableFolderscreate", ex.Message);
                         }
                     }
                     #endregion
@@ -390,7 +390,7 @@ namespace MailExport
                         // dates, acf, gnfz9, then ZKyqZZ.
                         ItemMappingList itemMappings = new ItemMappingList();
 
-                        if (DetJL.Checked)
+                        if (rdoAdvancedFilter.Checked)
                         {
                             // Rows with an empty cell (for example the grid's new-row placeholder)
                             // throw on Value.ToString() and are logged and skipped; the null check
@@ -418,12 +418,12 @@ namespace MailExport
                                 }
                                 catch (Exception ex)
                                 {
-                                    Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "temptaskcreation()_lvBasic.Items", ex.Message);
+                                    Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "temptaskcreation()_lvBasic.Items", ex.Message);
                                 }
                             }
                         }
 
-                        if (ack.Checked)
+                        if (rdoBasicFilter.Checked)
                         {
                             try
                             {
@@ -431,7 +431,7 @@ namespace MailExport
                                 // baseline, for example "03/15/2024 00:00:00". The fixed MM/dd
                                 // pattern keeps month before day whatever the culture, though the
                                 // separator still comes from the current culture.
-                                if (aci.Checked)
+                                if (chkCreatedToday.Checked)
                                 {
                                     ExchangeItemMapping serializeItemMappings = new ExchangeItemMapping();
                                     String propertyTag = "Created";
@@ -449,7 +449,7 @@ namespace MailExport
                                     }
                                 }
 
-                                if (acj.Checked)
+                                if (chkModifiedSinceLastRun.Checked)
                                 {
                                     ExchangeItemMapping serializeItemMappings = new ExchangeItemMapping();
                                     String propertyTag = "Modified";
@@ -469,11 +469,11 @@ namespace MailExport
                             }
                             catch (Exception ex)
                             {
-                                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "temptaskcreation()_lvBasic.Items", ex.Message);
+                                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "temptaskcreation()_lvBasic.Items", ex.Message);
                             }
                         }
 
-                        if (DetJL.Checked)
+                        if (rdoAdvancedFilter.Checked)
                         {
                             foreach (DataGridViewRow dataGridRow in acf.Rows)
                             {
@@ -496,7 +496,7 @@ namespace MailExport
                                 }
                                 catch (Exception ex)
                                 {
-                                    Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "temptaskcreation()_lvBasic.Items", ex.Message);
+                                    Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "temptaskcreation()_lvBasic.Items", ex.Message);
                                 }
                             }
 
@@ -521,7 +521,7 @@ namespace MailExport
                                 }
                                 catch (Exception ex)
                                 {
-                                    Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "temptaskcreation()_lvBasic.Items", ex.Message);
+                                    Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "temptaskcreation()_lvBasic.Items", ex.Message);
                                 }
                             }
 
@@ -546,7 +546,7 @@ namespace MailExport
                                 }
                                 catch (Exception ex)
                                 {
-                                    Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "temptaskcreation()_lvBasic.Items", ex.Message);
+                                    Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "temptaskcreation()_lvBasic.Items", ex.Message);
                                 }
                             }
                         }
@@ -578,7 +578,7 @@ namespace MailExport
                     }
                     catch (Exception ex)
                     {
-                        Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "scheduletaskcreation_itemconditions", ex.Message);
+                        Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "scheduletaskcreation_itemconditions", ex.Message);
                     }
                     #endregion
 
@@ -609,7 +609,7 @@ namespace MailExport
                                 }
                                 catch (Exception ex)
                                 {
-                                    Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "temptaskcreation_lstRecipientUsers_foreach", ex.Message);
+                                    Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "temptaskcreation_lstRecipientUsers_foreach", ex.Message);
                                 }
                             }
                         }
@@ -634,7 +634,7 @@ namespace MailExport
                                 }
                                 catch (Exception ex)
                                 {
-                                    Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "temptaskcreation_lstRecipientUsers_foreach", ex.Message);
+                                    Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "temptaskcreation_lstRecipientUsers_foreach", ex.Message);
                                 }
                             }
                         }
@@ -658,19 +658,19 @@ namespace MailExport
                     }
                     catch (Exception ex)
                     {
-                        Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "scheduletaskcreation_recdetails", ex.Message);
+                        Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "scheduletaskcreation_recdetails", ex.Message);
                     }
                     #endregion
 
                     // Logged even when earlier sections failed and were only logged.
-                    Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "TaskScheduler()", "Task " + abd.Text + " is scheduled");
+                    Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "TaskScheduler()", "Task " + abd.Text + " is scheduled");
 
                 }
             }
             catch (Exception ex)
             {
                 isTaskSaved = false;
-                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "TaskScheduler()", ex.Message);
+                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "TaskScheduler()", ex.Message);
             }
 
             return isTaskSaved;
@@ -723,7 +723,7 @@ namespace MailExport
                         }
                         catch (Exception ex)
                         {
-                            Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "AppDataFolderRead", ex.Message);
+                            Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "AppDataFolderRead", ex.Message);
                         }
                     }
                 }
@@ -739,7 +739,7 @@ namespace MailExport
 
         private LogicalOperator RadioANDNOT()
         {
-            if (TYRoJZ.Checked)
+            if (allConditions.Checked)
                 return LogicalOperator.And;
             else
                 return LogicalOperator.Or;
@@ -775,28 +775,28 @@ namespace MailExport
                 {
                     case ScheduleTaskRunType.Daily:
                         scheduletrigger.ScheduleRunType = ScheduleTaskRunType.Daily;
-                        scheduletrigger.DaysInterval = Int32.Parse(aaz.Value.ToString());
-                        scheduletrigger.StartDateTime = T0rKR.Value;
+                        scheduletrigger.DaysInterval = Int32.Parse(numDays.Value.ToString());
+                        scheduletrigger.StartDateTime = startTimePicker.Value;
                         break;
                     case ScheduleTaskRunType.Weekly:
                         scheduletrigger.ScheduleRunType = ScheduleTaskRunType.Weekly;
-                        scheduletrigger.StartDateTime = T0rKR.Value;
-                        scheduletrigger.WeeksInterval = Int32.Parse(aal.Value.ToString());
+                        scheduletrigger.StartDateTime = startTimePicker.Value;
+                        scheduletrigger.WeeksInterval = Int32.Parse(numWeeks.Value.ToString());
                         selectedWeekDays = String.Empty;
-                        selectedWeekDays = UlUCKZ.Checked ? "Sunday" : "";
+                        selectedWeekDays = chkSunday.Checked ? "Sunday" : "";
                         // The days are joined with " | " only between entries: Monday and Friday
                         // give "Monday | Friday".
-                        selectedWeekDays += aao.Checked ? (selectedWeekDays != String.Empty ? " | " : "") + "Monday" : "";
-                        selectedWeekDays += ArHZx.Checked ? (selectedWeekDays != String.Empty ? " | " : "") + "Tuesday" : "";
-                        selectedWeekDays += aam.Checked ? (selectedWeekDays != String.Empty ? " | " : "") + "Wednesday" : "";
-                        selectedWeekDays += yXepuZ.Checked ? (selectedWeekDays != String.Empty ? " | " : "") + "Thursday" : "";
-                        selectedWeekDays += aan.Checked ? (selectedWeekDays != String.Empty ? " | " : "") + "Friday" : "";
-                        selectedWeekDays += vWG0nZ.Checked ? (selectedWeekDays != String.Empty ? " | " : "") + "Saturday" : "";
+                        selectedWeekDays += chkMonday.Checked ? (selectedWeekDays != String.Empty ? " | " : "") + "Monday" : "";
+                        selectedWeekDays += chkTuesday.Checked ? (selectedWeekDays != String.Empty ? " | " : "") + "Tuesday" : "";
+                        selectedWeekDays += chkWednesday.Checked ? (selectedWeekDays != String.Empty ? " | " : "") + "Wednesday" : "";
+                        selectedWeekDays += chkThursday.Checked ? (selectedWeekDays != String.Empty ? " | " : "") + "Thursday" : "";
+                        selectedWeekDays += chkFriday.Checked ? (selectedWeekDays != String.Empty ? " | " : "") + "Friday" : "";
+                        selectedWeekDays += chkSaturday.Checked ? (selectedWeekDays != String.Empty ? " | " : "") + "Saturday" : "";
                         // An empty selection shows a message and nothing is saved.
                         if (String.IsNullOrEmpty(selectedWeekDays))
                         {
                             MessageBox.Show("Invalid Weekly task. Ensure one or more weeks are selected.", "Weekly Selection", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                            ejuBOZ = true;
+                            scheduleFailed = true;
                             return;
                         }
                         else
@@ -806,28 +806,28 @@ namespace MailExport
                         break;
                     case ScheduleTaskRunType.Monthly:
                         scheduletrigger.ScheduleRunType = ScheduleTaskRunType.Monthly;
-                        scheduletrigger.DaysOfMonth = aaw.Value.ToString();
-                        scheduletrigger.StartDateTime = T0rKR.Value;
+                        scheduletrigger.DaysOfMonth = numDayOfMonth.Value.ToString();
+                        scheduletrigger.StartDateTime = startTimePicker.Value;
                         // Same here: with no months chosen the message is shown and nothing is
                         // saved.
-                        if (String.IsNullOrEmpty(aI2gy))
+                        if (String.IsNullOrEmpty(selectedMonths))
                         {
                             MessageBox.Show("Invalid monthly task. Ensure one or more months are selected.", "Monthly Task", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                            ejuBOZ = true;
+                            scheduleFailed = true;
                             return;
                         }
                         else
                         {
-                            scheduletrigger.SelectedMonths = aI2gy;
+                            scheduletrigger.SelectedMonths = selectedMonths;
                         }
                         break;
                     case ScheduleTaskRunType.Once:
                         scheduletrigger.ScheduleRunType = ScheduleTaskRunType.Once;
                         onceStartDateTime = String.Empty;
-                        // The date comes from flb9MZ and the time from T0rKR; both are rendered
+                        // The date comes from runOnceDatePicker and the time from startTimePicker; both are rendered
                         // and parsed in the current culture, so the round trip relies on the same
                         // culture at both ends.
-                        onceStartDateTime = flb9MZ.Value.ToShortDateString() + " " + T0rKR.Value.ToShortTimeString();
+                        onceStartDateTime = runOnceDatePicker.Value.ToShortDateString() + " " + startTimePicker.Value.ToShortTimeString();
                         scheduletrigger.StartDateTime = System.Convert.ToDateTime(onceStartDateTime, System.Globalization.CultureInfo.CurrentCulture);
                         break;
                     case ScheduleTaskRunType.StartsAtSystemStartup:
@@ -838,12 +838,12 @@ namespace MailExport
                         break;
                     case ScheduleTaskRunType.StartsAtIdle:
                         scheduletrigger.ScheduleRunType = ScheduleTaskRunType.StartsAtIdle;
-                        scheduletrigger.StartDateTime = T0rKR.Value;
-                        // Throws on non-numeric input; the outer catch logs it and sets ejuBOZ, and
+                        scheduletrigger.StartDateTime = startTimePicker.Value;
+                        // Throws on non-numeric input; the outer catch logs it and sets scheduleFailed, and
                         // no schedule is created.
-                        scheduletrigger.IdleInterval = Int32.Parse(Bki0lZ.Text.ToString());
+                        scheduletrigger.IdleInterval = Int32.Parse(txtIdleMinutes.Text.ToString());
                         scheduleSettings.IsRunOnIdleOnly = true;
-                        scheduleSettings.IdleInterval = Bki0lZ.Text.ToString() + " Minutes";
+                        scheduleSettings.IdleInterval = txtIdleMinutes.Text.ToString() + " Minutes";
                         break;
                 }
                 // In edit mode the old scheduled task is removed before the new one is saved, so
@@ -859,19 +859,19 @@ namespace MailExport
                     scheduleSettings.Triggers.Add(scheduletrigger);
                     scheduleSettings.SaveSettings(ref saveMessage);
                     // ScheduleDetails.xml is written only after SaveSettings returns; if
-                    // SaveSettings throws, ejuBOZ is set and the file is not written.
+                    // SaveSettings throws, scheduleFailed is set and the file is not written.
                     SaveScheduleSettingsXml(scheduleSettings);
                 }
                 catch (Exception ex)
                 {
-                    ejuBOZ = true;
+                    scheduleFailed = true;
                     ErrorLog.ActiveErrorLogWriter.WriteToLog("ScheduleCreation", "CreateSchedule", ex.Message);
                 }
             }
             catch (Exception ex)
             {
-                ejuBOZ = true;
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "CreateSchedule", ex.Message);
+                scheduleFailed = true;
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "CreateSchedule", ex.Message);
             }
         }
 
@@ -884,7 +884,7 @@ namespace MailExport
             ScheduleTaskRunType dailyDays = ScheduleTaskRunType.Daily;
             try
             {
-                switch (abc.Text)
+                switch (drpScheduleType.Text)
                 {
                     case "Daily":
                         dailyDays = ScheduleTaskRunType.Daily;
@@ -896,9 +896,9 @@ namespace MailExport
                         dailyDays = ScheduleTaskRunType.Weekly;
                         break;
                     case "Monthly":
-                        // aas picks the day-of-month form; otherwise the day-of-week monthly form
+                        // rdoDayOfMonth picks the day-of-month form; otherwise the day-of-week monthly form
                         // is used.
-                        if (aas.Checked)
+                        if (rdoDayOfMonth.Checked)
                         {
                             dailyDays = ScheduleTaskRunType.Monthly;
                         }
@@ -920,7 +920,7 @@ namespace MailExport
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "GetScheduleTaskType", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "GetScheduleTaskType", ex.Message);
             }
             return dailyDays;
         }
@@ -964,7 +964,7 @@ namespace MailExport
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "tvexchangestructure_aftercheck", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "tvexchangestructure_aftercheck", ex.Message);
             }
         }
 
@@ -991,7 +991,7 @@ namespace MailExport
                 }
                 catch (Exception ex)
                 {
-                    ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "checkallchildnodes", ex.Message);
+                    ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "checkallchildnodes", ex.Message);
                 }
             }
         }

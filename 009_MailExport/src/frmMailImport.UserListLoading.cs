@@ -30,12 +30,12 @@ namespace MailExport
                 // Runs on the UI thread once the background load ends, so list and control updates
                 // here need no invoke.
                 agj();
-                adt.Visible = false;
+                pnlLoadingMailboxes.Visible = false;
                 if (isEditMode)
                 {
                     // Matches rows whose third column equals the saved export location; a list
                     // with fewer than three columns would throw here and only be logged.
-                    var result = adp.Items.Cast<ListViewItem>().Where(lvItem => lvItem.SubItems[1].Text == zk.ExportLocation);
+                    var result = adp.Items.Cast<ListViewItem>().Where(lvItem => lvItem.SubItems[1].Text == taskDetails.ExportLocation);
                     if (result.ToList().Count > 0)
                     {
                         // Only the first match is selected, so duplicate locations still give a
@@ -46,7 +46,7 @@ namespace MailExport
             }
             catch (Exception ex)
             {
-                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "backgroundWorker3_RunWorkerCompleted", ex.Message);
+                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "backgroundWorker3_RunWorkerCompleted", ex.Message);
             }
         }
         #endregion
@@ -66,9 +66,9 @@ namespace MailExport
             try
             {
                 // Marquee style is set because the number of users is not known in advance.
-                iRhO3.ShowProgressBar = true;
-                iRhO3.CanCancel = true;
-                iRhO3.MarqueeStyle = true;
+                updater.ShowProgressBar = true;
+                updater.CanCancel = true;
+                updater.MarqueeStyle = true;
                 switch (e.ProcessName)
                 {
                     case "UserDetailsList":
@@ -81,14 +81,14 @@ namespace MailExport
                         }
                         catch (Exception ex)
                         {
-                            Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "ProcessStatus_ProcessStart", ex.Message);
+                            Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "ProcessStatus_ProcessStart", ex.Message);
                         }
                         break;
                 }
             }
             catch (Exception ex)
             {
-                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "ProcessStatus_ProcessStart", ex.Message);
+                Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "ProcessStatus_ProcessStart", ex.Message);
             }
         }
         #endregion
@@ -96,7 +96,7 @@ namespace MailExport
         #region RunListUserDetails
         private void RunListUserDetails()
         {
-            iRhO3.OnProcessStatusUpdate("Collecting list of users...");
+            updater.OnProcessStatusUpdate("Collecting list of users...");
         }
         #endregion
 
@@ -114,9 +114,9 @@ namespace MailExport
         protected override void Dispose(bool disposing)
         {
             // Components are released only on an explicit dispose, not from the finalizer path.
-            if (disposing && (yvjqFZ != null))
+            if (disposing && (components != null))
             {
-                yvjqFZ.Dispose();
+                components.Dispose();
             }
             base.Dispose(disposing);
         }

@@ -32,35 +32,35 @@ namespace MailExport
 
                 lstWellKnownFolders.Add(WellKnownFolderName.MsgFolderRoot);
 
-                if (oq8ueZ.InvokeRequired)
+                if (tvExchangeStructure.InvokeRequired)
                 {
-                    oq8ueZ.Invoke(new MethodInvoker(delegate()
+                    tvExchangeStructure.Invoke(new MethodInvoker(delegate()
                     {
                         // Existing mailbox nodes are cleared first, so reloading does not append a
                         // second copy of each mailbox.
-                        oq8ueZ.Nodes[0].Nodes.Clear();
+                        tvExchangeStructure.Nodes[0].Nodes.Clear();
                     }));
                 }
                 else
                 {
-                    oq8ueZ.Nodes[0].Nodes.Clear();
+                    tvExchangeStructure.Nodes[0].Nodes.Clear();
                 }
 
-                if (H6gwsZ.InvokeRequired)
+                if (lblLoading.InvokeRequired)
                 {
-                    H6gwsZ.Invoke(new MethodInvoker(delegate()
+                    lblLoading.Invoke(new MethodInvoker(delegate()
                     {
-                        H6gwsZ.Text = "Loading mailbox folders...";
+                        lblLoading.Text = "Loading mailbox folders...";
                     }));
                 }
                 else
                 {
-                    H6gwsZ.Text = "Loading mailbox folders...";
+                    lblLoading.Text = "Loading mailbox folders...";
                 }
 
                 // Each recipient is impersonated in turn, and the loop stops adding mailboxes once
                 // isCancelled is set. A mailbox already partly loaded keeps the nodes it has.
-                foreach (KeyValuePair<string, string> recipient in XnNi4Z)
+                foreach (KeyValuePair<string, string> recipient in selectedMailboxes)
                 {
                     if (!isCancelled)
                     {
@@ -69,18 +69,18 @@ namespace MailExport
                         // The same service object is used for every mailbox. Impersonation is set
                         // or cleared on each pass so the previous mailbox's identity never carries
                         // over to the next one.
-                        bool impersonate = IsImpersonationRequired(vv4AJZ, smtpAddress);
+                        bool impersonate = IsImpersonationRequired(exchangeService, smtpAddress);
                         if (impersonate)
                         {
-                            vv4AJZ.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, smtpAddress);
+                            exchangeService.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, smtpAddress);
                             try
                             {
                                 // HttpHeaders is a dictionary and Add throws on a duplicate key.
                                 // The header is therefore removed first, so each mailbox replaces
                                 // the anchor left by the previous one. Any failure here is ignored
                                 // and loading carries on.
-                                vv4AJZ.HttpHeaders.Remove("X-AnchorMailbox");
-                                vv4AJZ.HttpHeaders.Add("X-AnchorMailbox", smtpAddress);
+                                exchangeService.HttpHeaders.Remove("X-AnchorMailbox");
+                                exchangeService.HttpHeaders.Add("X-AnchorMailbox", smtpAddress);
                             }
                             catch
                             {
@@ -90,33 +90,33 @@ namespace MailExport
                         {
                             // Clearing impersonation when it is not needed makes the request run
                             // as the connecting account itself.
-                            vv4AJZ.ImpersonatedUserId = null;
+                            exchangeService.ImpersonatedUserId = null;
                         }
 
                         // GetAllFolders fills exchangeMail.FolderCollection, so the collection
                         // must be read only after this call for each mailbox.
-                        exchangeMail.GetAllFolders(lstWellKnownFolders, vv4AJZ);
+                        exchangeMail.GetAllFolders(lstWellKnownFolders, exchangeService);
                         var folderColl = exchangeMail.FolderCollection;
 
                         // These placeholder nodes are replaced inside the synchronous Invoke calls
                         // below, so they are assigned before they are used.
                         TreeNode mailboxNode = new TreeNode();
                         TreeNode topNode = new TreeNode();
-                        if (oq8ueZ.InvokeRequired)
+                        if (tvExchangeStructure.InvokeRequired)
                         {
-                            oq8ueZ.Invoke(new MethodInvoker(delegate()
+                            tvExchangeStructure.Invoke(new MethodInvoker(delegate()
                             {
-                                mailboxNode = oq8ueZ.Nodes[0];
+                                mailboxNode = tvExchangeStructure.Nodes[0];
                             }));
                         }
                         else
                         {
-                            mailboxNode = oq8ueZ.Nodes[0];
+                            mailboxNode = tvExchangeStructure.Nodes[0];
                         }
 
-                        if (oq8ueZ.InvokeRequired)
+                        if (tvExchangeStructure.InvokeRequired)
                         {
-                            oq8ueZ.Invoke(new MethodInvoker(delegate()
+                            tvExchangeStructure.Invoke(new MethodInvoker(delegate()
                             {
                                 topNode = mailboxNode.Nodes.Add(displayName);
                             }));
@@ -148,17 +148,17 @@ namespace MailExport
                                     // of adding duplicates.
                                     if (topNode.Nodes[folderPath[1]] == null)
                                     {
-                                        if (oq8ueZ.InvokeRequired)
+                                        if (tvExchangeStructure.InvokeRequired)
                                         {
-                                            H6gwsZ.Invoke(new MethodInvoker(delegate()
+                                            lblLoading.Invoke(new MethodInvoker(delegate()
                                             {
-                                                H6gwsZ.Text = string.Format("Loading {0} {1} of {2}", smtpAddress, currentCount, folderColl.Count);
+                                                lblLoading.Text = string.Format("Loading {0} {1} of {2}", smtpAddress, currentCount, folderColl.Count);
                                             }));
-                                            oq8ueZ.Invoke(new MethodInvoker(delegate()
+                                            tvExchangeStructure.Invoke(new MethodInvoker(delegate()
                                             {
                                                 folderNode = topNode.Nodes.Add(folderPath[1], folderPath[1]);
                                             }));
-                                            oq8ueZ.Invoke(new MethodInvoker(delegate()
+                                            tvExchangeStructure.Invoke(new MethodInvoker(delegate()
                                             {
                                                 // The Tag format "folderId|smtpAddress" must match
                                                 // the saved FolderId values. In edit mode, folders
@@ -169,23 +169,23 @@ namespace MailExport
                                         }
                                         else
                                         {
-                                            H6gwsZ.Text = string.Format("Loading {0} {1} of {2}", smtpAddress, currentCount, folderColl.Count);
+                                            lblLoading.Text = string.Format("Loading {0} {1} of {2}", smtpAddress, currentCount, folderColl.Count);
                                             folderNode = topNode.Nodes.Add(folderPath[1], folderPath[1]);
                                             folderNode.Tag = string.Format("{0}|{1}", folderName.Id, smtpAddress);
                                         }
                                     }
                                     else
                                     {
-                                        if (H6gwsZ.InvokeRequired)
+                                        if (lblLoading.InvokeRequired)
                                         {
-                                            H6gwsZ.Invoke(new MethodInvoker(delegate()
+                                            lblLoading.Invoke(new MethodInvoker(delegate()
                                             {
-                                                H6gwsZ.Text = string.Format("Loading {0} {1} of {2}", smtpAddress, currentCount, folderColl.Count);
+                                                lblLoading.Text = string.Format("Loading {0} {1} of {2}", smtpAddress, currentCount, folderColl.Count);
                                             }));
                                         }
                                         else
                                         {
-                                            H6gwsZ.Text = string.Format("Loading {0} {1} of {2}", smtpAddress, currentCount, folderColl.Count);
+                                            lblLoading.Text = string.Format("Loading {0} {1} of {2}", smtpAddress, currentCount, folderColl.Count);
                                         }
                                         folderNode = topNode.Nodes[folderPath[1]];
                                     }
@@ -201,32 +201,32 @@ namespace MailExport
                             }
                             catch (Exception ex)
                             {
-                                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "getmsgfolders_foldercoll", ex.Message);
+                                ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "getmsgfolders_foldercoll", ex.Message);
                             }
                         }
                         // Errors raised inside GetAllFolders are reported through strError rather
                         // than thrown, so they are logged here after the folders are processed.
                         if (!string.IsNullOrEmpty(exchangeMail.strError))
                         {
-                            ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "getmsgfolders()", exchangeMail.strError);
+                            ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "getmsgfolders()", exchangeMail.strError);
                         }
                     }
                 }
-                if (H6gwsZ.InvokeRequired)
+                if (lblLoading.InvokeRequired)
                 {
-                    H6gwsZ.Invoke(new MethodInvoker(delegate()
+                    lblLoading.Invoke(new MethodInvoker(delegate()
                     {
-                        H6gwsZ.Text = "Loading folders...";
+                        lblLoading.Text = "Loading folders...";
                     }));
                 }
                 else
                 {
-                    H6gwsZ.Text = "Loading folders...";
+                    lblLoading.Text = "Loading folders...";
                 }
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "getmsgfolders()", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "getmsgfolders()", ex.Message);
             }
         }
 
@@ -245,31 +245,31 @@ namespace MailExport
                 {
                     if (i == folderPath.Length - 1)
                     {
-                        if (oq8ueZ.InvokeRequired)
+                        if (tvExchangeStructure.InvokeRequired)
                         {
                             // With no mailbox address, the Tag holds only the folder Id, without
                             // the "|address" suffix used elsewhere.
                             if (smtpAddress == string.Empty)
                             {
-                                oq8ueZ.Invoke(new MethodInvoker(delegate()
+                                tvExchangeStructure.Invoke(new MethodInvoker(delegate()
                                 {
                                     // publicNode is a captured variable, and Invoke runs the
                                     // delegate synchronously. The next delegate therefore sets the
                                     // Tag on the newly added child, not on its parent.
                                     publicNode = publicNode.Nodes.Add(folderPath[i], folderPath[i]);
                                 }));
-                                oq8ueZ.Invoke(new MethodInvoker(delegate()
+                                tvExchangeStructure.Invoke(new MethodInvoker(delegate()
                                 {
                                     publicNode.Tag = folderName.Id;
                                 }));
                             }
                             else
                             {
-                                oq8ueZ.Invoke(new MethodInvoker(delegate()
+                                tvExchangeStructure.Invoke(new MethodInvoker(delegate()
                                 {
                                     publicNode = publicNode.Nodes.Add(folderPath[i], folderPath[i]);
                                 }));
-                                oq8ueZ.Invoke(new MethodInvoker(delegate()
+                                tvExchangeStructure.Invoke(new MethodInvoker(delegate()
                                 {
                                     publicNode.Tag = string.Format("{0}|{1}", folderName.Id, smtpAddress);
                                 }));
@@ -292,9 +292,9 @@ namespace MailExport
                     }
                     else
                     {
-                        if (oq8ueZ.InvokeRequired)
+                        if (tvExchangeStructure.InvokeRequired)
                         {
-                            oq8ueZ.Invoke(new MethodInvoker(delegate()
+                            tvExchangeStructure.Invoke(new MethodInvoker(delegate()
                             {
                                 publicNode = publicNode.Nodes[folderPath[i]];
                             }));
@@ -307,7 +307,7 @@ namespace MailExport
                 }
                 catch (Exception ex)
                 {
-                    ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "subnodeadd", ex.Message);
+                    ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "subnodeadd", ex.Message);
                 }
             }
         }
@@ -330,7 +330,7 @@ namespace MailExport
         {
             try
             {
-                acb.Visible = false;
+                pnlLoading.Visible = false;
 
                 if (isEditMode)
                 {
@@ -347,7 +347,7 @@ namespace MailExport
                     // settings.xml.
                     if (!File.Exists(settingsFile))
                     {
-                        SavedTaskConfigPath = string.Format(@"{0}\{1}\{2}\{3}\{4}\{5}.xml", Environment.GetFolderPath(System.Environment.SpecialFolder.CommonDocuments), "Pelvera Office 365 Management Suite", "Task Settings", "Mail Export", zq, "SelectedFolders");
+                        SavedTaskConfigPath = string.Format(@"{0}\{1}\{2}\{3}\{4}\{5}.xml", Environment.GetFolderPath(System.Environment.SpecialFolder.CommonDocuments), "Pelvera Office 365 Management Suite", "Task Settings", "Mail Export", editTaskName, "SelectedFolders");
                     }
                     else
                     {
@@ -360,11 +360,11 @@ namespace MailExport
                         {
                             try
                             {
-                                SavedTaskConfigPath = string.Format(@"{0}\{1}\{2}\{3}\{4}.xml", prod.Element("Location").Value, "Task Settings", "Mail Export", zq, "SelectedFolders");
+                                SavedTaskConfigPath = string.Format(@"{0}\{1}\{2}\{3}\{4}.xml", prod.Element("Location").Value, "Task Settings", "Mail Export", editTaskName, "SelectedFolders");
                             }
                             catch (Exception ex)
                             {
-                                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "AppDataFolderRead", ex.Message);
+                                ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "AppDataFolderRead", ex.Message);
                             }
                         }
                     }
@@ -384,12 +384,12 @@ namespace MailExport
                             }
                             catch (Exception ex)
                             {
-                                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "bgworker_runcompleted_folderIds", ex.Message);
+                                ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "bgworker_runcompleted_folderIds", ex.Message);
                             }
                         }
                         // This loop checks the first two levels directly and hands deeper levels
                         // to the recursive helper.
-                        foreach (TreeNode nodes in oq8ueZ.Nodes)
+                        foreach (TreeNode nodes in tvExchangeStructure.Nodes)
                         {
                             try
                             {
@@ -411,13 +411,13 @@ namespace MailExport
                                     }
                                     catch (Exception ex)
                                     {
-                                        ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "backgroundWorker1_Completed_tvExchangeStructure.Nodes",  ex.Message);
+                                        ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "backgroundWorker1_Completed_tvExchangeStructure.Nodes",  ex.Message);
                                     }
                                 }
                             }
                             catch (Exception ex)
                             {
-                                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "backgroundWorker1_Completed_tvExchangeStructure.Nodes", ex.Message);
+                                ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "backgroundWorker1_Completed_tvExchangeStructure.Nodes", ex.Message);
                             }
                         }
                     }
@@ -425,7 +425,7 @@ namespace MailExport
             }
             catch (Exception ex)
            {
-               ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "backgroundWorker1_Completed", ex.Message);
+               ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "backgroundWorker1_Completed", ex.Message);
             }
         }
 
@@ -455,7 +455,7 @@ namespace MailExport
                     }
                     catch (Exception ex)
                     {
-                        ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "GetSubEditNodesTag", ex.Message);
+                        ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "GetSubEditNodesTag", ex.Message);
                     }
                 }
             }
@@ -488,7 +488,7 @@ namespace MailExport
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "CallNameMask", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "CallNameMask", ex.Message);
             }
         }
 
@@ -496,12 +496,12 @@ namespace MailExport
 
         private void DisableScheduleOptions(object sender, EventArgs e)
         {
-            aaf.Enabled = false;
+            pnlSchedule.Enabled = false;
         }
 
         private void EnableScheduleOptions(object sender, EventArgs e)
         {
-            aaf.Enabled = true;
+            pnlSchedule.Enabled = true;
         }
 
         /// <summary>
@@ -512,59 +512,59 @@ namespace MailExport
         {
             try
             {
-                AiZokZ.Visible = false;
-                aai.Visible = false;
-                aak.Visible = false;
-                aar.Visible = false;
-                aay.Visible = false;
-                switch (abc.Text)
+                pnlIdle.Visible = false;
+                pnlOnce.Visible = false;
+                pnlWeekly.Visible = false;
+                pnlMonthly.Visible = false;
+                pnlDaily.Visible = false;
+                switch (drpScheduleType.Text)
                 {
                     case "Daily":
-                        aay.Visible = true;
-                        aay.Dock = DockStyle.Fill;
-                        aay.BringToFront();
+                        pnlDaily.Visible = true;
+                        pnlDaily.Dock = DockStyle.Fill;
+                        pnlDaily.BringToFront();
                         break;
                     case "Weekly":
-                        aak.Visible = true;
-                        aak.Dock = DockStyle.Fill;
-                        aak.BringToFront();
+                        pnlWeekly.Visible = true;
+                        pnlWeekly.Dock = DockStyle.Fill;
+                        pnlWeekly.BringToFront();
                         break;
                     case "Monthly":
-                        aar.Visible = true;
-                        aar.Dock = DockStyle.Fill;
-                        aar.BringToFront();
+                        pnlMonthly.Visible = true;
+                        pnlMonthly.Dock = DockStyle.Fill;
+                        pnlMonthly.BringToFront();
                         break;
                     case "Once":
-                        aai.Visible = true;
-                        aai.Dock = DockStyle.Fill;
-                        aai.BringToFront();
+                        pnlOnce.Visible = true;
+                        pnlOnce.Dock = DockStyle.Fill;
+                        pnlOnce.BringToFront();
                         break;
                     case "When idle":
-                        AiZokZ.Visible = true;
-                        AiZokZ.Dock = DockStyle.Fill;
-                        AiZokZ.BringToFront();
+                        pnlIdle.Visible = true;
+                        pnlIdle.Dock = DockStyle.Fill;
+                        pnlIdle.BringToFront();
                         break;
                 }
-                // T0rKR is enabled for the first four schedule types and disabled for indices 4 to
+                // startTimePicker is enabled for the first four schedule types and disabled for indices 4 to
                 // 6. Any other index leaves it unchanged.
-                switch (abc.SelectedIndex)
+                switch (drpScheduleType.SelectedIndex)
                 {
                     case 0:
                     case 1:
                     case 2:
                     case 3:
-                        T0rKR.Enabled = true;
+                        startTimePicker.Enabled = true;
                         break;
                     case 4:
                     case 5:
                     case 6:
-                        T0rKR.Enabled = false;
+                        startTimePicker.Enabled = false;
                         break;
                 }
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "drpScheduleType_SelectedIndexChanged", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "drpScheduleType_SelectedIndexChanged", ex.Message);
             }
             // Refresh runs even after a logged error, so the panel swap is repainted.
             Refresh();
@@ -582,7 +582,7 @@ namespace MailExport
             {
                 // A further digit is refused once the text reaches 3 characters, which keeps the
                 // idle minutes to three digits.
-                if (Strings.Len(Bki0lZ.Text) == 3 & char.IsNumber(e.KeyChar))
+                if (Strings.Len(txtIdleMinutes.Text) == 3 & char.IsNumber(e.KeyChar))
                 {
                     e.Handled = true;
                 }
@@ -598,7 +598,7 @@ namespace MailExport
             else
             {
                 // Weeks are limited to four digits.
-                if (Strings.Len(aal.Text) == 4 & char.IsNumber(e.KeyChar))
+                if (Strings.Len(numWeeks.Text) == 4 & char.IsNumber(e.KeyChar))
                 {
                     e.Handled = true;
                 }
@@ -609,7 +609,7 @@ namespace MailExport
         {
             // The dialog is shown before the using block. The block then disposes it after the
             // result has been read.
-            SelectMonths selectMonths = new SelectMonths(aI2gy);
+            SelectMonths selectMonths = new SelectMonths(selectedMonths);
             selectMonths.StartPosition = FormStartPosition.CenterScreen;
             selectMonths.ShowDialog();
             try
@@ -620,26 +620,26 @@ namespace MailExport
                     // OK.
                     if (selectMonths.DialogResult == DialogResult.OK)
                     {
-                        aI2gy = selectMonths._selectedMonths;
+                        selectedMonths = selectMonths._selectedMonths;
                     }
                 }
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "cmdMonths_Click()", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "cmdMonths_Click()", ex.Message);
             }
         }
 
         private void rdoDayOfMonth_CheckedChanged(object sender, EventArgs e)
         {
             // The day-of-month input follows this radio button's state.
-            aaw.Enabled = aas.Checked;
+            numDayOfMonth.Enabled = rdoDayOfMonth.Checked;
         }
 
         private void rdoWeekdayOfMonth_CheckedChanged(object sender, EventArgs e)
         {
-            aau.Enabled = aat.Checked;
-            aax.Enabled = aat.Checked;
+            cmbWeekOfMonth.Enabled = rdoWeekdayOfMonth.Checked;
+            cmbWeekday.Enabled = rdoWeekdayOfMonth.Checked;
         }
 
         private void numDayOfMonth_KeyPress(object sender, KeyPressEventArgs e)
@@ -651,7 +651,7 @@ namespace MailExport
             else
             {
                 // Day of month is limited to two digits.
-                if (Strings.Len(aaw.Text) == 2 & char.IsNumber(e.KeyChar))
+                if (Strings.Len(numDayOfMonth.Text) == 2 & char.IsNumber(e.KeyChar))
                 {
                     e.Handled = true;
                 }
@@ -667,7 +667,7 @@ namespace MailExport
             else
             {
                 // Days are limited to four digits.
-                if (Strings.Len(aaz.Text) == 4 & char.IsNumber(e.KeyChar))
+                if (Strings.Len(numDays.Text) == 4 & char.IsNumber(e.KeyChar))
                 {
                     e.Handled = true;
                 }
@@ -677,22 +677,22 @@ namespace MailExport
         #endregion
 
         /// <summary>
-        /// Saves the task. With aae checked, it is scheduled under the entered credentials;
+        /// Saves the task. With rdoSchedule checked, it is scheduled under the entered credentials;
         /// otherwise the configuration is saved and TaskRunner is started at once.
         /// </summary>
         private void Callsaveprocess()
         {
             try
             {
-                // ejuBOZ is reset before CreateSchedule, which may set it. A stale value would
+                // scheduleFailed is reset before CreateSchedule, which may set it. A stale value would
                 // otherwise keep the form open with the duplicate-name warning.
-                ejuBOZ = false;
+                scheduleFailed = false;
                 // With no query name, the selected filter template name is used.
                 if (SearchQueryName == string.Empty)
                 {
                     SearchQueryName = SelectedFilterTemplate;
                 }
-                if (aae.Checked)
+                if (rdoSchedule.Checked)
                 {
                     ScheduleTaskCredentials creTaskScheduler = new ScheduleTaskCredentials();
                     creTaskScheduler.StartPosition = FormStartPosition.CenterScreen;
@@ -708,7 +708,7 @@ namespace MailExport
                             // When editing, the form closes even if the name is reported as
                             // already in use. For a new task, the form stays open so a different
                             // name can be entered.
-                            if (!ejuBOZ || isEditMode)
+                            if (!scheduleFailed || isEditMode)
                                 Close();
                             else
                                 MessageBox.Show("Scheduled task with the same already exists in Task Scheduler. Provide a different name to save this task.", "Task Scheduler", MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -796,13 +796,13 @@ namespace MailExport
                     }
                     catch (Exception oException)
                     {
-                        ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "avAddressCtrl_OnButtonClick", oException.Message);
+                        ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "avAddressCtrl_OnButtonClick", oException.Message);
                     }
                 }
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, MethodName, ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, MethodName, ex.Message);
             }
         }
     }
