@@ -76,7 +76,7 @@ namespace MailExport
         private LinkLabel connectorSettings;
         private Button finish;
         private Button cancel;
-        // the tenant's recipients as the report database keeps them (.3)
+        // the tenant's recipients as the report database keeps them
         private Panel pnlProcessing;
         private ProgressBar pgbar;
         private ListView lvAllObject;
@@ -111,7 +111,7 @@ namespace MailExport
         // set when the schedule can't be saved (a task of that name stands in the scheduler)
         private bool scheduleFailed;
         private string selectedMonths = "JANUARY | FEBRUARY | MARCH | APRIL | MAY | JUNE | JULY | AUGUST | SEPTEMBER | OCTOBER | NOVEMBER | DECEMBER";
-        // the recipients table of the report database (.3): its connection, name, rows, last import
+        // the recipients table of the report database: its connection, name, rows, last import
         private object _obj;
         private string _tableName = "Cache_Mailbox_Groups";
         private DataTable exportTable = new DataTable();
@@ -225,7 +225,7 @@ namespace MailExport
             return !string.Equals(smtpAddress, onlineUsername, StringComparison.OrdinalIgnoreCase);
         }
 
-        /// <summary>The recipients of the report database listed again (.3).</summary>
+        /// <summary>The recipients of the report database listed again.</summary>
         private void bw_remove_contact_DoWork(object sender, DoWorkEventArgs e)
         {
             EnumerateRecipients();
