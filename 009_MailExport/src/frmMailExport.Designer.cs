@@ -273,18 +273,18 @@ namespace MailExport
 		}
 		private void opt_mailbox_Click(object sender, EventArgs e)
 		{
-			this.UY3ltZ.Visible = false;
-			this.HUnUx.Enabled = false;
-			this.vm.Enabled = false;
-			this.vn.Enabled = false;
-			if (this.DetJL.Checked)
+			this.pnlConditionGrids.Visible = false;
+			this.pnlAdvancedFilter.Enabled = false;
+			this.chkCreatedToday.Enabled = false;
+			this.chkModifiedSinceLastRun.Enabled = false;
+			if (this.rdoAdvancedFilter.Checked)
 			{
-				this.HUnUx.Enabled = true;
-				this.UY3ltZ.Visible = true;
+				this.pnlAdvancedFilter.Enabled = true;
+				this.pnlConditionGrids.Visible = true;
 				return;
 			}
-			this.vm.Enabled = true;
-			this.vn.Enabled = true;
+			this.chkCreatedToday.Enabled = true;
+			this.chkModifiedSinceLastRun.Enabled = true;
 		}
 		private void frmMailExport_Load(object sender, EventArgs e)
 		{
@@ -294,18 +294,18 @@ namespace MailExport
 		}
 		private void tb_domain_TextChanged(object sender, EventArgs e)
 		{
-			this.UY3ltZ.Visible = false;
-			this.HUnUx.Enabled = false;
-			this.vm.Enabled = false;
-			this.vn.Enabled = false;
-			if (this.DetJL.Checked)
+			this.pnlConditionGrids.Visible = false;
+			this.pnlAdvancedFilter.Enabled = false;
+			this.chkCreatedToday.Enabled = false;
+			this.chkModifiedSinceLastRun.Enabled = false;
+			if (this.rdoAdvancedFilter.Checked)
 			{
-				this.HUnUx.Enabled = true;
-				this.UY3ltZ.Visible = true;
+				this.pnlAdvancedFilter.Enabled = true;
+				this.pnlConditionGrids.Visible = true;
 				return;
 			}
-			this.vm.Enabled = true;
-			this.vn.Enabled = true;
+			this.chkCreatedToday.Enabled = true;
+			this.chkModifiedSinceLastRun.Enabled = true;
 		}
 		private void cb_appimpersonation_CheckedChanged(object sender, EventArgs e)
 		{
@@ -322,9 +322,9 @@ namespace MailExport
 		}
 		protected override void Dispose(bool disposing)
 		{
-			if (disposing && this.yvjqFZ != null)
+			if (disposing && this.components != null)
 			{
-				this.yvjqFZ.Dispose();
+				this.components.Dispose();
 			}
 			base.Dispose(disposing);
 		}

@@ -17,71 +17,71 @@ namespace MailExport
     /// </summary>
     public partial class frmMailExport : Form
     {
-        private IContainer yvjqFZ;
+        private IContainer components;
         private FlowLayoutPanel page;
         // task and mailboxes
         private TextBox pv;
-        private RadioButton uo;
+        private RadioButton rdoAllMailboxes;
         private RadioButton un;
         private ListView we;
         private Button addRecipients;
         // folders: the folder types, or the mailboxes' own folders (loaded on demand)
-        private RadioButton SMQS3;
-        private RadioButton NKbSK;
+        private RadioButton rdofoldertypes;
+        private RadioButton rdoavfolders;
         private CheckedListBox folderTypes;
         private Button loadFolders;
-        private Panel vc;
-        private Label H6gwsZ;
-        private TreeView oq8ueZ;
+        private Panel pnlLoading;
+        private Label lblLoading;
+        private TreeView tvExchangeStructure;
         private BackgroundWorker bgdLoadFolders;
-        // items: basic (vo: created / modified today) or advanced conditions (DetJL: the grids)
-        private RadioButton vo;
-        private RadioButton DetJL;
-        private CheckBox vm;
-        private CheckBox vn;
-        private Panel HUnUx;
-        private Panel UY3ltZ;
+        // items: basic (rdoBasicFilter: created / modified today) or advanced conditions (rdoAdvancedFilter: the grids)
+        private RadioButton rdoBasicFilter;
+        private RadioButton rdoAdvancedFilter;
+        private CheckBox chkCreatedToday;
+        private CheckBox chkModifiedSinceLastRun;
+        private Panel pnlAdvancedFilter;
+        private Panel pnlConditionGrids;
         private DataGridView Nemgf;
         private DataGridView vg;
         private DataGridView gnfz9;
         private DataGridView ZKyqZZ;
-        private RadioButton TYRoJZ;
+        private RadioButton allConditions;
         private RadioButton anyCondition;
         // export location, names, overwrite rules
         private TextBox opC3AZ;
         private Button browse;
-        private FolderBrowserDialog ou;
-        private CheckBox vl;
-        private CheckBox wi;
-        private TextBox rk;
-        private TextBox sh;
-        private TextBox rIMkD;
-        private TextBox aruKZZ;
-        private CheckBox b77JpZ;
-        private TextBox qe;
-        private RadioButton ri, sg, sy, tm, qc;
+        private FolderBrowserDialog folderBrowserDialog;
+        private CheckBox chkTimeStampFolder;
+        private CheckBox chkSaveMetadata;
+        private TextBox txtFileName;
+        private TextBox txtContactName;
+        private TextBox txtTaskItemName;
+        private TextBox txtEventName;
+        private CheckBox chkSaveAttachments;
+        private TextBox txtAttachmentName;
+        private RadioButton skipFiles, skipContacts, skipTasks, skipEvents, skipAttachments;
         private RadioButton renameFiles, renameContacts, renameTasks, renameEvents, renameAttachments;
-        // run now (qg) or on a schedule (ow)
-        private RadioButton qg;
-        private RadioButton ow;
-        private Panel qYlipZ;
-        private ComboBox pu;
-        private DateTimePicker T0rKR;
-        private Panel pq, pc, pj, pa, AiZokZ;
-        private RadioButton everyDay, ox;
-        private NumericUpDown pr;
-        private NumericUpDown pd;
-        private CheckBox UlUCKZ, pg, ArHZx, pe, yXepuZ, pf, vWG0nZ;
-        private RadioButton pk, pl;
-        private NumericUpDown po;
-        private ComboBox pm, pp;
+        // run now (rdoRunNow) or on a schedule (rdoSchedule)
+        private RadioButton rdoRunNow;
+        private RadioButton rdoSchedule;
+        private Panel pnlSchedule;
+        private ComboBox drpScheduleType;
+        private DateTimePicker startTimePicker;
+        private Panel pnlDaily, pnlWeekly, pnlMonthly, pnlOnce, pnlIdle;
+        private RadioButton everyDay, rdoEveryNDays;
+        private NumericUpDown numDays;
+        private NumericUpDown numWeeks;
+        private CheckBox chkSunday, chkMonday, chkTuesday, chkWednesday, chkThursday, chkFriday, chkSaturday;
+        private RadioButton rdoDayOfMonth, rdoWeekdayOfMonth;
+        private NumericUpDown numDayOfMonth;
+        private ComboBox cmbWeekOfMonth, cmbWeekday;
         private Button months;
-        private DateTimePicker flb9MZ;
-        private TextBox Bki0lZ;
+        private DateTimePicker runOnceDatePicker;
+        private TextBox txtIdleMinutes;
         private Button finish;
         private Button cancel;
 
-        private string of = string.Empty;
+        private string editTaskName = string.Empty;
         private bool isEditMode;
         private string exchgConnType = string.Empty;
         public string onlineUsername = string.Empty;
@@ -95,14 +95,13 @@ namespace MailExport
         private List<string> selectedFoldersId = new List<string>();
         private List<ADUserDetails> adusers = new List<ADUserDetails>();
         // the mailboxes whose folders are loaded: smtp address, display name
-        private Dictionary<string, string> XnNi4Z = new Dictionary<string, string>();
-        private ExchangeService vv4AJZ = new ExchangeService();
+        private Dictionary<string, string> selectedMailboxes = new Dictionary<string, string>();
+        private ExchangeService exchangeService = new ExchangeService();
         private bool isCancelled;
         // set when the schedule can't be saved (a task of that name stands in the scheduler)
-        private bool ejuBOZ;
-        private string aI2gy = "JANUARY | FEBRUARY | MARCH | APRIL | MAY | JUNE | JULY | AUGUST | SEPTEMBER | OCTOBER | NOVEMBER | DECEMBER";
+        private bool scheduleFailed;
+        private string selectedMonths = "JANUARY | FEBRUARY | MARCH | APRIL | MAY | JUNE | JULY | AUGUST | SEPTEMBER | OCTOBER | NOVEMBER | DECEMBER";
         // the log source of the schedule code: this window
-        private string klV7L { get { return Name; } }
 
         /// <summary>
         /// A new task (empty name) or the task to edit; "messagefolders" or "publicfolders".
@@ -110,13 +109,13 @@ namespace MailExport
         public frmMailExport(string taskName, string connType)
         {
             InitializeComponent();
-            of = taskName;
+            editTaskName = taskName;
             isEditMode = taskName != string.Empty;
             exchgConnType = connType;
             onlineUsername = Valuestore.UserName;
             opC3AZ.Text = GetLogFolder() + "\\Mail Export";
-            pu.SelectedIndex = 0;
-            T0rKR.Value = DateTime.Now.AddMinutes(5);
+            drpScheduleType.SelectedIndex = 0;
+            startTimePicker.Value = DateTime.Now.AddMinutes(5);
             if (isEditMode)
             {
                 pv.Text = taskName;
@@ -132,21 +131,21 @@ namespace MailExport
         {
             try
             {
-                string taskFile = string.Format("{0}\\Task Settings\\Mail Export\\{1}\\{1}.xml", GetLogFolder(), of);
+                string taskFile = string.Format("{0}\\Task Settings\\Mail Export\\{1}\\{1}.xml", GetLogFolder(), editTaskName);
                 Dictionary<string, string> p = XDocument.Load(taskFile).Descendants("TaskProperties").Elements().ToDictionary(x => x.Name.LocalName, x => x.Value);
                 Func<string, string> get = key => p.ContainsKey(key) ? p[key] : string.Empty;
                 opC3AZ.Text = get("ExportLocation");
-                rk.Text = get("ExportFileName");
-                sh.Text = get("ExportContactName");
-                rIMkD.Text = get("ExportTaskName");
-                aruKZZ.Text = get("ExportEventName");
-                qe.Text = get("AttachmentName");
-                vl.Checked = get("CreateTimeStampFolder") == "True";
-                wi.Checked = get("SaveMetadata") == "True";
-                b77JpZ.Checked = get("SaveAttachments") == "True";
+                txtFileName.Text = get("ExportFileName");
+                txtContactName.Text = get("ExportContactName");
+                txtTaskItemName.Text = get("ExportTaskName");
+                txtEventName.Text = get("ExportEventName");
+                txtAttachmentName.Text = get("AttachmentName");
+                chkTimeStampFolder.Checked = get("CreateTimeStampFolder") == "True";
+                chkSaveMetadata.Checked = get("SaveMetadata") == "True";
+                chkSaveAttachments.Checked = get("SaveAttachments") == "True";
                 un.Checked = get("MailBoxType") == "specific";
-                NKbSK.Checked = get("SelectedFolderOption") == "availablefolders";
-                DetJL.Checked = get("ExportType") == "full";
+                rdoavfolders.Checked = get("SelectedFolderOption") == "availablefolders";
+                rdoAdvancedFilter.Checked = get("ExportType") == "full";
                 SearchQueryName = get("TemplateName");
                 string folder = System.IO.Path.GetDirectoryName(taskFile);
                 foreach (XElement user in XDocument.Load(folder + "\\Recipients.xml").Descendants("User"))
@@ -187,27 +186,27 @@ namespace MailExport
         /// <summary>The folders of the chosen mailboxes (all of the tenant's, or the specific ones).</summary>
         private void loadFolders_Click(object sender, EventArgs e)
         {
-            XnNi4Z.Clear();
+            selectedMailboxes.Clear();
             if (un.Checked)
             {
                 foreach (ListViewItem item in we.Items)
-                    XnNi4Z[item.SubItems[1].Text] = item.Text;
+                    selectedMailboxes[item.SubItems[1].Text] = item.Text;
             }
             else
             {
                 foreach (ADUserDetails user in LoadTenantMailboxes())
-                    XnNi4Z[user.Email] = user.Name;
+                    selectedMailboxes[user.Email] = user.Name;
             }
-            vc.Visible = true;
+            pnlLoading.Visible = true;
             bgdLoadFolders.RunWorkerAsync();
         }
 
         private void bgdLoadFolders_DoWork(object sender, DoWorkEventArgs e)
         {
             ExchangeMailExtractor.ExchangeMail mail = new ExchangeMailExtractor.ExchangeMail();
-            vv4AJZ.Credentials = new WebCredentials(Valuestore.UserName, Valuestore.Password);
-            vv4AJZ.Url = new Uri("https://outlook.office365.com/EWS/Exchange.asmx");
-            mail.Connect(vv4AJZ);
+            exchangeService.Credentials = new WebCredentials(Valuestore.UserName, Valuestore.Password);
+            exchangeService.Url = new Uri("https://outlook.office365.com/EWS/Exchange.asmx");
+            mail.Connect(exchangeService);
             GetAllMailboxFolders(mail);
         }
 
@@ -237,8 +236,8 @@ namespace MailExport
         {
             folderTypesSelected = folderTypes.CheckedItems.Cast<string>().ToList();
             checkedNodes.Clear();
-            CollectCheckedFolders(oq8ueZ.Nodes, checkedNodes);
-            if (uo.Checked)
+            CollectCheckedFolders(tvExchangeStructure.Nodes, checkedNodes);
+            if (rdoAllMailboxes.Checked)
                 LoadTenantMailboxes();
             TaskCreation();
         }
@@ -256,10 +255,10 @@ namespace MailExport
 
         private void InitializeComponent()
         {
-            yvjqFZ = new Container();
+            components = new Container();
             page = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoScroll = true };
             pv = new TextBox { Width = 300 };
-            uo = new RadioButton { Text = "All mailboxes", Checked = true, AutoSize = true };
+            rdoAllMailboxes = new RadioButton { Text = "All mailboxes", Checked = true, AutoSize = true };
             un = new RadioButton { Text = "Specific mailboxes", AutoSize = true };
             we = new ListView { View = View.Details, Width = 500, Height = 120, FullRowSelect = true };
             we.Columns.Add("Name", 160);
@@ -267,122 +266,122 @@ namespace MailExport
             we.Columns.Add("Type", 100);
             addRecipients = new Button { Text = "Add...", AutoSize = true };
             addRecipients.Click += addRecipients_Click;
-            SMQS3 = new RadioButton { Text = "Folder types", Checked = true, AutoSize = true };
-            NKbSK = new RadioButton { Text = "Available folders", AutoSize = true };
+            rdofoldertypes = new RadioButton { Text = "Folder types", Checked = true, AutoSize = true };
+            rdoavfolders = new RadioButton { Text = "Available folders", AutoSize = true };
             folderTypes = new CheckedListBox { Width = 300, Height = 120, CheckOnClick = true };
             folderTypes.Items.AddRange(new object[] { "inbox", "sentitems", "deleteditems", "drafts", "calendar", "contacts", "tasks", "journal", "others" });
             loadFolders = new Button { Text = "Load folders", AutoSize = true };
             loadFolders.Click += loadFolders_Click;
-            vc = new Panel { Visible = false, Height = 24, Width = 500 };
-            H6gwsZ = new Label { AutoSize = true };
-            vc.Controls.Add(H6gwsZ);
-            oq8ueZ = new TreeView { CheckBoxes = true, Width = 500, Height = 160 };
-            oq8ueZ.Nodes.Add("Mailboxes");
+            pnlLoading = new Panel { Visible = false, Height = 24, Width = 500 };
+            lblLoading = new Label { AutoSize = true };
+            pnlLoading.Controls.Add(lblLoading);
+            tvExchangeStructure = new TreeView { CheckBoxes = true, Width = 500, Height = 160 };
+            tvExchangeStructure.Nodes.Add("Mailboxes");
             bgdLoadFolders = new BackgroundWorker();
             bgdLoadFolders.DoWork += bgdLoadFolders_DoWork;
             bgdLoadFolders.RunWorkerCompleted += bgdLoadFolders_RunWorkerCompleted;
-            vo = new RadioButton { Text = "Basic item filter", Checked = true, AutoSize = true };
-            DetJL = new RadioButton { Text = "Advanced item filter", AutoSize = true };
-            vo.Click += opt_mailbox_Click;
-            DetJL.Click += opt_mailbox_Click;
-            vm = new CheckBox { Text = "Items created today", AutoSize = true };
-            vn = new CheckBox { Text = "Items modified since the last run", AutoSize = true };
-            HUnUx = new Panel { Enabled = false, AutoSize = true };
-            UY3ltZ = new Panel { Visible = false, AutoSize = true };
+            rdoBasicFilter = new RadioButton { Text = "Basic item filter", Checked = true, AutoSize = true };
+            rdoAdvancedFilter = new RadioButton { Text = "Advanced item filter", AutoSize = true };
+            rdoBasicFilter.Click += opt_mailbox_Click;
+            rdoAdvancedFilter.Click += opt_mailbox_Click;
+            chkCreatedToday = new CheckBox { Text = "Items created today", AutoSize = true };
+            chkModifiedSinceLastRun = new CheckBox { Text = "Items modified since the last run", AutoSize = true };
+            pnlAdvancedFilter = new Panel { Enabled = false, AutoSize = true };
+            pnlConditionGrids = new Panel { Visible = false, AutoSize = true };
             Nemgf = NewConditionGrid();
             vg = NewConditionGrid();
             gnfz9 = NewConditionGrid();
             ZKyqZZ = NewConditionGrid();
             FlowLayoutPanel grids = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, AutoSize = true };
             grids.Controls.AddRange(new Control[] { Nemgf, vg, gnfz9, ZKyqZZ });
-            UY3ltZ.Controls.Add(grids);
-            HUnUx.Controls.Add(UY3ltZ);
-            TYRoJZ = new RadioButton { Text = "All conditions", Checked = true, AutoSize = true };
+            pnlConditionGrids.Controls.Add(grids);
+            pnlAdvancedFilter.Controls.Add(pnlConditionGrids);
+            allConditions = new RadioButton { Text = "All conditions", Checked = true, AutoSize = true };
             anyCondition = new RadioButton { Text = "Any condition", AutoSize = true };
             opC3AZ = new TextBox { Width = 400 };
             browse = new Button { Text = "Browse...", AutoSize = true };
             browse.Click += btnFOlderBrowse_Click;
-            ou = new FolderBrowserDialog();
-            vl = new CheckBox { Text = "Create a time-stamp folder for each run", AutoSize = true };
-            wi = new CheckBox { Text = "Save metadata", AutoSize = true };
-            rk = new TextBox { Text = "<Subject>", Width = 300 };
-            sh = new TextBox { Text = "<FileAs>", Width = 300 };
-            rIMkD = new TextBox { Text = "<Subject>", Width = 300 };
-            aruKZZ = new TextBox { Text = "<Subject>", Width = 300 };
-            b77JpZ = new CheckBox { Text = "Save attachments", AutoSize = true };
-            b77JpZ.Click += rdoEmailExportConfig_Click;
-            qe = new TextBox { Text = "<AttachmentName>", Width = 300 };
-            ri = SkipOption(out renameFiles);
-            sg = SkipOption(out renameContacts);
-            sy = SkipOption(out renameTasks);
-            tm = SkipOption(out renameEvents);
-            qc = SkipOption(out renameAttachments);
-            qg = new RadioButton { Text = "Run now", Checked = true, AutoSize = true };
-            ow = new RadioButton { Text = "Schedule", AutoSize = true };
-            qg.Click += rdoScheduleTask_Click;
-            ow.Click += rdoScheduleTask_Click;
-            qYlipZ = new Panel { Enabled = false, Width = 500, Height = 120 };
-            pu = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 160 };
-            pu.Items.AddRange(new object[] { "Daily", "Weekly", "Monthly", "Once", "At System startup", "At Logon", "When idle" });
-            pu.SelectedIndexChanged += drpScheduleType_SelectedIndexChanged;
-            T0rKR = new DateTimePicker { Format = DateTimePickerFormat.Time, ShowUpDown = true, Width = 120 };
+            folderBrowserDialog = new FolderBrowserDialog();
+            chkTimeStampFolder = new CheckBox { Text = "Create a time-stamp folder for each run", AutoSize = true };
+            chkSaveMetadata = new CheckBox { Text = "Save metadata", AutoSize = true };
+            txtFileName = new TextBox { Text = "<Subject>", Width = 300 };
+            txtContactName = new TextBox { Text = "<FileAs>", Width = 300 };
+            txtTaskItemName = new TextBox { Text = "<Subject>", Width = 300 };
+            txtEventName = new TextBox { Text = "<Subject>", Width = 300 };
+            chkSaveAttachments = new CheckBox { Text = "Save attachments", AutoSize = true };
+            chkSaveAttachments.Click += rdoEmailExportConfig_Click;
+            txtAttachmentName = new TextBox { Text = "<AttachmentName>", Width = 300 };
+            skipFiles = SkipOption(out renameFiles);
+            skipContacts = SkipOption(out renameContacts);
+            skipTasks = SkipOption(out renameTasks);
+            skipEvents = SkipOption(out renameEvents);
+            skipAttachments = SkipOption(out renameAttachments);
+            rdoRunNow = new RadioButton { Text = "Run now", Checked = true, AutoSize = true };
+            rdoSchedule = new RadioButton { Text = "Schedule", AutoSize = true };
+            rdoRunNow.Click += rdoScheduleTask_Click;
+            rdoSchedule.Click += rdoScheduleTask_Click;
+            pnlSchedule = new Panel { Enabled = false, Width = 500, Height = 120 };
+            drpScheduleType = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 160 };
+            drpScheduleType.Items.AddRange(new object[] { "Daily", "Weekly", "Monthly", "Once", "At System startup", "At Logon", "When idle" });
+            drpScheduleType.SelectedIndexChanged += drpScheduleType_SelectedIndexChanged;
+            startTimePicker = new DateTimePicker { Format = DateTimePickerFormat.Time, ShowUpDown = true, Width = 120 };
             everyDay = new RadioButton { Text = "Every day", Checked = true, AutoSize = true };
-            ox = new RadioButton { Text = "Every", AutoSize = true };
+            rdoEveryNDays = new RadioButton { Text = "Every", AutoSize = true };
             everyDay.CheckedChanged += Rdo_Everyday_CheckedChanged;
-            ox.CheckedChanged += Rdo_Weekday_CheckedChanged;
-            pr = new NumericUpDown { Minimum = 1, Maximum = 365, Value = 1, Width = 60 };
-            pr.KeyPress += txtMOnthMinutes_KeyPress;
-            pq = Row(everyDay, ox, pr);
-            pd = new NumericUpDown { Minimum = 1, Maximum = 52, Value = 1, Width = 60 };
-            pd.KeyPress += txtMonthOfDays_KeyPress;
-            UlUCKZ = new CheckBox { Text = "Sun", AutoSize = true };
-            pg = new CheckBox { Text = "Mon", AutoSize = true };
-            ArHZx = new CheckBox { Text = "Tue", AutoSize = true };
-            pe = new CheckBox { Text = "Wed", AutoSize = true };
-            yXepuZ = new CheckBox { Text = "Thu", AutoSize = true };
-            pf = new CheckBox { Text = "Fri", AutoSize = true };
-            vWG0nZ = new CheckBox { Text = "Sat", AutoSize = true };
-            pc = new FlowLayoutPanel { AutoSize = true, Visible = false };
-            pc.Controls.AddRange(new Control[] { pd, UlUCKZ, pg, ArHZx, pe, yXepuZ, pf, vWG0nZ });
-            pk = new RadioButton { Text = "Day", Checked = true, AutoSize = true };
-            pl = new RadioButton { Text = "The", AutoSize = true };
-            pk.Click += rdoDaysRadio_Click;
-            pl.Click += rdoMonthRadio_Click;
-            po = new NumericUpDown { Minimum = 1, Maximum = 31, Value = 1, Width = 60 };
-            po.KeyPress += txtMonthlyInterval_KeyPress;
-            pm = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Enabled = false, Width = 80 };
-            pm.Items.AddRange(new object[] { "First", "Second", "Third", "Fourth", "Last" });
-            pp = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Enabled = false, Width = 100 };
-            pp.Items.AddRange(new object[] { "Sunday", "Monday", "Tuesday", "Wednesday", "Thursday", "Friday", "Saturday" });
+            rdoEveryNDays.CheckedChanged += Rdo_Weekday_CheckedChanged;
+            numDays = new NumericUpDown { Minimum = 1, Maximum = 365, Value = 1, Width = 60 };
+            numDays.KeyPress += txtMOnthMinutes_KeyPress;
+            pnlDaily = Row(everyDay, rdoEveryNDays, numDays);
+            numWeeks = new NumericUpDown { Minimum = 1, Maximum = 52, Value = 1, Width = 60 };
+            numWeeks.KeyPress += txtMonthOfDays_KeyPress;
+            chkSunday = new CheckBox { Text = "Sun", AutoSize = true };
+            chkMonday = new CheckBox { Text = "Mon", AutoSize = true };
+            chkTuesday = new CheckBox { Text = "Tue", AutoSize = true };
+            chkWednesday = new CheckBox { Text = "Wed", AutoSize = true };
+            chkThursday = new CheckBox { Text = "Thu", AutoSize = true };
+            chkFriday = new CheckBox { Text = "Fri", AutoSize = true };
+            chkSaturday = new CheckBox { Text = "Sat", AutoSize = true };
+            pnlWeekly = new FlowLayoutPanel { AutoSize = true, Visible = false };
+            pnlWeekly.Controls.AddRange(new Control[] { numWeeks, chkSunday, chkMonday, chkTuesday, chkWednesday, chkThursday, chkFriday, chkSaturday });
+            rdoDayOfMonth = new RadioButton { Text = "Day", Checked = true, AutoSize = true };
+            rdoWeekdayOfMonth = new RadioButton { Text = "The", AutoSize = true };
+            rdoDayOfMonth.Click += rdoDaysRadio_Click;
+            rdoWeekdayOfMonth.Click += rdoMonthRadio_Click;
+            numDayOfMonth = new NumericUpDown { Minimum = 1, Maximum = 31, Value = 1, Width = 60 };
+            numDayOfMonth.KeyPress += txtMonthlyInterval_KeyPress;
+            cmbWeekOfMonth = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Enabled = false, Width = 80 };
+            cmbWeekOfMonth.Items.AddRange(new object[] { "First", "Second", "Third", "Fourth", "Last" });
+            cmbWeekday = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Enabled = false, Width = 100 };
+            cmbWeekday.Items.AddRange(new object[] { "Sunday", "Monday", "Tuesday", "Wednesday", "Thursday", "Friday", "Saturday" });
             months = new Button { Text = "Months...", AutoSize = true };
             months.Click += cmdMonths_Click;
-            pj = Row(pk, po, pl, pm, pp, months);
-            pj.Visible = false;
-            flb9MZ = new DateTimePicker { Width = 120 };
-            pa = new FlowLayoutPanel { AutoSize = true, Visible = false };
-            pa.Controls.Add(flb9MZ);
-            Bki0lZ = new TextBox { Text = "10", Width = 60 };
-            Bki0lZ.KeyPress += txtDaysInterval_KeyPress;
-            AiZokZ = new FlowLayoutPanel { AutoSize = true, Visible = false };
-            AiZokZ.Controls.Add(Bki0lZ);
+            pnlMonthly = Row(rdoDayOfMonth, numDayOfMonth, rdoWeekdayOfMonth, cmbWeekOfMonth, cmbWeekday, months);
+            pnlMonthly.Visible = false;
+            runOnceDatePicker = new DateTimePicker { Width = 120 };
+            pnlOnce = new FlowLayoutPanel { AutoSize = true, Visible = false };
+            pnlOnce.Controls.Add(runOnceDatePicker);
+            txtIdleMinutes = new TextBox { Text = "10", Width = 60 };
+            txtIdleMinutes.KeyPress += txtDaysInterval_KeyPress;
+            pnlIdle = new FlowLayoutPanel { AutoSize = true, Visible = false };
+            pnlIdle.Controls.Add(txtIdleMinutes);
             FlowLayoutPanel schedule = new FlowLayoutPanel { AutoSize = true };
-            schedule.Controls.AddRange(new Control[] { pu, T0rKR, pq, pc, pj, pa, AiZokZ });
-            qYlipZ.Controls.Add(schedule);
+            schedule.Controls.AddRange(new Control[] { drpScheduleType, startTimePicker, pnlDaily, pnlWeekly, pnlMonthly, pnlOnce, pnlIdle });
+            pnlSchedule.Controls.Add(schedule);
             finish = new Button { Text = "&Finish", AutoSize = true };
             finish.Click += finish_Click;
             cancel = new Button { Text = "Cancel", AutoSize = true, DialogResult = DialogResult.Cancel };
             page.Controls.AddRange(new Control[] {
                 Row(new Label { Text = "Task name:", AutoSize = true }, pv),
-                Row(uo, un), we, addRecipients,
-                Row(SMQS3, NKbSK), folderTypes, loadFolders, vc, oq8ueZ,
-                Row(vo, DetJL), Row(vm, vn), HUnUx, Row(TYRoJZ, anyCondition),
-                Row(new Label { Text = "Export location:", AutoSize = true }, opC3AZ, browse), vl, wi,
-                Row(new Label { Text = "File name:", AutoSize = true }, rk, ri, renameFiles),
-                Row(new Label { Text = "Contact name:", AutoSize = true }, sh, sg, renameContacts),
-                Row(new Label { Text = "Task name:", AutoSize = true }, rIMkD, sy, renameTasks),
-                Row(new Label { Text = "Event name:", AutoSize = true }, aruKZZ, tm, renameEvents),
-                b77JpZ, Row(new Label { Text = "Attachment name:", AutoSize = true }, qe, qc, renameAttachments),
-                Row(qg, ow), qYlipZ,
+                Row(rdoAllMailboxes, un), we, addRecipients,
+                Row(rdofoldertypes, rdoavfolders), folderTypes, loadFolders, pnlLoading, tvExchangeStructure,
+                Row(rdoBasicFilter, rdoAdvancedFilter), Row(chkCreatedToday, chkModifiedSinceLastRun), pnlAdvancedFilter, Row(allConditions, anyCondition),
+                Row(new Label { Text = "Export location:", AutoSize = true }, opC3AZ, browse), chkTimeStampFolder, chkSaveMetadata,
+                Row(new Label { Text = "File name:", AutoSize = true }, txtFileName, skipFiles, renameFiles),
+                Row(new Label { Text = "Contact name:", AutoSize = true }, txtContactName, skipContacts, renameContacts),
+                Row(new Label { Text = "Task name:", AutoSize = true }, txtTaskItemName, skipTasks, renameTasks),
+                Row(new Label { Text = "Event name:", AutoSize = true }, txtEventName, skipEvents, renameEvents),
+                chkSaveAttachments, Row(new Label { Text = "Attachment name:", AutoSize = true }, txtAttachmentName, skipAttachments, renameAttachments),
+                Row(rdoRunNow, rdoSchedule), pnlSchedule,
                 Row(finish, cancel) });
             Controls.Add(page);
             AcceptButton = finish;

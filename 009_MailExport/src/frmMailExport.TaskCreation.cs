@@ -165,16 +165,16 @@ namespace MailExport
                         // FolderTimeStamp and ViewExportLocation are always written as false, and
                         // RunAs is always empty. Only CreateTimeStampFolder follows the checkbox.
                         drTaskProperties["FolderTimeStamp"] = false;
-                        drTaskProperties["CreateTimeStampFolder"] = vl.Checked;
+                        drTaskProperties["CreateTimeStampFolder"] = chkTimeStampFolder.Checked;
                         drTaskProperties["ItemFilterSettings"] = GetItemFilteringSettings();
                         drTaskProperties["PublicFolderOption"] = PublicFolderOption;
                         drTaskProperties["IncludeSubPublicFolders"] = IncludeSubPublicFolders;
                         drTaskProperties["DataRangeFilterSettings"] = GetDataRangeFilteringSettings();
                         drTaskProperties["ViewExportLocation"] = false;
-                        drTaskProperties["SaveMetadata"] = wi.Checked;
+                        drTaskProperties["SaveMetadata"] = chkSaveMetadata.Checked;
                         drTaskProperties["RunAs"] = string.Empty;
 
-                        if (uo.Checked)
+                        if (rdoAllMailboxes.Checked)
                         {
                             drTaskProperties["MailBoxType"] = "all";
                         }
@@ -195,18 +195,18 @@ namespace MailExport
                         // This is the literal placeholder text "<FolderName>", not a resolved
                         // folder name.
                         drTaskProperties["ExportFolderName"] = "<FolderName>";
-                        drTaskProperties["ExportFileName"] = rk.Text.Trim();
-                        drTaskProperties["ExportContactName"] = sh.Text.Trim();
-                        drTaskProperties["ExportTaskName"] = rIMkD.Text.Trim();
-                        drTaskProperties["ExportEventName"] = aruKZZ.Text.Trim();
+                        drTaskProperties["ExportFileName"] = txtFileName.Text.Trim();
+                        drTaskProperties["ExportContactName"] = txtContactName.Text.Trim();
+                        drTaskProperties["ExportTaskName"] = txtTaskItemName.Text.Trim();
+                        drTaskProperties["ExportEventName"] = txtEventName.Text.Trim();
                         drTaskProperties["FileOverwriteCondition"] = GetConfigFileOverwriteCondition();
                         drTaskProperties["ContactOverwriteCondition"] = GetConfigContactOverwriteCondition();
                         drTaskProperties["TaskOverwriteCondition"] = GetConfigTaskOverwriteCondition();
                         drTaskProperties["EventOverwriteCondition"] = GetConfigEventOverwriteCondition();
                         drTaskProperties["AttachmentOverwriteCondition"] = GetConfigAttachmentOverwriteCondition();
-                        drTaskProperties["AttachmentName"] = qe.Text.Trim();
+                        drTaskProperties["AttachmentName"] = txtAttachmentName.Text.Trim();
                         drTaskProperties["OnlineUserName"] = this.onlineUsername;
-                        drTaskProperties["SaveAttachments"] = b77JpZ.Checked;
+                        drTaskProperties["SaveAttachments"] = chkSaveAttachments.Checked;
 
                         // Unlike the check above, this one also treats null as no template.
                         if (this.SearchQueryName == "" || this.SearchQueryName == null)
@@ -222,24 +222,24 @@ namespace MailExport
                         // Both checks run in turn, so if both boxes were checked,
                         // "availablefolders" would win. If neither is checked,
                         // SelectedFolderOption stays DBNull.
-                        if (SMQS3.Checked)
+                        if (rdofoldertypes.Checked)
                         {
                             drTaskProperties["SelectedFolderOption"] = "foldertypes";
                         }
 
-                        if (NKbSK.Checked)
+                        if (rdoavfolders.Checked)
                         {
                             drTaskProperties["SelectedFolderOption"] = "availablefolders";
                         }
 
 
 
-                        // ExportType stays DBNull when neither vo nor DetJL is checked.
-                        if (vo.Checked)
+                        // ExportType stays DBNull when neither rdoBasicFilter nor rdoAdvancedFilter is checked.
+                        if (rdoBasicFilter.Checked)
                         {
                             drTaskProperties["ExportType"] = "incremental";
                         }
-                        else if (DetJL.Checked)
+                        else if (rdoAdvancedFilter.Checked)
                         {
                             drTaskProperties["ExportType"] = "full";
                         }
@@ -275,7 +275,7 @@ namespace MailExport
                         dtTaskAutomationItemsOnly.Columns.Add("FolderId");
 
 
-                        if (SMQS3.Checked)
+                        if (rdofoldertypes.Checked)
                         {
                             try
                             {
@@ -321,7 +321,7 @@ namespace MailExport
                             }
                         }
 
-                        if (NKbSK.Checked)
+                        if (rdoavfolders.Checked)
                         {
                             try
                             {
@@ -360,10 +360,10 @@ namespace MailExport
                             ItemMappingList itemMappingList = new ItemMappingList();
                              
 
-                            // Grid rows are only read for the DetJL choice. A row whose cell is
+                            // Grid rows are only read for the rdoAdvancedFilter choice. A row whose cell is
                             // null throws at ToString. The row is then logged and skipped, which
                             // also covers a blank new-row in the grid.
-                            if (DetJL.Checked)
+                            if (rdoAdvancedFilter.Checked)
                             {
                                 foreach (DataGridViewRow itemRow in Nemgf.Rows)
                                 {
@@ -404,11 +404,11 @@ namespace MailExport
                             // items. Its value is today's date at midnight, written in a fixed
                             // format. For example, any run on the 5th of March 2024 stores
                             // "03/05/2024 00:00:00".
-                            if (vo.Checked)
+                            if (rdoBasicFilter.Checked)
                             {
                                 try
                                 {
-                                    if (vm.Checked)
+                                    if (chkCreatedToday.Checked)
                                     {
 
                                         ExchangeItemMapping itemContent = new ExchangeItemMapping();
@@ -433,7 +433,7 @@ namespace MailExport
                                         }
                                     }
 
-                                    if (vn.Checked)
+                                    if (chkModifiedSinceLastRun.Checked)
                                     {
 
                                         ExchangeItemMapping itemContent = new ExchangeItemMapping();
@@ -462,7 +462,7 @@ namespace MailExport
                                 }
                             }
 
-                            if (DetJL.Checked)
+                            if (rdoAdvancedFilter.Checked)
                             {
                                
                                 foreach (DataGridViewRow itemRow in vg.Rows)
@@ -776,12 +776,12 @@ namespace MailExport
         }
 
         /// <summary>
-        /// TYRoJZ picks AND, meaning every item condition must match. Otherwise any one condition
+        /// allConditions picks AND, meaning every item condition must match. Otherwise any one condition
         /// is enough.
         /// </summary>
         private Microsoft.Exchange.WebServices.Data.LogicalOperator GetItemFilteringSettings()
          {
-             if (TYRoJZ.Checked)
+             if (allConditions.Checked)
                  return Microsoft.Exchange.WebServices.Data.LogicalOperator.And;
              else
                  return Microsoft.Exchange.WebServices.Data.LogicalOperator.Or;
@@ -789,14 +789,14 @@ namespace MailExport
 
         /// <summary>
         /// Maps the frequency text to a run type. Unknown text falls back to Daily. A monthly
-        /// schedule becomes Monthly or OnDate depending on pk.
+        /// schedule becomes Monthly or OnDate depending on rdoDayOfMonth.
         /// </summary>
         private ScheduleTaskRunType GetScheduleTaskType()
         {
             ScheduleTaskRunType scheduleTaskRunType = ScheduleTaskRunType.Daily;
             try
             {
-                switch (pu.Text)
+                switch (drpScheduleType.Text)
                 {
                     case "Daily":
                         scheduleTaskRunType = ScheduleTaskRunType.Daily;
@@ -808,7 +808,7 @@ namespace MailExport
                         scheduleTaskRunType = ScheduleTaskRunType.Weekly;
                         break;
                     case "Monthly":
-                        if (pk.Checked)
+                        if (rdoDayOfMonth.Checked)
                         {
                             scheduleTaskRunType = ScheduleTaskRunType.Monthly;
                         }
@@ -830,7 +830,7 @@ namespace MailExport
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "GetScheduleTaskType", ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "GetScheduleTaskType", ex.Message);
             }
             return scheduleTaskRunType;
         }
@@ -838,7 +838,7 @@ namespace MailExport
         /// <summary>
         /// Builds a scheduler entry that runs TaskRunner.exe from the application folder, with the
         /// quoted task name as its only argument. It then saves the entry and its XML copy.
-        /// Failures are logged and set ejuBOZ.
+        /// Failures are logged and set scheduleFailed.
         /// </summary>
         private void CreateSchedule(string strScheduleName, string strUserName, string strPassword)
         {
@@ -879,25 +879,25 @@ namespace MailExport
                     case ScheduleTaskRunType.Daily:
                         t.ScheduleRunType = ScheduleTaskRunType.Daily;
 
-                        t.DaysInterval = int.Parse(pr.Value.ToString());
-                        t.StartDateTime = T0rKR.Value;
+                        t.DaysInterval = int.Parse(numDays.Value.ToString());
+                        t.StartDateTime = startTimePicker.Value;
 
                         break;
                     case ScheduleTaskRunType.Weekly:
                         t.ScheduleRunType = ScheduleTaskRunType.Weekly;
-                        t.StartDateTime = T0rKR.Value;
-                        t.WeeksInterval = int.Parse(pd.Value.ToString());
+                        t.StartDateTime = startTimePicker.Value;
+                        t.WeeksInterval = int.Parse(numWeeks.Value.ToString());
 
                         // Checked days are joined with " | " in Sunday to Saturday order and then
                         // upper-cased. For example, Monday and Friday give "MONDAY | FRIDAY".
                         str = string.Empty;
-                        str = (UlUCKZ.Checked) ? "Sunday" : "";
-                        str += (pg.Checked) ? (str != string.Empty ? " | " : "") + "Monday" : "";
-                        str += (ArHZx.Checked) ? (str != string.Empty ? " | " : "") + "Tuesday" : "";
-                        str += (pe.Checked) ? (str != string.Empty ? " | " : "") + "Wednesday" : "";
-                        str += (yXepuZ.Checked) ? (str != string.Empty ? " | " : "") + "Thursday" : "";
-                        str += (pf.Checked) ? (str != string.Empty ? " | " : "") + "Friday" : "";
-                        str += (vWG0nZ.Checked) ? (str != string.Empty ? " | " : "") + "Saturday" : "";
+                        str = (chkSunday.Checked) ? "Sunday" : "";
+                        str += (chkMonday.Checked) ? (str != string.Empty ? " | " : "") + "Monday" : "";
+                        str += (chkTuesday.Checked) ? (str != string.Empty ? " | " : "") + "Tuesday" : "";
+                        str += (chkWednesday.Checked) ? (str != string.Empty ? " | " : "") + "Wednesday" : "";
+                        str += (chkThursday.Checked) ? (str != string.Empty ? " | " : "") + "Thursday" : "";
+                        str += (chkFriday.Checked) ? (str != string.Empty ? " | " : "") + "Friday" : "";
+                        str += (chkSaturday.Checked) ? (str != string.Empty ? " | " : "") + "Saturday" : "";
 
                         // With no day checked, a warning is shown and nothing is saved. The same
                         // holds for months below.
@@ -905,7 +905,7 @@ namespace MailExport
                         {
                             MessageBox.Show("Invalid Weekly task. Ensure one or more weeks are selected.",
                                 "Weekly Selection", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                            ejuBOZ = true;
+                            scheduleFailed = true;
                             return;
                         }
                         else
@@ -915,19 +915,19 @@ namespace MailExport
                         break;
                     case ScheduleTaskRunType.Monthly:
                         t.ScheduleRunType = ScheduleTaskRunType.Monthly;
-                        t.DaysOfMonth = po.Value.ToString();
-                        t.StartDateTime = T0rKR.Value;
+                        t.DaysOfMonth = numDayOfMonth.Value.ToString();
+                        t.StartDateTime = startTimePicker.Value;
 
-                        if (string.IsNullOrEmpty(aI2gy))
+                        if (string.IsNullOrEmpty(selectedMonths))
                         {
                             MessageBox.Show("Invalid monthly task. Ensure one or more months are selected.",
                                 "Monthly Task", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                            ejuBOZ = true;
+                            scheduleFailed = true;
                             return;
                         }
                         else
                         {                            
-                            t.SelectedMonths = aI2gy;
+                            t.SelectedMonths = selectedMonths;
                         }
                         break;
                     case ScheduleTaskRunType.Once:
@@ -937,7 +937,7 @@ namespace MailExport
                         // Date and time come from separate pickers. They are joined as text and
                         // parsed back with the same culture, so the round trip matches the display
                         // format.
-                        str = flb9MZ.Value.ToShortDateString() + " " + T0rKR.Value.ToShortTimeString();
+                        str = runOnceDatePicker.Value.ToShortDateString() + " " + startTimePicker.Value.ToShortTimeString();
                         t.StartDateTime = Convert.ToDateTime(str, CultureInfo.CurrentCulture);
                         break;
                     case ScheduleTaskRunType.OnSystemStartUp:
@@ -948,12 +948,12 @@ namespace MailExport
                         break;
                     case ScheduleTaskRunType.OnIdle:
                         t.ScheduleRunType = ScheduleTaskRunType.OnIdle;
-                        t.StartDateTime = T0rKR.Value;
+                        t.StartDateTime = startTimePicker.Value;
                         // int.Parse throws on non-numeric idle text. The outer catch then logs it
-                        // and sets ejuBOZ, and no task is saved.
-                        t.IdleInterval = int.Parse(Bki0lZ.Text.ToString());
+                        // and sets scheduleFailed, and no task is saved.
+                        t.IdleInterval = int.Parse(txtIdleMinutes.Text.ToString());
                         ts.IsRunOnIdleOnly = true;
-                        ts.IdleInterval = Bki0lZ.Text.ToString() + " Minutes";
+                        ts.IdleInterval = txtIdleMinutes.Text.ToString() + " Minutes";
                         break;
                 }
 
@@ -972,7 +972,7 @@ namespace MailExport
                     ts.Triggers = new List<ScheduleTrigger>();
                     ts.Triggers.Add(t);
                     // The XML copy is written only after SaveSettings returns. An exception from
-                    // SaveSettings sets ejuBOZ and skips the XML write. An error returned in
+                    // SaveSettings sets scheduleFailed and skips the XML write. An error returned in
                     // strError is not checked.
                     ts.SaveSettings(ref strError);
              
@@ -980,13 +980,13 @@ namespace MailExport
                 }
                 catch (Exception ex)
                 {
-                    ejuBOZ = true;
+                    scheduleFailed = true;
                     ErrorLog.ActiveErrorLogWriter.WriteToLog("ScheduleCreation", "CreateSchedule", ex.Message);
                 }
             }
             catch (Exception ex)
             {
-                ejuBOZ = true;
+                scheduleFailed = true;
                 ErrorLog.ActiveErrorLogWriter.WriteToLog("ScheduleCreation", "CreateSchedule", ex.Message);
             }
         }
@@ -1012,7 +1012,7 @@ namespace MailExport
         /// </summary>
         string GetConfigFileOverwriteCondition()
         {
-            if (ri.Checked)
+            if (skipFiles.Checked)
                 return "skip";
             else
                 return "rename";
@@ -1020,7 +1020,7 @@ namespace MailExport
 
         string GetConfigContactOverwriteCondition()
         {
-            if (sg.Checked)
+            if (skipContacts.Checked)
                 return "skip";
             else
                 return "rename";
@@ -1028,7 +1028,7 @@ namespace MailExport
 
         string GetConfigTaskOverwriteCondition()
         {
-            if (sy.Checked)
+            if (skipTasks.Checked)
                 return "skip";
             else
                 return "rename";
@@ -1036,14 +1036,14 @@ namespace MailExport
 
         string GetConfigEventOverwriteCondition()
         {
-            if (tm.Checked)
+            if (skipEvents.Checked)
                 return "skip";
             else
                 return "rename";
         }
         string GetConfigAttachmentOverwriteCondition()
         {
-            if (qc.Checked)
+            if (skipAttachments.Checked)
                 return "skip";
             else
                 return "rename";

@@ -23,8 +23,8 @@ namespace MailExport
     public partial class frmMailExport : Form
     {
         /// <summary>
-        /// Builds the folder tree under the first root node of oq8ueZ, one child per entry in
-        /// XnNi4Z (key is the SMTP address, value is the display text). It can run off the UI
+        /// Builds the folder tree under the first root node of tvExchangeStructure, one child per entry in
+        /// selectedMailboxes (key is the SMTP address, value is the display text). It can run off the UI
         /// thread, so every control access goes through Invoke when InvokeRequired is true. Any
         /// exception outside the per-folder loop is logged and ends the load without rethrowing.
         /// </summary>
@@ -42,36 +42,36 @@ namespace MailExport
 
 
                 //Clear the navigation tree.
-                if (this.oq8ueZ.InvokeRequired)
+                if (this.tvExchangeStructure.InvokeRequired)
                 {
                     // Earlier mailbox nodes are removed before reloading, so a second load does
                     // not add duplicate mailbox entries.
-                    this.oq8ueZ.Invoke(new MethodInvoker(() =>
+                    this.tvExchangeStructure.Invoke(new MethodInvoker(() =>
                     {
-                        this.oq8ueZ.Nodes[0].Nodes.Clear();
+                        this.tvExchangeStructure.Nodes[0].Nodes.Clear();
                     }));
                 }
                 else
                 {
-                    this.oq8ueZ.Nodes[0].Nodes.Clear();
+                    this.tvExchangeStructure.Nodes[0].Nodes.Clear();
                 }
 
 
 
-                if (this.H6gwsZ.InvokeRequired)
+                if (this.lblLoading.InvokeRequired)
                 {
-                    H6gwsZ.Invoke(new MethodInvoker(() =>
+                    lblLoading.Invoke(new MethodInvoker(() =>
                     {
-                        this.H6gwsZ.Text = "Loading mailbox folders...";
+                        this.lblLoading.Text = "Loading mailbox folders...";
                     }));
                 }
                 else
                 {
-                    this.H6gwsZ.Text = "Loading mailbox folders...";
+                    this.lblLoading.Text = "Loading mailbox folders...";
                 }
 
                 //Loop through and load each mailbox into Exchange structure tree.
-                foreach (KeyValuePair<string, string> recipient in XnNi4Z)
+                foreach (KeyValuePair<string, string> recipient in selectedMailboxes)
                 {
                     // Cancellation is checked before each mailbox and again before each folder.
                     // Once it is set, the remaining entries are skipped, but the status text below
@@ -82,22 +82,22 @@ namespace MailExport
                         string displayName = recipient.Value;
 
                         //If Impersonation is prefered Impersonate the user and anchor the mailbox.
-                        bool PreferConnectingAsImpersonatedUser = IsImpersonationRequired(vv4AJZ, user);
+                        bool PreferConnectingAsImpersonatedUser = IsImpersonationRequired(exchangeService, user);
 
-                        // The same service object vv4AJZ is reused for every mailbox, so the
+                        // The same service object exchangeService is reused for every mailbox, so the
                         // impersonation id must be set or cleared on each pass. Otherwise the
                         // previous mailbox's identity would carry over.
                         if (PreferConnectingAsImpersonatedUser)
                         {
 
-                            vv4AJZ.ImpersonatedUserId = new Microsoft.Exchange.WebServices.Data.ImpersonatedUserId(Microsoft.Exchange.WebServices.Data.ConnectingIdType.SmtpAddress, user);
+                            exchangeService.ImpersonatedUserId = new Microsoft.Exchange.WebServices.Data.ImpersonatedUserId(Microsoft.Exchange.WebServices.Data.ConnectingIdType.SmtpAddress, user);
                             try
                             {
                                 // Removing the header before adding it keeps exactly one
                                 // X-AnchorMailbox value, the current user. Any failure here is
                                 // ignored, and the folder request still goes ahead.
-                                vv4AJZ.HttpHeaders.Remove("X-AnchorMailbox");
-                                vv4AJZ.HttpHeaders.Add("X-AnchorMailbox", user);
+                                exchangeService.HttpHeaders.Remove("X-AnchorMailbox");
+                                exchangeService.HttpHeaders.Add("X-AnchorMailbox", user);
                             }
                             catch
                             {
@@ -108,36 +108,36 @@ namespace MailExport
                         {
                             //Otherwise connect without impersonation.
 
-                            vv4AJZ.ImpersonatedUserId = null;
+                            exchangeService.ImpersonatedUserId = null;
 
                         }
 
                         // FolderCollection is read only after this call returns, so it holds the
                         // folders of the mailbox just requested.
-                        mailConnector.GetAllFolders(folderList, vv4AJZ);
+                        mailConnector.GetAllFolders(folderList, exchangeService);
 
                         var folderCOll = mailConnector.FolderCollection;
 
                         TreeNode mailboxNode = new TreeNode();
                         TreeNode topNode = new TreeNode();
 
-                        if (oq8ueZ.InvokeRequired)
+                        if (tvExchangeStructure.InvokeRequired)
                         {
-                            oq8ueZ.Invoke(new MethodInvoker(() =>
+                            tvExchangeStructure.Invoke(new MethodInvoker(() =>
                             {
                                 // Invoke blocks until the delegate has run, so mailboxNode is
                                 // assigned before the next statement uses it.
-                                mailboxNode = oq8ueZ.Nodes[0];
+                                mailboxNode = tvExchangeStructure.Nodes[0];
                             }));
                         }
                         else
                         {
-                            mailboxNode = oq8ueZ.Nodes[0];
+                            mailboxNode = tvExchangeStructure.Nodes[0];
                         }
 
-                        if (oq8ueZ.InvokeRequired)
+                        if (tvExchangeStructure.InvokeRequired)
                         {
-                            oq8ueZ.Invoke(new MethodInvoker(() =>
+                            tvExchangeStructure.Invoke(new MethodInvoker(() =>
                             {
                                 topNode = mailboxNode.Nodes.Add(displayName);
                             }));
@@ -170,21 +170,21 @@ namespace MailExport
                                     // ones reuse it.
                                     if (topNode.Nodes[folderPath[1]] == null)
                                     {
-                                        if (oq8ueZ.InvokeRequired)
+                                        if (tvExchangeStructure.InvokeRequired)
                                         {
-                                            H6gwsZ.Invoke(new MethodInvoker(() =>
+                                            lblLoading.Invoke(new MethodInvoker(() =>
                                             {
-                                                H6gwsZ.Text = string.Format("Loading {0} {1} of {2}", user, currentCount, folderCOll.Count);
+                                                lblLoading.Text = string.Format("Loading {0} {1} of {2}", user, currentCount, folderCOll.Count);
                                             }));
                                             // The node is created and tagged in two separate
                                             // blocking calls. Because the second call runs only
                                             // after the first has returned, folderNode is already
                                             // the new node when its Tag is set.
-                                            oq8ueZ.Invoke(new MethodInvoker(() =>
+                                            tvExchangeStructure.Invoke(new MethodInvoker(() =>
                                             {
                                                 folderNode = topNode.Nodes.Add(folderPath[1], folderPath[1]);
                                             }));
-                                            oq8ueZ.Invoke(new MethodInvoker(() =>
+                                            tvExchangeStructure.Invoke(new MethodInvoker(() =>
                                             {
                                                 // The tag "folderId|smtpAddress" is the exact string
                                                 // that edit mode compares with the saved FolderId
@@ -195,23 +195,23 @@ namespace MailExport
                                         }
                                         else
                                         {
-                                            H6gwsZ.Text = string.Format("Loading {0} {1} of {2}", user, currentCount, folderCOll.Count);
+                                            lblLoading.Text = string.Format("Loading {0} {1} of {2}", user, currentCount, folderCOll.Count);
                                             folderNode = topNode.Nodes.Add(folderPath[1], folderPath[1]);
                                             folderNode.Tag = string.Format("{0}|{1}", folderName.Id, user);
                                         }
                                     }
                                     else
                                     {
-                                        if (H6gwsZ.InvokeRequired)
+                                        if (lblLoading.InvokeRequired)
                                         {
-                                            H6gwsZ.Invoke(new MethodInvoker(() =>
+                                            lblLoading.Invoke(new MethodInvoker(() =>
                                             {
-                                                H6gwsZ.Text = string.Format("Loading {0} {1} of {2}", user, currentCount, folderCOll.Count);
+                                                lblLoading.Text = string.Format("Loading {0} {1} of {2}", user, currentCount, folderCOll.Count);
                                             }));
                                         }
                                         else
                                         {
-                                            H6gwsZ.Text = string.Format("Loading {0} {1} of {2}", user, currentCount, folderCOll.Count);
+                                            lblLoading.Text = string.Format("Loading {0} {1} of {2}", user, currentCount, folderCOll.Count);
                                         }
                                         folderNode = topNode.Nodes[folderPath[1]];
                                     }
@@ -241,16 +241,16 @@ namespace MailExport
                     }
                 }
 
-                if (H6gwsZ.InvokeRequired)
+                if (lblLoading.InvokeRequired)
                 {
-                    H6gwsZ.Invoke(new MethodInvoker(() =>
+                    lblLoading.Invoke(new MethodInvoker(() =>
                     {
-                        this.H6gwsZ.Text = "Loading folders...";
+                        this.lblLoading.Text = "Loading folders...";
                     }));
                 }
                 else
                 {
-                    this.H6gwsZ.Text = "Loading folders...";
+                    this.lblLoading.Text = "Loading folders...";
                 }
             }
             catch (Exception ex)
@@ -275,14 +275,14 @@ namespace MailExport
                 {
                     if (i == folderPath.Length - 1)
                     {
-                        if (oq8ueZ.InvokeRequired)
+                        if (tvExchangeStructure.InvokeRequired)
                         {
                             // With an empty SMTP address the tag is the bare folder id; otherwise
                             // it is "id|address", matching the format used for top-level nodes.
                             if (smtpAddress == string.Empty)
                             {
 
-                                oq8ueZ.Invoke(new MethodInvoker(() =>
+                                tvExchangeStructure.Invoke(new MethodInvoker(() =>
                                 {
                                     // publicNode is reassigned inside the delegate. This works
                                     // because Invoke completes before the tagging call that
@@ -290,7 +290,7 @@ namespace MailExport
                                     publicNode = publicNode.Nodes.Add(folderPath[i], folderPath[i]);
 
                                 }));
-                                oq8ueZ.Invoke(new MethodInvoker(() =>
+                                tvExchangeStructure.Invoke(new MethodInvoker(() =>
                                 {
 
                                     publicNode.Tag = folderName.Id;
@@ -301,12 +301,12 @@ namespace MailExport
 
 
 
-                                oq8ueZ.Invoke(new MethodInvoker(() =>
+                                tvExchangeStructure.Invoke(new MethodInvoker(() =>
                                 {
                                     publicNode = publicNode.Nodes.Add(folderPath[i], folderPath[i]);
 
                                 }));
-                                oq8ueZ.Invoke(new MethodInvoker(() =>
+                                tvExchangeStructure.Invoke(new MethodInvoker(() =>
                                 {
 
                                     publicNode.Tag = String.Format("{0}|{1}", folderName.Id, smtpAddress);
@@ -332,9 +332,9 @@ namespace MailExport
                     }
                     else
                     {
-                        if (oq8ueZ.InvokeRequired)
+                        if (tvExchangeStructure.InvokeRequired)
                         {
-                            oq8ueZ.Invoke(new MethodInvoker(()
+                            tvExchangeStructure.Invoke(new MethodInvoker(()
                                 => { publicNode = publicNode.Nodes[folderPath[i]]; }));
                         }
                         else
@@ -381,7 +381,7 @@ namespace MailExport
             {
                 // Edit-mode checking runs here, after loading finishes, so the nodes it walks
                 // already exist.
-                vc.Visible = false;
+                pnlLoading.Visible = false;
 
 
                 if (isEditMode)
@@ -400,7 +400,7 @@ namespace MailExport
                     // used instead.
                     if (!(File.Exists(fileName)))
                     {
-                        fileNotePath = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + @"\" + "Pelvera Office 365 Management Suite" + @"\" + "Task Settings" + @"\" + "Mail Export" + @"\" + of + @"\" + "SelectedFolders" + ".xml";
+                        fileNotePath = Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments) + @"\" + "Pelvera Office 365 Management Suite" + @"\" + "Task Settings" + @"\" + "Mail Export" + @"\" + editTaskName + @"\" + "SelectedFolders" + ".xml";
                     }
 
                     else
@@ -414,7 +414,7 @@ namespace MailExport
                         {
                             try
                             {
-                                fileNotePath = AppdataFoldElement.Element("Location").Value + @"\" + "Task Settings" + @"\" + "Mail Export" + @"\" + of + @"\" + "SelectedFolders" + ".xml";
+                                fileNotePath = AppdataFoldElement.Element("Location").Value + @"\" + "Task Settings" + @"\" + "Mail Export" + @"\" + editTaskName + @"\" + "SelectedFolders" + ".xml";
                             }
                             catch (Exception ex1)
                             {
@@ -451,7 +451,7 @@ namespace MailExport
 
                         // Tags are compared as whole strings, so a node is checked only when its
                         // "id|address" text equals a saved value exactly.
-                        foreach (TreeNode mailboxNode in oq8ueZ.Nodes)
+                        foreach (TreeNode mailboxNode in tvExchangeStructure.Nodes)
                         {
                             try
                             {
@@ -548,9 +548,9 @@ namespace MailExport
             {
                 // The dialog opens at the trimmed current path. Its SelectedPath is written back
                 // after it closes, whichever button was pressed.
-                ou.SelectedPath = opC3AZ.Text.Trim();
-                ou.ShowDialog();
-                opC3AZ.Text = ou.SelectedPath;
+                folderBrowserDialog.SelectedPath = opC3AZ.Text.Trim();
+                folderBrowserDialog.ShowDialog();
+                opC3AZ.Text = folderBrowserDialog.SelectedPath;
             }
             catch (Exception ex)
             {
@@ -598,7 +598,7 @@ namespace MailExport
 
         private void rdoEmailExportConfig_Click(object sender, EventArgs e)
         {
-            if (b77JpZ.Checked)
+            if (chkSaveAttachments.Checked)
             {
                 ChangeScheduleSettingBrowseAccount(true);
             }
@@ -610,7 +610,7 @@ namespace MailExport
 
         private void rdoScheduleTask_Click(object sender, EventArgs e)
         {
-            if (qg.Checked)
+            if (rdoRunNow.Checked)
             {
                 ChangeScheduleSettingBrowseAccount(false);
             }
@@ -624,11 +624,11 @@ namespace MailExport
         {
             if (pEnable)
             {
-                qYlipZ.Enabled = true;
+                pnlSchedule.Enabled = true;
             }
             else
             {
-                qYlipZ.Enabled = false;
+                pnlSchedule.Enabled = false;
             }
         }
         #endregion
@@ -638,58 +638,58 @@ namespace MailExport
         {
             try
             {
-                pq.Visible = false;
-                pc.Visible = false;
-                pj.Visible = false;
-                pa.Visible = false;
-                AiZokZ.Visible = false;
+                pnlDaily.Visible = false;
+                pnlWeekly.Visible = false;
+                pnlMonthly.Visible = false;
+                pnlOnce.Visible = false;
+                pnlIdle.Visible = false;
 
                 // Exactly one schedule panel is shown, chosen by the displayed text. Text that
                 // matches no case leaves all five panels hidden.
-                switch (pu.Text)
+                switch (drpScheduleType.Text)
                 {
                     case "Daily":
-                        this.pq.Visible = true;
-                        this.pq.Dock = DockStyle.Fill;
-                        this.pq.BringToFront();
+                        this.pnlDaily.Visible = true;
+                        this.pnlDaily.Dock = DockStyle.Fill;
+                        this.pnlDaily.BringToFront();
                         break;
                     case "Weekly":
-                        this.pc.Visible = true;
-                        this.pc.Dock = DockStyle.Fill;
-                        this.pc.BringToFront();
+                        this.pnlWeekly.Visible = true;
+                        this.pnlWeekly.Dock = DockStyle.Fill;
+                        this.pnlWeekly.BringToFront();
                         break;
                     case "Monthly":
-                        this.pj.Visible = true;
-                        this.pj.Dock = DockStyle.Fill;
-                        this.pj.BringToFront();
+                        this.pnlMonthly.Visible = true;
+                        this.pnlMonthly.Dock = DockStyle.Fill;
+                        this.pnlMonthly.BringToFront();
                         break;
                     case "Once":
-                        this.pa.Visible = true;
-                        this.pa.Dock = DockStyle.Fill;
-                        this.pa.BringToFront();
+                        this.pnlOnce.Visible = true;
+                        this.pnlOnce.Dock = DockStyle.Fill;
+                        this.pnlOnce.BringToFront();
                         break;
                     case "When idle":
-                        this.AiZokZ.Visible = true;
-                        this.AiZokZ.Dock = DockStyle.Fill;
-                        this.AiZokZ.BringToFront();
+                        this.pnlIdle.Visible = true;
+                        this.pnlIdle.Dock = DockStyle.Fill;
+                        this.pnlIdle.BringToFront();
                         break;
 
                 }
 
-                // Indexes 0 to 3 enable T0rKR and 4 to 6 disable it. Any other index leaves its
+                // Indexes 0 to 3 enable startTimePicker and 4 to 6 disable it. Any other index leaves its
                 // state unchanged.
-                switch (pu.SelectedIndex)
+                switch (drpScheduleType.SelectedIndex)
                 {
                     case 0:
                     case 1:
                     case 2:
                     case 3:
-                        T0rKR.Enabled = true;
+                        startTimePicker.Enabled = true;
                         break;
                     case 4:
                     case 5:
                     case 6:
-                        T0rKR.Enabled = false;
+                        startTimePicker.Enabled = false;
                         break;
                 }
             }
@@ -711,7 +711,7 @@ namespace MailExport
             }
             else
             {
-                if (Strings.Len(Bki0lZ.Text) == 3 & char.IsNumber(e.KeyChar))
+                if (Strings.Len(txtIdleMinutes.Text) == 3 & char.IsNumber(e.KeyChar))
                     e.Handled = true;
             }
         }
@@ -725,16 +725,16 @@ namespace MailExport
             else
             {
                 // The same rule as the days box, but with a 4-character limit.
-                if (Strings.Len(pd.Text) == 4 & char.IsNumber(e.KeyChar))
+                if (Strings.Len(numWeeks.Text) == 4 & char.IsNumber(e.KeyChar))
                     e.Handled = true;
             }
         }
 
         private void cmdMonths_Click(object sender, EventArgs e)
         {
-            // The dialog is seeded with the current month selection. aI2gy is replaced only when
+            // The dialog is seeded with the current month selection. selectedMonths is replaced only when
             // the dialog returns OK, and the dialog is disposed afterwards.
-            SelectMonths objSelMonth = new SelectMonths(aI2gy);
+            SelectMonths objSelMonth = new SelectMonths(selectedMonths);
             objSelMonth.StartPosition = FormStartPosition.CenterScreen;
             objSelMonth.ShowDialog();
 
@@ -744,7 +744,7 @@ namespace MailExport
                 {
                     if (objSelMonth.DialogResult == DialogResult.OK)
                     {
-                        aI2gy = objSelMonth._selectedMonths;
+                        selectedMonths = objSelMonth._selectedMonths;
                     }
                 }
             }
@@ -756,13 +756,13 @@ namespace MailExport
 
         private void rdoDaysRadio_Click(object sender, EventArgs e)
         {
-            this.po.Enabled = pk.Checked;
+            this.numDayOfMonth.Enabled = rdoDayOfMonth.Checked;
         }
 
         private void rdoMonthRadio_Click(object sender, EventArgs e)
         {
-            this.pm.Enabled = pl.Checked;
-            this.pp.Enabled = pl.Checked;
+            this.cmbWeekOfMonth.Enabled = rdoWeekdayOfMonth.Checked;
+            this.cmbWeekday.Enabled = rdoWeekdayOfMonth.Checked;
         }
 
         private void txtMonthlyInterval_KeyPress(object sender, KeyPressEventArgs e)
@@ -774,7 +774,7 @@ namespace MailExport
             else
             {
                 // Limit of 2 characters.
-                if (Strings.Len(po.Text) == 2 & char.IsNumber(e.KeyChar))
+                if (Strings.Len(numDayOfMonth.Text) == 2 & char.IsNumber(e.KeyChar))
                     e.Handled = true;
             }
         }
@@ -788,7 +788,7 @@ namespace MailExport
             else
             {
                 // Limit of 4 characters.
-                if (Strings.Len(pr.Text) == 4 & char.IsNumber(e.KeyChar))
+                if (Strings.Len(numDays.Text) == 4 & char.IsNumber(e.KeyChar))
                     e.Handled = true;
             }
         }
@@ -807,14 +807,14 @@ namespace MailExport
                 // Cleared before CreateSchedule so that only that call can set it. When it is still false
                 // after the call, or when editing, the form closes. Otherwise a duplicate-name
                 // warning is shown and the form stays open.
-                ejuBOZ = false;
+                scheduleFailed = false;
                 // An empty query name falls back to the selected filter template.
                 if (SearchQueryName == string.Empty)
                 {
                     SearchQueryName = SelectedFilterTemplate;
                 }
 
-                if (ow.Checked == true)
+                if (rdoSchedule.Checked == true)
                 {
                     ScheduleTaskCredentials objCred = new ScheduleTaskCredentials();
                     objCred.StartPosition = FormStartPosition.CenterScreen;
@@ -827,7 +827,7 @@ namespace MailExport
                         {
                             CreateSchedule(pv.Text.Trim(), objCred.taskUser, objCred.taskPass);
 
-                            if (!ejuBOZ || isEditMode)
+                            if (!scheduleFailed || isEditMode)
                             {
                                 Close();
                             }
@@ -905,7 +905,7 @@ namespace MailExport
                         }
                         catch (Exception ex1)
                         {
-                            ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "AppDataFolderRead", ex1.Message);
+                            ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "AppDataFolderRead", ex1.Message);
 
                         }
                     }
@@ -931,13 +931,13 @@ namespace MailExport
                     }
                     catch (Exception ex)
                     {
-                        ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, "avAddressCtrl_OnButtonClick", ex.Message);
+                        ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "avAddressCtrl_OnButtonClick", ex.Message);
                     }
                 }
             }
             catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(klV7L, strFuncName, ex.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, strFuncName, ex.Message);
             }
         }
         #endregion
@@ -949,12 +949,12 @@ namespace MailExport
         /// </summary>
         private void Rdo_Everyday_CheckedChanged(object sender, EventArgs e)
         {
-            ox.Enabled = false;
+            rdoEveryNDays.Enabled = false;
         }
 
         private void Rdo_Weekday_CheckedChanged(object sender, EventArgs e)
         {
-            ox.Enabled = true;
+            rdoEveryNDays.Enabled = true;
         }
 
         #endregion
