@@ -54,7 +54,7 @@ namespace MailExport
             MailArchiver.XmlDetails xd = new XmlDetails();
 
             txtTaskName.Text = jobname;
-            vuLWdZ(ahl.SelectedIndex);
+            ShowPageBanner(wizardTabs.SelectedIndex);
             ScheduleTaskSettings scheduleSettings = new ScheduleTaskSettings();
 
             string scheduleTaskFolder = string.Empty;
@@ -239,7 +239,7 @@ namespace MailExport
             }
             else
             {
-                aF5zYZ.Checked = true;
+                rdoSameFolder.Checked = true;
             }
 
             // Any MailBoxType other than exactly "all" selects the specific-mailbox option; the
@@ -286,7 +286,7 @@ namespace MailExport
             }
             else
             {
-                ajn.Checked = true;
+                anyCondition.Checked = true;
             }
 
             // Recipients come either from the saved Recipients file or from a CSV path, never
@@ -376,7 +376,7 @@ namespace MailExport
                 txtCsv.Text = xd.CsvPath;
             }
 
-            // With no ScheduleDetails file, NkoNRZ is checked instead of loading schedule
+            // With no ScheduleDetails file, rdoRunNow is checked instead of loading schedule
             // controls.
             if (File.Exists(ScheduleDetailsFileName))
             {
@@ -388,13 +388,13 @@ namespace MailExport
             }
             else
             {
-                NkoNRZ.Checked = true;
+                rdoRunNow.Checked = true;
             }
 
 
             if (isEditMode)
             {
-                aMo4b();
+                RestoreFolderItemConditions();
             }
 
             return xd;
@@ -616,43 +616,43 @@ namespace MailExport
                     this.Close();
                 }
                 txtTaskName.Enabled = true;
-                ajm.Visible = true;
+                pnlMailboxChoice.Visible = true;
                 drpScheduleType.SelectedIndex = 0;
                 ajg.Visible = false;
-                ZLmbg.Visible = false;
+                pnlCsvRecipients.Visible = false;
                 tvExchangeStructure.Nodes.Clear();
                 ais.Visible = false;
                 // The default export folder sits under logFolder and is created here, so a fresh
                 // install has a valid target.
-                Nyma6 = string.Format(@"{0}\Mail Export\ExportedFiles", logFolder);
-                if (!Directory.Exists(Nyma6))
+                defaultExportFolder = string.Format(@"{0}\Mail Export\ExportedFiles", logFolder);
+                if (!Directory.Exists(defaultExportFolder))
                 {
-                    Directory.CreateDirectory(Nyma6);
+                    Directory.CreateDirectory(defaultExportFolder);
                 }
-                opC3AZ.Text = Nyma6;
+                opC3AZ.Text = defaultExportFolder;
 
                 // Public-folder mode changes the title, hides the mailbox selection panel, and
-                // starts folder loading at once on the aho worker.
+                // starts folder loading at once on the folderLoader worker.
                 if (exchgConnType == "publicfolders")
                 {
                     this.Text = "Export Public Folders to PST";
-                    ajm.Visible = false;
+                    pnlMailboxChoice.Visible = false;
                     ajg.Visible = true;
-                    B9Tv8Z.Checked = true;
+                    chkPublicFolders.Checked = true;
                     // The user list is fetched only when it is empty; the updater's start event
                     // sets up the progress callback.
                     if (adusers.Count == 0)
                     {
-                        iRhO3 = new ProcessStatusUpdater(false);
-                        iRhO3.ProcessStart += new ProcessStatusDialog.ProcessStartEventHandler(ProcessStatus_ProcessStart);
-                        iRhO3.StartProcess(null, "UserDetailsList", null);
+                        updater = new ProcessStatusUpdater(false);
+                        updater.ProcessStart += new ProcessStatusDialog.ProcessStartEventHandler(ProcessStatus_ProcessStart);
+                        updater.StartProcess(null, "UserDetailsList", null);
                     }
 
 
-                    AbDta.Enabled = false;
+                    btnLoadFolders.Enabled = false;
                     tvExchangeStructure.Nodes.Add("Public Folders");
                     rdoavfolders.Text = "Select specific folders from public folders list";
-                    aho.RunWorkerAsync();
+                    folderLoader.RunWorkerAsync();
                     // In a new public-folder job, PublicFolderOption is still unset here, so it
                     // falls to the specific-folders branch.
                     assignPFOptinToGui();
@@ -660,8 +660,8 @@ namespace MailExport
                 else
                 {
                     this.Text = "Export Message Folders to PST";
-                    ZLmbg.Visible = true;
-                    AbDta.Enabled = false;
+                    pnlCsvRecipients.Visible = true;
+                    btnLoadFolders.Enabled = false;
                     tvExchangeStructure.Nodes.Add("Message Folders");
                     rdoavfolders.Text = "Select specific folders from recipient mailboxes";
                 }
@@ -678,9 +678,9 @@ namespace MailExport
                     assignPFOptinToGui();
                 }
 
-                // Called last, so it sees the ahl index set by assignPFOptinToGui.
-                vuLWdZ(ahl.SelectedIndex);
-                kGm06.Enabled = false;
+                // Called last, so it sees the wizardTabs index set by assignPFOptinToGui.
+                ShowPageBanner(wizardTabs.SelectedIndex);
+                btnStopLoading.Enabled = false;
 
             }
             catch (Exception ex)
@@ -695,9 +695,9 @@ namespace MailExport
             try
             {
                 // Marquee style because the number of users is not known ahead of time.
-                iRhO3.ShowProgressBar = true;
-                iRhO3.CanCancel = true;
-                iRhO3.MarqueeStyle = true;
+                updater.ShowProgressBar = true;
+                updater.CanCancel = true;
+                updater.MarqueeStyle = true;
                 switch (e.ProcessName)
                 {
 
@@ -706,7 +706,7 @@ namespace MailExport
                         {
                             this.ProcssUpdater = new UpdateCallback(LoadUserDetailsList);
 
-                            sECc6();
+                            LoadMailboxesWithProgress();
 
                         }
                         catch (Exception ex)
@@ -725,11 +725,11 @@ namespace MailExport
 
         private void LoadUserDetailsList()
         {
-            iRhO3.OnProcessStatusUpdate("Collecting list of users...");
+            updater.OnProcessStatusUpdate("Collecting list of users...");
         }
 
         /// <summary>
-        /// Moves the public-folder options into the radio buttons and the ahl index. The indexes
+        /// Moves the public-folder options into the radio buttons and the wizardTabs index. The indexes
         /// are 2 for all folders, 1 for chosen folders, and 0 in mailbox mode.
         /// </summary>
         private void assignPFOptinToGui()
@@ -741,26 +741,26 @@ namespace MailExport
                     rdofoldertypes.Checked = true;
                     if (IncludeSubPublicFolders)
                     {
-                        ajh.Checked = true;
+                        chkPublicFoldersRecursive.Checked = true;
                     }
                     else
                     {
-                        ajh.Checked = false;
+                        chkPublicFoldersRecursive.Checked = false;
                     }
-                    ahl.SelectedIndex = 2;
-                    I5z1Z();
+                    wizardTabs.SelectedIndex = 2;
+                    ShowFolderTypesPage();
                     ais.Visible = true;
                 }
                 else
                 {
                     rdoavfolders.Checked = true;
-                    ahl.SelectedIndex = 1;
+                    wizardTabs.SelectedIndex = 1;
                     ais.Visible = false;
                 }
             }
             else
             {
-                ahl.SelectedIndex = 0;
+                wizardTabs.SelectedIndex = 0;
             }
         }
 
@@ -770,12 +770,12 @@ namespace MailExport
         /// </summary>
         private void rbSelMailboxes_CheckedChanged(object sender, EventArgs e)
         {
-            aiu.Enabled = false;
+            pnlSpecificMailboxes.Enabled = false;
             rdoavfolders.Visible = true;
             if (aiy.Checked)
             {
                 akk.Items.Clear();
-                aiu.Enabled = true;
+                pnlSpecificMailboxes.Enabled = true;
 
             }
             else
@@ -783,7 +783,7 @@ namespace MailExport
                 akk.Items.Clear();
                 rdofoldertypes.Checked = true;
                 rdoavfolders.Visible = false;
-                aiu.Enabled = false;
+                pnlSpecificMailboxes.Enabled = false;
             }
         }
 
@@ -792,19 +792,19 @@ namespace MailExport
         /// </summary>
         private void rbReadData_CheckedChanged(object sender, EventArgs e)
         {
-            aiu.Enabled = false;
+            pnlSpecificMailboxes.Enabled = false;
             rdoavfolders.Visible = true;
             if (aiy.Checked)
             {
                 akk.Items.Clear();
-                aiu.Enabled = true;
+                pnlSpecificMailboxes.Enabled = true;
             }
             else
             {
                 akk.Items.Clear();
                 rdofoldertypes.Checked = true;
                 rdoavfolders.Visible = false;
-                aiu.Enabled = false;
+                pnlSpecificMailboxes.Enabled = false;
             }
         }
 
@@ -832,7 +832,7 @@ namespace MailExport
                                 lvitem.Name = string.Format("{0}{1}", user.name, user.email);
                                 akk.Items.Add(lvitem);
                             }
-                            eDc9qZ = true;
+                            recipientsChanged = true;
                         }
                         catch (Exception ex)
                         {
@@ -876,7 +876,7 @@ namespace MailExport
                             akk.Select();
 
                         }
-                        eDc9qZ = true;
+                        recipientsChanged = true;
                     }
                     catch (Exception ex)
                     {
@@ -899,13 +899,13 @@ namespace MailExport
         }
 
         /// <summary>
-        /// aja follows the folder radio buttons: index 0 for folder types, 1 for selected folders.
+        /// folderTabs follows the folder radio buttons: index 0 for folder types, 1 for selected folders.
         /// </summary>
         private void rbFolderTypes_CheckedChanged(object sender, EventArgs e)
         {
             if (rdofoldertypes.Checked)
             {
-                aja.SelectedIndex = 0;
+                folderTabs.SelectedIndex = 0;
             }
         }
 
@@ -913,7 +913,7 @@ namespace MailExport
         {
             if (rdoavfolders.Checked)
             {
-                aja.SelectedIndex = 1;
+                folderTabs.SelectedIndex = 1;
             }
         }
 
@@ -956,9 +956,9 @@ namespace MailExport
         private void btnLoadFolders_Click(object sender, EventArgs e)
         {
             // The worker cannot run twice at once; RunWorkerAsync would throw while it is busy.
-            if (!this.aho.IsBusy)
+            if (!this.folderLoader.IsBusy)
             {
-                aho.RunWorkerAsync();
+                folderLoader.RunWorkerAsync();
             }
             else
             {

@@ -26,35 +26,35 @@ namespace MailExport
         private IContainer components;
         private FlowLayoutPanel page;
         private Label banner;
-        private TabControl ahl;
+        private TabControl wizardTabs;
         private TextBox txtTaskName;
         private RadioButton radTaskAllMailbox, aiy;
-        private Panel aiu;
+        private Panel pnlSpecificMailboxes;
         private ListView akk;
         private Button addRecipients, removeRecipients;
         private RadioButton chkRecipientSelection, txtSaveCsv;
         private TextBox txtCsv;
-        private Panel ajm, ajg, ZLmbg, ais;
+        private Panel pnlMailboxChoice, ajg, pnlCsvRecipients, ais;
         private RadioButton rdofoldertypes, rdoavfolders;
-        private TabControl aja;
-        private CheckBox B9Tv8Z, ajh, ajb, ajc, enUpqZ, ajd, aje, akq, akr, ROIMa, XtVWH, akn, ajf, NmbxF;
-        private Button AbDta;
-        private Button kGm06;
+        private TabControl folderTabs;
+        private CheckBox chkPublicFolders, chkPublicFoldersRecursive, chkAllMessageFolders, ajc, chkDrafts, ajd, chkDeletedItems, chkRecoverableItems, chkContacts, chkTasks, chkCalendar, chkOnlineArchive, chkOtherFolders, chkAllFolderTypes;
+        private Button btnLoadFolders;
+        private Button btnStopLoading;
         private Panel pnlLoading;
         private Label lblLoading;
         private TreeView tvExchangeStructure;
-        private BackgroundWorker aho;
+        private BackgroundWorker folderLoader;
         private RadioButton radIncrementalExportOption, radFullExportOption;
         private CheckBox chkCreated, chkLastModified;
         private DataGridView Nemgf, dataGridViewX2, dataGridViewX3, dataGridViewX4;
-        private ImageList aki;
-        private RadioButton radOptionAll, ajn;
+        private ImageList folderImages;
+        private RadioButton radOptionAll, anyCondition;
         private TextBox opC3AZ;
         private Button browse;
         private FolderBrowserDialog folderBrowserDialog1;
-        private RadioButton chkCreateNewExportFolder, aF5zYZ;
+        private RadioButton chkCreateNewExportFolder, rdoSameFolder;
         private Button newQuery;
-        private RadioButton NkoNRZ, raShedule;
+        private RadioButton rdoRunNow, raShedule;
         private Panel gpbSchedule;
         private ComboBox drpScheduleType;
         private DateTimePicker StartDateTimePicker;
@@ -89,7 +89,7 @@ namespace MailExport
         public string onlineUsername = string.Empty;
         public string onlinePassword = string.Empty;
         public string logFolder = string.Empty;
-        private string Nyma6 = string.Empty;
+        private string defaultExportFolder = string.Empty;
         private string SearchQueryName = string.Empty;
         private static string SelectedFilterTemplate = string.Empty;
         private string PublicFolderOption = string.Empty;
@@ -100,13 +100,13 @@ namespace MailExport
         private ExchangeService OnlineService = new ExchangeService();
         private bool isCancelled;
         // the recipients list changed
-        private bool eDc9qZ;
+        private bool recipientsChanged;
         // set when the schedule can't be saved (a task of that name stands in the scheduler)
         private bool isCredentialFolder;
         private bool isErrorWhileSavingUserDetails { get { return isCredentialFolder; } set { isCredentialFolder = value; } }
         private string strMonthNumbers = "JANUARY | FEBRUARY | MARCH | APRIL | MAY | JUNE | JULY | AUGUST | SEPTEMBER | OCTOBER | NOVEMBER | DECEMBER";
         private string monthlyScheduleMonths { get { return strMonthNumbers; } }
-        private ProcessStatusUpdater iRhO3;
+        private ProcessStatusUpdater updater;
         private UpdateCallback ProcssUpdater;
         // the log source: this window
         private string klV7L { get { return Name; } }
@@ -125,7 +125,7 @@ namespace MailExport
                 }
                 else
                 {
-                    sECc6();
+                    LoadMailboxesWithProgress();
                     foreach (ADUserDetails user in adusers)
                         mailboxes[user.Email] = user.Name;
                 }
@@ -148,26 +148,26 @@ namespace MailExport
         }
 
         /// <summary>The edited task's folder and item conditions back into the wizard.</summary>
-        private void aMo4b()
+        private void RestoreFolderItemConditions()
         {
             LoadEditFolderItemConditions();
         }
 
         /// <summary>The banner names the page shown.</summary>
-        private void vuLWdZ(int pageIndex)
+        private void ShowPageBanner(int pageIndex)
         {
-            if (pageIndex >= 0 && pageIndex < ahl.TabPages.Count)
-                banner.Text = ahl.TabPages[pageIndex].Text;
+            if (pageIndex >= 0 && pageIndex < wizardTabs.TabPages.Count)
+                banner.Text = wizardTabs.TabPages[pageIndex].Text;
         }
 
         /// <summary>All public folders chosen: the folder types' page.</summary>
-        private void I5z1Z()
+        private void ShowFolderTypesPage()
         {
-            aja.SelectedIndex = 0;
+            folderTabs.SelectedIndex = 0;
         }
 
         /// <summary>The tenant's mailboxes (once), behind the progress dialog where one runs.</summary>
-        private void sECc6()
+        private void LoadMailboxesWithProgress()
         {
             if (ProcssUpdater != null && IsHandleCreated)
                 Invoke(ProcssUpdater);
@@ -230,7 +230,7 @@ namespace MailExport
             if (ValidateFolderSelection())
             {
                 if (radTaskAllMailbox.Checked)
-                    sECc6();
+                    LoadMailboxesWithProgress();
                 StartTask();
             }
         }
@@ -240,15 +240,15 @@ namespace MailExport
             components = new Container();
             page = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoScroll = true };
             banner = new Label { AutoSize = true, Font = new Font(Font, FontStyle.Bold) };
-            ahl = new TabControl { Width = 500, Height = 24 };
+            wizardTabs = new TabControl { Width = 500, Height = 24 };
             foreach (string name in new[] { "Mailboxes", "Public folders", "All public folders" })
-                ahl.TabPages.Add(name);
+                wizardTabs.TabPages.Add(name);
             txtTaskName = new TextBox { Width = 300 };
             radTaskAllMailbox = new RadioButton { Text = "All mailboxes", Checked = true, AutoSize = true };
             aiy = new RadioButton { Text = "Specific mailboxes", AutoSize = true };
             radTaskAllMailbox.CheckedChanged += rbSelMailboxes_CheckedChanged;
             aiy.CheckedChanged += rbReadData_CheckedChanged;
-            aiu = new FlowLayoutPanel { AutoSize = true, Enabled = false };
+            pnlSpecificMailboxes = new FlowLayoutPanel { AutoSize = true, Enabled = false };
             akk = new ListView { View = View.Details, Width = 500, Height = 110, FullRowSelect = true };
             akk.Columns.Add("Name", 160);
             akk.Columns.Add("E-mail address", 220);
@@ -257,13 +257,13 @@ namespace MailExport
             addRecipients.Click += btnRecAdd_Click;
             removeRecipients = new Button { Text = "Remove", AutoSize = true };
             removeRecipients.Click += btnRecRemove_Click;
-            aiu.Controls.AddRange(new Control[] { akk, addRecipients, removeRecipients });
+            pnlSpecificMailboxes.Controls.AddRange(new Control[] { akk, addRecipients, removeRecipients });
             chkRecipientSelection = new RadioButton { Text = "Mailboxes listed here", Checked = true, AutoSize = true };
             txtSaveCsv = new RadioButton { Text = "Mailboxes of a CSV file", AutoSize = true };
             txtCsv = new TextBox { Width = 300 };
-            ajm = Row(radTaskAllMailbox, aiy);
+            pnlMailboxChoice = Row(radTaskAllMailbox, aiy);
             ajg = new Panel { Visible = false, Height = 1 };
-            ZLmbg = Row(chkRecipientSelection, txtSaveCsv, txtCsv);
+            pnlCsvRecipients = Row(chkRecipientSelection, txtSaveCsv, txtCsv);
             ais = new Panel { Visible = false, Height = 1 };
             rdofoldertypes = new RadioButton { Text = "Folder types", Checked = true, AutoSize = true };
             rdoavfolders = new RadioButton { Text = "Available folders", AutoSize = true };
@@ -271,67 +271,67 @@ namespace MailExport
             rdoavfolders.Click += rbAvailableFoldersf_Click;
             rdofoldertypes.CheckedChanged += rbFolderTypes_CheckedChanged;
             rdoavfolders.CheckedChanged += rbSelectedFld_CheckedChanged;
-            B9Tv8Z = FolderType("Public folders", "publicfolders");
-            ajh = FolderType("Public folders and subfolders", "publicfoldersrecursive");
-            ajb = FolderType("All message folders", "messagefoldersrecursive");
+            chkPublicFolders = FolderType("Public folders", "publicfolders");
+            chkPublicFoldersRecursive = FolderType("Public folders and subfolders", "publicfoldersrecursive");
+            chkAllMessageFolders = FolderType("All message folders", "messagefoldersrecursive");
             ajc = FolderType("Inbox", "inbox");
-            enUpqZ = FolderType("Drafts", "drafts");
+            chkDrafts = FolderType("Drafts", "drafts");
             ajd = FolderType("Sent items", "sentitems");
-            aje = FolderType("Deleted items", "deleteditems");
-            akq = FolderType("Recoverable items", "dumpster");
-            akr = FolderType("Contacts", "contacts");
-            ROIMa = FolderType("Tasks", "tasks");
-            XtVWH = FolderType("Calendar", "calendar");
-            akn = FolderType("Online archive", "onlinearchive");
-            ajf = FolderType("Other folders", "custom");
-            NmbxF = new CheckBox { Text = "All folder types", AutoSize = true };
-            aja = new TabControl { Width = 520, Height = 260 };
+            chkDeletedItems = FolderType("Deleted items", "deleteditems");
+            chkRecoverableItems = FolderType("Recoverable items", "dumpster");
+            chkContacts = FolderType("Contacts", "contacts");
+            chkTasks = FolderType("Tasks", "tasks");
+            chkCalendar = FolderType("Calendar", "calendar");
+            chkOnlineArchive = FolderType("Online archive", "onlinearchive");
+            chkOtherFolders = FolderType("Other folders", "custom");
+            chkAllFolderTypes = new CheckBox { Text = "All folder types", AutoSize = true };
+            folderTabs = new TabControl { Width = 520, Height = 260 };
             TabPage types = new TabPage("Folder types");
             FlowLayoutPanel typeList = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown };
-            typeList.Controls.AddRange(new Control[] { B9Tv8Z, ajh, ajb, ajc, enUpqZ, ajd, aje, akq, akr, ROIMa, XtVWH, akn, ajf, NmbxF });
+            typeList.Controls.AddRange(new Control[] { chkPublicFolders, chkPublicFoldersRecursive, chkAllMessageFolders, ajc, chkDrafts, ajd, chkDeletedItems, chkRecoverableItems, chkContacts, chkTasks, chkCalendar, chkOnlineArchive, chkOtherFolders, chkAllFolderTypes });
             types.Controls.Add(typeList);
             TabPage folders = new TabPage("Available folders");
-            AbDta = new Button { Text = "Load folders", AutoSize = true };
-            AbDta.Click += btnLoadFolders_Click;
-            kGm06 = new Button { Text = "Stop", AutoSize = true };
-            kGm06.Click += btnStop_Click;
+            btnLoadFolders = new Button { Text = "Load folders", AutoSize = true };
+            btnLoadFolders.Click += btnLoadFolders_Click;
+            btnStopLoading = new Button { Text = "Stop", AutoSize = true };
+            btnStopLoading.Click += btnStop_Click;
             pnlLoading = new Panel { Visible = false, Height = 20, Width = 480 };
             lblLoading = new Label { AutoSize = true };
             pnlLoading.Controls.Add(lblLoading);
             tvExchangeStructure = new TreeView { CheckBoxes = true, Width = 480, Height = 160 };
             tvExchangeStructure.AfterCheck += tvExchangeStructure_AfterCheck;
             FlowLayoutPanel folderList = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown };
-            folderList.Controls.AddRange(new Control[] { Row(AbDta, kGm06), pnlLoading, tvExchangeStructure });
+            folderList.Controls.AddRange(new Control[] { Row(btnLoadFolders, btnStopLoading), pnlLoading, tvExchangeStructure });
             folders.Controls.Add(folderList);
-            aja.TabPages.Add(types);
-            aja.TabPages.Add(folders);
-            aho = new BackgroundWorker { WorkerSupportsCancellation = true };
-            aho.DoWork += backgroundWorker1_DoWork;
-            aho.RunWorkerCompleted += backgroundWorker1_RunWorkerCompleted;
+            folderTabs.TabPages.Add(types);
+            folderTabs.TabPages.Add(folders);
+            folderLoader = new BackgroundWorker { WorkerSupportsCancellation = true };
+            folderLoader.DoWork += backgroundWorker1_DoWork;
+            folderLoader.RunWorkerCompleted += backgroundWorker1_RunWorkerCompleted;
             radIncrementalExportOption = new RadioButton { Text = "Basic item filter", Checked = true, AutoSize = true };
             radFullExportOption = new RadioButton { Text = "Advanced item filter", AutoSize = true };
             chkCreated = new CheckBox { Text = "Items created today", AutoSize = true };
             chkLastModified = new CheckBox { Text = "Items modified since the last run", AutoSize = true };
-            aki = new ImageList(components);
-            aki.Images.Add(new Bitmap(16, 16));
-            aki.Images.Add(new Bitmap(16, 16));
+            folderImages = new ImageList(components);
+            folderImages.Images.Add(new Bitmap(16, 16));
+            folderImages.Images.Add(new Bitmap(16, 16));
             Nemgf = ConditionGrid();
             dataGridViewX2 = ConditionGrid();
             dataGridViewX3 = ConditionGrid();
             dataGridViewX4 = ConditionGrid();
             radOptionAll = new RadioButton { Text = "All conditions", Checked = true, AutoSize = true };
-            ajn = new RadioButton { Text = "Any condition", AutoSize = true };
+            anyCondition = new RadioButton { Text = "Any condition", AutoSize = true };
             opC3AZ = new TextBox { Width = 400 };
             browse = new Button { Text = "Browse...", AutoSize = true };
             browse.Click += btnFolderBrowse_Click;
             folderBrowserDialog1 = new FolderBrowserDialog();
             chkCreateNewExportFolder = new RadioButton { Text = "A new folder for each run", AutoSize = true };
-            aF5zYZ = new RadioButton { Text = "The same folder", Checked = true, AutoSize = true };
+            rdoSameFolder = new RadioButton { Text = "The same folder", Checked = true, AutoSize = true };
             newQuery = new Button { Text = "Save filter as...", AutoSize = true };
             newQuery.Click += btnNewQuery_Click;
-            NkoNRZ = new RadioButton { Text = "Run now", Checked = true, AutoSize = true };
+            rdoRunNow = new RadioButton { Text = "Run now", Checked = true, AutoSize = true };
             raShedule = new RadioButton { Text = "Schedule", AutoSize = true };
-            NkoNRZ.CheckedChanged += raManually_CheckedChanged;
+            rdoRunNow.CheckedChanged += raManually_CheckedChanged;
             raShedule.CheckedChanged += raShedule_CheckedChanged;
             gpbSchedule = new FlowLayoutPanel { AutoSize = true, Enabled = false };
             drpScheduleType = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 160 };
@@ -378,12 +378,12 @@ namespace MailExport
             LinkLabel connector = new LinkLabel { Text = "Connector settings", AutoSize = true };
             connector.Click += btnConfigureExchServerDetails_Click;
             page.Controls.AddRange(new Control[] {
-                banner, ahl, Row(new Label { Text = "Task name:", AutoSize = true }, txtTaskName),
-                ajm, ajg, aiu, ZLmbg, ais,
-                Row(rdofoldertypes, rdoavfolders), aja,
-                Row(radIncrementalExportOption, radFullExportOption), Row(chkCreated, chkLastModified), Nemgf, dataGridViewX2, dataGridViewX3, dataGridViewX4, Row(radOptionAll, ajn), newQuery,
-                Row(new Label { Text = "Export location:", AutoSize = true }, opC3AZ, browse), Row(chkCreateNewExportFolder, aF5zYZ),
-                Row(NkoNRZ, raShedule), gpbSchedule, connector,
+                banner, wizardTabs, Row(new Label { Text = "Task name:", AutoSize = true }, txtTaskName),
+                pnlMailboxChoice, ajg, pnlSpecificMailboxes, pnlCsvRecipients, ais,
+                Row(rdofoldertypes, rdoavfolders), folderTabs,
+                Row(radIncrementalExportOption, radFullExportOption), Row(chkCreated, chkLastModified), Nemgf, dataGridViewX2, dataGridViewX3, dataGridViewX4, Row(radOptionAll, anyCondition), newQuery,
+                Row(new Label { Text = "Export location:", AutoSize = true }, opC3AZ, browse), Row(chkCreateNewExportFolder, rdoSameFolder),
+                Row(rdoRunNow, raShedule), gpbSchedule, connector,
                 Row(finish, cancel) });
             Controls.Add(page);
             AcceptButton = finish;

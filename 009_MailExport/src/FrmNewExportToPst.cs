@@ -119,19 +119,19 @@ namespace MailExport
 
                         // The folder type boxes are cleared first, so only the ids found in the
                         // saved file end up checked.
-                        B9Tv8Z.Checked = false;
-                        ajh.Checked = false;
-                        ajb.Checked = false;
+                        chkPublicFolders.Checked = false;
+                        chkPublicFoldersRecursive.Checked = false;
+                        chkAllMessageFolders.Checked = false;
                         ajc.Checked = false;
-                        enUpqZ.Checked = false;
+                        chkDrafts.Checked = false;
                         ajd.Checked = false;
-                        aje.Checked = false;
-                        NmbxF.Checked = false;
-                        akr.Checked = false;
-                        ROIMa.Checked = false;
-                        XtVWH.Checked = false;
-                        akn.Checked = false;
-                        ajf.Checked = false;
+                        chkDeletedItems.Checked = false;
+                        chkAllFolderTypes.Checked = false;
+                        chkContacts.Checked = false;
+                        chkTasks.Checked = false;
+                        chkCalendar.Checked = false;
+                        chkOnlineArchive.Checked = false;
+                        chkOtherFolders.Checked = false;
                         #endregion
 
                         // Each FolderIds entry has its own try, so an entry without a FolderId
@@ -144,15 +144,15 @@ namespace MailExport
                                 string folderId = folderEntry.Element("FolderId").Value;
                                 if (folderId == "publicfolders")
                                 {
-                                    B9Tv8Z.Checked = true;
+                                    chkPublicFolders.Checked = true;
                                 }
                                 else if (folderId == "publicfoldersrecursive")
                                 {
-                                    ajh.Checked = true;
+                                    chkPublicFoldersRecursive.Checked = true;
                                 }
                                 else if (folderId == "messagefoldersrecursive")
                                 {
-                                    ajb.Checked = true;
+                                    chkAllMessageFolders.Checked = true;
                                 }
                                 else if (folderId == "inbox")
                                 {
@@ -160,19 +160,19 @@ namespace MailExport
                                 }
                                 else if (folderId == "drafts")
                                 {
-                                    enUpqZ.Checked = true;
+                                    chkDrafts.Checked = true;
                                 }
                                 else if (folderId == "contacts")
                                 {
-                                    akr.Checked = true;
+                                    chkContacts.Checked = true;
                                 }
                                 else if (folderId == "tasks")
                                 {
-                                    ROIMa.Checked = true;
+                                    chkTasks.Checked = true;
                                 }
                                 else if (folderId == "calendar")
                                 {
-                                    XtVWH.Checked = true;
+                                    chkCalendar.Checked = true;
                                 }
                                 else if (folderId == "sentitems")
                                 {
@@ -180,19 +180,19 @@ namespace MailExport
                                 }
                                 else if (folderId == "deleteditems")
                                 {
-                                    aje.Checked = true;
+                                    chkDeletedItems.Checked = true;
                                 }
                                 else if (folderId == "dumpster")
                                 {
-                                    akq.Checked = true;
+                                    chkRecoverableItems.Checked = true;
                                 }
                                 else if (folderId == "onlinearchive")
                                 {
-                                    akn.Checked = true;
+                                    chkOnlineArchive.Checked = true;
                                 }
                                 else if (folderId == "custom")
                                 {
-                                    ajf.Checked = true;
+                                    chkOtherFolders.Checked = true;
                                 }
                             }
                             catch (Exception ex)
@@ -246,8 +246,8 @@ namespace MailExport
                                             {
                                                 // The cells are added in column order: property,
                                                 // condition, value, exclude flag, then the image at
-                                                // index 1 of aki.
-                                                int newRowIdx_P1 = Nemgf.Rows.Add(propertyName, conditionName, value, isExclude, aki.Images[1]);
+                                                // index 1 of folderImages.
+                                                int newRowIdx_P1 = Nemgf.Rows.Add(propertyName, conditionName, value, isExclude, folderImages.Images[1]);
                                                 Nemgf.Rows[newRowIdx_P1].Tag = key;
                                             }
                                             break;
@@ -256,7 +256,7 @@ namespace MailExport
                                             drcheckSndritem = dataGridViewX2.Rows.Cast<System.Windows.Forms.DataGridViewRow>().Where(x => x.Tag == key);
                                             if (drcheckSndritem.ToList().Count == 0)
                                             {
-                                                int newRowIdx_P2 = dataGridViewX2.Rows.Add(propertyName, conditionName, value, isExclude, aki.Images[1]);
+                                                int newRowIdx_P2 = dataGridViewX2.Rows.Add(propertyName, conditionName, value, isExclude, folderImages.Images[1]);
                                                 dataGridViewX2.Rows[newRowIdx_P2].Tag = key;
                                             }
                                             break;
@@ -266,7 +266,7 @@ namespace MailExport
                                             drcheckBodyItem = dataGridViewX3.Rows.Cast<System.Windows.Forms.DataGridViewRow>().Where(x => x.Tag == key);
                                             if (drcheckBodyItem.ToList().Count == 0)
                                             {
-                                                int newRowIdx_P3 = dataGridViewX3.Rows.Add(propertyName, conditionName, value, isExclude, aki.Images[1]);
+                                                int newRowIdx_P3 = dataGridViewX3.Rows.Add(propertyName, conditionName, value, isExclude, folderImages.Images[1]);
                                                 dataGridViewX3.Rows[newRowIdx_P3].Tag = key;
                                             }
                                             break;
@@ -278,7 +278,7 @@ namespace MailExport
                                             drcheckCategoriesItem = dataGridViewX4.Rows.Cast<System.Windows.Forms.DataGridViewRow>().Where(x => x.Tag == key);
                                             if (drcheckCategoriesItem.ToList().Count == 0)
                                             {
-                                                int newRowIdx_P4 = dataGridViewX4.Rows.Add(propertyName, conditionName, value, isExclude, aki.Images[1]);
+                                                int newRowIdx_P4 = dataGridViewX4.Rows.Add(propertyName, conditionName, value, isExclude, folderImages.Images[1]);
                                                 dataGridViewX4.Rows[newRowIdx_P4].Tag = key;
                                             }
                                             break;
@@ -335,69 +335,69 @@ namespace MailExport
                 // Replaced on every call, so a failed validation leaves only the current selection
                 // and nothing from earlier calls.
                 folderTypesSelected = new List<string>();
-                if (B9Tv8Z.Checked)
+                if (chkPublicFolders.Checked)
                 {
                     folderCount = folderCount + 1;
-                    folderTypesSelected.Add(B9Tv8Z.Tag.ToString());
+                    folderTypesSelected.Add(chkPublicFolders.Tag.ToString());
                 }
-                if (ajh.Checked)
+                if (chkPublicFoldersRecursive.Checked)
                 {
                     folderCount = folderCount + 1;
-                    folderTypesSelected.Add(ajh.Tag.ToString());
+                    folderTypesSelected.Add(chkPublicFoldersRecursive.Tag.ToString());
                 }
-                if (akq.Checked)
+                if (chkRecoverableItems.Checked)
                 {
                     folderCount = folderCount + 1;
-                    folderTypesSelected.Add(akq.Tag.ToString());
+                    folderTypesSelected.Add(chkRecoverableItems.Tag.ToString());
                 }
-                if (ajb.Checked)
+                if (chkAllMessageFolders.Checked)
                 {
-                    folderTypesSelected.Add(ajb.Tag.ToString());
+                    folderTypesSelected.Add(chkAllMessageFolders.Tag.ToString());
                 }
                 if (ajc.Checked)
                 {
                     folderCount = folderCount + 1;
                     folderTypesSelected.Add(ajc.Tag.ToString());
                 }
-                if (akr.Checked)
+                if (chkContacts.Checked)
                 {
                     folderCount = folderCount + 1;
-                    folderTypesSelected.Add(akr.Tag.ToString());
+                    folderTypesSelected.Add(chkContacts.Tag.ToString());
                 }
-                if (ROIMa.Checked)
+                if (chkTasks.Checked)
                 {
                     folderCount = folderCount + 1;
-                    folderTypesSelected.Add(ROIMa.Tag.ToString());
+                    folderTypesSelected.Add(chkTasks.Tag.ToString());
                 }
-                if (XtVWH.Checked)
+                if (chkCalendar.Checked)
                 {
                     folderCount = folderCount + 1;
-                    folderTypesSelected.Add(XtVWH.Tag.ToString());
+                    folderTypesSelected.Add(chkCalendar.Tag.ToString());
                 }
-                if (enUpqZ.Checked)
+                if (chkDrafts.Checked)
                 {
                     folderCount = folderCount + 1;
-                    folderTypesSelected.Add(enUpqZ.Tag.ToString());
+                    folderTypesSelected.Add(chkDrafts.Tag.ToString());
                 }
                 if (ajd.Checked)
                 {
                     folderCount = folderCount + 1;
                     folderTypesSelected.Add(ajd.Tag.ToString());
                 }
-                if (aje.Checked)
+                if (chkDeletedItems.Checked)
                 {
                     folderCount = folderCount + 1;
-                    folderTypesSelected.Add(aje.Tag.ToString());
+                    folderTypesSelected.Add(chkDeletedItems.Tag.ToString());
                 }
-                if (ajf.Checked)
+                if (chkOtherFolders.Checked)
                 {
                     folderCount = folderCount + 1;
-                    folderTypesSelected.Add(ajf.Tag.ToString());
+                    folderTypesSelected.Add(chkOtherFolders.Tag.ToString());
                 }
-                if (akn.Checked)
+                if (chkOnlineArchive.Checked)
                 {
                     folderCount = folderCount + 1;
-                    folderTypesSelected.Add(akn.Tag.ToString());
+                    folderTypesSelected.Add(chkOnlineArchive.Tag.ToString());
                 }
                 if (folderCount == 0)
                 {
@@ -405,15 +405,15 @@ namespace MailExport
                     returnVal = false;
                 }
 
-                // NmbxF is checked only when exactly ten folder types were counted, and is cleared
+                // chkAllFolderTypes is checked only when exactly ten folder types were counted, and is cleared
                 // for any other count.
                 if (folderCount == 10)
                 {
-                    NmbxF.Checked = true;
+                    chkAllFolderTypes.Checked = true;
                 }
                 else
                 {
-                    NmbxF.Checked = false;
+                    chkAllFolderTypes.Checked = false;
                 }
             }
             else if (rdoavfolders.Checked)
@@ -490,13 +490,13 @@ namespace MailExport
         #endregion
 
         /// <summary>
-        /// Keeps the aja tab in step with the chosen radio button: index 0 for folder types.
+        /// Keeps the folderTabs tab in step with the chosen radio button: index 0 for folder types.
         /// </summary>
         private void rbSelectfromEXCH_Click(object sender, EventArgs e)
         {
             if (rdofoldertypes.Checked)
             {
-                aja.SelectedIndex = 0;
+                folderTabs.SelectedIndex = 0;
             }
         }
 
@@ -507,7 +507,7 @@ namespace MailExport
         {
             if (rdoavfolders.Checked)
             {
-                aja.SelectedIndex = 1;
+                folderTabs.SelectedIndex = 1;
             }
         }
 
@@ -532,7 +532,7 @@ namespace MailExport
             try
             {
                 // If cancellation is already pending, nothing is shown or loaded.
-                if (!aho.CancellationPending)
+                if (!folderLoader.CancellationPending)
                 {
                     if (pnlLoading.InvokeRequired)
                     {
