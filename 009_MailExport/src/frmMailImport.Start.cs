@@ -166,7 +166,7 @@ namespace MailExport
         }
 
         /// <summary>The tenant's mailboxes (once).</summary>
-        private void OaM5BZ()
+        private void LoadTenantMailboxes()
         {
             if (adusers.Count == 0)
             {
@@ -175,7 +175,7 @@ namespace MailExport
         }
 
         /// <summary>The tenant's mailboxes into the list of targets.</summary>
-        private void agj()
+        private void ListTargetMailboxes()
         {
             adp.Items.Clear();
             foreach (ADUserDetails user in adusers)
@@ -183,10 +183,10 @@ namespace MailExport
         }
 
         /// <summary>The users' list, behind the progress dialog that started it.</summary>
-        private void sECc6()
+        private void LoadMailboxesWithProgress()
         {
             Invoke(ProcssUpdater);
-            OaM5BZ();
+            LoadTenantMailboxes();
         }
 
         private void loadFolders_Click(object sender, EventArgs e)
@@ -199,7 +199,7 @@ namespace MailExport
             }
             else
             {
-                OaM5BZ();
+                LoadTenantMailboxes();
                 foreach (ADUserDetails user in adusers)
                     selectedMailboxes[user.Email] = user.Name;
             }
@@ -247,7 +247,7 @@ namespace MailExport
             checkedNodes.Clear();
             CollectCheckedFolders(tvExchangeStructure.Nodes, checkedNodes);
             if (rdoAllMailboxes.Checked)
-                OaM5BZ();
+                LoadTenantMailboxes();
             Callsaveprocess();
         }
 

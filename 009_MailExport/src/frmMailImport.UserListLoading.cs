@@ -18,7 +18,7 @@ namespace MailExport
         #region backgroundWorker3_DoWork
         private void backgroundWorker3_DoWork(object sender, DoWorkEventArgs e)
         {
-            OaM5BZ();
+            LoadTenantMailboxes();
         }
         #endregion
 
@@ -29,7 +29,7 @@ namespace MailExport
             {
                 // Runs on the UI thread once the background load ends, so list and control updates
                 // here need no invoke.
-                agj();
+                ListTargetMailboxes();
                 pnlLoadingMailboxes.Visible = false;
                 if (isEditMode)
                 {
@@ -77,7 +77,7 @@ namespace MailExport
                             // The updater is assigned before the task starts, so the task sees
                             // this status routine from its first step.
                             ProcssUpdater = RunListUserDetails;
-                            sECc6();                            
+                            LoadMailboxesWithProgress();                            
                         }
                         catch (Exception ex)
                         {
