@@ -856,17 +856,17 @@ namespace MailExport
         }
 
         /// <summary>
-        /// Stores the result in the static fields anx and oUKutZ and returns that same collection.
+        /// Stores the result in the static fields authCookies and authCookieString and returns that same collection.
         /// Every call overwrites the values left by earlier calls.
         /// </summary>
         public static CookieCollection GetAuthenticatedCookies(string url)
         {
             using (ClaimsWebAuth webCookie = new ClaimsWebAuth())
             {
-                anx = webCookie.ExtractAuthCookiesFromUrl(url);
-                oUKutZ = webCookie.CookieString;
+                authCookies = webCookie.ExtractAuthCookiesFromUrl(url);
+                authCookieString = webCookie.CookieString;
             }
-            return anx;
+            return authCookies;
         }
 
         public static CookieCollection GetAuthenticatedCookies(string targetSiteUrl, string loginPageUrl, System.Windows.Forms.Form parentWindow, bool isSecondAttempt)
@@ -876,16 +876,16 @@ namespace MailExport
                 // With no parent window, the sign-in form is shown without an owner.
                 if (parentWindow == null)
                 {
-                    anx = cookieForm.Show(isSecondAttempt);
+                    authCookies = cookieForm.Show(isSecondAttempt);
                 }
                 else
                 {
-                    anx = cookieForm.Show(parentWindow, isSecondAttempt);
+                    authCookies = cookieForm.Show(parentWindow, isSecondAttempt);
                 }
 
-                oUKutZ = cookieForm.CookieString;
+                authCookieString = cookieForm.CookieString;
             }
-            return anx;
+            return authCookies;
         }
 
 
@@ -1039,8 +1039,8 @@ namespace MailExport
         private void cmdMonths_Click(object sender, EventArgs e)
         {
             // The dialog is shown before the using block starts. It is disposed only after its
-            // result has been read, and aI2gy changes only on OK.
-            SelectMonths objfrm = new SelectMonths(aI2gy);
+            // result has been read, and selectedMonths changes only on OK.
+            SelectMonths objfrm = new SelectMonths(selectedMonths);
             objfrm.StartPosition = FormStartPosition.CenterScreen;
             objfrm.ShowDialog();
             try
@@ -1049,7 +1049,7 @@ namespace MailExport
                 {
                     if (objfrm.DialogResult == DialogResult.OK)
                     {
-                        aI2gy = objfrm._selectedMonths;
+                        selectedMonths = objfrm._selectedMonths;
                     }
                 }
             }

@@ -50,9 +50,9 @@ namespace MailExport
             try
             {
 
-                if (anu.ToString().ToLower().Contains("oledbconnection"))
+                if (dbConnection.ToString().ToLower().Contains("oledbconnection"))
                 {
-                    OleDbConnection mdb = (OleDbConnection)anu;
+                    OleDbConnection mdb = (OleDbConnection)dbConnection;
                     string[] restrictions = { null, null, null, "TABLE" };
 
                     DataTable schemaTable = mdb.GetSchema("Tables", restrictions);
@@ -87,7 +87,7 @@ namespace MailExport
                     {
                         try
                         {
-                            MHpLPZ = (int)selmaxcmd.ExecuteScalar();
+                            sessionIndex = (int)selmaxcmd.ExecuteScalar();
                         }
 
                         catch (Exception ex)
@@ -98,9 +98,9 @@ namespace MailExport
                 }
 
 
-                else if (anu.ToString().ToLower().Contains("sqlconnection"))
+                else if (dbConnection.ToString().ToLower().Contains("sqlconnection"))
                 {
-                    SqlConnection mdf = (SqlConnection)anu;
+                    SqlConnection mdf = (SqlConnection)dbConnection;
 
                     string mkFolderIfNotExistStatement = string.Format("If not exists (select name from sysobjects where name = '{0}') CREATE TABLE {1}([Display Name] nvarchar(max),[E-mail Address] nvarchar(max),[Distinguished Name] nvarchar(max),[Alias] nvarchar(max), [Identity] nvarchar(max), [ObjectType] nvarchar(max), [Recipient Type] nvarchar(max), [Session Index] int, [Current Date] datetime, [Context Login] nvarchar(max))", currentFolder, currentFolder);
 
@@ -115,7 +115,7 @@ namespace MailExport
                     {
                         try
                         {
-                            MHpLPZ = (int)selmaxcmd.ExecuteScalar();
+                            sessionIndex = (int)selmaxcmd.ExecuteScalar();
                         }
 
                         catch { }
@@ -125,7 +125,7 @@ namespace MailExport
 
                 else
                 {
-                    SQLiteConnection mdb = (SQLiteConnection)anu;
+                    SQLiteConnection mdb = (SQLiteConnection)dbConnection;
 
                     string mkFolderIfNotExistStatement = string.Format("CREATE TABLE If not exists {1}([Display Name] nvarchar,[E-mail Address] nvarchar,[Distinguished Name] nvarchar,[Alias] nvarchar, [Identity] nvarchar, [ObjectType] nvarchar, [Recipient Type] nvarchar, [Session Index] int, [Current Date] datetime, [Context Login] nvarchar)", currentFolder, currentFolder);
 
@@ -141,7 +141,7 @@ namespace MailExport
                     {
                         try
                         {
-                            MHpLPZ = int.Parse(selmaxcmd.ExecuteScalar().ToString());
+                            sessionIndex = int.Parse(selmaxcmd.ExecuteScalar().ToString());
                         }
 
                         catch { }
@@ -169,24 +169,24 @@ namespace MailExport
             {
 
                 // getting datatable from database.
-                if (anu.ToString().ToLower().Contains("sqlconnection"))
+                if (dbConnection.ToString().ToLower().Contains("sqlconnection"))
                 {
-                    SqlConnection sqlConnection = (SqlConnection)anu;
-                    anv = GetRecordsFromSql(string.Format("[dbo].[{0}]", owp0eZ), sqlConnection, "");
+                    SqlConnection sqlConnection = (SqlConnection)dbConnection;
+                    recipientRecords = GetRecordsFromSql(string.Format("[dbo].[{0}]", recipientTableName), sqlConnection, "");
                 }
 
 
-                else if (anu.ToString().ToLower().Contains("oledbconnection"))
+                else if (dbConnection.ToString().ToLower().Contains("oledbconnection"))
                 {
-                    OleDbConnection mdbConnection = (OleDbConnection)anu;
+                    OleDbConnection mdbConnection = (OleDbConnection)dbConnection;
 
-                    anv = GetRecordsFromMdb(string.Format("[{0}]", owp0eZ), mdbConnection, "");
+                    recipientRecords = GetRecordsFromMdb(string.Format("[{0}]", recipientTableName), mdbConnection, "");
                 }
 
                 else
                 {
-                    SQLiteConnection mdbConnection = (SQLiteConnection)anu;
-                    anv = GetRecordsFromMdbsqlite(string.Format("[{0}]", owp0eZ), mdbConnection, "");
+                    SQLiteConnection mdbConnection = (SQLiteConnection)dbConnection;
+                    recipientRecords = GetRecordsFromMdbsqlite(string.Format("[{0}]", recipientTableName), mdbConnection, "");
                 }
 
                 EnumerateRecipients();
@@ -206,7 +206,7 @@ namespace MailExport
             try
             {
 
-                if (anv.Rows.Count == 0)
+                if (recipientRecords.Rows.Count == 0)
                 {
                     DataTable impgetValueDT = new DataTable();
 
@@ -297,7 +297,7 @@ namespace MailExport
                                             newRow2["ObjectType"] = "user";
                                             newRow2["Recipient Type"] = "";
 
-                                            newRow2["Session Index"] = MHpLPZ + 1;
+                                            newRow2["Session Index"] = sessionIndex + 1;
                                             newRow2["Current Date"] = ConvertValueToDBType(dt.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
 
                                             newRow2["Context Login"] = Environment.UserDomainName + "\\" + Environment.UserName;
@@ -312,9 +312,9 @@ namespace MailExport
                             if (impgetValueDT.Rows.Count > 0)
                             {
 
-                                if (anu.ToString().ToLower().Contains("sqlconnection"))
+                                if (dbConnection.ToString().ToLower().Contains("sqlconnection"))
                                 {
-                                    SqlConnection sqlConnection = (SqlConnection)anu;
+                                    SqlConnection sqlConnection = (SqlConnection)dbConnection;
 
                                     try
                                     {
@@ -327,16 +327,16 @@ namespace MailExport
                                     {
                                         bulkCopy.BatchSize = 100;
                                         bulkCopy.BulkCopyTimeout = 0;
-                                        bulkCopy.DestinationTableName = owp0eZ;
+                                        bulkCopy.DestinationTableName = recipientTableName;
                                         bulkCopy.WriteToServer(impgetValueDT);
                                     }
 
-                                    anv = GetRecordsFromSql(string.Format("[dbo].[{0}]", owp0eZ), sqlConnection, "");
+                                    recipientRecords = GetRecordsFromSql(string.Format("[dbo].[{0}]", recipientTableName), sqlConnection, "");
 
                                 }
-                                else if (anu.ToString().ToLower().Contains("oledbconnection"))
+                                else if (dbConnection.ToString().ToLower().Contains("oledbconnection"))
                                 {
-                                    OleDbConnection mdbConnection = (OleDbConnection)anu;
+                                    OleDbConnection mdbConnection = (OleDbConnection)dbConnection;
 
                                     try
                                     {
@@ -350,7 +350,7 @@ namespace MailExport
                                         try
                                         {
                                             StringBuilder strInsert = new StringBuilder();
-                                            strInsert.Append(string.Format("INSERT INTO [{0}] ", owp0eZ));
+                                            strInsert.Append(string.Format("INSERT INTO [{0}] ", recipientTableName));
                                             strInsert.Append("(");
 
                                             foreach (DataColumn col in impgetValueDT.Columns)
@@ -407,13 +407,13 @@ namespace MailExport
                                         }
                                     }
 
-                                    anv = GetRecordsFromMdb(owp0eZ, mdbConnection, "");
+                                    recipientRecords = GetRecordsFromMdb(recipientTableName, mdbConnection, "");
 
                                 }
 
                                 else
                                 {
-                                    SQLiteConnection mdbConnection = (SQLiteConnection)anu;
+                                    SQLiteConnection mdbConnection = (SQLiteConnection)dbConnection;
 
                                     try
                                     {
@@ -427,7 +427,7 @@ namespace MailExport
                                         try
                                         {
                                             StringBuilder strInsert = new StringBuilder();
-                                            strInsert.Append(string.Format("INSERT INTO [{0}] ", owp0eZ));
+                                            strInsert.Append(string.Format("INSERT INTO [{0}] ", recipientTableName));
                                             strInsert.Append("(");
 
                                             foreach (DataColumn col in impgetValueDT.Columns)
@@ -484,7 +484,7 @@ namespace MailExport
                                         }
                                     }
 
-                                    anv = GetRecordsFromMdbsqlite(owp0eZ, mdbConnection, "");
+                                    recipientRecords = GetRecordsFromMdbsqlite(recipientTableName, mdbConnection, "");
 
                                 }
                             }
@@ -523,29 +523,29 @@ namespace MailExport
 
                 int count = 1;
 
-                foreach (DataRow sourcefolderval in anv.Rows)
+                foreach (DataRow sourcefolderval in recipientRecords.Rows)
                 {
                     try
                     {
 
                         if (sourcefolderval[5].ToString().ToUpper()!="GROUP")
                         {
-                        anw = new ListViewItem(sourcefolderval[0].ToString());
-                        anw.SubItems.Add(sourcefolderval[1].ToString());
-                        anw.SubItems.Add(sourcefolderval[5].ToString().ToUpper());
-                        anw.SubItems.Add(sourcefolderval[2].ToString().ToUpper());
-                        anw.SubItems.Add(sourcefolderval[3].ToString().ToUpper());
-                        anw.SubItems.Add(sourcefolderval[4].ToString().ToUpper());
+                        recipientItem = new ListViewItem(sourcefolderval[0].ToString());
+                        recipientItem.SubItems.Add(sourcefolderval[1].ToString());
+                        recipientItem.SubItems.Add(sourcefolderval[5].ToString().ToUpper());
+                        recipientItem.SubItems.Add(sourcefolderval[2].ToString().ToUpper());
+                        recipientItem.SubItems.Add(sourcefolderval[3].ToString().ToUpper());
+                        recipientItem.SubItems.Add(sourcefolderval[4].ToString().ToUpper());
                         if (InvokeRequired)
                         {
                             Invoke(new MethodInvoker(() =>
                             {
-                                lvw_users.Items.Add(anw);
+                                lvw_users.Items.Add(recipientItem);
                             }));
                         }
                         else
                         {
-                            lvw_users.Items.Add(anw);
+                            lvw_users.Items.Add(recipientItem);
                         }
 
                         count++;

@@ -80,7 +80,7 @@ namespace MailExport
                         if (string.IsNullOrEmpty(daysSelected))
                         {
                             MessageBox.Show("Invalid Weekly task. Ensure one or more weeks are selected.", "Weekly Selection", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                            ejuBOZ = true;
+                            scheduleFailed = true;
                             return;
                         }
                         else
@@ -96,15 +96,15 @@ namespace MailExport
                         newTrigger.StartDateTime = dt_start.Value;
                         // The month list is read from a field filled elsewhere on the form, not
                         // from a control. An empty value shows the warning and returns without saving.
-                        if (string.IsNullOrEmpty(aI2gy))
+                        if (string.IsNullOrEmpty(selectedMonths))
                         {
                             MessageBox.Show("Invalid monthly task. Ensure one or more months are selected.", "Monthly Task", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                            ejuBOZ = true;
+                            scheduleFailed = true;
                             return;
                         }
                         else
                         {
-                            newTrigger.SelectedMonths = aI2gy;
+                            newTrigger.SelectedMonths = selectedMonths;
                         }
 
                         break;
@@ -164,7 +164,7 @@ namespace MailExport
                 }
                 catch (Exception er)
                 {
-                    ejuBOZ = true;
+                    scheduleFailed = true;
                     ErrorLog.ActiveErrorLogWriter.WriteToLog("ScheduleCreation", "CreateSchedule", er.Message);
                 }
             }
@@ -191,7 +191,7 @@ namespace MailExport
                     progress_bar.Visible = true;
                     // Both lists are cleared before the reload so stale rows and users don't
                     // remain next to the new ones.
-                    anv.Rows.Clear();
+                    recipientRecords.Rows.Clear();
                     lvw_users.Items.Clear();
                     progress_bar.Style = ProgressBarStyle.Marquee;
                     btn_next.Enabled = false;
@@ -311,9 +311,9 @@ namespace MailExport
         {
             try
             {
-                iRhO3.ShowProgressBar = true;
-                iRhO3.CanCancel = true;
-                iRhO3.MarqueeStyle = true;
+                statusUpdater.ShowProgressBar = true;
+                statusUpdater.CanCancel = true;
+                statusUpdater.MarqueeStyle = true;
                 switch (e.ProcessName)
                 {
                     case "GetOneDriveContents":
@@ -323,7 +323,7 @@ namespace MailExport
                             // updates have a message to show.
                             ProcssUpdater = () =>
                             {
-                                iRhO3.OnProcessStatusUpdate("Loading OneDrive contents...");
+                                statusUpdater.OnProcessStatusUpdate("Loading OneDrive contents...");
                             };
                             AddSelectedUserstoTreeview(string.Empty);
                             // Saved selections are reapplied only after the user nodes exist;
@@ -478,11 +478,11 @@ namespace MailExport
         {
             // Both controls are first reset to the default state, then swapped when the
             // incremental option is checked. This keeps exactly one of them enabled.
-            aqd.Enabled = false;
+            btnPickSpecificOD.Enabled = false;
             cmb_specificOD.Enabled = true;
             if (radSelectedUsers.Checked)
             {
-                aqd.Enabled = true;
+                btnPickSpecificOD.Enabled = true;
                 cmb_specificOD.Enabled = false;
             }
         }

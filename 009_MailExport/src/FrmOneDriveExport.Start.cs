@@ -20,7 +20,7 @@ namespace MailExport
     public partial class FrmOneDriveExport : Form
     {
         private Label lblLoaded, lblNofolder, PIyE1;
-        private Button aqd;
+        private Button btnPickSpecificOD;
         private RadioButton rbspecify;
         private TextBox txtspecify;
 
@@ -36,20 +36,18 @@ namespace MailExport
         private TextBox opC3AZ { get { return txt_brwseFolder; } }
         private TextBox txtExportFolder { get { return txt_brwseFolder; } }
         private TreeView tvRootFolders { get { return trvw_clientUsers; } }
-        private ProcessStatusUpdater iRhO3 { get { return statusUpdater; } set { statusUpdater = value; } }
 
         // the state the pieces share
-        private object anu;
-        private string owp0eZ = string.Empty;
-        private System.Data.DataTable anv = new System.Data.DataTable();
-        private ListViewItem anw;
-        private int MHpLPZ;
-        private bool ejuBOZ;
-        private string aI2gy = "JANUARY | FEBRUARY | MARCH | APRIL | MAY | JUNE | JULY | AUGUST | SEPTEMBER | OCTOBER | NOVEMBER | DECEMBER";
-        // the tenant's SharePoint admin site, kept with each user node and as the task's RunAs
-        private int SL0CyZ;
-        private static System.Net.CookieCollection anx;
-        private static string oUKutZ = string.Empty;
+        private object dbConnection;
+        private string recipientTableName = string.Empty;
+        private System.Data.DataTable recipientRecords = new System.Data.DataTable();
+        private ListViewItem recipientItem;
+        private int sessionIndex;
+        private bool scheduleFailed;
+        private string selectedMonths = "JANUARY | FEBRUARY | MARCH | APRIL | MAY | JUNE | JULY | AUGUST | SEPTEMBER | OCTOBER | NOVEMBER | DECEMBER";
+        private int saveMetadataOption;
+        private static System.Net.CookieCollection authCookies;
+        private static string authCookieString = string.Empty;
         private int OfficeVersion { get { return Valuestore.UseMFA ? 1 : 0; } }
         private int authenticationType { get { return OfficeVersion; } }
         private string CurrentLogFile { get { return className; } }
@@ -133,8 +131,8 @@ namespace MailExport
             pnl_oneDriveOption = Row(lbl_oneDriveOption, radSelectedUsers, raduseMyOD);
             lbl_specificOD = new Label { Text = "Address:", AutoSize = true };
             cmb_specificOD = new ComboBox { Width = 360, Enabled = false };
-            aqd = new Button { Text = "...", AutoSize = true };
-            pnl_specificOD = Row(lbl_specificOD, cmb_specificOD, aqd);
+            btnPickSpecificOD = new Button { Text = "...", AutoSize = true };
+            pnl_specificOD = Row(lbl_specificOD, cmb_specificOD, btnPickSpecificOD);
             pnl_users = Page(Row(lbl_userFilter, txt_userFilter, btn_filterUsers, btn_loadUsers), progress_bar, lvw_users, lbl_filterHint, pnl_oneDriveOption, pnl_specificOD);
 
             // folders: the users' OneDrive libraries and folders

@@ -279,7 +279,7 @@ namespace MailExport
                 // Cleared before CreateScheduledTask so that a stale value from an earlier attempt
                 // cannot report a duplicate. The scheduling call is expected to set it when the
                 // name is already taken.
-                ejuBOZ = false;
+                scheduleFailed = false;
                 if (rbtn_scheduleTask.Checked)
                 {
                     ScheduleTaskCredentials credentialsForm = new ScheduleTaskCredentials();
@@ -294,7 +294,7 @@ namespace MailExport
                             // In edit mode the form closes even when the name already exists,
                             // because the existing scheduler entry belongs to the task being
                             // edited.
-                            if (!ejuBOZ || isEditMode)
+                            if (!scheduleFailed || isEditMode)
                             {
                                 Close();
                             }
@@ -507,7 +507,7 @@ namespace MailExport
                     }
                     // Stored as a boolean derived from the numeric option, so only a value of 1
                     // saves metadata.
-                    taskRow["SaveMetadata"] = SL0CyZ == 1;
+                    taskRow["SaveMetadata"] = saveMetadataOption == 1;
                     try
                     {
                         taskRow["SelectedTaskType"] = "OneDrive Export";
@@ -859,9 +859,9 @@ namespace MailExport
             // The SQL settings are read from the folder returned by getLogFOlder. When that lookup
             // fails and returns an empty string, the path becomes relative to the current
             // directory.
-            anu = databaseSettings.GetSqlServerSettingsFromXML(settingsFile, ref authenticationType, ref serverName, ref userName, ref password, ref databaseType, Valuestore.TenantName);
-            owp0eZ = "Cache_User_Mailbox";
-            CreateRecipientTable(owp0eZ);
+            dbConnection = databaseSettings.GetSqlServerSettingsFromXML(settingsFile, ref authenticationType, ref serverName, ref userName, ref password, ref databaseType, Valuestore.TenantName);
+            recipientTableName = "Cache_User_Mailbox";
+            CreateRecipientTable(recipientTableName);
         }
     }
 

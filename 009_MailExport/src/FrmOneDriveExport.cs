@@ -140,6 +140,7 @@ namespace MailExport
         private string str_MonthNames = "JANUARY | FEBRUARY | MARCH | APRIL | MAY | JUNE | JULY | AUGUST | SEPTEMBER | OCTOBER | NOVEMBER | DECEMBER";
 
         private string _exportLocation = string.Empty;
+        // the tenant's SharePoint admin site, kept with each user node and as the task's RunAs
         private string spTenantURL = string.Empty;
 
         List<string> termList = new List<string>();
