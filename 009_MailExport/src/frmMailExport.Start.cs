@@ -101,7 +101,6 @@ namespace MailExport
         // set when the schedule can't be saved (a task of that name stands in the scheduler)
         private bool scheduleFailed;
         private string selectedMonths = "JANUARY | FEBRUARY | MARCH | APRIL | MAY | JUNE | JULY | AUGUST | SEPTEMBER | OCTOBER | NOVEMBER | DECEMBER";
-        // the log source of the schedule code: this window
 
         /// <summary>
         /// A new task (empty name) or the task to edit; "messagefolders" or "publicfolders".
