@@ -30,11 +30,11 @@ namespace MailboxPermission
         {
             try
             {
-                // The provider is chosen from the text of fo.ToString(). OLE DB is tested first,
+                // The provider is chosen from the text of DBConnectionString.ToString(). OLE DB is tested first,
                 // then SQL Server, and anything else is cast to a SQLite connection.
-                if (fo.ToString().ToLower().Contains("oledbconnection"))
+                if (DBConnectionString.ToString().ToLower().Contains("oledbconnection"))
                 {
-                    OleDb.OleDbConnection conn = (OleDb.OleDbConnection)fo;
+                    OleDb.OleDbConnection conn = (OleDb.OleDbConnection)DBConnectionString;
                     try
                     {
                         // A failed Open is ignored, so a connection that is already open can be
@@ -92,13 +92,13 @@ namespace MailboxPermission
                         }
                     }
                     // On an empty table MAX returns DBNull, so the cast throws. The error is
-                    // logged and MHpLPZ keeps whatever value it had before.
+                    // logged and LoadCount keeps whatever value it had before.
                     using (OleDb.OleDbCommand cmd = new OleDb.OleDbCommand(string.Format(@"SELECT Max([Session Index]) FROM [{0}]", tableName), conn))
                     {
                         try
                         {
                             //check the already existing session index                            
-                            MHpLPZ = (int)cmd.ExecuteScalar();
+                            LoadCount = (int)cmd.ExecuteScalar();
                         }
                         catch (Exception ex)
                         {
@@ -110,8 +110,8 @@ namespace MailboxPermission
                     {
                         try
                         {
-                            // As above, an empty table leaves kqIef unchanged.
-                            kqIef = (DateTime)cmd.ExecuteScalar();
+                            // As above, an empty table leaves lastFetchTime unchanged.
+                            lastFetchTime = (DateTime)cmd.ExecuteScalar();
                         }
                         catch (Exception ex)
                         {
@@ -120,9 +120,9 @@ namespace MailboxPermission
                     }
 
                 }
-                else if (fo.ToString().ToLower().Contains("sqlconnection"))
+                else if (DBConnectionString.ToString().ToLower().Contains("sqlconnection"))
                 {
-                    System.Data.SqlClient.SqlConnection conn = (System.Data.SqlClient.SqlConnection)fo;
+                    System.Data.SqlClient.SqlConnection conn = (System.Data.SqlClient.SqlConnection)DBConnectionString;
 
                     try
                     {
@@ -152,11 +152,11 @@ namespace MailboxPermission
                     using (System.Data.SqlClient.SqlCommand cmd = new System.Data.SqlClient.SqlCommand(string.Format(@"SELECT Max([Session Index]) FROM [dbo].[{0}]", tableName), conn))
                     {
                         // Errors from this branch's MAX queries are discarded without logging. An
-                        // empty table leaves MHpLPZ and kqIef unchanged.
+                        // empty table leaves LoadCount and lastFetchTime unchanged.
                         try
                         {
                             //check the already existing session index
-                            MHpLPZ = (int)cmd.ExecuteScalar();
+                            LoadCount = (int)cmd.ExecuteScalar();
                         }
                         catch
                         {
@@ -167,7 +167,7 @@ namespace MailboxPermission
                     {
                         try
                         {
-                            kqIef = (DateTime)cmd.ExecuteScalar();
+                            lastFetchTime = (DateTime)cmd.ExecuteScalar();
                         }
                         catch
                         {
@@ -176,7 +176,7 @@ namespace MailboxPermission
                 }
                 else
                 {
-                    SQLite.SQLiteConnection conn = (SQLite.SQLiteConnection)fo;
+                    SQLite.SQLiteConnection conn = (SQLite.SQLiteConnection)DBConnectionString;
                     string strTableQuery = string.Empty;
                     try
                     {
@@ -224,7 +224,7 @@ namespace MailboxPermission
                         try
                         {
                             //check the already existing session index                            
-                            MHpLPZ = int.Parse(cmd.ExecuteScalar().ToString());
+                            LoadCount = int.Parse(cmd.ExecuteScalar().ToString());
                         }
                         catch (Exception ex)
                         {
@@ -236,9 +236,9 @@ namespace MailboxPermission
                         try
                         {
                             // The stored Current Date text must parse with DateTime.Parse under
-                            // the current culture. Otherwise the error is logged and kqIef is left
+                            // the current culture. Otherwise the error is logged and lastFetchTime is left
                             // as it was.
-                            kqIef = DateTime.Parse(cmd.ExecuteScalar().ToString());
+                            lastFetchTime = DateTime.Parse(cmd.ExecuteScalar().ToString());
                         }
                         catch (Exception ex)
                         {
@@ -248,11 +248,11 @@ namespace MailboxPermission
                 }
 
                 // The label is updated on the UI thread because this method may run off it. Invoke
-                // blocks until the update is done. If no date was read, kqIef's existing value is
+                // blocks until the update is done. If no date was read, lastFetchTime's existing value is
                 // shown.
                 this.Dispatcher.Invoke((Action)(() =>
                 {
-                    MYQIOZ.Content = kqIef.ToString();
+                    MYQIOZ.Content = lastFetchTime.ToString();
                 }));
             }
             catch (Exception ex)

@@ -537,7 +537,7 @@ namespace MailboxPermission
                 {
                     bool isLoading = false;
                     go.Visibility = Visibility.Collapsed;
-                    owp0eZ = "Cache_UserAttributeMailbox";
+                    cacheTableName = "Cache_UserAttributeMailbox";
                     GetCacheData();
                     // An empty cache starts a background load. Filtering then runs only when
                     // cached rows already exist, so the two branches never run together.
@@ -582,7 +582,7 @@ namespace MailboxPermission
         #region Functions        
         private void FetchSelection()
         {
-            owp0eZ = "Cache_GroupUsers";
+            cacheTableName = "Cache_GroupUsers";
             GetCacheData();
         }       
        
@@ -600,9 +600,9 @@ namespace MailboxPermission
             }
             vywucZ.IsEnabled = true;
             gq.Visibility = Visibility.Collapsed;
-            fx.IsEnabled = true;
+            btnRefreshGrp.IsEnabled = true;
             ff2ZC.IsEnabled = true;
-            u2vSj.IsEnabled = true;
+            btnSearch.IsEnabled = true;
             NmbxF.IsEnabled = true;
             TpQEQ.IsIndeterminate = false;
             k3hrq.Visibility = Visibility.Visible;

@@ -343,7 +343,7 @@ namespace MailboxPermission
                 {
                     bool loaddata = false;
                     go.Visibility = Visibility.Collapsed;
-                     owp0eZ = "Cache_AllGroups";
+                     cacheTableName = "Cache_AllGroups";
                     GetCacheData();
                     // An empty cache starts a background load, and loaddata stops the cached-copy
                     // branch below from also running.

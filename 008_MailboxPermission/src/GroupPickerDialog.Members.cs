@@ -27,7 +27,7 @@ namespace MailboxPermission
     public partial class GroupPickerDialog
     {
         public static string ModuleName = "GroupPickerDialog";
-        string owp0eZ = string.Empty;
+        string cacheTableName = string.Empty;
         string cachetable = "Cache_AllGroups";
         string strTableName = string.Empty;
         /// <summary>The rows of the source being listed.</summary>
@@ -37,22 +37,17 @@ namespace MailboxPermission
         List<UsersInformation> fs = new List<UsersInformation>();
         List<GroupsInformation> ft = new List<GroupsInformation>();
         FetchLicense fu = new FetchLicense();
-        DateTime kqIef = DateTime.Now;
+        DateTime lastFetchTime = DateTime.Now;
         object curDTValue;
         bool isEnumerate;
         List<ListviewCol> ListViewItemCollection = new List<ListviewCol>();
         Dictionary<string, int> memberCounts = new Dictionary<string, int>();
 
-        /// <summary>The report database connection, the cache session and controls under the names the pieces use.</summary>
-        object fo { get { return DBConnectionString; } set { DBConnectionString = value; } }
-        object cn { get { return DBConnectionString; } set { DBConnectionString = value; } }
-        int MHpLPZ { get { return LoadCount; } set { LoadCount = value; } }
+        /// <summary>The cache session and controls under the names the pieces use.</summary>
         int pid { get { return LoadCount; } }
         ListBox vywucZ { get { return listGroup; } }
         ListView SearchResultGrp { get { return BqNJQ; } }
         Button ff2ZC { get { return LbtnAdd; } }
-        Button u2vSj { get { return btnSearch; } }
-        Button fx { get { return btnRefreshGrp; } }
 
         /// <summary>The groups found by attributes, bound once all are added.</summary>
         class Listviewcollection1
@@ -99,14 +94,14 @@ namespace MailboxPermission
             StoreQueryResult("Cache_GroupUsers");
         }
 
-        /// <summary>The rows of the cache table being listed (owp0eZ).</summary>
+        /// <summary>The rows of the cache table being listed (cacheTableName).</summary>
         private void GetCacheData()
         {
             try
             {
                 GetCacheConnectionSettings();
-                StoreQueryResult(owp0eZ);
-                fp = ReadCache(owp0eZ);
+                StoreQueryResult(cacheTableName);
+                fp = ReadCache(cacheTableName);
             }
             catch (Exception ex)
             {

@@ -28,7 +28,7 @@ namespace MailboxPermission
         #region
         /// <summary>
         /// Builds the column set of dt, fills it from Microsoft Graph only when ds holds no cached
-        /// rows, writes the rows to the cache table for whichever connection type cn is, then
+        /// rows, writes the rows to the cache table for whichever connection type DBConnectionString is, then
         /// reloads ds from that table and shows the collection time. Every failure is logged and
         /// swallowed, so the caller always returns normally.
         /// </summary>
@@ -332,9 +332,9 @@ namespace MailboxPermission
                 // or because Graph returned no usable rows.
                 if (dt.Rows.Count > 0)
                 {
-                    if (cn.ToString().ToLower().Contains("sqlconnection"))
+                    if (DBConnectionString.ToString().ToLower().Contains("sqlconnection"))
                     {
-                        SqlConnection conn = (SqlConnection)cn;
+                        SqlConnection conn = (SqlConnection)DBConnectionString;
                         // Open failures are ignored so that an already open connection can be
                         // reused. A closed connection then fails at the first write.
                         try { conn.Open(); }
@@ -363,9 +363,9 @@ namespace MailboxPermission
                         // the table holds rather than dt itself.
                         ds = getRecordsFromSql(string.Format("[dbo].[{0}]", strTableName), conn, "");
                     }
-                    else if (cn.ToString().ToLower().Contains("oledbconnection"))
+                    else if (DBConnectionString.ToString().ToLower().Contains("oledbconnection"))
                     {
-                        OleDbConnection conn = (OleDbConnection)cn;
+                        OleDbConnection conn = (OleDbConnection)DBConnectionString;
                         try { conn.Open(); }
                         catch { }
                         foreach (DataRow drRow in dt.Rows)
@@ -437,7 +437,7 @@ namespace MailboxPermission
                     }
                     else
                     {
-                        SQLiteConnection conn = (SQLiteConnection)cn;
+                        SQLiteConnection conn = (SQLiteConnection)DBConnectionString;
                         try { conn.Open(); }
                         catch { }
                         // All SQLite inserts share one transaction that is committed once at the
