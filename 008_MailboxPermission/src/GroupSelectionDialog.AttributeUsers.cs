@@ -25,7 +25,7 @@ namespace MailboxPermission
         /// <param name="e"></param>
         private void AttributeUsers_MouseUp(object sender, RoutedEventArgs e)
         {
-            dO3UpZ.Visibility = Visibility.Collapsed;
+            users.Visibility = Visibility.Collapsed;
             
             UserAttributesDialog lstBox = new UserAttributesDialog();
             // The licence fetch runs only when no organisation licences are held yet. Its results
@@ -75,12 +75,12 @@ namespace MailboxPermission
             // This clears the bound source before any new data arrives, so stale rows are not
             // shown.
             this.Dispatcher.Invoke(new Action(() =>
-            jo.ItemsSource = null));
+            lstGrps.ItemsSource = null));
             if (UserAttributesDialog.itemmappingList != null && 
                 UserAttributesDialog.itemmappingList.mappingDetails.Count > 0)
             {
                 bool refreshView = false;
-                owp0eZ = "Cache_UserAttributeMailbox";
+                cacheTableName = "Cache_UserAttributeMailbox";
                 CreateDataTable();
 
                 // Cached rows are cleared only while the refresh flag is still false. The flag is
@@ -98,7 +98,7 @@ namespace MailboxPermission
                 if (jf.Rows.Count == 0)
                 {
                     GenerateDataTable();
-                    dO3UpZ.Visibility = Visibility.Collapsed;
+                    users.Visibility = Visibility.Collapsed;
                     refreshView = true;
                     ji = new System.ComponentModel.BackgroundWorker();
                     ji.DoWork += new System.ComponentModel.DoWorkEventHandler(bwGetUserAttributes_DoWork);

@@ -79,7 +79,7 @@ namespace MailboxPermission
                 // directly while ItemsSource is set.
                 Dispatcher.Invoke(new Action(() =>
                 {
-                    jo.ItemsSource = null;
+                    lstGrps.ItemsSource = null;
                 }));
                 if (dtbl.Rows.Count > 0)
                 {
@@ -102,7 +102,7 @@ namespace MailboxPermission
                                 datacollection.lstItem = lstItem;
                                 datacollection.lstName = lstName;
                                 datacollection.lstEmailAddr = lstEmailAddr;
-                                jo.Items.Add(datacollection);
+                                lstGrps.Items.Add(datacollection);
                             }));
                             intCount += 1;
                         }
@@ -116,16 +116,16 @@ namespace MailboxPermission
                     
                     Dispatcher.Invoke(new Action(() =>
                     {
-                        dO3UpZ.Content = string.Concat(jo.Items.Count, " user(s) found.");
+                        users.Content = string.Concat(lstGrps.Items.Count, " user(s) found.");
                     }));
                 }
                 // This runs even when no rows came back, so the label always ends up showing a
                 // count, which may be "0 user(s) found."
                 Dispatcher.Invoke(new Action(() =>
                 {
-                    dO3UpZ.Visibility = Visibility.Visible;
+                    users.Visibility = Visibility.Visible;
                     js.Visibility = Visibility.Hidden;
-                    dO3UpZ.Content = string.Concat(this.jo.Items.Count, " user(s) found.");
+                    users.Content = string.Concat(this.lstGrps.Items.Count, " user(s) found.");
                 }));
             }
             catch (Exception exp)
@@ -180,9 +180,9 @@ namespace MailboxPermission
             {
                 // This picks the same connection type by ToString as the loader does. The OLE DB
                 // path has no CREATE TABLE IF NOT EXISTS, so it checks the schema list first.
-                if (je.ToString().ToLower().Contains("oledbconnection"))
+                if (_objConn.ToString().ToLower().Contains("oledbconnection"))
                 {
-                    OleDbConnection conn = (OleDbConnection)je;
+                    OleDbConnection conn = (OleDbConnection)_objConn;
                     try
                     {
                         // Open is attempted blindly, and its failure is ignored; it throws when
@@ -235,7 +235,7 @@ namespace MailboxPermission
                         {
                             // On an empty table Max returns DBNull and the cast throws. The
                             // exception is logged, and the field keeps its previous value.
-                            MHpLPZ = (int)cmd.ExecuteScalar();
+                            sessionIndex = (int)cmd.ExecuteScalar();
                         }
                         catch (Exception exp)
                         {
@@ -246,7 +246,7 @@ namespace MailboxPermission
                     {
                         try
                         {
-                            kqIef = (DateTime)cmd.ExecuteScalar();
+                            lastFetchTime = (DateTime)cmd.ExecuteScalar();
                         }
                         catch (Exception exp)
                         {
@@ -254,9 +254,9 @@ namespace MailboxPermission
                         }
                     }
                 }
-                else if (je.ToString().ToLower().Contains("sqlconnection"))
+                else if (_objConn.ToString().ToLower().Contains("sqlconnection"))
                 {
-                    SqlConnection conn = (SqlConnection)je;
+                    SqlConnection conn = (SqlConnection)_objConn;
                     try
                     {
                         conn.Open();
@@ -284,7 +284,7 @@ namespace MailboxPermission
                         {
                             // Here and below, a failed read or cast is swallowed, so the field
                             // keeps its previous value.
-                            MHpLPZ = (int)cmd.ExecuteScalar();
+                            sessionIndex = (int)cmd.ExecuteScalar();
                         }
                         catch
                         {
@@ -294,7 +294,7 @@ namespace MailboxPermission
                     {
                         try
                         {
-                            kqIef = (DateTime)cmd.ExecuteScalar();
+                            lastFetchTime = (DateTime)cmd.ExecuteScalar();
                         }
                         catch
                         {
@@ -304,7 +304,7 @@ namespace MailboxPermission
                 else
                 {
                 
-                    SQLiteConnection conn = (SQLiteConnection)je;
+                    SQLiteConnection conn = (SQLiteConnection)_objConn;
                     try
                     {
                         conn.Open();
@@ -334,7 +334,7 @@ namespace MailboxPermission
                         {
                             // On SQLite an empty table gives a null scalar, so ToString or Parse
                             // fails. That failure is swallowed, and the earlier value stays.
-                            MHpLPZ = int.Parse(cmd.ExecuteScalar().ToString());
+                            sessionIndex = int.Parse(cmd.ExecuteScalar().ToString());
                         }
                         catch
                         {
@@ -344,7 +344,7 @@ namespace MailboxPermission
                     {
                         try
                         {
-                            kqIef = DateTime.Parse(cmd.ExecuteScalar().ToString());
+                            lastFetchTime = DateTime.Parse(cmd.ExecuteScalar().ToString());
                         }
                         catch
                         {
@@ -355,7 +355,7 @@ namespace MailboxPermission
                 // UI thread.
                 Dispatcher.Invoke(new Action(() =>
                 {
-                    MYQIOZ.Content = kqIef.ToString();
+                    MYQIOZ.Content = lastFetchTime.ToString();
                 }));
             }
             catch (Exception exp)
@@ -705,7 +705,7 @@ namespace MailboxPermission
             {
                 // CancelAsync throws when the worker does not support cancellation. That exception
                 // is swallowed so closing can continue.
-                jg.CancelAsync();
+                worker.CancelAsync();
             }
             catch (Exception)
             { }
@@ -720,7 +720,7 @@ namespace MailboxPermission
             string Tagval = chkGrp.Tag.ToString();
             // Rows are matched on the checkbox Tag against lstName, but the entries are stored
             // under MBEmailAddress with MBName as the value.
-            IEnumerable<ListviewCol> li =  from ListviewCol item in jo.Items where item.lstName == Tagval select item;
+            IEnumerable<ListviewCol> li =  from ListviewCol item in lstGrps.Items where item.lstName == Tagval select item;
             if (li.ToList().Count > 0)
             {
                 foreach (ListviewCol Val in li.ToList())
@@ -737,14 +737,14 @@ namespace MailboxPermission
             {
                 ff2ZC.IsEnabled = false;
             }
-            dO3UpZ.Content = string.Format("{0} selected of {1}.", this.UserCollection.Count, jo.Items.Count);
+            users.Content = string.Format("{0} selected of {1}.", this.UserCollection.Count, lstGrps.Items.Count);
         }
         private void checkgrp_Unchecked(object sender, RoutedEventArgs e)
         {
             System.Windows.Controls.CheckBox chkGrp = sender as System.Windows.Controls.CheckBox;
             string Tagval = chkGrp.Tag.ToString();
             IEnumerable<ListviewCol> li =
-                    from ListviewCol item in jo.Items
+                    from ListviewCol item in lstGrps.Items
                     where item.lstName == Tagval
                     select item;
             if (li.ToList().Count > 0)
@@ -764,7 +764,7 @@ namespace MailboxPermission
             {
                 ff2ZC.IsEnabled = false;
             }
-            dO3UpZ.Content = string.Format("{0} selected of {1}.", this.UserCollection.Count, jo.Items.Count);
+            users.Content = string.Format("{0} selected of {1}.", this.UserCollection.Count, lstGrps.Items.Count);
         }
         private void chkActivegroup_Checked(object sender, RoutedEventArgs e)
         {
@@ -775,9 +775,9 @@ namespace MailboxPermission
             jq.Unchecked -= new RoutedEventHandler(chkDisGrp_Unchecked);
             jq.IsChecked = false;
             jq.Unchecked += new RoutedEventHandler(chkDisGrp_Unchecked);
-            TT9v8Z.Unchecked -= new RoutedEventHandler(chkExcludeGrpAttr_Unchecked);
-            TT9v8Z.IsChecked = false;
-            TT9v8Z.Unchecked += new RoutedEventHandler(chkExcludeGrpAttr_Unchecked);
+            ExcludeGrpAttr.Unchecked -= new RoutedEventHandler(chkExcludeGrpAttr_Unchecked);
+            ExcludeGrpAttr.IsChecked = false;
+            ExcludeGrpAttr.Unchecked += new RoutedEventHandler(chkExcludeGrpAttr_Unchecked);
             // The list reloads with mail-enabled universal security groups.
             fGrpMgmt("MailUniversalSecurityGroup");
         }
@@ -787,20 +787,20 @@ namespace MailboxPermission
         }
         private void chkActivegroup_Unchecked(object sender, RoutedEventArgs e)
         {
-            jo.ItemsSource = null;
+            lstGrps.ItemsSource = null;
             jr.IsEnabled = false;
             JUjfhZ.Unchecked -= new RoutedEventHandler(chkOU_Unchecked);
             JUjfhZ.IsChecked = false;
             JUjfhZ.Unchecked += new RoutedEventHandler(chkOU_Unchecked);
-            TT9v8Z.Unchecked -= new RoutedEventHandler(chkExcludeGrpAttr_Unchecked);
-            TT9v8Z.IsChecked = false;
-            TT9v8Z.Unchecked += new RoutedEventHandler(chkExcludeGrpAttr_Unchecked);
+            ExcludeGrpAttr.Unchecked -= new RoutedEventHandler(chkExcludeGrpAttr_Unchecked);
+            ExcludeGrpAttr.IsChecked = false;
+            ExcludeGrpAttr.Unchecked += new RoutedEventHandler(chkExcludeGrpAttr_Unchecked);
             // The list reloads with mail-enabled universal distribution groups.
             fGrpMgmt("MailUniversalDistributionGroup");
         }
         private void chkDisGrp_Unchecked(object sender, RoutedEventArgs e)
         {
-            jo.ItemsSource = null;
+            lstGrps.ItemsSource = null;
             fGrpMgmt(string.Empty);
         }
         /// <summary>
@@ -809,8 +809,8 @@ namespace MailboxPermission
         /// </summary>
         private void chkOU_Checked(object sender, RoutedEventArgs e)
         {
-            jo.ItemsSource = null;
-            dO3UpZ.Visibility = Visibility.Hidden;
+            lstGrps.ItemsSource = null;
+            users.Visibility = Visibility.Hidden;
             jq.Unchecked -= new RoutedEventHandler(chkDisGrp_Unchecked);
             jq.IsChecked = false;
             jq.Unchecked += new RoutedEventHandler(chkDisGrp_Unchecked);
@@ -823,7 +823,7 @@ namespace MailboxPermission
         {
             try
             {
-                jo.ItemsSource = null;
+                lstGrps.ItemsSource = null;
                 jr.IsEnabled = false;
                 fGrpMgmt(string.Empty);
             }

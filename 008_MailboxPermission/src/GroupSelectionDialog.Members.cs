@@ -24,22 +24,17 @@ namespace MailboxPermission
     {
         public static string ModuleName = "GroupSelectionDialog";
         /// <summary>The cache table being read or written.</summary>
-        string owp0eZ = string.Empty;
-        DateTime kqIef = DateTime.Now;
-        int MHpLPZ;
+        string cacheTableName = string.Empty;
+        DateTime lastFetchTime = DateTime.Now;
+        int sessionIndex;
         /// <summary>The attribute cache's users, and the users read from it.</summary>
         DataTable jf = new DataTable();
         List<UsersInformation> jj = new List<UsersInformation>();
         BackgroundWorker ji;
         FetchLicense jk = new FetchLicense();
 
-        /// <summary>The report database connection, the group list, its count label, OK and the attributes box under the names the pieces use.</summary>
-        object je { get { return _objConn; } set { _objConn = value; } }
-        BackgroundWorker jg { get { return worker; } }
-        ListView jo { get { return lstGrps; } }
-        Label dO3UpZ { get { return users; } }
+        /// <summary>OK and the sync label under the names the pieces use.</summary>
         Button ff2ZC { get { return Select_btn; } }
-        CheckBox TT9v8Z { get { return ExcludeGrpAttr; } }
         Label MYQIOZ { get { return lblsync; } }
 
         /// <summary>Lists the cached groups of one kind (RecipientTypeDetails), all of them for none.</summary>
@@ -93,7 +88,7 @@ namespace MailboxPermission
                 short dbType;
                 _objConn = IxneVio.DashboardCollector.OpenReportDatabase(out dbType);
             }
-            InitializeTable(owp0eZ);
+            InitializeTable(cacheTableName);
             GetUsersAttributeList();
         }
 
@@ -111,11 +106,11 @@ namespace MailboxPermission
             try
             {
                 if (_objConn is SqlConnection)
-                    jf = GetRecordsFromSql(string.Format("[dbo].[{0}]", owp0eZ), (SqlConnection)_objConn, "");
+                    jf = GetRecordsFromSql(string.Format("[dbo].[{0}]", cacheTableName), (SqlConnection)_objConn, "");
                 else if (_objConn is OleDbConnection)
-                    jf = GetRecordsFromMdb(string.Format("[{0}]", owp0eZ), (OleDbConnection)_objConn, "");
+                    jf = GetRecordsFromMdb(string.Format("[{0}]", cacheTableName), (OleDbConnection)_objConn, "");
                 else if (_objConn is SQLiteConnection)
-                    jf = GetRecordsFromSLQ(string.Format("[{0}]", owp0eZ), (SQLiteConnection)_objConn, "");
+                    jf = GetRecordsFromSLQ(string.Format("[{0}]", cacheTableName), (SQLiteConnection)_objConn, "");
             }
             catch (Exception ex)
             {

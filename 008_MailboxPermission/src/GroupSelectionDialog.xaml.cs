@@ -108,9 +108,9 @@ namespace MailboxPermission
 
                 Refresh_btn.IsEnabled = false;
 
-                // owp0eZ names the cache table used by the next query and insert. It is switched
+                // cacheTableName names the cache table used by the next query and insert. It is switched
                 // to the member table during member writes.
-                owp0eZ = "Cache_AllGroups";
+                cacheTableName = "Cache_AllGroups";
                 // A new worker is created for each click, so handlers are never attached twice to
                 // the same instance.
                 worker = new BackgroundWorker();
@@ -152,12 +152,12 @@ namespace MailboxPermission
         }
 
         /// <summary>
-        /// Points owp0eZ and the connection at the member cache table. Callers that write groups
-        /// afterwards must switch owp0eZ back.
+        /// Points cacheTableName and the connection at the member cache table. Callers that write groups
+        /// afterwards must switch cacheTableName back.
         /// </summary>
         private void FetchGroupusers()
         {
-            owp0eZ = "Cache_GroupUsers";
+            cacheTableName = "Cache_GroupUsers";
 
             InitializeTable("Cache_GroupUsers");
         }
@@ -301,9 +301,9 @@ namespace MailboxPermission
                     _objConn = objdbsettings.GetSqlServerSettingsFromXML(settingsfile, ref EncryptValue, ref UserName, ref Password, ref TenantName, ref DependencyCheck, Valuestore.TenantName);
                 }
 
-                // owp0eZ must already name the cache table before this point. FetchData sets it to
+                // cacheTableName must already name the cache table before this point. FetchData sets it to
                 // "Cache_AllGroups" before starting the worker.
-                InitializeTable(owp0eZ);
+                InitializeTable(cacheTableName);
 
                 string Sql = "";
 
@@ -314,7 +314,7 @@ namespace MailboxPermission
                 if (_objConn.ToString().ToLower().Contains("sqlconnection"))
                 {
                     SqlConnection con = (SqlConnection)_objConn;
-                    Sql = "[dbo].[" + owp0eZ + "]";
+                    Sql = "[dbo].[" + cacheTableName + "]";
                     // If the query fails, the exception is logged below and dtAllUsers keeps its
                     // earlier contents. On the first run that is an empty table, which sends
                     // FetchDatafromLocal to the remote fetch.
@@ -323,13 +323,13 @@ namespace MailboxPermission
                 else if (_objConn.ToString().ToLower().Contains("oledbconnection"))
                 {
                     OleDbConnection con = (OleDbConnection)_objConn;
-                    Sql = "[" + owp0eZ + "]";
+                    Sql = "[" + cacheTableName + "]";
                     dtAllUsers = GetRecordsFromMdb(Sql, con, "");
                 }
                 else
                 {
                     SQLiteConnection con = (SQLiteConnection)_objConn;
-                    Sql = "[" + owp0eZ + "]";
+                    Sql = "[" + cacheTableName + "]";
                     dtAllUsers = GetRecordsFromSLQ(Sql, con, "");
                 }
 
@@ -410,7 +410,7 @@ namespace MailboxPermission
 
                             // Members are fetched and written while the group loop is still
                             // running, before any group row is saved. WriteGroupUserstoDB calls
-                            // FetchGroupusers, which sets owp0eZ to "Cache_GroupUsers", so owp0eZ
+                            // FetchGroupusers, which sets cacheTableName to "Cache_GroupUsers", so cacheTableName
                             // no longer names the groups table when this loop ends.
                             WriteGroupUserstoDB(PSItem.Properties["Identity"].Value.ToString(), urlName, connectionInfo, rs);
                         }
@@ -437,10 +437,10 @@ namespace MailboxPermission
 
                 if (dtGrp.Rows.Count > 0)
                 {
-                    // This must be reset. The member writes above left owp0eZ as
+                    // This must be reset. The member writes above left cacheTableName as
                     // "Cache_GroupUsers", and without it the group rows would be inserted into the
                     // member table.
-                    owp0eZ = "Cache_AllGroups";
+                    cacheTableName = "Cache_AllGroups";
 
                     if (_objConn.ToString().ToLower().Contains("sqlconnection"))
                     {
@@ -465,10 +465,10 @@ namespace MailboxPermission
                             // SqlBulkCopy maps columns by ordinal unless mappings are given. The
                             // destination table must therefore list these twelve columns in the
                             // same order as dtGrp.
-                            bulkCopy.DestinationTableName = owp0eZ;
+                            bulkCopy.DestinationTableName = cacheTableName;
                             bulkCopy.WriteToServer(dtGrp);
                         }
-                        dtAllUsers = GetRecordsFromSql("[dbo].[" + owp0eZ + "]", conn, "");
+                        dtAllUsers = GetRecordsFromSql("[dbo].[" + cacheTableName + "]", conn, "");
                     }
 
                     else if (_objConn.ToString().ToLower().Contains("oledbconnection"))
@@ -487,7 +487,7 @@ namespace MailboxPermission
                             try
                             {
                                 StringBuilder Headersb = new StringBuilder();
-                                Headersb.Append("INSERT INTO [" + owp0eZ + "] ");
+                                Headersb.Append("INSERT INTO [" + cacheTableName + "] ");
                                 Headersb.Append("(");
                                 foreach (DataColumn dc in dtGrp.Columns)
                                 {
@@ -548,7 +548,7 @@ namespace MailboxPermission
                                 Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetGroups", ex.Message);
                             }
                         }
-                        dtAllUsers = GetRecordsFromMdb(owp0eZ, conn, "");
+                        dtAllUsers = GetRecordsFromMdb(cacheTableName, conn, "");
                     }
 
                     else
@@ -567,7 +567,7 @@ namespace MailboxPermission
                             try
                             {
                                 StringBuilder Headersb = new StringBuilder();
-                                Headersb.Append("INSERT INTO [" + owp0eZ + "] ");
+                                Headersb.Append("INSERT INTO [" + cacheTableName + "] ");
                                 Headersb.Append("(");
                                 foreach (DataColumn dc in dtGrp.Columns)
                                 {
@@ -620,7 +620,7 @@ namespace MailboxPermission
                                 Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetGroups", ex.Message);
                             }
                         }
-                        dtAllUsers = GetRecordsFromSLQ(owp0eZ, conn, "");
+                        dtAllUsers = GetRecordsFromSLQ(cacheTableName, conn, "");
                     }
 
                     // The displayed sync time becomes the start time of this fetch, and only when
@@ -747,7 +747,7 @@ namespace MailboxPermission
                             bulkCopy.BatchSize = 100;
                             bulkCopy.BulkCopyTimeout = 0;
 
-                            bulkCopy.DestinationTableName = owp0eZ;
+                            bulkCopy.DestinationTableName = cacheTableName;
                             bulkCopy.WriteToServer(table);
                         }
 
@@ -769,7 +769,7 @@ namespace MailboxPermission
                             try
                             {
                                 StringBuilder Headersb = new StringBuilder();
-                                Headersb.Append("INSERT INTO [" + owp0eZ + "] ");
+                                Headersb.Append("INSERT INTO [" + cacheTableName + "] ");
                                 Headersb.Append("(");
                                 foreach (DataColumn dc in table.Columns)
                                 {
@@ -835,7 +835,7 @@ namespace MailboxPermission
                             try
                             {
                                 StringBuilder Headersb = new StringBuilder();
-                                Headersb.Append("INSERT INTO [" + owp0eZ + "] ");
+                                Headersb.Append("INSERT INTO [" + cacheTableName + "] ");
                                 Headersb.Append("(");
                                 foreach (DataColumn dc in table.Columns)
                                 {
