@@ -102,14 +102,14 @@ namespace MailboxPermission {
         }
         /// <summary>
         /// Looks up each collected user, builds one row per user, caches the rows in
-        /// Cache_Admin1_RoleMembers on whichever backend tr is, then shows the run time in MYQIOZ.
+        /// Cache_Admin1_RoleMembers on whichever backend connection is, then shows the run time in MYQIOZ.
         /// </summary>
         private void GenerateAdminRoleData(Dictionary<string, string> DictObjs, List<string> configurationList) {
             try {
                 // One timestamp is taken for the whole run, so every row written in this call
                 // shares the same Current Date.
                 DateTime QDate = DateTime.Now;
-                owp0eZ = "Cache_Admin1_RoleMembers";
+                cacheTableName = "Cache_Admin1_RoleMembers";
                 JObject UserRows = null;
                 // These values are declared outside the user loop. Displayname and Email are
                 // cleared before each user's details are read, so a missing field leaves that
@@ -169,9 +169,9 @@ namespace MailboxPermission {
                                     dr["Display Name"] = Displayname;
                                     dr["E-mail Address"] = Email;
                                     dr["Role Name"] = RoleName;
-                                    // Rows are stamped with the next session number (MHpLPZ + 1)
+                                    // Rows are stamped with the next session number (SessionID + 1)
                                     // rather than the current one.
-                                    dr["Session Index"] = MHpLPZ + 1;
+                                    dr["Session Index"] = SessionID + 1;
                                     // The date is formatted with the invariant culture as
                                     // month/day/year and 24-hour time, so the text given to
                                     // convertvaluetodbtype does not depend on the machine's locale.
@@ -201,8 +201,8 @@ namespace MailboxPermission {
                     // ToString. Any type that is neither SqlConnection nor OleDbConnection falls
                     // to the SQLite branch, and the cast throws into the outer catch if it is not
                     // SQLite either.
-                    if (tr.ToString().ToLower().Contains("sqlconnection")) {
-                        SqlConnection conn = (SqlConnection)tr;
+                    if (connection.ToString().ToLower().Contains("sqlconnection")) {
+                        SqlConnection conn = (SqlConnection)connection;
                         try {
                             // The connection is shared across calls, so Open may throw because it
                             // is already open. That error is swallowed and the open connection is
@@ -218,15 +218,15 @@ namespace MailboxPermission {
                             // A timeout of 0 means the copy has no time limit. BatchSize 100 sends
                             // the rows to the server in groups of 100.
                             sqlBulkCopy.BulkCopyTimeout = 0;
-                            sqlBulkCopy.DestinationTableName = owp0eZ;
+                            sqlBulkCopy.DestinationTableName = cacheTableName;
                             sqlBulkCopy.WriteToServer(dtData);
                         }
                         // The cached table is read back into ts after the insert, so ts reflects
                         // the stored rows.
-                        ts = getRecordsFromSql(string.Format("[dbo].[{0}]", owp0eZ), conn, "") as DataTable;
+                        ts = getRecordsFromSql(string.Format("[dbo].[{0}]", cacheTableName), conn, "") as DataTable;
                     }
-                    else if (tr.ToString().ToLower().Contains("oledbconnection")) {
-                        OleDbConnection conn = (OleDbConnection)tr;
+                    else if (connection.ToString().ToLower().Contains("oledbconnection")) {
+                        OleDbConnection conn = (OleDbConnection)connection;
                         try {
                             conn.Open();
                         }
@@ -234,7 +234,7 @@ namespace MailboxPermission {
                         foreach (DataRow dr1 in dtData.Rows) {
                             try {
                                 var stringBuilder = new StringBuilder();
-                                stringBuilder.Append(string.Format("INSERT INTO [{0}] ", owp0eZ));
+                                stringBuilder.Append(string.Format("INSERT INTO [{0}] ", cacheTableName));
                                 stringBuilder.Append("(");
 
                                 foreach (DataColumn dc in dtData.Columns) {
@@ -284,10 +284,10 @@ namespace MailboxPermission {
                             }
                         }
 
-                        ts = getRecordsFromMdb(owp0eZ, conn, "") as DataTable;
+                        ts = getRecordsFromMdb(cacheTableName, conn, "") as DataTable;
                     }
                     else {
-                        SQLiteConnection conn = (SQLiteConnection)tr;
+                        SQLiteConnection conn = (SQLiteConnection)connection;
                         try {
                             conn.Open();
                         }
@@ -295,7 +295,7 @@ namespace MailboxPermission {
                         foreach (DataRow dr1 in dtData.Rows) {
                             try {
                                 var stringBuilder = new StringBuilder();
-                                stringBuilder.Append(string.Format("INSERT INTO [{0}] ", owp0eZ));
+                                stringBuilder.Append(string.Format("INSERT INTO [{0}] ", cacheTableName));
                                 stringBuilder.Append("(");
 
                                 foreach (DataColumn dc in dtData.Columns) {
@@ -343,20 +343,20 @@ namespace MailboxPermission {
                                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetAdminRoleMembers", ex.Message);
                             }
                         }
-                        ts = getRecordsFromSqlite(owp0eZ, conn, "") as DataTable;
+                        ts = getRecordsFromSqlite(cacheTableName, conn, "") as DataTable;
                     }
-                    // kqIef gets this run's timestamp. The label is set through the Dispatcher
+                    // lastFetchTime gets this run's timestamp. The label is set through the Dispatcher
                     // because this code may run off the UI thread, and Invoke waits until the
                     // label is set.
-                    kqIef = QDate;
+                    lastFetchTime = QDate;
                     this.Dispatcher.Invoke(new Action(() => {
-                        MYQIOZ.Content = kqIef.ToString();
+                        MYQIOZ.Content = lastFetchTime.ToString();
                     }));
                 }
                 else {
-                    kqIef = QDate;
+                    lastFetchTime = QDate;
                     this.Dispatcher.Invoke(new Action(() => {
-                        MYQIOZ.Content = kqIef.ToString();
+                        MYQIOZ.Content = lastFetchTime.ToString();
                     }));
                 }
             }
@@ -416,7 +416,7 @@ namespace MailboxPermission {
                                 dr["Recipient Type"] = rrw.Properties["RecipientType"].Value.ToString();
                                 dr["Created Date"] = rrw.Properties["WhenCreated"].Value;
                                 dr["Modified Date"] = rrw.Properties["WhenChanged"].Value;
-                                dr["Session Index"] = MHpLPZ + 1;
+                                dr["Session Index"] = SessionID + 1;
                                 dr["Current Date"] = convertvaluetodbtype(dmw.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                                 // Records the Windows account that ran the collection.
                                 dr["Context Login"] = Environment.UserDomainName + "\\" + Environment.UserName;
@@ -445,11 +445,11 @@ namespace MailboxPermission {
                     }
                     if (dtData.Rows.Count > 0) {
                         // The table name is set only after all groups are enumerated. The member
-                        // writes made earlier in executeMailMsg go to whichever table owp0eZ named
+                        // writes made earlier in executeMailMsg go to whichever table cacheTableName named
                         // at that time.
-                        owp0eZ = "Cache_Groups";
-                        if (tr.ToString().ToLower().Contains("sqlconnection")) {
-                            SqlConnection conn = (SqlConnection)tr;
+                        cacheTableName = "Cache_Groups";
+                        if (connection.ToString().ToLower().Contains("sqlconnection")) {
+                            SqlConnection conn = (SqlConnection)connection;
                             try {
                                 conn.Open();
                             }
@@ -457,12 +457,12 @@ namespace MailboxPermission {
                             using (SqlBulkCopy sqlBulkCopy = new SqlBulkCopy(conn)) {
                                 sqlBulkCopy.BatchSize = 100;
                                 sqlBulkCopy.BulkCopyTimeout = 0;
-                                sqlBulkCopy.DestinationTableName = owp0eZ;
+                                sqlBulkCopy.DestinationTableName = cacheTableName;
                                 sqlBulkCopy.WriteToServer(dtData);
                             }
                         }
-                        else if (tr.ToString().ToLower().Contains("oledbconnection")) {
-                            OleDbConnection conn = (OleDbConnection)tr;
+                        else if (connection.ToString().ToLower().Contains("oledbconnection")) {
+                            OleDbConnection conn = (OleDbConnection)connection;
                             try {
                                 conn.Open();
                             }
@@ -470,7 +470,7 @@ namespace MailboxPermission {
                             foreach (DataRow dr1 in dtData.Rows) {
                                 try {
                                     var stringBuilder = new StringBuilder();
-                                    stringBuilder.Append(string.Format("INSERT INTO [{0}] ", owp0eZ));
+                                    stringBuilder.Append(string.Format("INSERT INTO [{0}] ", cacheTableName));
                                     stringBuilder.Append("(");
 
                                     foreach (DataColumn dc in dtData.Columns) {
@@ -513,7 +513,7 @@ namespace MailboxPermission {
                             }
                         }
                         else {
-                            SQLiteConnection conn = (SQLiteConnection)tr;
+                            SQLiteConnection conn = (SQLiteConnection)connection;
                             try {
                                 conn.Open();
                             }
@@ -521,7 +521,7 @@ namespace MailboxPermission {
                             foreach (DataRow dr1 in dtData.Rows) {
                                 try {
                                     var stringBuilder = new StringBuilder();
-                                    stringBuilder.Append(string.Format("INSERT INTO [{0}] ", owp0eZ));
+                                    stringBuilder.Append(string.Format("INSERT INTO [{0}] ", cacheTableName));
                                     stringBuilder.Append("(");
 
                                     foreach (DataColumn dc in dtData.Columns) {
@@ -566,7 +566,7 @@ namespace MailboxPermission {
                             }
                         }
                         // Unlike the other writers, this path does not reload ts after inserting.
-                        kqIef = dmw;
+                        lastFetchTime = dmw;
 
                     }
                 }
@@ -590,17 +590,17 @@ namespace MailboxPermission {
             command.ExecuteNonQuery();
         }
         /// <summary>
-        /// Fetches the members of one group and caches them in the table named by owp0eZ, stamped
+        /// Fetches the members of one group and caches them in the table named by cacheTableName, stamped
         /// with the same session number as the group rows.
         /// </summary>
         private void executeMailMsg(string Identity, string wss, WSManConnectionInfo connectionInfo, Runspace myRun) {
             try {
                 // Saves the session number before PrepareSession runs and restores it afterwards,
-                // so whatever PrepareSession does to MHpLPZ is undone and members share the
+                // so whatever PrepareSession does to SessionID is undone and members share the
                 // group's Session Index.
-                int indexes1 = MHpLPZ;
+                int indexes1 = SessionID;
                 PrepareSession();
-                MHpLPZ = indexes1;
+                SessionID = indexes1;
                 DateTime dmw;
 
                 dmw = DateTime.Now;
@@ -649,7 +649,7 @@ namespace MailboxPermission {
                             // formatted with the invariant culture.
                             dr["Created Date"] = Convert.ToDateTime(rrw.Properties["WhenCreated"].Value, CultureInfo.CurrentCulture);
                             dr["Modified Date"] = Convert.ToDateTime(rrw.Properties["WhenChanged"].Value, CultureInfo.CurrentCulture);
-                            dr["Session Index"] = MHpLPZ + 1;
+                            dr["Session Index"] = SessionID + 1;
                             dr["Current Date"] = convertvaluetodbtype(dmw.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                             dr["Context Login"] = Environment.UserDomainName + "\\" + Environment.UserName;
                             dtData.Rows.Add(dr);
@@ -661,8 +661,8 @@ namespace MailboxPermission {
                     ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "WriteGroupUserstoDB", ex.Message);
                 }
                 if (dtData.Rows.Count > 0) {
-                    if (tr.ToString().ToLower().Contains("sqlconnection")) {
-                        SqlConnection conn = (SqlConnection)tr;
+                    if (connection.ToString().ToLower().Contains("sqlconnection")) {
+                        SqlConnection conn = (SqlConnection)connection;
                         try {
                             conn.Open();
                         }
@@ -670,13 +670,13 @@ namespace MailboxPermission {
                         using (SqlBulkCopy sqlBulkCopy = new SqlBulkCopy(conn)) {
                             sqlBulkCopy.BatchSize = 100;
                             sqlBulkCopy.BulkCopyTimeout = 0;
-                            sqlBulkCopy.DestinationTableName = owp0eZ;
+                            sqlBulkCopy.DestinationTableName = cacheTableName;
                             sqlBulkCopy.WriteToServer(dtData);
                         }
-                        ts = getRecordsFromSql(string.Format("[dbo].[{0}]", owp0eZ), conn, "") as DataTable;
+                        ts = getRecordsFromSql(string.Format("[dbo].[{0}]", cacheTableName), conn, "") as DataTable;
                     }
-                    else if (tr.ToString().ToLower().Contains("oledbconnection")) {
-                        OleDbConnection conn = (OleDbConnection)tr;
+                    else if (connection.ToString().ToLower().Contains("oledbconnection")) {
+                        OleDbConnection conn = (OleDbConnection)connection;
                         try {
                             conn.Open();
                         }
@@ -684,7 +684,7 @@ namespace MailboxPermission {
                         foreach (DataRow dr1 in dtData.Rows) {
                             try {
                                 var stringBuilder = new StringBuilder();
-                                stringBuilder.Append(string.Format("INSERT INTO [{0}] ", owp0eZ));
+                                stringBuilder.Append(string.Format("INSERT INTO [{0}] ", cacheTableName));
                                 stringBuilder.Append("(");
 
                                 foreach (DataColumn dc in dtData.Columns) {
@@ -725,10 +725,10 @@ namespace MailboxPermission {
                                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "WriteGroupUserstoDB", ex.Message);
                             }
                         }
-                        ts = getRecordsFromMdb(owp0eZ, conn, "") as DataTable;
+                        ts = getRecordsFromMdb(cacheTableName, conn, "") as DataTable;
                     }
                     else {
-                        SQLiteConnection conn = (SQLiteConnection)tr;
+                        SQLiteConnection conn = (SQLiteConnection)connection;
                         try {
                             conn.Open();
                         }
@@ -736,7 +736,7 @@ namespace MailboxPermission {
                         foreach (DataRow dr1 in dtData.Rows) {
                             try {
                                 var stringBuilder = new StringBuilder();
-                                stringBuilder.Append(string.Format("INSERT INTO [{0}] ", owp0eZ));
+                                stringBuilder.Append(string.Format("INSERT INTO [{0}] ", cacheTableName));
                                 stringBuilder.Append("(");
 
                                 foreach (DataColumn dc in dtData.Columns) {
@@ -779,11 +779,11 @@ namespace MailboxPermission {
                                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "WriteGroupUserstoDB", ex.Message);
                             }
                         }
-                        ts = getRecordsFromSqlite(owp0eZ, conn, "") as DataTable;
+                        ts = getRecordsFromSqlite(cacheTableName, conn, "") as DataTable;
                     }
-                    // kqIef moves to this call's timestamp, so after SyncGroups it reflects the
+                    // lastFetchTime moves to this call's timestamp, so after SyncGroups it reflects the
                     // last group processed.
-                    kqIef = dmw;
+                    lastFetchTime = dmw;
                 }
             }
             catch (Exception ex) {

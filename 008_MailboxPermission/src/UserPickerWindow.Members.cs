@@ -20,7 +20,7 @@ namespace MailboxPermission
     /// <summary>
     /// The user picker's shared state and the steps its pieces call: the users of the source picked
     /// on the left (all users, admin role members, group members, mobile device users, users by
-    /// attributes) are read from the report database's cache table of that source (owp0eZ), or
+    /// attributes) are read from the report database's cache table of that source (cacheTableName), or
     /// fetched and cached when it is empty; the users ticked in the list are handed back in
     /// Recipientcollection (display name → e-mail, distinguished name, alias, identity) on OK.
     /// </summary>
@@ -28,7 +28,7 @@ namespace MailboxPermission
     {
         public static string ModuleName = "UserPickerWindow";
         /// <summary>The cache table of the source being shown.</summary>
-        public static string owp0eZ = string.Empty;
+        public static string cacheTableName = string.Empty;
         /// <summary>The names already listed on the calling page.</summary>
         public static List<string> UsersFromUI = new List<string>();
 
@@ -38,7 +38,7 @@ namespace MailboxPermission
         DataTable uattribute = new DataTable();
         string userattributetable = string.Empty;
         /// <summary>When the current source's rows were fetched.</summary>
-        DateTime kqIef = DateTime.Now;
+        DateTime lastFetchTime = DateTime.Now;
         object AttributeLastModified;
         List<UsersInformation> tz = new List<UsersInformation>();
         /// <summary>Admin role members: user id → role id.</summary>
@@ -46,13 +46,9 @@ namespace MailboxPermission
         BackgroundWorker tu, tw, tx, ty, tq;
         UserAttributesDialog ub;
         FetchLicense tt = new FetchLicense();
-        Pelvera.Office.Application.UI.ProcessStatusUpdater NmMINZ = new Pelvera.Office.Application.UI.ProcessStatusUpdater(true);
+        Pelvera.Office.Application.UI.ProcessStatusUpdater statusUpdater = new Pelvera.Office.Application.UI.ProcessStatusUpdater(true);
 
-        /// <summary>The report database connection, under the names the pieces use.</summary>
-        object tr { get { return connection; } set { connection = value; } }
-        object Conobj { get { return connection; } set { connection = value; } }
         /// <summary>The latest session index of the cache table, under the names the pieces use.</summary>
-        int MHpLPZ { get { return SessionID; } set { SessionID = value; } }
         int UsersCount { get { return SessionID; } }
 
         /// <summary>One user of the attribute cache, with one service plan (or one group of a user).</summary>
@@ -97,7 +93,7 @@ namespace MailboxPermission
             public UserPickerWindow app;
             public List<ListviewCol> Listviewcollection;
 
-            public void xE4x4Z()
+            public void ShowUserList()
             {
                 app.FptNH.ItemsSource = Listviewcollection;
                 app.um.Visibility = Listviewcollection.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
@@ -231,16 +227,16 @@ namespace MailboxPermission
         {
             try
             {
-                if (tr == null)
+                if (connection == null)
                 {
                     needDataBaseSettings();
                 }
-                if (tr is SqlConnection)
-                    table = getRecordsFromSql(string.Format("[dbo].[{0}]", owp0eZ), (SqlConnection)tr, condition);
-                else if (tr is OleDbConnection)
-                    table = getRecordsFromMdb(string.Format("[{0}]", owp0eZ), (OleDbConnection)tr, condition);
-                else if (tr is SQLiteConnection)
-                    table = getRecordsFromSqlite(string.Format("[{0}]", owp0eZ), (SQLiteConnection)tr, condition);
+                if (connection is SqlConnection)
+                    table = getRecordsFromSql(string.Format("[dbo].[{0}]", cacheTableName), (SqlConnection)connection, condition);
+                else if (connection is OleDbConnection)
+                    table = getRecordsFromMdb(string.Format("[{0}]", cacheTableName), (OleDbConnection)connection, condition);
+                else if (connection is SQLiteConnection)
+                    table = getRecordsFromSqlite(string.Format("[{0}]", cacheTableName), (SQLiteConnection)connection, condition);
             }
             catch (Exception ex)
             {
@@ -251,7 +247,7 @@ namespace MailboxPermission
         /// <summary>The next rows of the current cache table take the session after its latest.</summary>
         private void PrepareSession()
         {
-            enumarateReportTables(owp0eZ);
+            enumarateReportTables(cacheTableName);
         }
 
         /// <summary>No attribute conditions apply until new ones are chosen.</summary>

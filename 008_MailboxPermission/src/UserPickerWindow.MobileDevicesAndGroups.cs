@@ -185,7 +185,7 @@ namespace MailboxPermission
         }
         /// <summary>
         /// Fetches Exchange Online mobile devices, resolves each device's user with Get-User,
-        /// writes the rows into the cache table named by owp0eZ, and reloads ts from that table.
+        /// writes the rows into the cache table named by cacheTableName, and reloads ts from that table.
         /// The username, password and strUrl parameters and the connect parameter are not used for
         /// the connection; a new one is built from username and pasword.
         /// </summary>
@@ -194,7 +194,7 @@ namespace MailboxPermission
             try
             {
                 DateTime strCurDate = DateTime.Now;
-                owp0eZ = "Cache_MobileDevices";
+                cacheTableName = "Cache_MobileDevices";
                 // These column names must match the cache table's columns, because the inserts
                 // below copy them into the column list by name.
                 DataTable dt1 = new DataTable();
@@ -270,9 +270,9 @@ namespace MailboxPermission
                                         dr["Alias"] = "";
                                         dr["Identity"] = oResultItem.Properties["Identity"].Value.ToString();
                                         dr["ObjectType"] = "";
-                                        // Each row records MHpLPZ + 1 as its session index. MHpLPZ
+                                        // Each row records SessionID + 1 as its session index. SessionID
                                         // itself is not changed here.
-                                        dr["Session Index"] = MHpLPZ + 1;
+                                        dr["Session Index"] = SessionID + 1;
                                         // Every row of one fetch gets the same timestamp, taken
                                         // from strCurDate when this method starts. The date is
                                         // formatted with the invariant culture, so MM/dd/yyyy does
@@ -318,9 +318,9 @@ namespace MailboxPermission
                     {
 
 
-                        if (tr.ToString().ToLower().Contains("sqlconnection"))
+                        if (connection.ToString().ToLower().Contains("sqlconnection"))
                         {
-                            var sqlconn = (System.Data.SqlClient.SqlConnection)tr;
+                            var sqlconn = (System.Data.SqlClient.SqlConnection)connection;
                             // Open is tried here and any error is ignored, including the error for
                             // an already open connection. A connection that really is closed will
                             // then fail at the bulk copy instead.
@@ -339,15 +339,15 @@ namespace MailboxPermission
                                 bulkCopy.BulkCopyTimeout = 0;
                                 // The bulk copy appends rows to the table. Old rows are not
                                 // removed, and the reread below returns everything in the table.
-                                bulkCopy.DestinationTableName = owp0eZ; bulkCopy.WriteToServer(dt1);
+                                bulkCopy.DestinationTableName = cacheTableName; bulkCopy.WriteToServer(dt1);
                             }
                             // After the write, the table is read back in full from the cache. An
                             // empty task id is passed, so the read does not filter by task.
-                            ts = getRecordsFromSql(string.Format("[dbo].[{0}]", owp0eZ), sqlconn, "");
+                            ts = getRecordsFromSql(string.Format("[dbo].[{0}]", cacheTableName), sqlconn, "");
                         }
-                        else if (tr.ToString().ToLower().Contains("oledbconnection"))
+                        else if (connection.ToString().ToLower().Contains("oledbconnection"))
                         {
-                            var oleconn = (System.Data.OleDb.OleDbConnection)tr;
+                            var oleconn = (System.Data.OleDb.OleDbConnection)connection;
                             try
                             {
                                 oleconn.Open();
@@ -364,7 +364,7 @@ namespace MailboxPermission
 
                                     System.Text.StringBuilder builder = new System.Text.StringBuilder();
                                     builder.Append(string.Format("INSERT INTO [{0}] ",
-                                    owp0eZ));
+                                    cacheTableName));
                                     builder.Append("(");
                                     foreach (DataColumn dc in dt1.Columns)
                                     {
@@ -429,11 +429,11 @@ namespace MailboxPermission
                                     ActiveErrorLogWriter.WriteToLog(ModuleName, "GetMobileDevicesUsers", ex.Message);
                                 }
                             }
-                            ts = getRecordsFromMdb(owp0eZ, oleconn, "");
+                            ts = getRecordsFromMdb(cacheTableName, oleconn, "");
                         }
                         else
                         {
-                            var sqliteconn = (System.Data.SQLite.SQLiteConnection)tr;
+                            var sqliteconn = (System.Data.SQLite.SQLiteConnection)connection;
                             try
                             {
                                 sqliteconn.Open();
@@ -448,7 +448,7 @@ namespace MailboxPermission
 
                                     System.Text.StringBuilder builder = new System.Text.StringBuilder();
                                     builder.Append(string.Format("INSERT INTO [{0}] ",
-                                    owp0eZ));
+                                    cacheTableName));
                                     builder.Append("(");
                                     foreach (DataColumn dc in dt1.Columns)
                                     {
@@ -501,21 +501,21 @@ namespace MailboxPermission
                                     ActiveErrorLogWriter.WriteToLog(ModuleName, "GetMobileDevicesUsers", ex.Message);
                                 }
                             }
-                            ts = getRecordsFromSqlite(owp0eZ, sqliteconn, "");
+                            ts = getRecordsFromSqlite(cacheTableName, sqliteconn, "");
                         }
 
-                        kqIef = strCurDate;
+                        lastFetchTime = strCurDate;
                         this.Dispatcher.Invoke(() =>
                         {
-                            MYQIOZ.Content = kqIef.ToString();
+                            MYQIOZ.Content = lastFetchTime.ToString();
                         });
                     }
                     else
                     {
-                        kqIef = strCurDate;
+                        lastFetchTime = strCurDate;
                         this.Dispatcher.Invoke(() =>
                         {
-                            MYQIOZ.Content = kqIef.ToString();
+                            MYQIOZ.Content = lastFetchTime.ToString();
                         });
                     }
                 }

@@ -29,7 +29,7 @@ namespace MailboxPermission
 
         /// <summary>
         /// Builds the user/license cache only when uattribute is empty. It writes it to the store
-        /// that Conobj's type selects and then reloads uattribute from that table. Each per-item
+        /// that connection's type selects and then reloads uattribute from that table. Each per-item
         /// failure is logged and skipped, so a partial cache can still be written and stamped as
         /// refreshed.
         /// </summary>
@@ -400,11 +400,11 @@ namespace MailboxPermission
                 if (dtLicense.Rows.Count > 0)
                 {
 
-                    // The store is chosen from the type name in Conobj's string form; anything
+                    // The store is chosen from the type name in connection's string form; anything
                     // that is neither SQL Server nor OleDb is cast to SQLiteConnection.
-                    if (Conobj.ToString().ToLower().Contains("sqlconnection"))
+                    if (connection.ToString().ToLower().Contains("sqlconnection"))
                     {
-                        var sqlConnection = (SqlConnection)Conobj;
+                        var sqlConnection = (SqlConnection)connection;
                         try
                         {
                             // Open throws if the connection is already open; the empty catch lets
@@ -438,9 +438,9 @@ namespace MailboxPermission
                             string.Format("[dbo].[{0}]", userattributetable),
                             sqlConnection, "");
                     }
-                    else if (Conobj.ToString().ToLower().Contains("oledbconnection"))
+                    else if (connection.ToString().ToLower().Contains("oledbconnection"))
                     {
-                        var sqlConnection = (OleDbConnection)Conobj;
+                        var sqlConnection = (OleDbConnection)connection;
                         try
                         {
                             sqlConnection.Open();
@@ -531,7 +531,7 @@ namespace MailboxPermission
                     }
                     else
                     {
-                        var sqLiteConnection = (SQLiteConnection)Conobj;
+                        var sqLiteConnection = (SQLiteConnection)connection;
                         try
                         {
                             sqLiteConnection.Open();

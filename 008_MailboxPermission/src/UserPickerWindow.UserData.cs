@@ -244,8 +244,8 @@ namespace MailboxPermission
                                             newRowProductRow["ObjectType"] = "user";
                                             newRowProductRow["Recipient Type"] = "";
                                             // Every row from this load gets the same session
-                                            // index, one higher than MHpLPZ.
-                                            newRowProductRow["Session Index"] = MHpLPZ + 1;
+                                            // index, one higher than SessionID.
+                                            newRowProductRow["Session Index"] = SessionID + 1;
                                             // One timestamp taken before the load is stamped on
                                             // every row, so all rows of a load share the same
                                             // Current Date.
@@ -277,7 +277,7 @@ namespace MailboxPermission
                                     newRowProductRow["E-mail Address"] = userInfoItem.userPrincipalName;
                                     newRowProductRow["Distinguished Name"] = userInfoItem.givenName;
                                     newRowProductRow["Identity"] = userInfoItem.id;
-                                    newRowProductRow["Session Index"] = MHpLPZ + 1;
+                                    newRowProductRow["Session Index"] = SessionID + 1;
                                     newRowProductRow["Current Date"] = convertvaluetodbtype(datetokeep.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                                     newRowProductRow["Context Login"] = Environment.UserDomainName + "\\" + Environment.UserName;
                                     dtextract.Rows.Add(newRowProductRow);
@@ -334,7 +334,7 @@ namespace MailboxPermission
                                     newRowProductRow["Display Name"] = userDisplayName;
                                     newRowProductRow["E-mail Address"] = userEmail;
                                     newRowProductRow["ObjectType"] = recipienttype;
-                                    newRowProductRow["Session Index"] = MHpLPZ + 1;
+                                    newRowProductRow["Session Index"] = SessionID + 1;
                                     newRowProductRow["Current Date"] = convertvaluetodbtype(datetokeep.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                                     dtextract.Rows.Add(newRowProductRow);
                                     dtextract.AcceptChanges();
@@ -350,9 +350,9 @@ namespace MailboxPermission
                             // "sqlconnection" is tested before "oledbconnection" and anything else
                             // is treated as SQLite; a new provider whose type name contains
                             // neither string will be cast to SQLiteConnection.
-                            if (tr.ToString().ToLower().Contains("sqlconnection"))
+                            if (connection.ToString().ToLower().Contains("sqlconnection"))
                             {
-                                SqlConnection sourceConnection = (SqlConnection)tr;
+                                SqlConnection sourceConnection = (SqlConnection)connection;
 
                                 // Open throws when the connection is already open, and that
                                 // exception is swallowed so a reused open connection can be
@@ -374,27 +374,27 @@ namespace MailboxPermission
                                     bulkCopy.BatchSize = 100;
                                     bulkCopy.BulkCopyTimeout = 0;
                                     // Report 5 (all users) always writes to Cache_User_Mailbox and
-                                    // also overwrites owp0eZ, so the reload below and any later
-                                    // use of owp0eZ in this window read that table too.
+                                    // also overwrites cacheTableName, so the reload below and any later
+                                    // use of cacheTableName in this window read that table too.
                                     if (Reports != 5)
                                     {
-                                        bulkCopy.DestinationTableName = owp0eZ;
+                                        bulkCopy.DestinationTableName = cacheTableName;
                                     }
                                     else
                                     {
-                                        owp0eZ = "Cache_User_Mailbox";
-                                        bulkCopy.DestinationTableName = owp0eZ;
+                                        cacheTableName = "Cache_User_Mailbox";
+                                        bulkCopy.DestinationTableName = cacheTableName;
                                     }
                                     bulkCopy.WriteToServer(dtextract);
                                 }
                                 // The cache is read back from the database rather than taken from
                                 // dtextract, so the list shown is whatever the table holds,
                                 // including rows written by earlier loads.
-                                ts = getRecordsFromSql(string.Format("[dbo].[{0}]", owp0eZ), sourceConnection, "");
+                                ts = getRecordsFromSql(string.Format("[dbo].[{0}]", cacheTableName), sourceConnection, "");
                             }
-                            else if (tr.ToString().ToLower().Contains("oledbconnection"))
+                            else if (connection.ToString().ToLower().Contains("oledbconnection"))
                             {
-                                OleDbConnection sourceConnection = (OleDbConnection)tr;
+                                OleDbConnection sourceConnection = (OleDbConnection)connection;
                                 try
                                 {
                                     sourceConnection.Open();
@@ -412,9 +412,9 @@ namespace MailboxPermission
                                         // the OLE DB path in step with the SQL Server path.
                                         if (Reports == 5)
                                         {
-                                            owp0eZ = "Cache_User_Mailbox";
+                                            cacheTableName = "Cache_User_Mailbox";
                                         }
-                                        sb.Append(string.Format("INSERT INTO [{0}] ", owp0eZ));
+                                        sb.Append(string.Format("INSERT INTO [{0}] ", cacheTableName));
                                         sb.Append("(");
                                         foreach (DataColumn colmn in dtextract.Columns)
                                         {
@@ -480,11 +480,11 @@ namespace MailboxPermission
                                 }
                                 // Unlike the SQL Server path and needDataBaseSettings, the table
                                 // name is passed here without brackets.
-                                ts = getRecordsFromMdb(owp0eZ, sourceConnection, "");
+                                ts = getRecordsFromMdb(cacheTableName, sourceConnection, "");
                             }
                             else
                             {
-                                SQLiteConnection sourceConnection = (SQLiteConnection)tr;
+                                SQLiteConnection sourceConnection = (SQLiteConnection)connection;
                                 try
                                 {
                                     sourceConnection.Open();
@@ -509,9 +509,9 @@ namespace MailboxPermission
                                         StringBuilder sb = new StringBuilder();
                                         if (Reports == 5)
                                         {
-                                            owp0eZ = "Cache_User_Mailbox";
+                                            cacheTableName = "Cache_User_Mailbox";
                                         }
-                                        sb.Append(string.Format("INSERT INTO [{0}] ", owp0eZ));
+                                        sb.Append(string.Format("INSERT INTO [{0}] ", cacheTableName));
                                         sb.Append("(");
                                         foreach (DataColumn colmn in dtextract.Columns)
                                         {
@@ -565,24 +565,24 @@ namespace MailboxPermission
                                 // failure is caught and logged inside the loop.
                                 sqlite_transactionTemp.Commit();
                                 command.Dispose();
-                                ts = getRecordsFromSqlite(owp0eZ, sourceConnection, "");
+                                ts = getRecordsFromSqlite(cacheTableName, sourceConnection, "");
                             }
                             // The load time is recorded and shown on the same path whether or not
                             // any rows came back, so the label reflects the last attempt, not the
                             // last successful write.
-                            kqIef = datetokeep;
+                            lastFetchTime = datetokeep;
                             this.Dispatcher.Invoke(new Action(() =>
                             {
 
-                                MYQIOZ.Content = kqIef.ToString();
+                                MYQIOZ.Content = lastFetchTime.ToString();
                             }));
                         }
                         else
                         {
-                            kqIef = datetokeep;
+                            lastFetchTime = datetokeep;
                             this.Dispatcher.Invoke(new Action(() =>
                             {
-                                MYQIOZ.Content = kqIef.ToString();
+                                MYQIOZ.Content = lastFetchTime.ToString();
                             }));
                         }
                     }
@@ -594,7 +594,7 @@ namespace MailboxPermission
                     {
                         try
                         {
-                            kqIef = datetokeep;
+                            lastFetchTime = datetokeep;
                             // Only the runspace opened for this call is closed; the MFA runspace
                             // is shared through Valuestore and stays open.
                             if (!Valuestore.UseMFA)
@@ -784,13 +784,13 @@ namespace MailboxPermission
 
         /// <summary>
         /// Creates the database connection once from the saved server settings, makes sure the
-        /// owp0eZ table exists through UsersBD, and loads it into ts.
+        /// cacheTableName table exists through UsersBD, and loads it into ts.
         /// </summary>
         private void needDataBaseSettings()
         {
             try
             {
-                if (tr == null)
+                if (connection == null)
                 {
                     DatabaseSettings db = new DatabaseSettings();
                     string folderpath = getLogFOlder();
@@ -800,26 +800,26 @@ namespace MailboxPermission
                     string sqlserverlocation = string.Empty;
                     short serversettings = 0;
                     short authtype = 0;
-                    tr = db.GetSqlServerSettingsFromXML(filePath, ref serversettings, ref sqlusername, ref sqlpassword, ref sqlserverlocation, ref authtype, Valuestore.TenantName);
+                    connection = db.GetSqlServerSettingsFromXML(filePath, ref serversettings, ref sqlusername, ref sqlpassword, ref sqlserverlocation, ref authtype, Valuestore.TenantName);
                 }
-                enumarateReportTables(owp0eZ);
+                enumarateReportTables(cacheTableName);
 
                 // The provider is picked by type name just as in GenerateData; the name is
                 // bracketed here, with dbo only for SQL Server.
-                if (tr.ToString().ToLower().Contains("sqlconnection"))
+                if (connection.ToString().ToLower().Contains("sqlconnection"))
                 {
-                    SqlConnection sourceConnection = (SqlConnection)tr;
-                    ts = getRecordsFromSql(string.Format("[dbo].[{0}]", owp0eZ), sourceConnection, "");
+                    SqlConnection sourceConnection = (SqlConnection)connection;
+                    ts = getRecordsFromSql(string.Format("[dbo].[{0}]", cacheTableName), sourceConnection, "");
                 }
-                else if (tr.ToString().ToLower().Contains("oledbconnection"))
+                else if (connection.ToString().ToLower().Contains("oledbconnection"))
                 {
-                    OleDbConnection sourceConnection = (OleDbConnection)tr;
-                    ts = getRecordsFromMdb(string.Format("[{0}]", owp0eZ), sourceConnection, "");
+                    OleDbConnection sourceConnection = (OleDbConnection)connection;
+                    ts = getRecordsFromMdb(string.Format("[{0}]", cacheTableName), sourceConnection, "");
                 }
                 else
                 {
-                    SQLiteConnection sourceConnection = (SQLiteConnection)tr;
-                    ts = getRecordsFromSqlite(string.Format("[{0}]", owp0eZ), sourceConnection, "");
+                    SQLiteConnection sourceConnection = (SQLiteConnection)connection;
+                    ts = getRecordsFromSqlite(string.Format("[{0}]", cacheTableName), sourceConnection, "");
                 }
             }
             catch (Exception g)

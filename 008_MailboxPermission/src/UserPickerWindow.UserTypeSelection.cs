@@ -180,7 +180,7 @@ namespace MailboxPermission {
 
                 // The static cache table name must be set before the status setup and the worker
                 // start for this view.
-                UserPickerWindow.owp0eZ = "Cache_User_Mailbox";
+                UserPickerWindow.cacheTableName = "Cache_User_Mailbox";
                 this.InitializeUserProcessStatus();
                 RefreshAllUsers = true;
                 SelectedListBoxItem = "All Users";
@@ -211,7 +211,7 @@ namespace MailboxPermission {
                 this.ClearAll();
                 // This runs right after ClearAll has detached the ItemsSource.
                 k3hrq.Content = FptNH.Items.Count.ToString() + " user(s) found.";
-                UserPickerWindow.owp0eZ = "Cache_Admin1_RoleMembers";
+                UserPickerWindow.cacheTableName = "Cache_Admin1_RoleMembers";
                 RefreshAdminRoleUsers = true;
                 SelectedListBoxItem = "Admin Role Users";
                 this.InitializeProcessStatus();
@@ -240,7 +240,7 @@ namespace MailboxPermission {
                 //Clear the previous user selection
                 this.ClearAll();
                 
-                UserPickerWindow.owp0eZ = "Cache_AllGroups";
+                UserPickerWindow.cacheTableName = "Cache_AllGroups";
                 this.InitializeProcessStatus();
                 // Source buttons stay disabled while the group dialog is open and the members
                 // load. Finishworking or ClearAll enable them again.
@@ -267,7 +267,7 @@ namespace MailboxPermission {
 
                 if (GroupSelectionDialog.SelectedGroupColl != null && GroupSelectionDialog.SelectedGroupColl.Count > 0)
                 {
-                    UserPickerWindow.owp0eZ = "Cache_GroupUsers";
+                    UserPickerWindow.cacheTableName = "Cache_GroupUsers";
                     string groupsWhereClause = string.Empty;
                     // The chosen groups are kept so the dialog can preselect them next time.
                     GroupsCollection = GroupSelectionDialog.SelectedGroupColl;
@@ -294,7 +294,7 @@ namespace MailboxPermission {
                             groupsWhereClause = groupsWhereClause + string.Format(" OR [ObjectType] = '{0}'", group);
                         }
                     }
-                    // ts is passed by ref and filled from the cache table set in owp0eZ.
+                    // ts is passed by ref and filled from the cache table set in cacheTableName.
                     this.getRecordsFromSource(groupsWhereClause, ref ts);
                 }
 
@@ -358,7 +358,7 @@ namespace MailboxPermission {
                     this.Dispatcher.Invoke(new System.Action(() =>
                     {
                         // This rewrites the labels that ClearAll and the status setup changed.
-                        MYQIOZ.Content = kqIef.ToString();
+                        MYQIOZ.Content = lastFetchTime.ToString();
                         ff2ZC.IsEnabled = true;
                         NmbxF.IsEnabled = true;
                         AmSZo.IsEnabled = true;
@@ -395,7 +395,7 @@ namespace MailboxPermission {
                 //Clear the previous user selection
                 this.ClearAll();
 
-                UserPickerWindow.owp0eZ = "Cache_MobileDevices";
+                UserPickerWindow.cacheTableName = "Cache_MobileDevices";
                 this.InitializeProcessStatus();
                 RefreshMobileDeviceUsers = true;
                 SelectedListBoxItem = "Mobile Devices";
@@ -493,7 +493,7 @@ namespace MailboxPermission {
                     bool fetchusers = false;
                     um.Visibility = Visibility.Collapsed;
 
-                    UserPickerWindow.owp0eZ = "Cache_UserAttributeMailbox";
+                    UserPickerWindow.cacheTableName = "Cache_UserAttributeMailbox";
                     this.InitializeProcessStatus();
                     ud.Visibility = Visibility.Visible;
                     MYQIOZ.Visibility = Visibility.Visible;
@@ -930,8 +930,8 @@ namespace MailboxPermission {
         private void ProcessStatusUpdater_ProcessStarted(object sender, Pelvera.Office.Application.UI.ProcessStartEventArgs e)
         {
             // Cancel is allowed and a marquee is shown for every process, before the name check.
-            NmMINZ.CanCancel = true;
-            NmMINZ.MarqueeStyle = true;
+            statusUpdater.CanCancel = true;
+            statusUpdater.MarqueeStyle = true;
             try
             {
                 String ProcssName = e.ProcessName;

@@ -346,7 +346,7 @@ namespace MailboxPermission
                         }
                     }
                     // This runs once, after all unique users have been queued.
-                    this.Dispatcher.Invoke((System.Action)(inputParameters.xE4x4Z));
+                    this.Dispatcher.Invoke((System.Action)(inputParameters.ShowUserList));
                 }
                 else
                 {

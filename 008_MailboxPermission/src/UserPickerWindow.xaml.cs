@@ -229,24 +229,24 @@ namespace MailboxPermission
                 }
                 // Making sure the table exists before the SELECT lets the query return an empty
                 // table instead of failing on a first run.
-                enumarateReportTables(owp0eZ);
+                enumarateReportTables(cacheTableName);
 
                 // SQL Server needs the dbo schema prefix; OLE DB and SQLite take the bare
                 // bracketed name.
                 if (connection.ToString().ToLower().Contains("sqlconnection"))
                 {
                     SqlConnection conn = (SqlConnection)connection;
-                    dsEntries = getRecordsFromSql(string.Format("[dbo].[{0}]", owp0eZ), conn, string.Empty);
+                    dsEntries = getRecordsFromSql(string.Format("[dbo].[{0}]", cacheTableName), conn, string.Empty);
                 }
                 else if (connection.ToString().ToLower().Contains("oledbconnection"))
                 {
                     OleDbConnection conn = (OleDbConnection)connection;
-                    dsEntries = getRecordsFromMdb(string.Format("[{0}]", owp0eZ), conn, string.Empty);
+                    dsEntries = getRecordsFromMdb(string.Format("[{0}]", cacheTableName), conn, string.Empty);
                 }
                 else
                 {
                     SQLiteConnection conn = (SQLiteConnection)connection;
-                    dsEntries = getRecordsFromSqlite(string.Format("[{0}]", owp0eZ), conn, string.Empty);
+                    dsEntries = getRecordsFromSqlite(string.Format("[{0}]", cacheTableName), conn, string.Empty);
                 }
             }
             catch (Exception ex)
@@ -309,33 +309,33 @@ namespace MailboxPermission
             return LogFolder;
         }
         /// <summary>
-        /// Each Cached* method sets owp0eZ, the table that createDataTable later reads, and makes
+        /// Each Cached* method sets cacheTableName, the table that createDataTable later reads, and makes
         /// sure that table exists.
         /// </summary>
         private void CachedMailReport()
         {
-            owp0eZ = "Cache_MailUsers";
+            cacheTableName = "Cache_MailUsers";
             enumarateReportTables("Cache_MailUsers");
         }
 
         private void CachedMailContactReport()
         {
-            owp0eZ = "Cache_MailContacts";
+            cacheTableName = "Cache_MailContacts";
             enumarateReportTables("Cache_MailContacts");
         }
         private void CachedPublicFolderReport()
         {
-            owp0eZ = "Cache_PublicFolders";
+            cacheTableName = "Cache_PublicFolders";
             enumarateReportTables("Cache_PublicFolders");
         }
         private void CachedGroupReport()
         {
-            owp0eZ = "Cache_Groups";
+            cacheTableName = "Cache_Groups";
             enumarateReportTables("Cache_Groups");
         }
         private void CachedGroupMembersCachedReport()
         {
-            owp0eZ = "Cache_GroupUsers";
+            cacheTableName = "Cache_GroupUsers";
             enumarateReportTables("Cache_GroupUsers");
         }
         /// <summary>
@@ -343,13 +343,13 @@ namespace MailboxPermission
         /// </summary>
         private void CachedDynamicDistributionListReport()
         {
-            owp0eZ = "Cache_Mailbox";
+            cacheTableName = "Cache_Mailbox";
             enumarateReportTables("Cache_Mailbox");
         }
 
         private void CachedUserMailboxReport()
         {
-            owp0eZ = "Cache_User_Mailbox";
+            cacheTableName = "Cache_User_Mailbox";
             enumarateReportTables("Cache_User_Mailbox");
         }
         /// <summary>
