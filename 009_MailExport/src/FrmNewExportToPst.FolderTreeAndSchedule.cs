@@ -322,33 +322,33 @@ namespace MailExport
                 pnlLoading.Visible = false;
                 if (isEditMode)
                 {
-                    string str = string.Empty;
+                    string selectionFile = string.Empty;
                     // This config path is machine-wide, under ProgramData, and is also used by
                     // DeleteOldScheduleSettings. Both must keep the same layout.
-                    string str1 = string.Format("{0}\\{1}\\{2}\\{3}\\{4}", new object[] { Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config" });
-                    if (!Directory.Exists(str1))
+                    string configFolder = string.Format("{0}\\{1}\\{2}\\{3}\\{4}", new object[] { Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config" });
+                    if (!Directory.Exists(configFolder))
                     {
-                        Directory.CreateDirectory(str1);
+                        Directory.CreateDirectory(configFolder);
                     }
-                    string str2 = string.Format("{0}\\settings.xml", str1);
-                    if (!System.IO.File.Exists(str2))
+                    string settingsFile = string.Format("{0}\\settings.xml", configFolder);
+                    if (!System.IO.File.Exists(settingsFile))
                     {
                         // Without settings.xml, the selection file sits under the public Documents
                         // folder, with one folder per mailbox hash key.
-                        str = string.Format("{0}\\{1}\\{2}\\{3}\\{4}\\{5}.xml", new object[] { Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "Pelvera Office 365 Management Suite", "Task Settings", "Mail Export", this.strMailBoxHashKeyName, "SelectedFolders" });
+                        selectionFile = string.Format("{0}\\{1}\\{2}\\{3}\\{4}\\{5}.xml", new object[] { Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "Pelvera Office 365 Management Suite", "Task Settings", "Mail Export", this.strMailBoxHashKeyName, "SelectedFolders" });
                     }
                     else
                     {
-                        XDocument xDocument = System.Xml.Linq.XDocument.Load(str2);
+                        XDocument xDocument = System.Xml.Linq.XDocument.Load(settingsFile);
                         IEnumerable<XElement> xElements = xDocument.Descendants("AppdataFolder");
                         // If settings.xml holds several AppdataFolder entries, the last one wins.
-                        // If it holds none, str stays empty, File.Exists returns false, and
+                        // If it holds none, selectionFile stays empty, File.Exists returns false, and
                         // nothing gets ticked.
                         foreach (XElement xElement in xElements)
                         {
                             try
                             {
-                                str = string.Format("{0}\\{1}\\{2}\\{3}\\{4}.xml", new object[] { xElement.Element("Location").Value, "Task Settings", "Mail Export", this.strMailBoxHashKeyName, "SelectedFolders" });
+                                selectionFile = string.Format("{0}\\{1}\\{2}\\{3}\\{4}.xml", new object[] { xElement.Element("Location").Value, "Task Settings", "Mail Export", this.strMailBoxHashKeyName, "SelectedFolders" });
                             }
                             catch (Exception exception)
                             {
@@ -356,9 +356,9 @@ namespace MailExport
                             }
                         }
                     }
-                    if (System.IO.File.Exists(str))
+                    if (System.IO.File.Exists(selectionFile))
                     {
-                        XDocument xDocument1 = XDocument.Load(str);
+                        XDocument xDocument1 = XDocument.Load(selectionFile);
                         IEnumerable<XElement> folderIds = xDocument1.Descendants("FolderIds");
                         foreach (XElement folderId in folderIds)
                         {
@@ -700,8 +700,8 @@ namespace MailExport
                     scheduleTaskCredential.ShowDialog();
                     if (scheduleTaskCredential.DialogResult == DialogResult.OK)
                     {
-                        bool validateEmptyControls = this.CreateScheduledTask();
-                        if (validateEmptyControls)
+                        bool taskCreated = this.CreateScheduledTask();
+                        if (taskCreated)
                         {
                             this.CreateSchedule(txtSTaskName.Text.Trim(), scheduleTaskCredential.taskUser, scheduleTaskCredential.taskPass);
                             // TaskCreation sets isCredentialFolder when the name is already taken.
@@ -724,8 +724,8 @@ namespace MailExport
                 }
                 else
                 {
-                    bool flag = this.CreateScheduledTask();
-                    if (flag)
+                    bool taskCreated = this.CreateScheduledTask();
+                    if (taskCreated)
                     {
                         if (isEditMode)
                         {
@@ -750,23 +750,23 @@ namespace MailExport
 
         private void DeleteOldScheduleSettings()
         {
-            string str = "CheckScheduleExists";
+            string location = "CheckScheduleExists";
             try
             {
-                string str1 = string.Empty;
-                string str2 = string.Format("{0}\\{1}\\{2}\\{3}\\{4}", new object[] { Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config" });
-                if (!System.IO.Directory.Exists(str2))
+                string taskSettingsFolder = string.Empty;
+                string configFolder = string.Format("{0}\\{1}\\{2}\\{3}\\{4}", new object[] { Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config" });
+                if (!System.IO.Directory.Exists(configFolder))
                 {
-                    System.IO.Directory.CreateDirectory(str2);
+                    System.IO.Directory.CreateDirectory(configFolder);
                 }
-                string str3 = string.Format("{0}\\settings.xml", str2);
-                if (!System.IO.File.Exists(str3))
+                string settingsFile = string.Format("{0}\\settings.xml", configFolder);
+                if (!System.IO.File.Exists(settingsFile))
                 {
-                    str1 = string.Format("{0}\\{1}\\{2}\\{3}", new object[] { Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "Pelvera Office 365 Management Suite", "Task Settings", "Mail Export" });
+                    taskSettingsFolder = string.Format("{0}\\{1}\\{2}\\{3}", new object[] { Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "Pelvera Office 365 Management Suite", "Task Settings", "Mail Export" });
                 }
                 else
                 {
-                    XDocument xDocument = XDocument.Load(str3);
+                    XDocument xDocument = XDocument.Load(settingsFile);
                     IEnumerable<XElement> xElements = xDocument.Descendants("AppdataFolder");
                     foreach (XElement xElement in xElements)
                     {
@@ -774,7 +774,7 @@ namespace MailExport
                         {
                             // As in the completed handler, the last AppdataFolder entry decides
                             // the base folder.
-                            str1 = string.Format("{0}\\{1}\\{2}", xElement.Element("Location").Value, "Task Settings", "Mail Export");
+                            taskSettingsFolder = string.Format("{0}\\{1}\\{2}", xElement.Element("Location").Value, "Task Settings", "Mail Export");
                         }
                         catch (Exception exception)
                         {
@@ -784,12 +784,12 @@ namespace MailExport
                 }
                 // An empty task name points at the base folder itself, so ScheduleDetails.xml
                 // would not exist there and nothing is deleted.
-                string str4 = str1 + "\\" + txtSTaskName.Text.Trim() + "\\ScheduleDetails.xml";
-                if (System.IO.File.Exists(str4))
+                string scheduleFile = taskSettingsFolder + "\\" + txtSTaskName.Text.Trim() + "\\ScheduleDetails.xml";
+                if (System.IO.File.Exists(scheduleFile))
                 {
                     // The details file is deleted before the scheduler task. If deleting the task
                     // fails, that is logged, and the file stays gone.
-                    System.IO.File.Delete(str4);
+                    System.IO.File.Delete(scheduleFile);
                     try
                     {
                         ScheduleTaskSettings scheduleTaskSetting = new ScheduleTaskSettings();
@@ -803,7 +803,7 @@ namespace MailExport
             }
             catch (Exception exception2)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog("frmnewexporttopst", str, exception2.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog("frmnewexporttopst", location, exception2.Message);
             }
         }
     }
