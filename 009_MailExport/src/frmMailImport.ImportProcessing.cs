@@ -1015,20 +1015,20 @@ namespace MailExport
         /// </summary>
         private bool CheckProxyDetails()
         {
-            bool flag = false;
+            bool proxySet = false;
             try
             {
                 WebProxy wp = WebProxy.GetDefaultProxy();
                 if (wp.Address.AbsoluteUri != string.Empty)
                 {
-                    flag = true;
+                    proxySet = true;
                 }
             }
             catch (Exception)
             {
-                flag = false;
+                proxySet = false;
             }
-            return flag;
+            return proxySet;
         }
 
         private void btnRefresh_Click(object sender, EventArgs e)
