@@ -437,7 +437,7 @@ namespace MailExport
             {
                 this.Cursor = Cursors.WaitCursor;
                 isOutlookAbsent = false;
-                bool flag = fldsValidation(TabControlWizard1.SelectedIndex);
+                bool pageValid = fldsValidation(TabControlWizard1.SelectedIndex);
                 // Picking all mailboxes skips the CSV list tab and goes straight to tab 3. This
                 // runs whatever fldsValidation returned, so on this path a failed validation never
                 // stops the move forward.
@@ -445,7 +445,7 @@ namespace MailExport
                 {
                     TabControlWizard1.SelectedIndex = 3;
                 }
-                else if (flag && !isOutlookAbsent)
+                else if (pageValid && !isOutlookAbsent)
                 {
                     TabControlWizard1.SelectedIndex = TabControlWizard1.SelectedIndex + 1;
                 }
