@@ -225,9 +225,8 @@ namespace MailExport
                     lblLoading.Text = "Loading folders...";
                 }
             }
-            catch (Exception exception1)
+            catch (Exception exception)
             {
-                Exception exception = exception1;
                 ErrorLog.ActiveErrorLogWriter.WriteToLog("ExchangeConnector", "getmsgfolders()", exception.Message);
             }
         }
@@ -460,9 +459,8 @@ namespace MailExport
                 folderBrowserDialog1.ShowDialog();
                 txtFolder.Text = folderBrowserDialog1.SelectedPath;
             }
-            catch (Exception exception1)
+            catch (Exception exception)
             {
-                Exception exception = exception1;
                 ErrorLog.ActiveErrorLogWriter.WriteToLog("frmmailExport", "btnFOlderBrowse_Click", exception.Message);
             }
         }
@@ -568,9 +566,8 @@ namespace MailExport
                         }
                 }
             }
-            catch (Exception exception1)
+            catch (Exception exception)
             {
-                Exception exception = exception1;
                 ErrorLog.ActiveErrorLogWriter.WriteToLog("ExchangeConnector", "drpScheduleType_SelectedIndexChanged", exception.Message);
             }
             this.Refresh();
@@ -741,9 +738,8 @@ namespace MailExport
                     }
                 }
             }
-            catch (Exception exception1)
+            catch (Exception exception)
             {
-                Exception exception = exception1;
                 ErrorLog.ActiveErrorLogWriter.WriteToLog("frmmailExport", "taskcreation", exception.Message);
             }
         }
