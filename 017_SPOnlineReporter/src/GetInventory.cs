@@ -64,14 +64,14 @@ namespace SPOnlineReporter
                 string hostname = string.Empty;
                 string username = string.Empty;
                 string password = string.Empty;
-                short portNumber = 0;
+                short authenticationMode = 0;
                 short connectionType = 0;
                 reportscope = reportScope.ToString();
                 reportscope = ConvertReportScopeToNormal();
                 //Read Configuration Settings from XML
                 rptList = listName;
                 reportsite = reportSite;
-                object testConn = settings.GetSqlServerSettingsFromXML(fileName, ref portNumber, ref hostname, ref username, ref password, ref connectionType, tenantName);
+                object testConn = settings.GetSqlServerSettingsFromXML(fileName, ref authenticationMode, ref hostname, ref username, ref password, ref connectionType, tenantName);
 
                 if (inventoryScope==InventoryEnum.listinventory)
                 {
@@ -968,9 +968,9 @@ namespace SPOnlineReporter
         {
             try
             {
-                foreach (string str1 in columnstring)
+                foreach (string columnName in columnstring)
                 {
-                    dt.Columns.Add(str1);
+                    dt.Columns.Add(columnName);
                 }
             }
             catch (Exception general) { ErrorLog.ActiveErrorLogWriter.WriteToLog("getinventory", "LoadColumnsinTable", general.Message); }
