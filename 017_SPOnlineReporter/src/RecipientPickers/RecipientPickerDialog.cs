@@ -982,11 +982,11 @@ namespace SPOnlineReporter.RecipientPickers
             string hostname = string.Empty;
             string userName = string.Empty;
             string password = string.Empty;
-            short port = 0;
-            Int16 num = 0;
+            short authenticationMode = 0;
+            Int16 dbType = 0;
             // The returned object may be a SqlConnection, an OleDbConnection or a SQLite
             // connection. Every later use branches on its type name.
-            dbConnection = databaseSettings.GetSqlServerSettingsFromXML(path, ref port, ref hostname, ref userName, ref password, ref num, Valuestore.TenantName);
+            dbConnection = databaseSettings.GetSqlServerSettingsFromXML(path, ref authenticationMode, ref hostname, ref userName, ref password, ref dbType, Valuestore.TenantName);
 
             if (Reports == 0)
             {
