@@ -915,8 +915,8 @@ namespace SPOnlineReporter.UserControls
 
                 string tagName = string.Empty;
 
-                MainWindow.UserCollectionClass obj1;
-                MainWindow.GroupCollectionClass obj2;
+                MainWindow.UserCollectionClass userEntry;
+                MainWindow.GroupCollectionClass groupEntry;
 
                 ClientContext cC = await MailSuite.Support.Common.GetClientContext(AuthenticationComboBox, SiteUrlTextBox, UsernameTextBox, PasswordTextBox, 3);
                 using (ClientContext clientContext = cC)
@@ -929,11 +929,11 @@ namespace SPOnlineReporter.UserControls
                         {
                             if (!user.IsHiddenInUI)
                             {
-                                obj1 = new MainWindow.UserCollectionClass();
-                                obj1.IsSelected = false;
-                                obj1.UserTitle = user.Title;
+                                userEntry = new MainWindow.UserCollectionClass();
+                                userEntry.IsSelected = false;
+                                userEntry.UserTitle = user.Title;
 
-                                collectUsers.Add(obj1);
+                                collectUsers.Add(userEntry);
                             }
                         }
                         catch (Exception evt)
@@ -948,11 +948,11 @@ namespace SPOnlineReporter.UserControls
                         {
                             if (!group.IsHiddenInUI)
                             {
-                                obj2 = new MainWindow.GroupCollectionClass();
-                                obj2.IsSelected = false;
-                                obj2.GroupTitle = group.Title;
+                                groupEntry = new MainWindow.GroupCollectionClass();
+                                groupEntry.IsSelected = false;
+                                groupEntry.GroupTitle = group.Title;
 
-                                collectGroups.Add(obj2);
+                                collectGroups.Add(groupEntry);
                             }
                         }
                         catch (Exception evt)
