@@ -126,7 +126,7 @@ namespace MailboxPermission
                             {
                                 try
                                 {
-                                    var obj11 = new LicensePropertyBag()
+                                    var planBag = new LicensePropertyBag()
                                     {
                                         appliesTo = (item.appliesTo),
                                         capabilityStatus = (item.capabilityStatus),
@@ -142,7 +142,7 @@ namespace MailboxPermission
                                         skuId = (item.skuId),
                                         skuPartNumber = (item.skuPartNumber)
                                     };
-                                    lsdl.Add(obj11);
+                                    lsdl.Add(planBag);
                                 }
                                 catch (Exception ex)
                                 {
