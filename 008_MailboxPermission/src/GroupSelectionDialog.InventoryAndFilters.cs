@@ -38,13 +38,13 @@ namespace MailboxPermission
                 int intCount = 1;
                 string logFOlder = GetInventory.getLogFOlder();
                 string strServerSettingFilePath = string.Format("{0}\\{1}\\{2}.XML", logFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
-                string cachedb = string.Empty;
+                string serverName = string.Empty;
                 DatabaseSettings db1 = new DatabaseSettings();
-                string hostName = string.Empty;
-                string dbName = string.Empty;
-                short port = 0;
-                short authType = 0;
-                object conn = db1.GetSqlServerSettingsFromXML(strServerSettingFilePath, ref authType, ref cachedb, ref hostName, ref dbName, ref port, Valuestore.TenantName);
+                string userName = string.Empty;
+                string password = string.Empty;
+                short dbType = 0;
+                short authenticationMode = 0;
+                object conn = db1.GetSqlServerSettingsFromXML(strServerSettingFilePath, ref authenticationMode, ref serverName, ref userName, ref password, ref dbType, Valuestore.TenantName);
 
                 DataTable dtbl = new DataTable();
                 // Doubling each single quote lets the value sit inside the quoted SQL literal
