@@ -126,15 +126,15 @@ namespace MailboxPermission
             // suite.
             var filename = string.Format("{0}\\{1}\\{2}.XML", logFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
-            string connectionstring =string.Empty;
+            string password =string.Empty;
             string servername = string.Empty;
-            string authentication = string.Empty;
-            short port=0;
-            short timeout=0;
+            string userName = string.Empty;
+            short authenticationMode=0;
+            short dbType=0;
 
             // This returns an open or closed connection object of one of three providers. The ref
             // arguments receive the settings read from the file for the current tenant.
-            ConnDatabase = SqlSettings.GetSqlServerSettingsFromXML(@filename, ref port, ref servername, ref authentication, ref connectionstring, ref timeout, Valuestore.TenantName);
+            ConnDatabase = SqlSettings.GetSqlServerSettingsFromXML(@filename, ref authenticationMode, ref servername, ref userName, ref password, ref dbType, Valuestore.TenantName);
 
             // The connection kind is chosen by searching the lower-cased ToString of the
             // connection object for a type name. "sqlconnection" does not occur inside
