@@ -548,10 +548,10 @@ namespace MailboxPermission
             // The server settings file sits in a fixed subfolder of the data folder. The
             // connection it yields is kept in ds for every later read and write.
             string FilePath = string.Format(@"{0}\{1}\{2}.XML", folderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
-            string server = string.Empty; string server1 = string.Empty; string pass = string.Empty; short Port = 0; short authMode = 0;
+            string serverName = string.Empty; string userName = string.Empty; string password = string.Empty; short authenticationMode = 0; short dbType = 0;
             // The tenant name picks which settings apply, and the returned object is typed only at
             // run time (dynamic).
-            ds = ds_settings.GetSqlServerSettingsFromXML(FilePath, ref Port, ref server, ref server1, ref pass, ref authMode, MailSuite.Support.Valuestore.TenantName);
+            ds = ds_settings.GetSqlServerSettingsFromXML(FilePath, ref authenticationMode, ref serverName, ref userName, ref password, ref dbType, MailSuite.Support.Valuestore.TenantName);
             if (Reports == 0)
             {
 
@@ -1543,10 +1543,10 @@ namespace MailboxPermission
                 int iresult = 1;
                 string folderPath = SPOnlineReporter.GetInventory.getLogFOlder();
                 string datasourcepath = string.Format(@"{0}\{1}\{2}.XML", folderPath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
-                string server = string.Empty;
+                string serverName = string.Empty;
                 SPOnlineReporter.DatabaseSettings ds_settings = new SPOnlineReporter.DatabaseSettings();
-                string server1 = string.Empty; string pass = string.Empty; short Port = 0; short authMode = 0;
-                dynamic ds = ds_settings.GetSqlServerSettingsFromXML(datasourcepath, ref Port, ref server, ref server1, ref pass, ref authMode, MailSuite.Support.Valuestore.TenantName);
+                string userName = string.Empty; string password = string.Empty; short authenticationMode = 0; short dbType = 0;
+                dynamic ds = ds_settings.GetSqlServerSettingsFromXML(datasourcepath, ref authenticationMode, ref serverName, ref userName, ref password, ref dbType, MailSuite.Support.Valuestore.TenantName);
                 DataTable dt = new DataTable();
                 if (!string.IsNullOrEmpty(name) && name.ToString().Contains("'"))
                 {
