@@ -617,13 +617,13 @@ namespace MailboxPermission
             {
                 string appDataFolder = GetInventory.getLogFOlder();
                 string xmlFilePath = $"{appDataFolder}\\Pelvera Office 365 Management Suite Settings\\ServerSettings.XML";
-                string cacheFolderPath = string.Empty;
+                string serverName = string.Empty;
                 DatabaseSettings dts = new DatabaseSettings();
                 string userName = string.Empty;
                 string password = string.Empty;
-                short SecuredConnection = 0;
-                short DBType = 0;
-                object connectionDetails = dts.GetSqlServerSettingsFromXML(xmlFilePath, ref DBType, ref cacheFolderPath, ref userName, ref password, ref SecuredConnection, Valuestore.TenantName);
+                short dbType = 0;
+                short authenticationMode = 0;
+                object connectionDetails = dts.GetSqlServerSettingsFromXML(xmlFilePath, ref authenticationMode, ref serverName, ref userName, ref password, ref dbType, Valuestore.TenantName);
                 // The backend is recognised from the text of the returned object, which for these
                 // connection classes is their type name.
                 if (connectionDetails.ToString().ToLower().Contains("sqlconnection"))
