@@ -187,12 +187,12 @@ namespace MailboxPermission
                     // "<logfolder>\\Pelvera Office 365 Management Suite
                     // Settings\\ServerSettings.xml".
                     string reportpreviewDBPath = string.Format("{0}\\{1}\\{2}.XML", logfoldername, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
-                    string tempservername = string.Empty;
-                    string tempdatabasename = string.Empty;
-                    string tempdatabasepassword = string.Empty;
-                    short tempauthenticationmode = 0;
-                    short tempconnecttypemode = 0;
-                    DBConnectionString = ds.GetSqlServerSettingsFromXML(reportpreviewDBPath, ref tempauthenticationmode, ref tempservername, ref tempdatabasename, ref tempdatabasepassword, ref tempconnecttypemode, Valuestore.TenantName);
+                    string serverName = string.Empty;
+                    string userName = string.Empty;
+                    string password = string.Empty;
+                    short authenticationMode = 0;
+                    short dbType = 0;
+                    DBConnectionString = ds.GetSqlServerSettingsFromXML(reportpreviewDBPath, ref authenticationMode, ref serverName, ref userName, ref password, ref dbType, Valuestore.TenantName);
                 }
                 // The table schema is checked before reading, so the read below sees the expected
                 // columns.
