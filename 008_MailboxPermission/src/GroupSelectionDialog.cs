@@ -509,11 +509,11 @@ namespace MailboxPermission
                 string ServerSettingsFilePath = string.Format("{0}\\{1}\\{2}.XML", logFOlder, "Contoso Office 365 Management Suite Settings", "ServerSettings");
                 string serverName = String.Empty;
                 DatabaseSettings dbsettings = new DatabaseSettings();
-                string databaseName = String.Empty;
-                string instanceName = String.Empty;
-                short modeType = 0;
-                short isWindowsAuth = 0;
-                object obj = dbsettings.GetSqlServerSettingsFromXML(ServerSettingsFilePath, ref modeType, ref serverName, ref databaseName, ref instanceName, ref isWindowsAuth, MailSuite.Support.Valuestore.TenantName);
+                string userName = String.Empty;
+                string password = String.Empty;
+                short authenticationMode = 0;
+                short dbType = 0;
+                object obj = dbsettings.GetSqlServerSettingsFromXML(ServerSettingsFilePath, ref authenticationMode, ref serverName, ref userName, ref password, ref dbType, MailSuite.Support.Valuestore.TenantName);
                 // The connection kind is recognised by the object's ToString text, which for these
                 // types is the type name. SQL Server needs the [dbo] schema prefix, while OLE DB
                 // and SQLite take the bare table name. Any other object is cast to
