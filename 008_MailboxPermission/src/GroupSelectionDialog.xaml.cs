@@ -291,14 +291,14 @@ namespace MailboxPermission
 
                     string logfolder = getLogFOlder();
                     string settingsfile = string.Format("{0}\\{1}\\{2}.XML", logfolder, "Fabrikam Office 365 Management Suite Settings", "ServerSettings");
-                    string UserName = string.Empty;
-                    string Password = string.Empty;
-                    string TenantName = string.Empty;
-                    short EncryptValue = 0;
-                    short DependencyCheck = 0;
+                    string serverName = string.Empty;
+                    string userName = string.Empty;
+                    string password = string.Empty;
+                    short authenticationMode = 0;
+                    short dbType = 0;
 
 
-                    _objConn = objdbsettings.GetSqlServerSettingsFromXML(settingsfile, ref EncryptValue, ref UserName, ref Password, ref TenantName, ref DependencyCheck, Valuestore.TenantName);
+                    _objConn = objdbsettings.GetSqlServerSettingsFromXML(settingsfile, ref authenticationMode, ref serverName, ref userName, ref password, ref dbType, Valuestore.TenantName);
                 }
 
                 // cacheTableName must already name the cache table before this point. FetchData sets it to
