@@ -35,10 +35,10 @@ namespace MailboxPermission
                 string serverName = string.Empty;
                 SPOnlineReporter.DatabaseSettings item = new SPOnlineReporter.DatabaseSettings();
                 string database = string.Empty;
-                string userName = string.Empty;
-                short serveStatus = 0;
-                short databaseConnected = 0;
-                var conn = item.GetSqlServerSettingsFromXML(symbol, ref serveStatus, ref serverName, ref database, ref userName, ref databaseConnected, Valuestore.TenantName);
+                string password = string.Empty;
+                short authenticationMode = 0;
+                short dbType = 0;
+                var conn = item.GetSqlServerSettingsFromXML(symbol, ref authenticationMode, ref serverName, ref database, ref password, ref dbType, Valuestore.TenantName);
 
                 // The connection is told apart by its type name in lower case, so SqlConnection
                 // and OleDbConnection are tested first and anything else is cast to
