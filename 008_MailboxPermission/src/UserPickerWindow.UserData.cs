@@ -795,12 +795,12 @@ namespace MailboxPermission
                     DatabaseSettings db = new DatabaseSettings();
                     string folderpath = getLogFOlder();
                     string filePath = string.Format("{0}\\{1}\\{2}.XML", folderpath, "Examplesoft Office 365 Management Suite Settings", "ServerSettings");
-                    string sqlusername = string.Empty;
-                    string sqlpassword = string.Empty;
-                    string sqlserverlocation = string.Empty;
-                    short serversettings = 0;
-                    short authtype = 0;
-                    connection = db.GetSqlServerSettingsFromXML(filePath, ref serversettings, ref sqlusername, ref sqlpassword, ref sqlserverlocation, ref authtype, Valuestore.TenantName);
+                    string serverName = string.Empty;
+                    string userName = string.Empty;
+                    string password = string.Empty;
+                    short authenticationMode = 0;
+                    short dbType = 0;
+                    connection = db.GetSqlServerSettingsFromXML(filePath, ref authenticationMode, ref serverName, ref userName, ref password, ref dbType, Valuestore.TenantName);
                 }
                 enumarateReportTables(cacheTableName);
 
