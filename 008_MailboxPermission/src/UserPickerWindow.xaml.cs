@@ -176,9 +176,9 @@ namespace MailboxPermission
             SPOnlineReporter.DatabaseSettings reportDb = new SPOnlineReporter.DatabaseSettings();
             string LogFolder = getLogFOlder();
             string filePath = string.Format("{0}\\{1}\\{2}.XML", LogFolder, "Northwind Office 365 Management Suite Settings", "ServerSettings");
-            string server = string.Empty; string database = string.Empty; string instance = string.Empty;
-            short Authentication = 0; short securityType = 0;
-            connection = reportDb.GetSqlServerSettingsFromXML(filePath, ref Authentication, ref server, ref database, ref instance, ref securityType, Valuestore.TenantName);
+            string serverName = string.Empty; string userName = string.Empty; string password = string.Empty;
+            short authenticationMode = 0; short dbType = 0;
+            connection = reportDb.GetSqlServerSettingsFromXML(filePath, ref authenticationMode, ref serverName, ref userName, ref password, ref dbType, Valuestore.TenantName);
 
             if (Reports == 0)
             {
@@ -222,9 +222,9 @@ namespace MailboxPermission
                     SPOnlineReporter.DatabaseSettings reportDb = new SPOnlineReporter.DatabaseSettings();
                     string LogFolder = getLogFOlder();
                     string filePath = string.Format("{0}\\{1}\\{2}.XML", LogFolder, "Northwind Office 365 Management Suite Settings", "ServerSettings");
-                    string server = string.Empty; string database = string.Empty; string instance = string.Empty;
-                    short Authentication = 0; short securityType = 0;
-                    connection = reportDb.GetSqlServerSettingsFromXML(filePath, ref Authentication, ref server, ref database, ref instance, ref securityType, Valuestore.TenantName);
+                    string serverName = string.Empty; string userName = string.Empty; string password = string.Empty;
+                    short authenticationMode = 0; short dbType = 0;
+                    connection = reportDb.GetSqlServerSettingsFromXML(filePath, ref authenticationMode, ref serverName, ref userName, ref password, ref dbType, Valuestore.TenantName);
 
                 }
                 // Making sure the table exists before the SELECT lets the query return an empty
