@@ -1155,15 +1155,15 @@ namespace MailExport
             string targetFile = string.Format(@"{0}\{1}\{2}.XML", localFolder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
             string serverName = string.Empty;
-            string databaseName = string.Empty;
-            string filesGotImported = string.Empty;
-            short maximumRetries = 0;
-            short defaultactiontype = 0;
+            string userName = string.Empty;
+            string password = string.Empty;
+            short authenticationMode = 0;
+            short dbType = 0;
 
             // Returns a SqlConnection, OleDbConnection or SQLiteConnection held as object. Every
             // later branch depends on its type name.
-            connection = dlg.GetSqlServerSettingsFromXML(targetFile, ref maximumRetries, ref serverName,
-                        ref databaseName, ref filesGotImported, ref defaultactiontype, TenantName);
+            connection = dlg.GetSqlServerSettingsFromXML(targetFile, ref authenticationMode, ref serverName,
+                        ref userName, ref password, ref dbType, TenantName);
 
             if (Reports == 0)
             {
