@@ -58,14 +58,14 @@ namespace SPOnlineReporter
             // Settings\ServerSettings.xml".
             string config = string.Format("{0}\\{1}\\{2}.XML", strpath, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
 
-            string servername = string.Empty;
-            string databasename = string.Empty;
-            string username = string.Empty;
+            string serverName = string.Empty;
+            string userName = string.Empty;
+            string password = string.Empty;
 
-            short vendor = 0;
+            short authenticationMode = 0;
             matrixreport = matrix;
             DatabaseSettings dbset = new DatabaseSettings();
-            dbset.GetSqlServerSettingsFromXML(config, ref vendor, ref servername, ref databasename, ref username, ref dbvendor, UserControls.ReportViewer.TenantName);
+            dbset.GetSqlServerSettingsFromXML(config, ref authenticationMode, ref serverName, ref userName, ref password, ref dbvendor, UserControls.ReportViewer.TenantName);
             txtFilterQuery.Text = filterText;
             if (matrixreport)
             {
