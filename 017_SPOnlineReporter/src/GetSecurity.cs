@@ -51,20 +51,20 @@ namespace SPOnlineReporter
                 //get log folder
                 string _logfoldername = GetInventory.getLogFOlder();
                 string settingsfile = string.Format("{0}\\{1}\\{2}.XML", _logfoldername, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
-                string sqlconnserver = string.Empty;
+                string serverName = string.Empty;
                 scopeVal = reportScope.ToString();
                 scopeVal = ConvertValue();
                 listnameVal = listName;
                 siteVal = reportSite;
                 SPUserName = SPuserName;
-                string sqluserid = string.Empty;
-                string sqlpwd = string.Empty;
-                short dbtype = 0;
-                short dbauthmode = 0;
+                string userName = string.Empty;
+                string password = string.Empty;
+                short authenticationMode = 0;
+                short dbType = 0;
                
-                    object sqlconnection = dbsettings.GetSqlServerSettingsFromXML(settingsfile, ref dbtype, ref sqlconnserver, ref sqluserid, ref sqlpwd, ref dbauthmode, tenantName);
+                    object sqlconnection = dbsettings.GetSqlServerSettingsFromXML(settingsfile, ref authenticationMode, ref serverName, ref userName, ref password, ref dbType, tenantName);
 
-                   ErrorLog.ActiveErrorLogWriter.WriteToLog("GetSecurity", "Diag - GetSecurityCollection - Dbtype", dbauthmode);
+                   ErrorLog.ActiveErrorLogWriter.WriteToLog("GetSecurity", "Diag - GetSecurityCollection - Dbtype", dbType);
                     
                    if (securityScope == SecurityEnum.userperm)
                    {
