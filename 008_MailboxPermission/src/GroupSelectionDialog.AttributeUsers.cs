@@ -86,32 +86,32 @@ namespace MailboxPermission
                 // Cached rows are cleared only while the refresh flag is still false. The flag is
                 // set to true straight after, so on later calls any existing rows are kept and
                 // bound again instead of being reloaded.
-                if (jf.Rows.Count > 0 && 
+                if (attributeUsersTable.Rows.Count > 0 && 
                     !MailSuite.Support.Valuestore.RefreshUserAttributes)
                 {
-                    jf.Rows.Clear();
+                    attributeUsersTable.Rows.Clear();
                 }
 
                 MailSuite.Support.Valuestore.RefreshUserAttributes = true;
                 // An empty table starts the background load. refreshView stops the synchronous
                 // bind below from running in the same call.
-                if (jf.Rows.Count == 0)
+                if (attributeUsersTable.Rows.Count == 0)
                 {
                     GenerateDataTable();
                     users.Visibility = Visibility.Collapsed;
                     refreshView = true;
-                    ji = new System.ComponentModel.BackgroundWorker();
-                    ji.DoWork += new System.ComponentModel.DoWorkEventHandler(bwGetUserAttributes_DoWork);
-                    ji.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(bwGetUserAttributes_RunWorkerCompleted);
-                    ji.RunWorkerAsync();
+                    attributeUsersWorker = new System.ComponentModel.BackgroundWorker();
+                    attributeUsersWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(bwGetUserAttributes_DoWork);
+                    attributeUsersWorker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(bwGetUserAttributes_RunWorkerCompleted);
+                    attributeUsersWorker.RunWorkerAsync();
                 }
                 // This path runs only when cached rows survived the check above, so no background
                 // work is started.
-                if (!refreshView && jf.Rows.Count > 0)
+                if (!refreshView && attributeUsersTable.Rows.Count > 0)
                 {
                     // The wait cursor covers only the synchronous bind.
                     System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
-                    GetuserForAttributes(jf);
+                    GetuserForAttributes(attributeUsersTable);
                     System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
                 }
             }
@@ -123,9 +123,9 @@ namespace MailboxPermission
         private void bwGetUserAttributes_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
             GetUsersAttributeList();
-            if (jf.Rows.Count > 0)
+            if (attributeUsersTable.Rows.Count > 0)
             {
-                GetuserForAttributes(jf);
+                GetuserForAttributes(attributeUsersTable);
             }
         }
         private void bwGetUserAttributes_ProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)

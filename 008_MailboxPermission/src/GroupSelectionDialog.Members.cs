@@ -28,9 +28,9 @@ namespace MailboxPermission
         DateTime lastFetchTime = DateTime.Now;
         int sessionIndex;
         /// <summary>The attribute cache's users, and the users read from it.</summary>
-        DataTable jf = new DataTable();
-        List<UsersInformation> jj = new List<UsersInformation>();
-        BackgroundWorker ji;
+        DataTable attributeUsersTable = new DataTable();
+        List<UsersInformation> attributeUsers = new List<UsersInformation>();
+        BackgroundWorker attributeUsersWorker;
         FetchLicense jk = new FetchLicense();
 
         /// <summary>OK and the sync label under the names the pieces use.</summary>
@@ -106,11 +106,11 @@ namespace MailboxPermission
             try
             {
                 if (_objConn is SqlConnection)
-                    jf = GetRecordsFromSql(string.Format("[dbo].[{0}]", cacheTableName), (SqlConnection)_objConn, "");
+                    attributeUsersTable = GetRecordsFromSql(string.Format("[dbo].[{0}]", cacheTableName), (SqlConnection)_objConn, "");
                 else if (_objConn is OleDbConnection)
-                    jf = GetRecordsFromMdb(string.Format("[{0}]", cacheTableName), (OleDbConnection)_objConn, "");
+                    attributeUsersTable = GetRecordsFromMdb(string.Format("[{0}]", cacheTableName), (OleDbConnection)_objConn, "");
                 else if (_objConn is SQLiteConnection)
-                    jf = GetRecordsFromSLQ(string.Format("[{0}]", cacheTableName), (SQLiteConnection)_objConn, "");
+                    attributeUsersTable = GetRecordsFromSLQ(string.Format("[{0}]", cacheTableName), (SQLiteConnection)_objConn, "");
             }
             catch (Exception ex)
             {

@@ -27,17 +27,17 @@ namespace MailboxPermission
             {
                 UsersInformation usersInformation = new UsersInformation();
                 usersInformation.ServiceInformation = new List<ServiceDetails>();
-                // jj is reused across calls, so it is emptied first; otherwise rows from an
+                // attributeUsers is reused across calls, so it is emptied first; otherwise rows from an
                 // earlier search would be filtered again alongside the new ones.
-                jj.Clear();
+                attributeUsers.Clear();
                 // Each row is copied into a fresh UsersInformation. A row whose date columns
                 // cannot be converted throws inside the inner try, is logged and is left out of
-                // jj, so one bad row never stops the rest from loading.
+                // attributeUsers, so one bad row never stops the rest from loading.
                 foreach (DataRow row in dt.Rows)
                 {
                     try
                     {
-                        // A new instance per row is required: jj holds references, and reusing one
+                        // A new instance per row is required: attributeUsers holds references, and reusing one
                         // object would leave every entry pointing at the last row read.
                         usersInformation = new UsersInformation();
                         usersInformation.DisplayName = row[0].ToString();
@@ -66,7 +66,7 @@ namespace MailboxPermission
                         usersInformation.CreatedDate = Convert.ToDateTime(row[20]);
                         usersInformation.LastPasswordChange = Convert.ToDateTime(row[21]);
                         usersInformation.LastLogonTime = Convert.ToDateTime(row[22]);
-                        jj.Add(usersInformation);
+                        attributeUsers.Add(usersInformation);
                     }
                     catch (Exception ex)
                     {
@@ -75,9 +75,9 @@ namespace MailboxPermission
                 }
                 // With no rows, the attribute filter and the list view update are both skipped,
                 // and the dialog stays as it is.
-                if (jj.Count > 0)
+                if (attributeUsers.Count > 0)
                 {
-                    GetAdvancedUserAttributes(jj);
+                    GetAdvancedUserAttributes(attributeUsers);
                 }
             }
             catch (Exception ex)
