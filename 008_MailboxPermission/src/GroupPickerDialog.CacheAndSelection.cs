@@ -788,24 +788,24 @@ namespace MailboxPermission
             }
             catch { }
 
-            // The question is only asked when fp already holds rows. With no rows, nothing is
+            // The question is only asked when sourceRows already holds rows. With no rows, nothing is
             // loaded here.
-            if (fp.Rows.Count > 0)
+            if (sourceRows.Rows.Count > 0)
             {
                 if (MessageBox.Show("Do you want to load groups from local database?", "Groups", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.No)
                 {
-                    // Choosing No discards the cached rows and reloads on fq. DynCallAll runs on a
+                    // Choosing No discards the cached rows and reloads on reloadWorker. DynCallAll runs on a
                     // worker thread and RunDynCallAll runs when it finishes.
-                    fp.Clear();
+                    sourceRows.Clear();
                     RefreshAllGroups = false;
-                    fq = new System.ComponentModel.BackgroundWorker();
-                    fq.DoWork += new DoWorkEventHandler(DynCallAll);
-                    fq.RunWorkerCompleted += new RunWorkerCompletedEventHandler(RunDynCallAll);
-                    fq.RunWorkerAsync();
+                    reloadWorker = new System.ComponentModel.BackgroundWorker();
+                    reloadWorker.DoWork += new DoWorkEventHandler(DynCallAll);
+                    reloadWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(RunDynCallAll);
+                    reloadWorker.RunWorkerAsync();
                 }
                 else
                 {
-                    if (fp.Rows.Count > 0)
+                    if (sourceRows.Rows.Count > 0)
                     {
                         List<ListviewCol> listviewcollection = new List<ListviewCol>();
                         // AllGroupColl is reset before the table is loaded into the list on the UI

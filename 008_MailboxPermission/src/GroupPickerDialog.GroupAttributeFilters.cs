@@ -210,8 +210,8 @@ namespace MailboxPermission
             try
             {
                 GroupsInformation details = new GroupsInformation();
-                // ft is cleared first, so each run filters only the rows from this table.
-                ft.Clear();
+                // attributeGroups is cleared first, so each run filters only the rows from this table.
+                attributeGroups.Clear();
                 foreach (DataRow r in GroupsCollection.Rows)
                 {
                     try
@@ -228,7 +228,7 @@ namespace MailboxPermission
                         details.ModifiedDate = Convert.ToDateTime(r[8]);
                         // A row with an unconvertible value is logged and skipped. The other rows
                         // still load.
-                        ft.Add(details);
+                        attributeGroups.Add(details);
                     }
                     catch (Exception ex)
                     {
@@ -238,9 +238,9 @@ namespace MailboxPermission
 
                 // Filtering runs only when at least one row is loaded. Otherwise the list view is
                 // left as it is.
-                if (ft.Count > 0)
+                if (attributeGroups.Count > 0)
                 {
-                    this.GetAdvancedGroupAttributes(ft);
+                    this.GetAdvancedGroupAttributes(attributeGroups);
                 }
             }
             catch (Exception ex)
@@ -541,7 +541,7 @@ namespace MailboxPermission
                     GetCacheData();
                     // An empty cache starts a background load. Filtering then runs only when
                     // cached rows already exist, so the two branches never run together.
-                    if (fp.Rows.Count == 0)
+                    if (sourceRows.Rows.Count == 0)
                     {
                         GroupsLoading();
                         k3hrq.Visibility = Visibility.Collapsed;
@@ -550,17 +550,17 @@ namespace MailboxPermission
                         eTChq.IsEnabled = false;
                         gn.IsEnabled = false;
                         isLoading = true;
-                        fr = new BackgroundWorker();
-                        fr.DoWork += new DoWorkEventHandler(bgWorker_DoWork);
-                        fr.RunWorkerCompleted += new RunWorkerCompletedEventHandler(bgWorker_RunWorkerCompleted);
-                        fr.RunWorkerAsync();
+                        groupLoadWorker = new BackgroundWorker();
+                        groupLoadWorker.DoWork += new DoWorkEventHandler(bgWorker_DoWork);
+                        groupLoadWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(bgWorker_RunWorkerCompleted);
+                        groupLoadWorker.RunWorkerAsync();
                     }
-                    if (!isLoading && fp.Rows.Count > 0)
+                    if (!isLoading && sourceRows.Rows.Count > 0)
                     {
                         // The WinForms wait cursor is shown only around the synchronous filtering
                         // step.
                         System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
-                        GetUserForAttributes(fp);
+                        GetUserForAttributes(sourceRows);
                         System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
                     }
                 }

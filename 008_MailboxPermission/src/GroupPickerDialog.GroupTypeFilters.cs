@@ -34,9 +34,9 @@ namespace MailboxPermission
         {
             try
             {
-                // The remote shell is only opened when the cached table fp is empty; with cached
+                // The remote shell is only opened when the cached table sourceRows is empty; with cached
                 // rows the method goes straight to building the list.
-                if (fp.Rows.Count == 0)
+                if (sourceRows.Rows.Count == 0)
                 {
                     this.Dispatcher.Invoke(new Action(delegate ()
                     {
@@ -95,8 +95,8 @@ namespace MailboxPermission
                     GetInventoryData();
                 }
                 // This is checked again rather than using else, because GetInventoryData above
-                // may have filled fp.
-                if (fp.Rows.Count > 0)
+                // may have filled sourceRows.
+                if (sourceRows.Rows.Count > 0)
                 {
                     List<ListviewCol> Listviewcollection = new List<ListviewCol>();
                     // The dictionary is recreated on each call, so groups from an earlier load do
@@ -106,7 +106,7 @@ namespace MailboxPermission
                     // caller until it finishes.
                     this.Dispatcher.Invoke(new Action(() =>
                     {
-                        foreach (DataRow dr in fp.Rows)
+                        foreach (DataRow dr in sourceRows.Rows)
                         {
                             ListviewCol cs = new ListviewCol();
                             cs.CHName = dr["CHName"].ToString();
@@ -347,24 +347,24 @@ namespace MailboxPermission
                     GetCacheData();
                     // An empty cache starts a background load, and loaddata stops the cached-copy
                     // branch below from also running.
-                    if (fp.Rows.Count == 0)
+                    if (sourceRows.Rows.Count == 0)
                     {
                         GroupsLoading();
                         k3hrq.Visibility = Visibility.Collapsed;
                         loaddata = true;
-                        fq = new BackgroundWorker();
-                        fq.DoWork += BackgroundWorker_DoWork1;
-                        fq.RunWorkerCompleted += BackgroundWorker_RunWorkerCompleted;
-                        fq.RunWorkerAsync();
+                        reloadWorker = new BackgroundWorker();
+                        reloadWorker.DoWork += BackgroundWorker_DoWork1;
+                        reloadWorker.RunWorkerCompleted += BackgroundWorker_RunWorkerCompleted;
+                        reloadWorker.RunWorkerAsync();
                     }
                     if (loaddata == false)
                     {
-                        if (fp.Rows.Count > 0)
+                        if (sourceRows.Rows.Count > 0)
                         {
                             // The wait cursor is set only around the synchronous copy. It is not
                             // restored if the copy throws.
                             System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
-                            GetGroupsForAttributes(fp);
+                            GetGroupsForAttributes(sourceRows);
                             System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
                         }
                     }
@@ -415,9 +415,9 @@ namespace MailboxPermission
             GetInventoryData();
             // Groups are copied to the cache only when the inventory returned rows, so an empty
             // result does not overwrite the cache.
-            if (fp.Rows.Count > 0)
+            if (sourceRows.Rows.Count > 0)
             {
-                GetGroupsForAttributes(fp);
+                GetGroupsForAttributes(sourceRows);
             }
         }
 

@@ -31,11 +31,11 @@ namespace MailboxPermission
         string cachetable = "Cache_AllGroups";
         string strTableName = string.Empty;
         /// <summary>The rows of the source being listed.</summary>
-        DataTable fp = new DataTable();
+        DataTable sourceRows = new DataTable();
         DataTable ds = new DataTable();
-        BackgroundWorker fq, fr, fn;
-        List<UsersInformation> fs = new List<UsersInformation>();
-        List<GroupsInformation> ft = new List<GroupsInformation>();
+        BackgroundWorker reloadWorker, groupLoadWorker, fn;
+        List<UsersInformation> attributeUsers = new List<UsersInformation>();
+        List<GroupsInformation> attributeGroups = new List<GroupsInformation>();
         FetchLicense fu = new FetchLicense();
         DateTime lastFetchTime = DateTime.Now;
         object curDTValue;
@@ -101,7 +101,7 @@ namespace MailboxPermission
             {
                 GetCacheConnectionSettings();
                 StoreQueryResult(cacheTableName);
-                fp = ReadCache(cacheTableName);
+                sourceRows = ReadCache(cacheTableName);
             }
             catch (Exception ex)
             {
@@ -113,13 +113,13 @@ namespace MailboxPermission
         private void GetInventoryData()
         {
             GetAllGroupsfromAD();
-            fp = DBResult;
+            sourceRows = DBResult;
         }
 
         /// <summary>The cached groups listed once the first load is done.</summary>
         private void LoadLGCollection()
         {
-            fp = DBResult;
+            sourceRows = DBResult;
             LoadGroupsFromTable(new List<ListviewCol>());
             GroupsLoaded();
             btnlgroups.IsEnabled = chkexcludegrps.IsEnabled = btnSearch.IsEnabled = true;
@@ -133,18 +133,18 @@ namespace MailboxPermission
             }
         }
 
-        /// <summary>Lists the rows of fp (group cache columns), the groups already picked ticked.</summary>
+        /// <summary>Lists the rows of sourceRows (group cache columns), the groups already picked ticked.</summary>
         private void LoadGroupsFromTable(List<ListviewCol> listviewcollection)
         {
             try
             {
                 AllGroupColl = new Dictionary<string, string[]>();
-                foreach (DataRow row in fp.Rows)
+                foreach (DataRow row in sourceRows.Rows)
                 {
                     string email = row["E-mail Address"].ToString();
                     if (AllGroupColl.ContainsKey(email))
                         continue;
-                    string dn = fp.Columns.Contains("Distinguished Name") ? row["Distinguished Name"].ToString() : "";
+                    string dn = sourceRows.Columns.Contains("Distinguished Name") ? row["Distinguished Name"].ToString() : "";
                     AllGroupColl.Add(email, new string[] { row["Display Name"].ToString(), dn, row["Alias"].ToString(), row["Identity"].ToString() });
                     listviewcollection.Add(new ListviewCol
                     {
@@ -179,23 +179,23 @@ namespace MailboxPermission
         private void bgWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             GenerateUserAttributeData();
-            fp = ds;
+            sourceRows = ds;
         }
 
         private void bgWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            GetUserForAttributes(fp);
+            GetUserForAttributes(sourceRows);
             GroupsLoaded();
         }
 
         /// <summary>Lists the cached groups that are not of the kind given.</summary>
         private void GetAllActiveUsers(string excludedType)
         {
-            fp = DBResult.Clone();
+            sourceRows = DBResult.Clone();
             foreach (DataRow row in DBResult.Rows)
             {
                 if (!string.Equals(row["ObjectType"].ToString(), excludedType, StringComparison.OrdinalIgnoreCase))
-                    fp.ImportRow(row);
+                    sourceRows.ImportRow(row);
             }
             LoadGroupsFromTable(new List<ListviewCol>());
             GroupsLoaded();
@@ -218,10 +218,10 @@ namespace MailboxPermission
         {
             lblRefresh.Content = status;
             lblRefresh.Visibility = Visibility.Visible;
-            fq = new BackgroundWorker();
-            fq.DoWork += DynCallAll;
-            fq.RunWorkerCompleted += RunDynCallAll;
-            fq.RunWorkerAsync();
+            reloadWorker = new BackgroundWorker();
+            reloadWorker.DoWork += DynCallAll;
+            reloadWorker.RunWorkerCompleted += RunDynCallAll;
+            reloadWorker.RunWorkerAsync();
         }
 
         private void DistributionCountbackground()
@@ -248,7 +248,7 @@ namespace MailboxPermission
 
         private void ReloadDistributionCount()
         {
-            fp = DBResult;
+            sourceRows = DBResult;
             LoadGroupsFromTable(new List<ListviewCol>());
             GroupsLoaded();
         }

@@ -36,8 +36,8 @@ namespace MailboxPermission
             {
                 UsersInformation userInforamtion = new UsersInformation();
                 userInforamtion.ServiceInformation = new List<ServiceDetails>();
-                // fs is cleared first so repeated runs do not pile up users from earlier tables.
-                fs.Clear();
+                // attributeUsers is cleared first so repeated runs do not pile up users from earlier tables.
+                attributeUsers.Clear();
                 foreach (DataRow dataRow in dt.Rows)
                 {
                     try
@@ -66,7 +66,7 @@ namespace MailboxPermission
                         userInforamtion.CreatedDate = Convert.ToDateTime(dataRow[20]);
                         userInforamtion.LastPasswordChange = Convert.ToDateTime(dataRow[21]);
                         userInforamtion.LastLogonTime = Convert.ToDateTime(dataRow[22]);
-                        fs.Add(userInforamtion);
+                        attributeUsers.Add(userInforamtion);
                     }
                     catch (Exception ex)
                     {
@@ -75,9 +75,9 @@ namespace MailboxPermission
                 }
 
                 // With no readable rows, no filtering happens and the list view is never updated.
-                if (fs.Count > 0)
+                if (attributeUsers.Count > 0)
                 {
-                    GetAdvancedUserAttributes(fs);
+                    GetAdvancedUserAttributes(attributeUsers);
                 }
             }
             catch (Exception ex)
@@ -458,14 +458,14 @@ namespace MailboxPermission
                         // The group cache is filtered by its ObjectType column against the group
                         // name.
                         sFilter = string.Format("[ObjectType] = '{0}'", GroupName);
-                        // fp is replaced on each pass with the members of the current group.
-                        GetUsersFromGroups(sFilter, ref fp);
+                        // sourceRows is replaced on each pass with the members of the current group.
+                        GetUsersFromGroups(sFilter, ref sourceRows);
 
                         if (IncludeGroupAttributes)
                         {
-                            if (fp.Rows.Count > 0)
+                            if (sourceRows.Rows.Count > 0)
                             {
-                                foreach (DataRow dr in fp.Rows)
+                                foreach (DataRow dr in sourceRows.Rows)
                                 {
                                     string DisplayName = dr[0].ToString();
                                     string UserEmailAddr = dr[1].ToString();
@@ -503,9 +503,9 @@ namespace MailboxPermission
                         else if (ExcludeGroupAttributes)
                         {
                             List<string> inGroupusers = new List<string>();
-                            if (fp.Rows.Count > 0)
+                            if (sourceRows.Rows.Count > 0)
                             {
-                                foreach (DataRow dr in fp.Rows)
+                                foreach (DataRow dr in sourceRows.Rows)
                                 {
                                     string DisplayName = dr[0].ToString();
                                     string UserEmailAddr = dr[1].ToString();
