@@ -76,8 +76,8 @@ namespace MailboxPermission {
                                         // A user is kept once, with the first role seen for
                                         // that user. Later assignments for the same user are
                                         // skipped.
-                                        if (!uc.ContainsKey(UserName)) {
-                                            uc.Add(UserName, devMails[UserID]);
+                                        if (!adminRoleMembers.ContainsKey(UserName)) {
+                                            adminRoleMembers.Add(UserName, devMails[UserID]);
                                         }
                                     }
                                     catch (Exception ex) {
@@ -92,9 +92,9 @@ namespace MailboxPermission {
                         }
                     
                 }
-                // Runs even when every role failed. In that case uc may be empty and no rows are
+                // Runs even when every role failed. In that case adminRoleMembers may be empty and no rows are
                 // written.
-                GenerateAdminRoleData(uc, configurationList);
+                GenerateAdminRoleData(adminRoleMembers, configurationList);
             }
             catch (Exception ex) {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateAdminRoleData()", ex.Message);
@@ -221,9 +221,9 @@ namespace MailboxPermission {
                             sqlBulkCopy.DestinationTableName = cacheTableName;
                             sqlBulkCopy.WriteToServer(dtData);
                         }
-                        // The cached table is read back into ts after the insert, so ts reflects
+                        // The cached table is read back into sourceRows after the insert, so sourceRows reflects
                         // the stored rows.
-                        ts = getRecordsFromSql(string.Format("[dbo].[{0}]", cacheTableName), conn, "") as DataTable;
+                        sourceRows = getRecordsFromSql(string.Format("[dbo].[{0}]", cacheTableName), conn, "") as DataTable;
                     }
                     else if (connection.ToString().ToLower().Contains("oledbconnection")) {
                         OleDbConnection conn = (OleDbConnection)connection;
@@ -284,7 +284,7 @@ namespace MailboxPermission {
                             }
                         }
 
-                        ts = getRecordsFromMdb(cacheTableName, conn, "") as DataTable;
+                        sourceRows = getRecordsFromMdb(cacheTableName, conn, "") as DataTable;
                     }
                     else {
                         SQLiteConnection conn = (SQLiteConnection)connection;
@@ -343,7 +343,7 @@ namespace MailboxPermission {
                                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetAdminRoleMembers", ex.Message);
                             }
                         }
-                        ts = getRecordsFromSqlite(cacheTableName, conn, "") as DataTable;
+                        sourceRows = getRecordsFromSqlite(cacheTableName, conn, "") as DataTable;
                     }
                     // lastFetchTime gets this run's timestamp. The label is set through the Dispatcher
                     // because this code may run off the UI thread, and Invoke waits until the
@@ -565,7 +565,7 @@ namespace MailboxPermission {
                                 }
                             }
                         }
-                        // Unlike the other writers, this path does not reload ts after inserting.
+                        // Unlike the other writers, this path does not reload sourceRows after inserting.
                         lastFetchTime = dmw;
 
                     }
@@ -673,7 +673,7 @@ namespace MailboxPermission {
                             sqlBulkCopy.DestinationTableName = cacheTableName;
                             sqlBulkCopy.WriteToServer(dtData);
                         }
-                        ts = getRecordsFromSql(string.Format("[dbo].[{0}]", cacheTableName), conn, "") as DataTable;
+                        sourceRows = getRecordsFromSql(string.Format("[dbo].[{0}]", cacheTableName), conn, "") as DataTable;
                     }
                     else if (connection.ToString().ToLower().Contains("oledbconnection")) {
                         OleDbConnection conn = (OleDbConnection)connection;
@@ -725,7 +725,7 @@ namespace MailboxPermission {
                                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "WriteGroupUserstoDB", ex.Message);
                             }
                         }
-                        ts = getRecordsFromMdb(cacheTableName, conn, "") as DataTable;
+                        sourceRows = getRecordsFromMdb(cacheTableName, conn, "") as DataTable;
                     }
                     else {
                         SQLiteConnection conn = (SQLiteConnection)connection;
@@ -779,7 +779,7 @@ namespace MailboxPermission {
                                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "WriteGroupUserstoDB", ex.Message);
                             }
                         }
-                        ts = getRecordsFromSqlite(cacheTableName, conn, "") as DataTable;
+                        sourceRows = getRecordsFromSqlite(cacheTableName, conn, "") as DataTable;
                     }
                     // lastFetchTime moves to this call's timestamp, so after SyncGroups it reflects the
                     // last group processed.

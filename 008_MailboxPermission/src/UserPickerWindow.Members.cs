@@ -33,18 +33,18 @@ namespace MailboxPermission
         public static List<string> UsersFromUI = new List<string>();
 
         /// <summary>The rows of the current source's cache table (its latest session).</summary>
-        DataTable ts = new DataTable();
+        DataTable sourceRows = new DataTable();
         DataTable dtLicense = new DataTable();
         DataTable uattribute = new DataTable();
         string userattributetable = string.Empty;
         /// <summary>When the current source's rows were fetched.</summary>
         DateTime lastFetchTime = DateTime.Now;
         object AttributeLastModified;
-        List<UsersInformation> tz = new List<UsersInformation>();
+        List<UsersInformation> attributeUsers = new List<UsersInformation>();
         /// <summary>Admin role members: user id → role id.</summary>
-        Dictionary<string, string> uc = new Dictionary<string, string>();
-        BackgroundWorker tu, tw, tx, ty, tq;
-        UserAttributesDialog ub;
+        Dictionary<string, string> adminRoleMembers = new Dictionary<string, string>();
+        BackgroundWorker userLoadWorker, liveDataWorker, mobileDevicesWorker, attrUserLoadWorker, tq;
+        UserAttributesDialog attributeDialog;
         FetchLicense tt = new FetchLicense();
         Pelvera.Office.Application.UI.ProcessStatusUpdater statusUpdater = new Pelvera.Office.Application.UI.ProcessStatusUpdater(true);
 
@@ -191,7 +191,7 @@ namespace MailboxPermission
 
         private void InitializeUserProcessStatus()
         {
-            ts = new DataTable();
+            sourceRows = new DataTable();
             um.Visibility = Visibility.Collapsed;
             uo.Visibility = Visibility.Visible;
             uo.IsIndeterminate = true;
@@ -217,8 +217,8 @@ namespace MailboxPermission
         /// <summary>The attribute cache, filtered by the conditions chosen.</summary>
         private void LoadAttrUserWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            ts = uattribute;
-            GetUsersForAttributes(ts);
+            sourceRows = uattribute;
+            GetUsersForAttributes(sourceRows);
             Finishworking();
         }
 
@@ -258,7 +258,7 @@ namespace MailboxPermission
             ORCondition = false;
         }
 
-        /// <summary>The distribution groups, with their members, from Exchange Online into the group cache (ts).</summary>
+        /// <summary>The distribution groups, with their members, from Exchange Online into the group cache (sourceRows).</summary>
         private void GetGroups()
         {
             Runspace runspace = null;
@@ -266,7 +266,7 @@ namespace MailboxPermission
             {
                 WSManConnectionInfo connectionInfo = new WSManConnectionInfo(new Uri("https://outlook.office365.com/powershell-liveid/"), "http://schemas.microsoft.com/powershell/Microsoft.Exchange", new PSCredential(UserName, Common.ToSecureString(Password)));
                 Common.OpenRunspace(UserName, Password, "https://outlook.office365.com/powershell-liveid/", out runspace, connectionInfo, "");
-                SyncGroups(UserName, string.Empty, string.Empty, connectionInfo, ref ts, runspace);
+                SyncGroups(UserName, string.Empty, string.Empty, connectionInfo, ref sourceRows, runspace);
             }
             catch (Exception ex)
             {
@@ -280,7 +280,7 @@ namespace MailboxPermission
 
         private void GenerateDataGroups(DataTable groups)
         {
-            ts = groups;
+            sourceRows = groups;
             PopulateWithGroups();
         }
 
@@ -292,7 +292,7 @@ namespace MailboxPermission
             {
                 WSManConnectionInfo connectionInfo = new WSManConnectionInfo(new Uri("https://outlook.office365.com/powershell-liveid/"), "http://schemas.microsoft.com/powershell/Microsoft.Exchange", new PSCredential(UserName, Common.ToSecureString(Password)));
                 Common.OpenRunspace(UserName, Password, "https://outlook.office365.com/powershell-liveid/", out runspace, connectionInfo, "");
-                foreach (UsersInformation user in tz)
+                foreach (UsersInformation user in attributeUsers)
                 {
                     user.LastLogonTime = GetMailboxCreationDate(user.EmailAddress, runspace);
                 }

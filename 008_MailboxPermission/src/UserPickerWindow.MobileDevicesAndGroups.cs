@@ -79,14 +79,14 @@ namespace MailboxPermission
         }
         /// <summary>
         /// This runs on the BackgroundWorker thread, so every control access goes through
-        /// Dispatcher.Invoke. Devices are fetched only when ts has no rows; otherwise the existing
+        /// Dispatcher.Invoke. Devices are fetched only when sourceRows has no rows; otherwise the existing
         /// rows are shown without contacting Exchange.
         /// </summary>
         private void GenerateUsersForMobileDevices()
         {
             try
             {
-                if (ts.Rows.Count == 0)
+                if (sourceRows.Rows.Count == 0)
                 {
                     this.Dispatcher.Invoke(() =>
                     {
@@ -113,11 +113,11 @@ namespace MailboxPermission
                     RefreshMobileDeviceUsers = true;
                 }
 
-                if (ts.Rows.Count > 0)
+                if (sourceRows.Rows.Count > 0)
                 {
                     List<ListviewCol> Listviewcollection = new List<ListviewCol>();
                     List<string> items = new List<string>();
-                    foreach (DataRow dr in ts.Rows)
+                    foreach (DataRow dr in sourceRows.Rows)
                     {
                         try
                         {
@@ -185,7 +185,7 @@ namespace MailboxPermission
         }
         /// <summary>
         /// Fetches Exchange Online mobile devices, resolves each device's user with Get-User,
-        /// writes the rows into the cache table named by cacheTableName, and reloads ts from that table.
+        /// writes the rows into the cache table named by cacheTableName, and reloads sourceRows from that table.
         /// The username, password and strUrl parameters and the connect parameter are not used for
         /// the connection; a new one is built from username and pasword.
         /// </summary>
@@ -343,7 +343,7 @@ namespace MailboxPermission
                             }
                             // After the write, the table is read back in full from the cache. An
                             // empty task id is passed, so the read does not filter by task.
-                            ts = getRecordsFromSql(string.Format("[dbo].[{0}]", cacheTableName), sqlconn, "");
+                            sourceRows = getRecordsFromSql(string.Format("[dbo].[{0}]", cacheTableName), sqlconn, "");
                         }
                         else if (connection.ToString().ToLower().Contains("oledbconnection"))
                         {
@@ -429,7 +429,7 @@ namespace MailboxPermission
                                     ActiveErrorLogWriter.WriteToLog(ModuleName, "GetMobileDevicesUsers", ex.Message);
                                 }
                             }
-                            ts = getRecordsFromMdb(cacheTableName, oleconn, "");
+                            sourceRows = getRecordsFromMdb(cacheTableName, oleconn, "");
                         }
                         else
                         {
@@ -501,7 +501,7 @@ namespace MailboxPermission
                                     ActiveErrorLogWriter.WriteToLog(ModuleName, "GetMobileDevicesUsers", ex.Message);
                                 }
                             }
-                            ts = getRecordsFromSqlite(cacheTableName, sqliteconn, "");
+                            sourceRows = getRecordsFromSqlite(cacheTableName, sqliteconn, "");
                         }
 
                         lastFetchTime = strCurDate;
@@ -530,18 +530,18 @@ namespace MailboxPermission
             }
         }
         /// <summary>
-        /// Device rows are turned into groups only when GetGroups leaves rows in ts.
+        /// Device rows are turned into groups only when GetGroups leaves rows in sourceRows.
         /// </summary>
         private void workerBuildNamespaceTree_DoWork(object sender, DoWorkEventArgs e)
         {
             GetGroups();
-            if (ts.Rows.Count > 0)
+            if (sourceRows.Rows.Count > 0)
             {
-                GenerateDataGroups(ts);
+                GenerateDataGroups(sourceRows);
             }
         }
         /// <summary>
-        /// Builds the list from ts, keeping only rows whose sixth column is USER (compared without
+        /// Builds the list from sourceRows, keeping only rows whose sixth column is USER (compared without
         /// regard to case). As with the mobile-device path, users are de-duplicated by e-mail
         /// address and sorted by display name.
         /// </summary>
@@ -556,9 +556,9 @@ namespace MailboxPermission
                 FptNH.ItemsSource = null;
             });
             InitFilterSettings();
-            if (ts.Rows.Count > 0)
+            if (sourceRows.Rows.Count > 0)
             {
-                foreach (DataRow dr in ts.Rows)
+                foreach (DataRow dr in sourceRows.Rows)
                 {
                     try
                     {

@@ -615,7 +615,7 @@ namespace MailboxPermission
                 List<ListviewCol> Listviewcollection = new List<ListviewCol>();
                 int ObjCount = 0;
 
-                foreach (DataRow drow in ts.Rows)
+                foreach (DataRow drow in sourceRows.Rows)
                 {
 
                     string lstName, lstAlias, lstIdentity, lstAccountType, lstEmailAddr, lstDistName;
@@ -681,7 +681,7 @@ namespace MailboxPermission
                 // The select-all box is ticked only when every row is already selected. Its
                 // handler is detached while IsChecked is set, so setting it does not rerun the
                 // select-all logic.
-                if (ts.Rows.Count == UserCollection.Count)
+                if (sourceRows.Rows.Count == UserCollection.Count)
                 {
                     NmbxF.Checked -= wg;
                     NmbxF.IsChecked = true;
@@ -1586,7 +1586,7 @@ namespace MailboxPermission
                 // The whole build, including the binding, runs on the UI thread.
                 Dispatcher.Invoke(() =>
                 {
-                    foreach (DataRow drow in ts.Rows)
+                    foreach (DataRow drow in sourceRows.Rows)
                     {
                         string lstEmailAddr, lstName, lstAlias, lstIdentity, lstAccountType, lstDistName;
                         string lstColor;
@@ -1646,7 +1646,7 @@ namespace MailboxPermission
 
                     // Same select-all sync as in AddListViewAD, with the handler detached around
                     // the change.
-                    if (ts.Rows.Count == UserCollection.Count)
+                    if (sourceRows.Rows.Count == UserCollection.Count)
                     {
                         NmbxF.Checked -= wg;
                         NmbxF.IsChecked = true;

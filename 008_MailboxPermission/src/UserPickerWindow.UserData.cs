@@ -32,8 +32,8 @@ namespace MailboxPermission
                 needDataBaseSettings();
                 
                 // Exchange and Graph are only queried when the cached table is empty; otherwise
-                // the list is built straight from ts.
-                if (ts.Rows.Count == 0)
+                // the list is built straight from sourceRows.
+                if (sourceRows.Rows.Count == 0)
                 {
                     DataTable dtextract = new DataTable();
                     Runspace runspace = null;
@@ -229,7 +229,7 @@ namespace MailboxPermission
                                     string getuserinfo = s.Properties["DisplayName"].Value.ToString();
                                     // Once the worker asks to cancel, the remaining results are
                                     // still looped over but no more rows are added.
-                                    if (!tu.CancellationPending)
+                                    if (!userLoadWorker.CancellationPending)
                                     {
                                         // The built-in discovery mailbox is left out by its exact
                                         // display name.
@@ -390,7 +390,7 @@ namespace MailboxPermission
                                 // The cache is read back from the database rather than taken from
                                 // dtextract, so the list shown is whatever the table holds,
                                 // including rows written by earlier loads.
-                                ts = getRecordsFromSql(string.Format("[dbo].[{0}]", cacheTableName), sourceConnection, "");
+                                sourceRows = getRecordsFromSql(string.Format("[dbo].[{0}]", cacheTableName), sourceConnection, "");
                             }
                             else if (connection.ToString().ToLower().Contains("oledbconnection"))
                             {
@@ -480,7 +480,7 @@ namespace MailboxPermission
                                 }
                                 // Unlike the SQL Server path and needDataBaseSettings, the table
                                 // name is passed here without brackets.
-                                ts = getRecordsFromMdb(cacheTableName, sourceConnection, "");
+                                sourceRows = getRecordsFromMdb(cacheTableName, sourceConnection, "");
                             }
                             else
                             {
@@ -565,7 +565,7 @@ namespace MailboxPermission
                                 // failure is caught and logged inside the loop.
                                 sqlite_transactionTemp.Commit();
                                 command.Dispose();
-                                ts = getRecordsFromSqlite(cacheTableName, sourceConnection, "");
+                                sourceRows = getRecordsFromSqlite(cacheTableName, sourceConnection, "");
                             }
                             // The load time is recorded and shown on the same path whether or not
                             // any rows came back, so the label reflects the last attempt, not the
@@ -624,10 +624,10 @@ namespace MailboxPermission
                 }));
                 // Rows whose email address has already been seen are dropped, so the first row for
                 // each address wins.
-                if (ts.Rows.Count > 0)
+                if (sourceRows.Rows.Count > 0)
                 {
                     List<string> userNameStore = new List<string>();
-                    foreach (DataRow newRowProductRow in ts.Rows)
+                    foreach (DataRow newRowProductRow in sourceRows.Rows)
                     {
                         try
                         {
@@ -784,7 +784,7 @@ namespace MailboxPermission
 
         /// <summary>
         /// Creates the database connection once from the saved server settings, makes sure the
-        /// cacheTableName table exists through UsersBD, and loads it into ts.
+        /// cacheTableName table exists through UsersBD, and loads it into sourceRows.
         /// </summary>
         private void needDataBaseSettings()
         {
@@ -809,17 +809,17 @@ namespace MailboxPermission
                 if (connection.ToString().ToLower().Contains("sqlconnection"))
                 {
                     SqlConnection sourceConnection = (SqlConnection)connection;
-                    ts = getRecordsFromSql(string.Format("[dbo].[{0}]", cacheTableName), sourceConnection, "");
+                    sourceRows = getRecordsFromSql(string.Format("[dbo].[{0}]", cacheTableName), sourceConnection, "");
                 }
                 else if (connection.ToString().ToLower().Contains("oledbconnection"))
                 {
                     OleDbConnection sourceConnection = (OleDbConnection)connection;
-                    ts = getRecordsFromMdb(string.Format("[{0}]", cacheTableName), sourceConnection, "");
+                    sourceRows = getRecordsFromMdb(string.Format("[{0}]", cacheTableName), sourceConnection, "");
                 }
                 else
                 {
                     SQLiteConnection sourceConnection = (SQLiteConnection)connection;
-                    ts = getRecordsFromSqlite(string.Format("[{0}]", cacheTableName), sourceConnection, "");
+                    sourceRows = getRecordsFromSqlite(string.Format("[{0}]", cacheTableName), sourceConnection, "");
                 }
             }
             catch (Exception g)
@@ -830,13 +830,13 @@ namespace MailboxPermission
 
         /// <summary>
         /// Loads admin-role users. Only the non-MFA path queries Graph; with MFA nothing is fetched
-        /// and only whatever is cached in ts is shown.
+        /// and only whatever is cached in sourceRows is shown.
         /// </summary>
         private void GenerateDataLive()
         {
             try
             {
-                if (ts.Rows.Count == 0)
+                if (sourceRows.Rows.Count == 0)
                 {
                     MailSuite.Support.GraphProperties.RootObject licenseInfo = new MailSuite.Support.GraphProperties.RootObject();
                     JObject r = null;
@@ -920,13 +920,13 @@ namespace MailboxPermission
                     RefreshAdminRoleUsers = true;
 
                 }
-                // ts is checked right after the fetch is started, so rows only appear here if the
+                // sourceRows is checked right after the fetch is started, so rows only appear here if the
                 // cache is already filled by that point.
-                if (ts.Rows.Count > 0)
+                if (sourceRows.Rows.Count > 0)
                 {
                     List<ListviewCol> Listviewcollection = new List<ListviewCol>();
                     List<string> userNameStore = new List<string>();
-                    foreach (DataRow newRowProductRow in ts.Rows)
+                    foreach (DataRow newRowProductRow in sourceRows.Rows)
                     {
                         try
                         {

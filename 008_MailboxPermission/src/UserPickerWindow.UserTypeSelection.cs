@@ -185,12 +185,12 @@ namespace MailboxPermission {
                 RefreshAllUsers = true;
                 SelectedListBoxItem = "All Users";
                 //Run the process to get the users deatils in class parameter
-                tu = new System.ComponentModel.BackgroundWorker();
-                tu.DoWork += LoadUserWorker_DoWork;
-                tu.RunWorkerCompleted += this.LoadUserWorker_RunWorkerCompleted;
+                userLoadWorker = new System.ComponentModel.BackgroundWorker();
+                userLoadWorker.DoWork += LoadUserWorker_DoWork;
+                userLoadWorker.RunWorkerCompleted += this.LoadUserWorker_RunWorkerCompleted;
                 // RunWorkerAsync returns at once. The list is filled in
                 // LoadUserWorker_RunWorkerCompleted, not here.
-                tu.RunWorkerAsync();
+                userLoadWorker.RunWorkerAsync();
             }
             catch (Exception)
             {
@@ -216,10 +216,10 @@ namespace MailboxPermission {
                 SelectedListBoxItem = "Admin Role Users";
                 this.InitializeProcessStatus();
                 //Run the process to get the user collection from the class parameter
-                tw = new System.ComponentModel.BackgroundWorker();
-                tw.DoWork += worker_DoWork;
-                tw.RunWorkerCompleted += worker_RunWorkerCompleted;
-                tw.RunWorkerAsync();
+                liveDataWorker = new System.ComponentModel.BackgroundWorker();
+                liveDataWorker.DoWork += worker_DoWork;
+                liveDataWorker.RunWorkerCompleted += worker_RunWorkerCompleted;
+                liveDataWorker.RunWorkerAsync();
             }
             catch (Exception ex)
             {
@@ -263,7 +263,7 @@ namespace MailboxPermission {
                 uf.IsEnabled = true;
                 // A fresh table is made every time. If no groups were chosen it stays empty, and
                 // the no-users note is shown below.
-                ts = new DataTable();
+                sourceRows = new DataTable();
 
                 if (GroupSelectionDialog.SelectedGroupColl != null && GroupSelectionDialog.SelectedGroupColl.Count > 0)
                 {
@@ -294,8 +294,8 @@ namespace MailboxPermission {
                             groupsWhereClause = groupsWhereClause + string.Format(" OR [ObjectType] = '{0}'", group);
                         }
                     }
-                    // ts is passed by ref and filled from the cache table set in cacheTableName.
-                    this.getRecordsFromSource(groupsWhereClause, ref ts);
+                    // sourceRows is passed by ref and filled from the cache table set in cacheTableName.
+                    this.getRecordsFromSource(groupsWhereClause, ref sourceRows);
                 }
 
                 this.Dispatcher.Invoke(new System.Action(() =>
@@ -303,13 +303,13 @@ namespace MailboxPermission {
                     FptNH.ItemsSource = null;
                 }));
 
-                if (ts.Rows.Count > 0)
+                if (sourceRows.Rows.Count > 0)
                 {
                     um.Visibility = Visibility.Collapsed;
 
                     List<ListviewCol> Listviewcollection = new List<ListviewCol>();
                     List<string> members = new List<string>();
-                    foreach (DataRow dr in ts.Rows)
+                    foreach (DataRow dr in sourceRows.Rows)
                     {
                         try
                         {
@@ -399,10 +399,10 @@ namespace MailboxPermission {
                 this.InitializeProcessStatus();
                 RefreshMobileDeviceUsers = true;
                 SelectedListBoxItem = "Mobile Devices";
-                tx = new System.ComponentModel.BackgroundWorker();
-                tx.DoWork += workerUserPicker_DoWork;
-                tx.RunWorkerCompleted += workerMobileDevices_RunWorkerCompleted;
-                tx.RunWorkerAsync();
+                mobileDevicesWorker = new System.ComponentModel.BackgroundWorker();
+                mobileDevicesWorker.DoWork += workerUserPicker_DoWork;
+                mobileDevicesWorker.RunWorkerCompleted += workerMobileDevices_RunWorkerCompleted;
+                mobileDevicesWorker.RunWorkerAsync();
             }
             catch (Exception ex)
             {
@@ -431,7 +431,7 @@ namespace MailboxPermission {
                 MYQIOZ.Visibility = Visibility.Hidden;
                 SelectedListBoxItem = "User Attributes";
                 vywucZ.IsEnabled = false;
-                ub = new UserAttributesDialog();
+                attributeDialog = new UserAttributesDialog();
 
                 // Organization licenses are fetched only when none are loaded yet. The combo box
                 // below needs them.
@@ -443,7 +443,7 @@ namespace MailboxPermission {
                 }
 
                 //Load organization in the organization list control
-                ub.LoadOrgLicenseInCombo(MailSuite.Support.FetchLicense.orgInfoColl);
+                attributeDialog.LoadOrgLicenseInCombo(MailSuite.Support.FetchLicense.orgInfoColl);
                 
                 //Check whether all users available in user picker if not refetch it
                 try
@@ -463,9 +463,9 @@ namespace MailboxPermission {
 
                 //Show User Attributes Dialog
                 System.Windows.Forms.Application.EnableVisualStyles();
-                ub.Owner = Application.Current.MainWindow;
-                ub.IncludeAllUsers = true;
-                ub.ShowDialog(); //Display user attributes dialog
+                attributeDialog.Owner = Application.Current.MainWindow;
+                attributeDialog.IncludeAllUsers = true;
+                attributeDialog.ShowDialog(); //Display user attributes dialog
 
                 //Check and update and condition flag
                 if (UserAttributesDialog.ANDCondition == true)
@@ -501,28 +501,28 @@ namespace MailboxPermission {
                     // Rows kept from an earlier load are thrown away unless the shared refresh
                     // flag was already set. The flag is then set, so those rows survive later
                     // calls.
-                    if (this.ts.Rows.Count > 0 && !MailSuite.Support.Valuestore.RefreshUserAttributes)
+                    if (this.sourceRows.Rows.Count > 0 && !MailSuite.Support.Valuestore.RefreshUserAttributes)
                     {
-                        this.ts.Rows.Clear();
+                        this.sourceRows.Rows.Clear();
                     }
                     MailSuite.Support.Valuestore.RefreshUserAttributes = true;
 
                     // An empty table starts a background fetch, and the list is built in its
                     // completion handler.
-                    if (this.ts.Rows.Count == 0)
+                    if (this.sourceRows.Rows.Count == 0)
                     {
                         fetchusers = true;
-                        ty = new System.ComponentModel.BackgroundWorker();
-                        ty.DoWork += LoadAttrUserWorker_DoWork;
-                        ty.RunWorkerCompleted += this.LoadAttrUserWorker_RunWorkerCompleted;
-                        ty.RunWorkerAsync();
+                        attrUserLoadWorker = new System.ComponentModel.BackgroundWorker();
+                        attrUserLoadWorker.DoWork += LoadAttrUserWorker_DoWork;
+                        attrUserLoadWorker.RunWorkerCompleted += this.LoadAttrUserWorker_RunWorkerCompleted;
+                        attrUserLoadWorker.RunWorkerAsync();
                     }
 
                     //Generate users collection from datatable
-                    if (!fetchusers && this.ts.Rows.Count > 0)
+                    if (!fetchusers && this.sourceRows.Rows.Count > 0)
                     {
                         System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
-                        this.GetUsersForAttributes(this.ts);
+                        this.GetUsersForAttributes(this.sourceRows);
                         System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
                         // Finishworking is called directly only on this synchronous path. The
                         // background path handles it in its completion handler.

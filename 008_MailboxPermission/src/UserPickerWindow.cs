@@ -13,7 +13,7 @@ namespace MailboxPermission
                 uInfo.ServiceInformation = new System.Collections.Generic.List<MailboxPermission.UserPickerWindow.ServiceDetails>();
                 // The shared user list is cleared before loading, so results from an earlier
                 // search do not remain.
-                tz.Clear();
+                attributeUsers.Clear();
                 foreach (System.Data.DataRow rows in audittable.Rows)
                 {
                     try
@@ -45,7 +45,7 @@ namespace MailboxPermission
                         uInfo.CreatedDate = System.Convert.ToDateTime(rows[20]);
                         uInfo.LastPasswordChange = System.Convert.ToDateTime(rows[21]);
                         uInfo.LastLogonTime = System.Convert.ToDateTime(rows[22]);
-                        tz.Add(uInfo);
+                        attributeUsers.Add(uInfo);
                     }
                     catch (System.Exception ex)
                     {
@@ -54,9 +54,9 @@ namespace MailboxPermission
                 }
                 // If no rows load, filtering does not run, and the "no users" notice is not shown
                 // from this path.
-                if (tz.Count > 0)
+                if (attributeUsers.Count > 0)
                 {
-                    GetAdvancedUserAttributes(tz);
+                    GetAdvancedUserAttributes(attributeUsers);
                 }
             }
             catch (System.Exception ex)
