@@ -33,36 +33,36 @@ namespace SPOnlineReporter
                     // Audit report nodes, tagged "audit folder" or "audit site", never get the
                     // extra tab at index 1, so the else branch below strips the tab pages back
                     // down.
-                    if (((this.reportTree.SelectedNode.Tag.ToString() != "audit folder") && (this.reportTree.SelectedNode.Tag.ToString() != "audit site")))
+                    if (((this.trwReports.SelectedNode.Tag.ToString() != "audit folder") && (this.trwReports.SelectedNode.Tag.ToString() != "audit site")))
                     {
                         // These named reports pick their users or sites through their own dialogs
                         // and use no scope tab, so the page at index 1 is only kept for other
                         // reports.
-                        if (((((((this.reportTree.SelectedNode.Name != "SPOD1") && (this.reportTree.SelectedNode.Name != "MODF1")) && (this.reportTree.SelectedNode.Name != "SPSAP1")) && (this.reportTree.SelectedNode.Name != "SPODAP1")) && (this.reportTree.SelectedNode.Name != "SPOD2")) && (this.reportTree.SelectedNode.Name != "SPOD3")) && (this.reportTree.SelectedNode.Name != "SPOD4"))
+                        if (((((((this.trwReports.SelectedNode.Name != "SPOD1") && (this.trwReports.SelectedNode.Name != "MODF1")) && (this.trwReports.SelectedNode.Name != "SPSAP1")) && (this.trwReports.SelectedNode.Name != "SPODAP1")) && (this.trwReports.SelectedNode.Name != "SPOD2")) && (this.trwReports.SelectedNode.Name != "SPOD3")) && (this.trwReports.SelectedNode.Name != "SPOD4"))
                         {
-                            if ((this.aao.TabPages.Count != 3))
+                            if ((this.tabControl1.TabPages.Count != 3))
                             {
                                 // The page sitePage always goes in at index 1, which keeps the step
                                 // order the same as the tabIndex values checked in this method.
-                                this.aao.TabPages.Insert(1, sitePage);
+                                this.tabControl1.TabPages.Insert(1, sitePage);
                                 try
                                 {
                                     // A failed insert of the second page is ignored so that the
                                     // first insert still stands.
-                                    this.aao.TabPages.Insert(2, scopePage);
+                                    this.tabControl1.TabPages.Insert(2, scopePage);
                                 }
                                 catch
                                 {
                                 }
                             }
                         }
-                        else if ((this.aao.TabPages.Count == 3))
+                        else if ((this.tabControl1.TabPages.Count == 3))
                         {
-                            this.aao.TabPages.RemoveAt(1);
+                            this.tabControl1.TabPages.RemoveAt(1);
                         }
-                        if ((this.reportTree.SelectedNode.Level == 1))
+                        if ((this.trwReports.SelectedNode.Level == 1))
                         {
-                            string nodeName = this.reportTree.SelectedNode.Name;
+                            string nodeName = this.trwReports.SelectedNode.Name;
                             // Rebuilt from nothing on each pass so that going back and forward
                             // does not repeat the field names.
                             this.selectedCustomFields = "";
@@ -70,17 +70,17 @@ namespace SPOnlineReporter
                             {
                                 // An empty field list is not an error and leaves selectedCustomFields empty.
                                 // Only a populated list with nothing checked stops the wizard.
-                                if ((this.adg.Items.Count > 0))
+                                if ((this.lstColTask.Items.Count > 0))
                                 {
-                                    if ((this.adg.CheckedItems.Count == 0))
+                                    if ((this.lstColTask.CheckedItems.Count == 0))
                                     {
-                                        this.reportTree.Select();
+                                        this.trwReports.Select();
                                         MessageBox.Show("Select at least one field to proceed.", "Column Selection", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                                         this.stepValid = false;
                                     }
                                     else
                                     {
-                                        foreach (ListViewItem itemn in this.adg.CheckedItems)
+                                        foreach (ListViewItem itemn in this.lstColTask.CheckedItems)
                                         {
                                             // Builds a comma-separated list in checked order. For
                                             // example, checked "Title" and "Created" give
@@ -108,38 +108,38 @@ namespace SPOnlineReporter
                         // The two checks in a row can remove up to two pages, leaving only page 0.
                         // If the first check drops the count from 3 to 2, the second check then
                         // removes the next page as well.
-                        if ((this.aao.TabPages.Count == 3))
+                        if ((this.tabControl1.TabPages.Count == 3))
                         {
-                            this.aao.TabPages.RemoveAt(1);
+                            this.tabControl1.TabPages.RemoveAt(1);
                         }
-                        if ((this.aao.TabPages.Count == 2))
+                        if ((this.tabControl1.TabPages.Count == 2))
                         {
-                            this.aao.TabPages.RemoveAt(1);
+                            this.tabControl1.TabPages.RemoveAt(1);
                         }
                     }
                 }
                 if ((tabIndex == 1))
                 {
-                    this.ada.Visible = true;
+                    this.cmbScope.Visible = true;
                     this.H4rnmZ.Visible = true;
                     // The list picker is shown only when the scope string in reportScopeKind is not one of
                     // the site-level scopes.
                     if ((((this.reportScopeKind != "siteonly") && (this.reportScopeKind != "site collection")) && (this.reportScopeKind != "site")))
                     {
-                        this.acz.Visible = true;
+                        this.lbxScope.Visible = true;
                         this.jeMoJ.Visible = true;
                     }
-                    if ((this.tltru.Text.Trim() == ""))
+                    if ((this.txtURL.Text.Trim() == ""))
                     {
                         MessageBox.Show("Enter a valid site URL", "Task Wizard", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                         this.stepValid = false;
                     }
-                    else if (((this.yy.SelectedIndex != 1) && (this.iQYILZ.Text.Trim() == "")))
+                    else if (((this.drpAuthenticationType.SelectedIndex != 1) && (this.txtUsername.Text.Trim() == "")))
                     {
                         MessageBox.Show("Enter a valid user name", "Task Wizard", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                         this.stepValid = false;
                     }
-                    else if ((this.abu.SelectedIndex <= 0))
+                    else if ((this.cbTenant.SelectedIndex <= 0))
                     {
                         MessageBox.Show("Select a valid tenant name", "Task Wizard", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                         this.stepValid = false;
@@ -148,9 +148,9 @@ namespace SPOnlineReporter
                     {
                         // The connection is made only after the three input checks pass. The
                         // context is kept in siteContext for use by later steps.
-                        var context = await Common.GetClientContext(this.yy.SelectedIndex, this.tltru.Text.Trim(), this.iQYILZ.Text.Trim(), this.zb.Text.Trim(), 1);
+                        var context = await Common.GetClientContext(this.drpAuthenticationType.SelectedIndex, this.txtURL.Text.Trim(), this.txtUsername.Text.Trim(), this.txtPassword.Text.Trim(), 1);
                         this.siteContext = context;
-                        this.acz.Items.Clear();
+                        this.lbxScope.Items.Clear();
                         // Hidden lists are left out of the picker. An error on one list is logged
                         // and skipped, so the other lists still load.
                         foreach (List list in this.siteContext.Web.Lists)
@@ -159,7 +159,7 @@ namespace SPOnlineReporter
                             {
                                 if (!list.Hidden)
                                 {
-                                    this.acz.Items.Add(list.Title);
+                                    this.lbxScope.Items.Add(list.Title);
                                 }
                             }
                             catch (Exception ex)
@@ -169,35 +169,35 @@ namespace SPOnlineReporter
                         }
                         // This assumes at least one visible list was added, because setting index
                         // 0 on an empty combo box throws.
-                        this.acz.SelectedIndex = 0;
+                        this.lbxScope.SelectedIndex = 0;
                         this.Cursor = Cursors.Default;
                     }
                     // This runs even when a check above has failed, so the selected report's
                     // caption is refreshed in every case.
-                    this.VPNid.Text = this.reportTree.SelectedNode.Text;
+                    this.VPNid.Text = this.trwReports.SelectedNode.Text;
                     // RefreshSelectedNode is async void and is not awaited, so the code below does
                     // not wait for ShowReportScopes to finish.
                     this.RefreshSelectedNode();
-                    if ((this.reportTree.SelectedNode != null))
+                    if ((this.trwReports.SelectedNode != null))
                     {
-                        this.VPNid.Text = this.reportTree.SelectedNode.Text;
+                        this.VPNid.Text = this.trwReports.SelectedNode.Text;
                         // Permission and ExtS reports take their scope and list from
                         // ReportViewer's static values, so the scope and list controls are hidden.
-                        if ((((this.reportTree.SelectedNode.Name == "usereffectiveperm") || (this.reportTree.SelectedNode.Name == "userbasicperm")) || this.reportTree.SelectedNode.Name.Contains("ExtS")))
+                        if ((((this.trwReports.SelectedNode.Name == "usereffectiveperm") || (this.trwReports.SelectedNode.Name == "userbasicperm")) || this.trwReports.SelectedNode.Name.Contains("ExtS")))
                         {
                             this.btnSelectUsers_Click();
-                            this.ada.Visible = false;
-                            this.acz.Visible = false;
+                            this.cmbScope.Visible = false;
+                            this.lbxScope.Visible = false;
                             this.H4rnmZ.Visible = false;
                             this.jeMoJ.Visible = false;
-                            this.ada.Text = SPOnlineReporter.UserControls.ReportViewer.reportScopeName;
-                            this.acz.Text = SPOnlineReporter.UserControls.ReportViewer.reportList;
+                            this.cmbScope.Text = SPOnlineReporter.UserControls.ReportViewer.reportScopeName;
+                            this.lbxScope.Text = SPOnlineReporter.UserControls.ReportViewer.reportList;
                         }
-                        else if ((((((this.reportTree.SelectedNode.Name == "SPOD1") || (this.reportTree.SelectedNode.Name == "MODF1")) || (this.reportTree.SelectedNode.Name == "SPSAP1")) || (this.reportTree.SelectedNode.Name == "SPODAP1")) || (this.reportTree.SelectedNode.Name == "SPOD3")))
+                        else if ((((((this.trwReports.SelectedNode.Name == "SPOD1") || (this.trwReports.SelectedNode.Name == "MODF1")) || (this.trwReports.SelectedNode.Name == "SPSAP1")) || (this.trwReports.SelectedNode.Name == "SPODAP1")) || (this.trwReports.SelectedNode.Name == "SPOD3")))
                         {
                             bool showUserPermissions = false;
                             // Only SPOD1 and MODF1 ask the user dialog to show user permissions.
-                            if (((this.reportTree.SelectedNode.Name == "SPOD1") || (this.reportTree.SelectedNode.Name == "MODF1")))
+                            if (((this.trwReports.SelectedNode.Name == "SPOD1") || (this.trwReports.SelectedNode.Name == "MODF1")))
                             {
                                 showUserPermissions = true;
                             }
@@ -238,9 +238,9 @@ namespace SPOnlineReporter
                                 this.stepValid = false;
                             }
                         }
-                        else if (this.reportTree.SelectedNode.Name.Contains("ExternalSharing3"))
+                        else if (this.trwReports.SelectedNode.Name.Contains("ExternalSharing3"))
                         {
-                            SiteListDialogPicker picker = new SiteListDialogPicker("Sites", tltru.Text.Trim(), this.dicSiteSelection);
+                            SiteListDialogPicker picker = new SiteListDialogPicker("Sites", txtURL.Text.Trim(), this.dicSiteSelection);
                             picker.Owner = System.Windows.Application.Current.MainWindow;
                             var result = picker.ShowDialog();
                             // ShowDialog on the WPF picker returns a bool?, and only an explicit
@@ -259,9 +259,9 @@ namespace SPOnlineReporter
                                 this.stepValid = false;
                             }
                         }
-                        else if (this.reportTree.SelectedNode.Name.Contains("ExternalSharing4"))
+                        else if (this.trwReports.SelectedNode.Name.Contains("ExternalSharing4"))
                         {
-                            SiteListDialogPicker picker = new SiteListDialogPicker("Lists", tltru.Text.Trim(), this.dicSiteSelection);
+                            SiteListDialogPicker picker = new SiteListDialogPicker("Lists", txtURL.Text.Trim(), this.dicSiteSelection);
                             picker.Owner = System.Windows.Application.Current.MainWindow;
                             var result = picker.ShowDialog();
                             if (result == true)
@@ -275,7 +275,7 @@ namespace SPOnlineReporter
                                 this.stepValid = false;
                             }
                         }
-                        else if (this.reportTree.SelectedNode.Name.Contains("ExternalSharing5"))
+                        else if (this.trwReports.SelectedNode.Name.Contains("ExternalSharing5"))
                         {
                             UserSitePicker picker = new UserSitePicker(this.dicSiteSelection, this.strCheckSelection);
                             picker.Owner = System.Windows.Application.Current.MainWindow;
@@ -295,61 +295,61 @@ namespace SPOnlineReporter
                     }
                     // The tab layout is applied again after the dialogs above, using the same
                     // rules as step 0, so page 1 matches the selected report.
-                    if (((this.reportTree.SelectedNode.Tag.ToString() != "audit folder") && (this.reportTree.SelectedNode.Tag.ToString() != "audit site")))
+                    if (((this.trwReports.SelectedNode.Tag.ToString() != "audit folder") && (this.trwReports.SelectedNode.Tag.ToString() != "audit site")))
                     {
-                        if (((((((this.reportTree.SelectedNode.Name != "SPOD1") && (this.reportTree.SelectedNode.Name != "MODF1")) && (this.reportTree.SelectedNode.Name != "SPSAP1")) && (this.reportTree.SelectedNode.Name != "SPODAP1")) && (this.reportTree.SelectedNode.Name != "SPOD2")) && (this.reportTree.SelectedNode.Name != "SPOD3")) && (this.reportTree.SelectedNode.Name != "SPOD4"))
+                        if (((((((this.trwReports.SelectedNode.Name != "SPOD1") && (this.trwReports.SelectedNode.Name != "MODF1")) && (this.trwReports.SelectedNode.Name != "SPSAP1")) && (this.trwReports.SelectedNode.Name != "SPODAP1")) && (this.trwReports.SelectedNode.Name != "SPOD2")) && (this.trwReports.SelectedNode.Name != "SPOD3")) && (this.trwReports.SelectedNode.Name != "SPOD4"))
                         {
-                            if ((this.aao.TabPages.Count != 3))
+                            if ((this.tabControl1.TabPages.Count != 3))
                             {
-                                this.aao.TabPages.Insert(1, sitePage);
+                                this.tabControl1.TabPages.Insert(1, sitePage);
                             }
                         }
-                        else if ((this.aao.TabPages.Count == 3))
+                        else if ((this.tabControl1.TabPages.Count == 3))
                         {
-                            this.aao.TabPages.RemoveAt(1);
+                            this.tabControl1.TabPages.RemoveAt(1);
                         }
                     }
-                    else if ((this.aao.TabPages.Count == 3))
+                    else if ((this.tabControl1.TabPages.Count == 3))
                     {
-                        this.aao.TabPages.RemoveAt(1);
+                        this.tabControl1.TabPages.RemoveAt(1);
                     }
                 }
                 if ((tabIndex == 2))
                 {
-                    if (((this.reportTree.SelectedNode.Tag.ToString() != "audit folder") && (this.reportTree.SelectedNode.Tag.ToString() != "audit site")))
+                    if (((this.trwReports.SelectedNode.Tag.ToString() != "audit folder") && (this.trwReports.SelectedNode.Tag.ToString() != "audit site")))
                     {
                         // Scope and list are checked only for reports that use the scope page.
                         // Both checks can fail and show two messages in a row.
-                        if (((((((((this.reportTree.SelectedNode.Name != "SPOD1") && (this.reportTree.SelectedNode.Name != "MODF1")) && (this.reportTree.SelectedNode.Name != "SPSAP1")) && (this.reportTree.SelectedNode.Name != "SPODAP1")) && (this.reportTree.SelectedNode.Name != "SPOD2")) && (this.reportTree.SelectedNode.Name != "SPOD3")) && (this.reportTree.SelectedNode.Name != "SPOD4")) && (this.reportTree.SelectedNode.Name.Contains("ExtS") == false)) && (this.reportTree.SelectedNode.Name.Contains("SPOD") == false))
+                        if (((((((((this.trwReports.SelectedNode.Name != "SPOD1") && (this.trwReports.SelectedNode.Name != "MODF1")) && (this.trwReports.SelectedNode.Name != "SPSAP1")) && (this.trwReports.SelectedNode.Name != "SPODAP1")) && (this.trwReports.SelectedNode.Name != "SPOD2")) && (this.trwReports.SelectedNode.Name != "SPOD3")) && (this.trwReports.SelectedNode.Name != "SPOD4")) && (this.trwReports.SelectedNode.Name.Contains("ExtS") == false)) && (this.trwReports.SelectedNode.Name.Contains("SPOD") == false))
                         {
-                            if ((this.ada.SelectedIndex < 0))
+                            if ((this.cmbScope.SelectedIndex < 0))
                             {
                                 this.stepValid = false;
                                 MessageBox.Show("Select a valid report scope to proceed", "Report Scope", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                             }
                             // The list is required only while its picker is visible, and it is
                             // visible only for non-site scopes.
-                            if (((this.acz.Visible && (this.acz.SelectedIndex < 0))))
+                            if (((this.lbxScope.Visible && (this.lbxScope.SelectedIndex < 0))))
                             {
                                 this.stepValid = false;
                                 MessageBox.Show("Select a valid list to proceed", "Select List", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                             }
-                            if ((this.aao.TabPages.Count != 3))
+                            if ((this.tabControl1.TabPages.Count != 3))
                             {
-                                this.aao.TabPages.Insert(1, sitePage);
+                                this.tabControl1.TabPages.Insert(1, sitePage);
                             }
                         }
-                        else if ((this.aao.TabPages.Count == 3))
+                        else if ((this.tabControl1.TabPages.Count == 3))
                         {
-                            this.aao.TabPages.RemoveAt(1);
+                            this.tabControl1.TabPages.RemoveAt(1);
                         }
                     }
-                    else if ((this.aao.TabPages.Count == 3))
+                    else if ((this.tabControl1.TabPages.Count == 3))
                     {
-                        this.aao.TabPages.RemoveAt(1);
+                        this.tabControl1.TabPages.RemoveAt(1);
                     }
                 }
-                if (((tabIndex == 3) && (this.ace.Checked == true)))
+                if (((tabIndex == 3) && (this.rdbSpecifiedUsersOtherReports.Checked == true)))
                 {
                     try
                     {
@@ -370,7 +370,7 @@ namespace SPOnlineReporter
                     }
                     // AuditsiteAdministration4 and AuditsiteAdministration6 do not need selected
                     // users. Every other report on this step needs at least one.
-                    if ((((this.reportTree.SelectedNode.Name != "AuditsiteAdministration4") && (this.reportTree.SelectedNode.Name != "AuditsiteAdministration6")) && (((MailSuite.Support.Valuestore.RecipientCollection == null) || (MailSuite.Support.Valuestore.RecipientCollection.Count == 0)))))
+                    if ((((this.trwReports.SelectedNode.Name != "AuditsiteAdministration4") && (this.trwReports.SelectedNode.Name != "AuditsiteAdministration6")) && (((MailSuite.Support.Valuestore.RecipientCollection == null) || (MailSuite.Support.Valuestore.RecipientCollection.Count == 0)))))
                     {
                         MessageBox.Show("Select users to to view the events performed by them", "Scheduler", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                         this.stepValid = false;
@@ -378,7 +378,7 @@ namespace SPOnlineReporter
                 }
                 if ((tabIndex == 4))
                 {
-                    if ((this.ashJBZ.Checked == true))
+                    if ((this.rdbSpecifiedUsersSpecificReports.Checked == true))
                     {
                         try
                         {

@@ -52,7 +52,7 @@ namespace SPOnlineReporter
         /// <summary>Next: the page's choices checked, then on to the page the selected report goes to.</summary>
         private async void btnNext_Click(object sender, EventArgs e)
         {
-            await ValidateFieldsAsync(yt.SelectedIndex);
+            await ValidateFieldsAsync(tabCtrl.SelectedIndex);
         }
 
         /// <summary>Finish: the task saved and scheduled.</summary>
@@ -74,14 +74,14 @@ namespace SPOnlineReporter
         /// <summary>The scopes the selected report offers, by the scope kind its node carries.</summary>
         private Task ShowReportScopes()
         {
-            TreeNode node = reportTree.SelectedNode;
+            TreeNode node = trwReports.SelectedNode;
             reportScopeKind = node == null || node.Tag == null ? string.Empty : node.Tag.ToString();
             string[] scopes;
             if (ScopeChoices.TryGetValue(reportScopeKind, out scopes))
             {
-                ada.Items.Clear();
-                ada.Items.AddRange(scopes);
-                ada.SelectedIndex = 0;
+                cmbScope.Items.Clear();
+                cmbScope.Items.AddRange(scopes);
+                cmbScope.SelectedIndex = 0;
             }
             return Task.CompletedTask;
         }
@@ -100,12 +100,12 @@ namespace SPOnlineReporter
         /// <summary>The scope page lists the lists of the site given on the site details page.</summary>
         private async Task<bool> getClientcontext(int tabIndex)
         {
-            if (tabIndex == 2 && siteContext == null && tltru.Text.Trim() != "")
+            if (tabIndex == 2 && siteContext == null && txtURL.Text.Trim() != "")
             {
-                siteContext = await Common.GetClientContext(yy.SelectedIndex, tltru.Text.Trim(), iQYILZ.Text.Trim(), zb.Text.Trim(), 1);
-                acz.Items.Clear();
+                siteContext = await Common.GetClientContext(drpAuthenticationType.SelectedIndex, txtURL.Text.Trim(), txtUsername.Text.Trim(), txtPassword.Text.Trim(), 1);
+                lbxScope.Items.Clear();
                 foreach (List list in siteContext.Web.Lists.Where(l => !l.Hidden))
-                    acz.Items.Add(list.Title);
+                    lbxScope.Items.Add(list.Title);
             }
             return tabIndex != 2 || siteContext != null;
         }

@@ -262,12 +262,12 @@ namespace SPOnlineReporter
                     H5dqoZ.Text = "Delivery Options";
                     // With no report node selected, the text falls through to the export-only
                     // message below.
-                    if (reportTree.SelectedNode != null)
+                    if (trwReports.SelectedNode != null)
                     {
                         // These report names cannot be published, so the heading offers only
                         // Export or E-mail. The same list selects the page route in the navigation
                         // methods.
-                        if (reportTree.SelectedNode.Name == "usereffectiveperm" || reportTree.SelectedNode.Name == "userbasicperm" || reportTree.SelectedNode.Name == "SPOD1" || reportTree.SelectedNode.Name == "MODF1" || reportTree.SelectedNode.Name == "SPSAP1" || reportTree.SelectedNode.Name == "SPODAP1" || reportTree.SelectedNode.Name == "SPOD2" || reportTree.SelectedNode.Name == "SPOD3" || reportTree.SelectedNode.Name == "SPOD4")
+                        if (trwReports.SelectedNode.Name == "usereffectiveperm" || trwReports.SelectedNode.Name == "userbasicperm" || trwReports.SelectedNode.Name == "SPOD1" || trwReports.SelectedNode.Name == "MODF1" || trwReports.SelectedNode.Name == "SPSAP1" || trwReports.SelectedNode.Name == "SPODAP1" || trwReports.SelectedNode.Name == "SPOD2" || trwReports.SelectedNode.Name == "SPOD3" || trwReports.SelectedNode.Name == "SPOD4")
                         {
                             H4ILlZ.Text = "Select the report delivery option. You can Export or E-mail the report using the options given below.";
                             break;
@@ -294,31 +294,31 @@ namespace SPOnlineReporter
         /// </summary>
         private void ButtonClick(object sender, EventArgs e)
         {
-            NavigateBackward(yt.SelectedIndex);
+            NavigateBackward(tabCtrl.SelectedIndex);
 
 
-            SetInfoHeading(yt.SelectedIndex);
-            // On the last page, yr is turned off and AbDta and kGm06 are turned on. On the first
-            // page, AbDta and kGm06 are both turned off. On any middle page, kGm06 is turned off
+            SetInfoHeading(tabCtrl.SelectedIndex);
+            // On the last page, yr is turned off and AbDta and btnFinish are turned on. On the first
+            // page, AbDta and btnFinish are both turned off. On any middle page, btnFinish is turned off
             // and the other two are turned on.
-            if (yt.SelectedIndex == yt.TabCount - 1)// last page
+            if (tabCtrl.SelectedIndex == tabCtrl.TabCount - 1)// last page
             {
                 yr.Enabled = false;
                 AbDta.Enabled = true;
-                kGm06.Enabled = true;
+                btnFinish.Enabled = true;
             }
-            else if (yt.SelectedIndex == 0)
+            else if (tabCtrl.SelectedIndex == 0)
             {
                 AbDta.Enabled = false;
-                kGm06.Enabled = false;
+                btnFinish.Enabled = false;
             }
             else
             {
                 AbDta.Enabled = true;
-                kGm06.Enabled = false;
+                btnFinish.Enabled = false;
                 yr.Enabled = true;
             }
-            reportTree.Select();
+            trwReports.Select();
         }
 
         /// <summary>
@@ -332,47 +332,47 @@ namespace SPOnlineReporter
             {
                 switch (tabIndex)
                 {
-                    case 7: yt.SelectedIndex = 6;
+                    case 7: tabCtrl.SelectedIndex = 6;
                         break;
                     case 6:
                             // A null SelectedNode or Tag throws here, and the exception is only
                             // logged. The tab then stays where it is.
-                            if (reportTree.SelectedNode.Tag.ToString() == "audit folder" || reportTree.SelectedNode.Tag.ToString() == "audit site")
+                            if (trwReports.SelectedNode.Tag.ToString() == "audit folder" || trwReports.SelectedNode.Tag.ToString() == "audit site")
                             {
                                 // The audit reports return to the same search page NavigateForward
                                 // sent them to: AuditFolder8 to 4, AuditFolder9 and AuditSite6 to
                                 // 5, and the rest to 3.
-                                if (reportTree.SelectedNode.Name == "AuditFolder8")
+                                if (trwReports.SelectedNode.Name == "AuditFolder8")
                                 {
-                                    yt.SelectedIndex = 4;
+                                    tabCtrl.SelectedIndex = 4;
                                 }
-                                else if (reportTree.SelectedNode.Name == "AuditFolder9" || reportTree.SelectedNode.Name == "AuditSite6")
+                                else if (trwReports.SelectedNode.Name == "AuditFolder9" || trwReports.SelectedNode.Name == "AuditSite6")
                                 {
-                                    yt.SelectedIndex = 5;
+                                    tabCtrl.SelectedIndex = 5;
                                 }
                                 else
                                 {
-                                    yt.SelectedIndex = 3;
+                                    tabCtrl.SelectedIndex = 3;
                                 }
                             }
-                            else if (reportTree.SelectedNode.Name == "usereffectiveperm" || reportTree.SelectedNode.Name == "userbasicperm" || reportTree.SelectedNode.Name == "SPOD1" || reportTree.SelectedNode.Name == "MODF1" || reportTree.SelectedNode.Name == "SPSAP1" || reportTree.SelectedNode.Name == "SPODAP1" || reportTree.SelectedNode.Name == "SPOD2" || reportTree.SelectedNode.Name == "SPOD3" || reportTree.SelectedNode.Name == "SPOD4" || reportTree.SelectedNode.Tag.ToString() == "externally shared report")
+                            else if (trwReports.SelectedNode.Name == "usereffectiveperm" || trwReports.SelectedNode.Name == "userbasicperm" || trwReports.SelectedNode.Name == "SPOD1" || trwReports.SelectedNode.Name == "MODF1" || trwReports.SelectedNode.Name == "SPSAP1" || trwReports.SelectedNode.Name == "SPODAP1" || trwReports.SelectedNode.Name == "SPOD2" || trwReports.SelectedNode.Name == "SPOD3" || trwReports.SelectedNode.Name == "SPOD4" || trwReports.SelectedNode.Tag.ToString() == "externally shared report")
                             {
-                                yt.SelectedIndex = 1;
+                                tabCtrl.SelectedIndex = 1;
                             }
                             else
                             {
-                                yt.SelectedIndex = 2;
+                                tabCtrl.SelectedIndex = 2;
                             }
                         break;
                     case 3:
                     case 4:
                     // All search-criteria pages are reached straight from report selection, so
                     // Back returns to page 0.
-                    case 5: yt.SelectedIndex = 0;
+                    case 5: tabCtrl.SelectedIndex = 0;
                         break;
-                    case 2: yt.SelectedIndex = 1;
+                    case 2: tabCtrl.SelectedIndex = 1;
                         break;
-                    case 1: yt.SelectedIndex = 0;
+                    case 1: tabCtrl.SelectedIndex = 0;
                         break;
                 }
             }
@@ -397,66 +397,66 @@ namespace SPOnlineReporter
                     case 0:
                         // Tag sets the report family, and Name picks the exact search page within
                         // it.
-                        if (reportTree.SelectedNode.Tag.ToString() == "audit folder" || reportTree.SelectedNode.Tag.ToString() == "audit site")
+                        if (trwReports.SelectedNode.Tag.ToString() == "audit folder" || trwReports.SelectedNode.Tag.ToString() == "audit site")
                         {
-                            if (reportTree.SelectedNode.Name == "AuditFolder8")
+                            if (trwReports.SelectedNode.Name == "AuditFolder8")
                             {
-                                yt.SelectedIndex = 4;
+                                tabCtrl.SelectedIndex = 4;
                             }
-                            else if (reportTree.SelectedNode.Name == "AuditFolder9" || reportTree.SelectedNode.Name == "AuditSite6")
+                            else if (trwReports.SelectedNode.Name == "AuditFolder9" || trwReports.SelectedNode.Name == "AuditSite6")
                             {
-                                yt.SelectedIndex = 5;
+                                tabCtrl.SelectedIndex = 5;
                             }
-                            else if (reportTree.SelectedNode.Name == "AuditsiteAdministration4")
+                            else if (trwReports.SelectedNode.Name == "AuditsiteAdministration4")
                             {
-                                yt.SelectedIndex = 3;
+                                tabCtrl.SelectedIndex = 3;
                                 // Here the search page labels are changed or hidden for this
                                 // report. Nothing in this method restores them, so they stay
                                 // changed if the user later picks a different report.
-                                acf.Text = "Inactive";
-                                ace.Text = "Active Users";
-                                acd.Visible = false;
+                                rdbAllUsersOtherReports.Text = "Inactive";
+                                rdbSpecifiedUsersOtherReports.Text = "Active Users";
+                                selectUsersOtherReports.Visible = false;
 
                             }
-                            else if (reportTree.SelectedNode.Name == "AuditsiteAdministration6")
+                            else if (trwReports.SelectedNode.Name == "AuditsiteAdministration6")
                             {
-                                yt.SelectedIndex = 3;
+                                tabCtrl.SelectedIndex = 3;
                                 acb.Visible = false;
-                                acf.Visible = false;
-                                ace.Visible = false;
-                                acd.Visible = false;
+                                rdbAllUsersOtherReports.Visible = false;
+                                rdbSpecifiedUsersOtherReports.Visible = false;
+                                selectUsersOtherReports.Visible = false;
                             }
                             else
                             {
-                                yt.SelectedIndex = 3;
+                                tabCtrl.SelectedIndex = 3;
                             }
                             // Runs for every audit report after the page is chosen, and is passed
                             // the node name.
-                            AddAuditEvents(reportTree.SelectedNode.Name);
+                            AddAuditEvents(trwReports.SelectedNode.Name);
                         }
                         else
                         {
-                            yt.SelectedIndex = 1;
+                            tabCtrl.SelectedIndex = 1;
                         }
                         break;
                     case 1:
                         // These reports go straight from site details to delivery, skipping scope
                         // selection.
-                        if (reportTree.SelectedNode.Name == "usereffectiveperm" || reportTree.SelectedNode.Name == "userbasicperm" || reportTree.SelectedNode.Name == "SPOD1" || reportTree.SelectedNode.Name == "MODF1" || reportTree.SelectedNode.Name == "SPSAP1" || reportTree.SelectedNode.Name == "SPODAP1" || reportTree.SelectedNode.Name == "SPOD2" || reportTree.SelectedNode.Name == "SPOD3" || reportTree.SelectedNode.Name == "SPOD4" || reportTree.SelectedNode.Name.Contains("ExternalSharing"))
+                        if (trwReports.SelectedNode.Name == "usereffectiveperm" || trwReports.SelectedNode.Name == "userbasicperm" || trwReports.SelectedNode.Name == "SPOD1" || trwReports.SelectedNode.Name == "MODF1" || trwReports.SelectedNode.Name == "SPSAP1" || trwReports.SelectedNode.Name == "SPODAP1" || trwReports.SelectedNode.Name == "SPOD2" || trwReports.SelectedNode.Name == "SPOD3" || trwReports.SelectedNode.Name == "SPOD4" || trwReports.SelectedNode.Name.Contains("ExternalSharing"))
                         {
-                            yt.SelectedIndex = 6;
+                            tabCtrl.SelectedIndex = 6;
                         }
                         else
                         {
-                            yt.SelectedIndex = 2;
+                            tabCtrl.SelectedIndex = 2;
                         }
                         break;
                     case 2:
                     case 3:
                     case 4:
-                    case 5: yt.SelectedIndex = 6;
+                    case 5: tabCtrl.SelectedIndex = 6;
                         break;
-                    case 6: yt.SelectedIndex = 7;
+                    case 6: tabCtrl.SelectedIndex = 7;
                         break;
 
                 }
@@ -468,7 +468,7 @@ namespace SPOnlineReporter
         }
         /// <summary>
         /// Checks the delivery options before saving. Each check that fails shows its message and
-        /// switches aao to the tab involved. Export and Publish stop at the first failure in their
+        /// switches tabControl1 to the tab involved. Export and Publish stop at the first failure in their
         /// own chain, but every option is still checked, so several messages can appear in one
         /// call.
         /// </summary>
@@ -476,87 +476,87 @@ namespace SPOnlineReporter
         {
             bool state = true;
             // Clears error marks left by an earlier call, so only the current problems are shown.
-            aan.Clear();
-            if (aaq.Checked)
+            errorProvider1.Clear();
+            if (chkExport.Checked)
             {
-                if (aap.Text.Trim() == string.Empty)
+                if (txtReportPath.Text.Trim() == string.Empty)
                 {
-                    aao.SelectedIndex = 0;
+                    tabControl1.SelectedIndex = 0;
                     MessageBox.Show("Export path cannot be empty", "Export", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     state = false;
                 }
-                else if (!Directory.Exists(Path.GetDirectoryName(aap.Text.Trim())))
+                else if (!Directory.Exists(Path.GetDirectoryName(txtReportPath.Text.Trim())))
                 {
-                    aao.SelectedIndex = 0;
+                    tabControl1.SelectedIndex = 0;
                     MessageBox.Show("Export path does not exists or not valid", "Export", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     state = false;
                 }
             }
-            if (tVjtMZ.Checked)
+            if (chkSharePointLibrary.Checked)
             {
-                // The site URL and user name are needed only when j3FZeZ is checked. User name is
-                // also needed only when hWd2P is at index 0.
-                if (aaz.Text.Trim() == string.Empty && j3FZeZ.Checked)
+                // The site URL and user name are needed only when rdbDifferentSite is checked. User name is
+                // also needed only when drpPublishAuthType is at index 0.
+                if (txtPublishUrl.Text.Trim() == string.Empty && rdbDifferentSite.Checked)
                 {
-                    aao.SelectedIndex = 1;
+                    tabControl1.SelectedIndex = 1;
                     MessageBox.Show("Site URL cannot be empty", "Publish", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     state = false;
                 }
-                else if (hWd2P.SelectedIndex == 0 && aat.Text.Trim() == string.Empty && j3FZeZ.Checked)
+                else if (drpPublishAuthType.SelectedIndex == 0 && drpPublishUsername.Text.Trim() == string.Empty && rdbDifferentSite.Checked)
                 {
-                    aao.SelectedIndex = 1;
+                    tabControl1.SelectedIndex = 1;
                     MessageBox.Show("User name cannot be empty", "Publish", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     state = false;
                 }
-                else if (D8LRa.Text.Trim() == string.Empty)
+                else if (cboPublishLibrary.Text.Trim() == string.Empty)
                 {
-                    aao.SelectedIndex = 1;
+                    tabControl1.SelectedIndex = 1;
                     MessageBox.Show("List name cannot be empty", "Publish", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     state = false;
                 }
-                else if (BTaEW.Text.Trim() == string.Empty)
+                else if (txtPublishFileName.Text.Trim() == string.Empty)
                 {
-                    aao.SelectedIndex = 1;
+                    tabControl1.SelectedIndex = 1;
                     MessageBox.Show("Publish file name cannot be empty", "Publish", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     state = false;
                 }
-                else if (BTaEW.Text.Trim().IndexOfAny(Path.GetInvalidFileNameChars()) != -1 && !BTaEW.Text.Trim().Contains('.'))
+                else if (txtPublishFileName.Text.Trim().IndexOfAny(Path.GetInvalidFileNameChars()) != -1 && !txtPublishFileName.Text.Trim().Contains('.'))
                 {
-                    aao.SelectedIndex = 1;
+                    tabControl1.SelectedIndex = 1;
                     MessageBox.Show("Publish file name contains some invalid characters. Remove them and then click 'OK' ", "Publish", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     state = false;
                 }
             }
-            if (abs.Checked)
+            if (chkEmail.Checked)
             {
-                // This check does not end the e-mail checks. If adk is checked, its fields are
+                // This check does not end the e-mail checks. If rdbOtherEmailOptioins is checked, its fields are
                 // still validated after this message.
-                if (!ByqCy.Checked && !adk.Checked)
+                if (!rdbOwnerEmailOptioins.Checked && !rdbOtherEmailOptioins.Checked)
                 {
-                    aao.SelectedIndex = 1;
+                    tabControl1.SelectedIndex = 1;
                     MessageBox.Show("Select atleast one E-mail option to proceed", "Email", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     state = false;
                 }
-                if (adk.Checked)
+                if (rdbOtherEmailOptioins.Checked)
                 {
                     // The SMTP field faults show an ErrorProvider mark instead of a message box,
                     // and only the first empty field is marked.
-                    if (HCSz5.Text.Trim() == string.Empty)
+                    if (txtSmtpServer.Text.Trim() == string.Empty)
                     {
-                        aao.SelectedIndex = 2;
-                        aan.SetError(HCSz5, "SMTP Address cannot be empty");
+                        tabControl1.SelectedIndex = 2;
+                        errorProvider1.SetError(txtSmtpServer, "SMTP Address cannot be empty");
                         state = false;
                     }
-                    else if (abp.Text.Trim() == string.Empty)
+                    else if (txtFrom.Text.Trim() == string.Empty)
                     {
-                        aao.SelectedIndex = 2;
-                        aan.SetError(abp, "From Recipient field cannot be empty");
+                        tabControl1.SelectedIndex = 2;
+                        errorProvider1.SetError(txtFrom, "From Recipient field cannot be empty");
                         state = false;
                     }
-                    else if (abo.Text.Trim() == string.Empty)
+                    else if (txtTo.Text.Trim() == string.Empty)
                     {
-                        aao.SelectedIndex = 2;
-                        aan.SetError(abo, "To recipient field cannot be empty");
+                        tabControl1.SelectedIndex = 2;
+                        errorProvider1.SetError(txtTo, "To recipient field cannot be empty");
                         state = false;
                     }
                 }
@@ -564,7 +564,7 @@ namespace SPOnlineReporter
 
             // At least one delivery option must be checked. This runs after the per-option checks,
             // so this message can follow earlier ones.
-            if (!tVjtMZ.Checked && !aaq.Checked && !abs.Checked)
+            if (!chkSharePointLibrary.Checked && !chkExport.Checked && !chkEmail.Checked)
             {
                 MessageBox.Show("Select atleast one delivery option (Export, Publish, or E-mail) to proceed", "Delivery Option", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 state = false;

@@ -341,7 +341,7 @@ namespace SPOnlineReporter
                 // Matching compares trimmed text and is case-sensitive. Only the first matching
                 // category and the first matching report are used. A null header or name throws
                 // inside the lambda and is logged.
-                var categoryList = reportTree.Nodes.Cast<TreeNode>().Where(n => n.Text.Trim() == xmlDetails.ReportCategoryHeader.Trim());
+                var categoryList = trwReports.Nodes.Cast<TreeNode>().Where(n => n.Text.Trim() == xmlDetails.ReportCategoryHeader.Trim());
 
                 // When nothing matches, the tree keeps whatever node was selected before.
                 if (categoryList.ToList().Count > 0)
@@ -349,8 +349,8 @@ namespace SPOnlineReporter
                     var reportList = categoryList.ToList()[0].Nodes.Cast<TreeNode>().Where(n => n.Text.Trim() == xmlDetails.ReportName.Trim());
                     if (reportList.ToList().Count > 0)
                     {
-                        reportTree.SelectedNode = reportList.ToList()[0];
-                        reportTree.Select();
+                        trwReports.SelectedNode = reportList.ToList()[0];
+                        trwReports.Select();
                     }
                 }
 
@@ -437,9 +437,9 @@ namespace SPOnlineReporter
                 // IndexOf returns -1 when the text is not among the items, and SelectedIndex = -1
                 // clears the selection. GetScheduleTypeInString returns an empty string for Hourly
                 // and for unknown types, so both end up with no selection.
-                int Taskindex = aah.Items.IndexOf(scheduleTypeString);
+                int Taskindex = cmdScheduleType.Items.IndexOf(scheduleTypeString);
 
-                aah.SelectedIndex = Taskindex;
+                cmdScheduleType.SelectedIndex = Taskindex;
 
 
                 // All panels are hidden first so that only the one for this run type is visible
@@ -449,10 +449,10 @@ namespace SPOnlineReporter
                 zw.Visible = false;
                 zo.Visible = false;
                 AiZokZ.Visible = false;
-                aai.Text = currentItem.ScheduleTaskName;
-                zk.Enabled = true;
+                txtTaskName.Text = currentItem.ScheduleTaskName;
+                btnFinish.Enabled = true;
 
-                T0rKR.Value = trigger.StartDateTime;
+                startTimePicker.Value = trigger.StartDateTime;
 
                 switch (trigger.ScheduleRunType)
                 {
@@ -463,7 +463,7 @@ namespace SPOnlineReporter
                         // NumericUpDown.Value throws ArgumentOutOfRangeException outside its
                         // Minimum and Maximum. That exception is caught below, leaving the panel
                         // shown but the value unchanged.
-                        aae.Value = decimal.Parse(trigger.DaysInterval.ToString());
+                        daysNumericUpDown.Value = decimal.Parse(trigger.DaysInterval.ToString());
                         break;
                     case ScheduleTaskRunType.Monthly:
                         zw.Visible = true;
@@ -471,7 +471,7 @@ namespace SPOnlineReporter
                         zw.BringToFront();
                         // DaysOfMonth must parse as a single number in the current culture, or the
                         // catch below is reached.
-                        aae.Value = decimal.Parse(trigger.DaysOfMonth);
+                        daysNumericUpDown.Value = decimal.Parse(trigger.DaysOfMonth);
                         break;
 
                     case ScheduleTaskRunType.Hourly:
@@ -486,13 +486,13 @@ namespace SPOnlineReporter
                     case ScheduleTaskRunType.Weekly:
                         // Every day is cleared first so that days from a previously shown task do
                         // not stay checked.
-                        zt.Checked = false;
-                        ArHZx.Checked = false;
-                        zr.Checked = false;
-                        yXepuZ.Checked = false;
-                        zs.Checked = false;
-                        vWG0nZ.Checked = false;
-                        UlUCKZ.Checked = false;
+                        chkMonday.Checked = false;
+                        chkTuesday.Checked = false;
+                        chkWednesday.Checked = false;
+                        chkThursday.Checked = false;
+                        chkFriday.Checked = false;
+                        chkSaturday.Checked = false;
+                        chkSunday.Checked = false;
 
                         // The separator must be exactly space, bar, space. For example, "Monday |
                         // Friday" checks two boxes, while "Monday|Friday" matches no case and
@@ -506,31 +506,31 @@ namespace SPOnlineReporter
                                 // spelling is ignored without an error.
                                 case "MONDAY":
                                 case "Monday":
-                                    zt.Checked = true;
+                                    chkMonday.Checked = true;
                                     break;
                                 case "TUESDAY":
                                 case "Tuesday":
-                                    ArHZx.Checked = true;
+                                    chkTuesday.Checked = true;
                                     break;
                                 case "WEDNESDAY":
                                 case "Wednesday":
-                                    zr.Checked = true;
+                                    chkWednesday.Checked = true;
                                     break;
                                 case "THURSDAY":
                                 case "Thursday":
-                                    yXepuZ.Checked = true;
+                                    chkThursday.Checked = true;
                                     break;
                                 case "FRIDAY":
                                 case "Friday":
-                                    zs.Checked = true;
+                                    chkFriday.Checked = true;
                                     break;
                                 case "SATURDAY":
                                 case "Saturday":
-                                    vWG0nZ.Checked = true;
+                                    chkSaturday.Checked = true;
                                     break;
                                 case "SUNDAY":
                                 case "Sunday":
-                                    UlUCKZ.Checked = true;
+                                    chkSunday.Checked = true;
                                     break;
                             }
                         }
@@ -538,14 +538,14 @@ namespace SPOnlineReporter
                         zp.Visible = true;
                         zp.Dock = DockStyle.Fill;
                         zp.BringToFront();
-                        zq.Value = decimal.Parse(trigger.WeeksInterval.ToString());
+                        weeklyScheduleWeekSelection.Value = decimal.Parse(trigger.WeeksInterval.ToString());
                         break;
 
                     case ScheduleTaskRunType.Once:
                         zo.Visible = true;
                         zo.Dock = DockStyle.Fill;
                         zo.BringToFront();
-                        flb9MZ.Value = trigger.StartDateTime;
+                        onceTaskDatePicker.Value = trigger.StartDateTime;
                         break;
 
                     case ScheduleTaskRunType.WhenIdle:
@@ -565,7 +565,7 @@ namespace SPOnlineReporter
                         aad.Visible = true;
                         aad.Dock = DockStyle.Fill;
                         aad.BringToFront();
-                        aae.Value = decimal.Parse(trigger.DaysInterval.ToString());
+                        daysNumericUpDown.Value = decimal.Parse(trigger.DaysInterval.ToString());
                         break;
 
                 }
