@@ -171,7 +171,7 @@ namespace SPOnlineReporter
             this.trwReports.Height = 260;
             this.trwReports.HideSelection = false;
             this.trwReports.Nodes.AddRange(ReportNodes());
-            this.trwReports.AfterSelect += this.KPSm7Z_AfterSelect;
+            this.trwReports.AfterSelect += this.trwReports_AfterSelect;
             page[0].Controls.Add(this.trwReports);
             this.cboSelectAll = new CheckBox();
             this.cboSelectAll.Text = "Select all columns";

@@ -66,7 +66,7 @@ namespace SPOnlineReporter
             Close();
         }
 
-        private void KPSm7Z_AfterSelect(object sender, TreeViewEventArgs e)
+        private void trwReports_AfterSelect(object sender, TreeViewEventArgs e)
         {
             ShowReportScopes();
         }
