@@ -77,11 +77,11 @@ namespace SPOnlineReporter
                         taskEvents.Add(filedwnload);
                         break;
                     case "AuditFolder8":
-                        // Adds one entry per item ticked in acn, using each item's own internal
+                        // Adds one entry per item ticked in lstFileEvents, using each item's own internal
                         // and display names. If a checked item is not a ListBoxItems, item1 is
                         // null and the next access throws. The catch only logs it, so entries
                         // added before that item stay in taskEvents and the rest are skipped.
-                        foreach (var checkedItem in acn.CheckedItems)
+                        foreach (var checkedItem in lstFileEvents.CheckedItems)
                         {
                             var item1 = checkedItem as ListBoxItems;
                             SelectedCategories obj = new SelectedCategories();
@@ -92,9 +92,9 @@ namespace SPOnlineReporter
                         }
                         break;
                     case "AuditFolder9":
-                        // Same as the acn case, but reads from acw, and the entries still get the
+                        // Same as the lstFileEvents case, but reads from lstSiteEvents, and the entries still get the
                         // "lstAuditFile" category.
-                        foreach (var checkedItem in acw.CheckedItems)
+                        foreach (var checkedItem in lstSiteEvents.CheckedItems)
                         {
                             var item1 = checkedItem as ListBoxItems;
                             SelectedCategories obj = new SelectedCategories();

@@ -121,7 +121,7 @@ namespace SPOnlineReporter
                 if ((tabIndex == 1))
                 {
                     this.cmbScope.Visible = true;
-                    this.H4rnmZ.Visible = true;
+                    this.lblReportScope.Visible = true;
                     // The list picker is shown only when the scope string in reportScopeKind is not one of
                     // the site-level scopes.
                     if ((((this.reportScopeKind != "siteonly") && (this.reportScopeKind != "site collection")) && (this.reportScopeKind != "site")))
@@ -188,7 +188,7 @@ namespace SPOnlineReporter
                             this.btnSelectUsers_Click();
                             this.cmbScope.Visible = false;
                             this.lbxScope.Visible = false;
-                            this.H4rnmZ.Visible = false;
+                            this.lblReportScope.Visible = false;
                             this.jeMoJ.Visible = false;
                             this.cmbScope.Text = SPOnlineReporter.UserControls.ReportViewer.reportScopeName;
                             this.lbxScope.Text = SPOnlineReporter.UserControls.ReportViewer.reportList;
@@ -401,19 +401,19 @@ namespace SPOnlineReporter
                             MessageBox.Show("Select users to to view the events performed by them", "Scheduler", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                             this.stepValid = false;
                         }
-                        else if ((this.acn.CheckedItems.Count <= 0))
+                        else if ((this.lstFileEvents.CheckedItems.Count <= 0))
                         {
                             MessageBox.Show("Select atleast one event to proceed", "Scheduler", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                             this.stepValid = false;
                         }
                     }
-                    else if ((this.acn.CheckedItems.Count <= 0))
+                    else if ((this.lstFileEvents.CheckedItems.Count <= 0))
                     {
                         MessageBox.Show("Select atleast one event to proceed", "Scheduler", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                         this.stepValid = false;
                     }
                 }
-                if (((tabIndex == 5) && (this.acw.CheckedItems.Count <= 0)))
+                if (((tabIndex == 5) && (this.lstSiteEvents.CheckedItems.Count <= 0)))
                 {
                     MessageBox.Show("Select atleast one event to proceed", "Scheduler", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                     this.stepValid = false;

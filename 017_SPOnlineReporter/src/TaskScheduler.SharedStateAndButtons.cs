@@ -178,8 +178,8 @@ namespace SPOnlineReporter
         /// <summary>Shows the settings of the schedule type chosen.</summary>
         private void cmdScheduleType_SelectedIndexChanged(object sender, EventArgs e)
         {
-            Panel shown = cmdScheduleType.Text == "Weekly" ? zp : cmdScheduleType.Text == "Monthly" ? zw : cmdScheduleType.Text == "Once" ? zo : cmdScheduleType.Text == "When idle" ? AiZokZ : cmdScheduleType.Text == "Daily" ? aad : null;
-            foreach (Panel panel in new[] { aad, zp, zw, zo, AiZokZ })
+            Panel shown = cmdScheduleType.Text == "Weekly" ? pnlWeekly : cmdScheduleType.Text == "Monthly" ? pnlMonthly : cmdScheduleType.Text == "Once" ? pnlOnce : cmdScheduleType.Text == "When idle" ? pnlIdle : cmdScheduleType.Text == "Daily" ? pnlDaily : null;
+            foreach (Panel panel in new[] { pnlDaily, pnlWeekly, pnlMonthly, pnlOnce, pnlIdle })
                 panel.Visible = panel == shown;
         }
 

@@ -235,31 +235,31 @@ namespace SPOnlineReporter
             {
 
                 case 0:
-                    H5dqoZ.Text = "Report Selection";
-                    H4ILlZ.Text = "Select a report to schedule";
+                    lblStepTitle.Text = "Report Selection";
+                    lblStepDescription.Text = "Select a report to schedule";
                     break;
                 case 1:
-                    H5dqoZ.Text = "Specify the SharePoint site details";
-                    H4ILlZ.Text = "Specify the URL and credentials of a SharePoint site to view the reports";
+                    lblStepTitle.Text = "Specify the SharePoint site details";
+                    lblStepDescription.Text = "Specify the URL and credentials of a SharePoint site to view the reports";
                     break;
                 case 2:
-                    H5dqoZ.Text = "Scope Selection";
-                    H4ILlZ.Text = "Select the report scope to schedule";
+                    lblStepTitle.Text = "Scope Selection";
+                    lblStepDescription.Text = "Select the report scope to schedule";
                     break;
                 case 3:
-                    H5dqoZ.Text = "Search Criteria";
-                    H4ILlZ.Text = "Specify the list of users and date range for collecting report data";
+                    lblStepTitle.Text = "Search Criteria";
+                    lblStepDescription.Text = "Specify the list of users and date range for collecting report data";
                     break;
                 case 4:
-                    H5dqoZ.Text = "Search Criteria";
-                    H4ILlZ.Text = "Specify the event, list of users and date range for collecting report data";
+                    lblStepTitle.Text = "Search Criteria";
+                    lblStepDescription.Text = "Specify the event, list of users and date range for collecting report data";
                     break;
                 case 5:
-                    H5dqoZ.Text = "Search Criteria";
-                    H4ILlZ.Text = "Specify the event and date range for collecting report data";
+                    lblStepTitle.Text = "Search Criteria";
+                    lblStepDescription.Text = "Specify the event and date range for collecting report data";
                     break;
                 case 6:
-                    H5dqoZ.Text = "Delivery Options";
+                    lblStepTitle.Text = "Delivery Options";
                     // With no report node selected, the text falls through to the export-only
                     // message below.
                     if (trwReports.SelectedNode != null)
@@ -269,20 +269,20 @@ namespace SPOnlineReporter
                         // methods.
                         if (trwReports.SelectedNode.Name == "usereffectiveperm" || trwReports.SelectedNode.Name == "userbasicperm" || trwReports.SelectedNode.Name == "SPOD1" || trwReports.SelectedNode.Name == "MODF1" || trwReports.SelectedNode.Name == "SPSAP1" || trwReports.SelectedNode.Name == "SPODAP1" || trwReports.SelectedNode.Name == "SPOD2" || trwReports.SelectedNode.Name == "SPOD3" || trwReports.SelectedNode.Name == "SPOD4")
                         {
-                            H4ILlZ.Text = "Select the report delivery option. You can Export or E-mail the report using the options given below.";
+                            lblStepDescription.Text = "Select the report delivery option. You can Export or E-mail the report using the options given below.";
                             break;
                         }
                         else
                         {
-                            H4ILlZ.Text = "Select the report delivery option. You can Export, Publish or E-mail the report using the options given below.";
+                            lblStepDescription.Text = "Select the report delivery option. You can Export, Publish or E-mail the report using the options given below.";
                             break;
                         }
                     }
-                    H4ILlZ.Text = "Specify the report delivery settings. You can Export a report using the settings given below.";
+                    lblStepDescription.Text = "Specify the report delivery settings. You can Export a report using the settings given below.";
                     break;
                 case 7:
-                    H5dqoZ.Text = "Task Settings";
-                    H4ILlZ.Text = "Enter a name for the task and specify scheduler settings";
+                    lblStepTitle.Text = "Task Settings";
+                    lblStepDescription.Text = "Enter a name for the task and specify scheduler settings";
                     break;
 
             }
@@ -298,25 +298,25 @@ namespace SPOnlineReporter
 
 
             SetInfoHeading(tabCtrl.SelectedIndex);
-            // On the last page, yr is turned off and AbDta and btnFinish are turned on. On the first
-            // page, AbDta and btnFinish are both turned off. On any middle page, btnFinish is turned off
+            // On the last page, btnNext is turned off and btnBack and btnFinish are turned on. On the first
+            // page, btnBack and btnFinish are both turned off. On any middle page, btnFinish is turned off
             // and the other two are turned on.
             if (tabCtrl.SelectedIndex == tabCtrl.TabCount - 1)// last page
             {
-                yr.Enabled = false;
-                AbDta.Enabled = true;
+                btnNext.Enabled = false;
+                btnBack.Enabled = true;
                 btnFinish.Enabled = true;
             }
             else if (tabCtrl.SelectedIndex == 0)
             {
-                AbDta.Enabled = false;
+                btnBack.Enabled = false;
                 btnFinish.Enabled = false;
             }
             else
             {
-                AbDta.Enabled = true;
+                btnBack.Enabled = true;
                 btnFinish.Enabled = false;
-                yr.Enabled = true;
+                btnNext.Enabled = true;
             }
             trwReports.Select();
         }
@@ -421,7 +421,7 @@ namespace SPOnlineReporter
                             else if (trwReports.SelectedNode.Name == "AuditsiteAdministration6")
                             {
                                 tabCtrl.SelectedIndex = 3;
-                                acb.Visible = false;
+                                lblUsers.Visible = false;
                                 rdbAllUsersOtherReports.Visible = false;
                                 rdbSpecifiedUsersOtherReports.Visible = false;
                                 selectUsersOtherReports.Visible = false;

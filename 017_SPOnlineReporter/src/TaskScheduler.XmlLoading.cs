@@ -444,11 +444,11 @@ namespace SPOnlineReporter
 
                 // All panels are hidden first so that only the one for this run type is visible
                 // afterwards.
-                aad.Visible = false;
-                zp.Visible = false;
-                zw.Visible = false;
-                zo.Visible = false;
-                AiZokZ.Visible = false;
+                pnlDaily.Visible = false;
+                pnlWeekly.Visible = false;
+                pnlMonthly.Visible = false;
+                pnlOnce.Visible = false;
+                pnlIdle.Visible = false;
                 txtTaskName.Text = currentItem.ScheduleTaskName;
                 btnFinish.Enabled = true;
 
@@ -457,28 +457,28 @@ namespace SPOnlineReporter
                 switch (trigger.ScheduleRunType)
                 {
                     case ScheduleTaskRunType.Daily:
-                        aad.Visible = true;
-                        aad.Dock = DockStyle.Fill;
-                        aad.BringToFront();
+                        pnlDaily.Visible = true;
+                        pnlDaily.Dock = DockStyle.Fill;
+                        pnlDaily.BringToFront();
                         // NumericUpDown.Value throws ArgumentOutOfRangeException outside its
                         // Minimum and Maximum. That exception is caught below, leaving the panel
                         // shown but the value unchanged.
                         daysNumericUpDown.Value = decimal.Parse(trigger.DaysInterval.ToString());
                         break;
                     case ScheduleTaskRunType.Monthly:
-                        zw.Visible = true;
-                        zw.Dock = DockStyle.Fill;
-                        zw.BringToFront();
+                        pnlMonthly.Visible = true;
+                        pnlMonthly.Dock = DockStyle.Fill;
+                        pnlMonthly.BringToFront();
                         // DaysOfMonth must parse as a single number in the current culture, or the
                         // catch below is reached.
                         daysNumericUpDown.Value = decimal.Parse(trigger.DaysOfMonth);
                         break;
 
                     case ScheduleTaskRunType.Hourly:
-                        zw.Visible = true;
-                        zw.Dock = DockStyle.Fill;
-                        zw.BringToFront();
-                        zy.Checked = true;
+                        pnlMonthly.Visible = true;
+                        pnlMonthly.Dock = DockStyle.Fill;
+                        pnlMonthly.BringToFront();
+                        chkOnWeeks.Checked = true;
                         zz.Text = trigger.SelectedWeekParts;
                         aac.Text = trigger.SelectedWeekDays;
                         break;
@@ -535,23 +535,23 @@ namespace SPOnlineReporter
                             }
                         }
 
-                        zp.Visible = true;
-                        zp.Dock = DockStyle.Fill;
-                        zp.BringToFront();
+                        pnlWeekly.Visible = true;
+                        pnlWeekly.Dock = DockStyle.Fill;
+                        pnlWeekly.BringToFront();
                         weeklyScheduleWeekSelection.Value = decimal.Parse(trigger.WeeksInterval.ToString());
                         break;
 
                     case ScheduleTaskRunType.Once:
-                        zo.Visible = true;
-                        zo.Dock = DockStyle.Fill;
-                        zo.BringToFront();
+                        pnlOnce.Visible = true;
+                        pnlOnce.Dock = DockStyle.Fill;
+                        pnlOnce.BringToFront();
                         onceTaskDatePicker.Value = trigger.StartDateTime;
                         break;
 
                     case ScheduleTaskRunType.WhenIdle:
-                        AiZokZ.Visible = true;
-                        AiZokZ.Dock = DockStyle.Fill;
-                        AiZokZ.BringToFront();
+                        pnlIdle.Visible = true;
+                        pnlIdle.Dock = DockStyle.Fill;
+                        pnlIdle.BringToFront();
                         break;
 
                     // Startup and logon triggers have no settings, so every panel stays hidden.
@@ -562,9 +562,9 @@ namespace SPOnlineReporter
                         break;
                     // Any other run type falls back to the daily panel and its interval.
                     default:
-                        aad.Visible = true;
-                        aad.Dock = DockStyle.Fill;
-                        aad.BringToFront();
+                        pnlDaily.Visible = true;
+                        pnlDaily.Dock = DockStyle.Fill;
+                        pnlDaily.BringToFront();
                         daysNumericUpDown.Value = decimal.Parse(trigger.DaysInterval.ToString());
                         break;
 
