@@ -708,16 +708,16 @@ namespace MailExport
         {
             try
             {
-                XnNi4Z = new Dictionary<string, string>();
+                selectedMailboxes = new Dictionary<string, string>();
                 // For a manual list, the map is keyed by the address sub-item with the display
                 // name as value. When an address repeats, the first entry is kept.
                 if (radOnlineSelected.Checked)
                 {
                     foreach (ListViewItem userletem in lvRecipients.Items)
                     {
-                        if (XnNi4Z.ContainsKey(userletem.SubItems[1].Text) == false)
+                        if (selectedMailboxes.ContainsKey(userletem.SubItems[1].Text) == false)
                         {
-                            XnNi4Z.Add(userletem.SubItems[1].Text, userletem.SubItems[0].Text);
+                            selectedMailboxes.Add(userletem.SubItems[1].Text, userletem.SubItems[0].Text);
                         }
                     }
                 }
@@ -732,9 +732,9 @@ namespace MailExport
                             var colFirstName = dgvNamesEmails.Rows[i].Cells[0] as DataGridViewTextBoxCell;
                             var colLastName = dgvNamesEmails.Rows[i].Cells[1] as DataGridViewTextBoxCell;
 
-                            if (XnNi4Z.ContainsKey(colLastName.Value.ToString()) == false)
+                            if (selectedMailboxes.ContainsKey(colLastName.Value.ToString()) == false)
                             {
-                                XnNi4Z.Add(colFirstName.Value.ToString(), colLastName.Value.ToString());
+                                selectedMailboxes.Add(colFirstName.Value.ToString(), colLastName.Value.ToString());
                             }
 
                         }

@@ -47,7 +47,7 @@ namespace MailExport
                 {
                     lblMailFoldersList.Text = "Loading mailbox folders...";
                 }
-                foreach (var recipient in XnNi4Z)
+                foreach (var recipient in selectedMailboxes)
                 {
                     // The ir flag is checked before each mailbox and each folder, so setting it
                     // stops loading part way through and keeps the nodes already added.

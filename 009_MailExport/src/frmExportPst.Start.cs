@@ -54,7 +54,7 @@ namespace MailExport
         private string method { get { return _selectedMonths; } }
 
         // the state the pieces share
-        private Dictionary<string, string> XnNi4Z = new Dictionary<string, string>();
+        private Dictionary<string, string> selectedMailboxes = new Dictionary<string, string>();
         // the folders' loading was stopped
         private bool ir;
         private bool isTaskCreationError;
