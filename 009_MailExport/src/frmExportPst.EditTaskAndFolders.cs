@@ -125,22 +125,22 @@ namespace MailExport
                     {
                         // A missing required element throws here. That TaskProperties entry is
                         // logged and any fields already read keep their values.
-                        it.OnlineUserName = taskProperties.Element("OnlineUserName").Value;
-                        it.ExportLocation = taskProperties.Element("ExportLocation").Value;
-                        it.FileOverwriteCondition = taskProperties.Element("FileOverwriteCondition").Value;
-                        it.TaskType = taskProperties.Element("TaskType").Value;
-                        it.MailBoxType = taskProperties.Element("MailBoxType").Value;
-                        it.RunAs = taskProperties.Element("RunAs").Value;
+                        xmlDetails.OnlineUserName = taskProperties.Element("OnlineUserName").Value;
+                        xmlDetails.ExportLocation = taskProperties.Element("ExportLocation").Value;
+                        xmlDetails.FileOverwriteCondition = taskProperties.Element("FileOverwriteCondition").Value;
+                        xmlDetails.TaskType = taskProperties.Element("TaskType").Value;
+                        xmlDetails.MailBoxType = taskProperties.Element("MailBoxType").Value;
+                        xmlDetails.RunAs = taskProperties.Element("RunAs").Value;
 
                         // Defaults are set before the inner try, so settings files without
                         // SaveFromCsv or CsvPath still load as a manual recipient list. bool.Parse
                         // accepts "True" or "false" in any case, but nothing else.
-                        it.SaveFromCsv = false;
-                        it.CsvPath = "";
+                        xmlDetails.SaveFromCsv = false;
+                        xmlDetails.CsvPath = "";
                         try
                         {
-                            it.SaveFromCsv = bool.Parse(taskProperties.Element("SaveFromCsv").Value);
-                            it.CsvPath = taskProperties.Element("CsvPath").Value;
+                            xmlDetails.SaveFromCsv = bool.Parse(taskProperties.Element("SaveFromCsv").Value);
+                            xmlDetails.CsvPath = taskProperties.Element("CsvPath").Value;
                         }
                         catch(Exception ex)
                         {
@@ -161,10 +161,10 @@ namespace MailExport
                 {
                     // The radio choice between CSV source and manual list follows SaveFromCsv. The
                     // CSV path box is emptied for manual tasks so no stale path remains.
-                    if (it.SaveFromCsv)
+                    if (xmlDetails.SaveFromCsv)
                     {
                         rdoImportCsv.Checked = true;
-                        txtCSVFileToImport.Text = it.CsvPath;
+                        txtCSVFileToImport.Text = xmlDetails.CsvPath;
                     }
                     else
                     {
@@ -180,12 +180,12 @@ namespace MailExport
 
                 // RunAs is shown only for CSV-based tasks; for manual tasks cmbOutProfile keeps whatever it
                 // held.
-                if(it.SaveFromCsv)
-                    cmbOutProfile.Text = it.RunAs;
+                if(xmlDetails.SaveFromCsv)
+                    cmbOutProfile.Text = xmlDetails.RunAs;
 
                 // Only the exact value "all" selects rdoAllmailboxes. Any other value, including empty, selects
                 // rdoRecipients, which decides below whether saved recipients are listed.
-                if (it.MailBoxType == "all")
+                if (xmlDetails.MailBoxType == "all")
                 {
                     rdoAllmailboxes.Checked = true;
                 }
@@ -194,15 +194,15 @@ namespace MailExport
                     rdoRecipients.Checked = true;
                 }
 
-                txtLogFolderPath.Text = it.ExportLocation;
+                txtLogFolderPath.Text = xmlDetails.ExportLocation;
 
                 // The values "skip" and "rename" match case-sensitively; anything else selects
                 // rbtnOverWrite.
-                if (it.FileOverwriteCondition == "skip")
+                if (xmlDetails.FileOverwriteCondition == "skip")
                 {
-                    ld.Checked = true;
+                    rdoSkipExisting.Checked = true;
                 }
-                else if (it.FileOverwriteCondition == "rename")
+                else if (xmlDetails.FileOverwriteCondition == "rename")
                 {
                     rbtnRename.Checked = true;
                 }
@@ -745,9 +745,9 @@ namespace MailExport
                     }
                 }
 
-                // ir is cleared so that the public-folder loop adds nodes; while it is true, that
+                // loadingStopped is cleared so that the public-folder loop adds nodes; while it is true, that
                 // loop skips every folder.
-                ir = false;
+                loadingStopped = false;
 
 
                 // The callback is assigned to the process-wide ServicePointManager, so it applies
@@ -931,7 +931,7 @@ namespace MailExport
                 {
                     try
                     {
-                        if (!ir)
+                        if (!loadingStopped)
                         {
                             // The count is raised before the status update, so the label reads
                             // 1-based, e.g. "Loading Public Folders 1 of 40".

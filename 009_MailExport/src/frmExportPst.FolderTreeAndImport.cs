@@ -49,9 +49,9 @@ namespace MailExport
                 }
                 foreach (var recipient in selectedMailboxes)
                 {
-                    // The ir flag is checked before each mailbox and each folder, so setting it
+                    // The loadingStopped flag is checked before each mailbox and each folder, so setting it
                     // stops loading part way through and keeps the nodes already added.
-                    if (ir)
+                    if (loadingStopped)
                         continue;
                     string smtpAddress = recipient.Key; string displayName = recipient.Value;
 
@@ -117,7 +117,7 @@ namespace MailExport
                     {
                         try
                         {
-                            if (!ir)
+                            if (!loadingStopped)
                             {
                                 count = count + 1;
                                 // For example, "\Inbox\Projects\2019" splits into "", "Inbox",
@@ -421,7 +421,7 @@ namespace MailExport
             // Getting all users in domain
             try
             {
-                if (lh.Checked)
+                if (chkAllUsers.Checked)
                 {
                     LoadOutlookUsers(adusers);
                     cmbOutProfile.Visible = true;

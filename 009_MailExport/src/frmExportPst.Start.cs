@@ -17,8 +17,8 @@ namespace MailExport
     public partial class frmExportPst : Form
     {
         // controls the pieces use that frmExportPst.cs doesn't declare
-        private CheckBox chkMailbox, chkArchive, chkPublicFolder, chkCreateTimeStampFolder, lh;
-        private RadioButton ld, rbtnRename, rbtnOverWrite, rbtnSkip;
+        private CheckBox chkMailbox, chkArchive, chkPublicFolder, chkCreateTimeStampFolder, chkAllUsers;
+        private RadioButton rdoSkipExisting, rbtnRename, rbtnOverWrite, rbtnSkip;
         private TextBox txtStartAfter;
         private Button btnOAuthSignIn, logOffCurrentSesion;
 
@@ -50,13 +50,12 @@ namespace MailExport
         private RadioButton rbtnSelected { get { return rdoSelectedFolders; } }
         private RadioButton rbtnFetch { get { return rdoAllFolders; } }
         private DataGridView dgvUsers { get { return dgvNamesEmails; } }
-        private MailArchiver.XmlDetails it { get { return xmlDetails; } set { xmlDetails = value; } }
         private string method { get { return _selectedMonths; } }
 
         // the state the pieces share
         private Dictionary<string, string> selectedMailboxes = new Dictionary<string, string>();
         // the folders' loading was stopped
-        private bool ir;
+        private bool loadingStopped;
         private bool isTaskCreationError;
         // the log source: this window
         private string filename { get { return Name; } }
@@ -82,8 +81,8 @@ namespace MailExport
             chkArchive.Text = "Online archive";
             chkPublicFolder.Text = "Public folders";
             chkCreateTimeStampFolder.Text = "A new folder for each run";
-            lh.Text = "All users";
-            ld.Text = "Skip existing";
+            chkAllUsers.Text = "All users";
+            rdoSkipExisting.Text = "Skip existing";
             rbtnRename.Text = "Rename";
             rbtnRename.Checked = true;
             rbtnOverWrite.Text = "Overwrite";
@@ -107,7 +106,7 @@ namespace MailExport
             radMinutes.Checked = true;
             radDays.Text = "The";
             foreach (RadioButton radio in new[] { radOffice365, radExchange, rdoOnPremise, rdoOnline, radOnlineSelected, rdoImportCsv, rdoAllmailboxes, rdoRecipients,
-                rdoAllFolders, rdoSelectedFolders, rdoExcludeFolders, rdoRunNow, rdoSchedule, radMinutes, radDays, ld, rbtnRename, rbtnOverWrite })
+                rdoAllFolders, rdoSelectedFolders, rdoExcludeFolders, rdoRunNow, rdoSchedule, radMinutes, radDays, rdoSkipExisting, rbtnRename, rbtnOverWrite })
                 radio.AutoSize = true;
             lvRecipients.View = View.Details;
             lvRecipients.FullRowSelect = true;
@@ -162,10 +161,10 @@ namespace MailExport
                 panel.Visible = false;
             Page(tabGettingStarted, "Getting started", lblIntro1, Row(radOffice365, radExchange), Row(rdoOnPremise, rdoOnline));
             Page(tabMailboxSelection, "Mailboxes", Row(radOnlineSelected, rdoImportCsv), Row(rdoAllmailboxes, rdoRecipients), lvRecipients, pnlRecipientButtons,
-                Row(lblOutProfile, cmbOutProfile, cmbExchProfile, lh), Row(txtCSVFileToImport, btnBrowseCsv));
+                Row(lblOutProfile, cmbOutProfile, cmbExchProfile, chkAllUsers), Row(txtCSVFileToImport, btnBrowseCsv));
             Page(tabMailboxList, "Mailbox list", dgvNamesEmails);
             Page(tabExportSettings, "Export settings", Row(chkMailbox, chkArchive, chkPublicFolder), lblFolderSelection, pnlFolderOptions, lblMailFoldersList, prbList, pnlFolderTabs,
-                Row(chkIncludeSubfolders, chkCheckMail, chkCheckCalendar, chkCheckContacts, chkCreateSeparatePst), Row(ld, rbtnRename, rbtnOverWrite));
+                Row(chkIncludeSubfolders, chkCheckMail, chkCheckCalendar, chkCheckContacts, chkCreateSeparatePst), Row(rdoSkipExisting, rbtnRename, rbtnOverWrite));
             Page(tabTaskSettings, "Task settings", Row(lblTaskName, txtTaskName), Row(lblLogFolder, txtLogFolderPath, btnLogFolderPath), chkCreateTimeStampFolder,
                 Row(rdoRunNow, rdoSchedule), panelSchedular);
             TabControlWizard1.Dock = DockStyle.Fill;
@@ -201,7 +200,7 @@ namespace MailExport
             rdoSelectedFolders.CheckedChanged += rbAllFolders_CheckedChanged;
             chkMailbox.CheckedChanged += cbEnableFolderFilter_CheckedChanged;
             chkPublicFolder.CheckedChanged += cbEnableFolderFilter_CheckedChanged;
-            lh.CheckedChanged += chkAll_CheckedChanged;
+            chkAllUsers.CheckedChanged += chkAll_CheckedChanged;
             tvMailboxFolders.AfterCheck += tvExchangeStructure_AfterCheck;
             tvPublicFolders.AfterCheck += tvExchangeStructure_AfterCheck;
             bgwLoad.DoWork += backgroundWorker1_DoWork;
