@@ -826,23 +826,23 @@ namespace MailboxPermission
                         // CreateCommand empty.
                         if (TableName == "Cache_MailboxFolders")
                         {
-                            if (DBType == 0)
+                            if (DBType == (short)Enumerators.DBTypes.MSAccess)
                             {
                                 CreateCommand = string.Format("CREATE TABLE [{0}] ([Display Name] LONGTEXT, [Folder Name] LONGTEXT, [E-mail Address] LONGTEXT, [Distinguished Name] LONGTEXT, [Alias] LONGTEXT, [Identity] LONGTEXT, [Session Index] integer, [Current Date] datetime, [Context Login] LONGTEXT)", TableName);
                                 SessionSelectCmdTxt = string.Format("SELECT Max([Session Index]) FROM [{0}]", TableName);
                             }
-                            else if (DBType == 1)
+                            else if (DBType == (short)Enumerators.DBTypes.SQLServer)
                             {
                                 CreateCommand = string.Format("CREATE TABLE {0}([Display Name] nvarchar(max), [Folder Name] nvarchar(max), [E-mail Address] nvarchar(max),[Distinguished Name] nvarchar(max),[Alias] nvarchar(max), [Identity] nvarchar(max), [Session Index] int, [Current Date] datetime, [Context Login] nvarchar(max))", TableName);
                                 SessionSelectCmdTxt = string.Format("SELECT MAX([Session Index]) FROM [{0}]", TableName);
                             }
-                            else if (DBType == 2)
+                            else if (DBType == (short)Enumerators.DBTypes.SQLiteDB)
                             {
                                 CreateCommand = string.Format("CREATE TABLE {0}([Display Name] nvarchar, [Folder Name] nvarchar, [E-mail Address] nvarchar,[Distinguished Name] nvarchar,[Alias] nvarchar, [Identity] nvarchar, [Session Index] int, [Current Date] datetime, [Context Login] nvarchar)", TableName);
                                 SessionSelectCmdTxt = string.Format("SELECT Max([Session Index]) FROM [{0}]", TableName);
                             }
                         }
-                        if (DBType == 0)
+                        if (DBType == (short)Enumerators.DBTypes.MSAccess)
                         {
                             if (oledbconn.State == ConnectionState.Open)
                             {
@@ -853,7 +853,7 @@ namespace MailboxPermission
                                 comm.Dispose();
                             }
                         }
-                        else if (DBType == 1)
+                        else if (DBType == (short)Enumerators.DBTypes.SQLServer)
                         {
                             if (Connection.State == ConnectionState.Open)
                             {
