@@ -392,11 +392,11 @@ namespace MailboxPermission
         private int GetLatestSessionIndex(string tableName)
         {
             DataTable dt;
-            if (Valuestore.DBType == 0)
+            if (Valuestore.DBType == (short)Enumerators.DBTypes.MSAccess)
             {
                 dt = getRecordsFromSql("[" + tableName + "]", oledbconn, "");
             }
-            else if (Valuestore.DBType == 1)
+            else if (Valuestore.DBType == (short)Enumerators.DBTypes.SQLServer)
             {
                 dt = getRecordsFromSql("[dbo].[" + tableName + "]", connection, "");
             }
@@ -584,11 +584,11 @@ namespace MailboxPermission
                     {
                         mbxName = Mailbox.Key;
                         bool blnDirectConnect = false;
-                        if (Valuestore.DBType == 0)
+                        if (Valuestore.DBType == (short)Enumerators.DBTypes.MSAccess)
                         {
                             dtReport = getRecordsFromSql("[" + tblAllFolders + "]", oledbconn, mbxName);
                         }
-                        else if (Valuestore.DBType == 1)
+                        else if (Valuestore.DBType == (short)Enumerators.DBTypes.SQLServer)
                         {
                             dtReport = getRecordsFromSql("[dbo].[" + tblAllFolders + "]", connection, mbxName);
                         }
@@ -997,14 +997,14 @@ namespace MailboxPermission
                 // cached. SQL Server is written only when there is at least one row.
                 try
                 {
-                    if (Valuestore.DBType == 1)
+                    if (Valuestore.DBType == (short)Enumerators.DBTypes.SQLServer)
                     {
                         if (xdtReport.Rows.Count > 0)
                         {
                             SqlCopy(tblName, xdtReport, conn);
                         }
                     }
-                    else if (Valuestore.DBType == 0)
+                    else if (Valuestore.DBType == (short)Enumerators.DBTypes.MSAccess)
                     {
                         InsertOledbData(oleconn, tblName);
                     }
