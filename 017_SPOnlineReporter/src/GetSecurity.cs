@@ -3718,7 +3718,7 @@ namespace SPOnlineReporter
             List<string> reportName = null;
             try
             {
-                if (dbType == 0)
+                if (dbType == (short)DatabaseType.MSAccess)
                 {
                     //MDB
                     if (oleconnection != null && oleconnection.State == ConnectionState.Open)
@@ -3736,7 +3736,7 @@ namespace SPOnlineReporter
                         }
                     }
                 }
-                else if (dbType == 1)
+                else if (dbType == (short)DatabaseType.MSSqlServer)
                 {
                     //SQL Server
                     if (sqlconnection != null && sqlconnection.State == ConnectionState.Open)
@@ -3748,7 +3748,7 @@ namespace SPOnlineReporter
                         while (reader.Read()) { reportName.Add(reader[0].ToString()); }
                     }
                 }
-                else if (dbType == 2)
+                else if (dbType == (short)DatabaseType.SQLite)
                 {
                     //Sqlite
                     if (sqliteConnection != null && sqliteConnection.State == ConnectionState.Open)
