@@ -140,14 +140,14 @@ namespace SPOnlineReporter
             try
             {
                 // Only the returned connection is open; the unused out parameters stay null.
-                if (DBType == 0)
+                if (DBType == (short)DatabaseType.MSAccess)
                 {
                     oleDbConnection = new OleDbConnection();
                     oleDbConnection.ConnectionString = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + filePath;
                     oleDbConnection.Open();
                     return oleDbConnection;
                 }
-                else if (DBType == 1)
+                else if (DBType == (short)DatabaseType.MSSqlServer)
                 {
                     // A mode other than 0 or 1 leaves cn null, so null is returned.
                     if (mode == 0)
@@ -172,7 +172,7 @@ namespace SPOnlineReporter
                     }
                     return cn;
                 }
-                else if (DBType == 2)
+                else if (DBType == (short)DatabaseType.SQLite)
                 {
                     // SQLite reuses the Access path with a different extension, e.g. "abc.mdb"
                     // becomes "abc.sqlite"; every ".mdb" in the path is replaced.
