@@ -12,5 +12,5 @@ namespace ExchangeMailExtractor
     }
 }
 
-// Imported by a partial file of 009's FrmOneDriveExport, which takes nothing from it.
+// Imported by a partial file of MailExport.FrmOneDriveExport, which takes nothing from it.
 namespace ExchangeMailExtractor.Util.Common { }
