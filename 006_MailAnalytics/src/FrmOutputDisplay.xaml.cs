@@ -51,15 +51,15 @@ namespace Mail_Analytics
                 // The session index is resolved before the report query runs, and the query
                 // depends on it for all three database kinds.
                 GetSessionIndex(Organization_Name, _sqlconnection, _oleDBConnection, _sqliteConnection, Valuestore.DBType);
-                if (Valuestore.DBType == 0)
+                if (Valuestore.DBType == Database_Type.Microsoft_Access)
                 {
-                    // vy records whether a saved filter exists for the current report; an empty or
+                    // hasSavedFilter records whether a saved filter exists for the current report; an empty or
                     // null filter query sets it to false.
                     FilterQuery = GetFilterQuery(Valuestore.ReportId);
                     if (string.IsNullOrEmpty(FilterQuery))
-                        vy = false;
+                        hasSavedFilter = false;
                     else
-                        vy = true;
+                        hasSavedFilter = true;
                     // recordsTable is a shared field filled by reference; ConvertDataTable then
                     // builds the table the grid binds to.
                     getRecordsFromMdb(Organization_Name, _oleDBConnection, FilterQuery, ref recordsTable);
@@ -141,13 +141,13 @@ namespace Mail_Analytics
                         }
                     }
                 }
-                else if (Valuestore.DBType == 1)
+                else if (Valuestore.DBType == Database_Type.Microsoft_SQL)
                 {
                     FilterQuery = GetFilterQuery(Valuestore.ReportId);
                     if (string.IsNullOrEmpty(FilterQuery))
-                        vy = false;
+                        hasSavedFilter = false;
                     else
-                        vy = true;
+                        hasSavedFilter = true;
                     getRecordsFromSql(Organization_Name, _sqlconnection, FilterQuery, ref recordsTable);
                     dtTable = GetGroupedTableForTopUsersUsage(recordsTable);
                     if (dtTable != null)
@@ -211,13 +211,13 @@ namespace Mail_Analytics
                         }
                     }
                 }
-                else if (Valuestore.DBType == 2)
+                else if (Valuestore.DBType == Database_Type.SQLite)
                 {
                     FilterQuery = GetFilterQuery(Valuestore.ReportId);
                     if (string.IsNullOrEmpty(FilterQuery))
-                        vy = false;
+                        hasSavedFilter = false;
                     else
-                        vy = true;
+                        hasSavedFilter = true;
                     getRecordsFromSqlite(Organization_Name, _sqliteConnection, FilterQuery, ref recordsTable);
                     dtTable = GetGroupedTableForTopUsersUsage(recordsTable);
                     if (dtTable != null)
@@ -344,13 +344,13 @@ namespace Mail_Analytics
                 {
                     FilterQuery = GetFilterQuery(Valuestore.ReportId);
                     if (string.IsNullOrEmpty(FilterQuery))
-                        vy = false;
+                        hasSavedFilter = false;
                     else
-                        vy = true;
+                        hasSavedFilter = true;
                     getRecordsFromMdb(Organization_Name, _oleDBConnection, FilterQuery, ref recordsTable);
                     // The OleDb branch converts the rows through OLEFillConvertDataTable rather
                     // than ConvertDataTable.
-                    dtTable = oLEFC(recordsTable);
+                    dtTable = BuildReportTable(recordsTable);
                     if (dtTable != null)
                     {
                         if (this.InvokeRequired)
@@ -440,9 +440,9 @@ namespace Mail_Analytics
                 {
                     FilterQuery = GetFilterQuery(Valuestore.ReportId);
                     if (string.IsNullOrEmpty(FilterQuery))
-                        vy = false;
+                        hasSavedFilter = false;
                     else
-                        vy = true;
+                        hasSavedFilter = true;
 
                     getRecordsFromSql(Organization_Name, _sqlconnection, FilterQuery, ref recordsTable);
                     // Only the three traffic reports can take the grouped Summary path; every
@@ -570,7 +570,7 @@ namespace Mail_Analytics
                     }
                     // This line is reached for non-traffic reports and for traffic reports outside
                     // the Summary view.
-                    dtTable = oLEFC(recordsTable);
+                    dtTable = BuildReportTable(recordsTable);
                     if (dtTable != null)
                     {
                         if (this.InvokeRequired)
@@ -671,9 +671,9 @@ namespace Mail_Analytics
                 {
                     FilterQuery = GetFilterQuery(Valuestore.ReportId);
                     if (string.IsNullOrEmpty(FilterQuery))
-                        vy = false;
+                        hasSavedFilter = false;
                     else
-                        vy = true;
+                        hasSavedFilter = true;
 
                     // The SQLite branch mirrors the SQL Server branch step for step and differs
                     // only in the connection passed to ExecuteReader.
@@ -782,7 +782,7 @@ namespace Mail_Analytics
                             }
                         }
                     }
-                    dtTable = oLEFC(recordsTable);
+                    dtTable = BuildReportTable(recordsTable);
                     if (dtTable != null)
                     {
                         if (this.InvokeRequired)

@@ -12,17 +12,16 @@ using ListviewCol = IxneVio.ListviewCol;
 namespace Mail_Analytics
 {
     /// <summary>
-    /// The report dialog's members that its other pieces use and none declares: the cache table of
-    /// the recipients listed and its rows, the wizard page, the workers, and the steps of the
-    /// recipient pickers (the picker list, the saved conditions, the cache cleared before a
-    /// refresh, the rows of a cache table listed).
+    /// The report dialog's shared members: the cache table of the recipients listed and its rows,
+    /// the wizard page, the workers, and the steps of the recipient pickers (the picker list, the
+    /// saved conditions, the cache cleared before a refresh, the rows of a cache table listed).
     /// </summary>
     public partial class MailboxAndGroupSelection
     {
         private const string ModuleName = "MailboxAndGroupSelection";
 
         // The cache table of the recipients listed (and of the users by attributes), its rows.
-        private string owp0eZ = string.Empty;
+        private string cacheTableName = string.Empty;
         private string tableName = string.Empty;
         private DataTable GlobalDataSource = new DataTable();
         private DataTable UserAttributeMailboxReport = new DataTable();
@@ -32,7 +31,7 @@ namespace Mail_Analytics
         private string UserObjectType = string.Empty;
         private bool IsSelectedMailboxesOnly;
         private object xz;
-        private BackgroundWorker yd = new BackgroundWorker();
+        private BackgroundWorker backgroundWorker = new BackgroundWorker();
         private List<ListBoxItem> lstItemUserCollection = new List<ListBoxItem>();
 
         /// <summary>

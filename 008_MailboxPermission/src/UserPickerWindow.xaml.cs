@@ -176,9 +176,9 @@ namespace MailboxPermission
             SPOnlineReporter.DatabaseSettings reportDb = new SPOnlineReporter.DatabaseSettings();
             string LogFolder = getLogFOlder();
             string filePath = string.Format("{0}\\{1}\\{2}.XML", LogFolder, "Northwind Office 365 Management Suite Settings", "ServerSettings");
-            string server = string.Empty; string database = string.Empty; string instance = string.Empty;
-            short Authentication = 0; short securityType = 0;
-            connection = reportDb.GetSqlServerSettingsFromXML(filePath, ref Authentication, ref server, ref database, ref instance, ref securityType, Valuestore.TenantName);
+            string serverName = string.Empty; string userName = string.Empty; string password = string.Empty;
+            short authenticationMode = 0; short dbType = 0;
+            connection = reportDb.GetSqlServerSettingsFromXML(filePath, ref authenticationMode, ref serverName, ref userName, ref password, ref dbType, Valuestore.TenantName);
 
             if (Reports == 0)
             {
@@ -222,31 +222,31 @@ namespace MailboxPermission
                     SPOnlineReporter.DatabaseSettings reportDb = new SPOnlineReporter.DatabaseSettings();
                     string LogFolder = getLogFOlder();
                     string filePath = string.Format("{0}\\{1}\\{2}.XML", LogFolder, "Northwind Office 365 Management Suite Settings", "ServerSettings");
-                    string server = string.Empty; string database = string.Empty; string instance = string.Empty;
-                    short Authentication = 0; short securityType = 0;
-                    connection = reportDb.GetSqlServerSettingsFromXML(filePath, ref Authentication, ref server, ref database, ref instance, ref securityType, Valuestore.TenantName);
+                    string serverName = string.Empty; string userName = string.Empty; string password = string.Empty;
+                    short authenticationMode = 0; short dbType = 0;
+                    connection = reportDb.GetSqlServerSettingsFromXML(filePath, ref authenticationMode, ref serverName, ref userName, ref password, ref dbType, Valuestore.TenantName);
 
                 }
                 // Making sure the table exists before the SELECT lets the query return an empty
                 // table instead of failing on a first run.
-                enumarateReportTables(owp0eZ);
+                enumarateReportTables(cacheTableName);
 
                 // SQL Server needs the dbo schema prefix; OLE DB and SQLite take the bare
                 // bracketed name.
                 if (connection.ToString().ToLower().Contains("sqlconnection"))
                 {
                     SqlConnection conn = (SqlConnection)connection;
-                    dsEntries = getRecordsFromSql(string.Format("[dbo].[{0}]", owp0eZ), conn, string.Empty);
+                    dsEntries = getRecordsFromSql(string.Format("[dbo].[{0}]", cacheTableName), conn, string.Empty);
                 }
                 else if (connection.ToString().ToLower().Contains("oledbconnection"))
                 {
                     OleDbConnection conn = (OleDbConnection)connection;
-                    dsEntries = getRecordsFromMdb(string.Format("[{0}]", owp0eZ), conn, string.Empty);
+                    dsEntries = getRecordsFromMdb(string.Format("[{0}]", cacheTableName), conn, string.Empty);
                 }
                 else
                 {
                     SQLiteConnection conn = (SQLiteConnection)connection;
-                    dsEntries = getRecordsFromSqlite(string.Format("[{0}]", owp0eZ), conn, string.Empty);
+                    dsEntries = getRecordsFromSqlite(string.Format("[{0}]", cacheTableName), conn, string.Empty);
                 }
             }
             catch (Exception ex)
@@ -309,33 +309,33 @@ namespace MailboxPermission
             return LogFolder;
         }
         /// <summary>
-        /// Each Cached* method sets owp0eZ, the table that createDataTable later reads, and makes
+        /// Each Cached* method sets cacheTableName, the table that createDataTable later reads, and makes
         /// sure that table exists.
         /// </summary>
         private void CachedMailReport()
         {
-            owp0eZ = "Cache_MailUsers";
+            cacheTableName = "Cache_MailUsers";
             enumarateReportTables("Cache_MailUsers");
         }
 
         private void CachedMailContactReport()
         {
-            owp0eZ = "Cache_MailContacts";
+            cacheTableName = "Cache_MailContacts";
             enumarateReportTables("Cache_MailContacts");
         }
         private void CachedPublicFolderReport()
         {
-            owp0eZ = "Cache_PublicFolders";
+            cacheTableName = "Cache_PublicFolders";
             enumarateReportTables("Cache_PublicFolders");
         }
         private void CachedGroupReport()
         {
-            owp0eZ = "Cache_Groups";
+            cacheTableName = "Cache_Groups";
             enumarateReportTables("Cache_Groups");
         }
         private void CachedGroupMembersCachedReport()
         {
-            owp0eZ = "Cache_GroupUsers";
+            cacheTableName = "Cache_GroupUsers";
             enumarateReportTables("Cache_GroupUsers");
         }
         /// <summary>
@@ -343,13 +343,13 @@ namespace MailboxPermission
         /// </summary>
         private void CachedDynamicDistributionListReport()
         {
-            owp0eZ = "Cache_Mailbox";
+            cacheTableName = "Cache_Mailbox";
             enumarateReportTables("Cache_Mailbox");
         }
 
         private void CachedUserMailboxReport()
         {
-            owp0eZ = "Cache_User_Mailbox";
+            cacheTableName = "Cache_User_Mailbox";
             enumarateReportTables("Cache_User_Mailbox");
         }
         /// <summary>

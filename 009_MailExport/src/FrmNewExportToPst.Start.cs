@@ -16,122 +16,80 @@ namespace MailExport
 {
     /// <summary>
     /// The start of the export-to-PST wizard (its task is run by PSTTaskRunner) and the members its
-    /// pieces use but no piece declares: the controls (its designer code is not in the first commit:
-    /// plainest form, one scrolling page), the constructor the export task manager calls, the
-    /// mailboxes, folders and task it works on. Its pieces name one control under up to three names
-    /// (each from another build): the control stands once, its other names lead to it.
+    /// pieces use but no piece declares: the controls (in plain form, one scrolling page), the
+    /// constructor the export task manager calls, the mailboxes, folders and task it works on. Its
+    /// pieces name one control under up to three names: the control stands once, its other names
+    /// lead to it.
     /// </summary>
     public partial class FrmNewExportToPst : Form
     {
         private IContainer components;
         private FlowLayoutPanel page;
         private Label banner;
-        private TabControl ahl;
+        private TabControl wizardTabs;
         private TextBox txtTaskName;
-        private RadioButton aiz, aiy;
-        private Panel aiu;
+        private RadioButton radTaskAllMailbox, aiy;
+        private Panel pnlSpecificMailboxes;
         private ListView akk;
         private Button addRecipients, removeRecipients;
-        private RadioButton f7xSFZ, aku;
-        private TextBox akv;
-        private Panel ajm, ajg, ZLmbg, ais;
-        private RadioButton SMQS3, NKbSK;
-        private TabControl aja;
-        private CheckBox B9Tv8Z, ajh, ajb, ajc, enUpqZ, ajd, aje, akq, akr, ROIMa, XtVWH, akn, ajf, NmbxF;
-        private Button AbDta;
-        private Button kGm06;
-        private Panel ajk;
-        private Label H6gwsZ;
-        private TreeView oq8ueZ;
-        private BackgroundWorker aho;
-        private RadioButton aju, DetJL;
-        private CheckBox ajs, ajt;
-        private DataGridView Nemgf, ajo, gnfz9, ZKyqZZ;
-        private ImageList aki;
-        private RadioButton TYRoJZ, ajn;
+        private RadioButton chkRecipientSelection, txtSaveCsv;
+        private TextBox txtCsv;
+        private Panel pnlMailboxChoice, ajg, pnlCsvRecipients, ais;
+        private RadioButton rdofoldertypes, rdoavfolders;
+        private TabControl folderTabs;
+        private CheckBox chkPublicFolders, chkPublicFoldersRecursive, chkAllMessageFolders, ajc, chkDrafts, ajd, chkDeletedItems, chkRecoverableItems, chkContacts, chkTasks, chkCalendar, chkOnlineArchive, chkOtherFolders, chkAllFolderTypes;
+        private Button btnLoadFolders;
+        private Button btnStopLoading;
+        private Panel pnlLoading;
+        private Label lblLoading;
+        private TreeView tvExchangeStructure;
+        private BackgroundWorker folderLoader;
+        private RadioButton radIncrementalExportOption, radFullExportOption;
+        private CheckBox chkCreated, chkLastModified;
+        private DataGridView Nemgf, dataGridViewX2, dataGridViewX3, dataGridViewX4;
+        private ImageList folderImages;
+        private RadioButton radOptionAll, anyCondition;
         private TextBox opC3AZ;
         private Button browse;
         private FolderBrowserDialog folderBrowserDialog1;
-        private RadioButton akp, aF5zYZ;
+        private RadioButton chkCreateNewExportFolder, rdoSameFolder;
         private Button newQuery;
-        private RadioButton NkoNRZ, ahr;
-        private Panel ahs;
-        private ComboBox aip;
-        private DateTimePicker T0rKR;
-        private Panel ail, ahx, aie, ahv, AiZokZ;
-        private NumericUpDown aim, ahy, day, numericUpDown1;
-        private CheckBox UlUCKZ, aib, ArHZx, ahz, yXepuZ, aia, vWG0nZ;
-        private RadioButton raDay, aig;
-        private ComboBox aih, aik;
+        private RadioButton rdoRunNow, raShedule;
+        private Panel gpbSchedule;
+        private ComboBox drpScheduleType;
+        private DateTimePicker StartDateTimePicker;
+        private Panel gbpschedule_Daily, gbpschedule_week, gbpschedule_months, gbpS_once, gbpS_Idle;
+        private NumericUpDown Years, weeks, day, numericUpDown1;
+        private CheckBox chkSunday, chkMonday, chkTuesday, chkWednesday, chkThursday, chkFriday, chkSaturday;
+        private RadioButton raDay, raDayOfMonth;
+        private ComboBox DayCombo, MonthCombo;
         private Button months;
-        private DateTimePicker flb9MZ;
+        private DateTimePicker dateTimeScheduleOne;
         private Button finish, cancel;
 
         // the other names of the controls above
-        private TextBox aiq { get { return txtTaskName; } }
         private TextBox txtSTaskName { get { return txtTaskName; } }
         private TextBox txtExportLocation { get { return opC3AZ; } }
         private TextBox txtFolder { get { return opC3AZ; } }
-        private RadioButton rdofoldertypes { get { return SMQS3; } }
-        private RadioButton rdoavfolders { get { return NKbSK; } }
-        private TreeView tvExchangeStructure { get { return oq8ueZ; } }
-        private Label lblLoading { get { return H6gwsZ; } }
-        private Panel pnlLoading { get { return ajk; } }
-        private RadioButton chkCreateNewExportFolder { get { return akp; } }
-        private RadioButton radTaskAllMailbox { get { return aiz; } }
         private RadioButton radTaskFilterUsers { get { return aiy; } }
         private ListView lstFilteredUsers { get { return akk; } }
-        private RadioButton radIncrementalExportOption { get { return aju; } }
-        private RadioButton radFullExportOption { get { return DetJL; } }
-        private RadioButton radOptionAll { get { return TYRoJZ; } }
-        private RadioButton chkRecipientSelection { get { return f7xSFZ; } }
-        private RadioButton txtSaveCsv { get { return aku; } }
-        private TextBox txtCsv { get { return akv; } }
-        private RadioButton raShedule { get { return ahr; } }
-        private Panel gpbSchedule { get { return ahs; } }
-        private ComboBox drpScheduleType { get { return aip; } }
-        private ComboBox lstSchedule { get { return aip; } }
-        private DateTimePicker StartDateTimePicker { get { return T0rKR; } }
-        private DateTimePicker timeScheduleDaily { get { return T0rKR; } }
-        private Panel gbpschedule_Daily { get { return ail; } }
-        private Panel gbpschedule_week { get { return ahx; } }
-        private Panel gbpschedule_months { get { return aie; } }
-        private Panel gbpS_once { get { return ahv; } }
-        private Panel gbpS_Idle { get { return AiZokZ; } }
-        private NumericUpDown Years { get { return aim; } }
-        private NumericUpDown numScheduleDays { get { return aim; } }
-        private NumericUpDown weeks { get { return ahy; } }
-        private NumericUpDown numScheduleWeeks { get { return ahy; } }
+        private ComboBox lstSchedule { get { return drpScheduleType; } }
+        private DateTimePicker timeScheduleDaily { get { return StartDateTimePicker; } }
+        private NumericUpDown numScheduleDays { get { return Years; } }
+        private NumericUpDown numScheduleWeeks { get { return weeks; } }
         private NumericUpDown numMonthSingleDay { get { return day; } }
         private NumericUpDown DaysNumeric { get { return numericUpDown1; } }
-        private CheckBox chkSunday { get { return UlUCKZ; } }
-        private CheckBox chkMonday { get { return aib; } }
-        private CheckBox chkTuesday { get { return ArHZx; } }
-        private CheckBox chkWednesday { get { return ahz; } }
-        private CheckBox chkThursday { get { return yXepuZ; } }
-        private CheckBox chkFriday { get { return aia; } }
-        private CheckBox chkSaturday { get { return vWG0nZ; } }
         private RadioButton radChooseDay { get { return raDay; } }
-        private RadioButton raDayOfMonth { get { return aig; } }
-        private ComboBox DayCombo { get { return aih; } }
-        private ComboBox MonthCombo { get { return aik; } }
-        private DateTimePicker dateTimeScheduleOne { get { return flb9MZ; } }
         private DataGridView dataGridViewX1 { get { return Nemgf; } }
-        private DataGridView dataGridViewX2 { get { return ajo; } }
-        private DataGridView dataGridViewX3 { get { return gnfz9; } }
-        private DataGridView dataGridViewX4 { get { return ZKyqZZ; } }
-        private CheckBox chkCreated { get { return ajs; } }
-        private CheckBox chkLastModified { get { return ajt; } }
 
-        // the task edited (ahc) and the state of the wizard
-        private string ahc = string.Empty;
-        private string strMailBoxHashKeyName { get { return ahc; } }
+        // the task edited (strMailBoxHashKeyName) and the state of the wizard
+        private string strMailBoxHashKeyName = string.Empty;
         private bool isEditMode;
         private string exchgConnType = string.Empty;
         public string onlineUsername = string.Empty;
         public string onlinePassword = string.Empty;
         public string logFolder = string.Empty;
-        private string Nyma6 = string.Empty;
+        private string defaultExportFolder = string.Empty;
         private string SearchQueryName = string.Empty;
         private static string SelectedFilterTemplate = string.Empty;
         private string PublicFolderOption = string.Empty;
@@ -139,17 +97,16 @@ namespace MailExport
         private List<string> folderTypesSelected = new List<string>();
         private List<string> selectedFoldersId = new List<string>();
         private List<ADUserDetails> adusers = new List<ADUserDetails>();
-        private ExchangeService vv4AJZ = new ExchangeService();
-        private ExchangeService OnlineService { get { return vv4AJZ; } }
+        private ExchangeService OnlineService = new ExchangeService();
         private bool isCancelled;
         // the recipients list changed
-        private bool eDc9qZ;
+        private bool recipientsChanged;
         // set when the schedule can't be saved (a task of that name stands in the scheduler)
         private bool isCredentialFolder;
         private bool isErrorWhileSavingUserDetails { get { return isCredentialFolder; } set { isCredentialFolder = value; } }
         private string strMonthNumbers = "JANUARY | FEBRUARY | MARCH | APRIL | MAY | JUNE | JULY | AUGUST | SEPTEMBER | OCTOBER | NOVEMBER | DECEMBER";
         private string monthlyScheduleMonths { get { return strMonthNumbers; } }
-        private ProcessStatusUpdater iRhO3;
+        private ProcessStatusUpdater updater;
         private UpdateCallback ProcssUpdater;
         // the log source: this window
         private string klV7L { get { return Name; } }
@@ -168,7 +125,7 @@ namespace MailExport
                 }
                 else
                 {
-                    sECc6();
+                    LoadMailboxesWithProgress();
                     foreach (ADUserDetails user in adusers)
                         mailboxes[user.Email] = user.Name;
                 }
@@ -182,35 +139,35 @@ namespace MailExport
         public FrmNewExportToPst(string taskName, string connType)
         {
             InitializeComponent();
-            ahc = taskName;
+            strMailBoxHashKeyName = taskName;
             exchgConnType = connType;
             onlineUsername = Valuestore.UserName;
             onlinePassword = Valuestore.Password;
             logFolder = Common.getLogFOlder();
-            T0rKR.Value = DateTime.Now.AddMinutes(5);
+            StartDateTimePicker.Value = DateTime.Now.AddMinutes(5);
         }
 
         /// <summary>The edited task's folder and item conditions back into the wizard.</summary>
-        private void aMo4b()
+        private void RestoreFolderItemConditions()
         {
             LoadEditFolderItemConditions();
         }
 
         /// <summary>The banner names the page shown.</summary>
-        private void vuLWdZ(int pageIndex)
+        private void ShowPageBanner(int pageIndex)
         {
-            if (pageIndex >= 0 && pageIndex < ahl.TabPages.Count)
-                banner.Text = ahl.TabPages[pageIndex].Text;
+            if (pageIndex >= 0 && pageIndex < wizardTabs.TabPages.Count)
+                banner.Text = wizardTabs.TabPages[pageIndex].Text;
         }
 
         /// <summary>All public folders chosen: the folder types' page.</summary>
-        private void I5z1Z()
+        private void ShowFolderTypesPage()
         {
-            aja.SelectedIndex = 0;
+            folderTabs.SelectedIndex = 0;
         }
 
         /// <summary>The tenant's mailboxes (once), behind the progress dialog where one runs.</summary>
-        private void sECc6()
+        private void LoadMailboxesWithProgress()
         {
             if (ProcssUpdater != null && IsHandleCreated)
                 Invoke(ProcssUpdater);
@@ -272,8 +229,8 @@ namespace MailExport
         {
             if (ValidateFolderSelection())
             {
-                if (aiz.Checked)
-                    sECc6();
+                if (radTaskAllMailbox.Checked)
+                    LoadMailboxesWithProgress();
                 StartTask();
             }
         }
@@ -283,15 +240,15 @@ namespace MailExport
             components = new Container();
             page = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoScroll = true };
             banner = new Label { AutoSize = true, Font = new Font(Font, FontStyle.Bold) };
-            ahl = new TabControl { Width = 500, Height = 24 };
+            wizardTabs = new TabControl { Width = 500, Height = 24 };
             foreach (string name in new[] { "Mailboxes", "Public folders", "All public folders" })
-                ahl.TabPages.Add(name);
+                wizardTabs.TabPages.Add(name);
             txtTaskName = new TextBox { Width = 300 };
-            aiz = new RadioButton { Text = "All mailboxes", Checked = true, AutoSize = true };
+            radTaskAllMailbox = new RadioButton { Text = "All mailboxes", Checked = true, AutoSize = true };
             aiy = new RadioButton { Text = "Specific mailboxes", AutoSize = true };
-            aiz.CheckedChanged += rbSelMailboxes_CheckedChanged;
+            radTaskAllMailbox.CheckedChanged += rbSelMailboxes_CheckedChanged;
             aiy.CheckedChanged += rbReadData_CheckedChanged;
-            aiu = new FlowLayoutPanel { AutoSize = true, Enabled = false };
+            pnlSpecificMailboxes = new FlowLayoutPanel { AutoSize = true, Enabled = false };
             akk = new ListView { View = View.Details, Width = 500, Height = 110, FullRowSelect = true };
             akk.Columns.Add("Name", 160);
             akk.Columns.Add("E-mail address", 220);
@@ -300,133 +257,133 @@ namespace MailExport
             addRecipients.Click += btnRecAdd_Click;
             removeRecipients = new Button { Text = "Remove", AutoSize = true };
             removeRecipients.Click += btnRecRemove_Click;
-            aiu.Controls.AddRange(new Control[] { akk, addRecipients, removeRecipients });
-            f7xSFZ = new RadioButton { Text = "Mailboxes listed here", Checked = true, AutoSize = true };
-            aku = new RadioButton { Text = "Mailboxes of a CSV file", AutoSize = true };
-            akv = new TextBox { Width = 300 };
-            ajm = Row(aiz, aiy);
+            pnlSpecificMailboxes.Controls.AddRange(new Control[] { akk, addRecipients, removeRecipients });
+            chkRecipientSelection = new RadioButton { Text = "Mailboxes listed here", Checked = true, AutoSize = true };
+            txtSaveCsv = new RadioButton { Text = "Mailboxes of a CSV file", AutoSize = true };
+            txtCsv = new TextBox { Width = 300 };
+            pnlMailboxChoice = Row(radTaskAllMailbox, aiy);
             ajg = new Panel { Visible = false, Height = 1 };
-            ZLmbg = Row(f7xSFZ, aku, akv);
+            pnlCsvRecipients = Row(chkRecipientSelection, txtSaveCsv, txtCsv);
             ais = new Panel { Visible = false, Height = 1 };
-            SMQS3 = new RadioButton { Text = "Folder types", Checked = true, AutoSize = true };
-            NKbSK = new RadioButton { Text = "Available folders", AutoSize = true };
-            SMQS3.Click += rbSelectfromEXCH_Click;
-            NKbSK.Click += rbAvailableFoldersf_Click;
-            SMQS3.CheckedChanged += rbFolderTypes_CheckedChanged;
-            NKbSK.CheckedChanged += rbSelectedFld_CheckedChanged;
-            B9Tv8Z = FolderType("Public folders", "publicfolders");
-            ajh = FolderType("Public folders and subfolders", "publicfoldersrecursive");
-            ajb = FolderType("All message folders", "messagefoldersrecursive");
+            rdofoldertypes = new RadioButton { Text = "Folder types", Checked = true, AutoSize = true };
+            rdoavfolders = new RadioButton { Text = "Available folders", AutoSize = true };
+            rdofoldertypes.Click += rbSelectfromEXCH_Click;
+            rdoavfolders.Click += rbAvailableFoldersf_Click;
+            rdofoldertypes.CheckedChanged += rbFolderTypes_CheckedChanged;
+            rdoavfolders.CheckedChanged += rbSelectedFld_CheckedChanged;
+            chkPublicFolders = FolderType("Public folders", "publicfolders");
+            chkPublicFoldersRecursive = FolderType("Public folders and subfolders", "publicfoldersrecursive");
+            chkAllMessageFolders = FolderType("All message folders", "messagefoldersrecursive");
             ajc = FolderType("Inbox", "inbox");
-            enUpqZ = FolderType("Drafts", "drafts");
+            chkDrafts = FolderType("Drafts", "drafts");
             ajd = FolderType("Sent items", "sentitems");
-            aje = FolderType("Deleted items", "deleteditems");
-            akq = FolderType("Recoverable items", "dumpster");
-            akr = FolderType("Contacts", "contacts");
-            ROIMa = FolderType("Tasks", "tasks");
-            XtVWH = FolderType("Calendar", "calendar");
-            akn = FolderType("Online archive", "onlinearchive");
-            ajf = FolderType("Other folders", "custom");
-            NmbxF = new CheckBox { Text = "All folder types", AutoSize = true };
-            aja = new TabControl { Width = 520, Height = 260 };
+            chkDeletedItems = FolderType("Deleted items", "deleteditems");
+            chkRecoverableItems = FolderType("Recoverable items", "dumpster");
+            chkContacts = FolderType("Contacts", "contacts");
+            chkTasks = FolderType("Tasks", "tasks");
+            chkCalendar = FolderType("Calendar", "calendar");
+            chkOnlineArchive = FolderType("Online archive", "onlinearchive");
+            chkOtherFolders = FolderType("Other folders", "custom");
+            chkAllFolderTypes = new CheckBox { Text = "All folder types", AutoSize = true };
+            folderTabs = new TabControl { Width = 520, Height = 260 };
             TabPage types = new TabPage("Folder types");
             FlowLayoutPanel typeList = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown };
-            typeList.Controls.AddRange(new Control[] { B9Tv8Z, ajh, ajb, ajc, enUpqZ, ajd, aje, akq, akr, ROIMa, XtVWH, akn, ajf, NmbxF });
+            typeList.Controls.AddRange(new Control[] { chkPublicFolders, chkPublicFoldersRecursive, chkAllMessageFolders, ajc, chkDrafts, ajd, chkDeletedItems, chkRecoverableItems, chkContacts, chkTasks, chkCalendar, chkOnlineArchive, chkOtherFolders, chkAllFolderTypes });
             types.Controls.Add(typeList);
             TabPage folders = new TabPage("Available folders");
-            AbDta = new Button { Text = "Load folders", AutoSize = true };
-            AbDta.Click += btnLoadFolders_Click;
-            kGm06 = new Button { Text = "Stop", AutoSize = true };
-            kGm06.Click += btnStop_Click;
-            ajk = new Panel { Visible = false, Height = 20, Width = 480 };
-            H6gwsZ = new Label { AutoSize = true };
-            ajk.Controls.Add(H6gwsZ);
-            oq8ueZ = new TreeView { CheckBoxes = true, Width = 480, Height = 160 };
-            oq8ueZ.AfterCheck += tvExchangeStructure_AfterCheck;
+            btnLoadFolders = new Button { Text = "Load folders", AutoSize = true };
+            btnLoadFolders.Click += btnLoadFolders_Click;
+            btnStopLoading = new Button { Text = "Stop", AutoSize = true };
+            btnStopLoading.Click += btnStop_Click;
+            pnlLoading = new Panel { Visible = false, Height = 20, Width = 480 };
+            lblLoading = new Label { AutoSize = true };
+            pnlLoading.Controls.Add(lblLoading);
+            tvExchangeStructure = new TreeView { CheckBoxes = true, Width = 480, Height = 160 };
+            tvExchangeStructure.AfterCheck += tvExchangeStructure_AfterCheck;
             FlowLayoutPanel folderList = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown };
-            folderList.Controls.AddRange(new Control[] { Row(AbDta, kGm06), ajk, oq8ueZ });
+            folderList.Controls.AddRange(new Control[] { Row(btnLoadFolders, btnStopLoading), pnlLoading, tvExchangeStructure });
             folders.Controls.Add(folderList);
-            aja.TabPages.Add(types);
-            aja.TabPages.Add(folders);
-            aho = new BackgroundWorker { WorkerSupportsCancellation = true };
-            aho.DoWork += backgroundWorker1_DoWork;
-            aho.RunWorkerCompleted += backgroundWorker1_RunWorkerCompleted;
-            aju = new RadioButton { Text = "Basic item filter", Checked = true, AutoSize = true };
-            DetJL = new RadioButton { Text = "Advanced item filter", AutoSize = true };
-            ajs = new CheckBox { Text = "Items created today", AutoSize = true };
-            ajt = new CheckBox { Text = "Items modified since the last run", AutoSize = true };
-            aki = new ImageList(components);
-            aki.Images.Add(new Bitmap(16, 16));
-            aki.Images.Add(new Bitmap(16, 16));
+            folderTabs.TabPages.Add(types);
+            folderTabs.TabPages.Add(folders);
+            folderLoader = new BackgroundWorker { WorkerSupportsCancellation = true };
+            folderLoader.DoWork += backgroundWorker1_DoWork;
+            folderLoader.RunWorkerCompleted += backgroundWorker1_RunWorkerCompleted;
+            radIncrementalExportOption = new RadioButton { Text = "Basic item filter", Checked = true, AutoSize = true };
+            radFullExportOption = new RadioButton { Text = "Advanced item filter", AutoSize = true };
+            chkCreated = new CheckBox { Text = "Items created today", AutoSize = true };
+            chkLastModified = new CheckBox { Text = "Items modified since the last run", AutoSize = true };
+            folderImages = new ImageList(components);
+            folderImages.Images.Add(new Bitmap(16, 16));
+            folderImages.Images.Add(new Bitmap(16, 16));
             Nemgf = ConditionGrid();
-            ajo = ConditionGrid();
-            gnfz9 = ConditionGrid();
-            ZKyqZZ = ConditionGrid();
-            TYRoJZ = new RadioButton { Text = "All conditions", Checked = true, AutoSize = true };
-            ajn = new RadioButton { Text = "Any condition", AutoSize = true };
+            dataGridViewX2 = ConditionGrid();
+            dataGridViewX3 = ConditionGrid();
+            dataGridViewX4 = ConditionGrid();
+            radOptionAll = new RadioButton { Text = "All conditions", Checked = true, AutoSize = true };
+            anyCondition = new RadioButton { Text = "Any condition", AutoSize = true };
             opC3AZ = new TextBox { Width = 400 };
             browse = new Button { Text = "Browse...", AutoSize = true };
             browse.Click += btnFolderBrowse_Click;
             folderBrowserDialog1 = new FolderBrowserDialog();
-            akp = new RadioButton { Text = "A new folder for each run", AutoSize = true };
-            aF5zYZ = new RadioButton { Text = "The same folder", Checked = true, AutoSize = true };
+            chkCreateNewExportFolder = new RadioButton { Text = "A new folder for each run", AutoSize = true };
+            rdoSameFolder = new RadioButton { Text = "The same folder", Checked = true, AutoSize = true };
             newQuery = new Button { Text = "Save filter as...", AutoSize = true };
             newQuery.Click += btnNewQuery_Click;
-            NkoNRZ = new RadioButton { Text = "Run now", Checked = true, AutoSize = true };
-            ahr = new RadioButton { Text = "Schedule", AutoSize = true };
-            NkoNRZ.CheckedChanged += raManually_CheckedChanged;
-            ahr.CheckedChanged += raShedule_CheckedChanged;
-            ahs = new FlowLayoutPanel { AutoSize = true, Enabled = false };
-            aip = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 160 };
-            aip.Items.AddRange(new object[] { "Daily", "Weekly", "Monthly", "Once", "At System startup", "At Logon", "When idle" });
-            aip.SelectedIndexChanged += drpScheduleType_SelectedIndexChanged;
-            T0rKR = new DateTimePicker { Format = DateTimePickerFormat.Time, ShowUpDown = true, Width = 120 };
-            aim = new NumericUpDown { Minimum = 1, Maximum = 365, Value = 1, Width = 60 };
-            aim.KeyPress += years_KeyPress;
-            ail = Row(new Label { Text = "Every (days):", AutoSize = true }, aim);
-            ahy = new NumericUpDown { Minimum = 1, Maximum = 52, Value = 1, Width = 60 };
-            ahy.KeyPress += Weeks_KeyPress;
-            UlUCKZ = new CheckBox { Text = "Sun", AutoSize = true };
-            aib = new CheckBox { Text = "Mon", AutoSize = true };
-            ArHZx = new CheckBox { Text = "Tue", AutoSize = true };
-            ahz = new CheckBox { Text = "Wed", AutoSize = true };
-            yXepuZ = new CheckBox { Text = "Thu", AutoSize = true };
-            aia = new CheckBox { Text = "Fri", AutoSize = true };
-            vWG0nZ = new CheckBox { Text = "Sat", AutoSize = true };
-            ahx = Row(ahy, UlUCKZ, aib, ArHZx, ahz, yXepuZ, aia, vWG0nZ);
+            rdoRunNow = new RadioButton { Text = "Run now", Checked = true, AutoSize = true };
+            raShedule = new RadioButton { Text = "Schedule", AutoSize = true };
+            rdoRunNow.CheckedChanged += raManually_CheckedChanged;
+            raShedule.CheckedChanged += raShedule_CheckedChanged;
+            gpbSchedule = new FlowLayoutPanel { AutoSize = true, Enabled = false };
+            drpScheduleType = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = 160 };
+            drpScheduleType.Items.AddRange(new object[] { "Daily", "Weekly", "Monthly", "Once", "At System startup", "At Logon", "When idle" });
+            drpScheduleType.SelectedIndexChanged += drpScheduleType_SelectedIndexChanged;
+            StartDateTimePicker = new DateTimePicker { Format = DateTimePickerFormat.Time, ShowUpDown = true, Width = 120 };
+            Years = new NumericUpDown { Minimum = 1, Maximum = 365, Value = 1, Width = 60 };
+            Years.KeyPress += years_KeyPress;
+            gbpschedule_Daily = Row(new Label { Text = "Every (days):", AutoSize = true }, Years);
+            weeks = new NumericUpDown { Minimum = 1, Maximum = 52, Value = 1, Width = 60 };
+            weeks.KeyPress += Weeks_KeyPress;
+            chkSunday = new CheckBox { Text = "Sun", AutoSize = true };
+            chkMonday = new CheckBox { Text = "Mon", AutoSize = true };
+            chkTuesday = new CheckBox { Text = "Tue", AutoSize = true };
+            chkWednesday = new CheckBox { Text = "Wed", AutoSize = true };
+            chkThursday = new CheckBox { Text = "Thu", AutoSize = true };
+            chkFriday = new CheckBox { Text = "Fri", AutoSize = true };
+            chkSaturday = new CheckBox { Text = "Sat", AutoSize = true };
+            gbpschedule_week = Row(weeks, chkSunday, chkMonday, chkTuesday, chkWednesday, chkThursday, chkFriday, chkSaturday);
             raDay = new RadioButton { Text = "Day", Checked = true, AutoSize = true };
-            aig = new RadioButton { Text = "The", AutoSize = true };
+            raDayOfMonth = new RadioButton { Text = "The", AutoSize = true };
             raDay.CheckedChanged += raDay_CheckedChanged;
-            aig.CheckedChanged += raDayOfMonth_CheckedChanged;
+            raDayOfMonth.CheckedChanged += raDayOfMonth_CheckedChanged;
             day = new NumericUpDown { Minimum = 1, Maximum = 31, Value = 1, Width = 60 };
             day.KeyPress += Day_KeyPress;
-            aih = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Enabled = false, Width = 80 };
-            aih.Items.AddRange(new object[] { "FIRST", "SECOND", "THIRD", "FOURTH", "LAST" });
-            aik = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Enabled = false, Width = 100 };
-            aik.Items.AddRange(new object[] { "SUNDAY", "MONDAY", "TUESDAY", "WEDNESDAY", "THURSDAY", "FRIDAY", "SATURDAY" });
+            DayCombo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Enabled = false, Width = 80 };
+            DayCombo.Items.AddRange(new object[] { "FIRST", "SECOND", "THIRD", "FOURTH", "LAST" });
+            MonthCombo = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Enabled = false, Width = 100 };
+            MonthCombo.Items.AddRange(new object[] { "SUNDAY", "MONDAY", "TUESDAY", "WEDNESDAY", "THURSDAY", "FRIDAY", "SATURDAY" });
             months = new Button { Text = "Months...", AutoSize = true };
             months.Click += cmdMonths_Click_1;
-            aie = Row(raDay, day, aig, aih, aik, months);
-            flb9MZ = new DateTimePicker { Width = 120 };
-            ahv = Row(flb9MZ);
+            gbpschedule_months = Row(raDay, day, raDayOfMonth, DayCombo, MonthCombo, months);
+            dateTimeScheduleOne = new DateTimePicker { Width = 120 };
+            gbpS_once = Row(dateTimeScheduleOne);
             numericUpDown1 = new NumericUpDown { Minimum = 1, Maximum = 999, Value = 10, Width = 60 };
             numericUpDown1.KeyPress += Days_KeyPress;
-            AiZokZ = Row(numericUpDown1);
-            foreach (Panel panel in new Panel[] { ahx, aie, ahv, AiZokZ })
+            gbpS_Idle = Row(numericUpDown1);
+            foreach (Panel panel in new Panel[] { gbpschedule_week, gbpschedule_months, gbpS_once, gbpS_Idle })
                 panel.Visible = false;
-            ahs.Controls.AddRange(new Control[] { aip, T0rKR, ail, ahx, aie, ahv, AiZokZ });
+            gpbSchedule.Controls.AddRange(new Control[] { drpScheduleType, StartDateTimePicker, gbpschedule_Daily, gbpschedule_week, gbpschedule_months, gbpS_once, gbpS_Idle });
             finish = new Button { Text = "&Finish", AutoSize = true };
             finish.Click += finish_Click;
             cancel = new Button { Text = "Cancel", AutoSize = true, DialogResult = DialogResult.Cancel };
             LinkLabel connector = new LinkLabel { Text = "Connector settings", AutoSize = true };
             connector.Click += btnConfigureExchServerDetails_Click;
             page.Controls.AddRange(new Control[] {
-                banner, ahl, Row(new Label { Text = "Task name:", AutoSize = true }, txtTaskName),
-                ajm, ajg, aiu, ZLmbg, ais,
-                Row(SMQS3, NKbSK), aja,
-                Row(aju, DetJL), Row(ajs, ajt), Nemgf, ajo, gnfz9, ZKyqZZ, Row(TYRoJZ, ajn), newQuery,
-                Row(new Label { Text = "Export location:", AutoSize = true }, opC3AZ, browse), Row(akp, aF5zYZ),
-                Row(NkoNRZ, ahr), ahs, connector,
+                banner, wizardTabs, Row(new Label { Text = "Task name:", AutoSize = true }, txtTaskName),
+                pnlMailboxChoice, ajg, pnlSpecificMailboxes, pnlCsvRecipients, ais,
+                Row(rdofoldertypes, rdoavfolders), folderTabs,
+                Row(radIncrementalExportOption, radFullExportOption), Row(chkCreated, chkLastModified), Nemgf, dataGridViewX2, dataGridViewX3, dataGridViewX4, Row(radOptionAll, anyCondition), newQuery,
+                Row(new Label { Text = "Export location:", AutoSize = true }, opC3AZ, browse), Row(chkCreateNewExportFolder, rdoSameFolder),
+                Row(rdoRunNow, raShedule), gpbSchedule, connector,
                 Row(finish, cancel) });
             Controls.Add(page);
             AcceptButton = finish;

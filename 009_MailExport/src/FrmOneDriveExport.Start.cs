@@ -13,96 +13,43 @@ using Pelvera.Office.Application.UI;
 namespace MailExport
 {
     /// <summary>
-    /// The rest of the OneDrive export wizard's start: its view (the designer code is not in the first
-    /// commit: the controls FrmOneDriveExport.cs declares, in plainest form, one page a tab), the other
-    /// names its pieces from other builds give those controls, and the members they use that no piece
-    /// declares.
+    /// The rest of the OneDrive export wizard's start: its view (the controls FrmOneDriveExport.cs
+    /// declares, in plain form, one page a tab), the other names its pieces give those controls, and
+    /// the members they use that no piece declares.
     /// </summary>
     public partial class FrmOneDriveExport : Form
     {
         private Label lblLoaded, lblNofolder, PIyE1;
-        private Button aqd;
+        private Button btnPickSpecificOD;
         private RadioButton rbspecify;
         private TextBox txtspecify;
 
         // the other names of the declared controls
-        private WizardTabControl aog { get { return cfg_selection; } }
         private WizardTabControl tbcOneDriveExport { get { return cfg_selection; } }
-        private Button aod { get { return btn_next; } }
         private Button btnNext { get { return btn_next; } }
-        private Button AbDta { get { return btn_back; } }
         private Button btnPrev { get { return btn_back; } }
-        private Button kGm06 { get { return btn_finish; } }
         private Button btnExport { get { return btn_finish; } }
-        private ListView aol { get { return lvw_users; } }
         private ListView lstUsers { get { return lvw_users; } }
         private RadioButton rbSpecificOd { get { return raduseMyOD; } }
-        private RadioButton aqh { get { return radSelectedUsers; } }
         private RadioButton radUsers { get { return radSelectedUsers; } }
-        private ComboBox xbiTg { get { return cmb_specificOD; } }
         private ComboBox txtAccessPersonalUrl { get { return cmb_specificOD; } }
-        private TextBox aoo { get { return txt_taskName; } }
         private TextBox opC3AZ { get { return txt_brwseFolder; } }
         private TextBox txtExportFolder { get { return txt_brwseFolder; } }
-        private FolderBrowserDialog aor { get { return folderBrowserDialog; } }
-        private RadioButton aou { get { return rbtn_scheduleTask; } }
-        private CheckBox aoq { get { return fileNameTimeStamp; } }
-        private TreeView hEkuE { get { return trvw_clientUsers; } }
         private TreeView tvRootFolders { get { return trvw_clientUsers; } }
-        private ProgressBar apt { get { return progress_bar; } }
-        private ImageList aqc { get { return imgList_tree; } }
-        private Button y4hmnZ { get { return btn_loadUsers; } }
-        private Button apu { get { return btn_filterUsers; } }
-        private BackgroundWorker aot { get { return checkloadlists_bkGrndProcess; } }
-        private BackgroundWorker apw { get { return loadFolders_bkGrndProcess; } }
-        private NumericUpDown app { get { return nmd_dayDaily; } }
-        private NumericUpDown apb { get { return nmd_weekWeekly; } }
-        private NumericUpDown apm { get { return nmd_dayMonthly; } }
-        private RadioButton api { get { return rbtn_onDay; } }
-        private RadioButton apj { get { return rbtn_onDays; } }
-        private ComboBox apk { get { return cmb_dayInAweek; } }
-        private ComboBox apn { get { return cmb_months; } }
-        private ComboBox aps { get { return cmb_scheduleType; } }
-        private DateTimePicker T0rKR { get { return dt_start; } }
-        private DateTimePicker flb9MZ { get { return dt_runOnce; } }
-        private NumericUpDown Bki0lZ { get { return nmd_idleMinutes; } }
-        private GroupBox apo { get { return pnl_scheduleDailyPanel; } }
-        private GroupBox apa { get { return pnl_scheduleWeeklyPanel; } }
-        private GroupBox aph { get { return pnl_scheduleMonthlyPanel; } }
-        private GroupBox aoy { get { return pnl_ScheduleOncePanel; } }
-        private GroupBox AiZokZ { get { return pnl_AtWhenIdle; } }
-        private CheckBox UlUCKZ { get { return ckbox_sun; } }
-        private CheckBox ape { get { return ckbox_mon; } }
-        private CheckBox ArHZx { get { return ckbox_tue; } }
-        private CheckBox apc { get { return ckbox_wed; } }
-        private CheckBox yXepuZ { get { return ckbox_thu; } }
-        private CheckBox apd { get { return ckbox_fri; } }
-        private CheckBox vWG0nZ { get { return ckbox_sat; } }
-        private Panel SCe0h { get { return pnl_wait; } }
-        private ProgressBar wy5bkZ { get { return progress_export; } }
-        private Label aqa { get { return lbl_waitText; } }
-        private GroupBox aov { get { return grpsche; } }
-        private TextBox orF9f { get { return txt_userFilter; } }
-        private ProcessStatusUpdater iRhO3 { get { return statusUpdater; } set { statusUpdater = value; } }
-        private IContainer yvjqFZ { get { return components; } }
-        private string ant { get { return taskEditted; } }
 
         // the state the pieces share
-        private object anu;
-        private string owp0eZ = string.Empty;
-        private System.Data.DataTable anv = new System.Data.DataTable();
-        private ListViewItem anw;
-        private int MHpLPZ;
-        private bool ejuBOZ;
-        private string aI2gy = "JANUARY | FEBRUARY | MARCH | APRIL | MAY | JUNE | JULY | AUGUST | SEPTEMBER | OCTOBER | NOVEMBER | DECEMBER";
-        // the tenant's SharePoint admin site, kept with each user node and as the task's RunAs
-        private string C5GNGZ { get { return spTenantURL; } }
-        private int SL0CyZ;
-        private static System.Net.CookieCollection anx;
-        private static string oUKutZ = string.Empty;
+        private object dbConnection;
+        private string recipientTableName = string.Empty;
+        private System.Data.DataTable recipientRecords = new System.Data.DataTable();
+        private ListViewItem recipientItem;
+        private int sessionIndex;
+        private bool scheduleFailed;
+        private string selectedMonths = "JANUARY | FEBRUARY | MARCH | APRIL | MAY | JUNE | JULY | AUGUST | SEPTEMBER | OCTOBER | NOVEMBER | DECEMBER";
+        private int saveMetadataOption;
+        private static System.Net.CookieCollection authCookies;
+        private static string authCookieString = string.Empty;
         private int OfficeVersion { get { return Valuestore.UseMFA ? 1 : 0; } }
         private int authenticationType { get { return OfficeVersion; } }
-        private string klV7L { get { return className; } }
         private string CurrentLogFile { get { return className; } }
         private string logModuleName { get { return className; } }
 
@@ -184,8 +131,8 @@ namespace MailExport
             pnl_oneDriveOption = Row(lbl_oneDriveOption, radSelectedUsers, raduseMyOD);
             lbl_specificOD = new Label { Text = "Address:", AutoSize = true };
             cmb_specificOD = new ComboBox { Width = 360, Enabled = false };
-            aqd = new Button { Text = "...", AutoSize = true };
-            pnl_specificOD = Row(lbl_specificOD, cmb_specificOD, aqd);
+            btnPickSpecificOD = new Button { Text = "...", AutoSize = true };
+            pnl_specificOD = Row(lbl_specificOD, cmb_specificOD, btnPickSpecificOD);
             pnl_users = Page(Row(lbl_userFilter, txt_userFilter, btn_filterUsers, btn_loadUsers), progress_bar, lvw_users, lbl_filterHint, pnl_oneDriveOption, pnl_specificOD);
 
             // folders: the users' OneDrive libraries and folders

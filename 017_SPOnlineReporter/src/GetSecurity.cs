@@ -51,20 +51,20 @@ namespace SPOnlineReporter
                 //get log folder
                 string _logfoldername = GetInventory.getLogFOlder();
                 string settingsfile = string.Format("{0}\\{1}\\{2}.XML", _logfoldername, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
-                string sqlconnserver = string.Empty;
+                string serverName = string.Empty;
                 scopeVal = reportScope.ToString();
                 scopeVal = ConvertValue();
                 listnameVal = listName;
                 siteVal = reportSite;
                 SPUserName = SPuserName;
-                string sqluserid = string.Empty;
-                string sqlpwd = string.Empty;
-                short dbtype = 0;
-                short dbauthmode = 0;
+                string userName = string.Empty;
+                string password = string.Empty;
+                short authenticationMode = 0;
+                short dbType = 0;
                
-                    object sqlconnection = dbsettings.GetSqlServerSettingsFromXML(settingsfile, ref dbtype, ref sqlconnserver, ref sqluserid, ref sqlpwd, ref dbauthmode, tenantName);
+                    object sqlconnection = dbsettings.GetSqlServerSettingsFromXML(settingsfile, ref authenticationMode, ref serverName, ref userName, ref password, ref dbType, tenantName);
 
-                   ErrorLog.ActiveErrorLogWriter.WriteToLog("GetSecurity", "Diag - GetSecurityCollection - Dbtype", dbauthmode);
+                   ErrorLog.ActiveErrorLogWriter.WriteToLog("GetSecurity", "Diag - GetSecurityCollection - Dbtype", dbType);
                     
                    if (securityScope == SecurityEnum.userperm)
                    {
@@ -3718,7 +3718,7 @@ namespace SPOnlineReporter
             List<string> reportName = null;
             try
             {
-                if (dbType == 0)
+                if (dbType == (short)DatabaseType.MSAccess)
                 {
                     //MDB
                     if (oleconnection != null && oleconnection.State == ConnectionState.Open)
@@ -3736,7 +3736,7 @@ namespace SPOnlineReporter
                         }
                     }
                 }
-                else if (dbType == 1)
+                else if (dbType == (short)DatabaseType.MSSqlServer)
                 {
                     //SQL Server
                     if (sqlconnection != null && sqlconnection.State == ConnectionState.Open)
@@ -3748,7 +3748,7 @@ namespace SPOnlineReporter
                         while (reader.Read()) { reportName.Add(reader[0].ToString()); }
                     }
                 }
-                else if (dbType == 2)
+                else if (dbType == (short)DatabaseType.SQLite)
                 {
                     //Sqlite
                     if (sqliteConnection != null && sqliteConnection.State == ConnectionState.Open)

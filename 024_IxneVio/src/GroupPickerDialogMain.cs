@@ -190,7 +190,7 @@ namespace IxneVio
 
                                 foreach (DataColumn coltype in _datatables.Columns)
                                 {
-                                    string value = (string)_dr[coltype.ColumnName].ToString();
+                                    string value = _dr[coltype.ColumnName].ToString();
                                     // An empty cell becomes null, so bound columns get DBNull and
                                     // inline columns go through ConvertValueToDbtype with null.
                                     // Identity is never filled in this method, so it always takes
@@ -262,7 +262,7 @@ namespace IxneVio
                                 queryString.Append(" VALUES (");
                                 foreach (DataColumn coltype in _datatables.Columns)
                                 {
-                                    string value = (string)_dr[coltype.ColumnName].ToString();
+                                    string value = _dr[coltype.ColumnName].ToString();
                                     if (value == "")
                                         value = null;
                                     if (graphValueColumns.Contains(coltype.ColumnName))
@@ -330,7 +330,7 @@ namespace IxneVio
                                 queryString.Append(" VALUES (");
                                 foreach (DataColumn coltype in _datatables.Columns)
                                 {
-                                    string value = (string)_dr[coltype.ColumnName].ToString();
+                                    string value = _dr[coltype.ColumnName].ToString();
                                     if (value == "")
                                         value = null;
                                     if (graphValueColumns.Contains(coltype.ColumnName))
@@ -761,7 +761,7 @@ namespace IxneVio
                     // shown.
                     if (GroupAttributesDialog.GroupitemmappingList != null && GroupAttributesDialog.GroupitemmappingList.mappingDetails.Count > 0)
                     {
-                            bool flag = false;
+                            bool fetchStarted = false;
                             lblNoobject.Visibility = Visibility.Hidden;
                             tableName = "Cache_AllGroups";
                             EnumerateUsersfromDB();
@@ -772,13 +772,13 @@ namespace IxneVio
                             {
                                 InvalidateControls();
                                 lblstatus.Visibility = Visibility.Hidden;
-                                flag = true;
+                                fetchStarted = true;
                                 backGroundworker = new BackgroundWorker();
                                 backGroundworker.DoWork += backgroundworker_DoWork;
                                 backGroundworker.RunWorkerCompleted += backgroundworker_RunWorkerCompleted;
                                 backGroundworker.RunWorkerAsync();
                             }
-                            if (!flag)
+                            if (!fetchStarted)
                             {
                                 if (recordsTable.Rows.Count > 0)
                                 {

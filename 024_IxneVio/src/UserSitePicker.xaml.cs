@@ -45,7 +45,7 @@ namespace IxneVio {
             InitializeComponent();
         }
 
-        /// <summary>The SharePoint task wizard's pick (017 TaskScheduler): the users chosen before stay chosen.</summary>
+        /// <summary>The SharePoint task wizard's pick (SPOnlineReporter's TaskScheduler): the users chosen before stay chosen.</summary>
         public UserSitePicker(Dictionary<string, string> dicPreviousChoices, string strPreviousOption) : this() {
             if (dicPreviousChoices != null)
                 dicUserChoices = new Dictionary<string, string>(dicPreviousChoices);
@@ -760,8 +760,8 @@ namespace IxneVio {
                         }
                     }
                 }
-            } catch (Exception ex1) {
-                ErrorLogWriter.ActiveErrorLogWriter.WriteToLog("GetConfiguration", "convertvaluetodbtype_singlequote", ex1.Message);
+            } catch (Exception ex) {
+                ErrorLogWriter.ActiveErrorLogWriter.WriteToLog("GetConfiguration", "convertvaluetodbtype_singlequote", ex.Message);
             }
             strVal = fieldValue;
             try {

@@ -62,15 +62,15 @@ namespace ExchgTaskRunner
                 // resolves.
                 string logFOlder = LicenseMatrix.getLogFOlder();
                 List<string> lstTableNameinDb = new List<string>();
-                string str1 = string.Format("{0}\\{1}\\{2}.XML", logFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
-                string str2 = string.Empty;
-                string str3 = string.Empty;
-                string str4 = string.Empty;
-                short num1 = 0;
-                short num2 = 0;
+                string settingsPath = string.Format("{0}\\{1}\\{2}.XML", logFOlder, "Pelvera Office 365 Management Suite Settings", "ServerSettings");
+                string sqlServer = string.Empty;
+                string sqlUser = string.Empty;
+                string sqlPassword = string.Empty;
+                short authentication = 0;
+                short dbType = 0;
                 // The result is a SqlConnection, an OleDbConnection or a SQLiteConnection. Later
                 // branches tell them apart by the text of ToString().
-                object settings = databaseSettings.GetSqlServerSettingsFromXML(str1, ref num1, ref str2, ref str3, ref str4, ref num2, tenantName);
+                object settings = databaseSettings.GetSqlServerSettingsFromXML(settingsPath, ref authentication, ref sqlServer, ref sqlUser, ref sqlPassword, ref dbType, tenantName);
 
                 NetworkCredential NetCredos;
                 SecureString serstradmin;
@@ -741,22 +741,22 @@ namespace ExchgTaskRunner
                             // This counter is only incremented. No row value depends on it.
                             i++;
                             DataRow dataRow = dataTableRef.NewRow();
-                            dataRow[this.constcolumn[0]] = (object)adObject.displayName;
-                            dataRow[this.constcolumn[1]] = (object)adObject.givenName;
-                            dataRow[this.constcolumn[2]] = (object)adObject.surname;
-                            dataRow[this.constcolumn[3]] = (object)adObject.userPrincipalName;
+                            dataRow[this.constcolumn[0]] = adObject.displayName;
+                            dataRow[this.constcolumn[1]] = adObject.givenName;
+                            dataRow[this.constcolumn[2]] = adObject.surname;
+                            dataRow[this.constcolumn[3]] = adObject.userPrincipalName;
                             // A user counts as licensed when at least one license is assigned,
                             // whichever subscription the row is for.
                             if (((List<object>)adObject.assignedLicenses).Count > 0)
                             {
-                                dataRow[this.constcolumn[4]] = (object)"Yes";
+                                dataRow[this.constcolumn[4]] = "Yes";
                             }
                             else
                             {
-                                dataRow[this.constcolumn[4]] = (object)"No";
+                                dataRow[this.constcolumn[4]] = "No";
                             }
-                            dataRow[this.constcolumn[5]] = (object)adObject.usageLocation;
-                            dataRow[this.constcolumn[6]] = (object)orgInfo.skuPartNumber;
+                            dataRow[this.constcolumn[5]] = adObject.usageLocation;
+                            dataRow[this.constcolumn[6]] = orgInfo.skuPartNumber;
 
 
                             foreach (string otherfld in arrayAssignedLicenses)
@@ -815,13 +815,13 @@ namespace ExchgTaskRunner
             {
                 // The config folder is created before it is checked, so the settings.xml lookup
                 // never fails on a missing directory.
-                string folder_xmlconfig = string.Format("{0}\\{1}\\{2}\\{3}\\{4}", (object)System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config");
+                string folder_xmlconfig = string.Format("{0}\\{1}\\{2}\\{3}\\{4}", System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Pelvera", "Pelvera Office 365 Management Suite", "6x", "Config");
                 if (!Directory.Exists(folder_xmlconfig))
                     Directory.CreateDirectory(folder_xmlconfig);
-                string data = string.Format("{0}\\settings.xml", (object)folder_xmlconfig);
+                string data = string.Format("{0}\\settings.xml", folder_xmlconfig);
                 if (!File.Exists(data))
                 {
-                    logFolder = string.Format("{0}\\{1}", (object)System.Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), (object)"Pelvera Office 365 Management Suite");
+                    logFolder = string.Format("{0}\\{1}", System.Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), "Pelvera Office 365 Management Suite");
                 }
                 else
                 {
@@ -859,15 +859,15 @@ namespace ExchgTaskRunner
             {
                 if (strWhereClause != "")
                 {
-                    strSYN = string.Format(" AND {0}", (object)strWhereClause);
+                    strSYN = string.Format(" AND {0}", strWhereClause);
                 }
                 string strQuery = string.Empty;
                 if (strWhereClause != "")
                 {
-                    strQuery = string.Format("SELECT * FROM {0} where {1}", (object)tableName, (object)strSYN);
+                    strQuery = string.Format("SELECT * FROM {0} where {1}", tableName, strSYN);
                 }
                 else
-                    strQuery = string.Format("SELECT * FROM {0}", (object)tableName);
+                    strQuery = string.Format("SELECT * FROM {0}", tableName);
                 SqlDataAdapter da = new SqlDataAdapter(new SqlCommand(strQuery, connection)
                 {
                     CommandTimeout = 0
@@ -896,15 +896,15 @@ namespace ExchgTaskRunner
             {
                 if (strWhereClause != "")
                 {
-                    strSYN = string.Format("{0}", (object)strWhereClause);
+                    strSYN = string.Format("{0}", strWhereClause);
                 }
                 string strQuery = string.Empty;
                 if (strWhereClause != "")
                 {
-                    strQuery = string.Format("SELECT * FROM {0} where {1}", (object)tableName, (object)strSYN);
+                    strQuery = string.Format("SELECT * FROM {0} where {1}", tableName, strSYN);
                 }
                 else
-                    strQuery = string.Format("SELECT * FROM {0}", (object)tableName);
+                    strQuery = string.Format("SELECT * FROM {0}", tableName);
                 OleDbDataAdapter da = new OleDbDataAdapter(new OleDbCommand(strQuery, myConnection)
                 {
                     CommandTimeout = 0
@@ -930,15 +930,15 @@ namespace ExchgTaskRunner
             {
                 if (strWhereClause != "")
                 {
-                    strSYN = string.Format("{0}", (object)strWhereClause);
+                    strSYN = string.Format("{0}", strWhereClause);
                 }
                 string strQuery = string.Empty;
                 if (strWhereClause != "")
                 {
-                    strQuery = string.Format("SELECT * FROM {0} where {1}", (object)tableName, (object)strSYN);
+                    strQuery = string.Format("SELECT * FROM {0} where {1}", tableName, strSYN);
                 }
                 else
-                    strQuery = string.Format("SELECT * FROM {0}", (object)tableName);
+                    strQuery = string.Format("SELECT * FROM {0}", tableName);
                 SQLiteDataAdapter da = new SQLiteDataAdapter(new SQLiteCommand(strQuery, myConnection)
                 {
                     CommandTimeout = 0

@@ -376,7 +376,7 @@ namespace Mail_Analytics.Conversation_UserControl
                 {
                     selecteditemname = "ResponseTimeSummary";
                 }
-                // This must run before rq: with isExportBool true, WaitToLoad rebuilds the detail
+                // This must run before the export: with isExportBool true, WaitToLoad rebuilds the detail
                 // table and assigns it to recordscollection, which is what gets exported.
                 WaitToLoad();
                 exchexport.ResponseTimeExporttoLocal(recordscollection, filename, overwritecondition, ReportType, isvssEval, "",selecteditemname,PeriodlblContentControl.Content, Timelblcontent.Content );
@@ -416,7 +416,7 @@ namespace Mail_Analytics.Conversation_UserControl
                 int sessionindex = exc.GetSessionIndex(tablename, sqlconnection, oldbconnection, sqlliteconnection, Valuestore.DBType);
                 // DBType 1 reads from SQL Server; every other value reads through the SQLite
                 // connection.
-                if (Valuestore.DBType == 1)
+                if (Valuestore.DBType == Database_Type.Microsoft_SQL)
                     GetRecordsfromSQL(tablename, sqlconnection, sessionindex);
                 else
                     GetRecordsFromSqlite(tablename, sqlliteconnection, sessionindex);

@@ -637,7 +637,7 @@ namespace IxneVio.Audit
 
                             if (xmlDetail.ReportHeader == "Custom Report (using Event Name)")
                             {
-                                AuditDataColletor obj5 = new AuditDataColletor
+                                AuditDataColletor collector = new AuditDataColletor
                                 {
                                     isEditMode = true,
                                     xmlDetails = xmlDetail,
@@ -647,11 +647,11 @@ namespace IxneVio.Audit
                                     Owner = Window.GetWindow(this)
                                     
                                 };
-                                obj5.ShowDialog();
+                                collector.ShowDialog();
                             }
                             else
                             {
-                                AuditScheduler obj4 = new AuditScheduler
+                                AuditScheduler scheduler = new AuditScheduler
                                 {
                                     isEditMode = true,
                                     xmlDetails = xmlDetail,
@@ -660,7 +660,7 @@ namespace IxneVio.Audit
                                     editReceientDetails = this.recipientDetails,
                                     StartPosition = FormStartPosition.CenterScreen
                                 };
-                                obj4.ShowDialog();
+                                scheduler.ShowDialog();
                             }
                             LoadScheduledTasks();
                         }
@@ -736,8 +736,8 @@ namespace IxneVio.Audit
             string EventName = "btnNewTask_Click";
             try
             {
-                AuditScheduler obj = new AuditScheduler();
-                obj.ShowDialog();
+                AuditScheduler scheduler = new AuditScheduler();
+                scheduler.ShowDialog();
                 LoadScheduledTasks();
             }
             catch (Exception ex)
@@ -1317,8 +1317,7 @@ namespace IxneVio.Audit
             try
             {
                 // Lower-casing lets options saved with any capitalisation match the cases below.
-                string conditionItem = condition.ToLower();
-                switch (conditionItem)
+                switch (condition.ToLower())
                 {
                     // These dates keep the current time of day rather than midnight. Callers that
                     // show the range take .Date before formatting.
