@@ -250,7 +250,7 @@ namespace MailExport
             }
             else
             {
-                aiy.Checked = true;
+                radTaskFilterUsers.Checked = true;
             }
 
             if (xd.ExportType == "full")
@@ -262,7 +262,7 @@ namespace MailExport
                 radIncrementalExportOption.Checked = true;
             }
 
-            opC3AZ.Text = xd.ExportLocation;
+            txtExportLocation.Text = xd.ExportLocation;
 
 
 
@@ -327,7 +327,7 @@ namespace MailExport
 
                 // Recipients are listed only for the specific-mailbox mode. In the all-mailboxes
                 // mode the file is read but not shown.
-                if (aiy.Checked)
+                if (radTaskFilterUsers.Checked)
                 {
                     if (mailboxList.Count > 0)
                     {
@@ -339,7 +339,7 @@ namespace MailExport
                                 // recipient saved twice shows once. btnRecAdd_Click uses the same
                                 // key format.
                                 string key = string.Format("{0}{1}", mailbox.displayName, mailbox.smtpAddress);
-                                if (!akk.Items.ContainsKey(key))
+                                if (!lstFilteredUsers.Items.ContainsKey(key))
                                 {
                                     ListViewItem lvitem = new ListViewItem(mailbox.displayName);
                                     // Pipe-delimited addresses show their first and third fields.
@@ -359,7 +359,7 @@ namespace MailExport
                                     // The Name is the same key checked above; ContainsKey depends
                                     // on them matching.
                                     lvitem.Name = string.Format("{0}{1}", mailbox.displayName, mailbox.smtpAddress);
-                                    akk.Items.Add(lvitem);
+                                    lstFilteredUsers.Items.Add(lvitem);
                                 }
                             }
                             catch (Exception ex)
@@ -629,7 +629,7 @@ namespace MailExport
                 {
                     Directory.CreateDirectory(defaultExportFolder);
                 }
-                opC3AZ.Text = defaultExportFolder;
+                txtExportLocation.Text = defaultExportFolder;
 
                 // Public-folder mode changes the title, hides the mailbox selection panel, and
                 // starts folder loading at once on the folderLoader worker.
@@ -772,15 +772,15 @@ namespace MailExport
         {
             pnlSpecificMailboxes.Enabled = false;
             rdoavfolders.Visible = true;
-            if (aiy.Checked)
+            if (radTaskFilterUsers.Checked)
             {
-                akk.Items.Clear();
+                lstFilteredUsers.Items.Clear();
                 pnlSpecificMailboxes.Enabled = true;
 
             }
             else
             {
-                akk.Items.Clear();
+                lstFilteredUsers.Items.Clear();
                 rdofoldertypes.Checked = true;
                 rdoavfolders.Visible = false;
                 pnlSpecificMailboxes.Enabled = false;
@@ -794,14 +794,14 @@ namespace MailExport
         {
             pnlSpecificMailboxes.Enabled = false;
             rdoavfolders.Visible = true;
-            if (aiy.Checked)
+            if (radTaskFilterUsers.Checked)
             {
-                akk.Items.Clear();
+                lstFilteredUsers.Items.Clear();
                 pnlSpecificMailboxes.Enabled = true;
             }
             else
             {
-                akk.Items.Clear();
+                lstFilteredUsers.Items.Clear();
                 rdofoldertypes.Checked = true;
                 rdoavfolders.Visible = false;
                 pnlSpecificMailboxes.Enabled = false;
@@ -823,14 +823,14 @@ namespace MailExport
                         try
                         {
                             string key = string.Format("{0}{1}", user.name, user.email);
-                            if (!akk.Items.ContainsKey(key))
+                            if (!lstFilteredUsers.Items.ContainsKey(key))
                             {
                                 ListViewItem lvitem = new ListViewItem(user.name);
                                 lvitem.SubItems.Add(user.email);
                                 lvitem.SubItems.Add(user.type);
                                 lvitem.ImageIndex = 0;
                                 lvitem.Name = string.Format("{0}{1}", user.name, user.email);
-                                akk.Items.Add(lvitem);
+                                lstFilteredUsers.Items.Add(lvitem);
                             }
                             recipientsChanged = true;
                         }
@@ -855,7 +855,7 @@ namespace MailExport
         {
             try
             {
-                ListView.SelectedIndexCollection indexes = akk.SelectedIndices;
+                ListView.SelectedIndexCollection indexes = lstFilteredUsers.SelectedIndices;
                 foreach (object item in indexes.Cast<int>().OrderByDescending(i => i).ToList())
                 {
                     try
@@ -863,17 +863,17 @@ namespace MailExport
 
                         // The selected indexes are copied and visited from the highest down, so
                         // each removal leaves the remaining indexes valid.
-                        ListViewItem lvitem = akk.Items[int.Parse(item.ToString())];
-                        akk.Items.Remove(lvitem);
+                        ListViewItem lvitem = lstFilteredUsers.Items[int.Parse(item.ToString())];
+                        lstFilteredUsers.Items.Remove(lvitem);
                         if (int.Parse(item.ToString()) != 0)
                         {
-                            akk.Items[int.Parse(item.ToString()) - 1].Selected = true;
-                            akk.Select();
+                            lstFilteredUsers.Items[int.Parse(item.ToString()) - 1].Selected = true;
+                            lstFilteredUsers.Select();
                         }
-                        else if (akk.Items.Count > 0)
+                        else if (lstFilteredUsers.Items.Count > 0)
                         {
-                            akk.Items[0].Selected = true;
-                            akk.Select();
+                            lstFilteredUsers.Items[0].Selected = true;
+                            lstFilteredUsers.Select();
 
                         }
                         recipientsChanged = true;

@@ -28,16 +28,16 @@ namespace MailExport
         private Label banner;
         private TabControl wizardTabs;
         private TextBox txtTaskName;
-        private RadioButton radTaskAllMailbox, aiy;
+        private RadioButton radTaskAllMailbox, radTaskFilterUsers;
         private Panel pnlSpecificMailboxes;
-        private ListView akk;
+        private ListView lstFilteredUsers;
         private Button addRecipients, removeRecipients;
         private RadioButton chkRecipientSelection, txtSaveCsv;
         private TextBox txtCsv;
         private Panel pnlMailboxChoice, ajg, pnlCsvRecipients, ais;
         private RadioButton rdofoldertypes, rdoavfolders;
         private TabControl folderTabs;
-        private CheckBox chkPublicFolders, chkPublicFoldersRecursive, chkAllMessageFolders, ajc, chkDrafts, ajd, chkDeletedItems, chkRecoverableItems, chkContacts, chkTasks, chkCalendar, chkOnlineArchive, chkOtherFolders, chkAllFolderTypes;
+        private CheckBox chkPublicFolders, chkPublicFoldersRecursive, chkAllMessageFolders, chkInbox, chkDrafts, chkSentItems, chkDeletedItems, chkRecoverableItems, chkContacts, chkTasks, chkCalendar, chkOnlineArchive, chkOtherFolders, chkAllFolderTypes;
         private Button btnLoadFolders;
         private Button btnStopLoading;
         private Panel pnlLoading;
@@ -49,7 +49,7 @@ namespace MailExport
         private DataGridView Nemgf, dataGridViewX2, dataGridViewX3, dataGridViewX4;
         private ImageList folderImages;
         private RadioButton radOptionAll, anyCondition;
-        private TextBox opC3AZ;
+        private TextBox txtExportLocation;
         private Button browse;
         private FolderBrowserDialog folderBrowserDialog1;
         private RadioButton chkCreateNewExportFolder, rdoSameFolder;
@@ -69,10 +69,7 @@ namespace MailExport
 
         // the other names of the controls above
         private TextBox txtSTaskName { get { return txtTaskName; } }
-        private TextBox txtExportLocation { get { return opC3AZ; } }
-        private TextBox txtFolder { get { return opC3AZ; } }
-        private RadioButton radTaskFilterUsers { get { return aiy; } }
-        private ListView lstFilteredUsers { get { return akk; } }
+        private TextBox txtFolder { get { return txtExportLocation; } }
         private ComboBox lstSchedule { get { return drpScheduleType; } }
         private DateTimePicker timeScheduleDaily { get { return StartDateTimePicker; } }
         private NumericUpDown numScheduleDays { get { return Years; } }
@@ -118,9 +115,9 @@ namespace MailExport
             get
             {
                 Dictionary<string, string> mailboxes = new Dictionary<string, string>();
-                if (aiy.Checked)
+                if (radTaskFilterUsers.Checked)
                 {
-                    foreach (ListViewItem item in akk.Items)
+                    foreach (ListViewItem item in lstFilteredUsers.Items)
                         mailboxes[item.SubItems[1].Text] = item.Text;
                 }
                 else
@@ -245,23 +242,23 @@ namespace MailExport
                 wizardTabs.TabPages.Add(name);
             txtTaskName = new TextBox { Width = 300 };
             radTaskAllMailbox = new RadioButton { Text = "All mailboxes", Checked = true, AutoSize = true };
-            aiy = new RadioButton { Text = "Specific mailboxes", AutoSize = true };
+            radTaskFilterUsers = new RadioButton { Text = "Specific mailboxes", AutoSize = true };
             radTaskAllMailbox.CheckedChanged += rbSelMailboxes_CheckedChanged;
-            aiy.CheckedChanged += rbReadData_CheckedChanged;
+            radTaskFilterUsers.CheckedChanged += rbReadData_CheckedChanged;
             pnlSpecificMailboxes = new FlowLayoutPanel { AutoSize = true, Enabled = false };
-            akk = new ListView { View = View.Details, Width = 500, Height = 110, FullRowSelect = true };
-            akk.Columns.Add("Name", 160);
-            akk.Columns.Add("E-mail address", 220);
-            akk.Columns.Add("Type", 100);
+            lstFilteredUsers = new ListView { View = View.Details, Width = 500, Height = 110, FullRowSelect = true };
+            lstFilteredUsers.Columns.Add("Name", 160);
+            lstFilteredUsers.Columns.Add("E-mail address", 220);
+            lstFilteredUsers.Columns.Add("Type", 100);
             addRecipients = new Button { Text = "Add...", AutoSize = true };
             addRecipients.Click += btnRecAdd_Click;
             removeRecipients = new Button { Text = "Remove", AutoSize = true };
             removeRecipients.Click += btnRecRemove_Click;
-            pnlSpecificMailboxes.Controls.AddRange(new Control[] { akk, addRecipients, removeRecipients });
+            pnlSpecificMailboxes.Controls.AddRange(new Control[] { lstFilteredUsers, addRecipients, removeRecipients });
             chkRecipientSelection = new RadioButton { Text = "Mailboxes listed here", Checked = true, AutoSize = true };
             txtSaveCsv = new RadioButton { Text = "Mailboxes of a CSV file", AutoSize = true };
             txtCsv = new TextBox { Width = 300 };
-            pnlMailboxChoice = Row(radTaskAllMailbox, aiy);
+            pnlMailboxChoice = Row(radTaskAllMailbox, radTaskFilterUsers);
             ajg = new Panel { Visible = false, Height = 1 };
             pnlCsvRecipients = Row(chkRecipientSelection, txtSaveCsv, txtCsv);
             ais = new Panel { Visible = false, Height = 1 };
@@ -274,9 +271,9 @@ namespace MailExport
             chkPublicFolders = FolderType("Public folders", "publicfolders");
             chkPublicFoldersRecursive = FolderType("Public folders and subfolders", "publicfoldersrecursive");
             chkAllMessageFolders = FolderType("All message folders", "messagefoldersrecursive");
-            ajc = FolderType("Inbox", "inbox");
+            chkInbox = FolderType("Inbox", "inbox");
             chkDrafts = FolderType("Drafts", "drafts");
-            ajd = FolderType("Sent items", "sentitems");
+            chkSentItems = FolderType("Sent items", "sentitems");
             chkDeletedItems = FolderType("Deleted items", "deleteditems");
             chkRecoverableItems = FolderType("Recoverable items", "dumpster");
             chkContacts = FolderType("Contacts", "contacts");
@@ -288,7 +285,7 @@ namespace MailExport
             folderTabs = new TabControl { Width = 520, Height = 260 };
             TabPage types = new TabPage("Folder types");
             FlowLayoutPanel typeList = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown };
-            typeList.Controls.AddRange(new Control[] { chkPublicFolders, chkPublicFoldersRecursive, chkAllMessageFolders, ajc, chkDrafts, ajd, chkDeletedItems, chkRecoverableItems, chkContacts, chkTasks, chkCalendar, chkOnlineArchive, chkOtherFolders, chkAllFolderTypes });
+            typeList.Controls.AddRange(new Control[] { chkPublicFolders, chkPublicFoldersRecursive, chkAllMessageFolders, chkInbox, chkDrafts, chkSentItems, chkDeletedItems, chkRecoverableItems, chkContacts, chkTasks, chkCalendar, chkOnlineArchive, chkOtherFolders, chkAllFolderTypes });
             types.Controls.Add(typeList);
             TabPage folders = new TabPage("Available folders");
             btnLoadFolders = new Button { Text = "Load folders", AutoSize = true };
@@ -321,7 +318,7 @@ namespace MailExport
             dataGridViewX4 = ConditionGrid();
             radOptionAll = new RadioButton { Text = "All conditions", Checked = true, AutoSize = true };
             anyCondition = new RadioButton { Text = "Any condition", AutoSize = true };
-            opC3AZ = new TextBox { Width = 400 };
+            txtExportLocation = new TextBox { Width = 400 };
             browse = new Button { Text = "Browse...", AutoSize = true };
             browse.Click += btnFolderBrowse_Click;
             folderBrowserDialog1 = new FolderBrowserDialog();
@@ -382,7 +379,7 @@ namespace MailExport
                 pnlMailboxChoice, ajg, pnlSpecificMailboxes, pnlCsvRecipients, ais,
                 Row(rdofoldertypes, rdoavfolders), folderTabs,
                 Row(radIncrementalExportOption, radFullExportOption), Row(chkCreated, chkLastModified), Nemgf, dataGridViewX2, dataGridViewX3, dataGridViewX4, Row(radOptionAll, anyCondition), newQuery,
-                Row(new Label { Text = "Export location:", AutoSize = true }, opC3AZ, browse), Row(chkCreateNewExportFolder, rdoSameFolder),
+                Row(new Label { Text = "Export location:", AutoSize = true }, txtExportLocation, browse), Row(chkCreateNewExportFolder, rdoSameFolder),
                 Row(rdoRunNow, raShedule), gpbSchedule, connector,
                 Row(finish, cancel) });
             Controls.Add(page);

@@ -122,9 +122,9 @@ namespace MailExport
                         chkPublicFolders.Checked = false;
                         chkPublicFoldersRecursive.Checked = false;
                         chkAllMessageFolders.Checked = false;
-                        ajc.Checked = false;
+                        chkInbox.Checked = false;
                         chkDrafts.Checked = false;
-                        ajd.Checked = false;
+                        chkSentItems.Checked = false;
                         chkDeletedItems.Checked = false;
                         chkAllFolderTypes.Checked = false;
                         chkContacts.Checked = false;
@@ -156,7 +156,7 @@ namespace MailExport
                                 }
                                 else if (folderId == "inbox")
                                 {
-                                    ajc.Checked = true;
+                                    chkInbox.Checked = true;
                                 }
                                 else if (folderId == "drafts")
                                 {
@@ -176,7 +176,7 @@ namespace MailExport
                                 }
                                 else if (folderId == "sentitems")
                                 {
-                                    ajd.Checked = true;
+                                    chkSentItems.Checked = true;
                                 }
                                 else if (folderId == "deleteditems")
                                 {
@@ -354,10 +354,10 @@ namespace MailExport
                 {
                     folderTypesSelected.Add(chkAllMessageFolders.Tag.ToString());
                 }
-                if (ajc.Checked)
+                if (chkInbox.Checked)
                 {
                     folderCount = folderCount + 1;
-                    folderTypesSelected.Add(ajc.Tag.ToString());
+                    folderTypesSelected.Add(chkInbox.Tag.ToString());
                 }
                 if (chkContacts.Checked)
                 {
@@ -379,10 +379,10 @@ namespace MailExport
                     folderCount = folderCount + 1;
                     folderTypesSelected.Add(chkDrafts.Tag.ToString());
                 }
-                if (ajd.Checked)
+                if (chkSentItems.Checked)
                 {
                     folderCount = folderCount + 1;
-                    folderTypesSelected.Add(ajd.Tag.ToString());
+                    folderTypesSelected.Add(chkSentItems.Tag.ToString());
                 }
                 if (chkDeletedItems.Checked)
                 {

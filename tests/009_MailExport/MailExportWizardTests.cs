@@ -170,11 +170,11 @@ namespace Tests.MailExport
             using (FrmNewExportToPst wizard = new FrmNewExportToPst("", "messagefolders"))
             {
                 Field<TextBox>(wizard, "txtTaskName").Text = "Alex PST";
-                Field<RadioButton>(wizard, "aiy").Checked = true;
-                Field<ListView>(wizard, "akk").Items.Add(new ListViewItem(new[] { "Alex Wilber", "alexw@contoso.example", "USER" }));
-                Field<CheckBox>(wizard, "ajc").Checked = true;
-                Field<CheckBox>(wizard, "ajd").Checked = true;
-                Field<TextBox>(wizard, "opC3AZ").Text = output;
+                Field<RadioButton>(wizard, "radTaskFilterUsers").Checked = true;
+                Field<ListView>(wizard, "lstFilteredUsers").Items.Add(new ListViewItem(new[] { "Alex Wilber", "alexw@contoso.example", "USER" }));
+                Field<CheckBox>(wizard, "chkInbox").Checked = true;
+                Field<CheckBox>(wizard, "chkSentItems").Checked = true;
+                Field<TextBox>(wizard, "txtExportLocation").Text = output;
                 typeof(FrmNewExportToPst).GetMethod("finish_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(wizard, new object[] { null, EventArgs.Empty });
             }
 
