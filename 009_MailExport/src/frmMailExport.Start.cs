@@ -20,10 +20,10 @@ namespace MailExport
         private IContainer components;
         private FlowLayoutPanel page;
         // task and mailboxes
-        private TextBox pv;
+        private TextBox txtTaskName;
         private RadioButton rdoAllMailboxes;
-        private RadioButton un;
-        private ListView we;
+        private RadioButton rdoSpecificMailboxes;
+        private ListView lvRecipients;
         private Button addRecipients;
         // folders: the folder types, or the mailboxes' own folders (loaded on demand)
         private RadioButton rdofoldertypes;
@@ -48,7 +48,7 @@ namespace MailExport
         private RadioButton allConditions;
         private RadioButton anyCondition;
         // export location, names, overwrite rules
-        private TextBox opC3AZ;
+        private TextBox txtExportLocation;
         private Button browse;
         private FolderBrowserDialog folderBrowserDialog;
         private CheckBox chkTimeStampFolder;
@@ -112,13 +112,13 @@ namespace MailExport
             isEditMode = taskName != string.Empty;
             exchgConnType = connType;
             onlineUsername = Valuestore.UserName;
-            opC3AZ.Text = GetLogFolder() + "\\Mail Export";
+            txtExportLocation.Text = GetLogFolder() + "\\Mail Export";
             drpScheduleType.SelectedIndex = 0;
             startTimePicker.Value = DateTime.Now.AddMinutes(5);
             if (isEditMode)
             {
-                pv.Text = taskName;
-                pv.Enabled = false;
+                txtTaskName.Text = taskName;
+                txtTaskName.Enabled = false;
                 LoadTaskProperties();
             }
         }
@@ -133,7 +133,7 @@ namespace MailExport
                 string taskFile = string.Format("{0}\\Task Settings\\Mail Export\\{1}\\{1}.xml", GetLogFolder(), editTaskName);
                 Dictionary<string, string> p = XDocument.Load(taskFile).Descendants("TaskProperties").Elements().ToDictionary(x => x.Name.LocalName, x => x.Value);
                 Func<string, string> get = key => p.ContainsKey(key) ? p[key] : string.Empty;
-                opC3AZ.Text = get("ExportLocation");
+                txtExportLocation.Text = get("ExportLocation");
                 txtFileName.Text = get("ExportFileName");
                 txtContactName.Text = get("ExportContactName");
                 txtTaskItemName.Text = get("ExportTaskName");
@@ -142,7 +142,7 @@ namespace MailExport
                 chkTimeStampFolder.Checked = get("CreateTimeStampFolder") == "True";
                 chkSaveMetadata.Checked = get("SaveMetadata") == "True";
                 chkSaveAttachments.Checked = get("SaveAttachments") == "True";
-                un.Checked = get("MailBoxType") == "specific";
+                rdoSpecificMailboxes.Checked = get("MailBoxType") == "specific";
                 rdoavfolders.Checked = get("SelectedFolderOption") == "availablefolders";
                 rdoAdvancedFilter.Checked = get("ExportType") == "full";
                 SearchQueryName = get("TemplateName");
@@ -150,7 +150,7 @@ namespace MailExport
                 foreach (XElement user in XDocument.Load(folder + "\\Recipients.xml").Descendants("User"))
                 {
                     string[] address = ((string)user.Element("smtpAddress")).Split(new[] { "||" }, StringSplitOptions.None);
-                    we.Items.Add(new ListViewItem(new[] { (string)user.Element("displayName"), address[0], address.Length > 1 ? address[1] : "USER" }));
+                    lvRecipients.Items.Add(new ListViewItem(new[] { (string)user.Element("displayName"), address[0], address.Length > 1 ? address[1] : "USER" }));
                 }
                 foreach (XElement id in XDocument.Load(folder + "\\SelectedFolders.xml").Descendants("FolderId"))
                 {
@@ -176,8 +176,8 @@ namespace MailExport
                     return;
                 foreach (RecipientPicker.SelectedUsers user in RecipientPicker.selectedUsers)
                 {
-                    if (!we.Items.Cast<ListViewItem>().Any(i => i.SubItems[1].Text == user.email))
-                        we.Items.Add(new ListViewItem(new[] { user.name, user.email, user.type }));
+                    if (!lvRecipients.Items.Cast<ListViewItem>().Any(i => i.SubItems[1].Text == user.email))
+                        lvRecipients.Items.Add(new ListViewItem(new[] { user.name, user.email, user.type }));
                 }
             }
         }
@@ -186,9 +186,9 @@ namespace MailExport
         private void loadFolders_Click(object sender, EventArgs e)
         {
             selectedMailboxes.Clear();
-            if (un.Checked)
+            if (rdoSpecificMailboxes.Checked)
             {
-                foreach (ListViewItem item in we.Items)
+                foreach (ListViewItem item in lvRecipients.Items)
                     selectedMailboxes[item.SubItems[1].Text] = item.Text;
             }
             else
@@ -256,13 +256,13 @@ namespace MailExport
         {
             components = new Container();
             page = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoScroll = true };
-            pv = new TextBox { Width = 300 };
+            txtTaskName = new TextBox { Width = 300 };
             rdoAllMailboxes = new RadioButton { Text = "All mailboxes", Checked = true, AutoSize = true };
-            un = new RadioButton { Text = "Specific mailboxes", AutoSize = true };
-            we = new ListView { View = View.Details, Width = 500, Height = 120, FullRowSelect = true };
-            we.Columns.Add("Name", 160);
-            we.Columns.Add("E-mail address", 220);
-            we.Columns.Add("Type", 100);
+            rdoSpecificMailboxes = new RadioButton { Text = "Specific mailboxes", AutoSize = true };
+            lvRecipients = new ListView { View = View.Details, Width = 500, Height = 120, FullRowSelect = true };
+            lvRecipients.Columns.Add("Name", 160);
+            lvRecipients.Columns.Add("E-mail address", 220);
+            lvRecipients.Columns.Add("Type", 100);
             addRecipients = new Button { Text = "Add...", AutoSize = true };
             addRecipients.Click += addRecipients_Click;
             rdofoldertypes = new RadioButton { Text = "Folder types", Checked = true, AutoSize = true };
@@ -297,7 +297,7 @@ namespace MailExport
             pnlAdvancedFilter.Controls.Add(pnlConditionGrids);
             allConditions = new RadioButton { Text = "All conditions", Checked = true, AutoSize = true };
             anyCondition = new RadioButton { Text = "Any condition", AutoSize = true };
-            opC3AZ = new TextBox { Width = 400 };
+            txtExportLocation = new TextBox { Width = 400 };
             browse = new Button { Text = "Browse...", AutoSize = true };
             browse.Click += btnFOlderBrowse_Click;
             folderBrowserDialog = new FolderBrowserDialog();
@@ -370,11 +370,11 @@ namespace MailExport
             finish.Click += finish_Click;
             cancel = new Button { Text = "Cancel", AutoSize = true, DialogResult = DialogResult.Cancel };
             page.Controls.AddRange(new Control[] {
-                Row(new Label { Text = "Task name:", AutoSize = true }, pv),
-                Row(rdoAllMailboxes, un), we, addRecipients,
+                Row(new Label { Text = "Task name:", AutoSize = true }, txtTaskName),
+                Row(rdoAllMailboxes, rdoSpecificMailboxes), lvRecipients, addRecipients,
                 Row(rdofoldertypes, rdoavfolders), folderTypes, loadFolders, pnlLoading, tvExchangeStructure,
                 Row(rdoBasicFilter, rdoAdvancedFilter), Row(chkCreatedToday, chkModifiedSinceLastRun), pnlAdvancedFilter, Row(allConditions, anyCondition),
-                Row(new Label { Text = "Export location:", AutoSize = true }, opC3AZ, browse), chkTimeStampFolder, chkSaveMetadata,
+                Row(new Label { Text = "Export location:", AutoSize = true }, txtExportLocation, browse), chkTimeStampFolder, chkSaveMetadata,
                 Row(new Label { Text = "File name:", AutoSize = true }, txtFileName, skipFiles, renameFiles),
                 Row(new Label { Text = "Contact name:", AutoSize = true }, txtContactName, skipContacts, renameContacts),
                 Row(new Label { Text = "Task name:", AutoSize = true }, txtTaskItemName, skipTasks, renameTasks),

@@ -109,13 +109,13 @@ namespace MailExport
                         }
                     }
 
-             if(pv.Text.Trim () ==string .Empty )
+             if(txtTaskName.Text.Trim () ==string .Empty )
                     {
                         validTask =false ;
                         MessageBox.Show("Task name cannot be empty", "Create Task", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     }
 
-                    else if (taskExists(string.Format(@"{0}\{1}", strAnchorpath, pv.Text.Trim())) && this.isEditMode == false)
+                    else if (taskExists(string.Format(@"{0}\{1}", strAnchorpath, txtTaskName.Text.Trim())) && this.isEditMode == false)
                     {
                         validTask =false ;
                         MessageBox.Show("Task with the same name already exists. Create a task with an unique name", "Create Task", MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -191,7 +191,7 @@ namespace MailExport
                         {
                             drTaskProperties["TaskType"] = "msgtosp";
                         }
-                        drTaskProperties["ExportLocation"] = opC3AZ.Text.Trim();
+                        drTaskProperties["ExportLocation"] = txtExportLocation.Text.Trim();
                         // This is the literal placeholder text "<FolderName>", not a resolved
                         // folder name.
                         drTaskProperties["ExportFolderName"] = "<FolderName>";
@@ -254,21 +254,21 @@ namespace MailExport
 
                         dtTaskProperties.Rows.Add(drTaskProperties);
 
-                        if (!(Directory.Exists(string.Format(@"{0}\{1}", strAnchorpath, pv.Text.Trim ()))))
+                        if (!(Directory.Exists(string.Format(@"{0}\{1}", strAnchorpath, txtTaskName.Text.Trim ()))))
                         {
-                             Directory.CreateDirectory(string.Format(@"{0}\{1}", strAnchorpath, this.pv.Text.Trim ()));
+                             Directory.CreateDirectory(string.Format(@"{0}\{1}", strAnchorpath, this.txtTaskName.Text.Trim ()));
                         }
 
                         // The main settings file takes the task name for both its folder and its
                         // file name. For example, a task "Daily" is written as
                         // <anchor>\Daily\Daily.xml.
-                        dtTaskProperties.WriteXml(strAnchorpath  + @"\" + pv.Text.Trim () + @"\" + pv.Text.Trim () + ".xml");
+                        dtTaskProperties.WriteXml(strAnchorpath  + @"\" + txtTaskName.Text.Trim () + @"\" + txtTaskName.Text.Trim () + ".xml");
 
                         // The folder already exists after the write above, so this check finds
                         // nothing to create.
-                        if (!Directory.Exists(string.Format(@"{0}\{1}", strAnchorpath, pv.Text.Trim())))
+                        if (!Directory.Exists(string.Format(@"{0}\{1}", strAnchorpath, txtTaskName.Text.Trim())))
                         {
-                            Directory.CreateDirectory(string.Format(@"{0}\{1}", strAnchorpath, pv.Text.Trim()));
+                            Directory.CreateDirectory(string.Format(@"{0}\{1}", strAnchorpath, txtTaskName.Text.Trim()));
                         }
 
                         DataTable dtTaskAutomationItemsOnly = new DataTable("FolderIds");
@@ -312,7 +312,7 @@ namespace MailExport
                                     }
                                 }
 
-                                dtTaskAutomationItemsOnly.WriteXml(strAnchorpath  + @"\" + pv.Text.Trim() + @"\" + "SelectedFolders.xml");
+                                dtTaskAutomationItemsOnly.WriteXml(strAnchorpath  + @"\" + txtTaskName.Text.Trim() + @"\" + "SelectedFolders.xml");
                                
                             }
                             catch (Exception ex)
@@ -325,7 +325,7 @@ namespace MailExport
                         {
                             try
                             {
-                                // This path uses pv.Text untrimmed, while other files use the
+                                // This path uses txtTaskName.Text untrimmed, while other files use the
                                 // trimmed name. A name with leading or trailing spaces therefore
                                 // lands in a different folder.
                                 dtTaskAutomationItemsOnly = new DataTable("FolderIds");
@@ -345,7 +345,7 @@ namespace MailExport
 
 
 
-                                dtTaskAutomationItemsOnly.WriteXml(strAnchorpath  + @"\" + pv.Text + @"\" + "SelectedFolders.xml");
+                                dtTaskAutomationItemsOnly.WriteXml(strAnchorpath  + @"\" + txtTaskName.Text + @"\" + "SelectedFolders.xml");
                                
                             }
                             catch (Exception ex)
@@ -564,9 +564,9 @@ namespace MailExport
                             // is always written, even with no conditions.
                             if (itemMappingList != null)
                             {
-                                if (!(Directory.Exists(string.Format(@"{0}\{1}", strAnchorpath, pv.Text.Trim()))))
+                                if (!(Directory.Exists(string.Format(@"{0}\{1}", strAnchorpath, txtTaskName.Text.Trim()))))
                                 {
-                                    Directory.CreateDirectory(string.Format(@"{0}\{1}", strAnchorpath, pv.Text.Trim()));
+                                    Directory.CreateDirectory(string.Format(@"{0}\{1}", strAnchorpath, txtTaskName.Text.Trim()));
                                 }
 
                                 XmlSerializer xmlSerializer = new XmlSerializer(typeof(ItemMappingList));
@@ -574,7 +574,7 @@ namespace MailExport
                                 // The writer is not in a using block. If Serialize throws, the
                                 // file stays open until finalization, and a later write to the
                                 // same path can fail.
-                                StreamWriter textWriter = new StreamWriter(strAnchorpath  + @"\" + pv.Text.Trim() + @"\" + "ItemConditions.xml");
+                                StreamWriter textWriter = new StreamWriter(strAnchorpath  + @"\" + txtTaskName.Text.Trim() + @"\" + "ItemConditions.xml");
 
                                 xmlSerializer.Serialize(textWriter, itemMappingList);
 
@@ -584,7 +584,7 @@ namespace MailExport
                                 // folder. An existing template file is overwritten.
                                 if (this.SearchQueryName != "" && this.SearchQueryName != null)
                                 {
-                                    System.IO.File.Copy(string.Format(@"{0}\{1}\{2}", strAnchorpath, pv.Text.Trim(), "ItemConditions.xml"),
+                                    System.IO.File.Copy(string.Format(@"{0}\{1}\{2}", strAnchorpath, txtTaskName.Text.Trim(), "ItemConditions.xml"),
                                         string.Format(@"{0}\{1}\{2}", strFilterTemplatepath, templateName, "ItemConditions.xml"), true);
 
                                 }
@@ -605,12 +605,12 @@ namespace MailExport
                         {
                             RecipientMappingList itemRecipientMappingList = new RecipientMappingList();
 
-                            // With un checked, the recipients come from the list view, including
+                            // With rdoSpecificMailboxes checked, the recipients come from the list view, including
                             // each row's type. Otherwise every entry in adusers is stored with the
                             // type "USER".
-                            if (un.Checked)
+                            if (rdoSpecificMailboxes.Checked)
                             {
-                                foreach (ListViewItem itemRow in we.Items)
+                                foreach (ListViewItem itemRow in lvRecipients.Items)
                                 {
                                     try
                                     {
@@ -668,14 +668,14 @@ namespace MailExport
                             // SelectedFolders.xml, it uses the untrimmed name.
                             if (itemRecipientMappingList != null)
                             {
-                                if (!(Directory.Exists(string.Format(@"{0}\{1}", strAnchorpath, pv.Text))))
+                                if (!(Directory.Exists(string.Format(@"{0}\{1}", strAnchorpath, txtTaskName.Text))))
                                 {
-                                    Directory.CreateDirectory(string.Format(@"{0}\{1}", strAnchorpath, pv.Text));
+                                    Directory.CreateDirectory(string.Format(@"{0}\{1}", strAnchorpath, txtTaskName.Text));
                                 }
 
                                 XmlSerializer xmlSerializer = new XmlSerializer(typeof(RecipientMappingList));
 
-                                StreamWriter textWriter = new StreamWriter(strAnchorpath  + @"\" + pv.Text + @"\" + "Recipients.xml");
+                                StreamWriter textWriter = new StreamWriter(strAnchorpath  + @"\" + txtTaskName.Text + @"\" + "Recipients.xml");
 
                                 xmlSerializer.Serialize(textWriter, itemRecipientMappingList);
 
@@ -694,7 +694,7 @@ namespace MailExport
 
                         // Only a log entry is made here. The scheduler registration itself happens
                         // in CreateSchedule.
-                        ErrorLog.ActiveErrorLogWriter.WriteToLog("TaskSchedule", "TaskScheduler()", "Task " + pv.Text + " is scheduled");
+                        ErrorLog.ActiveErrorLogWriter.WriteToLog("TaskSchedule", "TaskScheduler()", "Task " + txtTaskName.Text + " is scheduled");
                     }
                         #endregion
                 
@@ -759,7 +759,7 @@ namespace MailExport
 
 
                 // The path uses the trimmed task name, matching the main settings folder.
-                s.SaveTaskSettingsToXMLFile(strTaskPath  + @"\" + pv.Text.Trim () + @"\" + "ScheduleDetails.xml");
+                s.SaveTaskSettingsToXMLFile(strTaskPath  + @"\" + txtTaskName.Text.Trim () + @"\" + "ScheduleDetails.xml");
             }
             catch (Exception ex)
             {

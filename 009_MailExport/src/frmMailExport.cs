@@ -548,9 +548,9 @@ namespace MailExport
             {
                 // The dialog opens at the trimmed current path. Its SelectedPath is written back
                 // after it closes, whichever button was pressed.
-                folderBrowserDialog.SelectedPath = opC3AZ.Text.Trim();
+                folderBrowserDialog.SelectedPath = txtExportLocation.Text.Trim();
                 folderBrowserDialog.ShowDialog();
-                opC3AZ.Text = folderBrowserDialog.SelectedPath;
+                txtExportLocation.Text = folderBrowserDialog.SelectedPath;
             }
             catch (Exception ex)
             {
@@ -825,7 +825,7 @@ namespace MailExport
                         bool isValid = TaskScheduler();
                         if (isValid)
                         {
-                            CreateSchedule(pv.Text.Trim(), objCred.taskUser, objCred.taskPass);
+                            CreateSchedule(txtTaskName.Text.Trim(), objCred.taskUser, objCred.taskPass);
 
                             if (!scheduleFailed || isEditMode)
                             {
@@ -854,7 +854,7 @@ namespace MailExport
                             CheckScheduleExists();
                         }
                         // Run the task runner and close the form.
-                        Process ps = Process.Start(Application.StartupPath + @"\TaskRunner.exe", pv.Text.Trim());
+                        Process ps = Process.Start(Application.StartupPath + @"\TaskRunner.exe", txtTaskName.Text.Trim());
                         Close();
                     }
                 }
@@ -915,7 +915,7 @@ namespace MailExport
 
 
                 // Before saving, delete the previous schedule details and the scheduled task.
-                string strTaskpath = fileNotePath + @"\" + pv.Text.Trim() + @"\ScheduleDetails.xml";
+                string strTaskpath = fileNotePath + @"\" + txtTaskName.Text.Trim() + @"\ScheduleDetails.xml";
 
                 // The scheduled task is deleted only when the details file existed. The file is
                 // removed first, so a failed task deletion is logged but leaves the file already
@@ -927,7 +927,7 @@ namespace MailExport
                     try
                     {
                         ScheduleTaskSettings objTask1 = new ScheduleTaskSettings();
-                        objTask1.DeleteTask(pv.Text.Trim());
+                        objTask1.DeleteTask(txtTaskName.Text.Trim());
                     }
                     catch (Exception ex)
                     {

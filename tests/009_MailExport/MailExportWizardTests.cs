@@ -116,13 +116,13 @@ namespace Tests.MailExport
         {
             using (frmMailExport wizard = new frmMailExport("", "messagefolders"))
             {
-                Field<TextBox>(wizard, "pv").Text = "Alex mail";
-                Field<RadioButton>(wizard, "un").Checked = true;
-                Field<ListView>(wizard, "we").Items.Add(new ListViewItem(new[] { "Alex Wilber", "alexw@contoso.example", "USER" }));
+                Field<TextBox>(wizard, "txtTaskName").Text = "Alex mail";
+                Field<RadioButton>(wizard, "rdoSpecificMailboxes").Checked = true;
+                Field<ListView>(wizard, "lvRecipients").Items.Add(new ListViewItem(new[] { "Alex Wilber", "alexw@contoso.example", "USER" }));
                 CheckedListBox types = Field<CheckedListBox>(wizard, "folderTypes");
                 types.SetItemChecked(types.Items.IndexOf("inbox"), true);
                 types.SetItemChecked(types.Items.IndexOf("sentitems"), true);
-                Field<TextBox>(wizard, "opC3AZ").Text = output;
+                Field<TextBox>(wizard, "txtExportLocation").Text = output;
                 // Finish: the task is saved and its runner started (not beside the test program: the start fails and is logged).
                 typeof(frmMailExport).GetMethod("finish_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(wizard, new object[] { null, EventArgs.Empty });
             }
