@@ -25,14 +25,14 @@ namespace MailExport
     {
         private IContainer components;
         private FlowLayoutPanel page;
-        // task, source mailboxes (all: rdoAllMailboxes, specific: abm with acy), target mailbox (adp) and folder (adl)
-        private TextBox abd;
+        // task, source mailboxes (all: rdoAllMailboxes, specific: rdoSpecificMailboxes with lvSourceMailboxes), target mailbox (lvTargetMailbox) and folder (txtTargetFolder)
+        private TextBox txtTaskName;
         private RadioButton rdoAllMailboxes;
-        private RadioButton abm;
-        private ListView acy;
-        private ListView adp;
+        private RadioButton rdoSpecificMailboxes;
+        private ListView lvSourceMailboxes;
+        private ListView lvTargetMailbox;
         private Panel pnlLoadingMailboxes;
-        private TextBox adl;
+        private TextBox txtTargetFolder;
         private BackgroundWorker backgroundWorker3;
         // folders: the folder types, or the source mailboxes' own folders (loaded on demand)
         private RadioButton rdofoldertypes;
@@ -136,8 +136,8 @@ namespace MailExport
             startTimePicker.Value = DateTime.Now.AddMinutes(5);
             if (isEditMode)
             {
-                abd.Text = taskName;
-                abd.Enabled = false;
+                txtTaskName.Text = taskName;
+                txtTaskName.Enabled = false;
                 try
                 {
                     string taskFile = string.Format("{0}\\Task Settings\\Mail Export\\{1}\\{1}.xml", MailSuite.Support.Common.getLogFOlder(), taskName);
@@ -147,7 +147,7 @@ namespace MailExport
                         if (target != null && target.PropertyType == typeof(string))
                             target.SetValue(taskDetails, property.Value);
                     }
-                    adl.Text = taskDetails.ExportFolderName;
+                    txtTargetFolder.Text = taskDetails.ExportFolderName;
                     rdoavfolders.Checked = taskDetails.SelectedFolderOption == "availablefolders";
                     rdoAdvancedFilter.Checked = taskDetails.ExportType == "full";
                 }
@@ -177,9 +177,9 @@ namespace MailExport
         /// <summary>The tenant's mailboxes into the list of targets.</summary>
         private void ListTargetMailboxes()
         {
-            adp.Items.Clear();
+            lvTargetMailbox.Items.Clear();
             foreach (ADUserDetails user in adusers)
-                adp.Items.Add(new ListViewItem(new[] { user.Name, user.Email }));
+                lvTargetMailbox.Items.Add(new ListViewItem(new[] { user.Name, user.Email }));
         }
 
         /// <summary>The users' list, behind the progress dialog that started it.</summary>
@@ -192,9 +192,9 @@ namespace MailExport
         private void loadFolders_Click(object sender, EventArgs e)
         {
             selectedMailboxes.Clear();
-            if (abm.Checked)
+            if (rdoSpecificMailboxes.Checked)
             {
-                foreach (ListViewItem item in acy.Items)
+                foreach (ListViewItem item in lvSourceMailboxes.Items)
                     selectedMailboxes[item.SubItems[1].Text] = item.Text;
             }
             else
@@ -255,16 +255,16 @@ namespace MailExport
         {
             components = new Container();
             page = new FlowLayoutPanel { Dock = DockStyle.Fill, FlowDirection = FlowDirection.TopDown, WrapContents = false, AutoScroll = true };
-            abd = new TextBox { Width = 300 };
+            txtTaskName = new TextBox { Width = 300 };
             rdoAllMailboxes = new RadioButton { Text = "All mailboxes", Checked = true, AutoSize = true };
-            abm = new RadioButton { Text = "Specific mailboxes", AutoSize = true };
-            acy = NewRecipientList();
-            adp = NewRecipientList();
-            adp.MultiSelect = false;
-            adp.HideSelection = false;
+            rdoSpecificMailboxes = new RadioButton { Text = "Specific mailboxes", AutoSize = true };
+            lvSourceMailboxes = NewRecipientList();
+            lvTargetMailbox = NewRecipientList();
+            lvTargetMailbox.MultiSelect = false;
+            lvTargetMailbox.HideSelection = false;
             pnlLoadingMailboxes = new Panel { Visible = false, Height = 20, Width = 500 };
             pnlLoadingMailboxes.Controls.Add(new Label { Text = "Loading mailboxes...", AutoSize = true });
-            adl = new TextBox { Text = "<Folder Name>", Width = 300 };
+            txtTargetFolder = new TextBox { Text = "<Folder Name>", Width = 300 };
             backgroundWorker3 = new BackgroundWorker();
             backgroundWorker3.DoWork += backgroundWorker3_DoWork;
             backgroundWorker3.RunWorkerCompleted += backgroundWorker3_RunWorkerCompleted;
@@ -363,13 +363,13 @@ namespace MailExport
             bw_remove_contact.DoWork += bw_remove_contact_DoWork;
             bw_remove_contact.RunWorkerCompleted += bw_remove_contact_RunWorkerCompleted;
             page.Controls.AddRange(new Control[] {
-                Row(new Label { Text = "Task name:", AutoSize = true }, abd),
-                Row(rdoAllMailboxes, abm), acy,
+                Row(new Label { Text = "Task name:", AutoSize = true }, txtTaskName),
+                Row(rdoAllMailboxes, rdoSpecificMailboxes), lvSourceMailboxes,
                 Row(txtGlobalSearch, btnFind, btnRefresh, lblLastimportdate), pnlProcessing, lvAllObject,
                 Row(rdofoldertypes, rdoavfolders), folderTypes, loadFolders, pnlLoading, tvExchangeStructure,
                 Row(rdoBasicFilter, rdoAdvancedFilter), Row(chkCreatedToday, chkModifiedSinceLastRun), Nemgf, acf, gnfz9, ZKyqZZ, Row(allConditions, anyCondition),
-                new Label { Text = "Target mailbox:", AutoSize = true }, pnlLoadingMailboxes, adp,
-                Row(new Label { Text = "Target folder:", AutoSize = true }, adl), Row(mergeItems, renameItems),
+                new Label { Text = "Target mailbox:", AutoSize = true }, pnlLoadingMailboxes, lvTargetMailbox,
+                Row(new Label { Text = "Target folder:", AutoSize = true }, txtTargetFolder), Row(mergeItems, renameItems),
                 Row(runNow, rdoSchedule), pnlSchedule, connectorSettings,
                 Row(finish, cancel) });
             Controls.Add(page);

@@ -130,12 +130,12 @@ namespace MailExport
 
                 // The trimmed task name is used as both folder name and file name below, so it
                 // must be non-empty before any task file is written.
-                if (abd.Text.Trim() == string.Empty)
+                if (txtTaskName.Text.Trim() == string.Empty)
                 {
                     isTaskSaved = false;
                     MessageBox.Show("Task name cannot be empty", "Create Task", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 }
-                else if (taskExists(string.Format("{0}\\{1}", taskSettingsFolder, abd.Text.Trim())) && !isEditMode)
+                else if (taskExists(string.Format("{0}\\{1}", taskSettingsFolder, txtTaskName.Text.Trim())) && !isEditMode)
                 {
                     isTaskSaved = false;
                     MessageBox.Show("Task with the same name already exists. Create a task with an unique name", "Create Task", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
@@ -217,9 +217,9 @@ namespace MailExport
 
                     // Throws when no export location row is selected; the outer catch then logs it
                     // and no task files are written.
-                    newRow["ExportLocation"] = adp.SelectedItems[0].SubItems[1].Text;
+                    newRow["ExportLocation"] = lvTargetMailbox.SelectedItems[0].SubItems[1].Text;
 
-                    newRow["ExportFolderName"] = adl.Text;
+                    newRow["ExportFolderName"] = txtTargetFolder.Text;
                     newRow["ExportFileName"] = "";
                     newRow["ExportContactName"] = "";
                     newRow["ExportTaskName"] = "";
@@ -287,18 +287,18 @@ namespace MailExport
                     #endregion
 
                     // ensure the specified path always exists. Otherwise, create this folder
-                    if (!Directory.Exists(string.Format("{0}\\{1}", taskSettingsFolder, abd.Text.Trim())))
+                    if (!Directory.Exists(string.Format("{0}\\{1}", taskSettingsFolder, txtTaskName.Text.Trim())))
                     {
-                        Directory.CreateDirectory(string.Format("{0}\\{1}", taskSettingsFolder, abd.Text.Trim()));
+                        Directory.CreateDirectory(string.Format("{0}\\{1}", taskSettingsFolder, txtTaskName.Text.Trim()));
                     }
 
                     // Saving Task Properties
-                    taskProperties.WriteXml(taskSettingsFolder + @"\" + abd.Text.Trim() + @"\" + abd.Text.Trim() + ".xml");
+                    taskProperties.WriteXml(taskSettingsFolder + @"\" + txtTaskName.Text.Trim() + @"\" + txtTaskName.Text.Trim() + ".xml");
 
                     // ensure the specified path always exists. Otherwise, create this folder
-                    if (!Directory.Exists(string.Format("{0}\\{1}", taskSettingsFolder, abd.Text.Trim())))
+                    if (!Directory.Exists(string.Format("{0}\\{1}", taskSettingsFolder, txtTaskName.Text.Trim())))
                     {
-                        Directory.CreateDirectory(string.Format("{0}\\{1}", taskSettingsFolder, abd.Text.Trim()));
+                        Directory.CreateDirectory(string.Format("{0}\\{1}", taskSettingsFolder, txtTaskName.Text.Trim()));
                     }
 
                     #region SelectedItems Dictionary - SelectedFolders.xml
@@ -344,7 +344,7 @@ namespace MailExport
                                 }
                             }
 
-                            folderIds.WriteXml(taskSettingsFolder + @"\" + abd.Text.Trim() + @"\SelectedFolders.xml");
+                            folderIds.WriteXml(taskSettingsFolder + @"\" + txtTaskName.Text.Trim() + @"\SelectedFolders.xml");
                         }
                         catch (Exception ex)
                         {
@@ -372,7 +372,7 @@ namespace MailExport
                             // This path uses the untrimmed task name, unlike the trimmed names
                             // used elsewhere, so a name with leading or trailing spaces points to
                             // a different folder.
-                            folderIds.WriteXml(taskSettingsFolder + @"\" + abd.Text + @"\SelectedFolders.xml");
+                            folderIds.WriteXml(taskSettingsFolder + @"\" + txtTaskName.Text + @"\SelectedFolders.xml");
 
                         }
                         catch (Exception ex)
@@ -555,15 +555,15 @@ namespace MailExport
                         if (itemMappings != null)
                         {
                             // ensure the specified path always exists. Otherwise, create this folder
-                            if (!Directory.Exists(string.Format("{0}\\{1}", taskSettingsFolder, abd.Text.Trim())))
+                            if (!Directory.Exists(string.Format("{0}\\{1}", taskSettingsFolder, txtTaskName.Text.Trim())))
                             {
-                                Directory.CreateDirectory(string.Format("{0}\\{1}", taskSettingsFolder, abd.Text.Trim()));
+                                Directory.CreateDirectory(string.Format("{0}\\{1}", taskSettingsFolder, txtTaskName.Text.Trim()));
                             }
 
                             XmlSerializer itemSer = new XmlSerializer(typeof(ItemMappingList));
                             // The writer is closed only on success; if Serialize throws, the file
                             // handle stays open until collected.
-                            StreamWriter itemWrite = new StreamWriter(taskSettingsFolder + @"\" + abd.Text.Trim() + @"\ItemConditions.xml");
+                            StreamWriter itemWrite = new StreamWriter(taskSettingsFolder + @"\" + txtTaskName.Text.Trim() + @"\ItemConditions.xml");
                             itemSer.Serialize(itemWrite, itemMappings);
                             itemWrite.Close();
 
@@ -572,7 +572,7 @@ namespace MailExport
                                 // The template copy overwrites any earlier ItemConditions.xml of
                                 // the same template, so the template always matches the last saved
                                 // task.
-                                System.IO.File.Copy(string.Format("{0}\\{1}\\{2}", taskSettingsFolder, abd.Text.Trim(), "ItemConditions.xml"), string.Format("{0}\\{1}\\{2}", filterTemplatesFolder, templateName, "ItemConditions.xml"), true);
+                                System.IO.File.Copy(string.Format("{0}\\{1}\\{2}", taskSettingsFolder, txtTaskName.Text.Trim(), "ItemConditions.xml"), string.Format("{0}\\{1}\\{2}", filterTemplatesFolder, templateName, "ItemConditions.xml"), true);
                             }
                         }
                     }
@@ -587,9 +587,9 @@ namespace MailExport
                     {
                         RecipientMappingList recipientMappings = new RecipientMappingList();
                         //Add recipients
-                        if (abm.Checked) // Selectively process mailboxes
+                        if (rdoSpecificMailboxes.Checked) // Selectively process mailboxes
                         {
-                            foreach (ListViewItem lv1 in acy.Items)
+                            foreach (ListViewItem lv1 in lvSourceMailboxes.Items)
                             {
                                 try
                                 {
@@ -643,15 +643,15 @@ namespace MailExport
                         if (recipientMappings != null)
                         {
                             // ensure the specified path always exists. Otherwise, create this folder
-                            if (!Directory.Exists(string.Format("{0}\\{1}", taskSettingsFolder, abd.Text)))
+                            if (!Directory.Exists(string.Format("{0}\\{1}", taskSettingsFolder, txtTaskName.Text)))
                             {
-                                Directory.CreateDirectory(string.Format("{0}\\{1}", taskSettingsFolder, abd.Text));
+                                Directory.CreateDirectory(string.Format("{0}\\{1}", taskSettingsFolder, txtTaskName.Text));
                             }
 
                             XmlSerializer recipientSer = new XmlSerializer(typeof(RecipientMappingList));
                             // Like SelectedFolders.xml in the available-folders branch, this path
                             // uses the untrimmed task name.
-                            StreamWriter recipientWrite = new StreamWriter(taskSettingsFolder + @"\" + abd.Text + @"\Recipients.xml");
+                            StreamWriter recipientWrite = new StreamWriter(taskSettingsFolder + @"\" + txtTaskName.Text + @"\Recipients.xml");
                             recipientSer.Serialize(recipientWrite, recipientMappings);
                             recipientWrite.Close();
                         }
@@ -663,7 +663,7 @@ namespace MailExport
                     #endregion
 
                     // Logged even when earlier sections failed and were only logged.
-                    Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "TaskScheduler()", "Task " + abd.Text + " is scheduled");
+                    Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(Name, "TaskScheduler()", "Task " + txtTaskName.Text + " is scheduled");
 
                 }
             }
@@ -729,7 +729,7 @@ namespace MailExport
                 }
                 // With no usable settings.xml entry, taskSettingsFolder is empty and this becomes
                 // a path rooted at "\", which is outside the task folders.
-                scheduleSettings.SaveTaskSettingsToXMLFile(taskSettingsFolder + @"\" + abd.Text.Trim() + @"\ScheduleDetails.xml");
+                scheduleSettings.SaveTaskSettingsToXMLFile(taskSettingsFolder + @"\" + txtTaskName.Text.Trim() + @"\ScheduleDetails.xml");
             }
             catch (Exception ex)
             {

@@ -35,7 +35,7 @@ namespace MailExport
                 {
                     // Matches rows whose third column equals the saved export location; a list
                     // with fewer than three columns would throw here and only be logged.
-                    var result = adp.Items.Cast<ListViewItem>().Where(lvItem => lvItem.SubItems[1].Text == taskDetails.ExportLocation);
+                    var result = lvTargetMailbox.Items.Cast<ListViewItem>().Where(lvItem => lvItem.SubItems[1].Text == taskDetails.ExportLocation);
                     if (result.ToList().Count > 0)
                     {
                         // Only the first match is selected, so duplicate locations still give a

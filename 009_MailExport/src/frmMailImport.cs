@@ -704,7 +704,7 @@ namespace MailExport
                         bool saveTaskConfigStatus = SaveTaskSettings();
                         if (saveTaskConfigStatus)
                         {
-                            CreateSchedule(abd.Text.Trim(), creTaskScheduler.taskUser, creTaskScheduler.taskPass);
+                            CreateSchedule(txtTaskName.Text.Trim(), creTaskScheduler.taskUser, creTaskScheduler.taskPass);
                             // When editing, the form closes even if the name is reported as
                             // already in use. For a new task, the form stays open so a different
                             // name can be entered.
@@ -734,7 +734,7 @@ namespace MailExport
                         // Quotes inside the name are stripped and the whole name is wrapped in
                         // quotes, so it reaches TaskRunner as one argument. For example, My "A"
                         // Task is passed as "My A Task".
-                        Process localProcess = Process.Start(Application.StartupPath + @"\TaskRunner.exe", "\"" + abd.Text.Trim().Replace("\"", string.Empty) + "\"");
+                        Process localProcess = Process.Start(Application.StartupPath + @"\TaskRunner.exe", "\"" + txtTaskName.Text.Trim().Replace("\"", string.Empty) + "\"");
                         Close();
                     }
                 }
@@ -746,7 +746,7 @@ namespace MailExport
         }
 
         /// <summary>
-        /// Removes the schedule of the task named in abd. The scheduler entry is deleted only when
+        /// Removes the schedule of the task named in txtTaskName. The scheduler entry is deleted only when
         /// ScheduleDetails.xml exists.
         /// </summary>
         private void CheckScheduleExists()
@@ -783,7 +783,7 @@ namespace MailExport
                         }
                     }
                 }
-                string oTaskSettingsFile = oTaskFolderPath + "\\" + abd.Text.Trim() + "\\ScheduleDetails.xml";
+                string oTaskSettingsFile = oTaskFolderPath + "\\" + txtTaskName.Text.Trim() + "\\ScheduleDetails.xml";
                 if (File.Exists(oTaskSettingsFile))
                 {
                     // The file is deleted before the scheduler task. If DeleteTask fails, this is
@@ -792,7 +792,7 @@ namespace MailExport
                     try
                     {
                         ScheduleTaskSettings svSchedule = new ScheduleTaskSettings();
-                        svSchedule.DeleteTask(abd.Text.Trim());
+                        svSchedule.DeleteTask(txtTaskName.Text.Trim());
                     }
                     catch (Exception oException)
                     {

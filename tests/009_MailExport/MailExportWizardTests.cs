@@ -142,16 +142,16 @@ namespace Tests.MailExport
         {
             using (frmMailImport wizard = new frmMailImport("", "importmsgfolders"))
             {
-                Field<TextBox>(wizard, "abd").Text = "Alex to Megan";
-                Field<RadioButton>(wizard, "abm").Checked = true;
-                Field<ListView>(wizard, "acy").Items.Add(new ListViewItem(new[] { "Alex Wilber", "alexw@contoso.example", "USER" }));
+                Field<TextBox>(wizard, "txtTaskName").Text = "Alex to Megan";
+                Field<RadioButton>(wizard, "rdoSpecificMailboxes").Checked = true;
+                Field<ListView>(wizard, "lvSourceMailboxes").Items.Add(new ListViewItem(new[] { "Alex Wilber", "alexw@contoso.example", "USER" }));
                 CheckedListBox types = Field<CheckedListBox>(wizard, "folderTypes");
                 types.SetItemChecked(types.Items.IndexOf("inbox"), true);
                 types.SetItemChecked(types.Items.IndexOf("sentitems"), true);
-                ListView targets = Field<ListView>(wizard, "adp");
+                ListView targets = Field<ListView>(wizard, "lvTargetMailbox");
                 IntPtr handle = targets.Handle;
                 targets.Items.Add(new ListViewItem(new[] { "Megan Bowen", "meganb@contoso.example" })).Selected = true;
-                Field<TextBox>(wizard, "adl").Text = "<Source Mailbox Address>_<Folder Name>";
+                Field<TextBox>(wizard, "txtTargetFolder").Text = "<Source Mailbox Address>_<Folder Name>";
                 typeof(frmMailImport).GetMethod("finish_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(wizard, new object[] { null, EventArgs.Empty });
             }
 
