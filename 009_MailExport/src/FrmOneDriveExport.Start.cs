@@ -33,7 +33,7 @@ namespace MailExport
         private RadioButton rbSpecificOd { get { return raduseMyOD; } }
         private RadioButton radUsers { get { return radSelectedUsers; } }
         private ComboBox txtAccessPersonalUrl { get { return cmb_specificOD; } }
-        private TextBox opC3AZ { get { return txt_brwseFolder; } }
+        private TextBox txtExportLocation { get { return txt_brwseFolder; } }
         private TextBox txtExportFolder { get { return txt_brwseFolder; } }
         private TreeView tvRootFolders { get { return trvw_clientUsers; } }
 

@@ -246,7 +246,7 @@ namespace MailExport
                 {
                     MessageBox.Show("Task name contains some special characters. Remove them and click Finish to save the task", "Create Task", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 }
-                else if (opC3AZ.Text.Trim() == "")
+                else if (txtExportLocation.Text.Trim() == "")
                 {
                     MessageBox.Show("Export location cannot be empty", "Report Export", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 }
@@ -491,7 +491,7 @@ namespace MailExport
                     DataRow taskRow = taskProperties.NewRow();
                     taskRow["CreateTimeStampFolder"] = fileNameTimeStamp.Checked;
                     taskRow["MailBoxType"] = "specific";
-                    taskRow["ExportLocation"] = opC3AZ.Text.Trim();
+                    taskRow["ExportLocation"] = txtExportLocation.Text.Trim();
                     taskRow["OnlineUserName"] = onlineUsername;
                     taskRow["TaskType"] = "exportonedrive";
                     taskRow["RunAs"] = spTenantURL.Trim();
@@ -651,9 +651,9 @@ namespace MailExport
         {
             try
             {
-                folderBrowserDialog.SelectedPath = opC3AZ.Text.Trim();
+                folderBrowserDialog.SelectedPath = txtExportLocation.Text.Trim();
                 folderBrowserDialog.ShowDialog();
-                opC3AZ.Text = folderBrowserDialog.SelectedPath;
+                txtExportLocation.Text = folderBrowserDialog.SelectedPath;
             }
             catch (Exception ex)
             {
