@@ -252,7 +252,7 @@ namespace MailboxPermission
                 // shown.
                 this.Dispatcher.Invoke((Action)(() =>
                 {
-                    MYQIOZ.Content = lastFetchTime.ToString();
+                    lblLastSync.Content = lastFetchTime.ToString();
                 }));
             }
             catch (Exception ex)
@@ -372,7 +372,7 @@ namespace MailboxPermission
                 {
                     // Clearing the source first keeps stale rows from showing while the list is
                     // rebuilt.
-                    BqNJQ.ItemsSource = null;
+                    lvwGroupNames.ItemsSource = null;
                 }));
 
                 List<string> strRecipients = new List<string>();
@@ -411,7 +411,7 @@ namespace MailboxPermission
 
                     }
 
-                    BqNJQ.ItemsSource = cols1;
+                    lvwGroupNames.ItemsSource = cols1;
                 }));
             }
             catch (Exception ex)
@@ -432,7 +432,7 @@ namespace MailboxPermission
             // e-mail, type, identity.
             RecipientCollection = new Dictionary<string, string[]>();
 
-            if(peLjMZ.IsChecked == true)
+            if(chkUseSameMailbox.IsChecked == true)
             { 
                 Support.Valuestore.UseSameMailbox = true;
             }
@@ -517,9 +517,9 @@ namespace MailboxPermission
                 // Matching is case-insensitive, checked on the name first and then on the e-mail
                 // address. Matches get MBColor "Yes" and the rest "No". MBItem is carried over so
                 // ticks survive the rebuild.
-                string search = fw.Text.Trim();
+                string search = txtSearch.Text.Trim();
 
-                foreach (ListviewCol item in BqNJQ.Items)
+                foreach (ListviewCol item in lvwGroupNames.Items)
                 {
                     try
                     {
@@ -603,7 +603,7 @@ namespace MailboxPermission
 
                 // The whole list is replaced by the copies, so every row is rebuilt, not just the
                 // matches.
-                BqNJQ.ItemsSource = cols1;
+                lvwGroupNames.ItemsSource = cols1;
                 if (!foundobj)
                 {
                     MessageBox.Show("No object found", "Find", MessageBoxButton.OK, MessageBoxImage.Information);
@@ -617,11 +617,11 @@ namespace MailboxPermission
 
         private void chkIndividual_Checked(object sender, RoutedEventArgs e)
         {
-            ZGlIo.Visibility = Visibility.Visible;
+            lblSelectedCount.Visibility = Visibility.Visible;
             CheckBox chk = sender as CheckBox;
             string tagval = chk.Tag.ToString();
             // Rows are found by e-mail address, which is also the GroupCollection key.
-            var rows = BqNJQ.Items.Cast<ListviewCol>().Where(i => i.MBEmailAddress == tagval);
+            var rows = lvwGroupNames.Items.Cast<ListviewCol>().Where(i => i.MBEmailAddress == tagval);
 
             if (rows.ToList().Count > 0)
             {
@@ -633,22 +633,22 @@ namespace MailboxPermission
 
             // When every listed row is selected, the master box is ticked with its handler
             // detached. This stops ChkGroups_Checked from clearing and rebuilding the collection.
-            if(BqNJQ.Items.Count == GroupCollection.ToList().Count)
+            if(lvwGroupNames.Items.Count == GroupCollection.ToList().Count)
             {
-                NmbxF.Checked -= ChkGroups_Checked;
-                NmbxF.IsChecked = true;
-                NmbxF.Checked += ChkGroups_Checked;
+                chkSelectAll.Checked -= ChkGroups_Checked;
+                chkSelectAll.IsChecked = true;
+                chkSelectAll.Checked += ChkGroups_Checked;
             }
 
-            ZGlIo.Content = string.Format("{0} group(s) selected.", GroupCollection.Count);
+            lblSelectedCount.Content = string.Format("{0} group(s) selected.", GroupCollection.Count);
         }
 
         private void ChkIndividual_Unchecked(object sender, RoutedEventArgs e)
         {
-            ZGlIo.Visibility = Visibility.Visible;
+            lblSelectedCount.Visibility = Visibility.Visible;
             CheckBox chk = sender as CheckBox;
             string tagval = chk.Tag.ToString();
-            var rows = BqNJQ.Items.Cast<ListviewCol>().Where(i => i.MBEmailAddress == tagval);
+            var rows = lvwGroupNames.Items.Cast<ListviewCol>().Where(i => i.MBEmailAddress == tagval);
             if (rows.ToList().Count > 0)
             {
                 foreach (var item in rows.ToList())
@@ -658,22 +658,22 @@ namespace MailboxPermission
             }
             // When any row is unselected, the master box is cleared with its handler detached.
             // This stops ChkGroups_Unchecked from wiping the remaining selection.
-            if (BqNJQ.Items.Count != GroupCollection.ToList().Count)
+            if (lvwGroupNames.Items.Count != GroupCollection.ToList().Count)
             {
-                NmbxF.Unchecked -= ChkGroups_Unchecked;
-                NmbxF.IsChecked = false;
-                NmbxF.Unchecked += ChkGroups_Unchecked;
+                chkSelectAll.Unchecked -= ChkGroups_Unchecked;
+                chkSelectAll.IsChecked = false;
+                chkSelectAll.Unchecked += ChkGroups_Unchecked;
             }
 
-            ZGlIo.Content = string.Format("{0} group(s) selected.", GroupCollection.Count);
+            lblSelectedCount.Content = string.Format("{0} group(s) selected.", GroupCollection.Count);
         }
 
         private void ChkGroups_Checked(object sender, RoutedEventArgs e)
         {
             try
             {
-                ZGlIo.Visibility = Visibility.Visible;
-                bool? res = NmbxF.IsChecked;
+                lblSelectedCount.Visibility = Visibility.Visible;
+                bool? res = chkSelectAll.IsChecked;
                 if (res == true)
                 {
                     // Select all: the collection is cleared, then refilled from every row. The
@@ -682,7 +682,7 @@ namespace MailboxPermission
                     GroupCollection.Clear();
                     List<ListviewCol> cols1 = new List<ListviewCol>();
 
-                    foreach (var item in BqNJQ.Items.Cast<ListviewCol>().Select(i => new ListviewCol()
+                    foreach (var item in lvwGroupNames.Items.Cast<ListviewCol>().Select(i => new ListviewCol()
                     {
                         Tag = i.MBEmailAddress,
                         MBItem = true,
@@ -712,9 +712,9 @@ namespace MailboxPermission
                         GroupCollection.Add(item.MBEmailAddress, new string[] { item.MBName, item.MBEmailAddress, item.MBType, item.MBIdentity });
                     }
 
-                    BqNJQ.ItemsSource = cols1;
+                    lvwGroupNames.ItemsSource = cols1;
 
-                    ZGlIo.Content = string.Format("{0} group(s) selected.", GroupCollection.Count);
+                    lblSelectedCount.Content = string.Format("{0} group(s) selected.", GroupCollection.Count);
                 }
             }
             catch (Exception ex)
@@ -728,8 +728,8 @@ namespace MailboxPermission
         {
             try
             {
-                ZGlIo.Visibility = Visibility.Visible;
-                bool? res = NmbxF.IsChecked;
+                lblSelectedCount.Visibility = Visibility.Visible;
+                bool? res = chkSelectAll.IsChecked;
                 if (res == false)
                 {
                     // Unselect all: the collection is emptied and every row is rebuilt unticked,
@@ -737,7 +737,7 @@ namespace MailboxPermission
                     GroupCollection.Clear();
                     List<ListviewCol> cols1 = new List<ListviewCol>();
 
-                    foreach (var item in BqNJQ.Items.Cast<ListviewCol>().Select(i => new ListviewCol()
+                    foreach (var item in lvwGroupNames.Items.Cast<ListviewCol>().Select(i => new ListviewCol()
                     {
                         Tag = i.MBEmailAddress,
                         MBItem = false,
@@ -753,8 +753,8 @@ namespace MailboxPermission
                         cols1.Add(item);
                     }
 
-                    BqNJQ.ItemsSource = cols1;
-                    ZGlIo.Content = string.Format("{0} group(s) selected.", GroupCollection.Count);
+                    lvwGroupNames.ItemsSource = cols1;
+                    lblSelectedCount.Content = string.Format("{0} group(s) selected.", GroupCollection.Count);
                 }
             }
             catch (Exception ex)
@@ -766,10 +766,10 @@ namespace MailboxPermission
         private void chkRefreshAll_Checked(object sender, RoutedEventArgs e)
         {
             // The list is shortened to 265 to make room for the refresh status panel.
-            BqNJQ.Height = 265;
-            IP8TdZ.Visibility = Visibility.Visible;
+            lvwGroupNames.Height = 265;
+            chkRefreshAll.Visibility = Visibility.Visible;
             GroupsLoading();
-            k3hrq.Visibility = Visibility.Visible;
+            lblFoundCount.Visibility = Visibility.Visible;
             lblRefreshStatusValue("");
         }
 
@@ -783,7 +783,7 @@ namespace MailboxPermission
             {
                 this.Dispatcher.Invoke((Action)(() =>
                     {
-                        BqNJQ.ItemsSource = null;
+                        lvwGroupNames.ItemsSource = null;
                     }));
             }
             catch { }
@@ -831,11 +831,11 @@ namespace MailboxPermission
                 {
                     if (!(e.OriginalSource is CheckBox))
                     {
-                        int index1 = BqNJQ.SelectedIndex;
+                        int index1 = lvwGroupNames.SelectedIndex;
 
                         // With no selection (index -1), or a row without a generated container,
                         // the lookup fails and the error is logged.
-                        ListViewItem lvitm = (ListViewItem)this.BqNJQ.ItemContainerGenerator.ContainerFromIndex(index1);
+                        ListViewItem lvitm = (ListViewItem)this.lvwGroupNames.ItemContainerGenerator.ContainerFromIndex(index1);
                         // This depends on the item template naming its checkbox chkGridBox.
                         CheckBox chk1 = this.FindVisualChild<CheckBox>(lvitm, "chkGridBox");
 

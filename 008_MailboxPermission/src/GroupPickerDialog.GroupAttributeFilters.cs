@@ -418,10 +418,10 @@ namespace MailboxPermission
                 }
                 else
                 {
-                    // An empty result shows the "go" element instead of a list.
+                    // An empty result shows txtNoGroupsFound instead of a list.
                     this.Dispatcher.Invoke((Action)(() =>
                     {
-                        go.Visibility = Visibility.Visible;
+                        txtNoGroupsFound.Visibility = Visibility.Visible;
                     }));
                 }                
             }
@@ -437,17 +437,17 @@ namespace MailboxPermission
         {
             try
             {
-                gj.IsEnabled = true;
-                BqNJQ.ItemsSource = null;
+                gbExclude.IsEnabled = true;
+                lvwGroupNames.ItemsSource = null;
                 GroupCollection.Clear();
                 // The handler is detached while the box is unchecked, so clearing it here does not
                 // fire ChkGroups_Checked.
-                NmbxF.Unchecked -= new RoutedEventHandler(ChkGroups_Checked);
-                NmbxF.IsChecked = false;
+                chkSelectAll.Unchecked -= new RoutedEventHandler(ChkGroups_Checked);
+                chkSelectAll.IsChecked = false;
                 // The handler is attached to Checked after being removed from Unchecked. The two
                 // lines do not touch the same event.
-                NmbxF.Checked += new RoutedEventHandler(ChkGroups_Checked);
-                gn.IsEnabled = false;
+                chkSelectAll.Checked += new RoutedEventHandler(ChkGroups_Checked);
+                btnExclGroupAttributes.IsEnabled = false;
                 GetAllActiveUsers("distributiongroups");
             }
             catch (Exception ex)
@@ -459,13 +459,13 @@ namespace MailboxPermission
         {
             try
             {
-                gj.IsEnabled = true;
-                BqNJQ.ItemsSource = null;
+                gbExclude.IsEnabled = true;
+                lvwGroupNames.ItemsSource = null;
                 GroupCollection.Clear();
-                NmbxF.Unchecked -= new RoutedEventHandler(ChkGroups_Checked);
-                NmbxF.IsChecked = false;
-                NmbxF.Checked += new RoutedEventHandler(ChkGroups_Checked);
-                gn.IsEnabled = false;
+                chkSelectAll.Unchecked -= new RoutedEventHandler(ChkGroups_Checked);
+                chkSelectAll.IsChecked = false;
+                chkSelectAll.Checked += new RoutedEventHandler(ChkGroups_Checked);
+                btnExclGroupAttributes.IsEnabled = false;
                 GetAllActiveUsers("securitygroup");
             }
             catch (Exception ex)
@@ -478,18 +478,18 @@ namespace MailboxPermission
         {
             try
             {
-                gj.IsEnabled = true;
-                BqNJQ.ItemsSource = null;
+                gbExclude.IsEnabled = true;
+                lvwGroupNames.ItemsSource = null;
                 GroupCollection.Clear();
-                NmbxF.Unchecked -= new RoutedEventHandler(ChkGroups_Checked);
-                NmbxF.IsChecked = false;
-                NmbxF.Checked += new RoutedEventHandler(ChkGroups_Checked);
-                // gn follows eTChq only for the attribute option. The other group options always
+                chkSelectAll.Unchecked -= new RoutedEventHandler(ChkGroups_Checked);
+                chkSelectAll.IsChecked = false;
+                chkSelectAll.Checked += new RoutedEventHandler(ChkGroups_Checked);
+                // btnExclGroupAttributes follows rbtnExclAttrGroups only for the attribute option. The other group options always
                 // disable it.
-                if (eTChq.IsChecked == true)
-                    gn.IsEnabled = true;
+                if (rbtnExclAttrGroups.IsChecked == true)
+                    btnExclGroupAttributes.IsEnabled = true;
                 else
-                    gn.IsEnabled = false;
+                    btnExclGroupAttributes.IsEnabled = false;
             }
             catch (Exception ex)
             {
@@ -501,7 +501,7 @@ namespace MailboxPermission
         {
             try
             {
-                k3hrq.Visibility = Visibility.Collapsed;
+                lblFoundCount.Visibility = Visibility.Collapsed;
                 UserAttributesDialog groupdialog = new UserAttributesDialog();
                 // If no org licence has been fetched yet, the licence dialog is shown first so the
                 // combo has entries to load.
@@ -531,12 +531,12 @@ namespace MailboxPermission
                 ExcludeGroupAttributes = true;
                 this.Dispatcher.Invoke((Action)(() =>
                 {
-                    BqNJQ.ItemsSource = null;
+                    lvwGroupNames.ItemsSource = null;
                 }));
                 if (UserAttributesDialog.itemmappingList != null && UserAttributesDialog.itemmappingList.mappingDetails.Count > 0)
                 {
                     bool isLoading = false;
-                    go.Visibility = Visibility.Collapsed;
+                    txtNoGroupsFound.Visibility = Visibility.Collapsed;
                     cacheTableName = "Cache_UserAttributeMailbox";
                     GetCacheData();
                     // An empty cache starts a background load. Filtering then runs only when
@@ -544,11 +544,11 @@ namespace MailboxPermission
                     if (sourceRows.Rows.Count == 0)
                     {
                         GroupsLoading();
-                        k3hrq.Visibility = Visibility.Collapsed;
-                        gk.IsEnabled = false;
-                        gl.IsEnabled = false;
-                        eTChq.IsEnabled = false;
-                        gn.IsEnabled = false;
+                        lblFoundCount.Visibility = Visibility.Collapsed;
+                        rbtnExclDistGroups.IsEnabled = false;
+                        rbtnExclSecGroups.IsEnabled = false;
+                        rbtnExclAttrGroups.IsEnabled = false;
+                        btnExclGroupAttributes.IsEnabled = false;
                         isLoading = true;
                         groupLoadWorker = new BackgroundWorker();
                         groupLoadWorker.DoWork += new DoWorkEventHandler(bgWorker_DoWork);
@@ -568,7 +568,7 @@ namespace MailboxPermission
                 {
                     this.Dispatcher.Invoke((Action)(() =>
                     {
-                        go.Visibility = Visibility.Visible;
+                        txtNoGroupsFound.Visibility = Visibility.Visible;
                     }));
                 }
             }
@@ -589,26 +589,26 @@ namespace MailboxPermission
 
         private void GroupsLoaded()
         {            
-            TpQEQ.Visibility = Visibility.Collapsed;
-            k3hrq.Visibility = Visibility.Visible;
+            pbLoading.Visibility = Visibility.Collapsed;
+            lblFoundCount.Visibility = Visibility.Visible;
             // fn being non-null marks a completed load whose count should be shown, and it is
             // reset so the count is shown once.
             if (fn != null)
             {
-                k3hrq.Content = BqNJQ.Items.Count + " group(s) found.";
+                lblFoundCount.Content = lvwGroupNames.Items.Count + " group(s) found.";
                 fn = null;
             }
-            vywucZ.IsEnabled = true;
-            gq.Visibility = Visibility.Collapsed;
+            listGroup.IsEnabled = true;
+            lblLoadingStatus.Visibility = Visibility.Collapsed;
             btnRefreshGrp.IsEnabled = true;
-            ff2ZC.IsEnabled = true;
+            LbtnAdd.IsEnabled = true;
             btnSearch.IsEnabled = true;
-            NmbxF.IsEnabled = true;
-            TpQEQ.IsIndeterminate = false;
-            k3hrq.Visibility = Visibility.Visible;
-            gk.IsEnabled = true;
-            gl.IsEnabled = true;
-            eTChq.IsEnabled = true;
+            chkSelectAll.IsEnabled = true;
+            pbLoading.IsIndeterminate = false;
+            lblFoundCount.Visibility = Visibility.Visible;
+            rbtnExclDistGroups.IsEnabled = true;
+            rbtnExclSecGroups.IsEnabled = true;
+            rbtnExclAttrGroups.IsEnabled = true;
         }
         #endregion
 

@@ -40,10 +40,10 @@ namespace MailboxPermission
                 {
                     this.Dispatcher.Invoke(new Action(delegate ()
                     {
-                        gq.Visibility = Visibility.Visible;
-                        gq.Content = "Loading groups...";
-                        TpQEQ.Visibility = Visibility.Visible;
-                        TpQEQ.IsIndeterminate = true;
+                        lblLoadingStatus.Visibility = Visibility.Visible;
+                        lblLoadingStatus.Content = "Loading groups...";
+                        pbLoading.Visibility = Visibility.Visible;
+                        pbLoading.IsIndeterminate = true;
                     }));
                     DataTable CustomTable = new DataTable();
                     SecureString onmicrosoftPass = new SecureString();
@@ -186,7 +186,7 @@ namespace MailboxPermission
                 // does not show rows left from the previous one.
                 this.Dispatcher.Invoke(() =>
                 {
-                    BqNJQ.ItemsSource = null;
+                    lvwGroupNames.ItemsSource = null;
                     GroupCollection.Clear();
                 });
                 if (recordsTable.Rows.Count>0)
@@ -208,15 +208,15 @@ namespace MailboxPermission
                                 Listviewcollection.Add(cs);
                             }
                         }
-                        BqNJQ.ItemsSource = Listviewcollection;
+                        lvwGroupNames.ItemsSource = Listviewcollection;
                     }));
                 }
                 this.Dispatcher.Invoke(new Action(() =>
                 {
-                    ZGlIo.Visibility = Visibility.Collapsed;
+                    lblSelectedCount.Visibility = Visibility.Collapsed;
                     // The count is read from the list's items, so it reflects whatever is bound at
                     // this moment, not recordsTable.
-                    k3hrq.Content = Convert.ToString(BqNJQ.Items.Count) + " group(s) found.";
+                    lblFoundCount.Content = Convert.ToString(lvwGroupNames.Items.Count) + " group(s) found.";
                 }));
             }
             catch (Exception ex)
@@ -232,22 +232,22 @@ namespace MailboxPermission
         /// </summary>
         private void ResetControl()
         {
-            ga.Background = Brushes.Transparent;
-            go.Visibility = Visibility.Collapsed;
-            fv.Visibility = Visibility.Visible;
-            MYQIOZ.Visibility = Visibility.Visible;
-            BqNJQ.ItemsSource = null;
-            vywucZ.IsEnabled = true;
+            borderGroups.Background = Brushes.Transparent;
+            txtNoGroupsFound.Visibility = Visibility.Collapsed;
+            pnlLastRefreshed.Visibility = Visibility.Visible;
+            lblLastSync.Visibility = Visibility.Visible;
+            lvwGroupNames.ItemsSource = null;
+            listGroup.IsEnabled = true;
             GroupCollection.Clear();
             // The handler is detached while the box is unchecked in code, so a reset does not run
             // ChkSelectAll_Unchecked as if the user had cleared it.
-            NmbxF.Unchecked -= ChkGroups_Unchecked;
-            NmbxF.IsChecked = false;
-            NmbxF.Unchecked += ChkGroups_Unchecked;
-            gk.IsChecked = false;
-            gl.IsChecked = false;
-            eTChq.IsChecked = false;
-            gn.IsEnabled = false;
+            chkSelectAll.Unchecked -= ChkGroups_Unchecked;
+            chkSelectAll.IsChecked = false;
+            chkSelectAll.Unchecked += ChkGroups_Unchecked;
+            rbtnExclDistGroups.IsChecked = false;
+            rbtnExclSecGroups.IsChecked = false;
+            rbtnExclAttrGroups.IsChecked = false;
+            btnExclGroupAttributes.IsEnabled = false;
         }
         /// <summary>
         /// Trigers when selecting All Groups From initial Loading Window
@@ -257,12 +257,12 @@ namespace MailboxPermission
         private void Txt_All_Groups_MouseUp(object sender, MouseButtonEventArgs e)
         {
             this.SelectedListBoxItem = "All Groups";
-            gj.IsEnabled = false;
-            BqNJQ.Height = 265;
-            gj.Visibility = Visibility.Visible;
-            IP8TdZ.Visibility = Visibility.Visible;
+            gbExclude.IsEnabled = false;
+            lvwGroupNames.Height = 265;
+            gbExclude.Visibility = Visibility.Visible;
+            chkRefreshAll.Visibility = Visibility.Visible;
             ResetControl();
-            k3hrq.Visibility = Visibility.Visible;
+            lblFoundCount.Visibility = Visibility.Visible;
             // An empty filter loads every cached group type.
             GetRecipientType("");
         }
@@ -273,12 +273,12 @@ namespace MailboxPermission
         /// <param name="e"></param>
         private void Txt_DistributionGroups_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            BqNJQ.Height = 325;
-            gj.Visibility = Visibility.Collapsed;
-            IP8TdZ.Visibility = Visibility.Collapsed;
+            lvwGroupNames.Height = 325;
+            gbExclude.Visibility = Visibility.Collapsed;
+            chkRefreshAll.Visibility = Visibility.Collapsed;
             ResetControl();
-            k3hrq.Visibility = Visibility.Visible;
-            vywucZ.IsEnabled = false;
+            lblFoundCount.Visibility = Visibility.Visible;
+            listGroup.IsEnabled = false;
             this.SelectedListBoxItem = "Distribution Groups";
             GetRecipientType("distributiongroups");
         }
@@ -289,12 +289,12 @@ namespace MailboxPermission
         /// <param name="e"></param>
         private void Txt_SecurityGroups_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            BqNJQ.Height = 325;
-            gj.Visibility = Visibility.Collapsed;
-            IP8TdZ.Visibility = Visibility.Collapsed;
+            lvwGroupNames.Height = 325;
+            gbExclude.Visibility = Visibility.Collapsed;
+            chkRefreshAll.Visibility = Visibility.Collapsed;
             ResetControl();
-            k3hrq.Visibility = Visibility.Visible;
-            vywucZ.IsEnabled = false;
+            lblFoundCount.Visibility = Visibility.Visible;
+            listGroup.IsEnabled = false;
             this.SelectedListBoxItem = "Security Groups";
             GetRecipientType("securitygroup");
         }
@@ -308,12 +308,12 @@ namespace MailboxPermission
         {
             try
             {
-                BqNJQ.Height = 325;
-                gj.Visibility = Visibility.Collapsed;
-                IP8TdZ.Visibility = Visibility.Collapsed;
+                lvwGroupNames.Height = 325;
+                gbExclude.Visibility = Visibility.Collapsed;
+                chkRefreshAll.Visibility = Visibility.Collapsed;
                 ResetControl();
-                k3hrq.Visibility = Visibility.Collapsed;
-                vywucZ.IsEnabled = false;
+                lblFoundCount.Visibility = Visibility.Collapsed;
+                listGroup.IsEnabled = false;
                 this.SelectedListBoxItem = "Group Attributes";
 
                 // ShowDialog blocks until the attributes form closes. Its results are read
@@ -336,13 +336,13 @@ namespace MailboxPermission
                     }
                 this.Dispatcher.Invoke(() =>
                 {
-                    BqNJQ.ItemsSource = null;
+                    lvwGroupNames.ItemsSource = null;
                 });
 
                 if (GroupAttributes.GroupitemmappingList != null && GroupAttributes.GroupitemmappingList.mappingDetails.Count > 0)
                 {
                     bool loaddata = false;
-                    go.Visibility = Visibility.Collapsed;
+                    txtNoGroupsFound.Visibility = Visibility.Collapsed;
                      cacheTableName = "Cache_AllGroups";
                     GetCacheData();
                     // An empty cache starts a background load, and loaddata stops the cached-copy
@@ -350,7 +350,7 @@ namespace MailboxPermission
                     if (sourceRows.Rows.Count == 0)
                     {
                         GroupsLoading();
-                        k3hrq.Visibility = Visibility.Collapsed;
+                        lblFoundCount.Visibility = Visibility.Collapsed;
                         loaddata = true;
                         reloadWorker = new BackgroundWorker();
                         reloadWorker.DoWork += BackgroundWorker_DoWork1;
@@ -371,10 +371,10 @@ namespace MailboxPermission
                 }
                 else
                 {
-                    // When no attribute mappings were chosen, go is shown in place of a list.
+                    // When no attribute mappings were chosen, txtNoGroupsFound is shown in place of a list.
                     this.Dispatcher.Invoke(new Action(() =>
                     {
-                        go.Visibility = Visibility.Visible;
+                        txtNoGroupsFound.Visibility = Visibility.Visible;
                     }));
                 }
             }
@@ -387,9 +387,9 @@ namespace MailboxPermission
 
         private async void Txt_AllGroupsMemebersCounts_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            BqNJQ.Height = 265;
-            gj.Visibility = Visibility.Hidden;
-            IP8TdZ.Visibility = Visibility.Hidden;
+            lvwGroupNames.Height = 265;
+            gbExclude.Visibility = Visibility.Hidden;
+            chkRefreshAll.Visibility = Visibility.Hidden;
             this.SelectedListBoxItem = "All Groups Members Count";
             ResetControl();
             DistributionCountbackground();
@@ -399,8 +399,8 @@ namespace MailboxPermission
             ReloadDistributionCount();
             this.Dispatcher.Invoke(new Action(() =>
             {
-                ZGlIo.Visibility = Visibility.Hidden;
-                k3hrq.Content = Convert.ToString(BqNJQ.Items.Count) + " group(s) found.";
+                lblSelectedCount.Visibility = Visibility.Hidden;
+                lblFoundCount.Content = Convert.ToString(lvwGroupNames.Items.Count) + " group(s) found.";
             }));
         }
 

@@ -45,9 +45,7 @@ namespace MailboxPermission
 
         /// <summary>The cache session and controls under the names the pieces use.</summary>
         int pid { get { return LoadCount; } }
-        ListBox vywucZ { get { return listGroup; } }
-        ListView SearchResultGrp { get { return BqNJQ; } }
-        Button ff2ZC { get { return LbtnAdd; } }
+        ListView SearchResultGrp { get { return lvwGroupNames; } }
 
         /// <summary>The groups found by attributes, bound once all are added.</summary>
         class Listviewcollection1
@@ -57,8 +55,8 @@ namespace MailboxPermission
 
             public void UpdateGroupList()
             {
-                owner.BqNJQ.ItemsSource = Listviewcollection;
-                owner.k3hrq.Content = Listviewcollection.Count + " group(s) found.";
+                owner.lvwGroupNames.ItemsSource = Listviewcollection;
+                owner.lblFoundCount.Content = Listviewcollection.Count + " group(s) found.";
                 owner.GroupsLoaded();
             }
         }
@@ -153,9 +151,9 @@ namespace MailboxPermission
                         MBColor = "No", MemberCount = memberCounts.ContainsKey(row["Display Name"].ToString()) ? memberCounts[row["Display Name"].ToString()] : 0
                     });
                 }
-                BqNJQ.ItemsSource = listviewcollection.OrderBy(g => g.MBName).ToList();
-                k3hrq.Content = BqNJQ.Items.Count + " group(s) found.";
-                go.Visibility = BqNJQ.Items.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
+                lvwGroupNames.ItemsSource = listviewcollection.OrderBy(g => g.MBName).ToList();
+                lblFoundCount.Content = lvwGroupNames.Items.Count + " group(s) found.";
+                txtNoGroupsFound.Visibility = lvwGroupNames.Items.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
             }
             catch (Exception ex)
             {
@@ -166,13 +164,13 @@ namespace MailboxPermission
         /// <summary>Shows that groups are loading.</summary>
         private void GroupsLoading()
         {
-            go.Visibility = Visibility.Collapsed;
-            k3hrq.Visibility = Visibility.Collapsed;
-            TpQEQ.Visibility = Visibility.Visible;
-            TpQEQ.IsIndeterminate = true;
-            gq.Visibility = Visibility.Visible;
-            gq.Content = "Loading groups...";
-            vywucZ.IsEnabled = false;
+            txtNoGroupsFound.Visibility = Visibility.Collapsed;
+            lblFoundCount.Visibility = Visibility.Collapsed;
+            pbLoading.Visibility = Visibility.Visible;
+            pbLoading.IsIndeterminate = true;
+            lblLoadingStatus.Visibility = Visibility.Visible;
+            lblLoadingStatus.Content = "Loading groups...";
+            listGroup.IsEnabled = false;
         }
 
         /// <summary>The attribute cache's users, to leave out the groups they belong to.</summary>

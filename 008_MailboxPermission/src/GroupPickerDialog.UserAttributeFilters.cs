@@ -596,9 +596,9 @@ namespace MailboxPermission
                 }
                 else
                 {
-                    // Include mode with no matching users lists nothing and shows the go button
+                    // Include mode with no matching users lists nothing and shows txtNoGroupsFound
                     // again so the search can be rerun.
-                    this.Dispatcher.Invoke((Action)(() => { go.Visibility = Visibility.Visible; }));
+                    this.Dispatcher.Invoke((Action)(() => { txtNoGroupsFound.Visibility = Visibility.Visible; }));
                 }
             }
             catch (Exception ex)
