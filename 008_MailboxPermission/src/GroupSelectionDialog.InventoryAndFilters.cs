@@ -124,7 +124,7 @@ namespace MailboxPermission
                 Dispatcher.Invoke(new Action(() =>
                 {
                     users.Visibility = Visibility.Visible;
-                    js.Visibility = Visibility.Hidden;
+                    pbLoading.Visibility = Visibility.Hidden;
                     users.Content = string.Concat(this.lstGrps.Items.Count, " user(s) found.");
                 }));
             }
@@ -355,7 +355,7 @@ namespace MailboxPermission
                 // UI thread.
                 Dispatcher.Invoke(new Action(() =>
                 {
-                    MYQIOZ.Content = lastFetchTime.ToString();
+                    lblsync.Content = lastFetchTime.ToString();
                 }));
             }
             catch (Exception exp)
@@ -731,11 +731,11 @@ namespace MailboxPermission
             // OK is enabled only while at least one entry is selected.
             if (this.UserCollection.Count > 0)
             {
-                ff2ZC.IsEnabled = true;
+                Select_btn.IsEnabled = true;
             }
             else
             {
-                ff2ZC.IsEnabled = false;
+                Select_btn.IsEnabled = false;
             }
             users.Content = string.Format("{0} selected of {1}.", this.UserCollection.Count, lstGrps.Items.Count);
         }
@@ -758,23 +758,23 @@ namespace MailboxPermission
             }
             if (this.UserCollection.Count > 0)
             {
-                ff2ZC.IsEnabled = true;
+                Select_btn.IsEnabled = true;
             }
             else
             {
-                ff2ZC.IsEnabled = false;
+                Select_btn.IsEnabled = false;
             }
             users.Content = string.Format("{0} selected of {1}.", this.UserCollection.Count, lstGrps.Items.Count);
         }
         private void chkActivegroup_Checked(object sender, RoutedEventArgs e)
         {
-            jr.IsEnabled = false;
+            txtOU.IsEnabled = false;
             // The handler is detached while the box is cleared in code. Otherwise its Unchecked
             // handler would fire and run its own reload, and it is re-attached at once. The same
             // pattern repeats in the handlers below.
-            jq.Unchecked -= new RoutedEventHandler(chkDisGrp_Unchecked);
-            jq.IsChecked = false;
-            jq.Unchecked += new RoutedEventHandler(chkDisGrp_Unchecked);
+            chkDisGrp.Unchecked -= new RoutedEventHandler(chkDisGrp_Unchecked);
+            chkDisGrp.IsChecked = false;
+            chkDisGrp.Unchecked += new RoutedEventHandler(chkDisGrp_Unchecked);
             ExcludeGrpAttr.Unchecked -= new RoutedEventHandler(chkExcludeGrpAttr_Unchecked);
             ExcludeGrpAttr.IsChecked = false;
             ExcludeGrpAttr.Unchecked += new RoutedEventHandler(chkExcludeGrpAttr_Unchecked);
@@ -788,10 +788,10 @@ namespace MailboxPermission
         private void chkActivegroup_Unchecked(object sender, RoutedEventArgs e)
         {
             lstGrps.ItemsSource = null;
-            jr.IsEnabled = false;
-            JUjfhZ.Unchecked -= new RoutedEventHandler(chkOU_Unchecked);
-            JUjfhZ.IsChecked = false;
-            JUjfhZ.Unchecked += new RoutedEventHandler(chkOU_Unchecked);
+            txtOU.IsEnabled = false;
+            chkOU.Unchecked -= new RoutedEventHandler(chkOU_Unchecked);
+            chkOU.IsChecked = false;
+            chkOU.Unchecked += new RoutedEventHandler(chkOU_Unchecked);
             ExcludeGrpAttr.Unchecked -= new RoutedEventHandler(chkExcludeGrpAttr_Unchecked);
             ExcludeGrpAttr.IsChecked = false;
             ExcludeGrpAttr.Unchecked += new RoutedEventHandler(chkExcludeGrpAttr_Unchecked);
@@ -805,26 +805,26 @@ namespace MailboxPermission
         }
         /// <summary>
         /// This path clears the list and the other choices without loading anything. It only
-        /// enables jr for the next step.
+        /// enables txtOU for the next step.
         /// </summary>
         private void chkOU_Checked(object sender, RoutedEventArgs e)
         {
             lstGrps.ItemsSource = null;
             users.Visibility = Visibility.Hidden;
-            jq.Unchecked -= new RoutedEventHandler(chkDisGrp_Unchecked);
-            jq.IsChecked = false;
-            jq.Unchecked += new RoutedEventHandler(chkDisGrp_Unchecked);
-            JUjfhZ.Unchecked -= new RoutedEventHandler(chkOU_Unchecked);
-            JUjfhZ.IsChecked = false;
-            JUjfhZ.Unchecked += new RoutedEventHandler(chkOU_Unchecked);
-            jr.IsEnabled = true;
+            chkDisGrp.Unchecked -= new RoutedEventHandler(chkDisGrp_Unchecked);
+            chkDisGrp.IsChecked = false;
+            chkDisGrp.Unchecked += new RoutedEventHandler(chkDisGrp_Unchecked);
+            chkOU.Unchecked -= new RoutedEventHandler(chkOU_Unchecked);
+            chkOU.IsChecked = false;
+            chkOU.Unchecked += new RoutedEventHandler(chkOU_Unchecked);
+            txtOU.IsEnabled = true;
         }
         private void chkExcludeGrpAttr_Unchecked(object sender, RoutedEventArgs e)
         {
             try
             {
                 lstGrps.ItemsSource = null;
-                jr.IsEnabled = false;
+                txtOU.IsEnabled = false;
                 fGrpMgmt(string.Empty);
             }
             catch (Exception exp)

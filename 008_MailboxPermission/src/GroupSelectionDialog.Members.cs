@@ -33,10 +33,6 @@ namespace MailboxPermission
         BackgroundWorker attributeUsersWorker;
         FetchLicense jk = new FetchLicense();
 
-        /// <summary>OK and the sync label under the names the pieces use.</summary>
-        Button ff2ZC { get { return Select_btn; } }
-        Label MYQIOZ { get { return lblsync; } }
-
         /// <summary>Lists the cached groups of one kind (RecipientTypeDetails), all of them for none.</summary>
         private void fGrpMgmt(string recipientType)
         {
