@@ -102,7 +102,7 @@ namespace MailboxPermission {
         }
         /// <summary>
         /// Looks up each collected user, builds one row per user, caches the rows in
-        /// Cache_Admin1_RoleMembers on whichever backend connection is, then shows the run time in MYQIOZ.
+        /// Cache_Admin1_RoleMembers on whichever backend connection is, then shows the run time in lblLastSync.
         /// </summary>
         private void GenerateAdminRoleData(Dictionary<string, string> DictObjs, List<string> configurationList) {
             try {
@@ -350,13 +350,13 @@ namespace MailboxPermission {
                     // label is set.
                     lastFetchTime = QDate;
                     this.Dispatcher.Invoke(new Action(() => {
-                        MYQIOZ.Content = lastFetchTime.ToString();
+                        lblLastSync.Content = lastFetchTime.ToString();
                     }));
                 }
                 else {
                     lastFetchTime = QDate;
                     this.Dispatcher.Invoke(new Action(() => {
-                        MYQIOZ.Content = lastFetchTime.ToString();
+                        lblLastSync.Content = lastFetchTime.ToString();
                     }));
                 }
             }
@@ -378,8 +378,8 @@ namespace MailboxPermission {
                 PowerShell @in = null;
                 // Shows the indeterminate progress bar on the UI thread while the shell calls run.
                 this.Dispatcher.Invoke(new Action(() => {
-                    uo.Visibility = Visibility.Visible;
-                    uo.IsIndeterminate = true;
+                    pbLoading.Visibility = Visibility.Visible;
+                    pbLoading.IsIndeterminate = true;
                 }));
                 dtData = new DataTable();
                 dtData.Columns.Add("Display Name");

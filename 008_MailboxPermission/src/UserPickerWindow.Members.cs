@@ -95,11 +95,11 @@ namespace MailboxPermission
 
             public void ShowUserList()
             {
-                app.FptNH.ItemsSource = Listviewcollection;
-                app.um.Visibility = Listviewcollection.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
-                app.ZGlIo.Visibility = Visibility.Visible;
-                app.ZGlIo.Content = string.Format("{0} user(s) selected.", app.UserCollection.Count);
-                app.k3hrq.Content = Listviewcollection.Count + " user(s) found.";
+                app.lvUsers.ItemsSource = Listviewcollection;
+                app.txtNoUsersFound.Visibility = Listviewcollection.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
+                app.lblSelectedCount.Visibility = Visibility.Visible;
+                app.lblSelectedCount.Content = string.Format("{0} user(s) selected.", app.UserCollection.Count);
+                app.lblFoundCount.Content = Listviewcollection.Count + " user(s) found.";
             }
         }
 
@@ -121,7 +121,7 @@ namespace MailboxPermission
         {
             workerThread.DoWork += workerThread_DoWork;
             workerThread.RunWorkerCompleted += workerThread_RunWorkerCompleted;
-            vywucZ.SelectedIndex = 0;
+            listUserTypes.SelectedIndex = 0;
             AllUsers_MouseUp(lstItem1, null);
         }
 
@@ -129,7 +129,7 @@ namespace MailboxPermission
         {
             if (!workerThread.IsBusy)
             {
-                AmSZo.IsEnabled = false;
+                btnOK.IsEnabled = false;
                 workerThread.RunWorkerAsync();
             }
         }
@@ -161,25 +161,25 @@ namespace MailboxPermission
         /// <summary>Select all ticks every listed user; clearing it unticks them.</summary>
         private void chkUfolders_Checked(object sender, RoutedEventArgs e)
         {
-            foreach (ListviewCol item in FptNH.Items)
+            foreach (ListviewCol item in lvUsers.Items)
             {
                 item.lstItem = true;
                 if (!UserCollection.ContainsKey(item.lstEmailAddr))
                     UserCollection.Add(item.lstEmailAddr, new string[] { item.lstName, item.lstDistName, item.lstAlias, item.lstIdentity });
             }
-            FptNH.Items.Refresh();
-            ZGlIo.Content = string.Format("{0} user(s) selected.", UserCollection.Count);
+            lvUsers.Items.Refresh();
+            lblSelectedCount.Content = string.Format("{0} user(s) selected.", UserCollection.Count);
         }
 
         private void chkUfolders_Unchecked(object sender, RoutedEventArgs e)
         {
-            foreach (ListviewCol item in FptNH.Items)
+            foreach (ListviewCol item in lvUsers.Items)
             {
                 item.lstItem = false;
                 UserCollection.Remove(item.lstEmailAddr);
             }
-            FptNH.Items.Refresh();
-            ZGlIo.Content = string.Format("{0} user(s) selected.", UserCollection.Count);
+            lvUsers.Items.Refresh();
+            lblSelectedCount.Content = string.Format("{0} user(s) selected.", UserCollection.Count);
         }
 
         /// <summary>Shows that a source is loading and reads what its cache table holds.</summary>
@@ -192,11 +192,11 @@ namespace MailboxPermission
         private void InitializeUserProcessStatus()
         {
             sourceRows = new DataTable();
-            um.Visibility = Visibility.Collapsed;
-            uo.Visibility = Visibility.Visible;
-            uo.IsIndeterminate = true;
-            up.Visibility = Visibility.Visible;
-            up.Content = "Loading users...";
+            txtNoUsersFound.Visibility = Visibility.Collapsed;
+            pbLoading.Visibility = Visibility.Visible;
+            pbLoading.IsIndeterminate = true;
+            lblLoadingStatus.Visibility = Visibility.Visible;
+            lblLoadingStatus.Content = "Loading users...";
         }
 
         private void LoadUserWorker_DoWork(object sender, DoWorkEventArgs e)

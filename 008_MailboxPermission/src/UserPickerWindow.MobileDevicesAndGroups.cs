@@ -90,11 +90,11 @@ namespace MailboxPermission
                 {
                     this.Dispatcher.Invoke(() =>
                     {
-                        ZGlIo.Visibility = Visibility.Collapsed;
-                        uo.Visibility = Visibility.Visible;
-                        uo.IsIndeterminate = true;
-                        up.Visibility = Visibility.Visible;
-                        up.Content = "Loading mobile device access...";
+                        lblSelectedCount.Visibility = Visibility.Collapsed;
+                        pbLoading.Visibility = Visibility.Visible;
+                        pbLoading.IsIndeterminate = true;
+                        lblLoadingStatus.Visibility = Visibility.Visible;
+                        lblLoadingStatus.Content = "Loading mobile device access...";
                     });
                     SecureString ss = new SecureString();
                     foreach (char c in Password)
@@ -151,21 +151,21 @@ namespace MailboxPermission
                         // put into the list.
                         foreach (string strX in Listviewcollection.OrderBy(x => x.lstName).Select(var => var.lstEmailAddr))
                         {
-                            FptNH.Items.Add(strX.ToArray());
+                            lvUsers.Items.Add(strX.ToArray());
                         }
 
                     });
                     this.Dispatcher.Invoke(() =>
                     {
-                        ff2ZC.IsEnabled = true;
-                        NmbxF.IsEnabled = true;
-                        k3hrq.Visibility = Visibility.Visible;
-                        ZGlIo.Visibility = Visibility.Visible;
-                        uo.Visibility = Visibility.Hidden;
+                        btnExport.IsEnabled = true;
+                        chkSelectAll.IsEnabled = true;
+                        lblFoundCount.Visibility = Visibility.Visible;
+                        lblSelectedCount.Visibility = Visibility.Visible;
+                        pbLoading.Visibility = Visibility.Hidden;
                         // The selected count comes from UserCollection, which this method does not
                         // change, so selections made before a reload are still counted.
-                        ZGlIo.Content = string.Format("{0} user(s) selected.", UserCollection.Count);
-                        k3hrq.Content = FptNH.Items.Count + " user(s) found.";
+                        lblSelectedCount.Content = string.Format("{0} user(s) selected.", UserCollection.Count);
+                        lblFoundCount.Content = lvUsers.Items.Count + " user(s) found.";
                     });
                 }
                 else
@@ -174,7 +174,7 @@ namespace MailboxPermission
                     // shown. The loading bar is not hidden on this path.
                     this.Dispatcher.Invoke(() =>
                     {
-                        um.Visibility = Visibility.Visible;
+                        txtNoUsersFound.Visibility = Visibility.Visible;
                     });
                 }
             }
@@ -507,7 +507,7 @@ namespace MailboxPermission
                         lastFetchTime = strCurDate;
                         this.Dispatcher.Invoke(() =>
                         {
-                            MYQIOZ.Content = lastFetchTime.ToString();
+                            lblLastSync.Content = lastFetchTime.ToString();
                         });
                     }
                     else
@@ -515,7 +515,7 @@ namespace MailboxPermission
                         lastFetchTime = strCurDate;
                         this.Dispatcher.Invoke(() =>
                         {
-                            MYQIOZ.Content = lastFetchTime.ToString();
+                            lblLastSync.Content = lastFetchTime.ToString();
                         });
                     }
                 }
@@ -553,7 +553,7 @@ namespace MailboxPermission
             {
                 // Clearing ItemsSource first is needed, because Items.Add throws while an
                 // ItemsSource is bound.
-                FptNH.ItemsSource = null;
+                lvUsers.ItemsSource = null;
             });
             InitFilterSettings();
             if (sourceRows.Rows.Count > 0)
@@ -593,19 +593,19 @@ namespace MailboxPermission
                 {
                     foreach (string strX in Listviewcollection.OrderBy(x => x.lstName).Select(var => var.lstEmailAddr))
                     {
-                        FptNH.Items.Add(strX.ToArray());
+                        lvUsers.Items.Add(strX.ToArray());
                     }
                 });
                 this.Dispatcher.Invoke(() =>
                 {
-                    ff2ZC.IsEnabled = true;
-                    NmbxF.IsEnabled = true;
-                    uf.IsEnabled = true;
-                    k3hrq.Visibility = Visibility.Visible;
-                    ZGlIo.Visibility = Visibility.Visible;
-                    uo.Visibility = Visibility.Hidden;
-                    ZGlIo.Content = string.Format("{0} user(s) selected.", UserCollection.Count);
-                    k3hrq.Content = FptNH.Items.Count + " user(s) found.";
+                    btnExport.IsEnabled = true;
+                    chkSelectAll.IsEnabled = true;
+                    btnApply.IsEnabled = true;
+                    lblFoundCount.Visibility = Visibility.Visible;
+                    lblSelectedCount.Visibility = Visibility.Visible;
+                    pbLoading.Visibility = Visibility.Hidden;
+                    lblSelectedCount.Content = string.Format("{0} user(s) selected.", UserCollection.Count);
+                    lblFoundCount.Content = lvUsers.Items.Count + " user(s) found.";
                 });
 
             }
@@ -613,7 +613,7 @@ namespace MailboxPermission
             {
                 this.Dispatcher.Invoke(() =>
                 {
-                    um.Visibility = Visibility.Visible;
+                    txtNoUsersFound.Visibility = Visibility.Visible;
                 });
             }
         }

@@ -39,10 +39,10 @@ namespace MailboxPermission
                     Runspace runspace = null;
                     this.Dispatcher.Invoke(new Action(() =>
                     {
-                        uo.Visibility = Visibility.Visible;
-                        uo.IsIndeterminate = true;
-                        up.Visibility = Visibility.Visible;
-                        up.Content = string.Format("Loading users...");
+                        pbLoading.Visibility = Visibility.Visible;
+                        pbLoading.IsIndeterminate = true;
+                        lblLoadingStatus.Visibility = Visibility.Visible;
+                        lblLoadingStatus.Content = string.Format("Loading users...");
                     }));
                     PSCredential creds = null;
                     DateTime datetokeep = DateTime.Now;
@@ -574,7 +574,7 @@ namespace MailboxPermission
                             this.Dispatcher.Invoke(new Action(() =>
                             {
 
-                                MYQIOZ.Content = lastFetchTime.ToString();
+                                lblLastSync.Content = lastFetchTime.ToString();
                             }));
                         }
                         else
@@ -582,7 +582,7 @@ namespace MailboxPermission
                             lastFetchTime = datetokeep;
                             this.Dispatcher.Invoke(new Action(() =>
                             {
-                                MYQIOZ.Content = lastFetchTime.ToString();
+                                lblLastSync.Content = lastFetchTime.ToString();
                             }));
                         }
                     }
@@ -620,7 +620,7 @@ namespace MailboxPermission
 
                 this.Dispatcher.Invoke((Action)(() =>
                 {
-                    FptNH.ItemsSource = null;
+                    lvUsers.ItemsSource = null;
                 }));
                 // Rows whose email address has already been seen are dropped, so the first row for
                 // each address wins.
@@ -667,21 +667,21 @@ namespace MailboxPermission
 
                     this.Dispatcher.Invoke(new Action(() =>
                     {
-                        FptNH.ItemsSource = Listviewcollection;
+                        lvUsers.ItemsSource = Listviewcollection;
 
                     }));
                     this.Dispatcher.Invoke(new Action(() =>
                     {
-                        ff2ZC.IsEnabled = true;
-                        NmbxF.IsEnabled = true;
-                        uf.IsEnabled = true;
-                        k3hrq.Visibility = Visibility.Visible;
-                        ZGlIo.Visibility = Visibility.Visible;
-                        uo.Visibility = Visibility.Hidden;
+                        btnExport.IsEnabled = true;
+                        chkSelectAll.IsEnabled = true;
+                        btnApply.IsEnabled = true;
+                        lblFoundCount.Visibility = Visibility.Visible;
+                        lblSelectedCount.Visibility = Visibility.Visible;
+                        pbLoading.Visibility = Visibility.Hidden;
                         // The label shows the current selection count, and the list count is read
                         // only after ItemsSource has been set.
-                        ZGlIo.Content = string.Format("{0} user(s) selected.", UserCollection.Count);
-                        k3hrq.Content = FptNH.Items.Count + " user(s) found.";
+                        lblSelectedCount.Content = string.Format("{0} user(s) selected.", UserCollection.Count);
+                        lblFoundCount.Content = lvUsers.Items.Count + " user(s) found.";
                     }));
                 }
                 else
@@ -689,9 +689,9 @@ namespace MailboxPermission
                 
                     this.Dispatcher.Invoke(new Action(() =>
                     {
-                        // An empty result only shows the "um" notice; the progress bar and the
+                        // An empty result only shows the txtNoUsersFound notice; the progress bar and the
                         // disabled controls are left as they are.
-                        um.Visibility = Visibility.Visible;
+                        txtNoUsersFound.Visibility = Visibility.Visible;
                     }));
                 }
             }
@@ -843,11 +843,11 @@ namespace MailboxPermission
                     JArray roles = new JArray();
                     this.Dispatcher.Invoke(new Action(() =>
                     {
-                        ZGlIo.Visibility = Visibility.Collapsed;
-                        uo.Visibility = Visibility.Visible;
-                        uo.IsIndeterminate = true;
-                        up.Visibility = Visibility.Visible;
-                        up.Content = "Loading admin role users...";
+                        lblSelectedCount.Visibility = Visibility.Collapsed;
+                        pbLoading.Visibility = Visibility.Visible;
+                        pbLoading.IsIndeterminate = true;
+                        lblLoadingStatus.Visibility = Visibility.Visible;
+                        lblLoadingStatus.Content = "Loading admin role users...";
                     }));
                     Dictionary<string, string> userValuePair = new Dictionary<string, string>();
                     if (!Valuestore.UseMFA)
@@ -962,17 +962,17 @@ namespace MailboxPermission
                 
                     this.Dispatcher.Invoke(new Action(() =>
                     {
-                        FptNH.ItemsSource = Listviewcollection;
+                        lvUsers.ItemsSource = Listviewcollection;
                     }));
                     this.Dispatcher.Invoke(new Action(() =>
                     {
-                        ff2ZC.IsEnabled = true;
-                        NmbxF.IsEnabled = true;
-                        k3hrq.Visibility = Visibility.Visible;
-                        ZGlIo.Visibility = Visibility.Visible;
-                        uo.Visibility = Visibility.Hidden;
-                        ZGlIo.Content = string.Format("{0} user(s) selected.", UserCollection.Count);
-                        k3hrq.Content = FptNH.Items.Count + " user(s) found.";
+                        btnExport.IsEnabled = true;
+                        chkSelectAll.IsEnabled = true;
+                        lblFoundCount.Visibility = Visibility.Visible;
+                        lblSelectedCount.Visibility = Visibility.Visible;
+                        pbLoading.Visibility = Visibility.Hidden;
+                        lblSelectedCount.Content = string.Format("{0} user(s) selected.", UserCollection.Count);
+                        lblFoundCount.Content = lvUsers.Items.Count + " user(s) found.";
                     }));
 
                 }
@@ -980,7 +980,7 @@ namespace MailboxPermission
                 {
                     this.Dispatcher.Invoke(new Action(() =>
                     {
-                        um.Visibility = Visibility.Visible;
+                        txtNoUsersFound.Visibility = Visibility.Visible;
                     }));
                 }
             }
@@ -989,9 +989,9 @@ namespace MailboxPermission
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateAdminRoleData()", asqd.Message);
                 this.Dispatcher.Invoke(new Action(() =>
                 {
-                    uo.Visibility = Visibility.Hidden;
-                    up.Visibility = Visibility.Hidden;
-                    um.Visibility = Visibility.Visible;
+                    pbLoading.Visibility = Visibility.Hidden;
+                    lblLoadingStatus.Visibility = Visibility.Hidden;
+                    txtNoUsersFound.Visibility = Visibility.Visible;
                 }));
             }
         }

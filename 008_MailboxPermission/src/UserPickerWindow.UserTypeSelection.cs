@@ -105,65 +105,65 @@ namespace MailboxPermission {
         private void Finishworking()
         {
             // Hides the progress indicator once a load finishes, whether or not it found anyone.
-            uo.Visibility = Visibility.Hidden;
-            up.Visibility = Visibility.Collapsed;
+            pbLoading.Visibility = Visibility.Hidden;
+            lblLoadingStatus.Visibility = Visibility.Collapsed;
             // tq is cleared once it has been used, so this status text is written only once per
             // tracked run. It is written again unconditionally below.
             if (tq != null)
             {
-                k3hrq.Content = FptNH.Items.Count.ToString() + " user(s) found.";
+                lblFoundCount.Content = lvUsers.Items.Count.ToString() + " user(s) found.";
                 tq = null;
             }
             //Show the no users found note if there are no users
-            if (FptNH.Items.Count == 0)
+            if (lvUsers.Items.Count == 0)
             {
                 // With no rows, the note is shown and the selection controls that need items are
                 // disabled.
-                um.Visibility = Visibility.Visible;
-                um.BringIntoView();
-                ZGlIo.Content = string.Empty;
-                NmbxF.IsEnabled = false;
-                AmSZo.IsEnabled = false;
+                txtNoUsersFound.Visibility = Visibility.Visible;
+                txtNoUsersFound.BringIntoView();
+                lblSelectedCount.Content = string.Empty;
+                chkSelectAll.IsEnabled = false;
+                btnOK.IsEnabled = false;
             }
             else
             {
-                um.Visibility = Visibility.Collapsed;
-                // ff2ZC is enabled only when there are rows, and is not disabled in the empty
+                txtNoUsersFound.Visibility = Visibility.Collapsed;
+                // btnExport is enabled only when there are rows, and is not disabled in the empty
                 // branch.
-                ff2ZC.IsEnabled = true;
-                NmbxF.IsEnabled = true;
-                AmSZo.IsEnabled = true;
+                btnExport.IsEnabled = true;
+                chkSelectAll.IsEnabled = true;
+                btnOK.IsEnabled = true;
             }
-            vywucZ.IsEnabled = true;
-            uf.IsEnabled = true;
-            peLjMZ.IsEnabled = true;
-            uo.IsIndeterminate = false;
+            listUserTypes.IsEnabled = true;
+            btnApply.IsEnabled = true;
+            btnRefreshUser.IsEnabled = true;
+            pbLoading.IsIndeterminate = false;
 
-            k3hrq.Visibility = Visibility.Visible;
-            k3hrq.Content = FptNH.Items.Count.ToString() + " user(s) found.";
+            lblFoundCount.Visibility = Visibility.Visible;
+            lblFoundCount.Content = lvUsers.Items.Count.ToString() + " user(s) found.";
         }
 
         private void ClearAll()
         {
             // Resets the status labels and the list before a new source is loaded, so counts from
             // the previous view never remain.
-            ZGlIo.Visibility = Visibility.Collapsed;
-            um.Visibility = Visibility.Collapsed;
-            k3hrq.Visibility = Visibility.Collapsed;
-            ud.Visibility = Visibility.Visible;
-            MYQIOZ.Visibility = Visibility.Visible;
-            vywucZ.IsEnabled = true;
+            lblSelectedCount.Visibility = Visibility.Collapsed;
+            txtNoUsersFound.Visibility = Visibility.Collapsed;
+            lblFoundCount.Visibility = Visibility.Collapsed;
+            lblLastSyncCaption.Visibility = Visibility.Visible;
+            lblLastSync.Visibility = Visibility.Visible;
+            listUserTypes.IsEnabled = true;
 
             //Clear Collection and ListBox
-            FptNH.ItemsSource = null; UserCollection.Clear();
-            k3hrq.Visibility = Visibility.Collapsed;
-            uf.IsEnabled = false;
+            lvUsers.ItemsSource = null; UserCollection.Clear();
+            lblFoundCount.Visibility = Visibility.Collapsed;
+            btnApply.IsEnabled = false;
 
             // The handler is detached while the box is unchecked in code, so chkUfolders_Unchecked
             // does not run as if the operator had cleared it. It is reattached right after.
-            NmbxF.Unchecked -= chkUfolders_Unchecked;
-            NmbxF.IsChecked = false;
-            NmbxF.Unchecked += chkUfolders_Unchecked;
+            chkSelectAll.Unchecked -= chkUfolders_Unchecked;
+            chkSelectAll.IsChecked = false;
+            chkSelectAll.Unchecked += chkUfolders_Unchecked;
         }
 
         /// <summary>
@@ -210,7 +210,7 @@ namespace MailboxPermission {
                 //Clear the previous user selection
                 this.ClearAll();
                 // This runs right after ClearAll has detached the ItemsSource.
-                k3hrq.Content = FptNH.Items.Count.ToString() + " user(s) found.";
+                lblFoundCount.Content = lvUsers.Items.Count.ToString() + " user(s) found.";
                 UserPickerWindow.cacheTableName = "Cache_Admin1_RoleMembers";
                 RefreshAdminRoleUsers = true;
                 SelectedListBoxItem = "Admin Role Users";
@@ -244,7 +244,7 @@ namespace MailboxPermission {
                 this.InitializeProcessStatus();
                 // Source buttons stay disabled while the group dialog is open and the members
                 // load. Finishworking or ClearAll enable them again.
-                vywucZ.IsEnabled = false;
+                listUserTypes.IsEnabled = false;
                 RefreshGroupUsers = true;
                 SelectedListBoxItem = "Group Users";
                 //Select the group in the group selection dialog
@@ -260,7 +260,7 @@ namespace MailboxPermission {
                 groupselectiondialog.ShowDialog();
                 //if the accepts the dialog box goes for finding users selected group
                 RefreshGroupUsers = true;
-                uf.IsEnabled = true;
+                btnApply.IsEnabled = true;
                 // A fresh table is made every time. If no groups were chosen it stays empty, and
                 // the no-users note is shown below.
                 sourceRows = new DataTable();
@@ -300,12 +300,12 @@ namespace MailboxPermission {
 
                 this.Dispatcher.Invoke(new System.Action(() =>
                 {
-                    FptNH.ItemsSource = null;
+                    lvUsers.ItemsSource = null;
                 }));
 
                 if (sourceRows.Rows.Count > 0)
                 {
-                    um.Visibility = Visibility.Collapsed;
+                    txtNoUsersFound.Visibility = Visibility.Collapsed;
 
                     List<ListviewCol> Listviewcollection = new List<ListviewCol>();
                     List<string> members = new List<string>();
@@ -351,30 +351,30 @@ namespace MailboxPermission {
                     //Assign the listsource to the listview
                     this.Dispatcher.Invoke(new System.Action(() =>
                     {
-                        FptNH.ItemsSource = Listviewcollection;
+                        lvUsers.ItemsSource = Listviewcollection;
                     }));
 
                     //Update the UI
                     this.Dispatcher.Invoke(new System.Action(() =>
                     {
                         // This rewrites the labels that ClearAll and the status setup changed.
-                        MYQIOZ.Content = lastFetchTime.ToString();
-                        ff2ZC.IsEnabled = true;
-                        NmbxF.IsEnabled = true;
-                        AmSZo.IsEnabled = true;
-                        ZGlIo.Visibility = Visibility.Visible;
-                        k3hrq.Visibility = Visibility.Visible;
-                        uo.Visibility = Visibility.Hidden;
+                        lblLastSync.Content = lastFetchTime.ToString();
+                        btnExport.IsEnabled = true;
+                        chkSelectAll.IsEnabled = true;
+                        btnOK.IsEnabled = true;
+                        lblSelectedCount.Visibility = Visibility.Visible;
+                        lblFoundCount.Visibility = Visibility.Visible;
+                        pbLoading.Visibility = Visibility.Hidden;
                         // The selected count comes from UserCollection, which ClearAll emptied, so
                         // it is 0 for a fresh group load.
-                        ZGlIo.Content = string.Format("{0} user(s) selected.", UserCollection.Count);
-                        k3hrq.Content = FptNH.Items.Count.ToString() + " user(s) found.";
+                        lblSelectedCount.Content = string.Format("{0} user(s) selected.", UserCollection.Count);
+                        lblFoundCount.Content = lvUsers.Items.Count.ToString() + " user(s) found.";
                     }));
                 }
                 else
                 {
-                    um.Visibility = Visibility.Visible;
-                    um.BringIntoView();
+                    txtNoUsersFound.Visibility = Visibility.Visible;
+                    txtNoUsersFound.BringIntoView();
                 }
             }
             catch (Exception ex)
@@ -424,13 +424,13 @@ namespace MailboxPermission {
                 this.ClearAll();
 
                 //Initialize global variables
-                k3hrq.Visibility = Visibility.Collapsed;
+                lblFoundCount.Visibility = Visibility.Collapsed;
                 // Status areas stay hidden until attributes are chosen. They are shown again only
                 // when a filter exists.
-                ud.Visibility = Visibility.Hidden;
-                MYQIOZ.Visibility = Visibility.Hidden;
+                lblLastSyncCaption.Visibility = Visibility.Hidden;
+                lblLastSync.Visibility = Visibility.Hidden;
                 SelectedListBoxItem = "User Attributes";
-                vywucZ.IsEnabled = false;
+                listUserTypes.IsEnabled = false;
                 attributeDialog = new UserAttributesDialog();
 
                 // Organization licenses are fetched only when none are loaded yet. The combo box
@@ -484,19 +484,19 @@ namespace MailboxPermission {
                 {
                     // The list is detached before filtering, so the old rows never show under the
                     // new filter.
-                    FptNH.ItemsSource = null;
+                    lvUsers.ItemsSource = null;
                 }));
                 // The attribute filter runs only when the dialog returned at least one mapping.
                 // Otherwise the no-users note is shown.
                 if (UserAttributesDialog.itemmappingList != null && UserAttributesDialog.itemmappingList.mappingDetails.Count > 0)
                 {
                     bool fetchusers = false;
-                    um.Visibility = Visibility.Collapsed;
+                    txtNoUsersFound.Visibility = Visibility.Collapsed;
 
                     UserPickerWindow.cacheTableName = "Cache_UserAttributeMailbox";
                     this.InitializeProcessStatus();
-                    ud.Visibility = Visibility.Visible;
-                    MYQIOZ.Visibility = Visibility.Visible;
+                    lblLastSyncCaption.Visibility = Visibility.Visible;
+                    lblLastSync.Visibility = Visibility.Visible;
 
                     // Rows kept from an earlier load are thrown away unless the shared refresh
                     // flag was already set. The flag is then set, so those rows survive later
@@ -535,8 +535,8 @@ namespace MailboxPermission {
                     this.Dispatcher.Invoke(new System.Action(() =>
                     {
                         this.Finishworking();
-                        um.Visibility = Visibility.Visible;
-                        um.BringIntoView();
+                        txtNoUsersFound.Visibility = Visibility.Visible;
+                        txtNoUsersFound.BringIntoView();
                     }));
                 }
             }
@@ -970,8 +970,8 @@ namespace MailboxPermission {
 
                 this.Dispatcher.Invoke(new System.Action(() =>
                 {
-                    Listviewcollection.AddRange(FptNH.Items.Cast<ListviewCol>());
-                    FptNH.ItemsSource = null;
+                    Listviewcollection.AddRange(lvUsers.Items.Cast<ListviewCol>());
+                    lvUsers.ItemsSource = null;
                 }));
 
                 //Get SMTP Addresses in local list for faster seek
@@ -996,7 +996,7 @@ namespace MailboxPermission {
                             ObjCount++;
                         }
                     }
-                    FptNH.ItemsSource = Listviewcollection;
+                    lvUsers.ItemsSource = Listviewcollection;
                 }));
             }
             catch (Exception ex)
@@ -1037,7 +1037,7 @@ namespace MailboxPermission {
             CheckBox chkBox = sender as CheckBox;
             string Tagval = chkBox.Tag.ToString();
             // Only rows that are both ticked and carry this Tag are added.
-            var mycolloection = from ListviewCol obj in FptNH.Items where (obj.colItem == true) && (obj.MBTag == Tagval) select obj;
+            var mycolloection = from ListviewCol obj in lvUsers.Items where (obj.colItem == true) && (obj.MBTag == Tagval) select obj;
             if (mycolloection.ToList().Count > 0)
             {
                 foreach (var selectedItems in mycolloection.ToList())
@@ -1049,17 +1049,17 @@ namespace MailboxPermission {
             }
 
             //Check Whether All Users are being Checked then Check the Check Small box (Main Checkbox)
-            if (FptNH.Items.Count == UserCollection.ToList().Count)
+            if (lvUsers.Items.Count == UserCollection.ToList().Count)
             {
                 //Since Unchecking and checking the checkbox alsoo invokes the unchecjing and checking event
                 //we need to uncheck and check the checkbox programatically before check being checked
-                NmbxF.Checked -= chkUfolders_Checked;
-                NmbxF.IsChecked = true;
-                NmbxF.Checked += chkUfolders_Checked;
+                chkSelectAll.Checked -= chkUfolders_Checked;
+                chkSelectAll.IsChecked = true;
+                chkSelectAll.Checked += chkUfolders_Checked;
             }
 
             //Update Status Bar
-            ZGlIo.Content = string.Format("{0} user(s) selected.", UserCollection.Count);
+            lblSelectedCount.Content = string.Format("{0} user(s) selected.", UserCollection.Count);
         }
 
         /// <summary>
@@ -1073,7 +1073,7 @@ namespace MailboxPermission {
             string Tagval = chkBox.Tag.ToString();
             // The query also requires colItem == false, so an untick removes users only if their
             // row no longer counts as ticked.
-            var mycolloection = from ListviewCol obj in FptNH.Items where (obj.colItem == false) && (obj.MBTag == Tagval) select obj;
+            var mycolloection = from ListviewCol obj in lvUsers.Items where (obj.colItem == false) && (obj.MBTag == Tagval) select obj;
             if (mycolloection.ToList().Count > 0)
             {
                 foreach (var selectedItems in mycolloection.ToList())
@@ -1085,15 +1085,15 @@ namespace MailboxPermission {
 
             // Any shortfall from the full list unchecks the header box, with its handler detached
             // so unchecking it does not clear the other selections.
-            if (FptNH.Items.Count != UserCollection.ToList().Count)
+            if (lvUsers.Items.Count != UserCollection.ToList().Count)
             {
-                NmbxF.Unchecked -= chkUfolders_Unchecked;
-                NmbxF.IsChecked = false;
-                NmbxF.Unchecked += chkUfolders_Unchecked;
+                chkSelectAll.Unchecked -= chkUfolders_Unchecked;
+                chkSelectAll.IsChecked = false;
+                chkSelectAll.Unchecked += chkUfolders_Unchecked;
             }
             // The selected count always reflects UserCollection, including users kept from earlier
             // views.
-            ZGlIo.Content = string.Format("{0} user(s) selected.", UserCollection.Count);
+            lblSelectedCount.Content = string.Format("{0} user(s) selected.", UserCollection.Count);
 
         }
 

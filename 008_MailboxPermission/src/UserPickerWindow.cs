@@ -354,7 +354,7 @@ namespace MailboxPermission
                     // changing the list.
                     this.Dispatcher.Invoke((System.Action)(() =>
                     {
-                        um.Visibility = System.Windows.Visibility.Visible;
+                        txtNoUsersFound.Visibility = System.Windows.Visibility.Visible;
                     }));
                 }
             }

@@ -64,17 +64,17 @@ namespace MailboxPermission
         private void btnApply_Click(object sender, RoutedEventArgs e)
         {
             resetAllVariable();
-            k3hrq.Content = string.Format("{0} user(s) found.", FptNH.Items.Count);
+            lblFoundCount.Content = string.Format("{0} user(s) found.", lvUsers.Items.Count);
         }
         private void resetAllVariable()
         {
-            ff2ZC.IsEnabled = false;
-            NmbxF.IsEnabled = false;
-            uf.IsEnabled = false;
-            k3hrq.Visibility = Visibility.Collapsed;
+            btnExport.IsEnabled = false;
+            chkSelectAll.IsEnabled = false;
+            btnApply.IsEnabled = false;
+            lblFoundCount.Visibility = Visibility.Collapsed;
             lbStatus.Visibility = Visibility.Collapsed;
-            uo.Visibility = Visibility.Collapsed;
-            up.Visibility = Visibility.Collapsed;
+            pbLoading.Visibility = Visibility.Collapsed;
+            lblLoadingStatus.Visibility = Visibility.Collapsed;
             GroupSelectionDialog.SelectedGroupColl = null;
             UserAttributesDialog.itemmappingList = null;
             RefreshAllUsers = false;
@@ -154,7 +154,7 @@ namespace MailboxPermission
         {
             try
             {
-                foreach (ListBoxItem item in vywucZ.Items)
+                foreach (ListBoxItem item in listUserTypes.Items)
                 {
                     item.IsSelected = false;
                 }
@@ -622,7 +622,7 @@ namespace MailboxPermission
                 // Dispatcher.Invoke lets this method be called from a background worker; the label
                 // shows whatever CurrentDateTime ended up as, including the window-creation time
                 // when no date could be read.
-                this.Dispatcher.Invoke(new Action(() => MYQIOZ.Content = CurrentDateTime.ToString()));
+                this.Dispatcher.Invoke(new Action(() => lblLastSync.Content = CurrentDateTime.ToString()));
             }
             catch (Exception ex)
             {
