@@ -88,7 +88,7 @@ namespace MailboxPermission
         }
 
         /// <summary>The filtered users being listed, bound once all are added.</summary>
-        class cm
+        class FilteredUserList
         {
             public UserPickerWindow app;
             public List<ListviewCol> Listviewcollection;
@@ -104,15 +104,15 @@ namespace MailboxPermission
         }
 
         /// <summary>One filtered user, added to the list on the window's thread.</summary>
-        class cl
+        class FilteredUserItem
         {
-            public cm apn;
+            public FilteredUserList owner;
             public bool lstItem;
             public string DisplayName, EmailAddr, lstDistName, lstAlias, lstIdentity, lstAccountType, lstColor;
 
-            public void apo()
+            public void AddUserToListview()
             {
-                apn.Listviewcollection.Add(new ListviewCol { lstItem = lstItem, lstName = DisplayName, lstEmailAddr = EmailAddr, lstDistName = lstDistName, lstAlias = lstAlias, lstIdentity = lstIdentity, lstAccountType = lstAccountType, lstColor = lstColor });
+                owner.Listviewcollection.Add(new ListviewCol { lstItem = lstItem, lstName = DisplayName, lstEmailAddr = EmailAddr, lstDistName = lstDistName, lstAlias = lstAlias, lstIdentity = lstIdentity, lstAccountType = lstAccountType, lstColor = lstColor });
             }
         }
 

@@ -311,7 +311,7 @@ namespace MailboxPermission
             {
                 if (filteredUsers.Count > 0)
                 {
-                    MailboxPermission.UserPickerWindow.cm inputParameters = new MailboxPermission.UserPickerWindow.cm();
+                    MailboxPermission.UserPickerWindow.FilteredUserList inputParameters = new MailboxPermission.UserPickerWindow.FilteredUserList();
                     inputParameters.app = this;
                     inputParameters.Listviewcollection = new System.Collections.Generic.List<IxneVio.ListviewCol>();
                     System.Collections.Generic.List<string> distributionEmailAddress = new System.Collections.Generic.List<string>();
@@ -319,8 +319,8 @@ namespace MailboxPermission
                     {
                         try
                         {
-                            MailboxPermission.UserPickerWindow.cl parameters = new MailboxPermission.UserPickerWindow.cl();
-                            parameters.apn = inputParameters;
+                            MailboxPermission.UserPickerWindow.FilteredUserItem parameters = new MailboxPermission.UserPickerWindow.FilteredUserItem();
+                            parameters.owner = inputParameters;
                             parameters.lstItem = false;
                             parameters.DisplayName = user.DisplayName.ToString();
                             parameters.EmailAddr = user.EmailAddress.ToString();
@@ -337,7 +337,7 @@ namespace MailboxPermission
                                 distributionEmailAddress.Add(parameters.EmailAddr);
                                 // Each item is added on the UI thread, because this method can be
                                 // called from a thread that does not own the window.
-                                this.Dispatcher.Invoke((System.Action)(parameters.apo));
+                                this.Dispatcher.Invoke((System.Action)(parameters.AddUserToListview));
                             }
                         }
                         catch (System.Exception ex)
