@@ -195,9 +195,9 @@ namespace MailboxPermission
                                     {
                                         userAdminGraph.Add(userInfoItem);
                                     }
-                                    catch (Exception fx)
+                                    catch (Exception ex)
                                     {
-                                        ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetLicenseInfoUsers", fx.Message);
+                                        ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GetLicenseInfoUsers", ex.Message);
                                     }
                                 }
 
@@ -609,9 +609,9 @@ namespace MailboxPermission
                             powershell = null;
                             creds = null;
                         }
-                        catch (Exception xz)
+                        catch (Exception ex)
                         {
-                            ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", xz.Message);
+                            ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", ex.Message);
                         }
                     }
                 }
@@ -695,9 +695,9 @@ namespace MailboxPermission
                     }));
                 }
             }
-            catch (Exception xrx)
+            catch (Exception ex)
             {
-                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", xrx.Message);
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateData()", ex.Message);
             }
         }
 
@@ -904,9 +904,9 @@ namespace MailboxPermission
                                 // skipped.
                                 userValuePair.Add(id, text);
                             }
-                            catch (Exception dsx)
+                            catch (Exception ex)
                             {
-                                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateAdminRoleData()", dsx.Message);
+                                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateAdminRoleData()", ex.Message);
                             }
 
                         }
