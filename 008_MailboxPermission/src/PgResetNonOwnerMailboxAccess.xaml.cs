@@ -29,7 +29,7 @@ namespace MailboxPermission
 {
     public partial class PgResetNonOwnerMailboxAccess : Page
     {
-        private const String pn = "ResetMailboxAccess";
+        private const String ModuleName = "ResetMailboxAccess";
 
         #region Variables
 
@@ -162,15 +162,15 @@ namespace MailboxPermission
         {
             try
             {
-                var pn = e.ProcessName;
-                if (pn == "Mailbox")
+                var processName = e.ProcessName;
+                if (processName == "Mailbox")
                 {
                     UpdateListViewMailboxes();
                 }
             }
-            catch (Exception ve)
+            catch (Exception ex)
             {
-                ActiveErrorLogWriter.WriteToLog("ResetMailboxAccess", "objStatusUpdater_ProcessStart", ve.Message);
+                ActiveErrorLogWriter.WriteToLog("ResetMailboxAccess", "objStatusUpdater_ProcessStart", ex.Message);
             }
         }
         /// <summary>
