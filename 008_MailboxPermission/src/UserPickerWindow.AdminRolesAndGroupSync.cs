@@ -34,14 +34,14 @@ namespace MailboxPermission {
                             string GraphToken = Common.GetAuthResult();
                             var httpClient = new HttpClient();
                             httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + GraphToken);
-                            string gp = string.Format(Valuestore.AzureResourceUrl + "/beta/privilegedroles/{0}/assignments", UserID);
+                            string requestUrl = string.Format(Valuestore.AzureResourceUrl + "/beta/privilegedroles/{0}/assignments", UserID);
                            
                             GraphProperties.RootObject dBRooter = new GraphProperties.RootObject();
                             do {
                                 if (!string.IsNullOrEmpty(dBRooter.nextPage)) {
-                                    gp = dBRooter.nextPage;
+                                    requestUrl = dBRooter.nextPage;
                                 }
-                                HttpResponseMessage response = httpClient.GetAsync(gp, HttpCompletionOption.ResponseContentRead).Result;
+                                HttpResponseMessage response = httpClient.GetAsync(requestUrl, HttpCompletionOption.ResponseContentRead).Result;
                                 // The body is HTML-decoded before parsing, so entity-encoded
                                 // characters in names reach the JSON parser as plain characters.
                                 var result = HttpUtility.HtmlDecode(response.Content.ReadAsStringAsync().Result);
@@ -132,14 +132,14 @@ namespace MailboxPermission {
                                 string GraphToken = Common.GetAuthResult();
                                 var httpClient = new HttpClient();
                                 httpClient.DefaultRequestHeaders.Add("Authorization", "Bearer " + GraphToken);
-                                string gp = string.Format(Valuestore.AzureResourceUrl + "/v1.0/users/{0}", UserID);
+                                string requestUrl = string.Format(Valuestore.AzureResourceUrl + "/v1.0/users/{0}", UserID);
                                
                                 GraphProperties.RootObject dBRooter = new GraphProperties.RootObject();
                                 do {
                                     if (!string.IsNullOrEmpty(dBRooter.nextPage)) {
-                                        gp = dBRooter.nextPage;
+                                        requestUrl = dBRooter.nextPage;
                                     }
-                                    HttpResponseMessage response = httpClient.GetAsync(gp, HttpCompletionOption.ResponseContentRead).Result;
+                                    HttpResponseMessage response = httpClient.GetAsync(requestUrl, HttpCompletionOption.ResponseContentRead).Result;
                                     var result = response.Content.ReadAsStringAsync().Result;
                                     try {
                                         if (!response.IsSuccessStatusCode) {
@@ -374,8 +374,8 @@ namespace MailboxPermission {
         /// </summary>
         private void SyncGroups(string who, string scope, string wss, WSManConnectionInfo connectionInfo, ref DataTable dtData, Runspace myRun) {
             try {
-                DateTime dmw = DateTime.Now;
-                PowerShell @in = null;
+                DateTime runTime = DateTime.Now;
+                PowerShell shell = null;
                 // Shows the indeterminate progress bar on the UI thread while the shell calls run.
                 this.Dispatcher.Invoke(new Action(() => {
                     pbLoading.Visibility = Visibility.Visible;
@@ -396,28 +396,28 @@ namespace MailboxPermission {
                 dtData.Columns.Add("Context Login");
                 try {
                     try {
-                        @in = PowerShell.Create().AddCommand("Get-DistributionGroup");
+                        shell = PowerShell.Create().AddCommand("Get-DistributionGroup");
                         // ResultSize "unlimited" returns all groups instead of the cmdlet's
                         // default limit.
-                        @in.AddParameter("-ResultSize", "unlimited");
-                        @in.Runspace = myRun;
-                        Collection<PSObject> result1 = @in.Invoke();
+                        shell.AddParameter("-ResultSize", "unlimited");
+                        shell.Runspace = myRun;
+                        Collection<PSObject> result1 = shell.Invoke();
                         if (result1 != null && result1.Count > 0) {
-                            foreach (var rrw in result1) {
+                            foreach (var group in result1) {
                                 DataRow dr = dtData.NewRow();
-                                dr["Display Name"] = rrw.Properties["DisplayName"].Value.ToString();
-                                dr["E-mail Address"] = rrw.Properties["primarysmtpaddress"].Value.ToString();
-                                dr["Distinguished Name"] = rrw.Properties["DistinguishedName"].Value.ToString();
-                                dr["Alias"] = rrw.Properties["Alias"].Value.ToString();
-                                dr["Identity"] = rrw.Properties["Identity"].Value.ToString();
+                                dr["Display Name"] = group.Properties["DisplayName"].Value.ToString();
+                                dr["E-mail Address"] = group.Properties["primarysmtpaddress"].Value.ToString();
+                                dr["Distinguished Name"] = group.Properties["DistinguishedName"].Value.ToString();
+                                dr["Alias"] = group.Properties["Alias"].Value.ToString();
+                                dr["Identity"] = group.Properties["Identity"].Value.ToString();
                                 // Group rows are marked "group" in ObjectType. Member rows store
                                 // their parent group's Identity in this column instead.
                                 dr["ObjectType"] = "group";
-                                dr["Recipient Type"] = rrw.Properties["RecipientType"].Value.ToString();
-                                dr["Created Date"] = rrw.Properties["WhenCreated"].Value;
-                                dr["Modified Date"] = rrw.Properties["WhenChanged"].Value;
+                                dr["Recipient Type"] = group.Properties["RecipientType"].Value.ToString();
+                                dr["Created Date"] = group.Properties["WhenCreated"].Value;
+                                dr["Modified Date"] = group.Properties["WhenChanged"].Value;
                                 dr["Session Index"] = SessionID + 1;
-                                dr["Current Date"] = convertvaluetodbtype(dmw.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+                                dr["Current Date"] = convertvaluetodbtype(runTime.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                                 // Records the Windows account that ran the collection.
                                 dr["Context Login"] = Environment.UserDomainName + "\\" + Environment.UserName;
                                 dtData.Rows.Add(dr);
@@ -425,7 +425,7 @@ namespace MailboxPermission {
                                 // Members are fetched while the loop is still running, before the
                                 // finally block disposes the runspace. Moving this call after the
                                 // loop would run it against a disposed runspace when MFA is off.
-                                executeMailMsg(rrw.Properties["Identity"].Value.ToString(), wss, connectionInfo, myRun);
+                                executeMailMsg(group.Properties["Identity"].Value.ToString(), wss, connectionInfo, myRun);
                             }
                         }
                     }
@@ -440,8 +440,8 @@ namespace MailboxPermission {
                             myRun.Close();
                             myRun = null;
                         }
-                        @in.Dispose();
-                        @in = null;
+                        shell.Dispose();
+                        shell = null;
                     }
                     if (dtData.Rows.Count > 0) {
                         // The table name is set only after all groups are enumerated. The member
@@ -566,7 +566,7 @@ namespace MailboxPermission {
                             }
                         }
                         // Unlike the other writers, this path does not reload sourceRows after inserting.
-                        lastFetchTime = dmw;
+                        lastFetchTime = runTime;
 
                     }
                 }
@@ -601,9 +601,9 @@ namespace MailboxPermission {
                 int indexes1 = SessionID;
                 PrepareSession();
                 SessionID = indexes1;
-                DateTime dmw;
+                DateTime runTime;
 
-                dmw = DateTime.Now;
+                runTime = DateTime.Now;
                 DataTable dtData = new DataTable();
                 dtData.Columns.Add("Display Name");
                 dtData.Columns.Add("E-mail Address");
@@ -624,21 +624,21 @@ namespace MailboxPermission {
                     run.Runspace = myRun;
                     Collection<PSObject> result1 = run.Invoke();
                     if (result1 != null && result1.Count > 0) {
-                        foreach (PSObject rrw in result1) {
+                        foreach (PSObject member in result1) {
                             DataRow dr = dtData.NewRow();
-                            dr["Display Name"] = rrw.Properties["DisplayName"].Value.ToString();
-                            string email = rrw.Properties["primarysmtpaddress"].Value.ToString();
+                            dr["Display Name"] = member.Properties["DisplayName"].Value.ToString();
+                            string email = member.Properties["primarysmtpaddress"].Value.ToString();
                             // A member with no primary SMTP address falls back to its
                             // WindowsLiveId.
                             if (!string.IsNullOrEmpty(email)) {
                                 dr["E-mail Address"] = email;
                             }
                             else {
-                                dr["E-mail Address"] = rrw.Properties["WindowsLiveId"].Value.ToString();
+                                dr["E-mail Address"] = member.Properties["WindowsLiveId"].Value.ToString();
                             }
-                            dr["Distinguished Name"] = rrw.Properties["DistinguishedName"].Value.ToString();
-                            dr["Alias"] = rrw.Properties["Alias"].Value.ToString();
-                            dr["Identity"] = rrw.Properties["Identity"].Value.ToString();
+                            dr["Distinguished Name"] = member.Properties["DistinguishedName"].Value.ToString();
+                            dr["Alias"] = member.Properties["Alias"].Value.ToString();
+                            dr["Identity"] = member.Properties["Identity"].Value.ToString();
                             // ObjectType holds the parent group's Identity, which links each
                             // member row to its group.
                             dr["ObjectType"] = Identity;
@@ -647,10 +647,10 @@ namespace MailboxPermission {
                             dr["Recipient Type"] = "";
                             // Converts using the current culture, whereas Current Date is
                             // formatted with the invariant culture.
-                            dr["Created Date"] = Convert.ToDateTime(rrw.Properties["WhenCreated"].Value, CultureInfo.CurrentCulture);
-                            dr["Modified Date"] = Convert.ToDateTime(rrw.Properties["WhenChanged"].Value, CultureInfo.CurrentCulture);
+                            dr["Created Date"] = Convert.ToDateTime(member.Properties["WhenCreated"].Value, CultureInfo.CurrentCulture);
+                            dr["Modified Date"] = Convert.ToDateTime(member.Properties["WhenChanged"].Value, CultureInfo.CurrentCulture);
                             dr["Session Index"] = SessionID + 1;
-                            dr["Current Date"] = convertvaluetodbtype(dmw.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
+                            dr["Current Date"] = convertvaluetodbtype(runTime.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture), "System.DateTime");
                             dr["Context Login"] = Environment.UserDomainName + "\\" + Environment.UserName;
                             dtData.Rows.Add(dr);
                             dtData.AcceptChanges();
@@ -783,7 +783,7 @@ namespace MailboxPermission {
                     }
                     // lastFetchTime moves to this call's timestamp, so after SyncGroups it reflects the
                     // last group processed.
-                    lastFetchTime = dmw;
+                    lastFetchTime = runTime;
                 }
             }
             catch (Exception ex) {
