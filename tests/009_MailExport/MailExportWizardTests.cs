@@ -116,13 +116,13 @@ namespace Tests.MailExport
         {
             using (frmMailExport wizard = new frmMailExport("", "messagefolders"))
             {
-                Field<TextBox>(wizard, "pv").Text = "Alex mail";
-                Field<RadioButton>(wizard, "un").Checked = true;
-                Field<ListView>(wizard, "we").Items.Add(new ListViewItem(new[] { "Alex Wilber", "alexw@contoso.example", "USER" }));
+                Field<TextBox>(wizard, "txtTaskName").Text = "Alex mail";
+                Field<RadioButton>(wizard, "rdoSpecificMailboxes").Checked = true;
+                Field<ListView>(wizard, "lvRecipients").Items.Add(new ListViewItem(new[] { "Alex Wilber", "alexw@contoso.example", "USER" }));
                 CheckedListBox types = Field<CheckedListBox>(wizard, "folderTypes");
                 types.SetItemChecked(types.Items.IndexOf("inbox"), true);
                 types.SetItemChecked(types.Items.IndexOf("sentitems"), true);
-                Field<TextBox>(wizard, "opC3AZ").Text = output;
+                Field<TextBox>(wizard, "txtExportLocation").Text = output;
                 // Finish: the task is saved and its runner started (not beside the test program: the start fails and is logged).
                 typeof(frmMailExport).GetMethod("finish_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(wizard, new object[] { null, EventArgs.Empty });
             }
@@ -142,16 +142,16 @@ namespace Tests.MailExport
         {
             using (frmMailImport wizard = new frmMailImport("", "importmsgfolders"))
             {
-                Field<TextBox>(wizard, "abd").Text = "Alex to Megan";
-                Field<RadioButton>(wizard, "abm").Checked = true;
-                Field<ListView>(wizard, "acy").Items.Add(new ListViewItem(new[] { "Alex Wilber", "alexw@contoso.example", "USER" }));
+                Field<TextBox>(wizard, "txtTaskName").Text = "Alex to Megan";
+                Field<RadioButton>(wizard, "rdoSpecificMailboxes").Checked = true;
+                Field<ListView>(wizard, "lvSourceMailboxes").Items.Add(new ListViewItem(new[] { "Alex Wilber", "alexw@contoso.example", "USER" }));
                 CheckedListBox types = Field<CheckedListBox>(wizard, "folderTypes");
                 types.SetItemChecked(types.Items.IndexOf("inbox"), true);
                 types.SetItemChecked(types.Items.IndexOf("sentitems"), true);
-                ListView targets = Field<ListView>(wizard, "adp");
+                ListView targets = Field<ListView>(wizard, "lvTargetMailbox");
                 IntPtr handle = targets.Handle;
                 targets.Items.Add(new ListViewItem(new[] { "Megan Bowen", "meganb@contoso.example" })).Selected = true;
-                Field<TextBox>(wizard, "adl").Text = "<Source Mailbox Address>_<Folder Name>";
+                Field<TextBox>(wizard, "txtTargetFolder").Text = "<Source Mailbox Address>_<Folder Name>";
                 typeof(frmMailImport).GetMethod("finish_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(wizard, new object[] { null, EventArgs.Empty });
             }
 
@@ -170,11 +170,11 @@ namespace Tests.MailExport
             using (FrmNewExportToPst wizard = new FrmNewExportToPst("", "messagefolders"))
             {
                 Field<TextBox>(wizard, "txtTaskName").Text = "Alex PST";
-                Field<RadioButton>(wizard, "aiy").Checked = true;
-                Field<ListView>(wizard, "akk").Items.Add(new ListViewItem(new[] { "Alex Wilber", "alexw@contoso.example", "USER" }));
-                Field<CheckBox>(wizard, "ajc").Checked = true;
-                Field<CheckBox>(wizard, "ajd").Checked = true;
-                Field<TextBox>(wizard, "opC3AZ").Text = output;
+                Field<RadioButton>(wizard, "radTaskFilterUsers").Checked = true;
+                Field<ListView>(wizard, "lstFilteredUsers").Items.Add(new ListViewItem(new[] { "Alex Wilber", "alexw@contoso.example", "USER" }));
+                Field<CheckBox>(wizard, "chkInbox").Checked = true;
+                Field<CheckBox>(wizard, "chkSentItems").Checked = true;
+                Field<TextBox>(wizard, "txtExportLocation").Text = output;
                 typeof(FrmNewExportToPst).GetMethod("finish_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(wizard, new object[] { null, EventArgs.Empty });
             }
 
