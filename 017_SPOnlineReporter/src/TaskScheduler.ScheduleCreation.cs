@@ -766,7 +766,7 @@ namespace SPOnlineReporter
                     // including one for an unknown profile, is logged.
                     System.Net.NetworkCredential credential = (System.Net.NetworkCredential)profileOperations.GetNetworkCredential(drpPublishUsername.Text);
                     drpPublishUsername.Text = credential.UserName;
-                    drpPublishCredentialType.Text = credential.Password;
+                    txtPublishPassword.Text = credential.Password;
                 }
             }
             catch (Exception ex)

@@ -64,6 +64,32 @@ namespace Tests.SPOnlineReporter
         }
 
         [Fact]
+        public void PublishUserChoiceFillsThePasswordAndKeepsTheCredentialType()
+        {
+            string store = Path.Combine(testTenant.Dir, "credentials");
+            Directory.CreateDirectory(store);
+            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", store);
+            try
+            {
+                new ProfileManager().AddProfile("publisher@contoso.example", "Publish-456");
+                using (var wizard = new TaskScheduler("https://contoso.sharepoint.com", "admin@contoso.example", "pw", 0, false, "", "SP"))
+                {
+                    ComboBox credentialType = Field<ComboBox>(wizard, "drpPublishCredentialType");
+                    credentialType.SelectedItem = "StoredCredentials";
+                    ComboBox users = Field<ComboBox>(wizard, "drpPublishUsername");
+                    users.Items.Add("publisher@contoso.example");
+                    users.SelectedIndex = 0;
+                    Assert.Equal("StoredCredentials", credentialType.Text);
+                    Assert.Equal("Publish-456", Field<TextBox>(wizard, "txtPublishPassword").Text);
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
+            }
+        }
+
+        [Fact]
         public void ScheduledOneDriveReportStartsTheSharePointRunnerWithItsUsers()
         {
             TaskScheduler.OneDriveUserColl = new Dictionary<string, string[]>
