@@ -585,8 +585,8 @@ namespace IxneVio
                     {
                         if ((cert.Subject == cert.Issuer) && (status.Status == X509ChainStatusFlags.UntrustedRoot))
                         {
-                            // Self-signed certificates with an untrusted root are valid. 
-                            continue;
+                            // Self-signed certificates with an untrusted root are not trusted.
+                            return false;
                         }
                         else
                         {
@@ -600,9 +600,8 @@ namespace IxneVio
                     }
                 }
 
-                // When processing reaches this line, the only errors in the certificate chain are 
-                // untrusted root errors for self-signed certificates. These certificates are valid
-                // for default Exchange server installations, so return true.
+                // When processing reaches this line, no errors were reported in the certificate chain,
+                // so return true.
                 return true;
             }
             else
