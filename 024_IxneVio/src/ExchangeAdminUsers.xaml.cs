@@ -1463,11 +1463,11 @@ namespace IxneVio
                 {
                     foreach (System.Security.Cryptography.X509Certificates.X509ChainStatus status in chain.ChainStatus)
                     {
-                        // Self-signed certificates with an untrusted root are valid.
+                        // Self-signed certificates with an untrusted root are not trusted.
                         if ((certificate.Subject == certificate.Issuer) &&
                             (status.Status == X509ChainStatusFlags.UntrustedRoot))
                         {
-                            continue;
+                            return false;
                         }
                         else
                         {
@@ -1480,9 +1480,8 @@ namespace IxneVio
                         }
                     }
                 }
-                // When processing reaches this line, the only errors in the certificate chain are 
-                // untrusted root errors for self-signed certificates. These certificates are valid
-                // for default Exchange server installations, so return true.
+                // When processing reaches this line, no errors were reported in the certificate chain,
+                // so return true.
                 return true;
             }
             else
