@@ -492,7 +492,8 @@ namespace IxneVio.Provision_Users
 
         #region Provision
         /// <summary>
-        /// Builds the directory user from row 0 of GenTabl and AddlnTabl. An empty table throws,
+        /// Builds the directory user from row 0 of GenTabl and AddlnTabl and the typed password
+        /// (strPWD; GenTabl, which goes to the report database, keeps none). An empty table throws,
         /// and the catch turns that into a false result. Returns true only when the add call
         /// completes.
         /// </summary>
@@ -517,7 +518,7 @@ namespace IxneVio.Provision_Users
 
                 newUser.PasswordProfile = new PasswordProfile
                 {
-                    Password = GenTabl.Rows[0]["Pass Code"].ToString(),
+                    Password = strPWD,
                     ForceChangePasswordNextLogin = isForceChange
                 };
                 // Optional fields are set only when non-empty, so blank values are left unset on

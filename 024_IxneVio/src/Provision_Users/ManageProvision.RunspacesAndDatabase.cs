@@ -358,7 +358,7 @@ namespace IxneVio.Provision_Users
                     drGeneral["Mail Address"] = strUserMailAddr;
                     drGeneral["Display Name"] = txtDisplay.Text.Trim();
                     drGeneral["Sign-In"] = rdSignAllowed.IsChecked == true ? "Allowed" : "Blocked";
-                    drGeneral["Pass Code"] = strPWD;
+                    drGeneral["Pass Code"] = string.Empty;
                     drGeneral["Change Status"] = ChkForceChangePassword.IsChecked.ToString();
                     drGeneral["Transfer Status"] = chkSendMail.IsChecked.ToString();
                     drGeneral["Transfer Mail"] = TxtEmailAddress.Text.Trim();
