@@ -138,7 +138,7 @@ namespace GroupPolicyReports
 
                         var connectInfo = new WSManConnectionInfo(false, SelectedDirectoryServer, intWinRMPort, "/wsman", schemaURI, credential);
                         objRunspace = RunspaceFactory.CreateRunspace(connectInfo);
-                        connectInfo.AuthenticationMechanism = AuthenticationMechanism.Basic;
+                        connectInfo.AuthenticationMechanism = AuthenticationMechanism.Negotiate;
 
                         objRunspace.Open();
 
@@ -304,7 +304,7 @@ namespace GroupPolicyReports
 
                         var connectInfo = new WSManConnectionInfo(false, SelectedDirectoryServer, intWinRMPort, "/wsman", schemaURI, credential);
                         objRunspace = RunspaceFactory.CreateRunspace(connectInfo);
-                        connectInfo.AuthenticationMechanism = AuthenticationMechanism.Basic;
+                        connectInfo.AuthenticationMechanism = AuthenticationMechanism.Negotiate;
 
                         objRunspace.Open();
 
