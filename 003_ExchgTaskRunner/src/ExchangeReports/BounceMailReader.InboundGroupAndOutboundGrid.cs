@@ -174,6 +174,8 @@ namespace ExchangeReports
                             else
                             {
                                 service.ImpersonatedUserId = null;
+                                if (!string.Equals(dGmember, UserName, StringComparison.OrdinalIgnoreCase))
+                                    continue;
                             }
                             ExtendedPropertyDefinition PidTagDistinguishedName = new ExtendedPropertyDefinition(0x66B5, MapiPropertyType.String);
                             PropertySet isetting = new PropertySet(BasePropertySet.FirstClassProperties);
