@@ -108,7 +108,7 @@ namespace ExchangeReports
                     try
                     {
                         // If impersonation is not possible, the service runs as the signed-in
-                        // account and reads that account's own Inbox.
+                        // account, so only that account's own Inbox is read; other users are skipped.
                         if (TryImpersonateUser(service, valuePair.Key))
                         {
                             service.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, valuePair.Key);
@@ -125,6 +125,8 @@ namespace ExchangeReports
                         else
                         {
                             service.ImpersonatedUserId = null;
+                            if (!string.Equals(valuePair.Key, UserName, StringComparison.OrdinalIgnoreCase))
+                                continue;
                         }
 
                         // Only one page of at most 1000 conversations is read, from offset 0 of
