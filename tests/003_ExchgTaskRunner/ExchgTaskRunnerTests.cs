@@ -153,6 +153,25 @@ namespace Tests.ExchgTaskRunner
         }
 
         [Fact]
+        public void ChartWorkbookInRenameModeIsWrittenUnderATimestampedNameBesideTheLastOne()
+        {
+            string export = Path.Combine(testTenant.Dir, "export");
+            Directory.CreateDirectory(export);
+            File.WriteAllText(Path.Combine(export, "Mail growth.xlsx"), "last run");
+            var table = new System.Data.DataTable();
+            foreach (string column in new[] { "Period", "Jan 2026", "Feb 2026" })
+                table.Columns.Add(column);
+            table.Rows.Add("Total Count", "3", "5");
+            Runner form = new Runner();
+            Private.Set(form, "reportDetails", new XmlDetails { ReportHeader = "Mail growth", ExportPath = Path.Combine(export, "Mail growth.xlsx"), OverwriteConditions = "rename" });
+
+            form.CreateExcelFileAndExportChart(table);
+
+            Assert.Equal("last run", File.ReadAllText(Path.Combine(export, "Mail growth.xlsx")));
+            Assert.Single(Directory.GetFiles(export, "Mail growth_*.xlsx"));
+        }
+
+        [Fact]
         public void ATaskOfACategoryTheRunnerDoesNotTakeRunsNothing()
         {
             string export = Path.Combine(testTenant.Dir, "matrix.csv");

@@ -479,7 +479,7 @@ namespace ExchgTaskRunner
         /// <summary>
         /// Resolves the export folder from settings.xml, falling back to the common documents
         /// folder, and creates it if needed. It then prepares the workbook name according to the
-        /// overwrite setting.
+        /// overwrite setting and writes the table and its chart there.
         /// </summary>
         public void CreateExcelFileAndExportChart(DataTable dttable)
         {
@@ -525,18 +525,20 @@ namespace ExchgTaskRunner
                 // The comparison ignores case, so "Rename" and "RENAME" both choose the
                 // timestamped name. A null setting throws, and the error is logged by the outer
                 // catch.
+                string fileName = string.Format("{0}\\{1}.xlsx", folderPath, reportDetails.ReportHeader);
                 if (reportDetails.OverwriteConditions.ToLower() == "rename")
                 {
                     // "hh" is a 12-hour clock with no AM/PM marker. For example, 14:05:09 on 3
                     // March 2024 formats as "2024-03-03-02-05-09".
-                    string.Format("{0}\\{1}_{2}.xlsx", folderPath, reportDetails.ReportHeader, DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss"));
+                    fileName = string.Format("{0}\\{1}_{2}.xlsx", folderPath, reportDetails.ReportHeader, DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss"));
                 }
                 else
                 {
                     // Any other overwrite setting deletes an existing workbook with the plain
                     // header name. File.Delete does not throw when that file is absent.
-                    File.Delete(string.Format("{0}\\{1}.xlsx", folderPath, reportDetails.ReportHeader));
+                    File.Delete(fileName);
                 }
+                CreateOpenXmlDocumentToExcelExport(dttable, fileName);
             }
             catch (Exception ex)
             {
