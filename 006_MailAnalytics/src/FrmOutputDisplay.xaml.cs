@@ -435,6 +435,19 @@ namespace Mail_Analytics
                             ErrorLog.ActiveErrorLogWriter.WriteToLog("FrmOutputDisplay", "FillAnalyticsGrid - Datatable", ex.Message);
                         }
                     }
+                    if (this.InvokeRequired)
+                    {
+                        this.Invoke(new MethodInvoker(
+                        delegate ()
+                        {
+                            dgvExchangeReports.ItemsSource = dtTable.DefaultView;
+                        }
+                        ));
+                    }
+                    else
+                    {
+                        dgvExchangeReports.ItemsSource = dtTable.DefaultView;
+                    }
                 }
                 else if (serverType == 1)
                 {
