@@ -525,10 +525,11 @@ namespace Mail_Analytics
                         }
                     }
 
-                    // The count and checkbox reset run on the UI thread because they touch window
-                    // state.
+                    // The binding, the count and the checkbox reset run on the UI thread because
+                    // they touch window state.
                     Dispatcher.Invoke(() =>
                     {
+                        lvwSelectedUsers.ItemsSource = Listviewcollection;
                         // Gets the total count of user
                         clntcnt = Listviewcollection.Count;
                         ChkSelectAll.IsChecked = false;
