@@ -177,6 +177,7 @@ namespace Mail_Analytics.Conversation_UserControl
                 if (MailTypeCombo.SelectedItem != null)
                 {
                     Valuestore.ResponseTimeSummarySelectedMailType = MailTypeCombo.SelectedItem.ToString();
+                    selecteditemname = MailTypeCombo.SelectedItem.ToString();
                 }
                 lblNoRecordsFound.Visibility = Visibility.Collapsed;
 
