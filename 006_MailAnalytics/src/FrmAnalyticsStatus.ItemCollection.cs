@@ -284,9 +284,9 @@ namespace Mail_Analytics
 
                             // The folder path property comes back with FE-FF as its separator
                             // bytes; rewriting them to 5C-00 turns each separator into a backslash
-                            // before the hex is decoded again. If the folder has no value for the
-                            // property, GetBytes throws and the outer catch skips this folder.
-                            string conv = Encoding.Unicode.GetString(ConvertHexToBytes(BitConverter.ToString(Encoding.Unicode.GetBytes((string)additionalPropValue)).Replace("FE-FF", "5C-00").Replace("-", "")));
+                            // before the hex is decoded again. A folder with no value for the
+                            // property is still collected, with an empty folder path.
+                            string conv = Encoding.Unicode.GetString(ConvertHexToBytes(BitConverter.ToString(Encoding.Unicode.GetBytes((string)additionalPropValue ?? string.Empty)).Replace("FE-FF", "5C-00").Replace("-", "")));
                             string exf = string.Empty;
 
                             try
