@@ -51,10 +51,10 @@ namespace MailboxPermission
                         userInforamtion.LastName = dataRow[8].ToString();
                         userInforamtion.Department = dataRow[9].ToString();
                         userInforamtion.Title = dataRow[10].ToString();
-                        userInforamtion.City = dataRow[13].ToString();
-                        userInforamtion.State = dataRow[14].ToString();
-                        userInforamtion.Country = dataRow[15].ToString();
-                        userInforamtion.UsageLocation = dataRow[16].ToString();
+                        userInforamtion.City = dataRow[16].ToString();
+                        userInforamtion.State = dataRow[17].ToString();
+                        userInforamtion.Country = dataRow[18].ToString();
+                        userInforamtion.UsageLocation = dataRow[19].ToString();
                         userInforamtion.Licensed = dataRow[11].ToString();
                         userInforamtion.AccountSKUId = dataRow[12].ToString();
                         userInforamtion.ServiceName = dataRow[13].ToString();

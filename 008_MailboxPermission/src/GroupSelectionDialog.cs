@@ -48,14 +48,12 @@ namespace MailboxPermission
                         usersInformation.LastName = row[8].ToString();
                         usersInformation.Department = row[9].ToString();
                         usersInformation.Title = row[10].ToString();                        
-                        usersInformation.City = row[13].ToString();
-                        usersInformation.State = row[14].ToString();
-                        usersInformation.Country = row[15].ToString();
-                        usersInformation.UsageLocation = row[16].ToString();
+                        usersInformation.City = row[16].ToString();
+                        usersInformation.State = row[17].ToString();
+                        usersInformation.Country = row[18].ToString();
+                        usersInformation.UsageLocation = row[19].ToString();
                         // The column indexes are positional, so they must match the column order
-                        // of the DataTable passed in. Columns 13 to 15 are read twice, once as
-                        // City, State and Country and again as ServiceName, ServiceType and
-                        // ServiceStatus.
+                        // of the DataTable passed in.
                         usersInformation.Licensed = row[11].ToString();                        
                         usersInformation.AccountSKUId = row[12].ToString();
                         usersInformation.ServiceName = row[13].ToString();

@@ -29,14 +29,13 @@ namespace MailboxPermission
                         uInfo.LastName = rows[8].ToString();
                         uInfo.Department = rows[9].ToString();
                         uInfo.Title = rows[10].ToString();
-                        uInfo.City = rows[13].ToString();
-                        uInfo.State = rows[14].ToString();
-                        uInfo.Country = rows[15].ToString();
-                        uInfo.UsageLocation = rows[16].ToString();
+                        uInfo.City = rows[16].ToString();
+                        uInfo.State = rows[17].ToString();
+                        uInfo.Country = rows[18].ToString();
+                        uInfo.UsageLocation = rows[19].ToString();
                         uInfo.Licensed = rows[11].ToString();
                         uInfo.AccountSKUId = rows[12].ToString();
-                        // Service name, type and status read columns 13 to 15, the same columns
-                        // that City, State and Country read just above.
+                        // Service name, type and status read columns 13 to 15.
                         uInfo.ServiceName = rows[13].ToString();
                         uInfo.ServiceType = rows[14].ToString();
                         uInfo.ServiceStatus = rows[15].ToString();
