@@ -304,11 +304,11 @@ namespace MailboxPermission
                                     // 07/03/2024 00:00:00". Index 1 is read, so a value containing
                                     // "to" must split into at least two parts.
                                     var createdate = createddate.Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-                                    createdstartdate = DateTime.Parse(createdate[0], CultureInfo.InvariantCulture);
+                                    createdstartdate = DateTime.Parse(createdate[0], CultureInfo.CurrentCulture);
                                     // The end date is pushed to 23:59:59 so that the whole last
                                     // day counts as inside the range. For example, a range ending
                                     // on the 7th accepts groups created at 18:30 on the 7th.
-                                    createdendDate = DateTime.Parse(createdate[1], CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
+                                    createdendDate = DateTime.Parse(createdate[1], CultureInfo.CurrentCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
                                 }
                                 else
                                 {
@@ -338,8 +338,8 @@ namespace MailboxPermission
                                 if (modifieddate.ToLower().Contains("to"))
                                 {
                                     var modifieddates = modifieddate.Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-                                    ModifiedstartDate = DateTime.Parse(modifieddates[0], CultureInfo.InvariantCulture);
-                                    ModifiedendDate = DateTime.Parse(modifieddates[1], CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
+                                    ModifiedstartDate = DateTime.Parse(modifieddates[0], CultureInfo.CurrentCulture);
+                                    ModifiedendDate = DateTime.Parse(modifieddates[1], CultureInfo.CurrentCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
                                 }
                                 else
                                 {

@@ -265,17 +265,16 @@ namespace MailboxPermission
                                     // "to", with the start date before it and the end date after
                                     // it.
                                     string[] dates = filterDates.Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-                                    startDate = DateTime.Parse(dates[0], CultureInfo.InvariantCulture);
+                                    startDate = DateTime.Parse(dates[0], CultureInfo.CurrentCulture);
                                     // The end of a range is pushed to the last second of its day.
                                     // For example, an end date of day D at 00:00 becomes D at
                                     // 23:59:59, so users on the last day are included.
-                                    endDate = DateTime.Parse(dates[1], CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
+                                    endDate = DateTime.Parse(dates[1], CultureInfo.CurrentCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
                                 }
                                 else
                                 {
-                                    // A single date is parsed with the current UI culture, while
-                                    // both ends of a range are parsed invariantly. The same text
-                                    // can therefore be read differently in the two forms.
+                                    // A single date, like both ends of a range, is parsed with
+                                    // the current culture that GetDateRange writes it in.
                                     startDate = Convert.ToDateTime(filterDates, CultureInfo.CurrentCulture);
                                     endDate = Convert.ToDateTime(filterDates, CultureInfo.CurrentCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
                                 }
@@ -309,8 +308,8 @@ namespace MailboxPermission
                                 if (lastpasswordchange.ToLower().Contains("to"))
                                 {
                                     string[] dates = lastpasswordchange.Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-                                    startDatePassword = DateTime.Parse(dates[0], CultureInfo.InvariantCulture);
-                                    endDatePassword = DateTime.Parse(dates[1], CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
+                                    startDatePassword = DateTime.Parse(dates[0], CultureInfo.CurrentCulture);
+                                    endDatePassword = DateTime.Parse(dates[1], CultureInfo.CurrentCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
                                 }
                                 else
                                 {
@@ -340,8 +339,8 @@ namespace MailboxPermission
                                 if (lastlogontime.ToLower().Contains("to"))
                                 {
                                     string[] dates = lastlogontime.Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-                                    LastlogonstartDate = DateTime.Parse(dates[0], CultureInfo.InvariantCulture);
-                                    LastlogonendDate = DateTime.Parse(dates[1], CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
+                                    LastlogonstartDate = DateTime.Parse(dates[0], CultureInfo.CurrentCulture);
+                                    LastlogonendDate = DateTime.Parse(dates[1], CultureInfo.CurrentCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
                                 }
                                 else
                                 {

@@ -268,11 +268,11 @@ namespace MailboxPermission
                                 {
                                     // The split is on the literal "to", so any other "to" in the
                                     // text would produce more than two parts, and only the first
-                                    // two are used. Range dates are parsed with the invariant
-                                    // culture, while single dates use the current culture.
+                                    // two are used. Range dates, like single dates, are parsed
+                                    // with the current culture that GetDateRange writes them in.
                                     var createdDateArray = createdDate.Split(new[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-                                    startDate = DateTime.Parse(createdDateArray[0], CultureInfo.InvariantCulture);
-                                    endDate = DateTime.Parse(createdDateArray[1], CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
+                                    startDate = DateTime.Parse(createdDateArray[0], CultureInfo.CurrentCulture);
+                                    endDate = DateTime.Parse(createdDateArray[1], CultureInfo.CurrentCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
                                 }
                                 else
                                 {
@@ -301,8 +301,8 @@ namespace MailboxPermission
                                 if (lastpasswordchange.ToLower().Contains("to"))
                                 {
                                     var lastpasswordchangeArray = lastpasswordchange.Split(new[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-                                    startDatePassword = DateTime.Parse(lastpasswordchangeArray[0], CultureInfo.InvariantCulture);
-                                    endDatePassword = DateTime.Parse(lastpasswordchangeArray[1], CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
+                                    startDatePassword = DateTime.Parse(lastpasswordchangeArray[0], CultureInfo.CurrentCulture);
+                                    endDatePassword = DateTime.Parse(lastpasswordchangeArray[1], CultureInfo.CurrentCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
                                 }
                                 else
                                 {
@@ -331,8 +331,8 @@ namespace MailboxPermission
                                 if (lastlogon.ToLower().Contains("to"))
                                 {
                                     var lastlogonArray = lastlogon.Split(new[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-                                    LastlogonstartDate = DateTime.Parse(lastlogonArray[0], CultureInfo.InvariantCulture);
-                                    LastlogonendDate = DateTime.Parse(lastlogonArray[1], CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
+                                    LastlogonstartDate = DateTime.Parse(lastlogonArray[0], CultureInfo.CurrentCulture);
+                                    LastlogonendDate = DateTime.Parse(lastlogonArray[1], CultureInfo.CurrentCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
                                 }
                                 else
                                 {

@@ -181,19 +181,19 @@ namespace MailboxPermission
                                 break;
                             case "Created Date":
                                 // The value is turned into either a single date or a range written
-                                // as "start to end". Range dates are parsed with the invariant
-                                // culture, and a single date is parsed with the current culture.
+                                // as "start to end". Both are parsed with the current culture,
+                                // in which GetDateRange writes them.
                                 string cDate = GetDateRange(searchAtt.value.ToString());
                                 // Splitting on "to" cuts on every place it appears, not only on
                                 // the separator word. Only the first two pieces are used.
                                 if (cDate.ToLower().Contains("to"))
                                 {
                                     string[] dt = cDate.Split(new[] { "to" }, System.StringSplitOptions.RemoveEmptyEntries);
-                                    startDate = System.DateTime.Parse(dt[0], System.Globalization.CultureInfo.InvariantCulture);
+                                    startDate = System.DateTime.Parse(dt[0], System.Globalization.CultureInfo.CurrentCulture);
                                     // The end date is moved to 23:59:59 so that the whole last day
                                     // is included. For example, a range ending 2020-03-05 runs
                                     // through 2020-03-05 23:59:59.
-                                    endDate = System.DateTime.Parse(dt[1], System.Globalization.CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
+                                    endDate = System.DateTime.Parse(dt[1], System.Globalization.CultureInfo.CurrentCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
                                 }
                                 else
                                 {
@@ -217,8 +217,8 @@ namespace MailboxPermission
                                 if (lstPDate.ToLower().Contains("to"))
                                 {
                                     string[] dt = lstPDate.Split(new[] { "to" }, System.StringSplitOptions.RemoveEmptyEntries);
-                                    startDatePassword = System.DateTime.Parse(dt[0], System.Globalization.CultureInfo.InvariantCulture);
-                                    endDatePassword = System.DateTime.Parse(dt[1], System.Globalization.CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
+                                    startDatePassword = System.DateTime.Parse(dt[0], System.Globalization.CultureInfo.CurrentCulture);
+                                    endDatePassword = System.DateTime.Parse(dt[1], System.Globalization.CultureInfo.CurrentCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
                                 }
                                 else
                                 {
@@ -239,8 +239,8 @@ namespace MailboxPermission
                                 if (lstDate.ToLower().Contains("to"))
                                 {
                                     string[] dt = lstDate.Split(new[] { "to" }, System.StringSplitOptions.RemoveEmptyEntries);
-                                    LastlogonstartDate = System.DateTime.Parse(dt[0], System.Globalization.CultureInfo.InvariantCulture);
-                                    LastlogonendDate = System.DateTime.Parse(dt[1], System.Globalization.CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
+                                    LastlogonstartDate = System.DateTime.Parse(dt[0], System.Globalization.CultureInfo.CurrentCulture);
+                                    LastlogonendDate = System.DateTime.Parse(dt[1], System.Globalization.CultureInfo.CurrentCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
                                 }
                                 else
                                 {
