@@ -623,8 +623,8 @@ namespace MailboxPermission
         }
 
         /// <summary>
-        /// On completion the list is filled through the mobile-device populate method, the same one
-        /// the mobile-device worker uses.
+        /// DoWork has already listed the group users (PopulateWithGroups); on completion the view is
+        /// finished the same way as after the mobile-device worker.
         /// </summary>
         private void workerBuildNamespaceTree_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
