@@ -352,6 +352,7 @@ namespace MailExport
                 }
                 if (chkAllMessageFolders.Checked)
                 {
+                    folderCount = folderCount + 1;
                     folderTypesSelected.Add(chkAllMessageFolders.Tag.ToString());
                 }
                 if (chkInbox.Checked)

@@ -206,6 +206,31 @@ namespace Tests.MailExport
         }
 
         [Fact]
+        public void AllMessageFoldersAloneIsAValidFolderTypeChoice()
+        {
+            // A warning shown in error is closed, so the choice is read from the result.
+            bool warned = false;
+            System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 200 };
+            answer.Tick += (s, e) =>
+            {
+                foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                {
+                    warned = true;
+                    open.Close();
+                }
+            };
+            answer.Start();
+            using (FrmNewExportToPst wizard = new FrmNewExportToPst("", "messagefolders"))
+            {
+                Field<CheckBox>(wizard, "chkAllMessageFolders").Checked = true;
+                Assert.True((bool)Call(wizard, "ValidateFolderSelection"));
+                Assert.Equal(new[] { "messagefoldersrecursive" }, Field<List<string>>(wizard, "folderTypesSelected").ToArray());
+            }
+            answer.Dispose();
+            Assert.False(warned);
+        }
+
+        [Fact]
         public void TheOutlookProfilePstWizardSavesATaskWithWhatThePstRunnerReads()
         {
             using (frmExportPst wizard = new frmExportPst(""))
