@@ -544,11 +544,13 @@ namespace MailExport
         {
             try
             {
-                // When no query is passed, all items are read. The folder and file queries are
-                // always list-wide.
+                // When no query is passed, all items are read. The folder and file queries read
+                // only the node's own folder: the list's root for a library, and for a folder the
+                // server-relative url that its tag holds as the fourth field.
                 var items = (query == null) ? lstName.GetItems(CamlQuery.CreateAllItemsQuery()) : lstName.GetItems(query);
-                var subfolders = lstName.GetItems(CamlQuery.CreateAllFoldersQuery());
-                var files = lstName.GetItems(CamlQuery.CreateAllFilesQuery());
+                string nodeFolder = folder ? treenode.Tag.ToString().Split('|')[3].Trim() : null;
+                var subfolders = lstName.GetItems(new CamlQuery { ViewXml = "<View><Query><Where><Eq><FieldRef Name=\"FSObjType\" /><Value Type=\"Integer\">1</Value></Eq></Where></Query></View>", FolderServerRelativeUrl = nodeFolder });
+                var files = lstName.GetItems(new CamlQuery { ViewXml = "<View Scope=\"FilesOnly\"><Query></Query></View>", FolderServerRelativeUrl = nodeFolder });
 
                 context.Load(items);
                 context.Load(subfolders);
@@ -561,8 +563,8 @@ namespace MailExport
                 // read for every child.
                 string[] lsttagdetails = (treenode.Tag.ToString()).Split('|');
 
-                // The folder icon pair (2, 3) is used only when the list returned at least one
-                // folder.
+                // The folder icon pair (2, 3) is used only when the node's folder holds at least
+                // one folder.
                 if (subfolders.Any())
                 {
                     treenode.ImageIndex = 2; // Like use for folder icon
@@ -600,8 +602,8 @@ namespace MailExport
                         treenode.Nodes.Add(childnodeitem);
 
                         // The recursive call passes the same list and query, so each nested folder
-                        // runs the list-wide queries again. A set blnCancel stops new nodes at
-                        // every level.
+                        // runs the list-wide items query again and its own folder and file queries.
+                        // A set blnCancel stops new nodes at every level.
                         await gettreeview(lstName, context, childnodeitem, SelectedUserName, true, query);
 
                         try
@@ -627,7 +629,7 @@ namespace MailExport
 
 
                 // Files are listed only when the items query returned at least one row. The rows
-                // come from the all-files query.
+                // come from the node's own folder's file query.
                 if (items.Any())
                 {
                     foreach (ListItem item in files)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -85,6 +86,38 @@ namespace Tests.MailExport
 
             Assert.Equal("alexw's plan", File.ReadAllText(Path.Combine(Output, "alexw@contoso.example", "Documents", "plan.docx")));
             Assert.False(Directory.Exists(Path.Combine(Output, "meganb@contoso.example")));
+        }
+
+        [Fact]
+        public void ALibraryWithAFolderShowsEachFolderOnceWithItsOwnFiles()
+        {
+            string path = "/personal/alexw_contoso_example";
+            string url = "https://contoso-my.sharepoint.com" + path;
+            File.WriteAllText(Path.Combine(Tenant, "sites.json"), "[{\"Url\":\"" + url + "\",\"Title\":\"alexw\",\"Template\":\"SPSPERS#10\",\"Owner\":\"alexw@contoso.example\",\"Lists\":[{\"Id\":\"6f1d3a52-0000-4000-8000-000000000001\","
+                + "\"Title\":\"Documents\",\"BaseTemplate\":101,\"RootFolder\":\"" + path + "/Documents\",\"Items\":["
+                + "{\"Id\":1,\"FileSystemObjectType\":\"File\",\"FileRef\":\"" + path + "/Documents/plan.docx\",\"FileLeafRef\":\"plan.docx\"},"
+                + "{\"Id\":2,\"FileSystemObjectType\":\"Folder\",\"FileRef\":\"" + path + "/Documents/Reports\",\"FileLeafRef\":\"Reports\"},"
+                + "{\"Id\":3,\"FileSystemObjectType\":\"File\",\"FileRef\":\"" + path + "/Documents/Reports/march.xlsx\",\"FileLeafRef\":\"march.xlsx\"}]}]}]");
+            string reports = Path.Combine(Tenant, "sites", "contoso-my.sharepoint.com", "personal", "alexw_contoso_example", "Documents", "Reports");
+            Directory.CreateDirectory(reports);
+            File.WriteAllText(Path.Combine(reports, "march.xlsx"), "March");
+
+            TreeNode library = new TreeNode("Documents") { Tag = "alexw | Documents | " + url + " | " + path + "/Documents | Documents" };
+            using (FrmOneDriveExport wizard = new FrmOneDriveExport("", "exportonedrive"))
+            using (Microsoft.SharePoint.Client.ClientContext context = new Microsoft.SharePoint.Client.ClientContext(url))
+            {
+                // The library's load as opening the user's node starts it; a load still running after
+                // a while is cancelled as the wizard's Stop does, so the tree it left can be read.
+                Microsoft.SharePoint.Client.List documents = context.Web.Lists.GetByTitle("Documents");
+                System.Threading.Thread load = new System.Threading.Thread(() => ((Task)Call(wizard, "gettreeview", documents, context, library, "alexw", false, null)).Wait(), 256 * 1024 * 1024);
+                load.Start();
+                if (!load.Join(10000))
+                    wizard.blnCancel = true;
+                load.Join();
+            }
+
+            Assert.Equal(new[] { "Reports", "plan.docx" }, library.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray());
+            Assert.Equal(new[] { "march.xlsx" }, library.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray());
         }
 
         [Fact]
