@@ -437,6 +437,16 @@ namespace NormeBex
                         last1 = last1.Date;
                         value = string.Format(range2, tmpfirst.ToString(), last1.ToString("MM/dd/yyyy HH:mm:ss"));
                         break;
+                    case "last 3 months":
+                        // The three whole months before this one: run in May, this gives 1
+                        // February to 30 April.
+                        DateTime first3 = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
+                        value = string.Format(@"{0} to {1}", first3.AddMonths(-3).ToString("MM/dd/yyyy HH:mm:ss"), first3.AddDays(-1).ToString("MM/dd/yyyy HH:mm:ss"));
+                        break;
+                    case "last 6 months":
+                        DateTime first6 = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
+                        value = string.Format(@"{0} to {1}", first6.AddMonths(-6).ToString("MM/dd/yyyy HH:mm:ss"), first6.AddDays(-1).ToString("MM/dd/yyyy HH:mm:ss"));
+                        break;
                     default:
                         DateTime d = DateTime.Now;
                         value = d.ToString();

@@ -261,6 +261,23 @@ namespace Tests.NormeBex
         }
 
         [Fact]
+        public void TheLast3MonthsOptionLeavesOlderExternalMailOut()
+        {
+            DateTime thisMonth = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, 1, 9, 0, 0, DateTimeKind.Utc);
+            foreach (string[] mail in new[] { new[] { "recent", "Recent offer", thisMonth.AddMonths(-2).AddDays(14).ToString("r") },
+                new[] { "stale", "Stale offer", thisMonth.AddYears(-1).ToString("r") } })
+                File.WriteAllText(Path.Combine(tenant, "mail", "alexw@contoso.example", "Inbox", mail[0] + ".eml"), "From: Pat Partner <pat@fabrikam.example>\r\n"
+                    + "To: alexw@contoso.example\r\nSubject: " + mail[1] + "\r\nX-Is-Read: false\r\nDate: " + mail[2] + "\r\n\r\nAn offer.\r\n");
+            Valuestore.MailItemDateOption = "Last 3 Months";
+
+            new Sample().GetExternalInboxItems(Admin, "pw", "ExternalInboxItem", "alexw@contoso.example", "CN=alexw").Wait();
+
+            string[] subjects = Read("SELECT * FROM ExternalInboxItem").Rows.Cast<DataRow>().Select(r => (string)r["Subject"]).ToArray();
+            Assert.Contains("Recent offer", subjects);
+            Assert.DoesNotContain("Stale offer", subjects);
+        }
+
+        [Fact]
         public void SharedMailboxesAreCreatedFromACsvWithLineFeedsAndNoFinalLineBreak()
         {
             string csv = Path.Combine(tenant, "shared.csv");
