@@ -47,10 +47,10 @@ namespace Office365Reporting
 
                 foreach (X509ChainStatus status in chain.ChainStatus)
                 {
-                    // A self-signed certificate is allowed to have an untrusted root
+                    // A self-signed certificate with an untrusted root is not trusted
                     if (certificate.Subject == certificate.Issuer && status.Status == X509ChainStatusFlags.UntrustedRoot)
                     {
-                        continue;
+                        return false;
                     }
 
                     if (status.Status != X509ChainStatusFlags.NoError)
