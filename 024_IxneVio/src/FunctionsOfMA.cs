@@ -65,7 +65,7 @@ namespace IxneVio
                     // Uses the SQLiteConnection. It must already be open, because this method
                     // never opens or closes it.
                     foreach (string batable in batableNames) {
-                        if (!string.IsNullOrEmpty(batable) && Common.DoesTableExistInDatabase(batable, connection, oledbconn, liteConn, 1)) {
+                        if (!string.IsNullOrEmpty(batable) && Common.DoesTableExistInDatabase(batable, connection, oledbconn, liteConn, 2)) {
                             aadata = "DELETE FROM [" + batable + "]";
                             SQLiteCommand bbdata = new SQLiteCommand(aadata, liteConn);
                             bbdata.CommandTimeout = 0;

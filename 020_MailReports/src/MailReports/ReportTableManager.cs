@@ -81,7 +81,7 @@ namespace MailReports
                 {
                     foreach (string table in tableName)
                     {
-                        if (!string.IsNullOrEmpty(table) && Common.DoesTableExistInDatabase(table, connection, oledbconn, liteConn, 1))
+                        if (!string.IsNullOrEmpty(table) && Common.DoesTableExistInDatabase(table, connection, oledbconn, liteConn, 2))
                         {
                             var cmd = new SQLiteCommand("DELETE FROM [" + table + "]", liteConn);
                             cmd.CommandTimeout = 0;
