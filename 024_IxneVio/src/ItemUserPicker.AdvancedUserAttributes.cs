@@ -55,15 +55,14 @@ namespace IxneVio
                         userInfo.LastName = dr[8].ToString();
                         userInfo.Department = dr[9].ToString();
                         userInfo.Title = dr[10].ToString();
-                        userInfo.City = dr[13].ToString();
-                        userInfo.State = dr[14].ToString();
-                        userInfo.Country = dr[15].ToString();
-                        userInfo.UsageLocation = dr[16].ToString();
+                        userInfo.City = dr[16].ToString();
+                        userInfo.State = dr[17].ToString();
+                        userInfo.Country = dr[18].ToString();
+                        userInfo.UsageLocation = dr[19].ToString();
                         userInfo.Licensed = dr[11].ToString();
                         userInfo.AccountSKUId = dr[12].ToString();
 
-                        // Columns 13 to 15 are read a second time for the service fields, so these
-                        // fields hold the same text as City, State and Country.
+                        // Columns 13 to 15 hold the service fields.
                         userInfo.ServiceName = dr[13].ToString();
                         userInfo.ServiceType = dr[14].ToString();
                         userInfo.ServiceStatus = dr[15].ToString();

@@ -57,10 +57,10 @@ namespace IxneVio
                         user.LastName = mailbox[8].ToString();
                         user.Department = mailbox[9].ToString();
                         user.Title = mailbox[10].ToString();
-                        user.City = mailbox[13].ToString();
-                        user.State = mailbox[14].ToString();
-                        user.Country = mailbox[15].ToString();
-                        user.UsageLocation = mailbox[16].ToString();
+                        user.City = mailbox[16].ToString();
+                        user.State = mailbox[17].ToString();
+                        user.Country = mailbox[18].ToString();
+                        user.UsageLocation = mailbox[19].ToString();
                         user.Licensed = mailbox[11].ToString();
                         user.AccountSKUId = mailbox[12].ToString();
                         user.ServiceName = mailbox[13].ToString();

@@ -73,10 +73,10 @@ namespace IxneVio
                         usersInfoDetails.LastName = row[8].ToString();
                         usersInfoDetails.Department = row[9].ToString();
                         usersInfoDetails.Title = row[10].ToString();
-                        usersInfoDetails.City = row[13].ToString();
-                        usersInfoDetails.State = row[14].ToString();
-                        usersInfoDetails.Country = row[15].ToString();
-                        usersInfoDetails.UsageLocation = row[16].ToString();
+                        usersInfoDetails.City = row[16].ToString();
+                        usersInfoDetails.State = row[17].ToString();
+                        usersInfoDetails.Country = row[18].ToString();
+                        usersInfoDetails.UsageLocation = row[19].ToString();
                         usersInfoDetails.Licensed = row[11].ToString();
                         usersInfoDetails.AccountSKUId = row[12].ToString();
                         usersInfoDetails.ServiceName = row[13].ToString();
