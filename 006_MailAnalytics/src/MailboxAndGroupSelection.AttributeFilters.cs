@@ -32,8 +32,7 @@ namespace Mail_Analytics
     {
         /// <summary>
         /// Turns each table row into a user record by fixed column position, then filters the
-        /// collected records. Columns 13 to 15 are read twice, once for location fields and once
-        /// for service fields.
+        /// collected records.
         /// </summary>
         void GetUsersForAttributes(DataTable dt)
         {
@@ -58,10 +57,10 @@ namespace Mail_Analytics
                         userslist.LastName = dr[8].ToString();
                         userslist.Department = dr[9].ToString();
                         userslist.Title = dr[10].ToString();
-                        userslist.City = dr[13].ToString();
-                        userslist.State = dr[14].ToString();
-                        userslist.Country = dr[15].ToString();
-                        userslist.UsageLocation = dr[16].ToString();
+                        userslist.City = dr[16].ToString();
+                        userslist.State = dr[17].ToString();
+                        userslist.Country = dr[18].ToString();
+                        userslist.UsageLocation = dr[19].ToString();
                         userslist.Licensed = dr[11].ToString();
                         userslist.AccountSKUId = dr[12].ToString();
                         userslist.ServiceName = dr[13].ToString();

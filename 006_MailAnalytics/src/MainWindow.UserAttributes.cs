@@ -68,10 +68,10 @@ namespace Mail_Analytics
                         userInfo.LastName = Item[8].ToString();
                         userInfo.Department = Item[9].ToString();
                         userInfo.Title = Item[10].ToString();
-                        userInfo.City = Item[13].ToString();
-                        userInfo.State = Item[14].ToString();
-                        userInfo.Country = Item[15].ToString();
-                        userInfo.UsageLocation = Item[16].ToString();
+                        userInfo.City = Item[16].ToString();
+                        userInfo.State = Item[17].ToString();
+                        userInfo.Country = Item[18].ToString();
+                        userInfo.UsageLocation = Item[19].ToString();
                         // Licensed keeps the text form of the cell, and the "Is Licensed" filter
                         // compares it with "True" or "False".
                         userInfo.Licensed = Item[11].ToString();
