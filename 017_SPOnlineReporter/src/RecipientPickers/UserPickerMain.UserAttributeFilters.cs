@@ -54,12 +54,12 @@ namespace SPOnlineReporter.RecipientPickers
                         objUserInformation.LastName = dr[8].ToString();
                         objUserInformation.Department = dr[9].ToString();
                         objUserInformation.Title = dr[10].ToString();
-                        // Columns 13 to 15 fill both the location fields here and the service
-                        // fields below, so both sets hold the same values.
-                        objUserInformation.City = dr[13].ToString();
-                        objUserInformation.State = dr[14].ToString();
-                        objUserInformation.Country = dr[15].ToString();
-                        objUserInformation.UsageLocation = dr[16].ToString();
+                        // The location fields are columns 16 to 19, after the service fields
+                        // in columns 13 to 15 below.
+                        objUserInformation.City = dr[16].ToString();
+                        objUserInformation.State = dr[17].ToString();
+                        objUserInformation.Country = dr[18].ToString();
+                        objUserInformation.UsageLocation = dr[19].ToString();
                         objUserInformation.Licensed = dr[11].ToString();
                         objUserInformation.AccountSKUId = dr[12].ToString();
                         objUserInformation.ServiceName = dr[13].ToString();
