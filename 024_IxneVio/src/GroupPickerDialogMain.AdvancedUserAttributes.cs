@@ -249,10 +249,11 @@ namespace IxneVio
                                     {
                                         string[] fromToDateValue = dateValue.Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
                                         // Both halves of the range are parsed with
-                                        // InvariantCulture. Surrounding spaces left by the split
-                                        // are tolerated by DateTime.Parse.
-                                        startDate = DateTime.Parse(fromToDateValue[0], CultureInfo.InvariantCulture);
-                                        endDate = DateTime.Parse(fromToDateValue[1], CultureInfo.InvariantCulture);
+                                        // CurrentCulture, in which GetDateRange writes them.
+                                        // Surrounding spaces left by the split are tolerated by
+                                        // DateTime.Parse.
+                                        startDate = DateTime.Parse(fromToDateValue[0], CultureInfo.CurrentCulture);
+                                        endDate = DateTime.Parse(fromToDateValue[1], CultureInfo.CurrentCulture);
                                         // Moves the end bound to 23:59:59 of the end day, so the
                                         // whole last day is included. For example, 2/3/2020
                                         // becomes 2/3/2020 23:59:59. Ticks after that second are
@@ -263,7 +264,7 @@ namespace IxneVio
                                     }
                                     else
                                     {
-                                        // A single date is parsed with CurrentCulture, unlike the
+                                        // A single date is parsed with CurrentCulture, like the
                                         // range halves. The same day is then used as both the
                                         // start and the end, giving a one-day window.
                                         startDate = Convert.ToDateTime(dateValue, CultureInfo.CurrentCulture);
@@ -305,8 +306,8 @@ namespace IxneVio
                                     if (dateValue.ToLower().Contains("to"))
                                     {
                                         string[] fromToDateValue = dateValue.Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-                                        startDatePassword = DateTime.Parse(fromToDateValue[0], CultureInfo.InvariantCulture);
-                                        endDatePassword = DateTime.Parse(fromToDateValue[1], CultureInfo.InvariantCulture);
+                                        startDatePassword = DateTime.Parse(fromToDateValue[0], CultureInfo.CurrentCulture);
+                                        endDatePassword = DateTime.Parse(fromToDateValue[1], CultureInfo.CurrentCulture);
                                         endDatePassword = endDatePassword.AddHours(23);
                                         endDatePassword = endDatePassword.AddMinutes(59);
                                         endDatePassword = endDatePassword.AddSeconds(59);
@@ -346,8 +347,8 @@ namespace IxneVio
                                     if (dateValue.ToLower().Contains("to"))
                                     {
                                         string[] fromToDateValue = dateValue.Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-                                        LastlogonstartDate = DateTime.Parse(fromToDateValue[0], CultureInfo.InvariantCulture);
-                                        LastlogonendDate = DateTime.Parse(fromToDateValue[1], CultureInfo.InvariantCulture);
+                                        LastlogonstartDate = DateTime.Parse(fromToDateValue[0], CultureInfo.CurrentCulture);
+                                        LastlogonendDate = DateTime.Parse(fromToDateValue[1], CultureInfo.CurrentCulture);
                                         LastlogonendDate = LastlogonendDate.AddHours(23);
                                         LastlogonendDate = LastlogonendDate.AddMinutes(59);
                                         LastlogonendDate = LastlogonendDate.AddSeconds(59);

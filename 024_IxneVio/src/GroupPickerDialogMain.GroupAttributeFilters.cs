@@ -88,11 +88,10 @@ namespace IxneVio
                                     // their surrounding spaces, which DateTime.Parse tolerates.
                                     // Fewer than two parts throws, and the row is only logged.
                                     var createdRecords = createdLabel.Split(new[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-                                    // Range parts are parsed with the invariant culture, but a
-                                    // single date is parsed with the current culture. Both formats
-                                    // must match what GetDateRange produces.
-                                    startDate = DateTime.Parse(createdRecords[0], System.Globalization.CultureInfo.InvariantCulture);
-                                    endDate = DateTime.Parse(createdRecords[1], System.Globalization.CultureInfo.InvariantCulture);
+                                    // Range parts, like a single date, are parsed with the
+                                    // current culture, in which GetDateRange produces them.
+                                    startDate = DateTime.Parse(createdRecords[0], System.Globalization.CultureInfo.CurrentCulture);
+                                    endDate = DateTime.Parse(createdRecords[1], System.Globalization.CultureInfo.CurrentCulture);
                                     // These three steps stretch the end to 23:59:59 of that day so
                                     // the whole day is included. For example, 2/1/2020 becomes
                                     // 2/1/2020 23:59:59. Times in the last second (after
@@ -131,8 +130,8 @@ namespace IxneVio
                                 if (modifiedLabel.ToLower().Contains("to"))
                                 {
                                     var modifiedRecords = modifiedLabel.Split(new[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-                                    ModifiedstartDate = DateTime.Parse(modifiedRecords[0], System.Globalization.CultureInfo.InvariantCulture);
-                                    ModifiedendDate = DateTime.Parse(modifiedRecords[1], System.Globalization.CultureInfo.InvariantCulture);
+                                    ModifiedstartDate = DateTime.Parse(modifiedRecords[0], System.Globalization.CultureInfo.CurrentCulture);
+                                    ModifiedendDate = DateTime.Parse(modifiedRecords[1], System.Globalization.CultureInfo.CurrentCulture);
                                     ModifiedendDate = ModifiedendDate.AddHours(23);
                                     ModifiedendDate = ModifiedendDate.AddMinutes(59);
                                     ModifiedendDate = ModifiedendDate.AddSeconds(59);

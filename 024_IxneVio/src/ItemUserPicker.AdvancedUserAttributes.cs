@@ -292,9 +292,8 @@ namespace IxneVio
                                 string dateRange = GetDateRange(searchAtt.value.ToString());
                                 DateTime startDate;
                                 DateTime endDate;
-                                // GetDateRange yields either one date or "start to end". In the
-                                // range form both halves are parsed with the invariant culture,
-                                // and a single date is parsed with the current culture.
+                                // GetDateRange yields either one date or "start to end", both
+                                // written and parsed in the current culture.
                                 if (dateRange.ToLower().Contains("to") == true)
                                 {
                                     // RemoveEmptyEntries drops empty pieces from a leading or
@@ -302,8 +301,8 @@ namespace IxneVio
                                     // single element, arrDateRange[1] throws, and this criterion
                                     // is logged and skipped.
                                     string[] arrDateRange = dateRange.Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-                                    startDate = DateTime.Parse(arrDateRange[0], CultureInfo.InvariantCulture);
-                                    DateTime end = DateTime.Parse(arrDateRange[1], CultureInfo.InvariantCulture);
+                                    startDate = DateTime.Parse(arrDateRange[0], CultureInfo.CurrentCulture);
+                                    DateTime end = DateTime.Parse(arrDateRange[1], CultureInfo.CurrentCulture);
                                     // This stretches the end date from midnight to 23:59:59 of the
                                     // same day, so a whole-day range includes that day. For
                                     // example, 2020-05-01 becomes 2020-05-01 23:59:59. A time with
@@ -351,8 +350,8 @@ namespace IxneVio
                                 if (dateRangePassword.ToLower().Contains("to") == true)
                                 {
                                     string[] arrDateRange = dateRangePassword.Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-                                    startDatePassword = DateTime.Parse(arrDateRange[0], CultureInfo.InvariantCulture);
-                                    DateTime end = DateTime.Parse(arrDateRange[1], CultureInfo.InvariantCulture);
+                                    startDatePassword = DateTime.Parse(arrDateRange[0], CultureInfo.CurrentCulture);
+                                    DateTime end = DateTime.Parse(arrDateRange[1], CultureInfo.CurrentCulture);
                                     end = end.AddHours(23);
                                     end = end.AddMinutes(59);
                                     endDatePassword = end.AddSeconds(59);
@@ -395,8 +394,8 @@ namespace IxneVio
                                 if (dateRangeLogon.ToLower().Contains("to") == true)
                                 {
                                     string[] arrDateRange = dateRangeLogon.Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-                                    LastlogonstartDate = DateTime.Parse(arrDateRange[0], CultureInfo.InvariantCulture);
-                                    DateTime end = DateTime.Parse(arrDateRange[1], CultureInfo.InvariantCulture);
+                                    LastlogonstartDate = DateTime.Parse(arrDateRange[0], CultureInfo.CurrentCulture);
+                                    DateTime end = DateTime.Parse(arrDateRange[1], CultureInfo.CurrentCulture);
                                     end = end.AddHours(23);
                                     end = end.AddMinutes(59);
                                     LastlogonendDate = end.AddSeconds(59);

@@ -269,10 +269,11 @@ namespace IxneVio
                                 DateTime startDate;
                                 DateTime endDate;
                                 // A value containing "to" is read as a range, such as "01/01/2020
-                                // to 01/31/2020". It is split on "to" and parsed with the
-                                // invariant culture. Any other value is one day, parsed with the
-                                // current culture. In both cases the end is pushed to 23:59:59 of
-                                // its day so that the whole last day is included.
+                                // to 01/31/2020". It is split on "to", and each part is parsed
+                                // with the current culture that GetDateRange writes it in. Any
+                                // other value is one day, parsed the same way. In both cases the
+                                // end is pushed to 23:59:59 of its day so that the whole last day
+                                // is included.
                                 if (dateInStringFormat.ToLower().Contains("to"))
                                 {
                                     // Splitting on "to" matches case-sensitively, while the
@@ -280,8 +281,8 @@ namespace IxneVio
                                     // RemoveEmptyEntries drops empty pieces, but the whitespace
                                     // around each side stays and is tolerated by the parse.
                                     string[] dateInArr = dateInStringFormat.Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-                                    startDate = DateTime.Parse(dateInArr[0], System.Globalization.CultureInfo.InvariantCulture);
-                                    DateTime dateTo = DateTime.Parse(dateInArr[1], System.Globalization.CultureInfo.InvariantCulture);
+                                    startDate = DateTime.Parse(dateInArr[0], System.Globalization.CultureInfo.CurrentCulture);
+                                    DateTime dateTo = DateTime.Parse(dateInArr[1], System.Globalization.CultureInfo.CurrentCulture);
                                     // These three steps add 23 h, 59 min and 59 s, so midnight
                                     // becomes 23:59:59. Times later than 23:59:59 but within that
                                     // same second fall outside the range.
@@ -326,8 +327,8 @@ namespace IxneVio
                                 if (dateInStringFormatPassword.ToLower().Contains("to"))
                                 {
                                     string[] dateInArr = dateInStringFormatPassword.Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-                                    startDatePassword = DateTime.Parse(dateInArr[0], System.Globalization.CultureInfo.InvariantCulture);
-                                    DateTime dateTo = DateTime.Parse(dateInArr[1], System.Globalization.CultureInfo.InvariantCulture);
+                                    startDatePassword = DateTime.Parse(dateInArr[0], System.Globalization.CultureInfo.CurrentCulture);
+                                    DateTime dateTo = DateTime.Parse(dateInArr[1], System.Globalization.CultureInfo.CurrentCulture);
                                     dateTo = dateTo.AddHours(23);
                                     dateTo = dateTo.AddMinutes(59);
                                     endDatePassword = dateTo.AddSeconds(59);
@@ -366,8 +367,8 @@ namespace IxneVio
                                 if (dateInStringFormatLastlogon.ToLower().Contains("to"))
                                 {
                                     string[] dateInArr = dateInStringFormatLastlogon.Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-                                    LastlogonstartDate = DateTime.Parse(dateInArr[0], System.Globalization.CultureInfo.InvariantCulture);
-                                    DateTime dateTo = DateTime.Parse(dateInArr[1], System.Globalization.CultureInfo.InvariantCulture);
+                                    LastlogonstartDate = DateTime.Parse(dateInArr[0], System.Globalization.CultureInfo.CurrentCulture);
+                                    DateTime dateTo = DateTime.Parse(dateInArr[1], System.Globalization.CultureInfo.CurrentCulture);
                                     dateTo = dateTo.AddHours(23);
                                     dateTo = dateTo.AddMinutes(59);
                                     LastlogonendDate = dateTo.AddSeconds(59);

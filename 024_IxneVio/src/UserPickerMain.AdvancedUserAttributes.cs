@@ -335,13 +335,12 @@ namespace IxneVio
                                     // check yet does not split.
                                     if (inputdatestartend.ToLower().Contains("to"))
                                     {
-                                        // Both sides of the range are parsed with the invariant
-                                        // culture. A single date below is parsed with the current
-                                        // culture, so the two forms must be supplied in different
-                                        // formats.
+                                        // Both sides of the range, like a single date below, are
+                                        // parsed with the current culture that GetDateRange
+                                        // writes them in.
                                         var splitDate = inputdatestartend.Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-                                        startDate = DateTime.Parse(splitDate[0], CultureInfo.InvariantCulture);
-                                        DateTime endtime = DateTime.Parse(splitDate[1], CultureInfo.InvariantCulture);
+                                        startDate = DateTime.Parse(splitDate[0], CultureInfo.CurrentCulture);
+                                        DateTime endtime = DateTime.Parse(splitDate[1], CultureInfo.CurrentCulture);
                                         // Extends the end to the last second of that day, so the
                                         // end date is inclusive. For example, an end of 2020-03-05
                                         // becomes 2020-03-05 23:59:59.
@@ -399,8 +398,8 @@ namespace IxneVio
                                     if (inputdatestartend.ToLower().Contains("to"))
                                     {
                                         var splitDate = inputdatestartend.Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-                                        startDatePassword = DateTime.Parse(splitDate[0], CultureInfo.InvariantCulture);
-                                        DateTime endtime = DateTime.Parse(splitDate[1], CultureInfo.InvariantCulture);
+                                        startDatePassword = DateTime.Parse(splitDate[0], CultureInfo.CurrentCulture);
+                                        DateTime endtime = DateTime.Parse(splitDate[1], CultureInfo.CurrentCulture);
                                         endtime = endtime.AddHours(23);
                                         endtime = endtime.AddMinutes(59);
                                         endDatePassword = endtime.AddSeconds(59);
@@ -447,8 +446,8 @@ namespace IxneVio
                                     if (inputdatestartend.ToLower().Contains("to"))
                                     {
                                         var splitDate = inputdatestartend.Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-                                        LastlogonstartDate = DateTime.Parse(splitDate[0], CultureInfo.InvariantCulture);
-                                        DateTime endtime = DateTime.Parse(splitDate[1], CultureInfo.InvariantCulture);
+                                        LastlogonstartDate = DateTime.Parse(splitDate[0], CultureInfo.CurrentCulture);
+                                        DateTime endtime = DateTime.Parse(splitDate[1], CultureInfo.CurrentCulture);
                                         endtime = endtime.AddHours(23);
                                         endtime = endtime.AddMinutes(59);
                                         LastlogonendDate = endtime.AddSeconds(59);
