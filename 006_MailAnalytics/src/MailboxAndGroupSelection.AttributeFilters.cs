@@ -273,11 +273,10 @@ namespace Mail_Analytics
                                 if (fpow.ToLower().Contains("to"))
                                 {
                                     strarr = fpow.Split(new[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-                                    // Both ends of a range are parsed with the invariant culture.
-                                    // A single day is parsed with the current culture, so the two
-                                    // forms may expect different date layouts.
-                                    startDate = DateTime.Parse(strarr[0],CultureInfo.InvariantCulture);
-                                    endDate = DateTime.Parse(strarr[1], CultureInfo.InvariantCulture);
+                                    // Both ends of a range, like a single day, are parsed with
+                                    // the current culture that GetDateRange writes them in.
+                                    startDate = DateTime.Parse(strarr[0],CultureInfo.CurrentCulture);
+                                    endDate = DateTime.Parse(strarr[1], CultureInfo.CurrentCulture);
                                     // The end is moved to the last second of its day so that any
                                     // time on that day counts as inside. For example, day D at
                                     // 00:00:00 becomes D at 23:59:59.
@@ -320,8 +319,8 @@ namespace Mail_Analytics
                                 if (logstring1.ToLower().Contains("to"))
                                 {
                                     string[] StringArray = logstring1.Split(new[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-                                    startDate = DateTime.Parse(StringArray[0],CultureInfo.InvariantCulture);
-                                    endDate = DateTime.Parse(StringArray[1],CultureInfo.InvariantCulture);
+                                    startDate = DateTime.Parse(StringArray[0],CultureInfo.CurrentCulture);
+                                    endDate = DateTime.Parse(StringArray[1],CultureInfo.CurrentCulture);
                                     endDate = endDate.AddHours(23);
                                     endDate = endDate.AddMinutes(59);
                                     endDate = endDate.AddSeconds(59);
@@ -361,8 +360,8 @@ namespace Mail_Analytics
                                 if (logString.ToLower().Contains("to"))
                                 {
                                     string[] stringArray = logString.Split(new[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-                                    startDate = DateTime.Parse(stringArray[0],CultureInfo.InvariantCulture);
-                                    endDate = DateTime.Parse(stringArray[1],CultureInfo.InvariantCulture);
+                                    startDate = DateTime.Parse(stringArray[0],CultureInfo.CurrentCulture);
+                                    endDate = DateTime.Parse(stringArray[1],CultureInfo.CurrentCulture);
                                     endDate = endDate.AddHours(23);
                                     endDate = endDate.AddMinutes(59);
                                     endDate = endDate.AddSeconds(59);

@@ -305,13 +305,13 @@ namespace Mail_Analytics
                                 {
                                     string[] values = formateddate.Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
 
-                                    // Range ends are parsed with the invariant culture, while a
-                                    // single date below uses the current culture.
-                                    startDate = DateTime.Parse(values[0], CultureInfo.InvariantCulture);
+                                    // Range ends, like a single date below, are parsed with the
+                                    // current culture that GetDateRange writes them in.
+                                    startDate = DateTime.Parse(values[0], CultureInfo.CurrentCulture);
                                     // The end is moved to 23:59:59 so that the whole end day is
                                     // included. For example, an end at 00:00:00 becomes 23:59:59
                                     // of the same day.
-                                    endDate = DateTime.Parse(values[1], CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
+                                    endDate = DateTime.Parse(values[1], CultureInfo.CurrentCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
                                 }
                                 else
                                 {
@@ -354,8 +354,8 @@ namespace Mail_Analytics
                                 {
                                     string[] values = formatedpassworddate.Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
 
-                                    startDatePassword = DateTime.Parse(values[0], CultureInfo.InvariantCulture);
-                                    endDatePassword = DateTime.Parse(values[1], CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
+                                    startDatePassword = DateTime.Parse(values[0], CultureInfo.CurrentCulture);
+                                    endDatePassword = DateTime.Parse(values[1], CultureInfo.CurrentCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
                                 }
                                 else
                                 {
@@ -395,8 +395,8 @@ namespace Mail_Analytics
                                 {
                                     string[] values = formatedlastlogondate.Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
 
-                                    LastlogonstartDate = DateTime.Parse(values[0], CultureInfo.InvariantCulture);
-                                    LastlogonendDate = DateTime.Parse(values[1], CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
+                                    LastlogonstartDate = DateTime.Parse(values[0], CultureInfo.CurrentCulture);
+                                    LastlogonendDate = DateTime.Parse(values[1], CultureInfo.CurrentCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
                                 }
                                 else
                                 {
