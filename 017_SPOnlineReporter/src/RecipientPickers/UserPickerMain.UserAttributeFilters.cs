@@ -365,10 +365,10 @@ namespace SPOnlineReporter.RecipientPickers
                                     {
 
                                         string[] Dates = searchValue.Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-                                        // Range parts are parsed with the invariant culture. A
-                                        // single date is parsed with the current culture.
-                                        startDate = DateTime.Parse(Dates[0], System.Globalization.CultureInfo.InvariantCulture);
-                                        endDate = DateTime.Parse(Dates[1], System.Globalization.CultureInfo.InvariantCulture);
+                                        // Range parts, like a single date, are parsed with the
+                                        // current culture that GetDateRange writes them in.
+                                        startDate = DateTime.Parse(Dates[0], System.Globalization.CultureInfo.CurrentCulture);
+                                        endDate = DateTime.Parse(Dates[1], System.Globalization.CultureInfo.CurrentCulture);
                                         // The end is moved to the last second of its day, so the
                                         // range includes the whole end date. For example, 00:00:00
                                         // becomes 23:59:59.
@@ -415,8 +415,8 @@ namespace SPOnlineReporter.RecipientPickers
                                     if (searchValue.ToLower().Contains("to"))
                                     {
                                         datesList = searchValue.Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-                                        startDatePassword = DateTime.Parse(datesList[0], System.Globalization.CultureInfo.InvariantCulture);
-                                        endDatePassword = DateTime.Parse(datesList[1], System.Globalization.CultureInfo.InvariantCulture);
+                                        startDatePassword = DateTime.Parse(datesList[0], System.Globalization.CultureInfo.CurrentCulture);
+                                        endDatePassword = DateTime.Parse(datesList[1], System.Globalization.CultureInfo.CurrentCulture);
                                         endDatePassword = endDatePassword.AddHours(23).AddMinutes(59).AddSeconds(59);
 
                                     }
@@ -465,8 +465,8 @@ namespace SPOnlineReporter.RecipientPickers
                                     if (searchValue.ToLower().Contains("to"))
                                     {
                                         string[] LastlogonlastDates = searchValue.Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-                                        LastlogonstartDate = DateTime.Parse(LastlogonlastDates[0], System.Globalization.CultureInfo.InvariantCulture);
-                                        LastlogonendDate = DateTime.Parse(LastlogonlastDates[1], System.Globalization.CultureInfo.InvariantCulture);
+                                        LastlogonstartDate = DateTime.Parse(LastlogonlastDates[0], System.Globalization.CultureInfo.CurrentCulture);
+                                        LastlogonendDate = DateTime.Parse(LastlogonlastDates[1], System.Globalization.CultureInfo.CurrentCulture);
                                         LastlogonendDate = LastlogonendDate.AddHours(23).AddMinutes(59).AddSeconds(59);
                                     }
                                     else
