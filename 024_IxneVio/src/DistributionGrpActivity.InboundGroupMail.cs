@@ -268,7 +268,7 @@ namespace IxneVio
                                 // Impersonation applies only when CheckImpersonation allows it for
                                 // this mailbox. Otherwise ImpersonatedUserId is reset to null, so
                                 // the previous member's identity does not carry over to the next
-                                // one.
+                                // one, and a member other than the signed-in account is skipped.
                                 if (CheckImpersonation(service, mailID) == true)
                                 {
                                     service.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, mailID);
@@ -286,6 +286,8 @@ namespace IxneVio
                                 else
                                 {
                                     service.ImpersonatedUserId = null;
+                                    if (!string.Equals(mailID, UserName, StringComparison.OrdinalIgnoreCase))
+                                        continue;
                                 }
 
                                 string userPath = string.Empty;
