@@ -325,9 +325,9 @@ namespace PSTTaskRunner
                                                         // use only the address part.
                                                         if (TryImpersonateUser(Service,recipient.smtpAddress))
                                                         {
-                                                            // When impersonation is refused, the service falls
-                                                            // back to the connecting account's own mailbox by
-                                                            // clearing ImpersonatedUserId.
+                                                            // When impersonation is refused, ImpersonatedUserId is
+                                                            // cleared and only the connecting account's own
+                                                            // mailbox is exported; any other recipient is skipped.
                                                             Service.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, smtpParts[0]);
                                                             try
                                                             {
@@ -342,7 +342,11 @@ namespace PSTTaskRunner
                                                             catch { }
                                                         }
                                                         else
+                                                        {
                                                             Service.ImpersonatedUserId = null;
+                                                            if (!string.Equals(smtpParts[0], xmlDetails.OnlineUserName, StringComparison.OrdinalIgnoreCase))
+                                                                continue;
+                                                        }
 
                                                         // A fresh collection per recipient keeps one
                                                         // mailbox's folders out of the next mailbox's
@@ -585,7 +589,11 @@ namespace PSTTaskRunner
                                                                             catch { }
                                                                         }
                                                                         else
+                                                                        {
                                                                             Service.ImpersonatedUserId = null;
+                                                                            if (!string.Equals(smtpAddress, xmlDetails.OnlineUserName, StringComparison.OrdinalIgnoreCase))
+                                                                                continue;
+                                                                        }
 
                                                                         // The member's folders are collected with the same
                                                                         // paging and custom filter as a single user. The

@@ -97,6 +97,18 @@ namespace Tests.PSTTaskRunner
         }
 
         [Fact]
+        public void AMailboxThatCannotBeImpersonatedIsSkippedNotFilledWithTheSignedInAccountsMail()
+        {
+            Directory.Delete(Path.Combine(testTenant.Dir, "tenant", "mail", "meganb@contoso.example"), true);
+            AddMail("admin", "Inbox", "own.eml", "Subject: Admin's own mail\r\nDate: Mon, 02 Mar 2026 10:00:00 +0000");
+
+            Export(0);
+
+            Assert.Single(Messages("alexw"));
+            Assert.Empty(Messages("meganb"));
+        }
+
+        [Fact]
         public void StartEndsAtTheRefusedLicenceCheck()
         {
             Valuestore.ExportMailBoxLimit = 5;
