@@ -273,7 +273,8 @@ namespace TaskRunner
                                                     // Impersonation is only set when CheckImpersonation
                                                     // allows it. Otherwise it is cleared, so that an
                                                     // identity from a previous recipient is not carried
-                                                    // over.
+                                                    // over, and a user other than the signed-in account
+                                                    // is skipped.
                                                     bool Iscurrent = CheckImpersonation(Service, recipient.smtpAddress);
                                                     if (Iscurrent)
                                                     {
@@ -295,6 +296,8 @@ namespace TaskRunner
                                                     else
                                                     {
                                                         Service.ImpersonatedUserId = null;
+                                                        if (!string.Equals(data[0], xmlDetails.OnlineUserName, StringComparison.OrdinalIgnoreCase))
+                                                            continue;
                                                     }
                                                     // The collection and paging state are reset for
                                                     // every mailbox, so one mailbox's folders are not
@@ -516,6 +519,8 @@ namespace TaskRunner
                                                                     else
                                                                     {
                                                                         Service.ImpersonatedUserId = null;
+                                                                        if (!string.Equals(currentSmtp, xmlDetails.OnlineUserName, StringComparison.OrdinalIgnoreCase))
+                                                                            continue;
                                                                     }
 
                                                                     // Each member gets its own folder collection and its

@@ -88,6 +88,15 @@ namespace Tests.TaskRunner
             Assert.Contains("alexw@contoso.example", files[0]);
         }
 
+        [Fact]
+        public void AMailboxThatCannotBeImpersonatedIsSkippedNotFilledWithTheSignedInAccountsMail()
+        {
+            string[] files = Export(0, "alexw@contoso.example", "adelev@contoso.example");
+
+            Assert.Single(files);
+            Assert.Contains("alexw@contoso.example", files[0]);
+        }
+
         // The rows of a metadata sheet below its caption row, by column caption.
         static List<Dictionary<string, string>> Metadata(string file)
         {
