@@ -344,9 +344,9 @@ namespace IxneVio
                             // The folder path property is converted to UTF-16 bytes, a fixed byte
                             // pair is replaced, and the bytes are decoded back to text.
                             // Replacements must keep whole two-byte pairs or the decoded text
-                            // shifts. If the property is missing, result is null and the cast
-                            // string throws, so the folder is skipped by the mailbox-level catch.
-                            string folderstructurename = Encoding.Unicode.GetString(HexStringToByteArray(BitConverter.ToString(Encoding.Unicode.GetBytes((string)result)).Replace("FE-FF", "5C-00").Replace("-", "")));
+                            // shifts. A folder with no value for the property is still
+                            // searched, with an empty folder path.
+                            string folderstructurename = Encoding.Unicode.GetString(HexStringToByteArray(BitConverter.ToString(Encoding.Unicode.GetBytes((string)result ?? string.Empty)).Replace("FE-FF", "5C-00").Replace("-", "")));
 
                             // Only conversations with any item class containing ".NDR" are taken,
                             // which limits the work to conversations holding a bounce report.
