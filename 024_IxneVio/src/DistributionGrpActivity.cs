@@ -234,8 +234,11 @@ namespace IxneVio
                         else
                         {
                             // When impersonation is not used, any identity left on the service is
-                            // cleared and the signed-in account is searched.
+                            // cleared and only the signed-in account's own mailbox is searched;
+                            // another mailbox is skipped.
                             _exchangeService.ImpersonatedUserId = null;
+                            if (!string.Equals(usrmail, UserName, StringComparison.OrdinalIgnoreCase))
+                                continue;
                         }
 
                         Collection<Folder> FoldersFolder = new Collection<Folder>();
