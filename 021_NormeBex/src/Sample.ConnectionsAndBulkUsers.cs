@@ -711,8 +711,14 @@ namespace NormeBex
                 }
                 else
                 {
-                    // The impersonated ID is cleared, so the bind runs as the signed-in account.
+                    // The impersonated ID is cleared, so the bind runs as the signed-in account;
+                    // another mailbox gets no folder, and the log names it.
                     Service.ImpersonatedUserId = null;
+                    if (!string.Equals(ObjectMail, UserName, StringComparison.OrdinalIgnoreCase))
+                    {
+                        Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "ConnectExchService", ObjectMail + "::the mailbox cannot be impersonated");
+                        return null;
+                    }
                 }
                 if (foldertype == 0)
                 {

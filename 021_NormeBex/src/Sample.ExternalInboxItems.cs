@@ -75,8 +75,8 @@ namespace NormeBex
             mailExtractor.GetInput();
             mailExtractor.Connect(service);
 
-            // Impersonation applies only when CheckImpersonation allows it. Otherwise the
-            // signed-in account's own mailbox is searched.
+            // Impersonation applies only when CheckImpersonation allows it. Otherwise only the
+            // signed-in account's own mailbox is searched; another mailbox is skipped.
             if (CheckImpersonation(service, EMailAddress))
             {
                 service.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, EMailAddress);//To start impersonation
@@ -96,6 +96,8 @@ namespace NormeBex
             else
             {
                 service.ImpersonatedUserId = null;
+                if (!string.Equals(EMailAddress, UserName, StringComparison.OrdinalIgnoreCase))
+                    return;
             }
             //To collect the search filters that are to be applied on the search, which is configured in the form
             if (Valuestore.MailItemDateOption.ToLower() == "on")

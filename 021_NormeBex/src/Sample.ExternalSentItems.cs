@@ -90,9 +90,11 @@ namespace NormeBex
             }
             else
             {
-                // Without impersonation, the search runs against the signed-in account's own
-                // mailbox.
+                // Without impersonation, only the signed-in account's own mailbox is searched;
+                // another mailbox is skipped.
                 service.ImpersonatedUserId = null;
+                if (!string.Equals(EMailAddress, UserName, StringComparison.OrdinalIgnoreCase))
+                    return;
             }
             // Option names are compared in lower case, so the stored option is matched regardless
             // of case.

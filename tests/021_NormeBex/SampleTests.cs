@@ -231,6 +231,22 @@ namespace Tests.NormeBex
         }
 
         [Fact]
+        public void AMailboxThatCannotBeImpersonatedIsSkippedNotFilledWithTheSignedInAccountsMail()
+        {
+            Directory.Delete(Path.Combine(tenant, "mail", "alexw@contoso.example"), true);
+            string own = Path.Combine(tenant, "mail", Admin, "Inbox");
+            Directory.CreateDirectory(own);
+            File.WriteAllText(Path.Combine(own, "own.eml"), "From: Pat Partner <pat@fabrikam.example>\r\nTo: " + Admin
+                + "\r\nSubject: Admin's own offer\r\nDate: Wed, 04 Mar 2026 09:00:00 +0000\r\n\r\nAn offer.\r\n");
+            Valuestore.MailItemDateOption = "on or after";
+            Valuestore.MailItemDateValue = "03/01/2026";
+
+            new Sample().GetExternalInboxItems(Admin, "pw", "ExternalInboxItem", "alexw@contoso.example", "CN=alexw").Wait();
+
+            Assert.Empty(Read("SELECT * FROM ExternalInboxItem").Rows);
+        }
+
+        [Fact]
         public void APostInAnInboxSubfolderDoesNotStopTheExternalInboxReport()
         {
             string projects = Path.Combine(tenant, "mail", "alexw@contoso.example", "Inbox", "Projects");
