@@ -426,9 +426,11 @@ namespace IxneVio
                 }
                 else
                 {
-                    // Without impersonation, Sent Items is bound for the account whose credentials
-                    // were supplied, not for ObjectMail.
+                    // Without impersonation, Sent Items could be bound only for the account whose
+                    // credentials were supplied, so another mailbox gets no folder.
                     service.ImpersonatedUserId = null;
+                    if (!string.Equals(ObjectMail, UserName, StringComparison.OrdinalIgnoreCase))
+                        return null;
                 }
                 ExtendedPropertyDefinition PR_FOLDER_PATH = new ExtendedPropertyDefinition(0x66B5, MapiPropertyType.String);
                 PropertySet PS_FOLDER_PATH = new PropertySet(BasePropertySet.FirstClassProperties);
