@@ -32,8 +32,7 @@ namespace Mail_Analytics
     {
         /// <summary>
         /// Turns each table row into a user record by fixed column position, then filters the
-        /// collected records. Columns 13 to 15 are read twice, once for location fields and once
-        /// for service fields.
+        /// collected records.
         /// </summary>
         void GetUsersForAttributes(DataTable dt)
         {
@@ -58,10 +57,10 @@ namespace Mail_Analytics
                         userslist.LastName = dr[8].ToString();
                         userslist.Department = dr[9].ToString();
                         userslist.Title = dr[10].ToString();
-                        userslist.City = dr[13].ToString();
-                        userslist.State = dr[14].ToString();
-                        userslist.Country = dr[15].ToString();
-                        userslist.UsageLocation = dr[16].ToString();
+                        userslist.City = dr[16].ToString();
+                        userslist.State = dr[17].ToString();
+                        userslist.Country = dr[18].ToString();
+                        userslist.UsageLocation = dr[19].ToString();
                         userslist.Licensed = dr[11].ToString();
                         userslist.AccountSKUId = dr[12].ToString();
                         userslist.ServiceName = dr[13].ToString();
@@ -274,11 +273,10 @@ namespace Mail_Analytics
                                 if (fpow.ToLower().Contains("to"))
                                 {
                                     strarr = fpow.Split(new[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-                                    // Both ends of a range are parsed with the invariant culture.
-                                    // A single day is parsed with the current culture, so the two
-                                    // forms may expect different date layouts.
-                                    startDate = DateTime.Parse(strarr[0],CultureInfo.InvariantCulture);
-                                    endDate = DateTime.Parse(strarr[1], CultureInfo.InvariantCulture);
+                                    // Both ends of a range, like a single day, are parsed with
+                                    // the current culture that GetDateRange writes them in.
+                                    startDate = DateTime.Parse(strarr[0],CultureInfo.CurrentCulture);
+                                    endDate = DateTime.Parse(strarr[1], CultureInfo.CurrentCulture);
                                     // The end is moved to the last second of its day so that any
                                     // time on that day counts as inside. For example, day D at
                                     // 00:00:00 becomes D at 23:59:59.
@@ -321,8 +319,8 @@ namespace Mail_Analytics
                                 if (logstring1.ToLower().Contains("to"))
                                 {
                                     string[] StringArray = logstring1.Split(new[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-                                    startDate = DateTime.Parse(StringArray[0],CultureInfo.InvariantCulture);
-                                    endDate = DateTime.Parse(StringArray[1],CultureInfo.InvariantCulture);
+                                    startDate = DateTime.Parse(StringArray[0],CultureInfo.CurrentCulture);
+                                    endDate = DateTime.Parse(StringArray[1],CultureInfo.CurrentCulture);
                                     endDate = endDate.AddHours(23);
                                     endDate = endDate.AddMinutes(59);
                                     endDate = endDate.AddSeconds(59);
@@ -362,8 +360,8 @@ namespace Mail_Analytics
                                 if (logString.ToLower().Contains("to"))
                                 {
                                     string[] stringArray = logString.Split(new[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-                                    startDate = DateTime.Parse(stringArray[0],CultureInfo.InvariantCulture);
-                                    endDate = DateTime.Parse(stringArray[1],CultureInfo.InvariantCulture);
+                                    startDate = DateTime.Parse(stringArray[0],CultureInfo.CurrentCulture);
+                                    endDate = DateTime.Parse(stringArray[1],CultureInfo.CurrentCulture);
                                     endDate = endDate.AddHours(23);
                                     endDate = endDate.AddMinutes(59);
                                     endDate = endDate.AddSeconds(59);

@@ -68,10 +68,10 @@ namespace Mail_Analytics
                         userInfo.LastName = Item[8].ToString();
                         userInfo.Department = Item[9].ToString();
                         userInfo.Title = Item[10].ToString();
-                        userInfo.City = Item[13].ToString();
-                        userInfo.State = Item[14].ToString();
-                        userInfo.Country = Item[15].ToString();
-                        userInfo.UsageLocation = Item[16].ToString();
+                        userInfo.City = Item[16].ToString();
+                        userInfo.State = Item[17].ToString();
+                        userInfo.Country = Item[18].ToString();
+                        userInfo.UsageLocation = Item[19].ToString();
                         // Licensed keeps the text form of the cell, and the "Is Licensed" filter
                         // compares it with "True" or "False".
                         userInfo.Licensed = Item[11].ToString();
@@ -305,13 +305,13 @@ namespace Mail_Analytics
                                 {
                                     string[] values = formateddate.Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
 
-                                    // Range ends are parsed with the invariant culture, while a
-                                    // single date below uses the current culture.
-                                    startDate = DateTime.Parse(values[0], CultureInfo.InvariantCulture);
+                                    // Range ends, like a single date below, are parsed with the
+                                    // current culture that GetDateRange writes them in.
+                                    startDate = DateTime.Parse(values[0], CultureInfo.CurrentCulture);
                                     // The end is moved to 23:59:59 so that the whole end day is
                                     // included. For example, an end at 00:00:00 becomes 23:59:59
                                     // of the same day.
-                                    endDate = DateTime.Parse(values[1], CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
+                                    endDate = DateTime.Parse(values[1], CultureInfo.CurrentCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
                                 }
                                 else
                                 {
@@ -354,8 +354,8 @@ namespace Mail_Analytics
                                 {
                                     string[] values = formatedpassworddate.Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
 
-                                    startDatePassword = DateTime.Parse(values[0], CultureInfo.InvariantCulture);
-                                    endDatePassword = DateTime.Parse(values[1], CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
+                                    startDatePassword = DateTime.Parse(values[0], CultureInfo.CurrentCulture);
+                                    endDatePassword = DateTime.Parse(values[1], CultureInfo.CurrentCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
                                 }
                                 else
                                 {
@@ -395,8 +395,8 @@ namespace Mail_Analytics
                                 {
                                     string[] values = formatedlastlogondate.Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
 
-                                    LastlogonstartDate = DateTime.Parse(values[0], CultureInfo.InvariantCulture);
-                                    LastlogonendDate = DateTime.Parse(values[1], CultureInfo.InvariantCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
+                                    LastlogonstartDate = DateTime.Parse(values[0], CultureInfo.CurrentCulture);
+                                    LastlogonendDate = DateTime.Parse(values[1], CultureInfo.CurrentCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
                                 }
                                 else
                                 {

@@ -55,15 +55,14 @@ namespace IxneVio
                         userInfo.LastName = dr[8].ToString();
                         userInfo.Department = dr[9].ToString();
                         userInfo.Title = dr[10].ToString();
-                        userInfo.City = dr[13].ToString();
-                        userInfo.State = dr[14].ToString();
-                        userInfo.Country = dr[15].ToString();
-                        userInfo.UsageLocation = dr[16].ToString();
+                        userInfo.City = dr[16].ToString();
+                        userInfo.State = dr[17].ToString();
+                        userInfo.Country = dr[18].ToString();
+                        userInfo.UsageLocation = dr[19].ToString();
                         userInfo.Licensed = dr[11].ToString();
                         userInfo.AccountSKUId = dr[12].ToString();
 
-                        // Columns 13 to 15 are read a second time for the service fields, so these
-                        // fields hold the same text as City, State and Country.
+                        // Columns 13 to 15 hold the service fields.
                         userInfo.ServiceName = dr[13].ToString();
                         userInfo.ServiceType = dr[14].ToString();
                         userInfo.ServiceStatus = dr[15].ToString();
@@ -293,9 +292,8 @@ namespace IxneVio
                                 string dateRange = GetDateRange(searchAtt.value.ToString());
                                 DateTime startDate;
                                 DateTime endDate;
-                                // GetDateRange yields either one date or "start to end". In the
-                                // range form both halves are parsed with the invariant culture,
-                                // and a single date is parsed with the current culture.
+                                // GetDateRange yields either one date or "start to end", both
+                                // written and parsed in the current culture.
                                 if (dateRange.ToLower().Contains("to") == true)
                                 {
                                     // RemoveEmptyEntries drops empty pieces from a leading or
@@ -303,8 +301,8 @@ namespace IxneVio
                                     // single element, arrDateRange[1] throws, and this criterion
                                     // is logged and skipped.
                                     string[] arrDateRange = dateRange.Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-                                    startDate = DateTime.Parse(arrDateRange[0], CultureInfo.InvariantCulture);
-                                    DateTime end = DateTime.Parse(arrDateRange[1], CultureInfo.InvariantCulture);
+                                    startDate = DateTime.Parse(arrDateRange[0], CultureInfo.CurrentCulture);
+                                    DateTime end = DateTime.Parse(arrDateRange[1], CultureInfo.CurrentCulture);
                                     // This stretches the end date from midnight to 23:59:59 of the
                                     // same day, so a whole-day range includes that day. For
                                     // example, 2020-05-01 becomes 2020-05-01 23:59:59. A time with
@@ -352,8 +350,8 @@ namespace IxneVio
                                 if (dateRangePassword.ToLower().Contains("to") == true)
                                 {
                                     string[] arrDateRange = dateRangePassword.Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-                                    startDatePassword = DateTime.Parse(arrDateRange[0], CultureInfo.InvariantCulture);
-                                    DateTime end = DateTime.Parse(arrDateRange[1], CultureInfo.InvariantCulture);
+                                    startDatePassword = DateTime.Parse(arrDateRange[0], CultureInfo.CurrentCulture);
+                                    DateTime end = DateTime.Parse(arrDateRange[1], CultureInfo.CurrentCulture);
                                     end = end.AddHours(23);
                                     end = end.AddMinutes(59);
                                     endDatePassword = end.AddSeconds(59);
@@ -396,8 +394,8 @@ namespace IxneVio
                                 if (dateRangeLogon.ToLower().Contains("to") == true)
                                 {
                                     string[] arrDateRange = dateRangeLogon.Split(new string[] { "to" }, StringSplitOptions.RemoveEmptyEntries);
-                                    LastlogonstartDate = DateTime.Parse(arrDateRange[0], CultureInfo.InvariantCulture);
-                                    DateTime end = DateTime.Parse(arrDateRange[1], CultureInfo.InvariantCulture);
+                                    LastlogonstartDate = DateTime.Parse(arrDateRange[0], CultureInfo.CurrentCulture);
+                                    DateTime end = DateTime.Parse(arrDateRange[1], CultureInfo.CurrentCulture);
                                     end = end.AddHours(23);
                                     end = end.AddMinutes(59);
                                     LastlogonendDate = end.AddSeconds(59);
