@@ -57,7 +57,8 @@ namespace MailExport
 
                     // CheckImpersonation sets the impersonated user and the anchor header on the
                     // shared service as a side effect. When it returns false, the impersonated
-                    // user is cleared below, so the folders are read as the signed-in account.
+                    // user is cleared below, and a mailbox other than the signed-in account's own
+                    // is skipped.
                     bool isImpersonation = CheckImpersonation(_service, smtpAddress);
                     if (isImpersonation)
                     {
@@ -74,7 +75,11 @@ namespace MailExport
                         catch { }
                     }
                     else
+                    {
                         _service.ImpersonatedUserId = null;
+                        if (!string.Equals(smtpAddress, onlineUsername, StringComparison.OrdinalIgnoreCase))
+                            continue;
+                    }
                     List<folderCollection> folderCOll;
 
                     // GetAllFolders fills emm.FolderCollection and emm.strError rather than

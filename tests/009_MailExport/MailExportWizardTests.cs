@@ -257,6 +257,25 @@ namespace Tests.MailExport
         }
 
         [Fact]
+        public void APstWizardMailboxThatCannotBeImpersonatedListsNoFoldersOfTheSignedInAccount()
+        {
+            Mail(Path.Combine(tenant, "mail", "admin@contoso.example", "Inbox", "own.eml"), "Admin's own");
+            using (frmExportPst wizard = new frmExportPst(""))
+            {
+                wizard.onlineUsername = "admin@contoso.example";
+                ExchangeService service = Field<ExchangeService>(wizard, "_service");
+                service.Credentials = new WebCredentials("admin@contoso.example", "secret");
+                service.Url = new Uri("https://outlook.office365.com/EWS/Exchange.asmx");
+                // adelev has no mailbox in the tenant, so impersonating it is refused.
+                Set(wizard, "selectedMailboxes", new Dictionary<string, string> { { "alexw@contoso.example", "Alex Wilber" }, { "adelev@contoso.example", "Adele Vance" } });
+                Call(wizard, "lodfolders_fordesktopapp", new ExchangeMailExtractor.ExchangeMail());
+
+                TreeNode mailboxes = Field<TreeView>(wizard, "tvMailboxFolders").Nodes[0];
+                Assert.Equal(new[] { "Alex Wilber" }, mailboxes.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray());
+            }
+        }
+
+        [Fact]
         public void TheRecipientsSelectedTogetherAreTheOnesRemoved()
         {
             using (frmExportPst wizard = new frmExportPst(""))
