@@ -573,7 +573,8 @@ namespace TaskRunner
                         {
                             // When impersonation is needed, requests are sent as the
                             // ExportLocation mailbox; otherwise ImpersonatedUserId is cleared so
-                            // no earlier value carries over.
+                            // no earlier value carries over, and nothing is imported unless that
+                            // mailbox is the signed-in account's own.
                             bool needsImpersonation = CheckImpersonation(destinationService, exportDetails.ExportLocation);
                             if (needsImpersonation)
                             {
@@ -594,6 +595,8 @@ namespace TaskRunner
                             else
                             {
                                 destinationService.ImpersonatedUserId = null;
+                                if (!string.Equals(exportDetails.ExportLocation, exportDetails.OnlineUserName, StringComparison.OrdinalIgnoreCase))
+                                    return;
                             }
                         }
                         catch (Exception ex)

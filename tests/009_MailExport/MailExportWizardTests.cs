@@ -165,6 +165,46 @@ namespace Tests.MailExport
         }
 
         [Fact]
+        public void AnImportWhoseTargetCannotBeImpersonatedCopiesNothingIntoTheSignedInAccountsMailbox()
+        {
+            string admin = Path.Combine(tenant, "mail", "admin@contoso.example");
+            Directory.CreateDirectory(Path.Combine(admin, "Inbox"));
+            Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", Path.Combine(dir, "credentials"));
+            try
+            {
+                Assert.True(ProfileManagerBase.AddProfile("admin@contoso.example", "secret"));
+                using (frmMailImport wizard = new frmMailImport("", "importmsgfolders"))
+                {
+                    Field<TextBox>(wizard, "txtTaskName").Text = "Alex to Adele";
+                    Field<RadioButton>(wizard, "rdoSpecificMailboxes").Checked = true;
+                    Field<ListView>(wizard, "lvSourceMailboxes").Items.Add(new ListViewItem(new[] { "Alex Wilber", "alexw@contoso.example", "USER" }));
+                    CheckedListBox types = Field<CheckedListBox>(wizard, "folderTypes");
+                    types.SetItemChecked(types.Items.IndexOf("inbox"), true);
+                    ListView targets = Field<ListView>(wizard, "lvTargetMailbox");
+                    IntPtr handle = targets.Handle;
+                    // adelev has no mailbox in the tenant, so impersonating it is refused.
+                    targets.Items.Add(new ListViewItem(new[] { "Adele Vance", "adelev@contoso.example" })).Selected = true;
+                    Field<TextBox>(wizard, "txtTargetFolder").Text = "<Source Mailbox Address>_<Folder Name>";
+                    typeof(frmMailImport).GetMethod("finish_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(wizard, new object[] { null, EventArgs.Empty });
+                }
+
+                // The runner's worker connects both sides as the task's stored account.
+                using (frmMailExportTaskRunner runner = new frmMailExportTaskRunner())
+                {
+                    Assert.Equal("adelev@contoso.example", Load("Alex to Adele", runner).ExportLocation);
+                    IntPtr handle = runner.Handle;
+                    Call(runner, "bgWorker_DoWork", null, new System.ComponentModel.DoWorkEventArgs(null));
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("CREDENTIALMANAGER_DIR", null);
+            }
+
+            Assert.Empty(Directory.GetFiles(admin, "*.eml", SearchOption.AllDirectories));
+        }
+
+        [Fact]
         public void TheSavedPstTaskIsWrittenIntoEachMailboxsPstByThePstRunner()
         {
             using (FrmNewExportToPst wizard = new FrmNewExportToPst("", "messagefolders"))
