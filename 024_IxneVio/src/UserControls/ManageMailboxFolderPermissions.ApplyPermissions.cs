@@ -590,7 +590,8 @@ namespace IxneVio.UserControls
                 {
                     // When impersonation is allowed, the request runs as the mailbox owner.
                     // X-AnchorMailbox sends it to that mailbox's server, and Remove comes before
-                    // Add so the header is not added twice.
+                    // Add so the header is not added twice. Otherwise another mailbox's root
+                    // lists no folders, as it would list the signed-in account's own.
                     if (CheckImpersonation(Service, selectedusername))
                     {
                         Service.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, selectedusername);
@@ -605,6 +606,8 @@ namespace IxneVio.UserControls
                     else
                     {
                         Service.ImpersonatedUserId = null;
+                        if (!string.Equals(selectedusername, MailSuite.Support.Valuestore.UserName, StringComparison.OrdinalIgnoreCase) && String.Equals(selectedusername.Trim(), treenodetag[1].Trim(), StringComparison.InvariantCultureIgnoreCase))
+                            return;
                     }
                 }
 
