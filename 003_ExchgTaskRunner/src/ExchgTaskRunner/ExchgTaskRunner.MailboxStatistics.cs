@@ -468,7 +468,9 @@ namespace ExchgTaskRunner
 
                         // Impersonation is set only when the check passes for this mailbox.
                         // Otherwise it is cleared, so the previous mailbox's identity is not
-                        // carried over into this pass.
+                        // carried over into this pass. Without it, the mailbox folders below are
+                        // walked only for the signed-in account's own mailbox; public folders are
+                        // read either way.
                         if (analyticsData.CheckImpersonation(exchangeService, strMailboxName) == true)
                         {
                             exchangeService.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, strMailboxName);
@@ -574,7 +576,7 @@ namespace ExchgTaskRunner
 
                             }
                         }
-                        else
+                        else if (exchangeService.ImpersonatedUserId != null || string.Equals(strMailboxName, Valuestore.UserName, StringComparison.OrdinalIgnoreCase))
                         {
                             foreach (string strSelectedFldrType in lstSelectedTypeFolders)
                             {
