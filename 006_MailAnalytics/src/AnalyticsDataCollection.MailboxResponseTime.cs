@@ -533,8 +533,11 @@ namespace Mail_Analytics
                     else
                     {
                         // Cleared so a mailbox without impersonation rights is not read under the
-                        // previous mailbox's identity.
+                        // previous mailbox's identity; such a mailbox is skipped unless it is the
+                        // signed-in account's own.
                         service_o365.ImpersonatedUserId = null;
+                        if (!string.Equals(singleMailboxiteration.Key, MailSuite.Support.Valuestore.UserName, StringComparison.OrdinalIgnoreCase))
+                            continue;
                     }
                     Folder rootfolder = Folder.Bind(service_o365, WellKnownFolderName.SentItems);
                     List<Item> itemCollection = new List<Item>();

@@ -50,6 +50,8 @@ namespace Mail_Analytics
                         else
                         {
                             service.ImpersonatedUserId = null;
+                            if (!string.Equals(row.Key, MailSuite.Support.Valuestore.UserName, StringComparison.OrdinalIgnoreCase))
+                                continue;
                         }
 
                         Folder rootFolder = Folder.Bind(service, WellKnownFolderName.SentItems);

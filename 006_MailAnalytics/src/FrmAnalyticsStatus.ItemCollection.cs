@@ -144,8 +144,11 @@ namespace Mail_Analytics
                             else
                             {
                                 // Without impersonation rights, binds and searches run as the
-                                // signed-in account.
+                                // signed-in account, so only that account's own mailbox is read;
+                                // another mailbox is skipped.
                                 Service.ImpersonatedUserId = null;
+                                if (!string.Equals(userlist.EmailAddress, Valuestore.UserName, StringComparison.OrdinalIgnoreCase))
+                                    continue;
                             }
                         }
 

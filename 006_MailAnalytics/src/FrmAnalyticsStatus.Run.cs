@@ -300,6 +300,10 @@ namespace Mail_Analytics
                     PropertySet folderPropertyset = new PropertySet(BasePropertySet.FirstClassProperties, folderPathProperty);
                     foreach (string strSelectedFldrType in lstSelectedTypeFolders)
                     {
+                        // Without impersonation only public folders, or the signed-in account's
+                        // own mailbox, are read; another mailbox's folders are skipped.
+                        if (exchangeService.ImpersonatedUserId == null && strSelectedFldrType != "publicfolders" && !string.Equals(strMailboxName, Valuestore.UserName, StringComparison.OrdinalIgnoreCase))
+                            continue;
                         Collection<Folder> lstFolders = new Collection<Folder>();
                         WellKnownFolderName folderType = dataCollection.folderObjectType(strSelectedFldrType);
                         try

@@ -70,9 +70,9 @@ namespace Mail_Analytics
 
                     // The shared service is impersonated only when the check passes. Otherwise the
                     // impersonation is cleared, so a value left over from the previous member does
-                    // not carry into this bind. X-AnchorMailbox is removed before it is added
-                    // again because the header collection rejects a duplicate key; any failure
-                    // there is ignored.
+                    // not carry into this bind, and a member other than the signed-in account is
+                    // skipped. X-AnchorMailbox is removed before it is added again because the
+                    // header collection rejects a duplicate key; any failure there is ignored.
                     if (dataCollection.CheckImpersonation(exchangeService, email))
                     {
                         exchangeService.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, email);
@@ -87,6 +87,8 @@ namespace Mail_Analytics
                     else
                     {
                         exchangeService.ImpersonatedUserId = null;
+                        if (!string.Equals(email, Valuestore.UserName, StringComparison.OrdinalIgnoreCase))
+                            continue;
                     }
                     Folder sentitems = Folder.Bind(exchangeService, WellKnownFolderName.SentItems);
                     List<Item> ItemsInFolder = new List<Item>();
@@ -249,7 +251,11 @@ namespace Mail_Analytics
                     }
                     else
                     {
+                        // Only the signed-in account's own Inbox can be read without
+                        // impersonation; another member is skipped.
                         exchangeService.ImpersonatedUserId = null;
+                        if (!string.Equals(email, Valuestore.UserName, StringComparison.OrdinalIgnoreCase))
+                            continue;
                     }
 
                     Folder inbox = Folder.Bind(exchangeService, WellKnownFolderName.Inbox);

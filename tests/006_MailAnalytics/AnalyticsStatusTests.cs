@@ -104,6 +104,31 @@ namespace Tests.MailAnalytics
             Assert.Equal(1, Convert.ToInt32(b["Number of Mails Received"]));
             Assert.Equal(0, Convert.ToInt32(b["Number of Mails with Responses"]));
         }
+
+        [Fact]
+        public void AMailboxThatCannotBeImpersonatedIsSkippedNotFilledWithTheSignedInAccountsMail()
+        {
+            // c@ has no mailbox folder, so impersonating it fails; the signed-in account's own
+            // Inbox holds a mail to c@ that must not be counted as c@'s.
+            Mail("a@contoso.com", "Inbox", "m1", "From: x@fabrikam.com\r\nTo: a@contoso.com\r\nMessage-ID: <m1@fabrikam.com>\r\n", new DateTime(2026, 12, 1, 9, 0, 0));
+            Mail("admin@contoso.com", "Inbox", "own", "From: x@fabrikam.com\r\nTo: c@contoso.com, admin@contoso.com\r\nMessage-ID: <own@fabrikam.com>\r\n", new DateTime(2026, 12, 1, 10, 0, 0));
+
+            Valuestore.ReportName = "Resp_Time_Summary";
+            Valuestore.ReportId = "Conversation_Reports";
+            Valuestore.UserinboxinputDetails.Clear();
+            Valuestore.UserinboxinputDetails.Add(new Valuestore.ResponseTimeInputs { DateRange = "Custom", FromDate = new DateTime(2026, 12, 1), ToDate = new DateTime(2026, 12, 2), TimeValue = "1", TimeFormat = "hours" });
+            var users = new List<TeamsReceipentCollection>
+            {
+                new TeamsReceipentCollection { lstEmailAddress = "a@contoso.com", lstName = "Alex" },
+                new TeamsReceipentCollection { lstEmailAddress = "c@contoso.com", lstName = "Cleo" }
+            };
+            using (var status = new FrmAnalyticsStatus(users, "mailbox"))
+                status.GetMailboxAnalyticsStatistics().Wait();
+
+            DataTable summary = Read("SELECT * FROM TBL_InboxConversation_Analytics_7");
+            Assert.Single(summary.Rows.Cast<DataRow>(), r => (string)r["Email Address"] == "a@contoso.com");
+            Assert.DoesNotContain(summary.Rows.Cast<DataRow>(), r => (string)r["Email Address"] == "c@contoso.com");
+        }
     
         [Fact]
         public void MailboxGrowthListsEachMailboxWithItsCreationDate()

@@ -1375,7 +1375,10 @@ namespace Mail_Analytics.Mail_Delivery
 
                 List<MailItemProperties> itemPropCollection = new List<MailItemProperties>();
 
-
+                // Without impersonation the folders are the signed-in account's own, so another
+                // mailbox lists no mails.
+                if (service.ImpersonatedUserId == null && !string.Equals(lstitemname.MBEmailAddress, Valuestore.UserName, StringComparison.OrdinalIgnoreCase))
+                    folders.Clear();
                 foreach (Microsoft.Exchange.WebServices.Data.Folder folder in folders)
                 {
                     try
