@@ -137,6 +137,42 @@ namespace Tests.ExchgTaskRunner
         }
 
         [Fact]
+        public void MailVolumeBySubjectTaskCountsEachChosenMailboxsInboxIntoTheReportDatabase()
+        {
+            // Alex has two mails of one subject in his Inbox, Megan one; Lee has no mailbox folder, so
+            // impersonating him fails, and the signed-in account's own Inbox must not be counted as his.
+            foreach (var mail in new[] { new[] { "alexw", "a1", "Budget" }, new[] { "alexw", "a2", "Budget" }, new[] { "meganb", "m1", "Offsite" }, new[] { "admin", "own", "Admin only" } })
+            {
+                string box = Path.Combine(testTenant.Tenant, "mail", mail[0] + "@contoso.example", "Inbox");
+                Directory.CreateDirectory(box);
+                File.WriteAllText(Path.Combine(box, mail[1] + ".eml"), "From: x@fabrikam.example\r\nTo: " + mail[0] + "@contoso.example\r\nSubject: " + mail[2] + "\r\nDate: Mon, 2 Dec 2024 09:00:00 +0000\r\n\r\nbody\r\n");
+            }
+            // The task's inputs as the scheduler writes them: the Inbox, any time, no filters.
+            Runner._TaskName = "Inbox volume";
+            string task = Path.Combine(testTenant.Dir, "data", "Task Settings", "ExchgOnlineReporter", "Inbox volume");
+            Directory.CreateDirectory(task);
+            File.WriteAllText(Path.Combine(task, "MailboxFolders.xml"), "<NewDataSet><FolderIds><FolderId>inbox</FolderId></FolderIds></NewDataSet>");
+            File.WriteAllText(Path.Combine(task, "MailAnalytics.xml"), "<NewDataSet><AnalyticsProperties><SelectedDate>Anytime</SelectedDate><SelectedTime></SelectedTime><DateValue></DateValue><Subject></Subject><Body></Body>"
+                + "<SizeCondition></SizeCondition><ItemSizeValue></ItemSizeValue><AttachmentType></AttachmentType><AttachmentSize></AttachmentSize><IncludeShared>false</IncludeShared></AnalyticsProperties></NewDataSet>");
+            Valuestore.RecipientCollection = new System.Collections.Generic.Dictionary<string, string[]>
+            {
+                { "alexw@contoso.example", new[] { "Alex Wilber", "alexw@contoso.example" } },
+                { "meganb@contoso.example", new[] { "Megan Bowen", "meganb@contoso.example" } },
+                { "leew@contoso.example", new[] { "Lee Gu", "leew@contoso.example" } },
+            };
+            Run("lstMailVolumeReport", "MA1", "Mail Volume by Subject", Path.Combine(testTenant.Dir, "volume.csv"));
+
+            using (var db = new System.Data.SQLite.SQLiteConnection("Data Source=" + Path.Combine(testTenant.Dir, "data", "DB", "contoso.sqlite")))
+            {
+                db.Open();
+                var rows = new System.Data.DataTable();
+                new System.Data.SQLite.SQLiteDataAdapter("select * from tblMailVolumebySubject", db).Fill(rows);
+                Assert.Equal(new[] { "alexw@contoso.example Budget 2", "meganb@contoso.example Offsite 1" },
+                    rows.Rows.Cast<System.Data.DataRow>().Select(r => r["Email Address"] + " " + r["Message Subject"] + " " + r["Total Mail Count"]).OrderBy(m => m));
+            }
+        }
+
+        [Fact]
         public void ResponseTimeInputsAreReadFromTheDataFolderThatSettingsXmlNames()
         {
             // The scheduler writes the task's response-time inputs under the data folder settings.xml names.

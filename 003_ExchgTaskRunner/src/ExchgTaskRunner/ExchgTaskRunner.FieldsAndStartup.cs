@@ -98,7 +98,7 @@ namespace ExchgTaskRunner
         SQLiteConnection sqliteConn = null;
         Runspace powerShellRunspace = null;
         WSManConnectionInfo connectionSettings = null;
-        ExchangeService exchangeService = null;
+        ExchangeService exchangeService = new ExchangeService();
         ExchangeMail mailExtractor = new ExchangeMail();
         ExchangeReports.BounceMailReader reportHandler = new ExchangeReports.BounceMailReader();
 
