@@ -590,8 +590,8 @@ namespace IxneVio.UserControls
                 {
                     // When impersonation is allowed, the request runs as the mailbox owner.
                     // X-AnchorMailbox sends it to that mailbox's server, and Remove comes before
-                    // Add so the header is not added twice. Otherwise another mailbox's root
-                    // lists no folders, as it would list the signed-in account's own.
+                    // Add so the header is not added twice. Otherwise the root node of another
+                    // mailbox gets no folders, rather than the signed-in account's own.
                     if (CheckImpersonation(Service, selectedusername))
                     {
                         Service.ImpersonatedUserId = new ImpersonatedUserId(ConnectingIdType.SmtpAddress, selectedusername);
