@@ -52,6 +52,10 @@ namespace Tests.MailReports
 
         public void Dispose()
         {
+            // A runner's process ends with its run. A mail that was not sent keeps its report file open until
+            // the attachment is finalized, and a later run of the same report in the same second writes that file.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             settings.Dispose();
             Valuestore.SelectedTeamsList.Clear();
             settingsXml.Dispose();
