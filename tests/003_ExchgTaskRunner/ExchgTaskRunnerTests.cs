@@ -173,6 +173,35 @@ namespace Tests.ExchgTaskRunner
         }
 
         [Fact]
+        public void MailVolumeTaskWithAnExactBodyPhraseCountsTheMailsWhoseBodyHoldsIt()
+        {
+            // Two of Alex's mails hold the phrase in their body, none in its subject; the third holds neither.
+            foreach (var mail in new[] { new[] { "a1", "Budget", "The quarterly budget is attached." }, new[] { "a2", "Budget", "See the Quarterly Budget." }, new[] { "a3", "Offsite", "Lunch is at noon." } })
+            {
+                string box = Path.Combine(testTenant.Tenant, "mail", "alexw@contoso.example", "Inbox");
+                Directory.CreateDirectory(box);
+                File.WriteAllText(Path.Combine(box, mail[0] + ".eml"), "From: x@fabrikam.example\r\nTo: alexw@contoso.example\r\nSubject: " + mail[1] + "\r\nDate: Mon, 2 Dec 2024 09:00:00 +0000\r\n\r\n" + mail[2] + "\r\n");
+            }
+            // The body condition as the scheduler writes it: "<condition>:<value>".
+            Runner._TaskName = "Budget mails";
+            string task = Path.Combine(testTenant.Dir, "data", "Task Settings", "ExchgOnlineReporter", "Budget mails");
+            Directory.CreateDirectory(task);
+            File.WriteAllText(Path.Combine(task, "MailboxFolders.xml"), "<NewDataSet><FolderIds><FolderId>inbox</FolderId></FolderIds></NewDataSet>");
+            File.WriteAllText(Path.Combine(task, "MailAnalytics.xml"), "<NewDataSet><AnalyticsProperties><SelectedDate>Anytime</SelectedDate><SelectedTime></SelectedTime><DateValue></DateValue><Subject></Subject><Body>The Exact Phrase:quarterly budget</Body>"
+                + "<SizeCondition></SizeCondition><ItemSizeValue></ItemSizeValue><AttachmentType></AttachmentType><AttachmentSize></AttachmentSize><IncludeShared>false</IncludeShared></AnalyticsProperties></NewDataSet>");
+            Valuestore.RecipientCollection = new System.Collections.Generic.Dictionary<string, string[]> { { "alexw@contoso.example", new[] { "Alex Wilber", "alexw@contoso.example" } } };
+            Run("lstMailVolumeReport", "MA1", "Mail Volume by Subject", Path.Combine(testTenant.Dir, "volume.csv"));
+
+            using (var db = new System.Data.SQLite.SQLiteConnection("Data Source=" + Path.Combine(testTenant.Dir, "data", "DB", "contoso.sqlite")))
+            {
+                db.Open();
+                var rows = new System.Data.DataTable();
+                new System.Data.SQLite.SQLiteDataAdapter("select * from tblMailVolumebySubject", db).Fill(rows);
+                Assert.Equal(new[] { "alexw@contoso.example Budget 2" }, rows.Rows.Cast<System.Data.DataRow>().Select(r => r["Email Address"] + " " + r["Message Subject"] + " " + r["Total Mail Count"]));
+            }
+        }
+
+        [Fact]
         public void ResponseTimeInputsAreReadFromTheDataFolderThatSettingsXmlNames()
         {
             // The scheduler writes the task's response-time inputs under the data folder settings.xml names.

@@ -244,8 +244,7 @@ namespace ExchgTaskRunner
                                 }
                                 else if (mconds.ToLower().Contains("the exact phrase"))
                                 {
-                                    searchFilterHeaderparams.Add(new SearchFilter.ContainsSubstring(ItemSchema.Body, bodytextVal, ContainmentMode.ExactPhrase, ComparisonMode.IgnoreCase));
-                                    searchFilterHeaderparams.Add(new SearchFilter.ContainsSubstring(ItemSchema.Subject, bodytextVal, ContainmentMode.ExactPhrase, ComparisonMode.IgnoreCase));
+                                    searchFilterHeaderparams.Add(new SearchFilter.SearchFilterCollection(LogicalOperator.Or, new SearchFilter.ContainsSubstring(ItemSchema.Body, bodytextVal, ContainmentMode.ExactPhrase, ComparisonMode.IgnoreCase), new SearchFilter.ContainsSubstring(ItemSchema.Subject, bodytextVal, ContainmentMode.ExactPhrase, ComparisonMode.IgnoreCase)));
                                 }
                                 else if (mconds.ToLower().Contains("none of these words"))
                                 {
