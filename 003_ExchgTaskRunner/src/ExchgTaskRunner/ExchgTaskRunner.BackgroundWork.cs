@@ -78,8 +78,8 @@ namespace ExchgTaskRunner
         }
         /// <summary>
         /// Runs the report chosen by the report category and then calls OnTaskCompleted on the UI
-        /// thread. Any exception skips OnTaskCompleted and is only logged, so a failed run never
-        /// signals completion. A category matching no case runs nothing, yet still completes.
+        /// thread. An exception is logged and the run completes as terminated, so the form still
+        /// closes and writes its history. A category matching no case runs nothing, yet still completes.
         /// </summary>
         private async Task bgworker_DoWork(object sender, EventArgs e)
         {
@@ -175,6 +175,11 @@ namespace ExchgTaskRunner
             {
 
                 Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog("exchgtaskrunner", "bgworker_dowork", ex.Message);
+                taskCancelled = true;
+                if (this.InvokeRequired)
+                    this.Invoke((MethodInvoker)OnTaskCompleted);
+                else
+                    OnTaskCompleted();
             }
         }
         /// <summary>
