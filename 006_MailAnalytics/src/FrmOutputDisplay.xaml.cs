@@ -74,7 +74,6 @@ namespace Mail_Analytics
                             this.Invoke(new MethodInvoker(
                             delegate ()
                             {
-                                var index = 0;
                                 foreach (DataColumn column in dtTable.Columns)
                                 {
                                     DataGridTextColumn col = new DataGridTextColumn();
@@ -94,7 +93,7 @@ namespace Mail_Analytics
                                     elementStyle1.Setters.Add(new Setter(System.Windows.Controls.TextBox.TextWrappingProperty, System.Windows.TextWrapping.Wrap));
                                     col.EditingElementStyle = elementStyle1;
                                     var colName = column.Caption;
-                                        if (index == 0)
+                                        if (!unmappedColumns.Contains(colName.ToLower()))
                                         {
                                             col.Binding = new System.Windows.Data.Binding(colName);
                                             // Underscores in captions become spaces in headers,
@@ -105,7 +104,6 @@ namespace Mail_Analytics
                                             dgvExchangeReports.Columns.Add(col);
 
                                         }
-                                        index++;
                                 }
                             }
                             ));
@@ -157,7 +155,6 @@ namespace Mail_Analytics
                             this.Invoke(new MethodInvoker(
                             delegate ()
                             {
-                                var index = 0;
                                 foreach (DataColumn column in dtTable.Columns)
                                 {
                                     DataGridTextColumn col = new DataGridTextColumn();
@@ -171,13 +168,12 @@ namespace Mail_Analytics
                                     elementStyle1.Setters.Add(new Setter(System.Windows.Controls.TextBox.TextWrappingProperty, System.Windows.TextWrapping.Wrap));
                                     col.EditingElementStyle = elementStyle1;
                                     var colName = column.Caption;
-                                        if (index == 0)
+                                        if (!unmappedColumns.Contains(colName.ToLower()))
                                         {
                                             col.Binding = new System.Windows.Data.Binding(colName);
                                             col.Header = colName.Replace('_', ' ');
                                             dgvExchangeReports.Columns.Add(col);
                                         }
-                                        index++;
                                 }
                             }
                             ));
@@ -227,7 +223,6 @@ namespace Mail_Analytics
                             this.Invoke(new MethodInvoker(
                             delegate ()
                             {
-                                var index = 0;
                                 foreach (DataColumn column in dtTable.Columns)
                                 {
                                     DataGridTextColumn col = new DataGridTextColumn();
@@ -241,14 +236,12 @@ namespace Mail_Analytics
                                     elementStyle1.Setters.Add(new Setter(System.Windows.Controls.TextBox.TextWrappingProperty, System.Windows.TextWrapping.Wrap));
                                     col.EditingElementStyle = elementStyle1;
                                     var colName = column.Caption;
-                                        if (index == 0)
+                                        if (!unmappedColumns.Contains(colName.ToLower()))
                                         {
                                             col.Binding = new System.Windows.Data.Binding(colName);
                                             col.Header = colName.Replace('_', ' ');
                                             dgvExchangeReports.Columns.Add(col);
                                         }
-
-                                        index++;
                                 }
                             }
                             ));
@@ -358,7 +351,6 @@ namespace Mail_Analytics
                             this.Invoke(new MethodInvoker(
                             delegate ()
                             {
-                                var index = 0;
                                 foreach (DataColumn column in dtTable.Columns)
                                 {
                                     DataGridTextColumn col = new DataGridTextColumn();
@@ -374,13 +366,9 @@ namespace Mail_Analytics
                                     var colName = column.Caption;
                                     if (!unmappedColumns.Contains(colName.ToLower()))
                                     {
-                                        if (index == 0)
-                                        {
-                                            col.Binding = new System.Windows.Data.Binding(colName);
-                                            col.Header = colName.Replace('_', ' ');
-                                            dgvExchangeReports.Columns.Add(col);
-                                        }
-                                        index++;
+                                        col.Binding = new System.Windows.Data.Binding(colName);
+                                        col.Header = colName.Replace('_', ' ');
+                                        dgvExchangeReports.Columns.Add(col);
                                     }
                                 }
                             }
@@ -476,7 +464,6 @@ namespace Mail_Analytics
                                     this.Invoke(new MethodInvoker(
                                     delegate ()
                                     {
-                                        var index =0;
                                         foreach (DataColumn column in dtTable.Columns)
                                         {
                                             DataGridTextColumn col = new DataGridTextColumn();
@@ -492,13 +479,9 @@ namespace Mail_Analytics
                                             var colName = column.Caption;
                                             if (!unmappedColumns.Contains(colName.ToLower()))
                                             {
-                                                if (index == 0)
-                                                {
-                                                    col.Binding = new System.Windows.Data.Binding(colName);
-                                                    col.Header = colName.Replace('_', ' ');
-                                                    dgvExchangeReports.Columns.Add(col);
-                                                }
-                                                index++;
+                                                col.Binding = new System.Windows.Data.Binding(colName);
+                                                col.Header = colName.Replace('_', ' ');
+                                                dgvExchangeReports.Columns.Add(col);
                                             }
                                         }
                                     }
@@ -591,7 +574,6 @@ namespace Mail_Analytics
                             this.Invoke(new MethodInvoker(
                             delegate ()
                             {
-                                var index = 0;
                                 foreach (DataColumn column in dtTable.Columns)
                                 {
                                     DataGridTextColumn col = new DataGridTextColumn();
@@ -607,13 +589,9 @@ namespace Mail_Analytics
                                     var colName = column.Caption;
                                     if (!unmappedColumns.Contains(colName.ToLower()))
                                     {
-                                        if (index == 0)
-                                        {
-                                            col.Binding = new System.Windows.Data.Binding(colName);
-                                            col.Header = colName.Replace('_', ' ');
-                                            dgvExchangeReports.Columns.Add(col);
-                                        }
-                                        index++;
+                                        col.Binding = new System.Windows.Data.Binding(colName);
+                                        col.Header = colName.Replace('_', ' ');
+                                        dgvExchangeReports.Columns.Add(col);
                                     }
                                 }
                             }
@@ -703,7 +681,6 @@ namespace Mail_Analytics
                                     this.Invoke(new MethodInvoker(
                                     delegate ()
                                     {
-                                        var index = 0;
                                         foreach (DataColumn column in dtTable.Columns)
                                         {
                                             DataGridTextColumn col = new DataGridTextColumn();
@@ -719,13 +696,9 @@ namespace Mail_Analytics
                                             var colName = column.Caption;
                                             if (!unmappedColumns.Contains(colName.ToLower()))
                                             {
-                                                if (index == 0)
-                                                {
-                                                    col.Binding = new System.Windows.Data.Binding(colName);
-                                                    col.Header = colName.Replace('_', ' ');
-                                                    dgvExchangeReports.Columns.Add(col);
-                                                }
-                                                index++;
+                                                col.Binding = new System.Windows.Data.Binding(colName);
+                                                col.Header = colName.Replace('_', ' ');
+                                                dgvExchangeReports.Columns.Add(col);
                                             }
                                         }
                                     }
@@ -803,7 +776,6 @@ namespace Mail_Analytics
                             this.Invoke(new MethodInvoker(
                             delegate ()
                             {
-                                var index = 0;
                                 foreach (DataColumn column in dtTable.Columns)
                                 {
                                     DataGridTextColumn col = new DataGridTextColumn();
@@ -819,13 +791,9 @@ namespace Mail_Analytics
                                     var colName = column.Caption;
                                     if (!unmappedColumns.Contains(colName.ToLower()))
                                     {
-                                        if (index == 0)
-                                        {
-                                            col.Binding = new System.Windows.Data.Binding(colName);
-                                            col.Header = colName.Replace('_', ' ');
-                                            dgvExchangeReports.Columns.Add(col);
-                                        }
-                                        index++;
+                                        col.Binding = new System.Windows.Data.Binding(colName);
+                                        col.Header = colName.Replace('_', ' ');
+                                        dgvExchangeReports.Columns.Add(col);
                                     }
                                 }
                             }
