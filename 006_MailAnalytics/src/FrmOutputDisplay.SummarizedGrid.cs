@@ -55,7 +55,7 @@ namespace Mail_Analytics
 						{
 							// Combinations whose address is not among the selected recipients are
 							// left out of every mode.
-							if (Valuestore.RecipientCollection.ContainsKey(Mail.EmailAddr.ToString()))
+							if (Mail.EmailAddr != null && Valuestore.RecipientCollection.ContainsKey(Mail.EmailAddr))
 							{
 								DataRow drow = dtable.NewRow();
 
@@ -101,7 +101,7 @@ namespace Mail_Analytics
 					{
 						foreach (var Mail in MailboxObject)
 						{
-							if (Valuestore.RecipientCollection.ContainsKey(Mail.EmailAddr.ToString()))
+							if (Mail.EmailAddr != null && Valuestore.RecipientCollection.ContainsKey(Mail.EmailAddr))
 							{
 								var drow = dtable.NewRow();
 
@@ -141,7 +141,7 @@ namespace Mail_Analytics
 					{
 						foreach (var Mail in MailboxObject)
 						{
-							if (Valuestore.RecipientCollection.ContainsKey(Mail.EmailAddr.ToString()))
+							if (Mail.EmailAddr != null && Valuestore.RecipientCollection.ContainsKey(Mail.EmailAddr))
 							{
 								var datedetail = (from dr in dt.AsEnumerable()
 												 where (dr.Field<string>("Mailbox Name") == Mail.MailboxName &&
@@ -149,11 +149,9 @@ namespace Mail_Analytics
 												 dr.Field<string>("Type") == Mail.FType)
 												 select new
 												 {
-													 // Keeps only the first 10 characters as the day key,
-													 // so any time part is dropped. A ReceivedDate
-													 // shorter than 10 characters throws, and the catch
-													 // below returns the rows built so far.
-													 ReceivedDate = dr.Field<string>("Received Date").Substring(0, 10)
+													 // The day key is the date as MM/dd/yyyy, so any
+													 // time part is dropped.
+													 ReceivedDate = Convert.ToDateTime(dr["Received Date"]).ToString("MM/dd/yyyy", CultureInfo.InvariantCulture)
 												 }).AsEnumerable();
 
 								// Without this, a day with several mails would get one output row
@@ -169,7 +167,7 @@ namespace Mail_Analytics
 														  where (row["Mailbox Name"].ToString() == Mail.MailboxName &&
 														  row["Email Address"].ToString() == Mail.EmailAddr &&
 														  row["Type"].ToString() == Mail.FType &&
-														  row["Received Date"].ToString().Substring(0, 10) == Date.ReceivedDate.ToString()
+														  Convert.ToDateTime(row["Received Date"]).ToString("MM/dd/yyyy", CultureInfo.InvariantCulture) == Date.ReceivedDate.ToString()
 														  )
 														  select row).Count<DataRow>();
 
@@ -215,7 +213,7 @@ namespace Mail_Analytics
 
 							foreach (var Mail in MailboxObject)
 							{
-								if (Valuestore.RecipientCollection.ContainsKey(Mail.EmailAddr.ToString()))
+								if (Mail.EmailAddr != null && Valuestore.RecipientCollection.ContainsKey(Mail.EmailAddr))
 								{
 									// The start is parsed again for every recipient, because the
 									// week loop below moves it forward to the range end.
@@ -284,7 +282,7 @@ namespace Mail_Analytics
 					{
 						foreach (var fold in MailboxObject)
 						{
-							if (Valuestore.RecipientCollection.ContainsKey(fold.EmailAddr.ToString()))
+							if (fold.EmailAddr != null && Valuestore.RecipientCollection.ContainsKey(fold.EmailAddr))
 							{
 								int totalmailcount = 0;
 								totalmailcount = (from DataRow row in dt.Rows
