@@ -436,8 +436,8 @@ namespace Mail_Analytics
 
         /// <summary>
         /// Builds the list view rows, one per distinct e-mail address, keeping the first
-        /// occurrence. The list and count are set together on the UI thread. An empty list only
-        /// changes visibility and leaves the previous rows in place.
+        /// occurrence. The list and count are set together on the UI thread. An empty list clears
+        /// them and shows the no-data label.
         /// </summary>
         void AddFilteredUserstoListview(List<UsersInformation> user)
         {
@@ -510,6 +510,8 @@ namespace Mail_Analytics
                 {
                     this.Dispatcher.Invoke(() =>
                     {
+                        lblrecipcount.Text = "0";
+                        Selectedlvrecipients.ItemsSource = null;
                         lblNoDataFound.Visibility = Visibility.Visible;
                     });
                 }
