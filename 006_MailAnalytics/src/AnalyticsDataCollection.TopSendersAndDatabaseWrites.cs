@@ -471,9 +471,8 @@ namespace Mail_Analytics
                     {
                         if (DBType == 0)
                         {
-                            // The OleDb connection is never opened here, so a closed OleDb
-                            // connection means the table is not created, yet sessionIndex is still
-                            // reset to 1 below.
+                            if (OleDbConnection.State == ConnectionState.Closed)
+                                OleDbConnection.Open();
                             if (OleDbConnection.State == ConnectionState.Open)
                             {
                                 OleDbCommand sqlCommand1 = new OleDbCommand();
