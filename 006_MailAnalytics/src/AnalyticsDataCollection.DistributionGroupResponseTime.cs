@@ -330,8 +330,8 @@ namespace Mail_Analytics
                                     // The start and end times must each split into exactly two
                                     // parts, hour and minute, such as "9:30". Anything else falls
                                     // back to a whole day, 00:00 to 23:59. A non-numeric part
-                                    // makes int.Parse throw, and the catch below then skips this
-                                    // reply.
+                                    // makes int.Parse throw, and the catch below then logs and
+                                    // skips this reply.
                                     if (startParts.Length == 2 && endParts.Length == 2)
                                     {
                                         businessDuration = MailSuite.Support.WorkingHours.BusinessTimeDelta(receivedTime, sentTime, MailSuite.Support.Valuestore.OtherHolidays, MailSuite.Support.Valuestore.WeeklyHolidays, int.Parse(startParts[0]), int.Parse(startParts[1]), int.Parse(endParts[0]), int.Parse(endParts[1]));
@@ -404,9 +404,9 @@ namespace Mail_Analytics
                                     }
                                 }
                             }
-                            catch
+                            catch (Exception ex)
                             {
-
+                                ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateDistribution", ex.Message);
                             }
                         }
                     }
