@@ -449,7 +449,7 @@ namespace MailboxPermission
 
                     foreach (KeyValuePair<string, string[]> eachGrp in AllGroupColl)
                     {
-                        string GroupName = eachGrp.Value[0], EmailAddr = eachGrp.Key, DistName = eachGrp.Value[0], Alias = eachGrp.Value[0], Identity = eachGrp.Value[2], RecipientType = eachGrp.Value[3];
+                        string GroupName = eachGrp.Value[0], EmailAddr = eachGrp.Key, DistName = eachGrp.Value[1], Alias = eachGrp.Value[2], Identity = eachGrp.Value[3], RecipientType = eachGrp.Value[3];
                         // Apostrophes are doubled so the name stays a valid quoted literal in the
                         // row filter.
                         if (!string.IsNullOrEmpty(GroupName) && GroupName.ToString().Contains("'"))
