@@ -147,11 +147,11 @@ namespace MailboxPermission
                     }
                     this.Dispatcher.Invoke(() =>
                     {
-                        // Items are added sorted by display name, but only the e-mail address is
-                        // put into the list.
-                        foreach (string strX in Listviewcollection.OrderBy(x => x.lstName).Select(var => var.lstEmailAddr))
+                        // Items are added sorted by display name, each as the row the list's
+                        // columns and check box bind to.
+                        foreach (ListviewCol strX in Listviewcollection.OrderBy(x => x.lstName))
                         {
-                            lvUsers.Items.Add(strX.ToArray());
+                            lvUsers.Items.Add(strX);
                         }
 
                     });
@@ -591,9 +591,9 @@ namespace MailboxPermission
                 }
                 this.Dispatcher.Invoke(() =>
                 {
-                    foreach (string strX in Listviewcollection.OrderBy(x => x.lstName).Select(var => var.lstEmailAddr))
+                    foreach (ListviewCol strX in Listviewcollection.OrderBy(x => x.lstName))
                     {
-                        lvUsers.Items.Add(strX.ToArray());
+                        lvUsers.Items.Add(strX);
                     }
                 });
                 this.Dispatcher.Invoke(() =>
