@@ -293,7 +293,7 @@ namespace MailExport
             }
         }
 
-        private void tvExchangeStructure_AfterExpand(object sender, TreeViewEventArgs e)
+        private async void tvExchangeStructure_AfterExpand(object sender, TreeViewEventArgs e)
         {
             try
             {
@@ -342,13 +342,13 @@ namespace MailExport
                             {
                                 if (radSelectedUsers.Checked == true)
                                 {
-                                    // The task is started but not awaited, so the lines that
-                                    // follow use whatever the context field holds when they run.
-                                    Task.Run(async () => context = await GetContext(enteredUrl));
+                                    // The context is awaited, so the lines that follow read the
+                                    // one made for this node.
+                                    context = await GetContext(enteredUrl);
                                 }
                                 else
                                 {
-                                    Task.Run(async () => context = await GetUserContext());
+                                    context = await GetUserContext();
                                 }
                                 try
                                 {

@@ -121,6 +121,25 @@ namespace Tests.MailExport
         }
 
         [Fact]
+        public void OpeningAUsersNodeFirstListsTheLibrariesOfItsOneDrive()
+        {
+            using (FrmOneDriveExport wizard = new FrmOneDriveExport("", "exportonedrive"))
+            {
+                TreeView tree = Field<TreeView>(wizard, "trvw_clientUsers");
+                Field<ComboBox>(wizard, "cmb_specificOD").Text = "https://contoso-my.sharepoint.com/personal/alexw_contoso_example";
+                // The user's node as the folders' page adds it, opened for the first time.
+                TreeNode user = tree.Nodes.Add("alexw@contoso.example");
+                user.Nodes.Add("emptynode");
+                user.Tag = "alexw@contoso.example | emptynode | emptynode | https://contoso-admin.sharepoint.com";
+                Call(wizard, "tvExchangeStructure_AfterExpand", tree, new TreeViewEventArgs(user));
+                for (int i = 0; i < 500 && (user.Nodes.Count == 0 || user.Nodes[0].Nodes.Count == 0); i++)
+                    System.Threading.Thread.Sleep(20);
+                Assert.Equal(new[] { "Documents" }, user.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray());
+                Assert.Equal(new[] { "plan.docx" }, user.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray());
+            }
+        }
+
+        [Fact]
         public void ATaskWhoseFilesCannotBeWrittenIsNotTakenAsSaved()
         {
             // settings.xml names no data folder: the task's folder can't be made.
