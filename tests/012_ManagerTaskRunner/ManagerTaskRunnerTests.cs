@@ -256,6 +256,21 @@ namespace Tests.ManagerTaskRunner
         }
 
         [Fact]
+        public void ListOfGroupsDashboardGivesEachGroupsType()
+        {
+            // A security group, a distribution group and a Microsoft 365 group.
+            Func<string, string, string, string> group = (name, mail, type) => "{\"Name\":\"" + name + "\",\"DisplayName\":\"" + name + "\",\"PrimarySmtpAddress\":\"" + mail + "\",\"RecipientTypeDetails\":\"" + type + "\",\"WhenCreated\":\"2024-03-01T10:00:00\",\"Members\":[\"meganb@contoso.example\"]}";
+            File.WriteAllText(Path.Combine(testTenant.Tenant, "groups.json"), "[" + group("Project X", "projectx@contoso.example", "MailUniversalSecurityGroup") + ","
+                + group("Sales Team", "sales@contoso.example", "MailUniversalDistributionGroup") + "," + group("Marketing", "marketing@contoso.example", "GroupMailbox") + "]");
+
+            string[] groups = Rows(RunDashboard("DS11", "List of Groups"));
+            Assert.Equal(3, groups.Length);
+            Assert.StartsWith("\"Sales Team\",\"sales@contoso.example\",\"distributiongroups\",", groups[0]);
+            Assert.StartsWith("\"Project X\",\"projectx@contoso.example\",\"securitygroup\",", groups[1]);
+            Assert.StartsWith("\"Marketing\",\"marketing@contoso.example\",\"office365groups\",", groups[2]);
+        }
+
+        [Fact]
         public void UserDashboardsExportTheRecentlyCreatedAndDeletedUsers()
         {
             // Megan's account was made ten days ago, Alex's long before; Nestor was deleted 3 days ago,

@@ -383,8 +383,6 @@ namespace Office365Reporting
                                 row["Mail Address"] = group.Mail;
                                 DateTime createdDateTime = group.CreatedDateTime.Value.UtcDateTime.ToLocalTime();
                                 row["Created Date"] = ConvertObjectToDbValue(createdDateTime.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), "System.DateTime");
-                                // This version writes no Group Type, so its rows leave that column
-                                // empty.
                                 if (group.Id != null)
                                 {
                                     string UrlNextLink = string.Format(Valuestore.AzureResourceUrl + "/beta/groups/{0}/members", group.Id);
@@ -436,6 +434,8 @@ namespace Office365Reporting
                                 {
                                     row["Member Count"] = 0;
                                 }
+                                // The type is classified as in EnumerateRecentGroup.
+                                row["Group Type"] = group.GroupTypes.Contains("Unified") ? "office365groups" : group.SecurityEnabled == true ? "securitygroup" : "distributiongroups";
                                 row["Session Index"] = SessionId;
                                 row["Current Date"] = endDateTime;
                                 dt.Rows.Add(row);
