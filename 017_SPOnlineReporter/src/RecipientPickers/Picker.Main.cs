@@ -397,14 +397,14 @@ namespace SPOnlineReporter.RecipientPickers
                                     upn = string.Empty;
                                     tempJson = JsonConvert.DeserializeObject(tests).ToString();
                                     OutPut = JObject.Parse(tempJson);
-                                    // The loop breaks on its first pass, so roleName is always the
-                                    // first role name in the list. If the list is empty, roleName
-                                    // keeps its previous value, which starts as an empty string.
+                                    // The row is tagged with the role id the user was collected
+                                    // under, as IxneVio.UserPickerMain does. If the list is empty,
+                                    // roleName keeps its previous value, which starts empty.
                                     foreach (String ids in AdminRoleIdColleciton)
                                     {
                                         try
                                         {
-                                            roleName = ids;
+                                            roleName = UserCollectionDic[keys];
                                             break;
                                         }
                                         catch (Exception ex)
