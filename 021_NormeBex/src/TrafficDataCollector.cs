@@ -152,11 +152,15 @@ namespace NormeBex
                 if (dataToInsert.Rows.Count > 0)
                 {
                     ErrorLog.ActiveErrorLogWriter.WriteToLog(strClassName, "Diag - CollectTrafficData_Dbtype", shortDbType);
-                    // Only type 1 goes to SQL Server. Every other type value is written through
-                    // WriteToSqlite.
+                    // Type 1 goes to SQL Server and type 0 to the Access file that CreateTablesInDb
+                    // made. Every other type value is written through WriteToSqlite.
                     if (shortDbType == (short)MailSuite.Support.DBType.SQLServer)
                     {
                         WriteToSql(dataToInsert);
+                    }
+                    else if (shortDbType == (short)MailSuite.Support.DBType.Access)
+                    {
+                        WriteToAccess(dataToInsert);
                     }
                     else
                     {
@@ -315,11 +319,13 @@ namespace NormeBex
                     {
                         sqlCmd.Parameters.AddWithValue("@sender", senderaddress);
                         sqlCmd.Parameters.AddWithValue("@recipient", recipientaddress);
-                        sqlCmd.Parameters.AddWithValue("@received", received);
+                        // The date column is compared with a date, as on SQL Server, and the
+                        // scalar found is that date, so it is tested for null, not cast to text.
+                        sqlCmd.Parameters.AddWithValue("@received", DateTime.ParseExact(received, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
                         sqlCmd.Parameters.AddWithValue("@messagetrace", messagetrace);
                         try
                         {
-                            if ((string)sqlCmd.ExecuteScalar() != null)
+                            if (sqlCmd.ExecuteScalar() != null)
                             {
                                 isFind = true;
                             }
@@ -502,6 +508,66 @@ namespace NormeBex
             catch (Exception ex)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(strClassName, "WriteToSql", ex.Message);
+            }
+        }
+
+        #endregion
+
+        #region Write to Access
+
+        /// <summary>
+        /// Inserts the page into the tenant's Access file under DB\TrafficLogs row by row, skipping
+        /// duplicates, as WriteToSql does.
+        /// </summary>
+        private void WriteToAccess(DataTable dataToInsert)
+        {
+            try
+            {
+                SqlConnection sqlCon = null;
+                OleDbConnection sqlCeCon = null;
+                SQLiteConnection sqllitecon = null;
+                string filePath = string.Format("{0}\\{1}\\{2}\\{3}_{4}.mdb", Common.getLogFOlder(), "DB", trafficLogfolderName, trafficDataTableNameInDB, Valuestore.TenantName);
+                if (Common.OpenSQLConnection(string.Empty, string.Empty, string.Empty, 0, string.Empty, out sqlCon, out sqlCeCon, out sqllitecon, 0, "TrafficDataCollector", filePath))
+                {
+                    if (sqlCeCon != null && sqlCeCon.State == ConnectionState.Open)
+                    {
+                        foreach (DataRow drRow in dataToInsert.Rows)
+                        {
+                            try
+                            {
+                                string received = Convert.ToDateTime(drRow["Received Date"].ToString(), System.Globalization.CultureInfo.CurrentCulture).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+                                if (!CheckWhetherItemExists(drRow["SenderAddress"].ToString(), drRow["RecipientAddress"].ToString(), received, drRow["MessageTraceId"].ToString(), trafficDataTableNameInDB, sqlCeCon))
+                                {
+                                    StringBuilder sbColumns = new StringBuilder();
+                                    StringBuilder sbValues = new StringBuilder();
+                                    using (OleDbCommand sqlCmd = new OleDbCommand(string.Empty, sqlCeCon))
+                                    {
+                                        // OLE DB parameters are positional: one "?" per column, in
+                                        // DataTable column order.
+                                        foreach (DataColumn dataCol in dataToInsert.Columns)
+                                        {
+                                            sbColumns.Append(string.Format("[{0}], ", dataCol.ColumnName));
+                                            sbValues.Append("?, ");
+                                            sqlCmd.Parameters.AddWithValue("@p" + dataCol.Ordinal, GetInsertParameterValue(drRow, dataCol));
+                                        }
+                                        sqlCmd.CommandText = string.Format("INSERT INTO [{0}] ({1}) VALUES ({2})", trafficDataTableNameInDB, sbColumns.ToString().TrimEnd(',', ' '), sbValues.ToString().TrimEnd(',', ' '));
+                                        sqlCmd.ExecuteNonQuery();
+                                    }
+                                }
+                            }
+                            catch (Exception ex)
+                            {
+                                ErrorLog.ActiveErrorLogWriter.WriteToLog(strClassName, "WriteToAccess", ex.Message);
+                            }
+                        }
+                        sqlCeCon.Close();
+                        sqlCeCon.Dispose();
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(strClassName, "WriteToAccess", ex.Message);
             }
         }
 
