@@ -383,11 +383,12 @@ namespace Pelvera.ReportServices
             {
                 // Errors are reported the VB way: the exception is set as the project error so
                 // that Err() can supply its number and description to the log, and it is then
-                // cleared. The exception is not rethrown, so the caller gets no sign of failure
-                // and the writer may be left null or half started.
+                // cleared. The exception is rethrown, so the caller stops there and does not go
+                // on with a writer left null or half started.
                 ProjectData.SetProjectError(e);
                 mGlob.WriteToLog(Information.Err().Number.ToString(), Information.Err().Description, MODULE_NAME, "StartReportProcessing");
                 ProjectData.ClearProjectError();
+                throw;
             }
         }
 

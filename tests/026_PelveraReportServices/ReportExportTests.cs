@@ -178,6 +178,17 @@ namespace Tests.PelveraReportServices
         }
 
         [Fact]
+        public void AnXlsxReportThatCannotBeMadeFailsAtItsStart()
+        {
+            // The report's folder is not there, so the workbook can't be created: the caller is told.
+            Licence("", -1);
+            mGlob.ExcelColumnCount = 2;
+            var xlsx = new CustomExcelExport { Productname = "Pelvera Office 365 Management Suite", productVersion = "6.3", InputFileName = Path.Combine(dir, "missing", "report.xlsx"), Reportname = "List of Users", IsEval = false };
+            xlsx.AddReportHeader("Report Name", "List of Users");
+            Assert.ThrowsAny<IOException>(() => xlsx.StartReportProcessing());
+        }
+
+        [Fact]
         public void EmptyTableGivesAFileWithItsHeader()
         {
             Licence("", -1);
