@@ -279,6 +279,7 @@ namespace IxneVio.Audit
 
                                 }
                             }
+                            dataReader.Close();
                             foreach (string eventtbl in geteventtbl)
                             {
                                 // The start is the current time less one day. Only its date part
@@ -330,6 +331,7 @@ namespace IxneVio.Audit
                                         virtualOutput.Rows.Add(dataReader[0], dataReader[1], dataReader[2], dataReader[3]);
                                     }
                                 }
+                                dataReader.Close();
                                 command.Dispose();
                             }
                         }
@@ -370,6 +372,7 @@ namespace IxneVio.Audit
                                             }
 
                                         }
+                                        dataReader.Close();
 
                                         foreach (string eventtbl in geteventtbl)
                                         {
@@ -410,6 +413,7 @@ namespace IxneVio.Audit
                                                     virtualOutput.Rows.Add(dataReader[0], dataReader[1], dataReader[2], dataReader[3]);
                                                 }
                                             }
+                                            dataReader.Close();
                                             command.Dispose();
                                         }
                                     }
