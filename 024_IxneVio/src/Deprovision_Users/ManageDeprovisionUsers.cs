@@ -292,13 +292,14 @@ namespace IxneVio.Deprovision_Users
                     {
                         command.ExecuteNonQuery();
                     }
-                    // SQLite returns its own numeric type for Max. When the cast to int fails,
-                    // sessionIndex stays unchanged, the same as with an empty table.
+                    // SQLite returns Max as a 64-bit integer, so it is converted rather than
+                    // unboxed. On an empty table Max is DBNull, the conversion throws and
+                    // sessionIndex stays unchanged.
                     using (SQLiteCommand command = new SQLiteCommand(string.Format("SELECT Max([Session Index]) FROM [{0}]", tableName), connection))
                     {
                         try
                         {
-                            sessionIndex = (int)command.ExecuteScalar();
+                            sessionIndex = Convert.ToInt32(command.ExecuteScalar());
                         }
                         catch { }
                     }
