@@ -594,8 +594,8 @@ namespace IxneVio
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateMailboxAudit - PsCredentials", ex.Message);
             }
-            // The loading panel is stopped only when a reset run actually stored rows.
-            if (doReset && processedCount != 0)
+            // The loading panel that a reset run started is stopped, whatever the run stored.
+            if (doReset)
                 LoadingPanelStop(false);
         }
 

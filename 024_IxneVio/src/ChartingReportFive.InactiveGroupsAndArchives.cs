@@ -567,8 +567,8 @@ namespace IxneVio
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateArchiveMaibox - PsCredentials", ex.Message);
             }
-            // After a forced refresh that stored rows, the loading panel is stopped.
-            if (isForceRefresh == true && processedCount != 0)
+            // After a forced refresh, whatever it stored, the loading panel is stopped.
+            if (isForceRefresh == true)
             {
                 LoadingPanelStop(false);
             }

@@ -322,8 +322,8 @@ namespace IxneVio
         private void EnumerateMailboxRetention(String userName, String password, Boolean doConti, Boolean missingColumns)
         {
             Int32 sessionIndexID;
-            // doConti starts the loading panel first and stops it at the end, but only when at
-            // least one row was stored.
+            // doConti starts the loading panel first and stops it at the end, whatever the run
+            // stored.
             if (doConti)
                 LoadingPanelStart();
             try
@@ -609,8 +609,8 @@ namespace IxneVio
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateMailboxRetention - PsCredentials", ex.Message);
             }
-            // Loading continues only after a run that stored data.
-            if (doConti && processedCount != 0)
+            // The loading panel is stopped whatever the run stored.
+            if (doConti)
             {
                 LoadingPanelStop(false);
             }

@@ -486,12 +486,10 @@ namespace IxneVio
                 ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateOneDriveStorage - PsCredentials", ex.Message);
             }
 
-            // The follow-up load runs only when data was requested and at least one user was
-            // written.
+            // The loading panel started for requested data is stopped, whatever was written.
             if (fillData)
             {
-                if (processedCount != 0)
-                    LoadingPanelStop(false);
+                LoadingPanelStop(false);
             }
         }
         #endregion

@@ -307,7 +307,7 @@ namespace IxneVio
         private void EnumerateManagePassword(string strUserName, string strPassword, bool bIsClicked,bool bIsNavigated)
         {
             // A click starts the loading panel here; the matching LoadingPanelStop(false) at the end
-            // runs only if at least one user was processed.
+            // runs whatever the collection found.
             if (bIsClicked)
                 LoadingPanelStart();
 
@@ -537,8 +537,7 @@ namespace IxneVio
                                         }
                                     }
                                     // processedCount counts only users whose row was inserted, and
-                                    // later decides whether the grid is refreshed and the update
-                                    // is stopped.
+                                    // later decides whether the grid is refreshed.
                                     processedCount++;
                                 }
 
@@ -607,10 +606,7 @@ namespace IxneVio
             }
 
             if (bIsClicked)
-                if (processedCount != 0)
-                {
-                    LoadingPanelStop(false);
-                }
+                LoadingPanelStop(false);
         } 
         #endregion
     }

@@ -619,7 +619,7 @@ namespace IxneVio
                                 }
                             }
                             // Counts a successful save pass rather than rows. Only a nonzero count
-                            // lets the report be shown and the progress bar be closed at the end.
+                            // lets the report be shown.
                             processedCount++;
                         }
                         if (emptyCheck == false)
@@ -702,9 +702,9 @@ namespace IxneVio
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(logSource, "EnumerateInactiveDistributionGroup - PsCredentials", er.Message);
             }
-            // The loading panel is stopped only when something was saved; other paths leave it
-            // to the no-data or connection-error panel.
-            if (blnProgressbar && processedCount != 0)
+            // The loading panel is stopped whatever was saved; the no-data or connection-error
+            // panel keeps its message in place of the grid.
+            if (blnProgressbar)
             {
                 LoadingPanelStop(false);
             }

@@ -30,7 +30,7 @@ namespace IxneVio
         /// new session in GetMobileDevice_tbl. When doHide is false and at least one row was
         /// stored, the grid is then reloaded from the database. When doHide is true, the grid is
         /// never filled, and an empty or failed run only sets MainUI.chkEmptyStatus7. When doCheck
-        /// is true, this method starts the loading panel, and stops it only if iCount is non-zero.
+        /// is true, this method starts the loading panel, and stops it at the end.
         /// </summary>
         private void EnumerateMobileDevice(string UserName, string Password, bool doCheck, bool doHide)
         {
@@ -282,8 +282,8 @@ namespace IxneVio
 
                                     }
                                     // iCount counts only rows that were actually inserted. It
-                                    // decides whether the grid is reloaded and whether the loading
-                                    // panel is stopped. It is not reset in this method.
+                                    // decides whether the grid is reloaded. It is not reset in
+                                    // this method.
                                     iCount++;
                                 }
                             }
@@ -374,10 +374,7 @@ namespace IxneVio
             if (doCheck)
             {
 
-                if (iCount != 0)
-                {
-                    LoadingPanelStop(false);
-                }
+                LoadingPanelStop(false);
             }
         }
         #endregion

@@ -272,8 +272,7 @@ namespace IxneVio
                                         }
                                     }
                                     // iCount only counts rows that were actually inserted. The
-                                    // grid fill and the loading-panel stop below both depend on it
-                                    // being non-zero.
+                                    // grid fill below depends on it being non-zero.
                                     iCount++;
                                 }
                                
@@ -334,9 +333,9 @@ namespace IxneVio
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(this.ModuleName, "EnumerateRecentPasswordChange - PsCredentials", aex.Message);
             }
-            // When no rows were stored the loading panel is not stopped here, so it is left to
-            // DataNotAvailable or to the caller.
-            if (docheck && iCount != 0)
+            // The loading panel is stopped whatever was stored; DataNotAvailable keeps its
+            // message in place of the grid.
+            if (docheck)
             {
                 this.LoadingPanelStop(false);
             }

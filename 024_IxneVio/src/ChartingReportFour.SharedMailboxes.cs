@@ -430,9 +430,9 @@ namespace IxneVio
                 }
             }
 
-            // The panel is stopped only if at least one row was written, so an empty or failed run
-            // leaves the stop to the caller or to the dialogs.
-            if ((doCheck == true) && (iCount != 0))
+            // The panel is stopped whatever was written; an empty or failed run's message stays
+            // in place of the grid.
+            if (doCheck == true)
             {
                 LoadingPanelStop(false);
             }
