@@ -364,7 +364,7 @@ namespace IxneVio
                                         }
                                         catch (Exception) { }
 
-                                        grdRow["Size(KB)"] = email.Size;
+                                        grdRow["Size(KB)"] = Math.Round(email.Size / 1024.0, 2);
                                         grdRow["HasAttachments"] = email.HasAttachments.ToString();
                                         // The dates are stored as local-time strings in the
                                         // current culture's format. The database columns are
@@ -527,7 +527,7 @@ namespace IxneVio
                             }
                             catch (Exception) { }
 
-                            grdRow["Size(KB)"] = email.Size;
+                            grdRow["Size(KB)"] = Math.Round(email.Size / 1024.0, 2);
                             grdRow["HasAttachments"] = email.HasAttachments.ToString();
                             grdRow["Received Date"] = email.DateTimeReceived.ToLocalTime().ToString();
                             grdRow["Sent Date"] = email.DateTimeSent.ToLocalTime().ToString();

@@ -518,7 +518,7 @@ namespace IxneVio
                         }
                         catch (Exception)
                         { }
-                        rw1["Size(KB)"] = emailMessage.Size;
+                        rw1["Size(KB)"] = Math.Round(emailMessage.Size / 1024.0, 2);
                         rw1["HasAttachments"] = emailMessage.HasAttachments.ToString();
                         // Dates are converted to local time and stored as culture-formatted
                         // strings, so they sort as text, not as dates.

@@ -332,7 +332,7 @@ namespace IxneVio
                                     }
                                     catch (Exception ex)
                                     { }
-                                    dataRow["Size(KB)"] = em.Size;
+                                    dataRow["Size(KB)"] = Math.Round(em.Size / 1024.0, 2);
                                     dataRow["HasAttachments"] = em.HasAttachments.ToString();
                                     dataRow["Received Date"] = em.DateTimeReceived.ToLocalTime().ToString();
                                     dataRow["Sent Date"] = em.DateTimeSent.ToLocalTime().ToString();
