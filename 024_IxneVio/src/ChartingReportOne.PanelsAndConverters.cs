@@ -22,6 +22,8 @@ namespace IxneVio
         private static string _cookieString = string.Empty;
         private void btnRefreshChartOne_Click(object sender, RoutedEventArgs e)
         {          
+            // The message of an earlier empty or failed run gives way to what this run shows.
+            messageHost.Content = null;
             // Each report key maps to a task code passed to StartProcess. The handlers are
             // attached before StartProcess so the start and cancel events of the new updater are
             // not missed. A key not listed here does nothing.
@@ -176,6 +178,7 @@ namespace IxneVio
                     lblData.Foreground = System.Windows.Media.Brushes.Red;
                     Grid.SetRow(lblData, 0);
                     grdMessage.Children.Add(lblData);
+                    messageHost.Content = grdMessage;
                 }));
 
             }
@@ -215,6 +218,7 @@ namespace IxneVio
                     lblData.Foreground = System.Windows.Media.Brushes.Red;
                     Grid.SetRow(lblData, 0);
                     grdMessage.Children.Add(lblData);
+                    messageHost.Content = grdMessage;
                 }));
             }
             catch (Exception exConnectionNotAvailable)
@@ -252,6 +256,7 @@ namespace IxneVio
                     lblData.Foreground = System.Windows.Media.Brushes.Red;
                     Grid.SetRow(lblData, 0);
                     grdMessage.Children.Add(lblData);
+                    messageHost.Content = grdMessage;
                 }));
             }
             catch (Exception exConnectionNotAvailable)
