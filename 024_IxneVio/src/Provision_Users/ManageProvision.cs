@@ -320,13 +320,17 @@ namespace IxneVio.Provision_Users
                 #endregion exchangeroles
 
                 adminTag = string.Empty;
-                // The working tables and the role selection lists are emptied so that nothing
-                // chosen before the reset carries into the next user.
+                // The working tables, the role selection lists and the permission, group and admin
+                // role lists are emptied so that nothing chosen before the reset carries into the
+                // next user.
                 this.GenTabl.Rows.Clear();
                 this.AddlnTabl.Rows.Clear();
                 this.RawTabl.Rows.Clear();
                 this.lstAdminRoleSelection.Clear();
                 this.lstExchgRoleSelection.Clear();
+                this.MBpermissions.Clear();
+                this.GbMembership.Clear();
+                this.Adminroles.Clear();
 
                 this.ExpGeneral.IsExpanded = true;
                 this.ExpLicense.IsExpanded = false;
