@@ -243,11 +243,13 @@ namespace IxneVio
                 }
                 else
                 {
-                    // With no filtered users outside exclude mode there is nothing to match. Only
-                    // the no-object label is shown, and the buttons keep their current state.
+                    // With no filtered users outside exclude mode there is nothing to match. The
+                    // no-object label and a found count of 0 are shown, and the buttons keep their
+                    // current state.
                     Dispatcher.Invoke(new System.Action(() =>
                     {
                         lblNoobject.Visibility = Visibility.Visible;
+                        lblstatus.Content = "0 group(s) found.";
                     }));
                     return;
                 }
