@@ -82,7 +82,7 @@ namespace ExchangeReports
                         catch (Exception)
                         {
                         }
-                        row["Size(KB)"] = emailMessage.Size;
+                        row["Size(KB)"] = Math.Round(emailMessage.Size / 1024.0, 2);
                         row["HasAttachments"] = emailMessage.HasAttachments.ToString();
                         row["Received Date"] = emailMessage.DateTimeReceived.ToLocalTime().ToString();
                         row["Sent Date"] = emailMessage.DateTimeSent.ToLocalTime().ToString();

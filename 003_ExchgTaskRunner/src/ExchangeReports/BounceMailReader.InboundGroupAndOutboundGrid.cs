@@ -211,7 +211,7 @@ namespace ExchangeReports
                                         dr["Subject"] = objEmail.Subject.Replace("'", "''");
                                     }
                                     catch (Exception) { }
-                                    dr["Size(KB)"] = objEmail.Size;
+                                    dr["Size(KB)"] = Math.Round(objEmail.Size / 1024.0, 2);
                                     dr["HasAttachments"] = (objEmail.HasAttachments).ToString();
                                     dr["Received Date"] = ((objEmail.DateTimeReceived).ToLocalTime()).ToString();
                                     dr["Sent Date"] = ((objEmail.DateTimeSent).ToLocalTime()).ToString();
@@ -324,7 +324,7 @@ namespace ExchangeReports
                                 dr["Subject"] = objEmail.Subject.Replace("'", "''");
                             }
                             catch (Exception) { }
-                            dr["Size(KB)"] = objEmail.Size;
+                            dr["Size(KB)"] = Math.Round(objEmail.Size / 1024.0, 2);
                             dr["HasAttachments"] = (objEmail.HasAttachments).ToString();
                             dr["Received Date"] = ((objEmail.DateTimeReceived).ToLocalTime()).ToString();
                             dr["Sent Date"] = ((objEmail.DateTimeSent).ToLocalTime()).ToString();

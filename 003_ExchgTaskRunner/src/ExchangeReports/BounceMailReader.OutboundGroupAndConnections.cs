@@ -205,7 +205,7 @@ namespace ExchangeReports
 								catch (Exception)
 								{
 								}
-								dr["Size(KB)"] = message.Size;
+								dr["Size(KB)"] = Math.Round(message.Size / 1024.0, 2);
 								dr["HasAttachments"] = message.HasAttachments.ToString();
 								dr["Received Date"] = message.DateTimeReceived.ToLocalTime().ToString();
 								dr["Sent Date"] = message.DateTimeSent.ToLocalTime().ToString();
