@@ -299,8 +299,7 @@ namespace Mail_Analytics
                             }
                             else if (stringCon.ToLower().Contains("the exact phrase"))
                             {
-                                searchFilterCollection.Add(new SearchFilter.ContainsSubstring(ItemSchema.Body, stringCon1, ContainmentMode.ExactPhrase, ComparisonMode.IgnoreCase));
-                                searchFilterCollection.Add(new SearchFilter.ContainsSubstring(ItemSchema.Subject, stringCon1, ContainmentMode.ExactPhrase, ComparisonMode.IgnoreCase));
+                                searchFilterCollection.Add(new SearchFilter.SearchFilterCollection(LogicalOperator.Or, new SearchFilter.ContainsSubstring(ItemSchema.Body, stringCon1, ContainmentMode.ExactPhrase, ComparisonMode.IgnoreCase), new SearchFilter.ContainsSubstring(ItemSchema.Subject, stringCon1, ContainmentMode.ExactPhrase, ComparisonMode.IgnoreCase)));
                             }
                             else if (stringCon.ToLower().Contains("none of these words"))
                             {

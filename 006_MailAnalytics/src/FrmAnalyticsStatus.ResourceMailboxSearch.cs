@@ -295,8 +295,7 @@ namespace Mail_Analytics
                         }
                         else if (contCond.ToLower().Contains("the exact phrase"))
                         {
-                            list.Add(new SearchFilter.ContainsSubstring(ItemSchema.Body, contValue, ContainmentMode.ExactPhrase, ComparisonMode.IgnoreCase));
-                            list.Add(new SearchFilter.ContainsSubstring(ItemSchema.Subject, contValue, ContainmentMode.ExactPhrase, ComparisonMode.IgnoreCase));
+                            list.Add(new SearchFilter.SearchFilterCollection(LogicalOperator.Or, new SearchFilter.ContainsSubstring(ItemSchema.Body, contValue, ContainmentMode.ExactPhrase, ComparisonMode.IgnoreCase), new SearchFilter.ContainsSubstring(ItemSchema.Subject, contValue, ContainmentMode.ExactPhrase, ComparisonMode.IgnoreCase)));
                         }
                         else if (contCond.ToLower().Contains("none of these words"))
                         {
