@@ -293,8 +293,7 @@ namespace Mail_Analytics
                                 foreach (string subitem in stringSplit)
                                 {
                                     string conditiontrim = subitem.Trim();
-                                    searchFilterCollection.Add(new SearchFilter.ContainsSubstring(ItemSchema.Body, conditiontrim));
-                                    searchFilterCollection.Add(new SearchFilter.ContainsSubstring(ItemSchema.Subject, conditiontrim));
+                                    searchFilterCollection.Add(new SearchFilter.SearchFilterCollection(LogicalOperator.Or, new SearchFilter.ContainsSubstring(ItemSchema.Body, conditiontrim), new SearchFilter.ContainsSubstring(ItemSchema.Subject, conditiontrim)));
                                 }
                             }
                             else if (stringCon.ToLower().Contains("the exact phrase"))

@@ -287,10 +287,9 @@ namespace Mail_Analytics
                             foreach (var eachcont in lstAllWrdsContnaddresses)
                             {
                                 string EachWrdphrss = eachcont.Trim();
-                                // For "all of these words", each word is required in both body and
-                                // subject, since both filters enter the AND group.
-                                list.Add(new SearchFilter.ContainsSubstring(ItemSchema.Body, EachWrdphrss));
-                                list.Add(new SearchFilter.ContainsSubstring(ItemSchema.Subject, EachWrdphrss));
+                                // For "all of these words", each word is required in the body or
+                                // the subject, as its own OR group inside the AND group.
+                                list.Add(new SearchFilter.SearchFilterCollection(LogicalOperator.Or, new SearchFilter.ContainsSubstring(ItemSchema.Body, EachWrdphrss), new SearchFilter.ContainsSubstring(ItemSchema.Subject, EachWrdphrss)));
                             }
                         }
                         else if (contCond.ToLower().Contains("the exact phrase"))
