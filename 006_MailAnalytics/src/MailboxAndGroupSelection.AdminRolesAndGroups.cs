@@ -348,14 +348,13 @@ namespace Mail_Analytics
                                         var rawJSONuser = JsonConvert.DeserializeObject(resultuser);
                                         usermember = JObject.Parse(rawJSONuser.ToString());
 
-                                        // Only the first entry of names is taken before the break.
-                                        // Every row built in this call therefore gets the same
-                                        // role name, and it stays empty if names is empty.
+                                        // The row is tagged with the role id the user was collected
+                                        // under. It stays as it was if names is empty.
                                         foreach (string value in names)
                                         {
                                             try
                                             {
-                                                roleassignment = value;
+                                                roleassignment = dict[userid];
                                                 break;
                                             }
                                             catch (Exception ex)

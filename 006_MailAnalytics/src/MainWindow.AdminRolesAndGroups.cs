@@ -389,13 +389,13 @@ namespace Mail_Analytics
                                     catch { }
                                     json = JObject.Parse(JsonConvert.DeserializeObject(response).ToString());
 
-                                    // Only the first entry of RoleUnique is taken, so Rolename is
-                                    // the same for every row.
+                                    // The row is tagged with the role id the user was collected
+                                    // under. If RoleUnique is empty, Rolename keeps its previous value.
                                     foreach (var RoleId in RoleUnique)
                                     {
                                         try
                                         {
-                                            Rolename = RoleId;
+                                            Rolename = AdminIdValues[item];
                                             break;
                                         }
                                         catch (Exception ex)
