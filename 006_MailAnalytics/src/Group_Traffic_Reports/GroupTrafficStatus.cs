@@ -849,8 +849,8 @@ namespace Mail_Analytics.Group_Traffic_Reports
             stopProcessing = true;
         }
         /// <summary>
-        /// Writes nothing for an empty table. Any DBType other than 1, including 0 for the .mdb
-        /// store, goes to the SQLite file.
+        /// Writes nothing for an empty table. DBType 1 goes to SQL Server and 0 to the .mdb file
+        /// that CreateTrafficLogTables made; any other DBType goes to the SQLite file.
         /// </summary>
         private void WriteToDatabase(DataTable dtDataTable, short DBType, string resultsfolder)
         {
@@ -862,6 +862,10 @@ namespace Mail_Analytics.Group_Traffic_Reports
                     if (DBType == 1)
                     {
                         WriteToSql(dtDataTable);
+                    }
+                    else if (DBType == 0)
+                    {
+                        WriteToAccess(dtDataTable);
                     }
                     else
                     {
@@ -1107,6 +1111,55 @@ namespace Mail_Analytics.Group_Traffic_Reports
             catch (Exception ex)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(logCategory, "WriteToSql", ex.Message);
+            }
+        }
+        /// <summary>
+        /// Inserts each row into the tenant's .mdb file, whose table CreateTrafficLogTables made,
+        /// one statement per row as WriteToSql does.
+        /// </summary>
+        private void WriteToAccess(DataTable dtDataTable)
+        {
+            try
+            {
+                SqlConnection sqlConn = null;
+                OleDbConnection oleDbConn = null;
+                SQLiteConnection sqliteConn = null;
+                string strdbPath = string.Format("{0}\\{1}\\{2}.mdb", Common.getLogFOlder(), "DB", Valuestore.TenantName);
+                if (Common.OpenSQLConnection("", "", "", 0, "", out sqlConn, out oleDbConn, out sqliteConn, 0, "TrafficDataCollector", strdbPath) && oleDbConn != null && oleDbConn.State == ConnectionState.Open)
+                {
+                    foreach (DataRow row in dtDataTable.Rows)
+                    {
+                        try
+                        {
+                            StringBuilder columns = new StringBuilder();
+                            StringBuilder values = new StringBuilder();
+                            using (OleDbCommand cmd = new OleDbCommand(string.Empty, oleDbConn))
+                            {
+                                // OLE DB parameters are positional: one "?" per column, in column
+                                // order. Dates are sent as dates, and an empty cell as NULL.
+                                foreach (DataColumn item in dtDataTable.Columns)
+                                {
+                                    string columnValue = row[item.ColumnName].ToString();
+                                    columns.Append(string.Format("[{0}], ", item.ColumnName));
+                                    values.Append("?, ");
+                                    cmd.Parameters.AddWithValue(string.Format("@p{0}", item.Ordinal), columnValue == "" ? DBNull.Value : item.DataType.FullName == "System.DateTime" ? (object)Convert.ToDateTime(columnValue, CultureInfo.CurrentCulture) : columnValue);
+                                }
+                                cmd.CommandText = string.Format("INSERT INTO [{0}] ({1}) VALUES ({2})", tableName, columns.ToString().TrimEnd(',', ' '), values.ToString().TrimEnd(',', ' '));
+                                cmd.ExecuteNonQuery();
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            ErrorLog.ActiveErrorLogWriter.WriteToLog(logCategory, "WriteToAccess", ex.Message);
+                        }
+                    }
+                    oleDbConn.Close();
+                    oleDbConn.Dispose();
+                }
+            }
+            catch (Exception ex)
+            {
+                ErrorLog.ActiveErrorLogWriter.WriteToLog(logCategory, "WriteToAccess", ex.Message);
             }
         }
         /// <summary>
