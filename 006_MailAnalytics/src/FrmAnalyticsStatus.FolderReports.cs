@@ -293,14 +293,12 @@ namespace Mail_Analytics
                                 foreach (string subitem in stringSplit)
                                 {
                                     string conditiontrim = subitem.Trim();
-                                    searchFilterCollection.Add(new SearchFilter.ContainsSubstring(ItemSchema.Body, conditiontrim));
-                                    searchFilterCollection.Add(new SearchFilter.ContainsSubstring(ItemSchema.Subject, conditiontrim));
+                                    searchFilterCollection.Add(new SearchFilter.SearchFilterCollection(LogicalOperator.Or, new SearchFilter.ContainsSubstring(ItemSchema.Body, conditiontrim), new SearchFilter.ContainsSubstring(ItemSchema.Subject, conditiontrim)));
                                 }
                             }
                             else if (stringCon.ToLower().Contains("the exact phrase"))
                             {
-                                searchFilterCollection.Add(new SearchFilter.ContainsSubstring(ItemSchema.Body, stringCon1, ContainmentMode.ExactPhrase, ComparisonMode.IgnoreCase));
-                                searchFilterCollection.Add(new SearchFilter.ContainsSubstring(ItemSchema.Subject, stringCon1, ContainmentMode.ExactPhrase, ComparisonMode.IgnoreCase));
+                                searchFilterCollection.Add(new SearchFilter.SearchFilterCollection(LogicalOperator.Or, new SearchFilter.ContainsSubstring(ItemSchema.Body, stringCon1, ContainmentMode.ExactPhrase, ComparisonMode.IgnoreCase), new SearchFilter.ContainsSubstring(ItemSchema.Subject, stringCon1, ContainmentMode.ExactPhrase, ComparisonMode.IgnoreCase)));
                             }
                             else if (stringCon.ToLower().Contains("none of these words"))
                             {
