@@ -129,10 +129,12 @@ namespace IxneVio.Audit
                         if (scheduleSettUI.txtTaskName.Text.Trim() == "")
                         {
                             MessageBox.Show("Task Name cannot be empty", "Task", MessageBoxButton.OK, MessageBoxImage.Warning);
+                            return;
                         }
                         else if (scheduleSettUI.txtExportPath.Text.Trim() == "")
                         {
                             MessageBox.Show("Export path cannot be empty", "Task", MessageBoxButton.OK, MessageBoxImage.Warning);
+                            return;
                         }
                         else
                         {
@@ -157,6 +159,7 @@ namespace IxneVio.Audit
                             else
                             {
                                 MessageBox.Show("Task name contains some special characters. Remove them and click Finish to save the Task", "Task", MessageBoxButton.OK, MessageBoxImage.Warning);
+                                return;
                             }
 
                         }
@@ -184,9 +187,9 @@ namespace IxneVio.Audit
 
                     }
 
-                    // This is reached after the task-name and export-path warnings and after
-                    // scheduling, not only after a search-now. It uses the table and event lists
-                    // as they stand at this point.
+                    // This is reached after scheduling, not only after a search-now. The
+                    // task-name and export-path warnings return above with the window open. It
+                    // uses the table and event lists as they stand at this point.
                     geteventsvaluesfromdb(selectedCategories, sqlTableListGetEvents, sdformatstart,sdformatend);
                     // This is only reached when nothing above threw. On the exception path the
                     // window closes without a result, so ShowDialog returns false.
@@ -198,8 +201,9 @@ namespace IxneVio.Audit
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "btnSearchNow_Click", ex.Message);
             }
            
-            // Close runs on every exit from this handler, including the warnings and the logged
-            // exception.
+            // Close runs on every exit from this handler but the task-name and export-path
+            // warnings, which leave the window open to correct the input. It runs after the
+            // user-selection warning and the logged exception.
             Close();
         }
         
