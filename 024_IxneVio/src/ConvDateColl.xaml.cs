@@ -306,9 +306,9 @@ namespace IxneVio
                     strDate = (DateTime.Today).ToString() + " - " + (DateTime.Today).AddDays(1).AddSeconds(-1).ToString();
                     break;
                 case "Last 7 days":
-                    // Runs from midnight seven days ago to yesterday at 23:59:59. For example, on
-                    // 13-Mar this is 06-Mar 00:00:00 to 12-Mar 23:59:59.
-                    strDate = (DateTime.Today.AddDays(-7)).ToString() + " - " + DateTime.Today.AddSeconds(-1).ToString();
+                    // Runs from midnight seven days ago to today at 23:59:59, as the display text
+                    // shows. For example, on 13-Mar this is 06-Mar 00:00:00 to 13-Mar 23:59:59.
+                    strDate = (DateTime.Today.AddDays(-7)).ToString() + " - " + DateTime.Today.AddDays(1).AddSeconds(-1).ToString();
                     break;
                 case "Last Week":
                     DayOfWeek weekStart = DayOfWeek.Sunday;
