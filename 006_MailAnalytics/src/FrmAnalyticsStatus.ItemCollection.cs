@@ -155,7 +155,18 @@ namespace Mail_Analytics
                         #endregion Impersonation
 
                         WellKnownFolderName rootfolderid = WellKnownFolderName.Inbox;
-                        Folder folderinbox = Folder.Bind(Service, rootfolderid);
+                        Folder folderinbox;
+                        try
+                        {
+                            folderinbox = Folder.Bind(Service, rootfolderid);
+                        }
+                        catch (Exception ex)
+                        {
+                            // A mailbox whose Inbox cannot be bound is logged and skipped, so the
+                            // mailboxes after it are still collected.
+                            ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "Getconversationreportinbox - bind", ex.Message);
+                            continue;
+                        }
 
                         #region PropertyDefinition/PropertySet for folder path.
 

@@ -129,6 +129,30 @@ namespace Tests.MailAnalytics
             Assert.Single(summary.Rows.Cast<DataRow>(), r => (string)r["Email Address"] == "a@contoso.com");
             Assert.DoesNotContain(summary.Rows.Cast<DataRow>(), r => (string)r["Email Address"] == "c@contoso.com");
         }
+
+        [Fact]
+        public void AMailboxWhoseInboxCannotBeBoundDoesNotStopTheMailboxesAfterIt()
+        {
+            // The signed-in account is selected first but has no mailbox, so its Inbox cannot be
+            // bound; a@ after it is still collected.
+            Mail("a@contoso.com", "Inbox", "m1", "From: x@fabrikam.com\r\nTo: a@contoso.com\r\nMessage-ID: <m1@fabrikam.com>\r\n", new DateTime(2026, 12, 1, 9, 0, 0));
+
+            Valuestore.ReportName = "Resp_Time_Summary";
+            Valuestore.ReportId = "Conversation_Reports";
+            Valuestore.UserinboxinputDetails.Clear();
+            Valuestore.UserinboxinputDetails.Add(new Valuestore.ResponseTimeInputs { DateRange = "Custom", FromDate = new DateTime(2026, 12, 1), ToDate = new DateTime(2026, 12, 2), TimeValue = "1", TimeFormat = "hours" });
+            var users = new List<TeamsReceipentCollection>
+            {
+                new TeamsReceipentCollection { lstEmailAddress = "admin@contoso.com", lstName = "Admin" },
+                new TeamsReceipentCollection { lstEmailAddress = "a@contoso.com", lstName = "Alex" }
+            };
+            using (var status = new FrmAnalyticsStatus(users, "mailbox"))
+                status.GetMailboxAnalyticsStatistics().Wait();
+
+            DataTable summary = Read("SELECT * FROM TBL_InboxConversation_Analytics_7");
+            DataRow a = summary.Rows.Cast<DataRow>().Single(r => (string)r["Email Address"] == "a@contoso.com");
+            Assert.Equal(1, Convert.ToInt32(a["Number of Mails Received"]));
+        }
     
         [Fact]
         public void MailboxGrowthListsEachMailboxWithItsCreationDate()
