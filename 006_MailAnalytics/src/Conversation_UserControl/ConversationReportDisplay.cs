@@ -274,10 +274,12 @@ namespace Mail_Analytics.Conversation_UserControl
                 {
                     // The sheet title doubles as the file name; only the folder of the path picked
                     // in the dialog is used.
-                    ExportBegin(sheetname, exportanalysefile.filePath, "");
-                    // The success message is shown whenever ExportBegin returns, because
-                    // ExportBegin logs its own failures instead of throwing.
-                    System.Windows.MessageBox.Show("Exported successfully", "Report Export", MessageBoxButton.OK, MessageBoxImage.Information);
+                    // ExportBegin logs its own failures instead of throwing, so the success
+                    // message is shown only when it reports the export file exists afterwards.
+                    if (ExportBegin(sheetname, exportanalysefile.filePath, ""))
+                    {
+                        System.Windows.MessageBox.Show("Exported successfully", "Report Export", MessageBoxButton.OK, MessageBoxImage.Information);
+                    }
                 }
 
             }
@@ -295,8 +297,10 @@ namespace Mail_Analytics.Conversation_UserControl
         /// <param name="filename">hold the file name</param>
         /// <param name="exporttype">holds the chosen export path</param>
         ///  <param name="reportname">holds the reportname</param>
-        private void ExportBegin(string filename, string exporttype, string reportname)
+        /// <returns>true when the export file exists after the export</returns>
+        private bool ExportBegin(string filename, string exporttype, string reportname)
         {
+            bool exported = false;
             try
             {
 
@@ -319,6 +323,7 @@ namespace Mail_Analytics.Conversation_UserControl
                         // Summary for Mailbox - Summary.xlsx.
                         exportfilename = string.Format("{0}\\{1}.{2}", folderpath, filename, Valuestore.exportfiletype);
                         ExportRecordsToFile(exportfilename);
+                        exported = File.Exists(exportfilename);
 
                 }
             }
@@ -340,7 +345,7 @@ namespace Mail_Analytics.Conversation_UserControl
                         oldbconnection.Close();
 
             }
-
+            return exported;
         }
 
         /// <summary>
