@@ -184,9 +184,10 @@ namespace Mail_Analytics
                             {
                                 // The created column is parsed with the current culture. A value
                                 // that does not parse throws, and the exception is caught below.
-                                // Because boolOutDateRange is set to true above, every hour row
-                                // gets the same count: all objects created on or before dtEndDate.
-                                intCount = dtsource.Rows.Cast<DataRow>().Where(dtrow1 => (DateTime.Compare(dtEndDate, DateTime.Parse(dtrow1[StrReportType + "created"].ToString())) >= 0)).Count();
+                                // Each hour row counts the objects created within the date range
+                                // in that hour of the day, on any day of the range.
+                                intCount = dtsource.Rows.Cast<DataRow>().Where(dtrow1 => (DateTime.Compare(dtEndDate, DateTime.Parse(dtrow1[StrReportType + "created"].ToString())) >= 0 &&
+                                    DateTime.Compare(dtstartDate, DateTime.Parse(dtrow1[StrReportType + "created"].ToString())) <= 0 && DateTime.Parse(dtrow1[StrReportType + "created"].ToString()).Hour == Hour)).Count();
                             }
                             else
                             {
