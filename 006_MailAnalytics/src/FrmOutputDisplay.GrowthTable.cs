@@ -215,8 +215,8 @@ namespace Mail_Analytics
                         dtable.Columns.Add("Day", typeof(string));
                         dtable.Columns.Add("Total Count", typeof(int));
 
-                        // Steps one day at a time. The label comes from the bucket start, but the
-                        // count is the running total of all objects created up to dtEndDate.
+                        // Steps one day at a time. The label comes from the bucket start, and the
+                        // count is the objects created within that day.
                         while (dtstartDate < dtEndDate)
                         {
                             DateTime dtStartDateValue = dtstartDate;
@@ -224,7 +224,8 @@ namespace Mail_Analytics
                             int intCount = 0;
                             if (boolOutDateRange)
                             {
-                                intCount = dtsource.Rows.Cast<DataRow>().Where(dtrow1 => (DateTime.Compare(dtEndDate, DateTime.Parse(dtrow1[StrReportType + "created"].ToString())) >= 0)).Count();
+                                intCount = dtsource.Rows.Cast<DataRow>().Where(dtrow1 => (DateTime.Compare(dtEndDateValue, DateTime.Parse(dtrow1[StrReportType + "created"].ToString())) >= 0 &&
+                                    DateTime.Compare(dtStartDateValue, DateTime.Parse(dtrow1[StrReportType + "created"].ToString())) <= 0)).Count();
                             }
                             else
                             {
@@ -477,7 +478,8 @@ namespace Mail_Analytics
                             int intCount = 0;
                             if (boolOutDateRange)
                             {
-                                intCount = dtsource.Rows.Cast<DataRow>().Where(dtrow1 => (DateTime.Compare(dtEndDate, DateTime.Parse(dtrow1[StrReportType + "created"].ToString())) >= 0)).Count();
+                                intCount = dtsource.Rows.Cast<DataRow>().Where(dtrow1 => (DateTime.Compare(dtEndDateValue, DateTime.Parse(dtrow1[StrReportType + "created"].ToString())) >= 0 &&
+                                    DateTime.Compare(dtStartDateValue, DateTime.Parse(dtrow1[StrReportType + "created"].ToString())) <= 0)).Count();
                             }
                             else
                             {
