@@ -414,9 +414,10 @@ namespace Mail_Analytics
                             int intcount = 0;
                             if (boolOutDateRange)
                             {
-                                // This counts every row of the source by weekday, with no check
-                                // against the date range.
-                                intcount = dtsource.Rows.Cast<DataRow>().Where(dtrow1 => (String.Compare(day, DateTime.Parse(dtrow1[StrReportType + "created"].ToString()).DayOfWeek.ToString()) == 0)).Count();
+                                // This counts the objects created within the date range on
+                                // that weekday.
+                                intcount = dtsource.Rows.Cast<DataRow>().Where(dtrow1 => (DateTime.Compare(dtEndDate, DateTime.Parse(dtrow1[StrReportType + "created"].ToString())) >= 0 &&
+                                    DateTime.Compare(dtstartDate, DateTime.Parse(dtrow1[StrReportType + "created"].ToString())) <= 0 && String.Compare(day, DateTime.Parse(dtrow1[StrReportType + "created"].ToString()).DayOfWeek.ToString()) == 0)).Count();
                             }
                             else
                             {
@@ -447,9 +448,10 @@ namespace Mail_Analytics
                             int intcount = 0;
                             if (boolOutDateRange)
                             {
-                                // Like the weekday grouping, this counts every row of the source
-                                // regardless of the date range.
-                                intcount = dtsource.Rows.Cast<DataRow>().Where(dtrow1 => (month == DateTime.Parse(dtrow1[StrReportType + "created"].ToString()).Month)).Count();
+                                // Like the weekday grouping, this counts the objects created
+                                // within the date range in that month.
+                                intcount = dtsource.Rows.Cast<DataRow>().Where(dtrow1 => (DateTime.Compare(dtEndDate, DateTime.Parse(dtrow1[StrReportType + "created"].ToString())) >= 0 &&
+                                    DateTime.Compare(dtstartDate, DateTime.Parse(dtrow1[StrReportType + "created"].ToString())) <= 0 && month == DateTime.Parse(dtrow1[StrReportType + "created"].ToString()).Month)).Count();
                             }
                             else
                             {
