@@ -441,12 +441,10 @@ namespace MailboxPermission
                 lvwGroupNames.ItemsSource = null;
                 GroupCollection.Clear();
                 // The handler is detached while the box is unchecked, so clearing it here does not
-                // fire ChkGroups_Checked.
-                chkSelectAll.Unchecked -= new RoutedEventHandler(ChkGroups_Checked);
+                // fire ChkGroups_Unchecked.
+                chkSelectAll.Unchecked -= new RoutedEventHandler(ChkGroups_Unchecked);
                 chkSelectAll.IsChecked = false;
-                // The handler is attached to Checked after being removed from Unchecked. The two
-                // lines do not touch the same event.
-                chkSelectAll.Checked += new RoutedEventHandler(ChkGroups_Checked);
+                chkSelectAll.Unchecked += new RoutedEventHandler(ChkGroups_Unchecked);
                 btnExclGroupAttributes.IsEnabled = false;
                 GetAllActiveUsers("distributiongroups");
             }
@@ -462,9 +460,9 @@ namespace MailboxPermission
                 gbExclude.IsEnabled = true;
                 lvwGroupNames.ItemsSource = null;
                 GroupCollection.Clear();
-                chkSelectAll.Unchecked -= new RoutedEventHandler(ChkGroups_Checked);
+                chkSelectAll.Unchecked -= new RoutedEventHandler(ChkGroups_Unchecked);
                 chkSelectAll.IsChecked = false;
-                chkSelectAll.Checked += new RoutedEventHandler(ChkGroups_Checked);
+                chkSelectAll.Unchecked += new RoutedEventHandler(ChkGroups_Unchecked);
                 btnExclGroupAttributes.IsEnabled = false;
                 GetAllActiveUsers("securitygroup");
             }
@@ -481,9 +479,9 @@ namespace MailboxPermission
                 gbExclude.IsEnabled = true;
                 lvwGroupNames.ItemsSource = null;
                 GroupCollection.Clear();
-                chkSelectAll.Unchecked -= new RoutedEventHandler(ChkGroups_Checked);
+                chkSelectAll.Unchecked -= new RoutedEventHandler(ChkGroups_Unchecked);
                 chkSelectAll.IsChecked = false;
-                chkSelectAll.Checked += new RoutedEventHandler(ChkGroups_Checked);
+                chkSelectAll.Unchecked += new RoutedEventHandler(ChkGroups_Unchecked);
                 // btnExclGroupAttributes follows rbtnExclAttrGroups only for the attribute option. The other group options always
                 // disable it.
                 if (rbtnExclAttrGroups.IsChecked == true)
