@@ -497,9 +497,8 @@ namespace MailExport
                         gbpschedule_months.Dock = DockStyle.Fill;
                         gbpschedule_months.BringToFront();
 
-                        // The Monthly branch writes into Years, the control the Daily branch also
-                        // uses, and decimal.Parse throws when DaysOfMonth is not a single number.
-                        Years.Value = decimal.Parse(st.DaysOfMonth);
+                        // decimal.Parse throws when DaysOfMonth is not a single number.
+                        day.Value = decimal.Parse(st.DaysOfMonth);
 
 
                         break;

@@ -340,7 +340,7 @@ namespace MailExport
                         // DaysOfMonth is stored as text and parsed as a decimal. A non-numeric
                         // value throws, and the outer catch logs it after the monthly panel is
                         // already shown.
-                        nudNumberOfHours.Value = decimal.Parse(trigger.DaysOfMonth);
+                        nudNumberOfMins.Value = decimal.Parse(trigger.DaysOfMonth);
                         break;
                     case ScheduleTaskRunType.Monthlyoccur:
                         panelMonth.Visible = true;

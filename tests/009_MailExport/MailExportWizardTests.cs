@@ -10,6 +10,7 @@ using MailExport;
 using MailSuite.Support;
 using Microsoft.Exchange.WebServices.Data;
 using Pelvera.Office.Application.Logging;
+using PelveraTaskScheduler;
 using PSTTaskRunner;
 using TaskRunner;
 using Xunit;
@@ -268,6 +269,27 @@ namespace Tests.MailExport
             }
             answer.Dispose();
             Assert.False(warned);
+        }
+
+        [Fact]
+        public void AMonthlyPstTaskOpenedForEditShowsItsDayOfMonthInTheMonthlyPanel()
+        {
+            // The schedule as the wizards save it beside the task, run on the 15th of January and July.
+            ScheduleTaskSettings schedule = new ScheduleTaskSettings { ScheduleTaskName = "Alex monthly" };
+            schedule.Triggers.Add(new ScheduleTrigger { ScheduleRunType = ScheduleTaskRunType.Monthly, StartDateTime = new DateTime(2026, 12, 21, 6, 30, 0), DaysOfMonth = "15", SelectedMonths = "JANUARY | JULY" });
+            schedule.SaveTaskSettingsToXMLFile(Path.Combine(dir, "data", "Task Settings", "Mail Export", "Alex monthly", "ScheduleDetails.xml"));
+
+            // Each PST wizard's edit reads it back by task name into its schedule controls; the day is saved again from the monthly panel's day.
+            using (FrmNewExportToPst wizard = new FrmNewExportToPst("", "messagefolders"))
+            {
+                Call(wizard, "LoadScheduleProperties", new ScheduleTaskSettings().LoadScheduleSettings("Alex monthly"));
+                Assert.Equal(15m, Field<NumericUpDown>(wizard, "day").Value);
+            }
+            using (frmExportPst wizard = new frmExportPst(""))
+            {
+                Call(wizard, "LoadScheduleProperties", new ScheduleTaskSettings().LoadScheduleSettings("Alex monthly"));
+                Assert.Equal(15m, Field<NumericUpDown>(wizard, "nudNumberOfMins").Value);
+            }
         }
 
         [Fact]
