@@ -70,16 +70,16 @@ namespace AuditTaskRunner
                         { converted = SqlInt64.Null; }
                         else
                         {
-                            // Both separators are stripped before parsing, so every digit is kept.
-                            // For example, "1,234.50" becomes "123450" and parses as 123450, and
-                            // "12.5" parses as 125.
+                            // Commas are stripped and "." is read as the decimal point; a fraction
+                            // is rounded to the nearest whole number, halves away from zero. For
+                            // example, "1,234.50" becomes 1235 and "12.4" becomes 12.
                             if (value.ToString().Contains(","))
                             {
                                 value = value.ToString().Replace(",", "");
                             }
                             if (value.ToString().Contains("."))
                             {
-                                value = value.ToString().Replace(".", "");
+                                value = Math.Round(Convert.ToDecimal(value.ToString(), CultureInfo.InvariantCulture), MidpointRounding.AwayFromZero);
                             }
 
                             converted = Convert.ToInt64(value.ToString());
@@ -165,7 +165,7 @@ namespace AuditTaskRunner
                         { converted = SqlInt32.Null; }
                         else
                         {
-                            // Both separators are stripped here too, so "1,024" becomes 1024. A
+                            // Rounded as for Int64, so "1,024" becomes 1024 and "2.5" 3. A
                             // result beyond Int32 range throws an OverflowException, which is
                             // logged, and the stripped string is returned instead.
                             if (value.ToString().Contains(","))
@@ -174,7 +174,7 @@ namespace AuditTaskRunner
                             }
                             if (value.ToString().Contains("."))
                             {
-                                value = value.ToString().Replace(".", "");
+                                value = Math.Round(Convert.ToDecimal(value.ToString(), CultureInfo.InvariantCulture), MidpointRounding.AwayFromZero);
                             }
                             converted = Convert.ToInt32(value.ToString());
                         }
@@ -195,7 +195,7 @@ namespace AuditTaskRunner
                         { converted = SqlInt16.Null; }
                         else
                         {
-                            // Both separators are stripped here too, so "40,000" becomes 40000.
+                            // Rounded as for Int64, so "40,000" becomes 40000.
                             // That is above Int16's 32767, so it overflows, is logged, and the
                             // stripped string is returned.
                             if (value.ToString().Contains(","))
@@ -204,7 +204,7 @@ namespace AuditTaskRunner
                             }
                             if (value.ToString().Contains("."))
                             {
-                                value = value.ToString().Replace(".", "");
+                                value = Math.Round(Convert.ToDecimal(value.ToString(), CultureInfo.InvariantCulture), MidpointRounding.AwayFromZero);
                             }
                             converted = Convert.ToInt16(value.ToString());
                         }

@@ -245,6 +245,15 @@ namespace Tests.AuditTaskRunner
         }
 
         [Fact]
+        public void AnIntegerColumnTakesATextWithAFractionRoundedToAWholeNumber()
+        {
+            using (Runner form = new Runner())
+            {
+                Assert.Equal(1235L, Call(form, "ConvertValueToDbType", "1,234.50", "System.Int64"));
+            }
+        }
+
+        [Fact]
         public void StartEndsAtTheRefusedLicenceCheck()
         {
             Valuestore.AuditEvalLimit = 5;
