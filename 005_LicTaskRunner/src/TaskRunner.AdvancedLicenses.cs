@@ -258,11 +258,12 @@ namespace LicTaskRunner
                                 var str = string.Empty;
                                 startDate = DateTime.Now;
                                 endDate = DateTime.Now;
-                                // "today", "yesterday" and "is on" cover one whole day. The end
+                                // "today", "yesterday" (unless the condition is "is on or after"
+                                // or "is on or before") and "is on" cover one whole day. The end
                                 // bound is the start plus 23:59:59, so a start of 00:00:00 gives
                                 // an end of 23:59:59 on the same day. Times within the final
                                 // second after that bound fall outside.
-                                if (searchAtt.value.ToString().ToLower() == "yesterday" || searchAtt.value.ToString().ToLower() == "today" || searchAtt.condition.ToString().ToLower() == "is on")
+                                if (((searchAtt.value.ToString().ToLower() == "yesterday" || searchAtt.value.ToString().ToLower() == "today") && !searchAtt.condition.ToString().ToLower().StartsWith("is on or")) || searchAtt.condition.ToString().ToLower() == "is on")
                                 {
                                     str = GetDateRange(searchAtt.value.ToString());
                                     startDate = DateTime.Parse(str, CultureInfo.CurrentCulture);
@@ -281,9 +282,13 @@ namespace LicTaskRunner
                                 {
                                     str = GetDateRange(searchAtt.value.ToString());
                                     startDate = DateTime.Parse(str, CultureInfo.CurrentCulture);
-                                    // Only the parsed start is used as the upper bound, with no
-                                    // 23:59:59 added. If it parses to midnight, creations later
-                                    // that day are not selected.
+                                    // The parsed start is the upper bound. A picked date comes
+                                    // already at 23:59:59; "yesterday" and "today" give midnight,
+                                    // so 23:59:59 is added to take in that whole day.
+                                    if (searchAtt.value.ToString().ToLower() == "yesterday" || searchAtt.value.ToString().ToLower() == "today")
+                                    {
+                                        startDate = startDate.AddHours(23).AddMinutes(59).AddSeconds(59);
+                                    }
                                     dataCol = listUsers.Cast<UsersInformation>().Where(t => t.CreatedDate <= startDate).ToList();
                                 }
                                 else
@@ -318,7 +323,7 @@ namespace LicTaskRunner
                                 var prevVal = string.Empty;
                                 startDatePass = DateTime.Now;
                                 endDatePass = DateTime.Now;
-                                if (searchAtt.value.ToString().ToLower() == "yesterday" || searchAtt.value.ToString().ToLower() == "today" || searchAtt.condition.ToString().ToLower() == "is on")
+                                if (((searchAtt.value.ToString().ToLower() == "yesterday" || searchAtt.value.ToString().ToLower() == "today") && !searchAtt.condition.ToString().ToLower().StartsWith("is on or")) || searchAtt.condition.ToString().ToLower() == "is on")
                                 {
                                     prevVal = GetDateRange(searchAtt.value.ToString());
                                     startDatePass = Convert.ToDateTime(prevVal, CultureInfo.CurrentCulture);
@@ -335,8 +340,12 @@ namespace LicTaskRunner
                                 {
                                     prevVal = GetDateRange(searchAtt.value.ToString());
                                     startDatePass = Convert.ToDateTime(prevVal, CultureInfo.CurrentCulture);
-                                    // As with creation date, "is on or before" compares against
-                                    // the parsed start without adding the end of day.
+                                    // As with creation date, "is on or before" "yesterday" or
+                                    // "today" takes in the end of that day.
+                                    if (searchAtt.value.ToString().ToLower() == "yesterday" || searchAtt.value.ToString().ToLower() == "today")
+                                    {
+                                        startDatePass = startDatePass.AddHours(23).AddMinutes(59).AddSeconds(59);
+                                    }
                                     dataCol = listUsers.Cast<UsersInformation>().Where(t => t.LastPasswordChange <= startDatePass).ToList();
                                 }
                                 else

@@ -55,13 +55,14 @@ namespace Tests.LicTaskRunner
         }
 
         // The task "Sales licences": users of the Sales department get ENTERPRISEPACK with Teams turned off.
-        string[] Run(int userAccountLimit)
+        // With a rule given, the task is an advanced one ("and" of its rules) of that one rule.
+        string[] Run(int userAccountLimit, SearchAttributeMapping rule = null)
         {
             Assert.True(ProfileManagerBase.AddProfile(Admin, "S3cret!"));
             Runner form = new Runner();
             Valuestore.MgrUserAccountLimit = userAccountLimit;
-            Set(form, "licenseSettings", new XmlDetails { OnlineUserName = Admin, LicenseAssignmentRule = "Add", TenantName = "contoso" });
-            Set(form, "searchAttributeMappings", new List<SearchAttributeMapping> { new SearchAttributeMapping { property = "Department", condition = "is equal to", value = "Sales", guid = "rule1" } });
+            Set(form, "licenseSettings", new XmlDetails { OnlineUserName = Admin, LicenseAssignmentRule = "Add", TenantName = "contoso", isAdvancedFeature = rule != null, SearchRule = "and" });
+            Set(form, "searchAttributeMappings", new List<SearchAttributeMapping> { rule ?? new SearchAttributeMapping { property = "Department", condition = "is equal to", value = "Sales", guid = "rule1" } });
             Set(form, "licenseMappings", new List<LicenseItemMapping>
             {
                 new LicenseItemMapping { LicensePack = "ENTERPRISEPACK", DisableOption = "TEAMS1", Checked = false, guid = "rule1" },
@@ -107,6 +108,19 @@ namespace Tests.LicTaskRunner
             File.WriteAllText(Path.Combine(Tenant, "users.json"), "[" + User("1", "alexw", "Alex &quot;AJ&quot; Wilber", "Sales") + ",{\"UserPrincipalName\":\"" + Admin + "\"}]");
 
             Assert.Equal(new[] { "alexw@contoso.example" }, Run(0));
+        }
+
+        [Fact]
+        public void ACreatedOnOrBeforeTodayRuleTakesTheUsersCreatedOnEarlierDays()
+        {
+            JArray users = JArray.Parse(File.ReadAllText(Path.Combine(Tenant, "users.json")));
+            foreach (JObject user in users)
+                user["WhenCreated"] = DateTime.UtcNow.AddDays(-10).ToString("s") + "Z";
+            File.WriteAllText(Path.Combine(Tenant, "users.json"), users.ToString());
+
+            string[] licensed = Run(0, new SearchAttributeMapping { property = "Created Date", condition = "is on or before", value = "today", guid = "rule1" });
+
+            Assert.Subset(new HashSet<string>(licensed), new HashSet<string> { "alexw@contoso.example", "meganb@contoso.example", "adelev@contoso.example" });
         }
 
         [Fact]
