@@ -226,10 +226,11 @@ namespace LicTaskRunner
                             string createdDateRange = string.Empty;
                             DateTime startDateCreated = DateTime.Now;
                             DateTime endDateCreated = DateTime.Now;
-                            // The words "yesterday" and "today" always take the single-day path,
-                            // whatever the condition is. The condition text is matched
-                            // case-insensitively here, unlike the "is equal to" checks above.
-                            if (searchAtt.value.ToString().ToLower() == "yesterday" || searchAtt.value.ToString().ToLower() == "today" || searchAtt.condition.ToString().ToLower() == "is on")
+                            // The words "yesterday" and "today" take the single-day path unless
+                            // the condition is "is on or after" or "is on or before". The condition
+                            // text is matched case-insensitively here, unlike the "is equal to"
+                            // checks above.
+                            if (((searchAtt.value.ToString().ToLower() == "yesterday" || searchAtt.value.ToString().ToLower() == "today") && !searchAtt.condition.ToString().ToLower().StartsWith("is on or")) || searchAtt.condition.ToString().ToLower() == "is on")
                             {
                                 createdDateRange = GetDateRange(searchAtt.value.ToString());
                                 // Parsing uses the current culture. The text returned by
@@ -258,9 +259,13 @@ namespace LicTaskRunner
                             {
                                 createdDateRange = GetDateRange(searchAtt.value.ToString());
                                 startDateCreated = DateTime.Parse(createdDateRange, System.Globalization.CultureInfo.CurrentCulture);
-                                // This compares against the parsed instant itself, with no
-                                // end-of-day extension. A date on that day later than the parsed
-                                // time is excluded.
+                                // This compares against the parsed instant itself. A picked date
+                                // comes already at 23:59:59; "yesterday" and "today" give
+                                // midnight, so the end of that day is added for them.
+                                if (searchAtt.value.ToString().ToLower() == "yesterday" || searchAtt.value.ToString().ToLower() == "today")
+                                {
+                                    startDateCreated = startDateCreated.AddHours(23).AddMinutes(59).AddSeconds(59);
+                                }
                                 filteredUsers = filteredUsers.Where(O => Convert.ToDateTime(O.CreatedDate, System.Globalization.CultureInfo.CurrentCulture) <= startDateCreated).ToList();
                             }
                             else
@@ -298,7 +303,7 @@ namespace LicTaskRunner
                             DateTime endLastPassChanged = DateTime.Now;
                             // The password-change rule follows the same day and range rules as the
                             // created-date case, applied to LastPasswordChangedDate.
-                            if (searchAtt.value.ToString().ToLower() == "yesterday" || searchAtt.value.ToString().ToLower() == "today" || searchAtt.condition.ToString().ToLower() == "is on")
+                            if (((searchAtt.value.ToString().ToLower() == "yesterday" || searchAtt.value.ToString().ToLower() == "today") && !searchAtt.condition.ToString().ToLower().StartsWith("is on or")) || searchAtt.condition.ToString().ToLower() == "is on")
                             {
                                 lastPasswordChange = GetDateRange(searchAtt.value.ToString());
                                 // Both bounds come from one date string. The end is that day at
@@ -318,6 +323,10 @@ namespace LicTaskRunner
                             {
                                 lastPasswordChange = GetDateRange(searchAtt.value.ToString());
                                 startLastPassChanged = Convert.ToDateTime(lastPasswordChange, System.Globalization.CultureInfo.CurrentCulture);
+                                if (searchAtt.value.ToString().ToLower() == "yesterday" || searchAtt.value.ToString().ToLower() == "today")
+                                {
+                                    startLastPassChanged = startLastPassChanged.AddHours(23).AddMinutes(59).AddSeconds(59);
+                                }
                                 filteredUsers = filteredUsers.Where(O => Convert.ToDateTime(O.LastPasswordChange, System.Globalization.CultureInfo.CurrentCulture) <= startLastPassChanged).ToList();
                             }
                             else
