@@ -139,6 +139,39 @@ namespace Tests.MailReports
         }
 
         [Fact]
+        public void ATaskThatMailsTheSpreadsheetFormatAttachesAWorkbookOfTheChosenTeams()
+        {
+            SmtpListener smtp = new SmtpListener();
+            using (WebEndpointsServer server = new WebEndpointsServer())
+            {
+                smtp.Receive(() => RunTask("Team members sheet", "", p =>
+                {
+                    p.Element("EmailChecked").Value = "true";
+                    p.Element("SmtpServer").Value = "localhost";
+                    p.Element("EmailFrom").Value = "reports@contoso.example";
+                    p.Element("EmailTo").Value = "alexw@contoso.example";
+                    p.Element("EmailSubject").Value = "Team members";
+                    p.Element("EmailAttachmentFormat").Value = ".xlsx";
+                }, "Marketing"));
+            }
+
+            // The attachment as sent: its name, then its bytes (base64 in the message).
+            string mail = smtp.Message;
+            int at = mail.IndexOf("name=\"List of Teams and its members_", StringComparison.Ordinal);
+            Assert.True(at > 0, mail);
+            string name = mail.Substring(at + 6, mail.IndexOf('"', at + 6) - at - 6);
+            Assert.EndsWith(".xlsx", name);
+            string part = mail.Substring(mail.IndexOf("\r\n\r\n", at, StringComparison.Ordinal) + 4);
+            byte[] bytes = Convert.FromBase64String(part.Substring(0, part.IndexOf("--", StringComparison.Ordinal)).Replace("\r\n", ""));
+            using (DocumentFormat.OpenXml.Packaging.SpreadsheetDocument book = DocumentFormat.OpenXml.Packaging.SpreadsheetDocument.Open(new MemoryStream(bytes), false))
+            {
+                string[] cells = book.WorkbookPart.WorksheetParts.SelectMany(w => w.Worksheet.Descendants<DocumentFormat.OpenXml.Spreadsheet.Cell>()).Select(c => c.InnerText).ToArray();
+                Assert.Contains("marketing@contoso.example", cells);
+                Assert.Contains("meganb@contoso.example", cells);
+            }
+        }
+
+        [Fact]
         public void ATaskWhoseReportMailIsNotSentIsRecordedAsFailed()
         {
             using (WebEndpointsServer server = new WebEndpointsServer())

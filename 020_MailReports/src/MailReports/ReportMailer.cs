@@ -430,9 +430,9 @@ namespace MailReports {
                 }
                 else if (extension.ToLower() == ".xlsx")
                 {
-                    outputFilename = string.Format("{0}\\{1}_{2}.csv", localAppData, reportName, System.DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss"));
+                    outputFilename = string.Format("{0}\\{1}_{2}.xlsx", localAppData, reportName, System.DateTime.Now.ToString("yyyy-MM-dd-hh-mm-ss"));
 
-                    WriteToCsvFile(recordsTable, outputFilename, reportName, EvalRestriction);
+                    WriteToXLSXFile(recordsTable, outputFilename, reportName, EvalRestriction);
                 }
                 else
                 {
