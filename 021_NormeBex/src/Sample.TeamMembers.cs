@@ -66,6 +66,7 @@ namespace NormeBex
                         taskStatus = string.Format("Processing team: '{0}'...", group.lstName);
                         GraphProperties.RootObject root = new GraphProperties.RootObject();
                         List<GraphProperties.PropertyBag> membersDatas = new List<GraphProperties.PropertyBag>();
+                        int firstRow = reportTable.Rows.Count;
                         // root starts empty, so the first pass uses the team's base members URL.
                         // Each later pass follows the nextPage link of the previous response. The
                         // loop stops when a response has no next page.
@@ -121,10 +122,6 @@ namespace NormeBex
                                     // sessionIndex ties every row to the current collection run.
                                     row["SessionIndex"] = sessionIndex;
                                     row["CurrentDate"] = CurrentDate;
-                                    // This is the count of members in the current page only, so a
-                                    // team whose members come back over several pages gets a
-                                    // different value on each page's rows.
-                                    row["Number of Members"] = root.value.Count.ToString();
                                     reportTable.Rows.Add(row);
                                     #endregion
                                 }
@@ -135,6 +132,9 @@ namespace NormeBex
                             }
                         }
                         while (!string.IsNullOrEmpty(root.nextPage));
+                        // Every row of the team gets the count of members over all its pages.
+                        foreach (DataRow row in reportTable.Rows.Cast<DataRow>().Skip(firstRow))
+                            row["Number of Members"] = membersDatas.Count.ToString();
                     }
                 }
                 catch (Exception ex)

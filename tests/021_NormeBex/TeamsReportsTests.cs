@@ -121,6 +121,26 @@ namespace Tests.NormeBex
         }
 
         [Fact]
+        public void ATeamWhoseMembersSpanSeveralPagesHasItsWholeMemberCountOnEveryRow()
+        {
+            // 150 members: Graph answers with a page of 100, then one of 50.
+            string[] aliases = Enumerable.Range(1, 150).Select(i => "user" + i).ToArray();
+            File.WriteAllText(Path.Combine(tenant, "users.json"), "[" + string.Join(",", aliases.Select(a => User(a, a))) + "]");
+            File.WriteAllText(Path.Combine(tenant, "groups.json"), "[{\"Name\":\"Everyone\",\"DisplayName\":\"Everyone\",\"PrimarySmtpAddress\":\"everyone@contoso.example\","
+                + "\"ExternalDirectoryObjectId\":\"team-all\",\"RecipientTypeDetails\":\"GroupMailbox\",\"ResourceProvisioningOptions\":[\"Team\"],"
+                + "\"Members\":[" + string.Join(",", aliases.Select(a => "\"" + a + "@contoso.example\"")) + "]}]");
+            Assert.True(Common.ExecuteQuery("create table TeamMembers([Teams Name] nvarchar,[Address of Teams] nvarchar,[Member Name] nvarchar,"
+                + "[Number of Members] nvarchar,[Mail Id] nvarchar,[SessionIndex] int,[CurrentDate] datetime)", sql, ole, lite, 2, "Test"));
+            Valuestore.SelectedTeamsList.Add(new TeamsReceipentCollection { Tag = "team-all", lstName = "Everyone", lstEmailAddress = "everyone@contoso.example" });
+            Sample.GetSessionIndex("TeamMembers", sql, ole, lite, 2);
+            new Sample().GetTeamMembersInfo("admin@contoso.example", "pw", "TeamMembers", null, sql, ole, lite, 2, "", null);
+
+            DataTable rows = Read("SELECT * FROM TeamMembers");
+            Assert.Equal(150, rows.Rows.Count);
+            Assert.All(rows.Rows.Cast<DataRow>(), r => Assert.Equal("150", r["Number of Members"]));
+        }
+
+        [Fact]
         public void TheMeetingsOfAChosenTeamAreReadFromItsCalendar()
         {
             ChooseSales();
