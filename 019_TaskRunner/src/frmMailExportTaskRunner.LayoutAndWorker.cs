@@ -628,6 +628,8 @@ namespace TaskRunner
                 // logFolder\Log.
                 Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.ErrorLogPath = logFolder + "\\Log";
                 Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog("scheduletaskrunner", "ElapsedTimer_Tick", ex.Message);
+                // The worker hands the error on, so the completion handler records the run as failed.
+                throw;
             }
 
         }
