@@ -440,11 +440,11 @@ namespace MailboxPermission
                 gbExclude.IsEnabled = true;
                 lvwGroupNames.ItemsSource = null;
                 GroupCollection.Clear();
-                // The handler is detached while the box is unchecked, so clearing it here does not
-                // fire ChkGroups_Unchecked.
-                chkSelectAll.Unchecked -= new RoutedEventHandler(ChkGroups_Unchecked);
+                // ChkGroups_Checked is detached while the box is cleared and attached again once,
+                // so selecting an option several times leaves it attached only once.
+                chkSelectAll.Checked -= new RoutedEventHandler(ChkGroups_Checked);
                 chkSelectAll.IsChecked = false;
-                chkSelectAll.Unchecked += new RoutedEventHandler(ChkGroups_Unchecked);
+                chkSelectAll.Checked += new RoutedEventHandler(ChkGroups_Checked);
                 btnExclGroupAttributes.IsEnabled = false;
                 GetAllActiveUsers("distributiongroups");
             }
@@ -460,9 +460,9 @@ namespace MailboxPermission
                 gbExclude.IsEnabled = true;
                 lvwGroupNames.ItemsSource = null;
                 GroupCollection.Clear();
-                chkSelectAll.Unchecked -= new RoutedEventHandler(ChkGroups_Unchecked);
+                chkSelectAll.Checked -= new RoutedEventHandler(ChkGroups_Checked);
                 chkSelectAll.IsChecked = false;
-                chkSelectAll.Unchecked += new RoutedEventHandler(ChkGroups_Unchecked);
+                chkSelectAll.Checked += new RoutedEventHandler(ChkGroups_Checked);
                 btnExclGroupAttributes.IsEnabled = false;
                 GetAllActiveUsers("securitygroup");
             }
@@ -479,9 +479,9 @@ namespace MailboxPermission
                 gbExclude.IsEnabled = true;
                 lvwGroupNames.ItemsSource = null;
                 GroupCollection.Clear();
-                chkSelectAll.Unchecked -= new RoutedEventHandler(ChkGroups_Unchecked);
+                chkSelectAll.Checked -= new RoutedEventHandler(ChkGroups_Checked);
                 chkSelectAll.IsChecked = false;
-                chkSelectAll.Unchecked += new RoutedEventHandler(ChkGroups_Unchecked);
+                chkSelectAll.Checked += new RoutedEventHandler(ChkGroups_Checked);
                 // btnExclGroupAttributes follows rbtnExclAttrGroups only for the attribute option. The other group options always
                 // disable it.
                 if (rbtnExclAttrGroups.IsChecked == true)
