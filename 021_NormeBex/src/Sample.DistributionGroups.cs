@@ -654,6 +654,7 @@ namespace NormeBex
                                     // The members list is read from the beta endpoint and followed
                                     // page by page.
                                     String url = String.Format(Valuestore.AzureResourceUrl + "/beta/groups/{0}/members", sAD.Id);
+                                    int firstRow = reportTable.Rows.Count;
 
                                     do
                                     {
@@ -697,10 +698,6 @@ namespace NormeBex
                                                 // The member's user principal name is stored as the
                                                 // e-mail.
                                                 row["E-mail"] = propertyBag.userPrincipalName;
-                                                // This is the number of members on the current
-                                                // response page, not the group total once the list
-                                                // spans pages.
-                                                row["Number of members"] = sRoot.value.Count;
                                                 row["Timestamp"] = Timestamp;
                                                 row["SessionIndex"] = sessionIndex;
                                                 row["CurrentDate"] = rundatevalue;
@@ -714,6 +711,10 @@ namespace NormeBex
 
 
                                     } while (!string.IsNullOrEmpty(sRoot.nextPage));
+                                    // Every row of the group gets the count of its members over
+                                    // all pages.
+                                    for (int i = firstRow; i < reportTable.Rows.Count; i++)
+                                        reportTable.Rows[i]["Number of members"] = reportTable.Rows.Count - firstRow;
 
                                 }
                             }

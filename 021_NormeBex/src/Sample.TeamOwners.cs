@@ -292,6 +292,7 @@ namespace NormeBex
 
                         // Progress text for the form, read elsewhere while this runs.
                         taskStatus = string.Format("Processing '{0}' team owners...", Eachteam.lstName);
+                        int firstRow = reportTable.Rows.Count;
                         do
                         {
                             if (!string.IsNullOrEmpty(PropertyList.nextPage))
@@ -342,10 +343,6 @@ namespace NormeBex
                                     dr["Mail Address"] = row.userPrincipalName;
                                     dr["SessionIndex"] = sessionIndex;
                                     dr["CurrentDate"] = timestamp;
-                                    // This is the count of owners on the current page only, so
-                                    // when the owners list comes back in more than one page each
-                                    // row carries the size of its own page, not the team's total.
-                                    dr["Number of Owners"] = PropertyList.value.Count.ToString();
                                     reportTable.Rows.Add(dr);
                                 }
                                 catch (Exception itemx)
@@ -356,6 +353,9 @@ namespace NormeBex
 
                         }
                         while (!string.IsNullOrEmpty(PropertyList.nextPage));
+                        // Every row of the team gets the count of owners over all its pages.
+                        for (int i = firstRow; i < reportTable.Rows.Count; i++)
+                            reportTable.Rows[i]["Number of Owners"] = showingTheDetails.Count.ToString();
                     }
                 }
                 catch(Exception ex)

@@ -69,6 +69,7 @@ namespace NormeBex
                         // never reused for the next team.
                         ChannelRootObject team = new ChannelRootObject();
                         List<ChannelPropertyBag> objectList = new List<ChannelPropertyBag>();
+                        int firstRow = reportTable.Rows.Count;
 
                         taskStatus = string.Empty;
 
@@ -137,10 +138,6 @@ namespace NormeBex
                                     dr["Membership Type"] = team_object.membershipType;
                                     dr["SessionIndex"] = sessionIndex;
                                     dr["CurrentDate"] = dtToday;
-                                    // This counts the channels on the current page only. For a
-                                    // team whose channels come back over two pages of 20 and 5,
-                                    // its rows hold 20 and 5, not 25.
-                                    dr["Number of Channels"] = team.value.Count.ToString();
                                     reportTable.Rows.Add(dr);
 
                                 }
@@ -150,6 +147,9 @@ namespace NormeBex
                                 }
                             }
                         } while (!string.IsNullOrEmpty(team.nextPage));
+                        // Every row of the team gets the count of channels over all its pages.
+                        for (int i = firstRow; i < reportTable.Rows.Count; i++)
+                            reportTable.Rows[i]["Number of Channels"] = objectList.Count.ToString();
                     }
                 }
                 catch (Exception ex)
