@@ -600,7 +600,8 @@ namespace Mail_Analytics.User_Control
                     }
                     catch { }
                     // Every report writes the main table; Response Time Summary also writes three
-                    // detail files next to it and shows its own success message.
+                    // detail files next to it and shows its own success message when the main
+                    // file exists afterwards, as ExportFile does for the other reports.
                     if (strReportName != "Response Time Summary")
                     {
                         ExportFile(dtb, fileName);
@@ -609,7 +610,8 @@ namespace Mail_Analytics.User_Control
                     {
                         ExportFile(dtb, fileName);
                         DuplicatesDetailed(strReportName, fileName);
-                        System.Windows.MessageBox.Show("Exported successfully", "Report Export", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
+                        if (File.Exists(fileName))
+                            System.Windows.MessageBox.Show("Exported successfully", "Report Export", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
                     }
                 }
             }
