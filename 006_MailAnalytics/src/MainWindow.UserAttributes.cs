@@ -363,17 +363,17 @@ namespace Mail_Analytics
                                     endDatePassword = Convert.ToDateTime(formatedpassworddate, CultureInfo.CurrentCulture).AddHours(23).AddMinutes(59).AddSeconds(59);
                                 }
 
-                                // The condition strings here are lowercase, and an exact
-                                // comparison is made.
+                                // "is" is compared exactly; the two range conditions ignore case,
+                                // so the dialog's "On or after" and "On or before" match.
                                 if (searchAtt.condition == "is")
                                 {
                                     userInformationAttributes = userInformation.Cast<UsersInformation>().Where(s => s.LastPasswordChange >= startDatePassword && s.LastPasswordChange <= endDatePassword).ToList();
                                 }
-                                else if (searchAtt.condition == "on or after")
+                                else if (string.Equals(searchAtt.condition, "on or after", StringComparison.OrdinalIgnoreCase))
                                 {
                                     userInformationAttributes = userInformation.Cast<UsersInformation>().Where(s => s.LastPasswordChange >= startDatePassword).ToList();
                                 }
-                                else if (searchAtt.condition == "on or before")
+                                else if (string.Equals(searchAtt.condition, "on or before", StringComparison.OrdinalIgnoreCase))
                                 {
                                     userInformationAttributes = userInformation.Cast<UsersInformation>().Where(s => s.LastPasswordChange <= endDatePassword).ToList();
                                 }
@@ -408,11 +408,11 @@ namespace Mail_Analytics
                                 {
                                     userInformationAttributes = userInformation.Cast<UsersInformation>().Where(s => s.LastLogonTime >= LastlogonstartDate && s.LastLogonTime <= LastlogonendDate).ToList();
                                 }
-                                else if (searchAtt.condition == "on or after")
+                                else if (string.Equals(searchAtt.condition, "on or after", StringComparison.OrdinalIgnoreCase))
                                 {
                                     userInformationAttributes = userInformation.Cast<UsersInformation>().Where(s => s.LastLogonTime >= LastlogonstartDate).ToList();
                                 }
-                                else if (searchAtt.condition == "on or before")
+                                else if (string.Equals(searchAtt.condition, "on or before", StringComparison.OrdinalIgnoreCase))
                                 {
                                     userInformationAttributes = userInformation.Cast<UsersInformation>().Where(s => s.LastLogonTime <= LastlogonendDate).ToList();
                                 }

@@ -365,19 +365,18 @@ namespace IxneVio
                                     endDatePassword = end.AddSeconds(59);
                                 }
 
-                                // The Last Password Change and Last Logon cases compare against
-                                // lower-case condition text, while Created Date compares against
-                                // capitalised text. The string passed in must match each case
-                                // exactly.
+                                // The Last Password Change and Last Logon cases compare their
+                                // range conditions ignoring case, while Created Date compares
+                                // against capitalised text exactly.
                                 if (searchAtt.condition == "is")
                                 {
                                     usersInfoCollFilter = (from userInfo in usersInfoColl.Cast<UsersInformation>() where userInfo.LastPasswordChange >= startDatePassword && userInfo.LastPasswordChange <= endDatePassword select userInfo).ToList<UsersInformation>();
                                 }
-                                else if (searchAtt.condition == "on or after")
+                                else if (string.Equals(searchAtt.condition, "on or after", StringComparison.OrdinalIgnoreCase))
                                 {
                                     usersInfoCollFilter = (from userInfo in usersInfoColl.Cast<UsersInformation>() where userInfo.LastPasswordChange >= startDatePassword select userInfo).ToList<UsersInformation>();
                                 }
-                                else if (searchAtt.condition == "on or before")
+                                else if (string.Equals(searchAtt.condition, "on or before", StringComparison.OrdinalIgnoreCase))
                                 {
                                     usersInfoCollFilter = (from userInfo in usersInfoColl.Cast<UsersInformation>() where userInfo.LastPasswordChange <= endDatePassword select userInfo).ToList<UsersInformation>();
                                 }
@@ -413,11 +412,11 @@ namespace IxneVio
                                 {
                                     usersInfoCollFilter = (from userInfo in usersInfoColl.Cast<UsersInformation>() where userInfo.LastLogonTime >= LastlogonstartDate && userInfo.LastLogonTime <= LastlogonendDate select userInfo).ToList<UsersInformation>();
                                 }
-                                else if (searchAtt.condition == "on or after")
+                                else if (string.Equals(searchAtt.condition, "on or after", StringComparison.OrdinalIgnoreCase))
                                 {
                                     usersInfoCollFilter = (from userInfo in usersInfoColl.Cast<UsersInformation>() where userInfo.LastLogonTime >= LastlogonstartDate select userInfo).ToList<UsersInformation>();
                                 }
-                                else if (searchAtt.condition == "on or before")
+                                else if (string.Equals(searchAtt.condition, "on or before", StringComparison.OrdinalIgnoreCase))
                                 {
                                     usersInfoCollFilter = (from userInfo in usersInfoColl.Cast<UsersInformation>() where userInfo.LastLogonTime <= LastlogonendDate select userInfo).ToList<UsersInformation>();
 

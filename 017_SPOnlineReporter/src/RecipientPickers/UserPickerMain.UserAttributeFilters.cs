@@ -434,12 +434,12 @@ namespace SPOnlineReporter.RecipientPickers
 
 
                                     }
-                                    else if (searchAtt.condition == "on or after")
+                                    else if (string.Equals(searchAtt.condition, "on or after", StringComparison.OrdinalIgnoreCase))
                                     {
                                         LastcurrentUsers = Users.Cast<UsersInformation>().Where(x => x.LastPasswordChange != null && x.LastPasswordChange >= startDatePassword).ToList();
 
                                     }
-                                    else if (searchAtt.condition == "on or before")
+                                    else if (string.Equals(searchAtt.condition, "on or before", StringComparison.OrdinalIgnoreCase))
                                     {
                                         LastcurrentUsers = Users.Cast<UsersInformation>().Where(x => x.LastPasswordChange != null && x.LastPasswordChange <= endDatePassword).ToList();
 
@@ -482,13 +482,13 @@ namespace SPOnlineReporter.RecipientPickers
 
 
                                     }
-                                    else if (searchAtt.condition == "on or after")
+                                    else if (string.Equals(searchAtt.condition, "on or after", StringComparison.OrdinalIgnoreCase))
                                     {
                                         LastcurrentUsers = Users.Cast<UsersInformation>().Where(x => x.LastLogonTime >= LastlogonstartDate).ToList();
 
 
                                     }
-                                    else if (searchAtt.condition == "on or before")
+                                    else if (string.Equals(searchAtt.condition, "on or before", StringComparison.OrdinalIgnoreCase))
                                     {
                                         LastcurrentUsers = Users.Cast<UsersInformation>().Where(x => x.LastLogonTime <= LastlogonendDate).ToList();
 
