@@ -504,6 +504,21 @@ namespace IxneVio
                             st.SelectedMonths = _selectedMonths;
                         }
                         break;
+                    case PelveraTaskScheduler.ScheduleTaskRunType.MonthWeekDays:
+                        st.ScheduleRunType = PelveraTaskScheduler.ScheduleTaskRunType.MonthWeekDays;
+                        st.SelectedWeekParts = cboWeek.SelectedItem.ToString();
+                        st.SelectedWeekDays = cboday.SelectedItem.ToString();
+                        st.StartDateTime = dtpStartTime.Value;
+                        if (string.IsNullOrEmpty(_selectedMonths))
+                        {
+                            MessageBox.Show("Invalid monthly task. Ensure one or more months are selected.", "Monthly Task", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                            return false;
+                        }
+                        else
+                        {
+                            st.SelectedMonths = _selectedMonths;
+                        }
+                        break;
                     case PelveraTaskScheduler.ScheduleTaskRunType.Once:
                         st.ScheduleRunType = PelveraTaskScheduler.ScheduleTaskRunType.Once;
                         string sck = string.Empty;

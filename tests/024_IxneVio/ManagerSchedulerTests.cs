@@ -100,6 +100,26 @@ namespace Tests.IxneVio
         }
 
         [Fact]
+        public void AMonthlyTaskOnAWeekdayIsScheduledAsChosen()
+        {
+            // "The second Tuesday of the month": Monthly, with the week and the weekday chosen.
+            using (var scheduler = new ManagerScheduler(false, null, "", "", "", "", 0))
+            {
+                scheduler.Show();
+                Field<TextBox>(scheduler, "txtTaskName").Text = "Patch day";
+                Field<ComboBox>(scheduler, "drpScheduleType").SelectedItem = "Monthly";
+                Field<RadioButton>(scheduler, "OptThe").Checked = true;
+                Field<ComboBox>(scheduler, "cboWeek").SelectedItem = "Second";
+                Field<ComboBox>(scheduler, "cboday").SelectedItem = "Tuesday";
+                Assert.True((bool)Call(scheduler, "CreateSchedule", "Patch day", "svc@contoso.example", "Pa55word"));
+            }
+            ScheduleTrigger trigger = new ScheduleTaskSettings().LoadScheduleSettings("Patch day").Triggers.Single();
+            Assert.Equal(ScheduleTaskRunType.MonthlyDOW, trigger.ScheduleRunType);
+            Assert.Equal("Second", trigger.SelectedWeekParts);
+            Assert.Equal("Tuesday", trigger.SelectedWeekDays);
+        }
+
+        [Fact]
         public void EachCheckedColumnIsListedOnce()
         {
             using (var scheduler = new ManagerScheduler(false, null, "", "", "", "", 0))
