@@ -589,6 +589,7 @@ namespace IxneVio
                         // list of days makes decimal.Parse throw, and the rest of the load is
                         // abandoned.
                         UDMonthDay.Value =decimal.Parse(settings.DaysOfMonth);     
+                        _selectedMonths = settings.SelectedMonths;
                         break;
                     case PelveraTaskScheduler.ScheduleTaskRunType.Monthly_DayofWeek:
                         grpScheduleInfoMonthly.Visible = true;
@@ -598,7 +599,7 @@ namespace IxneVio
                         cboWeek.Text = settings.SelectedWeekParts;
                         cboday.Text = settings.SelectedWeekDays;
 
-                        SPOnlineReporter.SelectMonths months = new SPOnlineReporter.SelectMonths(settings.SelectedMonths);
+                        _selectedMonths = settings.SelectedMonths;
                         break;
                     case PelveraTaskScheduler.ScheduleTaskRunType.Weekly:
                         // Every weekday box is cleared first, so that only the saved days end up

@@ -120,6 +120,24 @@ namespace Tests.IxneVio
         }
 
         [Fact]
+        public void AnEditedMonthlyTaskOnAWeekdayKeepsItsMonths()
+        {
+            // The task as saved: the second Tuesday of January and July. The wizard shows it for editing
+            // and saves it again unchanged.
+            ScheduleTaskSettings saved = new ScheduleTaskSettings { ScheduleTaskName = "Patch day" };
+            saved.Triggers.Add(new ScheduleTrigger { ScheduleRunType = ScheduleTaskRunType.MonthlyDOW, SelectedWeekParts = "Second", SelectedWeekDays = "Tuesday", SelectedMonths = "JANUARY | JULY" });
+            using (var scheduler = new ManagerScheduler(false, null, "", "", "", "", 0))
+            {
+                scheduler.Show();
+                Call(scheduler, "LoadScheduleProperties", saved);
+                Assert.True((bool)Call(scheduler, "CreateSchedule", "Patch day", "svc@contoso.example", "Pa55word"));
+            }
+            ScheduleTrigger trigger = new ScheduleTaskSettings().LoadScheduleSettings("Patch day").Triggers.Single();
+            Assert.Equal(ScheduleTaskRunType.MonthlyDOW, trigger.ScheduleRunType);
+            Assert.Equal("JANUARY | JULY", trigger.SelectedMonths);
+        }
+
+        [Fact]
         public void EachCheckedColumnIsListedOnce()
         {
             using (var scheduler = new ManagerScheduler(false, null, "", "", "", "", 0))
