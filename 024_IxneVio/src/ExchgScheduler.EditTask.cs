@@ -258,6 +258,7 @@ namespace IxneVio
                         // DaysOfMonth must parse as a number within the range of UdDay. Otherwise
                         // this throws and the method stops after the panel has already been shown.
                         UdDay.Value = decimal.Parse(trigger.DaysOfMonth);
+                        _selectedMonths = trigger.SelectedMonths;
                         break;
                     case ScheduleTaskRunType.MONTHLYDOW:
                         grpScheduleInfoMonthly.Visible = true;
@@ -266,9 +267,7 @@ namespace IxneVio
                         OptThe.Checked = true;
                         cboWeek.Text = trigger.SelectedWeekParts;
                         cboday.Text = trigger.SelectedWeekDays;
-                        // The created object is not kept, so no month selection is applied to this
-                        // form.
-                        new SPOnlineReporter.SelectMonths(trigger.SelectedMonths);
+                        _selectedMonths = trigger.SelectedMonths;
                         break;
                     case ScheduleTaskRunType.WEEKLY:
                         chkMonday.Checked = false;

@@ -95,6 +95,24 @@ namespace Tests.IxneVio
         }
 
         [Fact]
+        public void AnEditedMonthlyTaskOnAWeekdayKeepsItsMonths()
+        {
+            // The task as saved: the last Friday of March, June, September and December. The wizard shows
+            // it for editing and its schedule step saves it again unchanged.
+            ScheduleTaskSettings saved = new ScheduleTaskSettings { ScheduleTaskName = "Quarter end" };
+            saved.Triggers.Add(new ScheduleTrigger { ScheduleRunType = ScheduleTaskRunType.MonthlyDOW, SelectedWeekParts = "Last", SelectedWeekDays = "Friday", SelectedMonths = "MARCH | JUNE | SEPTEMBER | DECEMBER" });
+            using (ExchgScheduler wizard = new ExchgScheduler(false, null, ""))
+            {
+                IntPtr handle = wizard.Handle;
+                Call(wizard, "LoadScheduleProperties", saved);
+                Call(wizard, "CreateSchedule", "Quarter end", "CONTOSO\\reports", "runas");
+            }
+            ScheduleTrigger trigger = new ScheduleTaskSettings().LoadScheduleSettings("Quarter end").Triggers.Single();
+            Assert.Equal(ScheduleTaskRunType.MonthlyDOW, trigger.ScheduleRunType);
+            Assert.Equal("MARCH | JUNE | SEPTEMBER | DECEMBER", trigger.SelectedMonths);
+        }
+
+        [Fact]
         public void AGrowthReportKeepsItsIncludeSharedOption()
         {
             using (ExchgScheduler wizard = new ExchgScheduler(false, null, ""))
