@@ -80,6 +80,7 @@ namespace IxneVio
                         scheduleTrigger.ScheduleRunType = ScheduleTaskRunType.Monthlyon_day;
                         scheduleTrigger.StartDateTime = dtpStartTime.Value;
                         scheduleTrigger.SelectedWeekParts = cboWeek.SelectedItem.ToString();
+                        scheduleTrigger.SelectedWeekDays = cboday.SelectedItem.ToString();
 
                         // Handle selected months
                         if (string.IsNullOrEmpty(_selectedMonths))

@@ -113,6 +113,26 @@ namespace Tests.IxneVio
         }
 
         [Fact]
+        public void AMonthlyTaskOnAWeekdayIsScheduledOnThatWeekday()
+        {
+            // "The last Friday of the month": Monthly, with the week and the weekday chosen.
+            using (ExchgScheduler wizard = new ExchgScheduler(false, null, ""))
+            {
+                IntPtr handle = wizard.Handle;
+                Field<TextBox>(wizard, "txtTaskName").Text = "Month end";
+                Field<ComboBox>(wizard, "drpScheduleType").SelectedItem = "Monthly";
+                Field<RadioButton>(wizard, "OptThe").Checked = true;
+                Field<ComboBox>(wizard, "cboWeek").SelectedItem = "Last";
+                Field<ComboBox>(wizard, "cboday").SelectedItem = "Friday";
+                Call(wizard, "CreateSchedule", "Month end", "CONTOSO\\reports", "runas");
+            }
+            ScheduleTrigger trigger = new ScheduleTaskSettings().LoadScheduleSettings("Month end").Triggers.Single();
+            Assert.Equal(ScheduleTaskRunType.MonthlyDOW, trigger.ScheduleRunType);
+            Assert.Equal("Last", trigger.SelectedWeekParts);
+            Assert.Equal("Friday", trigger.SelectedWeekDays);
+        }
+
+        [Fact]
         public void AGrowthReportKeepsItsIncludeSharedOption()
         {
             using (ExchgScheduler wizard = new ExchgScheduler(false, null, ""))
