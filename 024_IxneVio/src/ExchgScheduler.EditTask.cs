@@ -255,9 +255,9 @@ namespace IxneVio
                         grpScheduleInfoMonthly.Visible = true;
                         grpScheduleInfoMonthly.Dock = DockStyle.Fill;
                         grpScheduleInfoMonthly.BringToFront();
-                        // DaysOfMonth must parse as a number within the range of UdDay. Otherwise
+                        // DaysOfMonth must parse as a number within the range of UDMonthDay. Otherwise
                         // this throws and the method stops after the panel has already been shown.
-                        UdDay.Value = decimal.Parse(trigger.DaysOfMonth);
+                        UDMonthDay.Value = decimal.Parse(trigger.DaysOfMonth);
                         _selectedMonths = trigger.SelectedMonths;
                         break;
                     case ScheduleTaskRunType.MONTHLYDOW:

@@ -133,6 +133,24 @@ namespace Tests.IxneVio
         }
 
         [Fact]
+        public void AnEditedMonthlyTaskKeepsItsDayOfTheMonth()
+        {
+            // The task as saved: the 15th of every month. The wizard shows it for editing and its
+            // schedule step saves it again unchanged.
+            ScheduleTaskSettings saved = new ScheduleTaskSettings { ScheduleTaskName = "Mid month" };
+            saved.Triggers.Add(new ScheduleTrigger { ScheduleRunType = ScheduleTaskRunType.Monthly, DaysOfMonth = "15", SelectedMonths = "JANUARY | FEBRUARY | MARCH | APRIL | MAY | JUNE | JULY | AUGUST | SEPTEMBER | OCTOBER | NOVEMBER | DECEMBER" });
+            using (ExchgScheduler wizard = new ExchgScheduler(false, null, ""))
+            {
+                IntPtr handle = wizard.Handle;
+                Call(wizard, "LoadScheduleProperties", saved);
+                Call(wizard, "CreateSchedule", "Mid month", "CONTOSO\\reports", "runas");
+            }
+            ScheduleTrigger trigger = new ScheduleTaskSettings().LoadScheduleSettings("Mid month").Triggers.Single();
+            Assert.Equal(ScheduleTaskRunType.Monthly, trigger.ScheduleRunType);
+            Assert.Equal("15", trigger.DaysOfMonth);
+        }
+
+        [Fact]
         public void AGrowthReportKeepsItsIncludeSharedOption()
         {
             using (ExchgScheduler wizard = new ExchgScheduler(false, null, ""))
