@@ -655,16 +655,17 @@ namespace IxneVio.Audit
                         triggers.ScheduleRunType = PelveraTaskScheduler.ScheduleTaskRunType.MonthlyOnAParticularDay;
                         triggers.DaysOfMonth = scheduleSettUI.UDMonthDay.Value.ToString();
                         triggers.StartDateTime = scheduleSettUI.dtpStartTime.Value;
-                        // _selectedMonths is filled outside this method. When it is empty, a
-                        // message is shown and nothing is saved.
-                        if (string.IsNullOrEmpty(_selectedMonths))
+                        // The schedule form's month selection (its Months button) is filled
+                        // outside this method. When it is empty, a message is shown and nothing is
+                        // saved.
+                        if (string.IsNullOrEmpty(scheduleSettUI._selectedMonths))
                         {
                             System.Windows.MessageBox.Show("Invalid monthly task. Ensure one or more months are selected.", "Monthly Task", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                             scheduleExists = true;
                             return;
                         }
                         else
-                            triggers.SelectedMonths = _selectedMonths;
+                            triggers.SelectedMonths = scheduleSettUI._selectedMonths;
 
                         break;
 
