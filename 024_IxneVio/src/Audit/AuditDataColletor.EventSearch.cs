@@ -873,7 +873,8 @@ namespace IxneVio.Audit
         }
 
         /// <summary>
-        /// Fills the form from the saved task details in xmlDetails and the stored recipients.
+        /// Fills the form from the saved task details in xmlDetails, the stored recipients and the
+        /// task's saved schedule.
         /// </summary>
         private void EditTaskLoadProperties()
         {
@@ -945,7 +946,7 @@ namespace IxneVio.Audit
                         }
                     }
                 }
-                settingsReader.LoadScheduleSettings(EditTaskName);
+                LoadScheduleProperties(settingsReader.LoadScheduleSettings(EditTaskName));
             }
             catch (Exception ex)
             {
