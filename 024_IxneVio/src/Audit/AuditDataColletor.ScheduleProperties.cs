@@ -79,6 +79,7 @@ namespace IxneVio.Audit
                         // list such as "1,15" would fail to parse. The monthly case reuses UdDay
                         // rather than a control of the monthly panel.
                         scheduleSettUI.UdDay.Value = Decimal.Parse(objTrigger.DaysOfMonth);
+                        scheduleSettUI._selectedMonths = objTrigger.SelectedMonths;
                         break;
 
                     case ScheduleTaskRunType.OnMonthlyWeekDays:
@@ -92,6 +93,7 @@ namespace IxneVio.Audit
 
                         scheduleSettUI.cboWeek.Text = objTrigger.SelectedWeekParts;
                         scheduleSettUI.cboday.Text = objTrigger.SelectedWeekDays;
+                        scheduleSettUI._selectedMonths = objTrigger.SelectedMonths;
                         break;
 
                     case ScheduleTaskRunType.OnWeekly:
