@@ -76,9 +76,8 @@ namespace IxneVio.Audit
                         scheduleSettUI.grpScheduleInfoMonthly.BringToFront();
 
                         // DaysOfMonth is held as a string and must be a single number, since a
-                        // list such as "1,15" would fail to parse. The monthly case reuses UdDay
-                        // rather than a control of the monthly panel.
-                        scheduleSettUI.UdDay.Value = Decimal.Parse(objTrigger.DaysOfMonth);
+                        // list such as "1,15" would fail to parse.
+                        scheduleSettUI.UDMonthDay.Value = Decimal.Parse(objTrigger.DaysOfMonth);
                         scheduleSettUI._selectedMonths = objTrigger.SelectedMonths;
                         break;
 
