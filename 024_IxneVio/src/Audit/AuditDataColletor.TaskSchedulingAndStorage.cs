@@ -668,6 +668,20 @@ namespace IxneVio.Audit
                             triggers.SelectedMonths = scheduleSettUI._selectedMonths;
 
                         break;
+                    case PelveraTaskScheduler.ScheduleTaskRunType.MonthlyOnAParticularWeekday:
+                        triggers.ScheduleRunType = PelveraTaskScheduler.ScheduleTaskRunType.MonthlyOnAParticularWeekday;
+                        triggers.SelectedWeekParts = scheduleSettUI.cboWeek.Text;
+                        triggers.SelectedWeekDays = scheduleSettUI.cboday.Text;
+                        triggers.StartDateTime = scheduleSettUI.dtpStartTime.Value;
+                        if (string.IsNullOrEmpty(scheduleSettUI._selectedMonths))
+                        {
+                            System.Windows.MessageBox.Show("Invalid monthly task. Ensure one or more months are selected.", "Monthly Task", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                            scheduleExists = true;
+                            return;
+                        }
+                        else
+                            triggers.SelectedMonths = scheduleSettUI._selectedMonths;
+                        break;
 
 
                     case PelveraTaskScheduler.ScheduleTaskRunType.Once:
