@@ -98,6 +98,26 @@ namespace Tests.IxneVio
             }
         }
 
+        [Fact]
+        public void AMonthlyTaskOnAWeekdayIsScheduledAsChosen()
+        {
+            // "The second Tuesday of the month": Monthly, with the week and the weekday chosen.
+            using (var wizard = new AuditScheduler())
+            {
+                wizard.Show();
+                Field<TextBox>(wizard, "txtTaskName").Text = "Patch audit";
+                Field<ComboBox>(wizard, "drpScheduleType").SelectedItem = "Monthly";
+                Field<RadioButton>(wizard, "OptThe").Checked = true;
+                Field<ComboBox>(wizard, "cboWeek").SelectedItem = "second";
+                Field<ComboBox>(wizard, "cboday").SelectedItem = "Tuesday";
+                Call(wizard, "CreateSchedule", "Patch audit", "svc@contoso.example", "Pa55word");
+            }
+            ScheduleTrigger trigger = new ScheduleTaskSettings().LoadScheduleSettings("Patch audit").Triggers.Single();
+            Assert.Equal(ScheduleTaskRunType.MonthlyDOW, trigger.ScheduleRunType);
+            Assert.Equal("second", trigger.SelectedWeekParts);
+            Assert.Equal("Tuesday", trigger.SelectedWeekDays);
+        }
+
         [Theory]
         [InlineData("AuditMicrosoftTeamActivity1", "TeamCreated", "TeamDeleted")]
         [InlineData("AuditMicrosoftTeamActivity3", "OrganizationSettingChanged", "TeamSettingChanged", "ChannelSettingChanged")]

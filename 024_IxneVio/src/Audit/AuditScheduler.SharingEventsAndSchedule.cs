@@ -546,6 +546,21 @@ namespace IxneVio.Audit
                             settings.SelectedMonths = _selectedMonths;
                         }
                         break;
+                    case ScheduleTaskRunType.MonthlyByWeeks:
+                        settings.ScheduleRunType = ScheduleTaskRunType.MonthlyByWeeks;
+                        settings.SelectedWeekParts = cboWeek.Text;
+                        settings.SelectedWeekDays = cboday.Text;
+                        settings.StartDateTime = dtpStartTime.Value;
+                        if (string.IsNullOrEmpty(_selectedMonths))
+                        {
+                            MessageBox.Show("Invalid monthly task. Ensure one or more months are selected.", "Monthly Task", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            return;
+                        }
+                        else
+                        {
+                            settings.SelectedMonths = _selectedMonths;
+                        }
+                        break;
                     case ScheduleTaskRunType.Once:
                         settings.ScheduleRunType = ScheduleTaskRunType.Once;
                         string time = string.Empty;
