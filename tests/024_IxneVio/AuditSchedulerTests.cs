@@ -118,6 +118,26 @@ namespace Tests.IxneVio
             Assert.Equal("Tuesday", trigger.SelectedWeekDays);
         }
 
+        [Fact]
+        public void AnEditedMonthlyTaskOnAWeekdayKeepsItsSchedule()
+        {
+            // The task as saved: the second Tuesday of January and July. The wizard shows it for editing
+            // and saves it again unchanged.
+            ScheduleTaskSettings saved = new ScheduleTaskSettings { ScheduleTaskName = "Patch audit" };
+            saved.Triggers.Add(new ScheduleTrigger { ScheduleRunType = ScheduleTaskRunType.MonthlyDOW, SelectedWeekParts = "second", SelectedWeekDays = "Tuesday", SelectedMonths = "JANUARY | JULY" });
+            using (var wizard = new AuditScheduler())
+            {
+                wizard.Show();
+                Call(wizard, "LoadScheduleProperties", saved);
+                Call(wizard, "CreateSchedule", "Patch audit", "svc@contoso.example", "Pa55word");
+            }
+            ScheduleTrigger trigger = new ScheduleTaskSettings().LoadScheduleSettings("Patch audit").Triggers.Single();
+            Assert.Equal(ScheduleTaskRunType.MonthlyDOW, trigger.ScheduleRunType);
+            Assert.Equal("second", trigger.SelectedWeekParts);
+            Assert.Equal("Tuesday", trigger.SelectedWeekDays);
+            Assert.Equal("JANUARY | JULY", trigger.SelectedMonths);
+        }
+
         [Theory]
         [InlineData("AuditMicrosoftTeamActivity1", "TeamCreated", "TeamDeleted")]
         [InlineData("AuditMicrosoftTeamActivity3", "OrganizationSettingChanged", "TeamSettingChanged", "ChannelSettingChanged")]

@@ -291,6 +291,13 @@ namespace IxneVio.Audit
                         UDMonthDay.Value = decimal.Parse(trigger.DaysOfMonth);
                         _selectedMonths = trigger.SelectedMonths;
                         break;
+                    case ScheduleTaskRunType.MonthlyDOW:
+                        drpScheduleType.Text = "Monthly";
+                        OptThe.Checked = true;
+                        cboWeek.Text = trigger.SelectedWeekParts;
+                        cboday.Text = trigger.SelectedWeekDays;
+                        _selectedMonths = trigger.SelectedMonths;
+                        break;
                     case ScheduleTaskRunType.Once:
                         drpScheduleType.Text = "Once";
                         DtpOnce.Value = trigger.StartDateTime;
