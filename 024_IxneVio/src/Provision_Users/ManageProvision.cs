@@ -491,13 +491,13 @@ namespace IxneVio.Provision_Users
                         permData.MailAddress = lv.MBEmailAddress;
                         permData.UserName = lv.MBName;
 
-                        // The match is made on MailAddress alone, not PermissionName. Removing an
-                        // address from one view therefore also drops that address's entries for
-                        // the other permission types. The loop walks a ToList snapshot so that
-                        // removing from MBpermissions is allowed while iterating.
+                        // The match is made on MailAddress and on the permission type this view
+                        // lists (PermissionName holds the add button's name), so the address's
+                        // entries for the other permission types stay. The loop walks a ToList
+                        // snapshot so that removing from MBpermissions is allowed while iterating.
                         foreach (ProvisionMailPermissions item in MBpermissions.ToList())
                         {
-                            if (item.MailAddress == lv.MBEmailAddress)
+                            if (item.MailAddress == lv.MBEmailAddress && item.PermissionName == "btnSendAsAdd")
                             {
                                 MBpermissions.Remove(item);
                             }
@@ -529,7 +529,7 @@ namespace IxneVio.Provision_Users
 
                         foreach (ProvisionMailPermissions item in MBpermissions.ToList())
                         {
-                            if (item.MailAddress == lv.MBEmailAddress)
+                            if (item.MailAddress == lv.MBEmailAddress && item.PermissionName == "btnSendOnAdd")
                             {
                                 MBpermissions.Remove(item);
                             }
@@ -555,7 +555,7 @@ namespace IxneVio.Provision_Users
 
                         foreach (ProvisionMailPermissions item in MBpermissions.ToList())
                         {
-                            if (item.MailAddress == lv.MBEmailAddress)
+                            if (item.MailAddress == lv.MBEmailAddress && item.PermissionName == "btnFullAdd")
                             {
                                 MBpermissions.Remove(item);
                             }
