@@ -407,6 +407,9 @@ namespace IxneVio.Provision_Users
                 if (result == true && wdmain.Recipientcollection.Count > 0)
                 {
                     List<ListviewCol> lstUsers = new List<ListviewCol>();
+                    // The view's rows are replaced below, so this permission's earlier entries go
+                    // too and MBpermissions holds what the view shows.
+                    MBpermissions.RemoveAll(p => p.PermissionName == name);
 
                     // Each recipient's key is its email address, and Value[0] is its display name.
                     // The address also serves as the row Tag.
@@ -427,9 +430,7 @@ namespace IxneVio.Provision_Users
 
 
                         // PermissionName stores the full button name, which tells apart the
-                        // SendAs, SendOn and Full entries held in the same MBpermissions list. New
-                        // entries are added on top of earlier ones and are not checked for
-                        // duplicates.
+                        // SendAs, SendOn and Full entries held in the same MBpermissions list.
                         ProvisionMailPermissions MBpermlist = new ProvisionMailPermissions()
                         {
                             PermissionName = name,
@@ -442,8 +443,7 @@ namespace IxneVio.Provision_Users
                     }
 
                     // The view's rows are replaced with the recipients returned by the dialog,
-                    // while MBpermissions only grows. Any earlier row that the dialog no longer
-                    // returns stays in MBpermissions.
+                    // as this permission's MBpermissions entries were above.
                     if (name.Contains("btnSendAs"))
                     {
                         lvwSendAs.ItemsSource = lstUsers;
