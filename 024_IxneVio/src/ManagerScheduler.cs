@@ -669,6 +669,7 @@ namespace IxneVio
                         grpScheduleInfoIdle.Visible = true;
                         grpScheduleInfoIdle.Dock = DockStyle.Fill;
                         grpScheduleInfoIdle.BringToFront();
+                        UDMin.Value = settings.IdleInterval;
                         break;
                     // Any other run type falls back to showing the daily interval.
                     default:

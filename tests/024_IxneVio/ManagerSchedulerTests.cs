@@ -138,6 +138,24 @@ namespace Tests.IxneVio
         }
 
         [Fact]
+        public void AnEditedIdleTaskKeepsItsIdleMinutes()
+        {
+            // The task as saved: after 30 idle minutes. The wizard shows it for editing and saves it again
+            // unchanged.
+            ScheduleTaskSettings saved = new ScheduleTaskSettings { ScheduleTaskName = "Idle licences" };
+            saved.Triggers.Add(new ScheduleTrigger { ScheduleRunType = ScheduleTaskRunType.OnIdle, IdleInterval = 30 });
+            using (var scheduler = new ManagerScheduler(false, null, "", "", "", "", 0))
+            {
+                scheduler.Show();
+                Call(scheduler, "LoadScheduleProperties", saved);
+                Assert.True((bool)Call(scheduler, "CreateSchedule", "Idle licences", "svc@contoso.example", "Pa55word"));
+            }
+            ScheduleTrigger trigger = new ScheduleTaskSettings().LoadScheduleSettings("Idle licences").Triggers.Single();
+            Assert.Equal(ScheduleTaskRunType.OnIdle, trigger.ScheduleRunType);
+            Assert.Equal(30, trigger.IdleInterval);
+        }
+
+        [Fact]
         public void EachCheckedColumnIsListedOnce()
         {
             using (var scheduler = new ManagerScheduler(false, null, "", "", "", "", 0))
