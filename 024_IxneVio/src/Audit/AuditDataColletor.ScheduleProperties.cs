@@ -169,6 +169,7 @@ namespace IxneVio.Audit
                         scheduleSettUI.grpScheduleInfoIdle.Visible = true;
                         scheduleSettUI.grpScheduleInfoIdle.Dock = DockStyle.Fill;
                         scheduleSettUI.grpScheduleInfoIdle.BringToFront();
+                        scheduleSettUI.UDMin.Value = objTrigger.IdleInterval;
                         break;
                     // Startup and logon triggers take no extra values, so no info panel is shown
                     // for them.
