@@ -360,7 +360,7 @@ namespace IxneVio
                                     }
                                     // Conditions are compared case-sensitively. Here they are "On
                                     // or after" and "On or before", with a capital O. The other
-                                    // two date criteria use lowercase. Any text that does not
+                                    // two date criteria ignore case. Any text that does not
                                     // match falls through to the inclusive range.
                                     if (searchAtt.condition == "is")
                                     {
@@ -412,19 +412,18 @@ namespace IxneVio
                                         endtime = endtime.AddMinutes(59);
                                         endDatePassword = endtime.AddSeconds(59);
                                     }
-                                    // The conditions here are lowercase ("on or after", "on or
-                                    // before"). Text that differs in case falls through to the
-                                    // inclusive range.
+                                    // "on or after" and "on or before" are compared ignoring case,
+                                    // so the dialog's "On or after" and "On or before" match.
                                     if (searchAtt.condition == "is")
                                     {
                                         filteredUserDetaills = ((IEnumerable<UsersInformation>)usersInfoColl).Cast<UsersInformation>().Where(
                                                  userInfo => userInfo.LastPasswordChange >= startDatePassword && userInfo.LastPasswordChange <= endDatePassword).ToList();
                                     }
-                                    else if (searchAtt.condition == "on or after")
+                                    else if (string.Equals(searchAtt.condition, "on or after", StringComparison.OrdinalIgnoreCase))
                                     {
                                         filteredUserDetaills = ((IEnumerable<UsersInformation>)usersInfoColl).Cast<UsersInformation>().Where(userInfo => userInfo.LastPasswordChange >= startDatePassword).ToList();
                                     }
-                                    else if (searchAtt.condition == "on or before")
+                                    else if (string.Equals(searchAtt.condition, "on or before", StringComparison.OrdinalIgnoreCase))
                                     {
                                         filteredUserDetaills = ((IEnumerable<UsersInformation>)usersInfoColl).Cast<UsersInformation>().Where(userInfo => userInfo.LastPasswordChange <= endDatePassword).ToList();
                                     }
@@ -461,18 +460,18 @@ namespace IxneVio
                                         LastlogonendDate = endtime.AddSeconds(59);
                                     }
 
-                                    // Lowercase condition text, as for Last Password Change.
-                                    // Unmatched text falls through to the inclusive range.
+                                    // Case is ignored, as for Last Password Change. Unmatched
+                                    // text falls through to the inclusive range.
                                     if (searchAtt.condition == "is")
                                     {
                                         filteredUserDetaills = ((IEnumerable<UsersInformation>)usersInfoColl).Cast<UsersInformation>().Where(
                                      userInfo => userInfo.LastLogonTime >= LastlogonstartDate && userInfo.LastLogonTime <= LastlogonendDate).ToList();
                                     }
-                                    else if (searchAtt.condition == "on or after")
+                                    else if (string.Equals(searchAtt.condition, "on or after", StringComparison.OrdinalIgnoreCase))
                                     {
                                         filteredUserDetaills = ((IEnumerable<UsersInformation>)usersInfoColl).Cast<UsersInformation>().Where(userInfo => userInfo.LastLogonTime >= LastlogonstartDate).ToList();
                                     }
-                                    else if (searchAtt.condition == "on or before")
+                                    else if (string.Equals(searchAtt.condition, "on or before", StringComparison.OrdinalIgnoreCase))
                                     {
                                         filteredUserDetaills = ((IEnumerable<UsersInformation>)usersInfoColl).Cast<UsersInformation>().Where(userInfo => userInfo.LastLogonTime <= LastlogonendDate).ToList();
                                     }
