@@ -184,9 +184,10 @@ namespace Mail_Analytics
                             {
                                 // The created column is parsed with the current culture. A value
                                 // that does not parse throws, and the exception is caught below.
-                                // Because boolOutDateRange is set to true above, every hour row
-                                // gets the same count: all objects created on or before dtEndDate.
-                                intCount = dtsource.Rows.Cast<DataRow>().Where(dtrow1 => (DateTime.Compare(dtEndDate, DateTime.Parse(dtrow1[StrReportType + "created"].ToString())) >= 0)).Count();
+                                // Each hour row counts the objects created within the date range
+                                // in that hour of the day, on any day of the range.
+                                intCount = dtsource.Rows.Cast<DataRow>().Where(dtrow1 => (DateTime.Compare(dtEndDate, DateTime.Parse(dtrow1[StrReportType + "created"].ToString())) >= 0 &&
+                                    DateTime.Compare(dtstartDate, DateTime.Parse(dtrow1[StrReportType + "created"].ToString())) <= 0 && DateTime.Parse(dtrow1[StrReportType + "created"].ToString()).Hour == Hour)).Count();
                             }
                             else
                             {
@@ -214,8 +215,8 @@ namespace Mail_Analytics
                         dtable.Columns.Add("Day", typeof(string));
                         dtable.Columns.Add("Total Count", typeof(int));
 
-                        // Steps one day at a time. The label comes from the bucket start, but the
-                        // count is the running total of all objects created up to dtEndDate.
+                        // Steps one day at a time. The label comes from the bucket start, and the
+                        // count is the objects created within that day.
                         while (dtstartDate < dtEndDate)
                         {
                             DateTime dtStartDateValue = dtstartDate;
@@ -223,7 +224,8 @@ namespace Mail_Analytics
                             int intCount = 0;
                             if (boolOutDateRange)
                             {
-                                intCount = dtsource.Rows.Cast<DataRow>().Where(dtrow1 => (DateTime.Compare(dtEndDate, DateTime.Parse(dtrow1[StrReportType + "created"].ToString())) >= 0)).Count();
+                                intCount = dtsource.Rows.Cast<DataRow>().Where(dtrow1 => (DateTime.Compare(dtEndDateValue, DateTime.Parse(dtrow1[StrReportType + "created"].ToString())) >= 0 &&
+                                    DateTime.Compare(dtStartDateValue, DateTime.Parse(dtrow1[StrReportType + "created"].ToString())) <= 0)).Count();
                             }
                             else
                             {
@@ -412,9 +414,10 @@ namespace Mail_Analytics
                             int intcount = 0;
                             if (boolOutDateRange)
                             {
-                                // This counts every row of the source by weekday, with no check
-                                // against the date range.
-                                intcount = dtsource.Rows.Cast<DataRow>().Where(dtrow1 => (String.Compare(day, DateTime.Parse(dtrow1[StrReportType + "created"].ToString()).DayOfWeek.ToString()) == 0)).Count();
+                                // This counts the objects created within the date range on
+                                // that weekday.
+                                intcount = dtsource.Rows.Cast<DataRow>().Where(dtrow1 => (DateTime.Compare(dtEndDate, DateTime.Parse(dtrow1[StrReportType + "created"].ToString())) >= 0 &&
+                                    DateTime.Compare(dtstartDate, DateTime.Parse(dtrow1[StrReportType + "created"].ToString())) <= 0 && String.Compare(day, DateTime.Parse(dtrow1[StrReportType + "created"].ToString()).DayOfWeek.ToString()) == 0)).Count();
                             }
                             else
                             {
@@ -445,9 +448,10 @@ namespace Mail_Analytics
                             int intcount = 0;
                             if (boolOutDateRange)
                             {
-                                // Like the weekday grouping, this counts every row of the source
-                                // regardless of the date range.
-                                intcount = dtsource.Rows.Cast<DataRow>().Where(dtrow1 => (month == DateTime.Parse(dtrow1[StrReportType + "created"].ToString()).Month)).Count();
+                                // Like the weekday grouping, this counts the objects created
+                                // within the date range in that month.
+                                intcount = dtsource.Rows.Cast<DataRow>().Where(dtrow1 => (DateTime.Compare(dtEndDate, DateTime.Parse(dtrow1[StrReportType + "created"].ToString())) >= 0 &&
+                                    DateTime.Compare(dtstartDate, DateTime.Parse(dtrow1[StrReportType + "created"].ToString())) <= 0 && month == DateTime.Parse(dtrow1[StrReportType + "created"].ToString()).Month)).Count();
                             }
                             else
                             {
@@ -476,7 +480,8 @@ namespace Mail_Analytics
                             int intCount = 0;
                             if (boolOutDateRange)
                             {
-                                intCount = dtsource.Rows.Cast<DataRow>().Where(dtrow1 => (DateTime.Compare(dtEndDate, DateTime.Parse(dtrow1[StrReportType + "created"].ToString())) >= 0)).Count();
+                                intCount = dtsource.Rows.Cast<DataRow>().Where(dtrow1 => (DateTime.Compare(dtEndDateValue, DateTime.Parse(dtrow1[StrReportType + "created"].ToString())) >= 0 &&
+                                    DateTime.Compare(dtStartDateValue, DateTime.Parse(dtrow1[StrReportType + "created"].ToString())) <= 0)).Count();
                             }
                             else
                             {

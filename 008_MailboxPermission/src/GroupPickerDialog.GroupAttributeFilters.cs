@@ -440,12 +440,10 @@ namespace MailboxPermission
                 gbExclude.IsEnabled = true;
                 lvwGroupNames.ItemsSource = null;
                 GroupCollection.Clear();
-                // The handler is detached while the box is unchecked, so clearing it here does not
-                // fire ChkGroups_Checked.
-                chkSelectAll.Unchecked -= new RoutedEventHandler(ChkGroups_Checked);
+                // ChkGroups_Checked is detached while the box is cleared and attached again once,
+                // so selecting an option several times leaves it attached only once.
+                chkSelectAll.Checked -= new RoutedEventHandler(ChkGroups_Checked);
                 chkSelectAll.IsChecked = false;
-                // The handler is attached to Checked after being removed from Unchecked. The two
-                // lines do not touch the same event.
                 chkSelectAll.Checked += new RoutedEventHandler(ChkGroups_Checked);
                 btnExclGroupAttributes.IsEnabled = false;
                 GetAllActiveUsers("distributiongroups");
@@ -462,7 +460,7 @@ namespace MailboxPermission
                 gbExclude.IsEnabled = true;
                 lvwGroupNames.ItemsSource = null;
                 GroupCollection.Clear();
-                chkSelectAll.Unchecked -= new RoutedEventHandler(ChkGroups_Checked);
+                chkSelectAll.Checked -= new RoutedEventHandler(ChkGroups_Checked);
                 chkSelectAll.IsChecked = false;
                 chkSelectAll.Checked += new RoutedEventHandler(ChkGroups_Checked);
                 btnExclGroupAttributes.IsEnabled = false;
@@ -481,7 +479,7 @@ namespace MailboxPermission
                 gbExclude.IsEnabled = true;
                 lvwGroupNames.ItemsSource = null;
                 GroupCollection.Clear();
-                chkSelectAll.Unchecked -= new RoutedEventHandler(ChkGroups_Checked);
+                chkSelectAll.Checked -= new RoutedEventHandler(ChkGroups_Checked);
                 chkSelectAll.IsChecked = false;
                 chkSelectAll.Checked += new RoutedEventHandler(ChkGroups_Checked);
                 // btnExclGroupAttributes follows rbtnExclAttrGroups only for the attribute option. The other group options always

@@ -95,6 +95,62 @@ namespace Tests.IxneVio
         }
 
         [Fact]
+        public void AnEditedMonthlyTaskOnAWeekdayKeepsItsMonths()
+        {
+            // The task as saved: the last Friday of March, June, September and December. The wizard shows
+            // it for editing and its schedule step saves it again unchanged.
+            ScheduleTaskSettings saved = new ScheduleTaskSettings { ScheduleTaskName = "Quarter end" };
+            saved.Triggers.Add(new ScheduleTrigger { ScheduleRunType = ScheduleTaskRunType.MonthlyDOW, SelectedWeekParts = "Last", SelectedWeekDays = "Friday", SelectedMonths = "MARCH | JUNE | SEPTEMBER | DECEMBER" });
+            using (ExchgScheduler wizard = new ExchgScheduler(false, null, ""))
+            {
+                IntPtr handle = wizard.Handle;
+                Call(wizard, "LoadScheduleProperties", saved);
+                Call(wizard, "CreateSchedule", "Quarter end", "CONTOSO\\reports", "runas");
+            }
+            ScheduleTrigger trigger = new ScheduleTaskSettings().LoadScheduleSettings("Quarter end").Triggers.Single();
+            Assert.Equal(ScheduleTaskRunType.MonthlyDOW, trigger.ScheduleRunType);
+            Assert.Equal("MARCH | JUNE | SEPTEMBER | DECEMBER", trigger.SelectedMonths);
+        }
+
+        [Fact]
+        public void AMonthlyTaskOnAWeekdayIsScheduledOnThatWeekday()
+        {
+            // "The last Friday of the month": Monthly, with the week and the weekday chosen.
+            using (ExchgScheduler wizard = new ExchgScheduler(false, null, ""))
+            {
+                IntPtr handle = wizard.Handle;
+                Field<TextBox>(wizard, "txtTaskName").Text = "Month end";
+                Field<ComboBox>(wizard, "drpScheduleType").SelectedItem = "Monthly";
+                Field<RadioButton>(wizard, "OptThe").Checked = true;
+                Field<ComboBox>(wizard, "cboWeek").SelectedItem = "Last";
+                Field<ComboBox>(wizard, "cboday").SelectedItem = "Friday";
+                Call(wizard, "CreateSchedule", "Month end", "CONTOSO\\reports", "runas");
+            }
+            ScheduleTrigger trigger = new ScheduleTaskSettings().LoadScheduleSettings("Month end").Triggers.Single();
+            Assert.Equal(ScheduleTaskRunType.MonthlyDOW, trigger.ScheduleRunType);
+            Assert.Equal("Last", trigger.SelectedWeekParts);
+            Assert.Equal("Friday", trigger.SelectedWeekDays);
+        }
+
+        [Fact]
+        public void AnEditedMonthlyTaskKeepsItsDayOfTheMonth()
+        {
+            // The task as saved: the 15th of every month. The wizard shows it for editing and its
+            // schedule step saves it again unchanged.
+            ScheduleTaskSettings saved = new ScheduleTaskSettings { ScheduleTaskName = "Mid month" };
+            saved.Triggers.Add(new ScheduleTrigger { ScheduleRunType = ScheduleTaskRunType.Monthly, DaysOfMonth = "15", SelectedMonths = "JANUARY | FEBRUARY | MARCH | APRIL | MAY | JUNE | JULY | AUGUST | SEPTEMBER | OCTOBER | NOVEMBER | DECEMBER" });
+            using (ExchgScheduler wizard = new ExchgScheduler(false, null, ""))
+            {
+                IntPtr handle = wizard.Handle;
+                Call(wizard, "LoadScheduleProperties", saved);
+                Call(wizard, "CreateSchedule", "Mid month", "CONTOSO\\reports", "runas");
+            }
+            ScheduleTrigger trigger = new ScheduleTaskSettings().LoadScheduleSettings("Mid month").Triggers.Single();
+            Assert.Equal(ScheduleTaskRunType.Monthly, trigger.ScheduleRunType);
+            Assert.Equal("15", trigger.DaysOfMonth);
+        }
+
+        [Fact]
         public void AGrowthReportKeepsItsIncludeSharedOption()
         {
             using (ExchgScheduler wizard = new ExchgScheduler(false, null, ""))

@@ -100,6 +100,62 @@ namespace Tests.IxneVio
         }
 
         [Fact]
+        public void AMonthlyTaskOnAWeekdayIsScheduledAsChosen()
+        {
+            // "The second Tuesday of the month": Monthly, with the week and the weekday chosen.
+            using (var scheduler = new ManagerScheduler(false, null, "", "", "", "", 0))
+            {
+                scheduler.Show();
+                Field<TextBox>(scheduler, "txtTaskName").Text = "Patch day";
+                Field<ComboBox>(scheduler, "drpScheduleType").SelectedItem = "Monthly";
+                Field<RadioButton>(scheduler, "OptThe").Checked = true;
+                Field<ComboBox>(scheduler, "cboWeek").SelectedItem = "Second";
+                Field<ComboBox>(scheduler, "cboday").SelectedItem = "Tuesday";
+                Assert.True((bool)Call(scheduler, "CreateSchedule", "Patch day", "svc@contoso.example", "Pa55word"));
+            }
+            ScheduleTrigger trigger = new ScheduleTaskSettings().LoadScheduleSettings("Patch day").Triggers.Single();
+            Assert.Equal(ScheduleTaskRunType.MonthlyDOW, trigger.ScheduleRunType);
+            Assert.Equal("Second", trigger.SelectedWeekParts);
+            Assert.Equal("Tuesday", trigger.SelectedWeekDays);
+        }
+
+        [Fact]
+        public void AnEditedMonthlyTaskOnAWeekdayKeepsItsMonths()
+        {
+            // The task as saved: the second Tuesday of January and July. The wizard shows it for editing
+            // and saves it again unchanged.
+            ScheduleTaskSettings saved = new ScheduleTaskSettings { ScheduleTaskName = "Patch day" };
+            saved.Triggers.Add(new ScheduleTrigger { ScheduleRunType = ScheduleTaskRunType.MonthlyDOW, SelectedWeekParts = "Second", SelectedWeekDays = "Tuesday", SelectedMonths = "JANUARY | JULY" });
+            using (var scheduler = new ManagerScheduler(false, null, "", "", "", "", 0))
+            {
+                scheduler.Show();
+                Call(scheduler, "LoadScheduleProperties", saved);
+                Assert.True((bool)Call(scheduler, "CreateSchedule", "Patch day", "svc@contoso.example", "Pa55word"));
+            }
+            ScheduleTrigger trigger = new ScheduleTaskSettings().LoadScheduleSettings("Patch day").Triggers.Single();
+            Assert.Equal(ScheduleTaskRunType.MonthlyDOW, trigger.ScheduleRunType);
+            Assert.Equal("JANUARY | JULY", trigger.SelectedMonths);
+        }
+
+        [Fact]
+        public void AnEditedIdleTaskKeepsItsIdleMinutes()
+        {
+            // The task as saved: after 30 idle minutes. The wizard shows it for editing and saves it again
+            // unchanged.
+            ScheduleTaskSettings saved = new ScheduleTaskSettings { ScheduleTaskName = "Idle licences" };
+            saved.Triggers.Add(new ScheduleTrigger { ScheduleRunType = ScheduleTaskRunType.OnIdle, IdleInterval = 30 });
+            using (var scheduler = new ManagerScheduler(false, null, "", "", "", "", 0))
+            {
+                scheduler.Show();
+                Call(scheduler, "LoadScheduleProperties", saved);
+                Assert.True((bool)Call(scheduler, "CreateSchedule", "Idle licences", "svc@contoso.example", "Pa55word"));
+            }
+            ScheduleTrigger trigger = new ScheduleTaskSettings().LoadScheduleSettings("Idle licences").Triggers.Single();
+            Assert.Equal(ScheduleTaskRunType.OnIdle, trigger.ScheduleRunType);
+            Assert.Equal(30, trigger.IdleInterval);
+        }
+
+        [Fact]
         public void EachCheckedColumnIsListedOnce()
         {
             using (var scheduler = new ManagerScheduler(false, null, "", "", "", "", 0))

@@ -76,9 +76,9 @@ namespace IxneVio.Audit
                         scheduleSettUI.grpScheduleInfoMonthly.BringToFront();
 
                         // DaysOfMonth is held as a string and must be a single number, since a
-                        // list such as "1,15" would fail to parse. The monthly case reuses UdDay
-                        // rather than a control of the monthly panel.
-                        scheduleSettUI.UdDay.Value = Decimal.Parse(objTrigger.DaysOfMonth);
+                        // list such as "1,15" would fail to parse.
+                        scheduleSettUI.UDMonthDay.Value = Decimal.Parse(objTrigger.DaysOfMonth);
+                        scheduleSettUI._selectedMonths = objTrigger.SelectedMonths;
                         break;
 
                     case ScheduleTaskRunType.OnMonthlyWeekDays:
@@ -92,6 +92,7 @@ namespace IxneVio.Audit
 
                         scheduleSettUI.cboWeek.Text = objTrigger.SelectedWeekParts;
                         scheduleSettUI.cboday.Text = objTrigger.SelectedWeekDays;
+                        scheduleSettUI._selectedMonths = objTrigger.SelectedMonths;
                         break;
 
                     case ScheduleTaskRunType.OnWeekly:
@@ -168,6 +169,7 @@ namespace IxneVio.Audit
                         scheduleSettUI.grpScheduleInfoIdle.Visible = true;
                         scheduleSettUI.grpScheduleInfoIdle.Dock = DockStyle.Fill;
                         scheduleSettUI.grpScheduleInfoIdle.BringToFront();
+                        scheduleSettUI.UDMin.Value = objTrigger.IdleInterval;
                         break;
                     // Startup and logon triggers take no extra values, so no info panel is shown
                     // for them.

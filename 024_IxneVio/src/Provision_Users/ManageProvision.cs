@@ -407,6 +407,9 @@ namespace IxneVio.Provision_Users
                 if (result == true && wdmain.Recipientcollection.Count > 0)
                 {
                     List<ListviewCol> lstUsers = new List<ListviewCol>();
+                    // The view's rows are replaced below, so this permission's earlier entries go
+                    // too and MBpermissions holds what the view shows.
+                    MBpermissions.RemoveAll(p => p.PermissionName == name);
 
                     // Each recipient's key is its email address, and Value[0] is its display name.
                     // The address also serves as the row Tag.
@@ -427,9 +430,7 @@ namespace IxneVio.Provision_Users
 
 
                         // PermissionName stores the full button name, which tells apart the
-                        // SendAs, SendOn and Full entries held in the same MBpermissions list. New
-                        // entries are added on top of earlier ones and are not checked for
-                        // duplicates.
+                        // SendAs, SendOn and Full entries held in the same MBpermissions list.
                         ProvisionMailPermissions MBpermlist = new ProvisionMailPermissions()
                         {
                             PermissionName = name,
@@ -442,8 +443,7 @@ namespace IxneVio.Provision_Users
                     }
 
                     // The view's rows are replaced with the recipients returned by the dialog,
-                    // while MBpermissions only grows. Any earlier row that the dialog no longer
-                    // returns stays in MBpermissions.
+                    // as this permission's MBpermissions entries were above.
                     if (name.Contains("btnSendAs"))
                     {
                         lvwSendAs.ItemsSource = lstUsers;
@@ -491,13 +491,13 @@ namespace IxneVio.Provision_Users
                         permData.MailAddress = lv.MBEmailAddress;
                         permData.UserName = lv.MBName;
 
-                        // The match is made on MailAddress alone, not PermissionName. Removing an
-                        // address from one view therefore also drops that address's entries for
-                        // the other permission types. The loop walks a ToList snapshot so that
-                        // removing from MBpermissions is allowed while iterating.
+                        // The match is made on MailAddress and on the permission type this view
+                        // lists (PermissionName holds the add button's name), so the address's
+                        // entries for the other permission types stay. The loop walks a ToList
+                        // snapshot so that removing from MBpermissions is allowed while iterating.
                         foreach (ProvisionMailPermissions item in MBpermissions.ToList())
                         {
-                            if (item.MailAddress == lv.MBEmailAddress)
+                            if (item.MailAddress == lv.MBEmailAddress && item.PermissionName == "btnSendAsAdd")
                             {
                                 MBpermissions.Remove(item);
                             }
@@ -529,7 +529,7 @@ namespace IxneVio.Provision_Users
 
                         foreach (ProvisionMailPermissions item in MBpermissions.ToList())
                         {
-                            if (item.MailAddress == lv.MBEmailAddress)
+                            if (item.MailAddress == lv.MBEmailAddress && item.PermissionName == "btnSendOnAdd")
                             {
                                 MBpermissions.Remove(item);
                             }
@@ -555,7 +555,7 @@ namespace IxneVio.Provision_Users
 
                         foreach (ProvisionMailPermissions item in MBpermissions.ToList())
                         {
-                            if (item.MailAddress == lv.MBEmailAddress)
+                            if (item.MailAddress == lv.MBEmailAddress && item.PermissionName == "btnFullAdd")
                             {
                                 MBpermissions.Remove(item);
                             }
