@@ -237,6 +237,53 @@ namespace Tests.ExchgTaskRunner
         }
 
         [Fact]
+        public void FillingTheDistributionInboundReportExportsTheSessionsRowsByDisplayName()
+        {
+            // Two mails of session 1 as the inbound collection stores them, and one of an older session.
+            using (var db = new System.Data.SQLite.SQLiteConnection("Data Source=" + Path.Combine(testTenant.Dir, "data", "DB", "contoso.sqlite")))
+            {
+                db.Open();
+                new System.Data.SQLite.SQLiteCommand("CREATE TABLE GetDistributionInbound_tbl ([Group Name] [nvarchar] NULL, [Display Name] [nvarchar] NULL, [Mail Address][nvarchar] NULL, [Subject] [nvarchar] NULL, [From] [nvarchar] NULL, [To] [nvarchar] NULL, [Received Date] [datetime] NULL, [Sent Date] [datetime] NULL, [Folder Name][nvarchar] NULL, [Folder Path] [nvarchar] NULL, [Size(KB)] [nvarchar] NULL, [HasAttachments] [nvarchar] NULL, [Last Modified Date] [datetime] NULL, [Last Modified By] [nvarchar] NULL, [SessionID] [int] NULL, [Refreshed On] [datetime] NULL)", db).ExecuteNonQuery();
+                foreach (var mail in new[] { new object[] { "Megan Bowen", "Offsite", 1 }, new object[] { "Alex Wilber", "Budget", 1 }, new object[] { "Lee Gu", "Old news", 0 } })
+                {
+                    var insert = new System.Data.SQLite.SQLiteCommand("insert into GetDistributionInbound_tbl ([Group Name], [Display Name], [Subject], [SessionID]) values ('Project X', @name, @subject, @session)", db);
+                    insert.Parameters.AddWithValue("@name", mail[0]);
+                    insert.Parameters.AddWithValue("@subject", mail[1]);
+                    insert.Parameters.AddWithValue("@session", mail[2]);
+                    insert.ExecuteNonQuery();
+                }
+            }
+            string export = Path.Combine(testTenant.Dir, "inbound.csv");
+            XmlDetails task = new XmlDetails { ReportHeader = "Inbound mails of distribution groups", ExportChecked = true, ExportPath = export, OverwriteConditions = "overwrite" };
+            object reader = Private.Field<object>(new Runner(), "reportHandler");
+
+            reader.GetType().GetMethod("FillDistributionInbound").Invoke(reader, new object[] { null, "", 1, task });
+
+            string[] rows = File.ReadAllLines(export).Where(l => l.Contains("\"Project X\"")).ToArray();
+            Assert.Equal(2, rows.Length);
+            Assert.Contains("\"Alex Wilber\"", rows[0]);
+            Assert.Contains("\"Megan Bowen\"", rows[1]);
+        }
+
+        [Fact]
+        public void FillingTheDistributionOutboundReportExportsTheSessionsRows()
+        {
+            using (var db = new System.Data.SQLite.SQLiteConnection("Data Source=" + Path.Combine(testTenant.Dir, "data", "DB", "contoso.sqlite")))
+            {
+                db.Open();
+                new System.Data.SQLite.SQLiteCommand("CREATE TABLE GetDistributionOutbound_tbl ([Group Name] [nvarchar] NULL, [Subject] [nvarchar] NULL, [From] [nvarchar] NULL, [To] [nvarchar] NULL, [Received Date] [datetime] NULL, [Sent Date] [datetime] NULL, [Folder Name][nvarchar] NULL, [Folder Path] [nvarchar] NULL, [Size(KB)] [nvarchar] NULL, [HasAttachments] [nvarchar] NULL, [Last Modified Date] [datetime] NULL, [Last Modified By] [nvarchar] NULL, [SessionID] [int] NULL, [Refreshed On] [datetime] NULL)", db).ExecuteNonQuery();
+                new System.Data.SQLite.SQLiteCommand("insert into GetDistributionOutbound_tbl ([Group Name], [Subject], [SessionID]) values ('Project X', 'Budget', 1), ('Project X', 'Old news', 0)", db).ExecuteNonQuery();
+            }
+            string export = Path.Combine(testTenant.Dir, "outbound.csv");
+            XmlDetails task = new XmlDetails { ReportHeader = "Outbound mails of distribution groups", ExportChecked = true, ExportPath = export, OverwriteConditions = "overwrite" };
+            object reader = Private.Field<object>(new Runner(), "reportHandler");
+
+            reader.GetType().GetMethod("FillDistributionOutbound").Invoke(reader, new object[] { null, "", 1, task });
+
+            Assert.Equal(new[] { "Budget" }, File.ReadAllLines(export).Where(l => l.Contains("\"Project X\"")).Select(l => l.Contains("\"Budget\"") ? "Budget" : l));
+        }
+
+        [Fact]
         public void ATaskOfACategoryTheRunnerDoesNotTakeRunsNothing()
         {
             string export = Path.Combine(testTenant.Dir, "matrix.csv");

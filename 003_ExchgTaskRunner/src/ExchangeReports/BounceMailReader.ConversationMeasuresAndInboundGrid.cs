@@ -436,6 +436,7 @@ namespace ExchangeReports
             if (table.Rows.Count != 0)
             {
                 table.DefaultView.Sort = "Display Name asc";
+                DispatchExports(xmlData, xmlData.ReportHeader, table.DefaultView.ToTable());
             }
         }
     }

@@ -437,6 +437,8 @@ namespace ExchangeReports
                     }
                 }
             }
+            if (dt.Rows.Count != 0)
+                DispatchExports(xmlData, xmlData.ReportHeader, dt);
         }
     }
 }
