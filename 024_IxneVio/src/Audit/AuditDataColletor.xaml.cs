@@ -173,17 +173,16 @@ namespace IxneVio.Audit
                         this.sdformatstart = this.selectedStartTime.ToString();
                         this.sdformatend = this.selectedEndDateTime.ToString();
                         
-                        // The "/" in a custom format is the current culture's date separator, so
-                        // this start string uses whichever separator that culture defines. The "-"
-                        // in the end format below is literal. Both strings are later bound as
-                        // query parameters.
+                        // Both bounds take the form the audit task runner stores its dates in
+                        // ("yyyy-MM-dd HH:mm:ss"), so as text they sort as the dates do. Both
+                        // strings are later bound as query parameters.
                         DateTime result = DateTime.Parse(this.sdformatstart);
-                        this.sdformatstart = result.ToString("yyyy/MM/dd");
+                        this.sdformatstart = result.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
 
-                        // The end value is formatted with dashes while the start uses the culture
-                        // separator. The text of each bound is passed to the store unchanged.
+                        // The end keeps its time, the last second of its day, so the rows of
+                        // the end day are inside the range.
                         DateTime result1= DateTime.Parse(this.sdformatend);
-                        this.sdformatend = result1.ToString("yyyy-MM-dd");
+                        this.sdformatend = result1.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
 
                     }
 
