@@ -232,9 +232,9 @@ namespace IxneVio.Deprovision_Users
                 taskRow["ArchiveUserMailboxChecked"] = ChkArchiveUserMailbox.IsChecked;
                 if (ChkArchiveUserMailbox.IsChecked == true)
                 {
-                    // The run-as account for the mailbox archive is read from the OneDrive admin
-                    // URL combo box, the same control used for OneDrive access below.
-                    taskRow["ArchiveUserRunAsAccountName"] = cboAdminUrlforODAccess.Text;
+                    // The run-as account for the mailbox archive is the Outlook profile chosen
+                    // in its Run As combo box.
+                    taskRow["ArchiveUserRunAsAccountName"] = cboArchiveUserOutlookProfiles.Text;
 
                     taskRow["ArchiveUserExportLocation"] = txtExportLocation.Text;
                     // If none of the three radio buttons is checked, the field keeps whatever
