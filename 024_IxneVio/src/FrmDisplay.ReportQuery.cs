@@ -283,6 +283,7 @@ namespace IxneVio
                         {
                             if (string.IsNullOrEmpty(FilterQuery))
                             {
+                                bool i1 = true;
                                 if (Valuestore.RecipientCollection.Count > 0)
                                 {
                                     foreach (KeyValuePair<string, string[]> Recipient in Valuestore.RecipientCollection)
@@ -290,21 +291,24 @@ namespace IxneVio
                                         // Single quotes are doubled so the key can sit inside a
                                         // SQL string literal. For example, a'b becomes a''b.
                                         string email_address = Recipient.Key.Replace("'", "''");
-                                        // The check for "WHERE" decides whether the first
-                                        // recipient opens the clause. Later recipients are joined
-                                        // with OR. With more than one recipient the OR list is put
-                                        // in parentheses, for example WHERE (T0.[Personal Site
-                                        // Email]='a' OR T0.[Personal Site Email]='b').
-                                        if (!getReportQuery.Contains("WHERE"))
+                                        // i1 marks the first recipient. It opens the clause, or,
+                                        // when the join conditions already make a WHERE clause,
+                                        // is attached to them with AND. Later recipients are
+                                        // joined with OR. With more than one recipient the OR list
+                                        // is put in parentheses, for example WHERE (T0.[Personal
+                                        // Site Email]='a' OR T0.[Personal Site Email]='b').
+                                        if (i1)
                                         {
+                                            string clause = getReportQuery.Contains("WHERE") ? " AND" : " WHERE";
                                             if (Valuestore.RecipientCollection.Count > 1)
                                             {
-                                                getReportQuery = getReportQuery + (" WHERE (T0.[Personal Site Email]='" + email_address + "'");
+                                                getReportQuery = getReportQuery + (clause + " (T0.[Personal Site Email]='" + email_address + "'");
                                             }
                                             else
                                             {
-                                                getReportQuery = getReportQuery + (" WHERE T0.[Personal Site Email]='" + email_address + "'");
+                                                getReportQuery = getReportQuery + (clause + " T0.[Personal Site Email]='" + email_address + "'");
                                             }
+                                            i1 = false;
                                         }
                                         else
                                         {
