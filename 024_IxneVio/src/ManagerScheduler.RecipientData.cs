@@ -861,11 +861,13 @@ namespace IxneVio
                 {
                     try
                     {
-                        // Only rows whose seventh column (index 6) equals "MEMBER", compared
-                        // case-insensitively, become list items. Rows are read by position, so the
-                        // order of columns in the cache table must match the order used when
-                        // building dummyTable (Recipient Type is index 6).
-                        if (dr[6].ToString().ToUpper() == "MEMBER")
+                        // Of the tenant's users (Reports 5) only rows whose seventh column
+                        // (index 6) equals "MEMBER", compared case-insensitively, become list
+                        // items; the other sources carry no user type, and each of their rows is
+                        // listed. Rows are read by position, so the order of columns in the cache
+                        // table must match the order used when building dummyTable (Recipient Type
+                        // is index 6).
+                        if (Reports != 5 || dr[6].ToString().ToUpper() == "MEMBER")
                         {
                             // lstitem is a form field, so the delegate passed to Invoke reads the
                             // item built in this iteration. Invoke is synchronous, so the field is

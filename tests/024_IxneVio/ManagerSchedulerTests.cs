@@ -200,5 +200,37 @@ namespace Tests.IxneVio
                 System.Data.SQLite.SQLiteConnection.ClearAllPools();
             }
         }
+
+        [Fact]
+        public void TheTenantsMailboxesAreListedForPicking()
+        {
+            // The recipients page with the mailboxes as its source (Get-Mailbox), collected into the report
+            // database (SQLite) and listed for picking.
+            string tenant = Path.Combine(dir, "tenant");
+            Directory.CreateDirectory(tenant);
+            File.WriteAllText(Path.Combine(tenant, "mailboxes.json"), "[{\"Identity\":\"Alex Wilber\",\"Alias\":\"alexw\",\"Name\":\"alexw\",\"DisplayName\":\"Alex Wilber\",\"PrimarySmtpAddress\":\"alexw@contoso.example\",\"DistinguishedName\":\"CN=alexw\",\"RecipientTypeDetails\":\"UserMailbox\"},"
+                + "{\"Identity\":\"Megan Bowen\",\"Alias\":\"meganb\",\"Name\":\"meganb\",\"DisplayName\":\"Megan Bowen\",\"PrimarySmtpAddress\":\"meganb@contoso.example\",\"DistinguishedName\":\"CN=meganb\",\"RecipientTypeDetails\":\"UserMailbox\"}]");
+            Directory.CreateDirectory(Path.Combine(dir, "data", "DB"));
+            SettingsXml.ChooseSQLite(Path.Combine(dir, "data"));
+            Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", tenant);
+            try
+            {
+                using (new WebEndpointsServer())
+                using (var scheduler = new ManagerScheduler(false, null, "", "", "", "", 0))
+                {
+                    IntPtr handle = scheduler.Handle;
+                    Assert.Equal(0, Field<int>(scheduler, "Reports"));
+                    Call(scheduler, "LoadExistingData");
+                    Call(scheduler, "GenerateData");
+                    Assert.Equal(new[] { "alexw@contoso.example", "meganb@contoso.example" },
+                        Field<ListView>(scheduler, "RecipientsListview").Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text).OrderBy(a => a));
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TENANT_STANDIN_DIR", null);
+                System.Data.SQLite.SQLiteConnection.ClearAllPools();
+            }
+        }
     }
 }
