@@ -2376,7 +2376,10 @@ namespace O365Planning.Collection
                                         {
                                             sdColumnValue = new System.Text.StringBuilder();
                                             string IPAllDress = string.Empty;
-                                            foreach (string stg in result.Properties[ResultedTableValue[CommandNum].Columns[i].Caption].Value as string[])
+                                            // The DNS cmdlets give these lists as IPAddress arrays, or
+                                            // null where there is none, so each element is joined by
+                                            // its text and a missing list gives an empty value.
+                                            foreach (object stg in result.Properties[ResultedTableValue[CommandNum].Columns[i].Caption].Value as System.Collections.IEnumerable ?? new object[0])
                                             {
                                                 sdColumnValue.Append(stg + ",");
                                             }
