@@ -597,12 +597,10 @@ namespace SPOnlineReporter.RecipientPickers
                                             resultsforusermailbox = "distributiongroups";
                                         }
                                     }
-                                    // CreatedDateTime and RenewedDateTime are dereferenced with
-                                    // .Value, so a group missing either throws out of the whole
-                                    // loop. That exception is caught by the outer handler and ends
-                                    // the group list at that point.
-                                    var createddatetime = item2.CreatedDateTime.Value.UtcDateTime.ToLocalTime();
-                                    var renewedDateTime = item2.RenewedDateTime.Value.UtcDateTime.ToLocalTime();
+                                    // A group missing CreatedDateTime or RenewedDateTime gets a
+                                    // null here and is still listed.
+                                    var createddatetime = item2.CreatedDateTime?.UtcDateTime.ToLocalTime();
+                                    var renewedDateTime = item2.RenewedDateTime?.UtcDateTime.ToLocalTime();
                                     var visibility = item2.Visibility;
 
                                     DataRow dataRow = returntable.NewRow();
