@@ -42,7 +42,7 @@ namespace Mail_Analytics
                         // A folder is added only if no entry with the same Id is already listed.
                         // This keeps a folder from being added twice when it is reached again, or
                         // when the caller passes in a list that already holds it.
-                        if (FolderListing.Cast<Folder>().Where(f => f.Id == childFolder.Id).ToList().Count == 0)
+                        if (FolderListing.Cast<Folder>().Where(f => f.Id.UniqueId == childFolder.Id.UniqueId).ToList().Count == 0)
                         {
                             // When custom folders are included, only folders whose lowercase name
                             // is missing from the well-known list above are added, so Inbox, Sent

@@ -199,7 +199,7 @@ namespace Mail_Analytics
                             {
                                 try
                                 {
-                                    if (AllFolders.Cast<Folder>().Where(p => p.Id == folderlist.Id).ToList().Count == 0)
+                                    if (AllFolders.Cast<Folder>().Where(p => p.Id.UniqueId == folderlist.Id.UniqueId).ToList().Count == 0)
                                     {
                                         AllFolders.Add(folderlist);
                                     }
@@ -242,7 +242,7 @@ namespace Mail_Analytics
                                     // A folder with one of the standard names is not added itself.
                                     // Its child folders can still be added through subfolders when
                                     // subfolders are included.
-                                    if (!SeletctallfodertadNames.Contains(folderlist.DisplayName.ToLower()) && AllFolders.Cast<Folder>().Where(p => p.Id == folderlist.Id).ToList().Count == 0)
+                                    if (!SeletctallfodertadNames.Contains(folderlist.DisplayName.ToLower()) && AllFolders.Cast<Folder>().Where(p => p.Id.UniqueId == folderlist.Id.UniqueId).ToList().Count == 0)
                                     {
                                         AllFolders.Add(folderlist);
                                     }

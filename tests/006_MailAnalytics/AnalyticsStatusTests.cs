@@ -19,6 +19,7 @@ namespace Tests.MailAnalytics
         readonly string folder = Path.Combine(Path.GetTempPath(), "analyticsstatus-" + Guid.NewGuid().ToString("N"));
         readonly short dbType = Valuestore.DBType;
         readonly string location = Valuestore.accessdblocation, tenant = Valuestore.TenantName, report = Valuestore.ReportName, reportId = Valuestore.ReportId, category = Valuestore.ReportCategory;
+        readonly bool subfolders = Valuestore.IsSubfoldersIncluded;
 
         public AnalyticsStatusTests()
         {
@@ -42,6 +43,7 @@ namespace Tests.MailAnalytics
             Valuestore.ReportName = report;
             Valuestore.ReportId = reportId;
             Valuestore.ReportCategory = category;
+            Valuestore.IsSubfoldersIncluded = subfolders;
             Valuestore.UserinboxinputDetails.Clear();
             Valuestore.Userinboxconversationsummary.Clear();
             System.Data.SQLite.SQLiteConnection.ClearAllPools();
@@ -152,6 +154,28 @@ namespace Tests.MailAnalytics
             DataTable summary = Read("SELECT * FROM TBL_InboxConversation_Analytics_7");
             DataRow a = summary.Rows.Cast<DataRow>().Single(r => (string)r["Email Address"] == "a@contoso.com");
             Assert.Equal(1, Convert.ToInt32(a["Number of Mails Received"]));
+        }
+
+        [Fact]
+        public void WithSubfoldersIncludedAMailInANestedFolderIsCountedOnce()
+        {
+            // a@: one mail in the Inbox and one in Inbox\Projects\2026\Q4, a folder that the deep
+            // folder search and the walks below Projects and below 2026 all reach.
+            Mail("a@contoso.com", "Inbox", "m1", "From: x@fabrikam.com\r\nTo: a@contoso.com\r\nMessage-ID: <m1@fabrikam.com>\r\n", new DateTime(2026, 12, 1, 9, 0, 0));
+            Mail("a@contoso.com", Path.Combine("Inbox", "Projects", "2026", "Q4"), "m2", "From: y@fabrikam.com\r\nTo: a@contoso.com\r\nMessage-ID: <m2@fabrikam.com>\r\n", new DateTime(2026, 12, 1, 10, 0, 0));
+
+            Valuestore.ReportName = "Resp_Time_Summary";
+            Valuestore.ReportId = "Conversation_Reports";
+            Valuestore.IsSubfoldersIncluded = true;
+            Valuestore.UserinboxinputDetails.Clear();
+            Valuestore.UserinboxinputDetails.Add(new Valuestore.ResponseTimeInputs { DateRange = "Custom", FromDate = new DateTime(2026, 12, 1), ToDate = new DateTime(2026, 12, 2), TimeValue = "1", TimeFormat = "hours" });
+            var users = new List<TeamsReceipentCollection> { new TeamsReceipentCollection { lstEmailAddress = "a@contoso.com", lstName = "Alex" } };
+            using (var status = new FrmAnalyticsStatus(users, "mailbox"))
+                status.GetMailboxAnalyticsStatistics().Wait();
+
+            DataTable summary = Read("SELECT * FROM TBL_InboxConversation_Analytics_7");
+            DataRow a = summary.Rows.Cast<DataRow>().Single(r => (string)r["Email Address"] == "a@contoso.com");
+            Assert.Equal(2, Convert.ToInt32(a["Number of Mails Received"]));
         }
     
         [Fact]
