@@ -380,10 +380,13 @@ namespace Mail_Analytics
                                     response = System.Web.HttpUtility.HtmlDecode(response1.Content.ReadAsStringAsync().Result);
                                     try
                                     {
+                                        // A failed lookup adds no row for this user; the empty
+                                        // nextPage ends the loop, and the next user follows.
                                         if (!response1.IsSuccessStatusCode)
                                         {
                                             ActiveErrorLogWriter.WriteToLog(ModuleName, "EnumerateAdminRole", response1.ReasonPhrase);
                                             ActiveErrorLogWriter.WriteToLog(ModuleName, "EnumerateAdminRole", response);
+                                            continue;
                                         }
                                     }
                                     catch { }
@@ -403,9 +406,10 @@ namespace Mail_Analytics
                                             ActiveErrorLogWriter.WriteToLog(ModuleName, "GenerateAdminRoleData()", ex.Message);
                                         }
                                     }
-                                    // The user's top-level properties are scanned. When a property
-                                    // is absent, the value from the previous user is kept because
-                                    // the variables live outside the loop.
+                                    // The user's top-level properties are scanned. A property
+                                    // that is absent stays empty, not the previous user's value.
+                                    displayName = string.Empty;
+                                    userPrincipalName = string.Empty;
                                     foreach (var UPN in json)
                                     {
                                         try
