@@ -42,8 +42,8 @@ namespace Mail_Analytics
                 userslist.ServiceInformation = new List<ServiceDetails>();
                 lstuserinformation.Clear();
                 // A row that cannot be read is logged and skipped without stopping the rest. A bad
-                // or DBNull date in columns 20 to 22 makes Convert.ToDateTime throw, which drops
-                // the whole row.
+                // date in columns 20 to 22 makes Convert.ToDateTime throw, which drops the whole
+                // row; an empty (DBNull) date is left unset.
                 foreach (DataRow dr in dt.Rows)
                 {
                     try
@@ -66,9 +66,12 @@ namespace Mail_Analytics
                         userslist.ServiceName = dr[13].ToString();
                         userslist.ServiceType = dr[14].ToString();
                         userslist.ServiceStatus = dr[15].ToString();
-                        userslist.CreatedDate = Convert.ToDateTime(dr[20]);
-                        userslist.LastPasswordChange = Convert.ToDateTime(dr[21]);
-                        userslist.LastLogonTime = Convert.ToDateTime(dr[22]);
+                        if (dr[20] != DBNull.Value)
+                            userslist.CreatedDate = Convert.ToDateTime(dr[20]);
+                        if (dr[21] != DBNull.Value)
+                            userslist.LastPasswordChange = Convert.ToDateTime(dr[21]);
+                        if (dr[22] != DBNull.Value)
+                            userslist.LastLogonTime = Convert.ToDateTime(dr[22]);
                         lstuserinformation.Add(userslist);
                     }
                     catch (Exception ex)

@@ -80,10 +80,14 @@ namespace Mail_Analytics
                         userInfo.ServiceType = Item[14].ToString();
                         userInfo.ServiceStatus = Item[15].ToString();
                         // A row whose date cell cannot be converted throws here. That row is
-                        // logged and skipped, and the remaining rows are still read.
-                        userInfo.CreatedDate = Convert.ToDateTime(Item[20]);
-                        userInfo.LastPasswordChange = Convert.ToDateTime(Item[21]);
-                        userInfo.LastLogonTime = Convert.ToDateTime(Item[22]);
+                        // logged and skipped, and the remaining rows are still read. An empty
+                        // (DBNull) date cell, such as a user who never logged on, is left unset.
+                        if (Item[20] != DBNull.Value)
+                            userInfo.CreatedDate = Convert.ToDateTime(Item[20]);
+                        if (Item[21] != DBNull.Value)
+                            userInfo.LastPasswordChange = Convert.ToDateTime(Item[21]);
+                        if (Item[22] != DBNull.Value)
+                            userInfo.LastLogonTime = Convert.ToDateTime(Item[22]);
                         UsersCollection.Add(userInfo);
                     }
                     catch (Exception ex)
