@@ -118,17 +118,17 @@ namespace Mail_Analytics
                         string[] strarr;
                         switch (singlepattern.property)
                         {
-                            // Licensed holds the text of a boolean, so the comparison is against
-                            // "True" or "False" exactly. Any rule value other than "Yes" selects
-                            // the unlicensed users.
+                            // Licensed holds the "Yes" or "No" that the user attribute table is
+                            // filled with, so the comparison is against those exactly. Any rule
+                            // value other than "Yes" selects the unlicensed users.
                             case "Is Licensed":
                                 if (singlepattern.value.ToString() == "Yes")
                                 {
-                                    result = (from value in existing where value.Licensed.Equals("True") select value).ToList();
+                                    result = (from value in existing where value.Licensed.Equals("Yes") select value).ToList();
                                 }
                                 else
                                 {
-                                    result = (from value in existing where value.Licensed.Equals("False") select value).ToList();
+                                    result = (from value in existing where value.Licensed.Equals("No") select value).ToList();
                                 }
                                 break;
                             case "Assigned License Name":

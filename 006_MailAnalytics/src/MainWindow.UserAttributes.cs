@@ -72,8 +72,8 @@ namespace Mail_Analytics
                         userInfo.State = Item[17].ToString();
                         userInfo.Country = Item[18].ToString();
                         userInfo.UsageLocation = Item[19].ToString();
-                        // Licensed keeps the text form of the cell, and the "Is Licensed" filter
-                        // compares it with "True" or "False".
+                        // Licensed keeps the text form of the cell ("Yes" or "No"), and the "Is
+                        // Licensed" filter compares it with those.
                         userInfo.Licensed = Item[11].ToString();
                         userInfo.AccountSKUId = Item[12].ToString();
                         userInfo.ServiceName = Item[13].ToString();
@@ -139,13 +139,13 @@ namespace Mail_Analytics
                             case "Is Licensed":
                                 if (searchAtt.value.ToString() == "Yes")
                                 {
-                                    // Only the exact strings "True" and "False" match, and any
-                                    // other search value counts as "No".
-                                    userInformationAttributes = userInformation.Cast<UsersInformation>().Where(o => o.Licensed == "True").ToList();
+                                    // Only the exact strings "Yes" and "No" match, and any other
+                                    // search value counts as "No".
+                                    userInformationAttributes = userInformation.Cast<UsersInformation>().Where(o => o.Licensed == "Yes").ToList();
                                 }
                                 else
                                 {
-                                    userInformationAttributes = userInformation.Cast<UsersInformation>().Where(o => o.Licensed == "False").ToList();
+                                    userInformationAttributes = userInformation.Cast<UsersInformation>().Where(o => o.Licensed == "No").ToList();
                                 }
                                 break;
                             case "Assigned License Name":
