@@ -337,19 +337,17 @@ namespace Mail_Analytics
                                     endDate = endDate.AddMinutes(59);
                                     endDate = endDate.AddSeconds(59);
                                 }
-                                // These condition strings are lower case while the Created Date
-                                // ones are capitalised. Each comparison is exact and
-                                // case-sensitive, so the stored condition must match that
-                                // spelling.
+                                // "is" is compared exactly; the two range conditions ignore case,
+                                // so the dialog's "On or after" and "On or before" match.
                                 if (singlepattern.condition == "is")
                                 {
                                     result = (from value in existing where value.LastPasswordChange >= startDate && value.LastPasswordChange <= endDate select value).ToList();
                                 }
-                                else if (singlepattern.condition == "on or after")
+                                else if (string.Equals(singlepattern.condition, "on or after", StringComparison.OrdinalIgnoreCase))
                                 {
                                     result = (from value in existing where value.LastPasswordChange >= startDate select value).ToList();
                                 }
-                                else if (singlepattern.condition == "on or before")
+                                else if (string.Equals(singlepattern.condition, "on or before", StringComparison.OrdinalIgnoreCase))
                                 {
                                     result = (from value in existing where value.LastPasswordChange <= endDate select value).ToList();
                                 }
@@ -382,11 +380,11 @@ namespace Mail_Analytics
                                 {
                                     result = (from value in existing where value.LastLogonTime >= startDate && value.LastLogonTime <= endDate select value).ToList();
                                 }
-                                else if (singlepattern.condition == "on or after")
+                                else if (string.Equals(singlepattern.condition, "on or after", StringComparison.OrdinalIgnoreCase))
                                 {
                                     result = (from value in existing where value.LastLogonTime >= startDate select value).ToList();
                                 }
-                                else if (singlepattern.condition == "on or before")
+                                else if (string.Equals(singlepattern.condition, "on or before", StringComparison.OrdinalIgnoreCase))
                                 {
                                     result = (from value in existing where value.LastLogonTime <= endDate select value).ToList();
                                 }
