@@ -414,9 +414,8 @@ namespace IxneVio
                     {
                         var tentexist = CheckTenantExist(txtTenantName.Text.Trim());
                         // In add mode a new name is written directly. An existing name is replaced
-                        // only if the user confirmed overwrite in ValidateInputs. If the user
-                        // declined, nothing is written, but the connection still counts as
-                        // successful.
+                        // only if the user confirmed overwrite in ValidateInputs; declining it
+                        // fails the validation, so no connection is made.
                         if (Tentoverwrite == false && tentexist == false)
                         {
                             WriteExchangeServerSettingsToXml("", strUserName, txtTenantName.Text.Trim(), txtUrl.Text.Trim());
@@ -788,7 +787,10 @@ namespace IxneVio
                             }
                             else
                             {
+                                // Cancel keeps the stored tenant: nothing is connected or saved.
                                 Tentoverwrite = false;
+                                txtTenantName.Focus();
+                                return false;
                             }
                         }
                     }

@@ -121,6 +121,51 @@ namespace Tests.IxneVio
         }
 
         [Fact]
+        public void AddingAnExistingTenantAndCancellingTheOverwriteKeepsItAsItWas()
+        {
+            Finish(0, f =>
+            {
+                Field<TextBox>(f, "txtTenantName").Text = "contoso";
+                Field<TextBox>(f, "txtUserName").Text = Admin;
+                Field<TextBox>(f, "txtPassword").Text = "S3cret!";
+                Field<TextBox>(f, "txtDescription").Text = "Production";
+                Field<TextBox>(f, "txtApplicationId").Text = "app-1";
+                Field<TextBox>(f, "txtTenantId").Text = "tenant-1";
+                Field<TextBox>(f, "txtRedirectUrl").Text = "https://localhost/";
+            });
+
+            // The same name added again: the user answers Cancel to "Tenant Name already exists".
+            var answer = new Timer { Interval = 200 };
+            answer.Tick += (s, e) =>
+            {
+                foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                {
+                    Button cancel = open.Controls.OfType<Button>().FirstOrDefault(b => b.Text == "Cancel");
+                    if (cancel != null)
+                        cancel.PerformClick();
+                    else
+                        open.Close();
+                }
+            };
+            answer.Start();
+            frmTenant form = Finish(0, f =>
+            {
+                Field<TextBox>(f, "txtTenantName").Text = "contoso";
+                Field<TextBox>(f, "txtUserName").Text = Admin;
+                Field<TextBox>(f, "txtPassword").Text = "Chang3d!";
+                Field<TextBox>(f, "txtDescription").Text = "Other";
+                Field<TextBox>(f, "txtApplicationId").Text = "app-2";
+                Field<TextBox>(f, "txtTenantId").Text = "tenant-2";
+                Field<TextBox>(f, "txtRedirectUrl").Text = "https://localhost/";
+            });
+            answer.Dispose();
+            Assert.False(form.DialogResultValue);
+            DataRow row = Assert.Single(Tenants());
+            Assert.Equal(new[] { "contoso", "Production", "app-1" }, new[] { "TenantName", "Description", "ApplicationId" }.Select(c => row[c].ToString()).ToArray());
+            Assert.Equal("S3cret!", ((NetworkCredential)ProfileManagerBase.GetNetworkCredentials(Admin)).Password);
+        }
+
+        [Fact]
         public void AFailedMultiFactorSignInIsNotTakenAsConnected()
         {
             // The failure's message and error list are closed as a user would.
