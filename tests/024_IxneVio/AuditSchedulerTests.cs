@@ -158,5 +158,23 @@ namespace Tests.IxneVio
             string[] saved = XDocument.Load(Path.Combine(folder, "Named", "Events.xml")).Descendants("Mappings").Elements("Event").Select(e => (string)e.Element("Event")).ToArray();
             Assert.Equal(operations, saved);
         }
+
+        [Fact]
+        public void AnEventListThatIsNotSavedIsNotReportedAsScheduled()
+        {
+            // No report is chosen in the tree, so the events can't be read and no Events.xml is written.
+            string folder = Path.Combine(dir, "events");
+            using (var wizard = new AuditScheduler())
+            {
+                wizard.Show();
+                Field<TreeView>(wizard, "treeScheduleReports").SelectedNode = null;
+                Field<TextBox>(wizard, "txtTaskName").Text = "Named";
+                Assert.ThrowsAny<Exception>(() => Call(wizard, "SaveEvents", folder));
+            }
+
+            Assert.False(File.Exists(Path.Combine(folder, "Named", "Events.xml")));
+            string log = Path.Combine(dir, "Log", "ErrorLog.txt");
+            Assert.DoesNotContain("Task Named is scheduled", File.Exists(log) ? File.ReadAllText(log) : string.Empty);
+        }
     }
 }

@@ -468,8 +468,9 @@ namespace IxneVio.Audit
             catch (Exception ex)
             {
                 Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "SaveEvents", ex.Message);
+                throw;
             }
-            // Logged unconditionally, like the recipients message.
+            // Reached only when the event list was written.
             Pelvera.Office.Application.Logging.ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "SaveEvents()", "Task " + scheduleSettUI.txtTaskName.Text + " is scheduled");
         }
         /// <summary>

@@ -14,8 +14,7 @@ namespace IxneVio.Audit
         private void SaveEvents(string dataPath)
         {
             // Any failure in this outer block, such as no selected node, an invalid task name or
-            // an I/O error, is logged and not rethrown, so the caller cannot tell whether the save
-            // worked.
+            // an I/O error, is logged and rethrown, so the caller learns that the save failed.
             try
             {
                 TreeNode treeNode = treeScheduleReports.SelectedNode;
@@ -79,10 +78,9 @@ namespace IxneVio.Audit
             catch (Exception exc)
             {
                 ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "SaveEvents", exc.Message);
+                throw;
             }
-            // This runs after both catch blocks, so the "scheduled" line is logged even when
-            // building or writing the event list failed. Read the earlier log lines to see whether
-            // the save worked.
+            // Reached only when the event list was written.
             ErrorLog.ActiveErrorLogWriter.WriteToLog(ModuleName, "SaveEvents()", "Task " + txtTaskName.Text + " is scheduled");
         }
         private void GetSelectedEvents(string SelectedNamedReportCategory, string SelectedNameReportName)
