@@ -67,12 +67,15 @@ namespace IxneVio
                         userInfo.ServiceType = dr[14].ToString();
                         userInfo.ServiceStatus = dr[15].ToString();
 
-                        // A DBNull or unparseable date throws here. The whole row is then dropped
-                        // by the catch below, so users with an empty date column never reach the
-                        // filters.
-                        userInfo.CreatedDate = Convert.ToDateTime(dr[20]);
-                        userInfo.LastPasswordChange = Convert.ToDateTime(dr[21]);
-                        userInfo.LastLogonTime = Convert.ToDateTime(dr[22]);
+                        // An unparseable date throws here, and the whole row is then dropped by
+                        // the catch below. An empty (DBNull) date, such as a user who never
+                        // logged on, is left unset.
+                        if (dr[20] != DBNull.Value)
+                            userInfo.CreatedDate = Convert.ToDateTime(dr[20]);
+                        if (dr[21] != DBNull.Value)
+                            userInfo.LastPasswordChange = Convert.ToDateTime(dr[21]);
+                        if (dr[22] != DBNull.Value)
+                            userInfo.LastLogonTime = Convert.ToDateTime(dr[22]);
 
                         userInfoColl.Add(userInfo);
                     }

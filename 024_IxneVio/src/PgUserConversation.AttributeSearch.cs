@@ -30,7 +30,7 @@ namespace IxneVio
         /// <summary>
         /// Builds userInfoColl from the rows of recordsTable by column position. It then runs the
         /// attribute filter on the result. The table must have at least 23 columns, and columns 20
-        /// to 22 must convert to DateTime.
+        /// to 22 must be empty or convert to DateTime.
         /// </summary>
         private void GetUsersForAttributes(DataTable recordsTable)
         {
@@ -66,11 +66,15 @@ namespace IxneVio
                         user.ServiceName = mailbox[13].ToString();
                         user.ServiceType = mailbox[14].ToString();
                         user.ServiceStatus = mailbox[15].ToString();
-                        // Convert.ToDateTime turns DBNull into an exception, not into a default
-                        // date. The row is then skipped by the catch below.
-                        user.CreatedDate = Convert.ToDateTime(mailbox[20]);
-                        user.LastPasswordChange = Convert.ToDateTime(mailbox[21]);
-                        user.LastLogonTime = Convert.ToDateTime(mailbox[22]);
+                        // An empty (DBNull) date, such as a user who never logged on, is left
+                        // unset; a date that can't be converted skips the row through the catch
+                        // below.
+                        if (mailbox[20] != DBNull.Value)
+                            user.CreatedDate = Convert.ToDateTime(mailbox[20]);
+                        if (mailbox[21] != DBNull.Value)
+                            user.LastPasswordChange = Convert.ToDateTime(mailbox[21]);
+                        if (mailbox[22] != DBNull.Value)
+                            user.LastLogonTime = Convert.ToDateTime(mailbox[22]);
 
                         userInfoColl.Add(user);
                     }
