@@ -323,11 +323,10 @@ namespace MailboxPermission
                                     }
                                     bool? isMailEnabled = userInfoItem.MailEnabled;
                                     bool? isSecurityEnabled = userInfoItem.SecurityEnabled;
-                                    // Value throws if CreatedDateTime or RenewedDateTime is null;
-                                    // that exception is caught outside the loop and stops the rest
-                                    // of the groups from loading.
-                                    DateTime createdDateTime = userInfoItem.CreatedDateTime.Value.UtcDateTime.ToLocalTime();
-                                    DateTime renewedDate = userInfoItem.RenewedDateTime.Value.UtcDateTime.ToLocalTime();
+                                    // A group missing CreatedDateTime or RenewedDateTime gets a
+                                    // null here and is still listed.
+                                    DateTime? createdDateTime = userInfoItem.CreatedDateTime?.UtcDateTime.ToLocalTime();
+                                    DateTime? renewedDate = userInfoItem.RenewedDateTime?.UtcDateTime.ToLocalTime();
                                     string isVisible = userInfoItem.Visibility;
                               
                                     DataRow newRowProductRow = dtextract.NewRow();
