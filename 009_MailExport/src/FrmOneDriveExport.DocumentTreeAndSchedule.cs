@@ -357,8 +357,9 @@ namespace MailExport
                                     var TmpListCollection = context.Web.Lists.Where(list => list.Hidden == false);
 
                                     // This task is also not awaited, and its callback is empty.
-                                    // Library nodes are added to e.Node from that task while this
-                                    // handler goes on to add subsite nodes to the same collection.
+                                    // Library nodes are added to e.Node from that task, on the
+                                    // tree's thread, while this handler goes on to add subsite
+                                    // nodes to the same collection.
                                     Task.Run(async () => await ReseponseCall(TmpListCollection, e.Node, e.Node.Text.Trim(), delegate (List<MailAttachmentDetail> alist)
                                     { }));
 
@@ -525,7 +526,11 @@ namespace MailExport
                         LibraryNode.ImageIndex = 1;
                         LibraryNode.SelectedImageIndex = 1;
 
-                        treenode.Nodes.Add(LibraryNode);
+                        // This runs on a pool thread, so the node is added on the tree's thread.
+                        if (InvokeRequired)
+                            Invoke(new MethodInvoker(() => treenode.Nodes.Add(LibraryNode)));
+                        else
+                            treenode.Nodes.Add(LibraryNode);
 
                         // Libraries are loaded one after another. Each awaited call finishes
                         // loading its whole folder tree before the next library node is added.
@@ -564,11 +569,17 @@ namespace MailExport
                 string[] lsttagdetails = (treenode.Tag.ToString()).Split('|');
 
                 // The folder icon pair (2, 3) is used only when the node's folder holds at least
-                // one folder.
+                // one folder. The node is already in the tree, so it is changed on the tree's
+                // thread, as are the nodes added below.
                 if (subfolders.Any())
                 {
-                    treenode.ImageIndex = 2; // Like use for folder icon
-                    treenode.SelectedImageIndex = 3; // By using this we will get selected Folder Icon;
+                    if (InvokeRequired)
+                        Invoke(new MethodInvoker(() => { treenode.ImageIndex = 2; treenode.SelectedImageIndex = 3; }));
+                    else
+                    {
+                        treenode.ImageIndex = 2; // Like use for folder icon
+                        treenode.SelectedImageIndex = 3; // By using this we will get selected Folder Icon;
+                    }
                 }
 
                 foreach (Microsoft.SharePoint.Client.ListItem item in subfolders)
@@ -599,7 +610,10 @@ namespace MailExport
                             childnodeitem.Checked = false;
                         else childnodeitem.Checked = true;
 
-                        treenode.Nodes.Add(childnodeitem);
+                        if (InvokeRequired)
+                            Invoke(new MethodInvoker(() => treenode.Nodes.Add(childnodeitem)));
+                        else
+                            treenode.Nodes.Add(childnodeitem);
 
                         // The recursive call passes the same list and query, so each nested folder
                         // runs the list-wide items query again and its own folder and file queries.
@@ -753,8 +767,13 @@ namespace MailExport
                                     // the containing node is unchecked too.
                                     filenodeitem.Checked = false;
 
-                                    treenode.Nodes.Add(filenodeitem);
-                                    treenode.Checked = false;
+                                    if (InvokeRequired)
+                                        Invoke(new MethodInvoker(() => { treenode.Nodes.Add(filenodeitem); treenode.Checked = false; }));
+                                    else
+                                    {
+                                        treenode.Nodes.Add(filenodeitem);
+                                        treenode.Checked = false;
+                                    }
                                 }
                                 catch (Exception ex)
                                 {

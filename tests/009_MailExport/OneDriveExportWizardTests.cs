@@ -140,6 +140,47 @@ namespace Tests.MailExport
         }
 
         [Fact]
+        public void OpeningASiteNodeFillsTheTreeWithItsSubsitesLibrariesOnTheWizardsThread()
+        {
+            string url = "https://contoso.sharepoint.com/sites/team";
+            File.WriteAllText(Path.Combine(Tenant, "sites.json"), "[{\"Url\":\"" + url + "\",\"Title\":\"Team\",\"Template\":\"STS#0\",\"Owner\":\"" + Admin + "\",\"Lists\":[],\"Webs\":[{\"Url\":\"" + url + "/projects\",\"Title\":\"Projects\",\"Lists\":[{\"Id\":\"6f1d3a52-0000-4000-8000-000000000002\","
+                + "\"Title\":\"Documents\",\"BaseTemplate\":101,\"RootFolder\":\"/sites/team/projects/Documents\",\"Items\":[{\"Id\":1,\"FileSystemObjectType\":\"File\",\"FileRef\":\"/sites/team/projects/Documents/plan.docx\",\"FileLeafRef\":\"plan.docx\"}]}]}]}]");
+            string content = Path.Combine(Tenant, "sites", "contoso.sharepoint.com", "sites", "team", "projects", "Documents", "plan.docx");
+            Directory.CreateDirectory(Path.GetDirectoryName(content));
+            File.WriteAllText(content, "plan");
+
+            using (FrmOneDriveExport wizard = new FrmOneDriveExport("", "exportonedrive"))
+            {
+                IntPtr handle = wizard.Handle;
+                TreeView tree = Field<TreeView>(wizard, "trvw_clientUsers");
+                ComboBox sites = Field<ComboBox>(wizard, "cmb_specificOD");
+                sites.SelectedIndex = sites.Items.Add(url);
+                // The threads the tree's nodes are checked or unchecked on (a library holding a file is unchecked).
+                List<int> threads = new List<int>();
+                tree.AfterCheck += (s, e) => { lock (threads) threads.Add(System.Threading.Thread.CurrentThread.ManagedThreadId); };
+                // The site's node as the folders' page adds it, opened for the first time.
+                TreeNode site = tree.Nodes.Add("Team");
+                site.Nodes.Add("emptynode");
+                site.Tag = "Team | emptynode | emptynode | https://contoso-admin.sharepoint.com";
+                Call(wizard, "tvExchangeStructure_AfterExpand", tree, new TreeViewEventArgs(site));
+                for (int i = 0; i < 500 && (site.Nodes.Count == 0 || site.Nodes[0].Nodes.Count == 0 || site.Nodes[0].Nodes[0].Nodes.Count == 0); i++)
+                {
+                    Application.DoEvents();
+                    System.Threading.Thread.Sleep(20);
+                }
+                Application.DoEvents();
+                Assert.Equal(new[] { "Projects" }, site.Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray());
+                Assert.Equal(new[] { "Documents" }, site.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray());
+                Assert.Equal(new[] { "plan.docx" }, site.Nodes[0].Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray());
+                lock (threads)
+                {
+                    Assert.NotEmpty(threads);
+                    Assert.All(threads, t => Assert.Equal(System.Threading.Thread.CurrentThread.ManagedThreadId, t));
+                }
+            }
+        }
+
+        [Fact]
         public void ATaskWhoseFilesCannotBeWrittenIsNotTakenAsSaved()
         {
             // settings.xml names no data folder: the task's folder can't be made.
