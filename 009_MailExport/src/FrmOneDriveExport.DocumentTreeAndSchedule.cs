@@ -354,6 +354,11 @@ namespace MailExport
                                 {
                                     e.Node.Nodes.Clear();
 
+                                    // The subsites, with the titles and urls their nodes take, are
+                                    // read before the task below starts on the same context.
+                                    context.Load(context.Web.Webs, webs => webs.Include(web => web.Title, web => web.Url));
+                                    context.ExecuteQuery();
+
                                     var TmpListCollection = context.Web.Lists.Where(list => list.Hidden == false);
 
                                     // This task is also not awaited, and its callback is empty.
