@@ -337,6 +337,9 @@ namespace MailExport
                         panelMonth.Visible = true;
                         panelMonth.Dock = DockStyle.Fill;
                         panelMonth.BringToFront();
+                        // The saved months are what the months' dialog shows and the task is
+                        // saved again with.
+                        _selectedMonths = trigger.SelectedMonths;
                         // DaysOfMonth is stored as text and parsed as a decimal. A non-numeric
                         // value throws, and the outer catch logs it after the monthly panel is
                         // already shown.

@@ -293,6 +293,22 @@ namespace Tests.MailExport
         }
 
         [Fact]
+        public void AMonthlyPstTaskOpenedForEditKeepsItsMonths()
+        {
+            // The schedule as the wizards save it beside the task, run on the 15th of January and July.
+            ScheduleTaskSettings schedule = new ScheduleTaskSettings { ScheduleTaskName = "Alex monthly" };
+            schedule.Triggers.Add(new ScheduleTrigger { ScheduleRunType = ScheduleTaskRunType.Monthly, StartDateTime = new DateTime(2026, 12, 21, 6, 30, 0), DaysOfMonth = "15", SelectedMonths = "JANUARY | JULY" });
+            schedule.SaveTaskSettingsToXMLFile(Path.Combine(dir, "data", "Task Settings", "Mail Export", "Alex monthly", "ScheduleDetails.xml"));
+
+            // The Outlook profile wizard's edit reads it back; its months are what the months' dialog shows and the task is saved again with.
+            using (frmExportPst wizard = new frmExportPst(""))
+            {
+                Call(wizard, "LoadScheduleProperties", new ScheduleTaskSettings().LoadScheduleSettings("Alex monthly"));
+                Assert.Equal("JANUARY | JULY", Field<string>(wizard, "_selectedMonths"));
+            }
+        }
+
+        [Fact]
         public void TheOutlookProfilePstWizardSavesATaskWithWhatThePstRunnerReads()
         {
             using (frmExportPst wizard = new frmExportPst(""))
