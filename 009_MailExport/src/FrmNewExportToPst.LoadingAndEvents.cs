@@ -496,6 +496,9 @@ namespace MailExport
                         gbpschedule_months.Visible = true;
                         gbpschedule_months.Dock = DockStyle.Fill;
                         gbpschedule_months.BringToFront();
+                        // The saved months are what the months' dialog shows and the task is
+                        // saved again with.
+                        strMonthNumbers = st.SelectedMonths;
 
                         // decimal.Parse throws when DaysOfMonth is not a single number.
                         day.Value = decimal.Parse(st.DaysOfMonth);

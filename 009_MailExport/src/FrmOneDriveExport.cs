@@ -511,6 +511,9 @@ namespace MailExport
                         this.pnl_scheduleMonthlyPanel.Visible = true;
                         this.pnl_scheduleMonthlyPanel.Dock = DockStyle.Fill;
                         this.pnl_scheduleMonthlyPanel.BringToFront();
+                        // The saved months are what the months' dialog shows and the task is
+                        // saved again with.
+                        this.selectedMonths = trigger.SelectedMonths;
 
                         // DaysOfMonth must be a single number; a list such as "1,15" fails to
                         // parse.

@@ -272,39 +272,31 @@ namespace Tests.MailExport
         }
 
         [Fact]
-        public void AMonthlyPstTaskOpenedForEditShowsItsDayOfMonthInTheMonthlyPanel()
+        public void AMonthlyPstTaskOpenedForEditKeepsItsDayOfMonthAndItsMonths()
         {
             // The schedule as the wizards save it beside the task, run on the 15th of January and July.
             ScheduleTaskSettings schedule = new ScheduleTaskSettings { ScheduleTaskName = "Alex monthly" };
             schedule.Triggers.Add(new ScheduleTrigger { ScheduleRunType = ScheduleTaskRunType.Monthly, StartDateTime = new DateTime(2026, 12, 21, 6, 30, 0), DaysOfMonth = "15", SelectedMonths = "JANUARY | JULY" });
             schedule.SaveTaskSettingsToXMLFile(Path.Combine(dir, "data", "Task Settings", "Mail Export", "Alex monthly", "ScheduleDetails.xml"));
 
-            // Each PST wizard's edit reads it back by task name into its schedule controls; the day is saved again from the monthly panel's day.
+            // Each export wizard's edit reads it back by task name into its schedule controls; the day is saved again from the monthly panel's day, and the months from what the months' dialog shows.
             using (FrmNewExportToPst wizard = new FrmNewExportToPst("", "messagefolders"))
             {
                 Call(wizard, "LoadScheduleProperties", new ScheduleTaskSettings().LoadScheduleSettings("Alex monthly"));
                 Assert.Equal(15m, Field<NumericUpDown>(wizard, "day").Value);
+                Assert.Equal("JANUARY | JULY", Field<string>(wizard, "strMonthNumbers"));
             }
             using (frmExportPst wizard = new frmExportPst(""))
             {
                 Call(wizard, "LoadScheduleProperties", new ScheduleTaskSettings().LoadScheduleSettings("Alex monthly"));
                 Assert.Equal(15m, Field<NumericUpDown>(wizard, "nudNumberOfMins").Value);
-            }
-        }
-
-        [Fact]
-        public void AMonthlyPstTaskOpenedForEditKeepsItsMonths()
-        {
-            // The schedule as the wizards save it beside the task, run on the 15th of January and July.
-            ScheduleTaskSettings schedule = new ScheduleTaskSettings { ScheduleTaskName = "Alex monthly" };
-            schedule.Triggers.Add(new ScheduleTrigger { ScheduleRunType = ScheduleTaskRunType.Monthly, StartDateTime = new DateTime(2026, 12, 21, 6, 30, 0), DaysOfMonth = "15", SelectedMonths = "JANUARY | JULY" });
-            schedule.SaveTaskSettingsToXMLFile(Path.Combine(dir, "data", "Task Settings", "Mail Export", "Alex monthly", "ScheduleDetails.xml"));
-
-            // The Outlook profile wizard's edit reads it back; its months are what the months' dialog shows and the task is saved again with.
-            using (frmExportPst wizard = new frmExportPst(""))
-            {
-                Call(wizard, "LoadScheduleProperties", new ScheduleTaskSettings().LoadScheduleSettings("Alex monthly"));
                 Assert.Equal("JANUARY | JULY", Field<string>(wizard, "_selectedMonths"));
+            }
+            using (FrmOneDriveExport wizard = new FrmOneDriveExport("", "exportonedrive"))
+            {
+                Call(wizard, "loadScheduleProperties", new ScheduleTaskSettings().LoadScheduleSettings("Alex monthly"));
+                Assert.Equal(15m, Field<NumericUpDown>(wizard, "nmd_dayMonthly").Value);
+                Assert.Equal("JANUARY | JULY", Field<string>(wizard, "selectedMonths"));
             }
         }
 
