@@ -42,8 +42,8 @@ namespace Mail_Analytics
                 userslist.ServiceInformation = new List<ServiceDetails>();
                 lstuserinformation.Clear();
                 // A row that cannot be read is logged and skipped without stopping the rest. A bad
-                // or DBNull date in columns 20 to 22 makes Convert.ToDateTime throw, which drops
-                // the whole row.
+                // date in columns 20 to 22 makes Convert.ToDateTime throw, which drops the whole
+                // row; an empty (DBNull) date is left unset.
                 foreach (DataRow dr in dt.Rows)
                 {
                     try
@@ -66,9 +66,12 @@ namespace Mail_Analytics
                         userslist.ServiceName = dr[13].ToString();
                         userslist.ServiceType = dr[14].ToString();
                         userslist.ServiceStatus = dr[15].ToString();
-                        userslist.CreatedDate = Convert.ToDateTime(dr[20]);
-                        userslist.LastPasswordChange = Convert.ToDateTime(dr[21]);
-                        userslist.LastLogonTime = Convert.ToDateTime(dr[22]);
+                        if (dr[20] != DBNull.Value)
+                            userslist.CreatedDate = Convert.ToDateTime(dr[20]);
+                        if (dr[21] != DBNull.Value)
+                            userslist.LastPasswordChange = Convert.ToDateTime(dr[21]);
+                        if (dr[22] != DBNull.Value)
+                            userslist.LastLogonTime = Convert.ToDateTime(dr[22]);
                         lstuserinformation.Add(userslist);
                     }
                     catch (Exception ex)
@@ -115,17 +118,17 @@ namespace Mail_Analytics
                         string[] strarr;
                         switch (singlepattern.property)
                         {
-                            // Licensed holds the text of a boolean, so the comparison is against
-                            // "True" or "False" exactly. Any rule value other than "Yes" selects
-                            // the unlicensed users.
+                            // Licensed holds the "Yes" or "No" that the user attribute table is
+                            // filled with, so the comparison is against those exactly. Any rule
+                            // value other than "Yes" selects the unlicensed users.
                             case "Is Licensed":
                                 if (singlepattern.value.ToString() == "Yes")
                                 {
-                                    result = (from value in existing where value.Licensed.Equals("True") select value).ToList();
+                                    result = (from value in existing where value.Licensed.Equals("Yes") select value).ToList();
                                 }
                                 else
                                 {
-                                    result = (from value in existing where value.Licensed.Equals("False") select value).ToList();
+                                    result = (from value in existing where value.Licensed.Equals("No") select value).ToList();
                                 }
                                 break;
                             case "Assigned License Name":
@@ -334,19 +337,17 @@ namespace Mail_Analytics
                                     endDate = endDate.AddMinutes(59);
                                     endDate = endDate.AddSeconds(59);
                                 }
-                                // These condition strings are lower case while the Created Date
-                                // ones are capitalised. Each comparison is exact and
-                                // case-sensitive, so the stored condition must match that
-                                // spelling.
+                                // "is" is compared exactly; the two range conditions ignore case,
+                                // so the dialog's "On or after" and "On or before" match.
                                 if (singlepattern.condition == "is")
                                 {
                                     result = (from value in existing where value.LastPasswordChange >= startDate && value.LastPasswordChange <= endDate select value).ToList();
                                 }
-                                else if (singlepattern.condition == "on or after")
+                                else if (string.Equals(singlepattern.condition, "on or after", StringComparison.OrdinalIgnoreCase))
                                 {
                                     result = (from value in existing where value.LastPasswordChange >= startDate select value).ToList();
                                 }
-                                else if (singlepattern.condition == "on or before")
+                                else if (string.Equals(singlepattern.condition, "on or before", StringComparison.OrdinalIgnoreCase))
                                 {
                                     result = (from value in existing where value.LastPasswordChange <= endDate select value).ToList();
                                 }
@@ -379,11 +380,11 @@ namespace Mail_Analytics
                                 {
                                     result = (from value in existing where value.LastLogonTime >= startDate && value.LastLogonTime <= endDate select value).ToList();
                                 }
-                                else if (singlepattern.condition == "on or after")
+                                else if (string.Equals(singlepattern.condition, "on or after", StringComparison.OrdinalIgnoreCase))
                                 {
                                     result = (from value in existing where value.LastLogonTime >= startDate select value).ToList();
                                 }
-                                else if (singlepattern.condition == "on or before")
+                                else if (string.Equals(singlepattern.condition, "on or before", StringComparison.OrdinalIgnoreCase))
                                 {
                                     result = (from value in existing where value.LastLogonTime <= endDate select value).ToList();
                                 }

@@ -72,18 +72,22 @@ namespace Mail_Analytics
                         userInfo.State = Item[17].ToString();
                         userInfo.Country = Item[18].ToString();
                         userInfo.UsageLocation = Item[19].ToString();
-                        // Licensed keeps the text form of the cell, and the "Is Licensed" filter
-                        // compares it with "True" or "False".
+                        // Licensed keeps the text form of the cell ("Yes" or "No"), and the "Is
+                        // Licensed" filter compares it with those.
                         userInfo.Licensed = Item[11].ToString();
                         userInfo.AccountSKUId = Item[12].ToString();
                         userInfo.ServiceName = Item[13].ToString();
                         userInfo.ServiceType = Item[14].ToString();
                         userInfo.ServiceStatus = Item[15].ToString();
                         // A row whose date cell cannot be converted throws here. That row is
-                        // logged and skipped, and the remaining rows are still read.
-                        userInfo.CreatedDate = Convert.ToDateTime(Item[20]);
-                        userInfo.LastPasswordChange = Convert.ToDateTime(Item[21]);
-                        userInfo.LastLogonTime = Convert.ToDateTime(Item[22]);
+                        // logged and skipped, and the remaining rows are still read. An empty
+                        // (DBNull) date cell, such as a user who never logged on, is left unset.
+                        if (Item[20] != DBNull.Value)
+                            userInfo.CreatedDate = Convert.ToDateTime(Item[20]);
+                        if (Item[21] != DBNull.Value)
+                            userInfo.LastPasswordChange = Convert.ToDateTime(Item[21]);
+                        if (Item[22] != DBNull.Value)
+                            userInfo.LastLogonTime = Convert.ToDateTime(Item[22]);
                         UsersCollection.Add(userInfo);
                     }
                     catch (Exception ex)
@@ -135,13 +139,13 @@ namespace Mail_Analytics
                             case "Is Licensed":
                                 if (searchAtt.value.ToString() == "Yes")
                                 {
-                                    // Only the exact strings "True" and "False" match, and any
-                                    // other search value counts as "No".
-                                    userInformationAttributes = userInformation.Cast<UsersInformation>().Where(o => o.Licensed == "True").ToList();
+                                    // Only the exact strings "Yes" and "No" match, and any other
+                                    // search value counts as "No".
+                                    userInformationAttributes = userInformation.Cast<UsersInformation>().Where(o => o.Licensed == "Yes").ToList();
                                 }
                                 else
                                 {
-                                    userInformationAttributes = userInformation.Cast<UsersInformation>().Where(o => o.Licensed == "False").ToList();
+                                    userInformationAttributes = userInformation.Cast<UsersInformation>().Where(o => o.Licensed == "No").ToList();
                                 }
                                 break;
                             case "Assigned License Name":
